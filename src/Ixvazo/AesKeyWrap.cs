@@ -1,0 +1,142 @@
+using System;
+using System.Security.Cryptography;
+
+namespace Ixvazo
+{
+    internal sealed class AesKeyWrap
+    {
+        private const int SemiblockSize = 8;
+
+        /// <summary>
+        /// Writes a big-endian 64-bit value.
+        /// </summary>
+        private static void WriteUInt64(ulong a, byte[] b, int c)
+        {
+            for (int i = 7; i >= 0; i--)
+            {
+                b[c + i] = (byte)(a & 255UL);
+                a >>= 8;
+            }
+        }
+
+        public byte[] Wrap(byte[] a, byte[] b, int c, int d)
+        {
+            return this.Wrap(a, null, b, c, d);
+        }
+
+        /// <summary>
+        /// Wraps e bytes of c with a; the result is e + 8 bytes. An empty or null IV falls back to
+        /// the 8-byte default.
+        /// </summary>
+        public byte[] Wrap(byte[] a, byte[] b, byte[] c, int d, int e)
+        {
+            if (b == null || b.Length == 0)
+            {
+                b = AesKeyWrap.DefaultIv;
+            }
+            // At least two 64-bit semiblocks are required, and the length must be a whole number
+            // of semiblocks.
+            if (e < 16 || e % 8 != 0 || b.Length != 8)
+            {
+                throw new CryptoException2("Invalid length.");
+            }
+            AesAlgorithm2 aes = new AesAlgorithm2 { Padding = PaddingMode.None, Mode = CipherMode.ECB };
+            aes.Wo(a);
+            ICryptoTransform bh = aes.CreateEncryptor();
+            byte[] array = new byte[e + 8];
+            byte[] array2 = new byte[16];
+            int i = e / 8;
+            Array.Copy(b, 0, array, 0, 8);
+            Array.Copy(c, d, array, 8, e);
+            // Six passes over the n semiblocks; the step counter t = n*j + k is XORed into A so
+            // that every step is distinct. For n = 2, t runs from 1 to 12.
+            for (int j = 0; j <= 5; j++)
+            {
+                for (int k = 1; k <= i; k++)
+                {
+                    Array.Copy(array, 0, array2, 0, 8);
+                    Array.Copy(array, k * 8, array2, 8, 8);
+                    bh.TransformBlock(array2, 0, array2.Length, array2, 0);
+                    AesKeyWrap.WriteUInt64((ulong)(k + i * j), array, 0);
+                    for (int l = 0; l < 8; l++)
+                    {
+                        array[l] ^= array2[l];
+                    }
+                    Array.Copy(array2, 8, array, k * 8, 8);
+                }
+            }
+            return array;
+        }
+
+        public byte[] Unwrap(byte[] a, byte[] b, int c, int d)
+        {
+            return this.Unwrap(a, null, b, c, d);
+        }
+
+        /// <summary>
+        /// Runs the wrap in reverse, with t going from 6n down to 1; the recovered A must match the
+        /// IV or the call throws.
+        /// </summary>
+        public byte[] Unwrap(byte[] a, byte[] b, byte[] c, int d, int e)
+        {
+            if (b == null || b.Length == 0)
+            {
+                b = AesKeyWrap.DefaultIv;
+            }
+            if (e < 16 || e % 8 != 0 || b.Length != 8)
+            {
+                throw new CryptoException2("Invalid length.");
+            }
+            AesAlgorithm2 aes = new AesAlgorithm2 { Padding = PaddingMode.None, Mode = CipherMode.ECB };
+            aes.Wo(a);
+            ICryptoTransform bh = aes.CreateDecryptor();
+            byte[] array  = new byte[e - 8];
+            byte[] array2 = new byte[8];
+            byte[] array4 = new byte[16];
+            // n, the number of key semiblocks, excludes the leading A block.
+            int j = e / 8 - 1;
+            Array.Copy(c, d, array2, 0, 8);
+            Array.Copy(c, d + 8, array, 0, array.Length);
+            for (int i = 5; i >= 0; i--)
+            {
+                for (int k = j; k > 0; k--)
+                {
+                    AesKeyWrap.WriteUInt64((ulong)(k + j * i), array4, 0);
+                    for (int l = 0; l < 8; l++)
+                    {
+                        array4[l] ^= array2[l];
+                    }
+                    Array.Copy(array, (k - 1) * 8, array4, 8, 8);
+                    bh.TransformBlock(array4, 0, array4.Length, array4, 0);
+                    Array.Copy(array4, 0, array2, 0, 8);
+                    Array.Copy(array4, 8, array, (k - 1) * 8, 8);
+                }
+            }
+            // Compares byte by byte and stops at the first mismatch.
+            for (int m = 0; m < 8; m++)
+            {
+                if (b[m] != array2[m])
+                {
+                    throw new CryptoException2("Integrity check failed.");
+                }
+            }
+            return array;
+        }
+
+        public AesKeyWrap()
+        {
+        }
+
+        private static byte[] DefaultIv = new byte[]
+        {
+            166,
+            166,
+            166,
+            166,
+            166,
+            166,
+            166,
+            166
+        };
+    }
+}

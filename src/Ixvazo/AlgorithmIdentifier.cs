@@ -1,0 +1,6 @@
+namespace Ixvazo
+{
+	internal sealed class AlgorithmIdentifier : AlgorithmIdentifier2
+	{
+	}
+}

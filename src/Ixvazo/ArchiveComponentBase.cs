@@ -1,0 +1,810 @@
+using System;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Shared state, settings, events and file helpers for the archive components. operationState
+	/// uses the StateIdle through StateExtracting constants.
+	/// </summary>
+	internal abstract class ArchiveComponentBase : ExpectSession
+	{
+		public ArchiveComponentBase(object f):base(f)
+		{
+			SetTimeoutSeconds(0);
+		}
+
+		public bool UpdateDelayClock()
+		{
+			return preserveModifiedTime;
+		}
+
+		public bool GetRecordFile()
+		{
+			return abortRequested;
+		}
+
+		protected internal const int StateIdle = 0;
+		protected internal const int StateFinished = 1;
+		protected internal const int StateCompressing = 2;
+		protected internal const int StateExtracting = 3;
+		protected internal long totalBytes;
+		protected internal int operationState;
+		protected internal bool abortRequested;
+		protected internal ByteStream2 outputStream;
+		protected internal ByteStream2 archiveStream;
+		protected internal bool verifySize;
+		protected internal bool checkFileLocks;
+		internal ISpanReader eventHandler;
+
+		protected internal const char ForwardSlash = '/';
+		protected internal bool overwriteAll;
+		protected internal bool overwriteReadOnly;
+		protected internal bool streamEnabled;
+		protected internal long bytesProcessed;
+		protected internal long totalSize;
+
+		protected internal bool GetConfiguration()
+		{
+			// Busy means compressing or extracting. In those states, setters that change sources
+			// or options throw code 125.
+			return (operationState == 2) || (operationState == 3);
+		}
+
+		protected internal abstract void CloseArchive();
+
+		protected internal string textEncoding = "";
+		protected internal bool deleteOnAbort = true;
+		protected internal bool closeStreamAfterCompress = true;
+		protected internal bool closeStreamAfterExtract = true;
+		protected internal bool writeToFile = true;
+		protected internal bool preserveModifiedTime = true;
+		protected internal string hashAlgorithm = "";
+		protected internal bool promptOnExists = true;
+		protected internal int compressionLevel = 4;
+		protected internal string archiveFileName = "";
+
+		protected internal int GetAttributesFor(FilePath f, bool n)
+		{
+			return BuildAttributes(f, n, true);
+		}
+
+		protected internal int GetFileAttributes(FilePath f)
+		{
+			return BuildAttributes(f, false, false);
+		}
+
+		protected internal int BuildAttributes(FilePath f, bool n, bool t)
+		{
+			int num = 0;
+			if (!t)
+			{
+				n = f.DJ();
+			}
+			// Attribute bits: 16 means directory, 2 hidden, 1 read-only, 32 archive and 4 system.
+			// For example, a hidden read-only file gives 3.
+			if (n)
+			{
+				num |= 16;
+			}
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.DH());
+			System.IO.FileAttributes attributes = fileInfo.Attributes;
+			if ((attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
+			{
+				num |= 2;
+			}
+			if ((attributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly)
+			{
+				num |= 1;
+			}
+			if ((attributes & System.IO.FileAttributes.Archive) == System.IO.FileAttributes.Archive)
+			{
+				num |= 32;
+			}
+			if ((attributes & System.IO.FileAttributes.System) == System.IO.FileAttributes.System)
+			{
+				num |= 4;
+			}
+			return num;
+		}
+
+		protected internal void SetFileAttributes(FilePath f, int n)
+		{
+			f.a((System.IO.FileAttributes)n);
+		}
+
+		public bool IsWriteToFile()
+		{
+			return writeToFile;
+		}
+
+		public void SetFlagBit(bool f)
+		{
+			writeToFile = f;
+		}
+
+		public string IsPlatformSecurityEnabled()
+		{
+			return hashAlgorithm;
+		}
+
+		public void SetHashAlgorithm(string f)
+		{
+			hashAlgorithm = f;
+		}
+
+		protected internal void ThrowError(int f, string n)
+		{
+			OnBeforeThrow();
+			throw new PgpException(f, n);
+		}
+
+		protected internal void ThrowUnspecifiedError()
+		{
+			OnBeforeThrow();
+			throw new PgpException(0, "Unspecified error.");
+		}
+
+		protected internal void HandleException(System.Exception f)
+		{
+			OnBeforeThrow();
+			if (((object) f) is PgpException)
+			{
+				throw (PgpException) f;
+			}
+			throw new PgpException(f);
+		}
+
+		protected internal void ReportFileIssue(string f, int n, int t, string aa)
+		{
+			NotifyFileIssue(f, n, t, aa, false);
+		}
+
+		protected internal void NotifyFileIssue(string f, int n, int t, string aa, bool ab)
+		{
+			bool[] ac = new bool[1];
+			// The issue counts as handled if OverwriteAll is set or the caller forces it. The
+			// handler may flip the flag; a false result throws with the same code.
+			ac[0] = overwriteAll | ab;
+			RaiseFileIssue(f, n, t, aa, ac);
+			if (!ac[0])
+			{
+				throw new PgpException(n, f);
+			}
+		}
+
+		private void OnBeforeThrow()
+		{
+		}
+
+		protected internal void LoadArchiveBytes(byte[] f)
+		{
+			if (GetConfiguration())
+			{
+				ThrowError(125, "Component is busy.");
+			}
+			GetCharsetModeValue();
+			archiveStream = new ByteArrayDataSource(f);
+			archiveFileName = "";
+		}
+
+		protected internal void GetCharsetModeValue()
+		{
+			if (operationState != 0)
+			{
+				try
+				{
+					CloseArchive();
+				}
+				catch (System.IO.IOException)
+				{
+				}
+			}
+			operationState = 0;
+		}
+
+		public override void DisposeManaged(bool f)
+		{
+			if (f && (!IsDisposed))
+			{
+				try
+				{
+					CloseArchive();
+				}
+				catch (Exception)
+				{
+				}
+			}
+			base.DisposeManaged(f);
+		}
+
+		public long GetBytesProcessed()
+		{
+			return bytesProcessed;
+		}
+
+		public void SetBytesProcessed(long f)
+		{
+			bytesProcessed = f;
+		}
+
+		public long IsLegacyPlatformSecurity()
+		{
+			return totalSize;
+		}
+
+		public void SetTotalSize(long f)
+		{
+			totalSize = f;
+		}
+
+		protected internal static int BufferSize2 = 4096;
+		protected internal static char PathSeparator = FilePath.d;
+		protected internal static bool IsForwardSlashSeparator = '/' == PathSeparator;
+
+		public int IsReady()
+		{
+			return compressionLevel;
+		}
+
+		/// <summary>
+		/// Values are clamped to the range 0 to 6. For example, 9 becomes 6 and -1 becomes 0.
+		/// </summary>
+		public virtual void SetCompressionLevel(int f)
+		{
+			compressionLevel = f;
+			if (compressionLevel < 0)
+			{
+				compressionLevel = 0;
+			}
+			if (compressionLevel > 6)
+			{
+				compressionLevel = 6;
+			}
+		}
+
+		public bool GetOverwriteAll()
+		{
+			return overwriteAll;
+		}
+
+		public void SetOverwriteAll(bool f)
+		{
+			overwriteAll = f;
+		}
+
+		public void SetStreamEnabled(bool f)
+		{
+			if (GetConfiguration())
+			{
+				ThrowError(125, "Component is busy.");
+			}
+			streamEnabled = f;
+		}
+
+		public bool IsStreamEnabled()
+		{
+			return streamEnabled;
+		}
+
+		protected internal void ParseLong(string f)
+		{
+			textEncoding = f;
+		}
+
+		public virtual void SetArchiveFile(string f)
+		{
+			if (GetConfiguration())
+			{
+				ThrowError(125, "Component is busy.");
+			}
+			archiveFileName = f;
+		}
+
+		public string GetArchiveFile()
+		{
+			return archiveFileName;
+		}
+
+		public virtual void RequestAbort()
+		{
+			abortRequested = true;
+		}
+
+		/// <summary>
+		/// f is a one-element in/out array, so the prompt handler can rename the target. A rename
+		/// counts as consent even if the flag is false. When t (append) is false, the target is
+		/// truncated at once to prove it is writable.
+		/// </summary>
+		internal bool ConfirmOverwrite(string[] f, int n, bool t)
+		{
+			bool flag = false;
+			string text = f[0];
+			FilePath lF = new FilePath(f[0]);
+			if (!lF.w())
+			{
+				flag = true;
+			}
+			else
+			{
+				bool[] arrayOfBoolean = new bool[1];
+				arrayOfBoolean[0] = promptOnExists;
+				RaiseOverwritePrompt(f, arrayOfBoolean);
+				// Consent comes either from a changed name or from the handler leaving or setting
+				// the flag, which starts as promptOnExists.
+				flag = (!text.Equals(f[0]) || arrayOfBoolean[0]);
+			}
+			lF = new FilePath(f[0]);
+			// A read-only target is only unlocked and deleted when overwriteReadOnly is set.
+			// Otherwise it is refused through ReportFileIssue.
+			if ((lF.w() & flag) && ((lF.D() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
+			{
+				if (overwriteReadOnly)
+				{
+					lF.a(lF.D() & ~System.IO.FileAttributes.ReadOnly);
+					lF.Q();
+				}
+				else
+				{
+					flag = false;
+					ReportFileIssue("File " + f[0] + " exists and is readonly.", 112, n, f[0]);
+				}
+			}
+			if (flag && !t)
+			{
+				try
+				{
+					new FileOutputStream(f[0]).ou();
+				}
+				catch (System.IO.IOException f2)
+				{
+					ReportFileIssue("Unable to write file: " + PgpException.w(f2), 112, n, f[0]);
+					return false;
+				}
+			}
+			return flag;
+		}
+
+		protected internal virtual bool PrepareOutput()
+		{
+			if (GetConfiguration())
+			{
+				ThrowError(125, "Component is busy.");
+			}
+			bytesProcessed = 0;
+			abortRequested = false;
+			// Without an archive file, output must go somewhere: either an output stream or
+			// progress events.
+			if (archiveFileName.Equals(""))
+			{
+				if (outputStream == null && !streamEnabled)
+				{
+					ThrowError(119, "No output would be produced. Specify an archive or enable streaming.");
+				}
+				return true;
+			}
+			try
+			{
+				string[] array = new string[]{archiveFileName};
+				bool result = ConfirmOverwrite(array, 0, false);
+				archiveFileName = array[0];
+				if (result)
+				{
+					EnsureDirectory(archiveFileName);
+				}
+				return result;
+			}
+			catch (System.IO.IOException f)
+			{
+				HandleException(f);
+				return false;
+			}
+		}
+
+		protected internal void EnsureDirectory(string f)
+		{
+			string text = GetDirectoryName(f);
+			if ((text == null) || (text.Length == 0))
+			{
+				return; // Nothing to do.
+			}
+			FilePath lF = new FilePath(text);
+			if (!lF.w() && !TryCreateDirectory(text))
+			{
+				ThrowError(113, "Failed to create necessary directories.");
+			}
+		}
+
+		private bool TryCreateDirectory(string f)
+		{
+			try
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath((new FilePath(f)).DH()));
+			}
+			catch (Exception)
+			{
+				// Just return false.
+				return false;
+			}
+			return true;
+		}
+
+		internal bool CopyEntryData(string f, string n, ByteStream2 t, long aa, int ab, bool ac)
+		{
+			if (f.Equals("") && !streamEnabled)
+			{
+				return false;
+			}
+			ByteStream2 lF = null;
+			if (!f.Equals("") && writeToFile)
+			{
+				if (!archiveFileName.Equals("") && (new FilePath(f).DH()).Equals((new FilePath(archiveFileName).DH())))
+				{
+					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
+				}
+				string[] array = new string[]{f};
+				if (!ConfirmOverwrite(array, ab, ac))
+				{
+					return false;
+				}
+				f = array[0];
+				lF = (ByteStream2) (System.IO.Stream) (new BufferedStream(new FileOutputStream(f, ac)));
+			}
+			try
+			{
+				byte[] array2 = new byte[BufferSize2];
+				int num;
+				int num2 = 0;
+				int num3 = 0;
+				if (verifySize)
+				{
+					num3 = t.op();
+				}
+				int num4 = BufferSize2;
+				while ((num = t.bv(array2, 0, num4)) > 0)
+				{
+					// Once an abort is requested, the loop keeps reading but discards the data, so
+					// the source is consumed to its end.
+					if (!abortRequested)
+					{
+						// Counting sources report their own absolute position, which replaces the
+						// running total.
+						if (t is ICounter && !UsesStreamPosition())
+						{
+							bytesProcessed = ((ICounter) t).NextCount();
+						}
+						else
+						{
+							bytesProcessed += num;
+						}
+						if (streamEnabled)
+						{
+							ReportProgress(array2, num, n, bytesProcessed);
+						}
+						else
+						{
+							ReportProgress(null, 0, n, bytesProcessed);
+						}
+						num2 += num;
+						if (lF != null)
+						{
+							lF.bJ(array2, 0, num);
+						}
+						WaitForTimeout(0);
+					}
+				}
+				// An empty input still gets one event at 100 percent.
+				if (totalSize == 0)
+				{
+					RaiseProgress(SecurityProvider.EmptyBytes, n, 0, 100);
+				}
+				if (verifySize && num2 != num3 && !abortRequested)
+				{
+					bool[] arrayOfBoolean;
+					string extlib = "Unexpected EOF in archive.";
+					RaiseFileIssue(extlib, 156, ab, f, arrayOfBoolean = new bool[1]);
+					if (!arrayOfBoolean[0])
+					{
+						ThrowError(156, extlib);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				try
+				{
+					if (lF != null)
+					{
+						lF.ou();
+					}
+				}
+				catch (Exception)
+				{
+				}
+				HandleException(ex);
+			}
+			try
+			{
+				// Decoding streams are not closed here. Closing them is where the CRC check fails
+				// with code 127, and the owner closes them later.
+				if (t != null && !(t is GZipDecodingStream) && !(t is ArchiveReader))
+				{
+					t.ou();
+				}
+			}
+			catch (PgpException ex2)
+			{
+				try
+				{
+					if (lF != null)
+					{
+						lF.ou();
+					}
+				}
+				catch (Exception)
+				{
+				}
+				// Code 127 marks a bad CRC. It is reported as a file issue, unless an abort caused
+				// it. Other codes are rethrown.
+				if (ex2.E() == 127)
+				{ // Bad CRC
+					if (!abortRequested)
+					{
+						ReportFileIssue("The CRC checksum is incorrect.", 127, ab, f);
+					}
+				}
+				else
+				{
+					throw ex2;
+				}
+			}
+			if (!f.Equals("") && writeToFile)
+			{
+				// Files are closed before they are deleted on abort or given their date, since
+				// both need the handle released.
+				lF.ou();
+				if (abortRequested && deleteOnAbort)
+				{
+					try
+					{
+						(new FilePath(f)).Q();
+					}
+					catch (Exception)
+					{
+					}
+				}
+				else if (preserveModifiedTime)
+				{
+					try
+					{
+						if (!(new FilePath(f)).H(aa))
+						{
+							ReportFileIssue("Unable to set file date.", 128, ab, f);
+						}
+					}
+					catch (Exception)
+					{
+						ReportFileIssue("Unable to set file date.", 128, ab, f);
+					}
+				}
+			}
+			return true;
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty f)
+		{
+			if (f.IsNamed("encoding"))
+			{
+				if (f.IsValueless())
+				{
+					return textEncoding;
+				}
+				ParseLong(f.GetValue());
+				return "";
+			}
+			else if (f.IsNamed("overwritereadonlyfiles"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(overwriteReadOnly);
+				}
+				overwriteReadOnly = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("DeleteOnAbort"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(deleteOnAbort);
+				}
+				deleteOnAbort = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("CloseStreamAfterCompress"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(closeStreamAfterCompress);
+				}
+				closeStreamAfterCompress = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("CloseStreamAfterExtract"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(closeStreamAfterExtract);
+				}
+				closeStreamAfterExtract = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("WriteToFile"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(writeToFile);
+				}
+				writeToFile = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("PreserveModifiedTime"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(preserveModifiedTime);
+				}
+				preserveModifiedTime = f.GetBooleanValue();
+				return "";
+			}
+			else if (f.IsNamed("fileHashAlgorithm"))
+			{
+				if (f.IsValueless())
+				{
+					return hashAlgorithm ?? "";
+				}
+				hashAlgorithm = f.GetRawValue();
+				return "";
+			}
+			else if (f.IsNamed("CheckForFileLocks"))
+			{
+				if (f.IsValueless())
+				{
+					return Convert.ToString(checkFileLocks);
+				}
+				checkFileLocks = f.GetBooleanValue();
+				return "";
+			}
+			return base.ApplyConfigProperty(f);
+		}
+
+		public void ReportProgress(byte[] f, int n, string t, long aa)
+		{
+			long num = 0;
+			if (totalSize != 0)
+			{
+				// Percent of total. For example, 512 of 2048 bytes gives 25. The result is 0 when
+				// the total is unknown (0).
+				num = (100*aa)/totalSize;
+			}
+			// Only the first n bytes are passed on, so a partly filled buffer yields a trimmed
+			// copy.
+			if (n != 0 && n < f.Length)
+			{
+				byte[] array = new byte[n];
+				SystemUtils.CopyElements(f, 0, array, 0, n);
+				RaiseProgress(array, t, aa, (int)num);
+			}
+			else
+			{
+				RaiseProgress(f, t, aa, (int)num);
+			}
+		}
+
+		protected internal virtual void RaiseProgress(byte[] f, string n, long t, int aa)
+		{
+			if (eventHandler != null)
+			{
+				eventHandler.ReadSpanBlock(f, n, t, aa);
+			}
+		}
+
+		public void RaiseOverwritePrompt(string[] f, bool[] n)
+		{
+			if (eventHandler != null)
+			{
+				eventHandler.ReadSpanList(f, n);
+			}
+		}
+
+		public void RaiseFileIssue(string f, int n, int t, string aa, bool[] ab)
+		{
+			if (eventHandler != null)
+			{
+				eventHandler.ReadSpanEntry(f, n, t, aa, ab);
+			}
+		}
+
+		public void RaiseOperationStarting(int f, bool[] n)
+		{
+			if (eventHandler != null)
+			{
+				eventHandler.ReadSpanFlags(f, n);
+			}
+		}
+
+		public void RaiseOperationEnded(int f)
+		{
+			if (eventHandler != null)
+			{
+				eventHandler.ReadSpanCode(f);
+			}
+		}
+
+		protected internal string ToNativeSeparators(string f)
+		{
+			return f.Replace(ForwardSlash, PathSeparator);
+		}
+
+		protected internal string ToArchiveSeparators(string f)
+		{
+			// Everything up to the last ':' is dropped, so "C:\a\b" becomes "\a\b" before its
+			// separators are turned to forward slashes.
+			int num = f.LastIndexOf(':');
+			if (num != -1)
+			{
+				f = StringHelper.DO(f, num + 1);
+			}
+			return f.Replace(PathSeparator, ForwardSlash);
+		}
+
+		protected internal string GetDirectoryName(string f)
+		{
+			int num = LastSeparatorIndex(f);
+			// A separator at index 0 keeps the root. For example, "/x" gives "/".
+			if (num == 0)
+			{
+				return StringHelper.kD(f, 0, 1);
+			}
+			if (num == -1)
+			{
+				return "";
+			}
+			// A drive root keeps its separator. For example, "C:\x" gives "C:\" rather than "C:".
+			if (num > 1 && f[num - 1] == ':')
+			{
+				return StringHelper.kD(f, 0, num + 1);
+			}
+			return StringHelper.kD(f, 0, num);
+		}
+
+		protected internal string UnescapeBrackets(string f)
+		{
+			return f.Replace("\\[", "[").Replace("\\]", "]");
+		}
+
+		protected internal string GetFileNameOnly(string f)
+		{
+			int num = LastSeparatorIndex(f);
+			if (num == -1)
+			{
+				return f;
+			}
+			return StringHelper.DO(f, num + 1);
+		}
+
+		protected internal int LastSeparatorIndex(string f)
+		{
+			int num = f.LastIndexOf('\\');
+			int num2 = f.LastIndexOf('/');
+			if (num > num2)
+			{
+				num2 = num;
+			}
+			return num2;
+		}
+
+		protected internal virtual bool UsesStreamPosition()
+		{
+			return false;
+		}
+	}
+}

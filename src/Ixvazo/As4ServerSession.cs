@@ -1,0 +1,497 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace Ixvazo
+{
+  /* Server side AS4 component
+   *  
+   * Component Properties:
+   * UsePrintWriter
+   * */
+  ///
+  /// This is the server side AS4 component class.
+  ///
+  internal sealed class As4ServerSession : EbmsComponent
+  {
+    private bool responseToString;
+    private bool updateOriginalSoapMessage;
+    private IPolicyWriter policyWriter;
+    private bool usePrintWriter = true;
+    private string responseFile = "";
+    private string responseHeaders = "";
+    private string responseBody = "";
+    private string requestFile = "";
+    public As4ServerSession(object owner, object context)
+      : base("AS4Server", owner, context)
+    {
+      // When the owner implements IPolicyWriter it also receives the forwarded events below.
+      if (owner is IPolicyWriter)
+      {
+        policyWriter = (IPolicyWriter)owner;
+      }
+    }
+
+    /// 
+    /// Reads the request from the AS4 client.
+    /// 
+    /// 
+    /// On an error, an exception will be thrown.
+    /// 
+    public void IsPlatformSecurityEnabled()
+    {
+      // An rf of 1 or higher means the request was already read, so repeated calls are no-ops.
+      if (rf >= 1)
+      {
+        // Already read
+        return;
+      }
+
+      hV();
+      Log(1, "Reading request.");
+
+      // M records whether the request comes from RequestFile rather than from the HTTP context.
+      M = false;
+      if (!StringHelper.Ht(requestFile))
+      {
+        try
+        {
+          hja = new FileInputStream(requestFile);
+          M = true;
+        }
+        catch (IOException ex)
+        {
+          throw new PgpException(751, PgpException.w(ex));
+        }
+      }
+
+      if (hja == null)
+      {
+        Log(2, "Getting request stream from HTTP context.");
+        throw new PgpException(704, "There is not a current HTTP Context.");
+      }
+
+      // When hjc holds no entries, the headers can only come from the top of the request file;
+      // without a file there is no context to read from.
+      if (hjc.w() <= 0)
+      {
+        if (M)
+        {
+          StringBuilder sb1 = new StringBuilder();
+          try
+          {
+            do
+            {
+              // Header lines are read up to the first empty line and passed on with CRLF endings,
+              // leaving hja at the start of the body.
+              string line1 = EbmsComponent.ReadLine(hja);
+              if (line1.Length <= 0)
+              {
+                break;
+              }
+              sb1.Append(line1).Append("\r\n");
+            }
+            while (hja.op() > 0);
+          }
+          catch (Exception ex)
+          {
+            throw new PgpException(ex);
+          }
+
+          WriteMessage(sb1.ToString());
+        }
+        else
+        {
+          throw new PgpException(704, "There is not a current HTTP Context.");
+        }
+      }
+
+      ReadMessage();
+      Log(1, "Finished reading request.");
+    }
+
+    ////
+    /// Acknowledges a client request. 
+    /// 
+    /// 
+    /// On an error, an exception will be thrown.
+    /// 
+    public void GetLocalPath()
+    {
+      // An rf of 4 or more marks the request as already acknowledged, so no second 200 OK is
+      // written.
+      if (rf >= 4)
+      {
+        Log(2, "Request was already acknowledged, no Ack will be sent.");
+        return;
+      }
+
+      // When rK is 0 no acknowledgement is sent at all.
+      if (rK == 0)
+      {
+        return;
+      }
+
+      if (rK == 2)
+      {
+        Log(1, "200 OK returned to client (no receipt requested).");
+      }
+      else if (rK == 1)
+      {
+        Log(1, "200 OK returned to client.\r\nAsynchronous receipt to sender requested.");
+      }
+
+      try
+      {
+        StartTimeoutClock();
+      }
+      finally
+      {
+        // The acknowledged state is set even if writing the 200 OK fails, so no retry sends a
+        // second one.
+        rf = 4;
+        hiz.F();
+      }
+    }
+
+    ////
+    /// Completes the response to the AS4 client. 
+    /// 
+    /// 
+    /// On an error, an exception will be thrown.
+    /// 
+    public void IsWindowsPlatform()
+    {
+      // An rf below 2 means the request has not yet been read and parsed, so that is done before
+      // the response is finished.
+      if (rf < 2)
+      {
+        UpdateDelayClock();
+      }
+
+      Ft(his);
+    }
+    /// 
+    /// Sets the stream to be used to access the HTTP request.
+    /// 
+    public void SetRequestStream(ByteStream2 HTTPReq)
+    {
+      hja = HTTPReq;
+    }
+    /// 
+    /// Gets the environment to be used to access the HTTP response.
+    /// 
+    public ObjectList GetActiveThread()
+    {
+      return hjc;
+    }
+    /// 
+    /// Sets environment to be used to access the HTTP response.
+    /// 
+    public void SetRequestContext(ObjectList HTTPRes)
+    {
+      hjc = HTTPRes;
+    }
+    protected internal override string ApplyConfigProperty(ConfigProperty property)
+    {
+      if (property.IsNamed("UsePrintWriter"))
+      {
+        if (property.IsValueless())
+        {
+          return usePrintWriter.ToString() ?? "";
+        }
+        usePrintWriter = property.GetBooleanValue();
+      }
+      else if (property.IsNamed("responseToFile"))
+      {
+        if (property.IsValueless())
+        {
+          return responseFile ?? "";
+        }
+        responseFile = property.GetRawValue();
+      }
+      else if (property.IsNamed("responseToString"))
+      {
+        if (property.IsValueless())
+        {
+          return responseToString.ToString() ?? "";
+        }
+        responseToString = property.GetBooleanValue();
+        // A string response forces content transfer encoding 2 so the body can be kept as text.
+        if (responseToString)
+        {
+          SetContentTransferEncoding(2);
+        }
+      }
+      else if (property.IsNamed("responseHeaders"))
+      {
+        if (property.IsValueless())
+        {
+          return responseHeaders ?? "";
+        }
+        responseHeaders = property.GetRawValue();
+      }
+      else if (property.IsNamed("responseBody"))
+      {
+        if (property.IsValueless())
+        {
+          return responseBody ?? "";
+        }
+        responseBody = property.GetRawValue();
+      }
+      else if (property.IsNamed("RequestFile"))
+      {
+        if (property.IsValueless())
+        {
+          return requestFile ?? "";
+        }
+        requestFile = property.GetRawValue();
+      }
+      else if (property.IsNamed("updateOriginalSoapMessage"))
+      {
+        if (property.IsValueless())
+        {
+          return updateOriginalSoapMessage.ToString() ?? "";
+        }
+        updateOriginalSoapMessage = property.GetBooleanValue();
+      }
+      else
+      {
+        return base.ApplyConfigProperty(property);
+      }
+      return "";
+    }
+
+    ////
+    /// Sends messages that need to be sent.
+    ///
+    /// 
+    /// On an error, an exception will be thrown.
+    /// 
+    private void SendResponseMessage()
+    {
+      ke = "";
+
+      // The rf of 2 is captured before being reset, since it decides below whether an empty pull
+      // should be reported.
+      bool stillHasMts = rf == 2;
+      rf = 0;
+      bool hasContent = false;
+
+      // Look for User Message ready to send.
+      if (hip != null)
+      {
+        // Only a dirty user message counts as content to send.
+        for (int idx = 0; idx < hip.w(); idx++)
+        {
+          if (((EdiMessage)hip.U(idx)).IsDirty())
+          {
+            hasContent = true;
+            break;
+          }
+        }
+      }
+
+      // An empty pull is reported as EBMS:0006 only when bit 1 of hU is set, and it is tied to the
+      // pull message ID.
+      if (stillHasMts && !hasContent && (1 == (1 & hU())))
+      {
+        ErrorDetail err2994 = new ErrorDetail("EBMS:0006",
+              0,
+              "The MPC " + kO + " is empty!",
+              "EmptyMessagePartitionChannel"
+              );
+        err2994.SetReference(GetPullMessageId());
+        hiq.Add(err2994);
+      }
+
+      string cid = "";
+      string convid = "";
+      // The exchange key and value are reused only when rK is 0 and hir holds a value.
+      if (rK == 0 && hir != null && !hir.IsEmpty())
+      {
+        cid = hir.GetKey();
+        convid = hir.GetValue();
+      }
+
+      SoapSecurityMessage soapMsg = w(i, cid, convid, false, hasContent);
+      ChannelStreams httpClient = null;
+      try
+      {
+        TextBuffer httpHeaders = new TextBuffer();
+        soapMsg.WriteContentType(httpHeaders);
+        httpClient = new ChannelStreams(kl, "");
+        soapMsg.SetOutputStream(httpClient.CreateWriteStream());
+        soapMsg.WriteMultipartBody();
+        httpClient.Rewind();
+        // When rK is 1 the root SOAP content is saved before the response is written, so a later
+        // receipt can be matched to it.
+        if (rK == 1)
+        {
+          this.SaveAsyncReceiptInfo(soapMsg.GetRootSoapContent());
+        }
+
+        WriteResponse(httpHeaders.ToString(), httpClient);
+        // The stored message XML is replaced with what was sent only when
+        // updateOriginalSoapMessage is set.
+        if (updateOriginalSoapMessage)
+        {
+          SetMessageXml(soapMsg.GetRootSoapContent());
+        }
+      }
+      catch (Exception ex)
+      {
+        string msg = "Could not send response: " + PgpException.w(ex);
+        Log(0, msg);
+        throw new PgpException(1206, msg);
+      }
+      finally
+      {
+        if (soapMsg != null)
+          soapMsg.ResetState();
+        if (httpClient != null)
+          httpClient.DiscardBuffer();
+      }
+    }
+
+    protected internal override void ClearState()
+    {
+      base.ClearState();
+      // hii and hij are cleared as well as the base state.
+      hii = "";
+      hij = "";
+    }
+
+    public override void WriteTokenPair(string name, string value)
+    {
+      base.WriteTokenPair(name, value);
+      if (policyWriter != null)
+      {
+        policyWriter.WritePolicyPair(name, value);
+      }
+    }
+
+    public override void WriteTokenEntry(string first, string second, string third, string fourth)
+    {
+      if (policyWriter != null)
+      {
+        policyWriter.WritePolicyEntry(first, second, third, fourth);
+      }
+      base.WriteTokenEntry(first, second, third, fourth);
+    }
+
+    public override void WriteTokenData(string first, string second, string third, byte[] data)
+    {
+      if (policyWriter != null)
+      {
+        policyWriter.WritePolicyData(first, second, third, data);
+      }
+      base.WriteTokenData(first, second, third, data);
+    }
+
+    public override void WriteTokenCode(int level, string message)
+    {
+      if (policyWriter != null)
+      {
+        policyWriter.WritePolicyCode(level, message);
+      }
+    }
+
+    public override void WriteTokenList(string name, string[] values,
+       string target, bool[] flags)
+    {
+      if (policyWriter != null)
+      {
+        policyWriter.WritePolicyList(name, values, target, flags);
+      }
+    }
+    public string IsReady()
+    {
+      return this.Uz();
+    }
+    public void WriteMessage(string content)
+    {
+      FB(content);
+    }
+    public void GetState()
+    {
+      try
+      {
+        SendResponseMessage();
+      }
+      finally
+      {
+        // hiz.F runs even when sending fails.
+        hiz.F();
+      }
+    }
+    protected internal void WriteResponse(string headers, ChannelStreams httpClient)
+    {
+      // A response file takes precedence over responseToString; with neither set there is nowhere
+      // to write the response.
+      if (!StringHelper.Ht(responseFile))
+      {
+        ByteBuffer2 HTTPSoapMsg = new ByteBuffer2();
+        try
+        {
+          httpClient.CopyTo(HTTPSoapMsg);
+          Hl7Utilities.WriteWithContentLength(headers, HTTPSoapMsg.r(), responseFile);
+        }
+        catch (Exception ex)
+        {
+          throw new PgpException(ex);
+        }
+      }
+      else if (responseToString)
+      {
+        responseHeaders = headers;
+        ByteBuffer2 HTTPSoapMsg = new ByteBuffer2();
+        try
+        {
+          httpClient.CopyTo(HTTPSoapMsg);
+          responseBody = StringHelper.wx(HTTPSoapMsg.r());
+        }
+        catch (Exception ex)
+        {
+          throw new PgpException(ex);
+        }
+      }
+      else
+      {
+        throw new PgpException(721, "There is no HTTP environment in which to send a response.");
+      }
+    }
+
+    protected internal void StartTimeoutClock()
+    {
+      bool fOut = !StringHelper.Ht(responseFile);
+      string response = "200 OK";
+
+      if (fOut)
+      {
+        // The plain acknowledgement body is "200 OK", six bytes, so the Content-Length header
+        // below reads 6.
+        Hl7Utilities.WriteWithContentLength("", StringHelper.wR(response), responseFile);
+      }
+      else if (responseToString)
+      {
+        responseHeaders = "Content-Length: " + response.Length.ToString();
+        responseBody = response;
+      }
+      else
+      {
+        throw new PgpException(721, "There is no HTTP environment in which to send a response.");
+      }
+    }
+    ////
+    /// Reads and interprets a request.
+    /// 
+    /// On an error, an exception will be thrown.
+    /// 
+    public void UpdateDelayClock()
+    {
+      IsPlatformSecurityEnabled();
+      ParseRequest();
+    }
+  }
+}

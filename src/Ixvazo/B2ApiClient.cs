@@ -1,0 +1,2038 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace Ixvazo
+{
+	internal class B2ApiClient : RemoteFolderNode, IStreamSender, IDataWriter, IBaseWriter2
+	{
+		private const string ApiVersion = "v2";
+		private const string AuthorizeUrl = "https://api.backblazeb2.com/b2api/v2/b2_authorize_account";
+		private const string DefaultBucketType = "allPrivate";
+		private const int MinFragmentSize = 5242880;
+		private const int MaxFragmentSize = 2147483647;
+		private const int Unlimited = -1;
+		private const int AuthModeApi = 0;
+		private const int AuthModeDownload = 1;
+		private const int AuthModeUpload = 2;
+		private const int AuthModeUploadPart = 3;
+		private const int ListModeFileNames = 0;
+		private const int ListModeUnfinished = 1;
+		private const int ListModeVersions = 2;
+		private const string AutoContentType = "b2/x-auto";
+		private const int ApiAuthError = 700;
+		private const int DownloadAuthError = 701;
+		private const int UploadAuthError = 702;
+		private const string AccountIdParam = "accountId";
+		private const string BucketIdParam = "bucketId";
+		private const string FileIdParam = "fileId";
+		private const string FileNameParam = "fileName";
+		private const string KeysPath = "/json/keys";
+		private const string BucketsPath = "/json/buckets";
+		private const string FileIdPath = "/json/fileId";
+		private const string FilesPath = "/json/files";
+		private const string NextFileIdPath = "/json/nextFileId";
+		private const string NextFileNamePath = "/json/nextFileName";
+		private const string PartsPath = "/json/parts";
+		/// <summary>
+		/// aa also receives listing events when it implements IStreamSender.
+		/// </summary>
+		public B2ApiClient(Object aa, Object ab) : base(aa, ab)
+		{
+			if(aa is IStreamSender)
+			{
+				this.eventSink = (IStreamSender)aa;
+			}
+			this.sha1Hasher = new HashCalculator(aa, ab);
+			this.ClearState();
+		}
+		private bool listWithMetadata = false;
+		private int maxAppKeyResults = -1;
+		private int maxPartResults = -1;
+		private int maxResults = -1;
+		private int partNumber = 0;
+		private bool sendMetadataOnCopy = false;
+		protected internal long simpleUploadLimit = -1;
+		private IStreamSender eventSink = null;
+		private HashCalculator sha1Hasher;
+		private int authMode = 0;
+		private bool credentialsChanged = false;
+		private bool retryingPart = false;
+		private int lastListMode = -1;
+		private ImportRecord account = new ImportRecord();
+		private ObjectList keys = new ObjectList();
+		private ObjectList buckets = new ObjectList();
+		private ObjectList files = new ObjectList();
+		private ObjectList fileInfos = new ObjectList();
+		private ObjectList parts = new ObjectList();
+		private ObjectList queryParameters = new ObjectList();
+		private TextBuffer apiUrl = new TextBuffer();
+		private TextBuffer nextAppKeyId = new TextBuffer();
+		private TextBuffer applicationKey = new TextBuffer();
+		private TextBuffer applicationKeyId = new TextBuffer();
+		private TextBuffer clientModifiedTime = new TextBuffer();
+		private TextBuffer contentType = new TextBuffer();
+		private TextBuffer delimiter = new TextBuffer();
+		private TextBuffer downloadAuthToken = new TextBuffer();
+		private TextBuffer downloadUrl = new TextBuffer();
+		private ByteBuffer3 body = new ByteBuffer3();
+		private TextBuffer startFileName = new TextBuffer();
+		private TextBuffer ifRevision = new TextBuffer();
+		private TextBuffer startPartNumber = new TextBuffer();
+		private TextBuffer namePrefix = new TextBuffer();
+		private TextBuffer rawHeaders = new TextBuffer();
+		private TextBuffer nextFileName = new TextBuffer();
+		private TextBuffer uploadPartAuthToken = new TextBuffer();
+		private TextBuffer largeFileId = new TextBuffer();
+		private TextBuffer uploadPartUrl = new TextBuffer();
+		private TextBuffer authToken = new TextBuffer();
+		private void ClearState()
+		{
+			this.credentialsChanged = false;
+			this.authMode = 0;
+			this.FragmentSize = -1;
+			this.lastListMode = -1;
+			this.listWithMetadata = false;
+			this.maxAppKeyResults = -1;
+			this.maxPartResults = -1;
+			this.maxResults = -1;
+			this.partNumber = 0;
+			this.ghg = true;
+			this.sendMetadataOnCopy = false;
+			this.simpleUploadLimit = -1;
+			this.retryingPart = false;
+			this.account.Reset();
+			this.apiUrl.B();
+			this.nextAppKeyId.B();
+			this.keys.Clear();
+			this.applicationKey.B();
+			this.applicationKeyId.B();
+			this.authToken.B();
+			this.uploadPartAuthToken.B();
+			this.largeFileId.B();
+			this.uploadPartUrl.B();
+			this.buckets.Clear();
+			this.clientModifiedTime.B();
+			this.contentType.B();
+			this.delimiter.B();
+			this.downloadAuthToken.B();
+			this.downloadUrl.B();
+			this.body.g();
+			this.startFileName.B();
+			this.files.Clear();
+			this.sha1Hasher.ResetHash();
+			this.ifRevision.B();
+			this.fileInfos.Clear();
+			this.startPartNumber.B();
+			this.parts.Clear();
+			this.namePrefix.B();
+			this.queryParameters.Clear();
+			this.rawHeaders.B();
+			this.nextFileName.B();
+		}
+		public ImportRecord GetSyncLock()
+		{
+			return this.account;
+		}
+		public string GetSynchronizeEvents()
+		{
+			return this.nextAppKeyId.H();
+		}
+		public void SetEncryptionKey(string aa)
+		{
+			this.nextAppKeyId.m(aa);
+		}
+		public ObjectList GetRecordFile()
+		{
+			return this.keys;
+		}
+		public string IsPlatformSecurityEnabled()
+		{
+			return this.applicationKey.H();
+		}
+		public void SetThreadCulture(string aa)
+		{
+			// A change is flagged only when an existing nonempty value is replaced by a different
+			// one. Setting the key for the first time does not cause ParseAuthorizeResponse to
+			// override FragmentSize.
+			if((this.applicationKey.N() > 0) && (!this.applicationKey.rr(aa)))
+			{
+				this.credentialsChanged = true;
+			}
+			this.applicationKey.m(aa);
+		}
+		public string GetPostDataAfterNegotiate()
+		{
+			return this.applicationKeyId.H();
+		}
+		public void SetRecordFile(string aa) // ApplicationKeyId
+		{
+			// Same rule as the application key: only replacing a nonempty, different key ID counts
+			// as a credentials change.
+			if((this.applicationKeyId.N() > 0) && (!this.applicationKeyId.rr(aa)))
+			{
+				this.credentialsChanged = true;
+			}
+			this.applicationKeyId.m(aa);
+		}
+		public ObjectList IsWindowsPlatform()
+		{
+			return this.buckets;
+		}
+		public string CleanSession()
+		{
+			return this.contentType.H();
+		}
+		public void SetContentType2(string aa)
+		{
+			this.contentType.m(aa);
+		}
+		public string GetAbsoluteTimeout()
+		{
+			return this.delimiter.H();
+		}
+		public void ParseInt(string aa) // Delimiter
+		{
+			this.delimiter.m(aa);
+		}
+		public byte[] GetConfiguration()
+		{
+			return this.body.D();
+		}
+		public void SetBody(byte[] aa)
+		{
+			this.body.j(aa);
+		}
+		public string GetDelay()
+		{
+			return this.startFileName.H();
+		}
+		public void SetStartFileName(string aa)
+		{
+			this.startFileName.m(aa);
+		}
+		public ObjectList OpenRecordFile()
+		{
+			return this.files;
+		}
+		public int GetFragmentSize()
+		{
+			return this.FragmentSize;
+		}
+		public void SetFragmentSize3(int aa) // PartSize
+		{
+			// Allowed range is 5242880 (5 × 1024 × 1024) to int.MaxValue.
+			if((aa < 5242880) || (aa > 2147483647))
+			{
+				throw new PgpException(202, "Valid values for FragmentSize are 5242880 to 2147483647, inclusive.");
+			}
+			this.FragmentSize = aa;
+		}
+		private int GetMaxAppKeyResults()
+		{
+			return this.maxAppKeyResults;
+		}
+		private void SetMaxAppKeyResults(int aa)
+		{
+			// -1 leaves maxKeyCount out of the request. Other values must be 1 to 10000.
+			if(((aa != -1) && (aa < 1)) || (aa > 10000))
+			{
+				throw new PgpException(202, "Valid values for MaxAppKeyResults are -1 or 1-10000 (inclusive).");
+			}
+			this.maxAppKeyResults = aa;
+		}
+		private int GetMaxPartResults()
+		{
+			return this.maxPartResults;
+		}
+		private void SetMaxPartResults(int aa)
+		{
+			// -1 leaves maxPartCount out of the request. Other values must be 1 to 1000.
+			if(((aa != -1) && (aa < 1)) || (aa > 1000))
+			{
+				throw new PgpException(202, "Valid values for MaxPartResults are -1 or 1-1000 (inclusive).");
+			}
+			this.maxPartResults = aa;
+		}
+		private int GetMaxResults()
+		{
+			return this.maxResults;
+		}
+		private void SetMaxResults(int aa)
+		{
+			// -1 leaves maxFileCount out of the request. Other values must be 1 to 10000.
+			if(((aa != -1) && (aa < 1)) || (aa > 10000))
+			{
+				throw new PgpException(202, "Valid values for MaxResults are -1 or 1-10000 (inclusive).");
+			}
+			this.maxResults = aa;
+		}
+		public ObjectList GetFileInfos()
+		{
+			return this.fileInfos;
+		}
+		public string GetRawHeaders()
+		{
+			return this.rawHeaders.H();
+		}
+		public void SetRawHeaders(string aa)
+		{
+			this.rawHeaders.m(aa);
+		}
+		public string GetStartPartNumber()
+		{
+			return this.startPartNumber.H();
+		}
+		public void SetEncoding(string aa)
+		{
+			this.startPartNumber.m(aa);
+		}
+		public ObjectList GetParts()
+		{
+			return this.parts;
+		}
+		public string GetNamePrefix()
+		{
+			return this.namePrefix.H();
+		}
+		public void PassThrough(string aa)
+		{
+			this.namePrefix.m(aa);
+		}
+		public ObjectList GetQueryParameters()
+		{
+			return this.queryParameters;
+		}
+		public string GetRange() // RangeRequest
+		{
+			return this.RangeHeader.H();
+		}
+		public void SetRange(string aa)
+		{
+			this.RangeHeader.m(aa);
+		}
+		/// <summary>
+		/// Format is fileId&lt;#[|]#&gt;partNumber, with &lt;#[|]#&gt;url&lt;#[|]#&gt;token
+		/// appended when both part-URL values are present. For example, "X&lt;#[|]#&gt;3" means
+		/// part 3 of large file X is next. The result is empty when no large upload is in progress.
+		/// </summary>
+		public string GetResumableUploadState()
+		{
+			if((this.partNumber <= 0) || (this.largeFileId.N() == 0))
+			{
+				return "";
+			}
+			this.ContentHeaders.rY(this.largeFileId);
+			this.ContentHeaders.r("<#[|]#>");
+			this.ContentHeaders.X(this.partNumber);
+			if((this.uploadPartUrl.N() > 0) && (this.uploadPartAuthToken.N() > 0))
+			{
+				this.ContentHeaders.r("<#[|]#>");
+				this.ContentHeaders.r(this.uploadPartUrl.H());
+				this.ContentHeaders.r("<#[|]#>");
+				this.ContentHeaders.r(this.uploadPartAuthToken.H());
+			}
+			return this.ContentHeaders.H();
+		}
+		public void SetResumableUploadState(string aa)
+		{
+			ValueStack ab = new ValueStack();
+			// Only 2 or 4 fields are accepted, matching the two forms GetResumableUploadState
+			// produces. The part number must be 1 or more.
+			ParseValues(aa, "<#[|]#>", ab);
+			if((ab.Count() != 2) && (ab.Count() != 4))
+			{
+				throw new PgpException(202, "Invalid ResumableUploadState value.");
+			}
+			this.largeFileId.m(ab.ItemAsText(0));
+			this.partNumber = ab.ItemAsInt(1);
+			if(this.partNumber <= 0)
+			{
+				throw new PgpException(202, "Invalid ResumableUploadState value.");
+			}
+			if(ab.Count() == 4)
+			{
+				this.uploadPartUrl.m(ab.ItemAsText(2));
+				this.uploadPartAuthToken.m(ab.ItemAsText(3));
+			}
+		}
+		public long GetSimpleUploadLimit() // SimpleLimit
+		{
+			return this.simpleUploadLimit;
+		}
+		public void SetSimpleUploadLimit(long aa)
+		{
+			// -1 disables switching to multi-part uploads. 0 sends every non-empty body as a
+			// multi-part upload.
+			if(aa < -1)
+			{
+				throw new PgpException(202, "Invalid SimpleUploadLimit value.");
+			}
+			this.simpleUploadLimit = aa;
+		}
+		public string GetNextFileName()
+		{
+			return this.nextFileName.H();
+		}
+		public void SetNextFileName(string aa)
+		{
+			this.nextFileName.m(aa);
+		}
+		public override void Reset()
+		{
+			base.Reset();
+			this.ClearState();
+		}
+		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		{
+			if(aa.IsNamed("APIURL") && aa.IsValueless())
+			{
+				return this.apiUrl.H();
+			}
+			if(aa.IsNamed("APIVersion") && aa.IsValueless())
+			{
+				return "v2";
+			}
+			if(aa.IsNamed("ClientModifiedTime"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.clientModifiedTime.H();
+				}
+				this.clientModifiedTime.m(aa.GetValue());
+			}
+			else if(aa.IsNamed("DownloadAuthToken"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.downloadAuthToken.H();
+				}
+				this.downloadAuthToken.m(aa.GetValue());
+			}
+			else if(aa.IsNamed("DownloadURL"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.downloadUrl.H();
+				}
+				this.downloadUrl.m(aa.GetValue());
+			}
+			else if(aa.IsNamed("FragmentSize"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetFragmentSize().ToString() ?? "";
+				}
+				this.SetFragmentSize3(aa.GetIntValue());
+			}
+			else if(aa.IsNamed("IfRevision"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.ifRevision.H();
+				}
+				this.ifRevision.m(aa.GetValue());
+			}
+			else if(aa.IsNamed("ListWithMetadata"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.listWithMetadata ? "True" : "False";
+				}
+				this.listWithMetadata = aa.GetBooleanValue();
+			}
+			else if(aa.IsNamed("MaxAppKeyResults"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetMaxAppKeyResults().ToString() ?? "";
+				}
+				this.SetMaxAppKeyResults(aa.GetIntValue());
+			}
+			else if(aa.IsNamed("MaxPartResults"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetMaxPartResults().ToString() ?? "";
+				}
+				this.SetMaxPartResults(aa.GetIntValue());
+			}
+			else if(aa.IsNamed("MaxResults"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetMaxResults().ToString() ?? "";
+				}
+				this.SetMaxResults(aa.GetIntValue());
+			}
+			else if(aa.IsNamed("ResumableUploadState"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetResumableUploadState();
+				}
+				this.SetResumableUploadState(aa.GetValue());
+			}
+			else if(aa.IsNamed("SendMetadataOnCopy"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.sendMetadataOnCopy ? "True" : "False";
+				}
+				this.sendMetadataOnCopy = aa.GetBooleanValue();
+			}
+			else if(aa.IsNamed("SimpleUploadLimit"))
+			{
+				if(aa.IsValueless())
+				{
+					return this.GetSimpleUploadLimit().ToString() ?? "";
+				}
+				this.SetSimpleUploadLimit(aa.GetLongValue());
+			}
+			else
+			{
+				return base.ApplyConfigProperty(aa);
+			}
+			return "";
+		}
+		public void CancelLargeFile(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			TextBuffer ab = new TextBuffer();
+			this.BuildApiUrl("b2_cancel_large_file", ab);
+			this.AddResponseHeader("fileId", aa);
+			SendRequest(ab.H(), 1, "");
+		}
+		public void AddCookie(string aa, string ab)
+		{
+			this.CheckNotEmpty(aa, "Name must be specified when calling this method.");
+			NamePair ac = new NamePair();
+			ac.SetFirstName(aa);
+			ac.SetLastName(ab);
+			this.fileInfos.Add(ac);
+		}
+		public void AddRequestParameter(string aa, string ab)
+		{
+			this.AddHeader(this.queryParameters, aa, ab, false);
+		}
+		public void Authorize2()
+		{
+			this.CheckNotEmpty(this.applicationKeyId.H(), "The ApplicationKeyId property must be set before calling this method.");
+			this.CheckNotEmpty(this.applicationKey.H(), "The ApplicationKey property must be set before calling this method.");
+			this.SetAuthScheme(0);
+			base.SetUserName(this.applicationKeyId.H());
+			base.SetPassword(this.applicationKey.H());
+			this.authMode = -1;
+			this.SendRequest(AuthorizeUrl, 1, "");
+			this.ParseAuthorizeResponse();
+		}
+		public void FinishLargeFile(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				ObjectList ab = new ObjectList();
+				this.ContentHeaders.B();
+				// Pages through every part, up to 1000 per request, until nextPartNumber is empty.
+				// The SHA-1 array is then built in listing order.
+				do
+				{
+					this.ListPartsInternal(aa, 1000, false, ab, this.ContentHeaders);
+				} while(this.ContentHeaders.N() > 0);
+				TextBuffer ac = new TextBuffer();
+				this.BuildApiUrl("b2_finish_large_file", ac);
+				this.UpdateDelayClock();
+				this.SetupSession.kf();
+				this.WriteElement("fileId", aa);
+				this.SetupSession.km("partSha1Array");
+				this.SetupSession.kX();
+				Reading ad = null;
+				// One SHA-1 per listed part. An upload with no listed parts produces an empty
+				// array.
+				for(int ae = 0; ae < ab.w(); ae++)
+				{
+					ad = (Reading)ab.U(ae);
+					this.SetupSession.a(ad.Unit(), 2);
+				}
+				this.SetupSession.kO();
+				this.SetupSession.km();
+				this.SendRequest(ac.H(), 2, this.SetupSession.T());
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				this.ResetAfterTransfer();
+			}
+		}
+		public string CopyFile(string aa, string ab, string ac)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "SrcFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ac, "DestFileName must be specified when calling this method.", true);
+			TextBuffer ad = new TextBuffer();
+			this.BuildApiUrl("b2_copy_file", ad);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("sourceFileId", aa);
+			this.WriteElementIfPresent("destinationBucketId", ab, 2);
+			this.WriteElement("fileName", ac);
+			this.WriteElementIfPresent("range", this.RangeHeader.H(), 2);
+			// Metadata replaces the source's only when SendMetadataOnCopy is set and there is
+			// metadata to send. Otherwise the source's metadata is copied. Without a content type,
+			// b2/x-auto is sent.
+			if((this.sendMetadataOnCopy) && ((this.contentType.N() > 0) || (this.clientModifiedTime.N() > 0) || (this.fileInfos.w() > 0)))
+			{
+				this.WriteElement("metadataDirective", "REPLACE");
+				this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
+				this.WriteFileInfo("fileInfo", false);
+			}
+			else
+			{
+				this.WriteElement("metadataDirective", "COPY");
+			}
+			this.SetupSession.km();
+			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+			this.ApplyConfig("/json/fileId");
+			return this.IsLegacyPlatformSecurity();
+		}
+		public void CopyPart(string aa, string ab, int ac)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "SrcFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "MultipartFileId must be specified when calling this method.", true);
+			TextBuffer ad = new TextBuffer();
+			this.BuildApiUrl("b2_copy_part", ad);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("sourceFileId", aa);
+			this.WriteElement("largeFileId", ab);
+			this.WriteInt("partNumber", ac);
+			this.WriteElementIfPresent("range", this.RangeHeader.H(), 2);
+			this.SetupSession.km();
+			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+		}
+		public string CreateKey(string aa, string ab, string ac, string ad, long ae) // aa=KeyName
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmpty(aa, "KeyName must be specified when calling this method.");
+			this.CheckNotEmpty(ab, "Capabilities cannot be empty.");
+			// A prefix restriction is accepted only together with a bucket restriction.
+			if((this.GetLength(ac) == 0) && (this.GetLength(ad) > 0))
+			{
+				throw new PgpException(202, "A value must be specified for AllowedBucketId in order to specify a value for AllowedPrefix.");
+			}
+			TextBuffer af = new TextBuffer();
+			ValueStack ag = new ValueStack();
+			this.BuildApiUrl("b2_create_key", af);
+			// Capabilities are given as one comma-separated string and sent as a JSON array.
+			ParseValues(ab, ",", ag);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("accountId", this.account.Name());
+			this.WriteChildList("capabilities", ag, 2);
+			this.WriteElement("keyName", aa);
+			// A duration of 0 or less leaves validDurationInSeconds out of the request.
+			if(ae > 0)
+			{
+				this.WriteLong("validDurationInSeconds", ae);
+			}
+			this.WriteElementIfPresent("bucketId", ac, 2);
+			this.WriteElementIfPresent("namePrefix", ad, 2);
+			this.SetupSession.km();
+			this.SendRequest(af.H(), 2, this.SetupSession.T());
+			this.ApplyConfig("/json/applicationKeyId");
+			// Returns the new key ID and the key itself, separated by a newline.
+			this.ContentHeaders.m(this.IsLegacyPlatformSecurity());
+			this.ContentHeaders.a('\n');
+			this.ApplyConfig("/json/applicationKey");
+			this.ContentHeaders.r(this.IsLegacyPlatformSecurity());
+			return this.ContentHeaders.H();
+		}
+		public string CreateBucket(string aa, string ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketName must be specified when calling this method.", true);
+			// An empty bucket type becomes allPrivate.
+			if(this.GetLength(ab) == 0)
+			{
+				ab = "allPrivate";
+			}
+			TextBuffer ac = new TextBuffer();
+			this.BuildApiUrl("b2_create_bucket", ac);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("accountId", this.account.Name());
+			this.WriteElement("bucketName", aa);
+			this.WriteElement("bucketType", ab);
+			this.WriteFileInfo("bucketInfo", false);
+			this.SetupSession.km();
+			this.SendRequest(ac.H(), 2, this.SetupSession.T());
+			this.ApplyConfig("/json/bucketId");
+			return this.IsLegacyPlatformSecurity();
+		}
+		public void DeleteKey(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "KeyId must be specified when calling this method.", true);
+			TextBuffer ab = new TextBuffer();
+			this.BuildApiUrl("b2_delete_key", ab);
+			this.AddResponseHeader("applicationKeyId", aa);
+			SendRequest(ab.H(), 1, "");
+		}
+		public void DeleteBucket(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			TextBuffer ab = new TextBuffer();
+			this.BuildApiUrl("b2_delete_bucket", ab);
+			this.AddResponseHeader("accountId", this.account.Name());
+			this.AddResponseHeader("bucketId", aa);
+			SendRequest(ab.H(), 1, "");
+		}
+		public void CompareIgnoreCase(string aa, string ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				ValueStack ac = new ValueStack();
+				TextBuffer ad = new TextBuffer();
+				this.CollectFileVersionIds(aa, ab, ac);
+				this.BuildApiUrl("b2_delete_file_version", ad);
+				// Version IDs are deleted from the last one collected back to the first.
+				for(int ae = (ac.Count() - 1); ae >= 0; ae--)
+				{
+					this.AddResponseHeader("fileName", ab);
+					this.AddResponseHeader("fileId", ac.ItemAsText(ae));
+					this.SendRequest(ad.H(), 1, "");
+				}
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				this.ResetAfterTransfer();
+			}
+		}
+		public void DeleteFileVersion(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				BookRecord ab = new BookRecord();
+				TextBuffer ac = new TextBuffer();
+				this.FetchFileInfo(aa, ab);
+				this.BuildApiUrl("b2_delete_file_version", ac);
+				this.AddResponseHeader("fileName", ab.Publisher());
+				this.AddResponseHeader("fileId", aa);
+				SendRequest(ac.H(), 1, "");
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				this.ResetAfterTransfer();
+			}
+		}
+		/// <summary>
+		/// Chooses credentials in this order. First, an existing API token is used. Next, a
+		/// download token is used, but only together with a download URL. A download URL without a
+		/// download token needs the key ID or key, and triggers authorization. With neither set,
+		/// authorization runs.
+		/// </summary>
+		public void DownloadFileByName(string aa, string ab)
+		{
+			if(this.authToken.N() == 0)
+			{
+				if((this.downloadAuthToken.N() > 0) && (this.downloadUrl.N() == 0))
+				{
+					throw new PgpException(202, "The DownloadURL config must be set if the DownloadAuthToken config is set.");
+				}
+				if((this.downloadAuthToken.N() == 0) && (this.downloadUrl.N() > 0))
+				{
+					if((this.applicationKeyId.N() == 0) && (this.applicationKey.N() == 0))
+					{
+						throw new PgpException(202, "The DownloadAuthToken config must be set if the DownloadURL config is set.");
+					}
+					this.Authorize2();
+				}
+				if((this.downloadAuthToken.N() == 0) && (this.downloadUrl.N() == 0))
+				{
+					this.Authorize2();
+				}
+			}
+			else if(this.downloadUrl.N() == 0)
+			{
+				throw new PgpException(202, "The DownloadURL config cannot be empty; call Authorize() or set it manually.");
+			}
+			this.CheckNotEmptyOrThrow(aa, "BucketName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			TextBuffer ac = new TextBuffer();
+			ac.m(this.downloadUrl.H());
+			ac.r("/file/");
+			ac.KI(aa);
+			ac.a('/');
+			ac.KI(ab);
+			// Mode 1 marks a failure as a download-token error, 701, so the API token is left
+			// intact.
+			if(this.downloadAuthToken.N() > 0)
+			{
+				this.authMode = 1;
+			}
+			this.DownloadFrom(ac.H(), (this.downloadAuthToken.N() > 0) ? this.downloadAuthToken.H() : this.authToken.H());
+		}
+		public void DownloadFileById(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			TextBuffer ab = new TextBuffer();
+			this.BuildApiUrl("b2_download_file_by_id", ab);
+			this.AddResponseHeader("fileId", aa);
+			this.DownloadFrom(ab.H(), this.authToken.H());
+		}
+		public void RefreshBucket(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			TextBuffer ab = new TextBuffer();
+			this.BuildApiUrl("b2_list_buckets", ab);
+			this.AddResponseHeader("accountId", this.account.Name());
+			this.AddResponseHeader("bucketId", aa);
+			SendRequest(ab.H(), 1, "");
+			this.ApplyConfig("/json/buckets");
+			// Zero buckets in the response means the ID did not match, and this is raised as a
+			// not-found error.
+			if(this.StartTimeoutClock() == 0)
+			{
+				throw new PgpException(TransferBase.W, "Server Error [not_found]: Bucket not found.");
+			}
+			this.fileInfos.Clear();
+			this.buckets.Clear();
+			this.ParseBuckets(true, true);
+		}
+		public string CompareOrdinalLength(string aa, string ab, int ac) // aa=AllowedBucketId
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmpty(aa, "AllowedBucketId must be specified when calling this method.");
+			this.CheckNotEmpty(ab, "AllowedPrefix must be specified when calling this method.");
+			// The validity must be 1 to 604800 seconds; 604800 is 7 × 24 × 3600.
+			if((ac < 1) || (ac > 604800))
+			{
+				throw new PgpException(202, "ValidityDuration must be a value in the range 1 to 604800, inclusive");
+			}
+			TextBuffer ad = new TextBuffer();
+			this.BuildApiUrl("b2_get_download_authorization", ad);
+			this.AddResponseHeader("bucketId", aa);
+			this.AddResponseHeader("fileNamePrefix", ab);
+			this.AddResponseIntHeader("validDurationInSeconds", ac);
+			SendRequest(ad.H(), 1, "");
+			this.ApplyConfig("/json/authorizationToken");
+			return this.IsLegacyPlatformSecurity();
+		}
+		public void GetFileInfo(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			BookRecord ab = new BookRecord();
+			this.FetchFileInfo(aa, ab);
+			this.files.Clear();
+			this.files.Add(ab);
+			this.fileInfos.Clear();
+			this.ForwardObject(ab.Genre(), ab.Publisher(), ab.Title(), ab.Flags(), ab.Author(), ab.FirstId(), ab.LastId(), ab.Summary(), ab.Isbn());
+			this.ParseFileInfoEntries("/json/fileInfo", ab.Title(), ab.Genre(), this.fileInfos);
+		}
+		public string HideFile(string aa, string ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			TextBuffer ac = new TextBuffer();
+			this.BuildApiUrl("b2_hide_file", ac);
+			this.AddResponseHeader("bucketId", aa);
+			this.AddResponseHeader("fileName", ab);
+			SendRequest(ac.H(), 1, "");
+			this.ApplyConfig("/json/fileId");
+			return this.IsLegacyPlatformSecurity();
+		}
+		public void ListKeys()
+		{
+			this.EnsureAuthorized();
+			TextBuffer aa = new TextBuffer();
+			this.BuildApiUrl("b2_list_keys", aa);
+			this.AddResponseHeader("accountId", this.account.Name());
+			this.T(!(this.maxAppKeyResults == -1), "maxKeyCount", this.maxAppKeyResults);
+			this.xK("startApplicationKeyId", this.nextAppKeyId.H());
+			SendRequest(aa.H(), 1, "");
+			// Keys are appended only when accumulating and a start key ID was sent. Otherwise the
+			// list is replaced.
+			if((!this.AccumulatePages) || (this.nextAppKeyId.N() == 0))
+			{
+				this.keys.Clear();
+			}
+			this.ParseKeys();
+			// A missing next key ID empties the marker, so the next call starts from the first
+			// key.
+			if(!this.TryGetValue("/json/nextApplicationKeyId", true, this.nextAppKeyId))
+			{
+				this.nextAppKeyId.B();
+			}
+		}
+		public void ListBuckets()
+		{
+			this.EnsureAuthorized();
+			TextBuffer aa = new TextBuffer();
+			this.BuildApiUrl("b2_list_buckets", aa);
+			this.AddResponseHeader("accountId", this.account.Name());
+			// A key restricted to one bucket lists only that bucket.
+			this.xK("bucketId", this.account.Title());
+			SendRequest(aa.H(), 1, "");
+			this.buckets.Clear();
+			this.ParseBuckets(this.listWithMetadata, false);
+		}
+		public void ListFileNames2(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(0, aa);
+		}
+		public void ListFileVersions2(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(2, aa);
+		}
+		public void ListUnfinishedLargeFiles(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(1, aa);
+		}
+		public void ListParts(string aa)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			this.ListPartsInternal(aa, this.maxPartResults, true, this.parts, this.startPartNumber);
+		}
+		public void SendRequest(string aa, string ab, string ac)
+		{
+			int ad = this.ParseHttpAction(aa, 1);
+			if((ad != 1) && (ad != 3) && (ad != 2))
+			{
+				throw new PgpException(202, "HttpMethod must be GET, HEAD, or POST.");
+			}
+			// Only GET, HEAD and POST are allowed. The response body is passed to
+			// HandleResponseBody only when the base class reports one.
+			this.CheckNotEmpty(ab, "Operation must be specified when calling this method.");
+			TextBuffer ae = new TextBuffer();
+			this.BuildApiUrl(ab, ae);
+			this.StartTransferInternal(false, -1, false);
+			this.SendRequestInternal(ae.H(), ad, ac, false);
+			this.FinishTransfer(this.body, false);
+			if(base.GetAbsoluteTimeout())
+			{
+				TextBuffer af = new TextBuffer();
+				this.ReadResponseText(af);
+				this.HandleResponseBody(af);
+			}
+		}
+		public string AddRequestHeader(string aa, string ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			TextBuffer ac = new TextBuffer();
+			this.BuildApiUrl("b2_start_large_file", ac);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("bucketId", aa);
+			this.WriteElement("fileName", ab);
+			this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
+			this.WriteFileInfo("fileInfo", false);
+			this.SetupSession.km();
+			this.SendRequest(ac.H(), 2, this.SetupSession.T());
+			this.ApplyConfig("/json/fileId");
+			return this.IsLegacyPlatformSecurity();
+		}
+		/// <summary>
+		/// Returns without a request when there is neither a bucket type nor info to send.
+		/// </summary>
+		public void UpdateBucket(string aa, string ab, bool ac)
+		{
+			if((this.GetLength(ab) == 0) && (!ac))
+			{
+				return;
+			}
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			TextBuffer ad = new TextBuffer();
+			this.BuildApiUrl("b2_update_bucket", ad);
+			this.UpdateDelayClock();
+			this.SetupSession.kf();
+			this.WriteElement("accountId", this.account.Name());
+			this.WriteElement("bucketId", aa);
+			this.WriteElementIfPresent("bucketType", ab, 2);
+			if(ac)
+			{
+				this.WriteFileInfo("bucketInfo", true);
+			}
+			// When set, the ifRevision text is sent as a number in ifRevisionIs.
+			if(this.ifRevision.N() > 0)
+			{
+				this.WriteLong("ifRevisionIs", this.ifRevision.E());
+			}
+			this.SetupSession.km();
+			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+		}
+		public string UploadFile(string aa, string ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			// With the limit at -1 every upload takes the simple path. Otherwise a body longer
+			// than the limit goes through the multi-part path, and the large file's ID is
+			// returned.
+			if(this.simpleUploadLimit != -1)
+			{
+				this.GetRequestUrl();
+				long ac = this.GetUploadLength(this.body);
+				if(ac > this.simpleUploadLimit)
+				{
+					return this.UploadLargeFile(aa, ab, ac);
+				}
+			}
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				TextBuffer ad = new TextBuffer();
+				TextBuffer ae = new TextBuffer();
+				TextBuffer af = new TextBuffer();
+				this.GetUploadUrl(aa, false, ad, ae);
+				af.KI(ab);
+				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.H());
+				base.SetContentType((this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
+				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.H());
+				NamePair ag = null;
+				for(int ah = 0; ah < this.fileInfos.w(); ah++)
+				{
+					ag = (NamePair)this.fileInfos.U(ah);
+					// Each info pair becomes an X-Bz-Info-<name> header, with its value written
+					// through KI, as the file name is.
+					this.ContentHeaders.m("X-Bz-Info-");
+					this.ContentHeaders.r(ag.FirstName());
+					af.B();
+					af.KI(ag.LastName());
+					((TransferBase)this).AddRequestHeader(this.ContentHeaders.H(), af.H());
+				}
+				// Mode 2 makes an authentication failure here give 702 without clearing the API
+				// token.
+				this.authMode = 2;
+				this.UploadContent(ad.H(), ae.H(), true);
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				this.ResetAfterTransfer();
+			}
+			this.ApplyConfig("/json/fileId");
+			return this.IsLegacyPlatformSecurity();
+		}
+		public void UploadPart(string aa, int ab)
+		{
+			this.EnsureAuthorized();
+			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				TextBuffer ac = new TextBuffer();
+				TextBuffer ad = new TextBuffer();
+				this.GetUploadUrl(aa, true, ac, ad);
+				this.AddRequestIntHeader("X-Bz-Part-Number", ab);
+				this.authMode = 2;
+				this.UploadContent(ac.H(), ad.H(), false);
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				this.ResetAfterTransfer();
+			}
+		}
+		/// <summary>
+		/// ab set forces the object to be written even when it is empty. UpdateBucket relies on
+		/// this to send an empty bucketInfo. src_last_modified_millis is added only to an object
+		/// named fileInfo, never to bucketInfo.
+		/// </summary>
+		private void WriteFileInfo(string aa, bool ab)
+		{
+			bool ac = ((this.CompareOrdinal("fileInfo", aa) == 0) && (this.clientModifiedTime.N() > 0));
+			if((!ab) && (this.fileInfos.w() == 0) && (!ac))
+			{
+				return;
+			}
+			this.SetupSession.km(aa);
+			SetupSession.kf();
+			if(ac)
+			{
+				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.H());
+			}
+			NamePair ad = null;
+			for(int ae = 0; ae < this.fileInfos.w(); ae++)
+			{
+				ad = (NamePair)this.fileInfos.U(ae);
+				this.WriteElement(ad.FirstName(), ad.LastName());
+			}
+			SetupSession.km();
+		}
+		/// <summary>
+		/// Authorizes lazily. An API token cleared after an authentication failure causes
+		/// authorization again here.
+		/// </summary>
+		private void EnsureAuthorized()
+		{
+			if(this.authToken.N() == 0)
+			{
+				this.Authorize2();
+			}
+		}
+		private void BuildApiUrl(string aa, TextBuffer ab)
+		{
+			ab.m(this.apiUrl.H());
+			ab.r("/b2api/");
+			ab.r("v2");
+			ab.a('/');
+			ab.r(aa);
+		}
+		private void DownloadFrom(string aa, string ab)
+		{
+			this.BuildRangeHeader(this.ContentHeaders);
+			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.H());
+			try
+			{
+				this.ResumeIfNeeded(true);
+				this.StartDownload(true);
+				this.SetAuthorizationHeader(ab);
+				SendRequestInternal(aa, 1, "", false);
+			}
+			finally
+			{
+				this.GetPath();
+			}
+			this.FinishTransfer(this.body, true);
+		}
+		protected internal bool FileExists(string aa, string ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			ac.m(this.downloadUrl.H());
+			ac.r("/file/");
+			ac.KI(aa);
+			ac.a('/');
+			ac.KI(ab);
+			try
+			{
+				// Any failure, including a missing file or an authentication error, is reported as
+				// false.
+				this.SendRequest(ac.H(), 3, "");
+				return true;
+			}
+			catch(PgpException)
+			{
+			}
+			return false;
+		}
+		/// <summary>
+		/// The bytes to hash come from the first available source: the given buffer, the given
+		/// path, the upload stream, the local file, and then the body. When hashing a stream, its
+		/// position is saved and afterwards passed to SeekUploadStream. For the other sources ad
+		/// stays -1.
+		/// </summary>
+		private void ComputeSha1(string aa, ByteBuffer3 ab, TextBuffer ac)
+		{
+			this.sha1Hasher.ResetHash();
+			this.sha1Hasher.SetUsePlatformHash(this.UsePlatformHash);
+			this.sha1Hasher.SetHashId(0);
+			this.sha1Hasher.ApplyConfig("CloseInputStreamAfterProcessing=False");
+			long ad = -1;
+			if(ab != null)
+			{
+				this.sha1Hasher.SetHashValue(ab.D());
+			}
+			else if(this.GetLength(aa) > 0)
+			{
+				this.sha1Hasher.SetFilePath(aa);
+			}
+			else if(this.downloadTarget != null)
+			{
+				ad = this.GetUploadStreamPosition();
+				this.sha1Hasher.SetInputSource(this.downloadTarget);
+			}
+			else if(this.LocalPath2.r() > 0)
+			{
+				this.sha1Hasher.SetFilePath(((TransferBase)this).GetCharsetModeValue());
+			}
+			else
+			{
+				this.sha1Hasher.SetHashValue(this.body.D());
+			}
+			sha1Hasher.ProcessInput();
+			SeekUploadStream(ad);
+			ac.O(this.sha1Hasher.GetFinalResult());
+			ac.C();
+		}
+		private void FetchFileInfo(string aa, BookRecord ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			this.BuildApiUrl("b2_get_file_info", ac);
+			this.AddResponseHeader("fileId", aa);
+			SendRequest(ac.H(), 1, "");
+			this.ParseFileRecord("/json", ab);
+		}
+		private void ListFilesInternal(int aa, string ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			// A listing continues from the saved marker only when the previous call used the same
+			// mode and a marker is present. Switching mode restarts from the beginning, even when
+			// a marker is left over from another mode.
+			bool ad = ((this.lastListMode == aa) && (((aa == 2) && (this.nextFileName.N() > 0)) || (this.startFileName.N() > 0)));
+			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.N() == 0))
+			{
+				this.namePrefix.m(this.account.Code());
+			}
+			this.AddResponseHeader("bucketId", ab);
+			// The unfinished-large-files call names this parameter namePrefix, while the other two
+			// calls name it prefix.
+			this.xK((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.H());
+			switch(aa)
+			{
+			case 0:
+				this.BuildApiUrl("b2_list_file_names", ac);
+				this.xK("delimiter", this.delimiter.H());
+				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
+				if(ad)
+				{
+					AddResponseHeader("startFileName", startFileName.H());
+				}
+				break;
+			case 1:
+				this.BuildApiUrl("b2_list_unfinished_large_files", ac);
+				if(ad)
+				{
+					this.AddResponseHeader("startFileId", this.startFileName.H());
+				}
+				break;
+			case 2:
+				this.BuildApiUrl("b2_list_file_versions", ac);
+				this.xK("delimiter", this.delimiter.H());
+				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
+				if(ad)
+				{
+					ValueStack ae = new ValueStack();
+					// For versions the marker is name<#[|]#>id. startFileId is sent only when both
+					// parts were stored.
+					ParseValues(this.nextFileName.H(), "<#[|]#>", ae);
+					this.AddResponseHeader("startFileName", ae.ItemAsText(0));
+					this.r(ae.Count() == 2, "startFileId", ae.ItemAsText(1));
+				}
+				break;
+			}
+			SendRequest(ac.H(), 1, "");
+			// Results are appended only for a continued listing of the same mode with
+			// AccumulatePages set. Any other call replaces the list.
+			if((!this.AccumulatePages) || (this.lastListMode != aa) || (!ad))
+			{
+				this.files.Clear();
+			}
+			this.ParseFiles();
+			switch(aa)
+			{
+			case 0:
+				// A missing marker empties startFileName, which ends paging for this mode.
+				if(!this.TryGetValue("/json/nextFileName", true, this.startFileName))
+				{
+					this.startFileName.B();
+				}
+				break;
+			case 1:
+				if(!this.TryGetValue("/json/nextFileId", true, this.startFileName))
+				{
+					this.startFileName.B();
+				}
+				break;
+			case 2:
+				if(this.TryGetValue("/json/nextFileName", true, this.nextFileName))
+				{
+					// The version marker keeps the file ID only when the server returned a
+					// non-null nextFileId, so a name-only marker stays one field.
+					if(this.ParseIntLenient("/json/nextFileId") && !this.IsNull())
+					{
+						this.nextFileName.r("<#[|]#>");
+						this.nextFileName.r(this.IsLegacyPlatformSecurity());
+					}
+				}
+				else
+				{
+					this.nextFileName.B();
+				}
+				break;
+			}
+			this.lastListMode = aa;
+		}
+		/// <summary>
+		/// The version listing matches by prefix, so it can return other names that start with ab.
+		/// Only IDs whose file name equals ab exactly are kept.
+		/// </summary>
+		private void CollectFileVersionIds(string aa, string ab, ValueStack ac)
+		{
+			TextBuffer ad = new TextBuffer();
+			TextBuffer ae = new TextBuffer();
+			TextBuffer af = new TextBuffer();
+			this.BuildApiUrl("b2_list_file_versions", ad);
+			do
+			{
+				this.AddResponseHeader("bucketId", aa);
+				this.AddResponseIntHeader("maxFileCount", 10000);
+				this.AddResponseHeader("prefix", ab);
+				this.xK("startFileName", ae.H());
+				this.xK("startFileId", af.H());
+				this.SendRequest(ad.H(), 1, "");
+				this.ApplyConfig("/json/files");
+				int ag = this.StartTimeoutClock();
+				for(int ah = 1; ah <= ag; ah++)
+				{
+					this.WriteIndexedSegment("/json/files", ah, "/fileName");
+					if(this.CompareOrdinal(ab, this.IsLegacyPlatformSecurity()) == 0)
+					{
+						this.WriteIndexedSegment("/json/files", ah, "/fileId");
+						ac.PushString(this.IsLegacyPlatformSecurity());
+					}
+				}
+				if(!this.TryGetValue("/json/nextFileName", true, ae))
+				{
+					ae.B();
+				}
+				if(!this.TryGetValue("/json/nextFileId", true, af))
+				{
+					af.B();
+				}
+			} while((ae.N() > 0) || (af.N() > 0));
+		}
+		private void ListPartsInternal(string aa, int ab, bool ac, ObjectList ad, TextBuffer ae)
+		{
+			TextBuffer af = new TextBuffer();
+			this.BuildApiUrl("b2_list_parts", af);
+			this.AddResponseHeader("fileId", aa);
+			this.T((ae.N() > 0), "startPartNumber", ae.S());
+			this.T(!(ab == -1), "maxPartCount", ab);
+			this.SendRequest(af.H(), 1, "");
+			// && binds tighter than ||. The list is cleared when this is the first page (no start
+			// part number), or when a public listing is not accumulating pages. With ac false, as
+			// FinishLargeFile passes, the list is cleared only on the first page, so every later
+			// page is appended.
+			if((ac) && (!this.AccumulatePages) || (ae.N() == 0))
+			{
+				ad.Clear();
+			}
+			this.ParsePartsList(ac, ad);
+			// A missing nextPartNumber empties ae. FinishLargeFile uses that empty value to end
+			// its paging loop.
+			if(!this.TryGetValue("/json/nextPartNumber", true, ae))
+			{
+				ae.B();
+			}
+		}
+		/// <summary>
+		/// apiUrl and downloadUrl are required. The other fields are optional, and the
+		/// allowed-bucket fields are stored only when they are non-null.
+		/// </summary>
+		private void ParseAuthorizeResponse()
+		{
+			if((!this.TryReadValue("/json/apiUrl", this.apiUrl)) || (!this.TryReadValue("/json/downloadUrl", this.downloadUrl)))
+			{
+				throw new PgpException(TransferBase.W, "The server's response did not include the required information.");
+			}
+			if(this.ParseIntLenient("/json/accountId"))
+			{
+				this.account.SetName(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ParseIntLenient("/json/allowed/bucketId") && !this.IsNull())
+			{
+				this.account.SetTitle(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ParseIntLenient("/json/allowed/bucketName") && !this.IsNull())
+			{
+				this.account.SetPath(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ParseIntLenient("/json/allowed/namePrefix") && !this.IsNull())
+			{
+				this.account.SetCode(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ParseIntLenient("/json/authorizationToken"))
+			{
+				this.account.SetLabel(this.IsLegacyPlatformSecurity());
+				this.authToken.m(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ParseIntLenient("/json/allowed/capabilities"))
+			{
+				ValueStack aa = new ValueStack();
+				CollectChildTexts(aa);
+				JoinValues(aa, ",", ContentHeaders);
+				account.SetNote(this.ContentHeaders.H());
+			}
+			if(this.ParseIntLenient("/json/absoluteMinimumPartSize"))
+			{
+				this.account.SetFirstIndex(this.GetLongValue());
+			}
+			if(this.ParseIntLenient("/json/recommendedPartSize"))
+			{
+				long ab = this.GetLongValue();
+				this.account.SetLastIndex(ab);
+				// The server's recommended part size is applied only when no size has been chosen
+				// yet, or when the key ID or key has changed since the last authorization. A size
+				// chosen by the caller therefore survives reauthorization. The value is clamped to
+				// int.MaxValue. The simple-upload limit becomes twice the recommended size, so a
+				// recommendation of 100000000 gives a limit of 200000000.
+				if((this.FragmentSize == -1) || (this.credentialsChanged))
+				{
+					// Parts must fit in an int, so any recommendation above int.MaxValue is capped
+					// there.
+					this.FragmentSize = (ab > 2147483647) ? 2147483647 : (int)ab;
+					this.simpleUploadLimit = (2 * ab);
+					this.credentialsChanged = false;
+				}
+			}
+		}
+		private void ParseKeys()
+		{
+			ValueStack aa = new ValueStack();
+			this.ApplyConfig("/json/keys");
+			TextBuffer ab = new TextBuffer();
+			int ac = this.StartTimeoutClock();
+			AddressRecord ad = null;
+			for(int ae = 1; ae <= ac; ae++)
+			{
+				this.SetIndexedPath("/json/keys", ae);
+				ab.m(this.GetCharsetModeValue());
+				ad = new AddressRecord();
+				if(this.ExistsAt(ab.H(), "/bucketId"))
+				{
+					ad.SetStreet(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ab.H(), "/namePrefix"))
+				{
+					ad.SetCity(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ab.H(), "/capabilities"))
+				{
+					CollectChildTexts(aa);
+					JoinValues(aa, ",", ContentHeaders);
+					ad.SetRegion(ContentHeaders.H());
+				}
+				if(this.ExistsAt(ab.H(), "/expirationTimestamp"))
+				{
+					ad.SetSequence(this.GetLongValue());
+				}
+				if(this.ExistsAt(ab.H(), "/applicationKeyId"))
+				{
+					ad.SetPostal(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ab.H(), "/keyName"))
+				{
+					ad.SetCountry(this.IsLegacyPlatformSecurity());
+				}
+				this.keys.Add(ad);
+				this.ReportBucketEvent(ad.Postal(), ad.Country(), ad.Region(), ad.Street(), ad.City(), ad.Sequence());
+			}
+		}
+		private void ParseBuckets(bool aa, bool ab)
+		{
+			this.ApplyConfig("/json/buckets");
+			TextBuffer ac = new TextBuffer();
+			int ad = this.StartTimeoutClock();
+			Contact ae = null;
+			for(int af = 1; af <= ad; af++)
+			{
+				this.SetIndexedPath("/json/buckets", af);
+				ac.m(this.GetCharsetModeValue());
+				ae = new Contact();
+				if(this.ExistsAt(ac.H(), "/bucketId"))
+				{
+					ae.SetName(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ac.H(), "/bucketType"))
+				{
+					ae.SetEmail(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ac.H(), "/bucketName"))
+				{
+					ae.SetPhone(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ac.H(), "/revision"))
+				{
+					ae.SetRank(this.GetLongValue());
+				}
+				this.buckets.Add(ae);
+				this.ForwardBucket(ae.Name(), ae.Phone(), ae.Email(), ae.Rank());
+				// Info entries are read only when metadata was requested and the object has
+				// entries. ab decides whether they are also kept in fileInfos or only reported.
+				if(aa && this.ExistsAt(ac.H(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
+				{
+					ac.m(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(ac.H(), ae.Name(), "", ab ? this.fileInfos : null);
+				}
+			}
+		}
+		private void ParseFiles()
+		{
+			this.ApplyConfig("/json/files");
+			TextBuffer aa = new TextBuffer();
+			int ab = this.StartTimeoutClock();
+			BookRecord ac = null;
+			for(int ad = 1; ad <= ab; ad++)
+			{
+				this.SetIndexedPath("/json/files", ad);
+				aa.m(this.GetCharsetModeValue());
+				ac = new BookRecord();
+				this.ParseFileRecord(aa.H(), ac);
+				this.files.Add(ac);
+				this.ForwardObject(ac.Genre(), ac.Publisher(), ac.Title(), ac.Flags(), ac.Author(), ac.FirstId(), ac.LastId(), ac.Summary(), ac.Isbn());
+				if(this.listWithMetadata && this.ExistsAt(aa.H(), "/fileInfo") && (this.StartTimeoutClock() > 0))
+				{
+					aa.m(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(aa.H(), ac.Title(), ac.Genre(), null);
+				}
+			}
+		}
+		private void ParseFileRecord(string aa, BookRecord ab)
+		{
+			if(this.ExistsAt(aa, "/bucketId"))
+			{
+				ab.SetTitle(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/contentType") && !this.IsNull())
+			{
+				ab.SetAuthor(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/uploadTimestamp"))
+			{
+				ab.SetFirstId(this.GetLongValue());
+			}
+			if(this.ExistsAt(aa, "/fileId") && !this.IsNull())
+			{
+				ab.SetGenre(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/action"))
+			{
+				ab.SetSummary(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/contentMd5") && !this.IsNull())
+			{
+				ab.SetLanguage(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/fileInfo/src_last_modified_millis") && !this.IsNull())
+			{
+				ab.SetLastId(this.GetLongValue());
+			}
+			if(this.ExistsAt(aa, "/fileName"))
+			{
+				ab.SetPublisher(this.IsLegacyPlatformSecurity());
+			}
+			// A contentSha1 of "none" is treated the same as a missing hash.
+			if(this.ExistsAt(aa, "/contentSha1") && !this.IsNull() && (((SecurityProvider)this).CompareIgnoreCase("none", this.IsLegacyPlatformSecurity()) != 0))
+			{
+				ab.SetIsbn(this.IsLegacyPlatformSecurity());
+			}
+			if(this.ExistsAt(aa, "/contentLength"))
+			{
+				ab.SetFlags(this.GetLongValue());
+			}
+		}
+		private void ParseFileInfoEntries(string aa, string ab, string ac, ObjectList ad)
+		{
+			// Entries are reported to the listener only when an owner name is given.
+			bool ae = (this.GetLength(ab) > 0);
+			this.ApplyConfig(aa);
+			int af = this.StartTimeoutClock();
+			NamePair ag = null;
+			for(int ah = 1; ah <= af; ah++)
+			{
+				this.SetIndexedPath(aa, ah);
+				if(ad != null)
+				{
+					ag = new NamePair();
+					ag.SetFirstName(base.GetRecordFile());
+					ag.SetLastName(this.IsLegacyPlatformSecurity());
+					ad.Add(ag);
+				}
+				if(ae)
+				{
+					this.ReportObjectEvent(ab, ac, base.GetRecordFile(), this.IsLegacyPlatformSecurity());
+				}
+			}
+		}
+		private void ParsePartsList(bool aa, ObjectList ab)
+		{
+			this.ApplyConfig("/json/parts");
+			TextBuffer ac = new TextBuffer();
+			int ad = this.StartTimeoutClock();
+			Reading ae = null;
+			for(int af = 1; af <= ad; af++)
+			{
+				this.SetIndexedPath("/json/parts", af);
+				ac.m(this.GetCharsetModeValue());
+				ae = new Reading();
+				if(this.ExistsAt(ac.H(), "/uploadTimestamp"))
+				{
+					ae.SetTimestamp(this.GetLongValue());
+				}
+				if(this.ExistsAt(ac.H(), "/contentMd5") && !this.IsNull())
+				{
+					ae.SetLabel(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ac.H(), "/partNumber"))
+				{
+					ae.SetCode(this.GetIntValue());
+				}
+				if(this.ExistsAt(ac.H(), "/contentSha1"))
+				{
+					ae.SetUnit(this.IsLegacyPlatformSecurity());
+				}
+				if(this.ExistsAt(ac.H(), "/contentLength"))
+				{
+					ae.SetTimestamp(this.GetLongValue());
+				}
+				ab.Add(ae);
+				if(aa)
+				{
+					this.ReportDeletion(ae.Code(), ae.Label(), ae.Offset(), ae.Timestamp(), ae.Unit());
+				}
+			}
+		}
+		private void GetUploadUrl(string aa, bool ab, TextBuffer ac, TextBuffer ad)
+		{
+			this.BuildApiUrl(ab ? "b2_get_upload_part_url" : "b2_get_upload_url", ac);
+			this.AddResponseHeader(ab ? "fileId" : "bucketId", aa);
+			// The part variant needs the large file's ID. The simple variant needs the bucket ID.
+			this.SendRequest(ac.H(), 1, "");
+			this.ApplyConfig("/json/uploadUrl");
+			ac.m(this.IsLegacyPlatformSecurity());
+			this.ApplyConfig("/json/authorizationToken");
+			ad.m(this.IsLegacyPlatformSecurity());
+		}
+		/// <summary>
+		/// When largeFileId is already set, the upload resumes with the saved file ID and part
+		/// number instead of starting a new large file. The first new upload starts at part 1.
+		/// </summary>
+		private string UploadLargeFile(string aa, string ab, long ac)
+		{
+			TextBuffer ad = new TextBuffer();
+			bool ae = false;
+			try
+			{
+				this.verboseLogging = true;
+				this.GetEncodeUrl();
+				if(!(this.largeFileId.N() > 0))
+				{
+					this.largeFileId.m(this.AddRequestHeader(aa, ab));
+					this.partNumber = 1;
+				}
+				// StartByte below the length means some bytes are still unsent. When everything
+				// was sent before, the method goes straight to finishing the file.
+				if(this.StartByte < ac)
+				{
+					if((ac > 0) || (this.downloadTarget != null))
+					{
+						// Input that must be encrypted is first written to a temporary file. The
+						// length is then taken from that file, because it can differ from the
+						// plain input.
+						if(this.HasEncryptionInput())
+						{
+							this.GetTempPathFile(ad);
+							this.EncryptOrDecrypt(ad.H(), true, this.body, this.downloadTarget);
+							ae = true;
+							ac = this.GetRemoteFileSize(ad.H());
+						}
+					}
+					// A part URL restored from ResumableUploadState is reused. A new one is
+					// requested only when either value is empty.
+					if((this.uploadPartUrl.N() == 0) || (this.uploadPartAuthToken.N() == 0))
+					{
+						GetUploadUrl(this.largeFileId.H(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+					}
+					this.ProcessTransfer(ac, this.body, ad.H());
+				}
+				this.FinishLargeFile(this.largeFileId.H());
+				this.ContentHeaders.m(this.largeFileId.H());
+				// Clearing the resume state after finishing makes GetResumableUploadState return
+				// empty, and lets the next large upload start fresh.
+				this.StartByte = 0;
+				this.partNumber = 0;
+				this.uploadPartUrl.B();
+				this.uploadPartAuthToken.B();
+				this.largeFileId.B();
+				return this.ContentHeaders.H();
+			}
+			finally
+			{
+				this.verboseLogging = false;
+				// The temporary encrypted file is deleted whether or not the upload succeeded.
+				if(ae)
+				{
+					this.DeleteLocalFile(ad.H());
+				}
+				this.ResetAfterTransfer();
+			}
+		}
+		private void UploadContent(string aa, string ab, bool ac)
+		{
+			this.GetRequestUrl();
+			TextBuffer ad = new TextBuffer();
+			bool ae = false;
+			long af = this.GetUploadLength(this.body);
+			if(ac)
+			{
+				if((af > 0) || (this.downloadTarget != null))
+				{
+					if(this.HasEncryptionInput())
+					{
+						this.GetTempPathFile(ad);
+						this.EncryptOrDecrypt(ad.H(), true, this.body, this.downloadTarget);
+						ae = true;
+						af = this.GetRemoteFileSize(ad.H());
+					}
+				}
+			}
+			try
+			{
+				this.EnterProgress(af);
+				// The temporary encrypted file is hashed when one was made, so the header matches
+				// the bytes actually sent.
+				this.ComputeSha1(ad.H(), null, this.ContentHeaders);
+				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.H());
+				this.SetAuthorizationHeader(ab);
+				if(this.TryDeleteRemote(ad.H()))
+				{
+					this.SendBytes(aa, 2, this.body.D(), this.body.j(), true);
+				}
+				else
+				{
+					this.SendRequest(aa, 2, "");
+				}
+			}
+			finally
+			{
+				this.GetRequestRecordingText();
+				if(ae)
+				{
+					this.DeleteLocalFile(ad.H());
+				}
+			}
+		}
+		protected internal override void OnChunkTransferred(ByteBuffer3 aa, long ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			try
+			{
+				this.ComputeSha1("", aa, ac);
+				this.UploadChunk(aa, ac.H());
+				return;
+			}
+			catch(PgpException ad)
+			{
+				if(ad.E() == 702)
+				{
+					// While retryingPart is set, ResetAfterTransfer clears only the request
+					// headers and query parameters and skips the base reset. The transfer in
+					// progress therefore keeps its state between the failed try and the retry.
+					this.retryingPart = true;
+					this.ResetAfterTransfer();
+					GetUploadUrl(this.largeFileId.H(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+					this.UploadChunk(aa, ac.H());
+				}
+				else
+				{
+					throw;
+				}
+				return;
+			}
+			finally
+			{
+				this.retryingPart = false;
+				this.ResetAfterTransfer();
+			}
+		}
+		private void UploadChunk(ByteBuffer3 aa, string ab)
+		{
+			this.authMode = 3;
+			this.SetAuthorizationHeader(this.uploadPartAuthToken.H());
+			this.AddRequestIntHeader("X-Bz-Part-Number", this.partNumber);
+			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", ab);
+			this.SendBytes(this.uploadPartUrl.H(), 2, aa.D(), aa.j(), true);
+			// StartByte and partNumber move forward only after SendBytes returns. A part that
+			// throws is sent again under the same number and at the same offset. This lets a saved
+			// ResumableUploadState continue from the failed part.
+			this.StartByte += aa.j();
+			this.partNumber++;
+		}
+		private void BuildRequestUrl(string aa, TextBuffer ab)
+		{
+			ab.m(aa);
+			ab.O();
+			SortKey ad = null;
+			for(int ae = 0; ae < this.queryParameters.w(); ae++)
+			{
+				// Query parameters added by the caller are merged with those already queued for
+				// this request.
+				ad = (SortKey)this.queryParameters.U(ae);
+				this.AddResponseHeader(ad.GetKeyPart(), ad.GetValuePart());
+			}
+			// A query string already in the URL is split into separate parameters, so every
+			// parameter is encoded the same way. A pair without '=' is sent with an empty value. A
+			// pair that starts with '=' has no name and is dropped.
+			int ac = ab.rf('?');
+			if(ac > -1)
+			{
+				ValueStack af = new ValueStack();
+				this.ParseValues(ab.rO(ac + 1), "&", af);
+				ab.N(0, ac);
+				TextBuffer ag = new TextBuffer();
+				TextBuffer ah = new TextBuffer();
+				int aj = 0;
+				for(int ai = 0; ai < af.Count(); ai++)
+				{
+					ag.m(af.ItemAsText(ai));
+					aj = ag.rf('=');
+					if((aj < 0) || (aj >= (ag.N() - 1)))
+					{
+						ah.B();
+					}
+					else
+					{
+						if(aj <= 0)
+						{
+							continue;
+						}
+						ah.m(ag.rO(aj + 1));
+						ag.N(0, aj);
+					}
+					this.AddResponseHeader(ag.H(), ah.H());
+				}
+			}
+			// The first parameter is prefixed with '?' and each later one with '&'.
+			for(int ak = 0; ak < this.ResponseHeaders.w(); ak++)
+			{
+				ad = (SortKey)this.ResponseHeaders.U(ak);
+				ab.a((ak > 0) ? '&' : '?');
+				ab.KI(ad.GetKeyPart());
+				ab.a('=');
+				ab.KI(ad.GetValuePart());
+			}
+		}
+		protected internal void ParseResponseHeaders()
+		{
+			TextBuffer aa = new TextBuffer();
+			StringTokenizer ab = new StringTokenizer();
+			SortKey ac = null;
+			ab.Initialize(this.rawHeaders.H(), "\r\n");
+			ab.SetSkipDelimiters(true);
+			while(ab.HasMoreTokens())
+			{
+				aa.m(ab.ReadNextToken());
+				// Lines without a colon continue the previous header and are added to it after a
+				// single space. Such a line before any header is ignored.
+				int ad = aa.rf(':');
+				if(ad >= 0)
+				{
+					ac = new SortKey();
+					ac.SetKeyPartWithIndex(aa.H(), ad);
+					aa.ra(ad + 1);
+					aa.F();
+					ac.SetValuePart(aa.H());
+					this.RequestHeaders2.Add(ac);
+				}
+				else if(ac != null)
+				{
+					aa.F();
+					ac.SetValueRaw(" ");
+					ac.SetValueRaw(aa.H());
+				}
+			}
+		}
+		private void BuildOtherHeaders()
+		{
+			TextBuffer aa = new TextBuffer();
+			SortKey ab = null;
+			for(int ac = 0; ac < this.RequestHeaders2.w(); ac++)
+			{
+				ab = (SortKey)this.RequestHeaders2.U(ac);
+				aa.r(ab.GetKeyPart());
+				aa.r(": ");
+				aa.r(ab.GetValuePart());
+				aa.r("\r\n");
+			}
+			this.SetOtherHeaders(aa.H());
+		}
+		protected internal override void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae)
+		{
+			// A negative length means the whole array is sent.
+			if(ad < 0)
+			{
+				ad = ac.Length;
+			}
+			TextBuffer af = new TextBuffer();
+			try
+			{
+				// Mode 0 is an ordinary API call and uses the account token. Other modes have
+				// already set their own token.
+				if(this.authMode == 0)
+				{
+					this.SetAuthorizationHeader(this.authToken.H());
+				}
+				this.BuildRequestUrl(aa, af);
+				this.ParseResponseHeaders();
+				this.BuildOtherHeaders();
+				this.SetUrl(af.H());
+				this.SetPostDataRange(ac, 0, ad);
+				this.ExecuteRequest(ab, ae);
+			}
+			finally
+			{
+				if(!this.verboseLogging)
+				{
+					this.GetEncodeUrl();
+				}
+				this.GetAllowCompression();
+				this.ResetAfterTransfer();
+			}
+		}
+		/// <summary>
+		/// authMode returns to 0 after every request, so each special-token request must set its
+		/// mode again just before sending.
+		/// </summary>
+		protected internal override void ResetAfterTransfer()
+		{
+			this.authMode = 0;
+			if(this.retryingPart)
+			{
+				this.RequestHeaders2.Clear();
+				this.queryParameters.Clear();
+			}
+			else
+			{
+				base.ResetAfterTransfer();
+			}
+			this.SetUserName("");
+			this.SetPassword("");
+			this.SetAuthorizationHeader("");
+			this.SetContentType("");
+			this.SetOtherHeaders("");
+			this.SetRangeSpec("");
+		}
+		protected internal override void HandleErrorBody(TextBuffer aa)
+		{
+			TextBuffer ab = new TextBuffer();
+			base.GetPostDataAfterNegotiate();
+			try
+			{
+				this.Session.D(aa.H());
+				this.Session.kP();
+				this.Session.Q("/json/code");
+				ab.C("Server Error [%s]", this.IsLegacyPlatformSecurity());
+				if(this.ParseIntLenient("/json/message") && !this.IsNull())
+				{
+					ab.P(": %s", this.IsLegacyPlatformSecurity());
+				}
+			}
+			catch(Exception)
+			{
+				ab.m("Unable to parse the response error from the received data.");
+			}
+			// Which token is cleared depends on the request that failed. In mode 0 the API token
+			// is emptied, so the next EnsureAuthorized authorizes again. In mode 3 the part URL
+			// and token are emptied, so the next large upload fetches new ones. Download failures
+			// give 701 and simple uploads give 702, and neither clears anything.
+			if(ab.rD("bad_auth_token") || ab.rD("expired_auth_token"))
+			{
+				int ac = 700;
+				switch(this.authMode)
+				{
+				case 0:
+					this.authToken.B();
+					break;
+				case 1:
+					ac = 701;
+					break;
+				case 2:
+					ac = 702;
+					break;
+				case 3:
+					this.uploadPartAuthToken.B();
+					this.uploadPartUrl.B();
+					ac = 702;
+					break;
+				}
+				throw new PgpException(ac, ab.H());
+			}
+			// A busy service is also reported as 702, so OnChunkTransferred handles it the same
+			// way as an expired upload token: it gets a fresh part URL and retries.
+			if(ab.rD("service_unavailable") && ab.rD("busy"))
+			{
+				throw new PgpException(702, ab.H());
+			}
+			if(ab.rD("unauthorized") || ab.rD("unsupported"))
+			{
+				throw new PgpException(603, ab.H());
+			}
+			throw new PgpException(TransferBase.W, ab.H());
+		}
+		public void ReportBucketEvent(string aa, string ab, string ac, string ad, string ae, long af)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ReportBucketEvent(aa, ab, ac, ad, ae, af);
+			}
+		}
+		public void ForwardBucket(string aa, string ab, string ac, long ad)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ForwardBucket(aa, ab, ac, ad);
+			}
+		}
+		public void ForwardObject(string aa, string ab, string ac, long ad, string ae, long af, long ag, string ah, string ai)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ForwardObject(aa, ab, ac, ad, ae, af, ag, ah, ai);
+			}
+		}
+		public override void ReportBits(int aa, int ab, bool[] ac)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ReportBits(aa, ab, ac);
+			}
+		}
+		public void ReportObjectEvent(string aa, string ab, string ac, string ad)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ReportObjectEvent(aa, ab, ac, ad);
+			}
+		}
+		public void ReportDeletion(int aa, string ab, long ac, long ad, string ae)
+		{
+			if(this.eventSink != null)
+			{
+				this.eventSink.ReportDeletion(aa, ab, ac, ad, ae);
+			}
+		}
+	}
+}

@@ -1,0 +1,84 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Growable in-memory buffer. Writes go at the read position, and reads consume from the front.
+	/// </summary>
+	internal sealed class ByteBufferStream : ByteStream2
+	{
+		public ByteBufferStream(byte[] b)
+		{
+			buffer = b;
+		}
+
+		internal int readPosition;
+
+		internal byte[] buffer;
+
+		public byte[] GetBuffer()
+		{
+			return buffer;
+		}
+
+		public override void kG(byte[] b)
+		{
+			bJ(b, 0, b.Length);
+		}
+
+		public override void bJ(byte[] b, int c, int d)
+		{
+			// When a write does not fit, the array grows to exactly the needed size, keeping its
+			// existing contents.
+			if (d + readPosition > buffer.Length)
+			{
+				byte[] array = new byte[buffer.Length];
+				SystemUtils.CopyElements(buffer, 0, array, 0, buffer.Length);
+				buffer = new byte[d + readPosition];
+				SystemUtils.CopyElements(array, 0, buffer, 0, array.Length);
+			}
+			SystemUtils.CopyElements(b, c, buffer, readPosition, d);
+		}
+
+		public override int os()
+		{
+			// Once more than 64 KiB has been consumed, the read prefix is dropped so the buffer
+			// does not grow without bound.
+			if (readPosition > 65536)
+			{
+				byte[] array = new byte[buffer.Length - readPosition];
+				SystemUtils.CopyElements(buffer, readPosition, array, 0, buffer.Length - readPosition);
+				buffer = array;
+				readPosition = 0;
+			}
+			if (readPosition >= buffer.Length)
+			{
+				return -1;
+			}
+			return buffer[readPosition++] & 0xFF;
+		}
+
+		public override int qk(byte[] b)
+		{
+			return bv(b, 0, b.Length);
+		}
+
+		public override int bv(byte[] b, int c, int d)
+		{
+			int num = 0;
+			int num2 = -1;
+			for (; num < d; num++)
+			{
+				num2 = os();
+				if (num2 == -1)
+				{
+					break;
+				}
+				// A null destination skips the bytes while still counting them.
+				if (b != null)
+				{
+					b[c + num] = (byte) num2;
+				}
+			}
+			return num;
+		}
+	}
+}

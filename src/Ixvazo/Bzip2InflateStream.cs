@@ -1,0 +1,27 @@
+using System.IO;
+
+namespace Ixvazo
+{
+
+	internal sealed class Bzip2InflateStream : DecodingStream2
+	{
+		public Bzip2InflateStream(ByteStream2 source, Bzip2Options decoder, int bufferSize, int expectedCrc, bool checkCrc) : base(source, decoder, bufferSize, expectedCrc, checkCrc)
+		{
+			decoder.SetWindow(this);
+		}
+
+		/// <summary>
+		/// An IOException is dropped here, so the decoder just sees no new input.
+		/// </summary>
+		public void TryFill()
+		{
+			try
+			{
+				this.FillBuffer();
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}

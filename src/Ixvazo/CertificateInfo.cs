@@ -1,0 +1,156 @@
+using System;
+namespace Ixvazo
+{
+    /// <summary>
+    /// A share item.
+    /// </summary>
+    internal sealed class CertificateInfo : ICloneable
+    {
+		/// <summary>
+		/// Instantiate this structure.
+		/// </summary>
+		public CertificateInfo()
+		{
+			// Initialize
+            Clear();
+		}
+		
+		/// <summary>
+		/// Clear the share item.
+		/// </summary>
+		public void Clear()
+		{
+			quota = 0;
+			usage = 0;
+			eTag.B();
+			lastModified.B();
+			name.B();
+		}
+		
+		/// <summary>
+		/// Get the etag.
+		/// </summary>
+		/// <returns>The string.</returns>
+		public System.String GetETag()
+		{
+			return eTag.H();
+		}
+		
+		/// <summary>
+		/// Set the etag.
+		/// </summary>
+		/// <param name="theValue">The string.</param>
+		public void SetETag(System.String theValue)
+		{
+			eTag.m(theValue);
+		}
+		
+		/// <summary>
+		/// Get the last modified date.
+		/// </summary>
+		/// <returns>The string.</returns>
+		public System.String GetLastModified()
+		{
+			return lastModified.H();
+		}
+		
+		/// <summary>
+		/// Set the last modified date.
+		/// </summary>
+		/// <param name="theValue">The string.</param>
+		public void SetLastModified(System.String theValue)
+		{
+			lastModified.m(theValue);
+		}
+		
+		/// <summary>
+		/// Get the share name.
+		/// </summary>
+		/// <returns>The string.</returns>
+		public System.String GetName()
+		{
+			return name.H();
+		}
+		
+		/// <summary>
+		/// Set the share name.
+		/// </summary>
+		/// <param name="theValue">The string.</param>
+		public void SetName(System.String theValue)
+		{
+			name.m(theValue);
+		}
+		
+		/// <summary>
+		/// Get the share quota.
+		/// </summary>
+		/// <returns>The int32 value.</returns>
+		public System.Int32 GetQuota()
+		{
+			return quota;
+		}
+		
+		/// <summary>
+		/// Set the share quota.
+		/// </summary>
+		/// <param name="theValue">The int32 value.</param>
+		public void SetQuota(System.Int32 theValue)
+		{
+			quota = theValue;
+		}
+		
+		/// <summary>
+		/// Get the share usage.
+		/// </summary>
+		/// <returns>The int32 value.</returns>
+		public System.Int32 GetUsage()
+		{
+			return usage;
+		}
+		
+		/// <summary>
+		/// Set the share usage.
+		/// </summary>
+		/// <param name="theValue">The int32 value.</param>
+		public void SetUsage(System.Int32 theValue)
+		{
+			usage = theValue;
+		}
+		
+		/// <summary>
+		/// Copy this instance.
+		/// </summary>
+		/// <returns>The object.</returns>
+		public System.Object Clone()
+		{
+			// A shallow copy shares the eTag, lastModified and name buffers with the original;
+			// CopyFrom copies the values instead.
+			return MemberwiseClone();
+		}
+		
+		/// <summary>
+		/// Overwrite this instance with the contents of another one.
+		/// </summary>
+		/// <param name="theOther">The CertificateInfo.</param>
+		public void CopyFrom(CertificateInfo theOther)
+		{
+			SetETag(theOther.GetETag());
+			SetLastModified(theOther.GetLastModified());
+			SetName(theOther.GetName());
+			SetQuota(theOther.GetQuota());
+			SetUsage(theOther.GetUsage());
+		}
+		
+		///////////////////////////////////////////////////////////////////////
+		//  Share quota in GB
+		private int quota;
+		//  Share usage
+		private int usage;
+		//  Entity tag
+		private TextBuffer eTag = new TextBuffer();
+		//  Last modified time
+		private TextBuffer lastModified = new TextBuffer();
+		//  Share name
+		private TextBuffer name = new TextBuffer();
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+
+namespace Ixvazo
+{
+/// <summary>
+/// Holds login settings as text buffers plus one numeric mechanism code.
+/// </summary>
+internal sealed class ClientSettings2 : ICloneable
+{
+	private TextBuffer username = new TextBuffer();
+	private TextBuffer password = new TextBuffer();
+	private TextBuffer source = new TextBuffer();
+	private TextBuffer realm = new TextBuffer();
+	private int authMechanism;
+	private TextBuffer serviceName = new TextBuffer();
+	private TextBuffer domain = new TextBuffer();
+	private TextBuffer token = new TextBuffer();
+	private TextBuffer database = new TextBuffer();
+	private TextBuffer locale = new TextBuffer();
+
+	/// <summary>
+	/// Clears every text field and sets the mechanism back to 0, the same starting state a new
+	/// instance has.
+	/// </summary>
+	public void Reset()
+	{
+		username.B();
+		password.B();
+		source.B();
+		realm.B();
+		authMechanism = 0;
+		serviceName.B();
+		domain.B();
+		token.B();
+		database.B();
+		locale.B();
+	}
+
+	public string GetUsername()
+	{
+		return username.H();
+	}
+
+	public void SetUsername(string value)
+	{
+		username.m(value);
+	}
+
+	public string GetPassword()
+	{
+		return password.H();
+	}
+
+	public void SetPassword(string value)
+	{
+		password.m(value);
+	}
+
+	public string GetSource()
+	{
+		return source.H();
+	}
+
+	public void SetSource(string value)
+	{
+		source.m(value);
+	}
+
+	public string GetRealm()
+	{
+		return realm.H();
+	}
+
+	public void SetRealm(string value)
+	{
+		realm.m(value);
+	}
+
+	public int GetAuthMechanism()
+	{
+		return authMechanism;
+	}
+
+	public void SetAuthMechanism(int value)
+	{
+		// Only values 0 through 5 are accepted; anything else throws error 202 and leaves the
+		// current mechanism unchanged.
+		if (value < 0 || value > 5)
+		{
+			throw new PgpException(202, "Invalid AuthMechanism, must be 0, 1, 2, 3, 4, or 5.");
+		}
+		authMechanism = value;
+	}
+
+	public string GetServiceName()
+	{
+		return serviceName.H();
+	}
+
+	public void SetServiceName(string value)
+	{
+		serviceName.m(value);
+	}
+
+	public string GetDomain()
+	{
+		return domain.H();
+	}
+
+	public void SetDomain(string value)
+	{
+		domain.m(value);
+	}
+
+	public string GetToken()
+	{
+		return token.H();
+	}
+
+	public void SetToken(string value)
+	{
+		token.m(value);
+	}
+
+	public string GetDatabase()
+	{
+		return database.H();
+	}
+
+	public void SetDatabase(string value)
+	{
+		database.m(value);
+	}
+
+	public string GetLocale()
+	{
+		return locale.H();
+	}
+
+	public void SetLocale(string value)
+	{
+		locale.m(value);
+	}
+
+	/// <summary>
+	/// MemberwiseClone copies the field references, so a clone shares the same TextBuffer instances
+	/// with the original, and a setter on one is seen by the other.
+	/// </summary>
+	public object Clone()
+	{
+		return MemberwiseClone();
+	}
+}
+}

@@ -1,0 +1,69 @@
+using System;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// A metadata header whose stored name has any provider metadata prefix removed.
+	/// </summary>
+	internal sealed class CloudMetaHeader : ICloneable
+	{
+
+		private TextBuffer metaValue = new TextBuffer();
+		private TextBuffer contentType = new TextBuffer();
+
+		public CloudMetaHeader()
+		{
+
+		}
+
+		public CloudMetaHeader(string name, string value)
+		{
+			ParseMetaHeader(name);
+			SetContentType(value);
+		}
+
+
+		public string GetMetaValue()
+		{
+			return metaValue.H();
+		}
+
+		/// <summary>
+		/// Only one prefix is removed. A name with neither prefix is stored unchanged.
+		/// </summary>
+		public void ParseMetaHeader(string name)
+		{
+			metaValue.m(name);
+			if (metaValue.rX("x-amz-meta-"))
+			{
+				// 11 is the length of "x-amz-meta-". The return keeps the second prefix check from
+				// running on what is left.
+				metaValue.rl(11);
+				return;
+			}
+			if (metaValue.rX("x-goog-meta-"))
+			{
+				// 12 is the length of "x-goog-meta-".
+				metaValue.rl(12);
+			}
+		}
+
+		public string GetContentType()
+		{
+			return contentType.H();
+		}
+
+		public void SetContentType(string value)
+		{
+			contentType.m(value);
+		}
+
+		/// <summary>
+		/// Memberwise copy: both copies share the two buffers.
+		/// </summary>
+		public object Clone()
+		{
+			return this.MemberwiseClone();
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    internal sealed class CodecList : IListSink
+    {
+        public StreamBinding GetCodec(int index)
+        {
+            return (StreamBinding)this.l.U(index);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    internal sealed class CoderInfoList : IListSink
+    {
+        public TempBackedStream GetCoderInfo(int index)
+        {
+            return (TempBackedStream)this.l.U(index);
+        }
+    }
+}

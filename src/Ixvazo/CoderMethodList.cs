@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    internal sealed class CoderMethodList : IListSink
+    {
+        public CoderBase GetMethod(int index)
+        {
+            return (CoderBase)this.l.U(index);
+        }
+    }
+}

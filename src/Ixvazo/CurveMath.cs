@@ -1,0 +1,1423 @@
+using System;
+
+using uint_32 = System.UInt32;
+using uint_64 = System.UInt64;
+using int_32 = System.Int32;
+
+namespace Ixvazo {
+
+internal sealed partial class CurveMath {
+
+public static void PowInverse(
+	ref EdFieldVector c,
+	EdFieldVector 	   e)
+{
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _5 = new EdFieldVector();
+	EdFieldVector _15 = new EdFieldVector();
+	EdFieldVector _30 = new EdFieldVector();
+
+	wC(ref _2, e);
+	wB(ref _5, e, _2);
+	wC(ref _2, _5);
+	wB(ref _5, e, _2);
+	wC(ref _15, _5);
+	wC(ref _30, _15);
+	wC(ref _2, _30);
+	wB(ref _3, _5, _2);
+	wC(ref _15, _3);
+	wC(ref _30, _15);
+	wC(ref _2, _30);
+	wB(ref _3, _5, _2);
+	wC(ref _5, _3);
+	int i = 0;
+	for (; i <= 3; i++)
+	{
+		wC(ref _30, _5);
+		wC(ref _5, _30);
+	}
+	wB(ref _2, _5, _3);
+	wC(ref _3, _2);
+	wB(ref _15, e, _3);
+	i = 0;
+	for (; i <= 8; i++)
+	{
+		wC(ref _30, _15);
+		wC(ref _15, _30);
+	}
+	wB(ref _5, _2, _15);
+	wC(ref _3, _5);
+	i = 0;
+	for (; i <= 17; i++)
+	{
+		wC(ref _30, _3);
+		wC(ref _3, _30);
+	}
+	wB(ref _2, _5, _3);
+	wC(ref _3, _2);
+	i = 0;
+	for (; i <= 17; i++)
+	{
+		wC(ref _30, _3);
+		wC(ref _3, _30);
+	}
+	wB(ref _2, _5, _3);
+	wC(ref _3, _2);
+	i = 0;
+	for (; i <= 54; i++)
+	{
+		wC(ref _30, _3);
+		wC(ref _3, _30);
+	}
+	wB(ref _5, _2, _3);
+	wC(ref _3, _5);
+	wB(ref _2, _3, e);
+	wC(ref _3, _2);
+	i = 0;
+	for (; i <= 110; i++)
+	{
+		wC(ref _30, _3);
+		wC(ref _3, _30);
+	}
+	wB(ref c, _5, _3);
+}
+
+public static void PowSquareRoot(
+	ref EdFieldVector c,
+	EdFieldVector 	   e)
+{
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _6 = new EdFieldVector();
+	EdFieldVector _15 = new EdFieldVector();
+	EdFieldVector _30 = new EdFieldVector();
+	EdFieldVector _60 = new EdFieldVector();
+
+	wC(ref _2, e);
+	wC(ref _30, _2);
+	wB(ref _15, _2, _30);
+	wC(ref _30, _15);
+	wB(ref _15, _2, _30);
+	wC(ref _30, _15);
+	wC(ref _60, _30);
+	wC(ref _30, _60);
+	wB(ref _6, _15, _30);
+	wC(ref _30, _6);
+	wC(ref _60, _30);
+	wC(ref _30, _60);
+	wB(ref _6, _15, _30);
+	wC(ref _30, _6);
+	int i = 0;
+	for (; i <= 3; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _15, _6, _30);
+	wC(ref _30, _15);
+	wB(ref _6, _2, _30);
+	wd(ref _30, _6);
+	i = 0;
+	for (; i <= 8; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _6, _15, _30);
+	wC(ref _30, _6);
+	i = 0;
+	for (; i <= 17; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _15, _6, _30);
+	wC(ref _30, _15);
+	i = 0;
+	for (; i <= 17; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _15, _6, _30);
+	wC(ref _30, _15);
+	i = 0;
+	for (; i <= 54; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _6, _15, _30);
+	wC(ref _30, _6);
+	wB(ref _15, _2, _30);
+	wC(ref _30, _15);
+	i = 0;
+	for (; i <= 110; i++)
+	{
+		wC(ref _60, _30);
+		wC(ref _30, _60);
+	}
+	wB(ref _3, _6, _30);
+	wC(ref _2, _3);
+	wB(ref _3, _2, e);
+	wd(ref c, _3);
+}
+
+public static bool TryDecodeElement(
+	ref EdFieldVector		  c,
+	byte[]		  e)
+{
+	// Only the first 56 bytes are read; anything after them, such as a point's sign byte, is
+	// ignored here.
+	if (e.Length < 56)
+	{
+		throw new CryptoException2(byr);
+	}
+
+	// The 56 bytes form eight little-endian groups of 7 bytes (56 bits). Each group splits into
+	// two 28-bit limbs, giving 16 limbs and 448 bits in total.
+	uint_64 src = (uint)e[0] & 0xFF;
+	src |= ((uint)e[1] & 0xFF) << 8;
+	src |= ((uint)e[2] & 0xFF) << 16;
+	src |= ((uint)e[3] & 0xFF) << 24;
+	src |= ((ulong)e[4] & 0xFF) << 32;
+	src |= ((ulong)e[5] & 0xFF) << 40;
+	src |= ((ulong)e[6] & 0xFF) << 48;
+
+	// The low 28 bits go to the first limb of the pair and the high 28 bits to the second, so both
+	// limbs are always below 2^28.
+	c.y = (uint_32)(src & 0xFFFFFFF);
+	c.k = (uint_32)(src >> 28);
+
+	src = (uint)e[7];
+	src |= ((uint)e[8] & 0xFF) << 8;
+	src |= ((uint)e[9] & 0xFF) << 16;
+	src |= ((uint)e[10] & 0xFF) << 24;
+	src |= ((ulong)e[11] & 0xFF) << 32;
+	src |= ((ulong)e[12] & 0xFF) << 40;
+	src |= ((ulong)e[13] & 0xFF) << 48;
+
+	c.p = (uint_32)(src & 0xFFFFFFF);
+	c.w = (uint_32)(src >> 28);
+
+	src = (uint)e[14];
+	src |= ((uint)e[15] & 0xFF) << 8;
+	src |= ((uint)e[16] & 0xFF) << 16;
+	src |= ((uint)e[17] & 0xFF) << 24;
+	src |= ((ulong)e[18] & 0xFF) << 32;
+	src |= ((ulong)e[19] & 0xFF) << 40;
+	src |= ((ulong)e[20] & 0xFF) << 48;
+
+	c.j = (uint_32)(src & 0xFFFFFFF);
+	c.F = (uint_32)(src >> 28);
+
+	src = (uint)e[21];
+	src |= ((uint)e[22] & 0xFF) << 8;
+	src |= ((uint)e[23] & 0xFF) << 16;
+	src |= ((uint)e[24] & 0xFF) << 24;
+	src |= ((ulong)e[25] & 0xFF) << 32;
+	src |= ((ulong)e[26] & 0xFF) << 40;
+	src |= ((ulong)e[27] & 0xFF) << 48;
+
+	c.R = (uint_32)(src & 0xFFFFFFF);
+	c.M = (uint_32)(src >> 28);
+
+	src = (uint)e[28];
+	src |= ((uint)e[29] & 0xFF) << 8;
+	src |= ((uint)e[30] & 0xFF) << 16;
+	src |= ((uint)e[31] & 0xFF) << 24;
+	src |= ((ulong)e[32] & 0xFF) << 32;
+	src |= ((ulong)e[33] & 0xFF) << 40;
+	src |= ((ulong)e[34] & 0xFF) << 48;
+
+	c.N = (uint_32)(src & 0xFFFFFFF);
+	c.i = (uint_32)(src >> 28);
+
+	src = (uint)e[35];
+	src |= ((uint)e[36] & 0xFF) << 8;
+	src |= ((uint)e[37] & 0xFF) << 16;
+	src |= ((uint)e[38] & 0xFF) << 24;
+	src |= ((ulong)e[39] & 0xFF) << 32;
+	src |= ((ulong)e[40] & 0xFF) << 40;
+	src |= ((ulong)e[41] & 0xFF) << 48;
+
+	c.U = (uint_32)(src & 0xFFFFFFF);
+	c.e = (uint_32)(src >> 28);
+
+	src = (uint)e[42];
+	src |= ((uint)e[43] & 0xFF) << 8;
+	src |= ((uint)e[44] & 0xFF) << 16;
+	src |= ((uint)e[45] & 0xFF) << 24;
+	src |= ((ulong)e[46] & 0xFF) << 32;
+	src |= ((ulong)e[47] & 0xFF) << 40;
+	src |= ((ulong)e[48] & 0xFF) << 48;
+
+	c.t = (uint_32)(src & 0xFFFFFFF);
+	c.o = (uint_32)(src >> 28);
+
+	src = (uint)e[49];
+	src |= ((uint)e[50] & 0xFF) << 8;
+	src |= ((uint)e[51] & 0xFF) << 16;
+	src |= ((uint)e[52] & 0xFF) << 24;
+	src |= ((ulong)e[53] & 0xFF) << 32;
+	src |= ((ulong)e[54] & 0xFF) << 40;
+	src |= ((ulong)e[55] & 0xFF) << 48;
+
+	c.b = (uint_32)(src & 0xFFFFFFF);
+	c.x = (uint_32)(src >> 28);
+
+	// The mask starts as all ones and is ANDed with limbs, so it keeps only bits set in every limb
+	// it includes. The lower limbs are included only when N is not 0xFFFFFFF.
+	int i = -1;
+	if ((c.N ^ 0xFFFFFFF) != 0)
+	{
+		i &= (int)c.y;
+		i &= (int)c.k;
+		i &= (int)c.p;
+		i &= (int)c.w;
+		i &= (int)c.j;
+		i &= (int)c.F;
+		i &= (int)c.R;
+		i &= (int)c.M;
+		i &= (((int)(c.N)) + 1);
+	}
+	i &= (int)c.i;
+	i &= (int)c.U;
+	i &= (int)c.e;
+	i &= (int)c.t;
+	i &= (int)c.o;
+	i &= (int)c.b;
+	i &= (int)c.x;
+
+	// The result is false only when the combined mask equals 0x0FFFFFFF.
+	return (i ^ (0x0FFFFFFF)) != 0;
+}
+
+public static void WriteSevenBytes(
+	byte[] 		  c,
+	uint_64		  e,
+	int			  f)
+{
+	// Writes the low 56 bits of e little-endian into c[f..f+6]. The caller must leave 7 bytes of
+	// room from offset f.
+	for (int i = 0; i <= 6; i++)
+	{
+		c[f + i] = (byte)(e & 0xFF);
+		e >>= 8;
+	}
+	// Any bits left above bit 55 throw rather than being silently dropped. For a limb pair lo +
+	// (hi << 28), this requires hi < 2^28.
+	if (e != 0)
+	{
+		throw new CryptoException2(bys);
+	}
+}
+
+public static void EncodeElement(
+	byte[] 		  c,
+	EdFieldVector 		  	  e)
+{
+	// The packing below works on the local copy x.
+	EdFieldVector x = new EdFieldVector();
+
+	if (c.Length < 56)
+	{
+		throw new CryptoException2(byr);
+	}
+	wd(ref x, e);
+
+	// The limb pairs are recombined as lo + (hi << 28), matching the split in TryDecodeElement.
+	// Limbs at or above 2^28 make WriteSevenBytes throw.
+	Z(ref x);
+
+	/* Write to the bytes array */
+	ulong dest =
+		x.y + (((ulong)(x.k)) << 28);
+	WriteSevenBytes(c, dest, 0);
+	dest = x.p + (((ulong)(x.w)) << 28);
+	WriteSevenBytes(c,dest, 7);
+	dest = x.j + (((ulong)(x.F)) << 28);
+	WriteSevenBytes(c,dest, 14);
+	dest = x.R + (((ulong)(x.M)) << 28);
+	WriteSevenBytes(c,dest, 21);
+	dest = x.N + (((ulong)(x.i)) << 28);
+	WriteSevenBytes(c,dest, 28);
+	dest = x.U + (((ulong)(x.e)) << 28);
+	WriteSevenBytes(c,dest, 35);
+	dest = x.t + (((ulong)(x.o)) << 28);
+	WriteSevenBytes(c,dest, 42);
+	dest = x.b + (((ulong)(x.x)) << 28);
+	WriteSevenBytes(c,dest, 49);
+}
+
+/// <summary>
+/// The sign is the lowest bit of the first byte of the 56-byte encoding, so it depends on the
+/// encoding step above.
+/// </summary>
+public static int GetSignBit(
+	EdFieldVector			  c)
+{
+	byte[] e = new byte[56];
+
+	EncodeElement(e, c);
+
+	return e[0] & 1;
+}
+ 
+public static void ReduceBatch(
+	ref EdFieldVector[]	  c,
+	EdFieldVector[]		  e,
+	int			  f)
+{
+	EdFieldVector _1 = new EdFieldVector();
+
+	// With no entries, nothing is written. With one entry, PowSquareRoot is applied directly.
+	if (f == 0)
+	{
+		return;
+	}
+
+	if (f == 1)
+	{
+		PowSquareRoot(ref c[0], e[0]);
+		return;
+	}
+	// For two or more entries, c[1..f-1] are built as running combinations of e[0..i-1]. c[0] then
+	// holds the combination of all f entries, so only one PowSquareRoot call is needed for the
+	// whole batch. Both arrays need at least f entries.
+	wd(ref c[1], e[0]);
+	int i = 1;
+	for (; i <= f - 2; i++)
+	{
+		wB(ref c[i + 1], c[i], e[i]);
+	}
+	wB(ref c[0], c[f - 1], e[f - 1]);
+	PowSquareRoot(ref _1, c[0]);
+	wd(ref c[0], _1);
+	// The backward walk reads c[0] before replacing it in each step. Reordering the four calls
+	// inside the loop would mix values from different indices.
+	i = f - 1;
+	for (; i >= 1; i--)
+	{
+		wB(ref _1, c[i], c[0]);
+		wd(ref c[i], _1);
+		wB(ref _1, c[0], e[i]);
+		wd(ref c[0], _1);
+	}
+}
+
+public static void LadderMultiply(
+	byte[] 		  c,
+	byte[]		  e,
+	byte[]		  f)
+{
+	int i, j, k;
+	byte[] scalar = new byte[56];
+	byte t;
+
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _7 = new EdFieldVector();
+	EdFieldVector _u = new EdFieldVector();
+	EdFieldVector V = new EdFieldVector();
+	EdFieldVector _35 = new EdFieldVector();
+	EdFieldVector _45 = new EdFieldVector();
+	EdFieldVector _59 = new EdFieldVector();
+
+	// All three buffers must be exactly 56 bytes, or CryptoException2 is thrown.
+	if (c.Length != 56 || e.Length != 56 || f.Length != 56)
+	{
+		throw new CryptoException2(byr);
+	}
+	// The scalar is copied so that clamping never alters the caller's array c.
+	for (i = 0; i <= 55; i++)
+	{
+		scalar[i] = c[i];
+	}
+
+	// Clamping clears the two lowest bits and sets the top bit. For example, a first byte of 0xFF
+	// becomes 0xFC, and a last byte of 0x00 becomes 0x80.
+	scalar[0] = (byte)(scalar[0] & 0xFC);
+	scalar[55] = (byte)(scalar[55] | 0x80);
+
+	TryDecodeElement(ref _1, e);
+	U(_7);
+	O(V);
+	wd(ref _u, _1);
+	U(_35);
+
+	k = 0;
+	// The loop visits all 448 scalar bits from most to least significant. Bit i is bit (i % 8) of
+	// byte i / 8.
+	for (i = 447; i >= 0; i--)
+	{
+		j = (scalar[i / 8] & 0xFF) >> (i % 8);
+		j &= 1;
+
+		// k holds the previous bit, so a conditional swap happens only when the current bit
+		// differs from it. The work done is the same for every bit value.
+		k ^= j;
+		wI(ref _7, ref _u, k);
+		wI(ref V, ref _35, k);
+		k = j;
+
+		wp(ref _45, _7, V);
+		wu(ref _59, _7, V);
+		wu(ref V, _u, _35);
+		wB(ref _7, _45, V);
+		wp(ref V, _35, _u);
+		wB(ref _u, _59, V);
+		wu(ref _35, _7, _u);
+		wC(ref V, _35);
+		wB(ref _35, _1, V);
+		wp(ref V, _7, _u);
+		wC(ref _u, V);
+		wC(ref V, _45);
+		wC(ref _45, _59);
+		wB(ref _7, V, _45);
+		wu(ref _59, V, _45);
+		wN(ref _45, _59, 39081);
+		wp(ref _45, _45, V);
+		wB(ref V, _59, _45);
+	}
+
+	// A final swap, using the last bit, undoes the pending swap state left by the loop.
+	wI(ref _7, ref _u, k);
+	wI(ref V, ref _35, k);
+	PowSquareRoot(ref V, V);
+	wB(ref _1, _7, V);
+	EncodeElement(f, _1);
+	// An all-zero output is rejected with an exception rather than returned.
+	t = 0;
+	for (i=0;i<=55;i++){
+		t |= f[i];
+	}
+	if (t == 0){
+		throw new CryptoException2(x);
+	}
+}
+
+public static void DeriveSecret(
+	byte[] 		  c,
+	byte[] 		  e,
+	byte[] 		  f)
+{
+	Ed448Field u = new Ed448Field();
+	int i;
+	byte b;
+	bool p;
+
+	EdFieldVector U = new EdFieldVector();
+	EdFieldVector V = new EdFieldVector();
+	EdFieldVector _35 = new EdFieldVector();
+
+	// Every buffer must be exactly 56 bytes.
+	if (c.Length != 56 || e.Length != 56 || f.Length != 56)
+	{
+		throw new CryptoException2(byr);
+	}
+
+	// The separate path is taken only when e is exactly 0x05 followed by 55 zero bytes. Any other
+	// input, including 0x05 followed by a non-zero byte, goes through LadderMultiply.
+	p = true;
+	if (e[0] == 0x05)
+	{
+		b = 0;
+		for (i = 1; i <= 55; i++)
+		{
+			b |= e[i];
+		}
+		if (b != 0)
+		{
+			p = false;
+		}
+	}
+	else p = false;
+
+	if (p)
+	{
+		byte[] aa = new byte[56];
+		uint_32[] b_0 = new uint_32[14];
+		// This branch copies and clamps the scalar in the same way as LadderMultiply, so c itself
+		// is never modified.
+		System.Array.Copy(c, 0, aa, 0, aa.Length);
+
+		aa[0] = (byte)(aa[0] & 0xFC);
+		aa[55] = (byte)(aa[55] | 0x80);
+
+		uH(ref b_0, aa);
+		uB(u, b_0);
+
+		wC(ref U, u.E);
+		wC(ref V, u.h);
+		PowSquareRoot(ref _35, V);
+		wB(ref V, U, _35);
+		EncodeElement(f, V);
+	}
+	else
+	{
+		LadderMultiply(c, e, f);
+	}
+}
+
+/// <summary>
+/// The Assign methods copy the coordinates field by field into the ref target. The order does not
+/// matter, because source and target fields are distinct.
+/// </summary>
+public static void AssignAffinePoint(
+	ref jD		d,
+	jD			n)
+{
+	wd(ref d.e, n.e);
+	wd(ref d.P, n.P);
+}
+
+public static void AssignExtendedPoint(
+	ref Ed448Field		d,
+	Ed448Field			n)
+{
+	wd(ref d.h, n.h);
+	wd(ref d.E, n.E);
+	wd(ref d.N, n.N);
+	wd(ref d.y, n.y);
+	wd(ref d.K, n.K);
+}
+
+public static void AssignProjectivePoint(
+	ref Ed448Point		d,
+	Ed448Point			n)
+{
+	wd(ref d.y, n.y);
+	wd(ref d.D, n.D);
+	wd(ref d.i, n.i);
+	wd(ref d.g, n.g);
+	wd(ref d.p, n.p);
+}
+
+public static void AssignTriplePoint(
+	ref jU		d,
+	jU			n)
+{
+	wd(ref d.l, n.l);
+	wd(ref d.q, n.q);
+	wd(ref d.y, n.y);
+}
+
+public static void AssignBufferedPoint(
+	ref Ed448Scalar		d,
+	Ed448Scalar			n)
+{
+	AssignTriplePoint(ref d.w, n.w);
+	wd(ref d.buf, n.buf);
+}
+
+public static void ResetAffinePoint(
+	jD			d)
+{
+	O(d.e);
+	U(d.P);
+}
+
+public static void ResetExtendedPoint(
+	Ed448Field			d)
+{
+	O(d.h);
+	U(d.E);
+	U(d.N);
+	O(d.y);
+	O(d.K);
+}
+
+public static void ResetProjectivePoint(
+	Ed448Point			d)
+{
+	O(d.y);
+	U(d.D);
+	U(d.i);
+	O(d.g);
+	O(d.p);
+}
+
+public static void ResetTriplePoint(
+	jU			d)
+{
+	O(d.l);
+	O(d.q);
+	O(d.y);
+}
+
+public static void ResetBufferedPoint(
+	Ed448Scalar			d)
+{
+	ResetTriplePoint(d.w);
+	O(d.buf);
+}
+
+/// <summary>
+/// The y and K fields repeat the e and P values.
+/// </summary>
+public static void LoadExtendedFromAffine(
+	ref Ed448Field		R,
+	jD			N)
+{
+	wd(ref R.h, N.e);
+	wd(ref R.E, N.P);
+	U(R.N);
+	wd(ref R.y, N.e);
+	wd(ref R.K, N.P);
+}
+
+public static void LoadProjectiveFromPrecomputed(
+	ref Ed448Point		R,
+	jA			N)
+{
+	wd(ref R.y, N.a);
+	wd(ref R.D, N.W);
+	U(R.i);
+	wd(ref R.g, N.a);
+	wd(ref R.p, N.W);
+}
+
+public static void EncodeExtendedPoint(
+	byte[] 		  c,
+	Ed448Field			  e)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+
+	// The point encoding needs 57 bytes: 56 for the coordinate and one extra byte for the sign.
+	if (c.Length < 57)
+	{
+		throw new CryptoException2(byr);
+	}
+	PowSquareRoot(ref _3, e.N);
+
+	wB(ref _1, e.h, _3);
+	wB(ref _2, e.E, _3);
+	EncodeElement(c, _2);
+	// Only the top bit of byte 56 carries the sign, and its other seven bits are always written as
+	// zero.
+	c[56] = (byte)((GetSignBit(_1) << 7) & 0xFF); 
+}
+
+public static bool TryDecodePoint(
+	ref Ed448Field		c,
+	byte[] 		  e)
+{
+	// This mirrors EncodeExtendedPoint. It reads 56 bytes of coordinate and takes the sign from
+	// the top bit of byte 56.
+	if (e.Length < 57)
+	{
+		throw new CryptoException2(byr);
+	}
+	// On rejection, c.E may already be partly overwritten, so callers must not reuse c after a
+	// false result.
+	if (!TryDecodeElement(ref c.E, e))
+	{
+		return false;
+	}
+
+	wC(ref c.y, c.E);
+	wN(ref c.K, c.y, 39081);
+	wt(ref c.K, 1);
+	wJ(ref c.K, c.K);
+	wK(ref c.y, 1);
+	PowSquareRoot(ref c.K, c.K);
+	wB(ref c.N, c.y, c.K);
+	PowInverse(ref c.y, c.N);
+	wB(ref c.h, c.N, c.y);
+	// Only bit 7 of e[56] is compared; its lower seven bits are ignored.
+	if (GetSignBit(c.h) != ((e[56] & 0xFF) >> 7))
+	{
+		wJ(ref c.h, c.h);
+	}
+	
+	// The final U, y and K assignments must come after the sign adjustment, because y and K copy
+	// the adjusted h and E.
+	U(c.N);
+	wd(ref c.y, c.h);
+	wd(ref c.K, c.E);
+
+	return true;
+}
+
+public static void AddTriplePointA(
+	ref Ed448Point d,
+	jU			n)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	wu(ref _2, d.D, d.y);
+
+	wB(ref _1, n.l, _2);
+
+	wp(ref _2, d.y, d.D);
+	wB(ref d.D, n.q, _2);
+
+	wB(ref _2, d.p, d.g);
+
+	wB(ref d.y, n.y, _2);
+
+	wp(ref d.p, _1, d.D);
+	wu(ref d.g, d.D, _1);
+
+	wu(ref d.D, d.i, d.y);
+	wp(ref _1, d.y, d.i);
+
+	wB(ref d.i, _1, d.D);
+	wB(ref d.y, d.D, d.g);
+	wB(ref d.D, _1, d.p);
+}
+
+/// <summary>
+/// This has the same steps as AddTriplePointA, except that n.l and n.q trade places and the pair in
+/// the d.D/_1 step is swapped.
+/// </summary>
+public static void AddTriplePointB(
+	ref Ed448Point d,
+	jU			n)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	wu(ref _2, d.D, d.y);
+
+	wB(ref _1, n.q, _2);
+
+	wp(ref _2, d.y, d.D);
+	wB(ref d.D, n.l, _2);
+
+	wB(ref _2, d.p, d.g);
+
+	wB(ref d.y, n.y, _2);
+
+	wp(ref d.p, _1, d.D);
+	wu(ref d.g, d.D, _1);
+
+	wp(ref d.D, d.y, d.i);
+	wu(ref _1, d.i, d.y);
+
+	wB(ref d.i, _1, d.D);
+	wB(ref d.y, d.D, d.g);
+	wB(ref d.D, _1, d.p);
+}
+
+public static void AddBufferedPointA(
+	ref Ed448Point		O,
+	Ed448Scalar			Z)
+{
+	EdFieldVector _c1 = new EdFieldVector();
+
+	// The i field of O is replaced before the triple addition runs, and that addition reads O.i.
+	// Both B variants follow the same order.
+	wB(ref _c1, O.i, Z.buf);
+	
+	wd(ref O.i, _c1);
+
+	AddTriplePointA(ref O, Z.w);
+}
+
+public static void AddBufferedPointB(
+	ref Ed448Point		O,
+	Ed448Scalar			Z)
+{
+	EdFieldVector _c1 = new EdFieldVector();
+
+	wB(ref _c1, O.i, Z.buf);
+	
+	wd(ref O.i, _c1);
+
+	AddTriplePointB(ref O, Z.w);
+}
+
+public static void DoubleProjectivePoint(
+	Ed448Point c)
+{
+	EdFieldVector _37 = new EdFieldVector();
+	EdFieldVector _5 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref _3, c.y);
+	wC(ref _37, c.D);
+
+	wp(ref c.p, _3, _37);
+	wp(ref c.g, c.D, c.y);
+
+	wC(ref _5, c.g);
+
+	wu(ref c.g, _5, c.p);
+	wu(ref _5, _37, _3);
+
+	wC(ref c.y, c.i);
+	wp(ref c.i, c.y, c.y);
+	wu(ref _37, c.i, _5);
+	wB(ref c.i, _5, _37);
+	wB(ref c.y, _37, c.g);
+	wB(ref c.D, _5, c.p);
+}
+
+public static void DoubleExtendedPoint(
+	Ed448Field c)
+{
+	EdFieldVector _37 = new EdFieldVector();
+	EdFieldVector _5 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref _3, c.h);
+	wC(ref _37, c.E);
+
+	wp(ref _5, _3, _37);
+	wp(ref c.y, c.E, c.h);
+
+	wC(ref c.K, c.y);
+
+	wu(ref c.y, c.K, _5);
+	wu(ref c.K, _37, _3);
+
+	wC(ref c.h, c.N);
+	wp(ref c.N, c.h, c.h);
+	wu(ref _37, c.N, _5);
+	wB(ref c.N, _5, _37);
+	wB(ref c.h, _37, c.y);
+	wB(ref c.E, _5, c.K);
+}
+
+public static void AddExtendedPoints(
+	ref Ed448Field r,
+	Ed448Field	n)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _4 = new EdFieldVector();
+	EdFieldVector _5 = new EdFieldVector();
+	EdFieldVector _6 = new EdFieldVector();
+	EdFieldVector _7 = new EdFieldVector();
+
+	wB(ref _1, r.h, n.h);
+	wB(ref _2, r.E, n.E);
+	wB(ref _3, r.N, n.N);
+	wB(ref _4, _1, _2);
+	wN(ref _5, _4, 39081);
+	wC(ref _4, _3);
+	wp(ref _6, _4, _5);
+	wu(ref _7, _4, _5);
+
+	wB(ref r.y, _3, _6);
+	wB(ref r.K, _3, _7);
+	wB(ref r.N, _6, _7);
+
+	wu(ref _4, _2, _1);
+	wp(ref _5, r.h, r.E);
+	wB(ref r.E, r.K, _4);
+
+	wp(ref _4, n.h, n.E);
+	wB(ref _3, _5, _4);
+	wu(ref _6, _3, _1);
+	wu(ref _3, _6, _2);
+
+	wB(ref r.h, r.y, _3);
+}
+
+public static void LoadProjectiveFromExtended(
+	ref Ed448Point c,
+	Ed448Field e)
+{
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref c.y, e.h);
+	wC(ref c.i, e.E);
+	wp(ref c.p, c.y, c.i);
+	wp(ref c.g, e.E, e.h);
+	wC(ref _3, c.g);
+	wu(ref c.g, _3, c.p);
+	wu(ref _3, c.i, c.y);
+	wC(ref c.y, e.N);
+	wp(ref c.i, c.y, c.y);
+	wu(ref c.D, c.i, c.p);
+	wB(ref c.i, _3, c.D);
+	wB(ref c.y, c.D, c.g);
+	wB(ref c.D, _3, c.p);
+}
+
+public static void LoadExtendedFromProjective(
+	ref Ed448Field	c,
+	Ed448Point				e)
+{
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref c.h, e.y);
+	wC(ref c.N, e.D);
+
+	wp(ref _3, c.h, c.N);
+	wp(ref c.y, e.D, e.y);
+	wC(ref c.K, c.y);
+	wu(ref c.y, c.K, _3);
+	wu(ref c.K, c.N, c.h);
+	wC(ref c.h, e.i);
+	wp(ref c.N, c.h, c.h);
+	wu(ref c.E, c.N, c.K);
+	wB(ref c.N, _3, c.E);
+	wB(ref c.h, c.E, c.y);
+	wB(ref c.E, _3, c.K);
+}
+
+public static void PrepareBufferedFromPrecomputed(
+	ref Ed448Scalar		c,
+	jA			e)
+{
+	wu(ref c.w.l, e.W, e.a);
+	wp(ref c.w.q, e.a, e.W);
+	wB(ref c.w.y, e.W, e.a);
+	wN(ref c.buf, c.w.y, 78164);
+	wJ(ref c.w.y, c.buf);
+	// Unlike the projective variant, buf ends up set by wF with the constant 2, not derived from
+	// an input field.
+	wF(c.buf, 2);
+}
+
+public static void PrepareBufferedFromProjective(
+	ref Ed448Scalar		c,
+	Ed448Point				e)
+{
+	wu(ref c.w.l, e.D, e.y);
+	wp(ref c.w.q, e.y, e.D);
+	wB(ref c.w.y, e.p, e.g);
+	wN(ref c.buf, c.w.y, 78164);
+	wJ(ref c.w.y, c.buf);
+	wp(ref c.buf, e.i, e.i);
+}
+
+public static void ExtractProjectiveFromBuffered(
+	ref Ed448Point c,
+	Ed448Scalar		e)
+{
+	wp(ref c.p, e.w.q, e.w.l);
+	wu(ref c.g, e.w.q, e.w.l);
+	wB(ref c.y, e.buf, c.g);
+	wB(ref c.D, e.buf, c.p);
+	wC(ref c.i, e.buf);
+}
+
+public static void LoadProjectiveFromTriple(
+	ref Ed448Point c,
+	jU e)
+{
+	wp(ref c.D, e.q, e.l);
+	wu(ref c.y, e.q, e.l);
+	U(c.i);
+	wd(ref c.g, c.y);
+	wd(ref c.p, c.D);
+}
+
+
+public static void ComputeExtendedRatio(
+	ref EdFieldVector	N,
+	Ed448Field				e)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+
+	wu(ref _1, e.E, e.N);
+	wp(ref N, e.N, e.E);
+
+	wB(ref _2, e.N, e.h);
+	wB(ref _3, _1, _2);
+	
+	wB(ref _2, _3, _1);
+	wB(ref _1, _3, N);
+
+	wB(ref _3, _2, _1);
+	PowInverse(ref _1, _3);
+	wB(ref N, _2, _1);
+
+	wC(ref _2, _1);
+	wB(ref _1, _3, _2);
+}
+
+public static void ComputeProjectiveRatio(
+	ref EdFieldVector	o,
+	Ed448Point	a)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _4 = new EdFieldVector();
+
+	wB(ref _4, a.D, a.y);
+
+	wp(ref o, a.D, a.y);
+	wC(ref _2, o);
+	wp(ref _3, _4, _4);
+	wu(ref o, _2, _3);
+
+	wC(ref _3, a.i);
+	wC(ref _2, _3);
+
+	wp(ref _3, o, o);
+	wN(ref o, _3, 39082);
+	wJ(ref _3, o);
+	wN(ref _1, _3, 39082);
+	wJ(ref o, _1);
+
+	wB(ref _1, _3, _2);
+	wB(ref _3, o, _1);
+	PowInverse(ref _1, _3);
+	wB(ref _2, o, _1);
+	wC(ref o, _1);
+	wB(ref _1, _3, o);
+	wB(ref o, _2, _4);
+}
+
+public static void ComputeProjectiveFromExtended(
+	ref Ed448Point	r,
+	Ed448Field	n)
+{
+	wC(ref r.D, n.N);
+	wC(ref r.i, n.h);
+	wu(ref r.p, r.D, r.i);
+	wu(ref r.i, n.N, n.h);
+
+	wB(ref r.D, r.i, n.E);
+	wu(ref r.i, n.N, n.E);
+
+	wB(ref r.y, r.i, r.D);
+	wB(ref r.g, r.y, r.p);
+	wB(ref r.D, r.y, r.g);
+	PowInverse(ref r.g, r.D);
+	wB(ref r.p, r.y, r.g);
+
+	wC(ref r.y, r.g);
+	wB(ref r.g, r.D, r.y);
+
+	wB(ref r.y, n.h, r.p);
+	wB(ref r.D, n.E, r.p);
+
+	// The value from Dl is negated before being passed as the uint argument. A 0/1 result
+	// therefore becomes 0 or all ones (0xFFFFFFFF).
+	int num = -Dl(r.i);
+	wt(ref r.D, (uint)num);
+	U(r.i);
+
+	wd(ref r.g, r.y);
+	wd(ref r.p, r.D);
+}
+
+public static void ComputeExtendedFromProjective(
+	ref Ed448Field	r,
+	Ed448Point				n)
+{
+	wC(ref r.E, n.i);
+	wC(ref r.N, n.y);
+
+	wp(ref r.K, r.E, r.N);
+	wp(ref r.N, n.i, n.y);
+	wB(ref r.E, r.N, n.D);
+	wp(ref r.N, n.i, n.D);
+
+	wB(ref r.h, r.N, r.E);
+	wB(ref r.y, r.h, r.K);
+	wB(ref r.E, r.h, r.y);
+	PowInverse(ref r.y, r.E);
+	wB(ref r.K, r.h, r.y);
+
+	wC(ref r.h, r.y);
+	wB(ref r.y, r.E, r.h);
+
+	wB(ref r.h, n.y, r.K);
+	wB(ref r.E, n.D, r.K);
+
+	int i = -Dl(r.N);
+	wt(ref r.E, (uint)i);
+	U(r.N);
+
+	wd(ref r.y, r.h);
+	wd(ref r.K, r.E);
+}
+
+public static void ComputeProjectiveDifference(
+	ref Ed448Point	r,
+	Ed448Field	n)
+{
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	wC(ref r.p, n.N);
+	wC(ref r.D, n.h);
+	wu(ref r.i, r.p, r.D);
+	wp(ref r.D, r.i, r.i);
+	wp(ref r.p, r.D, r.D);
+	wu(ref r.D, n.N, n.h);
+	wB(ref r.y, r.D, n.E);
+	wu(ref r.i, n.N, n.E);
+	wB(ref r.g, r.i, r.y);
+	wB(ref _2, r.g, r.p);
+	wB(ref r.y, r.g, _2);
+
+	PowInverse(ref _3, r.y);
+	wB(ref r.p, r.g, _3);
+	wC(ref _2, _3);
+	wB(ref r.g, r.y, _2);
+	wp(ref _2, n.E, n.h);
+	wu(ref _3, n.h, n.E);
+	wB(ref r.y, r.g, _3);
+	wp(ref _3, r.y, _2);
+	wu(ref r.g, _2, r.y);
+	wB(ref r.y, _3, r.p);
+
+	int i = Dl(r.D);
+	int i_0 = -i;
+	wt(ref r.y, (uint)i_0);
+	wB(ref r.D, r.g, r.p);
+
+	i = Dl(r.i);
+	i_0 = -i;
+	wt(ref r.D, (uint)i_0);
+
+	// Here Dl(n.E) + 1 is passed unnegated, so a 0/1 result gives 1 or 2.
+	i_0 = Dl(n.E);
+	i = i_0 + 1;
+	wF(r.i, (uint)i);
+
+	wd(ref r.g, r.y);
+	wd(ref r.p, r.D);
+}
+
+public static void EncodeProjectivePoint(
+	byte[] 		  c,
+	Ed448Point				e)
+{
+	Ed448Field _1 = new Ed448Field();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _4 = new EdFieldVector();
+
+	// The output must have room for 57 bytes. The layout matches EncodeExtendedPoint, with the
+	// sign in the top bit of byte 56.
+	if (c.Length < 57)
+	{
+		throw new CryptoException2(byr);
+	}
+	ComputeExtendedFromProjective(ref _1, e);
+	
+	PowSquareRoot(ref _4, _1.N);
+	wB(ref _2, _1.h, _4);
+	wB(ref _3, _1.E, _4);
+
+	EncodeElement(c, _3);
+	c[56] = (byte)((GetSignBit(_2) << 7) & 0xFF);
+}
+
+public static int GetSignOfElement(
+	EdFieldVector		N)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	PowInverse(ref _1, N);
+
+	EdFieldVector _2 = new EdFieldVector();
+	wC(ref _2, _1);
+
+	wB(ref _1, N, _2);
+	wK(ref _1, 1);
+
+	int i = Dl(_1);
+	int i_0 = Dl(N);
+	// The result ORs the two Dl values, so it is nonzero when either of them is.
+	return (i | i_0);
+}
+
+public static int GetSignOfExtended(
+	Ed448Field		c)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref _3, c.N);
+	wC(ref _2, c.h);
+
+	wu(ref _1, _3, _2);
+	return GetSignOfElement(_1);
+}
+
+public static int GetSignOfProjective(
+	Ed448Point		c)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	EdFieldVector _3 = new EdFieldVector();
+
+	wC(ref _3, c.i);
+	wC(ref _2, c.y);
+
+	wp(ref _1, _2, _3);
+	return GetSignOfElement(_1);
+}
+
+public static int ComputeAffineInverse(
+	ref jD	r,
+	EdFieldVector	n)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _4 = new EdFieldVector();
+
+	wC(ref _2, n);
+	wd(ref _4, _2);
+	wt(ref _4, 1);
+	wC(ref r.e, _4);
+	wN(ref _4, r.e, 39082);
+	
+	wJ(ref r.e, _4);
+	wp(ref _4, _2, _2);
+	wp(ref r.P, _4, _4);
+	wp(ref _4, r.P, r.e);
+	wd(ref r.P, _2);
+	wK(ref r.P, 1);
+	wJ(ref r.e, r.P);
+	wB(ref r.P, r.e, _4);
+
+	wC(ref _3, r.e);
+	wB(ref _1, _3, r.P);
+	wB(ref r.P, r.e, _1);
+
+	PowInverse(ref _4, r.P);
+	wB(ref r.P, _3, _4);
+	wC(ref _3, _4);
+	wB(ref _4, _1, _3);
+	wB(ref _1, r.e, _4);
+
+	wp(ref _3, r.P, r.P);
+	wB(ref r.e, n, _3);
+
+	wt(ref _2, 1);
+	wB(ref r.P, _2, _4);
+	wK(ref _1, 1);
+
+	int i = Dl(_1);
+	return i;
+}
+
+public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector n_0)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+
+	wC(ref r.i, n_0);
+	wd(ref r.D, r.i);
+	wt(ref r.D, 1);
+	wC(ref r.y, r.D);
+	wN(ref r.D, r.y, 39082);
+
+	wJ(ref r.y, r.D);
+	wp(ref r.D, r.i, r.i);
+	wp(ref r.p, r.D, r.D);
+	wp(ref r.D, r.p, r.y);
+	wC(ref r.y, r.i);
+
+	wK(ref r.y, 1);
+	wJ(ref r.p, r.y);
+
+	wB(ref r.y, n, r.p);
+	wB(ref _1, r.y, r.D);
+	wB(ref r.g, _1, r.D);
+
+	wB(ref r.p, r.y, r.g);
+	wB(ref r.g, r.p, _1);
+	wB(ref r.D, r.y, r.g);
+	PowInverse(ref _1, r.D);
+	wB(ref r.D, r.p, _1);
+	wC(ref _2, _1);
+	wB(ref r.p, r.g, _2);
+	wB(ref r.g, r.y, r.p);
+	wp(ref r.y, n_0, n_0);
+
+	wB(ref _1, r.p, r.y);
+	wd(ref r.y, r.i);
+	wK(ref r.y, 1);
+	wJ(ref _2, r.y);
+
+	wB(ref r.y, _2, _1);
+	wB(ref _1, r.p, r.D);
+	wt(ref r.i, 1);
+	wB(ref r.D, r.i, _1);
+	wK(ref r.g, 1);
+	int num = Dl(r.g);
+	U(r.i);
+	wd(ref r.g, r.y);
+	wd(ref r.p, r.D);
+
+	return num;
+}
+
+public static int PowBaseProjective(ref Ed448Point r, EdFieldVector n)
+{
+	// This is PowProjective with byo as its first input.
+	return PowProjective(ref r, byo, n);
+}
+
+public static bool HaveSameSignAffine(
+	jD	a,
+	jD	b)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	wu(ref _1, a.e, b.e);
+
+	int num = Dl(_1);
+	wu(ref _1, a.P, b.P);
+	int num_0 = Dl(_1);
+
+	// The result is true only when both Dl results share a set bit; a single matching coordinate
+	// is not enough.
+	return (num & num_0) != 0;
+}
+
+public static bool HaveSameSignExtended(
+	Ed448Field	n,
+	Ed448Field	o)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _3 = new EdFieldVector();
+	EdFieldVector _5 = new EdFieldVector();
+
+	wB(ref _5, o.N, n.h);
+	wB(ref _3, n.N, o.h);
+
+	wu(ref _1, _5, _3);
+	int num = Dl(_1);
+
+	wB(ref _5, o.N, n.E);
+	wB(ref _3, n.N, o.E);
+	wu(ref _1, _5, _3);
+
+	int num_0 = Dl(_1);
+	return ((num & num_0) != 0);
+}
+public static bool HaveSameSignProjective(
+	Ed448Point	a,
+	Ed448Point	b)
+{
+	EdFieldVector _1 = new EdFieldVector();
+	EdFieldVector _2 = new EdFieldVector();
+	EdFieldVector _45 = new EdFieldVector();
+	wB(ref _45, b.i, a.y);
+	wB(ref _2, a.i, b.y);
+	wu(ref _1, _45, _2);
+
+	int num = Dl(_1);
+	wB(ref _45, b.i, a.D);
+	wB(ref _2, a.i, b.D);
+	wu(ref _1, _45, _2);
+
+	int num_0 = Dl(_1);
+	return ((num & num_0) != 0);
+}
+
+} // CurveMath
+} // Ixvazo

@@ -1,0 +1,34 @@
+namespace Ixvazo
+{
+/// <summary>
+/// Sink that forwards every written chunk to an optional TextBuffer; with no target set, data is
+/// dropped.
+/// </summary>
+internal sealed class DataSink : TarArchive {
+  internal TextBuffer Target;
+
+  public DataSink(object n, object aa) : base(n, aa) {
+    Target = null;
+  }
+
+  /// <summary>
+  /// Streaming is enabled exactly when a target is present, so passing null turns it off.
+  /// </summary>
+  public void SetTarget(TextBuffer n) {
+    Target = n;
+    base.SetStreamEnabled(Target != null);
+  }
+
+  public void Reset() {
+    // Base state is cleared before the target is detached.
+    qx();
+    SetTarget(null);
+  }
+
+  protected internal override void WriteData(byte[] n, string aa, long ab, int ac) {
+    if (Target != null) {
+      Target.K(n);
+    }
+  }
+}
+}

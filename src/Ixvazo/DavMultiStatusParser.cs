@@ -1,0 +1,1398 @@
+using System;
+using System.IO;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Parses a WebDAV multistatus response.
+	/// </summary>
+	internal sealed class DavMultiStatusParser : XmlStreamParser
+	{
+		private const int StateInitial = 0;
+		private const int StateMultiStatus = 1;
+		private const int StateResponse = 2;     //In <response>
+		
+		private const int StatePropStat = 3;    //In <propstat>
+		private const int StateProp = 4;    //In <prop>
+		
+		private bool isCollection = false;
+		
+		private DavClient      client;
+		private int    parseState;
+		private int    skipDepth;
+		
+		private TextBuffer2 currentText = null;
+		
+		private TextBuffer2 propertyXml = null;
+		private ByteBuffer2 responseXml = null;
+		
+		private TextBuffer2 href = new TextBuffer2();
+		private TextBuffer2 status = new TextBuffer2();
+		private TextBuffer2 responseDescription = new TextBuffer2();
+		private TextBuffer2 displayName = new TextBuffer2();
+		private TextBuffer2 contentLanguage = new TextBuffer2();
+		private TextBuffer2 contentLength = new TextBuffer2();
+		private TextBuffer2 contentType = new TextBuffer2();
+		private TextBuffer2 lastModified = new TextBuffer2();
+		
+		private int propertyStartIndex = -1;
+		private ObjectList namespacePrefixes = new ObjectList();
+		private ObjectList namespaceUris = new ObjectList();
+		
+		private ObjectList elementAttributes = new ObjectList();
+
+		/// <summary>
+		/// Initialize a new instance of this class.
+		/// </summary>
+		internal DavMultiStatusParser(DavClient client, Object context) : base(null, context)
+		{
+			this.client = client;
+			this.SetBuildDom(false);
+			this.SetNestingFlag(true);
+		}
+		
+		public override void WriteText(String text)
+		{
+			if (text == null || text.Length == 0)
+			{
+				return;
+			}
+			for (int i = 0; i < text.Length; i++)
+			{
+				char c = text[i];
+				if (this.propertyXml != null)
+				{
+					this.propertyXml.yR(c);
+				}
+				if (this.responseXml != null)
+				{
+					this.responseXml.E(c);
+				}
+				base.WriteText(StringHelper.kD(text, i, i + 1));
+			}
+		}
+		
+		public override void CloseOpenElement()
+		{
+			base.CloseOpenElement();
+			this.parseState = 0;
+		}
+		
+		private String BuildNamespaceAttributes()
+		{
+			TextBuffer2 result = new TextBuffer2();
+			for (int i = 0; i < this.namespacePrefixes.w(); i++)
+			{
+				try
+				{
+					result.yR("").yR((String) this.namespacePrefixes.N(i)).yR("=\"").yR((String) this.namespaceUris.N(i)).yR("\"");
+				}
+				catch (System.Exception)
+				{
+				}
+			}
+			for (int j = 0; j < this.attributeList.w(); j++)
+			{
+				XmlAttribute attribute = (XmlAttribute) this.attributeList.N(j);
+				try
+				{
+					result.yR(attribute.a()).yR("=\"").yR(attribute.D()).yR("\"");
+				}
+				catch (PgpException ex)
+				{
+					this.ReportError(ex);
+				}
+			}
+			this.elementAttributes = (ObjectList)this.attributeList.Clone();
+			return result.r();
+		}
+
+		public override void OnStartTag(String namespaceUri, String localName, String qualifiedName, bool isEmpty)
+		{
+			this.currentText = null;
+			if (this.skipDepth > 0 && this.parseState != 4)
+			{
+				this.skipDepth++;
+				return;
+			}
+			String name = namespaceUri + localName;
+			switch (this.parseState)
+			{
+				case 0:
+					if (name.Equals("DAV:multistatus"))
+					{
+						this.parseState = 1;
+					}
+					else
+					{
+						this.skipDepth++;
+					}
+					return;
+				
+				case 1:
+					if (name.Equals("DAV:response"))
+					{
+						this.parseState = 2;
+						this.client.GetDelay();
+						this.responseXml = new ByteBuffer2();
+						this.href = new TextBuffer2();
+						this.responseXml.j("<").j(qualifiedName).j(this.BuildNamespaceAttributes()).j(">");
+					}
+					else
+					{
+						this.skipDepth++;
+					}
+					return;
+				
+				case StateResponse:
+					if (name.Equals("DAV:href"))
+					{
+						this.currentText = this.href;
+					}
+					else if (name.Equals("DAV:propstat"))
+					{
+						this.parseState = 3;
+						this.propertyStartIndex = this.client.GetPropertyCount();
+						this.status = new TextBuffer2();
+						return;
+					}
+					this.skipDepth++;
+					return;
+				
+				case 3:
+					if (name.Equals("DAV:status"))
+					{
+						this.currentText = this.status;
+					}
+					else if (name.Equals("DAV:prop"))
+					{
+						this.parseState = 4;
+						return;
+					}
+					else if (name.Equals("DAV:responsedescription"))
+					{
+						this.currentText = this.responseDescription;
+					}
+					this.skipDepth++;
+					return;
+
+				case 4:
+					if (this.skipDepth == 0)
+					{
+						if (this.client.isListing)
+						{
+							if (name.Equals("DAV:displayname"))
+							{
+								this.currentText = new TextBuffer2();
+							}
+							else if (name.Equals("DAV:getcontentlanguage"))
+							{
+								this.currentText = new TextBuffer2();
+							}
+							else if (name.Equals("DAV:getcontentlength"))
+							{
+								this.currentText = new TextBuffer2();
+							}
+							else if (name.Equals("DAV:getcontenttype"))
+							{
+								this.currentText = new TextBuffer2();
+							}
+							else if (name.Equals("DAV:getlastmodified"))
+							{
+								this.currentText = new TextBuffer2();
+							}
+							else if (this.client.queriedPropertyNames.N(localName) >= 0)
+							{
+								this.currentText = new TextBuffer2();
+							}
+						}
+						else
+						{
+							this.propertyXml = new TextBuffer2();
+							this.propertyXml.yR("<").yR(qualifiedName).yR(this.BuildNamespaceAttributes()).yR(isEmpty ? "/>" : ">");
+						}
+					}
+					this.skipDepth++;
+					return;
+			}
+		}
+		
+		public override void OnEndTag(String namespaceUri, String localName, String qualifiedName, bool isEmpty)
+		{
+			if (this.skipDepth > 0 && this.parseState != 4)
+			{
+				this.skipDepth--;
+				return;
+			}
+			switch (this.parseState)
+			{
+				case 0:
+					return;
+				
+				case 1:
+					this.parseState = 0;
+					return;
+				
+				case 2:
+					this.parseState = 1;
+					if (!this.client.isListing)
+					{
+						this.client.OnNamedAction(this.href.r(), this.responseXml.w());
+					}
+					this.href = null;
+					this.responseXml = null;
+					return;
+				
+				case 3:
+					this.parseState = StateResponse;
+					if (this.client.isListing)
+					{
+						this.client.AddResource(this.href.r(), this.displayName.r(), this.contentLanguage.r(), this.contentLength.r(), this.contentType.r(), this.lastModified.r(), this.isCollection);
+					}
+					else
+					{
+						try
+						{
+							String statusCode = this.ParseStatusCode(this.status.r());
+							String statusMessage = this.ParseStatusMessage(this.status.r());
+							if (!statusCode.Equals("200") && this.responseDescription.y > 0)
+							{
+								statusMessage = statusMessage + ": " + this.responseDescription.r();
+							}
+							if (this.propertyStartIndex > -1 && this.status.y > 0)
+							{
+								for (int i = this.propertyStartIndex; i < this.client.GetPropertyCount(); i++)
+								{
+									this.client.GetProperty(i).SetHref(statusMessage);
+								}
+							}
+						}
+						catch (PgpException)
+						{
+						}
+					}
+					this.displayName = new TextBuffer2();
+					this.contentLanguage = new TextBuffer2();
+					this.contentLength = new TextBuffer2();
+					this.contentType = new TextBuffer2();
+					this.lastModified = new TextBuffer2();
+					this.isCollection = false;
+					if (this.client.queriedPropertyNames.a() > 0 && this.client.isListing)
+					{
+						this.client.GetDelay();
+					}
+					this.propertyStartIndex = -1;
+					this.status = new TextBuffer2();
+					return;
+
+				case 4:
+					if (this.skipDepth == 0)
+					{
+						this.parseState = StatePropStat;
+					}
+					else
+					{
+						this.skipDepth--;
+						if (this.skipDepth == 0)
+						{
+							String name = namespaceUri + localName;
+							try
+							{
+								if (this.client.isListing)
+								{
+									if (name.Equals("DAV:displayname"))
+									{
+										this.displayName = this.currentText;
+									}
+									else if (name.Equals("DAV:getcontentlanguage"))
+									{
+										this.contentLanguage = this.currentText;
+									}
+									else if (name.Equals("DAV:getcontentlength"))
+									{
+										this.contentLength = this.currentText;
+									}
+									else if (name.Equals("DAV:getcontenttype"))
+									{
+										this.contentType = this.currentText;
+									}
+									else if (name.Equals("DAV:getlastmodified"))
+									{
+										this.lastModified = this.currentText;
+									}
+									else if (this.client.queriedPropertyNames.N(localName) >= 0)
+									{
+										int count = this.client.GetPropertyCount();
+										this.client.SetDelay(count + 1);
+										DavNamedProperty property = this.client.GetProperty(count);
+										property.SetName(localName);
+										property.SetNamespaceUri(namespaceUri);
+										property.SetOwner((this.currentText == null ? "" : this.currentText.r()));
+									}
+								}
+								else
+								{
+									int index = this.client.GetPropertyCount();
+									this.client.SetDelay(index + 1);
+									DavNamedProperty property = this.client.GetProperty(index);
+									String attributes = "";
+									for (int k = 0; k < this.elementAttributes.w();k++)
+									{
+										if (k > 0)
+										{
+											attributes += " ";
+										}
+										XmlAttribute attribute = (XmlAttribute)elementAttributes.U(k);
+										attributes += attribute.U() + ":" + attribute.a() + "=\"" + attribute.D() + "\"";
+									}
+									this.elementAttributes.Clear();
+									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.kD(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
+									property.SetToken(attributes);
+									property.SetName(localName);
+									property.SetNamespaceUri(this.FindNamespaceUri(prefix));
+									String xml = this.propertyXml.r();
+									int start = xml.IndexOf(">", StringComparison.Ordinal) + 1;
+									int end = xml.LastIndexOf("<", StringComparison.Ordinal);
+									if (start > 0 && end > start)
+									{
+										property.SetOwner(StringHelper.kD(xml, start, end));
+									}
+									this.propertyXml = null;
+								}
+							}
+							catch (PgpException)
+							{
+							}
+						}
+						else if (this.skipDepth == 1)
+						{
+							if (this.client.isListing && (namespaceUri + localName).Equals("DAV:collection"))
+							{
+								this.isCollection = true;
+							}
+						}
+					}
+					return;
+			}
+		}
+
+		public override void OnEntity(String entityName, TextBuffer2 output)
+		{
+			output.r(0);
+			if (entityName.Equals("lt"))
+			{
+				output.yR("<");
+			}
+			else if (entityName.Equals("gt"))
+			{
+				output.yR(">");
+			}
+			else if (entityName.Equals("amp"))
+			{
+				output.yR("&");
+			}
+			else if (entityName.Equals("apos"))
+			{
+				output.yR("'");
+			}
+			else if (entityName.Equals("quot"))
+			{
+				output.yR("\"");
+			}
+			else if (entityName.StartsWith("#", StringComparison.Ordinal))
+			{
+				try
+				{
+					char c = (char) int.Parse(StringHelper.DO(entityName, 1));
+					output.yR(c);
+				}
+				catch(System.Exception)
+				{
+				}
+			}
+			if (output.y == 0)
+			{
+				output.yR("&" + entityName + ";");
+			}
+		}
+		
+		private String FindNamespaceUri(String prefix)
+		{
+			for (int i = 0; i < this.client.IsWindowsPlatform().w(); i++)
+			{
+				XmlNamespace ns = (XmlNamespace) this.client.IsWindowsPlatform().U(i);
+				if (ns.GetPrefix().Equals(prefix))
+				{
+					return ns.GetValue();
+				}
+			}
+			return "";
+		}
+
+		protected internal String ParseStatusCode(String statusLine)
+		{
+			PathQuery tokenizer = new PathQuery(statusLine);
+			try
+			{
+				tokenizer.K();
+				return tokenizer.K();
+			}
+			catch(System.Exception)
+			{
+				return "200";
+			}
+		}
+		
+		protected internal String ParseStatusMessage(String statusLine)
+		{
+			PathQuery tokenizer = new PathQuery(statusLine);
+			try
+			{
+				tokenizer.K();
+				String code = tokenizer.K();
+				int start = statusLine.IndexOf(code, StringComparison.Ordinal) + code.Length + 1;
+				if (start < statusLine.Length)
+				{
+					return StringHelper.DO(statusLine, start);
+				}
+				return "OK";
+			}
+			catch(System.Exception)
+			{
+				return "OK";
+			}
+		}
+		
+		public override void OnNamespace(String prefix, String uri)
+		{
+			ObjectList namespaces = this.client.IsWindowsPlatform();
+			bool found = false;
+			for (int i = 0; i < namespaces.w(); i++)
+			{
+				if (((XmlNamespace)namespaces.U(i)).GetValue().Equals(uri))
+				{
+					found = true;
+				}
+			}
+			if (found == false)
+			{
+				this.client.IsWindowsPlatform().Add(new XmlNamespace(uri, prefix));
+			}
+			int index = this.namespacePrefixes.IndexOf(prefix);
+			if (index < 0)
+			{
+				this.namespacePrefixes.j(prefix);
+				this.namespaceUris.j(uri);
+			}
+			else
+			{
+				this.namespaceUris.r(uri, index);
+			}
+		}
+		
+		public override void OnNamespaceEnd(String prefix)
+		{
+			int index = this.namespacePrefixes.IndexOf(prefix);
+			if (index > -1)
+			{
+				this.namespacePrefixes.qx(index);
+				this.namespaceUris.qx(index);
+			}
+		}
+		
+		public override void OnText(String text)
+		{
+			if (this.currentText != null)
+			{
+				this.currentText.yR(text);
+			}
+		}
+		public override void OnCData(String sectionType, String text)
+		{
+			if (this.currentText != null)
+			{
+				if (sectionType.Equals("CDATA"))
+				{
+					this.currentText.yR(text);
+				}
+			}
+		}
+	}
+
+    internal class WebSocketClient : HttpRequestClient
+    {
+        private const int DefaultDisconnectTimeout = 60;
+        private IDataWriter2 eventSink;
+        private int frameMode;
+        private bool isSending = false;
+        private ByteStream2 messageSink;
+        private bool bufferMessage;
+        private int bytesSent;
+        private int messageLength;
+        private int messageOffset;
+        private bool notifyReadyToSend;
+        public bool useKeepAlive;
+        protected internal int connectionState = 3;
+        private String origin = "";
+        private String protocol = "";
+        private int maxFrameSize = 131072;
+        private WebSocketFrame incomingFrame = new WebSocketFrame();
+        private ByteBuffer2 receiveBuffer = new ByteBuffer2();
+        private byte[] pongPayload = SecurityProvider.EmptyBytes;
+        private int closeStatusCode = 1000;
+        private String closeStatusDescription = WebSocketFrame.T(1000);
+        private int disconnectStatusCode = -1;
+        private String disconnectStatusDescription = "";
+        private String handshakeKey = "";
+        private int disconnectTimeout = DefaultDisconnectTimeout;
+        private TextBuffer pendingOutput = new TextBuffer();
+
+        public WebSocketClient(Object owner, Object context)
+            : base(owner, context)
+        {
+            if (owner is IDataWriter2)
+            {
+                this.eventSink = (IDataWriter2)owner;
+            }
+            this.InitializeState();
+        }
+        private void InitializeState()
+        {
+            this.connectionState = 3;
+            this.frameMode = 0;
+            this.origin = "";
+            this.protocol = "";
+            this.maxFrameSize = 131072;
+            this.incomingFrame.Jp();
+            this.receiveBuffer.H();
+            this.isSending = false;
+            this.closeStatusCode = 1000;
+            this.closeStatusDescription = WebSocketFrame.T(1000);
+            this.disconnectStatusCode = -1;
+            this.disconnectStatusDescription = "";
+            this.handshakeKey = "";
+            this.messageSink = null;
+            this.bufferMessage = false;
+            this.bytesSent = 0;
+            this.disconnectTimeout = DefaultDisconnectTimeout;
+            this.messageLength = 0;
+            this.messageOffset = 0;
+            this.SetFollowRedirects(1);
+            this.DefaultScheme = this.HttpScheme = "WS";
+            this.HttpsScheme = "WSS";
+            this.SetTcpKeepAlive(true);
+        }
+        public override bool IsConnected()
+        {
+            if (this.connectionState == 0)
+            {
+                return base.IsConnected();
+            }
+            return base.IsConnected() && this.connectionState == 1;
+        }
+        public override void ConnectInternal(bool connect)
+        {
+            if (connect)
+            {
+                if (this.connectionState == 1)
+                    throw new PgpException(104, "Already connected. If you want to rtorlelix, close the current connection first.");
+
+                this.bytesSent = 0;
+                this.connectionState = 0;
+                this.notifyReadyToSend = true;
+                this.SetFollowRedirects(1);
+                this.StartRequest(1);
+                int statusCode = HttpStatusParser.U(this.GetStatusCode(this.GetStatusLine()));
+                String statusText = this.GetStatusMessage(this.GetStatusLine());
+                if (statusCode == 101)
+                {
+                    if (!this.ValidateHandshake())
+                    {
+                        statusCode = 1002;
+                        statusText = WebSocketFrame.T(1002);
+                        this.WriteTokenCode(4003, "Invalid handshake packet.");
+                        this.OnConnectionMessage("Websocket connection broken.", statusCode, statusText, "");
+                        this.SendFrame(WebSocketFrame.a(13, statusCode, statusText, true));
+                        this.connectionState = 2;
+                        return;
+                    }
+                    this.SetReadMode(false, this.Km());
+                    this.OnConnectionMessage("Websocket connection complete.", 0, "OK", "");
+                    this.OnConnectComplete(0, "OK");
+                    this.connectionState = 1;
+                    this.OnDataReceived(SecurityProvider.EmptyBytes, false);
+                    this.SetSendEnabled(true);
+                    this.OnRequestComplete();
+                    return;
+                }
+                this.connectionState = 3;
+                this.OnConnectionMessage("Websocket connection broken.", statusCode, statusText, "");
+                return;
+            }
+            if (this.connectionState == 3 || this.connectionState == 2)
+            {
+                return;
+            }
+            try
+            {
+                while (this.connectionState == 0)
+                {
+                    this.UpdateDelayClock();
+                }
+                if (this.connectionState == 1)
+                {
+                    this.connectionState = 2;
+                    this.closeStatusCode = this.disconnectStatusCode > -1 ? this.disconnectStatusCode : 1000;
+                    this.closeStatusDescription = (IsEmpty(this.disconnectStatusDescription) ? WebSocketFrame.T(this.closeStatusCode) : this.disconnectStatusDescription);
+                    this.disconnectStatusCode = -1;
+                    this.disconnectStatusDescription = "";
+                    try
+                    {
+                        this.SendFrame(WebSocketFrame.a(13, this.closeStatusCode, this.closeStatusDescription, true));
+                    }
+                    catch (PgpException ex)
+                    {
+                        throw new PgpException(4002, ex.N());
+                    }
+                }
+                int previousTimeout = this.GetTimeoutSeconds();
+                bool useDisconnectTimeout = (previousTimeout == 0 && this.disconnectTimeout > 0);
+                if (useDisconnectTimeout)
+                {
+                    this.SetTimeoutSeconds(this.disconnectTimeout);
+                    ((ExpectSession)this).StartTimeoutClock();
+                }
+                try
+                {
+                    while (base.IsConnected() && this.connectionState == 2)
+                    {
+                        this.UpdateDelayClock();
+                        this.ThrowPendingErrors();
+                    }
+                    return;
+                }
+                finally
+                {
+                    if (useDisconnectTimeout)
+                    {
+                        this.SetTimeoutSeconds(previousTimeout);
+                    }
+                }
+            }
+            finally
+            {
+                this.connectionState = 3;
+            }
+        }
+        public int GetSynchronizeEvents()
+        {
+            return this.frameMode;
+        }
+        public void SetFrameMode(int mode)
+        {
+            this.frameMode = mode;
+        }
+        public override void SendRaw(byte[] data, int offset, int length)
+        {
+            this.SendFrames(data, offset, length, 5);
+        }
+        public void SendFrames(byte[] data, int offset, int length, int options)
+        {
+            if (data == null || data.Length == 0)
+            {
+                return;
+            }
+            if (this.connectionState != 1)
+            {
+                throw new PgpException(1117, "Action impossible while not connected.");
+            }
+            lock (SyncLock)
+            {
+                int opcode = 2;
+                switch (this.frameMode)
+                {
+                    case 0:
+                        if (WebSocketFrame.bc(data, offset, length))
+                        {
+                            opcode = 1;
+                        }
+                        else
+                        {
+                            opcode = 2;
+                        }
+                        break;
+                    case 1:
+                        opcode = 1;
+                        break;
+                    case 2:
+                        opcode = 2;
+                        break;
+                    default:
+                        opcode = this.frameMode;
+                        break;
+                }
+                this.bytesSent = 0;
+                if (this.GetTimeoutSeconds() > 0)
+                {
+                    WebSocketFrame frame = new WebSocketFrame(13, opcode, true, data, offset, length, this.maxFrameSize, options);
+                    this.SendFrame(frame);
+                    this.bytesSent = length;
+                    return;
+                }
+                do
+                {
+                    int chunkLength = System.Math.Min(length, this.maxFrameSize);
+                    if (this.messageLength > this.messageOffset)
+                    {
+                        int remaining = this.messageLength - this.messageOffset;
+                        if (remaining < chunkLength)
+                        {
+                            chunkLength = remaining;
+                        }
+                    }
+                    WebSocketFrame chunkFrame = new WebSocketFrame(13, this.messageOffset > 0 ? 0 : opcode, true, data, this.bytesSent + offset, chunkLength, -1, options);
+
+                    this.bytesSent += chunkLength;
+                    length -= chunkLength;
+                    if (this.messageLength > 0)
+                    {
+                        chunkFrame.Q(false);
+                        this.messageOffset += chunkLength;
+                        if (this.messageOffset >= this.messageLength)
+                        {
+                            this.messageOffset %= this.messageLength;
+                            chunkFrame.Q(true);
+                        }
+                    }
+                    byte[] frameBytes = chunkFrame.Jz();
+                    this.QueueAndFlush(frameBytes, 0, frameBytes.Length);
+                } while (length > 0);
+                this.OnRequestComplete();
+            }
+        }
+        public String AttachCurrentThread()
+        {
+            return this.origin;
+        }
+        public void ParseInt(String origin)
+        {
+            this.origin = origin;
+        }
+        public String GetActiveThread()
+        {
+            return this.protocol;
+        }
+        public void SetProtocolName(String protocol)
+        {
+            this.protocol = protocol;
+        }
+        public override int GetPendingCount()
+        {
+            return this.bytesSent;
+        }
+        public void ConnectTo(String url)
+        {
+            this.LogMessage("Connecting to: " + url, "Info");
+            this.SetUrl(url);
+            this.ConnectInternal(true);
+        }
+        public override void Disconnect()
+        {
+            this.ConnectInternal(false);
+        }
+        public void SetServerCaKey(String text)
+        {
+            if (IsEmpty(text))
+            {
+                return;
+            }
+            if (this.connectionState != 1)
+            {
+                throw new PgpException(1117, "Action impossible while not connected.");
+            }
+            this.bytesSent = 0;
+            byte[] data = StringHelper.Hv(text);
+            this.SendFrame(new WebSocketFrame(13, 1, true, data, 0, data.Length, this.maxFrameSize));
+            this.bytesSent = data.Length;
+        }
+        public override void SetMessageSink(ByteStream2 sink)
+        {
+            this.messageSink = sink;
+        }
+        public void IsReady()
+        {
+            if (this.connectionState != 1)
+            {
+                throw new PgpException(1117, "Action impossible while not connected.");
+            }
+            byte[] payload = Ixvazo.CryptoUtilities.GenerateRandomBytes(4);
+            this.pongPayload = SecurityProvider.EmptyBytes;
+            this.SendFrame(new WebSocketFrame(13, 9, false, payload, 0, payload.Length, -1));
+            while (!ByteBuffer2.Z(payload, this.pongPayload))
+            {
+                this.UpdateDelayClock();
+            }
+        }
+        public override void Reset()
+        {
+            base.Reset();
+            this.InitializeState();
+        }
+        protected internal override String ApplyConfigProperty(ConfigProperty property)
+        {
+            if (property.IsNamed("StatusLine"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.GetStatusLine();
+                }
+            }
+            else if (property.IsNamed("TransferredData"))
+            {
+                if (property.IsValueless())
+                {
+                    return StringHelper.wx(this.GetResponseBytes());
+                }
+            }
+            else if (property.IsNamed("MaxFrameSize"))
+            {
+                if (property.IsValueless())
+                {
+                    return System.Convert.ToString(this.maxFrameSize);
+                }
+                this.maxFrameSize = property.GetIntValue();
+            }
+            else if (property.IsNamed("DisconnectStatusCode"))
+            {
+                if (property.IsValueless())
+                {
+                    return System.Convert.ToString(this.disconnectStatusCode);
+                }
+                this.disconnectStatusCode = property.GetIntValue();
+            }
+            else if (property.IsNamed("DisconnectStatusDescription"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.disconnectStatusDescription;
+                }
+                this.disconnectStatusDescription = property.GetValue();
+            }
+            else if (property.IsNamed("BufferMessage"))
+            {
+                if (property.IsValueless())
+                {
+                    return System.Convert.ToString(this.bufferMessage);
+                }
+                this.bufferMessage = property.GetBooleanValue();
+            }
+            else if (property.IsNamed("URL"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.GetRequestUrl() ?? "";
+                }
+            }
+            else if (property.IsNamed("DisconnectTimeout"))
+            {
+                if (property.IsValueless())
+                {
+                    return System.Convert.ToString(this.disconnectTimeout);
+                }
+                this.disconnectTimeout = property.GetIntValue();
+            }
+            else if (property.IsNamed("MessageLength"))
+            {
+                if (property.IsValueless())
+                {
+                    return System.Convert.ToString(this.messageLength);
+                }
+                this.messageLength = property.GetIntValue();
+                this.messageOffset = 0;
+            }
+            else
+            {
+                return base.ApplyConfigProperty(property);
+            }
+            return "";
+        }
+        protected internal override void ResetTransferState()
+        {
+            base.ResetTransferState();
+        }
+        protected internal override void AppendCustomHeaders(TextBuffer2 headers)
+        {
+            headers.yR("Upgrade: websocket").yR("\r\n");
+            if (this.useKeepAlive)
+            {
+                headers.yR("Connection: Upgrade,Keep-Alive").yR("\r\n");
+            }
+            else
+            {
+                headers.yR("Connection: Upgrade").yR("\r\n");
+            }
+            this.handshakeKey = StringHelper.Z(Ixvazo.CryptoUtilities.GenerateRandomBytes(16));
+            headers.yR("Sec-WebSocket-Key: " + this.handshakeKey).yR("\r\n");
+            headers.yR("Sec-WebSocket-Version: " + System.Convert.ToString(13)).yR("\r\n");
+            if (!IsEmpty(this.protocol))
+            {
+                headers.yR("Sec-WebSocket-Protocol: " + this.protocol).yR("\r\n");
+            }
+            headers.yR("Origin: " + (IsEmpty(this.origin) ? "null" : this.origin)).yR("\r\n");
+        }
+        public override void OnDataReceived(byte[] data, bool endOfLine)
+        {
+            try
+            {
+                switch (this.connectionState)
+                {
+                    case 0:
+                        if (this.ResponseState == 3)
+                        {
+                            this.receiveBuffer.O(data);
+                            if (endOfLine)
+                            {
+                                this.receiveBuffer.O(SecurityProvider.CrLfBytes);
+                            }
+                        }
+                        else
+                        {
+                            base.OnDataReceived(data, endOfLine);
+                        }
+                        break;
+                    case 1:
+                    case 2:
+                        this.receiveBuffer.O(data);
+                        int consumed = 0;
+                        do
+                        {
+                            consumed = this.incomingFrame.j(this.receiveBuffer.r(), 0);
+                            this.receiveBuffer.F(0, consumed);
+                            if (!this.incomingFrame.JA() && !this.incomingFrame.Ju())
+                            {
+                                break;
+                            }
+                            if (this.incomingFrame.JA() || !this.bufferMessage)
+                            {
+                                int opcode = this.incomingFrame.Jf();
+                                switch (opcode)
+                                {
+                                    case 8:
+                                        if (this.connectionState == 2)
+                                        {
+                                            this.OnDisconnected(this.closeStatusCode, this.closeStatusDescription);
+                                            this.connectionState = 3;
+                                            this.r(false, false);
+                                        }
+                                        else
+                                        {
+                                            this.connectionState = 2;
+                                            this.closeStatusCode = 1000;
+                                            this.closeStatusDescription = WebSocketFrame.T(this.closeStatusCode);
+                                            byte[] closePayload = this.incomingFrame.Jy();
+                                            if (closePayload != null && closePayload.Length != 0)
+                                            {
+                                                this.closeStatusCode = (int)WebSocketFrame.bf(closePayload, 0, 2);
+                                                this.closeStatusDescription = StringHelper.kj(closePayload, 2, closePayload.Length - 2);
+                                                if (IsEmpty(this.closeStatusDescription))
+                                                {
+                                                    this.closeStatusDescription = WebSocketFrame.T(this.closeStatusCode);
+                                                }
+                                            }
+                                            try
+                                            {
+                                                this.SendFrame(WebSocketFrame.a(13, 1000, WebSocketFrame.T(1000), true));
+                                            }
+                                            catch (System.Exception)
+                                            {
+                                            }
+                                            finally
+                                            {
+                                                this.OnDisconnected(this.closeStatusCode, this.closeStatusDescription);
+                                                this.connectionState = 3;
+                                                this.r(false, false);
+                                            }
+                                        }
+                                        break;
+                                    case 9:
+                                        byte[] pingPayload = this.incomingFrame.Jy();
+                                        this.SendFrame(new WebSocketFrame(13, 10, true, pingPayload, 0, pingPayload.Length, -1));
+                                        break;
+                                    default:
+                                        byte[] payload = null;
+                                        if (this.incomingFrame.JA())
+                                        {
+                                            payload = this.incomingFrame.Jy();
+                                        }
+                                        else
+                                        {
+                                            payload = this.incomingFrame.Jl();
+                                        }
+                                        if (this.incomingFrame.Jf() != 10)
+                                        {
+                                            try
+                                            {
+                                                if (this.messageSink != null)
+                                                {
+                                                    this.messageSink.kG(payload);
+                                                }
+                                            }
+                                            catch (System.Exception sinkError)
+                                            {
+                                                this.SetLastException(sinkError);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            this.pongPayload = StringHelper.N(payload);
+                                        }
+                                        int frameOpcode = this.incomingFrame.Jf();
+                                        bool isFinal = this.incomingFrame.JA();
+                                        this.OnMessageReceived(frameOpcode, payload, isFinal);
+                                        break;
+                                }
+                                if (this.incomingFrame.JA())
+                                {
+                                    this.incomingFrame.Jp();
+                                }
+                                else
+                                {
+                                    this.incomingFrame.Js();
+                                }
+                            }
+                            if (consumed <= 0)
+                            {
+                                break;
+                            }
+                        } while (this.receiveBuffer.a() > 0);
+                        break;
+                    default:
+                        base.OnDataReceived(data, endOfLine);
+                        break;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                this.SetLastException(ex is PgpException ? (PgpException)ex : new PgpException(ex));
+            }
+        }
+        public override void ConnectFromStreamInternal(ByteStream2 stream, bool closeStream)
+        {
+            if (this.connectionState != 1)
+            {
+                throw new PgpException(1117, "Action impossible while not connected.");
+            }
+            try
+            {
+                if (!this.Transport.Jl() && this.GetTimeoutSeconds() == 0)
+                {
+                    throw new PgpException(SecurityProvider.PlatformUnavailableError, "This operation cannot be performed in a non-blocking manner.");
+                }
+                byte[] buffer = new byte[this.maxFrameSize];
+                int read = -1;
+                int frameLength = 0;
+                WebSocketFrame frame = null;
+                int opcode = 2;
+                int mode = this.frameMode;
+                switch (mode)
+                {
+                    case 0:
+                    case 2:
+                        opcode = 2;
+                        break;
+                    case 1:
+                        opcode = this.frameMode;
+                        break;
+                }
+                this.bytesSent = 0;
+                while ((read = stream.bv(buffer, 0, buffer.Length)) > 0)
+                {
+                    lock (SyncLock)
+                    {
+                        if (frame != null)
+                        {
+                            frame.Q(false);
+                            this.SendFrame(frame);
+                            this.bytesSent += frameLength;
+                        }
+                        frame = new WebSocketFrame(13, opcode, true, buffer, 0, read, -1);
+                        frameLength = read;
+                        opcode = 0;
+                    }
+                }
+                if (frame != null)
+                {
+                    frame.Q(true);
+                    this.SendFrame(frame);
+                    this.bytesSent += frameLength;
+                }
+                return;
+            }
+            catch (System.IO.IOException ex)
+            {
+                throw new PgpException(305, "Cannot read from stream: " + PgpException.w(ex));
+            }
+            finally
+            {
+                try
+                {
+                    if (closeStream && stream != null)
+                    {
+                        stream.ou();
+                    }
+                }
+                catch (System.IO.IOException)
+                {
+                }
+            }
+        }
+        public override void ForwardTriple(int code, String first, String second)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.F(code, first, second);
+            }
+        }
+        private void QueueAndFlush(byte[] data, int offset, int length)
+        {
+            if (data != null && length > 0)
+            {
+                this.pendingOutput.K(StringHelper.a(data, offset, length));
+            }
+            if (this.pendingOutput.N() > 0)
+            {
+                try
+                {
+                    byte[] pending = this.pendingOutput.I();
+                    base.SendRaw(pending, 0, pending.Length);
+                    this.pendingOutput.B();
+                }
+                catch (PgpException ex)
+                {
+                    if (ex.E() == 135)
+                    {
+                        int sent = base.GetPendingCount();
+                        if (sent > 0)
+                        {
+                            this.pendingOutput.ra(sent);
+                        }
+                        this.notifyReadyToSend = true;
+                    }
+                    throw ex;
+                }
+            }
+        }
+        private bool ValidateHandshake()
+        {
+            TextAccumulator header = HeaderBlock.FindHeader(RequestHeaders, "Upgrade");
+            if (header == null)
+            {
+                return false;
+            }
+            String value = header.GetContent().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
+            if (value.IndexOf("websocket", StringComparison.Ordinal) < 0)
+            {
+                return false;
+            }
+            header = HeaderBlock.FindHeader(RequestHeaders, "Connection");
+            if (header == null)
+            {
+                return false;
+            }
+            value = header.GetContent().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
+            if (value.IndexOf("upgrade", StringComparison.Ordinal) < 0)
+            {
+                return false;
+            }
+            byte[] expected = StringHelper.wR(this.handshakeKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
+            expected = StringHelper.U(7, expected);
+            header = HeaderBlock.FindHeader(RequestHeaders, "Sec-WebSocket-Accept");
+            if (header == null)
+            {
+                return false;
+            }
+            value = header.GetContent().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
+            if (value.IndexOf(StringHelper.Z(expected).ToLower(global::System.Globalization.CultureInfo.InvariantCulture), StringComparison.Ordinal) < 0)
+            {
+                return false;
+            }
+            header = HeaderBlock.FindHeader(RequestHeaders, "Sec-WebSocket-Protocol");
+            if (header != null)
+            {
+                value = header.GetContent().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
+                if (IsEmpty(this.protocol) || this.protocol.ToLower(global::System.Globalization.CultureInfo.InvariantCulture).IndexOf(value, StringComparison.Ordinal) < 0)
+                {
+                    return false;
+                }
+                this.protocol = header.GetContent();
+            }
+            return true;
+        }
+        private void SendFrame(WebSocketFrame frame)
+        {
+            if (frame == null)
+            {
+                return;
+            }
+            if (this.pendingOutput.N() > 0)
+            {
+                ((ExpectSession)this).StartTimeoutClock();
+                while (!this.IsSecurelyConnected())
+                {
+                    this.UpdateDelayClock();
+                }
+                this.QueueAndFlush(null, 0, 0);
+            }
+            while (this.isSending)
+            {
+                this.UpdateDelayClock();
+            }
+            lock (SyncLock)
+            {
+                this.isSending = true;
+            }
+            try
+            {
+                lock (SyncLock)
+                {
+                    try
+                    {
+                        this.ui(frame.Jz(), 1);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        this.r(false, false);
+                        String message = "Error sending packet: " + PgpException.w(ex);
+                        throw new PgpException(ex, 4001, message);
+                    }
+                }
+                for (int i = 0; i < frame.Jc(); i++)
+                {
+                    lock (SyncLock)
+                    {
+                        try
+                        {
+                            this.ui(frame.H(i).Jz(), 1);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            this.r(false, false);
+                            String message = "Error sending packet: " + PgpException.w(ex);
+                            throw new PgpException(ex, 4001, message);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                this.isSending = false;
+            }
+        }
+        public virtual void OnConnectComplete(int statusCode, String description)
+        {
+            this.LogMessage("WebSocket Connection Complete", "Info");
+            if (this.eventSink != null)
+            {
+                this.eventSink.w(statusCode, description);
+            }
+        }
+        public override void OnConnectionMessage(String message, int statusCode, String description, String detail)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.w(message, statusCode, description);
+            }
+        }
+        public virtual void OnMessageReceived(int opcode, byte[] data, bool isFinal)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.X(opcode, data, isFinal);
+            }
+        }
+        public virtual void OnDisconnected(int statusCode, String description)
+        {
+            this.OnConnectionMessage("Websocket disconnected.", statusCode, description, "");
+            this.LogMessage("WebSocket Connection Closed: " + description, "Info");
+            if (this.eventSink != null)
+            {
+                this.eventSink.X(statusCode, description);
+            }
+        }
+        public override void OnDisconnectionComplete(int code, String description)
+        {
+            if (this.connectionState == 2)
+            {
+                this.OnDisconnected(this.closeStatusCode, this.closeStatusDescription);
+            }
+            else if (this.connectionState != 3)
+            {
+                this.OnDisconnected(1001, WebSocketFrame.T(1001));
+            }
+            this.connectionState = 3;
+        }
+        public override void WriteTokenCode(int code, String text)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.F(code, text);
+            }
+        }
+        public override void ReportPair(String name, String value)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.p(name, value);
+            }
+        }
+        public override void OnRequestComplete()
+        {
+            if (this.connectionState != 1)
+            {
+                return;
+            }
+            lock (SyncLock)
+            {
+                if (this.pendingOutput != null && this.pendingOutput.N() > 0)
+                {
+                    try
+                    {
+                        this.QueueAndFlush(null, 0, 0);
+                    }
+                    catch (PgpException ex)
+                    {
+                        if (ex.E() == 135)
+                        {
+                            return;
+                        }
+                        throw ex;
+                    }
+                }
+            }
+            if (this.eventSink != null && this.notifyReadyToSend == true)
+            {
+                this.notifyReadyToSend = false;
+                this.eventSink.w();
+            }
+        }
+        public override void RaiseRedirect(String location, bool [] accept)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.B(location, accept);
+            }
+        }
+        public override void RaiseCookieReceived(String name, String value, String expires, String domain, String path, bool secure)
+        {
+            if (this.eventSink != null)
+            {
+                this.eventSink.w(name, value, expires, domain, path, secure);
+            }
+        }
+        private static bool IsEmpty(String text)
+        {
+            return text == null || !(text.Length > 0);
+        }
+    }
+
+}

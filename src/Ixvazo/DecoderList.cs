@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    internal sealed class DecoderList : IListSink
+    {
+        public IReadableStream GetDecoder(int index)
+        {
+            return (IReadableStream)this.l.U(index);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// No-op base for detail listeners.
+	/// </summary>
+	internal abstract class DetailListenerBase : DetailListener
+	{
+		public virtual void ReportDetail(int code, string message)
+		{
+		}
+	}
+}

@@ -1,0 +1,2869 @@
+using System;
+
+namespace Ixvazo
+{
+    internal class DrivtorleLixion : RemoteFolderNode, IBatchWriter, IDataWriter, IBaseWriter2
+    {
+        public const int DefaultMode = 0;
+        public const int AlternateMode = 1;
+        public const string DocxExtension = "docx";
+        public const string PngExtension = "png";
+        public const string XlsxExtension = "xlsx";
+        public const string PptxExtension = "pptx";
+        private const string DefaultHostName = "https://www.googleapis.com";
+        private const string ListSeparator = ",";
+        public const string FolderMimeType = "application/vnd.google-apps.folder";
+        public const string DocumentMimeType = "application/vnd.google-apps.document";
+        public const string DrawingMimeType = "application/vnd.google-apps.drawing";
+        public const string FormMimeType = "application/vnd.google-apps.form";
+        public const string ScriptMimeType = "application/vnd.google-apps.script";
+        public const string SpreadsheetMimeType = "application/vnd.google-apps.spreadsheet";
+        public const string PresentationMimeType = "application/vnd.google-apps.presentation";
+        public const int ModeAll = 0;
+        public const int ModeExcludeFolders = 1;
+        public const int ModeFoldersOnly = 2;
+        public const int ScopeUser = 0;
+        public const int ScopeDomain = 1;
+        public const int ScopeDrive = 2;
+        public const int ScopeAllDrives = 3;
+        private const string AltParam = "alt";
+        private const string IncludeItemsFromAllDrivesParam = "includeItemsFromAllDrives";
+        private const string PageSizeParam = "pageSize";
+        private const string PageTokenParam = "pageToken";
+        private const string QueryParam = "q";
+        private const string SupportsAllDrivesParam = "supportsAllDrives";
+        private const string DriveIdParam = "driveId";
+        private const string UseDomainAdminAccessParam = "useDomainAdminAccess";
+        public const int SortKeyNone = 0;
+        public const int SortKeyName = 1;
+        public const int SortKeyDate = 2;
+        public const int SortKeySize = 3;
+        public const int RoleReader = 0;
+        public const int RoleCommenter = 1;
+        public const int RoleWriter = 2;
+        public const int RoleOwner = 3;
+        public const int RoleFileOrganizer = 4;
+        public const int RoleOrganizer = 5;
+        public const int GranteeUser = 0;
+        public const int GranteeGroup = 1;
+        public const int GranteeDomain = 2;
+        public const int GranteeAnyone = 3;
+        public const int CapabilityCanAddChildren = 1;
+        public const int CapabilityCanChangeCopyRequiresWriterRestriction = 2;
+        public const int CapabilityCanChangeDomainUsersOnlyRestriction = 4;
+        public const int CapabilityCanChangeDriveBackground = 8;
+        public const int CapabilityCanChangeDriveMembersOnlyRestriction = 16;
+        public const int CapabilityCanComment = 32;
+        public const int CapabilityCanCopy = 64;
+        public const int CapabilityCanDeleteChildren = 128;
+        public const int CapabilityCanDeleteDrive = 256;
+        public const int CapabilityCanDownload = 512;
+        public const int CapabilityCanEdit = 1024;
+        public const int CapabilityCanListChildren = 2048;
+        public const int CapabilityCanManageMembers = 4096;
+        public const int CapabilityCanReadRevisions = 8192;
+        public const int CapabilityCanRename = 16384;
+        public const int CapabilityCanRenameDrive = 32768;
+        public const int CapabilityCanShare = 65536;
+        public const int CapabilityCanTrashChildren = 131072;
+        public const int RestrictionAdminManaged = 1;
+        public const int RestrictionCopyRequiresWriter = 2;
+        public const int RestrictionDomainUsersOnly = 4;
+        public const int RestrictionDriveMembersOnly = 8;
+        private const int RestrictionMask = 15;
+        public const string DriveV3Path = "/drive/v3";
+        public const string AboutPath = "/drive/v3/about";
+        public const string ChangesPath = "/drive/v3/changes";
+        public const string FilesPath = "/drive/v3/files";
+        public const string DrivesPath = "/drive/v3/drives";
+        public const string UploadFilesPath = "/upload/drive/v3/files";
+        private const string UploadContentLengthHeader = "X-Upload-Content-Length";
+        private const string UploadContentTypeHeader = "X-Upload-Content-Type";
+        public const string JsonChangesPath = "/json/changes";
+        public const string JsonFilesPath = "/json/files";
+        public const string JsonNextPageTokenPath = "/json/nextPageToken";
+        public const string JsonPermissionsPath = "/json/permissions";
+        public const string JsonDrivesPath = "/json/drives";
+        private AboutInfo about = new AboutInfo();
+        private ObjectList changes = new ObjectList();
+        private ObjectList searchResources = new ObjectList();
+        private ObjectList permissions = new ObjectList();
+        private ObjectList extraQueryClauses = new ObjectList();
+        private ObjectList resources = new ObjectList();
+        private ObjectList sharedDrives = new ObjectList();
+        private TextBuffer changesPageToken = new TextBuffer();
+        private TextBuffer searchPageToken = new TextBuffer();
+        private TextBuffer docsExportFormat = new TextBuffer();
+        private TextBuffer drawingsExportFormat = new TextBuffer();
+        private TextBuffer sheetsExportFormat = new TextBuffer();
+        private TextBuffer slidesExportFormat = new TextBuffer();
+        private bool includeFolderProperties;
+        private bool includeItemsFromAllDrives;
+        private TextBuffer startPageToken = new TextBuffer();
+        private TextBuffer permissionsPageToken = new TextBuffer();
+        private ByteBuffer3 uploadData = new ByteBuffer3();
+        private TextBuffer resourcesPageToken = new TextBuffer();
+        private bool searchIncomplete;
+        private int listResourcesMode;
+        private int listResourcesScope;
+        private int maxPermissionResults;
+        private int maxResults;
+        private int maxSharedDriveResults;
+        private TextBuffer resumeUrl = new TextBuffer();
+        private TextBuffer sharedDriveId = new TextBuffer();
+        private TextBuffer sharedDrivesPageToken = new TextBuffer();
+        private bool transferOwnership;
+        private bool useDomainAdminAccess;
+        private bool includeAllFields;
+        private TextBuffer clientCreatedTime = new TextBuffer();
+        private TextBuffer clientModifiedTime = new TextBuffer();
+        private IBatchWriter eventSink;
+        private bool absoluteUrlRequest;
+        private bool exportInProgress;
+        private TextBuffer hostName = new TextBuffer();
+
+        public DrivtorleLixion(object owner, object context): base(owner, context)
+        {
+            if (owner is IBatchWriter)
+            {
+                eventSink = (IBatchWriter) owner;
+            }
+            InitializeState();
+        }
+
+        private void InitializeState()
+        {
+            absoluteUrlRequest = false;
+
+            includeFolderProperties = false;
+            includeItemsFromAllDrives = true;
+            this.listResourcesMode = 0;
+            listResourcesScope = 0;
+            maxPermissionResults = -1;
+            maxResults = -1;
+            this.maxSharedDriveResults = -1;
+            searchIncomplete = false;
+            exportInProgress = false;
+            transferOwnership = false;
+            useDomainAdminAccess = false;
+            includeAllFields = true;
+            SetContentType("application/json");
+
+            about.w();
+            changes.Clear();
+            searchResources.Clear();
+            changesPageToken.B();
+            searchPageToken.B();
+            docsExportFormat.m("docx");
+            drawingsExportFormat.m("png");
+            sheetsExportFormat.m("xlsx");
+            slidesExportFormat.m("pptx");
+            hostName.m("https://www.googleapis.com");
+            startPageToken.B();
+            permissions.Clear();
+            permissionsPageToken.B();
+            extraQueryClauses.Clear();
+            resources.Clear();
+            uploadData.g();
+            resourcesPageToken.B();
+            resumeUrl.B();
+            sharedDriveId.B();
+            sharedDrives.Clear();
+            sharedDrivesPageToken.B();
+            clientCreatedTime.B();
+            clientModifiedTime.B();
+        }
+
+        public AboutInfo IsWindowsPlatform()
+        {
+            return about;
+        }
+
+        public string GetState()
+        {
+            return changesPageToken.H();
+        }
+
+        public void SetEncoding(string value)
+        {
+            if (((SecurityProvider) this).GetLength(value) > 0 && ((SecurityProvider) this).GetLength(this.GetActiveThread()) > 0)
+            {
+                this.SetFilesPageToken("");
+            }
+
+            changesPageToken.m(value);
+        }
+
+        public string GetSyncLock()
+        {
+            return searchPageToken.H();
+        }
+
+        public void SetSearchPageToken(string value)
+        {
+            searchPageToken.m(value);
+        }
+
+        public ObjectList CleanSession()
+        {
+            return changes;
+        }
+
+        public ObjectList IsPlatformSecurityEnabled()
+        {
+            return searchResources;
+        }
+
+        public int GetConfiguration()
+        {
+            return this.listResourcesMode;
+        }
+
+        public void SetListResourcesMode(int value)
+        {
+            if (value < 0 || value > 2)
+            {
+                throw new PgpException(202, "ListResourcesMode must be set to 0, 1, or 2.");
+            }
+
+            this.listResourcesMode = value;
+        }
+
+        public int IsReady()
+        {
+            return listResourcesScope;
+        }
+
+        public void SetListResourcesScope(int value)
+        {
+            if (value < 0 || value > 3)
+            {
+                throw new PgpException(202, "ListResourcesScope must be set to 0, 1, 2, or 3.");
+            }
+
+            listResourcesScope = value;
+        }
+
+        public int GetDataStream()
+        {
+            return maxPermissionResults;
+        }
+
+        public void SetDelay(int value)
+        {
+            if (value != -1 && value < 1 || value > 100)
+            {
+                throw new PgpException(202, "Valid values for MaxPermissionResults are -1 or 1-100 (inclusive).");
+            }
+
+            maxPermissionResults = value;
+        }
+
+        public int IsLegacyPlatformSecurity()
+        {
+            return maxResults;
+        }
+
+        public void SetProgressStep(int value)
+        {
+            if (value != -1 && value < 1 || value > 1000)
+            {
+                throw new PgpException(202, "Valid values for MaxResults are -1 or 1-1000 (inclusive).");
+            }
+
+            maxResults = value;
+        }
+
+        public int GetCharsetModeValue()
+        {
+            return this.maxSharedDriveResults;
+        }
+
+        public void IntToString(int value)
+        {
+            if (value != -1 && value < 1 || value > 100)
+            {
+                throw new PgpException(202, "Valid values for MaxSharedDriveResults are -1 or 1-100 (inclusive).");
+            }
+
+            this.maxSharedDriveResults = value;
+        }
+
+        public string GetActiveThread()
+        {
+            return startPageToken.H();
+        }
+
+        public void SetFilesPageToken(string value)
+        {
+            if (((SecurityProvider) this).GetLength(value) > 0 && ((SecurityProvider) this).GetLength(GetState()) > 0)
+            {
+                SetEncoding("");
+            }
+
+            startPageToken.m(value);
+        }
+
+        public string OpenRecordFile()
+        {
+            return permissionsPageToken.H();
+        }
+
+        public void SetPermissionsPageToken(string value)
+        {
+            permissionsPageToken.m(value);
+        }
+
+        public ObjectList GetPermissions()
+        {
+            return permissions;
+        }
+
+        public ObjectList GetExtraQueryClauses()
+        {
+            return extraQueryClauses;
+        }
+
+        public byte[] GetUploadBytes()
+        {
+            return uploadData.D();
+        }
+
+        public void SetUploadBytes(byte[] value)
+        {
+            uploadData.j(value);
+        }
+
+        public string GetDrivePageToken()
+        {
+            return resourcesPageToken.H();
+        }
+
+        public void SetRangeSpec(string value)
+        {
+            resourcesPageToken.m(value);
+        }
+
+        public ObjectList GetResources()
+        {
+            return resources;
+        }
+
+        public string GetResumeUrl()
+        {
+            return resumeUrl.H();
+        }
+
+        public void PassThrough(string value)
+        {
+            resumeUrl.m(value);
+        }
+
+        public string GetSharedDriveId()
+        {
+            return sharedDriveId.H();
+        }
+
+        public void SetSharedDriveId(string value)
+        {
+            sharedDriveId.m(value);
+        }
+
+        public string GetSharedDrivesPageToken()
+        {
+            return sharedDrivesPageToken.H();
+        }
+
+        public void SetSharedDrivesPageToken(string value)
+        {
+            sharedDrivesPageToken.m(value);
+        }
+
+        public ObjectList GetSharedDrives()
+        {
+            return sharedDrives;
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            InitializeState();
+        }
+
+        protected internal override string ApplyConfigProperty(ConfigProperty property)
+        {
+            if (property.IsNamed("ClientCreatedTime"))
+            {
+                if (property.IsValueless())
+                {
+                    return clientCreatedTime.H();
+                }
+
+                clientCreatedTime.m(property.GetValue());
+            }
+            else if (property.IsNamed("ClientModifiedTime"))
+            {
+                if (property.IsValueless())
+                {
+                    return clientModifiedTime.H();
+                }
+
+                clientModifiedTime.m(property.GetValue());
+            }
+            else if (property.IsNamed("DocsExportFormat"))
+            {
+                if (property.IsValueless())
+                {
+                    return docsExportFormat.H();
+                }
+
+                docsExportFormat.m(property.GetValue());
+            }
+            else if (property.IsNamed("DrawingsExportFormat"))
+            {
+                if (property.IsValueless())
+                {
+                    return drawingsExportFormat.H();
+                }
+
+                drawingsExportFormat.m(property.GetValue());
+            }
+            else if (property.IsNamed("HostName"))
+            {
+                if (property.IsValueless())
+                {
+                    return hostName.H();
+                }
+
+                hostName.m(property.GetValue());
+            }
+            else if (property.IsNamed("IconLink") && property.IsValueless())
+            {
+                int index = property.GetIndex();
+                if (index < 0 || index >= resources.w())
+                {
+                    throw new PgpException(TransferBase.s, "Invalid index.");
+                }
+
+                return ((FileResource) resources.U(index)).iy();
+            }
+            else if (property.IsNamed("IncludeFolderProperties"))
+            {
+                if (property.IsValueless())
+                {
+                    if (!includeFolderProperties)
+                    {
+                        return "False";
+                    }
+                    return "True";
+                }
+
+                includeFolderProperties = property.GetBooleanValue();
+            }
+            else if (property.IsNamed("IncludeItemsFromAllDrives"))
+            {
+                if (property.IsValueless())
+                {
+                    if (!includeItemsFromAllDrives)
+                    {
+                        return "False";
+                    }
+                    return "True";
+                }
+
+                includeItemsFromAllDrives = property.GetBooleanValue();
+            }
+            else if (property.IsNamed("ListResourcesMode"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.GetConfiguration().ToString() ?? "";
+                }
+
+                SetListResourcesMode(property.GetIntValue());
+            }
+            else if (property.IsNamed("ListResourcesScope"))
+            {
+                if (property.IsValueless())
+                {
+                    return IsReady().ToString() ?? "";
+                }
+
+                SetListResourcesScope(property.GetIntValue());
+            }
+            else if (property.IsNamed("MaxPermissionResults"))
+            {
+                if (property.IsValueless())
+                {
+                    return GetDataStream().ToString() ?? "";
+                }
+
+                this.SetDelay(property.GetIntValue());
+            }
+            else if (property.IsNamed("MaxResults"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.IsLegacyPlatformSecurity().ToString() ?? "";
+                }
+
+                SetProgressStep(property.GetIntValue());
+            }
+            else if (property.IsNamed("MaxSharedDriveResults"))
+            {
+                if (property.IsValueless())
+                {
+                    return this.GetCharsetModeValue().ToString() ?? "";
+                }
+
+                this.IntToString(property.GetIntValue());
+            }
+            else if (property.IsNamed("NormalizedFileName") && property.IsValueless())
+            {
+                int index = property.GetIndex();
+                if (index < 0 || index >= resources.w())
+                {
+                    throw new PgpException(TransferBase.s, "Invalid index.");
+                }
+
+                TextBuffer fileName = new TextBuffer();
+                BuildNormalizedFileName((FileResource) resources.U(index), fileName);
+                return fileName.H();
+            }
+            else if (property.IsNamed("ResourceKey") && property.IsValueless())
+            {
+                int index = property.GetIndex();
+                if (index < 0 || index >= resources.w())
+                {
+                    throw new PgpException(TransferBase.s, "Invalid index.");
+                }
+
+                return ((FileResource) resources.U(index)).RJ();
+            }
+            else if (property.IsNamed("SearchIncomplete") && property.IsValueless())
+            {
+                return searchIncomplete.ToString() ?? "";
+            }
+            else if (property.IsNamed("SharedDriveId"))
+            {
+                if (property.IsValueless())
+                {
+                    return GetSharedDriveId();
+                }
+
+                SetSharedDriveId(property.GetValue());
+            }
+            else if (property.IsNamed("SheetsExportFormat"))
+            {
+                if (property.IsValueless())
+                {
+                    return sheetsExportFormat.H();
+                }
+
+                sheetsExportFormat.m(property.GetValue());
+            }
+            else if (property.IsNamed("SlidesExportFormat"))
+            {
+                if (property.IsValueless())
+                {
+                    return slidesExportFormat.H();
+                }
+
+                slidesExportFormat.m(property.GetValue());
+            }
+            else if (property.IsNamed("TransferOwnership"))
+            {
+                if (property.IsValueless())
+                {
+                    if (!transferOwnership)
+                    {
+                        return "False";
+                    }
+                    return "True";
+                }
+
+                transferOwnership = property.GetBooleanValue();
+            }
+            else if (property.IsNamed("UseDomainAdminAccess"))
+            {
+                if (property.IsValueless())
+                {
+                    if (!useDomainAdminAccess)
+                    {
+                        return "False";
+                    }
+                    return "True";
+                }
+
+                useDomainAdminAccess = property.GetBooleanValue();
+            }
+            else if (property.IsNamed("IncludeAllFields"))
+            {
+                if (property.IsValueless())
+                {
+                    if (!includeAllFields)
+                    {
+                        return "False";
+                    }
+                    return "True";
+                }
+
+                includeAllFields = property.GetBooleanValue();
+            }
+            else
+            {
+                return base.ApplyConfigProperty(property);
+            }
+
+            return "";
+        }
+
+        public void AddParent(string resourceId, string parentIds)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            UpdateParents(resourceId, "", parentIds);
+        }
+
+        public void AddExtraQuery(string name, string value)
+        {
+            AddHeader(extraQueryClauses, name, value, false);
+        }
+
+        public string CreatePermission(string driveId, int role, int granteeType, string email)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            CheckNotEmpty(email, "Must specify an email when calling this method.");
+            if (role < 0 || role > 5 || role == 3)
+            {
+                throw new PgpException(202, "Invalid role, must be 0, 1, 2, 4, or 5.");
+            }
+
+            if (granteeType < 0 || granteeType > 1)
+            {
+                throw new PgpException(202, "Invalid permission type, must be 0 or 1.");
+            }
+
+            PermissionResource permission = new PermissionResource();
+            permission.F(role);
+            permission.O(granteeType);
+            permission.I(email);
+            permission.N(1);
+            this.SendPermissionRequest(driveId, permission);
+            this.ApplyConfig(wN);
+            return base.IsLegacyPlatformSecurity();
+        }
+
+        public string CopyFile(string resourceId, string newName, string parentIds)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            CheckNotEmpty(newName, "Must specify a new name when calling this method.");
+            TextBuffer path = new TextBuffer();
+            ValueStack parents = new ValueStack();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            path.r("/copy");
+            ParseValues(parentIds, ",", parents);
+            AddResponseHeader("supportsAllDrives", "true");
+            this.UpdateDelayClock();
+            SetupSession.kf();
+            base.WriteElement("name", newName);
+            this.WriteOptionalChildList("parents", parents, 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            SetupSession.km();
+            SendRequest(path.H(), 2, SetupSession.T());
+            this.ApplyConfig(wN);
+            return base.IsLegacyPlatformSecurity();
+        }
+
+        public string WriteElement(string name, string parentIds)
+        {
+            CheckNotEmpty(name, "Must specify a name when calling this method.");
+            ValueStack parents = new ValueStack();
+            ParseValues(parentIds, ",", parents);
+            AddResponseHeader("supportsAllDrives", "true");
+            this.UpdateDelayClock();
+            SetupSession.kf();
+            base.WriteElement("kind", "drive#file");
+            base.WriteElement("name", name);
+            base.WriteElement("mimeType", FolderMimeType);
+            this.WriteOptionalChildList("parents", parents, 2);
+            WriteElementIfPresent("createdTime", clientCreatedTime.H(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            if (includeFolderProperties && resources.w() > 0)
+            {
+                FileResource source = (FileResource) resources.U(0);
+                WriteElementIfPresent("createdTime", clientCreatedTime.N() > 0 ? "" : source.@in(), 2);
+                WriteElementIfPresent("description", source.@if(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.N() > 0 ? "" : source.Rd(), 2);
+                WriteElementIfPresent("starred", source.Ri() ? "true" : "", 4);
+            }
+
+            SetupSession.km();
+            SendRequest("/drive/v3/files", 2, SetupSession.T());
+            this.ApplyConfig(wN);
+            return base.IsLegacyPlatformSecurity();
+        }
+
+        public string CreateSharedDrive(string name, string requestId)
+        {
+            CheckNotEmpty(name, "Must specify a name when calling this method.");
+            CheckNotEmpty(requestId, "Must specify a non-empty request Id when calling this method.");
+            AddResponseHeader("requestId", requestId);
+            this.UpdateDelayClock();
+            SetupSession.kf();
+            base.WriteElement("kind", "drive#drive");
+            base.WriteElement("name", name);
+            SetupSession.km();
+            SendRequest("/drive/v3/drives", 2, SetupSession.T());
+            this.ApplyConfig(wN);
+            return base.IsLegacyPlatformSecurity();
+        }
+
+        public void DeleteFile(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            AddResponseHeader("supportsAllDrives", "true");
+            SendRequest(path.H(), 6, "");
+        }
+
+        public void DeleteSharedDrive(string driveId)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/drives");
+            path.a('/');
+            path.KI(driveId);
+            SendRequest(path.H(), 6, "");
+        }
+
+        public void CompareOrdinal(string resourceId, string exportMimeType)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            FileResource file = new FileResource();
+            this.LoadFile(resourceId, "*", file);
+            if (file.RW() == 1)
+            {
+                throw new PgpException(TransferBase.A, "The specified resource is a folder and cannot be downloaded.");
+            }
+
+            TextBuffer mimeType = new TextBuffer();
+            TextBuffer extension = new TextBuffer();
+            mimeType.m(exportMimeType);
+            if (mimeType.N() == 0)
+            {
+                mimeType.m(file.iz());
+                ResolveExportFormat(mimeType, extension);
+            }
+
+            if (mimeType.N() > 0)
+            {
+                if (LocalPath2.r() > 0 && extension.N() > 0)
+                {
+                    TextBuffer localPath = new TextBuffer();
+                    TextBuffer expectedExtension = new TextBuffer();
+                    localPath.m(LocalPath2.P());
+                    expectedExtension.rY(extension);
+                    localPath.m();
+                    expectedExtension.m();
+                    if (!localPath.rI(expectedExtension.H()))
+                    {
+                        LocalPath2.S(extension.H());
+                        ProcessItem(LocalPath2);
+                    }
+                }
+
+                ExportFile(resourceId, mimeType.H());
+            }
+            else
+            {
+                DownloadMedia(resourceId, file.Rx());
+            }
+        }
+
+        public void EmptyTrash()
+        {
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/files");
+            path.r("/trash");
+            SendRequest(path.H(), 6, "");
+        }
+
+        public void FetchAbout()
+        {
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            SendRequest("/drive/v3/about", 1, "");
+            about.w();
+            if (ParseIntLenient("/json/canCreateDrives"))
+            {
+                about.D(GetResponseState());
+            }
+
+            if (ParseIntLenient("/json/storageQuota/usageInDrive"))
+            {
+                about.a(GetLongValue());
+            }
+
+            if (ParseIntLenient("/json/user/emailAddress"))
+            {
+                about.H(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ParseIntLenient("/json/user/displayName"))
+            {
+                about.K(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ParseIntLenient("/json/user/permissionId"))
+            {
+                about.w(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ParseIntLenient("/json/storageQuota/limit"))
+            {
+                about.Q(GetLongValue());
+            }
+
+            if (ParseIntLenient("/json/storageQuota/usage"))
+            {
+                about.F(GetLongValue());
+            }
+
+            if (ParseIntLenient("/json/storageQuota/usageInDriveTrash"))
+            {
+                about.Y(GetLongValue());
+            }
+        }
+
+        public void FetchStartPageToken()
+        {
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/changes");
+            path.r("/startPageToken");
+            AddResponseHeader("supportsAllDrives", "true");
+            xK(DriveIdParam, sharedDriveId.H());
+            SendRequest(path.H(), 1, "");
+            this.ApplyConfig("/json/startPageToken");
+            this.SetFilesPageToken(base.IsLegacyPlatformSecurity());
+        }
+
+        public void UpdatePermission(string resourceId, string permissionId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a file, folder, or shared drive Id when calling this method.", true);
+            this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            PermissionResource permission = new PermissionResource();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            path.r("/permissions/");
+            path.KI(permissionId);
+            AddResponseHeader("supportsAllDrives", "true");
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            SendRequest(path.H(), 1, "");
+            ReadPermission("/json", permission);
+            permissions.Clear();
+            SetPermissionsPageToken("");
+            permissions.Add(permission);
+            OnTransferStarted(permission.N(), permission.I(), permission.j(), permission.K(), permission.S(), permission.X());
+        }
+
+        public void LoadFileList(string resourceIds)
+        {
+            ValueStack ids = new ValueStack();
+            ParseValues(resourceIds, ",", ids);
+            try
+            {
+                ObjectList loaded = new ObjectList();
+                for (int index = 0; index < ids.Count(); index++)
+                {
+                    FileResource file = new FileResource();
+                    this.LoadFile(ids.ItemAsText(index), "*", file);
+                    loaded.Add(file);
+                }
+
+                resources.Clear();
+                SetRangeSpec("");
+                for (int index = 0; index < loaded.w(); index++)
+                {
+                    FileResource file = (FileResource) loaded.U(index);
+                    resources.Add(file);
+                    ForwardNormalizedName(file.il(), file.RG(), file.ic(), file.@if(), file.RW(), file.RR(), file.@in(), file.Rd(), file.Rx(), file.Rb());
+                }
+            }
+            finally
+            {
+                this.ResetAfterTransfer();
+            }
+        }
+
+        public void GetSharedDrive(string driveId)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            SharedDriveResource drive = new SharedDriveResource();
+            path.m("/drive/v3/drives");
+            path.a('/');
+            path.KI(driveId);
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            SendRequest(path.H(), 1, "");
+            ReadSharedDrive("/json", drive);
+            sharedDrives.Clear();
+            this.SetSharedDrivesPageToken("");
+            sharedDrives.Add(drive);
+            this.OnFileListed(drive.Y(), drive.w(), drive.r(), drive.a(), drive.F(), drive.U());
+        }
+
+        public void ResumeUpload()
+        {
+            CheckNotEmpty(resumeUrl.H(), "ResumeURL must be set before calling this method.");
+            int savedFollowRedirects = this.GetFollowRedirects();
+            TextBuffer savedHeaders = new TextBuffer();
+            TextBuffer headers = new TextBuffer();
+            savedHeaders.m(GetOtherHeaders());
+            headers.r("Content-Length: 0\r\n");
+            headers.r("Content-Range: bytes */*\r\n");
+            SetFollowRedirects(0);
+            this.SetOtherHeaders(headers.H());
+
+            try
+            {
+                absoluteUrlRequest = true;
+                SendRequest(resumeUrl.H(), 5, "");
+            }
+            catch (PgpException)
+            {
+                if (CheckResumeOffset() > 0)
+                {
+                    throw;
+                }
+            }
+            finally
+            {
+                SetFollowRedirects(savedFollowRedirects);
+                this.SetOtherHeaders(savedHeaders.H());
+                absoluteUrlRequest = false;
+            }
+        }
+
+        public void ListChanges()
+        {
+            if (changesPageToken.N() == 0 && startPageToken.N() == 0)
+            {
+                FetchStartPageToken();
+            }
+
+            AddResponseHeader("pageToken", changesPageToken.N() > 0 ? changesPageToken.H() : startPageToken.H());
+            AddResponseHeader("supportsAllDrives", "true");
+            if (includeItemsFromAllDrives)
+            {
+                AddResponseHeader(DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
+                xK(DriveIdParam, sharedDriveId.H());
+            }
+
+            T(!(maxResults == -1), "pageSize", maxResults);
+            SendRequest("/drive/v3/changes", 1, "");
+            if (!AccumulatePages || changesPageToken.N() == 0)
+            {
+                changes.Clear();
+            }
+
+            ReadChanges();
+            if (ParseIntLenient(JsonNextPageTokenPath))
+            {
+                SetEncoding(base.IsLegacyPlatformSecurity());
+            }
+            else if (ParseIntLenient("/json/newStartPageToken"))
+            {
+                this.SetFilesPageToken(base.IsLegacyPlatformSecurity());
+            }
+        }
+
+        public void SearchInFolders(string folderIds)
+        {
+            ValueStack ids = new ValueStack();
+            ParseValues(folderIds, ",", ids);
+            if (ids.Count() == 0)
+            {
+                throw new PgpException(604, "Must supply at least one folder Id when calling this method.");
+            }
+
+            TextBuffer query = new TextBuffer();
+            for (int index = 0; index < ids.Count(); index++)
+            {
+                if (index > 0)
+                {
+                    query.r(" or ");
+                }
+
+                query.a('\'');
+                query.r(ids.ItemAsText(index));
+                query.r("' in parents");
+            }
+
+            AddHeader(ResponseHeaders, "q", query.H(), true);
+            ListResourcesInternal(true);
+        }
+
+        public void LoadParents(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            FileResource file = new FileResource();
+            try
+            {
+                verboseLogging = true;
+                GetEncodeUrl();
+                this.LoadFile(resourceId, "parents", file);
+                this.LoadFileList(file.Rh());
+            }
+            finally
+            {
+                verboseLogging = false;
+            }
+        }
+
+        public void ListPermissions(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a file, folder, or shared drive Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            path.r("/permissions");
+            AddResponseHeader("supportsAllDrives", "true");
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            xK("pageToken", permissionsPageToken.H());
+            T(!(maxPermissionResults == -1), "pageSize", maxPermissionResults);
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            SendRequest(path.H(), 1, "");
+            if (!AccumulatePages || permissionsPageToken.N() == 0)
+            {
+                permissions.Clear();
+            }
+
+            ReadPermissions();
+            SetPermissionsPageToken(ParseIntLenient(JsonNextPageTokenPath) ? base.IsLegacyPlatformSecurity() : "");
+        }
+
+        public void ListFiles()
+        {
+            ListResourcesInternal(false);
+        }
+
+        public void ListSharedDrives()
+        {
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            xK("pageToken", sharedDrivesPageToken.H());
+            T(!(this.maxSharedDriveResults == -1), "pageSize", this.maxSharedDriveResults);
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            SendRequest("/drive/v3/drives", 1, "");
+            if (!AccumulatePages || sharedDrivesPageToken.N() == 0)
+            {
+                sharedDrives.Clear();
+            }
+
+            ReadSharedDrives();
+            this.SetSharedDrivesPageToken(ParseIntLenient(JsonNextPageTokenPath) ? base.IsLegacyPlatformSecurity() : "");
+        }
+
+        public void MoveFile(string resourceId, string parentIds)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            FileResource file = new FileResource();
+            try
+            {
+                verboseLogging = true;
+                GetEncodeUrl();
+                this.LoadFile(resourceId, "parents", file);
+                UpdateParents(resourceId, file.Rh(), parentIds);
+            }
+            finally
+            {
+                verboseLogging = false;
+            }
+        }
+
+        public void AddRequestHeader(string resourceId, string parentIds)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            UpdateParents(resourceId, parentIds, "");
+        }
+
+        public void AddSharedDriveMember(string driveId, string permissionId)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
+            PermissionResource permission = new PermissionResource();
+            permission.B(permissionId);
+            permission.N(3);
+            this.SendPermissionRequest(driveId, permission);
+        }
+
+        public void UntrashFile(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            SetTrashed(resourceId, false);
+        }
+
+        public void SendRawRequest(string httpMethod, string requestPath, string body)
+        {
+            int action = base.ParseHttpAction(httpMethod, 1);
+            switch (action)
+            {
+                case 1: case 3: case 2: case 5: case 7: case 6:
+                    break;
+                default:
+                    throw new PgpException(202, "HttpMethod must be GET, HEAD, POST, PUT, PATCH, or DELETE.");
+            }
+
+            if (((SecurityProvider) this).GetLength(requestPath) == 0)
+            {
+                throw new PgpException(202, "RequestPath must not be empty.");
+            }
+
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3");
+            if (requestPath[0] != '/')
+            {
+                path.a('/');
+            }
+
+            path.r(requestPath);
+            StartTransferInternal(false, -1, false);
+            SendRequestInternal(path.H(), action, body, false);
+            FinishTransfer(uploadData, false);
+            if (GetAbsoluteTimeout())
+            {
+                TextBuffer response = new TextBuffer();
+                ReadResponseText(response);
+                HandleResponseBody(response);
+            }
+        }
+
+        public void SetSharedDriveHidden(string driveId, bool hidden)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/drives");
+            path.a('/');
+            path.KI(driveId);
+            path.r(hidden ? "/hide" : "/unhide");
+            SendRequest(path.H(), 2, "");
+        }
+
+        public void TrashFile(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            SetTrashed(resourceId, true);
+        }
+
+        public void ApplyPermissions(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            GetEncodeUrl();
+            verboseLogging = true;
+            for (int index = 0; index < permissions.w(); index++)
+            {
+                PermissionResource permission = (PermissionResource) permissions.U(index);
+                try
+                {
+                    this.SendPermissionRequest(resourceId, permission);
+                }
+                catch (System.Exception error)
+                {
+                    verboseLogging = false;
+                    TextBuffer message = new TextBuffer();
+                    message.m("The following error occurred while processing the Permission item at index ");
+                    message.X(index);
+                    message.r(": ");
+                    message.r(PgpException.w(error));
+                    throw new PgpException(PgpException.X(error), message.H());
+                }
+            }
+
+            verboseLogging = false;
+        }
+
+        public void RefreshResource(string resourceId)
+        {
+            this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
+            FileResource file = FindResourceById(resourceId);
+            if (file == null)
+            {
+                TextBuffer message = new TextBuffer();
+                message.m("Could not find an item in the Resource");
+                message.r("s collection property");
+                message.r(" with the specified resource Id.");
+                throw new PgpException(604, message.H());
+            }
+
+            this.UploadResource("", "", file, true);
+        }
+
+        public void UpdateSharedDriveRestrictions(string driveId, string name, int setRestrictions, int unsetRestrictions)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            if (((SecurityProvider) this).GetLength(name) == 0 && setRestrictions == 0 && unsetRestrictions == 0)
+            {
+                return;
+            }
+
+            if ((setRestrictions | DrivtorleLixion.RestrictionMask) != DrivtorleLixion.RestrictionMask)
+            {
+                throw new PgpException(202, "Invalid flag present in SetRestrictions value.");
+            }
+
+            if ((unsetRestrictions | DrivtorleLixion.RestrictionMask) != DrivtorleLixion.RestrictionMask)
+            {
+                throw new PgpException(202, "Invalid flag present in UnsetRestrictions value.");
+            }
+
+            if ((setRestrictions & unsetRestrictions) != 0)
+            {
+                throw new PgpException(202, "No flag may be present in both SetRestrictions and UnsetRestrictions.");
+            }
+
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/drives");
+            path.a('/');
+            path.KI(driveId);
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            this.UpdateDelayClock();
+            SetupSession.kf();
+            WriteElementIfPresent("name", name, 2);
+            if (setRestrictions != 0 || unsetRestrictions != 0)
+            {
+                SetupSession.km("restrictions");
+                SetupSession.kf();
+                int changed = setRestrictions | unsetRestrictions;
+                if (HasFlag(changed, RestrictionAdminManaged))
+                {
+                    WriteBoolean("adminManagedRestrictions", HasFlag(setRestrictions, RestrictionAdminManaged));
+                }
+
+                if (HasFlag(changed, DrivtorleLixion.RestrictionCopyRequiresWriter))
+                {
+                    WriteBoolean("copyRequiresWriterPermission", HasFlag(setRestrictions, DrivtorleLixion.RestrictionCopyRequiresWriter));
+                }
+
+                if (HasFlag(changed, DrivtorleLixion.RestrictionDomainUsersOnly))
+                {
+                    WriteBoolean("domainUsersOnly", HasFlag(setRestrictions, DrivtorleLixion.RestrictionDomainUsersOnly));
+                }
+
+                if (HasFlag(changed, DrivtorleLixion.RestrictionDriveMembersOnly))
+                {
+                    WriteBoolean("driveMembersOnly", HasFlag(setRestrictions, DrivtorleLixion.RestrictionDriveMembersOnly));
+                }
+
+                SetupSession.km();
+            }
+
+            SetupSession.km();
+            SendRequest(path.H(), 7, SetupSession.T());
+        }
+
+        public void UpdatePermissionRole(string driveId, string permissionId, int role)
+        {
+            this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
+            this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
+            if (role < 0 || role > 5 || role == 3)
+            {
+                throw new PgpException(202, "Invalid role, must be 0, 1, 2, 4, or 5.");
+            }
+
+            PermissionResource permission = new PermissionResource();
+            permission.B(permissionId);
+            permission.F(role);
+            permission.N(2);
+            this.SendPermissionRequest(driveId, permission);
+        }
+
+        public string UploadFile(string fileName, string mimeType)
+        {
+            CheckNotEmpty(fileName, "Must specify a file name to use as the new resource name when calling this method.");
+            FileResource file = resources.w() > 0 ? (FileResource) resources.U(0) : null;
+            this.UploadResource(fileName, mimeType, file, false);
+            this.ApplyConfig(wN);
+            if (file != null)
+            {
+                file.S(base.IsLegacyPlatformSecurity());
+            }
+
+            return base.IsLegacyPlatformSecurity();
+        }
+
+        private void SendPermissionRequest(string resourceId, PermissionResource permission)
+        {
+            int operation = permission.C();
+            if (operation == 0)
+            {
+                return;
+            }
+
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            path.r("/permissions");
+            if (operation >= 2)
+            {
+                path.a('/');
+                path.KI(permission.N());
+            }
+
+            AddResponseHeader("supportsAllDrives", "true");
+            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            this.UpdateDelayClock();
+            int action;
+            if (operation == 1 || operation == 2)
+            {
+                r(transferOwnership, "transferOwnership", "true");
+                TextBuffer text = new TextBuffer();
+                SetupSession.kf();
+                WriteRoleName(permission.I(), text);
+                base.WriteElement("role", text.H());
+                if (operation == 1)
+                {
+                    this.WriteGranteeType(permission.j(), text);
+                    base.WriteElement(wB, text.H());
+                    if (permission.j() <= 1)
+                    {
+                        base.WriteElement("emailAddress", permission.K());
+                    }
+                    else
+                    {
+                        if (permission.j() == 2)
+                        {
+                            base.WriteElement("domain", permission.S());
+                        }
+
+                        WriteBoolean("allowFileDiscovery", permission.X());
+                    }
+                }
+
+                SetupSession.km();
+            }
+
+            action = operation == 2 ? 7 : operation == 1 ? 2 : 6;
+            SendRequest(path.H(), action, SetupSession.T());
+            permission.N(0);
+            if (operation == 1)
+            {
+                this.ApplyConfig(wN);
+                permission.B(base.IsLegacyPlatformSecurity());
+            }
+        }
+
+        private void WriteFileMetadata(string name, string mimeType, FileResource file, bool update)
+        {
+            this.UpdateDelayClock();
+            SetupSession.kf();
+            base.WriteElement("kind", "drive#file");
+            base.WriteElement("name", name);
+            WriteElementIfPresent("mimeType", mimeType, 2);
+            if (file != null)
+            {
+                if (file.RW() != 1)
+                {
+                    WriteBoolean("copyRequiresWriterPermission", file.iA());
+                }
+
+                WriteElementIfPresent("description", file.@if(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.N() > 0 ? "" : file.Rd(), 2);
+                WriteBoolean("starred", file.Ri());
+                if (!update)
+                {
+                    ValueStack parents = new ValueStack();
+                    WriteElementIfPresent("createdTime", clientCreatedTime.N() > 0 ? "" : file.@in(), 2);
+                    ParseValues(file.Rh(), ListSeparator, parents);
+                    this.WriteOptionalChildList("parents", parents, 2);
+                }
+
+                if (update)
+                {
+                    WriteBoolean("trashed", file.Rb());
+                }
+            }
+
+            if (!update)
+            {
+                WriteElementIfPresent("createdTime", clientCreatedTime.H(), 2);
+            }
+
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            SetupSession.km();
+        }
+
+        private void DownloadMedia(string resourceId, long size)
+        {
+            TextBuffer path = new TextBuffer();
+            TextBuffer rangeHeaders = new TextBuffer();
+            TextBuffer savedHeaders = new TextBuffer();
+            savedHeaders.m(this.GetOtherHeaders());
+            try
+            {
+                path.m("/drive/v3/files");
+                path.a('/');
+                path.KI(resourceId);
+                AddResponseHeader(DrivtorleLixion.AltParam, "media");
+                AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                ResumeIfNeeded(true);
+                if (StartByte > 0L)
+                {
+                    rangeHeaders.m(this.GetOtherHeaders());
+                    if (rangeHeaders.N() > 0 && !rangeHeaders.rI("\r\n"))
+                    {
+                        rangeHeaders.r("\r\n");
+                    }
+
+                    rangeHeaders.r("Range: bytes=");
+                    rangeHeaders.N(StartByte);
+                    rangeHeaders.r("-\r\n");
+                    this.SetOtherHeaders(rangeHeaders.H());
+                }
+
+                this.StartDownloadFrom(true, size);
+                SendRequestInternal(path.H(), 1, "", false);
+            }
+            finally
+            {
+                this.SetOtherHeaders(savedHeaders.H());
+                GetPath();
+            }
+
+            FinishTransfer(uploadData, true);
+        }
+
+        private void ExportFile(string resourceId, string mimeType)
+        {
+            this.GetHost();
+            TextBuffer path = new TextBuffer();
+            try
+            {
+                path.m("/drive/v3/files");
+                path.a('/');
+                path.KI(resourceId);
+                path.r("/export");
+                this.AddResponseHeader("mimeType", mimeType);
+                this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                ((TransferBase) this).AddRequestHeader("Range", "bytes=0-");
+                ((TransferBase) this).AddRequestHeader("Accept-Encoding", "identity");
+                this.exportInProgress = true;
+                this.SendRequestInternal(path.H(), 3, "", false);
+                this.exportInProgress = false;
+                this.StartDownloadFrom(false, ((SecurityProvider) this).ParseLong(this.GetHeaderValue("Content-Length")));
+                this.SendRequestInternal(path.H(), 1, "", false);
+            }
+            finally
+            {
+                this.exportInProgress = false;
+                this.GetPath();
+            }
+
+            if (this.LocalPath2.r() == 0 && this.uploadSource == null)
+            {
+                this.ReadResponseBytes(this.uploadData);
+            }
+        }
+
+        protected internal FileResource FindResourceById(string resourceId)
+        {
+            for (int index = 0; index < resources.w(); index++)
+            {
+                FileResource file = (FileResource) resources.U(index);
+                if (((SecurityProvider) this).CompareOrdinal(resourceId, file.il()) == 0)
+                {
+                    return file;
+                }
+            }
+
+            return null;
+        }
+
+        private int ParseChangeType(string value)
+        {
+            if (((SecurityProvider) this).CompareOrdinal(value, "drive") != 0)
+            {
+                return 0;
+            }
+
+            return 1;
+        }
+
+        private void WriteCorpora(int scope, TextBuffer target)
+        {
+            switch (scope)
+            {
+                case DrivtorleLixion.ScopeAllDrives:
+                    {
+                        target.m("allDrives");
+                        return;
+                    }
+
+                case DrivtorleLixion.ScopeDrive:
+                    {
+                        target.m("drive");
+                        return;
+                    }
+
+                case DrivtorleLixion.ScopeDomain:
+                    {
+                        target.m("domain");
+                        return;
+                    }
+
+                default:
+                    {
+                        target.m("user");
+                        return;
+                    }
+            }
+        }
+
+        private void BuildNormalizedFileName(FileResource file, TextBuffer fileName)
+        {
+            TextBuffer mimeType = new TextBuffer();
+            TextBuffer extension = new TextBuffer();
+            fileName.m(file.RG());
+            mimeType.m(file.iz());
+            if (fileName.N() > 0 && mimeType.N() > 0)
+            {
+                ResolveExportFormat(mimeType, extension);
+                if (mimeType.N() > 0 && extension.N() > 0)
+                {
+                    TextBuffer currentName = new TextBuffer();
+                    TextBuffer expectedExtension = new TextBuffer();
+                    currentName.rY(fileName);
+                    expectedExtension.rY(extension);
+                    currentName.m();
+                    expectedExtension.m();
+                    if (!currentName.rI(expectedExtension.H()))
+                    {
+                        fileName.r(extension.H());
+                    }
+                }
+            }
+        }
+
+        private int ParseRole(string value)
+        {
+            if (((SecurityProvider) this).CompareOrdinal(value, "organizer") == 0)
+            {
+                return DrivtorleLixion.RoleOrganizer;
+            }
+
+            if (((SecurityProvider) this).CompareOrdinal(value, "fileOrganizer") == 0)
+            {
+                return DrivtorleLixion.RoleFileOrganizer;
+            }
+
+            if (((SecurityProvider) this).CompareOrdinal(value, "owner") == 0)
+            {
+                return DrivtorleLixion.RoleOwner;
+            }
+
+            if (((SecurityProvider) this).CompareOrdinal(value, "writer") == 0)
+            {
+                return DrivtorleLixion.RoleWriter;
+            }
+
+            if (((SecurityProvider) this).CompareOrdinal(value, "commenter") == 0)
+            {
+                return DrivtorleLixion.RoleCommenter;
+            }
+
+            return DrivtorleLixion.RoleReader;
+        }
+
+        private void WriteRoleName(int role, TextBuffer target)
+        {
+            switch (role)
+            {
+                case DrivtorleLixion.RoleOrganizer:
+                    {
+                        target.m("organizer");
+                        return;
+                    }
+
+                case DrivtorleLixion.RoleFileOrganizer:
+                    {
+                        target.m("fileOrganizer");
+                        return;
+                    }
+
+                case DrivtorleLixion.RoleOwner:
+                    {
+                        target.m("owner");
+                        return;
+                    }
+
+                case DrivtorleLixion.RoleWriter:
+                    {
+                        target.m("writer");
+                        return;
+                    }
+
+                case DrivtorleLixion.RoleCommenter:
+                    {
+                        target.m("commenter");
+                        return;
+                    }
+
+                default:
+                    {
+                        target.m("reader");
+                        return;
+                    }
+            }
+        }
+
+        private int ParseGranteeType(string value)
+        {
+            if (((SecurityProvider) this).CompareOrdinal(value, "anyone") == 0)
+            {
+                return DrivtorleLixion.GranteeAnyone;
+            }
+
+            if (((SecurityProvider) this).CompareOrdinal(value, "domain") == 0)
+            {
+                return DrivtorleLixion.GranteeDomain;
+            }
+
+            return ((SecurityProvider) this).CompareOrdinal(value, "group") == 0 ? DrivtorleLixion.GranteeGroup : DrivtorleLixion.GranteeUser;
+        }
+
+        private void WriteGranteeType(int granteeType, TextBuffer target)
+        {
+            switch (granteeType)
+            {
+                case DrivtorleLixion.GranteeAnyone:
+                    {
+                        target.m("anyone");
+                        return;
+                    }
+
+                case DrivtorleLixion.GranteeDomain:
+                    {
+                        target.m("domain");
+                        return;
+                    }
+
+                case DrivtorleLixion.GranteeGroup:
+                    {
+                        target.m("group");
+                        return;
+                    }
+
+                default:
+                    {
+                        target.m("user");
+                        return;
+                    }
+            }
+        }
+
+        protected internal void FetchFileFields(string resourceId, string fields, FileResource file)
+        {
+            try
+            {
+                this.verboseLogging = true;
+                this.GetEncodeUrl();
+                this.LoadFile(resourceId, fields, file);
+            }
+            finally
+            {
+                this.verboseLogging = false;
+            }
+        }
+
+        private void LoadFile(string resourceId, string fields, FileResource file)
+        {
+            TextBuffer path = new TextBuffer();
+            path.m("/drive/v3/files");
+            path.a('/');
+            path.KI(resourceId);
+            xK("fields", fields);
+            this.AddResponseHeader("supportsAllDrives", "true");
+            this.SendRequest(path.H(), 1, "");
+            this.ReadFile("/json", file);
+        }
+
+        private void ListResourcesInternal(bool search)
+        {
+            if (listResourcesScope == 2 && sharedDriveId.N() == 0)
+            {
+                throw new PgpException(604, "SharedDrive must be set to a valid shared drive Id when ListResourcesScope is set to 2.");
+            }
+
+            TextBuffer corpora = new TextBuffer();
+            AddResponseHeader("supportsAllDrives", "true");
+            WriteCorpora(listResourcesScope, corpora);
+            AddResponseHeader("corpora", corpora.H());
+            if (includeAllFields)
+            {
+                AddResponseHeader("fields", "*");
+            }
+
+            xK("pageToken", search ? searchPageToken.H() : resourcesPageToken.H());
+            T(!(maxResults == -1), "pageSize", maxResults);
+            r(listResourcesScope >= 2 || includeItemsFromAllDrives, DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
+            r(listResourcesScope == 2, DriveIdParam, sharedDriveId.H());
+            if (this.listResourcesMode == 1)
+            {
+                AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
+            }
+            else
+            {
+                if (this.listResourcesMode == 2)
+                {
+                    AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType = 'application/vnd.google-apps.folder'", true);
+                }
+            }
+
+            SendRequest("/drive/v3/files", 1, "");
+            bool searchCleared = false;
+            if (search && (!AccumulatePages || searchPageToken.N() == 0))
+            {
+                searchResources.Clear();
+                searchCleared = true;
+            }
+
+            if (!searchCleared && (!AccumulatePages || resourcesPageToken.N() == 0))
+            {
+                resources.Clear();
+            }
+
+            this.ReadFiles(search);
+            if (search)
+            {
+                this.SetSearchPageToken(this.ParseIntLenient(JsonNextPageTokenPath) ? base.IsLegacyPlatformSecurity() : "");
+            }
+            else
+            {
+                this.SetRangeSpec(this.ParseIntLenient(JsonNextPageTokenPath) ? base.IsLegacyPlatformSecurity() : "");
+            }
+
+            searchIncomplete = ParseIntLenient("/json/incompleteSearch") && GetResponseState();
+        }
+
+        private void UpdateParents(string resourceId, string removeIds, string addIds)
+        {
+            TextBuffer removeList = new TextBuffer();
+            TextBuffer addList = new TextBuffer();
+            ParseValueString(removeIds, DrivtorleLixion.ListSeparator, removeList);
+            ParseValueString(addIds, DrivtorleLixion.ListSeparator, addList);
+            if (removeList.N() == 0 && addList.N() == 0)
+            {
+                return;
+            }
+
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.FilesPath);
+            path.a('/');
+            path.KI(resourceId);
+            AddResponseHeader("supportsAllDrives", "true");
+            AddResponseHeader("fields", "id,parents");
+            xK("removeParents", removeList.H());
+            xK("addParents", addList.H());
+            UpdateDelayClock();
+            if (clientModifiedTime.N() > 0)
+            {
+                SetupSession.kf();
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+                SetupSession.km();
+            }
+
+            SendRequest(path.H(), 7, SetupSession.T());
+        }
+
+        private void ReadChanges()
+        {
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.JsonChangesPath);
+            ApplyConfig(path.H());
+            for (int count = StartTimeoutClock(), index = 0; index < count; index++)
+            {
+                ChangeResource change = new ChangeResource();
+                path.m(DrivtorleLixion.JsonChangesPath);
+                path.r("/[");
+                path.X(index + 1);
+                path.a(']');
+                ReadChange(path.H(), change);
+                changes.Add(change);
+                OnSessionOpened(change.T(), change.g(), change.D(), change.j(), change.P());
+            }
+        }
+
+        private void ReadChange(string path, ChangeResource change)
+        {
+            if (ExistsAt(path, "/removed"))
+            {
+                change.w(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/fileId"))
+            {
+                change.H(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/driveId"))
+            {
+                change.I(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/time"))
+            {
+                change.B(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/changeType"))
+            {
+                change.N(ParseChangeType(base.IsLegacyPlatformSecurity()));
+            }
+        }
+
+        private void ReadPermissions()
+        {
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.JsonPermissionsPath);
+            ApplyConfig(path.H());
+            for (int count = StartTimeoutClock(), index = 0; index < count; index++)
+            {
+                PermissionResource permission = new PermissionResource();
+                path.m(DrivtorleLixion.JsonPermissionsPath);
+                path.r("/[");
+                path.X(index + 1);
+                path.a(']');
+                ReadPermission(path.H(), permission);
+                permissions.Add(permission);
+                OnTransferStarted(permission.N(), permission.I(), permission.j(), permission.K(), permission.S(), permission.X());
+            }
+        }
+
+        private void ReadPermission(string path, PermissionResource permission)
+        {
+            permission.N(0);
+            if (ExistsAt(path, "/allowFileDiscovery"))
+            {
+                permission.w(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/domain"))
+            {
+                permission.H(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/emailAddress"))
+            {
+                permission.I(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/id"))
+            {
+                permission.B(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/role"))
+            {
+                permission.F(ParseRole(base.IsLegacyPlatformSecurity()));
+            }
+
+            if (ExistsAt(path, "/type"))
+            {
+                permission.O(ParseGranteeType(base.IsLegacyPlatformSecurity()));
+            }
+        }
+
+        private void ReadFiles(bool search)
+        {
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.JsonFilesPath);
+            ApplyConfig(path.H());
+            for (int count = StartTimeoutClock(), index = 0; index < count; index++)
+            {
+                FileResource file = new FileResource();
+                path.m(DrivtorleLixion.JsonFilesPath);
+                path.r("/[");
+                path.X(index + 1);
+                path.a(']');
+                ReadFile(path.H(), file);
+                if (search)
+                {
+                    searchResources.Add(file);
+                }
+                else
+                {
+                    resources.Add(file);
+                }
+
+                ForwardNormalizedName(file.il(), file.RG(), file.ic(), file.@if(), file.RW(), file.RR(), file.@in(), file.Rd(), file.Rx(), file.Rb());
+            }
+        }
+
+        private void ReadFile(string path, FileResource file)
+        {
+            if (ExistsAt(path, "/copyRequiresWriterPermission"))
+            {
+                file.r(!GetResponseState());
+            }
+
+            if (ExistsAt(path, "/createdTime"))
+            {
+                file.K(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/description"))
+            {
+                file.I(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/fullFileExtension"))
+            {
+                file.X(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/iconLink"))
+            {
+                file.P(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/id"))
+            {
+                file.S(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/md5Checksum"))
+            {
+                file.Y(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/mimeType"))
+            {
+                file.D(base.IsLegacyPlatformSecurity());
+                FileResource target = file;
+                int kind = ((SecurityProvider) this).CompareOrdinal(file.iz(), FolderMimeType) == 0 ? 1 : 0;
+                target.rP(kind);
+            }
+
+            if (ExistsAt(path, "/modifiedTime"))
+            {
+                file.N(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/name"))
+            {
+                file.m(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/originalFilename"))
+            {
+                file.O(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/owners/[1]/displayName"))
+            {
+                file.C(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/owners/[1]/emailAddress"))
+            {
+                file.a(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/parents"))
+            {
+                TextBuffer parentsPath = new TextBuffer();
+                parentsPath.m(path);
+                parentsPath.r("/parents");
+                ValueStack parentIds = new ValueStack();
+                for (int count = this.StartTimeoutClock(), index = 1; index <= count; index++)
+                {
+                    this.SetIndexedPath(parentsPath.H(), index);
+                    parentIds.PushString(base.IsLegacyPlatformSecurity());
+                }
+
+                JoinValues(parentIds, DrivtorleLixion.ListSeparator, parentsPath);
+                file.Z(parentsPath.H());
+            }
+
+            if (ExistsAt(path, "/driveId"))
+            {
+                file.rI(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/resourceKey"))
+            {
+                file.rl(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/size"))
+            {
+                file.rr(GetLongValue());
+            }
+
+            if (ExistsAt(path, "/starred"))
+            {
+                file.rK(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/trashed"))
+            {
+                file.rX(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/viewedByMe"))
+            {
+                file.rS(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/webViewLink"))
+            {
+                file.rf(base.IsLegacyPlatformSecurity());
+            }
+        }
+
+        private void ReadSharedDrives()
+        {
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.JsonDrivesPath);
+            ApplyConfig(path.H());
+            for (int count = StartTimeoutClock(), index = 0; index < count; index++)
+            {
+                SharedDriveResource drive = new SharedDriveResource();
+                path.m(DrivtorleLixion.JsonDrivesPath);
+                path.r("/[");
+                path.X(index + 1);
+                path.a(']');
+                ReadSharedDrive(path.H(), drive);
+                sharedDrives.Add(drive);
+                OnFileListed(drive.Y(), drive.w(), drive.r(), drive.a(), drive.F(), drive.U());
+            }
+        }
+
+        private void ReadSharedDrive(string path, SharedDriveResource drive)
+        {
+            if (ExistsAt(path, "/capabilities"))
+            {
+                TextBuffer capabilitiesPath = new TextBuffer();
+                capabilitiesPath.m(path);
+                capabilitiesPath.r("/capabilities");
+                int capabilities = 0;
+                if (ExistsAt(capabilitiesPath.H(), "/canAddChildren") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanAddChildren;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanChangeCopyRequiresWriterRestriction;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanChangeDomainUsersOnlyRestriction;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canChangeDriveBackground") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanChangeDriveBackground;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanChangeDriveMembersOnlyRestriction;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canComment") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanComment;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canCopy") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanCopy;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canDeleteChildren") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanDeleteChildren;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canDeleteDrive") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanDeleteDrive;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canDownload") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanDownload;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canEdit") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanEdit;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canListChildren") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanListChildren;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canManageMembers") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanManageMembers;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canReadRevisions") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanReadRevisions;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canRename") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanRename;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canRenameDrive") && GetResponseState())
+                {
+                    capabilities |= CapabilityCanRenameDrive;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canShare") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanShare;
+                }
+
+                if (ExistsAt(capabilitiesPath.H(), "/canTrashChildren") && GetResponseState())
+                {
+                    capabilities |= DrivtorleLixion.CapabilityCanTrashChildren;
+                }
+
+                drive.E(capabilities);
+            }
+
+            if (ExistsAt(path, "/createdTime"))
+            {
+                drive.N(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/hidden"))
+            {
+                drive.K(GetResponseState());
+            }
+
+            if (ExistsAt(path, "/id"))
+            {
+                drive.V(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/name"))
+            {
+                drive.m(base.IsLegacyPlatformSecurity());
+            }
+
+            if (ExistsAt(path, "/restrictions"))
+            {
+                TextBuffer restrictionsPath = new TextBuffer();
+                restrictionsPath.m(path);
+                restrictionsPath.r("/restrictions");
+                int restrictions = 0;
+                if (ExistsAt(restrictionsPath.H(), "/adminManagedRestrictions") && GetResponseState())
+                {
+                    restrictions |= DrivtorleLixion.RestrictionAdminManaged;
+                }
+
+                if (ExistsAt(restrictionsPath.H(), "/copyRequiresWriterPermission") && GetResponseState())
+                {
+                    restrictions |= DrivtorleLixion.RestrictionCopyRequiresWriter;
+                }
+
+                if (ExistsAt(restrictionsPath.H(), "/domainUsersOnly") && GetResponseState())
+                {
+                    restrictions |= DrivtorleLixion.RestrictionDomainUsersOnly;
+                }
+
+                if (ExistsAt(restrictionsPath.H(), "/driveMembersOnly") && GetResponseState())
+                {
+                    restrictions |= DrivtorleLixion.RestrictionDriveMembersOnly;
+                }
+
+                drive.T(restrictions);
+            }
+        }
+
+        private int CheckResumeOffset()
+        {
+            TextBuffer range = new TextBuffer();
+            TextBuffer status = new TextBuffer();
+            status.m(GetStatusLine());
+            if (status.rS("308") > 0)
+            {
+                range.m(GetHeaderValue("Range"));
+                if (range.N() > 0)
+                {
+                    int dash = range.rS("-");
+                    if (dash > 0)
+                    {
+                        range.rl(dash + 1);
+                        StartByte = range.E() + 1;
+                        return 0;
+                    }
+                }
+            }
+
+            return TransferBase.W;
+        }
+
+        private void CreateUploadSession(long length, string mimeType, string resourceId)
+        {
+            TextBuffer path = new TextBuffer();
+            TextBuffer headers = new TextBuffer();
+            TextBuffer savedHeaders = new TextBuffer();
+            savedHeaders.m(this.GetOtherHeaders());
+            headers.m(this.GetOtherHeaders());
+            if (headers.N() > 0 && !headers.rI("\r\n"))
+            {
+                headers.r("\r\n");
+            }
+
+            if (AllowTransferEventOnly)
+            {
+                headers.r(DrivtorleLixion.UploadContentLengthHeader);
+                headers.r(": ");
+                headers.N(length);
+                headers.r("\r\n");
+            }
+
+            if (((SecurityProvider) this).GetLength(mimeType) != 0)
+            {
+                headers.r(DrivtorleLixion.UploadContentTypeHeader);
+                headers.r(": ");
+                headers.r(mimeType);
+                headers.r("\r\n");
+            }
+
+            path.m(DrivtorleLixion.UploadFilesPath);
+            if (((SecurityProvider) this).GetLength(resourceId) > 0)
+            {
+                path.a('/');
+                path.KI(resourceId);
+            }
+
+            this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+            this.AddResponseHeader("uploadType", "resumable");
+            this.SetOtherHeaders(headers.H());
+            try
+            {
+                this.SendRequestInternal(path.H(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.T(), false);
+            }
+            finally
+            {
+                this.SetOtherHeaders(savedHeaders.H());
+            }
+
+            resumeUrl.m(this.GetHeaderValue(TransferBase.O));
+            if (resumeUrl.N() == 0)
+            {
+                throw new PgpException(TransferBase.W, "Failed to create upload session.");
+            }
+        }
+
+        private void UploadResource(string fileName, string mimeType, FileResource file, bool update)
+        {
+            if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.N() == 0)
+            {
+                throw new PgpException(TransferBase.f, "ResumeURL must be set before attempting to resume an upload.");
+            }
+
+            this.GetRequestUrl();
+            TextBuffer tempFile = new TextBuffer();
+            bool usesTempFile = false;
+            long length = this.GetUploadLength(this.uploadData);
+            if (length > 0L || this.downloadTarget != null)
+            {
+                if (this.HasEncryptionInput())
+                {
+                    this.GetTempPathFile(tempFile);
+                    this.EncryptOrDecrypt(tempFile.H(), true, this.uploadData, this.downloadTarget);
+                    usesTempFile = true;
+                    length = this.GetRemoteFileSize(tempFile.H());
+                }
+            }
+
+            TextBuffer savedContentType = new TextBuffer();
+            TextBuffer savedHeaders = new TextBuffer();
+            int savedFollowRedirects = this.GetFollowRedirects();
+            try
+            {
+                savedContentType.m(this.GetContentType());
+                savedHeaders.m(this.GetOtherHeaders());
+                this.GetEncodeUrl();
+                this.verboseLogging = true;
+                if (update)
+                {
+                    WriteFileMetadata(file.RG(), length > 0 ? file.iz() : "", file, true);
+                }
+                else
+                {
+                    WriteFileMetadata(fileName, mimeType, file, false);
+                }
+
+                if (length == 0)
+                {
+                    TextBuffer path = new TextBuffer();
+                    path.m(DrivtorleLixion.FilesPath);
+                    if (update)
+                    {
+                        path.a('/');
+                        path.KI(file.il());
+                    }
+                    else
+                    {
+                        this.EnterProgress(0L);
+                    }
+
+                    this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                    this.SendRequest(path.H(), update ? 7 : 2, this.SetupSession.T());
+                    return;
+                }
+
+                if (!this.AllowTransferEventOnly || this.StartByte <= 0L)
+                {
+                    this.CreateUploadSession(length, mimeType, update ? file.il() : "");
+                }
+
+                this.SetContentType(mimeType);
+                if (this.AllowTransferEventOnly)
+                {
+                    this.SetFollowRedirects(0);
+                    ProcessTransfer(length, uploadData, tempFile.H());
+                    return;
+                }
+
+                SendUploadContent(length, tempFile.H());
+            }
+            finally
+            {
+                if (usesTempFile)
+                {
+                    this.DeleteLocalFile(tempFile.H());
+                }
+
+                this.SetContentType(savedContentType.H());
+                this.SetOtherHeaders(savedHeaders.H());
+                this.SetFollowRedirects(savedFollowRedirects);
+                this.verboseLogging = false;
+                ResetAfterTransfer();
+            }
+        }
+
+        private void SetTrashed(string resourceId, bool trashed)
+        {
+            TextBuffer path = new TextBuffer();
+            path.m(DrivtorleLixion.FilesPath);
+            path.a('/');
+            path.KI(resourceId);
+            AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+            AddResponseHeader("fields", "id,trashed");
+            UpdateDelayClock();
+            SetupSession.kf();
+            WriteBoolean("trashed", trashed);
+            SetupSession.km();
+            SendRequest(path.H(), 7, SetupSession.T());
+        }
+
+        private void ResolveExportFormat(TextBuffer mimeType, TextBuffer extension)
+        {
+            TextBuffer format = new TextBuffer();
+            if (mimeType.rr(DrivtorleLixion.DocumentMimeType))
+            {
+                format.m(docsExportFormat.H());
+                if (format.rf('.') == 0)
+                {
+                    format.rl(1);
+                }
+
+                int comma;
+                if ((comma = format.rf(',')) != -1)
+                {
+                    mimeType.m(format.rO(comma + 1));
+                    format.N(0, comma);
+                }
+                else if (this.CompareIgnoreCase(format.H(), "docx") == 0)
+                {
+                    mimeType.m("application/vnd.openxmlformats-officedocument.wordprocessingml.document");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "epub") == 0)
+                {
+                    mimeType.m("application/epub+zip");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "htm") == 0 || this.CompareIgnoreCase(format.H(), "html") == 0)
+                {
+                    mimeType.m("text/html");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "odt") == 0)
+                {
+                    mimeType.m("application/vnd.oasis.opendocument.text");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                {
+                    mimeType.m("application/pdf");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "rtf") == 0)
+                {
+                    mimeType.m("application/rtf");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "txt") == 0)
+                {
+                    mimeType.m("text/plain");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "zip") == 0)
+                {
+                    mimeType.m("application/zip");
+                }
+                else
+                {
+                    throw new PgpException(202, "Invalid value set for DocsExportFormat setting.");
+                }
+            }
+            else if (mimeType.rr("application/vnd.google-apps.drawing"))
+            {
+                format.m(this.drawingsExportFormat.H());
+                if (format.rf('.') == 0)
+                {
+                    format.rl(1);
+                }
+
+                int comma;
+                if ((comma = format.rf(',')) != -1)
+                {
+                    mimeType.m(format.rO(comma + 1));
+                    format.N(0, comma);
+                }
+                else if (this.CompareIgnoreCase(format.H(), "jpg") == 0 || this.CompareIgnoreCase(format.H(), "jpeg") == 0)
+                {
+                    mimeType.m("image/jpeg");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                {
+                    mimeType.m("application/pdf");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "png") == 0)
+                {
+                    mimeType.m("image/png");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "svg") == 0)
+                {
+                    mimeType.m("");
+                }
+                else
+                {
+                    throw new PgpException(202, "Invalid value set for DrawingsExportFormat setting.");
+                }
+            }
+            else if (mimeType.rr(DrivtorleLixion.FormMimeType))
+            {
+                mimeType.m("application/zip");
+                format.m("zip");
+            }
+            else if (mimeType.rr("application/vnd.google-apps.script"))
+            {
+                mimeType.m("application/vnd.google-apps.script+json");
+                format.m("json");
+            }
+            else if (mimeType.rr("application/vnd.google-apps.spreadsheet"))
+            {
+                format.m(this.sheetsExportFormat.H());
+                if (format.rf('.') == 0)
+                {
+                    format.rl(1);
+                }
+
+                int comma;
+                if ((comma = format.rf(',')) != -1)
+                {
+                    mimeType.m(format.rO(comma + 1));
+                    format.N(0, comma);
+                }
+                else if (this.CompareIgnoreCase(format.H(), "csv") == 0)
+                {
+                    mimeType.m("text/csv");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "ods") == 0)
+                {
+                    mimeType.m("application/vnd.oasis.opendocument.spreadsheet");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                {
+                    mimeType.m("application/pdf");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "tsv") == 0)
+                {
+                    mimeType.m("text/tab-separated-values");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "xlsx") == 0)
+                {
+                    mimeType.m("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "zip") == 0)
+                {
+                    mimeType.m("application/zip");
+                }
+                else
+                {
+                    throw new PgpException(202, "Invalid value set for SheetsExportFormat setting.");
+                }
+            }
+            else if (mimeType.rr("application/vnd.google-apps.presentation"))
+            {
+                format.m(this.slidesExportFormat.H());
+                if (format.rf('.') == 0)
+                {
+                    format.rl(1);
+                }
+
+                int comma;
+                if ((comma = format.rf(',')) != -1)
+                {
+                    mimeType.m(format.rO(comma + 1));
+                    format.N(0, comma);
+                }
+                else if (this.CompareIgnoreCase(format.H(), "odp") == 0)
+                {
+                    mimeType.m("application/vnd.oasis.opendocument.presentation");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                {
+                    mimeType.m("application/pdf");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "pptx") == 0)
+                {
+                    mimeType.m("application/vnd.openxmlformats-officedocument.presentationml.presentation");
+                }
+                else if (this.CompareIgnoreCase(format.H(), "txt") == 0)
+                {
+                    mimeType.m("text/plain");
+                }
+                else
+                {
+                    throw new PgpException(202, "Invalid value set for SlidesExportFormat setting.");
+                }
+            }
+            else
+            {
+                mimeType.B();
+                extension.B();
+            }
+
+            if (format.N() > 0)
+            {
+                extension.m(".");
+                extension.r(format.H());
+            }
+        }
+
+        private void SendUploadContent(long length, string tempFile)
+        {
+            this.SetContentRangeHeaders(length, 0L, length - 1L, length);
+            bool inMemory = this.TryDeleteRemote(tempFile);
+            if (inMemory && this.uploadData.j() == 0)
+            {
+                return;
+            }
+
+            try
+            {
+                this.EnterProgress(length);
+                this.absoluteUrlRequest = true;
+                if (inMemory)
+                {
+                    SendBytes(this.resumeUrl.H(), 5, this.uploadData.D(), this.uploadData.j(), true);
+                    return;
+                }
+
+                this.SendRequest(resumeUrl.H(), 5, "");
+            }
+            finally
+            {
+                this.GetRequestRecordingText();
+            }
+        }
+
+        protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long total)
+        {
+            this.absoluteUrlRequest = true;
+            this.SetContentRangeHeaders(chunk.j(), this.StartByte, this.StartByte + chunk.j() - 1L, total);
+            try
+            {
+                this.SendBytes(this.resumeUrl.H(), 5, chunk.D(), chunk.j(), true);
+                this.StartByte = total;
+            }
+            catch (PgpException)
+            {
+                this.absoluteUrlRequest = false;
+                if (this.CheckResumeOffset() > 0)
+                {
+                    throw;
+                }
+            }
+        }
+
+        private void SetContentRangeHeaders(long contentLength, long first, long last, long total)
+        {
+            TextBuffer headers = new TextBuffer();
+            headers.m("Content-Length: ");
+            headers.N(contentLength);
+            headers.r("\r\nContent-Range: bytes ");
+            headers.N(first);
+            headers.a('-');
+            headers.N(last);
+            headers.a('/');
+            headers.N(total);
+            headers.r("\r\n");
+            this.SetOtherHeaders(headers.H());
+        }
+
+        private void MergeQueryClauses()
+        {
+            TextBuffer query = new TextBuffer();
+            for (int index = this.ResponseHeaders.w() - 1; index >= 0; index--)
+            {
+                SortKey parameter = (SortKey) this.ResponseHeaders.U(index);
+                if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
+                {
+                    if (query.N() > 0)
+                    {
+                        query.r(" and ");
+                    }
+
+                    query.a('(');
+                    query.r(parameter.GetValuePart());
+                    query.a(')');
+                    this.ResponseHeaders.qx(index);
+                }
+            }
+
+            int queryIndex = -1;
+            if (query.N() > 0)
+            {
+                queryIndex = this.ResponseHeaders.w();
+                this.AddResponseHeader(DrivtorleLixion.QueryParam, query.H());
+            }
+
+            for (int index = 0; index < this.extraQueryClauses.w(); index++)
+            {
+                SortKey clause = (SortKey) this.extraQueryClauses.U(index);
+                if (((SecurityProvider) this).CompareOrdinal(clause.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
+                {
+                    if (queryIndex >= 0)
+                    {
+                        if (((SecurityProvider) this).GetLength(clause.GetValuePart()) <= 0)
+                        {
+                            continue;
+                        }
+
+                        SortKey existing = (SortKey) this.ResponseHeaders.U(queryIndex);
+                        TextBuffer merged = new TextBuffer();
+                        merged.a('(');
+                        merged.r(existing.GetValuePart());
+                        merged.r(") and (");
+                        merged.r(clause.GetValuePart());
+                        merged.a(')');
+                        existing.SetValuePart(merged.H());
+                        continue;
+                    }
+
+                    queryIndex = this.ResponseHeaders.w();
+                }
+
+                this.AddResponseHeader(clause.GetKeyPart(), clause.GetValuePart());
+            }
+        }
+
+        private void BuildRequestUrl(string path, TextBuffer url)
+        {
+            if (!this.absoluteUrlRequest)
+            {
+                url.m(this.hostName.H());
+                if (url.rI("/"))
+                {
+                    url.N(0, url.N() - 1);
+                }
+            }
+            else
+            {
+                url.B();
+            }
+
+            url.r(path);
+            url.O();
+            this.MergeQueryClauses();
+            int queryStart = url.rf('?');
+            if (queryStart > -1)
+            {
+                ValueStack pairs = new ValueStack();
+                this.ParseValues(url.rO(queryStart + 1), "&", pairs);
+                url.N(0, queryStart);
+                TextBuffer name = new TextBuffer();
+                TextBuffer value = new TextBuffer();
+                for (int index = 0; index < pairs.Count(); index++)
+                {
+                    name.m(pairs.ItemAsText(index));
+                    int separator = name.rf('=');
+                    if (separator < 0 || separator >= name.N() - 1)
+                    {
+                        value.B();
+                    }
+                    else
+                    {
+                        if (separator <= 0)
+                        {
+                            continue;
+                        }
+
+                        value.m(name.rO(separator + 1));
+                        name.N(0, separator);
+                    }
+
+                    this.AddResponseHeader(name.H(), value.H());
+                }
+            }
+
+            for (int index = 0; index < this.ResponseHeaders.w(); index++)
+            {
+                SortKey parameter = (SortKey) this.ResponseHeaders.U(index);
+                url.a(index > 0 ? '&' : '?');
+                url.KI(parameter.GetKeyPart());
+                url.a('=');
+                url.KI(parameter.GetValuePart());
+            }
+        }
+
+        protected internal override void SendBytes(string path, int action, byte[] data, int length, bool flag)
+        {
+            if (length < 0)
+            {
+                length = data.Length;
+            }
+
+            TextBuffer url = new TextBuffer();
+            try
+            {
+                this.BuildRequestUrl(path, url);
+                base.SetUrl(url.H());
+                this.SetPostDataRange(data, 0, length);
+                this.ExecuteRequest(action, flag);
+            }
+            finally
+            {
+                if (!this.verboseLogging)
+                {
+                    this.GetEncodeUrl();
+                }
+
+                this.GetAllowCompression();
+                this.ResetAfterTransfer();
+            }
+        }
+
+        protected internal override void ResetAfterTransfer()
+        {
+            if (!this.exportInProgress)
+            {
+                this.absoluteUrlRequest = false;
+                base.ResetAfterTransfer();
+            }
+        }
+
+        protected internal override void HandleErrorBody(TextBuffer body)
+        {
+            TextBuffer message = new TextBuffer();
+            this.GetPostDataAfterNegotiate();
+            try
+            {
+                this.Session.D(body.H());
+                this.Session.kP();
+                this.Session.Q("/json/error/message");
+                message.m(this.Session.kT());
+            }
+            catch (System.Exception)
+            {
+                message.m("Unable to parse the response error from the received data.");
+            }
+
+            if (message.rD("Invalid Credentials") || message.rD("Login Required"))
+            {
+                throw new PgpException(603, message.H());
+            }
+
+            throw new PgpException(TransferBase.W, message.H());
+        }
+
+        public void OnSessionOpened(string fileId, string time, bool removed, string driveId, int changeType)
+        {
+            if (eventSink != null)
+            {
+                eventSink.OnSessionOpened(fileId, time, removed, driveId, changeType);
+            }
+        }
+
+        public override void ReportBits(int code, int value, bool[] flags)
+        {
+            if (eventSink != null)
+            {
+                eventSink.ReportBits(code, value, flags);
+            }
+        }
+
+        public void OnTransferStarted(string permissionId, int role, int granteeType, string email, string domain, bool allowFileDiscovery)
+        {
+            if (eventSink != null)
+            {
+                eventSink.OnTransferStarted(permissionId, role, granteeType, email, domain, allowFileDiscovery);
+            }
+        }
+
+        public void ForwardNormalizedName(string id, string name, string parents, string description, int kind, string mimeType, string createdTime, string modifiedTime, long size, bool trashed)
+        {
+            if (eventSink != null)
+            {
+                eventSink.ForwardNormalizedName(id, name, parents, description, kind, mimeType, createdTime, modifiedTime, size, trashed);
+            }
+        }
+
+        public void OnFileListed(string id, string name, string createdTime, bool hidden, int capabilities, int restrictions)
+        {
+            if (eventSink != null)
+            {
+                eventSink.OnFileListed(id, name, createdTime, hidden, capabilities, restrictions);
+            }
+        }
+    }
+}

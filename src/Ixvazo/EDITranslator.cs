@@ -1,0 +1,2888 @@
+using System;
+using System.Collections;
+using System.Text;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Translator between EDI formats and XML or JSON. It receives parser callbacks for
+	/// interchange, group, transaction, loop and segment boundaries, writes the translated output
+	/// through an EdiWriter, and forwards events and errors to an optional ISessionWriter.
+	/// </summary>
+	internal class EdiTranslator : ComponentBase, ISignatureWriter, ISecurityWriter
+	{
+		#region Variables and Constants Declarations
+		private string isaDelimiter = "";
+		private string inputText = "";
+		private string renamingRulesData = "";
+		private String inputFileName = "";
+		private string outputFileName = "";
+		private string encoding = "ASCII";
+		private string outputEncoding = "";
+		private string interchangeMetaXml = "";
+		private string groupMetaXml = "";
+		private String xmlNamespace = "http://www.nsoftware.com";
+		private string transactionMetaXml = "";
+		private int componentType = 1;
+		private int inputFormat = 0;
+		private int outputFormat = 1;
+		private bool customDelimiters;
+		private DelimiterSet delimiters;
+		private int renamingIndex = -1;
+		private bool includeFooters = true;
+		private bool closeStreamAfterTranslate = true;
+		/// <summary>
+		/// Names of the loops currently open, outermost first. Entries are added on loop entry and
+		/// removed on loop exit, so segment paths follow the nesting.
+		/// </summary>
+		private ObjectList loopPath = new ObjectList();
+		/// <summary>
+		/// Rule sources and targets are parallel lists. Index i of renameFrom pairs with index i of
+		/// renameTo, so both lists must always be added to, replaced and cleared together.
+		/// </summary>
+		private ObjectList renameFrom = new ObjectList();
+		private ObjectList renameTo = new ObjectList();
+		private ObjectList restrictions = new ObjectList();
+		private ObjectList declaredTypes = new ObjectList();
+		private TextBuffer outputText = new TextBuffer();
+		private TextBuffer typeDefinitions = new TextBuffer();
+		private bool crossFieldValidation;
+		private bool overwrite;
+		private bool useSchemaId;
+		private bool preserveWhitespace;
+		private bool allowShortIsa;
+		private bool fieldDatatypeValidation;
+		private bool expandQualifierValues;
+		private bool alwaysOutputFunctionalGroup;
+		private bool outputDelimitersAttr = true;
+		private bool includeMeta = true;
+		private bool includeNullAttr = true;
+		private bool busy;
+		/// <summary>
+		/// Bit set of open envelope levels: 1 for an interchange, 2 for a functional group, 4 for a
+		/// transaction set. A bit left set at end of input is reported by CheckComplete.
+		/// </summary>
+		private int openState = 0;
+		private int revisionIndex = 3;
+		private EdiParser parser;
+		private EdiWriter writer;
+		private Segment3 lastSegment = null;
+		private ByteStream2 inputStream;
+		private ByteStream2 outputStream;
+		private const int StateNone = 0;
+		private const int StateInterchange = 1;
+		private const int StateGroup = 2;
+		private const int StateTransaction = 4;
+		private ISessionWriter eventSink;
+		/// <summary>
+		/// When true, public format codes are translated to and from internal codes. When false,
+		/// they are stored and returned unchanged.
+		/// </summary>
+		protected internal bool mapCodes = true;
+		#endregion
+		
+		#region Constructors and Destructors
+		/// <summary>
+		/// The first argument is used as the event sink only if it implements ISessionWriter.
+		/// Otherwise events are silently dropped.
+		/// </summary>
+		public EdiTranslator(object n, object ab) : base(ab)
+		{
+			if(n != null && n is ISessionWriter)
+			{
+				eventSink = (ISessionWriter)n;
+			}
+			// The parser reports errors back to this instance, so it is created before any state
+			// reset that touches it.
+			parser = new EdiParser(this);
+			parser.ErrorSink((ILogEntryWriter)this);
+			writer = new EdiWriter(this, new Object());
+			lastSegment = null;
+			closeStreamAfterTranslate = true;
+			crossFieldValidation = false;
+			fieldDatatypeValidation = false;
+			includeFooters = true;
+			encoding = "ASCII";
+			xmlNamespace = "http://www.nsoftware.com";
+			mapCodes = true;
+			outputDelimitersAttr = true;
+			includeMeta = true;
+			includeNullAttr = true;
+			expandQualifierValues = false;
+			ResetDelimiters();
+			ResetState();
+		}
+		
+		#endregion
+		
+		#region Private and Protected Methods
+		/// <summary>
+		/// Clears per-document state and returns formats, flags and delimiters to their defaults.
+		/// The namespace and meta XML survive this call; ResetDefaults clears those too.
+		/// </summary>
+		private void ResetState()
+		{
+			overwrite = false;
+			inputFormat = 0;
+			outputFormat = 1;
+			inputText = "";
+			inputFileName = "";
+			outputText.B();
+			outputFileName = "";
+			inputStream = null;
+			outputStream = null;
+			renamingIndex = -1;
+			componentType = 1;
+			revisionIndex = 3;
+			openState = 0;
+			customDelimiters = false;
+			useSchemaId = false;
+			preserveWhitespace = false;
+			allowShortIsa = false;
+			isaDelimiter = "";
+			alwaysOutputFunctionalGroup = false;
+			busy = false;
+			lastSegment = null;
+			loopPath.Clear();
+			renameFrom.Clear();
+			renameTo.Clear();
+			declaredTypes.Clear();
+			parser.Reset();
+			writer.ResetState();
+			restrictions.Clear();
+			typeDefinitions.B();
+		}
+		
+		public virtual string InputText()
+		{
+			return inputText;
+		}
+		
+		public virtual void InputText(string n)
+		{
+			inputText = n;
+		}
+		
+		public virtual string InputFileName()
+		{
+			return inputFileName;
+		}
+		
+		public virtual void InputFileName(string n)
+		{
+			inputFileName = n;
+		}
+		
+		public virtual string OutputText()
+		{
+			return outputText.H();
+		}
+		
+		public virtual void OutputText(string n)
+		{
+			outputText.m(n);
+		}
+		
+		public virtual string OutputFileName()
+		{
+			return outputFileName;
+		}
+		
+		public virtual void OutputFileName(string n)
+		{
+			outputFileName = n;
+		}
+		
+		public virtual string Encoding()
+		{
+			return encoding;
+		}
+		
+		public virtual void Encoding(string n)
+		{
+			encoding = n;
+		}
+		
+		public virtual string OutputEncoding()
+		{
+			return outputEncoding;
+		}
+		
+		public virtual void OutputEncoding(string n)
+		{
+			outputEncoding = n;
+		}
+		
+		public virtual int ComponentType()
+		{
+			return componentType;
+		}
+		
+		/// <summary>
+		/// Changing the component type discards any custom delimiters, because they belong to the
+		/// previous syntax.
+		/// </summary>
+		public virtual void ComponentType(int n)
+		{
+			if(componentType != n)
+			{
+				componentType = n;
+				ResetDelimiters();
+			}
+		}
+		
+		/// <summary>
+		/// Public codes: 0 is XML, 1 is JSON, and 2 to 6 are EDI of component type 0 to 4.
+		/// Internally inputFormat 0 means EDI, 1 means XML and 2 means JSON. For example, internal
+		/// EDI with componentType 1 reads back as 3.
+		/// </summary>
+		public virtual int InputFormat()
+		{
+			if(!mapCodes)
+			{
+				return inputFormat;
+			}
+			else if(inputFormat == 1)
+			{
+				return 0;
+			}
+			else if(inputFormat == 2)
+			{
+				return 1;
+			}
+			else if(inputFormat == 0)
+			{
+				if(componentType == 0)
+				{
+					return 2;
+				}
+				else if(componentType == 1)
+				{
+					return 3;
+				}
+				else if(componentType == 2)
+				{
+					return 4;
+				}
+				else if(componentType == 3)
+				{
+					return 5;
+				}
+				else if(componentType == 4)
+				{
+					return 6;
+				}
+			}
+			// Falls back to 3 when inputFormat is EDI but componentType is outside 0 to 4.
+			return 3;
+		}
+		
+		/// <summary>
+		/// Setting an EDI code (2 to 6) also sets componentType, which resets custom delimiters
+		/// when the type changes. Any code not listed is stored as JSON.
+		/// </summary>
+		public virtual void InputFormat(int n)
+		{
+			if(!mapCodes)
+			{
+				inputFormat = n;
+				return;
+			}
+			
+			if(n == 2)
+			{
+				ComponentType(0);
+				inputFormat = 0;
+			}
+			else if(n == 3)
+			{
+				ComponentType(1);
+				inputFormat = 0;
+			}
+			else if(n == 4)
+			{
+				ComponentType(2);
+				inputFormat = 0;
+			}
+			else if(n == 5)
+			{
+				ComponentType(3);
+				inputFormat = 0;
+			}
+			else if(n == 6)
+			{
+				ComponentType(4);
+				inputFormat = 0;
+			}
+			else if(n == 0)
+			{
+				inputFormat = 1;
+			}
+			else
+			{
+				inputFormat = 2;
+			}
+		}
+		
+		public virtual int OutputFormat()
+		{
+			if(!mapCodes)
+			{
+				return outputFormat;
+			}
+			else if(outputFormat == 1)
+			{
+				return 0;
+			}
+			else if(outputFormat == 2)
+			{
+				return 1;
+			}
+			else if(outputFormat == 0)
+			{
+				if(componentType == 0)
+				{
+					return 2;
+				}
+				else if(componentType == 1)
+				{
+					return 3;
+				}
+				else if(componentType == 2)
+				{
+					return 4;
+				}
+				else if(componentType == 3)
+				{
+					return 5;
+				}
+				else if(componentType == 4)
+				{
+					return 6;
+				}
+			}
+			// Unlike InputFormat, the fallback here is 0.
+			return 0;
+		}
+		
+		public virtual void OutputFormat(int n)
+		{
+			if(!mapCodes)
+			{
+				outputFormat = n;
+				return;
+			}
+			
+			if(n == 2)
+			{
+				ComponentType(0);
+				outputFormat = 0;
+			}
+			else if(n == 3)
+			{
+				ComponentType(1);
+				outputFormat = 0;
+			}
+			else if(n == 4)
+			{
+				ComponentType(2);
+				outputFormat = 0;
+			}
+			else if(n == 5)
+			{
+				ComponentType(3);
+				outputFormat = 0;
+			}
+			else if(n == 6)
+			{
+				ComponentType(4);
+				outputFormat = 0;
+			}
+			else if(n == 0)
+			{
+				outputFormat = 1;
+			}
+			else
+			{
+				outputFormat = 2;
+			}
+		}
+		
+		public virtual int RenamingCount()
+		{
+			return renameFrom.w();
+		}
+		
+		/// <summary>
+		/// Pulls renamingIndex into 0 to count minus 1, or -1 when there are no rules. For example,
+		/// with 3 rules an index of 7 becomes 2. The clamped value is stored.
+		/// </summary>
+		public virtual int ClampRenamingIndex()
+		{
+			if(RenamingCount() == 0)
+			{
+				renamingIndex = -1;
+			}
+			else if(renamingIndex >= RenamingCount())
+			{
+				renamingIndex = RenamingCount() - 1;
+			}
+			else if(renamingIndex < 0)
+			{
+				renamingIndex = 0;
+			}
+			return renamingIndex;
+		}
+		
+		public virtual void SelectRenamingIndex(int n)
+		{
+			renamingIndex = n;
+		}
+		
+		public virtual string CurrentRenamingRule()
+		{
+			if(RenamingCount() == 0)
+			{
+				return "";
+			}
+			
+			int n = ClampRenamingIndex();
+			return (string)renameFrom.U(n) + ":" + (string)renameTo.U(n);
+		}
+		
+		/// <summary>
+		/// Replaces the rule at the clamped index. It does nothing when there are no rules, when
+		/// the text is empty, or when both sides of the rule parse empty.
+		/// </summary>
+		public virtual void SetRenamingRule(string n)
+		{
+			if(RenamingCount() == 0 || Hl7Utilities.IsNullOrEmpty(n))
+			{
+				return;
+			}
+			
+			int ab = ClampRenamingIndex();
+			string[] ac = new string[1];
+			string[] ad = new string[1];
+			if(ParseRenamingRule(n, ac, ad))
+			{
+				renameFrom.r(ac[0], ab);
+				renameTo.r(ad[0], ab);
+			}
+		}
+		
+		public virtual bool Overwrite()
+		{
+			return overwrite;
+		}
+		
+		public virtual void Overwrite(bool n)
+		{
+			overwrite = n;
+		}
+		
+		/// <summary>
+		/// Splits at the first colon. "N1:Name" gives "N1" and "Name". Text without a colon yields
+		/// two empty strings, and the method returns false when both sides are empty.
+		/// </summary>
+		private bool ParseRenamingRule(string n, string[] ab, string[] ac)
+		{
+			int ad = n.IndexOf(":", System.StringComparison.Ordinal);
+			if(ad >= 0)
+			{
+				ab[0] = StringHelper.kD(n, 0, ad);
+				ac[0] = StringHelper.DO(n, ad + 1);
+			}
+			else
+			{
+				ab[0] = "";
+				ac[0] = "";
+			}
+			return ab[0].Length > 0 || ac[0].Length > 0;
+		}
+		
+		public virtual bool UseSchemaId()
+		{
+			return useSchemaId;
+		}
+		
+		public virtual void UseSchemaId(bool n)
+		{
+			useSchemaId = n;
+		}
+		
+		/// <summary>
+		/// Maps the base kind to componentType: kind 0 to type 1, kind 1 to type 0, kinds 3, 4 and
+		/// 5 to types 2, 3 and 4. Other kinds keep the current type. The type is updated before the
+		/// base call, and any custom delimiters are applied after it.
+		/// </summary>
+		public override void ApplyComponentKind(int n)
+		{
+			int ab = componentType;
+			
+			switch(n)
+			{
+				case 0:
+					ab = 1;
+					break;
+				case 1:
+					ab = 0;
+					break;
+				case 3:
+					ab = 2;
+					break;
+				case 4:
+					ab = 3;
+					break;
+				case 5:
+					ab = 4;
+					break;
+			}
+			
+			ComponentType(ab);
+			base.ApplyComponentKind(n);
+			
+			EnvelopeBase ac = ky();
+			// Kind 2 is the XML converter. It receives the meta XML headers and style settings
+			// before parsing starts.
+			if(ac.Ru() == 2)
+			{
+				EdiToXmlConverter ad = (EdiToXmlConverter)ac;
+				ad.SetInterchangeHeader(interchangeMetaXml);
+				ad.SetGroupHeader(groupMetaXml);
+				ad.SetTransactionHeader(transactionMetaXml);
+				ad.SetXmlStyle(X());
+				ad.SetStrictMode(preserveWhitespace);
+			}
+			if(customDelimiters)
+			{
+				ac.Ay(GetDelimiters());
+			}
+			parser.Dialect(ac);
+		}
+		
+		private void ResetDelimiters()
+		{
+			customDelimiters = false;
+			delimiters = null;
+		}
+		
+		public virtual int RevisionIndex()
+		{
+			return revisionIndex;
+		}
+		
+		public virtual void RevisionIndex(int n)
+		{
+			revisionIndex = n;
+			writer.SetNewlineMode(n);
+		}
+		
+		public virtual bool ExpandQualifierValues()
+		{
+			return expandQualifierValues;
+		}
+		
+		public virtual void ExpandQualifierValues(bool n)
+		{
+			expandQualifierValues = n;
+		}
+		
+		public virtual bool CloseStreamAfterTranslate()
+		{
+			return closeStreamAfterTranslate;
+		}
+		
+		public virtual void CloseStreamAfterTranslate(bool n)
+		{
+			closeStreamAfterTranslate = n;
+		}
+		
+		/// <summary>
+		/// With no custom delimiters set, a fresh default set for the current component type is
+		/// built on each call and not stored. Only the setters in ConfigSetting keep a set in the
+		/// delimiters field.
+		/// </summary>
+		private DelimiterSet GetDelimiters()
+		{
+			if(delimiters == null)
+			{
+				DelimiterSet n = new DelimiterSet();
+				if(componentType == 0)
+				{
+					new EdifactSyntaxHandler().WriteDefaultServiceAdvice(n);
+				}
+				else if(componentType == 1)
+				{
+					new X12EnvelopeHandler().ApplyDelimiters(n);
+				}
+				else if(componentType == 2)
+				{
+					new BatchFormat().ConfigureDelimiters(n);
+				}
+				else if(componentType == 3)
+				{
+					new InterchangeFormat().ConfigureDelimiters(n);
+				}
+				else if(componentType == 4)
+				{
+					new Hl7MessageParser().ConfigureDelimiters(n);
+				}
+				return n;
+			}
+			return delimiters;
+		}
+		
+		/// <summary>
+		/// Translates from the stream if one is set, else from the file if one is named, else from
+		/// inputText.
+		/// </summary>
+		public virtual void Translate()
+		{
+			CheckBusy();
+			// XML and JSON are both non-EDI, so converting directly between them is rejected.
+			if(inputFormat == 1 && outputFormat == 2 || inputFormat == 2 && outputFormat == 1)
+			{
+				throw new PgpException(1105, "Translation between JSON and XML is not supported.");
+			}
+			if(mapCodes && inputFormat == outputFormat)
+			{
+				throw new PgpException(1105, "InputFormat and OutputFormat must be different.");
+			}
+			
+			PrepareTranslation();
+			ConfigureTranslation();
+			outputText.B();
+			busy = true;
+			// An output file opened here is always closed afterwards, even when
+			// CloseStreamAfterTranslate is false.
+			bool n = closeStreamAfterTranslate;
+			try
+			{
+				if(outputStream == null && !Hl7Utilities.IsNullOrEmpty(outputFileName))
+				{
+					n = true;
+					outputStream = CreateOutputFile(outputFileName);
+				}
+				if(inputStream != null)
+				{
+					ParseStream(inputStream);
+				}
+				else if(!Hl7Utilities.IsNullOrEmpty(inputFileName))
+				{
+					ParseFile(inputFileName);
+				}
+				else
+				{
+					ParseText(inputText);
+				}
+				// Runs after parsing so that leftover text or still-open envelopes raise an error.
+				CheckComplete();
+			}
+			finally
+			{
+				busy = false;
+				if(n && outputStream != null)
+				{
+					try
+					{
+						outputStream.ou();
+						outputStream = null;
+					}
+					catch(System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Writes an XSD covering every transaction set loaded in the base results. It throws 1005
+		/// when none are loaded. The file is created before any schema is built, so an error can
+		/// leave an empty file behind.
+		/// </summary>
+		public virtual void GenerateSchemaFile(string n)
+		{
+			CheckBusy();
+			busy = true;
+			ByteStream2 ab = null;
+			try
+			{
+				ab = CreateOutputFile((string)n);
+				PrepareTranslation();
+				ConfigureTranslation();
+				ObjectList ac = base.Q().GetResults();
+				if(ac.w() == 0)
+				{
+					throw new PgpException(1005, "No schema.");
+				}
+				
+				System.Text.StringBuilder ad = new System.Text.StringBuilder();
+				WriteSchema(ad, ac);
+				try
+				{
+					ab.kG(StringHelper.wR(ad.ToString()));
+					ab.hA();
+				}
+				catch(System.Exception ao)
+				{
+					throw new PgpException(304, "Failed to write bytes to output stream (" + PgpException.w(ao) + ").");
+				}
+			}
+			finally
+			{
+				busy = false;
+				if(ab != null)
+				{
+					try
+					{
+						ab.ou();
+						ab = null;
+					}
+					catch(System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		
+		public virtual void ResetDefaults()
+		{
+			interchangeMetaXml = "";
+			groupMetaXml = "";
+			transactionMetaXml = "";
+			xmlNamespace = "http://www.nsoftware.com";
+			ResetState();
+		}
+		
+		#endregion
+		
+		#region Functions
+		public virtual void AddRenamingRuleLine(string n)
+		{
+			string[] ab = new string[1];
+			string[] ac = new string[1];
+			if(ParseRenamingRule(n, ab, ac))
+			{
+				renameFrom.Add(ab[0]);
+				renameTo.Add(ac[0]);
+			}
+		}
+		
+		public override void ApplyInputSetting(string n)
+		{
+			base.ApplyInputSetting(n);
+			writer.ApplyInputSetting(n);
+		}
+		
+		public override void ApplyOutputSetting(SchemaLoader2 n)
+		{
+			base.ApplyOutputSetting(n);
+			writer.ApplyOutputSetting(n);
+		}
+		
+		/// <summary>
+		/// With an empty name, the rules are read from RenamingRulesData, if that holds data.
+		/// Otherwise the name is opened as a file. Existing rules are cleared first, so a failed
+		/// read leaves the list empty or partly filled.
+		/// </summary>
+		public virtual void LoadRenamingRules(string n)
+		{
+			renameFrom.Clear();
+			renameTo.Clear();
+			int ab;
+			int ac;
+			ab = ac = 0;
+			try
+			{
+				byte[] ad = new byte[0];
+				if(Hl7Utilities.IsNullOrEmpty(n) && renamingRulesData.Length > 0)
+				{
+					ad = StringHelper.Hv(renamingRulesData);
+				}
+				else
+				{
+					FileInputStream ar = new FileInputStream(n);
+					ad = new byte[ar.op()];
+					ar.bv(ad, 0, ad.Length);
+				}
+				// Splits on CR or LF. Consecutive line breaks and blank lines are skipped, so CRLF
+				// and LF files load the same rules.
+				while(ac < ad.Length)
+				{
+					if(ad[ac] == 13 || ad[ac] == 10)
+					{
+						if(ac - ab > 0)
+						{
+							string ao = StringHelper.kj(ad, ab, ac - ab);
+							AddRenamingRuleLine(ao);
+							ac++;
+							ab = ac;
+						}
+						else
+						{
+							ac++;
+							ab = ac;
+						}
+					}
+					else
+					{
+						ac++;
+					}
+				}
+				// Handles a final line that has no trailing line break.
+				if(ac - ab > 0)
+				{
+					string ap = StringHelper.kj(ad, ab, ac - ab);
+					AddRenamingRuleLine(ap);
+				}
+			}
+			catch(System.Exception aq)
+			{
+				throw new PgpException(305, "Failed to read renaming rules (" + PgpException.w(aq) + ").");
+			}
+		}
+		
+		/// <summary>
+		/// An empty name saves the rules to RenamingRulesData instead of a file. Each rule is
+		/// written as from:to followed by CRLF.
+		/// </summary>
+		public virtual void SaveRenamingRules(string n)
+		{
+			CheckBusy();
+			busy = true;
+			ByteStream2 ab = null;
+			try
+			{
+				if(Hl7Utilities.IsNullOrEmpty(n))
+				{
+					ab = new MemoryOutputStream();
+				}
+				else
+				{
+					ab = CreateOutputFile((string)n);
+				}
+			}
+			catch(System.Exception ac)
+			{
+				busy = false;
+				if(ab != null)
+				{
+					try
+					{
+						ab.ou();
+						ab = null;
+					}
+					catch(System.IO.IOException)
+					{
+					}
+				}
+				throw new PgpException(ac);
+			}
+			
+			try
+			{
+				for(int ad = renameFrom.w(), ao = 0; ao < ad; ao++)
+				{
+					string ap = (string)renameFrom.U(ao);
+					string aq = (string)renameTo.U(ao);
+					ab.kG(StringHelper.Hv(ap + ":" + aq + "\r\n"));
+					ab.hA();
+				}
+			}
+			catch(System.Exception ar)
+			{
+				throw new PgpException(304, "Failed to save renaming rules (" + PgpException.w(ar) + ").");
+			}
+			finally
+			{
+				busy = false;
+				if(Hl7Utilities.IsNullOrEmpty(n))
+				{
+					// Runs in finally, so RenamingRulesData is updated even after a write error.
+					renamingRulesData = StringHelper.wa(((MemoryOutputStream)ab).X());
+				}
+				if(ab != null)
+				{
+					try
+					{
+						ab.ou();
+						ab = null;
+					}
+					catch(System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		
+		public virtual void SetInputStream(ByteStream2 n)
+		{
+			inputStream = n;
+		}
+		
+		public virtual void SetOutputStream(ByteStream2 n)
+		{
+			outputStream = n;
+		}
+		
+		public override void AttachStream(ByteStream2 n)
+		{
+			base.AttachStream(n);
+			writer.ApplyOutputSetting(base.Q());
+		}
+		
+		public virtual string ReservedFeature()
+		{
+			throw new PgpException(SecurityProvider.PlatformUnavailableError, "This functionality is not yet implemented.");
+		}
+		
+		/// <summary>
+		/// An option named without a value reads the setting; an option with a value writes it.
+		/// Names not handled here go to the base class.
+		/// </summary>
+		protected internal override string ConfigSetting(ConfigProperty n)
+		{
+			if(n.IsNamed("Encoding"))
+			{
+				if(n.IsValueless())
+				{
+					return Encoding();
+				}
+				Encoding(n.GetValue());
+			}
+			// This is a plain if, not else-if, so after setting Encoding the OutputEncoding test
+			// still runs before returning "".
+			if(n.IsNamed("OutputEncoding"))
+			{
+				if(n.IsValueless())
+				{
+					return OutputEncoding();
+				}
+				OutputEncoding(n.GetValue());
+			}
+			else if(n.IsNamed("CrossFieldValidationEnabled"))
+			{
+				if(n.IsValueless())
+				{
+					return crossFieldValidation + "";
+				}
+				crossFieldValidation = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("FieldDatatypeValidationEnabled"))
+			{
+				if(n.IsValueless())
+				{
+					return fieldDatatypeValidation + "";
+				}
+				fieldDatatypeValidation = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("RenamingRulesData"))
+			{
+				if(n.IsValueless())
+				{
+					return renamingRulesData;
+				}
+				renamingRulesData = n.GetValue();
+			}
+			else if(n.IsNamed("CloseStreamAfterTranslate"))
+			{
+				if(n.IsValueless())
+				{
+					return closeStreamAfterTranslate + "";
+				}
+				closeStreamAfterTranslate = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("ComponentType"))
+			{
+				if(n.IsValueless())
+				{
+					return ComponentType() + "";
+				}
+				ComponentType(n.GetIntValue());
+			}
+			else if(n.IsNamed("IXMetaXML"))
+			{
+				if(n.IsValueless())
+				{
+					return interchangeMetaXml;
+				}
+				interchangeMetaXml = n.GetValue();
+			}
+			else if(n.IsNamed("GSMetaXML"))
+			{
+				if(n.IsValueless())
+				{
+					return groupMetaXml;
+				}
+				groupMetaXml = n.GetValue();
+			}
+			else if(n.IsNamed("TXMetaXML"))
+			{
+				if(n.IsValueless())
+				{
+					return transactionMetaXml;
+				}
+				transactionMetaXml = n.GetValue();
+			}
+			else if(n.IsNamed("XsdLoopIdentifier") || n.IsNamed("XsdRootElement") || n.IsNamed("SchemaDictionaryFile") || n.IsNamed("UseXMLComments"))
+			{
+				writer.GetOrSetProperty(n);
+				return base.ConfigSetting(n);
+			}
+			else if(n.IsNamed("IncludeFooters"))
+			{
+				if(n.IsValueless())
+				{
+					return includeFooters + "";
+				}
+				includeFooters = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("AllowShortISA"))
+			{
+				if(n.IsValueless())
+				{
+					return allowShortIsa + "";
+				}
+				allowShortIsa = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("ISADelimiter"))
+			{
+				if(n.IsValueless())
+				{
+					return isaDelimiter + "";
+				}
+				isaDelimiter = n.GetValue();
+			}
+			else if(n.IsNamed("AllowTrailingSeparator"))
+			{
+				if(n.IsValueless())
+				{
+					return parser.TrackPositions() + "";
+				}
+				parser.TrackPositions(n.GetBooleanValue());
+			}
+			else if(n.IsValueless() && n.IsNamed("EDIStandardVersion"))
+			{
+				return base.a();
+			}
+			else if(n.IsNamed("ElementDelimiter"))
+			{
+				// Setting any delimiter copies the current or default set into the delimiters
+				// field and marks it custom. Later delimiter edits then build on the same set.
+				if(n.IsValueless())
+				{
+					return GetDelimiters().GetElementSeparator() + "";
+				}
+				delimiters = GetDelimiters();
+				delimiters.SetElementSeparator(B(n));
+				customDelimiters = true;
+			}
+			else if(n.IsNamed("SegmentDelimiter"))
+			{
+				if(n.IsValueless())
+				{
+					return GetDelimiters().GetSegmentTerminator() + "";
+				}
+				delimiters = GetDelimiters();
+				delimiters.SetSegmentTerminator(X(n, true));
+				customDelimiters = true;
+			}
+			else if(n.IsNamed("ComponentDelimiter"))
+			{
+				if(n.IsValueless())
+				{
+					return GetDelimiters().GetSubElementSeparator() + "";
+				}
+				delimiters = GetDelimiters();
+				delimiters.SetSubElementSeparator(B(n));
+				customDelimiters = true;
+			}
+			else if(n.IsNamed("ReleaseChar"))
+			{
+				if(n.IsValueless())
+				{
+					return GetDelimiters().GetReleaseCharacter() + "";
+				}
+				delimiters = GetDelimiters();
+				delimiters.SetReleaseCharacter(B(n));
+				customDelimiters = true;
+			}
+			else if(n.IsNamed("RepetitionChar"))
+			{
+				if(n.IsValueless())
+				{
+					return GetDelimiters().GetRepetitionSeparator() + "";
+				}
+				delimiters = GetDelimiters();
+				delimiters.SetRepetitionSeparator(X(n, true));
+				customDelimiters = true;
+			}
+			else if(n.IsNamed("ExpandQualifierValues"))
+			{
+				if(n.IsValueless())
+				{
+					return ExpandQualifierValues() + "";
+				}
+				ExpandQualifierValues(n.GetBooleanValue());
+				writer.SetExpandQualifierValues(ExpandQualifierValues());
+			}
+			else if(n.IsNamed("IncludeUNA") || n.IsNamed("IncludeEmptyElements"))
+			{
+				return writer.GetOrSetProperty(n);
+			}
+			else if(n.IsNamed("Namespace"))
+			{
+				if(n.IsValueless())
+				{
+					return xmlNamespace;
+				}
+				xmlNamespace = n.GetValue();
+			}
+			else if(n.IsNamed("UseSchemaId"))
+			{
+				if(n.IsValueless())
+				{
+					return useSchemaId + "";
+				}
+				useSchemaId = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("PreserveWhitespace"))
+			{
+				if(n.IsValueless())
+				{
+					return preserveWhitespace + "";
+				}
+				preserveWhitespace = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("GenerateXMLEDI") && n.IsValueless())
+			{
+				return GenerateSampleXml();
+			}
+			else if(n.IsNamed("GenerateXMLEDIIncludeMeta"))
+			{
+				if(n.IsValueless())
+				{
+					return includeMeta + "";
+				}
+				includeMeta = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("GenerateXMLEDIIncludeNullAttr"))
+			{
+				if(n.IsValueless())
+				{
+					return includeNullAttr + "";
+				}
+				includeNullAttr = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("GetFieldValue") && n.IsValueless())
+			{
+				return GetFieldValue(n.GetIndexText());
+			}
+			else if(n.IsNamed("AlwaysOutputFunctionalGroup"))
+			{
+				if(n.IsValueless())
+				{
+					return alwaysOutputFunctionalGroup + "";
+				}
+				alwaysOutputFunctionalGroup = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("OutputDelimitersAttrInXML"))
+			{
+				if(n.IsValueless())
+				{
+					return outputDelimitersAttr + "";
+				}
+				outputDelimitersAttr = n.GetBooleanValue();
+			}
+			else if(n.IsNamed("LastIXControlNumber"))
+			{
+				if(n.IsValueless())
+				{
+					return parser.MessageType() + "";
+				}
+			}
+			else if(n.IsNamed("LastTransactionControlNumber"))
+			{
+				if(n.IsValueless())
+				{
+					return parser.GroupType() + "";
+				}
+			}
+			else
+			{
+				return base.ConfigSetting(n);
+			}
+			return "";
+		}
+		
+		/// <summary>
+		/// Reads the first field of a trailer segment as an integer count. A trailer with no fields
+		/// gives 0.
+		/// </summary>
+		private int GetIncludedCount(Segment3 n)
+		{
+			if(n.GetFieldCount() <= 0)
+			{
+				return 0;
+			}
+			return Hl7Utilities.ParseInt(n.GetField(0).j());
+		}
+		
+		private void CheckBusy()
+		{
+			if(busy)
+			{
+				throw new PgpException(1100, "Component is busy.");
+			}
+		}
+		
+		/// <summary>
+		/// StartMessage and FlushPending bracket the character feed. The ParseStream and ParseFile
+		/// paths follow the same order.
+		/// </summary>
+		private void ParseText(string n)
+		{
+			parser.StartMessage();
+			for(int ab = 0; ab < n.Length; ab++)
+			{
+				parser.FeedChar(n[ab]);
+			}
+			parser.FlushPending();
+		}
+		
+		private void ParseStream(ByteStream2 n)
+		{
+			System.IO.StreamReader ab = null;
+			try
+			{
+				ab = new System.IO.StreamReader(n, System.Text.Encoding.GetEncoding(encoding));
+				char[] ac = new char[10000];
+				int ad = 0;
+				parser.StartMessage();
+				while((ad = ab.Read(ac, 0, ac.Length)) > 0)
+				{
+					for(int ao = 0; ao < ad; ao++)
+					{
+						parser.FeedChar(ac[ao]);
+					}
+					// Called after each 10000-char chunk of stream input. The file path does not
+					// make this call.
+					qq(0);
+				}
+				parser.FlushPending();
+			}
+			catch(System.IO.IOException ap)
+			{
+				throw new PgpException(ap, 303, PgpException.w(ap));
+			}
+		}
+		
+		private void ParseFile(string n)
+		{
+			System.IO.TextReader ab = null;
+			try
+			{
+				ab = DictionaryHelper.C(new FileInputStream(n), encoding);
+				char[] ac = new char[10000];
+				int ad = 0;
+				parser.StartMessage();
+				while((ad = ab.Read(ac, 0, ac.Length)) > 0)
+				{
+					for(int ao = 0; ao < ad; ao++)
+					{
+						parser.FeedChar(ac[ao]);
+					}
+				}
+				parser.FlushPending();
+			}
+			catch(System.IO.IOException ap)
+			{
+				throw new PgpException(ap, 303, "Could not parse EDI file: " + PgpException.w(ap));
+			}
+			finally
+			{
+				if(ab != null)
+				{
+					try
+					{
+						ab.Close();
+						ab = null;
+					}
+					catch(System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Checks are made from the innermost level outward, so the most deeply nested unclosed
+		/// structure is the one reported.
+		/// </summary>
+		private void CheckComplete()
+		{
+			if(parser.RawText().Trim().Length > 0)
+			{
+				throw new PgpException(1014, "Invalid input: Document contains incomplete segments.");
+			}
+			if((openState & 4) != 0)
+			{
+				throw new PgpException(1015, "Invalid input: Document contains an open transaction set.");
+			}
+			if((openState & 2) != 0)
+			{
+				throw new PgpException(1015, "Invalid input: Document contains an open functional group.");
+			}
+			if((openState & 1) != 0)
+			{
+				throw new PgpException(1015, "Invalid input: Document contains an open interchange.");
+			}
+		}
+		
+		/// <summary>
+		/// Selects the reader and writer kinds for the component type and direction. For EDI input,
+		/// the output kind is 6 for JSON and 2 for XML. For XML or JSON input, the reader is kind 2
+		/// or 6 and the writer gets the EDI kind. The settings that follow apply to every
+		/// combination.
+		/// </summary>
+		private void ConfigureTranslation()
+		{
+			// Uses OutputEncoding when it is non-empty, otherwise the input encoding.
+			writer.SetEncoding(outputEncoding.Length > 0?OutputEncoding():Encoding());
+			writer.w(base.m());
+			
+			if(componentType == 0)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(1);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(1);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter ac = (EdiToXmlConverter)writer.ky();
+						ac.SelectFormat(1);
+						ac.D(xmlNamespace);
+						ac.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(1);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(1);
+					writer.ApplyComponentKind(1);
+				}
+			}
+			else if(componentType == 1)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(0);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(0);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter ad = (EdiToXmlConverter)writer.ky();
+						ad.SelectFormat(0);
+						ad.D(xmlNamespace);
+						ad.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(0);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(0);
+					writer.ApplyComponentKind(0);
+				}
+			}
+			else if(componentType == 5)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(7);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(7);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter ao = (EdiToXmlConverter)writer.ky();
+						ao.SelectFormat(7);
+						ao.D(xmlNamespace);
+						ao.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(7);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(7);
+					writer.ApplyComponentKind(7);
+				}
+			}
+			else if(componentType == 2)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(3);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(3);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter ap = (EdiToXmlConverter)writer.ky();
+						ap.SelectFormat(3);
+						ap.D(xmlNamespace);
+						ap.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(3);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(3);
+					writer.ApplyComponentKind(3);
+				}
+			}
+			else if(componentType == 3)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(4);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(4);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter aq = (EdiToXmlConverter)writer.ky();
+						aq.SelectFormat(4);
+						aq.D(xmlNamespace);
+						aq.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(4);
+					((EdiToXmlConverter)ky()).SelectFormat(4);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(4);
+					writer.ApplyComponentKind(4);
+				}
+			}
+			else if(componentType == 4)
+			{
+				if(inputFormat == 0)
+				{
+					ApplyComponentKind(5);
+					if(outputFormat == 2)
+					{
+						writer.ApplyComponentKind(6);
+						((EdiDocumentHandler)writer.ky()).CreateHandler(5);
+					}
+					else if(outputFormat == 1)
+					{
+						writer.ApplyComponentKind(2);
+						EdiToXmlConverter ar = (EdiToXmlConverter)writer.ky();
+						ar.SelectFormat(5);
+						ar.D(xmlNamespace);
+						ar.SetEmitDelimiters(outputDelimitersAttr);
+					}
+				}
+				else if(inputFormat == 1)
+				{
+					ApplyComponentKind(2);
+					writer.ApplyComponentKind(5);
+					((EdiToXmlConverter)ky()).SelectFormat(5);
+				}
+				else if(inputFormat == 2)
+				{
+					ApplyComponentKind(6);
+					((EdiDocumentHandler)ky()).CreateHandler(5);
+					writer.ApplyComponentKind(5);
+				}
+			}
+			
+			if(customDelimiters)
+			{
+				writer.P(delimiters);
+			}
+			writer.SetNewlineMode(revisionIndex);
+			writer.SetIncludeUnaSegment(useSchemaId);
+			writer.SetUseMemoryStream(true);
+			writer.F(0);
+			parser.MaxLevel(g());
+			parser.AllowEmptySegment(allowShortIsa);
+			parser.SegmentTerminator(isaDelimiter);
+			parser.ReportDetails(crossFieldValidation);
+			parser.IsValidated(fieldDatatypeValidation);
+		}
+		
+		/// <summary>
+		/// Clears parser, writer and envelope tracking before each run so that state does not carry
+		/// over from the previous document.
+		/// </summary>
+		private void PrepareTranslation()
+		{
+			parser.Reset();
+			writer.ResetState();
+			writer.Y(B());
+			writer.N(base.O());
+			busy = false;
+			openState = 0;
+			loopPath.Clear();
+		}
+		
+		/// <summary>
+		/// Renaming applies only when the input is EDI. The first matching rule wins, and the match
+		/// is exact and case sensitive.
+		/// </summary>
+		private string ApplyRenaming(string n)
+		{
+			if(inputFormat == 0)
+			{
+				for(int ab = renameFrom.w(), ac = 0; ac < ab; ac++)
+				{
+					if(n.Equals(renameFrom.U(ac)))
+					{
+						return (string)renameTo.U(ac);
+					}
+				}
+			}
+			return n;
+		}
+		
+		/// <summary>
+		/// Prefixes the name with the open loops. For example, loops N1 then N3 and segment REF
+		/// give "N1/N3/REF".
+		/// </summary>
+		private string GetLoopPath(string n)
+		{
+			int ab = loopPath.w();
+			if(ab == 0)
+			{
+				return n;
+			}
+			
+			string ac = "";
+			for(int ad = 0; ad < ab; ad++)
+			{
+				ac = ac + (string)loopPath.U(ad) + "/";
+			}
+			ac += n;
+			return ac;
+		}
+		
+		private ByteStream2 CreateOutputFile(string n)
+		{
+			if(Hl7Utilities.IsNullOrEmpty(n))
+			{
+				throw new PgpException(1000, "The file name cannot be empty.");
+			}
+			// Refuses to replace an existing file unless Overwrite is set.
+			if(!overwrite && Hl7Utilities.HasValidContent(n))
+			{
+				throw new PgpException(304, "File exists and overwrite is set to false.");
+			}
+			ByteStream2 ab = null;
+			try
+			{
+				ab = new FileOutputStream(n);
+			}
+			catch(System.Exception)
+			{
+				throw new PgpException(304, "Failed to create output stream for the file '" + n + "'.");
+			}
+			return ab;
+		}
+		
+		private void StartInterchangeOutput(Segment3 n)
+		{
+			EnvelopeBase ab = writer.ky();
+			// When the parser has detected delimiters, those are copied to the writer unless
+			// custom delimiters are set, so the output keeps the input's delimiters.
+			if(parser.DelimitersKnown() && writer.IsAutoNewline())
+			{
+				writer.SetAutoNewline(true);
+				if(!customDelimiters)
+				{
+					EnvelopeBase ac = ky();
+					ab.Ay(ac.E());
+				}
+			}
+			writer.StartInterchange("");
+			if(ab.Rz())
+			{
+				WriteElements(n);
+			}
+		}
+		
+		/// <summary>
+		/// Clears the delimiters-known flag so the next interchange detects its delimiters again.
+		/// </summary>
+		private void EndInterchangeOutput(Segment3 n)
+		{
+			if(parser.DelimitersKnown())
+			{
+				parser.DelimitersKnown(false);
+			}
+			EnvelopeBase ab = ky();
+			EnvelopeBase ac = (ab.RM() != null)?ab.RM():ab;
+			// The trailer is written either when footers are requested and the input is EDI, or
+			// when the envelope asks for it.
+			if((ab.bd() && includeFooters && inputFormat == 0) || ac.nd(n))
+			{
+				WriteSegmentOutput(n, true);
+			}
+			writer.EndInterchange();
+			writer.SetUnaWritten(false);
+		}
+		
+		private void StartGroupOutput(Segment3 n)
+		{
+			writer.StartFunctionalGroup();
+			WriteElements(n);
+		}
+		
+		private void EndGroupOutput(Segment3 n)
+		{
+			EnvelopeBase ab = ky();
+			EnvelopeBase ac = (ab.RM() != null)?ab.RM():ab;
+			if((includeFooters && inputFormat == 0) || ac.nd(n))
+			{
+				WriteSegmentOutput(n, true);
+			}
+			writer.EndFunctionalGroup();
+		}
+		
+		private void StartTransactionOutput(Segment3 n)
+		{
+			EnvelopeBase ab = ky();
+			EnvelopeBase ad = writer.ky();
+			string ac = ab.As(n);
+			ad.AM(ab.Ry());
+			writer.StartTransaction(ac);
+			if(ad.bG())
+			{
+				WriteElements(n);
+			}
+		}
+		
+		private void EndTransactionOutput(Segment3 n)
+		{
+			if(ky().bv() && includeFooters && inputFormat == 0)
+			{
+				WriteSegmentOutput(n, true);
+			}
+			writer.EndTransaction();
+		}
+		
+		private void StartLoopOutput(string n)
+		{
+			writer.StartLoop(n);
+		}
+		
+		private void EndLoopOutput()
+		{
+			writer.EndLoop();
+		}
+		
+		private void WriteDataSegment(Segment3 n)
+		{
+			WriteSegmentOutput(n, false);
+		}
+		
+		private void WriteSegmentOutput(Segment3 n, bool ab)
+		{
+			// A segment that has no schema but carries a stored error rethrows that error here.
+			if(n.GetSchema() == null && n.GetContext() != null)
+			{
+				throw n.GetContext();
+			}
+			
+			string ac = ApplyRenaming(n.GetValue());
+			// A rename to an empty target drops the segment from the output.
+			if(ac != null && U(ac) == 0)
+			{
+				return;
+			}
+			
+			// For EDI input, the path uses the original name. When a rename applies, both the new
+			// and the original names are passed to the writer.
+			if(inputFormat == 0)
+			{
+				string ad = GetLoopPath(n.GetValue());
+				if(w(ac, n.GetValue()) == 0)
+				{
+					writer.CreateSegment(ad, null, null, ab);
+				}
+				else
+				{
+					writer.CreateSegment(ad, ac, n.GetValue(), ab);
+				}
+			}
+			else
+			{
+				string ao = GetLoopPath(ac);
+				writer.CreateSegment(ao, null, null, ab);
+			}
+			
+			WriteElements(n);
+			writer.FinishSegment();
+		}
+		
+		/// <summary>
+		/// Fields renamed to an empty target are skipped. Any exception here is swallowed, so a bad
+		/// field ends writing of that segment's remaining fields without an error.
+		/// </summary>
+		private void WriteElements(Segment3 n)
+		{
+			try
+			{
+				for(int ab = n.GetFieldCount(), ac = 0; ac < ab; ac++)
+				{
+					CompositeElement ad = n.GetField(ac);
+					string ao = ApplyRenaming(ad.a());
+					if(ao == null || U(ao) != 0)
+					{
+						writer.WriteField(ad, ao);
+					}
+				}
+			}
+			catch(System.Exception)
+			{
+			}
+		}
+		
+		/// <summary>
+		/// Header elements use the ISA and GS definitions when componentType is 1, and the UNB and
+		/// UNG definitions otherwise. Shared type definitions and restrictions are collected while
+		/// writing and appended at the end.
+		/// </summary>
+		private void WriteSchema(System.Text.StringBuilder n, ObjectList ab)
+		{
+			bool ac = componentType == 1;
+			declaredTypes.Clear();
+			typeDefinitions.B();
+			restrictions.Clear();
+			
+			n.Append("<?xml version=\"1.0\"?>\r\n" + 
+			"<xs:schema attributeFormDefault=\"unqualified\" \r\n" +
+			"  elementFormDefault=\"qualified\"\r\n" +
+			"  xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"\r\n" +
+			"  targetNamespace=\"" + xmlNamespace + "\"\r\n" +
+			"  xmlns=\"" + xmlNamespace + "\">\r\n");
+			
+			n.Append("  <xs:element name=\"Interchange\">\r\n" +
+			"    <xs:complexType>\r\n" +
+			"      <xs:sequence>\r\n" +
+			"        <xs:element name=\"Meta\">\r\n" +
+			"          <xs:complexType>\r\n" +
+			"            <xs:sequence>\r\n");
+			string ad = "              ";
+			
+			LoopDefinition ao;
+			LoopDefinition ap;
+			if(ac)
+			{
+				X12EnvelopeHandler bc = new X12EnvelopeHandler();
+				bc.SetValidationMode(ExpandQualifierValues());
+				ao = bc.GetSegmentDefinition("ISA");
+				ap = bc.GetSegmentDefinition("GS");
+			}
+			else
+			{
+				EdifactSyntaxHandler bd = new EdifactSyntaxHandler();
+				bd.SetValidating(ExpandQualifierValues());
+				ao = bd.GetSegmentDefinition("UNB");
+				ap = bd.GetSegmentDefinition("UNG");
+			}
+			
+			for(int ar = 0; ar < ao.GetKind(); ar++)
+			{
+				FieldDefinitionBase at = ao.GetSegment(ar);
+				if(at.GetFieldKind() == 1)
+				{
+					WriteSimpleElementSchema(n, ad, (SimpleElement)at, null);
+				}
+				else if(at.GetFieldKind() == 2)
+				{
+					WriteCompositeSchema(n, ad, (SchemaGroup)at, null);
+				}
+			}
+			n.Append("            </xs:sequence>\r\n" +
+			"          </xs:complexType>\r\n" +
+			"        </xs:element>\r\n" +
+			"        <xs:choice>\r\n" +
+			"          <xs:element name=\"FunctionalGroup\" type=\"functionalgroup\" minOccurs=\"0\" maxOccurs =\"unbounded\"></xs:element>\r\n" +
+			"          <xs:element name=\"TransactionSet\" type=\"transactionset\" minOccurs=\"0\" maxOccurs =\"unbounded\"></xs:element>\r\n" +
+			"        </xs:choice>\r\n");
+			
+			EnvelopeBase aq = writer.ky();
+			if(inputFormat == 0)
+			{
+				aq = ((EdiToXmlConverter)aq).RM();
+			}
+			if(aq != null)
+			{
+				LoopDefinition av = aq.AA(aq.j());
+				// Footer elements are forced optional, appearing at most once, and are emitted
+				// only when IncludeFooters is on.
+				if(av != null && includeFooters)
+				{
+					ad = "        ";
+					av.SetMinOccurs(0);
+					av.SetMaxOccurs(1);
+					WriteSegmentSchema(n, ad, av);
+				}
+			}
+			
+			n.Append("      </xs:sequence> \r\n" +
+			"      <xs:attribute name=\"Delimiters\" type=\"xs:string\"/>\r\n" +
+			"    </xs:complexType>\r\n" +
+			"  </xs:element>\r\n" +
+			"  <xs:complexType name=\"functionalgroup\">\r\n" +
+			"    <xs:sequence>\r\n" +
+			"      <xs:element name=\"Meta\">\r\n" +
+			"        <xs:complexType>\r\n" +
+			"          <xs:sequence>\r\n");
+			
+			ad = "            ";
+			for(int aw = 0; aw < ap.GetKind(); aw++)
+			{
+				FieldDefinitionBase ax = ap.GetSegment(aw);
+				if(ax.GetFieldKind() == 1)
+				{
+					WriteSimpleElementSchema(n, ad, (SimpleElement)ax, null);
+				}
+				else if(ax.GetFieldKind() == 2)
+				{
+					WriteCompositeSchema(n, ad, (SchemaGroup)ax, null);
+				}
+			}
+			
+			n.Append("          </xs:sequence>\r\n" +
+			"        </xs:complexType>\r\n" +
+			"      </xs:element>\r\n" +
+			"      <xs:element name=\"TransactionSet\" type=\"transactionset\" minOccurs=\"0\" maxOccurs =\"unbounded\"></xs:element>\r\n");
+			
+			if(aq != null)
+			{
+				LoopDefinition ba = aq.AA(aq.Y());
+				if(ba != null && includeFooters)
+				{
+					ad = "      ";
+					ba.SetMinOccurs(0);
+					ba.SetMaxOccurs(1);
+					WriteSegmentSchema(n, ad, ba);
+				}
+			}
+			
+			n.Append("    </xs:sequence>\r\n" +
+			"  </xs:complexType>\r\n");
+			ad = "  ";
+			WriteTransactionSetTypes(n, ad, ab);
+			n.Append(typeDefinitions.H());
+			for(int bb = 0; bb < restrictions.w(); bb++)
+			{
+				((StringRestriction)restrictions.U(bb)).WriteSchema(n, ad);
+			}
+			n.Append("</xs:schema>");
+		}
+		
+		private void WriteTransactionSetTypes(System.Text.StringBuilder n, string ab, ObjectList ac)
+		{
+			ObjectList ad = new ObjectList();
+			n.Append(ab + "<xs:complexType name=\"transactionset\">\r\n");
+			// With several transaction sets the element is a choice of them; with one it is a
+			// sequence.
+			if(ac.w() > 1)
+			{
+				n.Append(ab + "  <xs:choice>\r\n");
+			}
+			else
+			{
+				n.Append(ab + "  <xs:sequence>\r\n");
+			}
+			for(int ao = 0; ao < ac.w(); ao++)
+			{
+				string ap = EdiToXmlConverter.SchemaNameFor((TransactionSet2)ac.U(ao));
+				string aq = ap + "-Type";
+				n.Append(ab + "    <xs:element name=\"" + ap + "\" type=\"" + aq + "\"/>\r\n");
+				ad.Add(aq);
+			}
+			if(ac.w() > 1)
+			{
+				n.Append(ab + "  </xs:choice>\r\n");
+			}
+			else
+			{
+				n.Append(ab + "  </xs:sequence>\r\n");
+			}
+			n.Append(ab + "</xs:complexType>\r\n");
+			for(int ar = 0; ar < ac.w(); ar++)
+			{
+				WriteTransactionSetType(n, ab, (TransactionSet2)ac.U(ar), (string)ad.U(ar));
+			}
+		}
+		
+		private void WriteTransactionSetType(System.Text.StringBuilder n, string ab, TransactionSet2 ac, string ad)
+		{
+			n.Append(ab + "<xs:complexType name=\"" + ad + "\">\r\n");
+			n.Append(ab + "  <xs:sequence>\r\n");
+			n.Append(ab + "    <xs:element name=\"Meta\" minOccurs=\"1\" maxOccurs=\"1\">\r\n");
+			n.Append(ab + "      <xs:complexType>\r\n");
+			n.Append(ab + "        <xs:sequence>\r\n");
+			string ao = ab + "          ";
+			// Child 0 is the header segment and becomes Meta. The remaining children are loops and
+			// segments.
+			LoopDefinition ap = (LoopDefinition)ac.GetChild(0);
+			for(int at = 0; at < ap.GetKind(); at++)
+			{
+				FieldDefinitionBase av = ap.GetSegment(at);
+				if(av.GetFieldKind() == 1)
+				{
+					WriteSimpleElementSchema(n, ao, (SimpleElement)av, null);
+				}
+				else if(av.GetFieldKind() == 2)
+				{
+					WriteCompositeSchema(n, ao, (SchemaGroup)av, null);
+				}
+			}
+			n.Append(ab + "        </xs:sequence>\r\n");
+			n.Append(ab + "      </xs:complexType>\r\n");
+			n.Append(ab + "    </xs:element>\r\n");
+			ao = ab + "    ";
+			EnvelopeBase aq = writer.ky();
+			if(inputFormat == 0)
+			{
+				aq = ((EdiToXmlConverter)aq).RM();
+			}
+			int ar = ac.ChildCount();
+			// Without footers, the last child is dropped when its tag matches the trailer tag.
+			if(!includeFooters && aq != null && aq.C().Equals(ac.GetChild(ar - 1).GetTag()))
+			{
+				--ar;
+			}
+			for(int aw = 1; aw < ar; aw++)
+			{
+				SchemaNode ax = ac.GetChild(aw);
+				if(ax.GetKind() == 2)
+				{
+					this.WriteLoopSchema(n, ao, (LoopNode)ax);
+				}
+				else if(ax.GetKind() == 1)
+				{
+					WriteSegmentSchema(n, ao, (LoopDefinition)ax);
+				}
+			}
+			n.Append(ab + "  </xs:sequence>\r\n");
+			n.Append(ab + "  <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"TransactionSet\"/>\r\n");
+			n.Append(ab + "</xs:complexType>\r\n");
+		}
+		
+		private void WriteLoopSchema(System.Text.StringBuilder n, string ab, LoopNode ac)
+		{
+			if(ac.IsSkipped())
+			{
+				return;
+			}
+			n.Append(ab + "<xs:element name=\"" + ac.GetLabel() + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(ac) + "\">\r\n");
+			n.Append(ab + "  <xs:complexType>\r\n");
+			n.Append(ab + "    <xs:sequence>\r\n");
+			string ad = ab + "      ";
+			for(int ap = 0; ap < ac.ChildCount(); ap++)
+			{
+				SchemaNode aq = ac.GetChild(ap);
+				if(aq.GetKind() == 2)
+				{
+					this.WriteLoopSchema(n, ad, (LoopNode)aq);
+				}
+				else if(aq.GetKind() == 1)
+				{
+					WriteSegmentSchema(n, ad, (LoopDefinition)aq);
+				}
+			}
+			n.Append(ab + "    </xs:sequence>\r\n");
+			n.Append(ab + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Loop\"/>\r\n");
+			n.Append(ab + "  </xs:complexType>\r\n");
+			n.Append(ab + "</xs:element>\r\n");
+		}
+		
+		private string MaxOccursText(SchemaNode n)
+		{
+			if(n.GetMaxOccurs() == -1)
+			{
+				return "unbounded";
+			}
+			return n.GetMaxOccurs() + "";
+		}
+		
+		private string FieldMaxOccursText(FieldDefinitionBase n)
+		{
+			if(n.GetMaxOccurs() == -1)
+			{
+				return "unbounded";
+			}
+			return n.GetMaxOccurs() + "";
+		}
+		
+		private string NillableAttribute(SimpleElement n)
+		{
+			if(n.IsOptional() && n.Reset() > 0)
+			{
+				return "nillable=\"true\"";
+			}
+			return "";
+		}
+		
+		private void WriteSegmentSchema(System.Text.StringBuilder n, string ab, LoopDefinition ac)
+		{
+			if(ac.IsSkipped())
+			{
+				return;
+			}
+			string ad = ApplyRenaming(ac.GetTag());
+			if(ad != null && U(ad) == 0)
+			{
+				return;
+			}
+			
+			n.Append(ab + "<xs:element name=\"" + ad + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(ac) + "\">\r\n");
+			n.Append(ab + "  <xs:complexType>\r\n");
+			n.Append(ab + "    <xs:sequence>\r\n");
+			string ao = ab + "      ";
+			System.Text.StringBuilder ap = new System.Text.StringBuilder();
+			ArrayList aq = new ArrayList();
+			string[] ar = new string[1];
+			for(int av = 0; av < ac.GetKind(); av++)
+			{
+				FieldDefinitionBase aw = ac.GetSegment(av);
+				System.Text.StringBuilder ax = new System.Text.StringBuilder();
+				if(aw.GetFieldKind() == 1)
+				{
+					WriteSimpleElementSchema(ax, ao, (SimpleElement)aw, ar);
+				}
+				else if(aw.GetFieldKind() == 2)
+				{
+					WriteCompositeSchema(ax, ao, (SchemaGroup)aw, ar);
+				}
+				// Fields with empty names, and repeats of a name already written, are not emitted
+				// again. If any were collapsed this way, the remaining fields are wrapped in an
+				// unbounded choice so they may repeat.
+				if(ar[0] == null || ar[0].Length <= 0)
+				{
+					aq.Add(av);
+				}
+				else if(aq.IndexOf(ar[0]) < 0)
+				{
+					ap.Append(ax);
+					aq.Add(ar[0]);
+				}
+			}
+			if(aq.Count < ac.GetKind())
+			{
+				n.Append(ab + "      <xs:choice maxOccurs=\"unbounded\">\r\n");
+			}
+			n.Append(ap);
+			if(aq.Count < ac.GetKind())
+			{
+				n.Append(ab + "      </xs:choice>\r\n");
+			}
+			n.Append(ab + "    </xs:sequence>\r\n");
+			n.Append(ab + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Segment\" use=\"required\"/>\r\n");
+			if(w(ad, ac.GetTag()) != 0)
+			{
+				n.Append(ab + "    <xs:attribute name=\"SegmentName\" type=\"xs:string\" fixed=\"" + ac.GetTag() + "\" use=\"required\"/>\r\n");
+			}
+			n.Append(ab + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n");
+			n.Append(ab + "  </xs:complexType>\r\n");
+			n.Append(ab + "</xs:element>\r\n");
+		}
+		
+		private void WriteSimpleElementSchema(System.Text.StringBuilder n, string ab, SimpleElement ac, string[] ad)
+		{
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ac.GetLabel()) > 0? ac.GetLabel() : ((FieldDefinitionBase)ac).GetValue()));
+			if(ad != null && ad.Length != 0)
+			{
+				ad[0] = ao;
+			}
+			if(ao.Length <= 0)
+			{
+				return;
+			}
+			n.Append(ab + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" " + "minOccurs=\"" + ((FieldDefinitionBase)ac).GetMinOccurs() + "\" " + "maxOccurs=\"" + FieldMaxOccursText(ac) + "\" " + NillableAttribute(ac) + "/>\r\n");
+			// Each named type is declared only once per schema, however many elements use it.
+			if(declaredTypes.IndexOf(ao) < 0)
+			{
+				string aq;
+				if(ExpandQualifierValues() && ac.GetValue())
+				{
+					aq = "  <xs:complexType name=\"" + ao + "\" mixed=\"true\">\r\n" + "    <xs:sequence>\r\n" + "      <xs:element name=\"Code\" type=\"" + GetRestrictionType(ac) + "\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "      <xs:element name=\"Value\" type=\"xs:string\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "    </xs:sequence>\r\n" + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "  </xs:complexType>\r\n";
+				}
+				else
+				{
+					aq = "  <xs:complexType name=\"" + ao + "\">\r\n" + "    <xs:simpleContent>\r\n" + "      <xs:extension base=\"" + GetRestrictionType(ac) + "\">\r\n" + "        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "      </xs:extension>\r\n" + "    </xs:simpleContent>\r\n" + "  </xs:complexType>\r\n";
+				}
+				declaredTypes.Add(ao);
+				typeDefinitions.r(aq);
+			}
+		}
+		
+		private void WriteCompositeSchema(System.Text.StringBuilder n, string ab, SchemaGroup ac, string[] ad)
+		{
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ac.GetLabel()) > 0? ac.GetLabel() : ac.GetValue()));
+			if(ad != null && ad.Length != 0)
+			{
+				ad[0] = ao;
+			}
+			if(ao.Length <= 0)
+			{
+				return;
+			}
+			n.Append(ab + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + FieldMaxOccursText(ac) + "\" />\r\n");
+			if(declaredTypes.IndexOf(ao) < 0)
+			{
+				System.Text.StringBuilder aq = new System.Text.StringBuilder();
+				ArrayList ar = new ArrayList();
+				string[] at = new string[1];
+				for(int av = 0; av < ac.GetChildCount(); av++)
+				{
+					FieldDefinitionBase aw = ac.GetChild(av);
+					System.Text.StringBuilder ax = new System.Text.StringBuilder();
+					if(aw.IsComposite())
+					{
+						WriteCompositeSchema(ax, "      ", (SchemaGroup)aw, at);
+					}
+					else
+					{
+						WriteSimpleElementSchema(ax, "      ", (SimpleElement)aw, at);
+					}
+					if(at[0] == null || at[0].Length <= 0)
+					{
+						ar.Add(av);
+					}
+					else if(ar.IndexOf(at[0]) < 0)
+					{
+						aq.Append(ax);
+						ar.Add(at[0]);
+					}
+				}
+				
+				typeDefinitions.r("  <xs:complexType name=\"");
+				typeDefinitions.r(ao);
+				typeDefinitions.r("\">\r\n");
+				typeDefinitions.r("    <xs:sequence>\r\n");
+				if(ar.Count < ac.GetChildCount())
+				{
+					typeDefinitions.r("      <xs:choice maxOccurs=\"unbounded\">\r\n");
+				}
+				typeDefinitions.r(aq.ToString());
+				if(ar.Count < ac.GetChildCount())
+				{
+					typeDefinitions.r("      </xs:choice>\r\n");
+				}
+				typeDefinitions.r("    </xs:sequence>\r\n");
+				typeDefinitions.r("    <xs:attribute name=\"");
+				typeDefinitions.r("type");
+				typeDefinitions.r("\" type=\"xs:string\" fixed=\"");
+				typeDefinitions.r("Composite");
+				typeDefinitions.r("\"/>\r\n");
+				typeDefinitions.r("    <xs:attribute name=\"");
+				typeDefinitions.r("desc");
+				typeDefinitions.r("\" type=\"xs:string\"/>\r\n");
+				typeDefinitions.r("  </xs:complexType>\r\n");
+				declaredTypes.Add(ao);
+			}
+		}
+		
+		private string GetRestrictionType(SimpleElement n)
+		{
+			// Elements with the default length bounds use xs:string. Any other restriction is
+			// registered once, and equivalent restrictions reuse the first registered type name.
+			StringRestriction ab = new StringRestriction(n.Reset(), n.GetMaxLength());
+			if(!ab.IsDefaultRestriction())
+			{
+				for(int ac = 0; ac < restrictions.w(); ac++)
+				{
+					if(ab.IsEquivalentTo((StringRestriction)restrictions.U(ac)))
+					{
+						return ab.GetTypeName();
+					}
+				}
+				restrictions.Add(ab);
+				return ab.GetTypeName();
+			}
+			return "xs:string";
+		}
+		
+		private string GenerateSampleXml()
+		{
+			ObjectList ar = base.Q().GetResults();
+			if(ar.w() == 0)
+			{
+				throw new PgpException(1005, "No schema.");
+			}
+			// The sample is built from the most recently loaded transaction set.
+			TransactionSet2 n = (TransactionSet2)ar.U(ar.w() - 1);
+			EnvelopeBase ab = ky();
+			ab.Al(expandQualifierValues);
+			LoopDefinition ac = ab.AA(ab.w());
+			LoopDefinition ad = ab.AA(ab.Q());
+			
+			System.Text.StringBuilder ao = new System.Text.StringBuilder();
+			string ap = "  ";
+			string aq = "\r\n";
+			ao.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			ao.Append(aq);
+			ao.Append("<Interchange Delimiters=\"Delimiters1\" xmlns=\"" + xmlNamespace + "\" " + "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">");
+			ao.Append(aq);
+			if(includeMeta && ab.Rz())
+			{
+				ao.Append(ap);
+				ao.Append("<Meta>");
+				ao.Append(aq);
+				WriteSampleSegment(ao, ap + ap, ap, aq, ac, true);
+				ao.Append(ap);
+				ao.Append("</Meta>");
+				ao.Append(aq);
+			}
+			
+			if(alwaysOutputFunctionalGroup)
+			{
+				ao.Append(ap);
+				ao.Append("<FunctionalGroup>");
+				ao.Append(aq);
+				if(includeMeta)
+				{
+					ao.Append(ap + ap);
+					ao.Append("<Meta>");
+					ao.Append(aq);
+					WriteSampleSegment(ao, ap + ap + ap, ap, aq, ad, true);
+					ao.Append(ap + ap);
+					ao.Append("</Meta>");
+					ao.Append(aq);
+				}
+			}
+			
+			ao.Append(ap + ap);
+			ao.Append("<TransactionSet>");
+			ao.Append(aq);
+			WriteSampleTransactionSet(ao, ap + ap + ap, ap, aq, n);
+			ao.Append(ap + ap);
+			ao.Append("</TransactionSet>");
+			ao.Append(aq);
+			
+			if(alwaysOutputFunctionalGroup)
+			{
+				ao.Append(ap);
+				ao.Append("</FunctionalGroup>");
+				ao.Append(aq);
+			}
+			
+			ao.Append("</Interchange>");
+			return ao.ToString();
+		}
+		
+		private string GetFieldValue(string n)
+		{
+			Segment3 ab = lastSegment;
+			if(ab == null || ab.GetFieldCount() <= 0)
+			{
+				return null;
+			}
+			
+			// Takes 1 to 4 comma-separated indexes: field, repetition, component and subcomponent,
+			// all applied to the last segment seen. Any value out of range returns null.
+			string[] ac = StringHelper.Z(n, ",", true);
+			if(ac.Length == 0 || ac.Length > 4)
+			{
+				return null;
+			}
+			
+			int ad = StringHelper.wB(ac[0]);
+			if(ad < 0 || ad >= ab.GetFieldCount())
+			{
+				return null;
+			}
+			
+			CompositeElement ao = ab.GetField(ad);
+			if(ac.Length == 1)
+			{
+				return ao.j();
+			}
+			
+			ad = StringHelper.wB(ac[1]);
+			// Repetition 0 is always accepted, even when the field reports no repetitions.
+			if(ad < 0 || ad > 0 && ad >= ao.E())
+			{
+				return null;
+			}
+			
+			ao.N(ad);
+			if(ac.Length == 2)
+			{
+				return ao.j();
+			}
+			
+			ad = StringHelper.wB(ac[2]);
+			if(ad < 0 || ad >= ao.bb())
+			{
+				return null;
+			}
+			
+			Component2 ap = ao.P(ad);
+			if(ac.Length == 3)
+			{
+				return ap.K();
+			}
+			
+			ad = StringHelper.wB(ac[3]);
+			if(ad < 0 || ad >= ap.O())
+			{
+				return null;
+			}
+			
+			return ap.S(ad);
+		}
+		
+		private void WriteSampleTransactionSet(System.Text.StringBuilder n, string ab, string ac, string ad, TransactionSet2 ao)
+		{
+			n.Append(ab);
+			n.Append("<" + EdiToXmlConverter.SchemaNameFor(ao) + " " + TypeAttribute("TransactionSet") + ">");
+			n.Append(ad);
+			LoopDefinition ap = (LoopDefinition)ao.GetChild(0);
+			n.Append(ab + ac);
+			n.Append("<Meta>");
+			n.Append(ad);
+			WriteSampleSegment(n, ab + ac + ac, ac, ad, ap, true);
+			n.Append(ab + ac);
+			n.Append("</Meta>");
+			n.Append(ad);
+			for(int aq = 1; aq < ao.ChildCount(); aq++)
+			{
+				SchemaNode ar = ao.GetChild(aq);
+				// Kind 3 nodes are replaced by their first child when they have one.
+				if(ar.GetKind() == 3 && ar.ChildCount() > 0)
+				{
+					ar = ar.GetChild(0);
+				}
+				if(ar.GetKind() == 2)
+				{
+					WriteSampleLoop(n, ab + ac, ac, ad, (LoopNode)ar);
+				}
+				else if(ar.GetKind() == 1)
+				{
+					WriteSampleSegment(n, ab + ac, ac, ad, (LoopDefinition)ar, false);
+				}
+			}
+			n.Append(ab);
+			n.Append("</" + EdiToXmlConverter.SchemaNameFor(ao) + ">");
+			n.Append(ad);
+		}
+		
+		private void WriteSampleLoop(System.Text.StringBuilder n, string ab, string ac, string ad, LoopNode ao)
+		{
+			if(ao.IsSkipped())
+			{
+				return;
+			}
+			n.Append(ab);
+			n.Append("<" + ao.GetLabel() + " " + TypeAttribute("Loop") + ">");
+			n.Append(ad);
+			for(int ap = 0; ap < ao.ChildCount(); ap++)
+			{
+				SchemaNode aq = ao.GetChild(ap);
+				if(aq.GetKind() == 3 && aq.ChildCount() > 0)
+				{
+					aq = aq.GetChild(0);
+				}
+				if(aq.GetKind() == 2)
+				{
+					WriteSampleLoop(n, ab + ac, ac, ad, (LoopNode)aq);
+				}
+				else if(aq.GetKind() == 1)
+				{
+					WriteSampleSegment(n, ab + ac, ac, ad, (LoopDefinition)aq, false);
+				}
+			}
+			n.Append(ab);
+			n.Append("</" + ao.GetLabel() + ">");
+			n.Append(ad);
+		}
+		
+		private void WriteSampleSegment(System.Text.StringBuilder n, string ab, string ac, string ad, LoopDefinition ao, bool ap)
+		{
+			if(!includeFooters && ky().w(ao.GetLabel()))
+			{
+				return;
+			}
+			// Meta segments are written without their own element, so their fields sit directly at
+			// the given indent.
+			string aq = ap? ab : ab + ac;
+			if(!ap)
+			{
+				n.Append(ab);
+				n.Append("<" + ao.GetTag() + " " + TypeAttribute("Segment") + ">");
+				n.Append(ad);
+			}
+			for(int ar = 0; ar < ao.GetKind(); ar++)
+			{
+				FieldDefinitionBase at = ao.GetSegment(ar);
+				if(at.GetFieldKind() == 1)
+				{
+					WriteSampleElement(n, aq, ac, ad, (SimpleElement)at);
+				}
+				else if(at.GetFieldKind() == 2)
+				{
+					WriteSampleComposite(n, aq, ac, ad, (SchemaGroup)at);
+				}
+			}
+			if(!ap)
+			{
+				n.Append(ab);
+				n.Append("</" + ao.GetTag() + ">");
+				n.Append(ad);
+			}
+		}
+		
+		private void WriteSampleElement(System.Text.StringBuilder n, string ab, string ac, string ad, SimpleElement ao)
+		{
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ao.GetLabel()) > 0? ao.GetLabel() : ((FieldDefinitionBase)ao).GetValue()));
+			if(ap.Length <= 0)
+			{
+				return;
+			}
+			string aq = SampleValue(ao);
+			bool ar = includeNullAttr && NillableAttribute(ao).Length > 0;
+			if(aq.Length > 0)
+			{
+				n.Append(ab);
+				n.Append("<" + ap + (X() == 0? " desc=\"\"" : "") + (ar? " xsi:nil=\"false\"" : "") + ">");
+				n.Append(aq);
+				n.Append("</" + ap + ">");
+			}
+			else
+			{
+				n.Append(ab);
+				n.Append("<" + ap + (X() == 0? " desc=\"\"" : "") + "/>");
+			}
+			n.Append(ad);
+		}
+		
+		private void WriteSampleComposite(System.Text.StringBuilder n, string ab, string ac, string ad, SchemaGroup ao)
+		{
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ao.GetLabel()) > 0? ao.GetLabel() : ao.GetValue()));
+			if(ap.Length <= 0)
+			{
+				return;
+			}
+			n.Append(ab);
+			n.Append("<" + ap + " " + TypeAttribute("Composite") + (X() == 0? " desc=\"\"" : "") + ">");
+			n.Append(ad);
+			for(int aq = 0; aq < ao.GetChildCount(); aq++)
+			{
+				FieldDefinitionBase ar = ao.GetChild(aq);
+				if(ar.IsComposite())
+				{
+					WriteSampleComposite(n, ab + ac, ac, ad, (SchemaGroup)ar);
+				}
+				else
+				{
+					WriteSampleElement(n, ab + ac, ac, ad, (SimpleElement)ar);
+				}
+			}
+			n.Append(ab);
+			n.Append("</" + ap + ">");
+			n.Append(ad);
+		}
+		
+		private string TypeAttribute(string n)
+		{
+			return "type=\"" + n + "\"";
+		}
+		
+		/// <summary>
+		/// Builds a placeholder of min-length "x" characters padded with "X" to the max length. For
+		/// example, min 2 and max 5 gives "xxXXX". A gap of 128 or more is abbreviated; min 0 and
+		/// max 200 gives "XXXXXXXXXXXXXXXX....(200)".
+		/// </summary>
+		private string SampleValue(SimpleElement n)
+		{
+			System.Text.StringBuilder ab = new System.Text.StringBuilder();
+			for(int ac = 0; ac < n.Reset(); ac++)
+			{
+				ab.Append("x");
+			}
+			if(n.GetMaxLength() - n.Reset() < 128)
+			{
+				for(int ad = n.Reset(); ad < n.GetMaxLength(); ad++)
+				{
+					ab.Append("X");
+				}
+			}
+			else
+			{
+				ab.Append("XXXXXXXXXXXXXXXX....(").Append(n.GetMaxLength() - n.Reset()).Append(")");
+			}
+			if(expandQualifierValues && n.GetValue() == true)
+			{
+				return "<Code>" + ab.ToString() + "</Code>" + "<Value/>";
+			}
+			return ab.ToString();
+		}
+		
+		/// <summary>
+		/// Interchange header. EDIFACT syntax version information is copied between the reader and
+		/// the writer before output begins.
+		/// </summary>
+		public virtual void WriteSecurityToken(Segment3 n)
+		{
+			lastSegment = n;
+			openState |= 1;
+			EnvelopeBase ab = writer.ky();
+			EnvelopeBase ac = ky();
+			string ad;
+			if(ac.Ru() == 1)
+			{
+				EdifactSyntaxHandler ao = (EdifactSyntaxHandler)ac;
+				if(ab.Ru() == 2)
+				{
+					((EdiToXmlConverter)ab).SetFormatOption(ao.GetVersion());
+				}
+				else if(ab.Ru() == 6)
+				{
+					((EdiDocumentHandler)ab).SetVersion(ao.GetVersion());
+				}
+			}
+			else if(ab.Ru() == 1)
+			{
+				EdifactSyntaxHandler ap = (EdifactSyntaxHandler)ab;
+				if(ac.Ru() == 2)
+				{
+					EdiToXmlConverter aq = (EdiToXmlConverter)ac;
+					ap.SetVersion(aq.GetFormatOption());
+				}
+				else if(ac.Ru() == 6)
+				{
+					EdiDocumentHandler ar = (EdiDocumentHandler)ac;
+					ap.SetVersion(ar.GetVersion());
+				}
+			}
+			ad = ac.Ak(n);
+			RaiseSegmentStart(n.GetCachedValue(), ad, parser.RawText());
+			StartInterchangeOutput(n);
+		}
+		
+		public virtual void WriteSecurityKey(Segment3 n)
+		{
+			EnvelopeBase ab = ky();
+			// Closes the group that was opened implicitly when AlwaysOutputFunctionalGroup is set.
+			if(alwaysOutputFunctionalGroup && (openState & 2) != 0)
+			{
+				openState &= ~(1 << 1);
+				RaiseGroupEnd(ab.Y(), "", 0, "");
+				writer.WriteFunctionalGroupMarker(false);
+			}
+			lastSegment = n;
+			openState &= ~(1 << 0);
+			string ac = "";
+			try
+			{
+				ac = ab.Az(n);
+			}
+			catch(PgpException)
+			{
+				l(10, "IX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+			}
+			RaiseElementNotice(n.GetCachedValue(), ac, parser.RawText());
+			EndInterchangeOutput(n);
+		}
+		
+		public virtual void WriteSecurityCert(Segment3 n)
+		{
+			lastSegment = n;
+			openState |= 2;
+			string ab = ky().At(n);
+			RaiseSegmentEnd(n.GetCachedValue(), ab, parser.RawText());
+			StartGroupOutput(n);
+		}
+		
+		public virtual void WriteSecurityHash(Segment3 n)
+		{
+			lastSegment = n;
+			openState &= ~(1 << 1);
+			EnvelopeBase ab = ky();
+			string ac = "";
+			try
+			{
+				ac = ab.Az(n);
+			}
+			catch(PgpException)
+			{
+				l(10, "GS End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+			}
+			RaiseGroupEnd(n.GetCachedValue(), ac, GetIncludedCount(n), parser.RawText());
+			EndGroupOutput(n);
+		}
+		
+		public virtual void WriteSecuritySignature(Segment3 n)
+		{
+			EnvelopeBase ab = ky();
+			// Opens an implicit functional group before the first transaction when none is open.
+			if(alwaysOutputFunctionalGroup && (openState & 2) == 0)
+			{
+				openState |= 1 << 1;
+				RaiseSegmentEnd(ab.Q(), "", "");
+				writer.WriteFunctionalGroupMarker(true);
+			}
+			lastSegment = n;
+			openState |= 4;
+			// For UNH, the agency is taken from component 4 of the second field when present;
+			// otherwise it is cleared.
+			if("UNH".Equals(n.GetCachedValue()))
+			{
+				writer.SetUnhAgency("");
+				if(n.GetFieldCount() >= 2)
+				{
+					CompositeElement ao = n.GetField(1);
+					if(ao.bb() >= 4)
+					{
+						Component2 ap = ao.P(3);
+						writer.SetUnhAgency(ap.K());
+					}
+				}
+			}
+			string ac = ab.Ap(n);
+			string ad = ab.As(n);
+			RaiseSegmentHeader(n.GetCachedValue(), ac, ad, parser.RawText());
+			StartTransactionOutput(n);
+		}
+		
+		public virtual void WriteSecurityPolicy(Segment3 n)
+		{
+			lastSegment = n;
+			openState &= ~(1 << 2);
+			EnvelopeBase ab = ky();
+			string ac = "";
+			try
+			{
+				ac = ab.Az(n);
+			}
+			catch(PgpException)
+			{
+				l(10, "TX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+			}
+			RaiseGroupStart(n.GetCachedValue(), ac, GetIncludedCount(n), parser.RawText());
+			EndTransactionOutput(n);
+		}
+		
+		public virtual void WriteSecurityName(string n)
+		{
+			RaiseEnterLoop(n);
+			StartLoopOutput(n);
+			loopPath.Add(n);
+		}
+		
+		public virtual void ResetSecurity()
+		{
+			RaiseExitLoop();
+			EndLoopOutput();
+			// Removes the innermost loop, matching the order in which WriteSecurityName adds
+			// loops.
+			loopPath.qx(loopPath.w() - 1);
+		}
+		
+		public virtual void WriteSecurityAccess(Segment3 n)
+		{
+			lastSegment = n;
+			RaiseTransactionEvent(n.GetCachedValue(), n.GetValue(), n.GetCompositeValue(), parser.RawText());
+			WriteDataSegment(n);
+		}
+		
+		public virtual void WriteSecurityLabel(string n)
+		{
+		}
+		
+		public virtual void WriteSecurityTicket(Segment3 n)
+		{
+		}
+		
+		public virtual void WriteSecurityPair(EnvelopeBase n, string ab)
+		{
+			// When the transaction set is not loaded, the host is asked for it, then the lookup is
+			// retried. The result may still be null.
+			TransactionSet2 ac = C(ab);
+			if(ac == null)
+			{
+				RaiseNotice(ab, base.a());
+				ac = C(ab);
+			}
+			parser.Schema(ac);
+		}
+		
+		public virtual void WriteSignatureBytes(byte[] n)
+		{
+			if(outputStream != null)
+			{
+				try
+				{
+					outputStream.kG(n);
+				}
+				catch(System.Exception)
+				{
+					throw new PgpException(1000, "Failed to write output data to output stream.");
+				}
+			}
+			else
+			{
+				// With no output stream, the bytes are decoded with the writer's encoding and
+				// appended to OutputText.
+				outputText.r(StringHelper.Di(n, writer.GetEncoding()));
+			}
+		}
+		
+		public override void WriteSignatureCode(int n, string ab)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionCode(n, ab);
+			}
+		}
+		
+		public virtual void RaiseNotice(string n, string ab)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionPair(n, ab);
+			}
+		}
+		
+		public override void RaiseErrorDetail(int n, string ab, int ac, string ad, string ao, string ap, string aq, int ar, int at, int av)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionRecord(n, ab, ac, ad, ao, ap, aq, ar);
+			}
+		}
+		
+		public virtual void WriteSignatureRecord(int n, string ab, int ac, string ad, string ao, string ap, int aq)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionRecord(n, ab, ac, ad, "000", ao, ap, aq);
+			}
+		}
+		
+		public virtual void RaiseSegmentStart(string n, string ab, string ac)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionEntry(n, ab, ac);
+			}
+		}
+		
+		public virtual void RaiseSegmentEnd(string n, string ab, string ac)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionLabel(n, ab, ac);
+			}
+		}
+		
+		public virtual void RaiseSegmentHeader(string n, string ab, string ac, string ad)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionDetail(n, ab, ac, ad);
+			}
+		}
+		
+		public virtual void RaiseEnterLoop(string n)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionName(n);
+			}
+		}
+		
+		public virtual void RaiseExitLoop()
+		{
+			if(eventSink != null)
+			{
+				eventSink.CloseSession();
+			}
+		}
+		
+		public virtual void RaiseGroupStart(string n, string ab, int ac, string ad)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionField(n, ab, ac, ad);
+			}
+		}
+		
+		public virtual void RaiseGroupEnd(string n, string ab, int ac, string ad)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionNote(n, ab, ac, ad);
+			}
+		}
+		
+		public virtual void RaiseElementNotice(string n, string ab, string ac)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionTag(n, ab, ac);
+			}
+		}
+		
+		public virtual void RaiseTransactionEvent(string n, string ab, string ac, string ad)
+		{
+			if(eventSink != null)
+			{
+				eventSink.WriteSessionTitle(n, ab, ac, ad);
+			}
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,69 @@
+namespace Ixvazo {
+    using System;
+
+    /// <summary>
+    /// Curve over a field with coefficients a and b and an optional seed. The seed is copied on the
+    /// way in and on the way out.
+    /// </summary>
+    internal sealed class EcCurve {
+        private ICounter2 field;
+        private BigNumber coefficientA;
+        private BigNumber coefficientB;
+        private byte[] seed;
+
+        public EcCurve(ICounter2 field, BigNumber coefficientA, BigNumber coefficientB, byte[] seed) {
+            if (field == null)
+                throw new NullReferenceException("field is null");
+            if (coefficientA == null)
+                throw new NullReferenceException("first coefficient is null");
+            if (coefficientB == null)
+                throw new NullReferenceException("second coefficient is null");
+
+            ValidateCoefficient(field, coefficientA, "first coefficient");
+            ValidateCoefficient(field, coefficientB, "second coefficient");
+
+            this.field = field;
+            this.coefficientA = coefficientA;
+            this.coefficientB = coefficientB;
+            if (seed != null)
+                this.seed = StringUtil.N(seed);
+        }
+
+        public ICounter2 Field() => field;
+
+        public BigNumber CoefficientA() => coefficientA;
+
+        public BigNumber CoefficientB() => coefficientB;
+
+        public byte[] Seed() => (seed != null) ? StringUtil.N(seed) : null;
+
+        public override bool Equals(object obj) {
+            if (obj == null)
+                return false;
+            if (object.ReferenceEquals(this, obj))
+                return true;
+            if (obj.GetType() != GetType())
+                return false;
+
+            EcCurve other = (EcCurve)obj;
+            // object.Equals on arrays compares references. Curves with separately copied equal
+            // seeds therefore compare unequal.
+            return field.Equals(other.field) && coefficientA.Equals(other.coefficientA) && coefficientB.Equals(other.coefficientB) && object.Equals(seed, other.seed);
+        }
+
+        public override int GetHashCode() => (field.GetHashCode() << 6) + (coefficientA.GetHashCode() << 4) + (coefficientB.GetHashCode() << 2) + ((seed == null) ? 0 : seed.Length);
+
+        /// <summary>
+        /// Only prime fields are checked: a coefficient must be below p and must not be negative.
+        /// </summary>
+        private static void ValidateCoefficient(ICounter2 field, BigNumber coefficient, string name) {
+            if (field is PrimeField) {
+                // Requires p to compare greater than the coefficient, where 1 means greater.
+                if (((PrimeField)field).Characteristic().rD(coefficient) != 1)
+                    throw new ArgumentException(name + " is too large");
+                else if (coefficient.F() < 0)
+                    throw new ArgumentException(name + " is negative");
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace Ixvazo {
+    using System;
+
+    /// <summary>
+    /// The private scalar and the parameters must be non-null. No range check is done.
+    /// </summary>
+    internal sealed class EcPrivateKeySpec : AsymmetricKeyParameters {
+        private BigNumber privateValue;
+        private EcDomainParameters parameters;
+
+        public EcPrivateKeySpec(BigNumber privateValue, EcDomainParameters parameters) {
+            if (privateValue == null)
+                throw new NullReferenceException("S is null");
+            if (parameters == null)
+                throw new NullReferenceException("Params is null");
+
+            this.privateValue = privateValue;
+            this.parameters = parameters;
+        }
+
+        public BigNumber PrivateValue() => privateValue;
+
+        public EcDomainParameters DomainParameters() => parameters;
+    }
+}

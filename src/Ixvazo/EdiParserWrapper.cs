@@ -1,0 +1,747 @@
+using System;
+
+namespace Ixvazo
+{
+/// <summary>
+/// Wraps the engine object XLq, passes its callbacks on to an optional IGroupSender listener and
+/// turns every PgpException the wrapped calls raise into a CryptoException.
+/// </summary>
+internal class EdiParserWrapper : FFX, IAccountWriter, System.IDisposable
+{
+/// <summary>
+/// Ack scope codes 0 to 3; GetAckScopeName and SetAckScopeByName map these same numbers to names.
+/// </summary>
+public const int AckScopeEntireDocument = 0;
+public const int AckScopeInterchange = 1;
+public const int AckScopeTransaction = 2;
+public const int AckScopeNone = 3;
+
+/// <summary>
+/// Format codes 0 to 6; GetFormatName and SetFormatByName use the same numbering.
+/// </summary>
+public const int FormatAutomatic = 0;
+public const int FormatBinary = 1;
+public const int FormatBizTalk = 2;
+public const int FormatSef = 3;
+public const int FormatBots = 4;
+public const int FormatAltova = 5;
+public const int FormatJson = 6;
+
+/// <summary>
+/// Kind codes 0 to 11, matching the names GetTransactionKind returns.
+/// </summary>
+public const int KindNone = 0;
+public const int KindInterchange = 1;
+public const int KindFunctionalGroup = 2;
+public const int KindTransaction = 3;
+public const int KindInterchangeHeader = 4;
+public const int KindFunctionalGroupHeader = 5;
+public const int KindTransactionHeader = 6;
+public const int KindTransactionSegment = 7;
+public const int KindTransactionLoop = 8;
+public const int KindTransactionFooter = 9;
+public const int KindFunctionalGroupFooter = 10;
+public const int KindInterchangeFooter = 11;
+
+private XLq parser;
+private IGroupSender listener;
+
+        public EdiParserWrapper() : this(null, null)
+{
+}
+
+public EdiParserWrapper(IGroupSender listener) : this(listener, null)
+{
+}
+
+/// <summary>
+/// When owner is null the wrapper itself is passed to the engine as owner, so the engine always
+/// receives a non-null owner.
+/// </summary>
+public EdiParserWrapper(IGroupSender listener, System.Object owner)
+{
+            this.listener = listener; 
+            
+            // Any PgpException during construction or the initial settings is swallowed, so
+            // construction never fails for that reason; if the XLq constructor is what threw,
+            // parser stays null and later calls throw NullReferenceException.
+            try
+            {
+			    this.parser = new XLq(this, (owner == null) ? this : owner);
+			    // Sets ack scope 0, an empty sender id, format 0 and an empty delimiter set, the
+			    // same setters SetAckScope, SetSenderId, SetFormatValue and SetDelimiterSet call.
+			    this.parser.E(0);
+			    this.parser.K("");
+			    this.parser.H(0);
+			    this.parser.Q("");
+			}
+			catch (PgpException)
+			{
+			}
+}
+
+        public void Dispose()
+{
+	// Nulling the field after disposal makes a second Dispose call do nothing; any other member
+	// used afterwards throws NullReferenceException.
+	if (this.parser != null) { this.parser.Dispose();  this.parser = null; }
+}
+
+        public void SetListener(IGroupSender listener)
+{
+	this.listener = listener;
+}
+
+        /// <summary>
+        /// Plain getters like this one have no try block, so an engine error reaches the caller
+        /// unwrapped.
+        /// </summary>
+        public int GetAckScopeValue()
+{
+return this.parser.B();
+}
+
+public System.String GetAckScopeName()
+{
+try
+{
+	int value = this.GetAckScopeValue();
+	switch (value)
+	{
+	case 0 :
+			return "ENTIRE_DOCUMENT";
+	case 1 :
+			return "INTERCHANGE";
+	case 2 :
+			return "TRANSACTION";
+	case 3 :
+			return "NONE";
+			default :
+			// An engine value outside 0 to 3 ends up as a CryptoException through the catch below.
+			throw new PgpException("The Enum value '" + value.ToString() + "' is invalid.");
+	}
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public void SetAckScope(int value)
+{
+try { this.parser.E(value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void SetAckScopeByName(System.String name)
+{
+try
+{
+	// A null name is rejected before ToUpper would throw NullReferenceException, so the caller
+	// gets a CryptoException instead.
+	if (name == null) throw new PgpException("The Enum string value can't be null.");
+	// Matching is case-insensitive for input, so "interchange" selects scope 1. ToUpper uses the
+	// current culture, which can change how some letters compare.
+	switch (name.ToUpper())
+	{
+	case "ENTIRE_DOCUMENT" :
+			// SetAckScope wraps its own PgpException, so nothing from this call reaches the catch
+			// below; only the null and unknown-name throws here do.
+			this.SetAckScope(0);
+			break;
+	case "INTERCHANGE" :
+			this.SetAckScope(1);
+			break;
+	case "TRANSACTION" :
+			this.SetAckScope(2);
+			break;
+	case "NONE" :
+			this.SetAckScope(3);
+			break;
+			default :
+			throw new PgpException("The Enum string value '" + name + "' is invalid.");
+	}
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public System.String GetSyntaxVersion()
+{
+return this.parser.a();
+}
+
+        public System.String GetStandardName()
+{
+return this.parser.E();
+}
+
+        public System.String GetControlNumber()
+{
+return this.parser.N();
+}
+
+        public void SetSenderId(System.String value)
+{
+try { this.parser.K(value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public System.String GetRecipientId()
+{
+return this.parser.r();
+}
+
+        public void SetReceiverId(System.String value)
+{
+try { this.parser.P(value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public long GetMessageLength()
+{
+return this.parser.m();
+}
+
+        public int GetFormatValue()
+{
+return this.parser.T();
+}
+
+public System.String GetFormatName()
+{
+try
+{
+	int value = this.GetFormatValue();
+	switch (value)
+	{
+	case 0 :
+			return "AUTOMATIC";
+	case 1 :
+			return "BINARY";
+	case 2 :
+			return "BIZ_TALK";
+	case 3 :
+			return "SEF";
+	case 4 :
+			return "BOTS";
+	case 5 :
+			return "ALTOVA";
+	case 6 :
+			return "JSON";
+			default :
+			throw new PgpException("The Enum value '" + value.ToString() + "' is invalid.");
+	}
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public void SetFormatValue(int value)
+{
+try { this.parser.H(value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void SetFormatByName(System.String name)
+{
+try
+{
+	if (name == null) throw new PgpException("The Enum string value can't be null.");
+	switch (name.ToUpper())
+	{
+	case "AUTOMATIC" :
+			this.SetFormatValue(0);
+			break;
+	case "BINARY" :
+			this.SetFormatValue(1);
+			break;
+	case "BIZ_TALK" :
+			this.SetFormatValue(2);
+			break;
+	case "SEF" :
+			this.SetFormatValue(3);
+			break;
+	case "BOTS" :
+			this.SetFormatValue(4);
+			break;
+	case "ALTOVA" :
+			this.SetFormatValue(5);
+			break;
+	case "JSON" :
+			this.SetFormatValue(6);
+			break;
+			default :
+			throw new PgpException("The Enum string value '" + name + "' is invalid.");
+	}
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public int GetDecimalMark()
+{
+return this.parser.V();
+}
+
+        public int GetSegmentCount()
+{
+return this.parser.Xw().Count;
+}
+
+        /// <summary>
+        /// The index goes straight to the list returned by Xw, so a value outside 0 to
+        /// GetSegmentCount() minus 1 throws that list's own exception, unwrapped. The cast throws
+        /// InvalidCastException if the entry is not a CompositeElement. The same applies to every
+        /// indexed accessor below.
+        /// </summary>
+        public int GetSegmentLength(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bb();
+}
+
+        public int GetSegmentFlags(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bG();
+}
+
+        public void SetSegmentFlags(int index, int flags)
+{
+            try
+            {
+                ((CompositeElement)this.parser.Xw()[index]).j(flags);
+            }
+            catch (PgpException ex)
+            {
+                throw new CryptoException(ex);
+            }
+}
+
+        public System.String GetSegmentTag(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bl();
+}
+
+        public System.String GetSegmentName(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bC();
+}
+
+        public System.String GetElementValue(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bN();
+}
+
+        public System.String GetElementText(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bv();
+}
+
+        public System.String GetElementType(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bK();
+}
+
+        public System.String GetElementFormat(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bS();
+}
+
+        public System.String GetElementCode(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).a();
+}
+
+        public int GetElementLength(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).E();
+}
+
+        public int GetElementIndex(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).T();
+}
+
+        public void SetElementValue(int index, int value)
+{
+            try
+            {
+                ((CompositeElement)this.parser.Xw()[index]).N(value);
+            }
+            catch (PgpException ex)
+            {
+                throw new CryptoException(ex);
+            }
+}
+
+        public System.String GetComponentValue(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bd();
+}
+
+        public System.String GetComponentName(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).bI();
+}
+
+        public System.String GetComponentType(int index)
+{
+return ((CompositeElement)this.parser.Xw()[index]).j();
+}
+
+        public System.String GetDelimiterSet()
+{
+return this.parser.Z();
+}
+
+        public void SetDelimiterSet(System.String value)
+{
+try { this.parser.Q(value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public System.String GetLastError()
+{
+return this.parser.C();
+}
+
+        public int GetErrorCount()
+{
+return this.parser.U();
+}
+
+        public int GetWarningCount()
+{
+return this.parser.L();
+}
+
+public System.String GetTransactionKind()
+{
+try
+{
+	// The value switched on comes from GetWarningCount, not from a dedicated kind getter, and each
+	// count is mapped onto the Kind names 0 to 11.
+	int value = this.GetWarningCount();
+	switch (value)
+	{
+	case 0 :
+			return "NONE";
+	case 1 :
+			return "INTERCHANGE";
+	case 2 :
+			return "FUNCTIONAL_GROUP";
+	case 3 :
+			return "TRANSACTION";
+	case 4 :
+			return "INTERCHANGE_HEADER";
+	case 5 :
+			return "FUNCTIONAL_GROUP_HEADER";
+	case 6 :
+			return "TRANSACTION_HEADER";
+	case 7 :
+			return "TRANSACTION_SEGMENT";
+	case 8 :
+			return "TRANSACTION_LOOP";
+	case 9 :
+			return "TRANSACTION_FOOTER";
+	case 10 :
+			return "FUNCTIONAL_GROUP_FOOTER";
+	case 11 :
+			return "INTERCHANGE_FOOTER";
+			default :
+			throw new PgpException("The Enum value '" + value.ToString() + "' is invalid.");
+	}
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        public System.String GetEnvelopeName()
+{
+return this.parser.j();
+}
+
+        public System.String GetRawContent()
+{
+return this.parser.D();
+}
+
+public void SetHeaderPair(System.String name, System.String value)
+{
+try { this.parser.a(name, value);
+			return; }
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public System.String FindSegment(System.String name)
+{
+try
+{
+	return this.parser.w(name);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public System.String ReadAll()
+{
+try
+{
+	return this.parser.kk();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public System.String ReadNext()
+{
+try
+{
+	return this.parser.XB();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void Reset()
+{
+try
+{
+	this.parser.XX();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public System.String ReadRemaining()
+{
+try
+{
+	return this.parser.Xm();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public bool HasSegment(System.String name)
+{
+try
+{
+	return this.parser.Y(name);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void LoadFromString(System.String text)
+{
+try
+{
+	this.parser.ul(text);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void LoadFromStream(System.IO.Stream stream)
+{
+try
+{
+	// The cast throws InvalidCastException for any Stream that is not a ByteStream2, and that
+	// exception is not wrapped. WriteToStream does the same.
+	this.parser.uM((ByteStream2)stream);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void Validate()
+{
+try
+{
+	this.parser.XF();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void Close()
+{
+try
+{
+	this.parser.Xp();
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public void WriteToStream(System.IO.Stream stream)
+{
+try
+{
+	this.parser.F((ByteStream2)stream);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+public bool IsValidName(System.String name)
+{
+try
+{
+	return this.parser.C(name);
+}
+catch (PgpException ex)
+{
+	throw new CryptoException(ex);
+}
+}
+
+        /// <summary>
+        /// The callbacks in this group are called by the engine. Each one is forwarded to the
+        /// listener under a different name, here to OnRecordStarted, and is dropped silently when
+        /// no listener is set.
+        /// </summary>
+        public virtual void WriteAccountNote(System.String name, System.String tag, int index, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnRecordStarted(name, tag, index, value);
+}
+}
+public virtual void WriteAccountTag(System.String name, System.String tag, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnRecordChanged(name, tag, value);
+}
+}
+
+        public virtual void FlushAccount()
+{
+if (this.listener != null)
+{
+this.listener.OnReset();
+}
+}
+public virtual void WriteAccountField(System.String name, System.String tag, int index, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnRecordFinished(name, tag, index, value);
+}
+}
+/// <summary>
+/// An engine code reaches the listener as OnWarning, even where the engine reports an error.
+/// </summary>
+public virtual void WriteAccountCode(int code, System.String message)
+{
+if (this.listener != null)
+{
+this.listener.OnWarning(code, message);
+}
+}
+public virtual void WriteAccountPair(System.String name, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnInfo(name, value);
+}
+}
+public virtual void WriteAccountTitle(System.String name, System.String tag, System.String type, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnDetailsRead(name, tag, type, value);
+}
+}
+public virtual void WriteAccountLabel(System.String name, System.String tag, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnKeyChanged(name, tag, value);
+}
+}
+public virtual void WriteAccountEntry(System.String name, System.String tag, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnKeyRemoved(name, tag, value);
+}
+}
+public virtual void WriteAccountName(System.String name)
+{
+if (this.listener != null)
+{
+this.listener.OnNameResolved(name);
+}
+}
+public virtual void WriteAccountDetail(System.String name, System.String tag, System.String type, System.String value)
+{
+if (this.listener != null)
+{
+this.listener.OnDataReceived(name, tag, type, value);
+}
+}
+public virtual void WriteAccountRecord(int code, System.String name, int index, System.String tag, System.String value, System.String type, System.String text, int flags)
+{
+if (this.listener != null)
+{
+this.listener.OnExtendedEvent(code, name, index, tag, value, type, text, flags);
+}
+}
+}
+}

@@ -1,0 +1,205 @@
+using System;
+
+namespace Ixvazo
+{
+
+	/// <summary>
+	/// Reads segment files. Named data and composites become document-level named nodes, unnamed
+	/// ones become children of the enclosing node, and segments become typed nodes.
+	/// </summary>
+	internal sealed class ElementReader : XmlStreamParser
+	{
+
+		private const int StateNone = 0;
+		private const int StateData = 1;
+		private const int StateComposite = 2;
+		private const int StateSegment = 3;
+
+		private SchemaDocument document;
+		private SchemaNode2 current;
+		private SchemaNode2 parent;
+		private ObjectList stateStack = new ObjectList();
+
+		public ElementReader(SchemaDocument schemaDocument) : base(null, new object())
+		{
+			document = schemaDocument;
+			current = null;
+			parent = null;
+		}
+
+		/// <summary>
+		/// The state stack starts at 0 (none). A segment opens only in state 0.
+		/// </summary>
+		public void ApplyConfig(string path)
+		{
+			stateStack.Clear();
+			PushDepth(0);
+			current = null;
+			parent = null;
+			CloseTagNode();
+			SetBuildDom(false);
+			ReadFromFile(path);
+		}
+
+		/// <summary>
+		/// Returns the current state from the top of the stack, or 0 when the stack is empty.
+		/// </summary>
+		public int IsPlatformSecurityEnabled()
+		{
+			if (stateStack.w() == 0)
+			{
+				return 0;
+			}
+			return (int)stateStack.U(stateStack.w() - 1);
+		}
+
+		public void PushDepth(int state)
+		{
+			stateStack.Add(state);
+		}
+
+		public void PopDepth()
+		{
+			if (stateStack.w() > 0)
+			{
+				stateStack.w(stateStack.w() - 1);
+			}
+		}
+
+		private void ReadNodeAttributes()
+		{
+			for (int index = 0; index < attributeList.w(); index++)
+			{
+				XmlAttribute attribute = (XmlAttribute)attributeList.U(index);
+
+				if (attribute.g("name"))
+				{
+					current.SetNodeName(attribute.D());
+				}
+				else if (attribute.g("info"))
+				{
+					current.SetNodeLabel(attribute.D());
+				}
+				else if (attribute.g("type"))
+				{
+					current.SetNodeInfo(attribute.D());
+				}
+				else if (attribute.g("minLength"))
+				{
+					current.SetNodeValueKind(Hl7Utilities.ParseInt(attribute.D()));
+				}
+				else if (attribute.g("maxLength"))
+				{
+					// The length attributes go into shifted fields (minLength into valueKind,
+					// maxLength into minLength). SchemaBuilder reads them back the same way.
+					current.SetMinLength(Hl7Utilities.ParseInt(attribute.D()));
+				}
+				else if (attribute.g("ref"))
+				{
+					current.SetNodeRef(attribute.D());
+				}
+				else if (attribute.g("nodeName"))
+				{
+					current.SetNodeTag(attribute.D());
+				}
+				else if (attribute.g("mergedEntries"))
+				{
+					current.SetMaxLength(Hl7Utilities.ParseInt(attribute.D()));
+				}
+				else if (attribute.g("minOccurs"))
+				{
+					current.SetMinOccurs(Hl7Utilities.ParseInt(attribute.D()));
+				}
+				else if (attribute.g("maxOccurs"))
+				{
+					string value = attribute.D();
+					if (StringHelper.DU(value, "unbounded"))
+					{
+						current.SetMaxOccurs(-1);
+					}
+					else
+					{
+						current.SetMaxOccurs(Hl7Utilities.ParseInt(value));
+					}
+				}
+			}
+		}
+
+
+		public override void OnStartTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
+		{
+			int state = this.IsPlatformSecurityEnabled();
+			string name = Hl7Utilities.ToLowerCase(localName);
+			if (name.Equals("data"))
+			{
+				// Only one parent level is tracked, so after a nested close current goes back to
+				// the saved parent, not to the real grandparent.
+				parent = current;
+				current = new SchemaNode2();
+				PushDepth(1);
+				ReadNodeAttributes();
+			}
+			else if (name.Equals("composite"))
+			{
+				parent = current;
+				current = new SchemaNode2();
+				PushDepth(2);
+				ReadNodeAttributes();
+			}
+			else if (name.Equals("segment") && state == 0)
+			{
+				parent = null;
+				current = new SchemaNode2();
+				PushDepth(3);
+				ReadNodeAttributes();
+			}
+		}
+
+		public override void OnEndTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
+		{
+			string name = Hl7Utilities.ToLowerCase(qualifiedName);
+			if (name.Equals("data"))
+			{
+				if (current != null)
+				{
+					if (!Hl7Utilities.IsNullOrEmpty(current.GetNodeName()))
+					{
+						document.AddNamedNode(current);
+					}
+					else
+					{
+						parent.AddChild(current);
+					}
+
+					current = parent;
+					PopDepth();
+				}
+			}
+			else if (name.Equals("composite"))
+			{
+				if (current != null)
+				{
+					if (!Hl7Utilities.IsNullOrEmpty(current.GetNodeName()))
+					{
+						document.AddNamedNode(current);
+					}
+					else
+					{
+						parent.AddChild(current);
+					}
+
+					current = parent;
+					PopDepth();
+				}
+			}
+			else if (name.Equals("segment"))
+			{
+				// Segments are keyed by name, so a repeated name replaces the earlier one.
+				document.AddTypedNode(current);
+				PopDepth();
+				current = parent = null;
+			}
+		}
+	}
+
+}

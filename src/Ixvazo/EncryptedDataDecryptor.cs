@@ -1,0 +1,336 @@
+using System;
+
+namespace Ixvazo
+{
+    /// <summary>
+    /// The internal class for the XML decryption transform.
+    /// </summary>
+    internal sealed class EncryptedDataDecryptor : NamespaceWriter
+    {
+        /// <summary>
+        /// The external decryptor.
+        /// </summary>
+        private DefaultEncryptionHandler handler;
+
+        /// <summary>
+        /// The EncryptedData element list.
+        /// </summary>
+        private ObjectList encryptedDataList;
+
+        /// <summary>
+        /// The EncryptedKey element list.
+        /// </summary>
+        private ObjectList encryptedKeyList;
+
+        /// <summary>
+        /// The symmetric key for the decryption session.
+        /// </summary>
+        private ByteBuffer3 symmetricKey;
+
+        /// <summary>
+        /// The certificate to decrypt the encryption key if encrypted.
+        /// </summary>
+        private CertificateManager2 certificate;
+
+        /// <summary>
+        /// The last matching EncryptedData element.
+        /// </summary>
+        private int dataIndex;
+
+        /// <summary>
+        /// The last matching EncryptedKey element.
+        /// </summary>
+        private int keyIndex;
+
+        /// <summary>
+        /// If in an EncryptedKey element.
+        /// </summary>
+        private bool inEncryptedKey;
+
+        /// <summary>
+        /// If in an EncryptedData element.
+        /// </summary>
+        private bool inEncryptedData;
+
+        /// <summary>
+        /// Indicate if to decrypt the text inside the CipherValue of an EncryptedData element.
+        /// </summary>
+        private bool inCipherValue;
+
+        /// <summary>
+        /// The decryption session.
+        /// </summary>
+        private DataDecryptor decryptor = new DataDecryptor();
+
+        /// <summary>
+        /// The decrypted XML collected for debug logging.
+        /// </summary>
+        private TextBuffer decryptedXml = new TextBuffer();
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public EncryptedDataDecryptor()
+            : base(null, new object())
+        {
+        }
+
+        /// <summary>
+        /// Decrypt a XML element.
+        /// </summary>
+        /// <param name="encryptionHandler">The external XML transform object the receives the status and
+        /// error codes.</param>
+        /// <param name="dataList">The EncryptedData elements list.</param>
+        /// <param name="keyList">The EncryptedKey elements list.</param>
+        /// <param name="key">The symmetric key for the decryption session.</param>
+        /// <param name="keyCertificate">The certificate to decrypt an EncryptedKey element.</param>
+        public void Decrypt(DefaultEncryptionHandler encryptionHandler, ObjectList dataList, ObjectList keyList, ByteBuffer3 key, CertificateManager2 keyCertificate)
+        {
+            handler = encryptionHandler;
+            encryptedDataList = dataList;
+            encryptedKeyList = keyList;
+            symmetricKey = key;
+            certificate = keyCertificate;
+            dataIndex = -1;
+            keyIndex = -1;
+            inEncryptedKey = false;
+            inEncryptedData = false;
+            inCipherValue = false;
+            decryptedXml.B();
+            ParseLong("Starting to decrypt EncryptedData content.");
+            WriteFromSources();
+            ParseLong("EncryptedData content decrypted.");
+            LogDecryptedXml();
+        }
+
+        private void LogDecryptedXml()
+        {
+            decryptedXml.B();
+            NotifyError("Decrypted XML:");
+            NotifyError(decryptedXml.H());
+        }
+
+        /// <summary>
+        /// Decrypt the encrypted parts in XML and remove the enc prefix.
+        /// </summary>
+        /// <param name="eventType">Event type.</param>
+        /// <param name="text">XML text.</param>
+        /// <param name="namespaceUri">Element namespace URI.</param>
+        /// <param name="localName">Element local name.</param>
+        /// <param name="qualifiedName">Element qualified name.</param>
+        protected internal override void DispatchDefault(int eventType, string text, string namespaceUri, string localName, string qualifiedName)
+        {
+            bool skip = false;
+            if (eventType == 1)
+            {
+                if (IsMatch(localName, "EncryptedKey", XmlEncNamespace))
+                {
+                    inEncryptedKey = true;
+                }
+
+                if (IsMatch(localName, "EncryptedData", XmlEncNamespace))
+                {
+                    inEncryptedData = true;
+                    ParseLong("Found EncryptedData element start tag, starting to decrypt.");
+                    StartDecryption();
+                }
+
+                if (IsMatch(localName, "CipherValue", XmlEncNamespace) && inEncryptedData && !inEncryptedKey)
+                {
+                    inCipherValue = true;
+                }
+            }
+
+            if (eventType == 0 && inCipherValue)
+            {
+                DecryptText(text);
+            }
+
+            if (inEncryptedKey || inEncryptedData)
+            {
+                skip = true;
+            }
+
+            if (eventType == 2)
+            {
+                if (IsMatch(localName, "EncryptedKey", XmlEncNamespace))
+                {
+                    inEncryptedKey = false;
+                }
+
+                if (IsMatch(localName, "EncryptedData", XmlEncNamespace))
+                {
+                    inEncryptedData = false;
+                    FinishDecryption();
+                    ParseLong("Found EncryptedData element end tag, decrypt succeeded.");
+                }
+
+                if (IsMatch(localName, "CipherValue", XmlEncNamespace) && inEncryptedData && !inEncryptedKey)
+                {
+                    inCipherValue = false;
+                }
+            }
+
+            if (!skip)
+            {
+                base.DispatchDefault(eventType, text, namespaceUri, localName, qualifiedName);
+            }
+        }
+
+        private void StartDecryption()
+        {
+            TextBuffer id = new TextBuffer();
+            id.m(FindAttributeValue("Id"));
+            EncryptedDataInfo data = FindEncryptedData(id.H());
+            EncryptedDataInfo encryptedKey = FindEncryptedKey(data.Id.H());
+            string text = CipherUriToAlgorithmName(data.Algorithm.H());
+            TextBuffer digest = new TextBuffer();
+            if (encryptedKey != null)
+            {
+                MapDigestUriToName(encryptedKey.DigestMethod.H(), digest);
+            }
+
+            ParseLong(FormatOne("Algorithm: {0}", text));
+            ParseLong(FormatOne("DigestMethod Algorithm: {0}", digest.H()));
+            handler.SetDefaultNamespace(text);
+            if (encryptedKey != null)
+            {
+                handler.SetRecipient(encryptedKey.KeyInfo.KeyName.H());
+            }
+            else if (data.KeyInfo.KeyName.N() > 0)
+            {
+                handler.SetRecipient(data.KeyInfo.KeyName.H());
+            }
+
+            handler.ReadKeyEntry(data.Id.H(), ElementTypeToIndex(data.EncryptionType.H()), data.MimeType.H());
+            if (encryptedKey == null)
+            {
+                decryptor.Initialize(this, symmetricKey, text);
+                return;
+            }
+
+            ByteBuffer3 sessionKey = new ByteBuffer3();
+            ByteBuffer3 encryptedKeyBytes = new ByteBuffer3();
+            bool useOaep = false;
+            encryptedKeyBytes.Y(encryptedKey.CipherValue.H());
+            encryptedKeyBytes.Q();
+            if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.H()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.H()) == 0)
+            {
+                ParseLong("Using OAEP.");
+                useOaep = true;
+            }
+
+            RsaOperation rsa = new RsaOperation(null, new object());
+            ParseLong("Starting to decrypt SymmetricKey using input Cert. Algorithm: RSA.");
+            rsa.SetUseOaep(useOaep);
+            if (useOaep)
+            {
+                TextBuffer mgf = new TextBuffer();
+                MapMgfUriToName(encryptedKey.MgfAlgorithm.H(), mgf);
+                if (mgf.N() == 0)
+                {
+                    MapMgfUriToName(Mgf1Sha1Uri, mgf);
+                }
+
+                rsa.SetMgf1HashAlgorithm(mgf.H());
+                if (encryptedKey.OaepParams.N() > 0)
+                {
+                    TextBuffer oaepParams = new TextBuffer();
+                    TextBuffer label = new TextBuffer();
+                    oaepParams.r(encryptedKey.OaepParams.H());
+                    oaepParams.a();
+                    XmlSignatureHelper.EncodeHashBytes(oaepParams.I(), oaepParams.N(), label);
+                    rsa.SetOaepLabel(label.H());
+                }
+            }
+
+            rsa.SetDataBuffer(encryptedKeyBytes.D());
+            if (digest.N() > 0)
+            {
+                rsa.SetHashAlgorithmId(DigestNameToIndex(digest.H()));
+            }
+            else
+            {
+                rsa.SetHashAlgorithmId(DigestNameToIndex("SHA1"));
+            }
+
+            rsa.SetKeyCertificate(certificate);
+            rsa.EncryptData();
+            sessionKey.j(rsa.GetResultData());
+            ParseLong("SymmetricKey decrypted.");
+            decryptor.Initialize(this, sessionKey, text);
+        }
+
+        private void FinishDecryption()
+        {
+            decryptor.GetPosition2();
+        }
+
+        private void DecryptText(string text)
+        {
+            decryptor.DecodeAndProcess(text);
+        }
+
+        private EncryptedDataInfo FindEncryptedData(string id)
+        {
+            for (int i = 0; i < encryptedDataList.w(); i++)
+            {
+                EncryptedDataInfo data = (EncryptedDataInfo)encryptedDataList.U(i);
+                if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.H()) == 0)
+                {
+                    dataIndex = i;
+                    return data;
+                }
+            }
+
+            if (dataIndex + 1 < encryptedDataList.w())
+            {
+                dataIndex++;
+                return (EncryptedDataInfo)encryptedDataList.U(dataIndex);
+            }
+
+            return null;
+        }
+
+        private EncryptedDataInfo FindEncryptedKey(string dataId)
+        {
+            if (GetLength(dataId) == 0)
+            {
+                if (keyIndex + 1 < encryptedKeyList.w())
+                {
+                    keyIndex++;
+                    return (EncryptedDataInfo)encryptedKeyList.U(keyIndex);
+                }
+
+                return null;
+            }
+
+            for (int i = 0; i < encryptedKeyList.w(); i++)
+            {
+                EncryptedDataInfo key = (EncryptedDataInfo)encryptedKeyList.U(i);
+                if (key.ReferenceUris.IndexOf(dataId) != -1)
+                {
+                    return key;
+                }
+            }
+
+            return null;
+        }
+
+        protected internal override void FinishWrite()
+        {
+            base.FinishWrite();
+            handler.FinishWrite();
+        }
+
+        protected internal override void WriteDefault(int code, string text)
+        {
+            if (((XmlCryptoUtilities)this).GetContext() != null && ((XmlCryptoUtilities)this).GetContext().GetLogLevel() == 3)
+            {
+                decryptedXml.r(text);
+            }
+
+            handler.WriteDefault(code, text);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Algorithm identifier for content encryption.
+	/// </summary>
+	internal sealed class EncryptionAlgorithmIdentifier : AlgorithmIdentifier2
+	{
+	}
+}

@@ -1,0 +1,96 @@
+using System;
+
+namespace Ixvazo
+{
+/// <summary>
+/// Describes one data field: name, value, description, size and a read-only flag.
+/// </summary>
+internal sealed class FieldDescriptor : ICloneable
+{
+	private long size;
+
+	private bool readOnly;
+
+	private TextBuffer name = new TextBuffer();
+
+	private TextBuffer value = new TextBuffer();
+
+	private TextBuffer description = new TextBuffer();
+
+	public FieldDescriptor()
+	{
+		readOnly = false;
+		size = 0L;
+	}
+
+	/// <summary>
+	/// The size is stored as given, with no range check, so negative values are kept.
+	/// </summary>
+	public FieldDescriptor(string name, string value, bool readOnly, long size, string description)
+	{
+		this.name.m(name);
+		this.value.m(value);
+		this.readOnly = readOnly;
+		this.size = size;
+		this.description.m(description);
+	}
+
+	public string GetName()
+	{
+		return name.H();
+	}
+
+	public void SetName(string text)
+	{
+		name.m(text);
+	}
+
+	public string GetValue()
+	{
+		return value.H();
+	}
+
+	public void SetValue(string text)
+	{
+		value.m(text);
+	}
+
+	public long GetSize()
+	{
+		return size;
+	}
+
+	public void SetSize(long newSize)
+	{
+		size = newSize;
+	}
+
+	public bool IsReadOnly()
+	{
+		return readOnly;
+	}
+
+	public void SetReadOnly(bool flag)
+	{
+		readOnly = flag;
+	}
+
+	public string GetDescription()
+	{
+		return description.H();
+	}
+
+	public void SetDescription(string text)
+	{
+		description.m(text);
+	}
+
+	/// <summary>
+	/// A shallow copy: the clone shares its name, value and description buffers with the original.
+	/// </summary>
+	public object Clone()
+	{
+		return MemberwiseClone();
+	}
+}
+}

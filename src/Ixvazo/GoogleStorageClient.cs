@@ -1,0 +1,165 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Bucket adapter: the first path segment is the bucket and the rest is the object name.
+	/// </summary>
+	internal sealed class GoogleStorageClient : GcsStorageClassConfig
+	{
+		private TransferClient4 client;
+
+		public GoogleStorageClient(object owner, object context, TransferClient4 transferClient) : base(owner, context)
+		{
+			client = transferClient;
+		}
+
+		private bool ObjectExists(string name)
+		{
+			try
+			{
+				GetObjectInfo(name);
+				return true;
+			}
+			catch (PgpException)
+			{
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Every operation except the directory listing needs a bucket; the bucket is set before
+		/// any request.
+		/// </summary>
+		private void RequireBucket(TextBuffer bucket)
+		{
+			if (bucket.N() == 0)
+			{
+				throw new PgpException(604, "RemotePath must be specified.");
+			}
+			SetEncryptionIV(bucket.H());
+		}
+
+		public void SetEncryptionKey(string path)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			RequireBucket(bucket);
+			DeleteObject(name.H());
+		}
+
+		public void SetEncoding(string path)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			RequireBucket(bucket);
+			DownloadObject(name.H());
+		}
+
+		public void RemoveDirectory(string path, bool recursive)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			// With no bucket the listing falls back to listing the buckets themselves.
+			if (bucket.N() == 0)
+			{
+				ValidateAndListBuckets();
+				return;
+			}
+			SetEncryptionIV(bucket.H());
+			if (!recursive)
+			{
+				// Non-recursive listing uses "/" so only one level is returned.
+				base.SetEncoding("/");
+			}
+			if (name.N() > 0)
+			{
+				// Folder names end in "/" so the prefix matches only objects inside the folder.
+				if (!name.rI("/"))
+				{
+					name.r("/");
+				}
+				SetEncodingType(name.H());
+				SetStorePrefixList(true);
+			}
+			try
+			{
+				do
+				{
+					ListObjects();
+				}
+				while (((SecurityProvider)this).GetLength(GetListMarker()) > 0);
+			}
+			finally
+			{
+				base.SetEncoding("");
+				SetEncodingType("");
+				PassThrough("");
+				SetStorePrefixList(false);
+			}
+		}
+
+		public void CreateDirectory(string path)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			RequireBucket(bucket);
+			if (name.N() == 0)
+			{
+				CreateBucket();
+				return;
+			}
+			if (!name.rI("/"))
+			{
+				name.r("/");
+			}
+			PutObject(name.H());
+		}
+
+		public void ApplyConfig(string path)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			RequireBucket(bucket);
+			if (name.N() == 0)
+			{
+				// A bucket has to be emptied before it can be deleted; only one listing page is
+				// deleted here.
+				ListObjects();
+				for (int i = 0; i < GetObjectItems().w(); i++)
+				{
+					DeleteObject(((TransferOptions)GetObjectItems().U(i)).GetSecondLabel());
+				}
+				DeleteBucket();
+				return;
+			}
+			if (!name.rI("/"))
+			{
+				name.r("/");
+			}
+			DeleteObject(name.H());
+		}
+
+		public void RenameFile(string path, string newName)
+		{
+			throw new PgpException(601, "RenameFile is not supported for GoogleStorage.");
+		}
+
+		public void MoveFile(string path, bool overwrite)
+		{
+			TextBuffer bucket = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TransferBase.SplitPath(path, bucket, name, true);
+			RequireBucket(bucket);
+			// The existence check runs only when overwriting is refused.
+			if (!overwrite && ObjectExists(name.H()))
+			{
+				throw new PgpException(TransferBase.n, "Item with the same name already exists.");
+			}
+			PutObject(name.H());
+		}
+	}
+}

@@ -1,0 +1,80 @@
+using System;
+namespace Ixvazo
+{
+    /// <summary>
+    /// A name/value pair.
+    /// </summary>
+    internal sealed class HeaderEntry : ICloneable
+    {
+		/// <summary>
+		/// Instantiate an empty pair.
+		/// </summary>
+		public HeaderEntry()
+		{
+		}
+		
+		/// <summary>
+		/// Instantiate this class.
+		/// </summary>
+		/// <param name="theName">The string.</param>
+		/// <param name="theValue">The string.</param>
+		public HeaderEntry(System.String theName,System.String theValue)
+		{
+			name.m(theName);
+			value.m(theValue);
+		}
+		
+		/// <summary>
+		/// Get the name.
+		/// </summary>
+		/// <returns>The string.</returns>
+		public System.String GetName()
+		{
+			return name.H();
+		}
+		
+		/// <summary>
+		/// Set the name.
+		/// </summary>
+		/// <param name="theName">The string.</param>
+		public void SetName(System.String theName)
+		{
+			name.m(theName);
+		}
+		
+		/// <summary>
+		/// Get the value.
+		/// </summary>
+		/// <returns>The string.</returns>
+		public System.String GetValue()
+		{
+			return value.H();
+		}
+		
+		/// <summary>
+		/// Set the value.
+		/// </summary>
+		/// <param name="theValue">The string.</param>
+		public void SetValue(System.String theValue)
+		{
+			value.m(theValue);
+		}
+		
+		/// <summary>
+		/// Copy this instance.
+		/// </summary>
+		/// <returns>The object.</returns>
+		public System.Object Clone()
+		{
+			// The clone shares the name and value buffers with the original, so changing one
+			// changes both.
+			return MemberwiseClone();
+		}
+		
+		///////////////////////////////////////////////////////////////////////
+		//  Name
+		private TextBuffer name = new TextBuffer();
+		//  Value
+		private TextBuffer value = new TextBuffer();
+	}
+}

@@ -1,0 +1,1216 @@
+using System;
+using System.Threading;
+namespace Ixvazo
+{
+	internal class HtmlMessage : MailSender, ICommandReceiver
+	{
+		private const char LtMarker = '\x0001';
+		private const char GtMarker = '\x0002';
+		private const char AmpMarker = '\x0003';
+		private const char NbspMarker = '\x0004';
+		private const char QuotMarker = '\x0005';
+		private const int IdleAction = 0;
+		private const int SendAction = 1;
+		private int currentAction;
+		private bool encodeAttachments;
+		private bool htmlStreamMode;
+		private bool inPre;
+		private bool inStyle;
+		private bool messageBuilt;
+		private bool convertImageDataToCid;
+		private bool removeStyleContent;
+		protected internal FilePath TempFile;
+		private TextBuffer2 plainText;
+		private TextBuffer2 htmlText;
+		private ByteStream2 htmlSource;
+		private XmlStreamParser parser;
+		private IItemWriter eventSink;
+		private bool useTempFile = true;
+		private string baseUrl = "";
+		private ObjectList images = new ObjectList();
+		private ObjectList linkedFiles = new ObjectList();
+		private ObjectList attachments = new ObjectList();
+		private string mimeHeaders = "";
+		private string currentDirectory = "";
+		private string htmlFile = "";
+		private string htmlString = "";
+		private string tempFilePath = "";
+		private int messageTextEncoding = 1;
+		private string outerContentType = "";
+		public HtmlMessage(object n, object aa) : base(n, aa)
+		{
+			if (n is IItemWriter)
+			{
+				eventSink = (IItemWriter)n;
+			}
+			Initialize();
+		}
+		private void Initialize()
+		{
+			currentAction = IdleAction;
+			useTempFile = true;
+			encodeAttachments = false;
+			htmlStreamMode = false;
+			inPre = false;
+			inStyle = false;
+			messageBuilt = false;
+			baseUrl = "";
+			images = new ObjectList();
+			linkedFiles = new ObjectList();
+			attachments = new ObjectList();
+			TempFile = null;
+			plainText = null;
+			htmlText = null;
+			mimeHeaders = "";
+			currentDirectory = "";
+			htmlFile = "";
+			htmlString = "";
+			tempFilePath = "";
+			messageTextEncoding = 1;
+			removeStyleContent = false;
+			outerContentType = "";
+			htmlSource = null;
+			parser = null;
+			plainText = new TextBuffer2();
+			htmlText = new TextBuffer2();
+			parser = new XmlStreamParser(this, SyncLock);
+			parser.ApplyConfig("HTMLComments=true");
+			parser.ApplyConfig("ValidateLessThanSign=false");
+		}
+		public override void Reset()
+		{
+			Initialize();
+		}
+		public override void DisposeManaged(bool n)
+		{
+			if (parser != null)
+			{
+				parser.Dispose();
+			}
+			base.DisposeManaged(n);
+		}
+		public override void AttachSink(object n)
+		{
+			if (n is IItemWriter)
+			{
+				eventSink = (IItemWriter)n;
+			}
+			base.AttachSink(n);
+		}
+		public override void Send()
+		{
+			DoAction(SendAction);
+		}
+		public override void Interrupt()
+		{
+			DoAction(IdleAction);
+		}
+		public override int GetState2()
+		{
+			return currentAction;
+		}
+		public override string GetExtraHeaders()
+		{
+			return base.GetExtraHeaders() + mimeHeaders;
+		}
+		public string GetSyncLock()
+		{
+			return tempFilePath;
+		}
+		public void ApplyConfig(string n)
+		{
+			tempFilePath = StringHelper.H(n);
+		}
+		public string GetSynchronizeEvents()
+		{
+			return outerContentType;
+		}
+		public void SendQueuedFiles(string n)
+		{
+			outerContentType = n;
+		}
+		public bool GetRecordFile()
+		{
+			return useTempFile;
+		}
+		public void SetFlagBit(bool n)
+		{
+			useTempFile = n;
+		}
+		protected internal virtual bool ShouldUseTempFile()
+		{
+			return useTempFile;
+		}
+		protected internal void IsPlatformSecurityEnabled()
+		{
+			ByteStream2 n = null;
+			try
+			{
+				if (ShouldUseTempFile())
+				{
+					TempFile = FilePath.Q(tempFilePath);
+					try
+					{
+						n = new BufferedStream(new FileOutputStream(TempFile));
+					}
+					catch (System.IO.IOException)
+					{
+						throw new PgpException(306, "Error creating temporary file.");
+					}
+				}
+				else
+				{
+					n = new MemoryOutputStream();
+				}
+				MimeDocument aa = null;
+				MimeDocument ab = new MimeDocument(null, SyncLock);
+				int ac = 1 + images.w() + attachments.w() + linkedFiles.w();
+				if (ac == 1 && htmlText.y == 0)
+				{
+					base.SetMessageText(plainText.r());
+					SetExtraHeadersRaw(GetExtraHeaders());
+				}
+				else
+				{
+					ab.ApplyConfig("MaxParts=" + ac.ToString() + System.Convert.ToString(3));
+					ab.GetParts().Clear();
+					for (int ae = 0; ae < ac; ae++)
+					{
+						ab.GetParts().Add(new MimePart2());
+					}
+					if (htmlText.y > 0)
+					{
+						aa = new MimeDocument(null, SyncLock);
+						aa.GetParts().Add(new MimePart2());
+						aa.GetParts().Add(new MimePart2());
+						aa.SetCharsetMode(this.GetCharsetModeValue());
+						aa.SetContentType("multipart/alternative");
+						aa.SetPartRawBytes(IdleAction, Configuration.N(plainText.r()));
+						aa.SetPartContentType(IdleAction, "text/plain");
+						aa.SetPartEncodingCode(IdleAction, messageTextEncoding);
+						aa.SetPartRawBytes(SendAction, Configuration.N(htmlText.r()));
+						aa.SetPartEncodingCode(SendAction, messageTextEncoding);
+						aa.SetPartContentType(SendAction, "text/html");
+						string af = Configuration.U();
+						if (af.Length > 0)
+						{
+							aa.SetPartCharset(IdleAction, "charset=\"" + af + "\"");
+							aa.SetPartCharset(SendAction, "charset=\"" + af + "\"");
+						}
+						if (ac > SendAction)
+						{
+							aa.GetActiveThread();
+							ab.SetPartRawBytes(IdleAction, aa.GetBody());
+							ab.SetPartEncodingCode(IdleAction, 4);
+							ab.SetPartMediaType(IdleAction, aa.GetCurrentName());
+						}
+						else
+						{
+							aa.WriteToStream(n);
+							mimeHeaders = aa.GetCurrentName();
+							base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+							if (ShouldUseTempFile())
+							{
+								SetLocalPath(TempFile.Dw());
+							}
+						}
+					}
+					else
+					{
+						if (ac > SendAction)
+						{
+							if (Configuration.U().Length != IdleAction)
+							{
+								ab.SetPartCharset(IdleAction, "charset=\"" + Configuration.U() + "\"");
+							}
+							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.N(plainText.r()));
+							ab.SetPartContentType(IdleAction, "text/plain");
+							ab.SetPartEncodingCode(IdleAction, messageTextEncoding);
+						}
+						else
+						{
+							base.SetMessageText(plainText.r());
+						}
+					}
+					if (ac > SendAction)
+					{
+						if (outerContentType.Length > IdleAction)
+						{
+							ab.SetContentType(outerContentType);
+						}
+						else if (images.w() > IdleAction)
+						{
+							ab.SetContentType("multipart/related");
+						}
+						else
+						{
+							ab.SetContentType("multipart/mixed");
+						}
+						int ag = SendAction;
+						for (int ah = IdleAction; ah < images.w(); ah++)
+						{
+							string ai = GetImage(ah).GetString();
+							ai = ResolvePath(ai);
+							byte[] aj = GetImage(ah).GetBytes();
+							if (aj != null && aj.Length > IdleAction)
+							{
+								ab.SetPartRawBytes(ag, ((ByteContent)images.N(ah)).GetBytes());
+								ab.SetPartContentType(ag, "image/bmp");
+							}
+							else
+							{
+								EnsureFileExists(ai);
+								ab.SetPartFileName(ag, ai);
+							}
+							string ak = GetImage(ah).GetContentId();
+							ab.SetPartName(ag, "<" + ak + ">");
+							ab.SetPartTransferEncoding(ag, "inline");
+							ag++;
+						}
+						for (int al = 0; al < IsWindowsPlatform(); al++)
+						{
+							ObjectList ay = ab.GetParts();
+							MailAttachment am = (MailAttachment)attachments.U(al);
+							if (encodeAttachments)
+							{
+								am.SetFileName(am.GetFieldName());
+							}
+							ay.r(am, ag);
+							ag++;
+						}
+						for (int an = IdleAction; an < linkedFiles.w(); an++)
+						{
+							string ao = GetLinkedFileName(an);
+							string ap = GetLinkedFileId(an, ao);
+							ao = ResolvePath(ao);
+							EnsureFileExists(ao);
+							ab.SetPartFileName(ag, ao);
+							ab.SetPartName(ag, "<" + ap + ">");
+							ab.SetPartEncodingCode(ag, 2);
+							string aq = "";
+							if (ao.LastIndexOf(".", StringComparison.Ordinal) >= 0)
+							{
+								aq = StringHelper.DO(ao, ao.IndexOf(".", StringComparison.Ordinal));
+							}
+							if (aq.Equals(".css"))
+							{
+								ab.SetPartEncodingCode(ag, SendAction);
+								ab.SetPartContentType(ag, "text/css");
+							}
+							else
+							{
+								ab.SetPartEncodingCode(ag, 2);
+								ab.SetPartContentType(ag, GetLinkedFileContentType(an));
+							}
+							ag++;
+						}
+						ab.WriteToStream(n);
+						mimeHeaders = ab.GetCurrentName();
+						base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+						if (ShouldUseTempFile())
+						{
+							SetLocalPath(TempFile.Dw());
+						}
+					}
+				}
+				if (!ShouldUseTempFile())
+				{
+					base.SetMessageText(base.GetMessageText() + StringHelper.wx(((MemoryOutputStream)n).X()));
+				}
+				messageBuilt = true;
+			}
+			finally
+			{
+				if (n != null)
+				{
+					try
+					{
+						n.ou();
+					}
+					catch (System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		private void DoAction(int n)
+		{
+			if (n == IdleAction)
+			{
+				RaiseInterrupt();
+				return;
+			}
+			if (n != SendAction)
+			{
+				return;
+			}
+			object aa = SyncLock;
+			bool ab = false;
+			try
+			{
+				System.Threading.Monitor.Enter(aa, ref ab);
+				if (currentAction != IdleAction)
+				{
+					throw new PgpException(166, "Busy performing current action.");
+				}
+				ResetSession();
+				currentAction = n;
+			}
+			finally
+			{
+				if (ab)
+				{
+					System.Threading.Monitor.Exit(aa);
+				}
+			}
+			try
+			{
+				if (!messageBuilt)
+				{
+					this.IsPlatformSecurityEnabled();
+				}
+				RunAction(3);
+			}
+			finally
+			{
+				messageBuilt = false;
+				if (TempFile != null)
+				{
+					try
+					{
+						TempFile.Q();
+					}
+					catch (Exception)
+					{
+						ReportError(new PgpException(304, "Could not delete temporary file \"" + TempFile.H() + "\"."));
+					}
+					TempFile = null;
+				}
+				aa = SyncLock;
+				ab = false;
+				try
+				{
+					System.Threading.Monitor.Enter(aa, ref ab);
+					currentAction = IdleAction;
+					RestorePreviousThread();
+					ThrowPendingErrors();
+				}
+				finally
+				{
+					if (ab)
+					{
+						System.Threading.Monitor.Exit(aa);
+					}
+				}
+			}
+		}
+		protected internal override void ResetMessage()
+		{
+			if (attachments != null)
+			{
+				attachments.Clear();
+			}
+			base.ResetMessage();
+			mimeHeaders = "";
+		}
+		protected internal override string ApplyConfigProperty(ConfigProperty n)
+		{
+			if (n.IsNamed("CurrentDirectory"))
+			{
+				if (n.IsValueless())
+				{
+					return GetCurrentDirectory();
+				}
+				SetCurrentDirectory(n.GetValue());
+			}
+			else if (n.IsNamed("TempFilePath"))
+			{
+				if (n.IsValueless())
+				{
+					return GetSyncLock();
+				}
+				ApplyConfig(n.GetValue());
+			}
+			else if (n.IsNamed("OuterMimeContentType"))
+			{
+				if (n.IsValueless())
+				{
+					return GetSynchronizeEvents();
+				}
+				SendQueuedFiles(n.GetValue());
+			}
+			else if (n.IsNamed("OverrideFilename"))
+			{
+				if (n.IsValueless())
+				{
+					return CleanSession().ToString();
+				}
+				SetEncodeAttachments(n.GetBooleanValue());
+			}
+			else if (n.IsNamed("AttachmentType"))
+			{
+				int ab = n.GetIndex();
+				if (n.IsValueless())
+				{
+					return ((MailAttachment)attachments.U(ab)).GetMediaType();
+				}
+				((MailAttachment)attachments.U(ab)).ParseContentType(n.GetValue());
+			}
+			else if (n.IsNamed("MessageTextEncoding"))
+			{
+				if (n.IsValueless())
+				{
+					return messageTextEncoding.ToString();
+				}
+				messageTextEncoding = n.GetIntValue();
+			}
+			else if (n.IsNamed("HTMLComments"))
+			{
+				return parser.ApplyConfigProperty(n);
+			}
+			else if (n.IsNamed("UseTempFile"))
+			{
+				if (n.IsValueless())
+				{
+					return GetRecordFile().ToString();
+				}
+				SetFlagBit(n.GetBooleanValue());
+			}
+			else if (n.IsNamed("AttachmentEncoding"))
+			{
+				int ac = n.GetIndex();
+				if (n.IsValueless())
+				{
+					return ((MailAttachment)attachments.U(ac)).GetEncodingIndex().ToString();
+				}
+				((MailAttachment)attachments.U(ac)).SetEncodingIndex(n.GetIntValue());
+			}
+			else if (n.IsNamed("ConvertImgData2CID"))
+			{
+				if (n.IsValueless())
+				{
+					return convertImageDataToCid.ToString();
+				}
+				convertImageDataToCid = n.GetBooleanValue();
+			}
+			else if (n.IsNamed("RemoveStyleContent"))
+			{
+				if (n.IsValueless())
+				{
+					return removeStyleContent.ToString();
+				}
+				removeStyleContent = n.GetBooleanValue();
+			}
+			else
+			{
+				return base.ApplyConfigProperty(n);
+			}
+			return "";
+		}
+		public void SetMessageSource(ByteStream2 n)
+		{
+			htmlSource = n;
+			ParseHtml();
+		}
+		private void EnsureFileExists(string n)
+		{
+			FilePath aa = new FilePath(n);
+			if (!aa.w())
+			{
+				throw new PgpException(303, "File '" + n + "' does not exist.");
+			}
+		}
+		public ObjectList GetAttachments()
+		{
+			return attachments;
+		}
+		public MailAttachment SetState(int n)
+		{
+			EnsureAttachment(n);
+			return (MailAttachment)attachments.N(n);
+		}
+		internal void EnsureAttachment(int n)
+		{
+			if (n < IdleAction || n >= attachments.w())
+			{
+				throw new PgpException(202, "Invalid AttachmentIndex.");
+			}
+			if (attachments.N(n) == null)
+			{
+				attachments.r(new MailAttachment(), n);
+			}
+		}
+		public int IsWindowsPlatform()
+		{
+			return attachments.w();
+		}
+		private void SetAttachmentCount(int n)
+		{
+			if (n >= IdleAction)
+			{
+				attachments.w(n);
+			}
+		}
+		public bool CleanSession()
+		{
+			return encodeAttachments;
+		}
+		public void SetEncodeAttachments(bool n)
+		{
+			encodeAttachments = n;
+		}
+		public void AddAttachment(string n)
+		{
+			SetAttachmentCount(IsWindowsPlatform() + SendAction);
+			SetState(IsWindowsPlatform() - SendAction).SetContentName(n);
+		}
+		private void ClearResources()
+		{
+			images.Clear();
+			linkedFiles.Clear();
+		}
+		private void ParseHtml()
+		{
+			ClearResources();
+			plainText.r(IdleAction);
+			htmlText.r(IdleAction);
+			inPre = false;
+			inStyle = false;
+			baseUrl = "";
+			parser.CloseOpenElement();
+			parser.SetEncoding(GetEncodingName());
+			System.IO.TextReader n;
+			int aa;
+			char[] ab = new char[4096];
+			try
+			{
+				if (htmlString.Length > IdleAction || htmlSource != null)
+				{
+					if (htmlString.Length > IdleAction)
+					{
+						n = new System.IO.StringReader(htmlString);
+					}
+					else
+					{
+						n = DictionaryHelper.C(htmlSource, Configuration.U());
+					}
+					while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
+					{
+						if (htmlStreamMode)
+						{
+							parser.H(ab, IdleAction, aa);
+						}
+						else
+						{
+							htmlText.Wy(ab, IdleAction, aa);
+						}
+					}
+				}
+				if (htmlFile.Length > IdleAction)
+				{
+					ByteStream2 ac = null;
+					try
+					{
+						ac = new DecodingStream(new FileInputStream(htmlFile));
+						n = DictionaryHelper.C(ac, Configuration.U());
+						while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
+						{
+							if (htmlStreamMode)
+							{
+								parser.H(ab, IdleAction, aa);
+							}
+							else
+							{
+								htmlText.Wy(ab, IdleAction, aa);
+							}
+						}
+					}
+					finally
+					{
+						try
+						{
+							if (ac != null)
+							{
+								ac.ou();
+							}
+						}
+						catch (Exception)
+						{
+						}
+					}
+				}
+			}
+			catch (System.IO.IOException)
+			{
+				throw new PgpException(305, "Cannot read file.");
+			}
+			parser.FinishDocument(false);
+		}
+		public ByteContent GetImage(int n)
+		{
+			SetDelay(n);
+			return (ByteContent)images.N(n);
+		}
+		internal void SetDelay(int n)
+		{
+			if (n < IdleAction || n >= images.w())
+			{
+				throw new PgpException(202, "Inavlid ImageIndex.");
+			}
+			if (images.N(n) == null)
+			{
+				images.r(new ByteContent(), n);
+			}
+		}
+		public ObjectList GetDelay()
+		{
+			return images;
+		}
+		public string OpenRecordFile()
+		{
+			return htmlText.r();
+		}
+		public void SetServerCaKey(string n)
+		{
+			htmlString = n;
+			ParseHtml();
+		}
+		public string GetCurrentDirectory()
+		{
+			return currentDirectory;
+		}
+		public void SetCurrentDirectory(string n)
+		{
+			if (n.Equals(""))
+			{
+				n = ".";
+			}
+			currentDirectory = n;
+		}
+		private string ResolvePath(string n)
+		{
+			n = n.Trim();
+			if (System.IO.Path.IsPathRooted(n))
+			{
+				return n;
+			}
+			FilePath aa = new FilePath(this.currentDirectory, n);
+			return aa.Dw();
+		}
+		public string GetHtmlFilePath()
+		{
+			return htmlFile;
+		}
+		public void SetUserName(string n)
+		{
+			htmlFile = StringHelper.H(n);
+			ParseHtml();
+			if (n.Length > IdleAction)
+			{
+				SetCurrentDirectory(StringHelper.kD(n, IdleAction, n.LastIndexOf(FilePath.y, StringComparison.Ordinal) + SendAction));
+			}
+		}
+		private string ToContentId(string n)
+		{
+			TextBuffer2 aa = new TextBuffer2();
+			for (int ab = IdleAction; ab < n.Length; ab++)
+			{
+				char ac = n[ab];
+				if (char.IsLetterOrDigit(ac))
+				{
+					aa.yR(ac);
+				}
+				else
+				{
+					aa.yR(((int)ac).ToString());
+				}
+			}
+			return aa.r();
+		}
+		private int FindResource(string n, ObjectList aa)
+		{
+			for (int ab = IdleAction; ab < aa.w(); ab++)
+			{
+				if (((EmbeddedResource)aa.N(ab)).GetName().Equals(n))
+				{
+					return ab;
+				}
+			}
+			return -1;
+		}
+		private string GetResourceId(int n, ObjectList aa, string ab)
+		{
+			ab = StringHelper.H(3, ab);
+			if (n == -1 || n >= aa.w())
+			{
+				n = FindResource(ab, aa);
+			}
+			string ac;
+			if (n == -1)
+			{
+				string ad = ab.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.DO(ab, ab.IndexOf(".", StringComparison.Ordinal)) : "";
+				if (StringHelper.DU(ad, ".GIF"))
+				{
+					aa.Add(new ByteContent(ab, ToContentId(ab), "image/gif"));
+				}
+				else if (StringHelper.DU(ad, ".JPG") || StringHelper.DU(ad, ".JPEG"))
+				{
+					aa.Add(new ByteContent(ab, ToContentId(ab), "image/jpeg"));
+				}
+				else if (StringHelper.DU(ad, ".PNG"))
+				{
+					aa.Add(new ByteContent(ab, ToContentId(ab), "image/png"));
+				}
+				else if (StringHelper.DU(ad, ".BMP"))
+				{
+					aa.Add(new ByteContent(ab, ToContentId(ab), "image/bmp"));
+				}
+				else
+				{
+					aa.Add(new ByteContent(ab, ToContentId(ab), "application/binary"));
+				}
+				n = aa.w() - SendAction;
+			}
+			ac = ((ByteContent)aa.N(n)).GetContentId();
+			if (ac == null)
+			{
+				((ByteContent)aa.N(n)).SetContentId(ac = ToContentId(ab));
+			}
+			return ac;
+		}
+		private string ConvertDataUriToCid(string n)
+		{
+			if (!n.StartsWith("data:", StringComparison.Ordinal))
+			{
+				return "";
+			}
+			n = StringHelper.DO(n, "data:".Length);
+			int aa = n.IndexOf(";", StringComparison.Ordinal);
+			if (aa < 0)
+			{
+				return "";
+			}
+			string ab = StringHelper.kD(n, IdleAction, aa);
+			n = StringHelper.DO(n, aa + SendAction).Trim();
+			aa = n.IndexOf(",", StringComparison.Ordinal);
+			if (aa < 0)
+			{
+				return "";
+			}
+			string af = StringHelper.kD(n, IdleAction, aa).Trim();
+			n = StringHelper.DO(n, aa + SendAction).Trim();
+			if (!StringHelper.DU(af, "base64"))
+			{
+				return "";
+			}
+			byte[] ac = StringHelper.E(n);
+			string ad = "data-" + ToContentId(ab) + "-sha1-" + StringHelper.wy(HashComputer.ComputeSha1(ac));
+			int ae = FindResource(ad, images);
+			if (ae >= 0)
+			{
+				return ((ByteContent)images.U(ae)).GetContentId();
+			}
+			images.Add(new ByteContent(ac, ad, ab));
+			return ad;
+		}
+		private string GetImageId(int n, string aa)
+		{
+			return GetResourceId(n, images, aa);
+		}
+		private string GetLinkedFileId(int n, string aa)
+		{
+			return GetResourceId(n, linkedFiles, aa);
+		}
+		private string GetLinkedFileName(int n)
+		{
+			return ((EmbeddedResource)linkedFiles.N(n)).GetName();
+		}
+		private string GetLinkedFileContentType(int n)
+		{
+			return ((EmbeddedResource)linkedFiles.N(n)).GetContentType();
+		}
+		public override string GetMessageText()
+		{
+			return plainText.r();
+		}
+		public override void SetMessageText(string n)
+		{
+			plainText.r(IdleAction);
+			if (n != null)
+			{
+				plainText.yR(n);
+			}
+		}
+		public bool GetHtmlStreamMode()
+		{
+			return htmlStreamMode;
+		}
+		public void SetHtmlStreamMode(bool n)
+		{
+			htmlStreamMode = n;
+		}
+		private static string CombineUrl(string n, string aa)
+		{
+			if (StringHelper.Ht(n))
+			{
+				return aa;
+			}
+			if (StringHelper.Ht(aa))
+			{
+				return n;
+			}
+			if (aa.Length > SendAction && aa[SendAction] == ':')
+			{
+				return aa;
+			}
+			if (aa.StartsWith("/", StringComparison.Ordinal) || aa.StartsWith("\\", StringComparison.Ordinal))
+			{
+				int ab = n.IndexOf("/", StringComparison.Ordinal);
+				if (ab < 0)
+				{
+					ab = n.IndexOf("\\", StringComparison.Ordinal);
+				}
+				if (ab >= 0)
+				{
+					n = StringHelper.kD(n, IdleAction, ab + SendAction);
+				}
+				aa = StringHelper.DO(aa, SendAction);
+			}
+			if (!n.EndsWith("/", StringComparison.Ordinal) && !n.EndsWith("\\", StringComparison.Ordinal))
+			{
+				n += "/";
+			}
+			return n + aa;
+		}
+		public override void OnConnectionMessage(string n, int aa, string ab, string ac)
+		{
+			if (eventSink != null)
+			{
+				eventSink.OnLogMessage(n, aa, ab);
+			}
+		}
+		public override void OnReplyText(int n, string aa)
+		{
+			if (eventSink != null)
+			{
+				eventSink.OnServerError(n, aa);
+			}
+		}
+		public override void ForwardLimit(int n)
+		{
+			if (eventSink != null)
+			{
+				eventSink.OnResponseCode(n);
+			}
+		}
+		public override void OnDataBlock(int n, long aa, byte[] ab)
+		{
+			base.ReceivedData = ab;
+			if (eventSink != null)
+			{
+				eventSink.OnBytesTransferred(n, aa, ProgressTrackers[n].X(aa));
+			}
+		}
+		public override void ForwardCount(int n)
+		{
+			if (eventSink != null)
+			{
+				eventSink.OnProgressChanged(n);
+			}
+		}
+		public override void WriteTokenCode(int n, string aa)
+		{
+			if (eventSink != null)
+			{
+				eventSink.OnServerResponse(n, aa);
+			}
+		}
+		public void RaiseWarning(string n)
+		{
+			bool aa = false;
+			string ab;
+			if (plainText.y > IdleAction)
+			{
+				char ac = StringHelper.DF(plainText, plainText.y - SendAction);
+				if (ac == ' ' || ac == '\n')
+				{
+					aa = true;
+				}
+			}
+			if (removeStyleContent && inStyle)
+			{
+				return;
+			}
+			ab = n;
+			for (int ad = IdleAction; ad < ab.Length; ad++)
+			{
+				char ae = ab[ad];
+				switch (ae)
+				{
+				case '\t': break;
+				case '\n':break;
+				case '\r':break;
+				case '\x0001':
+					plainText.yR('<');
+					aa = false;
+					htmlText.yR("&lt;");
+					continue;
+				case '\x0002':
+					plainText.yR('>');
+					aa = false;
+					htmlText.yR("&gt;");
+					continue;
+				case '\x0003':
+					plainText.yR('&');
+					aa = false;
+					htmlText.yR("&amp;");
+					continue;
+				case '\x0004':
+					plainText.yR(' ');
+					aa = true;
+					htmlText.yR("");
+					continue;
+				case '\x0005':
+					plainText.yR('"');
+					aa = false;
+					htmlText.yR("&quot;");
+					continue;
+				case ' ':break;
+				default:
+					plainText.yR(ae);
+					aa = false;
+					htmlText.yR(ae);
+					continue;
+				}
+				htmlText.yR(ae);
+				if (inPre)
+				{
+					plainText.yR(ae);
+				}
+				else
+				{
+					if (aa)
+					{
+						continue;
+					}
+					plainText.yR(' ');
+				}
+				aa = true;
+			}
+		}
+		public void RaiseReset(string n, string aa)
+		{
+		}
+		public void RaiseDebug(string n)
+		{
+		}
+		public void RaiseClosed(string n)
+		{
+			if (plainText.y > IdleAction)
+			{
+				char aa = StringHelper.DF(plainText, plainText.y - SendAction);
+				if (aa != ' ' && aa != '\n')
+				{
+					plainText.yR(' ');
+				}
+			}
+			htmlText.yR(n);
+		}
+		public void RaiseListChanged(string n, string[] aa)
+		{
+			if (StringHelper.DU(n, "lt"))
+			{
+				aa[IdleAction] = LtMarker.ToString();
+				return;
+			}
+			if (StringHelper.DU(n, "gt"))
+			{
+				aa[IdleAction] = GtMarker.ToString();
+				return;
+			}
+			if (StringHelper.DU(n, "amp"))
+			{
+				aa[IdleAction] = AmpMarker.ToString();
+				return;
+			}
+			if (StringHelper.DU(n, "nbsp"))
+			{
+				aa[IdleAction] = NbspMarker.ToString();
+				return;
+			}
+			if (StringHelper.DU(n, "quot"))
+			{
+				aa[IdleAction] = QuotMarker.ToString();
+				return;
+			}
+		}
+		public void RaiseStateChanged(string n, string aa, string ab, bool ac)
+		{
+			htmlText.yR("<").yR(ab);
+			bool ad = StringHelper.DU(ab, "IMG");
+			bool ae = StringHelper.DU(ab, "LINK");
+			bool af = StringHelper.DU(ab, "BODY");
+			bool ag = StringHelper.DU(ab, "BASE");
+			if (StringHelper.DU(ab, "PRE"))
+			{
+				inPre = true;
+			}
+			if (StringHelper.DU(ab, "Style"))
+			{
+				inStyle = true;
+			}
+			for (int ah = IdleAction; ah < parser.attributeList.w(); ah++)
+			{
+				XmlAttribute aq = (XmlAttribute)parser.attributeList.N(ah);
+				string ai = aq.a();
+				string aj = aq.D();
+				if (aj.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("file:///", StringComparison.Ordinal))
+				{
+					aj = StringHelper.DO(aj, "file:///".Length);
+				}
+				htmlText.yR(" " + ai);
+				if (aj.Length > IdleAction)
+				{
+					bool ak = aj.IndexOf("://", StringComparison.Ordinal) >= 0;
+					if (!ak && !StringHelper.Ht(baseUrl) && !aj.StartsWith("data:", StringComparison.Ordinal))
+					{
+						ak = baseUrl.IndexOf("://", StringComparison.Ordinal) >= 0;
+					}
+					char al = aj.IndexOf("\"", StringComparison.Ordinal) > 0 ? '\'' : '"';
+					htmlText.yR("=" + al);
+					if (ad && !ak && StringHelper.DU(ai, "SRC"))
+					{
+						if (aj.StartsWith("data:", StringComparison.Ordinal))
+						{
+							if (convertImageDataToCid)
+							{
+								string am = ConvertDataUriToCid(aj);
+								if (StringHelper.Ht(am))
+								{
+									WriteTokenCode(IdleAction, "Failed to convert IMG data to CID: " + aj);
+								}
+								else
+								{
+									htmlText.yR("cid:" + am);
+								}
+							}
+							else
+							{
+								htmlText.yR(aj);
+							}
+						}
+						else
+						{
+							htmlText.yR("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
+						}
+					}
+					else if (ae && !ak && StringHelper.DU(ai, "HREF") && aj[IdleAction] != '/')
+					{
+						htmlText.yR("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
+					}
+					else if (af && !ak && StringHelper.DU(ai, "BACKGROUND"))
+					{
+						if (IsImageFile(aj))
+						{
+							htmlText.yR("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
+						}
+						else
+						{
+							htmlText.yR("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
+						}
+					}
+					else if (ag && StringHelper.DU(ai, "HREF"))
+					{
+						baseUrl = aj;
+						htmlText.yR(aj);
+					}
+					else
+					{
+						char[] an = aj.ToCharArray();
+						for (int ao = IdleAction; ao < an.Length; ao++)
+						{
+							switch (an[ao])
+							{
+							case '\x0001':
+								htmlText.yR("&lt;");
+								continue;
+							case '\x0002':
+								htmlText.yR("&gt;");
+								continue;
+							case '\x0003':
+								htmlText.yR("&amp;");
+								continue;
+							case '\x0004':
+								htmlText.yR("");
+								continue;
+							case '\x0005':
+								htmlText.yR("&quot;");
+								continue;
+							}
+							htmlText.yR(an[ao]);
+						}
+					}
+					htmlText.yR(al);
+				}
+			}
+			htmlText.yR(">");
+			if (StringHelper.DU(ab, "P"))
+			{
+				plainText.yR("\r\n\r\n");
+			}
+			else if (StringHelper.DU(ab, "BR") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD") || StringHelper.DU(ab, "UL") || StringHelper.DU(ab, "H1") || StringHelper.DU(ab, "H2") || StringHelper.DU(ab, "H3") || StringHelper.DU(ab, "H4") || StringHelper.DU(ab, "H5") || StringHelper.DU(ab, "H6") || StringHelper.DU(ab, "H7") || StringHelper.DU(ab, "H8") || StringHelper.DU(ab, "H9") || StringHelper.DU(ab, "DIV") || StringHelper.DU(ab, "OL") || StringHelper.DU(ab, "TR"))
+			{
+				plainText.yR("\r\n");
+			}
+			if (StringHelper.DU(ab, "TD") || StringHelper.DU(ab, "TH") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD"))
+			{
+				plainText.yR("  ");
+			}
+		}
+		public void RaiseProgress(string n, string aa, string ab, bool ac)
+		{
+			if (StringHelper.DU(ab, "PRE"))
+			{
+				inPre = false;
+			}
+			if (StringHelper.DU(ab, "Style"))
+			{
+				inStyle = false;
+			}
+			if (!ac)
+			{
+				htmlText.yR("</" + ab + ">");
+			}
+		}
+		public void RaiseLoaded(string n)
+		{
+			htmlText.yR("<?" + n + ">");
+		}
+		public void RaiseNotice(string n)
+		{
+			htmlText.yR("<!--" + n + "-->");
+		}
+		public void RaiseSaved(string n, string aa)
+		{
+			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.DU(n, "endif"))
+			{
+				htmlText.yR("<![" + n + "]>");
+				return;
+			}
+			htmlText.yR("<![ " + n + " [" + aa + "]]>");
+		}
+		public void RaiseOpened(string n)
+		{
+			htmlText.yR("<!" + n + ">");
+		}
+		private bool IsImageFile(string n)
+		{
+			n = n.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim();
+			if (n.EndsWith(".jpg", StringComparison.Ordinal) || n.EndsWith(".bmp", StringComparison.Ordinal) || n.EndsWith(".png", StringComparison.Ordinal) || n.EndsWith(".gif", StringComparison.Ordinal) || n.EndsWith(".jpeg", StringComparison.Ordinal))
+			{
+				return true;
+			}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    /// <summary>
+    /// Returns a long on each call.
+    /// </summary>
+    internal interface ICounter
+    {
+        long NextCount();
+    }
+}

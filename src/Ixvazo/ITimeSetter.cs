@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    /// <summary>
+    /// Same (long, int) shape as the number readers.
+    /// </summary>
+    internal interface ITimeSetter
+    {
+        void SetTime(long p0, int p1);
+    }
+}

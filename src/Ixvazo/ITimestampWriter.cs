@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    /// <summary>
+    /// Timestamp given as a long plus an int.
+    /// </summary>
+    internal interface ITimestampWriter
+    {
+        void WriteTimestamp(long p0, int p1);
+    }
+}

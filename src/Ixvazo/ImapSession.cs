@@ -1,0 +1,4103 @@
+namespace Ixvazo
+{
+	using Ixvazo;
+	using System.IO;
+	using System.Text;
+	using System;
+	using System.Globalization;
+	using System.Threading;
+
+	internal class ImapSession : FileTransfer
+	{
+		public const int ErrorBusy = 311;
+
+		public const int ErrorNotSelected = 312;
+
+		public const int ErrorInvalidArgument = 313;
+
+		public const int ErrorMailboxRequired = 314;
+
+		public const int ErrorMessageSetEmpty = 315;
+
+		public const int ErrorUnknownEncoding = 317;
+
+		public const int ErrorFileExists = 318;
+
+		public const int ErrorGmailExtensionsMissing = 630;
+
+		public const int ErrorGmailLabelsEmpty = 635;
+
+		private const int ActionNone = 0;
+
+		private const int ActionNoop = 1;
+
+		private const int ActionConnect = 2;
+
+		private const int ActionLogout = 3;
+
+		private const int ActionSelect = 4;
+
+		private const int ActionExamine = 5;
+
+		private const int ActionCreate = 6;
+
+		private const int ActionDelete = 7;
+
+		private const int ActionRename = 8;
+
+		private const int ActionSearch = 9;
+
+		private const int ActionAppend = 10;
+
+		private const int ActionCopy = 11;
+
+		private const int ActionCheck = 12;
+
+		private const int ActionExpunge = 13;
+
+		private const int ActionClose = 14;
+
+		private const int ActionList = 15;
+
+		private const int ActionListSubscribed = 16;
+
+		private const int ActionSubscribe = 17;
+
+		private const int ActionUnsubscribe = 18;
+
+		private const int ActionFetchInfo = 19;
+
+		private const int ActionFetchHeaders = 20;
+
+		private const int ActionFetchText = 21;
+
+		private const int ActionFetchPart = 22;
+
+		private const int ActionSetFlags = 23;
+
+		private const int ActionAddFlags = 24;
+
+		private const int ActionRemoveFlags = 25;
+
+		private const int ActionMove = 26;
+
+		private const int ActionMarkDeleted = 27;
+
+		private const int ActionRawCommand = 28;
+
+		private const int ModeFetchAfterSearch = 29;
+
+		private const int ModeSort = 30;
+
+		private const int ActionGetAcl = 31;
+
+		private const int ActionDeleteAcl = 32;
+
+		private const int ActionSetAcl = 33;
+
+		private const int ActionReserved = 34;
+
+		private const int ActionFetchPartMime = 50;
+
+		private const int ActionFetchMimeHeaders = 51;
+
+		private const int ActionIdleCommand = 52;
+
+		private const int ActionIdling = 53;
+
+		private const int ActionCapability = 54;
+
+		private const int ActionIdleDone = 55;
+
+		public const int AuthLogin = 0;
+
+		public const int AuthCramMd5 = 1;
+
+		public const int AuthNtlm = 2;
+
+		public const int AuthPlainAlt = 3;
+
+		public const int AuthSaslPlain = 4;
+
+		public const int AuthDigestMd5 = 5;
+
+		public const int AuthKerberos = 6;
+
+		public const int AuthXoauth2 = 7;
+
+		private const int SslAutomatic = 0;
+
+		private const int SslImplicit = 1;
+
+		private const int SslExplicit = 2;
+
+		private const int SslNone = 3;
+
+		internal const int DefaultPort = 143;
+
+		internal const int DefaultSslPort = 993;
+
+		internal const string OpenParen = "(";
+
+		internal const string CloseParen = ")";
+
+		private int currentAction;
+
+		private int responseMode;
+
+		private int existsCount;
+
+		private long messageSize;
+
+		private long messageSizeLong;
+
+		private string[] charsetAliases;
+
+		private int recentCount;
+
+		private bool enableIdle;
+
+		private bool disconnectAfterIdle;
+
+		private bool suppressEvents;
+
+		private bool useUid;
+
+		private bool peek;
+
+		private string searchResponse;
+
+		private bool mailboxSelected;
+
+		private bool overwrite;
+
+		private bool foldHeaders;
+
+		private long partOffset;
+
+		private long partEnd;
+
+		private bool ignoreEmptyHeaderFields;
+
+		private bool autoDecodeText;
+
+		private bool fetchParts;
+
+		private bool alwaysReturnUids;
+
+		private bool skipFetchAfterSearch;
+
+		private int commandTag;
+
+		private string aclUser;
+
+		private string aclRights;
+
+		private string rawCommand;
+
+		private string mailbox;
+
+		private string mailboxFlags;
+
+		private string transferEncoding;
+
+		private string bodyCharset;
+
+		private string contentType;
+
+		private string envelopeDate;
+
+		private string internalDate;
+
+		private string messageFlags;
+
+		private string fromList;
+
+		private int headerLimit;
+
+		private ObjectList headers;
+
+		private string messageUid;
+
+		private string inReplyTo;
+
+		private string envelopeMessageId;
+
+		private string replyToList;
+
+		private string senderList;
+
+		private string messageSet;
+
+		private string fetchedGmailId;
+
+		private string fetchedGmailThreadId;
+
+		private string fetchedGmailLabels;
+
+		private string envelopeSubject;
+
+		private ByteBuffer2 messageData;
+
+		private string messageCharset;
+
+		private string newMailboxName;
+
+		private string partId;
+
+		private string password;
+
+		private string partHeaders;
+
+		private string searchCriteria;
+
+		private string sortCriteria;
+
+		private string capabilities;
+
+		private string lastFetchResponse;
+
+		private string fetchItems;
+
+		private string user;
+
+		private bool decodeHeaders;
+
+		private string uidValidity;
+
+		private string authorizationIdentity;
+
+		private string partTransferEncoding;
+
+		private string partCharset;
+
+		private int messagePartLimit;
+
+		private int messageInfoLimit;
+
+		private int mailboxLimit;
+
+		private ObjectList recipients;
+
+		private ObjectList messageParts;
+
+		private ObjectList messageInfos;
+
+		private ObjectList mailboxes;
+
+		private bool utf7MailboxNames;
+
+		private IRemoteWriter eventSink;
+
+		private AuthEncodingStream codec;
+
+		private string appendDateTime;
+
+		protected internal string gmailUpdateKey;
+
+		protected internal string gmailUpdateValue;
+
+		private bool useAttachmentNameParam;
+
+		private string profile;
+
+		private string idleTag;
+
+		private string gmailSearchString;
+
+		private string gmailSearchId;
+
+		private string gmailSearchThreadId;
+
+		private string gmailSearchLabels;
+
+		private string gmailMessageId;
+
+		private string gmailMessageThreadId;
+
+		private string gmailMessageLabels;
+
+		private bool includeHeaders;
+
+		private bool fetchTextAndHeaders;
+
+		private bool sendIdCommand;
+
+		public ImapSession(object aa, object ab) : base(aa, ab)
+		{
+			if (aa is IRemoteWriter) 
+			{
+				eventSink = (IRemoteWriter) aa;
+			}
+			InitializeState();
+		}
+
+		public override void Reset() {
+			InitializeState();
+		}
+
+		private void InitializeState()
+		{
+			aclUser = "";
+			aclRights = "";
+			currentAction = 0;
+			responseMode = 0;
+			rawCommand = "";
+			mailbox = "Inbox";
+			mailboxFlags = "";
+			transferEncoding = "";
+			bodyCharset = "";
+			contentType = "";
+			existsCount = 0;
+			envelopeDate = "";
+			internalDate = "";
+			messageFlags = "";
+			fromList = "";
+			headerLimit = -1;
+			headers = new ObjectList();
+			messageUid = "";
+			inReplyTo = "";
+			envelopeMessageId = "";
+			replyToList = "";
+			senderList = "";
+			messageSet = "";
+			fetchedGmailId = "";
+			fetchedGmailThreadId = "";
+			fetchedGmailLabels = "";
+			messageSize = 0;
+			messageSizeLong = 0;
+			envelopeSubject = "";
+			messageData = new ByteBuffer2();
+			messageCharset = "";
+			newMailboxName = "";
+			partId = "";
+			password = "";
+			recentCount = 0;
+			partHeaders = "";
+			searchCriteria = "";
+			sortCriteria = "";
+			capabilities = "";
+			lastFetchResponse = "";
+			fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
+			enableIdle = false;
+			useUid = false;
+			peek = false;
+			user = "";
+			searchResponse = null;
+			mailboxSelected = false;
+			overwrite = false;
+			foldHeaders = false;
+			suppressEvents = false;
+			partOffset = 0;
+			partEnd = 0;
+			ignoreEmptyHeaderFields = false;
+			fetchParts = false;
+			autoDecodeText = false;
+			decodeHeaders = true;
+			alwaysReturnUids = false;
+			uidValidity = "";
+			skipFetchAfterSearch = false;
+			authorizationIdentity = "";
+			partTransferEncoding = "";
+			partCharset = "";
+			commandTag = 0;
+			messagePartLimit = -1;
+			messageInfoLimit = -1;
+			mailboxLimit = -1;
+			recipients = new ObjectList();
+			messageParts = new ObjectList();
+			messageInfos = new ObjectList();
+			mailboxes = new ObjectList();
+			utf7MailboxNames = true;
+			codec = new AuthEncodingStream(null, new object());
+			appendDateTime = "";
+			gmailUpdateKey = "";
+			gmailUpdateValue = "";
+			useAttachmentNameParam = false;
+			includeHeaders = false;
+			fetchTextAndHeaders = false;
+			sendIdCommand = false;
+			SetRawSocketData(SecurityProvider.CrLfBytes);
+			codec.DN(true);
+			try
+			{
+				SetRemotePort(DefaultPort);
+			}
+			catch (PgpException)
+			{
+			}
+			base.Mode = DefaultPort;
+		}
+
+		public override void AttachSink(object aa) {
+			if (aa is IRemoteWriter) 
+			{
+				eventSink = (IRemoteWriter) aa;
+			}
+			base.AttachSink(aa);
+		}
+
+		public override void SetState2(int aa) {
+			if (aa == 6) 
+			{
+				doe = true;
+			}
+			base.SetState2(aa);
+		}
+
+		public override void SetCharsetMode(int aa) {
+			base.SetCharsetMode(aa);
+			if (aa == 0) 
+			{
+				Configuration.I(null);
+			}
+			else
+			{
+				if (aa == 1) 
+				{
+					Configuration.I("ISO-2022-JP");
+				}
+			}
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty aa) {
+			if (aa.IsNamed("AlwaysReturnUIDs")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + alwaysReturnUids;
+				}
+				alwaysReturnUids = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("PrivateSimpleSearch")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return SimpleSearch();
+				}
+			}
+			else if (aa.IsNamed("FetchOption")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return fetchItems;
+				}
+				fetchItems = aa.GetValue();
+			}
+			else if (aa.IsNamed("EnableIMAPIDLE")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + enableIdle;
+				}
+				enableIdle = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("MessagePartLimit")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + messagePartLimit;
+				}
+				messagePartLimit = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("MessageInfoLimit")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + messageInfoLimit;
+				}
+				messageInfoLimit = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("MailboxLimit")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + mailboxLimit;
+				}
+				mailboxLimit = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("HeaderLimit")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + headerLimit;
+				}
+				headerLimit = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("IgnoreEmptyHeaderFields")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + ignoreEmptyHeaderFields;
+				}
+				ignoreEmptyHeaderFields = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AuthorizationIdentity")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return (authorizationIdentity==null?"":authorizationIdentity);
+				}
+				authorizationIdentity = aa.GetValue();
+			}
+			else if (aa.IsNamed("AutoDecodeText")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + autoDecodeText;
+				}
+				autoDecodeText = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AutoDecodeHeaders")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + GetDecodeHeaders();
+				}
+				SetDecodeHeaders(aa.GetBooleanValue());
+			}
+			else if (aa.IsNamed("FetchAfterSearch")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + !skipFetchAfterSearch;
+				}
+				skipFetchAfterSearch = !aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("MessageSizeLong")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + messageSizeLong;
+				}
+				messageSizeLong = aa.GetLongValue();
+			}
+			else if (aa.IsNamed("FetchMessageMIMEPartHeaders")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "";
+				}
+				FetchPartHeaders(aa.GetRawValue());
+				return "" + partHeaders;
+			}
+			else if (aa.IsNamed("UTF7MailboxNames")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + utf7MailboxNames;
+				}
+				utf7MailboxNames = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AppendToMailboxDateTime")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return appendDateTime;
+				}
+				appendDateTime = aa.GetValue();
+			}
+			else if (aa.IsNamed("UseAttachmentNameParam")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + useAttachmentNameParam;
+				}
+				useAttachmentNameParam = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AuthMechanism")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + GetState();
+				}
+				SetState2(aa.GetIntValue());
+			}
+			else if (aa.IsNamed("IncludeHeaders")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + includeHeaders;
+				}
+				includeHeaders = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("FetchTextAndHeaders")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + fetchTextAndHeaders;
+				}
+				fetchTextAndHeaders = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("SendIDCommand")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return "" + sendIdCommand;
+				}
+				sendIdCommand = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("CharsetAlias")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return GetCharsetAliases();
+				}
+				SetCharsetAliases(aa.GetValue());
+			}
+			else if (aa.IsNamed("FetchMessageInfoResp")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return GetLastFetchResponse();
+				}
+				ParseStoredFetchResponse(aa.GetValue());
+			}
+			else if (aa.IsNamed("MessageHeadersStringFolded")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					if (!foldHeaders)
+					{
+						return "False";
+					}
+
+					return "True";
+				}
+				foldHeaders = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("IsIDLING") && aa.IsValueless())
+			{
+				if (IsConnected()) 
+				{
+					if (this.currentAction == ActionIdleCommand || this.currentAction == ActionIdling) 
+					{
+						return "True";
+					}
+				}
+				return "False";
+			}
+			else if (aa.IsNamed("Profile")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return profile;
+				}
+				SetProfile(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("GmailMessageLabels")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailMessageLabels;
+				}
+				gmailMessageLabels = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailMessageId")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailMessageId;
+				}
+				gmailMessageId = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailMessageThreadId")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailMessageThreadId;
+				}
+				gmailMessageThreadId = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailSearchCriteriaString")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailSearchString;
+				}
+				gmailSearchString = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailSearchCriteriaId")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailSearchId;
+				}
+				gmailSearchId = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailSearchCriteriaThreadId")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailSearchThreadId;
+				}
+				gmailSearchThreadId = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailSearchCriteriaLabels")) 
+			{
+				if (aa.IsValueless()) 
+				{
+					return gmailSearchLabels;
+				}
+				gmailSearchLabels = aa.GetRawValue();
+			}
+			else if (aa.IsNamed("GmailResetMessageLabels") && aa.IsValueless()) 
+			{
+				ResetGmailLabels();
+			}
+			else if (aa.IsNamed("GmailAddMessageLabels") && !aa.IsValueless()) 
+			{
+				AddGmailLabels(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("GmailUnsetMessageLabels") && aa.IsValueless()) 
+			{
+				RemoveGmailLabels();
+			}
+			else
+			{
+				if (aa.IsNamed("GmailId") && aa.IsValueless()) 
+				{
+					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailA();
+				}
+				if (aa.IsNamed("GmailLabels") && aa.IsValueless()) 
+				{
+					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailC();
+				}
+				if (aa.IsNamed("GmailThreadId") && aa.IsValueless()) 
+				{
+					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailB();
+				}
+				return base.ApplyConfigProperty(aa);
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Starts IDLE and returns with the action left as idling. If anything fails before that,
+		/// the finally block disconnects, but only when this call opened the connection.
+		/// </summary>
+		public void GetSynchronizeEvents()
+		{
+			if (currentAction != 0) 
+			{
+				throw new PgpException(312, "Busy performing current action.");
+			}
+			disconnectAfterIdle = !IsConnected();
+			try
+			{
+				if (!HasCapability("IDLE"))
+				{
+					throw new PgpException(311, "The IMAP server does not support IDLE.");
+				}
+				RunAction(4);
+				SendCommandLine("IDLE", null, null, null, false);
+				SetSendEnabled(true);
+				currentAction = ActionIdling;
+				idleTag = StringHelper.Hw(commandTag);
+			}
+			finally
+			{
+				if (currentAction != ActionIdling) 
+				{
+					if (IsConnected()) 
+					{
+						if (disconnectAfterIdle) 
+						{
+							try
+							{
+								r(false, false);
+							}
+							catch(PgpException)
+							{
+							}
+						}
+					}
+				}
+			}
+		}
+
+		public void AttachCurrentThread()
+		{
+			if (currentAction == 0)
+				return;
+			if (currentAction != ActionIdling)
+				throw new PgpException(311, "IDLE has not yet started. Please wait and retry the action.");
+			EndIdle(true);
+		}
+
+		public void GetActiveThread()
+		{
+			RunAction(10);
+		}
+
+		public void IsReady()
+		{
+			RunAction(ActionCheck);
+		}
+
+		public void IsWindowsPlatform()
+		{
+			RunAction(14);
+		}
+
+		public void GetAbsoluteTimeout()
+		{
+			RunAction(2);
+			if (sendIdCommand && HasCapability("ID"))
+			{
+				string aa = "ID (\"name\" \"IPWorksIMAP\")";
+				SetRawCommand(aa);
+			}
+			if (profile.Contains("gmail") && !HasCapability("X-GM-EXT-1"))
+			{
+				Disconnect();
+				throw new PgpException(635, "Gmail extensions are not supported: Connection aborted.");
+			}
+		}
+
+		public void GetRecordFile()
+		{
+			RunAction(11);
+		}
+
+		public void GetDelay()
+		{
+			RunAction(6);
+		}
+
+		public void GetCharsetModeValue()
+		{
+			RunAction(7);
+		}
+
+		public void StartTimeoutClock()
+		{
+			RunAction(ActionMarkDeleted);
+		}
+
+		public void ApplyConfig(string aa)
+		{
+			aclUser = aa;
+			RunAction(ActionDeleteAcl);
+		}
+
+		public void UpdateDelayClock()
+		{
+			RunAction(ActionGetAcl);
+		}
+
+		public void JoinPath(string aa, string ab)
+		{
+			aclUser = aa;
+			aclRights = ab;
+			RunAction(ActionSetAcl);
+		}
+
+		/// <summary>
+		/// Runs a search without the follow-up fetch and returns the text after "* SEARCH ", or an
+		/// empty string when there are no hits. The flag is always restored.
+		/// </summary>
+		private string SimpleSearch()
+		{
+			skipFetchAfterSearch = true;
+			try
+			{
+				SearchMessages(searchCriteria);
+				int aa = searchResponse.IndexOf(" ", StringComparison.Ordinal);
+				if (aa == - 1)
+				{
+					return "";
+				}
+				aa = searchResponse.IndexOf(" ", aa + 1, StringComparison.Ordinal);
+				if (aa == - 1)
+				{
+					return "";
+				}
+				return StringHelper.DO(searchResponse, aa + 1);
+			}
+			finally
+			{
+				skipFetchAfterSearch = false;
+			}
+		}
+
+		public override void Disconnect()
+		{
+			RunAction(3);
+		}
+
+		public void OpenRecordFile()
+		{
+			RunAction(5);
+		}
+
+		public void CloseRecordFile()
+		{
+			RunAction(13);
+		}
+
+		public void FetchHeaders()
+		{
+			RunAction(ActionFetchHeaders);
+		}
+
+		public void ResetContent()
+		{
+			bodyCharset = "";
+			partCharset = "";
+			RunAction(ActionFetchInfo);
+		}
+
+		/// <summary>
+		/// The file check comes first so an existing file is never overwritten unless overwrite is
+		/// on. When parts are fetched, the part's MIME headers are read first to learn its encoding
+		/// and charset.
+		/// </summary>
+		public void SaveToFile(string aa)
+		{
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).w())
+			{
+				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
+			}
+			SetPartId(aa);
+			if (fetchParts) 
+			{
+				partTransferEncoding = "";
+				partCharset = "";
+				RunAction(ActionFetchPartMime);
+			}
+			try
+			{
+				if (CleanSession() && includeHeaders) 
+				{
+					try
+					{
+						if (base.FileName.Length != 0) 
+						{
+							OpenFileForWrite(0);
+						}
+					}
+					catch (PgpException x)
+					{
+						SetLastException(x);
+						ReportError(x);
+					}
+					ExecuteAction(ActionFetchMimeHeaders, aa);
+				}
+				RunAction(ActionFetchPart);
+			}
+			finally
+			{
+				base.IsReady();
+			}
+		}
+
+		public void FetchToFile()
+		{
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).w())
+			{
+				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
+			}
+			try
+			{
+				if (CleanSession() && includeHeaders) 
+				{
+					try
+					{
+						if (base.FileName.Length != 0) 
+						{
+							OpenFileForWrite(0);
+						}
+					}
+					catch (PgpException x)
+					{
+						SetLastException(x);
+						ReportError(x);
+					}
+					if (!fetchTextAndHeaders) 
+					{
+						RunAction(ActionFetchHeaders);
+					}
+				}
+				RunAction(ActionFetchText);
+			}
+			finally
+			{
+				base.IsReady();
+			}
+		}
+
+		public void AppendMessage()
+		{
+			RunAction(ActionList);
+		}
+
+		public void Fetch()
+		{
+			RunAction(ActionListSubscribed);
+		}
+
+		public string DecodeCharset(string aa)
+		{
+			return SyndicationDate.NormalizeToLocal(aa);
+		}
+
+		public void CopyMessages()
+		{
+			RunAction(ActionMove);
+		}
+
+		public void ListMailboxes()
+		{
+			RunAction(1);
+		}
+
+		public void RenameMailbox(string aa)
+		{
+			newMailboxName = aa;
+			RunAction(8);
+		}
+
+		public void ReplaceLabels()
+		{
+			RunAction(ActionSetFlags);
+		}
+
+		public void SearchMessages(string aa)
+		{
+			searchCriteria = (aa != null ? aa : "") + "";
+			RunAction(9);
+		}
+
+		public void ListSubscribed()
+		{
+			RunAction(4);
+		}
+
+		public void ParseIntLenient(string aa)
+		{
+			messageFlags = aa;
+			RunAction(ActionAddFlags);
+		}
+
+		public void Store()
+		{
+			RunAction(ActionSubscribe);
+		}
+
+		public void RemoveLabels()
+		{
+			RunAction(ActionRemoveFlags);
+		}
+
+		public void AddLabels()
+		{
+			RunAction(ActionUnsubscribe);
+		}
+
+		public void ApplyRequest(ByteStream2 aa)
+		{
+			SetLocalStream(aa);
+			if (LocalStream != null) 
+			{
+				base.FileName = "";
+			}
+		}
+
+		public void FetchPartHeaders(string aa)
+		{
+			ExecuteAction(ActionFetchMimeHeaders, aa);
+		}
+
+		public bool IsPeekEnabled()
+		{
+			return peek;
+		}
+
+		public void OnCommitResult(bool aa)
+		{
+			peek = aa;
+		}
+
+		public string GetAuthorizationIdentity()
+		{
+			return authorizationIdentity;
+		}
+
+		public void SetAuthorizationIdentity(string aa)
+		{
+			authorizationIdentity = aa;
+		}
+
+		public int GetCommandState()
+		{
+			return currentAction;
+		}
+
+		public void SetPartOffset(long aa)
+		{
+			partOffset = aa;
+		}
+
+		public long GetPartOffset()
+		{
+			return partOffset;
+		}
+
+		public void SetPartEnd(long aa)
+		{
+			partEnd = aa;
+		}
+
+		public long GetPartEnd()
+		{
+			return partEnd;
+		}
+
+		public void ParseLong(string aa)
+		{
+			gmailUpdateKey = aa;
+		}
+
+		public void SetServerCaKey(string aa)
+		{
+			gmailUpdateValue = aa;
+		}
+
+		public void SetRawCommand(string aa)
+		{
+			rawCommand = (aa != null ? aa : "") + "";
+			if (enableIdle && StringHelper.DU(aa, "IDLE")) 
+			{
+				RunAction(ActionIdleCommand);
+			}
+			else
+			{
+				RunAction(ActionRawCommand);
+			}
+		}
+
+		public string GetCurrentMailbox()
+		{
+			return mailbox;
+		}
+
+		/// <summary>
+		/// The null check applies to the whole expression, so a null becomes "" and any other value
+		/// is kept as is.
+		/// </summary>
+		public void PassThrough(string aa)
+		{
+			mailbox = aa != null ? aa : "" + "";
+		}
+
+		public string GetMailboxFlags()
+		{
+			return mailboxFlags;
+		}
+
+		public NamedReference GetRecipient(int aa) {
+			EnsureRecipient(aa);
+			return (NamedReference) recipients.N(aa);
+		}
+
+		internal void EnsureRecipient(int aa) {
+			if (aa < 0 || aa >= recipients.w()) 
+			{
+				throw new PgpException(202, "Invalid RecipientIndex.");
+			}
+			if (recipients.N(aa) == null) 
+			{
+				recipients.r(new NamedReference(), aa);
+			}
+		}
+
+		public ObjectList GetRecipients() {
+			return recipients;
+		}
+
+		public string GetRecipientListPrimary() {
+			return ListTokenizer.JoinValues(recipients, 0);
+		}
+
+		public string GetRecipientListSecondary() {
+			return ListTokenizer.JoinValues(recipients, 1);
+		}
+
+		public int GetRecipientCount() {
+			return recipients.w();
+		}
+
+		public void SetRecipientCount(int aa) {
+			if (aa >= 0) 
+			{
+				if (aa <= recipients.w()) 
+				{
+					recipients.w(aa);
+					return;
+				}
+				for (int ab = recipients.w(); ab < aa; ab++) 
+				{
+					recipients.Add(new NamedReference());
+				}
+			}
+		}
+
+		public ObjectList GetGmailMessages() {
+			return messageInfos;
+		}
+
+		public int GetGmailMessageCount() {
+			return messageInfos.w();
+		}
+
+		public ObjectList GetAttachmentParts() {
+			return messageParts;
+		}
+
+		public int GetAttachmentPartCount() {
+			return messageParts.w();
+		}
+
+		public TriPartValue GetMailbox(int aa) {
+			EnsureMailbox(aa);
+			return (TriPartValue) mailboxes.N(aa);
+		}
+
+		internal void EnsureMailbox(int aa) {
+			if (aa < 0 || aa >= mailboxes.w()) 
+			{
+				throw new PgpException(202, "Invalid MailboxIndex.");
+			}
+			if (mailboxes.N(aa) == null) 
+			{
+				mailboxes.r(new TriPartValue(), aa);
+			}
+		}
+
+		public ObjectList GetMailboxes() {
+			return mailboxes;
+		}
+
+		public int GetMailboxCount() {
+			return mailboxes.w();
+		}
+
+		public void SetMailboxCount(int aa) {
+			if (aa >= 0) 
+			{
+				if (aa <= mailboxes.w()) 
+				{
+					mailboxes.w(aa);
+					return;
+				}
+				for (int ab = mailboxes.w(); ab < aa; ab++) 
+				{
+					mailboxes.Add(new TriPartValue());
+				}
+			}
+		}
+
+		public int GetMessageCount()
+		{
+			return GetRemotePort();
+		}
+
+		public void SetMessageCount(int aa)
+		{
+			SetRemotePort(aa);
+		}
+
+		public string GetLastResponse()
+		{
+			return GetRemoteHost();
+		}
+
+		public void SetLastResponse(string aa)
+		{
+			SetRemoteHost(aa);
+		}
+
+		public string GetContentType()
+		{
+			return transferEncoding;
+		}
+
+		public string GetContentTypeName()
+		{
+			return contentType;
+		}
+
+		public int GetExists()
+		{
+			return existsCount;
+		}
+
+		public string GetEnvelopeDate()
+		{
+			return envelopeDate;
+		}
+
+		public string GetInternalDate()
+		{
+			return internalDate;
+		}
+
+		public string GetMessageFlags()
+		{
+			return messageFlags;
+		}
+
+		public void SetEnvelopeSubject(string aa)
+		{
+			messageFlags = aa != null ? aa : "" + "";
+		}
+
+		public string GetEnvelopeSubject()
+		{
+			return fromList;
+		}
+
+		public ObjectList GetAttachments()
+		{
+			return headers;
+		}
+
+		public string GetHeaders()
+		{
+			return FormatHeaders(foldHeaders);
+		}
+
+		public void SetEnvelopeHeaders(string aa)
+		{
+			HeaderBlock.ParseInto(headers, aa);
+		}
+
+		public string GetMessageUid()
+		{
+			return messageUid;
+		}
+
+		public string GetEnvelopeCc()
+		{
+			return inReplyTo;
+		}
+
+		public string GetEnvelopeBcc()
+		{
+			return envelopeMessageId;
+		}
+
+		public string GetEnvelopeInReplyTo()
+		{
+			return replyToList;
+		}
+
+		public string GetEnvelopeMessageId()
+		{
+			return senderList;
+		}
+
+		public string GetMessageSet()
+		{
+			return messageSet;
+		}
+
+		public void SetMessageSet(string aa)
+		{
+			if (aa == null || !aa.Equals(messageSet)) 
+			{
+				transferEncoding = partTransferEncoding = "";
+			}
+			messageSet = aa != null ? aa : "" + "";
+		}
+
+		public long GetMessageSize()
+		{
+			return messageSize;
+		}
+
+		public string GetEnvelopeFrom()
+		{
+			return envelopeSubject;
+		}
+
+		public string GetMessageData()
+		{
+			try
+			{
+				if (!messageCharset.Equals(""))
+				{
+					return StringHelper.Di(messageData.r(), ResolveCharsetAlias(messageCharset));
+				}
+				return Configuration.D(messageData.r());
+			} catch (Exception ex) {
+				PgpException fVE = new PgpException(ex);
+				WriteTokenCode(fVE.E(), fVE.N());
+				return StringHelper.Di(messageData.r(), null);
+			}
+		}
+
+		public void SetMessageData(string aa)
+		{
+			string text = (aa != null ? aa : "" + "");
+			messageData.K(Configuration.N(text));
+			messageCharset = "";
+		}
+
+		public void SetFetchParts(bool aa)
+		{
+			fetchParts = aa;
+			autoDecodeText = aa;
+		}
+
+		public bool IsFetchPartsEnabled()
+		{
+			return fetchParts;
+		}
+
+		public void SetDecodeHeaders(bool aa)
+		{
+			decodeHeaders = aa;
+		}
+
+		public bool GetDecodeHeaders()
+		{
+			return decodeHeaders;
+		}
+
+		public bool IsOverwriteEnabled()
+		{
+			return overwrite;
+		}
+
+		public void SetOverwrite(bool aa)
+		{
+			overwrite = aa;
+		}
+
+		public bool IsHeaderFolding()
+		{
+			return foldHeaders;
+		}
+
+		public void SetHeaderFolding(bool aa)
+		{
+			foldHeaders = aa;
+		}
+
+		public string GetPartId()
+		{
+			return partId;
+		}
+
+		public void SetPartId(string aa)
+		{
+			partId = aa != null ? aa : "" + "";
+		}
+
+		public string GetSearchCriteria()
+		{
+			return password;
+		}
+
+		public void SetUidValidity(string aa)
+		{
+			password = aa != null ? aa : "" + "";
+		}
+
+		public int GetRecentCount()
+		{
+			return recentCount;
+		}
+
+		public string GetSortCriteria()
+		{
+			return sortCriteria;
+		}
+
+		/// <summary>
+		/// Strips any outer parentheses, one layer per pass, e.g. "((DATE))" becomes "DATE". The
+		/// parentheses are added back when the command is built.
+		/// </summary>
+		public void SetSortCriteria(string aa)
+		{
+			if (aa == null)
+			{
+				aa = "";
+			}
+			while (aa.StartsWith("(", StringComparison.Ordinal))
+			{
+				int num = aa.Length;
+				if (aa[num - 1] == ')')
+				{
+					num--;
+				}
+				aa = StringHelper.kD(aa, 1, num);
+			}
+			sortCriteria = aa;
+		}
+
+		public bool IsUseUid()
+		{
+			return useUid;
+		}
+
+		public string GetUidValidity()
+		{
+			return uidValidity;
+		}
+
+		public void SetUseUid(bool aa)
+		{
+			useUid = aa;
+		}
+
+		public string GetMessageInfoLabels()
+		{
+			return user;
+		}
+
+		public void SetMessageInfoLabels(string aa)
+		{
+			user = aa != null ? aa : "" + "";
+		}
+
+		public string GetGmailMessageId()
+		{
+			return gmailMessageId;
+		}
+
+		public void SetGmailMessageId(string aa)
+		{
+			gmailMessageId = aa;
+		}
+
+		public string GetGmailMessageLabels()
+		{
+			return gmailMessageLabels;
+		}
+
+		public void SetGmailMessageLabels(string aa)
+		{
+			gmailMessageLabels = aa;
+		}
+
+		public string GetGmailMessageThreadId()
+		{
+			return gmailMessageThreadId;
+		}
+
+		public void SetGmailMessageThreadId(string aa)
+		{
+			gmailMessageThreadId = aa;
+		}
+
+		public string GetGmailSearchCriteriaId()
+		{
+			return gmailSearchId;
+		}
+
+		public void SetGmailSearchCriteriaId(string aa)
+		{
+			gmailSearchId = aa;
+		}
+
+		public string GetGmailSearchCriteriaString()
+		{
+			return gmailSearchString;
+		}
+
+		public void SetGmailSearchCriteriaString(string aa)
+		{
+			gmailSearchString = aa;
+		}
+
+		public string GetGmailSearchCriteriaThreadId()
+		{
+			return gmailSearchThreadId;
+		}
+
+		public void SetGmailSearchCriteriaThreadId(string aa)
+		{
+			gmailSearchThreadId = aa;
+		}
+
+		public string GetGmailSearchCriteriaLabels()
+		{
+			return gmailSearchLabels;
+		}
+
+		public void SetGmailSearchCriteriaLabels(string aa)
+		{
+			gmailSearchLabels = aa;
+		}
+
+		protected internal override int GetCharsetMode() {
+			return 0;
+		}
+
+		/// <summary>
+		/// Reads one server reply and, while it ends in an IMAP literal marker "{n}", pulls exactly
+		/// n more bytes and appends them, so ResponseText holds the whole logical response. Body
+		/// fetches skip this because ParseBodyResponse consumes the literal line by line itself.
+		/// </summary>
+		internal override void WaitForResponse()
+		{
+			try
+			{
+				Transport.uv(true);
+				if (currentAction == ActionFetchText || currentAction == ActionFetchPart) 
+				{
+					base.WaitForResponse();
+					return;
+				}
+				TextBuffer2 fZw = new TextBuffer2();
+				while (true)
+				{
+					base.WaitForResponse();
+					fZw.yR(ResponseText);
+					if (!ResponseText.EndsWith("}", StringComparison.Ordinal)) 
+					{
+						break;
+					}
+					// The literal length is the digits between the last "{" and the closing "}",
+					// e.g. "* 1 FETCH (RFC822 {342}" gives 342. A non-numeric value makes
+					// int.Parse throw.
+					int num = ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1;
+					int num2 = int.Parse(ResponseText.Substring(num, ResponseText.Length - 1 - num));
+					fZw.yR("\r\n");
+					ProgressTrackers[1].x = num2;
+					if (num2 > 0) 
+					{
+						if (currentAction != ActionFetchInfo) 
+						{
+							ForwardLimit(1);
+						}
+						// Line framing is switched off while the literal is read so CRLF inside
+						// message data does not end the read early. It is restored after the loop
+						// and must stay paired with it.
+						SetRawSocketData(SecurityProvider.EmptyBytes);
+						lock (SyncLock)
+						{
+							int num3 = 0;
+							while (num3 < num2)
+							{
+								int num4 = num2 - num3;
+								// Each read asks for at most the remaining literal bytes, capped
+								// by Km(). For example, 342 bytes left with a cap of 256 reads 256
+								// and then 86.
+								num4 = Math.Min(num4, Km());
+								Transport.uG(num4);
+								SetSendEnabled(true);
+								GetSyncLock();
+								if (ReceiveBuffer.a() > 0) 
+								{
+									int num5 = Math.Min(num4, ReceiveBuffer.a());
+									num3 += num5;
+									string text = StringHelper.wq(ReceiveBuffer.V(0, num5));
+									ReceiveBuffer.F(0, num5);
+									// Progress events are not raised for FetchInfo, so envelope
+									// and structure fetches do not report as transfers.
+									if (currentAction != ActionFetchInfo) 
+									{
+										OnTransferProgress(1, num3, text);
+									}
+									fZw.yR(text);
+								}
+							}
+							SetSendEnabled(false);
+						}
+						if (currentAction != ActionFetchInfo) 
+						{
+							ForwardCount(1);
+						}
+						Transport.uG(0);
+						SetRawSocketData(SecurityProvider.CrLfBytes);
+					}
+				}
+				ResponseText = fZw.r();
+			}
+			finally
+			{
+				Transport.uv(false);
+			}
+		}
+
+		/// <summary>
+		/// Any value that fails to parse becomes 0 instead of throwing.
+		/// </summary>
+		internal static int ParseInt2(string aa)
+		{
+			try
+			{
+				return int.Parse(aa);
+			} catch (Exception) {
+				return 0;
+			}
+		}
+
+		internal static long ParseLong2(string aa)
+		{
+			try
+			{
+				return long.Parse(aa);
+			} catch (Exception) {
+				return 0;
+			}
+		}
+
+		private string GetBodyParameter(byte[] aa, string ab)
+		{
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			while (xNA.HasMore())
+			{
+				string text = DecodeText(xNA.ReadValue());
+				if (!xNA.HasMore()) 
+				{
+					return "";
+				}
+				string text2 = DecodeText(xNA.ReadValue());
+				if (StringHelper.DU(text, ab)) 
+				{
+					return DecodeHeaderValue(text2);
+				}
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Returns the first token that is not a parenthesised list. In a multipart BODYSTRUCTURE
+		/// that token is the subtype, which follows the nested parts.
+		/// </summary>
+		private string GetMultipartSubtype(byte[] aa)
+		{
+			byte[] array = null;
+			ByteBuffer2 fVC = new ByteBuffer2();
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			while (xNA.HasMore() && (array == null || array[0] == 40))
+			{
+				array = xNA.ReadToken(false);
+			}
+			if (array != null) 
+			{
+				TokenReader2.CopyUnescaped(array, 0, fVC);
+			}
+			return fVC.w();
+		}
+
+		private string DecodeText(byte[] aa)
+		{
+			if (Configuration.N().Length > 0)
+			{
+				return Configuration.a(aa, 0, aa.Length);
+			}
+			else
+			{
+				return StringHelper.wq(aa);
+			}
+		}
+
+		/// <summary>
+		/// Handles untagged SELECT/EXAMINE/NOOP data. "* FLAGS (...)" sets the mailbox flags, "* n
+		/// EXISTS" and "* n RECENT" set the counts, and "* OK [UIDVALIDITY v]" sets uidValidity
+		/// from the text between the keyword and "]".
+		/// </summary>
+		private void ParseSelectResponse()
+		{
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			xNA.ReadValue();
+			string text = DecodeText(xNA.ReadValue());
+			string text2 = DecodeText(xNA.ReadValue());
+			if (StringHelper.DU(text, "FLAGS")) 
+			{
+				mailboxFlags = text2;
+			}
+			else
+			{
+				if (StringHelper.DU(text2, "EXISTS")) 
+				{
+					existsCount = ParseInt2(text);
+				}
+				else
+				{
+					if (StringHelper.DU(text2, "RECENT")) 
+					{
+						recentCount = ParseInt2(text);
+					}
+					else
+					{
+						if (StringHelper.DU(text, "OK")) 
+						{
+							int num = ResponseText.ToLower(CultureInfo.InvariantCulture).IndexOf("uidvalidity", StringComparison.Ordinal);
+							if (num == - 1) 
+							{
+								return;
+							}
+							num += "uidvalidity".Length;
+							int num2 = ResponseText.IndexOf("]", num, StringComparison.Ordinal);
+							if (num2 == - 1) 
+							{
+								return;
+							}
+							uidValidity = ResponseText.Substring(num, num2 - num).Trim();
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// LIST/LSUB replies come as "* LIST (attrs) delim name". The two leading tokens are
+		/// skipped, then attributes, delimiter and decoded name are read in that order.
+		/// </summary>
+		private void ParseListResponse()
+		{
+			if (IsUntaggedUpdate()) 
+			{
+				return;
+			}
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			xNA.ReadValue();
+			xNA.ReadValue();
+			string text = DecodeText(xNA.ReadValue());
+			string aa = DecodeText(xNA.ReadValue());
+			string ab = DecodeMailboxName(DecodeText(xNA.ReadValue()));
+			OnMailboxListed(ab, aa, text);
+		}
+
+		/// <summary>
+		/// Aliases are given as "from=to,from2=to2" and stored flat in pairs, so entry 2i is a
+		/// source charset and entry 2i+1 its replacement. Input with no "=" clears all aliases.
+		/// </summary>
+		private void SetCharsetAliases(string aa)
+		{
+			if (StringHelper.Ht(aa) || aa.IndexOf("=", StringComparison.Ordinal) == - 1)
+			{
+				charsetAliases = null;
+				return;
+			}
+			string[] array = StringHelper.g(aa, ",", true, false);
+			charsetAliases = new string[array.Length * 2];
+			for (int ab = 0; ab < array.Length; ab++)
+			{
+				string[] array2 = StringHelper.g(array[ab], "=", true, false);
+				if (array2.Length == 2 || array2.Length == 1 && !StringHelper.Ht(array2[0]))
+				{
+					charsetAliases[ab * 2] = array2[0];
+					charsetAliases[ab * 2 + 1] = array2.Length > 1 ? array2[1] : "";
+				}
+			}
+		}
+
+		private string GetCharsetAliases()
+		{
+			if (charsetAliases == null || charsetAliases.Length < 2)
+			{
+				return "";
+			}
+			string text = "";
+			for (int aa = 0; aa < charsetAliases.Length - 1; aa += 2)
+			{
+				if (text.Length > 0)
+				{
+					text += ",";
+				}
+				if (!StringHelper.Ht(charsetAliases[aa]))
+				{
+					text += charsetAliases[aa];
+					text += "=";
+					text += charsetAliases[aa + 1];
+				}
+			}
+			return text;
+		}
+
+		private void ParseStoredFetchResponse(string aa)
+		{
+			suppressEvents = true;
+			try
+			{
+				ParseFetchResponse(aa);
+			}
+			finally
+			{
+				suppressEvents = false;
+			}
+		}
+
+		private string GetLastFetchResponse()
+		{
+			return lastFetchResponse;
+		}
+
+		private string ResolveCharsetAlias(string aa)
+		{
+			if (charsetAliases == null || charsetAliases.Length < 2 || aa == null)
+			{
+				return aa;
+			}
+			for (int ab = 0; ab < charsetAliases.Length - 1; ab += 2)
+			{
+				if (aa.Equals(charsetAliases[ab]))
+				{
+					return charsetAliases[ab + 1];
+				}
+			}
+			return aa;
+		}
+
+		private NamedReference ParseAddress(byte[] aa)
+		{
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			string text = DecodeText(xNA.ReadValue());
+			string aa2 = DecodeHeaderValue(text);
+			xNA.ReadValue();
+			string ab = DecodeText(xNA.ReadValue()) + "@" + DecodeText(xNA.ReadValue());
+			return new NamedReference(aa2, ab, "", 0);
+		}
+
+		/// <summary>
+		/// An empty or NIL list and "()" both give an empty string. Otherwise each address group is
+		/// formatted and joined with ", ".
+		/// </summary>
+		private string FormatAddressList(byte[] aa)
+		{
+			aa = EmptyIfNil(aa);
+			if (aa.Length == 0 || (aa.Length == 2 && aa[0] == 40 && aa[1] == 41))
+			{
+				return "";
+			}
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			byte[] array = xNA.ReadToken(false);
+			TextBuffer2 fZw = new TextBuffer2(ParseAddress(array).Format());
+			while ((array = xNA.ReadToken(false)).Length != 0)
+			{
+				fZw.yR(", ").yR(ParseAddress(array).Format());
+			}
+			return fZw.r();
+		}
+
+		private ObjectList ParseAddressList(byte[] aa)
+		{
+			ObjectList fLE = new ObjectList();
+			aa = EmptyIfNil(aa);
+			if (aa.Length == 0 || (aa.Length == 2 && aa[0] == 40 && aa[1] == 41))
+			{
+				return fLE;
+			}
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			byte[] array = xNA.ReadToken(false);
+			fLE.j(ParseAddress(array));
+			while ((array = xNA.ReadToken(false)).Length != 0)
+			{
+				fLE.j(ParseAddress(array));
+			}
+			return fLE;
+		}
+
+		/// <summary>
+		/// ENVELOPE fields are positional: date, subject, from, sender, reply-to, to, cc, bcc,
+		/// in-reply-to, message-id. The read order must match that order exactly. Recipients get
+		/// kind 0 for To, 1 for Cc and 2 for Bcc.
+		/// </summary>
+		private void ParseEnvelope(byte[] aa)
+		{
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			envelopeDate = EmptyIfNil(DecodeText(xNA.ReadValue()));
+			envelopeSubject = DecodeHeaderValue(DecodeText(xNA.ReadValue()));
+			fromList = FormatAddressList(xNA.ReadToken(false));
+			senderList = FormatAddressList(xNA.ReadToken(false));
+			replyToList = FormatAddressList(xNA.ReadToken(false));
+			ObjectList fLE = ParseAddressList(xNA.ReadToken(false));
+			for (int i = 0; i < fLE.w(); i++)
+			{
+				NamedReference xhV = (NamedReference) fLE.N(i);
+				xhV.SetKind(0);
+				recipients.Add(xhV);
+			}
+			ObjectList fLE2 = ParseAddressList(xNA.ReadToken(false));
+			for (int j = 0; j < fLE2.w(); j++)
+			{
+				NamedReference xhV2 = (NamedReference) fLE2.N(j);
+				xhV2.SetKind(1);
+				recipients.Add(xhV2);
+			}
+			ObjectList fLE3 = ParseAddressList(xNA.ReadToken(false));
+			for (int k = 0; k < fLE3.w(); k++)
+			{
+				NamedReference xhV3 = (NamedReference) fLE3.N(k);
+				xhV3.SetKind(2);
+				recipients.Add(xhV3);
+			}
+			inReplyTo = EmptyIfNil(DecodeText(xNA.ReadValue()));
+			envelopeMessageId = EmptyIfNil(DecodeText(xNA.ReadValue()));
+		}
+
+		private bool IsUntaggedUpdate()
+		{
+			return IsUntaggedUpdate("");
+		}
+
+		/// <summary>
+		/// Returns true for unsolicited EXISTS, RECENT and EXPUNGE lines, updating the counters on
+		/// the way, so callers skip them instead of parsing them as command data. A non-empty
+		/// argument adds further keywords to treat the same way.
+		/// </summary>
+		private bool IsUntaggedUpdate(string aa)
+		{
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			xNA.ReadValue();
+			string text = DecodeText(xNA.ReadValue());
+			string text2 = DecodeText(xNA.ReadValue());
+			if (StringHelper.DU(text2, "EXISTS"))
+			{
+				existsCount = ParseInt2(text);
+				return true;
+			}
+			else
+			{
+				if (StringHelper.DU(text2, "RECENT"))
+				{
+					recentCount = ParseInt2(text);
+					return true;
+				}
+				else
+				{
+					if (StringHelper.DU(text2, "EXPUNGE"))
+					{
+						return true;
+					}
+					if (!StringHelper.Ht(aa) && aa.IndexOf(text2, StringComparison.Ordinal) >= 0)
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// A body that starts with "(" is multipart. Its parts are numbered from 1, and nested
+		/// parts become "1.1", "1.2" and so on, in ParseBodyPart.
+		/// </summary>
+		private void ParseBodyStructure(byte[] aa)
+		{
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			messageParts.Clear();
+			byte[] array = xNA.ReadToken(false);
+			if (array.Length != 0 && array[0] == 40)
+			{
+				string text = GetMultipartSubtype(aa);
+				contentType = "multipart/" + text;
+				int i = 1;
+				while (array.Length != 0 && array[0] == 40)
+				{
+					ParseBodyPart(array, "" + i++, text);
+					array = xNA.ReadToken(false);
+				}
+			}
+			else
+			{
+				contentType = DecodeText(array) + "/" + DecodeText(xNA.ReadValue());
+				bodyCharset = GetBodyParameter(xNA.ReadValue(), "CHARSET");
+				xNA.ReadValue();
+				xNA.ReadValue();
+				transferEncoding = DecodeText(xNA.ReadValue());
+				array = xNA.ReadValue();
+				messageSize = (messageSizeLong = ParseLong2(DecodeText(array)));
+			}
+		}
+
+		private void ParseBodyPart(byte[] aa, string ab, string ac) {
+			TokenReader2 xNA = new TokenReader2(aa, true);
+			byte[] array = xNA.ReadToken(false);
+			if (array.Length != 0 && array[0] == 40)
+			{
+				string text = GetMultipartSubtype(aa);
+				int num = 1;
+				while (array.Length != 0 && array[0] == 40)
+				{
+					string aa2 = ((ab.Length != 0) ? (ab + ".") : ab);
+					ParseBodyPart(array, aa2 + num++, text);
+					array = xNA.ReadToken(false);
+				}
+				return;
+			}
+			// Single-part fields are read in order: type, subtype, parameter list, id,
+			// description, encoding, size. Skipping a read would shift every field after it.
+			string text2 = DecodeText(array).ToLower(CultureInfo.InvariantCulture) + "/" + DecodeText(xNA.ReadValue()).ToLower(CultureInfo.InvariantCulture);
+			byte[] array2 = xNA.ReadValue();
+			string aa3 = DecodeText(array2);
+			string text3 = EmptyIfNil(DecodeText(xNA.ReadValue()));
+			xNA.ReadValue();
+			string text4 = DecodeText(xNA.ReadValue());
+			long num2 = ParseLong2(DecodeText(xNA.ReadValue()));
+			byte[] array3 = SecurityProvider.EmptyBytes;
+			// For an embedded message the inner body structure follows the envelope. If that inner
+			// structure is not multipart, its sole part is numbered ab + ".1"; otherwise its
+			// children take ab as their prefix.
+			if (StringHelper.DU(text2, "message/rfc822"))
+			{
+				xNA.ReadValue();
+				byte[] bytes = xNA.ReadToken(false);
+				xNA.ReadValue();
+				if (xNA.HasMore()) 
+				{
+					xNA.ReadValue();
+				}
+				if (xNA.HasMore()) 
+				{
+					array3 = EmptyIfNil(xNA.ReadValue());
+				}
+				OnMessagePart(ab, num2, text2, "", text4, aa3, ac, text3, DecodeText(array3));
+				if (bytes.Length != 0)
+				{
+					string text5;
+					if (bytes.Length > 1 && bytes[1] != 40)
+					{
+						text5 = ab + ".1";
+					}
+					else
+					{
+						text5 = ab;
+					}
+					ParseBodyPart(bytes, text5, "");
+				}
+				return;
+			}
+
+			byte[] array4 = SecurityProvider.EmptyBytes;
+			// Strips the enclosing parentheses from the parameter list. A two-byte "()" yields an
+			// empty array.
+			if (array2.Length - 2 >= 0)
+			{
+				array4 = new byte[array2.Length - 2];
+				SystemUtils.CopyElements(array2, 1, array4, 0, (array2.Length - 2));
+			}
+			// Text parts carry an extra line-count field that has to be consumed before the
+			// extension data.
+			if (text2.StartsWith("text/", StringComparison.Ordinal)) 
+			{
+				xNA.ReadValue();
+			}
+			if (xNA.HasMore()) 
+			{
+				xNA.ReadValue();
+			}
+			if (xNA.HasMore()) 
+			{
+				array3 = EmptyIfNil(xNA.ReadValue());
+			}
+			string text6 = GetBodyParameter(array4, "NAME");
+			// The disposition FILENAME is tried first, then the extended "FILENAME*" form. The
+			// extended form is percent-decoded only when header decoding is on. A FILENAME found
+			// this way replaces the NAME parameter.
+			if (!useAttachmentNameParam || (text6.Length == 0 && array3.Length != 0))
+			{
+				string text7 = "";
+				bool flag = false;
+				while (true)
+				{
+					TokenReader2 xNA2 = new TokenReader2(array3, true);
+					while (xNA2.HasMore() && text7.Length == 0)
+					{
+						text7 = GetBodyParameter(xNA2.ReadValue(), "FILENAME" + (flag ? "*" : ""));
+					}
+					if (text7.Length > 0)
+					{
+						if (!flag || !decodeHeaders)
+						{
+							break;
+						}
+						text7 = DecodeExtendedParameter(text7);
+						break;
+					}
+					if (flag) 
+					{
+						break;
+					}
+					flag = true;
+				}
+				if (text7.Length > 0) 
+				{
+					text6 = text7;
+				}
+			}
+			OnMessagePart(ab, num2, text2, text6, text4, aa3, ac, text3, DecodeText(array3));
+		}
+
+		/// <summary>
+		/// Decodes an extended parameter of the form charset'lang'%XX-escaped. The text before the
+		/// first quote is used as the charset, and each "%hh" becomes one byte.
+		/// </summary>
+		private string DecodeExtendedParameter(string aa)
+		{
+			if (StringHelper.Ht(aa))
+			{
+				return aa;
+			}
+			int num = aa.IndexOf("'", StringComparison.Ordinal);
+			int num2 = aa.LastIndexOf("'", StringComparison.Ordinal);
+			string aa2 = "";
+			if (num != num2 && num != - 1 && num2 != - 1)
+			{
+				aa2 = aa.Substring(0, num);
+				aa = aa.Substring(num2 + 1);
+			}
+			if (StringHelper.Ht(aa))
+			{
+				return aa;
+			}
+			byte[] array = StringHelper.Dt(aa, Configuration.N());
+			ByteBuffer2 fVC = new ByteBuffer2();
+			for (int i = 0; i < array.Length; i++)
+			{
+				byte b = array[i];
+				// A "%" is decoded only when at least two more bytes follow it. In both branches
+				// the current byte is added.
+				if (b == 37 && i + 2 < array.Length)
+				{
+					fVC.ba((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
+				}
+				else
+				{
+					fVC.ba(b);
+				}
+			}
+			return StringHelper.Di(fVC.r(), aa2);
+		}
+
+		private void ParseFetchResponse()
+		{
+			ParseFetchResponse(ResponseText);
+		}
+
+		private void ParseFetchResponse(string aa)
+		{
+			if (IsUntaggedUpdate())
+			{
+				return;
+			}
+			lastFetchResponse = aa;
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(aa), false);
+			xNA.ReadValue();
+			string aa2 = DecodeText(xNA.ReadValue());
+			xNA.ReadValue();
+			TokenReader2 xNA2 = new TokenReader2(xNA.ReadToken(false), true);
+			if (currentAction != ActionFetchPartMime)
+			{
+				// If BODY was requested but this FETCH line has no BODY item, the line is taken to
+				// be an unsolicited flag update and is ignored.
+				if (fetchItems.IndexOf("BODY", StringComparison.Ordinal) != - 1 && aa.IndexOf("BODY", StringComparison.Ordinal) == - 1)
+				{
+					return;
+				}
+				ParseFetchItems(aa2, xNA2);
+			}
+			else
+			{
+				ParsePartMimeHeaders(xNA2);
+			}
+		}
+
+		private void ParsePartMimeHeaders(TokenReader2 aa)
+		{
+			string ab;
+			while ((ab = DecodeText(aa.ReadValue())).Length > 0)
+			{
+				string text = DecodeText(aa.ReadToken(false));
+				if (fetchParts && StringHelper.DU(ab, "BODY[" + partId + ".MIME]"))
+				{
+					HeaderBlock xrG = new HeaderBlock(text);
+					for (int i = 0; i < xrG.Count(); i++)
+					{
+						string text2 = xrG.GetName(i);
+						if (StringHelper.DU(text2, "Content-Transfer-Encoding"))
+						{
+							partTransferEncoding = xrG.GetValue(i);
+						}
+						else
+						{
+							if (!StringHelper.DU(text2, "Content-Type"))
+							{
+								continue;
+							}
+							ObjectList fLE = MimeParameter.ParseParameters(xrG.GetValue(i));
+							for (int j = 0; j < fLE.w(); j++)
+							{
+								MimeParameter xqE = (MimeParameter) fLE.N(j);
+								if (xqE.MatchesName("charset"))
+								{
+									partCharset = xqE.GetValue();
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		private void ParseMimeHeadersResponse()
+		{
+			headers.Clear();
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			xNA.ReadValue();
+			DecodeText(xNA.ReadValue());
+			xNA.ReadValue();
+			TokenReader2 xNA2 = new TokenReader2(xNA.ReadToken(false), true);
+			string aa;
+			string text;
+			while ((aa = DecodeText(xNA2.ReadValue())).Length > 0)
+			{
+				if (aa.StartsWith("BODY", StringComparison.Ordinal))
+				{
+					text = DecodeText(xNA2.ReadToken(false));
+					partHeaders = text.Trim();
+					ProcessHeaderText(partHeaders);
+					break;
+				}
+			}
+		}
+
+		private void ClearMessageInfo()
+		{
+			messageUid = "";
+			envelopeSubject = "";
+			contentType = "";
+			transferEncoding = "";
+			inReplyTo = "";
+			envelopeMessageId = "";
+			messageFlags = "";
+			fromList = "";
+			senderList = "";
+			replyToList = "";
+			envelopeDate = "";
+			internalDate = "";
+			messageData = new ByteBuffer2();
+			messageCharset = "";
+			fetchedGmailId = "";
+			fetchedGmailThreadId = "";
+			fetchedGmailLabels = "";
+			headers.Clear();
+			messageSize = 0;
+			recipients = new ObjectList();
+			messageParts.Clear();
+		}
+
+		/// <summary>
+		/// Each FETCH line resets all per-message state first, so fields from an earlier message
+		/// never carry over. The sequence number stands as the UID until a UID item replaces it.
+		/// </summary>
+		private void ParseFetchItems(string aa, TokenReader2 ab)
+		{
+			ClearMessageInfo();
+			messageUid = aa;
+			string aa2;
+			while ((aa2 = DecodeText(ab.ReadValue())).Length > 0)
+			{
+				byte[] array = ab.ReadToken(false);
+				string aa3 = DecodeText(array);
+				if (StringHelper.DU(aa2, "UID"))
+				{
+					messageUid = aa3;
+					continue;
+				}
+				if (StringHelper.DU(aa2, "FLAGS"))
+				{
+					messageFlags = EmptyIfNil(aa3);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "INTERNALDATE"))
+				{
+					internalDate = EmptyIfNil(aa3);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "RFC822.SIZE"))
+				{
+					messageSize = (messageSizeLong = ParseLong2(aa3));
+					continue;
+				}
+				if (StringHelper.DU(aa2, "ENVELOPE"))
+				{
+					ParseEnvelope(array);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "BODY") || StringHelper.DU(aa2, "BODYSTRUCTURE"))
+				{
+					ParseBodyStructure(array);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "X-GM-THRID"))
+				{
+					fetchedGmailThreadId = EmptyIfNil(aa3);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "X-GM-MSGID"))
+				{
+					fetchedGmailId = EmptyIfNil(aa3);
+					continue;
+				}
+				if (StringHelper.DU(aa2, "X-GM-LABELS"))
+				{
+					fetchedGmailLabels = DecodeMailboxName(EmptyIfNil(aa3));
+					continue;
+				}
+			}
+			OnMessageInfo(messageUid, envelopeSubject, envelopeDate, fromList, messageFlags, messageSize, fetchedGmailId, fetchedGmailThreadId, fetchedGmailLabels);
+		}
+
+		private void ParseHeadersResponse()
+		{
+			if (IsUntaggedUpdate()) 
+			{
+				return;
+			}
+			headers.Clear();
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText), false);
+			xNA.ReadValue();
+			xNA.ReadValue();
+			xNA.ReadValue();
+			xNA = new TokenReader2(xNA.ReadToken(false), true);
+			string text;
+			while ((text = DecodeText(xNA.ReadValue()).ToUpper(CultureInfo.InvariantCulture)).Length > 0) 
+			{
+				string text2 = DecodeText(xNA.ReadToken(false));
+				if (text.Equals("UID")) 
+				{
+					messageUid = text2;
+				}
+				else
+				{
+					if (text.StartsWith("BODY", StringComparison.Ordinal) || text.StartsWith("RFC822", StringComparison.Ordinal)) 
+					{
+						ProcessHeaderText(text2.Trim());
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Splits the header block into lines. A line that starts with whitespace continues the
+		/// previous header. When writing headers to a file, each line is also written out with its
+		/// CRLF and counted as progress.
+		/// </summary>
+		private void ProcessHeaderText(string aa)
+		{
+			if (aa == null || aa.Trim().Length == 0 || aa.Trim().Equals("NIL"))
+			{
+				return;
+			}
+			int num = 0;
+			if (includeHeaders && CleanSession())
+			{
+				// The expected length is the text plus 4, which covers the CRLFs added per line
+				// and the final blank line.
+				ProgressTrackers[1].x = aa.Length + 4;
+				ForwardLimit(1);
+			}
+			string[] array = StringHelper.Dx(StringHelper.O(aa), "\r\n");
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (includeHeaders && CleanSession()) 
+				{
+					try
+					{
+						WriteChunk(StringHelper.Dt(array[i], Configuration.N()), SecurityProvider.CrLfBytes);
+					}
+					catch (PgpException x)
+					{
+						SetLastException(x);
+						ReportError(x);
+					}
+					num += array[i].Length + 2;
+					OnTransferProgress(1, num, array[i] + "\r\n");
+				}
+				string aa2 = "";
+				string text = array[i];
+				if (!char.IsWhiteSpace(array[i][0]))
+				{
+					int num2 = array[i].IndexOf(":", StringComparison.Ordinal);
+					if (num2 > 0) 
+					{
+						aa2 = StringHelper.kD(text, 0, num2);
+						text = StringHelper.DO(text, num2 + 1);
+					}
+					else
+					{
+						// A line that begins with ":" is kept as a header name only when empty
+						// header fields are allowed.
+						if (num2 == 0 && ignoreEmptyHeaderFields) 
+						{
+							aa2 = StringHelper.DO(text, num2 + 1).Trim();
+							text = "";
+						}
+					}
+				}
+				string text2 = DecodeHeaderValue(text);
+				AddHeaderLine(aa2, text2, text2.Equals(text.Trim()));
+			}
+			if (includeHeaders && CleanSession()) 
+			{
+				try
+				{
+					WriteChunk(SecurityProvider.EmptyBytes, SecurityProvider.CrLfBytes);
+				}
+				catch (PgpException x2)
+				{
+					SetLastException(x2);
+					ReportError(x2);
+				}
+				num += 2;
+				OnTransferProgress(1, num, "\r\n");
+				ForwardCount(1);
+			}
+		}
+
+		/// <summary>
+		/// Mode 1 is base64 and is decoded directly. Other modes go through the codec, and a decode
+		/// failure yields an empty array rather than an exception.
+		/// </summary>
+		private byte[] DecodeLine(int aa, string ab)
+		{
+			if (aa == 1)
+			{
+				return StringHelper.E(ab);
+			}
+			codec.g(false);
+			codec.N(Configuration.N(ab));
+			codec.Dy(aa);
+			try
+			{
+				codec.g();
+			} catch (PgpException) {
+				return SecurityProvider.EmptyBytes;
+			}
+			return codec.X();
+		}
+
+		/// <summary>
+		/// Decodes one body line according to the transfer encoding when parts are being fetched.
+		/// CRLF is re-added except for base64 lines and quoted-printable soft breaks ending in "=",
+		/// so decoded data is not split by extra line ends.
+		/// </summary>
+		private void WriteBodyLine(string aa, int ab)
+		{
+			byte[] array = null;
+			bool flag = true;
+			try
+			{
+				string text = "";
+				if (fetchParts)
+				{
+					if (currentAction == ActionFetchText)
+					{
+						if (autoDecodeText)
+						{
+							text = transferEncoding;
+						}
+					}
+					else
+					{
+						text = partTransferEncoding;
+					}
+				}
+				if (text != null && text.Length > 0)
+				{
+					if (StringHelper.DU(text, "quoted-printable"))
+					{
+						array = DecodeLine(2, aa);
+						flag = !aa.EndsWith("=", StringComparison.Ordinal);
+					}
+					else if (StringHelper.DU(text, "base64"))
+					{
+						array = DecodeLine(1, aa);
+						flag = false;
+					}
+					else if (!StringHelper.DU(text, "7bit") && !StringHelper.DU(text, "8bit") && !StringHelper.DU(text, "binary"))
+					{
+						WriteTokenCode(317, "Unknown content encoding \"" + text + "\".");
+					}
+				}
+			} catch (PgpException x) {
+				ReportError(x);
+				SetLastException(x);
+				return;
+			}
+			if (array == null) 
+			{
+				array = Configuration.N(aa);
+			}
+			if (flag)
+			{
+				byte[] array2 = new byte[array.Length + 2];
+				SystemUtils.CopyElements(array, 0, array2, 0, array.Length);
+				SystemUtils.CopyElements(SecurityProvider.CrLfBytes, 0, array2, array.Length, 2);
+				array = array2;
+				aa += "\r\n";
+			}
+			if (CleanSession())
+			{
+				try
+				{
+					WriteChunk(array, SecurityProvider.EmptyBytes);
+				}
+				catch (PgpException x2)
+				{
+					SetLastException(x2);
+					ReportError(x2);
+				}
+			}
+			else
+			{
+				messageData.C(array);
+			}
+			OnTransferProgress(1, ab, aa);
+		}
+
+		/// <summary>
+		/// Body data comes either as a literal "{n}" read line by line, or inline as a quoted
+		/// string. For a quoted string, balanced parentheses confirm that the response is complete.
+		/// </summary>
+		private void ParseBodyResponse()
+		{
+			if (IsUntaggedUpdate()) 
+			{
+				return;
+			}
+			int num = -1;
+			int num2 = 0;
+			if (ResponseText.EndsWith("}", StringComparison.Ordinal))
+			{
+				num = int.Parse(ResponseText.Substring(ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1, ResponseText.Length - 1 - (ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1)));
+			}
+			else
+			{
+				int num3 = 0;
+				bool flag = false;
+				for (int i = 0; i < ResponseText.Length; i++)
+				{
+					char c = ResponseText[i];
+					if (c == '"')
+					{
+						flag = !flag;
+					}
+					else if (flag && c == '\\')
+					{
+						i++;
+					}
+					else if (c == '(')
+					{
+						num3++;
+					}
+					else if (c == ')')
+					{
+						num3--;
+					}
+				}
+				TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+				string text = DecodeText(xNA.ReadQuotedTail());
+				if (num3 == 0)
+				{
+					if (StringHelper.Ht(text))
+					{
+						return;
+					}
+					int num6 = ResponseText.LastIndexOf(text, StringComparison.Ordinal);
+					if (num6 > 0 && ResponseText[num6 - 1] == '"')
+					{
+						ResponseText = text;
+					}
+					else
+					{
+						return;
+					}
+				}
+			}
+			messageData = new ByteBuffer2();
+			if (CleanSession() && !includeHeaders)
+			{
+				try
+				{
+					if (base.FileName.Length != 0) 
+					{
+						OpenFileForWrite(0);
+					}
+				} catch (PgpException x) {
+					SetLastException(x);
+					ReportError(x);
+				}
+			}
+			ProgressTrackers[1].x = num;
+			ForwardLimit(1);
+			bool flag2 = fetchTextAndHeaders && !includeHeaders;
+			if (num < 0)
+			{
+				if (flag2 && ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0)
+				{
+					int num4 = ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+					ProcessHeaderText(StringHelper.kD(ResponseText, 0, num4));
+					ResponseText = StringHelper.DO(ResponseText, num4 + 4);
+				}
+				WriteBodyLine(ResponseText, num2);
+			}
+			else
+			{
+				StringBuilder stringBuilder = (flag2 ? new StringBuilder() : null);
+				while (num2 < num)
+				{
+					WaitForResponse();
+					// The last line is cut to the literal size, so the closing ")" of the FETCH is
+					// not stored as body data. The count adds 2 for the CRLF stripped from each
+					// line.
+					if (num2 + ResponseText.Length > num) 
+					{
+						ResponseText = StringHelper.kD(ResponseText, 0, num - num2);
+					}
+					num2 += ResponseText.Length + 2;
+					// When headers and text are fetched together, lines are buffered until the
+					// first blank line. The part before it goes to header parsing and the rest is
+					// body.
+					if (flag2)
+					{
+						stringBuilder.Append(ResponseText + "\r\n");
+						int num5 = stringBuilder.ToString().IndexOf("\r\n\r\n", StringComparison.Ordinal);
+						if (num5 < 0)
+						{
+							continue;
+						}
+						ResponseText = stringBuilder.ToString();
+						ProcessHeaderText(StringHelper.kD(ResponseText, 0, num5));
+						ResponseText = StringHelper.DO(ResponseText, num5 + 4);
+						flag2 = false;
+						if (ResponseText.Length <= 0)
+						{
+							continue;
+						}
+					}
+					WriteBodyLine(ResponseText, num2);
+				}
+			}
+			ForwardCount(1);
+			// The body charset from BODYSTRUCTURE wins for text fetches. Otherwise the charset
+			// from the part's MIME headers is used when parts are fetched.
+			if (currentAction == ActionFetchText)
+			{
+				if (bodyCharset.Length > 0)
+				{
+					messageCharset = bodyCharset;
+				}
+				else
+				{
+					if (fetchParts)
+					{
+						if (partCharset.Length > 0)
+						{
+							messageCharset = partCharset;
+						}
+						else 
+						{
+							messageCharset = "";
+						}
+					}
+					else 
+					{
+						messageCharset = "";
+					}
+				}
+			}
+			else
+			{
+				if (fetchParts)
+				{
+					if (partCharset.Length > 0)
+					{
+						messageCharset = partCharset;
+					}
+					else 
+					{
+						messageCharset = "";
+					}
+				}
+				else 
+				{
+					messageCharset = "";
+				}
+			}
+		}
+
+		private void ParseAclResponse()
+		{
+			if (IsUntaggedUpdate()) 
+			{
+				return;
+			}
+			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			xNA.ReadValue();
+			xNA.ReadValue();
+			string text = DecodeMailboxName(DecodeText(xNA.ReadValue()));
+			string text2 = "";
+			string text3 = "";
+			while (xNA.HasMore())
+			{
+				text2 = DecodeText(xNA.ReadValue());
+				text3 = DecodeText(xNA.ReadValue());
+				OnAclEntry(text, text2, text3);
+			}
+		}
+
+		private void SendAuthResponse(string aa, bool ab)
+		{
+			OnReplyText(0, aa);
+			base.SendCommand(aa, "\r\n");
+			OnReplyText(1, ResponseText);
+			if (ab && !ResponseText.StartsWith(commandTag + " OK ", StringComparison.Ordinal))
+			{
+				throw new PgpException(311, "IMAP protocol error. " + ResponseText + ".");
+			}
+		}
+
+		/// <summary>
+		/// Builds "tag command args" with a fresh tag. Empty arguments are sent as "". For LOGIN,
+		/// the logged copy masks the password with asterisks. A literal argument is announced as
+		/// {bytes}, sent after the continuation, and followed by CRLF.
+		/// </summary>
+		private void SendCommandLine(string aa, string ab, string ac, string ad, bool ae) {
+			TextBuffer2 fZw = new TextBuffer2();
+			TextBuffer2 fZw2 = new TextBuffer2();
+			string aa2 = StringHelper.Hw(++commandTag);
+			fZw.yR(aa2).yR(' ');
+			fZw.yR(aa);
+			if (ab != null)
+			{
+				fZw.yR(" ").yR((ab.Length > 0) ? ab : "\"\"");
+			}
+			if (ac != null)
+			{
+				fZw.yR(" ");
+				if (aa.Equals("LOGIN"))
+				{
+					fZw2.yR(fZw.r());
+					int num = ((ac.Length > 0) ? ac.Length : 2);
+					for (int i = 0; i < num; i++)
+					{
+						fZw2.yR('*');
+					}
+				}
+				fZw.yR((ac.Length > 0) ? ac : "\"\"");
+			}
+			if (ad != null)
+			{
+				int length = Configuration.N(ad).Length;
+				fZw.yR(" {").yR(length).yR("}");
+			}
+			string text = fZw.r();
+			if (aa.Equals("LOGIN")) 
+			{
+				OnReplyText(0, fZw2.r());
+			}
+			else
+			{
+				OnReplyText(0, text);
+			}
+			SendLine2(text + "\r\n");
+			if (ae)
+			{
+				WaitForResponse();
+			}
+			if (ad != null)
+			{
+				OnReplyText(1, ResponseText);
+				OnReplyText(0, ad);
+				SendLine2(ad);
+				SendAndWait(SecurityProvider.CrLfBytes);
+			}
+			// Untagged lines are sent to the parser for the current action until the tagged reply
+			// arrives. Only a tagged OK returns; any other tagged reply throws. A "+" continuation
+			// ends the loop only while connecting, so AUTHENTICATE exchanges can go on.
+			while (ae)
+			{
+				OnReplyText(1, ResponseText);
+				if (ResponseText.StartsWith("*", StringComparison.Ordinal))
+				{
+					if (responseMode == ModeSort)
+					{
+						if (currentAction == ActionSearch)
+						{
+							searchResponse = ResponseText;
+						}
+						else
+						{
+							// A SORT reply "* SORT 3 1 2" becomes the message set "3,1,2".
+							SetMessageSet((ResponseText.StartsWith("* SORT ", StringComparison.Ordinal)) ? StringHelper.DO(ResponseText, 7).Replace(' ', ',') : "");
+						}
+					}
+					else
+					{
+						switch (currentAction)
+						{
+						case ActionNoop:
+						case ActionSelect:
+						case ActionExamine:
+						case ActionIdleCommand:
+							ParseSelectResponse();
+							break;
+						case ActionSearch:
+							if (responseMode == ModeFetchAfterSearch)
+							{
+								ParseFetchResponse();
+							}
+							else
+							{
+								if (IsUntaggedUpdate("FETCH"))
+									break;
+								searchResponse = ResponseText;
+							}
+							break;
+						case ActionList:
+						case ActionListSubscribed:
+							ParseListResponse();
+							break;
+						case ActionFetchInfo:
+						case ActionFetchPartMime:
+							ParseFetchResponse();
+							break;
+						case ActionFetchHeaders:
+							ParseHeadersResponse();
+							break;
+						case ActionFetchText:
+						case ActionFetchPart:
+							ParseBodyResponse();
+							break;
+						case ActionGetAcl:
+							ParseAclResponse();
+							break;
+						case ActionFetchMimeHeaders:
+							ParseMimeHeadersResponse();
+							break;
+						case ActionCapability:
+							capabilities = ResponseText;
+							break;
+						}
+					}
+				}
+				else
+				{
+					if (ResponseText.StartsWith("+", StringComparison.Ordinal))
+					{
+						if (currentAction == ActionConnect)
+						{
+							return;
+						}
+					}
+					else
+					{
+						if (ResponseText.StartsWith(aa2, StringComparison.Ordinal))
+						{
+							if (ResponseText.StartsWith(aa2 + " OK ", StringComparison.Ordinal))
+							{
+								return;
+							}
+							throw new PgpException(311, "IMAP protocol error. " + ResponseText + ".");
+						}
+					}
+				}
+				WaitForResponse();
+			}
+		}
+
+		private void IssueCommand(string aa) {
+			IssueCommand(aa, null, null, null);
+		}
+
+		private void IssueCommand(string aa, string ab) {
+			IssueCommand(aa, ab, null, null);
+		}
+
+		private void IssueCommand(string aa, string ab, string ac) {
+			IssueCommand(aa, ab, ac, null);
+		}
+
+		private void IssueCommand(string aa, string ab, string ac, string ad) {
+			SendCommandLine(aa, ab, ac, ad, true);
+		}
+
+		/// <summary>
+		/// Sends DONE to leave IDLE. When waiting, blocks until the tagged reply clears the action
+		/// in OnDataReceived, then disconnects if IDLE itself opened the connection.
+		/// </summary>
+		private void EndIdle(bool aa)
+		{
+			SetSendEnabled(false);
+			currentAction = ActionIdleDone;
+			SendLine2("DONE\r\n");
+			OnReplyText(0, "DONE");
+			SetSendEnabled(true);
+			while (currentAction != 0 & aa)
+			{
+				GetSyncLock();
+			}
+			if (disconnectAfterIdle & aa)
+			{
+				try
+				{
+					r(false, false);
+				} catch (PgpException) {
+				}
+			}
+		}
+
+		internal void EnsureMailboxSelected()
+		{
+			if (!mailboxSelected)
+			{
+				throw new PgpException(314, "Please select a mailbox first.");
+			}
+		}
+
+		/// <summary>
+		/// Any sort criteria are applied first, because the SORT result replaces the message set
+		/// before the emptiness check runs.
+		/// </summary>
+		private void EnsureMessageSet()
+		{
+			ApplySort();
+			if (messageSet.Length == 0)
+			{
+				throw new PgpException(ErrorMessageSetEmpty, "MessageSet cannot be empty for this Action.");
+			}
+		}
+
+		private string Parenthesize(string aa)
+		{
+			if (aa.StartsWith("(", StringComparison.Ordinal)) 
+			{
+				return aa;
+			}
+			return "(" + aa + ")";
+		}
+
+		/// <summary>
+		/// Adds UID to the fetch items when UIDs are always wanted, e.g. "(FLAGS ENVELOPE)" becomes
+		/// "(FLAGS ENVELOPE UID)".
+		/// </summary>
+		private string GetFetchItems()
+		{
+			if (!alwaysReturnUids) 
+			{
+				return fetchItems;
+			}
+			if (fetchItems.IndexOf("UID", StringComparison.Ordinal) != - 1)
+			{
+				return fetchItems;
+			}
+			string text = fetchItems;
+			if (text.EndsWith(")", StringComparison.Ordinal))
+			{
+				text = text.Substring(0, text.Length - 1);
+			}
+			text += " UID)";
+			return text;
+		}
+
+		public bool IsIdle() {
+			return currentAction == 0;
+		}
+
+		public void RunAction(int aa) {
+			ExecuteAction(aa);
+		}
+
+		internal override void ApplyTimeout() {
+			dqf = 3;
+		}
+
+		private void ExecuteAction(int aa) {
+			ExecuteAction(aa, "");
+		}
+
+		/// <summary>
+		/// Runs one action under the busy guard and connects first if needed. During an IDLE
+		/// command, any new action only sends DONE and returns. The finally block always clears the
+		/// action and rethrows pending errors; error 201 also drops the connection.
+		/// </summary>
+		private void ExecuteAction(int aa, string ab)
+		{
+			if (aa == 0)
+			{
+				RaiseInterrupt();
+				return;
+			}
+			lock (SyncLock)
+			{
+				if (currentAction != 0 && aa != 0 && currentAction != ActionIdleCommand)
+				{
+					throw new PgpException(312, "Busy performing current action.");
+				}
+				if (currentAction == ActionIdleCommand)
+				{
+					SendLine2("DONE\r\n");
+					OnReplyText(0, "DONE");
+					return;
+				}
+				ResetSession();
+				if (!IsConnected() && aa != 2 && aa != 3)
+				{
+					ExecuteAction(2);
+				}
+				currentAction = aa;
+				responseMode = 0;
+			}
+			try
+			{
+				int num = 0;
+				switch (aa)
+				{
+				case ActionNoop:
+					IssueCommand("NOOP");
+					break;
+				case ActionIdleCommand:
+				{
+					// IDLE may wait indefinitely, so the timeout is set to 0 for the command and
+					// restored afterwards.
+					num = GetTimeoutSeconds();
+					SetTimeoutSeconds(0);
+					Thread thread = ActiveThread;
+					RestorePreviousThread();
+					try
+					{
+						IssueCommand("IDLE");
+						return;
+					} finally {
+						SetTimeoutSeconds(num);
+						SetActiveThread(thread);
+					}
+				}
+				case ActionConnect:
+				{
+					if (!IsConnected())
+					{
+						OnReplyText(2, "Connecting to IMAP server.");
+						capabilities = "";
+						mailboxSelected = false;
+						EndReceive();
+						bool flag = false;
+						int connectionMode = GetConnectionMode();
+						// Automatic mode on the plain port 143 becomes explicit STARTTLS. Any
+						// other port gets TLS from the start.
+						if (connectionMode == SslAutomatic && GetRemotePort() == DefaultPort)
+						{
+							connectionMode = SslExplicit;
+						}
+						switch (connectionMode)
+						{
+						case SslAutomatic:
+							StartSslDefault();
+							break;
+						case SslNone:
+							break;
+						// With STARTTLS the greeting is read before the upgrade, and the flag
+						// prevents it being read a second time.
+						case SslExplicit:
+							WaitForResponse();
+							flag = true;
+							OnReplyText(1, ResponseText);
+							IssueCommand("STARTTLS");
+							StartSslDefault();
+							break;
+						case SslImplicit:
+							StartSslDefault();
+							break;
+						}
+						if (!flag)
+						{
+							WaitForResponse();
+							OnReplyText(1, ResponseText);
+						}
+					}
+					switch (State3)
+					{
+					case AuthLogin:
+						IssueCommand("LOGIN", TokenReader2.EscapeAndQuote(user, true), TokenReader2.EscapeAndQuote(password, false));
+						break;
+					case AuthCramMd5:
+					{
+						IssueCommand("AUTHENTICATE CRAM-MD5");
+						// The server challenge is everything after the first space of the "+ ..."
+						// line.
+						string challenge = StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1);
+						string response = StringHelper.wq(ComputeHmac(StringHelper.wR(challenge), user, password));
+						SendAuthResponse(response, true);
+						break;
+					}
+					case AuthNtlm:
+						IssueCommand("AUTHENTICATE NTLM");
+						SendAuthResponse(E("NTLM", user, password, GetRemoteHost(), ""), false);
+						SendAuthResponse(E("NTLM", user, password, GetRemoteHost(), StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
+						break;
+					case AuthPlainAlt:
+					case AuthSaslPlain:
+					{
+						IssueCommand("AUTHENTICATE PLAIN");
+						PlainAuthHeaderBuilder plainBuilder = new PlainAuthHeaderBuilder();
+						plainBuilder.SetVersion(1);
+						SendAuthResponse(plainBuilder.BuildHeader(user, password, authorizationIdentity), true);
+						break;
+					}
+					case AuthXoauth2:
+					{
+						BearerAuthHeaderBuilder bearerBuilder = new BearerAuthHeaderBuilder();
+						bearerBuilder.SetVersion(1);
+						IssueCommand("AUTHENTICATE XOAUTH2", bearerBuilder.BuildHeader(user, password, authorizationIdentity));
+						// A "+" reply to XOAUTH2 carries a base64 error. An empty line is sent to
+						// finish the exchange before throwing.
+						if (ResponseText.StartsWith("+ ", StringComparison.Ordinal))
+						{
+							string errorText = StringHelper.DO(ResponseText, 2);
+							errorText = errorText.Trim();
+							errorText = StringHelper.wq(StringHelper.E(errorText));
+							SendAuthResponse("\r\n", false);
+							throw new PgpException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + errorText + ".");
+						}
+						break;
+					}
+					case AuthDigestMd5:
+					{
+						DigestAuthHeaderBuilder digestBuilder = new DigestAuthHeaderBuilder();
+						digestBuilder.SetVersion(1);
+						digestBuilder.SetDigestUri("imap/" + GetLastResponse());
+						IssueCommand("AUTHENTICATE DIGEST-MD5");
+						digestBuilder.ProcessChallenge(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
+						string digestResponse = digestBuilder.BuildHeader(user, password, authorizationIdentity);
+						SendAuthResponse(digestResponse.Replace("\r\n", ""), false);
+						SendAuthResponse("", true);
+						break;
+					}
+					case AuthKerberos:
+					{
+						IssueCommand("AUTHENTICATE GSSAPI");
+						string spn = GetKerberosSpn();
+						if (spn == null || spn.Length == 0)
+						{
+							spn = "IMAP4/" + GetRemoteHost();
+						}
+						SendAuthResponse(E("Kerberos", user, password, spn, ""), false);
+						SendAuthResponse(Y(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
+						break;
+					}
+					}
+					break;
+				}
+				case ActionCapability:
+					IssueCommand("CAPABILITY");
+					break;
+				case ActionLogout:
+					if (IsConnected())
+					{
+						IssueCommand("LOGOUT");
+						OnReplyText(2, "Forcing disconnection from IMAP server.");
+						ConnectInternal(false);
+					}
+					break;
+				case ActionSelect:
+					mailboxFlags = "";
+					mailboxSelected = false;
+					recentCount = (existsCount = 0);
+					uidValidity = "";
+					IssueCommand("SELECT", EncodeMailboxName(mailbox));
+					// Marked selected only after the tagged OK, because a failing SELECT throws
+					// before this point.
+					mailboxSelected = true;
+					break;
+				case ActionExamine:
+					mailboxFlags = "";
+					mailboxSelected = false;
+					existsCount = (recentCount = 0);
+					IssueCommand("EXAMINE", EncodeMailboxName(mailbox));
+					mailboxSelected = true;
+					break;
+				case ActionCreate:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					IssueCommand("CREATE", aa2);
+					break;
+				}
+				case ActionDelete:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					IssueCommand("DELETE", aa2);
+					break;
+				}
+				case ActionRename:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					string ac = EncodeMailboxName(newMailboxName);
+					IssueCommand("RENAME", aa2, ac);
+					break;
+				}
+				case ActionSearch:
+				{
+					EnsureMailboxSelected();
+					searchResponse = "";
+					messageInfos.Clear();
+					string text = "";
+					string text2 = searchCriteria;
+					if (sortCriteria.Length > 0)
+					{
+						string text3 = GetEncodingName();
+						if (text3.Length == 0)
+						{
+							text3 = "UTF-8";
+						}
+						text = "SORT (" + sortCriteria + ") " + text3;
+						if (text2.Length == 0)
+						{
+							text2 = "ALL";
+						}
+					}
+					else
+					{
+						text = "SEARCH";
+						text2 = AppendGmailSearchCriteria(text2);
+					}
+					if (useUid || alwaysReturnUids)
+					{
+						text = "UID " + text;
+					}
+					IssueCommand(text, text2);
+					// In this mode no FETCH is issued. Every number in "* SEARCH n m ..." is
+					// reported as a message with empty fields.
+					if (skipFetchAfterSearch)
+					{
+						envelopeSubject = (contentType = (transferEncoding = (messageUid = (inReplyTo = (envelopeMessageId = (messageFlags = (fromList = (senderList = (replyToList = (envelopeDate = (internalDate = (fetchedGmailId = (fetchedGmailThreadId = (fetchedGmailLabels = ""))))))))))))));
+						SetMessageData("");
+						messageSize = 0;
+						headers.Clear();
+						recipients.Clear();
+						TokenReader2 xNA = new TokenReader2(StringHelper.wZ(searchResponse));
+						xNA.ReadValue();
+						xNA.ReadValue();
+						string text4;
+						while ((text4 = DecodeText(xNA.ReadValue())).Length > 0)
+						{
+							messageUid = text4;
+							OnMessageInfo(messageUid, "", "", "", "", 0, "", "", "");
+						}
+						messageUid = "";
+					}
+					else
+					{
+						TokenReader2 xNA2 = new TokenReader2(StringHelper.wZ(searchResponse));
+						xNA2.ReadValue();
+						xNA2.ReadValue();
+						responseMode = ModeFetchAfterSearch;
+						string aa3;
+						// Each hit is fetched with its own command. A UID FETCH is used when UIDs
+						// were searched, because the numbers are then UIDs.
+						while ((aa3 = DecodeText(xNA2.ReadValue())).Length > 0)
+						{
+							string ac2 = ((!useUid && !alwaysReturnUids) ? "FETCH" : "UID FETCH");
+							IssueCommand(ac2, aa3, fetchItems);
+						}
+					}
+					break;
+				}
+				case ActionAppend:
+				{
+					EnsureMailboxSelected();
+					string aa4 = ((headers.w() > 0) ? (FormatHeaders(true) + "\r\n") : "") + GetMessageData();
+					string text5 = null;
+					if (messageFlags != null && messageFlags.Length > 0)
+					{
+						text5 = Parenthesize(messageFlags);
+					}
+					if (appendDateTime != null && appendDateTime.Length > 0)
+					{
+						if (text5 != null && text5.Length > 0)
+						{
+							text5 += " ";
+						}
+						else
+						{
+							text5 = "";
+						}
+						if (!appendDateTime.StartsWith("\"", StringComparison.Ordinal))
+						{
+							text5 += "\"";
+						}
+						text5 += appendDateTime;
+						if (!appendDateTime.EndsWith("\"", StringComparison.Ordinal))
+						{
+							text5 += "\"";
+						}
+					}
+					IssueCommand("APPEND", EncodeMailboxName(mailbox), text5, aa4);
+					break;
+				}
+				case ActionCopy:
+				{
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					string ac3 = EncodeMailboxName(mailbox);
+					IssueCommand(useUid ? "UID COPY" : "COPY", messageSet, ac3);
+					break;
+				}
+				case ActionMove:
+				{
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					string aa2 = EncodeMailboxName(mailbox);
+					// The Gmail profile uses MOVE only for sequence numbers. In every other case a
+					// copy followed by a \Deleted flag is used, which still needs an expunge.
+					if (profile.Contains("gmail") && !useUid)
+					{
+						IssueCommand("MOVE", messageSet, aa2);
+						return;
+					}
+					IssueCommand((useUid ? "UID COPY" : "COPY"), messageSet, aa2);
+					IssueCommand((useUid ? "UID STORE" : "STORE"), messageSet, "+FLAGS (\\Deleted)");
+					break;
+				}
+				case ActionMarkDeleted:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID STORE" : "STORE"), messageSet, "+FLAGS (\\Deleted)");
+					break;
+				case ActionCheck:
+					EnsureMailboxSelected();
+					IssueCommand("CHECK");
+					break;
+				case ActionExpunge:
+					EnsureMailboxSelected();
+					IssueCommand("EXPUNGE");
+					break;
+				case ActionClose:
+					EnsureMailboxSelected();
+					IssueCommand("CLOSE");
+					break;
+				case ActionList:
+					mailboxes.Clear();
+					IssueCommand("LIST \"\"", EncodeMailboxName(mailbox));
+					break;
+				case ActionListSubscribed:
+					IssueCommand("LSUB \"\"", EncodeMailboxName(mailbox));
+					break;
+				case ActionSubscribe:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					IssueCommand("SUBSCRIBE", aa2);
+					break;
+				}
+				case ActionUnsubscribe:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					IssueCommand("UNSUBSCRIBE", aa2);
+					break;
+				}
+				case ActionFetchInfo:
+					messageInfos.Clear();
+					ClearMessageInfo();
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, GetFetchItems());
+					break;
+				case ActionFetchHeaders:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, alwaysReturnUids ? (peek ? "(BODY.PEEK[HEADER] UID)" : "(RFC822.HEADER UID)") : (peek ? "BODY.PEEK[HEADER]" : "RFC822.HEADER"));
+					break;
+				case ActionFetchText:
+				{
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					string ac3;
+					if (partOffset > 0L || partEnd > 0L)
+					{
+						// The offset and end are 1-based and inclusive, and the partial range is
+						// start.count. For example, offset 1 and end 100 give <0.100>, and end 0
+						// means no length.
+						ac3 = "BODY.PEEK[]<" + ((partOffset == 0L) ? 0L : (partOffset - 1L)) + "." + ((partEnd > 0L) ? (partEnd - partOffset + 1L) : 0L) + ">";
+					}
+					else
+					{
+						if (fetchTextAndHeaders) 
+						{
+							ac3 = (peek ? "BODY.PEEK[]" : "RFC822");
+						}
+						else
+						{
+							ac3 = (peek ? "BODY.PEEK[TEXT]" : "RFC822.TEXT");
+						}
+					}
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, alwaysReturnUids ? ("(" + ac3 + " UID)") : ac3);
+					break;
+				}
+				case ActionFetchPartMime:
+					EnsureMailboxSelected();
+					// A part fetch needs a part id and an end that is not before the offset.
+					if (partId.Length == 0 || partEnd < partOffset)
+					{
+						throw new PgpException(ErrorMessageSetEmpty, "A valid PartId is required for this Action.");
+					}
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, "BODY" + (peek ? ".PEEK" : "") + "[" + partId + ".MIME]");
+					break;
+				case ActionFetchPart:
+				{
+					EnsureMailboxSelected();
+					string text;
+					if (partId.Length == 0 || partEnd < partOffset)
+					{
+						throw new PgpException(ErrorMessageSetEmpty, "A valid PartId is required for this Action.");
+					}
+					text = "BODY" + (peek ? ".PEEK" : "") + "[" + partId + "]";
+					if (partOffset > 0L || partEnd > 0L)
+					{
+						text = text + "<" + ((partOffset == 0L) ? 0L : (partOffset - 1L)) + "." + ((partEnd > 0L) ? (partEnd - partOffset + 1L) : 0L) + ">";
+					}
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, text);
+					break;
+				}
+				case ActionSetFlags:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID STORE" : "STORE"), messageSet, BuildStoreArguments(ActionSetFlags));
+					break;
+				case ActionAddFlags:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID STORE" : "STORE"), messageSet, BuildStoreArguments(ActionAddFlags));
+					break;
+				case ActionRemoveFlags:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					IssueCommand((useUid ? "UID STORE" : "STORE"), messageSet, BuildStoreArguments(ActionRemoveFlags));
+					break;
+				case ActionGetAcl:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					IssueCommand("GETACL", aa2);
+					break;
+				}
+				case ActionDeleteAcl:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					string ac4 = aclUser;
+					IssueCommand("DELETEACL", aa2, ac4);
+					break;
+				}
+				case ActionSetAcl:
+				{
+					string aa2 = EncodeMailboxName(mailbox);
+					string ac4 = aclUser;
+					string bc = aclRights;
+					IssueCommand("SETACL", aa2, ac4 + " " + bc);
+					break;
+				}
+				case ActionFetchMimeHeaders:
+					EnsureMailboxSelected();
+					EnsureMessageSet();
+					partHeaders = "";
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, "BODY" + (peek ? ".PEEK" : "") + "[" + ab + ".MIME]");
+					break;
+				case ActionRawCommand:
+					IssueCommand(rawCommand);
+					break;
+				}
+			}
+			finally
+			{
+				lock (SyncLock)
+				{
+					currentAction = ActionNone;
+					RestorePreviousThread();
+					responseMode = 0;
+					if (LastError != null)
+					{
+						if (LastError.E() == 201)
+						{
+							try
+							{
+								r(false, false);
+							}
+							catch (PgpException)
+							{
+							}
+						}
+						ThrowPendingErrors();
+					}
+					if (aa == ActionFetchText || aa == ActionFetchPart)
+					{
+						base.IsReady();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Builds the STORE data item. A leading "+" adds and "-" removes. A set Gmail key replaces
+		/// FLAGS, e.g. "+X-GM-LABELS (work)".
+		/// </summary>
+		private string BuildStoreArguments(int aa)
+		{
+			string text = "";
+			if (aa == ActionAddFlags)
+			{
+				text += "+";
+			}
+			else
+			{
+				if (aa == ActionRemoveFlags)
+				{
+					text += "-";
+				}
+			}
+			if (gmailUpdateKey.Length == 0) 
+			{
+				text = text + "FLAGS " + (Parenthesize(messageFlags));
+			}
+			else
+			{
+				text = text + (gmailUpdateKey + " " + (Parenthesize(gmailUpdateValue)));
+			}
+			return text;
+		}
+
+		private string EncodeMailboxName(string aa) {
+			aa = TokenReader2.EscapeAndQuote(aa, true);
+			if (utf7MailboxNames) 
+			{
+				try
+				{
+					aa = codec.iF(aa);
+				}
+				catch (IOException x)
+				{
+					throw new PgpException(x);
+				}
+			}
+			return aa;
+		}
+
+		private string DecodeMailboxName(string aa)
+		{
+			if (utf7MailboxNames) 
+			{
+				try
+				{
+					aa = codec.iN(aa);
+				}
+				catch (IOException x)
+				{
+					throw new PgpException(x);
+				}
+			}
+			return aa;
+		}
+
+		private void ApplySort()
+		{
+			if (sortCriteria.Length > 0)
+			{
+				EnsureMailboxSelected();
+				searchResponse = "";
+				// Wraps the criteria in parentheses when needed. The SORT scope is the message set
+				// if there is one, then the search criteria, then ALL.
+				string aa = ((GetSortCriteria().StartsWith("(", StringComparison.Ordinal)) ? "" : "(") + sortCriteria + (GetSortCriteria().EndsWith(")", StringComparison.Ordinal) ? "" : ")");
+				string text = ((GetEncodingName().Length > 0) ? GetEncodingName() : "UTF-8");
+				string aa2 = ((GetMessageSet().Length > 0) ? messageSet : ((searchCriteria.Length > 0) ? searchCriteria : "ALL"));
+				responseMode = ModeSort;
+				IssueCommand(((useUid) ? "UID SORT" : "SORT"), aa + " " + text + " " + aa2);
+				responseMode = 0;
+			}
+		}
+
+		internal string FormatHeaders(bool aa)
+		{
+			string text = "";
+			for (int i = 0; i < headers.w(); i++)
+			{
+				TextAccumulator xqS = (TextAccumulator) headers.N(i);
+				if (aa)
+				{
+					text = text + (Configuration.D(xqS.GetPrefix() + ": ", xqS.GetContent(), 72)) + "\r\n";
+				}
+				else
+				{
+					text = text + (xqS.GetPrefix()) + ": " + (xqS.GetContent()) + "\r\n";
+				}
+			}
+			return text;
+		}
+
+		private string DecodeHeaderValue(string aa)
+		{
+			aa = EmptyIfNil(aa);
+			if (aa.Length <= 0)
+			{
+				return "";
+			}
+			if (decodeHeaders)
+			{
+				return HeaderBlock.Unfold(Configuration.S(aa));
+			}
+			return aa;
+		}
+
+		public void SetMessageBytes(byte[] aa) {
+			SetMessageBytes(aa, true);
+		}
+
+		public void SetMessageBytes(byte[] aa, bool ab) {
+			messageData.K(aa);
+			if (ab) 
+			{
+				messageCharset = "";
+			}
+		}
+
+		public byte[] GetMessageBytes() {
+			return messageData.r();
+		}
+
+		/// <summary>
+		/// While idling, each server line goes to the listener, which may set the flag to end IDLE.
+		/// After DONE, the line carrying the IDLE tag completes the wait and records a non-OK reply
+		/// as the error.
+		/// </summary>
+		public override void OnDataReceived(byte[] aa, bool ab)
+		{
+			base.OnDataReceived(aa, ab);
+			if (currentAction == ActionIdling)
+			{
+				if (ResponseText != null)
+				{
+					bool[] array = new bool[1];
+					try
+					{
+						OnIdleInfo(ResponseText, array);
+					}
+					finally
+					{
+						ResponseText = null;
+						if (array[0])
+						{
+							EndIdle(false);
+						}
+						else
+						{
+							SetSendEnabled(true);
+						}
+					}
+				}
+			}
+			else
+			{
+				if (currentAction == ActionIdleDone && ResponseText != null)
+				{
+					if (ResponseText.StartsWith(idleTag + " ", StringComparison.Ordinal))
+					{
+						OnReplyText(1, ResponseText);
+						if (!ResponseText.StartsWith(idleTag + " OK ", StringComparison.Ordinal))
+						{
+							SetLastException(new PgpException(311, "IMAP protocol error. " + ResponseText + "."));
+						}
+						idleTag = "";
+						currentAction = 0;
+					}
+					else
+					{
+						bool[] array2 = new bool[1];
+						OnIdleInfo(ResponseText, array2);
+						SetSendEnabled(true);
+					}
+					ResponseText = null;
+				}
+			}
+			// Counts down the bytes still expected from a literal. Reading is switched off once
+			// the count reaches zero.
+			if (Transport.xs() > 0)
+			{
+				Transport.uG(Transport.xs() - aa.Length);
+				if (Transport.xs() == 0) 
+				{
+					SetSendEnabled(false);
+				}
+			}
+		}
+
+		public virtual void OnIdleInfo(string aa, bool[] ab)
+		{
+			if (eventSink != null) 
+			{
+				eventSink.NotifyFlags(aa, ab);
+			}
+		}
+
+		public override void OnConnectionMessage(string aa, int ab, string ac, string ad) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyStatus(aa, ab, ac);
+			}
+		}
+
+		public override void ForwardLimit(int aa) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyCount(aa);
+			}
+		}
+
+		public override void ForwardCount(int aa) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyCode(aa);
+			}
+		}
+
+		public virtual void OnHeader(string aa, string ab) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyTextPair(aa, ab);
+			}
+		}
+
+		private void AddHeaderLine(string aa, string ab, bool ac)
+		{
+			// A header line without a name continues the last header. The limit also allows the
+			// header at the limit to grow, while new headers stop once the count reaches the
+			// limit.
+			if (aa.Length == 0 && headers.w() > 0)
+			{
+				if (headerLimit == -1 || headers.w() <= headerLimit)
+				{
+					((TextAccumulator) headers.j()).AppendText(ab, ac);
+				}
+			}
+			else
+			{
+				if (aa.Length > 0)
+				{
+					if (headerLimit == -1 || headers.w() < headerLimit)
+					{
+						headers.j(new TextAccumulator(aa, ab));
+					}
+				}
+			}
+			OnHeader(aa, ab);
+		}
+
+		public override void OnReplyText(int aa, string ab) {
+			OnDataReceived(0);
+			if (eventSink != null) 
+			{
+				eventSink.NotifyIndexedText(aa, ab);
+			}
+		}
+
+		public void OnAclEntry(string aa, string ab, string ac) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyTriple(aa, ab, ac);
+			}
+		}
+
+		public virtual void OnMailboxListed(string aa, string ab, string ac)
+		{
+			// A limit of -1 keeps everything. A limit of 0 keeps nothing but events still fire.
+			// Any other value caps the list size.
+			if (mailboxLimit == -1 || (mailboxLimit > 0 && GetMailboxCount() < mailboxLimit))
+			{
+				TriPartValue xhU = new TriPartValue(aa, ab, ac);
+				mailboxes.j(xhU);
+			}
+			if (eventSink != null) 
+			{
+				eventSink.NotifyDetails(aa, ab, ac);
+			}
+		}
+
+		public virtual void OnMessageInfo(string aa, string ab, string ac, string ad, string ae, long af, string ag, string ah, string ai)
+		{
+			gmailMessageId = ag;
+			gmailMessageThreadId = ah;
+			gmailMessageLabels = ai;
+			if (messageInfoLimit == -1 || (messageInfoLimit > 0 && GetGmailMessageCount() < messageInfoLimit))
+			{
+				RecordInfo xho = new RecordInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				messageInfos.j(xho);
+			}
+			if (eventSink != null && !suppressEvents) 
+			{
+				eventSink.NotifyFullMessage(aa, ab, ac, ad, ae, af);
+			}
+		}
+
+		public virtual void OnMessagePart(string aa, long ab, string ac, string ad, string ae, string af, string ag, string ah, string ai)
+		{
+			if (messagePartLimit == -1 || (messagePartLimit > 0 && GetAttachmentPartCount() < messagePartLimit))
+			{
+				EntryInfo xhj = new EntryInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				messageParts.j(xhj);
+			}
+			if (eventSink != null && !suppressEvents) 
+			{
+				eventSink.NotifyEnvelope(aa, ab, ac, ad, ae, af, ag, ah, ai);
+			}
+		}
+
+		public virtual void OnTransferProgress(int aa, int ab, string ac) {
+			if (eventSink != null) 
+			{
+				eventSink.NotifyProgress(aa, ab, ProgressTrackers[aa].X(ab), ac);
+			}
+		}
+
+		/// <summary>
+		/// Returns the bytes unchanged unless they decode to NIL or an empty string, in which case
+		/// an empty array is returned.
+		/// </summary>
+		private byte[] EmptyIfNil(byte[] aa)
+		{
+			if (!EmptyIfNil(DecodeText(aa)).Equals(""))
+			{
+				return aa;
+			}
+			return SecurityProvider.EmptyBytes;
+		}
+
+		private string EmptyIfNil(string aa)
+		{
+			if (aa != null && !StringHelper.DU(aa, "NIL"))
+			{
+				return aa;
+			}
+			return "";
+		}
+
+		private bool HasCapability(string aa)
+		{
+			if (capabilities.Length == 0)
+			{
+				RunAction(ActionCapability);
+			}
+			// Capabilities are fetched lazily, only the first time. A match needs a whole
+			// space-separated word, so "IDLE" does not match "XIDLE".
+			return capabilities.IndexOf(" " + aa + " ", StringComparison.Ordinal) != - 1 || capabilities.EndsWith(" " + aa, StringComparison.Ordinal);
+		}
+
+		/// <summary>
+		/// The labels are sent as a temporary "+X-GM-LABELS" STORE, and the finally block clears
+		/// the key so later flag stores use FLAGS again.
+		/// </summary>
+		public void AddGmailLabels(string aa)
+		{
+			if (GetLength(aa) == 0)
+			{
+				throw new PgpException(630, "Labels should not be empty.");
+			}
+			gmailMessageLabels = aa;
+			gmailUpdateKey = "X-GM-LABELS";
+			gmailUpdateValue = gmailMessageLabels;
+			try
+			{
+				ParseIntLenient(GetMessageFlags());
+			}
+			finally
+			{
+				gmailUpdateKey = "";
+				gmailUpdateValue = "";
+			}
+		}
+
+		public void ResetGmailLabels()
+		{
+			gmailUpdateKey = "X-GM-LABELS";
+			gmailUpdateValue = gmailMessageLabels;
+			try
+			{
+				ReplaceLabels();
+			}
+			finally
+			{
+				gmailUpdateKey = "";
+				gmailUpdateValue = "";
+			}
+		}
+
+		public void RemoveGmailLabels()
+		{
+			gmailUpdateKey = "X-GM-LABELS";
+			gmailUpdateValue = gmailMessageLabels;
+			try
+			{
+				RemoveLabels();
+			}
+			finally
+			{
+				gmailUpdateKey = "";
+				gmailUpdateValue = "";
+			}
+		}
+
+		/// <summary>
+		/// A profile containing "gmail" adds the Gmail id, thread and label items to fetches. An
+		/// empty profile restores the defaults, and any other value throws.
+		/// </summary>
+		public void SetProfile(string aa)
+		{
+			profile = aa;
+			if (profile.Contains("gmail"))
+			{
+				fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE X-GM-MSGID X-GM-THRID X-GM-LABELS)";
+			}
+			else
+			{
+				if (StringHelper.Ht(profile))
+				{
+					fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
+				}
+				else
+				{
+					throw new PgpException(202, "Invalid Profile value: " + aa);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Appends Gmail search keys to the criteria, each separated by one space. The outer
+		/// parentheses are stripped from the labels.
+		/// </summary>
+		private string AppendGmailSearchCriteria(string aa)
+		{
+			if (profile.Contains("gmail"))
+			{
+				if (gmailSearchString.Length > 0) 
+				{
+					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-RAW \"" + gmailSearchString + "\"";
+				}
+				if (gmailSearchId.Length > 0) 
+				{
+					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-MSGID " + gmailSearchId;
+				}
+				if (gmailSearchThreadId.Length > 0) 
+				{
+					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-THRID " + gmailSearchThreadId;
+				}
+				string text = gmailSearchLabels;
+				if (text.StartsWith("(", StringComparison.Ordinal)) 
+				{
+					text = text.Substring(1);
+				}
+				if (text.EndsWith(")", StringComparison.Ordinal)) 
+				{
+					text = text.Substring(0, text.Length - 1);
+				}
+				if (text.Length > 0) 
+				{
+					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-LABELS " + text;
+				}
+			}
+			return aa;
+		}
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+
+namespace Ixvazo
+{
+	internal sealed class ImportRecord : ICloneable
+	{
+		private long firstIndex;
+
+		private long lastIndex;
+
+		private TextBuffer name = new TextBuffer();
+
+		private TextBuffer title = new TextBuffer();
+
+		private TextBuffer path = new TextBuffer();
+
+		private TextBuffer code = new TextBuffer();
+
+		private TextBuffer label = new TextBuffer();
+
+		private TextBuffer note = new TextBuffer();
+
+		public ImportRecord()
+		{
+			this.Reset();
+		}
+
+		/// <summary>
+		/// Also called by the constructor. Clears each buffer in place and keeps the same
+		/// instances.
+		/// </summary>
+		public void Reset()
+		{
+			// Both indexes use -1 as the reset value, so 0 stays a usable index.
+			firstIndex = -1L;
+			lastIndex = -1L;
+			name.B();
+			title.B();
+			path.B();
+			code.B();
+			label.B();
+			note.B();
+		}
+
+		public string Name()
+		{
+			return name.H();
+		}
+
+		public void SetName(string value)
+		{
+			name.m(value);
+		}
+
+		public string Title()
+		{
+			return title.H();
+		}
+
+		public void SetTitle(string value)
+		{
+			title.m(value);
+		}
+
+		public string Path()
+		{
+			return path.H();
+		}
+
+		public void SetPath(string value)
+		{
+			path.m(value);
+		}
+
+		public string Code()
+		{
+			return code.H();
+		}
+
+		public void SetCode(string value)
+		{
+			code.m(value);
+		}
+
+		public string Label()
+		{
+			return label.H();
+		}
+
+		public void SetLabel(string value)
+		{
+			label.m(value);
+		}
+
+		public string Note()
+		{
+			return note.H();
+		}
+
+		public void SetNote(string value)
+		{
+			note.m(value);
+		}
+
+		public long FirstIndex()
+		{
+			return firstIndex;
+		}
+
+		public void SetFirstIndex(long value)
+		{
+			firstIndex = value;
+		}
+
+		public long LastIndex()
+		{
+			return lastIndex;
+		}
+
+		public void SetLastIndex(long value)
+		{
+			lastIndex = value;
+		}
+
+		/// <summary>
+		/// MemberwiseClone copies references, so the clone shares all six TextBuffer instances with
+		/// this record. A text change made through either one shows in both. Only firstIndex and
+		/// lastIndex are copied by value.
+		/// </summary>
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
+	}
+}

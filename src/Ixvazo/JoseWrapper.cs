@@ -1,0 +1,2488 @@
+using System;
+
+namespace Ixvazo
+{
+    /// <summary>
+    /// Facade over JoseEngine. It holds three key slots (primary, secondary and tertiary), the
+    /// header and signature lists, and the algorithm selectors. Engine callbacks are forwarded to
+    /// an optional INameWriter listener. Setters turn PgpException into CryptoException. Getters do
+    /// no wrapping, so any exception they raise reaches the caller unchanged.
+    /// </summary>
+    class JoseWrapper : INameSink, System.IDisposable
+    {
+        // Content encryption algorithm constants.
+        public const int EncA128CbcHs256 = 0;
+        public const int EncA192CbcHs384 = 1;
+        public const int EncA256CbcHs512 = 2;
+        public const int EncA128Gcm = 3;
+        public const int EncA192Gcm = 4;
+        public const int EncA256Gcm = 5;
+
+        // Key management algorithm constants.
+        public const int KeyRsa15 = 0;
+        public const int KeyRsaOaep = 1;
+        public const int KeyRsaOaep256 = 2;
+        public const int KeyA128Kw = 3;
+        public const int KeyA192Kw = 4;
+        public const int KeyA256Kw = 5;
+        public const int KeyDir = 6;
+        public const int KeyEcdhEs = 7;
+        public const int KeyEcdhEsA128Kw = 8;
+        public const int KeyEcdhEsA192Kw = 9;
+        public const int KeyEcdhEsA256Kw = 10;
+        public const int KeyA128GcmKw = 11;
+        public const int KeyA192GcmKw = 12;
+        public const int KeyA256GcmKw = 13;
+        public const int KeyPbes2Hs256A128Kw = 14;
+        public const int KeyPbes2Hs384A192Kw = 15;
+        public const int KeyPbes2Hs512A256Kw = 16;
+
+        // JWS algorithm constants.
+        public const int SignHs256 = 0;
+        public const int SignHs384 = 1;
+        public const int SignHs512 = 2;
+        public const int SignRs256 = 3;
+        public const int SignRs384 = 4;
+        public const int SignRs512 = 5;
+        public const int SignEs256 = 6;
+        public const int SignEs384 = 7;
+        public const int SignEs512 = 8;
+        public const int SignPs256 = 9;
+        public const int SignPs384 = 10;
+        public const int SignPs512 = 11;
+        public const int SignNone = 12;
+        public const int SignEs256K = 13;
+
+        /// <summary>
+        /// The listener may be null. Every Notify method checks for null before calling it.
+        /// </summary>
+        INameWriter binding;
+        /// <summary>
+        /// The engine is created in the constructor and set to null by Dispose. After Dispose, any
+        /// member that uses it throws NullReferenceException.
+        /// </summary>
+        private JoseEngine jni;
+
+        public JoseWrapper() : this(null)
+        {
+        }
+
+        public JoseWrapper(INameWriter binding) : this(binding, null)
+        {
+        }
+
+        /// <summary>
+        /// The engine gets this wrapper as its first argument. As its second it gets the given
+        /// peer, or this wrapper when the peer is null, so the second argument is never null.
+        /// </summary>
+        public JoseWrapper(INameWriter binding, Object javaPeer)
+        {
+            this.binding = binding;
+            try {
+                // The engine must exist before the reset calls below, because they all go through
+                // it.
+                jni = new JoseEngine(this, javaPeer == null ? this : javaPeer);
+                // This puts every string property into a known empty state, every selector to 0,
+                // and the secret to an empty array. With 0 as the default, the initial choices are
+                // A128CBC_HS256, RSA1_5 and HS256.
+                jni.H("");
+                jni.F("");
+                jni.r("");
+                jni.a("");
+                jni.Y("");
+                jni.w("");
+                jni.U("");
+                jni.N(0);
+                jni.lx("");
+                jni.P(0);
+                // The secret starts as a zero-length array rather than null.
+                jni.B(new byte[0]);
+                jni.Z("");
+                jni.C("");
+                jni.j(0);
+            } catch (PgpException) {
+                // ignore
+            }
+        }
+
+        /// <summary>
+        /// Dispose can be called more than once. The null check plus the null assignment make the
+        /// second call a no-op.
+        /// </summary>
+        public void Dispose()
+        {
+            if (jni != null)
+            {
+                jni.Dispose();
+                jni = null;
+            }
+        }
+
+        /// <summary>
+        /// This replaces the listener. Passing null turns event forwarding off.
+        /// </summary>
+        public void SetListener(INameWriter obj)
+        {
+            binding = obj;
+        }
+
+        /// <summary>
+        /// This clears the primary slot by handing the engine null.
+        /// </summary>
+        public void ResetPrimaryKey()
+        {
+            try {
+                jni.ll(null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// This installs an empty key object. Its fields can then be filled through the SetPrimary
+        /// setters.
+        /// </summary>
+        public void SetPrimaryKeyEmpty()
+        {
+            try {
+                jni.ll(new CertificateManager2());
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromText(string privateKey)
+        {
+            try {
+                jni.ll(new CertificateManager2(privateKey));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// Every byte[] overload stores a clone, so a caller who changes its own array later does
+        /// not change the stored key. A null array is passed through as null.
+        /// </summary>
+        public void SetPrimaryKeyFromBytes(byte[] privateKey)
+        {
+            try {
+                jni.ll(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+
+        }
+
+        /// <summary>
+        /// All Primary getters read from whatever the engine currently returns for the primary
+        /// slot.
+        /// </summary>
+        public string PrimaryId()
+        {
+            return jni.ll().GetNotAfter();
+        }
+
+        public byte[] PrimaryData()
+        {
+            return jni.ll().GetPublicBytes();
+        }
+
+        public void SetPrimaryData(byte[] password)
+        {
+            try {
+                jni.ll().SetKeyData(password != null ? (byte[])password.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The offset and length are passed to StringHelper.a together with the array. The setter
+        /// receives that result, not the caller's array.
+        /// </summary>
+        public void SetPrimarySegment(byte[] password, int offset, int length)
+        {
+            try {
+                jni.ll().SetKeyData(StringHelper.a(password, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The string is turned into bytes through StringHelper.wR before it is stored.
+        /// </summary>
+        public void SetPrimaryText(string password)
+        {
+            try {
+                jni.ll().SetKeyData(StringHelper.wR(password));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryKind()
+        {
+            return jni.ll().GetNotBefore();
+        }
+
+        public string PrimaryLabel()
+        {
+            return jni.ll().GetExtKeyUsage();
+        }
+
+        public void SetPrimaryLabel(string signer)
+        {
+            try {
+                jni.ll().SetExtKeyUsage(signer);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryFingerprint()
+        {
+            return jni.ll().GetMd5Fingerprint();
+        }
+
+        public string PrimaryThumbprint()
+        {
+            return jni.ll().GetCommonName();
+        }
+
+        public string PrimaryCurve()
+        {
+            return jni.ll().GetPrivateKeyExport();
+        }
+
+        public bool PrimaryIsPrivate()
+        {
+            return jni.ll().HasPrivateKey();
+        }
+
+        public string PrimaryOwner()
+        {
+            return jni.ll().GetPrivateKeyInfo();
+        }
+
+        public string PrimaryVersion()
+        {
+            return jni.ll().GetPrivateKeyExportXml();
+        }
+
+        public string PrimaryPassword()
+        {
+            return jni.ll().GetKeyAlgorithmName();
+        }
+
+        public void SetPrimaryPassword(string keypairFingerprint)
+        {
+            try {
+                jni.ll().SetStorePasswordIfOpen(keypairFingerprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int PrimaryIterations()
+        {
+            return jni.ll().GetVersion();
+        }
+
+        public string PrimarySalt()
+        {
+            return jni.ll().GetSerialNumber();
+        }
+
+        public string PrimaryNonce()
+        {
+            return jni.ll().GetSignature();
+        }
+
+        public byte[] PrimaryRaw()
+        {
+            return jni.ll().GetCertData();
+        }
+
+        public void SetPrimaryRaw(byte[] charset)
+        {
+            try {
+                jni.ll().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryRawSegment(byte[] data, int offset, int length)
+        {
+            try {
+                jni.ll().SetCertData(StringHelper.a(data, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetPrimaryRawText(string charset)
+        {
+            try {
+                jni.ll().SetCertData(StringHelper.wR(charset));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryRawTextValue()
+        {
+            return jni.ll().GetStorePassword();
+        }
+
+        public void SetPrimaryKeyName(string location)
+        {
+            try {
+                jni.ll().SetStorePassword(location);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// This returns the raw store type number. Use PrimaryFormatName for its text form.
+        /// </summary>
+        public int PrimaryFormat()
+        {
+            return jni.ll().GetStoreType();
+        }
+
+        /// <summary>
+        /// This maps the store type to its name: 0 through 22, plus 99 for AUTO. Any other number
+        /// raises PgpException, which the catch below rethrows as CryptoException.
+        /// </summary>
+        public string PrimaryFormatName()
+        {
+            try {
+                int v = PrimaryFormat();
+
+                switch (v) {
+                    case 0:
+                        return "USER";
+                    case 1:
+                        return "MACHINE";
+                    case 2:
+                        return "PFXFILE";
+                    case 3:
+                        return "PFXBLOB";
+                    case 4:
+                        return "JKSFILE";
+                    case 5:
+                        return "JKSBLOB";
+                    case 6:
+                        return "PEMKEY_FILE";
+                    case 7:
+                        return "PEMKEY_BLOB";
+                    case 8:
+                        return "PUBLIC_KEY_FILE";
+                    case 9:
+                        return "PUBLIC_KEY_BLOB";
+                    case 10:
+                        return "SSHPUBLIC_KEY_BLOB";
+                    case 11:
+                        return "P7BFILE";
+                    case 12:
+                        return "P7BBLOB";
+                    case 13:
+                        return "SSHPUBLIC_KEY_FILE";
+                    case 14:
+                        return "PPKFILE";
+                    case 15:
+                        return "PPKBLOB";
+                    case 16:
+                        return "XMLFILE";
+                    case 17:
+                        return "XMLBLOB";
+                    case 18:
+                        return "JWKFILE";
+                    case 19:
+                        return "JWKBLOB";
+                    case 20:
+                        return "SECURITY_KEY";
+                    case 21:
+                        return "BCFKSFILE";
+                    case 22:
+                        return "BCFKSBLOB";
+                    case 99:
+                        return "AUTO";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The number is passed on without checking. The name setter below is the only path that
+        /// restricts it to known values.
+        /// </summary>
+        public void SetPrimaryFormat(int mode)
+        {
+            try {
+                jni.ll().SetStoreType(mode);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// Name lookup ignores case because the name is upper-cased first, so "pfxfile" selects 2.
+        /// Null and unknown names raise PgpException, which becomes CryptoException.
+        /// </summary>
+        public void SetPrimaryFormatName(string modeStr)
+        {
+            try {
+                if (modeStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (modeStr.ToUpper()) {
+                    case "USER":
+                        // SetPrimaryFormat already throws CryptoException, not PgpException. So
+                        // the outer catch does not wrap it a second time.
+                        SetPrimaryFormat(0);
+                        break;
+                    case "MACHINE":
+                        SetPrimaryFormat(1);
+                        break;
+                    case "PFXFILE":
+                        SetPrimaryFormat(2);
+                        break;
+                    case "PFXBLOB":
+                        SetPrimaryFormat(3);
+                        break;
+                    case "JKSFILE":
+                        SetPrimaryFormat(4);
+                        break;
+                    case "JKSBLOB":
+                        SetPrimaryFormat(5);
+                        break;
+                    case "PEMKEY_FILE":
+                        SetPrimaryFormat(6);
+                        break;
+                    case "PEMKEY_BLOB":
+                        SetPrimaryFormat(7);
+                        break;
+                    case "PUBLIC_KEY_FILE":
+                        SetPrimaryFormat(8);
+                        break;
+                    case "PUBLIC_KEY_BLOB":
+                        SetPrimaryFormat(9);
+                        break;
+                    case "SSHPUBLIC_KEY_BLOB":
+                        SetPrimaryFormat(10);
+                        break;
+                    case "P7BFILE":
+                        SetPrimaryFormat(11);
+                        break;
+                    case "P7BBLOB":
+                        SetPrimaryFormat(12);
+                        break;
+                    case "SSHPUBLIC_KEY_FILE":
+                        SetPrimaryFormat(13);
+                        break;
+                    case "PPKFILE":
+                        SetPrimaryFormat(14);
+                        break;
+                    case "PPKBLOB":
+                        SetPrimaryFormat(15);
+                        break;
+                    case "XMLFILE":
+                        SetPrimaryFormat(16);
+                        break;
+                    case "XMLBLOB":
+                        SetPrimaryFormat(17);
+                        break;
+                    case "JWKFILE":
+                        SetPrimaryFormat(18);
+                        break;
+                    case "JWKBLOB":
+                        SetPrimaryFormat(19);
+                        break;
+                    case "SECURITY_KEY":
+                        SetPrimaryFormat(20);
+                        break;
+                    case "BCFKSFILE":
+                        SetPrimaryFormat(21);
+                        break;
+                    case "BCFKSBLOB":
+                        SetPrimaryFormat(22);
+                        break;
+                    case "AUTO":
+                        SetPrimaryFormat(99);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + modeStr + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryUsage()
+        {
+            return jni.ll().GetSubjectNameText();
+        }
+
+        public void SetPrimaryUsage(string certificateThumbprint)
+        {
+            try {
+                jni.ll().SetKeyAlias(certificateThumbprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryCertificate()
+        {
+            return jni.ll().GetSubjectAltNames();
+        }
+
+        public string PrimaryEncoding()
+        {
+            return jni.ll().GetSubjectKeyHash();
+        }
+
+        public string PrimaryHash()
+        {
+            return jni.ll().GetSubjectText();
+        }
+
+        public string PrimarySubject()
+        {
+            return jni.ll().GetIssuerHash();
+        }
+
+        public string PrimaryIssuer()
+        {
+            return jni.ll().GetKeyUsageName();
+        }
+
+        public void SetPrimaryCertificate(string password)
+        {
+            try {
+                jni.ll().SetKeyUsageName(password);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int PrimaryKeySize()
+        {
+            return jni.ll().GetKeyUsageFlags();
+        }
+
+        public void SetPrimaryKeySize(int port)
+        {
+            try {
+                jni.ll().SetKeyUsageFlags(port);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string PrimaryExpiry()
+        {
+            return jni.ll().GetSignatureAlgorithm();
+        }
+
+        /// <summary>
+        /// The string properties below pass straight through to the engine. The constructor sets
+        /// each of them to "".
+        /// </summary>
+        public string Context()
+        {
+            return jni.H();
+        }
+
+        public void SetContext(string preMasterSecretHex)
+        {
+            try {
+                jni.H(preMasterSecretHex);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Audience()
+        {
+            return jni.F();
+        }
+
+        public void SetAudience(string clientRandomHex)
+        {
+            try {
+                jni.F(clientRandomHex);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Nonce()
+        {
+            return jni.r();
+        }
+
+        public void SetNonce(string serverRandomHex)
+        {
+            try {
+                jni.r(serverRandomHex);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Tag()
+        {
+            return jni.a();
+        }
+
+        public void SetTag(string masterSecretHex)
+        {
+            try {
+                jni.a(masterSecretHex);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Scope()
+        {
+            return jni.Y();
+        }
+
+        public void SetScope(string keyBlockHex)
+        {
+            try {
+                jni.Y(keyBlockHex);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Kid()
+        {
+            return jni.w();
+        }
+
+        public void SetKid(string id)
+        {
+            try {
+                jni.w(id);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The list calls have no try/catch. A bad index raises the list's own exception, not
+        /// CryptoException.
+        /// </summary>
+        public void RemoveCustomHeader(int index)
+        {
+            jni.lH().RemoveAt(index);
+        }
+
+        public void ClearCustomHeaders()
+        {
+            jni.lH().Clear();
+        }
+
+        public void AddCustomHeader()
+        {
+            // This adds a default header, which can then be filled through index-based setters.
+            jni.lH().Add(new CustomHeader());
+        }
+
+        public void AddCustomHeaderPair(string nameStr, string valueStr)
+        {
+            jni.lH().Add(new CustomHeader(nameStr, valueStr));
+        }
+
+        public void AddCustomHeaderTriple(string nameStr, string valueStr, int flags)
+        {
+            jni.lH().Add(new CustomHeader(nameStr, valueStr, flags));
+        }
+
+        public int CustomHeaderCount()
+        {
+            return jni.lH().Count;
+        }
+
+        /// <summary>
+        /// The cast assumes the list holds only CustomHeader items. The add methods here only ever
+        /// add that type.
+        /// </summary>
+        public int CustomHeaderNumber(int index)
+        {
+            return ((CustomHeader)jni.lH()[index]).ib();
+        }
+
+        /// <summary>
+        /// An index out of range escapes unwrapped. Only PgpException from the header itself is
+        /// turned into CryptoException.
+        /// </summary>
+        public void SetCustomHeaderNumber(int index, int value)
+        {
+            try {
+                ((CustomHeader)jni.lH()[index]).r(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string CustomHeaderName(int index)
+        {
+            return ((CustomHeader)jni.lH()[index]).ii();
+        }
+
+        public void SetCustomHeaderName(int index, string value)
+        {
+            try {
+                ((CustomHeader)jni.lH()[index]).H(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string CustomHeaderValue(int index)
+        {
+            return ((CustomHeader)jni.lH()[index]).iR();
+        }
+
+        public void SetCustomHeaderValue(int index, string value)
+        {
+            try {
+                ((CustomHeader)jni.lH()[index]).F(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string EngineType()
+        {
+            return jni.U();
+        }
+
+        public void SetEngineType(string kek)
+        {
+            try {
+                jni.U(kek);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int ContentEncryption()
+        {
+            return jni.N();
+        }
+
+        /// <summary>
+        /// This maps 0 through 5 to names. Any other value raises an exception, for example a
+        /// number stored through SetContentEncryption that is out of range.
+        /// </summary>
+        public string ContentEncryptionName()
+        {
+            try {
+                int v = ContentEncryption();
+
+                switch (v) {
+                    case 0:
+                        return "A128CBC_HS256";
+                    case 1:
+                        return "A192CBC_HS384";
+                    case 2:
+                        return "A256CBC_HS512";
+                    case 3:
+                        return "A128GCM";
+                    case 4:
+                        return "A192GCM";
+                    case 5:
+                        return "A256GCM";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// Any int is forwarded. Range checking only happens in the name-based setter.
+        /// </summary>
+        public void SetContentEncryption(int value)
+        {
+            try {
+                jni.N(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The lookup ignores case. Null and unknown names end up as CryptoException.
+        /// </summary>
+        public void SetContentEncryptionName(string valueStr)
+        {
+            try {
+                if (valueStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (valueStr.ToUpper()) {
+                    case "A128CBC_HS256":
+                        SetContentEncryption(0);
+                        break;
+                    case "A192CBC_HS384":
+                        SetContentEncryption(1);
+                        break;
+                    case "A256CBC_HS512":
+                        SetContentEncryption(2);
+                        break;
+                    case "A128GCM":
+                        SetContentEncryption(3);
+                        break;
+                    case "A192GCM":
+                        SetContentEncryption(4);
+                        break;
+                    case "A256GCM":
+                        SetContentEncryption(5);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + valueStr + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Purpose()
+        {
+            return jni.lx();
+        }
+
+        public void SetPurpose(string id)
+        {
+            try {
+                jni.lx(id);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int KeyAlgorithm()
+        {
+            return jni.P();
+        }
+
+        /// <summary>
+        /// This maps 0 through 16 to names. Values outside that range, which SetKeyAlgorithm can
+        /// still store, raise an exception.
+        /// </summary>
+        public string KeyAlgorithmName()
+        {
+            try {
+                int v = KeyAlgorithm();
+
+                switch (v) {
+                    case 0:
+                        return "RSA1_5";
+                    case 1:
+                        return "RSA_OAEP";
+                    case 2:
+                        return "RSA_OAEP_256";
+                    case 3:
+                        return "A128KW";
+                    case 4:
+                        return "A192KW";
+                    case 5:
+                        return "A256KW";
+                    case 6:
+                        return "DIR";
+                    case 7:
+                        return "ECDH_ES";
+                    case 8:
+                        return "ECDH_ES_A128KW";
+                    case 9:
+                        return "ECDH_ES_A192KW";
+                    case 10:
+                        return "ECDH_ES_A256KW";
+                    case 11:
+                        return "A128GCMKW";
+                    case 12:
+                        return "A192GCMKW";
+                    case 13:
+                        return "A256GCMKW";
+                    case 14:
+                        return "PBES2_HS256_A128KW";
+                    case 15:
+                        return "PBES2_HS384_A192KW";
+                    case 16:
+                        return "PBES2_HS512_A256KW";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetKeyAlgorithm(int alg)
+        {
+            try {
+                jni.P(alg);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The lookup ignores case. Null and unknown names end up as CryptoException.
+        /// </summary>
+        public void SetKeyAlgorithmName(string algStr)
+        {
+            try {
+                if (algStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (algStr.ToUpper()) {
+                    case "RSA1_5":
+                        SetKeyAlgorithm(0);
+                        break;
+                    case "RSA_OAEP":
+                        SetKeyAlgorithm(1);
+                        break;
+                    case "RSA_OAEP_256":
+                        SetKeyAlgorithm(2);
+                        break;
+                    case "A128KW":
+                        SetKeyAlgorithm(3);
+                        break;
+                    case "A192KW":
+                        SetKeyAlgorithm(4);
+                        break;
+                    case "A256KW":
+                        SetKeyAlgorithm(5);
+                        break;
+                    case "DIR":
+                        SetKeyAlgorithm(6);
+                        break;
+                    case "ECDH_ES":
+                        SetKeyAlgorithm(7);
+                        break;
+                    case "ECDH_ES_A128KW":
+                        SetKeyAlgorithm(8);
+                        break;
+                    case "ECDH_ES_A192KW":
+                        SetKeyAlgorithm(9);
+                        break;
+                    case "ECDH_ES_A256KW":
+                        SetKeyAlgorithm(10);
+                        break;
+                    case "A128GCMKW":
+                        SetKeyAlgorithm(11);
+                        break;
+                    case "A192GCMKW":
+                        SetKeyAlgorithm(12);
+                        break;
+                    case "A256GCMKW":
+                        SetKeyAlgorithm(13);
+                        break;
+                    case "PBES2_HS256_A128KW":
+                        SetKeyAlgorithm(14);
+                        break;
+                    case "PBES2_HS384_A192KW":
+                        SetKeyAlgorithm(15);
+                        break;
+                    case "PBES2_HS512_A256KW":
+                        SetKeyAlgorithm(16);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + algStr + "' is invalid.");
+
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The signature list behaves like the header list: it has no wrapping, and index errors
+        /// surface as the list's own exception.
+        /// </summary>
+        public void RemoveSignature(int index)
+        {
+            jni.lv().RemoveAt(index);
+        }
+
+        public void ClearSignatures()
+        {
+            jni.lv().Clear();
+        }
+
+        public void AddSignature()
+        {
+            jni.lv().Add(new CredentialPair());
+        }
+
+        public void AddSignaturePair(string nameStr, string valueStr)
+        {
+            jni.lv().Add(new CredentialPair(nameStr, valueStr));
+        }
+
+        public void AddSignatureTriple(string nameStr, string valueStr, int flags)
+        {
+            jni.lv().Add(new CredentialPair(nameStr, valueStr, flags));
+        }
+
+        public int SignatureCount()
+        {
+            return jni.lv().Count;
+        }
+
+        public int SignatureNumber(int index)
+        {
+            // The cast assumes every entry is a CredentialPair, which is the only type the add
+            // methods create.
+            return ((CredentialPair)jni.lv()[index]).GetIterationCount();
+        }
+
+        public void SetSignatureNumber(int index, int value)
+        {
+            try {
+                ((CredentialPair)jni.lv()[index]).SetIterationCount(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SignatureName(int index)
+        {
+            return ((CredentialPair)jni.lv()[index]).GetFirstValue();
+        }
+
+        public void SetSignatureName(int index, string value)
+        {
+            try {
+                ((CredentialPair)jni.lv()[index]).SetFirstValue(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SignatureValue(int index)
+        {
+            return ((CredentialPair)jni.lv()[index]).GetSecondValue();
+        }
+
+        public void SetSignatureValue(int index, string value)
+        {
+            try {
+                ((CredentialPair)jni.lv()[index]).SetSecondValue(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// This returns what the engine holds. After construction that is a zero-length array.
+        /// </summary>
+        public byte[] Secret()
+        {
+            return jni.B();
+        }
+
+        /// <summary>
+        /// Unlike the key setters, this passes the caller's array on without cloning it.
+        /// </summary>
+        public void SetSecret(byte[] value)
+        {
+            try {
+                jni.B(value);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecretSegment(byte[] value, int offset, int length)
+        {
+            try {
+                jni.B(StringHelper.a(value, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The text is encoded with the engine's current encoding name. So the bytes stored depend
+        /// on that setting at the time of the call.
+        /// </summary>
+        public void SetSecretFromText(string valueStr)
+        {
+            try {
+                jni.B(TextEncoder.w(valueStr, jni.GetEncodingName()));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Label()
+        {
+            return jni.Z();
+        }
+
+        public void SetLabel(string cek)
+        {
+            try {
+                jni.Z(cek);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string Comment()
+        {
+            return jni.C();
+        }
+
+        public void SetComment(string iv)
+        {
+            try {
+                jni.C(iv);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The secondary slot follows the same rules as the primary slot. Null clears it, and byte
+        /// arrays are cloned before they are stored.
+        /// </summary>
+        public void ClearSecondaryKey()
+        {
+            try {
+                jni.le(null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyEmpty()
+        {
+            try {
+                jni.le(new CertificateManager2());
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromText(string privateKey)
+        {
+            try {
+                jni.le(new CertificateManager2(privateKey));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The array is cloned so that later changes by the caller do not reach the stored key.
+        /// Null stays null.
+        /// </summary>
+        public void SetSecondaryKeyFromBytes(byte[] privateKey)
+        {
+            try {
+                jni.le(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+
+        }
+
+        public string SecondaryId()
+        {
+            return jni.le().GetNotAfter();
+        }
+
+        public byte[] SecondaryData()
+        {
+            return jni.le().GetPublicBytes();
+        }
+
+        public void SetSecondaryData(byte[] password)
+        {
+            try {
+                jni.le().SetKeyData(password != null ? (byte[])password.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondarySegment(byte[] password, int offset, int length)
+        {
+            try {
+                jni.le().SetKeyData(StringHelper.a(password, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryText(string password)
+        {
+            try {
+                jni.le().SetKeyData(StringHelper.wR(password));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryKind()
+        {
+            return jni.le().GetNotBefore();
+        }
+
+        public string SecondaryLabel()
+        {
+            return jni.le().GetExtKeyUsage();
+        }
+
+        public void SetSecondaryLabel(string signer)
+        {
+            try {
+                jni.le().SetExtKeyUsage(signer);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryFingerprint()
+        {
+            return jni.le().GetMd5Fingerprint();
+        }
+
+        public string SecondaryThumbprint()
+        {
+            return jni.le().GetCommonName();
+        }
+
+        public string SecondaryCurve()
+        {
+            return jni.le().GetPrivateKeyExport();
+        }
+
+        public bool SecondaryIsPrivate()
+        {
+            return jni.le().HasPrivateKey();
+        }
+
+        public string SecondaryOwner()
+        {
+            return jni.le().GetPrivateKeyInfo();
+        }
+
+        public string SecondaryVersion()
+        {
+            return jni.le().GetPrivateKeyExportXml();
+        }
+
+        public string SecondaryPassword()
+        {
+            return jni.le().GetKeyAlgorithmName();
+        }
+
+        public void SetSecondaryPassword(string keypairFingerprint)
+        {
+            try {
+                jni.le().SetStorePasswordIfOpen(keypairFingerprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int SecondaryIterations()
+        {
+            return jni.le().GetVersion();
+        }
+
+        public string SecondarySalt()
+        {
+            return jni.le().GetSerialNumber();
+        }
+
+        public string SecondaryNonce()
+        {
+            return jni.le().GetSignature();
+        }
+
+        public byte[] SecondaryRaw()
+        {
+            return jni.le().GetCertData();
+        }
+
+        public void SetSecondaryRaw(byte[] charset)
+        {
+            try {
+                jni.le().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryRawSegment(byte[] data, int offset, int length)
+        {
+            try {
+                jni.le().SetCertData(StringHelper.a(data, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryRawText(string charset)
+        {
+            try {
+                jni.le().SetCertData(StringHelper.wR(charset));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryRawTextValue()
+        {
+            return jni.le().GetStorePassword();
+        }
+
+        public void SetSecondaryKeyName(string location)
+        {
+            try {
+                jni.le().SetStorePassword(location);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int SecondaryFormat()
+        {
+            return jni.le().GetStoreType();
+        }
+
+        /// <summary>
+        /// This uses the same number-to-name table as PrimaryFormatName: 0 through 22, plus 99 for
+        /// AUTO. Any other value raises an exception.
+        /// </summary>
+        public string SecondaryFormatName()
+        {
+            try {
+                int v = SecondaryFormat();
+
+                switch (v) {
+                    case 0:
+                        return "USER";
+                    case 1:
+                        return "MACHINE";
+                    case 2:
+                        return "PFXFILE";
+                    case 3:
+                        return "PFXBLOB";
+                    case 4:
+                        return "JKSFILE";
+                    case 5:
+                        return "JKSBLOB";
+                    case 6:
+                        return "PEMKEY_FILE";
+                    case 7:
+                        return "PEMKEY_BLOB";
+                    case 8:
+                        return "PUBLIC_KEY_FILE";
+                    case 9:
+                        return "PUBLIC_KEY_BLOB";
+                    case 10:
+                        return "SSHPUBLIC_KEY_BLOB";
+                    case 11:
+                        return "P7BFILE";
+                    case 12:
+                        return "P7BBLOB";
+                    case 13:
+                        return "SSHPUBLIC_KEY_FILE";
+                    case 14:
+                        return "PPKFILE";
+                    case 15:
+                        return "PPKBLOB";
+                    case 16:
+                        return "XMLFILE";
+                    case 17:
+                        return "XMLBLOB";
+                    case 18:
+                        return "JWKFILE";
+                    case 19:
+                        return "JWKBLOB";
+                    case 20:
+                        return "SECURITY_KEY";
+                    case 21:
+                        return "BCFKSFILE";
+                    case 22:
+                        return "BCFKSBLOB";
+                    case 99:
+                        return "AUTO";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetSecondaryFormat(int mode)
+        {
+            try {
+                jni.le().SetStoreType(mode);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The lookup ignores case. Null and unknown names become CryptoException. The inner
+        /// setter's CryptoException is not wrapped again.
+        /// </summary>
+        public void SetSecondaryFormatName(string modeStr)
+        {
+            try {
+                if (modeStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (modeStr.ToUpper()) {
+                    case "USER":
+                        SetSecondaryFormat(0);
+                        break;
+                    case "MACHINE":
+                        SetSecondaryFormat(1);
+                        break;
+                    case "PFXFILE":
+                        SetSecondaryFormat(2);
+                        break;
+                    case "PFXBLOB":
+                        SetSecondaryFormat(3);
+                        break;
+                    case "JKSFILE":
+                        SetSecondaryFormat(4);
+                        break;
+                    case "JKSBLOB":
+                        SetSecondaryFormat(5);
+                        break;
+                    case "PEMKEY_FILE":
+                        SetSecondaryFormat(6);
+                        break;
+                    case "PEMKEY_BLOB":
+                        SetSecondaryFormat(7);
+                        break;
+                    case "PUBLIC_KEY_FILE":
+                        SetSecondaryFormat(8);
+                        break;
+                    case "PUBLIC_KEY_BLOB":
+                        SetSecondaryFormat(9);
+                        break;
+                    case "SSHPUBLIC_KEY_BLOB":
+                        SetSecondaryFormat(10);
+                        break;
+                    case "P7BFILE":
+                        SetSecondaryFormat(11);
+                        break;
+                    case "P7BBLOB":
+                        SetSecondaryFormat(12);
+                        break;
+                    case "SSHPUBLIC_KEY_FILE":
+                        SetSecondaryFormat(13);
+                        break;
+                    case "PPKFILE":
+                        SetSecondaryFormat(14);
+                        break;
+                    case "PPKBLOB":
+                        SetSecondaryFormat(15);
+                        break;
+                    case "XMLFILE":
+                        SetSecondaryFormat(16);
+                        break;
+                    case "XMLBLOB":
+                        SetSecondaryFormat(17);
+                        break;
+                    case "JWKFILE":
+                        SetSecondaryFormat(18);
+                        break;
+                    case "JWKBLOB":
+                        SetSecondaryFormat(19);
+                        break;
+                    case "SECURITY_KEY":
+                        SetSecondaryFormat(20);
+                        break;
+                    case "BCFKSFILE":
+                        SetSecondaryFormat(21);
+                        break;
+                    case "BCFKSBLOB":
+                        SetSecondaryFormat(22);
+                        break;
+                    case "AUTO":
+                        SetSecondaryFormat(99);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + modeStr + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryUsage()
+        {
+            return jni.le().GetSubjectNameText();
+        }
+
+        public void SetSecondaryUsage(string certificateThumbprint)
+        {
+            try {
+                jni.le().SetKeyAlias(certificateThumbprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryCertificate()
+        {
+            return jni.le().GetSubjectAltNames();
+        }
+
+        public string SecondaryEncoding()
+        {
+            return jni.le().GetSubjectKeyHash();
+        }
+
+        public string SecondaryHash()
+        {
+            return jni.le().GetSubjectText();
+        }
+
+        public string SecondarySubject()
+        {
+            return jni.le().GetIssuerHash();
+        }
+
+        public string SecondaryIssuer()
+        {
+            return jni.le().GetKeyUsageName();
+        }
+
+        public void SetSecondaryCertificate(string password)
+        {
+            try {
+                jni.le().SetKeyUsageName(password);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int SecondaryKeySize()
+        {
+            return jni.le().GetKeyUsageFlags();
+        }
+
+        public void SetSecondaryKeySize(int port)
+        {
+            try {
+                jni.le().SetKeyUsageFlags(port);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string SecondaryExpiry()
+        {
+            return jni.le().GetSignatureAlgorithm();
+        }
+        /// <summary>
+        /// The tertiary slot follows the same rules as the primary slot. Null clears it, and byte
+        /// arrays are cloned before they are stored.
+        /// </summary>
+        public void ClearTertiaryKey()
+        {
+            try {
+                jni.lk(null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyEmpty()
+        {
+            try {
+                jni.lk(new CertificateManager2());
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromText(string privateKey)
+        {
+            try {
+                jni.lk(new CertificateManager2(privateKey));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The array is cloned so that later changes by the caller do not reach the stored key.
+        /// Null stays null.
+        /// </summary>
+        public void SetTertiaryKeyFromBytes(byte[] privateKey)
+        {
+            try {
+                jni.lk(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
+        {
+            try {
+                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+
+        }
+
+        public string TertiaryId()
+        {
+            return jni.lk().GetNotAfter();
+        }
+
+        public byte[] TertiaryData()
+        {
+            return jni.lk().GetPublicBytes();
+        }
+
+        public void SetTertiaryData(byte[] password)
+        {
+            try {
+                jni.lk().SetKeyData(password != null ? (byte[])password.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiarySegment(byte[] password, int offset, int length)
+        {
+            try {
+                jni.lk().SetKeyData(StringHelper.a(password, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryText(string password)
+        {
+            try {
+                jni.lk().SetKeyData(StringHelper.wR(password));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryKind()
+        {
+            return jni.lk().GetNotBefore();
+        }
+
+        public string TertiaryLabel()
+        {
+            return jni.lk().GetExtKeyUsage();
+        }
+
+        public void SetTertiaryLabel(string signer)
+        {
+            try {
+                jni.lk().SetExtKeyUsage(signer);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryFingerprint()
+        {
+            return jni.lk().GetMd5Fingerprint();
+        }
+
+        public string TertiaryThumbprint()
+        {
+            return jni.lk().GetCommonName();
+        }
+
+        public string TertiaryCurve()
+        {
+            return jni.lk().GetPrivateKeyExport();
+        }
+
+        public bool TertiaryIsPrivate()
+        {
+            return jni.lk().HasPrivateKey();
+        }
+
+        public string TertiaryOwner()
+        {
+            return jni.lk().GetPrivateKeyInfo();
+        }
+
+        public string TertiaryVersion()
+        {
+            return jni.lk().GetPrivateKeyExportXml();
+        }
+
+        public string TertiaryPassword()
+        {
+            return jni.lk().GetKeyAlgorithmName();
+        }
+
+        public void SetTertiaryPassword(string keypairFingerprint)
+        {
+            try {
+                jni.lk().SetStorePasswordIfOpen(keypairFingerprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int TertiaryIterations()
+        {
+            return jni.lk().GetVersion();
+        }
+
+        public string TertiarySalt()
+        {
+            return jni.lk().GetSerialNumber();
+        }
+
+        public string TertiaryNonce()
+        {
+            return jni.lk().GetSignature();
+        }
+
+        public byte[] TertiaryRaw()
+        {
+            return jni.lk().GetCertData();
+        }
+
+        public void SetTertiaryRaw(byte[] charset)
+        {
+            try {
+                jni.lk().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryRawSegment(byte[] data, int offset, int length)
+        {
+            try {
+                jni.lk().SetCertData(StringHelper.a(data, offset, length));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryRawText(string charset)
+        {
+            try {
+                jni.lk().SetCertData(StringHelper.wR(charset));
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryRawTextValue()
+        {
+            return jni.lk().GetStorePassword();
+        }
+
+        public void SetTertiaryKeyName(string location)
+        {
+            try {
+                jni.lk().SetStorePassword(location);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int TertiaryFormat()
+        {
+            return jni.lk().GetStoreType();
+        }
+
+        /// <summary>
+        /// This uses the same number-to-name table as PrimaryFormatName: 0 through 22, plus 99 for
+        /// AUTO. Any other value raises an exception.
+        /// </summary>
+        public string TertiaryFormatName()
+        {
+            try {
+                int v = TertiaryFormat();
+
+                switch (v) {
+                    case 0:
+                        return "USER";
+                    case 1:
+                        return "MACHINE";
+                    case 2:
+                        return "PFXFILE";
+                    case 3:
+                        return "PFXBLOB";
+                    case 4:
+                        return "JKSFILE";
+                    case 5:
+                        return "JKSBLOB";
+                    case 6:
+                        return "PEMKEY_FILE";
+                    case 7:
+                        return "PEMKEY_BLOB";
+                    case 8:
+                        return "PUBLIC_KEY_FILE";
+                    case 9:
+                        return "PUBLIC_KEY_BLOB";
+                    case 10:
+                        return "SSHPUBLIC_KEY_BLOB";
+                    case 11:
+                        return "P7BFILE";
+                    case 12:
+                        return "P7BBLOB";
+                    case 13:
+                        return "SSHPUBLIC_KEY_FILE";
+                    case 14:
+                        return "PPKFILE";
+                    case 15:
+                        return "PPKBLOB";
+                    case 16:
+                        return "XMLFILE";
+                    case 17:
+                        return "XMLBLOB";
+                    case 18:
+                        return "JWKFILE";
+                    case 19:
+                        return "JWKBLOB";
+                    case 20:
+                        return "SECURITY_KEY";
+                    case 21:
+                        return "BCFKSFILE";
+                    case 22:
+                        return "BCFKSBLOB";
+                    case 99:
+                        return "AUTO";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetTertiaryFormat(int mode)
+        {
+            try {
+                jni.lk().SetStoreType(mode);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The lookup ignores case. Null and unknown names become CryptoException. The inner
+        /// setter's CryptoException is not wrapped again.
+        /// </summary>
+        public void SetTertiaryFormatName(string modeStr)
+        {
+            try {
+                if (modeStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (modeStr.ToUpper()) {
+                    case "USER":
+                        SetTertiaryFormat(0);
+                        break;
+                    case "MACHINE":
+                        SetTertiaryFormat(1);
+                        break;
+                    case "PFXFILE":
+                        SetTertiaryFormat(2);
+                        break;
+                    case "PFXBLOB":
+                        SetTertiaryFormat(3);
+                        break;
+                    case "JKSFILE":
+                        SetTertiaryFormat(4);
+                        break;
+                    case "JKSBLOB":
+                        SetTertiaryFormat(5);
+                        break;
+                    case "PEMKEY_FILE":
+                        SetTertiaryFormat(6);
+                        break;
+                    case "PEMKEY_BLOB":
+                        SetTertiaryFormat(7);
+                        break;
+                    case "PUBLIC_KEY_FILE":
+                        SetTertiaryFormat(8);
+                        break;
+                    case "PUBLIC_KEY_BLOB":
+                        SetTertiaryFormat(9);
+                        break;
+                    case "SSHPUBLIC_KEY_BLOB":
+                        SetTertiaryFormat(10);
+                        break;
+                    case "P7BFILE":
+                        SetTertiaryFormat(11);
+                        break;
+                    case "P7BBLOB":
+                        SetTertiaryFormat(12);
+                        break;
+                    case "SSHPUBLIC_KEY_FILE":
+                        SetTertiaryFormat(13);
+                        break;
+                    case "PPKFILE":
+                        SetTertiaryFormat(14);
+                        break;
+                    case "PPKBLOB":
+                        SetTertiaryFormat(15);
+                        break;
+                    case "XMLFILE":
+                        SetTertiaryFormat(16);
+                        break;
+                    case "XMLBLOB":
+                        SetTertiaryFormat(17);
+                        break;
+                    case "JWKFILE":
+                        SetTertiaryFormat(18);
+                        break;
+                    case "JWKBLOB":
+                        SetTertiaryFormat(19);
+                        break;
+                    case "SECURITY_KEY":
+                        SetTertiaryFormat(20);
+                        break;
+                    case "BCFKSFILE":
+                        SetTertiaryFormat(21);
+                        break;
+                    case "BCFKSBLOB":
+                        SetTertiaryFormat(22);
+                        break;
+                    case "AUTO":
+                        SetTertiaryFormat(99);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + modeStr + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryUsage()
+        {
+            return jni.lk().GetSubjectNameText();
+        }
+
+        public void SetTertiaryUsage(string certificateThumbprint)
+        {
+            try {
+                jni.lk().SetKeyAlias(certificateThumbprint);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryCertificate()
+        {
+            return jni.lk().GetSubjectAltNames();
+        }
+
+        public string TertiaryEncoding()
+        {
+            return jni.lk().GetSubjectKeyHash();
+        }
+
+        public string TertiaryHash()
+        {
+            return jni.lk().GetSubjectText();
+        }
+
+        public string TertiarySubject()
+        {
+            return jni.lk().GetIssuerHash();
+        }
+
+        public string TertiaryIssuer()
+        {
+            return jni.lk().GetKeyUsageName();
+        }
+
+        public void SetTertiaryCertificate(string password)
+        {
+            try {
+                jni.lk().SetKeyUsageName(password);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public int TertiaryKeySize()
+        {
+            return jni.lk().GetKeyUsageFlags();
+        }
+
+        public void SetTertiaryKeySize(int port)
+        {
+            try {
+                jni.lk().SetKeyUsageFlags(port);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string TertiaryExpiry()
+        {
+            return jni.lk().GetSignatureAlgorithm();
+        }
+
+        public int SigningAlgorithm()
+        {
+            return jni.j();
+        }
+
+        /// <summary>
+        /// This maps 0 through 13 to names, where 12 is NONE and 13 is ES256K. Any other stored
+        /// value raises an exception.
+        /// </summary>
+        public string SigningAlgorithmName()
+        {
+            try {
+                int v = SigningAlgorithm();
+
+                switch (v) {
+                    case 0:
+                        return "HS256";
+                    case 1:
+                        return "HS384";
+                    case 2:
+                        return "HS512";
+                    case 3:
+                        return "RS256";
+                    case 4:
+                        return "RS384";
+                    case 5:
+                        return "RS512";
+                    case 6:
+                        return "ES256";
+                    case 7:
+                        return "ES384";
+                    case 8:
+                        return "ES512";
+                    case 9:
+                        return "PS256";
+                    case 10:
+                        return "PS384";
+                    case 11:
+                        return "PS512";
+                    case 12:
+                        return "NONE";
+                    case 13:
+                        return "ES256K";
+                    default:
+                        throw new PgpException("The Enum value '" + v.ToString() + "' is invalid.");
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// Any int is forwarded. Only the name-based setter limits it to the known set.
+        /// </summary>
+        public void SetSigningAlgorithm(int alg)
+        {
+            try {
+                jni.j(alg);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        /// <summary>
+        /// The lookup ignores case, so "es256k" selects 13. Null and unknown names end up as
+        /// CryptoException.
+        /// </summary>
+        public void SetSigningAlgorithmName(string algStr)
+        {
+            try {
+                if (algStr == null) {
+                    throw new PgpException("The Enum string value can't be null.");
+                }
+
+                switch (algStr.ToUpper()) {
+                    case "HS256":
+                        SetSigningAlgorithm(0);
+                        break;
+                    case "HS384":
+                        SetSigningAlgorithm(1);
+                        break;
+                    case "HS512":
+                        SetSigningAlgorithm(2);
+                        break;
+                    case "RS256":
+                        SetSigningAlgorithm(3);
+                        break;
+                    case "RS384":
+                        SetSigningAlgorithm(4);
+                        break;
+                    case "RS512":
+                        SetSigningAlgorithm(5);
+                        break;
+                    case "ES256":
+                        SetSigningAlgorithm(6);
+                        break;
+                    case "ES384":
+                        SetSigningAlgorithm(7);
+                        break;
+                    case "ES512":
+                        SetSigningAlgorithm(8);
+                        break;
+                    case "PS256":
+                        SetSigningAlgorithm(9);
+                        break;
+                    case "PS384":
+                        SetSigningAlgorithm(10);
+                        break;
+                    case "PS512":
+                        SetSigningAlgorithm(11);
+                        break;
+                    case "NONE":
+                        SetSigningAlgorithm(12);
+                        break;
+                    case "ES256K":
+                        SetSigningAlgorithm(13);
+                        break;
+                    default:
+                        throw new PgpException("The Enum string value '" + algStr + "' is invalid.");
+
+                }
+
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void AddEngineEntry(string dsa_x, string dsa_y, int curveId)
+        {
+            try {
+                jni.a(dsa_x, dsa_y, curveId);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void SetEngineEntry(string rsa_n, string rsa_e, int keyLen)
+        {
+            try {
+                jni.X(rsa_n, rsa_e, keyLen);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public string ProcessText(string privateKey)
+        {
+            try {
+                // This needs the engine to also be a SecurityProvider. If it is not, the cast
+                // throws InvalidCastException, which is not wrapped.
+                return ((SecurityProvider)jni).ApplyConfig(privateKey);
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void BeginSession()
+        {
+            try {
+                jni.lr();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void EndSession()
+        {
+            try {
+                jni.la();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void CancelSession()
+        {
+            try {
+                jni.lw();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void ValidateSession()
+        {
+            try {
+                jni.lF();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void RefreshSession()
+        {
+            try {
+                jni.lY();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+        public void CloseSession()
+        {
+            try {
+                jni.lG();
+            } catch (PgpException je) {
+                throw new CryptoException(je);
+            }
+        }
+
+
+        /// <summary>
+        /// The Notify methods are the engine's callbacks into the wrapper. Each one is silently
+        /// dropped when no listener is set. They are virtual so that a subclass can intercept
+        /// events.
+        /// </summary>
+        public virtual void NotifyStatus(string hostname, string addr, int port)
+        {
+            if (binding != null)
+            {
+                // The status event is forwarded as the listener's OnError. The other Notify
+                // methods likewise map onto listener methods with different names.
+                binding.OnError(hostname, addr, port);
+            }
+        }
+
+        public virtual void NotifyCode(int port, string type)
+        {
+            if (binding != null)
+            {
+                binding.OnMessage(port, type);
+            }
+        }
+
+        public virtual void NotifyProgress(string hostname, string addr, int port)
+        {
+            if (binding != null)
+            {
+                binding.OnDiagnostic(hostname, addr, port);
+            }
+        }
+
+        public virtual void NotifyDetail(string protocol, string host)
+        {
+            if (binding != null)
+            {
+                binding.OnStatus(protocol, host);
+            }
+        }
+
+        public virtual void NotifyMessage(string str, string path)
+        {
+            if (binding != null)
+            {
+                binding.OnProgress(str, path);
+            }
+        }
+
+    }
+}

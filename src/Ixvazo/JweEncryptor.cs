@@ -1,0 +1,1367 @@
+using System;
+using System.IO;
+
+namespace Ixvazo
+{
+	internal class JweEncryptor : SecurityProvider
+	{
+		private bool overwrite;
+
+		private CertificateManager2 certificate;
+
+		private int encryptionAlgorithm;
+
+		private int contentEncryptionAlgorithm;
+
+		private bool closeInput;
+
+		private bool closeOutput;
+
+		private ByteStream2 inputStream;
+
+		private ByteStream2 outputStream;
+
+		protected internal INameReader logSink;
+
+		private JweComponents components = new JweComponents();
+
+		private bool closeInputAfterProcess;
+
+		private TextBuffer inputData = new TextBuffer();
+
+		private TextBuffer outputData = new TextBuffer();
+
+		private TextBuffer inputPath = new TextBuffer();
+
+		private TextBuffer outputPath = new TextBuffer();
+
+		private ByteBuffer3 keyBytes = new ByteBuffer3();
+
+		private bool closeOutputAfterProcess;
+
+		private int keyEncoding;
+
+		private int serializationMethod;
+
+		private int pbes2SaltLength;
+
+		private int pbes2Count;
+
+		private bool strictValidation;
+
+		private bool directKeyMode;
+
+		private TextBuffer keyPassword = new TextBuffer();
+		
+		private ObjectList headers = new ObjectList();
+
+		public JweEncryptor(object sink, object syncRoot) : base(syncRoot)
+		{
+			if (sink is INameReader)
+			{
+				logSink = (INameReader)sink;
+			}
+			ResetFields();
+			closeInputAfterProcess = true;
+			closeOutputAfterProcess = true;
+			serializationMethod = 0;
+			keyEncoding = 0;
+			pbes2SaltLength = 16;
+			pbes2Count = 1000;
+			strictValidation = false;
+			directKeyMode = false;
+		}
+
+		public void SetInputBytes(byte[] value)
+		{
+			inputData.O(value);
+		}
+
+		public byte[] GetInputBytes()
+		{
+			return inputData.I();
+		}
+
+		public string GetInputPath()
+		{
+			return inputPath.H();
+		}
+
+		public void SetInputPath(string value)
+		{
+			inputPath.m(value);
+		}
+
+		public string GetOutputPath()
+		{
+			return outputPath.H();
+		}
+
+		public void SetOutputPath(string value)
+		{
+			outputPath.m(value);
+		}
+
+		public byte[] GetOutputBytes()
+		{
+			return outputData.I();
+		}
+
+		public string GetOutputText()
+		{
+			return outputData.H();
+		}
+
+		public string GetHeaderValue()
+		{
+			return ((JwsHeader2)components.Header).GetKeyId();
+		}
+
+		public void SetKeyIdentifier(string value)
+		{
+			components.Header.SetKeyId(value);
+		}
+
+		public int IsReady()
+		{
+			string name = components.Header.GetX5c();
+			return CompressionFromName(name);
+		}
+
+		public void SetCompressionAlgorithm(int value)
+		{
+			string name = CompressionToName(value);
+			components.Header.SetContentType(name);
+		}
+
+		public byte[] GetHeaderBytes()
+		{
+			return components.Header.GetApvBytes();
+		}
+
+		public void SetHeaderBytes(byte[] value)
+		{
+			components.Header.SetApvBytes(value);
+		}
+
+		public int IsLegacyPlatformSecurity()
+		{
+			return components.Header.GetEncAlgIndex();
+		}
+
+		public void SetState(int value)
+		{
+			contentEncryptionAlgorithm = value;
+			components.Header.SetEncAlgIndex(value);
+		}
+
+		public int GetCharsetModeValue()
+		{
+			return components.Header.GetKeyId();
+		}
+
+		public void SetEncryptionAlgorithm(int value)
+		{
+			encryptionAlgorithm = value;
+			components.Header.SetKeyAlgIndex(value);
+		}
+
+		public void SetKeySizeBits(int value)
+		{
+			components.Header.SetKeyLength(value / 8);
+		}
+
+		public string GetConfiguration()
+		{
+			return keyPassword.H();
+		}
+
+		public void SetKeyPassword(string value)
+		{
+			keyPassword.m(value);
+		}
+
+		public byte[] GetKeyBytes()
+		{
+			return keyBytes.D();
+		}
+
+		public void SetKeyBytes(byte[] value)
+		{
+			keyBytes.j(value);
+		}
+
+		public bool IsOverwrite()
+		{
+			return overwrite;
+		}
+
+		public void SetOverwrite(bool value)
+		{
+			overwrite = value;
+		}
+
+		public int GetKeyEncoding()
+		{
+			return keyEncoding;
+		}
+
+		public void SetKeyEncoding(int value)
+		{
+			keyEncoding = value;
+		}
+
+		public int GetSerializationMethod()
+		{
+			return serializationMethod;
+		}
+
+		public void SetSerializationMethod(int value)
+		{
+			serializationMethod = value;
+		}
+
+		public ObjectList GetHeaders()
+		{
+			return headers;
+		}
+
+		public void SetKeyHandle(EcKeyPair value)
+		{
+			components.Header.SetEphemeralKey(value);
+		}
+
+		public void SetEncryptedKey(byte[] value)
+		{
+			components.InitVector.O(value);
+		}
+
+		public void SetDirectKeyMode(bool value)
+		{
+			directKeyMode = value;
+		}
+
+		public void SetCertificate(CertificateManager2 value)
+		{
+			certificate = value;
+		}
+
+		public CertificateManager2 GetCertificate()
+		{
+			return certificate;
+		}
+
+		public void ResetState()
+		{
+			ResetFields();
+		}
+
+		public void Encrypt()
+		{
+			EncryptCore();
+		}
+
+		public void Decrypt()
+		{
+			DecryptCore();
+		}
+
+		public void ParseHeader()
+		{
+			ParseHeaderCore();
+		}
+
+		public void AddHeaderEntry(string name, string value, int type)
+		{
+			JwsHeader2.AddHeader(headers, name, value, type);
+		}
+
+		public void SetInputSource(ByteStream2 value)
+		{
+			inputStream = value;
+		}
+
+		public void SetOutputSink(ByteStream2 value)
+		{
+			outputStream = value;
+		}
+
+		public void DeriveSharedKey(EcKeyPair privateKey, EcKeyPair publicKey, TextBuffer result)
+		{
+			if (!components.Header.IsEcdhEsAlg())
+			{
+				throw new PgpException(104, "Unsupported EncryptionAlgorithm.");
+			}
+			DeriveConcatKdf(privateKey, publicKey, components, result);
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
+		{
+			if (property.IsNamed("SerializationMethod"))
+			{
+				if (property.IsValueless())
+				{
+					return serializationMethod.ToString();
+				}
+				serializationMethod = property.GetIntValue();
+			}
+			else if (property.IsNamed("PBES2Count"))
+			{
+				if (property.IsValueless())
+				{
+					return pbes2Count.ToString();
+				}
+				pbes2Count = property.GetIntValue();
+			}
+			else if (property.IsNamed("PBES2SaltLength"))
+			{
+				if (property.IsValueless())
+				{
+					return pbes2SaltLength.ToString();
+				}
+				pbes2SaltLength = property.GetIntValue();
+			}
+			else if (property.IsNamed("CloseInputStreamAfterProcess"))
+			{
+				if (property.IsValueless())
+				{
+					return closeInputAfterProcess.ToString();
+				}
+				closeInputAfterProcess = property.GetBooleanValue();
+			}
+			else if (property.IsNamed("CloseOutputStreamAfterProcess"))
+			{
+				if (property.IsValueless())
+				{
+					return closeOutputAfterProcess.ToString();
+				}
+				closeOutputAfterProcess = property.GetBooleanValue();
+			}
+			else if (property.IsNamed("CompressionAlgorithm"))
+			{
+				if (property.IsValueless())
+				{
+					return IsReady().ToString();
+				}
+				SetCompressionAlgorithm(property.GetIntValue());
+			}
+			else if (property.IsNamed("PartyUInfo"))
+			{
+				if (property.IsValueless())
+				{
+					return components.Header.GetIv();
+				}
+				components.Header.SetApu(property.GetRawValue());
+			}
+			else if (property.IsNamed("PartyVInfo"))
+			{
+				if (property.IsValueless())
+				{
+					return components.Header.GetApv();
+				}
+				components.Header.SetApv(property.GetRawValue());
+			}
+			else if (property.IsNamed("StrictValidation"))
+			{
+				if (property.IsValueless())
+				{
+					return strictValidation.ToString();
+				}
+				strictValidation = property.GetBooleanValue();
+			}
+			else if (property.IsNamed("KeyEncoding"))
+			{
+				if (property.IsValueless())
+				{
+					return keyEncoding.ToString();
+				}
+				keyEncoding = property.GetIntValue();
+			}
+			else
+			{
+				if (property.IsNamed("RawHeader") && property.IsValueless())
+				{
+					return components.Header.ToString();
+				}
+				return base.ApplyConfigProperty(property);
+			}
+			return "";
+		}
+
+		private void ResetFields()
+		{
+			components.ClearComponents();
+			inputData.B();
+			outputData.B();
+			inputPath.B();
+			outputPath.B();
+			keyBytes.g();
+			keyPassword.B();
+			headers.Clear();
+			overwrite = false;
+			closeInput = false;
+			closeOutput = false;
+			certificate = null;
+			contentEncryptionAlgorithm = 0;
+			encryptionAlgorithm = 0;
+		}
+
+		private void OpenStreams()
+		{
+			if (outputStream == null && outputPath.N() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputPath.H()))
+			{
+				throw new PgpException(107, "OutputFile already exists and Overwrite is False.");
+			}
+			closeInput = (closeOutput = false);
+			if (inputStream == null)
+			{
+				closeInput = true;
+				if (inputPath.N() > 0)
+				{
+					try
+					{
+						inputStream = new FileInputStream(inputPath.H());
+					}
+					catch (FileNotFoundException ex)
+					{
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+					}
+				}
+				else
+				{
+					inputStream = new ByteArrayDataSource(inputData.I());
+				}
+			}
+			else
+			{
+				closeInput = closeInputAfterProcess;
+			}
+			if (outputStream == null)
+			{
+				closeOutput = true;
+				if (outputPath.N() > 0)
+				{
+					try
+					{
+						outputStream = new FileOutputStream(outputPath.H());
+					}
+					catch (FileNotFoundException ex2)
+					{
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(ex2));
+					}
+				}
+				else
+				{
+					outputStream = new MemoryOutputStream();
+				}
+			}
+			else
+			{
+				closeOutput = closeOutputAfterProcess;
+			}
+		}
+
+		private void CloseStreams()
+		{
+			try
+			{
+				if (closeInput && inputStream != null)
+				{
+					inputStream.ou();
+					inputStream = null;
+				}
+				if (closeOutput && outputStream != null)
+				{
+					if (outputStream is MemoryOutputStream)
+					{
+						outputData.O(((MemoryOutputStream)outputStream).X());
+					}
+					outputStream.ou();
+					outputStream = null;
+				}
+			}
+			catch (IOException)
+			{
+				throw new PgpException(304, "Error writing data.");
+			}
+		}
+
+		private void EncryptCore()
+		{
+			if (directKeyMode)
+			{
+				if (keyBytes.j() <= 0)
+				{
+					throw new PgpException(109, "Key must be set.");
+				}
+			}
+			else
+			{
+				if (components.Header.IsRsaAlg() || components.Header.IsEcdhEsAlg())
+				{
+					if (!HasCertificate())
+					{
+						throw new PgpException(110, "Certificate (or RecipientCert) must be set for the selected algorithm.");
+					}
+				}
+				if ((components.Header.GetTag() || components.Header.IsAesGcmKwAlg() || components.Header.IsAesKwAlg()) && keyBytes.j() <= 0)
+				{
+					throw new PgpException(109, "Key must be set for the selected algorithm.");
+				}
+				if (components.Header.IsPbes2Alg() && keyPassword.N() <= 0)
+				{
+					throw new PgpException(108, "KeyPassword must be set for the selected algorithm.");
+				}
+			}
+			OpenStreams();
+			try
+			{
+				EncryptPayload(components);
+				WriteSerialized(components);
+				components.InitVector.B();
+			}
+			finally
+			{
+				CloseStreams();
+			}
+		}
+
+		private void DecryptCore()
+		{
+			OpenStreams();
+			try
+			{
+				TextBuffer serialized = new TextBuffer();
+				JwsUtil.CopyStream(inputStream, serialized);
+				ParseSerialized(serialized.H(), components);
+				DecryptPayload(components);
+			}
+			finally
+			{
+				CloseStreams();
+			}
+		}
+
+		private void ParseHeaderCore()
+		{
+			OpenStreams();
+			try
+			{
+				TextBuffer serialized = new TextBuffer();
+				JwsUtil.CopyStream(inputStream, serialized);
+				ParseSerialized(serialized.H(), components);
+			}
+			finally
+			{
+				CloseStreams();
+			}
+		}
+
+		private void EncryptPayload(JweComponents jwe)
+		{
+			TextBuffer payload = new TextBuffer();
+			JwsUtil.CopyStream(inputStream, payload);
+			components.Header.SetHeaderEntries(headers);
+			if (directKeyMode || jwe.Header.GetTag())
+			{
+				ByteBuffer3 key = new ByteBuffer3();
+				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
+				EncryptDirect(key.D(), payload.I(), jwe);
+			}
+			else if (jwe.Header.IsRsaAlg())
+			{
+				EncryptRsa(certificate, payload.I(), jwe);
+			}
+			else if (jwe.Header.IsAesKwAlg() || jwe.Header.IsAesGcmKwAlg())
+			{
+				ByteBuffer3 key = new ByteBuffer3();
+				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
+				EncryptAesKw(key.D(), payload.I(), jwe);
+			}
+			else if (jwe.Header.IsPbes2Alg())
+			{
+				jwe.Header.SetPbes2Count(pbes2Count);
+				EncryptPbes2(keyPassword.H(), pbes2SaltLength, payload.I(), jwe);
+			}
+			else
+			{
+				if (!jwe.Header.IsEcdhEsAlg())
+				{
+					throw new PgpException(104, "Unsupported EncryptionAlgorithm.");
+				}
+				EncryptEcdh(certificate, payload.I(), jwe);
+			}
+		}
+
+		private void DecryptPayload(JweComponents jwe)
+		{
+			byte[] plainText = null;
+			if (strictValidation)
+			{
+				if (jwe.Header.GetKeyId() != encryptionAlgorithm)
+				{
+					throw new PgpException(115, "Error decrypting: Invalid EncryptionAlgorithm.");
+				}
+				if (jwe.Header.GetEncAlgIndex() != contentEncryptionAlgorithm)
+				{
+					throw new PgpException(115, "Error decrypting: Invalid ContentEncryptionAlgorithm.");
+				}
+			}
+			if (jwe.Header.IsRsaAlg())
+			{
+				plainText = DecryptRsa(certificate, jwe);
+			}
+			else if (jwe.Header.GetTag())
+			{
+				ByteBuffer3 key = new ByteBuffer3();
+				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
+				plainText = DecryptDirect(key.D(), jwe);
+			}
+			else if (jwe.Header.IsAesKwAlg() || jwe.Header.IsAesGcmKwAlg())
+			{
+				ByteBuffer3 key = new ByteBuffer3();
+				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
+				plainText = DecryptAesKw(key.D(), jwe);
+			}
+			else if (jwe.Header.IsPbes2Alg())
+			{
+				plainText = DecryptPbes2(keyPassword.H(), jwe);
+				pbes2Count = jwe.Header.GetContentType();
+			}
+			else
+			{
+				if (!jwe.Header.IsEcdhEsAlg())
+				{
+					throw new PgpException(104, "Unsupported EncryptionAlgorithm.");
+				}
+				plainText = DecryptEcdh(certificate, jwe);
+			}
+			try
+			{
+				if (plainText != null)
+				{
+					outputStream.bJ(plainText, 0, plainText.Length);
+				}
+			}
+			catch (IOException ex)
+			{
+				throw new PgpException(ex, 112, "Error writing data.");
+			}
+		}
+
+		private void WriteSerialized(JweComponents jwe)
+		{
+			TextBuffer serialized = new TextBuffer();
+			if (serializationMethod == 0)
+			{
+				jwe.Header.rS(serialized);
+				serialized.a('.');
+				if (jwe.EncryptedKey.N() > 0)
+				{
+					XmlSignatureHelper.DecompressBytes(jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N(), serialized);
+				}
+				serialized.a('.');
+				if (jwe.InitVector.N() > 0)
+				{
+					XmlSignatureHelper.DecompressBytes(jwe.InitVector.I(), 0, jwe.InitVector.N(), serialized);
+				}
+				serialized.a('.');
+				XmlSignatureHelper.DecompressBytes(jwe.CipherText.I(), 0, jwe.CipherText.N(), serialized);
+				serialized.a('.');
+				if (jwe.AuthTag.N() > 0)
+				{
+					XmlSignatureHelper.DecompressBytes(jwe.AuthTag.I(), 0, jwe.AuthTag.N(), serialized);
+				}
+			}
+			else
+			{
+				throw new PgpException(116, "JSON Serialization is not supported.");
+			}
+			try
+			{
+				outputStream.bJ(serialized.I(), 0, serialized.N());
+			}
+			catch (IOException ex)
+			{
+				throw new PgpException(ex, 112, "Error writing data.");
+			}
+		}
+
+		private void ParseSerialized(string text, JweComponents jwe)
+		{
+			if (GetLength(text) <= 0)
+			{
+				throw new PgpException(116, "No data to parse.");
+			}
+			ValueStack parts = new ValueStack();
+			JwsUtil.SplitSegments(text, parts);
+			if (parts.Count() == 5)
+			{
+				serializationMethod = 0;
+				ParseProtectedHeader(parts.ItemAsText(0), jwe.Header);
+				jwe.EncryptedKey.B();
+				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(1), jwe.EncryptedKey);
+				jwe.InitVector.B();
+				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(2), jwe.InitVector);
+				jwe.CipherText.B();
+				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(3), jwe.CipherText);
+				jwe.AuthTag.B();
+				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(4), jwe.AuthTag);
+			}
+			else
+			{
+				JsonWriter json = new JsonWriter(this, this);
+				json.SetInputText(text);
+				json.SetUseMasterThread(true);
+				try
+				{
+					json.ProcessInput();
+				}
+				catch (PgpException)
+				{
+					throw new PgpException(101, "Invalid JSON serialized JWE value.");
+				}
+				serializationMethod = 1;
+				throw new PgpException(116, "JSON deserialize is not supported.");
+			}
+			if (!jwe.Header.CheckCriticalHeaders())
+			{
+				throw new PgpException(111, "A header parameter defined as critical is not present.");
+			}
+		}
+
+		private void ParseProtectedHeader(string encodedHeader, JweHeader header)
+		{
+			TextBuffer decoded = new TextBuffer();
+			headers.Clear();
+			header.Reset();
+			header.SetRawHeader(encodedHeader);
+			XmlSignatureHelper.DecodeBase64UrlString(encodedHeader, decoded);
+			int index = 1;
+			TextBuffer path = new TextBuffer();
+			TextBuffer bytes = new TextBuffer();
+			JsonWriter json = new JsonWriter(null, new object());
+			json.SetInputText(decoded.H());
+			json.SetUseMasterThread(true);
+			json.SetStringProcessingOptions(1);
+			json.SetShowXText(true);
+			json.ProcessInput();
+			path.m("/json/[1]");
+			bool found = json.IsKnownName(path.H());
+			while (found)
+			{
+				TextBuffer name = new TextBuffer();
+				name.m(json.GetAbsoluteTimeout());
+				string value = json.GetErrorMessage();
+				int type = json.OpenRecordFile();
+				JwsHeader2.AddHeader(headers, name.H(), value, type);
+				LogParameter(name.H(), value, type);
+				if (name.rr("alg"))
+				{
+					header.SetKeyAlgName(value);
+					if (header.IsUnknownKeyAlg())
+					{
+						TextBuffer message = new TextBuffer();
+						message.r("Unsupported JWE key encryption algorithm ");
+						message.r(value);
+						throw new PgpException(104, message.H());
+					}
+				}
+				else if (name.rr("enc"))
+				{
+					header.SetEncAlgName(value);
+					if (header.IsUnknownEnc())
+					{
+						TextBuffer message = new TextBuffer();
+						message.r("Unsupported JWE ContentEncryptionAlgorithm.");
+						message.r(value);
+						throw new PgpException(103, message.H());
+					}
+				}
+				else if (name.rr("zip"))
+				{
+					header.SetContentType(value);
+				}
+				else if (name.rr("cty"))
+				{
+					((JwsHeader2)header).SetContentType(value);
+				}
+				else if (name.rr("crit"))
+				{
+					header.SetCritical(value);
+				}
+				else if (name.rr("jwk"))
+				{
+					header.SetJwk(value);
+				}
+				else if (name.rr("jku"))
+				{
+					header.SetJku(value);
+				}
+				else if (name.rr("kid"))
+				{
+					header.SetKeyId(value);
+				}
+				else if (name.rr("typ"))
+				{
+					header.SetHeaderType(value);
+				}
+				else if (name.rr("x5c"))
+				{
+					((JwsHeader2)header).SetX5c(value);
+				}
+				else if (name.rr("x5t"))
+				{
+					header.SetX5t(value);
+				}
+				else if (name.rr("x5t#S256"))
+				{
+					header.SetX5tS256(value);
+				}
+				else if (name.rr("x5u"))
+				{
+					((JwsHeader2)header).SetX5u(value);
+				}
+				else if (name.rr("p2s"))
+				{
+					bytes.B();
+					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
+					header.SetSalt(bytes.I());
+				}
+				else if (name.rr("p2c"))
+				{
+					header.SetPbes2Count(int.Parse(value));
+				}
+				else if (name.rr("iv"))
+				{
+					bytes.B();
+					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
+					header.SetIv(bytes.I());
+				}
+				else if (name.rr("tag"))
+				{
+					bytes.B();
+					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
+					header.SetTag(bytes.I());
+				}
+				else if (name.rr("apu"))
+				{
+					bytes.B();
+					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
+					header.SetApuBytes(bytes.I());
+				}
+				else if (name.rr("apv"))
+				{
+					bytes.B();
+					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
+					header.SetApvBytes(bytes.I());
+				}
+				else if (name.rr("epk"))
+				{
+					header.ReadEphemeralKey(json);
+				}
+				else
+				{
+					header.AddHeaderEntry(name.H(), value, type);
+				}
+				index++;
+				path.m("../[");
+				path.X(index);
+				path.a(']');
+				found = json.IsKnownName(path.H());
+			}
+			LogMessage(((JwsHeader2)header).GetKeyId(), header.GetKeyAlgName());
+		}
+
+		private string CompressionToName(int algorithm)
+		{
+			if (algorithm == 0)
+			{
+				return "";
+			}
+			if (algorithm == 1)
+			{
+				return "DEF";
+			}
+			throw new PgpException(102, "Unsupported compression algorithm.");
+		}
+
+		private int CompressionFromName(string name)
+		{
+			TextBuffer buffer = new TextBuffer();
+			buffer.m(name);
+			if (buffer.N() <= 0)
+			{
+				return 0;
+			}
+			if (buffer.rr("DEF"))
+			{
+				return 1;
+			}
+			throw new PgpException(102, "Unsupported compression algorithm.");
+		}
+
+		private bool HasCertificate()
+		{
+			return certificate != null;
+		}
+
+		private static void ConfigureRsa(RsaOperation operation, int algorithm)
+		{
+			if (algorithm == 0)
+			{
+				operation.SetUseOaep(false);
+			}
+			else if (algorithm == 1)
+			{
+				operation.SetUseOaep(true);
+				operation.SetHashAlgorithmId(0);
+				operation.SetMgf1HashAlgorithm("SHA1");
+			}
+			else
+			{
+				if (algorithm != 2)
+				{
+					throw new PgpException(104, "Invalid EncryptionAlgorithm.");
+				}
+				operation.SetUseOaep(true);
+				operation.SetHashAlgorithmId(2);
+				operation.SetMgf1HashAlgorithm("SHA256");
+			}
+			operation.BoolToBit(false);
+		}
+
+		private static void EncryptRsa(CertificateManager2 cert, byte[] payload, JweComponents jwe)
+		{
+			TextBuffer contentKey = new TextBuffer();
+			XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
+			RsaOperation rsa = new RsaOperation(null, new object());
+			rsa.SetRecipientCertificate(cert);
+			ConfigureRsa(rsa, jwe.Header.GetKeyId());
+			rsa.SetDataBuffer(contentKey.I());
+			rsa.DecryptData();
+			jwe.EncryptedKey.O(rsa.GetResultData());
+			JweContentCipher cipher = new JweContentCipher();
+			cipher.EncryptContent(contentKey.I(), payload, jwe);
+		}
+
+		private static byte[] DecryptRsa(CertificateManager2 cert, JweComponents jwe)
+		{
+			TextBuffer contentKey = new TextBuffer();
+			int algorithm = jwe.Header.GetKeyId();
+			RsaOperation rsa = new RsaOperation(null, new object());
+			rsa.SetKeyCertificate(cert);
+			ConfigureRsa(rsa, algorithm);
+			rsa.SetDataBuffer(jwe.EncryptedKey.I());
+			try
+			{
+				rsa.EncryptData();
+				contentKey.O(rsa.GetResultData());
+			}
+			catch (PgpException ex)
+			{
+				if (algorithm != 0)
+				{
+					throw ex;
+				}
+			}
+			if (algorithm == 0 && contentKey.N() == 0)
+			{
+				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			return cipher.DecryptContent(contentKey.I(), jwe);
+		}
+
+		private static void DeriveConcatKdf(EcKeyPair privateKey, EcKeyPair publicKey, JweComponents jwe, TextBuffer result)
+		{
+			int keyLength = 0;
+			TextBuffer algorithmId = new TextBuffer();
+			int algorithm = jwe.Header.GetKeyId();
+			switch (algorithm)
+			{
+			case 7:
+				keyLength = jwe.Header.GetKeyLength();
+				algorithmId.m(jwe.Header.GetX5u());
+				break;
+			case 8:
+				keyLength = 16;
+				algorithmId.m(jwe.Header.GetKeyAlgName());
+				break;
+			case 9:
+				keyLength = 24;
+				algorithmId.m(jwe.Header.GetKeyAlgName());
+				break;
+			case 10:
+				keyLength = 32;
+				algorithmId.m(jwe.Header.GetKeyAlgName());
+				break;
+			default:
+				algorithmId.m(jwe.Header.GetKeyAlgName());
+				break;
+			}
+			ByteBuffer3 algorithmInfo = new ByteBuffer3();
+			byte[] lengthBytes = new byte[4];
+			WriteUInt32((uint)algorithmId.N(), lengthBytes, 0);
+			algorithmInfo.E(lengthBytes);
+			algorithmInfo.ni(algorithmId.I(), algorithmId.N());
+			byte[] partyU = jwe.Header.GetApuBytes();
+			byte[] partyV = jwe.Header.GetApvBytes();
+			ByteBuffer3 partyUInfo = new ByteBuffer3();
+			lengthBytes = new byte[4];
+			WriteUInt32((uint)partyU.Length, lengthBytes, 0);
+			partyUInfo.E(lengthBytes);
+			partyUInfo.E(partyU);
+			ByteBuffer3 partyVInfo = new ByteBuffer3();
+			WriteUInt32((uint)partyV.Length, lengthBytes, 0);
+			partyVInfo.E(lengthBytes);
+			partyVInfo.E(partyV);
+			lengthBytes = new byte[4];
+			WriteUInt32((uint)(keyLength * 8), lengthBytes, 0);
+			EccTransform ecc = new EccTransform(null, new object());
+			ecc.SetConcatAlgorithmId(algorithmInfo.D());
+			ecc.SetConcatPartyUInfo(partyUInfo.D());
+			ecc.SetConcatPartyVInfo(partyVInfo.D());
+			ecc.SetConcatSuppPubInfo(lengthBytes);
+			ecc.SetConcatSuppPrivInfo(null);
+			ecc.SetOperationMode(13);
+			ecc.SetKeyParams(privateKey);
+			ecc.SetRecipientKeyParams(publicKey);
+			ecc.ComputeKeyEncryption();
+			byte[] derived = ecc.GetOutputData();
+			result.Q(derived, keyLength);
+		}
+
+		private static EcKeyPair LoadEcKey(CertificateManager2 cert, bool publicOnly)
+		{
+			EcKeyPair key = null;
+			try
+			{
+				key = JwsUtil.ReadCertificate(cert);
+			}
+			catch (PgpException)
+			{
+				throw new PgpException(110, "Missing or invalid certificate.");
+			}
+			if (!publicOnly && key.IsPublicKeyMissing())
+			{
+				throw new PgpException(110, "Certificate must have private key.");
+			}
+			return key;
+		}
+
+		private static void EncryptEcdh(CertificateManager2 cert, byte[] payload, JweComponents jwe)
+		{
+			EcKeyPair recipientKey = LoadEcKey(cert, true);
+			EccTransform ecc = new EccTransform(null, new object());
+			ecc.GenerateKeyForCurve(recipientKey.GetVersion());
+			EcKeyPair ephemeralKey = ecc.GetKeyParams();
+			EcKeyPair ephemeralPublic = new EcKeyPair();
+			ephemeralPublic.CopyPublicPartFrom(ephemeralKey);
+			TextBuffer sharedKey = new TextBuffer();
+			DeriveConcatKdf(ephemeralKey, recipientKey, jwe, sharedKey);
+			TextBuffer contentKey = new TextBuffer();
+			if (jwe.Header.GetKeyId() == 7)
+			{
+				contentKey.rY(sharedKey);
+				jwe.EncryptedKey.B();
+			}
+			else
+			{
+				TextBuffer wrapKey = new TextBuffer();
+				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
+				wrapKey.rY(sharedKey);
+				AesKeyWrap keyWrap = new AesKeyWrap();
+				byte[] wrapped;
+				try
+				{
+					wrapped = keyWrap.Wrap(wrapKey.I(), contentKey.I(), 0, contentKey.N());
+				}
+				catch (Exception ex)
+				{
+					throw new PgpException(ex, 114, "Error encrypting: Failed to wrap AES key");
+				}
+				jwe.EncryptedKey.O(wrapped);
+			}
+			jwe.Header.SetEphemeralKey(ephemeralPublic);
+			JweContentCipher cipher = new JweContentCipher();
+			cipher.EncryptContent(contentKey.I(), payload, jwe);
+		}
+
+		private static byte[] DecryptEcdh(CertificateManager2 cert, JweComponents jwe)
+		{
+			EcKeyPair ephemeralKey = jwe.Header.GetEphemeralKey();
+			if (ephemeralKey.IsKeyEmpty())
+			{
+				throw new PgpException(115, "Error decrypting: The \"epk\" header parameter is not present.");
+			}
+			TextBuffer sharedKey = new TextBuffer();
+			EcKeyPair privateKey = LoadEcKey(cert, false);
+			if (privateKey.GetVersion() != ephemeralKey.GetVersion())
+			{
+				throw new PgpException(110, "Invalid certificate.");
+			}
+			DeriveConcatKdf(privateKey, ephemeralKey, jwe, sharedKey);
+			TextBuffer contentKey = new TextBuffer();
+			if (jwe.Header.GetKeyId() == 7)
+			{
+				contentKey.rY(sharedKey);
+			}
+			else
+			{
+				AesKeyWrap keyWrap = new AesKeyWrap();
+				try
+				{
+					contentKey.O(keyWrap.Unwrap(sharedKey.I(), jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N()));
+				}
+				catch (Exception ex)
+				{
+					throw new PgpException(ex, 115, "Error decrypting: Failed to unwrap AES key.");
+				}
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			return cipher.DecryptContent(contentKey.I(), jwe);
+		}
+
+		private static void EncryptDirect(byte[] key, byte[] payload, JweComponents jwe)
+		{
+			JweContentCipher cipher = new JweContentCipher();
+			cipher.EncryptContent(key, payload, jwe);
+		}
+
+		private static byte[] DecryptDirect(byte[] key, JweComponents jwe)
+		{
+			JweContentCipher cipher = new JweContentCipher();
+			return cipher.DecryptContent(key, jwe);
+		}
+
+		private static void EncryptAesKw(byte[] key, byte[] payload, JweComponents jwe)
+		{
+			TextBuffer contentKey = new TextBuffer();
+			CheckKeySize(key, jwe);
+			XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
+			if (jwe.Header.IsAesGcmKwAlg())
+			{
+				TextBuffer iv = new TextBuffer();
+				XmlSignatureHelper.AppendInt(iv, 12);
+				PlainSegmentCollection gcm = new PlainSegmentCollection(null, new object());
+				gcm.SetCipherMode(6);
+				gcm.SetKey(key);
+				gcm.SetIv(iv.I());
+				gcm.SetAdditionalAuthData(null);
+				gcm.SetAuthTagLength(128);
+				gcm.SetSalt(contentKey.I());
+				gcm.EncryptStream();
+				jwe.Header.SetIv(iv.I());
+				jwe.Header.SetTag(gcm.GetAuthTagBytes());
+				jwe.EncryptedKey.O(gcm.GetCipherOutput());
+			}
+			else
+			{
+				AesKeyWrap keyWrap = new AesKeyWrap();
+				try
+				{
+					jwe.EncryptedKey.O(keyWrap.Wrap(key, contentKey.I(), 0, contentKey.N()));
+				}
+				catch (Exception ex)
+				{
+					throw new PgpException(ex, 114, "Error encrypting: Failed to wrap AES key");
+				}
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			cipher.EncryptContent(contentKey.I(), payload, jwe);
+		}
+
+		private static byte[] DecryptAesKw(byte[] key, JweComponents jwe)
+		{
+			CheckKeySize(key, jwe);
+			TextBuffer contentKey = new TextBuffer();
+			if (jwe.Header.IsAesGcmKwAlg())
+			{
+				byte[] iv = ((JwsHeader2)jwe.Header).GetIv();
+				if (iv == null || iv.Length == 0)
+				{
+					throw new PgpException(105, "Error decrypting: The IV header is not present.");
+				}
+				byte[] tag = ((JwsHeader2)jwe.Header).GetTag();
+				if (tag == null || tag.Length == 0)
+				{
+					throw new PgpException(105, "Error decrypting: The tag header is not present.");
+				}
+				PlainSegmentCollection gcm = new PlainSegmentCollection(null, new object());
+				gcm.SetCipherMode(6);
+				gcm.SetKey(key);
+				gcm.SetIv(iv);
+				gcm.SetAuthTagBytes(tag);
+				gcm.SetAdditionalAuthData(null);
+				gcm.SetAuthTagLength(128);
+				gcm.SetSalt(jwe.EncryptedKey.I());
+				try
+				{
+					gcm.DecryptStream();
+					contentKey.O(gcm.GetCipherOutput());
+				}
+				catch (PgpException ex)
+				{
+					TextBuffer message = new TextBuffer();
+					message.r("Error decrypting: ");
+					message.r(PgpException.w(ex));
+					throw new PgpException(115, message.H());
+				}
+			}
+			else
+			{
+				AesKeyWrap keyWrap = new AesKeyWrap();
+				try
+				{
+					contentKey.O(keyWrap.Unwrap(key, jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N()));
+				}
+				catch (Exception ex2)
+				{
+					throw new PgpException(ex2, 115, "Error decrypting: Failed to unwrap AES key.");
+				}
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			return cipher.DecryptContent(contentKey.I(), jwe);
+		}
+
+		private static void CheckKeySize(byte[] key, JweComponents jwe)
+		{
+			int algorithm = jwe.Header.GetKeyId();
+			int keyBits;
+			if (algorithm == 3 || algorithm == 11)
+			{
+				keyBits = 128;
+			}
+			else if (algorithm == 4 || algorithm == 12)
+			{
+				keyBits = 192;
+			}
+			else
+			{
+				keyBits = 256;
+			}
+			if (key == null || key.Length != keyBits / 8)
+			{
+				throw new PgpException(106, "Invalid key size.");
+			}
+		}
+
+		private static void EncryptPbes2(string password, int saltLength, byte[] payload, JweComponents jwe)
+		{
+			TextBuffer salt = new TextBuffer();
+			TextBuffer derivedKey = new TextBuffer();
+			TextBuffer contentKey = new TextBuffer();
+			XmlSignatureHelper.AppendInt(salt, saltLength);
+			DerivePbes2Key(password, salt.I(), jwe.Header.GetContentType(), jwe, derivedKey);
+			jwe.Header.SetSalt(salt.I());
+			XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
+			AesKeyWrap keyWrap = new AesKeyWrap();
+			try
+			{
+				jwe.EncryptedKey.O(keyWrap.Wrap(derivedKey.I(), contentKey.I(), 0, contentKey.N()));
+			}
+			catch (Exception ex)
+			{
+				throw new PgpException(ex, 114, "Error encrypting: Failed to wrap key with AESKeyWrap.");
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			cipher.EncryptContent(contentKey.I(), payload, jwe);
+		}
+
+		private static byte[] DecryptPbes2(string password, JweComponents jwe)
+		{
+			int iterations = jwe.Header.GetContentType();
+			if (iterations <= 0)
+			{
+				throw new PgpException(105, "Error decrypting: The p2c header is not present.");
+			}
+			byte[] salt = jwe.Header.GetSalt();
+			if (salt == null || salt.Length == 0)
+			{
+				throw new PgpException(105, "Error decrypting: The p2s header is not present.");
+			}
+			TextBuffer derivedKey = new TextBuffer();
+			DerivePbes2Key(password, salt, iterations, jwe, derivedKey);
+			byte[] contentKey;
+			AesKeyWrap keyWrap = new AesKeyWrap();
+			try
+			{
+				contentKey = keyWrap.Unwrap(derivedKey.I(), jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N());
+			}
+			catch (Exception ex)
+			{
+				throw new PgpException(ex, 115, "Error decrypting: Failed to unwrap key with AESKeyWrap");
+			}
+			JweContentCipher cipher = new JweContentCipher();
+			return cipher.DecryptContent(contentKey, jwe);
+		}
+
+		private static void DerivePbes2Key(string password, byte[] salt, int iterations, JweComponents jwe, TextBuffer result)
+		{
+			TextBuffer fullSalt = new TextBuffer();
+			string algorithmName = jwe.Header.GetKeyAlgName();
+			fullSalt.K(StringHelper.Hv(algorithmName));
+			fullSalt.Z((byte)0);
+			fullSalt.E(salt, salt.Length);
+			int algorithm = jwe.Header.GetKeyId();
+			string hmacName;
+			int keyBits;
+			if (algorithm == 14)
+			{
+				hmacName = "hmacsha256";
+				keyBits = 128;
+			}
+			else if (algorithm == 15)
+			{
+				hmacName = "hmacsha384";
+				keyBits = 192;
+			}
+			else
+			{
+				hmacName = "hmacsha512";
+				keyBits = 256;
+			}
+			try
+			{
+				result.O(CryptoUtilities.DeriveKeyFromHex(iterations, hmacName, password, fullSalt.I(), keyBits / 8));
+			}
+			catch (CryptoException2 ex)
+			{
+				throw new PgpException(ex, 114, "Error encrypting: Failed to generate password with PBKDF2");
+			}
+		}
+
+		private static void WriteUInt32(uint value, byte[] buffer, int offset)
+		{
+			buffer[offset] = (byte)(value >> 24 & 255);
+			buffer[offset + 1] = (byte)(value >> 16 & 255);
+			buffer[offset + 2] = (byte)(value >> 8 & 255);
+			buffer[offset + 3] = (byte)(value & 255);
+		}
+
+		public override void WriteTokenCode(int code, string text)
+		{
+			if (logSink != null)
+			{
+				logSink.ReadNameCode(code, text);
+			}
+		}
+
+		public virtual void LogMessage(string name, string value)
+		{
+			if (logSink != null)
+			{
+				logSink.ReadNamePair(name, value);
+			}
+		}
+
+		public virtual void LogParameter(string name, string value, int type)
+		{
+			if (logSink != null)
+			{
+				logSink.ReadNameEntry(name, value, type);
+			}
+		}
+	}
+}

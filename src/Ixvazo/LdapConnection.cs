@@ -1,0 +1,2186 @@
+namespace Ixvazo
+{
+	using System;
+	using System.Text;
+
+	internal sealed class LdapConnection: FileTransfer
+	{
+		public const int SearchSizeLimitDefault = 7000;
+		public const int BindRequestTag = 331;
+		public const int UnbindRequestTag = 332;
+		public const int SearchRequestTag = 333;
+		public const int ModifyRequestTag = 334;
+		public const int AddRequestTag = 335;
+		public const int SslFailedCode = 336;
+		public const int DefaultTimeoutMs = 7301;
+		private const int TagBindRequest = 96;
+		private const int TagUnbindRequest = 66;
+		private const int TagSearchRequest = 99;
+		private const int TagModifyRequest = 102;
+		private const int TagAddRequest = 104;
+		private const int TagDelRequest = 74;
+		private const int TagModifyDnRequest = 108;
+		private const int TagCompareRequest = 110;
+		private const int TagAbandonRequest = 80;
+		private const int TagExtendedRequest = 119;
+		private const int TagBindResponse = 97;
+		private const int TagSearchEntry = 100;
+		private const int TagSearchDone = 101;
+		private const int TagModifyResponse = 103;
+		private const int TagAddResponse = 105;
+		private const int TagDelResponse = 107;
+		private const int TagModifyDnResponse = 109;
+		private const int TagCompareResponse = 111;
+		private const int TagSearchReference = 115;
+		private const int TagExtendedResponse = 120;
+		private const int ResultAuthMethodNotSupported = 7;
+		private const int ResultSaslBindInProgress = 14;
+		private const int ResultSuccess = 0;
+		private const int NoFlags = 0;
+		private const int ContextTag0 = 128;
+		private const int ByteMask = 255;
+		private const int ContextTag1 = 129;
+		private const int ContextTag2 = 130;
+		private const int ContextConstructedTag3 = 163;
+		public const int AuthSimple = 0;
+		public const int AuthDigestMd5 = 1;
+		public const int AuthNtlm = 2;
+		public const int AuthNegotiate = 3;
+		public const int AuthMechanismCount = 4;
+		public const int AuthKerberos = 6;
+		private const int ActionNone = 0;
+		private const int ActionBind = 1;
+		private const int ActionUnbind = 2;
+		private const int ActionSearch = 3;
+		private const int ActionModify = 4;
+		private const int ActionModifyRdn = 5;
+		private const int ActionAdd = 6;
+		private const int ActionDelete = 7;
+		private const int ActionCompare = 8;
+		private const int ActionAbandon = 9;
+		private const int ActionExtended = 10;
+		private const int ActionListGroups = 11;
+		private const int ActionListGroupMembers = 12;
+		private const int ActionListComputers = 13;
+		private const int ActionChangePassword = 14;
+		private const int ModAdd = 0;
+		private const int ModDelete = 1;
+		private const int ModReplace = 2;
+		private const int DerefNever = 0;
+		private const int DerefInSearching = 1;
+		private const int DerefFindingBase = 2;
+		private const int DerefAlways = 3;
+		public const int ScopeBase = 0;
+		public const int ScopeOneLevel = 1;
+		public const int ScopeSubtree = 2;
+		private const int DefaultPort = 389;
+		private const int DefaultSslPort = 636;
+		private const int SslStateNone = 0;
+		private const int SslStatePending = 1;
+		private const int SslStateActive = 2;
+
+		private int sslState;
+		private byte[] saslToken;
+		private DigestAuthHeaderBuilder digestBuilder;
+		private int currentAction;
+		private int abandonMessageId;
+		private bool fireReferenceEntries;
+		private bool pagingContinuation;
+		private int resultCode;
+		private int derefAliases;
+		private int sizeLimit;
+		private int timeLimit;
+		private int pageSize;
+		private bool ignoreUnidentifiedPackets;
+		private bool friendlyGuid;
+		private bool friendlySid;
+		private bool listingUserGroups;
+		private IItemRelay eventSink;
+		private bool reservedFlag;
+		private int protocolVersion = 3;
+		private int messageId = 1;
+		private int maxAttributes = -1;
+		private ObjectList attributes = new ObjectList ();
+		private ObjectList pagedAttributeNames = new ObjectList ();
+		private ObjectList referrals = new ObjectList ();
+		private string dn = "";
+		private string newRdn = "";
+		private bool deleteOldRdn = true;
+		private string newSuperior = "";
+		private string password = "";
+		private string errorMessage = "";
+		private string matchedDn = "";
+		private string searchFilter = "";
+		private bool returnValues = true;
+		private int searchScope = ScopeSubtree;
+		private BerCodec receiveBuffer = new BerCodec (SecurityProvider.EmptyBytes);
+		private string sortAttributes = "";
+		private BerCodec sortControl = new BerCodec ();
+		private byte[] pageCookie = SecurityProvider.EmptyBytes;
+		private BerCodec pagingControl = new BerCodec ();
+		private byte[] extendedName = SecurityProvider.EmptyBytes;
+		private byte[] extendedValue = SecurityProvider.EmptyBytes;
+		private ObjectList responseControlOids = new ObjectList ();
+		private ObjectList responseControlValues = new ObjectList ();
+		private ObjectList requestControlOids = new ObjectList ();
+		private ObjectList requestControlValues = new ObjectList ();
+		private string groupsFilter = "objectclass=group";
+		private string groupMembersFilter = "objectclass=user";
+		private string computersFilter = "objectclass=computer";
+		private string usersDn = "";
+		private string computersDn = "";
+
+		public LdapConnection (object aa, object ab): base(aa, ab)
+		{
+			if (aa is IItemRelay) {
+				eventSink = (IItemRelay)aa;
+			}
+			ResetState ();
+		}
+		public override void Reset ()
+		{
+			ResetState ();
+		}
+		private void ResetState ()
+		{
+			sslState = 0;
+			saslToken = null;
+			digestBuilder = null;
+			protocolVersion = 3;
+			currentAction = 0;
+			abandonMessageId = 0;
+			messageId = 1;
+			maxAttributes = -1;
+			attributes = new ObjectList ();
+			pagedAttributeNames = new ObjectList ();
+			referrals = new ObjectList ();
+			fireReferenceEntries = false;
+			pagingContinuation = false;
+			dn = "";
+			newRdn = "";
+			deleteOldRdn = true;
+			newSuperior = "";
+			password = "";
+			resultCode = 0;
+			errorMessage = "";
+			matchedDn = "";
+			derefAliases = 0;
+			searchFilter = "";
+			returnValues = true;
+			searchScope = ScopeSubtree;
+			sizeLimit = 0;
+			timeLimit = 0;
+			receiveBuffer = new BerCodec (SecurityProvider.EmptyBytes);
+			sortAttributes = "";
+			sortControl = new BerCodec ();
+			pageSize = 0;
+			pageCookie = SecurityProvider.EmptyBytes;
+			pagingControl = new BerCodec ();
+			extendedName = SecurityProvider.EmptyBytes;
+			extendedValue = SecurityProvider.EmptyBytes;
+			ignoreUnidentifiedPackets = false;
+			responseControlOids = new ObjectList ();
+			responseControlValues = new ObjectList ();
+			requestControlOids = new ObjectList ();
+			requestControlValues = new ObjectList ();
+			friendlyGuid = false;
+			friendlySid = false;
+			reservedFlag = false;
+			// A failure while setting the port to the default is ignored.
+			try {
+				SetRemotePort (DefaultPort);
+			} catch (PgpException) {
+			}
+			SetTimeoutSeconds (60);
+			base.Mode = DefaultPort;
+		}
+		public override void AttachSink (object aa)
+		{
+			if (aa is IItemRelay) {
+				eventSink = (IItemRelay)aa;
+			}
+			base.AttachSink (aa);
+		}
+		public string GetLength (string aa)
+		{
+			for (int ab = 0; ab < attributes.w(); ab++) {
+				if (((DirectoryAttribute)attributes.N (ab)).GetName ().Equals (aa)) {
+					return DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ab), false));
+				}
+			}
+			return "";
+		}
+		public void Abandon (int aa)
+		{
+			abandonMessageId = aa;
+			BeginAction (ActionAbandon);
+		}
+		public void SendModifyDn ()
+		{
+			BeginAction (ActionAdd);
+		}
+		public void BeginBindRequest ()
+		{
+			BeginAction (ActionBind);
+		}
+		public void SendUnbind ()
+		{
+			BeginAction (ActionCompare);
+		}
+		public void SendDelete ()
+		{
+			BeginAction (ActionDelete);
+		}
+		public void SendAdd ()
+		{
+			BeginAction (ActionModify);
+		}
+		public void SetThreadCulture (string aa)
+		{
+			newRdn = aa;
+			newSuperior = "";
+			deleteOldRdn = true;
+			BeginAction (ActionModifyRdn);
+		}
+		/// <summary>
+		/// Moves the entry to a new parent while keeping its RDN and deleting the old one.
+		/// newSuperior is cleared afterwards so later renames stay in place.
+		/// </summary>
+		public void ParseInt (string aa)
+		{
+			newSuperior = aa;
+			newRdn = FirstRdn (dn);
+			deleteOldRdn = true;
+			try {
+				BeginAction (ActionModifyRdn);
+			} finally {
+				newSuperior = "";
+			}
+		}
+		/// <summary>
+		/// Wraps a bare filter in parentheses. For example, "cn=x" becomes "(cn=x)". A null filter
+		/// becomes empty.
+		/// </summary>
+		public void ApplyConfig (string aa)
+		{
+			if (aa == null) {
+				searchFilter = "";
+			} else if (!aa.StartsWith ("(", StringComparison.Ordinal) || !aa.EndsWith (")", StringComparison.Ordinal)) {
+				searchFilter = "(" + aa + ")";
+			} else {
+				searchFilter = aa;
+			}
+			BeginAction (ActionSearch);
+		}
+		public void EndBindRequest ()
+		{
+			BeginAction (ActionUnbind);
+		}
+		public void SendExtended (string aa, byte[] ab)
+		{
+			extendedName = StringHelper.F (aa);
+			extendedValue = ab;
+			BeginAction (ActionExtended);
+		}
+		private void SearchGroups ()
+		{
+			if (!groupsFilter.StartsWith ("(", StringComparison.Ordinal) || !groupsFilter.EndsWith (")", StringComparison.Ordinal)) {
+				searchFilter = "(" + groupsFilter + ")";
+			} else {
+				searchFilter = groupsFilter;
+			}
+			BeginAction (ActionListGroups);
+		}
+		/// <summary>
+		/// Binds and later unbinds around the call only when it was not already connected, so an
+		/// existing session stays open.
+		/// </summary>
+		public void ListGroups ()
+		{
+			bool aa = !IsConnected ();
+			EnsureDns (false, true);
+			if (aa) {
+				BeginBindRequest ();
+			}
+			try {
+				SetBaseDn (usersDn);
+				SearchGroups ();
+			} finally {
+				if (aa) {
+					EndBindRequest ();
+				}
+			}
+		}
+		/// <summary>
+		/// Escapes the filter metacharacters \ * ( ) and NUL as \hh codes, so a value cannot change
+		/// the structure of the filter. A null value yields an empty string.
+		/// </summary>
+		private static string EscapeFilterValue (string value)
+		{
+			if (value == null) {
+				return "";
+			}
+			StringBuilder sb = new StringBuilder ();
+			foreach (char c in value) {
+				switch (c) {
+				case '\\':
+					sb.Append ("\\5c");
+					break;
+				case '*':
+					sb.Append ("\\2a");
+					break;
+				case '(':
+					sb.Append ("\\28");
+					break;
+				case ')':
+					sb.Append ("\\29");
+					break;
+				case '\0':
+					sb.Append ("\\00");
+					break;
+				default:
+					sb.Append (c);
+					break;
+				}
+			}
+			return sb.ToString ();
+		}
+		private void SearchGroupMembers (string aa)
+		{
+			if (!groupMembersFilter.StartsWith ("(", StringComparison.Ordinal) || !groupMembersFilter.EndsWith (")", StringComparison.Ordinal)) {
+				// Members of "Domain Users" are matched by primaryGroupID instead of memberOf,
+				// mirroring the lookup in SearchUserGroups.
+				if (aa.Equals ("Domain Users")) {
+					searchFilter = "(&(" + groupMembersFilter + ")(primaryGroupID=513))";
+				} else {
+					// The group name is escaped, but the base DN is inserted as it stands.
+					searchFilter = "(&(" + groupMembersFilter + ")(memberOf=CN=" + EscapeFilterValue (aa) + "," + dn + "))";
+				}
+			} else {
+				if (aa.Equals ("Domain Users")) {
+					searchFilter = "(&" + groupMembersFilter + "(primaryGroupID=513))";
+				} else {
+					searchFilter = "(&" + groupMembersFilter + "(memberOf=CN=" + EscapeFilterValue (aa) + "," + dn + "))";
+				}
+			}
+			BeginAction (ActionListGroupMembers);
+		}
+		public void ListGroupMembers (string aa)
+		{
+			bool ab = !IsConnected ();
+			EnsureDns (false, true);
+			if (ab) {
+				BeginBindRequest ();
+			}
+			try {
+				SetBaseDn (usersDn);
+				SearchGroupMembers (aa);
+			} finally {
+				if (ab) {
+					EndBindRequest ();
+				}
+			}
+		}
+		private void SearchUserGroups (string aa)
+		{
+			listingUserGroups = true;
+			string ab = dn;
+			try {
+				ApplyConfig ("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue (aa) + "," + dn + "))");
+				BeginAction (ActionSearch);
+				ObjectList ac = new ObjectList ();
+				string ad = GetLength ("primaryGroupID");
+				// memberOf values are stored as one named entry followed by unnamed entries, so
+				// the loop collects values until the next named attribute appears.
+				for (int ae = 0; ae < attributes.w(); ae++) {
+					if (((DirectoryAttribute)attributes.N (ae)).GetName ().Equals ("memberOf")) {
+						ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ae), false)));
+						ae++;
+						for (; ae < attributes.w() && ((DirectoryAttribute)attributes.N (ae)).GetName ().Equals (""); ae++) {
+							ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ae), false)));
+						}
+						break;
+					}
+				}
+				for (int af = 0; af < ac.w(); af++) {
+					attributes.Clear ();
+					// Uses as the base DN everything after the first comma of the group DN. For
+					// example, "CN=G,OU=X,DC=d" gives "OU=X,DC=d".
+					dn = StringHelper.DO ((string)ac.U (af), ((string)ac.U (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
+					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.U (af)) + "))";
+					BeginAction (ActionSearch);
+					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+				}
+				// 513 is the primaryGroupID that the member search treats as "Domain Users". That
+				// group is not listed in memberOf, so it is looked up separately under the
+				// original base DN.
+				if (ad.Equals ("513")) {
+					attributes.Clear ();
+					dn = ab;
+					searchFilter = "(&(objectclass=group)(distinguishedName=CN=Domain Users," + dn + "))";
+					BeginAction (ActionSearch);
+					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+				}
+			} finally {
+				listingUserGroups = false;
+				// Restores the caller's base DN even if one of the nested searches throws.
+				dn = ab;
+			}
+		}
+		public void ListUserGroups (string aa)
+		{
+			bool ab = !IsConnected ();
+			EnsureDns (false, true);
+			if (ab) {
+				BeginBindRequest ();
+			}
+			try {
+				SetBaseDn (usersDn);
+				SearchUserGroups (aa);
+			} finally {
+				if (ab) {
+					EndBindRequest ();
+				}
+			}
+		}
+		private void SearchComputers ()
+		{
+			if (!computersFilter.StartsWith ("(", StringComparison.Ordinal) || !computersFilter.EndsWith (")", StringComparison.Ordinal)) {
+				searchFilter = "(" + computersFilter + ")";
+			} else {
+				searchFilter = computersFilter;
+			}
+			BeginAction (ActionListComputers);
+		}
+		public void ListComputers ()
+		{
+			bool aa = !IsConnected ();
+			EnsureDns (false, false);
+			if (aa) {
+				BeginBindRequest ();
+			}
+			try {
+				SetBaseDn (computersDn);
+				SearchComputers ();
+			} finally {
+				if (aa) {
+					EndBindRequest ();
+				}
+			}
+		}
+		/// <summary>
+		/// Changing a password is one modify on unicodePwd. With an old password: delete the old
+		/// value, then add the new one. Without an old password: a single replace. Each value is
+		/// the password in double quotes, encoded as UTF-16LE.
+		/// </summary>
+		private void ModifyPassword (string aa, string ab, string ac)
+		{
+			string ad = dn;
+			try {
+				// Temporarily points dn at the user's entry under the current base DN. The finally
+				// block puts the base DN back.
+				dn = "CN=" + aa + "," + ad;
+				attributes.Clear ();
+				if (!StringHelper.Ht (ab)) {
+					DirectoryAttribute ag = new DirectoryAttribute ("unicodePwd");
+					string ah = "\"" + ab + "\"";
+					ag.SetBytes (Encoding.Unicode.GetBytes (ah));
+					ag.SetModOp (1);
+					attributes.Add ((object)ag);
+				}
+				DirectoryAttribute ae = new DirectoryAttribute ("unicodePwd");
+				string af = "\"" + ac + "\"";
+				ae.SetBytes (Encoding.Unicode.GetBytes (af));
+				// A replace (2) is used when no old password is given; otherwise an add (0) is
+				// paired with the delete above.
+				ae.SetModOp (StringHelper.Ht (ab) ? 2 : 0);
+				attributes.Add ((object)ae);
+				BeginAction (ActionChangePassword);
+			} finally {
+				dn = ad;
+			}
+		}
+		public void ChangePassword (string aa, string ab, string ac)
+		{
+			bool ad = !IsConnected ();
+			EnsureDns (true, true);
+			if (ad) {
+				BeginBindRequest ();
+			}
+			try {
+				SetBaseDn (usersDn);
+				ModifyPassword (aa, ab, ac);
+			} finally {
+				if (ad) {
+					EndBindRequest ();
+				}
+			}
+		}
+		public int GetProtocolVersion ()
+		{
+			return protocolVersion;
+		}
+		public void SetDelay (int aa)
+		{
+			protocolVersion = aa;
+		}
+		protected internal override string ApplyConfigProperty (ConfigProperty aa)
+		{
+			if (aa.IsNamed ("IgnoreUnidentifiedPackets")) {
+				if (!aa.IsValueless ()) {
+					ignoreUnidentifiedPackets = aa.GetBooleanValue ();
+				} else {
+					return ignoreUnidentifiedPackets.ToString () ?? "";
+				}
+			} else if (aa.IsNamed ("RequestControls")) {
+				if (!aa.IsValueless ()) {
+					ParseControls (aa.GetRawValue (), requestControlOids, requestControlValues);
+				} else {
+					return FormatControls (requestControlOids, requestControlValues);
+				}
+			} else if (aa.IsNamed ("ResponseControls")) {
+				if (!aa.IsValueless ()) {
+					ParseControls (aa.GetRawValue (), responseControlOids, responseControlValues);
+				} else {
+					return FormatControls (responseControlOids, responseControlValues);
+				}
+			} else if (aa.IsNamed ("MaxAttributes")) {
+				if (!aa.IsValueless ()) {
+					maxAttributes = aa.GetIntValue ();
+				} else {
+					return maxAttributes.ToString () ?? "";
+				}
+			} else if (aa.IsNamed ("AuthMechanism") || aa.IsNamed ("AuthScheme")) {
+				if (!aa.IsValueless ()) {
+					SetState2 (aa.GetIntValue ());
+				} else {
+					return GetState ().ToString () ?? "";
+				}
+			} else if (aa.IsNamed ("FriendlyGUID")) {
+				if (aa.IsValueless ()) {
+					return IsFriendlyGuid ().ToString () ?? "";
+				} else {
+					SetFriendlyGuid (aa.GetBooleanValue ());
+				}
+			} else if (aa.IsNamed ("FriendlySID")) {
+				if (aa.IsValueless ()) {
+					return IsFriendlySid ().ToString () ?? "";
+				} else {
+					SetFriendlySid (aa.GetBooleanValue ());
+				}
+			} else if (aa.IsNamed ("ListGroupsFilter")) {
+				if (aa.IsValueless ()) {
+					return groupsFilter;
+				} else {
+					groupsFilter = aa.GetValue ();
+				}
+			} else if (aa.IsNamed ("ListGroupMembersFilter")) {
+				if (aa.IsValueless ()) {
+					return groupMembersFilter;
+				} else {
+					groupMembersFilter = aa.GetValue ();
+				}
+			} else if (aa.IsNamed ("ListComputersFilter")) {
+				if (aa.IsValueless ()) {
+					return computersFilter;
+				} else {
+					computersFilter = aa.GetValue ();
+				}
+			} else if (aa.IsNamed ("UsersDN")) {
+				if (aa.IsValueless ()) {
+					return usersDn;
+				} else {
+					usersDn = aa.GetRawValue ();
+				}
+			} else if (aa.IsNamed ("ComputersDN")) {
+				if (aa.IsValueless ()) {
+					return computersDn;
+				} else {
+					computersDn = aa.GetRawValue ();
+				}
+			} else {
+				return base.ApplyConfigProperty (aa);
+			}
+			return "";
+		}
+		/// <summary>
+		/// Turning sending back on processes any responses already buffered.
+		/// </summary>
+		public override void SetSendEnabled (bool aa)
+		{
+			base.SetSendEnabled (aa);
+			if (GetSendEnabled ()) {
+				OnDataReceived (SecurityProvider.EmptyBytes, false);
+			}
+		}
+		public bool IsIdle ()
+		{
+			return currentAction == 0;
+		}
+		/// <summary>
+		/// After the connection comes up in explicit-TLS mode (2), it sends StartTLS and blocks
+		/// until the response handler moves sslState off pending (1). If the connection is lost
+		/// while waiting, it fails with 336.
+		/// </summary>
+		internal override void EndReceive ()
+		{
+			base.EndReceive ();
+			if (dqf == 2) {
+				extendedName = StartTlsOid;
+				extendedValue = SecurityProvider.EmptyBytes;
+				sslState = 1;
+				SetSendEnabled (true);
+				try {
+					SendAction (ActionExtended);
+				} catch (PgpException aa) {
+					// Maps code 336 to an explicit-SSL failure message; other errors are rethrown
+					// unchanged.
+					if (aa.E () == 336) {
+						throw new PgpException (336, "Explicit SSL Failed. Protocol Error.");
+					} else {
+						throw aa;
+					}
+				}
+				while (sslState == 1) {
+					if (!IsConnected ()) {
+						throw new PgpException (336, "Explicit SSL Failed. Protocol Error.");
+					}
+					GetSyncLock ();
+				}
+			}
+		}
+		internal override void ResetSession ()
+		{
+			base.ResetSession ();
+			dqd = 0;
+		}
+		public int GetCurrentAction ()
+		{
+			return currentAction;
+		}
+		public void BeginAction (int aa)
+		{
+			PerformAction (aa);
+		}
+		/// <summary>
+		/// Discovers the default naming context with a separate connection. It binds with the same
+		/// host, credentials and timeout, then reads the root DSE using a base-scope search on an
+		/// empty DN.
+		/// </summary>
+		private void DiscoverDefaultDns (bool aa)
+		{
+			LdapConnection ab = new LdapConnection (null, SyncLock);
+			ab.SetTimeoutSeconds (GetTimeoutSeconds ());
+			ab.SetSslProviderName (GetUsersDnDefault ());
+			ab.SetBaseDn (GetBaseDn ());
+			ab.SetPassword (GetPassword ());
+			if (aa) {
+				// Carries the TLS setting and port across when the caller asks for them.
+				ab.UE (true);
+				ab.SetServerPort (GetDefaultTimeout ());
+			}
+			ab.BeginBindRequest ();
+			try {
+				ab.SetBaseDn ("");
+				ab.SetSearchScope (0);
+				ab.ApplyConfig ("objectClass=*");
+				usersDn = "CN=Users," + ab.GetLength ("defaultNamingContext");
+				computersDn = "CN=Computers," + ab.GetLength ("defaultNamingContext");
+			} finally {
+				ab.EndBindRequest ();
+			}
+		}
+		/// <summary>
+		/// ab selects which DN is required: true means the users DN, false means the computers DN.
+		/// Discovery runs only when that DN is empty, and it fails if discovery still leaves it
+		/// empty.
+		/// </summary>
+		private void EnsureDns (bool aa, bool ab)
+		{
+			if (usersDn.Length == 0 & ab) {
+				DiscoverDefaultDns (aa);
+				if (usersDn.Length == 0) {
+					throw new PgpException (-1, "Failed to find Users DN, please set the 'UsersDN' configuration setting.");
+				}
+			}
+			if (computersDn.Length == 0 && !ab) {
+				DiscoverDefaultDns (aa);
+				if (computersDn.Length == 0) {
+					throw new PgpException (-1, "Failed to find Computers DN, please set the 'ComputersDN' configuration setting.");
+				}
+			}
+		}
+		/// <summary>
+		/// Same move, but the old RDN value is kept as an attribute of the entry.
+		/// </summary>
+		private void MoveEntryKeepingOldRdn (string aa)
+		{
+			newSuperior = aa;
+			newRdn = FirstRdn (dn);
+			deleteOldRdn = false;
+			try {
+				BeginAction (ActionModifyRdn);
+			} finally {
+				newSuperior = "";
+			}
+		}
+		/// <summary>
+		/// Runs one operation synchronously. ActionNone interrupts the current operation. Any other
+		/// action fails if one is already running, and binds first when not connected, except for
+		/// bind and unbind themselves.
+		/// </summary>
+		private void PerformAction (int aa)
+		{
+			if (aa == ActionNone) {
+				RaiseInterrupt ();
+			} else {
+				lock (SyncLock) {
+					// Only one operation may be in progress; currentAction is cleared only in the
+					// finally block below.
+					if (currentAction != 0) {
+						throw new PgpException (ModifyRequestTag, "Busy performing current action.");
+					}
+					ResetSession ();
+					if (TimeoutStart == 0) {
+						RestorePreviousThread ();
+					}
+					if (!IsConnected () && aa != ActionBind && aa != ActionUnbind) {
+						// A nested bind runs and clears currentAction before this action claims
+						// the slot.
+						PerformAction (ActionBind);
+					}
+					currentAction = aa;
+				}
+				matchedDn = "";
+				errorMessage = "";
+				resultCode = 0;
+				pageCookie = SecurityProvider.EmptyBytes;
+				try {
+					switch (aa) {
+					case ActionBind:
+						bool ad = GetSendEnabled ();
+						try {
+							if (!IsConnected ()) {
+								EndReceive ();
+							}
+							SetSendEnabled (true);
+							saslToken = null;
+							// SASL binds repeat while the server answers saslBindInProgress (14),
+							// each round sending the token derived from the last challenge.
+							do {
+								PrepareSaslToken ();
+								SendAction (aa);
+								if (!IsConnected ()) {
+									break;
+								}
+							} while (resultCode == ResultSaslBindInProgress);
+							break;
+						} finally {
+							// Restores the caller's send state whatever happens during the bind.
+							SetSendEnabled (ad);
+						}
+					case ActionUnbind:
+						if (IsConnected ()) {
+							SendAction (aa);
+							ConnectInternal (false);
+						} else {
+							break;
+						}
+						break;
+					case ActionSearch:
+					case ActionModify:
+					case ActionModifyRdn:
+					case ActionAdd:
+					case ActionDelete:
+					case ActionCompare:
+					case ActionAbandon:
+					case ActionExtended:
+						SendAction (aa);
+						break;
+					case ActionListGroups:
+					case ActionListGroupMembers:
+					case ActionListComputers:
+						SendAction (ActionSearch);
+						break;
+					case ActionChangePassword:
+						SendAction (ActionModify);
+						break;
+					}
+				} finally {
+					lock (SyncLock) {
+						try {
+							if (LastError != null) {
+								// Error code 201 additionally causes the call to r(false, true),
+								// and any exception from that call is ignored before pending
+								// errors are rethrown.
+								if (LastError.E () == 201) {
+									try {
+										r (false, true);
+									} catch (PgpException) {
+									}
+								}
+								ThrowPendingErrors ();
+							}
+						} finally {
+							currentAction = 0;
+							if (TimeoutStart != 0) {
+								RestorePreviousThread ();
+							}
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Builds the next SASL credential from the server challenge held in saslToken. On the
+		/// first round saslToken is null and an empty challenge is used. For mechanisms not listed
+		/// here saslToken ends up null.
+		/// </summary>
+		private void PrepareSaslToken ()
+		{
+			string aa = StringHelper.Z (saslToken == null ? SecurityProvider.EmptyBytes : saslToken);
+			string ab = "u:" + GetBaseDn ();
+			string ac = null;
+			switch (GetState ()) {
+			case AuthDigestMd5:
+				if (saslToken == null) {
+					digestBuilder = new DigestAuthHeaderBuilder ();
+					digestBuilder.SetVersion (1);
+					digestBuilder.ProcessChallenge (aa);
+					ac = digestBuilder.BuildHeader (GetBaseDn (), GetPassword (), ab);
+				} else {
+					digestBuilder.ProcessChallenge (aa);
+					ac = digestBuilder.GetRspAuth ();
+				}
+				break;
+			case AuthNtlm:
+			case AuthNegotiate:
+			case AuthKerberos:
+				string ad = GetKerberosSpn ();
+				if (ad == null || ad.Length == 0) {
+					// When no SPN is configured, the default is "LDAP/" followed by the remote
+					// host.
+					ad = "LDAP/" + GetRemoteHost();
+				}
+				ac = E (GetState () == AuthNtlm ? "NTLM" : "Kerberos", GetBaseDn (), GetPassword (), ad, aa);
+				break;
+			}
+			if (ac != null) {
+				saslToken = StringHelper.C (StringHelper.wZ (ac));
+			} else {
+				saslToken = null;
+			}
+		}
+		private void SendAction (int aa)
+		{
+			// The wait state is created only when TimeoutStart is non-zero. Without it, the
+			// request is sent and the call returns without waiting for the response.
+			State2 = (TimeoutStart != 0) ? new ReadState (messageId) : null;
+			BuildAndSendRequest (aa, State2);
+		}
+		/// <summary>
+		/// Encodes and sends one LDAPMessage: SEQUENCE { messageID, protocolOp, [0] controls }. The
+		/// message ID is post-incremented, so messageId - 1 is the ID used in the traces.
+		/// </summary>
+		private void BuildAndSendRequest (int aa, ReadState ab)
+		{
+			TextBuffer ac = new TextBuffer ();
+			responseControlOids.w (0);
+			responseControlValues.w (0);
+			BerCodec ad = new BerCodec ();
+			BerCodec ae = new BerCodec ();
+			BerCodec af = new BerCodec ();
+			ad.WriteInteger (messageId++);
+			switch (aa) {
+			case ActionBind:
+				TraceOperation ("bindRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				ae.WriteInteger (protocolVersion);
+				ae.WriteOctetString (EncodeText (dn));
+				if (GetState () == 0) {
+					TraceField ("simple", null, ac);
+					ae.WriteTaggedBytes (EncodeText (password), ContextTag0);
+				} else {
+					BerCodec ag = new BerCodec ();
+					string ah = null;
+					switch (GetState ()) {
+					case AuthDigestMd5:
+						ah = "DIGEST-MD5";
+						TraceField ("sasl DIGEST-MD5", null, ac);
+						break;
+					case AuthNtlm:
+					case AuthNegotiate:
+					case AuthKerberos:
+						ah = "GSS-SPNEGO";
+						TraceField ("sasl GSS-SPNEGO", null, ac);
+						break;
+					}
+					ag.WriteOctetString (EncodeText (ah));
+					if (saslToken != null) {
+						ag.WriteOctetString (saslToken);
+						TraceField ("saslToken", FormatBytes (saslToken), ac);
+					}
+					ae.WriteBytesWithTag (ag.GetEncodedBytes (), ContextConstructedTag3);
+				}
+				ae.SetPendingTag (TagBindRequest);
+				break;
+			case ActionUnbind:
+				TraceOperation ("unbindRequest", messageId - 1, ac);
+				ae.WriteEmptyWithTag (TagUnbindRequest);
+				break;
+			case ActionSearch:
+				TraceOperation ("searchRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				ae.WriteOctetString (EncodeText (dn));
+				ae.WriteEnumerated (searchScope); // Scope
+				ae.WriteEnumerated (derefAliases); // DerefAliases
+				ae.WriteInteger (sizeLimit); // SizeLimit
+				ae.WriteInteger (timeLimit); // TimeLimit
+				ae.WriteBool (!returnValues); //TypesOnly
+				FilterParser aj = new FilterParser (EncodeText (searchFilter), 0);
+				ae.WriteBuffer (aj.GetFilter ());
+				TraceField ("filter", searchFilter, ac);
+				// Follow-up page requests reuse the attribute names captured from the first page,
+				// because by then the attribute list holds the returned results.
+				if (pagingContinuation) {
+					TraceField ("size", pageSize.ToString () ?? "", ac);
+					TraceField ("pageCookie", FormatBytes (pageCookie), ac);
+					for (int ai = 0; ai < pagedAttributeNames.w(); ai++) {
+						af.WriteOctetString (EncodeText ((string)pagedAttributeNames.U (ai)));
+					}
+				} else {
+					for (int ai = 0; ai < GetAttributeCount(); ai++) {
+						af.WriteOctetString (EncodeText (GetAttribute (ai).GetName ()));
+					}
+
+					// Remembers the requested attribute names for the later page requests sent
+					// from OnDataReceived.
+					if (pageSize > 0) {
+						TraceField ("size", pageSize.ToString () ?? "", ac);
+						pagedAttributeNames.Clear ();
+						for (int ai = 0; ai < GetAttributeCount(); ai++) {
+							pagedAttributeNames.Add ((object)GetAttribute (ai).GetName ());
+						}
+					}
+				}
+				af.SetSequenceTag ();
+				ae.WriteBuffer (af);
+				ae.SetPendingTag (TagSearchRequest);
+				break;
+			case ActionModify:
+				TraceOperation ("modifyRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				ae.WriteOctetString (EncodeText (dn));
+				ae.WriteBuffer (BuildModifications (true));
+				ae.SetPendingTag (TagModifyRequest);
+				break;
+			case ActionModifyRdn:
+				TraceOperation ("modifyRDNRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				TraceField ("newRDN", newRdn, ac);
+				ae.WriteOctetString (EncodeText (dn));
+				ae.WriteOctetString (EncodeText (newRdn));
+				ae.WriteBool (deleteOldRdn); // DeleteOldRDN
+				if (newSuperior.Length != 0) {
+					ae.WriteTaggedBytes (EncodeText (newSuperior), ContextTag0);
+				}
+				ae.SetPendingTag (TagModifyDnRequest);
+				break;
+			case ActionAdd:
+				TraceOperation ("addRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				ae.WriteOctetString (EncodeText (dn));
+				ae.WriteBuffer (BuildModifications (false));
+				ae.SetPendingTag (TagAddRequest);
+				break;
+			case ActionDelete:
+				TraceOperation ("delRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				ae.WriteTaggedBytes (EncodeText (dn), TagDelRequest);
+				break;
+			case ActionCompare:
+				TraceOperation ("compareDNRequest", messageId - 1, ac);
+				TraceField (null, dn, ac);
+				af.WriteOctetString (EncodeText (GetAttribute (0).GetName()));
+				af.WriteOctetString (GetAttributeBytes (GetAttribute (0), true));
+				af.SetSequenceTag ();
+				ae.WriteOctetString (EncodeText (dn));
+				ae.WriteBuffer (af);
+				ae.SetPendingTag (TagCompareRequest);
+				break;
+			case ActionAbandon:
+				TraceOperation ("abandonRequest", messageId - 1, ac);
+				TraceField ("abandonMessageId", abandonMessageId.ToString() ?? "", ac);
+				ae.WriteIntegerValue (abandonMessageId, TagAbandonRequest);
+				break;
+			case ActionExtended:
+				TraceOperation ("extendedReq", messageId - 1, ac);
+				ae.SetPendingTag (TagExtendedRequest);
+				ae.WriteTaggedBytes (extendedName, ContextTag0);
+				if (extendedValue != null && extendedValue.Length != 0) {
+					ae.WriteTaggedBytes (extendedValue, ContextTag0);
+				}
+				break;
+			}
+			ad.WriteBuffer (ae);
+			BerCodec ak = null;
+			if (aa == ActionSearch) {
+				// Paging and sort controls go only on search requests. Custom request controls go
+				// on every request and are never marked critical.
+				if (pagingControl.GetPendingTag () != 0 || sortControl.GetPendingTag () != 0) {
+					ak = new BerCodec ();
+					ak.WriteBuffer (pagingControl);
+					ak.WriteBuffer (sortControl);
+				}
+			}
+			if (requestControlOids.w() > 0) {
+				if (ak == null) {
+					ak = new BerCodec ();
+				}
+				for (int am = 0; am < requestControlOids.w(); am++) {
+					BerCodec an = new BerCodec ();
+					an.WriteOctetString ((byte[])requestControlOids.N (am));
+					an.WriteBool (false);
+					byte[] ao = (byte[])requestControlValues.N (am);
+					if (ao.Length != 0) {
+						an.WriteOctetString (ao);
+					}
+					an.SetSequenceTag ();
+					ak.WriteBuffer (an);
+				}
+			}
+			if (ak != null) {
+				// 160 is the context-constructed [0] tag that wraps the controls in an
+				// LDAPMessage.
+				ak.SetPendingTag (160);
+				ad.WriteBuffer (ak);
+			}
+			ad.SetSequenceTag ();
+			byte[] al = ad.GetEncodedBytes ();
+			SendRaw (al);
+			// Bind and password-change packets are not hex-dumped to the trace, because they carry
+			// passwords.
+			bool carriesCredentials = aa == ActionBind || currentAction == ActionChangePassword;
+			FirePacketTrace (0, ac.H (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
+			if (aa == ActionUnbind || ab == null) {
+				return;
+			}
+			// Blocks until the response handler enables the wait state. If the connection drops
+			// while waiting, error 336 is thrown.
+			while (!ab.IsEnabled ()) {
+				if (!IsConnected ()) {
+					throw new PgpException (336, "Protocol error.");
+				}
+				GetSyncLock ();
+			}
+		}
+		/// <summary>
+		/// Formats 16 bytes per line as offset, hex and ASCII, with non-printable bytes shown as
+		/// '.'. The length is rounded up to a multiple of 16, so 20 bytes give two lines and the
+		/// last one is padded.
+		/// </summary>
+		private string HexDump (byte[] aa)
+		{
+			TextBuffer2 ab = new TextBuffer2 ();
+			TextBuffer2 ac = new TextBuffer2 ();
+			int ad = aa.Length;
+			int ae = ad % 16 == 0 ? ad : ad + (16 - ad % 16);
+			int af = 0;
+			while (af < ae) {
+				if (af > 0) {
+					ab.yR ("\r\n");
+				}
+				ab.yR (StringHelper.kk (af, 4, true));
+				ab.yR ("  ");
+				ac.r (0);
+				int ag = 0;
+				while (ag < 16) {
+					char ah;
+					if (af < ad) {
+						ab.yR (StringHelper.kk (aa [af], 1, true));
+						int aj;
+						if (aa [af] >= 32 && aa [af] <= 126) {
+							aj = aa [af];
+						} else {
+							aj = 46;
+						}
+						ah = (char)aj;
+					} else {
+						ab.yR ("  ");
+						ah = ' ';
+					}
+					ab.yR (' ');
+					ac.yR (ah);
+					ag++;
+					af++;
+				}
+				ab.yR ("  ").yR (ac.r ());
+			}
+			return ab.r ();
+		}
+		private string ResultCodeName (int aa)
+		{
+			switch (aa) {
+			case 0:
+				return "success(" + aa.ToString () + ")";
+			case 1:
+				return "operationsError(" + aa.ToString () + ")";
+			case 2:
+				return "protocolError(" + aa.ToString () + ")";
+			case 3:
+				return "timeLimitExceeded(" + aa.ToString () + ")";
+			case 4:
+				return "sizeLimitExceeded(" + aa.ToString () + ")";
+			case 5:
+				return "compareFalse(" + aa.ToString () + ")";
+			case 6:
+				return "compareTrue(" + aa.ToString () + ")";
+			case 7:
+				return "authMethodNotSupported(" + aa.ToString () + ")";
+			case 8:
+				return "strongerAuthRequired(" + aa.ToString () + ")";
+			case 10:
+				return "referral(" + aa.ToString () + ")";
+			case 11:
+				return "adminLimitExceeded(" + aa.ToString () + ")";
+			case 12:
+				return "unavailableCriticalExtension(" + aa.ToString () + ")";
+			case 13:
+				return "confidentialityRequired(" + aa.ToString () + ")";
+			case 14:
+				return "saslBindInProgress(" + aa.ToString () + ")";
+			case 16:
+				return "noSuchAttribute(" + aa.ToString () + ")";
+			case 17:
+				return "undefinedAttributeType(" + aa.ToString () + ")";
+			case 18:
+				return "inappropriateMatching(" + aa.ToString () + ")";
+			case 19:
+				return "constraintViolation(" + aa.ToString () + ")";
+			case 20:
+				return "attributeOrValueExists(" + aa.ToString () + ")";
+			case 21:
+				return "invalidAttributeSyntax(" + aa.ToString () + ")";
+			case 32:
+				return "noSuchObject(" + aa.ToString () + ")";
+			case 33:
+				return "aliasProblem(" + aa.ToString () + ")";
+			case 34:
+				return "invalidDNSyntax(" + aa.ToString () + ")";
+			case 36:
+				return "aliasDereferencingProblem(" + aa.ToString () + ")";
+			case 48:
+				return "inappropriateAuthentication(" + aa.ToString () + ")";
+			case 49:
+				return "invalidCredentials(" + aa.ToString () + ")";
+			case 50:
+				return "insufficientAccessRights(" + aa.ToString () + ")";
+			case 51:
+				return "busy(" + aa.ToString () + ")";
+			case 52:
+				return "unavailable(" + aa.ToString () + ")";
+			case 53:
+				return "unwillingToPerform(" + aa.ToString () + ")";
+			case 54:
+				return "loopDetect(" + aa.ToString () + ")";
+			case 64:
+				return "namingViolation(" + aa.ToString () + ")";
+			case 65:
+				return "objectClassViolation(" + aa.ToString () + ")";
+			case 66:
+				return "notAllowedOnNonLeaf(" + aa.ToString () + ")";
+			case 67:
+				return "notAllowedOnRDN(" + aa.ToString () + ")";
+			case 68:
+				return "entryAlreadyExists(" + aa.ToString () + ")";
+			case 69:
+				return "objectClassModsProhibited(" + aa.ToString () + ")";
+			case 71:
+				return "affectsMultipleDSAs(" + aa.ToString () + ")";
+			case 80:
+				return "other(" + aa.ToString () + ")";
+			}
+			return "unknown(" + aa.ToString () + ")";
+		}
+		private string FormatBytes (byte[] aa)
+		{
+			AuthEncodingStream ab = new AuthEncodingStream (null, new object());
+			ab.H (aa);
+			ab.Dy (8);
+			ab.j ();
+			return StringHelper.wq (ab.O ());
+		}
+		private void TraceOperation (string aa, int ab, TextBuffer ac)
+		{
+			ac.r (aa + "(" + ab.ToString () + ")");
+		}
+		private void TraceField (string aa, string ab, TextBuffer ac)
+		{
+			if (StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
+				return;
+			} else if (StringHelper.Ht (aa) && !StringHelper.Ht (ab)) {
+				ac.r (" \"" + ab + "\"");
+			} else if (!StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
+				ac.r (" " + aa);
+			} else {
+				ac.r (" " + aa + "=\"" + ab + "\"");
+			}
+		}
+		private BerCodec BuildModifications (bool aa)
+		{
+			BerCodec ab = new BerCodec ();
+			BerCodec ac = null;
+			BerCodec ae = null;
+			int af = -1;
+			// Runs one pass past the last attribute so the final group is flushed. An entry with a
+			// non-empty name starts a new attribute; entries with an empty name add more values to
+			// the attribute before them.
+			for (int ag = 0; ag <= GetAttributeCount(); ag++) {
+				if (ag == GetAttributeCount() || GetAttribute (ag).GetName ().Length > 0) {
+					if (ae != null) {
+						ae.SetSetTag ();
+						ac.WriteBuffer (ae);
+						ac.SetSequenceTag ();
+						if (af != -1) {
+							BerCodec ad = new BerCodec ();
+							// Each modify change is wrapped as SEQUENCE { operation (ENUMERATED,
+							// tag 10), modification }. Add requests pass -1 and write the bare
+							// attribute sequence instead.
+							ad.WriteIntegerValue (af, 10);
+							ad.WriteBuffer (ac);
+							ad.SetSequenceTag ();
+							ab.WriteBuffer (ad);
+						} else {
+							ab.WriteBuffer (ac);
+						}
+					}
+					ac = new BerCodec ();
+					ae = new BerCodec ();
+					if (ag < GetAttributeCount()) {	// The modSet has attributes
+						ac.WriteOctetString (EncodeText (GetAttribute (ag).GetName ()));
+						af = aa ? GetAttribute (ag).GetModOp () : -1;
+					}
+				}
+				if (ag < GetAttributeCount()) {
+					byte[] ah = GetAttributeBytes (GetAttribute (ag), true);
+					// In a modify, a delete (op 1) with no value is sent with an empty value set,
+					// which removes the whole attribute rather than one value.
+					if (currentAction != ActionModify || af != 1 || ah != null && ah.Length != 0) {
+						ae.WriteOctetString (ah);
+					}
+				}
+			}
+			ab.SetSequenceTag ();
+			return ab;
+		}
+		/// <summary>
+		/// Returns the first RDN of a DN, treating commas inside double quotes as part of the
+		/// value. For example, "CN=\"a,b\",DC=x" gives "CN=\"a,b\"". Backslash escapes are not
+		/// recognized.
+		/// </summary>
+		private string FirstRdn (string aa)
+		{
+			string ab = "";
+			bool ac = true;
+			bool ad = false;
+			for (int ae = 0; ae < aa.Length; ae++) {
+				char af = aa[ae];
+				if (ac) {
+					if (af == '=') {
+						ac = false;
+					}
+					ab += af.ToString ();
+				} else if (ad) {
+					if (af == '"') {
+						ad = false;
+					}
+					ab += af.ToString ();
+				} else if (af == '"') {
+					ad = true;
+					ab += af.ToString ();
+				} else {
+					if (af == ',') {
+						ac = true;
+						break;
+					}
+					ab += af.ToString ();
+				}
+			}
+			return ab;
+		}
+		/// <summary>
+		/// Flattens a search entry into the attribute list. The first value of each attribute
+		/// carries its name, and any further values follow with an empty name. When maxAttributes
+		/// is not -1, values beyond that count are dropped.
+		/// </summary>
+		private void ParseAttributes (BerCodec aa)
+		{
+			attributes = new ObjectList ();
+			int ad = 0;
+			while (true) {
+				BerCodec ab = aa.TryReadNestedAt (ad, 447);
+				if (ab == null) {
+					return;
+				}
+				BerCodec ac = ab.ReadNestedAt (1);
+				byte[] ae = SecurityProvider.EmptyBytes;
+				try {
+					// An attribute with no values leaves its first value as an empty array instead
+					// of failing the whole entry.
+					ae = ac.ReadBytesAt (0);
+				} catch (PgpException) {
+				}
+				// The limit counts values, not attribute types. For example, with maxAttributes =
+				// 3 and an attribute of five values, only the first three are kept.
+				if (maxAttributes == -1 || attributes.w() < maxAttributes) {
+					attributes.Add ((object)new DirectoryAttribute (this, DecodeText (ab.ReadBytesAt (0)), ae, 0));
+				}
+				int af = 1;
+				while (true) {
+					byte[] ag = ac.TryReadBytesAt (af++, 447);
+					if (ag == null) {
+						break;
+					}
+					if (maxAttributes != -1) {
+						if (attributes.w() >= maxAttributes) {
+							continue;
+						}
+					}
+					attributes.Add ((object)new DirectoryAttribute (this, "", ag, 0));
+				}
+				ad++;
+			}
+		}
+		public DirectoryAttribute GetAttribute (int aa)
+		{
+			CheckAttributeIndex (aa);
+			return (DirectoryAttribute)attributes.N (aa);
+		}
+		internal void CheckAttributeIndex (int aa)
+		{
+			if (aa < 0 || aa >= attributes.w()) {
+				throw new PgpException (202, "Invalid LDAPAttributeIndex.");
+			}
+		}
+		public ObjectList GetAttributes ()
+		{
+			return attributes;
+		}
+		public int GetAttributeCount ()
+		{
+			return attributes.w();
+		}
+		private void SetAttributeCount (int aa)
+		{
+			if (aa < 0) {
+				throw new PgpException (202, "Invalid LDAPAttributeCount.");
+			}
+			attributes.w (aa);
+		}
+		public void AddAttribute (DirectoryAttribute aa)
+		{
+			aa.SetContext (this);
+			attributes.Add ((object)aa);
+		}
+		public void RemoveAttribute (int aa)
+		{
+			attributes.qx (aa);
+		}
+		public TextValue GetReferral (int aa)
+		{
+			CheckReferralIndex (aa);
+			return (TextValue)referrals.N (aa);
+		}
+		internal void CheckReferralIndex (int aa)
+		{
+			if (aa < 0 || aa >= referrals.w()) {
+				throw new PgpException (202, "Invalid LDAPReferenceIndex.");
+			}
+			if (referrals.N (aa) == null) {
+				referrals.r (new TextValue (), aa);
+			}
+		}
+		public ObjectList GetReferrals ()
+		{
+			return referrals;
+		}
+		public int GetReferralCount ()
+		{
+			return referrals.w();
+		}
+		public string GetBaseDn ()
+		{
+			return dn;
+		}
+		public void SetBaseDn (string aa)
+		{
+			dn = (aa != null ? aa : "");
+		}
+		public bool GetReturnAttributes ()
+		{
+			return deleteOldRdn;
+		}
+		public void SetReuseSslSession (bool aa)
+		{
+			deleteOldRdn = aa;
+		}
+		public int GetMessageId ()
+		{
+			return messageId;
+		}
+		public void SetConnectionMode (int aa)
+		{
+			messageId = aa;
+		}
+		public string GetNewRdn ()
+		{
+			return newRdn;
+		}
+		public void SetNewRdn (string aa)
+		{
+			newRdn = (aa != null ? aa : "");
+		}
+		public string GetPassword ()
+		{
+			return password;
+		}
+		public void SetPassword (string aa)
+		{
+			password = (aa != null ? aa : "");
+		}
+		/// <summary>
+		/// Mechanisms outside 0–3 fall back to simple (0), except Kerberos (6), which is accepted
+		/// as is.
+		/// </summary>
+		public override void SetState2 (int aa)
+		{
+			if (aa != AuthKerberos && (aa < 0 || aa >= AuthMechanismCount)) {
+				aa = 0;
+			}
+			base.SetState2 (aa);
+		}
+		public override string GetEncodingName ()
+		{
+			if (protocolVersion >= 3) {
+				return "UTF-8";
+			}
+			return ByteEncoding.F ();
+		}
+		public int GetResultCode ()
+		{
+			return resultCode;
+		}
+		public string GetErrorMessage ()
+		{
+			return errorMessage;
+		}
+		public string GetMatchedDn ()
+		{
+			return matchedDn;
+		}
+		public int GetSizeLimit ()
+		{
+			return derefAliases;
+		}
+		public void SetDerefAliases (int aa)
+		{
+			derefAliases = aa;
+		}
+		public bool GetReturnValues ()
+		{
+			return returnValues;
+		}
+		public void SetReturnValues (bool aa)
+		{
+			returnValues = aa;
+		}
+		public int GetSearchScope ()
+		{
+			return searchScope;
+		}
+		public void SetSearchScope (int aa)
+		{
+			searchScope = aa;
+		}
+		public int GetSortKeyCount ()
+		{
+			return sizeLimit;
+		}
+		public void StartSsl (int aa)
+		{
+			sizeLimit = aa;
+		}
+		public int GetSortOrder ()
+		{
+			return timeLimit;
+		}
+		public void SetTimeLimit (int aa)
+		{
+			timeLimit = aa;
+		}
+		public string GetUsersDnDefault ()
+		{
+			return GetRemoteHost ();
+		}
+		public void SetSslProviderName (string aa)
+		{
+			SetRemoteHost (aa);
+		}
+		public int GetDefaultTimeout ()
+		{
+			return GetRemotePort ();
+		}
+		public void SetServerPort (int aa)
+		{
+			SetRemotePort (aa);
+		}
+		/// <summary>
+		/// Parses space-separated pairs of OID and value. A value is added only when a token
+		/// follows the OID. Existing entries are replaced.
+		/// </summary>
+		public void ParseControls (string aa, ObjectList ab, ObjectList ac)
+		{
+			PathQuery ad = new PathQuery (aa);
+			AuthEncodingStream ae = new AuthEncodingStream (null, SyncLock);
+			ae.Dy (8);
+			ab.w (0);
+			ac.w (0);
+			while (ad.E ()) {
+				string af = ad.K ();
+				byte[] ag = SecurityProvider.EmptyBytes;
+				if (ad.E ()) {
+					ae.N (StringHelper.wZ (ad.K ()));
+					ae.DX (1);
+					ag = ae.X ();
+				}
+				ab.j ((object)StringHelper.wZ (af));
+				ac.j ((object)ag);
+			}
+		}
+		/// <summary>
+		/// Renders each control as "OID value", with "-" shown for an empty value.
+		/// </summary>
+		public string FormatControls (ObjectList aa, ObjectList ab)
+		{
+			TextBuffer2 ac = new TextBuffer2 ();
+			AuthEncodingStream ad = new AuthEncodingStream (null, SyncLock);
+			ad.Dy (8);
+			for (int ae = 0; ae < aa.w(); ae++) {
+				ad.H ((byte[])ab.N (ae));
+				ad.DX (2);
+				ac.yR (StringHelper.wq ((byte[])aa.N (ae)));
+				ac.yR (' ');
+				byte[] af = ad.O ();
+				string ag = ((af.Length != 0)) ? StringHelper.wq (af) : "-";
+				ac.yR (ag);
+			}
+			return ac.r ();
+		}
+		public string GetSortControls ()
+		{
+			return sortAttributes;
+		}
+		/// <summary>
+		/// Builds the server-side sort control from a list of keys. A leading '-' means reverse
+		/// order, and "/rule" names a matching rule. An empty list clears the control.
+		/// </summary>
+		public void SetSslAlgorithmList (string aa)
+		{
+			sortControl = new BerCodec ();
+			sortAttributes = StringHelper.H (aa);
+			if (sortAttributes.Length == 0) {
+				return;
+			}
+			PathQuery ab = new PathQuery (StringHelper.H (sortAttributes));
+			BerCodec ac = new BerCodec ();
+			while (ab.E ()) {
+				string ad = null;
+				string ae = ab.K ();
+				bool af = ae.StartsWith ("-", StringComparison.Ordinal);
+				if (af) {
+					ae = StringHelper.DO (ae, 1);
+				}
+				int ag = ae.IndexOf ("/", StringComparison.Ordinal);
+				if (ag != -1) {
+					ad = StringHelper.DO (ae, ag + 1);
+					ae = StringHelper.kD (ae, 0, ag);
+				}
+				BerCodec ah = new BerCodec ();
+				ah.WriteOctetString (ByteEncoding.N (ae));
+				if (ad != null) {
+					ah.WriteTaggedBytes (ByteEncoding.N (ad), ContextTag0);
+				}
+				ah.WriteBoolWithTag (af, ContextTag1);
+				ah.SetSequenceTag ();
+				ac.WriteBuffer (ah);
+			}
+			ac.SetSequenceTag ();
+			sortControl.WriteOctetString (SortRequestOid);
+			sortControl.WriteBool (false);
+			sortControl.WriteOctetString (ac.GetEncodedBytes ());
+			sortControl.SetSequenceTag ();
+		}
+		/// <summary>
+		/// The paging control carries { pageSize, cookie }. A page size of 0 leaves it empty, so no
+		/// paging control is sent.
+		/// </summary>
+		internal void BuildPagingControl ()
+		{
+			pagingControl = new BerCodec ();
+			if (pageSize == 0) {
+				return;
+			}
+			BerCodec aa = new BerCodec ();
+			aa.WriteInteger (pageSize);
+			aa.WriteOctetString (pageCookie);
+			aa.SetSequenceTag ();
+			pagingControl.WriteOctetString (PagedResultsOid);
+			pagingControl.WriteBool (false);
+			pagingControl.WriteOctetString (aa.GetEncodedBytes ());
+			pagingControl.SetSequenceTag ();
+		}
+		public int GetPageSize ()
+		{
+			return pageSize;
+		}
+		/// <summary>
+		/// Changing the page size restarts paging from the first page.
+		/// </summary>
+		public void SetPageSize (int aa)
+		{
+			pageSize = aa;
+			pageCookie = SecurityProvider.EmptyBytes;
+			BuildPagingControl ();
+		}
+		internal static string ResultMessageText (int aa)
+		{
+			switch (aa) {
+			case 0:
+				return "[ok]";
+			case 1:
+				return "[operations error]";
+			case 2:
+				return "[protocol error]";
+			case 3:
+				return "[time limit exceeded]";
+			case 4:
+				return "[size limit exceeded]";
+			case 5:
+				return "[false]";
+			case 6:
+				return "[true]";
+			case 7:
+				return "[auth method not supported]";
+			case 8:
+				return "[strong auth required]";
+			case 16:
+				return "[no such attribute]";
+			case 17:
+				return "[undefined attribute type]";
+			case 18:
+				return "[inappropriate matching]";
+			case 19:
+				return "[constraint violation]";
+			case 20:
+				return "[attribute or value exists]";
+			case 21:
+				return "[invalid attribute syntax]";
+			case 32:
+				return "[no such object]";
+			case 33:
+				return "[alias problem]";
+			case 34:
+				return "[invalid dn syntax]";
+			case 35:
+				return "[is leaf]";
+			case 36:
+				return "[alias dereferencing problem]";
+			case 48:
+				return "[inappropriate authentication]";
+			case 49:
+				return "[invalid credentials]";
+			case 50:
+				return "[insufficient access rights]";
+			case 51:
+				return "[busy]";
+			case 52:
+				return "[unavailable]";
+			case 53:
+				return "[unwilling to perform]";
+			case 54:
+				return "[loop detect]";
+			case 64:
+				return "[naming violation]";
+			case 65:
+				return "[object class violation]";
+			case 66:
+				return "[not allowed on non leaf]";
+			case 67:
+				return "[not allowed on rdn]";
+			case 68:
+				return "[entry already exists]";
+			case 69:
+				return "[object class mods prohibited]";
+			case 80:
+				return "[other]";
+			}
+			return "";
+		}
+		/// <summary>
+		/// Stores each response control's OID and value. The optional criticality BOOLEAN (tag 1)
+		/// is skipped, so the value index moves from 1 to 2. Parsing stops at the first control
+		/// that cannot be read.
+		/// </summary>
+		internal void ParseResponseControls (BerCodec aa)
+		{
+			BerCodec ab;
+			BerCodec ac = null;
+			byte[] ad, ae;
+			int af = 0;
+			while(true) {
+				try {
+					ab = aa.ReadNestedAt (af);
+					ad = ab.ReadBytesAt (0);
+					int ag = 1;
+					try {
+						ac = ab.ReadNestedAt (ag);
+					} catch (PgpException) {
+					}
+					if (ac != null && ac.GetPendingTag () == 1) {
+						try {
+							ac = ab.ReadNestedAt (ag=ag+1);
+						} catch (PgpException) {
+						}
+					}
+					ae = ac != null ? ab.ReadBytesAt (ag) : SecurityProvider.EmptyBytes;
+				} catch (PgpException) {
+					break;
+				}
+				try {
+					// The paged-results cookie is taken out of the control. While paging is
+					// active, the control itself is not exposed in ResponseControls.
+					if (ByteBuffer2.Z (ad, PagedResultsOid)) {
+						ac.KeepContentOnly ();
+						pageCookie = ac.ReadBytesAt (1);
+						if (pagingControl.GetPendingTag () != 0) {
+							af++;
+							continue;
+						}
+					}
+					responseControlOids.j ((object)ad);
+					responseControlValues.j ((object)ae);
+				} catch (PgpException) {
+				}
+				af++;
+			}
+		}
+		private void ParseReferrals (int aa, BerCodec ab, int ac)
+		{
+			try {
+				referrals.Clear ();
+				int ad = 0;
+				while (true) {
+					string ae = DecodeText (ab.ReadBytesAt (ad));
+					referrals.Add ((object)new TextValue (ae));
+					if (aa == TagSearchReference) {
+						FireSearchReference (ac, ae);
+						if (fireReferenceEntries) {
+							FireSearchEntry (ac, ae);
+						}
+					}
+					ad++;
+				}
+			} catch (PgpException) {
+			}
+		}
+		/// <summary>
+		/// A string value is re-encoded with the current protocol version's text encoding before
+		/// the bytes are read.
+		/// </summary>
+		public byte[] GetAttributeBytes (DirectoryAttribute aa, bool ab)
+		{
+			if (aa.GetStringSource () != null) {
+				byte[] ac = EncodeText (aa.GetStringSource ());
+				aa.SetRawBytes (ac);
+				aa.SetContext (this);
+			}
+			if (!ab) {
+				return aa.GetValueBytes ();
+			} else {
+				return aa.GetRawBytes ();
+			}
+		}
+		/// <summary>
+		/// Version 3 and above use UTF-8. Older versions use the other StringHelper encoding.
+		/// </summary>
+		public string DecodeText (byte[] aa)
+		{
+			if (protocolVersion >= 3) {
+				return StringHelper.wa (aa);
+			} else {
+				return StringHelper.wx (aa);
+			}
+		}
+		public byte[] EncodeText (string aa)
+		{
+			if (protocolVersion >= 3) {
+				return StringHelper.Hv (aa);
+			} else {
+				return StringHelper.wR (aa);
+			}
+		}
+		public bool IsFriendlyGuid ()
+		{
+			return friendlyGuid;
+		}
+		public void SetFriendlyGuid (bool aa)
+		{
+			friendlyGuid = aa;
+		}
+		public bool IsFriendlySid ()
+		{
+			return friendlySid;
+		}
+		public void SetFriendlySid (bool aa)
+		{
+			friendlySid = aa;
+		}
+		/// <summary>
+		/// Appends incoming bytes and handles every complete LDAPMessage now buffered. It stops
+		/// early when sending is disabled.
+		/// </summary>
+		public override void OnDataReceived (byte[] aa, bool ab)
+		{
+			receiveBuffer.AppendData (aa);
+			try {
+				while (receiveBuffer.HasMoreElements ()) {
+					if (!GetSendEnabled ()) {
+						return;
+					}
+					BerCodec ac = receiveBuffer.ReadNextChild ();
+					int af = ac.ReadIntegerAt (0);
+					// With IgnoreUnidentifiedPackets, any packet that is not for the pending
+					// message ID, or that arrives after it completed, stops processing of the
+					// receive buffer.
+					if (ignoreUnidentifiedPackets && State2 != null) {
+						if (State2.GetIndex () != af || State2.IsEnabled ()) {
+							return;
+						}
+					}
+					BerCodec ae = ac.ReadNestedAt (1);
+					int ag = ae.GetPendingTag ();
+					TextBuffer ah = new TextBuffer ();
+					switch (ag) {
+					case 97:
+						TraceOperation ("bindResponse", af, ah);
+						break;
+					case 103:
+						TraceOperation ("modifyResponse", af, ah);
+						break;
+					case 105:
+						TraceOperation ("addResponse", af, ah);
+						break;
+					case 107:
+						TraceOperation ("delResponse", af, ah);
+						break;
+					case 109:
+						TraceOperation ("modifyRDNResponse", af, ah);
+						break;
+					case 111:
+						TraceOperation ("compareDNResponse", af, ah);
+						break;
+					case 101:
+						TraceOperation ("searchResDone", af, ah);
+						break;
+					case 115:
+						TraceOperation ("searchResRef", af, ah);
+						break;
+					case 100:
+						TraceOperation ("searchResEntry", af, ah);
+						break;
+					case 120:
+						TraceOperation ("extendedResp", af, ah);
+						break;
+					case 98:
+					case 99:
+					case 102:
+					case 104:
+					case 106:
+					case 108:
+					case 110:
+						break;
+					}
+					string ai, aj;
+					byte[] al;
+					switch (ag) {
+					case 97:
+					case 101:
+					case 103:
+					case 105:
+					case 107:
+					case 109:
+					case 111:
+						resultCode = ae.ReadIntegerAt (0);
+						TraceField (ResultCodeName (resultCode), null, ah);
+						matchedDn = DecodeText (ae.ReadBytesAt (1));
+						TraceField (null, matchedDn, ah);
+						errorMessage = DecodeText (ae.ReadBytesAt (2));
+						if (errorMessage.Length == 0) {
+							errorMessage = ResultMessageText (resultCode);
+						} else {
+							TraceField ("desc", errorMessage, ah);
+						}
+						// The server token from a saslBindInProgress response becomes the
+						// challenge for the next bind round. The operation is completed so the
+						// bind loop can continue.
+						if (resultCode == ResultSaslBindInProgress) { // saslBindInProgress
+							saslToken = ae.ReadBytesAt (3);
+							TraceField ("saslToken", FormatBytes (saslToken), ah);
+							if (State2 != null) {
+								State2.SetEnabled (true);
+							}
+						} else {
+							try {
+								ParseReferrals (TagSearchDone, ae.ReadNestedAt (3), af);
+							} catch (Exception) {
+							}
+							// searchResDone is completed in the controls step below, because it
+							// may instead send the next page.
+							if (ag != TagSearchDone) {
+								FireOperationResult (af, matchedDn, resultCode, errorMessage);
+								referrals = new ObjectList ();
+								if (State2 != null) {
+									State2.SetEnabled (true);
+								}
+							}
+						}
+						break;
+					case 115:
+						ParseReferrals (TagSearchReference, ae, af);
+						break;
+					case 100:
+						matchedDn = DecodeText (ae.ReadBytesAt (0));
+						TraceField (null, matchedDn, ah);
+						BerCodec ad = ae.ReadNestedAt (1);
+						ParseAttributes (ad);
+						if (currentAction == ActionListGroups) {
+							FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+						} else if (currentAction == ActionListGroupMembers) {
+							FireUserListed (GetLength ("name"), GetLength ("description"), GetLength ("lastLogon"), GetLength ("memberOf"), GetLength ("distinguishedName"));
+						} else if (currentAction == ActionListComputers) {
+							ai = GetLength ("logonCount");
+							aj = ((ai.Length == 0)) ? "0" : ai;
+							// A missing logonCount counts as 0. A value that is not an integer
+							// makes int.Parse throw.
+							int ak = int.Parse (aj);
+							FireComputerListed (GetLength ("name"), GetLength ("operatingSystem"), GetLength ("lastLogon"), ak, GetLength ("distinguishedName"));
+						} else if (!listingUserGroups) {
+							FireSearchEntry (af, matchedDn);
+						}
+						break;
+					case 120:
+						resultCode = ae.ReadIntegerAt (0);
+						TraceField (ResultCodeName (resultCode), null, ah);
+						matchedDn = DecodeText (ae.ReadBytesAt (1));
+						TraceField (null, matchedDn, ah);
+						errorMessage = DecodeText (ae.ReadBytesAt (2));
+						if (errorMessage.Length == 0) {
+							errorMessage = ResultMessageText (resultCode);
+						} else {
+							TraceField ("desc", errorMessage, ah);
+						}
+						try {
+							extendedName = ae.ReadBytesAt (3);
+						} catch (PgpException) {
+							extendedName = SecurityProvider.EmptyBytes;
+						}
+						try {
+							extendedValue = ae.ReadBytesAt (4);
+						} catch (PgpException) {
+							extendedValue = SecurityProvider.EmptyBytes;
+						}
+						// A pending StartTLS accepts only a response whose name is empty or is the
+						// StartTLS OID with result 0. Only then does TLS start and sslState become
+						// active (2).
+						if (sslState == 1) {
+							if (extendedName.Length != 0 && !ByteBuffer2.Z (extendedName, StartTlsOid)) {
+								SetLastException (new PgpException (336, "Protocol error."));
+							} else if (resultCode != 0) {
+								aj = "Cannot establish secure connection. Server error code [" + resultCode.ToString () + "]";
+								SetLastException (new PgpException (336, aj));
+							} else {
+								StartSslDefault ();
+								sslState = 2;
+							}
+							al = SecurityProvider.EmptyBytes;
+							extendedValue = al;
+							extendedName = al;
+						} else {
+							FireExtendedResponse (af, matchedDn, resultCode, errorMessage, ByteEncoding.D (extendedName), extendedValue);
+						}
+						if (State2 != null) {
+							State2.SetEnabled (true);
+						}
+						break;
+					default:
+						resultCode = 336;
+						errorMessage = "unknown response type: " + ((int)ae.GetPendingTag ()).ToString () + ".";
+						TraceField (errorMessage, null, ah);
+						SetLastException (new PgpException (336, "LDAP protocol error. " + errorMessage));
+						ReportError (LastError);
+						break;
+					}
+					switch (ag) {
+					case 97:
+					case 103:
+					case 105:
+					case 107:
+					case 109:
+					case 111:
+						try {
+							ParseResponseControls (ac.ReadNestedAt (2));
+						} catch (PgpException) {
+						}
+						break;
+					case 101:
+						pageCookie = SecurityProvider.EmptyBytes;
+						try {
+							ParseResponseControls (ac.ReadNestedAt (2));
+						} catch (PgpException) {
+						}
+						// A non-empty cookie means more pages remain. The next page is requested
+						// with the same message flow unless the handler sets the cancel flag.
+						if (pageCookie.Length != 0) {
+							TraceField ("pageCookie", FormatBytes (pageCookie), ah);
+							bool[] an = new bool[1];
+							FireSearchPage (af, matchedDn, resultCode, errorMessage, an);
+							if (pagingControl.GetPendingTag () != 0 && !an [0]) {
+								BuildPagingControl ();
+								try {
+									pagingContinuation = true;
+									// Sent without a wait state, because the caller is already
+									// waiting on the original request.
+									BuildAndSendRequest (ActionSearch, null);
+								} finally {
+									pagingContinuation = false;
+								}
+							} else {
+								if (State2 != null) {
+									State2.SetEnabled (true);
+								}
+							}
+						} else {
+							FireSearchComplete (af, matchedDn, resultCode, errorMessage);
+							// Rebuilds the paging control with the now-empty cookie, so the next
+							// search starts from the first page.
+							BuildPagingControl ();
+							referrals = new ObjectList ();
+							if (State2 != null) {
+								State2.SetEnabled (true);
+							}
+						}
+						break;
+					case 102:
+					case 104:
+					case 106:
+					case 108:
+					case 110:
+						break;
+					}
+					FirePacketTrace (1, ah.H (), HexDump (ac.data));
+				}
+			} catch (PgpException ao) {
+				ReportError (ao);
+			}
+			// Drops fully parsed bytes; a partial message stays buffered until more data arrives.
+			receiveBuffer.TrimConsumed ();
+		}
+		public override void OnConnectionStateChanged (int aa, string ab)
+		{
+			if (eventSink != null) {
+				eventSink.OnError (aa, ab);
+			}
+		}
+		public override void OnConnectionMessage (string aa, int ab, string ac, string ad)
+		{
+			if (eventSink != null) {
+				eventSink.OnWarning (aa, ab, ac);
+			}
+		}
+		public override void OnDisconnectionComplete (int aa, string ab)
+		{
+			if (eventSink != null) {
+				eventSink.OnInfo (aa, ab);
+			}
+		}
+		public override void WriteTokenCode (int aa, string ab)
+		{
+			if (eventSink != null) {
+				eventSink.OnDebug (aa, ab);
+			}
+		}
+		public void FireOperationResult (int aa, string ab, int ac, string ad)
+		{
+			if (eventSink != null) {
+				eventSink.OnWarningDetail (aa, ab, ac, ad);
+			}
+		}
+		public void FireSearchEntry (int aa, string ab)
+		{
+			if (eventSink != null) {
+				eventSink.OnBind (aa, ab);
+			}
+		}
+		public void FireSearchReference (int aa, string ab)
+		{
+			if (eventSink != null) {
+				eventSink.OnUnbind (aa, ab);
+			}
+		}
+		public void FireSearchComplete (int aa, string ab, int ac, string ad)
+		{
+			if (eventSink != null) {
+				eventSink.OnMessageDetail (aa, ab, ac, ad);
+			}
+		}
+		public void FireSearchPage (int aa, string ab, int ac, string ad, bool[] ae)
+		{
+			if (eventSink != null) {
+				eventSink.OnResult (aa, ab, ac, ad, ae);
+			}
+		}
+		public void FireExtendedResponse (int aa, string ab, int ac, string ad, string ae, byte[] af)
+		{
+			if (eventSink != null) {
+				eventSink.OnBinaryResponse (aa, ab, ac, ad, ae, af);
+			}
+		}
+		public void FirePacketTrace (int aa, string ab, string ac)
+		{
+			if (eventSink != null) {
+				eventSink.OnResponse (aa, ab, ac);
+			}
+		}
+		public void FireGroupListed (string aa, string ab, string ac)
+		{
+			if (eventSink != null) {
+				eventSink.OnMessage (aa, ab, ac);
+			}
+		}
+		public void FireUserListed (string aa, string ab, string ac, string ad, string ae)
+		{
+			if (eventSink != null) {
+				eventSink.OnCertificate (aa, ab, ac, ad, ae);
+			}
+		}
+		public void FireComputerListed (string aa, string ab, string ac, int ad, string ae)
+		{
+			if (eventSink != null) {
+				eventSink.OnSearchEntry (aa, ab, ac, ad, ae);
+			}
+		}
+		private static byte[] PagedResultsOid = StringHelper.wZ ("1.2.840.113556.1.4.319");
+		private static byte[] SortRequestOid = StringHelper.wZ ("1.2.840.113556.1.4.473");
+		private static byte[] StartTlsOid = StringHelper.wZ ("1.3.6.1.4.1.1466.20037");
+		}
+}

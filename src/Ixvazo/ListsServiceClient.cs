@@ -1,0 +1,881 @@
+namespace Ixvazo
+{
+	using System;
+
+	/// <summary>
+	/// Object that manages SPList Web Services.
+	/// </summary>
+	internal sealed class ListsServiceClient : SharePointClient2
+	{
+		private IStatusNotifier notifier;
+		private bool returnItems;
+		private bool moderate;
+		private bool expandRecurrence;
+		private bool includeUnspecifiedFields;
+		private bool includeFieldsWithViewId;
+		private bool continueOnError;
+		private bool escapeXml;
+		private bool useRawTagNames;
+		private bool allowLocalFile;
+		private bool dateInUtc;
+		private ByteStream2 dataSource;
+		private ObjectList rows = new ObjectList();
+		private TextBuffer listName = new TextBuffer();
+		private TextBuffer query = new TextBuffer();
+		private TextBuffer positionNext = new TextBuffer();
+		private TextBuffer scope = new TextBuffer();
+		private TextBuffer rawEntry = new TextBuffer();
+		private TextBuffer rowLimit = new TextBuffer();
+		private TextBuffer subfolder = new TextBuffer();
+		private TextBuffer queryOptions = new TextBuffer();
+		private StringCell localFileName = new StringCell();
+		private TextBuffer viewId = new TextBuffer();
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		/// <param name="aa">Object that may implement IStatusNotifier to receive event notifications from this class.</param>
+		/// <param name="ab">Additional object that can be passed to event handlers as the 'Owner' property value to let event handler identify the context of the callback.</param>
+		public ListsServiceClient(object aa, object ab) : base(aa, ab)
+		{
+			if (aa is IStatusNotifier)
+			{
+				this.notifier = (IStatusNotifier)aa;
+			}
+			try
+			{
+				this.Reset2();
+			}
+			catch (PgpException)
+			{
+			}
+		}
+
+		public string GetLocalFileName()
+		{
+			return this.localFileName.GetText();
+		}
+
+		public void ApplyConfig(string aa)
+		{
+			this.localFileName.SetText(aa);
+		}
+
+		/// <summary>
+		/// Set the stream used as the content of an added attachment.
+		/// </summary>
+		/// <param name="aa">Stream holding the attachment content.</param>
+		public void SetDataSource(ByteStream2 aa)
+		{
+			this.dataSource = aa;
+		}
+
+		/// <summary>
+		/// Clear all properties to default state.
+		/// </summary>
+		public void Reset2()
+		{
+			this.localFileName.SetText("");
+			this.listName.m("");
+			this.query.m("");
+			this.positionNext.m("");
+			this.scope.m("");
+			this.rawEntry.m("");
+			this.rowLimit.m("");
+			this.subfolder.m("");
+			this.queryOptions.m("");
+			this.rows.Clear();
+			this.viewId.m("");
+			this.returnItems = true;
+			this.moderate = false;
+			this.expandRecurrence = false;
+			this.includeUnspecifiedFields = true;
+			this.includeFieldsWithViewId = false;
+			this.continueOnError = true;
+			this.escapeXml = false;
+			this.useRawTagNames = true;
+			this.allowLocalFile = false;
+			this.dateInUtc = false;
+			this.dataSource = null;
+			this.Reset();
+		}
+
+		/// <summary>
+		/// Add an attachment to the specified list item.
+		/// </summary>
+		/// <param name="aa">List item id of the item to which the attachment is added.</param>
+		/// <param name="ab">Attachment name to add. This also specifies the file name if a local filename is not specified.</param>
+		public void AddCookie(string aa, string ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			TextBuffer ad = new TextBuffer();
+			ByteBuffer3 ae = new ByteBuffer3();
+
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+
+			if (this.dataSource != null)
+			{
+				this.CopyStreamToSink(this.dataSource, ae);
+			}
+			else if (this.allowLocalFile && this.localFileName.Length() > 0)
+			{
+				this.CopyFileToSink(this.localFileName.GetText(), ae);
+			}
+			else
+			{
+				this.CopyFileToSink(ab, ae);
+			}
+
+			ad.m(ab);
+			if (ad.rb('/') >= 0)
+			{
+				ad.rl(ad.rb('/') + 1);
+			}
+
+			this.BuildSoapHeaders("AddAttachment", ac);
+			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listItemID", aa);
+			this.SetXmlResponse("fileName", ad.H());
+			this.X("attachment", ae.D(), ae.j());
+			ae = null;
+			this.ExecuteRequestInternal(this.ListsServicePath.H(), true);
+		}
+
+		/// <summary>
+		/// Create the new list items.
+		/// </summary>
+		public void GetContentType()
+		{
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+			this.ExecuteBatch("New");
+		}
+
+		/// <summary>
+		/// Delete an attachment.
+		/// </summary>
+		/// <param name="aa">The ID of the list item this attachment is associated with.</param>
+		/// <param name="ab">The URL of the attachment to delete.</param>
+		public void DeleteAttachment(string aa, string ab)
+		{
+			TextBuffer ac = new TextBuffer();
+
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+			this.BuildSoapHeaders("DeleteAttachment", ac);
+			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listItemID", aa);
+			this.SetXmlResponse("url", ab);
+			this.ParseLong(this.ListsServicePath.H());
+		}
+
+		/// <summary>
+		/// Delete the selected list items.
+		/// </summary>
+		public void GetOtherHeaders()
+		{
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+			this.ExecuteBatch("Delete");
+		}
+
+		/// <summary>
+		/// Get the attachments on a list item.
+		/// </summary>
+		/// <param name="aa">List item id to get the attachments for.</param>
+		public void SetRecordFile(string aa)
+		{
+			TextBuffer ab = new TextBuffer();
+			TextBuffer ac = new TextBuffer();
+			int ad;
+			int ae;
+
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+
+			this.BuildSoapHeaders("GetAttachmentCollection", ab);
+			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listItemID", aa);
+			this.ParseLong(this.ListsServicePath.H());
+
+			ac.m(ab.H());
+			ac.r("/Attachments");
+			SelectPath(ac.H());
+			ad = GetNodeIndex();
+			for (ae = 0; ae < ad; ++ae)
+			{
+				TextBuffer af = new TextBuffer();
+				TextBuffer ag = new TextBuffer();
+
+				af.m(ac.H());
+				af.r("/[");
+				af.X(ae + 1);
+				af.r("]");
+				SelectPath(af.H());
+				DecodePath(GetBodyContent(), ag);
+				HasPath(ag.H());
+			}
+			((SecurityProvider)this).ThrowPendingErrors();
+		}
+
+		/// <summary>
+		/// Get the versions of the specified field of a list item.
+		/// </summary>
+		/// <param name="aa">GUID of the list or its title.</param>
+		/// <param name="ab">Id of the list item.</param>
+		/// <param name="ac">Name of the field to get the versions for.</param>
+		public void GetVersionCollection(string aa, string ab, string ac)
+		{
+			TextBuffer ad = new TextBuffer();
+			TextBuffer ae = new TextBuffer();
+			int af;
+			int ag;
+
+			this.IsPlatformSecurityEnabled();
+
+			this.BuildSoapHeaders("GetVersionCollection", ad);
+			this.SetXmlResponse("strlistID", aa);
+			this.SetXmlResponse("strlistItemID", ab);
+			this.SetXmlResponse("strFieldName", ac);
+			this.ParseLong(this.ListsServicePath.H());
+
+			if (this.parseResponse)
+			{
+				ae.m(ad.H());
+				ae.r("/Versions/");
+				SelectPath(ae.H());
+				af = GetNodeIndex();
+				for (ag = 0; ag < af; ++ag)
+				{
+					ae.m(ad.H());
+					ae.r("/Versions/Version[");
+					ae.X(ag + 1);
+					ae.r("]");
+					SelectPath(ae.H());
+
+					ListItemRow ah = new ListItemRow();
+
+					this.rows.Add(ah);
+					ListItemRow wa;
+
+					wa = (ListItemRow)this.rows.j();
+					for (int ai = 0; ai < GetElementCount(); ++ai)
+					{
+						string aj = GetItemName(ai);
+						wa.AddRow();
+						wa.SetName(aj);
+						wa.SetValue(this.GetItemValue(ai));
+					}
+
+					this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+					ReportRow(ag, null, null, null);
+					this.rawEntry.B();
+				}
+			}
+
+			((SecurityProvider)this).ThrowPendingErrors();
+		}
+
+		/// <summary>
+		/// Get a list of list items in the current list based on the query parameters that are set.
+		/// </summary>
+		public void GetLogLevel()
+		{
+			TextBuffer aa = new TextBuffer();
+			TextBuffer ab = new TextBuffer();
+			TextBuffer ac = new TextBuffer();
+			int ad;
+			int ae;
+
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+
+			this.BuildSoapHeaders("GetListItems", aa);
+			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("viewName", this.viewId.H());
+			this.fP("query", this.query.H());
+			if (this.positionNext.N() == 0)
+			{
+				this.rows.Clear();
+			}
+			this.AppendViewFields(ab, this.useRawTagNames);
+			this.fP("viewFields", this.includeFieldsWithViewId ? ab.H() : this.viewId.N() > 0 ? "" : ab.H());
+			this.SetXmlResponse("rowLimit", this.rowLimit.H());
+			ac.m("<QueryOptions>");
+			if (this.queryOptions.N() > 0)
+			{
+				ac.r(this.queryOptions.H());
+			}
+			else
+			{
+				if (this.subfolder.N() > 0)
+				{
+					ac.r("<Folder>");
+					ac.r(this.subfolder.H());
+					ac.r("</Folder>");
+				}
+				if (this.expandRecurrence)
+				{
+					ac.r("<ExpandRecurrence>TRUE</ExpandRecurrence>");
+				}
+				if (this.positionNext.N() > 0)
+				{
+					ac.r("<Paging ListItemCollectionPositionNext=\"");
+					ac.rh(this.positionNext.H());
+					ac.r("\" />");
+					this.positionNext.B();
+				}
+				if (this.scope.N() > 0)
+				{
+					ac.r("<ViewAttributes Scope=\"");
+					ac.r(this.scope.H());
+					ac.r("\" />");
+				}
+				ac.r("<DateInUtc>");
+				ac.r(this.dateInUtc ? "TRUE" : "FALSE");
+				ac.r("</DateInUtc>");
+			}
+			ac.r("</QueryOptions>");
+			this.fP("queryOptions", ac.H());
+			this.SetXmlResponse("webID", "");
+			this.ParseLong(this.ListsServicePath.H());
+
+			if (this.parseResponse)
+			{
+				ab.m(aa.H());
+				ab.r("/listitems/rs:data/");
+				SelectPath(ab.H());
+				this.positionNext.m(this.SetServerCaKey("ListItemCollectionPositionNext"));
+				ad = GetNodeIndex();
+				for (ae = 0; ae < ad; ++ae)
+				{
+					ab.m(aa.H());
+					ab.r("/listitems/rs:data/[");
+					ab.X(ae + 1);
+					ab.r("]");
+					SelectPath(ab.H());
+
+					ListItemRow af = new ListItemRow();
+
+					this.rows.Add(af);
+					ListItemRow wa;
+
+					wa = (ListItemRow)this.rows.j();
+					for (int ag = 0; ag < GetElementCount(); ++ag)
+					{
+						string ah = GetItemName(ag);
+						TextBuffer ai = new TextBuffer();
+						if (!this.useRawTagNames)
+						{
+							TextBuffer aj = new TextBuffer();
+							aj.m(ah);
+							this.DecodeColumnNames(aj, ai);
+							ah = ai.H();
+						}
+						if (this.IsFieldIncluded(ah, this.includeUnspecifiedFields))
+						{
+							wa.AddRow();
+							wa.SetName(ah);
+							wa.SetValue(this.GetItemValue(ag));
+						}
+					}
+
+					this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+					ReportRow(ae, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
+					this.rawEntry.B();
+				}
+			}
+
+			((SecurityProvider)this).ThrowPendingErrors();
+		}
+
+		/// <summary>
+		/// Get the specified column value.
+		/// </summary>
+		/// <param name="aa">The index of the list item add event containing the column value.</param>
+		/// <param name="ab">The internal name of the column to retrieve.</param>
+		/// <returns>The column value. If the item doesn't have the column an empty string is returned.</returns>
+		public string GetItemField(int aa, string ab)
+		{
+			ListItemRow ac;
+			int ad, ae;
+
+			ac = (ListItemRow)this.rows.U(aa);
+			ad = ac.GetColumnCount();
+			ae = 0;
+			while (ae < ad)
+			{
+				ac.SetRowIndex(ae);
+				if (((SecurityProvider)this).CompareOrdinal(ac.GetName(), ab) == 0)
+				{
+					return ac.GetValue();
+				}
+				++ae;
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Update the appropriate list items in bulk manner.
+		/// </summary>
+		public void RestorePreviousThread()
+		{
+			this.IsPlatformSecurityEnabled();
+			this.EnsureListName();
+			this.ExecuteBatch("Update");
+		}
+
+		/// <summary>
+		/// Uploads a local file to the selected list.
+		/// </summary>
+		/// <param name="aa">Name to save the file as on the web site.</param>
+		public void HasChildPath(string aa)
+		{
+			if ((this.localFileName.Length() == 0) && (this.LocalStream == null))
+			{
+				throw new PgpException(908, "The local filename you provided is invalid.");
+			}
+			if (aa.Length == 0)
+			{
+				throw new PgpException(908, "The remote filename you provided is invalid.");
+			}
+			base.ResetTransferState();
+			this.SetFollowRedirects(1);
+			base.ParseIntLenient(this.IsReady());
+			this.SetMethodName(this.GetConfiguration());
+			this.EnsureFormCookies();
+			this.EnsureSpOnlineCookies();
+			if (this.LocalStream == null)
+			{
+				base.SetFileName(this.GetLocalFileName());
+			}
+			this.S(aa);
+			this.ExecuteRequest(1);
+		}
+
+		private void DecodePath(string aa, TextBuffer ab)
+		{
+			TextBuffer ac = new TextBuffer();
+			TextBuffer ad = new TextBuffer();
+			int ae;
+			int af;
+
+			ac.m(aa);
+			ae = ac.rG("/");
+			af = ac.rG("//");
+			if (ae < 0 || af < 0 || (af + 1) == ae)
+			{
+				ab.m(aa);
+				return;
+			}
+
+			ad.m(ac.rO(ae + 1));
+			ac.N(0, ae);
+			DecodePath(ac.H(), ab);
+			ab.r("/");
+			ab.KI(ad.H());
+		}
+
+		/// <summary>
+		/// Verify ListName specified.
+		/// </summary>
+		/// <exception cref="PgpException">  Exception thrown if ListName not given. </exception>
+		private void EnsureListName()
+		{
+			if (this.listName.N() == 0)
+			{
+				throw new PgpException(903, "No ListName has been specified.");
+			}
+		}
+
+		/// <summary>
+		/// Build the batch of methods for the list items and submit it with UpdateListItems.
+		/// </summary>
+		private void ExecuteBatch(string aa)
+		{
+			TextBuffer ab = new TextBuffer();
+			TextBuffer ac = new TextBuffer();
+			TextBuffer ad = new TextBuffer();
+			TextBuffer ae = new TextBuffer();
+			TextBuffer af = new TextBuffer();
+			int ag;
+			int ah;
+			int ai;
+			int aj;
+
+			if (this.continueOnError)
+			{
+				ab.m("<Batch OnError=\"Continue\"");
+			}
+			else
+			{
+				ab.m("<Batch OnError=\"Return\"");
+			}
+			if (this.subfolder.N() > 0)
+			{
+				ab.r(" RootFolder=\"");
+				ab.r(this.subfolder.H());
+				ab.r("\"");
+			}
+			if (this.dateInUtc)
+			{
+				ab.r(" DateInUtc=\"True\"");
+			}
+			ab.r(">");
+			ag = this.rows.w();
+			ah = 0;
+			while (ah < ag)
+			{
+				ab.r("<Method ID=\"");
+				ab.X(ah);
+				ab.r("");
+				if (this.moderate)
+				{
+					ab.r("Moderate");
+				}
+				else
+				{
+					ab.r(aa);
+				}
+				ab.r("\">");
+
+				ListItemRow wa;
+
+				wa = (ListItemRow)this.rows.U(ah);
+				ai = wa.GetColumnCount();
+				aj = 0;
+				while (aj < ai)
+				{
+					wa.SetRowIndex(aj);
+					if (((SecurityProvider)this).GetLength(wa.GetTypeName()) == 0)
+					{
+						ac.m(wa.GetName());
+						this.EncodeColumnNames(ac, ad);
+						ab.r("<Field Name=\"");
+						ab.r(ad.H());
+						ab.r("\">");
+						if (this.escapeXml)
+						{
+							ab.rh(wa.GetValue());
+						}
+						else
+						{
+							ab.r(wa.GetValue());
+						}
+						ab.r("</Field>");
+					}
+					else
+					{
+						ab.r(wa.GetTypeName());
+					}
+					++aj;
+				}
+				ab.r("</Method>");
+				++ah;
+			}
+			ab.r("</Batch>");
+
+			this.BuildSoapHeaders("UpdateListItems", ae);
+			this.SetXmlResponse("listName", this.listName.H());
+			this.fP("updates", ab.H());
+			this.ParseLong(this.ListsServicePath.H());
+			this.AddParameter("UpdateListItems", "");
+
+			if (this.returnItems)
+			{
+				af.m(ae.H());
+				af.r("/Results/");
+				SelectPath(af.H());
+				this.rows.Clear();
+				ag = GetNodeIndex();
+				ah = 0;
+				while (ah < ag)
+				{
+					af.m(ae.H());
+					af.r("/Results/[");
+					af.X(ah + 1);
+					af.r("]/z:row");
+					if (this.HasXPath(af.H()))
+					{
+						SelectPath(af.H());
+
+						ListItemRow wa = new ListItemRow();
+
+						this.rows.Add(wa);
+						ListItemRow row;
+
+						row = (ListItemRow)this.rows.j();
+						for (aj = 0; aj < GetElementCount(); ++aj)
+						{
+							row.AddRow();
+							row.SetName(this.GetItemName(aj));
+							row.SetValue(this.GetItemValue(aj));
+						}
+
+						this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+						ReportRow(ah, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
+						this.rawEntry.B();
+					}
+					++ah;
+				}
+			}
+			((SecurityProvider)this).ThrowPendingErrors();
+		}
+
+		/// <summary>
+		/// Get the list item rows.
+		/// </summary>
+		/// <returns>The list item rows.</returns>
+		public ObjectList ResetSession()
+		{
+			return this.rows;
+		}
+
+		/// <summary>
+		/// Set the list item rows.
+		/// </summary>
+		/// <param name="aa">The new list item rows.</param>
+		public void SetResultSet(ObjectList aa)
+		{
+			this.rows = aa;
+		}
+
+		/// <summary>
+		/// Getter for property ListName.
+		/// </summary>
+		/// <returns>Value of property ListName.</returns>
+		public string Interrupt()
+		{
+			return this.listName.H();
+		}
+
+		/// <summary>
+		/// Getter for property ListItemCollectionPositionNext.
+		/// </summary>
+		/// <returns>Value of property ListItemCollectionPositionNext.</returns>
+		public string RaiseInterrupt()
+		{
+			return this.positionNext.H();
+		}
+
+		/// <summary>
+		/// Getter for property Query.
+		/// </summary>
+		/// <returns>Value of property Query.</returns>
+		public string HasPendingWork()
+		{
+			return this.query.H();
+		}
+
+		/// <summary>
+		/// Setter for property ListName.
+		/// </summary>
+		/// <param name="aa">New value of property ListName.</param>
+		public void Head(string aa)
+		{
+			this.listName.m(aa);
+		}
+
+		/// <summary>
+		/// Setter for property ListItemCollectionPositionNext.
+		/// </summary>
+		/// <param name="aa">New value of property ListItemCollectionPositionNext.</param>
+		public void SetThreadCulture(string aa)
+		{
+			this.positionNext.m(aa);
+		}
+
+		/// <summary>
+		/// Setter for property Query.
+		/// </summary>
+		/// <param name="aa">New value of property Query.</param>
+		public void SetQuery(string aa)
+		{
+			this.query.m(aa);
+		}
+
+		/// <summary>
+		/// Notify the status notifier, if any, with the most recently retrieved attachment.
+		/// </summary>
+		/// <param name="aa">Attachment value.</param>
+		public void HasPath(string aa)
+		{
+			if (this.notifier != null)
+			{
+				this.notifier.OnMessage(aa);
+			}
+		}
+
+		/// <summary>
+		/// Notify the status notifier, if any, with the most recently retrieved list item.
+		/// </summary>
+		/// <param name="aa">List item index.</param>
+		/// <param name="ab">List item unique id.</param>
+		/// <param name="ac">List item title.</param>
+		/// <param name="ad">List item creation date and time.</param>
+		public void ReportRow(int aa, string ab, string ac, string ad)
+		{
+			if (this.notifier != null)
+			{
+				this.notifier.OnError(aa, ab, ac, ad);
+			}
+		}
+
+		/// <summary>
+		/// Notify the status notifier, if any, with progress info.
+		/// </summary>
+		/// <param name="aa">Progress code.</param>
+		/// <param name="ab">Progress text.</param>
+		public override void WriteTokenCode(int aa, string ab)
+		{
+			if (this.notifier != null)
+			{
+				this.notifier.OnProgress(aa, ab);
+			}
+		}
+
+		/// <summary>
+		/// Setter for existing properties based on its name, reflection implementation.
+		/// </summary>
+		/// <param name="aa">Holder of the property name and value(s).</param>
+		/// <returns>Empty string if set, requested value if asked for.</returns>
+		/// <exception cref="PgpException">  Exception thrown if value invalid for the given property. </exception>
+		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		{
+			if (aa.IsNamed("RowLimit"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.rowLimit.H();
+				}
+				this.rowLimit.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("RawEntry"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.rawEntry.H();
+				}
+				this.rawEntry.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("Subfolder"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.subfolder.H();
+				}
+				this.subfolder.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("ExpandRecurrence"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.expandRecurrence);
+				}
+				this.expandRecurrence = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("IncludeUnspecifiedFields"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.includeUnspecifiedFields);
+				}
+				this.includeUnspecifiedFields = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("Scope"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.scope.H();
+				}
+				this.scope.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("QueryOptions"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.queryOptions.H();
+				}
+				this.queryOptions.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("ViewId"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.viewId.H();
+				}
+				this.viewId.m(aa.GetRawValue());
+			}
+			else if (aa.IsNamed("ReturnItems"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.returnItems);
+				}
+				this.returnItems = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("Moderate"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.moderate);
+				}
+				this.moderate = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("IncludeFieldsWithViewId"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.includeFieldsWithViewId);
+				}
+				this.includeFieldsWithViewId = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("ContinueOnError"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.continueOnError);
+				}
+				this.continueOnError = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("EscapeXML"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.escapeXml);
+				}
+				this.escapeXml = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("UseRawTagNames"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.useRawTagNames);
+				}
+				this.useRawTagNames = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AllowLocalFile"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.allowLocalFile);
+				}
+				this.allowLocalFile = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("DateInUtc"))
+			{
+				if (aa.IsValueless())
+				{
+					return Convert.ToString(this.dateInUtc);
+				}
+				this.dateInUtc = aa.GetBooleanValue();
+			}
+			else
+			{
+				return base.ApplyConfigProperty(aa);
+			}
+			return "";
+		}
+	}
+}

@@ -1,0 +1,191 @@
+using System;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Two parallel key and value lists, where a key's position gives its value's position. Lookups
+	/// scan in insertion order and return the first match, so a duplicate key never wins.
+	/// </summary>
+	internal sealed class NameMap
+	{
+		private ValueStack primaryKeys = new ValueStack();
+		private ValueStack primaryValues = new ValueStack();
+		private ValueStack secondaryKeys = new ValueStack();
+		private ValueStack secondaryValues = new ValueStack();
+		private bool matched;
+		private int index;
+		private TextBuffer currentName = new TextBuffer();
+
+		public NameMap()
+		{
+			Reset();
+		}
+
+		public void Reset()
+		{
+			primaryKeys.Clear();
+			primaryValues.Clear();
+			secondaryKeys.Clear();
+			secondaryValues.Clear();
+			currentName.B();
+			matched = false;
+			// An index of -1 means none is selected.
+			index = -1;
+		}
+
+		public string GetCurrentName()
+		{
+			return currentName.H();
+		}
+
+		public void SetCurrentName(string c)
+		{
+			currentName.m(c);
+		}
+
+		public bool GetMatched()
+		{
+			return matched;
+		}
+
+		public void SetMatched(bool c)
+		{
+			matched = c;
+		}
+
+		public void AddPrimary(string c, string d)
+		{
+			primaryKeys.PushString(c);
+			primaryValues.PushString(d);
+		}
+
+		public void AddSecondary(string c, string d)
+		{
+			secondaryKeys.PushString(c);
+			secondaryValues.PushString(d);
+		}
+
+		public bool TryGetPrimary(string c, TextBuffer d)
+		{
+			return TryLookup(primaryKeys, primaryValues, c, d);
+		}
+
+		public static bool TryLookup(ValueStack c, ValueStack d, string f, TextBuffer g)
+		{
+			TextBuffer i = new TextBuffer();
+
+			i.m(f);
+
+			for (int n = 0; n < c.Count(); n++)
+			{
+				if (i.rr(c.ItemAsText(n)))
+				{
+					g.m(d.ItemAsText(n));
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public bool TryGetSecondary(string c, TextBuffer d)
+		{
+			TextBuffer f = new TextBuffer();
+			f.m(c);
+			for (int g = 0; g < secondaryKeys.Count(); g++)
+			{
+				if (f.rr(secondaryKeys.ItemAsText(g)))
+				{
+					d.m(secondaryValues.ItemAsText(g));
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public bool TryGetSecondaryByLocalName(string c, TextBuffer d)
+		{
+			TextBuffer f = new TextBuffer();
+			TextBuffer g = new TextBuffer();
+			f.m(c);
+			// Drops a prefix up to the first colon on both sides before comparing, so "a:x"
+			// matches "b:x".
+			int i = f.rS(":");
+			if (i >= 0)
+			{
+				f.rl(i + 1);
+			}
+			for (int n = 0; n < secondaryKeys.Count(); n++)
+			{
+				g.m(secondaryKeys.ItemAsText(n));
+				i = g.rS(":");
+				if (i >= 0)
+				{
+					g.rl(i + 1);
+				}
+				if (f.rr(g.H()))
+				{
+					d.m(secondaryValues.ItemAsText(n));
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public int GetIndex()
+		{
+			return index;
+		}
+
+		public void SetIndex(int c)
+		{
+			index = c;
+		}
+
+		public void CopyPrimaryTo(ValueStack c)
+		{
+			CopyPrimaryTo(c, false);
+		}
+
+		public void CopyMissingPrimaryValues(ValueStack c)
+		{
+			for (int d = 0; d < primaryValues.Count(); d++)
+			{
+				// Values already present in the target are skipped, so there are no duplicates.
+				if (c.IndexOf(primaryValues.ItemAsText(d)) == -1)
+				{
+					c.PushString(primaryValues.ItemAsText(d));
+				}
+			}
+		}
+
+		public void CopyPrimaryTo(ValueStack c, bool d)
+		{
+			for (int f = 0; f < primaryKeys.Count(); f++)
+			{
+				// When d is true, keys the target already holds are not added again.
+				if (d && (c.IndexOf(primaryKeys.ItemAsText(f)) != -1))
+				{
+					continue;
+				}
+				c.PushString(primaryKeys.ItemAsText(f));
+			}
+		}
+
+		public void CopySecondaryTo(ValueStack c)
+		{
+			for (int d = 0; d < secondaryKeys.Count(); d++)
+			{
+				c.PushString(secondaryKeys.ItemAsText(d));
+			}
+		}
+
+		public override string ToString()
+		{
+			TextBuffer c = new TextBuffer();
+			c.m(currentName.ToString());
+			c.r(": ");
+			c.r(primaryKeys.ToString());
+			return c.ToString();
+		}
+	}
+}

@@ -1,0 +1,286 @@
+using System;
+
+
+namespace Ixvazo
+{
+    internal class NamespaceWriter : XmlOutputWriter
+    {
+        private TextBuffer matchedPath = new TextBuffer();
+        private int mode;
+        private ObjectList scopes = new ObjectList();
+        private ObjectList matchers = new ObjectList();
+
+        public NamespaceWriter(object runtimeptr, object parent)
+            : base(runtimeptr, parent)
+        {
+            try
+            {
+                CloseTagNode();
+            }
+            catch (PgpException)
+            { }
+        }
+
+        public string GetContext()
+        {
+            leftBuffer.B();
+            for (int i = 0; i < matchers.w(); i++)
+            {
+                PathMatcher cl = (PathMatcher)matchers.U(i);
+
+                if (leftBuffer.N() > 0)
+                    leftBuffer.r(",");
+
+                leftBuffer.r(cl.GetPath());
+            }
+
+            return leftBuffer.H();
+        }
+
+        public string GetSyncLock()
+        {
+            return matchedPath.H();
+        }
+
+        public int GetPosition2()
+        {
+            return mode;
+        }
+
+        public void ApplyConfig(string szCSV)
+        {
+            ValueStack parms = new ValueStack();
+            WriteNonEmptyTokens(szCSV, ",", parms);
+
+            matchers.Clear();
+
+            for (int i = 0; i < parms.Count(); i++)
+            {
+                PathMatcher cl = new PathMatcher();
+
+                cl.ParsePath(parms.ItemAsText(i));
+
+                matchers.Add(cl);
+            }
+        }
+
+        public void SetMode(int val)
+        {
+            mode = val;
+        }
+
+        /// <summary>Returns the number of Grains in the stack.</summary>
+        public int GetOutputText()
+        {
+            return scopes.w();
+        }
+
+        public string SetOutputText(string pattern)
+        {
+            leftBuffer.B();
+
+            if (scopes.w() > 0)
+                IsPlatformSecurityEnabled().TryGetSecondary(pattern, leftBuffer);
+
+            return leftBuffer.H();
+        }
+
+        public string Parse(string attrName, bool skip_tos)
+        {
+            leftBuffer.B();
+
+            for (int i = skip_tos ? scopes.w() - 1 : scopes.w() - 2; i >= 0; i--)
+            {
+                NameMap g = (NameMap)scopes.U(i);
+
+                if (g.TryGetPrimary(attrName, leftBuffer))
+                    return leftBuffer.H();
+            }
+
+            return leftBuffer.H();
+        }
+
+        public string ResolveNamespaceAt(string attrName, int start_at_top)
+        {
+            leftBuffer.B();
+
+            for (int i = start_at_top; i >= 0; i--)
+            {
+                NameMap g = (NameMap)scopes.U(i);
+
+                if (g.TryGetPrimary(attrName, leftBuffer))
+                    return leftBuffer.H();
+            }
+
+            return leftBuffer.H();
+        }
+
+        public void CollectScopes(ValueStack out_vec)
+        {
+            for (int i = scopes.w() - 2; i >= 0; i--)
+            {
+                NameMap g = (NameMap)scopes.U(i);
+
+                g.CopyPrimaryTo(out_vec, true);
+            }
+        }
+
+        public NameMap IsPlatformSecurityEnabled()
+        {
+            if (scopes.w() == 0)
+                return null;
+
+            return (NameMap)scopes.j();
+        }
+
+        public NameMap GetScopeAt(int nStackLoc)
+        {
+            if (scopes.w() == 0)
+                return null;
+
+            return (NameMap)scopes.U(nStackLoc);
+        }
+
+        public bool IsMatch(string pszElementName, string attr, string value)
+        {
+            TextBuffer lookupName = new TextBuffer();
+            TextBuffer pszElementPrefix = new TextBuffer();
+            TextBuffer szNsUri = new TextBuffer();
+            SplitPrefixedName(pszElementName, szNsUri, pszElementPrefix);
+            if (szNsUri.N() > 0)
+            {     /* prefix was specified */
+                lookupName.m("");    /* default XML prefix */
+                lookupName.r(szNsUri.H());
+            }
+            else
+            {
+                lookupName.m("");    /* default XML prefix */
+            }
+
+            return pszElementPrefix.rr(attr) && StartsWithValue(Parse(lookupName.H(), true), value);
+        }
+
+        public override void CloseTagNode()
+        {
+            base.CloseTagNode();
+
+            mode = 0;
+
+        }
+
+        private void CollectAttributes(ValueStack szQName, ValueStack szQValue)
+        {
+            for (int n = attributeList.w(), i = 0; i < n; i++)
+            {
+                TextBuffer pszQName = new TextBuffer();
+
+                XmlAttribute psz = ((XmlAttribute)(attributeList.U(i)));
+
+                String szUri = psz.U();
+                String szLocalName = psz.a();
+                String szQBuff = psz.D();
+                pszQName.m(szUri);
+                if (pszQName.N() > 0)
+                    pszQName.r(":");
+                pszQName.r(szLocalName);
+                szQName.PushString(pszQName.H());
+                szQValue.PushString(szQBuff);
+            }
+        }
+
+        private void LoadScope(NameMap cl, string szUriPairs)
+        {
+            ValueStack load_key = new ValueStack();
+            ValueStack load_val = new ValueStack();
+
+            cl.SetCurrentName(szUriPairs);
+            CollectAttributes(load_key, load_val);
+            for (int i = 0; i < load_key.Count(); i++)
+            {
+                String attrName = load_key.ItemAsText(i);
+                String szUri = load_val.ItemAsText(i);
+                if (ContainsText(attrName, ""))
+                    cl.AddPrimary(attrName, szUri);
+                else
+                    cl.AddSecondary(attrName, szUri);
+            }
+
+        }
+
+        private bool UpdateMatchers(NameMap cl)
+        {
+            for (int i = 0; i < matchers.w(); i++)
+            {
+                NameMap parent = (scopes.w() < 2) ? null : (NameMap)scopes.U(scopes.w() - 2);
+                ((PathMatcher)matchers.U(i)).Advance(parent, cl);
+            }
+
+            if (matchedPath.N() > 0)
+                return false;
+
+            for (int i = 0; i < matchers.w(); i++)
+            {
+                PathMatcher cli = (PathMatcher)matchers.U(i);
+                if (cli.Matches(cl))
+                {
+                    matchedPath.m(cli.GetPath());
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+
+        private bool IsSuppressed()
+        {
+            if (matchers.w() > 0)
+            {
+                switch (mode)
+                {
+                    case 2:
+                        return false;
+                    case 1:
+                        return matchedPath.N() > 0;
+                    case 0:
+                        return matchedPath.N() == 0;
+                    default:
+                        break;
+                }
+            }
+
+            return false;
+        }
+        protected internal override void DispatchEvent(int nCase, string szOutLine, string szName, string szarg1, string szarg2)
+        {
+            if (nCase == 1)
+            {   /* StartElement */
+                NameMap tag = new NameMap();
+                scopes.Add(tag);
+
+                NameMap scope = IsPlatformSecurityEnabled();
+                LoadScope(scope, szarg1);
+                if (UpdateMatchers(scope))
+                    scope.SetMatched(true);
+
+                if (!IsSuppressed())
+                    DispatchDefault(nCase, szOutLine, szName, szarg1, szarg2);
+            }
+            else if (nCase == 2)
+            {   /*End of Element */
+                if (!IsSuppressed())
+                    DispatchDefault(nCase, szOutLine, szName, szarg1, szarg2);
+
+                if (IsPlatformSecurityEnabled().GetMatched())
+                    matchedPath.B();
+                scopes.qx(scopes.w() - 1);
+            }
+            else
+            {
+                if (!IsSuppressed())
+                    DispatchDefault(nCase, szOutLine, szName, szarg1, szarg2);
+            }
+        }
+    }
+
+}

@@ -1,0 +1,111 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Subpacket 20, laid out as 4 flag bytes, a 2-byte name length, a 2-byte value length, then
+	/// the name and the value.
+	/// </summary>
+	internal sealed class NotationSubpacket : Packet
+	{
+		private int flags;
+
+		private TextBuffer notationName = new TextBuffer();
+
+		private TextBuffer notationValue = new TextBuffer();
+
+		public NotationSubpacket()
+			: base()
+		{
+			SetSubpacketTag(20, false);
+			flags = 0;
+		}
+
+		/// <summary>
+		/// Despite the name, this returns the 4-byte flags.
+		/// </summary>
+		public new int EnsureParsed()
+		{
+			base.EnsureParsed();
+			return flags;
+		}
+
+		public void SetFlags(int value)
+		{
+			if (flags != value)
+			{
+				flags = value;
+				MarkNeedsEncode();
+			}
+		}
+
+		/// <summary>
+		/// Despite the name, this returns the notation name.
+		/// </summary>
+		public new string IsNeedingDecode()
+		{
+			base.EnsureParsed();
+			return notationName.H();
+		}
+
+		public void SetName(string text)
+		{
+			if (!notationName.rr(text))
+			{
+				notationName.m(text);
+				MarkNeedsEncode();
+			}
+		}
+
+		public string GetValue()
+		{
+			base.EnsureParsed();
+			return notationValue.H();
+		}
+
+		public void SetValue(string text)
+		{
+			if (!notationValue.rr(text))
+			{
+				notationValue.m(text);
+				MarkNeedsEncode();
+			}
+		}
+
+		protected internal override void WriteBody(TextBuffer output)
+		{
+			TextBuffer nameBytes = new TextBuffer();
+			TextBuffer valueBytes = new TextBuffer();
+			// Both strings are encoded first so their byte lengths, not character counts, go into
+			// the header.
+			Packet.WriteString(nameBytes, notationName.H());
+			Packet.WriteString(valueBytes, notationValue.H());
+			Packet.WriteOctets(output, flags, 4);
+			Packet.WriteOctets(output, nameBytes.N(), 2);
+			Packet.WriteOctets(output, valueBytes.N(), 2);
+			output.E(nameBytes.I(), nameBytes.N());
+			output.E(valueBytes.I(), valueBytes.N());
+		}
+
+		protected internal override void ReadBody()
+		{
+			flags = ReadOctets(4);
+			int nameLength = ReadOctets(2);
+			int valueLength = ReadOctets(2);
+			notationName.B();
+			AppendOctets(notationName, nameLength);
+			notationValue.B();
+			AppendOctets(notationValue, valueLength);
+		}
+
+		public override string ToString()
+		{
+			base.ToString();
+			textBuffer.r("\r\n\t\t\tFlags: ");
+			textBuffer.X(EnsureParsed());
+			textBuffer.r("\r\n\t\t\tName: ");
+			textBuffer.r(IsNeedingDecode());
+			textBuffer.r("\r\n\t\t\tValue: ");
+			textBuffer.r(GetValue());
+			return textBuffer.H();
+		}
+	}
+}

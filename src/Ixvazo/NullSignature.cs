@@ -1,0 +1,9 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Octet string that carries the signature value.
+	/// </summary>
+	internal sealed class NullSignature : Asn1OctetString
+	{
+	}
+}

@@ -1,0 +1,2248 @@
+namespace Ixvazo {
+internal sealed class OftpSession : SocketConnection {
+    public const int ProtocolErrorCode = 671;
+    public const int SessionErrorCode = 672;
+    public const int TimeoutErrorCode = 673;
+    public const int AuthErrorCode = 674;
+    public const int SsidErrorCode = 675;
+    public const int ResourceErrorCode = 676;
+    public const int PasswordErrorCode = 677;
+    public const int PacketErrorCode = 678;
+    public const int FileIoErrorCode = 679;
+    public const int FileEncodeErrorCode = 680;
+    public const int LocalFileExistsCode = 681;
+    public const int ArgumentErrorCode = 682;
+    public const int HashErrorCode = 683;
+    public const int CompressErrorCode = 684;
+    public const int NoEncryptCertCode = 685;
+    public const int NoCertificateCode = 686;
+    public const int NotReadyCode = 687;
+    public const int ProtocolVersionCode = 688;
+    public const int SecurityCertCode = 689;
+    public const int ReceiptErrorCode = 690;
+    public const int FileSizeErrorCode = 691;
+    private const int StateNone = 0;
+    private const int StateIdle = 1;
+    private const int StateSendHeader = 2;
+    private const int StateListen = 3;
+    private const int StateSendReceipt = 4;
+    private const int StateReady = 5;
+    private const int StateInterrupt = 6;
+    private const int StateSendFile = 7;
+    private const int StateEndSession = 8;
+    private const int CommandReadyMessage = 22;
+    private const int CommandSfpa = 50;
+    private const int CommandSfna = 51;
+    private const int CommandEfpa = 52;
+    private const int CommandEfna = 53;
+    private const int CommandAuch = 65;
+    private const int CommandCdt = 67;
+    private const int CommandData = 68;
+    private const int CommandEerp = 69;
+    private const int CommandEsid = 70;
+    private const int CommandSfid = 72;
+    private const int CommandSsrm = 73;
+    private const int CommandSecd = 74;
+    private const int CommandNerp = 78;
+    private const int CommandRtr = 80;
+    private const int CommandCd = 82;
+    private const int CommandAurp = 83;
+    private const int CommandEfid = 84;
+    private const int CommandSsid = 88;
+    public const int ResultOk = 0;
+    public const int ResultFailed = 1;
+    public const int ResultPending = 2;
+    public const int ResultWarning = 3;
+    public const int HashSha1 = 0;
+    public const int HashSha256 = 1;
+    public const int HashSha512 = 2;
+    private const int DefaultPort = 3305;
+    private const int SecurePort = 6619;
+    public const int SecurityModeNone = 0;
+    public const int SecurityModeSign = 1;
+    public const int SecurityModeEncrypt = 2;
+    public const int SecurityModeSignEncrypt = 3;
+    public const int DirectionSend = 0;
+    public const int DirectionReceive = 1;
+    public const int ReceiptTypeNone = 0;
+    public const int ReceiptTypeSent = 1;
+    public const int ReceiptTypeSigned = 2;
+    public const int RecordFormatUnstructured = 0;
+    public const int RecordFormatText = 1;
+    public const int RecordFormatFixed = 2;
+    public const int RecordFormatVariable = 3;
+    public const int MaxCreditCount = 999;
+    private OftpServer server;
+    private int packetOffset;
+    private int headerOffset;
+    private int readPhase;
+    private byte[] packet = SecurityProvider.EmptyBytes;
+    private byte[] header = new byte[4];
+    private byte[] challenge = SecurityProvider.EmptyBytes;
+    private int protocolVersion = 3;
+    private int currentState;
+    private int encryptionAlgorithm;
+    private int receiptHashAlgorithm;
+    private int securityLevel;
+    private bool compress;
+    private bool overwrite;
+    private bool receiving;
+    private bool fileReceived;
+    private bool signedReceipt;
+    private bool isSpeaker;
+    private bool receivingFile;
+    private bool sendingFile;
+    private bool fileAccepted = true;
+    private bool ackEnabled = true;
+    private bool rtrReceived;
+    private string encodedFilePath = "";
+    private string processedFilePath = "";
+    private string virtualFileName = "";
+    private string originator = "";
+    private string tempPath = "";
+    private string receiveDirectory = ".";
+    private string[] receiveFilePaths = new string[1];
+    private string tempReceiveFile = "";
+    private string fileDescription = "";
+    private string sendFilePath = "";
+    private string sendFileName = "";
+    private int dataBufferCount;
+    private int maxRecordSize;
+    private int recordCount;
+    private int restartPosition;
+    private int recordFormat;
+    private long bytesSent;
+    private long bytesReceived;
+    private ByteStream2 receiveStream;
+    private CertificateManager2 encryptCertificate;
+    private CertificateManager2 verifyCertificate;
+    private CertificateManager2 receiptCertificate;
+    private CertificateManager2 authCertificate;
+    private CertificateManager2 rolloverEncryptCertificate;
+    private CertificateManager2 rolloverVerifyCertificate;
+    private string sendingFileDateTime = "";
+    private FileHeader outgoingHeader = new FileHeader();
+    private FileHeader incomingHeader = new FileHeader();
+    private SessionInfo localSession = new SessionInfo();
+    private SessionInfo remoteSession = new SessionInfo();
+    private FileRecord outgoingReceipt = new FileRecord();
+    private FileRecord incomingReceipt = new FileRecord();
+    private ErrorRecord endSessionRecord = new ErrorRecord();
+    private string decryptStore;
+    private int decryptStoreType;
+    private string decryptStorePassword;
+    private string decryptSubject;
+    private string rolloverStore;
+    private int rolloverStoreType;
+    private string rolloverStorePassword;
+    private string rolloverSubject;
+    private string receiptStore;
+    private int receiptStoreType;
+    private string receiptStorePassword;
+    private string receiptSubject;
+    private string signStore;
+    private int signStoreType;
+    private string signStorePassword;
+    private string signSubject;
+    private string authStore;
+    private int authStoreType;
+    private string authStorePassword;
+    private string authSubject;
+    private int targetIndex;
+    private SyndicationDate fileDateTime;
+    private string remoteSsid = "";
+    private string remotePassword = "";
+    private string answerReasonCode = "";
+    private string answerReasonText = "";
+    private int fileHashAlgorithm = 1;
+    private bool answerRetry;
+    private bool retryRequested;
+    private int protocolPhase;
+    private ByteStream2 uploadStream;
+    private byte[] uploadData;
+    private ByteStream2 downloadStream;
+    private byte[] certificateBytes = SecurityProvider.EmptyBytes;
+    private string certificatePassword = "";
+    private int certificateStoreType;
+    private string certificateSubject = "";
+    private string receiveFileTemplate;
+    internal OftpSession(OftpServer ad, System.Net.Sockets.Socket ao, object aq, string ar) : base(ad, ao, aq, ar) {
+        server = ad;
+        SetReadLength(4);
+        this.SetRemotePort(DefaultPort);
+        this.Reset();
+    }
+    public override void Dispatch(ByteStream2 ad) {
+        uploadStream = ad;
+    }
+    public void SetSourceStream(ByteStream2 ad) {
+        downloadStream = ad;
+    }
+    public void SetUploadData(byte[] ad) {
+        uploadData = StringHelper.CopyBytes(ad);
+    }
+    public FileHeader Address() {
+        return incomingHeader;
+    }
+    public SessionInfo GetSyncLock() {
+        return localSession;
+    }
+    public SessionInfo GetSynchronizeEvents() {
+        return remoteSession;
+    }
+    public int GetRecordFile() {
+        return targetIndex;
+    }
+    public void SetTargetIndex(int ad) {
+        targetIndex = ad;
+    }
+    public CertificateManager2 GetAddressForTarget(int ad) {
+        CertificateManager2 ao = null;
+        switch (ad) {
+            case 0:
+                if (authStore != null) {
+                    ao = new CertificateManager2(authStoreType, authStore, authStorePassword, authSubject);
+                }
+                break;
+            case 1:
+                if (authStore != null) {
+                    ao = new CertificateManager2(authStoreType, authStore, authStorePassword, authSubject);
+                }
+                break;
+            case 2:
+                if (decryptStore != null) {
+                    ao = new CertificateManager2(decryptStoreType, decryptStore, decryptStorePassword, decryptSubject);
+                }
+                break;
+            case 3:
+                if (signStore != null) {
+                    ao = new CertificateManager2(signStoreType, signStore, signStorePassword, signSubject);
+                }
+                break;
+            case 4:
+                if (receiptStore != null) {
+                    ao = new CertificateManager2(receiptStoreType, receiptStore, receiptStorePassword, receiptSubject);
+                }
+                break;
+            case 10:
+                if (rolloverStore != null) {
+                    ao = new CertificateManager2(rolloverStoreType, rolloverStore, rolloverStorePassword, rolloverSubject);
+                }
+                break;
+        }
+        if (server != null) {
+            if (ao == null) {
+                ao = server.GetFileBySlot(ad);
+            } else {
+                server.ApplyTransferRecord(ao);
+            }
+        }
+        return ao;
+    }
+    public void ParseInt(string ad) {
+        switch (targetIndex) {
+            case 0:
+                authStore = decryptStore = signStore = receiptStore = ad;
+                rolloverStore = null;
+                break;
+            case 1:
+                authStore = ad;
+                break;
+            case 2:
+                decryptStore = ad;
+                break;
+            case 3:
+                signStore = ad;
+                break;
+            case 4:
+                receiptStore = ad;
+                break;
+            case 10:
+                rolloverStore = ad;
+                break;
+        }
+    }
+    public void SetAddressCode(int ad) {
+        switch (targetIndex) {
+            case 0:
+                authStoreType = decryptStoreType = signStoreType = receiptStoreType = ad;
+                rolloverStoreType = 0;
+                break;
+            case 1:
+                authStoreType = ad;
+                break;
+            case 2:
+                decryptStoreType = ad;
+                break;
+            case 3:
+                signStoreType = ad;
+                break;
+            case 4:
+                receiptStoreType = ad;
+                break;
+            case 10:
+                rolloverStoreType = ad;
+                break;
+        }
+    }
+    public void SetAddressName(string ad) {
+        switch (targetIndex) {
+            case 0:
+                authStorePassword = decryptStorePassword = signStorePassword = receiptStorePassword = ad;
+                rolloverStorePassword = null;
+                break;
+            case 1:
+                authStorePassword = ad;
+                break;
+            case 2:
+                decryptStorePassword = ad;
+                break;
+            case 3:
+                signStorePassword = ad;
+                break;
+            case 4:
+                receiptStorePassword = ad;
+                break;
+            case 10:
+                rolloverStorePassword = ad;
+                break;
+        }
+    }
+    public void SetAddressAlias(string ad) {
+        switch (targetIndex) {
+            case 0:
+                authSubject = decryptSubject = signSubject = receiptSubject = ad;
+                rolloverSubject = null;
+                break;
+            case 1:
+                authSubject = ad;
+                break;
+            case 2:
+                decryptSubject = ad;
+                break;
+            case 3:
+                signSubject = ad;
+                break;
+            case 4:
+                receiptSubject = ad;
+                break;
+            case 10:
+                rolloverSubject = ad;
+                break;
+        }
+    }
+    public bool IsPlatformSecurityEnabled() {
+        return compress;
+    }
+    public void SetCompressEnabled(bool ad) {
+        compress = ad;
+    }
+    public string GetReceiveDirectory() {
+        return receiveDirectory;
+    }
+    public void SetReceiveDirectory(string ad) {
+        if (ad == null) {
+            ad = "";
+        }
+        receiveDirectory = ad;
+    }
+    public int IsWindowsPlatform() {
+        return encryptionAlgorithm;
+    }
+    public void SetEncryptionAlgorithm(int ad) {
+        encryptionAlgorithm = ad;
+    }
+    public int CleanSession() {
+        return receiptHashAlgorithm;
+    }
+    public void SetReceiptHashAlgorithm(int ad) {
+        if (ad < 0 || ad > 2) {
+            throw new PgpException(ArgumentErrorCode, "Invalid receipt hash algorithm value. Valid values are 0 (SHA1), 1 (SHA256) and 2 (SHA512).");
+        }
+        receiptHashAlgorithm = ad;
+    }
+    public int GetAbsoluteTimeout() {
+        return fileHashAlgorithm;
+    }
+    public void SetFileHashAlgorithm(int ad) {
+        if (ad < 0 || ad > 2) {
+            throw new PgpException(ArgumentErrorCode, "Invalid file hash algorithm value. Valid values are 0 (SHA1), 1 (SHA256) and 2 (SHA512).");
+        }
+        fileHashAlgorithm = ad;
+    }
+    private string GetHashAlgorithmName(int ad) {
+        if (ad == 0) {
+            return "SHA1";
+        }
+        if (ad == 1) {
+            return "SHA256";
+        }
+        if (ad == 2) {
+            return "SHA512";
+        }
+        return "";
+    }
+    public bool GetConfiguration() {
+        return currentState == 0;
+    }
+    public int GetDelay() {
+        return maxRecordSize;
+    }
+    public void SetMaxRecordSize(int ad) {
+        maxRecordSize = ad;
+    }
+    public bool OpenRecordFile() {
+        return overwrite;
+    }
+    public void SetOverwriteEnabled(bool ad) {
+        overwrite = ad;
+    }
+    public string GetFileDescription() {
+        return fileDescription;
+    }
+    public void SetFileDescription(string ad) {
+        fileDescription = ad;
+    }
+    public bool IsReadyToReceive() {
+        return isSpeaker && protocolPhase == 2;
+    }
+    public CertificateManager2 GetCertificateByRole() {
+        if (server == null) {
+            return null;
+        }
+        switch (server.IsLegacyPlatformSecurity()) {
+            case 0:
+                return authCertificate;
+            case 1:
+                return authCertificate;
+            case 2:
+                return encryptCertificate;
+            case 3:
+                return verifyCertificate;
+            case 4:
+                return receiptCertificate;
+            case 10:
+                return rolloverEncryptCertificate;
+            case 11:
+                return rolloverVerifyCertificate;
+            default:
+                return null;
+        }
+    }
+    public void SetCertificateByRole(CertificateManager2 ad) {
+        if (server == null) {
+            return;
+        }
+        server.ApplyTransferRecord(ad);
+        switch (server.IsLegacyPlatformSecurity()) {
+            case 0:
+                authCertificate = encryptCertificate = verifyCertificate = receiptCertificate = ad;
+                rolloverEncryptCertificate = rolloverVerifyCertificate = null;
+                break;
+            case 1:
+                authCertificate = ad;
+                break;
+            case 2:
+                encryptCertificate = ad;
+                break;
+            case 3:
+                verifyCertificate = ad;
+                break;
+            case 4:
+                receiptCertificate = ad;
+                break;
+            case 10:
+                rolloverEncryptCertificate = ad;
+                break;
+            case 11:
+                rolloverVerifyCertificate = ad;
+                break;
+        }
+    }
+    public string GetFileName() {
+        return certificateSubject;
+    }
+    public void SetFileName(string ad) {
+        certificateSubject = ad;
+        CertificateManager2 ao = new CertificateManager2(certificateStoreType, certificateBytes, certificatePassword, certificateSubject);
+        SetCertificateByRole(ao);
+        certificateSubject = ao.GetSubjectNameText();
+    }
+    public byte[] GetFileHash() {
+        return certificateBytes;
+    }
+    public void SetFileHash(byte[] ad) {
+        certificateBytes = StringHelper.CopyBytes(ad);
+    }
+    public void SetPostDataRange(byte[] ad, int ao, int aq) {
+        certificateBytes = StringHelper.CopyRange(ad, ao, aq);
+    }
+    public int GetFileSize() {
+        return certificateStoreType;
+    }
+    public void SetFileSize(int ad) {
+        certificateStoreType = ad;
+    }
+    public string GetFileOwner() {
+        return certificatePassword;
+    }
+    public void SetFileOwner(string ad) {
+        certificatePassword = ad;
+    }
+    public bool IsAckEnabled() {
+        return ackEnabled;
+    }
+    public void SetAckEnabled(bool ad) {
+        ackEnabled = ad;
+    }
+    public bool IsAccepted() {
+        return answerRetry;
+    }
+    public void SetAccepted(bool ad) {
+        answerRetry = ad;
+    }
+    public bool IsFlagged() {
+        return retryRequested;
+    }
+    public void SetFlagged(bool ad) {
+        retryRequested = ad;
+    }
+    public void SendReceipt() {
+        SendCommand(CommandCd);
+    }
+    public bool IsSecureAuthentication() {
+        return localSession.IsSecure();
+    }
+    public void SetSecureAuthentication(bool ad) {
+        localSession.SetSecureFlagFromBool(ad);
+    }
+    public string GetSessionId() {
+        return localSession.GetRemotePassword();
+    }
+    public void SetSessionId(string ad) {
+        localSession.SetRemotePassword(ad);
+    }
+    public string GetSenderCode() {
+        return originator;
+    }
+    public void SetSenderCode(string ad) {
+        originator = ad;
+    }
+    public string GetSessionPassword() {
+        return localSession.GetRemoteSsidCode();
+    }
+    public void SetSessionPassword(string ad) {
+        localSession.SetRemoteSsidCode(ad);
+    }
+    public bool IsSignedReceiptRequested() {
+        return signedReceipt;
+    }
+    public void SetSignedReceiptRequested(bool ad) {
+        signedReceipt = ad;
+    }
+    public string GetTempPath() {
+        return tempPath;
+    }
+    public void SetTempPath(string ad) {
+        tempPath = ad;
+    }
+    public string GetRemotePassword() {
+        return remotePassword;
+    }
+    public void SetRemotePassword(string ad) {
+        remotePassword = ad;
+    }
+    public string GetOriginalFileName() {
+        return GetSendFileName();
+    }
+    public void SetOriginalFileName(string ad) {
+        SetSendFileName(ad);
+    }
+    public string GetSendFileName() {
+        return virtualFileName;
+    }
+    public void SetSendFileName(string ad) {
+        virtualFileName = ad;
+    }
+    public string GetRemoteSsid() {
+        return remoteSsid;
+    }
+    public void SetRemoteSsid(string ad) {
+        remoteSsid = ad;
+    }
+    public int GetCreditCount() {
+        return localSession.GetCredit();
+    }
+    public void SetCreditCount(int ad) {
+        localSession.SetCredit(ad);
+    }
+    public void SetCreditInfo(string ad) {
+        localSession.SetUserData(ad);
+    }
+    public bool CanEndSession() {
+        return !(this.GetConnectionMode() == 3);
+    }
+    public void SetSecureMode(bool ad) {
+        this.SetRemotePort(ad ? SecurePort : DefaultPort);
+        SetConnectionMode(ad ? 1 : 3);
+    }
+    public int GetProtocolVersion() {
+        return protocolVersion;
+    }
+    public void SetProtocolVersion(int ad) {
+        protocolVersion = ad;
+        localSession.SetProtocolLevel(ad);
+    }
+    public string GetFormattedFileDateTime() {
+        if (fileDateTime == null) {
+            return "";
+        }
+        if (protocolVersion < 2) {
+            return new SyndicationDate(SyndicationDate.ParseDateLenient(fileDateTime.Format("MM/dd/yyyy HH:mm:ss"), false)).Format(server.GetCharsetModeValue());
+        }
+        return fileDateTime.Format(server.GetCharsetModeValue());
+    }
+    public void SetFileDateTimeFormat(string ad) {
+        fileDateTime = ad.Length == 0 ? null : new SyndicationDate(SyndicationDate.ParseDateLenient(ad, false));
+    }
+    public int GetRecordFormat() {
+        return recordFormat;
+    }
+    public void SetRecordFormat(int ad) {
+        if (ad < 0 || ad > 3) {
+            ad = 0;
+        }
+        recordFormat = ad;
+    }
+    public int GetSecurityLevel() {
+        return securityLevel;
+    }
+    public void SetSecurityLevel(int ad) {
+        securityLevel = ad;
+    }
+    public bool HasPendingReceipt() {
+        return outgoingReceipt.GetIncludeCreator();
+    }
+    public void SetReceiptRequested(bool ad) {
+        outgoingReceipt.SetIncludeCreator(ad);
+        incomingReceipt.SetIncludeCreator(ad);
+    }
+    public string GetReceiveFilePath() {
+        if (receiveFilePaths.Length == 0) {
+            return "";
+        }
+        return receiveFilePaths[0];
+    }
+    public string GetReceiveFileTarget() {
+        return receiveFileTemplate;
+    }
+    public void SetReceiveFileTargetName(string ad) {
+        receiveFileTemplate = ad;
+    }
+    public int GetReceiptCode() {
+        return outgoingReceipt.GetReasonCodeValue();
+    }
+    public void SetReceiptCode(int ad) {
+        if (outgoingReceipt != null) {
+            outgoingReceipt.SetReasonCode(ad);
+        }
+    }
+    public string GetReceiptText() {
+        return outgoingReceipt.GetReasonTextValue();
+    }
+    public void SetReceiptText(string ad) {
+        if (outgoingReceipt != null) {
+            outgoingReceipt.SetReasonText(ad);
+        }
+    }
+    private void ValidateSettings(int ad) {
+        if (ad == 0 && IsSecureAuthentication()) {
+            if (protocolVersion < 3) {
+                throw new PgpException(688, "SecureAuthentication is only supported when using OFTP version 2.0.");
+            }
+            if (GetAddressForTarget(1) == null && GetAddressForTarget(10) == null) {
+                throw new PgpException(689, "Certificate must be set for secure authentication.");
+            }
+            if (authCertificate == null) {
+                throw new PgpException(689, "RecipientCert must be set for secure authentication.");
+            }
+        }
+        if (ad == 1) {
+            if (signedReceipt && !IsRouting()) {
+                if (protocolVersion < 3) {
+                    throw new PgpException(688, "SignedReceipt is only supported when using OFTP version 2.0.");
+                }
+                if (receiptCertificate == null) {
+                    throw new PgpException(689, "RecipientCert must be set for receipt signature verification.");
+                }
+            }
+            if (securityLevel != 0 && !IsRouting()) {
+                if (protocolVersion < 3) {
+                    throw new PgpException(688, "VirtualFileSecurityLevel is only supported when using OFTP version 2.0.");
+                }
+                if (IsSigningActive() && GetAddressForTarget(3) == null) {
+                    throw new PgpException(689, "Certificate must be set in order to sign the file.");
+                }
+                if (IsEncryptionActive() && encryptCertificate == null && rolloverEncryptCertificate == null) {
+                    throw new PgpException(689, "RecipientCert must be set in order to encrypt the file.");
+                }
+            }
+        }
+    }
+    public void BeginSendFile(string ad, string ao, string aq) {
+        ValidateSettings(1);
+        if (!isSpeaker && protocolPhase != 0) {
+            this.PauseBriefly();
+        }
+        if (!IsReadyToReceive()) {
+            throw new PgpException(687, "The client is not ready to receive files.");
+        }
+        virtualFileName = ad;
+        sendFilePath = ao == null ? "" : ao;
+        string ar = ao == null || ao.Length == 0 ? "" : new FilePath(ao).GetName();
+        sendFileName = aq.Length == 0 ? ar : aq;
+        if (fileDateTime == null) {
+            fileDateTime = new SyndicationDate();
+        }
+        retryRequested = false;
+        RequestState(StateSendFile);
+    }
+    public void SendReceiptAndWait(string ad, string ao, string aq, string ar, string ba, int bb, string bc, string bd, string be) {
+        outgoingReceipt.SetVirtualFileName(ad);
+        outgoingReceipt.ParseDate(ao, protocolVersion);
+        outgoingReceipt.SetDestination(aq);
+        outgoingReceipt.SetOriginator(ar);
+        outgoingReceipt.SetCreator(ba);
+        outgoingReceipt.SetReasonCodeIfEmpty(bb);
+        outgoingReceipt.SetCreatorIfEmpty(bc);
+        outgoingReceipt.SetDataFromText(bd);
+        outgoingReceipt.SetExtraDataFromText(be);
+        rtrReceived = false;
+        RequestState(StateSendReceipt);
+        while (!rtrReceived) {
+            ((ExpectSession)this).GetSyncLock();
+        }
+    }
+    public void CancelSession() {
+        RequestState(StateEndSession);
+    }
+    public void RunReceiveLoop() {
+        while (true) {
+            receiving = true;
+            fileReceived = false;
+            RequestState(StateListen);
+            this.SetSendEnabled(true);
+            while (receiving) {
+                ((ExpectSession)this).GetSyncLock();
+            }
+            this.SetSendEnabled(false);
+            if (!fileReceived) {
+                break;
+            }
+            SendCommand(CommandEfpa);
+            if (fileAccepted) {
+                outgoingReceipt.CopyFromHeader(incomingHeader);
+                RequestState(StateSendReceipt);
+            }
+        }
+    }
+    public override void Reset() {
+        sendFilePath = sendFileName = "";
+        fileDateTime = null;
+        sendingFileDateTime = "";
+    }
+    internal override void RaiseInterrupt() {
+        RequestState(StateInterrupt);
+    }
+    protected internal override string ApplyConfigProperty(ConfigProperty ad) {
+        string ao;
+        int aq;
+        if (ad.IsNamed("SFIDFormat")) {
+            if (ad.IsValueless()) {
+                switch (recordFormat) {
+                    case 0:
+                        return "U";
+                    case 1:
+                        return "T";
+                    case 2:
+                        return "F";
+                    case 3:
+                        return "V";
+                }
+            }
+            ao = ad.GetValue();
+            if (ao.Equals("U")) {
+                SetRecordFormat(0);
+            } else if (ao.Equals("T")) {
+                SetRecordFormat(1);
+            } else if (ao.Equals("V")) {
+                SetRecordFormat(3);
+            } else if (ao.Equals("F")) {
+                SetRecordFormat(2);
+            }
+        } else if (ad.IsNamed("RestartSupported")) {
+            if (ad.IsValueless()) {
+                return localSession.GetExchangeFlag();
+            }
+            localSession.SetExchangeFlag(ad.GetValue());
+        } else if (ad.IsNamed("RestartPosition")) {
+            if (ad.IsValueless()) {
+                return restartPosition.ToString();
+            }
+            restartPosition = ad.GetIntValue();
+        } else if (ad.IsNamed("MaxRecordSize")) {
+            if (ad.IsValueless()) {
+                return maxRecordSize.ToString();
+            }
+            maxRecordSize = ad.GetIntValue();
+        } else if (ad.IsNamed("RecordCount")) {
+            if (ad.IsValueless()) {
+                return recordCount.ToString();
+            }
+            recordCount = ad.GetIntValue();
+        } else if (ad.IsNamed("CreditCount")) {
+            if (ad.IsValueless()) {
+                aq = this.GetCreditCount();
+                return aq.ToString();
+            }
+            this.SetCreditCount(ad.GetIntValue());
+        } else if (ad.IsNamed("FileDescription")) {
+            if (ad.IsValueless()) {
+                return fileDescription;
+            }
+            fileDescription = ad.GetRawValue();
+        } else if (ad.IsNamed("TempPath")) {
+            if (ad.IsValueless()) {
+                return tempPath;
+            }
+            tempPath = ad.GetRawValue();
+        } else if (ad.IsNamed("EncodeFile")) {
+            if (!ad.IsValueless()) {
+                string ar = ad.GetRawValue();
+                ByteStream2 ba = null;
+                try {
+                    ba = new FileInputStream(ar);
+                    EncodeStream(ba, ar, true);
+                } catch (System.Exception bb) {
+                    throw new PgpException(679, "Error encoding file: " + PgpException.GetMessage(bb));
+                } finally {
+                    if (ba != null) {
+                        try {
+                            ba.Close();
+                        } catch (System.Exception) {
+                        }
+                        ba = null;
+                    }
+                }
+                return encodedFilePath;
+            }
+        } else if (ad.IsNamed("DecodeFile")) {
+            if (!ad.IsValueless()) {
+                string bc = ad.GetRawValue();
+                return DecodeReceivedFile(bc, bc);
+            }
+        } else if (ad.IsNamed("ConnectionType")) {
+            if (ad.IsValueless()) {
+                aq = localSession.GetSendReceiveCode();
+                return aq.ToString();
+            }
+            localSession.SetSendReceiveCode(ad.GetIntValue());
+        } else if (ad.IsNamed("SendingFileDateTime")) {
+            if (ad.IsValueless()) {
+                return sendingFileDateTime;
+            }
+            sendingFileDateTime = ad.GetValue();
+        } else {
+            if (ad.IsNamed("ReceivedFileDateTime") && ad.IsValueless()) {
+                return incomingHeader.GetFileDate() + incomingHeader.GetFileTime();
+            }
+            return base.ApplyConfigProperty(ad);
+        }
+        return "";
+    }
+    public void RequestState(int ad) {
+        ProcessState(ad);
+    }
+    private void ProcessState(int ad) {
+        int ao = currentState;
+        lock (SyncLock) {
+            if (ad == StateNone) {
+                this.RaiseInterrupt();
+                return;
+            }
+            ResetSession();
+            if (!IsConnected()) {
+                return;
+            }
+            currentState = ad;
+            try {
+                switch (ad) {
+                    case StateReady:
+                        SendCommand(CommandReadyMessage);
+                        break;
+                    case StateSendHeader:
+                        BuildOutgoingHeader();
+                        SendCommand(CommandSfid);
+                        switch (packet[4]) {
+                            case CommandSfpa:
+                                ProcessPositiveAnswer();
+                                SendFileData();
+                                break;
+                            case CommandSfna:
+                                ProcessNegativeAnswer();
+                                RequestState(StateSendHeader);
+                                break;
+                            default:
+                                HandlePacket();
+                                break;
+                        }
+                        break;
+                    case StateListen:
+                        if (isSpeaker) {
+                            SendCommand(CommandCd);
+                        }
+                        if (!IsConnected() || packet[4] == CommandCd) {
+                            receiving = false;
+                        }
+                        break;
+                    case StateSendReceipt:
+                        while (!isSpeaker) {
+                            ((ExpectSession)this).GetSyncLock();
+                        }
+                        if (outgoingReceipt.GetReasonCodeValue() != 0) {
+                            SendCommand(CommandNerp);
+                        } else {
+                            SendCommand(CommandEerp);
+                        }
+                        if (server != null && server.GetFireEndResponseOnSend()) {
+                            RaiseFileSend(outgoingReceipt.GetVirtualFileName(), outgoingReceipt.GetFormattedDate(server.GetCharsetModeValue()), outgoingReceipt.GetDestination(), outgoingReceipt.GetOriginator(), outgoingReceipt.GetCreator(), outgoingReceipt.GetReasonCodeValue(), outgoingReceipt.GetReasonTextValue(), new string[]{
+                                outgoingReceipt.GetDataText()
+                            }, outgoingReceipt.GetExtraDataText(), 1);
+                        }
+                        break;
+                    case StateInterrupt:
+                        if (receivingFile) {
+                            SendEndSession(99, "Server interrupt.");
+                            receivingFile = false;
+                        } else {
+                            sendingFile = false;
+                        }
+                        break;
+                    case StateSendFile:
+                        sendingFile = true;
+                        BuildOutgoingHeader();
+                        SendCommand(CommandSfid);
+                        try {
+                            while (!IsReadyToReceive()) {
+                                ((ExpectSession)this).GetSyncLock();
+                            }
+                            if (!sendingFile) {
+                                throw new PgpException(671, "Unspecified OFTP protocol error. (Server interrupt.)");
+                            }
+                        } finally {
+                            sendingFile = false;
+                        }
+                        break;
+                    case StateEndSession:
+                        if (isSpeaker) {
+                            SendCommand(CommandEsid);
+                            if (server != null && server.GetSharePort()) {
+                                EndSession();
+                            }
+                        } else {
+                            SendCommand(CommandCd);
+                        }
+                        break;
+                }
+            } catch (PgpException bb) {
+                SetLastException(bb);
+            }
+            try {
+                if (LastError != null) {
+                    if (LastError.GetCode() == 201) {
+                        try {
+                            ForceDisconnect(false, true);
+                        } catch (PgpException) {
+                        }
+                    }
+                    ThrowPendingErrors();
+                }
+            } finally {
+                currentState = ao;
+                this.RestorePreviousThread();
+            }
+        }
+    }
+    private void HandlePacket() {
+        int ad = packet[4];
+        switch (ad) {
+            case CommandSsid:
+                ProcessStartSession();
+                if (protocolVersion == 3 && server.GetSecureAuthentication() != 2) {
+                    if ((IsSecureAuthentication() ? 1 : 0) != server.GetSecureAuthentication()) {
+                        SendEndSession(12, "Secure authentication requirements incompatible");
+                        return;
+                    }
+                }
+                int[] ao = new int[]{
+                    this.GetProtocolVersion()
+                };
+                bool[] aq = new bool[]{
+                    true
+                };
+                int[] ar = new int[1];
+                string[] ba = new string[]{
+                    ""
+                };
+                RaiseAuthentication(remoteSsid, remotePassword, this.GetProtocolVersion(), ao, aq, ar, ba);
+                this.SetProtocolVersion(ao[0]);
+                if (!aq[0]) {
+                    SendEndSession(ar[0], ba[0]);
+                    return;
+                }
+                SendCommand(CommandSsid);
+                return;
+            case CommandSfid:
+                ProcessStartFile();
+                return;
+            case CommandSfpa:
+                ProcessPositiveAnswer();
+                SendFileData();
+                return;
+            case CommandSfna:
+                ProcessNegativeAnswer();
+                return;
+            case CommandEfpa:
+                ProcessEndFileAnswer();
+                return;
+            case CommandEfna:
+                receiving = false;
+                if (IsConnected()) {
+                    if (isSpeaker) {
+                        SendCommand(CommandEsid);
+                    }
+                    EndSession();
+                }
+                ProcessEndFileNegativeAnswer();
+                return;
+            case CommandAuch:
+                ProcessAuthenticationChallenge();
+                return;
+            case CommandEerp:
+                ProcessEndToEndResponse();
+                SendCommand(CommandRtr);
+                return;
+            case CommandSecd:
+                if (authCertificate == null) {
+                    throw new PgpException(671, "Authentication failed: session authentication certificate is not set.");
+                }
+                byte[] bb = new byte[20];
+                CryptoUtilities.FillRandomBytes(bb);
+                SmimeMessage bc = new SmimeMessage(new SmimeLogger(this), new object());
+                bc.SetApplyBase64Encoding(false);
+                bc.ApplyConfig("IncludeHeaders=false");
+                bc.ApplyConfig("IncludeInternalHeaders=false");
+                bc.SetInputBytes(bb);
+                bc.GetEncryptionCertificates().Add(authCertificate);
+                switch (encryptionAlgorithm) {
+                    case 0:
+                        bc.ParseLong("3DES");
+                        break;
+                    case 1:
+                        bc.ParseLong("AESCBC256");
+                        break;
+                }
+                bc.EncryptMessage();
+                byte[] bd = bc.GetOutputBytes();
+                PacketBuffer be = new PacketBuffer(true);
+                be.WriteString("A");
+                be.WriteUnsignedByte(bd.Length >> 8 & 255);
+                be.WriteUnsignedByte(bd.Length & 255);
+                be.WriteBytes(bd);
+                SendPacket(be);
+                challenge = bb;
+                return;
+            case CommandNerp:
+                ProcessNegativeResponse();
+                SendCommand(CommandRtr);
+                return;
+            case CommandCd:
+                if (fileReceived) {
+                    if (fileAccepted) {
+                        outgoingReceipt.CopyFromHeader(incomingHeader);
+                        RequestState(StateSendReceipt);
+                    }
+                    fileReceived = false;
+                }
+                return;
+            case CommandRtr:
+                if (isSpeaker && ackEnabled) {
+                    SendCommand(CommandCd);
+                }
+                rtrReceived = true;
+                return;
+            case CommandEsid:
+                receiving = false;
+                EndSession();
+                ProcessEndSession();
+                return;
+            case CommandEfid:
+                FinishReceivedFile();
+                SendCommand(CommandEfpa);
+                return;
+            case CommandData:
+                ProcessData();
+                return;
+            case CommandAurp:
+                if (!ByteBuffer2.AreEqual(StringHelper.CopyRange(packet, 5, 20), challenge)) {
+                    throw new PgpException(671, "Authentication failed: Incorrect response data, possible incorrect session authentication certificate.");
+                }
+                SendCommand(CommandSecd);
+                return;
+        }
+    }
+    private void ToggleSpeaker() {
+        isSpeaker = !isSpeaker;
+        if (protocolPhase == 7) {
+            protocolPhase = 2;
+        }
+        if (protocolPhase == 6 && !fileAccepted || protocolPhase == 9) {
+            protocolPhase = 2;
+        }
+        if (IsReadyToReceive()) {
+            NotifyReadyToTransfer();
+        }
+    }
+    private bool IsCompressionActive() {
+        return compress && !(protocolVersion < 3);
+    }
+    private bool IsSignedReceiptActive() {
+        return signedReceipt && !(protocolVersion < 3);
+    }
+    private bool IsSigningActive() {
+        return (securityLevel == 2 || securityLevel == 3) && !(protocolVersion < 3);
+    }
+    private bool IsEncryptionActive() {
+        return (securityLevel == 1 || securityLevel == 3) && !(protocolVersion < 3);
+    }
+    private bool IsSecurityActive() {
+        return securityLevel != 0 && !(protocolVersion < 3);
+    }
+    private bool IsRouting() {
+        return server != null && server.GetAllowRouting() && !GetSessionPassword().Equals(GetSenderCode());
+    }
+    private bool IsSimplifiedTransferEvent() {
+        return server != null && server.GetSimplifyTransferEvent();
+    }
+    private int GetUploadSizeKb() {
+        int ad;
+        if (uploadStream != null) {
+            try {
+                ad = uploadStream.Available() / 1024;
+            } catch (System.Exception ao) {
+                WriteTokenCode(688, "Failed to get the size of upload stream.(" + PgpException.GetMessage(ao) + ")");
+                ad = 0;
+            }
+        } else {
+            try {
+                ad = (int)(new FilePath(sendFilePath).Length / 1024L);
+            } catch (System.Exception aq) {
+                WriteTokenCode(688, "Failed to get the size of sending file.(" + PgpException.GetMessage(aq) + ")");
+                ad = 0;
+            }
+        }
+        return ad;
+    }
+    private void BuildOutgoingHeader() {
+        outgoingHeader.Reset();
+        outgoingHeader.SetVirtualFileName(sendFileName);
+        outgoingHeader.ParseDateFromReader(fileDateTime, protocolVersion);
+        outgoingHeader.SetOriginator(originator);
+        outgoingHeader.SetDestination(virtualFileName);
+        outgoingHeader.SetFileFormatCode(IsSecurityActive() || IsCompressionActive() ? 0 : recordFormat);
+        outgoingHeader.SetMaxRecordSize(OdetteMessages.ResolveBufferSize(recordFormat, IsCompressionActive() || IsSecurityActive(), maxRecordSize));
+        if (sendingFileDateTime.Length > 0) {
+            outgoingHeader.ParseDateString(sendingFileDateTime, protocolVersion);
+        }
+        if (protocolVersion != 3) {
+            outgoingHeader.SetFileSize(GetUploadSizeKb() + 1);
+            outgoingHeader.SetRestartPosition(restartPosition);
+            return;
+        }
+        outgoingHeader.SetFileSize(GetUploadSizeKb() + 1);
+        outgoingHeader.SetOriginalFileSize(GetUploadSizeKb() + 1);
+        outgoingHeader.SetRestartPosition(restartPosition);
+        outgoingHeader.SetSecurityLevel(securityLevel);
+        if (IsSecurityActive() || IsSignedReceiptActive()) {
+            switch (encryptionAlgorithm) {
+                case 0:
+                    if (receiptHashAlgorithm == 0) {
+                        outgoingHeader.SetDigestCode(1);
+                    } else if (receiptHashAlgorithm == 1) {
+                        outgoingHeader.SetDigestCode(3);
+                    } else if (receiptHashAlgorithm == 2) {
+                        outgoingHeader.SetDigestCode(5);
+                    } else {
+                        throw new PgpException(ArgumentErrorCode, "Invalid receipt hash algorithm.");
+                    }
+                    break;
+                case 1:
+                    if (receiptHashAlgorithm == 0) {
+                        outgoingHeader.SetDigestCode(2);
+                    } else if (receiptHashAlgorithm == 1) {
+                        outgoingHeader.SetDigestCode(4);
+                    } else if (receiptHashAlgorithm == 2) {
+                        outgoingHeader.SetDigestCode(6);
+                    } else {
+                        throw new PgpException(ArgumentErrorCode, "Invalid receipt hash algorithm.");
+                    }
+                    break;
+            }
+        } else {
+            outgoingHeader.SetDigestCode(0);
+        }
+        outgoingHeader.SetCompressionAlgorithm(IsCompressionActive() ? 1 : 0);
+        if (!IsSecurityActive() && !IsCompressionActive()) {
+            outgoingHeader.SetEnvelopingFormat(0);
+        } else {
+            outgoingHeader.SetEnvelopingFormat(1);
+        }
+        outgoingHeader.SetSignedEerpRequest(IsSignedReceiptActive() ? "Y" : "N");
+        outgoingHeader.SetDescription(fileDescription);
+    }
+    private void SendPacket(PacketBuffer ad) {
+        ad.WriteLengthHeader();
+        SendRaw(ad.GetData(), 1);
+        TrackPacket(1, ad.GetData());
+    }
+    private ByteStream2 PrepareOutgoingStream(ByteStream2 ad) {
+        if (IsRouting()) {
+            return ad;
+        }
+        return EncodeStream(ad, "", false);
+    }
+    private ByteStream2 EncodeStream(ByteStream2 ad, string ao, bool aq) {
+        string ar = "";
+        string ba = "";
+        if (IsSecurityActive() || IsCompressionActive()) {
+            ar = OdetteMessages.GenerateTempPath(tempPath, ao, SyncLock);
+        }
+        if (IsSigningActive()) {
+            if (GetAddressForTarget(3) == null) {
+                throw new PgpException(686, "No certificate was specified.");
+            }
+            FileOutputStream bb = new FileOutputStream(ar + ".signed");
+            SmimeMessage bk = new SmimeMessage(new SmimeLogger(this), new object());
+            bk.SetDigestAlgorithmName(this.GetHashAlgorithmName(fileHashAlgorithm));
+            bk.SetApplyBase64Encoding(false);
+            bk.ApplyConfig("IncludeHeaders=false");
+            bk.ApplyConfig("IncludeInternalHeaders=false");
+            bk.BoolToBit(false);
+            bk.SetSigningIdentity(GetAddressForTarget(3));
+            bk.SetInputStream(ad);
+            bk.SetOutputStream(bb);
+            bk.SignMessage();
+            ad.Close();
+            bb.Close();
+            if (ba.Length > 0) {
+                new FilePath(ba).Delete();
+            }
+            ba = ar + ".signed";
+            ad = new FileInputStream(ba);
+        }
+        if (IsCompressionActive()) {
+            ByteStream2 bc = new FileOutputStream(ar + ".compressed");
+            ad = new CompressionStream(ad, "", null);
+            int bd = 0;
+            byte[] be = new byte[SecurityProvider.FlagWide];
+            while ((bd = ad.ReadBlock(be, 0, be.Length)) > 0) {
+                bc.Write(be, 0, bd);
+            }
+            ad.Close();
+            bc.Close();
+            if (ba.Length > 0) {
+                new FilePath(ba).Delete();
+            }
+            ba = ar + ".compressed";
+            ad = new FileInputStream(ba);
+        }
+        if (IsEncryptionActive()) {
+            if (encryptCertificate == null && rolloverEncryptCertificate == null) {
+                throw new PgpException(685, "No certificate was specified.");
+            }
+            FileOutputStream bf = new FileOutputStream(ar + ".encrypted");
+            SmimeMessage bh = new SmimeMessage(new SmimeLogger(this), new object());
+            bh.SetApplyBase64Encoding(false);
+            bh.ApplyConfig("IncludeHeaders=false");
+            bh.ApplyConfig("IncludeInternalHeaders=false");
+            bh.SetInputStream(ad);
+            bh.SetOutputStream(bf);
+            if (encryptCertificate != null) {
+                bh.GetEncryptionCertificates().Add(encryptCertificate);
+            }
+            if (rolloverEncryptCertificate != null) {
+                bh.GetEncryptionCertificates().Add(rolloverEncryptCertificate);
+            }
+            switch (encryptionAlgorithm) {
+                case 0:
+                    bh.ParseLong("3DES");
+                    break;
+                case 1:
+                    bh.ParseLong("AESCBC256");
+                    break;
+            }
+            bh.EncryptMessage();
+            ad.Close();
+            bf.Close();
+            if (ba.Length > 0) {
+                new FilePath(ba).Delete();
+            }
+            ba = ar + ".encrypted";
+            ad = new FileInputStream(ba);
+        }
+        if (aq) {
+            ad.Close();
+            FilePath bj = new FilePath(ba);
+            DictionaryHelper.MoveFile(ba, System.IO.Path.Combine(bj.GetParent(), ao + ".processed"));
+            encodedFilePath = bj.GetPath();
+            ad = null;
+        } else {
+            processedFilePath = ba;
+        }
+        return ad;
+    }
+    private void SendFileData() {
+        bytesSent = 0L;
+        string ad = GetFormattedFileDateTime();
+        RaiseFileStart(1, new string[]{
+            sendFilePath
+        }, sendFileName, ad, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator());
+        ByteStream2 ao = uploadStream;
+        try {
+            if (ao == null && uploadData != null) {
+                ao = new ByteArrayDataSource(uploadData);
+            } else if (ao == null && uploadData == null) {
+                ao = new FileInputStream(sendFilePath);
+            }
+            if (IsSignedReceiptActive() && !IsRouting()) {
+                outgoingHeader.InitCrypto();
+            }
+            processedFilePath = "";
+            ao = PrepareOutgoingStream(ao);
+            string aq = processedFilePath.Length > 0 ? processedFilePath : sendFilePath;
+            int ar = 1;
+            int ba = 0;
+            bytesSent = recordCount = 0;
+            int bb = OdetteMessages.ResolveBufferSize(recordFormat, IsCompressionActive() || IsSecurityActive(), maxRecordSize);
+            byte[] bc = bb > 0 ? new byte[bb] : new byte[4096];
+            ao = new BufferedReadStream2(ao);
+            PacketBuffer bd = new PacketBuffer(true);
+            bd.WriteString("D");
+            while (true) {
+                ba = ao.Read(bc);
+                if (ba < 0) {
+                    break;
+                }
+                int bf = 0;
+                int bh = localSession.GetBufferSize();
+                bytesSent += ba;
+                while (bf < ba) {
+                    if (!sendingFile) {
+                        SendCommand(CommandEfid);
+                        return;
+                    }
+                    int bi = System.Math.Min(63, ba - bf);
+                    bi = System.Math.Min(bi, bh - (bd.PayloadLength() + 1));
+                    bool bj = bb != 0 && !(bf + bi < ba);
+                    if (bj) {
+                        recordCount++;
+                    }
+                    if (bb == 0) {
+                        bj = bf + bi >= ba && !((BufferedReadStream2)ao).EnsureBuffered();
+                    }
+                    bd.WriteByte(BuildSubrecordHeader(bj, false, bi));
+                    if (IsSignedReceiptActive() && !IsRouting()) {
+                        outgoingHeader.ProcessCipherInput(StringHelper.CopyRange(bc, bf, bi));
+                    }
+                    bd.WriteRange(bc, bf, bi);
+                    bf += bi;
+                    if (bd.PayloadLength() >= bh) {
+                        lock (SyncLock) {
+                            SendPacket(bd);
+                        }
+                        int bk = ba - bf;
+                        RaiseFileProgress(1, aq, sendFileName, ad, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), bytesSent - bk, SecurityProvider.EmptyBytes);
+                        if (ar == this.GetCreditCount()) {
+                            ar = 1;
+                        } else {
+                            ar++;
+                        }
+                        bd = new PacketBuffer(true);
+                        bd.WriteString("D");
+                    }
+                }
+            }
+            if (bd.PayloadLength() > 1) {
+                SendPacket(bd);
+                RaiseFileProgress(1, aq, sendFileName, ad, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), bytesSent, SecurityProvider.EmptyBytes);
+                if (ar == this.GetCreditCount()) {
+                    ar = 1;
+                } else {
+                    ar++;
+                }
+            }
+        } catch (System.Exception bn) {
+            throw new PgpException(679, "Error sending files specified: " + PgpException.GetMessage(bn));
+        } finally {
+            if (ao != null && server.IsWriterOpen()) {
+                try {
+                    ao.Close();
+                    if (this.GetLength(processedFilePath) > 0) {
+                        new FilePath(processedFilePath).Delete();
+                    }
+                } catch (System.IO.IOException) {
+                }
+                ao = null;
+            }
+            if (IsSignedReceiptActive() && !IsRouting()) {
+                outgoingHeader.FinishCipher();
+            }
+        }
+        RaiseFileComplete(1, sendFilePath, sendFileName, ad, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), 0, "", bytesSent, outgoingHeader.GetCipherDataText(), new bool[]{
+            true
+        });
+        SendCommand(CommandEfid);
+    }
+    private byte BuildSubrecordHeader(bool ad, bool ao, int aq) {
+        return (byte)(0 + (ad ? 128 : 0) + (ao ? 64 : 0) + (aq & 63));
+    }
+    private void SendEndSession(int ad, string ao) {
+        PacketBuffer aq = new PacketBuffer(true);
+        endSessionRecord.SetReasonCode(ad);
+        endSessionRecord.SetReasonText(ao);
+        endSessionRecord.WriteTo(aq, protocolVersion);
+        SendPacket(aq);
+        endSessionRecord.Reset();
+    }
+    private void SendCommand(int ad) {
+        if (ad == CommandNerp && protocolVersion < 2) {
+            throw new PgpException(688, "NERPs are unsupported in protocol version 1.2 and 1.3.");
+        }
+        PacketBuffer ao = new PacketBuffer(true);
+        try {
+            switch (ad) {
+                case CommandReadyMessage:
+                    ao.WriteString("IODETTE FTP READY ");
+                    ao.WriteBytes(SecurityProvider.CarriageReturnBytes);
+                    ao.WriteLengthHeader();
+                    break;
+                case CommandSsid:
+                    localSession.WriteTo(ao);
+                    break;
+                case CommandSfid:
+                    outgoingHeader.WriteTo(ao, protocolVersion);
+                    break;
+                case CommandCd:
+                    ao.WriteString("R");
+                    break;
+                case CommandCdt:
+                    ao.WriteString("C");
+                    ao.WriteFixedString("", 2, "Reserved");
+                    break;
+                case CommandSfpa:
+                    if (protocolVersion == 3) {
+                        ao.WriteString("2");
+                        ao.WriteFixedNumber(0L, 17, "");
+                    } else {
+                        ao.WriteString("2");
+                        ao.WriteFixedNumber(0L, 9, "");
+                    }
+                    break;
+                case CommandSfna:
+                    ao.WriteString("3");
+                    ao.WriteString(answerReasonCode);
+                    ao.WriteString(answerRetry ? "Y" : "N");
+                    if (protocolVersion == 3) {
+                        ao.WriteFixedNumber((long)answerReasonText.Length, 3, "Answer Reason Length");
+                        ao.WriteString(answerReasonText);
+                    }
+                    break;
+                case CommandEfna:
+                    ao.WriteString("5");
+                    ao.WriteFixedNumber(99L, 2, "");
+                    break;
+                case CommandEfpa:
+                    ao.WriteString("4");
+                    ao.WriteString(fileAccepted ? "Y" : "N");
+                    if (!fileAccepted) {
+                        protocolPhase = 2;
+                    }
+                    break;
+                case CommandEfid:
+                    if (protocolVersion == 3) {
+                        ao.WriteString("T");
+                        ao.WriteFixedNumber((long)recordCount, 17, "");
+                        ao.WriteFixedNumber(bytesSent, 17, "Total Sent");
+                    } else {
+                        ao.WriteString("T");
+                        ao.WriteFixedNumber((long)recordCount, 9, "");
+                        ao.WriteFixedNumber(bytesSent, 12, "Total Sent");
+                    }
+                    break;
+                case CommandRtr:
+                    ao.WriteString("P");
+                    break;
+                case CommandEsid:
+                    endSessionRecord.WriteTo(ao, protocolVersion);
+                    endSessionRecord.Reset();
+                    break;
+                case CommandEerp:
+                    CertificateManager2 aq = IsSignedReceiptActive() ? GetAddressForTarget(4) : null;
+                    outgoingReceipt.WriteTo(ao, protocolVersion, aq, SyncLock, IsRouting());
+                    break;
+                case CommandNerp:
+                    CertificateManager2 ar = IsSignedReceiptActive() ? GetAddressForTarget(4) : null;
+                    outgoingReceipt.WriteReasonTo(ao, protocolVersion, ar, SyncLock, IsRouting());
+                    break;
+                case CommandSecd:
+                    ao.WriteString("J");
+                    break;
+            }
+            SendPacket(ao);
+        } catch (System.Exception ba) {
+            throw new PgpException(678, "Error building packet to send: " + PgpException.GetMessage(ba));
+        }
+    }
+    private void EndSession() {
+        if (CanEndSession()) {
+            CloseTransport();
+        }
+        base.Disconnect();
+    }
+    private void ProcessStartSession() {
+        remoteSession.ReadFrom(packet, 4);
+        this.SetProtocolVersion(remoteSession.GetProtocolLevelCode());
+        remoteSsid = remoteSession.GetRemoteSsidCode();
+        remotePassword = remoteSession.GetRemotePassword();
+        localSession.SetBufferSize(remoteSession.GetBufferSize());
+        localSession.SetExchangeFlag(remoteSession.GetExchangeFlag());
+        if (remoteSession.GetCredit() > MaxCreditCount) {
+            throw new PgpException(671, "OFTP protocol error.");
+        }
+        this.SetCreditCount(remoteSession.GetCredit());
+        if (protocolVersion == 3) {
+            SetSecureAuthentication(remoteSession.IsSecure());
+        }
+    }
+    private void ProcessAuthenticationChallenge() {
+        int ad = PacketBuffer.JoinBytes(packet[5], packet[6]);
+        byte[] ao = StringHelper.CopyRange(packet, 7, 7 + ad);
+        SmimeMessage aq = new SmimeMessage(new SmimeLogger(this), new object());
+        PacketBuffer ar;
+        try {
+            aq.SetInputBytes(ao);
+            aq.SetSigningIdentity(GetAddressForTarget(1));
+            aq.SetDecryptionIdentity(GetAddressForTarget(10));
+            aq.ApplyConfig("parseInternalHeaders=false");
+            aq.DecryptMessage();
+        } catch (System.Exception ba) {
+            string bb = "Authentication failed: " + PgpException.GetMessage(ba);
+            SendEndSession(12, bb);
+            WriteTokenCode(671, bb);
+            return;
+        }
+        ar = new PacketBuffer(true);
+        ar.WriteString("S");
+        ar.WriteBytes(aq.GetOutputBytes());
+        SendPacket(ar);
+    }
+    private void ProcessStartFile() {
+        receivingFile = true;
+        fileReceived = false;
+        incomingHeader.ReadFromBytes(packet, 4, protocolVersion);
+        virtualFileName = incomingHeader.GetOriginator();
+        originator = incomingHeader.GetDestination();
+        recordFormat = incomingHeader.GetFileFormatCode();
+        if (recordFormat == 2 || recordFormat == 3) {
+            recordCount = 0;
+        }
+        maxRecordSize = incomingHeader.GetMaxRecordSize();
+        if (protocolVersion == 3) {
+            restartPosition = incomingHeader.GetRestartPosition();
+            securityLevel = incomingHeader.GetSecurityLevel();
+            compress = incomingHeader.GetCompressionAlgorithm() == 1;
+            signedReceipt = StringHelper.EqualsIgnoreCase(incomingHeader.GetSignedEerpRequest(), "Y");
+            fileDescription = incomingHeader.GetDescription();
+        } else {
+            restartPosition = incomingHeader.GetRestartPosition();
+        }
+        receiveFilePaths[0] = receiveDirectory.Length > 0 ? ResolveReceivePath(receiveDirectory, incomingHeader.ExpandTemplate(receiveFileTemplate)) : "";
+        bool[] ad = new bool[]{
+            true
+        };
+        bool[] ao = new bool[]{
+            overwrite
+        };
+        int[] aq = new int[1];
+        string[] ar = new string[]{
+            ""
+        };
+        RaiseFileAccept(incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), ad, receiveFilePaths, ao, aq, ar);
+        if (IsSignedReceiptActive() && !IsRouting()) {
+            incomingHeader.InitCrypto();
+        }
+        overwrite = ao[0];
+        answerReasonCode = "";
+        if (!ad[0]) {
+            answerReasonCode = OdetteMessages.FormatCodeSafely(aq[0]);
+            answerReasonText = ar[0];
+            if (answerReasonText == null || answerReasonText.Length == 0) {
+                answerReasonText = OdetteMessages.ParseFileReason(answerReasonCode);
+            }
+        } else if (downloadStream != null) {
+            receiveFilePaths[0] = "";
+        } else if (!ao[0] && new FilePath(receiveFilePaths[0]).Exists()) {
+            answerReasonCode = 13.ToString();
+            answerReasonText = "File exists and overwrite is set to false.";
+        }
+        if (answerReasonCode.Length > 0) {
+            SendCommand(CommandSfna);
+            return;
+        }
+        RaiseFileStart(0, receiveFilePaths, incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator());
+        dataBufferCount = 0;
+        SendCommand(CommandSfpa);
+    }
+    private static string ResolveReceivePath(string ad, string ao) {
+        string aq = System.IO.Path.Combine(ad, ao);
+        string ar = System.IO.Path.GetFullPath(ad);
+        if (!ar.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) && !ar.EndsWith(System.IO.Path.AltDirectorySeparatorChar.ToString())) {
+            ar += System.IO.Path.DirectorySeparatorChar;
+        }
+        string ba = System.IO.Path.GetFullPath(aq);
+        if (!ba.StartsWith(ar, System.StringComparison.Ordinal)) {
+            throw new PgpException(FileIoErrorCode, "Invalid receive file name: the file must be stored inside the receive directory.");
+        }
+        return aq;
+    }
+    private void ProcessPositiveAnswer() {
+        StringHelper.ToText(packet, 5, packet.Length - 5);
+    }
+    private void ProcessNegativeAnswer() {
+        int ad = int.Parse(StringHelper.ToText(packet, 5, 2));
+        if (StringHelper.EqualsIgnoreCase(StringHelper.ToText(packet, 7, 1), "y")) {
+            retryRequested = true;
+        }
+        string ao;
+        if (protocolVersion == 3) {
+            int aq = int.Parse(StringHelper.ToText(packet, 8, 3));
+            if (aq > 0) {
+                string ar = aq > 0 ? StringHelper.ToText(packet, 11, aq) : "";
+                throw new PgpException(671, ad.ToString() + ": " + ar);
+            }
+        }
+        ao = OdetteMessages.GetFileReasonMessage(ad);
+        if (ad == 13) {
+            ao = "File exists and overwrite is set to false.";
+        }
+        throw new PgpException(671, ao);
+    }
+    private void ProcessEndFileAnswer() {
+        string ao = StringHelper.ToText(packet, 5, 1);
+        bool ad = server != null && server.GetSendCdAfterEfpa();
+        if (ao.Equals("Y") | ad) {
+            SendCommand(CommandCd);
+        } else {
+            protocolPhase = 2;
+        }
+    }
+    private void ProcessEndToEndResponse() {
+        incomingReceipt.ReadFromBytes(packet, 4, protocolVersion);
+        SetSenderCode(incomingReceipt.GetDestination());
+        SetSendFileName(incomingReceipt.GetOriginator());
+        string[] ad = new string[]{
+            incomingReceipt.GetDataText()
+        };
+        RaiseFileSend(incomingReceipt.GetVirtualFileName(), incomingReceipt.GetFormattedDate(server.GetCharsetModeValue()), incomingReceipt.GetDestination(), incomingReceipt.GetOriginator(), incomingReceipt.GetCreator(), incomingReceipt.GetReasonCodeValue(), incomingReceipt.GetReasonTextValue(), ad, incomingReceipt.GetExtraDataText(), 0);
+        byte[] ao = StringHelper.ToBytes(ad[0]);
+        byte[] aq = incomingReceipt.GetExtraData();
+        if (ao.Length != 0 && !IsRouting()) {
+            if (!ByteBuffer2.AreEqual(ao, incomingReceipt.GetData())) {
+                WriteTokenCode(ArgumentErrorCode, "Invalid hash.");
+            }
+            try {
+                SmimeMessage ba = new SmimeMessage(new SmimeLogger(this), new object());
+                ba.SetApplyBase64Encoding(false);
+                ba.SetInputBytes(aq);
+                ba.SetVerifiedSigner(receiptCertificate);
+                ba.ApplyConfig("parseInternalHeaders=false");
+                ba.VerifySignature();
+            } catch (System.Exception ar) {
+                WriteTokenCode(HashErrorCode, PgpException.GetMessage(ar));
+            }
+        }
+    }
+    private void ProcessNegativeResponse() {
+        incomingReceipt.ReadExtended(packet, 4, protocolVersion);
+        SetSenderCode(incomingReceipt.GetDestination());
+        SetSendFileName(incomingReceipt.GetOriginator());
+        string[] ad = new string[]{
+            incomingReceipt.GetDataText()
+        };
+        RaiseFileSend(incomingReceipt.GetVirtualFileName(), incomingReceipt.GetFormattedDate(server.GetCharsetModeValue()), incomingReceipt.GetDestination(), incomingReceipt.GetOriginator(), incomingReceipt.GetCreator(), incomingReceipt.GetReasonCodeValue(), incomingReceipt.GetReasonTextValue(), ad, incomingReceipt.GetExtraDataText(), 0);
+        byte[] ao = StringHelper.ToBytes(ad[0]);
+        byte[] aq = incomingReceipt.GetExtraData();
+        if (ao.Length != 0 && !IsRouting()) {
+            if (!ByteBuffer2.AreEqual(ao, incomingReceipt.GetData())) {
+                WriteTokenCode(ArgumentErrorCode, "Invalid hash.");
+            }
+            try {
+                SmimeMessage bb = new SmimeMessage(new SmimeLogger(this), new object());
+                bb.SetApplyBase64Encoding(false);
+                bb.SetInputBytes(aq);
+                bb.SetVerifiedSigner(receiptCertificate);
+                bb.ApplyConfig("parseInternalHeaders=false");
+                bb.VerifySignature();
+            } catch (System.Exception ar) {
+                WriteTokenCode(HashErrorCode, PgpException.GetMessage(ar));
+            }
+        }
+        if (!IsRouting()) {
+            string ba = OdetteMessages.GetAbortReasonText(incomingReceipt.GetReasonCodeValue());
+            WriteTokenCode(671, ba);
+        }
+    }
+    private void ProcessEndSession() {
+        int ad = int.Parse(StringHelper.ToText(packet, 5, 2));
+        string ao = "";
+        switch (ad) {
+            case 1:
+                ao += "Command not recognized.";
+                break;
+            case 2:
+                ao += "Protocol violation.";
+                break;
+            case 3:
+                ao += "Invalid client SSID code.";
+                break;
+            case 4:
+                ao += "Invalid client password.";
+                break;
+            case 5:
+                ao += "Local site emergency close down.";
+                break;
+            case 6:
+                ao += "Command contained invalid data.";
+                break;
+            case 7:
+                ao += "Exchange Buffer size error.";
+                break;
+            case 8:
+                ao += "Resources not available.";
+                break;
+            case 9:
+                ao += "Timeout.";
+                break;
+            case 10:
+                ao += "Mode or capabilities incompatible.";
+                break;
+            case 11:
+                ao += "Invalid challenge response.";
+                break;
+            case 12:
+                ao += "Secure authentication requirements incompatible";
+                break;
+            case 99:
+                ao += "Unspecified OFTP protocol error.";
+                break;
+        }
+        if (protocolVersion == 3 && packet.Length > 10) {
+            int aq = int.Parse(StringHelper.ToText(packet, 7, 3));
+            string ar = StringHelper.ToText(packet, 10, aq);
+            if (ar.Length > 0) {
+                ao = ao + " (" + ar + ")";
+            }
+        }
+        switch (ad) {
+            case 1:
+                WriteTokenCode(671, ao);
+                break;
+            case 2:
+                WriteTokenCode(671, ao);
+                break;
+            case 3:
+                WriteTokenCode(SsidErrorCode, ao);
+                break;
+            case 4:
+                WriteTokenCode(677, ao);
+                break;
+            case 5:
+                WriteTokenCode(671, ao);
+                break;
+            case 6:
+                WriteTokenCode(671, ao);
+                break;
+            case 7:
+                WriteTokenCode(671, ao);
+                break;
+            case 8:
+                WriteTokenCode(671, ao);
+                break;
+            case 9:
+                WriteTokenCode(201, ao);
+                break;
+            case 10:
+                WriteTokenCode(671, ao);
+                break;
+            case 11:
+                WriteTokenCode(671, ao);
+                break;
+            case 12:
+                WriteTokenCode(671, ao);
+                break;
+            case 99:
+                WriteTokenCode(671, ao);
+                break;
+        }
+        receiving = false;
+    }
+    private void ProcessEndFileNegativeAnswer() {
+        int ad = int.Parse(StringHelper.ToText(packet, 5, 2));
+        string ao = "[EFNA:" + ad.ToString() + "] ";
+        ao += OdetteMessages.GetExtendedFileReasonMessage(ad);
+        if (protocolVersion == 3 && packet.Length > 10) {
+            int aq = int.Parse(StringHelper.ToText(packet, 7, 3));
+            string ar = StringHelper.ToText(packet, 10, aq);
+            if (ar.Length > 0) {
+                ao = ao + " (" + ar + ")";
+            }
+        }
+        WriteTokenCode(671, ao);
+        receiving = false;
+    }
+    private static int GetSubrecordLength(byte[] ad) {
+        return ad[0] & 63;
+    }
+    private void ProcessData() {
+        if (!receivingFile) {
+            if (!fileReceived) {
+                FinishReceivedFile();
+            }
+            return;
+        }
+        if (receiveStream == null && downloadStream == null && !overwrite && receiveFilePaths[0].Length > 0 && new FilePath(receiveFilePaths[0]).Exists()) {
+            throw new PgpException(681, "Local file exists and overwrite is set to false.");
+        }
+        dataBufferCount++;
+        int ad = 5;
+        while (ad < packet.Length) {
+            if (!receivingFile) {
+                if (!fileReceived) {
+                    FinishReceivedFile();
+                }
+                return;
+            }
+            int ao = GetSubrecordLength(StringHelper.CopyRange(packet, ad, 1));
+            ad++;
+            if (IsSignedReceiptActive() && !IsRouting()) {
+                incomingHeader.ProcessCipherInput(StringHelper.CopyRange(packet, ad, ao));
+            }
+            this.WriteReceivedData(packet, ad, ao);
+            ad += ao;
+            if (!IsSecurityActive() && !IsCompressionActive()) {
+                if (recordFormat == 2 || recordFormat == 3) {
+                    recordCount++;
+                }
+            }
+        }
+        if (IsSimplifiedTransferEvent()) {
+            RaiseFileProgress(0, receiveFilePaths[0], incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), bytesReceived, SecurityProvider.EmptyBytes);
+        }
+        if (dataBufferCount >= this.GetCreditCount()) {
+            try {
+                PacketBuffer aq = new PacketBuffer(true);
+                aq.WriteString("C");
+                aq.WriteFixedString("", 2, "Reserved");
+                SendPacket(aq);
+                dataBufferCount = 0;
+            } catch (System.Exception ar) {
+                throw new PgpException(678, "Error sending packet: " + PgpException.GetMessage(ar));
+            }
+        }
+    }
+    private void FinishReceivedFile() {
+        if (IsSignedReceiptActive() && !IsRouting()) {
+            incomingHeader.FinishCipher();
+        }
+        bool[] ad;
+        try {
+            if (receiveStream != null) {
+                receiveStream.Close();
+            } else if (downloadStream != null && closeStreams) {
+                downloadStream.Close();
+            }
+            receiveStream = null;
+            if (tempReceiveFile.Length > 0) {
+                DecodeReceivedFile(receiveFilePaths[0], tempReceiveFile);
+            }
+        } catch (System.Exception ao) {
+            WriteTokenCode(679, "Error closing file: " + PgpException.GetMessage(ao));
+            throw new PgpException(679, "Error closing file: " + PgpException.GetMessage(ao));
+        }
+        fileAccepted = true;
+        ad = new bool[]{
+            fileAccepted
+        };
+        RaiseFileComplete(0, receiveFilePaths[0], incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), outgoingReceipt.GetReasonCodeValue(), outgoingReceipt.GetReasonTextValue(), bytesReceived, incomingHeader.GetCipherDataText(), ad);
+        fileAccepted = ad[0];
+        if (incomingHeader.HasValidFileDate() && incomingHeader.GetDestination().Equals(localSession.GetRemoteSsidCode())) {
+            RaiseFileError(receiveFilePaths[0], incomingHeader.GetJulianDay());
+        }
+        fileReceived = true;
+        receiving = false;
+        DictionaryHelper.PulseAll(SyncLock);
+    }
+    private string DecodeReceivedFile(string ad, string ao) {
+        FileInputStream aq = null;
+        FileOutputStream ar = null;
+        bool ba = false;
+        string bb = "";
+        string bc = "";
+        string bd = "";
+        try {
+            if (IsEncryptionActive()) {
+                try {
+                    try {
+                        bb = OdetteMessages.GenerateTempPath(tempPath, ad + ".decrypted", SyncLock);
+                        SmimeMessage bl = new SmimeMessage(new SmimeLogger(this), new object());
+                        bl.SetSigningIdentity(GetAddressForTarget(2));
+                        bl.SetDecryptionIdentity(GetAddressForTarget(10));
+                        bl.ApplyConfig("parseInternalHeaders=false");
+                        bl.SetInputFilePath(ao);
+                        bl.SetOutputFilePath(bb);
+                        bl.DecryptMessage();
+                        new FilePath(ao).Delete();
+                        ao = bb;
+                    } catch (System.Exception be) {
+                        outgoingReceipt.SetReasonCodeIfEmpty(33);
+                        outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(33));
+                        WriteTokenCode(671, 33.ToString() + ":" + OdetteMessages.GetAbortReasonText(33) + " (" + PgpException.GetMessage(be) + ")");
+                        ba = true;
+                    }
+                } finally {
+                    if (!ao.Equals(bb)) {
+                        OdetteMessages.DeleteFileQuietly(bb);
+                    }
+                }
+            }
+            if (!ba && IsCompressionActive()) {
+                try {
+                    try {
+                        bc = OdetteMessages.GenerateTempPath(tempPath, ad + ".decompressed", SyncLock);
+                        aq = new FileInputStream(ao);
+                        ar = new FileOutputStream(bc);
+                        SmimeMessageFilter bu = new SmimeMessageFilter((IBlockWriter)null, SyncLock, ar);
+                        bu.SetDisposeFlag(this.HasPendingWork());
+                        bu.SetEncrypted(false);
+                        bu.SetIsSigned(false);
+                        bu.SetAutoFlushInput(false);
+                        bu.ProcessMessage("Content-Type: application/pkcs7-mime; smime-type=compressed-data;", aq);
+                        aq.Close();
+                        aq = null;
+                        ar.Close();
+                        ar = null;
+                        new FilePath(ao).Delete();
+                        ao = bc;
+                    } catch (System.Exception bh) {
+                        outgoingReceipt.SetReasonCodeIfEmpty(32);
+                        outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(32));
+                        WriteTokenCode(671, 32.ToString() + ":" + OdetteMessages.GetAbortReasonText(32) + " (" + PgpException.GetMessage(bh) + ")");
+                        ba = true;
+                    }
+                } finally {
+                    if (aq != null) {
+                        try {
+                            aq.Close();
+                            aq = null;
+                        } catch (System.IO.IOException) {
+                        }
+                    }
+                    if (ar != null) {
+                        try {
+                            ar.Close();
+                            ar = null;
+                        } catch (System.IO.IOException) {
+                        }
+                    }
+                    if (!ao.Equals(bc)) {
+                        OdetteMessages.DeleteFileQuietly(bc);
+                    }
+                }
+            }
+            if (!ba && IsSigningActive()) {
+                try {
+                    try {
+                        bd = OdetteMessages.GenerateTempPath(tempPath, ad + ".verified", SyncLock);
+                        aq = new FileInputStream(ao);
+                        ar = new FileOutputStream(bd);
+                        SmimeMessage bi = new SmimeMessage(new SmimeLogger(this), new object());
+                        if (rolloverVerifyCertificate != null) {
+                            bi.GetAdditionalCertificates().Add(rolloverVerifyCertificate);
+                        }
+                        if (verifyCertificate != null) {
+                            bi.GetAdditionalCertificates().Add(verifyCertificate);
+                        }
+                        bi.SetInputStream(aq);
+                        bi.SetOutputStream(ar);
+                        bi.ApplyConfig("parseInternalHeaders=false");
+                        bi.VerifySignature();
+                        aq.Close();
+                        aq = null;
+                        ar.Close();
+                        ar = null;
+                        new FilePath(ao).Delete();
+                        ao = bd;
+                    } catch (System.Exception bj) {
+                        outgoingReceipt.SetReasonCodeIfEmpty(31);
+                        outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(31));
+                        WriteTokenCode(671, 31.ToString() + ":" + OdetteMessages.GetAbortReasonText(31) + " (" + PgpException.GetMessage(bj) + ")");
+                        ba = true;
+                    }
+                } finally {
+                    if (aq != null) {
+                        try {
+                            aq.Close();
+                            aq = null;
+                        } catch (System.IO.IOException) {
+                        }
+                    }
+                    if (ar != null) {
+                        try {
+                            ar.Close();
+                            ar = null;
+                        } catch (System.IO.IOException) {
+                        }
+                    }
+                    if (!ao.Equals(bd)) {
+                        OdetteMessages.DeleteFileQuietly(bd);
+                    }
+                }
+            }
+            if (IsSecurityActive() || IsCompressionActive()) {
+                if (ba) {
+                    if (server.GetDeleteOnError()) {
+                        new FilePath(ao).Delete();
+                    }
+                } else {
+                    if (overwrite) {
+                        new FilePath(ad).Delete();
+                    }
+                    if (!DictionaryHelper.MoveFile(ao, ad)) {
+                        WriteTokenCode(679, "Error processing file: Failed to move the result file from '" + ao + "' to '" + ad + "'.");
+                        throw new PgpException(679, "Error processing file: Failed to move the result file from '" + ao + "' to '" + ad + "'.");
+                    }
+                }
+            }
+        } catch (System.Exception bk) {
+            WriteTokenCode(679, "Error processing file: " + PgpException.GetMessage(bk));
+            throw new PgpException(679, "Error processing file: " + PgpException.GetMessage(bk));
+        }
+        return ad;
+    }
+    private void WriteReceivedData(byte[] ad, int ao, int aq) {
+        try {
+            string ar;
+            if (receiveStream == null && downloadStream != null) {
+                SmimeMessageFilter ba = new SmimeMessageFilter((IBlockWriter)new SmimeLogger(this), SyncLock, downloadStream);
+                ba.SetDisposeFlag(this.HasPendingWork());
+                ba.SetEncrypted(!IsRouting() && IsEncryptionActive());
+                ba.SetEmptyHeadersAllowed(!IsRouting() && IsCompressionActive());
+                ba.SetIsSigned(!IsRouting() && IsSigningActive());
+                ba.SetSigningCertificate(GetAddressForTarget(2));
+                ba.SetRolloverCertificate(GetAddressForTarget(10));
+                if (rolloverVerifyCertificate != null) {
+                    ba.AddRecipientCertificate(rolloverVerifyCertificate);
+                }
+                if (verifyCertificate != null) {
+                    ba.AddRecipientCertificate(verifyCertificate);
+                }
+                ba.SetAutoFlushInput(false);
+                receiveStream = new ChunkedOutputStream(ba, closeStreams);
+            }
+            if (receiveStream == null && receiveFilePaths[0].Length > 0) {
+                bytesReceived = 0L;
+                string bb = receiveFilePaths[0];
+                if ((IsSecurityActive() || IsCompressionActive()) && !IsRouting()) {
+                    bb = OdetteMessages.GenerateTempPath(tempPath, bb + ".tmp", SyncLock);
+                    tempReceiveFile = bb;
+                } else {
+                    tempReceiveFile = "";
+                }
+                receiveStream = new FileOutputStream(bb);
+            }
+            bytesReceived += aq;
+            ar = tempReceiveFile.Length > 0 ? tempReceiveFile : receiveFilePaths[0];
+            if (!IsSimplifiedTransferEvent()) {
+                RaiseFileProgress(0, ar, incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), bytesReceived, StringHelper.CopyRange(ad, ao, aq));
+            }
+            if (receiveStream != null) {
+                receiveStream.Write(ad, ao, aq);
+            }
+        } catch (System.Exception bc) {
+            WriteTokenCode(679, "Error writing data to file: " + PgpException.GetMessage(bc));
+            throw new PgpException(679, "Error writing data to file: " + PgpException.GetMessage(bc));
+        }
+    }
+    public override void OnDataReceived(byte[] ad, bool ao) {
+        try {
+            switch (readPhase) {
+                case 0:
+                    SystemUtils.CopyElements(ad, 0, header, headerOffset, ad.Length);
+                    headerOffset += ad.Length;
+                    if (headerOffset < header.Length) {
+                        SetReadLength(header.Length - headerOffset);
+                    } else {
+                        int aq = StringHelper.ReadNumber(header, 1, 3);
+                        if (aq - headerOffset == 0) {
+                            SetReadLength(4);
+                            headerOffset = 0;
+                        } else {
+                            packet = new byte[aq];
+                            SystemUtils.CopyElements(header, 0, packet, 0, header.Length);
+                            SetReadLength(aq - headerOffset);
+                            packetOffset = 4;
+                            readPhase = 1;
+                        }
+                    }
+                    break;
+                case 1:
+                    SystemUtils.CopyElements(ad, 0, packet, packetOffset, ad.Length);
+                    packetOffset += ad.Length;
+                    if (packetOffset < packet.Length) {
+                        SetReadLength(packet.Length - packetOffset);
+                    } else {
+                        TrackPacket(0, packet);
+                        SetReadLength(4);
+                        readPhase = 0;
+                        headerOffset = 0;
+                        HandlePacket();
+                    }
+                    break;
+            }
+        } catch (System.Exception ba) {
+            SetLastException(ba as PgpException ?? new PgpException(ba));
+            string bb = ba.Message;
+            try {
+                SendEndSession(99, bb);
+            } catch (System.Exception) {
+            }
+        }
+        DictionaryHelper.PulseAll(SyncLock);
+        base.OnDataReceived(ad, ao);
+    }
+    public override void OnDisconnectionComplete(int ad, string ao) {
+        try {
+            if (receiveStream != null) {
+                receiveStream.Close();
+            } else if (downloadStream != null && closeStreams) {
+                downloadStream.Close();
+            }
+            receiveStream = null;
+            if (tempReceiveFile.Length > 0) {
+                new FilePath(tempReceiveFile).Delete();
+            }
+        } catch (System.Exception aq) {
+            WriteTokenCode(679, "Error closing file: " + PgpException.GetMessage(aq));
+            throw new PgpException(679, "Error closing file: " + PgpException.GetMessage(aq));
+        }
+        base.OnDisconnectionComplete(ad, ao);
+    }
+    private void TrackPacket(int ad, byte[] ao) {
+        int aq = ao[4];
+        bool ar = ad == 0;
+        switch (aq) {
+            case CommandSsrm:
+                protocolPhase = 1;
+                break;
+            case CommandSsid:
+                if (!ar) {
+                    protocolPhase = 2;
+                }
+                break;
+            case CommandSfid:
+                protocolPhase = 3;
+                break;
+            case CommandSfpa:
+                protocolPhase = 4;
+                break;
+            case CommandSfna:
+                protocolPhase = 9;
+                WriteTokenCode(687, "File was not accepted by the destination.");
+                break;
+            case CommandEfid:
+                protocolPhase = 5;
+                break;
+            case CommandEfpa:
+                protocolPhase = 6;
+                break;
+            case CommandEfna:
+                protocolPhase = 6;
+                WriteTokenCode(687, "File was not successfully received by the destination.");
+                break;
+            case CommandEsid:
+                protocolPhase = 8;
+                break;
+            case CommandEerp:
+                protocolPhase = 7;
+                break;
+            case CommandNerp:
+                protocolPhase = 7;
+                if (ar) {
+                    WriteTokenCode(687, "The file was not processed successfully by the destination.");
+                }
+                break;
+        }
+        if (server.IsTransportEncrypted() && aq == CommandSsid) {
+            ao = OftpSession2.ApplyPadding(ao);
+        }
+        if (server != null && server.GetFriendlyLogFormat()) {
+            ao = OftpSession2.ComputeDigest(ao);
+        }
+        RaiseDataRecord(ad, ao, aq, OdetteMessages.GetCommandDescription(aq));
+        if (aq == CommandCd) {
+            ToggleSpeaker();
+        }
+    }
+    public override void OnRequestComplete() {
+        SetReadLength(4);
+        SendCommand(CommandReadyMessage);
+    }
+    public void NotifyReadyToTransfer() {
+        server.NotifyClientClosed(SessionId);
+    }
+    public void RaiseAuthentication(string ad, string ao, int aq, int[] ar, bool[] ba, int[] bb, string[] bc) {
+        server.RaiseSessionEvent(SessionId, ad, ao, aq, ar, ba, bb, bc);
+    }
+    public void RaiseFileAccept(string ad, string ao, string aq, string ar, bool[] ba, string[] bb, bool[] bc, int[] bd, string[] be) {
+        server.RaiseFileStatusChanged(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be);
+    }
+    public void RaiseDataRecord(int ad, byte[] ao, int aq, string ar) {
+        server.RaiseDataReceived(SessionId, ad, ao, aq, ar);
+    }
+    public void RaiseFileStart(int ad, string[] ao, string aq, string ar, string ba, string bb) {
+        server.RaiseReceiptEvent(SessionId, ad, ao, aq, ar, ba, bb);
+    }
+    public void RaiseFileProgress(int ad, string ao, string aq, string ar, string ba, string bb, long bc, byte[] bd) {
+        server.RaiseFileCompleted(SessionId, ad, ao, aq, ar, ba, bb, bc, bd);
+    }
+    public void RaiseFileComplete(int ad, string ao, string aq, string ar, string ba, string bb, int bc, string bd, long be, string bf, bool[] bh) {
+        server.RaiseFileTransferred(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf, bh);
+    }
+    public void RaiseFileSend(string ad, string ao, string aq, string ar, string ba, int bb, string bc, string[] bd, string be, int bf) {
+        server.RaiseSessionAlert(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf);
+    }
+    public void RaiseFileError(string ad, int ao) {
+        server.RaiseNotification(SessionId, ad, ao);
+    }
+}
+}

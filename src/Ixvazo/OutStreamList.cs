@@ -1,0 +1,10 @@
+namespace Ixvazo
+{
+    internal sealed class OutStreamList : IListSink
+    {
+        public IWritableStream GetOutStream(int index)
+        {
+            return (IWritableStream)this.l.U(index);
+        }
+    }
+}

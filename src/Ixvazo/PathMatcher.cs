@@ -1,0 +1,237 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Summary description for PathMatcher.
+	/// </summary>
+	internal sealed class PathMatcher
+	{
+		/// <summary>
+		/// ModeAll matches everything. ModeAttribute tests one attribute, ModeName tests the tag
+		/// name, and ModePath walks "/"-separated steps.
+		/// </summary>
+		private const int ModePath = 2;
+		private const int ModeAll = 3;
+		private const int ModeAttribute = 0;
+		private const int ModeName = 1;
+		private int mode; /* m_iWildcard */
+		private TextBuffer path = new TextBuffer(); /* m_oPathValue */
+		private NamespaceSelector selector = new NamespaceSelector(); /* zAttribute */
+		private ObjectList selectors = new ObjectList(); /* zAttributeVect */
+		private ObjectList matchStates = new ObjectList(); /* matchPathVect */
+
+		public PathMatcher()
+		{
+			Reset();
+		}
+
+		public void Reset()
+		{
+			this.mode = ModeAttribute;
+			path.B();
+			selector.Reset();
+			selectors.Clear();
+			matchStates.Clear();
+		}
+
+		public string GetPath()
+		{
+			return path.H();
+		}
+
+		/// <summary>
+		/// Returns 0 when the path is accepted; on failure the mode stays at ModeAttribute from
+		/// Reset.
+		/// </summary>
+		public int ParsePath(string value) /* SetPath */
+		{
+			Reset();
+			TextBuffer trimmed = new TextBuffer();
+			trimmed.m(value);
+			trimmed.O();
+			path.m(value);
+			int result = 0;
+			// An empty path or a bare "/" matches every element.
+			if ((trimmed.N() == 0) || (trimmed.rr("/")))
+			{
+				this.mode = ModeAll;
+			}
+			else if (trimmed.rX("@"))
+			{
+				result = selector.Parse(value);
+				if (0 == result)
+				{
+					this.mode = ModeAttribute;
+				}
+			}
+			else if (trimmed.rX("/"))
+			{
+				TextBuffer part = new TextBuffer();
+				StringTokenizer tokenizer = new StringTokenizer();
+				tokenizer.Initialize(value, "/");
+				while (tokenizer.HasMoreTokens())
+				{
+					part.m(tokenizer.NextToken());
+					part.O();
+					// Empty segments are skipped, so "//a" and "/a/" parse like "/a".
+					if (part.N() > 0)
+					{
+						NamespaceSelector step = new NamespaceSelector();
+						result = step.Parse(part.H());
+						if (0 != result)
+						{
+							return result;
+						}
+
+						selectors.Add(step);
+					}
+				}
+
+				if (result == 0)
+				{
+					this.mode = ModePath;
+				}
+			}
+			else
+			{
+				result = selector.Parse(value);
+				// A plain name cannot carry an index or an attribute condition.
+				if (selector.HasNameAndValue() || selector.IsPositional())
+				{
+					result = 1;
+				}
+
+				if (0 == result)
+				{
+					this.mode = ModeName;
+				}
+			}
+
+			return result;
+		}
+
+		public bool Matches(NameMap map) /* IsPathMatch */
+		{
+			if (ModeAll == this.mode)
+			{
+				return true;
+			}
+			else if (ModeAttribute == this.mode)
+			{
+				return selector.MatchesValue(map);
+			}
+			else if (ModeName == this.mode)
+			{
+				return selector.MatchesNamespace(map);
+			}
+			else if (ModePath == this.mode)
+			{
+				// Only the newest state is checked, which is the one for the deepest element
+				// reached so far.
+				if (matchStates.w() == 0)
+				{
+					return false;
+				}
+
+				NamespaceMatchState state = (NamespaceMatchState) matchStates.j();
+				if (state.GetLastNamespace() == null)
+				{
+					if (state.GetPosition() >= selectors.w())
+					{
+						return true;
+					}
+				}
+				else
+				{
+					NamespaceSelector step = (NamespaceSelector) selectors.U(state.GetPosition());
+					if (state.Matches(map, step))
+					{
+						if (state.GetPosition() == (selectors.w() - 1))
+						{
+							return true;
+						}
+
+						// The step matched but the path is not finished, so a new state is pushed
+						// that waits for this element's children to match the next step.
+						NamespaceMatchState next = new NamespaceMatchState();
+						next.SetNamespace(map);
+						next.SetPosition(state.GetPosition() + 1);
+						if ((selectors.w() > state.GetPosition() + 1))
+						{
+							NamespaceSelector nextStep = (NamespaceSelector) selectors.U(state.GetPosition() + 1);
+							next.SetPendingName(nextStep.GetExpression());
+						}
+
+						matchStates.Add(next);
+					}
+				}
+			}
+			else
+			{
+				return false;
+			}
+
+			return false;
+		}
+		
+		/// <summary>
+		/// Must be called for each element before Matches. A null parent starts a new document and
+		/// resets all states.
+		/// </summary>
+		public void Advance(NameMap parent, NameMap current) /* SetSlfDefNS */
+		{
+			if (this.mode != ModePath)
+				return;
+			if (parent == null)
+			{
+				matchStates.Clear();
+				NamespaceMatchState state = new NamespaceMatchState();
+				state.SetNamespace(current);
+				NamespaceSelector first = (NamespaceSelector) selectors.U(0);
+				bool matched = false;
+				// A first step with a condition, or one whose name does not match, does not fix
+				// the root. A conditional step keeps position 0, so it is tested against the
+				// root's children.
+				if (first.HasNameAndValue() || first.IsPositional())
+				{
+					state.SetPosition(0);
+					matched = true;
+				}
+				else if (first.MatchesNamespace(current))
+				{
+					state.SetPosition(1);
+					matched = true;
+				}
+
+				if (selectors.w() > 1)
+				{
+					NamespaceSelector second = (NamespaceSelector) selectors.U(1);
+					state.SetPendingName(second.GetExpression());
+				}
+
+				if (matched)
+				{
+					matchStates.Add(state);
+				}
+			}
+			else
+			{
+				for (int index = 0; index < matchStates.w(); index++)
+				{
+					NamespaceMatchState state = (NamespaceMatchState) matchStates.U(index);
+					if (state.GetNamespace() == parent)
+					{
+						state.SetLastNamespace(current);
+						// States pushed after the state of the parent refer to elements the
+						// traversal has already left, so they are dropped.
+						for (int last = matchStates.w() - 1; last > index; last--)
+						{
+							matchStates.qx(last);
+						}
+					}
+				}
+			}
+
+			return;
+		}
+	} /* PathMatcher */
+} /* Ixvazo */

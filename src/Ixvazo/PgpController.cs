@@ -1,0 +1,1509 @@
+using System;
+using System.Runtime.CompilerServices;
+namespace Ixvazo
+{
+
+	internal sealed class PgpController : PgpPacketHandler
+	{
+
+		private const int FunctionListKeys = 0;
+		private const int FunctionSaveKeyring = 1;
+		private const int FunctionImportKeyFile = 2;
+		private const int FunctionDeleteKey = 3;
+		private const int FunctionCreateKey = 4;
+		private const int FunctionAddUserId = 5;
+		private const int FunctionExportSecretKey = 6;
+		private const int FunctionSignUserId = 7;
+		private const int FunctionSetExpiration = 8;
+		private const int FunctionChangePassphrase = 9;
+		private const int FunctionExportPublicKey = 10;
+		private const int FunctionListSignatures = 11;
+		private const int FunctionListSubkeys = 12;
+		private const int FunctionReset = 13;
+		private const int FunctionLoadKeyring = 14;
+		private const int FunctionVerifyPassphrase = 15;
+		private const int FunctionImportKeyData = 16;
+		private const int FunctionRevokeKey = 17;
+		private const int FunctionAddRevoker = 18;
+		private const int FunctionAddSubkey = 19;
+		private const int FunctionLoadKeyringData = 20;
+
+		private PgpKeyManager currentKey;
+		private TextBuffer keyringFiles = new TextBuffer();
+		private KeyringManager keyring = new KeyringManager();
+		private TextBuffer output = new TextBuffer();
+		private TextBuffer revocationOutput = new TextBuffer();
+		private int publicKeyLength;
+		private int subkeyLength;
+		private TextBuffer signatureHashAlgorithm = new TextBuffer();
+		private TextBuffer keyEncryptionAlgorithm = new TextBuffer();
+		private TextBuffer publicKeyAlgorithm = new TextBuffer();
+		private TextBuffer subkeyAlgorithm = new TextBuffer();
+		private TextBuffer curve = new TextBuffer();
+		private TextBuffer subkeyCurve = new TextBuffer();
+		private TextBuffer publicKeyringFile = new TextBuffer();
+		private TextBuffer secretKeyringFile = new TextBuffer();
+		private TextBuffer revocationReason = new TextBuffer();
+		private int keyUsage;
+		private int subkeyUsage;
+		private int keyValidityDays;
+		private int logLevel;
+		private bool importAllKeys;
+		private bool autoSelectHash;
+		private bool createRsaSubkeyForEncrypt;
+		private bool allowEmptyPassword;
+		private bool passphraseOption;
+		private int revocationCode;
+		private int keySelectionMethod;
+		private IMessageWriter2 messageWriter;
+
+		public PgpController(object c, object f) : base(f)
+		{
+			if (c is IMessageWriter2)
+			{
+				messageWriter = (IMessageWriter2) c;
+			}
+
+			InitializeDefaults();
+			keyring.SetListener(this);
+			currentKey = new PgpKeyManager();
+			currentKey.SetMonitor(this);
+			currentKey.SetPassphraseProvider(this);
+			keySelectionMethod = 2;
+		}
+
+		/// <summary>
+		/// Get the current key
+		/// </summary>
+
+		public PgpKeyManager GetSyncLock()
+		{
+			return currentKey;
+		}
+
+		/// <summary>
+		/// Set the current key; a null key is replaced by an empty one
+		/// </summary>
+
+		public void SetCurrentKey(PgpKeyManager c)
+		{
+			currentKey = c != null ? c : new PgpKeyManager();
+			currentKey.SetMonitor(this);
+			currentKey.SetPassphraseProvider(this);
+		}
+
+		public string GetOutput()
+		{
+			return keyringFiles.H();
+		}
+
+		/// <summary>
+		/// Reset the keyrings. This function is used to Reset a context for another cryptographic
+		/// operation.
+		/// 
+		/// <para>
+		/// -- If the input value is empty and the default keyring files are set, the current
+		/// key is reset.
+		/// </para>
+		/// </summary>
+
+		public void LoadKeyring(string c)
+		{
+			keyring.ClearKeys();
+			if (PgpCryptoHelper.IsNullOrEmptyText(c) && publicKeyringFile.rr("pubring.gpg") && secretKeyringFile.rr("secring.gpg"))
+			{
+				SetCurrentKey((PgpKeyManager) null);
+			}
+			else
+			{
+				keyring.LoadKeyFiles(c, publicKeyringFile.H(), secretKeyringFile.H());
+				SetCurrentKey(keyring.FindKey("*"));
+			}
+			keyringFiles.m(c);
+		}
+		/// <summary>
+		/// Reset the keyrings. This function is used to reset a context for another cryptographic
+		/// operation.
+		/// 
+		/// oPublicKeyring: [in] buffer that holds the file content of public keyring
+		/// oPublicKeyringLength: [in] length in byte of public keyring
+		/// oSecretKeyring: [in] buffer that holds the file content of secret keyring
+		/// oSecretKeyringLength: [in] length in byte of secret keyring
+		/// </summary>
+		public void LoadKeyringData(byte[] c, int f, byte[] n, int p)
+		{
+			keyring.ClearKeys();
+			keyringFiles.B();
+			if (f == 0 && p == 0)
+			{
+				SetCurrentKey((PgpKeyManager) null);
+			}
+			else
+			{
+				keyring.LoadKeyData(c, f, n, p);
+				SetCurrentKey(keyring.FindKey("*"));
+			}
+		}
+
+		public int GetKeySelection()
+		{
+			return keySelectionMethod;
+		}
+
+		public void SetState(int c)
+		{
+			keySelectionMethod = c;
+		}
+
+		public int GetLastError()
+		{
+			return currentKey.GetTrustLevel();
+		}
+
+		public string IsLegacyPlatformSecurity()
+		{
+			return Invoke(0, null);
+		}
+
+		public void SetEncoding(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(1, f);
+		}
+
+		public void UnlockKey(string c, string f)
+		{
+			object[] n = new object[]{c, f};
+			Invoke(2, n);
+		}
+
+		public void ImportKeyData(byte[] c, string f)
+		{
+			int n = c.Length;
+			object[] p = new object[]{c, n, f};
+			Invoke(FunctionImportKeyData, p);
+		}
+
+		public void DeleteKey(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(3, f);
+		}
+
+		public void CreateKey(string c, string f)
+		{
+			object[] n = new object[]{c, f};
+			Invoke(4, n);
+		}
+
+		public void AddSubkey()
+		{
+			Invoke(FunctionAddSubkey, null);
+		}
+
+		public void ApplyConfig(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(14, f);
+		}
+
+		public void ImportKeyringBytes(byte[] c, byte[] f)
+		{
+			int n = f.Length;
+			int p = c.Length;
+			object[] aa = new object[]{c, p, f, n};
+			Invoke(20, aa);
+		}
+
+		public void GetLength(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(5, f);
+		}
+
+		public void ExportSecretKey(string c, bool f)
+		{
+			object[] n = new object[]{c, f};
+			Invoke(6, n);
+		}
+
+		public void SignUserId(string c, string f)
+		{
+			object[] n = new object[]{c, f};
+			Invoke(7, n);
+		}
+
+		public void SetKeyExpiration(int c)
+		{
+			object[] f = new object[]{c};
+			Invoke(8, f);
+		}
+
+		public void ParseInt(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(9, f);
+		}
+
+		public void ExportPublicKey(string c, bool f)
+		{
+			object[] n = new object[]{c, f};
+			Invoke(10, n);
+		}
+
+		public string ListSignatures()
+		{
+			return Invoke(11, null);
+		}
+
+		public string ListSubkeys()
+		{
+			return Invoke(FunctionListSubkeys, null);
+		}
+
+		public bool ParseLong(string c)
+		{
+			object[] f = new object[]{c};
+			return Invoke(FunctionVerifyPassphrase, f).Length > 0;
+		}
+
+		public string RevokeKey(string c)
+		{
+			object[] f = new object[]{c};
+			return Invoke(17, f);
+		}
+
+		public void AddRevoker(string c)
+		{
+			object[] f = new object[]{c};
+			Invoke(FunctionAddRevoker, f);
+		}
+
+		public void Reset()
+		{
+			Invoke(PgpController.FunctionReset, null);
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty c)
+		{
+			if (c.IsNamed("PublicKeyLength"))
+			{
+				if (c.IsValueless())
+				{
+					return publicKeyLength.ToString() ?? "";
+				}
+				publicKeyLength = c.GetIntValue();
+			}
+			else if (c.IsNamed("DSAPublicSubKeyLength"))
+			{
+				if (c.IsValueless())
+				{
+					return subkeyLength.ToString() ?? "";
+				}
+				subkeyLength = c.GetIntValue();
+			}
+			else if (c.IsNamed("KeyUsage"))
+			{
+				if (c.IsValueless())
+				{
+					return keyUsage.ToString() ?? "";
+				}
+				keyUsage = c.GetIntValue();
+			}
+			else if (c.IsNamed("SubkeyUsage"))
+			{
+				if (c.IsValueless())
+				{
+					return subkeyUsage.ToString() ?? "";
+				}
+				subkeyUsage = c.GetIntValue();
+			}
+			else
+			{
+				if (c.IsValueless() && c.IsNamed("CurrentKeyPrimaryKeyUsageFlags"))
+				{
+					return GetLastError().ToString() ?? "";
+				}
+				if (c.IsNamed("PublicKeySignatureHashAlgorithm"))
+				{
+					if (c.IsValueless())
+					{
+						return signatureHashAlgorithm.H();
+					}
+					signatureHashAlgorithm.m(c.GetValue());
+				}
+				else if (c.IsNamed("KeyEncryptionAlgorithm"))
+				{
+					if (c.IsValueless())
+					{
+						return keyEncryptionAlgorithm.H();
+					}
+					keyEncryptionAlgorithm.m(c.GetValue());
+				}
+				else if (c.IsNamed("PublicKeyAlgorithm"))
+				{
+					if (c.IsValueless())
+					{
+						return publicKeyAlgorithm.H();
+					}
+					publicKeyAlgorithm.m(c.GetValue());
+				}
+				else if (c.IsNamed("SubKeyAlgorithm"))
+				{
+					if (c.IsValueless())
+					{
+						return subkeyAlgorithm.H();
+					}
+					subkeyAlgorithm.m(c.GetValue());
+				}
+				else if (c.IsNamed("Curve"))
+				{
+					if (c.IsValueless())
+					{
+						return curve.H();
+					}
+					curve.m(c.GetValue());
+				}
+				else if (c.IsNamed("SubkeyCurve"))
+				{
+					if (c.IsValueless())
+					{
+						return subkeyCurve.H();
+					}
+					subkeyCurve.m(c.GetValue());
+				}
+				else if (c.IsNamed("KeyValidityTime"))
+				{
+					if (c.IsValueless())
+					{
+						return keyValidityDays.ToString() ?? "";
+					}
+					keyValidityDays = c.GetIntValue();
+				}
+				else
+				{
+					if (c.IsNamed("RawKeyData") && c.IsValueless())
+					{
+						TextBuffer n = new TextBuffer();
+						DumpRawKeyData(n);
+						return n.H();
+					}
+					if (c.IsNamed("ImportAllKeys"))
+					{
+						if (c.IsValueless())
+						{
+							return importAllKeys.ToString() ?? "";
+						}
+						importAllKeys = c.GetBooleanValue();
+					}
+					else if (c.IsNamed("PublicKeyringFile"))
+					{
+						if (c.IsValueless())
+						{
+							return publicKeyringFile.H();
+						}
+						publicKeyringFile.m(c.GetValue());
+					}
+					else if (c.IsNamed("SecretKeyringFile"))
+					{
+						if (c.IsValueless())
+						{
+							return secretKeyringFile.H();
+						}
+						secretKeyringFile.m(c.GetValue());
+					}
+					else if (c.IsNamed("VersionHeader"))
+					{
+						if (c.IsValueless())
+						{
+							return PgpCryptoHelper.GetProductInfo();
+						}
+						PgpCryptoHelper.SetProductInfo(c.GetValue());
+					}
+					else if (c.IsNamed("KeyIdLength"))
+					{
+						if (c.IsValueless())
+						{
+							return PgpCryptoHelper.paddingBlockFactor.ToString() ?? "";
+						}
+						PgpCryptoHelper.paddingBlockFactor = c.GetIntValue() == 8 ? 8 : 4;
+					}
+					else
+					{
+						if (c.IsNamed("KeyPreferredSymmetricAlgorithms") && c.IsValueless())
+						{
+							TextBuffer p = new TextBuffer();
+							GetSyncLock().WriteOwnerTrust(p);
+							return PgpCryptoHelper.DescribeSubpacketValues(11, p.I());
+						}
+						if (c.IsNamed("KeyPreferredHashAlgorithms") && c.IsValueless())
+						{
+							TextBuffer aa = new TextBuffer();
+							GetSyncLock().WriteRevocation(aa);
+							return PgpCryptoHelper.DescribeSubpacketValues(21, aa.I());
+						}
+						if (c.IsNamed("KeyPreferredCompressionAlgorithms") && c.IsValueless())
+						{
+							TextBuffer ab = new TextBuffer();
+							GetSyncLock().WriteExpiration(ab);
+							return PgpCryptoHelper.DescribeSubpacketValues(22, ab.I());
+						}
+						if (c.IsNamed("LogLevel"))
+						{
+							if (c.IsValueless())
+							{
+								return logLevel.ToString() ?? "";
+							}
+							logLevel = c.GetIntValue();
+						}
+						else if (c.IsNamed("PreferredSymmetricAlgorithms"))
+						{
+							if (c.IsValueless())
+							{
+								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetSymmetricPreferences()));
+							}
+							byte[] an = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							PgpCryptoHelper.SetSymmetricPreferences(an, an.Length);
+						}
+						else if (c.IsNamed("PreferredHashAlgorithms"))
+						{
+							if (c.IsValueless())
+							{
+								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetHashPreferences()));
+							}
+							byte[] ao = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							PgpCryptoHelper.SetHashPreferences(ao, ao.Length);
+						}
+						else if (c.IsNamed("PreferredCompressionAlgorithms"))
+						{
+							if (c.IsValueless())
+							{
+								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetCompressionPreferences()));
+							}
+							byte[] ap = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							PgpCryptoHelper.SetCompressionPreferences(ap, ap.Length);
+						}
+						else if (c.IsNamed("AutoSelectDSASignatureHashAlgorithm") || c.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
+						{
+							if (c.IsValueless())
+							{
+								return autoSelectHash.ToString() ?? "";
+							}
+							autoSelectHash = c.GetBooleanValue();
+						}
+						else if (c.IsNamed("CreateRsaSubkeyForEncrypt"))
+						{
+							if (c.IsValueless())
+							{
+								return createRsaSubkeyForEncrypt.ToString() ?? "";
+							}
+							createRsaSubkeyForEncrypt = c.GetBooleanValue();
+						}
+						else if (c.IsNamed("AllowEmptyPassword"))
+						{
+							if (c.IsValueless())
+							{
+								return allowEmptyPassword.ToString() ?? "";
+							}
+							allowEmptyPassword = c.GetBooleanValue();
+						}
+						else if (c.IsNamed(""))
+						{
+							if (c.IsValueless())
+							{
+								return passphraseOption.ToString() ?? "";
+							}
+							passphraseOption = c.GetBooleanValue();
+						}
+						else
+						{
+							if (c.IsNamed("Revoker") && c.IsValueless())
+							{
+								return GetSyncLock().GetPassphraseText();
+							}
+							if (c.IsNamed("RevocationCode"))
+							{
+								if (c.IsValueless())
+								{
+									return GetSyncLock().GetSubkeyFlags().ToString() ?? "";
+								}
+								revocationCode = c.GetIntValue();
+							}
+							else if (c.IsNamed("RevocationReason"))
+							{
+								if (c.IsValueless())
+								{
+									return GetSyncLock().GetIssuerText();
+								}
+								revocationReason.m(c.GetValue());
+							}
+							else if (c.IsNamed("UseFipsCompliantAlgorithms"))
+							{
+								if (c.IsValueless())
+								{
+									return PgpCryptoHelper.IsFipsMode().ToString() ?? "";
+								}
+								PgpCryptoHelper.SetFipsMode(c.GetBooleanValue());
+								if (PgpCryptoHelper.IsFipsMode() && keyEncryptionAlgorithm.rK("CAST5"))
+								{
+									keyEncryptionAlgorithm.m("AES128");
+								}
+							}
+							else if (c.IsNamed("ContinueOnInvalidKey"))
+							{
+								if (c.IsValueless())
+								{
+									return keyring.IsStrict().ToString() ?? "";
+								}
+								keyring.SetStrict(c.GetBooleanValue());
+							}
+							else if (c.IsNamed("KeySelectionMethod"))
+							{
+								if (c.IsValueless())
+								{
+									return GetKeySelection().ToString() ?? "";
+								}
+								SetState(c.GetIntValue());
+							}
+							else
+							{
+								return base.ApplyConfigProperty(c);
+							}
+						}
+					}
+				}
+			}
+			return "";
+		}
+
+		private string Invoke(int c, object[] f)
+		{
+			string n = "";
+			PgpException p = null;
+			try
+			{
+				switch (c)
+				{
+					case 0:
+						n = ListKeysCore();
+						break;
+
+					case 1:
+						SaveKeyringCore((string) f[0]);
+						break;
+
+					case 14:
+						LoadKeyring((string) f[0]);
+						break;
+
+					case 20:
+						LoadKeyringData((byte[]) f[0], (int) f[1], (byte[]) f[2], (int) f[3]);
+						break;
+
+					case 2:
+						ImportKeyFileCore((string) f[0], (string) f[1]);
+						break;
+
+					case 16:
+						ImportKeyDataCore((byte[]) f[0], (int) f[1], (string) f[2]);
+						break;
+
+					case 3:
+						DeleteKeyCore((string) f[0]);
+						break;
+
+					case 4:
+						CreateKeyCore((string) f[0], (string) f[1]);
+						break;
+
+					case 19:
+						AddSubkeyCore();
+						break;
+
+					case 5:
+						AddUserIdCore((string) f[0]);
+						break;
+
+					case 6:
+						ExportSecretKeyCore((string) f[0], (bool) f[1]);
+						break;
+
+					case 7:
+						SignUserIdCore((string) f[0], (string) f[1]);
+						break;
+
+					case 8:
+						SetKeyExpirationCore((int) f[0]);
+						break;
+
+					case 9:
+						ChangePassphraseCore((string) f[0]);
+						break;
+
+					case 10:
+						ExportPublicKeyCore((string) f[0], (bool) f[1]);
+						break;
+
+					case 11:
+						n = ListSignaturesCore();
+						break;
+
+					case 12:
+						n = ListSubkeysCore();
+						break;
+
+					case 13:
+						ResetCore();
+						break;
+
+					case 15:
+						n = VerifyPassphraseCore((string) f[0]);
+						break;
+
+					case 17:
+						n = RevokeKeyCore((string) f[0]);
+						break;
+
+					case 18:
+						AddRevokerCore((string) f[0]);
+						break;
+				}
+			}
+			catch (PgpException aa)
+			{
+				p = aa;
+			}
+			finally
+			{
+				if (p != null)
+				{
+					ReportError(p.E(), p.N());
+					throw p;
+				}
+			}
+			return n;
+		}
+
+		private string ListKeysCore()
+		{
+			output.B();
+			ProcessKeyUserId("Listing keys from current keyring");
+			TextBuffer c = new TextBuffer();
+			TextBuffer f = new TextBuffer();
+			TextBuffer n = new TextBuffer();
+			ObjectList p = keyring.GetKeys();
+			for (int aa = 0; aa < p.w(); aa++)
+			{
+				PgpKeyManager ab = (PgpKeyManager) p.U(aa);
+				c.B();
+				f.B();
+				n.B();
+				ab.WriteFingerprint(c);
+				ab.WriteSecretKey(f);
+				ab.WritePrimary(n);
+				ReportKeyFound(c.H(), f.H(), n.H(), ab.HasSecretKey(), ab.GetUserIdsText(), ab.GetUserIdCount(), ab.GetArmoredPublicKey());
+				ApplyKeyFlags(ab, true, true);
+			}
+			ProcessKeyUserId("Finished key listing");
+			return output.H();
+		}
+
+		private void SaveKeyringCore(string c)
+		{
+			keyring.SaveKeyring(c, publicKeyringFile.H(), secretKeyringFile.H());
+		}
+
+		private void ImportKeyFileCore(string c, string f)
+		{
+			TextBuffer n = new TextBuffer();
+			n.m(f);
+			keyring.ImportKeyFile(c, publicKeyringFile.H(), secretKeyringFile.H(), n, importAllKeys);
+			SetCurrentKey(keyring.FindKey(n.H()));
+			if (currentKey != null)
+			{
+				ProcessKeyFingerprint("Current key:");
+				ApplyKeyFlags(currentKey, true, true);
+			}
+		}
+
+		private void ImportKeyDataCore(byte[] c, int f, string n)
+		{
+			TextBuffer p = new TextBuffer();
+			p.m(n);
+			keyring.ImportKeyData(c, f, p, importAllKeys);
+			SetCurrentKey(keyring.FindKey(p.H()));
+			if (currentKey != null)
+			{
+				ProcessKeyFingerprint("Current key:");
+				ApplyKeyFlags(currentKey, true, true);
+			}
+		}
+
+		private void DeleteKeyCore(string c)
+		{
+			bool f = false;
+			if (currentKey != null)
+			{
+				f = currentKey.HasKeyId(c) || currentKey.HasUserId(c);
+			}
+			keyring.DeleteKey(c);
+			if (f)
+			{
+				SetCurrentKey(keyring.FindKey("*"));
+			}
+		}
+
+		private void CreateKeyCore(string c, string f)
+		{
+			TextBuffer n = new TextBuffer();
+			ProcessKeyUserId("Starting to create key");
+			n.rY(signatureHashAlgorithm);
+			if (autoSelectHash)
+			{
+				int aa = 160;
+				byte ab = PgpCryptoHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm.H());
+				if (ab == FunctionAddSubkey || ab == 22)
+				{
+					aa = PgpCryptoHelper.GetEcdsaBitLength(PgpCryptoHelper.ValidateCurveForAlgorithm(ab, curve.H()));
+				}
+				else if (publicKeyLength >= 2048)
+				{
+					aa = 256;
+				}
+				n.m(PgpCryptoHelper.GetHashAlgorithmName(PgpCryptoHelper.SelectHashAlgorithm(publicKeyAlgorithm.H(), aa, PgpCryptoHelper.ParseHashAlgorithmId(n.H()))));
+				if (!n.rK(signatureHashAlgorithm.H()))
+				{
+					TextBuffer ac = new TextBuffer();
+					ac.m("Auto change signature hash algorithm to \"");
+					ac.r(n.H());
+					ac.r("\"");
+					ProcessKeyUserId(ac.H());
+				}
+			}
+			PgpKeyManager p = keyring.CreateKey(c, f, publicKeyLength, subkeyLength > 0 ? subkeyLength : publicKeyLength, keyUsage, n.H(), keyEncryptionAlgorithm.H(), publicKeyAlgorithm.H(), curve.H(), subkeyAlgorithm.H(), subkeyCurve.H(), subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), createRsaSubkeyForEncrypt, allowEmptyPassword);
+			SetCurrentKey(p);
+		}
+
+		private void AddSubkeyCore()
+		{
+			TextBuffer c = new TextBuffer();
+			c.m("Adding subkey to current key.");
+			ProcessKeyUserId(c.H());
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			byte f = SelectSignatureHash(c);
+			currentKey.AddSubkey(subkeyAlgorithm.H(), subkeyCurve.H(), subkeyLength > 0 ? subkeyLength : publicKeyLength, subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), f);
+		}
+
+		private void AddUserIdCore(string c)
+		{
+			TextBuffer f = new TextBuffer();
+			f.m("Adding user id \"");
+			f.r(c);
+			f.r("\" to current key");
+			ProcessKeyUserId(f.H());
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			byte n = SelectSignatureHash(f);
+			if (!PgpCryptoHelper.MatchesUserIdPattern(c))
+			{
+				throw new PgpException(121, PgpCryptoHelper.GetErrorDescription(121));
+			}
+			currentKey.ChangeOwnerTrust(c, n);
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			ProcessKeyUserId("The user id is added to current key");
+		}
+
+		private void ExportSecretKeyCore(string c, bool f)
+		{
+			TextBuffer n = new TextBuffer();
+			n.m("Exporting current secret key to \"");
+			n.r(c);
+			n.r("\" ");
+			n.r(f ? "with" : "without");
+			n.r(" ASCII armor");
+			ProcessKeyUserId(n.H());
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			TextBuffer p = new TextBuffer();
+			ProcessKeyFingerprint("Exporting current key");
+			TransferableKey.ExportKey(currentKey.GetSecretKeyRing(), p);
+			ApplyKeyFlags(currentKey, true, true);
+			if (f)
+			{
+				TextBuffer aa = new TextBuffer();
+				ProcessKeyFingerprint("Starting ASCII armor encoding");
+				ArmoredStream.EncodeBlock(aa, p.I(), p.N(), 2);
+				p.rY(aa);
+				ProcessKeyFingerprint("Finished ASCII armor encoding");
+			}
+			WriteToFile(c, p);
+			ProcessKeyUserId("Finished exporting secret key");
+		}
+
+		private void SignUserIdCore(string c, string f)
+		{
+			TextBuffer n = new TextBuffer();
+			n.m("Signing user id \"");
+			n.r(c);
+			n.r("\" of current key by key \"");
+			n.r(f);
+			n.r("\"");
+			ProcessKeyUserId(n.H());
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			byte p = SelectSignatureHash(n);
+			TextBuffer ab = new TextBuffer();
+			ab.m(c);
+			if (!ab.rr("*") && !currentKey.HasKeyId(c))
+			{
+				throw new PgpException(114, "The UserId does not exist in the current key.");
+			}
+			PgpKeyManager aa = keyring.FindKey(f);
+			if (aa == null || !aa.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the issuer key.");
+			}
+			ProcessKeyFingerprint("Issuer key:");
+			ApplyKeyFlags(aa, true, true);
+			aa.SetMonitor(this);
+			aa.SetPassphraseProvider(this);
+			currentKey.CertifyUserId(c, aa, p, keySelectionMethod);
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			ProcessKeyUserId("Finished signing user id");
+		}
+
+		private void SetKeyExpirationCore(int c)
+		{
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			currentKey.ChangeExpiration(PgpCryptoHelper.DaysToSeconds(c));
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+		}
+
+		private void ChangePassphraseCore(string c)
+		{
+			if (!allowEmptyPassword && PgpCryptoHelper.IsNullOrEmptyText(c))
+			{
+				throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
+			}
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			currentKey.ChangePassphrase(c, passphraseOption);
+		}
+
+		private void ExportPublicKeyCore(string c, bool f)
+		{
+			TextBuffer n = new TextBuffer();
+			n.m("Exporting current public key to \"");
+			n.r(c);
+			n.r("\" ");
+			n.r(f ? "with" : "without");
+			n.r(" ASCII armor");
+			ProcessKeyUserId(n.H());
+			if (currentKey == null || !currentKey.HasPublicKey() && !currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			TextBuffer p = new TextBuffer();
+			ProcessKeyFingerprint("Exporting current key");
+			TransferableKey.ExportKey(currentKey.GetPublicKeyRing(), p);
+			ApplyKeyFlags(currentKey, true, true);
+			if (f)
+			{
+				TextBuffer aa = new TextBuffer();
+				ProcessKeyFingerprint("Starting ASCII armor encoding");
+				ArmoredStream.EncodeBlock(aa, p.I(), p.N(), 1);
+				p.rY(aa);
+				ProcessKeyFingerprint("Finished ASCII armor encoding");
+			}
+			WriteToFile(c, p);
+			ProcessKeyUserId("Finished exporting public key");
+		}
+
+		private string ListSignaturesCore()
+		{
+			ProcessKeyUserId("Listing signatures of current key");
+			if (currentKey == null || !currentKey.HasPublicKey() && !currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			output.B();
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			currentKey.RefreshSignatures();
+			ProcessKeyUserId("Finished signature listing");
+			return output.H();
+		}
+
+		private string ListSubkeysCore()
+		{
+			ProcessKeyUserId("Listing subkeys of current key");
+			if (currentKey == null || !currentKey.HasPublicKey() && !currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			output.B();
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			currentKey.RefreshUserIds();
+			ProcessKeyUserId("Finished subkey listing");
+			return output.H();
+		}
+
+		private string VerifyPassphraseCore(string c)
+		{
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			ProcessKeyUserId("Starting verify passphrase of current key");
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			string f = currentKey.TryUnlock(c) ? "TRUE" : "";
+			ProcessKeyUserId("Finished verify passphrase");
+			return f;
+		}
+
+		private string RevokeKeyCore(string c)
+		{
+			TextBuffer f = new TextBuffer();
+			f.m("Revoking key \"");
+			f.r(c);
+			f.r("\" by current key");
+			ProcessKeyUserId(f.H());
+			revocationOutput.B();
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			byte n = SelectSignatureHash(f);
+			TextBuffer p = new TextBuffer();
+			p.m(c);
+			if (p.N() <= 0 || p.rr("*"))
+			{
+				currentKey.WriteSecretKey(p);
+				f.m("Use key id \"");
+				f.r(p.H());
+				f.r("\"");
+				ProcessKeyFingerprint(f.H());
+			}
+			PgpKeyManager aa = null;
+			if (currentKey.HasUserId(p.H()))
+			{
+				aa = currentKey;
+			}
+			else
+			{
+				aa = FindKey(p.H());
+			}
+			if (aa == null)
+			{
+				throw new PgpException(114, "Target key is not found.");
+			}
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			aa.CertifyKey(currentKey, p.H(), n, revocationCode, revocationReason.H(), keySelectionMethod);
+			ProcessKeyFingerprint("Revoked key:");
+			ApplyKeyFlags(aa, true, true);
+			ProcessKeyUserId("The key is revoked");
+			TextBuffer ab = new TextBuffer();
+			aa.WriteRevocationCert(p.H(), ab);
+			ArmoredStream.EncodeBlock(revocationOutput, ab.I(), ab.N(), 1);
+			return revocationOutput.H();
+		}
+
+		private void AddRevokerCore(string c)
+		{
+			TextBuffer f = new TextBuffer();
+			f.m("Adding revoker \"");
+			f.r(c);
+			f.r("\" to current key");
+			ProcessKeyUserId(f.H());
+			if (currentKey == null)
+			{
+				throw new PgpException(114, "The key is empty.");
+			}
+			if (!currentKey.HasSecretKey())
+			{
+				throw new PgpException(114, "The secret key is not available in the current key.");
+			}
+			if (currentKey.HasKeyId(c))
+			{
+				throw new PgpException(138, "You cannot appoint a key as its own designated revoker.");
+			}
+			byte n = SelectSignatureHash(f);
+			PgpKeyManager p = FindKey(c);
+			if (p == null)
+			{
+				throw new PgpException(114, "Revoker public key is not found.");
+			}
+			ProcessKeyFingerprint("Revoker key:");
+			ApplyKeyFlags(p, true, true);
+			currentKey.AddRevoker(p, false, n, keySelectionMethod);
+			ProcessKeyFingerprint("Current key:");
+			ApplyKeyFlags(currentKey, true, true);
+			ProcessKeyUserId("The revoker is added to current key");
+		}
+
+		private void ResetCore()
+		{
+			ProcessKeyUserId("Resetting");
+			SetCurrentKey((PgpKeyManager) null);
+			keyringFiles.B();
+			keyring.ClearKeys();
+			output.B();
+			revocationOutput.B();
+			ProcessKeyUserId("Finished reset");
+		}
+
+		private void InitializeDefaults()
+		{
+			signatureHashAlgorithm.m("SHA256");
+			keyEncryptionAlgorithm.m("CAST5");
+			publicKeyAlgorithm.m("RSA");
+			subkeyAlgorithm.B();
+			curve.B();
+			keyringFiles.B();
+			output.B();
+			revocationOutput.B();
+			publicKeyringFile.m("pubring.gpg");
+			secretKeyringFile.m("secring.gpg");
+			publicKeyLength = 1024;
+			subkeyLength = 0;
+			keyUsage = FunctionVerifyPassphrase;
+			subkeyUsage = FunctionListSubkeys;
+			keyValidityDays = 365;
+			logLevel = 1;
+			importAllKeys = true;
+			autoSelectHash = true;
+			createRsaSubkeyForEncrypt = true;
+			allowEmptyPassword = false;
+			passphraseOption = false;
+			revocationCode = 0;
+			revocationReason.B();
+		}
+
+		private byte SelectSignatureHash(TextBuffer c)
+		{
+			byte f = PgpCryptoHelper.ParseHashAlgorithmId(signatureHashAlgorithm.H());
+			if (autoSelectHash)
+			{
+				byte n = PgpCryptoHelper.SelectHashAlgorithm(currentKey.GetUserIdsText(), currentKey.GetSubkeyCount(), f);
+				if (n != f)
+				{
+					f = n;
+					c.m("Auto change signature hash algorithm to \"");
+					c.r(PgpCryptoHelper.GetHashAlgorithmName(f));
+					c.r("\"");
+					ProcessKeyUserId(c.H());
+				}
+			}
+			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, f))
+			{
+				c.m("Unsupported hash: ");
+				c.r(PgpCryptoHelper.GetHashAlgorithmName(f));
+				c.r(".");
+				throw new PgpException(126, c.H());
+			}
+			return f;
+		}
+
+		private void DumpRawKeyData(TextBuffer c)
+		{
+			c.r("=Keyring====================\r\n");
+			c.r(keyring.ToString());
+			if (currentKey != null)
+			{
+				c.r("=Key====================\r\n");
+				c.r(currentKey.ToString());
+			}
+		}
+
+		private void AppendOutputRow(ValueStack c)
+		{
+			if (c.Count() <= 0)
+			{
+				return;
+			}
+			for (int f = 0; f < c.Count(); f++)
+			{
+				output.U(c.ItemAsText(f), c.ItemLength(f));
+				if (f < c.Count() - 1)
+				{
+					output.a('\t');
+				}
+			}
+			output.r("\r\n");
+		}
+
+		private void WriteToFile(string c, TextBuffer f)
+		{
+			FileOutputStream n = null;
+			try
+			{
+				n = new FileOutputStream(c);
+				n.bJ(f.I(), 0, f.N());
+				return;
+			}
+			catch (System.IO.IOException p)
+			{
+				throw new PgpException(p);
+			}
+			finally
+			{
+				if (n != null)
+				{
+					try
+					{
+						n.ou();
+					}
+					catch (System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+
+		public override PgpKeyManager FindKey(string c)
+		{
+			return keyring.FindKey(c);
+		}
+
+		public override void ProcessUserIdData(string c)
+		{
+			TextBuffer f = new TextBuffer();
+			f.m("Changing current key to \"");
+			f.r(c);
+			f.r("\"");
+			ProcessKeyUserId(f.H());
+			PgpKeyManager n = keyring.FindKey(c);
+			if (n == null)
+			{
+				ReportError(114, PgpCryptoHelper.GetErrorDescription(114));
+				throw new PgpException(114, PgpCryptoHelper.GetErrorDescription(114));
+			}
+			ProcessKeyUserId("Finished changing key");
+			SetCurrentKey(n);
+		}
+
+		public override void ReadSubpackets(string c, string f, string[] n)
+		{
+			TryPassphrase(c, f, n);
+		}
+
+		public override void WriteKeyDetails(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		{
+			ReportSubkeyFound(c, f, n, p, aa, ab, ac, ad, ae, af);
+		}
+
+		public override void WriteSignatureDetails(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		{
+			ReportSignatureInfo(c, f, n, p, aa, ab, ac, ad, ae);
+		}
+
+		public override void ProcessKeyUserId(string c)
+		{
+			if (logLevel >= 1)
+			{
+				NotifyMessage(c);
+			}
+		}
+
+		public override void ProcessKeyFingerprint(string c)
+		{
+			if (logLevel >= 2)
+			{
+				NotifyMessage(c);
+			}
+		}
+
+		public override void ProcessKeyServer(string c)
+		{
+			if (logLevel >= 3)
+			{
+				NotifyMessage(c);
+			}
+		}
+
+		public override void ProcessPacketList(ObjectList c)
+		{
+			if (logLevel >= 2)
+			{
+				TextBuffer f = new TextBuffer();
+				Packet.WritePackets(f, c, (logLevel >= 3));
+				NotifyMessage(f.H());
+			}
+		}
+
+		public override void ProcessPacket(Packet c)
+		{
+			if (logLevel >= 2)
+			{
+				NotifyMessage(logLevel >= 3 ? c.ToString() : c.Describe());
+			}
+		}
+
+		public override void ApplyKeyFlags(PgpKeyManager c, bool f, bool n)
+		{
+			if (logLevel >= 2)
+			{
+				NotifyMessage(c.Describe(logLevel >= 3, f, n));
+			}
+		}
+
+		protected internal void ReportSignatureInfo(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		{
+			TextBuffer af = new TextBuffer();
+			ValueStack ag = new ValueStack();
+			TextBuffer ah = new TextBuffer();
+			ah.m("Found signature info. User id is \"");
+			ah.r(c);
+			ah.r("\", issuer key id is \"");
+			ah.r(f);
+			ah.r("\", issuer user id is \"");
+			ah.r(n);
+			ah.r("\", public key algorithm is \"");
+			ah.r(p);
+			ah.r("\", curve is \"");
+			ah.r(aa);
+			ah.r("\", hash algorithm is \"");
+			ah.r(ab);
+			ah.r("\", creation time is \"");
+			ah.r(ac);
+			ah.r("\", signature class is \"");
+			switch (ad)
+			{
+				case 16:
+					ah.r("Generic Signature");
+					break;
+				case 17:
+					ah.r("Personal Signature");
+					break;
+				case 18:
+					ah.r("Casual Signature");
+					break;
+				case 19:
+					ah.r("Positive Signature (self-signed)");
+					break;
+			}
+			ah.r("\", validity status is \"");
+			switch (ae)
+			{
+				case 1:
+					ah.r("Invalid");
+					break;
+				case 2:
+					ah.r("Valid");
+					break;
+				case 3:
+					ah.r("Unknown (the issuer's public key could not be found)");
+					break;
+			}
+			ah.r("\"");
+			ProcessKeyFingerprint(ah.H());
+			af.m(f);
+			PgpCryptoHelper.TrimBufferToLimit(af);
+			NotifySignatureInfo(c, af.H(), n, p, aa, ab, ac, ad, ae);
+			ag.PushString(c);
+			ag.PushString(af.H());
+			ag.PushString(n);
+			ag.PushString(p);
+			ag.PushString(aa);
+			ag.PushString(ab);
+			ag.PushString(ac);
+			ag.PushInt(ad);
+			ag.PushInt(ae);
+			AppendOutputRow(ag);
+		}
+
+		public void ReportKeyFound(string c, string f, string n, bool p, string aa, int ab, string ac)
+		{
+			TextBuffer ad = new TextBuffer();
+			ValueStack ae = new ValueStack();
+			TextBuffer af = new TextBuffer();
+			af.m("Found a key.  User id is \"");
+			af.r(c);
+			af.r("\", key id is \"");
+			af.r(f);
+			af.r("\", fingerprint is \"");
+			af.r(n);
+			af.r("\", ");
+			af.r(p ? "has" : "no");
+			af.r(" secret key, public key algorithm is \"");
+			af.r(aa);
+			af.r("\", key length is \"");
+			af.X(ab);
+			af.r("\", curve is \"");
+			af.r(ac);
+			af.r("\"");
+			ProcessKeyFingerprint(af.H());
+			ad.m(f);
+			PgpCryptoHelper.TrimBufferToLimit(ad);
+			NotifyKeyFound(c, ad.H(), n, p, aa, ab, ac);
+			ae.PushString(c);
+			ae.PushString(ad.H());
+			ae.PushString(n);
+			ae.PushString(p ? "True" : "False");
+			ae.PushString(aa);
+			ae.PushInt(ab);
+			ae.PushString(ac);
+			AppendOutputRow(ae);
+		}
+
+		public void TryPassphrase(string c, string f, string[] n)
+		{
+			TextBuffer p = new TextBuffer();
+			TextBuffer aa = new TextBuffer();
+			aa.m("Trying passphrase for key(");
+			aa.r(c);
+			aa.r(", id=");
+			aa.r(f);
+			aa.r(")");
+			ProcessKeyFingerprint(aa.H());
+			p.m(f);
+			PgpCryptoHelper.TrimBufferToLimit(p);
+			NotifyPassphraseRequest(c, p.H(), n);
+		}
+
+		public void ReportSubkeyFound(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		{
+			TextBuffer ag = new TextBuffer();
+			ValueStack ah = new ValueStack();
+			TextBuffer ai = new TextBuffer();
+			ai.m("Found a subkey. Key id is \"");
+			ai.r(c);
+			ai.r("\", fingerprint is \"");
+			ai.r(f);
+			ai.r("\", public key algorithm is \"");
+			ai.r(n);
+			ai.r("\", key length is \"");
+			ai.X(p);
+			ai.r("\", curve is \"");
+			ai.r(aa);
+			ai.r("\", key flags is \"");
+			ai.X(ab);
+			ai.r("\", key usage is \"");
+			ai.r(ac);
+			ai.r("\", creation time is \"");
+			ai.r(ad);
+			ai.r("\", expiration time is \"");
+			ai.r(ae);
+			ai.r("\", revoked is \"");
+			ai.r(af ? "True" : "False");
+			ai.r("\"");
+			ProcessKeyFingerprint(ai.H());
+			ag.m(c);
+			PgpCryptoHelper.TrimBufferToLimit(ag);
+			NotifySubkeyFound(ag.H(), f, n, p, aa, ab, ac, ad, ae, af);
+			ah.PushString(ag.H());
+			ah.PushString(f);
+			ah.PushString(n);
+			ah.PushInt(p);
+			ah.PushString(aa);
+			ah.PushInt(ab);
+			ah.PushString(ad);
+			ah.PushString(ae);
+			ah.PushString(af ? "True" : "False");
+			AppendOutputRow(ah);
+		}
+
+		public void ReportError(int c, string f)
+		{
+			TextBuffer n = new TextBuffer();
+			n.m("Error[");
+			n.X(c);
+			n.r("]: ");
+			n.r(f);
+			ProcessKeyUserId(n.H());
+			WriteTokenCode(c, f);
+		}
+
+		public override void WriteTokenCode(int c, string f)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardInfo(c, f);
+			}
+		}
+
+		public void NotifySignatureInfo(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardDetail(c, f, n, p, aa, ab, ac, ad, ae);
+			}
+		}
+
+		public void NotifyKeyFound(string c, string f, string n, bool p, string aa, int ab, string ac)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardRecord(c, f, n, p, aa, ab, ac);
+			}
+		}
+
+		public void NotifyPassphraseRequest(string c, string f, string[] n)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardBatch(c, f, n);
+			}
+		}
+
+		public void NotifySubkeyFound(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardSummary(c, f, n, p, aa, ab, ac, ad, ae, af);
+			}
+		}
+
+		public void NotifyMessage(string c)
+		{
+			if (messageWriter != null)
+			{
+				messageWriter.ForwardClosed(c);
+			}
+		}
+	}
+}

@@ -1,0 +1,27 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Subpacket 11 body: one symmetric algorithm id per byte, in preference order.
+	/// </summary>
+	internal sealed class PreferredSymmetricAlgorithmsSubpacket : TypedSubpacket
+	{
+		public PreferredSymmetricAlgorithmsSubpacket()
+			: base()
+		{
+			SetSubpacketTypeAndFlag(11, 4, false);
+			indentLevel = 3;
+		}
+
+		public override string ToString()
+		{
+			base.ToString();
+			byte[] algorithms = GetBytes();
+			for (int i = 0; i < IsSubpacket(); i++)
+			{
+				textBuffer.r(", ");
+				textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithms[i]));
+			}
+			return textBuffer.H();
+		}
+	}
+}

@@ -1,0 +1,143 @@
+using Ixvazo;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Calculates and verifies the digest values of the references of a signature.
+	/// </summary>
+	internal sealed class ReferenceDigester : NamespaceWriter
+	{
+		private SignatureParser pSInfo;	                        // Signature info.	
+
+		private ValueStack digestList = new ValueStack();			// The list for digest value of the specified element.
+
+		public ReferenceDigester() : 
+			base( null, new object() )
+		{
+		}
+
+
+
+
+		public void VerifyDigests( SignatureParser aSignedInfo, bool bUseExcC14N, bool bUseExcTP )
+		{
+			this.pSInfo = aSignedInfo;
+
+			this.digestList.Clear();
+			SignatureReference pRef;
+
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				digestList.PushString( pRef.GetDigestValue() );
+				pRef.SetDigestValue( "" );
+				pRef.CanonicalizeReference( ( ( XmlCryptoUtilities ) this ).GetContext(), true, bUseExcC14N, bUseExcTP );
+			}
+
+			ProcessWithFlag( 0, 0 );
+			this.WriteFromSources();
+			ProcessWithFlag( 100, 0 );
+
+			TextBuffer tempDigest1 = new TextBuffer();
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				if( !pRef.IsDigestChecked() )
+				{
+					tempDigest1.m( digestList.ItemAsText( i ) );
+					if( !tempDigest1.rr( pRef.GetDigestValue() ) )
+					{
+						TextBuffer errorMsg = new TextBuffer();
+						if( this.GetLength( pRef.GetDigestValue() ) == 0 )
+						{
+							errorMsg.m( "Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+							errorMsg.xQ( "{0}", pRef.GetReferenceType() );
+							errorMsg.xQ( "{1}", pRef.GetUri() );
+						}
+						else
+						{
+							errorMsg.m( "Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\"." );
+							errorMsg.xQ( "{0}", pRef.GetReferenceType() );
+							errorMsg.xQ( "{1}", tempDigest1.H() );
+							errorMsg.xQ( "{2}", pRef.GetDigestValue() );
+						}
+
+						NotifyInfo( this.FormatWithValue( "Error matching digest {0} value:", i ) );
+						NotifyInfo( errorMsg.H() );
+
+						throw new PgpException( 603, errorMsg.H() );
+					}
+				}
+			}
+		}
+
+
+
+
+		public void ComputeDigests( SignatureParser aSignedInfo, bool bUseExcC14N, bool bUseExcTP )
+		{
+			this.pSInfo = aSignedInfo;
+			SignatureReference pRef;
+
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef.SetDigestValue( "" );
+				pRef.CanonicalizeReference( ( ( XmlCryptoUtilities ) this ).GetContext(), false, bUseExcC14N, bUseExcTP );
+			}
+
+			ProcessWithFlag( 0, 0 );
+			this.WriteFromSources();
+			ProcessWithFlag( 100, 0 );
+
+			TextBuffer tempDigest2 = new TextBuffer();
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				if( !pRef.IsDigestChecked() && tempDigest2.rr( pRef.GetDigestValue() ) )
+				{
+					TextBuffer errorMsg = new TextBuffer();
+					errorMsg.m( "Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+					errorMsg.xQ( "{0}", pRef.GetReferenceType() );
+					errorMsg.xQ( "{1}", pRef.GetUri() );
+					throw new PgpException( 603, errorMsg.H() );
+				}
+			}
+			return;
+		}
+
+		protected internal override void DispatchDefault( int aEventFlag, string strXML, string strName, string strUri, string pAttributes )
+		{
+			SeekAndProcess( StringHelper.Hv( strXML ).Length, 0 );
+
+
+			// Feed the normalized text to every reference.
+			SignatureReference pRef;
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				if( !pRef.IsDigestChecked() )
+				{
+					   pRef.AddTransformData( strXML, false );
+				}
+			}
+		}
+
+
+
+		protected internal override void FinishWrite()
+		{
+			// At the end, finalize all of them
+			SignatureReference pRef;
+			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			{
+				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				if( !pRef.IsDigestChecked() )
+				{
+					pRef.AddTransformData( "", true );
+				}
+			}
+			base.FinishWrite();
+		}
+	}
+}

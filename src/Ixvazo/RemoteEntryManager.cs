@@ -1,0 +1,288 @@
+using System;
+using System.Runtime.CompilerServices;
+namespace Ixvazo
+{
+/// <summary>
+/// Drive manager that maps paths to ids through parallel path and id lists, seeded with root "/" as
+/// "d:0".
+/// </summary>
+internal sealed class RemoteEntryManager : BoxApiClient
+{
+	public bool Deleting;
+
+	private ValueStack entryIds = new ValueStack();
+
+	private ValueStack entryPaths = new ValueStack();
+
+	public RemoteEntryManager(object owner, object context) : base(owner, context)
+	{
+		Deleting = false;
+	}
+
+	private void ResetCache()
+	{
+		entryPaths.Clear();
+		entryIds.Clear();
+		entryPaths.PushString("/");
+		entryIds.PushString("d:0");
+	}
+
+	private void CacheEntry(string path, string id)
+	{
+		if (entryPaths.IndexOf(path) < 0)
+		{
+			entryPaths.PushString(path);
+			entryIds.PushString(id);
+		}
+	}
+
+	/// <summary>
+	/// With withChildren set, every cached path starting with path is dropped. i is stepped back
+	/// after each discard so the shifted next item is not skipped.
+	/// </summary>
+	private void RemoveCachedEntry(string path, bool withChildren)
+	{
+		TextBuffer cachedPath;
+		int i;
+		if (withChildren)
+		{
+			cachedPath = new TextBuffer();
+			for (i = 0; i < entryPaths.Count(); i++)
+			{
+				cachedPath.m(entryPaths.ItemAsText(i));
+				if (cachedPath.rX(path))
+				{
+					entryPaths.Discard(i);
+					entryIds.Discard(i);
+					i--;
+				}
+			}
+
+			return;
+		}
+
+		int index = entryPaths.IndexOf(path);
+		if (index > -1)
+		{
+			entryPaths.Discard(index);
+			entryIds.Discard(index);
+		}
+	}
+
+	private void LookupCachedId(string path, TextBuffer id)
+	{
+		if (((SecurityProvider)this).GetLength(path) == 0)
+		{
+			path = "/";
+		}
+
+		int index = entryPaths.IndexOf(path);
+		if (index > -1)
+		{
+			id.m(entryIds.ItemAsText(index));
+		}
+	}
+
+	/// <summary>
+	/// Resolves path to an id by walking parents recursively and listing each folder page by page.
+	/// Every child seen along the way is cached. Throws 604 when a parent resolves but the child is
+	/// missing; an empty id means an ancestor was not found.
+	/// </summary>
+	private void ResolveEntryId(string path, TextBuffer id, bool resetCache)
+	{
+		if (resetCache || (entryPaths.Count() == 0))
+		{
+			ResetCache();
+		}
+
+		LookupCachedId(path, id);
+		if (id.N() == 0)
+		{
+			TextBuffer parent = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			TextBuffer candidate = new TextBuffer();
+			TransferBase.SplitPath(path, parent, name, false);
+			this.ResolveEntryId(parent.H(), id, false);
+			if (id.N() > 0)
+			{
+				bool found = false;
+				do
+				{
+					DK(id.H());
+					for (int i = 0; i < GetPostDataAfterNegotiate().w(); i++)
+					{
+						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().U(i);
+						// A candidate path is built as parent plus "/" plus the child name, for
+						// example "/docs" and "a.txt" give "/docs/a.txt".
+						candidate.m(parent.H());
+						candidate.a('/');
+						candidate.r(entry.GetFax());
+						CacheEntry(candidate.H(), entry.GetZip());
+						if (candidate.rr(path))
+						{
+							id.m(entry.GetZip());
+							found = true;
+							break;
+						}
+					}
+				} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
+				if (!found)
+				{
+					id.B();
+					TextBuffer message = new TextBuffer();
+					message.m("File not found: ");
+					message.r(path);
+					throw new PgpException(604, message.H());
+				}
+			}
+		}
+	}
+
+	public void SetEncoding(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			DD(id.H());
+			this.RemoveCachedEntry(path, false);
+		}
+	}
+
+	public void PurgeEntry(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			Da(id.H());
+		}
+	}
+
+	public bool EntryExists(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		try
+		{
+			this.ResolveEntryId(path, id, false);
+		}
+		catch (PgpException ex)
+		{
+			// A failed lookup counts as not existing only when the status is 404 or 200. No
+			// status, or any other code, is rethrown.
+			if ((((SecurityProvider)this).GetLength(GetStatusLine()) == 0) || ((((SecurityProvider)this).CompareOrdinal(GetStatusCode(GetStatusLine()), "404") != 0) && (((SecurityProvider)this).CompareOrdinal(GetStatusCode(GetStatusLine()), "200") != 0)))
+			{
+				throw ex;
+			}
+		}
+
+		return id.N() > 0;
+	}
+
+	public void SetThreadCulture(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		try
+		{
+			// Deleting hides the resolution listings from the sink.
+			Deleting = true;
+			this.ResolveEntryId(path, id, false);
+		}
+		finally
+		{
+			Deleting = false;
+		}
+
+		if (id.N() > 0)
+		{
+			do
+			{
+				DK(id.H());
+			} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
+		}
+	}
+
+	public void CopyEntryTo(string path, string destination)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			string response;
+			ContactRecord entry = new ContactRecord();
+			TextBuffer copiedPath = new TextBuffer();
+			response = K(destination, id.H());
+			this.m(response, entry);
+			copiedPath.m(path);
+			copiedPath.a('/');
+			copiedPath.r(entry.GetFax());
+			CacheEntry(copiedPath.H(), entry.GetZip());
+		}
+	}
+
+	public void ParseIntLenient(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			DD(id.H());
+			// Children are dropped from the cache too, so stale ids for them are never reused.
+			this.RemoveCachedEntry(path, true);
+		}
+	}
+
+	public void SetEntryTime(string path, string newName)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			ContactRecord entry = new ContactRecord();
+			TextBuffer parent = new TextBuffer();
+			TextBuffer name = new TextBuffer();
+			this.m(id.H(), entry);
+			entry.SetFax(newName);
+			GetPostDataAfterNegotiate().Clear();
+			GetPostDataAfterNegotiate().Add((object)entry);
+			DQ(entry.GetZip());
+			// The old path is replaced by parent plus the new name, under the same id.
+			this.RemoveCachedEntry(path, false);
+			TransferBase.SplitPath(path, parent, name, false);
+			parent.a('/');
+			parent.r(entry.GetFax());
+			CacheEntry(parent.H(), entry.GetZip());
+		}
+	}
+
+	public void SetEntryValue(string path, string name)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			string newId;
+			TextBuffer newPath = new TextBuffer();
+			newId = CompareIgnoreCase(name, id.H());
+			newPath.m(path);
+			newPath.r("/");
+			newPath.r(name);
+			CacheEntry(newPath.H(), newId);
+		}
+	}
+
+	public void ClearFolderEntries(string path)
+	{
+		TextBuffer id = new TextBuffer();
+		this.ResolveEntryId(path, id, false);
+		if (id.N() > 0)
+		{
+			ContactRecord entry = new ContactRecord();
+			this.m(id.H(), entry);
+			GetPostDataAfterNegotiate().Clear();
+			GetPostDataAfterNegotiate().Add((object)entry);
+			DQ(id.H());
+		}
+	}
+}
+}

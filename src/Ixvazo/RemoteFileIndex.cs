@@ -1,0 +1,309 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Keeps a path-to-id cache in two parallel stacks; an entry at index i in paths always pairs
+	/// with index i in ids.
+	/// </summary>
+	internal sealed class RemoteFileIndex : DrivtorleLixion
+	{
+		private TransferClient4 client;
+		public bool isBatching;
+		private ValueStack ids = new ValueStack();
+		private ValueStack paths = new ValueStack();
+
+		public RemoteFileIndex(object owner, object context, TransferClient4 transferClient)
+			: base(owner, context)
+		{
+			client = transferClient;
+			isBatching = false;
+		}
+
+		protected internal override void ProcessItem(StringCell item)
+		{
+			if (client != null)
+			{
+				client.SetLocalFileSpec(item);
+			}
+		}
+
+		/// <summary>
+		/// Seeds the cache with the root id under "/", so every later lookup can walk down from the
+		/// root.
+		/// </summary>
+		private void ResetCache()
+		{
+			ids.Clear();
+			paths.Clear();
+			FileResource root = new FileResource();
+			FetchFileFields("root", "id", root);
+			ids.PushString(root.il());
+			paths.PushString("/");
+		}
+
+		private void AddCacheEntry(string path, string id)
+		{
+			// Duplicate paths are ignored, so the first id cached for a path wins until it is
+			// removed.
+			if (paths.IndexOf(path) < 0)
+			{
+				paths.PushString(path);
+				ids.PushString(id);
+			}
+		}
+
+		private void RemoveCacheEntry(string path, bool recursive)
+		{
+			if (recursive)
+			{
+				TextBuffer buffer = new TextBuffer();
+				// Removing by index shifts later entries down, so i is stepped back to revisit the
+				// same slot.
+				for (int i = 0; i < paths.Count(); i++)
+				{
+					buffer.m(paths.ItemAsText(i));
+					// Recursive removal drops every cached path that matches the given path, not
+					// only the exact entry.
+					if (buffer.rX(path))
+					{
+						paths.Discard(i);
+						ids.Discard(i);
+						i--;
+					}
+				}
+				return;
+			}
+			int index = paths.IndexOf(path);
+			if (index > -1)
+			{
+				paths.Discard(index);
+				ids.Discard(index);
+			}
+		}
+
+		private void LookupCachedId(string path, TextBuffer id)
+		{
+			// An empty path is treated as the root.
+			if (((SecurityProvider)this).GetLength(path) == 0)
+			{
+				path = "/";
+			}
+			int index = paths.IndexOf(path);
+			if (index > -1)
+			{
+				id.m(ids.ItemAsText(index));
+			}
+		}
+
+		/// <summary>
+		/// Resolves a path by recursing on its parent until a cached ancestor is found, then
+		/// listing that parent's children.
+		/// </summary>
+		private void ResolveId(string path, TextBuffer id, bool refresh)
+		{
+			// An empty cache is rebuilt from the root before any lookup.
+			if (refresh || paths.Count() == 0)
+			{
+				ResetCache();
+			}
+			LookupCachedId(path, id);
+			if (id.N() == 0)
+			{
+				TextBuffer parent = new TextBuffer();
+				TextBuffer name = new TextBuffer();
+				TextBuffer childPath = new TextBuffer();
+				TransferBase.SplitPath(path, parent, name, false);
+				// On the way back up, the parent's id is in id; an empty id here means the parent
+				// could not be resolved either.
+				ResolveId(parent.H(), id, false);
+				if (id.N() > 0)
+				{
+					TextBuffer query = new TextBuffer();
+					// Old clauses are cleared first so the query only asks for children of this
+					// one parent.
+					GetExtraQueryClauses().Clear();
+					query.a('\'');
+					query.r(id.H());
+					query.r("' in parents");
+					AddExtraQuery("q", query.H());
+					bool found = false;
+					do
+					{
+						ListFiles();
+						// Every child listed is cached, so siblings resolved later need no extra
+						// listing.
+						for (int i = 0; i < GetResources().w(); i++)
+						{
+							FileResource item = (FileResource)(GetResources().U(i));
+							childPath.m(parent.H());
+							childPath.a('/');
+							childPath.r(item.RG());
+							AddCacheEntry(childPath.H(), item.il());
+							// The break leaves only the inner loop; paging continues while a page
+							// token remains.
+							if (childPath.rr(path))
+							{
+								id.m(item.il());
+								found = true;
+								break;
+							}
+						}
+					}
+					while (((SecurityProvider)this).GetLength(GetDrivePageToken()) > 0);
+					if (!found)
+					{
+						// The buffer is emptied before throwing so callers never see a parent id
+						// as the result.
+						id.B();
+						TextBuffer message = new TextBuffer();
+						message.m("File not found: ");
+						message.r(path);
+						throw new PgpException(604, message.H());
+					}
+				}
+			}
+		}
+
+		public void SyncPath(string path)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				DeleteFile(id.H());
+				RemoveCacheEntry(path, false);
+			}
+		}
+
+		public void Fetch(string path)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				base.CompareOrdinal(id.H(), "");
+			}
+		}
+
+		public bool TryResolve(string path)
+		{
+			TextBuffer id = new TextBuffer();
+			try
+			{
+				ResolveId(path, id, false);
+			}
+			catch (PgpException)
+			{
+			}
+			return id.N() > 0;
+		}
+
+		public void SyncBatch(string path)
+		{
+			TextBuffer id = new TextBuffer();
+			try
+			{
+				// The flag stays set only while the id is resolved and is cleared even when
+				// resolution throws.
+				isBatching = true;
+				ResolveId(path, id, false);
+			}
+			finally
+			{
+				isBatching = false;
+			}
+			if (id.N() > 0)
+			{
+				TextBuffer query = new TextBuffer();
+				GetExtraQueryClauses().Clear();
+				query.a('\'');
+				query.r(id.H());
+				query.r("' in parents");
+				AddExtraQuery("q", query.H());
+				// Lists every page of the folder's children until no page token is left.
+				do
+				{
+					ListFiles();
+				}
+				while (((SecurityProvider)this).GetLength(GetDrivePageToken()) > 0);
+			}
+		}
+
+		public void Relocate(string path, string destination)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				string newId;
+				FileResource item = new FileResource();
+				TextBuffer childPath = new TextBuffer();
+				newId = WriteElement(destination, id.H());
+				FetchFileFields(newId, "*", item);
+				childPath.m(path);
+				childPath.a('/');
+				childPath.r(item.RG());
+				AddCacheEntry(childPath.H(), item.il());
+			}
+		}
+
+		public void PurgePath(string path)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				DeleteFile(id.H());
+				// Deleting a folder also drops the cached entries matched by the recursive
+				// removal.
+				RemoveCacheEntry(path, true);
+			}
+		}
+
+		public void UploadFile(string path, string newName)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				FileResource item = new FileResource();
+				TextBuffer parent = new TextBuffer();
+				TextBuffer name = new TextBuffer();
+				FetchFileFields(id.H(), "*", item);
+				item.m(newName);
+				GetResources().Clear();
+				GetResources().Add(item);
+				RefreshResource(item.il());
+				// The old cache entry is removed before the renamed one is added, since
+				// AddCacheEntry ignores existing paths.
+				RemoveCacheEntry(path, false);
+				TransferBase.SplitPath(path, parent, name, false);
+				parent.a('/');
+				parent.r(item.RG());
+				AddCacheEntry(parent.H(), item.il());
+			}
+		}
+
+		public void ExistsAt(string path, string destination)
+		{
+			TextBuffer id = new TextBuffer();
+			ResolveId(path, id, false);
+			if (id.N() > 0)
+			{
+				string newId;
+				FileResource source = new FileResource();
+				FileResource copy = new FileResource();
+				TextBuffer childPath = new TextBuffer();
+				GetResources().Clear();
+				source.Z(id.H());
+				GetResources().Add(source);
+				newId = base.UploadFile(destination, "");
+				GetResources().Clear();
+				FetchFileFields(newId, "*", copy);
+				childPath.m(path);
+				childPath.a('/');
+				childPath.r(copy.RG());
+				AddCacheEntry(childPath.H(), copy.il());
+			}
+		}
+	}
+}

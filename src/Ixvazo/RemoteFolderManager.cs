@@ -1,0 +1,153 @@
+namespace Ixvazo
+{
+/// <summary>
+/// File-share manager. Paths are split as "share/name".
+/// </summary>
+internal sealed class RemoteFolderManager : IFileShareOperations
+{
+	public bool Probing;
+
+	public RemoteFolderManager(object owner, object context) : base(owner, context)
+	{
+		Probing = false;
+	}
+
+	/// <summary>
+	/// Any PgpException counts as not found. Probing hides the probe from the listing sink.
+	/// </summary>
+	private bool FileExists(string name)
+	{
+		bool exists = false;
+		Probing = true;
+		try
+		{
+			this.XX(name);
+			exists = true;
+		}
+		catch (PgpException)
+		{
+		}
+
+		Probing = false;
+		return exists;
+	}
+
+	private void SelectShare(TextBuffer share)
+	{
+		if (share.N() == 0)
+		{
+			throw new PgpException(604, "RemotePath must be specified.");
+		}
+
+		base.D(share.H());
+	}
+
+	public void SetAuthorizationString(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		SelectShare(share);
+		if (name.N() == 0)
+		{
+			throw new PgpException(604, "Invalid file name.");
+		}
+
+		L(name.H());
+	}
+
+	public void SetThreadCulture(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		SelectShare(share);
+		if (name.N() == 0)
+		{
+			throw new PgpException(604, "Invalid file name.");
+		}
+
+		this.Xw(name.H());
+	}
+
+	public void ApplyConfig(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		// With no share, shares are listed page by page until the marker is empty.
+		if (share.N() == 0)
+		{
+			do
+			{
+				this.kB();
+			} while (((SecurityProvider)this).GetLength(kT()) > 0);
+			return;
+		}
+
+		base.D(share.H());
+		do
+		{
+			this.XB(name.H());
+		} while (((SecurityProvider)this).GetLength(this.ky()) > 0);
+	}
+
+	public void SetRangeSpec(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		SelectShare(share);
+		// An empty name acts on the share itself.
+		if (name.N() == 0)
+		{
+			ke();
+			return;
+		}
+
+		this.SetServerCaKey(name.H());
+	}
+
+	public void SetEncryptionIV(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		SelectShare(share);
+		if (name.N() == 0)
+		{
+			kP();
+			return;
+		}
+
+		this.PassThrough(name.H());
+	}
+
+	public void UploadFile(string path)
+	{
+		TextBuffer share = new TextBuffer();
+		TextBuffer name = new TextBuffer();
+		TransferBase.SplitPath(path, share, name, true);
+		SelectShare(share);
+		if (name.N() == 0)
+		{
+			throw new PgpException(604, "Cannot upload files to the root of an AzureFile account.");
+		}
+
+		// An existing file is deleted first when Overwrite is on; otherwise the upload is refused.
+		if (FileExists(name.H()))
+		{
+			if (Overwrite)
+			{
+				L(name.H());
+			}
+			else
+			{
+				throw new PgpException(n, "Item with the same name already exists.");
+			}
+		}
+
+		this.Xq(name.H());
+	}
+}
+}

@@ -1,0 +1,119 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Subpacket 12 holds a class byte, an algorithm byte and a fingerprint. A class of 64 is read
+	/// as sensitive; setting insensitive writes 128.
+	/// </summary>
+	internal sealed class RevocationKeySubpacket : Packet
+	{
+		private const int SensitiveClass = 64;
+
+		private const int NormalClass = 128;
+
+		private int revocationClass;
+
+		private int publicKeyAlgorithm;
+
+		private TextBuffer fingerprint = new TextBuffer();
+
+		public RevocationKeySubpacket()
+			: base()
+		{
+			SetSubpacketTag(12, false);
+			revocationClass = 0;
+			publicKeyAlgorithm = 0;
+		}
+
+		/// <summary>
+		/// Despite the name, this returns the raw class byte.
+		/// </summary>
+		public new int EnsureParsed()
+		{
+			base.EnsureParsed();
+			return revocationClass;
+		}
+
+		public void SetClass(int value)
+		{
+			if (revocationClass != value)
+			{
+				revocationClass = value;
+				MarkNeedsEncode();
+			}
+		}
+
+		public new bool IsNeedingDecode()
+		{
+			return EnsureParsed() == 64;
+		}
+
+		public void SetSensitive(bool sensitive)
+		{
+			SetClass((!sensitive) ? 128 : 64);
+		}
+
+		public int GetPublicKeyAlgorithm()
+		{
+			base.EnsureParsed();
+			return publicKeyAlgorithm;
+		}
+
+		public void SetPublicKeyAlgorithm(int value)
+		{
+			if (publicKeyAlgorithm != value)
+			{
+				publicKeyAlgorithm = value;
+				MarkNeedsEncode();
+			}
+		}
+
+		/// <summary>
+		/// Despite the name, this returns the fingerprint bytes.
+		/// </summary>
+		public new byte[] GetBodyLength()
+		{
+			base.EnsureParsed();
+			return fingerprint.I();
+		}
+
+		public int GetFingerprintLength()
+		{
+			base.EnsureParsed();
+			return fingerprint.N();
+		}
+
+		public void SetFingerprint(byte[] value, int length)
+		{
+			fingerprint.Q(value, length);
+			MarkNeedsEncode();
+		}
+
+		protected internal override void WriteBody(TextBuffer output)
+		{
+			Packet.WriteOctets(output, revocationClass, 1);
+			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
+			output.E(fingerprint.I(), fingerprint.N());
+		}
+
+		protected internal override void ReadBody()
+		{
+			revocationClass = ReadOctets(1);
+			publicKeyAlgorithm = ReadOctets(1);
+			fingerprint.B();
+			// Reading always takes exactly 20 fingerprint bytes, whatever the length that was set.
+			CopyOctets(fingerprint, 20);
+		}
+
+		public override string ToString()
+		{
+			base.ToString();
+			textBuffer.r("\r\n\t\t\tClass: ");
+			textBuffer.X(EnsureParsed());
+			textBuffer.r("\r\n\t\t\tPublic-key Algorithm: ");
+			textBuffer.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetPublicKeyAlgorithm()));
+			textBuffer.r("\r\n\t\t\tFingerprint: ");
+			PgpCryptoHelper.AppendHexEncoded(GetBodyLength(), GetFingerprintLength(), textBuffer);
+			return textBuffer.H();
+		}
+	}
+}

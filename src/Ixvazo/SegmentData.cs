@@ -1,0 +1,109 @@
+namespace Ixvazo
+{
+	//===================================================================
+	//
+	// class SegmentData
+	//
+	//===================================================================
+	
+	
+/*---CLASS DECLARATION----------------*/
+internal sealed class SegmentData : AtomBase
+{
+
+	//---CONSTRUCTORS---------------------
+
+	public SegmentData() : base()
+	{
+	}
+	
+	/// <summary>
+	/// Clears the name and both lists but leaves the cached hashtable in place.
+	/// </summary>
+	public void Reset()
+	{
+		name = "";
+		elements.Clear();
+		components.Clear();
+	}
+	
+	public string GetName()
+	{
+		return name;
+	}
+	
+	public void SetName(string s)
+	{
+		name = s;
+	}
+	
+	public string GetComponentValue(int i)
+	{
+		return (string)components.U(i);
+	}
+	
+	public void SetComponentValue(int i, string s)
+	{
+		components.r(s, i);
+	}
+	
+	public void AddComponentValue(string s)
+	{
+		components.Add(s);
+	}
+	
+	public string GetElementValue(int i)
+	{
+		return (string)elements.U(i);
+	}
+	
+	public void SetElementValue(int i, string s)
+	{
+		elements.r(s, i);
+	}
+	
+	public void AddElementValue(string s)
+	{
+		elements.Add(s);
+	}
+	
+	public int ElementCount()
+	{
+		return elements.w();
+	}
+	
+	public ObjectList GetElements()
+	{
+		return elements;
+	}
+	
+	/// <summary>
+	/// Builds an element-to-component map once and caches it, so element or component changes made
+	/// after the first call are not reflected in later results.
+	/// </summary>
+	public System.Collections.Hashtable ToHashtable()
+	{
+		if (cache != null) return cache;
+		
+		System.Collections.Hashtable t = new System.Collections.Hashtable();
+		int s = ElementCount();
+		for (int i = 0; i < s; ++i)
+		{
+			// Pairs each element with the component at the same index, so the component list is
+			// expected to be at least as long as the element list.
+			DictionaryHelper.H(t, elements.U(i), components.U(i));
+		}
+		
+		cache = t;
+		return cache;
+	}
+	
+
+	//---PRIVATE CLASS DATA---------------
+
+	private System.Collections.Hashtable cache;
+	private string name = "";
+	private ObjectList elements = new ObjectList();
+	private ObjectList components = new ObjectList();
+} //End class SegmentData
+}

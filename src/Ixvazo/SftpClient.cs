@@ -1,0 +1,4070 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+
+namespace Ixvazo
+{
+	internal sealed class SftpClient : SshClient2, IFullWriter
+	{
+		public const int FlagDownload = 1;
+
+		public const int FlagUpload = 2;
+
+		public const int FlagResume = 3;
+
+		public const string HashAlgorithmsWithMd5 = "sha256,sha224,sha384,sha512,sha1,md5";
+
+		public const string HashAlgorithms = "sha256,sha224,sha384,sha512,sha1";
+
+		public const int FlagDefault = 1;
+
+		public int NegotiatedProtocolVersion;
+
+		private int requestedProtocolVersion = 3;
+
+		private int transferMode;
+
+		private bool sending;
+
+		private bool receiving;
+
+		private bool interrupted;
+
+		private int lastStatusCode;
+
+		private int lastResponseId;
+
+		private int currentAction;
+
+		private SshChannel sessionChannel;
+
+		private bool canonicalizePaths = true;
+
+		private string remotePath = "";
+
+		private string remoteFile = "";
+
+		private string actionPath = "";
+
+		private string localFile = "";
+
+		private ByteStream2 downloadStream;
+
+		private ByteStream2 uploadStream;
+
+		private long startByte;
+
+		private long transferredDataLimit;
+
+		private bool ignoreFileMaskCasing = true;
+
+		private int maxFileData;
+
+		private byte[] lengthBytes;
+
+		private int lengthBytesRead;
+
+		private int packetLength;
+
+		private byte[] packetBuffer;
+
+		private int packetBytesRead;
+
+		private ObjectList incomingPackets = new ObjectList();
+
+		private int readPhase;
+
+		private int lastRequestId;
+
+		private byte[] directoryHandle = SecurityProvider.EmptyBytes;
+
+		private SftpFileAttributes fileAttributes;
+
+		private string fileTimeFormat = "";
+
+		private ObjectList directoryEntries = new ObjectList();
+
+		private bool overwrite;
+
+		private bool allowBackslashInName;
+
+		private bool asyncTransfer = true;
+
+		private bool preserveFileTime;
+
+		private int maxOutstandingPackets = 8;
+
+		private byte[] serverEol = SecurityProvider.CrLfBytes;
+
+		private byte[] localEol = SecurityProvider.NewLineBytes;
+
+		private bool realTimeUpload;
+
+		private bool checkInterrupt = true;
+
+		private int realTimeUploadAgeLimit = 1;
+
+		private ObjectList queuedTransfers = new ObjectList();
+
+		private IBaseWriterC sink;
+
+		private int simultaneousTransferLimit = 5;
+
+		private int realPathControlFlag = 1;
+
+		private int operationTimeout = 2000;
+
+		private string[] ignoredEntries = new string[0];
+
+		private SftpChannel sftpChannel;
+
+		private string fileMaskDelimiter = "";
+
+		private string excludeFileMask = "";
+
+		private string sftpServerExec = "";
+
+		private long freeSpace;
+
+		private long totalSpace;
+
+		private bool suppressErrors;
+
+		private bool getSymLinkAttrs;
+
+		private bool rtorlelixOnDisconnect = true;
+
+		private bool normalizeRemotePath = true;
+
+		private bool sessionMode;
+
+		private PgpException lastError;
+
+		private bool openingChannel;
+
+		private bool useFxpStat = true;
+
+		private bool useServerFileTime;
+
+		private SftpFileAttributes currentEntryAttributes;
+
+		public SftpClient(object aa, object ab)
+			: base(aa, ab)
+		{
+			if (aa is IBaseWriterC)
+			{
+				sink = (IBaseWriterC)aa;
+			}
+			InitializeDefaults();
+			SetAutoFlush(false);
+		}
+
+		private void InitializeDefaults()
+		{
+			NegotiatedProtocolVersion = 0;
+			requestedProtocolVersion = 3;
+			transferMode = 0;
+			sending = false;
+			receiving = false;
+			interrupted = false;
+			lastStatusCode = 0;
+			lastResponseId = 0;
+			currentAction = 0;
+			sessionChannel = null;
+			canonicalizePaths = true;
+			remotePath = "";
+			remoteFile = "";
+			actionPath = "";
+			localFile = "";
+			ignoreFileMaskCasing = true;
+			startByte = 0L;
+			transferredDataLimit = 0L;
+			maxFileData = 0;
+			freeSpace = 0L;
+			totalSpace = 0L;
+			lengthBytes = null;
+			lengthBytesRead = 0;
+			packetLength = 0;
+			packetBuffer = null;
+			packetBytesRead = 0;
+			incomingPackets = new ObjectList();
+			readPhase = 0;
+			lastRequestId = 0;
+			directoryHandle = SecurityProvider.EmptyBytes;
+			fileAttributes = null;
+			fileTimeFormat = "";
+			directoryEntries = new ObjectList();
+			overwrite = false;
+			allowBackslashInName = false;
+			asyncTransfer = true;
+			preserveFileTime = false;
+			maxOutstandingPackets = 8;
+			serverEol = SecurityProvider.CrLfBytes;
+			localEol = SecurityProvider.NewLineBytes;
+			realTimeUpload = false;
+			checkInterrupt = true;
+			realTimeUploadAgeLimit = 1;
+			queuedTransfers = new ObjectList();
+			simultaneousTransferLimit = 5;
+			realPathControlFlag = 1;
+			ignoredEntries = new string[0];
+			fileMaskDelimiter = "";
+			if (downloadStream != null)
+			{
+				try
+				{
+					downloadStream.Close();
+				}
+				catch (IOException)
+				{
+				}
+				downloadStream = null;
+			}
+			if (uploadStream != null)
+			{
+				try
+				{
+					uploadStream.Close();
+				}
+				catch (IOException)
+				{
+				}
+				uploadStream = null;
+			}
+			lengthBytes = new byte[4];
+			base.SetSynchronizeEvents(true);
+			((ExpectSession)this).SetUseMasterThread(true);
+			SetMaxPacketDataSize(32768);
+			SetEncoding("UTF-8");
+		}
+
+		public override void AttachSink(object aa)
+		{
+			if (aa is IBaseWriterC)
+			{
+				sink = (IBaseWriterC)aa;
+			}
+			base.AttachSink(aa);
+		}
+
+		public void SetState(int aa)
+		{
+			Execute(aa);
+		}
+
+		public int UpdateDelayClock()
+		{
+			return currentAction;
+		}
+
+		public void SetThreadCulture(string aa)
+		{
+			actionPath = aa;
+		}
+
+		public string GetRecordFile()
+		{
+			return actionPath;
+		}
+
+		public ObjectList GetDataStream()
+		{
+			return directoryEntries;
+		}
+
+		public bool IsPlatformSecurityEnabled()
+		{
+			return currentAction == 0;
+		}
+
+		public void SetIgnoreFileMaskCasing(bool aa)
+		{
+			ignoreFileMaskCasing = aa;
+		}
+
+		public bool GetGssapiMechanisms()
+		{
+			return ignoreFileMaskCasing;
+		}
+
+		public void SetMaxPacketDataSize(int aa)
+		{
+			maxFileData = Math.Max(4096, Math.Min(aa, 131072));
+			int val = Math.Max(maxFileData + 256, 32768);
+			packetBuffer = new byte[val];
+		}
+
+		public int IsWindowsPlatform()
+		{
+			return maxFileData;
+		}
+
+		private string GetLocalEol()
+		{
+			return StringHelper.BytesToString(localEol);
+		}
+
+		private void SetLocalEol(string aa)
+		{
+			localEol = StringHelper.StringToBytes(aa);
+		}
+
+		private string GetServerEol()
+		{
+			return StringHelper.BytesToString(serverEol);
+		}
+
+		private void SetServerEol(string aa)
+		{
+			serverEol = StringHelper.StringToBytes(aa);
+		}
+
+		public void SetTransferMode(int aa)
+		{
+			if (aa != 0 && aa != 1)
+			{
+				throw new PgpException(202, "TransferMode must be either tmBinary or tmASCII.");
+			}
+			transferMode = aa;
+		}
+
+		public int IsLegacyPlatformSecurity()
+		{
+			return transferMode;
+		}
+
+		public void SetRealPathEnabled(bool aa)
+		{
+			overwrite = aa;
+			if (sftpChannel != null)
+			{
+				sftpChannel.SetOverwriteEnabled(aa);
+			}
+		}
+
+		public bool IsReady()
+		{
+			return overwrite;
+		}
+
+		public void ParseIntLenient(string aa)
+		{
+			localFile = aa;
+		}
+
+		public string GetLocalFile()
+		{
+			return localFile;
+		}
+
+		public void SetWorkingDirectory(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.SetCurrentFileName(aa);
+			}
+			else
+			{
+				remoteFile = aa;
+			}
+			fileAttributes = null;
+		}
+
+		public string GetPublicKeyNames()
+		{
+			if (sessionMode)
+			{
+				return sftpChannel.GetLocalWindow();
+			}
+			return remoteFile;
+		}
+
+		public long GetStartOffset()
+		{
+			return startByte;
+		}
+
+		public void SetStartOffset(long aa)
+		{
+			startByte = aa;
+		}
+
+		public long GetTransferredDataLimit()
+		{
+			return transferredDataLimit;
+		}
+
+		public void SetTransferredDataLimit(long aa)
+		{
+			transferredDataLimit = aa;
+		}
+
+		public bool GetSuppressErrors()
+		{
+			return suppressErrors;
+		}
+
+		public void SetUseMasterThread(bool aa)
+		{
+			suppressErrors = aa;
+		}
+
+		public bool GetRtorlelixOnDisconnect()
+		{
+			return rtorlelixOnDisconnect;
+		}
+
+		public void SetRtorlelixOnDisconnect(bool aa)
+		{
+			rtorlelixOnDisconnect = aa;
+		}
+
+		public bool IsSessionMode()
+		{
+			return sessionMode;
+		}
+
+		public void SetSessionMode(bool aa)
+		{
+			sessionMode = aa;
+		}
+
+		public void SetRemotePath(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.ChangeRemoteDirectory(aa);
+				return;
+			}
+			lock (SyncLock)
+			{
+				if (canonicalizePaths)
+				{
+					aa = CanonicalizePath(aa);
+				}
+				remotePath = aa;
+			}
+		}
+
+		public void ChangeDirectory(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.ChangeRemoteDirectory(aa);
+				return;
+			}
+			lock (SyncLock)
+			{
+				SetThreadCulture(aa);
+				Execute(11);
+			}
+		}
+
+		public string GetRemotePath()
+		{
+			if (sessionMode)
+			{
+				return sftpChannel.GetRemoteDirectory();
+			}
+			lock (SyncLock)
+			{
+				return remotePath;
+			}
+		}
+
+		public void SetCanonicalizePaths(bool aa)
+		{
+			canonicalizePaths = aa;
+		}
+
+		public bool GetCanonicalizePaths()
+		{
+			return canonicalizePaths;
+		}
+
+		public void SetLastError(PgpException aa)
+		{
+			lastError = aa;
+		}
+
+		public PgpException GetLastError2()
+		{
+			return lastError;
+		}
+
+		public void SetOperationTimeout(int aa)
+		{
+			operationTimeout = aa;
+		}
+
+		public int GetOperationTimeout()
+		{
+			return operationTimeout;
+		}
+
+		public long GetSessionByteCount()
+		{
+			if (sftpChannel != null)
+			{
+				return sftpChannel.GetFrameSize();
+			}
+			return 0L;
+		}
+
+		public SftpFileAttributes GetCurrentFileInfo()
+		{
+			if (sessionMode)
+			{
+				return sftpChannel.GetCurrentListingEntry();
+			}
+			return currentEntryAttributes;
+		}
+
+		public override void Reset()
+		{
+			base.Reset();
+			InitializeDefaults();
+		}
+
+		public void RequestCancel()
+		{
+			Execute(2);
+		}
+
+		public void RequestResume()
+		{
+			Execute(5);
+		}
+
+		public void StartOpenFile(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.SetCurrentFileName(aa);
+				sftpChannel.OpenRemoteFile(false);
+			}
+			else
+			{
+				SetThreadCulture(aa);
+				Execute(14);
+			}
+		}
+
+		public void StartDeleteFile(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.SetCurrentFileName(aa);
+				sftpChannel.DeleteRemoteFile(false);
+			}
+			else
+			{
+				SetThreadCulture(aa);
+				Execute(6);
+			}
+		}
+
+		public void StartDownload()
+		{
+			Execute(3);
+		}
+
+		public int WriteFileChunk(string aa, string ab, long ac, int ad, byte[] ae)
+		{
+			if (sftpChannel == null || openingChannel)
+			{
+				EnsureSessionChannel();
+			}
+			return sftpChannel.ReadFileBlocking(aa, ab, ac, ad, ae);
+		}
+
+		public void ResetSessionPath(string aa)
+		{
+			if (sftpChannel != null)
+			{
+				sftpChannel.RemoveCachedResponse(aa);
+			}
+		}
+
+		public override void Interrupt()
+		{
+			Execute(0);
+		}
+
+		public void StartListDirectory()
+		{
+			if (sessionMode)
+			{
+				sftpChannel.ListRemoteDirectory(false);
+			}
+			else
+			{
+				Execute(8);
+			}
+		}
+
+		protected internal override void ResetForRekey()
+		{
+			if (sessionMode)
+			{
+				base.ResetForRekey();
+				ResetSession();
+				sftpChannel = null;
+				EnsureSessionChannel();
+				sftpChannel.ChangeRemoteDirectory("");
+			}
+			else
+			{
+				Execute(1);
+			}
+		}
+
+		public override void Disconnect2()
+		{
+			Execute(26);
+		}
+
+		public void StartCreateDirectory(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.CreateRemoteDirectory(aa, false);
+				return;
+			}
+			SetThreadCulture(aa);
+			Execute(9);
+		}
+
+		public void StartRemoveDirectory(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.RemoveRemoteDirectory(aa, false);
+				return;
+			}
+			SetThreadCulture(aa);
+			Execute(10);
+		}
+
+		public void CloseChannel(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.RenameRemoteFile(aa, false);
+				return;
+			}
+			SetThreadCulture(aa);
+			Execute(7);
+		}
+
+		public void SetDownloadStream(ByteStream2 aa)
+		{
+			downloadStream = aa;
+		}
+
+		public void StartUpload()
+		{
+			Execute(4);
+		}
+
+		public void UploadSessionChunk(string aa, string ab, long ac, int ad, byte[] ae)
+		{
+			if (sftpChannel == null || openingChannel)
+			{
+				EnsureSessionChannel();
+			}
+			sftpChannel.WriteFileBlocking(aa, ab, ac, ad, ae);
+		}
+
+		public void SetUploadStream(ByteStream2 aa)
+		{
+			uploadStream = aa;
+		}
+
+		public void StartSetFileProperties()
+		{
+			if (sessionMode)
+			{
+				sftpChannel.SetFileAttributes(fileAttributes, false);
+			}
+			else
+			{
+				SetState(12);
+			}
+		}
+
+		public void EnqueueTransferRequest(string aa, string ab)
+		{
+			lock (SyncLock)
+			{
+				queuedTransfers.Add(ab);
+				queuedTransfers.Add(aa);
+			}
+		}
+
+		public void ClearPendingRequests()
+		{
+			lock (SyncLock)
+			{
+				queuedTransfers.Clear();
+			}
+		}
+
+		public void FlushSessionChannel()
+		{
+			if (sftpChannel != null)
+			{
+				sftpChannel.Pump();
+			}
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		{
+			if (aa.IsNamed("FileTimeFormat"))
+			{
+				if (aa.IsValueless())
+				{
+					return fileTimeFormat;
+				}
+				fileTimeFormat = aa.GetValue();
+			}
+			else if (aa.IsNamed("TransferMode"))
+			{
+				if (aa.IsValueless())
+				{
+					return IsLegacyPlatformSecurity().ToString();
+				}
+				SetTransferMode(aa.GetIntValue());
+			}
+			else if (aa.IsNamed("DisableRealPath"))
+			{
+				if (aa.IsValueless())
+				{
+					return (!GetCanonicalizePaths()).ToString();
+				}
+				SetCanonicalizePaths(!aa.GetBooleanValue());
+			}
+			else if (aa.IsNamed("MaxFileData"))
+			{
+				if (aa.IsValueless())
+				{
+					return IsWindowsPlatform().ToString();
+				}
+				SetMaxPacketDataSize(aa.GetIntValue());
+			}
+			else if (aa.IsNamed("ProtocolVersion"))
+			{
+				if (aa.IsValueless())
+				{
+					return requestedProtocolVersion.ToString();
+				}
+				requestedProtocolVersion = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("IgnoreFileMaskCasing"))
+			{
+				if (aa.IsValueless())
+				{
+					return GetGssapiMechanisms().ToString();
+				}
+				SetIgnoreFileMaskCasing(aa.GetBooleanValue());
+			}
+			else if (aa.IsNamed("StartByte"))
+			{
+				if (aa.IsValueless())
+				{
+					return GetStartOffset().ToString();
+				}
+				SetStartOffset(aa.GetLongValue());
+			}
+			else if (aa.IsNamed("TransferredDataLimit"))
+			{
+				if (aa.IsValueless())
+				{
+					return GetTransferredDataLimit().ToString();
+				}
+				SetTransferredDataLimit(aa.GetLongValue());
+			}
+			else if (aa.IsNamed("ResetRemotePath"))
+			{
+				if (aa.IsValueless())
+				{
+					return remotePath;
+				}
+				ResetRemotePathValue(aa.GetValue());
+			}
+			else if (aa.IsNamed("LocalEOL"))
+			{
+				if (aa.IsValueless())
+				{
+					return GetLocalEol();
+				}
+				SetLocalEol(aa.GetValue());
+			}
+			else if (aa.IsNamed("ServerEOL"))
+			{
+				if (aa.IsValueless())
+				{
+					return GetServerEol();
+				}
+				SetServerEol(aa.GetValue());
+			}
+			else if (aa.IsNamed("RealTimeUpload"))
+			{
+				if (aa.IsValueless())
+				{
+					return realTimeUpload.ToString();
+				}
+				realTimeUpload = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("CheckInterrupt"))
+			{
+				if (aa.IsValueless())
+				{
+					return checkInterrupt.ToString();
+				}
+				checkInterrupt = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("RealTimeUploadAgeLimit"))
+			{
+				if (aa.IsValueless())
+				{
+					return realTimeUploadAgeLimit.ToString();
+				}
+				realTimeUploadAgeLimit = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("IgnoreEntries"))
+			{
+				if (aa.IsValueless())
+				{
+					return StringHelper.Join(ignoredEntries, ",");
+				}
+				ignoredEntries = StringHelper.Split(aa.GetValue(), ",", true, false);
+			}
+			else if (aa.IsNamed("SimultaneousTransferLimit"))
+			{
+				if (aa.IsValueless())
+				{
+					return simultaneousTransferLimit.ToString();
+				}
+				simultaneousTransferLimit = aa.GetIntValue();
+			}
+			else
+			{
+				if (aa.IsNamed("NegotiatedProtocolVersion") && aa.IsValueless())
+				{
+					return NegotiatedProtocolVersion.ToString();
+				}
+				if (aa.IsNamed("RealPathControlFlag"))
+				{
+					if (aa.IsValueless())
+					{
+						return realPathControlFlag.ToString();
+					}
+					realPathControlFlag = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("AllowBackslashInName"))
+				{
+					if (aa.IsValueless())
+					{
+						return allowBackslashInName.ToString();
+					}
+					allowBackslashInName = aa.GetBooleanValue();
+				}
+				else
+				{
+					if (aa.IsNamed("ReadLink") && !aa.IsValueless())
+					{
+						return ReadLink(aa.GetValue());
+					}
+					if (aa.IsNamed("SendSFTPPacket") && !aa.IsValueless())
+					{
+						return SendRawPacket(aa.GetValue());
+					}
+					if (aa.IsNamed("AsyncTransfer"))
+					{
+						if (aa.IsValueless())
+						{
+							return asyncTransfer.ToString();
+						}
+						asyncTransfer = aa.GetBooleanValue();
+					}
+					else if (aa.IsNamed("PreserveFileTime"))
+					{
+						if (aa.IsValueless())
+						{
+							return preserveFileTime.ToString();
+						}
+						preserveFileTime = aa.GetBooleanValue();
+					}
+					else if (aa.IsNamed("MaxOutstandingPackets"))
+					{
+						if (aa.IsValueless())
+						{
+							return maxOutstandingPackets.ToString();
+						}
+						maxOutstandingPackets = aa.GetIntValue();
+					}
+					else if (aa.IsNamed("FileMaskDelimiter"))
+					{
+						if (aa.IsValueless())
+						{
+							return fileMaskDelimiter;
+						}
+						fileMaskDelimiter = aa.GetRawValue();
+					}
+					else if (aa.IsNamed("ExcludeFileMask"))
+					{
+						if (aa.IsValueless())
+						{
+							return excludeFileMask;
+						}
+						excludeFileMask = aa.GetRawValue();
+					}
+					else
+					{
+						if (aa.IsNamed("CheckFileHash") && aa.IsValueless())
+						{
+							Execute(15);
+							return "True";
+						}
+						if (aa.IsNamed("FreeSpace") && aa.IsValueless())
+						{
+							return freeSpace.ToString();
+						}
+						if (aa.IsNamed("TotalSpace") && aa.IsValueless())
+						{
+							return totalSpace.ToString();
+						}
+						if (aa.IsNamed("GetSpaceInfo") && aa.IsValueless())
+						{
+							if (sessionMode)
+							{
+								sftpChannel.CanonicalizeRemotePath(false);
+								freeSpace = sftpChannel.GetAvailableSpace();
+								totalSpace = sftpChannel.GetTotalSpace();
+							}
+							else
+							{
+								Execute(16);
+							}
+						}
+						else if (aa.IsNamed("GetSymLinkAttrs"))
+						{
+							if (aa.IsValueless())
+							{
+								return getSymLinkAttrs.ToString();
+							}
+							if (getSymLinkAttrs != aa.GetBooleanValue())
+							{
+								getSymLinkAttrs = aa.GetBooleanValue();
+								fileAttributes = null;
+							}
+						}
+						else if (aa.IsNamed("NormalizeRemotePath"))
+						{
+							if (aa.IsValueless())
+							{
+								return normalizeRemotePath.ToString();
+							}
+							normalizeRemotePath = aa.GetBooleanValue();
+						}
+						else
+						{
+							if (aa.IsNamed("AttrAccessTime") && aa.IsValueless())
+							{
+								if (currentEntryAttributes != null)
+								{
+									return FormatFileTime(currentEntryAttributes.accessTime);
+								}
+								return "";
+							}
+							if (aa.IsNamed("AttrCreationTime") && aa.IsValueless())
+							{
+								if (currentEntryAttributes != null)
+								{
+									return FormatFileTime(currentEntryAttributes.modifyTime);
+								}
+								return "";
+							}
+							if (aa.IsNamed("AttrFileType") && aa.IsValueless())
+							{
+								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.version.ToString();
+							}
+							if (aa.IsNamed("AttrGroupId") && aa.IsValueless())
+							{
+								if (currentEntryAttributes != null)
+								{
+									return currentEntryAttributes.groupName;
+								}
+								return "";
+							}
+							if (aa.IsNamed("AttrLinkCount") && aa.IsValueless())
+							{
+								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.extraNumber.ToString();
+							}
+							if (aa.IsNamed("AttrOwnerId") && aa.IsValueless())
+							{
+								if (currentEntryAttributes != null)
+								{
+									return currentEntryAttributes.ownerName;
+								}
+								return "";
+							}
+							if (aa.IsNamed("AttrPermission") && aa.IsValueless())
+							{
+								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.permissionBits.ToString();
+							}
+							if (aa.IsNamed("SftpServerExec"))
+							{
+								if (aa.IsValueless())
+								{
+									return sftpServerExec;
+								}
+								sftpServerExec = aa.GetValue();
+							}
+							else if (aa.IsNamed("UseFxpStat"))
+							{
+								if (aa.IsValueless())
+								{
+									return useFxpStat.ToString();
+								}
+								useFxpStat = aa.GetBooleanValue();
+							}
+							else if (aa.IsNamed("UseServerFileTime"))
+							{
+								if (aa.IsValueless())
+								{
+									return useServerFileTime.ToString();
+								}
+								useServerFileTime = aa.GetBooleanValue();
+							}
+							else
+							{
+								return base.ApplyConfigProperty(aa);
+							}
+						}
+					}
+				}
+			}
+			return "";
+		}
+
+		public static string DescribePacket(ByteBuffer4 aa, bool ab, bool ac, bool ad)
+		{
+			TextBuffer2 val = new TextBuffer2();
+			val.Append("[SFTP] ");
+			val.Append(ab ? "Outgoing" : "Incoming");
+			val.Append(" packet type ");
+			int num = (ab ? 4 : 0);
+			string val2 = "------";
+			int num2 = aa.GetByteAt(num) & 0xFF;
+			val.Append("(" + num2 + ")");
+			val.Append((num2 >= 100) ? ": " : ((num2 >= 10) ? " : " : "  : "));
+			switch ((byte)num2)
+			{
+			case 1:
+				val2 = "SSH_FXP_INIT";
+				break;
+			case 2:
+				val2 = "SSH_FXP_VERSION";
+				break;
+			case 3:
+				val2 = "SSH_FXP_OPEN";
+				break;
+			case 4:
+				val2 = "SSH_FXP_CLOSE";
+				break;
+			case 5:
+				val2 = "SSH_FXP_READ";
+				break;
+			case 6:
+				val2 = "SSH_FXP_WRITE";
+				break;
+			case 7:
+				val2 = "SSH_FXP_LSTAT";
+				break;
+			case 8:
+				val2 = "SSH_FXP_FSTAT";
+				break;
+			case 9:
+				val2 = "SSH_FXP_SETSTAT";
+				break;
+			case 10:
+				val2 = "SSH_FXP_FSETSTAT";
+				break;
+			case 11:
+				val2 = "SSH_FXP_OPENDIR";
+				break;
+			case 12:
+				val2 = "SSH_FXP_READDIR";
+				break;
+			case 13:
+				val2 = "SSH_FXP_REMOVE";
+				break;
+			case 14:
+				val2 = "SSH_FXP_MKDIR";
+				break;
+			case 15:
+				val2 = "SSH_FXP_RMDIR";
+				break;
+			case 16:
+				val2 = "SSH_FXP_REALPATH";
+				break;
+			case 17:
+				val2 = "SSH_FXP_STAT";
+				break;
+			case 18:
+				val2 = "SSH_FXP_RENAME";
+				break;
+			case 19:
+				val2 = "SSH_FXP_READLINK";
+				break;
+			case 20:
+				val2 = "SSH_FXP_SYMLINK";
+				break;
+			case 101:
+				val2 = "SSH_FXP_STATUS";
+				break;
+			case 102:
+				val2 = "SSH_FXP_HANDLE";
+				break;
+			case 103:
+				val2 = "SSH_FXP_DATA";
+				break;
+			case 104:
+				val2 = "SSH_FXP_NAME";
+				break;
+			case 105:
+				val2 = "SSH_FXP_ATTRS";
+				break;
+			case 200:
+				val2 = "SSH_FXP_EXTENDED";
+				break;
+			case 201:
+				val2 = "SSH_FXP_EXTENDED_REPLY";
+				break;
+			}
+			val.Append(val2);
+			ByteBuffer4 val3 = new ByteBuffer4(aa.ToArray());
+			val3.ReadBytes(num);
+			if (aa.GetByteAt(num) != 1 && aa.GetByteAt(num) != 2)
+			{
+				val.Append(", RequestId: " + aa.ReadInt32At(num + 1));
+			}
+			val.Append(", Size: " + (aa.GetLength() - num));
+			long num3 = 0L;
+			long num4 = 0L;
+			byte[] array = SecurityProvider.EmptyBytes;
+			switch (aa.GetByteAt(num))
+			{
+			case 5:
+				val3.ReadByte();
+				val3.ReadInt32();
+				array = val3.ReadLengthPrefixed();
+				num4 = val3.ReadInt64();
+				num3 = val3.ReadInt32() & 4294967295L;
+				val.Append(" (Offset=" + num4 + " Len=" + num3 + " Handle=" + StringHelper.ToHex(array) + ")");
+				break;
+			case 6:
+				val3.ReadByte();
+				val3.ReadInt32();
+				array = val3.ReadLengthPrefixed();
+				num4 = val3.ReadInt64();
+				num3 = val3.ReadInt32() & 4294967295L;
+				val.Append(" (Offset=" + num4 + " Len=" + num3 + " Handle=" + StringHelper.ToHex(array) + ")");
+				if (!ad)
+				{
+					ac = false;
+				}
+				break;
+			case 17:
+				val3.ReadByte();
+				val3.ReadInt32();
+				val.Append(" (Path=" + val3.ReadEncoded("UTF-8") + ")");
+				break;
+			case 7:
+				val3.ReadByte();
+				val3.ReadInt32();
+				val.Append(" (Path=" + val3.ReadEncoded("UTF-8") + ")");
+				break;
+			case 103:
+				val3.ReadByte();
+				val3.ReadInt32();
+				val.Append(" (Len=" + val3.ReadInt32() + ")");
+				if (!ad)
+				{
+					ac = false;
+				}
+				break;
+			case 102:
+				val3.ReadByte();
+				val3.ReadInt32();
+				array = val3.ReadLengthPrefixed();
+				val.Append(" (Handle=" + StringHelper.ToHex(array) + ")");
+				break;
+			case 3:
+				val3.ReadByte();
+				val3.ReadInt32();
+				val.Append(" (Path=" + val3.ReadEncoded("UTF-8") + ")");
+				break;
+			}
+			if (ac)
+			{
+				TextBuffer val25 = new TextBuffer();
+				val25.SetNewLine("\r\n");
+				val25.AppendHexDump(aa.ExtractBytes(num, aa.GetLength() - num));
+				val.Append(val25.GetText());
+			}
+			return val.ToText();
+		}
+
+		public void LogPacket(ByteBuffer4 aa, bool ab)
+		{
+			if (GetLogLevel() > 1)
+			{
+				ForwardTriple(GetLogLevel(), DescribePacket(aa, ab, GetLogLevel() > 2, AttachCurrentThread()), "Info");
+			}
+		}
+
+		private void ResetRemotePathValue(string aa)
+		{
+			remotePath = aa;
+		}
+
+		private bool IsTransferInProgress()
+		{
+			lock (SyncLock)
+			{
+				return currentAction == 3 || currentAction == 4 || currentAction == 8;
+			}
+		}
+
+		internal override void RaiseInterrupt()
+		{
+			if (!IsConnected())
+			{
+				return;
+			}
+			bool flag = !IsTransferInProgress();
+			lock (SyncLock)
+			{
+				if (interrupted)
+				{
+					return;
+				}
+				interrupted = true;
+				DictionaryHelper.PulseAll(SyncLock);
+			}
+			if (flag)
+			{
+				base.RaiseInterrupt();
+				ClostorleLixion(false, false);
+				return;
+			}
+			if ((object)DictionaryHelper.GetCurrentThread() != (object)((ExpectSession)this).GetActiveThread())
+			{
+				int action = currentAction;
+				while (currentAction == action)
+				{
+					((ExpectSession)this).GetSyncLock();
+				}
+			}
+		}
+
+		private void EnsureSessionChannel()
+		{
+			lock (SyncLock)
+			{
+				while (openingChannel)
+				{
+					((ExpectSession)this).GetSyncLock();
+				}
+				if (sftpChannel != null)
+				{
+					return;
+				}
+				openingChannel = true;
+				try
+				{
+					if (sftpChannel != null)
+					{
+						return;
+					}
+					int num = nextChannelId;
+					while (DictionaryHelper.Get((IDictionary)base.channels, num.ToString()) != null)
+					{
+						num = (num + 1) % GetMaxChannelCount();
+						if (num == nextChannelId)
+						{
+							throw new PgpException(1020, "No channels available.");
+						}
+					}
+					nextChannelId = num;
+					LogInfo("Attempting to open \"session\" channel [" + num + "].");
+					sftpChannel = new SftpChannel((SshSessionBase)this, "session", num.ToString());
+					sftpChannel.SetWindowLimits(num, GetDefaultWindowSize(), GetDefaultPacketSize());
+					DictionaryHelper.Put((IDictionary)base.channels, num.ToString(), sftpChannel);
+					sftpChannel.SetOverwriteEnabled(overwrite);
+					sftpChannel.SetExtendedDataMode(transferMode);
+					sftpChannel.SetWindowsPaths(allowBackslashInName);
+					sftpChannel.SetReadChunkSize(maxFileData);
+					sftpChannel.ProcessInput(localEol);
+					sftpChannel.RestoreWindow(requestedProtocolVersion);
+					sftpChannel.SetCleanupIntervalMs(operationTimeout);
+					sftpChannel.SetSubsystemCommand(sftpServerExec);
+					sftpChannel.InitializeSftpSubsystem(this);
+				}
+				finally
+				{
+					openingChannel = false;
+				}
+			}
+		}
+
+		private void Execute(int aa)
+		{
+			int num = currentAction;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				if (aa == 0)
+				{
+					RaiseInterrupt();
+					return;
+				}
+				if (currentAction != 0)
+				{
+					throw new PgpException(143, "Busy performing current action.");
+				}
+				if (aa != 1 && aa != 2 && aa != 11 && aa != 26 && !IsConnected())
+				{
+					if (rtorlelixOnDisconnect)
+					{
+						SetState(1);
+					}
+					else
+					{
+						throw new PgpException(32000, "Connection disconnected.");
+					}
+				}
+				currentAction = aa;
+				interrupted = false;
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+			ResetSession();
+			lastError = null;
+			try
+			{
+				ByteBuffer4 val = null;
+				ByteBuffer4 val2 = null;
+				string val3 = null;
+				switch (aa)
+				{
+				case 1:
+				{
+					base.ResetForRekey();
+					ResetSession();
+					sftpChannel = null;
+					sessionChannel = OpenChannelDefault("session");
+					try
+					{
+						if (!StringHelper.IsNullOrEmpty(sftpServerExec))
+						{
+							RequestService(sessionChannel, "exec", sftpServerExec);
+						}
+						else
+						{
+							RequestService(sessionChannel, "subsystem", "sftp");
+						}
+					}
+					catch (PgpException)
+					{
+						LogInfo("Request for sftp subsystem failed; attempting fallback.");
+						RequestService(sessionChannel, "shell", null);
+					}
+					val = SftpHelper.CreateTypedPacket((byte)1);
+					val.AppendInt32(requestedProtocolVersion);
+					val2 = SendRequest(val, (byte)2, 0, "FXP initialization");
+					int num2 = val2.ReadInt32();
+					NegotiatedProtocolVersion = Math.Min(requestedProtocolVersion, num2);
+					if (NegotiatedProtocolVersion > 3)
+					{
+						while (val2.GetPosition() < val2.GetLength())
+						{
+							string val4 = val2.ReadString();
+							string val5 = val2.ReadString();
+							if (val4.Equals("newline"))
+							{
+								serverEol = StringHelper.StringToBytes(val5);
+								break;
+							}
+						}
+					}
+					LogInfo("Negotiated SFTP protocol draft version: " + NegotiatedProtocolVersion);
+					if (canonicalizePaths)
+					{
+						try
+						{
+							remotePath = CanonicalizePath(AppendTrailingSlash(remotePath));
+						}
+						catch (PgpException val6)
+						{
+							string str = "Could not resolve initial remote path \"" + remotePath + "\": " + val6.GetMessageText();
+							throw new PgpException(val6.GetCode(), str);
+						}
+					}
+					break;
+				}
+				case 26:
+					base.Disconnect2();
+					break;
+				case 3:
+					if (asyncTransfer)
+					{
+						DownloadPipelined();
+					}
+					else
+					{
+						DownloadSequential();
+					}
+					break;
+				case 4:
+				case 5:
+					if (asyncTransfer)
+					{
+						UploadPipelined();
+					}
+					else
+					{
+						UploadSequential();
+					}
+					break;
+				case 14:
+				{
+					string val10 = "";
+					if (actionPath.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+					{
+						val10 = actionPath;
+					}
+					else
+					{
+						val10 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, actionPath);
+					}
+					TransferSession val9 = null;
+					try
+					{
+						val9 = OpenTransferSession(val10, 0L);
+					}
+					finally
+					{
+						if (val9 != null)
+						{
+							CloseRemoteHandle(val9.Data());
+						}
+					}
+					break;
+				}
+				case 6:
+				{
+					string val7 = "";
+					if (actionPath.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+					{
+						val7 = actionPath;
+					}
+					else
+					{
+						val7 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, actionPath);
+					}
+					val = SftpHelper.CreateTypedPacket((byte)13);
+					val.AppendNamedString(val7, GetEncodingName());
+					SendRequest(val, (byte)101, 0, "File delete");
+					break;
+				}
+				case 7:
+				{
+					string val11 = actionPath;
+					if (!actionPath.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+					{
+						val11 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, val11);
+					}
+					if (NegotiatedProtocolVersion == 1)
+					{
+						string str2 = "Server does not support renaming (version " + NegotiatedProtocolVersion + ").";
+						throw new PgpException(1104, str2);
+					}
+					val3 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, remoteFile);
+					val = SftpHelper.CreateTypedPacket((byte)18);
+					val.AppendNamedString(val3, GetEncodingName());
+					val.AppendNamedString(val11, GetEncodingName());
+					SendRequest(val, (byte)101, 0, "File rename");
+					break;
+				}
+				case 8:
+					ListDirectory();
+					break;
+				case 9:
+				{
+					string val8 = null;
+					val8 = (actionPath.StartsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal) ? "/" : remotePath);
+					string[] array = StringHelper.SplitBy(actionPath, KeyExchangeAlgorithms.PathSeparator);
+					for (int i = 0; i < array.Length; i++)
+					{
+						val8 = SftpHelper.CombineRemotePath(allowBackslashInName, val8, array[i]);
+						if (!RemotePathExists(val8))
+						{
+							val = SftpHelper.CreateTypedPacket((byte)14);
+							val.AppendNamedString(val8, GetEncodingName());
+							val.AppendInt32(0);
+							if (NegotiatedProtocolVersion >= 4)
+							{
+								val.AppendByteInt(2);
+							}
+							SendRequest(val, (byte)101, 0, "Make directory");
+						}
+					}
+					break;
+				}
+				case 10:
+				{
+					string val20 = "";
+					if (actionPath.StartsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal))
+					{
+						val20 = actionPath;
+					}
+					else
+					{
+						val20 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, actionPath);
+					}
+					val = SftpHelper.CreateTypedPacket((byte)15);
+					val.AppendNamedString(val20, GetEncodingName());
+					SendRequest(val, (byte)101, 0, "Remove directory");
+					break;
+				}
+				case 11:
+					val3 = actionPath;
+					if (val3 == null || val3.Length == 0)
+					{
+						val3 = ".";
+					}
+					if (remotePath != null && remotePath.Length > 0 && !val3.Equals("."))
+					{
+						val3 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, val3);
+					}
+					if (IsConnected() && canonicalizePaths)
+					{
+						val3 = CanonicalizePath(AppendTrailingSlash(val3));
+					}
+					remotePath = val3;
+					directoryEntries.Clear();
+					break;
+				case 12:
+				{
+					if (fileAttributes == null)
+					{
+						string str3 = "FileAttributes must be set to a valid value before attempting to update remote file properties.";
+						throw new PgpException(1100, str3);
+					}
+					TransferSession val16 = null;
+					try
+					{
+						if (sftpChannel != null)
+						{
+							sftpChannel.InvalidateCachedPath(remotePath, remoteFile);
+						}
+						if (NegotiatedProtocolVersion >= 4)
+						{
+							val16 = OpenTransferSession(remoteFile, startByte);
+						}
+						if (val16 != null)
+						{
+							val = SftpHelper.CreateTypedPacket((byte)10);
+							val.AppendPrefixed(val16.Data());
+						}
+						else
+						{
+							val3 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, remoteFile);
+							val = SftpHelper.CreateTypedPacket((byte)9);
+							val.AppendNamedString(val3, GetEncodingName());
+						}
+						fileAttributes.WriteAttributes(val, NegotiatedProtocolVersion);
+						SendRequest(val, (byte)101, 0, "Set file properties");
+					}
+					finally
+					{
+						if (NegotiatedProtocolVersion >= 4 && IsConnected() && val16 != null)
+						{
+							CloseRemoteHandle(val16.Data());
+						}
+					}
+					fileAttributes = FetchFileAttributes(remoteFile, getSymLinkAttrs);
+					break;
+				}
+				case 13:
+					fileAttributes = FetchFileAttributes(remoteFile, getSymLinkAttrs);
+					break;
+				case 15:
+					CheckFileHash();
+					break;
+				case 16:
+					QuerySpaceInfo();
+					break;
+				}
+				return;
+			}
+			catch (PgpException val24)
+			{
+				WriteTokenCode(val24.GetCode(), val24.GetMessageText());
+				lastError = val24;
+				return;
+			}
+			finally
+			{
+				RestorePreviousThread();
+				try
+				{
+					Monitor.Enter(SyncLock);
+					if (currentAction != 1)
+					{
+						actionPath = "";
+					}
+					currentAction = num;
+					if (lastError != null && !suppressErrors)
+					{
+						throw lastError;
+					}
+					ThrowPendingErrors();
+				}
+				finally
+				{
+					Monitor.Exit(SyncLock);
+				}
+				if (sftpChannel != null)
+				{
+					sftpChannel.Pump();
+				}
+			}
+		}
+
+		private SftpFileAttributes FetchFileAttributes(string aa, bool ab)
+		{
+			if (!aa.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+			{
+				aa = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa);
+			}
+			if (useFxpStat)
+			{
+				ByteBuffer4 val = SftpHelper.CreateTypedPacket(ab ? ((byte)7) : ((byte)17));
+				val.AppendNamedString(aa, GetEncodingName());
+				if (NegotiatedProtocolVersion >= 4)
+				{
+					val.AppendInt32(65535);
+				}
+				ByteBuffer4 val2 = SendRequest(val, (byte)105, 0, "Get file properties");
+				return new SftpFileAttributes(val2, NegotiatedProtocolVersion);
+			}
+			SetSessionIdHex(remotePath);
+			bool flag = false;
+			try
+			{
+				do
+				{
+					CheckInterrupted();
+					ByteBuffer4 val3 = SftpHelper.CreateTypedPacket((byte)12);
+					val3.AppendPrefixed(directoryHandle);
+					ByteBuffer4 val4 = SendRequest(val3, (byte)104, 1, "Read remote directory");
+					if (SshSessionBase.GetMessageType(val4) == 104)
+					{
+						int num = val4.ReadInt32();
+						for (int i = 0; i < num; i++)
+						{
+							string val5 = val4.ReadEncoded(GetEncodingName());
+							if (NegotiatedProtocolVersion <= 3)
+							{
+								val4.ReadEncoded(GetEncodingName());
+							}
+							SftpFileAttributes val6 = new SftpFileAttributes(val4, NegotiatedProtocolVersion);
+							if (val5.Equals(remoteFile))
+							{
+								return val6;
+							}
+						}
+					}
+					else if (SshSessionBase.GetMessageType(val4) == 101)
+					{
+						flag = true;
+					}
+				}
+				while (!flag);
+			}
+			finally
+			{
+				CloseDirectory();
+			}
+			return null;
+		}
+
+		private void CheckFileHash()
+		{
+			TransferSession fiS = null;
+			try
+			{
+				fiS = OpenTransferSession(remoteFile, startByte);
+				ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)200);
+				val.AppendString("check-file-handle");
+				val.AppendPrefixed(fiS.Data());
+				val.AppendString(SecurityProvider.FipsCompliantEnabled ? HashAlgorithms : HashAlgorithmsWithMd5);
+				val.AppendInt64(0L);
+				val.AppendInt64(0L);
+				val.AppendInt32(0);
+				ByteBuffer4 val2 = SendRequest(val, (byte)201, 0, "Check file hash");
+				string text = val2.ReadString();
+				byte[] array = val2.ReadBytes(val2.GetRemaining());
+				ByteBuffer2 val3 = new ByteBuffer2();
+				try
+				{
+					long v = new FilePath(localFile).Length;
+					val3.Append(SftpHelper.ComputeFileHash(localFile, 0L, v, text));
+				}
+				catch (Exception)
+				{
+				}
+				if (val3.Size() == array.Length)
+				{
+					bool flag = true;
+					for (int i = 0; i < array.Length; i++)
+					{
+						if (val3.ByteAt(i) != array[i])
+						{
+							flag = false;
+							break;
+						}
+					}
+					if (flag)
+					{
+						return;
+					}
+				}
+				string str = "Hashes do not match. The remote file is different from the localfile.";
+				throw new PgpException(1109, str);
+			}
+			finally
+			{
+				if (fiS != null)
+				{
+					CloseRemoteHandle(fiS.Data());
+				}
+			}
+		}
+
+		private void QuerySpaceInfo()
+		{
+			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)200);
+			val.AppendString("statvfs@openssh.com");
+			val.AppendString(remotePath);
+			ByteBuffer4 val2 = new ByteBuffer4();
+			try
+			{
+				val2 = SendRequest(val, (byte)201, 0, "Statvfs");
+				long num = 0L;
+				long num2 = 0L;
+				long num3 = 0L;
+				num = val2.ReadInt64();
+				val2.ReadInt64();
+				num2 = val2.ReadInt64();
+				num3 = val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				val2.ReadInt64();
+				freeSpace = num3 * num;
+				totalSpace = num2 * num;
+				return;
+			}
+			catch (Exception val3)
+			{
+				freeSpace = (totalSpace = 0L);
+				WriteTokenCode(val3.GetHashCode(), PgpException.Describe(val3));
+			}
+			val = SftpHelper.CreateTypedPacket((byte)200);
+			val.AppendString("space-available");
+			val.AppendString(remotePath);
+			val2 = new ByteBuffer4();
+			try
+			{
+				val2 = SendRequest(val, (byte)201, 0, "Query avaliable space");
+			}
+			catch (Exception val4)
+			{
+				freeSpace = (totalSpace = 0L);
+				WriteTokenCode(val4.GetHashCode(), PgpException.Describe(val4));
+				return;
+			}
+			try
+			{
+				long num4 = 0L;
+				long num5 = 0L;
+				long num6 = 0L;
+				long num7 = 0L;
+				num4 = val2.ReadInt64();
+				num5 = val2.ReadInt64();
+				num6 = val2.ReadInt64();
+				num7 = val2.ReadInt64();
+				val2.ReadInt32();
+				freeSpace = ((num5 > 0) ? num5 : num7);
+				totalSpace = ((num4 > 0) ? num4 : num6);
+			}
+			catch (Exception)
+			{
+				freeSpace = (totalSpace = 0L);
+			}
+		}
+
+		private ByteBuffer4 SendRequest(ByteBuffer4 aa, byte ab, int ac, string ad)
+		{
+			try
+			{
+				lock (SyncLock)
+				{
+					receiving = true;
+					lastStatusCode = 0;
+				}
+				WritePacket(aa);
+				return ReceiveResponse(ab, ac, lastRequestId, ad);
+			}
+			finally
+			{
+				lock (SyncLock)
+				{
+					receiving = false;
+					DictionaryHelper.PulseAll(SyncLock);
+				}
+			}
+		}
+
+		private string SendRawPacket(string aa)
+		{
+			byte[] array = DecodeStringToBytes(aa);
+			ByteBuffer4 val = new ByteBuffer4();
+			val.AppendInt32(0);
+			val.AppendBytes(array);
+			ByteBuffer4 val2 = SendRequest(val, (byte)0, -1, "");
+			return EncodeBytesToString(val2.ToArray());
+		}
+
+		protected internal override bool IsKeyExchangeDone()
+		{
+			if (base.IsKeyExchangeDone())
+			{
+				return !keyReexchangeInProgress;
+			}
+			return false;
+		}
+
+		private void WritePacket(ByteBuffer4 aa)
+		{
+			lock (SyncLock)
+			{
+				while (sending)
+				{
+					((ExpectSession)this).GetSyncLock();
+				}
+				if (!sending)
+				{
+					while (!IsKeyExchangeDone())
+					{
+						((ExpectSession)this).GetSyncLock();
+					}
+				}
+				sending = true;
+			}
+			try
+			{
+				aa.WriteInt32At(0, aa.GetLength() - 4);
+				if (aa.GetByteAt(4) != 1)
+				{
+					lastRequestId = lastRequestId + 1;
+					aa.WriteInt32At(5, lastRequestId);
+				}
+				sessionChannel.SendExtended(aa.GetData(), 0, aa.GetLength());
+			}
+			finally
+			{
+				LogPacket(aa, true);
+				lock (SyncLock)
+				{
+					sending = false;
+					DictionaryHelper.PulseAll(SyncLock);
+				}
+			}
+		}
+
+		protected internal ByteBuffer4 ReceiveResponse(int aa, int ab, int ac, string ad)
+		{
+			lock (SyncLock)
+			{
+				receiving = true;
+				try
+				{
+					while (incomingPackets.Size() == 0)
+					{
+						((ExpectSession)this).GetSyncLock();
+						if (!IsConnected())
+						{
+							string str = "Encountered error while waiting for packet: server disconnected.";
+							throw new PgpException(1001, str);
+						}
+					}
+				}
+				finally
+				{
+					receiving = false;
+					DictionaryHelper.PulseAll(SyncLock);
+				}
+			}
+			ByteBuffer4 packet = (ByteBuffer4)incomingPackets.ItemAt(0);
+			incomingPackets.RemoveIndex(0);
+			int num = SshSessionBase.GetMessageType(packet);
+			try
+			{
+				if (num != 2)
+				{
+					lastResponseId = packet.ReadInt32();
+					if (lastResponseId != ac)
+					{
+						string val = ad + " failed: received invalid response from server (expected response id " + ac + "; received " + lastResponseId + ").";
+						throw new PgpException(1105, val);
+					}
+				}
+				if (ab != -1)
+				{
+					if (num == 101)
+					{
+						lastStatusCode = packet.ReadInt32();
+						if (lastStatusCode != 0 && lastStatusCode != ab)
+						{
+							string val2 = null;
+							val2 = ((NegotiatedProtocolVersion > 2) ? packet.ReadEncoded(GetEncodingName()) : SftpHelper.GetErrorMessage(lastStatusCode));
+							string val3 = ad + " failed [" + lastStatusCode + "]";
+							if (val2 != null && val2.Length > 0)
+							{
+								val3 = val3 + ": " + val2;
+							}
+							if (!val3.EndsWith(".", StringComparison.Ordinal))
+							{
+								val3 += ".";
+							}
+							throw new PgpException(1103, val3);
+						}
+					}
+					else if (num != aa)
+					{
+						string val4 = ad + " failed: received invalid response from server (expected response type " + aa + "; received " + num + ").";
+						throw new PgpException(1105, val4);
+					}
+				}
+				while (sessionChannel.GetRemoteWindow() <= 0L)
+				{
+					((ExpectSession)this).GetSyncLock();
+				}
+			}
+			finally
+			{
+				LogPacket(packet, false);
+			}
+			return packet;
+		}
+
+		private void CloseHandle(byte[] aa)
+		{
+			if (!IsConnected())
+			{
+				return;
+			}
+			if (!ByteBuffer2.AreEqual(aa, SecurityProvider.EmptyBytes))
+			{
+				ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)4);
+				val.AppendPrefixed(aa);
+				SendRequest(val, (byte)101, 0, "Close file handle");
+			}
+		}
+
+		private void CloseSessions(ObjectList aa)
+		{
+			for (int i = 0; i < aa.Size(); i++)
+			{
+				TransferSession val = (TransferSession)aa.ElementAt(i);
+				if (!val.IsReady())
+				{
+					val.Reset();
+				}
+				if (val.Data() != null && val.Data().Length != 0 && IsConnected())
+				{
+					CloseRemoteHandle(val.Data());
+				}
+			}
+		}
+
+		public void SetSessionIdHex(string aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.OpenDirectoryForListing(aa);
+				return;
+			}
+			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)11);
+			val.AppendNamedString(aa, GetEncodingName());
+			directoryHandle = SendRequest(val, (byte)102, 0, "Open remote directory").ReadLengthPrefixed();
+		}
+
+		public void CloseDirectory()
+		{
+			if (sessionMode)
+			{
+				sftpChannel.CloseOpenDirectory();
+				return;
+			}
+			CloseHandle(directoryHandle);
+			directoryHandle = SecurityProvider.EmptyBytes;
+		}
+
+		private void ListDirectory()
+		{
+			directoryEntries.Clear();
+			if (remotePath == null || remotePath.Length == 0)
+			{
+				string str = "You must set RemotePath before attempting to list the directory.";
+				throw new PgpException(1106, str);
+			}
+			SetSessionIdHex(remotePath);
+			bool flag = false;
+			try
+			{
+				NotifyFileStarted(1, "", remotePath);
+				do
+				{
+					CheckInterrupted();
+					ByteBuffer4 obj = SftpHelper.CreateTypedPacket((byte)12);
+					obj.AppendPrefixed(directoryHandle);
+					ByteBuffer4 val = SendRequest(obj, (byte)104, 1, "Read remote directory");
+					if (SshSessionBase.GetMessageType(val) == 104)
+					{
+						int num = val.ReadInt32();
+						for (int i = 0; i < num; i++)
+						{
+							string val2 = val.ReadEncoded(GetEncodingName());
+							string value = val2;
+							if (NegotiatedProtocolVersion <= 3)
+							{
+								value = val.ReadEncoded(GetEncodingName());
+							}
+							SftpFileAttributes val3 = new SftpFileAttributes(val, NegotiatedProtocolVersion);
+							currentEntryAttributes = val3;
+							DavFileInfo val4 = new DavFileInfo(value, val2, val3.isVersion2, val3.isVersion3, val3.size, FormatFileTime(val3.createTime));
+							bool flag2 = StringHelper.IsNullOrEmpty(remoteFile) && StringHelper.IsNullOrEmpty(excludeFileMask);
+							if (!flag2)
+							{
+								if (!StringHelper.IsNullOrEmpty(fileMaskDelimiter))
+								{
+									if (!StringHelper.IsNullOrEmpty(remoteFile))
+									{
+										string[] array = StringHelper.Tokenize(remoteFile, fileMaskDelimiter, true);
+										for (int j = 0; j < array.Length && !flag2; j++)
+										{
+											flag2 = WildcardMatcher.MatchesWithCase(val2, array[j], ignoreFileMaskCasing);
+										}
+									}
+									else
+									{
+										flag2 = true;
+									}
+									if (!StringHelper.IsNullOrEmpty(excludeFileMask))
+									{
+										string[] array2 = StringHelper.Tokenize(excludeFileMask, fileMaskDelimiter, true);
+										bool flag3 = false;
+										for (int k = 0; k < array2.Length && !flag3; k++)
+										{
+											flag3 = WildcardMatcher.MatchesWithCase(val2, array2[k], ignoreFileMaskCasing);
+										}
+										if (flag3)
+										{
+											flag2 = false;
+										}
+									}
+								}
+								else
+								{
+									if (!StringHelper.IsNullOrEmpty(remoteFile))
+									{
+										flag2 = WildcardMatcher.MatchesWithCase(val2, remoteFile, ignoreFileMaskCasing);
+									}
+									else
+									{
+										flag2 = true;
+									}
+									if (!StringHelper.IsNullOrEmpty(excludeFileMask) && WildcardMatcher.MatchesWithCase(val2, excludeFileMask, ignoreFileMaskCasing))
+									{
+										flag2 = false;
+									}
+								}
+							}
+							if (flag2)
+							{
+								AddDirectoryEntry(val4);
+							}
+							currentEntryAttributes = null;
+						}
+					}
+					else if (SshSessionBase.GetMessageType(val) == 101)
+					{
+						flag = true;
+					}
+				}
+				while (!flag);
+			}
+			finally
+			{
+				CloseDirectory();
+			}
+			NotifyTransferComplete(1, "", remotePath);
+		}
+
+		public byte[] GetRemoteFileHandle(string aa, string ab, bool ac)
+		{
+			if (sessionMode)
+			{
+				return sftpChannel.OpenRemoteFileHandle(aa, ab, ac);
+			}
+			ByteBuffer4 val = SftpHelper.BuildOpenPacketBool(aa, ab, ac ? 4 : 3, 0L, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+			return SendRequest(val, (byte)102, 0, "Open remote file").ReadLengthPrefixed();
+		}
+
+		private TransferSession OpenTransferSession(string aa, long ab)
+		{
+			if (aa.Length == 0)
+			{
+				string str = "You must set RemoteFile before attempting a download or upload.";
+				throw new PgpException(1107, str);
+			}
+			SftpFileAttributes val = null;
+			if (currentAction == 3 || (currentAction == 5 && RemotePathExists(aa)))
+			{
+				val = FetchFileAttributes(aa, false);
+			}
+			ByteBuffer4 val2 = SftpHelper.BuildOpenPacketBool(remotePath, aa, currentAction, ab, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+			ByteBuffer4 val3 = SendRequest(val2, (byte)102, 0, "Open remote file");
+			TransferSession val4 = new TransferSession(aa, val3.ReadLengthPrefixed());
+			if (currentAction == 5 && val != null)
+			{
+				val4.StartByte(val.size);
+			}
+			else
+			{
+				val4.StartByte(ab);
+			}
+			val4.elapsed = transferredDataLimit;
+			if (val != null)
+			{
+				val4.BytesTransferred(val.size);
+				val4.TotalSize(val.createTime);
+				val4.ContentLength(val.accessTime);
+				val4.ChunkSize(val.modifyTime);
+			}
+			return val4;
+		}
+
+		public void CloseRemoteHandle(byte[] aa)
+		{
+			if (sessionMode)
+			{
+				sftpChannel.CloseFileHandle(aa);
+			}
+			else
+			{
+				CloseHandle(aa);
+			}
+		}
+
+		private void FillQueuedTransfers(ObjectList aa)
+		{
+			lock (SyncLock)
+			{
+				while (queuedTransfers.Size() >= 2 && aa.Size() < simultaneousTransferLimit)
+				{
+					if (!IsConnected())
+					{
+						string str = "Connection closed unexpectedly.";
+						throw new PgpException(32000, str);
+					}
+					string val = (string)queuedTransfers.ElementAt(0);
+					string val2 = (string)queuedTransfers.ElementAt(1);
+					queuedTransfers.RemoveIndex(0);
+					queuedTransfers.RemoveIndex(0);
+					try
+					{
+						TransferSession val3 = null;
+						if (currentAction == 3)
+						{
+							val3 = OpenTransferSession(val, 0L);
+							val3.BeginDownload(val2, overwrite);
+							NotifyFileStarted(1, val3.Name(), val3.Path());
+						}
+						else
+						{
+							long[] array = new long[1];
+							ByteStream2 val4 = null;
+							try
+							{
+								val4 = TransferSession.OpenUpload(val2, array, 0L);
+								val3 = OpenTransferSession(val, 0L);
+								val3.BeginUpload(val2, val4, true);
+								val3.BytesTransferred(array[0]);
+								NotifyFileStarted(0, val3.Name(), val3.Path());
+							}
+							catch (PgpException val5)
+							{
+								if (val4 != null)
+								{
+									try
+									{
+										val4.Close();
+									}
+									catch (IOException)
+									{
+									}
+								}
+								throw val5;
+							}
+						}
+						if (val3 != null)
+						{
+							aa.Add(val3);
+						}
+					}
+					catch (PgpException val6)
+					{
+						ReportFileError(val6.GetCode(), val6.GetMessageText(), val2, val);
+					}
+				}
+			}
+		}
+
+		private string ReadLink(string aa)
+		{
+			if (NegotiatedProtocolVersion < 3)
+			{
+				string str = "Not supported for SFTP version " + NegotiatedProtocolVersion;
+				throw new PgpException(1103, str);
+			}
+			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)19);
+			val.AppendNamedString(aa, GetEncodingName());
+			ByteBuffer4 val2 = SendRequest(val, (byte)104, 5, "Read link.");
+			if (lastStatusCode == 5)
+			{
+				string str2 = "Cannot resolve symbol link \"" + aa + "\": link target does not exist.";
+				throw new PgpException(1106, str2);
+			}
+			val2.ReadInt32();
+			aa = val2.ReadEncoded(GetEncodingName());
+			return aa;
+		}
+
+		private void DownloadPipelined()
+		{
+			ObjectList val = new ObjectList();
+			bool flag = false;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				if (queuedTransfers.Size() <= 0)
+				{
+					flag = true;
+					TransferSession fiS = new TransferSession(remoteFile, null);
+					fiS.elapsed = transferredDataLimit;
+					fiS.StartByte(startByte);
+					fiS.Name(localFile);
+					fiS.Path(remoteFile);
+					fiS.pending.SetMaxOutstanding(maxOutstandingPackets);
+					if (useFxpStat)
+					{
+						fiS.pending.SetState(0);
+					}
+					else
+					{
+						fiS.pending.SetState(3);
+					}
+					try
+					{
+						if (downloadStream != null)
+						{
+							fiS.AttachStream(downloadStream, autoCloseStreams);
+						}
+						else
+						{
+							fiS.BeginDownload(localFile, overwrite);
+						}
+					}
+					catch (PgpException val2)
+					{
+						try
+						{
+							fiS.Reset();
+						}
+						catch (PgpException)
+						{
+						}
+						throw val2;
+					}
+					val.Add(fiS);
+					NotifyFileStarted(1, fiS.Name(), fiS.Path());
+					startByte = 0L;
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+			if (!IsConnected())
+			{
+				string str = "Connection closed unexpectedly.";
+				throw new PgpException(32000, str);
+			}
+			try
+			{
+				Monitor.Enter(SyncLock);
+				try
+				{
+					while (queuedTransfers.Size() > 0 || val.Size() > 0)
+					{
+						if (queuedTransfers.Size() > 0)
+						{
+							if (interrupted && val.Size() == 0)
+							{
+								return;
+							}
+							while (!interrupted && queuedTransfers.Size() >= 2 && val.Size() < simultaneousTransferLimit)
+							{
+								if (!IsConnected())
+								{
+									string str2 = "Connection closed unexpectedly.";
+									throw new PgpException(32000, str2);
+								}
+								string val3 = (string)queuedTransfers.ElementAt(0);
+								string val4 = (string)queuedTransfers.ElementAt(1);
+								queuedTransfers.RemoveIndex(0);
+								queuedTransfers.RemoveIndex(0);
+								try
+								{
+									TransferSession val5 = new TransferSession(val3, null);
+									val5.Name(val4);
+									val5.Path(val3);
+									val5.pending.SetMaxOutstanding(maxOutstandingPackets);
+									if (useFxpStat)
+									{
+										val5.pending.SetState(0);
+									}
+									else
+									{
+										val5.pending.SetState(3);
+									}
+									val5.BeginDownload(val4, overwrite);
+									NotifyFileStarted(1, val5.Name(), val5.Path());
+									if (val5 != null)
+									{
+										val.Add(val5);
+									}
+								}
+								catch (PgpException val6)
+								{
+									ReportFileError(val6.GetCode(), val6.GetMessageText(), val4, val3);
+								}
+							}
+						}
+						for (int i = 0; i < val.Size(); i++)
+						{
+							if (!IsConnected())
+							{
+								string str3 = "Connection closed unexpectedly.";
+								throw new PgpException(32000, str3);
+							}
+							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
+							if (fiS2.IsReady())
+							{
+								fiS2.pending.SetState(1);
+								continue;
+							}
+							if (interrupted && !fiS2.pending.IsAwaiting())
+							{
+								if (3 < fiS2.pending.GetState() && fiS2.pending.GetState() < 6)
+								{
+									fiS2.pending.SetState(6);
+								}
+								else if (fiS2.pending.GetState() <= 3)
+								{
+									fiS2.pending.SetState(10);
+								}
+							}
+							if (fiS2.pending.GetState() == 0 && !fiS2.pending.IsAwaiting())
+							{
+								if (fiS2.Path().Length == 0)
+								{
+									string str4 = "You must set RemoteFile before attempting a download or upload.";
+									throw new PgpException(1107, str4);
+								}
+								string val7 = fiS2.Path();
+								if (!val7.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+								{
+									val7 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, fiS2.Path());
+								}
+								ByteBuffer4 val8 = SftpHelper.CreateTypedPacket((byte)17);
+								val8.AppendNamedString(val7, GetEncodingName());
+								if (NegotiatedProtocolVersion >= 4)
+								{
+									val8.AppendInt32(65535);
+								}
+								WritePacket(val8);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(2);
+							}
+							else if (fiS2.pending.GetState() == 3 && !fiS2.pending.IsAwaiting())
+							{
+								ByteBuffer4 val9 = SftpHelper.BuildOpenPacketBool(remotePath, fiS2.Path(), currentAction, startByte, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+								WritePacket(val9);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(4);
+							}
+							else if (fiS2.pending.GetState() == 5 && !fiS2.pending.IsAwaiting())
+							{
+								long num = fiS2.StartByte() + fiS2.pending.GetOutstandingCount() * maxFileData;
+								if (((fiS2.BytesTransferred() == 0L || num > fiS2.BytesTransferred()) && fiS2.pending.GetOutstandingCount() == 0) || num <= fiS2.BytesTransferred())
+								{
+									ByteBuffer4 val10 = SftpHelper.CreateTypedPacket((byte)5);
+									val10.AppendPrefixed(fiS2.Data());
+									val10.AppendInt64(num);
+									val10.AppendInt32(maxFileData);
+									WritePacket(val10);
+									fiS2.pending.AddRequest(lastRequestId);
+								}
+							}
+							else if (fiS2.pending.GetState() == 6 && !fiS2.pending.IsAwaiting())
+							{
+								ByteBuffer4 val11 = SftpHelper.CreateTypedPacket((byte)4);
+								val11.AppendPrefixed(fiS2.Data());
+								WritePacket(val11);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(7);
+							}
+							((ExpectSession)this).GetSyncLock();
+							PgpException val12 = null;
+							try
+							{
+								if (incomingPackets.Size() > 0)
+								{
+									int num2 = lastRequestId;
+									for (int j = 0; j < val.Size(); j++)
+									{
+										TransferSession val13 = (TransferSession)val.ElementAt(j);
+										if (val13.pending.GetOutstandingCount() > 0 && val13.pending.GetFirstRequestId() < num2)
+										{
+											fiS2 = val13;
+											num2 = val13.pending.GetFirstRequestId();
+										}
+									}
+									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num2)
+									{
+										continue;
+									}
+									if (fiS2.pending.GetState() == 2)
+									{
+										ByteBuffer4 val14 = ReceiveResponse(105, 0, num2, "Get file properties");
+										fiS2.pending.Attributes = new SftpFileAttributes(val14, NegotiatedProtocolVersion);
+										fiS2.pending.CompleteRequest(num2);
+										fiS2.pending.SetState(3);
+									}
+									else if (fiS2.pending.GetState() == 4)
+									{
+										ByteBuffer4 val15 = ReceiveResponse(102, 0, num2, "Open remote file");
+										fiS2.Data(val15.ReadLengthPrefixed());
+										if (fiS2.pending.Attributes != null)
+										{
+											fiS2.BytesTransferred(fiS2.pending.Attributes.size);
+											fiS2.TotalSize(fiS2.pending.Attributes.createTime);
+											fiS2.ContentLength(fiS2.pending.Attributes.accessTime);
+											fiS2.ChunkSize(fiS2.pending.Attributes.modifyTime);
+										}
+										fiS2.pending.CompleteRequest(num2);
+										fiS2.pending.SetState(5);
+									}
+									else if (fiS2.pending.GetState() == 5)
+									{
+										ByteBuffer4 val16 = ReceiveResponse(103, 1, num2, "Read remote file");
+										fiS2.pending.CompleteRequest(num2);
+										if (SshSessionBase.GetMessageType(val16) == 103)
+										{
+											bool flag3 = false;
+											byte[] array = val16.ReadLengthPrefixed();
+											if (fiS2.elapsed > 0L && array.Length + fiS2.Offset() > fiS2.elapsed)
+											{
+												array = StringHelper.Slice(array, 0, (int)(fiS2.elapsed - fiS2.Offset()));
+												flag3 = true;
+											}
+											fiS2.StartByte(fiS2.StartByte() + array.Length);
+											fiS2.AddOffset(array.Length);
+											ByteStream2 val17 = fiS2.FileStream();
+											if (val17 != null)
+											{
+												if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
+												{
+													SftpHelper.ReplaceStream(val17, array, serverEol, localEol);
+												}
+												else
+												{
+													val17.Write(array);
+												}
+											}
+											int num3 = ((fiS2.BytesTransferred() != 0L) ? ((int)((double)fiS2.StartByte() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+											bool[] array2 = new bool[1] { flag3 };
+											NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), num3, array, array2);
+											if (array2[0])
+											{
+												fiS2.pending.SetState(6);
+											}
+										}
+										else if (SshSessionBase.GetMessageType(val16) == 101 && lastStatusCode == 1)
+										{
+											fiS2.pending.SetState(6);
+										}
+									}
+									else if (fiS2.pending.GetState() == 7)
+									{
+										ByteBuffer4 val18 = ReceiveResponse(103, 1, num2, "Close file handle");
+										fiS2.pending.CompleteRequest(num2);
+										if (SshSessionBase.GetMessageType(val18) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										{
+											fiS2.pending.SetState(10);
+										}
+									}
+								}
+							}
+							catch (PgpException val19)
+							{
+								val12 = val19;
+							}
+							catch (IOException val20)
+							{
+								string str5 = "Cannot write LocalFile: " + PgpException.Describe(val20);
+								val12 = new PgpException(304, str5);
+							}
+							bool flag2 = false;
+							if (fiS2.pending.GetState() == 10 || val12 != null)
+							{
+								fiS2.Reset();
+								if (val12 != null && val12.GetCode() == 1103)
+								{
+									FilePath val21 = new FilePath(fiS2.Name());
+									val21.Delete();
+								}
+								flag2 = true;
+							}
+							if (val12 != null)
+							{
+								if (flag)
+								{
+									throw val12;
+								}
+								ReportFileError(val12.GetCode(), val12.GetMessageText(), fiS2.Name(), fiS2.Path());
+							}
+							else if (flag2)
+							{
+								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
+								if (preserveFileTime)
+								{
+									SetLocalFileTimes(fiS2.Name(), fiS2.TotalSize(), fiS2.ContentLength(), fiS2.ChunkSize());
+								}
+							}
+						}
+						int k = 0;
+						while (k < val.Size())
+						{
+							TransferSession fiS3 = (TransferSession)val.ElementAt(k);
+							if (!fiS3.IsReady() && fiS3.pending.GetState() != 10 && fiS3.pending.GetState() != 1)
+							{
+								k++;
+							}
+							else
+							{
+								val.RemoveIndex(k);
+							}
+						}
+					}
+				}
+				finally
+				{
+					CheckInterrupted();
+					CloseSessions(val);
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+		}
+
+		private void DownloadSequential()
+		{
+			ObjectList val = new ObjectList();
+			bool flag = false;
+			bool singleFile = false;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				if (queuedTransfers.Size() > 0)
+				{
+					FillQueuedTransfers(val);
+				}
+				else
+				{
+					singleFile = (flag = true);
+					TransferSession fiS = OpenTransferSession(remoteFile, startByte);
+					fiS.elapsed = transferredDataLimit;
+					try
+					{
+						if (downloadStream != null)
+						{
+							fiS.AttachStream(downloadStream, autoCloseStreams);
+						}
+						else
+						{
+							fiS.BeginDownload(localFile, overwrite);
+						}
+					}
+					catch (PgpException val2)
+					{
+						try
+						{
+							fiS.Reset();
+							CloseRemoteHandle(fiS.Data());
+						}
+						catch (PgpException)
+						{
+						}
+						throw val2;
+					}
+					val.Add(fiS);
+					NotifyFileStarted(1, fiS.Name(), fiS.Path());
+					startByte = 0L;
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+			if (!IsConnected())
+			{
+				string str = "Connection closed unexpectedly.";
+				throw new PgpException(32000, str);
+			}
+			try
+			{
+				Monitor.Enter(SyncLock);
+				try
+				{
+					while (true)
+					{
+						bool flag2 = false;
+						for (int i = 0; i < val.Size(); i++)
+						{
+							if (!IsConnected())
+							{
+								string str2 = "Connection closed unexpectedly.";
+								throw new PgpException(32000, str2);
+							}
+							CheckInterrupted();
+							ThrowPendingErrors();
+							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
+							if (fiS2.IsReady())
+							{
+								flag2 = true;
+								continue;
+							}
+							PgpException val3 = null;
+							bool flag3 = false;
+							try
+							{
+								ByteBuffer4 val4 = SftpHelper.CreateTypedPacket((byte)5);
+								val4.AppendPrefixed(fiS2.Data());
+								val4.AppendInt64(fiS2.StartByte());
+								val4.AppendInt32(maxFileData);
+								ByteBuffer4 val5 = SendRequest(val4, (byte)103, 1, "Read remote file");
+								if (SshSessionBase.GetMessageType(val5) == 103)
+								{
+									bool flag4 = false;
+									byte[] array = val5.ReadLengthPrefixed();
+									if (fiS2.elapsed > 0L && array.Length + fiS2.Offset() > fiS2.elapsed)
+									{
+										array = StringHelper.Slice(array, 0, (int)(fiS2.elapsed - fiS2.Offset()));
+										flag4 = true;
+									}
+									fiS2.StartByte(fiS2.StartByte() + array.Length);
+									fiS2.AddOffset(array.Length);
+									ByteStream2 val6 = fiS2.FileStream();
+									if (val6 != null)
+									{
+										if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
+										{
+											SftpHelper.ReplaceStream(val6, array, serverEol, localEol);
+										}
+										else
+										{
+											val6.Write(array);
+										}
+									}
+									int qlA = ((fiS2.BytesTransferred() != 0L) ? ((int)((double)fiS2.StartByte() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+									bool[] array2 = new bool[1] { flag4 };
+									NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), qlA, array, array2);
+									flag3 = array2[0];
+								}
+								else if (SshSessionBase.GetMessageType(val5) == 101)
+								{
+									flag3 = lastStatusCode == 1;
+								}
+							}
+							catch (PgpException val7)
+							{
+								val3 = val7;
+							}
+							catch (IOException val8)
+							{
+								string str3 = "Cannot write LocalFile: " + PgpException.Describe(val8);
+								val3 = new PgpException(304, str3);
+							}
+							if (flag3 || val3 != null)
+							{
+								flag2 = true;
+								fiS2.Reset();
+								if (val3 == null || val3.GetCode() != 201)
+								{
+									try
+									{
+										CloseRemoteHandle(fiS2.Data());
+									}
+									catch (PgpException val9)
+									{
+										if (val3 == null)
+										{
+											val3 = val9;
+										}
+										else
+										{
+											ReportFileError(val9.GetCode(), "Failed to close remote file: " + val9.GetMessageText(), fiS2.Name(), fiS2.Path());
+										}
+									}
+								}
+							}
+							if (val3 != null)
+							{
+								if (flag)
+								{
+									throw val3;
+								}
+								ReportFileError(val3.GetCode(), val3.GetMessageText(), fiS2.Name(), fiS2.Path());
+							}
+							else if (flag3)
+							{
+								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
+								if (preserveFileTime)
+								{
+									SetLocalFileTimes(fiS2.Name(), fiS2.TotalSize(), fiS2.ContentLength(), fiS2.ChunkSize());
+								}
+							}
+						}
+						int j = 0;
+						while (flag2 && j < val.Size())
+						{
+							if (((TransferSession)val.ElementAt(j)).IsReady())
+							{
+								val.RemoveIndex(j);
+							}
+							else
+							{
+								j++;
+							}
+						}
+						if (!singleFile)
+						{
+							WaitForTimeout(0);
+							FillQueuedTransfers(val);
+						}
+						if (val.Size() <= 0)
+						{
+							return;
+						}
+						flag = flag && val.Size() <= 1;
+					}
+				}
+				finally
+				{
+					CloseSessions(val);
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+		}
+
+		private void UploadPipelined()
+		{
+			ObjectList val = new ObjectList();
+			bool flag = false;
+			bool singleFile = false;
+			byte[] array = null;
+			byte[] array3 = null;
+			PgpException val2 = null;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				ResetSession();
+				if (queuedTransfers.Size() <= 0)
+				{
+					flag = true;
+					singleFile = true;
+					long[] array2 = new long[1];
+					ByteStream2 val4 = null;
+					try
+					{
+						if (uploadStream == null)
+						{
+							val4 = TransferSession.OpenUpload(localFile, array2, startByte);
+						}
+					}
+					catch (PgpException val3)
+					{
+						if (val4 != null)
+						{
+							try
+							{
+								val4.Close();
+							}
+							catch (IOException)
+							{
+							}
+						}
+						throw val3;
+					}
+					TransferSession fiS = new TransferSession(remoteFile, null);
+					fiS.elapsed = transferredDataLimit;
+					fiS.StartByte(startByte);
+					fiS.Name(localFile);
+					fiS.Path(remoteFile);
+					fiS.pending.SetMaxOutstanding(maxOutstandingPackets);
+					if (currentAction == 4)
+					{
+						fiS.pending.SetState(3);
+					}
+					else if (currentAction == 5)
+					{
+						fiS.pending.SetState(0);
+					}
+					try
+					{
+						if (uploadStream != null)
+						{
+							try
+							{
+								if (startByte > 0)
+								{
+									uploadStream.Skip(startByte);
+								}
+							}
+							catch (IOException)
+							{
+								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
+								WriteTokenCode(305, str);
+							}
+							fiS.BeginUpload("", uploadStream, autoCloseStreams);
+							try
+							{
+								fiS.BytesTransferred(uploadStream.Available() + ((currentAction == 4) ? startByte : 0));
+							}
+							catch (Exception)
+							{
+							}
+						}
+						else
+						{
+							fiS.BeginUpload(localFile, val4, true);
+							fiS.BytesTransferred(array2[0] - ((currentAction == 4) ? 0L : startByte));
+						}
+						if (currentAction == 4)
+						{
+							fiS.AddProgress(startByte);
+						}
+					}
+					catch (PgpException val5)
+					{
+						try
+						{
+							fiS.Reset();
+							CloseRemoteHandle(fiS.Data());
+						}
+						catch (PgpException)
+						{
+						}
+						throw val5;
+					}
+					val.Add(fiS);
+					NotifyFileStarted(0, fiS.Name(), fiS.Path());
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+			if (!IsConnected())
+			{
+				string str2 = "Connection closed unexpectedly.";
+				throw new PgpException(32000, str2);
+			}
+			array = new byte[maxFileData];
+			array3 = null;
+			val2 = null;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				try
+				{
+					while (queuedTransfers.Size() > 0 || val.Size() > 0)
+					{
+						if (queuedTransfers.Size() > 0)
+						{
+							if (interrupted && val.Size() == 0)
+							{
+								return;
+							}
+							while (!interrupted && queuedTransfers.Size() >= 2 && val.Size() < simultaneousTransferLimit)
+							{
+								if (!IsConnected())
+								{
+									string str3 = "Connection closed unexpectedly.";
+									throw new PgpException(32000, str3);
+								}
+								string val6 = (string)queuedTransfers.ElementAt(0);
+								string val7 = (string)queuedTransfers.ElementAt(1);
+								queuedTransfers.RemoveIndex(0);
+								queuedTransfers.RemoveIndex(0);
+								try
+								{
+									TransferSession val8 = new TransferSession(val6, null);
+									val8.Name(val7);
+									val8.Path(val6);
+									val8.pending.SetMaxOutstanding(maxOutstandingPackets);
+									if (currentAction == 4)
+									{
+										val8.pending.SetState(3);
+									}
+									else if (currentAction == 5)
+									{
+										val8.pending.SetState(0);
+									}
+									long[] array4 = new long[1];
+									ByteStream2 val9 = null;
+									try
+									{
+										val9 = TransferSession.OpenUpload(val7, array4, 0L);
+										val8.BeginUpload(val7, val9, true);
+										val8.BytesTransferred(array4[0]);
+										NotifyFileStarted(0, val8.Name(), val8.Path());
+									}
+									catch (PgpException val10)
+									{
+										if (val9 != null)
+										{
+											try
+											{
+												val9.Close();
+											}
+											catch (IOException)
+											{
+											}
+										}
+										throw val10;
+									}
+									if (val8 != null)
+									{
+										val.Add(val8);
+									}
+								}
+								catch (PgpException val11)
+								{
+									ReportFileError(val11.GetCode(), val11.GetMessageText(), val7, val6);
+								}
+							}
+						}
+						for (int i = 0; i < val.Size(); i++)
+						{
+							if (!IsConnected())
+							{
+								string str4 = "Connection closed unexpectedly.";
+								throw new PgpException(32000, str4);
+							}
+							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
+							if (fiS2.IsReady())
+							{
+								fiS2.pending.SetState(1);
+								continue;
+							}
+							val2 = null;
+							if (interrupted && !fiS2.pending.IsAwaiting())
+							{
+								if (3 < fiS2.pending.GetState() && fiS2.pending.GetState() < 6)
+								{
+									fiS2.pending.SetState(6);
+								}
+								else if (fiS2.pending.GetState() <= 3)
+								{
+									fiS2.pending.SetState(10);
+								}
+							}
+							if (fiS2.pending.GetState() == 0 && !fiS2.pending.IsAwaiting())
+							{
+								if (currentAction != 5)
+								{
+									fiS2.pending.SetState(3);
+									continue;
+								}
+								if (fiS2.Path().Length == 0)
+								{
+									string str5 = "You must set RemoteFile before attempting a download or upload.";
+									throw new PgpException(1107, str5);
+								}
+								string val12 = fiS2.Path();
+								if (!val12.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+								{
+									val12 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, fiS2.Path());
+								}
+								ByteBuffer4 val13 = SftpHelper.CreateTypedPacket((byte)17);
+								val13.AppendNamedString(val12, GetEncodingName());
+								if (NegotiatedProtocolVersion >= 4)
+								{
+									val13.AppendInt32(65535);
+								}
+								WritePacket(val13);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(2);
+							}
+							else if (fiS2.pending.GetState() == 3 && !fiS2.pending.IsAwaiting())
+							{
+								if (fiS2.Path().Length == 0)
+								{
+									string str6 = "You must set RemoteFile before attempting a download or upload.";
+									throw new PgpException(1107, str6);
+								}
+								ByteBuffer4 val14 = SftpHelper.BuildOpenPacketBool(remotePath, fiS2.Path(), currentAction, startByte, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+								WritePacket(val14);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(4);
+							}
+							else if (fiS2.pending.GetState() == 5 && !fiS2.pending.IsAwaiting())
+							{
+								if (realTimeUpload && fiS2.Reporter() == null)
+								{
+									fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
+								}
+								try
+								{
+									int num = fiS2.UploadStream().Read(array, 0, array.Length);
+									if (num <= 0)
+									{
+										if (realTimeUpload && fiS2.Reporter().CompareTo2(SyndicationDate.CreateNow()) > 0)
+										{
+											continue;
+										}
+										if (fiS2.pending.GetOutstandingCount() == 0)
+										{
+											fiS2.pending.SetState(6);
+										}
+									}
+									else
+									{
+										ByteBuffer4 val15 = SftpHelper.CreateTypedPacket((byte)6);
+										val15.AppendPrefixed(fiS2.Data());
+										val15.AppendInt64(fiS2.StartByte());
+										if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
+										{
+											int num2 = num;
+											array3 = SftpHelper.ReplaceBytes(array, localEol, serverEol, num);
+											num = array3.Length;
+											val15.AppendLengthPrefixed(array3, 0, num);
+											if (!realTimeUpload)
+											{
+												fiS2.BytesTransferred(fiS2.BytesTransferred() + (num - num2));
+											}
+										}
+										else
+										{
+											val15.AppendLengthPrefixed(array, 0, num);
+											array3 = new byte[num];
+											SystemUtils.CopyElements(array, 0, array3, 0, num);
+										}
+										WritePacket(val15);
+										fiS2.pending.AddRequest(lastRequestId);
+										fiS2.StartByte(fiS2.StartByte() + num);
+										fiS2.AddProgress(num);
+									}
+								}
+								catch (PgpException val17)
+								{
+									val2 = val17;
+								}
+								catch (IOException val18)
+								{
+									string str7 = "Cannot read LocalFile: " + PgpException.Describe(val18);
+									val2 = new PgpException(305, str7);
+								}
+							}
+							else if (fiS2.pending.GetState() == 6 && !fiS2.pending.IsAwaiting())
+							{
+								ByteBuffer4 val23 = SftpHelper.CreateTypedPacket((byte)4);
+								val23.AppendPrefixed(fiS2.Data());
+								WritePacket(val23);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(7);
+							}
+							else if (fiS2.pending.GetState() == 8 && !fiS2.pending.IsAwaiting())
+							{
+								ByteBuffer4 val24 = BuildSetTimesPacket(fiS2);
+								WritePacket(val24);
+								fiS2.pending.AddRequest(lastRequestId);
+								fiS2.pending.SetState(9);
+							}
+							((ExpectSession)this).GetSyncLock();
+							try
+							{
+								if (incomingPackets.Size() > 0)
+								{
+									int num3 = lastRequestId;
+									for (int j = 0; j < val.Size(); j++)
+									{
+										TransferSession val25 = (TransferSession)val.ElementAt(j);
+										if (val25.pending.GetOutstandingCount() > 0 && val25.pending.GetFirstRequestId() < num3)
+										{
+											fiS2 = val25;
+											num3 = val25.pending.GetFirstRequestId();
+										}
+									}
+									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num3)
+									{
+										continue;
+									}
+									if (fiS2.pending.GetState() == 2)
+									{
+										try
+										{
+											ByteBuffer4 val26 = ReceiveResponse(105, 0, num3, "Get file properties");
+											fiS2.pending.Attributes = new SftpFileAttributes(val26, NegotiatedProtocolVersion);
+										}
+										catch (PgpException)
+										{
+										}
+										fiS2.pending.CompleteRequest(num3);
+										fiS2.pending.SetState(3);
+									}
+									else if (fiS2.pending.GetState() == 4)
+									{
+										ByteBuffer4 val27 = null;
+										if (singleFile)
+										{
+											val27 = ReceiveResponse(102, 0, num3, "Open remote file");
+										}
+										else
+										{
+											try
+											{
+												val27 = ReceiveResponse(102, 0, num3, "Open remote file");
+											}
+											catch (PgpException val28)
+											{
+												if (fiS2.UploadStream() != null)
+												{
+													try
+													{
+														fiS2.UploadStream().Close();
+													}
+													catch (IOException)
+													{
+													}
+												}
+												fiS2.pending.CompleteRequest(num3);
+												fiS2.pending.SetState(10);
+												ReportFileError(val28.GetCode(), val28.GetMessageText(), fiS2.Name(), fiS2.Path());
+												continue;
+											}
+										}
+										if (val2 == null)
+										{
+											fiS2.Data(val27.ReadLengthPrefixed());
+											if (currentAction == 5 && fiS2.pending.Attributes != null)
+											{
+												fiS2.StartByte(fiS2.pending.Attributes.size);
+											}
+											fiS2.pending.SetState(5);
+										}
+										startByte = 0L;
+										fiS2.pending.CompleteRequest(num3);
+									}
+									else if (fiS2.pending.GetState() == 5)
+									{
+										try
+										{
+											ReceiveResponse(101, 0, num3, "Write remote file");
+										}
+										catch (PgpException val29)
+										{
+											if (val29.GetCode() == 1103)
+											{
+												fiS2.pending.CompleteRequest(num3);
+												if (fiS2.pending.GetOutstandingCount() > 0)
+												{
+													fiS2.pending.SetMaxOutstanding(fiS2.pending.GetOutstandingCount());
+													continue;
+												}
+											}
+											throw val29;
+										}
+										fiS2.pending.CompleteRequest(num3);
+										int num4 = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+										bool[] array5 = new bool[1];
+										NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), num4, array3, array5);
+										if (array5[0])
+										{
+											fiS2.pending.SetState(6);
+										}
+										if (realTimeUpload)
+										{
+											fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
+										}
+									}
+									else if (fiS2.pending.GetState() == 7)
+									{
+										ByteBuffer4 val30 = ReceiveResponse(103, 1, num3, "Close file handle");
+										fiS2.pending.CompleteRequest(num3);
+										if (SshSessionBase.GetMessageType(val30) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										{
+											if (preserveFileTime && !interrupted)
+											{
+												fiS2.pending.SetState(8);
+											}
+											else
+											{
+												fiS2.pending.SetState(10);
+											}
+										}
+									}
+									else if (fiS2.pending.GetState() == 9)
+									{
+										ByteBuffer4 val31 = ReceiveResponse(101, 0, num3, "Set file properties");
+										fiS2.pending.CompleteRequest(num3);
+										if (SshSessionBase.GetMessageType(val31) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										{
+											fiS2.pending.SetState(10);
+										}
+									}
+								}
+							}
+							catch (PgpException val32)
+							{
+								val2 = val32;
+							}
+							bool flag2 = false;
+							if (fiS2.pending.GetState() == 10 || val2 != null)
+							{
+								fiS2.Reset();
+								flag2 = true;
+							}
+							if (val2 != null)
+							{
+								if (flag)
+								{
+									throw val2;
+								}
+								ReportFileError(val2.GetCode(), val2.GetMessageText(), fiS2.Name(), fiS2.Path());
+							}
+							else if (flag2)
+							{
+								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
+							}
+						}
+						int k = 0;
+						while (k < val.Size())
+						{
+							TransferSession fiS3 = (TransferSession)val.ElementAt(k);
+							if (!fiS3.IsReady() && fiS3.pending.GetState() != 10 && fiS3.pending.GetState() != 1)
+							{
+								k++;
+							}
+							else
+							{
+								val.RemoveIndex(k);
+							}
+						}
+					}
+				}
+				finally
+				{
+					CheckInterrupted();
+					CloseSessions(val);
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+		}
+
+		private void UploadSequential()
+		{
+			ObjectList val = new ObjectList();
+			bool flag = false;
+			ObjectList val2 = null;
+			try
+			{
+				Monitor.Enter(SyncLock);
+				ResetSession();
+				if (queuedTransfers.Size() > 0)
+				{
+					FillQueuedTransfers(val);
+				}
+				else
+				{
+					val2 = new ObjectList();
+					flag = true;
+					long[] array = new long[1];
+					ByteStream2 val4 = null;
+					try
+					{
+						if (uploadStream == null)
+						{
+							val4 = TransferSession.OpenUpload(localFile, array, startByte);
+						}
+					}
+					catch (PgpException val3)
+					{
+						if (val4 != null)
+						{
+							try
+							{
+								val4.Close();
+							}
+							catch (IOException)
+							{
+							}
+						}
+						throw val3;
+					}
+					TransferSession fiS = null;
+					try
+					{
+						fiS = OpenTransferSession(remoteFile, startByte);
+					}
+					catch (PgpException val6)
+					{
+						if (val4 != null)
+						{
+							try
+							{
+								val4.Close();
+							}
+							catch (IOException)
+							{
+							}
+						}
+						if (uploadStream != null && autoCloseStreams)
+						{
+							try
+							{
+								uploadStream.Close();
+							}
+							catch (IOException)
+							{
+							}
+						}
+						throw val6;
+					}
+					try
+					{
+						if (uploadStream != null)
+						{
+							try
+							{
+								if (startByte > 0)
+								{
+									uploadStream.Skip(startByte);
+								}
+							}
+							catch (IOException)
+							{
+								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
+								WriteTokenCode(305, str);
+							}
+							fiS.BeginUpload("", uploadStream, autoCloseStreams);
+							try
+							{
+								fiS.BytesTransferred(uploadStream.Available() + ((currentAction == 4) ? startByte : 0));
+							}
+							catch (IOException)
+							{
+							}
+						}
+						else
+						{
+							fiS.BeginUpload(localFile, val4, true);
+							fiS.BytesTransferred(array[0] - ((currentAction == 4) ? 0L : startByte));
+						}
+						if (currentAction == 4)
+						{
+							fiS.AddProgress(startByte);
+						}
+					}
+					catch (PgpException val7)
+					{
+						try
+						{
+							fiS.Reset();
+							CloseRemoteHandle(fiS.Data());
+						}
+						catch (PgpException)
+						{
+						}
+						throw val7;
+					}
+					val.Add(fiS);
+					NotifyFileStarted(0, fiS.Name(), fiS.Path());
+					startByte = 0L;
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+			if (!IsConnected())
+			{
+				string str2 = "Connection closed unexpectedly.";
+				throw new PgpException(32000, str2);
+			}
+			try
+			{
+				Monitor.Enter(SyncLock);
+				try
+				{
+					byte[] array2 = new byte[maxFileData];
+					while (true)
+					{
+						bool flag2 = false;
+						for (int i = 0; i < val.Size(); i++)
+						{
+							if (!IsConnected())
+							{
+								string str3 = "Connection closed unexpectedly.";
+								throw new PgpException(32000, str3);
+							}
+							CheckInterrupted();
+							ThrowPendingErrors();
+							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
+							if (fiS2.IsReady())
+							{
+								flag2 = true;
+								continue;
+							}
+							if (realTimeUpload && fiS2.Reporter() == null)
+							{
+								fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
+							}
+							PgpException val8 = null;
+							bool flag3 = false;
+							byte[] array3 = null;
+							try
+							{
+								int num = fiS2.UploadStream().Read(array2, 0, array2.Length);
+								if (num <= 0)
+								{
+									if (realTimeUpload && fiS2.Reporter().CompareTo2(SyndicationDate.CreateNow()) > 0)
+									{
+										continue;
+									}
+									flag3 = true;
+								}
+								if (!flag3)
+								{
+									ByteBuffer4 val9 = SftpHelper.CreateTypedPacket((byte)6);
+									val9.AppendPrefixed(fiS2.Data());
+									val9.AppendInt64(fiS2.StartByte());
+									if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
+									{
+										int num2 = num;
+										array3 = SftpHelper.ReplaceBytes(array2, localEol, serverEol, num);
+										num = array3.Length;
+										val9.AppendLengthPrefixed(array3, 0, num);
+										if (!realTimeUpload)
+										{
+											fiS2.BytesTransferred(fiS2.BytesTransferred() + (num - num2));
+										}
+									}
+									else
+									{
+										val9.AppendLengthPrefixed(array2, 0, num);
+										array3 = new byte[num];
+										SystemUtils.CopyElements(array2, 0, array3, 0, num);
+									}
+									lastStatusCode = 0;
+									if (val2 != null)
+									{
+										WritePacket(val9);
+										val2.AddElement(lastRequestId);
+										if (val2.Size() > 200)
+										{
+											WaitForTimeout(0);
+										}
+										while (incomingPackets.Size() > 0)
+										{
+											try
+											{
+												try
+												{
+													ReceiveResponse(101, 0, (int)val2.ItemAt(0), "Write remote file");
+												}
+												catch (PgpException val10)
+												{
+													if (val8 == null)
+													{
+														val8 = val10;
+													}
+												}
+											}
+											finally
+											{
+												val2.RemoveIndex(0);
+											}
+										}
+									}
+									else
+									{
+										SendRequest(val9, (byte)101, 0, "Write remote file");
+									}
+									fiS2.StartByte(fiS2.StartByte() + num);
+									fiS2.AddProgress(num);
+									int qlA = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+									bool[] array4 = new bool[1];
+									NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), qlA, array3, array4);
+									flag3 = array4[0];
+									if (realTimeUpload)
+									{
+										fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
+									}
+								}
+							}
+							catch (PgpException val11)
+							{
+								val8 = val11;
+							}
+							catch (IOException val12)
+							{
+								string str4 = "Cannot read LocalFile: " + PgpException.Describe(val12);
+								val8 = new PgpException(305, str4);
+							}
+							ByteBuffer4 val13 = null;
+							if (flag3 || val8 != null)
+							{
+								flag2 = true;
+								if (val8 == null && flag3 && preserveFileTime)
+								{
+									val13 = BuildSetTimesPacket(fiS2);
+								}
+								fiS2.Reset();
+								try
+								{
+									while (val2 != null && val2.Size() > 0)
+									{
+										try
+										{
+											try
+											{
+												ReceiveResponse(101, 0, (int)val2.ItemAt(0), "Write remote file");
+											}
+											catch (PgpException val14)
+											{
+												if (val8 == null)
+												{
+													val8 = val14;
+												}
+											}
+										}
+										finally
+										{
+											val2.RemoveIndex(0);
+										}
+									}
+									val2 = null;
+									CloseRemoteHandle(fiS2.Data());
+								}
+								catch (PgpException val15)
+								{
+									val8 = val15;
+								}
+							}
+							if (val8 != null)
+							{
+								if (flag)
+								{
+									throw val8;
+								}
+								ReportFileError(val8.GetCode(), val8.GetMessageText(), fiS2.Name(), fiS2.Path());
+							}
+							else if (flag3)
+							{
+								if (val13 != null)
+								{
+									try
+									{
+										SendRequest(val13, (byte)101, 0, "Set file properties");
+									}
+									catch (Exception val16)
+									{
+										WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.Describe(val16) + ")");
+									}
+								}
+								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
+							}
+						}
+						int j = 0;
+						while (flag2 && j < val.Size())
+						{
+							if (((TransferSession)val.ElementAt(j)).IsReady())
+							{
+								val.RemoveIndex(j);
+							}
+							else
+							{
+								j++;
+							}
+						}
+						if (val2 == null)
+						{
+							WaitForTimeout(0);
+							FillQueuedTransfers(val);
+						}
+						if (val.Size() <= 0)
+						{
+							return;
+						}
+						flag = flag && val.Size() <= 1;
+					}
+				}
+				finally
+				{
+					CloseSessions(val);
+				}
+			}
+			finally
+			{
+				Monitor.Exit(SyncLock);
+			}
+		}
+
+		private ByteBuffer4 BuildSetTimesPacket(TransferSession aa)
+		{
+			ByteBuffer4 val = null;
+			try
+			{
+				if (NegotiatedProtocolVersion >= 4)
+				{
+					val = SftpHelper.CreateTypedPacket((byte)10);
+					val.AppendPrefixed(aa.Data());
+				}
+				else
+				{
+					string str = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa.Path());
+					val = SftpHelper.CreateTypedPacket((byte)9);
+					val.AppendNamedString(str, GetEncodingName());
+				}
+				SftpFileAttributes val2 = new SftpFileAttributes();
+				FilePath val3 = new FilePath(aa.Name());
+				val2.SetFlags(56);
+				val2.SetCreateTime(val3.GetCreationTime());
+				val2.SetSize(val3.GetLastAccessTime());
+				val2.SetModifyTime(val3.GetLastWriteTime());
+				val2.WriteAttributes(val, NegotiatedProtocolVersion);
+			}
+			catch (Exception val4)
+			{
+				WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.Describe(val4) + ")");
+			}
+			return val;
+		}
+
+		private void CheckInterrupted()
+		{
+			if (!checkInterrupt)
+			{
+				return;
+			}
+			lock (SyncLock)
+			{
+				DictionaryHelper.Wait(SyncLock, 0);
+				if (interrupted)
+				{
+					throw new PgpException(SecurityProvider.ProcessingError, "Interrupted.");
+				}
+			}
+		}
+
+		private string AppendTrailingSlash(string aa)
+		{
+			if (!StringHelper.IsNullOrEmpty(aa) && normalizeRemotePath && !aa.EndsWith("/", StringComparison.Ordinal) && !aa.EndsWith(".", StringComparison.Ordinal) && !aa.EndsWith("..", StringComparison.Ordinal))
+			{
+				return aa + "/";
+			}
+			return aa;
+		}
+
+		private string CanonicalizePath(string aa)
+		{
+			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)16);
+			val.AppendNamedString(aa, GetEncodingName());
+			if (realPathControlFlag == 2 || realPathControlFlag == 3)
+			{
+				val.AppendByte((byte)realPathControlFlag);
+			}
+			ByteBuffer4 val2 = SendRequest(val, (byte)104, 2, "Canonicalize path");
+			if (lastStatusCode == 2)
+			{
+				string str = "Cannot resolve path \"" + aa + "\": path does not exist.";
+				throw new PgpException(1106, str);
+			}
+			val2.ReadInt32();
+			aa = val2.ReadEncoded(GetEncodingName());
+			if (!aa.EndsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal))
+			{
+				aa += KeyExchangeAlgorithms.PathSeparator;
+			}
+			return aa;
+		}
+
+		public bool RemoteFileExists()
+		{
+			return RemotePathExists(remoteFile);
+		}
+
+		public bool RemotePathExists(string aa)
+		{
+			if (!IsConnected())
+			{
+				return false;
+			}
+			if (!aa.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+			{
+				aa = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa);
+			}
+			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)17);
+			val.AppendNamedString(aa, GetEncodingName());
+			if (NegotiatedProtocolVersion >= 4)
+			{
+				val.AppendInt32(0);
+			}
+			ByteBuffer4 val2 = SendRequest(val, (byte)105, 2, "Get file properties");
+			if (SshSessionBase.GetMessageType(val2) == 101)
+			{
+				if (lastStatusCode == 2)
+				{
+					return false;
+				}
+				return true;
+			}
+			if (SshSessionBase.GetMessageType(val2) == 105)
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public SftpFileAttributes GetOrFetchFileAttributes()
+		{
+			if (fileAttributes == null)
+			{
+				if (sessionMode)
+				{
+					fileAttributes = sftpChannel.GetFileAttributes(false);
+				}
+				else
+				{
+					SetState(13);
+				}
+			}
+			return fileAttributes;
+		}
+
+		public void SetCurrentFileAttributes(SftpFileAttributes aa)
+		{
+			fileAttributes = aa;
+		}
+
+		public string FormatFileTime(long aa)
+		{
+			return SftpHelper.FormatTimestamp(aa, fileTimeFormat, "MM/dd/yyyy HH:mm:ss", useServerFileTime);
+		}
+
+		private void SetLocalFileTimes(string aa, long ab, long ac, long ad)
+		{
+			FilePath val = new FilePath(aa);
+			if (ab > 0L)
+			{
+				try
+				{
+					val.SetLastWriteTime(ab);
+				}
+				catch (Exception)
+				{
+					WriteTokenCode(1100, "Failed to set last modified time. (file: " + aa + ")");
+				}
+			}
+			if (ac > 0L)
+			{
+				try
+				{
+					val.SetLastAccessTime(ac);
+				}
+				catch (Exception)
+				{
+					WriteTokenCode(1100, "Failed to set last accessed time. (file: " + aa + ")");
+				}
+			}
+			if (ad > 0L)
+			{
+				try
+				{
+					val.SetCreationTime(ad);
+				}
+				catch (Exception)
+				{
+					WriteTokenCode(1100, "Failed to set creation time. (file: " + aa + ")");
+				}
+			}
+		}
+
+		public override void OnConnectionStateChanged(int aa, string ab)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseCodeC(aa, ab);
+			}
+		}
+
+		protected internal override void OnChannelData(SshChannel aa, ByteBuffer4 ab)
+		{
+			int i = ab.ReadInt32();
+			int num = 0;
+			while (i > 0)
+			{
+				if (readPhase == 0)
+				{
+					num = Math.Min(i, 4 - lengthBytesRead);
+					ab.ReadInto(lengthBytes, lengthBytesRead, num);
+					lengthBytesRead += num;
+					i -= num;
+					if (lengthBytesRead < 4)
+					{
+						continue;
+					}
+					packetLength = StringHelper.ReadInt32BigEndian(lengthBytes, 0);
+					if (packetLength < 1)
+					{
+						string str = "Received invalid SFTP packet length from server (" + packetLength + ").";
+						throw new PgpException(1105, str);
+					}
+					packetBytesRead = 0;
+					readPhase = 1;
+					continue;
+				}
+				num = Math.Min(i, packetLength - packetBytesRead);
+				EnsurePacketCapacity(packetBytesRead + num);
+				ab.ReadInto(packetBuffer, packetBytesRead, num);
+				packetBytesRead += num;
+				i -= num;
+				if (packetBytesRead != packetLength)
+				{
+					continue;
+				}
+				ByteBuffer4 val = new ByteBuffer4(packetBuffer, 0, packetLength);
+				val.ReadByte();
+				SftpHelper.InsertByPriority(val, incomingPackets);
+				lengthBytesRead = 0;
+				readPhase = 0;
+				DictionaryHelper.PulseAll(SyncLock);
+			}
+		}
+
+		private void EnsurePacketCapacity(int aa)
+		{
+			if (aa > packetBuffer.Length)
+			{
+				long size = Math.Min((long)packetLength, Math.Max((long)aa, (long)packetBuffer.Length * 2L));
+				Array.Resize(ref packetBuffer, (int)size);
+			}
+		}
+
+		public override void OnConnectionMessage(string aa, int ab, string ac, string ad)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseEntryC(aa, ab, ac);
+			}
+		}
+
+		protected internal override void OnChannelClosed(SshChannel aa)
+		{
+			base.OnChannelClosed(aa);
+			if (!isLoggingOff)
+			{
+				ClostorleLixion(false, false);
+			}
+		}
+
+		public void AddDirectoryEntry(DavFileInfo aa)
+		{
+			for (int num = 0; num < ignoredEntries.Length; num++)
+			{
+				if (aa.GetContentType().Equals(ignoredEntries[num].ToLower(CultureInfo.InvariantCulture)))
+				{
+					return;
+				}
+			}
+			directoryEntries.AddElement(aa);
+			if (sink != null)
+			{
+				sink.WriteBaseHeaderC(aa.GetName(), aa.GetContentType(), aa.IsCollection(), aa.GetSize(), aa.GetEtag(), aa.IsLocked2());
+			}
+		}
+
+		public override void OnDisconnectionComplete(int aa, string ab)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseValueC(aa, ab);
+			}
+		}
+
+		public void NotifyTransferComplete(int aa, string ab, string ac)
+		{
+			if (sink != null)
+			{
+				sink.WriteBasePairC(aa, ab, ac);
+			}
+		}
+
+		public override void WriteTokenCode(int aa, string ab)
+		{
+			ReportFileError(aa, ab, "", "");
+		}
+
+		public void ReportFileError(int aa, string ab, string ac, string ad)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseDetailC(aa, ab, ac, ad);
+			}
+		}
+
+		public void NotifyFileStarted(int aa, string ab, string ac)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseLabelC(aa, ab, ac);
+			}
+		}
+
+		public void NotifyFileProgress(int aa, string ab, string ac, long ad, int ae, byte[] af, bool[] ag)
+		{
+			if (sink != null)
+			{
+				sink.WriteBaseSegmentC(aa, ab, ac, ad, ae, af, ag);
+			}
+		}
+
+		public string GetWriterName()
+		{
+			return "";
+		}
+
+		public void WriteFullEntry(string aa, int ab, string ac, string ad, string ae)
+		{
+			ReportFileError(ab, ac, ad, ae);
+		}
+
+		public void WriteFullSegment(string aa, int ab, string ac, string ad, string ae, long af, int ag, byte[] ah, bool[] ai)
+		{
+			NotifyFileProgress(ab, ac, ad, af, ag, ah, ai);
+		}
+
+		public void WriteFullList(string aa, int ab, string ac, string ad, string ae, string[] af)
+		{
+			NotifyFileStarted(ab, ac, ad);
+		}
+
+		public void WriteFullPair(string aa, int ab, string ac, string ad, string ae)
+		{
+			NotifyTransferComplete(ab, ac, ad);
+		}
+
+		public void WriteFullXml(string aa, DavFileInfo ab)
+		{
+			AddDirectoryEntry(ab);
+		}
+
+		public void WriteFullRecord(string aa, int ab, string ac, string ad, string ae, string af)
+		{
+		}
+
+		public void WriteFullDetail(string aa, int ab, string ac, string ad, string ae, string af)
+		{
+		}
+
+		public void WriteFullNote(string aa, int ab, string ac, string ad, string ae, string af)
+		{
+		}
+
+		public void WriteFullHeader(string aa, int ab, string ac, string ad, string ae)
+		{
+		}
+
+		public void WriteFullFooter(string aa, int ab, string ac, string ad, string ae)
+		{
+		}
+
+		public void WriteFullTag(string aa, int ab, string ac, string ad)
+		{
+		}
+
+		public void WriteFullTitle(string aa, int ab, string ac, string ad)
+		{
+		}
+
+		public void WriteFullLabel(string aa, int ab, string ac, string ad, string ae)
+		{
+		}
+
+		public void WriteFullValue(string aa, int ab, string ac, string ad, string ae, string af)
+		{
+		}
+
+		public void WriteFullItem(string aa, int ab, string ac, string ad, string ae)
+		{
+		}
+	}
+}

@@ -1,0 +1,1811 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ixvazo
+{
+	internal sealed class SharePointListClient : SharePointClient2
+	{
+		public const int ModeDefault = 0;
+		public const int ModeSingle2 = 1;
+		public const int ModeBatch = 2;
+		private bool includeHidden;
+		private int listItemCount;
+		private int regionalLanguage;
+		private int regionalLocale;
+		private int regionalCalendarType;
+		private int regionalTimeZone;
+		private int regionalSortOrder;
+		private bool storeListsList;
+		private bool storeLibraryList;
+		private IResponseHandler handler;
+		private TextBuffer rawEntry = new TextBuffer();
+		private TextBuffer libraryName = new TextBuffer();
+		private ObjectList fields = new ObjectList();
+		private ValueStack listIds = new ValueStack();
+		private ValueStack listTypes = new ValueStack();
+		private ValueStack listBaseTypes = new ValueStack();
+		private ValueStack listTitles = new ValueStack();
+		private ValueStack listDescriptions = new ValueStack();
+		private ValueStack listCreated = new ValueStack();
+		private ValueStack listModified = new ValueStack();
+		private ValueStack listItemCounts = new ValueStack();
+		private ValueStack listViewUrls = new ValueStack();
+		private ValueStack libraryTitles = new ValueStack();
+		private ValueStack libraryDescriptions = new ValueStack();
+		private ValueStack libraryCreated = new ValueStack();
+		private ValueStack libraryModified = new ValueStack();
+		private ValueStack libraryItemCounts = new ValueStack();
+
+		public SharePointListClient(object owner, object context)
+			: base(owner, context)
+		{
+			if(owner is IResponseHandler)
+				handler = (IResponseHandler)owner;
+
+			try
+			{
+				ResetState();
+			}
+			catch (PgpException)
+			{
+			}
+		}
+
+		private int ResetState()
+		{
+			Reset();
+
+			includeHidden = false;
+
+			listItemCount = 0;
+
+			regionalLanguage = 0;
+
+			regionalLocale = 0;
+
+			regionalCalendarType = 0;
+
+			regionalTimeZone = 0;
+
+			regionalSortOrder = 0;
+
+			rawEntry.m("");
+
+			fields.Clear();
+
+			storeListsList = false;
+
+			listIds.Clear();
+
+			listTypes.Clear();
+
+			listBaseTypes.Clear();
+
+			listTitles.Clear();
+
+			listDescriptions.Clear();
+
+			listCreated.Clear();
+
+			listModified.Clear();
+
+			listItemCounts.Clear();
+
+			listViewUrls.Clear();
+
+			storeLibraryList = false;
+
+			libraryTitles.Clear();
+
+			libraryDescriptions.Clear();
+
+			libraryCreated.Clear();
+
+			libraryModified.Clear();
+
+			libraryItemCounts.Clear();
+
+
+			return 0;
+		}
+
+		public string CreateContentType(string displayName, string parentType)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer newFields = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("CreateContentType", rootPath);
+
+			SetXmlResponse("displayName", displayName);
+
+			SetXmlResponse("parentType", parentType);
+
+			BuildFieldsXml("New", newFields);
+
+			fP("newFields", newFields.H());
+
+			SetXmlResponse("contentTypeProperties", "");
+
+			ParseLong(WebsServicePath.H());
+
+			SelectPath(rootPath.H());
+
+			return GetBodyContent();
+		}
+
+		public void ApplyContentTypeToList(string contentTypeId, string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("ApplyContentTypeToList", rootPath);
+
+			SetXmlResponse("webUrl", TargetSiteUrl.H());
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			SetXmlResponse("listName", listName);
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		public void AddList(string listName, int templateId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+			TextBuffer templateText = new TextBuffer();
+			base.IsPlatformSecurityEnabled();
+
+			templateText.X(templateId);
+
+			BuildSoapHeaders("AddList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("templateID", templateText.H());
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		public void CompareOrdinalLength(string listName, string description, int templateId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer templateText = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			templateText.X(templateId);
+
+			BuildSoapHeaders("AddList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("description", description);
+
+			SetXmlResponse("templateID", templateText.H());
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		public void SetAuthorizationString(string contentTypeId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("DeleteContentType", rootPath);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			ParseLong(WebsServicePath.H());
+		}
+
+		public void AddHeader(string contentTypeId, string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("DeleteContentType", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		public void SetSoapAction(string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("DeleteList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		public void SetMethodName(string contentTypeId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetContentType", rootPath);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			ParseLong(WebsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/ContentType");
+
+			SelectPath(path.H());
+
+			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
+
+
+			SelectPath("Fields");
+
+			fields.Clear();
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				SiteRequestOptions field = new SiteRequestOptions();
+
+
+				path.m(rootPath.H());
+				path.r("/ContentType/Fields/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				field.SetFirstValue(SetServerCaKey("ColName"));
+				field.SetSecondValue(SetServerCaKey("Type"));
+				field.SetKeyText(SetServerCaKey("Name"));
+				field.SetThirdValue(SetServerCaKey("DisplayName"));
+				field.SetActive(GetResponseBool("Required"));
+				field.SetFlagged(GetResponseBool("FromBaseType"));
+				field.SetAdmin(GetResponseBool("ReadOnly"));
+				field.SetSiteAdmin(GetResponseBool("Hidden"));
+				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
+				field.SetSizeLimit(PassThrough("MaxLength"));
+				field.SetFooterText(SetServerCaKey("Filterable"));
+				field.SetNoteText(GetCharsetModeValue());
+
+				fields.Add(field);
+
+				ReportField(field.GetSecondValue(), field.GetKeyText(), field.GetThirdValue(), field.IsActive(), field.GetFirstValue());
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void AddRequestHeader(string listName, string contentTypeId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetListContentType", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			ParseLong(ListsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/ContentType");
+
+			SelectPath(path.H());
+
+			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
+
+
+			SelectPath("Fields");
+
+			fields.Clear();
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				SiteRequestOptions field = new SiteRequestOptions();
+
+
+				path.m(rootPath.H());
+				path.r("/ContentType/Fields/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				field.SetFirstValue(SetServerCaKey("ColName"));
+				field.SetSecondValue(SetServerCaKey("Type"));
+				field.SetKeyText(SetServerCaKey("Name"));
+				field.SetThirdValue(SetServerCaKey("DisplayName"));
+				field.SetActive(GetResponseBool("Required"));
+				field.SetFlagged(GetResponseBool("FromBaseType"));
+				field.SetAdmin(GetResponseBool("ReadOnly"));
+				field.SetSiteAdmin(GetResponseBool("Hidden"));
+				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
+				field.SetSizeLimit(PassThrough("MaxLength"));
+				field.SetFooterText(SetServerCaKey("Filterable"));
+				field.SetNoteText(GetCharsetModeValue());
+
+				fields.Add(field);
+
+				ReportField(field.GetSecondValue(), field.GetKeyText(), field.GetThirdValue(), field.IsActive(), SetServerCaKey("ColName"));
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void SetEncoding(string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+			TextBuffer path = new TextBuffer();
+
+			listItemCount = 0;
+
+			regionalLanguage = 0;
+
+			regionalLocale = 0;
+
+			regionalCalendarType = 0;
+
+			regionalTimeZone = 0;
+
+			regionalSortOrder = 0;
+
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			ParseLong(ListsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/List");
+
+			SelectPath(path.H());
+
+			listItemCount = PassThrough("ItemCount");
+
+			path.r("/Fields");
+
+			SelectPath(path.H());
+
+			fields.Clear();
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				SiteRequestOptions field = new SiteRequestOptions();
+
+
+				path.m(rootPath.H());
+				path.r("/List/Fields/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				field.SetFirstValue(SetServerCaKey("ColName"));
+				field.SetSecondValue(SetServerCaKey("Type"));
+				field.SetKeyText(SetServerCaKey("Name"));
+				field.SetThirdValue(SetServerCaKey("DisplayName"));
+				field.SetActive(GetResponseBool("Required"));
+				field.SetFlagged(GetResponseBool("FromBaseType"));
+				field.SetAdmin(GetResponseBool("ReadOnly"));
+				field.SetSiteAdmin(GetResponseBool("Hidden"));
+				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
+				field.SetSizeLimit(PassThrough("MaxLength"));
+				field.SetFooterText(SetServerCaKey("Filterable"));
+				field.SetRetryCount(2);
+				field.SetNoteText(GetCharsetModeValue());
+
+				path.r("/Default");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					field.SetCodeText(base.GetConfiguration());
+				}
+
+				fields.Add(field);
+
+				ReportField(field.GetSecondValue(), field.GetKeyText(), field.GetThirdValue(), field.IsActive(), field.GetFirstValue());
+			}
+
+			rootPath.r("/List/RegionalSettings");
+
+			if(HasXPath(rootPath.H()))
+			{
+				path.m(rootPath.H());
+				path.r("/Language");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					regionalLanguage = ParseIntLenient(GetBodyContent());
+				}
+
+				path.m(rootPath.H());
+				path.r("/Locale");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					regionalLocale = ParseIntLenient(GetBodyContent());
+				}
+
+				path.m(rootPath.H());
+				path.r("/CalendarType");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					regionalCalendarType = ParseIntLenient(GetBodyContent());
+				}
+
+				path.m(rootPath.H());
+				path.r("/TimeZone");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					regionalTimeZone = ParseIntLenient(GetBodyContent());
+				}
+
+				path.m(rootPath.H());
+				path.r("/SortOrder");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					regionalSortOrder = ParseIntLenient(GetBodyContent());
+				}
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void IsWindowsPlatform()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetColumns", rootPath);
+
+			ParseLong(WebsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/Fields");
+
+			SelectPath(path.H());
+
+			fields.Clear();
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				SiteRequestOptions field = new SiteRequestOptions();
+
+
+				path.m(rootPath.H());
+				path.r("/Fields/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				field.SetFirstValue(SetServerCaKey("ColName"));
+				field.SetSecondValue(SetServerCaKey("Type"));
+				field.SetKeyText(SetServerCaKey("Name"));
+				field.SetThirdValue(SetServerCaKey("DisplayName"));
+				field.SetActive(GetResponseBool("Required"));
+				field.SetFlagged(GetResponseBool("FromBaseType"));
+				field.SetAdmin(GetResponseBool("ReadOnly"));
+				field.SetSiteAdmin(GetResponseBool("Hidden"));
+				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
+				field.SetSizeLimit(PassThrough("MaxLength"));
+				field.SetFooterText(SetServerCaKey("Filterable"));
+				field.SetRetryCount(2);
+				field.SetNoteText(GetCharsetModeValue());
+
+				path.r("/Default");
+
+				if(HasXPath(path.H()))
+				{
+					SelectPath(path.H());
+
+					field.SetCodeText(base.GetConfiguration());
+				}
+
+				fields.Add(field);
+
+				ReportField(field.GetSecondValue(), field.GetKeyText(), field.GetThirdValue(), field.IsActive(), field.GetFirstValue());
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void GetState()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetContentTypes", rootPath);
+
+			ParseLong(WebsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/ContentTypes");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/ContentTypes/ContentType[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				rawEntry.m(GetCharsetModeValue());
+
+				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
+
+				rawEntry.B();
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void GetListContentTypes(string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetListContentTypes", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("contentTypeId", "");
+
+			ParseLong(ListsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/ContentTypes");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/ContentTypes/ContentType[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				rawEntry.m(GetCharsetModeValue());
+
+				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
+
+				rawEntry.B();
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void GetSyncLock()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			TextBuffer baseType = new TextBuffer();
+
+			TextBuffer hidden = new TextBuffer();
+
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetListCollection", rootPath);
+
+			ParseLong(ListsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/Lists");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			if(storeLibraryList)
+			{
+				libraryTitles.Clear();
+
+				libraryDescriptions.Clear();
+
+				libraryCreated.Clear();
+
+				libraryModified.Clear();
+
+				libraryItemCounts.Clear();
+			}
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/Lists/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				baseType.m(SetServerCaKey("BaseType"));
+
+				hidden.m(SetServerCaKey("Hidden"));
+
+				if(baseType.rr("1"))
+				{
+					if(includeHidden || hidden.rK("false"))
+					{
+						rawEntry.m(GetCharsetModeValue());
+
+						libraryName.m(SetServerCaKey("DefaultViewUrl"));
+
+						if(libraryName.rS("/Forms/") > 0)
+						{
+							libraryName.N(0, libraryName.rG("/Forms/"));
+							libraryName.rl(libraryName.rG("/") + 1);
+						}
+						else
+							libraryName.B();
+
+						string title = SetServerCaKey("Title");
+						string description = SetServerCaKey("Description");
+						string created = SetServerCaKey("Created");
+						string modified = SetServerCaKey("Modified");
+						int itemCount = PassThrough("ItemCount");
+
+						ReportLibrary(title, description, created, modified, itemCount);
+
+						rawEntry.B();
+
+						libraryName.B();
+
+						if(storeLibraryList)
+						{
+							libraryTitles.PushString(title);
+							libraryDescriptions.PushString(description);
+							libraryCreated.PushString(created);
+							libraryModified.PushString(modified);
+							libraryItemCounts.PushInt(itemCount);
+						}
+					}
+				}
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void CleanSession()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			TextBuffer hidden = new TextBuffer();
+
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetListCollection", rootPath);
+
+			ParseLong(ListsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/Lists");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			if(storeListsList)
+			{
+				listIds.Clear();
+
+				listTypes.Clear();
+
+				listBaseTypes.Clear();
+
+				listTitles.Clear();
+
+				listDescriptions.Clear();
+
+				listCreated.Clear();
+
+				listModified.Clear();
+
+				listItemCounts.Clear();
+
+				listViewUrls.Clear();
+			}
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/Lists/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				hidden.m(SetServerCaKey("Hidden"));
+
+				if(includeHidden || hidden.rK("false"))
+				{
+					string listId = SetServerCaKey("ID");
+					int serverTemplate = PassThrough("ServerTemplate");
+					int baseType = PassThrough("BaseType");
+					string title = SetServerCaKey("Title");
+					string description = SetServerCaKey("Description");
+					string created = SetServerCaKey("Created");
+					string modified = SetServerCaKey("Modified");
+					int itemCount = PassThrough("ItemCount");
+					string viewUrl = SetServerCaKey("DefaultViewUrl");
+
+					rawEntry.m(GetCharsetModeValue());
+
+					ReportList(listId, serverTemplate, baseType, title, description, created, modified, itemCount, viewUrl);
+
+					rawEntry.B();
+
+					if(storeListsList)
+					{
+						listIds.PushString(listId);
+						listTypes.PushInt(serverTemplate);
+						listBaseTypes.PushInt(baseType);
+						listTitles.PushString(title);
+						listDescriptions.PushString(description);
+						listCreated.PushString(created);
+						listModified.PushString(modified);
+						listItemCounts.PushInt(itemCount);
+						listViewUrls.PushString(viewUrl);
+					}
+				}
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void IsPlatformSecurityEnabled()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetWebCollection", rootPath);
+
+			ParseLong(WebsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/Webs");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/Webs/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+
+				JoinPath(SetServerCaKey("Title"), SetServerCaKey("Url"));
+
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void GetConfiguration()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer path = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("GetListTemplates", rootPath);
+
+			ParseLong(WebsServicePath.H());
+
+			path.m(rootPath.H());
+
+			path.r("/ListTemplates");
+
+			SelectPath(path.H());
+
+			int count = GetNodeIndex();
+
+			for (int index = 0; index < count; index++)
+			{
+				path.m(rootPath.H());
+				path.r("/ListTemplates/[");
+				path.X(index + 1);
+				path.r("]");
+
+				SelectPath(path.H());
+
+				ReportTemplate(SetServerCaKey("Name"), SetServerCaKey("DisplayName"), SetServerCaKey("Type"), SetServerCaKey("Description"));
+
+			}
+
+			ThrowPendingErrors();
+		}
+
+		public void ApplyConfig(string listName)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer fieldsXml = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("UpdateList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("listProperties", "");
+
+			BuildFieldsXml("New", fieldsXml);
+
+			fP("newFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Update", fieldsXml);
+
+			fP("updateFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Delete", fieldsXml);
+
+			fP("deleteFields", fieldsXml.H());
+
+			SetXmlResponse("listVersion", "");
+
+			ParseLong(ListsServicePath.H());
+
+			AddParameter("UpdateList", "NewFields");
+
+			AddParameter("UpdateList", "UpdateFields");
+
+			AddParameter("UpdateList", "DeleteFields");
+
+			ThrowPendingErrors();
+		}
+
+		public void IsReady()
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer fieldsXml = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("UpdateColumns", rootPath);
+
+			BuildFieldsXml("New", fieldsXml);
+
+			fP("newFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Update", fieldsXml);
+
+			fP("updateFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Delete", fieldsXml);
+
+			fP("deleteFields", fieldsXml.H());
+
+			ParseLong(WebsServicePath.H());
+
+			AddParameter("UpdateColumns", "NewFields");
+
+			AddParameter("UpdateColumns", "UpdateFields");
+
+			AddParameter("UpdateColumns", "DeleteFields");
+
+			ThrowPendingErrors();
+		}
+
+		public void GetLength(string contentTypeId)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer fieldsXml = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("UpdateContentType", rootPath);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			fP("contentTypeProperties", "<ContentType/>");
+
+			BuildFieldsXml("New", fieldsXml);
+
+			fP("newFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Update", fieldsXml);
+
+			fP("updateFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Delete", fieldsXml);
+
+			fP("deleteFields", fieldsXml.H());
+
+			ParseLong(WebsServicePath.H());
+
+			ThrowPendingErrors();
+		}
+
+		public void UpdateListContentType(string listName, string contentTypeId, bool addToView)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer fieldsXml = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("UpdateContentType", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			SetXmlResponse("contentTypeId", contentTypeId);
+
+			fP("contentTypeProperties", "<ContentType/>");
+
+			BuildFieldsXml("New", fieldsXml);
+
+			fP("newFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Update", fieldsXml);
+
+			fP("updateFields", fieldsXml.H());
+
+			fieldsXml.B();
+
+			BuildFieldsXml("Delete", fieldsXml);
+
+			fP("deleteFields", fieldsXml.H());
+
+			SetXmlResponse("addToView", addToView ? "true" : "false");
+
+			ParseLong(ListsServicePath.H());
+
+			ThrowPendingErrors();
+		}
+
+		public void SendFormatted(string listName, string propertyName, string propertyValue)
+		{
+			TextBuffer rootPath = new TextBuffer();
+
+			TextBuffer properties = new TextBuffer();
+
+			base.IsPlatformSecurityEnabled();
+
+			BuildSoapHeaders("UpdateList", rootPath);
+
+			SetXmlResponse("listName", listName);
+
+			properties.r("<List ");
+			properties.r(propertyName);
+			properties.r("=\"");
+			properties.rh(propertyValue);
+			properties.r("\" />");
+
+			fP("listProperties", properties.H());
+
+			SetXmlResponse("newFields", "");
+
+			SetXmlResponse("updateFields", "");
+
+			SetXmlResponse("deleteFields", "");
+
+			SetXmlResponse("listVersion", "");
+
+			ParseLong(ListsServicePath.H());
+		}
+
+		private void BuildFieldsXml(string method, TextBuffer output)
+		{
+			output.m("<Fields>");
+
+			for (int index = 0; index < fields.w(); index++)
+			{
+				SiteRequestOptions field = (SiteRequestOptions)fields.U(index);
+			
+				if(CompareIgnoreCase(method, "new") != 0 || field.GetRetryCount() == 0)
+				{
+					if(CompareIgnoreCase(method, "update") != 0 || field.GetRetryCount() == 2)
+					{
+						if(CompareIgnoreCase(method, "delete") != 0 || field.GetRetryCount() == 1)
+						{
+							output.r("<Method ID=\"");
+							output.X(index + 1);
+							output.r("");
+							output.r(method);
+							output.r("\">");
+
+							if(! field.IsValid())
+							{
+								output.r(field.GetNoteText());
+							}
+							else
+							{
+								output.r("<Field ");
+								output.r("Name=\"");
+								output.r(field.GetKeyText());
+								output.r("\" ");
+
+								output.r(field.IsAdmin() ? "ReadOnly=\"TRUE\" " : "");
+
+								if(base.GetLength(field.GetSecondValue()) > 0)
+								{
+									output.r("Type=\"");
+									output.r(field.GetSecondValue());
+									output.r("\" ");
+
+									if(CompareIgnoreCase(field.GetSecondValue(), "Lookup") == 0)
+									{
+										string message = "Lookup types must contain \"List\" and \"ShowField\" params.  Please use the RawXML property to specify this type.";
+										throw new PgpException(909, message);
+									}
+								}
+								else
+								{
+									output.r("Type=\"Text\" ");
+								}
+
+								if(field.AllowsOverwrite())
+								{
+									output.r("PrimaryKey=\"TRUE\" ");
+								}
+
+								if(base.GetLength(field.GetThirdValue()) > 0)
+								{
+									output.r("DisplayName=\"");
+									output.r(field.GetThirdValue());
+									output.r("\" ");
+								}
+
+								if(field.IsFlagged())
+								{
+									output.r("FromBaseType=\"TRUE\" ");
+								}
+
+								if(field.IsSiteAdmin())
+								{
+									output.r("Hidden=\"TRUE\" ");
+								}
+								else
+								{
+									output.r(field.HasExplicitSiteAdmin() ? "Hidden=\"FALSE\" " : "");
+								}
+
+								output.r("/>");
+							}
+
+							output.r("</Method>");
+						}
+					}
+				}
+			}
+
+			output.r("</Fields>");
+
+		}
+
+		private void FindCustomizationProperty(SiteRequestOptions field, string propertyName, TextBuffer result)
+		{
+			XmlStreamParser parser = new XmlStreamParser(null,this);
+			TextBuffer path = new TextBuffer();
+
+			path.m("/Field/Customization/ArrayOfProperty");
+
+			parser.SetBuildDom(true);
+
+			parser.WriteText(field.GetNoteText());
+
+			if ((!parser.HasNode(path.H())) == true)
+			{
+				result.B();
+				return;
+			}
+
+			parser.ExpectXPath(path.H());
+
+			int count = parser.GetNodeIndex();
+
+			path.r("/Property");
+			int baseLength = path.N();
+
+			int index = 1;
+
+			for (; index < count; index++)
+			{
+				path.rq(baseLength);
+				path.r("[");
+				path.X(index);
+				path.r("]");
+				path.r("/Name");
+
+				parser.ExpectXPath(path.H());
+
+				if (CompareOrdinal(parser.GetContentText(), propertyName) == 0)
+					break;
+			}
+
+			if (index < count)
+			{
+				path.rq(baseLength);
+				path.r("[");
+				path.X(index);
+				path.r("]");
+				path.r("/Value");
+
+				parser.ExpectXPath(path.H());
+
+				result.m(parser.GetContentText());
+			}
+		}
+
+		public ObjectList GetDataStream()
+		{
+			return fields;
+		}
+
+		public void SetFields(ObjectList list)
+		{
+			fields = list;
+		}
+
+		public void ReportField(string type, string name, string displayName, bool required, string columnName)
+		{
+			if(handler != null)
+				handler.OnCredentialsRequested(type, name, displayName, required, columnName);
+		}
+
+		public void ReportContentType(string id, string name, string group, string description, string version)
+		{
+			if(handler != null)
+				handler.OnCertificateRequested(id, name, group, description, version);
+		}
+
+		public void ReportLibrary(string title, string description, string created, string modified, int itemCount)
+		{
+			if(handler != null)
+				handler.OnTransferProgress(title, description, created, modified, itemCount);
+		}
+
+		public void ReportList(string id, int serverTemplate, int baseType, string title, string description, string created, string modified, int itemCount, string defaultViewUrl)
+		{
+			if(handler != null)
+				handler.OnFileInfo(id, serverTemplate, baseType, title, description, created, modified, itemCount, defaultViewUrl);
+		}
+
+		public void ReportTemplate(string name, string displayName, string type, string description)
+		{
+			if(handler != null)
+				handler.OnAuthenticationRequested(name, displayName, type, description);
+		}
+
+		public void JoinPath(string title, string url)
+		{
+			if(handler != null)
+				handler.OnChallenge(title, url);
+		}
+
+		public override void WriteTokenCode(int code, string message)
+		{
+			if(handler != null)
+				handler.OnMessage(code, message);
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
+		{
+			if(property.IsNamed("LibraryName"))
+			{
+				if(property.IsValueless())
+					return libraryName.H();
+
+				libraryName.m(property.GetRawValue());
+			}
+			else if(property.IsNamed("RawEntry"))
+			{
+				if(property.IsValueless())
+					return rawEntry.H();
+
+				rawEntry.m(property.GetRawValue());
+			}
+			else if(property.IsNamed("IncludeHidden"))
+			{
+				if(property.IsValueless())
+					return includeHidden.ToString() ?? "";
+
+				includeHidden = property.GetBooleanValue();
+			}
+			// Column Props
+			else if(property.IsNamed("ColumnHidden"))
+			{
+				int index = property.GetIndex();
+
+				if(index < 0 || index >= fields.w())
+				{
+					if(property.IsValueless())
+						return "";
+
+					throw new PgpException(912, "Index out of bounds.");
+				}
+
+				SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+
+				if(property.IsValueless())
+					return column.IsSiteAdmin().ToString() ?? "";
+
+				column.SetExplicitSiteAdmin(property.GetBooleanValue());
+
+				return "";
+			}
+			else if(property.IsNamed("ListFields.SspId"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= fields.w())
+					{
+						return "";
+					}
+
+					SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+					TextBuffer value = new TextBuffer();
+
+					FindCustomizationProperty(column, "SspId", value);
+
+					return value.H();
+				}
+			}
+			else if(property.IsNamed("ListFields.TermSetId"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= fields.w())
+					{
+						return "";
+					}
+
+					SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+					TextBuffer value = new TextBuffer();
+
+					FindCustomizationProperty(column, "TermSetId", value);
+
+					return value.H();
+				}
+			}
+			else if(property.IsNamed("ListFields.AnchorId"))
+			{
+				int index = property.GetIndex();
+
+				if(index < 0 || index >= fields.w())
+				{
+					return "";
+				}
+
+				SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+				TextBuffer value = new TextBuffer();
+
+				FindCustomizationProperty(column, "AnchorId", value);
+
+				return value.H();
+			}
+			else if(property.IsNamed("ListItemCount"))
+			{
+				if(property.IsValueless())
+					return listItemCount.ToString() ?? "";
+			}
+			else if(property.IsNamed("ListRegionalLanguage"))
+			{
+				if(property.IsValueless())
+					return regionalLanguage.ToString() ?? "";
+			}
+			else if(property.IsNamed("ListRegionalLocale"))
+			{
+				if(property.IsValueless())
+					return regionalLocale.ToString() ?? "";
+			}
+			else if(property.IsNamed("ListRegionalCalendarType"))
+			{
+				if(property.IsValueless())
+					return regionalCalendarType.ToString() ?? "";
+			}
+			else if(property.IsNamed("ListRegionalTimeZone"))
+			{
+				if(property.IsValueless())
+					return regionalTimeZone.ToString() ?? "";
+			}
+			else if(property.IsNamed("ListRegionalSortOrder"))
+			{
+				if(property.IsValueless())
+					return regionalSortOrder.ToString() ?? "";
+			}
+			else if(property.IsNamed("StoreListsList"))
+			{
+				if(property.IsValueless())
+					return storeListsList.ToString() ?? "";
+
+				storeListsList = property.GetBooleanValue();
+			}
+			else if(property.IsNamed("ListsCount"))
+			{
+				if(property.IsValueless())
+					return listIds.Count().ToString() ?? "";
+			}
+			else if(property.IsNamed("ListsId"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listIds.Count())
+					{
+						return "";
+					}
+
+					return listIds.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("ListsListType"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listTypes.Count())
+					{
+						return "";
+					}
+
+					return listTypes.ItemAsInt(index).ToString() ?? "";
+				}
+			}
+			else if(property.IsNamed("ListsListBaseType"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listBaseTypes.Count())
+					{
+						return "";
+					}
+
+					return listBaseTypes.ItemAsInt(index).ToString() ?? "";
+				}
+			}
+			else if(property.IsNamed("ListsTitle"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listTitles.Count())
+					{
+						return "";
+					}
+
+					return listTitles.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("ListsDescription"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listDescriptions.Count())
+					{
+						return "";
+					}
+
+					return listDescriptions.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("ListsCreated"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listCreated.Count())
+					{
+						return "";
+					}
+
+					return listCreated.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("ListsModified"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listModified.Count())
+					{
+						return "";
+					}
+
+					return listModified.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("ListsItemCount"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listItemCounts.Count())
+					{
+						return "";
+					}
+
+					return listItemCounts.ItemAsInt(index).ToString() ?? "";
+				}
+			}
+			else if(property.IsNamed("ListsViewURL"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= listViewUrls.Count())
+					{
+						return "";
+					}
+
+					return listViewUrls.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("StoreLibraryList"))
+			{
+				if(property.IsValueless())
+					return storeLibraryList.ToString() ?? "";
+
+				storeLibraryList = property.GetBooleanValue();
+			}
+			else if(property.IsNamed("LibraryCount"))
+			{
+				if(property.IsValueless())
+					return libraryTitles.Count().ToString() ?? "";
+			}
+			else if(property.IsNamed("LibraryTitle"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= libraryTitles.Count())
+					{
+						return "";
+					}
+
+					return libraryTitles.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("LibraryDescription"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= libraryDescriptions.Count())
+					{
+						return "";
+					}
+
+					return libraryDescriptions.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("LibraryCreated"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= libraryCreated.Count())
+					{
+						return "";
+					}
+
+					return libraryCreated.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("LibraryModified"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= libraryModified.Count())
+					{
+						return "";
+					}
+
+					return libraryModified.ItemAsText(index);
+				}
+			}
+			else if(property.IsNamed("LibraryItemCount"))
+			{
+				if(property.IsValueless())
+				{
+					int index = property.GetIndex();
+
+					if(index < 0 || index >= libraryItemCounts.Count())
+					{
+						return "";
+					}
+
+					return libraryItemCounts.ItemAsInt(index).ToString() ?? "";
+				}
+			}
+			else
+				return base.ApplyConfigProperty(property);
+
+			return "";
+		}
+	}
+
+	internal sealed class ColumnDefinition
+	{
+		public const int FirstSlot = 0;
+		public const int SecondSlot = 1;
+		public const int ThirdSlot = 2;
+		public const int FourthSlot = 3;
+		public const int FifthSlot = 4;
+		public const int SixthSlot = 5;
+		public const int SeventhSlot = 6;
+		public const int EighthSlot = 7;
+		public const int NinthSlot = 8;
+		public const int TenthSlot = 9;
+		public const int EleventhSlot = 10;
+		public const int TwelfthSlot = 11;
+		public const int ThirteenthSlot = 12;
+		private int position;
+		private TextBuffer id = new TextBuffer();
+		private TextBuffer displayName = new TextBuffer();
+		private TextBuffer fieldType = new TextBuffer();
+		private TextBuffer groupName = new TextBuffer();
+		private TextBuffer description = new TextBuffer();
+		private TextBuffer defaultValue = new TextBuffer();
+		public ColumnDefinition()
+		{
+			position = 0;
+		}
+		public string GetId()
+		{
+			return id.H();
+		}
+		public string GetDisplayName()
+		{
+			return displayName.H();
+		}
+		public string GetFieldType()
+		{
+			return fieldType.H();
+		}
+		public string GetGroupName()
+		{
+			return groupName.H();
+		}
+		public string GetDescription()
+		{
+			return description.H();
+		}
+		public string GetDefaultValue()
+		{
+			return defaultValue.H();
+		}
+		public int GetPosition()
+		{
+			return position;
+		}
+		public void SetId(string value)
+		{
+			id.m(value);
+		}
+		public void SetDisplayName(string value)
+		{
+			displayName.m(value);
+		}
+		public void SetFieldType(string value)
+		{
+			fieldType.m(value);
+		}
+		public void SetGroupName(string value)
+		{
+			groupName.m(value);
+		}
+		public void SetDescription(string value)
+		{
+			description.m(value);
+		}
+		public void SetDefaultValue(string value)
+		{
+			defaultValue.m(value);
+		}
+		public void SetPosition(int value)
+		{
+			position = value;
+		}
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
+	}
+	internal sealed class ListSnapshot
+	{
+		private bool readOnly;
+		private bool primaryKey;
+		private TextBuffer listName = new TextBuffer();
+		private TextBuffer listTitle = new TextBuffer();
+		private TextBuffer listDescription = new TextBuffer();
+		private TextBuffer listCreated = new TextBuffer();
+		private TextBuffer listModified = new TextBuffer();
+		private TextBuffer listViewUrl = new TextBuffer();
+		public ListSnapshot()
+		{
+			readOnly = false;
+			primaryKey = false;
+		}
+		public string GetListName()
+		{
+			return listName.H();
+		}
+		public string GetListTitle()
+		{
+			return listTitle.H();
+		}
+		public string GetListDescription()
+		{
+			return listDescription.H();
+		}
+		public string GetListCreated()
+		{
+			return listCreated.H();
+		}
+		public string GetListModified()
+		{
+			return listModified.H();
+		}
+		public string GetListViewUrl()
+		{
+			return listViewUrl.H();
+		}
+		public bool IsReadOnly()
+		{
+			return readOnly;
+		}
+		public bool IsPrimaryKey()
+		{
+			return primaryKey;
+		}
+		public void SetListName(string value)
+		{
+			listName.m(value);
+		}
+		public void SetListTitle(string value)
+		{
+			listTitle.m(value);
+		}
+		public void SetListDescription(string value)
+		{
+			listDescription.m(value);
+		}
+		public void SetListCreated(string value)
+		{
+			listCreated.m(value);
+		}
+		public void SetListModified(string value)
+		{
+			listModified.m(value);
+		}
+		public void SetListViewUrl(string value)
+		{
+			listViewUrl.m(value);
+		}
+		public void SetReadOnly(bool value)
+		{
+			readOnly = value;
+		}
+		public void SetPrimaryKey(bool value)
+		{
+			primaryKey = value;
+		}
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
+	}
+}

@@ -1,0 +1,2377 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+
+namespace Ixvazo
+{
+	internal class SshClient2 : SshSessionBase
+	{
+		private const string PageantWindowName = "Pageant";
+
+		private const int AgentMaxMessageLength = 8192;
+
+		private const int WmCopyData = 74;
+
+		private const long AgentCopyDataId = 2152616122L;
+
+		private const byte AgentRequestIdentities = 11;
+
+		private const byte AgentIdentitiesAnswer = 12;
+
+		private const byte AgentSignRequest = 13;
+
+		private const byte AgentSignResponse = 14;
+
+		private const int FileMapWrite = 2;
+
+		private const int FileMapRead = 4;
+
+		private const int AccessWrite = 2;
+
+		private const int AccessRead = 4;
+
+		public const int ErrorHostKeyRejected = 1030;
+
+		public const int ErrorHostKeyVerification = 1031;
+
+		public const int ErrorAuthentication = 1032;
+
+		public const int ErrorChannelRequest = 1033;
+
+		public const int ErrorGeneral = 1035;
+
+		public const int ErrorConnection = 1036;
+
+		public const int ErrorRtorlelix = 1037;
+
+		public const int ErrorDiffieHellman = 1038;
+
+		public const int AuthModeNone = 0;
+
+		public const int AuthModeMultiFactor = 1;
+
+		public const int AuthModePassword = 2;
+
+		public const int AuthModePublicKey = 3;
+
+		public const int AuthModeKeyboardInteractive = 4;
+
+		public const int AuthModeGssapiWithMic = 5;
+
+		public const int AuthModeCustom = 6;
+
+		public const int AuthModeGssapiKeyExchange = 7;
+
+		public const int RtorlelixModeNone = 0;
+
+		public const int RtorlelixModeOnDisconnect = 1;
+
+		public const int RtorlelixModeAlways = 2;
+
+		public const int DefaultMaxRetries = 0;
+
+		public const int DefaultRetryInterval = 5;
+
+		public const int PageantDisabled = 0;
+
+		public const int PageantEnabled = 1;
+
+		public const int PageantRequired = 2;
+
+		public const int GssapiMechanismKerberos = 0;
+
+		public const int GssapiMechanismNtlm = 1;
+
+		public const int LevelNone = 0;
+
+		public const int LevelInfo = 1;
+
+		public const int LevelVerbose = 2;
+
+		private CertificateManager2 acceptedHostKey;
+
+		private bool acceptAnyServerHostKey;
+
+		private CertificateManager2 serverHostKey;
+
+		private string kerberosRealm;
+
+		private bool allowRejectedSignature;
+
+		private int gssapiMechanisms;
+
+		private int autoRtorlelix;
+
+		private int maxRetryCount;
+
+		private CertificateManager2 currentHostKey;
+
+		private long nextRetryTime;
+
+		private int retryCount;
+
+		private bool rtorlelixEnabled;
+
+		private bool isRtorlelixing;
+
+		private int pageantAuthMode;
+
+		private bool fallbackKeyboardAuth;
+
+		private bool waitForServerDisconnect;
+
+		protected internal bool isLoggingOff;
+
+		private bool tryAllAuthMethods;
+
+		private IBaseWriter writer;
+
+		private IBaseReaderA reader;
+
+		[DllImport("Kernel32", EntryPoint = "CreateFileMapping")]
+		private static extern IntPtr CreateFileMapping(IntPtr p0, uint p1, uint p2, uint p3, uint p4, string p5);
+
+		[DllImport("Kernel32", EntryPoint = "OpenFileMapping")]
+		private static extern IntPtr OpenFileMapping(uint p0, int p1, string p2);
+
+		[DllImport("Kernel32", EntryPoint = "MapViewOfFile")]
+		private static extern IntPtr MapViewOfFile(IntPtr p0, uint p1, uint p2, uint p3, uint p4);
+
+		[DllImport("Kernel32", EntryPoint = "UnmapViewOfFile")]
+		private static extern int UnmapViewOfFile(IntPtr p0);
+
+		[DllImport("Kernel32", EntryPoint = "CloseHandle")]
+		private static extern int CloseHandle(IntPtr p0);
+
+		[DllImport("user32", EntryPoint = "FindWindow")]
+		private static extern IntPtr FindWindow(string p0, string p1);
+
+		[DllImport("user32", EntryPoint = "SendMessage")]
+		private static extern IntPtr SendMessage(IntPtr p0, int p1, IntPtr p2, ref CursorInfo p3);
+
+		private string acceptedFingerprints = "";
+
+		private string serverCaKey = "";
+
+		private string signedCertificate = "";
+
+		private string userName = "";
+
+		private string password = "";
+
+		private string passwordPrompt = "";
+
+		private int authMode = 2;
+
+		private bool useNone = true;
+
+		private bool doNotRepeatAuthMethods = true;
+
+		private bool kerberosDelegation = true;
+
+		private int retryInterval = 5;
+
+		private string fingerprintHashAlgorithm = "SHA256";
+
+		private bool waitForChannelClose = true;
+
+		public SshClient2(object aa, object ab)
+			: base(aa, (Socket)null, ab)
+		{
+			if (aa is IBaseReaderA)
+			{
+				reader = (IBaseReaderA)aa;
+			}
+			if (aa is IBaseWriter)
+			{
+				writer = (IBaseWriter)aa;
+			}
+			this.ResetState();
+		}
+
+		private void ResetState()
+		{
+			acceptedHostKey = null;
+			acceptAnyServerHostKey = false;
+			acceptedFingerprints = "";
+			serverCaKey = "";
+			signedCertificate = "";
+			userName = "";
+			password = "";
+			serverHostKey = null;
+			this.passwordPrompt = "";
+			authMode = 2;
+			useNone = true;
+			doNotRepeatAuthMethods = true;
+			kerberosRealm = null;
+			kerberosDelegation = true;
+			allowRejectedSignature = false;
+			gssapiMechanisms = 0;
+			autoRtorlelix = 0;
+			maxRetryCount = 0;
+			retryInterval = 5;
+			nextRetryTime = 0L;
+			retryCount = 0;
+			rtorlelixEnabled = false;
+			isRtorlelixing = false;
+			this.StartCreateDirectory("SSH-2.0-IPWorks SSH Client 2020");
+			this.kexAlgorithmStrength = SshSessionBase.Fh;
+		}
+
+		public override void AttachSink(object aa)
+		{
+			if (aa is IBaseReaderA)
+			{
+				reader = (IBaseReaderA)aa;
+			}
+			if (aa is IBaseWriter)
+			{
+				writer = (IBaseWriter)aa;
+			}
+			base.AttachSink(aa);
+		}
+
+		public override void DetachSinks()
+		{
+			reader = null;
+			writer = null;
+			base.DetachSinks();
+		}
+
+		public bool Address()
+		{
+			return compressionEnabled;
+		}
+
+		public int GetPublicKeyNames()
+		{
+			return autoRtorlelix;
+		}
+
+		public int GetLastError()
+		{
+			return maxRetryCount;
+		}
+
+		public int IsLegacyPlatformSecurity()
+		{
+			return retryInterval;
+		}
+
+		public CertificateManager2 GetDataStream()
+		{
+			return acceptedHostKey;
+		}
+
+		public bool GetActiveThread()
+		{
+			return acceptAnyServerHostKey;
+		}
+
+		public string GetDelay()
+		{
+			return userName;
+		}
+
+		public string GetLocalPath()
+		{
+			return password;
+		}
+
+		public int GetAbsoluteTimeout()
+		{
+			return authMode;
+		}
+
+		public int GetGssapiMechanisms()
+		{
+			return gssapiMechanisms;
+		}
+
+		public string OpenRecordFile()
+		{
+			return serverCaKey;
+		}
+
+		public void SetAutoRtorlelix(int aa)
+		{
+			autoRtorlelix = aa;
+		}
+
+		public void SetMaxRetryCount(int aa)
+		{
+			maxRetryCount = aa;
+		}
+
+		public void SetRetryInterval(int aa)
+		{
+			retryInterval = aa;
+		}
+
+		public void SetHostKey(CertificateManager2 aa)
+		{
+			acceptedHostKey = aa;
+		}
+
+		public void BoolToBit(bool aa)
+		{
+			acceptAnyServerHostKey = aa;
+		}
+
+		public void SetUserName(string aa)
+		{
+			userName = aa;
+		}
+
+		public void SetPassword(string aa)
+		{
+			password = aa;
+		}
+
+		public void SetAuthType(int aa)
+		{
+			authMode = aa;
+		}
+
+		public void SetGssapiMechanisms(int aa)
+		{
+			gssapiMechanisms = aa;
+		}
+
+		public void SetServerCaKey(string aa)
+		{
+			serverCaKey = aa;
+			string[] ab = GetPublicKeyList();
+			ObjectList ac = new ObjectList();
+			if (!StringHelper.Ht(aa))
+			{
+				ac.Add("ssh-rsa-cert-v01@openssh.com");
+			}
+			for (int ad = 0; ad < ab.Length; ad++)
+			{
+				if (!StringHelper.DU(ab[ad], "ssh-rsa-cert-v01@openssh.com"))
+				{
+					ac.Add(ab[ad]);
+				}
+			}
+			ab = new string[ac.w()];
+			for (int ae = 0; ae < ac.w(); ae++)
+			{
+				ab[ae] = (string)ac.U(ae);
+			}
+			this.rX(ab);
+		}
+
+		public void PassThrough(string aa)
+		{
+			fingerprintHashAlgorithm = aa;
+		}
+
+		public string GetFingerprintHashAlgorithm()
+		{
+			return fingerprintHashAlgorithm;
+		}
+
+		public override void Reset()
+		{
+			base.Reset();
+			this.ResetState();
+		}
+
+		protected internal virtual void OnRtorlelixed()
+		{
+		}
+
+		protected internal virtual void OnRetryFailed(int aa, string ab, int ac, int ad)
+		{
+		}
+
+		protected internal virtual void TryConnect()
+		{
+			if (IsConnected())
+			{
+				return;
+			}
+			bool[] aa = new bool[1];
+			int ab = ((GetLastError() <= 0) ? (-1) : (GetLastError() - retryCount - 1));
+			ReportKexStep(GetRecordFile(), IsReady(), retryCount + 1, ab, GetLastError(), this.IsLegacyPlatformSecurity(), 0, 0, aa);
+			if (aa[0])
+			{
+				rtorlelixEnabled = false;
+				return;
+			}
+			lock (SyncLock)
+			{
+				try
+				{
+					ConnectInternal(true);
+					if (IsConnected())
+					{
+						retryCount = 0;
+						OnRtorlelixed();
+					}
+				}
+				catch (Exception ex)
+				{
+					if (!IsConnected())
+					{
+						WriteTokenCode(PgpException.X(ex), PgpException.w(ex));
+						OnRetryFailed(PgpException.X(ex), PgpException.w(ex), retryCount + 1, ab);
+					}
+					throw new PgpException(ex);
+				}
+			}
+		}
+
+		protected internal virtual void ScheduleRtorlelix()
+		{
+			if (isRtorlelixing)
+			{
+				return;
+			}
+			if (GetLastError() > 0 && retryCount >= GetLastError())
+			{
+				return;
+			}
+			if (SystemUtils.GetUnixTimeMillis() < nextRetryTime)
+			{
+				return;
+			}
+			try
+			{
+				isRtorlelixing = true;
+				TryConnect();
+				retryCount = 0;
+			}
+			catch (Exception ex)
+			{
+				retryCount++;
+				if (!(ex is PgpException) || ((PgpException)(object)ex).E() != SecurityProvider.ProcessingError)
+				{
+					return;
+				}
+				rtorlelixEnabled = false;
+				retryCount = 0;
+			}
+			finally
+			{
+				if (rtorlelixEnabled && GetLastError() > 0 && retryCount >= GetLastError())
+				{
+					rtorlelixEnabled = false;
+					if (!IsConnected())
+					{
+						WriteTokenCode(ErrorRtorlelix, "Rtorlelixion attempts stopped. MaxRetryCount reached.");
+					}
+				}
+				nextRetryTime = SystemUtils.GetUnixTimeMillis() + retryInterval * 1000;
+				isRtorlelixing = false;
+			}
+		}
+
+		internal override void WaitForTimeout(int aa)
+		{
+			Exception ex = null;
+			try
+			{
+				base.WaitForTimeout(aa);
+			}
+			catch (Exception ex2)
+			{
+				ex = ex2;
+			}
+			if (!isRtorlelixing && rtorlelixEnabled && GetPublicKeyNames() > 0)
+			{
+				if (ex != null)
+				{
+					WriteTokenCode(PgpException.X(ex), PgpException.w(ex));
+					ResetSession();
+				}
+				lock (SyncLock)
+				{
+					ScheduleRtorlelix();
+				}
+			}
+			else if (ex != null)
+			{
+				throw new PgpException(ex);
+			}
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		{
+			if (aa.IsNamed("UseNone"))
+			{
+				if (aa.IsValueless())
+				{
+					return useNone.ToString() ?? "";
+				}
+				useNone = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("AcceptAnyServerCert") || aa.IsNamed("SSHAcceptAnyServerHostKey"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.GetActiveThread().ToString() ?? "";
+				}
+				BoolToBit(aa.GetBooleanValue());
+			}
+			else if (aa.IsNamed("SSHAcceptServerHostKeyFingerPrint"))
+			{
+				if (aa.IsValueless())
+				{
+					return acceptedFingerprints;
+				}
+				acceptedFingerprints = aa.GetValue();
+			}
+			else if (aa.IsNamed("SSHAcceptServerCAKey"))
+			{
+				if (aa.IsValueless())
+				{
+					return OpenRecordFile();
+				}
+				SetServerCaKey(aa.GetValue());
+			}
+			else if (aa.IsNamed("DoNotRepeatAuthMethods"))
+			{
+				if (aa.IsValueless())
+				{
+					return doNotRepeatAuthMethods.ToString() ?? "";
+				}
+				doNotRepeatAuthMethods = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("ClientSSHVersion") || aa.IsNamed("ClientSSHVersionString"))
+			{
+				if (aa.IsValueless())
+				{
+					return this.GetRemoteVersionString();
+				}
+				this.StartCreateDirectory(aa.GetValue());
+			}
+			else
+			{
+				if ((aa.IsNamed("ServerSSHVersion") || aa.IsNamed("ServerSSHVersionString")) && aa.IsValueless())
+				{
+					return this.GetServerVersion();
+				}
+				if (aa.IsNamed("KerberosRealm"))
+				{
+					if (aa.IsValueless())
+					{
+						return kerberosRealm;
+					}
+					kerberosRealm = aa.GetRawValue();
+				}
+				else if (aa.IsNamed("KerberosDelegation"))
+				{
+					if (aa.IsValueless())
+					{
+						return kerberosDelegation.ToString() ?? "";
+					}
+					kerberosDelegation = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("GSSAPIMechanisms"))
+				{
+					if (aa.IsValueless())
+					{
+						return GetGssapiMechanisms().ToString() ?? "";
+					}
+					SetGssapiMechanisms(aa.GetIntValue());
+				}
+				else if (aa.IsNamed("PreferredDHGroupBits"))
+				{
+					if (aa.IsValueless())
+					{
+						return this.kexAlgorithmStrength.ToString() ?? "";
+					}
+					this.kexAlgorithmStrength = KeyExchangeAlgorithms.Ey(aa.GetIntValue());
+				}
+				else if (aa.IsNamed("AllowRejectedSignature"))
+				{
+					if (aa.IsValueless())
+					{
+						return allowRejectedSignature.ToString() ?? "";
+					}
+					allowRejectedSignature = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("UpdateTerminalSize") && !aa.IsValueless())
+				{
+					string[] ad = StringHelper.Dx(aa.GetValue(), ",");
+					if (ad.Length == 4)
+					{
+						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.wC(ad[1]), (int)StringHelper.wC(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
+					}
+				}
+				else if (aa.IsNamed("SignedSSHCert"))
+				{
+					if (aa.IsValueless())
+					{
+						return signedCertificate ?? "";
+					}
+					signedCertificate = aa.GetValue();
+				}
+				else if (aa.IsNamed("SSHPubKeyAuthSigAlgorithms"))
+				{
+					if (aa.IsValueless())
+					{
+						return publicKeyAlgorithms ?? "";
+					}
+					publicKeyAlgorithms = aa.GetRawValue();
+				}
+				else if (aa.IsNamed("PasswordPrompt"))
+				{
+					if (aa.IsValueless())
+					{
+						return this.passwordPrompt;
+					}
+					this.passwordPrompt = aa.GetValue();
+				}
+				else if (aa.IsNamed("AutoRtorlelix"))
+				{
+					if (aa.IsValueless())
+					{
+						return autoRtorlelix.ToString() ?? "";
+					}
+					autoRtorlelix = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("MaxRetryCount"))
+				{
+					if (aa.IsValueless())
+					{
+						return maxRetryCount.ToString() ?? "";
+					}
+					maxRetryCount = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("RetryInterval"))
+				{
+					if (aa.IsValueless())
+					{
+						return retryInterval.ToString() ?? "";
+					}
+					retryInterval = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("SSHFingerprintHashAlgorithm"))
+				{
+					if (aa.IsValueless())
+					{
+						return GetFingerprintHashAlgorithm();
+					}
+					PassThrough(aa.GetValue());
+				}
+				else if (aa.IsNamed("EnablePageantAuth"))
+				{
+					if (aa.IsValueless())
+					{
+						return pageantAuthMode.ToString() ?? "";
+					}
+					pageantAuthMode = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("FallbackKeyboardAuth"))
+				{
+					if (aa.IsValueless())
+					{
+						return fallbackKeyboardAuth.ToString() ?? "";
+					}
+					fallbackKeyboardAuth = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("WaitForServerDisconnect"))
+				{
+					if (aa.IsValueless())
+					{
+						return waitForServerDisconnect.ToString() ?? "";
+					}
+					waitForServerDisconnect = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("WaitForChannelClose"))
+				{
+					if (aa.IsValueless())
+					{
+						return waitForChannelClose.ToString() ?? "";
+					}
+					waitForChannelClose = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("TryAllAvailableAuthMethods"))
+				{
+					if (aa.IsValueless())
+					{
+						return tryAllAuthMethods.ToString() ?? "";
+					}
+					tryAllAuthMethods = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("SSHFingerPrintMD5") && aa.IsValueless())
+				{
+					if (currentHostKey != null)
+					{
+						return currentHostKey.GetFingerprint("MD5");
+					}
+				}
+				else if (aa.IsNamed("SSHFingerPrintSHA1") && aa.IsValueless())
+				{
+					if (currentHostKey != null)
+					{
+						return currentHostKey.GetFingerprint("SHA1");
+					}
+				}
+				else if (aa.IsNamed("SSHFingerPrintSHA256") && aa.IsValueless())
+				{
+					if (currentHostKey != null)
+					{
+						return currentHostKey.GetFingerprint("SHA256");
+					}
+				}
+				else if (aa.IsNamed("SendExtInfoC"))
+				{
+					if (aa.IsValueless())
+					{
+						return bb.ToString() ?? "";
+					}
+					bb = aa.GetBooleanValue();
+				}
+				else
+				{
+					return base.ApplyConfigProperty(aa);
+				}
+			}
+			return "";
+		}
+
+		public virtual void ConnectTo(string aa, int ab)
+		{
+			lock (SyncLock)
+			{
+				try
+				{
+					X(aa);
+					P(ab);
+					ConnectInternal(true);
+				}
+				finally
+				{
+					if (GetPublicKeyNames() == 2)
+					{
+						rtorlelixEnabled = true;
+					}
+					RestorePreviousThread();
+				}
+			}
+		}
+
+		public override void ConnectInternal(bool aa)
+		{
+			lock (SyncLock)
+			{
+				if (aa)
+				{
+					if (IsConnected())
+					{
+						string ad = "Already connected. If you want to rtorlelix, close the current connection first.";
+						throw new PgpException(104, ad);
+					}
+					try
+					{
+						ResetForRekey();
+						rtorlelixEnabled = true;
+					}
+					catch (Exception ex)
+					{
+						base.ConnectInternal(false);
+						if (ex is PgpException)
+						{
+							if (!aa || ((PgpException)(object)ex).E() != SshSessionBase.XB)
+							{
+								throw new PgpException(ex);
+							}
+							ConnectInternal(true);
+							return;
+						}
+						string af = "SSH connection failed: " + PgpException.w(ex);
+						throw new PgpException(ex, 1036, af);
+					}
+				}
+				else
+				{
+					if (!IsConnected())
+					{
+						return;
+					}
+					rtorlelixEnabled = false;
+					isLoggingOff = true;
+					try
+					{
+						System.Collections.Hashtable ag = GetChannels();
+						System.Collections.IEnumerator ah = DictionaryHelper.r(ag);
+						while (ah.MoveNext())
+						{
+							string aj = (string)ah.Current;
+							try
+							{
+								((SshChannel)DictionaryHelper.r(ag, aj)).SendClose();
+							}
+							catch (Exception)
+							{
+							}
+						}
+						Log(11, "logoff");
+						bool ai = SynchronizeEvents && (waitForChannelClose || waitForServerDisconnect);
+						try
+						{
+							if (ai)
+							{
+								AttachCurrentThread();
+							}
+							if (waitForChannelClose)
+							{
+								while (IsConnected() && DictionaryHelper.E(ag) > 0)
+								{
+									GetSyncLock();
+								}
+							}
+							return;
+						}
+						finally
+						{
+							ag.Clear();
+							if (waitForServerDisconnect)
+							{
+								while (IsConnected())
+								{
+									GetSyncLock();
+								}
+							}
+							else
+							{
+								base.ConnectInternal(false);
+							}
+							if (ai)
+							{
+								RestorePreviousThread();
+							}
+						}
+					}
+					finally
+					{
+						isLoggingOff = false;
+					}
+				}
+			}
+		}
+
+		protected internal override void ResetForRekey()
+		{
+			ResetSession();
+			serverHostKey = null;
+			SetRawSocketData(SecurityProvider.CrLfBytes);
+			SetSingleLineMode(true);
+			base.r(true, true);
+			base.ResetForRekey();
+			AuthenticateUser("ssh-connection");
+			RestorePreviousThread();
+		}
+
+		public virtual void Disconnect2()
+		{
+			ConnectInternal(false);
+		}
+
+		public void Process()
+		{
+			StartKeyExchange();
+		}
+
+		public string ReadSetting(string aa)
+		{
+			return OpenChannelRequest(aa, null).GetMaxPacketSize().ToString() ?? "";
+		}
+
+		public string ReadSettingValue(string aa, int ab, string ac, int ad)
+		{
+			return Q(aa, ab, ac, ad).GetMaxPacketSize().ToString() ?? "";
+		}
+
+		public void OpenTerminal(string aa, string ab, int ac, int ad, bool ae, string af)
+		{
+			RequestPseudoTerminal(GetChannelById(aa), ab, ac, ad, ae, af);
+		}
+
+		public void StartServiceChannel(string aa, string ab, string ac)
+		{
+			RequestService(GetChannelById(aa), ab, ac);
+		}
+
+		protected internal void ResetSession2()
+		{
+			userName = "";
+			password = "";
+			serverHostKey = null;
+			authMode = 2;
+			acceptedHostKey = null;
+			SetLocalPort(0);
+			SetLocalHost("");
+			X("");
+			P(22);
+			rf(null);
+			ParseIntLenient("");
+			SetProxySettings(null);
+		}
+
+		protected internal override void InitializeProtocol()
+		{
+			SetRemotePort(22);
+		}
+
+		protected internal override string SelectAlgorithmName(string[] aa, string[] ab)
+		{
+			return SshSessionBase.FindCommonAlgorithm(aa, ab);
+		}
+
+		public override void SetClientDhValue(BigIntegerValue aa)
+		{
+			dhServerValue = aa;
+		}
+
+		public override void SetServerDhValue(BigIntegerValue aa)
+		{
+			lat = aa;
+		}
+
+		public override void SetClientDhBytes(byte[] aa)
+		{
+			clientEcdhPublic = aa;
+		}
+
+		public override void SetServerDhBytes(byte[] aa)
+		{
+			serverEcdhPublic = aa;
+		}
+
+		private void ComputeSharedSecretFips()
+		{
+			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				byte[] array = null;
+				CertificateKey pK_ = new CertificateKey(lbp.wv, serverEcdhPublic);
+				try
+				{
+					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
+				}
+				catch (Exception ex)
+				{
+					WriteTokenCode(ErrorDiffieHellman, PgpException.w(ex));
+				}
+				dhSharedSecret = new BigIntegerValue(1, array);
+				return;
+			}
+			try
+			{
+				dhSharedSecret = new BigIntegerValue(1, DiffieHellman.DeriveSecret(lat, dhServerValue, dhPublic, dhPrime, dhGenerator));
+			}
+			catch (Exception ex2)
+			{
+				throw new PgpException(ErrorDiffieHellman, "Diffie Hellman failed. " + ex2.Message);
+			}
+		}
+
+		public override void SetupKeys()
+		{
+			if (SecurityProvider.FipsCompliantEnabled)
+			{
+				ComputeSharedSecretFips();
+				return;
+			}
+			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				byte[] array = null;
+				CertificateKey pK_ = new CertificateKey(lbp.wv, serverEcdhPublic);
+				try
+				{
+					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
+				}
+				catch (Exception ex)
+				{
+					WriteTokenCode(ErrorDiffieHellman, PgpException.w(ex));
+				}
+				dhSharedSecret = new BigIntegerValue(1, array);
+			}
+			else
+			{
+				dhSharedSecret = lat.j(dhPublic, dhPrime);
+			}
+		}
+
+		public override void SendVersion(string aa)
+		{
+			localVersion = aa;
+		}
+
+		public override void SendKexInit(string aa)
+		{
+			localKexHeader = aa;
+		}
+
+		public override string GetServerVersion()
+		{
+			return localKexHeader;
+		}
+
+		public override void SendData(byte[] aa)
+		{
+			clientKexCookie = aa;
+		}
+
+		public override void SendRaw(byte[] aa)
+		{
+			serverKexCookie = aa;
+		}
+
+		protected internal override void ReadAlgorithmList(ByteBuffer4 aa)
+		{
+			base.ReadAlgorithmList(aa);
+			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			{
+				SendDhGroupKexInit();
+			}
+			else if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				SendEcdhKexInit();
+			}
+			else
+			{
+				PrepareDhGroup();
+				LogInfo("Sending Diffie-Hellman key exchange initialization request.");
+				aa = SshSessionBase.NewPacket(30);
+				aa.AppendPrefixed(GetDhServerValue().V());
+				Q(aa, true);
+			}
+		}
+
+		protected internal void SendDhGroupKexInit()
+		{
+			LogInfo("Sending Diffie-Hellman Group key exchange initialization request.");
+			ByteBuffer4 aa = SshSessionBase.NewPacket(34);
+			aa.AppendInt32(SshSessionBase.Fh);
+			aa.AppendInt32(kexAlgorithmStrength);
+			aa.AppendInt32(8192);
+			Q(aa, true);
+		}
+
+		protected internal void SendEcdhKexInit()
+		{
+			LogInfo("Sending ECDH key exchange initialization request.");
+			try
+			{
+				ByteBuffer4 aa = SshSessionBase.NewPacket(30);
+				AsymmetricAlgorithm bj = CryptoUtilities.CreateAsymmetricAlgorithm("ecdh");
+				if (KeyExchangeName.Equals("ecdh-sha2-nistp256"))
+				{
+					CryptoUtilities.SetCurveSize(bj, 0);
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
+				}
+				else if (KeyExchangeName.Equals("ecdh-sha2-nistp384"))
+				{
+					CryptoUtilities.SetCurveSize(bj, 1);
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA384");
+				}
+				else if (KeyExchangeName.Equals("ecdh-sha2-nistp521"))
+				{
+					CryptoUtilities.SetCurveSize(bj, 2);
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA512");
+				}
+				else if (KeyExchangeName.Equals("curve25519-sha256") || KeyExchangeName.Equals("curve25519-sha256@libssh.org"))
+				{
+					CryptoUtilities.SetCurveSize(bj, 5);
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
+				}
+				lbp = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
+				byte[] array = SecurityProvider.EmptyBytes;
+				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? lbp.K(false) : lbp.bse);
+				SetClientDhBytes(array);
+				aa.AppendPrefixed(array);
+				Q(aa, true);
+			}
+			catch (CryptoException2 oC2)
+			{
+				throw new PgpException(ErrorDiffieHellman, PgpException.w(oC2));
+			}
+		}
+
+		protected internal void ProcessDhGroupReply(ByteBuffer4 aa)
+		{
+			dhPrime = new BigIntegerValue(1, aa.ReadLengthPrefixed());
+			dhGenerator = new BigIntegerValue(1, aa.ReadLengthPrefixed());
+			int num = dhPrime.j();
+			try
+			{
+				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.lho)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
+			}
+			catch (CryptoException2 oC2)
+			{
+				string message = "Cannot set diffie-hellman group: " + PgpException.w(oC2);
+				throw new PgpException(SshSessionBase.V, message);
+			}
+			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(num / 8)));
+			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + num + " bits.");
+			aa = SshSessionBase.NewPacket(32);
+			aa.AppendPrefixed(dhServerValue.V());
+			Q(aa, true);
+		}
+
+		protected internal void ProcessDhReply(ByteBuffer4 aa)
+		{
+			LogInfo("Verifying server's Diffie-Hellman key exchange response.");
+			byte[] array = aa.ReadLengthPrefixed();
+			SetHostKeyBytes(array);
+			byte[] array2 = SecurityProvider.EmptyBytes;
+			bool flag = false;
+			string text = "";
+			string text2 = "";
+			CertificateManager2 xBS = null;
+			if (StringHelper.DU(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
+			{
+				System.Collections.Hashtable hashtable = ParseCertificate(array);
+				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.r(hashtable, "HostKey"), "", "");
+				array2 = (byte[])DictionaryHelper.r(hashtable, "CAKey");
+				flag = StringHelper.DU("true", (string)DictionaryHelper.r(hashtable, "Result"));
+			}
+			else if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
+			{
+				xBS = new CertificateManager2(array);
+				text = xBS.GetSubjectNameText();
+				text2 = xBS.GetCommonName();
+			}
+			else
+			{
+				xBS = new CertificateManager2(10, array, "", "");
+			}
+			if (serverHostKey == null)
+			{
+				serverHostKey = xBS;
+				bool[] array3 = new bool[1] { acceptAnyServerHostKey };
+				if (acceptedHostKey != null)
+				{
+					Certificate obj = acceptedHostKey.GetPublicKey();
+					Certificate xXh = serverHostKey.GetPublicKey();
+					if (obj != null && xXh != null)
+					{
+						array3[0] = obj.Equals(xXh);
+					}
+				}
+				string text3 = serverHostKey.GetFingerprint(GetFingerprintHashAlgorithm());
+				if (acceptedFingerprints != null && acceptedFingerprints.Length > 0)
+				{
+					string[] array4 = StringHelper.g(acceptedFingerprints, ",", true, false);
+					if (array4 != null && array4.Length != 0)
+					{
+						for (int i = 0; !array3[0] && i < array4.Length; i++)
+						{
+							array3[0] |= StringHelper.DU(text3, array4[i]);
+						}
+						if (!array3[0])
+						{
+							string[] array5 = new string[3] { "SHA256", "SHA1", "MD5" };
+							foreach (string text4 in array5)
+							{
+								if (StringHelper.DU(text4, GetFingerprintHashAlgorithm()))
+								{
+									continue;
+								}
+								string text5 = serverHostKey.GetFingerprint(text4);
+								for (int j = 0; !array3[0] && j < array4.Length; j++)
+								{
+									array3[0] |= StringHelper.DU(text5, array4[j]);
+								}
+								if (array3[0])
+								{
+									break;
+								}
+							}
+						}
+					}
+				}
+				if (!array3[0] & flag && array2.Length != 0 && !StringHelper.Ht(serverCaKey) && StringHelper.DH(array2, ParseSignedHostKey(serverCaKey, null)))
+				{
+					array3[0] = true;
+				}
+				string text6 = "";
+				if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
+				{
+					string[] array6 = new string[1];
+					string[] array7 = new string[1];
+					uint num = 0u;
+					try
+					{
+						num = CertificateEncoding.l(serverHostKey, new ObjectList(), "", "", 0, "", "", array6, array7);
+					}
+					catch (Exception)
+					{
+					}
+					array3[0] = num == 0;
+					if (!StringHelper.Ht(array7[0]))
+					{
+						text6 = array7[0];
+					}
+				}
+				currentHostKey = serverHostKey;
+				OnHostKeyValidation(array, text3, ServerHostKeyName, text, text2, text6, array3);
+				currentHostKey = null;
+				if (!array3[0])
+				{
+					throw new PgpException(ErrorHostKeyRejected, "Server's host key has been rejected by user.");
+				}
+			}
+			else
+			{
+				LogInfo("Verifying that server's host key matches original.");
+				Certificate obj2 = xBS.GetPublicKey();
+				Certificate xXh2 = serverHostKey.GetPublicKey();
+				bool flag2 = false;
+				if (obj2 != null && xXh2 != null)
+				{
+					flag2 = obj2.Equals(xXh2);
+				}
+				if (!flag2)
+				{
+					throw new PgpException(ErrorHostKeyRejected, "Server's host key was different during key renegotiation.");
+				}
+				LogInfo("Verified server's host key matched original.");
+			}
+			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				SetServerDhBytes(aa.ReadLengthPrefixed());
+			}
+			else
+			{
+				SetServerDhValue(new BigIntegerValue(1, aa.ReadLengthPrefixed()));
+			}
+			byte[] bytes = aa.ReadLengthPrefixed();
+			BuildExchangeHash();
+			string text7 = ((!(ServerHostKeyName == "ssh-rsa-cert-v01@openssh.com")) ? ServerHostKeyName : "ssh-rsa");
+			if (!this.a(serverHostKey, text7, bytes, GetExchangeHash()))
+			{
+				throw new PgpException(ErrorHostKeyVerification, "Cannot verify server host key.");
+			}
+			LogInfo("Diffie-Hellman key exchange complete. Calculating key sets.");
+			DeriveKeys();
+			if (!isClientMode)
+			{
+				OnKeysSet();
+			}
+		}
+
+		protected internal override void OnKeysSet()
+		{
+			LogInfo("Sending new key packet to server. Setting client keys.");
+			Q(SshSessionBase.NewPacket(21), true);
+			this.w(clientEncryptionName, clientKeyA, clientIvKey, clientMacName, clientKeyE, clientCompressionName);
+		}
+
+		protected internal override void OnKeysExchanged()
+		{
+			LogInfo("Received new key packet from server. Setting server keys.");
+			this.j(serverEncryptionName, serverKeyB, serverIvKey, serverMacName, serverKeyF, serverCompressionName);
+		}
+
+		private string SelectSignatureAlgorithm()
+		{
+			string text = ",";
+			if (publicKeyAlgorithms != null)
+			{
+				text = publicKeyAlgorithms + text;
+			}
+			string[] array = StringHelper.g(text, ",", true, true);
+			string[] array2 = ((remoteSigAlgorithms.Length > 0) ? StringHelper.g(remoteSigAlgorithms, ",", true, true) : null);
+			for (int i = 0; i < array.Length; i++)
+			{
+				string text2 = array[i].Trim();
+				if (GetHostKeyType() == 1)
+				{
+					if (array2 != null)
+					{
+						string[] array3;
+						if (StringHelper.DQ(array3 = array, "rsa-sha2-256") && StringHelper.DQ(array3 = array2, "rsa-sha2-256"))
+						{
+							return "rsa-sha2-256";
+						}
+						if (StringHelper.DQ(array3 = array, "rsa-sha2-512") && StringHelper.DQ(array3 = array2, "rsa-sha2-512"))
+						{
+							return "rsa-sha2-512";
+						}
+					}
+					if (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-rsa"))
+					{
+						return "ssh-rsa";
+					}
+					if (StringHelper.DU(text2, "rsa-sha2-256"))
+					{
+						return "rsa-sha2-256";
+					}
+					if (StringHelper.DU(text2, "rsa-sha2-512"))
+					{
+						return "rsa-sha2-512";
+					}
+					if (StringHelper.DU(text2, "rsa-sha2-256-cert-v01@openssh.com"))
+					{
+						return "rsa-sha2-256-cert-v01@openssh.com";
+					}
+					if (StringHelper.DU(text2, "rsa-sha2-512-cert-v01@openssh.com"))
+					{
+						return "rsa-sha2-512-cert-v01@openssh.com";
+					}
+				}
+				if (GetHostKeyType() == 2 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-dss")))
+				{
+					return "ssh-dss";
+				}
+				if (GetHostKeyType() == 3 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ecdsa-sha2-nistp256") || StringHelper.DU(text2, "ecdsa-sha2-nistp384") || StringHelper.DU(text2, "ecdsa-sha2-nistp521")))
+				{
+					return new ByteBuffer4(GetPublicKeyBlob(GetPrivateKey())).ReadString();
+				}
+				if (GetHostKeyType() == 4 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-ed448")))
+				{
+					return "ssh-ed448";
+				}
+				if (GetHostKeyType() == 4 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-ed25519")))
+				{
+					return "ssh-ed25519";
+				}
+				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.DU(text2, "x509v3-sign-rsa"))
+				{
+					return "x509v3-sign-rsa";
+				}
+				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.DU(text2, "x509v3-sign-dss"))
+				{
+					return "x509v3-sign-dss";
+				}
+			}
+			if (StringHelper.Ht(publicKeyAlgorithms))
+			{
+				string message = "Cannot find a valid client signing algorithm.";
+				throw new PgpException(ErrorAuthentication, message);
+			}
+			string message2 = "The client signing algorithm is not available: " + publicKeyAlgorithms;
+			throw new PgpException(ErrorAuthentication, message2);
+		}
+
+		protected internal void AuthenticateUser(string aa)
+		{
+			RequestService("ssh-userauth");
+			LogInfo("Authenticating user for service \"" + aa + "\".");
+			ByteBuffer4 xmt = SshSessionBase.NewPacket(50);
+			xmt.AppendNamedString(userName, "UTF-8");
+			xmt.AppendNamedString(aa, "US-ASCII");
+			if (useNone)
+			{
+				xmt.AppendNamedString("none", "US-ASCII");
+			}
+			else
+			{
+				xmt.AppendString("");
+				xmt.AppendBool(false);
+			}
+			LogInfo("Requesting user's authentication mechanism list from SSH host.");
+			ByteBuffer4 xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
+			string text = "";
+			if (SshSessionBase.GetMessageType(xmt2) != 52)
+			{
+				text = xmt2.ReadString();
+			}
+			bool[] array = new bool[7] { true, false, false, false, false, false, false };
+			IntPtr intPtr = ((pageantAuthMode != 0) ? FindWindow("Pageant", "Pageant") : IntPtr.Zero);
+			bool flag = false;
+			while (SshSessionBase.GetMessageType(xmt2) != 52)
+			{
+				string[] array2 = StringHelper.Dx(text, ",");
+				string text2 = "Anonymous";
+				xmt = SshSessionBase.NewPacket(50);
+				xmt.AppendNamedString(userName, "UTF-8");
+				xmt.AppendNamedString(aa, "US-ASCII");
+				string[] array3;
+				object[] array4;
+				if (GetAbsoluteTimeout() == 6)
+				{
+					LogInfo("Attempting custom authentication.");
+					do
+					{
+						array3 = new string[1] { EncodeBytesToString(xmt2.ToArray()) };
+						PromptCustomAuth(array3);
+						xmt = new ByteBuffer4();
+						xmt.AppendInt32(0);
+						xmt.AppendByteInt(0);
+						xmt.AppendBytes(DecodeStringToBytes(array3[0]));
+						xmt2 = SendAndWait(xmt, SecurityProvider.EmptyBytes);
+						if (SshSessionBase.GetMessageType(xmt2) == 52)
+						{
+							break;
+						}
+					}
+					while (SshSessionBase.GetMessageType(xmt2) != 51);
+				}
+				else if (StringHelper.DQ(array4 = array2, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !array[3])
+				{
+					text2 = "Public key";
+					LogInfo("Attempting public key authentication.");
+					if (pageantAuthMode == 2 || (GetHostKeyType() == 0 && intPtr != IntPtr.Zero))
+					{
+						LogInfo("PageantAuth is enabled, attempting Pageant authentication.");
+						try
+						{
+							xmt2 = AuthenticateWithPageant(aa, xmt2);
+							LogInfo("Pageant authentication succeeded.");
+						}
+						catch (Exception ex)
+						{
+							LogInfo("Pageant authentication falied: " + ex.Message);
+							if (pageantAuthMode == 2)
+							{
+								throw ex;
+							}
+							if (pageantAuthMode == 1)
+							{
+								array[3] = true;
+								continue;
+							}
+						}
+					}
+					else
+					{
+						byte[] blob = SecurityProvider.EmptyBytes;
+						string text3 = "";
+						int num = 0;
+						string text4 = "";
+						Pkcs11TokenManager xAN = null;
+						if (GetPrivateKey() != null && GetPrivateKey().IsSpecialStore())
+						{
+							try
+							{
+								xAN = new Pkcs11TokenManager(null, SyncLock);
+								xAN.LoadCertificate(GetPrivateKey());
+								num = GetPrivateKey().GetKeyAlgorithmId();
+								if (num == 1)
+								{
+									text3 = "ssh-rsa";
+								}
+								else if (num == 2)
+								{
+									text3 = "ssh-dss";
+								}
+								else if (num == 3)
+								{
+									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetPrivateKey())).wv)
+									{
+									case 0:
+										text4 = "SHA256";
+										text3 = "ecdsa-sha2-nistp256";
+										break;
+									case 1:
+										text4 = "SHA384";
+										text3 = "ecdsa-sha2-nistp384";
+										break;
+									case 2:
+										text4 = "SHA512";
+										text3 = "ecdsa-sha2-nistp521";
+										break;
+									}
+								}
+								else if (num == 4)
+								{
+									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetPrivateKey())).wv)
+									{
+									case 3:
+										text3 = "ssh-ed25519";
+										break;
+									case 4:
+										text3 = "ssh-ed448";
+										break;
+									}
+								}
+								blob = GetPublicKeyBlob(GetPrivateKey());
+							}
+							catch (Exception)
+							{
+								if (xAN.GetConfiguration())
+								{
+									xAN.GetCharsetModeValue();
+								}
+								xAN.IsLegacyPlatformSecurity();
+								xAN = null;
+							}
+						}
+						if (xAN == null)
+						{
+							if (!StringHelper.Ht(signedCertificate))
+							{
+								string[] array5 = new string[1];
+								blob = ParseSignedHostKey(signedCertificate, array5);
+								text3 = array5[0];
+								if (blob.Length == 0)
+								{
+									LogInfo("Failed to parse 'SignedSSHCert': \"" + signedCertificate + "\".");
+								}
+							}
+							else
+							{
+								text3 = SelectSignatureAlgorithm();
+								blob = SelectHostKey(text3);
+								if (GetLogLevel() >= 2)
+								{
+									LogAtLevel(2, "Selected public key signature algorithm: " + text3);
+								}
+							}
+						}
+						xmt.AppendNamedString("publickey", "US-ASCII");
+						xmt.AppendBool(false);
+						xmt.AppendString(text3);
+						xmt.AppendPrefixed(blob);
+						xmt2 = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
+						if (SshSessionBase.GetMessageType(xmt2) == 60)
+						{
+							xmt = SshSessionBase.NewPacket(50);
+							xmt.AppendNamedString(userName, "UTF-8");
+							xmt.AppendNamedString(aa, "US-ASCII");
+							xmt.AppendNamedString("publickey", "US-ASCII");
+							xmt.AppendBool(true);
+							xmt.AppendString(text3);
+							xmt.AppendPrefixed(blob);
+							ByteBuffer4 xmt3 = new ByteBuffer4();
+							xmt3.AppendPrefixed(GetSessionId());
+							xmt3.AppendBytes(xmt.CopyFrom(5));
+							if (xAN != null)
+							{
+								try
+								{
+									byte[] b3;
+									if (num == 1)
+									{
+										xAN.SetState(6);
+										xAN.SetInputData(xmt3.ToArray());
+									}
+									else if (num == 3)
+									{
+										byte[] array6 = CryptoUtilities.CreateHashAlgorithm(text4).ComputeHash(xmt3.ToArray());
+										xAN.SetState(4161);
+										xAN.SetInputData(array6);
+									}
+									xAN.Sign();
+									b3 = xAN.GetSyncLock();
+									if (num == 3)
+									{
+										ByteBuffer4 xmt4 = new ByteBuffer4();
+										int num2 = b3.Length / 2;
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(b3, 0, num2)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(b3, num2, num2)));
+										b3 = xmt4.ToArray();
+									}
+									xmt.AppendInt32(text3.Length + b3.Length + 8);
+									xmt.AppendString(text3);
+									xmt.AppendPrefixed(b3);
+								}
+								finally
+								{
+									if (xAN.GetConfiguration())
+									{
+										xAN.GetCharsetModeValue();
+									}
+									xAN.IsLegacyPlatformSecurity();
+									xAN = null;
+								}
+							}
+							else
+							{
+								P(xmt, xmt3.ToArray(), text3);
+							}
+							xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
+							if (SshSessionBase.GetMessageType(xmt2) == 51 && allowRejectedSignature && xmt2.GetByteAt(xmt2.GetLength() - 1) == 0)
+							{
+								xmt2 = SshSessionBase.NewPacket(52);
+							}
+						}
+					}
+					if (doNotRepeatAuthMethods)
+					{
+						array[3] = true;
+					}
+				}
+				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.DQ(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !array[5])
+				{
+					text2 = "GSS-API with MIC";
+					LogInfo("Attempting GSS-API with MIC authentication.");
+					xmt.AppendNamedString("gssapi-with-mic", "US-ASCII");
+					if (doNotRepeatAuthMethods)
+					{
+						array[5] = true;
+					}
+				}
+				else if (StringHelper.DQ(array4, "password") && password != null && password.Length > 0 && !array[2])
+				{
+					text2 = "Password";
+					LogInfo("Attempting password authentication.");
+					if (flag)
+					{
+						string[] array7 = new string[1] { "" };
+						PromptUser("", "Please enter the password.", "Password: ", array7, true);
+						password = ((array7[0] != null) ? array7[0] : "");
+					}
+					xmt.AppendNamedString("password", "US-ASCII");
+					xmt.AppendBool(false);
+					xmt.AppendNamedString(password, "UTF-8");
+					xmt2 = SendAndWait(xmt, new byte[3] { 52, 51, 60 });
+					if (SshSessionBase.GetMessageType(xmt2) == 60)
+					{
+						LogInfo("SSHHost has requested that the user change their password.");
+						string[] array8 = new string[1] { "" };
+						PromptUser("", "Please enter a new password.", "New password: ", array8, true);
+						if (array8[0] == null)
+						{
+							array8[0] = "";
+						}
+						LogInfo("Requesting new user password.");
+						xmt = SshSessionBase.NewPacket(50);
+						xmt.AppendNamedString(userName, "UTF-8");
+						xmt.AppendNamedString(aa, "US-ASCII");
+						xmt.AppendNamedString("password", "US-ASCII");
+						xmt.AppendBool(true);
+						xmt.AppendNamedString(password, "UTF-8");
+						xmt.AppendNamedString(array8[0], "UTF-8");
+						xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
+						if (SshSessionBase.GetMessageType(xmt2) != 51)
+						{
+							password = array8[0];
+						}
+					}
+					if (doNotRepeatAuthMethods)
+					{
+						array[2] = true;
+					}
+				}
+				else if (StringHelper.DQ(array4, "keyboard-interactive") && !array[4])
+				{
+					text2 = "Keyboard-Interactive";
+					LogInfo("Attempting keyboard-interactive authentication.");
+					xmt.AppendNamedString("keyboard-interactive", "US-ASCII");
+					xmt.AppendString("");
+					xmt.AppendString("");
+					xmt2 = SendAndWait(xmt, new byte[3] { 52, 60, 51 });
+					while (SshSessionBase.GetMessageType(xmt2) == 60)
+					{
+						string aa2 = xmt2.ReadString();
+						string aa3 = xmt2.ReadString();
+						xmt2.ReadString();
+						int num3 = xmt2.ReadInt32();
+						string[] array9 = new string[1] { "" };
+						xmt = SshSessionBase.NewPacket(61);
+						xmt.AppendInt32(num3);
+						if (num3 == 0)
+						{
+							PromptUser(aa2, aa3, "", array9, false);
+						}
+						else
+						{
+							for (int j = 0; j < num3; j++)
+							{
+								string aa4 = xmt2.ReadString();
+								bool aa5 = xmt2.ReadBool();
+								if (WildcardMatcher.Matches(aa4.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim(), passwordPrompt.ToLower(System.Globalization.CultureInfo.InvariantCulture)))
+								{
+									array9[0] = password;
+								}
+								PromptUser(aa2, aa3, aa4, array9, aa5);
+								if (array9[0] == null)
+								{
+									array9[0] = "";
+								}
+								xmt.AppendString(array9[0]);
+								array9[0] = "";
+							}
+						}
+						xmt2 = SendAndWait(xmt, new byte[3] { 52, 60, 51 });
+					}
+					if (doNotRepeatAuthMethods)
+					{
+						array[4] = true;
+					}
+				}
+				else
+				{
+					string message = "Cannot authenticate with provided credentials. The following authentication methods are available for this user: " + text + ".";
+					throw new PgpException(ErrorAuthentication, message);
+				}
+				if (SshSessionBase.GetMessageType(xmt2) == 51)
+				{
+					text = xmt2.ReadString();
+					if (!xmt2.ReadBool())
+					{
+						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.DQ(array2, "password") && array[2] && !flag)
+						{
+							array[2] = false;
+							flag = true;
+							continue;
+						}
+						if (fallbackKeyboardAuth && StringHelper.DQ(array2, "keyboard-interactive") && !array[4])
+						{
+							LogInfo(text2 + " authentication failed. Attemping keyboard-interactive authentication.");
+							continue;
+						}
+						if (tryAllAuthMethods && ((StringHelper.DQ(array2, "password") && !array[2] && password != null && password.Length > 0) || (StringHelper.DQ(array2, "publickey") && !array[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.DQ(array2, "gssapi-with-mic") && !array[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.DQ(array2, "keyboard-interactive") && !array[4])))
+						{
+							LogInfo(text2 + " authentication failed.");
+							continue;
+						}
+						string text5 = "";
+						if (text2.Equals("Public key") && remoteSigAlgorithms.Length > 0)
+						{
+							bool flag3 = false;
+							string[] array10 = StringHelper.g(publicKeyAlgorithms, ",", true, true);
+							string[] array11 = StringHelper.g(remoteSigAlgorithms, ",", true, true);
+							for (int num4 = 0; num4 < array10.Length; num4++)
+							{
+								string text6 = array10[num4].Trim();
+								if (StringHelper.DQ(array11, text6))
+								{
+									flag3 = true;
+									break;
+								}
+							}
+							if (!flag3)
+							{
+								text5 = "no mutually supported public key signature algorithms (client: " + publicKeyAlgorithms + " server: " + remoteSigAlgorithms + ")";
+							}
+						}
+						string text7 = text2 + " authentication failed. The following authentication methods are available for this user: " + text + ".";
+						if (text5.Length > 0)
+						{
+							text7 = text7 + " Possible reason: " + text5;
+						}
+						LogInfo(text7);
+						throw new PgpException(ErrorAuthentication, text7);
+					}
+				}
+				LogInfo(text2 + " authentication succeeded.");
+			}
+			if (serverCompressionName.Equals("zlib@openssh.com"))
+			{
+				EnableCompression();
+			}
+			LogInfo("Successfully authenticated user for service \"" + aa + "\".");
+			compressionEnabled = true;
+		}
+
+		protected internal void RequestPseudoTerminal(SshChannel aa, string ab, int ac, int ad, bool ae, string af)
+		{
+			int num = aa.GetMaxPacketSize();
+			LogInfo("Attempting to open " + ab + " terminal for channel [" + num + "].");
+			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
+			xmt.AppendInt32(aa.GetRemoteChannelId());
+			xmt.AppendString("pty-req");
+			xmt.AppendBool(true);
+			xmt.AppendString(ab);
+			xmt.AppendInt32((!ae) ? ac : 0);
+			xmt.AppendInt32((!ae) ? ad : 0);
+			xmt.AppendInt32(ae ? ac : 0);
+			xmt.AppendInt32(ae ? ad : 0);
+			xmt.AppendPrefixed(StringHelper.wZ(af));
+			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
+			{
+				string message = "Could not open " + ab + " terminal for channel [" + num + "].";
+				throw new PgpException(ErrorChannelRequest, message);
+			}
+			LogInfo("Successfully opened " + ab + " terminal for channel [" + num + "].");
+		}
+
+		protected internal void SendWindowChange(SshChannel aa, int ab, int ac, bool ad)
+		{
+			int num = aa.GetMaxPacketSize();
+			LogInfo("Attempting to update terminal size for channel [" + num + "].");
+			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
+			xmt.AppendInt32(aa.GetRemoteChannelId());
+			xmt.AppendString("window-change");
+			xmt.AppendBool(false);
+			xmt.AppendInt32((!ad) ? ab : 0);
+			xmt.AppendInt32((!ad) ? ac : 0);
+			xmt.AppendInt32(ad ? ab : 0);
+			xmt.AppendInt32(ad ? ac : 0);
+			SendPacket(xmt);
+			LogInfo("Successfully update terminal size for channel [" + num + "].");
+		}
+
+		protected internal void RequestService(SshChannel aa, string ab, string ac)
+		{
+			string text = "";
+			if (StringHelper.DU(ab, "subsystem") && ac != null && ac.Length > 0)
+			{
+				text = text + ac + " ";
+			}
+			text += ab;
+			int num = aa.GetMaxPacketSize();
+			LogInfo("Attempting to start service \"" + text + "\" on channel [" + num + "].");
+			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
+			xmt.AppendInt32(aa.GetRemoteChannelId());
+			xmt.AppendString(ab);
+			xmt.AppendBool(true);
+			if (ac != null && ac.Length > 0)
+			{
+				xmt.AppendNamedString(ac, GetEncodingName());
+			}
+			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
+			{
+				string message = "Channel request failed: could not start \"" + text + "\".";
+				throw new PgpException(ErrorChannelRequest, message);
+			}
+			LogInfo("Successfully started service \"" + text + "\" on channel [" + num + "].");
+		}
+
+		protected internal override bool DispatchMessage(ByteBuffer4 aa)
+		{
+			if (Fi != 4)
+			{
+				return HandleKeyExchangeMessage(aa);
+			}
+			switch (SshSessionBase.GetMessageType(aa))
+			{
+			case 53:
+				LogInfo("Userauth banner: " + aa.ReadEncoded("UTF-8"));
+				break;
+			case 64:
+			{
+				string aa2 = "(" + aa.ReadInt32() + "." + aa.ReadInt32() + ") " + aa.ReadEncoded("UTF-8");
+				WriteTokenCode(1032, aa2);
+				break;
+			}
+			default:
+				return base.DispatchMessage(aa);
+			}
+			return true;
+		}
+
+		protected internal byte[] ParseSignedHostKey(string aa, string[] ab)
+		{
+			try
+			{
+				if (StringHelper.Ht(aa))
+				{
+					return SecurityProvider.EmptyBytes;
+				}
+				string[] array = StringHelper.g(aa, " ", true, false);
+				if (array.Length != 3)
+				{
+					return SecurityProvider.EmptyBytes;
+				}
+				if (ab != null && ab.Length != 0)
+				{
+					ab[0] = array[0];
+				}
+				return StringHelper.E(array[1]);
+			}
+			catch (Exception)
+			{
+				return SecurityProvider.EmptyBytes;
+			}
+		}
+
+		private ByteBuffer4 AuthenticateWithPageant(string aa, ByteBuffer4 ab)
+		{
+			string text = "";
+			byte[] array = null;
+			byte[] array2 = null;
+			IntPtr zero = IntPtr.Zero;
+			IntPtr zero2 = IntPtr.Zero;
+			IntPtr intPtr = FindWindow("Pageant", "Pageant");
+			if (intPtr == IntPtr.Zero)
+			{
+				throw new PgpException("Pageant is not running");
+			}
+			try
+			{
+				string randomFileName = Path.GetRandomFileName();
+				zero = CreateFileMapping(new IntPtr(-1), 0u, 4u, 0u, 8192u, randomFileName);
+				if (zero == IntPtr.Zero)
+				{
+					throw new PgpException("Failed to CreateFileMapping.");
+				}
+				IntPtr intPtr2 = IntPtr.Zero;
+				try
+				{
+					intPtr2 = MapViewOfFile(zero, 2u, 0u, 0u, 8192u);
+					if (intPtr2 == IntPtr.Zero)
+					{
+						throw new PgpException("Failed to MapViewOfFile for hWrite.");
+					}
+					Marshal.WriteInt32(intPtr2, 0, IPAddress.NetworkToHostOrder(8188));
+					Marshal.WriteByte(intPtr2, 4, 11);
+				}
+				finally
+				{
+					if (intPtr2 != IntPtr.Zero)
+					{
+						UnmapViewOfFile(intPtr2);
+						intPtr2 = IntPtr.Zero;
+					}
+				}
+				CursorInfo pK_ = default(CursorInfo);
+				if (IntPtr.Size == 4)
+				{
+					pK_.Handle = new IntPtr(-2142351174L);
+				}
+				else
+				{
+					pK_.Handle = new IntPtr(2152616122L);
+				}
+				pK_.Position = randomFileName.Length + 1;
+				try
+				{
+					pK_.Context = Marshal.StringToCoTaskMemAnsi(randomFileName);
+					SendMessage(intPtr, 74, IntPtr.Zero, ref pK_);
+				}
+				finally
+				{
+					if (pK_.Context != IntPtr.Zero)
+					{
+						Marshal.FreeCoTaskMem(pK_.Context);
+						pK_.Context = IntPtr.Zero;
+					}
+				}
+				zero2 = MapViewOfFile(zero, 4u, 0u, 0u, 8192u);
+				if (zero2 == IntPtr.Zero)
+				{
+					throw new PgpException("Failed to MapViewOfFile for hRead.");
+				}
+				if (Marshal.ReadByte(zero2, 4) != 12)
+				{
+					throw new PgpException("No response from Pageant. Verify this application and Pageant are running under the same user account.");
+				}
+				int num = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
+				if (num == 0)
+				{
+					throw new PgpException("No keys are available from Pageant.");
+				}
+				int num2 = 9;
+				for (int i = 0; i < num; i++)
+				{
+					int num3 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, num2));
+					num2 += 4;
+					array = new byte[num3];
+					for (int j = 0; j < num3; j++)
+					{
+						array[j] = Marshal.ReadByte(zero2, num2 + j);
+					}
+					num2 += num3;
+					int num4 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, num2));
+					num2 += 4;
+					byte[] array3 = new byte[num4];
+					for (int k = 0; k < num4; k++)
+					{
+						array3[k] = Marshal.ReadByte(zero2, num2 + k);
+					}
+					num2 += num4;
+					StringHelper.wa(array3);
+					ByteBuffer4 xmt = new ByteBuffer4(array);
+					text = xmt.ReadString();
+					CertificateManager2 xBS = new CertificateManager2(99, array, "", "");
+					array2 = GetPublicKeyBlob(xBS);
+					xmt = SshSessionBase.NewPacket(50);
+					xmt.AppendNamedString(userName, "UTF-8");
+					xmt.AppendNamedString(aa, "US-ASCII");
+					xmt.AppendNamedString("publickey", "US-ASCII");
+					xmt.AppendBool(false);
+					xmt.AppendString(text);
+					xmt.AppendPrefixed(array2);
+					ab = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
+					if (SshSessionBase.GetMessageType(ab) == 60)
+					{
+						break;
+					}
+				}
+			}
+			finally
+			{
+				if (zero2 != IntPtr.Zero)
+				{
+					UnmapViewOfFile(zero2);
+					zero2 = IntPtr.Zero;
+				}
+				if (zero != IntPtr.Zero)
+				{
+					CloseHandle(zero);
+					zero = IntPtr.Zero;
+				}
+			}
+			if (ab != null && SshSessionBase.GetMessageType(ab) == 60)
+			{
+				ByteBuffer4 xmt2 = SshSessionBase.NewPacket(50);
+				xmt2.AppendNamedString(userName, "UTF-8");
+				xmt2.AppendNamedString(aa, "US-ASCII");
+				xmt2.AppendNamedString("publickey", "US-ASCII");
+				xmt2.AppendBool(true);
+				xmt2.AppendString(text);
+				xmt2.AppendPrefixed(array2);
+				ByteBuffer4 xmt3 = new ByteBuffer4();
+				xmt3.AppendPrefixed(GetSessionId());
+				xmt3.AppendBytes(xmt2.CopyFrom(5));
+				byte[] array4 = xmt3.ToArray();
+				try
+				{
+					string randomFileName2 = Path.GetRandomFileName();
+					zero = CreateFileMapping(new IntPtr(-1), 0u, 4u, 0u, 8192u, randomFileName2);
+					if (zero == IntPtr.Zero)
+					{
+						throw new PgpException("Failed to CreateFileMapping.");
+					}
+					IntPtr intPtr3 = IntPtr.Zero;
+					try
+					{
+						intPtr3 = MapViewOfFile(zero, 2u, 0u, 0u, 8192u);
+						if (intPtr3 == IntPtr.Zero)
+						{
+							throw new PgpException("Failed to MapViewOfFile for hWrite.");
+						}
+						Marshal.WriteInt32(intPtr3, 0, IPAddress.NetworkToHostOrder(8188));
+						Marshal.WriteByte(intPtr3, 4, 13);
+						Marshal.WriteInt32(intPtr3, 5, IPAddress.NetworkToHostOrder(array.Length));
+						for (int l = 0; l < array.Length; l++)
+						{
+							Marshal.WriteByte(intPtr3, 9 + l, array[l]);
+						}
+						Marshal.WriteInt32(intPtr3, 9 + array.Length, IPAddress.NetworkToHostOrder(array4.Length));
+						for (int m = 0; m < array4.Length; m++)
+						{
+							Marshal.WriteByte(intPtr3, 13 + array.Length + m, array4[m]);
+						}
+					}
+					finally
+					{
+						if (intPtr3 != IntPtr.Zero)
+						{
+							UnmapViewOfFile(intPtr3);
+							intPtr3 = IntPtr.Zero;
+						}
+					}
+					CursorInfo pK_2 = default(CursorInfo);
+					if (IntPtr.Size == 4)
+					{
+						pK_2.Handle = new IntPtr(-2142351174L);
+					}
+					else
+					{
+						pK_2.Handle = new IntPtr(2152616122L);
+					}
+					pK_2.Position = randomFileName2.Length + 1;
+					try
+					{
+						pK_2.Context = Marshal.StringToCoTaskMemAnsi(randomFileName2);
+						SendMessage(intPtr, 74, IntPtr.Zero, ref pK_2);
+					}
+					finally
+					{
+						if (pK_2.Context != IntPtr.Zero)
+						{
+							Marshal.FreeCoTaskMem(pK_2.Context);
+							pK_2.Context = IntPtr.Zero;
+						}
+					}
+					zero2 = MapViewOfFile(zero, 4u, 0u, 0u, 8192u);
+					if (zero2 == IntPtr.Zero)
+					{
+						throw new PgpException("Failed to MapViewOfFile for hRead.");
+					}
+					if (Marshal.ReadByte(zero2, 4) != 14)
+					{
+						throw new PgpException("No response from Pageant. Verify this application and Pageant are running under the same user account.");
+					}
+					int num5 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
+					byte[] array5 = new byte[num5];
+					for (int n = 0; n < num5; n++)
+					{
+						array5[n] = Marshal.ReadByte(zero2, 9 + n);
+					}
+					xmt2.AppendPrefixed(array5);
+					ab = SendAndWait(xmt2, new byte[2] { 52, 51 });
+					if (SshSessionBase.GetMessageType(ab) != 52)
+					{
+						throw new PgpException("Sign get response SSH_MSG_USERAUTH_FAILURE.");
+					}
+				}
+				finally
+				{
+					if (zero2 != IntPtr.Zero)
+					{
+						UnmapViewOfFile(zero2);
+						zero2 = IntPtr.Zero;
+					}
+					if (zero != IntPtr.Zero)
+					{
+						CloseHandle(zero);
+						zero = IntPtr.Zero;
+					}
+				}
+				return ab;
+			}
+			throw new PgpException("Pageant does not contain the required key.");
+		}
+
+		private string FormatUnixTime(long aa)
+		{
+			return new SyndicationDate("19700101000000+00:00").AddSeconds((int)aa).Format("yyyy-MM-dd HH:mm:ss");
+		}
+
+		protected internal System.Collections.Hashtable ParseCertificate(byte[] aa)
+		{
+			System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
+			DictionaryHelper.H(hashtable, "HostKey", aa);
+			DictionaryHelper.H(hashtable, "CAKey", SecurityProvider.EmptyBytes);
+			DictionaryHelper.H(hashtable, "Result", "True");
+			try
+			{
+				ByteBuffer4 xmt = new ByteBuffer4(aa);
+				xmt.ReadString();
+				xmt.ReadLengthPrefixed();
+				byte[] b3 = xmt.ReadLengthPrefixed();
+				byte[] aa2 = xmt.ReadLengthPrefixed();
+				xmt.ReadBytes(8);
+				xmt.ReadInt32();
+				xmt.ReadString();
+				xmt.ReadLengthPrefixed();
+				long aa3 = xmt.ReadInt64();
+				long num = xmt.ReadInt64();
+				xmt.ReadLengthPrefixed();
+				xmt.ReadLengthPrefixed();
+				xmt.ReadLengthPrefixed();
+				byte[] array = xmt.ReadLengthPrefixed();
+				ByteBuffer4 xmt2 = new ByteBuffer4(array);
+				xmt2.ReadString();
+				byte[] array2 = xmt2.ReadLengthPrefixed();
+				byte[] array3 = xmt2.ReadLengthPrefixed();
+				long num2 = StringHelper.U();
+				if (num2 < aa3 || num2 > num)
+				{
+					LogInfo("The server host key is expired.(valid after: " + FormatUnixTime(aa3) + "  valid before: " + FormatUnixTime(num) + ").");
+					DictionaryHelper.H(hashtable, "Result", "False");
+				}
+				else
+				{
+					int aa4 = xmt.GetPosition();
+					xmt.ResetPosition();
+					byte[] oG = xmt.ReadBytes(aa4);
+					ByteBuffer4 xmt3 = new ByteBuffer4(xmt.ReadLengthPrefixed());
+					xmt3.ReadString();
+					byte[] array4 = xmt3.ReadLengthPrefixed();
+					if (!CryptoUtilities.VerifyData(new RSAParameters
+					{
+						Exponent = array2,
+						Modulus = array3
+					}, array4, oG, "SHA1"))
+					{
+						LogInfo("Failed to verify signed host key.");
+						DictionaryHelper.H(hashtable, "Result", "False");
+					}
+				}
+				ByteBuffer4 xmt4 = new ByteBuffer4();
+				xmt4.AppendString("ssh-rsa");
+				xmt4.AppendPrefixed(b3);
+				xmt4.AppendPrefixed(aa2);
+				DictionaryHelper.H(hashtable, "HostKey", xmt4.ToArray());
+				DictionaryHelper.H(hashtable, "CAKey", array);
+			}
+			catch (Exception ex)
+			{
+				LogInfo("Failed to parse signed host key: " + PgpException.w(ex));
+				DictionaryHelper.H(hashtable, "Result", "False");
+			}
+			return hashtable;
+		}
+
+		private bool HandleKeyExchangeMessage(ByteBuffer4 aa)
+		{
+			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			{
+				switch (SshSessionBase.GetMessageType(aa))
+				{
+				case 31:
+					if (Fi != 1)
+					{
+						string message2 = "Received unexpected message SSH_MSG_KEX_DH_GEX_GROUP from server.";
+						throw new PgpException(13003, message2);
+					}
+					ProcessDhGroupReply(aa);
+					Fi = 2;
+					break;
+				case 33:
+					if (Fi != 2)
+					{
+						string message = "Received unexpected message SSH_MSG_KEX_DH_GEX_REPLY from server.";
+						throw new PgpException(13003, message);
+					}
+					ProcessDhReply(aa);
+					Fi = 3;
+					break;
+				default:
+					return base.DispatchMessage(aa);
+				}
+			}
+			else if (SshSessionBase.GetMessageType(aa) == 31)
+			{
+				if (Fi != 1)
+				{
+					string message3 = "Received unexpected message SSH_MSG_KEXDH_REPLY from server.";
+					throw new PgpException(13003, message3);
+				}
+				ProcessDhReply(aa);
+				Fi = 3;
+			}
+			else
+			{
+				return base.DispatchMessage(aa);
+			}
+			return true;
+		}
+
+		protected internal virtual void ReportKexStep(string aa, int ab, int ac, int ad, int ae, int af, int ag, int ah, bool[] ai)
+		{
+		}
+
+		public override void OnConnectionStateChanged(int aa, string ab)
+		{
+			base.OnConnectionStateChanged(aa, ab);
+			if (reader != null)
+			{
+				reader.ReadBaseCode(aa, ab);
+			}
+		}
+
+		public override void OnConnectionMessage(string aa, int ab, string ac, string ad)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseEntry(aa, ab, ac);
+			}
+		}
+
+		public override void OnDisconnectionComplete(int aa, string ab)
+		{
+			base.OnDisconnectionComplete(aa, ab);
+			if (reader != null)
+			{
+				reader.ReadBaseValue(aa, ab);
+			}
+			compressionEnabled = false;
+			System.Collections.Hashtable generic_8 = GetChannels();
+			System.Collections.IEnumerator enumerator = DictionaryHelper.r(generic_8);
+			while (enumerator.MoveNext())
+			{
+				string text = (string)enumerator.Current;
+				generic_8.Remove(text);
+			}
+		}
+
+		public override void WriteTokenCode(int aa, string ab)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseLabel(aa, ab);
+			}
+		}
+
+		protected internal override void OnChannelReady(SshChannel aa)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseKey(aa.GetMaxPacketSize().ToString() ?? "");
+			}
+		}
+
+		protected internal override void OnChannelClosed(SshChannel aa)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseName(aa.GetMaxPacketSize().ToString() ?? "");
+			}
+		}
+
+		protected internal override void OnChannelEof(SshChannel aa)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseTitle(aa.GetMaxPacketSize().ToString() ?? "");
+			}
+		}
+
+		protected internal override void OnChannelData(SshChannel aa, ByteBuffer4 ab)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseBytes(aa.GetChannelName(), ab.ReadLengthPrefixed());
+			}
+		}
+
+		protected internal override void OnGlobalRequest(SshChannel aa, string ab, ByteBuffer4 ac, bool[] ad)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseSegment(aa.GetChannelName(), ab, ac.ToArray(), ad);
+			}
+		}
+
+		protected internal override void OnChannelRequest(SshChannel aa, string ab, ByteBuffer4 ac)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseData(aa.GetChannelName(), ab, ac.ToArray());
+			}
+		}
+
+		protected internal override void OnChannelOpened(SshChannel aa)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseTag(aa.GetChannelName());
+			}
+		}
+
+		protected internal virtual void PromptCustomAuth(string[] aa)
+		{
+			if (writer != null)
+			{
+				writer.WriteBaseList(aa);
+			}
+		}
+
+		protected internal virtual void OnHostKeyValidation(byte[] aa, string ab, string ac, string ad, string ae, string af, bool[] ag)
+		{
+			if (writer != null)
+			{
+				writer.WriteBaseSegment(aa, ab, ac, ad, ae, af, ag);
+			}
+		}
+
+		protected internal override void WriteDebugText(string aa)
+		{
+			if (writer != null)
+			{
+				writer.WriteBaseName(aa);
+			}
+		}
+
+		public override void ForwardTriple(int aa, string ab, string ac)
+		{
+			if (writer != null)
+			{
+				writer.WriteBaseLabel(aa, ab, ac);
+			}
+		}
+
+		protected internal virtual void PromptUser(string aa, string ab, string ac, string[] ad, bool ae)
+		{
+			if (writer != null)
+			{
+				writer.WriteBaseEntry(aa, ab, ac, ad, ae);
+			}
+		}
+
+		protected internal override void OnChannelOpenRequest(string aa, string ab, byte[] ac, bool[] ad)
+		{
+			if (reader != null)
+			{
+				reader.ReadBaseBlock(aa, ab, ac, ad);
+			}
+		}
+	}
+}

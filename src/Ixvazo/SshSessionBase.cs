@@ -1,0 +1,4741 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Threading;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Base functionality for SSH client sessions.
+	/// </summary>
+	abstract class SshSessionBase : SecureTcpClient
+	{
+		public const int ErrorSend = 1000;
+		public const int ErrorNotConnected = 1001;
+		public const int ErrorVersion = 1002;
+		public const int ErrorNegotiation = 1003;
+		public const int ErrorCode1004 = 1004;
+		public const int ErrorCode1005 = 1005;
+		public const int ErrorKeyset = 1006;
+		public const int ErrorSignatureVerify = 1010;
+		public const int ErrorExchangeHash = 1011;
+		public const int ErrorKeyCalculation = 1012;
+		public const int ErrorSign = 1013;
+		public const int ErrorEncrypt = 1014;
+		public const int ErrorPacketVerify = 1015;
+		public const int ErrorCompression = 1016;
+		public const int ErrorChannelOpen = 1020;
+		public const int ErrorInvalidChannelId = 1021;
+		public const int ErrorCode1022 = 1022;
+		public const int ErrorInvalidChannelMessage = 1023;
+		public const int ErrorCode1024 = 1024;
+		public const int ErrorCode1025 = 1025;
+		public const int ErrorCode1026 = 1026;
+		public const int ErrorCode1027 = 1027;
+		public const int ErrorDhGroup = 1034;
+		public const int ErrorCode1098 = 1098;
+		public const int ErrorWouldBlock = 1130;
+		public const int ErrorCode1131 = 1131;
+		public const int ErrorCode1132 = 1132;
+		public const int ErrorKexWouldBlock = 1133;
+		public const int ErrorCode1141 = 1141;
+		public const int ErrorKeyLength = 1200;
+		public const int ReadStateStart = 0;
+		public const int ReadStateHeader = 1;
+		public const int ReadStateBody = 2;
+		public const int ReadStateMac = 3;
+		public const int ReadStateEtmLength = 4;
+		public const int ChannelFlagNone = 0;
+		public const int ChannelFlagWindowFull = 1;
+		public const int ChannelFlagKeyExchange = 2;
+		public const int ChannelFlagWouldBlock = 4;
+		public const int ResumeAfterSend = 1;
+		public const int ResumeAfterKeyExchange = 2;
+		public const int LogLevelNone = 0;
+		public const int LogLevelInfo = 1;
+		public const int LogLevelVerbose = 2;
+		public const int LogLevelDebug = 3;
+		public const int DefaultLogLevel = 1;
+		public const string InfoLogLevel = "Info";
+		private const int LengthFieldSize = 4;
+		private const int PacketHeaderSize = 5;
+		private const int KexCookieSize = 16;
+		private const int AeadTagSize = 16;
+		private const int BitsPerByte = 8;
+		private const int MinPaddingLength = 4;
+		private const int KexStateStart = 0;
+		private const int KexStateInitReceived = 1;
+		private const int KexStateExchanging = 2;
+		private const int KexStateNewKeys = 3;
+		private const int KexStateComplete = 4;
+		protected internal const string SshVersionPattern = "*SSH-1.99-*,*SSH-2.0-*";
+		private const int InflateBufferSize = 65536;
+		private const int DefaultChannelLimit = 1024;
+		protected internal const int MaxVersionLineLength = 1024;
+		protected internal const int DefaultKeepAliveInterval = 0;
+		protected internal const int DefaultKeepAliveCountMax = 5;
+
+		/// <summary> Version string sent to the remote host. </summary>
+		protected internal string RemoteVersion;
+		/// <summary> The channel id to try first when opening a channel. </summary>
+		protected internal int nextChannelId;
+		/// <summary> State of the key exchange. </summary>
+		protected internal int kexState;
+		protected internal bool isClientMode;
+		protected internal bool strictKexRequired;
+		/// <summary> Number of bytes transferred since the last key exchange. </summary>
+		private long bytesSinceKex;
+		/// <summary> Flag which is raised if the user wishes for debug output. </summary>
+		private bool debugLogging;
+		/// <summary> Local authentication certificate. </summary>
+		private CertificateManager2 clientCertificate;
+		protected internal BigIntegerValue dhPrime;
+		protected internal BigIntegerValue dhGenerator;
+		protected internal BigIntegerValue dhPublic;
+		protected internal BigIntegerValue dhSharedSecret;
+		protected internal BigIntegerValue dhServerValue;
+		protected internal BigIntegerValue dhClientValue;
+		protected internal BigIntegerValue dhServerKeyPart;
+		/// <summary> The value of "modulus size" to send to the server for "diffie-hellman-group-exchange-*" key exchange. </summary>
+		protected internal int kexAlgorithmStrength;
+		protected internal bool useGroupSizes;
+		/// <summary> The hashing algorithm to use during key exchange. </summary>
+		protected internal System.Security.Cryptography.HashAlgorithm keyHashAlgorithm;
+		/// <summary> Exchange hash computed during key exchange. </summary>
+		protected internal byte[] exchangeHash;
+		/// <summary> Session id: the first exchange hash. </summary>
+		protected internal byte[] sessionId;
+		protected internal byte[] clientKexCookie;
+		protected internal byte[] serverKexCookie;
+		protected internal byte[] hostKeyBytes;
+		private bool isSendingPacket;
+		private bool waitingForMessage;
+		protected internal bool isClosing;
+		protected internal string clientEncryptionName;
+		protected internal byte[] clientIvKey;
+		protected internal byte[] clientKeyA;
+		protected internal string clientMacName;
+		protected internal byte[] clientKeyE;
+		protected internal byte[] ivInCounter;
+		protected internal byte[] ivOutCounter;
+		public string clientCompressionName;
+		protected internal string serverEncryptionName;
+		protected internal byte[] serverIvKey;
+		protected internal byte[] serverKeyB;
+		protected internal string serverMacName;
+		protected internal byte[] serverKeyF;
+		protected internal CertificateKey lbp;
+		public string serverCompressionName;
+		/// <summary> Cipher used to encrypt outgoing data. </summary>
+		private System.Security.Cryptography.ICryptoTransform outCipher;
+		private int outBlockSize;
+		/// <summary> Cipher used to decrypt incoming data. </summary>
+		private System.Security.Cryptography.ICryptoTransform inCipher;
+		private int inBlockSize;
+		/// <summary> State of the incoming packet reader. </summary>
+		private int readState;
+		/// <summary> How many bytes (total) are involved in this packet. </summary>
+		private int inPacketLength;
+		/// <summary> How many bytes of the packet have been read. </summary>
+		private int inRead;
+		/// <summary> How many bytes of the packet have been decrypted. </summary>
+		private int inDecrypted;
+		/// <summary> MAC for outgoing packets. </summary>
+		private System.Security.Cryptography.KeyedHashAlgorithm outMac;
+		/// <summary> MAC for incoming packets. </summary>
+		private System.Security.Cryptography.KeyedHashAlgorithm inMac;
+		/// <summary> Encrypt-then-MAC for outgoing packets. </summary>
+		private bool outEtm;
+		/// <summary> Encrypt-then-MAC for incoming packets. </summary>
+		private bool inEtm;
+		private int outMacLength;
+		private int inMacLength;
+		/// <summary> Index into the incoming MAC buffer where reading stopped last time. </summary>
+		private int inMacIndex;
+		private int outSequence;
+		private int inSequence;
+		private RawEncoder deflater;
+		/// <summary> True if deflate output has been initialized for this connection. </summary>
+		private bool deflaterInitialized;
+		private Inflater inflater;
+		/// <summary> True if inflate input has been initialized for this connection. </summary>
+		private bool inflaterInitialized;
+		private bool expectRawSignature;
+		private bool bugCompatibleHmac;
+		protected internal bool keyReexchangeInProgress;
+		protected internal bool compressionEnabled;
+		private bool ignoreInvalidPackets;
+		private int keepAliveInterval;
+		/// <summary> Time in milliseconds at which the next keepalive is due. </summary>
+		protected internal long nextKeepAliveTime;
+		/// <summary> Number of keepalives sent without any response. </summary>
+		protected internal int keepAliveMissed;
+		/// <summary> Indicates that a keepalive is being sent. </summary>
+		private bool keepAlivePending;
+		private int channelIdleTimeout;
+		private int sharedSecretLength;
+		private bool logFileData;
+		protected internal bool extInfoClient;
+
+		public abstract void SetClientDhValue(BigIntegerValue p0);
+		public abstract void SetServerDhValue(BigIntegerValue p0);
+		public abstract void SetClientDhBytes(byte[] p0);
+		public abstract void SetServerDhBytes(byte[] p0);
+		public abstract void SendVersion(string p0);
+		public abstract void SendKexInit(string p0);
+		public abstract string GetServerVersion();
+		public abstract void SendData(byte[] p0);
+		public abstract void SendRaw(byte[] p0);
+		public abstract void SetupKeys();
+		protected internal abstract void OnKeysSet();
+		protected internal abstract void OnKeysExchanged();
+		protected internal abstract string SelectAlgorithmName(string[] p0, string[] p1);
+		protected internal abstract void OnChannelClosed(SshChannel p0);
+		protected internal abstract void OnChannelData(SshChannel p0, ByteBuffer4 p1);
+		protected internal abstract void OnChannelOpenRequest(string p0, string p1, byte[] p2, bool[] p3);
+		protected internal abstract void OnChannelReady(SshChannel p0);
+		protected internal abstract void OnGlobalRequest(SshChannel p0, string p1, ByteBuffer4 p2, bool[] p3);
+		protected internal abstract void OnChannelRequest(SshChannel p0, string p1, ByteBuffer4 p2);
+		protected internal abstract void WriteDebugText(string p0);
+
+		/// <summary> Checks a version string against a comma separated list of wildcard patterns. </summary>
+		public static bool MatchesVersionPattern(string aa, string ab)
+		{
+			string[] patterns = StringHelper.Z(ab, ",", true);
+			for (int i = 0; i < patterns.Length; i++)
+			{
+				if (WildcardMatcher.Matches(aa, patterns[i]))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public SshSessionBase(object aa, object ab) : this(aa, (System.Net.Sockets.Socket) null, ab)
+		{
+		}
+
+		/// <summary> Packets received which have not been handled yet. </summary>
+		private ObjectList receivedPackets = new ObjectList();
+		/// <summary> A flag indicating if we should fail when an unexpected SSH version is received. </summary>
+		protected internal bool failOnBadVersion = true;
+		/// <summary> Algorithm chosen for key exchange. </summary>
+		protected internal string KeyExchangeName = "";
+		/// <summary> Algorithm chosen for the server host key. </summary>
+		protected internal string ServerHostKeyName = "";
+		/// <summary> The open channels, by channel id. </summary>
+		protected internal System.Collections.Hashtable channels = new System.Collections.Hashtable();
+		private int maxWindowSize = 1048576;
+		private int maxPacketSize = 32768;
+		/// <summary> Number of bytes after which the keys are renegotiated. </summary>
+		private long renegotiationThreshold = 1073741824L;
+		private bool puttyCompatible = true;
+		private bool openSshCompatible = true;
+		private string[] kexAlgorithms = KeyExchangeAlgorithms.lhs;
+		private string[] hostKeyAlgorithms = KeyExchangeAlgorithms.lhu;
+		private string[] encryptionAlgorithms = KeyExchangeAlgorithms.f;
+		private string[] macAlgorithms = KeyExchangeAlgorithms.D;
+		private string[] compressionAlgorithms = KeyExchangeAlgorithms.lht;
+		protected internal int kexWindowSize = 1024;
+		protected internal int kexMaxPacketSize = 8192;
+		protected internal string localVersion = "";
+		protected internal string localKexHeader = "";
+		protected internal byte[] serverEcdhPublic = SecurityProvider.EmptyBytes2;
+		protected internal byte[] clientEcdhPublic = SecurityProvider.EmptyBytes2;
+		private byte[] inBuffer = new byte[65536];
+		private byte[] inMacBuffer = SecurityProvider.EmptyBytes2;
+		private byte[] deflateBuffer = SecurityProvider.EmptyBytes2;
+		private byte[] inflateBuffer = SecurityProvider.EmptyBytes2;
+		private bool sendEofBeforeClose = true;
+		private int keepAliveCountMax = 5;
+		private int maxChannelCount = 1024;
+		private bool logChannelData = true;
+		private int logLevel = 1;
+		/// <summary> Data held back while sending would block. </summary>
+		private ByteBuffer2 pendingSend = new ByteBuffer2();
+		/// <summary> Data received before delayed compression was turned on. </summary>
+		private ByteBuffer2 pendingReceive = new ByteBuffer2();
+		/// <summary> Compatible versions of the SSH protocol. </summary>
+		private string versionPattern = "*SSH-1.99-*,*SSH-2.0-*";
+		protected internal string remoteSigAlgorithms = "";
+		/// <summary> List of supported host key algorithms. </summary>
+		protected internal string publicKeyAlgorithms = "ssh-rsa,rsa-sha2-256,rsa-sha2-512,ssh-dss,ecdsa-sha2-nistp256,ecdsa-sha2-nistp384,ecdsa-sha2-nistp521,ssh-ed25519";
+		protected internal bool advertiseExtInfo = true;
+		protected internal bool sniffCompatible = true;
+		/// <summary> Additional identities. </summary>
+		private ObjectList additionalCertificates = new ObjectList();
+
+		public SshSessionBase(object aa, System.Net.Sockets.Socket ab, object ac) : base(aa, ab, ac)
+		{
+			ResetFields();
+			InitializeProtocol();
+		}
+
+		/// <summary> Resets all instance variables to their initial values. </summary>
+		private void ResetFields()
+		{
+			receivedPackets = new ObjectList();
+			failOnBadVersion = true;
+			RemoteVersion = null;
+			KeyExchangeName = "";
+			ServerHostKeyName = "";
+			channels = new System.Collections.Hashtable();
+			this.nextChannelId = 0;
+			this.maxWindowSize = 1048576;
+			this.maxPacketSize = 32768;
+			this.kexState = 0;
+			isClientMode = false;
+			strictKexRequired = false;
+			renegotiationThreshold = 1073741824L;
+			bytesSinceKex = 0;
+			debugLogging = false;
+			puttyCompatible = true;
+			openSshCompatible = true;
+			kexAlgorithms = KeyExchangeAlgorithms.lhs;
+			hostKeyAlgorithms = KeyExchangeAlgorithms.lhu;
+			encryptionAlgorithms = KeyExchangeAlgorithms.f;
+			macAlgorithms = KeyExchangeAlgorithms.D;
+			compressionAlgorithms = KeyExchangeAlgorithms.lht;
+			publicKeyAlgorithms = "ssh-rsa,rsa-sha2-256,rsa-sha2-512,ssh-dss,ecdsa-sha2-nistp256,ecdsa-sha2-nistp384,ecdsa-sha2-nistp521,ssh-ed25519";
+			clientCertificate = null;
+			dhPrime = null;
+			dhGenerator = null;
+			dhPublic = null;
+			dhSharedSecret = null;
+			dhServerValue = null;
+			dhClientValue = null;
+			dhServerKeyPart = null;
+			this.kexAlgorithmStrength = 0;
+			this.kexWindowSize = 1024;
+			this.kexMaxPacketSize = 8192;
+			useGroupSizes = false;
+			keyHashAlgorithm = null;
+			exchangeHash = null;
+			sessionId = null;
+			localVersion = "";
+			localKexHeader = "";
+			clientKexCookie = null;
+			serverKexCookie = null;
+			hostKeyBytes = null;
+			isSendingPacket = false;
+			waitingForMessage = false;
+			isClosing = false;
+			clientEncryptionName = null;
+			clientIvKey = null;
+			clientKeyA = null;
+			clientMacName = null;
+			clientKeyE = null;
+			ivInCounter = null;
+			ivOutCounter = null;
+			clientCompressionName = null;
+			serverEncryptionName = null;
+			serverIvKey = null;
+			serverKeyB = null;
+			serverEcdhPublic = SecurityProvider.EmptyBytes2;
+			clientEcdhPublic = SecurityProvider.EmptyBytes2;
+			serverMacName = null;
+			serverKeyF = null;
+			serverCompressionName = null;
+			outCipher = null;
+			this.outBlockSize = 0;
+			inCipher = null;
+			this.inBlockSize = 0;
+			inBuffer = new byte[65536];
+			this.readState = 0;
+			this.inPacketLength = 0;
+			this.inRead = 0;
+			this.inDecrypted = 0;
+			outMac = null;
+			inMac = null;
+			outEtm = false;
+			inEtm = false;
+			this.outMacLength = 0;
+			this.inMacLength = 0;
+			inMacBuffer = SecurityProvider.EmptyBytes2;
+			this.inMacIndex = 0;
+			this.outSequence = 0;
+			this.inSequence = 0;
+			deflater = null;
+			deflateBuffer = SecurityProvider.EmptyBytes2;
+			deflaterInitialized = false;
+			inflater = null;
+			inflateBuffer = SecurityProvider.EmptyBytes2;
+			inflaterInitialized = false;
+			expectRawSignature = false;
+			bugCompatibleHmac = false;
+			keyReexchangeInProgress = false;
+			sendEofBeforeClose = true;
+			ignoreInvalidPackets = false;
+			SetSynchronizeEvents(false);
+			hP(65536);
+			this.SetSendEnabled(false);
+			this.hj(true);
+			SetTimeoutSeconds(60);
+			nextKeepAliveTime = 0;
+			this.keepAliveInterval = 0;
+			this.keepAliveCountMax = 5;
+			this.keepAliveMissed = 0;
+			keepAlivePending = false;
+			this.maxChannelCount = 1024;
+			this.channelIdleTimeout = 0;
+			this.logLevel = 1;
+			compressionEnabled = false;
+		}
+
+		/// <summary> Returns the keepalive interval in seconds. Non-positive value means keepalive is off. </summary>
+		public int GetLocalPath()
+		{
+			return this.keepAliveInterval;
+		}
+
+		/// <summary> Returns the number of unanswered keepalives after which the connection is closed. </summary>
+		public int StartTimeoutClock()
+		{
+			return this.keepAliveCountMax;
+		}
+
+		public string GetRecordFile()
+		{
+			return GetRemoteHost();
+		}
+
+		public int IsReady()
+		{
+			return GetRemotePort();
+		}
+
+		/// <summary> Gets the current level of logging. </summary>
+		public override int GetLogLevel()
+		{
+			return this.logLevel;
+		}
+
+		/// <summary> Returns whether channel data is included in packet logs. </summary>
+		public bool GetCharsetModeValue()
+		{
+			return logChannelData;
+		}
+
+		public bool AttachCurrentThread()
+		{
+			return logFileData;
+		}
+
+		/// <summary> Returns a comma separated list of the enabled compression algorithms. </summary>
+		public string IsLegacyPlatformSecurity()
+		{
+			return StringHelper.DJ(",", compressionAlgorithms);
+		}
+
+		public string GetAbsoluteTimeout()
+		{
+			return StringHelper.DJ(",", encryptionAlgorithms);
+		}
+
+		/// <summary> Returns a comma separated list of the enabled key exchange algorithms. </summary>
+		public string UpdateDelayClock()
+		{
+			return StringHelper.DJ(",", kexAlgorithms);
+		}
+
+		public string GetGssapiMechanisms()
+		{
+			return StringHelper.DJ(",", macAlgorithms);
+		}
+
+		public string GetPublicKeyNames()
+		{
+			return StringHelper.DJ(",", hostKeyAlgorithms);
+		}
+
+		public string[] GetCompressionList()
+		{
+			return compressionAlgorithms;
+		}
+
+		public string[] GetMacList()
+		{
+			return encryptionAlgorithms;
+		}
+
+		public string[] GetKexList()
+		{
+			return kexAlgorithms;
+		}
+
+		public string[] GetEncryptionList()
+		{
+			return macAlgorithms;
+		}
+
+		public string[] GetPublicKeyList()
+		{
+			return hostKeyAlgorithms;
+		}
+
+		public CertificateManager2 GetPrivateKey()
+		{
+			return clientCertificate;
+		}
+
+		public string GetRemoteVersionString()
+		{
+			return RemoteVersion;
+		}
+
+		public System.Collections.Hashtable GetChannels()
+		{
+			return channels;
+		}
+
+		public int GetDefaultPacketSize()
+		{
+			return this.maxPacketSize;
+		}
+
+		public int GetDefaultWindowSize()
+		{
+			return this.maxWindowSize;
+		}
+
+		public bool IsOpenSshCompatible()
+		{
+			return openSshCompatible;
+		}
+
+		public bool IsWritingPacket()
+		{
+			return isSendingPacket;
+		}
+
+		/// <summary> Gets the limit of simultaneously opened channels. Default is 1024. </summary>
+		public int GetMaxChannelCount()
+		{
+			return this.maxChannelCount;
+		}
+
+		/// <summary> Returns the idle timeout of channels in seconds. Non-positive value means no idle close. </summary>
+		public int GetChannelIdleTimeout()
+		{
+			return this.channelIdleTimeout;
+		}
+
+		public void SetState(int aa)
+		{
+			this.maxPacketSize = aa;
+		}
+
+		public void SetKeepAliveInterval(int aa)
+		{
+			this.keepAliveInterval = aa;
+		}
+
+		public void SetKeepAliveCountMax(int aa)
+		{
+			this.keepAliveCountMax = aa;
+		}
+
+		public void SetHost(string aa)
+		{
+			SetRemoteHost(aa);
+		}
+
+		public void SetPort(int aa)
+		{
+			this.SetRemotePort(aa);
+		}
+
+		public override void SetLogLevel(int aa)
+		{
+			this.logLevel = aa;
+		}
+
+		public void SetLogChannelData(bool aa)
+		{
+			logChannelData = aa;
+		}
+
+		public void SetOverwrite(bool aa)
+		{
+			logFileData = aa;
+		}
+
+		public void SetCompressionAlgorithms(string aa)
+		{
+			SetCompressionList(StringHelper.Z(aa, ",", true));
+		}
+
+		public void ParseIntLenient(string aa)
+		{
+			this.SetEncryptionList(StringHelper.Z(aa, ",", true));
+		}
+
+		public void SetWorkingDirectory(string aa)
+		{
+			SetKexList(StringHelper.Z(aa, ",", true));
+		}
+
+		public void SetMacAlgorithms(string aa)
+		{
+			SetMacList(StringHelper.Z(aa, ",", true));
+		}
+
+		public void SetPublicKeyAlgorithms(string aa)
+		{
+			this.SetPublicKeyList(StringHelper.Z(aa, ",", true));
+		}
+
+		public void SetProtocolVersion(int aa)
+		{
+			this.maxChannelCount = aa;
+		}
+
+		public void SetChannelIdleTimeout(int aa)
+		{
+			this.channelIdleTimeout = aa;
+		}
+
+		public void SetCompressionList(string[] aa)
+		{
+			compressionAlgorithms = KeyExchangeAlgorithms.g(aa);
+		}
+
+		public void SetEncryptionList(string[] aa)
+		{
+			encryptionAlgorithms = KeyExchangeAlgorithms.O(aa);
+		}
+
+		public void SetKexList(string[] aa)
+		{
+			kexAlgorithms = KeyExchangeAlgorithms.Z(aa);
+		}
+
+		public void SetMacList(string[] aa)
+		{
+			macAlgorithms = KeyExchangeAlgorithms.EE(aa);
+		}
+
+		public void SetPublicKeyList(string[] aa)
+		{
+			hostKeyAlgorithms = KeyExchangeAlgorithms.EN(aa);
+		}
+
+		public void SetPublicKeyAlgorithmsText(string aa)
+		{
+			publicKeyAlgorithms = aa;
+		}
+
+		public void SetSniffCompatible(bool aa)
+		{
+			sniffCompatible = aa;
+		}
+
+		public void SetClientCertificate(CertificateManager2 aa)
+		{
+			if (aa != null && !aa.HasPrivateKey())
+			{
+				throw new PgpException(223, "SSHCert must have a private key.");
+			}
+			clientCertificate = aa;
+		}
+
+		public void SetAdditionalCertificates(ObjectList aa)
+		{
+			additionalCertificates = (ObjectList)aa.Clone();
+		}
+
+		/// <summary> Sets the version string sent to the remote host. </summary>
+		public void StartCreateDirectory(string aa)
+		{
+			if (!MatchesVersionPattern(aa, versionPattern))
+			{
+				string ab = "Unrecognized remote SSH version string format: " + aa;
+				throw new PgpException(1002, ab);
+			}
+			RemoteVersion = aa;
+		}
+
+		public bool IsKeyReexchanging()
+		{
+			return keyReexchangeInProgress;
+		}
+
+		public override void Reset()
+		{
+			base.Reset();
+			ResetFields();
+		}
+
+		internal override void WaitForTimeout(int aa)
+		{
+			base.WaitForTimeout(aa);
+
+			if (IsKeyExchangeDone() && IsConnected())
+			{
+				object obj;
+				bool flag;
+				if (GetLocalPath() > 0)
+				{
+					obj = SyncLock;
+					flag = false;
+					try
+					{
+						System.Threading.Monitor.Enter(obj, ref flag);
+						CheckKeepAlive();
+					}
+					finally
+					{
+						if (flag)
+						{
+							System.Threading.Monitor.Exit(obj);
+						}
+					}
+				}
+				
+				obj = SyncLock;
+				flag = false;
+				try
+				{
+					System.Threading.Monitor.Enter(obj, ref flag);
+					// Close the idle channels
+					System.Collections.IEnumerator enumerator = DictionaryHelper.r((System.Collections.IDictionary) channels);
+					ObjectList expired = new ObjectList();
+					long now = SystemUtils.GetUnixTimeMillis();
+					while (enumerator.MoveNext())
+					{
+						SshChannel channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary) channels, enumerator.Current);
+						if (channel != null && channel.GetExtendedDataMode() > 0 && channel.GetLocalWindow() > 0 && now > channel.GetLocalWindow())
+						{
+							expired.Add(channel);
+						}
+					}
+					for (int i = 0; i < expired.w(); i++)
+					{
+						try
+						{
+							CloseChannelNow((SshChannel)expired.U(i));
+						}
+						catch (PgpException err)
+						{
+							HandleException(err);
+						}
+					}
+				}
+				finally
+				{
+					if (flag)
+					{
+						System.Threading.Monitor.Exit(obj);
+					}
+				}
+			}
+		}
+
+		public void SendKeepAliveRequest(bool aa)
+		{
+			ByteBuffer4 ab = NewPacket(80);
+			ab.AppendString("keepalive@openssh.com");
+			ab.AppendBool(aa);
+			SendPacket(ab);
+		}
+
+		private void CheckKeepAlive()
+		{
+			if (!keepAlivePending && SystemUtils.GetUnixTimeMillis() > nextKeepAliveTime)
+			{
+				nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetLocalPath() * 1000;
+				keepAlivePending = true;
+				
+				this.keepAliveMissed++;
+				try
+				{
+					if (this.StartTimeoutClock() > 0 && this.keepAliveMissed > this.StartTimeoutClock())
+					{
+						WriteTokenCode(1039, "SSH keep alive limit reached.");
+						r(false, false);
+					}
+					else
+					{
+						SendKeepAliveRequest(true);
+					}
+					
+					return;
+				}
+				catch (System.Exception e)
+				{
+					WriteTokenCode(PgpException.X(e), PgpException.w(e));
+					return;
+				}
+				finally
+				{
+					keepAlivePending = false;
+				}
+			}
+		}
+		
+		/// <summary> Gets or sets the configuration settings known to the SSH session. </summary>
+		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		{
+			if (aa.IsNamed("X"))
+			{
+				if (aa.IsValueless())
+					return GetSessionIdHex();
+				else
+					SetSessionIdHex(aa.GetValue());
+			}
+			else if (aa.IsNamed("SendLocalKeysAfterRemoteKeys"))
+			{
+				if (aa.IsValueless())
+					return IsClientMode().ToString() ?? "";
+				else
+					this.SetClientMode(aa.GetBooleanValue());
+			}
+			else if (aa.IsNamed("FailOnBadSSHVersion"))
+			{
+				if (aa.IsValueless())
+					return failOnBadVersion.ToString() ?? "";
+				else
+					failOnBadVersion = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("SSHVersion"))
+			{
+				if (aa.IsValueless())
+					return GetRemoteVersionString();
+				else
+					this.StartCreateDirectory(aa.GetValue());
+			}
+			else if (aa.IsNamed("KeyRenegotiationThreshold"))
+			{
+				if (aa.IsValueless())
+					return GetKeyRenegotiationThreshold().ToString() ?? "";
+				else
+					SetKeyRenegotiationThreshold(aa.GetLongValue());
+			}
+			else if (aa.IsNamed("MaxWindowSize"))
+			{
+				if (aa.IsValueless())
+					return this.maxWindowSize.ToString() ?? "";
+				else
+					this.maxWindowSize = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("MaxPacketSize"))
+			{
+				if (aa.IsValueless())
+					return this.maxPacketSize.ToString() ?? "";
+				else
+					this.maxPacketSize = aa.GetIntValue();
+			}
+			else if (aa.IsNamed("SSHKeyRenegotiate") && aa.IsValueless())
+			{
+				StartKeyExchange();
+			}
+			else if (aa.IsNamed("SSHEncryptionAlgorithms"))
+			{
+				if (aa.IsValueless())
+					return this.GetAbsoluteTimeout();
+				else
+					ParseIntLenient(aa.GetValue());
+			}
+			else if (aa.IsNamed("SSHMacAlgorithms"))
+			{
+				if (aa.IsValueless())
+					return GetGssapiMechanisms();
+				else
+					this.SetMacAlgorithms(aa.GetValue());
+			}
+			else if (aa.IsNamed("SSHCompressionAlgorithms"))
+			{
+				if (aa.IsValueless())
+					return this.IsLegacyPlatformSecurity();
+				else
+					this.SetCompressionAlgorithms(aa.GetValue());
+			}
+			else if (aa.IsNamed("SSHKeyExchangeAlgorithms"))
+			{
+				if (aa.IsValueless())
+					return this.UpdateDelayClock();
+				else
+					this.SetWorkingDirectory(aa.GetValue());
+			}
+			else if (aa.IsNamed("SSHPublicKeyAlgorithms"))
+			{
+				if (aa.IsValueless())
+					return GetPublicKeyNames();
+				else
+					this.SetPublicKeyAlgorithms(aa.GetValue());
+			}
+			else if (aa.IsNamed("PuttyCompatible"))
+			{
+				if (aa.IsValueless())
+					return puttyCompatible.ToString() ?? "";
+				else
+					puttyCompatible = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("OpenSSHCompatible"))
+			{
+				if (aa.IsValueless())
+					return openSshCompatible.ToString() ?? "";
+				else
+					openSshCompatible = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("LogSSHPackets"))
+			{
+				if (aa.IsValueless())
+					return (this.logLevel > 1).ToString() ?? "";
+				else
+					if (aa.GetBooleanValue())
+					this.logLevel = 3;
+				else
+					this.logLevel = (this.logLevel < 1 ? this.logLevel : 1);
+			}
+			else if (aa.IsNamed("LogSSHPacketsBytes"))
+			{
+				if (aa.IsValueless())
+					return (this.logLevel > 2).ToString() ?? "";
+				else
+					if (aa.GetBooleanValue())
+					this.logLevel = 3;
+				else
+					this.logLevel = (this.logLevel < 2 ? this.logLevel : 2);
+			}
+			else if (aa.IsNamed("LogSFTPPackets"))
+			{
+				if (aa.IsValueless())
+					return (this.logLevel > 1).ToString() ?? "";
+				else
+					if (aa.GetBooleanValue())
+					this.logLevel = 3;
+				else
+					this.logLevel = (this.logLevel < 1 ? this.logLevel : 1);
+			}
+			else if (aa.IsNamed("LogSFTPFileData"))
+			{
+				if (aa.IsValueless())
+					return logFileData.ToString() ?? "";
+				else
+					logFileData = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("LogDebug"))
+			{
+				if (aa.IsValueless())
+					return debugLogging.ToString() ?? "";
+				else
+					debugLogging = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("ExpectRawSignature"))
+			{
+				if (aa.IsValueless())
+					return expectRawSignature.ToString() ?? "";
+				else
+					expectRawSignature = aa.GetBooleanValue();
+			}
+			else if (aa.IsNamed("UseBugCompatibleHMAC"))
+			{
+				if (aa.IsValueless())
+					return bugCompatibleHmac.ToString() ?? "";
+
+				bugCompatibleHmac = aa.GetBooleanValue();
+			}
+			else
+			{
+				// Read only property
+				if (aa.IsNamed("SSHHostIP") && aa.IsValueless())
+					return GetRemoteHostIp();
+
+				if (aa.IsNamed("SendEOFBeforeCloseChannel"))
+				{
+					if (aa.IsValueless())
+						return sendEofBeforeClose.ToString() ?? "";
+					else
+						sendEofBeforeClose = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("IgnoreInvalidPackets"))
+				{
+					if (aa.IsValueless())
+						return ignoreInvalidPackets.ToString() ?? "";
+					else
+						ignoreInvalidPackets = aa.GetBooleanValue();
+				}
+				else if (aa.IsNamed("SSHKeepAliveInterval"))
+				{
+					if (aa.IsValueless())
+						return this.keepAliveInterval.ToString() ?? "";
+					else
+						this.keepAliveInterval = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("SSHKeepAliveCountMax"))
+				{
+					if (aa.IsValueless())
+						return this.keepAliveCountMax.ToString() ?? "";
+					else
+						this.keepAliveCountMax = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("MaxChannelCount"))
+				{
+					if (aa.IsValueless())
+						return this.maxChannelCount.ToString() ?? "";
+					else
+						this.maxChannelCount = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("DefaultChannelIdleTimeout"))
+				{
+					if (aa.IsValueless())
+						return this.channelIdleTimeout.ToString() ?? "";
+					else
+						this.channelIdleTimeout = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("LogLevel"))
+				{
+					if (aa.IsValueless())
+						return this.logLevel.ToString() ?? "";
+					else
+						this.logLevel = aa.GetIntValue();
+				}
+				else if (aa.IsNamed("AcceptData") && !StringHelper.Ht(aa.GetIndexText()))
+				{
+					if (aa.IsValueless())
+						return GetChannelById(aa.GetIndexText()).IsFlowEnabled().ToString() ?? "";
+					else
+						GetChannelById(aa.GetIndexText()).SetFlowEnabled(aa.GetBooleanValue());
+				}
+				else if (aa.IsNamed("SSHVersionPattern"))
+				{
+					if (aa.IsValueless())
+						return versionPattern;
+					else
+						versionPattern = aa.GetRawValue();
+				}
+				else if (aa.IsNamed("UseFIPSCompliantAPI"))
+				{
+					if (aa.IsValueless())
+						return SecurityProvider.FipsMode.ToString() ?? "";
+					else
+					{
+						base.ApplyConfigProperty(aa);
+						if (SecurityProvider.FipsMode)
+						{
+							kexAlgorithms = KeyExchangeAlgorithms.Eh(kexAlgorithms);
+							hostKeyAlgorithms = KeyExchangeAlgorithms.EN(hostKeyAlgorithms);
+							encryptionAlgorithms = KeyExchangeAlgorithms.O(encryptionAlgorithms);
+							macAlgorithms = KeyExchangeAlgorithms.EE(macAlgorithms);
+						}
+					}
+				}
+				else
+					return base.ApplyConfigProperty(aa);
+			}
+			return "";
+		}
+		
+		/// <summary> Sends data to a specific channel. </summary>
+		public void SendChannelData(string aa, byte[] ab)
+		{
+			SshChannel ac = GetChannelById(aa);
+			
+			if (GetTimeoutSeconds() > 0)
+			{
+				WriteChannelDataBlocking(ac, ab);
+				return;
+			}
+			
+			WriteChannelDataNonBlocking(ac, ab);
+		}
+		
+		/// <summary> Closes the channel with the given id. </summary>
+		public void CloseChannel(string aa)
+		{
+			CloseChannelNow(GetChannelById(aa));
+		}
+
+		public bool VerifyHostSignature(byte[] aa, byte[] ab, byte[] ac)
+		{
+			return this.VerifySignature(aa, "", ab, ac);
+		}
+
+		public byte[] EncodeText(byte[] aa, string ab)
+		{
+			return CryptoHelper.a(aa, ab);
+		}
+		
+		public string DecodeText(byte[] aa, string ab)
+		{
+			return CryptoHelper.D(aa, ab);
+		}
+		
+		public byte[] ConvertText(byte[] aa, string ab, string ac)
+		{
+			return CryptoHelper.U(aa, ab, ac);
+		}
+		
+		public string EncodeBytesToString(byte[] aa)
+		{
+			return CryptoHelper.r(aa);
+		}
+		
+		public byte[] DecodeStringToBytes(string aa)
+		{
+			return CryptoHelper.K(aa);
+		}
+		
+		/// <summary> Sends a message of the given type, addressed to a channel when a channel id is given. </summary>
+		public void SendMessage(string aa, int ab, byte[] ac)
+		{
+			ByteBuffer4 ad = NewPacket((byte) ab);
+			
+			if (!aa.Equals(""))
+			{
+				SshChannel ae = GetChannelById(aa);
+				ad.AppendInt32(ae.GetRemoteChannelId());
+			}
+			
+			ad.AppendBytes(ac);
+			
+			SendPacket(ad);
+		}
+		
+		/// <summary> Sends as much data as the remote window allows and keeps the rest in the channel. </summary>
+		public void QueueChannelData(string aa, byte[] ab)
+		{
+			SshChannel ac = GetChannelById(aa);
+
+			if (ac.GetRemoteWindow() <= 0L || ac.GetData().Length != 0)
+			{
+				ac.AppendData(ab, 0, ab.Length);
+				return;
+			}
+
+			int start = ac.ComputeReadCount(ab.Length, this.maxPacketSize);
+			SendChannelDataPacket(ac, ab, 0, start);
+
+			// the rest of the data is kept for the next send
+			if (start < ab.Length)
+			{
+				ac.SetData(ac.GetData(), start, ab.Length - start);
+			}
+		}
+		
+		/// <summary> Creates an SSH packet of the given message type. </summary>
+		public static ByteBuffer4 NewPacket(byte aa)
+		{
+			return CryptoHelper.I(aa);
+		}
+
+		protected internal virtual void InitializeProtocol()
+		{
+		}
+		
+		/// <summary> Encrypts, MACs and sends a packet to the remote host. </summary>
+		protected internal void SendPacket(ByteBuffer4 aa)
+		{
+			SendPacketDuringKex(aa, false);
+		}
+		
+		/// <summary> Sends a packet. </summary>
+		/// <param name="aa">ByteBuffer4 object which contains our packet payload.
+		/// </param>
+		/// <param name="ab">If true, the packet is sent even while the key exchange is not complete.
+		/// </param>
+		protected internal void SendPacketDuringKex(ByteBuffer4 aa, bool ab)
+		{
+			WritePacket(aa, ab, false);
+		}
+		
+		/// <summary> Returns true when the key exchange is complete. </summary>
+		protected internal virtual bool IsKeyExchangeDone()
+		{
+			return this.kexState == KexStateComplete;
+		}
+		
+		/// <summary> Compresses, encrypts and MACs a packet, and sends it to the remote host.
+		/// </summary>
+		/// <param name="aa">ByteBuffer4 object which contains our packet payload.
+		/// </param>
+		/// <param name="ab">If true, the packet is sent even while the key exchange is not complete.
+		/// </param>
+		/// <param name="ac">If true, the call does not block: it throws when it would have to wait.
+		/// </param>
+		protected internal void WritePacket(ByteBuffer4 aa, bool ab, bool ac)
+		{
+			byte[] ba;
+			int iLen, iPad;
+			int iPadTosend;
+			
+			lock (SyncLock)
+			{
+				while (isSendingPacket)
+					((ExpectSession)this).GetSyncLock();
+
+				if (!ab)
+				{
+					while (!IsKeyExchangeDone() || keyReexchangeInProgress)
+					{
+						if (ac)
+						{
+							throw new PgpException(ErrorKexWouldBlock, "would block, reason: key reExchange");
+						}
+						((ExpectSession)this).GetSyncLock();
+					}
+				}
+				
+				isSendingPacket = true;
+			}
+			
+			try
+			{
+				FlushPendingSend(ac);
+			}
+			catch (PgpException e)
+			{
+				isSendingPacket = false;
+				throw e;
+			}
+			
+			LogPacket(aa, true);
+			ba = null;
+			iLen = aa.GetLength();
+			iPad = 0;
+			iPadTosend = 0;
+			
+			try
+			{
+				if (deflater != null)
+				{
+					int n = 0;
+					if (!deflaterInitialized)
+					{
+						SystemUtils.CopyElements(ZlibHeader, 0, deflateBuffer, 0, ZlibHeader.Length);
+						n += ZlibHeader.Length;
+						deflaterInitialized = true;
+					}
+					byte[] _buffer = aa.GetData();
+					int i = 5;
+					int buflen = 0;
+					while (i < iLen)
+					{
+						deflater.qk();
+						buflen = iLen - i < 65530 ? iLen - i : 65530;
+						deflater.B(_buffer, i, buflen);
+						
+						do
+						{
+							if (deflateBuffer.Length == n)
+							{
+								byte[] foo = new byte[n + 65536];
+								SystemUtils.CopyElements(deflateBuffer, 0, foo, 0, n);
+								deflateBuffer = foo;
+							}
+							deflater.Q();
+							n += deflater.Ws(deflateBuffer, n, deflateBuffer.Length - n);
+						}
+						while(!deflater.K());
+						
+						n += deflater.H(deflateBuffer, n, deflateBuffer.Length - n);
+						i += buflen;
+					}
+					iLen = 5 + n;
+				}
+				
+				if (IsOutAead())
+				{
+					iPad = 4 + StringHelper.Dw(System.Math.Max(iLen + 4, 16), this.outBlockSize) + 16;
+					iPadTosend = iPad - iLen - 16;
+					
+					ba = new byte[iPad];
+					StringHelper.Q((long) (iPad - 4 - 16), ba, 0, 4);
+					ba[4] = (byte) iPadTosend;
+					
+					if (deflater != null)
+					{
+						SystemUtils.CopyElements(deflateBuffer, 0, ba, 5, iLen - 5);
+					}
+					else
+					{
+						aa.CopyTo(5, iLen - 5, ba, 5);
+					}
+					
+					// fill padding
+					CryptoUtilities.FillRandomRange(ba, iPad - iPadTosend - 16, iPadTosend);
+					((AeadTransform) outCipher).w(ivOutCounter, ba, 0, ba.Length, ba, 0);
+				}
+				else
+				{
+					if (outEtm)
+						iPad = StringHelper.Dw(System.Math.Max(iLen - 4 + 4, 12), this.outBlockSize) + 4;
+					else
+						iPad = StringHelper.Dw(System.Math.Max(iLen + 4, 16), this.outBlockSize);
+					iPadTosend = iPad - iLen;
+
+					ba = new byte[iPad + this.outMacLength];
+					StringHelper.Q((long) (iPad - 4), ba, 0, 4);
+					ba[4] = (byte) iPadTosend;
+					if (deflater != null)
+					{
+						SystemUtils.CopyElements(deflateBuffer, 0, ba, 5, iLen - 5);
+					}
+					else
+					{
+						aa.CopyTo(5, iLen - 5, ba, 5);
+					}
+
+					// fill padding
+					CryptoUtilities.FillRandomRange(ba, iPad - iPadTosend, iPadTosend);
+					if (outCipher != null && outEtm)
+					{
+						TransformCounter(outCipher, ivOutCounter, ba, 4, iPad - 4, ba, 4);
+					}
+					if (outMac != null)
+					{
+						outMac.Initialize();
+						byte[] buf = StringHelper.Hd(this.outSequence);
+						outMac.TransformBlock(buf, 0, buf.Length, buf, 0);
+						outMac.TransformBlock(ba, 0, iPad, ba, 0);
+						outMac.TransformFinalBlock(new byte[0], 0, 0);
+						SystemUtils.CopyElements(CryptoUtilities.GetHashValue(outMac), 0, ba, iPad, this.outMacLength);
+					}
+					if (outCipher != null && !outEtm)
+					{
+						TransformCounter(outCipher, ivOutCounter, ba, 0, iPad, ba, 0);
+					}
+				}
+			}
+			catch (System.Exception ex)
+			{
+				string message = "Error encrypting packet: " + PgpException.w(ex);
+				try
+				{
+					r(false, false);
+				}
+				finally
+				{
+					lock (SyncLock)
+					{
+						isSendingPacket = false;
+						DictionaryHelper.w(SyncLock);
+					}
+				}
+				throw new PgpException(ex, 1014, message);
+			}
+			
+			lock (SyncLock)
+			{
+				PgpException blockError = null;
+				try
+				{
+					if (ac)
+					{
+						SendQueued(ba, iPad + this.outMacLength);
+					}
+					else
+					{
+						this.w(ba, 0, iPad + this.outMacLength, 1);
+					}
+				}
+				catch (System.Exception e)
+				{
+					if (e is PgpException && ((PgpException) e).E() == 135)
+					{
+						blockError = (PgpException) e;
+					}
+					else
+					{
+						try
+						{
+							r(false, false);
+						}
+						finally
+						{
+							isSendingPacket = false;
+						}
+						string msg = "Error sending packet: " + PgpException.w(e);
+						throw new PgpException(e, 1000, msg);
+					}
+				}
+				
+				this.outSequence++;
+				
+				isSendingPacket = false;
+				if (this.kexState == KexStateComplete)
+				{
+					bytesSinceKex += iPad;
+				}
+				
+				if (blockError != null)
+				{
+					throw blockError;
+				}
+
+				DictionaryHelper.w(SyncLock);
+			}
+		}
+		
+		/// <summary> Closes the connection, waiting for a packet being sent or awaited. </summary>
+		internal override void RaiseInterrupt()
+		{
+			if (!IsConnected())
+				return;
+			lock (SyncLock)
+			{
+				if (!isClosing)
+				{
+					isClosing = true;
+					while (isSendingPacket || waitingForMessage)
+						((ExpectSession)this).GetSyncLock();
+				}
+				base.RaiseInterrupt();
+				isClosing = false;
+				DictionaryHelper.w(SyncLock);
+			}
+		}
+		
+		/// <summary>
+		/// Receives the next queued packet in the SSH protocol stream.
+		/// </summary>
+		protected internal ByteBuffer4 ReceivePacket()
+		{
+			lock (SyncLock)
+			{
+				while (receivedPackets.w() == 0)
+				{
+					((ExpectSession)this).GetSyncLock();
+					if (!IsConnected())
+					{
+						string msg = "Encountered error while waiting for packet: remote end disconnected.";
+						throw new PgpException(1001, msg);
+					}
+				}
+
+				try
+				{
+					return (ByteBuffer4)receivedPackets.N(0);
+				}
+				finally
+				{
+					receivedPackets.qx(0);
+				}
+			}
+		}
+		
+		/// <summary> Sends a disconnect message to the remote host. </summary>
+		protected internal void Log(int aa, string ab)
+		{
+			LogInfo("Disconnecting: [" + aa.ToString() + "] " + ab);
+			ByteBuffer4 packet = NewPacket(1);
+			packet.AppendInt32(aa);
+			packet.AppendString(ab);
+			packet.AppendString("");
+			SendPacket(packet);
+		}
+		
+		/// <summary> Sends a disconnect message and closes the connection. </summary>
+		protected internal void Disconnect(int aa, string ab)
+		{
+			Log(aa, ab);
+			r(false, false);
+		}
+		
+		/// <summary> Verifies the signature of the supplied data with the given public key blob. </summary>
+		protected internal bool VerifySignature(byte[] aa, string ab, byte[] ac, byte[] ad)
+		{
+			return VerifySignatureWithKey(new CertificateManager2(10, aa, "", ""), ab, ac, ad);
+		}
+
+		protected internal bool VerifySignatureWithKey(CertificateManager2 aa, string ab, byte[] ac, byte[] ad)
+		{
+			ByteBuffer4 msg = new ByteBuffer4(ac);
+			byte[] sig = null;
+
+			if (expectRawSignature)
+			{
+				sig = ac;
+			}
+			else
+			{
+				// Check that the algorithm in the signature blob is the one expected
+				string temp = msg.ReadString();
+				if (ab.Length > 0 && !ab.Equals(temp))
+				{
+					string msg1 = "Cannot verify signature: found public key algorithm \"" + temp + "\" while parsing signature blob; expected \"" + ab + "\".";
+					throw new PgpException(1010, msg1);
+				}
+				
+				sig = msg.ReadLengthPrefixed();
+			}
+			
+			object key = GetKeyParameters(aa, true);
+			
+			string alg = "SHA1";
+			
+			if (ab.Equals("rsa-sha2-256"))
+			{
+				alg = "SHA256";
+			}
+			else if (ab.Equals("rsa-sha2-512"))
+			{
+				alg = "SHA512";
+			}
+			
+			if (key is CertificateKey)
+			{
+				CertificateKey aKey = (CertificateKey) key;
+								
+				if (aKey.wv == 0)
+				{
+					alg = "SHA256";
+				}
+				else if (aKey.wv == 1)
+				{
+					alg = "SHA384";
+				}
+				else if (aKey.wv == 2)
+				{
+					alg = "SHA512";
+				}
+				
+				if (aKey.a())
+				{
+					alg = null;
+				}
+				else
+				{
+					ByteBuffer4 tmpMsg = new ByteBuffer4(sig);
+					ByteBuffer2 tmpBytes = new ByteBuffer2();
+					tmpBytes.O(CertificateKey.a(tmpMsg.ReadLengthPrefixed(), aKey.S()));
+					tmpBytes.O(CertificateKey.a(tmpMsg.ReadLengthPrefixed(), aKey.S()));
+					sig = tmpBytes.r();
+				}
+			}
+
+			return CryptoUtilities.VerifyData(key, sig, ad, alg);
+		}
+
+		private static byte[] ToUnsignedBytes(BigIntegerValue aa)
+		{
+			if (aa == null)
+				return null;
+
+			byte[] val = aa.V();
+			if (val[0] == 0)
+				val = StringHelper.a(val, 1, val.Length - 1);
+
+			return val;
+		}
+
+		private static void AppendMpint(ByteBuffer4 aa, byte[] ab)
+		{
+			if (ab[0] > 127)
+			{
+				byte[] tmp = new byte[ab.Length + 1];
+				SystemUtils.CopyElements(ab, 0, tmp, 1, ab.Length);
+				tmp[0] = (byte)0;
+				ab = tmp;
+			}
+
+			aa.AppendPrefixed(ab);
+		}
+
+		/// <summary>
+		/// Returns the parameters of the key in a certificate.
+		/// </summary>
+		/// <param name="aa">The certificate</param>
+		/// <param name="ab">true to get only the public parameters</param>
+		/// <returns>null if no key, RSAParameters for an RSA key, the result of
+		/// CertificateEncoding for an ECDSA or EdDSA key, or DSAParameters for a DSA key</returns>
+		public static object GetKeyParameters(CertificateManager2 aa, bool ab)
+		{
+			if (aa.GetKeyAlgorithmId() == 1)
+			{
+				IValueProvider priv = null;
+				if (!ab)
+				{
+					priv = (IValueProvider)aa.GetPrivateKey();
+				}
+
+				IItemProvider pub = (IItemProvider)aa.GetPublicKey();
+
+				if (priv == null && pub == null)
+				{
+					return null;
+				}
+
+				System.Security.Cryptography.RSAParameters pk = new System.Security.Cryptography.RSAParameters();
+				if (pub != null)
+				{
+					pk.Modulus = ToUnsignedBytes(pub.Modulus());
+					pk.Exponent = ToUnsignedBytes(pub.PublicExponent());
+				}
+				if (priv != null)
+				{
+					pk.Modulus = ToUnsignedBytes(priv.Modulus());
+					pk.D = ToUnsignedBytes(priv.PublicExponent());
+					if (priv is IFullProvider)
+					{
+						IFullProvider priv_rsa = (IFullProvider)priv;
+						pk.Exponent = ToUnsignedBytes(priv_rsa.PrivateExponent());
+						pk.P = ToUnsignedBytes(priv_rsa.Prime1());
+						pk.Q = ToUnsignedBytes(priv_rsa.Prime2());
+						pk.DP = ToUnsignedBytes(priv_rsa.Exponent1());
+						pk.DQ = ToUnsignedBytes(priv_rsa.Exponent2());
+						pk.InverseQ = ToUnsignedBytes(priv_rsa.Coefficient());
+					}
+				}
+
+				return pk;
+			}
+
+			if (aa.GetKeyAlgorithmId() == 3)
+			{
+				IExtendedProvider priv = null;
+				if (!ab)
+				{
+					priv = (IExtendedProvider)aa.GetPrivateKey();
+				}
+
+				IExtendedSource pub = (IExtendedSource)aa.GetPublicKey();
+
+				if (priv == null && pub == null)
+				{
+					return null;
+				}
+
+				return CertificateEncoding.BuildEcParameters(priv, pub);
+			}
+
+			if (aa.GetKeyAlgorithmId() == 4)
+			{
+				EdPrivateKey priv = null;
+				if (!ab)
+				{
+					priv = (EdPrivateKey)aa.GetPrivateKey();
+				}
+
+				EdPublicKey pub = (EdPublicKey)aa.GetPublicKey();
+
+				if (priv == null && pub == null)
+				{
+					return null;
+				}
+
+				return CertificateEncoding.BuildEdParameters(priv, pub);
+			}
+
+			IRecordProvider priv_dsa = null;
+			if(!ab)
+			{
+				priv_dsa = (IRecordProvider)aa.GetPrivateKey();
+			}
+
+			IContainer pub_dsa = (IContainer)aa.GetPublicKey();
+
+			if (priv_dsa == null && pub_dsa == null)
+			{
+				return null;
+			}
+
+			System.Security.Cryptography.DSAParameters pk2 = new System.Security.Cryptography.DSAParameters();
+			IGroupFactory dp = null;
+			if (pub_dsa != null)
+			{
+				pk2.Y = ToUnsignedBytes(pub_dsa.PublicValue());
+				dp = pub_dsa.Parameters();
+			}
+			if (priv_dsa != null)
+			{
+				pk2.X = ToUnsignedBytes(priv_dsa.PrivateValue());
+				if (pub_dsa == null)
+				{
+					dp = priv_dsa.Parameters();
+				}
+			}
+			if (dp != null)
+			{
+				pk2.P = ToUnsignedBytes(dp.Prime());
+				pk2.G = ToUnsignedBytes(dp.Generator());
+				pk2.Q = ToUnsignedBytes(dp.Subprime());
+			}
+
+			return pk2;
+		}
+
+		/// <summary> Signs the specified data with the local private key.
+		/// 
+		/// </summary>
+		/// <param name="aa">ByteBuffer4 object to write the signature to.
+		/// </param>
+		/// <param name="ab">Data to be signed.
+		/// </param>
+		/// <param name="ac">The signature algorithm name.
+		/// </param>
+		protected internal void SignData(ByteBuffer4 aa, byte[] ab, string ac)
+		{
+			try
+			{
+				byte[] ret = null;
+				object key = null;
+				string alg = "SHA1";
+				
+				key = GetKeyParameters(clientCertificate, false);
+
+				if (key is CertificateKey)
+				{
+					CertificateKey aKey = (CertificateKey) key;
+					
+					if (aKey.wv == 0)
+					{
+						alg = "SHA256";
+					}
+					else if (aKey.wv == 1)
+					{
+						alg = "SHA384";
+					}
+					else if (aKey.wv == 2)
+					{
+						alg = "SHA512";
+					}
+					else if (aKey.a())
+					{
+						alg = null;
+					}
+				}
+
+				if (ac.Equals("ssh-rsa-cert-v01@openssh.com"))
+				{
+					ac = "ssh-rsa";
+				}
+				else if (ac.Equals("rsa-sha2-256-cert-v01@openssh.com") ||
+						ac.Equals("rsa-sha2-256"))
+				{
+					alg = "SHA256";
+					ac = "rsa-sha2-256";
+				}
+				else if (ac.Equals("rsa-sha2-512-cert-v01@openssh.com") ||
+						ac.Equals("rsa-sha2-512"))
+				{
+					alg = "SHA512";
+					ac = "rsa-sha2-512";
+				}
+
+				ret = CryptoUtilities.SignData(key, ab, alg);
+				
+				if (key is CertificateKey && !((CertificateKey)key).a())
+				{
+					ByteBuffer4 tmpMsg = new ByteBuffer4();
+					int strLen = ret.Length / 2;
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(ret, 0, strLen)));
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(ret, strLen, strLen)));
+					ret = tmpMsg.ToArray();
+				}
+				
+				string c = "";
+				
+				if (key is System.Security.Cryptography.RSAParameters)
+				{
+					if(!StringHelper.Ht(ac))
+					{
+						c = ac;
+					}
+					else
+					{
+						c = "ssh-rsa";
+					}
+				}
+				else if (key is CertificateKey)
+				{
+					CertificateKey aKey = (CertificateKey) key;
+					
+					if (aKey.wv == 0)
+					{
+						c = "ecdsa-sha2-nistp256";
+					}
+					else if (aKey.wv == 1)
+					{
+						c = "ecdsa-sha2-nistp384";
+					}
+					else if (aKey.wv == 2)
+					{
+						c = "ecdsa-sha2-nistp521";
+					}
+					else if (aKey.wv == 3)
+					{
+						c = "ssh-ed25519";
+					}
+					else if (aKey.wv == 4)
+					{
+						c = "ssh-ed448";
+					}
+				}
+				else if (!StringHelper.Ht(ac))
+				{
+					c = ac;
+				}
+				else
+				{
+					c = "ssh-dss";
+				}
+
+				aa.AppendInt32(c.Length + ret.Length + 8);
+				aa.AppendString(c);
+				aa.AppendPrefixed(ret);
+			}
+			catch (CryptoException2 ose)
+			{
+				string msg = "Cannot sign data: " + PgpException.w(ose);
+				throw new PgpException(1013, msg);
+			}
+		}
+		
+		/// <summary> Sends a channel data packet with a part of an array.
+		/// 
+		/// </summary>
+		/// <param name="aa">The channel to write to.
+		/// </param>
+		/// <param name="ab">Source array.
+		/// </param>
+		/// <param name="ac">The first byte to read from the source array.
+		/// </param>
+		/// <param name="ad">The number of bytes to write.
+		/// </param>
+		protected internal virtual void SendChannelDataPacket(SshChannel aa, byte[] ab, int ac, int ad)
+		{
+			ByteBuffer4 msg = NewPacket(94);
+			msg.AppendInt32(aa.GetRemoteChannelId());
+			msg.AppendLengthPrefixed(ab, ac, ad);
+
+			SendPacket(msg);
+			
+			aa.ConsumeRemoteWindow(ad);
+
+			if (aa.GetExtendedDataMode() > 0)
+			{
+				aa.SetLocalWindow(SystemUtils.GetUnixTimeMillis() + aa.GetExtendedDataMode() * TimeoutInMilliseconds);
+			}
+		}
+
+
+		/// <summary>
+		/// Writes data to a channel, waiting for the remote window to open.
+		/// Packets are segmented on the basis of the packet size.
+		/// </summary>
+		/// <param name="aa">The channel to write to.
+		/// </param>
+		/// <param name="ab">Source array.
+		/// </param>
+		/// <param name="ac">The first byte to read from the source array.
+		/// </param>
+		/// <param name="ad">The number of bytes to write.
+		/// </param>
+		protected internal virtual void WriteChannelData(SshChannel aa, byte[] ab, int ac, int ad)
+		{
+			int pos = 0;
+			int length = 0;
+			while (pos < ad)
+			{
+				while (aa.GetRemoteWindow() == 0L)
+				{
+					((ExpectSession)this).GetSyncLock();
+					if (!IsConnected() || aa.IsCloseSent())
+					{
+						string message = "Cannot send channel data: remote end disconnected before adjusting window.";
+						throw new PgpException(1001, message);
+					}
+				}
+				lock (SyncLock)
+				{
+					length = aa.ComputeReadCount(ad - pos, this.maxPacketSize);
+					SendChannelDataPacket(aa, ab, ac + pos, length);
+					pos += length;
+				}
+			}
+		}
+		
+		/// <summary> Writes data to a channel. This method blocks until all of
+		/// the data has been written.
+		/// </summary>
+		protected internal void WriteChannelDataBlocking(SshChannel aa, byte[] ab)
+		{
+			WriteChannelData(aa, ab, 0, ab.Length);
+		}
+
+		/// <summary> Writes data to a channel without blocking. </summary>
+		protected internal void WriteChannelDataNonBlocking(SshChannel aa, byte[] ab)
+		{
+			WriteChannelDataRange(aa, ab, 0, ab.Length);
+		}
+
+		/// <summary> Writes data to a channel without blocking; throws when the
+		/// channel is blocked, the remote window is 0 or the keys are being exchanged.
+		/// 
+		/// </summary>
+		/// <param name="aa">The channel to write to.
+		/// </param>
+		/// <param name="ab">Source array.
+		/// </param>
+		/// <param name="ac">The first byte to read from the source array.
+		/// </param>
+		/// <param name="ad">The number of bytes to write.
+		/// </param>
+		protected internal void WriteChannelDataRange(SshChannel aa, byte[] ab, int ac, int ad)
+		{
+			aa.SetBufferLimit(0);
+			if (!aa.HasNoPending())
+			{
+				throw new PgpException(135, "The channel is blocked. Please try to send later.");
+			}
+
+			while(aa.GetBufferLimit() < ad)
+			{
+				if (!IsKeyExchangeDone())
+				{
+					aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagKeyExchange);
+					throw new PgpException(135, "The channel key-reexchange is started. Please try to send later.");
+				}
+				if (aa.GetRemoteWindow() == 0L)
+				{
+					aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWindowFull);
+					throw new PgpException(135, "The channel's remote window is 0. Please try to send later.");
+				}
+				int length = aa.ComputeReadCount(ad - aa.GetBufferLimit(), this.maxPacketSize);
+				ByteBuffer4 msg = NewPacket(94);
+				msg.AppendInt32(aa.GetRemoteChannelId());
+				msg.AppendLengthPrefixed(ab, ac + aa.GetBufferLimit(), length);
+				try
+				{
+					WritePacket(msg, false, true);
+				}
+				catch (PgpException e)
+				{
+					if (e.E() == 135)
+					{
+						// The data has been queued
+						aa.ConsumeRemoteWindow(length);
+						aa.SetBufferLimit(aa.GetBufferLimit() + length);
+						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
+					}
+					else if (e.E() == SshSessionBase.ErrorKexWouldBlock)
+					{
+						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagKeyExchange);
+						throw new PgpException(135, "Operation would block");
+					}
+					else if (e.E() == 1130)
+					{
+						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
+						throw new PgpException(135, "Operation would block.");
+					}
+
+					throw e;
+				}
+				
+				aa.ConsumeRemoteWindow(length);
+				aa.SetBufferLimit(aa.GetBufferLimit() + length);
+			}
+		}
+		
+		/// <summary> Sends a complete packet; when sending would block, the rest is queued
+		/// and every channel is marked as blocked.
+		/// </summary>
+		protected internal void SendQueued(byte[] aa, int ab)
+		{
+			try
+			{
+				SendRaw(aa, 0, ab);
+			}
+			catch (PgpException e)
+			{
+				if (e.E() == 135)
+				{
+					System.Collections.IEnumerator enumerator = DictionaryHelper.r((System.Collections.IDictionary)channels);
+					while (enumerator.MoveNext())
+					{
+						SshChannel bChannel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary) channels, enumerator.Current);
+						bChannel.SetPendingCount(bChannel.GetPendingCount() | ChannelFlagWouldBlock);
+					}
+					
+					// Keep the part which has not been sent
+					pendingSend.w(aa, this.GetPendingCount(), ab - this.GetPendingCount());
+				}
+				
+				throw e;
+			}
+		}
+		
+		/// <summary> Reads packets from the SSH protocol stream until a packet of one of
+		/// the given types appears; other packets are dispatched.
+		/// </summary>
+		/// <param name="aa">The packet types which end the wait; empty for any packet.
+		/// </param>
+		protected internal ByteBuffer4 WaitForMessage(byte[] aa)
+		{
+			waitingForMessage = true;
+			ByteBuffer4 ab = null;
+			lock (SyncLock)
+			{
+				try
+				{
+					while (waitingForMessage)
+					{
+						ab = ReceivePacket();
+						if (ab != null)
+						{
+							for (int i = 0; i < aa.Length && waitingForMessage; i++)
+							{
+								waitingForMessage = !(GetMessageType(ab) == aa[i]);
+							}
+							if (aa.Length == 0)
+								waitingForMessage = false;
+							
+							if (waitingForMessage)
+							{
+								DispatchMessage(ab);
+							}
+						}
+					}
+				}
+				finally
+				{
+					waitingForMessage = false;
+					DictionaryHelper.w(SyncLock);
+				}
+			}
+			return ab;
+		}
+		
+		/// <summary> Waits for a packet of the given type. </summary>
+		protected internal ByteBuffer4 WaitForMessageType(byte aa)
+		{
+			return this.WaitForMessage(new byte[]{aa});
+		}
+		
+		/// <summary> Sends a message and waits for a reply of the given type. </summary>
+		protected internal ByteBuffer4 WaitForMessageAfterSend(ByteBuffer4 aa, byte ab)
+		{
+			return SendAndWait(aa, new byte[]{ab});
+		}
+		
+		/// <summary> Sends a message and waits for a reply of one of the given types. </summary>
+		protected internal ByteBuffer4 SendAndWait(ByteBuffer4 aa, byte[] ab)
+		{
+			lock (SyncLock)
+			{
+				SendPacket(aa);
+				return this.WaitForMessage(ab);
+			}
+		}
+		
+		/// <summary> Resets the protocol state, exchanges versions and starts the key exchange. </summary>
+		protected internal virtual void ResetForRekey()
+		{
+			compressionEnabled = false;
+			if (SecurityProvider.FipsMode)
+				kexAlgorithms = KeyExchangeAlgorithms.Eh(kexAlgorithms);
+			else
+				kexAlgorithms = KeyExchangeAlgorithms.Z(kexAlgorithms);
+			hostKeyAlgorithms = KeyExchangeAlgorithms.EN(hostKeyAlgorithms);
+			encryptionAlgorithms = KeyExchangeAlgorithms.O(encryptionAlgorithms);
+			macAlgorithms = KeyExchangeAlgorithms.EE(macAlgorithms);
+			compressionAlgorithms = KeyExchangeAlgorithms.g(compressionAlgorithms);
+			this.outSequence = 0;
+			this.inSequence = 0;
+			
+			outCipher = null;
+			inCipher = null;
+			outMac = null;
+			inMac = null;
+			
+			inEtm = false;
+			outEtm = false;
+			this.outMacLength = 0;
+			this.inMacLength = 0;
+			this.inMacIndex = 0;
+			
+			deflateBuffer = SecurityProvider.EmptyBytes2;
+			inflateBuffer = SecurityProvider.EmptyBytes2;
+			inMacBuffer = SecurityProvider.EmptyBytes2;
+			
+			deflater = null;
+			inflater = null;
+			
+			deflaterInitialized = false;
+			inflaterInitialized = false;
+			
+			this.readState = ReadStateStart;
+			this.inPacketLength = this.inRead = this.inDecrypted = 0;
+			this.outBlockSize = 8;
+			this.inBlockSize = 8;
+			
+			dhPrime = null;
+			dhGenerator = null;
+			dhPublic = null;
+			dhServerValue = null;
+			dhClientValue = null;
+			dhSharedSecret = null;
+			keyHashAlgorithm = null;
+			exchangeHash = null;
+			sessionId = null;
+			
+			localVersion = "";
+			localKexHeader = "";
+			
+			clientKexCookie = null;
+			serverKexCookie = null;
+			hostKeyBytes = null;
+
+			this.nextChannelId = 0;
+			channels.Clear();
+			receivedPackets.Clear();
+			
+			remoteSigAlgorithms = "";
+
+			extInfoClient = false;
+
+			ResetSession();
+			
+			ExchangeVersions();
+			
+			StartKeyExchange();
+		}
+		
+		/// <summary> Exchanges version string information with the remote host. </summary>
+		protected internal void ExchangeVersions()
+		{
+			SendVersion(RemoteVersion);
+			LogInfo("Sending local version: \"" + RemoteVersion + "\".");
+			this.WriteBanner(RemoteVersion);
+			
+			SetProtocolHeader(SecurityProvider.CrLfBytes);
+			
+			// get the ident string: the first line that starts with 'SSH-'.
+			SetReadTimeout(true);
+			string remoteStr = null;
+			string line = "";
+			while (true)
+			{
+				remoteStr = this.ReadLine(SshSessionBase.MaxVersionLineLength);
+				line += remoteStr;
+				if (remoteStr.StartsWith("SSH-", System.StringComparison.Ordinal) || line.Length >= 65536)
+					break;
+				line += "\r\n";
+			}
+			if (!MatchesVersionPattern(remoteStr, versionPattern))
+			{
+				string errMSG = "Unrecognized remote SSH version string format: " + remoteStr;
+				PgpException pe = new PgpException(1002, errMSG);
+				if (failOnBadVersion)
+				{
+					throw pe;
+				}
+				else
+				{
+					HandleException(pe);
+				}
+			}
+			LogInfo("Read remote version string: \"" + remoteStr + "\".");
+			SendKexInit(line);
+
+			SetReadTimeout(false);
+
+			SetProtocolHeader(SecurityProvider.EmptyBytes2);
+		}
+
+
+		/// <summary> Sends the local algorithm list to the remote system, as specified
+		/// in the SSH2 key exchange protocol.
+		/// </summary>
+		protected internal void SendAlgorithmList()
+		{
+			// SSH_MSG_KEXINIT
+			LogInfo("Preparing algorithm negotiation.");
+
+			// Add RFC 8308 support.
+			string __enableServerSigAlgs = StringHelper.aD(kexAlgorithms, ",") + ((base.GetRecordFile() && advertiseExtInfo) ? ",ext-info-c" : "");
+
+			ByteBuffer4 acS = NewPacket(20); // SSH_MSG_KEXINIT
+			acS.AppendZeros(16); // cookie
+			acS.AppendString(__enableServerSigAlgs);
+			acS.AppendString(StringHelper.aD(hostKeyAlgorithms, ","));
+			// client->server
+			acS.AppendString(StringHelper.aD(encryptionAlgorithms, ","));
+			// server->client
+			acS.AppendString(StringHelper.aD(encryptionAlgorithms, ","));
+			// client->server
+			acS.AppendString(StringHelper.aD(macAlgorithms, ","));
+			// server->client
+			acS.AppendString(StringHelper.aD(macAlgorithms, ","));
+			// client->server
+			acS.AppendString(StringHelper.aD(compressionAlgorithms, ","));
+			// server->client
+			acS.AppendString(StringHelper.aD(compressionAlgorithms, ","));
+			// languages
+			acS.AppendString("");
+			acS.AppendString("");
+			acS.AppendBool(false); // first_kex_packet_follows
+			acS.AppendPrefixed(SecurityProvider.EmptyBytes2);
+			// reserved for future extension
+			SendData(acS.CopyFrom(5));
+
+			this.kexState = KexStateStart;
+
+			LogInfo("Sending local enabled algorithm list.");
+			LogAlgorithms(true, StringHelper.Z(__enableServerSigAlgs, ",", true), hostKeyAlgorithms, encryptionAlgorithms, macAlgorithms, compressionAlgorithms);
+			SendPacketDuringKex(acS, true);
+		}
+
+		public void SetHostKeyBytes(byte[] aa)
+		{
+			hostKeyBytes = aa;
+		}
+
+		public BigIntegerValue GetDhServerValue()
+		{
+			return dhServerValue;
+		}
+
+		public BigIntegerValue GetDhClientValue()
+		{
+			return dhClientValue;
+		}
+
+		public BigIntegerValue GetDhSharedSecret()
+		{
+			return dhSharedSecret;
+		}
+
+		public void SetSessionIdHex(string aa)
+		{
+			this.SetDhPublic(new BigIntegerValue(aa, 16));
+		}
+
+		public string GetSessionIdHex()
+		{
+			if(dhPublic == null)
+			{
+				return "";
+			}
+			return dhPublic.ru(16);
+		}
+		
+		/// <summary>
+		/// Sets the Diffie-Hellman group and hash for the negotiated key exchange
+		/// algorithm, and generates a new random exponent.
+		/// </summary>
+		public void PrepareDhGroup()
+		{
+			int bits = 0;
+			try
+			{
+				if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhi))
+				{
+					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE65381FFFFFFFFFFFFFFFF", 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = 1024;
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA1");
+				}
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhj))
+				{
+					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = 2048;
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA1");
+				}
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhk))
+				{
+					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = 2048;
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
+				}
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhl))
+				{
+					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A92108011A723C12A787E6D788719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA993B4EA988D8FDDC186FFB7DC90A6C08F4DF435C934063199FFFFFFFFFFFFFFFF", 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = 4096;
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA512");
+				}
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhm))
+				{
+					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A92108011A723C12A787E6D788719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA993B4EA988D8FDDC186FFB7DC90A6C08F4DF435C93402849236C3FAB4D27C7026C1D4DCB2602646DEC9751E763DBA37BDF8FF9406AD9E530EE5DB382F413001AEB06A53ED9027D831179727B0865A8918DA3EDBEBCF9B14ED44CE6CBACED4BB1BDB7F1447E6CC254B332051512BD7AF426FB8F401378CD2BF5983CA01C64B92ECF032EA15D1721D03F482D7CE6E74FEF6D55E702F46980C82B5A84031900B1C9E59E7C97FBEC7E8F323A97A7E36CC88BE0F1D45B7FF585AC54BD407B22B4154AACC8F6D7EBF48E1D814CC5ED20F8037E0A79715EEF29BE32806A1D58BB7C5DA76F550AA3D8A1FBFF0EB19CCB1A313D55CDA56C9EC2EF29632387FE8D76E3C0468043E8F663F4860EE12BF2D5B0B7474D6E694F91E6DBE115974A3926F12FEE5E438777CB6A932DF8CD8BEC4D073B931BA3BC832B68D9DD300741FA7BF8AFC47ED2576F6936BA424663AAB639C5AE4F5683423B4742BF1C978238F16CBE39D652DE3FDB8BEFC848AD922222E04A4037C0713EB57A81A23F0C73473FC646CEA306B4BCBC8862F8385DDFA9D4B7FA2C087E879683303ED5BDD3A062B3CF5B3A278A66D2A13F83F44F82DDF310EE074AB6A364597E899A0255DC164F31CC50846851DF9AB48195DED7EA1B1D510BD7EE74D73FAF36BC31ECFA268359046F4EB879F924009438B481C6CD7889A002ED5EE382BC9190DA6FC026E479558E4475677E9AA9E3050E2765694DFC81F56E880B96E7160C980DD98EDD3DFFFFFFFFFFFFFFFFF", 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = 8192;
+					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA512");
+				}
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhn) || KeyExchangeName.Equals(KeyExchangeAlgorithms.lho))
+				{
+					int index = -1;
+					for (int i = 0; i < KeyExchangeAlgorithms.lhv.Length; i++)
+					{
+						if (KeyExchangeAlgorithms.lhv[i] >= this.kexAlgorithmStrength)
+						{
+							index = i;
+							break;
+						}
+					}
+					if (index < 0)
+					{
+						if (this.kexAlgorithmStrength < 1024)
+						{
+							index = 0;
+						}
+						else
+						{
+							index = KeyExchangeAlgorithms.lhv.Length - 1;
+						}
+					}
+					dhPrime = new BigIntegerValue(KeyExchangeAlgorithms.lhw[index], 16);
+					dhGenerator = new BigIntegerValue("2", 10);
+					bits = dhPrime.j();
+					try
+					{
+						if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lho))
+						{
+							keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
+						}
+						else
+						{
+							keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA1");
+						}
+					}
+					catch (CryptoException2 ose)
+					{
+						string message = "Cannot set diffie-hellman group: " + PgpException.w(ose);
+						throw new PgpException(SshSessionBase.ErrorDhGroup, message);
+					}
+				}
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Cannot generate X: " + PgpException.w(ose);
+				throw new PgpException(1006, message);
+			}
+			this.SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(bits / 8)));
+		}
+		
+		public void SetDhPublic(BigIntegerValue aa)
+		{
+			dhPublic = aa;
+			SetClientDhValue(dhGenerator.j(dhPublic, dhPrime));
+		}
+
+		protected internal virtual void ReadAlgorithmList(ByteBuffer4 aa)
+		{
+			LogInfo("Reading remote enabled algorithm list.");
+			SendRaw(aa.ToArray());
+			aa.ReadBytes(16); // skip cookie
+			
+			string[] serverKEXs = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverHostKeys = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverCryptosC2S = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverCryptosS2C = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverMACsC2S = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverMACsS2C = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverCompressionC2S = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverCompressionS2C = StringHelper.Dx(aa.ReadString(), ",");
+
+			LogAlgorithms(false, serverKEXs, serverHostKeys, serverCryptosC2S, serverMACsC2S, serverCompressionC2S);
+
+			this.extInfoClient = StringHelper.DQ(serverKEXs, "ext-info-c");
+			
+			KeyExchangeName = NegotiateAlgorithm(kexAlgorithms, serverKEXs, "key exchange");
+			ServerHostKeyName = NegotiateAlgorithm(hostKeyAlgorithms, serverHostKeys, "server host key");
+			clientEncryptionName = NegotiateAlgorithm(encryptionAlgorithms, serverCryptosC2S, "client encryption");
+			serverEncryptionName = NegotiateAlgorithm(encryptionAlgorithms, serverCryptosS2C, "server encryption");
+			if (IsAeadAlgorithm(clientEncryptionName))
+			{
+				clientMacName = "none";
+			}
+			else
+			{
+				clientMacName = NegotiateAlgorithm(macAlgorithms, serverMACsC2S, "client MAC");
+			}
+			if (IsAeadAlgorithm(serverEncryptionName))
+			{
+				serverMacName = "none";
+			}
+			else
+			{
+				serverMacName = NegotiateAlgorithm(macAlgorithms, serverMACsS2C, "server MAC");
+			}
+			clientCompressionName = NegotiateAlgorithm(compressionAlgorithms, serverCompressionC2S, "client compression");
+			serverCompressionName = NegotiateAlgorithm(compressionAlgorithms, serverCompressionS2C, "server compression");
+
+			// Read languages.
+			aa.ReadString();
+			aa.ReadString();
+
+			// first_kex_packet_follows
+			strictKexRequired = false;
+			if (aa.ReadBool() && (!StringHelper.DU(KeyExchangeName, serverKEXs[0])
+				|| !StringHelper.DU(ServerHostKeyName, serverHostKeys[0])))
+				strictKexRequired = true;
+
+			LogInfo("Algorithm negotiation complete.");
+		}
+		
+		public void SetClientMode(bool aa)
+		{
+			isClientMode = aa;
+		}
+		
+		public bool IsClientMode()
+		{
+			return isClientMode;
+		}
+		
+		/// <summary> Sets the data size threshold for triggering a key renegotiation. </summary>
+		public void SetKeyRenegotiationThreshold(long aa)
+		{
+			renegotiationThreshold = aa;
+		}
+		
+		/// <summary> Returns the data size threshold, in bytes, for triggering a key renegotiation. </summary>
+		public long GetKeyRenegotiationThreshold()
+		{
+			return renegotiationThreshold;
+		}
+		
+		public SshSessionBase(object aa, System.Net.Sockets.Socket ab, object ac, bool ad) : base(aa, ab, ac, ad)
+		{
+			ResetFields();
+			InitializeProtocol();
+		}
+		
+		/// <summary> Starts a key exchange with the server and waits until it is complete. </summary>
+		protected internal void StartKeyExchange()
+		{
+			if (!IsConnected())
+			{
+				string message = "Action impossible while not connected.";
+				throw new PgpException(1001, message);
+			}
+			lock (SyncLock)
+			{
+				LogInfo("Beginning key exchange.");
+				SendAlgorithmList();
+				this.SetSendEnabled(true);
+
+				while (this.kexState != KexStateComplete)
+				{
+					if (!IsConnected())
+					{
+						string message = "Other end disconnected during key negotiation.";
+						throw new PgpException(1001, message);
+					}
+					((ExpectSession)this).GetSyncLock();
+				}
+			}
+		}
+
+		// Strip leading garbage before "SSH-".
+		private string StripVersionPrefix(string aa)
+		{
+			int off = aa.ToUpper(System.Globalization.CultureInfo.InvariantCulture).IndexOf("SSH-", System.StringComparison.Ordinal);
+			if (off > 0)
+			{
+				return StringHelper.DO(aa, off);
+			}
+			return aa;
+		}
+
+		/// <summary> Computes the exchange hash using the information gathered about the connection. </summary>
+		protected internal void BuildExchangeHashLegacy()
+		{
+			bool isECDH = KeyExchangeAlgorithms.N(KeyExchangeName);
+			bool pubKeyValidateOK = true;
+			ByteBuffer4 msg;
+
+			if (isECDH)
+			{
+				this.SetupKeys();
+			}
+			else
+			{
+				try
+				{
+					SetupKeys();
+				}
+				catch
+				{
+					pubKeyValidateOK = false;
+				}
+
+				if (!pubKeyValidateOK)
+				{
+					BigIntegerValue k;
+					if (base.GetRecordFile())
+					{
+						k = this.dhClientValue.j(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.V().Length;
+						if (this.sharedSecretLength % 8 == 7)
+						{
+							throw new PgpException(SshSessionBase.ErrorKeyLength, "key length mod 8 equals 7");
+						}
+					}
+					else
+					{
+						k = this.dhServerValue.j(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.V().Length;
+
+						while (this.sharedSecretLength % 8 == 7)
+						{
+							PrepareDhGroup();
+							k = this.dhServerValue.j(dhPublic, this.dhPrime);
+							this.sharedSecretLength = k.V().Length;
+						}
+					}
+				}
+			}
+
+			msg = new ByteBuffer4();
+
+			msg.AppendString(StripVersionPrefix(localVersion));
+			msg.AppendString(StripVersionPrefix(localKexHeader));
+			msg.AppendPrefixed(clientKexCookie);
+			msg.AppendPrefixed(serverKexCookie);
+			msg.AppendPrefixed(hostKeyBytes);
+
+			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			{
+				if (!useGroupSizes)
+					msg.AppendInt32(this.kexWindowSize);
+				msg.AppendInt32(this.kexAlgorithmStrength);
+				if (!useGroupSizes)
+					msg.AppendInt32(this.kexMaxPacketSize);
+
+				msg.AppendPrefixed(dhPrime.V());
+				msg.AppendPrefixed(dhGenerator.V());
+				msg.AppendPrefixed(dhServerValue.V());
+				msg.AppendPrefixed(dhClientValue.V());
+				if (pubKeyValidateOK)
+				{
+					msg.AppendPrefixed(dhSharedSecret.V());
+				}
+				else
+				{
+					msg.AppendInt32(this.sharedSecretLength);
+					if (this.sharedSecretLength % 8 == 1)
+					{
+						msg.AppendByteInt(0);
+					}
+				}
+			}
+			else if (isECDH)
+			{
+				msg.AppendPrefixed(clientEcdhPublic);
+				msg.AppendPrefixed(serverEcdhPublic);
+				msg.AppendPrefixed(dhSharedSecret.V());
+			}
+			else
+			{
+				msg.AppendPrefixed(dhServerValue.V());
+				msg.AppendPrefixed(dhClientValue.V());
+				if(pubKeyValidateOK)
+				{
+					msg.AppendPrefixed(dhSharedSecret.V());
+				}
+				else
+				{
+					msg.AppendInt32(this.sharedSecretLength);
+					if (this.sharedSecretLength % 8 == 1)
+					{
+						msg.AppendByteInt(0);
+					}
+				}
+			}
+
+			try
+			{
+				if (isECDH || pubKeyValidateOK)
+				{
+					exchangeHash = keyHashAlgorithm.ComputeHash(msg.ToArray());
+				}
+				else if (base.GetRecordFile())
+				{
+					exchangeHash = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
+				}
+				else
+				{
+					exchangeHash = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
+				}
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Failed to generate exchange hash: " + PgpException.w(ose);
+				throw new PgpException(1011, message);
+			}
+
+			if (sessionId == null)
+			{
+				sessionId = exchangeHash;
+			}
+		}
+		
+		private string GetHashName(System.Security.Cryptography.HashAlgorithm aa)
+		{
+			if (aa is System.Security.Cryptography.SHA1 || aa is Sha1Hasher)
+			{
+				return "SHA1";
+			}
+			if (aa is System.Security.Cryptography.SHA256 || aa is Sha256Base)
+			{
+				return "SHA256";
+			}
+			if (aa is System.Security.Cryptography.SHA384 || aa is Sha384Hasher)
+			{
+				return "SHA384";
+			}
+			if (aa is System.Security.Cryptography.SHA512 || aa is Sha512Base)
+			{
+				return "SHA512";
+			}
+			return "UNKNOWN";
+		}
+		
+		/// <summary>
+		/// Computes the exchange hash based on the key exchange result.
+		/// </summary>
+		protected internal void BuildExchangeHash()
+		{
+			if (SecurityProvider.FipsMode)
+			{
+				BuildExchangeHashLegacy();
+				return;
+			}
+
+			SetupKeys();
+
+			ByteBuffer4 msg = new ByteBuffer4();
+			msg.AppendString(StripVersionPrefix(localVersion));
+			msg.AppendString(StripVersionPrefix(localKexHeader));
+			msg.AppendPrefixed(clientKexCookie);
+			msg.AppendPrefixed(serverKexCookie);
+			msg.AppendPrefixed(hostKeyBytes);
+			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			{
+				if (!useGroupSizes)
+					msg.AppendInt32(this.kexWindowSize);
+				msg.AppendInt32(this.kexAlgorithmStrength);
+				if (!useGroupSizes)
+					msg.AppendInt32(this.kexMaxPacketSize);
+				msg.AppendPrefixed(dhPrime.V());
+				msg.AppendPrefixed(dhGenerator.V());
+				msg.AppendPrefixed(dhServerValue.V());
+				msg.AppendPrefixed(dhClientValue.V());
+				msg.AppendPrefixed(dhSharedSecret.V());
+			}
+			else if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				msg.AppendPrefixed(clientEcdhPublic);
+				msg.AppendPrefixed(serverEcdhPublic);
+				msg.AppendPrefixed(dhSharedSecret.V());
+			}
+			else
+			{
+				msg.AppendPrefixed(dhServerValue.V());
+				msg.AppendPrefixed(dhClientValue.V());
+				msg.AppendPrefixed(dhSharedSecret.V());
+			}
+
+			try
+			{
+				exchangeHash = keyHashAlgorithm.ComputeHash(msg.ToArray());
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Failed to generate exchange hash: " + PgpException.w(ose);
+				throw new PgpException(1011, message);
+			}
+
+			if (sessionId == null)
+			{
+				sessionId = exchangeHash;
+			}
+		}
+
+		public byte[] GetExchangeHash()
+		{
+			if (exchangeHash == null)
+			{
+				BuildExchangeHash();
+			}
+			return exchangeHash;
+		}
+
+		public byte[] GetSessionId()
+		{
+			if (sessionId == null)
+			{
+				BuildExchangeHash();
+			}
+			return sessionId;
+		}
+
+		public byte[] GetHostKey()
+		{
+			return hostKeyBytes;
+		}
+		
+		/// <summary> Generates the keys for sending and receiving encrypted data
+		/// based on the negotiated parameters.
+		/// </summary>
+		protected internal void DeriveKeys()
+		{
+			clientKeyA = DeriveKey('A', KeyDerivation.a(clientEncryptionName));
+			clientIvKey = DeriveKey('C', KeyDerivation.X(clientEncryptionName));
+			// AEAD ciphers have no separate MAC
+			if (!IsAeadAlgorithm(clientEncryptionName))
+			{
+				clientKeyE = DeriveKey('E', KeyDerivation.w(clientMacName, bugCompatibleHmac));
+			}
+
+			serverKeyB = DeriveKey('B', KeyDerivation.a(serverEncryptionName));
+			serverIvKey = DeriveKey('D', KeyDerivation.X(serverEncryptionName));
+
+			if (!IsAeadAlgorithm(serverEncryptionName))
+			{
+				serverKeyF = DeriveKey('F', KeyDerivation.w(serverMacName, bugCompatibleHmac));
+			}
+		}
+
+		private byte[] DeriveKeyLegacy(char aa, int ab)
+		{
+			bool hasSharedSecret = dhSharedSecret != null;
+			byte[] temp = null;
+			ByteBuffer4 tmp = new ByteBuffer4();
+
+			try
+			{
+				byte[] result = new byte[ab];
+				byte[] key = GetExchangeHash();
+				ByteBuffer4 key_msg = new ByteBuffer4();
+
+				if (hasSharedSecret)
+				{
+					temp = dhSharedSecret.V();
+					key_msg.AppendPrefixed(temp);
+				}
+				else
+				{
+					tmp.AppendInt32(this.sharedSecretLength);
+					if (this.sharedSecretLength % 8 == 1)
+					{
+						tmp.AppendByteInt(0);
+					}
+				}
+
+				key_msg.AppendBytes(key);
+				key_msg.AppendByte((byte)aa);
+				key_msg.AppendBytes(sessionId);
+				byte[] hkey = null;
+				if (hasSharedSecret)
+				{
+					hkey = keyHashAlgorithm.ComputeHash(key_msg.ToArray());
+				}
+				else if (base.GetRecordFile())
+				{
+					hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+				}
+				else
+				{
+					hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+				}
+
+				int num_generated = System.Math.Min(hkey.Length, ab);
+				SystemUtils.CopyElements(hkey, 0, result, 0, num_generated);
+
+				// Expand the key until there is enough material
+				while (num_generated < result.Length)
+				{
+					key_msg = new ByteBuffer4();
+
+					if (hasSharedSecret)
+					{
+						key_msg.AppendPrefixed(temp);
+					}
+
+					key_msg.AppendBytes(key);
+					key_msg.AppendSegment(result, 0, num_generated);
+					if (hasSharedSecret)
+					{
+						hkey = keyHashAlgorithm.ComputeHash(key_msg.ToArray());
+					}
+					else if (base.GetRecordFile())
+					{
+						hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+					}
+					else
+					{
+						hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+					}
+					SystemUtils.CopyElements(hkey, 0, result, num_generated, System.Math.Min(ab - num_generated, hkey.Length));
+					num_generated += hkey.Length;
+				}
+				return result;
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Failed to calculate key '" + aa + "': " + PgpException.w(ose);
+				throw new PgpException(1012, message);
+			}
+		}
+
+
+		/// <summary>
+		/// Derives a key of the given length from the shared secret, the exchange hash and the session id.
+		/// </summary>
+		public byte[] DeriveKey(char aa, int ab)
+		{
+			if (SecurityProvider.FipsMode && !KeyExchangeAlgorithms.N(KeyExchangeName))
+			{
+				return DeriveKeyLegacy(aa, ab);
+			}
+
+			try
+			{
+				byte[] result = new byte[ab];
+				byte[] key = GetExchangeHash();
+				byte[] K = dhSharedSecret.V();
+
+				ByteBuffer4 tmp = new ByteBuffer4();
+				tmp.AppendPrefixed(K);
+				tmp.AppendBytes(key);
+				tmp.AppendByte((byte)aa);
+				tmp.AppendBytes(sessionId);
+
+				byte[] key2 = keyHashAlgorithm.ComputeHash(tmp.ToArray());
+				int Klen = System.Math.Min(key2.Length, ab);
+				SystemUtils.CopyElements(key2, 0, result, 0, Klen);
+
+				// Expand the key until there is enough material.
+				while (Klen < result.Length)
+				{
+					tmp = new ByteBuffer4();
+					tmp.AppendPrefixed(K);
+					tmp.AppendBytes(key);
+					tmp.AppendSegment(result, 0, Klen);
+					key2 = keyHashAlgorithm.ComputeHash(tmp.ToArray());
+					SystemUtils.CopyElements(key2, 0, result, Klen, System.Math.Min(ab - Klen, key2.Length));
+					Klen += key2.Length;
+				}
+				return result;
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Failed to calculate key '" + aa + "': " + PgpException.w(ose);
+				throw new PgpException(1012, message);
+			}
+		}
+		
+		/// <summary>
+		/// Sets up the cipher, MAC and compression for data sent to the remote host.
+		/// </summary>
+		/// <param name="aa">Type of encryption, such as 3des-cbc.</param>
+		/// <param name="ab">The IV.</param>
+		/// <param name="ac">The key.</param>
+		/// <param name="ad">Type of MAC, such as hmac-sha1.</param>
+		/// <param name="ae">The MAC key.</param>
+		/// <param name="af">Type of compression, such as zlib.</param>
+		protected internal void SetupEncryption(string aa, byte[] ab, byte[] ac, string ad, byte[] ae, string af)
+		{
+			try
+			{
+				ivOutCounter = null;
+				outCipher = this.CreateCipher(aa, 1, ac, ab);
+				this.outBlockSize = CryptoUtilities.GetOutputBlockSize(outCipher);
+				if (aa.Equals("arcfour128") || aa.Equals("arcfour256"))
+				{
+					try
+					{
+						outCipher.TransformBlock(new byte[1536], 0, 1536, new byte[1536], 0);
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+				if (ad.Equals("none"))
+				{
+					outMac = null;
+					this.outMacLength = 0;
+				}
+				else
+				{
+					string[] macGroup = StringHelper.Dx(ad, "-");
+					string macName = StringHelper.C("", macGroup, 0, 2);
+					if (macName.Equals("hmacsha2"))
+					{
+						if (macGroup.Length < 3 || macGroup[2].Equals("256"))
+						{
+							macName = "hmacsha256";
+						}
+						else
+						{
+							macName = "hmacsha" + macGroup[2];
+						}
+					}
+
+					outEtm = macGroup[macGroup.Length - 1].Equals("etm@openssh.com");
+
+					outMac = null;
+
+					if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
+					{
+						try
+						{
+							outMac = CryptoUtilities.CreateKeyedHashAlgorithmOfKind(macName, true);
+						}
+						catch (System.Exception)
+						{
+						}
+					}
+
+					if (outMac == null)
+						outMac = CryptoUtilities.CreateKeyedHashAlgorithm(macName);
+					CryptoUtilities.SetHmacKey(outMac, ae);
+
+					this.outMacLength = CryptoUtilities.GetHashSize(outMac);
+
+					if (ad.IndexOf("-96", System.StringComparison.Ordinal) > -1)
+					{
+						this.outMacLength = 96;
+					}
+
+					this.outMacLength /= 8; // To make bytes
+				}
+
+				if (af.Equals("zlib"))
+				{
+					deflater = new RawEncoder();
+					deflateBuffer = new byte[65536];
+				}
+				else
+				{
+					deflater = null;
+					deflateBuffer = null;
+				}
+				deflaterInitialized = false;
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Error calculating encryption keyset: " + PgpException.w(ose);
+				throw new PgpException(1006, message);
+			}
+		}
+
+		/// <summary>
+		/// Creates the cipher transform for one direction.
+		/// </summary>
+		/// <param name="aa">The SSH encryption algorithm name.</param>
+		/// <param name="ab">0 for incoming data, otherwise outgoing data.</param>
+		/// <param name="ac">The key.</param>
+		/// <param name="ad">The IV.</param>
+		protected internal System.Security.Cryptography.ICryptoTransform CreateCipher(string aa, int ab, byte[] ac, byte[] ad)
+		{
+			System.Security.Cryptography.SymmetricAlgorithm algorithm = null;
+			bool counterMode = false;
+			byte[] iv = ad;
+
+			if (aa.EndsWith("-gcm@openssh.com", System.StringComparison.Ordinal) && aa.StartsWith("aes", System.StringComparison.Ordinal))
+			{
+				if (ab == 0)
+				{
+					ivInCounter = (byte[]) ad.Clone();
+				}
+				else
+				{
+					ivOutCounter = (byte[]) ad.Clone();
+				}
+				return new AeadTransform(ac, iv, 128, ab != 0, false);
+			}
+
+			if (aa.ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("chacha20-poly1305@openssh.com"))
+			{
+				if (SecurityProvider.FipsMode)
+				{
+					string msg = "Could not create symmetric algorithm: " + aa + ". Not supported in FIPS mode.";
+					throw new PgpException(SecurityProvider.PlatformUnavailableError, msg);
+				}
+
+				if (ab == 0)
+				{
+					ivInCounter = StringHelper.HO(this.inSequence & 4294967295L);
+				}
+				else
+				{
+					ivOutCounter = StringHelper.HO(this.outSequence & 4294967295L);
+				}
+				return new AeadTransform(ac, iv, 128, ab != 0, true);
+			}
+
+			if (aa.EndsWith("-ctr", System.StringComparison.Ordinal))
+			{
+				aa = StringHelper.kD(aa, 0, aa.Length - 4);
+
+				if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
+				{
+					try
+					{
+						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(aa, 2);
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+
+				if (algorithm == null)
+					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(aa);
+				CryptoUtilities.SetCipherMode(algorithm, System.Security.Cryptography.CipherMode.ECB);
+				iv = null; // the counter is applied by TransformCounter
+				counterMode = true;
+			}
+			else
+			{
+				if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
+				{
+					try
+					{
+						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(aa, 2);
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+
+				if (algorithm == null)
+					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(aa);
+				CryptoUtilities.SetCipherMode(algorithm, System.Security.Cryptography.CipherMode.CBC);
+			}
+
+			CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.None);
+
+			if (ab == 0)
+			{
+				if (counterMode)
+				{
+					ivInCounter = (byte[]) ad.Clone();
+					return algorithm.CreateEncryptor(ac, iv);
+				}
+				ivInCounter = null;
+				return algorithm.CreateDecryptor(ac, iv);
+			}
+
+			if (counterMode)
+			{
+				ivOutCounter = (byte[]) ad.Clone();
+			}
+			else
+			{
+				ivOutCounter = null;
+			}
+			return algorithm.CreateEncryptor(ac, iv);
+		}
+		
+		/// <summary>
+		/// Sets up the cipher, MAC and compression for data received from the remote host.
+		/// </summary>
+		/// <param name="aa">Type of encryption, such as 3des-cbc.</param>
+		/// <param name="ab">The IV.</param>
+		/// <param name="ac">The key.</param>
+		/// <param name="ad">Type of MAC, such as hmac-sha1.</param>
+		/// <param name="ae">The MAC key.</param>
+		/// <param name="af">Type of compression, such as zlib.</param>
+		protected internal void SetupDecryption(string aa, byte[] ab, byte[] ac, string ad, byte[] ae, string af)
+		{
+			try
+			{
+				ivInCounter = null;
+				inCipher = this.CreateCipher(aa, 0, ac, ab);
+				this.inBlockSize = CryptoUtilities.GetOutputBlockSize(inCipher);
+
+				if (aa.Equals("arcfour128") || aa.Equals("arcfour256"))
+				{
+					try
+					{
+						inCipher.TransformBlock(new byte[1536], 0, 1536, new byte[1536], 0);
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+				if (ad.Equals("none"))
+				{
+					inMac = null;
+					this.inMacLength = 0;
+				}
+				else
+				{
+					string[] macGroup = StringHelper.Dx(ad, "-"); // Split name
+					string macName = StringHelper.C("", macGroup, 0, 2);
+					if (macName.Equals("hmacsha2"))
+					{
+						if (macGroup.Length < 3 || macGroup[2].Equals("256"))
+						{
+							macName = "hmacsha256";
+						}
+						else
+						{
+							macName = "hmacsha" + macGroup[2];
+						}
+					}
+					
+					inEtm = macGroup[macGroup.Length - 1].Equals("etm@openssh.com");
+					
+					inMac = null;
+
+					if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
+					{
+						try
+						{
+							inMac = CryptoUtilities.CreateKeyedHashAlgorithmOfKind(macName, true);
+						}
+						catch (System.Exception)
+						{
+						}
+					}
+
+					if (inMac == null)
+						inMac = CryptoUtilities.CreateKeyedHashAlgorithm(macName);
+					CryptoUtilities.SetHmacKey(inMac, ae);
+
+					this.inMacLength = CryptoUtilities.GetHashSize(inMac);
+
+					if (ad.IndexOf("-96", System.StringComparison.Ordinal) > -1)
+					{
+						this.inMacLength = 96;
+					}
+
+					this.inMacLength /= 8; // To make bytes
+				}
+				
+				inMacBuffer = new byte[this.inMacLength];
+				
+				if (af.Equals("zlib"))
+				{
+					inflater = new Inflater();
+					inflateBuffer = new byte[65536];
+				}
+				else
+				{
+					inflater = null;
+					inflateBuffer = null;
+				}
+				inflaterInitialized = false;
+			}
+			catch (CryptoException2 ose)
+			{
+				string message = "Error calculating decryption keyset: " + PgpException.w(ose);
+				throw new PgpException(1006, message);
+			}
+		}
+		
+		/// <summary>
+		/// Transforms data; in CTR mode the counter is encrypted and XORed with the data.
+		/// </summary>
+		/// <param name="aa">The cipher transform.</param>
+		/// <param name="ab">The counter, or null when not in CTR mode.</param>
+		/// <param name="ac">Source array.</param>
+		/// <param name="ad">Source offset.</param>
+		/// <param name="ae">Length.</param>
+		/// <param name="af">Destination array.</param>
+		/// <param name="ag">Destination offset.</param>
+		protected internal int TransformCounter(System.Security.Cryptography.ICryptoTransform aa, byte[] ab, byte[] ac, int ad, int ae, byte[] af, int ag)
+		{
+			if (ab != null)
+			{
+				int blks = (ae + ab.Length - 1) / ab.Length;
+				byte[] buf = new byte[blks * ab.Length];
+				for (int ii = 0; ii < blks; ii++)
+				{
+					SystemUtils.CopyElements(ab, 0, buf, ab.Length * ii, ab.Length);
+					IncrementCounter(ab);
+				}
+				aa.TransformBlock(buf, 0, buf.Length, buf, 0);
+				for (int ii = 0; ii < ae; ii++)
+				{
+					af[ag + ii] = (byte)(buf[ii] ^ ac[ad + ii]);
+				}
+				return ae;
+			}
+			return aa.TransformBlock(ac, ad, ae, af, ag);
+		}
+
+		public static void IncrementCounter(byte[] aa)
+		{
+			for (int i = aa.Length - 1; i >= 0; i--)
+			{
+				if ((aa[i] & 0xff) == 0xff)
+				{
+					aa[i] = 0;
+				}
+				else
+				{
+					aa[i] = (byte)(aa[i] + 1);
+					return;
+				}
+			}
+		}
+
+		protected internal int GetHostKeyType()
+		{
+			if (clientCertificate == null || !clientCertificate.HasPrivateKey())
+			{
+				return 0;
+			}
+			return clientCertificate.GetKeyAlgorithmId();
+		}
+		
+		protected internal byte[] GetPublicKeyBlob(CertificateManager2 aa)
+		{
+			ByteBuffer4 msg = new ByteBuffer4();
+			object key = GetKeyParameters(aa, true);
+
+			if (key is System.Security.Cryptography.RSAParameters)
+			{
+				System.Security.Cryptography.RSAParameters pk = (System.Security.Cryptography.RSAParameters)key;
+				msg.AppendString("ssh-rsa");
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Exponent)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Modulus)).V());
+			}
+			else if (key is CertificateKey)
+			{
+				if (((CertificateKey)key).a())
+				{
+					CertificateKey pk = (CertificateKey)key;
+					msg.AppendString(pk.wv == 3 ? "ssh-ed25519" : "ssh-ed448");
+					msg.AppendPrefixed(pk.bse);
+				}
+				else
+				{
+					CertificateKey pk = (CertificateKey)key;
+					string _n = EcKey.CurveNameFromId(pk.wv);
+					msg.AppendString("ecdsa-sha2-" + _n);
+					msg.AppendString(_n);
+					msg.AppendPrefixed(pk.K(false));
+				}
+			}
+			else
+			{
+				System.Security.Cryptography.DSAParameters pk = (System.Security.Cryptography.DSAParameters)key;
+				msg.AppendString("");
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.P)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Q)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.G)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Y)).V());
+			}
+			return msg.ToArray();
+		}
+
+		protected internal byte[] SelectHostKey(string aa)
+		{
+			int i = 0;
+			CertificateManager2 _cert = null;
+			for (; i < additionalCertificates.w() + 1; i++)
+			{
+				_cert = i == 0 ? clientCertificate : (CertificateManager2)additionalCertificates.U(i - 1);
+
+				// Check whether the certificate fits the chosen key algorithm
+				if (_cert.GetKeyAlgorithmId() == 1)
+				{
+					if (aa.Equals("ssh-rsa") || aa.Equals("rsa-sha2-256") || aa.Equals("rsa-sha2-512"))
+					{
+						break;
+					}
+					else if (!_cert.IsSelfSigned() && aa.Equals("x509v3-sign-rsa"))
+					{
+						break;
+					}
+				}
+				else if (_cert.GetKeyAlgorithmId() == 3)
+				{
+					if (aa.Equals("ecdsa-sha2-nistp256") || aa.Equals("ecdsa-sha2-nistp384") || aa.Equals("ecdsa-sha2-nistp521"))
+					{
+						break;
+					}
+				}
+				else if (_cert.GetKeyAlgorithmId() == 4)
+				{
+					if (aa.Equals("ssh-ed25519") || aa.Equals("ssh-ed448"))
+					{
+						break;
+					}
+				}
+				else if (aa.Equals("ssh-dss") || (!_cert.IsSelfSigned() && aa.Equals("x509v3-sign-dss")))
+				{
+					break;
+				}
+
+				// The certificate does not fit the key algorithm
+				_cert = null;
+			}
+			if (_cert != null)
+			{
+				this.clientCertificate = _cert;
+			}
+
+			if (StringHelper.DU("ssh-rsa", aa) ||
+				StringHelper.DU("rsa-sha2-256", aa) ||
+				StringHelper.DU("rsa-sha2-512", aa) ||
+				StringHelper.DU("rsa-sha2-256-cert-v01@openssh.com", aa) ||
+				StringHelper.DU("rsa-sha2-512-cert-v01@openssh.com", aa) ||
+				StringHelper.DU("ssh-dss", aa) ||
+				GetHostKeyType() == 3 ||
+				GetHostKeyType() == 4)
+			{
+				return GetPublicKeyBlob(clientCertificate);
+			}
+			else
+			{
+				return GetPrivateKey().GetRawCertBytes();
+			}
+		}
+		
+		/// <summary> 
+		/// Opens a "direct-tcpip" channel to the given host and port.
+		/// </summary>
+		public SshChannel OpenDirectChannel(string aa, int ab, string __ac, int ad)
+		{
+			SshChannel sc = CreateDirectChannel();
+			OpenChannelWithArgs(sc, aa, ab, __ac, ad);
+			return sc;
+		}
+
+		public void OpenChannelWithArgs(SshChannel aa, string __ab, int ac, string __ad, int ae)
+		{
+			object[] objs = new object[] { __ab, ac, __ad, ae };
+			SendChannelOpen(aa, objs);
+		}
+
+		/// <summary> 
+		/// Opens a channel of the given type.
+		/// </summary>                                                          
+		protected internal SshChannel OpenChannelDefault(string aa)
+		{
+			return this.OpenChannelRequest (aa, null);
+		}
+
+		protected internal SshChannel OpenChannelRequest(string aa, object[] ab)
+		{
+			SshChannel channel = OpenChannel(aa);
+			SendChannelOpen(channel, ab);
+			return channel;
+		}
+
+		public void SendChannelOpen(SshChannel aa, object[] ab)
+		{
+			if (!IsConnected())
+			{
+				string msg = "Action impossible while not connected.";
+				throw new PgpException(1001, msg);
+			}
+
+			string type = aa.GetChannelType();
+			
+			ByteBuffer4 message = NewPacket(90);
+			message.AppendString(type);
+			message.AppendInt32(aa.GetMaxPacketSize());
+			message.AppendInt32(aa.GetWindowAvailable());
+			message.AppendInt32(aa.GetInitialWindow());
+
+			if (StringHelper.DU(type, "direct-tcpip") || StringHelper.DU(type, "forwarded-tcpip"))
+			{
+				message.AppendString((string) ab[0]);
+				message.AppendInt32((int) ab[1]);
+				message.AppendString((string) ab[2]);
+				message.AppendInt32((int) ab[3]);
+			}
+			
+			ByteBuffer4 reply = SendAndWait(message, new byte[] {91, 92});
+
+			int mtype = GetMessageType(reply);
+			
+			switch (mtype)
+			{
+				case 91: 
+					aa = GetChannelFromMessage(reply, false);
+					if (aa == null)
+						break;
+
+					aa.SetRemoteLimits(reply.ReadInt32(), reply.ReadValue(4), reply.ReadInt32());
+
+					LogInfo("Successfully opened \"" + aa.GetChannelType() + "\" channel [" + aa.GetChannelName() + "].");
+					OnChannelReady(aa);
+					OnChannelOpened(aa);
+					return ;
+				
+				case 92: 
+					aa = GetChannelFromMessage(reply, false);
+					if (aa == null)
+						break;
+					channels.Remove((object)aa.GetChannelName());
+					
+					throw new PgpException(1020, "Could not open channel.");
+			}
+		}
+
+		/// <summary> 
+		/// Creates a channel for local port forwarding.
+		/// </summary>
+		public SshChannel CreateDirectChannel()
+		{
+			return OpenChannel("direct-tcpip");
+		}
+		
+		/// <summary> Creates an SSH channel instance with a free channel id.
+		/// 
+		/// </summary>
+		/// <param name="aa">The type of this channel as specified by the SSH specification.
+		/// </param>
+		public virtual SshChannel OpenChannel(string aa)
+		{
+			int id = this.nextChannelId;
+			while (DictionaryHelper.r((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			{
+				id = (id + 1) % GetMaxChannelCount();
+				if (id == this.nextChannelId)
+					throw new PgpException(1020, "No channels available.");
+			}
+			this.nextChannelId = id;
+			
+			LogInfo("Attempting to open \"" + aa + "\" channel [" + id.ToString() + "].");
+			
+			SshChannel channel = CreateChannelInstance(this, aa, id.ToString() ?? "");
+			channel.SetWindowLimits(id, this.maxWindowSize, this.maxPacketSize);
+			DictionaryHelper.H((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
+
+			return channel;
+		}
+		
+		/// <summary> Handles a channel open request from the remote host. </summary>
+		protected internal virtual void HandleChannelOpen(ByteBuffer4 aa)
+		{
+			int id = this.nextChannelId;
+			while (DictionaryHelper.r((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			{
+				id = (id + 1) % GetMaxChannelCount();
+				if (id == this.nextChannelId)
+					throw new PgpException(1020, "No channels available.");
+			}
+			this.nextChannelId = id;
+			
+			string channelType = aa.ReadString();
+			int foreign_id = aa.ReadInt32();
+			long rwsize = aa.ReadInt32();
+			int foreign_packetsize = aa.ReadInt32();
+			byte[] extraData = aa.ExtractBytes(aa.GetPosition(), aa.GetLength() - aa.GetPosition());
+			
+			bool[] result = new bool[1];
+			OnChannelOpenRequest(id.ToString() ?? "", channelType, extraData, result);
+
+			if (!result[0])
+			{
+				aa = NewPacket(92);
+				aa.AppendInt32(foreign_id);
+				aa.AppendInt32(2);
+				aa.AppendString("Connection denied by software.");
+				aa.AppendString("");
+			}
+			else
+			{
+				SshChannel channel = CreateChannelInstance(this, channelType, id.ToString() ?? "");
+				channel.SetWindowLimits(this.nextChannelId, 1048576, SecurityProvider.FlagSmallest);
+				
+				channel.SetRemoteLimits(foreign_id, rwsize, foreign_packetsize);
+				
+				DictionaryHelper.H((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
+				
+				aa = NewPacket(91);
+				aa.AppendInt32(channel.GetRemoteChannelId());
+				aa.AppendInt32(channel.GetMaxPacketSize());
+				aa.AppendInt32(channel.GetWindowAvailable());
+				aa.AppendInt32(channel.GetInitialWindow());
+				OnChannelReady(channel);
+			}
+			
+			SendPacket(aa);
+		}
+		
+		/// <summary>
+		/// Create an SSH channel instance.
+		/// </summary>
+		protected internal virtual SshChannel CreateChannelInstance(SshSessionBase aa, string ab, string ac)
+		{
+			return new SshChannel(aa, ab, ac ?? "");
+		}
+
+		protected internal SshChannel GetChannelById(string aa)
+		{
+			if (!channels.ContainsKey((object)aa))
+			{
+				string message = "Invalid channel id.";
+				throw new PgpException(1021, message);
+			}
+			return (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, (object)aa);
+		}
+
+		protected internal SshChannel GetChannelFromMessage(ByteBuffer4 aa, bool ab)
+		{
+			string id_s = aa.ReadInt32().ToString() ?? "";
+			SshChannel channel;
+			
+			if (!channels.ContainsKey((object)id_s))
+			{
+				if (ignoreInvalidPackets)
+				{
+					return null;
+				}
+				
+				string message2 = "Received channel message with an invalid channel id.";
+				throw new PgpException(1023, message2);
+			}
+			
+			channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, (object)id_s);
+
+			if (ab)
+			{
+				int length = aa.GetLength();
+				channel.ConsumeWindow(length);
+
+				if (channel.GetWindowAvailable() <= 0 && !keyReexchangeInProgress && IsKeyExchangeDone() && channel.IsFlowEnabled())
+				{
+					SendWindowAdjust(channel);
+				}
+			}
+			return channel;
+		}
+
+		protected internal void SendWindowAdjust(SshChannel aa)
+		{
+			int wsize = this.maxWindowSize - aa.GetWindowAvailable();
+			ByteBuffer4 msg = NewPacket(93);
+			msg.AppendInt32(aa.GetRemoteChannelId());
+			msg.AppendInt32(wsize);
+			SendPacket(msg);
+			aa.RestoreWindow(wsize);
+		}
+
+		public void CloseCurrentChannel()
+		{
+			CloseChannelNow(GetChannelById(this.nextChannelId.ToString() ?? ""));
+		}
+
+		public void CloseChannelNow(SshChannel aa)
+		{
+			if (sendEofBeforeClose)
+			{
+				aa.SendEof();
+			}
+			
+			aa.SendClose();
+		}
+		
+		/// <summary> 
+		/// Requests a service from the remote host and waits until it is accepted.
+		/// </summary>
+		protected internal void RequestService(string aa)
+		{
+			LogInfo("Requesting service: \"" + aa + "\".");
+
+			ByteBuffer4 request = NewPacket(5);
+			request.AppendString(aa);
+			
+			WaitForMessageAfterSend(request, 6);
+			
+			LogInfo("Service request \"" + aa + "\" accepted.");
+		}
+
+		private string NegotiateAlgorithm(string[] aa, string[] ab, string ac)
+		{
+			string result = this.SelectAlgorithmName(aa, ab);
+			if (result == null)
+			{
+				string message = "Could not negotiate " + ac + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.aD(ab, ",") + "\".";
+				throw new PgpException(1003, message);
+			}
+
+			LogInfo("Selected " + ac + " algorithm: \"" + result + "\".");
+			return result;
+		}
+
+		protected internal static string FindCommonAlgorithm(string[] aa, string[] ab)
+		{
+			for (int i = 0; i < aa.Length; i++)
+			{
+				for (int j = 0; j < ab.Length; j++)
+				{
+					if (StringHelper.DU(aa[i], ab[j]))
+					{
+						return aa[i];
+					}
+				}
+			}
+			return null;
+		}
+
+		public static int GetMessageType(ByteBuffer4 aa)
+		{
+			return aa.GetByteAt(0);
+		}
+		
+		/// <summary> Handles a window adjustment from the remote host. </summary>
+		protected internal virtual void HandleChannelEof(SshChannel aa, int ab)
+		{
+			aa.RestoreRemoteWindow(ab);
+			FlushChannelData(aa);
+
+			if (aa.GetRemoteWindow() > 0L && GetTimeoutSeconds() == 0)
+			{
+				aa.SetPendingCount(aa.GetPendingCount() & ~ChannelFlagWindowFull);
+				if (aa.HasNoPending())
+				{
+					OnChannelOpened(aa);
+				}
+			}
+		}
+		
+		private void FlushChannelData(SshChannel aa)
+		{
+			int _len = aa.GetData().Length;
+			
+			while (_len > 0)
+			{
+				int amt = aa.ComputeReadCount(_len, this.maxPacketSize);
+				if (amt > 0)
+				{
+					SendChannelDataPacket(aa, aa.GetData(), 0, amt);
+					if (_len > amt)
+					{
+						aa.SetData(aa.GetData(), amt, _len - amt);
+						_len = aa.GetData().Length;
+					}
+					else
+					{
+						aa.SetData(PlatformInfo.EmptyBytes, 0, 0);
+						_len = 0;
+					}
+				}
+				else
+				{
+					return ;
+				}
+			}
+		}
+		
+		/// <summary> Sends the data held back while sending would block. </summary>
+		private void FlushPendingSend(bool aa)
+		{
+			if (pendingSend.a() > 0)
+			{
+				if (aa)
+				{
+					try
+					{
+						byte[] pending = pendingSend.r();
+						pendingSend.H();
+
+						SendQueued(pending, pending.Length);
+					}
+					catch (PgpException e)
+					{
+						if (e.E() == 135)
+						{
+							throw new PgpException(1130, "operation would block");
+						}
+						throw e;
+					}
+				}
+				else
+				{
+					ui(pendingSend.r(), 1);
+
+					pendingSend.H();
+				}
+			}
+		}
+		
+		internal void ResumeChannels(int aa)
+		{
+			System.Collections.IEnumerator enumerator;
+			try
+			{
+				FlushPendingSend(true);
+			}
+			catch (PgpException e)
+			{
+				if (e.E() == 135)
+				{
+					return ;
+				}
+				throw e;
+			}
+
+			enumerator = DictionaryHelper.r((System.Collections.IDictionary)channels);
+
+			while (enumerator.MoveNext())
+			{
+				SshChannel channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, enumerator.Current);
+				if (aa == ResumeAfterSend)
+					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagWouldBlock);
+				else if (aa == ResumeAfterKeyExchange)
+					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagKeyExchange);
+
+				if (channel.HasNoPending())
+				{
+					OnChannelOpened(channel);
+				}
+			}
+		}
+		
+		/// <summary> Default message handler. Returns false when the message was not handled.
+		/// </summary>
+		protected internal virtual bool DispatchMessage(ByteBuffer4 aa)
+		{
+			SshChannel channel = null;
+
+			// Update the keepalive timer
+			nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetLocalPath() * 1000;
+
+			this.keepAliveMissed = 0;
+			
+			if (keyReexchangeInProgress && GetMessageType(aa) == 20)
+			{
+				this.kexState = KexStateStart;
+				keyReexchangeInProgress = false;
+			}
+			else if (keyReexchangeInProgress)
+			{
+				return false;
+			}
+
+			int msgType = GetMessageType(aa);
+			
+			switch (msgType)
+			{
+				case 94: // SSH_MSG_CHANNEL_DATA
+				{
+					if (this.kexState != KexStateComplete)
+					{
+						return false;
+					}
+					
+					channel = GetChannelFromMessage(aa, true);
+					if (channel == null)
+					{
+						break;
+					}
+					// Update channel idle timer
+					if (channel.GetExtendedDataMode() > 0)
+					{
+						channel.SetLocalWindow(SystemUtils.GetUnixTimeMillis() + channel.GetExtendedDataMode() * TimeoutInMilliseconds);
+					}
+					
+					if (channel.GetFrameSize() > 0)
+					{
+						channel.ProcessInput(aa.ReadLengthPrefixed());
+					}
+					else if (channel.IsActive)
+					{
+						channel.ProcessPacket(aa);
+					}
+					else
+					{
+						OnChannelData(channel, aa);
+					}
+					break;
+				}
+				case 93: // SSH_MSG_CHANNEL_WINDOW_ADJUST
+				{
+					channel = GetChannelFromMessage(aa, false);
+					if (channel == null)
+					{
+						break;
+					}
+					HandleChannelEof(channel, aa.ReadInt32());
+					break;
+				}
+				case 98: // SSH_MSG_CHANNEL_REQUEST
+				{
+					channel = GetChannelFromMessage(aa, true);
+					if (channel == null)
+					{
+						break;
+					}
+					string type = aa.ReadString();
+					bool reply = aa.ReadBool();
+					bool[] reply_type = new bool[1];
+					bool keepalive = StringHelper.DU(type, "keepalive@openssh.com");
+					if (puttyCompatible && StringHelper.DU(type, "winadj@putty.projects.tartarus.org")) {
+						renegotiationThreshold = 0;
+					} else if (keepalive) {
+						reply_type[0] = true;
+					} else {
+						OnGlobalRequest(channel, type, aa, reply_type);
+					}
+					
+					if (reply)
+					{
+						ByteBuffer4 msg = null;
+						if (reply_type[0])
+						{
+							msg = NewPacket(99);
+						}
+						else
+						{
+							msg = NewPacket(100);
+						}
+						msg.AppendInt32(channel.GetRemoteChannelId());
+						channel.WritePacket(msg);
+					}
+					if (reply_type[0] && !keepalive)
+					{
+						OnChannelRequest(channel, type, aa);
+					}
+					break;
+				}
+				case 95: // SSH_MSG_CHANNEL_EXTENDED_DATA
+				{
+					channel = GetChannelFromMessage(aa, true);
+					if (channel == null)
+					{
+						break;
+					}
+					OnChannelExtendedData(channel, aa);
+					break;
+				}
+				case 96: // SSH_MSG_CHANNEL_EOF
+				{
+					channel = GetChannelFromMessage(aa, false);
+					if (channel == null)
+					{
+						break;
+					}
+					LogInfo("Reached end of data channel [" + channel.GetChannelName() + "].");
+					OnChannelEof(channel);
+					break;
+				}
+				case 20: // SSH_MSG_KEXINIT
+				{
+					if (this.kexState == KexStateComplete)
+					{
+						LogInfo("Server requested renegotiation of SSH session keys. Beginning key exchange.");
+						SendAlgorithmList();
+					}
+					else if (this.kexState != KexStateStart)
+					{
+						string message = "Received unexpected message SSH_MSG_KEXINIT during kex exchange.";
+						throw new PgpException(13003, message);
+					}
+					
+					ReadAlgorithmList(aa);
+					
+					this.kexState = KexStateInitReceived;
+					break;
+				}
+				case 21: // SSH_MSG_NEWKEYS
+				{
+					if (this.kexState != KexStateNewKeys)
+					{
+						string message = "Received unexpected message SSH_MSG_NEWKEYS.";
+						throw new PgpException(13003, message);
+					}
+					
+					OnKeysExchanged();
+					if (isClientMode)
+					{
+						OnKeysSet();
+					}
+					
+					LogInfo("Key exchange complete.");
+					
+					// Turn on delayed compression if it was negotiated.
+					if (compressionEnabled && serverCompressionName.Equals("zlib@openssh.com"))
+					{
+						EnableCompression();
+					}
+					
+					this.kexState = KexStateComplete;
+					
+					bytesSinceKex = 0;
+
+					ResumeChannels(ResumeAfterKeyExchange);
+					
+					System.Collections.IEnumerator enumerator = DictionaryHelper.S(channels.Values);
+					while (enumerator.MoveNext())
+					{
+						SshChannel blockedChannel = (SshChannel) (enumerator.Current);
+						// Adjust the window of a channel which filled up during the key exchange
+						if (blockedChannel.GetWindowAvailable() <= 0)
+						{
+							SendWindowAdjust(blockedChannel);
+						}
+					}
+					
+					ProcessQueuedPackets();
+					break;
+				}
+				case 97: // SSH_MSG_CHANNEL_CLOSE
+				{
+					channel = GetChannelFromMessage(aa, false);
+					if (channel == null)
+					{
+						break;
+					}
+					CloseChannelNow(channel);
+
+					channels.Remove((object)(channel.GetMaxPacketSize().ToString() ?? ""));
+					
+					LogInfo("SSH channel [" + channel.GetChannelName() + "] closed.");
+					OnChannelClosed(channel);
+					break;
+				}
+				case 1: // SSH_MSG_DISCONNECT
+				{
+					int reason = aa.ReadInt32();
+					string msg = aa.ReadString();
+					aa.ReadString();
+					LogInfo("Disconnected: [" + reason.ToString() + "] " + msg);
+					r(false, false);
+					break;
+				}
+				case 90: // SSH_MSG_CHANNEL_OPEN
+				{
+					if (!compressionEnabled)
+						return false;
+					HandleChannelOpen(aa);
+					try
+					{
+						channel = GetChannelById(this.nextChannelId.ToString() ?? "");
+						if (GetChannelIdleTimeout() > 0)
+						{
+							channel.SetExtendedDataMode(GetChannelIdleTimeout());
+							channel.SetLocalWindow(SystemUtils.GetUnixTimeMillis() + channel.GetExtendedDataMode() * TimeoutInMilliseconds);
+						}
+					}
+					catch (PgpException e)
+					{
+						HandleException(e);
+					}
+
+					if (channel == null)
+					{
+						break;
+					}
+					
+					OnChannelOpened(channel);
+					break;
+				}
+				case 80: // SSH_MSG_GLOBAL_REQUEST
+				{
+					int position = aa.GetPosition();
+					string requestName = aa.ReadString();
+					bool wantReply = aa.ReadBool();
+					if (StringHelper.DU(requestName, "keepalive@openssh.com"))
+					{
+						if (wantReply)
+						{
+							ByteBuffer4 packet = NewPacket(82);
+							SendPacket(packet);
+						}
+						break;
+					}
+					aa.SetPosition(position);
+					return false;
+				}
+				case 7: // SSH_MSG_EXT_INFO
+				{
+					int count = aa.ReadInt32();
+					for (int i = 0; i < count; i++)
+					{
+						string extname = aa.ReadString();
+						string extval = aa.ReadString();
+						if (extname.Equals("server-sig-algs"))
+						{
+							remoteSigAlgorithms = extval;
+							
+							if (this.logLevel >= 2)
+							{
+								string[] algvalslist = StringHelper.Z(remoteSigAlgorithms, ",", true);
+								LogAtLevel(2, "Reading remote enabled public key signature algorithms: \r\n        " +
+									StringHelper.aD(algvalslist, ",\r\n        "));
+							}
+						}
+					}
+					break;
+				}
+				case 2: // SSH_MSG_IGNORE
+					break;
+				default:
+					return false;
+			}
+			
+			return true;
+		}
+		
+		/// <summary> Dispatches the packets queued during the key exchange. </summary>
+		private void ProcessQueuedPackets()
+		{
+			lock (SyncLock)
+			{
+				while (receivedPackets.w() > 0)
+				{
+					try
+					{
+						ByteBuffer4 myPacket = (ByteBuffer4)receivedPackets.N(0);
+						if (!DispatchMessage(myPacket) && GetMessageType(myPacket) != 82)
+						{
+							return;
+						}
+					}
+					finally
+					{
+						receivedPackets.qx(0);
+					}
+				}
+			}
+		}
+		
+		protected internal void EnableCompression()
+		{
+			inflater = new Inflater();
+			inflateBuffer = new byte[65536];
+			inflaterInitialized = false;
+
+			deflater = new RawEncoder();
+			deflateBuffer = new byte[65536];
+			deflaterInitialized = false;
+
+			if (pendingReceive.a() > 0)
+			{
+				// process the data received before compression was turned on
+				OnDataReceived(pendingReceive.r(), false);
+				pendingReceive.H();
+			}
+			
+			this.SetSendEnabled(true);
+		}
+		
+		/// <summary> Appends received bytes to the input buffer and decrypts what can be decrypted. </summary>
+		private void AppendInput(byte[] aa, int ab, int ac)
+		{
+			try
+			{
+				SystemUtils.CopyElements(aa, ab, inBuffer, this.inRead, ac);
+			}
+			catch (System.Exception e)
+			{
+				string message2 = "Packet processing failed: " + PgpException.w(e);
+				throw new PgpException(e, 1015, message2);
+			}
+
+			this.inRead += ac;
+
+			if (IsInAead())
+			{
+				this.inDecrypted += ((AeadTransform)inCipher).w(ivInCounter, inBuffer, inDecrypted, inRead - inDecrypted, inBuffer, inDecrypted);
+			}
+			else if (inCipher != null)
+			{
+				int buflen = (inRead - inDecrypted) / inBlockSize * inBlockSize;
+				if (buflen > 0)
+				{
+					try
+					{
+						inDecrypted += TransformCounter(inCipher, ivInCounter, inBuffer, inDecrypted, buflen, inBuffer, inDecrypted);
+					}
+					catch (System.Exception e)
+					{
+						string message2 = "Packet decryption failed: " + PgpException.w(e);
+						throw new PgpException(1015, message2);
+					}
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Converts incoming bytes (arriving from a socket) into packets.
+		/// </summary>
+		public override void OnDataReceived(byte[] aa, bool ab)
+		{
+			try
+			{
+				if (debugLogging)
+				{
+					LogDebugText("Received " + aa.Length.ToString() + " bytes:\r\n" + ToHexDump(aa));
+					LogDebugText("Parameters:\r\n" +
+						"  SingleLineMode:  " + this.GetSingleLineMode().ToString() + "\r\n" +
+						"  ProcessState:    " + readState + "\r\n" +
+						"  InRead:          " + this.inRead + "\r\n" +
+						"  InDecrypted:     " + inDecrypted + "\r\n" +
+						"  InPacketLength:  " + inPacketLength + "\r\n" +
+						"  BlockSize:       " + inBlockSize + "\r\n" +
+						"  InMacLength:     " + inMacLength + "\r\n" +
+						"  InMacIndex:      " + inMacIndex + "\r\n");
+				}
+				
+				if (this.GetSingleLineMode())
+				{
+					return ;
+				}
+				
+				int len = aa.Length;
+				int offset = 0;
+				while (len > 0)
+				{
+					int partial = 0;
+					
+					switch (this.readState)
+					{
+						case ReadStateStart: 
+							this.inPacketLength = this.inRead = this.inDecrypted = this.inMacIndex = 0;
+							
+							if (inEtm)
+							{
+								// For ETM set up the MAC
+								inMac.Initialize();
+								byte[] buf = StringHelper.Hd(this.inSequence);
+								inMac.TransformBlock(buf, 0, buf.Length, buf, 0);
+								
+								// For ETM read the plain packet length first
+								this.readState = ReadStateEtmLength;
+								goto case ReadStateEtmLength;
+							}
+							
+							this.readState = ReadStateHeader;
+							break;
+						
+						case ReadStateEtmLength: 
+							partial = System.Math.Min(4 - this.inRead, len);
+							inMac.TransformBlock(aa, offset, partial, inBuffer, inRead);
+							inRead += partial;
+							inDecrypted += partial;
+							len -= partial;
+							offset += partial;
+							
+							if (inRead < 4)
+							{
+								continue;
+							}
+							
+							inPacketLength = StringHelper.Dm(inBuffer, 0) + 4;
+							if (debugLogging)
+							{
+								LogDebugText("ETM Header Read(" + inRead.ToString() + ") bytes, Packet Length: " + inPacketLength.ToString());
+							}
+							CheckPacketLength(inPacketLength);
+							
+							byte[] foo = new byte[inPacketLength];
+							SystemUtils.CopyElements(inBuffer, 0, foo, 0, 4);
+							inBuffer = foo;
+							
+							this.readState = ReadStateBody;
+							break;
+					}
+
+					if (this.readState == ReadStateHeader)
+					{
+						// Read and decrypt the first block
+						int headerLength = IsInAead() ? 4 : this.inBlockSize;
+						partial = System.Math.Min(len, headerLength - this.inRead);
+
+						AppendInput(aa, offset, partial);
+						offset += partial;
+						len -= partial;
+
+						if (this.inRead < headerLength)
+						{
+							continue;
+						}
+
+						if (IsInAead())
+						{
+							this.inPacketLength = ((AeadTransform)inCipher).a();
+						}
+						else
+						{
+							this.inPacketLength = StringHelper.Dm(inBuffer, 0) + 4;
+						}
+
+						if (debugLogging)
+						{
+							LogDebugText("Header Read(" + inRead.ToString() + ") bytes, Decrypted(" +
+								inDecrypted.ToString() + ") bytes:\r\n" + ToHexDumpRange(inBuffer, 0, inRead) +
+								"\r\n" + "Packet Length: " + inPacketLength.ToString());
+						}
+
+						CheckPacketLength(this.inPacketLength);
+
+						// Enlarge the buffer if necessary
+						if (this.inPacketLength > inBuffer.Length)
+						{
+							byte[] bar = new byte[this.inPacketLength];
+							SystemUtils.CopyElements(inBuffer, 0, bar, 0, inRead);
+							inBuffer = bar;
+						}
+
+						this.readState = ReadStateBody;
+					}
+
+					if (this.readState == ReadStateBody)
+					{
+						// Read the packet body
+						partial = System.Math.Min(len, this.inPacketLength - this.inRead);
+
+						if (inEtm)
+						{
+							inMac.TransformBlock(aa, offset, partial, aa, offset);
+						}
+
+						AppendInput(aa, offset, partial);
+
+						offset += partial;
+						len -= partial;
+
+						if (debugLogging)
+						{
+							LogDebugText("Body Read(" + inRead.ToString() + ") bytes, Decrypted(" +
+								inDecrypted.ToString() + ") bytes:\r\n" + ToHexDumpRange(inBuffer, 0, inRead));
+						}
+
+						if (this.inRead < this.inPacketLength)
+						{
+							continue;
+						}
+
+						this.readState = ReadStateMac;
+					}
+
+					if (this.readState == ReadStateMac)
+					{
+						if (this.inMacLength > 0)
+						{
+							partial = System.Math.Min(len, this.inMacLength - this.inMacIndex);
+							SystemUtils.CopyElements(aa, offset, inMacBuffer, this.inMacIndex, partial);
+							this.inMacIndex += partial;
+							offset += partial;
+							len -= partial;
+						}
+
+						if (this.inMacIndex >= this.inMacLength)
+						{
+							if (inMac != null)
+							{
+								byte[] tmpmac;
+
+								if (!inEtm)
+								{
+									inMac.Initialize();
+
+									byte[] packet_num = StringHelper.Hd(this.inSequence);
+									inMac.TransformBlock(packet_num, 0, packet_num.Length, packet_num, 0);
+									inMac.TransformBlock(inBuffer, 0, inPacketLength, inBuffer, 0);
+								}
+								inMac.TransformFinalBlock(SecurityProvider.EmptyBytes2, 0, 0);
+								tmpmac = CryptoUtilities.GetHashValue(inMac);
+
+								for (int ii = 0; ii < inMacLength; ii++)
+								{
+									if (tmpmac[ii] != inMacBuffer[ii])
+									{
+										string message2 = "SSH packet verification failed: HMAC mismatch (sequence number " + this.inSequence.ToString() +
+																 ").";
+										throw new PgpException(1015, message2);
+									}
+								}
+							}
+
+							this.inSequence++;
+
+							// Find the payload
+							byte[] total =
+								StringHelper.a(inBuffer, PacketHeaderSize, inPacketLength - PacketHeaderSize - (inBuffer[4] & 255) -
+									(IsInAead() ? AeadTagSize : 0));
+
+							// Decompress if needed
+							int pos = 0;
+							if (inflater != null)
+							{
+								// Check the zlib header
+								if (!inflaterInitialized)
+								{
+									string zerr = null;
+
+									int header1 = total[pos++] & 255;
+									int header2 = total[pos++] & 255;
+
+									if ((header1 & 15) != 8)
+									{
+										zerr = "Unsupported compression algorithm, or stream is not in zlib format.";
+									}
+									else if (header1 > 127)
+									{
+										zerr = "Unsupported LZ77 window size.";
+									}
+									else if ((header2 & 32) == 32)
+									{
+										zerr = "Dictionaries are not supported.";
+									}
+									else if (((header1 << 8) + header2) % 31 != 0)
+									{
+										zerr = "FCHECK value is incorrect.";
+									}
+
+									if (zerr != null)
+									{
+										throw new PgpException(1016, zerr);
+									}
+
+									inflaterInitialized = true;
+								}
+
+								inflater.AddInput(total, pos, total.Length - pos);
+								int current = 0;
+								do
+								{
+									if (inflateBuffer.Length == current)
+									{
+										byte[] foo2 = new byte[current + InflateBufferSize];
+										SystemUtils.CopyElements(inflateBuffer, 0, foo2, 0, current);
+										inflateBuffer = foo2;
+									}
+									current += inflater.Inflate(inflateBuffer, current, inflateBuffer.Length - current);
+								}
+								while (inflater.AvailableOutput() > 0);
+
+								total = StringHelper.a(inflateBuffer, 0, current);
+							}
+
+							this.readState = ReadStateStart;
+
+							ByteBuffer4 packetTmp = new ByteBuffer4(total);
+							packetTmp.ReadByte();
+							LogPacket(packetTmp, false);
+
+							if (!DispatchMessage(packetTmp))
+							{
+								receivedPackets.j(packetTmp);
+							}
+							DictionaryHelper.w(SyncLock);
+							if (receivedPackets.w() > 0 && serverCompressionName.Equals("zlib@openssh.com") &&
+								GetMessageType(packetTmp) == 52)
+							{
+								if (len > 0)
+								{
+									pendingReceive.I(aa, offset, aa.Length);
+								}
+								this.SetSendEnabled(false);
+								return ;
+							}
+
+							// Count received bytes for key renegotiation
+							if (this.kexState == KexStateComplete)
+							{
+								bytesSinceKex += this.inPacketLength;
+								if (bytesSinceKex >= renegotiationThreshold && renegotiationThreshold > 0 && !keyReexchangeInProgress && !isSendingPacket)
+								{
+									LogInfo("Key renegotiation threshold exceeded. Beginning key renegotiation.");
+									SendAlgorithmList();
+
+									keyReexchangeInProgress = true;
+									this.kexState = KexStateComplete;
+								}
+							}
+						}
+					}
+				}
+			}
+			catch (System.Exception e)
+			{
+				SetLastException(e is PgpException ? (PgpException) e : new PgpException(e));
+			}
+		}
+		
+		/// <summary> Checks that a packet length read from the stream fits the header read so far and the window limits. </summary>
+		private void CheckPacketLength(int aa)
+		{
+			long limit = (long) System.Math.Max(System.Math.Max(this.maxWindowSize, this.maxPacketSize), 1048576) + InflateBufferSize;
+			if (aa < System.Math.Max(PacketHeaderSize, this.inRead) || aa > limit)
+			{
+				throw new PgpException(1015, "Invalid SSH packet length: " + aa.ToString() + ".");
+			}
+		}
+
+		private bool IsOutAead()
+		{
+			return outCipher is AeadTransform;
+		}
+		
+		private bool IsInAead()
+		{
+			return inCipher is AeadTransform;
+		}
+
+		/// <summary> Is this algorithm an authenticated encryption with additional data (AEAD) algorithm?
+		/// </summary>
+		/// <param name="aa">The SSH encryption algorithm name
+		/// </param>
+		/// <returns> True if the algorithm is AEAD
+		/// </returns>
+		private bool IsAeadAlgorithm(string aa)
+		{
+			return aa.Equals("aes128-gcm@openssh.com") || aa.Equals("aes256-gcm@openssh.com") || aa.Equals("chacha20-poly1305@openssh.com");
+		}
+		
+		/// <summary> Returns a copy of a password authentication request with the password masked. </summary>
+		private byte[] MaskPassword(byte[] aa, int ab)
+		{
+			byte[] tmp = new byte[aa.Length];
+			SystemUtils.CopyElements(aa, 0, tmp, 0, tmp.Length);
+
+			ByteBuffer4 buf = new ByteBuffer4(tmp);
+			buf.ReadBytes(ab);
+			buf.ReadByte();
+
+			buf.ReadString();
+			buf.ReadString();
+			if (buf.GetRemaining() == 0)
+			{
+				return aa;
+			}
+
+			if (!buf.ReadString().Equals("password"))
+			{
+				return aa;
+			}
+
+			buf.ReadBool();
+			for (int i = buf.ReadInt32(), j = 0; j < i; j++)
+			{
+				tmp[buf.GetPosition() + j] = (byte)42;
+			}
+
+			return tmp;
+		}
+		
+		private void LogPacket(ByteBuffer4 aa, bool ab)
+		{
+			if (this.logLevel > 1)
+			{
+				ForwardTriple(this.logLevel, DescribePacket(aa, ab, this.logLevel == 3), InfoLogLevel);
+			}
+		}
+		
+		private void LogAlgorithms(bool aa, string[] ab, string[] ac, string[] ad, string[] ae, string[] af)
+		{
+			if (this.logLevel >= 2)
+			{
+				string msg = (aa ? "Local" : "Remote") + " Algorithms: ";
+
+				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.aD(ab, ",\r\n        ");
+				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.aD(ac, ",\r\n        ");
+				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.aD(ad, ",\r\n        ");
+				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.aD(ae, ",\r\n        ");
+				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.aD(af, ",\r\n        ");
+				if (aa)
+				{
+					string[] clientSigAlgs = StringHelper.Dx(publicKeyAlgorithms, ",");
+
+					msg += "\r\n" + "    Public key signature algorithms: " + "\r\n        " + StringHelper.aD(clientSigAlgs, ",\r\n        ");
+				}
+				LogAtLevel(2, msg);
+			}
+		}
+
+		/// <param name="aa">The packet
+		/// </param>
+		/// <param name="ab">True if this packet is outgoing, false if it is incoming
+		/// </param>
+		/// <param name="ac">True to include the packet bytes
+		/// </param>
+		private string DescribePacket(ByteBuffer4 aa, bool ab, bool ac)
+		{
+			TextBuffer ff = new TextBuffer();
+			int zs = ab ? 5 : 0;
+			byte[] bytes = aa.GetData();
+			if (IsTransportEncrypted() && bytes[zs] == 50)
+			{
+				bytes = MaskPassword(bytes, zs);
+			}
+			string desc;
+			switch (bytes[zs])
+			{
+				case 1: 
+					desc = "SSH_MSG_DISCONNECT";
+					break;
+				
+				case 2: 
+					desc = "SSH_MSG_IGNORE";
+					break;
+				
+				case 3: 
+					desc = "SSH_MSG_UNIMPLEMENTED";
+					break;
+				
+				case 4: 
+					desc = "SSH_MSG_DEBUG";
+					break;
+				
+				case 5: 
+					desc = "SSH_MSG_SERVICE_REQUEST";
+					break;
+				
+				case 6: 
+					desc = "SSH_MSG_SERVICE_ACCEPT";
+					break;
+				
+				case 7: 
+					desc = "SSH_MSG_EXT_INFO";
+					break;
+
+				case 20: 
+					desc = "SSH_MSG_KEXINIT";
+					break;
+				
+				case 21: 
+					desc = "SSH_MSG_NEWKEYS";
+					break;
+				
+				case 30: 
+					desc = "SSH_MSG_KEXDH_INIT";
+					break;
+				
+				case 31: 
+					desc = "SSH_MSG_KEXDH_REPLY";
+					break;
+				
+				case 32: 
+					desc = "SSH_MSG_KEX_DH_GEX_INIT";
+					break;
+				
+				case 33: 
+					desc = "SSH_MSG_KEX_DH_GEX_REPLY";
+					break;
+				
+				case 34: 
+					desc = "SSH_MSG_KEX_DH_GEX_REQUEST";
+					break;
+				
+				case 50: 
+					desc = "SSH_MSG_USERAUTH_REQUEST";
+					break;
+				
+				case 51: 
+					desc = "SSH_MSG_USERAUTH_FAILURE";
+					break;
+				
+				case 52: 
+					desc = "SSH_MSG_USERAUTH_SUCCESS";
+					break;
+				
+				case 53: 
+					desc = "SSH_MSG_USERAUTH_BANNER";
+					break;
+				
+				case 60: 
+					desc = "SSH_MSG_USERAUTH_PK_OK (or SSH_MSG_USERAUTH_INFO_REQUEST)";
+					break;
+				
+				case 61: 
+					desc = "SSH_MSG_USERAUTH_INFO_RESPONSE";
+					break;
+				
+				case 63: 
+					desc = "SSH_MSG_USERAUTH_GSSAPI_EXCHANGE_COMPLETE";
+					break;
+				
+				case 64: 
+					desc = "SSH_MSG_USERAUTH_GSSAPI_ERROR";
+					break;
+				
+				case 65: 
+					desc = "SSH_MSG_USERAUTH_GSSAPI_ERRTOK";
+					break;
+				
+				case 66: 
+					desc = "SSH_MSG_USERAUTH_GSSAPI_MIC";
+					break;
+
+				case 80: 
+					desc = "SSH_MSG_GLOBAL_REQUEST";
+					break;
+				
+				case 81: 
+					desc = "SSH_MSG_REQUEST_SUCCESS";
+					break;
+				
+				case 82: 
+					desc = "SSH_MSG_REQUEST_FAILURE";
+					break;
+				
+				case 90: 
+					desc = "SSH_MSG_CHANNEL_OPEN";
+					break;
+				
+				case 91: 
+					desc = "SSH_MSG_CHANNEL_OPEN_CONFIRMATION";
+					break;
+				
+				case 92: 
+					desc = "SSH_MSG_CHANNEL_OPEN_FAILURE";
+					break;
+				
+				case 93: 
+					desc = "SSH_MSG_CHANNEL_WINDOW_ADJUST";
+					break;
+				
+				case 94: 
+					desc = "SSH_MSG_CHANNEL_DATA";
+					break;
+				
+				case 95: 
+					desc = "SSH_MSG_CHANNEL_EXTENDED_DATA";
+					break;
+				
+				case 96: 
+					desc = "SSH_MSG_CHANNEL_EOF";
+					break;
+				
+				case 97: 
+					desc = "SSH_MSG_CHANNEL_CLOSE";
+					break;
+				
+				case 98: 
+					desc = "SSH_MSG_CHANNEL_REQUEST";
+					break;
+				
+				case 99: 
+					desc = "SSH_MSG_CHANNEL_SUCCESS";
+					break;
+				
+				case 100: 
+					desc = "SSH_MSG_CHANNEL_FAILURE";
+					break;
+				
+				default: 
+					desc = "Unknown";
+					break;
+			}
+			if (bytes[zs] == 94 && !logChannelData)
+			{
+				// skip the bytes of channel data
+				ac = false;
+			}
+			string blanks = bytes[zs] >= 100 ? "" : bytes[zs] >= 10 ? " " : "  ";
+
+			ff.P("[SSH] %s packet type (%d)%s%s.", new object[] { ab ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
+			if (ac)
+			{
+				ff.r("\r\n");
+				ff.j(bytes, zs, bytes.Length - zs);
+			}
+			return ff.H();
+		}
+		
+		private void LogDebugText(string aa)
+		{
+			if (debugLogging)
+			{
+				if (!aa.EndsWith("\r\n", System.StringComparison.Ordinal))
+					aa += "\r\n";
+
+				WriteDebugText("[Debug] " + aa);
+			}
+		}
+		
+		private string ToHexDump(byte[] aa)
+		{
+			return (ToHexDumpRange(aa, 0, aa.Length));
+		}
+		
+		private string ToHexDumpRange(byte[] aa, int ab, int ac)
+		{
+			TextBuffer2 buffer = new TextBuffer2();
+			
+			int start = ab;
+			int end = System.Math.Min(aa.Length, ab + ac);
+			while (start < end)
+			{
+				for (int offset = 0; offset < 16 && start < aa.Length; offset++, start++)
+				{
+					buffer.yR(StringHelper.kk(aa[start], 1, true));
+					buffer.yR(" ");
+				}
+				buffer.yR("\r\n");
+			}
+			return buffer.r();
+		}
+		
+		public void LogInfo(string aa)
+		{
+			LogAtLevel(1, aa);
+		}
+		
+		public void LogAtLevel(int aa, string ab)
+		{
+			this.LogIfEnabled(aa, ab, InfoLogLevel);
+			WriteDebugText(ab);
+		}
+		
+		public void LogInfoLine(string aa)
+		{
+			this.LogIfEnabled(1, aa, InfoLogLevel);
+		}
+		
+		public void LogVerbose(string aa, string ab)
+		{
+			this.LogIfEnabled(3, aa, ab);
+		}
+		
+		public void LogDetail(string aa, string ab)
+		{
+			this.LogIfEnabled(2, aa, ab);
+		}
+		
+		public void LogIfEnabled(int aa, string ab, string ac)
+		{
+			if (aa > this.logLevel)
+				return ;
+			ForwardTriple(aa, ab, ac);
+		}
+		
+		protected internal static bool IsX509Algorithm(string aa)
+		{
+			if (StringHelper.Ht(aa))
+			{
+				return false;
+			}
+			return StringHelper.DU(aa, "x509v3-sign-rsa") || StringHelper.DU(aa, "x509v3-sign-dss");
+		}
+
+		public override void OnDisconnectionComplete(int aa, string ab)
+		{
+			base.OnDisconnectionComplete(aa, ab);
+
+			this.keepAliveMissed = 0;
+
+			this.kexState = KexStateStart;
+		}
+
+		public override void OnConnectionStateChanged(int aa, string ab)
+		{
+			base.OnConnectionStateChanged(aa, ab);
+			this.keepAliveMissed = 0;
+		}
+
+		public override void OnRequestComplete()
+		{
+			this.ResumeChannels(ResumeAfterSend);
+		}
+
+		protected internal virtual void OnChannelEof(SshChannel aa)
+		{
+		}
+
+		protected internal virtual void OnChannelExtendedData(SshChannel aa, ByteBuffer4 ab)
+		{
+		}
+
+		protected internal virtual void OnChannelOpened(SshChannel aa)
+		{
+		}
+
+		private static byte[] ZlibHeader = new byte[]{120, 156};
+	}
+}

@@ -1,0 +1,125 @@
+using System;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Symmetric Key Encrypted Session Key Packet
+	/// </summary>
+	internal sealed class SymmetricKeyEncryptedSessionKeyPacket : Packet
+	{
+		private int version;
+		private byte algorithm;
+		private S2kSpecifier s2k = new S2kSpecifier();
+		private TextBuffer encryptedKey = new TextBuffer();
+
+		public SymmetricKeyEncryptedSessionKeyPacket()
+			: base()
+		{
+			this.SetTag(3);
+			version = 4;
+			algorithm = (byte)3;
+		}
+
+		public int Version()
+		{
+			this.EnsureParsed();
+			return version;
+		}
+
+		public byte Algorithm()
+		{
+			return algorithm;
+		}
+
+		public void SetAlgorithm(byte value)
+		{
+			/* Package into the packet as well */
+			if (algorithm != value)
+			{
+				algorithm = value;
+				this.MarkNeedsEncode();
+			}
+		}
+
+		public S2kSpecifier GetBodyLength()
+		{
+			this.EnsureParsed();
+			return s2k;
+		}
+
+		public byte[] IsSubpacket()
+		{
+			this.EnsureParsed();
+			return encryptedKey.I();
+		}
+
+		public int EncryptedKeyLength()
+		{
+			this.EnsureParsed();
+			return encryptedKey.N();
+		}
+
+		public void DecryptSessionKey(string passphrase, TextBuffer key)
+		{
+			/* Do the symmetric initialization */
+			try
+			{
+				this.GetBodyLength().DeriveKey(key, passphrase, PgpCryptoHelper.GetSymmetricKeySizeBits(algorithm));
+				if (this.IsSubpacket() != null && this.EncryptedKeyLength() > 0)
+				{
+					System.Security.Cryptography.SymmetricAlgorithm cipher = PgpCryptoHelper.CreateSymmetricAlgorithm((int)algorithm);
+					PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
+					PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
+					System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key.I(), (new byte[PgpCryptoHelper.GetKeySize(cipher)/8]));
+					key.O(decryptor.TransformFinalBlock(IsSubpacket(), 0, EncryptedKeyLength()));
+				}
+			}
+			catch (System.Exception ex)
+			{
+				throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
+			}
+		}
+
+		protected internal override void WriteBody(TextBuffer output)
+		{
+			Packet.WriteOctets(output, version, 1);
+			Packet.WriteOctets(output, ((int)algorithm & 255), 1);
+			Packet.WriteField(output, s2k);
+			if (encryptedKey.N() >= 0)
+			{
+				output.E(encryptedKey.I(), encryptedKey.N());
+			}
+		}
+
+		protected internal override void ReadBody()
+		{
+			version = ReadOctets(1);
+			algorithm = (byte)ReadOctets(1);
+			ReadField(s2k);
+			encryptedKey.B();
+			CopyOctets(encryptedKey, -1);
+			if (version != 4)
+			{
+				TextBuffer message = new TextBuffer();
+				message.m("Do not support version ");
+				message.X(version);
+				message.r(" symmetric key encrypted session key packet.");
+				throw new PgpException(108, message.H());
+			}
+		}
+
+		public override string ToString()
+		{
+			base.ToString();
+			textBuffer.r("\r\n\tVersion: ");
+			textBuffer.X(this.Version());
+			textBuffer.r("\r\n\tSymmetric Algorithm: ");
+			textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(this.Algorithm()));
+			textBuffer.r("\r\n\tS2K: ");
+			textBuffer.r(s2k.ToString());
+			textBuffer.r("\r\n\tEncrypted Session Key: ");
+			PgpCryptoHelper.AppendHexEncoded(this.IsSubpacket(), this.EncryptedKeyLength(), textBuffer);
+			return textBuffer.H();
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Base for fields. By default no component counts as non-empty.
+	/// </summary>
+	internal class X12FieldBase : AtomBase
+	{
+		public virtual bool HasNonEmptyComponent(string componentName)
+		{
+			return false;
+		}
+		public X12FieldBase()
+		{
+        }
+	}
+}

@@ -1,0 +1,113 @@
+using System;
+
+namespace Ixvazo
+{
+    // Attribute entry
+    internal sealed class XmlAttribute : AtomBase
+    {
+        internal string localName;
+        internal string namespaceUri;
+        internal string prefix;
+        internal string value;
+
+        public XmlAttribute(
+            string name,
+            string uri,
+            string attributePrefix,
+            string attributeValue)
+        {
+            localName = name;
+            namespaceUri = uri;
+            prefix = attributePrefix;
+            value = attributeValue;
+        }
+
+        public XmlAttribute()
+        {
+            localName = "";
+            namespaceUri = "";
+            prefix = "";
+            value = "";
+        }
+
+        public string GetLocalName()
+        {
+            return localName;
+        }
+
+        public void SetLocalName(string name)
+        {
+            localName = name;
+        }
+
+        public string GetNamespaceUri()
+        {
+            return namespaceUri;
+        }
+
+        public void SetNamespaceUri(string uri)
+        {
+            namespaceUri = uri;
+        }
+
+        public string GetPrefix()
+        {
+            return prefix;
+        }
+
+        public string GetValue()
+        {
+            return value;
+        }
+
+        public void SetValue(string attributeValue)
+        {
+            value = attributeValue;
+        }
+
+        public bool MatchesName(string name)
+        {
+            if (name.IndexOf(":", StringComparison.Ordinal) > 0)
+            {
+                return name.Equals(prefix + ":" + localName);
+            }
+            return name.Equals(localName);
+        }
+
+        public override bool Equals(object other)
+        {
+            if (other is string)
+            {
+                return MatchesName((string) other);
+            }
+            if (other is XmlAttribute)
+            {
+                XmlAttribute attribute = (XmlAttribute) other;
+                return namespaceUri.Equals(attribute.namespaceUri) && localName.Equals(attribute.localName);
+            }
+            return base.Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            TextBuffer2 text = new TextBuffer2();
+            if (prefix.Length > 0)
+            {
+                text.yR(prefix + ":");
+            }
+            char quote = value.IndexOf("\"", StringComparison.Ordinal) >= 0 ? '\'' : '"';
+            text.yR(localName + "=" + quote + value + quote);
+            return text.r();
+        }
+
+        public override object Clone()
+        {
+            return MemberwiseClone();
+        }
+    }
+}

@@ -1,0 +1,684 @@
+using System;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Signs XML documents and verifies their signatures.
+	/// </summary>
+	internal class XmlSignatureProcessor : TransformProcessor
+	{
+		// Process modes.
+		private const int ModeIdle = 0;
+		private const int ModeVerify = 1;
+		private const int ModeSign = 2;
+		private const int ModeInvalid = -1;
+		private int processMode;                  // Indicates the current process mode.
+
+		/// <summary>
+		/// *******************************Result Related Variables******************************************
+		/// </summary>
+		private int signatureRelationship;					// Keep the relationship flag for verify
+		private CertificateManager2 keyInfo;               // Keep KeyInfo in verify.
+		private CertificateManager2 x509Data;					// Keep the X509Data element in sign
+
+		/// <summary>
+		/// *******************************Main Control Variables******************************************
+		/// </summary>
+		private bool matched;				// Marks whether a match is successful.
+		private IRangeWriter callback;				// Callback for verification events.
+		private SignatureParser signatureInfo = new SignatureParser();			// Signature information.
+		private ValueStack signatureList = new ValueStack();			// The signature list. Used for multiple verification.
+		private TextBuffer xpath = new TextBuffer();					// The xpath which indicates the position of the signature.
+		private ByteBuffer3 keyData = new ByteBuffer3();				// Key bytes, used for HMAC verification.
+		private ObjectList attachedObjects = new ObjectList();
+
+		// Merge encoding.
+		private const int MergeEncodingNone = 0;
+		private const int MergeEncodingFirst = 1;
+		private const int MergeEncodingSecond = 2;
+
+
+		public XmlSignatureProcessor( object pOwner, object pSyncLock ) : 
+			base( pOwner, pSyncLock )
+		{
+			if( pOwner is IRangeWriter )
+			{
+				callback = ( IRangeWriter ) pOwner;
+			}
+			try
+			{
+				CloseTagNode();
+			}
+			catch( PgpException )
+			{
+			}
+			matched = false;
+		}
+
+		/// <summary>
+		/// Get the references.
+		/// </summary>
+		public ObjectList GetConfiguration()
+		{
+			return signatureInfo.references;
+		}
+
+		/// <summary>
+		/// The KeyInfo data.
+		/// </summary>
+		public CertificateManager2 GetSignatureNode()
+		{
+			return keyInfo;
+		}
+
+		public void SetSignatureNode( CertificateManager2 aVal )
+		{
+			keyInfo = aVal;
+		}
+
+		public CertificateManager2 GetOutputText()
+		{
+			return x509Data;
+		}
+
+		public void SetInsertionNode( CertificateManager2 v )
+		{
+			x509Data = v;
+		}
+
+		public ObjectList GetTreatEntityAsText()
+		{
+			return attachedObjects;
+		}
+
+
+		public byte[] IsPlatformSecurityEnabled()
+		{
+			return keyData.D();
+		}
+
+		protected internal override string ApplyConfigProperty( ConfigProperty rGetPty )
+		{
+			if( rGetPty.IsNamed( "SignatureID" ) )
+			{
+				if( rGetPty.IsValueless() )
+				{
+					return this.GetCharsetModeValue();
+				}
+				else
+				{
+					this.ParseLong( ( string ) rGetPty.GetValue() );
+				}
+			}
+			else if( rGetPty.IsNamed( "SignatureXML" ) )
+			{
+				if( rGetPty.IsValueless() )
+				{
+					return IsBuffering();
+				}
+				else
+				{
+					ParseInt( ( string ) rGetPty.GetValue() );
+				}
+			}
+			else if( rGetPty.IsNamed( "KeyInfoXML" ) )
+			{
+				if( rGetPty.IsValueless() )
+				{
+					return signatureInfo.signatureVerifier.x.H();
+				}
+				else
+				{
+					signatureInfo.signatureVerifier.x.m( ( string ) rGetPty.GetValue() );
+				}
+			}
+			else if( rGetPty.IsNamed( "KeyName" ) )
+			{
+				if( rGetPty.IsValueless() )
+				{
+					return signatureInfo.signatureVerifier.D.H();
+				}
+				else
+				{
+					signatureInfo.signatureVerifier.D.m( ( string ) rGetPty.GetValue() );
+				}
+			}
+			else if( rGetPty.IsNamed( "SignatureRelationship" ) )
+			{
+				if( rGetPty.IsValueless() )
+				{
+					return signatureRelationship.ToString() ?? "";
+				}
+				else
+				{
+					signatureRelationship = ( rGetPty.GetIntValue() );
+				}
+			}
+			else if( rGetPty.IsNamed( "SignerCertCount" ) && rGetPty.IsValueless() )
+			{
+				return signatureInfo.signatureVerifier.jeh.a().ToString() ?? "";
+			}
+			else if( rGetPty.IsNamed( "SignerCertEncoded" ) && rGetPty.IsValueless() )
+			{
+				int nPos = rGetPty.GetIndex();
+				if( nPos < 0 || nPos >= signatureInfo.signatureVerifier.jeh.a() )
+				{
+					return "";
+				}
+				return signatureInfo.signatureVerifier.jeh.H( nPos );
+			}
+			else
+			{
+				return base.ApplyConfigProperty( rGetPty );
+			}
+			return "";
+		}
+
+
+		public override void WriteTokenCode( int perform, string strMsg )
+		{
+			if( callback != null )
+			{
+				callback.WriteRangeCode( perform, strMsg );
+			}
+		}
+
+
+		public virtual void RaiseSignatureInfoEvent( string id, bool add )
+		{
+			if( callback != null )
+			{
+				callback.WriteRangeFlag( id, add );
+			}
+		}
+
+
+		public override void ReadRangeName( string strInfo )
+		{
+			if( callback != null )
+			{
+				callback.WriteRangeName( strInfo );
+			}
+		}
+
+
+		public override void ReadRangeFlags( long serverTime, int clientTime, int netDelay, bool[] isTimeSynced )
+		{
+			if( callback != null )
+			{
+				callback.WriteRangeFlags( serverTime, clientTime, netDelay, isTimeSynced );
+			}
+		}
+
+
+
+		/// <summary>
+		/// Set\Get functions.
+		/// </summary>
+		public int GetLevel()
+		{
+			return SetEncoding( signatureInfo.canonicalizationMethod.H() );
+		}
+
+		public string IsWindowsPlatform()
+		{
+			return signatureInfo.signatureMethod.H();
+		}
+
+		public string GetCharsetModeValue()
+		{
+			return signatureInfo.signatureId.H();
+		}
+
+		public string IsBuffering()
+		{
+			return signatureInfo.signatureXml.H();
+		}
+
+		public string IsLegacyPlatformSecurity()
+		{
+			return xpath.H();
+		}
+
+		public void SetAlgorithmCode( int aVal )
+		{
+			C14nIndexToName( aVal, leftBuffer );
+			signatureInfo.canonicalizationMethod.m( ( string ) leftBuffer.H() );
+		}
+
+		public void SetSignatureMethod( string aVal )
+		{
+			signatureInfo.signatureMethod.m( aVal );
+		}
+
+		public void ParseLong( string aVal )
+		{
+			signatureInfo.signatureId.m( aVal );
+		}
+
+		public void ParseInt( string aVal )
+		{
+			signatureInfo.signatureXml.m( aVal );
+		}
+
+		public void SetKeyBytes( string aVal )
+		{
+			keyData.Y( aVal );
+		}
+
+		public void SetXPath( string aVal )
+		{
+			xpath.m( aVal );
+		}
+
+		public void SetEncodedBytes( byte[] pRaw )
+		{
+			keyData.j( pRaw );
+		}
+
+
+
+		/// <summary>
+		/// Reinitializes the processor.
+		/// </summary>
+		public override void CloseTagNode()
+		{
+			base.CloseTagNode();
+
+			// Initialize status variables.
+			processMode = 1;
+			signatureRelationship = 0;
+			// Initialize other memory pointers.
+			if( signatureInfo == null )
+			{
+				signatureInfo = new SignatureParser();
+			}
+			if( signatureList == null )
+			{
+				signatureList = new ValueStack();
+			}
+			if( keyData == null )
+			{
+				keyData = new ByteBuffer3();
+			}
+			if( xpath == null )
+			{
+				xpath = new TextBuffer();
+			}
+
+			signatureList.Clear();
+			keyData.g();
+			( ( NamespaceWriter ) this ).SetMode( 2 );
+
+			signatureInfo.CloseOpenElement();				// Set signature information.
+			signatureInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			xpath.m( "/" );
+		}
+
+		/// <summary>
+		/// Signs the document.
+		/// </summary>
+		public void IsReady()
+		{
+			processMode = 2;
+			// Used for debug.
+			NotifyInfo( "Starting to sign XML." );
+
+			bool destroySignatureInfoKeyList = false;
+			try
+			{
+				destroySignatureInfoKeyList = signatureInfo.references.w() == 0;
+				if( destroySignatureInfoKeyList )
+				{
+					SignatureReference keyRef = new SignatureReference();
+					signatureInfo.references.Add( ( object ) keyRef );
+				}
+
+				if( InputStream != null || readProgressEvent )
+				{
+					TextBuffer strExtraCert = new TextBuffer();
+					CreateTempFileName( strExtraCert );
+					SetInputPath( strExtraCert.H() );
+				}
+
+				ProcessRange( 0, 100, 0, 0 );
+
+				// 1. Calculate digest values of all references
+				ComputeReferenceDigests();
+
+				// 2. Calculate SignatureValue
+				BuildSignatureValue();
+
+				// 3. Append the Signature element
+				AppendSignature();
+
+				ProcessRange( 0, 100, 100, 0 );
+			}
+			finally
+			{
+				NotifyInfo( "Finished signing XML." );
+
+				processMode = 0;
+				if( destroySignatureInfoKeyList )
+				{
+					signatureInfo.references.Clear();
+				}
+				DeleteFileQuietly( ( ( XmlOutputWriter ) this ).IsPlatformSecurityEnabled() );
+				SetInputPath( "" );
+			}
+		}
+
+		/// <summary>
+		/// Verifies all signatures of the document.
+		/// </summary>
+		public void Verify()
+		{
+			processMode = 1;
+			NotifyInfo( "Starting to verify signature(s)." );
+
+			base.GetOutputText();
+
+			try
+			{
+				if( InputStream != null || readProgressEvent )
+				{
+					TextBuffer strExtraCert = new TextBuffer();
+					CreateTempFileName( strExtraCert );
+					SetInputPath( strExtraCert.H() );
+				}
+
+				// Start the progress bar.
+				ProcessRange( 0, 100, 0, 0 );
+
+				// Find the signature.
+				FindSignatures();
+				ProcessRange( 50, 95, 0, 0 );
+
+				// Verify the signature one-by-one.
+				for( int i = 0; i < signatureList.Count(); i++ )
+				{
+					int begin = 50 + 45 * i / signatureList.Count();
+					int end = 50 + 45 * ( i + 1 ) / signatureList.Count();
+
+					// Used for debug.
+					NotifyInfo( this.FormatWithValue( "Verifying signature {0}:", i ) );
+					SetStartProgress( begin );
+					SetEndProgress( end );
+
+					VerifySignature( ( string ) signatureList.ItemAsText( i ) );
+				}
+
+				ProcessRange( 50, 95, 100, 0 );
+
+				// Finish the progress.
+				ProcessRange( 0, 100, 100, 0 );
+			}
+			finally
+			{
+				NotifyInfo( "Finished verify signature(s)." );
+
+				processMode = 0;
+				DeleteFileQuietly( ( ( XmlOutputWriter ) this ).IsPlatformSecurityEnabled() );
+				SetInputPath( "" );
+			}
+		}
+
+		/// <summary>
+		/// Find all signatures in the XML and store them for verification.
+		/// </summary>
+		private void FindSignatures()
+		{
+			SignatureElementFinder pSigsFinder = new SignatureElementFinder();
+
+			// Start progress bar(5%); 45% progress is kept for the actual parsing followed.
+			this.ReadAhead( 5 );
+			WriteBits( 45 );
+			pSigsFinder.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			pSigsFinder.CopySettingsFrom( this );
+			pSigsFinder.FindSignatureElements( signatureList );
+
+			if( signatureList.Count() == 0 )
+			{
+				throw new PgpException( ErrorUnbalancedDocument, "Cannot find a valid signature in the XML document." );
+			}
+		}
+
+
+		/// <summary>
+		/// Verifies a single signature.
+		/// </summary>
+		/// <param name="strXPath"></param>
+		private void VerifySignature( string strXPath )
+		{
+			int begin = ( ( XmlCryptoUtilities ) this ).GetSyncLock();
+			int end = ( ( XmlCryptoUtilities ) this ).GetPosition2();
+
+			if( keyInfo == null )
+			{
+				keyInfo = new CertificateManager2();
+			}
+			CertificateManager2 TempKeyInfo = new CertificateManager2();
+
+			signatureInfo.ResetFields( true );
+
+			this.ApplyConfig( "" );
+			signatureInfo.signatureXml.m( strXPath );
+
+
+			// Parse the Signature element.
+			ProcessWithFlag( 10, 0 );
+			signatureInfo.ParseSignatureElement( ( TransformProcessor ) this, TempKeyInfo );
+
+			// Show progress
+			ProcessWithFlag( 30, 0 );
+
+			if( signatureInfo.signatureVerifier.jei )
+			{
+				keyInfo = TempKeyInfo;
+			}
+
+			base.ParseLong( "Firing SignatureInfo event." );
+			RaiseSignatureInfoEvent( this.GetCharsetModeValue(), signatureInfo.signatureVerifier.jei );
+
+			base.ParseLong( "SignatureInfo event has returned. The current references are:" );
+			signatureInfo.GetContext();
+
+			// Start verifying signed values now.
+			this.ReadAhead( begin + ( end - begin ) * 35 / 100 );
+			WriteBits( begin + ( end - begin ) * 65 / 100 );
+			VerifyReferenceDigests();
+
+			this.ReadAhead( begin );
+			WriteBits( end );
+			VerifySignatureValue();
+		}
+
+
+		/// <summary>
+		/// Verifies the reference digests of the current signature.
+		/// </summary>
+		private void VerifyReferenceDigests()
+		{
+			NotifyInfo( "Verifying digest value for all references." );
+			ReferenceDigester pSigVerifyer = new ReferenceDigester();
+			pSigVerifyer.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			pSigVerifyer.CopySettingsFrom( this );
+			pSigVerifyer.VerifyDigests( signatureInfo, GetSyncLock(), PopDepth() );
+			NotifyInfo( "Finished verifying digest value for all references." );
+		}
+
+
+
+
+		/// <summary>
+		/// Verifies the signature value of the current signature.
+		/// </summary>
+		private void VerifySignatureValue()
+		{
+			NotifyInfo( "Starting to verify signature value." );
+			// Use different verification module according to algorithm selection.
+			RsaOperation pVerifyRSAPKCS1 = new RsaOperation( null, new object() );
+			DsaSigner pVerifyDSA = new DsaSigner( null, new object() );
+			HashCalculator pVerifyHMAC = new HashCalculator( null, new object() );
+
+			TextBuffer strNSList = new TextBuffer();
+
+			TransformPipe pSInfo = new TransformPipe();
+
+			// 0: RSA-PKCS1;
+			// 1: DSA;
+			// 2: HMAC;
+			int nAlgType = -1;
+			// Show progress.
+			ProcessWithFlag( 70, 0 );
+
+			// Canonicalize the SignedInfo element.
+			pSInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			pSInfo.AddDefaultCanonicalProcessor( signatureInfo.canonicalizationMethod.H(), "SignedInfo", GetSyncLock(), PopDepth(), signatureInfo.inclusiveNamespacePrefixes.H() );
+			pSInfo.SetFirstInput( signatureInfo.signatureXml.H(), true );
+			strNSList.m( pSInfo.GetOutput() );
+
+			// Setup status into inner class
+			if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), RsaSha256Name ) )
+			{
+				pVerifyRSAPKCS1.SetHashAlgorithmId( 2 );
+				nAlgType = 0;
+			}
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), RsaSha1Name ) )
+			{
+				pVerifyRSAPKCS1.SetHashAlgorithmId( 0 );
+				nAlgType = 0;
+			}
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), DsaSha1Name ) )
+			{
+				pVerifyDSA.SetHashId( 0 );
+				nAlgType = 1;
+			}
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), HmacSha1Name ) )
+			{
+				nAlgType = 2;
+			}
+			else
+			{
+				throw new PgpException( 602, this.FormatOne( "Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.H() ) );
+			}
+
+			// Prepare data
+			byte[] signedInfoBytes = StringHelper.Hv( strNSList.H() );
+			byte[] keyBytes = StringHelper.E( signatureInfo.signatureValue.H() );
+
+			// RSA and DSA need a certificate or key value in KeyInfo.
+			if( nAlgType == 0 || nAlgType == 1 )
+			{
+				if( !HasReferenceData( this.keyInfo ) )
+				{
+					throw new PgpException( 611, "Failed to parse certificate: KeyInfo does not contain X509Data or KeyValue." );
+				}
+			}
+
+			// Set different verification status in different algorithm
+			if( nAlgType == 0 )
+			{
+				pVerifyRSAPKCS1.SetSignerCertificate( this.keyInfo );
+				pVerifyRSAPKCS1.SetSignature( keyBytes );
+				pVerifyRSAPKCS1.SetDataBuffer( signedInfoBytes );
+				if( pVerifyRSAPKCS1.Verify() == false )
+				{
+					throw new PgpException( 604, "Failed to verify signature using SignerCert." );
+				}
+			}
+			else if( nAlgType == 1 )
+			{
+				pVerifyDSA.SetSignerCertificate( this.keyInfo );
+				pVerifyDSA.SetSignatureData( keyBytes );
+				pVerifyDSA.SetInputBytes( signedInfoBytes );
+				if( pVerifyDSA.VerifyData() == false )
+				{
+					throw new PgpException( 604, "Failed to verify signature using SignerCert." );
+				}
+			}
+			else
+			{
+				TextBuffer decodingBuffer = new TextBuffer();
+
+				pVerifyHMAC.SetRawOutput( false );
+				pVerifyHMAC.SetHashId( 11 );
+				pVerifyHMAC.SetHashValue( signedInfoBytes );
+				// Set the key
+				if( keyData.j() > 0 )
+				{
+					pVerifyHMAC.SetKey( keyData.D() );
+				}
+				pVerifyHMAC.ProcessInput();
+				decodingBuffer.m( StringHelper.wq( StringHelper.a( pVerifyHMAC.GetFinalResult(), false ) ) );
+				if( !decodingBuffer.rr( signatureInfo.signatureValue.H() ) )
+				{
+					throw new PgpException( 604, "Failed to verify signature." );
+				}
+			}
+			NotifyInfo( "Finished verifying signature value." );
+
+
+			ProcessWithFlag( 90, 0 );
+		}
+
+		private void ComputeReferenceDigests()
+		{
+			// Calculate the digest values of the references.
+			ReferenceDigester pSigVerifyer = new ReferenceDigester();
+
+			this.ReadAhead( 5 );
+			// Set the progress bar range of this sub-operation:
+			WriteBits( 45 );
+			pSigVerifyer.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			pSigVerifyer.CopySettingsFrom( this );
+			pSigVerifyer.ComputeDigests( signatureInfo, GetSyncLock(), PopDepth() );
+		}
+
+		private void BuildSignatureValue()
+		{
+			// Calculate and sign the SignatureValue element
+			this.ProcessRange( 50, 70, 0, 0 );
+			AppendX509Data();
+			signatureInfo.GetSyncLock();
+			this.ProcessRange( 50, 70, 100, 0 );
+		}
+
+		private void AppendX509Data()
+		{
+			// Add the X509Data element into the signature
+			if( x509Data != null )
+			{
+				TextBuffer c14nXMLStr = new TextBuffer();
+
+				c14nXMLStr.O( x509Data.BuildXmlCertificate( false ) );
+				c14nXMLStr.xQ( "\r\n", "" );
+				// It's important to remove \r\n as C14N does.
+				if( c14nXMLStr.rD( "<X509Data>" ) )
+				{
+					signatureInfo.signatureVerifier.jeg.m( c14nXMLStr.H() );
+				}
+				else
+				{
+					signatureInfo.signatureVerifier.a.m( c14nXMLStr.H() );
+				}
+			}
+		}
+
+		private void AppendSignature()
+		{
+			// Append the Signature element to the document.
+			SignatureAppender pSigAppender = new SignatureAppender();
+
+			this.ReadAhead( 75 );
+			// Extend progress bar to the full scale.
+			WriteBits( 95 );
+
+			SetValidateInput( true );
+
+			pSigAppender.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
+			pSigAppender.CopySettingsFrom( this );
+			pSigAppender.AppendSignatureElement( this, xpath.H(), signatureRelationship, GetSyncLock(), PopDepth(), signatureInfo, x509Data, keyData );
+		}
+	}
+}

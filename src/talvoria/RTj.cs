@@ -1,0 +1,12 @@
+namespace talvoria
+{
+    /// <summary>
+    /// Summary description for ProcessorValue.
+    /// </summary>
+    internal sealed class RTj : RVj
+    {
+        public RTj(object g, object j) : base(g, j, 3)
+        {
+        }
+    }
+}

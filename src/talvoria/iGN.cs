@@ -1,0 +1,10 @@
+namespace talvoria {
+    /// <summary>
+    /// Octet string element with tag 22.
+    /// </summary>
+    internal sealed class iGN : iGf {
+        public iGN() {
+            cgg = 22;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace talvoria
+{
+    internal sealed class ikN
+    {
+        public bool I;
+    }
+}

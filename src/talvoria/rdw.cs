@@ -1,0 +1,77 @@
+namespace talvoria
+{
+    internal sealed class RDw : RCD
+    {
+        internal int s;
+        internal byte[] v;
+
+        public RDw(byte[] data)
+        {
+            v = data;
+        }
+
+        public byte[] J()
+        {
+            return v;
+        }
+
+        public override void PC(byte[] data)
+        {
+            EN(data, 0, data.Length);
+        }
+
+        public override void EN(byte[] data, int offset, int count)
+        {
+            // Do we need to realloc extra space?
+            if (count + s > v.Length) {
+                byte[] old = new byte[v.Length];
+                RBH.Y(v, 0, old, 0, (v.Length));
+                v = new byte[count + s];
+                RBH.Y(old, 0, v, 0, (old.Length));
+            }
+            // Data is copied in at the read position s, not after the existing data.
+            RBH.Y(data, offset, v, s, (count));
+        }
+
+        // Need to take care to avoid extending buffer inappropriately
+        // due to never clearing out old data
+        public override int tm()
+        {
+            // Every 64K or so we need to shrink again
+            if (s > 65536) {
+                byte[] remaining = new byte[v.Length - s];
+                RBH.Y(v, s, remaining, 0, (v.Length - s));
+                v = remaining;
+                s = 0;
+            }
+
+            if (s >= v.Length) {
+                return -1;
+            }
+            // Masking gives 0 to 255, keeping -1 free for end of data.
+            return v[s++] & 0xFF; // Strip sign bit
+        }
+
+        public override int kP(byte[] buffer)
+        {
+            return EF(buffer, 0, buffer.Length);
+        }
+
+        public override int EF(byte[] buffer, int offset, int count)
+        {
+            int read = 0;
+            int value = -1;
+            for (; read < count; read++) {
+                value = tm();
+                if (value == -1) {
+                    break;
+                }
+                // A null buffer lets callers skip bytes without copying them.
+                if (buffer != null) {
+                    buffer[offset + read] = (byte) value;
+                }
+            }
+            return read;
+        }
+    }
+}
