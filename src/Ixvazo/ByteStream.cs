@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Ixvazo
 {
-    internal sealed class ByteStream : StreamWrapper
+    internal sealed class ByteStream : ByteStream2
     {
         /// <summary>
         /// MemoryStream over an existing array is fixed-size; writes past its end throw, and the

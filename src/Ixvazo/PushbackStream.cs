@@ -6,7 +6,7 @@ using System.IO;
 /// <summary>
 /// A stream that allows bytes to be pushed back and read again. 
 /// </summary>
-internal sealed class PushbackStream : StreamWrapper
+internal sealed class PushbackStream : ByteStream2
 {
 	private byte[] buffer;
 	private int byteStart;
@@ -15,11 +15,11 @@ internal sealed class PushbackStream : StreamWrapper
 	/// <summary>
 	/// Defaults to a 1024-byte pushback buffer (1 &lt;&lt; 10).
 	/// </summary>
-	internal PushbackStream(StreamWrapper @in) : this(@in, 1 << 10)
+	internal PushbackStream(ByteStream2 @in) : this(@in, 1 << 10)
 	{
 	}
 
-	internal PushbackStream(StreamWrapper @in, int size) : base((Stream)@in)
+	internal PushbackStream(ByteStream2 @in, int size) : base((Stream)@in)
 	{
 	  buffer = new byte[size];
 	  byteStart = 0;

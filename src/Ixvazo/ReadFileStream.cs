@@ -3,7 +3,7 @@ namespace Ixvazo
 using System;
 using System.IO;
 
-internal sealed class ReadFileStream : StreamWrapper
+internal sealed class ReadFileStream : ByteStream2
 {
   /// <summary>
   /// Opens by the token's U() name for shared read; any failure is rethrown as IOException.

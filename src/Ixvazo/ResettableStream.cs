@@ -1,6 +1,6 @@
 namespace Ixvazo
 {
-    internal sealed class ResettableStream : StreamWrapper
+    internal sealed class ResettableStream : ByteStream2
     {
         public ResettableStream()
         { }

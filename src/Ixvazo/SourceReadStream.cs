@@ -3,13 +3,13 @@ using System.IO;
 
 namespace Ixvazo {
 	/// <summary>
-	/// Read-only view over a StreamWrapper. Length, Position, Seek and writes throw, matching
+	/// Read-only view over a ByteStream2. Length, Position, Seek and writes throw, matching
 	/// CanSeek and CanWrite.
 	/// </summary>
 	internal class SourceReadStream : Stream {
-		private StreamWrapper stream;
+		private ByteStream2 stream;
 
-		internal SourceReadStream(StreamWrapper stream) {
+		internal SourceReadStream(ByteStream2 stream) {
 			this.stream = stream;
 		}
 

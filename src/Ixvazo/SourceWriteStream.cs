@@ -3,13 +3,13 @@ using System.IO;
 
 namespace Ixvazo {
 	/// <summary>
-	/// Write-only view over a StreamWrapper. Reads, Seek, Length and Position throw, matching
+	/// Write-only view over a ByteStream2. Reads, Seek, Length and Position throw, matching
 	/// CanRead and CanSeek.
 	/// </summary>
 	internal class SourceWriteStream : Stream {
-		private StreamWrapper stream;
+		private ByteStream2 stream;
 
-		internal SourceWriteStream(StreamWrapper stream) {
+		internal SourceWriteStream(ByteStream2 stream) {
 			this.stream = stream;
 		}
 

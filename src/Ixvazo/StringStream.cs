@@ -1,6 +1,6 @@
 namespace Ixvazo
 {
-    internal sealed class StringStream : StreamWrapper
+    internal sealed class StringStream : ByteStream2
     {
         internal StringStream()
         { }

@@ -11,7 +11,7 @@ internal class TextStreamWriter
 {
   private StreamWriter writer;
 
-  internal TextStreamWriter(StreamWrapper fOut, string charsetName)
+  internal TextStreamWriter(ByteStream2 fOut, string charsetName)
   {
 	// A null or empty charset name falls back to UTF-8 without a byte-order mark.
 	Encoding encoding = DefaultEncoding;

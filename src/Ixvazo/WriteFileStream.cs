@@ -3,7 +3,7 @@ namespace Ixvazo
 using System;
 using System.IO;
 
-internal sealed class WriteFileStream : StreamWrapper
+internal sealed class WriteFileStream : ByteStream2
 {
   /// <summary>
   /// This overload uses d() for the name and truncates, unlike the append overload which uses U().

@@ -1,0 +1,497 @@
+using System;
+using System.Text;
+
+namespace Ixvazo
+{
+    /// <summary>
+    /// Growable byte buffer. Ranges given as two ints are (start, end), end exclusive, unless a
+    /// member says otherwise. Text is converted with the platform default encoding.
+    /// </summary>
+    internal class ByteBuffer2
+    {
+        private byte[] buffer;
+        private int length;
+
+        internal ByteBuffer2(): this(64)
+        { }
+
+        internal ByteBuffer2(int capacity)
+        {
+            buffer = new byte[capacity > 0 ? capacity : 16];
+        }
+
+        internal ByteBuffer2(byte[] data): this(data, 0, data == null ? 0 : data.Length)
+        { }
+
+        /// <summary>
+        /// Copies count bytes of data from offset.
+        /// </summary>
+        internal ByteBuffer2(byte[] data, int offset, int count): this(count)
+        {
+            AppendRange(data, offset, count);
+        }
+
+        private static Encoding TextEncoding
+        {
+            get { return Encoding.GetEncoding(0); }
+        }
+
+        private void EnsureCapacity(int needed)
+        {
+            if (needed <= buffer.Length)
+            {
+                return;
+            }
+            int size = buffer.Length * 2;
+            if (size < needed)
+            {
+                size = needed;
+            }
+            byte[] grown = new byte[size];
+            Buffer.BlockCopy(buffer, 0, grown, 0, length);
+            buffer = grown;
+        }
+
+        // Length
+
+        internal int a()
+        {
+            return length;
+        }
+
+        internal int GetLength()
+        {
+            return length;
+        }
+
+        internal int Size()
+        {
+            return length;
+        }
+
+        // Clearing
+
+        internal void H()
+        {
+            length = 0;
+        }
+
+        internal void Clear()
+        {
+            H();
+        }
+
+        // Contents
+
+        /// <summary>
+        /// Returns a copy of the contents.
+        /// </summary>
+        internal byte[] r()
+        {
+            byte[] result = new byte[length];
+            Buffer.BlockCopy(buffer, 0, result, 0, length);
+            return result;
+        }
+
+        internal byte[] ToArray()
+        {
+            return r();
+        }
+
+        internal byte[] ToByteArray()
+        {
+            return r();
+        }
+
+        /// <summary>
+        /// The backing array itself; only the first a() bytes are contents.
+        /// </summary>
+        internal byte[] Y()
+        {
+            return buffer;
+        }
+
+        internal byte[] GetBuffer()
+        {
+            return buffer;
+        }
+
+        internal string U()
+        {
+            return TextEncoding.GetString(buffer, 0, length);
+        }
+
+        internal string ToText()
+        {
+            return U();
+        }
+
+        internal string w()
+        {
+            return U();
+        }
+
+        /// <summary>
+        /// Replaces the contents with a copy of data.
+        /// </summary>
+        internal ByteBuffer2 K(byte[] data)
+        {
+            H();
+            return O(data);
+        }
+
+        internal ByteBuffer2 Load(byte[] data)
+        {
+            return K(data);
+        }
+
+        // Appending
+
+        internal ByteBuffer2 O(byte[] data)
+        {
+            if (data == null)
+            {
+                return this;
+            }
+            return AppendRange(data, 0, data.Length);
+        }
+
+        internal ByteBuffer2 Append(byte[] data)
+        {
+            return O(data);
+        }
+
+        internal ByteBuffer2 Write(byte[] data)
+        {
+            return O(data);
+        }
+
+        internal ByteBuffer2 C(byte[] data)
+        {
+            return O(data);
+        }
+
+        internal ByteBuffer2 AppendBytes(byte[] data)
+        {
+            return O(data);
+        }
+
+        internal ByteBuffer2 AppendTerminator(byte[] data)
+        {
+            return O(data);
+        }
+
+        /// <summary>
+        /// Appends data[start..end).
+        /// </summary>
+        internal ByteBuffer2 I(byte[] data, int start, int end)
+        {
+            return AppendRange(data, start, end - start);
+        }
+
+        internal ByteBuffer2 Append(byte[] data, int start, int end)
+        {
+            return I(data, start, end);
+        }
+
+        internal ByteBuffer2 Write(byte[] data, int start, int end)
+        {
+            return I(data, start, end);
+        }
+
+        /// <summary>
+        /// Appends count bytes of data from offset.
+        /// </summary>
+        internal ByteBuffer2 AppendRange(byte[] data, int offset, int count)
+        {
+            if (data == null || count <= 0)
+            {
+                return this;
+            }
+            EnsureCapacity(length + count);
+            Buffer.BlockCopy(data, offset, buffer, length, count);
+            length += count;
+            return this;
+        }
+
+        internal ByteBuffer2 j(string text)
+        {
+            if (text == null)
+            {
+                return this;
+            }
+            return O(TextEncoding.GetBytes(text));
+        }
+
+        internal ByteBuffer2 Append(string text)
+        {
+            return j(text);
+        }
+
+        internal ByteBuffer2 N(string text)
+        {
+            return j(text);
+        }
+
+        /// <summary>
+        /// Appends the low 8 bits of value.
+        /// </summary>
+        internal ByteBuffer2 ba(int value)
+        {
+            EnsureCapacity(length + 1);
+            buffer[length++] = (byte)value;
+            return this;
+        }
+
+        internal ByteBuffer2 AppendByte(int value)
+        {
+            return ba(value);
+        }
+
+        internal ByteBuffer2 E(int value)
+        {
+            return ba(value);
+        }
+
+        internal ByteBuffer2 Append(int value)
+        {
+            return ba(value);
+        }
+
+        internal ByteBuffer2 Write(int value)
+        {
+            return ba(value);
+        }
+
+        // Reading
+
+        internal byte bj(int index)
+        {
+            if (index < 0 || index >= length)
+            {
+                throw new IndexOutOfRangeException();
+            }
+            return buffer[index];
+        }
+
+        internal byte ByteAt(int index)
+        {
+            return bj(index);
+        }
+
+        /// <summary>
+        /// Returns a copy of bytes [start..end).
+        /// </summary>
+        internal byte[] V(int start, int end)
+        {
+            if (end > length)
+            {
+                end = length;
+            }
+            if (start < 0)
+            {
+                start = 0;
+            }
+            if (end <= start)
+            {
+                return new byte[0];
+            }
+            byte[] result = new byte[end - start];
+            Buffer.BlockCopy(buffer, start, result, 0, result.Length);
+            return result;
+        }
+
+        internal byte[] ExtractBytes(int start, int end)
+        {
+            return V(start, end);
+        }
+
+        internal byte[] Slice(int start, int end)
+        {
+            return V(start, end);
+        }
+
+        internal byte[] SubArray(int start, int end)
+        {
+            return V(start, end);
+        }
+
+        /// <summary>
+        /// Returns a copy of the bytes from start to the end.
+        /// </summary>
+        internal byte[] bO(int start)
+        {
+            return V(start, length);
+        }
+
+        internal byte[] GetTail(int start)
+        {
+            return V(start, length);
+        }
+
+        internal byte[] SliceFrom(int start)
+        {
+            return V(start, length);
+        }
+
+        // Removing
+
+        /// <summary>
+        /// Removes bytes [start..end).
+        /// </summary>
+        internal ByteBuffer2 F(int start, int end)
+        {
+            if (end > length)
+            {
+                end = length;
+            }
+            if (start < 0)
+            {
+                start = 0;
+            }
+            if (end <= start)
+            {
+                return this;
+            }
+            Buffer.BlockCopy(buffer, end, buffer, start, length - end);
+            length -= end - start;
+            return this;
+        }
+
+        internal ByteBuffer2 Remove(int start, int end)
+        {
+            return F(start, end);
+        }
+
+        internal ByteBuffer2 RemoveRange(int start, int end)
+        {
+            return F(start, end);
+        }
+
+        /// <summary>
+        /// Drops the last count bytes.
+        /// </summary>
+        internal void bX(int count)
+        {
+            length = count >= length ? 0 : length - count;
+        }
+
+        // Searching
+
+        internal int bN(byte[] pattern)
+        {
+            return IndexOf(buffer, pattern, 0, length);
+        }
+
+        internal int IndexOf(byte[] pattern)
+        {
+            return bN(pattern);
+        }
+
+        internal bool bK(byte[] prefix)
+        {
+            if (prefix == null || prefix.Length > length)
+            {
+                return false;
+            }
+            for (int i = 0; i < prefix.Length; i++)
+            {
+                if (buffer[i] != prefix[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Index of pattern in data[start..end), or -1.
+        /// </summary>
+        internal static int IndexOf(byte[] data, byte[] pattern, int start, int end)
+        {
+            if (data == null || pattern == null)
+            {
+                return -1;
+            }
+            if (end > data.Length)
+            {
+                end = data.Length;
+            }
+            for (int i = start < 0 ? 0 : start; i + pattern.Length <= end; i++)
+            {
+                int k = 0;
+                while (k < pattern.Length && data[i + k] == pattern[k])
+                {
+                    k++;
+                }
+                if (k == pattern.Length)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        internal static int IndexOf(byte[] data, byte[] pattern)
+        {
+            return IndexOf(data, pattern, 0, data == null ? 0 : data.Length);
+        }
+
+        internal static int C(byte[] data, byte[] pattern)
+        {
+            return IndexOf(data, pattern);
+        }
+
+        /// <summary>
+        /// True if data begins with prefix.
+        /// </summary>
+        internal static bool StartsWith(byte[] data, byte[] prefix)
+        {
+            if (data == null || prefix == null || prefix.Length > data.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < prefix.Length; i++)
+            {
+                if (data[i] != prefix[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        internal static bool U(byte[] data, byte[] prefix)
+        {
+            return StartsWith(data, prefix);
+        }
+
+        /// <summary>
+        /// Byte-wise equality; two nulls are equal.
+        /// </summary>
+        internal static bool AreEqual(byte[] first, byte[] second)
+        {
+            if (first == null || second == null)
+            {
+                return first == second;
+            }
+            if (first.Length != second.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < first.Length; i++)
+            {
+                if (first[i] != second[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        internal static bool Z(byte[] first, byte[] second)
+        {
+            return AreEqual(first, second);
+        }
+    }
+}

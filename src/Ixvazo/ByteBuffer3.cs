@@ -1,0 +1,173 @@
+using System;
+
+namespace Ixvazo
+{
+    /// <summary>
+    /// Growable byte array. The array returned by D() is always exactly j() bytes long.
+    /// </summary>
+    internal class ByteBuffer3
+    {
+        private byte[] data = new byte[0];
+
+        internal ByteBuffer3()
+        { }
+
+        /// <summary>
+        /// Empties the buffer.
+        /// </summary>
+        internal void g()
+        {
+            data = new byte[0];
+        }
+
+        internal void Reset()
+        {
+            g();
+        }
+
+        internal void Clear()
+        {
+            g();
+        }
+
+        internal byte[] D()
+        {
+            return data;
+        }
+
+        internal byte[] GetBytes()
+        {
+            return data;
+        }
+
+        internal byte[] T()
+        {
+            return data;
+        }
+
+        internal int j()
+        {
+            return data.Length;
+        }
+
+        internal int Length()
+        {
+            return j();
+        }
+
+        internal int GetLength()
+        {
+            return j();
+        }
+
+        /// <summary>
+        /// Replaces the contents; the array is kept, not copied. null empties the buffer.
+        /// </summary>
+        internal void j(byte[] value)
+        {
+            data = value == null ? new byte[0] : value;
+        }
+
+        internal void SetBytes(byte[] value)
+        {
+            j(value);
+        }
+
+        internal void E(byte[] value)
+        {
+            if (value != null)
+            {
+                ni(value, value.Length);
+            }
+        }
+
+        /// <summary>
+        /// Appends the first count bytes of value.
+        /// </summary>
+        internal void ni(byte[] value, int count)
+        {
+            if (value == null || count <= 0)
+            {
+                return;
+            }
+            byte[] joined = new byte[data.Length + count];
+            Buffer.BlockCopy(data, 0, joined, 0, data.Length);
+            Buffer.BlockCopy(value, 0, joined, data.Length, count);
+            data = joined;
+        }
+
+        internal void nb(byte[] value, int count)
+        {
+            ni(value, count);
+        }
+
+        internal void AppendBytes(byte[] value, int count)
+        {
+            ni(value, count);
+        }
+
+        /// <summary>
+        /// Appends the text, one byte per character (low 8 bits).
+        /// </summary>
+        internal void Y(string text)
+        {
+            if (text == null)
+            {
+                return;
+            }
+            byte[] bytes = new byte[text.Length];
+            for (int i = 0; i < text.Length; i++)
+            {
+                bytes[i] = (byte)text[i];
+            }
+            E(bytes);
+        }
+
+        internal void AddText(string text)
+        {
+            Y(text);
+        }
+
+        /// <summary>
+        /// Decodes the contents as base64 in place.
+        /// </summary>
+        internal void Q()
+        {
+            char[] chars = new char[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                chars[i] = (char)data[i];
+            }
+            data = Convert.FromBase64CharArray(chars, 0, chars.Length);
+        }
+
+        /// <summary>
+        /// Returns a copy of the first count bytes.
+        /// </summary>
+        internal byte[] UM(int count)
+        {
+            if (count > data.Length)
+            {
+                count = data.Length;
+            }
+            byte[] head = new byte[count];
+            Buffer.BlockCopy(data, 0, head, 0, count);
+            return head;
+        }
+
+        /// <summary>
+        /// Drops the first count bytes.
+        /// </summary>
+        internal void Ul(int count)
+        {
+            if (count >= data.Length)
+            {
+                data = new byte[0];
+                return;
+            }
+            byte[] rest = new byte[data.Length - count];
+            Buffer.BlockCopy(data, count, rest, 0, rest.Length);
+            data = rest;
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System.Text;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Character buffer for building text (a thin StringBuilder wrapper). yR appends, r() reads
+	/// the text back, y is the current length; the descriptive names forward to the short ones.
+	/// </summary>
+	internal class TextBuffer2
+	{
+		private readonly StringBuilder text;
+
+		public TextBuffer2()
+		{
+			text = new StringBuilder();
+		}
+
+		public TextBuffer2(int capacity)
+		{
+			text = new StringBuilder(capacity > 0 ? capacity : 16);
+		}
+
+		public TextBuffer2(string initial)
+		{
+			text = new StringBuilder(initial ?? "");
+		}
+
+		/// <summary>Number of characters held.</summary>
+		public int y
+		{
+			get { return text.Length; }
+		}
+
+		/// <summary>Appends the text (null appends nothing).</summary>
+		public void yR(string value)
+		{
+			if (value != null) text.Append(value);
+		}
+
+		/// <summary>Appends a single character.</summary>
+		public void yR(char value)
+		{
+			text.Append(value);
+		}
+
+		public void Append(string value) { yR(value); }
+		public void Append(char value) { yR(value); }
+
+		/// <summary>Appends count characters of the array starting at offset.</summary>
+		public void Wy(char[] chars, int offset, int count)
+		{
+			if (chars != null && count > 0) text.Append(chars, offset, count);
+		}
+
+		/// <summary>The text held.</summary>
+		public string r() { return text.ToString(); }
+		public string GetText() { return r(); }
+		public string ToText() { return r(); }
+		public override string ToString() { return r(); }
+
+		/// <summary>Truncates (or pads with NUL) the text to the given length; r(0) empties it.</summary>
+		public void r(int newLength)
+		{
+			text.Length = newLength < 0 ? 0 : newLength;
+		}
+	}
+}
