@@ -1341,24 +1341,23 @@ namespace Ixvazo
 				processingState = ((!c) ? 3 : 2);
 			}
 			pendingInput.ni(n, aa);
-			int num7;
 			if (flag && !c && includeAuthTag)
 			{
-				num7 = (pendingInput.j() - num3) / num5 - 1;
+				num2 = ((pendingInput.j() - num3) / num5 - 1) * num5;
 			}
 			else if (flag3 && !c && includeAuthTag)
 			{
-				num7 = (pendingInput.j() - authTagLength / 8) / num5 - 1;
+				num2 = ((pendingInput.j() - authTagLength / 8) / num5 - 1) * num5;
 			}
 			else if (flag2 || (IsReady() == 8 && IsWindowsPlatform() == 2))
 			{
-				num7 = pendingInput.j();
+				// Stream ciphers pass every buffered byte through; there is no block to hold back.
+				num2 = pendingInput.j();
 			}
 			else
 			{
-				num7 = pendingInput.j() / num5 - 1;
+				num2 = (pendingInput.j() / num5 - 1) * num5;
 			}
-			num2 = num7 * num5;
 			if (num2 > 0)
 			{
 				try

@@ -18,6 +18,50 @@ internal class PgpException : Exception
 	this.text = message;
 	this.code = code;
   }
+  public PgpException(Exception cause) : this(cause, X(cause), w(cause)) { }
+  public PgpException(Exception cause, int code, string message) : base(message, cause)
+  {
+	this.text = message;
+	this.code = code;
+  }
+
+  /// <summary>
+  /// Message of any exception: the stored text of a PgpException, otherwise Exception.Message.
+  /// </summary>
+  internal static string w(Exception error)
+  {
+	if (error == null) return "";
+	if (error is PgpException) return ((PgpException) error).N();
+	return error.Message;
+  }
+
+  /// <summary>
+  /// With withCauses set, the messages of the inner exceptions follow, each after ": ".
+  /// </summary>
+  internal static string w(Exception error, bool withCauses)
+  {
+	string message = w(error);
+	if (withCauses && error != null)
+	{
+	  for (Exception cause = error.InnerException; cause != null; cause = cause.InnerException)
+	  {
+		message += ": " + w(cause);
+	  }
+	}
+	return message;
+  }
+
+  /// <summary>
+  /// Error code of any exception: the code of a PgpException or CryptoException, the socket error
+  /// of a SocketException, otherwise -1.
+  /// </summary>
+  internal static int X(Exception error)
+  {
+	if (error is PgpException) return ((PgpException) error).E();
+	if (error is CryptoException) return ((CryptoException) error).GetErrorCode();
+	if (error is System.Net.Sockets.SocketException) return ((System.Net.Sockets.SocketException) error).ErrorCode;
+	return -1;
+  }
 
   internal string N() { return text; }
   internal string GetMessageText() { return text; }

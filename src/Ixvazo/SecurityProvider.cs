@@ -27,6 +27,7 @@ namespace Ixvazo
         protected internal const int FlagSmall = 0x10000;
         protected internal const int FlagSmallest = 0x4000;
         public static byte[] EmptyBytes = new byte[0];
+        protected internal const int BufferSize = FlagMedium;
         public static char[] EmptyChars = new char[0];
         public const string EmptyString = "";
         public const int CarriageReturnCode = 13;
@@ -67,6 +68,11 @@ namespace Ixvazo
         public static string BackslashString;
         public static bool PlatformSecurityApiEnabled;
         public static bool FipsCompliantEnabled = false;
+
+        public static byte[] EmptyBytes2 => EmptyBytes;
+
+        public static bool FipsMode => FipsCompliantEnabled;
+
         protected internal static bool WeakAlgorithmsAllowed = true;
         protected internal static bool DefaultSecurityFlag = true;
         protected internal static int RngAlgorithm = 1;

@@ -1,0 +1,59 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Charset settings of a component: the charset name used to turn text into bytes and back,
+	/// and the charset mode (0 by default, 1 on systems whose default code page is 932).
+	/// </summary>
+	internal class ParseResult
+	{
+		public const string DefaultCharset = "UTF-8";
+
+		private string charset;
+
+		private int charsetMode;
+
+		private bool strict;
+
+		/// <summary>
+		/// With strict set, an unknown charset name is refused when it is set.
+		/// </summary>
+		public ParseResult(bool strict)
+		{
+			this.strict = strict;
+			charset = DefaultCharset;
+			charsetMode = 0;
+		}
+
+		/// <summary>
+		/// Sets the charset name; null or empty restores the default.
+		/// </summary>
+		public void K(string value)
+		{
+			if (value == null || value.Trim().Length == 0)
+			{
+				charset = DefaultCharset;
+				return;
+			}
+			if (strict)
+			{
+				TextEncoder.GetEncoding(value);
+			}
+			charset = value.Trim();
+		}
+
+		public string F()
+		{
+			return charset;
+		}
+
+		public void r(int mode)
+		{
+			charsetMode = mode;
+		}
+
+		public int w()
+		{
+			return charsetMode;
+		}
+	}
+}
