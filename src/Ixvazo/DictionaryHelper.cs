@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace Ixvazo
@@ -113,11 +116,15 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Wakes every thread waiting on the monitor of the object; the caller must hold the lock.
+		/// Wakes every thread waiting on the monitor of the object. The lock is taken here, so the
+		/// caller need not hold it.
 		/// </summary>
 		public static void w(object monitor)
 		{
-			Monitor.PulseAll(monitor);
+			lock (monitor)
+			{
+				Monitor.PulseAll(monitor);
+			}
 		}
 
 		public static void PulseAll(object monitor)
@@ -125,21 +132,32 @@ namespace Ixvazo
 			w(monitor);
 		}
 
-		/// <summary>
-		/// Wakes one thread waiting on the monitor of the object; the caller must hold the lock.
-		/// </summary>
-		public static void Notify(object monitor)
+		public static void Commit(object monitor)
 		{
-			Monitor.Pulse(monitor);
+			w(monitor);
 		}
 
 		/// <summary>
-		/// Releases the lock and waits up to the given milliseconds for a pulse; 0 waits without
-		/// limit.
+		/// Wakes one thread waiting on the monitor of the object; the lock is taken here.
+		/// </summary>
+		public static void Notify(object monitor)
+		{
+			lock (monitor)
+			{
+				Monitor.Pulse(monitor);
+			}
+		}
+
+		/// <summary>
+		/// Releases the lock (taken here if the caller does not hold it) and waits up to the given
+		/// milliseconds for a pulse; 0 or less waits without limit.
 		/// </summary>
 		public static void H(object monitor, int milliseconds)
 		{
-			Monitor.Wait(monitor, milliseconds <= 0 ? Timeout.Infinite : milliseconds);
+			lock (monitor)
+			{
+				Monitor.Wait(monitor, milliseconds <= 0 ? Timeout.Infinite : milliseconds);
+			}
 		}
 
 		public static void Wait(object monitor, int milliseconds)
@@ -160,6 +178,171 @@ namespace Ixvazo
 		public static Thread GetCurrentThread()
 		{
 			return X();
+		}
+		/// <summary>
+		/// Text reader over the stream in the named charset (UTF-8 when the name is empty).
+		/// </summary>
+		public static TextReader C(Stream stream, string charset)
+		{
+			return new StreamReader(stream, TextEncoder.GetEncoding(charset));
+		}
+
+		/// <summary>
+		/// Moves a file (or a directory), replacing an existing target file; false when the move
+		/// fails.
+		/// </summary>
+		public static bool MoveFile(string source, string target)
+		{
+			try
+			{
+				if (Directory.Exists(source))
+				{
+					Directory.Move(source, target);
+				}
+				else
+				{
+					File.Move(source, target, true);
+				}
+				return true;
+			}
+			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The path joined to the base path; an absolute path is returned as it is.
+		/// </summary>
+		public static string j(string basePath, string path)
+		{
+			return Path.Combine(basePath, path);
+		}
+
+		/// <summary>
+		/// Name of the local host.
+		/// </summary>
+		public static string F()
+		{
+			return Dns.GetHostName();
+		}
+
+		public static string GetLocalHostName()
+		{
+			return F();
+		}
+
+		/// <summary>
+		/// First IPv4 address of the local host (an IPv6 one when there is none), or 127.0.0.1.
+		/// </summary>
+		public static string B()
+		{
+			try
+			{
+				IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
+				IPAddress found = null;
+				for (int i = 0; i < addresses.Length; i++)
+				{
+					if (IPAddress.IsLoopback(addresses[i]))
+					{
+						continue;
+					}
+					if (addresses[i].AddressFamily == AddressFamily.InterNetwork)
+					{
+						return addresses[i].ToString();
+					}
+					if (found == null)
+					{
+						found = addresses[i];
+					}
+				}
+				if (found != null)
+				{
+					return found.ToString();
+				}
+			}
+			catch (SocketException)
+			{
+			}
+			return IPAddress.Loopback.ToString();
+		}
+
+		/// <summary>
+		/// Address of the host as text, of the wanted family when the host has one; a host given as
+		/// an address is returned unchanged.
+		/// </summary>
+		public static string F(string host, bool useIPv6)
+		{
+			IPAddress address;
+			if (IPAddress.TryParse(host, out address))
+			{
+				return host;
+			}
+			IPAddress[] addresses = Dns.GetHostAddresses(host);
+			AddressFamily family = useIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
+			for (int i = 0; i < addresses.Length; i++)
+			{
+				if (addresses[i].AddressFamily == family)
+				{
+					return addresses[i].ToString();
+				}
+			}
+			if (addresses.Length == 0)
+			{
+				throw new SocketException((int)SocketError.HostNotFound);
+			}
+			return addresses[0].ToString();
+		}
+
+		/// <summary>
+		/// Every address of the host as text.
+		/// </summary>
+		public static string[] ResolveAddresses(string host)
+		{
+			IPAddress[] addresses = Dns.GetHostAddresses(host);
+			string[] result = new string[addresses.Length];
+			for (int i = 0; i < addresses.Length; i++)
+			{
+				result[i] = addresses[i].ToString();
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Remote address of a connected socket as text.
+		/// </summary>
+		public static string U(Socket socket)
+		{
+			return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
+		}
+
+		public static string GetRemoteAddress(Socket socket)
+		{
+			return U(socket);
+		}
+
+		/// <summary>
+		/// Remote port of a connected socket.
+		/// </summary>
+		public static int j(Socket socket)
+		{
+			return ((IPEndPoint)socket.RemoteEndPoint).Port;
+		}
+
+		public static int GetRemotePort(Socket socket)
+		{
+			return j(socket);
+		}
+
+		/// <summary>
+		/// Local port a socket is bound to.
+		/// </summary>
+		public static int D(Socket socket)
+		{
+			return ((IPEndPoint)socket.LocalEndPoint).Port;
 		}
 	}
 }

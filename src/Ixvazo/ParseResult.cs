@@ -41,9 +41,59 @@ namespace Ixvazo
 			charset = value.Trim();
 		}
 
+		public void SetCharset(string value)
+		{
+			K(value);
+		}
+
 		public string F()
 		{
 			return charset;
+		}
+
+		public string GetCharset()
+		{
+			return F();
+		}
+
+		/// <summary>
+		/// The text as bytes in the charset.
+		/// </summary>
+		public byte[] N(string text)
+		{
+			return TextEncoder.Encode(text, charset);
+		}
+
+		public byte[] EncodeText(string text)
+		{
+			return N(text);
+		}
+
+		public byte[] GetBytes(string text)
+		{
+			return N(text);
+		}
+
+		/// <summary>
+		/// The bytes read as text in the charset.
+		/// </summary>
+		public string GetString(byte[] data)
+		{
+			return TextEncoder.Decode(data, charset);
+		}
+
+		public string GetString(byte[] data, int offset, int count)
+		{
+			if (data == null || count <= 0)
+			{
+				return "";
+			}
+			return TextEncoder.GetEncoding(charset).GetString(data, offset, count);
+		}
+
+		public string a(byte[] data, int offset, int count)
+		{
+			return GetString(data, offset, count);
 		}
 
 		public void r(int mode)
