@@ -150,13 +150,14 @@ namespace Ixvazo
 
 		/// <summary>
 		/// Releases the lock (taken here if the caller does not hold it) and waits up to the given
-		/// milliseconds for a pulse; 0 or less waits without limit.
+		/// milliseconds for a pulse. 0 only gives other threads the lock (and lets a pending
+		/// interrupt surface); a negative value waits without limit.
 		/// </summary>
 		public static void H(object monitor, int milliseconds)
 		{
 			lock (monitor)
 			{
-				Monitor.Wait(monitor, milliseconds <= 0 ? Timeout.Infinite : milliseconds);
+				Monitor.Wait(monitor, milliseconds < 0 ? Timeout.Infinite : milliseconds);
 			}
 		}
 
