@@ -12,15 +12,15 @@ namespace Ixvazo {
         /// Uses the BCryptNative.cej derivation function with no hash or extra data. The result of
         /// that function is byte-reversed before it is returned.
         /// </summary>
-        public static byte[] DeriveSecret(BigNumber peerPublicValue, BigNumber publicValue, BigNumber privateValue, BigNumber prime, BigNumber generator) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.cej, null, null, null);
+        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.cej, null, null, null);
 
         /// <summary>
         /// Uses the BCryptNative.j derivation function, which takes a hash name and optional bytes
         /// to prepend and append.
         /// </summary>
-        public static byte[] DeriveSecret(BigNumber peerPublicValue, BigNumber publicValue, BigNumber privateValue, BigNumber prime, BigNumber generator, string hashAlgorithm, byte[] prepend, byte[] append) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.j, hashAlgorithm, prepend, append);
+        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator, string hashAlgorithm, byte[] prepend, byte[] append) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.j, hashAlgorithm, prepend, append);
 
-        public static byte[] DeriveSecret(BigNumber peerPublicValue, BigNumber publicValue, BigNumber privateValue, BigNumber prime, BigNumber generator, string kdf, string hashAlgorithm, byte[] prepend, byte[] append) {
+        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator, string kdf, string hashAlgorithm, byte[] prepend, byte[] append) {
             IntPtr algorithm = IntPtr.Zero;
             IntPtr peerKey = IntPtr.Zero;
             IntPtr keyPair = IntPtr.Zero;

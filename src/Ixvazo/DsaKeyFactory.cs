@@ -24,34 +24,34 @@ namespace Ixvazo {
         /// Shares the p, q and g triple between public and private keys.
         /// </summary>
         private sealed class DsaParameters : IGroupFactory {
-            private BigNumber prime;
-            private BigNumber subprime;
-            private BigNumber generator;
+            private BigIntegerValue prime;
+            private BigIntegerValue subprime;
+            private BigIntegerValue generator;
 
-            internal DsaParameters(BigNumber prime, BigNumber subprime, BigNumber generator) {
+            internal DsaParameters(BigIntegerValue prime, BigIntegerValue subprime, BigIntegerValue generator) {
                 this.prime = prime;
                 this.subprime = subprime;
                 this.generator = generator;
             }
 
-            public BigNumber Prime() => prime;
+            public BigIntegerValue Prime() => prime;
 
-            public BigNumber Subprime() => subprime;
+            public BigIntegerValue Subprime() => subprime;
 
-            public BigNumber Generator() => generator;
+            public BigIntegerValue Generator() => generator;
         }
 
         /// <summary>
         /// DSA public key that encodes itself as DER SubjectPublicKeyInfo.
         /// </summary>
         private sealed class DsaPublicKey : IContainer, IGroupProvider, IPublicKey, IReadable {
-            private BigNumber publicValue;
+            private BigIntegerValue publicValue;
             private IGroupFactory parameters;
             internal DsaPublicKey(DsaPublicKeySpec spec) {
                 publicValue = spec.PublicValue();
                 parameters = new DsaParameters(spec.Prime(), spec.Subprime(), spec.Generator());
             }
-            public BigNumber PublicValue() => publicValue;
+            public BigIntegerValue PublicValue() => publicValue;
 
             public IGroupFactory Parameters() => parameters;
 
@@ -99,7 +99,7 @@ namespace Ixvazo {
         /// DSA private key, encoded as PKCS#8 with the INTEGER x inside an OCTET STRING.
         /// </summary>
         private sealed class DsaPrivateKey : IRecordProvider, IGroupProvider, IPrivateKey, IReadable {
-            private BigNumber privateValue;
+            private BigIntegerValue privateValue;
             private IGroupFactory parameters;
 
             internal DsaPrivateKey(DsaPrivateKeySpec spec) {
@@ -107,7 +107,7 @@ namespace Ixvazo {
                 parameters = new DsaParameters(spec.Prime(), spec.Subprime(), spec.Generator());
             }
 
-            public BigNumber PrivateValue() => privateValue;
+            public BigIntegerValue PrivateValue() => privateValue;
 
             public IGroupFactory Parameters() => parameters;
 

@@ -3,27 +3,27 @@ namespace Ixvazo {
     /// Holds a DSA private value x together with the domain parameters p, q and g.
     /// </summary>
     internal sealed class DsaPrivateKeySpec : AsymmetricKeyParameters {
-        private BigNumber privateValue;
+        private BigIntegerValue privateValue;
 
-        private BigNumber prime;
+        private BigIntegerValue prime;
 
-        private BigNumber subprime;
+        private BigIntegerValue subprime;
 
-        private BigNumber generator;
+        private BigIntegerValue generator;
 
-        public DsaPrivateKeySpec(BigNumber privateValue, BigNumber prime, BigNumber subprime, BigNumber generator) {
+        public DsaPrivateKeySpec(BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue subprime, BigIntegerValue generator) {
             this.privateValue = privateValue;
             this.prime = prime;
             this.subprime = subprime;
             this.generator = generator;
         }
 
-        public BigNumber PrivateValue() => privateValue;
+        public BigIntegerValue PrivateValue() => privateValue;
 
-        public BigNumber Prime() => prime;
+        public BigIntegerValue Prime() => prime;
 
-        public BigNumber Subprime() => subprime;
+        public BigIntegerValue Subprime() => subprime;
 
-        public BigNumber Generator() => generator;
+        public BigIntegerValue Generator() => generator;
     }
 }

@@ -3,23 +3,23 @@ namespace Ixvazo {
     /// Holds a DSA public value y together with the domain parameters p, q and g.
     /// </summary>
     internal sealed class DsaPublicKeySpec : AsymmetricKeyParameters {
-        private BigNumber publicValue;
-        private BigNumber prime;
-        private BigNumber subprime;
-        private BigNumber generator;
+        private BigIntegerValue publicValue;
+        private BigIntegerValue prime;
+        private BigIntegerValue subprime;
+        private BigIntegerValue generator;
 
-        public DsaPublicKeySpec(BigNumber publicValue, BigNumber prime, BigNumber subprime, BigNumber generator) {
+        public DsaPublicKeySpec(BigIntegerValue publicValue, BigIntegerValue prime, BigIntegerValue subprime, BigIntegerValue generator) {
             this.publicValue = publicValue;
             this.prime = prime;
             this.subprime = subprime;
             this.generator = generator;
         }
-        public BigNumber PublicValue() => publicValue;
+        public BigIntegerValue PublicValue() => publicValue;
 
-        public BigNumber Prime() => prime;
+        public BigIntegerValue Prime() => prime;
 
-        public BigNumber Subprime() => subprime;
+        public BigIntegerValue Subprime() => subprime;
 
-        public BigNumber Generator() => generator;
+        public BigIntegerValue Generator() => generator;
     }
 }

@@ -7,11 +7,11 @@ namespace Ixvazo {
     /// </summary>
     internal sealed class EcCurve {
         private ICounter2 field;
-        private BigNumber coefficientA;
-        private BigNumber coefficientB;
+        private BigIntegerValue coefficientA;
+        private BigIntegerValue coefficientB;
         private byte[] seed;
 
-        public EcCurve(ICounter2 field, BigNumber coefficientA, BigNumber coefficientB, byte[] seed) {
+        public EcCurve(ICounter2 field, BigIntegerValue coefficientA, BigIntegerValue coefficientB, byte[] seed) {
             if (field == null)
                 throw new NullReferenceException("field is null");
             if (coefficientA == null)
@@ -31,9 +31,9 @@ namespace Ixvazo {
 
         public ICounter2 Field() => field;
 
-        public BigNumber CoefficientA() => coefficientA;
+        public BigIntegerValue CoefficientA() => coefficientA;
 
-        public BigNumber CoefficientB() => coefficientB;
+        public BigIntegerValue CoefficientB() => coefficientB;
 
         public byte[] Seed() => (seed != null) ? StringUtil.N(seed) : null;
 
@@ -56,7 +56,7 @@ namespace Ixvazo {
         /// <summary>
         /// Only prime fields are checked: a coefficient must be below p and must not be negative.
         /// </summary>
-        private static void ValidateCoefficient(ICounter2 field, BigNumber coefficient, string name) {
+        private static void ValidateCoefficient(ICounter2 field, BigIntegerValue coefficient, string name) {
             if (field is PrimeField) {
                 // Requires p to compare greater than the coefficient, where 1 means greater.
                 if (((PrimeField)field).Characteristic().rD(coefficient) != 1)

@@ -7,10 +7,10 @@ namespace Ixvazo {
     internal sealed class EcDomainParameters {
         private EcCurve curve;
         private EcPoint generator;
-        private BigNumber order;
+        private BigIntegerValue order;
         private int cofactor;
 
-        public EcDomainParameters(EcCurve curve, EcPoint generator, BigNumber order, int cofactor) {
+        public EcDomainParameters(EcCurve curve, EcPoint generator, BigIntegerValue order, int cofactor) {
             if (curve == null)
                 throw new NullReferenceException("Curve is null");
             if (generator == null)
@@ -33,7 +33,7 @@ namespace Ixvazo {
 
         public EcPoint Generator() => generator;
 
-        public BigNumber Order() => order;
+        public BigIntegerValue Order() => order;
 
         public int Cofactor() => cofactor;
     }

@@ -6,12 +6,12 @@ namespace Ixvazo {
     /// </summary>
     internal sealed class EcPoint {
         public static readonly EcPoint Infinity = new EcPoint();
-        private BigNumber x;
-        private BigNumber y;
+        private BigIntegerValue x;
+        private BigIntegerValue y;
         private EcPoint() {
             x = y = null;
         }
-        public EcPoint(BigNumber x, BigNumber y) {
+        public EcPoint(BigIntegerValue x, BigIntegerValue y) {
             if (x == null || y == null)
                 throw new NullReferenceException("Affine coordinate x or y is null");
 
@@ -19,9 +19,9 @@ namespace Ixvazo {
             this.y = y;
         }
 
-        public BigNumber AffineX() => x;
+        public BigIntegerValue AffineX() => x;
 
-        public BigNumber AffineY() => y;
+        public BigIntegerValue AffineY() => y;
 
         public override bool Equals(object obj) {
             if (obj == null)

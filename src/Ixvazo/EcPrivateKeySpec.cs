@@ -5,10 +5,10 @@ namespace Ixvazo {
     /// The private scalar and the parameters must be non-null. No range check is done.
     /// </summary>
     internal sealed class EcPrivateKeySpec : AsymmetricKeyParameters {
-        private BigNumber privateValue;
+        private BigIntegerValue privateValue;
         private EcDomainParameters parameters;
 
-        public EcPrivateKeySpec(BigNumber privateValue, EcDomainParameters parameters) {
+        public EcPrivateKeySpec(BigIntegerValue privateValue, EcDomainParameters parameters) {
             if (privateValue == null)
                 throw new NullReferenceException("S is null");
             if (parameters == null)
@@ -18,7 +18,7 @@ namespace Ixvazo {
             this.parameters = parameters;
         }
 
-        public BigNumber PrivateValue() => privateValue;
+        public BigIntegerValue PrivateValue() => privateValue;
 
         public EcDomainParameters DomainParameters() => parameters;
     }

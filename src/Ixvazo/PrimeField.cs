@@ -5,9 +5,9 @@ namespace Ixvazo {
     /// Prime field defined by a positive prime p. BitLength is the bit length of p.
     /// </summary>
     internal sealed class PrimeField : ICounter2 {
-        private BigNumber prime;
+        private BigIntegerValue prime;
 
-        public PrimeField(BigNumber prime) {
+        public PrimeField(BigIntegerValue prime) {
             if (prime == null)
                 throw new NullReferenceException("P is null");
             if (prime.F() != 1)
@@ -18,7 +18,7 @@ namespace Ixvazo {
 
         public int BitLength() => prime.j();
 
-        public BigNumber Characteristic() => prime;
+        public BigIntegerValue Characteristic() => prime;
 
         public override bool Equals(object obj) {
             if (obj == null)

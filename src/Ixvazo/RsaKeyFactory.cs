@@ -32,16 +32,16 @@ namespace Ixvazo {
         /// RSA public key that encodes itself as DER SubjectPublicKeyInfo.
         /// </summary>
         private sealed class RsaPublicKey : IItemProvider, IPublicKey, IReadable, IFactory {
-            private BigNumber modulus;
-            private BigNumber publicExponent;
+            private BigIntegerValue modulus;
+            private BigIntegerValue publicExponent;
 
             internal RsaPublicKey(RsaPublicKeySpec spec) {
                 modulus = spec.Modulus();
                 publicExponent = spec.PublicExponent();
             }
-            public BigNumber PublicExponent() => publicExponent;
+            public BigIntegerValue PublicExponent() => publicExponent;
 
-            public BigNumber Modulus() => modulus;
+            public BigIntegerValue Modulus() => modulus;
 
             /// <summary>
             /// AlgorithmIdentifier holding the rsaEncryption OID and NULL parameters.
@@ -87,16 +87,16 @@ namespace Ixvazo {
         /// RSA private key holding only the modulus and exponent. Encode returns null.
         /// </summary>
         private sealed class RsaPrivateKey : IValueProvider, IPrivateKey, IReadable, IFactory {
-            private BigNumber modulus;
-            private BigNumber publicExponent;
+            private BigIntegerValue modulus;
+            private BigIntegerValue publicExponent;
             internal RsaPrivateKey(RsaPrivateKeySpec spec) {
                 modulus = spec.Modulus();
                 publicExponent = spec.PublicExponent();
             }
 
-            public BigNumber PublicExponent() => publicExponent;
+            public BigIntegerValue PublicExponent() => publicExponent;
 
-            public BigNumber Modulus() => modulus;
+            public BigIntegerValue Modulus() => modulus;
 
             public byte[] Encode() {
                 return null;
@@ -116,14 +116,14 @@ namespace Ixvazo {
         /// RSA private key with CRT components, encoded as PKCS#8 wrapping a PKCS#1 RSAPrivateKey.
         /// </summary>
         private sealed class RsaCrtPrivateKey : IFullProvider, IValueProvider, IPrivateKey, IReadable, IFactory {
-            private BigNumber modulus;
-            private BigNumber publicExponent;
-            private BigNumber privateExponent;
-            private BigNumber prime1;
-            private BigNumber prime2;
-            private BigNumber exponent1;
-            private BigNumber exponent2;
-            private BigNumber coefficient;
+            private BigIntegerValue modulus;
+            private BigIntegerValue publicExponent;
+            private BigIntegerValue privateExponent;
+            private BigIntegerValue prime1;
+            private BigIntegerValue prime2;
+            private BigIntegerValue exponent1;
+            private BigIntegerValue exponent2;
+            private BigIntegerValue coefficient;
 
             internal RsaCrtPrivateKey(RsaCrtPrivateKeySpec spec) {
                 modulus = spec.Modulus();
@@ -136,21 +136,21 @@ namespace Ixvazo {
                 exponent2 = spec.Exponent2();
                 coefficient = spec.Coefficient();
             }
-            public BigNumber PrivateExponent() => privateExponent;
+            public BigIntegerValue PrivateExponent() => privateExponent;
 
-            public BigNumber Prime1() => prime1;
+            public BigIntegerValue Prime1() => prime1;
 
-            public BigNumber Prime2() => prime2;
+            public BigIntegerValue Prime2() => prime2;
 
-            public BigNumber Exponent1() => exponent1;
+            public BigIntegerValue Exponent1() => exponent1;
 
-            public BigNumber Exponent2() => exponent2;
+            public BigIntegerValue Exponent2() => exponent2;
 
-            public BigNumber Coefficient() => coefficient;
+            public BigIntegerValue Coefficient() => coefficient;
 
-            public BigNumber PublicExponent() => publicExponent;
+            public BigIntegerValue PublicExponent() => publicExponent;
 
-            public BigNumber Modulus() => modulus;
+            public BigIntegerValue Modulus() => modulus;
 
             public byte[] Encode() {
                 BerCodec algorithm = new BerCodec();

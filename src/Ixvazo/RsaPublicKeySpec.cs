@@ -3,14 +3,14 @@ namespace Ixvazo {
     /// Holds the modulus and public exponent of an RSA public key.
     /// </summary>
     internal sealed class RsaPublicKeySpec : AsymmetricKeyParameters {
-        private BigNumber modulus;
-        private BigNumber publicExponent;
-        public RsaPublicKeySpec(BigNumber modulus, BigNumber publicExponent) {
+        private BigIntegerValue modulus;
+        private BigIntegerValue publicExponent;
+        public RsaPublicKeySpec(BigIntegerValue modulus, BigIntegerValue publicExponent) {
             this.modulus = modulus;
             this.publicExponent = publicExponent;
         }
-        public BigNumber Modulus() => modulus;
+        public BigIntegerValue Modulus() => modulus;
 
-        public BigNumber PublicExponent() => publicExponent;
+        public BigIntegerValue PublicExponent() => publicExponent;
     }
 }

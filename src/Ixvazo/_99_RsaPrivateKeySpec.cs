@@ -3,30 +3,30 @@ namespace Ixvazo {
     /// Holds only the modulus and exponent, with no CRT components.
     /// </summary>
     internal class RsaPrivateKeySpec : AsymmetricKeyParameters {
-        private BigNumber modulus;
-        private BigNumber publicExponent;
+        private BigIntegerValue modulus;
+        private BigIntegerValue publicExponent;
 
-        public RsaPrivateKeySpec(BigNumber modulus, BigNumber publicExponent) {
+        public RsaPrivateKeySpec(BigIntegerValue modulus, BigIntegerValue publicExponent) {
             this.modulus = modulus;
             this.publicExponent = publicExponent;
         }
 
-        public BigNumber Modulus() => modulus;
+        public BigIntegerValue Modulus() => modulus;
 
-        public BigNumber PublicExponent() => publicExponent;
+        public BigIntegerValue PublicExponent() => publicExponent;
     }
     /// <summary>
     /// Adds the private exponent, both primes, both CRT exponents and the coefficient.
     /// </summary>
     internal sealed class RsaCrtPrivateKeySpec : RsaPrivateKeySpec {
-        private BigNumber privateExponent;
-        private BigNumber prime1;
-        private BigNumber prime2;
-        private BigNumber exponent1;
-        private BigNumber exponent2;
-        private BigNumber coefficient;
+        private BigIntegerValue privateExponent;
+        private BigIntegerValue prime1;
+        private BigIntegerValue prime2;
+        private BigIntegerValue exponent1;
+        private BigIntegerValue exponent2;
+        private BigIntegerValue coefficient;
 
-        public RsaCrtPrivateKeySpec(BigNumber modulus, BigNumber privateExponent, BigNumber publicExponent, BigNumber prime1, BigNumber prime2, BigNumber exponent1, BigNumber exponent2, BigNumber coefficient) : base(modulus, publicExponent) {
+        public RsaCrtPrivateKeySpec(BigIntegerValue modulus, BigIntegerValue privateExponent, BigIntegerValue publicExponent, BigIntegerValue prime1, BigIntegerValue prime2, BigIntegerValue exponent1, BigIntegerValue exponent2, BigIntegerValue coefficient) : base(modulus, publicExponent) {
             this.privateExponent = privateExponent;
             this.prime1 = prime1;
             this.prime2 = prime2;
@@ -35,20 +35,20 @@ namespace Ixvazo {
             this.coefficient = coefficient;
         }
 
-        public BigNumber PrivateExponent() => privateExponent;
+        public BigIntegerValue PrivateExponent() => privateExponent;
 
-        public BigNumber Prime1() => prime1;
+        public BigIntegerValue Prime1() => prime1;
 
-        public BigNumber Prime2() => prime2;
+        public BigIntegerValue Prime2() => prime2;
 
         /// <summary>
         /// Hides the base accessor and returns exponent1. The base public exponent is reached only
         /// through a cast to RsaPrivateKeySpec.
         /// </summary>
-        public new BigNumber PublicExponent() => exponent1;
+        public new BigIntegerValue PublicExponent() => exponent1;
 
-        public BigNumber Exponent2() => exponent2;
+        public BigIntegerValue Exponent2() => exponent2;
 
-        public BigNumber Coefficient() => coefficient;
+        public BigIntegerValue Coefficient() => coefficient;
     }
 }
