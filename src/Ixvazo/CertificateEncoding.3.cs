@@ -1023,7 +1023,7 @@ namespace Ixvazo
                     BigIntegerValue p = new BigIntegerValue(1, domain.First.content);
                     BigIntegerValue q = new BigIntegerValue(1, domain.Second.content);
                     BigIntegerValue g = new BigIntegerValue(1, domain.Third.content);
-                    KeyParameters dsaSpec = new DsaPublicKeySpec(y, p, q, g);
+                    AsymmetricKeyParameters dsaSpec = new DsaPublicKeySpec(y, p, q, g);
                     result = GetAsymmetricProvider("DSA").CreatePublicKey(dsaSpec);
                 }
                 catch (System.Exception)

@@ -581,13 +581,13 @@ namespace Ixvazo
                 if (foundCert.PrivateKey is RSA)
                 {
                     RSAParameters rSAParameters = (foundCert.PrivateKey as RSA)!.ExportParameters(includePrivateParameters: true);
-                    KeyParameters rsaSpec = new RsaCrtPrivateKeySpec(new BigIntegerValue(1, rSAParameters.Modulus), new BigIntegerValue(1, rSAParameters.Exponent), new BigIntegerValue(1, rSAParameters.D), new BigIntegerValue(1, rSAParameters.P), new BigIntegerValue(1, rSAParameters.Q), new BigIntegerValue(1, rSAParameters.DP), new BigIntegerValue(1, rSAParameters.DQ), new BigIntegerValue(1, rSAParameters.InverseQ));
+                    AsymmetricKeyParameters rsaSpec = new RsaCrtPrivateKeySpec(new BigIntegerValue(1, rSAParameters.Modulus), new BigIntegerValue(1, rSAParameters.Exponent), new BigIntegerValue(1, rSAParameters.D), new BigIntegerValue(1, rSAParameters.P), new BigIntegerValue(1, rSAParameters.Q), new BigIntegerValue(1, rSAParameters.DP), new BigIntegerValue(1, rSAParameters.DQ), new BigIntegerValue(1, rSAParameters.InverseQ));
                     return AsymmetricKeyFactory.CreateForAlgorithm("RSA").CreatePrivateKey(rsaSpec);
                 }
                 if (foundCert.PrivateKey is DSA)
                 {
                     DSAParameters dSAParameters = (foundCert.PrivateKey as DSA)!.ExportParameters(includePrivateParameters: true);
-                    KeyParameters dsaSpec = new DsaPrivateKeySpec(new BigIntegerValue(1, dSAParameters.X), new BigIntegerValue(1, dSAParameters.P), new BigIntegerValue(1, dSAParameters.Q), new BigIntegerValue(1, dSAParameters.G));
+                    AsymmetricKeyParameters dsaSpec = new DsaPrivateKeySpec(new BigIntegerValue(1, dSAParameters.X), new BigIntegerValue(1, dSAParameters.P), new BigIntegerValue(1, dSAParameters.Q), new BigIntegerValue(1, dSAParameters.G));
                     return AsymmetricKeyFactory.CreateForAlgorithm("DSA").CreatePrivateKey(dsaSpec);
                 }
             }
@@ -629,7 +629,7 @@ namespace Ixvazo
                     RSAParameters rSAParameters = (foundCert.PublicKey.Key as RSA)!.ExportParameters(includePrivateParameters: false);
                     BigIntegerValue n = new (1, rSAParameters.Modulus);
                     BigIntegerValue e = new (1, rSAParameters.Exponent);
-                    KeyParameters rsaSpec = new RsaPublicKeySpec(n, e);
+                    AsymmetricKeyParameters rsaSpec = new RsaPublicKeySpec(n, e);
                     return AsymmetricKeyFactory.CreateForAlgorithm("RSA").CreatePublicKey(rsaSpec);
                 }
                 if (foundCert.PublicKey.Key is DSA)
@@ -639,7 +639,7 @@ namespace Ixvazo
                     BigIntegerValue p = new (1, dSAParameters.P);
                     BigIntegerValue q = new (1, dSAParameters.Q);
                     BigIntegerValue g = new (1, dSAParameters.G);
-                    KeyParameters dsaSpec = new DsaPublicKeySpec(y, p, q, g);
+                    AsymmetricKeyParameters dsaSpec = new DsaPublicKeySpec(y, p, q, g);
                     return AsymmetricKeyFactory.CreateForAlgorithm("DSA").CreatePublicKey(dsaSpec);
                 }
             }

@@ -572,7 +572,7 @@ namespace Ixvazo
 					BigIntegerValue exponent1 = new BigIntegerValue(1, rsaKey.Exponent1.content);
 					BigIntegerValue exponent2 = new BigIntegerValue(1, rsaKey.Exponent2.content);
 					BigIntegerValue coefficient = new BigIntegerValue(1, rsaKey.Coefficient.content);
-					KeyParameters rsaSpec = new RsaCrtPrivateKeySpec(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
+					AsymmetricKeyParameters rsaSpec = new RsaCrtPrivateKeySpec(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
 					result = CertificateEncoding.GetAsymmetricProvider("RSA").GeneratePrivate(rsaSpec);
 				}
 				else if (this.keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
@@ -585,7 +585,7 @@ namespace Ixvazo
 					BigIntegerValue p = new BigIntegerValue(1, dsaParams.First.content);
 					BigIntegerValue q = new BigIntegerValue(1, dsaParams.Second.content);
 					BigIntegerValue g = new BigIntegerValue(1, dsaParams.Third.content);
-					KeyParameters dsaSpec = new DsaPrivateKeySpec(x, p, q, g);
+					AsymmetricKeyParameters dsaSpec = new DsaPrivateKeySpec(x, p, q, g);
 					result = CertificateEncoding.GetAsymmetricProvider("DSA").GeneratePrivate(dsaSpec);
 				}
 				else if (this.keyAlgorithmOid.Equals("1.2.840.10045.2.1"))

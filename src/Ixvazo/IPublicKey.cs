@@ -1,0 +1,9 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Public key as produced by an AsymmetricKeyFactory.
+	/// </summary>
+	internal interface IPublicKey : Certificate
+	{
+	}
+}
