@@ -1,0 +1,130 @@
+namespace Ixvazo
+{
+	using Numeric = System.Numerics.BigInteger;
+
+	/// <summary>
+	/// Ed448 field arithmetic on EdFieldVector, modulo p = 2^448 - 2^224 - 1. Results are written
+	/// into the ref target (allocated when null) and are fully reduced; the target may be one of
+	/// the inputs.
+	/// </summary>
+	internal sealed partial class CurveMath
+	{
+		private static Numeric P448
+		{
+			get { return EdFieldVector.Prime; }
+		}
+
+		private static void Store(ref EdFieldVector target, Numeric value)
+		{
+			if (target == null)
+			{
+				target = new EdFieldVector();
+			}
+			target.SetNumeric(value);
+		}
+
+		/// <summary>c = e.</summary>
+		public static void wd(ref EdFieldVector c, EdFieldVector e)
+		{
+			if (c == null)
+			{
+				c = new EdFieldVector();
+			}
+			if (!object.ReferenceEquals(c, e))
+			{
+				c.CopyFrom(e);
+			}
+		}
+
+		/// <summary>c = e * f.</summary>
+		public static void wB(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		{
+			Store(ref c, e.ToNumeric() * f.ToNumeric());
+		}
+
+		/// <summary>c = e^2.</summary>
+		public static void wC(ref EdFieldVector c, EdFieldVector e)
+		{
+			Numeric value = e.ToNumeric();
+			Store(ref c, value * value);
+		}
+
+		/// <summary>c = e + f.</summary>
+		public static void wp(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		{
+			Store(ref c, e.ToNumeric() + f.ToNumeric());
+		}
+
+		/// <summary>c = e - f.</summary>
+		public static void wu(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		{
+			Store(ref c, e.ToNumeric() - f.ToNumeric());
+		}
+
+		/// <summary>c = -e.</summary>
+		public static void wJ(ref EdFieldVector c, EdFieldVector e)
+		{
+			Store(ref c, -e.ToNumeric());
+		}
+
+		/// <summary>c = e * f for a small constant f.</summary>
+		public static void wN(ref EdFieldVector c, EdFieldVector e, int f)
+		{
+			Store(ref c, e.ToNumeric() * f);
+		}
+
+		/// <summary>c = c + e, e read as a signed 32-bit value (0xFFFFFFFF adds -1).</summary>
+		public static void wt(ref EdFieldVector c, uint e)
+		{
+			Store(ref c, c.ToNumeric() + unchecked((int)e));
+		}
+
+		/// <summary>c = c - e, e read as a signed 32-bit value.</summary>
+		public static void wK(ref EdFieldVector c, uint e)
+		{
+			Store(ref c, c.ToNumeric() - unchecked((int)e));
+		}
+
+		/// <summary>Sets c to the small value e.</summary>
+		public static void wF(EdFieldVector c, uint e)
+		{
+			c.SetNumeric(e);
+		}
+
+		/// <summary>Swaps c and e when f is nonzero; the limbs are exchanged with a mask.</summary>
+		public static void wI(ref EdFieldVector c, ref EdFieldVector e, int f)
+		{
+			uint mask = (uint)-(f & 1);
+			for (int index = 0; index < EdFieldVector.LimbCount; index++)
+			{
+				uint difference = (c[index] ^ e[index]) & mask;
+				c[index] ^= difference;
+				e[index] ^= difference;
+			}
+		}
+
+		/// <summary>1 when c is zero modulo p, otherwise 0.</summary>
+		public static int Dl(EdFieldVector c)
+		{
+			return Numeric.Remainder(c.ToNumeric(), P448).IsZero ? 1 : 0;
+		}
+
+		/// <summary>Sets c to one.</summary>
+		public static void U(EdFieldVector c)
+		{
+			c.SetNumeric(Numeric.One);
+		}
+
+		/// <summary>Sets c to zero.</summary>
+		public static void O(EdFieldVector c)
+		{
+			c.SetNumeric(Numeric.Zero);
+		}
+
+		/// <summary>Reduces c to its canonical limbs (value below p, limbs below 2^28).</summary>
+		public static void Z(ref EdFieldVector c)
+		{
+			c.SetNumeric(c.ToNumeric());
+		}
+	}
+}
