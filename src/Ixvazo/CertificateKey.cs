@@ -687,6 +687,12 @@ namespace Ixvazo
 			}
 		}
 
+		/// <summary>Domain parameters of this key's Weierstrass curve; null for other curves.</summary>
+		public CurveDefinition GetCurve()
+		{
+			return CurveDefinition.Get(this.wv);
+		}
+
 		/// <summary>Fresh random key pair on the given curve.</summary>
 		public static CertificateKey GenerateKeyPair(int curveId)
 		{

@@ -1,3 +1,5 @@
+using Ixvazo;
+
 namespace KeyManagement
 {
 	internal sealed class KeyManager : PgpComponentBase
