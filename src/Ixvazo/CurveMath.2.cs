@@ -9,6 +9,15 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed partial class CurveMath
 	{
+		/// <summary>Message for a buffer of the wrong length.</summary>
+		private static readonly string byr = "Bad key parameter length";
+
+		/// <summary>Message for a field element that does not fit its encoding.</summary>
+		private static readonly string bys = "Field element out of range";
+
+		/// <summary>Message for an all-zero shared secret.</summary>
+		private static readonly string x = "Shared secret is zero";
+
 		private static Numeric P448
 		{
 			get { return EdFieldVector.Prime; }
@@ -125,6 +134,62 @@ namespace Ixvazo
 		public static void Z(ref EdFieldVector c)
 		{
 			c.SetNumeric(c.ToNumeric());
+		}
+		/// <summary>Order of the Ed448 base point.</summary>
+		private static readonly Numeric Ed448Order = (Numeric.One << 446) - Numeric.Parse("13818066809895115352007386748515426880336692474882178609894547503885");
+
+		/// <summary>
+		/// Reads the first 56 bytes of e, little-endian, into the 14 words of c (least significant
+		/// first). Returns 1 when the value is below the group order, otherwise 0.
+		/// </summary>
+		public static int DecodeScalar(ref uint[] c, byte[] e)
+		{
+			if (e.Length < 56)
+			{
+				throw new CryptoException2(byr);
+			}
+			if (c == null || c.Length < 14)
+			{
+				c = new uint[14];
+			}
+			for (int index = 0; index < 14; index++)
+			{
+				c[index] = (uint)(e[index * 4] | (e[index * 4 + 1] << 8) | (e[index * 4 + 2] << 16) | (e[index * 4 + 3] << 24));
+			}
+			return ScalarValue(c) < Ed448Order ? 1 : 0;
+		}
+
+		public static int uH(ref uint[] c, byte[] e)
+		{
+			return DecodeScalar(ref c, e);
+		}
+
+		/// <summary>c = e times the Ed448 base point, with Z = 1.</summary>
+		public static void ScalarMultiplyBaseExtended(Ed448Field c, uint[] e)
+		{
+			Numeric x;
+			Numeric y;
+			EdwardsMath.Ed448MultiplyBase(ScalarValue(e), out x, out y);
+			c.h.SetNumeric(x);
+			c.E.SetNumeric(y);
+			c.N.SetNumeric(Numeric.One);
+			c.y.SetNumeric(x);
+			c.K.SetNumeric(y);
+		}
+
+		public static void uB(Ed448Field c, uint[] e)
+		{
+			ScalarMultiplyBaseExtended(c, e);
+		}
+
+		private static Numeric ScalarValue(uint[] words)
+		{
+			Numeric result = Numeric.Zero;
+			for (int index = words.Length - 1; index >= 0; index--)
+			{
+				result = (result << 32) + words[index];
+			}
+			return result;
 		}
 	}
 }

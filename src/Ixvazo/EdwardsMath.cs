@@ -79,6 +79,15 @@ namespace Ixvazo
 			return Encode(point, P448, 57);
 		}
 
+		/// <summary>Affine coordinates of scalar times the Ed448 base point.</summary>
+		public static void Ed448MultiplyBase(Numeric scalar, out Numeric x, out Numeric y)
+		{
+			Point point = Multiply(scalar, Base448(), 1, D448, P448);
+			Numeric inverse = Inverse(point.Z, P448);
+			x = point.X * inverse % P448;
+			y = point.Y * inverse % P448;
+		}
+
 		/// <summary>X25519 function: scalar times the point with u-coordinate u.</summary>
 		public static byte[] X25519(byte[] scalar, byte[] u)
 		{
