@@ -191,5 +191,59 @@ namespace Ixvazo
 			}
 			return result;
 		}
+		/// <summary>c = the little-endian value of the first f bytes of e, reduced modulo the Ed448 group order.</summary>
+		public static void ReduceScalar448(ref uint[] c, byte[] e, int f)
+		{
+			byte[] value = new byte[f + 1];
+			System.Array.Copy(e, 0, value, 0, f);
+			StoreScalar(ref c, Numeric.Remainder(new Numeric(value), Ed448Order));
+		}
+
+		/// <summary>
+		/// c = (c + e * g) modulo the Ed448 group order; the word counts give how many words of each
+		/// operand are read.
+		/// </summary>
+		public static void MultiplyAddWords(ref uint[] c, int d, uint[] e, int f, uint[] g, int h, int mask)
+		{
+			Numeric value = ScalarValue(c, d) + ScalarValue(e, f) * ScalarValue(g, h);
+			StoreScalar(ref c, Numeric.Remainder(value, Ed448Order));
+		}
+
+		/// <summary>Writes the first f bytes of the little-endian form of e into c.</summary>
+		public static void EncodeScalar(ref byte[] c, uint[] e, int f)
+		{
+			if (c == null || c.Length < f)
+			{
+				c = new byte[f];
+			}
+			for (int index = 0; index < f; index++)
+			{
+				int word = index / 4;
+				c[index] = word < e.Length ? (byte)(e[word] >> (8 * (index % 4))) : (byte)0;
+			}
+		}
+
+		private static void StoreScalar(ref uint[] c, Numeric value)
+		{
+			if (c == null || c.Length < 14)
+			{
+				c = new uint[14];
+			}
+			for (int index = 0; index < c.Length; index++)
+			{
+				c[index] = (uint)(value & uint.MaxValue);
+				value >>= 32;
+			}
+		}
+
+		private static Numeric ScalarValue(uint[] words, int count)
+		{
+			Numeric result = Numeric.Zero;
+			for (int index = System.Math.Min(count, words.Length) - 1; index >= 0; index--)
+			{
+				result = (result << 32) + words[index];
+			}
+			return result;
+		}
 	}
 }
