@@ -20,7 +20,7 @@ namespace Ixvazo
 		private static Point base25519;
 		private static Point base448;
 
-		private struct Point
+		internal struct Point
 		{
 			public Numeric X;
 			public Numeric Y;
@@ -86,6 +86,78 @@ namespace Ixvazo
 			Numeric inverse = Inverse(point.Z, P448);
 			x = point.X * inverse % P448;
 			y = point.Y * inverse % P448;
+		}
+
+		/// <summary>Scalar times the Ed25519 base point.</summary>
+		internal static Point Ed25519MultiplyBase(Numeric scalar)
+		{
+			return Multiply(scalar, Base25519(), -1, D25519, P25519);
+		}
+
+		/// <summary>Scalar times an Ed25519 point.</summary>
+		internal static Point Ed25519Multiply(Numeric scalar, Point point)
+		{
+			return Multiply(scalar, point, -1, D25519, P25519);
+		}
+
+		/// <summary>Sum of two Ed25519 points.</summary>
+		internal static Point Ed25519Add(Point left, Point right)
+		{
+			return Add(left, right, -1, D25519, P25519);
+		}
+
+		/// <summary>Negated Ed25519 point.</summary>
+		internal static Point Ed25519Negate(Point point)
+		{
+			Point result = point;
+			result.X = Mod(-point.X, P25519);
+			return result;
+		}
+
+		/// <summary>32-byte encoding of an Ed25519 point.</summary>
+		internal static byte[] Ed25519Encode(Point point)
+		{
+			return Encode(point, P25519, 32);
+		}
+
+		/// <summary>Decodes a 32-byte Ed25519 point; false when it is not a valid encoding.</summary>
+		internal static bool Ed25519Decode(byte[] data, out Point point)
+		{
+			point = new Point { X = Numeric.Zero, Y = Numeric.One, Z = Numeric.One };
+			if (data == null || data.Length < 32)
+			{
+				return false;
+			}
+			byte[] bytes = new byte[32];
+			Array.Copy(data, bytes, 32);
+			int sign = bytes[31] >> 7;
+			bytes[31] &= 0x7F;
+			Numeric y = FromLittleEndian(bytes);
+			if (y >= P25519)
+			{
+				return false;
+			}
+			Numeric y2 = y * y % P25519;
+			Numeric x2 = Mod(y2 - 1, P25519) * Inverse(Mod(D25519 * y2 + 1, P25519), P25519) % P25519;
+			Numeric x = Numeric.ModPow(x2, (P25519 + 3) / 8, P25519);
+			if (x * x % P25519 != x2)
+			{
+				x = x * Numeric.ModPow(2, (P25519 - 1) / 4, P25519) % P25519;
+			}
+			if (x * x % P25519 != x2)
+			{
+				return false;
+			}
+			if (x.IsZero && sign == 1)
+			{
+				return false;
+			}
+			if ((x.IsEven ? 0 : 1) != sign)
+			{
+				x = P25519 - x;
+			}
+			point = new Point { X = x, Y = y, Z = Numeric.One };
+			return true;
 		}
 
 		/// <summary>X25519 function: scalar times the point with u-coordinate u.</summary>
