@@ -435,7 +435,9 @@ namespace Ixvazo
 			return rY(certainty);
 		}
 
-		/// <summary>Digits in the given radix (lower case), with a leading minus sign when negative.</summary>
+		/// <summary>
+		/// Digits in the given radix (lower case), with a leading minus sign when negative.
+		/// </summary>
 		public string ru(int radix)
 		{
 			if (radix < 2 || radix > 36)

@@ -191,7 +191,10 @@ namespace Ixvazo
 			}
 			return result;
 		}
-		/// <summary>c = the little-endian value of the first f bytes of e, reduced modulo the Ed448 group order.</summary>
+		/// <summary>
+		/// c = the little-endian value of the first f bytes of e, reduced modulo the Ed448 group
+		/// order.
+		/// </summary>
 		public static void ReduceScalar448(ref uint[] c, byte[] e, int f)
 		{
 			byte[] value = new byte[f + 1];

@@ -79,7 +79,9 @@ namespace Ixvazo
 			this.privateD = Slice(data, offset, length);
 		}
 
-		/// <summary>Takes the curve id and public point of another key; the private scalar is dropped.</summary>
+		/// <summary>
+		/// Takes the curve id and public point of another key; the private scalar is dropped.
+		/// </summary>
 		public void CopyPublicPartFrom(EcKeyPair other)
 		{
 			this.version = other.version;
