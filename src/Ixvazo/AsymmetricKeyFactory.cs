@@ -8,6 +8,8 @@ namespace Ixvazo {
 
         public abstract IPrivateKey CreatePrivateKey(AsymmetricKeyParameters spec);
 
+        public IPrivateKey GeneratePrivate(AsymmetricKeyParameters spec) => CreatePrivateKey(spec);
+
         protected AsymmetricKeyFactory(string name) {
             algorithmName = name;
         }

@@ -23,6 +23,10 @@ namespace Ixvazo {
 
         public BigIntegerValue AffineY() => y;
 
+        public BigIntegerValue a() => AffineX();
+
+        public BigIntegerValue X() => AffineY();
+
         public override bool Equals(object obj) {
             if (obj == null)
                 return false;
