@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Ordered list of the external data blocks of an archive header.
+	/// </summary>
+	internal sealed class ExternalDataList
+	{
+		private List<byte[]> items = new List<byte[]>();
+
+		internal int a()
+		{
+			return items.Count;
+		}
+
+		internal void H()
+		{
+			items.Clear();
+		}
+
+		internal void H(byte[] item)
+		{
+			items.Add(item);
+		}
+
+		internal byte[] w(int index)
+		{
+			return items[index];
+		}
+	}
+}
