@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Ordered list of components. Indexes are not checked here, so an out-of-range index throws
 	/// from List&lt;T&gt;.
 	/// </summary>
-	internal class X12ComponentList : AtomBase
+	internal class X12ComponentList : ComponentList
 	{
 		public X12ComponentList()
 		{
@@ -17,7 +17,7 @@ namespace Ixvazo
 			items.Clear();
 		}
 		
-		public int GetCount()
+		public override int GetCount()
 		{
 			return items.Count;
 		}
@@ -27,7 +27,7 @@ namespace Ixvazo
 			items.Add(component);
 		}
 
-		public Component2 GetAt(int index)
+		public override Component2 GetAt(int index)
 		{
 			return items[index];
 		}
