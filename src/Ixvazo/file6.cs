@@ -612,7 +612,7 @@ namespace Ixvazo
             throw new NotSupportedException("Not support set length");
         }
     }
-    internal sealed partial class SubRangeStream : Stream, IReadableStream
+    internal partial class SubRangeStream : Stream, IReadableStream
     {
         public SubRangeStream(RandomAccessFile file, long offset, long length)
         {
