@@ -6,7 +6,7 @@ using System.IO;
 /// <summary>
 /// A stream that allows bytes to be pushed back and read again. 
 /// </summary>
-internal sealed class PushbackStream : ByteStream2
+internal class PushbackStream : ByteStream2
 {
 	private byte[] buffer;
 	private int byteStart;
