@@ -7,7 +7,7 @@ namespace Ixvazo
     /// Holds the loaded keys as PgpKeyManager entries and reports progress through an optional
     /// listener; every logging helper is a no-op while no listener is set.
     /// </summary>
-    sealed class KeyringManager : AtomBase
+    class KeyringManager : AtomBase
     {
         
         /// <summary>
