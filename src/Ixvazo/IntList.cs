@@ -69,4 +69,38 @@ internal sealed class IntList
         }
         count--;
     }
+    public int a() { return Size(); }
+    public int GetCount() { return Size(); }
+    public void H() { Reset(); }
+    public void H(int value) { Add(value); }
+    public void AddItem(int value) { Add(value); }
+    public int U(int index) { return Get(index); }
+    public int GetAt(int index) { return Get(index); }
+    public int GetInt(int index) { return Get(index); }
+    public bool D() { return count == 0; }
+    public bool IsEmpty() { return D(); }
+    /// <summary>Whether the value is in the list.</summary>
+    public bool E(int value)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            if (items[i] == value)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+    /// <summary>Appends every value of the other list; a null list adds nothing.</summary>
+    public void a(IntList other)
+    {
+        if (other == null)
+        {
+            return;
+        }
+        for (int i = 0; i < other.count; i++)
+        {
+            Add(other.items[i]);
+        }
+    }
 }
