@@ -61,7 +61,7 @@ namespace Ixvazo
         }
 
         /// <summary>Gets or sets the initialization vector (IV) to use for the symmetric algorithm.</summary>
-        public override byte[] InitialVector
+        public override byte[] IV
         {
             get { return (this.GetIV()); }
             set { this.SetIV(value); }
