@@ -21,6 +21,12 @@ namespace Ixvazo
 		public const string BCRYPT_KEY_DATA_BLOB = "KeyDataBlob";
 
 		/// <summary>
+		/// Key derivation functions: hash of the secret, and the raw secret (little-endian).
+		/// </summary>
+		public const string j = "HASH";
+		public const string cej = "TRUNCATE";
+
+		/// <summary>
 		/// Chaining mode name of GCM, as kept in AuthenticatedCipherBase.ChainingMode.
 		/// </summary>
 		public const string GcmMode = BCRYPT_CHAIN_MODE_GCM;
