@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 namespace Ixvazo
 {
 	/// <summary>
-	/// AES on Windows CNG through StreamingCipherTransform; CBC with no padding by default.
+	/// AES on the platform CNG provider through StreamingCipherTransform; CBC with no padding by default.
 	/// </summary>
 	internal sealed class AesCngAlgorithm : SymmetricCipherBase
 	{

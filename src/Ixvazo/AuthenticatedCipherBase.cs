@@ -5,10 +5,10 @@ using System.Text;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Authenticated cipher on Windows CNG. The algorithm provider is opened on first use with the
-	/// chaining mode named by ChainingMode; each transform creation imports its key. In counter
-	/// (GCM) mode an unsealed transform feeds data in chained calls; a sealed one treats every
-	/// final call as one whole message.
+	/// Authenticated cipher on the platform CNG provider. The algorithm provider is opened on
+	/// first use with the chaining mode named by ChainingMode; each transform creation imports
+	/// its key. In counter (GCM) mode an unsealed transform feeds data in chained calls; a sealed
+	/// one treats every final call as one whole message.
 	/// </summary>
 	internal abstract partial class AuthenticatedCipherBase
 	{

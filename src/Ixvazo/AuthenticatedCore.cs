@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Windows CNG (bcrypt.dll) calls and names used by the CNG ciphers, plus the authenticated
+	/// Platform CNG calls and names used by the CNG ciphers, plus the authenticated
 	/// cipher mode information that GCM calls carry between chained calls.
 	/// </summary>
 	internal class AuthenticatedCore

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Windows CNG calls for hashing, HMAC and Diffie-Hellman under the short names their callers
+	/// Platform CNG calls for hashing, HMAC and Diffie-Hellman under the short names their callers
 	/// use; the shared names (such as the key derivation functions) come from AuthenticatedCore.
 	/// </summary>
 	internal class BCryptNative : AuthenticatedCore

@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 namespace Ixvazo
 {
 	/// <summary>
-	/// AES-GCM on Windows CNG: 128 to 256-bit keys, 96-bit nonces by default, tags of 96 to 128
+	/// AES-GCM on the platform CNG provider: 128 to 256-bit keys, 96-bit nonces by default, tags of 96 to 128
 	/// bits (128 by default).
 	/// </summary>
 	internal sealed class NonceCipher : AuthenticatedCipherBase
