@@ -4,18 +4,17 @@ using System.Security.Cryptography;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Unkeyed BLAKE2b. The digest length is 64 bytes unless D sets another one (1 to 64).
+	/// BLAKE2b (RFC 7693) without a key. D sets the digest length in bytes (1 to 64, 64 by
+	/// default) and restarts the hash.
 	/// </summary>
 	internal sealed class Blake2BHash : HashAlgorithm
 	{
-		private static readonly ulong[] IV = new ulong[]
-		{
+		private static readonly ulong[] InitialVector = {
 			0x6A09E667F3BCC908UL, 0xBB67AE8584CAA73BUL, 0x3C6EF372FE94F82BUL, 0xA54FF53A5F1D36F1UL,
 			0x510E527FADE682D1UL, 0x9B05688C2B3E6C1FUL, 0x1F83D9ABFB41BD6BUL, 0x5BE0CD19137E2179UL
 		};
 
-		private static readonly byte[,] Sigma = new byte[,]
-		{
+		private static readonly byte[,] Sigma = {
 			{ 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 },
 			{ 14, 10, 4, 8, 9, 15, 13, 6, 1, 12, 0, 2, 11, 7, 5, 3 },
 			{ 11, 8, 12, 0, 5, 2, 15, 13, 10, 14, 3, 6, 7, 1, 9, 4 },
@@ -28,130 +27,117 @@ namespace Ixvazo
 			{ 10, 2, 8, 4, 7, 6, 1, 5, 15, 11, 9, 14, 3, 12, 13, 0 }
 		};
 
-		private const int BlockSize = 128;
-		private int outputLength = 64;
-		private ulong[] h = new ulong[8];
-		private ulong[] v = new ulong[16];
-		private ulong[] m = new ulong[16];
-		private byte[] block = new byte[BlockSize];
-		private int blockFill;
+		private ulong[] state = new ulong[8];
+		private byte[] buffer = new byte[128];
+		private int bufferCount;
 		private ulong counterLow;
 		private ulong counterHigh;
+		private int digestLength = 64;
 
-		internal Blake2BHash()
+		public Blake2BHash()
 		{
-			HashSizeValue = outputLength * 8;
+			HashSizeValue = 512;
 			Initialize();
 		}
 
 		/// <summary>
-		/// Sets the digest length in bytes and starts a new hash.
+		/// Sets the digest length in bytes and restarts the hash.
 		/// </summary>
-		internal void D(int length)
+		public void D(int length)
 		{
 			if (length < 1 || length > 64)
 			{
-				throw new ArgumentOutOfRangeException("length");
+				throw new CryptoException2("Invalid digest length.");
 			}
-			outputLength = length;
+			digestLength = length;
 			HashSizeValue = length * 8;
 			Initialize();
 		}
 
 		public override void Initialize()
 		{
-			for (int i = 0; i < 8; i++)
-			{
-				h[i] = IV[i];
-			}
-			h[0] ^= 0x01010000UL ^ (ulong)outputLength;
-			blockFill = 0;
+			Array.Copy(InitialVector, state, 8);
+			state[0] ^= 0x01010000UL ^ (ulong)digestLength;
+			bufferCount = 0;
 			counterLow = 0;
 			counterHigh = 0;
-			Array.Clear(block, 0, BlockSize);
+			Array.Clear(buffer, 0, buffer.Length);
 		}
 
-		protected override void HashCore(byte[] array, int ibStart, int cbSize)
+		protected override void HashCore(byte[] array, int offset, int count)
 		{
-			while (cbSize > 0)
+			while (count > 0)
 			{
-				// A full block is compressed only once more data follows, since the last block
-				// must be compressed with the final flag.
-				if (blockFill == BlockSize)
+				// A full buffer is compressed only once more data arrives, because the last
+				// block must be compressed with the final flag.
+				if (bufferCount == 128)
 				{
-					AddCounter(BlockSize);
-					Compress(block, 0, false);
-					blockFill = 0;
+					AddCounter(128);
+					Compress(false);
+					bufferCount = 0;
 				}
-				int take = Math.Min(BlockSize - blockFill, cbSize);
-				Buffer.BlockCopy(array, ibStart, block, blockFill, take);
-				blockFill += take;
-				ibStart += take;
-				cbSize -= take;
+				int chunk = Math.Min(count, 128 - bufferCount);
+				Array.Copy(array, offset, buffer, bufferCount, chunk);
+				bufferCount += chunk;
+				offset += chunk;
+				count -= chunk;
 			}
 		}
 
 		protected override byte[] HashFinal()
 		{
-			AddCounter(blockFill);
-			Array.Clear(block, blockFill, BlockSize - blockFill);
-			Compress(block, 0, true);
-			byte[] full = new byte[64];
-			for (int i = 0; i < 8; i++)
+			AddCounter((ulong)bufferCount);
+			Array.Clear(buffer, bufferCount, 128 - bufferCount);
+			Compress(true);
+			byte[] result = new byte[digestLength];
+			for (int i = 0; i < digestLength; i++)
 			{
-				ulong word = h[i];
-				for (int j = 0; j < 8; j++)
-				{
-					full[i * 8 + j] = (byte)(word >> (8 * j));
-				}
+				result[i] = (byte)(state[i / 8] >> (8 * (i % 8)));
 			}
-			byte[] result = new byte[outputLength];
-			Buffer.BlockCopy(full, 0, result, 0, outputLength);
+			Initialize();
 			return result;
 		}
 
-		private void AddCounter(int count)
+		private void AddCounter(ulong value)
 		{
-			ulong before = counterLow;
-			counterLow += (ulong)count;
-			if (counterLow < before)
+			counterLow += value;
+			if (counterLow < value)
 			{
 				counterHigh++;
 			}
 		}
 
-		private static ulong RotateRight(ulong x, int n)
+		private static ulong Rotate(ulong x, int n)
 		{
 			return (x >> n) | (x << (64 - n));
 		}
 
-		private void Mix(int a, int b, int c, int d, ulong x, ulong y)
+		private static void Mix(ulong[] v, int a, int b, int c, int d, ulong x, ulong y)
 		{
 			v[a] = v[a] + v[b] + x;
-			v[d] = RotateRight(v[d] ^ v[a], 32);
+			v[d] = Rotate(v[d] ^ v[a], 32);
 			v[c] = v[c] + v[d];
-			v[b] = RotateRight(v[b] ^ v[c], 24);
+			v[b] = Rotate(v[b] ^ v[c], 24);
 			v[a] = v[a] + v[b] + y;
-			v[d] = RotateRight(v[d] ^ v[a], 16);
+			v[d] = Rotate(v[d] ^ v[a], 16);
 			v[c] = v[c] + v[d];
-			v[b] = RotateRight(v[b] ^ v[c], 63);
+			v[b] = Rotate(v[b] ^ v[c], 63);
 		}
 
-		private void Compress(byte[] data, int offset, bool last)
+		private void Compress(bool last)
 		{
+			ulong[] m = new ulong[16];
 			for (int i = 0; i < 16; i++)
 			{
-				m[i] = BitConverter.ToUInt64(data, offset + i * 8);
+				m[i] = BitConverter.ToUInt64(buffer, i * 8);
 				if (!BitConverter.IsLittleEndian)
 				{
 					m[i] = System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(m[i]);
 				}
 			}
-			for (int i = 0; i < 8; i++)
-			{
-				v[i] = h[i];
-				v[i + 8] = IV[i];
-			}
+			ulong[] v = new ulong[16];
+			Array.Copy(state, 0, v, 0, 8);
+			Array.Copy(InitialVector, 0, v, 8, 8);
 			v[12] ^= counterLow;
 			v[13] ^= counterHigh;
 			if (last)
@@ -160,19 +146,19 @@ namespace Ixvazo
 			}
 			for (int round = 0; round < 12; round++)
 			{
-				int s = round % 10;
-				Mix(0, 4, 8, 12, m[Sigma[s, 0]], m[Sigma[s, 1]]);
-				Mix(1, 5, 9, 13, m[Sigma[s, 2]], m[Sigma[s, 3]]);
-				Mix(2, 6, 10, 14, m[Sigma[s, 4]], m[Sigma[s, 5]]);
-				Mix(3, 7, 11, 15, m[Sigma[s, 6]], m[Sigma[s, 7]]);
-				Mix(0, 5, 10, 15, m[Sigma[s, 8]], m[Sigma[s, 9]]);
-				Mix(1, 6, 11, 12, m[Sigma[s, 10]], m[Sigma[s, 11]]);
-				Mix(2, 7, 8, 13, m[Sigma[s, 12]], m[Sigma[s, 13]]);
-				Mix(3, 4, 9, 14, m[Sigma[s, 14]], m[Sigma[s, 15]]);
+				int r = round % 10;
+				Mix(v, 0, 4, 8, 12, m[Sigma[r, 0]], m[Sigma[r, 1]]);
+				Mix(v, 1, 5, 9, 13, m[Sigma[r, 2]], m[Sigma[r, 3]]);
+				Mix(v, 2, 6, 10, 14, m[Sigma[r, 4]], m[Sigma[r, 5]]);
+				Mix(v, 3, 7, 11, 15, m[Sigma[r, 6]], m[Sigma[r, 7]]);
+				Mix(v, 0, 5, 10, 15, m[Sigma[r, 8]], m[Sigma[r, 9]]);
+				Mix(v, 1, 6, 11, 12, m[Sigma[r, 10]], m[Sigma[r, 11]]);
+				Mix(v, 2, 7, 8, 13, m[Sigma[r, 12]], m[Sigma[r, 13]]);
+				Mix(v, 3, 4, 9, 14, m[Sigma[r, 14]], m[Sigma[r, 15]]);
 			}
 			for (int i = 0; i < 8; i++)
 			{
-				h[i] ^= v[i] ^ v[i + 8];
+				state[i] ^= v[i] ^ v[i + 8];
 			}
 		}
 	}

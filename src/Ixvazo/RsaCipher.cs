@@ -3,10 +3,11 @@ using System.Security.Cryptography;
 namespace Ixvazo
 {
 	/// <summary>
-	/// RSA with PKCS #1 v1.5 padding for encryption. Encrypt and Decrypt, and their short names,
-	/// go to the padded operations of the implementation.
+	/// Base of the library's RSA: subclasses supply PKCS #1 v1.5 encryption and decryption and the
+	/// key import and export; the short-named members are the same operations under the names
+	/// callers use.
 	/// </summary>
-	internal abstract class RsaCipher : AsymmetricAlgorithm
+	internal abstract class RsaCipher : RSA
 	{
 		public abstract byte[] DecryptPkcs1(byte[] rgbData);
 
@@ -16,42 +17,76 @@ namespace Ixvazo
 
 		public abstract void ImportKeyParameters(RSAParameters parameters);
 
-		public abstract string KeyExchangeAlgorithmName { get; }
+		public virtual string KeyExchangeAlgorithmName
+		{
+			get
+			{
+				return "RSA";
+			}
+		}
 
-		public abstract string SignatureAlgorithmUri { get; }
+		public virtual string SignatureAlgorithmUri
+		{
+			get
+			{
+				return "RSA";
+			}
+		}
 
 		public override string KeyExchangeAlgorithm
 		{
-			get { return KeyExchangeAlgorithmName; }
+			get
+			{
+				return KeyExchangeAlgorithmName;
+			}
 		}
 
 		public override string SignatureAlgorithm
 		{
-			get { return SignatureAlgorithmUri; }
+			get
+			{
+				return SignatureAlgorithmUri;
+			}
+		}
+
+		public override RSAParameters ExportParameters(bool includePrivateParameters)
+		{
+			return ExportKeyParameters(includePrivateParameters);
+		}
+
+		public override void ImportParameters(RSAParameters parameters)
+		{
+			ImportKeyParameters(parameters);
+		}
+
+		public byte[] Encrypt(byte[] rgbData)
+		{
+			return EncryptPkcs1(rgbData);
 		}
 
 		public byte[] Decrypt(byte[] rgbData)
 		{
 			return DecryptPkcs1(rgbData);
 		}
-		public byte[] WA(byte[] rgbData) { return Decrypt(rgbData); }
 
-		public byte[] Encrypt(byte[] rgbData)
+		public byte[] Wn(byte[] rgbData)
 		{
 			return EncryptPkcs1(rgbData);
 		}
-		public byte[] Wn(byte[] rgbData) { return Encrypt(rgbData); }
 
-		public void ImportParameters(RSAParameters parameters)
+		public byte[] WA(byte[] rgbData)
+		{
+			return DecryptPkcs1(rgbData);
+		}
+
+		public void Wc(RSAParameters parameters)
 		{
 			ImportKeyParameters(parameters);
 		}
-		public void Wc(RSAParameters parameters) { ImportParameters(parameters); }
 
-		public RSAParameters ExportParameters(bool includePrivateParameters)
+		public RSAParameters Wf(bool includePrivateParameters)
 		{
 			return ExportKeyParameters(includePrivateParameters);
 		}
-		public RSAParameters Wf(bool includePrivateParameters) { return ExportParameters(includePrivateParameters); }
 	}
 }
