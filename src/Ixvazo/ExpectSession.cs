@@ -136,12 +136,12 @@ namespace Ixvazo{
         /// </summary>
         internal virtual void  RestorePreviousThread()
         {
-            if (expectThreadStack.Count() > 0)
+            if (expectThreadStack.Count > 0)
             {
                 // The stack works last in, first out: the newest entry is read and then removed by
                 // shrinking the list by one.
-                ActiveThread = (Thread) expectThreadStack.Get(expectThreadStack.Count() - 1);
-                expectThreadStack.SetSize(expectThreadStack.Count() - 1);
+                ActiveThread = (Thread) expectThreadStack.Get(expectThreadStack.Count - 1);
+                expectThreadStack.SetSize(expectThreadStack.Count - 1);
             }
             else
             {

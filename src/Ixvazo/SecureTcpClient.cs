@@ -1336,6 +1336,15 @@ namespace Ixvazo {
    			this.SetConnectionMode(enabled?this.defaultConnectionMode:3);
    		}
    	}
+   	public void UE(bool enabled) {
+   		this.SetConnectionModeEnabled(enabled);
+   	}
+   	internal void r(bool connect, bool wait) {
+   		this.ChangtorleLixionState(connect, wait);
+   	}
+   	internal void ui(byte[] data, int flags) {
+   		this.SendWithFlags(data, flags);
+   	}
    	/// <summary>
    	/// Mode 0 is treated as 1 when a connection starts.
    	/// </summary>
@@ -2088,6 +2097,12 @@ namespace Ixvazo {
    	}
    	internal void SendSegment(byte[] data, int offset, int length, int flags) {
    		this.SendChunked(data, offset, length, flags, FlagWide);
+   	}
+   	internal virtual void SendData(byte[] data, int flags) {
+   		this.SendWithFlags(data, flags);
+   	}
+   	internal void WriteBytes(byte[] data, int offset, int length, int flags) {
+   		this.SendSegment(data, offset, length, flags);
    	}
    	/// <summary>
    	/// While sending a file, this returns the bytes sent so far. While blocking on a timeout it
