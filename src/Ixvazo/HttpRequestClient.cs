@@ -255,6 +255,14 @@ namespace Ixvazo
 				}
 				
 				this.busy = true;
+				// One timeout clock covers the whole request, redirects included. Starting it also
+				// clears an error left over from an earlier request.
+				bool startedClock = base.TimeoutStart == 0L;
+				if (startedClock)
+				{
+					this.ResetSession();
+				}
+				
 				try
 				{
 					this.PerformRequest(kind);
@@ -262,6 +270,14 @@ namespace Ixvazo
 				finally
 				{
 					this.busy = false;
+					if (startedClock)
+					{
+						base.TimeoutStart = 0L;
+						if (base.SynchronizeEvents)
+						{
+							this.RestorePreviousThread();
+						}
+					}
 				}
 			}
 		}
@@ -428,6 +444,7 @@ namespace Ixvazo
 			}
 			
 			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
