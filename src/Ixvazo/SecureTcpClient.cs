@@ -1342,6 +1342,9 @@ namespace Ixvazo {
    	internal void r(bool connect, bool wait) {
    		this.ChangtorleLixionState(connect, wait);
    	}
+   	internal void SetConnected(bool connect, bool wait) {
+   		this.ChangtorleLixionState(connect, wait);
+   	}
    	internal void ui(byte[] data, int flags) {
    		this.SendWithFlags(data, flags);
    	}
