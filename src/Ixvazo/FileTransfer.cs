@@ -48,7 +48,7 @@ internal class FileTransfer : SecureTcpClient
     internal FileTransfer(object owner, Socket socket, object context) : base(owner, socket, context)
     {
         this.SetTimeoutSeconds(60);
-        this.SetSyncMode(true);
+        this.SetSynchronizeEvents(true);
     }
 
     internal static string JoinPath(string first, string second)
@@ -140,7 +140,7 @@ internal class FileTransfer : SecureTcpClient
     internal override void ResetSession()
     {
         base.ResetSession();
-        transferState = 1;
+        sslState = 1;
     }
 
     internal void SendAndWait(byte[] data)
@@ -557,7 +557,7 @@ internal class FileTransfer : SecureTcpClient
     private void CopyStream(ByteStream2 source, int kind, ByteStream2 target)
     {
         // A zero retry value falls back to FlagWide as the buffer size.
-        byte[] buffer = new byte[GetRetryValue() == 0 ? FlagWide : GetRetryValue()];
+        byte[] buffer = new byte[GetOutBufferSize() == 0 ? FlagWide : GetOutBufferSize()];
         while (true)
         {
             int read;
@@ -610,7 +610,7 @@ internal class FileTransfer : SecureTcpClient
 
     internal virtual void WaitForResponse()
     {
-        ResetError();
+        ThrowPendingErrors();
         ResponseText = null;
         // Data left over from an earlier read may already hold the whole reply, so no wait is
         // needed.
@@ -641,7 +641,7 @@ internal class FileTransfer : SecureTcpClient
     {
         lock (SyncLock)
         {
-            this.ResetError();
+            this.ThrowPendingErrors();
             ResponseText = null;
             if (ReceiveBuffer.GetLength() > 0)
             {
