@@ -1661,6 +1661,18 @@ namespace Ixvazo
 			this.ForwardTriple(1, message, level);
 		}
 
+		public void LogRequestInfo(string message, string category)
+		{
+			this.ForwardTriple(2, message, category);
+		}
+
+		/// <summary>
+		/// Events from a protocol running on this client's connection, by event code.
+		/// </summary>
+		public virtual void OnProtocolEvent(int code, object data)
+		{
+		}
+
 		/// <summary>
 		/// Subclasses append their own header lines, each ending in CRLF.
 		/// </summary>

@@ -2107,6 +2107,9 @@ namespace Ixvazo {
    	internal void WriteBytes(byte[] data, int offset, int length, int flags) {
    		this.SendSegment(data, offset, length, flags);
    	}
+   	internal void SendRaw(byte[] data, int offset, int length, int flags) {
+   		this.SendSegment(data, offset, length, flags);
+   	}
    	/// <summary>
    	/// While sending a file, this returns the bytes sent so far. While blocking on a timeout it
    	/// returns 0. Otherwise the transport reports the count.
