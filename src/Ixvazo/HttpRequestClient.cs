@@ -195,6 +195,8 @@ namespace Ixvazo
 		private int statusCode;
 		
 		private bool busy;
+		
+		private bool bodyDropped;
 
 		public HttpRequestClient(object sink, object owner) : base(sink, owner)
 		{
@@ -300,15 +302,16 @@ namespace Ixvazo
 			}
 			
 			string method = this.MethodName(kind);
+			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
 				this.ResetTransferState();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
-				if (!this.responseKeepAlive && this.IsConnected())
+				if (!this.responseKeepAlive)
 				{
-					this.Disconnect();
+					this.CloseConnection();
 				}
 				
 				if (this.statusCode >= 300 && this.statusCode < 400 && this.statusCode != 304 && this.location.Length > 0)
@@ -329,8 +332,10 @@ namespace Ixvazo
 					this.SetUrl(target);
 					if (this.statusCode == 303 || ((this.statusCode == 301 || this.statusCode == 302) && method == "POST"))
 					{
+						// The redirected request is a plain GET: the body is not sent again.
 						method = "GET";
 						kind = RequestGet;
+						this.bodyDropped = true;
 					}
 					
 					continue;
@@ -423,7 +428,7 @@ namespace Ixvazo
 			int connectPort = viaProxy ? this.proxy.GetPort() : this.port;
 			if (this.IsConnected() && (!this.GetRemoteHost().Equals(connectHost, StringComparison.OrdinalIgnoreCase) || this.GetRemotePort() != connectPort || this.IsConnectionModeSet() != https))
 			{
-				this.Disconnect();
+				this.CloseConnection();
 			}
 			
 			if (!this.IsConnected())
@@ -454,14 +459,36 @@ namespace Ixvazo
 			{
 				this.SendBody(body);
 			}
-			else if (this.DataStream != null && (method == "POST" || method == "PUT"))
+			else if (this.DataStream != null && !this.bodyDropped && (method == "POST" || method == "PUT"))
 			{
 				this.SendStream(this.DataStream);
 			}
 		}
 
+		/// <summary>
+		/// Closes the connection and pumps events until the close has completed.
+		/// </summary>
+		private void CloseConnection()
+		{
+			if (!this.IsConnected())
+			{
+				return ;
+			}
+			
+			this.Disconnect();
+			while (this.IsConnected())
+			{
+				this.GetSyncLock();
+			}
+		}
+
 		private byte[] RequestBody(string method)
 		{
+			if (this.bodyDropped)
+			{
+				return null;
+			}
+			
 			if (this.postData != null && this.postData.Length > 0)
 			{
 				return this.postData;
