@@ -263,6 +263,11 @@ namespace Ixvazo
 			return wZ(text);
 		}
 
+		internal static byte[] FromHexString(string text)
+		{
+			return wZ(text);
+		}
+
 		/// <summary>
 		/// UTF-8 bytes of the text. Null gives null.
 		/// </summary>
@@ -405,6 +410,21 @@ namespace Ixvazo
 			return wq(data);
 		}
 
+		internal static string ToHexString(byte[] data)
+		{
+			return wq(data);
+		}
+
+		internal static string NormalizeValue(byte[] data)
+		{
+			return wq(data);
+		}
+
+		internal static string wd(byte[] data)
+		{
+			return wq(data);
+		}
+
 		/// <summary>
 		/// UTF-8 bytes to text. Null gives null.
 		/// </summary>
@@ -541,10 +561,6 @@ namespace Ixvazo
 			return wS(hex);
 		}
 
-		internal static byte[] FromHexString(string hex)
-		{
-			return wS(hex);
-		}
 
 		/// <summary>
 		/// Hex digits of the bytes as ASCII bytes (uppercase when upper is true).
@@ -1002,6 +1018,575 @@ namespace Ixvazo
 		internal static byte[] HO(long value)
 		{
 			return DZ(value, 8);
+		}
+
+		internal static byte[] EncodeLength(int length)
+		{
+			return new byte[] { (byte)length };
+		}
+
+		internal static long HB(byte[] data)
+		{
+			return O(data, 0, data.Length);
+		}
+
+		internal static int ToHexString(byte[] data, int offset, int count)
+		{
+			return m(data, offset, count);
+		}
+
+		internal static long X(byte[] data, int offset, int count)
+		{
+			return O(data, offset, count);
+		}
+
+		internal static long ke(byte[] data, int offset, int count)
+		{
+			return O(data, offset, count);
+		}
+
+		/// <summary>
+		/// Little-endian value of count bytes from offset, as an int.
+		/// </summary>
+		internal static int HashBytes(byte[] data, int offset, int count)
+		{
+			return (int)kP(data, offset, count);
+		}
+
+		// ---- more text and bytes ----------------------------------------------------------
+
+		/// <summary>
+		/// Text of count bytes from offset, one character per byte (ISO-8859-1).
+		/// </summary>
+		internal static string kj(byte[] data, int offset, int count)
+		{
+			return kg(data, offset, count);
+		}
+
+		internal static string DR(byte[] data, string charset)
+		{
+			return Di(data, charset);
+		}
+
+		/// <summary>
+		/// Two lowercase hex digits of the byte.
+		/// </summary>
+		internal static string wF(byte value)
+		{
+			return value.ToString("x2");
+		}
+
+		/// <summary>
+		/// The character at index of the buffer's text.
+		/// </summary>
+		internal static char DF(TextBuffer2 buffer, int index)
+		{
+			return buffer.r()[index];
+		}
+
+		/// <summary>
+		/// Standard base64 text of the bytes, without line breaks. Null gives null.
+		/// </summary>
+		internal static string Z(byte[] data)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			return Convert.ToBase64String(data);
+		}
+
+		internal static string EncodeFileSafe(byte[] data)
+		{
+			return Z(data);
+		}
+
+		/// <summary>
+		/// Base64 of count bytes from offset as ASCII bytes; with lineBreaks a CRLF follows every
+		/// lineLength characters (and ends the last line).
+		/// </summary>
+		internal static byte[] g(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			string body = Convert.ToBase64String(data, offset, count);
+			if (!lineBreaks || lineLength <= 0 || body.Length == 0)
+			{
+				return Encoding.ASCII.GetBytes(body);
+			}
+			StringBuilder text = new StringBuilder(body.Length + (body.Length / lineLength + 1) * 2);
+			for (int i = 0; i < body.Length; i += lineLength)
+			{
+				text.Append(body, i, Math.Min(lineLength, body.Length - i)).Append("\r\n");
+			}
+			return Encoding.ASCII.GetBytes(text.ToString());
+		}
+
+		/// <summary>
+		/// Hex digits of the bytes (lowercase). Null gives null.
+		/// </summary>
+		internal static string ToHex(byte[] data)
+		{
+			return wy(data);
+		}
+
+		/// <summary>
+		/// The GUID text ("xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx") of 16 bytes in the Microsoft
+		/// mixed-endian layout.
+		/// </summary>
+		internal static string HK(byte[] data)
+		{
+			return new Guid(a(data, 0, 16)).ToString("D");
+		}
+
+		/// <summary>
+		/// The 16 bytes of a GUID text, in the same layout HK reads.
+		/// </summary>
+		internal static byte[] HJ(string text)
+		{
+			return Guid.Parse(text.Trim()).ToByteArray();
+		}
+
+		/// <summary>
+		/// A hex dump: per line of 16 bytes the offset, the hex bytes and the printable characters.
+		/// </summary>
+		internal static string Dump(byte[] data)
+		{
+			if (data == null)
+			{
+				return "";
+			}
+			StringBuilder text = new StringBuilder();
+			for (int line = 0; line < data.Length; line += 16)
+			{
+				text.Append(line.ToString("X8")).Append("  ");
+				for (int i = 0; i < 16; i++)
+				{
+					if (line + i < data.Length)
+					{
+						text.Append(data[line + i].ToString("X2")).Append(' ');
+					}
+					else
+					{
+						text.Append("   ");
+					}
+				}
+				text.Append(' ');
+				for (int i = 0; i < 16 && line + i < data.Length; i++)
+				{
+					byte b = data[line + i];
+					text.Append(b >= 0x20 && b < 0x7F ? (char)b : '.');
+				}
+				text.Append("\r\n");
+			}
+			return text.ToString();
+		}
+
+		// ---- content tests ----------------------------------------------------------------
+
+		/// <summary>
+		/// True when the data holds a byte that does not occur in plain ASCII text (a control
+		/// byte other than tab, CR and LF, or a byte of 127 or more).
+		/// </summary>
+		internal static bool wK(byte[] data)
+		{
+			if (data == null)
+			{
+				return false;
+			}
+			foreach (byte b in data)
+			{
+				if ((b < 0x20 && b != 0x09 && b != 0x0A && b != 0x0D) || b >= 0x7F)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		internal static bool IsBinaryEncoding(byte[] data)
+		{
+			return wK(data);
+		}
+
+		/// <summary>
+		/// True when the data is a non-empty run of hex digit pairs (whitespace allowed).
+		/// </summary>
+		internal static bool wG(byte[] data)
+		{
+			if (data == null)
+			{
+				return false;
+			}
+			int digits = 0;
+			foreach (byte b in data)
+			{
+				if (Uri.IsHexDigit((char)b))
+				{
+					digits++;
+				}
+				else if (b != 0x20 && b != 0x09 && b != 0x0A && b != 0x0D)
+				{
+					return false;
+				}
+			}
+			return digits > 0 && digits % 2 == 0;
+		}
+
+		/// <summary>
+		/// True when the data is well-formed UTF-8.
+		/// </summary>
+		internal static bool IsUtf8(byte[] data)
+		{
+			if (data == null)
+			{
+				return false;
+			}
+			return System.Text.Unicode.Utf8.IsValid(data);
+		}
+
+		/// <summary>
+		/// True when the data is well-formed UTF-8 without control characters other than tab, CR
+		/// and LF.
+		/// </summary>
+		internal static bool IsText(byte[] data)
+		{
+			if (!IsUtf8(data))
+			{
+				return false;
+			}
+			foreach (byte b in data)
+			{
+				if ((b < 0x20 && b != 0x09 && b != 0x0A && b != 0x0D) || b == 0x7F)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The charset name the data looks like: US-ASCII for 7-bit data, UTF-8 for well-formed
+		/// UTF-8, ISO-8859-1 otherwise.
+		/// </summary>
+		internal static string w(byte[] data)
+		{
+			if (data == null || data.Length == 0)
+			{
+				return "";
+			}
+			bool ascii = true;
+			foreach (byte b in data)
+			{
+				if (b >= 0x80)
+				{
+					ascii = false;
+					break;
+				}
+			}
+			if (ascii)
+			{
+				return "US-ASCII";
+			}
+			return IsUtf8(data) ? "UTF-8" : "ISO-8859-1";
+		}
+
+		/// <summary>
+		/// DER bytes of a certificate: binary data is copied, PEM or base64 text is decoded.
+		/// </summary>
+		internal static byte[] wt(byte[] data)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			if (data.Length == 0 || wK(data))
+			{
+				return N(data);
+			}
+			string text = Encoding.Latin1.GetString(data);
+			int begin = text.IndexOf("-----BEGIN ", StringComparison.Ordinal);
+			if (begin >= 0)
+			{
+				int labelEnd = text.IndexOf("-----", begin + 11, StringComparison.Ordinal);
+				if (labelEnd > begin)
+				{
+					return DD(data, text.Substring(begin + 11, labelEnd - begin - 11));
+				}
+			}
+			return E(text);
+		}
+
+		// ---- encodings by code ------------------------------------------------------------
+
+		/// <summary>Encoding code: base64.</summary>
+		internal const int CodeBase64 = 1;
+
+		/// <summary>Encoding code: quoted-printable.</summary>
+		internal const int CodeQuotedPrintable = 2;
+
+		/// <summary>Encoding code: URL (percent) encoding.</summary>
+		internal const int CodeUrl = 3;
+
+		/// <summary>Encoding code: MD5 digest (encode only).</summary>
+		internal const int CodeMd5 = 6;
+
+		/// <summary>Encoding code: SHA-1 digest (encode only).</summary>
+		internal const int CodeSha1 = 7;
+
+		/// <summary>Encoding code: hex digits.</summary>
+		internal const int CodeHex = 8;
+
+		/// <summary>Encoding code: base64url without padding.</summary>
+		internal const int CodeBase64Url = 14;
+
+		/// <summary>Encoding code: SHA-256 digest (encode only).</summary>
+		internal const int CodeSha256 = 15;
+
+		/// <summary>
+		/// Encodes count bytes from offset with the given code (see the Code constants). option
+		/// asks for uppercase hex digits, or for base64 with CRLF after every 76 characters.
+		/// </summary>
+		internal static byte[] P(int code, byte[] data, int offset, int count, bool option)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			switch (code)
+			{
+				case CodeBase64:
+					return w(data, offset, count, option);
+				case CodeQuotedPrintable:
+					return QuotedPrintableEncode(data, offset, count);
+				case CodeUrl:
+					return UrlEncode(data, offset, count);
+				case CodeMd5:
+					return System.Security.Cryptography.MD5.HashData(new ReadOnlySpan<byte>(data, offset, count));
+				case CodeSha1:
+					return System.Security.Cryptography.SHA1.HashData(new ReadOnlySpan<byte>(data, offset, count));
+				case CodeHex:
+					return HexEncode(data, offset, count, option);
+				case CodeBase64Url:
+					return Encoding.ASCII.GetBytes(wv(a(data, offset, count)));
+				case CodeSha256:
+					return System.Security.Cryptography.SHA256.HashData(new ReadOnlySpan<byte>(data, offset, count));
+				default:
+					throw new ArgumentException("Unsupported encoding code " + code + ".");
+			}
+		}
+
+		internal static byte[] P(int code, byte[] data, bool option)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			return P(code, data, 0, data.Length, option);
+		}
+
+		internal static byte[] F(int code, byte[] data, int offset, int count)
+		{
+			return P(code, data, offset, count, false);
+		}
+
+		/// <summary>
+		/// Encodes the bytes with the given code (lowercase hex, base64 without line breaks).
+		/// </summary>
+		internal static byte[] U(int code, byte[] data)
+		{
+			return P(code, data, false);
+		}
+
+		internal static byte[] Encode(int code, byte[] data)
+		{
+			return U(code, data);
+		}
+
+		internal static byte[] EncodeWithMode(int code, byte[] data)
+		{
+			return U(code, data);
+		}
+
+		internal static byte[] TrimToLength(int code, byte[] data)
+		{
+			return U(code, data);
+		}
+
+		/// <summary>
+		/// Decodes count bytes from offset that were encoded with the given code (base64,
+		/// quoted-printable, URL, hex or base64url; digests cannot be decoded).
+		/// </summary>
+		internal static byte[] j(int code, byte[] data, int offset, int count)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			switch (code)
+			{
+				case CodeBase64:
+					return E(Encoding.Latin1.GetString(data, offset, count));
+				case CodeQuotedPrintable:
+					return QuotedPrintableDecode(data, offset, count);
+				case CodeUrl:
+					return UrlDecode(data, offset, count);
+				case CodeHex:
+					return wS(Encoding.Latin1.GetString(data, offset, count));
+				case CodeBase64Url:
+					return ww(Encoding.Latin1.GetString(data, offset, count));
+				default:
+					throw new ArgumentException("Unsupported decoding code " + code + ".");
+			}
+		}
+
+		internal static byte[] w(int code, byte[] data)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			return j(code, data, 0, data.Length);
+		}
+
+		internal static byte[] DecodeText(int code, byte[] data)
+		{
+			return w(code, data);
+		}
+
+		internal static byte[] PadToLength(int code, byte[] data)
+		{
+			return w(code, data);
+		}
+
+		private static byte[] UrlEncode(byte[] data, int offset, int count)
+		{
+			StringBuilder text = new StringBuilder(count * 3);
+			for (int i = offset; i < offset + count; i++)
+			{
+				byte b = data[i];
+				if ((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') ||
+					b == '-' || b == '_' || b == '.' || b == '~')
+				{
+					text.Append((char)b);
+				}
+				else
+				{
+					text.Append('%').Append(HexDigitsUpper[b >> 4]).Append(HexDigitsUpper[b & 0x0F]);
+				}
+			}
+			return Encoding.ASCII.GetBytes(text.ToString());
+		}
+
+		private static byte[] UrlDecode(byte[] data, int offset, int count)
+		{
+			System.IO.MemoryStream output = new System.IO.MemoryStream(count);
+			for (int i = offset; i < offset + count; i++)
+			{
+				byte b = data[i];
+				if (b == '%' && i + 2 < offset + count && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
+				{
+					output.WriteByte((byte)((HexValue(data[i + 1]) << 4) | HexValue(data[i + 2])));
+					i += 2;
+				}
+				else if (b == '+')
+				{
+					output.WriteByte((byte)' ');
+				}
+				else
+				{
+					output.WriteByte(b);
+				}
+			}
+			return output.ToArray();
+		}
+
+		/// <summary>
+		/// Quoted-printable (RFC 2045): CRLF line breaks are kept, lines are soft-wrapped at 76
+		/// characters, and space or tab before a line break is escaped.
+		/// </summary>
+		private static byte[] QuotedPrintableEncode(byte[] data, int offset, int count)
+		{
+			StringBuilder text = new StringBuilder(count * 2);
+			int lineLength = 0;
+			int end = offset + count;
+			for (int i = offset; i < end; i++)
+			{
+				byte b = data[i];
+				if (b == '\r' && i + 1 < end && data[i + 1] == '\n')
+				{
+					text.Append("\r\n");
+					lineLength = 0;
+					i++;
+					continue;
+				}
+				bool atLineEnd = i + 1 == end || (data[i + 1] == '\r' && i + 2 < end && data[i + 2] == '\n');
+				string piece;
+				if ((b >= 33 && b <= 126 && b != '=') || ((b == ' ' || b == '\t') && !atLineEnd))
+				{
+					piece = ((char)b).ToString();
+				}
+				else
+				{
+					piece = "=" + HexDigitsUpper[b >> 4] + HexDigitsUpper[b & 0x0F];
+				}
+				if (lineLength + piece.Length > 75)
+				{
+					text.Append("=\r\n");
+					lineLength = 0;
+				}
+				text.Append(piece);
+				lineLength += piece.Length;
+			}
+			return Encoding.ASCII.GetBytes(text.ToString());
+		}
+
+		private static byte[] QuotedPrintableDecode(byte[] data, int offset, int count)
+		{
+			System.IO.MemoryStream output = new System.IO.MemoryStream(count);
+			int end = offset + count;
+			for (int i = offset; i < end; i++)
+			{
+				byte b = data[i];
+				if (b != '=')
+				{
+					output.WriteByte(b);
+					continue;
+				}
+				if (i + 2 < end && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
+				{
+					output.WriteByte((byte)((HexValue(data[i + 1]) << 4) | HexValue(data[i + 2])));
+					i += 2;
+				}
+				else if (i + 2 < end && data[i + 1] == '\r' && data[i + 2] == '\n')
+				{
+					i += 2;
+				}
+				else if (i + 1 < end && data[i + 1] == '\n')
+				{
+					i += 1;
+				}
+				else
+				{
+					output.WriteByte(b);
+				}
+			}
+			return output.ToArray();
+		}
+
+		private static int HexValue(byte digit)
+		{
+			if (digit >= '0' && digit <= '9')
+			{
+				return digit - '0';
+			}
+			if (digit >= 'a' && digit <= 'f')
+			{
+				return digit - 'a' + 10;
+			}
+			return digit - 'A' + 10;
 		}
 	}
 }
