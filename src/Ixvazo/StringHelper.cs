@@ -230,6 +230,11 @@ namespace Ixvazo
 			return wR(text);
 		}
 
+		internal static byte[] Decode(string text)
+		{
+			return wR(text);
+		}
+
 		internal static byte[] ToUtf8Bytes(string text)
 		{
 			return Hv(text);
@@ -900,9 +905,17 @@ namespace Ixvazo
 		}
 
 		/// <summary>
+		/// Big-endian integer of count bytes (at most 4 matter) from offset.
+		/// </summary>
+		internal static int O(byte[] data, int offset, int count)
+		{
+			return m(data, offset, count);
+		}
+
+		/// <summary>
 		/// Big-endian value of count bytes (at most 8 matter) from offset.
 		/// </summary>
-		internal static long O(byte[] data, int offset, int count)
+		private static long ReadLong(byte[] data, int offset, int count)
 		{
 			long value = 0;
 			for (int i = 0; i < count; i++)
@@ -1027,7 +1040,7 @@ namespace Ixvazo
 
 		internal static long HB(byte[] data)
 		{
-			return O(data, 0, data.Length);
+			return ReadLong(data, 0, data.Length);
 		}
 
 		internal static int ToHexString(byte[] data, int offset, int count)
@@ -1037,12 +1050,12 @@ namespace Ixvazo
 
 		internal static long X(byte[] data, int offset, int count)
 		{
-			return O(data, offset, count);
+			return ReadLong(data, offset, count);
 		}
 
 		internal static long ke(byte[] data, int offset, int count)
 		{
-			return O(data, offset, count);
+			return ReadLong(data, offset, count);
 		}
 
 		/// <summary>
