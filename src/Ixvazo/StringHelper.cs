@@ -330,9 +330,21 @@ namespace Ixvazo
 			return Encoding.Default;
 		}
 
+		private static readonly bool CodePagesRegistered = RegisterCodePages();
+
+		private static bool RegisterCodePages()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+			return true;
+		}
+
+		/// <summary>
+		/// The encoding of a charset name (code page encodings included); a null or empty name
+		/// gives ISO-8859-1.
+		/// </summary>
 		private static Encoding GetEncoding(string charset)
 		{
-			if (charset == null || charset.Trim().Length == 0)
+			if (charset == null || charset.Trim().Length == 0 || !CodePagesRegistered)
 			{
 				return Encoding.Latin1;
 			}
@@ -982,22 +994,12 @@ namespace Ixvazo
 			return DZ(value, size);
 		}
 
-		internal static byte[] IntToBytes(long value, int size)
-		{
-			return DZ(value, size);
-		}
-
 		internal static byte[] ToBigEndian(long value, int size)
 		{
 			return DZ(value, size);
 		}
 
 		internal static byte[] LongToBigEndian(long value, int size)
-		{
-			return DZ(value, size);
-		}
-
-		internal static byte[] GetBytes(long value, int size)
 		{
 			return DZ(value, size);
 		}
@@ -1010,6 +1012,16 @@ namespace Ixvazo
 			byte[] result = new byte[size];
 			H(value, result, 0, size);
 			return result;
+		}
+
+		internal static byte[] IntToBytes(long value, int size)
+		{
+			return ToLittleEndian(value, size);
+		}
+
+		internal static byte[] GetBytes(long value, int size)
+		{
+			return ToLittleEndian(value, size);
 		}
 
 		/// <summary>
