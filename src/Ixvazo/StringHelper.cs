@@ -1102,6 +1102,18 @@ namespace Ixvazo
 		}
 
 		/// <summary>
+		/// The text without any of the given characters at its end. Null gives null.
+		/// </summary>
+		internal static string DK(string text, char[] trailing)
+		{
+			if (text == null)
+			{
+				return null;
+			}
+			return text.TrimEnd(trailing);
+		}
+
+		/// <summary>
 		/// The character at index of the buffer's text.
 		/// </summary>
 		internal static char DF(TextBuffer2 buffer, int index)
@@ -1158,8 +1170,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The GUID text ("xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx") of 16 bytes in the Microsoft
-		/// mixed-endian layout.
+		/// The GUID text ("xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx") of 16 bytes in the mixed-endian
+		/// layout (first three groups little-endian).
 		/// </summary>
 		internal static string HK(byte[] data)
 		{
