@@ -216,6 +216,14 @@ namespace Ixvazo
 		}
 
 		/// <summary>
+		/// Moves the file (or directory) at one path to another, as MoveFile on their paths.
+		/// </summary>
+		public static bool MoveFile(FilePath source, FilePath target)
+		{
+			return MoveFile(source.GetPath(), target.GetPath());
+		}
+
+		/// <summary>
 		/// The path joined to the base path; an absolute path is returned as it is.
 		/// </summary>
 		public static string j(string basePath, string path)
