@@ -89,7 +89,7 @@ namespace Ixvazo
     public void Reinitialize(bool value)
     {
       base.Reset();
-      ResetAll();
+      ResetState();
       this.handler = null;
       this.validating = value;
       this.pending = true;
@@ -350,9 +350,9 @@ namespace Ixvazo
       trailer.SetCachedValue(base.GetTransactionTrailerTag());
     }
 
-    public override void ResetAll()
+    public override void ResetState()
     {
-      base.ResetAll();
+      base.ResetState();
       this.headerWritten = false;
       this.validating = true;
       this.pending = true;
@@ -843,7 +843,7 @@ namespace Ixvazo
 
     public void ResetDocument()
     {
-      ResetAll();
+      ResetState();
     }
   }
 }

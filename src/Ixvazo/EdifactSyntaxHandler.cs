@@ -138,11 +138,11 @@ namespace Ixvazo
       }
     }
 
-    public override void ResetAll()
+    public override void ResetState()
     {
       this.version = 1;
       this.syntaxIdentifier = "UN";
-      base.ResetAll();
+      base.ResetState();
       this.parser.Reset();
     }
 
