@@ -4,8 +4,8 @@ using System.IO;
 namespace Ixvazo
 {
 	/// <summary>
-	/// A file or directory path with file-system queries in the Java File style: failures give
-	/// false, null or 0 rather than exceptions, except where noted. Times are Unix milliseconds.
+	/// A file or directory path with file-system queries. Failures give false, null or 0 rather
+	/// than exceptions, except where noted. Times are Unix milliseconds.
 	/// </summary>
 	internal sealed class FilePath
 	{
@@ -134,8 +134,16 @@ namespace Ixvazo
 			return w();
 		}
 
+		/// <summary>
+		/// Deletes the file or empty directory; false when nothing was there or it could not be
+		/// deleted.
+		/// </summary>
 		internal bool Q()
 		{
+			if (!w())
+			{
+				return false;
+			}
 			try
 			{
 				// Directory.Delete without the recursive flag fails on a non-empty directory, which
@@ -489,17 +497,21 @@ namespace Ixvazo
 			return Da();
 		}
 
+		/// <summary>
+		/// Renames (moves) to the target path; false on any failure, such as an existing target.
+		/// </summary>
 		internal bool F(FilePath target)
 		{
 			try
 			{
+				// Moved by path, so this object keeps naming the old path afterwards.
 				if (DJ())
 				{
-					new DirectoryInfo(fileInfo.FullName).MoveTo(target.DH());
+					Directory.Move(fileInfo.FullName, target.DH());
 				}
 				else
 				{
-					fileInfo.MoveTo(target.DH());
+					File.Move(fileInfo.FullName, target.DH());
 				}
 			}
 			catch (Exception)

@@ -5,7 +5,7 @@ namespace Ixvazo
 {
 	/// <summary>
 	/// Seekable byte access over a file opened by path and mode ("r", "w" or "rw"), over a
-	/// caller's stream, or over a byte array. Reads return -1 at end of data, in the Java style.
+	/// caller's stream, or over a byte array. Reads return -1 at end of data.
 	/// </summary>
 	internal sealed class RandomAccessFile
 	{
