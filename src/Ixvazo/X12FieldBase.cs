@@ -3,9 +3,9 @@ namespace Ixvazo
 	/// <summary>
 	/// Base for fields. By default no component counts as non-empty.
 	/// </summary>
-	internal class X12FieldBase : AtomBase
+	internal class X12FieldBase : ElementLookup
 	{
-		public virtual bool HasNonEmptyComponent(string componentName)
+		public override bool HasNonEmptyComponent(string componentName)
 		{
 			return false;
 		}
