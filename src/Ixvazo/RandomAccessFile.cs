@@ -7,7 +7,7 @@ namespace Ixvazo
 	/// Seekable byte access over a file opened by path and mode ("r", "w" or "rw"), over a
 	/// caller's stream, or over a byte array. Reads return -1 at end of data.
 	/// </summary>
-	internal sealed class RandomAccessFile
+	internal sealed partial class RandomAccessFile
 	{
 		private Stream stream;
 		private bool fileBacked;
