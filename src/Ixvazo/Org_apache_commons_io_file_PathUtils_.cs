@@ -300,7 +300,7 @@ namespace Ixvazo
 
 	internal interface IPermissionCheck
 	{
-		bool HasPermission(AccessToken token, string permission);
+		bool HasPermission(FilePath token, string permission);
 	}
 
 	internal interface IBitmapWriter

@@ -6,9 +6,10 @@ using System.IO;
 /// <summary>
 /// Implemented to ease porting .NET/Java code. 
 /// </summary>
-internal sealed class RandomAccessFile2
+internal sealed partial class RandomAccessFile
 {
   private Stream stream;
+  private bool fileBacked;
 
   private void reinitFileStream(String filePath, String mode)
   {
@@ -39,20 +40,33 @@ internal sealed class RandomAccessFile2
 	  // Only access-denied errors are converted; the inner exception is not kept.
 	  throw new IOException(uea.Message);
 	}
+	fileBacked = true;
   }
 
-  internal RandomAccessFile2()
+  internal RandomAccessFile()
   {
   }
 
-  internal RandomAccessFile2(AccessToken file, string mode)
+  internal RandomAccessFile(FilePath file, string mode)
   {
-	reinitFileStream(file.d(), mode);
+	reinitFileStream(file.DH(), mode);
   }
 
-  internal RandomAccessFile2(string name, string mode)
+  internal RandomAccessFile(string name, string mode)
   {
 	reinitFileStream(name, mode);
+  }
+
+  // Uses the wrapped stream itself; closing this object closes it.
+  internal RandomAccessFile(ByteStream2 source)
+  {
+	stream = source;
+  }
+
+  // Reads and writes the array in place; its length is fixed.
+  internal RandomAccessFile(byte[] data)
+  {
+	stream = new MemoryStream(data);
   }
 
   // Close the file, it will release the file system resource explicitly.
@@ -77,7 +91,7 @@ internal sealed class RandomAccessFile2
   }
    
   // Read the one byte and convert byte to int.
-  public int ReadByte()
+  public int Read()
   {
 	return stream.ReadByte();
   }
@@ -204,6 +218,66 @@ internal sealed class RandomAccessFile2
   public void Flush()
   {
 	stream.Flush();
+  }
+
+  // True when opened from a path, false over a stream or an array.
+  internal bool IsFileBacked()
+  {
+	return fileBacked;
+  }
+
+  public void S()
+  {
+	Close();
+  }
+
+  internal long d
+  {
+	get
+	{
+	  return Length;
+	}
+  }
+
+  public long GetFilePointer()
+  {
+	return GetPosition();
+  }
+
+  public long X()
+  {
+	return GetPosition();
+  }
+
+  public void P(long offset)
+  {
+	Seek(offset);
+  }
+
+  public void SeekTo(long offset)
+  {
+	Seek(offset);
+  }
+
+  public int I()
+  {
+	return Read();
+  }
+
+  // The next byte; throws at the end instead of returning -1.
+  public byte ReadByte()
+  {
+	return ReadRequiredByte();
+  }
+
+  public int a(byte[] b, int orgOffset, int len)
+  {
+	return Read(b, orgOffset, len);
+  }
+
+  public int SkipBytes(int length)
+  {
+	return ReadBytes(length);
   }
 }
 }
