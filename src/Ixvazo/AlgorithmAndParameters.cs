@@ -8,6 +8,10 @@ namespace Ixvazo
 		internal AlgorithmOidIdentifier Algorithm = new AlgorithmOidIdentifier();
 
 		internal Asn1OctetString Parameters = new Asn1OctetString();
+		internal AlgorithmOidIdentifier w { get { return Algorithm; } }
+		internal AlgorithmOidIdentifier EncryptionAlgorithm { get { return Algorithm; } }
+		internal Asn1OctetString l { get { return Parameters; } }
+		internal Asn1OctetString EncryptedData { get { return Parameters; } }
 
 		public AlgorithmAndParameters()
 		{

@@ -8,6 +8,8 @@ namespace Ixvazo
 		internal AlgorithmIdentifier DigestAlgorithm = new AlgorithmIdentifier();
 
 		internal NullEnd NullParameter = new NullEnd();
+		internal AlgorithmIdentifier h { get { return DigestAlgorithm; } }
+		internal NullEnd w { get { return NullParameter; } }
 
 		public DigestAlgorithmAndNull()
 		{

@@ -420,6 +420,8 @@ namespace Ixvazo {
         internal AttributeOid AttributeType = new AttributeOid();
 
         internal AttributeValueSet Values = new AttributeValueSet();
+        internal AttributeOid x { get { return AttributeType; } }
+        internal AttributeValueSet l { get { return Values; } }
         public Attribute()
         {
             expectedTag = 48;
@@ -598,6 +600,7 @@ namespace Ixvazo {
         }
 
         internal RdnSequence Rdns = new RdnSequence();
+        internal RdnSequence l { get { return Rdns; } set { Rdns = value; } }
     }
 
     internal sealed class RawBitString : Asn1BigInteger
@@ -819,6 +822,10 @@ namespace Ixvazo {
         private bool lengthStateApplied;
 
         internal Asn1ObjectId Oid = new Asn1ObjectId();
+        internal Asn1ObjectId y { get { return Oid; } }
+        internal Asn1ObjectId Algorithm { get { return Oid; } }
+        internal Asn1ObjectId AlgorithmOid { get { return Oid; } }
+        internal Asn1Sequence x { get { return Parameters; } set { Parameters = value; } }
 
         public Asn1Sequence Parameters = new Asn1Sequence();
 
@@ -1032,6 +1039,11 @@ namespace Ixvazo {
         internal ContentTypeOid ContentType = new ContentTypeOid();
 
         internal ContentAlgorithmIdentifier ContentParameters = new ContentAlgorithmIdentifier();
+        internal ContentTypeOid l { get { return ContentType; } }
+        internal ContentAlgorithmIdentifier x { get { return ContentParameters; } }
+        internal ContentAlgorithmIdentifier EncryptionAlgorithm { get { return ContentParameters; } }
+        internal BerOctetString a { get { return Content; } }
+        internal BerOctetString EncryptedData { get { return Content; } }
         /// <summary>
         /// A detached content body uses implicit tag [0] primitive (128). The sink constructor
         /// expects a constructed [0] (160) so the payload can be streamed.
@@ -1128,6 +1140,8 @@ namespace Ixvazo {
     internal sealed class TaggedContent : Asn1Sequence
     {
         internal Asn1Sequence Inner;
+        internal Asn1Sequence a { get { return Inner; } set { Inner = value; } }
+        internal Asn1Sequence Value { get { return Inner; } set { Inner = value; } }
         public TaggedContent()
         {
             expectedTag = 160;
@@ -1538,6 +1552,8 @@ namespace Ixvazo {
         internal Asn1Time First = new Asn1Time();
 
         internal Asn1Time Second = new Asn1Time();
+        internal Asn1Time l { get { return First; } }
+        internal Asn1Time D { get { return Second; } }
         public IntegerPair2()
         {
             expectedTag = 48;

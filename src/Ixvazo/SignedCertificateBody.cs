@@ -9,6 +9,8 @@ namespace Ixvazo
 		internal TbsCertificate TbsCertificate = new TbsCertificate();
 
 		internal AlgorithmIdentifier2 SignatureAlgorithm = new AlgorithmIdentifier2();
+		internal TbsCertificate d { get { return TbsCertificate; } }
+		internal AlgorithmIdentifier2 Q { get { return SignatureAlgorithm; } }
 
 		internal Asn1BitString SignatureValue = new Asn1BitString();
 

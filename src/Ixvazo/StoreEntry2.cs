@@ -8,6 +8,7 @@ namespace Ixvazo {
         public CertificateWrapper CertificateEntry;
         public Pkcs12Reader Pkcs12Entry;
         public Pkcs7Container CertificateChainEntry;
+    public Pkcs7Container css { get { return CertificateChainEntry; } set { CertificateChainEntry = value; } }
         public Pkcs11Store SecretKeyEntry;
         public BcfksKeyStoreReader BcfksEntry;
         public byte[] RawBytes = SecurityProvider.EmptyBytes;

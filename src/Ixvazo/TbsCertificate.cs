@@ -39,6 +39,16 @@ namespace Ixvazo
 
 		internal IndefiniteElement SubjectUniqueId = new IndefiniteElement();
 
+		// The fields under the names the certificate builders use.
+		internal TaggedContent l { get { return Version; } }
+		internal RawBitString b { get { return SerialNumber; } }
+		internal RawNameSequence a { get { return Issuer; } }
+		internal IntegerPair2 fhu { get { return Validity; } }
+		internal RawNameSequence fhv { get { return Subject; } }
+		internal SubjectPublicKeyInfo fhw { get { return SubjectPublicKeyInfo; } set { SubjectPublicKeyInfo = value; } }
+		internal AlgorithmIdentifier2 x { get { return Signature; } }
+		internal IndefiniteElement p { get { return Extensions; } }
+
 		private bool extensionsChecked;
 
 		internal IndefiniteElement Extensions = new IndefiniteElement();
