@@ -1,9 +1,8 @@
 using System;
-using nq37.Woets;
 
-namespace talvoria
+namespace Ixvazo
 {
-	internal sealed class ReQ
+	internal sealed class KeyExchangeAlgorithms
 	{
 		/// <summary>
 		/// Several of the byte codes below reuse the same values (30, 31, 32, 33, 34, 60, 61). They
@@ -14,18 +13,18 @@ namespace talvoria
 		public const int kgh = 1;
 		public const int W = 2;
 		/// <summary>
-		/// g is the code used by every RBi thrown in this class.
+		/// FailureCode is the code used by every PgpException thrown in this class.
 		/// </summary>
 		public const int d = 1000;
 		public const int kgi = 1001;
-		public const int N = 1002;
+		public const int Code1002 = 1002;
 		public const int kgj = 1003;
 		public const int M = 1004;
-		public const int g = 1005;
+		public const int FailureCode = 1005;
 		public const int kgk = 1006;
 		public const int kgl = 1010;
 		public const int A = 1011;
-		public const int E = 1012;
+		public const int Code1012 = 1012;
 		public const int L = 1013;
 		public const int t = 1014;
 		public const int K = 1015;
@@ -38,7 +37,7 @@ namespace talvoria
 		public const int kgo = 1025;
 		public const int Q = 1026;
 		public const int kgp = 1027;
-		public const int Z = 1034;
+		public const int Code1034 = 1034;
 		public const int pC = 1039;
 		public const int pp = 1098;
 		public const int pW = 1130;
@@ -83,7 +82,7 @@ namespace talvoria
 		public const byte n = 40;
 		public const byte m = 41;
 		public const byte khc = 30;
-		public const byte O = 34;
+		public const byte Byte34 = 34;
 		public const byte c = 31;
 		public const byte x = 32;
 		public const byte khd = 33;
@@ -136,7 +135,7 @@ namespace talvoria
 		public const string khm = "group18";
 		public const int WN = 8192;
 		public const string khn = "FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A92108011A723C12A787E6D788719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA993B4EA988D8FDDC186FFB7DC90A6C08F4DF435C93402849236C3FAB4D27C7026C1D4DCB2602646DEC9751E763DBA37BDF8FF9406AD9E530EE5DB382F413001AEB06A53ED9027D831179727B0865A8918DA3EDBEBCF9B14ED44CE6CBACED4BB1BDB7F1447E6CC254B332051512BD7AF426FB8F401378CD2BF5983CA01C64B92ECF032EA15D1721D03F482D7CE6E74FEF6D55E702F46980C82B5A84031900B1C9E59E7C97FBEC7E8F323A97A7E36CC88BE0F1D45B7FF585AC54BD407B22B4154AACC8F6D7EBF48E1D814CC5ED20F8037E0A79715EEF29BE32806A1D58BB7C5DA76F550AA3D8A1FBFF0EB19CCB1A313D55CDA56C9EC2EF29632387FE8D76E3C0468043E8F663F4860EE12BF2D5B0B7474D6E694F91E6DBE115974A3926F12FEE5E438777CB6A932DF8CD8BEC4D073B931BA3BC832B68D9DD300741FA7BF8AFC47ED2576F6936BA424663AAB639C5AE4F5683423B4742BF1C978238F16CBE39D652DE3FDB8BEFC848AD922222E04A4037C0713EB57A81A23F0C73473FC646CEA306B4BCBC8862F8385DDFA9D4B7FA2C087E879683303ED5BDD3A062B3CF5B3A278A66D2A13F83F44F82DDF310EE074AB6A364597E899A0255DC164F31CC50846851DF9AB48195DED7EA1B1D510BD7EE74D73FAF36BC31ECFA268359046F4EB879F924009438B481C6CD7889A002ED5EE382BC9190DA6FC026E479558E4475677E9AA9E3050E2765694DFC81F56E880B96E7160C980DD98EDD3DFFFFFFFFFFFFFFFFF";
-		public const string f = "group-exchange";
+		public const string GroupExchange = "group-exchange";
 		public const string kho = "sha1";
 		public const string khp = "sha256";
 		public const string P = "sha512";
@@ -199,7 +198,7 @@ namespace talvoria
 		public const string RH = "ecdsa-sha2-nistp521";
 		public const string RB = "keepalive@openssh.com";
 		/// <summary>
-		/// WR and WM are the same bounds that mh enforces.
+		/// WR and WM are the same bounds that Ey enforces.
 		/// </summary>
 		public const int WR = 1024;
 		public const int WM = 8192;
@@ -209,7 +208,7 @@ namespace talvoria
 		/// </summary>
 		public const string RC = "ssh-rsa,rsa-sha2-256,rsa-sha2-512,ssh-dss,ecdsa-sha2-nistp256,ecdsa-sha2-nistp384,ecdsa-sha2-nistp521,ssh-ed25519";
 		/// <summary>
-		/// Kept together with the group primes in kid, in the order set in the static constructor.
+		/// Kept together with the group primes in GroupPrimes, in the order set in the static constructor.
 		/// </summary>
 		public const string Rz = "DF09936D6567325CD4EDE975CB3B9BFFB26C5EC31A71ABA0931BE89AEEB81A531708540B7EA03875E5DF4935ED021F3955D5C941BB682DBDA5425F4EF84DD1F42C6DCC5E313D64DE5B658682A51785102358771DDB6C2B86079C3D0A4EB0DA149E7B2CAC0AC254FFBCD82DF11D74A4E0BBE3FA0AD0675B8A3C6E794E943B7F3799BA8C0F80D602F85D3032D206A96EB16DAFD2C036F8D4F3DA1CCDB2178F08BD851D7BB1C2E964F48F91B2546916E76A80D8E16F700E1FC194308DD6AF5B1533";
 		public const string Gs = "D3230D237572ECE9F92358715EBAC3A4D89F2D6B4DC39F056450263BEF1665FBD7B93916ABC867B7064802159D273C7EB01C5F9281A3D6DCCB7CF997D385998EC0E1FA3319AFE771A90ADBACEB414A020630D7C7F161FAFEC6C9FC06D3205C712AAE8848A1B2C21DFF301C7FFC0B75D13F060A313C32AFEEAF1493F641760EBEF38829B3371699D2A3264D0ECEB4E5C19581ED8C57699F559B9828BBFE147952E289F0E171C9C60335DD2F492CB409A4DB97BDF86E2DBA605064DB040A3DF5678E24F66718CA115C95C892FF7AEDFAABC2E6414716298CEC1A604270FEADF191B7C8A59C238C395A65442C0B963BF83025BED3951A271B7440EC7687C31DE63355DA7FEAC15DC962C7BF7614EB59B077B9889AD8703DFE98AC99615B722A0ABE89956D1058E025C7733420CB51D7E1608EFF2C0A30C9A5EB77CCA02C6B00CE781B172001C6C458630890062E27CE307D513A7686A69D1D548DE8334B13136D9E842A5E17FD67522C93823E03F08AEE8024AF5D88B2EE01D4D9980084F01CBFBB";
@@ -217,166 +216,194 @@ namespace talvoria
 		public const string GR = "E95A4131F86234D27EE1E51791599559EEDB618912E4FE36B81B80CDA4D497959DBFAEE929317A66BE64A328BAB6183EA5A5CBB3581490B4B613B225ADD00EFD38540356E0F4716229CDDB260283AF044FDAF1EF9248BB0CE9031C117CF15D3259B3E7B0301CA1AAC91AFA7A57CCDEED2DA4EFC2DBC7A9FC53BB4D3CB2D57D209D5DDEF25DE14F8226404296BD504EC14F6340F0AA2A1A943B9552C4B91D3EB48C08A13671C36EE5042857625DD2CB58965C0975EB775057FF82BC2B8B69D0BF26E2F80115B3E1A984D1D73D9D02AD69C3A1AF90EC915DE6FC9F574BD755B2EF6BBE62F3717E128DC797A06FE35C1C28CED57A0F64F61A4439ACFE7A7B95A1A948417A5B8B69916A32989B00E2C3FB7C74139A4DA9E533C439E59FC7C4F90780D2BBCDF012C499C15A1E0B5C318F84FB17DF97AB3EC356FD0072CFA3884EFBED319009DE6DBF2A5C7C87A93DEB04CCD9147EF8C9BEC2FD713793E4F0BF8C4EFCEBFBF95D555E523AB5D742808C4E425979A1C216C8CB2B42C7715B8CA5907E84E6FBC35DA7BFBFC892870B659C882C6E3697E0DCC6C24771F26D51A890786DA516DBC2D161680B134F1715B32F734E667650398EC2241AF78877BB3D61D83D0158DDE894862EE6E1BEE278724EA7B34C74F0A5D6B7F79F1322E20AD5757E11D9AC31BFE27C56ABB23A275130533433DC41DDBA1081E3A018E0D0B55DF33ECAE104909DC74F1CA2256CFD423A859B0AC2112A0AE684396C0029AD07D0D30AC84FFD2C2E80B74DE29310FCAFE7D0CB8864729B6FD1F86052D7DD9A9CB085A186259A67C175B3F81C5DA19AFED1BF9C5C07F40A29ED47ED4F1C7DE878B8411E3239ED15AC0E4CCC1D7F8842E9FD9C989F301E2689F800C3D14A38810906A36EEA34207014E99C843C599D56FCFBC14278A2A009C13B6E4AC7460B54D2C7EF38D72AC450540097D2AF609D3FFF874D14582FA8FF21027DEC92844BD22A9A7EC14C66BCC8DB1E058B95AF87ACB60A5725767A76C9185744E483BCCD9278ED9FF15A04061D0F6E32D98B6853A39AA498673C7DD012982B1913B3C3CE2C7080E809C413";
 		public const string GG = "D2D64D8CC6FDFA9897C8AE805EA7CB972D7A10F5A268EB5B33B0CCE2C75E480365A49070185D8B316872BAF0F3AAF94498A8E0007A13D574C905441F19D4B0D55A83E2A70C09F7B3E353DEA76F5FEB4191E31F4A52D0BC643B9FD1959BDF8B99C13F245B5D9E8589D6C18A844814486F25A8E189B964A9E72675DDE4D759C901C09F7C24CB3E939B54D2009AE9331446C1EDE5FA9D0A33B36F6A6C9B55E956A94169FBE9C1A24EC9A3E497371F4131F2B1E4FB25A1BB27B23A6661155F37C6EC913E5CB207AD894C2319852C556CA040C6B72DE6E913BCF419E5914507119F771206FAB25B1D6BAD57AFEAF74D807CC576549CD979B0AAC13F5D2B637CCF4A54D2D903A4B29C16B9E8BEE8AD6200D24E4E3E97EB25B2DD13C31AE2A4F27D6EFBFA113F9334F92204FCFFCAA5EBDCCBA986C5B6E665FE71D6654ACA3C8051424133597FD65A18BB2AA24FFDD8B09A8758D984E09BE1F55B16A37B36B058295B1E9942A89D386D4B4DB58C516429248052D97DE42BFC32AB14F13D7F963E86867B8B7245062061C9F315EA94C38FCC0E118373BEFC41D1004CF0FA6D951E20BAC5D2C15F5796163469B88A75FE5F5D2C69C949DA47DAC75D22869F37FAB2490791FA5A5854360EAA13701CEE40EC371797272A12746ABA9CB303224B82F8CCE3F62C0D3EA0D62BF3B2C387E015B1A96A4C4A2A73ADA521B0536B81A536A5119EC559D524BA7F2B25A094A164A4EEBB8ADA886DCBA9647FC4D2D4A91BA0DB32805EDA75B61E09F44BC49862D70B8F28C8E630CD6F0DF245535D79DCD75ECBDE51B29AA6DD3F59736E5028E3AB1E75CFCDA1FF9E6F8D52027A4BC218FC9A9E660BF7EB14D300F4199C04B24725405AFA6535DF0837FEF33C0F8B57B9BDFFB1D956E7B40E822FF40603FB5417523B115FE5864094001CEF2526395C19532F153C4630B95E9835FAC985E1C9DF62188DBA12D5B8BEEB414FFD90AFEDF8F986DF33EF5BC7F7C16ACDC4D40A00822CE17A9724066EED89127195BB9D037CB7FB74AA7178A1A4CBECC5D9F67747AA74156C70E54BABA8641A55B93637385A0D1D56E5220867B5A11ED44CFC405AC238DC39690A966A2DE238FFA1E3B3C859D988DE14916C32AB2A2CB35C57F3609C34F1E8E4B5FAC2F446E0EB78CFD64DD7A3570677D373E8FEC6FF47D5471577D92F22B115D03F302C8CD1A43FCDCEBBA823EE942D7733FF7F78672BEAACCEA279744CC14D60E3912E81A14421989CF5B2C10FD1CDB6CA95E2CA8C574AA6C4F3856602A0D32A9978697752878C0DCB50EF5463EE61C83F776AB9D8098755AF00D2972D3E5E502C39A9CE52C8588472C1D3242CA658290F472D48CB0876752643C2F63CFEB66DF6E93C8BE2404DFA10AB3D8EEF214C371DC0EC29755C086574B1AA92A892B517F6E01056DD5EFEB2437E23100E4A4C3B0B";
 
-		public static char khf;
-		public static string khg;
-		public static string D;
-		public static string l;
-		public static string khs;
-		public static string kht;
-		public static string j;
-		public static string khu;
-		public static string H;
-		public static string khv;
-		public static string khw;
-		public static string[] khx;
-		public static string[] khy;
-		public static string[] khz;
-		public static string[] kia;
-		public static string[] kib;
-		public static int[] kic;
-		public static string[] kid;
+		public static char PathSeparatorChar;
+		public static string PathSeparator;
+		public static string lhi;
+		public static string lhj;
+		public static string lhk;
+		public static string lhl;
+		public static string lhm;
+		public static string lhn;
+		public static string lho;
+		public static string GssGroup1Sha1Name;
+		public static string GssGroup14Sha1Name;
+		public static string[] lhs;
+		public static string[] f;
+		public static string[] lht;
+		public static string[] D;
+		public static string[] lhu;
+		public static int[] GroupSizes;
+		public static string[] GroupPrimes;
 
-		public ReQ()
+		public static string lgq
+		{
+			get { return PathSeparator; }
+		}
+
+		public static string GexSha256Name
+		{
+			get { return lho; }
+		}
+
+		public static int[] lhv
+		{
+			get { return GroupSizes; }
+		}
+
+		public static string[] lhw
+		{
+			get { return GroupPrimes; }
+		}
+
+		public KeyExchangeAlgorithms()
 		{
 		}
 		/// <summary>
-		/// Statements run in order. The name fields must be built before khx, Y() and B() read
+		/// Statements run in order. The name fields must be built before lhs, Y() and B() read
 		/// them, or those lists would hold nulls.
 		/// </summary>
-		static ReQ()
+		static KeyExchangeAlgorithms()
 		{
-			ReQ.khf = '/';
+			KeyExchangeAlgorithms.PathSeparatorChar = '/';
 			// char.ToString never returns null, so the ?? fallback never applies.
-			ReQ.khg = ReQ.khf.ToString() ?? "";
-			ReQ.D = ReQ.GetDiffieHellmanName("group1", "sha1");
-			ReQ.l = ReQ.GetDiffieHellmanName("group14", "sha1");
-			ReQ.khs = ReQ.GetDiffieHellmanName("group14", "sha256");
-			ReQ.kht = ReQ.GetDiffieHellmanName("group16", "sha512");
-			ReQ.j = ReQ.GetDiffieHellmanName("group18", "sha512");
-			ReQ.khu = ReQ.GetDiffieHellmanName("group-exchange", "sha1");
-			ReQ.H = ReQ.GetDiffieHellmanName("group-exchange", "sha256");
-			ReQ.khv = ReQ.GetGssName("group1", "sha1", "1.2.840.113554.1.2.2");
-			ReQ.khw = ReQ.GetGssName("group14", "sha1", "1.2.840.113554.1.2.2");
+			KeyExchangeAlgorithms.PathSeparator = KeyExchangeAlgorithms.PathSeparatorChar.ToString() ?? "";
+			KeyExchangeAlgorithms.lhi = KeyExchangeAlgorithms.GetDiffieHellmanName("group1", "sha1");
+			KeyExchangeAlgorithms.lhj = KeyExchangeAlgorithms.GetDiffieHellmanName("group14", "sha1");
+			KeyExchangeAlgorithms.lhk = KeyExchangeAlgorithms.GetDiffieHellmanName("group14", "sha256");
+			KeyExchangeAlgorithms.lhl = KeyExchangeAlgorithms.GetDiffieHellmanName("group16", "sha512");
+			KeyExchangeAlgorithms.lhm = KeyExchangeAlgorithms.GetDiffieHellmanName("group18", "sha512");
+			KeyExchangeAlgorithms.lhn = KeyExchangeAlgorithms.GetDiffieHellmanName("group-exchange", "sha1");
+			KeyExchangeAlgorithms.lho = KeyExchangeAlgorithms.GetDiffieHellmanName("group-exchange", "sha256");
+			KeyExchangeAlgorithms.GssGroup1Sha1Name = KeyExchangeAlgorithms.GetGssName("group1", "sha1", "1.2.840.113554.1.2.2");
+			KeyExchangeAlgorithms.GssGroup14Sha1Name = KeyExchangeAlgorithms.GetGssName("group14", "sha1", "1.2.840.113554.1.2.2");
 			// The order here differs from Y(). Only Y() is used for filtering in this class.
-			ReQ.khx = new string[] { "curve25519-sha256", "curve25519-sha256@libssh.org", ReQ.l, ReQ.D, ReQ.khs, ReQ.H, ReQ.khu, ReQ.kht, ReQ.j, "ecdh-sha2-nistp256", "ecdh-sha2-nistp384", "ecdh-sha2-nistp521" };
-			ReQ.khy = new string[] { "aes256-ctr", "aes192-ctr", "aes128-ctr", "aes256-cbc", "aes192-cbc", "aes128-cbc", "3des-ctr", "3des-cbc", "blowfish-cbc", "arcfour256", "arcfour128", "arcfour", "cast128-cbc", "aes256-gcm@openssh.com", "aes128-gcm@openssh.com", "chacha20-poly1305@openssh.com" };
-			ReQ.khz = new string[] { "none", "zlib" };
-			ReQ.kia = new string[] { "hmac-sha2-256", "hmac-sha2-512", "hmac-sha1", "hmac-md5", "hmac-ripemd160", "hmac-sha1-96", "hmac-md5-96", "hmac-sha2-256-96", "hmac-sha2-512-96", "hmac-ripemd160-96", "hmac-sha2-256-etm@openssh.com", "hmac-sha2-512-etm@openssh.com" };
-			ReQ.kib = new string[] { "ssh-ed25519", "ecdsa-sha2-nistp256", "ecdsa-sha2-nistp384", "ecdsa-sha2-nistp521", "rsa-sha2-256", "rsa-sha2-512", "ssh-rsa", "ssh-dss", "x509v3-sign-rsa", "x509v3-sign-dss" };
-			// Seven sizes in ascending order, and kid holds seven values in the same order. Change
+			KeyExchangeAlgorithms.lhs = new string[] { "curve25519-sha256", "curve25519-sha256@libssh.org", KeyExchangeAlgorithms.lhj, KeyExchangeAlgorithms.lhi, KeyExchangeAlgorithms.lhk, KeyExchangeAlgorithms.lho, KeyExchangeAlgorithms.lhn, KeyExchangeAlgorithms.lhl, KeyExchangeAlgorithms.lhm, "ecdh-sha2-nistp256", "ecdh-sha2-nistp384", "ecdh-sha2-nistp521" };
+			KeyExchangeAlgorithms.f = new string[] { "aes256-ctr", "aes192-ctr", "aes128-ctr", "aes256-cbc", "aes192-cbc", "aes128-cbc", "3des-ctr", "3des-cbc", "blowfish-cbc", "arcfour256", "arcfour128", "arcfour", "cast128-cbc", "aes256-gcm@openssh.com", "aes128-gcm@openssh.com", "chacha20-poly1305@openssh.com" };
+			KeyExchangeAlgorithms.lht = new string[] { "none", "zlib" };
+			KeyExchangeAlgorithms.D = new string[] { "hmac-sha2-256", "hmac-sha2-512", "hmac-sha1", "hmac-md5", "hmac-ripemd160", "hmac-sha1-96", "hmac-md5-96", "hmac-sha2-256-96", "hmac-sha2-512-96", "hmac-ripemd160-96", "hmac-sha2-256-etm@openssh.com", "hmac-sha2-512-etm@openssh.com" };
+			KeyExchangeAlgorithms.lhu = new string[] { "ssh-ed25519", "ecdsa-sha2-nistp256", "ecdsa-sha2-nistp384", "ecdsa-sha2-nistp521", "rsa-sha2-256", "rsa-sha2-512", "ssh-rsa", "ssh-dss", "x509v3-sign-rsa", "x509v3-sign-dss" };
+			// Seven sizes in ascending order, and GroupPrimes holds seven values in the same order. Change
 			// both together so entries at the same index stay aligned.
-			ReQ.kic = new int[] { 1024, 1536, 2048, 3072, 4096, 6144, 8192 };
+			KeyExchangeAlgorithms.GroupSizes = new int[] { 1024, 1536, 2048, 3072, 4096, 6144, 8192 };
 			// Entries at index 0, 2 and 4 are the group1, group14 and group16 values defined
 			// above.
-			ReQ.kid = new string[] { ReQ.khi, ReQ.Rz, ReQ.khk, ReQ.Gs, ReQ.Gi, ReQ.GR, ReQ.GG };
+			KeyExchangeAlgorithms.GroupPrimes = new string[] { KeyExchangeAlgorithms.khi, KeyExchangeAlgorithms.Rz, KeyExchangeAlgorithms.khk, KeyExchangeAlgorithms.Gs, KeyExchangeAlgorithms.Gi, KeyExchangeAlgorithms.GR, KeyExchangeAlgorithms.GG };
 		}
 		/// <summary>
-		/// The full key-exchange set used by mv. The order here only affects the error text,
+		/// The full key-exchange set used by Z. The order here only affects the error text,
 		/// because the result follows the request order.
 		/// </summary>
 		public static string[] Y()
 		{
-			return (string[])new RCi { ReQ.iR, ReQ.iG, ReQ.l, ReQ.khs, ReQ.D, ReQ.khu, ReQ.H, ReQ.kht, ReQ.j, ReQ.z, ReQ.@is, ReQ.ii }.ToArray(typeof(string));
+			return (string[])new ObjectList { KeyExchangeAlgorithms.iR, KeyExchangeAlgorithms.iG, KeyExchangeAlgorithms.lhj, KeyExchangeAlgorithms.lhk, KeyExchangeAlgorithms.lhi, KeyExchangeAlgorithms.lhn, KeyExchangeAlgorithms.lho, KeyExchangeAlgorithms.lhl, KeyExchangeAlgorithms.lhm, KeyExchangeAlgorithms.z, KeyExchangeAlgorithms.@is, KeyExchangeAlgorithms.ii }.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// A smaller set used by ms. It leaves out the sha512 groups and both curve25519 names.
+		/// A smaller set used by Eh. It leaves out the sha512 groups and both curve25519 names.
 		/// </summary>
 		public static string[] B()
 		{
-			return (string[])new RCi { ReQ.l, ReQ.D, ReQ.khu, ReQ.H, ReQ.z, ReQ.@is, ReQ.ii }.ToArray(typeof(string));
+			return (string[])new ObjectList { KeyExchangeAlgorithms.lhj, KeyExchangeAlgorithms.lhi, KeyExchangeAlgorithms.lhn, KeyExchangeAlgorithms.lho, KeyExchangeAlgorithms.z, KeyExchangeAlgorithms.@is, KeyExchangeAlgorithms.ii }.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// True only for the two group-exchange names, which use khu and H.
+		/// True only for the two group-exchange names, which use lhn and lho.
 		/// </summary>
-		public static bool U(string name)
+		public static bool IsGroupExchange(string name)
 		{
-			return RHz.It(name, ReQ.khu) || RHz.It(name, ReQ.H);
+			return StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.lhn) || StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.lho);
 		}
 		/// <summary>
 		/// True for the three ecdh curves and both curve25519 spellings.
 		/// </summary>
-		public static bool T(string name)
+		public static bool IsEcdh(string name)
 		{
-			return RHz.It(name, ReQ.z) || RHz.It(name, ReQ.@is) || RHz.It(name, ReQ.ii) || RHz.It(name, ReQ.iR) || RHz.It(name, ReQ.iG);
+			return StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.z) || StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.@is) || StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.ii) || StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.iR) || StringHelper.EqualsIgnoreCase(name, KeyExchangeAlgorithms.iG);
+		}
+		public static bool N(string name)
+		{
+			return IsEcdh(name);
+		}
+		public static bool E(string name)
+		{
+			return IsGroupExchange(name);
 		}
 		/// <summary>
-		/// Built per call from what Yf.I() reports. "none" is always first, and the rest depends on
+		/// Built per call from what CryptoProvider.GetProvider() reports. "none" is always first, and the rest depends on
 		/// provider support.
 		/// </summary>
 		public static string[] s()
 		{
-			Yf provider = Yf.I();
-			RCi list = new RCi();
-			list.Add(ReQ.iT);
+			CryptoProvider provider = CryptoProvider.GetProvider();
+			ObjectList list = new ObjectList();
+			list.Add(KeyExchangeAlgorithms.iT);
 			// One AES check enables the CTR, CBC and GCM variants together.
-			if (provider.mm("AES"))
+			if (provider.SupportsSymmetricAlgorithm("AES"))
 			{
-				list.Add(ReQ.@if);
-				list.Add(ReQ.im);
-				list.Add(ReQ.iN);
-				list.Add(ReQ.ik);
-				list.Add(ReQ.iw);
-				list.Add(ReQ.iV);
-				list.Add(ReQ.iA);
-				list.Add(ReQ.iQ);
+				list.Add(KeyExchangeAlgorithms.@if);
+				list.Add(KeyExchangeAlgorithms.im);
+				list.Add(KeyExchangeAlgorithms.iN);
+				list.Add(KeyExchangeAlgorithms.ik);
+				list.Add(KeyExchangeAlgorithms.iw);
+				list.Add(KeyExchangeAlgorithms.iV);
+				list.Add(KeyExchangeAlgorithms.iA);
+				list.Add(KeyExchangeAlgorithms.iQ);
 			}
-			if (provider.mm("3DES"))
+			if (provider.SupportsSymmetricAlgorithm("3DES"))
 			{
-				list.Add(ReQ.iP);
-				list.Add(ReQ.ix);
+				list.Add(KeyExchangeAlgorithms.iP);
+				list.Add(KeyExchangeAlgorithms.ix);
 			}
 			// Either provider name enables the same cipher.
-			if (provider.mm("CAST5") || provider.mm("CAST128"))
+			if (provider.SupportsSymmetricAlgorithm("CAST5") || provider.SupportsSymmetricAlgorithm("CAST128"))
 			{
-				list.Add(ReQ.iO);
+				list.Add(KeyExchangeAlgorithms.iO);
 			}
-			if (provider.mm("BLOWFISH"))
+			if (provider.SupportsSymmetricAlgorithm("BLOWFISH"))
 			{
-				list.Add(ReQ.ie);
+				list.Add(KeyExchangeAlgorithms.ie);
 			}
-			if (provider.mm("ARCFOUR"))
+			if (provider.SupportsSymmetricAlgorithm("ARCFOUR"))
 			{
-				list.Add(ReQ.iU);
-				list.Add(ReQ.iD);
-				list.Add(ReQ.il);
+				list.Add(KeyExchangeAlgorithms.iU);
+				list.Add(KeyExchangeAlgorithms.iD);
+				list.Add(KeyExchangeAlgorithms.il);
 			}
-			if (provider.mm("CHACHA20-POLY1305"))
+			if (provider.SupportsSymmetricAlgorithm("CHACHA20-POLY1305"))
 			{
-				list.Add(ReQ.ij);
+				list.Add(KeyExchangeAlgorithms.ij);
 			}
 			return (string[])list.ToArray(typeof(string));
 		}
 		/// <summary>
 		/// Unlike the other lists this can be empty when the provider reports no key types. Passing
-		/// an empty result to T as supported would fail at index 0.
+		/// an empty result to X as supported would fail at index 0.
 		/// </summary>
 		public static string[] J()
 		{
-			Yf provider = Yf.I();
-			RCi list = new RCi();
+			CryptoProvider provider = CryptoProvider.GetProvider();
+			ObjectList list = new ObjectList();
 			// RSA support also enables the certificate and X.509 RSA names.
-			if (provider.s("RSA"))
+			if (provider.SupportsAsymmetricAlgorithm("RSA"))
 			{
-				list.Add(ReQ.RP);
-				list.Add(ReQ.RO);
-				list.Add(ReQ.Rf);
-				list.Add(ReQ.Rw);
-				list.Add(ReQ.RA);
+				list.Add(KeyExchangeAlgorithms.RP);
+				list.Add(KeyExchangeAlgorithms.RO);
+				list.Add(KeyExchangeAlgorithms.Rf);
+				list.Add(KeyExchangeAlgorithms.Rw);
+				list.Add(KeyExchangeAlgorithms.RA);
 			}
-			if (provider.s("DSA"))
+			if (provider.SupportsAsymmetricAlgorithm("DSA"))
 			{
-				list.Add(ReQ.RN);
-				list.Add(ReQ.RQ);
+				list.Add(KeyExchangeAlgorithms.RN);
+				list.Add(KeyExchangeAlgorithms.RQ);
 			}
-			if (provider.s("ECDSA"))
+			if (provider.SupportsAsymmetricAlgorithm("ECDSA"))
 			{
-				list.Add(ReQ.Rj);
-				list.Add(ReQ.RY);
-				list.Add(ReQ.RH);
+				list.Add(KeyExchangeAlgorithms.Rj);
+				list.Add(KeyExchangeAlgorithms.RY);
+				list.Add(KeyExchangeAlgorithms.RH);
 			}
-			if (provider.s("EdDSA"))
+			if (provider.SupportsAsymmetricAlgorithm("EdDSA"))
 			{
-				list.Add(ReQ.RD);
+				list.Add(KeyExchangeAlgorithms.RD);
 			}
 			return (string[])list.ToArray(typeof(string));
 		}
@@ -385,7 +412,7 @@ namespace talvoria
 		/// </summary>
 		public static string[] R()
 		{
-			return (string[])new RCi { ReQ.iT, ReQ.iY, ReQ.iH }.ToArray(typeof(string));
+			return (string[])new ObjectList { KeyExchangeAlgorithms.iT, KeyExchangeAlgorithms.iY, KeyExchangeAlgorithms.iH }.ToArray(typeof(string));
 		}
 		/// <summary>
 		/// "none" is always offered first. Each HMAC check adds the plain and truncated forms, plus
@@ -393,35 +420,35 @@ namespace talvoria
 		/// </summary>
 		public static string[] X()
 		{
-			Yf provider = Yf.I();
-			RCi list = new RCi();
-			list.Add(ReQ.iT);
-			if (provider.h("HMACSHA1"))
+			CryptoProvider provider = CryptoProvider.GetProvider();
+			ObjectList list = new ObjectList();
+			list.Add(KeyExchangeAlgorithms.iT);
+			if (provider.SupportsKeyedHashAlgorithm("HMACSHA1"))
 			{
-				list.Add(ReQ.iC);
-				list.Add(ReQ.iB);
+				list.Add(KeyExchangeAlgorithms.iC);
+				list.Add(KeyExchangeAlgorithms.iB);
 			}
-			if (provider.h("HMACMD5"))
+			if (provider.SupportsKeyedHashAlgorithm("HMACMD5"))
 			{
-				list.Add(ReQ.iz);
-				list.Add(ReQ.Rs);
+				list.Add(KeyExchangeAlgorithms.iz);
+				list.Add(KeyExchangeAlgorithms.Rs);
 			}
-			if (provider.h("HMACSHA256"))
+			if (provider.SupportsKeyedHashAlgorithm("HMACSHA256"))
 			{
-				list.Add(ReQ.Ri);
-				list.Add(ReQ.RR);
-				list.Add(ReQ.RV);
+				list.Add(KeyExchangeAlgorithms.Ri);
+				list.Add(KeyExchangeAlgorithms.RR);
+				list.Add(KeyExchangeAlgorithms.RV);
 			}
-			if (provider.h("HMACSHA512"))
+			if (provider.SupportsKeyedHashAlgorithm("HMACSHA512"))
 			{
-				list.Add(ReQ.RG);
-				list.Add(ReQ.RT);
-				list.Add(ReQ.Rx);
+				list.Add(KeyExchangeAlgorithms.RG);
+				list.Add(KeyExchangeAlgorithms.RT);
+				list.Add(KeyExchangeAlgorithms.Rx);
 			}
-			if (provider.h("HMACRIPEMD160"))
+			if (provider.SupportsKeyedHashAlgorithm("HMACRIPEMD160"))
 			{
-				list.Add(ReQ.Rm);
-				list.Add(ReQ.Rk);
+				list.Add(KeyExchangeAlgorithms.Rm);
+				list.Add(KeyExchangeAlgorithms.Rk);
 			}
 			return (string[])list.ToArray(typeof(string));
 		}
@@ -431,47 +458,47 @@ namespace talvoria
 		/// </summary>
 		public static string[] p(int mechanisms)
 		{
-			RCi list = new RCi();
+			ObjectList list = new ObjectList();
 			if (mechanisms == 0)
 			{
 				mechanisms = 255;
 			}
 			if ((mechanisms & 1) != 0)
 			{
-				list.Add(ReQ.e);
+				list.Add(KeyExchangeAlgorithms.e);
 			}
 			if ((mechanisms & 2) != 0)
 			{
-				list.Add(ReQ.khr);
+				list.Add(KeyExchangeAlgorithms.khr);
 			}
 			return (string[])list.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// Maps one encoded OID to its mechanism label. Any other OID throws RBi with code g rather
+		/// Maps one encoded OID to its mechanism label. Any other OID throws PgpException with code FailureCode rather
 		/// than returning null.
 		/// </summary>
 		public static string v(byte[] data)
 		{
-			iGe reader = new iGe(data);
-			string oid = reader.JT();
-			if (ReQ.e.Equals(oid))
+			BerCodec reader = new BerCodec(data);
+			string oid = reader.ReadObjectIdString();
+			if (KeyExchangeAlgorithms.e.Equals(oid))
 			{
 				return "Kerberos";
 			}
-			if (ReQ.khr.Equals(oid))
+			if (KeyExchangeAlgorithms.khr.Equals(oid))
 			{
 				return "NTLM";
 			}
-			throw new RBi(ReQ.g, string.Concat("Unknown GSSAPI Mechanism: ", oid));
+			throw new PgpException(KeyExchangeAlgorithms.FailureCode, string.Concat("Unknown GSSAPI Mechanism: ", oid));
 		}
 		/// <summary>
 		/// Reads a count and then that many encoded OIDs, and returns the first one that is both
 		/// known and enabled in mechanisms. The peer's order decides, not the local bit order. If
 		/// none qualifies, it throws even when OIDs were read.
 		/// </summary>
-		public static string s(iTz reader, int mechanisms)
+		public static string s(ByteBuffer4 reader, int mechanisms)
 		{
-			int count = reader.a();
+			int count = reader.ReadInt32();
 			// Zero means "no preference" and enables every bit. It must be widened before the
 			// loop, or every OID would be rejected.
 			if (mechanisms == 0)
@@ -480,18 +507,18 @@ namespace talvoria
 			}
 			for (int index = 0; index < count; index++)
 			{
-				iGe oidReader = new iGe(reader.Jh());
-				string oid = oidReader.JT();
-				if ((mechanisms & 1) != 0 && oid.Equals(ReQ.e))
+				BerCodec oidReader = new BerCodec(reader.ReadLengthPrefixed());
+				string oid = oidReader.ReadObjectIdString();
+				if ((mechanisms & 1) != 0 && oid.Equals(KeyExchangeAlgorithms.e))
 				{
 					return "Kerberos";
 				}
-				if ((mechanisms & 2) != 0 && oid.Equals(ReQ.khr))
+				if ((mechanisms & 2) != 0 && oid.Equals(KeyExchangeAlgorithms.khr))
 				{
 					return "NTLM";
 				}
 			}
-			throw new RBi(ReQ.g, "Could not agree on GSSAPI Mechanism.");
+			throw new PgpException(KeyExchangeAlgorithms.FailureCode, "Could not agree on GSSAPI Mechanism.");
 		}
 		/// <summary>
 		/// For example, ("group14", "sha256") gives "diffie-hellman-group14-sha256".
@@ -501,70 +528,70 @@ namespace talvoria
 			return string.Concat("diffie-hellman-", group, "-", hash);
 		}
 		/// <summary>
-		/// The suffix is RHz.HB applied to the RHz.h(1, ...) digest of the encoded mechanism OID,
-		/// so the name depends on the exact encoding written by iGe.Sh.
+		/// The suffix is StringHelper.wx applied to the StringHelper.U(1, ...) digest of the encoded mechanism OID,
+		/// so the name depends on the exact encoding written by BerCodec.WriteObjectId.
 		/// </summary>
 		private static string GetGssName(string group, string hash, string mechanismOid)
 		{
-			iGe writer = new iGe();
-			writer.Sh(mechanismOid);
-			byte[] digest = RHz.h(1, writer.Jm());
-			return string.Concat("gss-", group, "-", hash, "-", RHz.HB(digest));
+			BerCodec writer = new BerCodec();
+			writer.WriteObjectId(mechanismOid);
+			byte[] digest = StringHelper.U(1, writer.GetEncodedBytes());
+			return string.Concat("gss-", group, "-", hash, "-", StringHelper.wx(digest));
 		}
 		/// <summary>
-		/// Splits a comma-separated list through RHz.NB with true, then filters it as compression
+		/// Splits a comma-separated list through StringHelper.Tokenize with true, then filters it as compression
 		/// names. The four overloads below do the same for ciphers, key exchange, MACs and public
 		/// keys.
 		/// </summary>
 		public static string[] s(string list)
 		{
-			return ReQ.mT(RHz.NB(list, ",", true));
+			return KeyExchangeAlgorithms.g(StringHelper.Tokenize(list, ",", true));
 		}
 		public static string[] q(string list)
 		{
-			return ReQ.mp(RHz.NB(list, ",", true));
+			return KeyExchangeAlgorithms.O(StringHelper.Tokenize(list, ",", true));
 		}
 		public static string[] Y(string list)
 		{
-			return ReQ.mv(RHz.NB(list, ",", true));
+			return KeyExchangeAlgorithms.Z(StringHelper.Tokenize(list, ",", true));
 		}
 		public static string[] h(string list)
 		{
-			return ReQ.mq(RHz.NB(list, ",", true));
+			return KeyExchangeAlgorithms.EE(StringHelper.Tokenize(list, ",", true));
 		}
 		public static string[] mU(string list)
 		{
-			return ReQ.mY(RHz.NB(list, ",", true));
+			return KeyExchangeAlgorithms.EN(StringHelper.Tokenize(list, ",", true));
 		}
 		/// <summary>
 		/// Each of these builds the supported list afresh, so provider checks run on every call.
 		/// </summary>
-		public static string[] mT(string[] names)
+		public static string[] g(string[] names)
 		{
-			return ReQ.T(names, "compression", ReQ.R());
+			return KeyExchangeAlgorithms.X(names, "compression", KeyExchangeAlgorithms.R());
 		}
-		public static string[] mp(string[] names)
+		public static string[] O(string[] names)
 		{
-			return ReQ.T(names, "cipher", ReQ.s());
+			return KeyExchangeAlgorithms.X(names, "cipher", KeyExchangeAlgorithms.s());
 		}
-		public static string[] mv(string[] names)
+		public static string[] Z(string[] names)
 		{
-			return ReQ.T(names, "key exchange", ReQ.Y());
+			return KeyExchangeAlgorithms.X(names, "key exchange", KeyExchangeAlgorithms.Y());
 		}
 		/// <summary>
 		/// Uses the smaller set from B().
 		/// </summary>
-		public static string[] ms(string[] names)
+		public static string[] Eh(string[] names)
 		{
-			return ReQ.T(names, "FIPS compliant key exchange", ReQ.B());
+			return KeyExchangeAlgorithms.X(names, "FIPS compliant key exchange", KeyExchangeAlgorithms.B());
 		}
-		public static string[] mq(string[] names)
+		public static string[] EE(string[] names)
 		{
-			return ReQ.T(names, "message authentication code", ReQ.X());
+			return KeyExchangeAlgorithms.X(names, "message authentication code", KeyExchangeAlgorithms.X());
 		}
-		public static string[] mY(string[] names)
+		public static string[] EN(string[] names)
 		{
-			return ReQ.T(names, "public key", ReQ.J());
+			return KeyExchangeAlgorithms.X(names, "public key", KeyExchangeAlgorithms.J());
 		}
 		/// <summary>
 		/// Keeps the requested names that match a supported name, in the caller's order, using the
@@ -572,17 +599,17 @@ namespace talvoria
 		/// nothing is requested. With a null or empty request the only possible result is "none",
 		/// and only if supported starts with it.
 		/// </summary>
-		public static string[] T(string[] requested, string kind, string[] supported)
+		public static string[] X(string[] requested, string kind, string[] supported)
 		{
-			RCi result = new RCi();
+			ObjectList result = new ObjectList();
 			// s(), R() and X() start with "none", so an empty request yields "none" for ciphers,
 			// compression and MACs. J() never starts with "none", so an empty host-key request
 			// always ends in the error below.
 			if (requested == null || requested.Length == 0)
 			{
-				if (RHz.It(ReQ.iT, supported[0]))
+				if (StringHelper.EqualsIgnoreCase(KeyExchangeAlgorithms.iT, supported[0]))
 				{
-					result.T(ReQ.iT);
+					result.Add(KeyExchangeAlgorithms.iT);
 				}
 			}
 			else
@@ -595,9 +622,9 @@ namespace talvoria
 					// only when no requested name matches at all.
 					while (candidate < supported.Length)
 					{
-						if (RHz.It(name, supported[candidate]))
+						if (StringHelper.EqualsIgnoreCase(name, supported[candidate]))
 						{
-							result.T(supported[candidate]);
+							result.Add(supported[candidate]);
 							break;
 						}
 						else
@@ -607,12 +634,12 @@ namespace talvoria
 					}
 				}
 			}
-			// Every caller goes through here, so a list with no usable names fails with RBi
-			// carrying code g. It never returns an empty array.
-			if (result.T() == 0)
+			// Every caller goes through here, so a list with no usable names fails with PgpException
+			// carrying code FailureCode. It never returns an empty array.
+			if (result.Count == 0)
 			{
-				string message = string.Concat("There were no known ", kind, " algorithms in algorithm list \"", RHz.wP(requested, ","), "\". Please use one of the following algorithms: \"", RHz.wP(supported, ","), "\".");
-				throw new RBi(ReQ.g, message);
+				string message = string.Concat("There were no known ", kind, " algorithms in algorithm list \"", StringHelper.Join(requested, ","), "\". Please use one of the following algorithms: \"", StringHelper.Join(supported, ","), "\".");
+				throw new PgpException(KeyExchangeAlgorithms.FailureCode, message);
 			}
 			return (string[])result.ToArray(typeof(string));
 		}
@@ -621,7 +648,7 @@ namespace talvoria
 		/// bound. For example, 512 gives 1024, 16384 gives 1024, and 3000 stays 3000. The bounds
 		/// match WR and WM.
 		/// </summary>
-		public static int mh(int size)
+		public static int Ey(int size)
 		{
 			if (size < 1024 || size > 8192)
 			{
