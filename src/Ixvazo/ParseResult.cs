@@ -56,6 +56,16 @@ namespace Ixvazo
 			return F();
 		}
 
+		public string U()
+		{
+			return F();
+		}
+
+		public string N()
+		{
+			return F();
+		}
+
 		/// <summary>
 		/// The text as bytes in the charset.
 		/// </summary>
@@ -80,6 +90,11 @@ namespace Ixvazo
 		public string GetString(byte[] data)
 		{
 			return TextEncoder.Decode(data, charset);
+		}
+
+		public string D(byte[] data)
+		{
+			return GetString(data);
 		}
 
 		public string GetString(byte[] data, int offset, int count)

@@ -83,6 +83,7 @@ namespace Ixvazo
         protected internal object SyncLock;
         protected internal int State;
         protected internal ParseResult Configuration = new ParseResult(false);
+        protected internal ParseResult ByteEncoding { get { return Configuration; } }
 
         static SecurityProvider()
         {
