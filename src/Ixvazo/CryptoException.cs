@@ -21,6 +21,11 @@ internal class CryptoException : Exception
   {
   }
 
+  public CryptoException(int code, string message) : base(message)
+  {
+	discriminator = code;
+  }
+
   public CryptoException(string message, Exception cause) : base(message, cause)
   {
 	// Takes the error code from E() of a PgpException cause, used by ErrorCode and GetErrorCode.

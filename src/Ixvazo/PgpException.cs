@@ -19,6 +19,7 @@ internal class PgpException : Exception
 	this.code = code;
   }
   public PgpException(Exception cause) : this(cause, X(cause), w(cause)) { }
+  public PgpException(Exception cause, string message) : this(cause, X(cause), message) { }
   public PgpException(Exception cause, int code, string message) : base(message, cause)
   {
 	this.text = message;
@@ -28,6 +29,11 @@ internal class PgpException : Exception
   /// <summary>
   /// Message of any exception: the stored text of a PgpException, otherwise Exception.Message.
   /// </summary>
+  internal static string GetMessage(Exception error)
+  {
+	return w(error);
+  }
+
   internal static string w(Exception error)
   {
 	if (error == null) return "";

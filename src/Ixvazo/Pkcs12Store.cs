@@ -143,7 +143,7 @@ namespace Ixvazo
 		/// </summary>
 		private string GetAttributeValue(ObjectList attributes, string oid)
 		{
-			for (int i = 0; i < attributes.Count(); i++)
+			for (int i = 0; i < attributes.Count; i++)
 			{
 				PkcsAttribute attribute = (PkcsAttribute)attributes.GetItem(i);
 				if (attribute.AttributeType.Value.Equals(oid))
@@ -177,7 +177,7 @@ namespace Ixvazo
 		public override string GetPublicKeyPem(string identifier, byte[] mac_bytes)
 		{
 			CertificateBag found = null;
-			for (int i = 0; i < this.certificates.Count(); i++)
+			for (int i = 0; i < this.certificates.Count; i++)
 			{
 				CertificateBag bag = (CertificateBag)this.certificates.GetItem(i);
 				if (identifier.Equals("*"))
@@ -362,7 +362,7 @@ namespace Ixvazo
 		/// </summary>
 		private KeyEntry FindKeyEntry(string localKeyId)
 		{
-			for (int i = 0; i < this.keyEntries.Count(); i++)
+			for (int i = 0; i < this.keyEntries.Count; i++)
 			{
 				KeyEntry keyEntry = (KeyEntry)this.keyEntries.GetItem(i);
 				if (keyEntry.LocalKeyId.Equals(localKeyId))
@@ -370,7 +370,7 @@ namespace Ixvazo
 					return keyEntry;
 				}
 			}
-			if (this.FallbackToFirstKey && this.keyEntries.Count() > 0)
+			if (this.FallbackToFirstKey && this.keyEntries.Count > 0)
 			{
 				return (KeyEntry)this.keyEntries.GetItem(0);
 			}
@@ -498,7 +498,7 @@ namespace Ixvazo
 		/// </summary>
 		public override int GetSlotIndex()
 		{
-			if (this.keyEntries.Count() > 0)
+			if (this.keyEntries.Count > 0)
 			{
 				ShroudedKeyBag keyBag = ((KeyEntry)this.keyEntries.GetItem(0)).EncryptedKey;
 				byte[] decrypted = null;
@@ -614,7 +614,7 @@ namespace Ixvazo
 
 		public override void ReadCertificates(CertificateManager manager)
 		{
-			for (int i = 0; i < this.certificates.Count(); i++)
+			for (int i = 0; i < this.certificates.Count; i++)
 			{
 				CertificateChoice certificate = ((CertificateBag)this.certificates.GetItem(i)).Certificate;
 				manager.WriteExtendedEntry(StringHelper.ToPem(this.GetRawBytes(certificate), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(certificate), this.GetIssuerName(certificate), this.GetFingerprint(certificate), this.HasPrivateKeyFor(((CertificateBag)this.certificates.GetItem(i)).LocalKeyId));
@@ -629,7 +629,7 @@ namespace Ixvazo
 		{
 			CertificateBag found = null;
 			CertificateEncoding.OrderCertificateChain(this.certificates);
-			for (int i = 0; i < this.certificates.Count(); i++)
+			for (int i = 0; i < this.certificates.Count; i++)
 			{
 				CertificateBag bag = (CertificateBag)this.certificates.GetItem(i);
 				if (identifier.Equals("*"))
