@@ -1702,8 +1702,6 @@ namespace Ixvazo
 
     internal sealed class AttributeList2 : Asn1Constructed
     {
-        internal ObjectList y { get { return children; } }
-
         internal ObjectList Items { get { return children; } }
 
         public AttributeList2()

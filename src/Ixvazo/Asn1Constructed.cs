@@ -18,6 +18,13 @@ namespace Ixvazo
         {
             children.Add(child);
         }
+
+        public void H(Asn1Sequence child)
+        {
+            AddChild(child);
+        }
+
+        internal ObjectList y { get { return children; } }
         public int ChildCount()
         {
             return children.w();

@@ -177,6 +177,16 @@ namespace Ixvazo
         {
             return this.Encode().Bytes;
         }
+
+        public byte[] D()
+        {
+            return GetEncoded();
+        }
+
+        public void X(byte[] data)
+        {
+            DecodeComplete(data);
+        }
         public EncodedPart Encode()
         {
             BerCodec codec = new BerCodec();

@@ -10,6 +10,8 @@ namespace Ixvazo
 		/// </summary>
 		internal byte[] Bytes;
 
+		internal byte[] b { get { return Bytes; } }
+
 		internal int PrefixLength;
 
 		public EncodedPart()
