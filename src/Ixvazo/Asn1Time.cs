@@ -8,6 +8,8 @@ namespace Ixvazo
     internal sealed class Asn1Time : Asn1Sequence
     {
         internal string time = "";
+
+        internal string a { get { return time; } set { time = value; } }
         public Asn1Time()
         {
             expectedTag = 23;

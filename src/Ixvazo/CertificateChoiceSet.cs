@@ -8,6 +8,12 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class CertificateChoiceSet : Asn1Constructed
 	{
+		internal int Size() { return ChildCount(); }
+
+		internal Asn1Sequence GetItem(int index) { return GetChild(index); }
+
+		internal void AddItem(Asn1Sequence item) { AddChild(item); }
+
 		public CertificateChoiceSet()
 		{
 			expectedTag = 49;

@@ -861,7 +861,7 @@ namespace Ixvazo
 					{
 						if (CertificateEncoding.VerifyCertificateSignature(current.GetRawCertBytes(), candidate.GetRawCertBytes()))
 						{
-							chain.Insert(candidate, 0);
+							chain.Insert(0, candidate);
 							current = candidate;
 							i = -1;
 						}

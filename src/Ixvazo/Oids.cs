@@ -453,6 +453,8 @@ namespace Ixvazo {
 
     internal sealed class AttributeSet : Asn1Constructed
     {
+        internal int r() { return ChildCount(); }
+
         public AttributeSet()
         {
             expectedTag = 49;
@@ -601,6 +603,7 @@ namespace Ixvazo {
 
         internal RdnSequence Rdns = new RdnSequence();
         internal RdnSequence l { get { return Rdns; } set { Rdns = value; } }
+        internal RdnSequence Name { get { return Rdns; } }
     }
 
     internal sealed class RawBitString : Asn1BigInteger

@@ -44,7 +44,7 @@ namespace Ixvazo
 		internal RawBitString b { get { return SerialNumber; } }
 		internal RawNameSequence a { get { return Issuer; } }
 		internal IntegerPair2 fhu { get { return Validity; } }
-		internal RawNameSequence fhv { get { return Subject; } }
+		internal RawNameSequence fhv { get { return Subject; } set { Subject = value; } }
 		internal SubjectPublicKeyInfo fhw { get { return SubjectPublicKeyInfo; } set { SubjectPublicKeyInfo = value; } }
 		internal AlgorithmIdentifier2 x { get { return Signature; } }
 		internal IndefiniteElement p { get { return Extensions; } }
