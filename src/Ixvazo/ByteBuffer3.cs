@@ -128,9 +128,36 @@ namespace Ixvazo
             Y(text);
         }
 
+        internal void SetString(string text)
+        {
+            g();
+            Y(text);
+        }
+
+        internal void SetRange(byte[] value, int count)
+        {
+            g();
+            ni(value, count);
+        }
+
+        internal byte[] GetData()
+        {
+            return D();
+        }
+
+        internal void SetData(byte[] value)
+        {
+            j(value);
+        }
+
         /// <summary>
         /// Decodes the contents as base64 in place.
         /// </summary>
+        internal void Decode()
+        {
+            Q();
+        }
+
         internal void Q()
         {
             char[] chars = new char[data.Length];
