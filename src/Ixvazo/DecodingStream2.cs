@@ -97,6 +97,16 @@ namespace Ixvazo
 		{
 			this.finalFlush = value;
 		}
+
+		public void I(bool value)
+		{
+			SetFinalFlush(value);
+		}
+
+		public void r(bool value)
+		{
+			SetStopOnEmpty(value);
+		}
 		
 		protected internal int FillBuffer()
 		{

@@ -25,12 +25,12 @@ namespace Ixvazo {
 		}
 
 		public void ReadZlibHeader() {
-			int i = a.os();
+			int i = BaseStream.os();
 			if (i == -1) {
 				throw new IOException("The ZLIB header is invalid.");
 			}
 			
-			int j = a.os();
+			int j = BaseStream.os();
 			if (j == -1) {
 				throw new IOException("The ZLIB header is invalid.");
 			}
@@ -55,7 +55,7 @@ namespace Ixvazo {
 				throw new IOException("FCHECK value is incorrect.");
 			}
 			
-			base.l += 2;
+			base.Position += 2;
 			headerRead = true;
 		}
 
@@ -80,8 +80,8 @@ namespace Ixvazo {
 
 		private static int ChecksumLength=4;
 
-		protected internal override void VerifyChecksum() {
-			byte[] abyte0 = X(ChecksumLength);
+		protected internal override void OnStreamEnd() {
+			byte[] abyte0 = ReadFooterBytes(ChecksumLength);
 			byte[] abyte1 = adler.hc();
 			// The stored trailer must match the computed Adler-32 byte for byte.
 			for (int i=0; i < abyte0.Length; i++) {
