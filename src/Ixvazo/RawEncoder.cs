@@ -80,6 +80,11 @@ namespace Ixvazo
 			}
 		}
 		
+		public void w(int level)
+		{
+			SetLevel(level);
+		}
+
 		public RawEncoder()
 		{
 			this.chainLengths[0] = 6;
