@@ -74,6 +74,60 @@ namespace Ixvazo
             return name.Equals(localName);
         }
 
+        public string a()
+        {
+            return GetLocalName();
+        }
+
+        public string GetName()
+        {
+            return GetLocalName();
+        }
+
+        public string m()
+        {
+            return GetNamespaceUri();
+        }
+
+        public string U()
+        {
+            return GetPrefix();
+        }
+
+        public string D()
+        {
+            return GetValue();
+        }
+
+        public bool g(string name)
+        {
+            return MatchesName(name);
+        }
+
+        internal string v
+        {
+            get { return localName; }
+            set { localName = value; }
+        }
+
+        internal string H
+        {
+            get { return prefix; }
+            set { prefix = value; }
+        }
+
+        internal string u
+        {
+            get { return this.value; }
+            set { this.value = value; }
+        }
+
+        internal string Value
+        {
+            get { return this.value; }
+            set { this.value = value; }
+        }
+
         public override bool Equals(object other)
         {
             if (other is string)
