@@ -7,6 +7,7 @@ namespace Ixvazo
     {
         private const int MaxContentLength = 4;
         internal int number;
+        internal int x { get { return number; } set { number = value; } }
         public Asn1Integer()
         {
             expectedTag = 2;

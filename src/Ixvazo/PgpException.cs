@@ -63,7 +63,10 @@ internal class PgpException : Exception
 	return -1;
   }
 
+  internal static string GetMessage(Exception error) { return w(error); }
+
   internal string N() { return text; }
+  internal string GetMessage() { return text; }
   internal string GetMessageText() { return text; }
   internal string GetErrorText() { return text; }
   internal string GetErrorMessage() { return text; }

@@ -28,4 +28,9 @@ internal class ProgressTracker
 
         return this.percent;
     }
+
+    internal int X(long done)
+    {
+        return ComputePercent(done);
+    }
 }
