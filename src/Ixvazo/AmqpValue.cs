@@ -1431,6 +1431,34 @@ public static AmqpValue CreateMap(Hashtable c) {
 /// The amqp original object.
 /// </param>
 		
+		// Second names for the members above, as the performative classes use them.
+
+		public static AmqpValue FromString(string c) { return CreateString(c); }
+		public static AmqpValue FromSymbol(string c) { return CreateSymbol(c); }
+		public static AmqpValue FromSymbolArray(string[] c) { return CreateSymbolArray(c); }
+		public static AmqpValue FromUByte(int c) { return CreateUbyte(c); }
+		public static AmqpValue FromMap(Hashtable c) { return CreateMap(c); }
+		public static AmqpValue FromTimestamp(long c) { return CreateTimestamp(c); }
+		public static AmqpValue FromBinary(byte[] c) { return CreateBinary(c); }
+
+		public void SetTypeCode(int c) { SetType(c); }
+		public bool HasElement(int c) { return IsElementPresent(c); }
+		public string AsString() { return GetString(); }
+		public void ParseJson(string c) { FromJson(c); }
+
+		public string GetString(AmqpValue c, string i) { return ReadString(c, i); }
+		public string GetSymbol(AmqpValue c, string i) { return ReadSymbol(c, i); }
+		public long GetUInt(AmqpValue c, long i) { return ReadUint(c, i); }
+		public long GetULong(AmqpValue c, long i) { return ReadUlong(c, i); }
+		public int GetUShort(AmqpValue c, int i) { return ReadUshort(c, i); }
+		public int GetUByte(AmqpValue c) { return ReadUbyte(c); }
+		public bool GetBool(AmqpValue c, bool i) { return ReadBoolean(c, i); }
+		public long GetTimestamp(AmqpValue c, long i) { return ReadTimestamp(c, i); }
+		public byte[] GetBinary(AmqpValue c) { return ReadBinary(c); }
+		public string[] GetStringArray(AmqpValue c) { return ReadSymbolArray(c); }
+		public Hashtable GetMap(AmqpValue c) { return ReadStringMap(c); }
+		public Hashtable GetSymbolMap(AmqpValue c) { return ReadSymbolMap(c); }
+
 		public void CopyFrom(AmqpValue c) {
 			SetContent(c.HasError());
 			SetType(c.MaxMessageSize());
