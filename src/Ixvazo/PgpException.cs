@@ -64,6 +64,11 @@ internal class PgpException : Exception
   }
 
   internal static string GetMessage(Exception error) { return w(error); }
+  internal static string Describe(Exception error) { return w(error); }
+  internal static string Describe(Exception error, bool withCauses) { return w(error, withCauses); }
+  internal static string DescribeError(Exception error) { return w(error); }
+  internal static string FormatMessage(Exception error) { return w(error); }
+  internal static string GetDesc(Exception error) { return w(error); }
 
   internal string N() { return text; }
   internal string GetMessage() { return text; }

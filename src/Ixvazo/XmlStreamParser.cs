@@ -711,6 +711,11 @@ namespace Ixvazo
 			return xml.ToString(start, end - start);
 		}
 
+		public string a(int start, int end)
+		{
+			return GetRange(start, end);
+		}
+
 		private void Initialize()
 		{
 			openTagStack = new ObjectList();
