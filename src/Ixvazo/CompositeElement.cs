@@ -92,6 +92,141 @@ namespace Ixvazo
 			return name;
 		}
 		
+		public string a()
+		{
+			return GetRepetitionValue();
+		}
+
+		public string N()
+		{
+			return GetCurrentSeparator();
+		}
+
+		public string j()
+		{
+			return GetCurrentSeparator();
+		}
+
+		public void N(int index)
+		{
+			SetRepetitionIndex(index);
+		}
+
+		public int E()
+		{
+			return GetRepeatCount();
+		}
+
+		public int bb()
+		{
+			return GetComponentCount();
+		}
+
+		public bool ba()
+		{
+			return IsComposite();
+		}
+
+		public X12ComponentList K()
+		{
+			return GetCurrentComponents();
+		}
+
+		public string w(int index)
+		{
+			return GetComponentValue(index);
+		}
+
+		public string GetValue()
+		{
+			return GetCurrentSeparator();
+		}
+
+		public void Y(string text)
+		{
+			SetCurrentSeparator(text);
+		}
+
+		public void SetValue(string text)
+		{
+			SetCurrentSeparator(text);
+		}
+
+		public void SelectRepetition(int index)
+		{
+			SetRepetitionIndex(index);
+		}
+
+		public Component2 GetComponent(int index)
+		{
+			return GetComponentAt(index);
+		}
+
+		public Component2 P(int index)
+		{
+			return GetComponentAt(index);
+		}
+
+		public FieldDefinitionBase O()
+		{
+			return GetSchemaElement();
+		}
+
+		public FieldDefinitionBase GetDefinition()
+		{
+			return GetSchemaElement();
+		}
+
+		public void U(FieldDefinitionBase definition)
+		{
+			SetSchemaElement(definition);
+		}
+
+		public string X()
+		{
+			return GetNameOrDefault();
+		}
+
+		public int Q()
+		{
+			return CountNonEmptyRepetitions();
+		}
+
+		public int CountTrimmedRepetitions()
+		{
+			return CountNonEmptyRepetitions();
+		}
+
+		public char C()
+		{
+			return GetSeparatorChar();
+		}
+
+		public void F(string text)
+		{
+			SetName(text);
+		}
+
+		public int T()
+		{
+			return GetSeparatorCode();
+		}
+
+		public void T(DelimiterSet delimiters, bool includeEmpty, StringBuilder output)
+		{
+			WriteTo(delimiters, includeEmpty, output);
+		}
+
+		public void C(Component2 component)
+		{
+			AddComponent(component);
+		}
+
+		public void F(int index, string text)
+		{
+			SetComponentValue(index, text);
+		}
+
 		public string GetNameOrDefault()
 		{
 			if (useDefaults && GetSchemaElement() != null)
