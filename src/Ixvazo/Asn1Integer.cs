@@ -7,14 +7,10 @@ namespace Ixvazo
     {
         private const int MaxContentLength = 4;
         internal int number;
-<<<<<<< HEAD
         // Callers read and write the number under these names too.
         internal int x { get { return number; } set { number = value; } }
         internal int Value { get { return number; } set { number = value; } }
         internal int Iterations { get { return number; } set { number = value; } }
-=======
-        internal int x { get { return number; } set { number = value; } }
->>>>>>> h12
         public Asn1Integer()
         {
             expectedTag = 2;

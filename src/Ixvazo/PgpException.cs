@@ -29,11 +29,6 @@ internal class PgpException : Exception
   /// <summary>
   /// Message of any exception: the stored text of a PgpException, otherwise Exception.Message.
   /// </summary>
-  internal static string GetMessage(Exception error)
-  {
-	return w(error);
-  }
-
   internal static string w(Exception error)
   {
 	if (error == null) return "";

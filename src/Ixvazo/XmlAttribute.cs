@@ -55,15 +55,6 @@ namespace Ixvazo
             return prefix;
         }
 
-        // Other names callers use for the same accessors.
-        public string a() { return GetLocalName(); }
-        public string GetName() { return GetLocalName(); }
-        public string U() { return GetPrefix(); }
-        public string D() { return GetValue(); }
-        public bool g(string name) { return MatchesName(name); }
-        internal string u { get { return value; } set { this.value = value; } }
-        internal string Value { get { return value; } set { this.value = value; } }
-
         public string GetValue()
         {
             return value;
