@@ -1,3 +1,7 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Text;
+using System.Collections.Generic;
 namespace Ixvazo
 {
 	/// <summary>
@@ -109,6 +113,124 @@ namespace Ixvazo
 		public string a(byte[] data, int offset, int count)
 		{
 			return GetString(data, offset, count);
+		}
+
+		public string Decode(byte[] data)
+		{
+			return GetString(data);
+		}
+
+		public void I(string value)
+		{
+			K(value);
+		}
+
+		public void X(string value)
+		{
+			K(value);
+		}
+
+		/// <summary>
+		/// Header bytes as text, with their encoded words decoded.
+		/// </summary>
+		public string DecodeHeaders(byte[] data)
+		{
+			return DecodeWords(GetString(data));
+		}
+
+		public string DecodeValue(string value)
+		{
+			return DecodeWords(value);
+		}
+
+		/// <summary>
+		/// Replaces every MIME encoded word (=?charset?B?...?= or =?charset?Q?...?=) with its text;
+		/// white space between two encoded words is dropped.
+		/// </summary>
+		public string DecodeWords(string text)
+		{
+			if (text == null || text.IndexOf("=?", StringComparison.Ordinal) < 0)
+			{
+				return text;
+			}
+			return EncodedWordPattern.Replace(EncodedWordGap.Replace(text, "$1$2"), delegate (Match match)
+			{
+				try
+				{
+					string data = match.Groups[3].Value;
+					byte[] bytes;
+					if (match.Groups[2].Value.ToUpperInvariant() == "B")
+					{
+						bytes = Convert.FromBase64String(data);
+					}
+					else
+					{
+						bytes = DecodeQuoted(data.Replace('_', ' '));
+					}
+					return TextEncoder.Decode(bytes, match.Groups[1].Value);
+				}
+				catch (Exception)
+				{
+					return match.Value;
+				}
+			});
+		}
+
+		private static readonly Regex EncodedWordPattern = new Regex(@"=\?([^?]+)\?([BbQq])\?([^?]*)\?=");
+
+		private static readonly Regex EncodedWordGap = new Regex(@"(=\?[^?]+\?[BbQq]\?[^?]*\?=)\s+(?==\?[^?]+\?[BbQq]\?[^?]*\?=)(\s*)");
+
+		private static byte[] DecodeQuoted(string text)
+		{
+			List<byte> bytes = new List<byte>();
+			for (int i = 0; i < text.Length; i++)
+			{
+				if (text[i] == '=' && i + 2 < text.Length && Uri.IsHexDigit(text[i + 1]) && Uri.IsHexDigit(text[i + 2]))
+				{
+					bytes.Add(Convert.ToByte(text.Substring(i + 1, 2), 16));
+					i += 2;
+				}
+				else
+				{
+					bytes.Add((byte)text[i]);
+				}
+			}
+			return bytes.ToArray();
+		}
+
+		public string FoldHeader(string prefix, string content, int maxLength)
+		{
+			return FoldHeader(prefix + content, maxLength);
+		}
+
+		/// <summary>
+		/// Breaks a header line before white space so that no line is longer than maxLength where
+		/// that can be done; continuation lines start with the white space they were broken at.
+		/// </summary>
+		public string FoldHeader(string header, int maxLength)
+		{
+			if (header == null || header.Length <= maxLength)
+			{
+				return header;
+			}
+			StringBuilder result = new StringBuilder();
+			int lineStart = 0;
+			int lastSpace = -1;
+			for (int i = 0; i < header.Length; i++)
+			{
+				if ((header[i] == ' ' || header[i] == '\t') && i > lineStart)
+				{
+					lastSpace = i;
+				}
+				if (i - lineStart >= maxLength && lastSpace > lineStart)
+				{
+					result.Append(header, lineStart, lastSpace - lineStart).Append("\r\n");
+					lineStart = lastSpace;
+					lastSpace = -1;
+				}
+			}
+			result.Append(header, lineStart, header.Length - lineStart);
+			return result.ToString();
 		}
 
 		public void r(int mode)
