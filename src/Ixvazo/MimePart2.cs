@@ -517,6 +517,16 @@ namespace Ixvazo
 			return GeneratedHeaders;
 		}
 
+		public ObjectList r()
+		{
+			return GetHeaders();
+		}
+
+		public string GetCharsetName()
+		{
+			return hp();
+		}
+
 		public void SetHeadersFromString(string c)
 		{
 			ObjectList headers = new ObjectList();

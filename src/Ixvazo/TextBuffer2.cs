@@ -58,6 +58,17 @@ namespace Ixvazo
 		public string ToText() { return r(); }
 		public override string ToString() { return r(); }
 
+		public char this[int index]
+		{
+			get { return text[index]; }
+			set { text[index] = value; }
+		}
+
+		public void K(int index, char value)
+		{
+			text[index] = value;
+		}
+
 		/// <summary>Truncates (or pads with NUL) the text to the given length; r(0) empties it.</summary>
 		public void r(int newLength)
 		{
