@@ -184,6 +184,7 @@ namespace Ixvazo
         public virtual void WriteBytes(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
 
         public virtual void WriteByte(byte[] buffer) { Write(buffer); }
+        public virtual int ReadBytes(byte[] buffer) { return ReadBytes(buffer, 0, buffer.Length); }
         public virtual void Write(int value) { WriteByte(value); }
         public virtual void Write(long value) { WriteByte(value); }
         public virtual void Write(char value) { WriteByte(value); }

@@ -26,7 +26,7 @@ namespace Ixvazo {
             this.coefficientA = coefficientA;
             this.coefficientB = coefficientB;
             if (seed != null)
-                this.seed = StringUtil.N(seed);
+                this.seed = StringHelper.N(seed);
         }
 
         public ICounter2 Field() => field;
@@ -35,7 +35,7 @@ namespace Ixvazo {
 
         public BigIntegerValue CoefficientB() => coefficientB;
 
-        public byte[] Seed() => (seed != null) ? StringUtil.N(seed) : null;
+        public byte[] Seed() => (seed != null) ? StringHelper.N(seed) : null;
 
         public override bool Equals(object obj) {
             if (obj == null)

@@ -32,15 +32,17 @@ namespace Ixvazo
 		}
 
 		/// <summary>Appends the text (null appends nothing).</summary>
-		public void yR(string value)
+		public TextBuffer2 yR(string value)
 		{
 			if (value != null) text.Append(value);
+			return this;
 		}
 
 		/// <summary>Appends a single character.</summary>
-		public void yR(char value)
+		public TextBuffer2 yR(char value)
 		{
 			text.Append(value);
+			return this;
 		}
 
 		public void Append(string value) { yR(value); }
