@@ -176,5 +176,15 @@ namespace Ixvazo
 		private int bitBuffer;
 		
 		private int bitCount;
+	
+		// The names the inflater calls these by.
+		public int F(int count) { return ReadBits(count); }
+		public void F() { AlignToByte(); }
+		public int w(int count) { return PeekBits(count); }
+		public int w(byte[] output, int offset, int length) { return CopyStoredBytes(output, offset, length); }
+		public void X(int count) { DropBits(count); }
+		public int X() { return BytesRemaining(); }
+		public void X(byte[] input, int offset, int length) { SetInput(input, offset, length); }
+		public bool B() { return IsEndOfInput(); }
 	}
 }

@@ -278,5 +278,10 @@ namespace Ixvazo
 		internal int CodeLengthCount;
 		
 		private static int[] codeLengthOrder = new int[19];
+	
+		// The names the inflater calls these by.
+		public bool a(BitReader input) { return ReadHeader(input); }
+		public HuffmanTable j() { return GetLiteralTree(); }
+		public HuffmanTable F() { return GetDistanceTree(); }
 	}
 }

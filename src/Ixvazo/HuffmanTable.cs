@@ -221,5 +221,10 @@ namespace Ixvazo
 		private short[] table;
 		
 		public const int MaxCodeLength = 15;
+	
+		// The names the inflater calls these by.
+		internal static HuffmanTable qf() { return CreateFixedLiteralTree(); }
+		internal static HuffmanTable qc() { return CreateFixedDistanceTree(); }
+		public int a(BitReader input) { return DecodeSymbol(input); }
 	}
 }

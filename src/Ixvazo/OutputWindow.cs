@@ -143,5 +143,13 @@ namespace Ixvazo
 		private int filled;
 		
 		private int writePos;
+	
+		// The names the inflater calls these by.
+		public void D(int value) { WriteByte(value); }
+		public void r(int length, int distance) { CopyMatch(length, distance); }
+		public int r() { return FreeSpace(); }
+		public int K() { return FilledCount(); }
+		public int K(BitReader input, int length) { return FillFromInput(input, length); }
+		public int a(byte[] output, int offset, int length) { return CopyOut(output, offset, length); }
 	}
 }
