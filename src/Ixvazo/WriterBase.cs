@@ -1,0 +1,13 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Root of a component wrapper. The wrapper keeps its own core and listener, so this base holds
+	/// no state of its own.
+	/// </summary>
+	internal abstract class WriterBase
+	{
+		protected WriterBase()
+		{
+		}
+	}
+}
