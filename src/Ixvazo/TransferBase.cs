@@ -2,18 +2,18 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace talvoria
+namespace Ixvazo
 {
     /// <summary>
     /// TransferBase
     /// </summary>
-    abstract class iAD : ikk
+    abstract class TransferBase : HttpRequestClient
     {
         public const int P = 0;
         public const int t = 1;
         public const int fno = 2;
         public const int d = 3;
-        public const int S = 4;
+        public const int FileKind4 = 4;
         public const int k = 5;
         public const string F = "/";
         public const string r = "\\";
@@ -22,28 +22,33 @@ namespace talvoria
         public const string fnq = "application/xml";
         public const int fnr = 10485760;
         public const int y = 1;
-        public const int L = int.MaxValue;
+        public const int i = int.MaxValue;
         public const string fns = "Content-Length";
         public const string fnt = "Content-MD5";
         public const string fnu = "ETag";
         public const string fnv = "If-Match";
         public const string fnw = "Last-Modified";
-        public const string Y = "Location";
+        public const string LocationHeader = "Location";
+        public const string O = LocationHeader;
         public const string fnx = "Range";
         public const string Q = "x-ms-range";
         public const int fny = 7;
         public const int C = 8;
         public const string fnz = "<#[|]#>";
         public const int foa = 600;
+        public new const int ProtocolError = foa;
         public const int W = 601;
         public const int fob = 602;
         public const int B = 603;
         public const int m = 604;
-        public const int foc = 605;
+        public const int InvalidIndexError = 605;
+        public const int s = InvalidIndexError;
         public const int x = 606;
-        public const int fod = 607;
-        public const int O = 608;
-        public const int i = 609;
+        public const int IsFolderError = 607;
+        public const int A = IsFolderError;
+        public const int n = 608;
+        public const int ResumeError = 609;
+        public const int f = ResumeError;
         public const int foe = 610;
         public const int fof = 611;
         public const int fog = 612;
@@ -51,7 +56,7 @@ namespace talvoria
         public const string foi = "delimiter";
         public const string E = "description";
         public const string foj = "fields";
-        public const string fok = "file";
+        public const string S = "file";
         public const string fol = "folder";
         public const string fom = "id";
         public const string fon = "limit";
@@ -59,13 +64,15 @@ namespace talvoria
         public const string fop = "maxresults";
         public const string foq = "name";
         public const string fos = "offset";
-        public const string rF = "op";
-        public const string rr = "path";
-        public const string rg = "prefix";
-        public const string rj = "query";
-        public const string rs = "recursive";
+        public const string wv = "op";
+        public const string PathName = "path";
+        public const string ww = PathName;
+        public const string wH = "prefix";
+        public const string wu = "query";
+        public const string wp = "recursive";
         public const string rt = "restype";
-        public const string rh = "type";
+        public const string wB = "type";
+        public const string TypeName = wB;
         private const int DirectionSend = 0;
         private const int DirectionReceive = 1;
         private const int UnknownValue = -1;
@@ -80,54 +87,55 @@ namespace talvoria
         public const int tv = 1;
         public const int fot = 2;
         public const long fou = -1;
-        public const string rw = "/json/id";
-        public static byte[] fov = new byte[] { 239, 187, 191 };
-        protected internal RBx foy = new RBx();
-        protected internal bool fow;
-        protected internal RBx fpa = new RBx();
+        public const string wN = "/json/id";
+        public const string IdXPath = wN;
+        public static byte[] UtfByteOrderMark = new byte[] { 239, 187, 191 };
+        protected internal TextBuffer foy = new TextBuffer();
+        protected internal bool AccumulatePages;
+        protected internal TextBuffer encryptionKey = new TextBuffer();
 
-        protected internal RBx fpb = new RBx();
+        protected internal TextBuffer encryptionIv = new TextBuffer();
 
-        protected internal RBx fpc = new RBx();
+        protected internal TextBuffer keyPassword = new TextBuffer();
 
-        protected internal RBO fpd = new RBO();
+        protected internal StringCell LocalPath2 = new StringCell();
 
-        private bool allowTransferEventOnly = false;
+        private bool allowTransferEventOnlyFlag = false;
 
         protected internal long foz;
 
-        protected internal RBx fpg = new RBx();
+        protected internal TextBuffer RangeHeader = new TextBuffer();
 
-        protected internal int tq;
+        protected internal int encryptionAlgorithm;
 
-        protected internal int tW;
+        protected internal int FragmentSize;
 
-        protected internal bool fpe;
+        protected internal bool Overwrite;
 
         protected internal bool fpf;
 
-        protected internal int tF;
+        protected internal int progressStep;
 
-        protected internal long fpi;
+        protected internal long StartByte;
 
-        protected internal bool V;
+        protected internal bool UsePlatformHash;
 
-        protected internal bool fpk;
+        protected internal bool AllowTransferEventOnly;
 
-        protected internal RBx l = new RBx();
-        protected internal RBx fph = new RBx();
-        protected internal RBx fpj = new RBx();
-        protected internal RCi fpo = new RCi();
-        protected internal RCi fpp = new RCi();
-        protected internal RBx fpt = new RBx();
+        protected internal TextBuffer l = new TextBuffer();
+        protected internal TextBuffer fph = new TextBuffer();
+        protected internal TextBuffer fpj = new TextBuffer();
+        protected internal ObjectList RequestHeaders2 = new ObjectList();
+        protected internal ObjectList ResponseHeaders = new ObjectList();
+        protected internal TextBuffer ContentHeaders = new TextBuffer();
 
-        private iYD eventSink;
+        private IDataWriter eventSink;
 
-        protected internal RCD fpm;
+        protected internal ByteStream2 uploadSource;
 
-        protected internal RCD fpn;
+        protected internal ByteStream2 downloadTarget;
 
-        protected internal bool fpq;
+        protected internal bool verboseLogging;
 
         private int totalFragments;
 
@@ -135,7 +143,7 @@ namespace talvoria
 
         private bool interrupted;
 
-        protected internal bool fps;
+        protected internal bool ghg;
 
         private int progressState;
 
@@ -149,88 +157,88 @@ namespace talvoria
 
         private long progressTotal;
 
-        public iAD(object aa, object ab) : base(aa, ab)
+        public TransferBase(object aa, object ab) : base(aa, ab)
         {
-            if (aa is iYD)
+            if (aa is IDataWriter)
             {
-                eventSink = (iYD)aa;
+                eventSink = (IDataWriter)aa;
             }
 
             Initialize();
         }
 
-        protected internal abstract void AO(string aa, int ab, byte[] ac, int ad, bool ae);
+        protected internal abstract void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae);
 
-        protected internal abstract void Gd(RBx aa);
+        protected internal abstract void HandleErrorBody(TextBuffer aa);
 
-        protected internal abstract void Gm(RBx aa);
+        protected internal abstract void HandleResponseBody(TextBuffer aa);
 
         /// <summary>
         /// Initialize
         /// </summary>
         private void Initialize()
         {
-            fow = true;
-            fpq = false;
-            fpm = null;
+            AccumulatePages = true;
+            verboseLogging = false;
+            uploadSource = null;
             foz = 0;
-            tq = 0;
+            encryptionAlgorithm = 0;
             totalFragments = 0;
             currentFragment = 0;
-            tW = 10485760;
+            FragmentSize = 10485760;
             interrupted = false;
-            fpe = false;
+            Overwrite = false;
             fpf = true;
             progressDepth = 0;
-            tF = 1;
-            fps = false;
-            fpi = 0;
-            fpn = null;
-            V = true;
-            fpk = false;
-            EO();
-            Et();
+            progressStep = 1;
+            ghg = false;
+            StartByte = 0;
+            downloadTarget = null;
+            UsePlatformHash = true;
+            AllowTransferEventOnly = false;
+            GetRequestRecordingText();
+            GetEncodeUrl();
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
             kb(1048576);
             foy.w();
-            fpa.w();
-            fpb.w();
-            fpc.w();
-            fpd.h();
-            fpo.Clear();
-            fpp.Clear();
-            fpg.w();
-            fpt.w();
+            encryptionKey.w();
+            encryptionIv.w();
+            keyPassword.w();
+            LocalPath2.h();
+            RequestHeaders2.Clear();
+            ResponseHeaders.Clear();
+            RangeHeader.w();
+            ContentHeaders.w();
             fpj.w();
-            M("AlwaysFireStartTransfer=True");
-            allowTransferEventOnly = false;
-            ((RHH)this).u.R("utf-8");
-            ((RHH)this).u.L("utf-8");
+            SetLocalFileTarget("AlwaysFireStartTransfer=True");
+            allowTransferEventOnlyFlag = false;
+            ((SecurityProvider)this).u.R("utf-8");
+            ((SecurityProvider)this).u.L("utf-8");
         }
 
         /// <summary>
         /// Gets encryption algorithm
         /// </summary>
         /// <returns>encryption algorithm index (0 to 12)</returns>
-        public int c()
+        public int GetEncryptionAlgorithm()
         {
-            return tq;
+            return encryptionAlgorithm;
         }
 
         /// <summary>
         /// Sets encryption algorithm
         /// </summary>
         /// <param name="aa">encryption algorithm index (0 to 12)</param>
-        public void I(int aa)
+        public void SetEncryptionAlgorithm(int aa)
         {
             if (aa < 0 || aa > 12)
             {
-                throw new RBi(202, "Invalid encryption algorithm.");
+                throw new PgpException(202, "Invalid encryption algorithm.");
             }
             else
             {
-                tq = aa;
+                encryptionAlgorithm = aa;
             }
         }
 
@@ -238,82 +246,82 @@ namespace talvoria
         /// Gets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <returns>initilization vector</returns>
-        public string M()
+        public string GetEncryptionKey()
         {
-            return fpa.f();
+            return encryptionKey.f();
         }
 
         /// <summary>
         /// Sets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">initilization vector</param>
-        public void w(string aa)
+        public void SetEncryptionKey(string aa)
         {
-            fpa.q(aa);
+            encryptionKey.q(aa);
         }
 
         /// <summary>
         /// Gets key to be used for encryption/decryption
         /// </summary>
         /// <returns>key</returns>
-        public string J()
+        public string GetEncryptionIV()
         {
-            return fpb.f();
+            return encryptionIv.f();
         }
 
         /// <summary>
         /// Sets key to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">key</param>
-        public void c(string aa)
+        public void SetEncryptionIV(string aa)
         {
-            fpb.q(aa);
+            encryptionIv.q(aa);
         }
 
         /// <summary>
         /// Gets password to be used for deriving a key for encryption/decryption
         /// </summary>
         /// <returns>password</returns>
-        public string I()
+        public string GetEncryptionPassword()
         {
-            return fpc.f();
+            return keyPassword.f();
         }
 
         /// <summary>
         /// Sets password to be used for deriving a key for encryption/decryption
         /// </summary>
         /// <param name="aa">password</param>
-        public void J(string aa)
+        public void SetEncryptionPassword(string aa)
         {
-            fpc.q(aa);
+            keyPassword.q(aa);
         }
 
         /// <summary>
         /// Gets fragment size for uploading file parts (used when streaming data to the URL; use 0 for infinity)
         /// </summary>
         /// <returns>fragment size</returns>
-        public int p()
+        public int GetFragmentSize()
         {
-            return tW;
+            return FragmentSize;
         }
 
         /// <summary>
         /// Sets fragment size for uploading file parts (used when streaming data to the URL; use 0 for infinity)
         /// </summary>
         /// <param name="aa">fragment size</param>
-        public void g(int aa)
+        public void SetFragmentSize(int aa)
         {
             // The upper check can never fail for an int, so only values below 1 are rejected; 0 is
             // refused despite the doc text.
             if (aa < 1 || aa > int.MaxValue)
             {
-                throw new RBi(202,
+                throw new PgpException(202,
                               "Valid values for FragmentSize are 1 to 2147483647, " +
                               "inclusive.");
             }
             else
             {
-                tW = aa;
+                FragmentSize = aa;
             }
         }
 
@@ -321,24 +329,24 @@ namespace talvoria
         /// Gets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <returns>local file name</returns>
-        public string n()
+        public string GetLocalFile()
         {
-            return f();
+            return GetCharsetModeValue();
         }
 
         /// <summary>
         /// Sets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <param name="aa">local file name</param>
-        public void v(string aa)
+        public void SetLocalFile(string aa)
         {
             // A non-empty local file clears both streams, and setting a stream clears the file, so
             // only one source or target exists at a time.
-            fpd.M(aa);
-            if (fpd.s() != 0)
+            LocalPath2.M(aa);
+            if (LocalPath2.s() != 0)
             {
-                o(null);
-                R(null);
+                SetUploadSource2(null);
+                SetDownloadTarget(null);
             }
         }
 
@@ -346,35 +354,35 @@ namespace talvoria
         /// Gets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <returns>local file name</returns>
-        public string f()
+        public string GetCharsetModeValue()
         {
-            return fpd.p();
+            return LocalPath2.p();
         }
 
         /// <summary>
         /// Gets local file info
         /// </summary>
         /// <returns>local file info</returns>
-        public RBO q()
+        public StringCell GetLocalPath()
         {
-            return fpd;
+            return LocalPath2;
         }
 
         /// <summary>
         /// Sets local file info
         /// </summary>
         /// <param name="aa">local file info</param>
-        public void M(RBO aa)
+        public void SetLocalFileTarget(StringCell aa)
         {
-            fpd.T(aa);
-            if (fpd.s() != 0)
+            LocalPath2.T(aa);
+            if (LocalPath2.s() != 0)
             {
-                o(null);
-                R(null);
+                SetUploadSource2(null);
+                SetDownloadTarget(null);
             }
         }
 
-        protected internal virtual void GS(RBO aa)
+        protected internal virtual void ProcessItem(StringCell aa)
         {
         }
 
@@ -382,44 +390,44 @@ namespace talvoria
         /// Gets whether to replace local file if it already exists
         /// </summary>
         /// <returns>true if to replace local file</returns>
-        public bool h()
+        public bool GetOverwrite()
         {
-            return fpe;
+            return Overwrite;
         }
 
         /// <summary>
         /// Sets whether to replace local file if it already exists
         /// </summary>
         /// <param name="aa">true if to replace local file</param>
-        public void e(bool aa)
+        public void SetOverwrite(bool aa)
         {
-            fpe = aa;
+            Overwrite = aa;
         }
 
         /// <summary>
         /// Gets progress step percentage
         /// </summary>
         /// <returns>percentage of file to be transferred until OnProgressStart is fired</returns>
-        public int Eu()
+        public int GetProgressStep()
         {
-            return tF;
+            return progressStep;
         }
 
         /// <summary>
         /// Sets progress step percentage
         /// </summary>
         /// <param name="aa">percentage of file to be transferred until OnProgressStart is fired</param>
-        public void s(int aa)
+        public void SetProgressStep(int aa)
         {
             if (aa < 0 || aa > 99)
             {
-                throw new RBi(202,
+                throw new PgpException(202,
                               "Valid values for ProgressStep are 0 to 99, " +
                               "inclusive.");
             }
             else
             {
-                tF = aa;
+                progressStep = aa;
             }
         }
 
@@ -427,43 +435,43 @@ namespace talvoria
         /// Gets position at which to start writing/reading data to/from a file
         /// </summary>
         /// <returns>position at which to start file transfer</returns>
-        public long EE()
+        public long GetStartByte()
         {
-            return fpi;
+            return StartByte;
         }
 
         /// <summary>
         /// Sets position at which to start writing/reading data to/from a file
         /// </summary>
         /// <param name="aa">position at which to start file transfer</param>
-        public void h(long aa)
+        public void SetStartByte(long aa)
         {
             // Negative positions become 0, which means no resume.
-            fpi = (aa < 0 ? 0 : aa);
+            StartByte = (aa < 0 ? 0 : aa);
         }
 
         /// <summary>
         /// Gets whether to append to an existing local file
         /// </summary>
         /// <returns>true if to append to an existing local file</returns>
-        public bool EV()
+        public bool GetAllowTransferEventOnly()
         {
-            return fpk;
+            return AllowTransferEventOnly;
         }
 
         /// <summary>
         /// Sets whether to append to an existing local file
         /// </summary>
         /// <param name="aa">true if to append to an existing local file</param>
-        public void K(bool aa)
+        public void SetAllowTransferEventOnly(bool aa)
         {
-            fpk = aa;
+            AllowTransferEventOnly = aa;
         }
 
         /// <summary>
         /// Calls EX(0) to clear the data limit before everything is set back to defaults.
         /// </summary>
-        public override void tC()
+        public override void Reset()
         {
             base.tC();
 
@@ -471,28 +479,28 @@ namespace talvoria
             Initialize();
         }
 
-        protected internal override string QZ(RHB aa)
+        protected internal override string ApplyConfigProperty(ConfigProperty aa)
         {
             if (aa.w("AccumulatePages"))
             {
                 if (aa.T())
                 {
-                    return (!fow ? "False" : "True");
+                    return (!AccumulatePages ? "False" : "True");
                 }
                 else
                 {
-                    fow = aa.U();
+                    AccumulatePages = aa.U();
                 }
             }
             else if (aa.w("AllowTransferEventOnly"))
             {
                 if (aa.T())
                 {
-                    return (!allowTransferEventOnly ? "False" : "True");
+                    return (!allowTransferEventOnlyFlag ? "False" : "True");
                 }
                 else
                 {
-                    allowTransferEventOnly = aa.U();
+                    allowTransferEventOnlyFlag = aa.U();
                 }
             }
             else if (aa.w("DownloadTempFile"))
@@ -510,33 +518,33 @@ namespace talvoria
             {
                 if (aa.T())
                 {
-                    return M();
+                    return GetEncryptionKey();
                 }
                 else
                 {
-                    w(aa.w());
+                    SetEncryptionKey(aa.w());
                 }
             }
             else if (aa.w("EncryptionKey"))
             {
                 if (aa.T())
                 {
-                    return J();
+                    return GetEncryptionIV();
                 }
                 else
                 {
-                    c(aa.w());
+                    SetEncryptionIV(aa.w());
                 }
             }
             else if (aa.w("FragmentSize"))
             {
                 if (aa.T())
                 {
-                    return (p() + "");
+                    return (GetFragmentSize() + "");
                 }
                 else
                 {
-                    g(aa.D());
+                    SetFragmentSize(aa.D());
                 }
             }
             else if (aa.w("Interrupt"))
@@ -561,11 +569,11 @@ namespace talvoria
             {
                 if (aa.T())
                 {
-                    return (Eu() + "");
+                    return (GetProgressStep() + "");
                 }
                 else
                 {
-                    s(aa.D());
+                    SetProgressStep(aa.D());
                 }
             }
             else if (aa.w("RawRequest") || aa.w("FullRequest"))
@@ -574,7 +582,7 @@ namespace talvoria
                 // on; setting them has no effect.
                 if (!Kw())
                 {
-                    throw new RBi(602, "You must set " +
+                    throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
                 else if (aa.T())
@@ -586,7 +594,7 @@ namespace talvoria
             {
                 if (!Kw())
                 {
-                    throw new RBi(602, "You must set " +
+                    throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
                 else if (aa.T())
@@ -620,11 +628,11 @@ namespace talvoria
             {
                 if (aa.T())
                 {
-                    return (!V ? "False" : "True");
+                    return (!UsePlatformHash ? "False" : "True");
                 }
                 else
                 {
-                    V = aa.U();
+                    UsePlatformHash = aa.U();
                 }
             }
             else
@@ -644,13 +652,13 @@ namespace talvoria
         /// Sets an output stream to which downloaded data is to be written
         /// </summary>
         /// <param name="aa">a stream to write downloaded data to</param>
-        public void o(RCD aa)
+        public void SetUploadSource2(ByteStream2 aa)
         {
-            fpm = aa;
+            uploadSource = aa;
 
-            if (fpm != null)
+            if (uploadSource != null)
             {
-                fpd.h();
+                LocalPath2.h();
             }
         }
 
@@ -658,13 +666,13 @@ namespace talvoria
         /// Sets an input stream from which to read uploaded data
         /// </summary>
         /// <param name="aa">a stream to read data from for uploading</param>
-        public void R(RCD aa)
+        public void SetDownloadTarget(ByteStream2 aa)
         {
-            fpn = aa;
+            downloadTarget = aa;
 
-            if (fpn != null)
+            if (downloadTarget != null)
             {
-                fpd.h();
+                LocalPath2.h();
             }
         }
 
@@ -672,12 +680,12 @@ namespace talvoria
         /// Reports an Interrupt once: the flag is cleared before the throw, so the next check
         /// passes.
         /// </summary>
-        protected internal void Ex()
+        protected internal void IsContentLengthZero()
         {
             if (interrupted)
             {
                 interrupted = false;
-                throw new RBi(301, "Interrupted.");
+                throw new PgpException(301, "Interrupted.");
             }
         }
 
@@ -685,7 +693,7 @@ namespace talvoria
         /// Matches the verb name through K and returns its action code; 4 is never produced, and an
         /// unknown name gives the caller's default.
         /// </summary>
-        protected internal int a(string aa, int ab)
+        protected internal int ParseHttpAction(string aa, int ab)
         {
             if (K("GET", aa) == 0)
             {
@@ -721,7 +729,7 @@ namespace talvoria
             }
         }
 
-        protected internal void I(int aa, RBx ab)
+        protected internal void WriteHttpAction(int aa, TextBuffer ab)
         {
             switch (aa)
             {
@@ -739,7 +747,7 @@ namespace talvoria
 
                 case 8: ab.q("MOVE"); break;
 
-                default: throw new RBi(202, "Invalid HTTP action.");
+                default: throw new PgpException(202, "Invalid HTTP action.");
             }
         }
 
@@ -747,7 +755,7 @@ namespace talvoria
         /// Determines whether progress tracking is active
         /// </summary>
         /// <returns>true if progress is being tracked</returns>
-        protected internal bool Ew()
+        protected internal bool IsTransferring()
         {
             return (progressState != 0);
         }
@@ -756,11 +764,11 @@ namespace talvoria
         /// Seeks an arbitrary position on the stream 
         /// </summary>
         /// <param name="aa">position in the stream to be sought</param>
-        protected internal void IP(long aa)
+        protected internal void SeekUploadStream(long aa)
         {
             // A negative position or no upload stream is ignored. Only IOException is wrapped as a
             // stream error (612).
-            if (fpn == null || aa < 0)
+            if (downloadTarget == null || aa < 0)
             {
                 return;
             }
@@ -768,11 +776,11 @@ namespace talvoria
             {
                 try
                 {
-                    fpn.A.Seek(aa, System.IO.SeekOrigin.Begin);
+                    downloadTarget.A.Seek(aa, System.IO.SeekOrigin.Begin);
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new RBi(612, RBi.U(e));
+                    throw new PgpException(612, PgpException.U(e));
                 }
             }
         }
@@ -781,20 +789,20 @@ namespace talvoria
         ///Gets current position in the stream
         /// </summary>
         /// <returns>current position in the stream</returns>
-        protected internal long Ec()
+        protected internal long GetUploadStreamPosition()
         {
-            if (fpn == null)
+            if (downloadTarget == null)
             {
                 return -1;
             }
-            else if (!fpn.Au())
+            else if (!downloadTarget.Au())
             {
-                throw new RBi(612,
+                throw new PgpException(612,
                                 "Upload stream must support seeking.");
             }
             else
             {
-                return fpn.A.Position;
+                return downloadTarget.A.Position;
             }
         }
 
@@ -807,9 +815,9 @@ namespace talvoria
         /// Determines whether there are encryption properties specified
         /// </summary>
         /// <returns>true, if there are encryption properties specified</returns>
-        protected internal bool Eb()
+        protected internal bool HasEncryptionInput()
         {
-            return (fpc.n() > 0 || fpa.n() > 0 || fpb.n() > 0);
+            return (keyPassword.n() > 0 || encryptionKey.n() > 0 || encryptionIv.n() > 0);
         }
 
         /// <summary>
@@ -819,16 +827,16 @@ namespace talvoria
         /// <param name="ab">whether we are encrypting or decrypting</param>
         /// <param name="ac">variable to receive output data</param>
         /// <param name="ad">variable to receive output stream</param>
-        protected internal void h(string aa, bool ab, RBf ac, RCD ad)
+        protected internal void EncryptOrDecrypt(string aa, bool ab, ByteBuffer3 ac, ByteStream2 ad)
         {
             // Needs either a data buffer or a local file name.
-            if (ac == null && T(f()) == 0)
+            if (ac == null && T(GetCharsetModeValue()) == 0)
             {
-                throw new RBi(RHH.A,
+                throw new PgpException(SecurityProvider.A,
                               "Must provide either a file or data to encrypt/decrypt.");
             }
 
-            Rmi crypto = new Rmi(null, ((RHH)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).r);
 
             // Encrypting: the output goes to aa (with overwrite on) and the input is a stream, the
             // buffer or the local file, in that order. Decrypting: aa is the input, and output
@@ -849,35 +857,35 @@ namespace talvoria
                 }
                 else
                 {
-                    crypto.JT(f());
+                    crypto.JT(GetCharsetModeValue());
                 }
             }
             else
             {
                 crypto.JT(aa);
 
-                if (T(f()) > 0)
+                if (T(GetCharsetModeValue()) > 0)
                 {
-                    crypto.JY(h());
-                    crypto.JJ(f());
+                    crypto.JY(GetOverwrite());
+                    crypto.JJ(GetCharsetModeValue());
                 }
             }
 
-            crypto.s(tq);
+            crypto.s(encryptionAlgorithm);
 
             // A password takes priority over an explicit key and IV; key and IV are each passed
             // through s before use.
-            if (fpc.n() > 0)
+            if (keyPassword.n() > 0)
             {
-                crypto.JA(fpc.f());
+                crypto.JA(keyPassword.f());
             }
             else
             {
-                RBx key = new RBx();
-                RBx iv = new RBx();
+                TextBuffer key = new TextBuffer();
+                TextBuffer iv = new TextBuffer();
 
-                s(fpa.X(), key);
-                s(fpb.X(), iv);
+                DecodeKeyBytes(encryptionKey.X(), key);
+                DecodeKeyBytes(encryptionIv.X(), iv);
 
                 crypto.T(key.X());
                 crypto.J(iv.X());
@@ -891,7 +899,7 @@ namespace talvoria
             {
                 crypto.nI();
                 // With no local file, the decrypted bytes are put into the caller's buffer.
-                if (T(f()) == 0)
+                if (T(GetCharsetModeValue()) == 0)
                 {
                     ac.o(crypto.M());
                 }
@@ -899,12 +907,12 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Only wrappers built by this class (ifN) are finalized, and only when Wb() is false.
+        /// Only wrappers built by this class (EncryptingStream2) are finalized, and only when Wb() is false.
         /// Errors become decryption errors.
         /// </summary>
-        private void CloseDecryptingStream(RCD aa)
+        private void CloseDecryptingStream(ByteStream2 aa)
         {
-            if (aa != null && (aa is ifN) && !Wb())
+            if (aa != null && (aa is EncryptingStream2) && !Wb())
             {
                 try
                 {
@@ -912,7 +920,7 @@ namespace talvoria
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(e, 2801, "Error during decryption.");
+                    throw new PgpException(e, 2801, "Error during decryption.");
                 }
             }
         }
@@ -921,106 +929,106 @@ namespace talvoria
         /// Creates a decryption object
         /// </summary>
         /// <returns>decryption object</returns>
-        protected internal ICryptoTransform EM()
+        protected internal ICryptoTransform CreateDecryptor()
         {
-            RBx key = new RBx();
-            RBx iv = new RBx();
+            TextBuffer key = new TextBuffer();
+            TextBuffer iv = new TextBuffer();
 
-            g(key, iv);
+            DeriveKeyAndIv(key, iv);
 
-            // In the RHH.lak mode only indexes 0 and 8 are allowed, built on platform algorithms;
+            // In the SecurityProvider.lak mode only indexes 0 and 8 are allowed, built on platform algorithms;
             // any other index fails.
-            if (RHH.lak)
+            if (SecurityProvider.lak)
             {
                 try
                 {
-                    if (tq == 0)
+                    if (encryptionAlgorithm == 0)
                     {
-                        SymmetricAlgorithm a = Yx.jY("AES");
-                        Yx.X(a, CipherMode.CBC);
-                        Yx.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.jY("AES");
+                        CryptoUtilities.X(a, CipherMode.CBC);
+                        CryptoUtilities.w(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 128;
                         return a.CreateDecryptor(key.X(), iv.X());
                     }
-                    else if (tq == 8)
+                    else if (encryptionAlgorithm == 8)
                     {
-                        SymmetricAlgorithm a = Yx.jY("tripledes");
-                        Yx.X(a, CipherMode.CBC);
-                        Yx.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.jY("tripledes");
+                        CryptoUtilities.X(a, CipherMode.CBC);
+                        CryptoUtilities.w(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 64;
                         return a.CreateDecryptor(key.X(), iv.X());
                     }
                     else
                     {
-                        throw new RBi("FIPS does not support this algorithm.");
+                        throw new PgpException("FIPS does not support this algorithm.");
                     }
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(e.Message);
+                    throw new PgpException(e.Message);
                 }
             }
             else
             {
-                if (tq == 0)
+                if (encryptionAlgorithm == 0)
                 {
                     return new jT(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
-                else if (tq == 1)
+                else if (encryptionAlgorithm == 1)
                 {
                     return new jl(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 2)
+                else if (encryptionAlgorithm == 2)
                 {
                     return new jY(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 3)
+                else if (encryptionAlgorithm == 3)
                 {
                     return new Yl(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 4)
+                else if (encryptionAlgorithm == 4)
                 {
                     return new Bx(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 5)
+                else if (encryptionAlgorithm == 5)
                 {
                     return new CT(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 6)
+                else if (encryptionAlgorithm == 6)
                 {
                     return new ap(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
-                else if (tq == 7)
+                else if (encryptionAlgorithm == 7)
                 {
                     return new ism(key.X(), iv.X(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 8)
+                else if (encryptionAlgorithm == 8)
                 {
                     return new zQ(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 9)
+                else if (encryptionAlgorithm == 9)
                 {
                     return new zB(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
-                else if (tq == 10)
+                else if (encryptionAlgorithm == 10)
                 {
                     return new CO(key.X(), iv.X(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
-                else if (tq == 11)
+                else if (encryptionAlgorithm == 11)
                 {
                     return new Yi(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
-                else if (tq == 12)
+                else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
@@ -1029,12 +1037,12 @@ namespace talvoria
                     }
                     catch (YV e)
                     {
-                        throw new RBi(2801, RBi.U(e));
+                        throw new PgpException(2801, PgpException.U(e));
                     }
                 }
                 else
                 {
-                    throw new RBi(2801, "Error when creating decryptor.");
+                    throw new PgpException(2801, "Error when creating decryptor.");
                 }
             }
         }
@@ -1044,7 +1052,7 @@ namespace talvoria
         /// </summary>
         /// <param name="key">returns key</param>
         /// <param name="iv">returns iv</param>
-        protected internal void g(RBx key, RBx iv)
+        protected internal void DeriveKeyAndIv(TextBuffer key, TextBuffer iv)
         {
             Ci x = new Ci();
             byte[] keyBytes = null;
@@ -1052,22 +1060,22 @@ namespace talvoria
 
             // When both key and IV are given no password derivation runs. Otherwise key and IV
             // lengths come from the selected algorithm and both are derived from the password.
-            if (fpb.n() > 0 && fpa.n() > 0)
+            if (encryptionIv.n() > 0 && encryptionKey.n() > 0)
             {
-                s(fpb.X(), key);
-                s(fpa.X(), iv);
+                DecodeKeyBytes(encryptionIv.X(), key);
+                DecodeKeyBytes(encryptionKey.X(), iv);
 
                 return;
             }
 
-            Rmi crypto = new Rmi(null, ((RHH)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).r);
 
-            crypto.s(tq);
+            crypto.s(encryptionAlgorithm);
 
             keyBytes = new byte[crypto.I() / 8];
             ivBytes = new byte[crypto.dY(crypto.w())];
 
-            x.I(fpc.f());
+            x.I(keyPassword.f());
 
             try
             {
@@ -1078,7 +1086,7 @@ namespace talvoria
             }
             catch (Exception)
             {
-                throw new RBi(2801, "Error when generating Key and IV.");
+                throw new PgpException(2801, "Error when generating Key and IV.");
             }
         }
 
@@ -1087,22 +1095,22 @@ namespace talvoria
         /// </summary>
         /// <param name="aa">password bytes</param>
         /// <param name="ab">returns key</param>
-        protected internal void s(byte[] aa, RBx ab)
+        protected internal void DecodeKeyBytes(byte[] aa, TextBuffer ab)
         {
-            ixQ kdfa = new ixQ(null, ((RHH)this).r);
+            AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).r);
 
             kdfa.M(false);
             kdfa.L(aa);
             kdfa.c(8);
 
-            // If derivation fails, RHH.kzw is written first and then overwritten by kdfa.X().
+            // If derivation fails, SecurityProvider.kzw is written first and then overwritten by kdfa.X().
             try
             {
                 kdfa.R();
             }
-            catch (RBi)
+            catch (PgpException)
             {
-                ab.h(RHH.kzw);
+                ab.h(SecurityProvider.kzw);
             }
 
             ab.h(kdfa.X());
@@ -1119,11 +1127,11 @@ namespace talvoria
             {
                 try
                 {
-                    new RBz(f()).bI();
+                    new FilePath(GetCharsetModeValue()).bI();
                 }
                 catch (IOException e)
                 {
-                    throw new RBi(611, RBi.U(e));
+                    throw new PgpException(611, PgpException.U(e));
                 }
             }
         }
@@ -1132,7 +1140,7 @@ namespace talvoria
         /// Attempts to delete a local file
         /// </summary>
         /// <param name="aa">file path of local file</param>
-        protected internal void Ic(string aa)
+        protected internal void DeleteLocalFile(string aa)
         {
             if (aa == null || aa.Length == 0)
             {
@@ -1141,7 +1149,7 @@ namespace talvoria
 
             try
             {
-                RBz f = new RBz(aa);
+                FilePath f = new FilePath(aa);
                 f.q();
             }
             catch (Exception)
@@ -1152,11 +1160,11 @@ namespace talvoria
         /// <summary>
         /// Generates a unique file path to temporarily store a downloaded file prior to encryption/decryption
         /// </summary>
-        protected internal void Ix(RBx aa)
+        protected internal void GetTempPathFile(TextBuffer aa)
         {
             string f;
 
-            f = RBz.c(fpj.f()).bg();
+            f = FilePath.c(fpj.f()).bg();
 
             aa.q(f);
         }
@@ -1165,11 +1173,11 @@ namespace talvoria
         /// Determines the size of the local file upon upload
         /// </summary>
         /// <returns>file size</returns>
-        protected internal long Iu(string aa)
+        protected internal long GetRemoteFileSize(string aa)
         {
             if (T(aa) > 0)
             {
-                return new RBz(aa).t;
+                return new FilePath(aa).t;
             }
 
             return 0;
@@ -1179,17 +1187,17 @@ namespace talvoria
         /// Order of precedence: the remaining part of the upload stream, then the local file size,
         /// then the buffer length, then 0.
         /// </summary>
-        protected internal long IJ(RBf aa)
+        protected internal long GetUploadLength(ByteBuffer3 aa)
         {
-            if (fpn != null)
+            if (downloadTarget != null)
             {
                 // Measured from the current position, so a stream already moved forward counts
                 // only what is left.
-                return fpn.A.Length - fpn.A.Position;
+                return downloadTarget.A.Length - downloadTarget.A.Position;
             }
-            else if (fpd.s() != 0)
+            else if (LocalPath2.s() != 0)
             {
-                return new RBz(f()).t;
+                return new FilePath(GetCharsetModeValue()).t;
             }
             else if (aa.w() != 0)
             {
@@ -1204,32 +1212,32 @@ namespace talvoria
         /// <summary>
         /// Checks whether a local file to upload exists
         /// </summary>
-        protected internal void ES()
+        protected internal void GetRequestUrl()
         {
-            if (fpd.s() > 0 && !new RBz(f()).w())
+            if (LocalPath2.s() > 0 && !new FilePath(GetCharsetModeValue()).w())
             {
-                throw new RBi(611,
-                              "Cannot open file \"" + f() + "\" for reading.");
+                throw new PgpException(611,
+                              "Cannot open file \"" + GetCharsetModeValue() + "\" for reading.");
             }
         }
 
         /// <summary>
         /// Checks whether a local file exists and the local file should not be overwritten
         /// </summary>
-        protected internal void EJ()
+        protected internal void GetHost()
         {
-            if (fpd.s() > 0)
+            if (LocalPath2.s() > 0)
             {
-                bool fileExists = new RBz(f()).w();
+                bool fileExists = new FilePath(GetCharsetModeValue()).w();
 
                 // Overwrite is refused only for a fresh download of the whole file: no StartByte
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
-                if (!fpe & fileExists && fpi == 0 && ((fps ||
-                                                       (fpg.n() == 0 ||
-                                                        fpg.Af("0-")))))
+                if (!Overwrite & fileExists && StartByte == 0 && ((ghg ||
+                                                       (RangeHeader.n() == 0 ||
+                                                        RangeHeader.Af("0-")))))
                 {
-                    throw new RBi(608,
+                    throw new PgpException(608,
                                   "LocalFile exists and Overwrite is " +
                                   "set to False.");
                 }
@@ -1240,50 +1248,50 @@ namespace talvoria
         /// Constructs a range header value to specify a range of data to download
         /// </summary>
         /// <param name="aa">returns the range header value</param>
-        protected internal void Ig(RBx aa)
+        protected internal void BuildRangeHeader(TextBuffer aa)
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
             aa.w();
 
-            if (fpi <= 0 && fpg.n() > 0)
+            if (StartByte <= 0 && RangeHeader.n() > 0)
             {
                 aa.q("bytes=");
-                aa.f(fpg.f());
+                aa.f(RangeHeader.f());
             }
-            else if (fpi > 0)
+            else if (StartByte > 0)
             {
                 // With StartByte set, the start of Range is shifted by StartByte and its end is
                 // kept. Example: Range "100-500" and StartByte 50 give "bytes=150-500".
-                long startOffset = fpi;
+                long startOffset = StartByte;
                 long endOffset = -1;
 
-                if (fpg.n() > 0)
+                if (RangeHeader.n() > 0)
                 {
-                    int dash = fpg.Ao('-');
+                    int dash = RangeHeader.Ao('-');
 
                     // A dash at index 0 (a suffix range such as "-500") cannot be combined with
                     // StartByte and is rejected like a missing dash.
                     if (dash <= 0)
                     {
-                        throw new RBi(202,
+                        throw new PgpException(202,
                                       "The Range property's value is not " +
                                       "formatted correctly.");
                     }
                     else
                     {
-                        aa.Aq(fpg);
+                        aa.Aq(RangeHeader);
                         aa.p(0, dash);
                         startOffset += aa.ic();
 
-                        if (fpg.n() > (dash + 1))
+                        if (RangeHeader.n() > (dash + 1))
                         {
-                            aa.q(fpg.Av(dash + 1));
+                            aa.q(RangeHeader.Av(dash + 1));
                             endOffset = aa.ic();
 
                             if (startOffset >= endOffset)
                             {
-                                throw new RBi(202,
+                                throw new PgpException(202,
                                               "The StartByte property must be " +
                                               "less than the size of the byte range " +
                                               "specified by the Range property.");
@@ -1307,27 +1315,27 @@ namespace talvoria
         /// Optionally renames files that already exist with new names and makes way for a new download
         /// </summary>
         /// <param name="aa">is it.IsDownload?</param>
-        protected internal void Iy(bool aa)
+        protected internal void ResumeIfNeeded(bool aa)
         {
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.h(true).
-            if (fpi > 0 || (!fps && fpg.n() > 0 && !fpg.Af("0-")))
+            if (StartByte > 0 || (!ghg && RangeHeader.n() > 0 && !RangeHeader.Af("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
-                if (!aa || !Eb())
+                if (!aa || !HasEncryptionInput())
                 {
-                    if (fpd.s() > 0)
+                    if (LocalPath2.s() > 0)
                     {
                         base.h(true);
                     }
                 }
                 else
                 {
-                    if (fpm != null)
+                    if (uploadSource != null)
                     {
-                        throw new RBi(609,
+                        throw new PgpException(609,
                                       "Resuming a download of an encrypted file to a stream is not supported.");
                     }
                     else
@@ -1345,14 +1353,14 @@ namespace talvoria
         /// Initializes decryptor and input buffer
         /// </summary>
         /// <param name="aa">is it.IsDownload?</param>
-        protected internal void IA(bool aa)
+        protected internal void StartDownload(bool aa)
         {
-            X(aa, -1);
+            StartDownloadFrom(aa, -1);
         }
 
-        protected internal void X(bool aa, long ab)
+        protected internal void StartDownloadFrom(bool aa, long ab)
         {
-            a(aa, ab, true);
+            StartTransferInternal(aa, ab, true);
         }
 
         /// <summary>
@@ -1361,12 +1369,12 @@ namespace talvoria
         /// <param name="aa">is it.IsDownload?</param>
         /// <param name="ab">length for updating progress (StartTransfer)</param>
         /// <param name="ac">whether to fire StartTransfer event</param>
-        protected internal void a(bool aa, long ab, bool ac)
+        protected internal void StartTransferInternal(bool aa, long ab, bool ac)
         {
             // The overwrite check runs only when writing to a local file, not to an output stream.
-            if (fpm == null && fpd.s() > 0)
+            if (uploadSource == null && LocalPath2.s() > 0)
             {
-                EJ();
+                GetHost();
             }
 
             // Arms the TransferredDataLimit for this transfer; EI clears it again.
@@ -1374,11 +1382,11 @@ namespace talvoria
 
             // An encrypted download to a stream is decrypted on the fly by wrapping the stream. To
             // a file it goes to a temporary file first and is decrypted in D.
-            if (aa && Eb())
+            if (aa && HasEncryptionInput())
             {
-                if (fpm != null)
+                if (uploadSource != null)
                 {
-                    PE(new ifN(fpm, EM()));
+                    PE(new EncryptingStream2(uploadSource, CreateDecryptor()));
                 }
                 else
                 {
@@ -1386,14 +1394,14 @@ namespace talvoria
                     // not contain the earlier bytes.
                     if (foy.n() == 0)
                     {
-                        if (fpi > 0 || (!fps && fpg.n() > 0 && !fpg.Af("0-")))
+                        if (StartByte > 0 || (!ghg && RangeHeader.n() > 0 && !RangeHeader.Af("0-")))
                         {
-                            throw new RBi(610,
+                            throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
                                           "resuming download of an encrypted file.");
                         }
 
-                        Ix(foy);
+                        GetTempPathFile(foy);
                     }
 
                     kx(foy.f());
@@ -1401,13 +1409,13 @@ namespace talvoria
             }
             else
             {
-                if (fpm != null)
+                if (uploadSource != null)
                 {
-                    PE(fpm);
+                    PE(uploadSource);
                 }
-                else if (fpd.s() > 0)
+                else if (LocalPath2.s() > 0)
                 {
-                    kx(n());
+                    kx(GetLocalFile());
                 }
             }
 
@@ -1420,31 +1428,31 @@ namespace talvoria
         /// <summary>
         /// Initializes token counting, stream disposal, progress bar disposal, and temp path
         /// </summary>
-        protected internal void EI()
+        protected internal void GetPath()
         {
             // Ends any open progress level, releases the resume mode and data limit, then detaches
             // the streams through rd.
-            EO();
+            GetRequestRecordingText();
             base.h(false);
             II(false);
-            rd();
+            ResetAfterTransfer();
         }
 
         /// <summary>
         /// Handles postprocessing of a download
         /// </summary>
-        protected internal void D(RBf aa, bool ab)
+        protected internal void FinishTransfer(ByteBuffer3 aa, bool ab)
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. EG handles the local file case.
             if (!ab || foy.n() == 0)
             {
-                if (fpm == null)
+                if (uploadSource == null)
                 {
                     // return file data
-                    if (fpd.s() == 0)
+                    if (LocalPath2.s() == 0)
                     {
-                        Is(aa);
+                        ReadResponseBytes(aa);
                     }
                     else
                     {
@@ -1457,8 +1465,8 @@ namespace talvoria
             // name is cleared so a later download generates a new one.
             if (ab && foy.n() > 0)
             {
-                h(foy.f(), false, aa, null);
-                Ic(foy.f());
+                EncryptOrDecrypt(foy.f(), false, aa, null);
+                DeleteLocalFile(foy.f());
                 foy.w();
             }
         }
@@ -1468,21 +1476,21 @@ namespace talvoria
         /// </summary>
         /// <param name="aa">local file path</param>
         /// <returns>whether complete file upload</returns>
-        protected internal bool Iv(string aa)
+        protected internal bool TryDeleteRemote(string aa)
         {
             // Returns true only when no file or stream was set up as the upload source, meaning
             // the data comes from memory.
             if (T(aa) > 0)
             {
-                I(aa);
+                SetEncryptionAlgorithm(aa);
             }
-            else if (fpn != null)
+            else if (downloadTarget != null)
             {
-                PO(fpn);
+                PO(downloadTarget);
             }
-            else if (fpd.s() > 0)
+            else if (LocalPath2.s() > 0)
             {
-                I(f());
+                SetEncryptionAlgorithm(GetCharsetModeValue());
             }
             else
             {
@@ -1497,11 +1505,11 @@ namespace talvoria
         /// StartByte 20 MB, fragment 10 MB gives 5 MB. The int cast depends on tW fitting in an
         /// int.
         /// </summary>
-        private void ReadFragment(RCD aa, RBf ab, bool ac, long ad, RBf ae)
+        private void ReadFragment(ByteStream2 aa, ByteBuffer3 ab, bool ac, long ad, ByteBuffer3 ae)
         {
-            int size = (int)((ad - fpi) > tW ? tW : (ad - fpi));
+            int size = (int)((ad - StartByte) > FragmentSize ? FragmentSize : (ad - StartByte));
 
-            if (fpn != null | ac)
+            if (downloadTarget != null | ac)
             {
                 ae.bL(size);
 
@@ -1520,11 +1528,11 @@ namespace talvoria
                         ae.a();
                         if (ac)
                         {
-                            throw new RBi(611, "Error when reading file: " + RBi.U(e));
+                            throw new PgpException(611, "Error when reading file: " + PgpException.U(e));
                         }
 
-                        throw new RBi(612,
-                                        "Error when reading stream: " + RBi.U(e));
+                        throw new PgpException(612,
+                                        "Error when reading stream: " + PgpException.U(e));
                     }
                 }
             }
@@ -1532,11 +1540,11 @@ namespace talvoria
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.q(ab.bv((int)fpi), size);
+                ae.q(ab.bv((int)StartByte), size);
             }
         }
 
-        protected internal void I(long aa, RBf ab, string ac)
+        protected internal void ProcessTransfer(long aa, ByteBuffer3 ab, string ac)
         {
             // A zero-length upload reads nothing but still fires start and 100% progress events;
             // errors from those handlers are swallowed.
@@ -1545,14 +1553,14 @@ namespace talvoria
                 // zero bytes, no need to attempt reading anything
                 try
                 {
-                    CW(0, 0, 0, 0);
+                    ForwardRange(0, 0, 0, 0);
                 }
                 catch (Exception)
                 {
                 }
                 try
                 {
-                    CW(0, 0, 0, 100);
+                    ForwardRange(0, 0, 0, 100);
                 }
                 catch (Exception)
                 {
@@ -1562,20 +1570,20 @@ namespace talvoria
             }
 
             bool isFile = false;
-            RCH file = null;
+            FileInputStream file = null;
 
-            if (T(ac) > 0 || (fpn == null && fpd.s() > 0))
+            if (T(ac) > 0 || (downloadTarget == null && LocalPath2.s() > 0))
             {
                 //read from file
-                string fileName = T(ac) > 0 ? ac : f();
+                string fileName = T(ac) > 0 ? ac : GetCharsetModeValue();
 
                 try
                 {
-                    file = new RCH(fileName);
+                    file = new FileInputStream(fileName);
 
-                    if (fpi > 0)
+                    if (StartByte > 0)
                     {
-                        file.dP(fpi);
+                        file.dP(StartByte);
                     }
                 }
                 catch (Exception)
@@ -1591,7 +1599,7 @@ namespace talvoria
                         }
                     }
 
-                    throw new RBi(611,
+                    throw new PgpException(611,
                                     "Cannot open file \"" + fileName +
                                     "\" for reading.");
                 }
@@ -1600,15 +1608,15 @@ namespace talvoria
             }
             else
             {
-                if (fpn != null && fpi > 0)
+                if (downloadTarget != null && StartByte > 0)
                 {
                     try
                     {
-                        fpn.dP(fpi);
+                        downloadTarget.dP(StartByte);
                     }
                     catch (Exception)
                     {
-                        throw new RBi(612,
+                        throw new PgpException(612,
                                         "Could not seek upload stream to StartByte.");
                     }
                 }
@@ -1616,39 +1624,39 @@ namespace talvoria
 
             // Rounds up so a partial last fragment is counted. Example: 25 MB with 10 MB fragments
             // gives 3. currentFragment starts at the fragment that holds StartByte.
-            totalFragments = ((int)(aa / tW + ((aa % tW != 0) ? 1 : 0)));
-            currentFragment = ((int)(fpi / tW));
+            totalFragments = ((int)(aa / FragmentSize + ((aa % FragmentSize != 0) ? 1 : 0)));
+            currentFragment = ((int)(StartByte / FragmentSize));
 
             // fpi is advanced elsewhere as fragments are sent (GZ is expected to do this); the
             // loop relies on it reaching aa or it would not end.
-            if (fpi < aa)
+            if (StartByte < aa)
             {
                 //force progress
-                IQ(aa);
+                EnterProgress(aa);
 
                 try
                 {
-                    RBf u = new RBf();
+                    ByteBuffer3 u = new ByteBuffer3();
 
-                    while (fpi < aa)
+                    while (StartByte < aa)
                     {
-                        ReadFragment((!isFile ? fpn : file), ab, isFile, aa, u);
+                        ReadFragment((!isFile ? downloadTarget : file), ab, isFile, aa, u);
 
-                        GZ(u, aa);
+                        OnChunkTransferred(u, aa);
 
                         currentFragment++;
 
                         bool[] cancel = new bool[1];
 
-                        b(currentFragment, totalFragments, cancel);
+                        ReportBits(currentFragment, totalFragments, cancel);
 
                         if (cancel[0])
                         {
-                            throw new RBi(606, "Upload was aborted by user.");
+                            throw new PgpException(606, "Upload was aborted by user.");
                         }
                     }
                 }
-                catch (RBi)
+                catch (PgpException)
                 {
                     //Don't need to wrap this
                     if (isFile)
@@ -1666,26 +1674,26 @@ namespace talvoria
                 }
                 finally
                 {
-                    EO();
+                    GetRequestRecordingText();
                 }
             }
 
             // StartByte and fragment counters are cleared after every upload, so a resume offset
             // applies to one call only.
-            fpi = 0;
+            StartByte = 0;
             currentFragment = totalFragments = 0;
 
             // The upload stream is closed here only when Wb() is true.
-            if (fpn != null && Wb())
+            if (downloadTarget != null && Wb())
             {
                 try
                 {
-                    fpn.tG();
+                    downloadTarget.tG();
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(612,
-                                    "Error when closing stream: " + RBi.U(e));
+                    throw new PgpException(612,
+                                    "Error when closing stream: " + PgpException.U(e));
                 }
             }
 
@@ -1698,13 +1706,13 @@ namespace talvoria
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new RBi(611,
-                                    "Error when closing file: " + RBi.U(e));
+                    throw new PgpException(611,
+                                    "Error when closing file: " + PgpException.U(e));
                 }
             }
         }
 
-        protected internal virtual void GZ(RBf aa, long ab)
+        protected internal virtual void OnChunkTransferred(ByteBuffer3 aa, long ab)
         {
         }
 
@@ -1756,9 +1764,9 @@ namespace talvoria
         protected internal void IF(long aa)
         {
             // prepare progress info
-            EO();
+            GetRequestRecordingText();
 
-            progressBase = (fpf ? fpi : 0);
+            progressBase = (fpf ? StartByte : 0);
             progressDelta = 0;
 
             if (aa >= 0)
@@ -1767,7 +1775,7 @@ namespace talvoria
 
                 if (!fpf)
                 {
-                    progressTotal -= fpi;
+                    progressTotal -= StartByte;
                 }
             }
 
@@ -1778,25 +1786,25 @@ namespace talvoria
         /// Nested calls only raise the depth, so the outermost upload keeps its base and total
         /// while inner calls leave them alone.
         /// </summary>
-        protected internal void IQ(long aa)
+        protected internal void EnterProgress(long aa)
         {
             if (progressDepth == 0)
             {
                 // prepare progress info
-                EO();
+                GetRequestRecordingText();
                 progressDepth++;
 
                 // With ProgressAbsolute on, counts start at StartByte and the total is the full
                 // size. With it off, both are relative to StartByte. Example: size 1000, StartByte
                 // 400 gives 400/1000 or 0/600.
-                progressBase = (fpf ? fpi : 0);
+                progressBase = (fpf ? StartByte : 0);
                 progressDelta = 0;
 
                 progressTotal = aa;
 
                 if (!fpf)
                 {
-                    progressTotal -= fpi;
+                    progressTotal -= StartByte;
                 }
 
                 progressState = 1;
@@ -1816,14 +1824,14 @@ namespace talvoria
         {
             int percent = GetPercentDone();
 
-            if (percent == -1 || percent == 100 || percent - lastPercent >= tF)
+            if (percent == -1 || percent == 100 || percent - lastPercent >= progressStep)
             {
                 lastPercent = percent;
-                CW(aa, (progressBase + progressDelta), progressTotal, lastPercent);
+                ForwardRange(aa, (progressBase + progressDelta), progressTotal, lastPercent);
             }
         }
 
-        protected internal void EO()
+        protected internal void GetRequestRecordingText()
         {
             ResetProgress(false);
         }
@@ -1937,7 +1945,7 @@ namespace talvoria
 
                             if (fpf)
                             {
-                                progressTotal += fpi;
+                                progressTotal += StartByte;
                             }
                         }
                     }
@@ -1991,24 +1999,24 @@ namespace talvoria
             }
         }
 
-        protected internal void g(string aa, int ab, string ac)
+        protected internal void SendRequest(string aa, int ab, string ac)
         {
-            this.e(aa, ab, ac, true);
+            this.SendRequestInternal(aa, ab, ac, true);
         }
 
-        protected internal void e(string aa, int ab, string ac, bool ad)
+        protected internal void SendRequestInternal(string aa, int ab, string ac, bool ad)
         {
-            AO(aa, ab, ((RHH)this).u.c(ac), -1, ad);
+            SendBytes(aa, ab, ((SecurityProvider)this).u.c(ac), -1, ad);
         }
 
-        protected internal virtual void rd()
+        protected internal virtual void ResetAfterTransfer()
         {
-            fpo.Clear();
-            fpp.Clear();
+            RequestHeaders2.Clear();
+            ResponseHeaders.Clear();
             kx("");
-            I("");
+            SetEncryptionAlgorithm("");
 
-            RCD s = base.M();
+            ByteStream2 s = base.M();
             PE(null);
             PO(null);
             CloseDecryptingStream(s);
@@ -2017,24 +2025,24 @@ namespace talvoria
         /// <summary>
         /// A leading UTF-8 byte order mark (fov) is skipped before decoding the response body.
         /// </summary>
-        protected internal void Ie(RBx aa)
+        protected internal void ReadResponseText(TextBuffer aa)
         {
             byte[] data = dC();
-            if (RBV.B(data, fov))
+            if (ByteBuffer2.B(data, UtfByteOrderMark))
             {
-                aa.q(((RHH)this).u.J(data, fov.Length, data.Length - fov.Length));
+                aa.q(((SecurityProvider)this).u.J(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                aa.q(((RHH)this).u.X(data));
+                aa.q(((SecurityProvider)this).u.X(data));
             }
         }
 
-        protected internal virtual void rS()
+        protected internal virtual void OnRetry()
         {
         }
 
-        protected internal void Is(RBf aa)
+        protected internal void ReadResponseBytes(ByteBuffer3 aa)
         {
             aa.o(dC());
         }
@@ -2043,9 +2051,9 @@ namespace talvoria
         /// PATCH and MOVE are sent as action 5 with the verb overridden by Kc; the override is
         /// always cleared afterwards, even on failure.
         /// </summary>
-        protected internal void J(int aa, bool ab)
+        protected internal void ExecuteRequest(int aa, bool ab)
         {
-            RBi e = null;
+            PgpException e = null;
 
             try
             {
@@ -2062,7 +2070,7 @@ namespace talvoria
 
                 Pk(aa);
             }
-            catch (RBi ex)
+            catch (PgpException ex)
             {
                 e = ex;
             }
@@ -2071,23 +2079,23 @@ namespace talvoria
                 Kc("");
             }
 
-            RBx error = new RBx();
+            TextBuffer error = new TextBuffer();
             if (e != null)
             {
-                Ie(error);
+                ReadResponseText(error);
                 // A failure with a response body is passed to Gd, except for codes 301 and 201
                 // (301 is what Ex throws). HEAD failures also call rS. The original exception is
                 // always rethrown.
                 if (error.n() > 0 && e.U() != 301 && e.U() != 201)
                 {
-                    Gd(error);
+                    HandleErrorBody(error);
                     throw e;
                 }
                 else
                 {
                     if (aa == 3)
                     {
-                        rS();
+                        OnRetry();
                     }
 
                     throw e;
@@ -2097,35 +2105,35 @@ namespace talvoria
             // On success, ab controls whether the response body is decoded and handed to Gm.
             if (ab)
             {
-                Ie(error);
-                Gm(error);
+                ReadResponseText(error);
+                HandleResponseBody(error);
             }
         }
 
-        private void AppendRawRequest(RBx aa)
+        private void AppendRawRequest(TextBuffer aa)
         {
             if (!Kw())
             {
-                throw new RBi(602, "You must set TransferredRequest to ON first.");
+                throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f((cwx != null ? RHz.HB(cwx) : "") + RHz.HB(cwy.h()));
+            aa.f((cwx != null ? StringHelper.HB(cwx) : "") + StringHelper.HB(cwy.h()));
         }
 
-        private void AppendRawResponse(RBx aa)
+        private void AppendRawResponse(TextBuffer aa)
         {
             if (!Kw())
             {
-                throw new RBi(602, "You must set TransferredRequest to ON first.");
+                throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f(dv() + RHH.d + dw() + RHH.d + RHz.HD(dC()));
+            aa.f(dv() + SecurityProvider.d + dw() + SecurityProvider.d + StringHelper.HD(dC()));
         }
 
-        protected internal string Il(string aa)
+        protected internal string GetHeaderValue(string aa)
         {
-            RCi cookies = dO();
+            ObjectList cookies = dO();
             for (int z = 0; z < cookies.T(); z++)
             {
-                iks ck = (iks)(cookies.s(z));
+                TextAccumulator ck = (TextAccumulator)(cookies.s(z));
                 if (ck.f(aa))
                 {
                     return ck.T();
@@ -2139,7 +2147,7 @@ namespace talvoria
         /// Raw request and response text accumulate across calls until Et clears them. Formatting
         /// errors are swallowed so logging never fails a transfer.
         /// </summary>
-        protected internal void Ek()
+        protected internal void GetAllowCompression()
         {
             if (!Kw())
             {
@@ -2148,14 +2156,14 @@ namespace talvoria
 
             try
             {
-                if (fpq)
+                if (verboseLogging)
                 {
                     l.f("*********BEGIN REQUEST*********\r\n");
                 }
 
                 AppendRawRequest(l);
 
-                if (fpq)
+                if (verboseLogging)
                 {
                     l.f("\r\n*********END REQUEST*********\r\n");
                     fph.f("*********BEGIN RESPONSE*********\r\n");
@@ -2163,7 +2171,7 @@ namespace talvoria
 
                 AppendRawResponse(fph);
 
-                if (fpq)
+                if (verboseLogging)
                 {
                     fph.f("\r\n*********END RESPONSE*********\r\n");
                 }
@@ -2174,66 +2182,66 @@ namespace talvoria
             }
         }
 
-        protected internal void Et()
+        protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
             l.w();
             fph.w();
         }
 
-        protected internal void n(string aa, string ab)
+        protected internal void AddRequestHeader(string aa, string ab)
         {
-            v(fpo, aa, ab, true);
+            AddHeader(RequestHeaders2, aa, ab, true);
         }
 
-        protected internal void R(string aa, int ab)
+        protected internal void AddRequestIntHeader(string aa, int ab)
         {
-            ijH temp = new ijH();
+            SortKey temp = new SortKey();
             temp.a(aa);
             temp.L(ab);
-            SetParameter(fpo, temp, true);
+            SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void z(string aa, long ab)
+        protected internal void AddRequestLongHeader(string aa, long ab)
         {
-            ijH temp = new ijH();
+            SortKey temp = new SortKey();
             temp.a(aa);
             temp.v(ab);
-            SetParameter(fpo, temp, true);
+            SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void Qa(string aa, string ab)
+        protected internal void AddRequestHeaderIfValid(string aa, string ab)
         {
             if (ab != null && T(ab) > 0)
             {
-                n(aa, ab);
+                AddRequestHeader(aa, ab);
             }
         }
 
-        protected internal void QI(string aa, int ab)
+        protected internal void AddResponseIntHeader(string aa, int ab)
         {
-            ijH temp = new ijH();
+            SortKey temp = new SortKey();
             temp.a(aa);
             temp.L(ab);
-            SetParameter(fpp, temp, false);
+            SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void Qg(string aa, long ab)
+        protected internal void AddResponseLongHeader(string aa, long ab)
         {
-            ijH temp = new ijH();
+            SortKey temp = new SortKey();
             temp.a(aa);
             temp.v(ab);
-            SetParameter(fpp, temp, false);
+            SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void Qs(string aa, string ab)
+        protected internal void AddResponseHeader(string aa, string ab)
         {
-            v(fpp, aa, ab, false);
+            AddHeader(ResponseHeaders, aa, ab, false);
         }
 
-        protected internal void v(RCi aa, string ab, string ac, bool ad)
+        protected internal void AddHeader(ObjectList aa, string ab, string ac, bool ad)
         {
-            ijH temp = new ijH();
+            SortKey temp = new SortKey();
             temp.a(ab);
             temp.e(ac);
             SetParameter(aa, temp, ad);
@@ -2243,17 +2251,17 @@ namespace talvoria
         /// Parameters with an empty name are dropped. When ac is true duplicates are appended;
         /// otherwise a parameter with the same name (compared via q) has its value replaced.
         /// </summary>
-        private void SetParameter(RCi aa, ijH ab, bool ac)
+        private void SetParameter(ObjectList aa, SortKey ab, bool ac)
         {
             if (T(ab.L()) == 0)
             {
                 return;
             }
 
-            int z = (ac ? -1 : QT(aa, ab.L()));
+            int z = (ac ? -1 : FindHeaderIndex(aa, ab.L()));
             if (z >= 0)
             {
-                ((ijH)(aa.s(z))).e(ab.J());
+                ((SortKey)(aa.s(z))).e(ab.J());
             }
             else
             {
@@ -2261,11 +2269,11 @@ namespace talvoria
             }
         }
 
-        protected internal void X(bool aa, string ab, int ac)
+        protected internal void T(bool aa, string ab, int ac)
         {
             if (aa)
             {
-                QI(ab, ac);
+                AddResponseIntHeader(ab, ac);
             }
         }
 
@@ -2273,33 +2281,33 @@ namespace talvoria
         {
             if (aa)
             {
-                Qg(ab, ac);
+                AddResponseLongHeader(ab, ac);
             }
         }
 
-        protected internal void T(bool aa, string ab, string ac)
+        protected internal void r(bool aa, string ab, string ac)
         {
             if (aa)
             {
-                Qs(ab, ac);
+                AddResponseHeader(ab, ac);
             }
         }
 
-        protected internal void QX(string aa, string ab)
+        protected internal void xK(string aa, string ab)
         {
-            T((ab != null && T(ab) > 0), aa, ab);
+            r((ab != null && T(ab) > 0), aa, ab);
         }
 
-        protected internal bool QD(RCi aa, string ab)
+        protected internal bool HasHeader(ObjectList aa, string ab)
         {
-            return (QT(aa, ab) >= 0);
+            return (FindHeaderIndex(aa, ab) >= 0);
         }
 
-        protected internal int QT(RCi aa, string ab)
+        protected internal int FindHeaderIndex(ObjectList aa, string ab)
         {
             for (int z = 0; z < aa.T(); z++)
             {
-                ijH temp = (ijH)(aa.s(z));
+                SortKey temp = (SortKey)(aa.s(z));
                 if (q(ab, temp.L()) == 0)
                 {
                     return z;
@@ -2309,26 +2317,26 @@ namespace talvoria
             return -1;
         }
 
-        protected internal void QJ(RCi aa, string ab)
+        protected internal void RemoveHeader(ObjectList aa, string ab)
         {
-            int z = QT(aa, ab);
+            int z = FindHeaderIndex(aa, ab);
             if (z >= 0)
             {
                 aa.ky(z);
             }
         }
 
-        protected internal bool Qn(int aa, int ab)
+        protected internal bool HasFlag(int aa, int ab)
         {
             return ((aa & ab) == ab);
         }
 
-        protected internal void Id(RBx aa)
+        protected internal void Id(TextBuffer aa)
         {
-            aa.q(RHz.I());
+            aa.q(StringHelper.I());
         }
 
-        protected internal void J(RBP aa, string ab, RBx ac)
+        protected internal void JoinValues(ValueStack aa, string ab, TextBuffer ac)
         {
             ac.w();
 
@@ -2348,28 +2356,28 @@ namespace talvoria
             }
         }
 
-        protected internal void n(string aa, string ab, RBP ac)
+        protected internal void ParseValues(string aa, string ab, ValueStack ac)
         {
-            p(aa, ab, ac, true, false, false);
+            ParseValuesInternal(aa, ab, ac, true, false, false);
         }
 
         /// <summary>
         /// Splits aa on ab into ac, which is emptied first. ad trims each item; empty items are
         /// skipped unless ae keeps them; af allows duplicates.
         /// </summary>
-        protected internal void p(string aa, string ab, RBP ac, bool ad, bool ae, bool af)
+        protected internal void ParseValuesInternal(string aa, string ab, ValueStack ac, bool ad, bool ae, bool af)
         {
             if (T(aa) == 0)
             {
                 return;
             }
 
-            RBD st = new RBD(aa, ab, false);
+            StringTokenizer st = new StringTokenizer(aa, ab, false);
 
             st.L(!ae);
             ac.e();
 
-            RBx list = new RBx();
+            TextBuffer list = new TextBuffer();
             while (st.n())
             {
                 list.q(st.f());
@@ -2387,16 +2395,16 @@ namespace talvoria
             }
         }
 
-        protected internal void R(string aa, string ab, RBx ac)
+        protected internal void SendRawRequest(string aa, string ab, TextBuffer ac)
         {
             if (T(aa) == 0)
             {
                 return;
             }
 
-            RBP list = new RBP();
-            n(aa, ab, list);
-            J(list, ab, ac);
+            ValueStack list = new ValueStack();
+            ParseValues(aa, ab, list);
+            JoinValues(list, ab, ac);
         }
 
         /// <summary>
@@ -2406,7 +2414,7 @@ namespace talvoria
         /// <param name="ab">returns parent path</param>
         /// <param name="ac">returns local file name</param>
         /// <param name="ad">if true, omits a leading slash</param>
-        public static void D(string aa, RBx ab, RBx ac, bool ad)
+        public static void SplitPath(string aa, TextBuffer ab, TextBuffer ac, bool ad)
         {
             // With ad set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
@@ -2436,19 +2444,19 @@ namespace talvoria
             }
         }
 
-        protected internal void QR(string aa, string ab)
+        protected internal void CheckNotEmpty(string aa, string ab)
         {
-            z(aa, ab, false);
+            CheckNotEmptyOrThrow(aa, ab, false);
         }
 
         /// <summary>
         /// An empty value raises 604 when ac is set, otherwise 202, with ab as the message.
         /// </summary>
-        protected internal void z(string aa, string ab, bool ac)
+        protected internal void CheckNotEmptyOrThrow(string aa, string ab, bool ac)
         {
             if (aa == null || T(aa) == 0)
             {
-                throw new RBi((ac ? 604 : 202), ab);
+                throw new PgpException((ac ? 604 : 202), ab);
             }
         }
 
@@ -2456,7 +2464,7 @@ namespace talvoria
         /// End of a transfer direction: UpdateProgress gets -2 so it can finalize or carry the
         /// count into the next fragment.
         /// </summary>
-        public override void Cr(int aa)
+        public override void ForwardCount(int aa)
         {
             if (eventSink != null)
             {
@@ -2467,7 +2475,7 @@ namespace talvoria
 
         }
 
-        public override void FG(int aa, string ab)
+        public override void WriteTokenCode(int aa, string ab)
         {
             if (eventSink != null)
             {
@@ -2475,12 +2483,12 @@ namespace talvoria
             }
         }
 
-        public virtual void b(int aa, int ab, bool[] ac)
+        public virtual void ReportBits(int aa, int ab, bool[] ac)
         {
             // nothing
         }
 
-        public override void FV(string aa, string ab)
+        public override void ReportPair(string aa, string ab)
         {
             if (eventSink != null)
             {
@@ -2488,7 +2496,7 @@ namespace talvoria
             }
         }
 
-        public override void H(int aa, string ab, string ac)
+        public override void ForwardTriple(int aa, string ab, string ac)
         {
             if (eventSink != null)
             {
@@ -2496,7 +2504,7 @@ namespace talvoria
             }
         }
 
-        public void CW(int aa, long ab, long ac, int ad)
+        public void ForwardRange(int aa, long ab, long ac, int ad)
         {
             if (eventSink != null)
             {
@@ -2507,7 +2515,7 @@ namespace talvoria
         /// <summary>
         /// Start of a transfer direction: -1 means no byte count, so only the start states advance.
         /// </summary>
-        public override void CE(int aa)
+        public override void ForwardLimit(int aa)
         {
             if (eventSink != null)
             {
@@ -2521,9 +2529,9 @@ namespace talvoria
         /// CA counts cumulative bytes; base.q() is passed so progress gets the size of the arriving
         /// fragment, per the note below.
         /// </summary>
-        public override void CA(int aa, long ab, int ac, byte[] ad)
+        public override void ForwardChunk(int aa, long ab, int ac, byte[] ad)
         {
-            if (allowTransferEventOnly)
+            if (allowTransferEventOnlyFlag)
             {
                 dy();
             }
