@@ -70,7 +70,7 @@ namespace Ixvazo
         public const string wH = "prefix";
         public const string wu = "query";
         public const string wp = "recursive";
-        public const string rt = "restype";
+        public const string wI = "restype";
         public const string wB = "type";
         public const string TypeName = wB;
         private const int DirectionSend = 0;
@@ -200,7 +200,7 @@ namespace Ixvazo
             GetEncodeUrl();
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
-            kb(1048576);
+            SetRetryValue(1048576);
             foy.w();
             encryptionKey.w();
             encryptionIv.w();
@@ -473,7 +473,7 @@ namespace Ixvazo
         /// </summary>
         public override void Reset()
         {
-            base.tC();
+            base.Reset();
 
             EX(0);
             Initialize();
@@ -551,7 +551,7 @@ namespace Ixvazo
             {
                 if (aa.T())
                 {
-                    base.tQ();
+                    base.Interrupt();
                 }
             }
             else if (aa.w("ProgressAbsolute"))
@@ -637,15 +637,15 @@ namespace Ixvazo
             }
             else
             {
-                return base.QZ(aa);
+                return base.ApplyConfigProperty(aa);
             }
             return "";
         }
 
-        public override void tQ()
+        public override void Interrupt()
         {
             interrupted = true;
-            base.tQ();
+            base.Interrupt();
         }
 
         /// <summary>
@@ -695,31 +695,31 @@ namespace Ixvazo
         /// </summary>
         protected internal int ParseHttpAction(string aa, int ab)
         {
-            if (K("GET", aa) == 0)
+            if (CompareOrdinal("GET", aa) == 0)
             {
                 return 1;
             }
-            else if (K("POST", aa) == 0)
+            else if (CompareOrdinal("POST", aa) == 0)
             {
                 return 2;
             }
-            else if (K("HEAD", aa) == 0)
+            else if (CompareOrdinal("HEAD", aa) == 0)
             {
                 return 3;
             }
-            else if (K("PUT", aa) == 0)
+            else if (CompareOrdinal("PUT", aa) == 0)
             {
                 return 5;
             }
-            else if (K("DELETE", aa) == 0)
+            else if (CompareOrdinal("DELETE", aa) == 0)
             {
                 return 6;
             }
-            else if (K("PATCH", aa) == 0)
+            else if (CompareOrdinal("PATCH", aa) == 0)
             {
                 return 7;
             }
-            else if (K("MOVE", aa) == 0)
+            else if (CompareOrdinal("MOVE", aa) == 0)
             {
                 return 8;
             }
@@ -830,13 +830,13 @@ namespace Ixvazo
         protected internal void EncryptOrDecrypt(string aa, bool ab, ByteBuffer3 ac, ByteStream2 ad)
         {
             // Needs either a data buffer or a local file name.
-            if (ac == null && T(GetCharsetModeValue()) == 0)
+            if (ac == null && GetLength(GetCharsetModeValue()) == 0)
             {
                 throw new PgpException(SecurityProvider.A,
                               "Must provide either a file or data to encrypt/decrypt.");
             }
 
-            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
             // Encrypting: the output goes to aa (with overwrite on) and the input is a stream, the
             // buffer or the local file, in that order. Decrypting: aa is the input, and output
@@ -848,7 +848,7 @@ namespace Ixvazo
 
                 if (ad != null)
                 {
-                    crypto.JF(Wb());
+                    crypto.JF(IsWriterOpen());
                     crypto.Jb(ad);
                 }
                 else if (ac != null && ac.w() > 0)
@@ -864,7 +864,7 @@ namespace Ixvazo
             {
                 crypto.JT(aa);
 
-                if (T(GetCharsetModeValue()) > 0)
+                if (GetLength(GetCharsetModeValue()) > 0)
                 {
                     crypto.JY(GetOverwrite());
                     crypto.JJ(GetCharsetModeValue());
@@ -899,7 +899,7 @@ namespace Ixvazo
             {
                 crypto.nI();
                 // With no local file, the decrypted bytes are put into the caller's buffer.
-                if (T(GetCharsetModeValue()) == 0)
+                if (GetLength(GetCharsetModeValue()) == 0)
                 {
                     ac.o(crypto.M());
                 }
@@ -912,7 +912,7 @@ namespace Ixvazo
         /// </summary>
         private void CloseDecryptingStream(ByteStream2 aa)
         {
-            if (aa != null && (aa is EncryptingStream2) && !Wb())
+            if (aa != null && (aa is EncryptingStream2) && !IsWriterOpen())
             {
                 try
                 {
@@ -938,7 +938,7 @@ namespace Ixvazo
 
             // In the SecurityProvider.lak mode only indexes 0 and 8 are allowed, built on platform algorithms;
             // any other index fails.
-            if (SecurityProvider.lak)
+            if (SecurityProvider.FipsCompliantEnabled)
             {
                 try
                 {
@@ -1068,7 +1068,7 @@ namespace Ixvazo
                 return;
             }
 
-            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
             crypto.s(encryptionAlgorithm);
 
@@ -1097,7 +1097,7 @@ namespace Ixvazo
         /// <param name="ab">returns key</param>
         protected internal void DecodeKeyBytes(byte[] aa, TextBuffer ab)
         {
-            AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).r);
+            AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
             kdfa.M(false);
             kdfa.L(aa);
@@ -1110,7 +1110,7 @@ namespace Ixvazo
             }
             catch (PgpException)
             {
-                ab.h(SecurityProvider.kzw);
+                ab.h(SecurityProvider.EmptyBytes);
             }
 
             ab.h(kdfa.X());
@@ -1175,7 +1175,7 @@ namespace Ixvazo
         /// <returns>file size</returns>
         protected internal long GetRemoteFileSize(string aa)
         {
-            if (T(aa) > 0)
+            if (GetLength(aa) > 0)
             {
                 return new FilePath(aa).t;
             }
@@ -1386,7 +1386,7 @@ namespace Ixvazo
             {
                 if (uploadSource != null)
                 {
-                    PE(new EncryptingStream2(uploadSource, CreateDecryptor()));
+                    SetUploadAttachment(new EncryptingStream2(uploadSource, CreateDecryptor()));
                 }
                 else
                 {
@@ -1404,18 +1404,18 @@ namespace Ixvazo
                         GetTempPathFile(foy);
                     }
 
-                    kx(foy.f());
+                    SetFileName(foy.f());
                 }
             }
             else
             {
                 if (uploadSource != null)
                 {
-                    PE(uploadSource);
+                    SetUploadAttachment(uploadSource);
                 }
                 else if (LocalPath2.s() > 0)
                 {
-                    kx(GetLocalFile());
+                    SetFileName(GetLocalFile());
                 }
             }
 
@@ -1480,13 +1480,13 @@ namespace Ixvazo
         {
             // Returns true only when no file or stream was set up as the upload source, meaning
             // the data comes from memory.
-            if (T(aa) > 0)
+            if (GetLength(aa) > 0)
             {
                 SetEncryptionAlgorithm(aa);
             }
             else if (downloadTarget != null)
             {
-                PO(downloadTarget);
+                SetUploadSource(downloadTarget);
             }
             else if (LocalPath2.s() > 0)
             {
@@ -1572,10 +1572,10 @@ namespace Ixvazo
             bool isFile = false;
             FileInputStream file = null;
 
-            if (T(ac) > 0 || (downloadTarget == null && LocalPath2.s() > 0))
+            if (GetLength(ac) > 0 || (downloadTarget == null && LocalPath2.s() > 0))
             {
                 //read from file
-                string fileName = T(ac) > 0 ? ac : GetCharsetModeValue();
+                string fileName = GetLength(ac) > 0 ? ac : GetCharsetModeValue();
 
                 try
                 {
@@ -1684,7 +1684,7 @@ namespace Ixvazo
             currentFragment = totalFragments = 0;
 
             // The upload stream is closed here only when Wb() is true.
-            if (downloadTarget != null && Wb())
+            if (downloadTarget != null && IsWriterOpen())
             {
                 try
                 {
@@ -2013,12 +2013,12 @@ namespace Ixvazo
         {
             RequestHeaders2.Clear();
             ResponseHeaders.Clear();
-            kx("");
+            SetFileName("");
             SetEncryptionAlgorithm("");
 
             ByteStream2 s = base.M();
-            PE(null);
-            PO(null);
+            SetUploadAttachment(null);
+            SetUploadSource(null);
             CloseDecryptingStream(s);
         }
 
@@ -2027,7 +2027,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void ReadResponseText(TextBuffer aa)
         {
-            byte[] data = dC();
+            byte[] data = GetResponseBytes();
             if (ByteBuffer2.B(data, UtfByteOrderMark))
             {
                 aa.q(((SecurityProvider)this).u.J(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 
         protected internal void ReadResponseBytes(ByteBuffer3 aa)
         {
-            aa.o(dC());
+            aa.o(GetResponseBytes());
         }
 
         /// <summary>
@@ -2068,7 +2068,7 @@ namespace Ixvazo
                     aa = 5;
                 }
 
-                Pk(aa);
+                StartRequest(aa);
             }
             catch (PgpException ex)
             {
@@ -2125,7 +2125,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f(dv() + SecurityProvider.d + dw() + SecurityProvider.d + StringHelper.HD(dC()));
+            aa.f(dv() + SecurityProvider.d + GetResponseHeaders() + SecurityProvider.d + StringHelper.HD(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string aa)
@@ -2212,7 +2212,7 @@ namespace Ixvazo
 
         protected internal void AddRequestHeaderIfValid(string aa, string ab)
         {
-            if (ab != null && T(ab) > 0)
+            if (ab != null && GetLength(ab) > 0)
             {
                 AddRequestHeader(aa, ab);
             }
@@ -2253,7 +2253,7 @@ namespace Ixvazo
         /// </summary>
         private void SetParameter(ObjectList aa, SortKey ab, bool ac)
         {
-            if (T(ab.L()) == 0)
+            if (GetLength(ab.L()) == 0)
             {
                 return;
             }
@@ -2295,7 +2295,7 @@ namespace Ixvazo
 
         protected internal void xK(string aa, string ab)
         {
-            r((ab != null && T(ab) > 0), aa, ab);
+            r((ab != null && GetLength(ab) > 0), aa, ab);
         }
 
         protected internal bool HasHeader(ObjectList aa, string ab)
@@ -2367,7 +2367,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void ParseValuesInternal(string aa, string ab, ValueStack ac, bool ad, bool ae, bool af)
         {
-            if (T(aa) == 0)
+            if (GetLength(aa) == 0)
             {
                 return;
             }
@@ -2397,7 +2397,7 @@ namespace Ixvazo
 
         protected internal void SendRawRequest(string aa, string ab, TextBuffer ac)
         {
-            if (T(aa) == 0)
+            if (GetLength(aa) == 0)
             {
                 return;
             }
@@ -2454,7 +2454,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void CheckNotEmptyOrThrow(string aa, string ab, bool ac)
         {
-            if (aa == null || T(aa) == 0)
+            if (aa == null || GetLength(aa) == 0)
             {
                 throw new PgpException((ac ? 604 : 202), ab);
             }
