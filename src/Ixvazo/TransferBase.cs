@@ -92,9 +92,9 @@ namespace Ixvazo
         public static byte[] UtfByteOrderMark = new byte[] { 239, 187, 191 };
         protected internal TextBuffer foy = new TextBuffer();
         protected internal bool AccumulatePages;
-        protected internal TextBuffer encryptionKey = new TextBuffer();
-
         protected internal TextBuffer encryptionIv = new TextBuffer();
+
+        protected internal TextBuffer encryptionKey = new TextBuffer();
 
         protected internal TextBuffer keyPassword = new TextBuffer();
 
@@ -201,20 +201,20 @@ namespace Ixvazo
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
             SetRetryValue(1048576);
-            foy.w();
-            encryptionKey.w();
-            encryptionIv.w();
-            keyPassword.w();
-            LocalPath2.h();
+            foy.B();
+            encryptionIv.B();
+            encryptionKey.B();
+            keyPassword.B();
+            LocalPath2.Clear();
             RequestHeaders2.Clear();
             ResponseHeaders.Clear();
-            RangeHeader.w();
-            ContentHeaders.w();
-            fpj.w();
+            RangeHeader.B();
+            ContentHeaders.B();
+            fpj.B();
             SetLocalFileTarget("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
-            ((SecurityProvider)this).u.R("utf-8");
-            ((SecurityProvider)this).u.L("utf-8");
+            ((SecurityProvider)this).Configuration.R("utf-8");
+            ((SecurityProvider)this).Configuration.L("utf-8");
         }
 
         /// <summary>
@@ -246,36 +246,36 @@ namespace Ixvazo
         /// Gets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <returns>initilization vector</returns>
-        public string GetEncryptionKey()
+        public string GetEncryptionIV()
         {
-            return encryptionKey.f();
+            return encryptionIv.H();
         }
 
         /// <summary>
         /// Sets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">initilization vector</param>
-        public void SetEncryptionKey(string aa)
+        public void SetEncryptionIV(string aa)
         {
-            encryptionKey.q(aa);
+            encryptionIv.m(aa);
         }
 
         /// <summary>
         /// Gets key to be used for encryption/decryption
         /// </summary>
         /// <returns>key</returns>
-        public string GetEncryptionIV()
+        public string GetEncryptionKey()
         {
-            return encryptionIv.f();
+            return encryptionKey.H();
         }
 
         /// <summary>
         /// Sets key to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">key</param>
-        public void SetEncryptionIV(string aa)
+        public void SetEncryptionKey(string aa)
         {
-            encryptionIv.q(aa);
+            encryptionKey.m(aa);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace Ixvazo
         /// <returns>password</returns>
         public string GetEncryptionPassword()
         {
-            return keyPassword.f();
+            return keyPassword.H();
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Ixvazo
         /// <param name="aa">password</param>
         public void SetEncryptionPassword(string aa)
         {
-            keyPassword.q(aa);
+            keyPassword.m(aa);
         }
 
         /// <summary>
@@ -342,8 +342,8 @@ namespace Ixvazo
         {
             // A non-empty local file clears both streams, and setting a stream clears the file, so
             // only one source or target exists at a time.
-            LocalPath2.M(aa);
-            if (LocalPath2.s() != 0)
+            LocalPath2.SetText(aa);
+            if (LocalPath2.Length() != 0)
             {
                 SetUploadSource2(null);
                 SetDownloadTarget(null);
@@ -356,7 +356,7 @@ namespace Ixvazo
         /// <returns>local file name</returns>
         public string GetCharsetModeValue()
         {
-            return LocalPath2.p();
+            return LocalPath2.GetText();
         }
 
         /// <summary>
@@ -374,8 +374,8 @@ namespace Ixvazo
         /// <param name="aa">local file info</param>
         public void SetLocalFileTarget(StringCell aa)
         {
-            LocalPath2.T(aa);
-            if (LocalPath2.s() != 0)
+            LocalPath2.CopyFrom(aa);
+            if (LocalPath2.Length() != 0)
             {
                 SetUploadSource2(null);
                 SetDownloadTarget(null);
@@ -481,102 +481,102 @@ namespace Ixvazo
 
         protected internal override string ApplyConfigProperty(ConfigProperty aa)
         {
-            if (aa.w("AccumulatePages"))
+            if (aa.IsNamed("AccumulatePages"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (!AccumulatePages ? "False" : "True");
                 }
                 else
                 {
-                    AccumulatePages = aa.U();
+                    AccumulatePages = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("AllowTransferEventOnly"))
+            else if (aa.IsNamed("AllowTransferEventOnly"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (!allowTransferEventOnlyFlag ? "False" : "True");
                 }
                 else
                 {
-                    allowTransferEventOnlyFlag = aa.U();
+                    allowTransferEventOnlyFlag = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("DownloadTempFile"))
+            else if (aa.IsNamed("DownloadTempFile"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return foy.f();
+                    return foy.H();
                 }
                 else
                 {
-                    foy.q(aa.w());
+                    foy.m(aa.GetValue());
                 }
             }
-            else if (aa.w("EncryptionIV"))
+            else if (aa.IsNamed("EncryptionIV"))
             {
-                if (aa.T())
-                {
-                    return GetEncryptionKey();
-                }
-                else
-                {
-                    SetEncryptionKey(aa.w());
-                }
-            }
-            else if (aa.w("EncryptionKey"))
-            {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return GetEncryptionIV();
                 }
                 else
                 {
-                    SetEncryptionIV(aa.w());
+                    SetEncryptionIV(aa.GetValue());
                 }
             }
-            else if (aa.w("FragmentSize"))
+            else if (aa.IsNamed("EncryptionKey"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
+                {
+                    return GetEncryptionKey();
+                }
+                else
+                {
+                    SetEncryptionKey(aa.GetValue());
+                }
+            }
+            else if (aa.IsNamed("FragmentSize"))
+            {
+                if (aa.IsValueless())
                 {
                     return (GetFragmentSize() + "");
                 }
                 else
                 {
-                    SetFragmentSize(aa.D());
+                    SetFragmentSize(aa.GetIntValue());
                 }
             }
-            else if (aa.w("Interrupt"))
+            else if (aa.IsNamed("Interrupt"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     base.Interrupt();
                 }
             }
-            else if (aa.w("ProgressAbsolute"))
+            else if (aa.IsNamed("ProgressAbsolute"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (!fpf ? "False" : "True");
                 }
                 else
                 {
-                    fpf = aa.U();
+                    fpf = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("ProgressStep"))
+            else if (aa.IsNamed("ProgressStep"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (GetProgressStep() + "");
                 }
                 else
                 {
-                    SetProgressStep(aa.D());
+                    SetProgressStep(aa.GetIntValue());
                 }
             }
-            else if (aa.w("RawRequest") || aa.w("FullRequest"))
+            else if (aa.IsNamed("RawRequest") || aa.IsNamed("FullRequest"))
             {
                 // Raw request and response settings can be read only while TransferredRequest is
                 // on; setting them has no effect.
@@ -585,54 +585,54 @@ namespace Ixvazo
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.T())
+                else if (aa.IsValueless())
                 {
-                    return l.f();
+                    return l.H();
                 }
             }
-            else if (aa.w("RawResponse") || aa.w("FullResponse"))
+            else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
             {
                 if (!Kw())
                 {
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.T())
+                else if (aa.IsValueless())
                 {
-                    return fph.f();
+                    return fph.H();
                 }
             }
-            else if (aa.w("TempPath"))
+            else if (aa.IsNamed("TempPath"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return fpj.f();
+                    return fpj.H();
                 }
                 else
                 {
-                    fpj.q(aa.w());
+                    fpj.m(aa.GetValue());
                 }
             }
-            else if (aa.w("TransferredDataLimit"))
+            else if (aa.IsNamed("TransferredDataLimit"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return foz + "";
                 }
                 else
                 {
-                    foz = aa.Y();
+                    foz = aa.GetLongValue();
                 }
             }
-            else if (aa.w("UsePlatformHash"))
+            else if (aa.IsNamed("UsePlatformHash"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (!UsePlatformHash ? "False" : "True");
                 }
                 else
                 {
-                    UsePlatformHash = aa.U();
+                    UsePlatformHash = aa.GetBooleanValue();
                 }
             }
             else
@@ -658,7 +658,7 @@ namespace Ixvazo
 
             if (uploadSource != null)
             {
-                LocalPath2.h();
+                LocalPath2.Clear();
             }
         }
 
@@ -672,7 +672,7 @@ namespace Ixvazo
 
             if (downloadTarget != null)
             {
-                LocalPath2.h();
+                LocalPath2.Clear();
             }
         }
 
@@ -733,19 +733,19 @@ namespace Ixvazo
         {
             switch (aa)
             {
-                case 1: ab.q("GET"); break;
+                case 1: ab.m("GET"); break;
 
-                case 2: ab.q("POST"); break;
+                case 2: ab.m("POST"); break;
 
-                case 3: ab.q("HEAD"); break;
+                case 3: ab.m("HEAD"); break;
 
-                case 5: ab.q("PUT"); break;
+                case 5: ab.m("PUT"); break;
 
-                case 6: ab.q("DELETE"); break;
+                case 6: ab.m("DELETE"); break;
 
-                case 7: ab.q("PATCH"); break;
+                case 7: ab.m("PATCH"); break;
 
-                case 8: ab.q("MOVE"); break;
+                case 8: ab.m("MOVE"); break;
 
                 default: throw new PgpException(202, "Invalid HTTP action.");
             }
@@ -776,11 +776,11 @@ namespace Ixvazo
             {
                 try
                 {
-                    downloadTarget.A.Seek(aa, System.IO.SeekOrigin.Begin);
+                    downloadTarget.l.Seek(aa, System.IO.SeekOrigin.Begin);
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new PgpException(612, PgpException.U(e));
+                    throw new PgpException(612, PgpException.w(e));
                 }
             }
         }
@@ -795,14 +795,14 @@ namespace Ixvazo
             {
                 return -1;
             }
-            else if (!downloadTarget.Au())
+            else if (!downloadTarget.CanSeek())
             {
                 throw new PgpException(612,
                                 "Upload stream must support seeking.");
             }
             else
             {
-                return downloadTarget.A.Position;
+                return downloadTarget.l.Position;
             }
         }
 
@@ -817,7 +817,7 @@ namespace Ixvazo
         /// <returns>true, if there are encryption properties specified</returns>
         protected internal bool HasEncryptionInput()
         {
-            return (keyPassword.n() > 0 || encryptionKey.n() > 0 || encryptionIv.n() > 0);
+            return (keyPassword.N() > 0 || encryptionIv.N() > 0 || encryptionKey.N() > 0);
         }
 
         /// <summary>
@@ -843,65 +843,65 @@ namespace Ixvazo
             // goes to the local file if one is set, else to memory (read back below).
             if (ab)
             {
-                crypto.JY(true);
-                crypto.JJ(aa);
+                crypto.SetOverwriteOutput(true);
+                crypto.SetOutputFileName(aa);
 
                 if (ad != null)
                 {
-                    crypto.JF(IsWriterOpen());
-                    crypto.Jb(ad);
+                    crypto.SetCloseInputAfter(IsWriterOpen());
+                    crypto.SetInputSource(ad);
                 }
-                else if (ac != null && ac.w() > 0)
+                else if (ac != null && ac.j() > 0)
                 {
-                    crypto.c(ac.h());
+                    crypto.c(ac.D());
                 }
                 else
                 {
-                    crypto.JT(GetCharsetModeValue());
+                    crypto.SetInputFileName(GetCharsetModeValue());
                 }
             }
             else
             {
-                crypto.JT(aa);
+                crypto.SetInputFileName(aa);
 
                 if (GetLength(GetCharsetModeValue()) > 0)
                 {
-                    crypto.JY(GetOverwrite());
-                    crypto.JJ(GetCharsetModeValue());
+                    crypto.SetOverwriteOutput(GetOverwrite());
+                    crypto.SetOutputFileName(GetCharsetModeValue());
                 }
             }
 
-            crypto.s(encryptionAlgorithm);
+            crypto.SetKeySize2(encryptionAlgorithm);
 
             // A password takes priority over an explicit key and IV; key and IV are each passed
             // through s before use.
-            if (keyPassword.n() > 0)
+            if (keyPassword.N() > 0)
             {
-                crypto.JA(keyPassword.f());
+                crypto.SetKeyPasswordString(keyPassword.H());
             }
             else
             {
                 TextBuffer key = new TextBuffer();
                 TextBuffer iv = new TextBuffer();
 
-                DecodeKeyBytes(encryptionKey.X(), key);
-                DecodeKeyBytes(encryptionIv.X(), iv);
+                DecodeKeyBytes(encryptionIv.I(), key);
+                DecodeKeyBytes(encryptionKey.I(), iv);
 
-                crypto.T(key.X());
-                crypto.J(iv.X());
+                crypto.SetIv(key.I());
+                crypto.SetKey(iv.I());
             }
 
             if (ab)
             {
-                crypto.nu();
+                crypto.EncryptStream();
             }
             else
             {
-                crypto.nI();
+                crypto.DecryptStream();
                 // With no local file, the decrypted bytes are put into the caller's buffer.
                 if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    ac.o(crypto.M());
+                    ac.j(crypto.M());
                 }
             }
         }
@@ -916,7 +916,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    aa.AV();
+                    aa.hA();
                 }
                 catch (Exception e)
                 {
@@ -944,19 +944,19 @@ namespace Ixvazo
                 {
                     if (encryptionAlgorithm == 0)
                     {
-                        SymmetricAlgorithm a = CryptoUtilities.jY("AES");
-                        CryptoUtilities.X(a, CipherMode.CBC);
-                        CryptoUtilities.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.CreateSymmetricAlgorithm("AES");
+                        CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
+                        CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 128;
-                        return a.CreateDecryptor(key.X(), iv.X());
+                        return a.CreateDecryptor(key.I(), iv.I());
                     }
                     else if (encryptionAlgorithm == 8)
                     {
-                        SymmetricAlgorithm a = CryptoUtilities.jY("tripledes");
-                        CryptoUtilities.X(a, CipherMode.CBC);
-                        CryptoUtilities.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.CreateSymmetricAlgorithm("tripledes");
+                        CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
+                        CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 64;
-                        return a.CreateDecryptor(key.X(), iv.X());
+                        return a.CreateDecryptor(key.I(), iv.I());
                     }
                     else
                     {
@@ -972,72 +972,72 @@ namespace Ixvazo
             {
                 if (encryptionAlgorithm == 0)
                 {
-                    return new jT(key.X(), iv.X(), CipherMode.CBC,
+                    return new jT(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 1)
                 {
-                    return new jl(key.X(), iv.X(), CipherMode.CBC,
+                    return new jl(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 2)
                 {
-                    return new jY(key.X(), iv.X(), CipherMode.CBC,
+                    return new jY(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 3)
                 {
-                    return new Yl(key.X(), iv.X(), CipherMode.CBC,
+                    return new Yl(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 4)
                 {
-                    return new Bx(key.X(), iv.X(), CipherMode.CBC,
+                    return new Bx(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 5)
                 {
-                    return new CT(key.X(), iv.X(), CipherMode.CBC,
+                    return new CT(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 6)
                 {
-                    return new ap(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7);
+                    return new ap(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
                 else if (encryptionAlgorithm == 7)
                 {
-                    return new ism(key.X(), iv.X(), CipherMode.CBC,
+                    return new ism(key.I(), iv.I(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 8)
                 {
-                    return new zQ(key.X(), iv.X(), CipherMode.CBC,
+                    return new zQ(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 9)
                 {
-                    return new zB(key.X(), iv.X(), CipherMode.CBC,
+                    return new zB(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 10)
                 {
-                    return new CO(key.X(), iv.X(), CipherMode.CBC,
+                    return new CO(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 11)
                 {
-                    return new Yi(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7, 0);
+                    return new Yi(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
                 else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
-                        return new CY(key.X(), iv.X(), CipherMode.CBC,
+                        return new CY(key.I(), iv.I(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
                     catch (YV e)
                     {
-                        throw new PgpException(2801, PgpException.U(e));
+                        throw new PgpException(2801, PgpException.w(e));
                     }
                 }
                 else
@@ -1060,29 +1060,29 @@ namespace Ixvazo
 
             // When both key and IV are given no password derivation runs. Otherwise key and IV
             // lengths come from the selected algorithm and both are derived from the password.
-            if (encryptionIv.n() > 0 && encryptionKey.n() > 0)
+            if (encryptionKey.N() > 0 && encryptionIv.N() > 0)
             {
-                DecodeKeyBytes(encryptionIv.X(), key);
-                DecodeKeyBytes(encryptionKey.X(), iv);
+                DecodeKeyBytes(encryptionKey.I(), key);
+                DecodeKeyBytes(encryptionIv.I(), iv);
 
                 return;
             }
 
             KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
-            crypto.s(encryptionAlgorithm);
+            crypto.SetKeySize2(encryptionAlgorithm);
 
             keyBytes = new byte[crypto.I() / 8];
             ivBytes = new byte[crypto.dY(crypto.w())];
 
-            x.I(keyPassword.f());
+            x.I(keyPassword.H());
 
             try
             {
                 x.U(10, keyBytes, ivBytes, false);
 
-                key.h(keyBytes);
-                iv.h(ivBytes);
+                key.O(keyBytes);
+                iv.O(ivBytes);
             }
             catch (Exception)
             {
@@ -1110,10 +1110,10 @@ namespace Ixvazo
             }
             catch (PgpException)
             {
-                ab.h(SecurityProvider.EmptyBytes);
+                ab.O(SecurityProvider.EmptyBytes);
             }
 
-            ab.h(kdfa.X());
+            ab.O(kdfa.X());
         }
 
         /// <summary>
@@ -1127,11 +1127,11 @@ namespace Ixvazo
             {
                 try
                 {
-                    new FilePath(GetCharsetModeValue()).bI();
+                    new FilePath(GetCharsetModeValue()).Da();
                 }
                 catch (IOException e)
                 {
-                    throw new PgpException(611, PgpException.U(e));
+                    throw new PgpException(611, PgpException.w(e));
                 }
             }
         }
@@ -1150,7 +1150,7 @@ namespace Ixvazo
             try
             {
                 FilePath f = new FilePath(aa);
-                f.q();
+                f.Q();
             }
             catch (Exception)
             {
@@ -1164,9 +1164,9 @@ namespace Ixvazo
         {
             string f;
 
-            f = FilePath.c(fpj.f()).bg();
+            f = FilePath.CreateTempFile(fpj.H()).bg();
 
-            aa.q(f);
+            aa.m(f);
         }
 
         /// <summary>
@@ -1177,7 +1177,7 @@ namespace Ixvazo
         {
             if (GetLength(aa) > 0)
             {
-                return new FilePath(aa).t;
+                return new FilePath(aa).v;
             }
 
             return 0;
@@ -1193,15 +1193,15 @@ namespace Ixvazo
             {
                 // Measured from the current position, so a stream already moved forward counts
                 // only what is left.
-                return downloadTarget.A.Length - downloadTarget.A.Position;
+                return downloadTarget.l.Length - downloadTarget.l.Position;
             }
-            else if (LocalPath2.s() != 0)
+            else if (LocalPath2.Length() != 0)
             {
-                return new FilePath(GetCharsetModeValue()).t;
+                return new FilePath(GetCharsetModeValue()).v;
             }
-            else if (aa.w() != 0)
+            else if (aa.j() != 0)
             {
-                return aa.w();
+                return aa.j();
             }
             else
             {
@@ -1214,7 +1214,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void GetRequestUrl()
         {
-            if (LocalPath2.s() > 0 && !new FilePath(GetCharsetModeValue()).w())
+            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).w())
             {
                 throw new PgpException(611,
                               "Cannot open file \"" + GetCharsetModeValue() + "\" for reading.");
@@ -1226,7 +1226,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void GetHost()
         {
-            if (LocalPath2.s() > 0)
+            if (LocalPath2.Length() > 0)
             {
                 bool fileExists = new FilePath(GetCharsetModeValue()).w();
 
@@ -1234,8 +1234,8 @@ namespace Ixvazo
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
                 if (!Overwrite & fileExists && StartByte == 0 && ((ghg ||
-                                                       (RangeHeader.n() == 0 ||
-                                                        RangeHeader.Af("0-")))))
+                                                       (RangeHeader.N() == 0 ||
+                                                        RangeHeader.rX("0-")))))
                 {
                     throw new PgpException(608,
                                   "LocalFile exists and Overwrite is " +
@@ -1252,12 +1252,12 @@ namespace Ixvazo
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
-            aa.w();
+            aa.B();
 
-            if (StartByte <= 0 && RangeHeader.n() > 0)
+            if (StartByte <= 0 && RangeHeader.N() > 0)
             {
-                aa.q("bytes=");
-                aa.f(RangeHeader.f());
+                aa.m("bytes=");
+                aa.r(RangeHeader.H());
             }
             else if (StartByte > 0)
             {
@@ -1266,9 +1266,9 @@ namespace Ixvazo
                 long startOffset = StartByte;
                 long endOffset = -1;
 
-                if (RangeHeader.n() > 0)
+                if (RangeHeader.N() > 0)
                 {
-                    int dash = RangeHeader.Ao('-');
+                    int dash = RangeHeader.rf('-');
 
                     // A dash at index 0 (a suffix range such as "-500") cannot be combined with
                     // StartByte and is rejected like a missing dash.
@@ -1280,14 +1280,14 @@ namespace Ixvazo
                     }
                     else
                     {
-                        aa.Aq(RangeHeader);
-                        aa.p(0, dash);
-                        startOffset += aa.ic();
+                        aa.rY(RangeHeader);
+                        aa.N(0, dash);
+                        startOffset += aa.E();
 
-                        if (RangeHeader.n() > (dash + 1))
+                        if (RangeHeader.N() > (dash + 1))
                         {
-                            aa.q(RangeHeader.Av(dash + 1));
-                            endOffset = aa.ic();
+                            aa.m(RangeHeader.rO(dash + 1));
+                            endOffset = aa.E();
 
                             if (startOffset >= endOffset)
                             {
@@ -1300,13 +1300,13 @@ namespace Ixvazo
                     }
                 }
 
-                aa.q("bytes=");
-                aa.J(startOffset);
-                aa.w('-');
+                aa.m("bytes=");
+                aa.N(startOffset);
+                aa.a('-');
 
                 if (endOffset > -1)
                 {
-                    aa.J(endOffset);
+                    aa.N(endOffset);
                 }
             }
         }
@@ -1320,13 +1320,13 @@ namespace Ixvazo
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.h(true).
-            if (StartByte > 0 || (!ghg && RangeHeader.n() > 0 && !RangeHeader.Af("0-")))
+            if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
                 if (!aa || !HasEncryptionInput())
                 {
-                    if (LocalPath2.s() > 0)
+                    if (LocalPath2.Length() > 0)
                     {
                         base.h(true);
                     }
@@ -1340,7 +1340,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        if (foy.n() > 0)
+                        if (foy.N() > 0)
                         {
                             base.h(true);
                         }
@@ -1372,7 +1372,7 @@ namespace Ixvazo
         protected internal void StartTransferInternal(bool aa, long ab, bool ac)
         {
             // The overwrite check runs only when writing to a local file, not to an output stream.
-            if (uploadSource == null && LocalPath2.s() > 0)
+            if (uploadSource == null && LocalPath2.Length() > 0)
             {
                 GetHost();
             }
@@ -1392,9 +1392,9 @@ namespace Ixvazo
                 {
                     // Any resume form needs a caller-given temp file, since a generated name would
                     // not contain the earlier bytes.
-                    if (foy.n() == 0)
+                    if (foy.N() == 0)
                     {
-                        if (StartByte > 0 || (!ghg && RangeHeader.n() > 0 && !RangeHeader.Af("0-")))
+                        if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
                         {
                             throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
@@ -1404,7 +1404,7 @@ namespace Ixvazo
                         GetTempPathFile(foy);
                     }
 
-                    SetFileName(foy.f());
+                    SetFileName(foy.H());
                 }
             }
             else
@@ -1413,7 +1413,7 @@ namespace Ixvazo
                 {
                     SetUploadAttachment(uploadSource);
                 }
-                else if (LocalPath2.s() > 0)
+                else if (LocalPath2.Length() > 0)
                 {
                     SetFileName(GetLocalFile());
                 }
@@ -1445,12 +1445,12 @@ namespace Ixvazo
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. EG handles the local file case.
-            if (!ab || foy.n() == 0)
+            if (!ab || foy.N() == 0)
             {
                 if (uploadSource == null)
                 {
                     // return file data
-                    if (LocalPath2.s() == 0)
+                    if (LocalPath2.Length() == 0)
                     {
                         ReadResponseBytes(aa);
                     }
@@ -1463,11 +1463,11 @@ namespace Ixvazo
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (ab && foy.n() > 0)
+            if (ab && foy.N() > 0)
             {
-                EncryptOrDecrypt(foy.f(), false, aa, null);
-                DeleteLocalFile(foy.f());
-                foy.w();
+                EncryptOrDecrypt(foy.H(), false, aa, null);
+                DeleteLocalFile(foy.H());
+                foy.B();
             }
         }
 
@@ -1488,7 +1488,7 @@ namespace Ixvazo
             {
                 SetUploadSource(downloadTarget);
             }
-            else if (LocalPath2.s() > 0)
+            else if (LocalPath2.Length() > 0)
             {
                 SetEncryptionAlgorithm(GetCharsetModeValue());
             }
@@ -1521,18 +1521,18 @@ namespace Ixvazo
                 {
                     try
                     {
-                        remaining -= aa.EF(ae.q(), (int)(size - remaining), remaining);
+                        remaining -= aa.Read(ae.T(), (int)(size - remaining), remaining);
                     }
                     catch (IOException e)
                     {
-                        ae.a();
+                        ae.g();
                         if (ac)
                         {
-                            throw new PgpException(611, "Error when reading file: " + PgpException.U(e));
+                            throw new PgpException(611, "Error when reading file: " + PgpException.w(e));
                         }
 
                         throw new PgpException(612,
-                                        "Error when reading stream: " + PgpException.U(e));
+                                        "Error when reading stream: " + PgpException.w(e));
                     }
                 }
             }
@@ -1540,7 +1540,7 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.q(ab.bv((int)StartByte), size);
+                ae.nb(ab.UM((int)StartByte), size);
             }
         }
 
@@ -1572,7 +1572,7 @@ namespace Ixvazo
             bool isFile = false;
             FileInputStream file = null;
 
-            if (GetLength(ac) > 0 || (downloadTarget == null && LocalPath2.s() > 0))
+            if (GetLength(ac) > 0 || (downloadTarget == null && LocalPath2.Length() > 0))
             {
                 //read from file
                 string fileName = GetLength(ac) > 0 ? ac : GetCharsetModeValue();
@@ -1592,7 +1592,7 @@ namespace Ixvazo
                     {
                         try
                         {
-                            file.tG();
+                            file.Close();
                         }
                         catch (IOException)
                         {
@@ -1612,7 +1612,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        downloadTarget.dP(StartByte);
+                        downloadTarget.Skip(StartByte);
                     }
                     catch (Exception)
                     {
@@ -1663,7 +1663,7 @@ namespace Ixvazo
                     {
                         try
                         {
-                            file.tG();
+                            file.Close();
                         }
                         catch (IOException)
                         {
@@ -1688,12 +1688,12 @@ namespace Ixvazo
             {
                 try
                 {
-                    downloadTarget.tG();
+                    downloadTarget.ou();
                 }
                 catch (Exception e)
                 {
                     throw new PgpException(612,
-                                    "Error when closing stream: " + PgpException.U(e));
+                                    "Error when closing stream: " + PgpException.w(e));
                 }
             }
 
@@ -1702,12 +1702,12 @@ namespace Ixvazo
                 // File is no longer needed, so close it
                 try
                 {
-                    file.tG();
+                    file.Close();
                 }
                 catch (System.IO.IOException e)
                 {
                     throw new PgpException(611,
-                                    "Error when closing file: " + PgpException.U(e));
+                                    "Error when closing file: " + PgpException.w(e));
                 }
             }
         }
@@ -2006,7 +2006,7 @@ namespace Ixvazo
 
         protected internal void SendRequestInternal(string aa, int ab, string ac, bool ad)
         {
-            SendBytes(aa, ab, ((SecurityProvider)this).u.c(ac), -1, ad);
+            SendBytes(aa, ab, ((SecurityProvider)this).Configuration.GetBytes(ac), -1, ad);
         }
 
         protected internal virtual void ResetAfterTransfer()
@@ -2028,13 +2028,13 @@ namespace Ixvazo
         protected internal void ReadResponseText(TextBuffer aa)
         {
             byte[] data = GetResponseBytes();
-            if (ByteBuffer2.B(data, UtfByteOrderMark))
+            if (ByteBuffer2.StartsWith(data, UtfByteOrderMark))
             {
-                aa.q(((SecurityProvider)this).u.J(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
+                aa.m(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                aa.q(((SecurityProvider)this).u.X(data));
+                aa.m(((SecurityProvider)this).Configuration.GetString(data));
             }
         }
 
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 
         protected internal void ReadResponseBytes(ByteBuffer3 aa)
         {
-            aa.o(GetResponseBytes());
+            aa.j(GetResponseBytes());
         }
 
         /// <summary>
@@ -2086,7 +2086,7 @@ namespace Ixvazo
                 // A failure with a response body is passed to Gd, except for codes 301 and 201
                 // (301 is what Ex throws). HEAD failures also call rS. The original exception is
                 // always rethrown.
-                if (error.n() > 0 && e.U() != 301 && e.U() != 201)
+                if (error.N() > 0 && e.E() != 301 && e.E() != 201)
                 {
                     HandleErrorBody(error);
                     throw e;
@@ -2116,7 +2116,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f((cwx != null ? StringHelper.HB(cwx) : "") + StringHelper.HB(cwy.h()));
+            aa.r((cwx != null ? StringHelper.wx(cwx) : "") + StringHelper.wx(cwy.h()));
         }
 
         private void AppendRawResponse(TextBuffer aa)
@@ -2125,18 +2125,18 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f(dv() + SecurityProvider.d + GetResponseHeaders() + SecurityProvider.d + StringHelper.HD(GetResponseBytes()));
+            aa.r(dv() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string aa)
         {
             ObjectList cookies = dO();
-            for (int z = 0; z < cookies.T(); z++)
+            for (int z = 0; z < cookies.w(); z++)
             {
-                TextAccumulator ck = (TextAccumulator)(cookies.s(z));
-                if (ck.f(aa))
+                TextAccumulator ck = (TextAccumulator)(cookies.U(z));
+                if (ck.MatchesPrefix(aa))
                 {
-                    return ck.T();
+                    return ck.GetContent();
                 }
             }
 
@@ -2158,22 +2158,22 @@ namespace Ixvazo
             {
                 if (verboseLogging)
                 {
-                    l.f("*********BEGIN REQUEST*********\r\n");
+                    l.r("*********BEGIN REQUEST*********\r\n");
                 }
 
                 AppendRawRequest(l);
 
                 if (verboseLogging)
                 {
-                    l.f("\r\n*********END REQUEST*********\r\n");
-                    fph.f("*********BEGIN RESPONSE*********\r\n");
+                    l.r("\r\n*********END REQUEST*********\r\n");
+                    fph.r("*********BEGIN RESPONSE*********\r\n");
                 }
 
                 AppendRawResponse(fph);
 
                 if (verboseLogging)
                 {
-                    fph.f("\r\n*********END RESPONSE*********\r\n");
+                    fph.r("\r\n*********END RESPONSE*********\r\n");
                 }
             }
             catch (Exception)
@@ -2185,8 +2185,8 @@ namespace Ixvazo
         protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
-            l.w();
-            fph.w();
+            l.B();
+            fph.B();
         }
 
         protected internal void AddRequestHeader(string aa, string ab)
@@ -2243,7 +2243,7 @@ namespace Ixvazo
         {
             SortKey temp = new SortKey();
             temp.a(ab);
-            temp.e(ac);
+            temp.SetValuePart(ac);
             SetParameter(aa, temp, ad);
         }
 
@@ -2253,15 +2253,15 @@ namespace Ixvazo
         /// </summary>
         private void SetParameter(ObjectList aa, SortKey ab, bool ac)
         {
-            if (GetLength(ab.L()) == 0)
+            if (GetLength(ab.GetKeyPart()) == 0)
             {
                 return;
             }
 
-            int z = (ac ? -1 : FindHeaderIndex(aa, ab.L()));
+            int z = (ac ? -1 : FindHeaderIndex(aa, ab.GetKeyPart()));
             if (z >= 0)
             {
-                ((SortKey)(aa.s(z))).e(ab.J());
+                ((SortKey)(aa.U(z))).SetValuePart(ab.GetValuePart());
             }
             else
             {
@@ -2305,10 +2305,10 @@ namespace Ixvazo
 
         protected internal int FindHeaderIndex(ObjectList aa, string ab)
         {
-            for (int z = 0; z < aa.T(); z++)
+            for (int z = 0; z < aa.w(); z++)
             {
-                SortKey temp = (SortKey)(aa.s(z));
-                if (q(ab, temp.L()) == 0)
+                SortKey temp = (SortKey)(aa.U(z));
+                if (q(ab, temp.GetKeyPart()) == 0)
                 {
                     return z;
                 }
@@ -2322,7 +2322,7 @@ namespace Ixvazo
             int z = FindHeaderIndex(aa, ab);
             if (z >= 0)
             {
-                aa.ky(z);
+                aa.qx(z);
             }
         }
 
@@ -2333,26 +2333,26 @@ namespace Ixvazo
 
         protected internal void Id(TextBuffer aa)
         {
-            aa.q(StringHelper.I());
+            aa.m(StringHelper.NewUniqueId());
         }
 
         protected internal void JoinValues(ValueStack aa, string ab, TextBuffer ac)
         {
-            ac.w();
+            ac.B();
 
-            if (aa.s() == 0)
+            if (aa.Count() == 0)
             {
                 return;
             }
 
-            for (int z = 0; z < aa.s(); z++)
+            for (int z = 0; z < aa.Count(); z++)
             {
                 if (z > 0)
                 {
-                    ac.f(ab);
+                    ac.r(ab);
                 }
 
-                ac.f(aa.L(z));
+                ac.r(aa.ItemAsText(z));
             }
         }
 
@@ -2374,23 +2374,23 @@ namespace Ixvazo
 
             StringTokenizer st = new StringTokenizer(aa, ab, false);
 
-            st.L(!ae);
-            ac.e();
+            st.SetSkipDelimiters(!ae);
+            ac.Clear();
 
             TextBuffer list = new TextBuffer();
-            while (st.n())
+            while (st.HasMoreTokens())
             {
-                list.q(st.f());
+                list.m(st.ReadNextToken());
                 if (ad)
                 {
-                    list.s();
-                    if (!ae && list.n() == 0)
+                    list.O();
+                    if (!ae && list.N() == 0)
                         continue;
                 }
 
-                if (af || ac.J(list.f()) < 0)
+                if (af || ac.IndexOf(list.H()) < 0)
                 {
-                    ac.p(list.f());
+                    ac.PushString(list.H());
                 }
             }
         }
@@ -2418,29 +2418,29 @@ namespace Ixvazo
         {
             // With ad set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
-            ab.q(aa);
+            ab.m(aa);
 
-            if (ad && ab.Af("/"))
+            if (ad && ab.rX("/"))
             {
-                ab.R(1);
+                ab.rl(1);
             }
 
-            int z = (ad ? ab.Ac("/") : (int)ab.AU("/"));
+            int z = (ad ? ab.rS("/") : (int)ab.rG("/"));
 
             if (z > -1)
             {
                 // A trailing slash leaves the name output untouched.
-                if (z < ab.n() - 1)
+                if (z < ab.N() - 1)
                 {
-                    ac.q(ab.Av(z + 1));
+                    ac.m(ab.rO(z + 1));
                 }
 
-                ab.p(0, z);
+                ab.N(0, z);
             }
             else if (!ad)
             {
-                ac.q(ab.f());
-                ab.q("");
+                ac.m(ab.H());
+                ab.m("");
             }
         }
 
@@ -2468,7 +2468,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.Cr(aa);
+                eventSink.ForwardCount(aa);
             }
 
             UpdateProgress(aa, -2);
@@ -2479,7 +2479,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.FG(aa, ab);
+                eventSink.WriteTokenCode(aa, ab);
             }
         }
 
@@ -2492,7 +2492,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.FV(aa, ab);
+                eventSink.ReportPair(aa, ab);
             }
         }
 
@@ -2500,7 +2500,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.H(aa, ab, ac);
+                eventSink.ForwardTriple(aa, ab, ac);
             }
         }
 
@@ -2508,7 +2508,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.CW(aa, ab, ac, ad);
+                eventSink.ForwardRange(aa, ab, ac, ad);
             }
         }
 
@@ -2519,7 +2519,7 @@ namespace Ixvazo
         {
             if (eventSink != null)
             {
-                eventSink.CE(aa);
+                eventSink.ForwardLimit(aa);
             }
 
             UpdateProgress(aa, -1);
@@ -2538,7 +2538,7 @@ namespace Ixvazo
 
             if (eventSink != null)
             {
-                eventSink.CA(aa, ab, ac, ad);
+                eventSink.ForwardChunk(aa, ab, ac, ad);
             }
 
             // Number of bytes transferred is cumulative and is returned from
