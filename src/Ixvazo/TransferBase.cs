@@ -16,7 +16,7 @@ namespace Ixvazo
         public const int FileKind4 = 4;
         public const int k = 5;
         public const string F = "/";
-        public const string r = "\\";
+        public const string Backslash = "\\";
         public const string fnp = "application/json";
         public const string j = "application/octet-stream";
         public const string fnq = "application/xml";
@@ -211,7 +211,7 @@ namespace Ixvazo
             RangeHeader.B();
             ContentHeaders.B();
             fpj.B();
-            SetLocalFileTarget("AlwaysFireStartTransfer=True");
+            ApplyConfig("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
             ((SecurityProvider)this).Configuration.R("utf-8");
             ((SecurityProvider)this).Configuration.L("utf-8");
@@ -972,51 +972,51 @@ namespace Ixvazo
             {
                 if (encryptionAlgorithm == 0)
                 {
-                    return new jT(key.I(), iv.I(), CipherMode.CBC,
+                    return new UG(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 1)
                 {
-                    return new jl(key.I(), iv.I(), CipherMode.CBC,
+                    return new oF(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 2)
                 {
-                    return new jY(key.I(), iv.I(), CipherMode.CBC,
+                    return new oq(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 3)
                 {
-                    return new Yl(key.I(), iv.I(), CipherMode.CBC,
+                    return new DesModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 4)
                 {
-                    return new Bx(key.I(), iv.I(), CipherMode.CBC,
+                    return new IdeaModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 5)
                 {
-                    return new CT(key.I(), iv.I(), CipherMode.CBC,
+                    return new KeyedModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 6)
                 {
-                    return new ap(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7);
+                    return new LegacyModeTransform(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
                 else if (encryptionAlgorithm == 7)
                 {
-                    return new ism(key.I(), iv.I(), CipherMode.CBC,
+                    return new VariableBlockModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 8)
                 {
-                    return new zQ(key.I(), iv.I(), CipherMode.CBC,
+                    return new TripleDesModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 9)
                 {
-                    return new zB(key.I(), iv.I(), CipherMode.CBC,
+                    return new Block16ModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 10)
@@ -1035,7 +1035,7 @@ namespace Ixvazo
                         return new CY(key.I(), iv.I(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
-                    catch (YV e)
+                    catch (CryptoException2 e)
                     {
                         throw new PgpException(2801, PgpException.w(e));
                     }
@@ -1482,7 +1482,7 @@ namespace Ixvazo
             // the data comes from memory.
             if (GetLength(aa) > 0)
             {
-                SetEncryptionAlgorithm(aa);
+                SetLocalPath(aa);
             }
             else if (downloadTarget != null)
             {
@@ -1490,7 +1490,7 @@ namespace Ixvazo
             }
             else if (LocalPath2.Length() > 0)
             {
-                SetEncryptionAlgorithm(GetCharsetModeValue());
+                SetLocalPath(GetCharsetModeValue());
             }
             else
             {
@@ -2014,9 +2014,9 @@ namespace Ixvazo
             RequestHeaders2.Clear();
             ResponseHeaders.Clear();
             SetFileName("");
-            SetEncryptionAlgorithm("");
+            SetLocalPath("");
 
-            ByteStream2 s = base.M();
+            ByteStream2 s = base.AttachCurrentThread();
             SetUploadAttachment(null);
             SetUploadSource(null);
             CloseDecryptingStream(s);
@@ -2197,16 +2197,16 @@ namespace Ixvazo
         protected internal void AddRequestIntHeader(string aa, int ab)
         {
             SortKey temp = new SortKey();
-            temp.a(aa);
-            temp.L(ab);
+            temp.SetKeyPart(aa);
+            temp.SetValueIndex(ab);
             SetParameter(RequestHeaders2, temp, true);
         }
 
         protected internal void AddRequestLongHeader(string aa, long ab)
         {
             SortKey temp = new SortKey();
-            temp.a(aa);
-            temp.v(ab);
+            temp.SetKeyPart(aa);
+            temp.SetValueNumber(ab);
             SetParameter(RequestHeaders2, temp, true);
         }
 
@@ -2221,16 +2221,16 @@ namespace Ixvazo
         protected internal void AddResponseIntHeader(string aa, int ab)
         {
             SortKey temp = new SortKey();
-            temp.a(aa);
-            temp.L(ab);
+            temp.SetKeyPart(aa);
+            temp.SetValueIndex(ab);
             SetParameter(ResponseHeaders, temp, false);
         }
 
         protected internal void AddResponseLongHeader(string aa, long ab)
         {
             SortKey temp = new SortKey();
-            temp.a(aa);
-            temp.v(ab);
+            temp.SetKeyPart(aa);
+            temp.SetValueNumber(ab);
             SetParameter(ResponseHeaders, temp, false);
         }
 
@@ -2242,7 +2242,7 @@ namespace Ixvazo
         protected internal void AddHeader(ObjectList aa, string ab, string ac, bool ad)
         {
             SortKey temp = new SortKey();
-            temp.a(ab);
+            temp.SetKeyPart(ab);
             temp.SetValuePart(ac);
             SetParameter(aa, temp, ad);
         }
@@ -2308,7 +2308,7 @@ namespace Ixvazo
             for (int z = 0; z < aa.w(); z++)
             {
                 SortKey temp = (SortKey)(aa.U(z));
-                if (q(ab, temp.GetKeyPart()) == 0)
+                if (CompareIgnoreCase(ab, temp.GetKeyPart()) == 0)
                 {
                     return z;
                 }
@@ -2395,7 +2395,7 @@ namespace Ixvazo
             }
         }
 
-        protected internal void SendRawRequest(string aa, string ab, TextBuffer ac)
+        protected internal void ParseValueString(string aa, string ab, TextBuffer ac)
         {
             if (GetLength(aa) == 0)
             {
