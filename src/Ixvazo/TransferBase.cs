@@ -469,13 +469,13 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Calls EX(0) to clear the data limit before everything is set back to defaults.
+        /// Calls SetTransferLimit(0) to clear the data limit before everything is set back to defaults.
         /// </summary>
         public override void Reset()
         {
             base.Reset();
 
-            EX(0);
+            SetTransferLimit(0);
             Initialize();
         }
 
@@ -808,7 +808,7 @@ namespace Ixvazo
 
         protected internal void II(bool aa)
         {
-            EX((aa ? foz : 0));
+            SetTransferLimit((aa ? foz : 0));
         }
 
         /// <summary>
@@ -2059,12 +2059,12 @@ namespace Ixvazo
             {
                 if (aa == 7)
                 {
-                    Kc("PATCH");
+                    SetMethodOverride("PATCH");
                     aa = 5;
                 }
                 else if (aa == 8)
                 {
-                    Kc("MOVE");
+                    SetMethodOverride("MOVE");
                     aa = 5;
                 }
 
@@ -2076,7 +2076,7 @@ namespace Ixvazo
             }
             finally
             {
-                Kc("");
+                SetMethodOverride("");
             }
 
             TextBuffer error = new TextBuffer();
@@ -2116,7 +2116,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.r((cwx != null ? StringHelper.wx(cwx) : "") + StringHelper.wx(cwy.h()));
+            aa.r((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(cwy.h()));
         }
 
         private void AppendRawResponse(TextBuffer aa)
@@ -2125,12 +2125,12 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.r(dv() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
+            aa.r(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string aa)
         {
-            ObjectList cookies = dO();
+            ObjectList cookies = GetCookies();
             for (int z = 0; z < cookies.w(); z++)
             {
                 TextAccumulator ck = (TextAccumulator)(cookies.U(z));
