@@ -454,7 +454,7 @@ namespace Ixvazo
         /// Gets whether to append to an existing local file
         /// </summary>
         /// <returns>true if to append to an existing local file</returns>
-        public bool GetAllowTransferEventOnly()
+        public bool GetResponseState()
         {
             return AllowTransferEventOnly;
         }
@@ -463,7 +463,7 @@ namespace Ixvazo
         /// Sets whether to append to an existing local file
         /// </summary>
         /// <param name="aa">true if to append to an existing local file</param>
-        public void SetAllowTransferEventOnly(bool aa)
+        public void BoolToBit(bool aa)
         {
             AllowTransferEventOnly = aa;
         }
