@@ -2,48 +2,53 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace talvoria
+namespace Ixvazo
 {
     /// <summary>
     /// TransferBase
     /// </summary>
-    abstract class iAD : ikk
+    abstract class TransferBase : HttpRequestClient
     {
         public const int P = 0;
         public const int t = 1;
         public const int fno = 2;
         public const int d = 3;
-        public const int S = 4;
+        public const int FileKind4 = 4;
         public const int k = 5;
         public const string F = "/";
-        public const string r = "\\";
+        public const string Backslash = "\\";
         public const string fnp = "application/json";
         public const string j = "application/octet-stream";
         public const string fnq = "application/xml";
         public const int fnr = 10485760;
         public const int y = 1;
-        public const int L = int.MaxValue;
+        public const int i = int.MaxValue;
         public const string fns = "Content-Length";
         public const string fnt = "Content-MD5";
         public const string fnu = "ETag";
         public const string fnv = "If-Match";
         public const string fnw = "Last-Modified";
-        public const string Y = "Location";
+        public const string LocationHeader = "Location";
+        public const string O = LocationHeader;
         public const string fnx = "Range";
         public const string Q = "x-ms-range";
         public const int fny = 7;
         public const int C = 8;
         public const string fnz = "<#[|]#>";
         public const int foa = 600;
+        public new const int ProtocolError = foa;
         public const int W = 601;
         public const int fob = 602;
         public const int B = 603;
         public const int m = 604;
-        public const int foc = 605;
+        public const int InvalidIndexError = 605;
+        public const int s = InvalidIndexError;
         public const int x = 606;
-        public const int fod = 607;
-        public const int O = 608;
-        public const int i = 609;
+        public const int IsFolderError = 607;
+        public const int A = IsFolderError;
+        public const int n = 608;
+        public const int ResumeError = 609;
+        public const int f = ResumeError;
         public const int foe = 610;
         public const int fof = 611;
         public const int fog = 612;
@@ -51,7 +56,7 @@ namespace talvoria
         public const string foi = "delimiter";
         public const string E = "description";
         public const string foj = "fields";
-        public const string fok = "file";
+        public const string S = "file";
         public const string fol = "folder";
         public const string fom = "id";
         public const string fon = "limit";
@@ -59,13 +64,15 @@ namespace talvoria
         public const string fop = "maxresults";
         public const string foq = "name";
         public const string fos = "offset";
-        public const string rF = "op";
-        public const string rr = "path";
-        public const string rg = "prefix";
-        public const string rj = "query";
-        public const string rs = "recursive";
-        public const string rt = "restype";
-        public const string rh = "type";
+        public const string wv = "op";
+        public const string PathName = "path";
+        public const string ww = PathName;
+        public const string wH = "prefix";
+        public const string wu = "query";
+        public const string wp = "recursive";
+        public const string wI = "restype";
+        public const string wB = "type";
+        public const string TypeName = wB;
         private const int DirectionSend = 0;
         private const int DirectionReceive = 1;
         private const int UnknownValue = -1;
@@ -80,54 +87,55 @@ namespace talvoria
         public const int tv = 1;
         public const int fot = 2;
         public const long fou = -1;
-        public const string rw = "/json/id";
-        public static byte[] fov = new byte[] { 239, 187, 191 };
-        protected internal RBx foy = new RBx();
-        protected internal bool fow;
-        protected internal RBx fpa = new RBx();
+        public const string wN = "/json/id";
+        public const string IdXPath = wN;
+        public static byte[] UtfByteOrderMark = new byte[] { 239, 187, 191 };
+        protected internal TextBuffer foy = new TextBuffer();
+        protected internal bool AccumulatePages;
+        protected internal TextBuffer encryptionIv = new TextBuffer();
 
-        protected internal RBx fpb = new RBx();
+        protected internal TextBuffer encryptionKey = new TextBuffer();
 
-        protected internal RBx fpc = new RBx();
+        protected internal TextBuffer keyPassword = new TextBuffer();
 
-        protected internal RBO fpd = new RBO();
+        protected internal StringCell LocalPath2 = new StringCell();
 
-        private bool allowTransferEventOnly = false;
+        private bool allowTransferEventOnlyFlag = false;
 
         protected internal long foz;
 
-        protected internal RBx fpg = new RBx();
+        protected internal TextBuffer RangeHeader = new TextBuffer();
 
-        protected internal int tq;
+        protected internal int encryptionAlgorithm;
 
-        protected internal int tW;
+        protected internal int FragmentSize;
 
-        protected internal bool fpe;
+        protected internal bool Overwrite;
 
         protected internal bool fpf;
 
-        protected internal int tF;
+        protected internal int progressStep;
 
-        protected internal long fpi;
+        protected internal long StartByte;
 
-        protected internal bool V;
+        protected internal bool UsePlatformHash;
 
-        protected internal bool fpk;
+        protected internal bool AllowTransferEventOnly;
 
-        protected internal RBx l = new RBx();
-        protected internal RBx fph = new RBx();
-        protected internal RBx fpj = new RBx();
-        protected internal RCi fpo = new RCi();
-        protected internal RCi fpp = new RCi();
-        protected internal RBx fpt = new RBx();
+        protected internal TextBuffer l = new TextBuffer();
+        protected internal TextBuffer fph = new TextBuffer();
+        protected internal TextBuffer fpj = new TextBuffer();
+        protected internal ObjectList RequestHeaders2 = new ObjectList();
+        protected internal ObjectList ResponseHeaders = new ObjectList();
+        protected internal TextBuffer ContentHeaders = new TextBuffer();
 
-        private iYD eventSink;
+        private IDataWriter eventSink;
 
-        protected internal RCD fpm;
+        protected internal ByteStream2 uploadSource;
 
-        protected internal RCD fpn;
+        protected internal ByteStream2 downloadTarget;
 
-        protected internal bool fpq;
+        protected internal bool verboseLogging;
 
         private int totalFragments;
 
@@ -135,7 +143,7 @@ namespace talvoria
 
         private bool interrupted;
 
-        protected internal bool fps;
+        protected internal bool ghg;
 
         private int progressState;
 
@@ -149,88 +157,88 @@ namespace talvoria
 
         private long progressTotal;
 
-        public iAD(object aa, object ab) : base(aa, ab)
+        public TransferBase(object aa, object ab) : base(aa, ab)
         {
-            if (aa is iYD)
+            if (aa is IDataWriter)
             {
-                eventSink = (iYD)aa;
+                eventSink = (IDataWriter)aa;
             }
 
             Initialize();
         }
 
-        protected internal abstract void AO(string aa, int ab, byte[] ac, int ad, bool ae);
+        protected internal abstract void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae);
 
-        protected internal abstract void Gd(RBx aa);
+        protected internal abstract void HandleErrorBody(TextBuffer aa);
 
-        protected internal abstract void Gm(RBx aa);
+        protected internal abstract void HandleResponseBody(TextBuffer aa);
 
         /// <summary>
         /// Initialize
         /// </summary>
         private void Initialize()
         {
-            fow = true;
-            fpq = false;
-            fpm = null;
+            AccumulatePages = true;
+            verboseLogging = false;
+            uploadSource = null;
             foz = 0;
-            tq = 0;
+            encryptionAlgorithm = 0;
             totalFragments = 0;
             currentFragment = 0;
-            tW = 10485760;
+            FragmentSize = 10485760;
             interrupted = false;
-            fpe = false;
+            Overwrite = false;
             fpf = true;
             progressDepth = 0;
-            tF = 1;
-            fps = false;
-            fpi = 0;
-            fpn = null;
-            V = true;
-            fpk = false;
-            EO();
-            Et();
+            progressStep = 1;
+            ghg = false;
+            StartByte = 0;
+            downloadTarget = null;
+            UsePlatformHash = true;
+            AllowTransferEventOnly = false;
+            GetRequestRecordingText();
+            GetEncodeUrl();
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
-            kb(1048576);
-            foy.w();
-            fpa.w();
-            fpb.w();
-            fpc.w();
-            fpd.h();
-            fpo.Clear();
-            fpp.Clear();
-            fpg.w();
-            fpt.w();
-            fpj.w();
-            M("AlwaysFireStartTransfer=True");
-            allowTransferEventOnly = false;
-            ((RHH)this).u.R("utf-8");
-            ((RHH)this).u.L("utf-8");
+            SetRetryValue(1048576);
+            foy.B();
+            encryptionIv.B();
+            encryptionKey.B();
+            keyPassword.B();
+            LocalPath2.Clear();
+            RequestHeaders2.Clear();
+            ResponseHeaders.Clear();
+            RangeHeader.B();
+            ContentHeaders.B();
+            fpj.B();
+            ApplyConfig("AlwaysFireStartTransfer=True");
+            allowTransferEventOnlyFlag = false;
+            ((SecurityProvider)this).Configuration.R("utf-8");
+            ((SecurityProvider)this).Configuration.L("utf-8");
         }
 
         /// <summary>
         /// Gets encryption algorithm
         /// </summary>
         /// <returns>encryption algorithm index (0 to 12)</returns>
-        public int c()
+        public int GetEncryptionAlgorithm()
         {
-            return tq;
+            return encryptionAlgorithm;
         }
 
         /// <summary>
         /// Sets encryption algorithm
         /// </summary>
         /// <param name="aa">encryption algorithm index (0 to 12)</param>
-        public void I(int aa)
+        public void SetEncryptionAlgorithm(int aa)
         {
             if (aa < 0 || aa > 12)
             {
-                throw new RBi(202, "Invalid encryption algorithm.");
+                throw new PgpException(202, "Invalid encryption algorithm.");
             }
             else
             {
-                tq = aa;
+                encryptionAlgorithm = aa;
             }
         }
 
@@ -238,82 +246,82 @@ namespace talvoria
         /// Gets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <returns>initilization vector</returns>
-        public string M()
+        public string GetEncryptionIV()
         {
-            return fpa.f();
+            return encryptionIv.H();
         }
 
         /// <summary>
         /// Sets initialization vector to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">initilization vector</param>
-        public void w(string aa)
+        public void SetEncryptionIV(string aa)
         {
-            fpa.q(aa);
+            encryptionIv.m(aa);
         }
 
         /// <summary>
         /// Gets key to be used for encryption/decryption
         /// </summary>
         /// <returns>key</returns>
-        public string J()
+        public string GetEncryptionKey()
         {
-            return fpb.f();
+            return encryptionKey.H();
         }
 
         /// <summary>
         /// Sets key to be used for encryption/decryption
         /// </summary>
         /// <param name="aa">key</param>
-        public void c(string aa)
+        public void SetEncryptionKey(string aa)
         {
-            fpb.q(aa);
+            encryptionKey.m(aa);
         }
 
         /// <summary>
         /// Gets password to be used for deriving a key for encryption/decryption
         /// </summary>
         /// <returns>password</returns>
-        public string I()
+        public string GetEncryptionPassword()
         {
-            return fpc.f();
+            return keyPassword.H();
         }
 
         /// <summary>
         /// Sets password to be used for deriving a key for encryption/decryption
         /// </summary>
         /// <param name="aa">password</param>
-        public void J(string aa)
+        public void SetEncryptionPassword(string aa)
         {
-            fpc.q(aa);
+            keyPassword.m(aa);
         }
 
         /// <summary>
         /// Gets fragment size for uploading file parts (used when streaming data to the URL; use 0 for infinity)
         /// </summary>
         /// <returns>fragment size</returns>
-        public int p()
+        public int GetFragmentSize()
         {
-            return tW;
+            return FragmentSize;
         }
 
         /// <summary>
         /// Sets fragment size for uploading file parts (used when streaming data to the URL; use 0 for infinity)
         /// </summary>
         /// <param name="aa">fragment size</param>
-        public void g(int aa)
+        public void SetFragmentSize(int aa)
         {
             // The upper check can never fail for an int, so only values below 1 are rejected; 0 is
             // refused despite the doc text.
             if (aa < 1 || aa > int.MaxValue)
             {
-                throw new RBi(202,
+                throw new PgpException(202,
                               "Valid values for FragmentSize are 1 to 2147483647, " +
                               "inclusive.");
             }
             else
             {
-                tW = aa;
+                FragmentSize = aa;
             }
         }
 
@@ -321,24 +329,24 @@ namespace talvoria
         /// Gets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <returns>local file name</returns>
-        public string n()
+        public string GetLocalFile()
         {
-            return f();
+            return GetCharsetModeValue();
         }
 
         /// <summary>
         /// Sets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <param name="aa">local file name</param>
-        public void v(string aa)
+        public void SetLocalFile(string aa)
         {
             // A non-empty local file clears both streams, and setting a stream clears the file, so
             // only one source or target exists at a time.
-            fpd.M(aa);
-            if (fpd.s() != 0)
+            LocalPath2.SetText(aa);
+            if (LocalPath2.Length() != 0)
             {
-                o(null);
-                R(null);
+                SetUploadSource2(null);
+                SetDownloadTarget(null);
             }
         }
 
@@ -346,35 +354,35 @@ namespace talvoria
         /// Gets local file path (cannot both specify local file and local stream)
         /// </summary>
         /// <returns>local file name</returns>
-        public string f()
+        public string GetCharsetModeValue()
         {
-            return fpd.p();
+            return LocalPath2.GetText();
         }
 
         /// <summary>
         /// Gets local file info
         /// </summary>
         /// <returns>local file info</returns>
-        public RBO q()
+        public StringCell GetLocalPath()
         {
-            return fpd;
+            return LocalPath2;
         }
 
         /// <summary>
         /// Sets local file info
         /// </summary>
         /// <param name="aa">local file info</param>
-        public void M(RBO aa)
+        public void SetLocalFileTarget(StringCell aa)
         {
-            fpd.T(aa);
-            if (fpd.s() != 0)
+            LocalPath2.CopyFrom(aa);
+            if (LocalPath2.Length() != 0)
             {
-                o(null);
-                R(null);
+                SetUploadSource2(null);
+                SetDownloadTarget(null);
             }
         }
 
-        protected internal virtual void GS(RBO aa)
+        protected internal virtual void ProcessItem(StringCell aa)
         {
         }
 
@@ -382,44 +390,44 @@ namespace talvoria
         /// Gets whether to replace local file if it already exists
         /// </summary>
         /// <returns>true if to replace local file</returns>
-        public bool h()
+        public bool GetOverwrite()
         {
-            return fpe;
+            return Overwrite;
         }
 
         /// <summary>
         /// Sets whether to replace local file if it already exists
         /// </summary>
         /// <param name="aa">true if to replace local file</param>
-        public void e(bool aa)
+        public void SetOverwrite(bool aa)
         {
-            fpe = aa;
+            Overwrite = aa;
         }
 
         /// <summary>
         /// Gets progress step percentage
         /// </summary>
         /// <returns>percentage of file to be transferred until OnProgressStart is fired</returns>
-        public int Eu()
+        public int GetProgressStep()
         {
-            return tF;
+            return progressStep;
         }
 
         /// <summary>
         /// Sets progress step percentage
         /// </summary>
         /// <param name="aa">percentage of file to be transferred until OnProgressStart is fired</param>
-        public void s(int aa)
+        public void SetProgressStep(int aa)
         {
             if (aa < 0 || aa > 99)
             {
-                throw new RBi(202,
+                throw new PgpException(202,
                               "Valid values for ProgressStep are 0 to 99, " +
                               "inclusive.");
             }
             else
             {
-                tF = aa;
+                progressStep = aa;
             }
         }
 
@@ -427,230 +435,230 @@ namespace talvoria
         /// Gets position at which to start writing/reading data to/from a file
         /// </summary>
         /// <returns>position at which to start file transfer</returns>
-        public long EE()
+        public long GetStartByte()
         {
-            return fpi;
+            return StartByte;
         }
 
         /// <summary>
         /// Sets position at which to start writing/reading data to/from a file
         /// </summary>
         /// <param name="aa">position at which to start file transfer</param>
-        public void h(long aa)
+        public void SetStartByte(long aa)
         {
             // Negative positions become 0, which means no resume.
-            fpi = (aa < 0 ? 0 : aa);
+            StartByte = (aa < 0 ? 0 : aa);
         }
 
         /// <summary>
         /// Gets whether to append to an existing local file
         /// </summary>
         /// <returns>true if to append to an existing local file</returns>
-        public bool EV()
+        public bool GetResponseState()
         {
-            return fpk;
+            return AllowTransferEventOnly;
         }
 
         /// <summary>
         /// Sets whether to append to an existing local file
         /// </summary>
         /// <param name="aa">true if to append to an existing local file</param>
-        public void K(bool aa)
+        public void BoolToBit(bool aa)
         {
-            fpk = aa;
+            AllowTransferEventOnly = aa;
         }
 
         /// <summary>
-        /// Calls EX(0) to clear the data limit before everything is set back to defaults.
+        /// Calls SetTransferLimit(0) to clear the data limit before everything is set back to defaults.
         /// </summary>
-        public override void tC()
+        public override void Reset()
         {
-            base.tC();
+            base.Reset();
 
-            EX(0);
+            SetTransferLimit(0);
             Initialize();
         }
 
-        protected internal override string QZ(RHB aa)
+        protected internal override string ApplyConfigProperty(ConfigProperty aa)
         {
-            if (aa.w("AccumulatePages"))
+            if (aa.IsNamed("AccumulatePages"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return (!fow ? "False" : "True");
+                    return (!AccumulatePages ? "False" : "True");
                 }
                 else
                 {
-                    fow = aa.U();
+                    AccumulatePages = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("AllowTransferEventOnly"))
+            else if (aa.IsNamed("AllowTransferEventOnly"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return (!allowTransferEventOnly ? "False" : "True");
+                    return (!allowTransferEventOnlyFlag ? "False" : "True");
                 }
                 else
                 {
-                    allowTransferEventOnly = aa.U();
+                    allowTransferEventOnlyFlag = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("DownloadTempFile"))
+            else if (aa.IsNamed("DownloadTempFile"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return foy.f();
+                    return foy.H();
                 }
                 else
                 {
-                    foy.q(aa.w());
+                    foy.m(aa.GetValue());
                 }
             }
-            else if (aa.w("EncryptionIV"))
+            else if (aa.IsNamed("EncryptionIV"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return M();
+                    return GetEncryptionIV();
                 }
                 else
                 {
-                    w(aa.w());
+                    SetEncryptionIV(aa.GetValue());
                 }
             }
-            else if (aa.w("EncryptionKey"))
+            else if (aa.IsNamed("EncryptionKey"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return J();
+                    return GetEncryptionKey();
                 }
                 else
                 {
-                    c(aa.w());
+                    SetEncryptionKey(aa.GetValue());
                 }
             }
-            else if (aa.w("FragmentSize"))
+            else if (aa.IsNamed("FragmentSize"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return (p() + "");
+                    return (GetFragmentSize() + "");
                 }
                 else
                 {
-                    g(aa.D());
+                    SetFragmentSize(aa.GetIntValue());
                 }
             }
-            else if (aa.w("Interrupt"))
+            else if (aa.IsNamed("Interrupt"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    base.tQ();
+                    base.Interrupt();
                 }
             }
-            else if (aa.w("ProgressAbsolute"))
+            else if (aa.IsNamed("ProgressAbsolute"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return (!fpf ? "False" : "True");
                 }
                 else
                 {
-                    fpf = aa.U();
+                    fpf = aa.GetBooleanValue();
                 }
             }
-            else if (aa.w("ProgressStep"))
+            else if (aa.IsNamed("ProgressStep"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return (Eu() + "");
+                    return (GetProgressStep() + "");
                 }
                 else
                 {
-                    s(aa.D());
+                    SetProgressStep(aa.GetIntValue());
                 }
             }
-            else if (aa.w("RawRequest") || aa.w("FullRequest"))
+            else if (aa.IsNamed("RawRequest") || aa.IsNamed("FullRequest"))
             {
                 // Raw request and response settings can be read only while TransferredRequest is
                 // on; setting them has no effect.
                 if (!Kw())
                 {
-                    throw new RBi(602, "You must set " +
+                    throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.T())
+                else if (aa.IsValueless())
                 {
-                    return l.f();
+                    return l.H();
                 }
             }
-            else if (aa.w("RawResponse") || aa.w("FullResponse"))
+            else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
             {
                 if (!Kw())
                 {
-                    throw new RBi(602, "You must set " +
+                    throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.T())
+                else if (aa.IsValueless())
                 {
-                    return fph.f();
+                    return fph.H();
                 }
             }
-            else if (aa.w("TempPath"))
+            else if (aa.IsNamed("TempPath"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return fpj.f();
+                    return fpj.H();
                 }
                 else
                 {
-                    fpj.q(aa.w());
+                    fpj.m(aa.GetValue());
                 }
             }
-            else if (aa.w("TransferredDataLimit"))
+            else if (aa.IsNamed("TransferredDataLimit"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
                     return foz + "";
                 }
                 else
                 {
-                    foz = aa.Y();
+                    foz = aa.GetLongValue();
                 }
             }
-            else if (aa.w("UsePlatformHash"))
+            else if (aa.IsNamed("UsePlatformHash"))
             {
-                if (aa.T())
+                if (aa.IsValueless())
                 {
-                    return (!V ? "False" : "True");
+                    return (!UsePlatformHash ? "False" : "True");
                 }
                 else
                 {
-                    V = aa.U();
+                    UsePlatformHash = aa.GetBooleanValue();
                 }
             }
             else
             {
-                return base.QZ(aa);
+                return base.ApplyConfigProperty(aa);
             }
             return "";
         }
 
-        public override void tQ()
+        public override void Interrupt()
         {
             interrupted = true;
-            base.tQ();
+            base.Interrupt();
         }
 
         /// <summary>
         /// Sets an output stream to which downloaded data is to be written
         /// </summary>
         /// <param name="aa">a stream to write downloaded data to</param>
-        public void o(RCD aa)
+        public void SetUploadSource2(ByteStream2 aa)
         {
-            fpm = aa;
+            uploadSource = aa;
 
-            if (fpm != null)
+            if (uploadSource != null)
             {
-                fpd.h();
+                LocalPath2.Clear();
             }
         }
 
@@ -658,13 +666,13 @@ namespace talvoria
         /// Sets an input stream from which to read uploaded data
         /// </summary>
         /// <param name="aa">a stream to read data from for uploading</param>
-        public void R(RCD aa)
+        public void SetDownloadTarget(ByteStream2 aa)
         {
-            fpn = aa;
+            downloadTarget = aa;
 
-            if (fpn != null)
+            if (downloadTarget != null)
             {
-                fpd.h();
+                LocalPath2.Clear();
             }
         }
 
@@ -672,12 +680,12 @@ namespace talvoria
         /// Reports an Interrupt once: the flag is cleared before the throw, so the next check
         /// passes.
         /// </summary>
-        protected internal void Ex()
+        protected internal void IsContentLengthZero()
         {
             if (interrupted)
             {
                 interrupted = false;
-                throw new RBi(301, "Interrupted.");
+                throw new PgpException(301, "Interrupted.");
             }
         }
 
@@ -685,33 +693,33 @@ namespace talvoria
         /// Matches the verb name through K and returns its action code; 4 is never produced, and an
         /// unknown name gives the caller's default.
         /// </summary>
-        protected internal int a(string aa, int ab)
+        protected internal int ParseHttpAction(string aa, int ab)
         {
-            if (K("GET", aa) == 0)
+            if (CompareOrdinal("GET", aa) == 0)
             {
                 return 1;
             }
-            else if (K("POST", aa) == 0)
+            else if (CompareOrdinal("POST", aa) == 0)
             {
                 return 2;
             }
-            else if (K("HEAD", aa) == 0)
+            else if (CompareOrdinal("HEAD", aa) == 0)
             {
                 return 3;
             }
-            else if (K("PUT", aa) == 0)
+            else if (CompareOrdinal("PUT", aa) == 0)
             {
                 return 5;
             }
-            else if (K("DELETE", aa) == 0)
+            else if (CompareOrdinal("DELETE", aa) == 0)
             {
                 return 6;
             }
-            else if (K("PATCH", aa) == 0)
+            else if (CompareOrdinal("PATCH", aa) == 0)
             {
                 return 7;
             }
-            else if (K("MOVE", aa) == 0)
+            else if (CompareOrdinal("MOVE", aa) == 0)
             {
                 return 8;
             }
@@ -721,25 +729,25 @@ namespace talvoria
             }
         }
 
-        protected internal void I(int aa, RBx ab)
+        protected internal void WriteHttpAction(int aa, TextBuffer ab)
         {
             switch (aa)
             {
-                case 1: ab.q("GET"); break;
+                case 1: ab.m("GET"); break;
 
-                case 2: ab.q("POST"); break;
+                case 2: ab.m("POST"); break;
 
-                case 3: ab.q("HEAD"); break;
+                case 3: ab.m("HEAD"); break;
 
-                case 5: ab.q("PUT"); break;
+                case 5: ab.m("PUT"); break;
 
-                case 6: ab.q("DELETE"); break;
+                case 6: ab.m("DELETE"); break;
 
-                case 7: ab.q("PATCH"); break;
+                case 7: ab.m("PATCH"); break;
 
-                case 8: ab.q("MOVE"); break;
+                case 8: ab.m("MOVE"); break;
 
-                default: throw new RBi(202, "Invalid HTTP action.");
+                default: throw new PgpException(202, "Invalid HTTP action.");
             }
         }
 
@@ -747,7 +755,7 @@ namespace talvoria
         /// Determines whether progress tracking is active
         /// </summary>
         /// <returns>true if progress is being tracked</returns>
-        protected internal bool Ew()
+        protected internal bool IsTransferring()
         {
             return (progressState != 0);
         }
@@ -756,11 +764,11 @@ namespace talvoria
         /// Seeks an arbitrary position on the stream 
         /// </summary>
         /// <param name="aa">position in the stream to be sought</param>
-        protected internal void IP(long aa)
+        protected internal void SeekUploadStream(long aa)
         {
             // A negative position or no upload stream is ignored. Only IOException is wrapped as a
             // stream error (612).
-            if (fpn == null || aa < 0)
+            if (downloadTarget == null || aa < 0)
             {
                 return;
             }
@@ -768,11 +776,11 @@ namespace talvoria
             {
                 try
                 {
-                    fpn.A.Seek(aa, System.IO.SeekOrigin.Begin);
+                    downloadTarget.l.Seek(aa, System.IO.SeekOrigin.Begin);
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new RBi(612, RBi.U(e));
+                    throw new PgpException(612, PgpException.w(e));
                 }
             }
         }
@@ -781,35 +789,35 @@ namespace talvoria
         ///Gets current position in the stream
         /// </summary>
         /// <returns>current position in the stream</returns>
-        protected internal long Ec()
+        protected internal long GetUploadStreamPosition()
         {
-            if (fpn == null)
+            if (downloadTarget == null)
             {
                 return -1;
             }
-            else if (!fpn.Au())
+            else if (!downloadTarget.CanSeek())
             {
-                throw new RBi(612,
+                throw new PgpException(612,
                                 "Upload stream must support seeking.");
             }
             else
             {
-                return fpn.A.Position;
+                return downloadTarget.l.Position;
             }
         }
 
         protected internal void II(bool aa)
         {
-            EX((aa ? foz : 0));
+            SetTransferLimit((aa ? foz : 0));
         }
 
         /// <summary>
         /// Determines whether there are encryption properties specified
         /// </summary>
         /// <returns>true, if there are encryption properties specified</returns>
-        protected internal bool Eb()
+        protected internal bool HasEncryptionInput()
         {
-            return (fpc.n() > 0 || fpa.n() > 0 || fpb.n() > 0);
+            return (keyPassword.N() > 0 || encryptionIv.N() > 0 || encryptionKey.N() > 0);
         }
 
         /// <summary>
@@ -819,100 +827,100 @@ namespace talvoria
         /// <param name="ab">whether we are encrypting or decrypting</param>
         /// <param name="ac">variable to receive output data</param>
         /// <param name="ad">variable to receive output stream</param>
-        protected internal void h(string aa, bool ab, RBf ac, RCD ad)
+        protected internal void EncryptOrDecrypt(string aa, bool ab, ByteBuffer3 ac, ByteStream2 ad)
         {
             // Needs either a data buffer or a local file name.
-            if (ac == null && T(f()) == 0)
+            if (ac == null && GetLength(GetCharsetModeValue()) == 0)
             {
-                throw new RBi(RHH.A,
+                throw new PgpException(SecurityProvider.A,
                               "Must provide either a file or data to encrypt/decrypt.");
             }
 
-            Rmi crypto = new Rmi(null, ((RHH)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
             // Encrypting: the output goes to aa (with overwrite on) and the input is a stream, the
             // buffer or the local file, in that order. Decrypting: aa is the input, and output
             // goes to the local file if one is set, else to memory (read back below).
             if (ab)
             {
-                crypto.JY(true);
-                crypto.JJ(aa);
+                crypto.SetOverwriteOutput(true);
+                crypto.SetOutputFileName(aa);
 
                 if (ad != null)
                 {
-                    crypto.JF(Wb());
-                    crypto.Jb(ad);
+                    crypto.SetCloseInputAfter(IsWriterOpen());
+                    crypto.SetInputSource(ad);
                 }
-                else if (ac != null && ac.w() > 0)
+                else if (ac != null && ac.j() > 0)
                 {
-                    crypto.c(ac.h());
+                    crypto.c(ac.D());
                 }
                 else
                 {
-                    crypto.JT(f());
+                    crypto.SetInputFileName(GetCharsetModeValue());
                 }
             }
             else
             {
-                crypto.JT(aa);
+                crypto.SetInputFileName(aa);
 
-                if (T(f()) > 0)
+                if (GetLength(GetCharsetModeValue()) > 0)
                 {
-                    crypto.JY(h());
-                    crypto.JJ(f());
+                    crypto.SetOverwriteOutput(GetOverwrite());
+                    crypto.SetOutputFileName(GetCharsetModeValue());
                 }
             }
 
-            crypto.s(tq);
+            crypto.SetKeySize2(encryptionAlgorithm);
 
             // A password takes priority over an explicit key and IV; key and IV are each passed
             // through s before use.
-            if (fpc.n() > 0)
+            if (keyPassword.N() > 0)
             {
-                crypto.JA(fpc.f());
+                crypto.SetKeyPasswordString(keyPassword.H());
             }
             else
             {
-                RBx key = new RBx();
-                RBx iv = new RBx();
+                TextBuffer key = new TextBuffer();
+                TextBuffer iv = new TextBuffer();
 
-                s(fpa.X(), key);
-                s(fpb.X(), iv);
+                DecodeKeyBytes(encryptionIv.I(), key);
+                DecodeKeyBytes(encryptionKey.I(), iv);
 
-                crypto.T(key.X());
-                crypto.J(iv.X());
+                crypto.SetIv(key.I());
+                crypto.SetKey(iv.I());
             }
 
             if (ab)
             {
-                crypto.nu();
+                crypto.EncryptStream();
             }
             else
             {
-                crypto.nI();
+                crypto.DecryptStream();
                 // With no local file, the decrypted bytes are put into the caller's buffer.
-                if (T(f()) == 0)
+                if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    ac.o(crypto.M());
+                    ac.j(crypto.M());
                 }
             }
         }
 
         /// <summary>
-        /// Only wrappers built by this class (ifN) are finalized, and only when Wb() is false.
+        /// Only wrappers built by this class (EncryptingStream2) are finalized, and only when Wb() is false.
         /// Errors become decryption errors.
         /// </summary>
-        private void CloseDecryptingStream(RCD aa)
+        private void CloseDecryptingStream(ByteStream2 aa)
         {
-            if (aa != null && (aa is ifN) && !Wb())
+            if (aa != null && (aa is EncryptingStream2) && !IsWriterOpen())
             {
                 try
                 {
-                    aa.AV();
+                    aa.hA();
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(e, 2801, "Error during decryption.");
+                    throw new PgpException(e, 2801, "Error during decryption.");
                 }
             }
         }
@@ -921,120 +929,120 @@ namespace talvoria
         /// Creates a decryption object
         /// </summary>
         /// <returns>decryption object</returns>
-        protected internal ICryptoTransform EM()
+        protected internal ICryptoTransform CreateDecryptor()
         {
-            RBx key = new RBx();
-            RBx iv = new RBx();
+            TextBuffer key = new TextBuffer();
+            TextBuffer iv = new TextBuffer();
 
-            g(key, iv);
+            DeriveKeyAndIv(key, iv);
 
-            // In the RHH.lak mode only indexes 0 and 8 are allowed, built on platform algorithms;
+            // In the SecurityProvider.lak mode only indexes 0 and 8 are allowed, built on platform algorithms;
             // any other index fails.
-            if (RHH.lak)
+            if (SecurityProvider.FipsCompliantEnabled)
             {
                 try
                 {
-                    if (tq == 0)
+                    if (encryptionAlgorithm == 0)
                     {
-                        SymmetricAlgorithm a = Yx.jY("AES");
-                        Yx.X(a, CipherMode.CBC);
-                        Yx.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.CreateSymmetricAlgorithm("AES");
+                        CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
+                        CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 128;
-                        return a.CreateDecryptor(key.X(), iv.X());
+                        return a.CreateDecryptor(key.I(), iv.I());
                     }
-                    else if (tq == 8)
+                    else if (encryptionAlgorithm == 8)
                     {
-                        SymmetricAlgorithm a = Yx.jY("tripledes");
-                        Yx.X(a, CipherMode.CBC);
-                        Yx.w(a, PaddingMode.PKCS7);
+                        SymmetricAlgorithm a = CryptoUtilities.CreateSymmetricAlgorithm("tripledes");
+                        CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
+                        CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 64;
-                        return a.CreateDecryptor(key.X(), iv.X());
+                        return a.CreateDecryptor(key.I(), iv.I());
                     }
                     else
                     {
-                        throw new RBi("FIPS does not support this algorithm.");
+                        throw new PgpException("FIPS does not support this algorithm.");
                     }
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(e.Message);
+                    throw new PgpException(e.Message);
                 }
             }
             else
             {
-                if (tq == 0)
+                if (encryptionAlgorithm == 0)
                 {
-                    return new jT(key.X(), iv.X(), CipherMode.CBC,
+                    return new UG(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
-                else if (tq == 1)
+                else if (encryptionAlgorithm == 1)
                 {
-                    return new jl(key.X(), iv.X(), CipherMode.CBC,
+                    return new oF(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 2)
+                else if (encryptionAlgorithm == 2)
                 {
-                    return new jY(key.X(), iv.X(), CipherMode.CBC,
+                    return new oq(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 3)
+                else if (encryptionAlgorithm == 3)
                 {
-                    return new Yl(key.X(), iv.X(), CipherMode.CBC,
+                    return new DesModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 4)
+                else if (encryptionAlgorithm == 4)
                 {
-                    return new Bx(key.X(), iv.X(), CipherMode.CBC,
+                    return new IdeaModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 5)
+                else if (encryptionAlgorithm == 5)
                 {
-                    return new CT(key.X(), iv.X(), CipherMode.CBC,
+                    return new KeyedModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 6)
+                else if (encryptionAlgorithm == 6)
                 {
-                    return new ap(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7);
+                    return new LegacyModeTransform(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
-                else if (tq == 7)
+                else if (encryptionAlgorithm == 7)
                 {
-                    return new ism(key.X(), iv.X(), CipherMode.CBC,
+                    return new VariableBlockModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 8)
+                else if (encryptionAlgorithm == 8)
                 {
-                    return new zQ(key.X(), iv.X(), CipherMode.CBC,
+                    return new TripleDesModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
-                else if (tq == 9)
+                else if (encryptionAlgorithm == 9)
                 {
-                    return new zB(key.X(), iv.X(), CipherMode.CBC,
+                    return new Block16ModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
-                else if (tq == 10)
+                else if (encryptionAlgorithm == 10)
                 {
-                    return new CO(key.X(), iv.X(), CipherMode.CBC,
+                    return new CO(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
-                else if (tq == 11)
+                else if (encryptionAlgorithm == 11)
                 {
-                    return new Yi(key.X(), iv.X(), CipherMode.CBC, PaddingMode.PKCS7, 0);
+                    return new Yi(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
-                else if (tq == 12)
+                else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
-                        return new CY(key.X(), iv.X(), CipherMode.CBC,
+                        return new CY(key.I(), iv.I(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
-                    catch (YV e)
+                    catch (CryptoException2 e)
                     {
-                        throw new RBi(2801, RBi.U(e));
+                        throw new PgpException(2801, PgpException.w(e));
                     }
                 }
                 else
                 {
-                    throw new RBi(2801, "Error when creating decryptor.");
+                    throw new PgpException(2801, "Error when creating decryptor.");
                 }
             }
         }
@@ -1044,7 +1052,7 @@ namespace talvoria
         /// </summary>
         /// <param name="key">returns key</param>
         /// <param name="iv">returns iv</param>
-        protected internal void g(RBx key, RBx iv)
+        protected internal void DeriveKeyAndIv(TextBuffer key, TextBuffer iv)
         {
             Ci x = new Ci();
             byte[] keyBytes = null;
@@ -1052,33 +1060,33 @@ namespace talvoria
 
             // When both key and IV are given no password derivation runs. Otherwise key and IV
             // lengths come from the selected algorithm and both are derived from the password.
-            if (fpb.n() > 0 && fpa.n() > 0)
+            if (encryptionKey.N() > 0 && encryptionIv.N() > 0)
             {
-                s(fpb.X(), key);
-                s(fpa.X(), iv);
+                DecodeKeyBytes(encryptionKey.I(), key);
+                DecodeKeyBytes(encryptionIv.I(), iv);
 
                 return;
             }
 
-            Rmi crypto = new Rmi(null, ((RHH)this).r);
+            KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
-            crypto.s(tq);
+            crypto.SetKeySize2(encryptionAlgorithm);
 
             keyBytes = new byte[crypto.I() / 8];
             ivBytes = new byte[crypto.dY(crypto.w())];
 
-            x.I(fpc.f());
+            x.I(keyPassword.H());
 
             try
             {
                 x.U(10, keyBytes, ivBytes, false);
 
-                key.h(keyBytes);
-                iv.h(ivBytes);
+                key.O(keyBytes);
+                iv.O(ivBytes);
             }
             catch (Exception)
             {
-                throw new RBi(2801, "Error when generating Key and IV.");
+                throw new PgpException(2801, "Error when generating Key and IV.");
             }
         }
 
@@ -1087,25 +1095,25 @@ namespace talvoria
         /// </summary>
         /// <param name="aa">password bytes</param>
         /// <param name="ab">returns key</param>
-        protected internal void s(byte[] aa, RBx ab)
+        protected internal void DecodeKeyBytes(byte[] aa, TextBuffer ab)
         {
-            ixQ kdfa = new ixQ(null, ((RHH)this).r);
+            AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
             kdfa.M(false);
             kdfa.L(aa);
             kdfa.c(8);
 
-            // If derivation fails, RHH.kzw is written first and then overwritten by kdfa.X().
+            // If derivation fails, SecurityProvider.kzw is written first and then overwritten by kdfa.X().
             try
             {
                 kdfa.R();
             }
-            catch (RBi)
+            catch (PgpException)
             {
-                ab.h(RHH.kzw);
+                ab.O(SecurityProvider.EmptyBytes);
             }
 
-            ab.h(kdfa.X());
+            ab.O(kdfa.X());
         }
 
         /// <summary>
@@ -1119,11 +1127,11 @@ namespace talvoria
             {
                 try
                 {
-                    new RBz(f()).bI();
+                    new FilePath(GetCharsetModeValue()).Da();
                 }
                 catch (IOException e)
                 {
-                    throw new RBi(611, RBi.U(e));
+                    throw new PgpException(611, PgpException.w(e));
                 }
             }
         }
@@ -1132,7 +1140,7 @@ namespace talvoria
         /// Attempts to delete a local file
         /// </summary>
         /// <param name="aa">file path of local file</param>
-        protected internal void Ic(string aa)
+        protected internal void DeleteLocalFile(string aa)
         {
             if (aa == null || aa.Length == 0)
             {
@@ -1141,8 +1149,8 @@ namespace talvoria
 
             try
             {
-                RBz f = new RBz(aa);
-                f.q();
+                FilePath f = new FilePath(aa);
+                f.Q();
             }
             catch (Exception)
             {
@@ -1152,24 +1160,24 @@ namespace talvoria
         /// <summary>
         /// Generates a unique file path to temporarily store a downloaded file prior to encryption/decryption
         /// </summary>
-        protected internal void Ix(RBx aa)
+        protected internal void GetTempPathFile(TextBuffer aa)
         {
             string f;
 
-            f = RBz.c(fpj.f()).bg();
+            f = FilePath.CreateTempFile(fpj.H()).bg();
 
-            aa.q(f);
+            aa.m(f);
         }
 
         /// <summary>
         /// Determines the size of the local file upon upload
         /// </summary>
         /// <returns>file size</returns>
-        protected internal long Iu(string aa)
+        protected internal long GetRemoteFileSize(string aa)
         {
-            if (T(aa) > 0)
+            if (GetLength(aa) > 0)
             {
-                return new RBz(aa).t;
+                return new FilePath(aa).v;
             }
 
             return 0;
@@ -1179,21 +1187,21 @@ namespace talvoria
         /// Order of precedence: the remaining part of the upload stream, then the local file size,
         /// then the buffer length, then 0.
         /// </summary>
-        protected internal long IJ(RBf aa)
+        protected internal long GetUploadLength(ByteBuffer3 aa)
         {
-            if (fpn != null)
+            if (downloadTarget != null)
             {
                 // Measured from the current position, so a stream already moved forward counts
                 // only what is left.
-                return fpn.A.Length - fpn.A.Position;
+                return downloadTarget.l.Length - downloadTarget.l.Position;
             }
-            else if (fpd.s() != 0)
+            else if (LocalPath2.Length() != 0)
             {
-                return new RBz(f()).t;
+                return new FilePath(GetCharsetModeValue()).v;
             }
-            else if (aa.w() != 0)
+            else if (aa.j() != 0)
             {
-                return aa.w();
+                return aa.j();
             }
             else
             {
@@ -1204,32 +1212,32 @@ namespace talvoria
         /// <summary>
         /// Checks whether a local file to upload exists
         /// </summary>
-        protected internal void ES()
+        protected internal void GetRequestUrl()
         {
-            if (fpd.s() > 0 && !new RBz(f()).w())
+            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).w())
             {
-                throw new RBi(611,
-                              "Cannot open file \"" + f() + "\" for reading.");
+                throw new PgpException(611,
+                              "Cannot open file \"" + GetCharsetModeValue() + "\" for reading.");
             }
         }
 
         /// <summary>
         /// Checks whether a local file exists and the local file should not be overwritten
         /// </summary>
-        protected internal void EJ()
+        protected internal void GetHost()
         {
-            if (fpd.s() > 0)
+            if (LocalPath2.Length() > 0)
             {
-                bool fileExists = new RBz(f()).w();
+                bool fileExists = new FilePath(GetCharsetModeValue()).w();
 
                 // Overwrite is refused only for a fresh download of the whole file: no StartByte
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
-                if (!fpe & fileExists && fpi == 0 && ((fps ||
-                                                       (fpg.n() == 0 ||
-                                                        fpg.Af("0-")))))
+                if (!Overwrite & fileExists && StartByte == 0 && ((ghg ||
+                                                       (RangeHeader.N() == 0 ||
+                                                        RangeHeader.rX("0-")))))
                 {
-                    throw new RBi(608,
+                    throw new PgpException(608,
                                   "LocalFile exists and Overwrite is " +
                                   "set to False.");
                 }
@@ -1240,50 +1248,50 @@ namespace talvoria
         /// Constructs a range header value to specify a range of data to download
         /// </summary>
         /// <param name="aa">returns the range header value</param>
-        protected internal void Ig(RBx aa)
+        protected internal void BuildRangeHeader(TextBuffer aa)
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
-            aa.w();
+            aa.B();
 
-            if (fpi <= 0 && fpg.n() > 0)
+            if (StartByte <= 0 && RangeHeader.N() > 0)
             {
-                aa.q("bytes=");
-                aa.f(fpg.f());
+                aa.m("bytes=");
+                aa.r(RangeHeader.H());
             }
-            else if (fpi > 0)
+            else if (StartByte > 0)
             {
                 // With StartByte set, the start of Range is shifted by StartByte and its end is
                 // kept. Example: Range "100-500" and StartByte 50 give "bytes=150-500".
-                long startOffset = fpi;
+                long startOffset = StartByte;
                 long endOffset = -1;
 
-                if (fpg.n() > 0)
+                if (RangeHeader.N() > 0)
                 {
-                    int dash = fpg.Ao('-');
+                    int dash = RangeHeader.rf('-');
 
                     // A dash at index 0 (a suffix range such as "-500") cannot be combined with
                     // StartByte and is rejected like a missing dash.
                     if (dash <= 0)
                     {
-                        throw new RBi(202,
+                        throw new PgpException(202,
                                       "The Range property's value is not " +
                                       "formatted correctly.");
                     }
                     else
                     {
-                        aa.Aq(fpg);
-                        aa.p(0, dash);
-                        startOffset += aa.ic();
+                        aa.rY(RangeHeader);
+                        aa.N(0, dash);
+                        startOffset += aa.E();
 
-                        if (fpg.n() > (dash + 1))
+                        if (RangeHeader.N() > (dash + 1))
                         {
-                            aa.q(fpg.Av(dash + 1));
-                            endOffset = aa.ic();
+                            aa.m(RangeHeader.rO(dash + 1));
+                            endOffset = aa.E();
 
                             if (startOffset >= endOffset)
                             {
-                                throw new RBi(202,
+                                throw new PgpException(202,
                                               "The StartByte property must be " +
                                               "less than the size of the byte range " +
                                               "specified by the Range property.");
@@ -1292,13 +1300,13 @@ namespace talvoria
                     }
                 }
 
-                aa.q("bytes=");
-                aa.J(startOffset);
-                aa.w('-');
+                aa.m("bytes=");
+                aa.N(startOffset);
+                aa.a('-');
 
                 if (endOffset > -1)
                 {
-                    aa.J(endOffset);
+                    aa.N(endOffset);
                 }
             }
         }
@@ -1307,32 +1315,32 @@ namespace talvoria
         /// Optionally renames files that already exist with new names and makes way for a new download
         /// </summary>
         /// <param name="aa">is it.IsDownload?</param>
-        protected internal void Iy(bool aa)
+        protected internal void ResumeIfNeeded(bool aa)
         {
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.h(true).
-            if (fpi > 0 || (!fps && fpg.n() > 0 && !fpg.Af("0-")))
+            if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
-                if (!aa || !Eb())
+                if (!aa || !HasEncryptionInput())
                 {
-                    if (fpd.s() > 0)
+                    if (LocalPath2.Length() > 0)
                     {
                         base.h(true);
                     }
                 }
                 else
                 {
-                    if (fpm != null)
+                    if (uploadSource != null)
                     {
-                        throw new RBi(609,
+                        throw new PgpException(609,
                                       "Resuming a download of an encrypted file to a stream is not supported.");
                     }
                     else
                     {
-                        if (foy.n() > 0)
+                        if (foy.N() > 0)
                         {
                             base.h(true);
                         }
@@ -1345,14 +1353,14 @@ namespace talvoria
         /// Initializes decryptor and input buffer
         /// </summary>
         /// <param name="aa">is it.IsDownload?</param>
-        protected internal void IA(bool aa)
+        protected internal void StartDownload(bool aa)
         {
-            X(aa, -1);
+            StartDownloadFrom(aa, -1);
         }
 
-        protected internal void X(bool aa, long ab)
+        protected internal void StartDownloadFrom(bool aa, long ab)
         {
-            a(aa, ab, true);
+            StartTransferInternal(aa, ab, true);
         }
 
         /// <summary>
@@ -1361,12 +1369,12 @@ namespace talvoria
         /// <param name="aa">is it.IsDownload?</param>
         /// <param name="ab">length for updating progress (StartTransfer)</param>
         /// <param name="ac">whether to fire StartTransfer event</param>
-        protected internal void a(bool aa, long ab, bool ac)
+        protected internal void StartTransferInternal(bool aa, long ab, bool ac)
         {
             // The overwrite check runs only when writing to a local file, not to an output stream.
-            if (fpm == null && fpd.s() > 0)
+            if (uploadSource == null && LocalPath2.Length() > 0)
             {
-                EJ();
+                GetHost();
             }
 
             // Arms the TransferredDataLimit for this transfer; EI clears it again.
@@ -1374,40 +1382,40 @@ namespace talvoria
 
             // An encrypted download to a stream is decrypted on the fly by wrapping the stream. To
             // a file it goes to a temporary file first and is decrypted in D.
-            if (aa && Eb())
+            if (aa && HasEncryptionInput())
             {
-                if (fpm != null)
+                if (uploadSource != null)
                 {
-                    PE(new ifN(fpm, EM()));
+                    SetUploadAttachment(new EncryptingStream2(uploadSource, CreateDecryptor()));
                 }
                 else
                 {
                     // Any resume form needs a caller-given temp file, since a generated name would
                     // not contain the earlier bytes.
-                    if (foy.n() == 0)
+                    if (foy.N() == 0)
                     {
-                        if (fpi > 0 || (!fps && fpg.n() > 0 && !fpg.Af("0-")))
+                        if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
                         {
-                            throw new RBi(610,
+                            throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
                                           "resuming download of an encrypted file.");
                         }
 
-                        Ix(foy);
+                        GetTempPathFile(foy);
                     }
 
-                    kx(foy.f());
+                    SetFileName(foy.H());
                 }
             }
             else
             {
-                if (fpm != null)
+                if (uploadSource != null)
                 {
-                    PE(fpm);
+                    SetUploadAttachment(uploadSource);
                 }
-                else if (fpd.s() > 0)
+                else if (LocalPath2.Length() > 0)
                 {
-                    kx(n());
+                    SetFileName(GetLocalFile());
                 }
             }
 
@@ -1420,31 +1428,31 @@ namespace talvoria
         /// <summary>
         /// Initializes token counting, stream disposal, progress bar disposal, and temp path
         /// </summary>
-        protected internal void EI()
+        protected internal void GetPath()
         {
             // Ends any open progress level, releases the resume mode and data limit, then detaches
             // the streams through rd.
-            EO();
+            GetRequestRecordingText();
             base.h(false);
             II(false);
-            rd();
+            ResetAfterTransfer();
         }
 
         /// <summary>
         /// Handles postprocessing of a download
         /// </summary>
-        protected internal void D(RBf aa, bool ab)
+        protected internal void FinishTransfer(ByteBuffer3 aa, bool ab)
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. EG handles the local file case.
-            if (!ab || foy.n() == 0)
+            if (!ab || foy.N() == 0)
             {
-                if (fpm == null)
+                if (uploadSource == null)
                 {
                     // return file data
-                    if (fpd.s() == 0)
+                    if (LocalPath2.Length() == 0)
                     {
-                        Is(aa);
+                        ReadResponseBytes(aa);
                     }
                     else
                     {
@@ -1455,11 +1463,11 @@ namespace talvoria
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (ab && foy.n() > 0)
+            if (ab && foy.N() > 0)
             {
-                h(foy.f(), false, aa, null);
-                Ic(foy.f());
-                foy.w();
+                EncryptOrDecrypt(foy.H(), false, aa, null);
+                DeleteLocalFile(foy.H());
+                foy.B();
             }
         }
 
@@ -1468,21 +1476,21 @@ namespace talvoria
         /// </summary>
         /// <param name="aa">local file path</param>
         /// <returns>whether complete file upload</returns>
-        protected internal bool Iv(string aa)
+        protected internal bool TryDeleteRemote(string aa)
         {
             // Returns true only when no file or stream was set up as the upload source, meaning
             // the data comes from memory.
-            if (T(aa) > 0)
+            if (GetLength(aa) > 0)
             {
-                I(aa);
+                SetLocalPath(aa);
             }
-            else if (fpn != null)
+            else if (downloadTarget != null)
             {
-                PO(fpn);
+                SetUploadSource(downloadTarget);
             }
-            else if (fpd.s() > 0)
+            else if (LocalPath2.Length() > 0)
             {
-                I(f());
+                SetLocalPath(GetCharsetModeValue());
             }
             else
             {
@@ -1497,11 +1505,11 @@ namespace talvoria
         /// StartByte 20 MB, fragment 10 MB gives 5 MB. The int cast depends on tW fitting in an
         /// int.
         /// </summary>
-        private void ReadFragment(RCD aa, RBf ab, bool ac, long ad, RBf ae)
+        private void ReadFragment(ByteStream2 aa, ByteBuffer3 ab, bool ac, long ad, ByteBuffer3 ae)
         {
-            int size = (int)((ad - fpi) > tW ? tW : (ad - fpi));
+            int size = (int)((ad - StartByte) > FragmentSize ? FragmentSize : (ad - StartByte));
 
-            if (fpn != null | ac)
+            if (downloadTarget != null | ac)
             {
                 ae.bL(size);
 
@@ -1513,18 +1521,18 @@ namespace talvoria
                 {
                     try
                     {
-                        remaining -= aa.EF(ae.q(), (int)(size - remaining), remaining);
+                        remaining -= aa.Read(ae.T(), (int)(size - remaining), remaining);
                     }
                     catch (IOException e)
                     {
-                        ae.a();
+                        ae.g();
                         if (ac)
                         {
-                            throw new RBi(611, "Error when reading file: " + RBi.U(e));
+                            throw new PgpException(611, "Error when reading file: " + PgpException.w(e));
                         }
 
-                        throw new RBi(612,
-                                        "Error when reading stream: " + RBi.U(e));
+                        throw new PgpException(612,
+                                        "Error when reading stream: " + PgpException.w(e));
                     }
                 }
             }
@@ -1532,11 +1540,11 @@ namespace talvoria
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.q(ab.bv((int)fpi), size);
+                ae.nb(ab.UM((int)StartByte), size);
             }
         }
 
-        protected internal void I(long aa, RBf ab, string ac)
+        protected internal void ProcessTransfer(long aa, ByteBuffer3 ab, string ac)
         {
             // A zero-length upload reads nothing but still fires start and 100% progress events;
             // errors from those handlers are swallowed.
@@ -1545,14 +1553,14 @@ namespace talvoria
                 // zero bytes, no need to attempt reading anything
                 try
                 {
-                    CW(0, 0, 0, 0);
+                    ForwardRange(0, 0, 0, 0);
                 }
                 catch (Exception)
                 {
                 }
                 try
                 {
-                    CW(0, 0, 0, 100);
+                    ForwardRange(0, 0, 0, 100);
                 }
                 catch (Exception)
                 {
@@ -1562,20 +1570,20 @@ namespace talvoria
             }
 
             bool isFile = false;
-            RCH file = null;
+            FileInputStream file = null;
 
-            if (T(ac) > 0 || (fpn == null && fpd.s() > 0))
+            if (GetLength(ac) > 0 || (downloadTarget == null && LocalPath2.Length() > 0))
             {
                 //read from file
-                string fileName = T(ac) > 0 ? ac : f();
+                string fileName = GetLength(ac) > 0 ? ac : GetCharsetModeValue();
 
                 try
                 {
-                    file = new RCH(fileName);
+                    file = new FileInputStream(fileName);
 
-                    if (fpi > 0)
+                    if (StartByte > 0)
                     {
-                        file.dP(fpi);
+                        file.dP(StartByte);
                     }
                 }
                 catch (Exception)
@@ -1584,14 +1592,14 @@ namespace talvoria
                     {
                         try
                         {
-                            file.tG();
+                            file.Close();
                         }
                         catch (IOException)
                         {
                         }
                     }
 
-                    throw new RBi(611,
+                    throw new PgpException(611,
                                     "Cannot open file \"" + fileName +
                                     "\" for reading.");
                 }
@@ -1600,15 +1608,15 @@ namespace talvoria
             }
             else
             {
-                if (fpn != null && fpi > 0)
+                if (downloadTarget != null && StartByte > 0)
                 {
                     try
                     {
-                        fpn.dP(fpi);
+                        downloadTarget.Skip(StartByte);
                     }
                     catch (Exception)
                     {
-                        throw new RBi(612,
+                        throw new PgpException(612,
                                         "Could not seek upload stream to StartByte.");
                     }
                 }
@@ -1616,46 +1624,46 @@ namespace talvoria
 
             // Rounds up so a partial last fragment is counted. Example: 25 MB with 10 MB fragments
             // gives 3. currentFragment starts at the fragment that holds StartByte.
-            totalFragments = ((int)(aa / tW + ((aa % tW != 0) ? 1 : 0)));
-            currentFragment = ((int)(fpi / tW));
+            totalFragments = ((int)(aa / FragmentSize + ((aa % FragmentSize != 0) ? 1 : 0)));
+            currentFragment = ((int)(StartByte / FragmentSize));
 
             // fpi is advanced elsewhere as fragments are sent (GZ is expected to do this); the
             // loop relies on it reaching aa or it would not end.
-            if (fpi < aa)
+            if (StartByte < aa)
             {
                 //force progress
-                IQ(aa);
+                EnterProgress(aa);
 
                 try
                 {
-                    RBf u = new RBf();
+                    ByteBuffer3 u = new ByteBuffer3();
 
-                    while (fpi < aa)
+                    while (StartByte < aa)
                     {
-                        ReadFragment((!isFile ? fpn : file), ab, isFile, aa, u);
+                        ReadFragment((!isFile ? downloadTarget : file), ab, isFile, aa, u);
 
-                        GZ(u, aa);
+                        OnChunkTransferred(u, aa);
 
                         currentFragment++;
 
                         bool[] cancel = new bool[1];
 
-                        b(currentFragment, totalFragments, cancel);
+                        ReportBits(currentFragment, totalFragments, cancel);
 
                         if (cancel[0])
                         {
-                            throw new RBi(606, "Upload was aborted by user.");
+                            throw new PgpException(606, "Upload was aborted by user.");
                         }
                     }
                 }
-                catch (RBi)
+                catch (PgpException)
                 {
                     //Don't need to wrap this
                     if (isFile)
                     {
                         try
                         {
-                            file.tG();
+                            file.Close();
                         }
                         catch (IOException)
                         {
@@ -1666,26 +1674,26 @@ namespace talvoria
                 }
                 finally
                 {
-                    EO();
+                    GetRequestRecordingText();
                 }
             }
 
             // StartByte and fragment counters are cleared after every upload, so a resume offset
             // applies to one call only.
-            fpi = 0;
+            StartByte = 0;
             currentFragment = totalFragments = 0;
 
             // The upload stream is closed here only when Wb() is true.
-            if (fpn != null && Wb())
+            if (downloadTarget != null && IsWriterOpen())
             {
                 try
                 {
-                    fpn.tG();
+                    downloadTarget.ou();
                 }
                 catch (Exception e)
                 {
-                    throw new RBi(612,
-                                    "Error when closing stream: " + RBi.U(e));
+                    throw new PgpException(612,
+                                    "Error when closing stream: " + PgpException.w(e));
                 }
             }
 
@@ -1694,17 +1702,17 @@ namespace talvoria
                 // File is no longer needed, so close it
                 try
                 {
-                    file.tG();
+                    file.Close();
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new RBi(611,
-                                    "Error when closing file: " + RBi.U(e));
+                    throw new PgpException(611,
+                                    "Error when closing file: " + PgpException.w(e));
                 }
             }
         }
 
-        protected internal virtual void GZ(RBf aa, long ab)
+        protected internal virtual void OnChunkTransferred(ByteBuffer3 aa, long ab)
         {
         }
 
@@ -1756,9 +1764,9 @@ namespace talvoria
         protected internal void IF(long aa)
         {
             // prepare progress info
-            EO();
+            GetRequestRecordingText();
 
-            progressBase = (fpf ? fpi : 0);
+            progressBase = (fpf ? StartByte : 0);
             progressDelta = 0;
 
             if (aa >= 0)
@@ -1767,7 +1775,7 @@ namespace talvoria
 
                 if (!fpf)
                 {
-                    progressTotal -= fpi;
+                    progressTotal -= StartByte;
                 }
             }
 
@@ -1778,25 +1786,25 @@ namespace talvoria
         /// Nested calls only raise the depth, so the outermost upload keeps its base and total
         /// while inner calls leave them alone.
         /// </summary>
-        protected internal void IQ(long aa)
+        protected internal void EnterProgress(long aa)
         {
             if (progressDepth == 0)
             {
                 // prepare progress info
-                EO();
+                GetRequestRecordingText();
                 progressDepth++;
 
                 // With ProgressAbsolute on, counts start at StartByte and the total is the full
                 // size. With it off, both are relative to StartByte. Example: size 1000, StartByte
                 // 400 gives 400/1000 or 0/600.
-                progressBase = (fpf ? fpi : 0);
+                progressBase = (fpf ? StartByte : 0);
                 progressDelta = 0;
 
                 progressTotal = aa;
 
                 if (!fpf)
                 {
-                    progressTotal -= fpi;
+                    progressTotal -= StartByte;
                 }
 
                 progressState = 1;
@@ -1816,14 +1824,14 @@ namespace talvoria
         {
             int percent = GetPercentDone();
 
-            if (percent == -1 || percent == 100 || percent - lastPercent >= tF)
+            if (percent == -1 || percent == 100 || percent - lastPercent >= progressStep)
             {
                 lastPercent = percent;
-                CW(aa, (progressBase + progressDelta), progressTotal, lastPercent);
+                ForwardRange(aa, (progressBase + progressDelta), progressTotal, lastPercent);
             }
         }
 
-        protected internal void EO()
+        protected internal void GetRequestRecordingText()
         {
             ResetProgress(false);
         }
@@ -1937,7 +1945,7 @@ namespace talvoria
 
                             if (fpf)
                             {
-                                progressTotal += fpi;
+                                progressTotal += StartByte;
                             }
                         }
                     }
@@ -1991,103 +1999,103 @@ namespace talvoria
             }
         }
 
-        protected internal void g(string aa, int ab, string ac)
+        protected internal void SendRequest(string aa, int ab, string ac)
         {
-            this.e(aa, ab, ac, true);
+            this.SendRequestInternal(aa, ab, ac, true);
         }
 
-        protected internal void e(string aa, int ab, string ac, bool ad)
+        protected internal void SendRequestInternal(string aa, int ab, string ac, bool ad)
         {
-            AO(aa, ab, ((RHH)this).u.c(ac), -1, ad);
+            SendBytes(aa, ab, ((SecurityProvider)this).Configuration.GetBytes(ac), -1, ad);
         }
 
-        protected internal virtual void rd()
+        protected internal virtual void ResetAfterTransfer()
         {
-            fpo.Clear();
-            fpp.Clear();
-            kx("");
-            I("");
+            RequestHeaders2.Clear();
+            ResponseHeaders.Clear();
+            SetFileName("");
+            SetLocalPath("");
 
-            RCD s = base.M();
-            PE(null);
-            PO(null);
+            ByteStream2 s = base.AttachCurrentThread();
+            SetUploadAttachment(null);
+            SetUploadSource(null);
             CloseDecryptingStream(s);
         }
 
         /// <summary>
         /// A leading UTF-8 byte order mark (fov) is skipped before decoding the response body.
         /// </summary>
-        protected internal void Ie(RBx aa)
+        protected internal void ReadResponseText(TextBuffer aa)
         {
-            byte[] data = dC();
-            if (RBV.B(data, fov))
+            byte[] data = GetResponseBytes();
+            if (ByteBuffer2.StartsWith(data, UtfByteOrderMark))
             {
-                aa.q(((RHH)this).u.J(data, fov.Length, data.Length - fov.Length));
+                aa.m(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                aa.q(((RHH)this).u.X(data));
+                aa.m(((SecurityProvider)this).Configuration.GetString(data));
             }
         }
 
-        protected internal virtual void rS()
+        protected internal virtual void OnRetry()
         {
         }
 
-        protected internal void Is(RBf aa)
+        protected internal void ReadResponseBytes(ByteBuffer3 aa)
         {
-            aa.o(dC());
+            aa.j(GetResponseBytes());
         }
 
         /// <summary>
         /// PATCH and MOVE are sent as action 5 with the verb overridden by Kc; the override is
         /// always cleared afterwards, even on failure.
         /// </summary>
-        protected internal void J(int aa, bool ab)
+        protected internal void ExecuteRequest(int aa, bool ab)
         {
-            RBi e = null;
+            PgpException e = null;
 
             try
             {
                 if (aa == 7)
                 {
-                    Kc("PATCH");
+                    SetMethodOverride("PATCH");
                     aa = 5;
                 }
                 else if (aa == 8)
                 {
-                    Kc("MOVE");
+                    SetMethodOverride("MOVE");
                     aa = 5;
                 }
 
-                Pk(aa);
+                StartRequest(aa);
             }
-            catch (RBi ex)
+            catch (PgpException ex)
             {
                 e = ex;
             }
             finally
             {
-                Kc("");
+                SetMethodOverride("");
             }
 
-            RBx error = new RBx();
+            TextBuffer error = new TextBuffer();
             if (e != null)
             {
-                Ie(error);
+                ReadResponseText(error);
                 // A failure with a response body is passed to Gd, except for codes 301 and 201
                 // (301 is what Ex throws). HEAD failures also call rS. The original exception is
                 // always rethrown.
-                if (error.n() > 0 && e.U() != 301 && e.U() != 201)
+                if (error.N() > 0 && e.E() != 301 && e.E() != 201)
                 {
-                    Gd(error);
+                    HandleErrorBody(error);
                     throw e;
                 }
                 else
                 {
                     if (aa == 3)
                     {
-                        rS();
+                        OnRetry();
                     }
 
                     throw e;
@@ -2097,38 +2105,38 @@ namespace talvoria
             // On success, ab controls whether the response body is decoded and handed to Gm.
             if (ab)
             {
-                Ie(error);
-                Gm(error);
+                ReadResponseText(error);
+                HandleResponseBody(error);
             }
         }
 
-        private void AppendRawRequest(RBx aa)
+        private void AppendRawRequest(TextBuffer aa)
         {
             if (!Kw())
             {
-                throw new RBi(602, "You must set TransferredRequest to ON first.");
+                throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f((cwx != null ? RHz.HB(cwx) : "") + RHz.HB(cwy.h()));
+            aa.r((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(cwy.h()));
         }
 
-        private void AppendRawResponse(RBx aa)
+        private void AppendRawResponse(TextBuffer aa)
         {
             if (!Kw())
             {
-                throw new RBi(602, "You must set TransferredRequest to ON first.");
+                throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.f(dv() + RHH.d + dw() + RHH.d + RHz.HD(dC()));
+            aa.r(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
         }
 
-        protected internal string Il(string aa)
+        protected internal string GetHeaderValue(string aa)
         {
-            RCi cookies = dO();
-            for (int z = 0; z < cookies.T(); z++)
+            ObjectList cookies = GetCookies();
+            for (int z = 0; z < cookies.w(); z++)
             {
-                iks ck = (iks)(cookies.s(z));
-                if (ck.f(aa))
+                TextAccumulator ck = (TextAccumulator)(cookies.U(z));
+                if (ck.MatchesPrefix(aa))
                 {
-                    return ck.T();
+                    return ck.GetContent();
                 }
             }
 
@@ -2139,7 +2147,7 @@ namespace talvoria
         /// Raw request and response text accumulate across calls until Et clears them. Formatting
         /// errors are swallowed so logging never fails a transfer.
         /// </summary>
-        protected internal void Ek()
+        protected internal void GetAllowCompression()
         {
             if (!Kw())
             {
@@ -2148,24 +2156,24 @@ namespace talvoria
 
             try
             {
-                if (fpq)
+                if (verboseLogging)
                 {
-                    l.f("*********BEGIN REQUEST*********\r\n");
+                    l.r("*********BEGIN REQUEST*********\r\n");
                 }
 
                 AppendRawRequest(l);
 
-                if (fpq)
+                if (verboseLogging)
                 {
-                    l.f("\r\n*********END REQUEST*********\r\n");
-                    fph.f("*********BEGIN RESPONSE*********\r\n");
+                    l.r("\r\n*********END REQUEST*********\r\n");
+                    fph.r("*********BEGIN RESPONSE*********\r\n");
                 }
 
                 AppendRawResponse(fph);
 
-                if (fpq)
+                if (verboseLogging)
                 {
-                    fph.f("\r\n*********END RESPONSE*********\r\n");
+                    fph.r("\r\n*********END RESPONSE*********\r\n");
                 }
             }
             catch (Exception)
@@ -2174,68 +2182,68 @@ namespace talvoria
             }
         }
 
-        protected internal void Et()
+        protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
-            l.w();
-            fph.w();
+            l.B();
+            fph.B();
         }
 
-        protected internal void n(string aa, string ab)
+        protected internal void AddRequestHeader(string aa, string ab)
         {
-            v(fpo, aa, ab, true);
+            AddHeader(RequestHeaders2, aa, ab, true);
         }
 
-        protected internal void R(string aa, int ab)
+        protected internal void AddRequestIntHeader(string aa, int ab)
         {
-            ijH temp = new ijH();
-            temp.a(aa);
-            temp.L(ab);
-            SetParameter(fpo, temp, true);
+            SortKey temp = new SortKey();
+            temp.SetKeyPart(aa);
+            temp.SetValueIndex(ab);
+            SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void z(string aa, long ab)
+        protected internal void AddRequestLongHeader(string aa, long ab)
         {
-            ijH temp = new ijH();
-            temp.a(aa);
-            temp.v(ab);
-            SetParameter(fpo, temp, true);
+            SortKey temp = new SortKey();
+            temp.SetKeyPart(aa);
+            temp.SetValueNumber(ab);
+            SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void Qa(string aa, string ab)
+        protected internal void AddRequestHeaderIfValid(string aa, string ab)
         {
-            if (ab != null && T(ab) > 0)
+            if (ab != null && GetLength(ab) > 0)
             {
-                n(aa, ab);
+                AddRequestHeader(aa, ab);
             }
         }
 
-        protected internal void QI(string aa, int ab)
+        protected internal void AddResponseIntHeader(string aa, int ab)
         {
-            ijH temp = new ijH();
-            temp.a(aa);
-            temp.L(ab);
-            SetParameter(fpp, temp, false);
+            SortKey temp = new SortKey();
+            temp.SetKeyPart(aa);
+            temp.SetValueIndex(ab);
+            SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void Qg(string aa, long ab)
+        protected internal void AddResponseLongHeader(string aa, long ab)
         {
-            ijH temp = new ijH();
-            temp.a(aa);
-            temp.v(ab);
-            SetParameter(fpp, temp, false);
+            SortKey temp = new SortKey();
+            temp.SetKeyPart(aa);
+            temp.SetValueNumber(ab);
+            SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void Qs(string aa, string ab)
+        protected internal void AddResponseHeader(string aa, string ab)
         {
-            v(fpp, aa, ab, false);
+            AddHeader(ResponseHeaders, aa, ab, false);
         }
 
-        protected internal void v(RCi aa, string ab, string ac, bool ad)
+        protected internal void AddHeader(ObjectList aa, string ab, string ac, bool ad)
         {
-            ijH temp = new ijH();
-            temp.a(ab);
-            temp.e(ac);
+            SortKey temp = new SortKey();
+            temp.SetKeyPart(ab);
+            temp.SetValuePart(ac);
             SetParameter(aa, temp, ad);
         }
 
@@ -2243,17 +2251,17 @@ namespace talvoria
         /// Parameters with an empty name are dropped. When ac is true duplicates are appended;
         /// otherwise a parameter with the same name (compared via q) has its value replaced.
         /// </summary>
-        private void SetParameter(RCi aa, ijH ab, bool ac)
+        private void SetParameter(ObjectList aa, SortKey ab, bool ac)
         {
-            if (T(ab.L()) == 0)
+            if (GetLength(ab.GetKeyPart()) == 0)
             {
                 return;
             }
 
-            int z = (ac ? -1 : QT(aa, ab.L()));
+            int z = (ac ? -1 : FindHeaderIndex(aa, ab.GetKeyPart()));
             if (z >= 0)
             {
-                ((ijH)(aa.s(z))).e(ab.J());
+                ((SortKey)(aa.U(z))).SetValuePart(ab.GetValuePart());
             }
             else
             {
@@ -2261,11 +2269,11 @@ namespace talvoria
             }
         }
 
-        protected internal void X(bool aa, string ab, int ac)
+        protected internal void T(bool aa, string ab, int ac)
         {
             if (aa)
             {
-                QI(ab, ac);
+                AddResponseIntHeader(ab, ac);
             }
         }
 
@@ -2273,34 +2281,34 @@ namespace talvoria
         {
             if (aa)
             {
-                Qg(ab, ac);
+                AddResponseLongHeader(ab, ac);
             }
         }
 
-        protected internal void T(bool aa, string ab, string ac)
+        protected internal void r(bool aa, string ab, string ac)
         {
             if (aa)
             {
-                Qs(ab, ac);
+                AddResponseHeader(ab, ac);
             }
         }
 
-        protected internal void QX(string aa, string ab)
+        protected internal void xK(string aa, string ab)
         {
-            T((ab != null && T(ab) > 0), aa, ab);
+            r((ab != null && GetLength(ab) > 0), aa, ab);
         }
 
-        protected internal bool QD(RCi aa, string ab)
+        protected internal bool HasHeader(ObjectList aa, string ab)
         {
-            return (QT(aa, ab) >= 0);
+            return (FindHeaderIndex(aa, ab) >= 0);
         }
 
-        protected internal int QT(RCi aa, string ab)
+        protected internal int FindHeaderIndex(ObjectList aa, string ab)
         {
-            for (int z = 0; z < aa.T(); z++)
+            for (int z = 0; z < aa.w(); z++)
             {
-                ijH temp = (ijH)(aa.s(z));
-                if (q(ab, temp.L()) == 0)
+                SortKey temp = (SortKey)(aa.U(z));
+                if (CompareIgnoreCase(ab, temp.GetKeyPart()) == 0)
                 {
                     return z;
                 }
@@ -2309,94 +2317,94 @@ namespace talvoria
             return -1;
         }
 
-        protected internal void QJ(RCi aa, string ab)
+        protected internal void RemoveHeader(ObjectList aa, string ab)
         {
-            int z = QT(aa, ab);
+            int z = FindHeaderIndex(aa, ab);
             if (z >= 0)
             {
-                aa.ky(z);
+                aa.qx(z);
             }
         }
 
-        protected internal bool Qn(int aa, int ab)
+        protected internal bool HasFlag(int aa, int ab)
         {
             return ((aa & ab) == ab);
         }
 
-        protected internal void Id(RBx aa)
+        protected internal void Id(TextBuffer aa)
         {
-            aa.q(RHz.I());
+            aa.m(StringHelper.NewUniqueId());
         }
 
-        protected internal void J(RBP aa, string ab, RBx ac)
+        protected internal void JoinValues(ValueStack aa, string ab, TextBuffer ac)
         {
-            ac.w();
+            ac.B();
 
-            if (aa.s() == 0)
+            if (aa.Count() == 0)
             {
                 return;
             }
 
-            for (int z = 0; z < aa.s(); z++)
+            for (int z = 0; z < aa.Count(); z++)
             {
                 if (z > 0)
                 {
-                    ac.f(ab);
+                    ac.r(ab);
                 }
 
-                ac.f(aa.L(z));
+                ac.r(aa.ItemAsText(z));
             }
         }
 
-        protected internal void n(string aa, string ab, RBP ac)
+        protected internal void ParseValues(string aa, string ab, ValueStack ac)
         {
-            p(aa, ab, ac, true, false, false);
+            ParseValuesInternal(aa, ab, ac, true, false, false);
         }
 
         /// <summary>
         /// Splits aa on ab into ac, which is emptied first. ad trims each item; empty items are
         /// skipped unless ae keeps them; af allows duplicates.
         /// </summary>
-        protected internal void p(string aa, string ab, RBP ac, bool ad, bool ae, bool af)
+        protected internal void ParseValuesInternal(string aa, string ab, ValueStack ac, bool ad, bool ae, bool af)
         {
-            if (T(aa) == 0)
+            if (GetLength(aa) == 0)
             {
                 return;
             }
 
-            RBD st = new RBD(aa, ab, false);
+            StringTokenizer st = new StringTokenizer(aa, ab, false);
 
-            st.L(!ae);
-            ac.e();
+            st.SetSkipDelimiters(!ae);
+            ac.Clear();
 
-            RBx list = new RBx();
-            while (st.n())
+            TextBuffer list = new TextBuffer();
+            while (st.HasMoreTokens())
             {
-                list.q(st.f());
+                list.m(st.ReadNextToken());
                 if (ad)
                 {
-                    list.s();
-                    if (!ae && list.n() == 0)
+                    list.O();
+                    if (!ae && list.N() == 0)
                         continue;
                 }
 
-                if (af || ac.J(list.f()) < 0)
+                if (af || ac.IndexOf(list.H()) < 0)
                 {
-                    ac.p(list.f());
+                    ac.PushString(list.H());
                 }
             }
         }
 
-        protected internal void R(string aa, string ab, RBx ac)
+        protected internal void ParseValueString(string aa, string ab, TextBuffer ac)
         {
-            if (T(aa) == 0)
+            if (GetLength(aa) == 0)
             {
                 return;
             }
 
-            RBP list = new RBP();
-            n(aa, ab, list);
-            J(list, ab, ac);
+            ValueStack list = new ValueStack();
+            ParseValues(aa, ab, list);
+            JoinValues(list, ab, ac);
         }
 
         /// <summary>
@@ -2406,49 +2414,49 @@ namespace talvoria
         /// <param name="ab">returns parent path</param>
         /// <param name="ac">returns local file name</param>
         /// <param name="ad">if true, omits a leading slash</param>
-        public static void D(string aa, RBx ab, RBx ac, bool ad)
+        public static void SplitPath(string aa, TextBuffer ab, TextBuffer ac, bool ad)
         {
             // With ad set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
-            ab.q(aa);
+            ab.m(aa);
 
-            if (ad && ab.Af("/"))
+            if (ad && ab.rX("/"))
             {
-                ab.R(1);
+                ab.rl(1);
             }
 
-            int z = (ad ? ab.Ac("/") : (int)ab.AU("/"));
+            int z = (ad ? ab.rS("/") : (int)ab.rG("/"));
 
             if (z > -1)
             {
                 // A trailing slash leaves the name output untouched.
-                if (z < ab.n() - 1)
+                if (z < ab.N() - 1)
                 {
-                    ac.q(ab.Av(z + 1));
+                    ac.m(ab.rO(z + 1));
                 }
 
-                ab.p(0, z);
+                ab.N(0, z);
             }
             else if (!ad)
             {
-                ac.q(ab.f());
-                ab.q("");
+                ac.m(ab.H());
+                ab.m("");
             }
         }
 
-        protected internal void QR(string aa, string ab)
+        protected internal void CheckNotEmpty(string aa, string ab)
         {
-            z(aa, ab, false);
+            CheckNotEmptyOrThrow(aa, ab, false);
         }
 
         /// <summary>
         /// An empty value raises 604 when ac is set, otherwise 202, with ab as the message.
         /// </summary>
-        protected internal void z(string aa, string ab, bool ac)
+        protected internal void CheckNotEmptyOrThrow(string aa, string ab, bool ac)
         {
-            if (aa == null || T(aa) == 0)
+            if (aa == null || GetLength(aa) == 0)
             {
-                throw new RBi((ac ? 604 : 202), ab);
+                throw new PgpException((ac ? 604 : 202), ab);
             }
         }
 
@@ -2456,62 +2464,62 @@ namespace talvoria
         /// End of a transfer direction: UpdateProgress gets -2 so it can finalize or carry the
         /// count into the next fragment.
         /// </summary>
-        public override void Cr(int aa)
+        public override void ForwardCount(int aa)
         {
             if (eventSink != null)
             {
-                eventSink.Cr(aa);
+                eventSink.ForwardCount(aa);
             }
 
             UpdateProgress(aa, -2);
 
         }
 
-        public override void FG(int aa, string ab)
+        public override void WriteTokenCode(int aa, string ab)
         {
             if (eventSink != null)
             {
-                eventSink.FG(aa, ab);
+                eventSink.WriteTokenCode(aa, ab);
             }
         }
 
-        public virtual void b(int aa, int ab, bool[] ac)
+        public virtual void ReportBits(int aa, int ab, bool[] ac)
         {
             // nothing
         }
 
-        public override void FV(string aa, string ab)
+        public override void ReportPair(string aa, string ab)
         {
             if (eventSink != null)
             {
-                eventSink.FV(aa, ab);
+                eventSink.ReportPair(aa, ab);
             }
         }
 
-        public override void H(int aa, string ab, string ac)
+        public override void ForwardTriple(int aa, string ab, string ac)
         {
             if (eventSink != null)
             {
-                eventSink.H(aa, ab, ac);
+                eventSink.ForwardTriple(aa, ab, ac);
             }
         }
 
-        public void CW(int aa, long ab, long ac, int ad)
+        public void ForwardRange(int aa, long ab, long ac, int ad)
         {
             if (eventSink != null)
             {
-                eventSink.CW(aa, ab, ac, ad);
+                eventSink.ForwardRange(aa, ab, ac, ad);
             }
         }
 
         /// <summary>
         /// Start of a transfer direction: -1 means no byte count, so only the start states advance.
         /// </summary>
-        public override void CE(int aa)
+        public override void ForwardLimit(int aa)
         {
             if (eventSink != null)
             {
-                eventSink.CE(aa);
+                eventSink.ForwardLimit(aa);
             }
 
             UpdateProgress(aa, -1);
@@ -2521,16 +2529,16 @@ namespace talvoria
         /// CA counts cumulative bytes; base.q() is passed so progress gets the size of the arriving
         /// fragment, per the note below.
         /// </summary>
-        public override void CA(int aa, long ab, int ac, byte[] ad)
+        public override void ForwardChunk(int aa, long ab, int ac, byte[] ad)
         {
-            if (allowTransferEventOnly)
+            if (allowTransferEventOnlyFlag)
             {
                 dy();
             }
 
             if (eventSink != null)
             {
-                eventSink.CA(aa, ab, ac, ad);
+                eventSink.ForwardChunk(aa, ab, ac, ad);
             }
 
             // Number of bytes transferred is cumulative and is returned from
