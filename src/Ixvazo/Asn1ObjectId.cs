@@ -7,6 +7,8 @@ namespace Ixvazo
     internal class Asn1ObjectId : Asn1Sequence
     {
         internal string objectId;
+        internal string b { get { return objectId; } set { objectId = value; } }
+        internal string Value { get { return objectId; } set { objectId = value; } }
         public Asn1ObjectId()
         {
             expectedTag = 6;

@@ -822,6 +822,11 @@ namespace Ixvazo {
 
         public Asn1Sequence Parameters = new Asn1Sequence();
 
+        internal Asn1ObjectId y { get { return Oid; } set { Oid = value; } }
+        internal Asn1ObjectId Algorithm { get { return Oid; } set { Oid = value; } }
+        internal Asn1ObjectId AlgorithmOid { get { return Oid; } set { Oid = value; } }
+        internal Asn1Sequence x { get { return Parameters; } set { Parameters = value; } }
+
         public AlgorithmIdentifier2()
         {
             expectedTag = 48;
@@ -1032,6 +1037,12 @@ namespace Ixvazo {
         internal ContentTypeOid ContentType = new ContentTypeOid();
 
         internal ContentAlgorithmIdentifier ContentParameters = new ContentAlgorithmIdentifier();
+
+        internal ContentTypeOid l { get { return ContentType; } set { ContentType = value; } }
+        internal ContentAlgorithmIdentifier x { get { return ContentParameters; } set { ContentParameters = value; } }
+        internal ContentAlgorithmIdentifier EncryptionAlgorithm { get { return ContentParameters; } set { ContentParameters = value; } }
+        internal BerOctetString a { get { return Content; } set { Content = value; } }
+        internal BerOctetString EncryptedData { get { return Content; } set { Content = value; } }
         /// <summary>
         /// A detached content body uses implicit tag [0] primitive (128). The sink constructor
         /// expects a constructed [0] (160) so the payload can be streamed.
