@@ -10,6 +10,8 @@ namespace Ixvazo
         public abstract override void WriteTo(BerCodec codec);
         protected internal abstract Asn1Sequence CreateChild();
         internal ObjectList children = new ObjectList();
+        internal ObjectList y { get { return children; } }
+        internal ObjectList Items { get { return children; } }
         public Asn1Constructed()
         {
             expectedTag = 49;
@@ -17,6 +19,10 @@ namespace Ixvazo
         public void AddChild(Asn1Sequence child)
         {
             children.Add(child);
+        }
+        public void H(Asn1Sequence child)
+        {
+            AddChild(child);
         }
         public int ChildCount()
         {

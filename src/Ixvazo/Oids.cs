@@ -514,6 +514,11 @@ namespace Ixvazo {
             expectedTag = 48;
         }
 
+        public void X(byte[] data)
+        {
+            DecodeComplete(data);
+        }
+
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
@@ -562,6 +567,7 @@ namespace Ixvazo {
     internal sealed class RawNameSequence : Asn1Sequence
     {
         internal byte[] RawBytes;
+        internal byte[] x { get { return RawBytes; } set { RawBytes = value; } }
 
         public override void WriteTo(BerCodec c)
         {
@@ -598,11 +604,14 @@ namespace Ixvazo {
         }
 
         internal RdnSequence Rdns = new RdnSequence();
+        internal RdnSequence l { get { return Rdns; } set { Rdns = value; } }
+        internal RdnSequence Name { get { return Rdns; } set { Rdns = value; } }
     }
 
     internal sealed class RawBitString : Asn1BigInteger
     {
         internal byte[] RawValue;
+        internal byte[] x { get { return RawValue; } set { RawValue = value; } }
 
         public override void WriteTo(BerCodec c)
         {
@@ -632,6 +641,9 @@ namespace Ixvazo {
         internal RawNameSequence IssuerName = new RawNameSequence();
 
         internal RawBitString SerialNumber = new RawBitString();
+
+        internal RawNameSequence x { get { return IssuerName; } set { IssuerName = value; } }
+        internal RawBitString l { get { return SerialNumber; } set { SerialNumber = value; } }
 
         public IssuerAndSerialNumber()
         {
@@ -1549,6 +1561,8 @@ namespace Ixvazo {
         internal Asn1Time First = new Asn1Time();
 
         internal Asn1Time Second = new Asn1Time();
+        internal Asn1Time l { get { return First; } set { First = value; } }
+        internal Asn1Time D { get { return Second; } set { Second = value; } }
         public IntegerPair2()
         {
             expectedTag = 48;

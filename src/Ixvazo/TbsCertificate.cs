@@ -43,6 +43,15 @@ namespace Ixvazo
 
 		internal IndefiniteElement Extensions = new IndefiniteElement();
 
+		internal TaggedContent l { get { return Version; } set { Version = value; } }
+		internal RawBitString b { get { return SerialNumber; } set { SerialNumber = value; } }
+		internal AlgorithmIdentifier2 x { get { return Signature; } set { Signature = value; } }
+		internal RawNameSequence a { get { return Issuer; } set { Issuer = value; } }
+		internal IntegerPair2 fhu { get { return Validity; } set { Validity = value; } }
+		internal RawNameSequence fhv { get { return Subject; } set { Subject = value; } }
+		internal SubjectPublicKeyInfo fhw { get { return SubjectPublicKeyInfo; } set { SubjectPublicKeyInfo = value; } }
+		internal IndefiniteElement p { get { return Extensions; } set { Extensions = value; } }
+
 		public TbsCertificate()
 		{
 			// Constructed SEQUENCE tag (48). Tags 161, 162 and 163 are context tags 1, 2 and 3 of
