@@ -118,6 +118,86 @@ namespace Ixvazo
 			return data;
 		}
 		
+		public string K()
+		{
+			return GetName();
+		}
+
+		public string GetValue()
+		{
+			return GetName();
+		}
+
+		public void SetValue(string text)
+		{
+			SetName(text);
+		}
+
+		public void P(string text)
+		{
+			SetName(text);
+		}
+
+		public bool Y()
+		{
+			return HasChildren();
+		}
+
+		public int O()
+		{
+			return GetChildCount();
+		}
+
+		public int GetSubComponentCount()
+		{
+			return GetChildCount();
+		}
+
+		public Component2 GetSubComponent(int index)
+		{
+			return GetChild(index);
+		}
+
+		public int CountTrimmedSubComponents()
+		{
+			return CountTrailingEmpty();
+		}
+
+		public void AddSubComponent(Component2 child)
+		{
+			AddChild(child);
+		}
+
+		public void m(Component2 child)
+		{
+			AddChild(child);
+		}
+
+		public bool Dw()
+		{
+			return IsEmpty();
+		}
+
+		public FieldDefinitionBase GetDefinition()
+		{
+			return GetSchema();
+		}
+
+		public string S(int index)
+		{
+			return GetValueAt(index);
+		}
+
+		public void SetEndingMode(bool enabled)
+		{
+			SetUseDefaults(enabled);
+		}
+
+		public void SetPreserveEmpty(bool enabled)
+		{
+			SetUseDefaults(enabled);
+		}
+
 		public void SetName(string text)
 		{
 			data = text;
