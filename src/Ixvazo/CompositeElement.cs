@@ -97,6 +97,11 @@ namespace Ixvazo
 			return GetRepetitionValue();
 		}
 
+		public string GetName()
+		{
+			return GetRepetitionValue();
+		}
+
 		public string N()
 		{
 			return GetCurrentSeparator();
