@@ -6,6 +6,7 @@ namespace Ixvazo
 	internal class AlgorithmAndParameters : Asn1Sequence
 	{
 		internal AlgorithmOidIdentifier Algorithm = new AlgorithmOidIdentifier();
+		internal AlgorithmOidIdentifier w { get { return Algorithm; } set { Algorithm = value; } }
 
 		internal Asn1OctetString Parameters = new Asn1OctetString();
 

@@ -198,6 +198,7 @@ namespace Ixvazo
         public virtual void WriteAllBytes(byte[] buffer) { Write(buffer); }
 
         public virtual void ou() { Close(); }
+        public virtual void Dispose() { Close(); }
         public virtual void CloseStream() { Close(); }
 
         public virtual void hA() { Flush(); }

@@ -223,6 +223,16 @@ namespace Ixvazo
 			return MoveFile(source.GetPath(), target.GetPath());
 		}
 
+		public static bool N(string source, string target)
+		{
+			return MoveFile(source, target);
+		}
+
+		public static bool N(FilePath source, FilePath target)
+		{
+			return MoveFile(source, target);
+		}
+
 		/// <summary>
 		/// The path joined to the base path; an absolute path is returned as it is.
 		/// </summary>

@@ -420,6 +420,8 @@ namespace Ixvazo {
         internal AttributeOid AttributeType = new AttributeOid();
 
         internal AttributeValueSet Values = new AttributeValueSet();
+        internal AttributeOid x { get { return AttributeType; } set { AttributeType = value; } }
+        internal AttributeValueSet l { get { return Values; } set { Values = value; } }
         public Attribute()
         {
             expectedTag = 48;
@@ -1598,6 +1600,8 @@ namespace Ixvazo {
         internal Asn1Sequence PublicKey;
 
         internal AlgorithmIdentifier2 Algorithm = new AlgorithmIdentifier2();
+
+        internal AlgorithmIdentifier2 l { get { return Algorithm; } set { Algorithm = value; } }
 
         internal Asn1BitString PublicKeyBits = new Asn1BitString();
         public SubjectPublicKeyInfo()

@@ -46,6 +46,11 @@ namespace Ixvazo
 			K(value);
 		}
 
+		public void I(string value)
+		{
+			K(value);
+		}
+
 		public string F()
 		{
 			return charset;

@@ -4,6 +4,8 @@ internal class ProgressTracker
 {
     internal long Total;
 
+    internal long x { get { return Total; } set { Total = value; } }
+
     private int percent = -1;
 
     public void SetTotal(long total)
