@@ -102,6 +102,11 @@ namespace Ixvazo
 			return GetString(data);
 		}
 
+		public string Decode(byte[] data)
+		{
+			return GetString(data);
+		}
+
 		public string GetString(byte[] data, int offset, int count)
 		{
 			if (data == null || count <= 0)
