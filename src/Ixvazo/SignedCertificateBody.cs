@@ -8,6 +8,8 @@ namespace Ixvazo
 	{
 		internal TbsCertificate TbsCertificate = new TbsCertificate();
 
+		internal TbsCertificate d { get { return TbsCertificate; } set { TbsCertificate = value; } }
+
 		internal AlgorithmIdentifier2 SignatureAlgorithm = new AlgorithmIdentifier2();
 
 		internal Asn1BitString SignatureValue = new Asn1BitString();
