@@ -6,9 +6,9 @@ namespace Ixvazo
 	internal class AlgorithmAndParameters : Asn1Sequence
 	{
 		internal AlgorithmOidIdentifier Algorithm = new AlgorithmOidIdentifier();
+		internal AlgorithmOidIdentifier w { get { return Algorithm; } set { Algorithm = value; } }
 
 		internal Asn1OctetString Parameters = new Asn1OctetString();
-		internal AlgorithmOidIdentifier w { get { return Algorithm; } }
 		internal AlgorithmOidIdentifier EncryptionAlgorithm { get { return Algorithm; } }
 		internal Asn1OctetString l { get { return Parameters; } }
 		internal Asn1OctetString EncryptedData { get { return Parameters; } }

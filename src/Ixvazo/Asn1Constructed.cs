@@ -10,6 +10,8 @@ namespace Ixvazo
         public abstract override void WriteTo(BerCodec codec);
         protected internal abstract Asn1Sequence CreateChild();
         internal ObjectList children = new ObjectList();
+        internal ObjectList y { get { return children; } }
+        internal ObjectList Items { get { return children; } }
         public Asn1Constructed()
         {
             expectedTag = 49;
@@ -24,7 +26,6 @@ namespace Ixvazo
             AddChild(child);
         }
 
-        internal ObjectList y { get { return children; } }
         public int ChildCount()
         {
             return children.w();

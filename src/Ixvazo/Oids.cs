@@ -518,6 +518,11 @@ namespace Ixvazo {
             expectedTag = 48;
         }
 
+        public void X(byte[] data)
+        {
+            DecodeComplete(data);
+        }
+
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
@@ -566,6 +571,7 @@ namespace Ixvazo {
     internal sealed class RawNameSequence : Asn1Sequence
     {
         internal byte[] RawBytes;
+        internal byte[] x { get { return RawBytes; } set { RawBytes = value; } }
 
         public override void WriteTo(BerCodec c)
         {
@@ -609,6 +615,7 @@ namespace Ixvazo {
     internal sealed class RawBitString : Asn1BigInteger
     {
         internal byte[] RawValue;
+        internal byte[] x { get { return RawValue; } set { RawValue = value; } }
 
         public override void WriteTo(BerCodec c)
         {
@@ -638,6 +645,9 @@ namespace Ixvazo {
         internal RawNameSequence IssuerName = new RawNameSequence();
 
         internal RawBitString SerialNumber = new RawBitString();
+
+        internal RawNameSequence x { get { return IssuerName; } set { IssuerName = value; } }
+        internal RawBitString l { get { return SerialNumber; } set { SerialNumber = value; } }
 
         public IssuerAndSerialNumber()
         {
@@ -825,12 +835,13 @@ namespace Ixvazo {
         private bool lengthStateApplied;
 
         internal Asn1ObjectId Oid = new Asn1ObjectId();
-        internal Asn1ObjectId y { get { return Oid; } }
-        internal Asn1ObjectId Algorithm { get { return Oid; } }
-        internal Asn1ObjectId AlgorithmOid { get { return Oid; } }
-        internal Asn1Sequence x { get { return Parameters; } set { Parameters = value; } }
 
         public Asn1Sequence Parameters = new Asn1Sequence();
+
+        internal Asn1ObjectId y { get { return Oid; } set { Oid = value; } }
+        internal Asn1ObjectId Algorithm { get { return Oid; } set { Oid = value; } }
+        internal Asn1ObjectId AlgorithmOid { get { return Oid; } set { Oid = value; } }
+        internal Asn1Sequence x { get { return Parameters; } set { Parameters = value; } }
 
         public AlgorithmIdentifier2()
         {
@@ -1592,6 +1603,8 @@ namespace Ixvazo {
         internal Asn1Sequence PublicKey;
 
         internal AlgorithmIdentifier2 Algorithm = new AlgorithmIdentifier2();
+
+        internal AlgorithmIdentifier2 l { get { return Algorithm; } set { Algorithm = value; } }
 
         internal Asn1BitString PublicKeyBits = new Asn1BitString();
         public SubjectPublicKeyInfo()

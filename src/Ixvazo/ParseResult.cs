@@ -50,6 +50,11 @@ namespace Ixvazo
 			K(value);
 		}
 
+		public void I(string value)
+		{
+			K(value);
+		}
+
 		public string F()
 		{
 			return charset;
@@ -101,6 +106,11 @@ namespace Ixvazo
 			return GetString(data);
 		}
 
+		public string Decode(byte[] data)
+		{
+			return GetString(data);
+		}
+
 		public string GetString(byte[] data, int offset, int count)
 		{
 			if (data == null || count <= 0)
@@ -113,16 +123,6 @@ namespace Ixvazo
 		public string a(byte[] data, int offset, int count)
 		{
 			return GetString(data, offset, count);
-		}
-
-		public string Decode(byte[] data)
-		{
-			return GetString(data);
-		}
-
-		public void I(string value)
-		{
-			K(value);
 		}
 
 		public void X(string value)

@@ -39,19 +39,18 @@ namespace Ixvazo
 
 		internal IndefiniteElement SubjectUniqueId = new IndefiniteElement();
 
-		// The fields under the names the certificate builders use.
-		internal TaggedContent l { get { return Version; } }
-		internal RawBitString b { get { return SerialNumber; } }
-		internal RawNameSequence a { get { return Issuer; } }
-		internal IntegerPair2 fhu { get { return Validity; } }
-		internal RawNameSequence fhv { get { return Subject; } set { Subject = value; } }
-		internal SubjectPublicKeyInfo fhw { get { return SubjectPublicKeyInfo; } set { SubjectPublicKeyInfo = value; } }
-		internal AlgorithmIdentifier2 x { get { return Signature; } }
-		internal IndefiniteElement p { get { return Extensions; } }
-
 		private bool extensionsChecked;
 
 		internal IndefiniteElement Extensions = new IndefiniteElement();
+
+		internal TaggedContent l { get { return Version; } set { Version = value; } }
+		internal RawBitString b { get { return SerialNumber; } set { SerialNumber = value; } }
+		internal AlgorithmIdentifier2 x { get { return Signature; } set { Signature = value; } }
+		internal RawNameSequence a { get { return Issuer; } set { Issuer = value; } }
+		internal IntegerPair2 fhu { get { return Validity; } set { Validity = value; } }
+		internal RawNameSequence fhv { get { return Subject; } set { Subject = value; } }
+		internal SubjectPublicKeyInfo fhw { get { return SubjectPublicKeyInfo; } set { SubjectPublicKeyInfo = value; } }
+		internal IndefiniteElement p { get { return Extensions; } set { Extensions = value; } }
 
 		public TbsCertificate()
 		{
