@@ -13,6 +13,8 @@ namespace Ixvazo
 
 		internal SignedCertificateBody Certificate;
 
+		internal SignedCertificateBody y { get { return Certificate; } }
+
 		internal CertificateCollection ExtendedCertificate;
 
 		internal ByteBuffer2 EncodedBytes = new ByteBuffer2(0);

@@ -234,6 +234,11 @@ namespace Ixvazo
 		/// RSA and DSA sizes round the byte length to a multiple of 8, for example a 257-byte
 		/// modulus gives (257+4)/8*8 = 256, so a leading sign byte is absorbed.
 		/// </summary>
+		public int xb()
+		{
+			return GetKeySize();
+		}
+
 		public int GetKeySize()
 		{
 			if (this.IsRsa())

@@ -65,6 +65,11 @@ namespace Ixvazo
             value = attributeValue;
         }
 
+        public void D(string attributeValue)
+        {
+            SetValue(attributeValue);
+        }
+
         public bool MatchesName(string name)
         {
             if (name.IndexOf(":", StringComparison.Ordinal) > 0)

@@ -1310,6 +1310,11 @@ namespace Ixvazo
 		/// Parses a whole string into a DOM and selects the root. With reset, earlier state is
 		/// flushed and cleared first.
 		/// </summary>
+		public void a(string text, bool requireDom, bool reset)
+		{
+			Parse(text, requireDom, reset);
+		}
+
 		public void Parse(string text, bool requireDom, bool reset)
 		{
 			if (reset)
