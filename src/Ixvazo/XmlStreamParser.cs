@@ -1652,6 +1652,26 @@ namespace Ixvazo
 			}
 		}
 
+		public void Y(string path, TextBuffer output)
+		{
+			ReadTextInto(path, output);
+		}
+
+		public void K(string path, string attributeName, TextBuffer output)
+		{
+			ReadAttributeInto(path, attributeName, output);
+		}
+
+		public string GetSourceText(int start, int end)
+		{
+			return GetRange(start, end);
+		}
+
+		internal string GetAttributeValue(string name, bool ignoreCase)
+		{
+			return FindAttributeValue(name, ignoreCase);
+		}
+
 		public void ReadTextInto(string path, TextBuffer output)
 		{
 			try
