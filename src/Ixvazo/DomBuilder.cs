@@ -8,6 +8,11 @@ namespace Ixvazo
         public const byte SignatureFirst = 7;
         public const byte SignatureSecond = 2;
 
+        public void w(XmlStreamParser parser, string path)
+        {
+            Save(parser, path);
+        }
+
         public void Save(XmlStreamParser parser, string path)
         {
             ByteStream2 stream = null;

@@ -7,6 +7,16 @@ namespace Ixvazo
     {
         internal const int IntSize = 4;
 
+        public void H(XmlStreamParser parser, string path)
+        {
+            Load(parser, path);
+        }
+
+        public void r(XmlStreamParser parser, ByteStream2 stream, bool closeStream)
+        {
+            Load(parser, stream, closeStream);
+        }
+
         public void Load(XmlStreamParser parser, string path)
         {
             ByteStream2 stream = null;
