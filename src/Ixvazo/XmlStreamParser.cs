@@ -1346,6 +1346,16 @@ namespace Ixvazo
 		/// <summary>
 		/// A count past the buffer end is clipped. A null buffer or a negative offset is ignored.
 		/// </summary>
+		public void H(char[] buffer, int offset, int count)
+		{
+			AppendChars(buffer, offset, count);
+		}
+
+		public void N(bool value)
+		{
+			SetTreatEntityAsText(value);
+		}
+
 		public virtual void AppendChars(char[] buffer, int offset, int count)
 		{
 			if (buffer == null || offset < 0)
