@@ -2186,6 +2186,13 @@ namespace Ixvazo {
             }
         }
 
+        // The stream parser reports the stream start, stream end and each stanza under these names.
+        public void @as(string data) { OnStreamStart(data); }
+
+        public void aF(string data) { OnStreamEnd(data); }
+
+        public void aY(string data) { OnStanza(data); }
+
         public void OnStreamStart(string data) {
             OnReplyText(1, data);
             streamId = incomingStream.GetAttribute("id");
