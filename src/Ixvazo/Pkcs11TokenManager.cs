@@ -1569,22 +1569,22 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	public void OnCertificateFound(int f, string description, string manufacturerId, bool hasToken, string tokenLabel, string tokenModel, string tokenSerial)
 	{
-		callback?.l(f, description, manufacturerId, hasToken, tokenLabel, tokenModel, tokenSerial);
+		callback?.Write(f, description, manufacturerId, hasToken, tokenLabel, tokenModel, tokenSerial);
 	}
 
 	public void OnSlotChanged(int f, int state)
 	{
-		callback?.D(f, state);
+		callback?.WriteCodes(f, state);
 	}
 
 	public override void WriteTokenCode(int code, string text)
 	{
-		callback?.l(code, text);
+		callback?.Write(code, text);
 	}
 
 	public void NotifyKeyFound(byte[] id, string label, byte[] value, string keyKind, int keyType, int index)
 	{
-		callback?.l(id, label, value, keyKind, keyType, index);
+		callback?.Write(id, label, value, keyKind, keyType, index);
 	}
 
 	/// <summary>
