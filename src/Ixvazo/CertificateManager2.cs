@@ -868,9 +868,9 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						IContainer p = (IContainer)o;
 						if (p != null) {
 							n.AppendString("");
-							n.AppendPrefixed(p.Parameters().vu().V());
-							n.AppendPrefixed(p.Parameters().vA().V());
-							n.AppendPrefixed(p.Parameters().vn().V());
+							n.AppendPrefixed(p.Parameters().Prime().V());
+							n.AppendPrefixed(p.Parameters().Subprime().V());
+							n.AppendPrefixed(p.Parameters().Generator().V());
 							n.AppendPrefixed(p.PublicValue().V());
 						}
 					} else if (GetKeyAlgorithmId() == 3) {

@@ -4597,7 +4597,7 @@ namespace Ixvazo
 				pemCertificates.Add(StringHelper.wq(StringHelper.Dl((byte[])certificates.U(i), "CERTIFICATE")));
 				pemText += (string)pemCertificates.U(i);
 			}
-			uint result = CertificateEncoding.l(certificate, pemCertificates, crlPath, certificateStore, validationFlags, (clientMode && (validationFlags & 0x80000000L) == 0L) ? serverName : "", (clientMode && pendingSession.IsTls12()) ? tls12SignatureAlgorithms : "", warnings, errors, checkCrl);
+			uint result = CertificateEncoding.VerifyServerCertificate(certificate, pemCertificates, crlPath, certificateStore, validationFlags, (clientMode && (validationFlags & 0x80000000L) == 0L) ? serverName : "", (clientMode && pendingSession.IsTls12()) ? tls12SignatureAlgorithms : "", warnings, errors, checkCrl);
 			if (checkCrl && result == TlsUtilities.ReservedZero)
 			{
 				Log("CRL check OK.");
