@@ -286,9 +286,9 @@ namespace Ixvazo
 			{
 				certificate.SignatureAlgorithm.y.b = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportEcPrivate(), certificate.TbsCertificate.GetEncoded(), GetEcdsaHashNameFromOid(signatureOid));
-				EcdsaSignatureValue ecdsaSignature = new EcdsaSignatureValue();
-				ecdsaSignature.l.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.r.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				IntegerPair ecdsaSignature = new IntegerPair();
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (subject.IsEd())
@@ -350,9 +350,9 @@ namespace Ixvazo
 			else if (keyPair.IsEc())
 			{
 				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.y.GetEncoded(), GetEcdsaHashNameFromOid(request.l.y.b));
-				var ecdsaSignature = new EcdsaSignatureValue();
-				ecdsaSignature.l.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.r.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				var ecdsaSignature = new IntegerPair();
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (keyPair.IsEd())
