@@ -31,9 +31,31 @@ namespace Ixvazo
             AppendRange(data, offset, count);
         }
 
-        private static Encoding TextEncoding
+        private Encoding charset;
+
+        private Encoding TextEncoding
         {
-            get { return Encoding.GetEncoding(0); }
+            get { return charset != null ? charset : Encoding.GetEncoding(0); }
+        }
+
+        /// <summary>
+        /// Sets the charset used by the text members from here on. A blank or unknown name selects
+        /// the platform default encoding.
+        /// </summary>
+        internal void X(string charsetName)
+        {
+            charset = null;
+            if (charsetName == null || charsetName.Length == 0)
+            {
+                return;
+            }
+            try
+            {
+                charset = Encoding.GetEncoding(charsetName);
+            }
+            catch (ArgumentException)
+            {
+            }
         }
 
         private void EnsureCapacity(int needed)
@@ -65,6 +87,11 @@ namespace Ixvazo
         }
 
         internal int Size()
+        {
+            return length;
+        }
+
+        internal int GetSize()
         {
             return length;
         }
@@ -197,6 +224,19 @@ namespace Ixvazo
         internal ByteBuffer2 Write(byte[] data, int start, int end)
         {
             return I(data, start, end);
+        }
+
+        /// <summary>
+        /// Appends count bytes of data from offset.
+        /// </summary>
+        internal ByteBuffer2 H(byte[] data, int offset, int count)
+        {
+            return AppendRange(data, offset, count);
+        }
+
+        internal ByteBuffer2 WriteRange(byte[] data, int offset, int count)
+        {
+            return AppendRange(data, offset, count);
         }
 
         /// <summary>
