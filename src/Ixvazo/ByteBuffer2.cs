@@ -303,6 +303,36 @@ namespace Ixvazo
             return ba(value);
         }
 
+        internal ByteBuffer2 WriteByte(int value)
+        {
+            return ba(value);
+        }
+
+        /// <summary>
+        /// Appends the low count bytes of the value, most significant first.
+        /// </summary>
+        internal ByteBuffer2 AppendByte(int value, int count)
+        {
+            for (int shift = (count - 1) * 8; shift >= 0; shift -= 8)
+            {
+                ba(value >> shift);
+            }
+            return this;
+        }
+
+        internal ByteBuffer2 WriteString(string text)
+        {
+            return j(text);
+        }
+
+        /// <summary>
+        /// Appends the number as decimal text.
+        /// </summary>
+        internal ByteBuffer2 Q(long value)
+        {
+            return j(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         // Reading
 
         internal byte bj(int index)
@@ -315,6 +345,11 @@ namespace Ixvazo
         }
 
         internal byte ByteAt(int index)
+        {
+            return bj(index);
+        }
+
+        internal byte GetByte(int index)
         {
             return bj(index);
         }
@@ -509,6 +544,25 @@ namespace Ixvazo
         /// <summary>
         /// Byte-wise equality; two nulls are equal.
         /// </summary>
+        /// <summary>
+        /// Whether count bytes of first from firstOffset equal those of second from secondOffset.
+        /// </summary>
+        internal static bool RegionMatches(byte[] first, int firstOffset, byte[] second, int secondOffset, int count)
+        {
+            if (firstOffset < 0 || secondOffset < 0 || firstOffset + count > first.Length || secondOffset + count > second.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < count; i++)
+            {
+                if (first[firstOffset + i] != second[secondOffset + i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         internal static bool AreEqual(byte[] first, byte[] second)
         {
             if (first == null || second == null)
