@@ -182,6 +182,23 @@ namespace Ixvazo
             return head;
         }
 
+        // EnsureSlotValue consumes a prefix under these names: the length, clearing when all of it
+        // was consumed, and dropping the consumed bytes otherwise.
+        internal int GetCurrent()
+        {
+            return j();
+        }
+
+        internal void Advance()
+        {
+            g();
+        }
+
+        internal void SetCurrent(int count)
+        {
+            Ul(count);
+        }
+
         /// <summary>
         /// Drops the first count bytes.
         /// </summary>
