@@ -469,7 +469,7 @@ if(aa>0&&AdvanceRing(scanPosition,-readStart)==aa)
 if(userBuffer!=null)
 {
 t=userBuffer;
-channel.dqx=aa;
+channel.ReceivedLength=aa;
 }
 else
 t=new byte[aa];
@@ -489,7 +489,7 @@ int ad=AdvanceRing(ab,-readStart)-p;
 if(userBuffer!=null)
 {
 t=userBuffer;
-channel.dqx=ad;
+channel.ReceivedLength=ad;
 }
 else
 t=new byte[ad];
@@ -551,7 +551,7 @@ int p=AdvanceRing(scanPosition,-readStart)-1;
 if(userBuffer!=null)
 {
 f=userBuffer;
-channel.dqx=p;
+channel.ReceivedLength=p;
 }
 else
 f=new byte[p];
@@ -582,7 +582,7 @@ if(AdvanceRing(writePosition,-readStart)>=e)
 if(userBuffer!=null)
 {
 c=userBuffer;
-channel.dqx=e;
+channel.ReceivedLength=e;
 }
 else
 c=new byte[e];
@@ -597,7 +597,7 @@ int f=AdvanceRing(writePosition,-readStart);
 if(userBuffer!=null)
 {
 c=userBuffer;
-channel.dqx=f;
+channel.ReceivedLength=f;
 }
 else
 c=new byte[f];
@@ -783,7 +783,7 @@ f=IsPlatformSecurityEnabled();
 if(f!=null)
 {
 readStart=scanPosition;
-channel.OnDataReceived(f==userBuffer?channel.dqx:f.Length);
+channel.OnDataReceived(f==userBuffer?channel.ReceivedLength:f.Length);
 NotifyLine(f,true);
 continue;
 }
@@ -795,7 +795,7 @@ f=ReadDelimited(delimiter,ref p);
 if(f!=null)
 {
 readStart=scanPosition;
-channel.OnDataReceived(f==userBuffer?channel.dqx:f.Length);
+channel.OnDataReceived(f==userBuffer?channel.ReceivedLength:f.Length);
 NotifyLine(f,p);
 continue;
 }
@@ -804,7 +804,7 @@ f=ReadAvailable();
 if(f!=null)
 {
 readStart=scanPosition;
-channel.OnDataReceived(f==userBuffer?channel.dqx:f.Length);
+channel.OnDataReceived(f==userBuffer?channel.ReceivedLength:f.Length);
 NotifyLine(f,false);
 continue;
 }
@@ -885,23 +885,23 @@ channel.OnRemoteHostDisconnected(c);
 public virtual void NotifyClosed(PgpException c)
 {
 if(channel!=null)
-channel.MU(c);
+channel.OnSocketClosed(c);
 }
 public virtual void NotifyLine(byte[] c,bool e)
 {
-channel.C(c,e);
+channel.OnSocketData(c,e);
 }
 public virtual void ReportError(PgpException c)
 {
-channel.Mh(c);
+channel.OnSocketError(c);
 }
 public virtual void NotifyConnected()
 {
-channel.Im();
+channel.OnReadyToSend();
 }
 public virtual void NotifyWouldBlock()
 {
-channel.Iu();
+channel.ClearSecureFlag();
 }
 public virtual void NotifyMessage(int c,byte[] e)
 {

@@ -139,13 +139,13 @@ namespace Ixvazo
 							switch (tempAction)
 							{
 									case ActionMe:
-											this.connection.ME(this.text);
+											this.connection.ForwardMessage(this.text);
 											break;
 									case ActionFile:
-											this.connection.K(this.fileData, this.fileName, this.fileKey, this.text, this.flags);
+											this.connection.ForwardBlob(this.fileData, this.fileName, this.fileKey, this.text, this.flags);
 											break;
 									case ActionJ:
-											this.connection.j(this.error, this.state, this.data);
+											this.connection.OnSslComplete(this.error, this.state, this.data);
 											break;
 									case ActionHandshakeDone:
 											this.connection.OnSslHandshakeDone(this.error);
@@ -154,7 +154,7 @@ namespace Ixvazo
 											this.connection.ReportConnectionResult(this.error);
 											break;
 									case ActionZ:
-											this.connection.Z(this.endpoint, this.error);
+											this.connection.FirtorleLixionStatus(this.endpoint, this.error);
 											break;
 									case ActionDisconnection:
 											this.connection.ReportDisconnection(this.error);

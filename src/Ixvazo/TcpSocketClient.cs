@@ -742,10 +742,10 @@ namespace Ixvazo
                 int offset = writePosition;
                 if (filter != null)
                 {
-                    if (filter.Ji())
+                    if (filter.HasPendingInput())
                     {
                         // TLS has been established.
-                        int len = filter.bs(buffer, offset, count);
+                        int len = filter.ReadBufferedInput(buffer, offset, count);
                         channel.SendRange(1, buffer, offset, len);
                         writePosition = AdvanceRing(writePosition, len);
                         dataAvailable = true;
