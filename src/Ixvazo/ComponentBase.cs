@@ -297,7 +297,7 @@ namespace Ixvazo
 			SchemaConverter2 converter = new SchemaConverter2();
 			converter.SetLoopMarker(xsdLoopIdentifier);
 			converter.SetRootElementName(xsdRootElement);
-			converter.ConvertFile(schemaPath).GetDocument().Save(outputPath);
+			converter.ConvertFile(schemaPath).IsSkipped().BuildDomFrom(outputPath);
 		}
 		
 		public string GetJsonOutput()
