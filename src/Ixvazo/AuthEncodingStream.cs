@@ -1,0 +1,452 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Ixvazo
+{
+	/// <summary>
+	/// Encoder and decoder for the coding formats listed in Transcoder (0 UUencode, 1 Base64, 2
+	/// quoted-printable, 3 URL, 4 JIS, 5 yEnc, 6 MD5, 7 SHA1, 8 hex, 9 HTML, 10 HMAC, 11 UTF-8,
+	/// 12 UTF-7, 13 Base32, 14 base64url, 15 SHA256, 16 Punycode). Plain data is fed with H or U,
+	/// encoded data with N or E; j encodes the plain data into O, g decodes the encoded data into X.
+	/// When an input stream is set with a, j and g read it instead, and write to the output stream
+	/// set with r when there is one. Hash formats only encode, and give the raw digest.
+	/// </summary>
+	internal sealed class AuthEncodingStream : IDisposable
+	{
+		private int format;
+		private int lineLength = 76;
+		private bool lineBreaks = true;
+		private bool padding = true;
+		private bool upperHex = true;
+		private bool ignoreInvalidQP = true;
+		private string fileName = "";
+		private string fileMode = "0644";
+		private byte[] hmacKey = new byte[0];
+		private byte[] decoded = new byte[0];
+		private byte[] encoded = new byte[0];
+		public ByteStream2 Input;
+		public ByteStream2 Output;
+
+		static AuthEncodingStream()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
+
+		/// <summary>Callers lock the instance themselves; events and syncLock are not used.</summary>
+		public AuthEncodingStream(IOffsetWriter events, object syncLock)
+		{
+		}
+
+		public void Dispose()
+		{
+			decoded = encoded = new byte[0];
+			Input = Output = null;
+		}
+
+		public void Dy(int value) { format = value; }
+		public void SetMode(int value) { Dy(value); }
+		/// <summary>Line length of the encoded output (Base64, Base32, QP, yEnc).</summary>
+		public void DD(int value) { lineLength = value; }
+		/// <summary>Whether encoded output is broken into lines of DD characters.</summary>
+		public void Ds(bool value) { lineBreaks = value; }
+		public void SetLineBreaks(bool value) { Ds(value); }
+		public void SetLineWrapping(bool value) { Ds(value); }
+		/// <summary>Whether base64url output keeps its '=' padding (JOSE wants it off).</summary>
+		public void DM(bool value) { padding = value; }
+		/// <summary>Upper-case (true, the default) or lower-case hex digits.</summary>
+		public void De(bool value) { upperHex = value; }
+
+		public void H(byte[] data) { decoded = data ?? new byte[0]; }
+		public void SetInput(byte[] data) { H(data); }
+		public void LoadPlain(byte[] data) { H(data); }
+		public void U(byte[] data, int offset, int length) { H(StringHelper.a(data, offset, length)); }
+		public void N(byte[] data) { encoded = data ?? new byte[0]; }
+		public void LoadEncoded(byte[] data) { N(data); }
+		public void E(byte[] data, int offset, int length) { N(StringHelper.a(data, offset, length)); }
+		public byte[] X() { return decoded; }
+		public byte[] GetDecoded() { return X(); }
+		public byte[] O() { return encoded; }
+		public byte[] GetOutput() { return O(); }
+		public byte[] GetEncoded() { return O(); }
+		public void a(ByteStream2 input) { Input = input; }
+		public void r(ByteStream2 output) { Output = output; }
+
+		/// <summary>1 decodes, 2 encodes.</summary>
+		public void DX(int operation)
+		{
+			if (operation == 1) g();
+			else if (operation == 2) j();
+		}
+		public void Encode(int operation) { DX(operation); }
+
+		public void j()
+		{
+			byte[] result = EncodeBytes(Input != null ? ReadAll(Input) : decoded);
+			if (Output != null) { Output.Write(result); Output.Flush(); }
+			else encoded = result;
+		}
+		public void EncodeAll() { j(); }
+
+		public void g()
+		{
+			byte[] result = DecodeBytes(Input != null ? ReadAll(Input) : encoded);
+			if (Output != null) { Output.Write(result); Output.Flush(); }
+			else decoded = result;
+		}
+		public void DecodeAll() { g(); }
+
+		public void EncodeBase64() { Dy(1); j(); }
+		public void DecodeBase64() { Dy(1); g(); }
+		public void EncodeQuotedPrintable() { Dy(2); j(); }
+		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; Dy(2); g(); }
+		public void DecodeUuencode() { Dy(0); g(); }
+
+		/// <summary>
+		/// Reads lines from Input up to and including the "begin MODE NAME" line, and keeps the mode
+		/// and the file name. The body after it is left for DecodeUuencode.
+		/// </summary>
+		public void ReadUuencodeHeader()
+		{
+			while (true)
+			{
+				StringBuilder line = new StringBuilder();
+				int c;
+				while ((c = Input.ReadByte()) >= 0 && c != '\n') if (c != '\r') line.Append((char)c);
+				string text = line.ToString();
+				if (text.StartsWith("begin ", StringComparison.Ordinal))
+				{
+					string[] parts = text.Split(new char[] { ' ' }, 3);
+					fileMode = parts[1];
+					fileName = parts.Length > 2 ? parts[2] : "";
+					return;
+				}
+				if (c < 0) throw new PgpException("No uuencode begin line found.");
+			}
+		}
+
+		/// <summary>Value of the two hex digits at data[position].</summary>
+		public static byte V(byte[] data, int position)
+		{
+			return (byte)(HexDigit(data[position]) << 4 | HexDigit(data[position + 1]));
+		}
+
+		/// <summary>Hex text of data, upper- or lower-case.</summary>
+		public static byte[] r(byte[] data, bool upper)
+		{
+			string digits = upper ? "0123456789ABCDEF" : "0123456789abcdef";
+			byte[] result = new byte[data.Length * 2];
+			for (int i = 0; i < data.Length; i++)
+			{
+				result[2 * i] = (byte)digits[data[i] >> 4];
+				result[2 * i + 1] = (byte)digits[data[i] & 15];
+			}
+			return result;
+		}
+
+		/// <summary>Hex text of the MD5 digest of data.</summary>
+		public static byte[] Digest(byte[] data, bool upper)
+		{
+			return r(MD5.HashData(data), upper);
+		}
+
+		private static int HexDigit(int c)
+		{
+			return c <= '9' ? c - '0' : (c | 0x20) - 'a' + 10;
+		}
+
+		private static byte[] ReadAll(ByteStream2 input)
+		{
+			MemoryStream all = new MemoryStream();
+			byte[] chunk = new byte[4096];
+			int count;
+			while ((count = input.Read(chunk)) > 0) all.Write(chunk, 0, count);
+			return all.ToArray();
+		}
+
+		private byte[] EncodeBytes(byte[] data)
+		{
+			switch (format)
+			{
+			case 0: return EncodeUu(data);
+			case 1: return Ascii(Wrap(Convert.ToBase64String(data)));
+			case 2: return EncodeQp(data);
+			case 3: return Ascii(WebUtility.UrlEncode(Encoding.UTF8.GetString(data)));
+			case 4: return Encoding.GetEncoding(50220).GetBytes(Encoding.UTF8.GetString(data));
+			case 5: return EncodeYenc(data);
+			case 6: return MD5.HashData(data);
+			case 7: return SHA1.HashData(data);
+			case 8: return r(data, upperHex);
+			case 9: return Ascii(HtmlEncode(Encoding.UTF8.GetString(data)));
+			case 10: return HMACSHA1.HashData(hmacKey, data);
+			case 11: return Encoding.UTF8.GetBytes(Encoding.Latin1.GetString(data));
+			case 12: return new UTF7Encoding().GetBytes(Encoding.UTF8.GetString(data));
+			case 13: return Ascii(Wrap(Base32(data)));
+			case 14:
+				string text = Convert.ToBase64String(data).Replace('+', '-').Replace('/', '_');
+				return Ascii(Wrap(padding ? text : text.TrimEnd('=')));
+			case 15: return SHA256.HashData(data);
+			case 16: return Ascii(new IdnMapping().GetAscii(Encoding.UTF8.GetString(data)));
+			}
+			throw new PgpException("The Enum value '" + format.ToString() + "' is invalid.");
+		}
+
+		private byte[] DecodeBytes(byte[] data)
+		{
+			try
+			{
+				switch (format)
+				{
+				case 0: return DecodeUu(data);
+				case 1: return FromBase64(Encoding.Latin1.GetString(data));
+				case 2: return DecodeQp(data);
+				case 3: return Encoding.UTF8.GetBytes(WebUtility.UrlDecode(Encoding.Latin1.GetString(data)));
+				case 4: return Encoding.UTF8.GetBytes(Encoding.GetEncoding(50220).GetString(data));
+				case 5: return DecodeYenc(data);
+				case 8: return FromHex(data);
+				case 9: return Encoding.UTF8.GetBytes(WebUtility.HtmlDecode(Encoding.UTF8.GetString(data)));
+				case 11: return Encoding.Latin1.GetBytes(Encoding.UTF8.GetString(data));
+				case 12: return Encoding.UTF8.GetBytes(new UTF7Encoding().GetString(data));
+				case 13: return FromBase32(Encoding.Latin1.GetString(data));
+				case 14: return FromBase64(Encoding.Latin1.GetString(data).Replace('-', '+').Replace('_', '/'));
+				case 16: return Encoding.UTF8.GetBytes(new IdnMapping().GetUnicode(Encoding.Latin1.GetString(data)));
+				}
+			}
+			catch (FormatException ex)
+			{
+				throw new PgpException(ex);
+			}
+			catch (ArgumentException ex)
+			{
+				throw new PgpException(ex);
+			}
+			throw new PgpException("Cannot decode in coding format " + format.ToString() + ".");
+		}
+
+		private static byte[] Ascii(string text) { return Encoding.ASCII.GetBytes(text); }
+
+		private string Wrap(string text)
+		{
+			if (!lineBreaks || lineLength <= 0 || text.Length <= lineLength) return text;
+			StringBuilder result = new StringBuilder();
+			for (int i = 0; i < text.Length; i += lineLength)
+			{
+				if (i > 0) result.Append("\r\n");
+				result.Append(text, i, Math.Min(lineLength, text.Length - i));
+			}
+			return result.ToString();
+		}
+
+		private static byte[] FromBase64(string text)
+		{
+			StringBuilder clean = new StringBuilder();
+			foreach (char c in text) if (!char.IsWhiteSpace(c) && c != '=') clean.Append(c);
+			while (clean.Length % 4 != 0) clean.Append('=');
+			return Convert.FromBase64String(clean.ToString());
+		}
+
+		private static byte[] FromHex(byte[] data)
+		{
+			MemoryStream result = new MemoryStream();
+			int high = -1;
+			foreach (byte b in data)
+			{
+				if (b == ' ' || b == '\t' || b == '\r' || b == '\n') continue;
+				if (!Uri.IsHexDigit((char)b)) throw new PgpException("Invalid hex character.");
+				if (high < 0) high = HexDigit(b);
+				else { result.WriteByte((byte)(high << 4 | HexDigit(b))); high = -1; }
+			}
+			if (high >= 0) throw new PgpException("Odd number of hex digits.");
+			return result.ToArray();
+		}
+
+		private const string Base32Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
+
+		private static string Base32(byte[] data)
+		{
+			StringBuilder result = new StringBuilder();
+			int buffer = 0, bits = 0;
+			foreach (byte b in data)
+			{
+				buffer = buffer << 8 | b;
+				bits += 8;
+				while (bits >= 5) { result.Append(Base32Alphabet[buffer >> (bits - 5) & 31]); bits -= 5; }
+			}
+			if (bits > 0) result.Append(Base32Alphabet[buffer << (5 - bits) & 31]);
+			while (result.Length % 8 != 0) result.Append('=');
+			return result.ToString();
+		}
+
+		private static byte[] FromBase32(string text)
+		{
+			MemoryStream result = new MemoryStream();
+			int buffer = 0, bits = 0;
+			foreach (char c in text.ToUpperInvariant())
+			{
+				if (c == '=' || char.IsWhiteSpace(c)) continue;
+				int value = Base32Alphabet.IndexOf(c);
+				if (value < 0) throw new PgpException("Invalid base32 character.");
+				buffer = buffer << 5 | value;
+				bits += 5;
+				if (bits >= 8) { result.WriteByte((byte)(buffer >> (bits - 8))); bits -= 8; }
+			}
+			return result.ToArray();
+		}
+
+		private byte[] EncodeQp(byte[] data)
+		{
+			StringBuilder result = new StringBuilder();
+			int column = 0;
+			for (int i = 0; i < data.Length; i++)
+			{
+				byte b = data[i];
+				if (b == '\r' && i + 1 < data.Length && data[i + 1] == '\n')
+				{
+					result.Append("\r\n");
+					column = 0;
+					i++;
+					continue;
+				}
+				bool last = i + 1 == data.Length || data[i + 1] == '\r';
+				string piece = (b >= 33 && b <= 126 && b != '=') || ((b == ' ' || b == '\t') && !last)
+					? ((char)b).ToString() : "=" + ((int)b).ToString("X2");
+				if (column + piece.Length > 75)
+				{
+					result.Append("=\r\n");
+					column = 0;
+				}
+				result.Append(piece);
+				column += piece.Length;
+			}
+			return Ascii(result.ToString());
+		}
+
+		private byte[] DecodeQp(byte[] data)
+		{
+			MemoryStream result = new MemoryStream();
+			for (int i = 0; i < data.Length; i++)
+			{
+				byte b = data[i];
+				if (b != '=')
+				{
+					result.WriteByte(b);
+					continue;
+				}
+				if (i + 1 < data.Length && data[i + 1] == '\n') { i++; continue; }
+				if (i + 2 < data.Length && data[i + 1] == '\r' && data[i + 2] == '\n') { i += 2; continue; }
+				if (i + 2 < data.Length && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
+				{
+					result.WriteByte(V(data, i + 1));
+					i += 2;
+					continue;
+				}
+				if (!ignoreInvalidQP) throw new PgpException("Invalid quoted-printable encoding.");
+				result.WriteByte(b);
+			}
+			return result.ToArray();
+		}
+
+		private static char UuChar(int value) { return (value & 63) == 0 ? '`' : (char)((value & 63) + 32); }
+
+		private byte[] EncodeUu(byte[] data)
+		{
+			StringBuilder result = new StringBuilder("begin " + fileMode + " " + fileName + "\r\n");
+			for (int start = 0; start < data.Length; start += 45)
+			{
+				int count = Math.Min(45, data.Length - start);
+				result.Append(UuChar(count));
+				for (int i = start; i < start + count; i += 3)
+				{
+					int b0 = data[i], b1 = i + 1 < data.Length ? data[i + 1] : 0, b2 = i + 2 < data.Length ? data[i + 2] : 0;
+					result.Append(UuChar(b0 >> 2)).Append(UuChar(b0 << 4 | b1 >> 4)).Append(UuChar(b1 << 2 | b2 >> 6)).Append(UuChar(b2));
+				}
+				result.Append("\r\n");
+			}
+			result.Append("`\r\nend\r\n");
+			return Ascii(result.ToString());
+		}
+
+		private byte[] DecodeUu(byte[] data)
+		{
+			MemoryStream result = new MemoryStream();
+			foreach (string raw in Encoding.Latin1.GetString(data).Split('\n'))
+			{
+				string line = raw.TrimEnd('\r');
+				if (line.StartsWith("begin ", StringComparison.Ordinal) || line.Length == 0) continue;
+				if (line == "end") break;
+				int count = line[0] - 32 & 63;
+				for (int i = 1, done = 0; done < count; i += 4)
+				{
+					int[] v = new int[4];
+					for (int k = 0; k < 4; k++) v[k] = i + k < line.Length ? line[i + k] - 32 & 63 : 0;
+					int[] bytes = { v[0] << 2 | v[1] >> 4, v[1] << 4 | v[2] >> 2, v[2] << 6 | v[3] };
+					for (int k = 0; k < 3 && done < count; k++, done++) result.WriteByte((byte)bytes[k]);
+				}
+			}
+			return result.ToArray();
+		}
+
+		private byte[] EncodeYenc(byte[] data)
+		{
+			int width = lineLength > 0 ? lineLength : 128;
+			MemoryStream result = new MemoryStream();
+			byte[] head = Ascii("=ybegin line=" + width.ToString() + " size=" + data.Length.ToString() + " name=" + fileName + "\r\n");
+			result.Write(head, 0, head.Length);
+			int column = 0;
+			foreach (byte b in data)
+			{
+				byte c = (byte)(b + 42);
+				if (c == 0 || c == '\n' || c == '\r' || c == '=')
+				{
+					result.WriteByte((byte)'=');
+					c = (byte)(c + 64);
+					column++;
+				}
+				result.WriteByte(c);
+				if (++column >= width)
+				{
+					result.WriteByte((byte)'\r');
+					result.WriteByte((byte)'\n');
+					column = 0;
+				}
+			}
+			byte[] tail = Ascii((column > 0 ? "\r\n" : "") + "=yend size=" + data.Length.ToString() + "\r\n");
+			result.Write(tail, 0, tail.Length);
+			return result.ToArray();
+		}
+
+		private static byte[] DecodeYenc(byte[] data)
+		{
+			MemoryStream result = new MemoryStream();
+			bool lineStart = true;
+			for (int i = 0; i < data.Length; i++)
+			{
+				byte b = data[i];
+				if (lineStart && b == '=' && i + 1 < data.Length && data[i + 1] == 'y')
+				{
+					while (i < data.Length && data[i] != '\n') i++;
+					continue;
+				}
+				lineStart = b == '\n';
+				if (b == '\r' || b == '\n') continue;
+				if (b == '=' && i + 1 < data.Length) b = (byte)(data[++i] - 64);
+				result.WriteByte((byte)(b - 42));
+			}
+			return result.ToArray();
+		}
+
+		private static string HtmlEncode(string text)
+		{
+			StringBuilder result = new StringBuilder();
+			foreach (char c in WebUtility.HtmlEncode(text))
+			{
+				if (c < 128) result.Append(c);
+				else result.Append("&#").Append(((int)c).ToString()).Append(';');
+			}
+			return result.ToString();
+		}
+	}
+}
