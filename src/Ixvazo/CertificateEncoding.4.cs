@@ -88,13 +88,13 @@ namespace Ixvazo
 
             // do parse.
             csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.y.l)));
-            csr.GetCertificate().wp(true);
-            csr.GetCertificate().wu(req.y.y.x.ToString() ?? "");
-            csr.GetCertificate().E(GetSignatureAlgorithmName(req.l.y.b));
-            csr.GetCertificate().a(ToDistinguishedName(req.y.x.l));
-            csr.GetCertificate().w(FormatDistinguishedName(req.y.x.l, true));
+            csr.GetCertificate().SetSecure(true);
+            csr.GetCertificate().SetSessionId(req.y.y.x.ToString() ?? "");
+            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.l.y.b));
+            csr.GetCertificate().SetResource(ToDistinguishedName(req.y.x.l));
+            csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.y.x.l, true));
             attr = ToExtensionList(ParseCertificateExtensions(req.y.fiw));
-            csr.GetCertificate().F(attr);
+            csr.GetCertificate().SetCertificateStore(attr);
 
             if (info != null && info.Length > 0)
             {
