@@ -724,7 +724,7 @@ namespace Ixvazo {
         }
 
         private byte[] BuildKeyBlob(byte[] x, byte[] y, byte[] d, bool isPrivate, bool forAgreement) {
-            TextBuffer2 blob = new TextBuffer2();
+            TextBuffer blob = new TextBuffer();
             blob.Append("EC");
             blob.Append((forAgreement == true) ? 'K' : 'S');
             int size = key.GetKeySize();

@@ -8,7 +8,7 @@ namespace Ixvazo
 	/// Domain parameters of a short Weierstrass curve y^2 = x^3 + A x + B over GF(Prime), all
 	/// values big-endian. Curves are looked up by CertificateKey curve id.
 	/// </summary>
-	internal sealed class CurveDefinition
+	internal sealed partial class CurveDefinition
 	{
 		/// <summary>FieldType of a prime field.</summary>
 		public const int PrimeFieldType = 0x6001;

@@ -18,6 +18,16 @@ namespace Ixvazo
 		/// <summary>Message for an all-zero shared secret.</summary>
 		private static readonly string x = "Shared secret is zero";
 
+		/// <summary>A square root of d - 1 = -39082 modulo p, as PowProjective takes it.</summary>
+		private static readonly EdFieldVector byo = SquareRootOf(EdFieldVector.Prime - 39082);
+
+		private static EdFieldVector SquareRootOf(Numeric value)
+		{
+			EdFieldVector root = new EdFieldVector();
+			root.SetNumeric(Numeric.ModPow(value, (EdFieldVector.Prime + 1) >> 2, EdFieldVector.Prime));
+			return root;
+		}
+
 		private static Numeric P448
 		{
 			get { return EdFieldVector.Prime; }
@@ -118,6 +128,14 @@ namespace Ixvazo
 			return Numeric.Remainder(c.ToNumeric(), P448).IsZero ? 1 : 0;
 		}
 
+		/// <summary>1 when e and f are equal modulo p, otherwise 0.</summary>
+		public static int ElementsEqual(EdFieldVector e, EdFieldVector f)
+		{
+			EdFieldVector difference = null;
+			wu(ref difference, e, f);
+			return Dl(difference);
+		}
+
 		/// <summary>Sets c to one.</summary>
 		public static void U(EdFieldVector c)
 		{
@@ -210,6 +228,44 @@ namespace Ixvazo
 		{
 			Numeric value = ScalarValue(c, d) + ScalarValue(e, f) * ScalarValue(g, h);
 			StoreScalar(ref c, Numeric.Remainder(value, Ed448Order));
+		}
+
+		/// <summary>c = -c modulo the Ed448 group order, reading the first d words.</summary>
+		public static void ReduceWords(ref uint[] c, int d)
+		{
+			Numeric value = Numeric.Remainder(ScalarValue(c, d), Ed448Order);
+			StoreScalar(ref c, value.IsZero ? value : Ed448Order - value);
+		}
+
+		/// <summary>
+		/// c = the first d words of e plus the f words of g from offset h, each of those ANDed with
+		/// mask; returns the carry out of word d - 1.
+		/// </summary>
+		public static int SubtractWords(ref uint[] c, uint[] e, int d, uint[] g, int h, int f, int mask)
+		{
+			ulong carry = 0;
+			uint[] result = new uint[d];
+			for (int index = 0; index < d; index++)
+			{
+				carry += e[index];
+				if (index < f)
+				{
+					carry += g[h + index] & (uint)mask;
+				}
+				result[index] = (uint)carry;
+				carry >>= 32;
+			}
+			System.Array.Copy(result, 0, c, 0, d);
+			return (int)carry;
+		}
+
+		/// <summary>
+		/// c = (e * 2^(32 d) + the first d words of c) modulo the Ed448 group order, e being the
+		/// carry word left above c.
+		/// </summary>
+		public static void AddOrderConditional(ref uint[] c, int d, uint e)
+		{
+			StoreScalar(ref c, Numeric.Remainder(((Numeric)e << (32 * d)) + ScalarValue(c, d), Ed448Order));
 		}
 
 		/// <summary>Writes the first f bytes of the little-endian form of e into c.</summary>

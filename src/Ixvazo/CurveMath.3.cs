@@ -37,5 +37,18 @@ namespace Ixvazo
 			}
 			AssignProjectivePoint(ref c, result);
 		}
+
+		/// <summary>
+		/// c = e times c plus g times the base point; f and h give the bit lengths of the scalars.
+		/// </summary>
+		public static void DoubleScalarMultiply(Ed448Point c, uint[] e, int f, uint[] g, int h)
+		{
+			ScalarMultiplyProjective(ref c, e);
+			Ed448Point product = new Ed448Point();
+			MultiplyBasePoint(ref product, g, h);
+			Ed448Scalar addend = new Ed448Scalar();
+			PrepareBufferedFromProjective(ref addend, product);
+			AddBufferedPointA(ref c, addend);
+		}
 	}
 }
