@@ -3,7 +3,7 @@ using System;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Wraps KeyEngine. Setters convert PgpException into CryptoException; getters pass values
+	/// Wraps NtlmAuthenticator. Setters convert PgpException into CryptoException; getters pass values
 	/// through unwrapped.
 	/// </summary>
 	internal class KeyManager : ITextWriter, IDisposable
@@ -13,7 +13,7 @@ namespace Ixvazo
 		/// </summary>
 		public const int NtlmV1 = 1;
 		public const int NtlmV2 = 2;
-		private KeyEngine engine;
+		private NtlmAuthenticator engine;
 		private IHeaderWriter3 sink;
 		public KeyManager() : this((IHeaderWriter3)null)
 		{
@@ -31,11 +31,11 @@ namespace Ixvazo
 			sink = target;
 			try
 			{
-				engine = new KeyEngine(this, ((owner == null) ? this : owner));
-				engine.K(new byte[0]);
-				engine.H(1);
-				engine.a("");
-				engine.D("");
+				engine = new NtlmAuthenticator(this, ((owner == null) ? this : owner));
+				engine.SetChallengeToken(new byte[0]);
+				engine.SetProtocol(1);
+				engine.SetEncoding("");
+				engine.SetUsername("");
 			}
 			catch (PgpException)
 			{
@@ -58,17 +58,17 @@ namespace Ixvazo
 		}
 		public byte[] GetEncodedKey()
 		{
-			return engine.N();
+			return engine.IsReady();
 		}
 		public byte[] GetKeyData()
 		{
-			return engine.U();
+			return engine.GetConfiguration();
 		}
 		public void SetKeyData(byte[] data)
 		{
 			try
 			{
-				engine.K(data);
+				engine.SetChallengeToken(data);
 			}
 			catch (PgpException ex)
 			{
@@ -79,7 +79,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.K(StringHelper.a(data, offset, length));
+				engine.SetChallengeToken(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -90,7 +90,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.K(TextEncoder.w(text, engine.ht()));
+				engine.SetChallengeToken(TextEncoder.w(text, engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -99,11 +99,11 @@ namespace Ixvazo
 		}
 		public byte[] GetRawKey()
 		{
-			return engine.a();
+			return engine.GetSyncLock();
 		}
 		public int GetNtlmVersionIndex()
 		{
-			return engine.F();
+			return engine.IsWindowsPlatform();
 		}
 		public string GetNtlmVersionName()
 		{
@@ -129,7 +129,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.H(index);
+				engine.SetProtocol(index);
 			}
 			catch (PgpException ex)
 			{
@@ -163,13 +163,13 @@ namespace Ixvazo
 		}
 		public string GetPassword()
 		{
-			return engine.j();
+			return engine.IsLegacyPlatformSecurity();
 		}
 		public void SetPassword(string password)
 		{
 			try
 			{
-				engine.a(password);
+				engine.SetEncoding(password);
 			}
 			catch (PgpException ex)
 			{
@@ -178,13 +178,13 @@ namespace Ixvazo
 		}
 		/// <summary>
 		/// Passing null clears the key info. ResetKeyInfo instead installs a fresh empty
-		/// CertificateManager2, so later engine.C() calls still have an object to work on.
+		/// CertificateManager2, so later engine.GetCharsetModeValue() calls still have an object to work on.
 		/// </summary>
 		public void ClearKeyInfo()
 		{
 			try
 			{
-				engine.Q((CertificateManager2)null);
+				engine.SetCredentials((CertificateManager2)null);
 			}
 			catch (PgpException ex)
 			{
@@ -195,7 +195,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2());
+				engine.SetCredentials(new CertificateManager2());
 			}
 			catch (PgpException ex)
 			{
@@ -206,7 +206,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(encoded));
+				engine.SetCredentials(new CertificateManager2(encoded));
 			}
 			catch (PgpException ex)
 			{
@@ -221,7 +221,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2((encoded != null) ? ((byte[])encoded.Clone()) : null));
+				engine.SetCredentials(new CertificateManager2((encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (PgpException ex)
 			{
@@ -236,7 +236,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, store, storePassword, subject));
+				engine.SetCredentials(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -247,7 +247,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, store, storePassword, subject, option));
+				engine.SetCredentials(new CertificateManager2(storeType, store, storePassword, subject, option));
 			}
 			catch (PgpException ex)
 			{
@@ -258,7 +258,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, store, storePassword, (subjectData != null) ? ((byte[])subjectData.Clone()) : null));
+				engine.SetCredentials(new CertificateManager2(storeType, store, storePassword, (subjectData != null) ? ((byte[])subjectData.Clone()) : null));
 			}
 			catch (PgpException ex)
 			{
@@ -269,7 +269,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
+				engine.SetCredentials(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -280,7 +280,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, option));
+				engine.SetCredentials(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, option));
 			}
 			catch (PgpException ex)
 			{
@@ -291,7 +291,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (subjectData != null) ? ((byte[])subjectData.Clone()) : null));
+				engine.SetCredentials(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (subjectData != null) ? ((byte[])subjectData.Clone()) : null));
 			}
 			catch (PgpException ex)
 			{
@@ -299,24 +299,24 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// Every accessor from here reads from whatever engine.C() currently holds. After
+		/// Every accessor from here reads from whatever engine.GetCharsetModeValue() currently holds. After
 		/// ClearKeyInfo that may be null, and these calls would then fail.
 		/// </summary>
 		public string GetKeyName()
 		{
 			// The public name does not match the member it reads; the behaviour is whatever
 			// GetNotAfter returns.
-			return engine.C().GetNotAfter();
+			return engine.GetCharsetModeValue().GetNotAfter();
 		}
 		public byte[] GetKeyBlob()
 		{
-			return engine.C().GetPublicBytes();
+			return engine.GetCharsetModeValue().GetPublicBytes();
 		}
 		public void SetKeyBlob(byte[] data)
 		{
 			try
 			{
-				engine.C().SetKeyData((data != null) ? ((byte[])data.Clone()) : null);
+				engine.GetCharsetModeValue().SetKeyData((data != null) ? ((byte[])data.Clone()) : null);
 			}
 			catch (PgpException ex)
 			{
@@ -327,7 +327,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetKeyData(StringHelper.a(data, offset, length));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -341,7 +341,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetKeyData(StringHelper.wR(text));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -350,17 +350,17 @@ namespace Ixvazo
 		}
 		public string GetKeyAlgorithm()
 		{
-			return engine.C().GetNotBefore();
+			return engine.GetCharsetModeValue().GetNotBefore();
 		}
 		public string GetKeyCurve()
 		{
-			return engine.C().GetExtKeyUsage();
+			return engine.GetCharsetModeValue().GetExtKeyUsage();
 		}
 		public void SetKeyCurve(string value)
 		{
 			try
 			{
-				engine.C().SetExtKeyUsage(value);
+				engine.GetCharsetModeValue().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -369,31 +369,31 @@ namespace Ixvazo
 		}
 		public string GetKeyFingerprint()
 		{
-			return engine.C().GetMd5Fingerprint();
+			return engine.GetCharsetModeValue().GetMd5Fingerprint();
 		}
 		public string GetKeyFormat()
 		{
-			return engine.C().GetCommonName();
+			return engine.GetCharsetModeValue().GetCommonName();
 		}
 		public string GetKeyUsage()
 		{
-			return engine.C().GetPrivateKeyExport();
+			return engine.GetCharsetModeValue().GetPrivateKeyExport();
 		}
 		public bool IsKeyExportable()
 		{
-			return engine.C().HasPrivateKey();
+			return engine.GetCharsetModeValue().HasPrivateKey();
 		}
 		public string GetKeyHash()
 		{
-			return engine.C().GetPrivateKeyInfo();
+			return engine.GetCharsetModeValue().GetPrivateKeyInfo();
 		}
 		public string GetKeySalt()
 		{
-			return engine.C().GetPrivateKeyExportXml();
+			return engine.GetCharsetModeValue().GetPrivateKeyExportXml();
 		}
 		public string GetKeyIssuer()
 		{
-			return engine.C().GetKeyAlgorithmName();
+			return engine.GetCharsetModeValue().GetKeyAlgorithmName();
 		}
 		/// <summary>
 		/// The value is forwarded to SetStorePasswordIfOpen, so it depends on that method's own
@@ -403,7 +403,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetStorePasswordIfOpen(value);
+				engine.GetCharsetModeValue().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -412,25 +412,25 @@ namespace Ixvazo
 		}
 		public int GetKeyStrength()
 		{
-			return engine.C().GetVersion();
+			return engine.GetCharsetModeValue().GetVersion();
 		}
 		public string GetKeyPadding()
 		{
-			return engine.C().GetSerialNumber();
+			return engine.GetCharsetModeValue().GetSerialNumber();
 		}
 		public string GetKeyMode()
 		{
-			return engine.C().GetSignature();
+			return engine.GetCharsetModeValue().GetSignature();
 		}
 		public byte[] GetKeyCertificate()
 		{
-			return engine.C().GetCertData();
+			return engine.GetCharsetModeValue().GetCertData();
 		}
 		public void SetKeyCertificate(byte[] data)
 		{
 			try
 			{
-				engine.C().SetCertData((data != null) ? ((byte[])data.Clone()) : null);
+				engine.GetCharsetModeValue().SetCertData((data != null) ? ((byte[])data.Clone()) : null);
 			}
 			catch (PgpException ex)
 			{
@@ -441,7 +441,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetCertData(StringHelper.a(data, offset, length));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -452,7 +452,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetCertData(StringHelper.wR(text));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -461,13 +461,13 @@ namespace Ixvazo
 		}
 		public string GetKeyVersion()
 		{
-			return engine.C().GetStorePassword();
+			return engine.GetCharsetModeValue().GetStorePassword();
 		}
 		public void SetKeyVersion(string value)
 		{
 			try
 			{
-				engine.C().SetStorePassword(value);
+				engine.GetCharsetModeValue().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -480,7 +480,7 @@ namespace Ixvazo
 		/// </summary>
 		public int GetStorageIndex()
 		{
-			return engine.C().GetStoreType();
+			return engine.GetCharsetModeValue().GetStoreType();
 		}
 		public string GetStorageName()
 		{
@@ -550,7 +550,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.C().SetStoreType(index);
+				engine.GetCharsetModeValue().SetStoreType(index);
 			}
 			catch (PgpException ex)
 			{
@@ -654,13 +654,13 @@ namespace Ixvazo
 		}
 		public string GetKeyAlias()
 		{
-			return engine.C().GetSubjectNameText();
+			return engine.GetCharsetModeValue().GetSubjectNameText();
 		}
 		public void SetKeyAlias(string value)
 		{
 			try
 			{
-				engine.C().SetKeyAlias(value);
+				engine.GetCharsetModeValue().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -669,29 +669,29 @@ namespace Ixvazo
 		}
 		public string GetKeyContainer()
 		{
-			return engine.C().GetSubjectAltNames();
+			return engine.GetCharsetModeValue().GetSubjectAltNames();
 		}
 		public string GetKeyProvider()
 		{
-			return engine.C().GetSubjectKeyHash();
+			return engine.GetCharsetModeValue().GetSubjectKeyHash();
 		}
 		public string GetKeyUser()
 		{
-			return engine.C().GetSubjectText();
+			return engine.GetCharsetModeValue().GetSubjectText();
 		}
 		public string GetKeyMachine()
 		{
-			return engine.C().GetIssuerHash();
+			return engine.GetCharsetModeValue().GetIssuerHash();
 		}
 		public string GetKeyFile()
 		{
-			return engine.C().GetKeyUsageName();
+			return engine.GetCharsetModeValue().GetKeyUsageName();
 		}
 		public void SetKeyFile(string value)
 		{
 			try
 			{
-				engine.C().SetKeyUsageName(value);
+				engine.GetCharsetModeValue().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -700,13 +700,13 @@ namespace Ixvazo
 		}
 		public int GetKeyLength()
 		{
-			return engine.C().GetKeyUsageFlags();
+			return engine.GetCharsetModeValue().GetKeyUsageFlags();
 		}
 		public void SetKeyLength(int value)
 		{
 			try
 			{
-				engine.C().SetKeyUsageFlags(value);
+				engine.GetCharsetModeValue().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -715,17 +715,17 @@ namespace Ixvazo
 		}
 		public string GetKeyDescription()
 		{
-			return engine.C().GetSignatureAlgorithm();
+			return engine.GetCharsetModeValue().GetSignatureAlgorithm();
 		}
 		public string GetKeyInfo()
 		{
-			return engine.w();
+			return engine.IsPlatformSecurityEnabled();
 		}
 		public void SetKeyInfoName(string value)
 		{
 			try
 			{
-				engine.D(value);
+				engine.SetUsername(value);
 			}
 			catch (PgpException ex)
 			{
@@ -736,7 +736,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return engine.w(value);
+				return engine.ApplyConfig(value);
 			}
 			catch (PgpException ex)
 			{
@@ -747,7 +747,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.L();
+				engine.ThrowPendingErrors();
 			}
 			catch (PgpException ex)
 			{
@@ -758,7 +758,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.g();
+				engine.GetLastError();
 			}
 			catch (PgpException ex)
 			{
@@ -769,7 +769,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.Q();
+				engine.Reset();
 			}
 			catch (PgpException ex)
 			{
