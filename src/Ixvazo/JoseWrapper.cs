@@ -85,21 +85,21 @@ namespace Ixvazo
                 // This puts every string property into a known empty state, every selector to 0,
                 // and the secret to an empty array. With 0 as the default, the initial choices are
                 // A128CBC_HS256, RSA1_5 and HS256.
-                jni.H("");
-                jni.F("");
-                jni.r("");
-                jni.a("");
-                jni.Y("");
-                jni.w("");
-                jni.U("");
-                jni.N(0);
-                jni.lx("");
-                jni.P(0);
+                jni.Audience("");
+                jni.Expiration("");
+                jni.IssuedAt("");
+                jni.SetEncoding("");
+                jni.TokenId("");
+                jni.ApplyConfig("");
+                jni.GetLength("");
+                jni.ProcessingMode(0);
+                jni.EncodedToken("");
+                jni.ProcessingFlags(0);
                 // The secret starts as a zero-length array rather than null.
-                jni.B(new byte[0]);
-                jni.Z("");
-                jni.C("");
-                jni.j(0);
+                jni.Payload(new byte[0]);
+                jni.PassThrough("");
+                jni.KeyId("");
+                jni.EncryptionMode(0);
             } catch (PgpException) {
                 // ignore
             }
@@ -132,7 +132,7 @@ namespace Ixvazo
         public void ResetPrimaryKey()
         {
             try {
-                jni.ll(null);
+                jni.SigningKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -145,7 +145,7 @@ namespace Ixvazo
         public void SetPrimaryKeyEmpty()
         {
             try {
-                jni.ll(new CertificateManager2());
+                jni.SigningKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -154,7 +154,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromText(string privateKey)
         {
             try {
-                jni.ll(new CertificateManager2(privateKey));
+                jni.SigningKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -167,7 +167,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.ll(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                jni.SigningKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -176,7 +176,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -185,7 +185,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -194,7 +194,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -203,7 +203,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -212,7 +212,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -221,7 +221,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.ll(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -234,18 +234,18 @@ namespace Ixvazo
         /// </summary>
         public string PrimaryId()
         {
-            return jni.ll().GetNotAfter();
+            return jni.SigningKey().GetNotAfter();
         }
 
         public byte[] PrimaryData()
         {
-            return jni.ll().GetPublicBytes();
+            return jni.SigningKey().GetPublicBytes();
         }
 
         public void SetPrimaryData(byte[] password)
         {
             try {
-                jni.ll().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                jni.SigningKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -258,7 +258,7 @@ namespace Ixvazo
         public void SetPrimarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.ll().SetKeyData(StringHelper.a(password, offset, length));
+                jni.SigningKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -270,7 +270,7 @@ namespace Ixvazo
         public void SetPrimaryText(string password)
         {
             try {
-                jni.ll().SetKeyData(StringHelper.wR(password));
+                jni.SigningKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -278,18 +278,18 @@ namespace Ixvazo
 
         public string PrimaryKind()
         {
-            return jni.ll().GetNotBefore();
+            return jni.SigningKey().GetNotBefore();
         }
 
         public string PrimaryLabel()
         {
-            return jni.ll().GetExtKeyUsage();
+            return jni.SigningKey().GetExtKeyUsage();
         }
 
         public void SetPrimaryLabel(string signer)
         {
             try {
-                jni.ll().SetExtKeyUsage(signer);
+                jni.SigningKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -297,43 +297,43 @@ namespace Ixvazo
 
         public string PrimaryFingerprint()
         {
-            return jni.ll().GetMd5Fingerprint();
+            return jni.SigningKey().GetMd5Fingerprint();
         }
 
         public string PrimaryThumbprint()
         {
-            return jni.ll().GetCommonName();
+            return jni.SigningKey().GetCommonName();
         }
 
         public string PrimaryCurve()
         {
-            return jni.ll().GetPrivateKeyExport();
+            return jni.SigningKey().GetPrivateKeyExport();
         }
 
         public bool PrimaryIsPrivate()
         {
-            return jni.ll().HasPrivateKey();
+            return jni.SigningKey().HasPrivateKey();
         }
 
         public string PrimaryOwner()
         {
-            return jni.ll().GetPrivateKeyInfo();
+            return jni.SigningKey().GetPrivateKeyInfo();
         }
 
         public string PrimaryVersion()
         {
-            return jni.ll().GetPrivateKeyExportXml();
+            return jni.SigningKey().GetPrivateKeyExportXml();
         }
 
         public string PrimaryPassword()
         {
-            return jni.ll().GetKeyAlgorithmName();
+            return jni.SigningKey().GetKeyAlgorithmName();
         }
 
         public void SetPrimaryPassword(string keypairFingerprint)
         {
             try {
-                jni.ll().SetStorePasswordIfOpen(keypairFingerprint);
+                jni.SigningKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -341,28 +341,28 @@ namespace Ixvazo
 
         public int PrimaryIterations()
         {
-            return jni.ll().GetVersion();
+            return jni.SigningKey().GetVersion();
         }
 
         public string PrimarySalt()
         {
-            return jni.ll().GetSerialNumber();
+            return jni.SigningKey().GetSerialNumber();
         }
 
         public string PrimaryNonce()
         {
-            return jni.ll().GetSignature();
+            return jni.SigningKey().GetSignature();
         }
 
         public byte[] PrimaryRaw()
         {
-            return jni.ll().GetCertData();
+            return jni.SigningKey().GetCertData();
         }
 
         public void SetPrimaryRaw(byte[] charset)
         {
             try {
-                jni.ll().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                jni.SigningKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -371,7 +371,7 @@ namespace Ixvazo
         public void SetPrimaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.ll().SetCertData(StringHelper.a(data, offset, length));
+                jni.SigningKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -380,7 +380,7 @@ namespace Ixvazo
         public void SetPrimaryRawText(string charset)
         {
             try {
-                jni.ll().SetCertData(StringHelper.wR(charset));
+                jni.SigningKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -388,13 +388,13 @@ namespace Ixvazo
 
         public string PrimaryRawTextValue()
         {
-            return jni.ll().GetStorePassword();
+            return jni.SigningKey().GetStorePassword();
         }
 
         public void SetPrimaryKeyName(string location)
         {
             try {
-                jni.ll().SetStorePassword(location);
+                jni.SigningKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -405,7 +405,7 @@ namespace Ixvazo
         /// </summary>
         public int PrimaryFormat()
         {
-            return jni.ll().GetStoreType();
+            return jni.SigningKey().GetStoreType();
         }
 
         /// <summary>
@@ -482,7 +482,7 @@ namespace Ixvazo
         public void SetPrimaryFormat(int mode)
         {
             try {
-                jni.ll().SetStoreType(mode);
+                jni.SigningKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -585,13 +585,13 @@ namespace Ixvazo
 
         public string PrimaryUsage()
         {
-            return jni.ll().GetSubjectNameText();
+            return jni.SigningKey().GetSubjectNameText();
         }
 
         public void SetPrimaryUsage(string certificateThumbprint)
         {
             try {
-                jni.ll().SetKeyAlias(certificateThumbprint);
+                jni.SigningKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -599,33 +599,33 @@ namespace Ixvazo
 
         public string PrimaryCertificate()
         {
-            return jni.ll().GetSubjectAltNames();
+            return jni.SigningKey().GetSubjectAltNames();
         }
 
         public string PrimaryEncoding()
         {
-            return jni.ll().GetSubjectKeyHash();
+            return jni.SigningKey().GetSubjectKeyHash();
         }
 
         public string PrimaryHash()
         {
-            return jni.ll().GetSubjectText();
+            return jni.SigningKey().GetSubjectText();
         }
 
         public string PrimarySubject()
         {
-            return jni.ll().GetIssuerHash();
+            return jni.SigningKey().GetIssuerHash();
         }
 
         public string PrimaryIssuer()
         {
-            return jni.ll().GetKeyUsageName();
+            return jni.SigningKey().GetKeyUsageName();
         }
 
         public void SetPrimaryCertificate(string password)
         {
             try {
-                jni.ll().SetKeyUsageName(password);
+                jni.SigningKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -633,13 +633,13 @@ namespace Ixvazo
 
         public int PrimaryKeySize()
         {
-            return jni.ll().GetKeyUsageFlags();
+            return jni.SigningKey().GetKeyUsageFlags();
         }
 
         public void SetPrimaryKeySize(int port)
         {
             try {
-                jni.ll().SetKeyUsageFlags(port);
+                jni.SigningKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -647,7 +647,7 @@ namespace Ixvazo
 
         public string PrimaryExpiry()
         {
-            return jni.ll().GetSignatureAlgorithm();
+            return jni.SigningKey().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -656,13 +656,13 @@ namespace Ixvazo
         /// </summary>
         public string Context()
         {
-            return jni.H();
+            return jni.Audience();
         }
 
         public void SetContext(string preMasterSecretHex)
         {
             try {
-                jni.H(preMasterSecretHex);
+                jni.Audience(preMasterSecretHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -670,13 +670,13 @@ namespace Ixvazo
 
         public string Audience()
         {
-            return jni.F();
+            return jni.IsWindowsPlatform();
         }
 
         public void SetAudience(string clientRandomHex)
         {
             try {
-                jni.F(clientRandomHex);
+                jni.Expiration(clientRandomHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -684,13 +684,13 @@ namespace Ixvazo
 
         public string Nonce()
         {
-            return jni.r();
+            return jni.IssuedAt();
         }
 
         public void SetNonce(string serverRandomHex)
         {
             try {
-                jni.r(serverRandomHex);
+                jni.IssuedAt(serverRandomHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -698,13 +698,13 @@ namespace Ixvazo
 
         public string Tag()
         {
-            return jni.a();
+            return jni.GetSyncLock();
         }
 
         public void SetTag(string masterSecretHex)
         {
             try {
-                jni.a(masterSecretHex);
+                jni.SetEncoding(masterSecretHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -712,13 +712,13 @@ namespace Ixvazo
 
         public string Scope()
         {
-            return jni.Y();
+            return jni.TokenId();
         }
 
         public void SetScope(string keyBlockHex)
         {
             try {
-                jni.Y(keyBlockHex);
+                jni.TokenId(keyBlockHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -726,13 +726,13 @@ namespace Ixvazo
 
         public string Kid()
         {
-            return jni.w();
+            return jni.IsPlatformSecurityEnabled();
         }
 
         public void SetKid(string id)
         {
             try {
-                jni.w(id);
+                jni.ApplyConfig(id);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -744,33 +744,33 @@ namespace Ixvazo
         /// </summary>
         public void RemoveCustomHeader(int index)
         {
-            jni.lH().RemoveAt(index);
+            jni.ClaimList().RemoveAt(index);
         }
 
         public void ClearCustomHeaders()
         {
-            jni.lH().Clear();
+            jni.ClaimList().Clear();
         }
 
         public void AddCustomHeader()
         {
             // This adds a default header, which can then be filled through index-based setters.
-            jni.lH().Add(new CustomHeader());
+            jni.ClaimList().Add(new CustomHeader());
         }
 
         public void AddCustomHeaderPair(string nameStr, string valueStr)
         {
-            jni.lH().Add(new CustomHeader(nameStr, valueStr));
+            jni.ClaimList().Add(new CustomHeader(nameStr, valueStr));
         }
 
         public void AddCustomHeaderTriple(string nameStr, string valueStr, int flags)
         {
-            jni.lH().Add(new CustomHeader(nameStr, valueStr, flags));
+            jni.ClaimList().Add(new CustomHeader(nameStr, valueStr, flags));
         }
 
         public int CustomHeaderCount()
         {
-            return jni.lH().Count;
+            return jni.ClaimList().Count;
         }
 
         /// <summary>
@@ -779,7 +779,7 @@ namespace Ixvazo
         /// </summary>
         public int CustomHeaderNumber(int index)
         {
-            return ((CustomHeader)jni.lH()[index]).ib();
+            return ((CustomHeader)jni.ClaimList()[index]).ValueType();
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace Ixvazo
         public void SetCustomHeaderNumber(int index, int value)
         {
             try {
-                ((CustomHeader)jni.lH()[index]).r(value);
+                ((CustomHeader)jni.ClaimList()[index]).ValueType(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -797,13 +797,13 @@ namespace Ixvazo
 
         public string CustomHeaderName(int index)
         {
-            return ((CustomHeader)jni.lH()[index]).ii();
+            return ((CustomHeader)jni.ClaimList()[index]).Name();
         }
 
         public void SetCustomHeaderName(int index, string value)
         {
             try {
-                ((CustomHeader)jni.lH()[index]).H(value);
+                ((CustomHeader)jni.ClaimList()[index]).Name(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -811,13 +811,13 @@ namespace Ixvazo
 
         public string CustomHeaderValue(int index)
         {
-            return ((CustomHeader)jni.lH()[index]).iR();
+            return ((CustomHeader)jni.ClaimList()[index]).Value();
         }
 
         public void SetCustomHeaderValue(int index, string value)
         {
             try {
-                ((CustomHeader)jni.lH()[index]).F(value);
+                ((CustomHeader)jni.ClaimList()[index]).Value(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -825,13 +825,13 @@ namespace Ixvazo
 
         public string EngineType()
         {
-            return jni.U();
+            return jni.GetConfiguration();
         }
 
         public void SetEngineType(string kek)
         {
             try {
-                jni.U(kek);
+                jni.GetLength(kek);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -839,7 +839,7 @@ namespace Ixvazo
 
         public int ContentEncryption()
         {
-            return jni.N();
+            return jni.IsReady();
         }
 
         /// <summary>
@@ -879,7 +879,7 @@ namespace Ixvazo
         public void SetContentEncryption(int value)
         {
             try {
-                jni.N(value);
+                jni.ProcessingMode(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -925,13 +925,13 @@ namespace Ixvazo
 
         public string Purpose()
         {
-            return jni.lx();
+            return jni.EncodedToken();
         }
 
         public void SetPurpose(string id)
         {
             try {
-                jni.lx(id);
+                jni.EncodedToken(id);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -939,7 +939,7 @@ namespace Ixvazo
 
         public int KeyAlgorithm()
         {
-            return jni.P();
+            return jni.ProcessingFlags();
         }
 
         /// <summary>
@@ -998,7 +998,7 @@ namespace Ixvazo
         public void SetKeyAlgorithm(int alg)
         {
             try {
-                jni.P(alg);
+                jni.ProcessingFlags(alg);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1082,45 +1082,45 @@ namespace Ixvazo
         /// </summary>
         public void RemoveSignature(int index)
         {
-            jni.lv().RemoveAt(index);
+            jni.Parameters().RemoveAt(index);
         }
 
         public void ClearSignatures()
         {
-            jni.lv().Clear();
+            jni.Parameters().Clear();
         }
 
         public void AddSignature()
         {
-            jni.lv().Add(new CredentialPair());
+            jni.Parameters().Add(new CredentialPair());
         }
 
         public void AddSignaturePair(string nameStr, string valueStr)
         {
-            jni.lv().Add(new CredentialPair(nameStr, valueStr));
+            jni.Parameters().Add(new CredentialPair(nameStr, valueStr));
         }
 
         public void AddSignatureTriple(string nameStr, string valueStr, int flags)
         {
-            jni.lv().Add(new CredentialPair(nameStr, valueStr, flags));
+            jni.Parameters().Add(new CredentialPair(nameStr, valueStr, flags));
         }
 
         public int SignatureCount()
         {
-            return jni.lv().Count;
+            return jni.Parameters().Count;
         }
 
         public int SignatureNumber(int index)
         {
             // The cast assumes every entry is a CredentialPair, which is the only type the add
             // methods create.
-            return ((CredentialPair)jni.lv()[index]).GetIterationCount();
+            return ((CredentialPair)jni.Parameters()[index]).GetIterationCount();
         }
 
         public void SetSignatureNumber(int index, int value)
         {
             try {
-                ((CredentialPair)jni.lv()[index]).SetIterationCount(value);
+                ((CredentialPair)jni.Parameters()[index]).SetIterationCount(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1128,13 +1128,13 @@ namespace Ixvazo
 
         public string SignatureName(int index)
         {
-            return ((CredentialPair)jni.lv()[index]).GetFirstValue();
+            return ((CredentialPair)jni.Parameters()[index]).GetFirstValue();
         }
 
         public void SetSignatureName(int index, string value)
         {
             try {
-                ((CredentialPair)jni.lv()[index]).SetFirstValue(value);
+                ((CredentialPair)jni.Parameters()[index]).SetFirstValue(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1142,13 +1142,13 @@ namespace Ixvazo
 
         public string SignatureValue(int index)
         {
-            return ((CredentialPair)jni.lv()[index]).GetSecondValue();
+            return ((CredentialPair)jni.Parameters()[index]).GetSecondValue();
         }
 
         public void SetSignatureValue(int index, string value)
         {
             try {
-                ((CredentialPair)jni.lv()[index]).SetSecondValue(value);
+                ((CredentialPair)jni.Parameters()[index]).SetSecondValue(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1159,7 +1159,7 @@ namespace Ixvazo
         /// </summary>
         public byte[] Secret()
         {
-            return jni.B();
+            return jni.Payload();
         }
 
         /// <summary>
@@ -1168,7 +1168,7 @@ namespace Ixvazo
         public void SetSecret(byte[] value)
         {
             try {
-                jni.B(value);
+                jni.Payload(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1177,7 +1177,7 @@ namespace Ixvazo
         public void SetSecretSegment(byte[] value, int offset, int length)
         {
             try {
-                jni.B(StringHelper.a(value, offset, length));
+                jni.Payload(StringHelper.a(value, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1190,7 +1190,7 @@ namespace Ixvazo
         public void SetSecretFromText(string valueStr)
         {
             try {
-                jni.B(TextEncoder.w(valueStr, jni.GetEncodingName()));
+                jni.Payload(TextEncoder.w(valueStr, jni.GetEncodingName()));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1198,13 +1198,13 @@ namespace Ixvazo
 
         public string Label()
         {
-            return jni.Z();
+            return jni.Token();
         }
 
         public void SetLabel(string cek)
         {
             try {
-                jni.Z(cek);
+                jni.PassThrough(cek);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1212,13 +1212,13 @@ namespace Ixvazo
 
         public string Comment()
         {
-            return jni.C();
+            return jni.GetCharsetModeValue();
         }
 
         public void SetComment(string iv)
         {
             try {
-                jni.C(iv);
+                jni.KeyId(iv);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1231,7 +1231,7 @@ namespace Ixvazo
         public void ClearSecondaryKey()
         {
             try {
-                jni.le(null);
+                jni.VerificationKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1240,7 +1240,7 @@ namespace Ixvazo
         public void SetSecondaryKeyEmpty()
         {
             try {
-                jni.le(new CertificateManager2());
+                jni.VerificationKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1249,7 +1249,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromText(string privateKey)
         {
             try {
-                jni.le(new CertificateManager2(privateKey));
+                jni.VerificationKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1262,7 +1262,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.le(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                jni.VerificationKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1271,7 +1271,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1280,7 +1280,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1289,7 +1289,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1298,7 +1298,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1307,7 +1307,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1316,7 +1316,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.le(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1325,18 +1325,18 @@ namespace Ixvazo
 
         public string SecondaryId()
         {
-            return jni.le().GetNotAfter();
+            return jni.VerificationKey().GetNotAfter();
         }
 
         public byte[] SecondaryData()
         {
-            return jni.le().GetPublicBytes();
+            return jni.VerificationKey().GetPublicBytes();
         }
 
         public void SetSecondaryData(byte[] password)
         {
             try {
-                jni.le().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                jni.VerificationKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1345,7 +1345,7 @@ namespace Ixvazo
         public void SetSecondarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.le().SetKeyData(StringHelper.a(password, offset, length));
+                jni.VerificationKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1354,7 +1354,7 @@ namespace Ixvazo
         public void SetSecondaryText(string password)
         {
             try {
-                jni.le().SetKeyData(StringHelper.wR(password));
+                jni.VerificationKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1362,18 +1362,18 @@ namespace Ixvazo
 
         public string SecondaryKind()
         {
-            return jni.le().GetNotBefore();
+            return jni.VerificationKey().GetNotBefore();
         }
 
         public string SecondaryLabel()
         {
-            return jni.le().GetExtKeyUsage();
+            return jni.VerificationKey().GetExtKeyUsage();
         }
 
         public void SetSecondaryLabel(string signer)
         {
             try {
-                jni.le().SetExtKeyUsage(signer);
+                jni.VerificationKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1381,43 +1381,43 @@ namespace Ixvazo
 
         public string SecondaryFingerprint()
         {
-            return jni.le().GetMd5Fingerprint();
+            return jni.VerificationKey().GetMd5Fingerprint();
         }
 
         public string SecondaryThumbprint()
         {
-            return jni.le().GetCommonName();
+            return jni.VerificationKey().GetCommonName();
         }
 
         public string SecondaryCurve()
         {
-            return jni.le().GetPrivateKeyExport();
+            return jni.VerificationKey().GetPrivateKeyExport();
         }
 
         public bool SecondaryIsPrivate()
         {
-            return jni.le().HasPrivateKey();
+            return jni.VerificationKey().HasPrivateKey();
         }
 
         public string SecondaryOwner()
         {
-            return jni.le().GetPrivateKeyInfo();
+            return jni.VerificationKey().GetPrivateKeyInfo();
         }
 
         public string SecondaryVersion()
         {
-            return jni.le().GetPrivateKeyExportXml();
+            return jni.VerificationKey().GetPrivateKeyExportXml();
         }
 
         public string SecondaryPassword()
         {
-            return jni.le().GetKeyAlgorithmName();
+            return jni.VerificationKey().GetKeyAlgorithmName();
         }
 
         public void SetSecondaryPassword(string keypairFingerprint)
         {
             try {
-                jni.le().SetStorePasswordIfOpen(keypairFingerprint);
+                jni.VerificationKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1425,28 +1425,28 @@ namespace Ixvazo
 
         public int SecondaryIterations()
         {
-            return jni.le().GetVersion();
+            return jni.VerificationKey().GetVersion();
         }
 
         public string SecondarySalt()
         {
-            return jni.le().GetSerialNumber();
+            return jni.VerificationKey().GetSerialNumber();
         }
 
         public string SecondaryNonce()
         {
-            return jni.le().GetSignature();
+            return jni.VerificationKey().GetSignature();
         }
 
         public byte[] SecondaryRaw()
         {
-            return jni.le().GetCertData();
+            return jni.VerificationKey().GetCertData();
         }
 
         public void SetSecondaryRaw(byte[] charset)
         {
             try {
-                jni.le().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                jni.VerificationKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1455,7 +1455,7 @@ namespace Ixvazo
         public void SetSecondaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.le().SetCertData(StringHelper.a(data, offset, length));
+                jni.VerificationKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1464,7 +1464,7 @@ namespace Ixvazo
         public void SetSecondaryRawText(string charset)
         {
             try {
-                jni.le().SetCertData(StringHelper.wR(charset));
+                jni.VerificationKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1472,13 +1472,13 @@ namespace Ixvazo
 
         public string SecondaryRawTextValue()
         {
-            return jni.le().GetStorePassword();
+            return jni.VerificationKey().GetStorePassword();
         }
 
         public void SetSecondaryKeyName(string location)
         {
             try {
-                jni.le().SetStorePassword(location);
+                jni.VerificationKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1486,7 +1486,7 @@ namespace Ixvazo
 
         public int SecondaryFormat()
         {
-            return jni.le().GetStoreType();
+            return jni.VerificationKey().GetStoreType();
         }
 
         /// <summary>
@@ -1559,7 +1559,7 @@ namespace Ixvazo
         public void SetSecondaryFormat(int mode)
         {
             try {
-                jni.le().SetStoreType(mode);
+                jni.VerificationKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1660,13 +1660,13 @@ namespace Ixvazo
 
         public string SecondaryUsage()
         {
-            return jni.le().GetSubjectNameText();
+            return jni.VerificationKey().GetSubjectNameText();
         }
 
         public void SetSecondaryUsage(string certificateThumbprint)
         {
             try {
-                jni.le().SetKeyAlias(certificateThumbprint);
+                jni.VerificationKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1674,33 +1674,33 @@ namespace Ixvazo
 
         public string SecondaryCertificate()
         {
-            return jni.le().GetSubjectAltNames();
+            return jni.VerificationKey().GetSubjectAltNames();
         }
 
         public string SecondaryEncoding()
         {
-            return jni.le().GetSubjectKeyHash();
+            return jni.VerificationKey().GetSubjectKeyHash();
         }
 
         public string SecondaryHash()
         {
-            return jni.le().GetSubjectText();
+            return jni.VerificationKey().GetSubjectText();
         }
 
         public string SecondarySubject()
         {
-            return jni.le().GetIssuerHash();
+            return jni.VerificationKey().GetIssuerHash();
         }
 
         public string SecondaryIssuer()
         {
-            return jni.le().GetKeyUsageName();
+            return jni.VerificationKey().GetKeyUsageName();
         }
 
         public void SetSecondaryCertificate(string password)
         {
             try {
-                jni.le().SetKeyUsageName(password);
+                jni.VerificationKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1708,13 +1708,13 @@ namespace Ixvazo
 
         public int SecondaryKeySize()
         {
-            return jni.le().GetKeyUsageFlags();
+            return jni.VerificationKey().GetKeyUsageFlags();
         }
 
         public void SetSecondaryKeySize(int port)
         {
             try {
-                jni.le().SetKeyUsageFlags(port);
+                jni.VerificationKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1722,7 +1722,7 @@ namespace Ixvazo
 
         public string SecondaryExpiry()
         {
-            return jni.le().GetSignatureAlgorithm();
+            return jni.VerificationKey().GetSignatureAlgorithm();
         }
         /// <summary>
         /// The tertiary slot follows the same rules as the primary slot. Null clears it, and byte
@@ -1731,7 +1731,7 @@ namespace Ixvazo
         public void ClearTertiaryKey()
         {
             try {
-                jni.lk(null);
+                jni.EncryptionKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1740,7 +1740,7 @@ namespace Ixvazo
         public void SetTertiaryKeyEmpty()
         {
             try {
-                jni.lk(new CertificateManager2());
+                jni.EncryptionKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1749,7 +1749,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromText(string privateKey)
         {
             try {
-                jni.lk(new CertificateManager2(privateKey));
+                jni.EncryptionKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1762,7 +1762,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.lk(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                jni.EncryptionKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1771,7 +1771,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1780,7 +1780,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1789,7 +1789,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1798,7 +1798,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1807,7 +1807,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1816,7 +1816,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.lk(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1825,18 +1825,18 @@ namespace Ixvazo
 
         public string TertiaryId()
         {
-            return jni.lk().GetNotAfter();
+            return jni.EncryptionKey().GetNotAfter();
         }
 
         public byte[] TertiaryData()
         {
-            return jni.lk().GetPublicBytes();
+            return jni.EncryptionKey().GetPublicBytes();
         }
 
         public void SetTertiaryData(byte[] password)
         {
             try {
-                jni.lk().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                jni.EncryptionKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1845,7 +1845,7 @@ namespace Ixvazo
         public void SetTertiarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.lk().SetKeyData(StringHelper.a(password, offset, length));
+                jni.EncryptionKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1854,7 +1854,7 @@ namespace Ixvazo
         public void SetTertiaryText(string password)
         {
             try {
-                jni.lk().SetKeyData(StringHelper.wR(password));
+                jni.EncryptionKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1862,18 +1862,18 @@ namespace Ixvazo
 
         public string TertiaryKind()
         {
-            return jni.lk().GetNotBefore();
+            return jni.EncryptionKey().GetNotBefore();
         }
 
         public string TertiaryLabel()
         {
-            return jni.lk().GetExtKeyUsage();
+            return jni.EncryptionKey().GetExtKeyUsage();
         }
 
         public void SetTertiaryLabel(string signer)
         {
             try {
-                jni.lk().SetExtKeyUsage(signer);
+                jni.EncryptionKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1881,43 +1881,43 @@ namespace Ixvazo
 
         public string TertiaryFingerprint()
         {
-            return jni.lk().GetMd5Fingerprint();
+            return jni.EncryptionKey().GetMd5Fingerprint();
         }
 
         public string TertiaryThumbprint()
         {
-            return jni.lk().GetCommonName();
+            return jni.EncryptionKey().GetCommonName();
         }
 
         public string TertiaryCurve()
         {
-            return jni.lk().GetPrivateKeyExport();
+            return jni.EncryptionKey().GetPrivateKeyExport();
         }
 
         public bool TertiaryIsPrivate()
         {
-            return jni.lk().HasPrivateKey();
+            return jni.EncryptionKey().HasPrivateKey();
         }
 
         public string TertiaryOwner()
         {
-            return jni.lk().GetPrivateKeyInfo();
+            return jni.EncryptionKey().GetPrivateKeyInfo();
         }
 
         public string TertiaryVersion()
         {
-            return jni.lk().GetPrivateKeyExportXml();
+            return jni.EncryptionKey().GetPrivateKeyExportXml();
         }
 
         public string TertiaryPassword()
         {
-            return jni.lk().GetKeyAlgorithmName();
+            return jni.EncryptionKey().GetKeyAlgorithmName();
         }
 
         public void SetTertiaryPassword(string keypairFingerprint)
         {
             try {
-                jni.lk().SetStorePasswordIfOpen(keypairFingerprint);
+                jni.EncryptionKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1925,28 +1925,28 @@ namespace Ixvazo
 
         public int TertiaryIterations()
         {
-            return jni.lk().GetVersion();
+            return jni.EncryptionKey().GetVersion();
         }
 
         public string TertiarySalt()
         {
-            return jni.lk().GetSerialNumber();
+            return jni.EncryptionKey().GetSerialNumber();
         }
 
         public string TertiaryNonce()
         {
-            return jni.lk().GetSignature();
+            return jni.EncryptionKey().GetSignature();
         }
 
         public byte[] TertiaryRaw()
         {
-            return jni.lk().GetCertData();
+            return jni.EncryptionKey().GetCertData();
         }
 
         public void SetTertiaryRaw(byte[] charset)
         {
             try {
-                jni.lk().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                jni.EncryptionKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1955,7 +1955,7 @@ namespace Ixvazo
         public void SetTertiaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.lk().SetCertData(StringHelper.a(data, offset, length));
+                jni.EncryptionKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1964,7 +1964,7 @@ namespace Ixvazo
         public void SetTertiaryRawText(string charset)
         {
             try {
-                jni.lk().SetCertData(StringHelper.wR(charset));
+                jni.EncryptionKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1972,13 +1972,13 @@ namespace Ixvazo
 
         public string TertiaryRawTextValue()
         {
-            return jni.lk().GetStorePassword();
+            return jni.EncryptionKey().GetStorePassword();
         }
 
         public void SetTertiaryKeyName(string location)
         {
             try {
-                jni.lk().SetStorePassword(location);
+                jni.EncryptionKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1986,7 +1986,7 @@ namespace Ixvazo
 
         public int TertiaryFormat()
         {
-            return jni.lk().GetStoreType();
+            return jni.EncryptionKey().GetStoreType();
         }
 
         /// <summary>
@@ -2059,7 +2059,7 @@ namespace Ixvazo
         public void SetTertiaryFormat(int mode)
         {
             try {
-                jni.lk().SetStoreType(mode);
+                jni.EncryptionKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2160,13 +2160,13 @@ namespace Ixvazo
 
         public string TertiaryUsage()
         {
-            return jni.lk().GetSubjectNameText();
+            return jni.EncryptionKey().GetSubjectNameText();
         }
 
         public void SetTertiaryUsage(string certificateThumbprint)
         {
             try {
-                jni.lk().SetKeyAlias(certificateThumbprint);
+                jni.EncryptionKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2174,33 +2174,33 @@ namespace Ixvazo
 
         public string TertiaryCertificate()
         {
-            return jni.lk().GetSubjectAltNames();
+            return jni.EncryptionKey().GetSubjectAltNames();
         }
 
         public string TertiaryEncoding()
         {
-            return jni.lk().GetSubjectKeyHash();
+            return jni.EncryptionKey().GetSubjectKeyHash();
         }
 
         public string TertiaryHash()
         {
-            return jni.lk().GetSubjectText();
+            return jni.EncryptionKey().GetSubjectText();
         }
 
         public string TertiarySubject()
         {
-            return jni.lk().GetIssuerHash();
+            return jni.EncryptionKey().GetIssuerHash();
         }
 
         public string TertiaryIssuer()
         {
-            return jni.lk().GetKeyUsageName();
+            return jni.EncryptionKey().GetKeyUsageName();
         }
 
         public void SetTertiaryCertificate(string password)
         {
             try {
-                jni.lk().SetKeyUsageName(password);
+                jni.EncryptionKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2208,13 +2208,13 @@ namespace Ixvazo
 
         public int TertiaryKeySize()
         {
-            return jni.lk().GetKeyUsageFlags();
+            return jni.EncryptionKey().GetKeyUsageFlags();
         }
 
         public void SetTertiaryKeySize(int port)
         {
             try {
-                jni.lk().SetKeyUsageFlags(port);
+                jni.EncryptionKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2222,12 +2222,12 @@ namespace Ixvazo
 
         public string TertiaryExpiry()
         {
-            return jni.lk().GetSignatureAlgorithm();
+            return jni.EncryptionKey().GetSignatureAlgorithm();
         }
 
         public int SigningAlgorithm()
         {
-            return jni.j();
+            return jni.IsLegacyPlatformSecurity();
         }
 
         /// <summary>
@@ -2283,7 +2283,7 @@ namespace Ixvazo
         public void SetSigningAlgorithm(int alg)
         {
             try {
-                jni.j(alg);
+                jni.EncryptionMode(alg);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2356,7 +2356,7 @@ namespace Ixvazo
         public void AddEngineEntry(string dsa_x, string dsa_y, int curveId)
         {
             try {
-                jni.a(dsa_x, dsa_y, curveId);
+                jni.AddClaim(dsa_x, dsa_y, curveId);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2365,7 +2365,7 @@ namespace Ixvazo
         public void SetEngineEntry(string rsa_n, string rsa_e, int keyLen)
         {
             try {
-                jni.X(rsa_n, rsa_e, keyLen);
+                jni.AddParameter(rsa_n, rsa_e, keyLen);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2385,7 +2385,7 @@ namespace Ixvazo
         public void BeginSession()
         {
             try {
-                jni.lr();
+                jni.CheckSignature();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2394,7 +2394,7 @@ namespace Ixvazo
         public void EndSession()
         {
             try {
-                jni.la();
+                jni.Sign();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2403,7 +2403,7 @@ namespace Ixvazo
         public void CancelSession()
         {
             try {
-                jni.lw();
+                jni.Process();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2412,7 +2412,7 @@ namespace Ixvazo
         public void ValidateSession()
         {
             try {
-                jni.lF();
+                jni.ResetProcessing();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2421,7 +2421,7 @@ namespace Ixvazo
         public void RefreshSession()
         {
             try {
-                jni.lY();
+                jni.Encrypt();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2430,7 +2430,7 @@ namespace Ixvazo
         public void CloseSession()
         {
             try {
-                jni.lG();
+                jni.Decrypt();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }

@@ -654,7 +654,7 @@ namespace Ixvazo
 			TextBuffer serialized = new TextBuffer();
 			if (serializationMethod == 0)
 			{
-				jwe.Header.rS(serialized);
+				jwe.Header.AppendEncodedHeader(serialized);
 				serialized.a('.');
 				if (jwe.EncryptedKey.N() > 0)
 				{

@@ -352,8 +352,8 @@ s.a(']');
 n = c.IsKnownName(s.H());
 }
 c.SetFilterPath(i.H());
-ab.w();
-o.w();
+ab.B();
+o.B();
 }
 private static int ParseKeyAlg(string c) {
 TextBuffer d = new TextBuffer();
