@@ -780,14 +780,14 @@ namespace Ixvazo
 
 		 /// <summary>
 		 /// Clear stores null and Reset stores an empty CertificateManager2. The per-field
-		 /// accessors below read through GetClientCertificate(), so their result depends on which
+		 /// accessors below read through GetServerCertificate(), so their result depends on which
 		 /// of the two is stored.
 		 /// </summary>
 		 public void ClearClientCertificate()
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(null);
+				viewRequest.SetServerCertificate(null);
 			}
 			catch (PgpException e)
 			{
@@ -799,7 +799,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2());
+				viewRequest.SetServerCertificate(new CertificateManager2());
 			}
 			catch (PgpException e)
 			{
@@ -811,7 +811,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(encoded));
+				viewRequest.SetServerCertificate(new CertificateManager2(encoded));
 			}
 			catch (PgpException e)
 			{
@@ -827,7 +827,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetServerCertificate(new CertificateManager2(((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -839,7 +839,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException e)
 			{
@@ -851,7 +851,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
 			}
 			catch (PgpException e)
 			{
@@ -867,7 +867,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -883,7 +883,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject));
 			}
 			catch (PgpException e)
 			{
@@ -895,7 +895,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject, configuration));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject, configuration));
 			}
 			catch (PgpException e)
 			{
@@ -910,7 +910,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetClientCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -920,7 +920,7 @@ namespace Ixvazo
 
 		public string GetClientCertNotAfter()
 		{
-			return viewRequest.GetClientCertificate().GetNotAfter();
+			return viewRequest.GetServerCertificate().GetNotAfter();
 		}
 
 		/// <summary>
@@ -928,7 +928,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] GetClientCertPublicBytes()
 		{
-			return viewRequest.GetClientCertificate().GetPublicBytes();
+			return viewRequest.GetServerCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -938,7 +938,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetServerCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -954,7 +954,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetServerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -969,7 +969,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyData(StringHelper.ToBytes(value));
+				viewRequest.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -979,19 +979,19 @@ namespace Ixvazo
 
 		public string GetClientCertNotBefore()
 		{
-			return viewRequest.GetClientCertificate().GetNotBefore();
+			return viewRequest.GetServerCertificate().GetNotBefore();
 		}
 
 		public string GetClientCertExtKeyUsage()
 		{
-			return viewRequest.GetClientCertificate().GetExtKeyUsage();
+			return viewRequest.GetServerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetClientCertExtKeyUsage(string value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetExtKeyUsage(value);
+				viewRequest.GetServerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException e)
 			{
@@ -1001,44 +1001,44 @@ namespace Ixvazo
 
 		public string GetClientCertMd5Fingerprint()
 		{
-			return viewRequest.GetClientCertificate().GetMd5Fingerprint();
+			return viewRequest.GetServerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetClientCertCommonName()
 		{
-			return viewRequest.GetClientCertificate().GetCommonName();
+			return viewRequest.GetServerCertificate().GetCommonName();
 		}
 
 		public string GetClientCertPrivateKeyExport()
 		{
-			return viewRequest.GetClientCertificate().GetPrivateKeyExport();
+			return viewRequest.GetServerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool GetClientCertHasPrivateKey()
 		{
-			return viewRequest.GetClientCertificate().HasPrivateKey();
+			return viewRequest.GetServerCertificate().HasPrivateKey();
 		}
 
 		public string GetClientCertPrivateKeyInfo()
 		{
-			return viewRequest.GetClientCertificate().GetPrivateKeyInfo();
+			return viewRequest.GetServerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetClientCertPrivateKeyExportXml()
 		{
-			return viewRequest.GetClientCertificate().GetPrivateKeyExportXml();
+			return viewRequest.GetServerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetClientCertKeyAlgorithmName()
 		{
-			return viewRequest.GetClientCertificate().GetKeyAlgorithmName();
+			return viewRequest.GetServerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetClientCertStorePasswordIfOpen(string value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetStorePasswordIfOpen(value);
+				viewRequest.GetServerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException e)
 			{
@@ -1048,17 +1048,17 @@ namespace Ixvazo
 
 		public int GetClientCertVersion()
 		{
-			return viewRequest.GetClientCertificate().GetVersion();
+			return viewRequest.GetServerCertificate().GetVersion();
 		}
 
 		public string GetClientCertSerialNumber()
 		{
-			return viewRequest.GetClientCertificate().GetSerialNumber();
+			return viewRequest.GetServerCertificate().GetSerialNumber();
 		}
 
 		public string GetClientCertSignature()
 		{
-			return viewRequest.GetClientCertificate().GetSignature();
+			return viewRequest.GetServerCertificate().GetSignature();
 		}
 
 		/// <summary>
@@ -1066,7 +1066,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] GetClientCertData()
 		{
-			return viewRequest.GetClientCertificate().GetCertData();
+			return viewRequest.GetServerCertificate().GetCertData();
 		}
 
 		/// <summary>
@@ -1076,7 +1076,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetServerCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -1091,7 +1091,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetServerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -1103,7 +1103,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetCertData(StringHelper.ToBytes(value));
+				viewRequest.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -1113,14 +1113,14 @@ namespace Ixvazo
 
 		public string GetClientCertStorePassword()
 		{
-			return viewRequest.GetClientCertificate().GetStorePassword();
+			return viewRequest.GetServerCertificate().GetStorePassword();
 		}
 
 		public void SetClientCertStorePassword(string value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetStorePassword(value);
+				viewRequest.GetServerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException e)
 			{
@@ -1130,7 +1130,7 @@ namespace Ixvazo
 
 		public int GetClientCertStoreTypeCode()
 		{
-			return viewRequest.GetClientCertificate().GetStoreType();
+			return viewRequest.GetServerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1182,7 +1182,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetStoreType(value);
+				viewRequest.GetServerCertificate().SetStoreType(value);
 			}
 			catch (PgpException e)
 			{
@@ -1291,14 +1291,14 @@ namespace Ixvazo
 
 		public string GetClientCertSubjectNameText()
 		{
-			return viewRequest.GetClientCertificate().GetSubjectNameText();
+			return viewRequest.GetServerCertificate().GetSubjectNameText();
 		}
 
 		public void SetClientCertKeyAlias(string value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyAlias(value);
+				viewRequest.GetServerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException e)
 			{
@@ -1308,34 +1308,34 @@ namespace Ixvazo
 
 		public string GetClientCertSubjectAltNames()
 		{
-			return viewRequest.GetClientCertificate().GetSubjectAltNames();
+			return viewRequest.GetServerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetClientCertSubjectKeyHash()
 		{
-			return viewRequest.GetClientCertificate().GetSubjectKeyHash();
+			return viewRequest.GetServerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetClientCertSubjectText()
 		{
-			return viewRequest.GetClientCertificate().GetSubjectText();
+			return viewRequest.GetServerCertificate().GetSubjectText();
 		}
 
 		public string GetClientCertIssuerHash()
 		{
-			return viewRequest.GetClientCertificate().GetIssuerHash();
+			return viewRequest.GetServerCertificate().GetIssuerHash();
 		}
 
 		public string GetClientCertKeyUsageName()
 		{
-			return viewRequest.GetClientCertificate().GetKeyUsageName();
+			return viewRequest.GetServerCertificate().GetKeyUsageName();
 		}
 
 		public void SetClientCertKeyUsageName(string value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyUsageName(value);
+				viewRequest.GetServerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException e)
 			{
@@ -1345,14 +1345,14 @@ namespace Ixvazo
 
 		public int GetClientCertKeyUsageFlags()
 		{
-			return viewRequest.GetClientCertificate().GetKeyUsageFlags();
+			return viewRequest.GetServerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetClientCertKeyUsageFlags(int value)
 		{
 			try
 			{
-				viewRequest.GetClientCertificate().SetKeyUsageFlags(value);
+				viewRequest.GetServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException e)
 			{
@@ -1362,7 +1362,7 @@ namespace Ixvazo
 
 		public string GetClientCertSignatureAlgorithm()
 		{
-			return viewRequest.GetClientCertificate().GetSignatureAlgorithm();
+			return viewRequest.GetServerCertificate().GetSignatureAlgorithm();
 		}
 
 		 /// <summary>
@@ -1373,7 +1373,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(null);
+				viewRequest.SetTrustedCertificate(null);
 			}
 			catch (PgpException e)
 			{
@@ -1385,7 +1385,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2());
+				viewRequest.SetTrustedCertificate(new CertificateManager2());
 			}
 			catch (PgpException e)
 			{
@@ -1397,7 +1397,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(encoded));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(encoded));
 			}
 			catch (PgpException e)
 			{
@@ -1413,7 +1413,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -1425,7 +1425,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException e)
 			{
@@ -1437,7 +1437,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
 			}
 			catch (PgpException e)
 			{
@@ -1449,7 +1449,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -1464,7 +1464,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject));
 			}
 			catch (PgpException e)
 			{
@@ -1476,7 +1476,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject, configuration));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, subject, configuration));
 			}
 			catch (PgpException e)
 			{
@@ -1491,7 +1491,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.SetServerCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
+				viewRequest.SetTrustedCertificate(new CertificateManager2(storeType, ((null == store) ? null : (byte[])(store).Clone()), storePassword, ((null == encoded) ? null : (byte[])(encoded).Clone())));
 			}
 			catch (PgpException e)
 			{
@@ -1501,12 +1501,12 @@ namespace Ixvazo
 
 		public string GetServerCertNotAfter()
 		{
-			return viewRequest.GetServerCertificate().GetNotAfter();
+			return viewRequest.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetServerCertPublicBytes()
 		{
-			return viewRequest.GetServerCertificate().GetPublicBytes();
+			return viewRequest.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -1516,7 +1516,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetTrustedCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -1532,7 +1532,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -1544,7 +1544,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				viewRequest.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -1554,19 +1554,19 @@ namespace Ixvazo
 
 		public string GetServerCertNotBefore()
 		{
-			return viewRequest.GetServerCertificate().GetNotBefore();
+			return viewRequest.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetServerCertExtKeyUsage()
 		{
-			return viewRequest.GetServerCertificate().GetExtKeyUsage();
+			return viewRequest.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetServerCertExtKeyUsage(string value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetExtKeyUsage(value);
+				viewRequest.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException e)
 			{
@@ -1576,44 +1576,44 @@ namespace Ixvazo
 
 		public string GetServerCertMd5Fingerprint()
 		{
-			return viewRequest.GetServerCertificate().GetMd5Fingerprint();
+			return viewRequest.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetServerCertCommonName()
 		{
-			return viewRequest.GetServerCertificate().GetCommonName();
+			return viewRequest.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetServerCertPrivateKeyExport()
 		{
-			return viewRequest.GetServerCertificate().GetPrivateKeyExport();
+			return viewRequest.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool GetServerCertHasPrivateKey()
 		{
-			return viewRequest.GetServerCertificate().HasPrivateKey();
+			return viewRequest.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetServerCertPrivateKeyInfo()
 		{
-			return viewRequest.GetServerCertificate().GetPrivateKeyInfo();
+			return viewRequest.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetServerCertPrivateKeyExportXml()
 		{
-			return viewRequest.GetServerCertificate().GetPrivateKeyExportXml();
+			return viewRequest.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetServerCertKeyAlgorithmName()
 		{
-			return viewRequest.GetServerCertificate().GetKeyAlgorithmName();
+			return viewRequest.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetServerCertStorePasswordIfOpen(string value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetStorePasswordIfOpen(value);
+				viewRequest.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException e)
 			{
@@ -1623,22 +1623,22 @@ namespace Ixvazo
 
 		public int GetServerCertVersion()
 		{
-			return viewRequest.GetServerCertificate().GetVersion();
+			return viewRequest.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetServerCertSerialNumber()
 		{
-			return viewRequest.GetServerCertificate().GetSerialNumber();
+			return viewRequest.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetServerCertSignature()
 		{
-			return viewRequest.GetServerCertificate().GetSignature();
+			return viewRequest.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetServerCertData()
 		{
-			return viewRequest.GetServerCertificate().GetCertData();
+			return viewRequest.GetTrustedCertificate().GetCertData();
 		}
 
 		/// <summary>
@@ -1648,7 +1648,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetTrustedCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -1660,7 +1660,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -1672,7 +1672,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
+				viewRequest.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -1682,14 +1682,14 @@ namespace Ixvazo
 
 		public string GetServerCertStorePassword()
 		{
-			return viewRequest.GetServerCertificate().GetStorePassword();
+			return viewRequest.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetServerCertStorePassword(string value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetStorePassword(value);
+				viewRequest.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (PgpException e)
 			{
@@ -1699,7 +1699,7 @@ namespace Ixvazo
 
 		public int GetServerCertStoreTypeCode()
 		{
-			return viewRequest.GetServerCertificate().GetStoreType();
+			return viewRequest.GetTrustedCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1751,7 +1751,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetStoreType(value);
+				viewRequest.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (PgpException e)
 			{
@@ -1859,14 +1859,14 @@ namespace Ixvazo
 
 		public string GetServerCertSubjectNameText()
 		{
-			return viewRequest.GetServerCertificate().GetSubjectNameText();
+			return viewRequest.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetServerCertKeyAlias(string value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyAlias(value);
+				viewRequest.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException e)
 			{
@@ -1876,34 +1876,34 @@ namespace Ixvazo
 
 		public string GetServerCertSubjectAltNames()
 		{
-			return viewRequest.GetServerCertificate().GetSubjectAltNames();
+			return viewRequest.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetServerCertSubjectKeyHash()
 		{
-			return viewRequest.GetServerCertificate().GetSubjectKeyHash();
+			return viewRequest.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetServerCertSubjectText()
 		{
-			return viewRequest.GetServerCertificate().GetSubjectText();
+			return viewRequest.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetServerCertIssuerHash()
 		{
-			return viewRequest.GetServerCertificate().GetIssuerHash();
+			return viewRequest.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetServerCertKeyUsageName()
 		{
-			return viewRequest.GetServerCertificate().GetKeyUsageName();
+			return viewRequest.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetServerCertKeyUsageName(string value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyUsageName(value);
+				viewRequest.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException e)
 			{
@@ -1913,14 +1913,14 @@ namespace Ixvazo
 
 		public int GetServerCertKeyUsageFlags()
 		{
-			return viewRequest.GetServerCertificate().GetKeyUsageFlags();
+			return viewRequest.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetServerCertKeyUsageFlags(int value)
 		{
 			try
 			{
-				viewRequest.GetServerCertificate().SetKeyUsageFlags(value);
+				viewRequest.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException e)
 			{
@@ -1930,21 +1930,21 @@ namespace Ixvazo
 
 		public string GetServerCertSignatureAlgorithm()
 		{
-			return viewRequest.GetServerCertificate().GetSignatureAlgorithm();
+			return viewRequest.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
 		/// There is no setter here for the whole validation certificate. All of these members work
-		/// on the object returned by GetValidationCertificate().
+		/// on the object returned by GetPeerCertificate().
 		/// </summary>
 		public string GetValidationCertNotAfter()
 		{
-			return viewRequest.GetValidationCertificate().GetNotAfter();
+			return viewRequest.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetValidationCertPublicBytes()
 		{
-			return viewRequest.GetValidationCertificate().GetPublicBytes();
+			return viewRequest.GetPeerCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -1954,7 +1954,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetPeerCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -1969,7 +1969,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -1981,7 +1981,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyData(StringHelper.ToBytes(value));
+				viewRequest.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -1991,19 +1991,19 @@ namespace Ixvazo
 
 		public string GetValidationCertNotBefore()
 		{
-			return viewRequest.GetValidationCertificate().GetNotBefore();
+			return viewRequest.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetValidationCertExtKeyUsage()
 		{
-			return viewRequest.GetValidationCertificate().GetExtKeyUsage();
+			return viewRequest.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetValidationCertExtKeyUsage(string value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetExtKeyUsage(value);
+				viewRequest.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException e)
 			{
@@ -2013,44 +2013,44 @@ namespace Ixvazo
 
 		public string GetValidationCertMd5Fingerprint()
 		{
-			return viewRequest.GetValidationCertificate().GetMd5Fingerprint();
+			return viewRequest.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetValidationCertCommonName()
 		{
-			return viewRequest.GetValidationCertificate().GetCommonName();
+			return viewRequest.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetValidationCertPrivateKeyExport()
 		{
-			return viewRequest.GetValidationCertificate().GetPrivateKeyExport();
+			return viewRequest.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool GetValidationCertHasPrivateKey()
 		{
-			return viewRequest.GetValidationCertificate().HasPrivateKey();
+			return viewRequest.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetValidationCertPrivateKeyInfo()
 		{
-			return viewRequest.GetValidationCertificate().GetPrivateKeyInfo();
+			return viewRequest.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetValidationCertPrivateKeyExportXml()
 		{
-			return viewRequest.GetValidationCertificate().GetPrivateKeyExportXml();
+			return viewRequest.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetValidationCertKeyAlgorithmName()
 		{
-			return viewRequest.GetValidationCertificate().GetKeyAlgorithmName();
+			return viewRequest.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetValidationCertStorePasswordIfOpen(string value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetStorePasswordIfOpen(value);
+				viewRequest.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException e)
 			{
@@ -2060,22 +2060,22 @@ namespace Ixvazo
 
 		public int GetValidationCertVersion()
 		{
-			return viewRequest.GetValidationCertificate().GetVersion();
+			return viewRequest.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetValidationCertSerialNumber()
 		{
-			return viewRequest.GetValidationCertificate().GetSerialNumber();
+			return viewRequest.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetValidationCertSignature()
 		{
-			return viewRequest.GetValidationCertificate().GetSignature();
+			return viewRequest.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetValidationCertData()
 		{
-			return viewRequest.GetValidationCertificate().GetCertData();
+			return viewRequest.GetPeerCertificate().GetCertData();
 		}
 
 		/// <summary>
@@ -2085,7 +2085,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetPeerCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -2097,7 +2097,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -2109,7 +2109,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetCertData(StringHelper.ToBytes(value));
+				viewRequest.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -2119,14 +2119,14 @@ namespace Ixvazo
 
 		public string GetValidationCertStorePassword()
 		{
-			return viewRequest.GetValidationCertificate().GetStorePassword();
+			return viewRequest.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetValidationCertStorePassword(string value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetStorePassword(value);
+				viewRequest.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException e)
 			{
@@ -2136,7 +2136,7 @@ namespace Ixvazo
 
 		public int GetValidationCertStoreTypeCode()
 		{
-			return viewRequest.GetValidationCertificate().GetStoreType();
+			return viewRequest.GetPeerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2187,7 +2187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetStoreType(value);
+				viewRequest.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (PgpException e)
 			{
@@ -2295,14 +2295,14 @@ namespace Ixvazo
 
 		public string GetValidationCertSubjectNameText()
 		{
-			return viewRequest.GetValidationCertificate().GetSubjectNameText();
+			return viewRequest.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetValidationCertKeyAlias(string value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyAlias(value);
+				viewRequest.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException e)
 			{
@@ -2312,34 +2312,34 @@ namespace Ixvazo
 
 		public string GetValidationCertSubjectAltNames()
 		{
-			return viewRequest.GetValidationCertificate().GetSubjectAltNames();
+			return viewRequest.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetValidationCertSubjectKeyHash()
 		{
-			return viewRequest.GetValidationCertificate().GetSubjectKeyHash();
+			return viewRequest.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetValidationCertSubjectText()
 		{
-			return viewRequest.GetValidationCertificate().GetSubjectText();
+			return viewRequest.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetValidationCertIssuerHash()
 		{
-			return viewRequest.GetValidationCertificate().GetIssuerHash();
+			return viewRequest.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetValidationCertKeyUsageName()
 		{
-			return viewRequest.GetValidationCertificate().GetKeyUsageName();
+			return viewRequest.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetValidationCertKeyUsageName(string value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyUsageName(value);
+				viewRequest.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException e)
 			{
@@ -2349,14 +2349,14 @@ namespace Ixvazo
 
 		public int GetValidationCertKeyUsageFlags()
 		{
-			return viewRequest.GetValidationCertificate().GetKeyUsageFlags();
+			return viewRequest.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetValidationCertKeyUsageFlags(int value)
 		{
 			try
 			{
-				viewRequest.GetValidationCertificate().SetKeyUsageFlags(value);
+				viewRequest.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException e)
 			{
@@ -2366,7 +2366,7 @@ namespace Ixvazo
 
 		public string GetValidationCertSignatureAlgorithm()
 		{
-			return viewRequest.GetValidationCertificate().GetSignatureAlgorithm();
+			return viewRequest.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -647,7 +647,7 @@ namespace Ixvazo
 		public void ClearClientCertificate()
 		{
 			try {
-				serviceClient.SetClientCertificate(null);
+				serviceClient.SetServerCertificate(null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -659,7 +659,7 @@ namespace Ixvazo
 		public void ResetClientCertificate()
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2());
+				serviceClient.SetServerCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -667,7 +667,7 @@ namespace Ixvazo
 		public void SetClientCertificate(string store)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(store));
+				serviceClient.SetServerCertificate(new CertificateManager2(store));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -679,7 +679,7 @@ namespace Ixvazo
 		public void SetClientCertificate(byte[] certificateData)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetServerCertificate(new CertificateManager2(certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -687,7 +687,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, string store, string subject, string owner)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, store, subject, owner));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, owner));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -695,7 +695,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, string store, string subject, string owner, string password)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, store, subject, owner, password));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, owner, password));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -706,7 +706,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, string store, string subject, byte[] certificateData)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, store, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -718,7 +718,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, byte[] storeData, string subject, string owner)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -726,7 +726,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, byte[] storeData, string subject, string owner, string password)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner, password));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner, password));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -734,7 +734,7 @@ namespace Ixvazo
 		public void SetClientCertificate(int storeType, byte[] storeData, string subject, byte[] certificateData)
 		{
 			try {
-				serviceClient.SetClientCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -745,7 +745,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetClientCertificateName()
 		{
-			return serviceClient.GetClientCertificate().GetNotAfter();
+			return serviceClient.GetServerCertificate().GetNotAfter();
 		}
 		
 		/// <summary>
@@ -754,7 +754,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] GetClientCertificateData()
 		{
-			return serviceClient.GetClientCertificate().GetPublicBytes();
+			return serviceClient.GetServerCertificate().GetPublicBytes();
 		}
 		
 		/// <summary>
@@ -763,7 +763,7 @@ namespace Ixvazo
 		public void SetClientCertificateData(byte[] value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetServerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -775,7 +775,7 @@ namespace Ixvazo
 		public void SetClientCertificateData(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetServerCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -787,90 +787,90 @@ namespace Ixvazo
 		public void SetClientCertificateDataFromString(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyData(StringHelper.ToBytes(value));
+				serviceClient.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetClientCertificatePath()
 		{
-			return serviceClient.GetClientCertificate().GetNotBefore();
+			return serviceClient.GetServerCertificate().GetNotBefore();
 		}
 		
 		public string GetClientCertificatePassword()
 		{
-			return serviceClient.GetClientCertificate().GetExtKeyUsage();
+			return serviceClient.GetServerCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetClientCertificatePath(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetExtKeyUsage(value);
+				serviceClient.GetServerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetClientCertificateSubject()
 		{
-			return serviceClient.GetClientCertificate().GetMd5Fingerprint();
+			return serviceClient.GetServerCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetClientCertificateIssuer()
 		{
-			return serviceClient.GetClientCertificate().GetCommonName();
+			return serviceClient.GetServerCertificate().GetCommonName();
 		}
 		
 		public string GetClientCertificateFingerprint()
 		{
-			return serviceClient.GetClientCertificate().GetPrivateKeyExport();
+			return serviceClient.GetServerCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool HasClientCertificatePrivateKey()
 		{
-			return serviceClient.GetClientCertificate().HasPrivateKey();
+			return serviceClient.GetServerCertificate().HasPrivateKey();
 		}
 		
 		public string GetClientCertificateNotBefore()
 		{
-			return serviceClient.GetClientCertificate().GetPrivateKeyInfo();
+			return serviceClient.GetServerCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetClientCertificateNotAfter()
 		{
-			return serviceClient.GetClientCertificate().GetPrivateKeyExportXml();
+			return serviceClient.GetServerCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetClientCertificateSerialNumber()
 		{
-			return serviceClient.GetClientCertificate().GetKeyAlgorithmName();
+			return serviceClient.GetServerCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetClientCertificateSubject(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetStorePasswordIfOpen(value);
+				serviceClient.GetServerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetClientCertificateKeyLength()
 		{
-			return serviceClient.GetClientCertificate().GetVersion();
+			return serviceClient.GetServerCertificate().GetVersion();
 		}
 		
 		public string GetClientCertificateProvider()
 		{
-			return serviceClient.GetClientCertificate().GetSerialNumber();
+			return serviceClient.GetServerCertificate().GetSerialNumber();
 		}
 		
 		public string GetClientCertificateKeyAlgorithm()
 		{
-			return serviceClient.GetClientCertificate().GetSignature();
+			return serviceClient.GetServerCertificate().GetSignature();
 		}
 		
 		public byte[] GetClientCertificatePublicKey()
 		{
-			return serviceClient.GetClientCertificate().GetCertData();
+			return serviceClient.GetServerCertificate().GetCertData();
 		}
 		
 		/// <summary>
@@ -880,7 +880,7 @@ namespace Ixvazo
 		public void SetClientCertificatePassword(byte[] value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetServerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -888,7 +888,7 @@ namespace Ixvazo
 		public void SetClientCertificatePassword(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetServerCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -896,27 +896,27 @@ namespace Ixvazo
 		public void SetClientCertificatePassword(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetCertData(StringHelper.ToBytes(value));
+				serviceClient.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetClientCertificateAlias()
 		{
-			return serviceClient.GetClientCertificate().GetStorePassword();
+			return serviceClient.GetServerCertificate().GetStorePassword();
 		}
 		
 		public void SetClientCertificateAlias(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetStorePassword(value);
+				serviceClient.GetServerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetClientCertificateStoreType()
 		{
-			return serviceClient.GetClientCertificate().GetStoreType();
+			return serviceClient.GetServerCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -987,7 +987,7 @@ namespace Ixvazo
 		public void SetClientCertificateStoreType(int value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetStoreType(value);
+				serviceClient.GetServerCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1082,66 +1082,66 @@ namespace Ixvazo
 		
 		public string GetClientCertificateStoreName()
 		{
-			return serviceClient.GetClientCertificate().GetSubjectNameText();
+			return serviceClient.GetServerCertificate().GetSubjectNameText();
 		}
 		
 		public void SetClientCertificateStoreName(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyAlias(value);
+				serviceClient.GetServerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetClientCertificateUsage()
 		{
-			return serviceClient.GetClientCertificate().GetSubjectAltNames();
+			return serviceClient.GetServerCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetClientCertificateFriendlyName()
 		{
-			return serviceClient.GetClientCertificate().GetSubjectKeyHash();
+			return serviceClient.GetServerCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetClientCertificateOwner()
 		{
-			return serviceClient.GetClientCertificate().GetSubjectText();
+			return serviceClient.GetServerCertificate().GetSubjectText();
 		}
 		
 		public string GetClientCertificateVersion()
 		{
-			return serviceClient.GetClientCertificate().GetIssuerHash();
+			return serviceClient.GetServerCertificate().GetIssuerHash();
 		}
 		
 		public string GetClientCertificateKeyUsage()
 		{
-			return serviceClient.GetClientCertificate().GetKeyUsageName();
+			return serviceClient.GetServerCertificate().GetKeyUsageName();
 		}
 		
 		public void SetClientCertificateOwner(string value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyUsageName(value);
+				serviceClient.GetServerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetClientCertificateFlags()
 		{
-			return serviceClient.GetClientCertificate().GetKeyUsageFlags();
+			return serviceClient.GetServerCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetClientCertificateFlags(int value)
 		{
 			try {
-				serviceClient.GetClientCertificate().SetKeyUsageFlags(value);
+				serviceClient.GetServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetClientCertificateExtensions()
 		{
-			return serviceClient.GetClientCertificate().GetSignatureAlgorithm();
+			return serviceClient.GetServerCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>
@@ -1151,7 +1151,7 @@ namespace Ixvazo
 		public void ClearServerCertificate()
 		{
 			try {
-				serviceClient.SetServerCertificate(null);
+				serviceClient.SetTrustedCertificate(null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1159,7 +1159,7 @@ namespace Ixvazo
 		public void ResetServerCertificate()
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2());
+				serviceClient.SetTrustedCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1167,7 +1167,7 @@ namespace Ixvazo
 		public void SetServerCertificate(string store)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(store));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(store));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1178,7 +1178,7 @@ namespace Ixvazo
 		public void SetServerCertificate(byte[] certificateData)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1186,7 +1186,7 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, string store, string subject, string owner)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, owner));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, store, subject, owner));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1194,7 +1194,7 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, string store, string subject, string owner, string password)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, owner, password));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, store, subject, owner, password));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1202,7 +1202,7 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, string store, string subject, byte[] certificateData)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, store, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, store, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1210,7 +1210,7 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, byte[] storeData, string subject, string owner)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1218,7 +1218,7 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, byte[] storeData, string subject, string owner, string password)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner, password));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, owner, password));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1226,25 +1226,25 @@ namespace Ixvazo
 		public void SetServerCertificate(int storeType, byte[] storeData, string subject, byte[] certificateData)
 		{
 			try {
-				serviceClient.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
+				serviceClient.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, subject, certificateData != null ? (byte[])certificateData.Clone() : null));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificateName()
 		{
-			return serviceClient.GetServerCertificate().GetNotAfter();
+			return serviceClient.GetTrustedCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetServerCertificateData()
 		{
-			return serviceClient.GetServerCertificate().GetPublicBytes();
+			return serviceClient.GetTrustedCertificate().GetPublicBytes();
 		}
 		
 		public void SetServerCertificateData(byte[] value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetTrustedCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1252,7 +1252,7 @@ namespace Ixvazo
 		public void SetServerCertificateData(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetTrustedCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1260,96 +1260,96 @@ namespace Ixvazo
 		public void SetServerCertificateDataFromString(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				serviceClient.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificatePath()
 		{
-			return serviceClient.GetServerCertificate().GetNotBefore();
+			return serviceClient.GetTrustedCertificate().GetNotBefore();
 		}
 		
 		public string GetServerCertificatePassword()
 		{
-			return serviceClient.GetServerCertificate().GetExtKeyUsage();
+			return serviceClient.GetTrustedCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetServerCertificatePath(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetExtKeyUsage(value);
+				serviceClient.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificateSubject()
 		{
-			return serviceClient.GetServerCertificate().GetMd5Fingerprint();
+			return serviceClient.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetServerCertificateIssuer()
 		{
-			return serviceClient.GetServerCertificate().GetCommonName();
+			return serviceClient.GetTrustedCertificate().GetCommonName();
 		}
 		
 		public string GetServerCertificateFingerprint()
 		{
-			return serviceClient.GetServerCertificate().GetPrivateKeyExport();
+			return serviceClient.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool HasServerCertificatePrivateKey()
 		{
-			return serviceClient.GetServerCertificate().HasPrivateKey();
+			return serviceClient.GetTrustedCertificate().HasPrivateKey();
 		}
 		
 		public string GetServerCertificateNotBefore()
 		{
-			return serviceClient.GetServerCertificate().GetPrivateKeyInfo();
+			return serviceClient.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetServerCertificateNotAfter()
 		{
-			return serviceClient.GetServerCertificate().GetPrivateKeyExportXml();
+			return serviceClient.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetServerCertificateSerialNumber()
 		{
-			return serviceClient.GetServerCertificate().GetKeyAlgorithmName();
+			return serviceClient.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetServerCertificateSubject(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetStorePasswordIfOpen(value);
+				serviceClient.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetServerCertificateKeyLength()
 		{
-			return serviceClient.GetServerCertificate().GetVersion();
+			return serviceClient.GetTrustedCertificate().GetVersion();
 		}
 		
 		public string GetServerCertificateProvider()
 		{
-			return serviceClient.GetServerCertificate().GetSerialNumber();
+			return serviceClient.GetTrustedCertificate().GetSerialNumber();
 		}
 		
 		public string GetServerCertificateKeyAlgorithm()
 		{
-			return serviceClient.GetServerCertificate().GetSignature();
+			return serviceClient.GetTrustedCertificate().GetSignature();
 		}
 		
 		public byte[] GetServerCertificatePublicKey()
 		{
-			return serviceClient.GetServerCertificate().GetCertData();
+			return serviceClient.GetTrustedCertificate().GetCertData();
 		}
 		
 		public void SetServerCertificatePassword(byte[] value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetTrustedCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1357,7 +1357,7 @@ namespace Ixvazo
 		public void SetServerCertificatePassword(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetTrustedCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1365,27 +1365,27 @@ namespace Ixvazo
 		public void SetServerCertificatePassword(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
+				serviceClient.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificateAlias()
 		{
-			return serviceClient.GetServerCertificate().GetStorePassword();
+			return serviceClient.GetTrustedCertificate().GetStorePassword();
 		}
 		
 		public void SetServerCertificateAlias(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetStorePassword(value);
+				serviceClient.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetServerCertificateStoreType()
 		{
-			return serviceClient.GetServerCertificate().GetStoreType();
+			return serviceClient.GetTrustedCertificate().GetStoreType();
 		}
 		
 		public string GetServerCertificateStoreTypeName()
@@ -1451,7 +1451,7 @@ namespace Ixvazo
 		public void SetServerCertificateStoreType(int value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetStoreType(value);
+				serviceClient.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1542,86 +1542,86 @@ namespace Ixvazo
 		
 		public string GetServerCertificateStoreName()
 		{
-			return serviceClient.GetServerCertificate().GetSubjectNameText();
+			return serviceClient.GetTrustedCertificate().GetSubjectNameText();
 		}
 		
 		public void SetServerCertificateStoreName(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyAlias(value);
+				serviceClient.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificateUsage()
 		{
-			return serviceClient.GetServerCertificate().GetSubjectAltNames();
+			return serviceClient.GetTrustedCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetServerCertificateFriendlyName()
 		{
-			return serviceClient.GetServerCertificate().GetSubjectKeyHash();
+			return serviceClient.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetServerCertificateOwner()
 		{
-			return serviceClient.GetServerCertificate().GetSubjectText();
+			return serviceClient.GetTrustedCertificate().GetSubjectText();
 		}
 		
 		public string GetServerCertificateVersion()
 		{
-			return serviceClient.GetServerCertificate().GetIssuerHash();
+			return serviceClient.GetTrustedCertificate().GetIssuerHash();
 		}
 		
 		public string GetServerCertificateKeyUsage()
 		{
-			return serviceClient.GetServerCertificate().GetKeyUsageName();
+			return serviceClient.GetTrustedCertificate().GetKeyUsageName();
 		}
 		
 		public void SetServerCertificateOwner(string value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyUsageName(value);
+				serviceClient.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetServerCertificateFlags()
 		{
-			return serviceClient.GetServerCertificate().GetKeyUsageFlags();
+			return serviceClient.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetServerCertificateFlags(int value)
 		{
 			try {
-				serviceClient.GetServerCertificate().SetKeyUsageFlags(value);
+				serviceClient.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetServerCertificateExtensions()
 		{
-			return serviceClient.GetServerCertificate().GetSignatureAlgorithm();
+			return serviceClient.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>
 		/// There is no setter that replaces the CA certificate object; all CA members work on the
-		/// object returned by GetCaCertificate.
+		/// object returned by GetPeerCertificate.
 		/// </summary>
 		public string GetCaCertificateName()
 		{
-			return serviceClient.GetCaCertificate().GetNotAfter();
+			return serviceClient.GetPeerCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetCaCertificateData()
 		{
-			return serviceClient.GetCaCertificate().GetPublicBytes();
+			return serviceClient.GetPeerCertificate().GetPublicBytes();
 		}
 		
 		public void SetCaCertificateData(byte[] value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1629,7 +1629,7 @@ namespace Ixvazo
 		public void SetCaCertificateData(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetPeerCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1637,96 +1637,96 @@ namespace Ixvazo
 		public void SetCaCertificateDataFromString(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyData(StringHelper.ToBytes(value));
+				serviceClient.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificatePath()
 		{
-			return serviceClient.GetCaCertificate().GetNotBefore();
+			return serviceClient.GetPeerCertificate().GetNotBefore();
 		}
 		
 		public string GetCaCertificatePassword()
 		{
-			return serviceClient.GetCaCertificate().GetExtKeyUsage();
+			return serviceClient.GetPeerCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetCaCertificatePath(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetExtKeyUsage(value);
+				serviceClient.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateSubject()
 		{
-			return serviceClient.GetCaCertificate().GetMd5Fingerprint();
+			return serviceClient.GetPeerCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetCaCertificateIssuer()
 		{
-			return serviceClient.GetCaCertificate().GetCommonName();
+			return serviceClient.GetPeerCertificate().GetCommonName();
 		}
 		
 		public string GetCaCertificateFingerprint()
 		{
-			return serviceClient.GetCaCertificate().GetPrivateKeyExport();
+			return serviceClient.GetPeerCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool HasCaCertificatePrivateKey()
 		{
-			return serviceClient.GetCaCertificate().HasPrivateKey();
+			return serviceClient.GetPeerCertificate().HasPrivateKey();
 		}
 		
 		public string GetCaCertificateNotBefore()
 		{
-			return serviceClient.GetCaCertificate().GetPrivateKeyInfo();
+			return serviceClient.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetCaCertificateNotAfter()
 		{
-			return serviceClient.GetCaCertificate().GetPrivateKeyExportXml();
+			return serviceClient.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetCaCertificateSerialNumber()
 		{
-			return serviceClient.GetCaCertificate().GetKeyAlgorithmName();
+			return serviceClient.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetCaCertificateSubject(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetStorePasswordIfOpen(value);
+				serviceClient.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateKeyLength()
 		{
-			return serviceClient.GetCaCertificate().GetVersion();
+			return serviceClient.GetPeerCertificate().GetVersion();
 		}
 		
 		public string GetCaCertificateProvider()
 		{
-			return serviceClient.GetCaCertificate().GetSerialNumber();
+			return serviceClient.GetPeerCertificate().GetSerialNumber();
 		}
 		
 		public string GetCaCertificateKeyAlgorithm()
 		{
-			return serviceClient.GetCaCertificate().GetSignature();
+			return serviceClient.GetPeerCertificate().GetSignature();
 		}
 		
 		public byte[] GetCaCertificatePublicKey()
 		{
-			return serviceClient.GetCaCertificate().GetCertData();
+			return serviceClient.GetPeerCertificate().GetCertData();
 		}
 		
 		public void SetCaCertificatePassword(byte[] value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1734,7 +1734,7 @@ namespace Ixvazo
 		public void SetCaCertificatePassword(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetPeerCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1742,27 +1742,27 @@ namespace Ixvazo
 		public void SetCaCertificatePassword(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetCertData(StringHelper.ToBytes(value));
+				serviceClient.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateAlias()
 		{
-			return serviceClient.GetCaCertificate().GetStorePassword();
+			return serviceClient.GetPeerCertificate().GetStorePassword();
 		}
 		
 		public void SetCaCertificateAlias(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetStorePassword(value);
+				serviceClient.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateStoreType()
 		{
-			return serviceClient.GetCaCertificate().GetStoreType();
+			return serviceClient.GetPeerCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -1831,7 +1831,7 @@ namespace Ixvazo
 		public void SetCaCertificateStoreType(int value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetStoreType(value);
+				serviceClient.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1922,66 +1922,66 @@ namespace Ixvazo
 		
 		public string GetCaCertificateStoreName()
 		{
-			return serviceClient.GetCaCertificate().GetSubjectNameText();
+			return serviceClient.GetPeerCertificate().GetSubjectNameText();
 		}
 		
 		public void SetCaCertificateStoreName(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyAlias(value);
+				serviceClient.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateUsage()
 		{
-			return serviceClient.GetCaCertificate().GetSubjectAltNames();
+			return serviceClient.GetPeerCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetCaCertificateFriendlyName()
 		{
-			return serviceClient.GetCaCertificate().GetSubjectKeyHash();
+			return serviceClient.GetPeerCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetCaCertificateOwner()
 		{
-			return serviceClient.GetCaCertificate().GetSubjectText();
+			return serviceClient.GetPeerCertificate().GetSubjectText();
 		}
 		
 		public string GetCaCertificateVersion()
 		{
-			return serviceClient.GetCaCertificate().GetIssuerHash();
+			return serviceClient.GetPeerCertificate().GetIssuerHash();
 		}
 		
 		public string GetCaCertificateKeyUsage()
 		{
-			return serviceClient.GetCaCertificate().GetKeyUsageName();
+			return serviceClient.GetPeerCertificate().GetKeyUsageName();
 		}
 		
 		public void SetCaCertificateOwner(string value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyUsageName(value);
+				serviceClient.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateFlags()
 		{
-			return serviceClient.GetCaCertificate().GetKeyUsageFlags();
+			return serviceClient.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetCaCertificateFlags(int value)
 		{
 			try {
-				serviceClient.GetCaCertificate().SetKeyUsageFlags(value);
+				serviceClient.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateExtensions()
 		{
-			return serviceClient.GetCaCertificate().GetSignatureAlgorithm();
+			return serviceClient.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>
@@ -2029,7 +2029,7 @@ namespace Ixvazo
 		public string ResolveValue(string value)
 		{
 			try {
-				return serviceClient.ResolveValue(value);
+				return serviceClient.ApplyConfig(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}

@@ -939,7 +939,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(null);
+				this.client.SetServerCertificate(null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -954,7 +954,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2());
+				this.client.SetServerCertificate(new CertificateManager2());
 			}
 			catch (PgpException catchEx)
 			{
@@ -966,7 +966,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(value));
+				this.client.SetServerCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -982,7 +982,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
+				this.client.SetServerCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -998,7 +998,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1010,7 +1010,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject, keyText));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, keyText));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1022,7 +1022,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1034,7 +1034,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1046,7 +1046,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, keyText));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, keyText));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1061,7 +1061,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetClientCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
+				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1071,19 +1071,19 @@ namespace Ixvazo
 
 		public string GetCertificateSubject()
 		{
-			return this.client.GetClientCertificate().GetNotAfter();
+			return this.client.GetServerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetCertificateBytes()
 		{
-			return this.client.GetClientCertificate().GetPublicBytes();
+			return this.client.GetServerCertificate().GetPublicBytes();
 		}
 
 		public void SetCertificateBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetServerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1099,7 +1099,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetServerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1115,7 +1115,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyData(StringHelper.ToBytes(value));
+				this.client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1125,19 +1125,19 @@ namespace Ixvazo
 
 		public string GetCertificatePassword()
 		{
-			return this.client.GetClientCertificate().GetNotBefore();
+			return this.client.GetServerCertificate().GetNotBefore();
 		}
 
 		public string GetCertificateFileName()
 		{
-			return this.client.GetClientCertificate().GetExtKeyUsage();
+			return this.client.GetServerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetCertificateFileName(string value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetExtKeyUsage(value);
+				this.client.GetServerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1147,44 +1147,44 @@ namespace Ixvazo
 
 		public string GetCertificateAlias()
 		{
-			return this.client.GetClientCertificate().GetMd5Fingerprint();
+			return this.client.GetServerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetCertificateIssuer()
 		{
-			return this.client.GetClientCertificate().GetCommonName();
+			return this.client.GetServerCertificate().GetCommonName();
 		}
 
 		public string GetCertificateSerialNumber()
 		{
-			return this.client.GetClientCertificate().GetPrivateKeyExport();
+			return this.client.GetServerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsCertificateValid()
 		{
-			return this.client.GetClientCertificate().HasPrivateKey();
+			return this.client.GetServerCertificate().HasPrivateKey();
 		}
 
 		public string GetCertificateThumbprint()
 		{
-			return this.client.GetClientCertificate().GetPrivateKeyInfo();
+			return this.client.GetServerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetCertificateContainer()
 		{
-			return this.client.GetClientCertificate().GetPrivateKeyExportXml();
+			return this.client.GetServerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetCertificateKeyName()
 		{
-			return this.client.GetClientCertificate().GetKeyAlgorithmName();
+			return this.client.GetServerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetCertificateKeyName(string value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetStorePasswordIfOpen(value);
+				this.client.GetServerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1194,29 +1194,29 @@ namespace Ixvazo
 
 		public int GetCertificateKeySize()
 		{
-			return this.client.GetClientCertificate().GetVersion();
+			return this.client.GetServerCertificate().GetVersion();
 		}
 
 		public string GetCertificateAlgorithm()
 		{
-			return this.client.GetClientCertificate().GetSerialNumber();
+			return this.client.GetServerCertificate().GetSerialNumber();
 		}
 
 		public string GetCertificateCurve()
 		{
-			return this.client.GetClientCertificate().GetSignature();
+			return this.client.GetServerCertificate().GetSignature();
 		}
 
 		public byte[] GetCertificateKeyBytes()
 		{
-			return this.client.GetClientCertificate().GetCertData();
+			return this.client.GetServerCertificate().GetCertData();
 		}
 
 		public void SetCertificateKeyBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetServerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1228,7 +1228,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetServerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1240,7 +1240,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetCertData(StringHelper.ToBytes(value));
+				this.client.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1250,14 +1250,14 @@ namespace Ixvazo
 
 		public string GetCertificateSource()
 		{
-			return this.client.GetClientCertificate().GetStorePassword();
+			return this.client.GetServerCertificate().GetStorePassword();
 		}
 
 		public void SetCertificateSource(string value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetStorePassword(value);
+				this.client.GetServerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1267,7 +1267,7 @@ namespace Ixvazo
 
 		public int GetCertificateStoreType()
 		{
-			return this.client.GetClientCertificate().GetStoreType();
+			return this.client.GetServerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1341,7 +1341,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetStoreType(value);
+				this.client.GetServerCertificate().SetStoreType(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1447,14 +1447,14 @@ namespace Ixvazo
 
 		public string GetCertificateStoreName()
 		{
-			return this.client.GetClientCertificate().GetSubjectNameText();
+			return this.client.GetServerCertificate().GetSubjectNameText();
 		}
 
 		public void SetCertificateStoreName(string value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyAlias(value);
+				this.client.GetServerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1464,34 +1464,34 @@ namespace Ixvazo
 
 		public string GetCertificateLocation()
 		{
-			return this.client.GetClientCertificate().GetSubjectAltNames();
+			return this.client.GetServerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetCertificateUsage()
 		{
-			return this.client.GetClientCertificate().GetSubjectKeyHash();
+			return this.client.GetServerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetCertificateProtocol()
 		{
-			return this.client.GetClientCertificate().GetSubjectText();
+			return this.client.GetServerCertificate().GetSubjectText();
 		}
 
 		public string GetCertificateVersion()
 		{
-			return this.client.GetClientCertificate().GetIssuerHash();
+			return this.client.GetServerCertificate().GetIssuerHash();
 		}
 
 		public string GetCertificateCipher()
 		{
-			return this.client.GetClientCertificate().GetKeyUsageName();
+			return this.client.GetServerCertificate().GetKeyUsageName();
 		}
 
 		public void SetCertificatePassword(string value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyUsageName(value);
+				this.client.GetServerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1501,14 +1501,14 @@ namespace Ixvazo
 
 		public int GetCertificateFlags()
 		{
-			return this.client.GetClientCertificate().GetKeyUsageFlags();
+			return this.client.GetServerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetCertificateFlags(int value)
 		{
 			try
 			{
-				this.client.GetClientCertificate().SetKeyUsageFlags(value);
+				this.client.GetServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1518,18 +1518,18 @@ namespace Ixvazo
 
 		public string GetCertificateComment()
 		{
-			return this.client.GetClientCertificate().GetSignatureAlgorithm();
+			return this.client.GetServerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
-		/// The trusted certificate is stored through SetServerCertificate. The getters named
-		/// GetProxyCertificate* read the same object back through GetServerCertificate.
+		/// The trusted certificate is stored through SetTrustedCertificate. The getters named
+		/// GetProxyCertificate* read the same object back through GetTrustedCertificate.
 		/// </summary>
 		public void ClearTrustedCertificate()
 		{
 			try
 			{
-				this.client.SetServerCertificate(null);
+				this.client.SetTrustedCertificate(null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1541,7 +1541,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2());
+				this.client.SetTrustedCertificate(new CertificateManager2());
 			}
 			catch (PgpException catchEx)
 			{
@@ -1553,7 +1553,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(value));
+				this.client.SetTrustedCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1568,7 +1568,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
+				this.client.SetTrustedCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1580,7 +1580,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1592,7 +1592,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, keyText));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, keyText));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1604,7 +1604,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1616,7 +1616,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1628,7 +1628,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, keyText));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, subject, keyText));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1640,7 +1640,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetServerCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
+				this.client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? ((byte[])storeData.Clone()) : null, storePassword, (data != null) ? ((byte[])data.Clone()) : null));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1650,19 +1650,19 @@ namespace Ixvazo
 
 		public string GetProxyCertificateSubject()
 		{
-			return this.client.GetServerCertificate().GetNotAfter();
+			return this.client.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetProxyCertificateBytes()
 		{
-			return this.client.GetServerCertificate().GetPublicBytes();
+			return this.client.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		public void SetProxyCertificateBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetTrustedCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1677,7 +1677,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetTrustedCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1689,7 +1689,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				this.client.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1699,19 +1699,19 @@ namespace Ixvazo
 
 		public string GetProxyCertificatePassword()
 		{
-			return this.client.GetServerCertificate().GetNotBefore();
+			return this.client.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetProxyCertificateFileName()
 		{
-			return this.client.GetServerCertificate().GetExtKeyUsage();
+			return this.client.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetProxyCertificateFileName(string value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetExtKeyUsage(value);
+				this.client.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1721,44 +1721,44 @@ namespace Ixvazo
 
 		public string GetProxyCertificateAlias()
 		{
-			return this.client.GetServerCertificate().GetMd5Fingerprint();
+			return this.client.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetProxyCertificateIssuer()
 		{
-			return this.client.GetServerCertificate().GetCommonName();
+			return this.client.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetProxyCertificateSerialNumber()
 		{
-			return this.client.GetServerCertificate().GetPrivateKeyExport();
+			return this.client.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsProxyCertificateValid()
 		{
-			return this.client.GetServerCertificate().HasPrivateKey();
+			return this.client.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetProxyCertificateThumbprint()
 		{
-			return this.client.GetServerCertificate().GetPrivateKeyInfo();
+			return this.client.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetProxyCertificateContainer()
 		{
-			return this.client.GetServerCertificate().GetPrivateKeyExportXml();
+			return this.client.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetProxyCertificateKeyName()
 		{
-			return this.client.GetServerCertificate().GetKeyAlgorithmName();
+			return this.client.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetProxyCertificateKeyName(string value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetStorePasswordIfOpen(value);
+				this.client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1768,29 +1768,29 @@ namespace Ixvazo
 
 		public int GetProxyCertificateKeySize()
 		{
-			return this.client.GetServerCertificate().GetVersion();
+			return this.client.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetProxyCertificateAlgorithm()
 		{
-			return this.client.GetServerCertificate().GetSerialNumber();
+			return this.client.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetProxyCertificateCurve()
 		{
-			return this.client.GetServerCertificate().GetSignature();
+			return this.client.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetProxyCertificateKeyBytes()
 		{
-			return this.client.GetServerCertificate().GetCertData();
+			return this.client.GetTrustedCertificate().GetCertData();
 		}
 
 		public void SetProxyCertificateKeyBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetTrustedCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1802,7 +1802,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetTrustedCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1814,7 +1814,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetCertData(StringHelper.ToBytes(value));
+				this.client.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -1824,14 +1824,14 @@ namespace Ixvazo
 
 		public string GetProxyCertificateSource()
 		{
-			return this.client.GetServerCertificate().GetStorePassword();
+			return this.client.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetProxyCertificateSource(string value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetStorePassword(value);
+				this.client.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -1841,7 +1841,7 @@ namespace Ixvazo
 
 		public int GetProxyCertificateStoreType()
 		{
-			return this.client.GetServerCertificate().GetStoreType();
+			return this.client.GetTrustedCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1916,7 +1916,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetStoreType(value);
+				this.client.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2021,14 +2021,14 @@ namespace Ixvazo
 
 		public string GetProxyCertificateStoreName()
 		{
-			return this.client.GetServerCertificate().GetSubjectNameText();
+			return this.client.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetProxyCertificateStoreName(string value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyAlias(value);
+				this.client.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2038,34 +2038,34 @@ namespace Ixvazo
 
 		public string GetProxyCertificateLocation()
 		{
-			return this.client.GetServerCertificate().GetSubjectAltNames();
+			return this.client.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetProxyCertificateUsage()
 		{
-			return this.client.GetServerCertificate().GetSubjectKeyHash();
+			return this.client.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetProxyCertificateProtocol()
 		{
-			return this.client.GetServerCertificate().GetSubjectText();
+			return this.client.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetProxyCertificateVersion()
 		{
-			return this.client.GetServerCertificate().GetIssuerHash();
+			return this.client.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetProxyCertificateCipher()
 		{
-			return this.client.GetServerCertificate().GetKeyUsageName();
+			return this.client.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetProxyCertificatePassword(string value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyUsageName(value);
+				this.client.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2075,14 +2075,14 @@ namespace Ixvazo
 
 		public int GetProxyCertificateFlags()
 		{
-			return this.client.GetServerCertificate().GetKeyUsageFlags();
+			return this.client.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetProxyCertificateFlags(int value)
 		{
 			try
 			{
-				this.client.GetServerCertificate().SetKeyUsageFlags(value);
+				this.client.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2092,21 +2092,21 @@ namespace Ixvazo
 
 		public string GetProxyCertificateComment()
 		{
-			return this.client.GetServerCertificate().GetSignatureAlgorithm();
+			return this.client.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
 		/// The signing certificate has no setter that replaces the whole object here. These members
-		/// edit whatever object GetSigningCertificate returns.
+		/// edit whatever object GetPeerCertificate returns.
 		/// </summary>
 		public string GetSigningCertificateSubject()
 		{
-			return this.client.GetSigningCertificate().GetNotAfter();
+			return this.client.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetSigningCertificateBytes()
 		{
-			return this.client.GetSigningCertificate().GetPublicBytes();
+			return this.client.GetPeerCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -2116,7 +2116,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetPeerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2128,7 +2128,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2140,7 +2140,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyData(StringHelper.ToBytes(value));
+				this.client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2150,19 +2150,19 @@ namespace Ixvazo
 
 		public string GetSigningCertificatePassword()
 		{
-			return this.client.GetSigningCertificate().GetNotBefore();
+			return this.client.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetSigningCertificateFileName()
 		{
-			return this.client.GetSigningCertificate().GetExtKeyUsage();
+			return this.client.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetSigningCertificateFileName(string value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetExtKeyUsage(value);
+				this.client.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2172,44 +2172,44 @@ namespace Ixvazo
 
 		public string GetSigningCertificateAlias()
 		{
-			return this.client.GetSigningCertificate().GetMd5Fingerprint();
+			return this.client.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetSigningCertificateIssuer()
 		{
-			return this.client.GetSigningCertificate().GetCommonName();
+			return this.client.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetSigningCertificateSerialNumber()
 		{
-			return this.client.GetSigningCertificate().GetPrivateKeyExport();
+			return this.client.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsSigningCertificateValid()
 		{
-			return this.client.GetSigningCertificate().HasPrivateKey();
+			return this.client.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetSigningCertificateThumbprint()
 		{
-			return this.client.GetSigningCertificate().GetPrivateKeyInfo();
+			return this.client.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetSigningCertificateContainer()
 		{
-			return this.client.GetSigningCertificate().GetPrivateKeyExportXml();
+			return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetSigningCertificateKeyName()
 		{
-			return this.client.GetSigningCertificate().GetKeyAlgorithmName();
+			return this.client.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetSigningCertificateKeyName(string value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetStorePasswordIfOpen(value);
+				this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2219,29 +2219,29 @@ namespace Ixvazo
 
 		public int GetSigningCertificateKeySize()
 		{
-			return this.client.GetSigningCertificate().GetVersion();
+			return this.client.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetSigningCertificateAlgorithm()
 		{
-			return this.client.GetSigningCertificate().GetSerialNumber();
+			return this.client.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetSigningCertificateCurve()
 		{
-			return this.client.GetSigningCertificate().GetSignature();
+			return this.client.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetSigningCertificateKeyBytes()
 		{
-			return this.client.GetSigningCertificate().GetCertData();
+			return this.client.GetPeerCertificate().GetCertData();
 		}
 
 		public void SetSigningCertificateKeyBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetPeerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2253,7 +2253,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetPeerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2265,7 +2265,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetCertData(StringHelper.ToBytes(value));
+				this.client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2275,14 +2275,14 @@ namespace Ixvazo
 
 		public string GetSigningCertificateSource()
 		{
-			return this.client.GetSigningCertificate().GetStorePassword();
+			return this.client.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetSigningCertificateSource(string value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetStorePassword(value);
+				this.client.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2292,7 +2292,7 @@ namespace Ixvazo
 
 		public int GetSigningCertificateStoreType()
 		{
-			return this.client.GetSigningCertificate().GetStoreType();
+			return this.client.GetPeerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2366,7 +2366,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetStoreType(value);
+				this.client.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2471,14 +2471,14 @@ namespace Ixvazo
 
 		public string GetSigningCertificateStoreName()
 		{
-			return this.client.GetSigningCertificate().GetSubjectNameText();
+			return this.client.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetSigningCertificateStoreName(string value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyAlias(value);
+				this.client.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2488,34 +2488,34 @@ namespace Ixvazo
 
 		public string GetSigningCertificateLocation()
 		{
-			return this.client.GetSigningCertificate().GetSubjectAltNames();
+			return this.client.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetSigningCertificateUsage()
 		{
-			return this.client.GetSigningCertificate().GetSubjectKeyHash();
+			return this.client.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetSigningCertificateProtocol()
 		{
-			return this.client.GetSigningCertificate().GetSubjectText();
+			return this.client.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetSigningCertificateVersion()
 		{
-			return this.client.GetSigningCertificate().GetIssuerHash();
+			return this.client.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetSigningCertificateCipher()
 		{
-			return this.client.GetSigningCertificate().GetKeyUsageName();
+			return this.client.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetSigningCertificatePassword(string value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyUsageName(value);
+				this.client.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2525,14 +2525,14 @@ namespace Ixvazo
 
 		public int GetSigningCertificateFlags()
 		{
-			return this.client.GetSigningCertificate().GetKeyUsageFlags();
+			return this.client.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetSigningCertificateFlags(int value)
 		{
 			try
 			{
-				this.client.GetSigningCertificate().SetKeyUsageFlags(value);
+				this.client.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2542,7 +2542,7 @@ namespace Ixvazo
 
 		public string GetSigningCertificateComment()
 		{
-			return this.client.GetSigningCertificate().GetSignatureAlgorithm();
+			return this.client.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -442,8 +442,8 @@ namespace Ixvazo
 			}
 			base.ResetTransferState();
 			this.SetFollowRedirects(1);
-			base.ParseIntLenient(this.IsReady());
-			this.SetMethodName(this.GetConfiguration());
+			this.SetUserName(this.IsReady());
+			this.SetPassword(this.GetConfiguration());
 			this.EnsureFormCookies();
 			this.EnsureSpOnlineCookies();
 			if (this.LocalStream == null)

@@ -1333,7 +1333,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(null);
+                this.client.SetServerCertificate(null);
             }
             catch (PgpException ex)
             {
@@ -1349,7 +1349,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2());
+                this.client.SetServerCertificate(new CertificateManager2());
             }
             catch (PgpException ex)
             {
@@ -1361,7 +1361,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(path));
+                this.client.SetServerCertificate(new CertificateManager2(path));
             }
             catch (PgpException ex)
             {
@@ -1377,7 +1377,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
+                this.client.SetServerCertificate(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1393,7 +1393,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -1409,7 +1409,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex)
             {
@@ -1421,7 +1421,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1437,7 +1437,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -1449,7 +1449,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject, configuration));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex)
             {
@@ -1464,7 +1464,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
+                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1474,19 +1474,19 @@ namespace Ixvazo
 
         public string GetClientKeyPath()
         {
-            return this.client.GetClientCertificate().GetNotAfter();
+            return this.client.GetServerCertificate().GetNotAfter();
         }
 
         public byte[] GetClientKeyBlob()
         {
-            return this.client.GetClientCertificate().GetPublicBytes();
+            return this.client.GetServerCertificate().GetPublicBytes();
         }
 
         public void SetClientKeyBlob(byte[] data)
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetServerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1503,7 +1503,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1519,7 +1519,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyData(StringHelper.ToBytes(text));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1529,19 +1529,19 @@ namespace Ixvazo
 
         public string GetClientKeyPassword()
         {
-            return this.client.GetClientCertificate().GetNotBefore();
+            return this.client.GetServerCertificate().GetNotBefore();
         }
 
         public string GetClientKeyAlias()
         {
-            return this.client.GetClientCertificate().GetExtKeyUsage();
+            return this.client.GetServerCertificate().GetExtKeyUsage();
         }
 
         public void SetClientKeyAlias(string value)
         {
             try
             {
-                this.client.GetClientCertificate().SetExtKeyUsage(value);
+                this.client.GetServerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -1551,44 +1551,44 @@ namespace Ixvazo
 
         public string GetClientKeyIssuer()
         {
-            return this.client.GetClientCertificate().GetMd5Fingerprint();
+            return this.client.GetServerCertificate().GetMd5Fingerprint();
         }
 
         public string GetClientKeyThumbprint()
         {
-            return this.client.GetClientCertificate().GetCommonName();
+            return this.client.GetServerCertificate().GetCommonName();
         }
 
         public string GetClientKeySerial()
         {
-            return this.client.GetClientCertificate().GetPrivateKeyExport();
+            return this.client.GetServerCertificate().GetPrivateKeyExport();
         }
 
         public bool IsClientKeyValid()
         {
-            return this.client.GetClientCertificate().HasPrivateKey();
+            return this.client.GetServerCertificate().HasPrivateKey();
         }
 
         public string GetClientKeyExpiry()
         {
-            return this.client.GetClientCertificate().GetPrivateKeyInfo();
+            return this.client.GetServerCertificate().GetPrivateKeyInfo();
         }
 
         public string GetClientKeyHash()
         {
-            return this.client.GetClientCertificate().GetPrivateKeyExportXml();
+            return this.client.GetServerCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetClientKeyFriendlyName()
         {
-            return this.client.GetClientCertificate().GetKeyAlgorithmName();
+            return this.client.GetServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetClientKeyPath(string value)
         {
             try
             {
-                this.client.GetClientCertificate().SetStorePasswordIfOpen(value);
+                this.client.GetServerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1598,29 +1598,29 @@ namespace Ixvazo
 
         public int GetClientKeyLength()
         {
-            return this.client.GetClientCertificate().GetVersion();
+            return this.client.GetServerCertificate().GetVersion();
         }
 
         public string GetClientKeyAlgorithm()
         {
-            return this.client.GetClientCertificate().GetSerialNumber();
+            return this.client.GetServerCertificate().GetSerialNumber();
         }
 
         public string GetClientKeySignature()
         {
-            return this.client.GetClientCertificate().GetSignature();
+            return this.client.GetServerCertificate().GetSignature();
         }
 
         public byte[] GetClientKeyPublicBlob()
         {
-            return this.client.GetClientCertificate().GetCertData();
+            return this.client.GetServerCertificate().GetCertData();
         }
 
         public void SetClientKeyPublicBlob(byte[] data)
         {
             try
             {
-                this.client.GetClientCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetServerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1632,7 +1632,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetClientCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetServerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1644,7 +1644,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetClientCertificate().SetCertData(StringHelper.ToBytes(text));
+                this.client.GetServerCertificate().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1654,14 +1654,14 @@ namespace Ixvazo
 
         public string GetClientKeyStoreName()
         {
-            return this.client.GetClientCertificate().GetStorePassword();
+            return this.client.GetServerCertificate().GetStorePassword();
         }
 
         public void SetClientKeyStoreName(string value)
         {
             try
             {
-                this.client.GetClientCertificate().SetStorePassword(value);
+                this.client.GetServerCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1671,7 +1671,7 @@ namespace Ixvazo
 
         public int GetClientKeyFormat()
         {
-            return this.client.GetClientCertificate().GetStoreType();
+            return this.client.GetServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1747,7 +1747,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetClientCertificate().SetStoreType(value);
+                this.client.GetServerCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -1852,14 +1852,14 @@ namespace Ixvazo
 
         public string GetClientKeyProvider()
         {
-            return this.client.GetClientCertificate().GetSubjectNameText();
+            return this.client.GetServerCertificate().GetSubjectNameText();
         }
 
         public void SetClientKeyProvider(string value)
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyAlias(value);
+                this.client.GetServerCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -1869,34 +1869,34 @@ namespace Ixvazo
 
         public string GetClientKeyIssuerName()
         {
-            return this.client.GetClientCertificate().GetSubjectAltNames();
+            return this.client.GetServerCertificate().GetSubjectAltNames();
         }
 
         public string GetClientKeySubjectName()
         {
-            return this.client.GetClientCertificate().GetSubjectKeyHash();
+            return this.client.GetServerCertificate().GetSubjectKeyHash();
         }
 
         public string GetClientKeyContainer()
         {
-            return this.client.GetClientCertificate().GetSubjectText();
+            return this.client.GetServerCertificate().GetSubjectText();
         }
 
         public string GetClientKeyContext()
         {
-            return this.client.GetClientCertificate().GetIssuerHash();
+            return this.client.GetServerCertificate().GetIssuerHash();
         }
 
         public string GetClientKeyProfile()
         {
-            return this.client.GetClientCertificate().GetKeyUsageName();
+            return this.client.GetServerCertificate().GetKeyUsageName();
         }
 
         public void SetClientKeyProfile(string value)
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyUsageName(value);
+                this.client.GetServerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -1906,14 +1906,14 @@ namespace Ixvazo
 
         public int GetClientKeyVersion()
         {
-            return this.client.GetClientCertificate().GetKeyUsageFlags();
+            return this.client.GetServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetClientKeyVersion(int value)
         {
             try
             {
-                this.client.GetClientCertificate().SetKeyUsageFlags(value);
+                this.client.GetServerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -1923,7 +1923,7 @@ namespace Ixvazo
 
         public string GetClientKeySource()
         {
-            return this.client.GetClientCertificate().GetSignatureAlgorithm();
+            return this.client.GetServerCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -1934,7 +1934,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(null);
+                this.client.SetTrustedCertificate(null);
             }
             catch (PgpException ex)
             {
@@ -1946,7 +1946,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2());
+                this.client.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException ex)
             {
@@ -1958,7 +1958,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(path));
+                this.client.SetTrustedCertificate(new CertificateManager2(path));
             }
             catch (PgpException ex)
             {
@@ -1973,7 +1973,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1985,7 +1985,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -1997,7 +1997,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex)
             {
@@ -2009,7 +2009,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -2021,7 +2021,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -2033,7 +2033,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject, configuration));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex)
             {
@@ -2045,7 +2045,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.SetServerCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, storePassword, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -2055,19 +2055,19 @@ namespace Ixvazo
 
         public string GetServerKeyPath()
         {
-            return this.client.GetServerCertificate().GetNotAfter();
+            return this.client.GetTrustedCertificate().GetNotAfter();
         }
 
         public byte[] GetServerKeyBlob()
         {
-            return this.client.GetServerCertificate().GetPublicBytes();
+            return this.client.GetTrustedCertificate().GetPublicBytes();
         }
 
         public void SetServerKeyBlob(byte[] data)
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetTrustedCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2082,7 +2082,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2094,7 +2094,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(text));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2104,19 +2104,19 @@ namespace Ixvazo
 
         public string GetServerKeyPassword()
         {
-            return this.client.GetServerCertificate().GetNotBefore();
+            return this.client.GetTrustedCertificate().GetNotBefore();
         }
 
         public string GetServerKeyAlias()
         {
-            return this.client.GetServerCertificate().GetExtKeyUsage();
+            return this.client.GetTrustedCertificate().GetExtKeyUsage();
         }
 
         public void SetServerKeyAlias(string value)
         {
             try
             {
-                this.client.GetServerCertificate().SetExtKeyUsage(value);
+                this.client.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2126,44 +2126,44 @@ namespace Ixvazo
 
         public string GetServerKeyIssuer()
         {
-            return this.client.GetServerCertificate().GetMd5Fingerprint();
+            return this.client.GetTrustedCertificate().GetMd5Fingerprint();
         }
 
         public string GetServerKeyThumbprint()
         {
-            return this.client.GetServerCertificate().GetCommonName();
+            return this.client.GetTrustedCertificate().GetCommonName();
         }
 
         public string GetServerKeySerial()
         {
-            return this.client.GetServerCertificate().GetPrivateKeyExport();
+            return this.client.GetTrustedCertificate().GetPrivateKeyExport();
         }
 
         public bool IsServerKeyValid()
         {
-            return this.client.GetServerCertificate().HasPrivateKey();
+            return this.client.GetTrustedCertificate().HasPrivateKey();
         }
 
         public string GetServerKeyExpiry()
         {
-            return this.client.GetServerCertificate().GetPrivateKeyInfo();
+            return this.client.GetTrustedCertificate().GetPrivateKeyInfo();
         }
 
         public string GetServerKeyHash()
         {
-            return this.client.GetServerCertificate().GetPrivateKeyExportXml();
+            return this.client.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetServerKeyFriendlyName()
         {
-            return this.client.GetServerCertificate().GetKeyAlgorithmName();
+            return this.client.GetTrustedCertificate().GetKeyAlgorithmName();
         }
 
         public void SetServerKeyPath(string value)
         {
             try
             {
-                this.client.GetServerCertificate().SetStorePasswordIfOpen(value);
+                this.client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2173,29 +2173,29 @@ namespace Ixvazo
 
         public int GetServerKeyLength()
         {
-            return this.client.GetServerCertificate().GetVersion();
+            return this.client.GetTrustedCertificate().GetVersion();
         }
 
         public string GetServerKeyAlgorithm()
         {
-            return this.client.GetServerCertificate().GetSerialNumber();
+            return this.client.GetTrustedCertificate().GetSerialNumber();
         }
 
         public string GetServerKeySignature()
         {
-            return this.client.GetServerCertificate().GetSignature();
+            return this.client.GetTrustedCertificate().GetSignature();
         }
 
         public byte[] GetServerKeyPublicBlob()
         {
-            return this.client.GetServerCertificate().GetCertData();
+            return this.client.GetTrustedCertificate().GetCertData();
         }
 
         public void SetServerKeyPublicBlob(byte[] data)
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetTrustedCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2207,7 +2207,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2219,7 +2219,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.ToBytes(text));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2229,14 +2229,14 @@ namespace Ixvazo
 
         public string GetServerKeyStoreName()
         {
-            return this.client.GetServerCertificate().GetStorePassword();
+            return this.client.GetTrustedCertificate().GetStorePassword();
         }
 
         public void SetServerKeyStoreName(string value)
         {
             try
             {
-                this.client.GetServerCertificate().SetStorePassword(value);
+                this.client.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2246,7 +2246,7 @@ namespace Ixvazo
 
         public int GetServerKeyFormat()
         {
-            return this.client.GetServerCertificate().GetStoreType();
+            return this.client.GetTrustedCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2321,7 +2321,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetStoreType(value);
+                this.client.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2426,14 +2426,14 @@ namespace Ixvazo
 
         public string GetServerKeyProvider()
         {
-            return this.client.GetServerCertificate().GetSubjectNameText();
+            return this.client.GetTrustedCertificate().GetSubjectNameText();
         }
 
         public void SetServerKeyProvider(string value)
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyAlias(value);
+                this.client.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2443,34 +2443,34 @@ namespace Ixvazo
 
         public string GetServerKeyIssuerName()
         {
-            return this.client.GetServerCertificate().GetSubjectAltNames();
+            return this.client.GetTrustedCertificate().GetSubjectAltNames();
         }
 
         public string GetServerKeySubjectName()
         {
-            return this.client.GetServerCertificate().GetSubjectKeyHash();
+            return this.client.GetTrustedCertificate().GetSubjectKeyHash();
         }
 
         public string GetServerKeyContainer()
         {
-            return this.client.GetServerCertificate().GetSubjectText();
+            return this.client.GetTrustedCertificate().GetSubjectText();
         }
 
         public string GetServerKeyContext()
         {
-            return this.client.GetServerCertificate().GetIssuerHash();
+            return this.client.GetTrustedCertificate().GetIssuerHash();
         }
 
         public string GetServerKeyProfile()
         {
-            return this.client.GetServerCertificate().GetKeyUsageName();
+            return this.client.GetTrustedCertificate().GetKeyUsageName();
         }
 
         public void SetServerKeyProfile(string value)
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyUsageName(value);
+                this.client.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2480,14 +2480,14 @@ namespace Ixvazo
 
         public int GetServerKeyVersion()
         {
-            return this.client.GetServerCertificate().GetKeyUsageFlags();
+            return this.client.GetTrustedCertificate().GetKeyUsageFlags();
         }
 
         public void SetServerKeyVersion(int value)
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyUsageFlags(value);
+                this.client.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2497,7 +2497,7 @@ namespace Ixvazo
 
         public string GetServerKeySource()
         {
-            return this.client.GetServerCertificate().GetSignatureAlgorithm();
+            return this.client.GetTrustedCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -2506,19 +2506,19 @@ namespace Ixvazo
         /// </summary>
         public string GetSigningKeyPath()
         {
-            return this.client.GetSigningCertificate().GetNotAfter();
+            return this.client.GetPeerCertificate().GetNotAfter();
         }
 
         public byte[] GetSigningKeyBlob()
         {
-            return this.client.GetSigningCertificate().GetPublicBytes();
+            return this.client.GetPeerCertificate().GetPublicBytes();
         }
 
         public void SetSigningKeyBlob(byte[] data)
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2530,7 +2530,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2542,7 +2542,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyData(StringHelper.ToBytes(text));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2552,19 +2552,19 @@ namespace Ixvazo
 
         public string GetSigningKeyPassword()
         {
-            return this.client.GetSigningCertificate().GetNotBefore();
+            return this.client.GetPeerCertificate().GetNotBefore();
         }
 
         public string GetSigningKeyAlias()
         {
-            return this.client.GetSigningCertificate().GetExtKeyUsage();
+            return this.client.GetPeerCertificate().GetExtKeyUsage();
         }
 
         public void SetSigningKeyAlias(string value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetExtKeyUsage(value);
+                this.client.GetPeerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2574,44 +2574,44 @@ namespace Ixvazo
 
         public string GetSigningKeyIssuer()
         {
-            return this.client.GetSigningCertificate().GetMd5Fingerprint();
+            return this.client.GetPeerCertificate().GetMd5Fingerprint();
         }
 
         public string GetSigningKeyThumbprint()
         {
-            return this.client.GetSigningCertificate().GetCommonName();
+            return this.client.GetPeerCertificate().GetCommonName();
         }
 
         public string GetSigningKeySerial()
         {
-            return this.client.GetSigningCertificate().GetPrivateKeyExport();
+            return this.client.GetPeerCertificate().GetPrivateKeyExport();
         }
 
         public bool IsSigningKeyValid()
         {
-            return this.client.GetSigningCertificate().HasPrivateKey();
+            return this.client.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetSigningKeyExpiry()
         {
-            return this.client.GetSigningCertificate().GetPrivateKeyInfo();
+            return this.client.GetPeerCertificate().GetPrivateKeyInfo();
         }
 
         public string GetSigningKeyHash()
         {
-            return this.client.GetSigningCertificate().GetPrivateKeyExportXml();
+            return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetSigningKeyFriendlyName()
         {
-            return this.client.GetSigningCertificate().GetKeyAlgorithmName();
+            return this.client.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSigningKeyPath(string value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetStorePasswordIfOpen(value);
+                this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2621,29 +2621,29 @@ namespace Ixvazo
 
         public int GetSigningKeyLength()
         {
-            return this.client.GetSigningCertificate().GetVersion();
+            return this.client.GetPeerCertificate().GetVersion();
         }
 
         public string GetSigningKeyAlgorithm()
         {
-            return this.client.GetSigningCertificate().GetSerialNumber();
+            return this.client.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetSigningKeySignature()
         {
-            return this.client.GetSigningCertificate().GetSignature();
+            return this.client.GetPeerCertificate().GetSignature();
         }
 
         public byte[] GetSigningKeyPublicBlob()
         {
-            return this.client.GetSigningCertificate().GetCertData();
+            return this.client.GetPeerCertificate().GetCertData();
         }
 
         public void SetSigningKeyPublicBlob(byte[] data)
         {
             try
             {
-                this.client.GetSigningCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2658,7 +2658,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetSigningCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2670,7 +2670,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetSigningCertificate().SetCertData(StringHelper.ToBytes(text));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2680,14 +2680,14 @@ namespace Ixvazo
 
         public string GetSigningKeyStoreName()
         {
-            return this.client.GetSigningCertificate().GetStorePassword();
+            return this.client.GetPeerCertificate().GetStorePassword();
         }
 
         public void SetSigningKeyStoreName(string value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetStorePassword(value);
+                this.client.GetPeerCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2697,7 +2697,7 @@ namespace Ixvazo
 
         public int GetSigningKeyFormat()
         {
-            return this.client.GetSigningCertificate().GetStoreType();
+            return this.client.GetPeerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2772,7 +2772,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetSigningCertificate().SetStoreType(value);
+                this.client.GetPeerCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2877,14 +2877,14 @@ namespace Ixvazo
 
         public string GetSigningKeyProvider()
         {
-            return this.client.GetSigningCertificate().GetSubjectNameText();
+            return this.client.GetPeerCertificate().GetSubjectNameText();
         }
 
         public void SetSigningKeyProvider(string value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyAlias(value);
+                this.client.GetPeerCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2894,34 +2894,34 @@ namespace Ixvazo
 
         public string GetSigningKeyIssuerName()
         {
-            return this.client.GetSigningCertificate().GetSubjectAltNames();
+            return this.client.GetPeerCertificate().GetSubjectAltNames();
         }
 
         public string GetSigningKeySubjectName()
         {
-            return this.client.GetSigningCertificate().GetSubjectKeyHash();
+            return this.client.GetPeerCertificate().GetSubjectKeyHash();
         }
 
         public string GetSigningKeyContainer()
         {
-            return this.client.GetSigningCertificate().GetSubjectText();
+            return this.client.GetPeerCertificate().GetSubjectText();
         }
 
         public string GetSigningKeyContext()
         {
-            return this.client.GetSigningCertificate().GetIssuerHash();
+            return this.client.GetPeerCertificate().GetIssuerHash();
         }
 
         public string GetSigningKeyProfile()
         {
-            return this.client.GetSigningCertificate().GetKeyUsageName();
+            return this.client.GetPeerCertificate().GetKeyUsageName();
         }
 
         public void SetSigningKeyProfile(string value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyUsageName(value);
+                this.client.GetPeerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2931,14 +2931,14 @@ namespace Ixvazo
 
         public int GetSigningKeyVersion()
         {
-            return this.client.GetSigningCertificate().GetKeyUsageFlags();
+            return this.client.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetSigningKeyVersion(int value)
         {
             try
             {
-                this.client.GetSigningCertificate().SetKeyUsageFlags(value);
+                this.client.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2948,7 +2948,7 @@ namespace Ixvazo
 
         public string GetSigningKeySource()
         {
-            return this.client.GetSigningCertificate().GetSignatureAlgorithm();
+            return this.client.GetPeerCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -3213,7 +3213,7 @@ namespace Ixvazo
         {
             try
             {
-                return this.client.ReadItem(path);
+                return this.client.ApplyConfig(path);
             }
             catch (PgpException ex)
             {

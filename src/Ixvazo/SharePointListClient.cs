@@ -283,7 +283,7 @@ namespace Ixvazo
 				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
 				field.SetSizeLimit(PassThrough("MaxLength"));
 				field.SetFooterText(SetServerCaKey("Filterable"));
-				field.SetNoteText(GetCharsetModeValue());
+				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
 				fields.Add(field);
 
@@ -346,7 +346,7 @@ namespace Ixvazo
 				field.SetAllowsOverwrite(GetResponseBool("PrimaryKey"));
 				field.SetSizeLimit(PassThrough("MaxLength"));
 				field.SetFooterText(SetServerCaKey("Filterable"));
-				field.SetNoteText(GetCharsetModeValue());
+				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
 				fields.Add(field);
 
@@ -422,7 +422,7 @@ namespace Ixvazo
 				field.SetSizeLimit(PassThrough("MaxLength"));
 				field.SetFooterText(SetServerCaKey("Filterable"));
 				field.SetRetryCount(2);
-				field.SetNoteText(GetCharsetModeValue());
+				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
 				path.r("/Default");
 
@@ -430,7 +430,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					field.SetCodeText(base.GetConfiguration());
+					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
 
 				fields.Add(field);
@@ -449,7 +449,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					regionalLanguage = ParseIntLenient(GetBodyContent());
+					regionalLanguage = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
 				path.m(rootPath.H());
@@ -459,7 +459,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					regionalLocale = ParseIntLenient(GetBodyContent());
+					regionalLocale = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
 				path.m(rootPath.H());
@@ -469,7 +469,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					regionalCalendarType = ParseIntLenient(GetBodyContent());
+					regionalCalendarType = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
 				path.m(rootPath.H());
@@ -479,7 +479,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					regionalTimeZone = ParseIntLenient(GetBodyContent());
+					regionalTimeZone = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
 				path.m(rootPath.H());
@@ -489,7 +489,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					regionalSortOrder = ParseIntLenient(GetBodyContent());
+					regionalSortOrder = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 			}
 
@@ -542,7 +542,7 @@ namespace Ixvazo
 				field.SetSizeLimit(PassThrough("MaxLength"));
 				field.SetFooterText(SetServerCaKey("Filterable"));
 				field.SetRetryCount(2);
-				field.SetNoteText(GetCharsetModeValue());
+				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
 				path.r("/Default");
 
@@ -550,7 +550,7 @@ namespace Ixvazo
 				{
 					SelectPath(path.H());
 
-					field.SetCodeText(base.GetConfiguration());
+					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
 
 				fields.Add(field);
@@ -590,7 +590,7 @@ namespace Ixvazo
 
 				SelectPath(path.H());
 
-				rawEntry.m(GetCharsetModeValue());
+				rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -633,7 +633,7 @@ namespace Ixvazo
 
 				SelectPath(path.H());
 
-				rawEntry.m(GetCharsetModeValue());
+				rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -698,7 +698,7 @@ namespace Ixvazo
 				{
 					if(includeHidden || hidden.rK("false"))
 					{
-						rawEntry.m(GetCharsetModeValue());
+						rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
 
 						libraryName.m(SetServerCaKey("DefaultViewUrl"));
 
@@ -804,7 +804,7 @@ namespace Ixvazo
 					int itemCount = PassThrough("ItemCount");
 					string viewUrl = SetServerCaKey("DefaultViewUrl");
 
-					rawEntry.m(GetCharsetModeValue());
+					rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
 
 					ReportList(listId, serverTemplate, baseType, title, description, created, modified, itemCount, viewUrl);
 

@@ -850,7 +850,7 @@ namespace Ixvazo
 			s.j(methodName);
 			if (methodUri.Length > 0)
 			{
-				s.j("");
+				s.j(" xmlns");
 				if (methodNamespacePrefix.Length > 0)
 				{
 					s.j(":" + methodNamespacePrefix);

@@ -850,11 +850,11 @@ namespace Ixvazo {
 
 		/// <summary>
 		/// Removes the client certificate. The GetClientKey* accessors then depend on what
-		/// GetClientCertificate returns when none is set.
+		/// GetServerCertificate returns when none is set.
 		/// </summary>
 		public void ClearClientKeyStore() {
 			try {
-				client.SetClientCertificate(null);
+				client.SetServerCertificate(null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -866,7 +866,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ResetClientKeyStore() {
 			try {
-				client.SetClientCertificate(new CertificateManager2());
+				client.SetServerCertificate(new CertificateManager2());
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -874,7 +874,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyStoreFile(string path) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(path));
+				client.SetServerCertificate(new CertificateManager2(path));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -884,7 +884,7 @@ namespace Ixvazo {
 			try {
 				// The array is cloned so that later changes by the caller do not reach the stored
 				// certificate. Null is passed through as null.
-				client.SetClientCertificate(new CertificateManager2((data == null) ? null : (byte[]) (data.Clone())));
+				client.SetServerCertificate(new CertificateManager2((data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -896,7 +896,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetClientKeyStore(int storeType, string store, string password, string subject) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(storeType, store, password, subject));
+				client.SetServerCertificate(new CertificateManager2(storeType, store, password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -904,7 +904,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyStore(int storeType, string store, string password, string subject, string extra) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(storeType, store, password, subject, extra));
+				client.SetServerCertificate(new CertificateManager2(storeType, store, password, subject, extra));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -912,7 +912,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyStore(int storeType, string store, string password, byte[] data) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(storeType, store, password, (data == null) ? null : (byte[]) (data.Clone())));
+				client.SetServerCertificate(new CertificateManager2(storeType, store, password, (data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -921,7 +921,7 @@ namespace Ixvazo {
 		public void SetClientKeyStore(int storeType, byte[] store, string password, string subject) {
 			try {
 				// Both byte arrays in these overloads are cloned on their own; either may be null.
-				client.SetClientCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject));
+				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -929,7 +929,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyStore(int storeType, byte[] store, string password, string subject, string extra) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject, extra));
+				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject, extra));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -937,7 +937,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyStore(int storeType, byte[] store, string password, byte[] data) {
 			try {
-				client.SetClientCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, (data == null) ? null : (byte[]) (data.Clone())));
+				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, (data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -946,12 +946,12 @@ namespace Ixvazo {
 		public string GetClientKeyString() {
 			// Client-key getters map to certificate fields whose names differ from the public
 			// names. Getter and setter pairs always touch the same field.
-			string value = client.GetClientCertificate().GetNotAfter();
+			string value = client.GetServerCertificate().GetNotAfter();
 			return value;
 		}
 
 		public byte[] GetClientKeyBytes() {
-			byte[] value = client.GetClientCertificate().GetPublicBytes();
+			byte[] value = client.GetServerCertificate().GetPublicBytes();
 			return value;
 		}
 
@@ -960,7 +960,7 @@ namespace Ixvazo {
 				// The whole array is cloned. The offset overload copies only data[offset .. offset
 				// + length - 1] through StringHelper.SubArray; offset 2, length 3 takes bytes 2, 3
 				// and 4.
-				client.GetClientCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetServerCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -968,7 +968,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyBytes(byte[] data, int offset, int length) {
 			try {
-				client.GetClientCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
+				client.GetServerCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -978,62 +978,62 @@ namespace Ixvazo {
 			try {
 				// The text is converted to bytes by StringHelper.ToBytes before it is stored as
 				// key data.
-				client.GetClientCertificate().SetKeyData(StringHelper.ToBytes(text));
+				client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetClientKeyPath() {
-			string value = client.GetClientCertificate().GetNotBefore();
+			string value = client.GetServerCertificate().GetNotBefore();
 			return value;
 		}
 
 		public string GetClientKeyPassword() {
-			string value = client.GetClientCertificate().GetExtKeyUsage();
+			string value = client.GetServerCertificate().GetExtKeyUsage();
 			return value;
 		}
 
 		public void SetClientKeyPassword(string value) {
 			try {
-				client.GetClientCertificate().SetExtKeyUsage(value);
+				client.GetServerCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetClientKeySubject() {
-			string value = client.GetClientCertificate().GetMd5Fingerprint();
+			string value = client.GetServerCertificate().GetMd5Fingerprint();
 			return value;
 		}
 
 		public string GetClientKeyIssuer() {
-			string value = client.GetClientCertificate().GetCommonName();
+			string value = client.GetServerCertificate().GetCommonName();
 			return value;
 		}
 
 		public string GetClientKeyThumbprint() {
-			string value = client.GetClientCertificate().GetPrivateKeyExport();
+			string value = client.GetServerCertificate().GetPrivateKeyExport();
 			return value;
 		}
 
 		public bool IsClientKeyLoaded() {
-			bool value = client.GetClientCertificate().HasPrivateKey();
+			bool value = client.GetServerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetClientKeyAlgorithm() {
-			string value = client.GetClientCertificate().GetPrivateKeyInfo();
+			string value = client.GetServerCertificate().GetPrivateKeyInfo();
 			return value;
 		}
 
 		public string GetClientKeyFingerprint() {
-			string value = client.GetClientCertificate().GetPrivateKeyExportXml();
+			string value = client.GetServerCertificate().GetPrivateKeyExportXml();
 			return value;
 		}
 
 		public string GetClientKeyEncoding() {
-			string value = client.GetClientCertificate().GetKeyAlgorithmName();
+			string value = client.GetServerCertificate().GetKeyAlgorithmName();
 			return value;
 		}
 
@@ -1041,35 +1041,35 @@ namespace Ixvazo {
 			try {
 				// This setter goes through SetStorePasswordIfOpen while the getter reads
 				// GetKeyAlgorithmName, so a set value need not read back the same.
-				client.GetClientCertificate().SetStorePasswordIfOpen(value);
+				client.GetServerCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetClientKeySize() {
-			int value = client.GetClientCertificate().GetVersion();
+			int value = client.GetServerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetClientKeyComment() {
-			string value = client.GetClientCertificate().GetSerialNumber();
+			string value = client.GetServerCertificate().GetSerialNumber();
 			return value;
 		}
 
 		public string GetClientKeyOwner() {
-			string value = client.GetClientCertificate().GetSignature();
+			string value = client.GetServerCertificate().GetSignature();
 			return value;
 		}
 
 		public byte[] GetClientKeyData() {
-			byte[] value = client.GetClientCertificate().GetCertData();
+			byte[] value = client.GetServerCertificate().GetCertData();
 			return value;
 		}
 
 		public void SetClientKeyData(byte[] data) {
 			try {
-				client.GetClientCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetServerCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1077,7 +1077,7 @@ namespace Ixvazo {
 
 		public void SetClientKeyData(byte[] data, int offset, int length) {
 			try {
-				client.GetClientCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
+				client.GetServerCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1085,27 +1085,27 @@ namespace Ixvazo {
 
 		public void SetClientKeyData(string text) {
 			try {
-				client.GetClientCertificate().SetCertData(StringHelper.ToBytes(text));
+				client.GetServerCertificate().SetCertData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetClientKeyName() {
-			string value = client.GetClientCertificate().GetStorePassword();
+			string value = client.GetServerCertificate().GetStorePassword();
 			return value;
 		}
 
 		public void SetClientKeyName(string value) {
 			try {
-				client.GetClientCertificate().SetStorePassword(value);
+				client.GetServerCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetClientKeyFormat() {
-			int value = client.GetClientCertificate().GetStoreType();
+			int value = client.GetServerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -1178,7 +1178,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetClientKeyFormat(int value) {
 			try {
-				client.GetClientCertificate().SetStoreType(value);
+				client.GetServerCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1278,46 +1278,46 @@ namespace Ixvazo {
 
 		public string GetClientKeyUsage() {
 			// The getter reads the subject-name text while the setter writes the key alias.
-			string value = client.GetClientCertificate().GetSubjectNameText();
+			string value = client.GetServerCertificate().GetSubjectNameText();
 			return value;
 		}
 
 		public void SetClientKeyUsage(string value) {
 			try {
-				client.GetClientCertificate().SetKeyAlias(value);
+				client.GetServerCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetClientKeyNote() {
-			string value = client.GetClientCertificate().GetSubjectAltNames();
+			string value = client.GetServerCertificate().GetSubjectAltNames();
 			return value;
 		}
 
 		public string GetClientKeyAddress() {
-			string value = client.GetClientCertificate().GetSubjectKeyHash();
+			string value = client.GetServerCertificate().GetSubjectKeyHash();
 			return value;
 		}
 
 		public string GetClientKeyPrefix() {
-			string value = client.GetClientCertificate().GetSubjectText();
+			string value = client.GetServerCertificate().GetSubjectText();
 			return value;
 		}
 
 		public string GetClientKeySuffix() {
-			string value = client.GetClientCertificate().GetIssuerHash();
+			string value = client.GetServerCertificate().GetIssuerHash();
 			return value;
 		}
 
 		public string GetClientKeyTitle() {
-			string value = client.GetClientCertificate().GetKeyUsageName();
+			string value = client.GetServerCertificate().GetKeyUsageName();
 			return value;
 		}
 
 		public void SetClientKeyTitle(string value) {
 			try {
-				client.GetClientCertificate().SetKeyUsageName(value);
+				client.GetServerCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1325,30 +1325,30 @@ namespace Ixvazo {
 
 		public int GetClientKeyLength() {
 			// Length maps to the key usage flags integer, read and written by this pair.
-			int value = client.GetClientCertificate().GetKeyUsageFlags();
+			int value = client.GetServerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
 		public void SetClientKeyLength(int value) {
 			try {
-				client.GetClientCertificate().SetKeyUsageFlags(value);
+				client.GetServerCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetClientKeyLabel() {
-			string value = client.GetClientCertificate().GetSignatureAlgorithm();
+			string value = client.GetServerCertificate().GetSignatureAlgorithm();
 			return value;
 		}
 
 		/// <summary>
-		/// The host-key members below repeat the client-key members, with GetServerCertificate in
-		/// place of GetClientCertificate. The same field pairing and cloning rules apply.
+		/// The host-key members below repeat the client-key members, with GetTrustedCertificate in
+		/// place of GetServerCertificate. The same field pairing and cloning rules apply.
 		/// </summary>
 		public void ClearHostKeyStore() {
 			try {
-				client.SetServerCertificate(null);
+				client.SetTrustedCertificate(null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1356,7 +1356,7 @@ namespace Ixvazo {
 
 		public void ResetHostKeyStore() {
 			try {
-				client.SetServerCertificate(new CertificateManager2());
+				client.SetTrustedCertificate(new CertificateManager2());
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1364,7 +1364,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStoreFile(string path) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(path));
+				client.SetTrustedCertificate(new CertificateManager2(path));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1375,7 +1375,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetHostKeyStoreBlob(byte[] data) {
 			try {
-				client.SetServerCertificate(new CertificateManager2((data == null) ? null : (byte[]) (data.Clone())));
+				client.SetTrustedCertificate(new CertificateManager2((data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1383,7 +1383,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, string store, string password, string subject) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, store, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1391,7 +1391,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, string store, string password, string subject, string extra) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, store, password, subject, extra));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, extra));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1399,7 +1399,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, string store, string password, byte[] data) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, store, password, (data == null) ? null : (byte[]) (data.Clone())));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, (data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1407,7 +1407,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, byte[] store, string password, string subject) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1415,7 +1415,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, byte[] store, string password, string subject, string extra) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject, extra));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, subject, extra));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1423,25 +1423,25 @@ namespace Ixvazo {
 
 		public void SetHostKeyStore(int storeType, byte[] store, string password, byte[] data) {
 			try {
-				client.SetServerCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, (data == null) ? null : (byte[]) (data.Clone())));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store == null) ? null : (byte[]) (store.Clone()), password, (data == null) ? null : (byte[]) (data.Clone())));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeyString() {
-			string value = client.GetServerCertificate().GetNotAfter();
+			string value = client.GetTrustedCertificate().GetNotAfter();
 			return value;
 		}
 
 		public byte[] GetHostKeyBytes() {
-			byte[] value = client.GetServerCertificate().GetPublicBytes();
+			byte[] value = client.GetTrustedCertificate().GetPublicBytes();
 			return value;
 		}
 
 		public void SetHostKeyBytes(byte[] data) {
 			try {
-				client.GetServerCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetTrustedCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1449,7 +1449,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyBytes(byte[] data, int offset, int length) {
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1457,96 +1457,96 @@ namespace Ixvazo {
 
 		public void SetHostKeyString(string text) {
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.ToBytes(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeyPath() {
-			string value = client.GetServerCertificate().GetNotBefore();
+			string value = client.GetTrustedCertificate().GetNotBefore();
 			return value;
 		}
 
 		public string GetHostKeyPassword() {
-			string value = client.GetServerCertificate().GetExtKeyUsage();
+			string value = client.GetTrustedCertificate().GetExtKeyUsage();
 			return value;
 		}
 
 		public void SetHostKeyPassword(string value) {
 			try {
-				client.GetServerCertificate().SetExtKeyUsage(value);
+				client.GetTrustedCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeySubject() {
-			string value = client.GetServerCertificate().GetMd5Fingerprint();
+			string value = client.GetTrustedCertificate().GetMd5Fingerprint();
 			return value;
 		}
 
 		public string GetHostKeyIssuer() {
-			string value = client.GetServerCertificate().GetCommonName();
+			string value = client.GetTrustedCertificate().GetCommonName();
 			return value;
 		}
 
 		public string GetHostKeyThumbprint() {
-			string value = client.GetServerCertificate().GetPrivateKeyExport();
+			string value = client.GetTrustedCertificate().GetPrivateKeyExport();
 			return value;
 		}
 
 		public bool IsHostKeyLoaded() {
-			bool value = client.GetServerCertificate().HasPrivateKey();
+			bool value = client.GetTrustedCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetHostKeyAlgorithm() {
-			string value = client.GetServerCertificate().GetPrivateKeyInfo();
+			string value = client.GetTrustedCertificate().GetPrivateKeyInfo();
 			return value;
 		}
 
 		public string GetHostKeyFingerprint() {
-			string value = client.GetServerCertificate().GetPrivateKeyExportXml();
+			string value = client.GetTrustedCertificate().GetPrivateKeyExportXml();
 			return value;
 		}
 
 		public string GetHostKeyEncoding() {
-			string value = client.GetServerCertificate().GetKeyAlgorithmName();
+			string value = client.GetTrustedCertificate().GetKeyAlgorithmName();
 			return value;
 		}
 
 		public void SetHostKeyEncoding(string value) {
 			try {
-				client.GetServerCertificate().SetStorePasswordIfOpen(value);
+				client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetHostKeySize() {
-			int value = client.GetServerCertificate().GetVersion();
+			int value = client.GetTrustedCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetHostKeyComment() {
-			string value = client.GetServerCertificate().GetSerialNumber();
+			string value = client.GetTrustedCertificate().GetSerialNumber();
 			return value;
 		}
 
 		public string GetHostKeyOwner() {
-			string value = client.GetServerCertificate().GetSignature();
+			string value = client.GetTrustedCertificate().GetSignature();
 			return value;
 		}
 
 		public byte[] GetHostKeyData() {
-			byte[] value = client.GetServerCertificate().GetCertData();
+			byte[] value = client.GetTrustedCertificate().GetCertData();
 			return value;
 		}
 
 		public void SetHostKeyData(byte[] data) {
 			try {
-				client.GetServerCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetTrustedCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1554,7 +1554,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyData(byte[] data, int offset, int length) {
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
+				client.GetTrustedCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1562,27 +1562,27 @@ namespace Ixvazo {
 
 		public void SetHostKeyData(string text) {
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.ToBytes(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeyName() {
-			string value = client.GetServerCertificate().GetStorePassword();
+			string value = client.GetTrustedCertificate().GetStorePassword();
 			return value;
 		}
 
 		public void SetHostKeyName(string value) {
 			try {
-				client.GetServerCertificate().SetStorePassword(value);
+				client.GetTrustedCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetHostKeyFormat() {
-			int value = client.GetServerCertificate().GetStoreType();
+			int value = client.GetTrustedCertificate().GetStoreType();
 			return value;
 		}
 
@@ -1651,7 +1651,7 @@ namespace Ixvazo {
 
 		public void SetHostKeyFormat(int value) {
 			try {
-				client.GetServerCertificate().SetStoreType(value);
+				client.GetTrustedCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1748,87 +1748,87 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyUsage() {
-			string value = client.GetServerCertificate().GetSubjectNameText();
+			string value = client.GetTrustedCertificate().GetSubjectNameText();
 			return value;
 		}
 
 		public void SetHostKeyUsage(string value) {
 			try {
-				client.GetServerCertificate().SetKeyAlias(value);
+				client.GetTrustedCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeyNote() {
-			string value = client.GetServerCertificate().GetSubjectAltNames();
+			string value = client.GetTrustedCertificate().GetSubjectAltNames();
 			return value;
 		}
 
 		public string GetHostKeyAddress() {
-			string value = client.GetServerCertificate().GetSubjectKeyHash();
+			string value = client.GetTrustedCertificate().GetSubjectKeyHash();
 			return value;
 		}
 
 		public string GetHostKeyPrefix() {
-			string value = client.GetServerCertificate().GetSubjectText();
+			string value = client.GetTrustedCertificate().GetSubjectText();
 			return value;
 		}
 
 		public string GetHostKeySuffix() {
-			string value = client.GetServerCertificate().GetIssuerHash();
+			string value = client.GetTrustedCertificate().GetIssuerHash();
 			return value;
 		}
 
 		public string GetHostKeyTitle() {
-			string value = client.GetServerCertificate().GetKeyUsageName();
+			string value = client.GetTrustedCertificate().GetKeyUsageName();
 			return value;
 		}
 
 		public void SetHostKeyTitle(string value) {
 			try {
-				client.GetServerCertificate().SetKeyUsageName(value);
+				client.GetTrustedCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetHostKeyLength() {
-			int value = client.GetServerCertificate().GetKeyUsageFlags();
+			int value = client.GetTrustedCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
 		public void SetHostKeyLength(int value) {
 			try {
-				client.GetServerCertificate().SetKeyUsageFlags(value);
+				client.GetTrustedCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetHostKeyLabel() {
-			string value = client.GetServerCertificate().GetSignatureAlgorithm();
+			string value = client.GetTrustedCertificate().GetSignatureAlgorithm();
 			return value;
 		}
 
 		/// <summary>
 		/// User-key members have no store setters here. They only change the certificate the client
-		/// already holds in GetUserCertificate.
+		/// already holds in GetPeerCertificate.
 		/// </summary>
 		public string GetUserKeyString() {
-			string value = client.GetUserCertificate().GetNotAfter();
+			string value = client.GetPeerCertificate().GetNotAfter();
 			return value;
 		}
 
 		public byte[] GetUserKeyBytes() {
-			byte[] value = client.GetUserCertificate().GetPublicBytes();
+			byte[] value = client.GetPeerCertificate().GetPublicBytes();
 			return value;
 		}
 
 		public void SetUserKeyBytes(byte[] data) {
 			try {
 				// Cloned before storing so the caller may reuse its buffer.
-				client.GetUserCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetPeerCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1836,7 +1836,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyBytes(byte[] data, int offset, int length) {
 			try {
-				client.GetUserCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
+				client.GetPeerCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1844,96 +1844,96 @@ namespace Ixvazo {
 
 		public void SetUserKeyString(string text) {
 			try {
-				client.GetUserCertificate().SetKeyData(StringHelper.ToBytes(text));
+				client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyPath() {
-			string value = client.GetUserCertificate().GetNotBefore();
+			string value = client.GetPeerCertificate().GetNotBefore();
 			return value;
 		}
 
 		public string GetUserKeyPassword() {
-			string value = client.GetUserCertificate().GetExtKeyUsage();
+			string value = client.GetPeerCertificate().GetExtKeyUsage();
 			return value;
 		}
 
 		public void SetUserKeyPassword(string value) {
 			try {
-				client.GetUserCertificate().SetExtKeyUsage(value);
+				client.GetPeerCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeySubject() {
-			string value = client.GetUserCertificate().GetMd5Fingerprint();
+			string value = client.GetPeerCertificate().GetMd5Fingerprint();
 			return value;
 		}
 
 		public string GetUserKeyIssuer() {
-			string value = client.GetUserCertificate().GetCommonName();
+			string value = client.GetPeerCertificate().GetCommonName();
 			return value;
 		}
 
 		public string GetUserKeyThumbprint() {
-			string value = client.GetUserCertificate().GetPrivateKeyExport();
+			string value = client.GetPeerCertificate().GetPrivateKeyExport();
 			return value;
 		}
 
 		public bool IsUserKeyLoaded() {
-			bool value = client.GetUserCertificate().HasPrivateKey();
+			bool value = client.GetPeerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetUserKeyAlgorithm() {
-			string value = client.GetUserCertificate().GetPrivateKeyInfo();
+			string value = client.GetPeerCertificate().GetPrivateKeyInfo();
 			return value;
 		}
 
 		public string GetUserKeyFingerprint() {
-			string value = client.GetUserCertificate().GetPrivateKeyExportXml();
+			string value = client.GetPeerCertificate().GetPrivateKeyExportXml();
 			return value;
 		}
 
 		public string GetUserKeyEncoding() {
-			string value = client.GetUserCertificate().GetKeyAlgorithmName();
+			string value = client.GetPeerCertificate().GetKeyAlgorithmName();
 			return value;
 		}
 
 		public void SetUserKeyEncoding(string value) {
 			try {
-				client.GetUserCertificate().SetStorePasswordIfOpen(value);
+				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeySize() {
-			int value = client.GetUserCertificate().GetVersion();
+			int value = client.GetPeerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetUserKeyComment() {
-			string value = client.GetUserCertificate().GetSerialNumber();
+			string value = client.GetPeerCertificate().GetSerialNumber();
 			return value;
 		}
 
 		public string GetUserKeyOwner() {
-			string value = client.GetUserCertificate().GetSignature();
+			string value = client.GetPeerCertificate().GetSignature();
 			return value;
 		}
 
 		public byte[] GetUserKeyData() {
-			byte[] value = client.GetUserCertificate().GetCertData();
+			byte[] value = client.GetPeerCertificate().GetCertData();
 			return value;
 		}
 
 		public void SetUserKeyData(byte[] data) {
 			try {
-				client.GetUserCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetPeerCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1941,7 +1941,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyData(byte[] data, int offset, int length) {
 			try {
-				client.GetUserCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
+				client.GetPeerCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1949,27 +1949,27 @@ namespace Ixvazo {
 
 		public void SetUserKeyData(string text) {
 			try {
-				client.GetUserCertificate().SetCertData(StringHelper.ToBytes(text));
+				client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyName() {
-			string value = client.GetUserCertificate().GetStorePassword();
+			string value = client.GetPeerCertificate().GetStorePassword();
 			return value;
 		}
 
 		public void SetUserKeyName(string value) {
 			try {
-				client.GetUserCertificate().SetStorePassword(value);
+				client.GetPeerCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeyFormat() {
-			int value = client.GetUserCertificate().GetStoreType();
+			int value = client.GetPeerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2038,7 +2038,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyFormat(int value) {
 			try {
-				client.GetUserCertificate().SetStoreType(value);
+				client.GetPeerCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2135,66 +2135,66 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyUsage() {
-			string value = client.GetUserCertificate().GetSubjectNameText();
+			string value = client.GetPeerCertificate().GetSubjectNameText();
 			return value;
 		}
 
 		public void SetUserKeyUsage(string value) {
 			try {
-				client.GetUserCertificate().SetKeyAlias(value);
+				client.GetPeerCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyNote() {
-			string value = client.GetUserCertificate().GetSubjectAltNames();
+			string value = client.GetPeerCertificate().GetSubjectAltNames();
 			return value;
 		}
 
 		public string GetUserKeyAddress() {
-			string value = client.GetUserCertificate().GetSubjectKeyHash();
+			string value = client.GetPeerCertificate().GetSubjectKeyHash();
 			return value;
 		}
 
 		public string GetUserKeyPrefix() {
-			string value = client.GetUserCertificate().GetSubjectText();
+			string value = client.GetPeerCertificate().GetSubjectText();
 			return value;
 		}
 
 		public string GetUserKeySuffix() {
-			string value = client.GetUserCertificate().GetIssuerHash();
+			string value = client.GetPeerCertificate().GetIssuerHash();
 			return value;
 		}
 
 		public string GetUserKeyTitle() {
-			string value = client.GetUserCertificate().GetKeyUsageName();
+			string value = client.GetPeerCertificate().GetKeyUsageName();
 			return value;
 		}
 
 		public void SetUserKeyTitle(string value) {
 			try {
-				client.GetUserCertificate().SetKeyUsageName(value);
+				client.GetPeerCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeyLength() {
-			int value = client.GetUserCertificate().GetKeyUsageFlags();
+			int value = client.GetPeerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
 		public void SetUserKeyLength(int value) {
 			try {
-				client.GetUserCertificate().SetKeyUsageFlags(value);
+				client.GetPeerCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyLabel() {
-			string value = client.GetUserCertificate().GetSignatureAlgorithm();
+			string value = client.GetPeerCertificate().GetSignatureAlgorithm();
 			return value;
 		}
 
