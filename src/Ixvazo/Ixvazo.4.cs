@@ -1,8 +1,8 @@
 namespace Ixvazo
 {
     /// <summary>
-    /// A fixed-size FIFO of request numbers. The backing array is sized from limit once, in the
-    /// constructor.
+    /// A bounded FIFO of request numbers. The backing array grows when SetLimit raises limit above
+    /// its length; it never shrinks.
     /// </summary>
     internal sealed class IntQueue
     {
@@ -88,6 +88,7 @@ namespace Ixvazo
         internal int SetLimit(int a)
         {
             limit = a;
+            if (a > items.Length) System.Array.Resize(ref items, a);
             return 0;
         }
         internal int Limit()

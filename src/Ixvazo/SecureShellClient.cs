@@ -50,11 +50,11 @@ namespace Ixvazo
 				sftp.SetAuthType(StateOpening);
 				// The client lists SSH algorithms in order of preference. With "none" first, no
 				// compression is chosen unless the server will not accept "none".
-				sftp.D("none,zlib");
+				sftp.SetCompressionAlgorithms("none,zlib");
 				((SshSessionBase)sftp).ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
-				sftp.X("");
+				sftp.SetHost("");
 				sftp.SetPassword("");
-				sftp.P(22);
+				sftp.SetPort(22);
 				sftp.SetUserName("");
 				sftp.SetStartOffset(0L);
 				sftp.SetTimeoutSeconds(60);
@@ -161,14 +161,14 @@ namespace Ixvazo
 
 		public long GetPosition()
 		{
-			return sftp.GetOrFetchFileAttributes().F();
+			return sftp.GetOrFetchFileAttributes().GetSize();
 		}
 
 		public void SetPosition(long value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().U(value);
+				sftp.GetOrFetchFileAttributes().SetSize(value);
 			}
 			catch (PgpException ex)
 			{
@@ -178,14 +178,14 @@ namespace Ixvazo
 
 		public int GetBufferSize()
 		{
-			return sftp.GetOrFetchFileAttributes().N();
+			return sftp.GetOrFetchFileAttributes().GetAccessNanos();
 		}
 
 		public void SetBufferSize(int value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().D(value);
+				sftp.GetOrFetchFileAttributes().SetAccessNanos(value);
 			}
 			catch (PgpException ex)
 			{
@@ -195,14 +195,14 @@ namespace Ixvazo
 
 		public string GetCurrentPath()
 		{
-			return sftp.GetOrFetchFileAttributes().U();
+			return sftp.GetOrFetchFileAttributes().GetComment();
 		}
 
 		public void SetCurrentPath(string value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().C(value);
+				sftp.GetOrFetchFileAttributes().SetComment(value);
 			}
 			catch (PgpException ex)
 			{
@@ -212,29 +212,29 @@ namespace Ixvazo
 
 		public long GetSizeHint()
 		{
-			return sftp.GetOrFetchFileAttributes().a();
+			return sftp.GetOrFetchFileAttributes().GetExtendedSize();
 		}
 
 		public int GetPermissions()
 		{
-			return sftp.GetOrFetchFileAttributes().C();
+			return sftp.GetOrFetchFileAttributes().GetUid();
 		}
 
 		public int GetAttributeFlags()
 		{
-			return sftp.GetOrFetchFileAttributes().g();
+			return sftp.GetOrFetchFileAttributes().GetGid();
 		}
 
 		public long GetModifiedTime()
 		{
-			return sftp.GetOrFetchFileAttributes().L();
+			return sftp.GetOrFetchFileAttributes().GetModifyTime();
 		}
 
 		public void SetAccessTime(long value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().Q(value);
+				sftp.GetOrFetchFileAttributes().SetModifyTime(value);
 			}
 			catch (PgpException ex)
 			{
@@ -244,14 +244,14 @@ namespace Ixvazo
 
 		public int GetOwnerId()
 		{
-			return sftp.GetOrFetchFileAttributes().Q();
+			return sftp.GetOrFetchFileAttributes().GetModifyNanos();
 		}
 
 		public void SetEntryKind(int value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().F(value);
+				sftp.GetOrFetchFileAttributes().SetModifyNanos(value);
 			}
 			catch (PgpException ex)
 			{
@@ -261,7 +261,7 @@ namespace Ixvazo
 
 		public int GetEntryKindCode()
 		{
-			return sftp.GetOrFetchFileAttributes().V();
+			return sftp.GetOrFetchFileAttributes().GetVersion();
 		}
 
 		/// <summary>
@@ -334,14 +334,14 @@ namespace Ixvazo
 
 		public int GetGroupId()
 		{
-			return sftp.GetOrFetchFileAttributes().j();
+			return sftp.GetOrFetchFileAttributes().GetFlags();
 		}
 
 		public void SetPermissionBits(int value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().m(value);
+				sftp.GetOrFetchFileAttributes().SetFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -351,14 +351,14 @@ namespace Ixvazo
 
 		public string GetLinkTarget()
 		{
-			return sftp.GetOrFetchFileAttributes().Z();
+			return sftp.GetOrFetchFileAttributes().GetGroupName();
 		}
 
 		public void SetLinkTarget(string value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().WU(value);
+				sftp.GetOrFetchFileAttributes().SetGroupName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -368,29 +368,29 @@ namespace Ixvazo
 
 		public bool IsSymbolic()
 		{
-			return sftp.GetOrFetchFileAttributes().ky();
+			return sftp.GetOrFetchFileAttributes().IsVersion2();
 		}
 
 		public bool IsDirectory()
 		{
-			return sftp.GetOrFetchFileAttributes().kk();
+			return sftp.GetOrFetchFileAttributes().IsVersion3();
 		}
 
 		public int GetChunkSize()
 		{
-			return sftp.GetOrFetchFileAttributes().kp();
+			return sftp.GetOrFetchFileAttributes().GetExtraNumber();
 		}
 
 		public string GetOwnerName()
 		{
-			return sftp.GetOrFetchFileAttributes().kj();
+			return sftp.GetOrFetchFileAttributes().GetExtraLabel();
 		}
 
 		public void SetOwnerName(string value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().Wj(value);
+				sftp.GetOrFetchFileAttributes().SetExtraLabel(value);
 			}
 			catch (PgpException ex)
 			{
@@ -400,14 +400,14 @@ namespace Ixvazo
 
 		public long GetCreatedTime()
 		{
-			return sftp.GetOrFetchFileAttributes().kF();
+			return sftp.GetOrFetchFileAttributes().GetCreateTime();
 		}
 
 		public void SetCreatedTime(long value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().WQ(value);
+				sftp.GetOrFetchFileAttributes().SetCreateTime(value);
 			}
 			catch (PgpException ex)
 			{
@@ -417,14 +417,14 @@ namespace Ixvazo
 
 		public int GetHandleCount()
 		{
-			return sftp.GetOrFetchFileAttributes().kR();
+			return sftp.GetOrFetchFileAttributes().GetCreateNanos();
 		}
 
 		public void SetHandleCount(int value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().WF(value);
+				sftp.GetOrFetchFileAttributes().SetCreateNanos(value);
 			}
 			catch (PgpException ex)
 			{
@@ -434,14 +434,14 @@ namespace Ixvazo
 
 		public string GetGroupName()
 		{
-			return sftp.GetOrFetchFileAttributes().kM();
+			return sftp.GetOrFetchFileAttributes().GetOwnerName();
 		}
 
 		public void SetGroupName(string value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().ma(value);
+				sftp.GetOrFetchFileAttributes().SetOwnerName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -451,14 +451,14 @@ namespace Ixvazo
 
 		public int GetRawFlags()
 		{
-			return sftp.GetOrFetchFileAttributes().kN();
+			return sftp.GetOrFetchFileAttributes().GetPermissions();
 		}
 
 		public void SetRawFlags(int value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().mW(value);
+				sftp.GetOrFetchFileAttributes().SetPermissions(value);
 			}
 			catch (PgpException ex)
 			{
@@ -468,14 +468,14 @@ namespace Ixvazo
 
 		public string GetMimeHint()
 		{
-			return sftp.GetOrFetchFileAttributes().ki();
+			return sftp.GetOrFetchFileAttributes().GetPermissionsOctal();
 		}
 
 		public void SetMimeHint(string value)
 		{
 			try
 			{
-				sftp.GetOrFetchFileAttributes().mm(value);
+				sftp.GetOrFetchFileAttributes().SetPermissionsOctal(value);
 			}
 			catch (PgpException ex)
 			{
@@ -485,17 +485,17 @@ namespace Ixvazo
 
 		public long GetInodeNumber()
 		{
-			return sftp.GetOrFetchFileAttributes().H();
+			return sftp.GetOrFetchFileAttributes().GetAccessTime();
 		}
 
 		public int GetDeviceId()
 		{
-			return sftp.GetOrFetchFileAttributes().kU();
+			return sftp.GetOrFetchFileAttributes().GetExtensionFlags();
 		}
 
 		public string GetLabel()
 		{
-			return sftp.GetOrFetchFileAttributes().kw();
+			return sftp.GetOrFetchFileAttributes().GetExtraValue();
 		}
 
 		public bool IsAgentEnabled()
@@ -1710,7 +1710,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshSessionBase)sftp).rf(null);
+				((SshSessionBase)sftp).SetClientCertificate(null);
 			}
 			catch (PgpException ex)
 			{
@@ -1722,7 +1722,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2());
+				sftp.SetClientCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex)
 			{
@@ -1734,7 +1734,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(value));
+				sftp.SetClientCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1748,7 +1748,7 @@ namespace Ixvazo
 			{
 				// The array is cloned so the stored key does not share memory with the caller's
 				// array.
-				sftp.rf(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
+				sftp.SetClientCertificate(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -1760,7 +1760,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store, password, subject));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store, password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -1772,7 +1772,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store, password, subject, extra));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store, password, subject, extra));
 			}
 			catch (PgpException ex)
 			{
@@ -1784,7 +1784,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -1796,7 +1796,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -1808,7 +1808,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
 			}
 			catch (PgpException ex)
 			{
@@ -1820,7 +1820,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
+				sftp.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -2432,7 +2432,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.D(value);
+				sftp.SetCompressionAlgorithms(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2466,7 +2466,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.X(value);
+				sftp.SetHost(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2500,7 +2500,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.P(value);
+				sftp.SetPort(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2575,7 +2575,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.w(value);
+				return sftp.ApplyConfig(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2659,7 +2659,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.K(data, key);
+				return sftp.DecodeText(data, key);
 			}
 			catch (PgpException ex)
 			{
@@ -2671,7 +2671,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.H(data, key);
+				return sftp.EncodeText(data, key);
 			}
 			catch (PgpException ex)
 			{
@@ -2795,7 +2795,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.K(data, first, second);
+				return sftp.ConvertText(data, first, second);
 			}
 			catch (PgpException ex)
 			{
@@ -2875,7 +2875,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.bA(code, text);
+				listener.CloseCode(code, text);
 			}
 		}
 
@@ -2883,7 +2883,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.JG(name, code, text);
+				listener.CloseNamedEvent(name, code, text);
 			}
 		}
 
@@ -2891,7 +2891,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Gc(name, path, flag, size, text, done);
+				listener.CloseDetails(name, path, flag, size, text, done);
 			}
 		}
 
@@ -2899,7 +2899,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.bn(code, text);
+				listener.CloseStatus(code, text);
 			}
 		}
 
@@ -2907,7 +2907,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Jv(code, first, second);
+				listener.CloseTriple(code, first, second);
 			}
 		}
 
@@ -2915,7 +2915,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.el(code, first, second, third);
+				listener.CloseQuad(code, first, second, third);
 			}
 		}
 
@@ -2923,7 +2923,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Jo(code, first, second);
+				listener.ReleaseHandles(code, first, second);
 			}
 		}
 
@@ -2931,7 +2931,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Jo(values);
+				listener.ReleaseNames(values);
 			}
 		}
 
@@ -2939,7 +2939,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.vM(name, instruction, prompt, prompts, echo);
+				listener.CloseNameList(name, instruction, prompt, prompts, echo);
 			}
 		}
 
@@ -2951,7 +2951,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Go(data, first, second, third, fourth, fifth, accept);
+				listener.CloseBlob(data, first, second, third, fourth, fifth, accept);
 			}
 		}
 
@@ -2959,7 +2959,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Je(name);
+				listener.FlushName(name);
 			}
 		}
 
@@ -2967,7 +2967,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Je(code, first, second);
+				listener.FlushRecord(code, first, second);
 			}
 		}
 
@@ -2979,7 +2979,7 @@ namespace Ixvazo
 		{
 			if (listener != null)
 			{
-				listener.Ge(code, first, second, size, percent, data, cancel);
+				listener.CloseWithPayload(code, first, second, size, percent, data, cancel);
 			}
 		}
 	}

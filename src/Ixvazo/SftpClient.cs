@@ -158,7 +158,7 @@ namespace Ixvazo
 				sink = (IBaseWriterC)aa;
 			}
 			InitializeDefaults();
-			SetAutoFlush(false);
+			SetLogChannelData(false);
 		}
 
 		private void InitializeDefaults()
@@ -1213,7 +1213,7 @@ namespace Ixvazo
 			if (ac)
 			{
 				TextBuffer val25 = new TextBuffer();
-				val25.SetNewLine("\r\n");
+				val25.Append("\r\n");
 				val25.AppendHexDump(aa.ExtractBytes(num, aa.GetLength() - num));
 				val.Append(val25.GetText());
 			}
@@ -1260,7 +1260,7 @@ namespace Ixvazo
 			if (flag)
 			{
 				base.RaiseInterrupt();
-				ClostorleLixion(false, false);
+				ChangtorleLixionState(false, false);
 				return;
 			}
 			if ((object)DictionaryHelper.GetCurrentThread() != (object)((ExpectSession)this).GetActiveThread())
@@ -2291,20 +2291,20 @@ namespace Ixvazo
 					fiS.StartByte(startByte);
 					fiS.Name(localFile);
 					fiS.Path(remoteFile);
-					fiS.pending.SetMaxOutstanding(maxOutstandingPackets);
+					fiS.pending.SetLimit(maxOutstandingPackets);
 					if (useFxpStat)
 					{
-						fiS.pending.SetState(0);
+						fiS.pending.SetMark(0);
 					}
 					else
 					{
-						fiS.pending.SetState(3);
+						fiS.pending.SetMark(3);
 					}
 					try
 					{
 						if (downloadStream != null)
 						{
-							fiS.AttachStream(downloadStream, autoCloseStreams);
+							fiS.AttachStream(downloadStream, closeStreamAfterTransfer);
 						}
 						else
 						{
@@ -2365,14 +2365,14 @@ namespace Ixvazo
 									TransferSession val5 = new TransferSession(val3, null);
 									val5.Name(val4);
 									val5.Path(val3);
-									val5.pending.SetMaxOutstanding(maxOutstandingPackets);
+									val5.pending.SetLimit(maxOutstandingPackets);
 									if (useFxpStat)
 									{
-										val5.pending.SetState(0);
+										val5.pending.SetMark(0);
 									}
 									else
 									{
-										val5.pending.SetState(3);
+										val5.pending.SetMark(3);
 									}
 									val5.BeginDownload(val4, overwrite);
 									NotifyFileStarted(1, val5.Name(), val5.Path());
@@ -2397,21 +2397,21 @@ namespace Ixvazo
 							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
 							if (fiS2.IsReady())
 							{
-								fiS2.pending.SetState(1);
+								fiS2.pending.SetMark(1);
 								continue;
 							}
-							if (interrupted && !fiS2.pending.IsAwaiting())
+							if (interrupted && !fiS2.pending.IsFull())
 							{
-								if (3 < fiS2.pending.GetState() && fiS2.pending.GetState() < 6)
+								if (3 < fiS2.pending.Mark() && fiS2.pending.Mark() < 6)
 								{
-									fiS2.pending.SetState(6);
+									fiS2.pending.SetMark(6);
 								}
-								else if (fiS2.pending.GetState() <= 3)
+								else if (fiS2.pending.Mark() <= 3)
 								{
-									fiS2.pending.SetState(10);
+									fiS2.pending.SetMark(10);
 								}
 							}
-							if (fiS2.pending.GetState() == 0 && !fiS2.pending.IsAwaiting())
+							if (fiS2.pending.Mark() == 0 && !fiS2.pending.IsFull())
 							{
 								if (fiS2.Path().Length == 0)
 								{
@@ -2430,36 +2430,36 @@ namespace Ixvazo
 									val8.AppendInt32(65535);
 								}
 								WritePacket(val8);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(2);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(2);
 							}
-							else if (fiS2.pending.GetState() == 3 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 3 && !fiS2.pending.IsFull())
 							{
 								ByteBuffer4 val9 = SftpHelper.BuildOpenPacketBool(remotePath, fiS2.Path(), currentAction, startByte, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
 								WritePacket(val9);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(4);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(4);
 							}
-							else if (fiS2.pending.GetState() == 5 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 5 && !fiS2.pending.IsFull())
 							{
-								long num = fiS2.StartByte() + fiS2.pending.GetOutstandingCount() * maxFileData;
-								if (((fiS2.BytesTransferred() == 0L || num > fiS2.BytesTransferred()) && fiS2.pending.GetOutstandingCount() == 0) || num <= fiS2.BytesTransferred())
+								long num = fiS2.StartByte() + fiS2.pending.Count() * maxFileData;
+								if (((fiS2.BytesTransferred() == 0L || num > fiS2.BytesTransferred()) && fiS2.pending.Count() == 0) || num <= fiS2.BytesTransferred())
 								{
 									ByteBuffer4 val10 = SftpHelper.CreateTypedPacket((byte)5);
 									val10.AppendPrefixed(fiS2.Data());
 									val10.AppendInt64(num);
 									val10.AppendInt32(maxFileData);
 									WritePacket(val10);
-									fiS2.pending.AddRequest(lastRequestId);
+									fiS2.pending.Enqueue(lastRequestId);
 								}
 							}
-							else if (fiS2.pending.GetState() == 6 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 6 && !fiS2.pending.IsFull())
 							{
 								ByteBuffer4 val11 = SftpHelper.CreateTypedPacket((byte)4);
 								val11.AppendPrefixed(fiS2.Data());
 								WritePacket(val11);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(7);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(7);
 							}
 							((ExpectSession)this).GetSyncLock();
 							PgpException val12 = null;
@@ -2471,41 +2471,41 @@ namespace Ixvazo
 									for (int j = 0; j < val.Size(); j++)
 									{
 										TransferSession val13 = (TransferSession)val.ElementAt(j);
-										if (val13.pending.GetOutstandingCount() > 0 && val13.pending.GetFirstRequestId() < num2)
+										if (val13.pending.Count() > 0 && val13.pending.Peek() < num2)
 										{
 											fiS2 = val13;
-											num2 = val13.pending.GetFirstRequestId();
+											num2 = val13.pending.Peek();
 										}
 									}
 									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num2)
 									{
 										continue;
 									}
-									if (fiS2.pending.GetState() == 2)
+									if (fiS2.pending.Mark() == 2)
 									{
 										ByteBuffer4 val14 = ReceiveResponse(105, 0, num2, "Get file properties");
-										fiS2.pending.Attributes = new SftpFileAttributes(val14, NegotiatedProtocolVersion);
-										fiS2.pending.CompleteRequest(num2);
-										fiS2.pending.SetState(3);
+										fiS2.pending.listener = new SftpFileAttributes(val14, NegotiatedProtocolVersion);
+										fiS2.pending.Remove(num2);
+										fiS2.pending.SetMark(3);
 									}
-									else if (fiS2.pending.GetState() == 4)
+									else if (fiS2.pending.Mark() == 4)
 									{
 										ByteBuffer4 val15 = ReceiveResponse(102, 0, num2, "Open remote file");
 										fiS2.Data(val15.ReadLengthPrefixed());
-										if (fiS2.pending.Attributes != null)
+										if (fiS2.pending.listener != null)
 										{
-											fiS2.BytesTransferred(fiS2.pending.Attributes.size);
-											fiS2.TotalSize(fiS2.pending.Attributes.createTime);
-											fiS2.ContentLength(fiS2.pending.Attributes.accessTime);
-											fiS2.ChunkSize(fiS2.pending.Attributes.modifyTime);
+											fiS2.BytesTransferred(fiS2.pending.listener.size);
+											fiS2.TotalSize(fiS2.pending.listener.createTime);
+											fiS2.ContentLength(fiS2.pending.listener.accessTime);
+											fiS2.ChunkSize(fiS2.pending.listener.modifyTime);
 										}
-										fiS2.pending.CompleteRequest(num2);
-										fiS2.pending.SetState(5);
+										fiS2.pending.Remove(num2);
+										fiS2.pending.SetMark(5);
 									}
-									else if (fiS2.pending.GetState() == 5)
+									else if (fiS2.pending.Mark() == 5)
 									{
 										ByteBuffer4 val16 = ReceiveResponse(103, 1, num2, "Read remote file");
-										fiS2.pending.CompleteRequest(num2);
+										fiS2.pending.Remove(num2);
 										if (SshSessionBase.GetMessageType(val16) == 103)
 										{
 											bool flag3 = false;
@@ -2534,21 +2534,21 @@ namespace Ixvazo
 											NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), num3, array, array2);
 											if (array2[0])
 											{
-												fiS2.pending.SetState(6);
+												fiS2.pending.SetMark(6);
 											}
 										}
 										else if (SshSessionBase.GetMessageType(val16) == 101 && lastStatusCode == 1)
 										{
-											fiS2.pending.SetState(6);
+											fiS2.pending.SetMark(6);
 										}
 									}
-									else if (fiS2.pending.GetState() == 7)
+									else if (fiS2.pending.Mark() == 7)
 									{
 										ByteBuffer4 val18 = ReceiveResponse(103, 1, num2, "Close file handle");
-										fiS2.pending.CompleteRequest(num2);
-										if (SshSessionBase.GetMessageType(val18) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										fiS2.pending.Remove(num2);
+										if (SshSessionBase.GetMessageType(val18) == 101 && fiS2.pending.Count() == 0)
 										{
-											fiS2.pending.SetState(10);
+											fiS2.pending.SetMark(10);
 										}
 									}
 								}
@@ -2563,7 +2563,7 @@ namespace Ixvazo
 								val12 = new PgpException(304, str5);
 							}
 							bool flag2 = false;
-							if (fiS2.pending.GetState() == 10 || val12 != null)
+							if (fiS2.pending.Mark() == 10 || val12 != null)
 							{
 								fiS2.Reset();
 								if (val12 != null && val12.GetCode() == 1103)
@@ -2594,7 +2594,7 @@ namespace Ixvazo
 						while (k < val.Size())
 						{
 							TransferSession fiS3 = (TransferSession)val.ElementAt(k);
-							if (!fiS3.IsReady() && fiS3.pending.GetState() != 10 && fiS3.pending.GetState() != 1)
+							if (!fiS3.IsReady() && fiS3.pending.Mark() != 10 && fiS3.pending.Mark() != 1)
 							{
 								k++;
 							}
@@ -2638,7 +2638,7 @@ namespace Ixvazo
 					{
 						if (downloadStream != null)
 						{
-							fiS.AttachStream(downloadStream, autoCloseStreams);
+							fiS.AttachStream(downloadStream, closeStreamAfterTransfer);
 						}
 						else
 						{
@@ -2864,14 +2864,14 @@ namespace Ixvazo
 					fiS.StartByte(startByte);
 					fiS.Name(localFile);
 					fiS.Path(remoteFile);
-					fiS.pending.SetMaxOutstanding(maxOutstandingPackets);
+					fiS.pending.SetLimit(maxOutstandingPackets);
 					if (currentAction == 4)
 					{
-						fiS.pending.SetState(3);
+						fiS.pending.SetMark(3);
 					}
 					else if (currentAction == 5)
 					{
-						fiS.pending.SetState(0);
+						fiS.pending.SetMark(0);
 					}
 					try
 					{
@@ -2889,7 +2889,7 @@ namespace Ixvazo
 								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
 								WriteTokenCode(305, str);
 							}
-							fiS.BeginUpload("", uploadStream, autoCloseStreams);
+							fiS.BeginUpload("", uploadStream, closeStreamAfterTransfer);
 							try
 							{
 								fiS.BytesTransferred(uploadStream.Available() + ((currentAction == 4) ? startByte : 0));
@@ -2965,14 +2965,14 @@ namespace Ixvazo
 									TransferSession val8 = new TransferSession(val6, null);
 									val8.Name(val7);
 									val8.Path(val6);
-									val8.pending.SetMaxOutstanding(maxOutstandingPackets);
+									val8.pending.SetLimit(maxOutstandingPackets);
 									if (currentAction == 4)
 									{
-										val8.pending.SetState(3);
+										val8.pending.SetMark(3);
 									}
 									else if (currentAction == 5)
 									{
-										val8.pending.SetState(0);
+										val8.pending.SetMark(0);
 									}
 									long[] array4 = new long[1];
 									ByteStream2 val9 = null;
@@ -3018,26 +3018,26 @@ namespace Ixvazo
 							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
 							if (fiS2.IsReady())
 							{
-								fiS2.pending.SetState(1);
+								fiS2.pending.SetMark(1);
 								continue;
 							}
 							val2 = null;
-							if (interrupted && !fiS2.pending.IsAwaiting())
+							if (interrupted && !fiS2.pending.IsFull())
 							{
-								if (3 < fiS2.pending.GetState() && fiS2.pending.GetState() < 6)
+								if (3 < fiS2.pending.Mark() && fiS2.pending.Mark() < 6)
 								{
-									fiS2.pending.SetState(6);
+									fiS2.pending.SetMark(6);
 								}
-								else if (fiS2.pending.GetState() <= 3)
+								else if (fiS2.pending.Mark() <= 3)
 								{
-									fiS2.pending.SetState(10);
+									fiS2.pending.SetMark(10);
 								}
 							}
-							if (fiS2.pending.GetState() == 0 && !fiS2.pending.IsAwaiting())
+							if (fiS2.pending.Mark() == 0 && !fiS2.pending.IsFull())
 							{
 								if (currentAction != 5)
 								{
-									fiS2.pending.SetState(3);
+									fiS2.pending.SetMark(3);
 									continue;
 								}
 								if (fiS2.Path().Length == 0)
@@ -3057,10 +3057,10 @@ namespace Ixvazo
 									val13.AppendInt32(65535);
 								}
 								WritePacket(val13);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(2);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(2);
 							}
-							else if (fiS2.pending.GetState() == 3 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 3 && !fiS2.pending.IsFull())
 							{
 								if (fiS2.Path().Length == 0)
 								{
@@ -3069,10 +3069,10 @@ namespace Ixvazo
 								}
 								ByteBuffer4 val14 = SftpHelper.BuildOpenPacketBool(remotePath, fiS2.Path(), currentAction, startByte, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
 								WritePacket(val14);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(4);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(4);
 							}
-							else if (fiS2.pending.GetState() == 5 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 5 && !fiS2.pending.IsFull())
 							{
 								if (realTimeUpload && fiS2.Reporter() == null)
 								{
@@ -3087,9 +3087,9 @@ namespace Ixvazo
 										{
 											continue;
 										}
-										if (fiS2.pending.GetOutstandingCount() == 0)
+										if (fiS2.pending.Count() == 0)
 										{
-											fiS2.pending.SetState(6);
+											fiS2.pending.SetMark(6);
 										}
 									}
 									else
@@ -3115,7 +3115,7 @@ namespace Ixvazo
 											SystemUtils.CopyElements(array, 0, array3, 0, num);
 										}
 										WritePacket(val15);
-										fiS2.pending.AddRequest(lastRequestId);
+										fiS2.pending.Enqueue(lastRequestId);
 										fiS2.StartByte(fiS2.StartByte() + num);
 										fiS2.AddProgress(num);
 									}
@@ -3130,20 +3130,20 @@ namespace Ixvazo
 									val2 = new PgpException(305, str7);
 								}
 							}
-							else if (fiS2.pending.GetState() == 6 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 6 && !fiS2.pending.IsFull())
 							{
 								ByteBuffer4 val23 = SftpHelper.CreateTypedPacket((byte)4);
 								val23.AppendPrefixed(fiS2.Data());
 								WritePacket(val23);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(7);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(7);
 							}
-							else if (fiS2.pending.GetState() == 8 && !fiS2.pending.IsAwaiting())
+							else if (fiS2.pending.Mark() == 8 && !fiS2.pending.IsFull())
 							{
 								ByteBuffer4 val24 = BuildSetTimesPacket(fiS2);
 								WritePacket(val24);
-								fiS2.pending.AddRequest(lastRequestId);
-								fiS2.pending.SetState(9);
+								fiS2.pending.Enqueue(lastRequestId);
+								fiS2.pending.SetMark(9);
 							}
 							((ExpectSession)this).GetSyncLock();
 							try
@@ -3154,30 +3154,30 @@ namespace Ixvazo
 									for (int j = 0; j < val.Size(); j++)
 									{
 										TransferSession val25 = (TransferSession)val.ElementAt(j);
-										if (val25.pending.GetOutstandingCount() > 0 && val25.pending.GetFirstRequestId() < num3)
+										if (val25.pending.Count() > 0 && val25.pending.Peek() < num3)
 										{
 											fiS2 = val25;
-											num3 = val25.pending.GetFirstRequestId();
+											num3 = val25.pending.Peek();
 										}
 									}
 									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num3)
 									{
 										continue;
 									}
-									if (fiS2.pending.GetState() == 2)
+									if (fiS2.pending.Mark() == 2)
 									{
 										try
 										{
 											ByteBuffer4 val26 = ReceiveResponse(105, 0, num3, "Get file properties");
-											fiS2.pending.Attributes = new SftpFileAttributes(val26, NegotiatedProtocolVersion);
+											fiS2.pending.listener = new SftpFileAttributes(val26, NegotiatedProtocolVersion);
 										}
 										catch (PgpException)
 										{
 										}
-										fiS2.pending.CompleteRequest(num3);
-										fiS2.pending.SetState(3);
+										fiS2.pending.Remove(num3);
+										fiS2.pending.SetMark(3);
 									}
-									else if (fiS2.pending.GetState() == 4)
+									else if (fiS2.pending.Mark() == 4)
 									{
 										ByteBuffer4 val27 = null;
 										if (singleFile)
@@ -3202,8 +3202,8 @@ namespace Ixvazo
 													{
 													}
 												}
-												fiS2.pending.CompleteRequest(num3);
-												fiS2.pending.SetState(10);
+												fiS2.pending.Remove(num3);
+												fiS2.pending.SetMark(10);
 												ReportFileError(val28.GetCode(), val28.GetMessageText(), fiS2.Name(), fiS2.Path());
 												continue;
 											}
@@ -3211,16 +3211,16 @@ namespace Ixvazo
 										if (val2 == null)
 										{
 											fiS2.Data(val27.ReadLengthPrefixed());
-											if (currentAction == 5 && fiS2.pending.Attributes != null)
+											if (currentAction == 5 && fiS2.pending.listener != null)
 											{
-												fiS2.StartByte(fiS2.pending.Attributes.size);
+												fiS2.StartByte(fiS2.pending.listener.size);
 											}
-											fiS2.pending.SetState(5);
+											fiS2.pending.SetMark(5);
 										}
 										startByte = 0L;
-										fiS2.pending.CompleteRequest(num3);
+										fiS2.pending.Remove(num3);
 									}
-									else if (fiS2.pending.GetState() == 5)
+									else if (fiS2.pending.Mark() == 5)
 									{
 										try
 										{
@@ -3230,51 +3230,51 @@ namespace Ixvazo
 										{
 											if (val29.GetCode() == 1103)
 											{
-												fiS2.pending.CompleteRequest(num3);
-												if (fiS2.pending.GetOutstandingCount() > 0)
+												fiS2.pending.Remove(num3);
+												if (fiS2.pending.Count() > 0)
 												{
-													fiS2.pending.SetMaxOutstanding(fiS2.pending.GetOutstandingCount());
+													fiS2.pending.SetLimit(fiS2.pending.Count());
 													continue;
 												}
 											}
 											throw val29;
 										}
-										fiS2.pending.CompleteRequest(num3);
+										fiS2.pending.Remove(num3);
 										int num4 = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
 										bool[] array5 = new bool[1];
 										NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), num4, array3, array5);
 										if (array5[0])
 										{
-											fiS2.pending.SetState(6);
+											fiS2.pending.SetMark(6);
 										}
 										if (realTimeUpload)
 										{
 											fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
 										}
 									}
-									else if (fiS2.pending.GetState() == 7)
+									else if (fiS2.pending.Mark() == 7)
 									{
 										ByteBuffer4 val30 = ReceiveResponse(103, 1, num3, "Close file handle");
-										fiS2.pending.CompleteRequest(num3);
-										if (SshSessionBase.GetMessageType(val30) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										fiS2.pending.Remove(num3);
+										if (SshSessionBase.GetMessageType(val30) == 101 && fiS2.pending.Count() == 0)
 										{
 											if (preserveFileTime && !interrupted)
 											{
-												fiS2.pending.SetState(8);
+												fiS2.pending.SetMark(8);
 											}
 											else
 											{
-												fiS2.pending.SetState(10);
+												fiS2.pending.SetMark(10);
 											}
 										}
 									}
-									else if (fiS2.pending.GetState() == 9)
+									else if (fiS2.pending.Mark() == 9)
 									{
 										ByteBuffer4 val31 = ReceiveResponse(101, 0, num3, "Set file properties");
-										fiS2.pending.CompleteRequest(num3);
-										if (SshSessionBase.GetMessageType(val31) == 101 && fiS2.pending.GetOutstandingCount() == 0)
+										fiS2.pending.Remove(num3);
+										if (SshSessionBase.GetMessageType(val31) == 101 && fiS2.pending.Count() == 0)
 										{
-											fiS2.pending.SetState(10);
+											fiS2.pending.SetMark(10);
 										}
 									}
 								}
@@ -3284,7 +3284,7 @@ namespace Ixvazo
 								val2 = val32;
 							}
 							bool flag2 = false;
-							if (fiS2.pending.GetState() == 10 || val2 != null)
+							if (fiS2.pending.Mark() == 10 || val2 != null)
 							{
 								fiS2.Reset();
 								flag2 = true;
@@ -3306,7 +3306,7 @@ namespace Ixvazo
 						while (k < val.Size())
 						{
 							TransferSession fiS3 = (TransferSession)val.ElementAt(k);
-							if (!fiS3.IsReady() && fiS3.pending.GetState() != 10 && fiS3.pending.GetState() != 1)
+							if (!fiS3.IsReady() && fiS3.pending.Mark() != 10 && fiS3.pending.Mark() != 1)
 							{
 								k++;
 							}
@@ -3386,7 +3386,7 @@ namespace Ixvazo
 							{
 							}
 						}
-						if (uploadStream != null && autoCloseStreams)
+						if (uploadStream != null && closeStreamAfterTransfer)
 						{
 							try
 							{
@@ -3414,7 +3414,7 @@ namespace Ixvazo
 								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
 								WriteTokenCode(305, str);
 							}
-							fiS.BeginUpload("", uploadStream, autoCloseStreams);
+							fiS.BeginUpload("", uploadStream, closeStreamAfterTransfer);
 							try
 							{
 								fiS.BytesTransferred(uploadStream.Available() + ((currentAction == 4) ? startByte : 0));
@@ -3932,7 +3932,7 @@ namespace Ixvazo
 			base.OnChannelClosed(aa);
 			if (!isLoggingOff)
 			{
-				ClostorleLixion(false, false);
+				ChangtorleLixionState(false, false);
 			}
 		}
 

@@ -206,29 +206,29 @@ namespace Ixvazo
 		protected internal override SecureTcpClient CreattorleLixion(Socket socket, string connectionId)
 		{
 			SftpChannelSession connection = new SftpChannelSession(this, socket, connectionId);
-			connection.rf(this.IsWindowsPlatform());
-			connection.rt(this.IsReady());
-			connection.rl(this.GetConfiguration());
-			connection.rr(this.GetSyncLock());
-			connection.rK(this.GetCharsetModeValue());
-			connection.rI(this.GetLastError());
+			connection.SetClientCertificate(this.IsWindowsPlatform());
+			connection.SetAdditionalCertificates(this.IsReady());
+			connection.SetCompressionList(this.GetConfiguration());
+			connection.SetEncryptionList(this.GetSyncLock());
+			connection.SetKexList(this.GetCharsetModeValue());
+			connection.SetMacList(this.GetLastError());
 			string[] algorithms = this.ThrowPendingErrors();
 			if (algorithms.Length == 0)
 			{
 				throw new PgpException(1005, "The specified certificate does not support any configured SSHPublicKeyAlgorithms.");
 			}
-			connection.rX(algorithms);
-			connection.rP(this.GetPubKeyAuthSigAlgorithms());
-			connection.rS(this.GetSendExtInfoCReply());
+			connection.SetPublicKeyList(algorithms);
+			connection.SetPublicKeyAlgorithmsText(this.GetPubKeyAuthSigAlgorithms());
+			connection.SetSniffCompatible(this.GetSendExtInfoCReply());
 			connection.StartCreateDirectory(this.GetRemoteSshVersion());
 			connection.SetMaxVersion(this.GetRecordFile());
 			connection.SetBasePath(this.GetLocalPath());
 			connection.ApplyConfig("LogDebug=" + (this.IsLogDebug()) + "");
 			connection.SetLogLevel(this.GetLogLevel());
-			connection.j(this.GetAuthMethods());
+			connection.ParseLong(this.GetAuthMethods());
 			connection.SetKeyRenegotiationThreshold(this.GetKeyRenegotiationThreshold());
-			connection.K(this.GetKeepAliveInterval2());
-			connection.I(this.GetKeepAliveCountMax());
+			connection.SetKeepAliveInterval(this.GetKeepAliveInterval2());
+			connection.SetKeepAliveCountMax(this.GetKeepAliveCountMax());
 			connection.SetState(this.GetMaxPacketSize());
 			return connection;
 		}

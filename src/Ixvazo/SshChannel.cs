@@ -297,13 +297,13 @@ namespace Ixvazo
             {
                 // The session mode decides the path: a positive oR() sends through
                 // WriteChannelData, otherwise through K.
-                if (this.session.oR() > 0)
+                if (this.session.GetTimeoutSeconds() > 0)
                 {
                     this.session.WriteChannelData(this, c, d, i);
                 }
                 else
                 {
-                    this.session.K(this, c, d, i);
+                    this.session.WriteChannelDataRange(this, c, d, i);
                 }
             }
         }
@@ -320,7 +320,7 @@ namespace Ixvazo
         {
             if (this.session != null)
             {
-                this.session.K(this, c, d, i);
+                this.session.WriteChannelDataRange(this, c, d, i);
             }
         }
 
@@ -375,7 +375,7 @@ namespace Ixvazo
                 this.closeSent = true;
                 ByteBuffer4 xmt = CryptoHelper.I(97);
                 xmt.AppendInt32(this.remoteChannelId);
-                if (fiL.hx())
+                if (fiL.IsConnected())
                 {
                     fiL.SendPacket(xmt);
                 }
@@ -398,7 +398,7 @@ namespace Ixvazo
             {
                 ByteBuffer4 xmt = CryptoHelper.I(96);
                 xmt.AppendInt32(this.remoteChannelId);
-                if (this.session.hx())
+                if (this.session.IsConnected())
                 {
                     this.session.SendPacket(xmt);
                 }
@@ -418,7 +418,7 @@ namespace Ixvazo
 
         public void SendPacket(ByteBuffer4 c, bool d, bool i)
         {
-            this.session.X(c, d, i);
+            this.session.WritePacket(c, d, i);
         }
 
         public override object Clone()

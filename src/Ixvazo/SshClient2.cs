@@ -362,7 +362,7 @@ namespace Ixvazo
 			{
 				ab[ae] = (string)ac.U(ae);
 			}
-			this.rX(ab);
+			this.SetPublicKeyList(ab);
 		}
 
 		public void PassThrough(string aa)

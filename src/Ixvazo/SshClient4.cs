@@ -10,7 +10,7 @@ namespace Ixvazo
 	internal class SshClient4:IBaseWriterB, IBaseWriter, System.IDisposable
 	{
 		private ScpCommandRunner client;
-		private IEventSink eventSink;
+		private ILogSink eventSink;
 		/// <summary>
 		/// State codes 0 to 6. Nothing shown in this class reads them.
 		/// </summary>
@@ -25,17 +25,17 @@ namespace Ixvazo
 		/// With no sink, the event forwarders at the end of the class do nothing, because each one
 		/// uses a null-conditional call.
 		/// </summary>
-		public SshClient4(): this((IEventSink)null)
+		public SshClient4(): this((ILogSink)null)
 		{
 		}
-		public SshClient4(IEventSink eventSink): this(eventSink, (object)null)
+		public SshClient4(ILogSink eventSink): this(eventSink, (object)null)
 		{
 		}
 		/// <summary>
 		/// When externalObject is null, this instance is passed to the runner twice, as the writer
 		/// and as the external object.
 		/// </summary>
-		public SshClient4(IEventSink eventSink, object externalObject)
+		public SshClient4(ILogSink eventSink, object externalObject)
 		{
 			this.eventSink = eventSink;
 			// Defaults are applied in a fixed order once the runner exists. A PgpException here is
@@ -52,14 +52,14 @@ namespace Ixvazo
 				this.client.SetAuthType(2);
 				// SetUserName calls the same runner method, so until it is called, GetUserName's
 				// backing value starts as this list.
-				this.client.D("none,zlib");
+				this.client.SetCompressionAlgorithms("none,zlib");
 				// SetPassword calls this same runner method, so the default list here is replaced
 				// as a whole by any later SetPassword value.
 				this.client.ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
-				((SshSessionBase)this.client).X("");
+				((SshSessionBase)this.client).SetHost("");
 				this.client.SetPassword("");
 				// SetKeepAliveCount calls this same method and overwrites this default.
-				this.client.P(22);
+				this.client.SetPort(22);
 				this.client.SetUserName("");
 				// SetBufferLimit calls this same method and overwrites this default of 60.
 				this.client.SetTimeoutSeconds(60);
@@ -80,19 +80,19 @@ namespace Ixvazo
 				this.client = null;
 			}
 		}
-		public void SetEventSink(IEventSink eventSink)
+		public void SetEventSink(ILogSink eventSink)
 		{
 			this.eventSink = eventSink;
 		}
 		public string GetServerVersion()
 		{
-			return this.client.H();
+			return this.client.GetServerVersion();
 		}
 		public void SetClientVersion(string value)
 		{
 			try
 			{
-				this.client.Q(value);
+				this.client.StartCreateDirectory(value);
 			}
 			catch (PgpException error)
 			{
@@ -116,11 +116,11 @@ namespace Ixvazo
 		}
 		public string GetHostName()
 		{
-			return this.client.O();
+			return ((SshSessionBase)this.client).GetRecordFile();
 		}
 		public int GetPort()
 		{
-			return this.client.F();
+			return ((SshSessionBase)this.client).IsReady();
 		}
 		/// <summary>
 		/// Passes null proxy settings to the runner. ConnectWithCallback passes a new
@@ -967,7 +967,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(null);
+				this.client.SetClientCertificate(null);
 			}
 			catch (PgpException error)
 			{
@@ -978,7 +978,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2());
+				this.client.SetClientCertificate(new CertificateManager2());
 			}
 			catch (PgpException error)
 			{
@@ -989,7 +989,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(value));
+				this.client.SetClientCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException error)
 			{
@@ -1000,7 +1000,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
+				this.client.SetClientCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
 			}
 			catch (PgpException error)
 			{
@@ -1011,7 +1011,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, store, storePassword, subject));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject));
 			}
 			catch (PgpException error)
 			{
@@ -1022,7 +1022,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, store, storePassword, subject, alias));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, subject, alias));
 			}
 			catch (PgpException error)
 			{
@@ -1033,7 +1033,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, store, storePassword, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, store, storePassword, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (PgpException error)
 			{
@@ -1044,7 +1044,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, subject));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, subject));
 			}
 			catch (PgpException error)
 			{
@@ -1055,7 +1055,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, subject, alias));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, subject, alias));
 			}
 			catch (PgpException error)
 			{
@@ -1066,7 +1066,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.rf(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				this.client.SetClientCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, storePassword, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (PgpException error)
 			{
@@ -1483,7 +1483,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.D(value);
+				this.client.SetCompressionAlgorithms(value);
 			}
 			catch (PgpException error)
 			{
@@ -1513,7 +1513,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshSessionBase)this.client).X(value);
+				((SshSessionBase)this.client).SetHost(value);
 			}
 			catch (PgpException error)
 			{
@@ -1543,7 +1543,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.P(value);
+				this.client.SetPort(value);
 			}
 			catch (PgpException error)
 			{
@@ -1569,7 +1569,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.X(value);
+				this.client.WriteInput(value);
 			}
 			catch (PgpException error)
 			{
@@ -1580,7 +1580,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.X(StringHelper.a(data, offset, length));
+				this.client.WriteInput(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1595,7 +1595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.X(TextEncoder.w(value, this.client.GetEncodingName()));
+				this.client.WriteInput(TextEncoder.w(value, this.client.GetEncodingName()));
 			}
 			catch (PgpException error)
 			{
@@ -1676,7 +1676,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.client.K(data, feature);
+				return this.client.DecodeText(data, feature);
 			}
 			catch (PgpException error)
 			{
@@ -1687,7 +1687,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.client.H(connectionInfo, identityFile);
+				return this.client.EncodeText(connectionInfo, identityFile);
 			}
 			catch (PgpException error)
 			{
@@ -1731,7 +1731,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.client.K(data, algorithm, identity);
+				return this.client.ConvertText(data, algorithm, identity);
 			}
 			catch (PgpException error)
 			{
@@ -1764,30 +1764,30 @@ namespace Ixvazo
 		/// Each forwarder passes its arguments through to the sink in the order given. When no sink
 		/// is set, the call does nothing and returns no value.
 		/// </summary>
-		public virtual void WriteBaseCode(int code, string text) => this.eventSink?.bq(code, text);
+		public virtual void WriteBaseCode(int code, string text) => this.eventSink?.LogCode(code, text);
 
-        public virtual void WriteBaseEntry2(string text, int code, string detail) => this.eventSink?.hM(text, code, detail);
+        public virtual void WriteBaseEntry2(string text, int code, string detail) => this.eventSink?.LogNamedEvent(text, code, detail);
 
-        public virtual void WriteBaseValue(int code, string text) => this.eventSink?.bk(code, text);
+        public virtual void WriteBaseValue(int code, string text) => this.eventSink?.LogCount(code, text);
 
-        public virtual void WriteBaseLabel(int code, string text) => this.eventSink?.bt(code, text);
+        public virtual void WriteBaseLabel(int code, string text) => this.eventSink?.LogStatus(code, text);
 
-        public virtual void WriteBaseLabel(int code, string first, string second) => this.eventSink?.hz(code, first, second);
+        public virtual void WriteBaseLabel(int code, string first, string second) => this.eventSink?.LogTriple(code, first, second);
 
-        public virtual void WriteBaseList(string[] items) => this.eventSink?.hl(items);
+        public virtual void WriteBaseList(string[] items) => this.eventSink?.LogNames(items);
 
-        public virtual void WriteBaseEntry(string user, string name, string instruction, string[] prompts, bool echo) => this.eventSink?.vl(user, name, instruction, prompts, echo);
+        public virtual void WriteBaseEntry(string user, string name, string instruction, string[] prompts, bool echo) => this.eventSink?.LogDetails(user, name, instruction, prompts, echo);
 
         /// <summary>
         /// The proceed array is passed by reference, so a value the sink writes into it can be seen
         /// by the caller after this returns.
         /// </summary>
-        public virtual void WriteBaseSegment(byte[] data, string lineage, string user, string service, string keyAlgorithm, string publicKey, bool[] proceed) => this.eventSink?.Gv(data, lineage, user, service, keyAlgorithm, publicKey, proceed);
+        public virtual void WriteBaseSegment(byte[] data, string lineage, string user, string service, string keyAlgorithm, string publicKey, bool[] proceed) => this.eventSink?.LogBlob(data, lineage, user, service, keyAlgorithm, publicKey, proceed);
 
-        public virtual void WriteBaseName(string text) => this.eventSink?.hM(text);
+        public virtual void WriteBaseName(string text) => this.eventSink?.LogMessage(text);
 
-        public virtual void WriteBaseBuffer(byte[] data) => this.eventSink?.hz(data);
+        public virtual void WriteBaseBuffer(byte[] data) => this.eventSink?.LogBytes(data);
 
-        public virtual void WriteBaseData(byte[] data) => this.eventSink?.Jd(data);
+        public virtual void WriteBaseData(byte[] data) => this.eventSink?.LogPayload(data);
 	}
 }

@@ -54,12 +54,12 @@ namespace Ixvazo
         transfer.SetRemotePath("");
         transfer.SetAuthType(2);
         // The first entry is "none", so an uncompressed session stays possible.
-        transfer.D("none,zlib");
+        transfer.SetCompressionAlgorithms("none,zlib");
         // The order of this list is the order of preference in which the ciphers are offered.
         transfer.ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
-        transfer.X("");
+        transfer.SetHost("");
         transfer.SetPassword("");
-        ((SshSessionBase)transfer).P(22);
+        ((SshSessionBase)transfer).SetPort(22);
         transfer.SetUserName("");
         // The timeout is given in seconds, so 60 means one minute.
         transfer.SetTimeoutSeconds(60);
@@ -1354,7 +1354,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf((CertificateManager2)null);
+        transfer.SetClientCertificate((CertificateManager2)null);
       }
       catch (PgpException ex)
       {
@@ -1366,7 +1366,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2());
+        transfer.SetClientCertificate(new CertificateManager2());
       }
       catch (PgpException ex)
       {
@@ -1378,7 +1378,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(value));
+        transfer.SetClientCertificate(new CertificateManager2(value));
       }
       catch (PgpException ex)
       {
@@ -1393,7 +1393,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
+        transfer.SetClientCertificate(new CertificateManager2(data != null ? (byte[])data.Clone() : null));
       }
       catch (PgpException ex)
       {
@@ -1405,7 +1405,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store, password, subject));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store, password, subject));
       }
       catch (PgpException ex)
       {
@@ -1417,7 +1417,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store, password, subject, extra));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store, password, subject, extra));
       }
       catch (PgpException ex)
       {
@@ -1429,7 +1429,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
       }
       catch (PgpException ex)
       {
@@ -1441,7 +1441,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
       }
       catch (PgpException ex)
       {
@@ -1453,7 +1453,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
       }
       catch (PgpException ex)
       {
@@ -1465,7 +1465,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.rf(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
+        transfer.SetClientCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
       }
       catch (PgpException ex)
       {
@@ -2083,7 +2083,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.D(value);
+        transfer.SetCompressionAlgorithms(value);
       }
       catch (PgpException ex)
       {
@@ -2120,7 +2120,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.X(value);
+        transfer.SetHost(value);
       }
       catch (PgpException ex)
       {
@@ -2157,7 +2157,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshSessionBase)transfer).P(value);
+        ((SshSessionBase)transfer).SetPort(value);
       }
       catch (PgpException ex)
       {
@@ -2266,7 +2266,7 @@ namespace Ixvazo
     {
       try
       {
-        return transfer.K(data, value);
+        return transfer.DecodeText(data, value);
       }
       catch (PgpException ex)
       {
@@ -2278,7 +2278,7 @@ namespace Ixvazo
     {
       try
       {
-        return transfer.H(data, value);
+        return transfer.EncodeText(data, value);
       }
       catch (PgpException ex)
       {
@@ -2330,7 +2330,7 @@ namespace Ixvazo
     {
       try
       {
-        return transfer.K(data, first, second);
+        return transfer.ConvertText(data, first, second);
       }
       catch (PgpException ex)
       {
@@ -2401,7 +2401,7 @@ namespace Ixvazo
     public virtual void WriteBaseCodeD(int code, string description)
     {
       if (eventSink != null) {
-        eventSink.OnStatusCode(code, description);
+        eventSink.StatusCode(code, description);
       }
 
     }
@@ -2409,7 +2409,7 @@ namespace Ixvazo
     public virtual void WriteBaseEntryD(string name, int code, string text)
     {
       if (eventSink != null) {
-        eventSink.OnNamedEvent(name, code, text);
+        eventSink.StatusNamedEvent(name, code, text);
       }
 
     }
@@ -2417,7 +2417,7 @@ namespace Ixvazo
     public virtual void WriteBaseValueD(int code, string description)
     {
       if (eventSink != null) {
-        eventSink.OnErrorCode(code, description);
+        eventSink.StatusMessage(code, description);
       }
 
     }
@@ -2425,7 +2425,7 @@ namespace Ixvazo
     public virtual void WriteBaseTagD(int code, string first, string second, string third)
     {
       if (eventSink != null) {
-        eventSink.OnRequestDetails(code, first, second, third);
+        eventSink.StatusQuad(code, first, second, third);
       }
 
     }
@@ -2433,7 +2433,7 @@ namespace Ixvazo
     public virtual void WriteBaseRecordD(int code, string first, string second, string third, string fourth)
     {
       if (eventSink != null) {
-        eventSink.OnExtendedRequest(code, first, second, third, fourth);
+        eventSink.StatusFivefold(code, first, second, third, fourth);
       }
 
     }
@@ -2441,7 +2441,7 @@ namespace Ixvazo
     public virtual void WriteBaseLabel(int code, string first, string second)
     {
       if (eventSink != null) {
-        eventSink.OnTripleValue(code, first, second);
+        eventSink.StatusTriple(code, first, second);
       }
 
     }
@@ -2449,7 +2449,7 @@ namespace Ixvazo
     public virtual void WriteBaseList(string[] names)
     {
       if (eventSink != null) {
-        eventSink.OnNameList(names);
+        eventSink.StatusNames(names);
       }
 
     }
@@ -2457,7 +2457,7 @@ namespace Ixvazo
     public virtual void WriteBaseEntry(string first, string second, string third, string[] items, bool flag)
     {
       if (eventSink != null) {
-        eventSink.OnPromptRequest(first, second, third, items, flag);
+        eventSink.StatusNameList(first, second, third, items, flag);
       }
 
     }
@@ -2465,7 +2465,7 @@ namespace Ixvazo
     public virtual void WriteBaseSegment(byte[] data, string first, string second, string third, string fourth, string fifth, bool[] flags)
     {
       if (eventSink != null) {
-        eventSink.OnKeyExchangeData(data, first, second, third, fourth, fifth, flags);
+        eventSink.StatusBlob(data, first, second, third, fourth, fifth, flags);
       }
 
     }
@@ -2473,7 +2473,7 @@ namespace Ixvazo
     public virtual void WriteBaseName(string message)
     {
       if (eventSink != null) {
-        eventSink.OnTextMessage(message);
+        eventSink.StatusText(message);
       }
 
     }
@@ -2481,7 +2481,7 @@ namespace Ixvazo
     public virtual void WriteBaseListD(int code, string first, string second, string third, string[] items)
     {
       if (eventSink != null) {
-        eventSink.OnListedItems(code, first, second, third, items);
+        eventSink.StatusListed(code, first, second, third, items);
       }
 
     }
@@ -2493,7 +2493,7 @@ namespace Ixvazo
     public virtual void WriteBaseBufferD(int code, string first, string second, string third, long size, int count, byte[] data)
     {
       if (eventSink != null) {
-        eventSink.OnTransferData(code, first, second, third, size, count, data);
+        eventSink.StatusPayload(code, first, second, third, size, count, data);
       }
 
     }

@@ -202,7 +202,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			string message = "SSH handshake failed: " + PgpException.Describe(e);
 			LogInfo(message);
 			try {
-                ClostorleLixion(false, false);
+                ChangtorleLixionState(false, false);
 			}
 			catch(PgpException) { }
 		}

@@ -371,9 +371,9 @@ namespace Ixvazo
 			sendEofBeforeClose = true;
 			ignoreInvalidPackets = false;
 			SetSynchronizeEvents(false);
-			hP(65536);
+			SetMaxLineLength(65536);
 			this.SetSendEnabled(false);
-			this.hj(true);
+			this.SetTcpNoDelay(true);
 			SetTimeoutSeconds(60);
 			nextKeepAliveTime = 0;
 			this.keepAliveInterval = 0;
@@ -721,7 +721,7 @@ namespace Ixvazo
 						}
 						catch (PgpException err)
 						{
-							HandleException(err);
+							ReportError(err);
 						}
 					}
 				}
@@ -1216,9 +1216,9 @@ namespace Ixvazo
 					int buflen = 0;
 					while (i < iLen)
 					{
-						deflater.qk();
+						deflater.Reset();
 						buflen = iLen - i < 65530 ? iLen - i : 65530;
-						deflater.B(_buffer, i, buflen);
+						deflater.SetInput(_buffer, i, buflen);
 						
 						do
 						{
@@ -1228,12 +1228,12 @@ namespace Ixvazo
 								SystemUtils.CopyElements(deflateBuffer, 0, foo, 0, n);
 								deflateBuffer = foo;
 							}
-							deflater.Q();
-							n += deflater.Ws(deflateBuffer, n, deflateBuffer.Length - n);
+							deflater.FinishEncoding();
+							n += deflater.Encode(deflateBuffer, n, deflateBuffer.Length - n);
 						}
-						while(!deflater.K());
+						while(!deflater.IsIdle());
 						
-						n += deflater.H(deflateBuffer, n, deflateBuffer.Length - n);
+						n += deflater.FlushOutput(deflateBuffer, n, deflateBuffer.Length - n);
 						i += buflen;
 					}
 					iLen = 5 + n;
@@ -1259,7 +1259,7 @@ namespace Ixvazo
 					
 					// fill padding
 					CryptoUtilities.FillRandomRange(ba, iPad - iPadTosend - 16, iPadTosend);
-					((AeadTransform) outCipher).w(ivOutCounter, ba, 0, ba.Length, ba, 0);
+					((AeadTransform) outCipher).ProcessPacket(ivOutCounter, ba, 0, ba.Length, ba, 0);
 				}
 				else
 				{
@@ -1331,7 +1331,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						this.w(ba, 0, iPad + this.outMacLength, 1);
+						this.SendSegment(ba, 0, iPad + this.outMacLength, 1);
 					}
 				}
 				catch (System.Exception e)
@@ -1954,7 +1954,7 @@ namespace Ixvazo
 					}
 					
 					// Keep the part which has not been sent
-					pendingSend.w(aa, this.GetPendingCount(), ab - this.GetPendingCount());
+					pendingSend.AppendRange(aa, this.GetPendingCount(), ab - this.GetPendingCount());
 				}
 				
 				throw e;
@@ -2102,17 +2102,17 @@ namespace Ixvazo
 		{
 			SendVersion(RemoteVersion);
 			LogInfo("Sending local version: \"" + RemoteVersion + "\".");
-			this.WriteBanner(RemoteVersion);
+			this.SendLine(RemoteVersion);
 			
-			SetProtocolHeader(SecurityProvider.CrLfBytes);
+			SetRawSocketData(SecurityProvider.CrLfBytes);
 			
 			// get the ident string: the first line that starts with 'SSH-'.
-			SetReadTimeout(true);
+			SetSingleLineMode(true);
 			string remoteStr = null;
 			string line = "";
 			while (true)
 			{
-				remoteStr = this.ReadLine(SshSessionBase.MaxVersionLineLength);
+				remoteStr = this.ReceiveCount(SshSessionBase.MaxVersionLineLength);
 				line += remoteStr;
 				if (remoteStr.StartsWith("SSH-", System.StringComparison.Ordinal) || line.Length >= 65536)
 					break;
@@ -2128,15 +2128,15 @@ namespace Ixvazo
 				}
 				else
 				{
-					HandleException(pe);
+					ReportError(pe);
 				}
 			}
 			LogInfo("Read remote version string: \"" + remoteStr + "\".");
 			SendKexInit(line);
 
-			SetReadTimeout(false);
+			SetSingleLineMode(false);
 
-			SetProtocolHeader(SecurityProvider.EmptyBytes2);
+			SetRawSocketData(SecurityProvider.EmptyBytes2);
 		}
 
 
@@ -2392,12 +2392,6 @@ namespace Ixvazo
 		public long GetKeyRenegotiationThreshold()
 		{
 			return renegotiationThreshold;
-		}
-		
-		public SshSessionBase(object aa, System.Net.Sockets.Socket ab, object ac, bool ad) : base(aa, ab, ac, ad)
-		{
-			ResetFields();
-			InitializeProtocol();
 		}
 		
 		/// <summary> Starts a key exchange with the server and waits until it is complete. </summary>
@@ -2680,20 +2674,20 @@ namespace Ixvazo
 		/// </summary>
 		protected internal void DeriveKeys()
 		{
-			clientKeyA = DeriveKey('A', KeyDerivation.a(clientEncryptionName));
-			clientIvKey = DeriveKey('C', KeyDerivation.X(clientEncryptionName));
+			clientKeyA = DeriveKey('A', CryptoHelper.GetCipherKeyLength(clientEncryptionName));
+			clientIvKey = DeriveKey('C', CryptoHelper.GetCipherIvLength(clientEncryptionName));
 			// AEAD ciphers have no separate MAC
 			if (!IsAeadAlgorithm(clientEncryptionName))
 			{
-				clientKeyE = DeriveKey('E', KeyDerivation.w(clientMacName, bugCompatibleHmac));
+				clientKeyE = DeriveKey('E', CryptoHelper.GetMacKeyLength(clientMacName, bugCompatibleHmac));
 			}
 
-			serverKeyB = DeriveKey('B', KeyDerivation.a(serverEncryptionName));
-			serverIvKey = DeriveKey('D', KeyDerivation.X(serverEncryptionName));
+			serverKeyB = DeriveKey('B', CryptoHelper.GetCipherKeyLength(serverEncryptionName));
+			serverIvKey = DeriveKey('D', CryptoHelper.GetCipherIvLength(serverEncryptionName));
 
 			if (!IsAeadAlgorithm(serverEncryptionName))
 			{
-				serverKeyF = DeriveKey('F', KeyDerivation.w(serverMacName, bugCompatibleHmac));
+				serverKeyF = DeriveKey('F', CryptoHelper.GetMacKeyLength(serverMacName, bugCompatibleHmac));
 			}
 		}
 
@@ -3911,7 +3905,7 @@ namespace Ixvazo
 					}
 					catch (PgpException e)
 					{
-						HandleException(e);
+						ReportError(e);
 					}
 
 					if (channel == null)
@@ -4029,7 +4023,7 @@ namespace Ixvazo
 
 			if (IsInAead())
 			{
-				this.inDecrypted += ((AeadTransform)inCipher).w(ivInCounter, inBuffer, inDecrypted, inRead - inDecrypted, inBuffer, inDecrypted);
+				this.inDecrypted += ((AeadTransform)inCipher).ProcessPacket(ivInCounter, inBuffer, inDecrypted, inRead - inDecrypted, inBuffer, inDecrypted);
 			}
 			else if (inCipher != null)
 			{
@@ -4146,7 +4140,7 @@ namespace Ixvazo
 
 						if (IsInAead())
 						{
-							this.inPacketLength = ((AeadTransform)inCipher).a();
+							this.inPacketLength = ((AeadTransform)inCipher).GetPacketSize();
 						}
 						else
 						{
