@@ -116,7 +116,7 @@ namespace Ixvazo
 					    if (ex is PgpException && ((PgpException)ex).E () == SecurityProvider.ProcessingError)
 					        message = PgpException.w (ex);
 
-					    SetLastException(new PgpException(ex, Y, message));
+					    SetLastException(new PgpException(ex, ErrorChannelRequest, message));
 					}
 					    finally
 					{

@@ -569,12 +569,12 @@ namespace Ixvazo
 
 
 					        string scpD = "D" + permissionResult[0] + " 0 " + QuotePath(fileName) + "\n";
-					        m(m_sessionChannel, StringHelper.wZ(scpD));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpD));
 
 					        UploadDirectory(pattern, localFileName, remoteFileName);
 
 					        string scpE = "E\n";
-					        m(m_sessionChannel, StringHelper.wZ(scpE));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpE));
 
 					        NotifyFileEvent(0, localFileName, "", remoteFileName);
 						}
@@ -640,7 +640,7 @@ namespace Ixvazo
 		    if (m_doPreserveFileTime == true)
 		    {
 		        string scpTime = "T" + m_time_m.ToString() + " 0 " + m_time_a.ToString() + " 0\n";
-		        m(m_sessionChannel, StringHelper.wZ(scpTime));
+		        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpTime));
 
 		        string errorResult = ReadResponse();
 
@@ -652,7 +652,7 @@ namespace Ixvazo
 
 
 		    String command = "C" + permissionResult[0] + " " + filesize.ToString() + " " + QuotePath(remoteName) + "\n";
-		    m(m_sessionChannel, StringHelper.wZ(command));
+		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(command));
 
 		    String errorResult2 = ReadResponse();
 
@@ -680,7 +680,7 @@ namespace Ixvazo
 
 		        ThrowPendingErrors();
 
-		        byte[] s = new byte[SshSessionBase.Fh];
+		        byte[] s = new byte[SshSessionBase.MaxVersionLineLength];
 		        int writelen = fis.bv(s, 0, s.Length);
 		        if (writelen < 0)
 		            break;
@@ -708,7 +708,7 @@ namespace Ixvazo
 		        NotifyFileEvent(STATE_NONE, localPath, remoteName, remoteDir);
 
 		        // Data stream must be ended by '\0'
-		        m(m_sessionChannel, ZeroByte);
+		        WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 		        ReadResponse();
 			}
 			    catch (IOException ex)
@@ -768,7 +768,7 @@ namespace Ixvazo
 						}
 						finally
 						{
-							if (dow)
+							if (closeStreamAfterTransfer)
 							{
 								try
 								{
@@ -845,7 +845,7 @@ namespace Ixvazo
 
 				HandleError(LastError, "", "", "", false);
 
-			    m(m_sessionChannel, ZeroByte);
+			    WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 			    try
 			    {
 				    ObjectList currentDirectory = new ObjectList();
@@ -914,7 +914,7 @@ namespace Ixvazo
 				                {
 				                }
 				            }
-				            m(m_sessionChannel, ZeroByte);
+				            WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 				        }
 				        else if (token.StartsWith ("E", System.StringComparison.Ordinal))
 				        {
@@ -923,7 +923,7 @@ namespace Ixvazo
 
 				            NotifyFileEvent(STATE_DOWNLOAD, m_targetFilename, "", m_transferredRemoteDir);
 				            currentDirectory.qx(currentDirectory.w() - 1);
-				            m(m_sessionChannel, ZeroByte);
+				            WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 				        }
 				        else
 				        {
@@ -958,7 +958,7 @@ namespace Ixvazo
 
 				                FilePath dir = new FilePath(m_targetFilename);
 				                dir.Ds();
-				                m(m_sessionChannel, ZeroByte);
+				                WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 
 				                continue;
 				            }
@@ -1025,7 +1025,7 @@ namespace Ixvazo
 				            try
 				            {
 								m_bTransferring = true;
-				                m(m_sessionChannel, ZeroByte);
+				                WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 
 				                while (m_bTransferring && LastError == null)
 				                {
@@ -1042,7 +1042,7 @@ namespace Ixvazo
 				                }
 
 				                // Downloaded data stream must ended by '\0'
-				                m(m_sessionChannel, ZeroByte);
+				                WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 
 				                NotifyFileEvent(STATE_DOWNLOAD, m_targetFilename, m_transferredFileName, m_transferredRemoteDir);
 				            }
@@ -1085,7 +1085,7 @@ namespace Ixvazo
 				            }
 				        }
 				    }
-				    if (m_downloadStream != null && dow)
+				    if (m_downloadStream != null && closeStreamAfterTransfer)
 				    {
 				        try
 				        {
@@ -1127,7 +1127,7 @@ namespace Ixvazo
 			buffer.j(message);
 			buffer.O(SecurityProvider.LineFeedBytes);
 
-			m(m_sessionChannel, buffer.r());
+			WriteChannelDataBlocking(m_sessionChannel, buffer.r());
 		}
 
 		private string ReadResponse()

@@ -55,7 +55,7 @@ namespace Ixvazo {
 			if (source != null && source is SftpSubsystem) {
 				handler = (SftpSubsystem)source;
 			}
-			H(100, 1);
+			SetPollTiming(100, 1);
 		}
 
 		public int IsPlatformSecurityEnabled() {

@@ -712,12 +712,12 @@ namespace Ixvazo
         {
             TextBuffer2 stringBuffer = new TextBuffer2();
             stringBuffer.yR("MIMEType").yR("=").yR(attributes.GetExtraLabel()).yR(";");
-            stringBuffer.yR("AllocationSize").yR("=").yR((object)attributes.GetExtendedSize()).yR(";");
-            stringBuffer.yR("ATimeNS").yR("=").yR((object)attributes.GetAccessNanos()).yR(";");
-            stringBuffer.yR("MTimeNS").yR("=").yR((object)attributes.GetCreateNanos()).yR(";");
-            stringBuffer.yR("CreateTimeNS").yR("=").yR((object)attributes.GetModifyNanos()).yR(";");
-            stringBuffer.yR("TextHint").yR("=").yR((object)attributes.GetExtensionFlags()).yR(";");
-            stringBuffer.yR("LinkCount").yR("=").yR((object)attributes.GetExtraNumber()).yR(";");
+            stringBuffer.yR("AllocationSize").yR("=").yR(attributes.GetExtendedSize().ToString()).yR(";");
+            stringBuffer.yR("ATimeNS").yR("=").yR(attributes.GetAccessNanos().ToString()).yR(";");
+            stringBuffer.yR("MTimeNS").yR("=").yR(attributes.GetCreateNanos().ToString()).yR(";");
+            stringBuffer.yR("CreateTimeNS").yR("=").yR(attributes.GetModifyNanos().ToString()).yR(";");
+            stringBuffer.yR("TextHint").yR("=").yR(attributes.GetExtensionFlags().ToString()).yR(";");
+            stringBuffer.yR("LinkCount").yR("=").yR(attributes.GetExtraNumber().ToString()).yR(";");
             stringBuffer.yR("UntranslatedName").yR("=").yR(attributes.GetExtraValue());
             return stringBuffer.r();
         }

@@ -26,8 +26,8 @@ namespace Ixvazo
 			this.protocolVersion = 3;
 			this.rootDirectory = "";
 			this.serverEol = "\r\n";
-			this.qc(s);
-			this.qy(s);
+			this.SetTimeoutValue(SecurityProvider.BufferSize);
+			this.SetRetryValue(SecurityProvider.BufferSize);
 		}
 		public override void SetListening(bool listening)
 		{
@@ -253,7 +253,7 @@ namespace Ixvazo
 		}
 		public override void NotifyAuthRequest(string connectionId, string user, string service, string authMethod, string authParam, bool[] accept, bool[] partialSuccess, string[] availableMethods, string keyAlgorithm)
 		{
-			SftpChannelSession connection = (SftpChannelSession)this.OpenRecordFile()[connectionId];
+			SftpChannelSession connection = (SftpChannelSession)((ConnectionServer)this).OpenRecordFile()[connectionId];
 			string[] homeDirectory = new string[] {
 				""
 			};

@@ -710,7 +710,7 @@ namespace Ixvazo
 
       // The first check is made on the data as received; trailing spaces are tried only if it
       // fails.
-      bool found = ByteBuffer2.a(data, prompt);
+      bool found = ByteBuffer2.RegionMatches(data, data.Length - prompt.Length, prompt, 0, prompt.Length);
 
       if (!found)
       {
@@ -729,7 +729,7 @@ namespace Ixvazo
           byte[] trimmed = new byte[n];
           SystemUtils.CopyElements(data, 0, trimmed, 0, n);
 
-          found = ByteBuffer2.a(trimmed, prompt);
+          found = ByteBuffer2.RegionMatches(trimmed, trimmed.Length - prompt.Length, prompt, 0, prompt.Length);
         }
       }
 

@@ -218,7 +218,7 @@ namespace Ixvazo
 			rtorlelixEnabled = false;
 			isRtorlelixing = false;
 			this.StartCreateDirectory("SSH-2.0-IPWorks SSH Client 2020");
-			this.kexAlgorithmStrength = SshSessionBase.Fh;
+			this.kexAlgorithmStrength = SshSessionBase.MaxVersionLineLength;
 		}
 
 		public override void AttachSink(object aa)
@@ -725,9 +725,9 @@ namespace Ixvazo
 				{
 					if (aa.IsValueless())
 					{
-						return bb.ToString() ?? "";
+						return sniffCompatible.ToString() ?? "";
 					}
-					bb = aa.GetBooleanValue();
+					sniffCompatible = aa.GetBooleanValue();
 				}
 				else
 				{
@@ -743,8 +743,8 @@ namespace Ixvazo
 			{
 				try
 				{
-					X(aa);
-					P(ab);
+					SetHost(aa);
+					SetPort(ab);
 					ConnectInternal(true);
 				}
 				finally
@@ -779,7 +779,7 @@ namespace Ixvazo
 						base.ConnectInternal(false);
 						if (ex is PgpException)
 						{
-							if (!aa || ((PgpException)(object)ex).E() != SshSessionBase.XB)
+							if (!aa || ((PgpException)(object)ex).E() != SshSessionBase.ErrorKeyLength)
 							{
 								throw new PgpException(ex);
 							}
@@ -887,7 +887,7 @@ namespace Ixvazo
 
 		public string ReadSettingValue(string aa, int ab, string ac, int ad)
 		{
-			return Q(aa, ab, ac, ad).GetMaxPacketSize().ToString() ?? "";
+			return OpenDirectChannel(aa, ab, ac, ad).GetMaxPacketSize().ToString() ?? "";
 		}
 
 		public void OpenTerminal(string aa, string ab, int ac, int ad, bool ae, string af)
@@ -909,9 +909,9 @@ namespace Ixvazo
 			acceptedHostKey = null;
 			SetLocalPort(0);
 			SetLocalHost("");
-			X("");
-			P(22);
-			rf(null);
+			SetHost("");
+			SetPort(22);
+			SetClientCertificate(null);
 			ParseIntLenient("");
 			SetProxySettings(null);
 		}
@@ -933,7 +933,7 @@ namespace Ixvazo
 
 		public override void SetServerDhValue(BigIntegerValue aa)
 		{
-			lat = aa;
+			dhClientValue = aa;
 		}
 
 		public override void SetClientDhBytes(byte[] aa)
@@ -965,7 +965,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				dhSharedSecret = new BigIntegerValue(1, DiffieHellman.DeriveSecret(lat, dhServerValue, dhPublic, dhPrime, dhGenerator));
+				dhSharedSecret = new BigIntegerValue(1, DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator));
 			}
 			catch (Exception ex2)
 			{
@@ -996,7 +996,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				dhSharedSecret = lat.j(dhPublic, dhPrime);
+				dhSharedSecret = dhClientValue.j(dhPublic, dhPrime);
 			}
 		}
 
@@ -1042,7 +1042,7 @@ namespace Ixvazo
 				LogInfo("Sending Diffie-Hellman key exchange initialization request.");
 				aa = SshSessionBase.NewPacket(30);
 				aa.AppendPrefixed(GetDhServerValue().V());
-				Q(aa, true);
+				SendPacketDuringKex(aa, true);
 			}
 		}
 
@@ -1050,10 +1050,10 @@ namespace Ixvazo
 		{
 			LogInfo("Sending Diffie-Hellman Group key exchange initialization request.");
 			ByteBuffer4 aa = SshSessionBase.NewPacket(34);
-			aa.AppendInt32(SshSessionBase.Fh);
+			aa.AppendInt32(SshSessionBase.MaxVersionLineLength);
 			aa.AppendInt32(kexAlgorithmStrength);
 			aa.AppendInt32(8192);
-			Q(aa, true);
+			SendPacketDuringKex(aa, true);
 		}
 
 		protected internal void SendEcdhKexInit()
@@ -1088,7 +1088,7 @@ namespace Ixvazo
 				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? lbp.K(false) : lbp.bse);
 				SetClientDhBytes(array);
 				aa.AppendPrefixed(array);
-				Q(aa, true);
+				SendPacketDuringKex(aa, true);
 			}
 			catch (CryptoException2 oC2)
 			{
@@ -1108,13 +1108,13 @@ namespace Ixvazo
 			catch (CryptoException2 oC2)
 			{
 				string message = "Cannot set diffie-hellman group: " + PgpException.w(oC2);
-				throw new PgpException(SshSessionBase.V, message);
+				throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 			}
 			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(num / 8)));
 			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + num + " bits.");
 			aa = SshSessionBase.NewPacket(32);
 			aa.AppendPrefixed(dhServerValue.V());
-			Q(aa, true);
+			SendPacketDuringKex(aa, true);
 		}
 
 		protected internal void ProcessDhReply(ByteBuffer4 aa)
@@ -1201,7 +1201,7 @@ namespace Ixvazo
 					uint num = 0u;
 					try
 					{
-						num = CertificateEncoding.l(serverHostKey, new ObjectList(), "", "", 0, "", "", array6, array7);
+						num = CertificateEncoding.VerifyServerCertificate(serverHostKey, new ObjectList(), "", "", 0, "", "", array6, array7);
 					}
 					catch (Exception)
 					{
@@ -1247,7 +1247,7 @@ namespace Ixvazo
 			byte[] bytes = aa.ReadLengthPrefixed();
 			BuildExchangeHash();
 			string text7 = ((!(ServerHostKeyName == "ssh-rsa-cert-v01@openssh.com")) ? ServerHostKeyName : "ssh-rsa");
-			if (!this.a(serverHostKey, text7, bytes, GetExchangeHash()))
+			if (!this.VerifySignatureWithKey(serverHostKey, text7, bytes, GetExchangeHash()))
 			{
 				throw new PgpException(ErrorHostKeyVerification, "Cannot verify server host key.");
 			}
@@ -1262,14 +1262,14 @@ namespace Ixvazo
 		protected internal override void OnKeysSet()
 		{
 			LogInfo("Sending new key packet to server. Setting client keys.");
-			Q(SshSessionBase.NewPacket(21), true);
-			this.w(clientEncryptionName, clientKeyA, clientIvKey, clientMacName, clientKeyE, clientCompressionName);
+			SendPacketDuringKex(SshSessionBase.NewPacket(21), true);
+			this.SetupEncryption(clientEncryptionName, clientKeyA, clientIvKey, clientMacName, clientKeyE, clientCompressionName);
 		}
 
 		protected internal override void OnKeysExchanged()
 		{
 			LogInfo("Received new key packet from server. Setting server keys.");
-			this.j(serverEncryptionName, serverKeyB, serverIvKey, serverMacName, serverKeyF, serverCompressionName);
+			this.SetupDecryption(serverEncryptionName, serverKeyB, serverIvKey, serverMacName, serverKeyF, serverCompressionName);
 		}
 
 		private string SelectSignatureAlgorithm()
@@ -1578,7 +1578,7 @@ namespace Ixvazo
 							}
 							else
 							{
-								P(xmt, xmt3.ToArray(), text3);
+								SignData(xmt, xmt3.ToArray(), text3);
 							}
 							xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
 							if (SshSessionBase.GetMessageType(xmt2) == 51 && allowRejectedSignature && xmt2.GetByteAt(xmt2.GetLength() - 1) == 0)
@@ -1822,7 +1822,7 @@ namespace Ixvazo
 
 		protected internal override bool DispatchMessage(ByteBuffer4 aa)
 		{
-			if (Fi != 4)
+			if (kexState != 4)
 			{
 				return HandleKeyExchangeMessage(aa);
 			}
@@ -2186,22 +2186,22 @@ namespace Ixvazo
 				switch (SshSessionBase.GetMessageType(aa))
 				{
 				case 31:
-					if (Fi != 1)
+					if (kexState != 1)
 					{
 						string message2 = "Received unexpected message SSH_MSG_KEX_DH_GEX_GROUP from server.";
 						throw new PgpException(13003, message2);
 					}
 					ProcessDhGroupReply(aa);
-					Fi = 2;
+					kexState = 2;
 					break;
 				case 33:
-					if (Fi != 2)
+					if (kexState != 2)
 					{
 						string message = "Received unexpected message SSH_MSG_KEX_DH_GEX_REPLY from server.";
 						throw new PgpException(13003, message);
 					}
 					ProcessDhReply(aa);
-					Fi = 3;
+					kexState = 3;
 					break;
 				default:
 					return base.DispatchMessage(aa);
@@ -2209,13 +2209,13 @@ namespace Ixvazo
 			}
 			else if (SshSessionBase.GetMessageType(aa) == 31)
 			{
-				if (Fi != 1)
+				if (kexState != 1)
 				{
 					string message3 = "Received unexpected message SSH_MSG_KEXDH_REPLY from server.";
 					throw new PgpException(13003, message3);
 				}
 				ProcessDhReply(aa);
-				Fi = 3;
+				kexState = 3;
 			}
 			else
 			{

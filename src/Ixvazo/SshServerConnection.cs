@@ -45,6 +45,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 	private const int KexStateReplySent = 3;
 	private const int KexStateEstablished = 4;
 
+	private const int MinGroupSize = 1024;
 	private const int MaxGroupSize = 8192;
 	private const int LogLevelVerbose = 2;
 	private const int PublicKeyBlobStoreType = 10;
@@ -570,7 +571,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 		packet = NewPacket(SSH_MSG_KEX_DH_GEX_GROUP);
 		packet.AppendPrefixed(dhPrime.ToByteArray()); // n
 		packet.AppendPrefixed(dhGenerator.ToByteArray()); // g
-		WritePacket(packet, true);
+		SendPacketDuringKex(packet, true);
 	} // HandleGroupExchangeRequest
 
 
@@ -633,9 +634,9 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			} else {
 				reply.AppendPrefixed(GetDhClientValue().ToByteArray()); // server public key
 			}
-			SignExchangeHash(reply, GetExchangeHash(), ServerHostKeyName); // Sign and enc shared hash of handshake
+			SignData(reply, GetExchangeHash(), ServerHostKeyName); // Sign and enc shared hash of handshake
 			LogInfo("Sending Diffie-Hellman key exchange reply.");
-			WritePacket(reply, true);
+			SendPacketDuringKex(reply, true);
 			LogInfo("Diffie-Hellman key exchange complete.");
 			// Keys are derived only after the reply carrying the signed hash has been written, so
 			// the reply itself still goes out under the old keys.
@@ -658,19 +659,19 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 
 		/* set client encryption keys */
 		LogInfo("Received new key packet from client. Setting client keys.");
-		SetClientKeys(clientEncryptionName, clientKeyA, clientIvKey, clientMacName, clientKeyE, clientCompressionName);
+		SetupDecryption(clientEncryptionName, clientKeyA, clientIvKey, clientMacName, clientKeyE, clientCompressionName);
 	} // OnKeysExchanged
 
 
 	protected internal override void OnKeysSet()
 	{
 		LogInfo("Sending new key packet to client. Setting server keys.");
-		WritePacket(NewPacket(SSH_MSG_NEWKEYS), true);
+		SendPacketDuringKex(NewPacket(SSH_MSG_NEWKEYS), true);
 
-		SetServerKeys(serverEncryptionName, serverKeyB, serverIvKey, serverMacName, serverKeyF, serverCompressionName);
+		SetupEncryption(serverEncryptionName, serverKeyB, serverIvKey, serverMacName, serverKeyF, serverCompressionName);
 		// The extension info is sent only after the new server keys are in place, and only when
 		// both sides have indicated extension support.
-		if(extInfoClient && extInfoSupported) {
+		if(extInfoClient && sniffCompatible) {
 			if(GetLogLevel() >= LogLevelVerbose) {
 				LogAtLevel(LogLevelVerbose, "Sending enabled public key signature algorithms.");
 			}
@@ -680,7 +681,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			packet.AppendInt32(1);
 			packet.AppendString("server-sig-algs");
 			packet.AppendString(publicKeyAlgorithms);
-			WritePacket(packet, true);
+			SendPacketDuringKex(packet, true);
 		}
 
 	} // OnKeysSet
@@ -811,7 +812,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			reply.AppendString(service);
 			SendPacket(reply);
 		} else {
-            SendDisconnect(SSH_DISCONNECT_SERVICE_NOT_AVAILABLE, "Service \""
+            Disconnect(SSH_DISCONNECT_SERVICE_NOT_AVAILABLE, "Service \""
 				+ service + "\" is not available.");
 			return;
 		}
@@ -979,9 +980,9 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 							// A signature that does not verify turns the earlier acceptance back
 							// into a failure.
 							if(success[0]) {
-								success[0] = VerifySignature(certificate, algorithm, signature, signedBytes);
+								success[0] = VerifySignatureWithKey(certificate, algorithm, signature, signedBytes);
 							} else if(partialSuccess[0]) {
-								partialSuccess[0] = VerifySignature(certificate, algorithm, signature, signedBytes);
+								partialSuccess[0] = VerifySignatureWithKey(certificate, algorithm, signature, signedBytes);
 							}
 						} else if(success[0]) {
 							success[0] = false;
@@ -1067,7 +1068,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			}
 		}
 
-		SendDisconnect(SSH_DISCONNECT_BY_APPLICATION, "The maximum "
+		Disconnect(SSH_DISCONNECT_BY_APPLICATION, "The maximum "
 					+ "number of authentication attempts has been reached.");
 		throw new PgpException(ErrorAuthentication, "Could not authenticate client.");
 	} // AuthenticateClient
@@ -1134,7 +1135,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 		// to the queue at the same time.
 		lock(channel) {
             byte[] data = channel.TakeData();
-			FlushChannelData(channel, data);
+			WriteChannelDataBlocking(channel, data);
 		}
 
 	} // HandleChannelEof
@@ -1316,7 +1317,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 				// Each chunk is limited by both the remote window and the packet size, and the
 				// loop continues until everything is sent or buffered.
 				int count = channel.ComputeReadCount(length - written, GetDefaultPacketSize());
-				SendChannelChunk(channel, data, offset + written, count);
+				SendChannelDataPacket(channel, data, offset + written, count);
 				written += count;
 			}
 		}
@@ -1325,7 +1326,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 	public override void OnConnectionStateChanged(int state, string description)
 	{
 
-		server.NotifyConnectionState(connectionId, state, description);
+		server.RemovtorleLixion(connectionId, state, description);
 	} // OnConnectionStateChanged
 
 
@@ -1336,7 +1337,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
         // Only this callback checks server for null; the other notifications assume the owner was
         // an SshServerSession.
         if(server != null) {
-            server.NotifyDisconnected(connectionId, code, description);
+            server.RemoveClosedConnection(connectionId, code, description);
         }
     } // OnDisconnectionComplete
 

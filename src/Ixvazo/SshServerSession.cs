@@ -1302,7 +1302,7 @@ namespace Ixvazo
             {
                 return false;
             }
-            bool matched = ByteBuffer2.a(output, prompt);
+            bool matched = ByteBuffer2.RegionMatches(output, output.Length - prompt.Length, prompt, 0, prompt.Length);
             if (!matched)
             {
                 int length = output.Length;
@@ -1317,7 +1317,7 @@ namespace Ixvazo
                 {
                     byte[] trimmed = new byte[length];
                     SystemUtils.CopyElements(output, 0, trimmed, 0, length);
-                    matched = ByteBuffer2.a(trimmed, prompt);
+                    matched = ByteBuffer2.RegionMatches(trimmed, trimmed.Length - prompt.Length, prompt, 0, prompt.Length);
                 }
             }
 
