@@ -162,6 +162,9 @@ namespace Ixvazo {
             feed.PendingChanges = true;
         }
 
+        public CertificateManager2 GetAcceptedServerCertificate() { return GetTrustedCertificate(); }
+        public void SetAcceptedServerCertificate(CertificateManager2 value) { SetTrustedCertificate(value); }
+
         /// <summary>	Sets the content type. </summary>
         /// <param name="value">	the content type. </param>
         public override void SetContentType(string value) {

@@ -1641,21 +1641,6 @@ namespace Ixvazo
 			this.sslClientCertificate = certificate;
 		}
 
-		public void UF(CertificateManager2 certificate)
-		{
-			this.SetSslClientCertificate(certificate);
-		}
-
-		public CertificateManager2 rh()
-		{
-			return this.GetSslClientCertificate();
-		}
-
-		public CertificateManager2 rC()
-		{
-			return this.GetServerCertificate();
-		}
-
 		public ProxySettings GetProxySettings2()
 		{
 			if (this.proxy == null)

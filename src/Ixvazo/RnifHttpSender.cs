@@ -332,6 +332,8 @@ namespace Ixvazo
 		{
 			responseCertificate=value;
 		}
+		public void SetCredentialsCertificate(CertificateManager2 value) { SetResponseCertificate(value); }
+		public CertificateManager2 GetSslServerCertificate() { return GetPeerCertificate(); }
 		public void SetSignerCertificate(CertificateManager2 value)
 		{
 			if(value!=null&&!value.HasPrivateKey())

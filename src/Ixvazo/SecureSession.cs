@@ -52,7 +52,7 @@ namespace Ixvazo
 				// remote host and remote port 0.
 				client.SetRawSocketData(new byte[0]);
 				client.SetTcpKeepAlive(false);
-				client.hF(true);
+				client.SetLinger(true);
 				client.SetLocalPort(0);
 				client.SetRemoteHost("");
 				client.SetRemotePort(0);
@@ -379,13 +379,13 @@ namespace Ixvazo
 		}
 		public bool IsMultiplexed()
 		{
-			return client.Ke();
+			return client.GetLinger();
 		}
 		public void SetMultiplexed(bool value)
 		{
 			try
 			{
-				client.hF(value);
+				client.SetLinger(value);
 			}
 			catch (PgpException ex)
 			{
@@ -428,13 +428,13 @@ namespace Ixvazo
 		}
 		public int GetMaxPacket()
 		{
-			return client.Ku();
+			return client.GetMaxLineLength();
 		}
 		public void SetMaxPacket(int value)
 		{
 			try
 			{
-				client.hw(value);
+				client.SetMaxLineLength(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1950,7 +1950,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.ru();
+				client.StartSecurtorleLixion();
 			}
 			catch (PgpException ex)
 			{

@@ -1419,6 +1419,12 @@ namespace Ixvazo {
    	public CertificateManager2 GetTrustedCertificate() {
    		return this.trustedCertificate;
    	}
+   	public CertificateManager2 rC() { return this.GetTrustedCertificate(); }
+   	public void UF(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
+   	public CertificateManager2 rh() { return this.GetPeerCertificate(); }
+   	public CertificateManager2 GetRemoteCertificate() { return this.GetPeerCertificate(); }
+   	public CertificateManager2 GetSslCertificate() { return this.GetTrustedCertificate(); }
+   	public void SetSslCertificate(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
    	
    	public CertificateManager2 GetServerCertificate() {
    		return this.serverCertificate;

@@ -2091,7 +2091,7 @@ namespace Ixvazo {
 
             try
             {
-                client.SetPreserveSession(value);
+                client.SetConnectionModeEnabled(value);
             }
             catch (PgpException e)
             {

@@ -311,7 +311,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		try
 		{
-			client.SetFeedMetadata(null);
+			client.SetFeed(null);
 			return;
 		}
 		catch (PgpException ex)
@@ -329,7 +329,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		try
 		{
-			client.SetFeedMetadata(new FeedMetadata());
+			client.SetFeed(new FeedMetadata());
 			return;
 		}
 		catch (PgpException ex)
@@ -5871,7 +5871,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnHeaderEvent(code, description);
+			listener.SetStatusText(code, description);
 		}
 	}
 
@@ -5880,7 +5880,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnStatusEvent(name, code, description);
+			listener.SendEntry(name, code, description);
 		}
 	}
 
@@ -5889,7 +5889,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnMessageEvent(code, description);
+			listener.SetErrorText(code, description);
 		}
 	}
 
@@ -5898,7 +5898,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnProgressEvent(direction);
+			listener.SetCode(direction);
 		}
 	}
 
@@ -5907,7 +5907,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnErrorEvent(code, description);
+			listener.SetLabelText(code, description);
 		}
 	}
 
@@ -5916,7 +5916,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnLogEvent(field, value);
+			listener.SetNameValue(field, value);
 		}
 	}
 
@@ -5925,7 +5925,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnDataEvent(level, message, kind);
+			listener.SendTriple(level, message, kind);
 		}
 	}
 
@@ -5938,7 +5938,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnFlagsEvent(location, accept);
+			listener.SetFlags(location, accept);
 		}
 	}
 
@@ -5947,7 +5947,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnDetailsEvent(name, value, expires, domain, path, secure);
+			listener.SendRecordFlagged(name, value, expires, domain, path, secure);
 		}
 	}
 
@@ -5960,7 +5960,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnBlobForwarded(certificate, subject, issuer, status, accept);
+			listener.SendBinaryFlagged(certificate, subject, issuer, status, accept);
 		}
 	}
 
@@ -5969,7 +5969,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnMessageForwarded(message);
+			listener.SetTitle(message);
 		}
 	}
 
@@ -5978,7 +5978,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnCodeEvent(direction);
+			listener.SetPriority(direction);
 		}
 	}
 
@@ -5987,7 +5987,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnNumberEvent(name, code, description);
+			listener.SendIndexedText(name, code, description);
 		}
 	}
 
@@ -5999,7 +5999,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 	{
 		if (listener != null)
 		{
-			listener.OnBlockEvent(direction, transferred, percentDone, text);
+			listener.SendFrame(direction, transferred, percentDone, text);
 		}
 	}
 	}
