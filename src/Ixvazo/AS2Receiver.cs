@@ -1858,6 +1858,15 @@ namespace Ixvazo
 			return sslAcceptServerCert;
 		}
 
+		public void w(CertificateManager2 value) { SetCertificate(value); }
+		public void Q(CertificateManager2 value) { SetRolloverCertificate(value); }
+		public void DQ(CertificateManager2 value) { SetSignerCert(value); }
+		public CertificateManager2 wG() { return GetSignerCert(); }
+		public void Y(CertificateManager2 value) { SetSslCert(value); }
+		public DispositionReceipt wO() { return GetReceipt(); }
+		public FirewallSettings HI() { return GetFirewall(); }
+		public ObjectList wa() { return GetRequestHeaders(); }
+
 		public string GetRestartDirectory()
 		{
 			return restartDirectory;

@@ -65,11 +65,11 @@ namespace Ixvazo {
 				receiver = new AS2Receiver(this, syncRoot == null ? (object)this : syncRoot);
 				// These calls give the settings an empty or false starting value through the same
 				// setters the public members use.
-				receiver.DD("");
-				receiver.m("");
-				receiver.DO("");
-				receiver.Dv("");
-				receiver.DR(false);
+				receiver.SetIncomingDirectory("");
+				receiver.SetLogDirectory("");
+				receiver.SetRequestHeaderText("");
+				receiver.SetRestartDirectory("");
+				receiver.SetUsePss(false);
 			}
 			catch (PgpException) {
 			}
@@ -1198,7 +1198,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearArchive() {
 			try {
-				receiver.DU((FirewallSettings) null);
+				receiver.SetFirewall((FirewallSettings) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1210,7 +1210,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateArchive() {
 			try {
-				receiver.DU(new FirewallSettings());
+				receiver.SetFirewall(new FirewallSettings());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1379,12 +1379,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultText() {
-			return receiver.wB();
+			return receiver.GetIncomingDirectory();
 		}
 
 		public void SetDefaultText(String value) {
 			try {
-				receiver.DD(value);
+				receiver.SetIncomingDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1405,12 +1405,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultTitle() {
-			return receiver.wp();
+			return receiver.GetLogDirectory();
 		}
 
 		public void SetDefaultTitle(String value) {
 			try {
-				receiver.m(value);
+				receiver.SetLogDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1418,7 +1418,7 @@ namespace Ixvazo {
 		}
 
 		public String DefaultSecret() {
-			return receiver.wu();
+			return receiver.GetLogPath();
 		}
 
 		/// <summary>
@@ -1426,7 +1426,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearDefaultSecret() {
 			try {
-				receiver.DK((DispositionReceipt) null);
+				receiver.SetReceipt((DispositionReceipt) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1435,7 +1435,7 @@ namespace Ixvazo {
 
 		public void CreateDefaultSecret() {
 			try {
-				receiver.DK(new DispositionReceipt());
+				receiver.SetReceipt(new DispositionReceipt());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1447,7 +1447,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateDefaultSecretPair(String text, byte[] data) {
 			try {
-				receiver.DK(new DispositionReceipt(text, (byte[])((data == null) ? null : data.Clone())));
+				receiver.SetReceipt(new DispositionReceipt(text, (byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1544,19 +1544,19 @@ namespace Ixvazo {
 		}
 
 		public String DefaultLabel() {
-			return receiver.wJ();
+			return receiver.GetDispositionNotificationTo();
 		}
 
 		public String DefaultComment() {
-			return receiver.wm();
+			return receiver.GetMessageId();
 		}
 
 		public String DefaultSource() {
-			return receiver.wC();
+			return receiver.GetReceiptDeliveryOption();
 		}
 
 		public byte[] DefaultRaw() {
-			return receiver.wq();
+			return receiver.GetRequestBytes();
 		}
 
 		/// <summary>
@@ -1565,7 +1565,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRaw(byte[] data) {
 			try {
-				receiver.DF(data);
+				receiver.SetRequestBytes(data);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1574,7 +1574,7 @@ namespace Ixvazo {
 
 		public void SetDefaultRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.DF(StringHelper.a(data, offset, length));
+				receiver.SetRequestBytes(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1587,7 +1587,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRawText(String value) {
 			try {
-				receiver.DF(TextEncoder.w(value, receiver.GetEncodingName()));
+				receiver.SetRequestBytes(TextEncoder.w(value, receiver.GetEncodingName()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1648,12 +1648,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultKeyText() {
-			return receiver.wR();
+			return receiver.GetRequestHeaderText();
 		}
 
 		public void SetDefaultKeyText(String value) {
 			try {
-				receiver.DO(value);
+				receiver.SetRequestHeaderText(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1661,12 +1661,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultKeyTitle() {
-			return receiver.HC();
+			return receiver.GetRestartDirectory();
 		}
 
 		public void SetDefaultKeyTitle(String value) {
 			try {
-				receiver.Dv(value);
+				receiver.SetRestartDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -2238,7 +2238,7 @@ namespace Ixvazo {
 		}
 
 		public int SecondaryMode() {
-			return receiver.Hw();
+			return receiver.GetProcessingErrorFlags();
 		}
 
 		/// <summary>
@@ -3934,12 +3934,12 @@ namespace Ixvazo {
 		}
 
 		public bool IsHandleOpen() {
-			return receiver.HF();
+			return receiver.GetUsePss();
 		}
 
 		public void SetHandleOpen(bool value) {
 			try {
-				receiver.DR(value);
+				receiver.SetUsePss(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -3957,7 +3957,7 @@ namespace Ixvazo {
 
 		public String LookupCertificate(String name) {
 			try {
-				return receiver.w(name);
+				return receiver.ApplyConfig(name);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -3966,7 +3966,7 @@ namespace Ixvazo {
 
 		public void CopyCertificate(String source, String target, String options) {
 			try {
-				receiver.w(source, target, options);
+				receiver.CreateReceipt(source, target, options);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4023,7 +4023,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ExportHandle(String name, byte[] data, String type) {
 			try {
-				receiver.r(name, data, type);
+				receiver.SendAsyncMdn(name, data, type);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4045,7 +4045,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void LoadHandleStream(Stream stream) {
 			try {
-				receiver.Dp((ByteStream2)stream);
+				receiver.SetRequestStream((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4054,7 +4054,7 @@ namespace Ixvazo {
 
 		public void LoadHandleText(String text) {
 			try {
-				receiver.DZ(text);
+				receiver.LoadProfile(text);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
