@@ -1359,7 +1359,7 @@ namespace Ixvazo
 
 		public void SetPassiveMode(bool value) {
 			try {
-				ftp.SetPassiveMode(value);
+				ftp.SetConnectionModeEnabled(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1964,7 +1964,7 @@ namespace Ixvazo
 
 		public void Receive() {
 			try {
-				ftp.Receive();
+				ftp.ListDirectory();
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}

@@ -3830,7 +3830,7 @@ namespace Ixvazo
         public virtual void OnLogMessage(string message, int level, string source)
         {
             if(eventSink != null) {
-                eventSink.Js(message, level, source);
+                eventSink.OnServerMessage(message, level, source);
             }
 
         }
@@ -3839,7 +3839,7 @@ namespace Ixvazo
         public virtual void OnProgressChanged(int percent)
         {
             if(eventSink != null) {
-                eventSink.Jh(percent);
+                eventSink.OnServerStatus(percent);
             }
 
         }
@@ -3848,7 +3848,7 @@ namespace Ixvazo
         public virtual void OnServerResponse(int code, string text)
         {
             if(eventSink != null) {
-                eventSink.bM(code, text);
+                eventSink.OnServerPrompt(code, text);
             }
 
         }
@@ -3857,7 +3857,7 @@ namespace Ixvazo
         public virtual void OnServerError(int code, string text)
         {
             if(eventSink != null) {
-                eventSink.bz(code, text);
+                eventSink.OnServerNotice(code, text);
             }
 
         }
@@ -3870,7 +3870,7 @@ namespace Ixvazo
         public virtual void ForwardBlob(byte[] data, string first, string second, string third, bool[] cancel)
         {
             if(eventSink != null) {
-                eventSink.ox(data, first, second, third, cancel);
+                eventSink.OnServerKey(data, first, second, third, cancel);
             }
 
         }
@@ -3879,7 +3879,7 @@ namespace Ixvazo
         public virtual void ForwardMessage(string message)
         {
             if(eventSink != null) {
-                eventSink.JJ(message);
+                eventSink.OnServerBanner(message);
             }
 
         }
@@ -3888,7 +3888,7 @@ namespace Ixvazo
         public virtual void OnResponseCode(int code)
         {
             if(eventSink != null) {
-                eventSink.Jx(code);
+                eventSink.OnServerClose(code);
             }
 
         }
@@ -3901,7 +3901,7 @@ namespace Ixvazo
         public virtual void OnBytesTransferred(int direction, long bytesTransferred, int percentDone)
         {
             if(eventSink != null) {
-                eventSink.Ju(direction, bytesTransferred, percentDone);
+                eventSink.OnServerWindow(direction, bytesTransferred, percentDone);
             }
 
         }

@@ -134,7 +134,7 @@ namespace Ixvazo
 
 			if(delimiter > 0 && delimiter <= 4) 
 			{
-				sendBuffer.F();
+				sendBuffer.Clear();
 				sendBuffer.O(data);
 
 				if(delimiter == 1) 
@@ -156,7 +156,7 @@ namespace Ixvazo
 			}
 			else 
 			{
-				sendBuffer.F();
+				sendBuffer.Clear();
 				sendBuffer.O(StringHelper.wZ(data.Length.ToString() + " "));
 				sendBuffer.O(data);
 			}
