@@ -733,9 +733,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("DILinger")) {
                 if (property.IsValueless()) {
-                    return dataChannel.Ke().ToString();
+                    return dataChannel.GetLinger().ToString();
                 }
-                dataChannel.hF(property.GetBooleanValue());
+                dataChannel.SetLinger(property.GetBooleanValue());
             }
             else if (property.IsNamed("DILingerTime")) {
                 if (property.IsValueless()) {
@@ -745,9 +745,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("DIMaxLineLength")) {
                 if (property.IsValueless()) {
-                    return dataChannel.Km().ToString();
+                    return dataChannel.GetMaxLineLength().ToString();
                 }
-                dataChannel.hP(property.GetIntValue());
+                dataChannel.SetMaxLineLength(property.GetIntValue());
             }
             else if (property.IsNamed("RealTimeUpload")) {
                 if (property.IsValueless()) {
@@ -763,9 +763,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("MaxTransferRate")) {
                 if (property.IsValueless()) {
-                    return dataChannel.Ir().ToString();
+                    return dataChannel.GetMaxTransferRate().ToString();
                 }
-                dataChannel.hV(property.GetLongValue());
+                dataChannel.SetMaxTransferRate(property.GetLongValue());
             }
             else if (property.IsNamed("AppendToLocalFile")) {
                 if (property.IsValueless()) {
@@ -1374,15 +1374,15 @@ namespace Ixvazo {
                 dataChannel.UF(this.rh());
                 dataChannel.SetAcceptAnyServerCert(GetAcceptAnyServerCert());
                 dataChannel.SetServerCertificate(GetServerCertificate());
-                dataChannel.UU(this);
+                dataChannel.CopyCertChainSettings(this);
                 // Set SSL options.
                 dataChannel.ApplyConfig("SSLSecurityFlags=" + base.ApplyConfig("SSLSecurityFlags"));
                 dataChannel.ApplyConfig("SSLAlgorithmList=" + base.ApplyConfig("SSLAlgorithmList"));
-                dataChannel.SetDelay(((SecureTcpClient)this).GetDelay());
-                dataChannel.N(((SecureTcpClient)this).GetAbsoluteTimeout());
-                dataChannel.xK(this.rr());
-                dataChannel.xP(rK());
-                dataChannel.xw(rI());
+                dataChannel.ParseLong(((SecureTcpClient)this).GetDelay());
+                dataChannel.ParseIntLenient(((SecureTcpClient)this).GetAbsoluteTimeout());
+                dataChannel.SetAlpnExtension(this.GetAlpnExtension());
+                dataChannel.SetAllowWeakDhKeys(GetAllowWeakDhKeys());
+                dataChannel.SetDhKeySize(GetDhKeySize());
                 ((SecureTcpClient)dataChannel).SetCleanSession(((SecureTcpClient)this).GetLocalPath());
             }
             dataChannel.SetSslClientMode(true);
