@@ -1866,6 +1866,10 @@ namespace Ixvazo
 		public DispositionReceipt wO() { return GetReceipt(); }
 		public FirewallSettings HI() { return GetFirewall(); }
 		public ObjectList wa() { return GetRequestHeaders(); }
+		public void SetSigningCert(CertificateManager2 value) { SetCertificate(value); }
+		public void SetReceiptCertificate(CertificateManager2 value) { SetSignerCert(value); }
+		public CertificateManager2 GetReceiptCertificate() { return GetSignerCert(); }
+		public ObjectList GetHeaderList() { return GetRequestHeaders(); }
 
 		public string GetRestartDirectory()
 		{

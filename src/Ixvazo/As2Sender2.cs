@@ -3328,16 +3328,16 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 	}
 
 	public string GetRecipientData() {
-		return sender.GetAcceptedServerCertificate().GetNotAfter();
+		return sender.GetPeerCertificate().GetNotAfter();
 	}
 
 	public byte[] GetRecipientBytes() {
-		return sender.GetAcceptedServerCertificate().GetPublicBytes();
+		return sender.GetPeerCertificate().GetPublicBytes();
 	}
 
 	public void SetAcceptedServerCertEncoded(byte[] value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyData(value == null ? null : (byte[])value.Clone());
+			sender.GetPeerCertificate().SetKeyData(value == null ? null : (byte[])value.Clone());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3345,7 +3345,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertEncodedRange(byte[] data, int offset, int length) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyData(StringHelper.Slice(data, offset, length));
+			sender.GetPeerCertificate().SetKeyData(StringHelper.Slice(data, offset, length));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3353,83 +3353,83 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertEncodedText(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyData(StringHelper.ToBytes(value));
+			sender.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientText() {
-		return sender.GetAcceptedServerCertificate().GetNotBefore();
+		return sender.GetPeerCertificate().GetNotBefore();
 	}
 
 	public string GetRecipientAlgorithm() {
-		return sender.GetAcceptedServerCertificate().GetExtKeyUsage();
+		return sender.GetPeerCertificate().GetExtKeyUsage();
 	}
 
 	public void SetAcceptedServerCertExtKeyUsage(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetExtKeyUsage(value);
+			sender.GetPeerCertificate().SetExtKeyUsage(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientName() {
-		return sender.GetAcceptedServerCertificate().GetMd5Fingerprint();
+		return sender.GetPeerCertificate().GetMd5Fingerprint();
 	}
 
 	public string GetRecipientEmail() {
-		return sender.GetAcceptedServerCertificate().GetCommonName();
+		return sender.GetPeerCertificate().GetCommonName();
 	}
 
 	public string GetRecipientAddress() {
-		return sender.GetAcceptedServerCertificate().GetPrivateKeyExport();
+		return sender.GetPeerCertificate().GetPrivateKeyExport();
 	}
 
 	public bool GetRecipientEnabled() {
-		return sender.GetAcceptedServerCertificate().HasPrivateKey();
+		return sender.GetPeerCertificate().HasPrivateKey();
 	}
 
 	public string GetRecipientMode() {
-		return sender.GetAcceptedServerCertificate().GetPrivateKeyInfo();
+		return sender.GetPeerCertificate().GetPrivateKeyInfo();
 	}
 
 	public string GetRecipientFlags() {
-		return sender.GetAcceptedServerCertificate().GetPrivateKeyExportXml();
+		return sender.GetPeerCertificate().GetPrivateKeyExportXml();
 	}
 
 	public string GetRecipientFormat() {
-		return sender.GetAcceptedServerCertificate().GetKeyAlgorithmName();
+		return sender.GetPeerCertificate().GetKeyAlgorithmName();
 	}
 
 	public void SetAcceptedServerCertKeyPassword(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetStorePasswordIfOpen(value);
+			sender.GetPeerCertificate().SetStorePasswordIfOpen(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetRecipientSize() {
-		return sender.GetAcceptedServerCertificate().GetVersion();
+		return sender.GetPeerCertificate().GetVersion();
 	}
 
 	public string GetRecipientOptions() {
-		return sender.GetAcceptedServerCertificate().GetSerialNumber();
+		return sender.GetPeerCertificate().GetSerialNumber();
 	}
 
 	public string GetRecipientProfile() {
-		return sender.GetAcceptedServerCertificate().GetSignature();
+		return sender.GetPeerCertificate().GetSignature();
 	}
 
 	public byte[] GetRecipientTrailer() {
-		return sender.GetAcceptedServerCertificate().GetCertData();
+		return sender.GetPeerCertificate().GetCertData();
 	}
 
 	public void SetAcceptedServerCertStore(byte[] value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetCertData(value == null ? null : (byte[])value.Clone());
+			sender.GetPeerCertificate().SetCertData(value == null ? null : (byte[])value.Clone());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3437,7 +3437,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreRange(byte[] data, int offset, int length) {
 		try {
-			sender.GetAcceptedServerCertificate().SetCertData(StringHelper.Slice(data, offset, length));
+			sender.GetPeerCertificate().SetCertData(StringHelper.Slice(data, offset, length));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3445,26 +3445,26 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreText(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetCertData(StringHelper.ToBytes(value));
+			sender.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientHeader() {
-		return sender.GetAcceptedServerCertificate().GetStorePassword();
+		return sender.GetPeerCertificate().GetStorePassword();
 	}
 
 	public void SetAcceptedServerCertStorePassword(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetStorePassword(value);
+			sender.GetPeerCertificate().SetStorePassword(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetRecipientTypeValue() {
-		return sender.GetAcceptedServerCertificate().GetStoreType();
+		return sender.GetPeerCertificate().GetStoreType();
 	}
 
 	public string GetRecipientTypeName() {
@@ -3504,7 +3504,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreType(int value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetStoreType(value);
+			sender.GetPeerCertificate().SetStoreType(value);
 		} catch (PgpException ex) {
 		throw new CryptoException(ex);
 		}
@@ -3546,59 +3546,59 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 	}
 
 	public string GetRecipientNotes() {
-		return sender.GetAcceptedServerCertificate().GetSubjectNameText();
+		return sender.GetPeerCertificate().GetSubjectNameText();
 	}
 
 	public void SetAcceptedServerCertSubject(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyAlias(value);
+			sender.GetPeerCertificate().SetKeyAlias(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientLabel() {
-		return sender.GetAcceptedServerCertificate().GetSubjectAltNames();
+		return sender.GetPeerCertificate().GetSubjectAltNames();
 	}
 
 	public string GetRecipientTag() {
-		return sender.GetAcceptedServerCertificate().GetSubjectKeyHash();
+		return sender.GetPeerCertificate().GetSubjectKeyHash();
 	}
 
 	public string GetRecipientVersion() {
-		return sender.GetAcceptedServerCertificate().GetSubjectText();
+		return sender.GetPeerCertificate().GetSubjectText();
 	}
 
 	public string GetRecipientPath() {
-		return sender.GetAcceptedServerCertificate().GetIssuerHash();
+		return sender.GetPeerCertificate().GetIssuerHash();
 	}
 
 	public string GetRecipientUrl() {
-		return sender.GetAcceptedServerCertificate().GetKeyUsageName();
+		return sender.GetPeerCertificate().GetKeyUsageName();
 	}
 
 	public void SetAcceptedServerCertUsage(string value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyUsageName(value);
+			sender.GetPeerCertificate().SetKeyUsageName(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetAcceptedServerCertUsageFlags() {
-		return sender.GetAcceptedServerCertificate().GetKeyUsageFlags();
+		return sender.GetPeerCertificate().GetKeyUsageFlags();
 	}
 
 	public void SetAcceptedServerCertUsageFlags(int value) {
 		try {
-			sender.GetAcceptedServerCertificate().SetKeyUsageFlags(value);
+			sender.GetPeerCertificate().SetKeyUsageFlags(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientStatus() {
-		return sender.GetAcceptedServerCertificate().GetSignatureAlgorithm();
+		return sender.GetPeerCertificate().GetSignatureAlgorithm();
 	}
 
 	public string GetTransportSettings() {

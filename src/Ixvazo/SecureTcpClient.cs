@@ -1425,6 +1425,8 @@ namespace Ixvazo {
    	public CertificateManager2 GetRemoteCertificate() { return this.GetPeerCertificate(); }
    	public CertificateManager2 GetSslCertificate() { return this.GetTrustedCertificate(); }
    	public void SetSslCertificate(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
+   	public CertificateManager2 GetClientCertificate() { return this.GetTrustedCertificate(); }
+   	public void SetClientCertificate(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
    	
    	public CertificateManager2 GetServerCertificate() {
    		return this.serverCertificate;

@@ -195,6 +195,7 @@ namespace Ixvazo
 		{
 			signature = value;
 		}
+		public CertificateManager2 GetAgentCertificate() { return GetPeerCertificate(); }
 
 		public void CompareOrdinal(string documentIdentifier, string documentScheme)
 		{
