@@ -35,8 +35,8 @@ namespace Ixvazo
         // ParseInt is given an empty string here in the same way as the other setters, so the
         // value that SetText53 later changes starts from the same baseline.
         sender.ParseInt("");
-        sender.SetPayload(new byte[0]);
-        sender.SetRequestText("");
+        sender.SetRequestBytes(new byte[0]);
+        sender.SetRequestHeaderText("");
         // On the mapping used by GetSslModeName, code 3 is "NONE", so a new client starts with
         // that mode until SetSslMode or SetSslModeByName changes it.
         sender.SetMaxSize(3);
@@ -1595,7 +1595,7 @@ namespace Ixvazo
     }
     public byte[] GetBytes5()
     {
-      return sender.GetPayload();
+      return sender.GetRequestBytes();
     }
     /// <summary>
     /// This setter stores the array as given, while most byte setters in this class clone it first.
@@ -1604,7 +1604,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(data);
+        sender.SetRequestBytes(data);
       }
       catch (PgpException ex)
       {
@@ -1615,7 +1615,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(StringHelper.Slice(data, offset, length));
+        sender.SetRequestBytes(StringHelper.Slice(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1630,7 +1630,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(TextEncoder.Encode(value, sender.GetEncodingName()));
+        sender.SetRequestBytes(TextEncoder.Encode(value, sender.GetEncodingName()));
       }
       catch (PgpException ex)
       {
@@ -1697,13 +1697,13 @@ namespace Ixvazo
     }
     public string GetText55()
     {
-      return sender.GetRequestText();
+      return sender.GetRequestHeaderText();
     }
     public void SetText56(string value)
     {
       try
       {
-        sender.SetRequestText(value);
+        sender.SetRequestHeaderText(value);
       }
       catch (PgpException ex)
       {
