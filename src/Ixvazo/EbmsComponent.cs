@@ -1547,7 +1547,7 @@ namespace Ixvazo {
 			wi.SetEncryptionFormat(GetEncryptionSecurityTokenFormat());
 			wi.SetSigningFormat(IsContentLengthZero());
 
-			wi.BoolToBit(GetResponseState());
+			wi.SetInclusiveNamespaces(GetResponseState());
 			wi.SetNormalizeIssuerSubject(IsReady());
 			wi.SetUseSignerCert(GetForceSigningCert());
 
@@ -1567,7 +1567,7 @@ namespace Ixvazo {
 				wi.SetSignedHeader(i, GetWsseHeaderPayloadNode(i));
 			}
 
-			wi.SetState(UpdateDelayClock());
+			wi.SetRootPartEncoding(UpdateDelayClock());
 			wi.SetSignedHeaderFormat(_ttl);
 			wi.SetSignTtl(_signTtl);
 			wi.SetSendingEnabled(_EnableSendingSoap);
@@ -1703,7 +1703,7 @@ namespace Ixvazo {
 			if (_DebugSymmetricKeys.w() > 0) {
 				for (int i = 0; i < _DebugSymmetricKeys.w(); i++) {
 					string value = _DebugSymmetricKeys.N(i).ToString();
-					_OAEP.w(value);
+					_OAEP.ApplyConfig(value);
 				}
 			}
 
@@ -1877,7 +1877,7 @@ namespace Ixvazo {
 			try {
 				_OAEP.ProcessSecurityHeader();
 
-				SetWsseHeaderPayloadNodesCount(_OAEP.IsReady());
+				SetWsseHeaderPayloadNodesCount(_OAEP.GetSignedHeaderCount());
 
 				for (int i = 0; i < CleanSession(); i++) {
 					SetWsseHeaderPayloadNode(i, _OAEP.GetSignedHeader(i));

@@ -817,7 +817,7 @@ namespace Ixvazo {
             lock (SyncLock) {
                 try {
                     ResetState();
-                    dqd = 0;
+                    sslState = 0;
                     bool implicitSsl = GetConnectionMode() == 1 || GetConnectionMode() == 0 && GetRemotePort() != 5222;
                     OnReplyText(2, "Connecting to server.");
                     connectStage = implicitSsl ? 1 : 0;
@@ -1203,7 +1203,7 @@ namespace Ixvazo {
             try {
                 transfer.OpenInput(localFile, sendStream, sendStreamName);
             } catch (IOException ex) {
-                transfer.FlushQuietly(dow);
+                transfer.FlushQuietly(closeStreamAfterTransfer);
                 throw new PgpException(611, "Cannot send file: " + ex.Message);
             }
             bool[] accept = new bool[1]{true};
@@ -1263,9 +1263,9 @@ namespace Ixvazo {
 
         private void SetDefaults() {
             SetResource("IPWorks XMPP Agent");
-            this.hF(true);
+            this.SetLinger(true);
             SetTimeoutSeconds(20);
-            dog = 2;
+            defaultConnectionMode = 2;
             SetServerName("");
             SetConnectionMode(3);
             SetServerPort(5222);
@@ -1342,7 +1342,7 @@ namespace Ixvazo {
                     if (challenge.Equals("=")) {
                         challenge = "";
                     }
-                    string response = this.E("NTLM", GetRecordFile(), IsLegacyPlatformSecurity(), GetCharsetModeValue(), challenge);
+                    string response = this.BuildAuthToken("NTLM", GetRecordFile(), IsLegacyPlatformSecurity(), GetCharsetModeValue(), challenge);
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + response + "</response>", NtlmResponseTags, NtlmResponseNamespaces, false);
                 }
             } else if (StringHelper.DU(method, SaslGssapi)) {
@@ -1350,7 +1350,7 @@ namespace Ixvazo {
                 if (spn == null || spn.Length == 0) {
                     spn = "XMPP/" + GetRemoteHost();
                 }
-                string token = this.E("Kerberos", GetRecordFile(), IsLegacyPlatformSecurity(), spn, "");
+                string token = this.BuildAuthToken("Kerberos", GetRecordFile(), IsLegacyPlatformSecurity(), spn, "");
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='GSSAPI'>" + token + "</auth>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 if (IsNode("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>=</response>", GssapiResponseTags, GssapiResponseNamespaces, false);
@@ -1444,7 +1444,7 @@ namespace Ixvazo {
 
         private void CancelTransfers() {
             for (int index = 0; index < transfers.w(); index++) {
-                ((TransferStream) transfers.U(index)).FlushQuietly(dow);
+                ((TransferStream) transfers.U(index)).FlushQuietly(closeStreamAfterTransfer);
             }
             transfers.Clear();
         }
@@ -1659,14 +1659,14 @@ namespace Ixvazo {
         private void StartTls() {
             SendAndExpect("<starttls xmlns='urn:ietf:params:xml:ns:xmpp-tls'/>", "proceed", "urn:ietf:params:xml:ns:xmpp-tls", false);
             OnReplyText(2, "Starting TLS negotiation.");
-            ru();
+            StartSecurtorleLixion();
             OnReplyText(2, "TLS negotiation succeeded. Reopening XML streams.");
             ResetState();
             OpenStreams();
         }
 
         internal override void ApplyTimeout() {
-            dqf = 3;
+            activtorleLixionMode = 3;
         }
 
         private void HandlePresence() {
@@ -1934,7 +1934,7 @@ namespace Ixvazo {
 
             // close the file
             try {
-                transfer.Flush(dow);
+                transfer.Flush(closeStreamAfterTransfer);
             } catch (IOException ex) {
                 success = false;
                 if (throwOnError) {

@@ -1,0 +1,2966 @@
+using System;
+using System.Globalization;
+
+namespace Ixvazo
+{
+internal sealed class SoapSecurityMessage : SecurityProvider
+{
+  public const string E = "yyyy-MM-ddTHH:mm:ss.fffZ";
+  public const string Q = "http://schemas.xmlsoap.org/soap/envelope/";
+  public const string hnq = "http://www.w3.org/2003/05/soap-envelope";
+  public const string H = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
+  public const string l = "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd";
+  public const string b = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
+  public const string hnr = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
+  public const string u = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0";
+  public const string C = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest";
+  public const string W = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText";
+  public const string hns = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#UsernameToken";
+  public const string hnt = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3";
+  public const string hnu = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509SubjectKeyIdentifier";
+  public const string m = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1";
+  public const string hnv = "http://www.w3.org/1999/XMLSchema";
+  public const string O = "http://www.w3.org/1999/XMLSchema-instance";
+  public const string P = "http://www.w3.org/2000/09/xmldsig#";
+  public const string hnw = "http://www.w3.org/2001/04/xmlenc#";
+  public const string k = "http://www.w3.org/2009/xmlenc11#";
+  public const string hnx = "http://www.w3.org/2001/04/xmlenc#Content";
+  public const string hny = "http://www.w3.org/2001/10/xml-exc-c14n#";
+  public const string V = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315";
+  public const string hnz = "soapenv";
+  public const int hoa = 1;
+  public const int hob = 2;
+  public const int q = 1;
+  public const int hoc = 0;
+  public const int hod = 2;
+  public const int hoe = 1;
+  public const int hof = 0;
+  public const string y = ".log";
+  public const string F = ".in";
+  public const string hog = ".out";
+  public const string QE = ".ieb";
+  public const string QQ = ".oeb";
+  public const string Qa = ".decrypted";
+  public const string QH = "all";
+  public const string Ql = "log";
+  public const string Qb = "Outgoing";
+  public const string QI = "Incoming";
+  public const string Qu = "IncomingMessage";
+  public const string QC = "OutgoingMessage";
+  public const string QW = "AESCBC128";
+  public const string Qg = "AESCBC192";
+  public const string Qs = "AESCBC256";
+  public const int t = 0;
+  public const int hoh = 1;
+  public const int hoi = 2;
+  public const int hoj = 3;
+  private const int OpNone = 0;
+  private const int OpReset = 1;
+  private const int OpEncodeFirst = 2;
+  private const int OpEncodeSecond = 3;
+  private const int OpEncodeThird = 4;
+  private const int OpDecodeFirst = 5;
+  private const int OpDecodeSecond = 6;
+  private const int OpDecodeThird = 7;
+  private const string DefaultEncoding = "UTF-8";
+  private const int TokenFormatX509 = 1;
+  private const int TokenFormatPkiPath = 3;
+  private const int ErrorUnsupportedSignatureAlgorithm = 601;
+  private const int ErrorNotImplemented = 702;
+  private const int ErrorInvalidParameter = 1201;
+  private const int ErrorIo = 1224;
+  private const int ErrorPartNotFound = 1225;
+  private const int ErrorSoapDecode = 1226;
+  private const int ErrorVerifySignature = 1227;
+  private const int ErrorUnknownReference = 1228;
+  private const int ErrorInvalidSignature = 1229;
+  private const int ErrorInvalidKey = 1230;
+  private const int ErrorInvalidMessage = 1231;
+  private const int ErrorUnsupportedReference = 1232;
+  private const int ErrorSignature = 1233;
+  private const int ErrorEncrypt = 1235;
+  private const int ErrorDecrypt = 1236;
+  private const int ErrorDigest = 1237;
+  private const int ErrorKeyResolution = 1238;
+  private const int ErrorNoPassword = 1241;
+  private const int ErrorInvalidUser = 1242;
+  private const int ErrorComponentBusy = 1243;
+  private const int ErrorKeyEncoding = 1244;
+  private MimePart rootPart;
+  private ByteStream2 inputStream;
+  private BoundaryReader partReader;
+  private ByteStream2 outputStream;
+  private bool encryptHeaderPayload;
+  private bool transformHeaderPayload;
+  private bool transformBodyPayload;
+  private int logLevel = 1;
+  private XmlStreamParser xmlParser;
+  private XmlStreamWriter xmlWriter;
+  private bool wasDecrypted;
+  private bool wasVerified;
+  private bool useUsernameToken;
+  private int passwordType;
+  private byte[] leadingBytes = SecurityProvider.EmptyBytes;
+  private ByteBuffer2 rootSoap = new ByteBuffer2();
+  private string encoding = "UTF-8";
+  private ObjectList attachments = new ObjectList();
+  private TextBuffer contentType = new TextBuffer();
+  private TextBuffer startId = new TextBuffer();
+  private TextBuffer boundary = new TextBuffer();
+  private ByteBuffer2 headerPayload = new ByteBuffer2();
+  private TextBuffer headerPayloadId = new TextBuffer();
+  private bool signHeaderPayload = true;
+  private ByteBuffer2 bodyPayload = new ByteBuffer2();
+  private string bodyPayloadChildId = "";
+  private bool encryptBodyPayload = true;
+  private TextBuffer securityPath = new TextBuffer();
+  private TextBuffer usernameTokenPath = new TextBuffer();
+  private ObjectList encryptedKeyIds = new ObjectList();
+  private ObjectList encryptedKeyPaths = new ObjectList();
+  private ObjectList decryptedKeys = new ObjectList();
+  private ObjectList debugKeyIds = new ObjectList();
+  private ObjectList debugKeys = new ObjectList();
+  private ObjectList tokenIds = new ObjectList();
+  private ObjectList tokenValueTypes = new ObjectList();
+  private ObjectList tokenValues = new ObjectList();
+  private TextBuffer actor = new TextBuffer();
+  private int soapVersion = 2;
+  private string soapPrefix = "soapenv";
+  private string wssePrefix = "wsse";
+  private string wsuPrefix = "wsu";
+  private string encryptionAlgorithm = "http://www.w3.org/2001/04/xmlenc#tripledes-cbc";
+  private bool usePasswordNonce = true;
+  private string keyEncryptionAlgorithm = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p";
+  private string keyDigestAlgorithm = "SHA256";
+  private string mgfAlgorithm = "SHA1";
+  private string oaepParams = "";
+  private string digestAlgorithm = "http://www.w3.org/2001/04/xmlenc#sha256";
+  private string signatureAlgorithm = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+  private TextBuffer partOptions = new TextBuffer();
+  private string userName = "";
+  private string password = "";
+  private string securityRole = "";
+  private TextBuffer messageHeaders = new TextBuffer();
+  private int signingTokenFormat;
+  private int encryptionTokenFormat;
+  private string inclusivePrefixes = "";
+  private bool buildInclusiveNamespaces = true;
+  private ObjectList extraSecurityElements = new ObjectList();
+  private int rootPartEncoding = 4;
+  private ObjectList signerCaCerts = new ObjectList();
+  private bool normalizeIssuerSubject;
+  private bool checkSignerChain;
+  private string requiredElement = "";
+  private int timestampTtl;
+  private bool signTimestamp;
+  private bool excludeBodyIdForUnsigned;
+  private bool enableSendingSoap;
+  private bool skipHeadingEmptyLines;
+  private bool keyInfoOption;
+  private bool requireSigningCert = true;
+  private CertificateManager2 signerCert;
+  private ObjectList recipientCerts = new ObjectList();
+  private CertificateManager2 certificate;
+  private CertificateManager2 signingCert;
+  private LogWriter logSink;
+  private ITokenWriter eventHandler;
+  private string logFilter = "all";
+  private int currentOperation;
+  public SoapSecurityMessage(object handler, object context) : base(context)
+  {
+    if (handler is ITokenWriter)
+    {
+      this.eventHandler = (ITokenWriter) handler;
+    }
+    this.xmlParser = new XmlStreamParser(handler, context);
+    this.xmlWriter = new XmlStreamWriter(handler, context);
+    this.xmlWriter.SetNewLine("");
+    this.xmlWriter.SetRecordFile("");
+  }
+  public bool X()
+  {
+    return this.keyInfoOption;
+  }
+  public void SetRequiredFlag(bool value)
+  {
+    this.keyInfoOption = value;
+  }
+  public void SetSendingEnabled(bool value)
+  {
+    this.enableSendingSoap = value;
+  }
+  public bool K()
+  {
+    return this.enableSendingSoap;
+  }
+  public void L(bool value)
+  {
+    this.excludeBodyIdForUnsigned = value;
+  }
+  public void SetRequiredElement(string value)
+  {
+    this.requiredElement = value;
+  }
+  public void SetSignerBodyOnly(bool value)
+  {
+    this.checkSignerChain = value;
+  }
+  public bool I()
+  {
+    return this.checkSignerChain;
+  }
+  public void SetSignerCaCerts(ObjectList certs)
+  {
+    this.signerCaCerts.Clear();
+    this.signerCaCerts.F(certs);
+  }
+  public int g()
+  {
+    return this.rootPartEncoding;
+  }
+  public void SetRootPartEncoding(int value)
+  {
+    this.rootPartEncoding = value;
+  }
+  public int GetSignedHeaderCount()
+  {
+    return this.extraSecurityElements.w();
+  }
+  public void SetSignedHeaderCount(int count)
+  {
+    this.extraSecurityElements.w(count);
+  }
+  public string GetSignedHeader(int index)
+  {
+    if (index >= 0 && index < this.extraSecurityElements.w())
+    {
+      return (string) this.extraSecurityElements.U(index);
+    }
+    return "";
+  }
+  public void SetSignedHeader(int index, string value)
+  {
+    if (index >= 0 && index < this.extraSecurityElements.w())
+    {
+      this.extraSecurityElements.r((object) value, index);
+    }
+  }
+  public bool n()
+  {
+    return this.normalizeIssuerSubject;
+  }
+  public void SetNormalizeIssuerSubject(bool value)
+  {
+    this.normalizeIssuerSubject = value;
+  }
+  public bool J()
+  {
+    return this.buildInclusiveNamespaces;
+  }
+  public void SetInclusiveNamespaces(bool value)
+  {
+    this.buildInclusiveNamespaces = value;
+  }
+  public int o()
+  {
+    return this.signingTokenFormat;
+  }
+  public void SetSigningFormat(int value)
+  {
+    this.signingTokenFormat = value;
+  }
+  public int f()
+  {
+    return this.encryptionTokenFormat;
+  }
+  public void SetEncryptionFormat(int value)
+  {
+    this.encryptionTokenFormat = value;
+  }
+  public CertificateManager2 a()
+  {
+    return this.certificate;
+  }
+  public void SetSigningCert(CertificateManager2 value)
+  {
+    this.certificate = value;
+  }
+  public CertificateManager2 GetEncryptionCert()
+  {
+    return this.signerCert;
+  }
+  public void SetEncryptionCert(CertificateManager2 value)
+  {
+    this.signerCert = value;
+  }
+  public ObjectList R()
+  {
+    return this.recipientCerts;
+  }
+  public void SetEncryptionCerts(ObjectList value)
+  {
+    this.recipientCerts = value;
+  }
+  public string v()
+  {
+    return this.encryptionAlgorithm;
+  }
+  public void SetEncryptionAlgorithm(string value)
+  {
+    string algorithm;
+    if (value.StartsWith("http://", System.StringComparison.Ordinal))
+    {
+      this.encryptionAlgorithm = value;
+      return;
+    }
+    algorithm = value.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+    algorithm = StringHelper.H(algorithm);
+    if (algorithm.Equals(QW) || algorithm.Equals("AES") || algorithm.Equals("2.16.840.1.101.3.4.1.2"))
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
+    }
+    else if (algorithm.Equals(Qg) || algorithm.Equals("2.16.840.1.101.3.4.1.22"))
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#aes192-cbc";
+    }
+    else if (algorithm.Equals(Qs) || algorithm.Equals("2.16.840.1.101.3.4.1.42"))
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#aes256-cbc";
+    }
+    else if (algorithm.Equals("3DES"))
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#tripledes-cbc";
+    }
+    else if (algorithm.Equals("DES"))
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#des-cbc";
+    }
+    else if (algorithm.Equals("AESGCM128") || algorithm.Equals("AES128GCM") || algorithm.Equals("2.16.840.1.101.3.4.1.6"))
+    {
+      algorithm = "http://www.w3.org/2009/xmlenc11#aes128-gcm";
+    }
+    else if (algorithm.Equals("AESGCM192") || algorithm.Equals("AES192GCM") || algorithm.Equals("2.16.840.1.101.3.4.1.26"))
+    {
+      algorithm = "http://www.w3.org/2009/xmlenc11#aes192-gcm";
+    }
+    else if (algorithm.Equals("AESGCM256") || algorithm.Equals("AES256GCM") || algorithm.Equals("2.16.840.1.101.3.4.1.46"))
+    {
+      algorithm = "http://www.w3.org/2009/xmlenc11#aes256-gcm";
+    }
+    else
+    {
+      algorithm = "http://www.w3.org/2001/04/xmlenc#tripledes-cbc";
+    }
+    this.encryptionAlgorithm = algorithm;
+  }
+  public string s()
+  {
+    return this.keyDigestAlgorithm;
+  }
+  public void SetDigestAlgorithmName(string value)
+  {
+    this.keyDigestAlgorithm = value;
+  }
+  public string T()
+  {
+    return this.mgfAlgorithm;
+  }
+  public void SetSignaturePrefix(string value)
+  {
+    this.oaepParams = value;
+  }
+  public string lX()
+  {
+    return this.oaepParams;
+  }
+  public void SetSignatureDigestName(string value)
+  {
+    this.mgfAlgorithm = value;
+  }
+  public ObjectList ll()
+  {
+    return this.attachments;
+  }
+  public void jD(ObjectList value)
+  {
+    this.attachments = value;
+  }
+  public int lK()
+  {
+    throw new PgpException(ErrorNotImplemented, "Not implemented.");
+  }
+  public void jL(int value)
+  {
+    throw new PgpException(ErrorNotImplemented, "Not implemented.");
+  }
+  public string lI()
+  {
+    return "";
+  }
+  public void je(string value)
+  {
+  }
+  public string lW()
+  {
+    return "";
+  }
+  public void jy(string value)
+  {
+  }
+  public string lg()
+  {
+    if (this.messageHeaders.N() == 0)
+    {
+      this.WriteContentType(this.messageHeaders);
+    }
+    return this.messageHeaders.ToString();
+  }
+  public void jB(string value)
+  {
+    this.messageHeaders.m(value);
+  }
+  public bool lD()
+  {
+    return this.requireSigningCert;
+  }
+  public void SetUseSignerCert(bool value)
+  {
+    this.requireSigningCert = value;
+  }
+  public string lb()
+  {
+    return this.keyEncryptionAlgorithm;
+  }
+  public void SetKeyEncryptionUri(string value)
+  {
+    if (!StringHelper.DU(value, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringHelper.DU(value, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") && !StringHelper.DU(value, "http://www.w3.org/2009/xmlenc11#rsa-oaep"))
+    {
+      Fail(ErrorEncrypt, "Invalid KeyEncryptionAlgorithm: " + value);
+    }
+    this.keyEncryptionAlgorithm = value;
+  }
+  public int ln()
+  {
+    return this.timestampTtl;
+  }
+  public void SetSignedHeaderFormat(int value)
+  {
+    this.timestampTtl = value;
+  }
+  public bool lJ()
+  {
+    return this.signTimestamp;
+  }
+  public void SetSignTtl(bool value)
+  {
+    this.signTimestamp = value;
+  }
+  public void lE()
+  {
+    RunOperation(OpDecodeFirst);
+  }
+  public void lo()
+  {
+    RunOperation(OpDecodeThird);
+  }
+  public void lQ()
+  {
+    RunOperation(OpEncodeFirst);
+  }
+  public void lf()
+  {
+    RunOperation(OpReset);
+  }
+  public void SetInputStream(ByteStream2 stream)
+  {
+    this.inputStream = stream;
+  }
+  public void SetOutputStream(ByteStream2 stream)
+  {
+    this.outputStream = stream;
+  }
+  public void la()
+  {
+    RunOperation(OpEncodeSecond);
+  }
+  public void lp()
+  {
+    RunOperation(OpEncodeThird);
+  }
+  public void ly()
+  {
+    RunOperation(OpDecodeSecond);
+  }
+  protected internal override string ApplyConfigProperty(ConfigProperty config)
+  {
+    if (config.IsNamed("SOAPPrefix"))
+    {
+      if (config.IsValueless())
+      {
+        return GetSoapPrefix() ?? "";
+      }
+      SetSoapPrefix(config.GetRawValue());
+    }
+    else if (config.IsNamed("SignerCACert"))
+    {
+      if (config.IsValueless())
+      {
+        return "";
+      }
+      string cert = config.GetValue();
+      if (cert.StartsWith("+", System.StringComparison.Ordinal))
+      {
+        this.signerCaCerts.Add((object) StringHelper.DO(cert, 1));
+      }
+      else
+      {
+        this.signerCaCerts.Clear();
+        this.signerCaCerts.Add((object) cert);
+      }
+    }
+    else if (config.IsNamed("DebugSymmetricKey"))
+    {
+      if (config.IsValueless())
+      {
+        return "";
+      }
+      string entry = config.GetValue();
+      int separator = entry.IndexOf("|", System.StringComparison.Ordinal);
+      string keyId = StringHelper.kD(entry, 0, separator);
+      string key = StringHelper.DO(entry, separator + 1);
+      this.debugKeyIds.Add((object) keyId);
+      this.debugKeys.Add((object) key);
+    }
+    else if (config.IsNamed("TransformSoapHeaderPayload"))
+    {
+      if (config.IsValueless())
+      {
+        return this.transformHeaderPayload.ToString() ?? "";
+      }
+      this.transformHeaderPayload = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("TransformSoapBodyPayload"))
+    {
+      if (config.IsValueless())
+      {
+        return this.transformBodyPayload.ToString() ?? "";
+      }
+      this.transformBodyPayload = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("SignSoapHeaderPayload"))
+    {
+      if (config.IsValueless())
+      {
+        return this.signHeaderPayload.ToString() ?? "";
+      }
+      this.signHeaderPayload = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("EncryptSoapBodyPayload"))
+    {
+      if (config.IsValueless())
+      {
+        return this.encryptBodyPayload.ToString() ?? "";
+      }
+      this.encryptBodyPayload = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("NormalizeIssuerSubject"))
+    {
+      if (config.IsValueless())
+      {
+        return n().ToString() ?? "";
+      }
+      SetNormalizeIssuerSubject(config.GetBooleanValue());
+    }
+    else if (config.IsNamed("RootSoapContent"))
+    {
+      if (config.IsValueless())
+      {
+        return GetRootSoapContent() ?? "";
+      }
+    }
+    else if (config.IsNamed("rootSoapEncoding"))
+    {
+      if (config.IsValueless())
+      {
+        return this.encoding ?? "";
+      }
+    }
+    else if (config.IsNamed("requiredElement"))
+    {
+      if (config.IsValueless())
+      {
+        return this.requiredElement ?? "";
+      }
+      this.requiredElement = config.GetRawValue();
+    }
+    else if (config.IsNamed("SigningSecurityTokenFormat"))
+    {
+      if (config.IsValueless())
+      {
+        return o().ToString() ?? "";
+      }
+      SetSigningFormat(config.GetIntValue());
+    }
+    else if (config.IsNamed("EncryptionSecurityTokenFormat"))
+    {
+      if (config.IsValueless())
+      {
+        return f().ToString() ?? "";
+      }
+      this.SetEncryptionFormat(config.GetIntValue());
+    }
+    else if (config.IsNamed("SoapVer"))
+    {
+      if (config.IsValueless())
+      {
+        return KH().ToString() ?? "";
+      }
+      SetSoapVersion(config.GetIntValue());
+    }
+    else if (config.IsNamed("UsePasswordNonce"))
+    {
+      if (config.IsValueless())
+      {
+        return IE().ToString() ?? "";
+      }
+      SetUsePasswordNonce(config.GetBooleanValue());
+    }
+    else if (config.IsNamed("SigningSoapBodyPayloadChildId"))
+    {
+      if (config.IsValueless())
+      {
+        return this.bodyPayloadChildId ?? "";
+      }
+      this.bodyPayloadChildId = config.GetRawValue();
+    }
+    else if (config.IsNamed("signTTL"))
+    {
+      if (config.IsValueless())
+      {
+        return this.signTimestamp.ToString() ?? "";
+      }
+      this.signTimestamp = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("buildInclusiveNamespaces"))
+    {
+      if (config.IsValueless())
+      {
+        return this.buildInclusiveNamespaces.ToString() ?? "";
+      }
+      this.buildInclusiveNamespaces = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("ExcludeBodyIdForUnsignedMsg"))
+    {
+      if (config.IsValueless())
+      {
+        return this.excludeBodyIdForUnsigned.ToString() ?? "";
+      }
+      this.excludeBodyIdForUnsigned = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("EnableSendingSoap"))
+    {
+      if (config.IsValueless())
+      {
+        return this.enableSendingSoap.ToString() ?? "";
+      }
+      this.enableSendingSoap = config.GetBooleanValue();
+    }
+    else if (config.IsNamed("SkipHeadingEmptyLines"))
+    {
+      if (config.IsValueless())
+      {
+        return this.skipHeadingEmptyLines.ToString() ?? "";
+      }
+      this.skipHeadingEmptyLines = config.GetBooleanValue();
+    }
+    else
+    {
+      return base.ApplyConfigProperty(config);
+    }
+    return "";
+  }
+  private void EncodeMessage()
+  {
+    lg();
+    try
+    {
+      WriteMultipartBody();
+    }
+    catch (System.IO.IOException ex)
+    {
+      FailWith(ErrorIo, ex);
+    }
+  }
+  private void DecodeMessage()
+  {
+    ReadMessageParts();
+    ProcessSecurityHeader();
+  }
+  private void OnOperationStart()
+  {
+  }
+  private void OnOperationEnd()
+  {
+  }
+  private void OnDecodeStart()
+  {
+  }
+  private void OnEncodeStart()
+  {
+  }
+  private void RunOperation(int operation)
+  {
+    if (this.currentOperation != OpNone)
+    {
+      throw new PgpException(ErrorComponentBusy, "Component is busy.");
+    }
+    PgpException error = null;
+    try
+    {
+      this.currentOperation = operation;
+      if (this.currentOperation != OpNone && this.currentOperation != OpReset)
+      {
+        OnOperationStart();
+      }
+      switch (this.currentOperation)
+      {
+        case OpNone:
+        case OpReset:
+          ResetState();
+          break;
+        case OpEncodeFirst:
+        case OpEncodeSecond:
+        case OpEncodeThird:
+          this.LogInfo("Starting SOAP encoding");
+          OnEncodeStart();
+          EncodeMessage();
+          this.LogInfo("Finished SOAP encoding");
+          break;
+        case OpDecodeFirst:
+        case OpDecodeSecond:
+        case OpDecodeThird:
+          this.LogInfo("Starting SOAP decoding");
+          OnDecodeStart();
+          DecodeMessage();
+          this.LogInfo("Finished SOAP decoding");
+          break;
+      }
+    }
+    catch (PgpException ex)
+    {
+      error = ex;
+    }
+    finally
+    {
+      if (error != null)
+      {
+        this.w(error.E(), error.N());
+      }
+      if (this.currentOperation != OpNone && this.currentOperation != OpReset)
+      {
+        OnOperationEnd();
+      }
+      this.currentOperation = OpNone;
+    }
+    if (error != null)
+    {
+      throw error;
+    }
+  }
+  public ObjectList GetMimePartList()
+  {
+    return this.attachments;
+  }
+  public string GetBoundaryText()
+  {
+    return this.boundary.H();
+  }
+  public string lZ()
+  {
+    return this.logFilter;
+  }
+  public void SetDebugTargets(string value)
+  {
+    this.logFilter = value;
+  }
+  public void ResetState()
+  {
+    this.currentOperation = OpNone;
+    for (int index = 0; index < this.attachments.w(); index++)
+    {
+      ((MimePart) this.attachments.U(index)).CloseStreams();
+    }
+    this.attachments.Clear();
+    if (this.rootPart != null)
+    {
+      this.rootPart.CloseStreams();
+      this.rootPart = null;
+    }
+    this.leadingBytes = SecurityProvider.EmptyBytes;
+    this.rootSoap.H();
+    this.encoding = DefaultEncoding;
+    this.inputStream = null;
+    this.partReader = null;
+    this.outputStream = null;
+    this.contentType.B();
+    this.startId.B();
+    this.boundary.B();
+    this.headerPayload.H();
+    this.headerPayloadId.B();
+    this.encryptHeaderPayload = false;
+    this.signHeaderPayload = true;
+    this.bodyPayload.H();
+    this.encryptBodyPayload = true;
+    this.securityPath.B();
+    this.usernameTokenPath.B();
+    this.encryptedKeyIds.Clear();
+    this.encryptedKeyPaths.Clear();
+    this.decryptedKeys.Clear();
+    this.tokenIds.Clear();
+    this.tokenValueTypes.Clear();
+    this.tokenValues.Clear();
+    this.xmlParser.CloseOpenElement();
+    this.logLevel = SoapSecurityMessage.hoa;
+    this.logFilter = SoapSecurityMessage.QH;
+    this.wasDecrypted = false;
+    this.wasVerified = false;
+    this.userName = "";
+    this.securityRole = "";
+    this.inclusivePrefixes = "";
+    this.useUsernameToken = false;
+    this.usePasswordNonce = true;
+    this.wssePrefix = "wsse";
+    this.wsuPrefix = "wsu";
+    this.messageHeaders.B();
+    this.signingTokenFormat = 0;
+    this.encryptionTokenFormat = 0;
+    SetSoapPrefix(SoapSecurityMessage.hnz);
+    this.buildInclusiveNamespaces = true;
+    this.debugKeyIds.Clear();
+    this.debugKeys.Clear();
+    this.transformHeaderPayload = false;
+    this.transformBodyPayload = false;
+    this.excludeBodyIdForUnsigned = false;
+    this.timestampTtl = 0;
+    this.signTimestamp = false;
+  }
+  public string GetRootSoapContent()
+  {
+    return this.rootSoap.U();
+  }
+  public ObjectList GetMimePartsAlias()
+  {
+    return this.attachments;
+  }
+  public void SetDiagnosticLog(LogWriter sink)
+  {
+    this.logSink = sink;
+  }
+  private bool ReadPartHeaders(MimePart part)
+  {
+    return WsSecurityUtil.WriteDecodedXml(part, this.leadingBytes, base.Configuration);
+  }
+  public void LoadRawContent(string value)
+  {
+    this.contentType.m(value);
+    this.leadingBytes = this.contentType.I();
+    MimePart headerPart = null;
+    try
+    {
+      try
+      {
+        headerPart = new MimePart();
+        headerPart.SetSource(this.partOptions.H());
+      }
+      catch (System.IO.IOException ex)
+      {
+        FailWith(ErrorIo, ex);
+      }
+      ReadPartHeaders(headerPart);
+      TextBuffer headers = new TextBuffer();
+      headerPart.CopyTransferEncodingTo(headers);
+      ObjectList parameters = MimeParameter.ParseParameters(headers.H());
+      for (int index = 0; index < parameters.w(); index++)
+      {
+        MimeParameter parameter = (MimeParameter) parameters.N(index);
+        if (parameter.MatchesName("start"))
+        {
+          this.startId.m(HeaderBlock.Unfold(parameter.GetValue()));
+          if (this.startId.rX("<") && this.startId.rI(">"))
+          {
+            this.startId.rl(1);
+            this.startId.rq(this.startId.N() - 1);
+          }
+        }
+        else if (parameter.MatchesName("boundary"))
+        {
+          this.boundary.m(parameter.GetValue());
+        }
+      }
+    }
+    finally
+    {
+      if (headerPart != null)
+      {
+        headerPart.CloseStreams();
+      }
+    }
+  }
+  public void ReadMessageParts()
+  {
+    ByteStream2 input = this.inputStream;
+    if (IsDebugTargetEnabled(SoapSecurityMessage.QI))
+    {
+      input = new TapStream(input, this.logSink, ".in", this.contentType.H());
+    }
+    this.partReader = new BoundaryReader(input, SecurityProvider.DoubleCrLfBytes);
+    BoundaryReader reader = this.partReader;
+    if (this.leadingBytes.Length == 0)
+    {
+      ByteBuffer2 firstLine = new ByteBuffer2();
+      firstLine.K(reader.ReadAllBytes());
+      if (this.skipHeadingEmptyLines)
+      {
+        while (firstLine.bK(SecurityProvider.CrLfBytes))
+        {
+          firstLine.F(0, 2);
+        }
+      }
+      firstLine.O(SecurityProvider.CrLfBytes);
+      this.leadingBytes = firstLine.r();
+    }
+    this.rootSoap.X(this.encoding);
+    if (this.leadingBytes[0] == 60)
+    {
+      this.rootSoap.K(this.leadingBytes);
+    }
+    else if (this.boundary.N() == 0)
+    {
+      reader.SetInlineBoundary(false);
+      reader.SetBoundary(SecurityProvider.EmptyBytes);
+      byte[] buffer = new byte[1024];
+      while (true)
+      {
+        try
+        {
+          int read = reader.Read(buffer);
+          if (read <= 0)
+          {
+            break;
+          }
+          this.rootSoap.I(buffer, 0, read);
+        }
+        catch (System.IO.IOException ex)
+        {
+          FailWith(ErrorIo, ex);
+        }
+      }
+      this.LogInfo("Read Only one part:");
+      this.LogInfo(this.rootSoap.U());
+    }
+    else
+    {
+      reader.SetInlineBoundary(true);
+      reader.SetBoundary(StringHelper.wR("--" + this.boundary.H()));
+      reader.ReadAllText(base.Configuration);
+      this.rootPart = FindOrLoadPart(this.startId.H());
+      if (this.rootPart == null)
+      {
+        Fail(ErrorPartNotFound, "Cannot find body part.");
+      }
+      if (!this.rootPart.IsRaw())
+      {
+        try
+        {
+          ReadPartContent(this.rootPart, this.partReader, this.boundary);
+        }
+        catch (System.IO.IOException ex)
+        {
+          FailWith(ErrorIo, ex);
+        }
+      }
+      try
+      {
+        this.rootPart.WriteCurrentTo(this.rootSoap);
+      }
+      catch (System.IO.IOException ex)
+      {
+        FailWith(ErrorIo, ex);
+      }
+    }
+    ParseRootSoap();
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Qu))
+    {
+      this.logSink.WriteBytes(".ieb", this.rootSoap.r());
+    }
+  }
+  private void ParseRootSoap()
+  {
+    this.xmlParser.CloseOpenElement();
+    this.xmlParser.SetBuildDom(true);
+    try
+    {
+      if (this.logLevel >= hob)
+      {
+        LogDebug("Loading root soap:" + this.rootSoap.U());
+      }
+      this.xmlParser.WriteText(this.rootSoap.U());
+    }
+    catch (Exception ex)
+    {
+      FailWith(ErrorSoapDecode, ex);
+    }
+    this.xmlParser.ExpectXPath("/Envelope");
+    SetSoapPrefix(this.xmlParser.GetTextContent());
+    if (!StringHelper.Ht(this.soapPrefix))
+    {
+      for (int nsIndex = 0; nsIndex < this.xmlParser.GetNamespaceList().w(); nsIndex++)
+      {
+        XmlNamespace ns = (XmlNamespace) this.xmlParser.GetNamespaceList().U(nsIndex);
+        if (ns.GetPrefix().Equals(this.soapPrefix))
+        {
+          if (ns.GetValue().Equals("http://schemas.xmlsoap.org/soap/envelope/"))
+          {
+            this.soapVersion = SoapSecurityMessage.hoe;
+          }
+          else
+          {
+            this.soapVersion = SoapSecurityMessage.hoi;
+          }
+          break;
+        }
+      }
+    }
+    if (this.xmlParser.HasNode("/Envelope/Header"))
+    {
+      this.xmlParser.ExpectXPath("/Envelope/Header");
+      string roleAttribute = this.soapVersion == SoapSecurityMessage.hoe ? "actor" : "role";
+      this.securityPath.B();
+      this.usernameTokenPath.B();
+      bool foundSecurity;
+      if (this.securityRole.Length > 0)
+      {
+        string rolePath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.securityRole + "\"]";
+        if (this.xmlParser.HasNode(rolePath + "/UsernameToken"))
+        {
+          this.usernameTokenPath.m(rolePath);
+        }
+      }
+      if (this.usernameTokenPath.N() <= 0)
+      {
+        string tokenPath = "/Envelope/Header/Security/UsernameToken";
+        if (this.xmlParser.HasNode(tokenPath))
+        {
+          this.usernameTokenPath.m(this.xmlParser.ResolvePath(tokenPath).GetParent().GetFullPath());
+        }
+      }
+      foundSecurity = false;
+      if (this.actor.N() > 0)
+      {
+        string actorPath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.H() + "\"]";
+        if (this.xmlParser.HasNode(actorPath))
+        {
+          this.securityPath.m(actorPath);
+        }
+      }
+      else
+      {
+        string path = "/Envelope/Header";
+        this.xmlParser.ExpectXPath(path);
+        ObjectList children = this.xmlParser.GetChildNodes();
+        int securityCount = 0;
+        bool found = false;
+        for (int childIndex = 0; childIndex < children.w(); childIndex++)
+        {
+          XmlNode child = (XmlNode) children.U(childIndex);
+          if (child.MatchesName("Security"))
+          {
+            foundSecurity = true;
+            securityCount++;
+            if (!found && child.FindChild("UsernameToken") == null)
+            {
+              string role = null;
+              for (int attributeIndex = 0; attributeIndex < child.attributes.w(); attributeIndex++)
+              {
+                XmlAttribute attribute = (XmlAttribute) child.attributes.U(attributeIndex);
+                if (attribute.g(roleAttribute))
+                {
+                  role = attribute.D();
+                  this.actor.m(role);
+                  break;
+                }
+              }
+              if (StringHelper.Ht(role))
+              {
+                found = true;
+                path = path + "/Security[" + securityCount.ToString() + "]";
+                this.securityPath.m(path);
+              }
+              else if (this.usernameTokenPath.N() <= 0)
+              {
+                path = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.H() + "\"]";
+                if (this.xmlParser.HasNode(path))
+                {
+                  this.securityPath.m(path);
+                }
+              }
+            }
+          }
+          else
+          {
+            if (this.transformHeaderPayload)
+            {
+              string canonical = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.U(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+              XmlStreamParser headerParser = new XmlStreamParser(null, new object());
+              headerParser.SetBuildDom(true);
+              headerParser.WriteText(canonical);
+              headerParser.ExpectXPath("/Header/");
+              SetSignedInfo(headerParser.GetContentText());
+            }
+            else
+            {
+              SetSignedInfo(this.xmlParser.GetTextRange(child.line, child.column));
+            }
+            this.headerPayloadId.m(WsSecurityUtil.GetNamespacedAttribute(child, "Id", b));
+          }
+          if (found && this.headerPayload.a() > 0)
+          {
+            break;
+          }
+        }
+      }
+      if (foundSecurity && this.usernameTokenPath.N() <= 0 && this.securityPath.N() <= 0)
+      {
+        Fail(ErrorInvalidParameter, "Cannot find valid Securty node or UsernameToken.");
+      }
+    }
+    if (this.xmlParser.HasNode("/Envelope/Body"))
+    {
+      this.xmlParser.ExpectXPath("/Envelope/Body");
+      if (this.transformBodyPayload)
+      {
+        string canonicalBody = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.U(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+        XmlStreamParser bodyParser = new XmlStreamParser(null, new object());
+        bodyParser.SetBuildDom(true);
+        bodyParser.WriteText(canonicalBody);
+        bodyParser.ExpectXPath("/Body/");
+        tD(bodyParser.GetContentText());
+      }
+      else
+      {
+        tD(this.xmlParser.GetContentText());
+      }
+    }
+  }
+  public static bool ReadPartContent(MimePart part, BoundaryReader reader, TextBuffer partBoundary)
+  {
+    reader.SetInlineBoundary(false);
+    reader.SetBoundary(SecurityProvider.DoubleCrLfBytes);
+    reader.SetInlineBoundary(true);
+    reader.SetBoundary(StringHelper.wR("--" + partBoundary.H()));
+    byte[] buffer = new byte[4096];
+    byte[] pendingLineEnd = null;
+    while (true)
+    {
+      int read = reader.Read(buffer);
+      if (read <= 0)
+      {
+        break;
+      }
+      if (pendingLineEnd != null)
+      {
+        part.AppendBytes(pendingLineEnd, 0, pendingLineEnd.Length);
+        pendingLineEnd = null;
+      }
+      if (read > 1 && buffer[read - 2] == 13 && buffer[read - 1] == 10)
+      {
+        pendingLineEnd = SecurityProvider.CrLfBytes;
+        read -= 2;
+      }
+      else if (read == buffer.Length && buffer[read - 1] == 13)
+      {
+        int next = reader.ReadByte();
+        if (next == 10)
+        {
+          pendingLineEnd = SecurityProvider.CrLfBytes;
+          read--;
+        }
+        else if (next >= 0)
+        {
+          byte[] extended = new byte[read + 1];
+          SystemUtils.CopyElements(buffer, 0, extended, 0, read);
+          extended[read] = (byte) (next & 0xFF);
+          part.AppendBytes(extended, 0, read + 1);
+          continue;
+        }
+      }
+      part.AppendBytes(buffer, 0, read);
+    }
+    part.SetRaw(true);
+    part.EncodeCurrent();
+    return true;
+  }
+  private bool CanSkipEmptyLine()
+  {
+    return false;
+  }
+  private CertificateManager2 GetSigningCertificate()
+  {
+    CertificateManager2 cert = Ku();
+    if (cert == null && !lD())
+    {
+      cert = a();
+    }
+    return cert;
+  }
+  private bool ReadNextPartHeader()
+  {
+    BoundaryReader reader = this.partReader;
+    reader.SetInlineBoundary(false);
+    reader.SetBoundary(SecurityProvider.DoubleCrLfBytes);
+    byte[] line = reader.ReadAllBytes();
+    if (line.Length == 0 && CanSkipEmptyLine())
+    {
+      line = reader.ReadAllBytes();
+      if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.wR("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
+      {
+        ByteBuffer2 prefixed = new ByteBuffer2(SecurityProvider.CrLfBytes);
+        prefixed.O(line);
+        line = prefixed.r();
+      }
+    }
+    if (ByteBuffer2.StartsWith(line, StringHelper.wR("--")))
+    {
+      return false;
+    }
+    if (ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
+    {
+      ByteBuffer2 header = new ByteBuffer2();
+      header.AppendRange(line, 2, line.Length - 2);
+      header.O(SecurityProvider.CrLfBytes);
+      this.leadingBytes = header.r();
+    }
+    else
+    {
+      this.leadingBytes = SecurityProvider.EmptyBytes;
+    }
+    return this.leadingBytes.Length != 0;
+  }
+  private void VerifySignature(XmlNode signatureNode, string signaturePath)
+  {
+    XmlNode canonicalization = WsSecurityUtil.FindFirstNode(signatureNode, "CanonicalizationMethod", "http://www.w3.org/2000/09/xmldsig#");
+    string canonicalizationAlgorithm = WsSecurityUtil.GetAttributeValue(canonicalization, "Algorithm");
+    string signatureMethod = WsSecurityUtil.FindNodeAttributeValue(signatureNode, "SignatureMethod", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
+    string signatureValue = WsSecurityUtil.FindSingleNodeText(signatureNode, "SignatureValue", "http://www.w3.org/2000/09/xmldsig#");
+    string inclusivePrefixList = WsSecurityUtil.FindNodeAttributeValue(canonicalization, "InclusiveNamespaces", "http://www.w3.org/2001/10/xml-exc-c14n#", "PrefixList");
+    XmlNode keyInfo = WsSecurityUtil.FindFirstNode(signatureNode, "KeyInfo", "http://www.w3.org/2000/09/xmldsig#");
+    bool signerWasUnknown = GetEncryptionCert() == null;
+    ReportSigner(keyInfo);
+    string signedInfo = TransformSignature(canonicalizationAlgorithm, inclusivePrefixList, signaturePath, "", (CertificateManager2) null);
+    try
+    {
+      WsSecurityUtil.VerifySignature(signedInfo, GetEncryptionCert(), signatureMethod, signatureValue);
+      if (signerWasUnknown && GetEncryptionCert() != null)
+      {
+        VerifySignerChain();
+      }
+    }
+    catch (Exception ex)
+    {
+      FailWith(ErrorVerifySignature, ex);
+    }
+    XmlNode envelope = this.xmlParser.ResolvePath("/Envelope");
+    ObjectList references = WsSecurityUtil.FindNodes(signatureNode, "Reference", "http://www.w3.org/2000/09/xmldsig#");
+    for (int referenceIndex = 0; referenceIndex < references.w(); referenceIndex++)
+    {
+      XmlNode reference = (XmlNode) references.U(referenceIndex);
+      string uri = WsSecurityUtil.GetAttributeValue(reference, "URI");
+      LogDebug("Verify ref uri=" + uri);
+      string digestMethod = WsSecurityUtil.FindNodeAttributeValue(reference, "DigestMethod", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
+      string expectedDigest = WsSecurityUtil.FindSingleNodeText(reference, "DigestValue", "http://www.w3.org/2000/09/xmldsig#");
+      string transform = WsSecurityUtil.FindNodeAttributeValue(reference, "Transform", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
+      string prefixList = WsSecurityUtil.FindNodeAttributeValue(reference, "InclusiveNamespaces", "http://www.w3.org/2001/10/xml-exc-c14n#", "PrefixList");
+      MimePart part = null;
+      string actualDigest = "";
+      TextBuffer rawDigest = new TextBuffer();
+      if (uri.StartsWith("#", System.StringComparison.Ordinal))
+      {
+        string referenceId = StringHelper.DO(uri, 1);
+        actualDigest = ComputeReferenceDigest(this.rootSoap.U(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
+      }
+      else if (uri.StartsWith("cid:", System.StringComparison.Ordinal))
+      {
+        string cid = StringHelper.DO(uri, 4);
+        part = FindOrLoadPart(cid);
+        if (part == null)
+        {
+          Fail(ErrorPartNotFound, "Cannot find part with id: " + cid + " to verify.");
+        }
+        else
+        {
+          string digestName = StringHelper.DO(digestMethod, digestMethod.IndexOf('#') + 1);
+          part.SetHashAlgorithm(digestName);
+          part.SetSignatureTransform(transform);
+          TextBuffer partDigest = new TextBuffer();
+          try
+          {
+            part.TryComputeHash(partDigest, false, rawDigest);
+          }
+          catch (System.IO.IOException ex)
+          {
+            FailWith(ErrorIo, ex);
+          }
+          actualDigest = StringHelper.Z(partDigest.I());
+        }
+      }
+      else
+      {
+        Fail(ErrorUnknownReference, "Unknown reference: " + uri);
+      }
+      LogDebug("Verify ref DigestValue=" + expectedDigest);
+      LogDebug("Verify ref ActualDigest=" + actualDigest);
+      bool matches = expectedDigest.Equals(actualDigest);
+      if (!matches && rawDigest.N() > 0)
+      {
+        LogError("ExcC14n digest match failed. Checking digest with no canonicalization.");
+        matches = expectedDigest.Equals(StringHelper.Z(rawDigest.I()));
+      }
+      if (!matches)
+      {
+        if (part != null)
+        {
+          LogError("Attachment Uri:" + uri);
+          LogError("Attachment transform:" + part.GetSignatureTransform());
+          TextBuffer headers = new TextBuffer();
+          part.WriteHeaders(headers);
+          LogError("Attachment transformed headers:" + headers.H());
+          LogError("Attachment transformed content:");
+          try
+          {
+            ByteBuffer2 content = new ByteBuffer2();
+            LogErrorStream(part.CanonicalizeOutput(false, content));
+          }
+          catch (System.IO.IOException ex)
+          {
+            LogError("Not able to read transformed content." + PgpException.w(ex));
+          }
+        }
+        Fail(ErrorInvalidSignature, "Digest verification failed for: " + uri + ", Expected: " + expectedDigest + ", but was: " + actualDigest);
+      }
+    }
+  }
+  private void VerifySignerChain()
+  {
+    ObjectList trusted = new ObjectList();
+    for (int index = 0; index < this.signerCaCerts.w(); index++)
+    {
+      string caCert = (string) this.signerCaCerts.U(index);
+      CertificateManager2 cert = new CertificateManager2(7, caCert, "", "*");
+      trusted.Add((object) cert);
+    }
+    if (this.checkSignerChain || trusted.w() > 0)
+    {
+      CertificateChainBuilder validator = new CertificateChainBuilder();
+      validator.SetTrustedCertificates(trusted);
+      int result = validator.ValidateAgainstSystemBundle(GetEncryptionCert());
+      if (result != 0)
+      {
+        throw new PgpException(result, "The signature value is ok, but the signer cert chain is not trusted. Code: " + result.ToString());
+      }
+    }
+  }
+  private string DecryptData(XmlNode encryptedData)
+  {
+    string dataId = WsSecurityUtil.GetAttributeValue(encryptedData, "Id");
+    string mimeType = WsSecurityUtil.GetAttributeValue(encryptedData, "MimeType");
+    string dataType = WsSecurityUtil.GetAttributeValue(encryptedData, "Type");
+    string algorithm = WsSecurityUtil.FindNodeAttributeValue(encryptedData, "EncryptionMethod", "http://www.w3.org/2001/04/xmlenc#", "Algorithm");
+    string keyId = "";
+    XmlNode keyInfo = WsSecurityUtil.FindFirstNode(encryptedData, "KeyInfo", "http://www.w3.org/2000/09/xmldsig#");
+    if (keyInfo != null)
+    {
+      keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "URI");
+      if (StringHelper.Ht(keyId))
+      {
+        keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd", "URI");
+      }
+      if (StringHelper.Ht(keyId))
+      {
+        Fail(ErrorInvalidKey, "Could not find key id for: " + dataId);
+      }
+      if (!keyId.StartsWith("#", System.StringComparison.Ordinal))
+      {
+        Fail(ErrorInvalidKey, "Invalid key reference id: " + keyId);
+      }
+      keyId = StringHelper.DO(keyId, 1);
+    }
+    ByteBuffer3 key = new ByteBuffer3();
+    int keyIndex = -1;
+    for (int index = 0; index < this.encryptedKeyIds.w(); index++)
+    {
+      if (StringHelper.Ht(keyId) || this.encryptedKeyIds.U(index).Equals((object) keyId))
+      {
+        if (this.encryptedKeyIds.U(index).Equals((object) keyId))
+        {
+          keyIndex = index;
+        }
+        key = (ByteBuffer3) this.decryptedKeys.U(index);
+        if (key == null)
+        {
+          LogDebug("Decrypting Key: " + keyId);
+          XmlNode encryptedKeyNode = this.xmlParser.ResolvePath(this.encryptedKeyPaths.U(index).ToString());
+          XmlNode encryptionMethod = WsSecurityUtil.FindFirstNode(encryptedKeyNode, "EncryptionMethod", "http://www.w3.org/2001/04/xmlenc#");
+          string keyAlgorithm = WsSecurityUtil.GetAttributeValue(encryptionMethod, "Algorithm");
+          LogDebug("Algorithm: " + keyAlgorithm);
+          string oaepText = WsSecurityUtil.FindSingleNodeText(encryptionMethod, "OAEPparams", "http://www.w3.org/2001/04/xmlenc#");
+          TextBuffer oaepParameters = new TextBuffer();
+          if (!StringHelper.Ht(oaepText))
+          {
+            LogDebug("OAEPparaams: " + oaepText);
+            oaepParameters.m(StringHelper.wy(StringHelper.E(oaepText)));
+          }
+          string mgf = WsSecurityUtil.FindNodeAttributeValue(encryptionMethod, "MGF", "http://www.w3.org/2009/xmlenc11#", "Algorithm");
+          if (keyAlgorithm.Equals("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") || keyAlgorithm.Equals("http://www.w3.org/2009/xmlenc11#rsa-oaep"))
+          {
+            if (StringHelper.Ht(mgf))
+            {
+              mgf = "http://www.w3.org/2009/xmlenc11#mgf1sha1";
+            }
+            LogDebug("MGF:" + mgf);
+          }
+          string keyDigestMethod = WsSecurityUtil.FindNodeAttributeValue(encryptionMethod, "DigestMethod", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
+          LogDebug("DigestMethod: " + keyDigestMethod);
+          string keyCipherValue = WsSecurityUtil.FindSingleNodeText(WsSecurityUtil.FindFirstNode(encryptedKeyNode, "CipherValue", "http://www.w3.org/2001/04/xmlenc#"), "CipherValue", "http://www.w3.org/2001/04/xmlenc#");
+          LogDebug("CipherValue: " + keyCipherValue);
+          ReportRecipient(index, algorithm);
+          if (a() == null)
+          {
+            if (this.logLevel >= hob && this.debugKeys.w() > 0)
+            {
+              LogDebug("It seems that we are debugging, Certificate is null, but we have debug symmetric key, let's continue.");
+            }
+            else
+            {
+              Fail(ErrorKeyResolution, "Cannot decrypt key. No certificate is specified.");
+            }
+          }
+          key = new ByteBuffer3();
+          try
+          {
+            LogDebug("doDecryptKey now");
+            if (a() == null && this.logLevel >= hob && this.debugKeys.w() > 0)
+            {
+              LogDebug("It seems that we are debugging, Certificate is null, try use debug symmetric key");
+              if (this.debugKeys.w() == 1)
+              {
+                LogDebug("There is only one debug symmetric key, just use it: " + this.debugKeys.N(0)?.ToString());
+                if (this.debugKeyIds.w() == 1)
+                {
+                  LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.N(0)?.ToString());
+                }
+                key.j(StringHelper.wS(this.debugKeys.N(0).ToString()));
+              }
+              else
+              {
+                LogDebug("Try to find debug symmetric key, by key id: " + keyId);
+                for (int debugIndex = 0; debugIndex < this.debugKeyIds.w(); debugIndex++)
+                {
+                  if (StringHelper.DU(this.debugKeyIds.N(debugIndex).ToString(), keyId))
+                  {
+                    string debugKey = this.debugKeys.N(debugIndex).ToString();
+                    LogDebug("OK, found debug symmetric key: " + debugKey);
+                    key.j(StringHelper.wS(debugKey));
+                    break;
+                  }
+                }
+              }
+            }
+            if (key.j() == 0)
+            {
+              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, a(), mgf, oaepParameters.H(), key);
+            }
+            if (this.logLevel >= hob)
+            {
+              LogDebug("decrypted symmetric key:" + StringHelper.wy(key.D()));
+              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.D()));
+            }
+            this.decryptedKeys.r((object) key, index);
+          }
+          catch (PgpException ex)
+          {
+            string issuer = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509IssuerName", "http://www.w3.org/2000/09/xmldsig#");
+            string serial = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509SerialNumber", "http://www.w3.org/2000/09/xmldsig#");
+            string message = "Cannot decrypt key. This may indicate the incorrect certificate is specified.";
+            if (!StringHelper.Ht(issuer))
+            {
+              CertificateManager2 current = a();
+              if (!issuer.Equals(current.GetCommonName()))
+              {
+                message = message + " The required certificate's issuer is: '" + issuer + "' but the specified certificate's issuer is '" + current.GetCommonName() + "'.";
+              }
+              if (!serial.Equals(current.GetSerialNumber()))
+              {
+                string hexSerial = current.GetSerialNumber();
+                string decimalSerial = CertificateTrustInfo.HexToDecimal(hexSerial);
+                message = message + " The required certificate's serial number is: '" + serial + "' but the specified certificate's serial number is '" + decimalSerial + "' (Hex:'" + hexSerial + "').";
+              }
+            }
+            message = message + " Inner Exception: " + ex.N();
+            Fail(ErrorKeyResolution, message);
+          }
+        }
+        if (keyIndex >= 0)
+        {
+          break;
+        }
+      }
+    }
+    if (keyIndex < 0)
+    {
+      if (StringHelper.Ht(keyId) && this.decryptedKeys.w() > 0)
+      {
+        keyIndex = 0;
+        key = (ByteBuffer3) this.decryptedKeys.U(0);
+      }
+      else
+      {
+        Fail(ErrorInvalidKey, "Cannot find key for id: " + keyId);
+      }
+    }
+    XmlNode cipherData = WsSecurityUtil.FindFirstNode(encryptedData, "CipherData", "http://www.w3.org/2001/04/xmlenc#");
+    XmlNode cipherReference = WsSecurityUtil.FindFirstNode(cipherData, "CipherReference", "http://www.w3.org/2001/04/xmlenc#");
+    string cipherValue = WsSecurityUtil.FindSingleNodeText(cipherData, "CipherValue", "http://www.w3.org/2001/04/xmlenc#");
+    if (cipherReference == null && StringHelper.Ht(cipherValue))
+    {
+      Fail(ErrorInvalidMessage, "No CipherReference or CipherValue node found in: " + dataId);
+    }
+    if (cipherReference != null)
+    {
+      string uri = WsSecurityUtil.GetAttributeValue(cipherReference, "URI");
+      if (!uri.StartsWith("cid:", System.StringComparison.Ordinal))
+      {
+        Fail(ErrorUnsupportedReference, "Only cid references are supported.");
+      }
+      string cid = StringHelper.DO(uri, 4);
+      if (StringHelper.Ht(cid))
+      {
+        Fail(ErrorSoapDecode, "Bad format, the cid is empty.");
+      }
+      WsSecurityUtil.FindNodeAttributeValue(cipherReference, "Transform", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
+      MimePart part = FindOrLoadPart(cid);
+      if (part == null)
+      {
+        Fail(ErrorPartNotFound, "Cannot find part with id: " + cid);
+      }
+      try
+      {
+        part.SetSigned(true);
+        part.SetAttachmentTransform(dataType);
+        part.DecryptAttachment(key, algorithm, this.boundary);
+      }
+      catch (System.IO.IOException ex)
+      {
+        FailWith(ErrorDecrypt, ex);
+      }
+      if (!StringHelper.Ht(mimeType))
+      {
+        part.SetContentType(mimeType);
+      }
+    }
+    else
+    {
+      return StringHelper.Di(WsSecurityUtil.EncryptToBytes(cipherValue, algorithm, key), this.encoding);
+    }
+    return "";
+  }
+  private void VerifyUsernameToken()
+  {
+    if (this.usernameTokenPath.N() <= 0)
+    {
+      return;
+    }
+    string wsseNamespace = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
+    XmlNode token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.H()), "UsernameToken", wsseNamespace);
+    if (token == null)
+    {
+      wsseNamespace = "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd";
+      token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.H()), "UsernameToken", wsseNamespace);
+    }
+    if (token == null)
+    {
+      Fail(ErrorInvalidParameter, "UsernameToken not found.");
+    }
+    string user = WsSecurityUtil.FindSingleNodeText(token, "Username", wsseNamespace);
+    XmlNode passwordNode = WsSecurityUtil.FindFirstNode(token, "Password", wsseNamespace);
+    if (passwordNode == null)
+    {
+      Fail(ErrorInvalidParameter, "Password node not found.");
+    }
+    XmlNode nonceNode = WsSecurityUtil.FindFirstNode(token, "Nonce", wsseNamespace);
+    byte[] nonce = SecurityProvider.EmptyBytes;
+    if (nonceNode != null)
+    {
+      string nonceText = WsSecurityUtil.FindSingleNodeText(token, "Nonce", wsseNamespace);
+      if (!StringHelper.Ht(nonceText))
+      {
+        string encodingType = WsSecurityUtil.GetAttributeValue(nonceNode, "EncodingType");
+        if (StringHelper.DU(encodingType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
+        {
+          nonce = StringHelper.E(nonceText);
+        }
+        else
+        {
+          Fail(ErrorInvalidParameter, "Not supported nonce encoding type:" + encodingType);
+        }
+      }
+    }
+    string tokenPasswordType = WsSecurityUtil.GetAttributeValue(passwordNode, "Type");
+    string receivedPassword = WsSecurityUtil.FindSingleNodeText(token, "Password", wsseNamespace);
+    string[] expectedPassword = new string[] { receivedPassword };
+    bool[] accepted = new bool[1];
+    AuthenticateUser(user, expectedPassword, tokenPasswordType, accepted);
+    string failureMessage = "UsernameToken not accepted.";
+    if (StringHelper.DU(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
+    {
+      string created = WsSecurityUtil.FindSingleNodeText(token, "Created", b);
+      TextBuffer digest = new TextBuffer();
+      try
+      {
+        ComputePasswordDigest(nonce, created, expectedPassword[0], digest);
+      }
+      catch (CryptoException2)
+      {
+        Fail(ErrorDigest, "Cannot calculate password digest.");
+      }
+      accepted[0] = digest.rr(receivedPassword);
+      failureMessage = "Password digest does not match, probably the password is incorrect.";
+    }
+    if (!accepted[0])
+    {
+      Fail(ErrorInvalidUser, failureMessage);
+    }
+  }
+  private string DecryptChildren(string path)
+  {
+    if (!this.xmlParser.HasNode(path))
+    {
+      return "";
+    }
+    bool decryptedAny = false;
+    bool decryptedThisPass = false;
+    do
+    {
+      decryptedThisPass = false;
+      this.xmlParser.ExpectXPath(path);
+      for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
+      {
+        XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().U(childIndex);
+        if (child.MatchesName("EncryptedData"))
+        {
+          if (this.logLevel >= hob)
+          {
+            LogDebug("Found:" + child.GetFullPath());
+          }
+          int start = child.line;
+          int end = child.column;
+          if (this.logLevel >= hob)
+          {
+            LogDebug("Before decrypt:" + child.GetFullPath() + ":" + this.xmlParser.GetTextRange(start, end));
+          }
+          string decrypted = DecryptData(child);
+          if (this.logLevel >= hob)
+          {
+            LogDebug("After decrypt:" + child.GetFullPath() + ":" + decrypted);
+          }
+          string soap = this.rootSoap.U();
+          soap = soap.Replace(this.xmlParser.GetTextRange(start, end), decrypted);
+          this.rootSoap.N(soap);
+          this.wasDecrypted = true;
+          ParseRootSoap();
+          decryptedThisPass = true;
+          decryptedAny = true;
+          break;
+        }
+        if (!StringHelper.Ht(DecryptChildren(child.GetFullPath())))
+        {
+          this.wasDecrypted = true;
+          decryptedThisPass = true;
+          decryptedAny = true;
+          break;
+        }
+        this.xmlParser.ExpectXPath(path);
+      }
+    }
+    while (decryptedThisPass);
+    if (decryptedAny)
+    {
+      this.xmlParser.ExpectXPath(path);
+      return this.xmlParser.GetPrefixText();
+    }
+    return "";
+  }
+  private void DecryptAll(string path)
+  {
+    while (this.xmlParser.HasNode(path))
+    {
+      XmlNode encryptedNode = this.xmlParser.ResolvePath(path);
+      LogDebug("Decrypt " + encryptedNode.GetFullPath());
+      string decrypted = DecryptData(encryptedNode);
+      string soap = this.rootSoap.U().Replace(this.xmlParser.GetTextRange(encryptedNode.line, encryptedNode.column), decrypted);
+      this.rootSoap.N(soap);
+      this.wasDecrypted = true;
+      ParseRootSoap();
+    }
+  }
+  public void ProcessSecurityHeader()
+  {
+    if (this.usernameTokenPath.N() > 0)
+    {
+      VerifyUsernameToken();
+    }
+    if (this.securityPath.N() <= 0)
+    {
+      return;
+    }
+    this.tokenIds.Clear();
+    this.tokenValueTypes.Clear();
+    this.tokenValues.Clear();
+    ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+    for (int tokenIndex = 0; tokenIndex < binaryTokens.w(); tokenIndex++)
+    {
+      XmlNode tokenNode = (XmlNode) binaryTokens.U(tokenIndex);
+      this.tokenIds.Add((object) WsSecurityUtil.GetNamespacedAttribute(tokenNode, "Id", b));
+      this.tokenValueTypes.Add((object) WsSecurityUtil.GetAttributeValue(tokenNode, "ValueType"));
+      this.tokenValues.Add((object) tokenNode.GetAnnotation());
+    }
+    this.encryptedKeyIds.Clear();
+    this.decryptedKeys.Clear();
+    this.encryptedKeyPaths.Clear();
+    ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
+    for (int keyIndex = 0; keyIndex < encryptedKeyNodes.w(); keyIndex++)
+    {
+      XmlNode keyNode = (XmlNode) encryptedKeyNodes.U(keyIndex);
+      string keyPath = this.securityPath.H() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
+      this.encryptedKeyPaths.Add((object) keyPath);
+      this.encryptedKeyIds.Add((object) WsSecurityUtil.GetAttributeValue(keyNode, "Id"));
+      this.decryptedKeys.Add((object) null);
+    }
+    if (!StringHelper.Ht(this.requiredElement))
+    {
+      if (!this.xmlParser.HasNode(this.requiredElement))
+      {
+        LogDebug("The " + this.requiredElement + "is not found, let's try decrypt it");
+        string parentPath = this.requiredElement;
+        int slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
+        while (slash == parentPath.Length - 1)
+        {
+          parentPath = StringHelper.kD(parentPath, 0, slash);
+          slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
+        }
+        string container = "";
+        if (slash >= 0)
+        {
+          container = StringHelper.kD(parentPath, 0, slash);
+        }
+        if (!StringHelper.Ht(container))
+        {
+          DecryptAll(container + "/EncryptedData");
+          if (!this.xmlParser.HasNode(this.requiredElement))
+          {
+            LogDebug("Cannot decrypt for " + this.requiredElement + " node");
+            throw new PgpException(ErrorInvalidParameter, "There is no " + this.requiredElement + " element.");
+          }
+        }
+      }
+      string decryptedHeader = DecryptChildren(this.requiredElement);
+      if (this.logLevel >= hob)
+      {
+        LogDebug("decryptedHeader:" + decryptedHeader);
+      }
+    }
+    DecryptAll("/Envelope/EncryptedData");
+    DecryptAll("/Envelope/Body/EncryptedData");
+    DecryptAll(this.securityPath.H() + "/EncryptedData");
+    if (this.logLevel >= hob)
+    {
+      this.logSink.WriteBytes(".decrypted", this.rootSoap.r());
+    }
+    this.xmlParser.ExpectXPath(this.securityPath.H());
+    this.extraSecurityElements.Clear();
+    int signatureCount = 0;
+    for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
+    {
+      XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().U(childIndex);
+      if (child.MatchesName("Signature"))
+      {
+        signatureCount++;
+        string signaturePath = this.securityPath.H() + "/Signature[" + signatureCount.ToString() + "]";
+        VerifySignature(child, signaturePath);
+        this.wasVerified = true;
+      }
+      else if (!child.MatchesName("BinarySecurityToken") && !child.MatchesName("EncryptedKey") && !child.MatchesName("EncryptedData"))
+      {
+        this.extraSecurityElements.Add((object) this.xmlParser.GetTextRange(child.line, child.column));
+      }
+    }
+  }
+  public MimePart FindOrLoadPart(string contentId)
+  {
+    if (this.rootPart != null && this.rootPart.IsMimeTypeMatch(contentId))
+    {
+      return this.rootPart;
+    }
+    for (int index = 0; index < this.attachments.w(); index++)
+    {
+      MimePart cached = (MimePart) this.attachments.U(index);
+      if (cached.IsMimeTypeMatch(contentId))
+      {
+        return cached;
+      }
+      if (!cached.IsRaw())
+      {
+        try
+        {
+          ReadPartContent(cached, this.partReader, this.boundary);
+        }
+        catch (System.IO.IOException ex)
+        {
+          FailWith(ErrorIo, ex);
+        }
+      }
+    }
+    MimePart part;
+    do
+    {
+      part = null;
+      try
+      {
+        part = new MimePart();
+        part.SetSource(this.partOptions.H());
+      }
+      catch (System.IO.IOException ex)
+      {
+        FailWith(ErrorIo, ex);
+      }
+      if (!ReadNextPartHeader() || !ReadPartHeaders(part))
+      {
+        return null;
+      }
+      try
+      {
+        ReadPartContent(part, this.partReader, this.boundary);
+      }
+      catch (System.IO.IOException ex)
+      {
+        FailWith(ErrorIo, ex);
+      }
+      if (this.rootPart != null || !part.IsMimeTypeMatch(this.startId.H()))
+      {
+        this.attachments.Add((object) part);
+      }
+    }
+    while (!part.IsMimeTypeMatch(contentId));
+    return part;
+  }
+  public void w(long value, int first, int second, bool[] result)
+  {
+  }
+  public string GetSignedInfoText()
+  {
+    return this.headerPayload.U();
+  }
+  public void SetSignedInfo(string value)
+  {
+    this.headerPayload.X(this.encoding);
+    this.headerPayload.N(value);
+    if (!StringHelper.Ht(value))
+    {
+      XmlStreamParser parser = new XmlStreamParser(null, new object());
+      parser.SetBuildDom(true);
+      parser.WriteText(value);
+      string id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "Id");
+      if (StringHelper.Ht(id))
+      {
+        id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "ID");
+      }
+      if (StringHelper.Ht(id))
+      {
+        id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "id");
+      }
+      AddSignedHeaderId(id);
+    }
+  }
+  public string KQ()
+  {
+    return this.bodyPayload.U();
+  }
+  public byte[] GetBodyBytes()
+  {
+    return this.bodyPayload.r();
+  }
+  public void tD(string value)
+  {
+    this.bodyPayload.X(this.encoding);
+    this.bodyPayload.N(value);
+  }
+  public void SetBodyBytes(byte[] value)
+  {
+    this.bodyPayload.X(this.encoding);
+    this.bodyPayload.K(value);
+  }
+  public void te(TextBuffer result)
+  {
+    if (this.securityPath.N() > 0)
+    {
+      this.xmlParser.ExpectXPath(this.securityPath.H());
+      result.m(this.xmlParser.GetPrefixText());
+    }
+  }
+  public void CopySecurityPaths(TextBuffer result)
+  {
+    result.rY(this.securityPath);
+  }
+  public string Ka()
+  {
+    return this.partOptions.H();
+  }
+  public void SetBoundaryId(string value)
+  {
+    this.partOptions.m(value);
+  }
+  public void tR(TextBuffer result)
+  {
+    result.rY(this.actor);
+  }
+  public void tn(string value)
+  {
+    this.actor.m(value);
+  }
+  public ByteStream2 Kp()
+  {
+    return this.outputStream;
+  }
+  public string Ky()
+  {
+    return this.headerPayloadId.H();
+  }
+  public void AddSignedHeaderId(string value)
+  {
+    this.headerPayloadId.m(value);
+  }
+  public string GetSoapPrefix()
+  {
+    return this.soapPrefix;
+  }
+  public void SetSoapPrefix(string value)
+  {
+    this.soapPrefix = value;
+  }
+  public int KH()
+  {
+    return this.soapVersion;
+  }
+  public void SetSoapVersion(int value)
+  {
+    this.soapVersion = value;
+  }
+  public void SetDigestAlgorithm(string value)
+  {
+    TextBuffer result;
+    XmlCryptoUtilities mapper;
+    if (value.StartsWith("http://", System.StringComparison.Ordinal))
+    {
+      this.digestAlgorithm = value;
+      return;
+    }
+    result = new TextBuffer();
+    mapper = new XmlCryptoUtilities((object) null, new object());
+    mapper.MapDigestNameToUri(value, result);
+    this.digestAlgorithm = result.H();
+  }
+  public string Km()
+  {
+    return this.digestAlgorithm;
+  }
+  public string KC()
+  {
+    return this.signatureAlgorithm;
+  }
+  public void SetSignatureAlgorithm(string value)
+  {
+    TextBuffer result;
+    XmlCryptoUtilities mapper;
+    if (value.StartsWith("http://", System.StringComparison.Ordinal))
+    {
+      this.signatureAlgorithm = value;
+      return;
+    }
+    value = value.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+    if (value.Equals(""))
+    {
+      value = "";
+    }
+    else if (value.Equals("sha1") || value.Equals("sha-1") || value.Equals("1.3.14.3.2.26"))
+    {
+      value = "SHA1";
+    }
+    else if (value.Equals("md5") || value.Equals("1.2.840.113549.2.5"))
+    {
+      value = "MD5";
+    }
+    else if (value.Equals("sha-256") || value.Equals("sha256") || value.Equals("1.3.14.3.2.26"))
+    {
+      value = "SHA256";
+    }
+    else if (value.Equals("sha-384") || value.Equals("sha384") || value.Equals("1.3.14.3.2.26"))
+    {
+      value = "SHA384";
+    }
+    else if (value.Equals("sha-512") || value.Equals("sha512") || value.Equals("1.3.14.3.2.26"))
+    {
+      value = "SHA512";
+    }
+    else if (value.Equals("sha-224") || value.Equals("sha224") || value.Equals("1.3.14.3.2.26"))
+    {
+      value = "SHA224";
+    }
+    else
+    {
+      throw new PgpException(ErrorUnsupportedSignatureAlgorithm, "Unsupported signature algorithm.");
+    }
+    result = new TextBuffer();
+    mapper = new XmlCryptoUtilities((object) null, new object());
+    mapper.MapDigestNameToUriCompat(value, result);
+    this.signatureAlgorithm = result.H();
+  }
+  public CertificateManager2 Ku()
+  {
+    return this.signingCert;
+  }
+  public void SetRecipientCert(CertificateManager2 value)
+  {
+    this.signingCert = value;
+  }
+  public bool Kv()
+  {
+    return this.encryptHeaderPayload;
+  }
+  public bool Ks()
+  {
+    return this.encryptBodyPayload;
+  }
+  private string ComputeReferenceDigest(string xml, string referenceId, string transform, string prefixes, string digestMethod, string envelopePrefix, string envelopeNamespace)
+  {
+    LogDebug("RefDigest, rid=" + referenceId);
+    LogDebug("RefDigest, transform=" + transform);
+    LogDebug("RefDigest, pref=" + prefixes);
+    string transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@Id=" + referenceId, transform, prefixes);
+    if (StringHelper.Ht(transformed))
+    {
+      transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@id=" + referenceId, transform, prefixes);
+    }
+    LogDebug("RefDigest, transformedref=" + transformed);
+    string digest = null;
+    try
+    {
+      digest = WsSecurityUtil.ComputeDigest(StringHelper.Dt(transformed, this.encoding), StringHelper.DO(digestMethod, digestMethod.IndexOf('#') + 1));
+    }
+    catch (CryptoException2 ex)
+    {
+      FailWith(ErrorDigest, ex);
+    }
+    LogDebug("RefDigest, hash=" + digest);
+    return digest;
+  }
+  private string TransformSignature(string transform, string prefixes, string signaturePath, string signatureMethod, CertificateManager2 signingCertificate)
+  {
+    LogDebug("TransformSignature, transform=" + transform);
+    LogDebug("TransformSignature, pref=" + prefixes);
+    string transformed = null;
+    LogDebug("TransformSignature, path2Signature=" + signaturePath);
+    LogDebug("TransformSignature, signMethod=" + signatureMethod);
+    transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.U(), signaturePath + "/SignedInfo", transform, prefixes);
+    LogDebug("TransformSignature, tranformedSig=" + transformed);
+    if (StringHelper.Ht(signatureMethod))
+    {
+      return transformed;
+    }
+    try
+    {
+      return WsSecurityUtil.SignData(transformed, signingCertificate, signatureMethod);
+    }
+    catch (Exception ex)
+    {
+      FailWith(ErrorSignature, ex);
+      return "";
+    }
+  }
+  private static void ComputePasswordDigest(byte[] nonce, string created, string secret, TextBuffer result)
+  {
+    TextBuffer input = new TextBuffer();
+    input.K(nonce);
+    input.K(StringHelper.Hv(created));
+    input.K(StringHelper.Hv(secret));
+    result.m(WsSecurityUtil.ComputeDigest(input.I(), "SHA1"));
+  }
+  private void WriteUsernameToken(TextBuffer output)
+  {
+    output.r(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
+    if (!StringHelper.Ht(Ig()))
+    {
+      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, Ig()));
+    }
+    string passwordValue = ID();
+    string type = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText";
+    if (this.passwordType == 0)
+    {
+      type = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest";
+      byte[] nonce = SecurityProvider.EmptyBytes;
+      string created;
+      if (this.usePasswordNonce)
+      {
+        nonce = CryptoUtilities.GenerateRandomBytes(16);
+        string encodedNonce = StringHelper.Z(nonce);
+        string encodingType = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
+        output.r(WsSecurityUtil.ReplaceTokens("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", this.wssePrefix, encodingType, encodedNonce));
+      }
+      created = WsSecurityUtil.CurrentTimestamp();
+      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Created>{1}</{0}:Created>", this.wsuPrefix, created));
+      try
+      {
+        TextBuffer digest = new TextBuffer();
+        ComputePasswordDigest(nonce, created, passwordValue, digest);
+        passwordValue = digest.H();
+      }
+      catch (CryptoException2 ex)
+      {
+        FailWith(ErrorDigest, ex);
+      }
+    }
+    output.r(WsSecurityUtil.ReplaceTokens("<{0}:Password Type=\"{1}\">{2}</{0}:Password>", this.wssePrefix, type, passwordValue));
+    output.r(WsSecurityUtil.ReplaceTokens("</{0}:UsernameToken>", this.wssePrefix));
+  }
+  private void BuildEnvelope(string securityHeader, string headerContent, string bodyContent, string headerId, string bodyId)
+  {
+    ChannelStreams writerTarget = new ChannelStreams(this.partOptions.H(), "");
+    this.xmlWriter.SetBaseStream(writerTarget.CreateWriteStream());
+    this.xmlWriter.WriteStartDocument("1.0", true, false);
+    if (StringHelper.Ht(this.soapPrefix))
+    {
+      SetSoapPrefix("soapenv");
+    }
+    string mustUnderstand = "true";
+    if (this.soapVersion == SoapSecurityMessage.hoe)
+    {
+      mustUnderstand = "1";
+    }
+    string securityOpen = StringHelper.Ht(this.securityRole)
+      ? WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" >", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand)
+      : WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + this.securityRole + "\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
+    string signedSecurityOpen = WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
+    string securityClose = "</" + this.wssePrefix + ":Security>";
+    string envelopeNamespace = this.soapVersion == SoapSecurityMessage.hoi ? "http://www.w3.org/2003/05/soap-envelope" : "http://schemas.xmlsoap.org/soap/envelope/";
+    this.xmlWriter.WriteStartElement(this.soapPrefix + ":Envelope", envelopeNamespace);
+    this.xmlWriter.WriteAttributeString("xmlns:xsd", "", "http://www.w3.org/1999/XMLSchema");
+    this.xmlWriter.WriteAttributeString("xmlns:xsi", "", "http://www.w3.org/1999/XMLSchema-instance");
+    this.xmlWriter.WriteAttributeString("xmlns:ds", "", "http://www.w3.org/2000/09/xmldsig#");
+    this.xmlWriter.WriteAttributeString("xmlns:xenc", "", "http://www.w3.org/2001/04/xmlenc#");
+    this.xmlWriter.WriteStartElement(this.soapPrefix + ":Header", envelopeNamespace);
+    if (StringHelper.Ht(headerId))
+    {
+      headerId = WsSecurityUtil.CreateUniqueId();
+    }
+    this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", b, headerId);
+    if (!StringHelper.Ht(securityHeader))
+    {
+      this.xmlWriter.ParseIntLenient(securityHeader);
+    }
+    if (!StringHelper.Ht(headerContent))
+    {
+      this.xmlWriter.ParseIntLenient(headerContent);
+    }
+    else if (this.headerPayload.a() > 0)
+    {
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.U(), "/", true));
+    }
+    this.xmlWriter.GetAbsoluteTimeout();
+    this.xmlWriter.WriteStartElement(this.soapPrefix + ":Body", envelopeNamespace);
+    bool firstPass = false;
+    if (StringHelper.Ht(bodyId))
+    {
+      bodyId = WsSecurityUtil.CreateUniqueId();
+      firstPass = true;
+    }
+    CertificateManager2 signingCertificate = GetSigningCertificate();
+    bool hasBodyChildId = !StringHelper.Ht(this.bodyPayloadChildId);
+    bool writeBodyId = true;
+    if (this.excludeBodyIdForUnsigned)
+    {
+      if (hasBodyChildId || signingCertificate == null)
+      {
+        writeBodyId = false;
+      }
+    }
+    if (writeBodyId)
+    {
+      this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", b, bodyId);
+    }
+    if (!StringHelper.Ht(bodyContent))
+    {
+      this.xmlWriter.ParseIntLenient(bodyContent);
+    }
+    else if (this.bodyPayload.a() > 0)
+    {
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true));
+    }
+    this.xmlWriter.GetAbsoluteTimeout();
+    this.xmlWriter.GetAbsoluteTimeout();
+    this.xmlWriter.IsReady();
+    this.rootSoap.H();
+    this.rootSoap.X(this.encoding);
+    writerTarget.CopyTo(this.rootSoap);
+    writerTarget.DiscardBuffer();
+    if (!firstPass)
+    {
+      this.xmlParser.CloseOpenElement();
+      this.xmlParser.SetBuildDom(true);
+      this.xmlParser.WriteRaw(this.rootSoap.U());
+      LogDebug("WSSE Header:");
+      LogDebug(securityHeader);
+      string signaturePath = "/Envelope/Header/Security/Signature";
+      if (this.xmlParser.HasNode(signaturePath))
+      {
+        string signedInfoPrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+        if (!this.buildInclusiveNamespaces)
+        {
+          signedInfoPrefixes = "";
+        }
+        string transformedSignature = TransformSignature("http://www.w3.org/2001/10/xml-exc-c14n#", signedInfoPrefixes, signaturePath, this.signatureAlgorithm, signingCertificate);
+        XmlNode signatureValueNode = this.xmlParser.ResolvePath(signaturePath + "/SignatureValue");
+        ByteBuffer2 signedSoap = new ByteBuffer2();
+        signedSoap.X(this.encoding);
+        signedSoap.N(this.xmlParser.GetTextRange(0, signatureValueNode.depth));
+        signedSoap.j(transformedSignature);
+        signedSoap.j(this.xmlParser.GetTextRange(signatureValueNode.offset, this.rootSoap.U().Length));
+        this.rootSoap = signedSoap;
+        this.xmlParser.CloseOpenElement();
+        this.xmlParser.SetBuildDom(true);
+        this.xmlParser.WriteRaw(this.rootSoap.U());
+      }
+      this.LogInfo("Root Soap:");
+      this.LogInfo(this.rootSoap.U());
+      if (IsDebugTargetEnabled(SoapSecurityMessage.QC))
+      {
+        this.logSink.WriteBytes(".oeb", this.rootSoap.r());
+      }
+      return;
+    }
+    LogDebug("Raw soap content:");
+    LogDebug(this.rootSoap.U());
+    this.tokenIds.Clear();
+    this.tokenValueTypes.Clear();
+    this.tokenValues.Clear();
+    string timestamp = "";
+    string timestampId = "";
+    if (this.timestampTtl > 0)
+    {
+      timestampId = WsSecurityUtil.CreateUniqueId();
+      timestamp = WsSecurityUtil.BuildTimestamp(this.timestampTtl, this.wsuPrefix, timestampId);
+    }
+    string signature = null;
+    ObjectList references = new ObjectList();
+    int signingTokenIndex = -1;
+    if (signingCertificate != null)
+    {
+      string c14n = "http://www.w3.org/2001/10/xml-exc-c14n#";
+      if (!StringHelper.Ht(timestamp) && this.signTimestamp)
+      {
+        string timestampPrefixes = "xsd xsi";
+        if (!this.buildInclusiveNamespaces)
+        {
+          timestampPrefixes = "";
+        }
+        string securityWithTimestamp = signedSecurityOpen + timestamp + securityClose;
+        string soapWithTimestamp = WsSecurityUtil.ReplaceNodeContent(this.rootSoap.w(), "/Envelope/Header", securityWithTimestamp);
+        string timestampDigest = ComputeReferenceDigest(soapWithTimestamp, timestampId, c14n, timestampPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+        string timestampReference = WsSecurityUtil.BuildReferenceElement("#" + timestampId, c14n, timestampPrefixes, this.digestAlgorithm, timestampDigest);
+        references.Add((object) timestampReference);
+      }
+      if (this.signHeaderPayload && this.headerPayload.a() > 0)
+      {
+        string headerPrefixes = "xsd xsi";
+        if (!this.buildInclusiveNamespaces)
+        {
+          headerPrefixes = "";
+        }
+        string headerReferenceId = Ky();
+        string headerDigest = ComputeReferenceDigest(this.rootSoap.U(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+        string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
+        references.Add((object) headerReference);
+      }
+      string bodyPrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + "xsd xsi";
+      if (!this.buildInclusiveNamespaces)
+      {
+        bodyPrefixes = "";
+      }
+      string bodyReferenceId = this.bodyPayloadChildId;
+      if (!hasBodyChildId)
+      {
+        bodyReferenceId = bodyId;
+      }
+      string bodyDigest = ComputeReferenceDigest(this.rootSoap.U(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+      string bodyReference = WsSecurityUtil.BuildReferenceElement("#" + bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, bodyDigest);
+      references.Add((object) bodyReference);
+      for (int partIndex = 0; partIndex < this.attachments.w(); partIndex++)
+      {
+        MimePart part = (MimePart) this.attachments.U(partIndex);
+        if (part.IsAppending())
+        {
+          TextBuffer partId = new TextBuffer();
+          part.CopyIdTo(partId);
+          part.SetHashAlgorithm(StringHelper.DO(this.digestAlgorithm, this.digestAlgorithm.IndexOf("#", System.StringComparison.Ordinal) + 1));
+          TextBuffer partDigest = new TextBuffer();
+          try
+          {
+            part.SetSource(this.partOptions.H());
+            part.TryComputeHash(partDigest, true, (TextBuffer) null);
+          }
+          catch (System.IO.IOException ex)
+          {
+            FailWith(ErrorIo, ex);
+          }
+          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.H(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.Z(partDigest.I()));
+          references.Add((object) partReference);
+          part.SetEncrypted(true);
+        }
+      }
+      for (int elementIndex = 0; elementIndex < this.extraSecurityElements.w(); elementIndex++)
+      {
+        string element = (string) this.extraSecurityElements.U(elementIndex);
+        if (!StringHelper.Ht(element))
+        {
+          XmlStreamParser elementParser = new XmlStreamParser(null, base.SyncLock);
+          elementParser.SetBuildDom(true);
+          elementParser.WriteText(element);
+          string elementId = WsSecurityUtil.GetAttributeValue(elementParser.ResolvePath("/"), "Id");
+          if (StringHelper.Ht(elementId))
+          {
+            elementId = WsSecurityUtil.CreateUniqueId();
+            element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", b, "wsu", elementId);
+            this.extraSecurityElements.r((object) element, elementIndex);
+          }
+          string elementPrefixes = "xsd xsi";
+          if (!this.buildInclusiveNamespaces)
+          {
+            elementPrefixes = "";
+          }
+          string elementDigest = ComputeReferenceDigest(element, elementId, c14n, elementPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+          string elementReference = WsSecurityUtil.BuildReferenceElement("#" + elementId, c14n, elementPrefixes, this.digestAlgorithm, elementDigest);
+          references.Add((object) elementReference);
+        }
+      }
+    }
+    else
+    {
+      for (int attachmentIndex = 0; attachmentIndex < this.attachments.w(); attachmentIndex++)
+      {
+        ((MimePart) this.attachments.U(attachmentIndex)).SetEncrypted(false);
+      }
+    }
+    if (references.w() > 0)
+    {
+      string keyInfoId = WsSecurityUtil.CreateUniqueId();
+      string tokenReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
+      string tokenId = "";
+      if (o() == TokenFormatX509)
+      {
+        tokenId = WsSecurityUtil.CreateUniqueId();
+        AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", signingCertificate);
+        signingTokenIndex = this.tokenIds.w() - 1;
+      }
+      else if (o() == TokenFormatPkiPath)
+      {
+        tokenId = WsSecurityUtil.CreateUniqueId();
+        AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", signingCertificate);
+        signingTokenIndex = this.tokenIds.w() - 1;
+      }
+      string keyInfo = WsSecurityUtil.BuildKeyInfo(o(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
+      string signatureId = WsSecurityUtil.CreateUniqueId();
+      string signaturePrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+      if (!this.buildInclusiveNamespaces)
+      {
+        signaturePrefixes = "";
+      }
+      signature = WsSecurityUtil.BuildSignatureElement(signatureId, "http://www.w3.org/2001/10/xml-exc-c14n#", signaturePrefixes, this.signatureAlgorithm, references, "", keyInfo);
+    }
+    ObjectList encryptedParts = new ObjectList();
+    ObjectList keyTokenIndexes = new ObjectList();
+    ObjectList encryptedKeys = new ObjectList();
+    string encryptedHeader = null;
+    string encryptedBody = null;
+    if (this.recipientCerts != null && this.recipientCerts.w() > 0)
+    {
+      bool encrypted = false;
+      ByteBuffer3 symmetricKey = new ByteBuffer3();
+      try
+      {
+        WsSecurityUtil.GenerateSymmetricKey(this.encryptionAlgorithm, symmetricKey);
+        if (this.logLevel >= hob)
+        {
+          LogDebug("Generated symmetric key:" + StringHelper.wy(symmetricKey.D()));
+        }
+      }
+      catch (Exception ex)
+      {
+        FailWith(ErrorEncrypt, ex);
+      }
+      if (this.Kv() && this.headerPayload.a() > 0)
+      {
+        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encrypted = true;
+      }
+      if (this.Ks() && this.bodyPayload.a() > 0)
+      {
+        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encrypted = true;
+      }
+      for (int cryptIndex = 0; cryptIndex < this.attachments.w(); cryptIndex++)
+      {
+        MimePart part = (MimePart) this.attachments.U(cryptIndex);
+        if (part.IsSigned())
+        {
+          try
+          {
+            part.EncryptAttachment(symmetricKey, this.encryptionAlgorithm);
+          }
+          catch (System.IO.IOException ex)
+          {
+            FailWith(ErrorIo, ex);
+          }
+          encrypted = true;
+        }
+      }
+      if (encrypted)
+      {
+        string encryptedKeyId = WsSecurityUtil.CreateUniqueId();
+        ObjectList dataReferences = new ObjectList();
+        if (!StringHelper.Ht(encryptedHeader))
+        {
+          string headerDataId = WsSecurityUtil.CreateUniqueId();
+          encryptedHeader = WsSecurityUtil.BuildEncryptedDataElement(headerDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedHeader, this.wssePrefix);
+          dataReferences.Add((object) ("#" + headerDataId));
+        }
+        if (!StringHelper.Ht(encryptedBody))
+        {
+          string bodyDataId = WsSecurityUtil.CreateUniqueId();
+          encryptedBody = WsSecurityUtil.BuildEncryptedDataElement(bodyDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedBody, this.wssePrefix);
+          dataReferences.Add((object) ("#" + bodyDataId));
+        }
+        for (int dataIndex = 0; dataIndex < this.attachments.w(); dataIndex++)
+        {
+          MimePart part = (MimePart) this.attachments.U(dataIndex);
+          if (part.IsSigned())
+          {
+            TextBuffer partId = new TextBuffer();
+            part.CopyIdTo(partId);
+            string partDataId = WsSecurityUtil.CreateUniqueId();
+            TextBuffer cipherPart = new TextBuffer();
+            part.CopyContentTypeTo(cipherPart);
+            string partData = WsSecurityUtil.BuildEncryptedDataAttachment(partDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, cipherPart.H(), "cid:" + partId.H(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", this.wssePrefix);
+            part.SetContentType("application/octet-stream");
+            encryptedParts.Add((object) partData);
+            dataReferences.Add((object) ("#" + partDataId));
+          }
+        }
+        CertificateManager2 recipient = (CertificateManager2) this.recipientCerts.U(0);
+        TextBuffer keyDigest = new TextBuffer();
+        new DataEncryptor().MapDigestNameToUri(this.keyDigestAlgorithm, keyDigest);
+        if (keyDigest.N() == 0)
+        {
+          keyDigest.m("");
+        }
+        string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, recipient, this.oaepParams);
+        string recipientReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
+        string recipientTokenId = "";
+        if (f() == TokenFormatX509)
+        {
+          recipientTokenId = WsSecurityUtil.CreateUniqueId();
+          AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", recipient);
+          keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
+        }
+        else if (f() == TokenFormatPkiPath)
+        {
+          recipientTokenId = WsSecurityUtil.CreateUniqueId();
+          AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", recipient);
+          keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
+        }
+        string recipientKeyInfoId = WsSecurityUtil.CreateUniqueId();
+        string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(f(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
+        string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
+        encryptedKeys.Add((object) encryptedKey);
+      }
+    }
+    TextBuffer usernameSecurity = new TextBuffer();
+    if (In() || !StringHelper.Ht(Ig()))
+    {
+      if (StringHelper.Ht(ID()))
+      {
+        Fail(ErrorNoPassword, "Password is empty.");
+      }
+      TextBuffer token = new TextBuffer();
+      WriteUsernameToken(token);
+      if (token.N() > 0)
+      {
+        usernameSecurity.r(securityOpen);
+        usernameSecurity.r(token.H());
+        usernameSecurity.r(securityClose);
+      }
+    }
+    TextBuffer security = new TextBuffer();
+    bool hasSecurityContent = false;
+    security.r(signedSecurityOpen);
+    if (!StringHelper.Ht(timestamp))
+    {
+      security.r(timestamp);
+    }
+    for (int extraIndex = 0; extraIndex < this.extraSecurityElements.w(); extraIndex++)
+    {
+      string extra = (string) this.extraSecurityElements.U(extraIndex);
+      if (!StringHelper.Ht(extra))
+      {
+        security.r(extra);
+      }
+    }
+    if (encryptedKeys.w() > 0)
+    {
+      for (int keyIndex = 0; keyIndex < encryptedKeys.w(); keyIndex++)
+      {
+        if (keyTokenIndexes.w() > 0)
+        {
+          int tokenIndex = 0;
+          if (keyIndex < keyTokenIndexes.w())
+          {
+            tokenIndex = (int) keyTokenIndexes.U(keyIndex);
+          }
+          if (tokenIndex >= 0 && tokenIndex < this.tokenIds.w())
+          {
+            security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.U(tokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.U(tokenIndex), (string) this.tokenValues.U(tokenIndex)));
+          }
+        }
+        security.r(encryptedKeys.U(keyIndex).ToString());
+        hasSecurityContent = true;
+      }
+    }
+    if (encryptedParts.w() > 0)
+    {
+      for (int encryptedPartIndex = 0; encryptedPartIndex < encryptedParts.w(); encryptedPartIndex++)
+      {
+        security.r(encryptedParts.U(encryptedPartIndex).ToString());
+        hasSecurityContent = true;
+      }
+    }
+    if (!StringHelper.Ht(signature))
+    {
+      if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.w())
+      {
+        security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.U(signingTokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.U(signingTokenIndex), (string) this.tokenValues.U(signingTokenIndex)));
+      }
+      security.r(signature);
+      hasSecurityContent = true;
+    }
+    security.r(securityClose);
+    if (!hasSecurityContent)
+    {
+      security.B();
+    }
+    security.r(usernameSecurity.H());
+    BuildEnvelope(security.ToString(), encryptedHeader, encryptedBody, headerId, bodyId);
+  }
+  private void AddBinaryToken(string tokenId, string valueType, CertificateManager2 cert)
+  {
+    this.tokenIds.Add((object) tokenId);
+    this.tokenValueTypes.Add((object) valueType);
+    byte[] encoded = cert.GetRawCertBytes();
+    if (valueType.Equals("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1"))
+    {
+      encoded = CertificateEncoding.BuildCertificateChain(cert);
+    }
+    this.tokenValues.Add((object) StringHelper.wq(StringHelper.a(encoded, false)));
+  }
+  public void WriteContentType(TextBuffer headers)
+  {
+    if (IsMultipart())
+    {
+      this.startId.m(WsSecurityUtil.CreateUniqueId());
+      if (this.boundary.N() == 0)
+      {
+        this.boundary.m("NSMIMEBoundary_" + WsSecurityUtil.CreateUniqueId());
+      }
+      headers.r("Content-Type: multipart/related; boundary=\"");
+      headers.r(this.boundary.H());
+      headers.r("\"; type=\"application/soap+xml\"; start=\"<");
+      headers.r(this.startId.H());
+      headers.r(">\"");
+      this.contentType.rY(headers);
+    }
+    else
+    {
+      headers.m("Content-Type: application/soap+xml; charset=UTF-8");
+    }
+  }
+  private bool IsMultipart()
+  {
+    return this.attachments.w() > 0 || !this.enableSendingSoap;
+  }
+  public void WriteMultipartBody()
+  {
+    this.rootPart = new MimePart();
+    this.rootPart.SetSource(this.partOptions.H());
+    this.rootPart.SetMimeType("<" + this.startId.H() + ">");
+    this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
+    this.rootPart.SetEncodingMode(g());
+    BuildEnvelope(null, null, null, null, null);
+    this.rootPart.SetContentBytes(this.rootSoap.r());
+    string separator = "--" + this.boundary.H();
+    ByteStream2 output = this.outputStream;
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Qb))
+    {
+      output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.H());
+    }
+    if (!IsMultipart())
+    {
+      output.kG(this.rootSoap.r());
+    }
+    else
+    {
+      output.kG(StringHelper.wR(separator));
+      output.kG(SecurityProvider.CrLfBytes);
+      this.rootPart.SetSource(this.partOptions.H());
+      this.rootPart.WriteEncodedTo(output);
+      output.kG(SecurityProvider.CrLfBytes);
+      for (int index = 0; index < this.attachments.w(); index++)
+      {
+        MimePart part = (MimePart) this.attachments.U(index);
+        output.kG(StringHelper.wR(separator));
+        output.kG(SecurityProvider.CrLfBytes);
+        part.SetSource(this.partOptions.H());
+        part.WriteEncodedTo(output);
+        output.kG(SecurityProvider.CrLfBytes);
+      }
+      output.kG(StringHelper.wR(separator));
+      output.kG(StringHelper.wR("--"));
+      output.kG(SecurityProvider.CrLfBytes);
+    }
+  }
+  public ByteStream2 OpenMultipartStream()
+  {
+    this.rootPart = new MimePart();
+    this.rootPart.SetSource(this.partOptions.H());
+    this.rootPart.SetMimeType("<" + this.startId.H() + ">");
+    this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
+    this.rootPart.SetEncodingMode(g());
+    BuildEnvelope(null, null, null, null, null);
+    this.rootPart.SetContentBytes(this.rootSoap.r());
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Qb))
+    {
+      return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.H());
+    }
+    return (ByteStream2) (System.IO.Stream) new MultipartBodyStream(this);
+  }
+  public bool IsDebugTargetEnabled(string category)
+  {
+    if (this.logSink == null)
+    {
+      return false;
+    }
+    return this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(SoapSecurityMessage.QH.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1 || this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(category.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1;
+  }
+  public void SetKeyInfoPrefix(string value)
+  {
+    this.inclusivePrefixes = value;
+  }
+  public int Il()
+  {
+    return this.logLevel;
+  }
+  public void SetDebugLevel(int value)
+  {
+    this.logLevel = value;
+  }
+  public bool GetSignatureFound()
+  {
+    return this.wasVerified;
+  }
+  public bool GetDecryptedFlag()
+  {
+    return this.wasDecrypted;
+  }
+  public MimePart GetCurrentPart()
+  {
+    return this.rootPart;
+  }
+  public string Ig()
+  {
+    return this.userName;
+  }
+  public void SetUsernameValue(string value)
+  {
+    this.userName = value;
+  }
+  public string ID()
+  {
+    return this.password;
+  }
+  public void SetPasswordValue(string value)
+  {
+    this.password = value;
+  }
+  public string Ib()
+  {
+    return this.securityRole;
+  }
+  public void SetSecurityRole(string value)
+  {
+    this.securityRole = value;
+  }
+  public bool In()
+  {
+    return this.useUsernameToken;
+  }
+  public void SetPasswordNonceRequired(bool value)
+  {
+    this.useUsernameToken = value;
+  }
+  public int IJ()
+  {
+    return this.passwordType;
+  }
+  public void SetPasswordType(int value)
+  {
+    this.passwordType = value;
+  }
+  public bool IE()
+  {
+    return this.usePasswordNonce;
+  }
+  public void SetUsePasswordNonce(bool value)
+  {
+    this.usePasswordNonce = value;
+  }
+  private void LogDebug(string message)
+  {
+    if (this.logLevel < hob)
+    {
+      return;
+    }
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    {
+      this.logSink.WriteText(".log", "[DEBUG]" + message + SecurityProvider.NewLine);
+    }
+    RaiseLog("DEBUG", message);
+  }
+  private void LogInfo(string message)
+  {
+    if (this.logLevel < SoapSecurityMessage.hoa)
+    {
+      return;
+    }
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    {
+      this.logSink.WriteText(".log", "[INFO]" + message + SecurityProvider.NewLine);
+    }
+    RaiseLog("INFO", message);
+  }
+  private void LogError(string message)
+  {
+    if (this.logLevel < hoc)
+    {
+      return;
+    }
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    {
+      this.logSink.WriteText(".log", "[ERROR]" + message + SecurityProvider.NewLine);
+    }
+    RaiseLog("ERROR", message);
+  }
+  private void LogErrorStream(ByteStream2 stream)
+  {
+    if (this.logLevel < hoc)
+    {
+      return;
+    }
+    string content = "";
+    if (stream != null)
+    {
+      byte[] buffer = new byte[3072];
+      do
+      {
+        if (stream.qk(buffer) <= 0)
+        {
+          break;
+        }
+        content += StringHelper.Z(buffer);
+      }
+      while (stream.Available() > 0);
+    }
+    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    {
+      this.logSink.WriteText(".log", "[ERROR]\r\n" + content + SecurityProvider.NewLine);
+    }
+    RaiseLog("ERROR", content);
+  }
+  private void Fail(int code, string message)
+  {
+    this.LogError(message);
+    throw new PgpException(code, message);
+  }
+  private void FailWith(int code, System.Exception error)
+  {
+    Fail(code, error.Message);
+  }
+  public void w(int code, string message)
+  {
+    TextBuffer text = new TextBuffer();
+    text.m("Error[");
+    text.X(code);
+    text.r("]: ");
+    text.r(message);
+    this.LogInfo(text.H());
+    WriteTokenCode(code, message);
+  }
+  private string GetKeyIdentifier(XmlNode keyInfo)
+  {
+    string identifier = "";
+    if (keyInfo == null)
+    {
+      return identifier;
+    }
+    XmlNode identifierNode = WsSecurityUtil.FindFirstNode(keyInfo, "KeyIdentifier", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd");
+    if (identifierNode == null)
+    {
+      identifierNode = WsSecurityUtil.FindFirstNode(keyInfo, "KeyIdentifier", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+    }
+    if (identifierNode != null)
+    {
+      string value = identifierNode.GetAnnotation();
+      string encodingType = WsSecurityUtil.GetAttributeValue(identifierNode, "EncodingType");
+      if (!encodingType.Equals("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
+      {
+        Fail(ErrorKeyEncoding, "KeyIdentifier encoding type not supported:" + encodingType);
+      }
+      TextBuffer result = new TextBuffer();
+      byte[] decoded = StringHelper.E(value);
+      XmlSignatureHelper.EncodeHashBytes(decoded, decoded.Length, result);
+      return result.H();
+    }
+    return identifier;
+  }
+  private CertificateManager2 GetReferencedCertificate(XmlNode keyInfo)
+  {
+    XmlNode reference = WsSecurityUtil.FindFirstNode(keyInfo, "Reference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+    if (reference == null)
+    {
+      return null;
+    }
+    string uri = WsSecurityUtil.GetAttributeValue(reference, "URI");
+    string valueType = WsSecurityUtil.GetAttributeValue(reference, "ValueType");
+    if (!uri.StartsWith("#", System.StringComparison.Ordinal))
+    {
+      Fail(ErrorKeyResolution, "The key reference URI is not supported: " + uri);
+    }
+    if (!StringHelper.Ht(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
+    {
+      Fail(ErrorKeyResolution, "The key reference type is not supported: " + valueType);
+    }
+    string tokenValue = null;
+    string tokenValueType = "";
+    string tokenId = StringHelper.DO(uri, 1);
+    for (int index = 0; index < this.tokenIds.w(); index++)
+    {
+      if (this.tokenIds.U(index).Equals((object) tokenId))
+      {
+        tokenValue = (string) this.tokenValues.U(index);
+        tokenValueType = (string) this.tokenValueTypes.U(index);
+        break;
+      }
+    }
+    if (StringHelper.Ht(tokenValue))
+    {
+      Fail(ErrorKeyResolution, "Cannot find the binary token for id: " + tokenId);
+    }
+    if (!StringHelper.Ht(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
+    {
+      Fail(ErrorKeyResolution, "The key reference type is not supported: " + tokenValueType);
+    }
+    if (!StringHelper.Ht(valueType) && !valueType.Equals(tokenValueType))
+    {
+      Fail(ErrorKeyResolution, "The binary token value type is not correct, expected:" + valueType + ", but was: " + tokenValueType);
+    }
+    if (StringHelper.Ht(valueType) && StringHelper.Ht(tokenValueType))
+    {
+      Fail(ErrorKeyResolution, "The key reference type is not specified.");
+    }
+    byte[] encoded = StringHelper.E(tokenValue);
+    if ("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
+    {
+      return new CertificateManager2(7, CertificateEncoding.GetCertificateChainPem(encoded), "", "*");
+    }
+    return new CertificateManager2(encoded);
+  }
+  private void ReportRecipient(int keyIndex, string dataAlgorithm)
+  {
+    XmlNode keyInfo = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.encryptedKeyPaths.U(keyIndex).ToString()), "KeyInfo", "http://www.w3.org/2000/09/xmldsig#");
+    LogDebug("Recipient Key info:");
+    LogDebug(this.xmlParser.GetTextRange(keyInfo.line, keyInfo.column));
+    CertificateManager2 recipient = GetReferencedCertificate(keyInfo);
+    if (this.eventHandler != null)
+    {
+      string issuer = WsSecurityUtil.FindSingleNodeText(keyInfo, "X509IssuerName", "http://www.w3.org/2000/09/xmldsig#");
+      string serial = WsSecurityUtil.FindSingleNodeText(keyInfo, "X509SerialNumber", "http://www.w3.org/2000/09/xmldsig#");
+      if (recipient != null)
+      {
+        issuer = recipient.GetCommonName();
+        serial = recipient.GetSerialNumber();
+      }
+      this.eventHandler.WriteTokenEntry(issuer, serial, GetKeyIdentifier(keyInfo), dataAlgorithm);
+    }
+  }
+  private void ReportSigner(XmlNode keyInfo)
+  {
+    LogDebug("Signer Key info:");
+    LogDebug(this.xmlParser.GetTextRange(keyInfo.line, keyInfo.column));
+    CertificateManager2 signer = GetReferencedCertificate(keyInfo);
+    if (this.eventHandler != null)
+    {
+      string issuer = WsSecurityUtil.FindSingleNodeText(keyInfo, "X509IssuerName", "http://www.w3.org/2000/09/xmldsig#");
+      string serial = WsSecurityUtil.FindSingleNodeText(keyInfo, "X509SerialNumber", "http://www.w3.org/2000/09/xmldsig#");
+      byte[] subjectKeyId = SecurityProvider.EmptyBytes;
+      if (signer != null)
+      {
+        issuer = signer.GetCommonName();
+        serial = signer.GetSerialNumber();
+        subjectKeyId = signer.GetPublicBytes();
+      }
+      this.eventHandler.WriteTokenData(issuer, serial, GetKeyIdentifier(keyInfo), subjectKeyId);
+      if (GetEncryptionCert() == null)
+      {
+        SetEncryptionCert(signer);
+      }
+    }
+  }
+  private void AuthenticateUser(string user, string[] expectedPassword, string tokenPasswordType, bool[] accepted)
+  {
+    if (this.eventHandler != null)
+    {
+      this.eventHandler.WriteTokenList(user, expectedPassword, tokenPasswordType, accepted);
+    }
+  }
+  private void RaiseLog(string level, string message)
+  {
+    if (this.eventHandler != null)
+    {
+      this.eventHandler.WriteTokenPair(level, message);
+    }
+  }
+}
+}
