@@ -4,6 +4,9 @@ namespace Ixvazo
 {
     internal sealed partial class DebugOutputStream : Stream
     {
+        private string channelId;
+        private ByteStream2 session;
+        private IStreamBuffer transport;
         public DebugOutputStream(ByteStream2 target, IStreamBuffer buffer, string id, string header)
         {
             channelId = "";
@@ -14,7 +17,7 @@ namespace Ixvazo
         }
         public void WriteSingleByte(int value)
         {
-            session.WriteSingleByte(value);
+            session.WriteByte(value);
             byte[] bytes = new byte[1];
             bytes[0] = (byte)(value & 255);
             transport.WriteDatFile(channelId, bytes, 0, 1);

@@ -336,11 +336,11 @@ namespace Ixvazo
 			if (aName.Length == 0) {
 				return false;
 			}
-			if (!XmlStreamParser.w(aName[0])) {
+			if (!XmlStreamParser.IsNameStartCharacter(aName[0])) {
 				return false;
 			}
 			for (int index = 1; index < aName.Length; index++) {
-				if (!XmlStreamParser.X(aName[index])) {
+				if (!XmlStreamParser.IsNameCharacter(aName[index])) {
 					return false;
 				}
 			}
