@@ -274,6 +274,22 @@ namespace Ixvazo
 			return validator;
 		}
 		
+		protected internal EnvelopeBase ky() { return GetValidator(); }
+		
+		public int D() { return GetStandard(); }
+		
+		protected internal DelimiterSet Z() { return OpenRecordFile(); }
+		
+		public void ApplyComponentKind(int value) { SetStandard(value); }
+		
+		public void ApplyChanges(int value) { SetStandard(value); }
+		
+		public void ApplyInputSetting(string path) { ApplySchema(path); }
+		
+		public void ApplyOutputSetting(SchemaLoader2 value) { SetSchemaSet(value); }
+		
+		public void AttachStream(ByteStream2 stream) { ApplySchemaStream(stream); }
+		
 		/// <summary>
 		/// Loader settings are pushed before every load, so property changes made since the last
 		/// load are used.

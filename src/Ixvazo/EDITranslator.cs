@@ -516,7 +516,7 @@ namespace Ixvazo
 		/// 5 to types 2, 3 and 4. Other kinds keep the current type. The type is updated before the
 		/// base call, and any custom delimiters are applied after it.
 		/// </summary>
-		public override void ApplyComponentKind(int n)
+		public override void SetStandard(int n)
 		{
 			int ab = componentType;
 			
@@ -540,7 +540,7 @@ namespace Ixvazo
 			}
 			
 			ComponentType(ab);
-			base.ApplyComponentKind(n);
+			base.SetStandard(n);
 			
 			EnvelopeBase ac = ky();
 			// Kind 2 is the XML converter. It receives the meta XML headers and style settings
@@ -551,7 +551,7 @@ namespace Ixvazo
 				ad.SetInterchangeHeader(interchangeMetaXml);
 				ad.SetGroupHeader(groupMetaXml);
 				ad.SetTransactionHeader(transactionMetaXml);
-				ad.SetXmlStyle(X());
+				ad.SetXmlStyle(GetUseXmlComments());
 				ad.SetStrictMode(preserveWhitespace);
 			}
 			if(customDelimiters)
@@ -610,7 +610,7 @@ namespace Ixvazo
 				DelimiterSet n = new DelimiterSet();
 				if(componentType == 0)
 				{
-					new EdifactSyntaxHandler().WriteDefaultServiceAdvice(n);
+					new EdifactSyntaxHandler().ConfigureDelimiters(n);
 				}
 				else if(componentType == 1)
 				{
@@ -711,7 +711,7 @@ namespace Ixvazo
 				ab = CreateOutputFile((string)n);
 				PrepareTranslation();
 				ConfigureTranslation();
-				ObjectList ac = base.Q().GetResults();
+				ObjectList ac = base.GetSchemaSet().GetResults();
 				if(ac.w() == 0)
 				{
 					throw new PgpException(1005, "No schema.");
@@ -769,15 +769,15 @@ namespace Ixvazo
 			}
 		}
 		
-		public override void ApplyInputSetting(string n)
+		public override void ApplySchema(string n)
 		{
-			base.ApplyInputSetting(n);
+			base.ApplySchema(n);
 			writer.ApplyInputSetting(n);
 		}
 		
-		public override void ApplyOutputSetting(SchemaLoader2 n)
+		public override void SetSchemaSet(SchemaLoader2 n)
 		{
-			base.ApplyOutputSetting(n);
+			base.SetSchemaSet(n);
 			writer.ApplyOutputSetting(n);
 		}
 		
@@ -926,10 +926,10 @@ namespace Ixvazo
 			outputStream = n;
 		}
 		
-		public override void AttachStream(ByteStream2 n)
+		public override void ApplySchemaStream(ByteStream2 n)
 		{
-			base.AttachStream(n);
-			writer.ApplyOutputSetting(base.Q());
+			base.ApplySchemaStream(n);
+			writer.ApplyOutputSetting(base.GetSchemaSet());
 		}
 		
 		public virtual string ReservedFeature()
@@ -941,7 +941,7 @@ namespace Ixvazo
 		/// An option named without a value reads the setting; an option with a value writes it.
 		/// Names not handled here go to the base class.
 		/// </summary>
-		protected internal override string ConfigSetting(ConfigProperty n)
+		protected internal override string ApplyConfigProperty(ConfigProperty n)
 		{
 			if(n.IsNamed("Encoding"))
 			{
@@ -1027,8 +1027,8 @@ namespace Ixvazo
 			}
 			else if(n.IsNamed("XsdLoopIdentifier") || n.IsNamed("XsdRootElement") || n.IsNamed("SchemaDictionaryFile") || n.IsNamed("UseXMLComments"))
 			{
-				writer.GetOrSetProperty(n);
-				return base.ConfigSetting(n);
+				writer.ApplyConfigProperty(n);
+				return base.ApplyConfigProperty(n);
 			}
 			else if(n.IsNamed("IncludeFooters"))
 			{
@@ -1064,7 +1064,7 @@ namespace Ixvazo
 			}
 			else if(n.IsValueless() && n.IsNamed("EDIStandardVersion"))
 			{
-				return base.a();
+				return base.GetSyncLock();
 			}
 			else if(n.IsNamed("ElementDelimiter"))
 			{
@@ -1075,7 +1075,7 @@ namespace Ixvazo
 					return GetDelimiters().GetElementSeparator() + "";
 				}
 				delimiters = GetDelimiters();
-				delimiters.SetElementSeparator(B(n));
+				delimiters.SetElementSeparator(ReadSingleChar(n));
 				customDelimiters = true;
 			}
 			else if(n.IsNamed("SegmentDelimiter"))
@@ -1085,7 +1085,7 @@ namespace Ixvazo
 					return GetDelimiters().GetSegmentTerminator() + "";
 				}
 				delimiters = GetDelimiters();
-				delimiters.SetSegmentTerminator(X(n, true));
+				delimiters.SetSegmentTerminator(ReadChar(n, true));
 				customDelimiters = true;
 			}
 			else if(n.IsNamed("ComponentDelimiter"))
@@ -1095,7 +1095,7 @@ namespace Ixvazo
 					return GetDelimiters().GetSubElementSeparator() + "";
 				}
 				delimiters = GetDelimiters();
-				delimiters.SetSubElementSeparator(B(n));
+				delimiters.SetSubElementSeparator(ReadSingleChar(n));
 				customDelimiters = true;
 			}
 			else if(n.IsNamed("ReleaseChar"))
@@ -1105,7 +1105,7 @@ namespace Ixvazo
 					return GetDelimiters().GetReleaseCharacter() + "";
 				}
 				delimiters = GetDelimiters();
-				delimiters.SetReleaseCharacter(B(n));
+				delimiters.SetReleaseCharacter(ReadSingleChar(n));
 				customDelimiters = true;
 			}
 			else if(n.IsNamed("RepetitionChar"))
@@ -1115,7 +1115,7 @@ namespace Ixvazo
 					return GetDelimiters().GetRepetitionSeparator() + "";
 				}
 				delimiters = GetDelimiters();
-				delimiters.SetRepetitionSeparator(X(n, true));
+				delimiters.SetRepetitionSeparator(ReadChar(n, true));
 				customDelimiters = true;
 			}
 			else if(n.IsNamed("ExpandQualifierValues"))
@@ -1129,7 +1129,7 @@ namespace Ixvazo
 			}
 			else if(n.IsNamed("IncludeUNA") || n.IsNamed("IncludeEmptyElements"))
 			{
-				return writer.GetOrSetProperty(n);
+				return writer.ApplyConfigProperty(n);
 			}
 			else if(n.IsNamed("Namespace"))
 			{
@@ -1211,7 +1211,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				return base.ConfigSetting(n);
+				return base.ApplyConfigProperty(n);
 			}
 			return "";
 		}
@@ -1268,7 +1268,7 @@ namespace Ixvazo
 					}
 					// Called after each 10000-char chunk of stream input. The file path does not
 					// make this call.
-					qq(0);
+					WaitForTimeout(0);
 				}
 				parser.FlushPending();
 			}
@@ -1350,7 +1350,7 @@ namespace Ixvazo
 		{
 			// Uses OutputEncoding when it is non-empty, otherwise the input encoding.
 			writer.SetEncoding(outputEncoding.Length > 0?OutputEncoding():Encoding());
-			writer.w(base.m());
+			writer.SetCheckQualifiers(base.GetDelay());
 			
 			if(componentType == 0)
 			{
@@ -1367,7 +1367,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter ac = (EdiToXmlConverter)writer.ky();
 						ac.SelectFormat(1);
-						ac.D(xmlNamespace);
+						ac.SetXmlNamespace(xmlNamespace);
 						ac.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1398,7 +1398,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter ad = (EdiToXmlConverter)writer.ky();
 						ad.SelectFormat(0);
-						ad.D(xmlNamespace);
+						ad.SetXmlNamespace(xmlNamespace);
 						ad.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1429,7 +1429,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter ao = (EdiToXmlConverter)writer.ky();
 						ao.SelectFormat(7);
-						ao.D(xmlNamespace);
+						ao.SetXmlNamespace(xmlNamespace);
 						ao.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1460,7 +1460,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter ap = (EdiToXmlConverter)writer.ky();
 						ap.SelectFormat(3);
-						ap.D(xmlNamespace);
+						ap.SetXmlNamespace(xmlNamespace);
 						ap.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1491,7 +1491,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter aq = (EdiToXmlConverter)writer.ky();
 						aq.SelectFormat(4);
-						aq.D(xmlNamespace);
+						aq.SetXmlNamespace(xmlNamespace);
 						aq.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1523,7 +1523,7 @@ namespace Ixvazo
 						writer.ApplyComponentKind(2);
 						EdiToXmlConverter ar = (EdiToXmlConverter)writer.ky();
 						ar.SelectFormat(5);
-						ar.D(xmlNamespace);
+						ar.SetXmlNamespace(xmlNamespace);
 						ar.SetEmitDelimiters(outputDelimitersAttr);
 					}
 				}
@@ -1543,13 +1543,13 @@ namespace Ixvazo
 			
 			if(customDelimiters)
 			{
-				writer.P(delimiters);
+				writer.SetValidatorSeparators(delimiters);
 			}
 			writer.SetNewlineMode(revisionIndex);
 			writer.SetIncludeUnaSegment(useSchemaId);
 			writer.SetUseMemoryStream(true);
-			writer.F(0);
-			parser.MaxLevel(g());
+			writer.SetErrorLevel(0);
+			parser.MaxLevel(GetErrorLevel());
 			parser.AllowEmptySegment(allowShortIsa);
 			parser.SegmentTerminator(isaDelimiter);
 			parser.ReportDetails(crossFieldValidation);
@@ -1564,8 +1564,8 @@ namespace Ixvazo
 		{
 			parser.Reset();
 			writer.ResetState();
-			writer.Y(B());
-			writer.N(base.O());
+			writer.SetJsonPrefix(GetActiveThread());
+			writer.SetCommentsToJson(base.GetAbsoluteTimeout());
 			busy = false;
 			openState = 0;
 			loopPath.Clear();
@@ -1740,7 +1740,7 @@ namespace Ixvazo
 			
 			string ac = ApplyRenaming(n.GetValue());
 			// A rename to an empty target drops the segment from the output.
-			if(ac != null && U(ac) == 0)
+			if(ac != null && GetLength(ac) == 0)
 			{
 				return;
 			}
@@ -1750,7 +1750,7 @@ namespace Ixvazo
 			if(inputFormat == 0)
 			{
 				string ad = GetLoopPath(n.GetValue());
-				if(w(ac, n.GetValue()) == 0)
+				if(CompareOrdinal(ac, n.GetValue()) == 0)
 				{
 					writer.CreateSegment(ad, null, null, ab);
 				}
@@ -1781,7 +1781,7 @@ namespace Ixvazo
 				{
 					CompositeElement ad = n.GetField(ac);
 					string ao = ApplyRenaming(ad.a());
-					if(ao == null || U(ao) != 0)
+					if(ao == null || GetLength(ao) != 0)
 					{
 						writer.WriteField(ad, ao);
 					}
@@ -1831,7 +1831,7 @@ namespace Ixvazo
 			else
 			{
 				EdifactSyntaxHandler bd = new EdifactSyntaxHandler();
-				bd.SetValidating(ExpandQualifierValues());
+				bd.SetValidationMode(ExpandQualifierValues());
 				ao = bd.GetSegmentDefinition("UNB");
 				ap = bd.GetSegmentDefinition("UNG");
 			}
@@ -2081,7 +2081,7 @@ namespace Ixvazo
 				return;
 			}
 			string ad = ApplyRenaming(ac.GetTag());
-			if(ad != null && U(ad) == 0)
+			if(ad != null && GetLength(ad) == 0)
 			{
 				return;
 			}
@@ -2129,7 +2129,7 @@ namespace Ixvazo
 			}
 			n.Append(ab + "    </xs:sequence>\r\n");
 			n.Append(ab + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Segment\" use=\"required\"/>\r\n");
-			if(w(ad, ac.GetTag()) != 0)
+			if(CompareOrdinal(ad, ac.GetTag()) != 0)
 			{
 				n.Append(ab + "    <xs:attribute name=\"SegmentName\" type=\"xs:string\" fixed=\"" + ac.GetTag() + "\" use=\"required\"/>\r\n");
 			}
@@ -2140,7 +2140,7 @@ namespace Ixvazo
 		
 		private void WriteSimpleElementSchema(System.Text.StringBuilder n, string ab, SimpleElement ac, string[] ad)
 		{
-			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ac.GetLabel()) > 0? ac.GetLabel() : ((FieldDefinitionBase)ac).GetValue()));
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ac.GetLabel()) > 0? ac.GetLabel() : ((FieldDefinitionBase)ac).GetValue()));
 			if(ad != null && ad.Length != 0)
 			{
 				ad[0] = ao;
@@ -2169,7 +2169,7 @@ namespace Ixvazo
 		
 		private void WriteCompositeSchema(System.Text.StringBuilder n, string ab, SchemaGroup ac, string[] ad)
 		{
-			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ac.GetLabel()) > 0? ac.GetLabel() : ac.GetValue()));
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ac.GetLabel()) > 0? ac.GetLabel() : ac.GetValue()));
 			if(ad != null && ad.Length != 0)
 			{
 				ad[0] = ao;
@@ -2256,7 +2256,7 @@ namespace Ixvazo
 		
 		private string GenerateSampleXml()
 		{
-			ObjectList ar = base.Q().GetResults();
+			ObjectList ar = base.GetSchemaSet().GetResults();
 			if(ar.w() == 0)
 			{
 				throw new PgpException(1005, "No schema.");
@@ -2486,7 +2486,7 @@ namespace Ixvazo
 		
 		private void WriteSampleElement(System.Text.StringBuilder n, string ab, string ac, string ad, SimpleElement ao)
 		{
-			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ao.GetLabel()) > 0? ao.GetLabel() : ((FieldDefinitionBase)ao).GetValue()));
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ao.GetLabel()) > 0? ao.GetLabel() : ((FieldDefinitionBase)ao).GetValue()));
 			if(ap.Length <= 0)
 			{
 				return;
@@ -2496,27 +2496,27 @@ namespace Ixvazo
 			if(aq.Length > 0)
 			{
 				n.Append(ab);
-				n.Append("<" + ap + (X() == 0? " desc=\"\"" : "") + (ar? " xsi:nil=\"false\"" : "") + ">");
+				n.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + (ar? " xsi:nil=\"false\"" : "") + ">");
 				n.Append(aq);
 				n.Append("</" + ap + ">");
 			}
 			else
 			{
 				n.Append(ab);
-				n.Append("<" + ap + (X() == 0? " desc=\"\"" : "") + "/>");
+				n.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + "/>");
 			}
 			n.Append(ad);
 		}
 		
 		private void WriteSampleComposite(System.Text.StringBuilder n, string ab, string ac, string ad, SchemaGroup ao)
 		{
-			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && U(ao.GetLabel()) > 0? ao.GetLabel() : ao.GetValue()));
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ao.GetLabel()) > 0? ao.GetLabel() : ao.GetValue()));
 			if(ap.Length <= 0)
 			{
 				return;
 			}
 			n.Append(ab);
-			n.Append("<" + ap + " " + TypeAttribute("Composite") + (X() == 0? " desc=\"\"" : "") + ">");
+			n.Append("<" + ap + " " + TypeAttribute("Composite") + (GetUseXmlComments() == 0? " desc=\"\"" : "") + ">");
 			n.Append(ad);
 			for(int aq = 0; aq < ao.GetChildCount(); aq++)
 			{
@@ -2631,7 +2631,7 @@ namespace Ixvazo
 			}
 			catch(PgpException)
 			{
-				l(10, "IX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+				Report(10, "IX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
 			}
 			RaiseElementNotice(n.GetCachedValue(), ac, parser.RawText());
 			EndInterchangeOutput(n);
@@ -2658,7 +2658,7 @@ namespace Ixvazo
 			}
 			catch(PgpException)
 			{
-				l(10, "GS End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+				Report(10, "GS End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
 			}
 			RaiseGroupEnd(n.GetCachedValue(), ac, GetIncludedCount(n), parser.RawText());
 			EndGroupOutput(n);
@@ -2709,7 +2709,7 @@ namespace Ixvazo
 			}
 			catch(PgpException)
 			{
-				l(10, "TX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
+				Report(10, "TX End Control Number is missing.", n.GetPosition(), n.GetCachedValue(), "000", "8", "1", n.GetFieldCount() + 1, n.GetStartPosition(n.GetFieldCount() + 1), n.GetStartOffset(n.GetFieldCount() + 1));
 			}
 			RaiseGroupStart(n.GetCachedValue(), ac, GetIncludedCount(n), parser.RawText());
 			EndTransactionOutput(n);
@@ -2750,11 +2750,11 @@ namespace Ixvazo
 		{
 			// When the transaction set is not loaded, the host is asked for it, then the lookup is
 			// retried. The result may still be null.
-			TransactionSet2 ac = C(ab);
+			TransactionSet2 ac = FindLoop(ab);
 			if(ac == null)
 			{
-				RaiseNotice(ab, base.a());
-				ac = C(ab);
+				RaiseNotice(ab, base.GetSyncLock());
+				ac = FindLoop(ab);
 			}
 			parser.Schema(ac);
 		}
@@ -2780,13 +2780,15 @@ namespace Ixvazo
 			}
 		}
 		
-		public override void WriteSignatureCode(int n, string ab)
+		public virtual void WriteSignatureCode(int n, string ab)
 		{
 			if(eventSink != null)
 			{
 				eventSink.WriteSessionCode(n, ab);
 			}
 		}
+		
+		public override void WriteTokenCode(int n, string ab) { WriteSignatureCode(n, ab); }
 		
 		public virtual void RaiseNotice(string n, string ab)
 		{
@@ -2796,7 +2798,7 @@ namespace Ixvazo
 			}
 		}
 		
-		public override void RaiseErrorDetail(int n, string ab, int ac, string ad, string ao, string ap, string aq, int ar, int at, int av)
+		public override void OnError(int n, string ab, int ac, string ad, string ao, string ap, string aq, int ar, int at, int av)
 		{
 			if(eventSink != null)
 			{

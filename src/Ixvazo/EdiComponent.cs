@@ -144,9 +144,9 @@ namespace Ixvazo
             this.parser.SegmentTerminator(this.isaDelimiter);
         }
 
-        public override void ApplyChanges(int kind)
+        public override void SetStandard(int kind)
         {
-            base.ApplyChanges(kind);
+            base.SetStandard(kind);
             // For an envelope of kind 2, the whitespace setting is passed through as strict mode.
             // The parser is then given the current dialect so later parses use it.
             EnvelopeBase envelope = this.ky();
@@ -336,7 +336,7 @@ namespace Ixvazo
                 list = Ixvazo.EdiComponent.EmptyList;
             }
             for (int i = 0; i < list.w(); i++) {
-                ((CompositeElement)list.N(i)).a(this.useSchemaId);
+                ((CompositeElement)list.N(i)).SetUseDefaults(this.useSchemaId);
             }
             return list;
         }
@@ -440,7 +440,7 @@ namespace Ixvazo
         /// A valueless property reads the setting and any other property writes it. After a write
         /// the method returns an empty string; unknown names go to the base class.
         /// </summary>
-        protected internal override string HandleProperty(ConfigProperty property)
+        protected internal override string ApplyConfigProperty(ConfigProperty property)
         {
             if (property.IsNamed("Encoding")) {
                 if (property.IsValueless()) {
@@ -466,17 +466,17 @@ namespace Ixvazo
                 if (property.IsValueless()) {
                     return this.GetElementDelimiter().ToString() ?? "";
                 }
-                this.SetElementDelimiter(this.B(property));
+                this.SetElementDelimiter(this.ReadSingleChar(property));
             } else if (property.IsNamed("SegmentDelimiter")) {
                 if (property.IsValueless()) {
                     return this.GetSegmentDelimiter().ToString() ?? "";
                 }
-                this.SetSegmentDelimiter(this.B(property));
+                this.SetSegmentDelimiter(this.ReadSingleChar(property));
             } else if (property.IsNamed("ComponentDelimiter")) {
                 if (property.IsValueless()) {
                     return this.GetComponentDelimiter().ToString() ?? "";
                 }
-                this.SetComponentDelimiter(this.B(property));
+                this.SetComponentDelimiter(this.ReadSingleChar(property));
             } else if (property.IsNamed("ChangeDelimiterCheck")) {
                 if (property.IsValueless()) {
                     return this.changeDelimiterCheck.ToString() ?? "";
@@ -486,7 +486,7 @@ namespace Ixvazo
                 if (property.IsValueless()) {
                     return this.GetReleaseChar().ToString() ?? "";
                 }
-                this.SetReleaseChar(this.B(property));
+                this.SetReleaseChar(this.ReadSingleChar(property));
             } else {
                 // ConvertToXML and HasXPath return their result directly instead of storing
                 // anything.
@@ -535,7 +535,7 @@ namespace Ixvazo
                     if (property.IsNamed("ExtraData") && property.IsValueless()) {
                         return this.GetPendingSegments();
                     }
-                    return base.HandleProperty(property);
+                    return base.ApplyConfigProperty(property);
                 }
             }
             return "";
@@ -582,7 +582,7 @@ namespace Ixvazo
                         this.parser.FeedChar(buffer[i]);
                     }
                     // Called once after each chunk.
-                    this.qq(0);
+                    this.WaitForTimeout(0);
                 }
                 // Lets the parser emit a last segment that had no terminator before the end of
                 // input.
@@ -628,7 +628,7 @@ namespace Ixvazo
                         this.characterCount += 1L;
                         this.parser.FeedChar(buffer[i]);
                     }
-                    this.qq(0);
+                    this.WaitForTimeout(0);
                 }
                 this.parser.FlushPending();
                 if (this.IsBuildingTree()) {
@@ -643,7 +643,7 @@ namespace Ixvazo
 
         private char GetComponentDelimiter()
         {
-            return base.Z().B();
+            return base.Z().GetSubElementSeparator();
         }
 
         private void SetComponentDelimiter(char value)
@@ -653,12 +653,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().r(value);
+            base.Z().SetSubElementSeparator(value);
         }
 
         private char GetElementDelimiter()
         {
-            return base.Z().N();
+            return base.Z().GetElementSeparator();
         }
 
         private void SetElementDelimiter(char value)
@@ -666,12 +666,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().Y(value);
+            base.Z().SetElementSeparator(value);
         }
 
         private char GetSegmentDelimiter()
         {
-            return base.Z().r();
+            return base.Z().GetSegmentTerminator();
         }
 
         private void SetSegmentDelimiter(char value)
@@ -679,12 +679,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().w(value);
+            base.Z().SetSegmentTerminator(value);
         }
 
         private char GetReleaseChar()
         {
-            return base.Z().X();
+            return base.Z().GetReleaseCharacter();
         }
 
         private void SetReleaseChar(char value)
@@ -692,7 +692,7 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().H(value);
+            base.Z().SetReleaseCharacter(value);
         }
 
         /// <summary>
@@ -982,7 +982,7 @@ namespace Ixvazo
         private string ConvertToXml(string data)
         {
             EdiTranslator translator = new EdiTranslator(null, new object());
-            translator.ApplyOutputSetting(this.Q());
+            translator.ApplyOutputSetting(this.GetSchemaSet());
             translator.InputFileName(data);
             if (base.D() == 0) {
                 translator.ComponentType(1);
@@ -1244,19 +1244,19 @@ namespace Ixvazo
         /// </summary>
         public void WriteSecurityPair(EnvelopeBase envelope, string transactionSet)
         {
-            TransactionSet2 schema = base.C(transactionSet);
+            TransactionSet2 schema = base.FindLoop(transactionSet);
             if (schema == null) {
-                this.RaiseSchemaRequest(transactionSet, this.a());
-                schema = base.C(transactionSet);
+                this.RaiseSchemaRequest(transactionSet, this.GetSyncLock());
+                schema = base.FindLoop(transactionSet);
             }
             if (schema == null) {
                 string message = "Could not find schema for transaction set " + transactionSet;
-                this.ReportError(1005, message);
+                this.WriteTokenCode(1005, message);
             }
             this.parser.Schema(schema);
         }
 
-        public override void ReportError(int code, string message)
+        public override void WriteTokenCode(int code, string message)
         {
             if (this.accountWriter != null) {
                 this.accountWriter.WriteAccountCode(code, message);
@@ -1273,7 +1273,7 @@ namespace Ixvazo
         /// <summary>
         /// Position details beyond elementIndex are not forwarded to the listener.
         /// </summary>
-        public override void ReportErrorDetails(int code, string message, int segmentPosition, string segmentTag, string errorCode, string errorLevel, string componentIndex, int elementIndex, int startPosition, int startOffset)
+        public override void OnError(int code, string message, int segmentPosition, string segmentTag, string errorCode, string errorLevel, string componentIndex, int elementIndex, int startPosition, int startOffset)
         {
             if (this.accountWriter != null) {
                 this.accountWriter.WriteAccountRecord(code, message, segmentPosition, segmentTag, errorCode, errorLevel, componentIndex, elementIndex);

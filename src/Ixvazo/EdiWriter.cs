@@ -101,7 +101,7 @@ namespace Ixvazo
         /// <summary>
         /// Errors raised while closing on dispose are swallowed so disposal never throws.
         /// </summary>
-        public override void Finish(bool disposing)
+        public override void DisposeManaged(bool disposing)
         {
             try
             {
@@ -202,7 +202,7 @@ namespace Ixvazo
                 OpenOutput(); // open an output stream if necessary
                 // Without a segment delimiter, a suffix or an envelope-supplied terminator,
                 // segments could not be told apart.
-                if (D() != FormatXml && this.Z().r() == 0 && newlineMode == 0 && envelope.bo() <= 0) // no delimiter or suffix.
+                if (D() != FormatXml && this.Z().GetSegmentTerminator() == 0 && newlineMode == 0 && envelope.bo() <= 0) // no delimiter or suffix.
                 {
                     throw new PgpException(InvalidStateErrorCode, "Suffix is required when segment delimiter is empty.");
                 }
@@ -228,7 +228,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { OnError(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.E(), error.N()); }
             }
             if (error != null) { throw error; }
         }
@@ -260,7 +260,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { OnError(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.E(), error.N()); }
             }
             if (error != null) { throw error; }
         }
@@ -277,10 +277,10 @@ namespace Ixvazo
                 {
                     if (state != StateInterchange || D() != FormatHl7 || currentSegment.GetFieldCount() > 0) { CloseSegment(); }
                 }
-                transactionSchema = this.C(transactionType);
+                transactionSchema = this.FindLoop(transactionType);
                 // A missing schema is only reported, not thrown; writing continues with a null
                 // schema and segments are then built without definitions.
-                if (transactionSchema == null) { string message = "Could not find schema for transaction set " + transactionType; OnError(1005, message); }
+                if (transactionSchema == null) { string message = "Could not find schema for transaction set " + transactionType; WriteTokenCode(1005, message); }
                 // Remembers whether the transaction sits in a group or directly in an interchange,
                 // so EndTransaction can return to it.
                 previousState = state;
@@ -309,7 +309,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { OnError(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.E(), error.N()); }
             }
             if (error != null) { throw error; }
         }
@@ -446,12 +446,12 @@ namespace Ixvazo
             // Pushes a loop onto a stack of open loops
             openLoops.Add(loopId);
             // XML and JSON loop wrappers are emitted only when w returns nonzero for the loop id.
-            if (D() == FormatXml && this.w(loopId, "*") != 0) // XML
+            if (D() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
             {
                 string text = ("<" + loopId + " type=\"Loop\">");
                 WriteText(text);
             }
-            if (D() == FormatJson && this.w(loopId, "*") != 0) // JSON
+            if (D() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
             {
                 jsonWriter.WriteStartObject();
                 jsonWriter.WritePropertyWithValue(messageType, "Loop", 2);
@@ -468,12 +468,12 @@ namespace Ixvazo
             string loopId = (string)openLoops.j();
             // Removes the top entry read just above, keeping the list a stack.
             openLoops.qx(openLoops.w() - 1);
-            if (D() == FormatXml && this.w(loopId, "*") != 0) // XML
+            if (D() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
             {
                 string text = "</" + loopId + ">";
                 WriteText(text);
             }
-            if (D() == FormatJson && this.w(loopId, "*") != 0) // JSON
+            if (D() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
             {
                 jsonWriter.WriteEndArray();
                 jsonWriter.WriteEndObject();
@@ -537,14 +537,14 @@ namespace Ixvazo
             {
                 PgpException error = new PgpException(InvalidStateErrorCode, "The current EDI standard/version does not support repeatable elements."); throw error;
             }
-            if (this.Z().F() == 0)
+            if (this.Z().GetRepetitionSeparator() == 0)
             {
                 PgpException error = new PgpException(InvalidStateErrorCode, "A RepeatDelimiter must be set before starting a new document if repeated elements are used."); throw error;
             }
             // When the element was already ended, steps back to it so the repetition joins the
             // same element.
             if (elementStarted != true) { elementPosition = elementPosition - 1; }
-            currentSegment.GetField(elementPosition).bW();
+            currentSegment.GetField(elementPosition).AddRepetition();
             componentPosition = -1;
             subComponentPosition = -1;
         }
@@ -599,15 +599,15 @@ namespace Ixvazo
             }
         }
 
-        protected internal override string GetOrSetProperty(ConfigProperty property)
+        protected internal override string ApplyConfigProperty(ConfigProperty property)
         {
             // A valueless property is a read and returns the current value as text; otherwise the
             // value is set and an empty string is returned.
-            if (property.IsNamed("ElementDelimiter")) { if (property.IsValueless() == true) { return this.GetElementDelimiter().ToString() ?? ""; } else { SetElementDelimiter(this.B(property)); } }
-            else if (property.IsNamed("SegmentDelimiter")) { if (property.IsValueless() == true) { return GetSegmentDelimiter().ToString() ?? ""; } else { SetSegmentDelimiter(X(property, true)); } }
-            else if (property.IsNamed("ComponentDelimiter")) { if (property.IsValueless() == true) { return GetComponentDelimiter().ToString() ?? ""; } else { SetComponentDelimiter(this.B(property)); } }
-            else if (property.IsNamed("ReleaseChar")) { if (property.IsValueless() == true) { return GetReleaseChar().ToString() ?? ""; } else { SetReleaseChar(this.B(property)); } }
-            else if (property.IsNamed("RepetitionChar")) { if (property.IsValueless() == true) { return GetRepetitionChar().ToString() ?? ""; } else { SetRepetitionChar(this.B(property)); } }
+            if (property.IsNamed("ElementDelimiter")) { if (property.IsValueless() == true) { return this.GetElementDelimiter().ToString() ?? ""; } else { SetElementDelimiter(this.ReadSingleChar(property)); } }
+            else if (property.IsNamed("SegmentDelimiter")) { if (property.IsValueless() == true) { return GetSegmentDelimiter().ToString() ?? ""; } else { SetSegmentDelimiter(ReadChar(property, true)); } }
+            else if (property.IsNamed("ComponentDelimiter")) { if (property.IsValueless() == true) { return GetComponentDelimiter().ToString() ?? ""; } else { SetComponentDelimiter(this.ReadSingleChar(property)); } }
+            else if (property.IsNamed("ReleaseChar")) { if (property.IsValueless() == true) { return GetReleaseChar().ToString() ?? ""; } else { SetReleaseChar(this.ReadSingleChar(property)); } }
+            else if (property.IsNamed("RepetitionChar")) { if (property.IsValueless() == true) { return GetRepetitionChar().ToString() ?? ""; } else { SetRepetitionChar(this.ReadSingleChar(property)); } }
             else if (property.IsNamed("IncludeUNA")) { if (property.IsValueless() == true) { return IsAutoNewline().ToString() ?? ""; } else { SetAutoNewline(property.GetBooleanValue()); } }
             else if (property.IsNamed("EdifactSyntaxVersion")) { if (property.IsValueless() == true) { return this.GetSyntaxVersion().ToString() ?? ""; } else { SetSyntaxVersion(property.GetIntValue()); } }
             else if (property.IsNamed("SegmentSuffix")) { if (property.IsValueless() == true) { return this.GetNewlineMode().ToString() ?? ""; } else { SetNewlineMode(property.GetIntValue()); } }
@@ -619,7 +619,7 @@ namespace Ixvazo
             else if (property.IsNamed("IncludeEmptyElements")) { if (property.IsValueless() == true) { return this.IsIncludeEmptyElements().ToString() ?? ""; } else { this.SetIncludeEmptyElements(property.GetBooleanValue()); } }
             else if (property.IsNamed("ExpandQualifierValues")) { if (property.IsValueless() == true) { return IsExpandQualifierValues().ToString() ?? ""; } else { SetExpandQualifierValues(property.GetBooleanValue()); } }
             else if (property.IsNamed("UNH2ControllingAgency")) { if (property.IsValueless() == true) { return this.GetUnhAgency(); } else { this.SetUnhAgency(property.GetValue()); } }
-            else { return base.GetOrSetProperty(property); }
+            else { return base.ApplyConfigProperty(property); }
             return "";
         }
 
@@ -750,7 +750,7 @@ namespace Ixvazo
             openLoops = null;
             filePath = ""; // reset the filename in case it is reused
             outputBytes.B();
-            H(0);
+            SetElementIndex(0);
             this.ResetDocumentState();
             if (outputStream != null)
             {
@@ -758,7 +758,7 @@ namespace Ixvazo
                 outputStream = null;
             }
             // A fresh JSON writer so no loop nesting carries over.
-            jsonWriter = new JsonWriter(listener, mfx);
+            jsonWriter = new JsonWriter(listener, SyncLock);
         }
         private void ResetDocumentState()
         {
@@ -782,43 +782,43 @@ namespace Ixvazo
         /// </summary>
         protected internal char GetComponentDelimiter()
         {
-            return this.Z().B();
+            return this.Z().GetSubElementSeparator();
         }
         protected internal void SetComponentDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().r(value); }
+            if (state == StateNone) { this.Z().SetSubElementSeparator(value); }
         }
         protected internal char GetElementDelimiter()
         {
-            return this.Z().N();
+            return this.Z().GetElementSeparator();
         }
         protected internal void SetElementDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().Y(value); }
+            if (state == StateNone) { this.Z().SetElementSeparator(value); }
         }
         protected internal char GetSegmentDelimiter()
         {
-            return this.Z().r();
+            return this.Z().GetSegmentTerminator();
         }
         protected internal void SetSegmentDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().w(value); }
+            if (state == StateNone) { this.Z().SetSegmentTerminator(value); }
         }
         protected internal char GetRepetitionChar()
         {
-            return this.Z().F();
+            return this.Z().GetRepetitionSeparator();
         }
         protected internal void SetRepetitionChar(char value)
         {
-            if (state == StateNone) { this.Z().F(value); }
+            if (state == StateNone) { this.Z().SetRepetitionSeparator(value); }
         }
         protected internal char GetReleaseChar()
         {
-            return this.Z().X();
+            return this.Z().GetReleaseCharacter();
         }
         protected internal void SetReleaseChar(char value)
         {
-            if (state == StateNone) { this.Z().H(value); }
+            if (state == StateNone) { this.Z().SetReleaseCharacter(value); }
         }
         private int GetSyntaxVersion()
         {
@@ -929,7 +929,7 @@ namespace Ixvazo
                 {
                     RegisterControlSegment();
                     // Validation runs only when g returns nonzero.
-                    if (g() != 0)
+                    if (GetErrorLevel() != 0)
                     {
                         currentSegment.SetModified(this.IsFieldDatatypeValidationEnabled());
                         currentSegment.ValidateSegment(this, true);
@@ -940,7 +940,7 @@ namespace Ixvazo
                         if (newlineMode == 1) { suffix = "\r"; }
                         else if (newlineMode == 2) { suffix = "\n"; }
                         else if (newlineMode != 0) { suffix = "\r\n"; }
-                        ((EdiToXmlConverter)this.ky()).SetXmlStyle(X());
+                        ((EdiToXmlConverter)this.ky()).SetXmlStyle(GetUseXmlComments());
                         ((EdiToXmlConverter)this.ky()).WriteSegment(currentSegment, suffix, this.IsIncludeEmptyElements(), this.IsExpandQualifierValues(), text);
                     }
                     else if (D() == FormatJson) // JSON
@@ -1046,7 +1046,7 @@ namespace Ixvazo
 
             OnBytesWritten(suffix);
         }
-        public override void OnError(int code, string message)
+        public override void WriteTokenCode(int code, string message)
         {
             if (listener != null) { listener.WriteSignatureCode(code, message); }
         }
@@ -1054,7 +1054,7 @@ namespace Ixvazo
         /// Row, column and the ignored name are dropped; fieldValue goes through as the source
         /// argument.
         /// </summary>
-        public override void OnValidationError(int code, string message, int segmentNumber, string segmentTag, string ignoredName, string fieldName, string fieldValue, int position, int ignoredRow, int ignoredColumn)
+        public override void OnError(int code, string message, int segmentNumber, string segmentTag, string ignoredName, string fieldName, string fieldValue, int position, int ignoredRow, int ignoredColumn)
         {
             NotifyValidationError(code, message, segmentNumber, segmentTag, fieldName, fieldValue, position);
         }

@@ -261,6 +261,11 @@ namespace Ixvazo
 			return this.xmlNamespace;
 		}
 
+		public void SetXmlNamespace(string value)
+		{
+			this.xmlNamespace = value;
+		}
+
 		/// <summary>
 		/// Appends count copies of the character; nothing when count is 0 or less.
 		/// </summary>

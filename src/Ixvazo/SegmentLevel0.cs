@@ -11,7 +11,7 @@ namespace Ixvazo
 		public SegmentLevel0(System.Object f, System.Object n) : base(f, n)
 		{
 			// Runs after the base constructor, so level 0 replaces any level the base assigned.
-			uc(0);
+			SetStandard(0);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Ixvazo
 		public SegmentLevel3(System.Object f, System.Object n) : base(f, n)
 		{
 			// Runs after the base constructor, so level 3 replaces any level the base assigned.
-			uc(3);
+			SetStandard(3);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Ixvazo
 		public SegmentLevel4(System.Object f, System.Object n) : base(f, n)
 		{
 			// Runs after the base constructor, so level 4 replaces any level the base assigned.
-			uc(4);
+			SetStandard(4);
 		}
 	}
 }
