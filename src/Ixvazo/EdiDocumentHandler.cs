@@ -556,7 +556,7 @@ namespace Ixvazo
       for (int index = 0; index < (includeEmpty ? segment.GetFieldCount() : segment.CountTrimmedFields()); index++)
       {
         CompositeElement element = segment.GetField(index);
-        int repeats = includeEmpty ? element.GetRepetitionCount() : element.CountTrimmedRepetitions();
+        int repeats = includeEmpty ? element.GetRepeatCount() : element.CountTrimmedRepetitions();
         if (element.IsComposite())
         {
           if (repeats > 0)
@@ -613,7 +613,7 @@ namespace Ixvazo
       StringBuilder value = null;
       StringBuilder subValue = null;
 
-      element.SetEndingMode(ending);
+      element.SetUseDefaults(ending);
 
       String name = Hl7Utilities.SanitizeIdentifier(element.GetName());
       writer.WritePropertyName(name);
@@ -639,12 +639,12 @@ namespace Ixvazo
       {
         element.SelectRepetition(repetition);
       }
-      int count = includeEmpty ? element.GetComponentCount() : element.CountTrimmedComponents();
+      int count = includeEmpty ? element.GetComponentCount() : element.CountTrailingEmptyComponents();
       for (int index = 0; index < count; index++)
       {
         Component2 component = element.GetComponent(index);
 
-        component.SetEndingMode(ending);
+        component.SetUseDefaults(ending);
         String componentName = Hl7Utilities.SanitizeIdentifier(component.GetName());
         if (componentName.Length <= 0)
         {
@@ -669,7 +669,7 @@ namespace Ixvazo
           for (int subIndex = 0; subIndex < subCount; subIndex++)
           {
             Component2 subComponent = component.GetSubComponent(subIndex);
-            subComponent.SetEndingMode(this.ending);
+            subComponent.SetUseDefaults(this.ending);
             String subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetName());
             if (subName.Length <= 0)
             {
@@ -726,7 +726,7 @@ namespace Ixvazo
       }
       SimpleElement definition = (SimpleElement)element.GetDefinition();
 
-      element.SetEndingMode(ending);
+      element.SetUseDefaults(ending);
 
       String name = Hl7Utilities.SanitizeIdentifier(element.GetName());
       writer.WritePropertyName(name);

@@ -848,7 +848,7 @@ namespace Ixvazo
 				return;
 			}
 			CompositeElement element = f.GetField(0);
-			int num = element.I();
+			int num = element.GetSeparatorCode();
 			int num2 = this.GetCounter(g);
 			if (g == 2 && this.GetCounter(2) == 0)
 			{

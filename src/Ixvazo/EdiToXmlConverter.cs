@@ -567,7 +567,7 @@ namespace Ixvazo
 				LoopDefinition definition = segment.GetSchema();
 				if (definition != null && this.xmlStyle == 1)
 				{
-					this.AppendComment(definition.GetDescription(), newLine, output);
+					this.AppendComment(definition.GetQualifier(), newLine, output);
 				}
 				// When the segment code is not a valid XML name, the original name is kept in
 				// SegmentName. SegmentFromNode reads that attribute back to restore the code.
@@ -593,7 +593,7 @@ namespace Ixvazo
 				}
 				if (definition != null && this.xmlStyle == 0)
 				{
-					this.AppendDescription(definition.GetDescription(), output);
+					this.AppendDescription(definition.GetQualifier(), output);
 				}
 				output.Append('>');
 				output.Append(newLine);
@@ -604,7 +604,7 @@ namespace Ixvazo
 			for (int i = 0; i < fieldCount; i++)
 			{
 				CompositeElement field = segment.GetField(i);
-				int repetitions = allFields ? field.GetRepetitionCount() : field.CountTrimmedRepetitions();
+				int repetitions = allFields ? field.GetRepeatCount() : field.CountTrimmedRepetitions();
 				if (field.IsComposite())
 				{
 					if (repetitions > 0)
@@ -836,7 +836,7 @@ namespace Ixvazo
 		private void WriteCompositeField(System.Text.StringBuilder output, CompositeElement field, int repetition, string newLine, string[] lastName, bool allFields, bool codeValues)
 		{
 			FieldDefinitionBase definition = field.GetDefinition();
-			field.SetPreserveEmpty(this.writeEmpty);
+			field.SetUseDefaults(this.writeEmpty);
 			System.Text.StringBuilder componentText, subText;
 			string fieldName = Hl7Utilities.SanitizeIdentifier(field.GetName());
 			if (definition != null && this.xmlStyle == 1)
@@ -875,10 +875,10 @@ namespace Ixvazo
 			{
 				field.SelectRepetition(repetition);
 			}
-			for (int count = allFields ? field.GetComponentCount() : field.CountTrimmedComponents(), i = 0; i < count; i++)
+			for (int count = allFields ? field.GetComponentCount() : field.CountTrailingEmptyComponents(), i = 0; i < count; i++)
 			{
 				Component2 component = field.GetComponent(i);
-				component.SetPreserveEmpty(this.writeEmpty);
+				component.SetUseDefaults(this.writeEmpty);
 				string componentName = Hl7Utilities.SanitizeIdentifier(component.GetName());
 				// An unnamed component falls back to its position within the field. For example,
 				// component index 2 of field "N1" becomes "N1.3".
@@ -936,7 +936,7 @@ namespace Ixvazo
 					for (int j = 0; j < subCount; j++)
 					{
 						Component2 subComponent = component.GetSubComponent(j);
-						subComponent.SetPreserveEmpty(this.writeEmpty);
+						subComponent.SetUseDefaults(this.writeEmpty);
 						string subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetName());
 						if (subName.Length <= 0)
 						{
@@ -1001,7 +1001,7 @@ namespace Ixvazo
 			{
 				this.AppendComment(definition.GetNote(), newLine, output);
 			}
-			field.SetPreserveEmpty(this.writeEmpty);
+			field.SetUseDefaults(this.writeEmpty);
 			string fieldName = Hl7Utilities.SanitizeIdentifier(field.GetName());
 			output.Append("<");
 			output.Append(fieldName);

@@ -87,7 +87,7 @@ namespace Ixvazo {
 		{
 			if (definition == null)
 				return "";
-			SchemaNode e = definition.O();
+			SchemaNode e = definition.GetParent();
 			if (e != null && e.GetKind() == 2)
 				return e.GetLabel();
 			return "";
@@ -96,7 +96,7 @@ namespace Ixvazo {
 		public string GetValue()
 		{
 			if (definition != null)
-				return definition.X();
+				return definition.GetLabel();
 			return GetCachedValue();
 		}
 
@@ -145,7 +145,7 @@ namespace Ixvazo {
 			for (int i = 0; i < fields.w(); i++)
 			{
 				CompositeElement e = (CompositeElement)fields.U(i);
-				if (Hl7Utilities.EqualsIgnoreCase(tag, e.a()) || Hl7Utilities.EqualsIgnoreCase(tag, e.S()))
+				if (Hl7Utilities.EqualsIgnoreCase(tag, e.a()) || Hl7Utilities.EqualsIgnoreCase(tag, e.GetDataValue()))
 					return e;
 			}
 			return null;
@@ -172,7 +172,7 @@ namespace Ixvazo {
 			for (; len > 0; len--)
 			{
 				CompositeElement segment = GetField(len - 1);
-				if (segment != null && !segment.bX())
+				if (segment != null && !segment.IsOptionalField())
 					break;
 				if (segment != null && segment.Q() > 0)
 					break;
@@ -256,7 +256,7 @@ namespace Ixvazo {
 			int i = IndexOfTag(tag);
 			CompositeElement node = GetOrCreateField(i);
 			if (node != null)
-				node.r(j, val_);
+				node.SetComponentValueByName(j, val_);
 			else
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
 		}
@@ -265,7 +265,7 @@ namespace Ixvazo {
 		{
 			if (i < 0 || i >= GetFieldCount())
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
-			return GetField(i).a(j, k);
+			return GetField(i).GetComponentData(j, k);
 		}
 
 		public void SetComponentText(int i, int j, int k, string val_)
@@ -275,7 +275,7 @@ namespace Ixvazo {
 			{
 				if (node.O() != null && !node.ba())
 					throw Hl7Utilities.NonCompositeElementError(this.GetValue(), i);
-				node.a(j, k, val_);
+				node.SetComponentData(j, k, val_);
 			}
 			else
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
@@ -286,7 +286,7 @@ namespace Ixvazo {
 			int i = IndexOfTag(tag);
 			CompositeElement node = GetOrCreateField(i);
 			if (node != null)
-				node.D(j, k, val_);
+				node.SetComponentDataByName(j, k, val_);
 			else
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
 		}
@@ -301,8 +301,8 @@ namespace Ixvazo {
 				return startPosition;
 			i--;
 			if (fields.w() <= i)
-				return ((CompositeElement)fields.U(fields.w() - 1)).bp();
-			return ((CompositeElement)fields.U(i)).bp();
+				return ((CompositeElement)fields.U(fields.w() - 1)).GetSegmentNumber();
+			return ((CompositeElement)fields.U(i)).GetSegmentNumber();
 		}
 
 		public int GetStartOffset(int count)
@@ -311,8 +311,8 @@ namespace Ixvazo {
 				return startOffset;
 			count--;
 			if (fields.w() <= count)
-				return ((CompositeElement)fields.U(fields.w() - 1)).bR() + GetLastField().j().Length;
-			return ((CompositeElement)fields.U(count)).bR();
+				return ((CompositeElement)fields.U(fields.w() - 1)).GetFieldNumber() + GetLastField().j().Length;
+			return ((CompositeElement)fields.U(count)).GetFieldNumber();
 		}
 
 		public FieldDefinitionBase GetElementDefinition(int index)
@@ -354,7 +354,7 @@ namespace Ixvazo {
 		public void TrimLastField()
 		{
 			if (fields.w() > 0)
-				((CompositeElement)fields.U(fields.w() - 1)).bW();
+				((CompositeElement)fields.U(fields.w() - 1)).AddRepetition();
 		}
 
 		public void SerializeLastField(DelimiterSet delims)
@@ -382,7 +382,7 @@ namespace Ixvazo {
 					{
 						var comp = repeats.N(repeats.H() - 1);
 						System.Text.StringBuilder builder = new System.Text.StringBuilder();
-						comp.D(delims, true, builder);
+						comp.WriteTo(delims, true, builder);
 						comp.P(builder.ToString());
 					}
 				}
@@ -408,7 +408,7 @@ namespace Ixvazo {
 			{
 				CompositeElement e = (CompositeElement)fields.U(i);
 				if (Hl7Utilities.EqualsIgnoreCase(tag, e.X()))
-					return !e.by();
+					return !e.IsEmptyValue();
 			}
 			return false;
 		}
@@ -467,12 +467,12 @@ namespace Ixvazo {
 			for (int i = 0; i < numSegments; i++)
 			{
 				CompositeElement segment = GetField(i);
-				segment.g(this, i + 1, obs);
+				segment.ValidateRepetitions(this, i + 1, obs);
 				// The trailing-delimiter warning is raised only when flagTrailingDelims is false,
 				// and only for the last field.
 				if (!flagTrailingDelims && i + 1 == numSegments)
 				{
-					if (segment.by() && segment.bX())
+					if (segment.IsEmptyValue() && segment.IsOptionalField())
 					{
 						System.String msg = "Segment has trailing delimiter.";
 						obs.Report(14, msg, GetPosition(), GetCachedValue(), "000", "8", "6", numSegments, GetStartPosition(numSegments), GetStartOffset(numSegments));
@@ -498,7 +498,7 @@ namespace Ixvazo {
 				return;
 			var jlen = GetFieldCount();
 			for (int i = 0; i < jlen; i++)
-				GetField(i).r(schema.GetSegment(i), i + 1, this, obs);
+				GetField(i).ValidateSchemaRepetitions(schema.GetSegment(i), i + 1, this, obs);
 			var l2 = schema.GetKind();
 			if (l2 > jlen)
 			{
@@ -530,7 +530,7 @@ namespace Ixvazo {
 			definition.Validate(this, GetPosition(), GetCachedValue(), 0, startPosition, startOffset, obs);
 			var numSegments = GetFieldCount();
 			for (int i = 0; i < numSegments; i++)
-				GetField(i).K(GetPosition(), GetCachedValue(), i + 1, obs);
+				GetField(i).ApplyRepetitions(GetPosition(), GetCachedValue(), i + 1, obs);
 		}
 
 		public static void ValidateComposite(Segment3 t, ILogEntryWriter obs, SchemaGroup el, int elIndex, ComponentList reps)
@@ -705,7 +705,7 @@ namespace Ixvazo {
 			if (definition != null)
 			{
 				FieldDefinitionBase elem = definition.GetSegment(i);
-				segment.H(elem);
+				segment.SetSchema(elem);
 			}
 		}
 		private LoopDefinition definition;
