@@ -290,6 +290,20 @@ namespace Ixvazo
 		
 		public void AttachStream(ByteStream2 stream) { ApplySchemaStream(stream); }
 		
+		public void ul(string path) { ApplySchema(path); }
+		
+		public void uM(ByteStream2 stream) { ApplySchemaStream(stream); }
+		
+		public void H(int value) { SetElementIndex(value); }
+		
+		public int T() { return GetElementIndex(); }
+		
+		public void a(string schemaPath, string outputPath) { WriteReport(schemaPath, outputPath); }
+		
+		public string w(string setting) { return ApplyConfig(setting); }
+		
+		public string kk() { return GetJsonOutput(); }
+		
 		/// <summary>
 		/// Loader settings are pushed before every load, so property changes made since the last
 		/// load are used.

@@ -3,7 +3,7 @@ using System;
 namespace Ixvazo
 {
 /// <summary>
-/// Wraps the engine object XLN for format conversion, with the same listener forwarding and the
+/// Wraps the engine object X12ResettingSettings for format conversion, with the same listener forwarding and the
 /// same PgpException to CryptoException mapping.
 /// </summary>
 internal class DocumentParserWrapper : FFF, ISessionWriter, System.IDisposable
@@ -35,7 +35,7 @@ public const int NewlineCr = 1;
 public const int NewlineLf = 2;
 public const int NewlineCrlf = 3;
 
-private XLN parser;
+private X12ResettingSettings parser;
 private IPublishSender listener;
 
         public DocumentParserWrapper() : this(null, null)
@@ -47,7 +47,7 @@ public DocumentParserWrapper(IPublishSender listener) : this(listener, null)
 }
 
 /// <summary>
-/// A null owner falls back to this wrapper; a failing XLN constructor is swallowed and leaves
+/// A null owner falls back to this wrapper; a failing X12ResettingSettings constructor is swallowed and leaves
 /// parser null.
 /// </summary>
 public DocumentParserWrapper(IPublishSender listener, System.Object owner)
@@ -55,8 +55,8 @@ public DocumentParserWrapper(IPublishSender listener, System.Object owner)
                 this.listener = listener;
             try
             {
-			    this.parser = new XLN(this, (owner == null) ? this : owner);
-			    // Sets XLN through Z(false), H(0) and ka(false), the calls made by SetStrict,
+			    this.parser = new X12ResettingSettings(this, (owner == null) ? this : owner);
+			    // Sets X12ResettingSettings through Z(false), H(0) and ka(false), the calls made by SetStrict,
 			    // SetColumn and SetIndented.
 			    this.parser.Z(false);
 			    this.parser.H(0);

@@ -3,7 +3,7 @@ using System;
 namespace Ixvazo
 {
 /// <summary>
-/// Wraps the engine object XLq, passes its callbacks on to an optional IGroupSender listener and
+/// Wraps the engine object X12DefaultSettings, passes its callbacks on to an optional IGroupSender listener and
 /// turns every PgpException the wrapped calls raise into a CryptoException.
 /// </summary>
 internal class EdiParserWrapper : FFX, IAccountWriter, System.IDisposable
@@ -43,7 +43,7 @@ public const int KindTransactionFooter = 9;
 public const int KindFunctionalGroupFooter = 10;
 public const int KindInterchangeFooter = 11;
 
-private XLq parser;
+private X12DefaultSettings parser;
 private IGroupSender listener;
 
         public EdiParserWrapper() : this(null, null)
@@ -63,11 +63,11 @@ public EdiParserWrapper(IGroupSender listener, System.Object owner)
             this.listener = listener; 
             
             // Any PgpException during construction or the initial settings is swallowed, so
-            // construction never fails for that reason; if the XLq constructor is what threw,
+            // construction never fails for that reason; if the X12DefaultSettings constructor is what threw,
             // parser stays null and later calls throw NullReferenceException.
             try
             {
-			    this.parser = new XLq(this, (owner == null) ? this : owner);
+			    this.parser = new X12DefaultSettings(this, (owner == null) ? this : owner);
 			    // Sets ack scope 0, an empty sender id, format 0 and an empty delimiter set, the
 			    // same setters SetAckScope, SetSenderId, SetFormatValue and SetDelimiterSet call.
 			    this.parser.E(0);

@@ -3,7 +3,7 @@ using System;
 namespace Ixvazo
 {
 /// <summary>
-/// Wraps the engine object XLh for output files, with the same null-owner fallback and error
+/// Wraps the engine object X12FlexibleSettings for output files, with the same null-owner fallback and error
 /// mapping.
 /// </summary>
 internal class FileWriterWrapper : FFp, ISignatureWriter, System.IDisposable
@@ -28,7 +28,7 @@ public const int NewlineCr = 1;
 public const int NewlineLf = 2;
 public const int NewlineCrlf = 3;
 
-private XLh writer;
+private X12FlexibleSettings writer;
 private IPriorityWriter listener;
 
         public FileWriterWrapper() : this(null, null)
@@ -46,9 +46,9 @@ public FileWriterWrapper(IPriorityWriter listener, System.Object owner)
             {
 			    // Sets file mode 0, an empty output path and line mode 0; a failure leaves writer
 			    // null.
-			    this.writer = new XLh(this, (owner == null) ? this : owner);
-			    this.writer.T(0);
-			    this.writer.X("");
+			    this.writer = new X12FlexibleSettings(this, (owner == null) ? this : owner);
+			    this.writer.SetFileWriteMode(0);
+			    this.writer.SetFilePath("");
 			    this.writer.H(0);
 			}
 			catch (PgpException)
@@ -68,7 +68,7 @@ this.listener = listener;
 
 public int GetFileMode()
 {
-return this.writer.K();
+return this.writer.GetFileWriteMode();
 }
 
 public System.String GetFileModeName()
@@ -96,7 +96,7 @@ throw new CryptoException(ex);
 
 public void SetFileMode(int value)
 {
-try { this.writer.T(value);
+try { this.writer.SetFileWriteMode(value);
 return; }
 catch (PgpException ex)
 {
@@ -135,17 +135,17 @@ throw new CryptoException(ex);
 /// </summary>
 public byte[] GetBytes()
 {
-return this.writer.V();
+return this.writer.GetOutputBytes();
 }
 
 public System.String GetOutputText()
 {
-return this.writer.Y();
+return this.writer.GetFilePath();
 }
 
 public void SetOutputPath(System.String value)
 {
-try { this.writer.X(value);
+try { this.writer.SetFilePath(value);
 return; }
 catch (PgpException ex)
 {
@@ -241,7 +241,7 @@ throw new CryptoException(ex);
 
 public int GetNewlineCode()
 {
-return this.writer.j();
+return this.writer.GetNewlineMode();
 }
 
 public System.String GetNewlineName()
@@ -271,7 +271,7 @@ throw new CryptoException(ex);
 
 public void SetNewlineCode(int value)
 {
-try { this.writer.O(value);
+try { this.writer.SetNewlineMode(value);
 return; }
 catch (PgpException ex)
 {
@@ -334,7 +334,7 @@ public void Open()
 {
 try
 {
-this.writer.xF();
+this.writer.EndFunctionalGroup();
 }
 catch (PgpException ex)
 {
@@ -346,7 +346,7 @@ public void Commit()
 {
 try
 {
-this.writer.xC();
+this.writer.EndInterchange();
 }
 catch (PgpException ex)
 {
@@ -358,7 +358,7 @@ public void Rewind()
 {
 try
 {
-this.writer.xQ();
+this.writer.EndTransaction();
 }
 catch (PgpException ex)
 {
@@ -382,7 +382,7 @@ public void Seek()
 {
 try
 {
-this.writer.Ub();
+this.writer.EndElement();
 }
 catch (PgpException ex)
 {
@@ -394,7 +394,7 @@ public void Truncate()
 {
 try
 {
-this.writer.xw();
+this.writer.FinishSegment();
 }
 catch (PgpException ex)
 {
@@ -406,7 +406,7 @@ public void Lock()
 {
 try
 {
-this.writer.xK();
+this.writer.Flush();
 }
 catch (PgpException ex)
 {
@@ -444,7 +444,7 @@ public void Flush()
 {
 try
 {
-this.writer.Ux();
+this.writer.StartRepeatedElement();
 }
 catch (PgpException ex)
 {
@@ -459,7 +459,7 @@ public void Dispose2()
 {
 try
 {
-this.writer.xE();
+this.writer.ResetState();
 }
 catch (PgpException ex)
 {
@@ -471,7 +471,7 @@ public void ReadStream(System.IO.Stream stream)
 {
 try
 {
-this.writer.kZ((ByteStream2)stream);
+this.writer.SetOutputStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {
@@ -483,7 +483,7 @@ public void Skip()
 {
 try
 {
-this.writer.xN();
+this.writer.StartComponent();
 }
 catch (PgpException ex)
 {
@@ -495,7 +495,7 @@ public void Next()
 {
 try
 {
-this.writer.xj();
+this.writer.WriteEmptyElement();
 }
 catch (PgpException ex)
 {
@@ -507,7 +507,7 @@ public void Close()
 {
 try
 {
-this.writer.xT();
+this.writer.StartElement();
 }
 catch (PgpException ex)
 {
@@ -519,7 +519,7 @@ public void Abort()
 {
 try
 {
-this.writer.xP();
+this.writer.StartFunctionalGroup();
 }
 catch (PgpException ex)
 {
@@ -531,7 +531,7 @@ public void SetCorrelationId(System.String value)
 {
 try
 {
-this.writer.kg(value);
+this.writer.StartInterchange(value);
 }
 catch (PgpException ex)
 {
@@ -543,7 +543,7 @@ public void SetHeaderValue(System.String value)
 {
 try
 {
-this.writer.kP(value);
+this.writer.WriteSegment(value);
 }
 catch (PgpException ex)
 {
@@ -555,7 +555,7 @@ public void SetTrailerValue(System.String value)
 {
 try
 {
-this.writer.kj(value);
+this.writer.StartTransaction(value);
 }
 catch (PgpException ex)
 {
@@ -567,7 +567,7 @@ public void SetFooterValue(System.String value)
 {
 try
 {
-this.writer.kX(value);
+this.writer.WriteComponentString(value);
 }
 catch (PgpException ex)
 {
@@ -579,7 +579,7 @@ public void SetBodyValue(System.String value)
 {
 try
 {
-this.writer.km(value);
+this.writer.WriteElement(value);
 }
 catch (PgpException ex)
 {
@@ -591,7 +591,7 @@ public void SetSeparatorValue(System.String value)
 {
 try
 {
-this.writer.kQ(value);
+this.writer.WriteRawSegment(value);
 }
 catch (PgpException ex)
 {

@@ -54,7 +54,7 @@ namespace Ixvazo
 				writer = new SegmentLevel4(this, owner == null ? this : owner);
 				writer.SetFileWriteMode(0);
 				writer.SetFilePath("");
-				writer.SetIndentMode(0);
+				writer.SetElementIndex(0);
 			}
 			catch (PgpException)
 			{
@@ -186,7 +186,7 @@ namespace Ixvazo
 		public int GetIndentCode()
 		{
 			// The cast selects the ComponentBase version of GetIndentMode.
-			return ((ComponentBase)writer).GetIndentMode();
+			return ((ComponentBase)writer).GetElementIndex();
 		}
 
 		/// <exception cref="CryptoException"/>
@@ -226,7 +226,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.SetIndentMode(value);
+				writer.SetElementIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -372,7 +372,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.AddEntry(name, value);
+				writer.WriteReport(name, value);
 			}
 			catch (PgpException ex)
 			{
@@ -385,7 +385,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.ResolveEntry(name);
+				return writer.ApplyConfig(name);
 			}
 			catch (PgpException ex)
 			{
@@ -437,7 +437,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.GetSourceText();
+				return writer.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
