@@ -112,6 +112,16 @@ namespace Ixvazo
 			return GetCurrentSeparator();
 		}
 
+		public int bG()
+		{
+			return GetComponentIndex();
+		}
+
+		public void j(int index)
+		{
+			SetComponentIndex(index);
+		}
+
 		public void N(int index)
 		{
 			SetRepetitionIndex(index);

@@ -206,7 +206,7 @@ namespace Ixvazo
 
 		public string GetDelimiter()
 		{
-			return component.a();
+			return component.GetSyncLock();
 		}
 
 		public string GetSchemaName()

@@ -58,9 +58,9 @@ public DocumentParserWrapper(IPublishSender listener, System.Object owner)
 			    this.parser = new X12ResettingSettings(this, (owner == null) ? this : owner);
 			    // Sets X12ResettingSettings through Z(false), H(0) and ka(false), the calls made by SetStrict,
 			    // SetColumn and SetIndented.
-			    this.parser.Z(false);
+			    this.parser.Overwrite(false);
 			    this.parser.H(0);
-			    this.parser.ka(false);
+			    this.parser.UseSchemaId(false);
 			}
 			catch (PgpException)
 			{
@@ -79,12 +79,12 @@ this.listener = listener;
 
 public System.String GetInputPath()
 {
-return this.parser.a();
+return this.parser.InputText();
 }
 
 public void SetInputPath(System.String value)
 {
-try { this.parser.a(value);
+try { this.parser.InputText(value);
 return; }
 catch (PgpException ex)
 {
@@ -94,12 +94,12 @@ throw new CryptoException(ex);
 
 public System.String GetOutputPath()
 {
-return this.parser.H();
+return this.parser.InputFileName();
 }
 
 public void SetOutputPath(System.String value)
 {
-try { this.parser.D(value);
+try { this.parser.InputFileName(value);
 return; }
 catch (PgpException ex)
 {
@@ -109,7 +109,7 @@ throw new CryptoException(ex);
 
 public int GetDocumentFormat()
 {
-return this.parser.O();
+return this.parser.InputFormat();
 }
 
 public System.String GetDocumentFormatName()
@@ -137,7 +137,7 @@ throw new CryptoException(ex);
 
 public void SetDocumentFormat(int value)
 {
-try { this.parser.m(value);
+try { this.parser.InputFormat(value);
 return; }
 catch (PgpException ex)
 {
@@ -173,7 +173,7 @@ throw new CryptoException(ex);
 
 public System.String GetEncodingName()
 {
-return this.parser.K();
+return this.parser.OutputText();
 }
 
 /// <summary>
@@ -182,7 +182,7 @@ return this.parser.K();
 /// </summary>
 public void SetEncoding(System.String value)
 {
-try { this.parser.T(value);
+try { this.parser.OutputText(value);
 return; }
 catch (PgpException ex)
 {
@@ -192,12 +192,12 @@ throw new CryptoException(ex);
 
 public System.String GetLineEnding()
 {
-return this.parser.w();
+return this.parser.OutputFileName();
 }
 
 public void SetEncodingName(System.String value)
 {
-try { this.parser.g(value);
+try { this.parser.OutputFileName(value);
 return; }
 catch (PgpException ex)
 {
@@ -207,7 +207,7 @@ throw new CryptoException(ex);
 
 public int GetLineEndingValue()
 {
-return this.parser.U();
+return this.parser.OutputFormat();
 }
 
 /// <summary>
@@ -239,7 +239,7 @@ throw new CryptoException(ex);
 
 public void SetTokenCount(int value)
 {
-try { this.parser.X(value);
+try { this.parser.OutputFormat(value);
 return; }
 catch (PgpException ex)
 {
@@ -278,12 +278,12 @@ throw new CryptoException(ex);
 
 public bool IsStrict()
 {
-return this.parser.DD();
+return this.parser.Overwrite();
 }
 
 public void SetStrict(bool value)
 {
-try { this.parser.Z(value);
+try { this.parser.Overwrite(value);
 return; }
 catch (PgpException ex)
 {
@@ -293,12 +293,12 @@ throw new CryptoException(ex);
 
 public System.String GetRootName()
 {
-return this.parser.Dl();
+return this.parser.CurrentRenamingRule();
 }
 
 public void SetRootName(System.String value)
 {
-try { this.parser.Q(value);
+try { this.parser.SetRenamingRule(value);
 return; }
 catch (PgpException ex)
 {
@@ -308,17 +308,17 @@ throw new CryptoException(ex);
 
 public int GetDepth()
 {
-return this.parser.m();
+return this.parser.RenamingCount();
 }
 
 public int GetLineNumber()
 {
-return this.parser.Z();
+return this.parser.ClampRenamingIndex();
 }
 
 public void SetDepth(int value)
 {
-try { this.parser.O(value);
+try { this.parser.SelectRenamingIndex(value);
 return; }
 catch (PgpException ex)
 {
@@ -418,7 +418,7 @@ throw new CryptoException(ex);
 
 public int GetNewlineMode()
 {
-return this.parser.DH();
+return this.parser.RevisionIndex();
 }
 
 public System.String GetNewlineName()
@@ -448,7 +448,7 @@ throw new CryptoException(ex);
 
 public void SetNewlineMode(int value)
 {
-try { this.parser.kD(value);
+try { this.parser.RevisionIndex(value);
 return; }
 catch (PgpException ex)
 {
@@ -487,12 +487,12 @@ throw new CryptoException(ex);
 
 public bool IsIndented()
 {
-return this.parser.Da();
+return this.parser.UseSchemaId();
 }
 
 public void SetIndented(bool value)
 {
-try { this.parser.ka(value);
+try { this.parser.UseSchemaId(value);
 return; }
 catch (PgpException ex)
 {
@@ -502,7 +502,7 @@ throw new CryptoException(ex);
 
 public void LoadSchema(System.String value)
 {
-try { this.parser.kP(value);
+try { this.parser.AddRenamingRuleLine(value);
 return; }
 catch (PgpException ex)
 {
@@ -536,7 +536,7 @@ throw new CryptoException(ex);
 
 public void SetInputData(System.String value)
 {
-try { this.parser.kj(value);
+try { this.parser.GenerateSchemaFile(value);
 return; }
 catch (PgpException ex)
 {
@@ -548,7 +548,7 @@ public System.String GetTokenCount()
 {
 try
 {
-return this.parser.Dx();
+return this.parser.ReservedFeature();
 }
 catch (PgpException ex)
 {
@@ -558,7 +558,7 @@ throw new CryptoException(ex);
 
 public void SetOutputFile(System.String value)
 {
-try { this.parser.kB(value);
+try { this.parser.LoadRenamingRules(value);
 return; }
 catch (PgpException ex)
 {
@@ -594,7 +594,7 @@ public void Finish()
 {
 try
 {
-this.parser.Rv();
+this.parser.ResetDefaults();
 }
 catch (PgpException ex)
 {
@@ -606,7 +606,7 @@ public void WriteToFile(System.String path)
 {
 try
 {
-this.parser.km(path);
+this.parser.SaveRenamingRules(path);
 }
 catch (PgpException ex)
 {
@@ -620,7 +620,7 @@ try
 {
 // The cast throws InvalidCastException, unwrapped, for any Stream that is not a ByteStream2;
 // LoadFromStream and SetOutputStream do the same.
-this.parser.kX((ByteStream2)stream);
+this.parser.SetInputStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {
@@ -632,7 +632,7 @@ public void SetOutputStream(System.IO.Stream stream)
 {
 try
 {
-this.parser.kO((ByteStream2)stream);
+this.parser.SetOutputStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {
@@ -644,7 +644,7 @@ public void Flush()
 {
 try
 {
-this.parser.DJ();
+this.parser.Translate();
 }
 catch (PgpException ex)
 {

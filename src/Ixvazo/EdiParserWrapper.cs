@@ -70,10 +70,10 @@ public EdiParserWrapper(IGroupSender listener, System.Object owner)
 			    this.parser = new X12DefaultSettings(this, (owner == null) ? this : owner);
 			    // Sets ack scope 0, an empty sender id, format 0 and an empty delimiter set, the
 			    // same setters SetAckScope, SetSenderId, SetFormatValue and SetDelimiterSet call.
-			    this.parser.E(0);
-			    this.parser.K("");
+			    this.parser.SetDelimiterMode(0);
+			    this.parser.SetInputString("");
 			    this.parser.H(0);
-			    this.parser.Q("");
+			    this.parser.ValidatePath("");
 			}
 			catch (PgpException)
 			{
@@ -98,7 +98,7 @@ public EdiParserWrapper(IGroupSender listener, System.Object owner)
         /// </summary>
         public int GetAckScopeValue()
 {
-return this.parser.B();
+return this.parser.GetDelimiterMode();
 }
 
 public System.String GetAckScopeName()
@@ -129,7 +129,7 @@ catch (PgpException ex)
 
         public void SetAckScope(int value)
 {
-try { this.parser.E(value);
+try { this.parser.SetDelimiterMode(value);
 			return; }
 catch (PgpException ex)
 {
@@ -174,22 +174,22 @@ catch (PgpException ex)
 
         public System.String GetSyntaxVersion()
 {
-return this.parser.a();
+return this.parser.GetSyncLock();
 }
 
         public System.String GetStandardName()
 {
-return this.parser.E();
+return this.parser.GetPendingSegments();
 }
 
         public System.String GetControlNumber()
 {
-return this.parser.N();
+return this.parser.GetInputString();
 }
 
         public void SetSenderId(System.String value)
 {
-try { this.parser.K(value);
+try { this.parser.SetInputString(value);
 			return; }
 catch (PgpException ex)
 {
@@ -199,12 +199,12 @@ catch (PgpException ex)
 
         public System.String GetRecipientId()
 {
-return this.parser.r();
+return this.parser.GetInputData();
 }
 
         public void SetReceiverId(System.String value)
 {
-try { this.parser.P(value);
+try { this.parser.SetInputData(value);
 			return; }
 catch (PgpException ex)
 {
@@ -214,7 +214,7 @@ catch (PgpException ex)
 
         public long GetMessageLength()
 {
-return this.parser.m();
+return this.parser.GetCharacterCount();
 }
 
         public int GetFormatValue()
@@ -303,12 +303,12 @@ catch (PgpException ex)
 
         public int GetDecimalMark()
 {
-return this.parser.V();
+return this.parser.GetCurrentLevel();
 }
 
         public int GetSegmentCount()
 {
-return this.parser.Xw().Count;
+return this.parser.GetNodeList().Count;
 }
 
         /// <summary>
@@ -319,19 +319,19 @@ return this.parser.Xw().Count;
         /// </summary>
         public int GetSegmentLength(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bb();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bb();
 }
 
         public int GetSegmentFlags(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bG();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bG();
 }
 
         public void SetSegmentFlags(int index, int flags)
 {
             try
             {
-                ((CompositeElement)this.parser.Xw()[index]).j(flags);
+                ((CompositeElement)this.parser.GetNodeList()[index]).j(flags);
             }
             catch (PgpException ex)
             {
@@ -341,54 +341,54 @@ return ((CompositeElement)this.parser.Xw()[index]).bG();
 
         public System.String GetSegmentTag(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bl();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bl();
 }
 
         public System.String GetSegmentName(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bC();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bC();
 }
 
         public System.String GetElementValue(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bN();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bN();
 }
 
         public System.String GetElementText(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bv();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bv();
 }
 
         public System.String GetElementType(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bK();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bK();
 }
 
         public System.String GetElementFormat(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bS();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bS();
 }
 
         public System.String GetElementCode(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).a();
+return ((CompositeElement)this.parser.GetNodeList()[index]).a();
 }
 
         public int GetElementLength(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).E();
+return ((CompositeElement)this.parser.GetNodeList()[index]).E();
 }
 
         public int GetElementIndex(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).T();
+return ((CompositeElement)this.parser.GetNodeList()[index]).T();
 }
 
         public void SetElementValue(int index, int value)
 {
             try
             {
-                ((CompositeElement)this.parser.Xw()[index]).N(value);
+                ((CompositeElement)this.parser.GetNodeList()[index]).N(value);
             }
             catch (PgpException ex)
             {
@@ -398,27 +398,27 @@ return ((CompositeElement)this.parser.Xw()[index]).T();
 
         public System.String GetComponentValue(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bd();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bd();
 }
 
         public System.String GetComponentName(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).bI();
+return ((CompositeElement)this.parser.GetNodeList()[index]).bI();
 }
 
         public System.String GetComponentType(int index)
 {
-return ((CompositeElement)this.parser.Xw()[index]).j();
+return ((CompositeElement)this.parser.GetNodeList()[index]).j();
 }
 
         public System.String GetDelimiterSet()
 {
-return this.parser.Z();
+return this.parser.GetCurrentPath();
 }
 
         public void SetDelimiterSet(System.String value)
 {
-try { this.parser.Q(value);
+try { this.parser.ValidatePath(value);
 			return; }
 catch (PgpException ex)
 {
@@ -428,17 +428,17 @@ catch (PgpException ex)
 
         public System.String GetLastError()
 {
-return this.parser.C();
+return this.parser.GetElementName();
 }
 
         public int GetErrorCount()
 {
-return this.parser.U();
+return this.parser.GetRepetitionCount();
 }
 
         public int GetWarningCount()
 {
-return this.parser.L();
+return this.parser.GetCurrentType();
 }
 
 public System.String GetTransactionKind()
@@ -486,12 +486,12 @@ catch (PgpException ex)
 
         public System.String GetEnvelopeName()
 {
-return this.parser.j();
+return this.parser.GetCurrentValue();
 }
 
         public System.String GetRawContent()
 {
-return this.parser.D();
+return this.parser.GetElementValue();
 }
 
 public void SetHeaderPair(System.String name, System.String value)
@@ -532,7 +532,7 @@ public System.String ReadNext()
 {
 try
 {
-	return this.parser.XB();
+	return this.parser.GetDocumentXml();
 }
 catch (PgpException ex)
 {
@@ -544,7 +544,7 @@ public void Reset()
 {
 try
 {
-	this.parser.XX();
+	this.parser.ValidateCompleteness();
 }
 catch (PgpException ex)
 {
@@ -556,7 +556,7 @@ public System.String ReadRemaining()
 {
 try
 {
-	return this.parser.Xm();
+	return this.parser.ThrowNotImplemented();
 }
 catch (PgpException ex)
 {
@@ -568,7 +568,7 @@ public bool HasSegment(System.String name)
 {
 try
 {
-	return this.parser.Y(name);
+	return this.parser.PathExists(name);
 }
 catch (PgpException ex)
 {
@@ -606,7 +606,7 @@ public void Validate()
 {
 try
 {
-	this.parser.XF();
+	this.parser.ParseInput();
 }
 catch (PgpException ex)
 {
@@ -618,7 +618,7 @@ public void Close()
 {
 try
 {
-	this.parser.Xp();
+	this.parser.Reset();
 }
 catch (PgpException ex)
 {
@@ -630,7 +630,7 @@ public void WriteToStream(System.IO.Stream stream)
 {
 try
 {
-	this.parser.F((ByteStream2)stream);
+	this.parser.SetInputStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {
@@ -642,7 +642,7 @@ public bool IsValidName(System.String name)
 {
 try
 {
-	return this.parser.C(name);
+	return this.parser.HasPath(name);
 }
 catch (PgpException ex)
 {
