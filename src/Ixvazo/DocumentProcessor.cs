@@ -75,7 +75,7 @@ namespace Ixvazo
 				// Defaults set here: Overwrite off, message type 0 (EncodingAutomatic), and
 				// UseSchemaId off.
 				anclass.Overwrite(false);
-				anclass.SetMessageType(0);
+				anclass.SetElementIndex(0);
 				anclass.UseSchemaId(false);
 			}
 			catch (PgpException)
@@ -388,7 +388,7 @@ namespace Ixvazo
 
 		public int GetMode()
 		{
-			return anclass.GetMessageType();
+			return anclass.GetElementIndex();
 		}
 		
 		/// <summary>
@@ -431,7 +431,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				anclass.SetMessageType(value);
+				anclass.SetElementIndex(value);
 			}
 			catch (PgpException e)
 			{
@@ -580,7 +580,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return anclass.GetValue(Index);
+				return anclass.ApplyConfig(Index);
 			}
 			catch (PgpException e)
 			{
@@ -592,7 +592,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return anclass.ReadAll();
+				return anclass.GetJsonOutput();
 			}
 			catch (PgpException e)
 			{

@@ -236,7 +236,7 @@ namespace Ixvazo
 
 		public string GetSyntaxVersion()
 		{
-			return m_impl.a();
+			return m_impl.GetSyncLock();
 		}
 
 		public string GetDecimalMark()

@@ -63,7 +63,7 @@ namespace Ixvazo
 				// (EncodingAutomatic).
 				component.SetFileWriteMode(0);
 				component.SetFilePath("");
-				component.SetMessageType(0);
+				component.SetElementIndex(0);
 			}
 			catch (PgpException)
 			{
@@ -185,7 +185,7 @@ namespace Ixvazo
 		{
 			// Reads the type through the ComponentBase cast, while SetEncoding writes through the
 			// MessageReceiver member.
-			return ((ComponentBase) (component)).GetMessageType();
+			return ((ComponentBase) (component)).GetElementIndex();
 		}
 		
 
@@ -225,7 +225,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				component.SetMessageType(value);
+				component.SetElementIndex(value);
 			}
 			catch (PgpException e)
 			{
@@ -337,7 +337,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				component.SetValue(Filter, ParamName);
+				component.WriteReport(Filter, ParamName);
 			}
 			catch (PgpException e)
 			{
@@ -349,7 +349,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return component.GetValue(Index);
+				return component.ApplyConfig(Index);
 			}
 			catch (PgpException e)
 			{
@@ -410,7 +410,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return component.ReadAll();
+				return component.GetJsonOutput();
 			}
 			catch (PgpException e)
 			{
