@@ -4,7 +4,7 @@ namespace Ixvazo
     /// Passes data, stream or path through to the base; without a file name, "edi.dat" is used, and
     /// the no-argument form uses the X12 standard with empty data.
     /// </summary>
-    internal sealed class EdiFileWriter : SignatureInfo
+    internal sealed class EdiFileWriter : MimeDocument2
     {
         public EdiFileWriter() : base("", "X12", "edi.dat") { }
 
