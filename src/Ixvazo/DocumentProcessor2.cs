@@ -70,7 +70,7 @@ namespace Ixvazo
 			{
 				translator = new OpenLoopLevel3(this, owner == null ? this : owner);
 				translator.Overwrite(false);
-				translator.SetIndentMode(0);
+				translator.SetElementIndex(0);
 				translator.UseSchemaId(false);
 			}
 			catch (PgpException)
@@ -404,7 +404,7 @@ namespace Ixvazo
 
 		public int GetIndentMode()
 		{
-			return translator.GetIndentMode();
+			return translator.GetElementIndex();
 		}
 
 		/// <exception cref="CryptoException"/>
@@ -446,7 +446,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				translator.SetIndentMode(value);
+				translator.SetElementIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -623,7 +623,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.ResolveEntry(value);
+				return translator.ApplyConfig(value);
 			}
 			catch (PgpException ex)
 			{
@@ -636,7 +636,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.GetSourceText();
+				return translator.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
