@@ -2184,7 +2184,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.SendData(channelId, data);
+				session.SendChannelData(channelId, data);
 			}
 			catch (PgpException ex)
 			{
@@ -2220,7 +2220,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.OpenChannel(name, value);
+				session.ConnectTo(name, value);
 			}
 			catch (PgpException ex)
 			{
