@@ -311,7 +311,7 @@ if(!streamEnabled)
 ReportProgress(null,0,archiveFileName,bytesProcessed);
 }
 compressor.Write(buffer,0,read);
-this.ProcessEvents(0);
+this.WaitForTimeout(0);
 }
 input.Close();
 compressor.Close();
@@ -329,7 +329,7 @@ new FilePath(archiveFileName).Delete();
 abortRequested=false;
 }
 this.RaiseOperationEnded(0);
-this.ProcessEvents(0);
+this.WaitForTimeout(0);
 }
 catch(System.Exception ex)
 {
@@ -403,7 +403,7 @@ this.DrainInput();
 if(!abortRequested&&!skipped)
 {
 this.RaiseOperationEnded(this.entryCount);
-this.ProcessEvents(0);
+this.WaitForTimeout(0);
 }
 this.entryCount++;
 return;

@@ -445,7 +445,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.ResetManifest();
+				archive.ResetState();
 			}
 			catch (PgpException ex)
 			{
@@ -456,7 +456,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.OpenArchive();
+				archive.BeginProcessing();
 			}
 			catch (PgpException ex)
 			{

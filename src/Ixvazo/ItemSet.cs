@@ -537,7 +537,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.SaveArchive();
+				archive.ValidateEntries();
 			}
 			catch (PgpException ex)
 			{
@@ -634,7 +634,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.Open();
+				archive.BeginProcessing();
 			}
 			catch (PgpException ex)
 			{

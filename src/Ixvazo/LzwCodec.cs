@@ -548,12 +548,12 @@ namespace Ixvazo
             manifest = ToArchiveSeparators(f);
         }
 
-        protected internal override void AddEntry()
+        protected internal override void CreateEntry()
         {
-            ((ArchiveBase)this).b.Add(new JarEntry());
+            ((ArchiveBase)this).entries.Add(new JarEntry());
         }
 
-        public override void Save()
+        public override void ValidateEntries()
         {
             if (GetConfiguration())
             {
@@ -563,13 +563,13 @@ namespace Ixvazo
             var directoryEntry = -1;
             var manifestEntry = -1;
 
-            var len = ((ArchiveBase)this).b.w();
+            var len = ((ArchiveBase)this).entries.w();
 
             // Stops early once both entries are found. Names with and without a leading slash both
             // count, in any case.
             for (var i = 0; i < len && (directoryEntry == -1 || manifestEntry == -1); i++)
             {
-                string fileName = ((JarEntry)((ArchiveBase)this).b.N(i)).GetEntryName();
+                string fileName = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetEntryName();
                 if (fileName.ToUpper(System.Globalization.CultureInfo.InvariantCulture).Equals("META-INF/"))
                 {
                     directoryEntry = i;
@@ -589,54 +589,54 @@ namespace Ixvazo
             // inserted the same way.
             if (manifestEntry == -1)
             {
-                ((ArchiveBase)this).b.uv(0, new JarEntry());
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetEntryName("META-INF/MANIFEST.MF");
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetFilePath(manifest);
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetUserId(0x20);
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetUserName("");
+                ((ArchiveBase)this).entries.uv(0, new JarEntry());
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetEntryName("META-INF/MANIFEST.MF");
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetFilePath(manifest);
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserId(0x20);
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserName("");
                 manifestEntry = 0;
             }
 
             if (directoryEntry == -1)
             {
-                ((ArchiveBase)this).b.uv(0, new JarEntry());
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetEntryName("META-INF/");
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetFilePath("");
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetUserId(0x10);
-                ((JarEntry)((ArchiveBase)this).b.N(0)).SetUserName("");
+                ((ArchiveBase)this).entries.uv(0, new JarEntry());
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetEntryName("META-INF/");
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetFilePath("");
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserId(0x10);
+                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserName("");
                 // The directory insert moves the manifest down one slot, so the index follows it.
                 manifestEntry++;
             }
 
             if (!manifest.Equals(""))
             {
-                ((JarEntry)((ArchiveBase)this).b.N(manifestEntry)).SetFilePath(manifest);
+                ((JarEntry)((ArchiveBase)this).entries.N(manifestEntry)).SetFilePath(manifest);
             }
 
             writeMetaDirectory = true;
             // An entry with no source path gets the default manifest written in SaveEntry.
-            writeManifest = ((JarEntry)((ArchiveBase)this).b.N(manifestEntry)).GetFilePath().Equals("");
+            writeManifest = ((JarEntry)((ArchiveBase)this).entries.N(manifestEntry)).GetFilePath().Equals("");
 
-            base.Save();
+            base.ValidateEntries();
         }
 
-        public override void OpenArchive()
+        public override void BeginProcessing()
         {
-            base.OpenArchive();
+            base.BeginProcessing();
             // Takes the path of the first manifest entry found, or keeps the empty string when
             // none exists.
             manifest = "";
 
-            var totalEntries = ((ArchiveBase)this).b.w();
+            var totalEntries = ((ArchiveBase)this).entries.w();
 
             for (var i = 0; i < totalEntries; i++)
             {
-                var fileName = ((JarEntry)((ArchiveBase)this).b.N(i)).GetEntryName().ToUpper(
+                var fileName = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetEntryName().ToUpper(
                     System.Globalization.CultureInfo.InvariantCulture);
 
                 if (fileName.Equals("META-INF/MANIFEST.MF") || fileName.Equals("/META-INF/MANIFEST.MF"))
                 {
-                    manifest = ((JarEntry)((ArchiveBase)this).b.N(i)).GetFilePath();
+                    manifest = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetFilePath();
                     return;
                 }
             }
@@ -644,7 +644,7 @@ namespace Ixvazo
 
         protected internal override void SaveEntry(int f, IStreamOperations n)
         {
-            var fileName = ((JarEntry)((ArchiveBase)this).b.N(f)).GetEntryName().ToUpper(
+            var fileName = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetEntryName().ToUpper(
                 System.Globalization.CultureInfo.InvariantCulture);
 
             // The flags make each generated entry be written at most once per Save.
@@ -692,7 +692,7 @@ namespace Ixvazo
 
         protected internal override void ExtractEntry(int f)
         {
-            string fileName = ((JarEntry)((ArchiveBase)this).b.N(f)).GetEntryName().ToUpper(
+            string fileName = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetEntryName().ToUpper(
                 System.Globalization.CultureInfo.InvariantCulture);
 
             if (fileName.Equals("META-INF/MANIFEST.MF") || fileName.Equals("/META-INF/MANIFEST.MF"))
@@ -703,9 +703,9 @@ namespace Ixvazo
                 {
                     try
                     {
-                        var sfname = ((JarEntry)((ArchiveBase)this).b.N(f)).GetFilePath();
-                        D(sfname, manifest, ActiveArchive.C(f),
-                            ActiveArchive.S(f).GetLastModified(), f);
+                        var sfname = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetFilePath();
+                        ExtractFile(sfname, manifest, ActiveArchive.OpenEntry(f),
+                            ActiveArchive.GetEntry(f).GetLastModified(), f);
                     }
                     catch (IOException e)
                     {
@@ -718,9 +718,9 @@ namespace Ixvazo
             base.ExtractEntry(f);
         }
 
-        public override void ResetManifest()
+        public override void ResetState()
         {
-            base.ResetManifest();
+            base.ResetState();
             SetManifest("");
             ((ArchiveComponentBase)this).ParseLong("UTF-8");
         }

@@ -331,10 +331,10 @@ namespace Ixvazo
 
         public ObjectList GetEntries()
         {
-            return base.fileEntries;
+            return base.entries;
         }
 
-        protected internal override void PrepareWrite()
+        protected internal override void CompleteProcessing()
         {
 
             if (gzip || bzip2)
@@ -369,7 +369,7 @@ namespace Ixvazo
             archiveModifiedTime = 0;
         }
 
-        protected internal override void OpenArchive()
+        protected internal override void PrepareProcessing()
         {
 
             streamClosed = false;
@@ -494,7 +494,7 @@ namespace Ixvazo
 
         private void WriteEntry(int n, ByteStream2 aa)
         {
-            TarEntry ab = (TarEntry)base.fileEntries.Get(n);
+            TarEntry ab = (TarEntry)base.entries.Get(n);
 
             String ac = ab.GetFilePath();
             TarHeader ad = new TarHeader();
@@ -516,7 +516,7 @@ namespace Ixvazo
                 }
                 return;
             }
-            bool[] ae = new[] { ShouldSkipEntry(ac, n) };
+            bool[] ae = new[] { CheckSourceReadable(ac, n) };
             RaiseOperationStarting(n, ae);
             if (ae[0])
             {
@@ -677,15 +677,15 @@ namespace Ixvazo
             try
             {
                 abortRequested = false;
-                Open();
-                OpenArchive();
+                BeginProcessing();
+                PrepareProcessing();
                 operationState = 2;
                 FilePath aa = FilePath.CreateTempFile("ipwz", "tmp");
 
                 FileOutputStream ab = new FileOutputStream(aa);
                 ArchiveStream.Seek(0L);
                 byte[] ac = new byte[1024];
-                for (int ad = 0; ad < base.fileEntries.Size(); ad++)
+                for (int ad = 0; ad < base.entries.Size(); ad++)
                 {
                     long ae;
                     if (ad == Entries.Size() - 1)
@@ -699,8 +699,8 @@ namespace Ixvazo
 
                     }
 
-                    String af = ((TarEntry)base.fileEntries.Get(ad)).GetEntryName();
-                    if (MatchesPattern(af, n, false) && !MatchesPattern(af, excludedFiles, false))
+                    String af = ((TarEntry)base.entries.Get(ad)).GetEntryName();
+                    if (MatchesFilter(af, n, false) && !MatchesFilter(af, destinationPath, false))
                     {
                         ArchiveStream.SkipBytes((int)ae);
                     }
@@ -739,7 +739,7 @@ namespace Ixvazo
 
 
                 operationState = 1;
-                Open();
+                BeginProcessing();
             }
 
             catch (System.IO.IOException ai)
@@ -773,7 +773,7 @@ namespace Ixvazo
 
                 if (operationState != 1 || IsArchiveModified())
                 {
-                    Open();
+                    BeginProcessing();
                 }
                 operationState = 2;
                 ArchiveStream = new RandomAccessFile(archiveFileName, "rw");
@@ -786,7 +786,7 @@ namespace Ixvazo
                 {
                     ab.ModifiedTime = 0;
                 }
-                if (IsDirectoryPath(n))
+                if (PathExists(n))
                 {
                     ab.Size = 0L;
                 }
@@ -823,7 +823,7 @@ namespace Ixvazo
                     ReportProgress(ad, ad.Length, archiveFileName, bytesProcessed);
 
                 }
-                if (IsDirectoryPath(n))
+                if (PathExists(n))
                 {
 
                     return;
@@ -879,7 +879,7 @@ namespace Ixvazo
                 CloseStream();
 
                 operationState = 0;
-                Open();
+                BeginProcessing();
             }
             catch (System.IO.IOException al)
             {
@@ -897,7 +897,7 @@ namespace Ixvazo
             }
 
         }
-        public override void SaveArchive()
+        public override void ValidateEntries()
         {
             if (GetConfiguration())
             {
@@ -948,9 +948,9 @@ namespace Ixvazo
                     n = aa;
 
                 }
-                for (int ab = 0; ab < base.fileEntries.Size(); ab++)
+                for (int ab = 0; ab < base.entries.Size(); ab++)
                 {
-                    if (selectedFiles[ab] && !abortRequested)
+                    if (needsExtract[ab] && !abortRequested)
                     {
                         WriteEntry(ab, n);
 
@@ -1036,7 +1036,7 @@ namespace Ixvazo
 
                 }
 
-                OnAborted();
+                ResetState();
 
             }
         }
@@ -1098,9 +1098,9 @@ namespace Ixvazo
             return ab;
         }
 
-        protected internal override void AddEntry()
+        protected internal override void CreateEntry()
         {
-            base.fileEntries.Add(new TarEntry());
+            base.entries.Add(new TarEntry());
         }
 
         private void DecompressToTemp()
@@ -1155,7 +1155,7 @@ namespace Ixvazo
 
             try
             {
-                base.Reset();
+                base.ClearEntryTimes();
                 base.GetCharsetModeValue();
                 LoadArchiveBytes(n);
                 archiveFileName = "";
@@ -1270,23 +1270,23 @@ namespace Ixvazo
                 n = NextHeaderOffset(n, ab.Size);
             }
 
-            base.fileEntries.Clear();
+            base.entries.Clear();
             for (int ae = 0; ae < Entries.Size(); ae++)
             {
                 TarHeader af = (TarHeader)Entries.Get(ae);
 
-                base.fileEntries.Add(new TarEntry());
-                ((TarEntry)base.fileEntries.Get(ae)).SetLastModifiedTime(TimeConverter.FromUnixMillis(af.ModifiedTime * 1000));
-                ((TarEntry)base.fileEntries.Get(ae)).SetEntryName(ToArchiveSeparators(af.Name));
+                base.entries.Add(new TarEntry());
+                ((TarEntry)base.entries.Get(ae)).SetLastModifiedTime(TimeConverter.FromUnixMillis(af.ModifiedTime * 1000));
+                ((TarEntry)base.entries.Get(ae)).SetEntryName(ToArchiveSeparators(af.Name));
 
-                ((TarEntry)base.fileEntries.Get(ae)).SetFilePath(ToNativeSeparators(af.Name));
+                ((TarEntry)base.entries.Get(ae)).SetFilePath(ToNativeSeparators(af.Name));
 
-                ((TarEntry)base.fileEntries.Get(ae)).SetDeclaredSize(af.Size);
-                ((TarEntry)base.fileEntries.Get(ae)).SetFileLength(((TarEntry)base.fileEntries.Get(ae)).GetDeclaredSize());
-                ((TarEntry)base.fileEntries.Get(ae)).SetUserId(0);
-                ((TarEntry)base.fileEntries.Get(ae)).SetHeaderBytes(af.Mode);
-                ((TarEntry)base.fileEntries.Get(ae)).SetMagic(af.SymlinkName);
-                ((TarEntry)base.fileEntries.Get(ae)).SetLinkName(af.HardlinkName);
+                ((TarEntry)base.entries.Get(ae)).SetDeclaredSize(af.Size);
+                ((TarEntry)base.entries.Get(ae)).SetFileLength(((TarEntry)base.entries.Get(ae)).GetDeclaredSize());
+                ((TarEntry)base.entries.Get(ae)).SetUserId(0);
+                ((TarEntry)base.entries.Get(ae)).SetHeaderBytes(af.Mode);
+                ((TarEntry)base.entries.Get(ae)).SetMagic(af.SymlinkName);
+                ((TarEntry)base.entries.Get(ae)).SetLinkName(af.HardlinkName);
             }
 
         }
@@ -1422,7 +1422,7 @@ namespace Ixvazo
             return aa;
         }
 
-        public override void Open()
+        public override void BeginProcessing()
         {
             abortRequested = false;
 
@@ -1457,7 +1457,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException n)
             {
-                base.fileEntries.Clear();
+                base.entries.Clear();
 
                 base.GetCharsetModeValue();
 
@@ -1576,7 +1576,7 @@ namespace Ixvazo
 
             if (aa.IsDirectory)
             {
-                FilePath ac = new FilePath(extractPath + ((TarEntry)base.fileEntries.Get(n)).GetFilePath());
+                FilePath ac = new FilePath(baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath());
                 ac.MakeDirectories();
                 if (!ac.IsDirectory())
                 {
@@ -1602,7 +1602,7 @@ namespace Ixvazo
             {
                 ByteStream2 ab = new SegmentStream(ArchiveStream, aa.DataOffset, aa.Size);
 
-                ExtractEntryData(((TarEntry)base.fileEntries.Get(n)).GetFilePath(), ((TarEntry)base.fileEntries.Get(n)).GetEntryName(), ab, aa.ModifiedTime * 1000, n);
+                ExtractFile(((TarEntry)base.entries.Get(n)).GetFilePath(), ((TarEntry)base.entries.Get(n)).GetEntryName(), ab, aa.ModifiedTime * 1000, n);
 
             }
 

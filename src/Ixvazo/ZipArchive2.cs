@@ -97,9 +97,9 @@ return password;
 public virtual void SetPassword(string value)
 {
 password = value == null ? "" : value;
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
-((TarEntry2)base.files.ElementAt(i)).SetGroupName(password);
+((TarEntry2)base.entries.ElementAt(i)).SetGroupName(password);
 }
 }
 
@@ -208,15 +208,15 @@ ArchiveComment = comment;
 ///</summary>
 public ObjectList Entries()
 {
-return base.files;
+return base.entries;
 }
 
 ///<summary>
 ///adds an archived file object to the collection.
 ///</summary>
-protected internal override void AddEntry()
+protected internal override void CreateEntry()
 {
-base.files.Add(new ArchiveEntry());
+base.entries.Add(new ArchiveEntry());
 }
 
 private byte[] EncodePassword(string value)
@@ -263,9 +263,9 @@ return EncryptStreaming;
 public void SetAesUniqueKeys(bool value)
 {
 AesUniqueKeys = value;
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
-((TarEntry2)base.files.ElementAt(i)).SetDirectory(value);
+((TarEntry2)base.entries.ElementAt(i)).SetDirectory(value);
 }
 }
 
@@ -289,7 +289,7 @@ ThrowError(125, "Component is busy.");
 
 try
 {
-base.ReleaseArchive();
+base.ClearEntryTimes();
 this.GetCharsetModeValue();
 archiveData = data;
 archiveFileName = "";
@@ -377,24 +377,24 @@ ignoreVersion = property.GetBooleanValue();
 }
 else if (property.IsNamed("Files.CompressionLevel"))
 {
-if (property.IsValueless() && property.GetIndex() < base.files.Size())
+if (property.IsValueless() && property.GetIndex() < base.entries.Size())
 {
-return ((ArchiveEntry)base.files.ElementAt(property.GetIndex())).GetGroupId().ToString() + "";
+return ((ArchiveEntry)base.entries.ElementAt(property.GetIndex())).GetGroupId().ToString() + "";
 }
 
-((ArchiveEntry)base.files.ElementAt(property.GetIndex())).SetGroupId(property.GetIntValue());
+((ArchiveEntry)base.entries.ElementAt(property.GetIndex())).SetGroupId(property.GetIntValue());
 }
 else if (property.IsNamed("Files.Salt"))
 {
 byte[] salt;
-if (property.IsValueless() && property.GetIndex() < base.files.Size())
+if (property.IsValueless() && property.GetIndex() < base.entries.Size())
 {
-salt = ((ArchiveEntry)base.files.ElementAt(property.GetIndex())).GetPaxHeader();
+salt = ((ArchiveEntry)base.entries.ElementAt(property.GetIndex())).GetPaxHeader();
 return StringHelper.ToHexString(StringHelper.TrimToLength(8, salt));
 }
 
 byte[] newSalt = StringHelper.PadToLength(8, StringHelper.FromHexString(property.GetRawValue()));
-((ArchiveEntry)base.files.ElementAt(property.GetIndex())).SetPaxHeader(newSalt);
+((ArchiveEntry)base.entries.ElementAt(property.GetIndex())).SetPaxHeader(newSalt);
 }
 else if (property.IsNamed("UseFileModifiedByte"))
 {
@@ -461,9 +461,9 @@ SetCloseAfterCompress(property.GetBooleanValue());
 }
 else if (property.IsNamed("Files.FileHash"))
 {
-if (property.IsValueless() && property.GetIndex() < base.files.Size())
+if (property.IsValueless() && property.GetIndex() < base.entries.Size())
 {
-return ((ArchiveEntry)base.files.ElementAt(property.GetIndex())).GetChecksum();
+return ((ArchiveEntry)base.entries.ElementAt(property.GetIndex())).GetChecksum();
 }
 
 }
@@ -616,7 +616,7 @@ entry.SetLastModified(new FilePath(filePath).LastModified());
 entry.SetAttributes(attributes);
 entry.SetComment(comment);
 entry.SetDirectory(this.IsMarkedAsText());
-if (this.IsDirectoryPath(filePath) || ((attributes & 16) == 16))
+if (this.PathExists(filePath) || ((attributes & 16) == 16))
 {
 entry.SetCompressionMethod(0);
 entry.SetVersionNeeded(10);
@@ -702,15 +702,15 @@ source = new FileInputStream(filePath);
 if (source != null)
 {
 System.Security.Cryptography.HashAlgorithm hash = null;
-if (!StringHelper.IsNullOrEmpty(this.GetHashAlgorithm()))
+if (!StringHelper.IsNullOrEmpty(this.IsPlatformSecurityEnabled()))
 {
 try
 {
-hash = Ixvazo.CryptoUtilities.CreateHashAlgorithm(this.GetHashAlgorithm());
+hash = Ixvazo.CryptoUtilities.CreateHashAlgorithm(this.IsPlatformSecurityEnabled());
 }
 catch (CryptoException2)
 {
-throw new PgpException(300, "Not supported hash algorithm:" + this.GetHashAlgorithm());
+throw new PgpException(300, "Not supported hash algorithm:" + this.IsPlatformSecurityEnabled());
 }
 }
 
@@ -740,7 +740,7 @@ throw new PgpException(SecurityProvider.ProcessingError, "Error computing hash:"
 }
 
 writer.WriteStreamData(buffer, 0, read);
-Throttle(0);
+WaitForTimeout(0);
 }
 
 if (hash != null)
@@ -779,22 +779,22 @@ return entry;
 
 protected internal virtual void SaveEntry(int index, IStreamOperations writer)
 {
-bool[] skip = new bool[] {IsSkipped(((TarEntry2)base.files.Get(index)).GetFilePath(), index)};
+bool[] skip = new bool[] {CheckSourceReadable(((TarEntry2)base.entries.Get(index)).GetFilePath(), index)};
 RaiseOperationStarting(index, skip);
 if (skip[0])
 {
 return;
 }
 
-if (((TarEntry2)base.files.Get(index)).GetDataStream() == null && this.IsDirectoryPath(((TarEntry2)base.files.Get(index)).GetFilePath()))
+if (((TarEntry2)base.entries.Get(index)).GetDataStream() == null && this.PathExists(((TarEntry2)base.entries.Get(index)).GetFilePath()))
 {
-int directoryAttributes = GetAttributesFor(new FilePath(((TarEntry2)base.files.Get(index)).GetFilePath()), true);
-((TarEntry2)base.files.Get(index)).SetUserId(directoryAttributes);
+int directoryAttributes = GetAttributesFor(new FilePath(((TarEntry2)base.entries.Get(index)).GetFilePath()), true);
+((TarEntry2)base.entries.Get(index)).SetUserId(directoryAttributes);
 }
 
-int attributes = ((TarEntry2)base.files.Get(index)).GetUserId();
+int attributes = ((TarEntry2)base.entries.Get(index)).GetUserId();
 
-string entryPassword = ((TarEntry2)base.files.Get(index)).GetGroupName();
+string entryPassword = ((TarEntry2)base.entries.Get(index)).GetGroupName();
 if (entryPassword == null)
 {
 entryPassword = "";
@@ -808,14 +808,14 @@ if (entryPassword.Equals(passwordHolder[0]) == false)
 entryPassword = passwordHolder[0];
 }
 
-ZipEntry entry = WriteEntry(((TarEntry2)base.files.Get(index)).GetEntryName(), ((TarEntry2)base.files.Get(index)).GetFilePath(), attributes, ((TarEntry2)base.files.Get(index)).GetUserName(), ((TarEntry2)base.files.Get(index)).GetDataStream(), TimeConverter.ToUnixMillis(((TarEntry2)base.files.Get(index)).GetLastModifiedTime()), writer, ((TarEntry2)base.files.Get(index)).GetEntryType(), entryPassword, ((TarEntry2)base.files.ElementAt(index)).IsDirectory(), ((TarEntry2)base.files.ElementAt(index)).GetGroupId(), ((TarEntry2)base.files.ElementAt(index)).IsEnabled(), ((TarEntry2)base.files.ElementAt(index)).GetPaxHeader());
+ZipEntry entry = WriteEntry(((TarEntry2)base.entries.Get(index)).GetEntryName(), ((TarEntry2)base.entries.Get(index)).GetFilePath(), attributes, ((TarEntry2)base.entries.Get(index)).GetUserName(), ((TarEntry2)base.entries.Get(index)).GetDataStream(), TimeConverter.ToUnixMillis(((TarEntry2)base.entries.Get(index)).GetLastModifiedTime()), writer, ((TarEntry2)base.entries.Get(index)).GetEntryType(), entryPassword, ((TarEntry2)base.entries.ElementAt(index)).IsDirectory(), ((TarEntry2)base.entries.ElementAt(index)).GetGroupId(), ((TarEntry2)base.entries.ElementAt(index)).IsEnabled(), ((TarEntry2)base.entries.ElementAt(index)).GetPaxHeader());
 if (!abortRequested)
 {
-((TarEntry2)base.files.ElementAt(index)).SetStartPosition(entry.GetUncompressedSize());
-((TarEntry2)base.files.Get(index)).SetDeclaredSize(entry.GetHeaderOffset());
-((TarEntry2)base.files.Get(index)).SetFileLength(entry.GetCompressedSize());
-((TarEntry2)base.files.Get(index)).SetDecoded(true);
-((TarEntry2)base.files.Get(index)).SetChecksumBytes(entry.GetDefaultBytes());
+((TarEntry2)base.entries.ElementAt(index)).SetStartPosition(entry.GetUncompressedSize());
+((TarEntry2)base.entries.Get(index)).SetDeclaredSize(entry.GetHeaderOffset());
+((TarEntry2)base.entries.Get(index)).SetFileLength(entry.GetCompressedSize());
+((TarEntry2)base.entries.Get(index)).SetDecoded(true);
+((TarEntry2)base.entries.Get(index)).SetChecksumBytes(entry.GetDefaultBytes());
 RaiseOperationEnded(index);
 }
 
@@ -826,9 +826,9 @@ RaiseOperationEnded(index);
 ///</summary>
 public bool ContainsEntry(string name)
 {
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
-if (((TarEntry2)base.files.Get(i)).GetEntryName().Equals(name))
+if (((TarEntry2)base.entries.Get(i)).GetEntryName().Equals(name))
 {
 return true;
 }
@@ -871,7 +871,7 @@ try
 ZipArchive2 existing = new ZipArchive2(eventHandler, new object());
 
 existing.SetInheritPermissions(IsInheritPermissions());
-existing.SetPreserveModifiedTime(base.IsPreserveModifiedTime());
+existing.SetRecurseSubdirs(base.GetRecurseSubdirs());
 
 existing.SetArchiveFile(GetArchiveFile());
 
@@ -892,18 +892,18 @@ ActiveArchive = new FileZipArchive(archiveFileName, CreateCompressor(), textEnco
 existing.LoadEntries(ActiveArchive);
 }
 
-bool[] toAdd = new bool[base.files.Size()];
+bool[] toAdd = new bool[base.entries.Size()];
 bool[] toReplace = new bool[ActiveArchive.EntryCount];
 bool replacing = false;
 int addCount = 0;
 totalSize = 0;
 bytesProcessed = 0;
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
 toAdd[i] = false;
-if (!IsFiltered(i))
+if (!ShouldSkipEntry(i))
 {
-TarEntry2 entry = (TarEntry2)base.files.Get(i);
+TarEntry2 entry = (TarEntry2)base.entries.Get(i);
 
 bool add;
 if (!entry.IsDecoded() && StringHelper.IsNullOrEmpty(entry.GetFilePath()) && entry.GetDataStream() == null)
@@ -928,7 +928,7 @@ entry.SetEnabled(true);
 }
 
 add = !entry.IsEnabled();
-if (!entry.IsDecoded() && !IsSkipped(entry.GetFilePath(), i))
+if (!entry.IsDecoded() && !CheckSourceReadable(entry.GetFilePath(), i))
 {
 if (!existing.ContainsEntry(entry.GetEntryName()))
 {
@@ -1013,13 +1013,13 @@ if (new FilePath(archiveFileName).Length + totalSize > 4200000000L)
 ((FileZipArchive)ActiveArchive).SetAutoFlush(true);
 }
 
-if ((base.files.Size() + base.files.Size()) > 65534)
+if ((base.entries.Size() + base.entries.Size()) > 65534)
 {
 ((FileZipArchive)ActiveArchive).SetAutoFlush(true);
 }
 
 operationState = 2;
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
 if (toAdd[i])
 {
@@ -1027,7 +1027,7 @@ bool[] skip = new bool[1];
 RaiseOperationStarting(i, skip);
 if (!skip[0])
 {
-TarEntry2 entry = (TarEntry2)base.files.Get(i);
+TarEntry2 entry = (TarEntry2)base.entries.Get(i);
 int attributes = entry.GetUserId();
 WriteEntry(entry.GetEntryName(), entry.GetFilePath(), attributes, "", entry.GetDataStream(), TimeConverter.ToUnixMillis(entry.GetLastModifiedTime()), (FileZipArchive)ActiveArchive, entry.GetEntryType(), entry.GetGroupName(), entry.IsDirectory(), entry.GetGroupId(), entry.IsEnabled(), entry.GetPaxHeader());
 if (!abortRequested)
@@ -1059,7 +1059,7 @@ completed = true;
 operationState = 0;
 if (!abortRequested)
 {
-OpenArchive();
+BeginProcessing();
 }
 
 abortRequested = false;
@@ -1111,20 +1111,20 @@ ThrowError(122, "Delete not supported for in-memory archives.");
 
 try
 {
-OpenArchive();
+BeginProcessing();
 ActiveArchive.RefreshIfModified();
 operationState = 2;
-bool[] toDelete = new bool[base.files.Size()];
-for (int i = 0; i < base.files.Size(); i++)
+bool[] toDelete = new bool[base.entries.Size()];
+for (int i = 0; i < base.entries.Size(); i++)
 {
-toDelete[i] = ((MatchesPattern(((TarEntry2)base.files.Get(i)).GetEntryName(), filter, false)) && !MatchesPattern(((TarEntry2)base.files.Get(i)).GetEntryName(), base.excludedFiles, false));
+toDelete[i] = ((MatchesFilter(((TarEntry2)base.entries.Get(i)).GetEntryName(), filter, false)) && !MatchesFilter(((TarEntry2)base.entries.Get(i)).GetEntryName(), base.destinationPath, false));
 }
 
 ActiveArchive.DeleteEntries(toDelete, this);
 operationState = 1;
 if (!abortRequested)
 {
-OpenArchive();
+BeginProcessing();
 }
 
 abortRequested = false;
@@ -1156,33 +1156,33 @@ ThrowError(116, "Please scan the archive first before updating.");
 try
 {
 ObjectList snapshot = new ObjectList();
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
 try
 {
-snapshot.Add(((TarEntry2)base.files.ElementAt(i)).Clone());
+snapshot.Add(((TarEntry2)base.entries.ElementAt(i)).Clone());
 }
 catch (System.Exception)
 {
-snapshot.Add((TarEntry2)base.files.ElementAt(i));
+snapshot.Add((TarEntry2)base.entries.ElementAt(i));
 }
 
 }
 
-OpenArchive();
+BeginProcessing();
 ActiveArchive.RefreshIfModified();
 operationState = 2;
-bool[] toUpdate = new bool[base.files.Size()];
-for (int i = 0; i < base.files.Size(); i++)
+bool[] toUpdate = new bool[base.entries.Size()];
+for (int i = 0; i < base.entries.Size(); i++)
 {
-toUpdate[i] = ((MatchesPattern(((TarEntry2)base.files.Get(i)).GetEntryName(), filter, false)) && !MatchesPattern(((TarEntry2)base.files.Get(i)).GetEntryName(), base.excludedFiles, false));
+toUpdate[i] = ((MatchesFilter(((TarEntry2)base.entries.Get(i)).GetEntryName(), filter, false)) && !MatchesFilter(((TarEntry2)base.entries.Get(i)).GetEntryName(), base.destinationPath, false));
 }
 
 ActiveArchive.UpdateEntries(toUpdate, snapshot, this);
 operationState = 1;
 if (!abortRequested)
 {
-OpenArchive();
+BeginProcessing();
 }
 
 abortRequested = false;
@@ -1241,7 +1241,7 @@ break;
 return encoder;
 }
 
-public override void Save()
+public override void ValidateEntries()
 {
 try
 {
@@ -1284,7 +1284,7 @@ if ((totalSize > 4200000000L) || forceZip64)
 ActiveWriter.SetAutoFlush(true);
 }
 
-if ((base.files.Size()) >= 65534)
+if ((base.entries.Size()) >= 65534)
 {
 ActiveWriter.SetAutoFlush(true);
 }
@@ -1310,12 +1310,12 @@ saveState = SaveStateContinue;
 }
 else
 {
-base.ResumeOutput();
+base.PrepareEntries();
 }
 
-for (int i = 0; i < base.files.Size(); i++)
+for (int i = 0; i < base.entries.Size(); i++)
 {
-if (selectedFiles[i] && !abortRequested)
+if (needsExtract[i] && !abortRequested)
 {
 SaveEntry(i, ActiveWriter);
 }
@@ -1385,7 +1385,7 @@ catch (System.Exception)
 {
 }
 
-ResetManifest();
+ResetState();
 }
 
 }
@@ -1409,23 +1409,23 @@ return textEncoding;
 
 private void LoadEntries(ZipArchive3 archive)
 {
-base.files.Clear();
+base.entries.Clear();
 for (int i = 0; i < archive.EntryCount; i++)
 {
 ZipEntry entry = archive.GetEntry(i);
-AddEntry();
-((TarEntry2)base.files.Get(i)).SetLastModifiedTime(TimeConverter.FromUnixMillis(entry.GetLastModified()));
-((TarEntry2)base.files.Get(i)).SetEntryName(ToArchiveSeparators(entry.GetFileName()).Replace('\u00A0', 'á'));
-((TarEntry2)base.files.Get(i)).SetFilePath(ToNativeSeparators(entry.GetFileName()).Replace('\u00A0', 'á'));
-((TarEntry2)base.files.Get(i)).SetDeclaredSize(entry.GetHeaderOffset());
-((TarEntry2)base.files.Get(i)).SetFileLength(entry.GetCompressedSize());
-((TarEntry2)base.files.Get(i)).SetUserId(entry.GetAttributes());
-((TarEntry2)base.files.Get(i)).SetUserName(entry.GetComment());
-((TarEntry2)base.files.Get(i)).SetGroupName(password);
-((TarEntry2)base.files.Get(i)).SetExtendedFormat(entry.IsIncluded());
-((TarEntry2)base.files.Get(i)).SetStartPosition(entry.GetUncompressedSize());
-((TarEntry2)base.files.Get(i)).SetEntryType(entry.IsEncrypted() ? entry.GetEncryptionStrength() : 0);
-((TarEntry2)base.files.Get(i)).SetDecoded(true);
+CreateEntry();
+((TarEntry2)base.entries.Get(i)).SetLastModifiedTime(TimeConverter.FromUnixMillis(entry.GetLastModified()));
+((TarEntry2)base.entries.Get(i)).SetEntryName(ToArchiveSeparators(entry.GetFileName()).Replace('\u00A0', 'á'));
+((TarEntry2)base.entries.Get(i)).SetFilePath(ToNativeSeparators(entry.GetFileName()).Replace('\u00A0', 'á'));
+((TarEntry2)base.entries.Get(i)).SetDeclaredSize(entry.GetHeaderOffset());
+((TarEntry2)base.entries.Get(i)).SetFileLength(entry.GetCompressedSize());
+((TarEntry2)base.entries.Get(i)).SetUserId(entry.GetAttributes());
+((TarEntry2)base.entries.Get(i)).SetUserName(entry.GetComment());
+((TarEntry2)base.entries.Get(i)).SetGroupName(password);
+((TarEntry2)base.entries.Get(i)).SetExtendedFormat(entry.IsIncluded());
+((TarEntry2)base.entries.Get(i)).SetStartPosition(entry.GetUncompressedSize());
+((TarEntry2)base.entries.Get(i)).SetEntryType(entry.IsEncrypted() ? entry.GetEncryptionStrength() : 0);
+((TarEntry2)base.entries.Get(i)).SetDecoded(true);
 }
 
 ArchiveComment = archive.Comment;
@@ -1435,7 +1435,7 @@ archiveScanned = true;
 ///<summary>
 ///Scans an archive and loads the listing of its files.
 ///</summary>
-public override void OpenArchive()
+public override void BeginProcessing()
 {
 if (this.GetConfiguration())
 {
@@ -1480,16 +1480,16 @@ ActiveArchive.SuspendChanges();
 
 catch (System.Exception ex)
 {
-base.files.Clear();
+base.entries.Clear();
 this.GetCharsetModeValue();
 HandleException(ex);
 }
 
 }
 
-protected internal override void SetEntryPassword(int index)
+protected internal override void OnEntryStart(int index)
 {
-string entryPassword = ((TarEntry2)base.files.ElementAt(index)).GetGroupName();
+string entryPassword = ((TarEntry2)base.entries.ElementAt(index)).GetGroupName();
 if (entryPassword.Equals("") == false)
 {
 ActiveArchive.SetPassword(EncodePassword(entryPassword));
@@ -1497,12 +1497,12 @@ ActiveArchive.SetPassword(EncodePassword(entryPassword));
 
 }
 
-protected internal override void ResetReader()
+protected internal override void PrepareProcessing()
 {
 ActiveArchive.RefreshIfModified();
 }
 
-protected internal override void CloseReader()
+protected internal override void CompleteProcessing()
 {
 ActiveArchive.SuspendChanges();
 }
@@ -1525,11 +1525,11 @@ try
 {
 if ((ActiveArchive.GetEntry(index).GetAttributes() & 16) != 0)
 {
-if (((TarEntry2)base.files.Get(index)).GetFilePath().Length > 0)
+if (((TarEntry2)base.entries.Get(index)).GetFilePath().Length > 0)
 {
 if (writeToFile)
 {
-string directory = base.extractDirectory + ((TarEntry2)base.files.Get(index)).GetFilePath();
+string directory = base.baseDirectory + ((TarEntry2)base.entries.Get(index)).GetFilePath();
 if ((!new FilePath(directory).Exists() && !new FilePath(directory).MakeDirectories()))
 {
 ThrowError(113, "Failed to create necessary directories.");
@@ -1541,13 +1541,13 @@ ThrowError(113, "Failed to create necessary directories.");
 
 }
 
-else if (ExtractData(((TarEntry2)base.files.Get(index)).GetFilePath(), ((TarEntry2)base.files.Get(index)).GetEntryName(), ActiveArchive.OpenEntry(index), ActiveArchive.GetEntry(index).GetLastModified(), index))
+else if (ExtractFile(((TarEntry2)base.entries.Get(index)).GetFilePath(), ((TarEntry2)base.entries.Get(index)).GetEntryName(), ActiveArchive.OpenEntry(index), ActiveArchive.GetEntry(index).GetLastModified(), index))
 {
 if ((!abortRequested) && writeToFile == true)
 {
-if (!((TarEntry2)base.files.Get(index)).GetFilePath().Equals(""))
+if (!((TarEntry2)base.entries.Get(index)).GetFilePath().Equals(""))
 {
-SetFileAttributes(new FilePath(base.extractDirectory + ((TarEntry2)base.files.Get(index)).GetFilePath()), ((TarEntry2)base.files.Get(index)).GetUserId());
+SetFileAttributes(new FilePath(base.baseDirectory + ((TarEntry2)base.entries.Get(index)).GetFilePath()), ((TarEntry2)base.entries.Get(index)).GetUserId());
 }
 
 }
@@ -1572,8 +1572,8 @@ if (passwordHolder[0].Length == 0)
 throw ex;
 }
 
-((TarEntry2)base.files.ElementAt(index)).SetGroupName(passwordHolder[0]);
-SetEntryPassword(index);
+((TarEntry2)base.entries.ElementAt(index)).SetGroupName(passwordHolder[0]);
+OnEntryStart(index);
 ExtractEntry(index);
 }
 else
@@ -1597,9 +1597,9 @@ CloseWriter();
 ///<summary>
 ///Clears/resets the object.
 ///</summary>
-public override void ResetManifest()
+public override void ResetState()
 {
-base.ResetManifest();
+base.ResetState();
 
 SetPassword("");
 SetComment("");
@@ -1623,7 +1623,7 @@ public bool VerifyEntries(int index)
 bool valid = true;
 if (!archiveScanned)
 {
-OpenArchive();
+BeginProcessing();
 }
 
 try
@@ -1634,7 +1634,7 @@ for (int i = 0; i < ActiveArchive.Entries.Length; i++)
 if (index < 0 || index == i)
 {
 ZipEntry entry = ActiveArchive.Entries[i];
-SetEntryPassword(i);
+OnEntryStart(i);
 if (entry.IsIncluded())
 {
 ByteStream2 stream = null;
@@ -1694,7 +1694,7 @@ public void RequestPassword(int index, string[] passwordHolder)
 {
 if (eventHandler != null && eventHandler is IArchiveReader)
 {
-((IArchiveReader)eventHandler).OnPasswordPrompt(index, passwordHolder);
+((IArchiveReader)eventHandler).ReadSpanNames(index, passwordHolder);
 }
 
 }

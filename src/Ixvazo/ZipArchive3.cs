@@ -759,7 +759,7 @@ namespace Ixvazo
                     {
                         return;
                     }
-                    archive.ProcessEvents(0);
+                    archive.WaitForTimeout(0);
                 }
                 int chunk = (remaining > 2000) || (remaining <= -1L) ? 2000 : (int)remaining;
                 read = input.Read(copyBuffer, 0, chunk);
