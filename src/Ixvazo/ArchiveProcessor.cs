@@ -13,10 +13,10 @@ namespace Ixvazo
 		private bool opened;
 		private bool mergeExtractedData;
 		private ByteStream2 inputStream;
-		private ArchiveReader reader;
+		private BZip2InputStream reader;
 
 		/// <summary>
-		/// Block size handed to LzMatchFinder; Reset restores this default of 9.
+		/// Block size handed to Bzip2DeflateStream; Reset restores this default of 9.
 		/// </summary>
 		private int blockSize = 9;
 		private string archivePath = "";
@@ -190,7 +190,7 @@ namespace Ixvazo
 				// surface.
 				if (reader != null)
 				{
-					reader.ou();
+					reader.Close();
 				}
 			}
 			catch (Exception)
@@ -218,7 +218,7 @@ namespace Ixvazo
 			operationState = 1;
 			if (reader != null)
 			{
-				reader.ou();
+				reader.Close();
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					reader.ou();
+					reader.Close();
 					// The finally block still clears the reader, even when ou throws and is
 					// rewrapped.
 					return;
@@ -273,7 +273,7 @@ namespace Ixvazo
 			{
 				return false;
 			}
-			return reader.S();
+			return reader.HasMoreData();
 		}
 
 		public void GetDelay()
@@ -295,7 +295,7 @@ namespace Ixvazo
 					EnsureReader();
 					if (IsReady())
 					{
-						reader.N();
+						reader.ReadStreamHeader();
 					}
 					opened = true;
 				}
@@ -307,7 +307,7 @@ namespace Ixvazo
 						// component opened from a file is closed.
 						if (archiveStream == null)
 						{
-							reader.ou();
+							reader.Close();
 						}
 						reader = null;
 					}
@@ -326,7 +326,7 @@ namespace Ixvazo
 			bytesProcessed = 0L;
 			ByteStream2 lF = inputStream;
 			ByteStream2 lF2 = outputStream;
-			LzMatchFinder lF3 = null;
+			Bzip2DeflateStream lF3 = null;
 
 			try
 			{
@@ -353,7 +353,7 @@ namespace Ixvazo
 					// events through the chunk sink.
 					lF2 = archiveFileName.Equals("") ? null : new FileOutputStream(archiveFileName, f);
 				}
-				lF3 = new LzMatchFinder(lF2, blockSize, streamEnabled ? this : null);
+				lF3 = new Bzip2DeflateStream(lF2, blockSize, streamEnabled ? this : null);
 				byte[] arrayOfByte = new byte[BufferSize2];
 				int num;
 				// An abort stops the loop at the next buffer boundary. Bytes already handed to the
@@ -365,11 +365,11 @@ namespace Ixvazo
 					{
 						ReportProgress(null, 0, archiveFileName, bytesProcessed);
 					}
-					lF3.H(arrayOfByte, 0, num);
+					lF3.Write(arrayOfByte, 0, num);
 					WaitForTimeout(0);
 				}
 				lF.ou();
-				lF3.B();
+				lF3.Close();
 				// A caller-supplied output stream is closed only when CloseStreamAfterCompress is
 				// set.
 				if (outputStream == null || closeStreamAfterCompress)
@@ -403,7 +403,7 @@ namespace Ixvazo
 					}
 					if (lF3 != null)
 					{
-						lF3.B();
+						lF3.Close();
 					}
 				}
 				catch (Exception)
@@ -433,10 +433,10 @@ namespace Ixvazo
 			{
 				bytesProcessed = 0L;
 				EnsureReader();
-				totalSize = reader.r();
+				totalSize = reader.GetTotalLength();
 				if (IsReady())
 				{
-					reader.r(false);
+					reader.BeginStream(false);
 				}
 				operationState = 3;
 				bool[] arrayOfBoolean;
@@ -478,7 +478,7 @@ namespace Ixvazo
 				{
 					if (reader != null)
 					{
-						reader.ou();
+						reader.Close();
 					}
 					reader = null;
 				}
@@ -531,7 +531,7 @@ namespace Ixvazo
 			if (reader != null)
 			{
 				// Reads and discards single bytes until ou-style end, where os returns -1.
-				while (reader.os() != -1)
+				while (reader.ReadByte() != -1)
 				{
 				}
 			}
@@ -545,13 +545,13 @@ namespace Ixvazo
 				{
 					if (archiveStream != null)
 					{
-						reader = new ArchiveReader(archiveStream);
-						reader.K(closeStreamAfterExtract);
+						reader = new BZip2InputStream(archiveStream);
+						reader.SetCloseSource(closeStreamAfterExtract);
 					}
 					else if (!archiveFileName.Length.Equals(0))
 					{
 						FilePath lF = new FilePath(archiveFileName);
-						reader = new ArchiveReader(new FileInputStream(archiveFileName), lF.v);
+						reader = new BZip2InputStream(new FileInputStream(archiveFileName), lF.v);
 					}
 				}
 				catch (System.IO.IOException f)
@@ -560,7 +560,7 @@ namespace Ixvazo
 					{
 						if (reader != null)
 						{
-							reader.ou();
+							reader.Close();
 						}
 					}
 					catch (Exception)

@@ -32,30 +32,30 @@ sealed class BZip2Coder:CoderBase{
 	}
 
 	private void Compress(IReadableStream b, IWritableStream c){
-		LzMatchFinder localFDD=new LzMatchFinder(c.OpenWriteStream(), this.blockSize, (IChunkSink)null);
+		Bzip2DeflateStream localFDD=new Bzip2DeflateStream(c.OpenWriteStream(), this.blockSize, (IChunkSink)null);
 		try{
 			byte[] arrayOfByte=new byte[BufferSize];
 			int i;
 			while ((i=b.Read(arrayOfByte, 0, BufferSize)) > 0) {
-				localFDD.H(arrayOfByte, 0, i);
+				localFDD.Write(arrayOfByte, 0, i);
 			}
 		}finally{
 			// Closed in finally so the final block is written even if reading fails.
-			localFDD.B();
+			localFDD.Close();
 		}
 	}
 	private void Decompress(IReadableStream b, IWritableStream c) {
-		ArchiveReader localFDA=new ArchiveReader(b.OpenReadStream());
+		BZip2InputStream localFDA=new BZip2InputStream(b.OpenReadStream());
 		try {
-			localFDA.E();
+			localFDA.StartWithHeader();
 			byte[] arrayOfByte=new byte[BufferSize];
 			int i;
-			while ((i=localFDA.bv(arrayOfByte, 0, arrayOfByte.Length)) > 0) {
+			while ((i=localFDA.Read(arrayOfByte, 0, arrayOfByte.Length)) > 0) {
 				c.Write(arrayOfByte, 0, i);
 			}
 		}finally{
 			// The reader is released even when decoding throws.
-			localFDA.ou();
+			localFDA.Close();
 		}
 	}
 }

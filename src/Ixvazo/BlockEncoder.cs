@@ -2,12 +2,12 @@ using System;
 
 namespace Ixvazo {
 	/// <summary>
-	/// Feeds input bytes to an LZ match finder and forwards each produced chunk to the registered
+	/// Feeds input bytes to a bzip2 compressor and forwards each produced chunk to the registered
 	/// sink. Encode always returns 0, because output goes through WriteChunk rather than the output
 	/// array.
 	/// </summary>
 	internal sealed class BlockEncoder : EncoderBase, IChunkCopier, IChunkSink {
-		private LzMatchFinder matchFinder;
+		private Bzip2DeflateStream matchFinder;
 		private IChunkSink sink;
 		private int blockSize = 16;
 		public BlockEncoder (int blockSize) {
@@ -24,22 +24,22 @@ namespace Ixvazo {
 				case 3:
 					if (state == 0) {
 						state = 3;
-						// The match finder is created lazily on the first call. A non-positive
+						// The compressor is created lazily on the first call. A non-positive
 						// length falls back to a 4096 buffer.
-						matchFinder = new LzMatchFinder (null, blockSize, this, length > 0 ? length : 4096);
+						matchFinder = new Bzip2DeflateStream (null, blockSize, this, length > 0 ? length : 4096);
 					}
 					if (!IsInputConsumed()) {
 						int value;
 						while ((value = ReadByte()) != -1) {
-							matchFinder.w (value);
+							matchFinder.WriteByte (value);
 						}
 					}
 					break;
 				case 1:
 					if (matchFinder == null) {
-						matchFinder = new LzMatchFinder (null, blockSize, this, length);
+						matchFinder = new Bzip2DeflateStream (null, blockSize, this, length);
 					}
-					matchFinder.B ();
+					matchFinder.Close ();
 					state = 2;
 					break;
 				}

@@ -1,0 +1,66 @@
+namespace Ixvazo
+{
+	using System.Collections.Generic;
+
+	/// <summary>
+	/// Base of the typed lists of a folder's coder graph (coders, bindings, streams); each subclass
+	/// adds a typed getter over <see cref="l"/>.
+	/// </summary>
+	internal abstract class IListSink
+	{
+		protected internal Items l = new Items();
+
+		internal sealed class Items : List<object>
+		{
+			public object U(int index)
+			{
+				return this[index];
+			}
+		}
+
+		public int a()
+		{
+			return l.Count;
+		}
+
+		public void H()
+		{
+			l.Clear();
+		}
+
+		public void H(object item)
+		{
+			l.Add(item);
+		}
+
+		/// <summary>Replaces the item at index; the slot must exist (see D).</summary>
+		public void H(int index, object item)
+		{
+			l[index] = item;
+		}
+
+		/// <summary>Appends every item of the other list.</summary>
+		public void a(IListSink other)
+		{
+			l.AddRange(other.l);
+		}
+
+		/// <summary>Sets the count to size, padding with empty slots or cutting off the tail.</summary>
+		public void D(int size)
+		{
+			if (size < l.Count)
+			{
+				l.RemoveRange(size, l.Count - size);
+			}
+			while (l.Count < size)
+			{
+				l.Add(null);
+			}
+		}
+
+		public void F(object item, int index)
+		{
+			l.Insert(index, item);
+		}
+	}
+}
