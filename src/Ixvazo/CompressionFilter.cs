@@ -15,6 +15,7 @@ namespace Ixvazo {
 		private MemoryOutputStream memoryOutput;
 		private ByteStream2 compressStream;
 		private DecodingStream2 decodeStream;
+		private InputBuffer luf;
 		private bool capturing;
 		private StreamDecoder headerDecoder;
 		private bool rawMode;
@@ -181,7 +182,7 @@ namespace Ixvazo {
 					if (headerDecoder.IsComplete ()) {
 						// Only the tail after consumed belongs to the compressed body, so it
 						// starts at that offset.
-						luf.a (pendingInput, consumed, pendingInput.Length);
+						luf.AppendRange (pendingInput, consumed, pendingInput.Length);
 						pendingInput = null;
 					} else {
 						pendingInput = null;
@@ -189,13 +190,13 @@ namespace Ixvazo {
 					}
 				}
 				if (pendingInput != null && pendingInput.Length != 0) {
-					luf.a (pendingInput);
+					luf.Append (pendingInput);
 					pendingInput = null;
 				}
 				if (decodeStream == null) {
 					decodeStream = CreateDecoder (luf);
 					decodeStream.I (true);
-					decodeStream.K (true);
+					decodeStream.SetCloseBaseStream (true);
 				}
 				// A fresh 1 MiB buffer is allocated on every call. EmitDecompressed copies out of
 				// it, so it is never handed on directly.
@@ -207,7 +208,7 @@ namespace Ixvazo {
 					}
 					EmitDecompressed (chunk, 0, count);
 				}
-				luf.H ();
+				luf.Commit ();
 			} catch (System.IO.IOException exception) {
 				throw new PgpException ((System.Exception) exception);
 			}
@@ -245,7 +246,7 @@ namespace Ixvazo {
 			}
 			if (luf != null) {
 				try {
-					luf.F ();
+					luf.Close ();
 				} catch (System.IO.IOException) {
 				}
 				luf = null;
@@ -269,7 +270,7 @@ namespace Ixvazo {
 					capturedOutput.O (data);
 				}
 				if (bufferWriter != null) {
-					bufferWriter.bu (data);
+					bufferWriter.WriteBytes (data);
 				}
 			}
 		}
@@ -287,14 +288,14 @@ namespace Ixvazo {
 					capturedOutput.O (copy);
 				}
 				if (bufferWriter != null) {
-					bufferWriter.bA (copy);
+					bufferWriter.AppendBytes (copy);
 				}
 			}
 		}
 
 		public override void WriteTokenCode (int code, string text) {
 			if (bufferWriter != null) {
-				bufferWriter.sn (code, text);
+				bufferWriter.WriteMessage (code, text);
 			}
 		}
 

@@ -207,7 +207,7 @@ namespace Ixvazo
             {
             }
 
-            return gzipInput != null && !gzipInput.w() && gzipInput.HasMoreData();
+            return gzipInput != null && !gzipInput.IsClosed() && gzipInput.HasMoreData();
         }
 
         protected internal override string ApplyConfigProperty(ConfigProperty property)
@@ -462,7 +462,7 @@ namespace Ixvazo
                     }
 
                     gzipOut.Write(s, 0, read);
-                    qq(0);
+                    WaitForTimeout(0);
                 }
 
                 @in.ou();
@@ -488,7 +488,7 @@ namespace Ixvazo
                 operationState = 1;
 
                 RaiseOperationEnded(0);
-                qq(0);
+                WaitForTimeout(0);
             }
             catch (Exception e)
             {
@@ -702,11 +702,11 @@ namespace Ixvazo
                 // unverified and fileIndex does not advance.
                 if (!abortRequested)
                 {
-                    gzipInput.VerifyChecksum();
+                    gzipInput.OnStreamEnd();
                     gzipInput.Reset();
 
                     RaiseOperationEnded(fileIndex++);
-                    qq(0);
+                    WaitForTimeout(0);
                 }
 
                 operationState = 1;
@@ -743,8 +743,8 @@ namespace Ixvazo
             var s = new byte[ArchiveComponentBase.BufferSize2];
             while (aIn.bv(s, 0, s.Length) > 0 && !abortRequested)
             {
-                bytesProcessed = ((GZipDecodingStream)aIn).Wz();
-                qq(0);
+                bytesProcessed = ((GZipDecodingStream)aIn).NextCount();
+                WaitForTimeout(0);
             }
         }
 
@@ -1115,7 +1115,7 @@ namespace Ixvazo
                     }
 
                     gzipOut.Write(s, 0, read);
-                    qq(0);
+                    WaitForTimeout(0);
                 }
 
                 @in.ou();

@@ -3,7 +3,7 @@ using System;
 namespace Ixvazo {
 	/// <summary>
 	/// Gzip reader over a pushback stream. It parses the header fields and checks the CRC-32
-	/// trailer against base.y.
+	/// trailer against base.Checksum.
 	/// </summary>
 	internal sealed class GZipDecodingStream : DecodingStream2 {
 		private int modificationSeconds;
@@ -44,11 +44,11 @@ namespace Ixvazo {
 			int count = 0;
 			// Reads up to 500 non-zero bytes. Running out of input (-1) or reaching the limit
 			// throws, so names and comments are capped at 500 bytes.
-			while ((value = base.a.os ()) > 0 && count++ < 500) {
+			while ((value = BaseStream.os ()) > 0 && count++ < 500) {
 				bytes.ba ((byte) (value & 255));
 			}
 			// The terminating zero is counted only when one was read.
-			l += count + ((value > 0) ? 0 : 1);
+			Position += count + ((value > 0) ? 0 : 1);
 			if (value == -1 || count == 500) {
 				throw new PgpException (102, "File name unreadable.");
 			}
@@ -60,7 +60,7 @@ namespace Ixvazo {
 
 		public bool HasMoreData () {
 			try {
-				return base.a.op () > 0;
+				return BaseStream.op () > 0;
 			} catch (System.IO.IOException) {
 				return false;
 			}
@@ -80,49 +80,49 @@ namespace Ixvazo {
 				source.l.Seek (-4L, System.IO.SeekOrigin.End);
 				byte[] trailer = new byte[4];
 				source.Read (trailer, 0, 4);
-				expectedCrc = D (trailer, 0, 4) & 4294967295L;
+				expectedCrc = ReadLittleEndian (trailer, 0, 4) & 4294967295L;
 				source.l.Seek (position, System.IO.SeekOrigin.Begin);
 			} catch (System.Exception) {
 			}
 		}
 
 		public void ReadHeader (string encoding) {
-			if (base.a.os () != 31) {
+			if (BaseStream.os () != 31) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			if (base.a.os () != 139) {
+			if (BaseStream.os () != 139) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			if (base.a.os () != 8) {
+			if (BaseStream.os () != 8) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			int flags = base.a.os ();
+			int flags = BaseStream.os ();
 			// Flag bits 5 to 7 are reserved and must be zero.
 			if ((flags & 224) != 0) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			l += 4L;
-			modificationSeconds = F ();
-			B ();
-			B ();
+			Position += 4L;
+			modificationSeconds = ReadTrailerInt ();
+			ExpectHeaderByte ();
+			ExpectHeaderByte ();
 			// FEXTRA: a two-byte little-endian length followed by that many bytes, which are
 			// skipped. For example, the bytes 4 and 1 give 4 + 256 = 260.
 			if ((flags & 4) != 0) {
-				int low = base.a.os ();
-				l++;
+				int low = BaseStream.os ();
+				Position++;
 				if (low == -1) {
 					throw new PgpException (102, "The GZIP header is invalid.");
 				}
 				byte lowByte = (byte) (low & 255);
-				int high = base.a.os ();
-				l++;
+				int high = BaseStream.os ();
+				Position++;
 				if (high == -1) {
 					throw new PgpException (102, "The GZIP header is invalid.");
 				}
 				int highByte = (byte) (high & 255);
 				byte[] extra = new byte[lowByte + (highByte << 8)];
 				for (int index = 0; index < extra.Length; index++) {
-					B ();
+					ExpectHeaderByte ();
 				}
 			}
 			if ((flags & 8) != 0) {
@@ -133,11 +133,11 @@ namespace Ixvazo {
 			}
 			// FHCRC: the two-byte header CRC is skipped without being checked.
 			if ((flags & 2) != 0) {
-				B ();
-				B ();
+				ExpectHeaderByte ();
+				ExpectHeaderByte ();
 			}
 			// The data CRC starts fresh only after the header, so header bytes never enter it.
-			base.y = new Crc32Checksum ();
+			base.Checksum = new Crc32Checksum ();
 		}
 
 		/// <summary>
@@ -145,37 +145,37 @@ namespace Ixvazo {
 		/// gzip member can be read.
 		/// </summary>
 		public void Reset () {
-			byte[] remaining = lvk.ReadRemaining ();
-			((PushbackStream2) base.a).X (remaining, 0, remaining.Length);
-			l -= remaining.Length;
-			lvk = new Inflater ();
+			byte[] remaining = Codec.ReadRemaining ();
+			((PushbackStream2) BaseStream).X (remaining, 0, remaining.Length);
+			Position -= remaining.Length;
+			Codec = new Inflater ();
 		}
 
 		private static int TrailerLength = 8;
-		protected internal override void VerifyChecksum () {
+		protected internal override void OnStreamEnd () {
 			// The trailer is 8 bytes: CRC-32 and then the size, both little-endian. The size is
 			// read but not compared.
-			byte[] trailer = X (TrailerLength);
-			long crc = D (trailer, 0, 4) & 4294967295L;
-			D (trailer, 4, 4);
-			if (crc != base.y.GetCrcValue ()) {
+			byte[] trailer = ReadFooterBytes (TrailerLength);
+			long crc = ReadLittleEndian (trailer, 0, 4) & 4294967295L;
+			ReadLittleEndian (trailer, 4, 4);
+			if (crc != base.Checksum.GetCrcValue ()) {
 				throw new PgpException (127, "The CRC-32 checksum is incorrect.");
 			}
 		}
 
 		public override void Close () {
-			if (e) {
+			if (Closed) {
 				return;
 			}
-			// Skipped when x is 0 or no CRC was created. The (uint) cast makes the comparison work
+			// Skipped when ExpectedCrc is 0 or no CRC was created. The (uint) cast makes the comparison work
 			// with the unsigned 32-bit CRC.
-			if (x != 0 && base.y != null && (long) (uint) x != base.y.GetCrcValue ()) {
+			if (ExpectedCrc != 0 && base.Checksum != null && (long) (uint) ExpectedCrc != base.Checksum.GetCrcValue ()) {
 				throw new PgpException (127, "The CRC checksum is incorrect.");
 			}
-			if (Y) {
-				base.a.Close ();
+			if (CloseBase) {
+				BaseStream.Close ();
 			}
-			e = true;
+			Closed = true;
 		}
 	}
 }
