@@ -249,8 +249,8 @@ namespace Ixvazo
 			else if (property.IsNamed("GuiAvailable"))
 			{
 				if (property.IsValueless())
-					return IsGuiAvailable().ToString();
-				SetGuiAvailable(property.GetBooleanValue());
+					return IsLegacyPlatformSecurity().ToString();
+				SetExtractFilesOnly(property.GetBooleanValue());
 				return "";
 			}
 			else if (property.IsNamed("ExtractFilesOnly"))
@@ -398,7 +398,7 @@ namespace Ixvazo
 					needsExtract[i] = true;
 					if (((TarEntry2) entries.Get(i)).GetDataStream() != null)
 						totalSize +=
-						        ((TarEntry2) entries.Get(i)).GetDataStream().Buffer.Length;
+						        ((TarEntry2) entries.Get(i)).GetDataStream().l.Length;
 					else
 						totalSize += ((TarEntry2) entries.Get(i)).GetSize();
 				}
@@ -634,7 +634,7 @@ namespace Ixvazo
 				if (abortRequested)
 					return;
 
-				ReportActivity(0);
+				WaitForTimeout(0);
 
 				childPath = directory;
 				char last = directory[directory.Length - 1];

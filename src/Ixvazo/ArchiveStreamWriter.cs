@@ -12,7 +12,7 @@ private int entryCount;
 private bool readerOpen;
 private bool mergeExtractedData;private int level;
 private ByteStream2 sourceStream;
-private CompressionWriter decompressor;
+private BZip2InputStream decompressor;
 public const int ModeNone2=0;
 public const int ModeRead=1;
 /// <summary>
@@ -236,7 +236,7 @@ try
 OpenDecompressor();
 try
 {
-decompressor.ReadHeader();
+decompressor.ReadStreamHeader();
 }
 catch(System.Exception ex)
 {
@@ -271,11 +271,11 @@ private void CompressFile(bool append)
 bytesProcessed=0;
 ByteStream2 input=sourceStream;
 ByteStream2 output=base.outputStream;
-StreamCompressor compressor=null;
+Bzip2DeflateStream compressor=null;
 long length=0;
 if(input!=null)
 {
-length=input.Length();
+length=input.Available();
 }
 try
 {
@@ -299,7 +299,7 @@ output=archiveFileName.Equals("")?null:new FileOutputStream(archiveFileName,appe
 }
 // Chunks are forwarded to this component only when streamed progress is enabled; otherwise
 // progress is reported without data on each read.
-compressor=new StreamCompressor(output,streamEnabled?this:null,length,level);
+compressor=new Bzip2DeflateStream(output,level,streamEnabled?this:null);
 byte[]buffer=new byte[BufferSize2];
 int read;
 // The abort flag is checked after each read, so at most one more buffer is read after an abort.
@@ -376,7 +376,7 @@ try
 {
 bytesProcessed=0;
 OpenDecompressor();
-totalSize=decompressor.GetTotalSize();
+totalSize=decompressor.GetTotalLength();
 operationState=3;
 bool[]skip=new bool[1];
 string previous=sourceFile;
@@ -496,15 +496,15 @@ try
 {
 if(archiveStream!=null)
 {
-decompressor=new CompressionWriter(archiveStream,level);
-decompressor.SetCloseStream(closeStreamAfterExtract);
+decompressor=new BZip2InputStream(archiveStream);
+decompressor.SetCloseSource(closeStreamAfterExtract);
 }
 else
 {
 if(archiveFileName.Length>0)
 {
 new FilePath(archiveFileName);
-decompressor=new CompressionWriter(new FileInputStream(archiveFileName),level);
+decompressor=new BZip2InputStream(new FileInputStream(archiveFileName));
 }
 }
 }

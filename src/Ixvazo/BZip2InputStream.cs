@@ -764,7 +764,7 @@ namespace Ixvazo
 					runLength++;
 					symbol = seqToUnseq[mtf[0]];
 					symbolCounts[symbol] += runLength;
-					ArrayFiller.Fill<char>(blockData, lastIndex + 1, lastIndex + 1 + runLength, symbol);
+					System.Array.Fill(blockData, symbol, lastIndex + 1, runLength);
 					lastIndex += runLength;
 					runLength = 0;
 					if (lastIndex >= limitLast)

@@ -1,0 +1,9 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// Base of the wrappers that receive the events of the zip component (ZipArchive); the events do nothing here.
+	/// </summary>
+	internal class ZipSourceHost : ArchiveReporter
+	{
+	}
+}
