@@ -125,7 +125,7 @@ internal sealed class CompressedDataPacket : PacketStream {
         break;
       case 2:
         n = new ZlibDeflateStream((ByteStream2)i);
-        ((ZlibDeflateStream)(object)n).K(level);
+        ((ZlibDeflateStream)(object)n).SetLevel(level);
         break;
       case 3:
         n = new Bzip2DeflateStream(i, level, null);
@@ -200,7 +200,7 @@ internal sealed class CompressedDataPacket : PacketStream {
           break;
         case 2:
           Decompressor = new ZlibDeflateStream((ByteStream2)c);
-          ((ZlibDeflateStream)(object)Decompressor).K(level);
+          ((ZlibDeflateStream)(object)Decompressor).SetLevel(level);
           break;
         case 3:
           Decompressor = new Bzip2DeflateStream(c, level, null);

@@ -44,24 +44,24 @@ internal sealed class CompressedPayloadWriter : ByteStream2 {
     }
   }
 
-  public override void WriteString(string c) {
+  public override void Write(string c) {
     this.WriteBytes(StringHelper.wR(c));
   }
 
-  public override void WriteInt64(long c) {
+  public override void WriteByte(long c) {
     // Only the low 8 bits are kept, because WriteByte masks with 255.
     this.WriteByte((int)c);
   }
 
-  public override void WriteChar(char c) {
+  public override void WriteByte(char c) {
     this.WriteByte((int)c);
   }
 
-  public override void CloseStream() {
+  public override void Flush() {
     this.FlushBuffer();
   }
 
-  public override void FinishStream() {
+  public override void Close() {
     this.FlushBuffer();
   }
 

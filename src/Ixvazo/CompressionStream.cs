@@ -27,7 +27,7 @@ namespace Ixvazo
             logger = log;
             ContentEnvelope envelope = new ContentEnvelope();
             envelope.EncryptionAlgorithm.y.b = "1.2.840.113549.1.9.16.3.8";
-            envelope.EncryptionAlgorithm.x.I(false);
+            envelope.EncryptionAlgorithm.x.SetIncludeHeader(false);
             envelope.Content.Body.a = new BerOctetString();
             envelope.Content.ContentType.b = "1.2.840.113549.1.7.1";
             EncodedPart encoded = new ContentInfo

@@ -64,15 +64,15 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 		if(e){
 			this.archive.SetBytesProcessed(this.archive.GetBytesProcessed()+d.GetSize());
 		}
-		if(this.archive.j()){
+		if(this.archive.IsLegacyPlatformSecurity()){
 			d.SetFilePath(this.archive.GetFileNameOnly(d.GetFilePath()));
 		}
 		if(c){
 			if(d.GetFilePath().Length>0 && ((ArchiveComponentBase)this.archive).IsWriteToFile()){
-				string g=((ArchiveBase)this.archive).m()+d.GetFilePath();
+				string g=((ArchiveBase)this.archive).GetBaseDirectory()+d.GetFilePath();
 				// Rejects entry paths that resolve outside the base folder, such as ones
 				// containing "..".
-				EnsureWithinBase(((ArchiveBase)this.archive).m(), g);
+				EnsureWithinBase(((ArchiveBase)this.archive).GetBaseDirectory(), g);
 				if(!new FilePath(g).w() && !new FilePath(g).Ds()){
 					this.archive.ThrowError(113, "Failed to create necessary directories.");
 				}
@@ -103,7 +103,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	private FilePath PrepareTargetFile(int b){
 		string c=((ArchiveEntry2)this.archive.Entries().N(b)).GetFilePath();
 		if(!c.Equals("") && (((ArchiveComponentBase)this.archive).IsWriteToFile())){
-			string e=((ArchiveBase)this.archive).m();
+			string e=((ArchiveBase)this.archive).GetBaseDirectory();
 			c=e+c;
 			EnsureWithinBase(e, c);
 		}

@@ -124,7 +124,7 @@ public ObjectList Entries()
 return entries;
 }
 
-protected internal override void AddEntry()
+protected internal override void CreateEntry()
 {
 entries.Add(new ArchiveEntry2());
 }
@@ -145,7 +145,7 @@ try
 {
 // The readers must be closed before the buffer replaces the file, otherwise later reads would
 // still use the old source.
-CloseAll();
+ClearEntryTimes();
 base.GetCharsetModeValue();
 archiveBytes=data;
 // Clearing the file name makes the reader open the buffer instead of a file.
@@ -184,7 +184,7 @@ try
 // A second instance lists what is already on disk, so the pending entries in this list are not
 // overwritten by the load.
 ZipArchive existing=new ZipArchive(eventHandler,new object());
-existing.SetOwner(GetOwner());
+existing.SetRecurseSubdirs(GetRecurseSubdirs());
 existing.SetArchiveFile(GetArchiveFile());
 if(GetConfiguration())
 {
@@ -206,12 +206,12 @@ int addCount=0;
 for(int i=0;i<entries.Size();i++)
 {
 toAdd[i]=false;
-if(IsEntrySkipped(i))
+if(ShouldSkipEntry(i))
 {
 continue;
 }
 TarEntry2 entry=(TarEntry2)entries.GetAt(i);
-if(IsSourceMissing(entry.GetFilePath(),i))
+if(CheckSourceReadable(entry.GetFilePath(),i))
 {
 continue;
 }
@@ -341,7 +341,7 @@ saved=true;
 operationState=0;
 if(!abortRequested)
 {
-ReloadEntries();
+BeginProcessing();
 }
 // The abort flag is cleared either way, so the next operation starts clean.
 abortRequested=false;
@@ -382,7 +382,7 @@ long modified=entry.GetLastModifiedTime();
 int attributes=entry.GetUserId();
 if(entry.GetDataStream()==null)
 {
-isDirectory=base.IsDirectoryPath(entry.GetFilePath());
+isDirectory=base.PathExists(entry.GetFilePath());
 attributes=GetAttributesFor(new FilePath(entry.GetFilePath()),isDirectory);
 modified=TimeConverter.FromUnixMillis(new FilePath(entry.GetFilePath()).LastModified());
 }
@@ -410,7 +410,7 @@ this.CloseReader();
 }
 if(operationState!=1)
 {
-ReloadEntries();
+BeginProcessing();
 }
 ExtractJob job=new ExtractJob(this.OpenReader(),this.GetComment());
 operationState=2;
@@ -420,7 +420,7 @@ bool[]selected=new bool[entries.Size()];
 for(int i=0;i<entries.Size();i++)
 {
 // An entry is selected when it matches the pattern and does not match the exclude pattern.
-selected[i]=MatchesPattern(((TarEntry2)entries.GetAt(i)).GetEntryName(),pattern,false)&&!MatchesPattern(((TarEntry2)entries.GetAt(i)).GetEntryName(),base.excludePattern,false);
+selected[i]=MatchesFilter(((TarEntry2)entries.GetAt(i)).GetEntryName(),pattern,false)&&!MatchesFilter(((TarEntry2)entries.GetAt(i)).GetEntryName(),base.destinationPath,false);
 }
 EntrySelection selection=new EntrySelection(this);
 selection.SetSelection(selected);
@@ -429,7 +429,7 @@ operationState=1;
 if(!abortRequested)
 {
 this.CloseReader();
-ReloadEntries();
+BeginProcessing();
 }
 abortRequested=false;
 }
@@ -441,9 +441,9 @@ HandleException(ex);
 
 /// <summary>
 /// Re-adds the matching entries from their source files. The user's pending entries are cloned
-/// first, because ReloadEntries replaces the list with what is on disk.
+/// first, because BeginProcessing replaces the list with what is on disk.
 /// </summary>
-public void Update(string pattern)
+public void UpdateEntries(string pattern)
 {
 if(GetConfiguration())
 {
@@ -466,7 +466,7 @@ catch(System.Exception)
 copies.Add((TarEntry2)entries.Get(i));
 }
 }
-ReloadEntries();
+BeginProcessing();
 try
 {
 this.CloseReader();
@@ -484,7 +484,7 @@ entries=copies;
 for(int i=0;i<loaded.Size();i++)
 {
 ArchiveEntry2 loadedEntry=(ArchiveEntry2)loaded.Get(i);
-changed[i]=MatchesPattern(loadedEntry.GetEntryName(),pattern,false)&&!MatchesPattern(loadedEntry.GetEntryName(),base.excludePattern,false);
+changed[i]=MatchesFilter(loadedEntry.GetEntryName(),pattern,false)&&!MatchesFilter(loadedEntry.GetEntryName(),base.destinationPath,false);
 if(changed[i])
 {
 ArchiveEntry2 entry=(ArchiveEntry2)entries.Get(i);
@@ -516,23 +516,23 @@ throw new PgpException(ex);
 operationState=1;
 if(!abortRequested)
 {
-ReloadEntries();
+BeginProcessing();
 }
 abortRequested=false;
 }
 #region Extraction
-public override void ExtractAll()
+public override void Test()
 {
 this.Extract(false,null);
 }
 
-public override void ExtractSelected(string pattern)
+public override void Update(string pattern)
 {
 this.Extract(true,pattern);
 }
 #endregion
 
-public override void ReloadEntries()
+public override void BeginProcessing()
 {
 if(GetConfiguration())
 {
@@ -548,7 +548,7 @@ this.CloseReader();
 session=new ArchiveSession();
 session.Open(this.OpenReader(),this.GetComment());
 LoadEntries(session);
-CommitUpdate();
+CompleteProcessing();
 }
 catch(System.Exception ex)
 {
@@ -558,7 +558,7 @@ HandleException(ex);
 }
 }
 
-protected internal override void PrepareDirectory()
+protected internal override void PrepareProcessing()
 {
 if(session==null)
 {
@@ -579,7 +579,7 @@ session.SetStream(this.OpenReader());
 /// <summary>
 /// Closes only the raw reader; the session stays and flushes its own reader.
 /// </summary>
-protected internal override void CommitUpdate()
+protected internal override void CompleteProcessing()
 {
 if(reader!=null)
 {
@@ -623,7 +623,7 @@ base.outputStream=stream;
 /// Writes the selected entries to a new archive. On abort, the partly written file is deleted and
 /// the state is reset.
 /// </summary>
-public override void RewriteArchive()
+public override void ValidateEntries()
 {
 ArchiveWriterCore writer=null;
 try
@@ -638,7 +638,7 @@ writer=CreateWriter(callback);
 writer.Begin();
 for(int i=0;i<entries.Size();i++)
 {
-if(!selectedEntries[i]||abortRequested)
+if(!needsExtract[i]||abortRequested)
 {
 continue;
 }
@@ -710,7 +710,7 @@ ArchiveEntry2 entry=(ArchiveEntry2)entries.GetAt(index);
 bool isDirectory=ApplyFileInfo(entry);
 bool[]skip=new bool[]
 {
-IsSourceMissing(entry.GetFilePath(),index)
+CheckSourceReadable(entry.GetFilePath(),index)
 };
 RaiseOperationStarting(index,skip);
 if(skip[0])
@@ -876,7 +876,7 @@ entries.Clear();
 for(int count=source.GetFileCount(),i=0;i<count;i++)
 {
 FileEntryState item=source.GetFileItem(i);
-AddEntry();
+CreateEntry();
 ArchiveEntry2 entry=(ArchiveEntry2)entries.Get(i);
 if(item.Start!=0)
 {
@@ -905,9 +905,9 @@ ThrowError(125,"Component is busy.");
 }
 if(operationState!=1)
 {
-ReloadEntries();
+BeginProcessing();
 }
-this.PrepareDirectory();
+this.PrepareProcessing();
 bytesProcessed=0;
 totalSize=0;
 ExtractCallback callback=new ExtractCallback(this);
@@ -917,7 +917,7 @@ if(selectedOnly)
 for(int i=0;i<entries.Size();i++)
 {
 ArchiveEntry2 entry=(ArchiveEntry2)entries.Get(i);
-bool selected=MatchesPattern(entry.GetEntryName(),pattern,false)&&!MatchesPattern(entry.GetEntryName(),base.excludePattern,false);
+bool selected=MatchesFilter(entry.GetEntryName(),pattern,false)&&!MatchesFilter(entry.GetEntryName(),base.destinationPath,false);
 callback.SetSelected(i,selected);
 // Entries of size zero are extracted one by one, because ExtractFolders works only from stored
 // data.
@@ -938,11 +938,11 @@ emptyEntries.AddItem(i);
 }
 }
 }
-if(excludedAttributes!=0)
+if(flags!=0)
 {
 for(int i=0;i<entries.Size();i++)
 {
-if((((ArchiveEntry2)entries.Get(i)).GetUserId()&excludedAttributes)!=0)
+if((((ArchiveEntry2)entries.Get(i)).GetUserId()&flags)!=0)
 {
 callback.SetSelected(i,false);
 }
@@ -970,7 +970,7 @@ session.ExtractFolders(callback,this.GetTempPath(),this.OpenReader());
 catch(EntryAbortException)
 {
 }
-CommitUpdate();
+CompleteProcessing();
 }
 catch(System.Exception ex)
 {
@@ -1123,7 +1123,7 @@ return base.ApplyConfigProperty(option);
 return "";
 }
 
-protected internal override void OnTick(int value)
+protected internal override void ExtractEntry(int value)
 {
 }
 

@@ -630,7 +630,7 @@ namespace Ixvazo
         protected internal void HandleError(bool canContinue, PgpException error, int index)
         {
             bool[] proceed = new bool[1] { canContinue };
-            spanReader.ReadSpanEntry(error.GetCode(), 0, index, ArchivePath, proceed);
+            spanReader.ReadSpanEntry(error.GetMessageText(), 0, index, ArchivePath, proceed);
             if (!proceed[0])
             {
                 throw error;
@@ -1346,7 +1346,7 @@ namespace Ixvazo
                 }
                 if (entry.IsAesEncrypted())
                 {
-                    stream = new global::AesDecryptStream(stream, Password, entry.GetEncryptionStrength(), entry.GetHeaderOffset(), AesData);
+                    stream = new AesDecryptStream(stream, Password, entry.GetEncryptionStrength(), entry.GetHeaderOffset(), AesData);
                 }
                 else if (entry.IsAesLegacy())
                 {

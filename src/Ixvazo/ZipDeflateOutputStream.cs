@@ -46,7 +46,7 @@ namespace Ixvazo {
 			zipStream.Write(data, offset, length);
 		}
 
-		public override void SkipStream(int value) {
+		public void SkipStream(int value) {
 			byte[] abyte0 = new byte[1];
 			abyte0[0] = (byte) value;
 			WriteStreamData(abyte0, 0, 1);

@@ -1,7 +1,7 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Base of the wrappers that receive the events of the zip component (ZipArchive); the events do nothing here.
+	/// Base of the wrappers that receive the events of the 7z archive component (ZipArchive); the events do nothing here.
 	/// </summary>
 	internal class ZipSourceHost : ArchiveReporter
 	{
