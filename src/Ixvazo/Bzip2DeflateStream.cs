@@ -4,8 +4,9 @@ using Org.BouncyCastle.Utilities.Bzip2;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Bzip2 writer: bytes written are compressed in blocks of blockSize * 100000 bytes (1 to 9)
-	/// and the compressed stream, header "BZh" included, goes to the target and to the chunk sink.
+	/// Bzip2 writer: bytes written are compressed in blocks of blockSize * 100000 bytes (1 to 9;
+	/// BouncyCastle clamps other values), and the compressed stream, header "BZh" included, goes to
+	/// the target and to the chunk sink.
 	/// Close writes the last block and the stream trailer; the target is closed only when
 	/// SetSyncFlush(true) was called.
 	/// </summary>
@@ -26,7 +27,7 @@ namespace Ixvazo
 		{
 			output = new BufferedOutputStream(target, sink);
 			chunks = new BufferedStream(new ChunkStream(output), bufferSize > 0 ? bufferSize : 4096);
-			stream = new CBZip2OutputStreamLeaveOpen(chunks, blockSize < 1 || blockSize > 9 ? 9 : blockSize);
+			stream = new CBZip2OutputStreamLeaveOpen(chunks, blockSize);
 		}
 
 		internal void SetSyncFlush(bool value)
