@@ -379,7 +379,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.Save();
+				archive.ValidateEntries();
 			}
 			catch (PgpException ex)
 			{
