@@ -3510,7 +3510,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetConnectionModeSet(p_bValue);
+				m_oEngine.SetConnectionModeEnabled(p_bValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4256,7 +4256,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ExamineMailbox();
+				m_oEngine.FetchHeaders();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4283,7 +4283,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.FetchMailbox(p_sCollectionName);
+				m_oEngine.FetchPartHeaders(p_sCollectionName);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4487,7 +4487,7 @@ namespace Ixvazo
 			{
 				// The null check runs on each call. A sink cleared between events stops receiving
 				// them at once.
-				m_oSink.OnStatus(p_sFrom, p_iNumRcpts, p_sRcpt);
+				m_oSink.ChannelNamedEvent(p_sFrom, p_iNumRcpts, p_sRcpt);
 			}
 		}
 
@@ -4495,7 +4495,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnCode(p_iPercentDone);
+				m_oSink.ChannelCode(p_iPercentDone);
 			}
 		}
 
@@ -4503,7 +4503,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnNamedValue(p_logLevel, p_str);
+				m_oSink.ChannelStatus(p_logLevel, p_str);
 			}
 		}
 
@@ -4511,7 +4511,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnTextPair(p_event, p_data);
+				m_oSink.ChannelPair(p_event, p_data);
 			}
 		}
 
@@ -4521,7 +4521,7 @@ namespace Ixvazo
 			// engine to cancel, and the engine reads the same array back.
 			if (m_oSink != null)
 			{
-				m_oSink.OnFlags(p_id, p_cancel);
+				m_oSink.ChannelFlags(p_id, p_cancel);
 			}
 		}
 
@@ -4529,7 +4529,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnTriple(p_id, p_filePath, p_partName);
+				m_oSink.ChannelTriple(p_id, p_filePath, p_partName);
 			}
 		}
 
@@ -4537,7 +4537,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnDetails(p_filePath, p_filename, p_partName);
+				m_oSink.ChannelTripleAlt(p_filePath, p_filename, p_partName);
 			}
 		}
 
@@ -4545,7 +4545,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnFullMessage(p_event, p_result, p_additiveSmtpKeyword, p_additiveSmtpParams, p_queueId, p_size);
+				m_oSink.ChannelDetails(p_event, p_result, p_additiveSmtpKeyword, p_additiveSmtpParams, p_queueId, p_size);
 			}
 		}
 
@@ -4553,7 +4553,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnEnvelope(p_name, p_createTime, p_mimeType, p_encoding, p_filename, p_contentID, p_contentDisposition, p_partID, p_partNumber);
+				m_oSink.ChannelFullDetails(p_name, p_createTime, p_mimeType, p_encoding, p_filename, p_contentID, p_contentDisposition, p_partID, p_partNumber);
 			}
 		}
 
@@ -4561,7 +4561,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnIndexedText(p_code, p_response);
+				m_oSink.ChannelLabel(p_code, p_response);
 			}
 		}
 
@@ -4570,7 +4570,7 @@ namespace Ixvazo
 			// The message bytes are passed without cloning, so the sink sees the engine's buffer.
 			if (m_oSink != null)
 			{
-				m_oSink.OnBlob(p_messageData, p_recipient, p_event, p_url, p_cancel);
+				m_oSink.ChannelBlob(p_messageData, p_recipient, p_event, p_url, p_cancel);
 			}
 		}
 
@@ -4578,7 +4578,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnMessage(p_dkimSigningDomain);
+				m_oSink.ChannelName(p_dkimSigningDomain);
 			}
 		}
 
@@ -4586,7 +4586,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnCount(p_rowIndex);
+				m_oSink.ChannelIndex(p_rowIndex);
 			}
 		}
 
@@ -4594,7 +4594,7 @@ namespace Ixvazo
 		{
 			if (m_oSink != null)
 			{
-				m_oSink.OnProgress(p_msgSendResult, p_mailboxIndex, p_smtpResultCode, p_smtpResultMsg);
+				m_oSink.ChannelSizedEvent(p_msgSendResult, p_mailboxIndex, p_smtpResultCode, p_smtpResultMsg);
 			}
 		}
 	}

@@ -1125,6 +1125,15 @@ internal class Pop3Session : FileTransfer
 	}
 
 	/**
+	 * Replaces all bytes of current message.
+	 */
+	public void SetBodyBytes(byte[] data)
+	{
+		messageBuffer = null;
+		AppendBody(data);
+	}
+
+	/**
 	 * Retrieves the subject of the current message.
 	 */
 	public string GetSubject()
