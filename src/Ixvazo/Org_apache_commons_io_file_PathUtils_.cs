@@ -930,19 +930,19 @@ namespace Ixvazo
 
 	internal interface IRowSender : IBaseWriter2
 	{
-		void SendStatus(string name, int code, string message);
+		void OnConnectionStatus(string name, int code, string message);
 
-		void SendName(string name);
+		void OnExpand(string name);
 
-		void SendText(int code, string text);
+		void OnError(int code, string text);
 
-		void SendIndex(int index);
+		void OnEndTransfer(int index);
 
-		void SendRange(int index, long position, int length);
+		void OnTransfer(int index, long position, int length);
 
-		void SendCount(int count);
+		void OnStartTransfer(int count);
 
-		void SendMessage(int code, string message);
+		void OnProtocolTrail(int code, string message);
 	}
 
 	internal interface IEntryNotifier : IBaseWriter2

@@ -148,7 +148,7 @@ namespace Ixvazo
 		{
 			if (state == 6)
 			{
-				this.Aborted = true;
+				this.useSystemSspi = true;
 			}
 			base.SetState2(state);
 		}
@@ -397,12 +397,12 @@ namespace Ixvazo
 						break;
 					}
 				}
-				var data = new byte[this.GetBufferSize() == 0 ? DefaultBufferSize : this.GetBufferSize()];
+				var data = new byte[this.GetOutBufferSize() == 0 ? FlagWide : this.GetOutBufferSize()];
 				var count = 0;
 				this.ForwardLimit(0);
 				while ((count = inbuf.ReadInto(data, 0, data.Length)) > 0)
 				{
-					this.SendData(data, 0, count, 2);
+					this.SendSegment(data, 0, count, 2);
 				}
 				this.ForwardCount(0);
 				this.SendCommand(null);
@@ -929,8 +929,7 @@ namespace Ixvazo
 
 				this.ForwardLimit(0);
 
-				var collection = new ByteBuffer2().Append(bufferArray);
-				this.SendBytesToStream(ParseResult.Create(collection).GetBytes(), 2, this.queueStream);
+				this.SendBytesToStream(StuffDots(bufferArray), 2, this.queueStream);
 				if (bufferLength != 0L)
 				{
 					this.TransferFileTo(this.LocalPath, 2, 1, false, this.queueStream);
@@ -980,6 +979,25 @@ namespace Ixvazo
 				}
 			}
 		}
+		/// <summary>
+		/// The message bytes with a second dot before every dot that starts a line, so that no
+		/// line of the message reads as the end-of-data line.
+		/// </summary>
+		private static byte[] StuffDots(byte[] data)
+		{
+			var output = new System.IO.MemoryStream(data.Length);
+			var lineStart = true;
+			foreach (var b in data)
+			{
+				if (lineStart && b == (byte)'.')
+				{
+					output.WriteByte((byte)'.');
+				}
+				output.WriteByte(b);
+				lineStart = b == (byte)'\n';
+			}
+			return output.ToArray();
+		}
 		private void SendExpand()
 		{
 			this.SendCommand(this.Configuration.EncodeHeader("EXPN ", this.GetToAddresses(), this.maxHeaderLength));
@@ -999,7 +1017,7 @@ namespace Ixvazo
 		}
 		internal override void ApplyTimeout()
 		{
-			this.TimeoutMode = 3;
+			this.activtorleLixionMode = 3;
 		}
 		private void ConnectToServer()
 		{
@@ -1086,8 +1104,8 @@ namespace Ixvazo
 							}
 							case AuthNtlm:
 							{
-								this.SendCommand("AUTH NTLM " + this.BuildSaslToken("NTLM", this.userName, this.password, this.GetRemoteHost(), ""));
-								this.SendCommand(this.BuildSaslToken("NTLM", this.userName, this.password, this.GetRemoteHost(), StringHelper.SliceFrom(this.ResponseText, this.ResponseText.IndexOf(" ", StringComparison.Ordinal))));
+								this.SendCommand("AUTH NTLM " + this.BuildAuthToken("NTLM", this.userName, this.password, this.GetRemoteHost(), ""));
+								this.SendCommand(this.BuildAuthToken("NTLM", this.userName, this.password, this.GetRemoteHost(), StringHelper.SliceFrom(this.ResponseText, this.ResponseText.IndexOf(" ", StringComparison.Ordinal))));
 								break;
 							}
 							case AuthGssApi:
@@ -1097,7 +1115,7 @@ namespace Ixvazo
 								{
 									lsn = "SMTP/" + this.GetRemoteHost();
 								}
-								this.SendCommand("AUTH GSSAPI " + this.BuildSaslToken("Kerberos", this.userName, this.password, lsn, ""));
+								this.SendCommand("AUTH GSSAPI " + this.BuildAuthToken("Kerberos", this.userName, this.password, lsn, ""));
 								this.SendCommand(this.AddRequestHeader(StringHelper.SliceFrom(this.ResponseText, this.ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), this.userName));
 								break;
 							}
@@ -1634,7 +1652,7 @@ namespace Ixvazo
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnMessage(text, code, detail);
+				this.eventDispatch.OnConnectionStatus(text, code, detail);
 			}
 		}
 		public override void OnConnectionStateChanged(int code, string info)
@@ -1659,7 +1677,7 @@ namespace Ixvazo
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnTransferStart(index);
+				this.eventDispatch.OnStartTransfer(index);
 			}
 		}
 		public override void OnDataBlock(int index, long bytesLeft, byte[] buffer)
@@ -1667,35 +1685,35 @@ namespace Ixvazo
 			this.ReceivedData = buffer;
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnTransferProgress(index, bytesLeft, this.ProgressTrackers[index].GetPercent(bytesLeft));
+				this.eventDispatch.OnTransfer(index, bytesLeft, this.ProgressTrackers[index].ComputePercent(bytesLeft));
 			}
 		}
 		public override void ForwardCount(int index)
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnTransferEnd(index);
+				this.eventDispatch.OnEndTransfer(index);
 			}
 		}
 		public override void WriteTokenCode(int code, string text)
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnTokenCode(code, text);
+				this.eventDispatch.OnError(code, text);
 			}
 		}
 		public override void OnReplyText(int direction, string text)
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnReply(direction, text);
+				this.eventDispatch.OnProtocolTrail(direction, text);
 			}
 		}
 		public virtual void OnReplyText(string value)
 		{
 			if (this.eventDispatch != null)
 			{
-				this.eventDispatch.OnExpandedAddress(value);
+				this.eventDispatch.OnExpand(value);
 			}
 		}
 		protected internal static byte[] ServiceReadyBytes = StringHelper.ToAsciiBytes("220");

@@ -204,6 +204,53 @@ namespace Ixvazo
 		}
 
 		/// <summary>
+		/// The header name followed by its value, folded as FoldHeader does. A value with non-ASCII
+		/// characters is written as MIME encoded words (=?charset?B?...?=), each at most 75
+		/// characters long and holding whole characters.
+		/// </summary>
+		public string EncodeHeader(string name, string value, int maxLength)
+		{
+			value = value ?? "";
+			bool ascii = true;
+			foreach (char c in value)
+			{
+				if (c > 127)
+				{
+					ascii = false;
+					break;
+				}
+			}
+			if (ascii)
+			{
+				return FoldHeader(name + value, maxLength);
+			}
+			string start = "=?" + charset + "?B?";
+			int maxData = (75 - start.Length - 2) / 4 * 3;
+			StringBuilder words = new StringBuilder();
+			int from = 0;
+			while (from < value.Length)
+			{
+				int end = from;
+				while (end < value.Length)
+				{
+					int next = end + (char.IsHighSurrogate(value[end]) && end + 1 < value.Length ? 2 : 1);
+					if (next - from > 1 && N(value.Substring(from, next - from)).Length > maxData)
+					{
+						break;
+					}
+					end = next;
+				}
+				if (words.Length > 0)
+				{
+					words.Append(' ');
+				}
+				words.Append(start).Append(Convert.ToBase64String(N(value.Substring(from, end - from)))).Append("?=");
+				from = end;
+			}
+			return FoldHeader(name + words, maxLength);
+		}
+
+		/// <summary>
 		/// Breaks a header line before white space so that no line is longer than maxLength where
 		/// that can be done; continuation lines start with the white space they were broken at.
 		/// </summary>
