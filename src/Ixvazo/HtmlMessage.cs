@@ -183,7 +183,7 @@ namespace Ixvazo
 						aa = new MimeDocument(null, SyncLock);
 						aa.GetParts().Add(new MimePart2());
 						aa.GetParts().Add(new MimePart2());
-						aa.SetCharsetMode(this.GetCharsetModeValue());
+						aa.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
 						aa.SetContentType("multipart/alternative");
 						aa.SetPartRawBytes(IdleAction, Configuration.N(plainText.r()));
 						aa.SetPartContentType(IdleAction, "text/plain");

@@ -440,7 +440,7 @@ namespace Ixvazo
 		public override void SetState2(int aa) {
 			if (aa == 6) 
 			{
-				doe = true;
+				useSystemSspi = true;
 			}
 			base.SetState2(aa);
 		}
@@ -1646,7 +1646,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				Transport.uv(true);
+				Transport.SetConnectPending(true);
 				if (currentAction == ActionFetchText || currentAction == ActionFetchPart) 
 				{
 					base.WaitForResponse();
@@ -1687,8 +1687,8 @@ namespace Ixvazo
 								// Each read asks for at most the remaining literal bytes, capped
 								// by Km(). For example, 342 bytes left with a cap of 256 reads 256
 								// and then 86.
-								num4 = Math.Min(num4, Km());
-								Transport.uG(num4);
+								num4 = Math.Min(num4, GetMaxLineLength());
+								Transport.SetReceiveLimit(num4);
 								SetSendEnabled(true);
 								GetSyncLock();
 								if (ReceiveBuffer.a() > 0) 
@@ -1712,7 +1712,7 @@ namespace Ixvazo
 						{
 							ForwardCount(1);
 						}
-						Transport.uG(0);
+						Transport.SetReceiveLimit(0);
 						SetRawSocketData(SecurityProvider.CrLfBytes);
 					}
 				}
@@ -1720,7 +1720,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				Transport.uv(false);
+				Transport.SetConnectPending(false);
 			}
 		}
 
@@ -2889,7 +2889,7 @@ namespace Ixvazo
 			if (ad != null)
 			{
 				int length = Configuration.N(ad).Length;
-				fZw.yR(" {").yR(length).yR("}");
+				fZw.yR(" {").yR(length.ToString()).yR("}");
 			}
 			string text = fZw.r();
 			if (aa.Equals("LOGIN")) 
@@ -3109,7 +3109,7 @@ namespace Ixvazo
 		}
 
 		internal override void ApplyTimeout() {
-			dqf = 3;
+			activtorleLixionMode = 3;
 		}
 
 		private void ExecuteAction(int aa) {
@@ -3232,8 +3232,8 @@ namespace Ixvazo
 					}
 					case AuthNtlm:
 						IssueCommand("AUTHENTICATE NTLM");
-						SendAuthResponse(E("NTLM", user, password, GetRemoteHost(), ""), false);
-						SendAuthResponse(E("NTLM", user, password, GetRemoteHost(), StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
+						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), ""), false);
+						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
 						break;
 					case AuthPlainAlt:
 					case AuthSaslPlain:
@@ -3281,8 +3281,8 @@ namespace Ixvazo
 						{
 							spn = "IMAP4/" + GetRemoteHost();
 						}
-						SendAuthResponse(E("Kerberos", user, password, spn, ""), false);
-						SendAuthResponse(Y(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
+						SendAuthResponse(BuildAuthToken("Kerberos", user, password, spn, ""), false);
+						SendAuthResponse(AddRequestHeader(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
 						break;
 					}
 					}
@@ -3719,7 +3719,7 @@ namespace Ixvazo
 				TextAccumulator xqS = (TextAccumulator) headers.N(i);
 				if (aa)
 				{
-					text = text + (Configuration.D(xqS.GetPrefix() + ": ", xqS.GetContent(), 72)) + "\r\n";
+					text = text + (Configuration.EncodeHeader(xqS.GetPrefix() + ": ", xqS.GetContent(), 72)) + "\r\n";
 				}
 				else
 				{
@@ -3738,7 +3738,7 @@ namespace Ixvazo
 			}
 			if (decodeHeaders)
 			{
-				return HeaderBlock.Unfold(Configuration.S(aa));
+				return HeaderBlock.Unfold(Configuration.DecodeWords(aa));
 			}
 			return aa;
 		}
@@ -3815,10 +3815,10 @@ namespace Ixvazo
 			}
 			// Counts down the bytes still expected from a literal. Reading is switched off once
 			// the count reaches zero.
-			if (Transport.xs() > 0)
+			if (Transport.GetReceiveLimit() > 0)
 			{
-				Transport.uG(Transport.xs() - aa.Length);
-				if (Transport.xs() == 0) 
+				Transport.SetReceiveLimit(Transport.GetReceiveLimit() - aa.Length);
+				if (Transport.GetReceiveLimit() == 0) 
 				{
 					SetSendEnabled(false);
 				}

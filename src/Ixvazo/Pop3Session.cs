@@ -114,7 +114,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (state == StateFailed)
 		{
-			doe=true;
+			useSystemSspi=true;
 		}
 		base.SetState2(state);
 	}
@@ -387,10 +387,26 @@ internal class Pop3Session : FileTransfer
 	internal override void ResetSession()
 	{
 		base.ResetSession();
-		Configuration.j();
 		Configuration.K(charset);
 	}
 	
+	/// <summary>
+	/// Takes the charset parameter of a Content-Type header value, when it has one, as the
+	/// charset of the message text.
+	/// </summary>
+	private void SetCharsetFromContentType(string contentType)
+	{
+		ObjectList parameters = MimeParameter.ParseParameters(contentType);
+		for (int i = 0; i < parameters.w(); i++)
+		{
+			MimeParameter parameter = (MimeParameter) parameters.N(i);
+			if (parameter.MatchesName("charset"))
+			{
+				Configuration.K(parameter.GetValue());
+			}
+		}
+	}
+
 	/**
 	 * Returns true when no action is in progress.
 	 */
@@ -463,10 +479,10 @@ internal class Pop3Session : FileTransfer
 						case 2:
 						{
 							ExecuteCommand("AUTH NTLM");
-							ExecuteCommand(this.E("NTLM", userName, password, this.GetRemoteHost(), ""));
+							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), ""));
 							// The second NTLM message is built from the server's challenge, taken
 							// from the reply to the first message.
-							ExecuteCommand(this.E("NTLM", userName, password, this.GetRemoteHost(), StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
+							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
 							break;
 						}
 						case 3:
@@ -500,7 +516,7 @@ internal class Pop3Session : FileTransfer
 								servicePrincipal = "POP3/" + this.GetRemoteHost();
 							}
 							ExecuteCommand("AUTH GSSAPI");
-							ExecuteCommand(this.E("Kerberos", userName, password, servicePrincipal, ""));
+							ExecuteCommand(this.BuildAuthToken("Kerberos", userName, password, servicePrincipal, ""));
 							ExecuteCommand(this.AddRequestHeader(StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1), userName));
 							break;
 						}
@@ -710,7 +726,7 @@ internal class Pop3Session : FileTransfer
 
 	internal override void ApplyTimeout()
 	{
-		dqf = 3;
+		activtorleLixionMode = 3;
 	}
 	
 	/**
@@ -1294,7 +1310,7 @@ internal class Pop3Session : FileTransfer
 					string rawValue=value;
 					if ( autoDecodeHeaders )
 					{
-						value = Configuration.S(value);
+						value = Configuration.DecodeWords(value);
 					}
 					this.SendFormatted(name, value, rawValue);
 					if (name.Length > 0)
@@ -1335,7 +1351,7 @@ internal class Pop3Session : FileTransfer
 					}
 					if (StringHelper.DU(lastHeaderName, "Content-Type"))
 					{
-						Configuration.m(value);
+						SetCharsetFromContentType(value);
 						if ( messageBuffer !=null )
 						{
 							messageBuffer.X(Configuration.N());
@@ -1355,7 +1371,7 @@ internal class Pop3Session : FileTransfer
 					length--;
 					if (length == 0)
 					{
-						if (!allowTerminationOctet  ||  !Transport.Jc())
+						if (!allowTerminationOctet  ||  !Transport.GetDataAvailable())
 						{
 							base.IsReady();
 							this.ForwardCount(1);

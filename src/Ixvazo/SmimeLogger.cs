@@ -25,7 +25,7 @@ namespace Ixvazo
             }
             if (session != null)
             {
-                session.vu(level, "SMIME: " + message);
+                session.WriteTokenCode(level, "SMIME: " + message);
             }
         }
 

@@ -1228,14 +1228,14 @@ namespace Ixvazo {
 			contentInfo.X(signature);
 			SignedDataContent signedData = (SignedDataContent)(object)(contentInfo.Body.a);
 			TextBuffer2 builder = new TextBuffer2();
-			for (int index = 0; index < signedData.Certificates.r(); index++) {
-				CertificateChoice choice = (CertificateChoice)(object)(signedData.Certificates.F(index));
+			for (int index = 0; index < signedData.Certificates.Size(); index++) {
+				CertificateChoice choice = (CertificateChoice)(object)(signedData.Certificates.GetItem(index));
 				CertificateManager2 certificate = null;
 				if (choice.Certificate != null) {
 					certificate = new CertificateManager2(choice.Certificate.D());
 				}
 				else if (choice.ExtendedCertificate != null) {
-					certificate = new CertificateManager2(choice.ExtendedCertificate.g.y.D());
+					certificate = new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.CertificateBody.D());
 				}
 				if (certificate != null) {
 					if (builder.y > 0) {
@@ -1534,7 +1534,7 @@ namespace Ixvazo {
 
 		public static string FormatHeaderLine(string name, string value, int maxLength) {
 			if (!value.Equals("") && !name.Equals("")) {
-				return ParseResult.Re(name + ": ", value, maxLength, "") + "\r\n";
+				return new ParseResult(false).EncodeHeader(name + ": ", value, maxLength) + "\r\n";
 			}
 			return "";
 		}
@@ -1544,7 +1544,7 @@ namespace Ixvazo {
 		}
 
 		public static string FormatHeaderCollection(ObjectList headers, string name) {
-			return ParseResult.Y(HeaderBlock.Unfold(HeaderBlock.GetHeaderValue(headers, name)));
+			return new ParseResult(false).DecodeWords(HeaderBlock.Unfold(HeaderBlock.GetHeaderValue(headers, name)));
 		}
 
 		public void SetInputFilePath(string path) {

@@ -931,7 +931,7 @@ namespace Ixvazo
 
             if (!complete)
             {
-                int lineEnd = ByteBuffer2.L(data, SecurityProvider.CrLfBytes);
+                int lineEnd = ByteBuffer2.IndexOf(data, SecurityProvider.CrLfBytes);
                 if (lineEnd < 0) { return false; }
                 data = StringHelper.a(data, 0, lineEnd);
             }

@@ -36,5 +36,25 @@ namespace Ixvazo
 		public void Complete(ByteStream2 input, ByteStream2 output, ObjectList algorithm, ObjectList encodedParameters)
 		{
 		}
+
+		public void Run(ByteStream2 input, ByteStream2 output, ObjectList algorithm, ObjectList encodedParameters)
+		{
+			MemoryOutputStream memory = new MemoryOutputStream();
+			ObjectList parameters = new ObjectList();
+
+			// Transform must run first: it fills parameters, which Complete then receives as its
+			// algorithm argument.
+			Transform(input, memory, algorithm, parameters);
+
+			// The transformed bytes are wrapped as a byte stream before they are passed on to
+			// Complete.
+			ByteArrayDataSource data = new ByteArrayDataSource(memory.X());
+
+			Complete(data, output, parameters, encodedParameters);
+		}
+
+		protected internal void Reset()
+		{
+		}
 	}
 }
