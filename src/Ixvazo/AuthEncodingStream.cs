@@ -104,6 +104,56 @@ namespace Ixvazo
 		public void EncodeQuotedPrintable() { Dy(2); j(); }
 		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; Dy(2); g(); }
 		public void DecodeUuencode() { Dy(0); g(); }
+		/// <summary>With false, invalid encoded input makes decoding throw instead of being kept.</summary>
+		public void g(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; }
+		/// <summary>Selects the IMAP variant of UTF-7 (RFC 3501 5.1.3) for iF and iN.</summary>
+		public void DN(bool value) { imapUtf7 = value; }
+		private bool imapUtf7;
+
+		/// <summary>
+		/// The text as UTF-7. In the IMAP variant "&amp;" starts a shifted run, "&amp;-" stands for
+		/// "&amp;", and the base64 of the UTF-16 run uses "," for "/".
+		/// </summary>
+		public string iF(string text)
+		{
+			if (!imapUtf7) return Encoding.ASCII.GetString(new UTF7Encoding().GetBytes(text));
+			StringBuilder result = new StringBuilder();
+			for (int i = 0; i < text.Length; )
+			{
+				if (text[i] >= 0x20 && text[i] <= 0x7e)
+				{
+					result.Append(text[i] == '&' ? "&-" : text[i].ToString());
+					i++;
+					continue;
+				}
+				int start = i;
+				while (i < text.Length && (text[i] < 0x20 || text[i] > 0x7e)) i++;
+				string run = Convert.ToBase64String(Encoding.BigEndianUnicode.GetBytes(text.Substring(start, i - start)));
+				result.Append('&').Append(run.TrimEnd('=').Replace('/', ',')).Append('-');
+			}
+			return result.ToString();
+		}
+
+		/// <summary>The UTF-7 text decoded; the reverse of iF.</summary>
+		public string iN(string text)
+		{
+			if (!imapUtf7) return new UTF7Encoding().GetString(Encoding.ASCII.GetBytes(text));
+			StringBuilder result = new StringBuilder();
+			for (int i = 0; i < text.Length; i++)
+			{
+				int end = text[i] == '&' ? text.IndexOf('-', i + 1) : -1;
+				if (end < 0)
+				{
+					result.Append(text[i]);
+					continue;
+				}
+				string run = text.Substring(i + 1, end - i - 1).Replace(',', '/');
+				if (run.Length == 0) result.Append('&');
+				else result.Append(Encoding.BigEndianUnicode.GetString(Convert.FromBase64String(run.PadRight((run.Length + 3) / 4 * 4, '='))));
+				i = end;
+			}
+			return result.ToString();
+		}
 
 		/// <summary>
 		/// Reads lines from Input up to and including the "begin MODE NAME" line, and keeps the mode
