@@ -546,21 +546,21 @@ namespace Ixvazo
 				TextBuffer ac = new TextBuffer();
 				this.BuildApiUrl("b2_finish_large_file", ac);
 				this.UpdateDelayClock();
-				this.SetupSession.kf();
+				this.SetupSession.WriteStartObject();
 				this.WriteElement("fileId", aa);
-				this.SetupSession.km("partSha1Array");
-				this.SetupSession.kX();
+				this.SetupSession.WritePropertyName("partSha1Array");
+				this.SetupSession.WriteStartArray();
 				Reading ad = null;
 				// One SHA-1 per listed part. An upload with no listed parts produces an empty
 				// array.
 				for(int ae = 0; ae < ab.w(); ae++)
 				{
 					ad = (Reading)ab.U(ae);
-					this.SetupSession.a(ad.Unit(), 2);
+					this.SetupSession.WriteToken(ad.Unit(), 2);
 				}
-				this.SetupSession.kO();
-				this.SetupSession.km();
-				this.SendRequest(ac.H(), 2, this.SetupSession.T());
+				this.SetupSession.WriteEndArray();
+				this.SetupSession.WriteEndObject();
+				this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
 			}
 			finally
 			{
@@ -576,7 +576,7 @@ namespace Ixvazo
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_copy_file", ad);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("sourceFileId", aa);
 			this.WriteElementIfPresent("destinationBucketId", ab, 2);
 			this.WriteElement("fileName", ac);
@@ -594,8 +594,8 @@ namespace Ixvazo
 			{
 				this.WriteElement("metadataDirective", "COPY");
 			}
-			this.SetupSession.km();
-			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -607,13 +607,13 @@ namespace Ixvazo
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_copy_part", ad);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("sourceFileId", aa);
 			this.WriteElement("largeFileId", ab);
 			this.WriteInt("partNumber", ac);
 			this.WriteElementIfPresent("range", this.RangeHeader.H(), 2);
-			this.SetupSession.km();
-			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
 		}
 		public string CreateKey(string aa, string ab, string ac, string ad, long ae) // aa=KeyName
 		{
@@ -631,7 +631,7 @@ namespace Ixvazo
 			// Capabilities are given as one comma-separated string and sent as a JSON array.
 			ParseValues(ab, ",", ag);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
 			this.WriteChildList("capabilities", ag, 2);
 			this.WriteElement("keyName", aa);
@@ -642,8 +642,8 @@ namespace Ixvazo
 			}
 			this.WriteElementIfPresent("bucketId", ac, 2);
 			this.WriteElementIfPresent("namePrefix", ad, 2);
-			this.SetupSession.km();
-			this.SendRequest(af.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(af.H(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/applicationKeyId");
 			// Returns the new key ID and the key itself, separated by a newline.
 			this.ContentHeaders.m(this.IsLegacyPlatformSecurity());
@@ -664,13 +664,13 @@ namespace Ixvazo
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_create_bucket", ac);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
 			this.WriteElement("bucketName", aa);
 			this.WriteElement("bucketType", ab);
 			this.WriteFileInfo("bucketInfo", false);
-			this.SetupSession.km();
-			this.SendRequest(ac.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/bucketId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -951,13 +951,13 @@ namespace Ixvazo
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_start_large_file", ac);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("bucketId", aa);
 			this.WriteElement("fileName", ab);
 			this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
 			this.WriteFileInfo("fileInfo", false);
-			this.SetupSession.km();
-			this.SendRequest(ac.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -975,7 +975,7 @@ namespace Ixvazo
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_update_bucket", ad);
 			this.UpdateDelayClock();
-			this.SetupSession.kf();
+			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
 			this.WriteElement("bucketId", aa);
 			this.WriteElementIfPresent("bucketType", ab, 2);
@@ -988,8 +988,8 @@ namespace Ixvazo
 			{
 				this.WriteLong("ifRevisionIs", this.ifRevision.E());
 			}
-			this.SetupSession.km();
-			this.SendRequest(ad.H(), 2, this.SetupSession.T());
+			this.SetupSession.WriteEndObject();
+			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
 		}
 		public string UploadFile(string aa, string ab)
 		{
@@ -1078,8 +1078,8 @@ namespace Ixvazo
 			{
 				return;
 			}
-			this.SetupSession.km(aa);
-			SetupSession.kf();
+			this.SetupSession.WritePropertyName(aa);
+			SetupSession.WriteStartObject();
 			if(ac)
 			{
 				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.H());
@@ -1090,7 +1090,7 @@ namespace Ixvazo
 				ad = (NamePair)this.fileInfos.U(ae);
 				this.WriteElement(ad.FirstName(), ad.LastName());
 			}
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 		}
 		/// <summary>
 		/// Authorizes lazily. An API token cleared after an authentication failure causes
@@ -1941,9 +1941,9 @@ namespace Ixvazo
 			base.GetPostDataAfterNegotiate();
 			try
 			{
-				this.Session.D(aa.H());
-				this.Session.kP();
-				this.Session.Q("/json/code");
+				this.Session.SetInputText(aa.H());
+				this.Session.ProcessInput();
+				this.Session.SetFilterPath("/json/code");
 				ab.C("Server Error [%s]", this.IsLegacyPlatformSecurity());
 				if(this.ParseIntLenient("/json/message") && !this.IsNull())
 				{

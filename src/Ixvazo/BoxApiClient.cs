@@ -443,31 +443,31 @@ namespace Ixvazo {
 			bool isFile = IsFileId(resourceId);
 			BuildResourceUrl("/copy", resourceId, url);
 			base.UpdateDelayClock();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			WriteElementIfPresent("name", newName, AccessCollaborators);
-			SetupSession.km("parent");
-			SetupSession.kf();
+			SetupSession.WritePropertyName("parent");
+			SetupSession.WriteStartObject();
 			// An empty parent means the root, "d:0", which is sent as "0".
 			WriteElement("id", StripPrefix((GetLength(parentId) > 0) ? parentId:DefaultRootFolderId));
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 			// The version is only sent when copying a file, and only if VersionId is set.
 			WriteElementIfPresent("version", isFile ? versionId.H():"", AccessCollaborators);
-			SetupSession.km();
-			SendRequest(url.H(), AccessCollaborators, SetupSession.T());
+			SetupSession.WriteEndObject();
+			SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
 			return ParseResourceId(isFile);
 		}
 		public string CreateFolder(string folderName, string parentId) {
 			CheckNotEmpty(folderName, "FolderName must be specified when calling this method.");
 			CheckResourceId("ParentId", parentId, false, true, true);
 			base.UpdateDelayClock();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			WriteElement("name", folderName);
-			SetupSession.km("parent");
-			SetupSession.kf();
+			SetupSession.WritePropertyName("parent");
+			SetupSession.WriteStartObject();
 			WriteElement("id", StripPrefix((GetLength(parentId) > 0) ? parentId:DefaultRootFolderId));
-			SetupSession.km();
-			SetupSession.km();
-			SendRequest(FoldersUrl, AccessCollaborators, SetupSession.T());
+			SetupSession.WriteEndObject();
+			SetupSession.WriteEndObject();
+			SendRequest(FoldersUrl, AccessCollaborators, SetupSession.GetOutputText());
 			return ParseResourceId(false);
 		}
 		public string PassThrough(string resourceId) {
@@ -635,15 +635,15 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", fileId, url);
 			base.UpdateDelayClock();
-			SetupSession.kf();
-			SetupSession.km("lock");
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
+			SetupSession.WritePropertyName("lock");
+			SetupSession.WriteStartObject();
 			WriteElement(wB, "lock");
 			WriteElementIfPresent("expires_at", expiresAt, AccessCollaborators);
 			WriteBoolean("is_download_prevented", !allowDownload);
-			SetupSession.km();
-			SetupSession.km();
-			SendRequest(url.H(), ThumbnailSize256, SetupSession.T());
+			SetupSession.WriteEndObject();
+			SetupSession.WriteEndObject();
+			SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		public void MoveResource(string resourceId, string parentId, string newName) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -678,22 +678,22 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", resourceId, url);
 			base.UpdateDelayClock();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			WriteElementIfPresent("name", newName, AccessCollaborators);
 			if (GetLength(parentId) > 0) {
-				SetupSession.km("parent");
-				SetupSession.kf();
+				SetupSession.WritePropertyName("parent");
+				SetupSession.WriteStartObject();
 				WriteElement("id", StripPrefix(parentId));
-				SetupSession.km();
+				SetupSession.WriteEndObject();
 			}
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 			// If neither a name nor a parent was given, the body would be "{}". It is rebuilt
 			// empty, and the request is marked as having no body.
-			if (CompareOrdinal("{}", SetupSession.T()) == 0) {
+			if (CompareOrdinal("{}", SetupSession.GetOutputText()) == 0) {
 				base.UpdateDelayClock();
 				bodyPending = true;
 			}
-			SendRequest(url.H(), AccessCollaborators, SetupSession.T());
+			SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
 		}
 		public void DeleteLink(string resourceId) {
 			CheckResourceId("ResourceId", resourceId, true, true, true);
@@ -782,7 +782,7 @@ namespace Ixvazo {
 		}
 		private void WriteMetadataOperation(FieldMatcher item, bool isGlobal) {
 			TextBuffer buffer = new TextBuffer();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			OperationName(item.GetStage(), buffer);
 			WriteElement(wv, buffer.H());
 			buffer.m("/");
@@ -794,7 +794,7 @@ namespace Ixvazo {
 			case AccessCompany:
 			case AccessCollaborators:
 			case ThumbnailSize320:
-				SetupSession.km("value");
+				SetupSession.WritePropertyName("value");
 				WriteMetadataValue(item, isGlobal);
 				break;
 			case StatusCannotDeleteEditUploadCode:
@@ -804,7 +804,7 @@ namespace Ixvazo {
 				WriteElement("from", buffer.H());
 				break;
 			}
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 		}
 		private void WriteMetadataValue(FieldMatcher item, bool isGlobal) {
 			ValueStack values;
@@ -817,7 +817,7 @@ namespace Ixvazo {
 			}
 			else  {
 				int valueType = (!isGlobal && item.GetMode() == AccessCompany) ? ListKindVersions : AccessCollaborators;
-				SetupSession.a(item.GetRegionFilter(), valueType);
+				SetupSession.WriteToken(item.GetRegionFilter(), valueType);
 			}
 		}
 		private void BuildResourceUrl(string suffix, string resourceId, TextBuffer url) {
@@ -871,10 +871,10 @@ namespace Ixvazo {
 			base.UpdateDelayClock();
 			IntList sent = new IntList();
 			if (isUpdate) {
-				SetupSession.kX();
+				SetupSession.WriteStartArray();
 			}
 			else  {
-				SetupSession.kf();
+				SetupSession.WriteStartObject();
 			}
 			TextBuffer savedContentType;
 			// MetadataUpdateOrder is a comma list of operation indexes giving the patch order.
@@ -901,7 +901,7 @@ namespace Ixvazo {
 							WriteMetadataOperation(item, isGlobal);
 						}
 						else  {
-							SetupSession.km(item.GetGroupFilter());
+							SetupSession.WritePropertyName(item.GetGroupFilter());
 							WriteMetadataValue(item, isGlobal);
 						}
 						sent.Add(index);
@@ -909,14 +909,14 @@ namespace Ixvazo {
 				}
 			}
 			if (isUpdate) {
-				SetupSession.kO();
+				SetupSession.WriteEndArray();
 			}
 			else  {
-				SetupSession.km();
+				SetupSession.WriteEndObject();
 			}
 			// An update with no qualifying operations would send an empty patch array, so it fails
 			// with 701 instead.
-			if (CompareOrdinal("[]", SetupSession.T()) == 0) {
+			if (CompareOrdinal("[]", SetupSession.GetOutputText()) == 0) {
 				throw new PgpException(701, "No valid metadata item modification operations to send.");
 			}
 			savedContentType = new TextBuffer();
@@ -927,7 +927,7 @@ namespace Ixvazo {
 					// finally.
 					SetContentType("application/json-patch+json");
 				}
-				SendRequest(url.H(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.T());
+				SendRequest(url.H(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
 				// Sent operations are reset to stage 0 so the same operations are not sent again.
 				for (int position = 0; position < sent.Size(); position++) {
 					((FieldMatcher)metadataOperations.U(sent.Get(position))).SetStage(TrustUnknown);
@@ -1384,7 +1384,7 @@ namespace Ixvazo {
 			AddRequestHeader(path, "/$template");
 			templateKey.m(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig(path);
-			for (JsonNode node = Session.Q().GetFirstChild(); node != null; node = node.GetNextSibling()) {
+			for (JsonNode node = Session.GetDocumentTree().GetFirstChild(); node != null; node = node.GetNextSibling()) {
 				// Fields whose names begin with '$' are instance bookkeeping, read separately
 				// above, and are not reported as items.
 				if (CompareOrdinalLength("$", node.GetName(), AccessCompany) != TrustUnknown) {
@@ -1615,7 +1615,7 @@ namespace Ixvazo {
 					AddResponseHeader("offset", chunk.H());
 				}
 				SendRequest(url.H(), AccessCompany, "");
-				Session.kD(true);
+				Session.SetShowXText(true);
 				if (!TryReadValue(EntriesJsonPath, chunk)) {
 					throw new PgpException(TransferBase.W, "Failed to commit resumable upload.");
 				}
@@ -1679,7 +1679,7 @@ namespace Ixvazo {
 				TextBuffer attributes = new TextBuffer();
 				if (!resuming) {
 					base.UpdateDelayClock();
-					SetupSession.kf();
+					SetupSession.WriteStartObject();
 					if (!isUpdate) {
 						WriteElement(chunked ? "file_name" : "name", resource.GetFax());
 					}
@@ -1693,14 +1693,14 @@ namespace Ixvazo {
 						WriteElementIfPresent("content_modified_at", clientModifiedTime.H(), AccessCollaborators);
 						if (!isUpdate) {
 							WriteElementIfPresent("content_created_at", clientCreatedTime.H(), AccessCollaborators);
-							SetupSession.km("parent");
-							SetupSession.kf();
+							SetupSession.WritePropertyName("parent");
+							SetupSession.WriteStartObject();
 							WriteElement("id", StripPrefix(resource.GetPager()));
-							SetupSession.km();
+							SetupSession.WriteEndObject();
 						}
 					}
-					SetupSession.km();
-					attributes.m(SetupSession.T());
+					SetupSession.WriteEndObject();
+					attributes.m(SetupSession.GetOutputText());
 					// An empty attribute object is dropped, so the multipart form carries no
 					// attributes part.
 					if (attributes.rr("{}")) {
@@ -1746,22 +1746,22 @@ namespace Ixvazo {
 					// collect the uploaded parts list.
 					ListUploadedParts(digest);
 					base.UpdateDelayClock();
-					SetupSession.kf();
+					SetupSession.WriteStartObject();
 					if (clientModifiedTime.N() > 0) {
-						SetupSession.km("attributes");
-						SetupSession.kf();
+						SetupSession.WritePropertyName("attributes");
+						SetupSession.WriteStartObject();
 						WriteElement("content_modified_at", clientModifiedTime.H());
-						SetupSession.km();
+						SetupSession.WriteEndObject();
 					}
-					SetupSession.km("parts");
-					SetupSession.kX();
+					SetupSession.WritePropertyName("parts");
+					SetupSession.WriteStartArray();
 					SetupSession.kX(digest.H());
-					SetupSession.kO();
-					SetupSession.km();
+					SetupSession.WriteEndArray();
+					SetupSession.WriteEndObject();
 					url.m(uploadSessionId.H());
 					url.r("/commit");
 					uploadResumed = true;
-					SendRequest(url.H(), AccessCollaborators, SetupSession.T());
+					SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
 					return;
 				}
 				url.r("/content");
@@ -1801,15 +1801,15 @@ namespace Ixvazo {
 		private void SendResourceUpdate(ContactRecord resource, bool nameOnly) {
 			TextBuffer buffer = new TextBuffer();
 			base.UpdateDelayClock();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			buffer.m(StripPrefix(resource.GetPager()));
 			// A parent is written only when the record holds one, so an update without a parent
 			// leaves the item where it is.
 			if (buffer.N() > 0) {
-				SetupSession.km("parent");
-				SetupSession.kf();
+				SetupSession.WritePropertyName("parent");
+				SetupSession.WriteStartObject();
 				WriteElement("id", buffer.H());
-				SetupSession.km();
+				SetupSession.WriteEndObject();
 			}
 			if (nameOnly) {
 				WriteElementIfPresent("name", resource.GetFax(), AccessCollaborators);
@@ -1826,7 +1826,7 @@ namespace Ixvazo {
 					WriteElementIfPresent("sync_state", buffer.H(), AccessCollaborators);
 				}
 			}
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 			TextBuffer url = new TextBuffer();
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
@@ -1841,7 +1841,7 @@ namespace Ixvazo {
 				uploadResumed = true;
 				SetOtherHeaders(headers.H());
 				AddResponseHeader("fields", defaultResourceFields.H());
-				SendRequest(url.H(), ThumbnailSize256, SetupSession.T());
+				SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
 			}
 			finally {
 				SetOtherHeaders(savedHeaders.H());
@@ -1850,7 +1850,7 @@ namespace Ixvazo {
 		}
 		private void SendSharedLink(string resourceId, bool remove) {
 			base.UpdateDelayClock();
-			SetupSession.kf();
+			SetupSession.WriteStartObject();
 			if (remove) {
 				// Removing a link writes shared_link with no object body, in the form
 				// SetAuthorizationString produces.
@@ -1859,8 +1859,8 @@ namespace Ixvazo {
 			else  {
 				TextBuffer access = new TextBuffer();
 				AccessName(createLinkAccessLevel, access);
-				SetupSession.km(SharedLinkFieldName);
-				SetupSession.kf();
+				SetupSession.WritePropertyName(SharedLinkFieldName);
+				SetupSession.WriteStartObject();
 				WriteElement("access", access.H());
 				WriteElementIfPresent("unshared_at", sharedLinkExpiration.H(), AccessCollaborators);
 				// The literal "null" clears an existing password; an empty value leaves the
@@ -1873,19 +1873,19 @@ namespace Ixvazo {
 				}
 				// Download permission is not sent for collaborator-only links.
 				if (createLinkAccessLevel != AccessCollaborators) {
-					SetupSession.km("permissions");
-					SetupSession.kf();
+					SetupSession.WritePropertyName("permissions");
+					SetupSession.WriteStartObject();
 					WriteBoolean("can_download", createLinkAllowDownloads);
-					SetupSession.km();
+					SetupSession.WriteEndObject();
 				}
-				SetupSession.km();
+				SetupSession.WriteEndObject();
 			}
-			SetupSession.km();
+			SetupSession.WriteEndObject();
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", resourceId, url);
 			AddResponseHeader("fields", SharedLinkFieldName);
 			uploadResumed = true;
-			SendRequest(url.H(), ThumbnailSize256, SetupSession.T());
+			SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		private void UploadMultipart(string url, string fileName, string etag, TextBuffer attributes, string filePath) {
 			TextBuffer headers = new TextBuffer();
@@ -2080,9 +2080,9 @@ namespace Ixvazo {
 			TextBuffer message = new TextBuffer();
 			base.GetPostDataAfterNegotiate();
 			try {
-				Session.D(response.H());
-				Session.kP();
-				Session.Q("/json/code");
+				Session.SetInputText(response.H());
+				Session.ProcessInput();
+				Session.SetFilterPath("/json/code");
 				message.C("Server Error [%s]", new object[] {
 										base.IsLegacyPlatformSecurity()
 								});

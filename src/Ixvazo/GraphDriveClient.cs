@@ -480,22 +480,22 @@ namespace Ixvazo {
       BuildItemUrl("children", "", url);
       UpdateConflictBehavior();
       base.UpdateDelayClock();
-      SetupSession.BeginObject();
+      SetupSession.WriteStartObject();
       // Folder creation only chooses between rename and fail. Overwrite does not apply here,
       // unlike UpdateConflictBehavior.
-      SetupSession.WriteValue("@microsoft.graph.conflictBehavior", renameIfExists ? "rename" : "fail", 2);
-      SetupSession.WriteValue("name", folderName, 2);
+      SetupSession.WritePropertyWithValue("@microsoft.graph.conflictBehavior", renameIfExists ? "rename" : "fail", 2);
+      SetupSession.WritePropertyWithValue("name", folderName, 2);
       if (clientCreatedTime.Length() > 0 || clientModifiedTime.Length() > 0) {
-        SetupSession.BeginMember("fileSystemInfo");
-        SetupSession.BeginObject();
+        SetupSession.WritePropertyName("fileSystemInfo");
+        SetupSession.WriteStartObject();
         WriteElementIfPresent("createdDateTime", clientCreatedTime.GetText(), 2);
         WriteElementIfPresent("lastModifiedDateTime", clientModifiedTime.GetText(), 2);
-        SetupSession.EndObject();
+        SetupSession.WriteEndObject();
       }
       // Written raw (mode 0) so that the JSON carries an empty object rather than the string "{}".
-      SetupSession.WriteValue("folder", "{}", 0);
-      SetupSession.EndObject();
-      SendRequest(url.GetText(), 2, SetupSession.GetText());
+      SetupSession.WritePropertyWithValue("folder", "{}", 0);
+      SetupSession.WriteEndObject();
+      SendRequest(url.GetText(), 2, SetupSession.GetOutputText());
       ApplyConfig(IdXPath);
       return base.IsLegacyPlatformSecurity();
     }
@@ -509,11 +509,11 @@ namespace Ixvazo {
       TextBuffer url = new TextBuffer();
       BuildItemUrl("createLink", "", url);
       base.UpdateDelayClock();
-      SetupSession.BeginObject();
-      SetupSession.WriteValue(TypeName, viewOnly ? "view" : "edit", 2);
-      SetupSession.WriteValue("scope", createLinkScope.GetText(), 2);
-      SetupSession.EndObject();
-      SendRequest(url.GetText(), 2, SetupSession.GetText());
+      SetupSession.WriteStartObject();
+      SetupSession.WritePropertyWithValue(TypeName, viewOnly ? "view" : "edit", 2);
+      SetupSession.WritePropertyWithValue("scope", createLinkScope.GetText(), 2);
+      SetupSession.WriteEndObject();
+      SendRequest(url.GetText(), 2, SetupSession.GetOutputText());
       ApplyConfig("/json/link/webUrl");
       return base.IsLegacyPlatformSecurity();
     }
@@ -884,8 +884,8 @@ namespace Ixvazo {
       BuildItemUrl(copy ? "copy" : "", "", url);
       UpdateConflictBehavior();
       base.UpdateDelayClock();
-      SetupSession.BeginObject();
-      SetupSession.WriteValue("@microsoft.graph.conflictBehavior", conflictBehavior.GetText(), 2);
+      SetupSession.WriteStartObject();
+      SetupSession.WritePropertyWithValue("@microsoft.graph.conflictBehavior", conflictBehavior.GetText(), 2);
       if (copy) {
         WriteElementIfPresent("name", newName, 2);
       }
@@ -893,12 +893,12 @@ namespace Ixvazo {
         TextBuffer savedDriveId = new TextBuffer();
         TextBuffer parent = new TextBuffer();
         parent.SetText(parentId);
-        SetupSession.BeginMember("parentReference");
-        SetupSession.BeginObject();
+        SetupSession.WritePropertyName("parentReference");
+        SetupSession.WriteStartObject();
         // When copying to another drive, "root" must resolve against the target drive. driveId is
         // switched for that lookup only and restored in the finally.
         if (copy && copyToDrive.Length() > 0) {
-          SetupSession.WriteValue("driveId", copyToDrive.GetText(), 2);
+          SetupSession.WritePropertyWithValue("driveId", copyToDrive.GetText(), 2);
           savedDriveId.SetText(driveId.GetText());
           driveId.SetText(copyToDrive.GetText());
         }
@@ -909,13 +909,13 @@ namespace Ixvazo {
             driveId.SetText(savedDriveId.GetText());
           }
         }
-        SetupSession.WriteValue("id", parent.GetText(), 2);
-        SetupSession.EndObject();
+        SetupSession.WritePropertyWithValue("id", parent.GetText(), 2);
+        SetupSession.WriteEndObject();
       }
-      SetupSession.EndObject();
+      SetupSession.WriteEndObject();
       try {
         SetOtherHeaders(headers.GetText());
-        SendRequest(url.GetText(), copy ? 2 : 7, SetupSession.GetText());
+        SendRequest(url.GetText(), copy ? 2 : 7, SetupSession.GetOutputText());
       } finally {
         SetOtherHeaders(savedHeaders.GetText());
       }
@@ -1332,10 +1332,10 @@ namespace Ixvazo {
     /// </summary>
     private void ReadUploadSession() {
       TextBuffer range = new TextBuffer();
-      Session.SetXPath("/json/expirationDateTime");
-      uploadExpDate.SetText(Session.GetXText());
-      Session.SetXPath("/json/nextExpectedRanges/[1]");
-      range.SetText(Session.GetXText());
+      Session.SetFilterPath("/json/expirationDateTime");
+      uploadExpDate.SetText(Session.GetErrorMessage());
+      Session.SetFilterPath("/json/nextExpectedRanges/[1]");
+      range.SetText(Session.GetErrorMessage());
       int dash = range.IndexOf('-');
       if (dash > 0) {
         range.Keep(0, dash);
@@ -1374,25 +1374,25 @@ namespace Ixvazo {
       }
       UpdateConflictBehavior();
       base.UpdateDelayClock();
-      SetupSession.BeginObject();
-      SetupSession.BeginMember("item");
-      SetupSession.BeginObject();
-      SetupSession.WriteValue("@microsoft.graph.conflictBehavior", isNew ? conflictBehavior.GetText() : "replace", 2);
+      SetupSession.WriteStartObject();
+      SetupSession.WritePropertyName("item");
+      SetupSession.WriteStartObject();
+      SetupSession.WritePropertyWithValue("@microsoft.graph.conflictBehavior", isNew ? conflictBehavior.GetText() : "replace", 2);
       if (isNew) {
-        SetupSession.WriteValue("name", resource.GetPrefix(), 2);
+        SetupSession.WritePropertyWithValue("name", resource.GetPrefix(), 2);
         if (clientCreatedTime.Length() > 0 || clientModifiedTime.Length() > 0) {
-          SetupSession.BeginMember("fileSystemInfo");
-          SetupSession.BeginObject();
+          SetupSession.WritePropertyName("fileSystemInfo");
+          SetupSession.WriteStartObject();
           WriteElementIfPresent("createdDateTime", clientCreatedTime.GetText(), 2);
           WriteElementIfPresent("lastModifiedDateTime", clientModifiedTime.GetText(), 2);
-          SetupSession.EndObject();
+          SetupSession.WriteEndObject();
         }
       }
-      SetupSession.EndObject();
-      SetupSession.EndObject();
+      SetupSession.WriteEndObject();
+      SetupSession.WriteEndObject();
       try {
         SetOtherHeaders(headers.GetText());
-        SendRequest(url.GetText(), 2, SetupSession.GetText());
+        SendRequest(url.GetText(), 2, SetupSession.GetOutputText());
       } finally {
         SetOtherHeaders(savedHeaders.GetText());
       }
@@ -1516,38 +1516,38 @@ namespace Ixvazo {
       BuildUrl("", resource.GetPath(), resource.GetHash(), url);
       UpdateConflictBehavior();
       base.UpdateDelayClock();
-      SetupSession.BeginObject();
-      SetupSession.WriteValue("@microsoft.graph.conflictBehavior", conflictBehavior.GetText(), 2);
-      SetupSession.WriteValue("name", resource.GetPrefix(), 2);
+      SetupSession.WriteStartObject();
+      SetupSession.WritePropertyWithValue("@microsoft.graph.conflictBehavior", conflictBehavior.GetText(), 2);
+      SetupSession.WritePropertyWithValue("name", resource.GetPrefix(), 2);
       WriteElementIfPresent("description", resource.GetKey(), 2);
       parent.SetText(resource.GetSuffix());
       ResolveRootId(parent);
       // A parent id, with "root" resolved, is preferred. Otherwise the parent path is sent as
       // "/drive/root:" + path. With neither, the item stays where it is.
       if (parent.Length() > 0) {
-        SetupSession.BeginMember("parentReference");
-        SetupSession.BeginObject();
-        SetupSession.WriteValue("id", parent.GetText(), 2);
-        SetupSession.EndObject();
+        SetupSession.WritePropertyName("parentReference");
+        SetupSession.WriteStartObject();
+        SetupSession.WritePropertyWithValue("id", parent.GetText(), 2);
+        SetupSession.WriteEndObject();
       } else if (GetLength(resource.GetChecksumText()) > 0) {
         parent.SetText("/drive/root:");
         parent.Append(resource.GetChecksumText());
-        SetupSession.BeginMember("parentReference");
-        SetupSession.BeginObject();
-        SetupSession.WriteValue(PathName, parent.GetText(), 2);
-        SetupSession.EndObject();
+        SetupSession.WritePropertyName("parentReference");
+        SetupSession.WriteStartObject();
+        SetupSession.WritePropertyWithValue(PathName, parent.GetText(), 2);
+        SetupSession.WriteEndObject();
       }
       if (clientCreatedTime.Length() > 0 || clientModifiedTime.Length() > 0) {
-        SetupSession.BeginMember("fileSystemInfo");
-        SetupSession.BeginObject();
+        SetupSession.WritePropertyName("fileSystemInfo");
+        SetupSession.WriteStartObject();
         WriteElementIfPresent("createdDateTime", clientCreatedTime.GetText(), 2);
         WriteElementIfPresent("lastModifiedDateTime", clientModifiedTime.GetText(), 2);
-        SetupSession.EndObject();
+        SetupSession.WriteEndObject();
       }
-      SetupSession.EndObject();
+      SetupSession.WriteEndObject();
       try {
         SetOtherHeaders(headers.GetText());
-        SendRequest(url.GetText(), 7, SetupSession.GetText());
+        SendRequest(url.GetText(), 7, SetupSession.GetOutputText());
       } finally {
         SetOtherHeaders(savedHeaders.GetText());
       }
@@ -1713,16 +1713,16 @@ namespace Ixvazo {
       TextBuffer message = new TextBuffer();
       base.GetPostDataAfterNegotiate();
       try {
-        Session.Load(body.GetText());
-        Session.Parse();
+        Session.SetInputText(body.GetText());
+        Session.ProcessInput();
         message.SetText("Server Error");
         if (base.ParseIntLenient("/json/error/code")) {
           message.AppendFormat(" [%s]: ", new object[]{base.IsLegacyPlatformSecurity()});
         } else {
           message.Append(": ");
         }
-        Session.SetXPath("/json/error/message");
-        message.Append(Session.GetXText());
+        Session.SetFilterPath("/json/error/message");
+        message.Append(Session.GetErrorMessage());
       } catch (Exception) {
         message.SetText("Unable to parse the response error from the received data.");
       }

@@ -1283,10 +1283,10 @@ namespace Ixvazo
 
 			try
 			{
-				Session.D(msg.H());
-				Session.kP();
+				Session.SetInputText(msg.H());
+				Session.ProcessInput();
 
-				Session.Q("/json/RemoteException/exception");
+				Session.SetFilterPath("/json/RemoteException/exception");
 				svrMsgArena.C("Server Error [%s]", new object[] { IsLegacyPlatformSecurity() });
 
 				// Add the message.
