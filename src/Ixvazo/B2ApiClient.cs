@@ -1174,7 +1174,7 @@ namespace Ixvazo
 				ad = this.GetUploadStreamPosition();
 				this.sha1Hasher.SetInputSource(this.downloadTarget);
 			}
-			else if(this.LocalPath2.r() > 0)
+			else if(this.LocalPath2.Length() > 0)
 			{
 				this.sha1Hasher.SetFilePath(((TransferBase)this).GetCharsetModeValue());
 			}

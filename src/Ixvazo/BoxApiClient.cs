@@ -1182,7 +1182,7 @@ namespace Ixvazo {
 				position = GetUploadStreamPosition();
 				formWriter.SetInputSource(downloadTarget);
 			}
-			else if (LocalPath2.r() > 0) {
+			else if (LocalPath2.Length() > 0) {
 				formWriter.SetFilePath(((TransferBase)this).GetCharsetModeValue());
 			}
 			else  {
@@ -1721,7 +1721,7 @@ namespace Ixvazo {
 						CreateUploadSession(url.H(), attributes.H());
 					}
 					if (streamPosition > -1L) {
-						xN(false);
+						SetCloseStreamAfterTransfer(false);
 					}
 					ProcessTransfer(length, uploadContent, tempFile.H());
 					ByteBuffer3 noData = new ByteBuffer3();
@@ -1755,7 +1755,7 @@ namespace Ixvazo {
 					}
 					SetupSession.WritePropertyName("parts");
 					SetupSession.WriteStartArray();
-					SetupSession.kX(digest.H());
+					SetupSession.WriteStringValue(digest.H());
 					SetupSession.WriteEndArray();
 					SetupSession.WriteEndObject();
 					url.m(uploadSessionId.H());
@@ -1776,7 +1776,7 @@ namespace Ixvazo {
 				verboseLogging = false;
 				ResetAfterTransfer();
 				// Restores the input-closing mode captured before the upload began.
-				xN(closeInput);
+				SetCloseStreamAfterTransfer(closeInput);
 			}
 		}
 		private long GetFileSize(string fileId, string version) {
@@ -1918,7 +1918,7 @@ namespace Ixvazo {
 			else if (downloadTarget != null) {
 				filePart.SetSource(downloadTarget);
 			}
-			else if (LocalPath2.r() > 0) {
+			else if (LocalPath2.Length() > 0) {
 				filePart.SetTextContent(((TransferBase)this).GetCharsetModeValue());
 			}
 			else if (uploadContent.j() > 0) {

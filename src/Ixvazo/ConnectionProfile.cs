@@ -340,7 +340,7 @@ namespace Ixvazo
         {
             try
             {
-                client.a(value);
+                client.SetDownloadType(value);
             }
             catch (PgpException e)
             {
@@ -387,7 +387,7 @@ namespace Ixvazo
         /// </summary>
         public int GetCipherValue()
         {
-            return (int)((TransferBase)client).UpdateDelayClock();
+            return (int)((TransferBase)client).GetEncryptionAlgorithm();
         }
 
         /// <summary>
@@ -519,12 +519,12 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// This reads the value through IsPlatformSecurityEnabled, which SetDescription writes
+        /// This reads the value through GetEncodingName, which SetDescription writes
         /// through SetEncoding.
         /// </summary>
         public string GetDescription()
         {
-            return (string)client.IsPlatformSecurityEnabled();
+            return (string)((SecurityProvider)client).GetEncodingName();
         }
 
         public void SetDescription(string value)
@@ -1005,12 +1005,12 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// This getter reads through IsLegacyPlatformSecurity via the TransferBase cast.
+        /// This getter reads through GetOverwrite via the TransferBase cast.
         /// SetHeaderEnabled writes through SetOverwrite, which the constructor first sets to false.
         /// </summary>
         public bool IsHeaderEnabled()
         {
-            return (bool)((TransferBase)client).IsLegacyPlatformSecurity();
+            return (bool)((TransferBase)client).GetOverwrite();
         }
 
         public void SetHeaderEnabled(bool value)
@@ -1501,7 +1501,7 @@ namespace Ixvazo
         {
             try
             {
-                client.w(value);
+                client.SetResourceData(value);
             }
             catch (PgpException e)
             {
@@ -1517,7 +1517,7 @@ namespace Ixvazo
         {
             try
             {
-                client.w(StringHelper.a(buffer, offset, length));
+                client.SetResourceData(StringHelper.a(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1533,7 +1533,7 @@ namespace Ixvazo
         {
             try
             {
-                client.w(TextEncoder.w(value, client.GetEncodingName()));
+                client.SetResourceData(TextEncoder.w(value, client.GetEncodingName()));
             }
             catch (PgpException e)
             {
@@ -1799,7 +1799,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Y(value);
+                client.SetSearchCursor(value);
             }
             catch (PgpException e)
             {
@@ -3470,7 +3470,7 @@ namespace Ixvazo
         /// </summary>
         public int GetTimeoutSeconds()
         {
-            return (int)client.oR();
+            return (int)client.GetTimeoutSeconds();
         }
 
         public void SetTimeoutSeconds(int value)
@@ -3507,14 +3507,14 @@ namespace Ixvazo
 
         public string GetOptionText()
         {
-            return (string)client.bX();
+            return (string)client.GetVersionOffset();
         }
 
         public void SetOptionText(string value)
         {
             try
             {
-                client.m(value);
+                client.SetVersionOffset(value);
             }
             catch (PgpException e)
             {
@@ -3530,7 +3530,7 @@ namespace Ixvazo
         {
             try
             {
-                client.by();
+                client.AbortUpload();
             }
             catch (PgpException e)
             {
@@ -3570,7 +3570,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.D(first, second, third);
+                return (string)client.CopyResource(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3582,7 +3582,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.K(first, second);
+                return (string)client.CreateFolder(first, second);
             }
             catch (PgpException e)
             {
@@ -3606,7 +3606,7 @@ namespace Ixvazo
         {
             try
             {
-                client.a(first, second, third);
+                client.CreateMetadata(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3618,7 +3618,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.Dl(value);
+                return (string)client.GetEmbedLink(value);
             }
             catch (PgpException e)
             {
@@ -3630,7 +3630,7 @@ namespace Ixvazo
         {
             try
             {
-                client.H(first, second, third);
+                client.DeleteMetadata(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3642,7 +3642,7 @@ namespace Ixvazo
         {
             try
             {
-                client.DD(value);
+                client.DeleteResource(value);
             }
             catch (PgpException e)
             {
@@ -3654,7 +3654,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Da(value);
+                client.DownloadFile(value);
             }
             catch (PgpException e)
             {
@@ -3666,7 +3666,7 @@ namespace Ixvazo
         {
             try
             {
-                client.bS();
+                client.GetAccountInfo();
             }
             catch (PgpException e)
             {
@@ -3678,7 +3678,7 @@ namespace Ixvazo
         {
             try
             {
-                client.DH(value);
+                client.GetResourceInfo(value);
             }
             catch (PgpException e)
             {
@@ -3706,7 +3706,7 @@ namespace Ixvazo
         {
             try
             {
-                client.K(first, second, third);
+                client.ListMetadata(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3718,7 +3718,7 @@ namespace Ixvazo
         {
             try
             {
-                client.DK(value);
+                client.ListResources(value);
             }
             catch (PgpException e)
             {
@@ -3730,7 +3730,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Dw(value);
+                client.ListVersions(value);
             }
             catch (PgpException e)
             {
@@ -3742,7 +3742,7 @@ namespace Ixvazo
         {
             try
             {
-                client.w(first, second, flag);
+                client.LockFile(first, second, flag);
             }
             catch (PgpException e)
             {
@@ -3754,7 +3754,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Q(first, second, third);
+                client.MoveResource(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3766,7 +3766,7 @@ namespace Ixvazo
         {
             try
             {
-                client.bM();
+                client.GetUploadStatus();
             }
             catch (PgpException e)
             {
@@ -3778,7 +3778,7 @@ namespace Ixvazo
         {
             try
             {
-                client.I(first, second);
+                client.PromoteVersion(first, second);
             }
             catch (PgpException e)
             {
@@ -3806,7 +3806,7 @@ namespace Ixvazo
         {
             try
             {
-                client.F(first, second, third);
+                client.RestoreResource(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3818,7 +3818,7 @@ namespace Ixvazo
         {
             try
             {
-                client.DJ(value);
+                client.DeleteLink(value);
             }
             catch (PgpException e)
             {
@@ -3830,7 +3830,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Dx(value);
+                client.Search(value);
             }
             catch (PgpException e)
             {
@@ -3842,7 +3842,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Y(first, second, third);
+                client.SendCustomRequest(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3885,7 +3885,7 @@ namespace Ixvazo
         {
             try
             {
-                client.Dc(value);
+                client.UnlockFile(value);
             }
             catch (PgpException e)
             {
@@ -3897,7 +3897,7 @@ namespace Ixvazo
         {
             try
             {
-                client.O(first, second, third);
+                client.UpdateMetadata(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3909,7 +3909,7 @@ namespace Ixvazo
         {
             try
             {
-                client.DQ(value);
+                client.UpdateResource(value);
             }
             catch (PgpException e)
             {

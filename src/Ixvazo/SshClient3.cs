@@ -238,7 +238,7 @@ namespace Ixvazo
         /// </summary>
         public int GetCipherAlgorithm()
         {
-            return ((TransferBase)_obj).UpdateDelayClock();
+            return ((TransferBase)_obj).GetEncryptionAlgorithm();
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace Ixvazo
 
         public String GetCompressionMethod()
         {
-            return _obj.IsPlatformSecurityEnabled();
+            return ((SecurityProvider)_obj).GetEncodingName();
         }
 
         public void SetCompressionMethod(String value)
@@ -662,7 +662,7 @@ namespace Ixvazo
 
         public bool IsAuthenticated()
         {
-            return ((TransferBase)_obj).IsLegacyPlatformSecurity();
+            return ((TransferBase)_obj).GetOverwrite();
         }
 
         public void SetAuthenticated(bool value)

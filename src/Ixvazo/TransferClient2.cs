@@ -710,7 +710,7 @@ using System.Runtime.CompilerServices;
 
 		public int GetEncryptionIndex()
 		{
-			return ((TransferBase)this.client).UpdateDelayClock();
+			return ((TransferBase)this.client).GetEncryptionAlgorithm();
 		}
 
 		/// <summary>
@@ -878,7 +878,7 @@ using System.Runtime.CompilerServices;
 		
 		public string GetIdentity()
 		{
-			return this.client.IsPlatformSecurityEnabled();
+			return ((SecurityProvider)this.client).GetEncodingName();
 		}
 
 		
@@ -1285,7 +1285,7 @@ using System.Runtime.CompilerServices;
 
 		public bool IsLogEnabled()
 		{
-			return ((TransferBase)this.client).IsLegacyPlatformSecurity();
+			return ((TransferBase)this.client).GetOverwrite();
 		}
 
 		public void SetLogEnabled(bool value)

@@ -265,7 +265,7 @@ namespace Ixvazo
 		}
 		public int GetCipherValue()
 		{
-			return ((TransferBase)client).UpdateDelayClock();
+			return ((TransferBase)client).GetEncryptionAlgorithm();
 		}
 		/// <summary>
 		/// Values outside 0 to 12 throw, wrapped as CryptoException.
@@ -871,7 +871,7 @@ namespace Ixvazo
 		}
 		public bool GetIsSecure()
 		{
-			return ((TransferBase)client).IsLegacyPlatformSecurity();
+			return ((TransferBase)client).GetOverwrite();
 		}
 		public void SetIsSecure(bool value)
 		{

@@ -463,7 +463,7 @@ namespace Ixvazo
         public int GetAlgorithm()
         {
 
-            return ((TransferBase)session).UpdateDelayClock();
+            return ((TransferBase)session).GetEncryptionAlgorithm();
         }
 
         /// <summary>
@@ -1167,7 +1167,7 @@ namespace Ixvazo
         public bool IsVerbose()
         {
 
-            return ((TransferBase)session).IsLegacyPlatformSecurity();
+            return ((TransferBase)session).GetOverwrite();
         }
 
         public void SetVerbose(bool value)
