@@ -1612,7 +1612,7 @@ namespace Ixvazo
 					AddRequestHeaderIfValid("x-ms-blob-content-type", blob.GetLabel());
 				}
 				InitializeWriter();
-				base.Writer.U("BlockList", ""); 
+				base.Writer.WriteStartElement("BlockList", ""); 
 				LabeledValue block;
 				TextBuffer typeName = new TextBuffer();
 				for (int index = 0; index < blockList.w(); index++) {
@@ -1627,9 +1627,9 @@ namespace Ixvazo
 							JoinPath(typeName.H(), block.GetLabel());
 					}
 				}
-				base.Writer.bC();
-				base.Writer.bN();
-				SendRequest(url.H(), 5, base.Writer.S());
+				base.Writer.WriteEndElement();
+				base.Writer.FlushOutput();
+				SendRequest(url.H(), 5, base.Writer.GetOutputData());
 			}
 			finally {
 				verboseLogging = false;
@@ -1726,24 +1726,24 @@ namespace Ixvazo
 				AddRequestHeader("x-ms-blob-public-access", publicAccess == 1 ? PublicAccessBlob : ResourceContainer);
 			}
 			InitializeWriter();
-			base.Writer.U("SignedIdentifiers", "");
+			base.Writer.WriteStartElement("SignedIdentifiers", "");
 			SignedIdentifierEntry entry;
 			// Every stored identifier is written out; the request replaces the container's whole
 			// policy set, so an empty list removes all policies.
 			for (int index = 0; index < signedIdentifiers.w(); index++) {
 				entry = (SignedIdentifierEntry)signedIdentifiers.U(index); 
-				base.Writer.U("SignedIdentifier", "");
+				base.Writer.WriteStartElement("SignedIdentifier", "");
 				JoinPath("Id", entry.r());
-				base.Writer.U("AccessPolicy", "");
+				base.Writer.WriteStartElement("AccessPolicy", "");
 				JoinPath("Start", entry.Y());
 				JoinPath("Expiry", entry.F());
 				JoinPath("Permission", entry.a());
-				base.Writer.bC();
-				base.Writer.bC();
+				base.Writer.WriteEndElement();
+				base.Writer.WriteEndElement();
 			}
-			base.Writer.bC();
-			base.Writer.bN();
-			SendRequest(url.H(), 5, base.Writer.S());
+			base.Writer.WriteEndElement();
+			base.Writer.FlushOutput();
+			SendRequest(url.H(), 5, base.Writer.GetOutputData());
 		}
 		/// <summary>
 		/// This method restores a soft-deleted blob during the delete retention period.
@@ -2658,8 +2658,8 @@ namespace Ixvazo
 			TextBuffer message = new TextBuffer();
 			InitializeNavigator();
 			try {
-				base.Navigator.K(body.H());
-				base.Navigator.bK();
+				base.Navigator.SetInputData(body.H());
+				base.Navigator.ParseInput();
 				SetPath2("/Error/Code");
 				message.C("Server Error [%s]", new object[] {base.GetCharsetModeValue()});
 				if (PathIsValid("/Error/Message")) {

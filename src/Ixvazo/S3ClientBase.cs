@@ -1257,9 +1257,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		ReadResponseText (response);
 		HandleResponseBody (response);
 
-		if (Navigator.rG ("/ObjectLockConfiguration/ObjectLockEnabled")) {
-			Navigator.N ("/ObjectLockConfiguration/ObjectLockEnabled");
-			return StringHelper.DU (Navigator.bX (), "Enabled");
+		if (Navigator.HasNode ("/ObjectLockConfiguration/ObjectLockEnabled")) {
+			Navigator.ParseIntLenient ("/ObjectLockConfiguration/ObjectLockEnabled");
+			return StringHelper.DU (Navigator.GetDomText (), "Enabled");
 		}
 
 		return false;
@@ -1298,8 +1298,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			SendRequest (url.H (), 2, body.H ());
 			CheckErrorResponse ();
 
-			Navigator.N ("/CompleteMultipartUploadResult/ETag");
-			etag.m (Navigator.bX ());
+			Navigator.ParseIntLenient ("/CompleteMultipartUploadResult/ETag");
+			etag.m (Navigator.GetDomText ());
 		}
 		finally {
 			verboseLogging = false;
@@ -1571,9 +1571,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			RemoveHeader (queryParams, "delete");
 		}
 
-		if (IsLegacyPlatformSecurity () && Navigator.rG ("/DeleteResult/Error")) {
-			Navigator.N ("/DeleteResult/Error");
-			throw new PgpException (0, Navigator.bu ());
+		if (IsLegacyPlatformSecurity () && Navigator.HasNode ("/DeleteResult/Error")) {
+			Navigator.ParseIntLenient ("/DeleteResult/Error");
+			throw new PgpException (0, Navigator.GetPrefixText ());
 		}
 	}
 
@@ -3768,8 +3768,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		InitializeNavigator ();
 
 		try {
-			Navigator.K (body.H ());
-			Navigator.bK ();
+			Navigator.SetInputData (body.H ());
+			Navigator.ParseInput ();
 			SetPath2 ("/Error/Code");
 			message.m (GetCharsetModeValue ());
 
