@@ -131,6 +131,7 @@ namespace Ixvazo
 		TextBuffer authorization = new TextBuffer();
 		TextBuffer otherHeaders = new TextBuffer();
 		TextBuffer blockUploadBlob = new TextBuffer();
+		long lastBlockTime;
 		public BlobClient(object owner, object config)
 			: base(owner, config)
 		{
@@ -917,8 +918,8 @@ namespace Ixvazo
 		public void AddMetadata(string name, string value)
 		{
 			HeaderEntry entry = new HeaderEntry();
-			entry.H(name);
-			entry.F(value);
+			entry.SetName(name);
+			entry.SetValue(value);
 			metadata.Add(entry);
 		}
 		/// <summary>
@@ -1236,7 +1237,7 @@ namespace Ixvazo
 			ReadCopyStatus();
 			// The committed block count header is present only for append blobs; for other types
 			// the parsed value depends on how ParseLong treats an empty string.
-			committedBlockCount = ParseLong(GetHeaderValue("x-ms-blob-committed-block-count"));
+			committedBlockCount = ((SecurityProvider)this).ParseLong(GetHeaderValue("x-ms-blob-committed-block-count"));
 			blobs.Clear();
 			blobs.Add(blob);
 			metadata.Clear();
@@ -1245,7 +1246,7 @@ namespace Ixvazo
 			HeaderEntry entry = null;
 			for (int index = 0; index < metadata.w(); index++) {
 				entry = (HeaderEntry)metadata.U(index);
-				OnCertificateReceived(container.H(), blob.GetReference(), blob.GetVersion(), entry.w(), entry.j());
+				OnCertificateReceived(container.H(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1287,7 +1288,7 @@ namespace Ixvazo
 			HeaderEntry entry = null;
 			for (int index = 0; index < metadata.w(); index++) {
 				entry = (HeaderEntry)metadata.U(index);
-				OnCertificateReceived(info.GetNotes(), "", "", entry.w(), entry.j());
+				OnCertificateReceived(info.GetNotes(), "", "", entry.GetName(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1420,7 +1421,7 @@ namespace Ixvazo
 				leaseId.B();
 			}
 			// The break period is reported only after a break; every other action resets it to -1.
-			leaseBreakPeriod = leaseAction == LeaseActionBreak ? ParseIntLenient(GetHeaderValue("x-ms-lease-time")) : -1;
+			leaseBreakPeriod = leaseAction == LeaseActionBreak ? ((SecurityProvider)this).ParseIntLenient(GetHeaderValue("x-ms-lease-time")) : -1;
 		}
 		/// <summary>
 		/// This method retrieves a list of blobs in the current container, with their properties and, if requested, metadata.
@@ -1733,11 +1734,11 @@ namespace Ixvazo
 			for (int index = 0; index < signedIdentifiers.w(); index++) {
 				entry = (SignedIdentifierEntry)signedIdentifiers.U(index); 
 				base.Writer.WriteStartElement("SignedIdentifier", "");
-				JoinPath("Id", entry.r());
+				JoinPath("Id", entry.GetId());
 				base.Writer.WriteStartElement("AccessPolicy", "");
-				JoinPath("Start", entry.Y());
-				JoinPath("Expiry", entry.F());
-				JoinPath("Permission", entry.a());
+				JoinPath("Start", entry.GetStart());
+				JoinPath("Expiry", entry.GetExpiry());
+				JoinPath("Permission", entry.GetPermission());
 				base.Writer.WriteEndElement();
 				base.Writer.WriteEndElement();
 			}
@@ -1855,14 +1856,14 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			for (int index = 0; index < entries.w(); index++) {
 				entry = (HeaderEntry)entries.U(index);
-				name.m(entry.w());
+				name.m(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are used as they are, so they are
 				// not prefixed twice.
 				if (!name.rX("x-ms-meta-")) {
 					name.m("x-ms-meta-");
-					name.r(entry.w());
+					name.r(entry.GetName());
 				}
-				AddRequestHeader(name.H(), entry.j());
+				AddRequestHeader(name.H(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -2046,15 +2047,15 @@ namespace Ixvazo
 				for (int count = Address(), index = 1; index <= count; index++) {
 					SignedIdentifierEntry entry = new SignedIdentifierEntry();
 					AppendIndexedPath(SignedIdentifiersPath, index, "/Id");
-					entry.D(base.GetCharsetModeValue());
+					entry.SetId(base.GetCharsetModeValue());
 					if (IndexedPathIsValid(SignedIdentifiersPath, index, "/AccessPolicy/Expiry")) {
-						entry.a(base.GetCharsetModeValue());
+						entry.SetExpiry(base.GetCharsetModeValue());
 					}
 					if (IndexedPathIsValid(SignedIdentifiersPath, index, "/AccessPolicy/Permission")) {
-						entry.T(base.GetCharsetModeValue());
+						entry.SetPermission(base.GetCharsetModeValue());
 					}
 					if (IndexedPathIsValid(SignedIdentifiersPath, index, "/AccessPolicy/Start")) {
-						entry.g(base.GetCharsetModeValue());
+						entry.SetStart(base.GetCharsetModeValue());
 					}
 					signedIdentifiers.Add(entry);
 				}
@@ -2072,7 +2073,7 @@ namespace Ixvazo
 			blob.SetSource(GetHeaderValue("Content-Disposition"));
 			blob.SetTarget(GetHeaderValue("Content-Encoding"));
 			blob.SetNote(GetHeaderValue("Content-Language"));
-			blob.SetLength(ParseLong(GetHeaderValue("Content-Length")));
+			blob.SetLength(((SecurityProvider)this).ParseLong(GetHeaderValue("Content-Length")));
 			blob.SetAlias(GetHeaderValue("Content-MD5"));
 			blob.SetLabel(GetHeaderValue("Content-Type"));
 			blob.SetExtra(GetHeaderValue("x-ms-creation-time"));
@@ -2088,7 +2089,7 @@ namespace Ixvazo
 			blob.SetWeight(ParseBlobType(GetHeaderValue("x-ms-blob-type")));
 			// Only page blobs carry a sequence number.
 			if (blob.GetWeight() == BlobTypePage) {
-				blob.SetTimestamp(ParseLong(GetHeaderValue("x-ms-blob-sequence-number")));
+				blob.SetTimestamp(((SecurityProvider)this).ParseLong(GetHeaderValue("x-ms-blob-sequence-number")));
 			}
 		}
 		void ReadBlobList()
@@ -2315,8 +2316,8 @@ namespace Ixvazo
 					// stored.
 					name.rl(10);
 					HeaderEntry entry = new HeaderEntry();
-					entry.H(name.H());
-					entry.F(header.GetContent());
+					entry.SetName(name.H());
+					entry.SetValue(header.GetContent());
 					entries.Add(entry);
 				}
 			}
@@ -2449,6 +2450,20 @@ namespace Ixvazo
 			if (container.N() == 0) {
 				throw new PgpException(604, "The Container property must be set before calling this method.");
 			}
+		}
+		/// <summary>
+		/// Writes a new block id: the UTC time in ticks as 19 digits, kept strictly increasing, so
+		/// the ids of one blob never repeat (also across a resumed upload) and all have the same
+		/// length.
+		/// </summary>
+		void WriteDate(TextBuffer blockId)
+		{
+			long now = DateTime.UtcNow.Ticks;
+			if (now <= lastBlockTime) {
+				now = lastBlockTime + 1;
+			}
+			lastBlockTime = now;
+			blockId.m(now.ToString("D19", System.Globalization.CultureInfo.InvariantCulture));
 		}
 		protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long position)
 		{

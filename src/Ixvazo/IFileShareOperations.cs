@@ -2208,8 +2208,8 @@ namespace Ixvazo
 			try
 			{
 				// Get the XML received
-				base.Navigator.K(theOutput.H());
-				base.Navigator.bK();
+				base.Navigator.SetInputData(theOutput.H());
+				base.Navigator.ParseInput();
 				
 				// Expose error code
 				SetPath2("/Error/Code");

@@ -182,14 +182,14 @@ using System.Runtime.CompilerServices;
 		{
 			// The cast throws InvalidCastException if the list holds any other type. That
 			// exception is not wrapped.
-			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).F();
+			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).GetExpiry();
 		}
 
 		public void SetHeaderName(int index, string value)
 		{
 			try
 			{
-				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).a(value);
+				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).SetExpiry(value);
 			}
 			catch (PgpException exc)
 			{
@@ -199,14 +199,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHeaderValue(int index)
 		{
-			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).r();
+			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).GetId();
 		}
 
 		public void SetHeaderValue(int index, string value)
 		{
 			try
 			{
-				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).D(value);
+				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).SetId(value);
 			}
 			catch (PgpException exc)
 			{
@@ -216,14 +216,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHeaderFlag(int index)
 		{
-			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).a();
+			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).GetPermission();
 		}
 
 		public void SetHeaderFlag(int index, string value)
 		{
 			try
 			{
-				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).T(value);
+				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).SetPermission(value);
 			}
 			catch (PgpException exc)
 			{
@@ -233,14 +233,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHeaderNote(int index)
 		{
-			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).Y();
+			return ((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).GetStart();
 		}
 
 		public void SetHeaderNote(int index, string value)
 		{
 			try
 			{
-				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).g(value);
+				((SignedIdentifierEntry)this.client.StartTimeoutClock()[index]).SetStart(value);
 			}
 			catch (PgpException exc)
 			{
@@ -1232,14 +1232,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetFilterPattern(int index)
 		{
-			return ((HeaderEntry)this.client.GetMetadata()[index]).w();
+			return ((HeaderEntry)this.client.GetMetadata()[index]).GetName();
 		}
 
 		public void SetFilterPattern(int index, string value)
 		{
 			try
 			{
-				((HeaderEntry)this.client.GetMetadata()[index]).H(value);
+				((HeaderEntry)this.client.GetMetadata()[index]).SetName(value);
 			}
 			catch (PgpException exc)
 			{
@@ -1249,14 +1249,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetFilterKind(int index)
 		{
-			return ((HeaderEntry)this.client.GetMetadata()[index]).j();
+			return ((HeaderEntry)this.client.GetMetadata()[index]).GetValue();
 		}
 
 		public void SetFilterKind(int index, string value)
 		{
 			try
 			{
-				((HeaderEntry)this.client.GetMetadata()[index]).F(value);
+				((HeaderEntry)this.client.GetMetadata()[index]).SetValue(value);
 			}
 			catch (PgpException exc)
 			{
