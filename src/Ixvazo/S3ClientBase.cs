@@ -848,7 +848,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void ClearCollections () {
-		LocalPath2.K ();
+		LocalPath2.Clear ();
 		metadataEntries.Clear ();
 		queryParams.Clear ();
 		rawHeaders.B ();
@@ -1561,7 +1561,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			body.r ("<Quiet>true</Quiet></Delete>");
 
-			LogRequestData ("DeleteObjects request data: " + body.H (), "RequestBody");
+			LogRequestInfo ("DeleteObjects request data: " + body.H (), "RequestBody");
 
 			SendRequest (url.H (), 2, body.H ());
 		}
@@ -1708,7 +1708,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		metadataEntries.Clear ();
 		ParseMetadataHeaders ();
-		NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.a (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+		NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 			item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 
 		for (int i = 0; i < metadataEntries.w (); i++) {
@@ -1733,7 +1733,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			GetPath ();
 		}
 
-		if (LocalPath2.r () == 0 && uploadSource == null) {
+		if (LocalPath2.Length () == 0 && uploadSource == null) {
 			ReadResponseBytes (ContentBuffer);
 		}
 	}
@@ -2308,7 +2308,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			position = GetUploadStreamPosition ();
 			hashCalculator.SetInputSource (downloadTarget);
 		}
-		else if (LocalPath2.r () > 0) {
+		else if (LocalPath2.Length () > 0) {
 			hashCalculator.SetFilePath (((TransferBase)this).GetCharsetModeValue ());
 		}
 		else {
@@ -2360,7 +2360,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				hash = hashAlgorithm.ComputeHash ((System.IO.Stream)downloadTarget);
 				SeekUploadStream (position);
 			}
-			else if (LocalPath2.r () > 0) {
+			else if (LocalPath2.Length () > 0) {
 				stream = new FileInputStream (((TransferBase)this).GetCharsetModeValue ());
 				hash = hashAlgorithm.ComputeHash ((System.IO.Stream)stream);
 			}
@@ -2717,7 +2717,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				assumeRoleArn.m (signer.E ());
 
 				if (assumeRoleSessionName.N () == 0) {
-					assumeRoleSessionName.D (DictionaryHelper.w ());
+					assumeRoleSessionName.D (SystemUtils.GetUnixTimeMillis ());
 				}
 			}
 		}
@@ -2752,7 +2752,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		if (version == 2) {
-			long now = DictionaryHelper.w ();
+			long now = SystemUtils.GetUnixTimeMillis ();
 			if (now > tokenExpiration) {
 				newTokenExpiration[0] = 0;
 				token.B ();
@@ -2821,7 +2821,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer log = new TextBuffer ();
 
-		LogInfo ("Try to retrieve temporary security credentials from ECS container");
+		LogRequestInfo ("Try to retrieve temporary security credentials from ECS container", "Info");
 
 		try {
 			string relativeUri = Environment.GetEnvironmentVariable ("AWS_CONTAINER_CREDENTIALS_RELATIVE_URI");
@@ -2831,12 +2831,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			HttpRequestClient client = new HttpRequestClient (null, new object ());
 			JsonDocument json = new JsonDocument (null, new object ());
-			if (doi != null) {
-				client.SetProxySettings (doi);
+			if (firewall != null) {
+				client.SetProxySettings (firewall);
 			}
-			if (ProxySettings != null) {
-				client.SetProxySettings (ProxySettings);
-			}
+			client.SetProxySettings (GetProxySettings2 ());
 
 			json.SetDomMode (true);
 			json.SetParseOptions (3);
@@ -2851,7 +2849,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			url.O (client.GetResponseBytes ());
 
-			LogRequestData (log.H (), "Info");
+			LogRequestInfo (log.H (), "Info");
 
 			json.FeedText (url.H ());
 
@@ -2870,7 +2868,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			throw new PgpException (202, url.H ());
 		}
 
-		LogInfo ("Retrieve temporary security credentials successfully");
+		LogRequestInfo ("Retrieve temporary security credentials successfully", "Info");
 	}
 
 	public void AssumeRole () {
@@ -2972,7 +2970,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		message.m ("AssumeRole: receive response \n");
 
-		LogRequestData (message.H (), "Info");
+		LogRequestInfo (message.H (), "Info");
 
 		parser.WriteText (responseText.H ());
 
@@ -3053,7 +3051,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				ParseObjectEntry (path.H (), item);
 				GetObjectItems ().Add (item);
 
-				NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.a (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+				NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 					item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 				IsContentLengthZero ();
 			}
@@ -3093,7 +3091,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			item.SetKeyValue (GetCharsetModeValue ());
 		}
 		if (PathPartsAreValid (path, "/LastModified")) {
-			item.S (GetCharsetModeValue ());
+			item.SetFirstLabel (GetCharsetModeValue ());
 		}
 		if (PathPartsAreValid (path, "/Key")) {
 			item.SetSecondLabel (GetCharsetModeValue ());
@@ -3131,7 +3129,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	private void ParseObjectHeaders (string objectName, string version, TObject item) {
 		item.SetIsEnabled (CompareIgnoreCase ("true", GetHeaderValue ("x-amz-delete-marker")) == 0);
 		item.SetKeyValue (GetHeaderValue ("ETag"));
-		item.S (GetHeaderValue ("Last-Modified"));
+		item.SetFirstLabel (GetHeaderValue ("Last-Modified"));
 		item.SetSecondLabel (objectName);
 		item.SetSizeLimit (((SecurityProvider)this).ParseLong (GetHeaderValue ("Content-Length")));
 		item.SetFifthLabel (GetHeaderValue (serviceProvider != 2 ? "x-amz-storage-class" : "x-goog-storage-class"));
@@ -3370,16 +3368,17 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		string requestText = GetRequestText ("GET");
-		LogRequestData (requestText, "Info");
+		LogRequestInfo (TransformHeadersForLog (requestText), "Info");
 		ui (Configuration.N (requestText), 1);
 
-		SetReadMode (true, 0);
+		// Line mode, so the status line can be read here before the body.
+		ConfigureReceiveMode (new byte[] { 13, 10 }, 0, true);
 
 		while (IsConnected () && ResponseState == 0) {
-			StatusLine = Log (0, rf ());
+			string statusLine = Log (0, GetHttpErrorEncoding ());
 
-			if (!GetStatusCode (StatusLine).StartsWith (SuccessStatusPrefix, StringComparison.Ordinal)) {
-				throw new PgpException (151, StatusLine);
+			if (!GetStatusCode (statusLine).StartsWith (SuccessStatusPrefix, StringComparison.Ordinal)) {
+				throw new PgpException (151, statusLine);
 			}
 
 			ResponseState = 1;
@@ -3802,7 +3801,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 	}
 
-	protected internal override string TransformHeadersForLog (string text) {
+	protected internal string TransformHeadersForLog (string text) {
 		if (accessKey.N () > 0 && IsTransportEncrypted ()) {
 			return text.Replace (accessKey.H (), "******");
 		}
