@@ -294,7 +294,7 @@ namespace Ixvazo {
     }
 
     public int GetCipherIndex() {
-      return ((TransferBase) client).UpdateDelayClock();
+      return ((TransferBase) client).GetEncryptionAlgorithm();
     }
 
     /// <summary>
@@ -408,7 +408,7 @@ namespace Ixvazo {
     }
 
     public string GetCipherKey() {
-      return ((TransferBase) client).IsPlatformSecurityEnabled();
+      return ((SecurityProvider) client).GetEncodingName();
     }
 
     public void SetCipherKey(string value) {
@@ -843,7 +843,7 @@ namespace Ixvazo {
     }
 
     public string GetRuleName(int index) {
-      return ((TransferOptions) client.GetObjectEntries()[index]).a();
+      return ((TransferOptions) client.GetObjectEntries()[index]).GetFirstLabel();
     }
 
     public bool IsRuleActive(int index) {
@@ -896,7 +896,7 @@ namespace Ixvazo {
     }
 
     public bool IsAutoRedirect() {
-      return ((TransferBase) client).IsLegacyPlatformSecurity();
+      return ((TransferBase) client).GetOverwrite();
     }
 
     public void SetAutoRedirect(bool value) {
@@ -3180,19 +3180,19 @@ namespace Ixvazo {
     /// </summary>
     public virtual void OpenRecord(string first, string second, string third, string fourth) {
       if (eventSink != null) {
-        eventSink.eq(first, second, third, fourth);
+        eventSink.ReportSessionQuad(first, second, third, fourth);
       }
     }
 
     public virtual void ForwardCount(int count) {
       if (eventSink != null) {
-        eventSink.hi(count);
+        eventSink.ReportSessionCode(count);
       }
     }
 
     public virtual void WriteTokenCode(int code, string text) {
       if (eventSink != null) {
-        eventSink.RM(code, text);
+        eventSink.ReportSessionStatus(code, text);
       }
     }
 
@@ -3202,49 +3202,49 @@ namespace Ixvazo {
     /// </summary>
     public virtual void ReadRecordFlags(int first, int second, bool[] flags) {
       if (eventSink != null) {
-        eventSink.hu(first, second, flags);
+        eventSink.ReportSessionFlags(first, second, flags);
       }
     }
 
     public virtual void ReportPair(string name, string value) {
       if (eventSink != null) {
-        eventSink.Rz(name, value);
+        eventSink.ReportSessionPair(name, value);
       }
     }
 
     public virtual void ForwardTriple(int code, string first, string second) {
       if (eventSink != null) {
-        eventSink.hA(code, first, second);
+        eventSink.ReportSessionTriple(code, first, second);
       }
     }
 
     public virtual void ReadRecordPair(string first, string second) {
       if (eventSink != null) {
-        eventSink.bd(first, second);
+        eventSink.ReportSessionLabel(first, second);
       }
     }
 
     public virtual void ReadRecordFull(string first, string second, string third, long size, string fourth, string fifth, string sixth, string seventh, string eighth, bool firstFlag, bool secondFlag) {
       if (eventSink != null) {
-        eventSink.e(first, second, third, size, fourth, fifth, sixth, seventh, eighth, firstFlag, secondFlag);
+        eventSink.ReportSessionFull(first, second, third, size, fourth, fifth, sixth, seventh, eighth, firstFlag, secondFlag);
       }
     }
 
     public virtual void ReadRecordDetail(int code, string first, string second, long size, string third, string fourth, string fifth) {
       if (eventSink != null) {
-        eventSink.y(code, first, second, size, third, fourth, fifth);
+        eventSink.ReportSessionSummary(code, first, second, size, third, fourth, fifth);
       }
     }
 
     public virtual void ReadRecordName(string first, string second) {
       if (eventSink != null) {
-        eventSink.bG(first, second);
+        eventSink.ReportSessionName(first, second);
       }
     }
 
     public virtual void ForwardRange(int code, long start, long end, int percent) {
       if (eventSink != null) {
-        eventSink.ek(code, start, end, percent);
+        eventSink.ReportSessionSizes(code, start, end, percent);
       }
     }
 
@@ -3253,19 +3253,19 @@ namespace Ixvazo {
     /// </summary>
     public virtual void ForwardBlob(byte[] data, string first, string second, string third, bool[] flags) {
       if (eventSink != null) {
-        eventSink.vt(data, first, second, third, flags);
+        eventSink.ReportSessionBlob(data, first, second, third, flags);
       }
     }
 
     public virtual void ForwardMessage(string message) {
       if (eventSink != null) {
-        eventSink.hR(message);
+        eventSink.ReportSessionText(message);
       }
     }
 
     public virtual void ForwardLimit(int limit) {
       if (eventSink != null) {
-        eventSink.hb(limit);
+        eventSink.ReportSessionIndex(limit);
       }
     }
 
@@ -3275,7 +3275,7 @@ namespace Ixvazo {
     /// </summary>
     public virtual void ForwardChunk(int code, long position, int length, byte[] data) {
       if (eventSink != null) {
-        eventSink.et(code, position, length, data);
+        eventSink.ReportSessionPayload(code, position, length, data);
       }
     }
   }

@@ -11,6 +11,22 @@ namespace Ixvazo
         private ObjectList objectItems;
         private ObjectList partItems;
 
+        /// <summary>
+        /// Starts as an Amazon S3 client (provider 0). Events go to the owner when it is an
+        /// IRecordSession.
+        /// </summary>
+        public ForwardingListener(object owner, object context)
+            : base(owner, context, 0)
+        {
+            if (owner is IRecordSession)
+            {
+                session = (IRecordSession)owner;
+            }
+            bucketItems = new ObjectList();
+            objectItems = new ObjectList();
+            partItems = new ObjectList();
+        }
+
         protected internal override ExchangeIdentity NewBucketEntry()
         {
             return new ExchangeIdentity();

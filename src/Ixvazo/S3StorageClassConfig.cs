@@ -169,7 +169,7 @@ namespace Ixvazo
 			}
 		}
 
-		public override void ApplyFlags(int offset, int count, bool[] flags)
+		public override void ReportBits(int offset, int count, bool[] flags)
 		{
 			if (bufferSink != null)
 			{
