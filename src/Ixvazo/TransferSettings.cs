@@ -221,19 +221,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRuleKey(int index)
 		{
-			return ((ConfigEntry)client.CleanSession()[index]).X();
+			return ((ConfigEntry)client.CleanSession()[index]).GetSecondPart();
 		}
 		public string GetRuleValue(int index)
 		{
-			return ((ConfigEntry)client.CleanSession()[index]).w();
+			return ((ConfigEntry)client.CleanSession()[index]).GetFirstPart();
 		}
 		public string GetRuleScope(int index)
 		{
-			return ((ConfigEntry)client.CleanSession()[index]).B();
+			return ((ConfigEntry)client.CleanSession()[index]).GetFourthPart();
 		}
 		public string GetRuleFlags(int index)
 		{
-			return ((ConfigEntry)client.CleanSession()[index]).F();
+			return ((ConfigEntry)client.CleanSession()[index]).GetThirdPart();
 		}
 		public string GetHostName()
 		{
@@ -379,7 +379,7 @@ namespace Ixvazo
 		}
 		public string GetCipherMode()
 		{
-			return ((TransferBase)client).IsPlatformSecurityEnabled();
+			return ((SecurityProvider)client).GetEncodingName();
 		}
 		public void SetCipherIv(string value)
 		{
@@ -811,51 +811,51 @@ namespace Ixvazo
 		/// </summary>
 		public bool IsGrantPermitted(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).F();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetIsEnabled();
 		}
 		public string GetGrantId(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).r();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetKeyValue();
 		}
 		public string GetGrantDisplayName(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).a();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetFirstLabel();
 		}
 		public bool GetGrantIsOwner(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).Y();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetIsDefault();
 		}
 		public string GetGrantType(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).w();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetSecondLabel();
 		}
 		public void SetGrantType(int index, string value)
 		{
 			try {
-				((ConfigRecord)client.GetObjectEntries()[index]).N(value);
+				((ConfigRecord)client.GetObjectEntries()[index]).SetSecondLabel(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetGrantEmail(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).U();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetThirdLabel();
 		}
 		public string GetGrantCanonicalId(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).N();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetFourthLabel();
 		}
 		public long GetGrantSize(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).P();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetSizeLimit();
 		}
 		public string GetGrantTimestamp(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).j();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetFifthLabel();
 		}
 		public string GetGrantUserName(int index)
 		{
-			return ((ConfigRecord)client.GetObjectEntries()[index]).B();
+			return ((ConfigRecord)client.GetObjectEntries()[index]).GetSixthLabel();
 		}
 		public string GetRemoteDirectory()
 		{
