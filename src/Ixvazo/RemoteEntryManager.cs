@@ -108,7 +108,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 				bool found = false;
 				do
 				{
-					DK(id.H());
+					ListResources(id.H());
 					for (int i = 0; i < GetPostDataAfterNegotiate().w(); i++)
 					{
 						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().U(i);
@@ -144,7 +144,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		this.ResolveEntryId(path, id, false);
 		if (id.N() > 0)
 		{
-			DD(id.H());
+			DeleteResource(id.H());
 			this.RemoveCachedEntry(path, false);
 		}
 	}
@@ -155,7 +155,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		this.ResolveEntryId(path, id, false);
 		if (id.N() > 0)
 		{
-			Da(id.H());
+			DownloadFile(id.H());
 		}
 	}
 
@@ -197,7 +197,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		{
 			do
 			{
-				DK(id.H());
+				ListResources(id.H());
 			} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
 		}
 	}
@@ -211,8 +211,8 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			string response;
 			ContactRecord entry = new ContactRecord();
 			TextBuffer copiedPath = new TextBuffer();
-			response = K(destination, id.H());
-			this.m(response, entry);
+			response = CreateFolder(destination, id.H());
+			this.FetchResource(response, entry);
 			copiedPath.m(path);
 			copiedPath.a('/');
 			copiedPath.r(entry.GetFax());
@@ -226,7 +226,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		this.ResolveEntryId(path, id, false);
 		if (id.N() > 0)
 		{
-			DD(id.H());
+			DeleteResource(id.H());
 			// Children are dropped from the cache too, so stale ids for them are never reused.
 			this.RemoveCachedEntry(path, true);
 		}
@@ -241,11 +241,11 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			ContactRecord entry = new ContactRecord();
 			TextBuffer parent = new TextBuffer();
 			TextBuffer name = new TextBuffer();
-			this.m(id.H(), entry);
+			this.FetchResource(id.H(), entry);
 			entry.SetFax(newName);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
-			DQ(entry.GetZip());
+			UpdateResource(entry.GetZip());
 			// The old path is replaced by parent plus the new name, under the same id.
 			this.RemoveCachedEntry(path, false);
 			TransferBase.SplitPath(path, parent, name, false);
@@ -278,10 +278,10 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		if (id.N() > 0)
 		{
 			ContactRecord entry = new ContactRecord();
-			this.m(id.H(), entry);
+			this.FetchResource(id.H(), entry);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
-			DQ(id.H());
+			UpdateResource(id.H());
 		}
 	}
 }

@@ -21,7 +21,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		Probing = true;
 		try
 		{
-			this.XX(name);
+			this.GetFileProperties(name);
 			exists = true;
 		}
 		catch (PgpException)
@@ -39,7 +39,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			throw new PgpException(604, "RemotePath must be specified.");
 		}
 
-		base.D(share.H());
+		base.SetShareName(share.H());
 	}
 
 	public void SetAuthorizationString(string path)
@@ -53,7 +53,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		L(name.H());
+		DeleteFile(name.H());
 	}
 
 	public void SetThreadCulture(string path)
@@ -67,7 +67,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		this.Xw(name.H());
+		this.DownloadFile(name.H());
 	}
 
 	public void ApplyConfig(string path)
@@ -80,16 +80,16 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		{
 			do
 			{
-				this.kB();
-			} while (((SecurityProvider)this).GetLength(kT()) > 0);
+				this.ListShares();
+			} while (((SecurityProvider)this).GetLength(GetShareMarker()) > 0);
 			return;
 		}
 
-		base.D(share.H());
+		base.SetShareName(share.H());
 		do
 		{
-			this.XB(name.H());
-		} while (((SecurityProvider)this).GetLength(this.ky()) > 0);
+			this.ListDirectory(name.H());
+		} while (((SecurityProvider)this).GetLength(this.GetMarker()) > 0);
 	}
 
 	public void SetRangeSpec(string path)
@@ -101,7 +101,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		// An empty name acts on the share itself.
 		if (name.N() == 0)
 		{
-			ke();
+			CreateShare();
 			return;
 		}
 
@@ -116,7 +116,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		SelectShare(share);
 		if (name.N() == 0)
 		{
-			kP();
+			DeleteShare();
 			return;
 		}
 
@@ -139,7 +139,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		{
 			if (Overwrite)
 			{
-				L(name.H());
+				DeleteFile(name.H());
 			}
 			else
 			{
@@ -147,7 +147,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			}
 		}
 
-		this.Xq(name.H());
+		this.UploadFile(name.H());
 	}
 }
 }
