@@ -1858,6 +1858,19 @@ namespace Ixvazo
 			return sslAcceptServerCert;
 		}
 
+		public void w(CertificateManager2 value) { SetCertificate(value); }
+		public void Q(CertificateManager2 value) { SetRolloverCertificate(value); }
+		public void DQ(CertificateManager2 value) { SetSignerCert(value); }
+		public CertificateManager2 wG() { return GetSignerCert(); }
+		public void Y(CertificateManager2 value) { SetSslCert(value); }
+		public DispositionReceipt wO() { return GetReceipt(); }
+		public FirewallSettings HI() { return GetFirewall(); }
+		public ObjectList wa() { return GetRequestHeaders(); }
+		public void SetSigningCert(CertificateManager2 value) { SetCertificate(value); }
+		public void SetReceiptCertificate(CertificateManager2 value) { SetSignerCert(value); }
+		public CertificateManager2 GetReceiptCertificate() { return GetSignerCert(); }
+		public ObjectList GetHeaderList() { return GetRequestHeaders(); }
+
 		public string GetRestartDirectory()
 		{
 			return restartDirectory;
