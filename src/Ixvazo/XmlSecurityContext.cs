@@ -84,30 +84,30 @@ namespace Ixvazo {
         /// encryption-cert accessor.
         /// </summary>
         public void RemovePart(int index) {
-            this.message.GetMimeParts().RemoveAt(index);
+            this.message.GetMimePartList().RemoveAt(index);
         }
 
         public void ClearParts() {
-            this.message.GetMimeParts().Clear();
+            this.message.GetMimePartList().Clear();
         }
 
         /// <summary>
         /// Parts are appended, so a new part's index equals the count before the call.
         /// </summary>
         public void AddPart() {
-            this.message.GetMimeParts().Add(new MimePart());
+            this.message.GetMimePartList().Add(new MimePart());
         }
 
         public void AddPart(string source) {
-            this.message.GetMimeParts().Add(new MimePart(source));
+            this.message.GetMimePartList().Add(new MimePart(source));
         }
 
         public void AddPart(string source, string option) {
-            this.message.GetMimeParts().Add(new MimePart(source, option));
+            this.message.GetMimePartList().Add(new MimePart(source, option));
         }
 
         public void AddPart(string source, string option, string extra) {
-            this.message.GetMimeParts().Add(new MimePart(source, option, extra));
+            this.message.GetMimePartList().Add(new MimePart(source, option, extra));
         }
 
         /// <summary>
@@ -115,75 +115,75 @@ namespace Ixvazo {
         /// the part index.
         /// </summary>
         public int GetKeyDataCount() {
-            return this.message.GetMimeParts().Count;
+            return this.message.GetMimePartList().Count;
         }
 
         public string GetPartDisposition(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetDisposition();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetDisposition();
         }
 
         public void SetPartDisposition(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetDisposition(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetDisposition(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartMimeType(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetMimeType();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetMimeType();
         }
 
         public void SetPartMimeType(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetMimeType(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetMimeType(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartLocation(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetLocation();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetLocation();
         }
 
         public void SetPartLocation(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetLocation(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetLocation(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartContentType(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetContentType();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetContentType();
         }
 
         public void SetPartContentType(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetContentType(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetContentType(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartTransferEncoding(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetTransferEncoding();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetTransferEncoding();
         }
 
         public string GetPartBoundary(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetBoundary();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetBoundary();
         }
 
         public void SetPartBoundary(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetBoundary(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetBoundary(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public byte[] GetPartBytes(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).ToBytes();
+            return ((MimePart)(this.message.GetMimePartList()[index])).ToBytes();
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetPartText(int index) {
             try {
-                return TextEncoder.Decode(((MimePart)(this.message.GetMimeParts()[index])).ToBytes(), this.message.GetEncodingName());
+                return TextEncoder.Decode(((MimePart)(this.message.GetMimePartList()[index])).ToBytes(), this.message.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -204,7 +204,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartBytes(int index, byte[] data) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).WriteBytes(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -216,7 +216,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartBytes(int index, byte[] data, int offset, int length) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).WriteBytes(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(StringHelper.CopyRange(data, offset, length))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -224,50 +224,50 @@ namespace Ixvazo {
 
         public void SetPartText(int index, string text) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).WriteBytes(((byte[])(StringHelper.ToBytes(text))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(StringHelper.ToBytes(text))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetPartEncodingMode(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetEncodingMode();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetEncodingMode();
         }
 
         public void SetPartEncodingMode(int index, int mode) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetEncodingMode(mode);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetEncodingMode(mode);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartFileName(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetFileName();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetFileName();
         }
 
         public void SetPartFileName(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetFileName(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetFileName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartContentId(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetContentId();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetContentId();
         }
 
         public void SetPartContentId(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetContentId(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetContentId(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public System.IO.Stream GetPartInputStream(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetInputStream();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetInputStream();
         }
 
         /// <summary>
@@ -276,26 +276,26 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartInputStream(int index, System.IO.Stream stream) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetInputStream(((ByteStream2)(stream)));
+                ((MimePart)(this.message.GetMimePartList()[index])).SetInputStream(((ByteStream2)(stream)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetPartContentName(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetContentName();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetContentName();
         }
 
         public void SetPartContentName(int index, string value) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetContentName(value);
+                ((MimePart)(this.message.GetMimePartList()[index])).SetContentName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public System.IO.Stream GetPartOutputStream(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetOutputStream();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetOutputStream();
         }
 
         /// <summary>
@@ -303,19 +303,19 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartOutputStream(int index, System.IO.Stream stream) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SetOutputStream(((ByteStream2)(stream)));
+                ((MimePart)(this.message.GetMimePartList()[index])).SetOutputStream(((ByteStream2)(stream)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetPartTransformIndex(int index) {
-            return ((MimePart)(this.message.GetMimeParts()[index])).GetTransformIndex();
+            return ((MimePart)(this.message.GetMimePartList()[index])).GetTransformIndex();
         }
 
         public void SelectPartTransform(int index, int transform) {
             try {
-                ((MimePart)(this.message.GetMimeParts()[index])).SelectTransform(transform);
+                ((MimePart)(this.message.GetMimePartList()[index])).SelectTransform(transform);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -326,7 +326,7 @@ namespace Ixvazo {
         /// SetC14nModeValue writes.
         /// </summary>
         public int GetReferenceCount() {
-            return this.message.GetUnsupportedInt();
+            return this.message.lK();
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetC14nModeValue(int mode) {
             try {
-                this.message.SetUnsupportedInt(mode);
+                this.message.jL(mode);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -505,20 +505,20 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Every signing-cert accessor reads the object returned by GetCharsetModeValue, which is
+        /// Every signing-cert accessor reads the object returned by the message's a(), which is
         /// the one SetSigningCert installs.
         /// </summary>
         public string GetSigningCertNotAfter() {
-            return this.message.GetCharsetModeValue().GetNotAfter();
+            return this.message.a().GetNotAfter();
         }
 
         public byte[] GetSigningCertPublicBytes() {
-            return this.message.GetCharsetModeValue().GetPublicBytes();
+            return this.message.a().GetPublicBytes();
         }
 
         public void SetSigningCertKeyData(byte[] data) {
             try {
-                this.message.GetCharsetModeValue().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.a().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -529,7 +529,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(byte[] data, int offset, int length) {
             try {
-                this.message.GetCharsetModeValue().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.a().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -540,83 +540,83 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(string text) {
             try {
-                this.message.GetCharsetModeValue().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.a().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertNotBefore() {
-            return this.message.GetCharsetModeValue().GetNotBefore();
+            return this.message.a().GetNotBefore();
         }
 
         public string GetSigningCertExtKeyUsage() {
-            return this.message.GetCharsetModeValue().GetExtKeyUsage();
+            return this.message.a().GetExtKeyUsage();
         }
 
         public void SetSigningCertExtKeyUsage(string value) {
             try {
-                this.message.GetCharsetModeValue().SetExtKeyUsage(value);
+                this.message.a().SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertMd5Fingerprint() {
-            return this.message.GetCharsetModeValue().GetMd5Fingerprint();
+            return this.message.a().GetMd5Fingerprint();
         }
 
         public string GetSigningCertCommonName() {
-            return this.message.GetCharsetModeValue().GetCommonName();
+            return this.message.a().GetCommonName();
         }
 
         public string GetSigningCertPrivateKeyExport() {
-            return this.message.GetCharsetModeValue().GetPrivateKeyExport();
+            return this.message.a().GetPrivateKeyExport();
         }
 
         public bool SigningCertHasPrivateKey() {
-            return this.message.GetCharsetModeValue().HasPrivateKey();
+            return this.message.a().HasPrivateKey();
         }
 
         public string GetSigningCertPrivateKeyInfo() {
-            return this.message.GetCharsetModeValue().GetPrivateKeyInfo();
+            return this.message.a().GetPrivateKeyInfo();
         }
 
         public string GetSigningCertPrivateKeyExportXml() {
-            return this.message.GetCharsetModeValue().GetPrivateKeyExportXml();
+            return this.message.a().GetPrivateKeyExportXml();
         }
 
         public string GetSigningCertKeyAlgorithmName() {
-            return this.message.GetCharsetModeValue().GetKeyAlgorithmName();
+            return this.message.a().GetKeyAlgorithmName();
         }
 
         public void SetSigningCertStorePasswordIfOpen(string value) {
             try {
-                this.message.GetCharsetModeValue().SetStorePasswordIfOpen(value);
+                this.message.a().SetStorePasswordIfOpen(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertVersion() {
-            return this.message.GetCharsetModeValue().GetVersion();
+            return this.message.a().GetVersion();
         }
 
         public string GetSigningCertSerialNumber() {
-            return this.message.GetCharsetModeValue().GetSerialNumber();
+            return this.message.a().GetSerialNumber();
         }
 
         public string GetSigningCertSignature() {
-            return this.message.GetCharsetModeValue().GetSignature();
+            return this.message.a().GetSignature();
         }
 
         public byte[] GetSigningCertData() {
-            return this.message.GetCharsetModeValue().GetCertData();
+            return this.message.a().GetCertData();
         }
 
         public void SetSigningCertData(byte[] data) {
             try {
-                this.message.GetCharsetModeValue().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.a().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -624,7 +624,7 @@ namespace Ixvazo {
 
         public void SetSigningCertData(byte[] data, int offset, int length) {
             try {
-                this.message.GetCharsetModeValue().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.a().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -632,26 +632,26 @@ namespace Ixvazo {
 
         public void SetSigningCertData(string text) {
             try {
-                this.message.GetCharsetModeValue().SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.a().SetCertData(((byte[])(StringHelper.ToBytes(text))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertStorePassword() {
-            return this.message.GetCharsetModeValue().GetStorePassword();
+            return this.message.a().GetStorePassword();
         }
 
         public void SetSigningCertStorePassword(string value) {
             try {
-                this.message.GetCharsetModeValue().SetStorePassword(value);
+                this.message.a().SetStorePassword(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertStoreType() {
-            return this.message.GetCharsetModeValue().GetStoreType();
+            return this.message.a().GetStoreType();
         }
 
         /// <summary>
@@ -724,7 +724,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertStoreType(int storeType) {
             try {
-                this.message.GetCharsetModeValue().SetStoreType(storeType);
+                this.message.a().SetStoreType(storeType);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -822,105 +822,106 @@ namespace Ixvazo {
         }
 
         public string GetSigningCertSubjectNameText() {
-            return this.message.GetCharsetModeValue().GetSubjectNameText();
+            return this.message.a().GetSubjectNameText();
         }
 
         public void SetSigningCertKeyAlias(string value) {
             try {
-                this.message.GetCharsetModeValue().SetKeyAlias(value);
+                this.message.a().SetKeyAlias(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertSubjectAltNames() {
-            return this.message.GetCharsetModeValue().GetSubjectAltNames();
+            return this.message.a().GetSubjectAltNames();
         }
 
         public string GetSigningCertSubjectKeyHash() {
-            return this.message.GetCharsetModeValue().GetSubjectKeyHash();
+            return this.message.a().GetSubjectKeyHash();
         }
 
         public string GetSigningCertSubjectText() {
-            return this.message.GetCharsetModeValue().GetSubjectText();
+            return this.message.a().GetSubjectText();
         }
 
         public string GetSigningCertIssuerHash() {
-            return this.message.GetCharsetModeValue().GetIssuerHash();
+            return this.message.a().GetIssuerHash();
         }
 
         public string GetSigningCertKeyUsageName() {
-            return this.message.GetCharsetModeValue().GetKeyUsageName();
+            return this.message.a().GetKeyUsageName();
         }
 
         public void SetSigningCertKeyUsageName(string value) {
             try {
-                this.message.GetCharsetModeValue().SetKeyUsageName(value);
+                this.message.a().SetKeyUsageName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertKeyUsageFlags() {
-            return this.message.GetCharsetModeValue().GetKeyUsageFlags();
+            return this.message.a().GetKeyUsageFlags();
         }
 
         public void SetSigningCertKeyUsageFlags(int flags) {
             try {
-                this.message.GetCharsetModeValue().SetKeyUsageFlags(flags);
+                this.message.a().SetKeyUsageFlags(flags);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertSignatureAlgorithm() {
-            return this.message.GetCharsetModeValue().GetSignatureAlgorithm();
+            return this.message.a().GetSignatureAlgorithm();
         }
 
         /// <summary>
         /// Plain pass-through; the value's meaning lives in the message.
         /// </summary>
         public string GetUnsupportedString() {
-            return this.message.GetUnsupportedString();
+            return this.message.lI();
         }
 
         public void SetUnsupportedString(string value) {
             try {
-                this.message.SetUnsupportedString(value);
+                this.message.je(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetUnsupportedStringB() {
-            return this.message.GetUnsupportedStringB();
+            return this.message.lW();
         }
 
         public void SetUnsupportedStringB(string value) {
             try {
-                this.message.SetUnsupportedStringB(value);
+                this.message.jy(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetContentType() {
-            return this.message.GetContentType();
+            return this.message.lg();
         }
 
         public void SetContentTypeBoundary(string value) {
             try {
-                this.message.SetContentTypeBoundary(value);
+                this.message.jB(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         /// <summary>
-        /// Reads the value that SetEncryptionAlgorithm writes; the constructor default is "3DES".
+        /// Reads the value that SetEncryptionAlgorithm writes; the constructor default "3DES" is stored as
+        /// its tripledes-cbc URI.
         /// </summary>
         public string GetEncryptionAlgorithm() {
-            return this.message.GetSyncLock();
+            return this.message.v();
         }
 
         public void SetEncryptionAlgorithm(string value) {
@@ -936,11 +937,11 @@ namespace Ixvazo {
         /// accessors take an index; single-cert accessors take none.
         /// </summary>
         public void RemoveEncryptionCert(int index) {
-            this.message.GetEncryptionCerts().RemoveAt(index);
+            this.message.R().RemoveAt(index);
         }
 
         public void ClearEncryptionCerts() {
-            this.message.GetEncryptionCerts().Clear();
+            this.message.R().Clear();
         }
 
         /// <summary>
@@ -948,55 +949,55 @@ namespace Ixvazo {
         /// constructor reaches the caller unwrapped, unlike the Set overloads.
         /// </summary>
         public void AddEncryptionCert() {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2());
+            this.message.R().Add(new CertificateManager2());
         }
 
         public void AddEncryptionCert(string source) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(source));
+            this.message.R().Add(new CertificateManager2(source));
         }
 
         public void AddEncryptionCert(byte[] data) {
             // The array is cloned before it is stored in the list.
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, string subject) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, subject));
+            this.message.R().Add(new CertificateManager2(storeType, store, password, subject));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, string subject, string extra) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, subject, extra));
+            this.message.R().Add(new CertificateManager2(storeType, store, password, subject, extra));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, byte[] encoded) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
+            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject, string extra) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
+            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, byte[] encoded) {
-            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
         }
 
         /// <summary>
         /// Upper bound for every indexed encryption-cert accessor.
         /// </summary>
         public int GetEncryptionCertCount() {
-            return this.message.GetEncryptionCerts().Count;
+            return this.message.R().Count;
         }
 
         public string GetEncryptionCertNotAfter(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetNotAfter();
+            return ((CertificateManager2)(this.message.R()[index])).GetNotAfter();
         }
 
         public byte[] GetEncryptionCertPublicBytes(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes();
+            return ((CertificateManager2)(this.message.R()[index])).GetPublicBytes();
         }
 
         /// <summary>
@@ -1005,7 +1006,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetEncryptionCertPublicText(int index) {
             try {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes(), this.message.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)(this.message.R()[index])).GetPublicBytes(), this.message.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1013,7 +1014,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data) {
             try {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1021,7 +1022,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data, int offset, int length) {
             try {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1029,62 +1030,62 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, string text) {
             try {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(StringHelper.ToBytes(text))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetEncryptionCertNotBefore(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetNotBefore();
+            return ((CertificateManager2)(this.message.R()[index])).GetNotBefore();
         }
 
         public string GetEncryptionCertExtKeyUsage(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetExtKeyUsage();
+            return ((CertificateManager2)(this.message.R()[index])).GetExtKeyUsage();
         }
 
         public void SetEncryptionCertExtKeyUsage(int index, string value) {
             try {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetExtKeyUsage(value);
+                ((CertificateManager2)(this.message.R()[index])).SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetEncryptionCertMd5Fingerprint(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetMd5Fingerprint();
+            return ((CertificateManager2)(this.message.R()[index])).GetMd5Fingerprint();
         }
 
         public string GetEncryptionCertCommonName(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCommonName();
+            return ((CertificateManager2)(this.message.R()[index])).GetCommonName();
         }
 
         public string GetEncryptionCertPrivateKeyExport(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyExport();
+            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyExport();
         }
 
         public bool EncryptionCertHasPrivateKey(int index) {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).HasPrivateKey();
+            return ((CertificateManager2)(this.message.R()[index])).HasPrivateKey();
         }
         public string GetEncryptionCertPrivateKeyInfo(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyInfo();
+            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyInfo();
         }
 
         public string GetEncryptionCertPrivateKeyExportXml(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyExportXml();
+            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyExportXml();
         }
         public string GetEncryptionCertKeyAlgorithmName(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyAlgorithmName();
+            return ((CertificateManager2)(this.message.R()[index])).GetKeyAlgorithmName();
         }
 
         public void SetEncryptionCertStorePasswordIfOpen(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStorePasswordIfOpen(value);
+                ((CertificateManager2)(this.message.R()[index])).SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1094,22 +1095,22 @@ namespace Ixvazo {
 
         public int GetEncryptionCertVersion(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetVersion();
+            return ((CertificateManager2)(this.message.R()[index])).GetVersion();
         }
 
         public string GetEncryptionCertSerialNumber(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSerialNumber();
+            return ((CertificateManager2)(this.message.R()[index])).GetSerialNumber();
         }
 
         public string GetEncryptionCertSignature(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSignature();
+            return ((CertificateManager2)(this.message.R()[index])).GetSignature();
         }
 
         public byte[] GetEncryptionCertData(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData();
+            return ((CertificateManager2)(this.message.R()[index])).GetCertData();
         }
 
         /// <summary>
@@ -1119,7 +1120,7 @@ namespace Ixvazo {
         {
             try
             {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData(), this.message.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)(this.message.R()[index])).GetCertData(), this.message.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -1131,7 +1132,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1143,7 +1144,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             }
             catch (PgpException ex)
             {
@@ -1155,7 +1156,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(StringHelper.ToBytes(text))));
             }
             catch (PgpException ex)
             {
@@ -1165,14 +1166,14 @@ namespace Ixvazo {
 
         public string GetEncryptionCertStorePassword(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetStorePassword();
+            return ((CertificateManager2)(this.message.R()[index])).GetStorePassword();
         }
 
         public void SetEncryptionCertStorePassword(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStorePassword(value);
+                ((CertificateManager2)(this.message.R()[index])).SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1182,14 +1183,14 @@ namespace Ixvazo {
 
         public int GetEncryptionCertStoreType(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetStoreType();
+            return ((CertificateManager2)(this.message.R()[index])).GetStoreType();
         }
 
         public void SetEncryptionCertStoreType(int index, int storeType)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStoreType(storeType);
+                ((CertificateManager2)(this.message.R()[index])).SetStoreType(storeType);
             }
             catch (PgpException ex)
             {
@@ -1199,14 +1200,14 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSubjectNameText(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectNameText();
+            return ((CertificateManager2)(this.message.R()[index])).GetSubjectNameText();
         }
 
         public void SetEncryptionCertKeyAlias(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyAlias(value);
+                ((CertificateManager2)(this.message.R()[index])).SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -1216,34 +1217,34 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSubjectAltNames(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectAltNames();
+            return ((CertificateManager2)(this.message.R()[index])).GetSubjectAltNames();
         }
 
         public string GetEncryptionCertSubjectKeyHash(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectKeyHash();
+            return ((CertificateManager2)(this.message.R()[index])).GetSubjectKeyHash();
         }
 
         public string GetEncryptionCertSubjectText(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectText();
+            return ((CertificateManager2)(this.message.R()[index])).GetSubjectText();
         }
 
         public string GetEncryptionCertIssuerHash(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetIssuerHash();
+            return ((CertificateManager2)(this.message.R()[index])).GetIssuerHash();
         }
 
         public string GetEncryptionCertKeyUsageName(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyUsageName();
+            return ((CertificateManager2)(this.message.R()[index])).GetKeyUsageName();
         }
 
         public void SetEncryptionCertKeyUsageName(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyUsageName(value);
+                ((CertificateManager2)(this.message.R()[index])).SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -1253,14 +1254,14 @@ namespace Ixvazo {
 
         public int GetEncryptionCertKeyUsageFlags(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyUsageFlags();
+            return ((CertificateManager2)(this.message.R()[index])).GetKeyUsageFlags();
         }
 
         public void SetEncryptionCertKeyUsageFlags(int index, int flags)
         {
             try
             {
-                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyUsageFlags(flags);
+                ((CertificateManager2)(this.message.R()[index])).SetKeyUsageFlags(flags);
             }
             catch (PgpException ex)
             {
@@ -1270,7 +1271,7 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSignatureAlgorithm(int index)
         {
-            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSignatureAlgorithm();
+            return ((CertificateManager2)(this.message.R()[index])).GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -1278,7 +1279,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetDigestAlgorithm()
         {
-            return this.message.GetDigestAlgorithm();
+            return this.message.Km();
         }
 
         public void SetDigestAlgorithm(string value)
@@ -1299,7 +1300,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetSignatureAlgorithm()
         {
-            return this.message.GetSignatureAlgorithm();
+            return this.message.KC();
         }
 
         public void SetSignatureAlgorithm(string value)
@@ -2018,23 +2019,23 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Every recipient accessor reads the object from GetRecipientCert.
+        /// Every recipient accessor reads the object from the message's Ku(), which SetRecipientCert installs.
         /// </summary>
         public string GetRecipientCertNotAfter()
         {
-            return this.message.GetRecipientCert().GetNotAfter();
+            return this.message.Ku().GetNotAfter();
         }
 
         public byte[] GetRecipientCertPublicBytes()
         {
-            return this.message.GetRecipientCert().GetPublicBytes();
+            return this.message.Ku().GetPublicBytes();
         }
 
         public void SetRecipientCertKeyData(byte[] data)
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.Ku().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -2046,7 +2047,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.Ku().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             }
             catch (PgpException ex)
             {
@@ -2058,7 +2059,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.Ku().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
             }
             catch (PgpException ex)
             {
@@ -2068,19 +2069,19 @@ namespace Ixvazo {
 
         public string GetRecipientCertNotBefore()
         {
-            return this.message.GetRecipientCert().GetNotBefore();
+            return this.message.Ku().GetNotBefore();
         }
 
         public string GetRecipientCertExtKeyUsage()
         {
-            return this.message.GetRecipientCert().GetExtKeyUsage();
+            return this.message.Ku().GetExtKeyUsage();
         }
 
         public void SetRecipientCertExtKeyUsage(string value)
         {
             try
             {
-                this.message.GetRecipientCert().SetExtKeyUsage(value);
+                this.message.Ku().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2090,44 +2091,44 @@ namespace Ixvazo {
 
         public string GetRecipientCertMd5Fingerprint()
         {
-            return this.message.GetRecipientCert().GetMd5Fingerprint();
+            return this.message.Ku().GetMd5Fingerprint();
         }
 
         public string GetRecipientCertCommonName()
         {
-            return this.message.GetRecipientCert().GetCommonName();
+            return this.message.Ku().GetCommonName();
         }
 
         public string GetRecipientCertPrivateKeyExport()
         {
-            return this.message.GetRecipientCert().GetPrivateKeyExport();
+            return this.message.Ku().GetPrivateKeyExport();
         }
 
         public bool RecipientCertHasPrivateKey()
         {
-            return this.message.GetRecipientCert().HasPrivateKey();
+            return this.message.Ku().HasPrivateKey();
         }
 
         public string GetRecipientCertPrivateKeyInfo()
         {
-            return this.message.GetRecipientCert().GetPrivateKeyInfo();
+            return this.message.Ku().GetPrivateKeyInfo();
         }
 
         public string GetRecipientCertPrivateKeyExportXml()
         {
-            return this.message.GetRecipientCert().GetPrivateKeyExportXml();
+            return this.message.Ku().GetPrivateKeyExportXml();
         }
 
         public string GetRecipientCertKeyAlgorithmName()
         {
-            return this.message.GetRecipientCert().GetKeyAlgorithmName();
+            return this.message.Ku().GetKeyAlgorithmName();
         }
 
         public void SetRecipientCertStorePasswordIfOpen(string value)
         {
             try
             {
-                this.message.GetRecipientCert().SetStorePasswordIfOpen(value);
+                this.message.Ku().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2137,29 +2138,29 @@ namespace Ixvazo {
 
         public int GetRecipientCertVersion()
         {
-            return this.message.GetRecipientCert().GetVersion();
+            return this.message.Ku().GetVersion();
         }
 
         public string GetRecipientCertSerialNumber()
         {
-            return this.message.GetRecipientCert().GetSerialNumber();
+            return this.message.Ku().GetSerialNumber();
         }
 
         public string GetRecipientCertSignature()
         {
-            return this.message.GetRecipientCert().GetSignature();
+            return this.message.Ku().GetSignature();
         }
 
         public byte[] GetRecipientCertData()
         {
-            return this.message.GetRecipientCert().GetCertData();
+            return this.message.Ku().GetCertData();
         }
 
         public void SetRecipientCertData(byte[] data)
         {
             try
             {
-                this.message.GetRecipientCert().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.Ku().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -2171,7 +2172,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetRecipientCert().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.Ku().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
             }
             catch (PgpException ex)
             {
@@ -2183,7 +2184,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetRecipientCert().SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.Ku().SetCertData(((byte[])(StringHelper.ToBytes(text))));
             }
             catch (PgpException ex)
             {
@@ -2193,14 +2194,14 @@ namespace Ixvazo {
 
         public string GetRecipientCertStorePassword()
         {
-            return this.message.GetRecipientCert().GetStorePassword();
+            return this.message.Ku().GetStorePassword();
         }
 
         public void SetRecipientCertStorePassword(string value)
         {
             try
             {
-                this.message.GetRecipientCert().SetStorePassword(value);
+                this.message.Ku().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2210,7 +2211,7 @@ namespace Ixvazo {
 
         public int GetRecipientCertStoreType()
         {
-            return this.message.GetRecipientCert().GetStoreType();
+            return this.message.Ku().GetStoreType();
         }
 
         /// <summary>
@@ -2285,7 +2286,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetRecipientCert().SetStoreType(storeType);
+                this.message.Ku().SetStoreType(storeType);
             }
             catch (PgpException ex)
             {
@@ -2391,14 +2392,14 @@ namespace Ixvazo {
 
         public string GetRecipientCertSubjectNameText()
         {
-            return this.message.GetRecipientCert().GetSubjectNameText();
+            return this.message.Ku().GetSubjectNameText();
         }
 
         public void SetRecipientCertKeyAlias(string value)
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyAlias(value);
+                this.message.Ku().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2408,34 +2409,34 @@ namespace Ixvazo {
 
         public string GetRecipientCertSubjectAltNames()
         {
-            return this.message.GetRecipientCert().GetSubjectAltNames();
+            return this.message.Ku().GetSubjectAltNames();
         }
 
         public string GetRecipientCertSubjectKeyHash()
         {
-            return this.message.GetRecipientCert().GetSubjectKeyHash();
+            return this.message.Ku().GetSubjectKeyHash();
         }
 
         public string GetRecipientCertSubjectText()
         {
-            return this.message.GetRecipientCert().GetSubjectText();
+            return this.message.Ku().GetSubjectText();
         }
 
         public string GetRecipientCertIssuerHash()
         {
-            return this.message.GetRecipientCert().GetIssuerHash();
+            return this.message.Ku().GetIssuerHash();
         }
 
         public string GetRecipientCertKeyUsageName()
         {
-            return this.message.GetRecipientCert().GetKeyUsageName();
+            return this.message.Ku().GetKeyUsageName();
         }
 
         public void SetRecipientCertKeyUsageName(string value)
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyUsageName(value);
+                this.message.Ku().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2445,14 +2446,14 @@ namespace Ixvazo {
 
         public int GetRecipientCertKeyUsageFlags()
         {
-            return this.message.GetRecipientCert().GetKeyUsageFlags();
+            return this.message.Ku().GetKeyUsageFlags();
         }
 
         public void SetRecipientCertKeyUsageFlags(int flags)
         {
             try
             {
-                this.message.GetRecipientCert().SetKeyUsageFlags(flags);
+                this.message.Ku().SetKeyUsageFlags(flags);
             }
             catch (PgpException ex)
             {
@@ -2462,19 +2463,19 @@ namespace Ixvazo {
 
         public string GetRecipientCertSignatureAlgorithm()
         {
-            return this.message.GetRecipientCert().GetSignatureAlgorithm();
+            return this.message.Ku().GetSignatureAlgorithm();
         }
 
         public string GetBodyText()
         {
-            return this.message.GetBodyText();
+            return this.message.KQ();
         }
 
         public void SetBodyText(string value)
         {
             try
             {
-                this.message.SetBodyText(value);
+                this.message.tD(value);
             }
             catch (PgpException ex)
             {
@@ -2504,7 +2505,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetPassword()
         {
-            return this.message.GetPasswordValue();
+            return this.message.ID();
         }
 
         public void SetPassword(string value)
@@ -2521,7 +2522,7 @@ namespace Ixvazo {
 
         public int GetPasswordType()
         {
-            return this.message.GetPasswordType();
+            return this.message.IJ();
         }
 
         /// <summary>
@@ -2598,7 +2599,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetUsername()
         {
-            return this.message.GetUsernameValue();
+            return this.message.Ig();
         }
 
         public void SetUsername(string value)
@@ -2615,7 +2616,7 @@ namespace Ixvazo {
 
         public int GetSignedHeaderFormat()
         {
-            return this.message.GetSignedHeaderFormat();
+            return this.message.ln();
         }
 
         public void SetSignedHeaderFormat(int format)
@@ -2650,7 +2651,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatFive();
+                this.message.lE();
             }
             catch (PgpException ex)
             {
@@ -2662,7 +2663,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatSeven();
+                this.message.lo();
             }
             catch (PgpException ex)
             {
@@ -2674,7 +2675,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatTwo();
+                this.message.lQ();
             }
             catch (PgpException ex)
             {
@@ -2686,7 +2687,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatOne();
+                this.message.lf();
             }
             catch (PgpException ex)
             {
@@ -2728,7 +2729,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatThree();
+                this.message.la();
             }
             catch (PgpException ex)
             {
@@ -2740,7 +2741,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ResetToFormatFour();
+                this.message.lp();
             }
             catch (PgpException ex)
             {
@@ -2749,13 +2750,13 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Delegates to the message's ResetToFormatSix.
+        /// Delegates to the message's ly (decode operation 6).
         /// </summary>
         public void ClearReferences()
         {
             try
             {
-                this.message.ResetToFormatSix();
+                this.message.ly();
             }
             catch (PgpException ex)
             {

@@ -68,16 +68,16 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
             // The wrapper passes itself as the first argument, which is how engine events reach
             // the virtual On* methods of this class.
             agent = new XmppAgent2(this, owner == null ? this : owner);
-            agent.SetJid("");
+            agent.SetUserDomain("");
             // The initial local host value is "*", not an empty string.
-            agent.SetHostName("*");
+            agent.SetAuthMethods("*");
             // The default port is 5222.
             agent.SetLocalPort(5222);
             agent.SetPassword("");
             agent.SetServerName("");
             agent.SetFileName("");
-            agent.SetResourceName("");
-            agent.SetMessageBody("");
+            agent.SetMessageOtherData("");
+            agent.SetPassword("");
             // Sets a fixed default resource string on the engine. SetPresenceText later writes
             // through the same engine setter, so a presence text replaces this default.
             agent.SetResource("IPWorks XMPP Agent");
@@ -127,7 +127,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SetJid(value);
+            agent.SetUserDomain(value);
         }
         catch (PgpException ex)
         {
@@ -137,14 +137,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetLocalHost()
     {
-        return agent.GetHostName();
+        return agent.GetAuthMethods();
     }
 
     public void SetLocalHost(string value)
     {
         try
         {
-            agent.SetHostName(value);
+            agent.SetAuthMethods(value);
         }
         catch (PgpException ex)
         {
@@ -158,12 +158,12 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     /// </summary>
     public int GetRosterCount()
     {
-        return agent.GetRoster().Count;
+        return agent.GetBuddies().Count;
     }
 
     public string GetRosterItemJid(int index)
     {
-        return ((ContactInfo)agent.GetRoster()[index]).GetStatusText();
+        return ((ContactInfo)agent.GetBuddies()[index]).GetStatusText();
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            ((ContactInfo)agent.GetRoster()[index]).SetStatusText(value);
+            ((ContactInfo)agent.GetBuddies()[index]).SetStatusText(value);
         }
         catch (PgpException ex)
         {
@@ -184,19 +184,19 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetRosterItemName(int index)
     {
-        return ((ContactInfo)agent.GetRoster()[index]).GetFullAddress();
+        return ((ContactInfo)agent.GetBuddies()[index]).GetFullAddress();
     }
 
     public string GetRosterItemGroup(int index)
     {
-        return ((ContactInfo)agent.GetRoster()[index]).GetGroup();
+        return ((ContactInfo)agent.GetBuddies()[index]).GetGroup();
     }
 
     public void SetRosterItemGroup(int index, string value)
     {
         try
         {
-            ((ContactInfo)agent.GetRoster()[index]).SetGroup(value);
+            ((ContactInfo)agent.GetBuddies()[index]).SetGroup(value);
         }
         catch (PgpException ex)
         {
@@ -206,12 +206,12 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetRosterItemNickname(int index)
     {
-        return ((ContactInfo)agent.GetRoster()[index]).GetDisplayName();
+        return ((ContactInfo)agent.GetBuddies()[index]).GetDisplayName();
     }
 
     public int GetRosterItemState(int index)
     {
-        return ((ContactInfo)agent.GetRoster()[index]).GetPriority();
+        return ((ContactInfo)agent.GetBuddies()[index]).GetPriority();
     }
 
     public bool IsConnected()
@@ -481,7 +481,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetPassword()
     {
-        return agent.GetPassword();
+        return agent.IsLegacyPlatformSecurity();
     }
 
     public void SetPassword(string value)
@@ -563,14 +563,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetCertificatePath()
     {
-        return agent.GetCertificatePath();
+        return agent.GetMessageHtml();
     }
 
     public void SetAuthMechanism(string value)
     {
         try
         {
-            agent.SetAuthMechanism(value);
+            agent.SetMessageHtml(value);
         }
         catch (PgpException ex)
         {
@@ -580,18 +580,18 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetAuthMechanism()
     {
-        return agent.GetAuthMechanism();
+        return agent.GetMessageOtherData();
     }
 
     /// <summary>
-    /// Writes the engine's SetResourceName. GetResource reads a different field, so this value is
+    /// Writes the engine's SetMessageOtherData. GetResource reads a different field, so this value is
     /// not what GetResource returns.
     /// </summary>
     public void SetResource(string value)
     {
         try
         {
-            agent.SetResourceName(value);
+            agent.SetMessageOtherData(value);
         }
         catch (PgpException ex)
         {
@@ -601,14 +601,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetStreamId()
     {
-        return agent.GetStreamId();
+        return agent.GetMessageSubject();
     }
 
     public void SetStreamId(string value)
     {
         try
         {
-            agent.SetStreamId(value);
+            agent.SetMessageSubject(value);
         }
         catch (PgpException ex)
         {
@@ -618,14 +618,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetOrigin()
     {
-        return agent.GetOrigin();
+        return agent.GetMessageText();
     }
 
     public void SetOrigin(string value)
     {
         try
         {
-            agent.SetOrigin(value);
+            agent.SetMessageText(value);
         }
         catch (PgpException ex)
         {
@@ -635,14 +635,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetBindAddress()
     {
-        return agent.GetBindAddress();
+        return agent.GetMessageThread();
     }
 
     public void SetBindAddress(string value)
     {
         try
         {
-            agent.SetBindAddress(value);
+            agent.SetMessageThread(value);
         }
         catch (PgpException ex)
         {
@@ -737,8 +737,8 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     }
 
     /// <summary>
-    /// Reads the engine's IsLegacyPlatformSecurity value. SetMessageBody writes through
-    /// SetMessageBody, so the two are not guaranteed to round-trip.
+    /// Reads the engine's IsLegacyPlatformSecurity value (the password), which SetMessageBody writes
+    /// through the engine's SetPassword.
     /// </summary>
     public string GetMessageBody()
     {
@@ -749,7 +749,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SetMessageBody(value);
+            agent.SetPassword(value);
         }
         catch (PgpException ex)
         {
@@ -759,7 +759,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetPresenceStatus()
     {
-        return agent.GetPresenceStatus();
+        return agent.GetPresence();
     }
 
     /// <summary>
@@ -797,7 +797,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SetPresenceStatus(value);
+            agent.SetPresence(value);
         }
         catch (PgpException ex)
         {
@@ -2089,7 +2089,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     /// <summary>
     /// Reads the engine's IsConnectionModeSet value. SetSigningKeyUsable writes through the
-    /// engine's SetSigningKeyUsable.
+    /// engine's SetConnectionModeEnabled.
     /// </summary>
     public bool IsSigningKeyUsable()
     {
@@ -2100,7 +2100,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SetSigningKeyUsable(value);
+            agent.SetConnectionModeEnabled(value);
         }
         catch (PgpException ex)
         {
@@ -2110,16 +2110,16 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     /// <summary>
     /// There is no Clear/Create pair for the signing certificate in this class, so these accessors
-    /// use whatever object the engine's GetSigningCertificate returns.
+    /// use whatever object the engine's GetPeerCertificate returns.
     /// </summary>
     public string GetSigningKeyText()
     {
-        return agent.GetSigningCertificate().GetNotAfter();
+        return agent.GetPeerCertificate().GetNotAfter();
     }
 
     public byte[] GetSigningKeyBytes()
     {
-        return agent.GetSigningCertificate().GetPublicBytes();
+        return agent.GetPeerCertificate().GetPublicBytes();
     }
 
     public void SetSigningKeyBytes(byte[] data)
@@ -2127,7 +2127,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
         try
         {
             // The caller's array is cloned. Null stays null.
-            agent.GetSigningCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+            agent.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
         }
         catch (PgpException ex)
         {
@@ -2139,7 +2139,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetSigningCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
+            agent.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
         }
         catch (PgpException ex)
         {
@@ -2151,7 +2151,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetSigningCertificate().SetKeyData(StringHelper.ToBytes(value));
+            agent.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
         }
         catch (PgpException ex)
         {
@@ -2161,19 +2161,19 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPassword()
     {
-        return agent.GetSigningCertificate().GetNotBefore();
+        return agent.GetPeerCertificate().GetNotBefore();
     }
 
     public string GetSigningKeySubject()
     {
-        return agent.GetSigningCertificate().GetExtKeyUsage();
+        return agent.GetPeerCertificate().GetExtKeyUsage();
     }
 
     public void SetSigningKeySubject(string value)
     {
         try
         {
-            agent.GetSigningCertificate().SetExtKeyUsage(value);
+            agent.GetPeerCertificate().SetExtKeyUsage(value);
         }
         catch (PgpException ex)
         {
@@ -2183,44 +2183,44 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPath()
     {
-        return agent.GetSigningCertificate().GetMd5Fingerprint();
+        return agent.GetPeerCertificate().GetMd5Fingerprint();
     }
 
     public string GetSigningKeyThumbprint()
     {
-        return agent.GetSigningCertificate().GetCommonName();
+        return agent.GetPeerCertificate().GetCommonName();
     }
 
     public string GetSigningKeyAlias()
     {
-        return agent.GetSigningCertificate().GetPrivateKeyExport();
+        return agent.GetPeerCertificate().GetPrivateKeyExport();
     }
 
     public bool IsSigningKeyEnabled()
     {
-        return agent.GetSigningCertificate().HasPrivateKey();
+        return agent.GetPeerCertificate().HasPrivateKey();
     }
 
     public string GetSigningKeyIssuer()
     {
-        return agent.GetSigningCertificate().GetPrivateKeyInfo();
+        return agent.GetPeerCertificate().GetPrivateKeyInfo();
     }
 
     public string GetSigningKeyStore()
     {
-        return agent.GetSigningCertificate().GetPrivateKeyExportXml();
+        return agent.GetPeerCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetSigningKeyFormat()
     {
-        return agent.GetSigningCertificate().GetKeyAlgorithmName();
+        return agent.GetPeerCertificate().GetKeyAlgorithmName();
     }
 
     public void SetSigningKeyFormat(string value)
     {
         try
         {
-            agent.GetSigningCertificate().SetStorePasswordIfOpen(value);
+            agent.GetPeerCertificate().SetStorePasswordIfOpen(value);
         }
         catch (PgpException ex)
         {
@@ -2230,29 +2230,29 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeyLength()
     {
-        return agent.GetSigningCertificate().GetVersion();
+        return agent.GetPeerCertificate().GetVersion();
     }
 
     public string GetSigningKeyUsage()
     {
-        return agent.GetSigningCertificate().GetSerialNumber();
+        return agent.GetPeerCertificate().GetSerialNumber();
     }
 
     public string GetSigningKeyProvider()
     {
-        return agent.GetSigningCertificate().GetSignature();
+        return agent.GetPeerCertificate().GetSignature();
     }
 
     public byte[] GetSigningKeyData()
     {
-        return agent.GetSigningCertificate().GetCertData();
+        return agent.GetPeerCertificate().GetCertData();
     }
 
     public void SetSigningKeyDataBytes(byte[] data)
     {
         try
         {
-            agent.GetSigningCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+            agent.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
         }
         catch (PgpException ex)
         {
@@ -2264,7 +2264,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetSigningCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
+            agent.GetPeerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
         }
         catch (PgpException ex)
         {
@@ -2276,7 +2276,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetSigningCertificate().SetCertData(StringHelper.ToBytes(value));
+            agent.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
         }
         catch (PgpException ex)
         {
@@ -2286,14 +2286,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyHex()
     {
-        return agent.GetSigningCertificate().GetStorePassword();
+        return agent.GetPeerCertificate().GetStorePassword();
     }
 
     public void SetSigningKeyHex(string value)
     {
         try
         {
-            agent.GetSigningCertificate().SetStorePassword(value);
+            agent.GetPeerCertificate().SetStorePassword(value);
         }
         catch (PgpException ex)
         {
@@ -2303,7 +2303,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeyStoreType()
     {
-        return agent.GetSigningCertificate().GetStoreType();
+        return agent.GetPeerCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -2378,7 +2378,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetSigningCertificate().SetStoreType(value);
+            agent.GetPeerCertificate().SetStoreType(value);
         }
         catch (PgpException ex)
         {
@@ -2483,14 +2483,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPassphrase()
     {
-        return agent.GetSigningCertificate().GetSubjectNameText();
+        return agent.GetPeerCertificate().GetSubjectNameText();
     }
 
     public void SetSigningKeyPassphrase(string value)
     {
         try
         {
-            agent.GetSigningCertificate().SetKeyAlias(value);
+            agent.GetPeerCertificate().SetKeyAlias(value);
         }
         catch (PgpException ex)
         {
@@ -2500,34 +2500,34 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyAuthor()
     {
-        return agent.GetSigningCertificate().GetSubjectAltNames();
+        return agent.GetPeerCertificate().GetSubjectAltNames();
     }
 
     public string GetSigningKeyComment()
     {
-        return agent.GetSigningCertificate().GetSubjectKeyHash();
+        return agent.GetPeerCertificate().GetSubjectKeyHash();
     }
 
     public string GetSigningKeyEncoding()
     {
-        return agent.GetSigningCertificate().GetSubjectText();
+        return agent.GetPeerCertificate().GetSubjectText();
     }
 
     public string GetSigningKeyCurve()
     {
-        return agent.GetSigningCertificate().GetIssuerHash();
+        return agent.GetPeerCertificate().GetIssuerHash();
     }
 
     public string GetSigningKeyAlgorithm()
     {
-        return agent.GetSigningCertificate().GetKeyUsageName();
+        return agent.GetPeerCertificate().GetKeyUsageName();
     }
 
     public void SetSigningKeyAlgorithm(string value)
     {
         try
         {
-            agent.GetSigningCertificate().SetKeyUsageName(value);
+            agent.GetPeerCertificate().SetKeyUsageName(value);
         }
         catch (PgpException ex)
         {
@@ -2537,14 +2537,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeySize()
     {
-        return agent.GetSigningCertificate().GetKeyUsageFlags();
+        return agent.GetPeerCertificate().GetKeyUsageFlags();
     }
 
     public void SetSigningKeySize(int value)
     {
         try
         {
-            agent.GetSigningCertificate().SetKeyUsageFlags(value);
+            agent.GetPeerCertificate().SetKeyUsageFlags(value);
         }
         catch (PgpException ex)
         {
@@ -2554,7 +2554,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyExpiry()
     {
-        return agent.GetSigningCertificate().GetSignatureAlgorithm();
+        return agent.GetPeerCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>
@@ -2641,12 +2641,12 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSecurityLevel()
     {
-        return agent.GetSecurityLevel();
+        return agent.GetStatus();
     }
 
     /// <summary>
-    /// Forwards the text unchanged to the engine's PassThrough call. GetSecurityLevel reads a
-    /// separate engine getter.
+    /// Forwards the text unchanged to the engine's PassThrough call. GetSecurityLevel reads it back
+    /// through the engine's GetStatus.
     /// </summary>
     public void SetSecurityLevel(string value)
     {
@@ -2848,7 +2848,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.JoinRoom(value);
+            agent.ChangePassword(value);
         }
         catch (PgpException ex)
         {
@@ -2860,7 +2860,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SendNamedMessage(code, text);
+            agent.SetPresenceStatus(code, text);
         }
         catch (PgpException ex)
         {
@@ -2951,7 +2951,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.RequestSubscription(value);
+            agent.ProbePresence(value);
         }
         catch (PgpException ex)
         {
@@ -3038,7 +3038,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.AddContact(value);
+            agent.SendXml(value);
         }
         catch (PgpException ex)
         {
@@ -3099,7 +3099,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SendStreamWithName((ByteStream2)stream, name);
+            agent.SetSendStream((ByteStream2)stream, name);
         }
         catch (PgpException ex)
         {
@@ -3111,7 +3111,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.SendRaw(target, content);
+            agent.SetRegistrationField(target, content);
         }
         catch (PgpException ex)
         {
