@@ -12,11 +12,13 @@ namespace Ixvazo {
 	/// Client side of an NTLM, Negotiate or Kerberos login, handed on to .NET's
 	/// NegotiateAuthentication. One session carries one exchange: an empty challenge starts a new
 	/// one, a later challenge continues it. .NET's NTLM always answers with NTLMv2 and no LM
-	/// response, so the NTLMv2 and LM settings are kept but cannot ask for NTLMv1 or an LM answer.
+	/// response, so the NTLMv2 and LM settings are kept but cannot ask for NTLMv1 or an LM answer;
+	/// likewise the workstation name is kept and logged, while .NET sends the machine's own.
 	/// </summary>
 	internal sealed class AuthSession {
-		private readonly bool useSystemCredentials;
-		private readonly bool extendedProtection;
+		private bool useSystemCredentials;
+		private bool extendedProtection;
+		private string workstation = "";
 		private bool useNtlmV2 = true;
 		private bool noLmResponse;
 		private CertificateManager2 peerCertificate;
@@ -32,12 +34,45 @@ namespace Ixvazo {
 			this.extendedProtection = extendedProtection;
 		}
 
+		public AuthSession(bool server) : this(server, false, false) {
+		}
+
 		public void S(bool value) {
 			this.useNtlmV2 = value;
 		}
 
+		public bool T() {
+			return this.useNtlmV2;
+		}
+
 		public void w(bool value) {
 			this.noLmResponse = value;
+		}
+
+		public bool E() {
+			return this.noLmResponse;
+		}
+
+		/// <summary>
+		/// Use the platform login: an empty user then logs in as the current Windows or Kerberos user.
+		/// </summary>
+		public void F(bool value) {
+			this.useSystemCredentials = value;
+		}
+
+		public string w() {
+			return this.workstation;
+		}
+
+		public void B(string value) {
+			this.workstation = value ?? "";
+		}
+
+		/// <summary>
+		/// Extended protection: bind the certificate set by m into the login.
+		/// </summary>
+		public void X(bool value) {
+			this.extendedProtection = value;
 		}
 
 		/// <summary>
@@ -46,6 +81,10 @@ namespace Ixvazo {
 		/// </summary>
 		public void m(CertificateManager2 certificate) {
 			this.peerCertificate = certificate;
+		}
+
+		public CertificateManager2 Q() {
+			return this.peerCertificate;
 		}
 
 		public string U() {
@@ -68,7 +107,7 @@ namespace Ixvazo {
 				}
 				options.Binding = (binding as ChannelBinding) ?? ((this.extendedProtection && this.peerCertificate != null) ? new EndPointBinding(this.peerCertificate.GetRawCertBytes()) : null);
 				this.context = new NegotiateAuthentication(options);
-				this.log.r("Package: " + options.Package + ", target: " + options.TargetName + ", NTLMv2: " + this.useNtlmV2 + ", no LM response: " + this.noLmResponse + "\r\n");
+				this.log.r("Package: " + options.Package + ", target: " + options.TargetName + ", NTLMv2: " + this.useNtlmV2 + ", no LM response: " + this.noLmResponse + ", workstation: " + this.workstation + "\r\n");
 			}
 			bool[] completed = new bool[1];
 			return this.X(challenge, 0, completed);
