@@ -13,7 +13,9 @@ namespace Ixvazo
 	/// 12 UTF-7, 13 Base32, 14 base64url, 15 SHA256, 16 Punycode). Plain data is fed with H or U,
 	/// encoded data with N or E; j encodes the plain data into O, g decodes the encoded data into X.
 	/// When an input stream is set with a, j and g read it instead, and write to the output stream
-	/// set with r when there is one. Hash formats only encode, and give the raw digest.
+	/// set with r when there is one; otherwise a file named with F (plain) or X(string) (encoded)
+	/// is read or written instead of the in-memory data. Hash formats only encode, and give the
+	/// raw digest; HMAC takes its key from the HMACKey config setting (w).
 	/// </summary>
 	internal sealed class AuthEncodingStream : IDisposable
 	{
@@ -28,6 +30,14 @@ namespace Ixvazo
 		private byte[] hmacKey = new byte[0];
 		private byte[] decoded = new byte[0];
 		private byte[] encoded = new byte[0];
+		private string decodedFile = "";
+		private string encodedFile = "";
+		private bool overwrite;
+		private int progressStep = 1;
+		private string charset = "UTF-8";
+		private int resultLength;
+		private bool interrupted;
+		private IOffsetWriter events;
 		public ByteStream2 Input;
 		public ByteStream2 Output;
 
@@ -36,9 +46,11 @@ namespace Ixvazo
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 		}
 
-		/// <summary>Callers lock the instance themselves; events and syncLock are not used.</summary>
+		/// <summary>Callers lock the instance themselves; syncLock is not used. events (may be null)
+		/// gets progress 0 and 100 around each operation.</summary>
 		public AuthEncodingStream(IOffsetWriter events, object syncLock)
 		{
+			this.events = events;
 		}
 
 		public void Dispose()
@@ -48,6 +60,68 @@ namespace Ixvazo
 		}
 
 		public void Dy(int value) { format = value; }
+		public int ka() { return format; }
+		/// <summary>File holding the plain data: read by j, written by g.</summary>
+		public void F(string value) { decodedFile = value ?? ""; }
+		public string Q() { return decodedFile; }
+		/// <summary>File holding the encoded data: written by j, read by g.</summary>
+		public void X(string value) { encodedFile = value ?? ""; }
+		public string Z() { return encodedFile; }
+		/// <summary>File name in the UUencode and yEnc header (ReadUuencodeHeader sets it too).</summary>
+		public void L(string value) { fileName = value ?? ""; }
+		public string m() { return fileName; }
+		/// <summary>Permissions in the UUencode "begin" line.</summary>
+		public void DL(string value) { fileMode = value ?? ""; }
+		public string ke() { return fileMode; }
+		/// <summary>Whether j and g may replace an existing output file.</summary>
+		public void O(bool value) { overwrite = value; }
+		public bool ky() { return overwrite; }
+		/// <summary>Progress step in percent.</summary>
+		public void D(int value) { progressStep = value; }
+		public int P() { return progressStep; }
+		/// <summary>Charset used for text given to the coder.</summary>
+		public string ht() { return charset; }
+		/// <summary>Length in bytes of the last result of j or g.</summary>
+		public int ki() { return resultLength; }
+		/// <summary>Stops a running j or g (from a progress event); it fails with an error.</summary>
+		public void D() { interrupted = true; }
+
+		/// <summary>Back to the defaults, dropping data, files, streams and the HMAC key.</summary>
+		public void T()
+		{
+			decoded = encoded = hmacKey = new byte[0];
+			decodedFile = encodedFile = fileName = "";
+			fileMode = "0644";
+			format = resultLength = 0;
+			overwrite = interrupted = false;
+			progressStep = 1;
+			charset = "UTF-8";
+			Input = Output = null;
+		}
+
+		/// <summary>
+		/// Config: "name=value" sets, "name" reads. Names: charset (or encoding), HMACKey (text in
+		/// the charset).
+		/// </summary>
+		public string w(string setting)
+		{
+			ConfigProperty property = new ConfigProperty(setting);
+			if (property.IsNamed("charset") || property.IsNamed("encoding"))
+			{
+				if (property.IsValueless()) return charset;
+				charset = property.GetRawValue();
+			}
+			else if (property.IsNamed("HMACKey"))
+			{
+				if (property.IsValueless()) return TextEncoder.Decode(hmacKey, charset);
+				hmacKey = TextEncoder.w(property.GetRawValue(), charset);
+			}
+			else
+			{
+				throw new PgpException(202, "Unknown config property name \"" + property.GetName() + "\".");
+			}
+			return "";
+		}
 		public void SetMode(int value) { Dy(value); }
 		/// <summary>Line length of the encoded output (Base64, Base32, QP, yEnc).</summary>
 		public void DD(int value) { lineLength = value; }
@@ -85,17 +159,41 @@ namespace Ixvazo
 
 		public void j()
 		{
-			byte[] result = EncodeBytes(Input != null ? ReadAll(Input) : decoded);
+			Begin();
+			byte[] result = EncodeBytes(Input != null ? ReadAll(Input) : (decodedFile.Length > 0 ? File.ReadAllBytes(decodedFile) : decoded));
 			if (Output != null) { Output.Write(result); Output.Flush(); }
+			else if (encodedFile.Length > 0) WriteFile(encodedFile, result);
 			else encoded = result;
+			End(result);
 		}
 		public void EncodeAll() { j(); }
 
 		public void g()
 		{
-			byte[] result = DecodeBytes(Input != null ? ReadAll(Input) : encoded);
+			Begin();
+			byte[] result = DecodeBytes(Input != null ? ReadAll(Input) : (encodedFile.Length > 0 ? File.ReadAllBytes(encodedFile) : encoded));
 			if (Output != null) { Output.Write(result); Output.Flush(); }
+			else if (decodedFile.Length > 0) WriteFile(decodedFile, result);
 			else decoded = result;
+			End(result);
+		}
+
+		private void Begin()
+		{
+			interrupted = false;
+			if (events != null) events.RaiseCode(0);
+		}
+
+		private void End(byte[] result)
+		{
+			resultLength = result.Length;
+			if (events != null) events.RaiseCode(100);
+		}
+
+		private void WriteFile(string path, byte[] data)
+		{
+			if (!overwrite && File.Exists(path)) throw new PgpException("File exists: " + path);
+			File.WriteAllBytes(path, data);
 		}
 		public void DecodeAll() { g(); }
 
@@ -158,12 +256,16 @@ namespace Ixvazo
 			return c <= '9' ? c - '0' : (c | 0x20) - 'a' + 10;
 		}
 
-		private static byte[] ReadAll(ByteStream2 input)
+		private byte[] ReadAll(ByteStream2 input)
 		{
 			MemoryStream all = new MemoryStream();
 			byte[] chunk = new byte[4096];
 			int count;
-			while ((count = input.Read(chunk)) > 0) all.Write(chunk, 0, count);
+			while ((count = input.Read(chunk)) > 0)
+			{
+				if (interrupted) throw new PgpException("Interrupted.");
+				all.Write(chunk, 0, count);
+			}
 			return all.ToArray();
 		}
 
