@@ -57,6 +57,8 @@ namespace Ixvazo
 		[DllImport("ncrypt.dll")]
 		internal static extern uint NCryptDeleteKey(IntPtr hKey, int dwFlags);
 
+		internal delegate int PFNCryptStreamOutputCallbackDelegate(IntPtr pvCallbackCtxt, IntPtr pbData, UIntPtr cbData, bool fFinal);
+
 		[DllImport("ncrypt.dll", EntryPoint = "NCryptEnumKeys", CharSet = CharSet.Unicode)]
 		private static extern uint NCryptEnumKeysNative(IntPtr hProvider, string pszScope, ref IntPtr ppKeyName, ref IntPtr ppEnumState, int dwFlags);
 

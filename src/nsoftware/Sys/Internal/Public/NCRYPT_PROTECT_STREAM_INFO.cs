@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using nsoftware.Sys.Internal.Public;
+using Ixvazo;
 
 namespace nsoftware.Sys.Internal.Public {
     /// <summary>
