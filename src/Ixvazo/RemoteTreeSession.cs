@@ -27,7 +27,7 @@ namespace Ixvazo
 
 		public void Refresh(string path)
 		{
-			ua(path);
+			DeleteResource(path);
 		}
 
 		public void ReplaceWith(string path)
@@ -35,10 +35,10 @@ namespace Ixvazo
 			RemoteEntry entry = new RemoteEntry();
 			// The entry is filled before the list is cleared, so a failing lookup leaves the
 			// previous list in place.
-			this.C(path, entry);
-			ww().Clear();
-			ww().Add(entry);
-			uu(path);
+			FetchResource(path, entry);
+			GetResources().Clear();
+			GetResources().Add(entry);
+			DownloadFile(path);
 		}
 
 		public bool TryProbe(string path)
@@ -46,7 +46,7 @@ namespace Ixvazo
 			RemoteEntry entry = new RemoteEntry();
 			try
 			{
-				this.C(path, entry);
+				FetchResource(path, entry);
 				return true;
 			}
 			catch (PgpException)
@@ -59,14 +59,14 @@ namespace Ixvazo
 		{
 			do
 			{
-				uM(path);
+				ListResources(path);
 			}
-			while (((SecurityProvider)this).GetLength(wv()) > 0);
+			while (((SecurityProvider)this).GetLength(GetResourceMarker()) > 0);
 		}
 
 		public void Dispatch(string path)
 		{
-			bQ(path);
+			CreateFolder(path);
 		}
 
 		public void Reload(string path)
@@ -82,12 +82,12 @@ namespace Ixvazo
 			// gives "/a/c.txt"; a path with no '/' is replaced whole.
 			target.N(0, target.rb('/') + 1);
 			target.r(newName);
-			r(path, target.H());
+			MoveResource(path, target.H());
 		}
 
 		public void Open(string path)
 		{
-			uC(path);
+			UploadFile(path);
 		}
 	}
 }

@@ -293,7 +293,7 @@ namespace Ixvazo
         public string GetSessionName()
         {
 
-            return session.AttachCurrentThread();
+            return session.GetSessionRoot();
         }
 
         public void SetSessionRoot(string value)
@@ -321,7 +321,7 @@ namespace Ixvazo
         public int GetContentKind()
         {
 
-            return session.IsReady();
+            return session.GetContentKind();
         }
 
         /// <summary>
@@ -738,7 +738,7 @@ namespace Ixvazo
         public string GetIdentifier()
         {
 
-            return ((TransferBase)session).IsPlatformSecurityEnabled();
+            return session.GetEncodingName();
         }
 
         public void SetIdentifier(string value)
@@ -1123,7 +1123,7 @@ namespace Ixvazo
         public string GetLocalDirectory()
         {
 
-            return session.GetLocalDirectory();
+            return session.GetTeamMemberId();
         }
 
         public void SetLocalDirectory(string value)
@@ -1132,7 +1132,7 @@ namespace Ixvazo
             try
             {
 
-                session.Head(value);
+                session.SetTeamMemberId(value);
             }
 
             catch (PgpException e)
@@ -1759,13 +1759,13 @@ namespace Ixvazo
         public void RemoveVariableAt(int index)
         {
 
-            session.GetVariables().RemoveAt(index);
+            session.GetQueryParams().RemoveAt(index);
         }
 
         public void ClearVariables()
         {
 
-            session.GetVariables().Clear();
+            session.GetQueryParams().Clear();
         }
 
         /// <summary>
@@ -1775,7 +1775,7 @@ namespace Ixvazo
         public void AddVariable()
         {
 
-            session.GetVariables().Add(new SortKey());
+            session.GetQueryParams().Add(new SortKey());
         }
 
         /// <summary>
@@ -1784,20 +1784,20 @@ namespace Ixvazo
         public void AddVariable(string name, string value)
         {
 
-            session.GetVariables().Add(new SortKey(name, value));
+            session.GetQueryParams().Add(new SortKey(name, value));
         }
 
         public int GetVariableCount()
         {
 
-            return session.GetVariables().Count;
+            return session.GetQueryParams().Count;
         }
 
         public string GetVariableName(int index)
         {
 
             // Assumes every entry in the variables list is a SortKey.
-            return ((SortKey)session.GetVariables()[index]).GetKeyPart();
+            return ((SortKey)session.GetQueryParams()[index]).GetKeyPart();
         }
 
         public void SetVariableName(int index, string value)
@@ -1806,7 +1806,7 @@ namespace Ixvazo
             try
             {
 
-                ((SortKey)session.GetVariables()[index]).SetKeyPart(value);
+                ((SortKey)session.GetQueryParams()[index]).SetKeyPart(value);
             }
 
             catch (PgpException e)
@@ -1819,7 +1819,7 @@ namespace Ixvazo
         public string GetVariableValue(int index)
         {
 
-            return ((SortKey)session.GetVariables()[index]).GetValuePart();
+            return ((SortKey)session.GetQueryParams()[index]).GetValuePart();
         }
 
         public void SetVariableValue(int index, string value)
@@ -1828,7 +1828,7 @@ namespace Ixvazo
             try
             {
 
-                ((SortKey)session.GetVariables()[index]).SetValuePart(value);
+                ((SortKey)session.GetQueryParams()[index]).SetValuePart(value);
             }
 
             catch (PgpException e)
@@ -1840,7 +1840,7 @@ namespace Ixvazo
         public byte[] GetBinaryData()
         {
 
-            return session.OpenRecordFile();
+            return session.GetResourceData();
         }
 
         public void SetBinaryData(byte[] value)
@@ -1849,7 +1849,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetBinaryData(value);
+                session.SetResourceData(value);
             }
 
             catch (PgpException e)
@@ -1869,7 +1869,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetBinaryData(StringHelper.SubArray(data, offset, length));
+                session.SetResourceData(StringHelper.SubArray(data, offset, length));
             }
 
             catch (PgpException e)
@@ -1889,7 +1889,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetBinaryData(TextEncoder.GetBytes(value, session.GetEncodingName()));
+                session.SetResourceData(TextEncoder.GetBytes(value, session.GetEncodingName()));
             }
 
             catch (PgpException e)
@@ -1901,7 +1901,7 @@ namespace Ixvazo
         public string GetEncodedText()
         {
 
-            return session.GetEncodedText();
+            return session.GetResourceMarker();
         }
 
         public void SetEncodedText(string value)
@@ -1910,7 +1910,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetTerminalModes(value);
+                session.SetResourceMarker(value);
             }
 
             catch (PgpException e)
@@ -1923,13 +1923,13 @@ namespace Ixvazo
         public void RemoveRuleAt(int index)
         {
 
-            session.GetRules().RemoveAt(index);
+            session.GetResources().RemoveAt(index);
         }
 
         public void ClearRules()
         {
 
-            session.GetRules().Clear();
+            session.GetResources().Clear();
         }
 
         /// <summary>
@@ -1939,13 +1939,13 @@ namespace Ixvazo
         public void AddRule()
         {
 
-            session.GetRules().Add(new RemoteEntry());
+            session.GetResources().Add(new RemoteEntry());
         }
 
         public int GetRuleCount()
         {
 
-            return session.GetRules().Count;
+            return session.GetResources().Count;
         }
 
         public int GetRuleWeight(int index)
@@ -1953,91 +1953,91 @@ namespace Ixvazo
 
             // Assumes every rule entry is a RemoteEntry. An out-of-range index throws the list's
             // exception.
-            return ((RemoteEntry)session.GetRules()[index]).GetWeight();
+            return ((RemoteEntry)session.GetResources()[index]).GetWeight();
         }
 
         public string GetRulePattern(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetPattern();
+            return ((RemoteEntry)session.GetResources()[index]).GetPattern();
         }
 
         public bool IsRuleEnabled(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).IsEnabled();
+            return ((RemoteEntry)session.GetResources()[index]).IsEnabled();
         }
 
         public string GetRuleTarget(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetTarget();
+            return ((RemoteEntry)session.GetResources()[index]).GetTarget();
         }
 
         public string GetRuleSource(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetSource();
+            return ((RemoteEntry)session.GetResources()[index]).GetSource();
         }
 
         public string GetRuleFilter(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetFilter();
+            return ((RemoteEntry)session.GetResources()[index]).GetFilter();
         }
 
         public string GetRuleMode(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetMode();
+            return ((RemoteEntry)session.GetResources()[index]).GetMode();
         }
 
         public string GetRuleAction(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetAction();
+            return ((RemoteEntry)session.GetResources()[index]).GetAction();
         }
 
         public string GetRuleLabel(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetLabel();
+            return ((RemoteEntry)session.GetResources()[index]).GetLabel();
         }
 
         public string GetRuleComment(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetComment();
+            return ((RemoteEntry)session.GetResources()[index]).GetComment();
         }
 
         public string GetRuleOwner(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetOwner();
+            return ((RemoteEntry)session.GetResources()[index]).GetOwner();
         }
 
         public string GetRuleScope(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetScope();
+            return ((RemoteEntry)session.GetResources()[index]).GetScope();
         }
 
         public long GetRuleLimit(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetLimit();
+            return ((RemoteEntry)session.GetResources()[index]).GetLimit();
         }
 
         public int GetRulePriority(int index)
         {
 
-            return ((RemoteEntry)session.GetRules()[index]).GetPriority();
+            return ((RemoteEntry)session.GetResources()[index]).GetPriority();
         }
 
         public string GetSearchFilter()
         {
 
-            return session.GetSearchFilter();
+            return session.GetSearchCategories();
         }
 
         public void SetSearchFilter(string value)
@@ -2046,7 +2046,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetSearchFilter(value);
+                session.SetSearchCategories(value);
             }
 
             catch (PgpException e)
@@ -2059,7 +2059,7 @@ namespace Ixvazo
         public string GetSearchPattern()
         {
 
-            return session.GetSearchPattern();
+            return session.GetSearchExtensions();
         }
 
         public void SetSearchPattern(string value)
@@ -2068,7 +2068,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetSearchPattern(value);
+                session.SetSearchExtensions(value);
             }
 
             catch (PgpException e)
@@ -2081,7 +2081,7 @@ namespace Ixvazo
         public int GetStatus()
         {
 
-            return session.GetStatus();
+            return session.GetSearchStatus();
         }
 
         /// <summary>
@@ -2135,7 +2135,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetStatus(value);
+                session.SetSearchStatus(value);
             }
 
             catch (PgpException e)
@@ -2200,7 +2200,7 @@ namespace Ixvazo
         public string GetRequestedPath()
         {
 
-            return session.GetRequestedPath();
+            return session.GetSearchMarker();
         }
 
         public void SetRequestedPath(string value)
@@ -2209,7 +2209,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetRequestedPath(value);
+                session.SetSearchMarker(value);
             }
 
             catch (PgpException e)
@@ -2222,7 +2222,7 @@ namespace Ixvazo
         public bool IsRecursive()
         {
 
-            return session.IsRecursive();
+            return session.IsSearchNameOnly();
         }
 
         public void SetRecursive(bool value)
@@ -2231,7 +2231,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetRecursive(value);
+                session.SetSearchNameOnly(value);
             }
 
             catch (PgpException e)
@@ -2244,7 +2244,7 @@ namespace Ixvazo
         public string GetFilePath()
         {
 
-            return session.GetFilePath();
+            return session.GetSearchPath();
         }
 
         public void SetFilePath(string value)
@@ -2253,7 +2253,7 @@ namespace Ixvazo
             try
             {
 
-                session.SetFilePath(value);
+                session.SetSearchPath(value);
             }
 
             catch (PgpException e)
@@ -2266,13 +2266,13 @@ namespace Ixvazo
         public void RemoveFilterAt(int index)
         {
 
-            session.GetFilters().RemoveAt(index);
+            session.GetSharedLinks().RemoveAt(index);
         }
 
         public void ClearFilters()
         {
 
-            session.GetFilters().Clear();
+            session.GetSharedLinks().Clear();
         }
 
         /// <summary>
@@ -2282,62 +2282,62 @@ namespace Ixvazo
         public void AddFilter()
         {
 
-            session.GetFilters().Add(new FilterEntry());
+            session.GetSharedLinks().Add(new FilterEntry());
         }
 
         public int GetFilterCount()
         {
 
-            return session.GetFilters().Count;
+            return session.GetSharedLinks().Count;
         }
 
         public bool IsFilterEnabled(int index)
         {
 
             // Assumes every filter entry is a FilterEntry.
-            return ((FilterEntry)session.GetFilters()[index]).IsEnabled();
+            return ((FilterEntry)session.GetSharedLinks()[index]).IsEnabled();
         }
 
         public string GetFilterName(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetName();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetName();
         }
 
         public string GetFilterValue(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetValue();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetValue();
         }
 
         public string GetFilterOperator(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetOperator();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetOperator();
         }
 
         public string GetFilterTarget(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetTarget();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetTarget();
         }
 
         public int GetFilterLimit(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetLimit();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetLimit();
         }
 
         public string GetFilterPattern(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetPattern();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetPattern();
         }
 
         public int GetFilterPriority(int index)
         {
 
-            return ((FilterEntry)session.GetFilters()[index]).GetPriority();
+            return ((FilterEntry)session.GetSharedLinks()[index]).GetPriority();
         }
 
         /// <summary>
@@ -4213,19 +4213,19 @@ namespace Ixvazo
             return session.GetServerCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
-        /// The HostKey accessors mirror the PublicKey ones, but they read GetHostKey() instead of
+        /// The HostKey accessors mirror the PublicKey ones, but they read GetRemoteCertificate() instead of
         /// the server certificate.
         /// </summary>
         public string GetHostKeyText()
         {
 
-            return session.GetHostKey().GetNotAfter();
+            return session.GetRemoteCertificate().GetNotAfter();
         }
 
         public byte[] GetHostKeyBytes()
         {
 
-            return session.GetHostKey().GetPublicBytes();
+            return session.GetRemoteCertificate().GetPublicBytes();
         }
 
         public void SetHostKeyBytes(byte[] value)
@@ -4234,7 +4234,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyData(value != null ? (byte[])value.Clone() : null);
+                session.GetRemoteCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
             }
 
             catch (PgpException e)
@@ -4250,7 +4250,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyData(StringHelper.SubArray(data, offset, length));
+                session.GetRemoteCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
             }
 
             catch (PgpException e)
@@ -4266,7 +4266,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyData(StringHelper.ToBytes(value));
+                session.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
             }
 
             catch (PgpException e)
@@ -4278,13 +4278,13 @@ namespace Ixvazo
         public string GetHostKeyPath()
         {
 
-            return session.GetHostKey().GetNotBefore();
+            return session.GetRemoteCertificate().GetNotBefore();
         }
 
         public string GetHostKeyName()
         {
 
-            return session.GetHostKey().GetExtKeyUsage();
+            return session.GetRemoteCertificate().GetExtKeyUsage();
         }
 
         public void SetHostKeyPath(string value)
@@ -4293,7 +4293,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetExtKeyUsage(value);
+                session.GetRemoteCertificate().SetExtKeyUsage(value);
             }
 
             catch (PgpException e)
@@ -4305,43 +4305,43 @@ namespace Ixvazo
         public string GetHostKeyPassword()
         {
 
-            return session.GetHostKey().GetMd5Fingerprint();
+            return session.GetRemoteCertificate().GetMd5Fingerprint();
         }
 
         public string GetHostKeyAlias()
         {
 
-            return session.GetHostKey().GetCommonName();
+            return session.GetRemoteCertificate().GetCommonName();
         }
 
         public string GetHostKeySubject()
         {
 
-            return session.GetHostKey().GetPrivateKeyExport();
+            return session.GetRemoteCertificate().GetPrivateKeyExport();
         }
 
         public bool IsHostKeyProtected()
         {
 
-            return session.GetHostKey().HasPrivateKey();
+            return session.GetRemoteCertificate().HasPrivateKey();
         }
 
         public string GetHostKeyIssuer()
         {
 
-            return session.GetHostKey().GetPrivateKeyInfo();
+            return session.GetRemoteCertificate().GetPrivateKeyInfo();
         }
 
         public string GetHostKeySerial()
         {
 
-            return session.GetHostKey().GetPrivateKeyExportXml();
+            return session.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetHostKeyThumbprint()
         {
 
-            return session.GetHostKey().GetKeyAlgorithmName();
+            return session.GetRemoteCertificate().GetKeyAlgorithmName();
         }
 
         public void SetHostKeyPassword(string value)
@@ -4350,7 +4350,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetStorePasswordIfOpen(value);
+                session.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
 
             catch (PgpException e)
@@ -4363,25 +4363,25 @@ namespace Ixvazo
         public int GetHostKeySize()
         {
 
-            return session.GetHostKey().GetVersion();
+            return session.GetRemoteCertificate().GetVersion();
         }
 
         public string GetHostKeyCurve()
         {
 
-            return session.GetHostKey().GetSerialNumber();
+            return session.GetRemoteCertificate().GetSerialNumber();
         }
 
         public string GetHostKeyComment()
         {
 
-            return session.GetHostKey().GetSignature();
+            return session.GetRemoteCertificate().GetSignature();
         }
 
         public byte[] GetHostKeyData()
         {
 
-            return session.GetHostKey().GetCertData();
+            return session.GetRemoteCertificate().GetCertData();
         }
 
         public void SetHostKeyData(byte[] value)
@@ -4390,7 +4390,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetCertData(value != null ? (byte[])value.Clone() : null);
+                session.GetRemoteCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
             }
 
             catch (PgpException e)
@@ -4406,7 +4406,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetCertData(StringHelper.SubArray(data, offset, length));
+                session.GetRemoteCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
             }
 
             catch (PgpException e)
@@ -4422,7 +4422,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetCertData(StringHelper.ToBytes(value));
+                session.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
             }
 
             catch (PgpException e)
@@ -4434,7 +4434,7 @@ namespace Ixvazo
         public string GetHostKeyDescription()
         {
 
-            return session.GetHostKey().GetStorePassword();
+            return session.GetRemoteCertificate().GetStorePassword();
         }
 
         public void SetHostKeyDescription(string value)
@@ -4443,7 +4443,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetStorePassword(value);
+                session.GetRemoteCertificate().SetStorePassword(value);
             }
 
             catch (PgpException e)
@@ -4456,7 +4456,7 @@ namespace Ixvazo
         public int GetHostKeyFormat()
         {
 
-            return session.GetHostKey().GetStoreType();
+            return session.GetRemoteCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -4642,7 +4642,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetStoreType(value);
+                session.GetRemoteCertificate().SetStoreType(value);
             }
 
             catch (PgpException e)
@@ -4883,7 +4883,7 @@ namespace Ixvazo
         public string GetHostKeyContainer()
         {
 
-            return session.GetHostKey().GetSubjectNameText();
+            return session.GetRemoteCertificate().GetSubjectNameText();
         }
 
         public void SetHostKeyContainer(string value)
@@ -4892,7 +4892,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyAlias(value);
+                session.GetRemoteCertificate().SetKeyAlias(value);
             }
 
             catch (PgpException e)
@@ -4905,31 +4905,31 @@ namespace Ixvazo
         public string GetHostKeyStore()
         {
 
-            return session.GetHostKey().GetSubjectAltNames();
+            return session.GetRemoteCertificate().GetSubjectAltNames();
         }
 
         public string GetHostKeyUsage()
         {
 
-            return session.GetHostKey().GetSubjectKeyHash();
+            return session.GetRemoteCertificate().GetSubjectKeyHash();
         }
 
         public string GetHostKeyAlgorithm()
         {
 
-            return session.GetHostKey().GetSubjectText();
+            return session.GetRemoteCertificate().GetSubjectText();
         }
 
         public string GetHostKeyEncoding()
         {
 
-            return session.GetHostKey().GetIssuerHash();
+            return session.GetRemoteCertificate().GetIssuerHash();
         }
 
         public string GetHostKeyKind()
         {
 
-            return session.GetHostKey().GetKeyUsageName();
+            return session.GetRemoteCertificate().GetKeyUsageName();
         }
 
         public void SetHostKeyTag(string value)
@@ -4938,7 +4938,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyUsageName(value);
+                session.GetRemoteCertificate().SetKeyUsageName(value);
             }
 
             catch (PgpException e)
@@ -4951,7 +4951,7 @@ namespace Ixvazo
         public int GetHostKeyVersion()
         {
 
-            return session.GetHostKey().GetKeyUsageFlags();
+            return session.GetRemoteCertificate().GetKeyUsageFlags();
         }
 
         public void SetHostKeyVersion(int value)
@@ -4960,7 +4960,7 @@ namespace Ixvazo
             try
             {
 
-                session.GetHostKey().SetKeyUsageFlags(value);
+                session.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
 
             catch (PgpException e)
@@ -4973,7 +4973,7 @@ namespace Ixvazo
         public string GetHostKeyLabel()
         {
 
-            return session.GetHostKey().GetSignatureAlgorithm();
+            return session.GetRemoteCertificate().GetSignatureAlgorithm();
         }
         public long GetTotalBytes()
         {
@@ -5028,7 +5028,7 @@ namespace Ixvazo
         public string GetCurrentPath()
         {
 
-            return session.GetCurrentPath();
+            return session.GetUploadSessionId();
         }
 
         public void ChangeDirectory(string value)
@@ -5037,7 +5037,7 @@ namespace Ixvazo
             try
             {
 
-                session.ChangeDirectory(value);
+                session.SetUploadSessionId(value);
             }
 
             catch (PgpException e)
@@ -5070,7 +5070,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Credentials are passed straight through. Failures surface as CryptoException.
+        /// Adds a query parameter sent with every request. Failures surface as CryptoException.
         /// </summary>
         public void ConnectWithCredentials(string user, string password)
         {
@@ -5078,7 +5078,7 @@ namespace Ixvazo
             try
             {
 
-                session.ConnectWithCredentials(user, password);
+                session.AddQueryParam(user, password);
             }
 
             catch (PgpException e)
@@ -5110,7 +5110,7 @@ namespace Ixvazo
             try
             {
 
-                return session.RunCommandWithArgs(command, arguments);
+                return session.CopyResource(command, arguments);
             }
 
             catch (PgpException e)
@@ -5126,7 +5126,7 @@ namespace Ixvazo
             try
             {
 
-                return session.RunCommand(value);
+                return session.CreateFolder(value);
             }
 
             catch (PgpException e)
@@ -5142,7 +5142,7 @@ namespace Ixvazo
             try
             {
 
-                return session.RunScript(value);
+                return session.CreateLink(value);
             }
 
             catch (PgpException e)
@@ -5158,7 +5158,7 @@ namespace Ixvazo
             try
             {
 
-                session.DeleteRemoteFile(value);
+                session.DeleteResource(value);
             }
 
             catch (PgpException e)
@@ -5174,7 +5174,7 @@ namespace Ixvazo
             try
             {
 
-                session.RemoveDirectory(value);
+                session.DownloadFile(value);
             }
 
             catch (PgpException e)
@@ -5190,7 +5190,7 @@ namespace Ixvazo
             try
             {
 
-                session.Synchronize();
+                session.RequestAccountInfo();
             }
 
             catch (PgpException e)
@@ -5206,7 +5206,7 @@ namespace Ixvazo
             try
             {
 
-                session.CreateDirectory(value);
+                session.GetResourceInfo(value);
             }
 
             catch (PgpException e)
@@ -5222,7 +5222,7 @@ namespace Ixvazo
             try
             {
 
-                session.MoveItem(value);
+                session.GetSharedLinkInfo(value);
             }
 
             catch (PgpException e)
@@ -5254,7 +5254,7 @@ namespace Ixvazo
             try
             {
 
-                session.UploadFile(value);
+                session.ListChanges(value);
             }
 
             catch (PgpException e)
@@ -5270,7 +5270,7 @@ namespace Ixvazo
             try
             {
 
-                session.DownloadFile(value);
+                session.ListResources(value);
             }
 
             catch (PgpException e)
@@ -5286,7 +5286,7 @@ namespace Ixvazo
             try
             {
 
-                session.AppendToFile(value);
+                session.ListRevisions(value);
             }
 
             catch (PgpException e)
@@ -5302,7 +5302,7 @@ namespace Ixvazo
             try
             {
 
-                session.ListDirectory(value);
+                session.ListSharedLinks(value);
             }
 
             catch (PgpException e)
@@ -5321,7 +5321,7 @@ namespace Ixvazo
             try
             {
 
-                session.AddCookie(source, destination);
+                session.MoveResource(source, destination);
             }
 
             catch (PgpException e)
@@ -5353,7 +5353,7 @@ namespace Ixvazo
             try
             {
 
-                return session.ReadRemoteText(path, argument);
+                return session.RestoreResource(path, argument);
             }
 
             catch (PgpException e)
@@ -5369,7 +5369,7 @@ namespace Ixvazo
             try
             {
 
-                session.LockItem(value);
+                session.Search(value);
             }
 
             catch (PgpException e)
@@ -5401,7 +5401,7 @@ namespace Ixvazo
             try
             {
 
-                session.CopyItem(source, destination, options);
+                session.SendCustomRequest(source, destination, options);
             }
 
             catch (PgpException e)
@@ -5456,7 +5456,7 @@ namespace Ixvazo
             try
             {
 
-                return session.GetRemoteText(value);
+                return session.UploadFile(value);
             }
 
             catch (PgpException e)
@@ -5472,7 +5472,7 @@ namespace Ixvazo
             try
             {
 
-                return session.IsReadable(value);
+                return session.WaitForChanges(value);
             }
 
             catch (PgpException e)
