@@ -381,32 +381,32 @@ namespace Ixvazo
 
 		public string GetElementName(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bl();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentComponentValue();
 		}
 
 		public string GetElementValue(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bC();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentTypeName();
 		}
 
 		public string GetElementText(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bN();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentDisplayValue();
 		}
 
 		public string GetElementLabel(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bv();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentSchemaPattern();
 		}
 
 		public string GetElementTag(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bK();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentSchemaClass();
 		}
 
 		public string GetElementDescription(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bS();
+			return ((CompositeElement)component.GetNodeList()[index]).GetTypeName();
 		}
 
 		public string GetElementCode(int index)
@@ -438,12 +438,12 @@ namespace Ixvazo
 
 		public string GetElementDefault(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bd();
+			return ((CompositeElement)component.GetNodeList()[index]).GetSchemaClassName();
 		}
 
 		public string GetElementFormat(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bI();
+			return ((CompositeElement)component.GetNodeList()[index]).GetSchemaPattern();
 		}
 
 		public string GetElementNote(int index)

@@ -1926,32 +1926,32 @@ namespace Ixvazo
 
 		public string GetSegmentName(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bl();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentComponentValue();
 		}
 
 		public string GetSegmentValue(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bC();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentTypeName();
 		}
 
 		public string GetSegmentData(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bN();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentDisplayValue();
 		}
 
 		public string GetSegmentType(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bv();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentSchemaPattern();
 		}
 
 		public string GetSegmentCode(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bK();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentSchemaClass();
 		}
 
 		public string GetSegmentPath(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bS();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetTypeName();
 		}
 
 		public string GetSegmentId(int index)
@@ -1986,12 +1986,12 @@ namespace Ixvazo
 
 		public string GetSegmentText(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bd();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetSchemaClassName();
 		}
 
 		public string GetSegmentRaw(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bI();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetSchemaPattern();
 		}
 
 		public string GetSegmentLabel(int index)

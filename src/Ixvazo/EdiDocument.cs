@@ -296,84 +296,84 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	/// </summary>
 	public int GetItemLevel(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetLevel();
+		return ((CompositeElement)component.GetNodeList()[i]).GetComponentCount();
 	}
 
 	public int GetItemFlags(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetFlags();
+		return ((CompositeElement)component.GetNodeList()[i]).GetComponentIndex();
 	}
 
 	public void SetItemValue(int i, int value)
 	{
-		try { ((CompositeElement)component.GetNodeList()[i]).SetValue(value); }
+		try { ((CompositeElement)component.GetNodeList()[i]).SetComponentIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetItemName(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetName();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentComponentValue();
 	}
 
 	public string GetItemText(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetText();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentTypeName();
 	}
 
 	public string GetItemCode(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetCode();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentDisplayValue();
 	}
 
 	public string GetItemLabel(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetLabel();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSchemaPattern();
 	}
 
 	public string GetItemTitle(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetTitle();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSchemaClass();
 	}
 
 	public string GetItemTag(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetTag();
+		return ((CompositeElement)component.GetNodeList()[i]).GetTypeName();
 	}
 
 	public string GetItemKey(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetKey();
+		return ((CompositeElement)component.GetNodeList()[i]).GetRepetitionValue();
 	}
 
 	public int GetItemOrder(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetOrder();
+		return ((CompositeElement)component.GetNodeList()[i]).GetRepeatCount();
 	}
 
 	public int GetItemType(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetElementType();
+		return ((CompositeElement)component.GetNodeList()[i]).T();
 	}
 
 	public void SetItemOrder(int i, int value)
 	{
-		try { ((CompositeElement)component.GetNodeList()[i]).SetOrder(value); }
+		try { ((CompositeElement)component.GetNodeList()[i]).SetRepetitionIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetItemData(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetData();
+		return ((CompositeElement)component.GetNodeList()[i]).GetSchemaClassName();
 	}
 
 	public string GetItemValueText(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetValueText();
+		return ((CompositeElement)component.GetNodeList()[i]).GetSchemaPattern();
 	}
 
 	public string GetItemRaw(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetRaw();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSeparator();
 	}
 
 	public string GetDocumentName()

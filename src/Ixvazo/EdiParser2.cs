@@ -423,32 +423,32 @@ namespace Ixvazo
 
 		public string GetSegmentTag(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bl();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentComponentValue();
 		}
 
 		public string GetSegmentName(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bC();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentTypeName();
 		}
 
 		public string GetSegmentValue(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bN();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentDisplayValue();
 		}
 
 		public string GetSegmentText(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bv();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentSchemaPattern();
 		}
 
 		public string GetSegmentCode(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bK();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentSchemaClass();
 		}
 
 		public string GetSegmentLabel(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bS();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetTypeName();
 		}
 
 		public string GetSegmentId(int index)
@@ -484,12 +484,12 @@ namespace Ixvazo
 
 		public string GetSegmentTitle(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bd();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetSchemaClassName();
 		}
 
 		public string GetSegmentNote(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bI();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetSchemaPattern();
 		}
 
 		public string GetSegmentData(int index)

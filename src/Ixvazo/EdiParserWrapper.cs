@@ -341,32 +341,32 @@ return ((CompositeElement)this.parser.GetNodeList()[index]).bG();
 
         public System.String GetSegmentTag(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bl();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentComponentValue();
 }
 
         public System.String GetSegmentName(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bC();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentTypeName();
 }
 
         public System.String GetElementValue(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bN();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentDisplayValue();
 }
 
         public System.String GetElementText(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bv();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentSchemaPattern();
 }
 
         public System.String GetElementType(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bK();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentSchemaClass();
 }
 
         public System.String GetElementFormat(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bS();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetTypeName();
 }
 
         public System.String GetElementCode(int index)
@@ -398,12 +398,12 @@ return ((CompositeElement)this.parser.GetNodeList()[index]).T();
 
         public System.String GetComponentValue(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bd();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetSchemaClassName();
 }
 
         public System.String GetComponentName(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bI();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetSchemaPattern();
 }
 
         public System.String GetComponentType(int index)

@@ -357,13 +357,13 @@ namespace Ixvazo
 		/// </summary>
 		public int GetSegmentKind(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetKind();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetComponentCount();
 		}
 
 
 		public int GetSegmentPosition(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetPosition();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetComponentIndex();
 		}
 
 
@@ -371,7 +371,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)reader.GetNodeList()[nIndex]).SetKind(intValue);
+				((CompositeElement)reader.GetNodeList()[nIndex]).SetComponentIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -382,55 +382,55 @@ namespace Ixvazo
 
 		public string GetSegmentTag(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetTag();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentComponentValue();
 		}
 
 
 		public string GetSegmentName(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetName();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentTypeName();
 		}
 
 
 		public string GetSegmentValue(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetValue();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentDisplayValue();
 		}
 
 
 		public string GetSegmentText(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetText();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSchemaPattern();
 		}
 
 
 		public string GetSegmentCode(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCode();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSchemaClass();
 		}
 
 
 		public string GetSegmentLabel(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetLabel();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetTypeName();
 		}
 
 
 		public string GetSegmentRaw(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRaw();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRepetitionValue();
 		}
 
 
 		public int GetSegmentWidth(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetWidth();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRepeatCount();
 		}
 
 
 		public int GetSegmentDepth(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetDepth();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).T();
 		}
 
 
@@ -438,7 +438,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)reader.GetNodeList()[nIndex]).SetPosition(intValue);
+				((CompositeElement)reader.GetNodeList()[nIndex]).SetRepetitionIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -449,19 +449,19 @@ namespace Ixvazo
 
 		public string GetSegmentNote(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetNote();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetSchemaClassName();
 		}
 
 
 		public string GetSegmentDetail(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetDetail();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetSchemaPattern();
 		}
 
 
 		public string GetSegmentExtra(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetExtra();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSeparator();
 		}
 
 
