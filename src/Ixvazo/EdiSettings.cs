@@ -70,7 +70,7 @@ namespace Ixvazo
 
 				reader.SetDelimiterMode(0);
 				reader.SetInputString("");
-				reader.SetFormat(0);
+				reader.SetElementIndex(0);
 				reader.ValidatePath("");
 			}
 			catch (PgpException)
@@ -191,7 +191,7 @@ namespace Ixvazo
 
 		public string GetCharset()
 		{
-			return reader.GetCharset();
+			return reader.GetSyncLock();
 		}
 
 		public string GetAppName()
@@ -245,7 +245,7 @@ namespace Ixvazo
 
 		public int GetFormat()
 		{
-			return reader.GetFormat();
+			return reader.GetElementIndex();
 		}
 
 
@@ -285,7 +285,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.SetFormat(intValue);
+				reader.SetElementIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -569,7 +569,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.SetValuePair(name, value);
+				reader.WriteReport(name, value);
 			}
 			catch (PgpException ex)
 			{
@@ -582,7 +582,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return reader.LookupValue(name);
+				return reader.ApplyConfig(name);
 			}
 			catch (PgpException ex)
 			{
@@ -595,7 +595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return reader.GetFirstValue();
+				return reader.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
@@ -669,7 +669,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.RemoveValue(name);
+				reader.ApplySchema(name);
 			}
 			catch (PgpException ex)
 			{
@@ -686,7 +686,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.WriteToStream((ByteStream2)outputstream);
+				reader.ApplySchemaStream((ByteStream2)outputstream);
 			}
 			catch (PgpException ex)
 			{
@@ -765,77 +765,77 @@ namespace Ixvazo
 		public virtual void WriteAccountNote(string tag, string name, int position, string value)
 		{
 			if (listener != null)
-				listener.OnElementStart(tag, name, position, value);
+				listener.DialNamedProgress(tag, name, position, value);
 		}
 
 
 		public virtual void WriteAccountTag(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnQualifierSet(tag, name, value);
+				listener.DialTriple(tag, name, value);
 		}
 
 
 		public virtual void FlushAccount()
 		{
 			if (listener != null)
-				listener.OnDocumentEnd();
+				listener.DialComplete();
 		}
 
 
 		public virtual void WriteAccountField(string tag, string name, int position, string value)
 		{
 			if (listener != null)
-				listener.OnElementEnd(tag, name, position, value);
+				listener.DialProgress(tag, name, position, value);
 		}
 
 
 		public virtual void WriteAccountCode(int code, string text)
 		{
 			if (listener != null)
-				listener.OnErrorCode(code, text);
+				listener.DialStatus(code, text);
 		}
 
 
 		public virtual void WriteAccountPair(string name, string value)
 		{
 			if (listener != null)
-				listener.OnAttributeSet(name, value);
+				listener.DialPair(name, value);
 		}
 
 
 		public virtual void WriteAccountTitle(string tag, string name, string qualifier, string value)
 		{
 			if (listener != null)
-				listener.OnFieldStart(tag, name, qualifier, value);
+				listener.DialQuad(tag, name, qualifier, value);
 		}
 
 
 		public virtual void WriteAccountLabel(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnFieldEnd(tag, name, value);
+				listener.DialTripleAlt(tag, name, value);
 		}
 
 
 		public virtual void WriteAccountEntry(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnFieldValue(tag, name, value);
+				listener.DialTripleBeta(tag, name, value);
 		}
 
 
 		public virtual void WriteAccountName(string tag)
 		{
 			if (listener != null)
-				listener.OnTagOnly(tag);
+				listener.DialName(tag);
 		}
 
 
 		public virtual void WriteAccountDetail(string tag, string name, string qualifier, string value)
 		{
 			if (listener != null)
-				listener.OnRecordStart(tag, name, qualifier, value);
+				listener.DialQuadAlt(tag, name, qualifier, value);
 		}
 
 
@@ -845,7 +845,7 @@ namespace Ixvazo
 		public virtual void WriteAccountRecord(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
 		{
 			if (listener != null)
-				listener.OnSegmentDetail(code, tag, position, name, value, qualifier, text, length);
+				listener.DialFullProgress(code, tag, position, name, value, qualifier, text, length);
 		}
 
 
