@@ -789,7 +789,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionNote(name, value, position, text);
+				sink.ScriptNamedProgress(name, value, position, text);
 			}
 		}
 
@@ -797,7 +797,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionTag(name, value, text);
+				sink.ScriptTriple(name, value, text);
 			}
 		}
 
@@ -805,7 +805,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionClosed();
+				sink.ScriptComplete();
 			}
 		}
 
@@ -813,7 +813,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionField(name, value, position, text);
+				sink.ScriptProgress(name, value, position, text);
 			}
 		}
 
@@ -821,7 +821,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionCode(code, text);
+				sink.ScriptStatus(code, text);
 			}
 		}
 
@@ -829,7 +829,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionPair(name, value);
+				sink.ScriptPair(name, value);
 			}
 		}
 
@@ -837,7 +837,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionTitle(name, value, kind, text);
+				sink.ScriptQuad(name, value, kind, text);
 			}
 		}
 
@@ -845,7 +845,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionLabel(name, value, text);
+				sink.ScriptTripleAlt(name, value, text);
 			}
 		}
 
@@ -853,7 +853,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionEntry(name, value, text);
+				sink.ScriptTripleBeta(name, value, text);
 			}
 		}
 
@@ -861,7 +861,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionName(name);
+				sink.ScriptName(name);
 			}
 		}
 
@@ -869,7 +869,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionDetail(name, value, kind, text);
+				sink.ScriptQuadAlt(name, value, kind, text);
 			}
 		}
 
@@ -877,7 +877,7 @@ namespace Ixvazo
 		{
 			if (sink != null)
 			{
-				sink.OnSessionRecord(code, name, position, path, value, description, text, line);
+				sink.ScriptFull(code, name, position, path, value, description, text, line);
 			}
 		}
 	}

@@ -737,7 +737,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.Jb(name, path, index, value);
+				obj.DialErrorNamed(name, path, index, value);
 			}
 		}
 
@@ -746,7 +746,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.il(name, path, value);
+				obj.DialErrorTriple(name, path, value);
 			}
 		}
 
@@ -755,7 +755,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.Gv();
+				obj.DialErrorComplete();
 			}
 		}
 
@@ -764,7 +764,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.JW(name, path, index, value);
+				obj.DialErrorProgress(name, path, index, value);
 			}
 		}
 
@@ -773,7 +773,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.tW(code, message);
+				obj.DialErrorStatus(code, message);
 			}
 		}
 
@@ -782,7 +782,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.tq(name, value);
+				obj.DialErrorPair(name, value);
 			}
 		}
 
@@ -791,7 +791,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.Jq(name, path, type, value);
+				obj.DialErrorQuad(name, path, type, value);
 			}
 		}
 
@@ -800,7 +800,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.iM(name, path, value);
+				obj.DialErrorTripleAlt(name, path, value);
 			}
 		}
 
@@ -809,7 +809,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.iz(name, path, value);
+				obj.DialErrorTripleBeta(name, path, value);
 			}
 		}
 
@@ -818,7 +818,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.ic(text);
+				obj.DialErrorName(text);
 			}
 		}
 
@@ -827,7 +827,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.Jk(name, path, type, value);
+				obj.DialErrorQuadAlt(name, path, type, value);
 			}
 		}
 
@@ -839,7 +839,7 @@ namespace Ixvazo
 			DocumentEventSink obj = eventSink;
 			if (obj != null)
 			{
-				obj.f(code, name, index, path, type, text, value, flags);
+				obj.DialErrorFull(code, name, index, path, type, text, value, flags);
 			}
 		}
 	}
@@ -849,15 +849,15 @@ namespace Ixvazo
 	/// </summary>
 	internal abstract class SessionEventHandlerBase : EventSinkBase12
 	{
-		public virtual void OnCode(int code, string message)
+		public virtual void StateCode(int code, string message)
 		{
 		}
 
-		public virtual void OnBinary(byte[] data)
+		public virtual void StateBlob(byte[] data)
 		{
 		}
 
-		public virtual void OnFullElement(int code, string name, int index, string path, string type, string value, int flags)
+		public virtual void StateFull(int code, string name, int index, string path, string type, string value, int flags)
 		{
 		}
 
@@ -1493,7 +1493,7 @@ namespace Ixvazo
 			EventSinkBase12 obj = eventSink;
 			if (obj != null)
 			{
-				((SessionEventHandlerBase)obj).OnCode(code, message);
+				((SessionEventHandlerBase)obj).StateCode(code, message);
 			}
 		}
 
@@ -1506,7 +1506,7 @@ namespace Ixvazo
 			EventSinkBase12 obj = eventSink;
 			if (obj != null)
 			{
-				((SessionEventHandlerBase)obj).OnBinary(data);
+				((SessionEventHandlerBase)obj).StateBlob(data);
 			}
 		}
 
@@ -1519,7 +1519,7 @@ namespace Ixvazo
 			EventSinkBase12 obj = eventSink;
 			if (obj != null)
 			{
-				((SessionEventHandlerBase)obj).OnFullElement(code, name, index, path, type, value, flags);
+				((SessionEventHandlerBase)obj).StateFull(code, name, index, path, type, value, flags);
 			}
 		}
 	}
@@ -1529,51 +1529,51 @@ namespace Ixvazo
 	/// </summary>
 	internal abstract class EdiEventHandlerBase : EdiEventSink
 	{
-		public virtual void OnStartElement(string name, string path, int index, string value)
+		public virtual void DialNamedProgress(string name, string path, int index, string value)
 		{
 		}
 
-		public virtual void OnAttribute(string name, string path, string value)
+		public virtual void DialTriple(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnEndElement()
+		public virtual void DialComplete()
 		{
 		}
 
-		public virtual void OnText(string name, string path, int index, string value)
+		public virtual void DialProgress(string name, string path, int index, string value)
 		{
 		}
 
-		public virtual void OnCode(int code, string message)
+		public virtual void DialStatus(int code, string message)
 		{
 		}
 
-		public virtual void OnComment(string name, string value)
+		public virtual void DialPair(string name, string value)
 		{
 		}
 
-		public virtual void OnCdata(string name, string path, string type, string value)
+		public virtual void DialQuad(string name, string path, string type, string value)
 		{
 		}
 
-		public virtual void OnProcessingInstruction(string name, string path, string value)
+		public virtual void DialTripleAlt(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnEntityReference(string name, string path, string value)
+		public virtual void DialTripleBeta(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnWarning(string text)
+		public virtual void DialName(string text)
 		{
 		}
 
-		public virtual void OnDeclaration(string name, string path, string type, string value)
+		public virtual void DialQuadAlt(string name, string path, string type, string value)
 		{
 		}
 
-		public virtual void OnFullElement(int code, string name, int index, string path, string type, string text, string value, int flags)
+		public virtual void DialFullProgress(int code, string name, int index, string path, string type, string text, string value, int flags)
 		{
 		}
 
@@ -1744,7 +1744,7 @@ namespace Ixvazo
 
 		public string GetControlChar()
 		{
-			return parser.a();
+			return parser.GetSyncLock();
 		}
 
 		public string GetSeparator()
@@ -2258,7 +2258,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnStartElement(name, path, index, value);
+				((EdiEventHandlerBase)obj).DialNamedProgress(name, path, index, value);
 			}
 		}
 
@@ -2267,7 +2267,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnAttribute(name, path, value);
+				((EdiEventHandlerBase)obj).DialTriple(name, path, value);
 			}
 		}
 
@@ -2276,7 +2276,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnEndElement();
+				((EdiEventHandlerBase)obj).DialComplete();
 			}
 		}
 
@@ -2285,7 +2285,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnText(name, path, index, value);
+				((EdiEventHandlerBase)obj).DialProgress(name, path, index, value);
 			}
 		}
 
@@ -2294,7 +2294,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnCode(code, message);
+				((EdiEventHandlerBase)obj).DialStatus(code, message);
 			}
 		}
 
@@ -2303,7 +2303,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnComment(name, value);
+				((EdiEventHandlerBase)obj).DialPair(name, value);
 			}
 		}
 
@@ -2312,7 +2312,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnCdata(name, path, type, value);
+				((EdiEventHandlerBase)obj).DialQuad(name, path, type, value);
 			}
 		}
 
@@ -2321,7 +2321,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnProcessingInstruction(name, path, value);
+				((EdiEventHandlerBase)obj).DialTripleAlt(name, path, value);
 			}
 		}
 
@@ -2330,7 +2330,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnEntityReference(name, path, value);
+				((EdiEventHandlerBase)obj).DialTripleBeta(name, path, value);
 			}
 		}
 
@@ -2339,7 +2339,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnWarning(text);
+				((EdiEventHandlerBase)obj).DialName(text);
 			}
 		}
 
@@ -2348,7 +2348,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnDeclaration(name, path, type, value);
+				((EdiEventHandlerBase)obj).DialQuadAlt(name, path, type, value);
 			}
 		}
 
@@ -2360,7 +2360,7 @@ namespace Ixvazo
 			EdiEventSink obj = eventSink;
 			if (obj != null)
 			{
-				((EdiEventHandlerBase)obj).OnFullElement(code, name, index, path, type, text, value, flags);
+				((EdiEventHandlerBase)obj).DialFullProgress(code, name, index, path, type, text, value, flags);
 			}
 		}
 	}
@@ -2370,51 +2370,51 @@ namespace Ixvazo
 	/// </summary>
 	internal abstract class ValidationEventHandlerBase : ValidationEventSink
 	{
-		public virtual void OnStartElement(string name, string path, int index, string value)
+		public virtual void ScriptNamedProgress(string name, string path, int index, string value)
 		{
 		}
 
-		public virtual void OnAttribute(string name, string path, string value)
+		public virtual void ScriptTriple(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnEndElement()
+		public virtual void ScriptComplete()
 		{
 		}
 
-		public virtual void OnText(string name, string path, int index, string value)
+		public virtual void ScriptProgress(string name, string path, int index, string value)
 		{
 		}
 
-		public virtual void OnCode(int code, string message)
+		public virtual void ScriptStatus(int code, string message)
 		{
 		}
 
-		public virtual void OnComment(string name, string value)
+		public virtual void ScriptPair(string name, string value)
 		{
 		}
 
-		public virtual void OnCdata(string name, string path, string type, string value)
+		public virtual void ScriptQuad(string name, string path, string type, string value)
 		{
 		}
 
-		public virtual void OnProcessingInstruction(string name, string path, string value)
+		public virtual void ScriptTripleAlt(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnEntityReference(string name, string path, string value)
+		public virtual void ScriptTripleBeta(string name, string path, string value)
 		{
 		}
 
-		public virtual void OnWarning(string text)
+		public virtual void ScriptName(string text)
 		{
 		}
 
-		public virtual void OnDeclaration(string name, string path, string type, string value)
+		public virtual void ScriptQuadAlt(string name, string path, string type, string value)
 		{
 		}
 
-		public virtual void OnFullElement(int code, string name, int index, string path, string type, string text, string value, int flags)
+		public virtual void ScriptFull(int code, string name, int index, string path, string type, string text, string value, int flags)
 		{
 		}
 

@@ -78,7 +78,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 				 component.SetDelimiterMode(ScopeEntireDocument);
 				 component.ApplyChanges(StandardX12);
 				 component.SetInputString("");
-				 component.SetFormatMode(FormatAutomatic);
+				 component.SetElementIndex(FormatAutomatic);
 				 component.ValidatePath("");
 		} catch (PgpException) {}
 	}
@@ -147,7 +147,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public int GetStandardValue()
 	{
-		return ((ComponentBase)component).GetStandardValue();
+		return ((ComponentBase)component).GetStandard();
 	}
 	public string GetStandard()
 	{
@@ -190,7 +190,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	}
 	public string GetVersion()
 	{
-		return component.GetVersion();
+		return component.GetSyncLock();
 	}
 
 	/// <summary>
@@ -234,7 +234,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public int GetFormatValue()
 	{
-		return component.GetFormatMode();
+		return component.GetElementIndex();
 	}
 	public string GetFormat()
 	{
@@ -254,7 +254,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	}
 	public void SetFormatValue(int value)
 	{
-		try { component.SetFormatMode(value); }
+		try { component.SetElementIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
@@ -439,13 +439,13 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public void SetHeader(string name, string path)
 	{
-		try { component.SetHeader(name, path); }
+		try { component.WriteReport(name, path); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetHeader(string name)
 	{
-		try { return component.GetHeader(name); }
+		try { return component.ApplyConfig(name); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 	/// <summary>
@@ -455,7 +455,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public string GetBody()
 	{
 		try {
-			return component.GetBody();
+			return component.GetJsonOutput();
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 
@@ -482,7 +482,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public void Load(string text)
 	{
 		try {
-			component.Load(text);
+			component.ApplySchema(text);
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 
@@ -493,7 +493,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public void LoadStream(System.IO.Stream stream)
 	{
 		try {
-			component.LoadStream((ByteStream2)stream);
+			component.ApplySchemaStream((ByteStream2)stream);
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 

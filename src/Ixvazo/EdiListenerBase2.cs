@@ -6,62 +6,62 @@ namespace Ixvazo
 	internal abstract class EdiListenerBase2 : EdiEventSink
 	{
 		#region Message method implementations
-		public virtual void OnElementStart(string tag, string name, int position, string value)
+		public virtual void DialNamedProgress(string tag, string name, int position, string value)
 		{
 		}
 
 
-		public virtual void OnQualifierSet(string tag, string name, string value)
+		public virtual void DialTriple(string tag, string name, string value)
 		{
 		}
 
 
-		public virtual void OnDocumentEnd()
+		public virtual void DialComplete()
 		{
 		}
 
 
-		public virtual void OnElementEnd(string tag, string name, int position, string value)
+		public virtual void DialProgress(string tag, string name, int position, string value)
 		{
 		}
 
 
-		public virtual void OnErrorCode(int code, string text)
+		public virtual void DialStatus(int code, string text)
 		{
 		}
 
 
-		public virtual void OnAttributeSet(string name, string value)
+		public virtual void DialPair(string name, string value)
 		{
 		}
 
 
-		public virtual void OnFieldStart(string tag, string name, string qualifier, string value)
+		public virtual void DialQuad(string tag, string name, string qualifier, string value)
 		{
 		}
 
 
-		public virtual void OnFieldEnd(string tag, string name, string value)
+		public virtual void DialTripleAlt(string tag, string name, string value)
 		{
 		}
 
 
-		public virtual void OnFieldValue(string tag, string name, string value)
+		public virtual void DialTripleBeta(string tag, string name, string value)
 		{
 		}
 
 
-		public virtual void OnTagOnly(string tag)
+		public virtual void DialName(string tag)
 		{
 		}
 
 
-		public virtual void OnRecordStart(string tag, string name, string qualifier, string value)
+		public virtual void DialQuadAlt(string tag, string name, string qualifier, string value)
 		{
 		}
 
 
-		public virtual void OnSegmentDetail(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
+		public virtual void DialFullProgress(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
 		{
 		}
 

@@ -1,17 +1,17 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Default no-op handlers for EdiEventTarget; subclasses override only what they need.
+	/// Default no-op handlers for DocumentEventSink; subclasses override only what they need.
 	/// </summary>
-	internal abstract class EdiSinkBase : EdiEventTarget
+	internal abstract class EdiSinkBase : DocumentEventSink
 	{
 		#region Message method implementations
-		public virtual void OnGroupStart(string tag, string name, int position, string value)
+		public virtual void DialErrorNamed(string tag, string name, int position, string value)
 		{
 		}
 
 
-		public virtual void OnGroupAttribute(string tag, string name, string value)
+		public virtual void DialErrorTriple(string tag, string name, string value)
 		{
 		}
 
@@ -19,52 +19,52 @@ namespace Ixvazo
 		/// <summary>
 		/// Empty here, so a subclass that overrides nothing sees no end-of-stream signal.
 		/// </summary>
-		public virtual void OnStreamEnd()
+		public virtual void DialErrorComplete()
 		{
 		}
 
 
-		public virtual void OnGroupEnd(string tag, string name, int position, string value)
+		public virtual void DialErrorProgress(string tag, string name, int position, string value)
 		{
 		}
 
 
-		public virtual void OnStatusCode(int code, string text)
+		public virtual void DialErrorStatus(int code, string text)
 		{
 		}
 
 
-		public virtual void OnOptionSet(string name, string value)
+		public virtual void DialErrorPair(string name, string value)
 		{
 		}
 
 
-		public virtual void OnDetailStart(string tag, string name, string qualifier, string value)
+		public virtual void DialErrorQuad(string tag, string name, string qualifier, string value)
 		{
 		}
 
 
-		public virtual void OnDetailEnd(string tag, string name, string value)
+		public virtual void DialErrorTripleAlt(string tag, string name, string value)
 		{
 		}
 
 
-		public virtual void OnDetailValue(string tag, string name, string value)
+		public virtual void DialErrorTripleBeta(string tag, string name, string value)
 		{
 		}
 
 
-		public virtual void OnNoteOnly(string tag)
+		public virtual void DialErrorName(string tag)
 		{
 		}
 
 
-		public virtual void OnDetailRecord(string tag, string name, string qualifier, string value)
+		public virtual void DialErrorQuadAlt(string tag, string name, string qualifier, string value)
 		{
 		}
 
 
-		public virtual void OnDetailInfo(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
+		public virtual void DialErrorFull(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
 		{
 		}
 

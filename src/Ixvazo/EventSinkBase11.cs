@@ -6,47 +6,47 @@ namespace Ixvazo
   /// </summary>
   internal abstract class EventSinkBase11 : EventSink
   {
-    public virtual void OnStatusCode(int code, string description)
+    public virtual void StatusCode(int code, string description)
     {
     }
 
-    public virtual void OnNamedEvent(string name, int code, string text)
+    public virtual void StatusNamedEvent(string name, int code, string text)
     {
     }
 
-    public virtual void OnErrorCode(int code, string description)
+    public virtual void StatusMessage(int code, string description)
     {
     }
 
-    public virtual void OnRequestDetails(int code, string first, string second, string third)
+    public virtual void StatusQuad(int code, string first, string second, string third)
     {
     }
 
-    public virtual void OnExtendedRequest(int code, string first, string second, string third, string fourth)
+    public virtual void StatusFivefold(int code, string first, string second, string third, string fourth)
     {
     }
 
-    public virtual void OnTripleValue(int code, string first, string second)
+    public virtual void StatusTriple(int code, string first, string second)
     {
     }
 
-    public virtual void OnNameList(string[] names)
+    public virtual void StatusNames(string[] names)
     {
     }
 
-    public virtual void OnPromptRequest(string first, string second, string third, string[] items, bool flag)
+    public virtual void StatusNameList(string first, string second, string third, string[] items, bool flag)
     {
     }
 
-    public virtual void OnKeyExchangeData(byte[] data, string first, string second, string third, string fourth, string fifth, bool[] flags)
+    public virtual void StatusBlob(byte[] data, string first, string second, string third, string fourth, string fifth, bool[] flags)
     {
     }
 
-    public virtual void OnTextMessage(string message)
+    public virtual void StatusText(string message)
     {
     }
 
-    public virtual void OnListedItems(int code, string first, string second, string third, string[] items)
+    public virtual void StatusListed(int code, string first, string second, string third, string[] items)
     {
     }
 
@@ -54,7 +54,7 @@ namespace Ixvazo
     /// The size is a long so totals past the int range still fit; count and data describe the
     /// current piece of the transfer.
     /// </summary>
-    public virtual void OnTransferData(int code, string first, string second, string third, long size, int count, byte[] data)
+    public virtual void StatusPayload(int code, string first, string second, string third, long size, int count, byte[] data)
     {
     }
   }
