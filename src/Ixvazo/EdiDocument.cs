@@ -78,7 +78,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 				 component.SetDelimiterMode(ScopeEntireDocument);
 				 component.ApplyChanges(StandardX12);
 				 component.SetInputString("");
-				 component.SetFormatMode(FormatAutomatic);
+				 component.SetElementIndex(FormatAutomatic);
 				 component.ValidatePath("");
 		} catch (PgpException) {}
 	}
@@ -147,7 +147,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public int GetStandardValue()
 	{
-		return ((ComponentBase)component).GetStandardValue();
+		return ((ComponentBase)component).GetStandard();
 	}
 	public string GetStandard()
 	{
@@ -190,7 +190,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	}
 	public string GetVersion()
 	{
-		return component.GetVersion();
+		return component.GetSyncLock();
 	}
 
 	/// <summary>
@@ -234,7 +234,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public int GetFormatValue()
 	{
-		return component.GetFormatMode();
+		return component.GetElementIndex();
 	}
 	public string GetFormat()
 	{
@@ -254,7 +254,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	}
 	public void SetFormatValue(int value)
 	{
-		try { component.SetFormatMode(value); }
+		try { component.SetElementIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
@@ -296,84 +296,84 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	/// </summary>
 	public int GetItemLevel(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetLevel();
+		return ((CompositeElement)component.GetNodeList()[i]).GetComponentCount();
 	}
 
 	public int GetItemFlags(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetFlags();
+		return ((CompositeElement)component.GetNodeList()[i]).GetComponentIndex();
 	}
 
 	public void SetItemValue(int i, int value)
 	{
-		try { ((CompositeElement)component.GetNodeList()[i]).SetValue(value); }
+		try { ((CompositeElement)component.GetNodeList()[i]).SetComponentIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetItemName(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetName();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentComponentValue();
 	}
 
 	public string GetItemText(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetText();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentTypeName();
 	}
 
 	public string GetItemCode(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetCode();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentDisplayValue();
 	}
 
 	public string GetItemLabel(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetLabel();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSchemaPattern();
 	}
 
 	public string GetItemTitle(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetTitle();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSchemaClass();
 	}
 
 	public string GetItemTag(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetTag();
+		return ((CompositeElement)component.GetNodeList()[i]).GetTypeName();
 	}
 
 	public string GetItemKey(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetKey();
+		return ((CompositeElement)component.GetNodeList()[i]).GetRepetitionValue();
 	}
 
 	public int GetItemOrder(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetOrder();
+		return ((CompositeElement)component.GetNodeList()[i]).GetRepeatCount();
 	}
 
 	public int GetItemType(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetElementType();
+		return ((CompositeElement)component.GetNodeList()[i]).T();
 	}
 
 	public void SetItemOrder(int i, int value)
 	{
-		try { ((CompositeElement)component.GetNodeList()[i]).SetOrder(value); }
+		try { ((CompositeElement)component.GetNodeList()[i]).SetRepetitionIndex(value); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetItemData(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetData();
+		return ((CompositeElement)component.GetNodeList()[i]).GetSchemaClassName();
 	}
 
 	public string GetItemValueText(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetValueText();
+		return ((CompositeElement)component.GetNodeList()[i]).GetSchemaPattern();
 	}
 
 	public string GetItemRaw(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).GetRaw();
+		return ((CompositeElement)component.GetNodeList()[i]).GetCurrentSeparator();
 	}
 
 	public string GetDocumentName()
@@ -439,13 +439,13 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public void SetHeader(string name, string path)
 	{
-		try { component.SetHeader(name, path); }
+		try { component.WriteReport(name, path); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 
 	public string GetHeader(string name)
 	{
-		try { return component.GetHeader(name); }
+		try { return component.ApplyConfig(name); }
 		catch(PgpException insane) { throw new CryptoException(insane); }
 	}
 	/// <summary>
@@ -455,7 +455,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public string GetBody()
 	{
 		try {
-			return component.GetBody();
+			return component.GetJsonOutput();
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 
@@ -482,7 +482,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public void Load(string text)
 	{
 		try {
-			component.Load(text);
+			component.ApplySchema(text);
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 
@@ -493,7 +493,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 	public void LoadStream(System.IO.Stream stream)
 	{
 		try {
-			component.LoadStream((ByteStream2)stream);
+			component.ApplySchemaStream((ByteStream2)stream);
 		} catch(PgpException ex) { throw new CryptoException(ex); }
 	}
 

@@ -70,7 +70,7 @@ namespace Ixvazo
 
 				reader.SetDelimiterMode(0);
 				reader.SetInputString("");
-				reader.SetFormat(0);
+				reader.SetElementIndex(0);
 				reader.ValidatePath("");
 			}
 			catch (PgpException)
@@ -191,7 +191,7 @@ namespace Ixvazo
 
 		public string GetCharset()
 		{
-			return reader.GetCharset();
+			return reader.GetSyncLock();
 		}
 
 		public string GetAppName()
@@ -245,7 +245,7 @@ namespace Ixvazo
 
 		public int GetFormat()
 		{
-			return reader.GetFormat();
+			return reader.GetElementIndex();
 		}
 
 
@@ -285,7 +285,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.SetFormat(intValue);
+				reader.SetElementIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -357,13 +357,13 @@ namespace Ixvazo
 		/// </summary>
 		public int GetSegmentKind(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetKind();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetComponentCount();
 		}
 
 
 		public int GetSegmentPosition(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetPosition();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetComponentIndex();
 		}
 
 
@@ -371,7 +371,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)reader.GetNodeList()[nIndex]).SetKind(intValue);
+				((CompositeElement)reader.GetNodeList()[nIndex]).SetComponentIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -382,55 +382,55 @@ namespace Ixvazo
 
 		public string GetSegmentTag(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetTag();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentComponentValue();
 		}
 
 
 		public string GetSegmentName(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetName();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentTypeName();
 		}
 
 
 		public string GetSegmentValue(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetValue();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentDisplayValue();
 		}
 
 
 		public string GetSegmentText(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetText();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSchemaPattern();
 		}
 
 
 		public string GetSegmentCode(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCode();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSchemaClass();
 		}
 
 
 		public string GetSegmentLabel(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetLabel();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetTypeName();
 		}
 
 
 		public string GetSegmentRaw(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRaw();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRepetitionValue();
 		}
 
 
 		public int GetSegmentWidth(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetWidth();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetRepeatCount();
 		}
 
 
 		public int GetSegmentDepth(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetDepth();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).T();
 		}
 
 
@@ -438,7 +438,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)reader.GetNodeList()[nIndex]).SetPosition(intValue);
+				((CompositeElement)reader.GetNodeList()[nIndex]).SetRepetitionIndex(intValue);
 			}
 			catch (PgpException ex)
 			{
@@ -449,19 +449,19 @@ namespace Ixvazo
 
 		public string GetSegmentNote(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetNote();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetSchemaClassName();
 		}
 
 
 		public string GetSegmentDetail(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetDetail();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetSchemaPattern();
 		}
 
 
 		public string GetSegmentExtra(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetExtra();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetCurrentSeparator();
 		}
 
 
@@ -569,7 +569,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.SetValuePair(name, value);
+				reader.WriteReport(name, value);
 			}
 			catch (PgpException ex)
 			{
@@ -582,7 +582,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return reader.LookupValue(name);
+				return reader.ApplyConfig(name);
 			}
 			catch (PgpException ex)
 			{
@@ -595,7 +595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return reader.GetFirstValue();
+				return reader.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
@@ -669,7 +669,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.RemoveValue(name);
+				reader.ApplySchema(name);
 			}
 			catch (PgpException ex)
 			{
@@ -686,7 +686,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				reader.WriteToStream((ByteStream2)outputstream);
+				reader.ApplySchemaStream((ByteStream2)outputstream);
 			}
 			catch (PgpException ex)
 			{
@@ -765,77 +765,77 @@ namespace Ixvazo
 		public virtual void WriteAccountNote(string tag, string name, int position, string value)
 		{
 			if (listener != null)
-				listener.OnElementStart(tag, name, position, value);
+				listener.DialNamedProgress(tag, name, position, value);
 		}
 
 
 		public virtual void WriteAccountTag(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnQualifierSet(tag, name, value);
+				listener.DialTriple(tag, name, value);
 		}
 
 
 		public virtual void FlushAccount()
 		{
 			if (listener != null)
-				listener.OnDocumentEnd();
+				listener.DialComplete();
 		}
 
 
 		public virtual void WriteAccountField(string tag, string name, int position, string value)
 		{
 			if (listener != null)
-				listener.OnElementEnd(tag, name, position, value);
+				listener.DialProgress(tag, name, position, value);
 		}
 
 
 		public virtual void WriteAccountCode(int code, string text)
 		{
 			if (listener != null)
-				listener.OnErrorCode(code, text);
+				listener.DialStatus(code, text);
 		}
 
 
 		public virtual void WriteAccountPair(string name, string value)
 		{
 			if (listener != null)
-				listener.OnAttributeSet(name, value);
+				listener.DialPair(name, value);
 		}
 
 
 		public virtual void WriteAccountTitle(string tag, string name, string qualifier, string value)
 		{
 			if (listener != null)
-				listener.OnFieldStart(tag, name, qualifier, value);
+				listener.DialQuad(tag, name, qualifier, value);
 		}
 
 
 		public virtual void WriteAccountLabel(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnFieldEnd(tag, name, value);
+				listener.DialTripleAlt(tag, name, value);
 		}
 
 
 		public virtual void WriteAccountEntry(string tag, string name, string value)
 		{
 			if (listener != null)
-				listener.OnFieldValue(tag, name, value);
+				listener.DialTripleBeta(tag, name, value);
 		}
 
 
 		public virtual void WriteAccountName(string tag)
 		{
 			if (listener != null)
-				listener.OnTagOnly(tag);
+				listener.DialName(tag);
 		}
 
 
 		public virtual void WriteAccountDetail(string tag, string name, string qualifier, string value)
 		{
 			if (listener != null)
-				listener.OnRecordStart(tag, name, qualifier, value);
+				listener.DialQuadAlt(tag, name, qualifier, value);
 		}
 
 
@@ -845,7 +845,7 @@ namespace Ixvazo
 		public virtual void WriteAccountRecord(int code, string tag, int position, string name, string value, string qualifier, string text, int length)
 		{
 			if (listener != null)
-				listener.OnSegmentDetail(code, tag, position, name, value, qualifier, text, length);
+				listener.DialFullProgress(code, tag, position, name, value, qualifier, text, length);
 		}
 
 
