@@ -42,17 +42,17 @@ namespace Ixvazo
                 // into the On* methods below.
                 this._family = new SessionCore2(this, rose != null ? rose : this);
                 this._family.SetBuildDom(true);
-                this._family.SetInputData("");
-                this._family.SetOutputData("");
-                this._family.SetInputFile("");
-                this._family.ParseInt("");
+                this._family.SetInputData($"{Setting.StyleSheet__ReviewRequired__1}");
+                this._family.SetOutputData($"{Setting.Version__ReviewRequired__2}");
+                this._family.SetInputFile($"{Setting.MappingMode__ReviewRequired__3}");
+                this._family.ParseInt($"{Setting.Encoding__ReviewRequired__4}");
                 this._family.SetOverwrite(false);
                 this._family.SetNestingFlag(true);
-                this._family.SetValueText("");
-                this._family.SetLocalName("");
-                this._family.ParseIntLenient("");
-                this._family.SetTextContent("");
-                this._family.SetDomText("");
+                this._family.SetValueText($"{Setting.FormLayoutTemplate__ReviewRequired__7}");
+                this._family.SetLocalName($"{Setting.Writer__ReviewRequired__8}");
+                this._family.ParseIntLenient($"{Setting.Reader__ReviewRequired__9}");
+                this._family.SetTextContent($"{Setting.PropertyVisibility__ReviewRequired__10}");
+                this._family.SetDomText($"{Setting.NamingMode__ReviewRequired__11}");
             }
             catch (PgpException)
             {
@@ -1122,7 +1122,7 @@ namespace Ixvazo
                 _Style.SetBuildDom(true);
                 _Style.SetDefaultFlag(true);
                 _Style.SetNestingFlag(true);
-                _Style.ExpectXPath("");
+                _Style.ExpectXPath($"{Setting.CodePage__ReviewRequired__12}");
             }
             catch (PgpException)
             {
