@@ -33,7 +33,7 @@ namespace Ixvazo
                 if (selected)
                 {
                     Ixvazo.ArchiveReader.DecryptFolderCoders(folder, folderIndex, (IByteStore)sink, false, "");
-                    FolderWriter writer = new FolderWriter(folder, this.reader.FileItems, sink);
+                    BlockWriteStream writer = new BlockWriteStream(folder, this.reader.FileItems, sink);
                     Ixvazo.ArchiveReader.DecodeFolder(folder, folder.Streams, tempPath, input, (IWritableStream)writer);
                     writer.Close();
                 }

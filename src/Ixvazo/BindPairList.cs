@@ -28,5 +28,7 @@ namespace Ixvazo
 		{
 			return items[index];
 		}
+
+		internal void a(BindPairList other) { items.AddRange(other.items); }
 	}
 }

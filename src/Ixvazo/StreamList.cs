@@ -18,5 +18,10 @@ namespace Ixvazo
 		{
 			return items[index];
 		}
+
+		internal int a() { return items.Count; }
+		internal void H() { items.Clear(); }
+		internal bool D() { return items.Count == 0; }
+		internal void a(StreamList other) { items.AddRange(other.items); }
 	}
 }

@@ -19,6 +19,8 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	private FilePath tempFile;
 	private FilePath tempDirectory;
 	private bool useTempFile;
+	private ReaderStream lzu;
+	private WriterStream lzv;
 	public TempBackedStream(string b){
 		if (b != null && b.Length > 0){
 			this.tempDirectory=new FilePath(b);
@@ -193,13 +195,13 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	/// </summary>
 	public ByteStream2 OpenReadStream(){
 		if (this.lzu == null){
-			this.lzu=new InStreamAdapter(this);
+			this.lzu=new ReaderStream(this);
 		}
 		return (ByteStream2)(Stream)this.lzu;
 	}
 	public ByteStream2 OpenWriteStream(){
 		if (this.lzv == null) {
-			this.lzv=new OutStreamAdapter(this);
+			this.lzv=new WriterStream(this);
 		}
 		return (ByteStream2)(Stream)this.lzv;
 	}

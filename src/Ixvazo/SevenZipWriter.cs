@@ -1,4 +1,4 @@
-namespace talvoria
+namespace Ixvazo
 {
 
     using System;
@@ -9,12 +9,12 @@ namespace talvoria
     /// Writes a 7z archive: signature, packed streams, the header, then the start header at offset
     /// 8.
     /// </summary>
-    internal sealed class RjO
+    internal sealed class SevenZipWriter
     {
-        internal RQz kvs = new RQz();
-        internal RQC u = new RQC();
-        internal Rjs kvt = new Rjs();
-        public RjO(RBQ file, RjC handler, string path)
+        internal FileItemList kvs = new FileItemList();
+        internal FolderList u = new FolderList();
+        internal StreamList kvt = new StreamList();
+        public SevenZipWriter(FileAccessor file, IStreamSource handler, string path)
         {
             outputFile = file;
             useStream = false;
@@ -23,7 +23,7 @@ namespace talvoria
             return;
         }
 
-        public RjO(RCD stream, RjC handler, string path)
+        public SevenZipWriter(ByteStream2 stream, IStreamSource handler, string path)
         {
             outputStream = stream;
             useStream = true;
@@ -32,7 +32,7 @@ namespace talvoria
             return;
         }
 
-        public RjO(RjC handler, string path)
+        public SevenZipWriter(IStreamSource handler, string path)
         {
             outputStream = null;
             useStream = true;
@@ -48,7 +48,7 @@ namespace talvoria
 
         public void p(bool compressHeader, bool encryptHeader, string password)
         {
-            RCQ buffer = new RCQ();
+            MemoryOutputStream buffer = new MemoryOutputStream();
             UseHeaderBuffer(buffer);
             bool packHeader = false;
             // Compression only pays off with more than one entry; encryption always packs the
@@ -68,42 +68,42 @@ namespace talvoria
             this.nextHeaderCrc = 0;
             if (packHeader)
             {
-                byte[] plainHeader = header.X();
-                header.h();
-                Rjs packSizes = new Rjs();
-                RQC folders = new RQC();
-                Rjf coders = new Rjf();
+                byte[] plainHeader = header.ToByteArray();
+                header.Clear();
+                StreamList packSizes = new StreamList();
+                FolderList folders = new FolderList();
+                CoderMethodList coders = new CoderMethodList();
                 if (compressHeader | encryptHeader)
                 {
-                    coders.X(new RYR());
+                    coders.H(new LzmaEncoder());
                     if (encryptHeader)
                     {
                         if (password != null && password.Length > 0)
                         {
-                            RYU cipher = new RYU(true);
-                            cipher.R(password);
+                            AesCoder cipher = new AesCoder(true);
+                            cipher.SetPassword(password);
                             try
                             {
-                                cipher.v();
+                                cipher.OutStreamCount();
                             }
-                            catch (YV ex)
+                            catch (CryptoException2 ex)
                             {
-                                throw new RBi(ex);
+                                throw new PgpException(ex);
                             }
-                            coders.X(cipher);
+                            coders.H(cipher);
                         }
                     }
                 }
                 EncodeHeader(plainHeader, packSizes, folders, coders);
                 if (folders.a() == 0)
                 {
-                    throw new RBi("encode header error");
+                    throw new PgpException("encode header error");
                 }
-                byte[] packed = header.X();
+                byte[] packed = header.ToByteArray();
                 // The packed header is written as a stream and a short header describing it
                 // follows; the offset moves past that stream.
                 this.q(packed, 0, packed.Length, true);
-                header.h();
+                header.Clear();
                 // 23 marks an encoded header.
                 WriteByte(23);
                 WritePackInfo(nextHeaderOffset, packSizes);
@@ -111,11 +111,11 @@ namespace talvoria
                 WriteByte(0);
                 for (int i = 0; i < packSizes.a(); i++)
                 {
-                    nextHeaderOffset += packSizes.Y(i).J;
+                    nextHeaderOffset += packSizes.r(i).Size;
                 }
             }
             byte[] data;
-            data = header.X();
+            data = header.ToByteArray();
             this.q(data, 0, data.Length, true);
             this.nextHeaderSize = data.Length;
             this.nextHeaderCrc = ComputeCrc(data, 0, data.Length);
@@ -125,50 +125,50 @@ namespace talvoria
             return;
         }
 
-        public static void L(RjP folder, RYC source, string path, RYz target)
+        public static void L(Folder folder, IReadableStream source, string path, IWritableStream target)
         {
-            RYx encoder = new RYx();
-            encoder.n(path);
-            encoder.QI();
-            encoder.g(folder, source, target);
-            encoder.s();
+            FolderCodec encoder = new FolderCodec();
+            encoder.SetTempPath(path);
+            encoder.ReleaseResources();
+            encoder.Encode(folder, source, target);
+            encoder.Reset();
             return;
         }
 
-        public long h(RjP folder, RYC source, string path, RjC handler)
+        public long h(Folder folder, IReadableStream source, string path, IStreamSource handler)
         {
-            RYB output = null;
+            BufferedChunkStream output = null;
             if (M())
             {
-                output = new RYB(outputStream, handler);
+                output = new BufferedChunkStream(outputStream, handler);
             }
             else
             {
-                output = new RYB(outputFile, handler);
+                output = new BufferedChunkStream(outputFile, handler);
             }
-            L(folder, source, path, (RYz)output);
+            L(folder, source, path, (IWritableStream)output);
             output.Flush();
-            u.X(folder);
-            kvt.I(folder.i);
-            return (output.Pl());
+            u.H(folder);
+            kvt.a(folder.Streams);
+            return (output.GetReadPosition());
         }
 
-        public void p(RYQ entry)
+        public void p(FileEntryState entry)
         {
             int index = kvs.a();
-            kvs.X(entry);
+            kvs.H(entry);
             // Entries without data are only listed; those with data each get their own block.
-            if (!entry.v())
+            if (!entry.IsPending())
             {
                 return;
             }
-            RjP folder = new RjP();
-            folder.O.X(index);
-            RjY.I(entry, callback, folder);
-            RYH source = new RYH(folder, kvs, callback);
+            Folder folder = new Folder();
+            folder.FileIndices.Add(index);
+            CoderFactory.ConfigureCoders(entry, callback, folder);
+            BlockReadStream source = new BlockReadStream(folder, kvs, callback);
             try
             {
-                entry.N = h(folder, source, workPath, callback);
+                entry.Offset = h(folder, source, workPath, callback);
             }
             finally
             {
@@ -197,11 +197,11 @@ namespace talvoria
                 {
                     try
                     {
-                        outputStream.tG();
+                        outputStream.Close();
                     }
                     catch (IOException ex)
                     {
-                        throw new RBi(ex);
+                        throw new PgpException(ex);
                     }
                 }
             }
@@ -209,11 +209,11 @@ namespace talvoria
             {
                 try
                 {
-                    outputFile.v();
+                    outputFile.Close();
                 }
                 catch (IOException ex)
                 {
-                    throw new RBi(ex);
+                    throw new PgpException(ex);
                 }
             }
             return;
@@ -221,9 +221,9 @@ namespace talvoria
 
         public void e()
         {
-            kvs.I();
-            u.I();
-            kvt.I();
+            kvs.H();
+            u.H();
+            kvt.H();
             return;
         }
 
@@ -235,24 +235,24 @@ namespace talvoria
                 {
                     if (outputStream != null)
                     {
-                        outputStream.EN(buffer, offset, count);
+                        outputStream.Write(buffer, offset, count);
                     }
                 }
                 else
                 {
-                    outputFile.e(buffer, offset, count);
+                    outputFile.WriteRange(buffer, offset, count);
                 }
                 if (report)
                 {
                     if (callback != null)
                     {
-                        callback.QV(buffer, offset, count);
+                        callback.WriteChunk(buffer, offset, count);
                     }
                 }
             }
             catch (IOException ex)
             {
-                throw new RBi(ex);
+                throw new PgpException(ex);
             }
             return;
         }
@@ -266,20 +266,20 @@ namespace talvoria
         private long nextHeaderOffset;
         private long nextHeaderSize;
         private int nextHeaderCrc;
-        private RBQ outputFile;
-        private RCD outputStream;
+        private FileAccessor outputFile;
+        private ByteStream2 outputStream;
         private bool useStream;
-        private RCQ header;
-        private RjC callback;
+        private MemoryOutputStream header;
+        private IStreamSource callback;
         private string workPath;
 
-        private void EncodeHeader(byte[] data, Rjs packSizes, RQC folders, Rjf coders)
+        private void EncodeHeader(byte[] data, StreamList packSizes, FolderList folders, CoderMethodList coders)
         {
-            RYG source = new RYG("");
+            TempBackedStream source = new TempBackedStream("");
             source.Write(data, 0, data.Length);
-            RYG target = new RYG("");
-            RjP folder = new RjP();
-            folder.t.I((RQQ)coders);
+            TempBackedStream target = new TempBackedStream("");
+            Folder folder = new Folder();
+            folder.Methods.a(coders);
             try
             {
                 L(folder, source, "", target);
@@ -288,17 +288,17 @@ namespace talvoria
             {
                 source.Close();
             }
-            byte[] packed = target.B();
+            byte[] packed = target.GetBuffer();
             this.WriteBytes(packed, 0, packed.Length);
-            folder.c = true;
-            folder.V = ComputeCrc(data, 0, data.Length);
-            folders.X(folder);
-            folder.O.X(0);
-            packSizes.I(folder.i);
+            folder.HasCrc = true;
+            folder.Crc = ComputeCrc(data, 0, data.Length);
+            folders.H(folder);
+            folder.FileIndices.Add(0);
+            packSizes.a(folder.Streams);
             return;
         }
 
-        private void UseHeaderBuffer(RCQ buffer)
+        private void UseHeaderBuffer(MemoryOutputStream buffer)
         {
             header = buffer;
             return;
@@ -310,24 +310,24 @@ namespace talvoria
         /// </summary>
         private byte[] BuildStartHeader(long offset, long size, int crc)
         {
-            header.h();
+            header.Clear();
             WriteUInt64(offset);
             WriteUInt64(size);
             WriteUInt32(crc);
-            byte[] fields = header.X();
-            header.h();
+            byte[] fields = header.ToByteArray();
+            header.Clear();
             int fieldsCrc = ComputeCrc(fields, 0, fields.Length);
             WriteUInt32(fieldsCrc);
             try
             {
-                header.PC(fields);
+                header.Write(fields);
             }
             catch (IOException)
             {
                 return (new byte[24]);
             }
-            byte[] result = header.X();
-            header.h();
+            byte[] result = header.ToByteArray();
+            header.Clear();
             return (result);
         }
 
@@ -335,7 +335,7 @@ namespace talvoria
         {
             // An unseekable stream keeps the zero start header, since there is no going back to
             // offset 8.
-            if (useStream && outputStream != null && !outputStream.A.CanSeek)
+            if (useStream && outputStream != null && !outputStream.BaseStream.CanSeek)
             {
                 return;
             }
@@ -345,12 +345,12 @@ namespace talvoria
                 {
                     if (outputStream != null)
                     {
-                        outputStream.A.Seek(8, SeekOrigin.Begin);
+                        outputStream.BaseStream.Seek(8, SeekOrigin.Begin);
                     }
                 }
                 else
                 {
-                    outputFile.e(8L);
+                    outputFile.SeekTo(8L);
                 }
             }
             catch (Exception)
@@ -364,16 +364,16 @@ namespace talvoria
 
         private static int ComputeCrc(byte[] buffer, int offset, int count)
         {
-            lz crc = new lz();
-            crc.T(buffer, (uint)offset, (uint)count);
-            return ((int)crc.w());
+            Crc32Calculator crc = new Crc32Calculator();
+            crc.w(buffer, (uint)offset, (uint)count);
+            return ((int)crc.X());
         }
 
         /// <summary>
         /// Returns the offset of the header relative to the end of the start header; an empty entry
         /// list writes nothing and returns 0.
         /// </summary>
-        private long WriteHeader(RQz files, RQC folders, Rjs packSizes)
+        private long WriteHeader(FileItemList files, FolderList folders, StreamList packSizes)
         {
             if (files.a() == 0)
             {
@@ -382,7 +382,7 @@ namespace talvoria
             long total = 0;
             for (int i = 0; i < packSizes.a(); i++)
             {
-                total += packSizes.Y(i).J;
+                total += packSizes.r(i).Size;
             }
             long result = total;
             WriteByte(1);
@@ -391,17 +391,17 @@ namespace talvoria
                 WriteByte(4);
                 WritePackInfo(0, packSizes);
                 this.WriteFolders(folders);
-                RQY sizes = new RQY();
-                RQH digestDefined = new RQH();
-                RQj digests = new RQj();
+                UInt64List sizes = new UInt64List();
+                BoolList digestDefined = new BoolList();
+                IntList digests = new IntList();
                 for (int i = 0; i < files.a(); i++)
                 {
-                    RYQ file = files.h(i);
-                    if (file.v())
+                    FileEntryState file = files.w(i);
+                    if (file.IsPending())
                     {
-                        sizes.X(file.u);
-                        digestDefined.X(file.a);
-                        digests.X(file.kwq);
+                        sizes.H(file.Size);
+                        digestDefined.H(file.IsLocked);
+                        digests.H(file.Attributes);
                     }
                 }
                 this.WriteSubStreamsInfo(files, folders, digestDefined, digests);
@@ -415,17 +415,17 @@ namespace talvoria
             }
             WriteByte(5);
             WriteNumber(files.a());
-            RQH hasStream = new RQH();
+            BoolList hasStream = new BoolList();
             int streamCount = 0;
             int index;
             for (index = 0; index < files.a(); index++)
             {
-                if (files.h(index).v())
+                if (files.w(index).IsPending())
                 {
-                    hasStream.X(false);
+                    hasStream.H(false);
                     continue;
                 }
-                hasStream.X(true);
+                hasStream.H(true);
                 streamCount++;
             }
             if (streamCount > 0)
@@ -433,18 +433,18 @@ namespace talvoria
                 WriteByte(14);
                 WriteNumber(BitFieldSize(hasStream));
                 this.WriteBoolVector(hasStream);
-                RQH emptyFile = new RQH();
+                BoolList emptyFile = new BoolList();
                 int emptyFileCount = 0;
                 for (int i = 0; i < files.a(); i++)
                 {
-                    RYQ file = files.h(i);
-                    if (file.v())
+                    FileEntryState file = files.w(i);
+                    if (file.IsPending())
                     {
                         continue;
                     }
                     // The empty-file bit is set for data-less entries that are not directories.
-                    emptyFile.X(!file.Q);
-                    if (!file.Q)
+                    emptyFile.H(!file.IsDeleted);
+                    if (!file.IsDeleted)
                     {
                         emptyFileCount++;
                     }
@@ -459,7 +459,7 @@ namespace talvoria
             long namesSize = 0;
             for (int i = 0; i < files.a(); i++)
             {
-                String name = files.h(i).E;
+                String name = files.w(i).Name;
                 // UTF-16 names with a terminator: "ab" takes (2+1)*2 = 6 bytes; one more byte is
                 // counted for the external flag written just before them.
                 namesSize += (name.Length + 1) * 2;
@@ -472,7 +472,7 @@ namespace talvoria
                 WriteByte(0);
                 for (int i = 0; i < files.a(); i++)
                 {
-                    String name = files.h(i).E + "\x0";
+                    String name = files.w(i).Name + "\x0";
                     byte[] nameBytes = null;
                     nameBytes = System.Text.Encoding.Unicode.GetBytes(name);
                     if (nameBytes != null)
@@ -481,24 +481,24 @@ namespace talvoria
                     }
                 }
             }
-            RQY times = new RQY();
+            UInt64List times = new UInt64List();
             for (int i = 0; i < files.a(); i++)
             {
-                RYQ file = files.h(i);
-                if (file.kws != 0)
+                FileEntryState file = files.w(i);
+                if (file.Start != 0)
                 {
-                    times.X(RYQ.v(file.kws));
+                    times.H(FileEntryState.FromEpochMillis(file.Start));
                     continue;
                 }
-                times.X(0L);
+                times.H(0L);
             }
             WriteTimes(times, 20);
-            RQH attributeDefined = new RQH();
+            BoolList attributeDefined = new BoolList();
             int attributeCount = 0;
             for (int i = 0; i < files.a(); i++)
             {
-                bool defined = files.h(i).kwo;
-                attributeDefined.X(defined);
+                bool defined = files.w(i).IsActive;
+                attributeDefined.H(defined);
                 if (defined)
                 {
                     attributeCount++;
@@ -509,10 +509,10 @@ namespace talvoria
                 WriteVectorHeader(attributeDefined, attributeCount, 21, 4);
                 for (int i = 0; i < files.a(); i++)
                 {
-                    RYQ file = files.h(i);
-                    if (file.kwo)
+                    FileEntryState file = files.w(i);
+                    if (file.IsActive)
                     {
-                        WriteUInt32(file.kwp);
+                        WriteUInt32(file.Index);
                     }
                 }
             }
@@ -521,21 +521,21 @@ namespace talvoria
             return (result);
         }
 
-        private void WriteSubStreamsInfo(RQz files, RQC folders, RQH digestDefined, RQj digests)
+        private void WriteSubStreamsInfo(FileItemList files, FolderList folders, BoolList digestDefined, IntList digests)
         {
             WriteByte(8);
             for (int i = 0; i < folders.a(); i++)
             {
-                RjP folder = folders.a(i);
+                Folder folder = folders.Q(i);
                 // Per-block entry counts are written only when some block holds other than one
                 // entry.
-                if (folder.O.a() != 1)
+                if (folder.FileIndices.a() != 1)
                 {
                     WriteByte(13);
                     for (int j = 0; j < folders.a(); j++)
                     {
-                        folder = folders.a(j);
-                        WriteNumber(folder.O.a());
+                        folder = folders.Q(j);
+                        WriteNumber(folder.FileIndices.a());
                     }
                     break;
                 }
@@ -543,33 +543,33 @@ namespace talvoria
             bool first = true;
             for (int i = 0; i < folders.a(); i++)
             {
-                RjP folder = folders.a(i);
-                for (int j = 0; j < folder.O.a(); j++)
+                Folder folder = folders.Q(i);
+                for (int j = 0; j < folder.FileIndices.a(); j++)
                 {
                     // The last entry size in each block is left out, as readers work it out from
                     // the block size.
-                    if (j != folder.O.a() - 1)
+                    if (j != folder.FileIndices.a() - 1)
                     {
-                        RYQ file = files.h(folder.O.s(j));
+                        FileEntryState file = files.w(folder.FileIndices.GetAt(j));
                         if (first)
                         {
                             WriteByte(9);
                             first = false;
                         }
-                        WriteNumber(file.u);
+                        WriteNumber(file.Size);
                     }
                 }
             }
-            RQH defined = new RQH();
-            RQj values = new RQj();
+            BoolList defined = new BoolList();
+            IntList values = new IntList();
             int digestIndex = 0;
             for (int i = 0; i < folders.a(); i++)
             {
-                RjP folder = folders.a(i);
-                int streams = folder.O.a();
+                Folder folder = folders.Q(i);
+                int streams = folder.FileIndices.a();
                 // A single-entry block that already has a block checksum needs no separate entry
                 // checksum.
-                if (streams == 1 && folder.c)
+                if (streams == 1 && folder.HasCrc)
                 {
                     digestIndex++;
                     continue;
@@ -577,8 +577,8 @@ namespace talvoria
                 int k = 0;
                 while (k < streams)
                 {
-                    defined.X(digestDefined.p(digestIndex));
-                    values.X(digests.s(digestIndex));
+                    defined.H(digestDefined.w(digestIndex));
+                    values.H(digests.GetAt(digestIndex));
                     k++;
                     digestIndex++;
                 }
@@ -588,7 +588,7 @@ namespace talvoria
             return;
         }
 
-        private void WriteFolders(RQC folders)
+        private void WriteFolders(FolderList folders)
         {
             if (folders.a() == 0)
             {
@@ -600,38 +600,38 @@ namespace talvoria
             WriteByte(0);
             for (int i = 0; i < folders.a(); i++)
             {
-                WriteFolder(folders.a(i));
+                WriteFolder(folders.Q(i));
             }
             WriteByte(12);
             for (int i = 0; i < folders.a(); i++)
             {
-                RjP folder = folders.a(i);
+                Folder folder = folders.Q(i);
                 // Sizes are stored last-to-first and written in reverse to restore stream order.
-                for (int j = folder.J.a() - 1; j >= 0; j--)
+                for (int j = folder.UnpackSizes.a() - 1; j >= 0; j--)
                 {
-                    long size = folder.J.L(j);
+                    long size = folder.UnpackSizes.D(j);
                     WriteNumber(size);
                 }
             }
-            RQH defined = new RQH();
-            RQj digests = new RQj();
+            BoolList defined = new BoolList();
+            IntList digests = new IntList();
             for (int i = 0; i < folders.a(); i++)
             {
-                RjP folder = folders.a(i);
-                defined.X(folder.c);
-                digests.X(folder.V);
+                Folder folder = folders.Q(i);
+                defined.H(folder.HasCrc);
+                digests.H(folder.Crc);
             }
             WriteDigests(defined, digests);
             WriteByte(0);
             return;
         }
 
-        private void WriteDigests(RQH defined, RQj digests)
+        private void WriteDigests(BoolList defined, IntList digests)
         {
             int count = 0;
             for (int i = 0; i < defined.a(); i++)
             {
-                if (defined.p(i))
+                if (defined.w(i))
                 {
                     count++;
                 }
@@ -652,15 +652,15 @@ namespace talvoria
             }
             for (int i = 0; i < digests.a(); i++)
             {
-                if (defined.p(i))
+                if (defined.w(i))
                 {
-                    WriteUInt32(digests.s(i));
+                    WriteUInt32(digests.GetAt(i));
                 }
             }
             return;
         }
 
-        private int BitFieldSize(RQH vector)
+        private int BitFieldSize(BoolList vector)
         {
             return ((vector.a() + 7) / 8);
         }
@@ -685,20 +685,20 @@ namespace talvoria
             return;
         }
 
-        private void WriteTimes(RQY times, int id)
+        private void WriteTimes(UInt64List times, int id)
         {
             int count = 0;
-            RQH defined = new RQH();
+            BoolList defined = new BoolList();
             for (int i = 0; i < times.a(); i++)
             {
-                if (times.L(i) != 0)
+                if (times.D(i) != 0)
                 {
                     count++;
-                    defined.X(true);
+                    defined.H(true);
                 }
                 else
                 {
-                    defined.X(false);
+                    defined.H(false);
                 }
             }
             if (count == 0)
@@ -708,15 +708,15 @@ namespace talvoria
             WriteVectorHeader(defined, count, id, 8);
             for (int i = 0; i < defined.a(); i++)
             {
-                if (defined.p(i))
+                if (defined.w(i))
                 {
-                    WriteUInt64(times.L(i));
+                    WriteUInt64(times.D(i));
                 }
             }
             return;
         }
 
-        private void WriteVectorHeader(RQH defined, int count, int id, int itemSize)
+        private void WriteVectorHeader(BoolList defined, int count, int id, int itemSize)
         {
             // The size field counts the items, the bit field when not all items are defined, and
             // the all-defined and external bytes. For example 3 times out of 3 gives 3*8+0+2 = 26.
@@ -764,13 +764,13 @@ namespace talvoria
         /// Bits are packed most significant first; a last byte that is only partly used is still
         /// written.
         /// </summary>
-        private void WriteBoolVector(RQH vector)
+        private void WriteBoolVector(BoolList vector)
         {
             int current = 0;
             int mask = 128;
             for (int i = 0; i < vector.a(); i++)
             {
-                if (vector.p(i))
+                if (vector.w(i))
                 {
                     current |= mask;
                 }
@@ -789,24 +789,24 @@ namespace talvoria
             return;
         }
 
-        private void WriteFolder(RjP folder)
+        private void WriteFolder(Folder folder)
         {
-            if (folder.P.a() == 0)
+            if (folder.Coders.a() == 0)
             {
-                for (int i = 0; i < folder.t.a(); i++)
+                for (int i = 0; i < folder.Methods.a(); i++)
                 {
-                    Rjz coder = folder.t.c(i).D();
-                    coder.kwa = folder.t.c(i).kj();
-                    folder.P.X(coder);
+                    CoderInfo coder = folder.Methods.GetMethod(i).GetInfo();
+                    coder.Properties = folder.Methods.GetMethod(i).GetProperties();
+                    folder.Coders.H(coder);
                 }
             }
-            WriteNumber(folder.P.a());
-            for (int i = folder.P.a() - 1; i >= 0; i--)
+            WriteNumber(folder.Coders.a());
+            for (int i = folder.Coders.a() - 1; i >= 0; i--)
             {
-                Rjz coder = folder.P.L(i);
-                byte[] props = coder.kwa;
+                CoderInfo coder = folder.Coders.a(i);
+                byte[] props = coder.Properties;
                 long propsSize = props.Length;
-                long id = coder.U;
+                long id = coder.MethodId;
                 int idSize = 1;
                 // Shortest big-endian length of the coder id, from 1 to 8 bytes.
                 for (; idSize < 8; idSize++)
@@ -829,15 +829,15 @@ namespace talvoria
                 // Flag byte: low 4 bits give the id length, 16 marks a coder with more than one
                 // stream in or out, and 32 marks attached properties.
                 flags = (byte)(idSize & 15);
-                complex = !coder.h();
+                complex = !coder.IsSimple();
                 flags = (byte)(flags | (complex ? 16 : 0));
                 flags = (byte)(flags | (propsSize != 0 ? 32 : 0));
                 WriteByte(flags);
                 this.WriteBytes(idBytes, 0, idSize);
                 if (complex)
                 {
-                    WriteNumber(coder.l);
-                    WriteNumber(coder.X);
+                    WriteNumber(coder.NumInStreams);
+                    WriteNumber(coder.NumOutStreams);
                 }
                 if (propsSize != 0)
                 {
@@ -845,28 +845,28 @@ namespace talvoria
                     this.WriteBytes(props, 0, (int)propsSize);
                 }
             }
-            for (int i = 0; i < folder.L.a(); i++)
+            for (int i = 0; i < folder.BindPairs.a(); i++)
             {
-                Rjk pair = folder.L.T(i);
-                WriteNumber(pair.H);
-                WriteNumber(pair.f);
+                BindPair pair = folder.BindPairs.U(i);
+                WriteNumber(pair.InIndex);
+                WriteNumber(pair.OutIndex);
             }
             // Packed stream indexes are written only when a block has more than one packed stream.
-            if (folder.B.a() <= 1)
+            if (folder.PackedStreams.a() <= 1)
             {
                 return;
             }
-            for (int i = 0; i < folder.B.a(); i++)
+            for (int i = 0; i < folder.PackedStreams.a(); i++)
             {
-                WriteNumber(folder.B.s(i));
+                WriteNumber(folder.PackedStreams.GetAt(i));
             }
             return;
         }
 
-        private void WritePackInfo(long offset, Rjs packSizes)
+        private void WritePackInfo(long offset, StreamList packSizes)
         {
             // Nothing is written when there are no pack sizes.
-            if (packSizes.Y())
+            if (packSizes.D())
             {
                 return;
             }
@@ -876,7 +876,7 @@ namespace talvoria
             WriteByte(9);
             for (int i = 0; i < packSizes.a(); i++)
             {
-                WriteNumber(packSizes.Y(i).J);
+                WriteNumber(packSizes.r(i).Size);
             }
             WriteByte(0);
             return;
@@ -913,13 +913,13 @@ namespace talvoria
 
         private void WriteByte(int value)
         {
-            header.PC(value & 255);
+            header.WriteByte(value & 255);
             return;
         }
 
         private void WriteBytes(byte[] buffer, int offset, int count)
         {
-            header.EN(buffer, offset, count);
+            header.Write(buffer, offset, count);
             return;
         }
     }

@@ -1,4 +1,4 @@
-namespace talvoria
+namespace Ixvazo
 {
     using System;
     using System.IO;
@@ -7,13 +7,13 @@ namespace talvoria
     /// Rebuilds an archive from an existing one: keeps, repacks or drops each source block, then
     /// appends new entries and the header.
     /// </summary>
-    internal sealed class RjD
+    internal sealed class ExtractJob
     {
-        public RjD(RQA source, string path)
+        public ExtractJob(RandomAccessFile source, string path)
         {
             input = source;
-            reader = new RjG(source, path);
-            reader.T();
+            reader = new ArchiveReader(source, path);
+            reader.ReadArchiveDatabase();
             return;
         }
 
@@ -21,7 +21,7 @@ namespace talvoria
         /// Order matters: the output and signature must exist before blocks are copied, and the
         /// header can only be written after all entries are known.
         /// </summary>
-        public void I(RjA settings, string path)
+        public void UpdateEntries(EntrySelection settings, string path)
         {
             options = settings;
             workPath = path;
@@ -32,16 +32,16 @@ namespace talvoria
             return;
         }
 
-        public RYQ D(bool isDirectory, int index, string name, int attributes, RCD stream, long size, long time,
+        public FileEntryState AppendEntry(bool isDirectory, int index, string name, int attributes, ByteStream2 stream, long size, long time,
             int reserved)
         {
-            return (Rje.T(writer, workPath, options, isDirectory, index, name, attributes, stream, size, time));
+            return (ArchiveWriterCore.AddEntry(writer, workPath, options, isDirectory, index, name, attributes, stream, size, time));
         }
 
         /// <summary>
-        /// Split form of the run: call this, add new entries through D, then call v.
+        /// Split form of the run: call this, add new entries through AppendEntry, then call Finish.
         /// </summary>
-        public void w(RjA settings, string path)
+        public void BeginAppend(EntrySelection settings, string path)
         {
             options = settings;
             workPath = path;
@@ -50,16 +50,16 @@ namespace talvoria
             return;
         }
 
-        public void v()
+        public void Finish()
         {
             AddFiles();
             this.FinishArchive();
             return;
         }
 
-        public void c(RjA settings, string path)
+        public void DeleteEntries(EntrySelection settings, string path)
         {
-            I(settings, path);
+            UpdateEntries(settings, path);
             return;
         }
 
@@ -67,15 +67,15 @@ namespace talvoria
         {
             // Output goes to a file when the buffer exposes one, otherwise to its in-memory
             // stream; the 32-byte signature area is written first.
-            tempOutput = new RYG(workPath);
-            outputFile = tempOutput.L();
+            tempOutput = new TempBackedStream(workPath);
+            outputFile = tempOutput.GetTempFile();
             if (outputFile != null)
             {
-                writer = new RjO(outputFile, (RjC)options, workPath);
+                writer = new SevenZipWriter(outputFile, (IStreamSource)options, workPath);
             }
             else
             {
-                writer = new RjO(tempOutput.PW(), (RjC)options, workPath);
+                writer = new SevenZipWriter(tempOutput.OpenWriteStream(), (IStreamSource)options, workPath);
             }
             writer.D();
             return;
@@ -85,94 +85,94 @@ namespace talvoria
         {
             // Entries are added to the new list in block order, so block entry indexes stay
             // consistent with the rebuilt entry list.
-            for (int folderIndex = 0; folderIndex < reader.kvj.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < reader.Folders.a(); folderIndex++)
             {
-                RjP newFolder = new RjP();
-                RjP folder = reader.kvj.a(folderIndex);
+                Folder newFolder = new Folder();
+                Folder folder = reader.Folders.Q(folderIndex);
                 int skipped = 0;
                 int updated = 0;
                 long updatedSize = 0;
-                for (int i = 0; i < folder.O.a(); i++)
+                for (int i = 0; i < folder.FileIndices.a(); i++)
                 {
-                    int fileIndex = folder.O.s(i);
-                    if (!(options).id(fileIndex))
+                    int fileIndex = folder.FileIndices.GetAt(i);
+                    if (!(options).IsSelected(fileIndex))
                     {
                         skipped++;
                         continue;
                     }
-                    RYQ file = (RYQ)reader.r.h(fileIndex).e();
-                    writer.kvs.X(file);
-                    newFolder.O.X(writer.kvs.a() - 1);
-                    if ((options).w(fileIndex))
+                    FileEntryState file = (FileEntryState)reader.FileItems.w(fileIndex).Clone();
+                    writer.kvs.H(file);
+                    newFolder.FileIndices.Add(writer.kvs.a() - 1);
+                    if ((options).IsUpdated(fileIndex))
                     {
                         updated++;
-                        (options).B(file);
-                        updatedSize += file.u;
+                        (options).ApplyEntryInfo(file);
+                        updatedSize += file.Size;
                     }
                 }
                 // A block whose entries are all excluded is left out completely.
-                if (skipped == folder.O.a())
+                if (skipped == folder.FileIndices.a())
                 {
                     continue;
                 }
                 // Coders and size lists are copied in reverse because they are stored
                 // last-to-first.
-                for (int coderIndex = folder.P.a() - 1; coderIndex >= 0; coderIndex--)
+                for (int coderIndex = folder.Coders.a() - 1; coderIndex >= 0; coderIndex--)
                 {
-                    newFolder.P.X(folder.P.L(coderIndex));
+                    newFolder.Coders.H(folder.Coders.a(coderIndex));
                 }
-                newFolder.L.I(folder.L);
+                newFolder.BindPairs.a(folder.BindPairs);
                 // Any removed or replaced entry forces the block to be unpacked and packed again;
                 // otherwise the packed bytes are copied as they are.
                 if (skipped != 0 || updated != 0)
                 {
-                    RYG repacked = new RYG(workPath);
-                    (options).T(repacked);
-                    RYY unpacker = new RYY(folder, reader.r, options);
+                    TempBackedStream repacked = new TempBackedStream(workPath);
+                    (options).SetOutput(repacked);
+                    BlockWriteStream unpacker = new BlockWriteStream(folder, reader.FileItems, options);
                     // Unpacks the whole source block into the repack buffer; excluded and replaced
                     // entries are dropped by the per-entry output choice.
-                    RjG.R(folder, folderIndex, options, false, "");
-                    RjG.s(folder, folder.i, workPath, input, unpacker);
-                    (options).T(null);
+                    ArchiveReader.DecryptFolderCoders(folder, folderIndex, options, false, "");
+                    ArchiveReader.DecodeFolder(folder, folder.Streams, workPath, input, unpacker);
+                    (options).SetOutput(null);
                     // The buffer is lengthened by the size of the replacement data, which is read
                     // from the job while packing.
-                    repacked.ib(repacked.PF() + updatedSize);
+                    repacked.SetWriteLength(repacked.GetReadLength() + updatedSize);
                     // Nothing is packed when the new block ends up empty.
-                    if (repacked.PF() != 0)
+                    if (repacked.GetReadLength() != 0)
                     {
-                        for (int i = 0; i < newFolder.P.a(); i++)
+                        for (int i = 0; i < newFolder.Coders.a(); i++)
                         {
-                            RYs coder = RYs.s(newFolder.P.L(i), true);
-                            newFolder.t.X(coder);
-                            if (!(coder is RYU))
+                            CoderBase coder = CoderBase.Create(newFolder.Coders.a(i), true);
+                            newFolder.Methods.H(coder);
+                            if (!(coder is AesCoder))
                             {
                                 continue;
                             }
-                            RYU cipher = (RYU)coder;
-                            String password = (options).iS(folderIndex);
-                            cipher.R(password);
+                            AesCoder cipher = (AesCoder)coder;
+                            String password = (options).GetItemPath(folderIndex);
+                            cipher.SetPassword(password);
                             // Key derivation is costly, so a key already derived for this password
                             // is reused.
-                            byte[] key = (options).iG(password);
+                            byte[] key = (options).GetBinary(password);
                             if (key == null)
                             {
                                 try
                                 {
-                                    cipher.v();
+                                    cipher.OutStreamCount();
                                 }
-                                catch (YV ex)
+                                catch (CryptoException2 ex)
                                 {
-                                    throw new RBi(ex);
+                                    throw new PgpException(ex);
                                 }
-                                (options).uW(password, cipher.e());
+                                (options).SetBinary(password, cipher.ValidateOutputs());
                             }
                             else
                             {
-                                cipher.f(key);
+                                cipher.SetIv(key);
                             }
                         }
-                        (options).a(repacked);
-                        RYH source = new RYH(newFolder, writer.kvs, options);
+                        (options).SetInput(repacked);
+                        BlockReadStream source = new BlockReadStream(newFolder, writer.kvs, options);
                         try
                         {
                             writer.h(newFolder, source, workPath, null);
@@ -182,46 +182,46 @@ namespace talvoria
                             // The source is closed even if packing fails.
                             source.Close();
                         }
-                        (options).a(null);
+                        (options).SetInput(null);
                     }
                     continue;
                 }
                 try
                 {
-                    CopyPackedStreams(reader, writer, folder.i);
+                    CopyPackedStreams(reader, writer, folder.Streams);
                 }
                 catch (IOException ex)
                 {
-                    throw new RBi(ex);
+                    throw new PgpException(ex);
                 }
                 // Untouched block: its sizes, checksum and packed stream lists carry over
                 // unchanged.
-                for (int sizeIndex = folder.J.a() - 1; sizeIndex >= 0; sizeIndex--)
+                for (int sizeIndex = folder.UnpackSizes.a() - 1; sizeIndex >= 0; sizeIndex--)
                 {
-                    newFolder.J.X(folder.J.L(sizeIndex));
+                    newFolder.UnpackSizes.H(folder.UnpackSizes.D(sizeIndex));
                 }
-                newFolder.V = folder.V;
-                newFolder.c = folder.c;
-                newFolder.i.I(folder.i);
-                writer.u.X(newFolder);
-                writer.kvt.I(newFolder.i);
+                newFolder.Crc = folder.Crc;
+                newFolder.HasCrc = folder.HasCrc;
+                newFolder.Streams.a(folder.Streams);
+                writer.u.H(newFolder);
+                writer.kvt.a(newFolder.Streams);
             }
             return;
         }
 
         private void AddFiles()
         {
-            for (int i = 0; i < reader.r.a(); i++)
+            for (int i = 0; i < reader.FileItems.a(); i++)
             {
-                RYQ entry = reader.r.h(i);
+                FileEntryState entry = reader.FileItems.w(i);
                 // Entries with data were already handled with their block; only entries without
                 // data, such as directories, are added here.
-                if (entry.v() || !(options).id(i))
+                if (entry.IsPending() || !(options).IsSelected(i))
                 {
                     continue;
                 }
-                RYQ copy = (RYQ)entry.e();
-                (options).B(copy);
+                FileEntryState copy = (FileEntryState)entry.Clone();
+                (options).ApplyEntryInfo(copy);
                 writer.p(copy);
             }
             return;
@@ -231,29 +231,29 @@ namespace talvoria
         {
             // The header has to be written before the start header can be built, as it holds the
             // header offset, size and checksum.
-            writer.p(reader.kvl, reader.kvm, reader.o());
-            reader.p();
+            writer.p(reader.HasEncodedHeader, reader.IsAesEncrypted, reader.GetFileName());
+            reader.FlushIfPresent();
             // In memory the start header goes straight into the buffer at offset 8, right after
             // the signature and version bytes.
             if (outputFile == null)
             {
-                byte[] data = tempOutput.T();
+                byte[] data = tempOutput.GetMemoryBytes();
                 byte[] startHeader = writer.B();
-                RBH.Y(startHeader, 0, data, 8, startHeader.Length);
+                Array.Copy(startHeader, 0, data, 8, startHeader.Length);
             }
             if (outputFile != null)
             {
                 try
                 {
-                    tempOutput.ib((int)outputFile.L);
+                    tempOutput.SetWriteLength((int)outputFile.Length);
                 }
                 catch (IOException ex)
                 {
-                    throw new RBi(ex);
+                    throw new PgpException(ex);
                 }
                 outputFile = null;
             }
-            (options).h(tempOutput);
+            (options).CopyToTarget(tempOutput);
             tempOutput.Close();
             tempOutput = null;
             writer.L();
@@ -261,13 +261,13 @@ namespace talvoria
             return;
         }
 
-        private static void CopyPackedStreams(RjG source, RjO target, Rjs packStreams)
+        private static void CopyPackedStreams(ArchiveReader source, SevenZipWriter target, StreamList packStreams)
         {
             byte[] buffer = new byte[1024];
             for (int i = 0; i < packStreams.a(); i++)
             {
-                Rjm packStream = packStreams.Y(i);
-                RYj stream = source.X(packStream);
+                PackedStreamInfo packStream = packStreams.r(i);
+                BindingInStream stream = source.OpenStream(packStream);
                 while (true)
                 {
                     int count = stream.Read(buffer, 0, buffer.Length);
@@ -280,12 +280,12 @@ namespace talvoria
             }
             return;
         }
-        private RQA input;
-        private RjG reader;
-        private RjA options;
-        private RjO writer;
-        private RYG tempOutput;
-        private RBQ outputFile;
+        private RandomAccessFile input;
+        private ArchiveReader reader;
+        private EntrySelection options;
+        private SevenZipWriter writer;
+        private TempBackedStream tempOutput;
+        private FileAccessor outputFile;
         private string workPath = "";
     }
 }

@@ -1,4 +1,4 @@
-namespace talvoria
+namespace Ixvazo
 {
     using System;
     using System.IO;
@@ -7,21 +7,21 @@ namespace talvoria
     /// Per-entry settings and state for an update run: which source entries are excluded or
     /// replaced, passwords, levels, progress and abort checks.
     /// </summary>
-    internal sealed class RjA : RjB, RjH, RjC
+    internal sealed class EntrySelection : IStreamSink, IByteStore, IStreamSource
     {
-        public RjA(RDQ job)
+        public EntrySelection(ZipArchive job)
         {
             settings = job;
             return;
         }
 
-        public void J(bool[] flags)
+        public void SetSelection(bool[] flags)
         {
             excluded = flags;
             return;
         }
 
-        public void T(RYz target)
+        public void SetOutput(IWritableStream target)
         {
             this.output = target;
             return;
@@ -31,7 +31,7 @@ namespace talvoria
         /// Returns no output stream for excluded or replaced entries, so their unpacked data is
         /// dropped while a block is repacked; every other entry goes to the current repack target.
         /// </summary>
-        public RCD uC(int index, bool skip)
+        public ByteStream2 GetStream(int index, bool skip)
         {
             if (skip)
             {
@@ -47,22 +47,22 @@ namespace talvoria
             }
             if (this.output != null)
             {
-                return (this.output.PW());
+                return (this.output.OpenWriteStream());
             }
             return (null);
         }
 
-        public void OF(int index, byte[] data, int offset, int count)
+        public void WriteData(int index, byte[] data, int offset, int count)
         {
             return;
         }
 
-        public void uF(int index, int result)
+        public void SetOperationResult(int index, int result)
         {
             return;
         }
 
-        public void ut(int index, bool include)
+        public void SetSelected(int index, bool include)
         {
             if (excluded != null && index >= 0 && index < excluded.Length)
             {
@@ -71,7 +71,7 @@ namespace talvoria
             return;
         }
 
-        public bool id(int index)
+        public bool IsSelected(int index)
         {
             // An index outside the flag array, or a null array, counts as included.
             return (excluded == null || index < 0 || index >= excluded.Length || !excluded[index]);
@@ -81,31 +81,31 @@ namespace talvoria
         /// A non-empty per-entry password wins; otherwise the job-wide password is used. Index -1
         /// always gets the job-wide one.
         /// </summary>
-        public String iS(int index)
+        public String GetItemPath(int index)
         {
-            if (index >= 0 && index < settings.I().T())
+            if (index >= 0 && index < settings.Entries().w())
             {
-                RDY item = (RDY)settings.I().s(index);
+                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().U(index);
                 if (item != null)
                 {
-                    String password = item.Di();
+                    String password = item.GetGroupName();
                     if (password != null && password.Length > 0)
                     {
                         return (password);
                     }
                 }
             }
-            return (settings.X());
+            return (settings.GetComment());
         }
 
-        public int im(int index)
+        public int GetCompressionLevel(int index)
         {
-            if (index >= 0 && index < settings.I().T())
+            if (index >= 0 && index < settings.Entries().w())
             {
-                RDY item = (RDY)settings.I().s(index);
+                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().U(index);
                 if (item != null)
                 {
-                    int level = item.q();
+                    int level = item.GetGroupId();
                     // Only levels 1 to 5 override the job level; 0, negative or larger values fall
                     // back to it.
                     if (level > 0 && level <= 5)
@@ -114,31 +114,31 @@ namespace talvoria
                     }
                 }
             }
-            return (settings.c());
+            return (((ArchiveComponentBase)settings).IsReady());
         }
 
         /// <summary>
         /// Caches the derived key per password so each block encrypted with the same password skips
         /// the key derivation.
         /// </summary>
-        public void uW(String password, byte[] key)
+        public void SetBinary(String password, byte[] key)
         {
-            this.keyCache.o(password, key);
+            this.keyCache.H(password, key);
             return;
         }
 
-        public byte[] iG(string password)
+        public byte[] GetBinary(string password)
         {
-            return (this.keyCache.q(password));
+            return (this.keyCache.H(password));
         }
 
-        public void a(RYG input)
+        public void SetInput(TempBackedStream input)
         {
             currentInput = input;
             return;
         }
 
-        public void c(bool[] flags)
+        public void SetUpdateSelection(bool[] flags)
         {
             updated = flags;
             return;
@@ -148,27 +148,27 @@ namespace talvoria
         /// Overwrites size, name and time from the job item only when that item says so or the
         /// entry is flagged as replaced.
         /// </summary>
-        public void B(RYQ entry)
+        public void ApplyEntryInfo(FileEntryState entry)
         {
             if (settings != null)
             {
-                RDP item = (RDP)settings.I().s(entry.kwr);
-                if (item.f() || this.w(entry.kwr))
+                TarEntry2 item = (TarEntry2)settings.Entries().U(entry.Kind);
+                if (item.IsDecoded() || this.IsUpdated(entry.Kind))
                 {
-                    entry.u = item.DD();
-                    entry.E = item.w();
-                    entry.kws = RBB.D(item.a());
+                    entry.Size = item.GetSize();
+                    entry.Name = item.GetEntryName();
+                    entry.Start = TimeConverter.ToUnixMillis(item.GetLastModifiedTime());
                 }
             }
             return;
         }
 
-        public bool w(int index)
+        public bool IsUpdated(int index)
         {
             return (updated != null && index >= 0 && index < updated.Length && updated[index]);
         }
 
-        public void B(int index, bool value)
+        public void SetUpdated(int index, bool value)
         {
             if (updated != null && index >= 0 && index < updated.Length)
             {
@@ -181,19 +181,19 @@ namespace talvoria
         /// A per-item value of -1 means unset and falls back to the job value; with no job at all
         /// the result is 0.
         /// </summary>
-        public int iV(int index)
+        public int GetItemIndex(int index)
         {
             if (settings != null)
             {
-                if (index >= 0 && index < settings.I().T())
+                if (index >= 0 && index < settings.Entries().w())
                 {
-                    int value = ((RDY)settings.I().s(index)).Y();
+                    int value = ((ArchiveEntry2)settings.Entries().U(index)).GetEntryIndex();
                     if (value != -1)
                     {
                         return (value);
                     }
                 }
-                return (settings.K());
+                return (settings.GetCompressionLevel());
             }
             return (0);
         }
@@ -201,48 +201,48 @@ namespace talvoria
         /// <summary>
         /// Header compression defaults to on when there is no job.
         /// </summary>
-        public bool kx()
+        public bool IsCreatingArchive()
         {
-            return (settings == null || settings.J());
+            return (settings == null || settings.GetFlatten());
         }
 
-        public bool ki()
+        public bool IsAborted()
         {
-            return (settings == null || settings.o());
+            return (settings == null || settings.GetPreserveTimes());
         }
 
-        public bool kb()
+        public bool IsNewArchive()
         {
-            return (settings != null && settings.f());
+            return (settings != null && settings.GetEncryptFlag());
         }
 
         /// <summary>
         /// Called after each chunk is written so progress is reported and an abort request stops
         /// the write by throwing.
         /// </summary>
-        public void QV(byte[] data, int offset, int count)
+        public void WriteChunk(byte[] data, int offset, int count)
         {
             if (settings != null)
             {
-                settings.Qd(null, 0, 0);
-                settings.kk(0);
-                if (settings.M())
+                settings.WriteChunk(null, 0, 0);
+                settings.WaitForTimeout(0);
+                if (((ArchiveComponentBase)settings).GetRecordFile())
                 {
-                    throw new RDj("User aborted.");
+                    throw new EntryAbortException("User aborted.");
                 }
             }
             return;
         }
 
-        public void Qu(byte[] data, int offset, int count)
+        public void ReportProgress(byte[] data, int offset, int count)
         {
             if (settings != null)
             {
-                settings.Qd(null, 0, 0);
-                settings.kk(0);
-                if (settings.M())
+                settings.WriteChunk(null, 0, 0);
+                settings.WaitForTimeout(0);
+                if (((ArchiveComponentBase)settings).GetRecordFile())
                 {
-                    throw new RDj("User aborted.");
+                    throw new EntryAbortException("User aborted.");
                 }
             }
             return;
@@ -252,26 +252,26 @@ namespace talvoria
         /// Replaced entries read their new data from the job; otherwise, while a block is being
         /// repacked, data comes from the repack buffer.
         /// </summary>
-        public RCD iu(int index)
+        public ByteStream2 GetStream(int index)
         {
             if (updated != null && index >= 0 && index < updated.Length && updated[index] && settings != null)
             {
-                return (settings.z(index));
+                return (settings.OpenEntryStream(index));
             }
             if (currentInput != null)
             {
-                return (currentInput.Pt());
+                return (currentInput.OpenReadStream());
             }
             if (settings != null)
             {
-                return (settings.z(index));
+                return (settings.OpenEntryStream(index));
             }
             return (null);
         }
 
-        public bool ix(int index)
+        public bool HasName(int index)
         {
-            string password = iS(index);
+            string password = GetItemPath(index);
             return (password != null && password.Length > 0);
         }
 
@@ -279,19 +279,19 @@ namespace talvoria
         /// Copies the finished archive to the target path in 2048-byte chunks; no target path means
         /// no copy. The total is set before the loop so progress starts from zero.
         /// </summary>
-        public void h(RYC source)
+        public void CopyToTarget(IReadableStream source)
         {
-            string path = settings.Jd();
+            string path = settings.GetArchiveFile();
             if (path == null || path.Length == 0)
             {
                 return;
             }
-            ((RDf)settings).e(source.PF());
-            ((RDf)settings).R(0);
+            ((ArchiveComponentBase)settings).SetTotalSize(source.GetReadLength());
+            ((ArchiveComponentBase)settings).SetBytesProcessed(0);
             byte[] buffer = new byte[2048];
             try
             {
-                RCB copy = new RCB(path);
+                FileOutputStream copy = new FileOutputStream(path);
                 while (true)
                 {
                     int count = source.Read(buffer, 0, buffer.Length);
@@ -299,37 +299,37 @@ namespace talvoria
                     {
                         break;
                     }
-                    copy.EN(buffer, 0, count);
-                    ((RDf)settings).R(settings.w() + count);
+                    copy.Write(buffer, 0, count);
+                    ((ArchiveComponentBase)settings).SetBytesProcessed(settings.GetBytesProcessed() + count);
                     // Chunk bytes are passed on only when the job asks for them; otherwise just
                     // the tick is reported.
-                    if (settings.JJ())
+                    if (((ArchiveComponentBase)settings).IsStreamEnabled())
                     {
-                        settings.Qd(buffer, 0, count);
+                        settings.WriteChunk(buffer, 0, count);
                     }
                     else
                     {
-                        settings.Qd(null, 0, 0);
+                        settings.WriteChunk(null, 0, 0);
                     }
-                    settings.kk(0);
-                    if (settings.M())
+                    settings.WaitForTimeout(0);
+                    if (((ArchiveComponentBase)settings).GetRecordFile())
                     {
-                        throw new RDj("User aborted.");
+                        throw new EntryAbortException("User aborted.");
                     }
                 }
-                copy.tG();
+                copy.Close();
             }
             catch (IOException ex)
             {
-                throw new RBi(ex);
+                throw new PgpException(ex);
             }
             return;
         }
-        private RDQ settings;
+        private ZipArchive settings;
         private bool[] excluded;
-        private RYz output;
+        private IWritableStream output;
         private bool[] updated;
-        private Rjl keyCache = new Rjl();
-        private RYC currentInput;
+        private BinaryDictionary keyCache = new BinaryDictionary();
+        private TempBackedStream currentInput;
     }
 }
