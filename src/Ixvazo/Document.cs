@@ -124,45 +124,45 @@ namespace Ixvazo
 			// This is outside any try, so an out-of-range index surfaces as the list's own
 			// exception rather than CryptoException. The same holds for every item-list member
 			// below.
-			archive.ThrowUnspecifiedError().RemoveAt(index);
+			archive.GetEntries().RemoveAt(index);
 		}
 		public void ClearItems()
 		{
-			archive.ThrowUnspecifiedError().Clear();
+			archive.GetEntries().Clear();
 		}
 		public void AddEmptyItem()
 		{
 			// Appends an entry built with no arguments; later index-based accessors read and
 			// change it in place.
-			archive.ThrowUnspecifiedError().Add(new JarEntry());
+			archive.GetEntries().Add(new JarEntry());
 		}
 		public void AddNamedItem(string name)
 		{
-			archive.ThrowUnspecifiedError().Add(new JarEntry(name));
+			archive.GetEntries().Add(new JarEntry(name));
 		}
 		public void AddNameValueItem(string name, string value)
 		{
-			archive.ThrowUnspecifiedError().Add(new JarEntry(name, value));
+			archive.GetEntries().Add(new JarEntry(name, value));
 		}
 		public void AddStreamItem(string name, Stream stream)
 		{
 			// The cast throws InvalidCastException for any Stream that is not a ByteStream2; null
 			// passes through. The same cast appears wherever a Stream is handed on.
-			archive.ThrowUnspecifiedError().Add(new JarEntry(name, (ByteStream2)stream));
+			archive.GetEntries().Add(new JarEntry(name, (ByteStream2)stream));
 		}
 		public int GetItemCount()
 		{
-			return archive.ThrowUnspecifiedError().Count;
+			return archive.GetEntries().Count;
 		}
 		public long GetLongAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).N();
+			return ((JarEntry)archive.GetEntries()[index]).GetLastModifiedTime();
 		}
 		public void SetLongAt(int index, long value)
 		{
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).r(value);
+				((JarEntry)archive.GetEntries()[index]).SetLastModifiedTime(value);
 			}
 			catch (PgpException ex)
 			{
@@ -171,13 +171,13 @@ namespace Ixvazo
 		}
 		public string GetStringAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).r();
+			return ((JarEntry)archive.GetEntries()[index]).GetEntryName();
 		}
 		public void SetStringAt(int index, string value)
 		{
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).S(value);
+				((JarEntry)archive.GetEntries()[index]).SetEntryName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -186,17 +186,17 @@ namespace Ixvazo
 		}
 		public long GetAltLongAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).S();
+			return ((JarEntry)archive.GetEntries()[index]).GetDeclaredSize();
 		}
 		public string GetNameAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).C();
+			return ((JarEntry)archive.GetEntries()[index]).GetFilePath();
 		}
 		public void SetNameAt(int index, string name)
 		{
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).U(name);
+				((JarEntry)archive.GetEntries()[index]).SetFilePath(name);
 			}
 			catch (PgpException ex)
 			{
@@ -205,18 +205,18 @@ namespace Ixvazo
 		}
 		public long GetOffsetAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).U();
+			return ((JarEntry)archive.GetEntries()[index]).GetSize();
 		}
 		public byte[] GetBytesAt(int index)
 		{
-			return ((JarEntry)archive.ThrowUnspecifiedError()[index]).Xm();
+			return ((JarEntry)archive.GetEntries()[index]).GetDataBytes();
 		}
 		public string GetDecodedAt(int index)
 		{
 			try
 			{
-				// Decodes with the same archive.ht() value that AppendText uses to encode.
-				return TextEncoder.X(((JarEntry)archive.ThrowUnspecifiedError()[index]).Xm(), archive.ht());
+				// Decodes with the same archive.GetEncodingName() value that AppendText uses to encode.
+				return TextEncoder.X(((JarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -229,7 +229,7 @@ namespace Ixvazo
 			// null is passed on as null.
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).Xq(data != null ? (byte[])data.Clone() : null);
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(data != null ? (byte[])data.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -240,7 +240,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).Xq(StringHelper.a(data, offset, length));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -251,7 +251,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).Xq(StringHelper.wR(text));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -260,14 +260,14 @@ namespace Ixvazo
 		}
 		public Stream GetStreamAt(int index)
 		{
-			return (Stream)((JarEntry)archive.ThrowUnspecifiedError()[index]).L();
+			return (Stream)((JarEntry)archive.GetEntries()[index]).GetDataSource();
 		}
 		public void SetStreamAt(int index, Stream stream)
 		{
 			// InvalidCastException from the cast is not a PgpException, so it escapes unwrapped.
 			try
 			{
-				((JarEntry)archive.ThrowUnspecifiedError()[index]).Z((ByteStream2)stream);
+				((JarEntry)archive.GetEntries()[index]).SetDataSource((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
@@ -300,8 +300,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				// Encodes with archive.ht(), matching GetDecodedAt.
-				archive.WriteRaw(TextEncoder.w(text, archive.ht()));
+				// Encodes with archive.GetEncodingName(), matching GetDecodedAt.
+				archive.WriteRaw(TextEncoder.w(text, archive.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -368,7 +368,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.kD();
+				archive.Append();
 			}
 			catch (PgpException ex)
 			{
@@ -390,7 +390,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return archive.w(text);
+				return archive.ApplyConfig(text);
 			}
 			catch (PgpException ex)
 			{
@@ -401,7 +401,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.xK(text);
+				archive.RemoveEntries(text);
 			}
 			catch (PgpException ex)
 			{
@@ -467,7 +467,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.xw((ByteStream2)stream);
+				archive.SetInputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
@@ -478,7 +478,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.xQ((ByteStream2)stream);
+				archive.SetOutputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
