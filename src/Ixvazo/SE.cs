@@ -3086,7 +3086,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public string LookupValue(string name) {
       try {
-         return client.w(name);
+         return client.ApplyConfig(name);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -3178,55 +3178,55 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    /// Forwards to the listener if one is set and drops the event otherwise. The method is virtual
    /// so that a subclass can intercept events without a listener.
    /// </summary>
-   public virtual void OnNumberText(int code, string text) {
+   public virtual void SendCode(int code, string text) {
       if (listener != null) {
          listener.OnNumberText(code, text);
       }
    }
 
-   public virtual void OnNamedValue(string name, int code, string value) {
+   public virtual void SendNamedValue(string name, int code, string value) {
       if (listener != null) {
          listener.OnNamedValue(name, code, value);
       }
    }
 
-   public virtual void OnIndexedText(int index, string text) {
+   public virtual void SendText(int index, string text) {
       if (listener != null) {
          listener.OnIndexedText(index, text);
       }
    }
 
-   public virtual void OnIndex(int index) {
+   public virtual void SendIndex(int index) {
       if (listener != null) {
          listener.OnIndex(index);
       }
    }
 
-   public virtual void OnCodeText(int code, string text) {
+   public virtual void SendMessage(int code, string text) {
       if (listener != null) {
          listener.OnCodeText(code, text);
       }
    }
 
-   public virtual void OnPair(string first, string second) {
+   public virtual void SendPair(string first, string second) {
       if (listener != null) {
          listener.OnPair(first, second);
       }
    }
 
-   public virtual void OnTriple(int code, string first, string second) {
+   public virtual void SendTriple(int code, string first, string second) {
       if (listener != null) {
          listener.OnTriple(code, first, second);
       }
    }
 
-   public virtual void OnFlags(string text, bool[] flags) {
+   public virtual void SendFlags(string text, bool[] flags) {
       if (listener != null) {
          listener.OnFlags(text, flags);
       }
    }
 
-   public virtual void OnRecord(string first, string second, string third, string fourth, string fifth, bool flag) {
+   public virtual void SendRecord(string first, string second, string third, string fourth, string fifth, bool flag) {
       if (listener != null) {
          listener.OnRecord(first, second, third, fourth, fifth, flag);
       }
@@ -3250,19 +3250,19 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
       }
    }
 
-   public virtual void OnCount(int count) {
+   public virtual void SendCount(int count) {
       if (listener != null) {
          listener.OnCount(count);
       }
    }
 
-   public virtual void OnLabeled(string label, int code, string text) {
+   public virtual void SendLabeled(string label, int code, string text) {
       if (listener != null) {
          listener.OnLabeled(label, code, text);
       }
    }
 
-   public virtual void OnLongValue(int code, long value, int extra) {
+   public virtual void SendRange(int code, long value, int extra) {
       if (listener != null) {
          listener.OnLongValue(code, value, extra);
       }

@@ -4,7 +4,7 @@ using System.IO;
 namespace Ixvazo
 {
 	 /// <summary>
-	 /// Wraps one SharePointEngine and exposes its settings and operations as plain get and set
+	 /// Wraps one SharePointDocumentClient and exposes its settings and operations as plain get and set
 	 /// methods. Every setter and every operation catches PgpException and rethrows it as
 	 /// CryptoException, so callers only need to handle that one type. Plain getters do no
 	 /// wrapping, so whatever they throw reaches the caller unchanged. The component also receives
@@ -24,7 +24,7 @@ namespace Ixvazo
 		 public const int AuthNegotiate = 5;
 		 public const int AuthFormBased = 6;
 		 public const int AuthSpOnline = 7;
-		 private SharePointEngine engine;
+		 private SharePointDocumentClient engine;
 		 /// <summary>
 		 /// Receives forwarded events. It may be null, and then every event is dropped.
 		 /// </summary>
@@ -54,7 +54,7 @@ namespace Ixvazo
 			 {
 				 // The constructor passes itself as the request handler, so the engine's callbacks
 				 // arrive at the virtual On and Forward methods at the end of this class.
-				 engine = new SharePointEngine(this, (owner == null) ? (object) this : owner);
+				 engine = new SharePointDocumentClient(this, (owner == null) ? (object) this : owner);
 				 engine.SetAuthMode(4);
 				 engine.PassThrough("");
 				 engine.ApplyConfig("");
@@ -197,7 +197,7 @@ namespace Ixvazo
 
 		 public string GetTarget()
 		 {
-			 return engine.GetTarget();
+			 return engine.GetLibraryName();
 		 }
 
 		 public void SetTarget(string value)
@@ -2582,7 +2582,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Assign(name, value);
+				 engine.CheckIn(name, value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2623,7 +2623,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Transfer(first, second, third);
+				 engine.CopyFile(first, second, third);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2683,7 +2683,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 return engine.GetItemText(name);
+				 return engine.GetDocumentId(name);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2719,7 +2719,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Refresh();
+				 engine.ListDocuments();
 			 }
 			 catch (PgpException e)
 			 {
@@ -2731,7 +2731,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Select(name);
+				 engine.ListVersions(name);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2743,7 +2743,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Update(first, second, third);
+				 engine.MoveFile(first, second, third);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2755,7 +2755,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.Modify(first, second);
+				 engine.RenameFile(first, second);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2827,7 +2827,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnProgress(code, message);
+				 sink.OnNumberText(code, message);
 			 }
 		 }
 
@@ -2835,7 +2835,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnMessage(name, code, message);
+				 sink.OnNamedValue(name, code, message);
 			 }
 		 }
 
@@ -2843,15 +2843,15 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnWarning(code, message);
+				 sink.OnIndexedText(code, message);
 			 }
 		 }
 
-		 public virtual void OnRecordReceived(string first, string second, string third, string fourth, string fifth, string sixth, string seventh, bool flag)
+		 public virtual void OnHeaderReceived(string first, string second, string third, string fourth, string fifth, string sixth, string seventh, bool flag)
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnRecordReceived(first, second, third, fourth, fifth, sixth, seventh, flag);
+				 sink.OnEntry(first, second, third, fourth, fifth, sixth, seventh, flag);
 			 }
 		 }
 
@@ -2859,7 +2859,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.ForwardCount(count);
+				 sink.OnIndex(count);
 			 }
 		 }
 
@@ -2867,7 +2867,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.WriteTokenCode(code, token);
+				 sink.OnCodeText(code, token);
 			 }
 		 }
 
@@ -2875,7 +2875,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnNameResolved(name, value);
+				 sink.OnPair(name, value);
 			 }
 		 }
 
@@ -2883,7 +2883,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnFileTransferred(direction, name, path);
+				 sink.OnTriple(direction, name, path);
 			 }
 		 }
 
@@ -2895,7 +2895,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnPermissionsChanged(name, flags);
+				 sink.OnFlags(name, flags);
 			 }
 		 }
 
@@ -2903,7 +2903,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnHandshakeCompleted(first, second, third, fourth, fifth, flag);
+				 sink.OnRecord(first, second, third, fourth, fifth, flag);
 			 }
 		 }
 
@@ -2915,7 +2915,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.ForwardBlob(data, first, second, third, flags);
+				 sink.OnBlob(data, first, second, third, flags);
 			 }
 		 }
 
@@ -2923,7 +2923,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.ForwardMessage(message);
+				 sink.OnName(message);
 			 }
 		 }
 
@@ -2931,7 +2931,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.ForwardLimit(limit);
+				 sink.OnCount(limit);
 			 }
 		 }
 
@@ -2939,7 +2939,7 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnDirectoryListed(name, code, message);
+				 sink.OnLabeled(name, code, message);
 			 }
 		 }
 
@@ -2951,15 +2951,15 @@ namespace Ixvazo
 		 {
 			 if (sink != null)
 			 {
-				 sink.ForwardChunk(direction, position, length, data);
+				 sink.OnChunk(direction, position, length, data);
 			 }
 		 }
 
-		 public virtual void OnEntryReceived(string first, string second, string third, long size, string fifth, string sixth)
+		 public virtual void OnItemListed(string first, string second, string third, long size, string fifth, string sixth)
 		 {
 			 if (sink != null)
 			 {
-				 sink.OnEntryReceived(first, second, third, size, fifth, sixth);
+				 sink.OnTransfer(first, second, third, size, fifth, sixth);
 			 }
 		 }
 	 }

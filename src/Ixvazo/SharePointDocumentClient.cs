@@ -325,7 +325,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer body = new TextBuffer();
             TextBuffer status = new TextBuffer();
 
-            DecompressBase64(response, body);
+            // The reply is HTML whose values carry HTML character references (e.g. &#34;).
+            body.m(System.Net.WebUtility.HtmlDecode(response));
 
             status.rY(body);
             // Offset 11 is the length of "<li>status=". The status code is read from there up to
@@ -832,7 +833,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     {
                             // Finishing the decrypting stream flushes the final padded block. A
                             // failure there is reported as a decryption error.
-                            if (!dow)
+                            if (!closeStreamAfterTransfer)
                                     try
                                     {
                                             LocalStream.hA();
@@ -1536,7 +1537,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                     if (source != null)
                     {
-                            cipher.SetCloseInputAfter(dow);
+                            cipher.SetCloseInputAfter(closeStreamAfterTransfer);
                             cipher.SetInputSource(source);
                             cipher.SetOutputFileName(fileName);
                     }
@@ -1643,8 +1644,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     // The folder text is escaped as XML before it is inserted into the query
                     // options.
                     options.r("<Folder>");
-                    EscapeXmlText(folder);
-                    options.r(folder.H());
+                    options.Kl(folder.H());
                     options.r("</Folder>");
             }
 
@@ -1982,7 +1982,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
         string checkedOutBy, string version, bool isFolder)
     {
             if (observer != null)
-                    observer.A(fileName, fileReference, created, modified, author, checkedOutBy, version, isFolder);
+                    observer.OnHeaderReceived(fileName, fileReference, created, modified, author, checkedOutBy, version, isFolder);
     }
     //----------------------------------------------------------------------------
     /*
@@ -2065,7 +2065,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
         string defaultValue)
     {
             if (observer != null)
-                    observer.vk(name, displayName, type, size, url, defaultValue);
+                    observer.OnItemListed(name, displayName, type, size, url, defaultValue);
     }
 
     /// <summary>
@@ -2206,11 +2206,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             }
 
             if (encryptionAlgorithm == 0)
-                    return new UG(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 128);
+                    return new RijndaelModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 16, 128);
             else if (encryptionAlgorithm == 1)
-                return new oF(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new BlowfishDecryptor(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 2)
-                return new oq(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new Cast5Decryptor(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 3)
                 return new DesModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 

@@ -1091,7 +1091,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.Wy(propID, haveValue);
+				sender.SendCode(propID, haveValue);
 			}
 		}
 
@@ -1100,7 +1100,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.xb(a, b, c);
+				sender.SendNamedValue(a, b, c);
 			}
 		}
 
@@ -1109,7 +1109,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.qd(whichField, retVal);
+				sender.SendFlags(whichField, retVal);
 			}
 		}
 
@@ -1119,7 +1119,7 @@ namespace Ixvazo
 			base.OnDisconnectionComplete(propID, haveValue);
 			if (sender != null)
 			{
-				sender.Wl(propID, haveValue);
+				sender.SendText(propID, haveValue);
 			}
 		}
 
@@ -1128,7 +1128,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.Wz(name, value);
+				sender.SendPair(name, value);
 			}
 		}
 
@@ -1137,7 +1137,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.vi(name, value, expires, domain, path, secure);
+				sender.SendRecord(name, value, expires, domain, path, secure);
 			}
 		}
 
@@ -1146,7 +1146,7 @@ namespace Ixvazo
 		{
 			if (direction == 1 && sender != null)
 			{
-				sender.Jc(direction);
+				sender.SendCount(direction);
 			}
 		}
 
@@ -1155,7 +1155,7 @@ namespace Ixvazo
 		{
 			if (direction == 1 && sender != null)
 			{
-				sender.xk(direction, bytesTransferred, ProgressTrackers[direction].X(bytesTransferred));
+				sender.SendRange(direction, bytesTransferred, ProgressTrackers[direction].X(bytesTransferred));
 			}
 		}
 
@@ -1164,7 +1164,7 @@ namespace Ixvazo
 		{
 			if (direction == 1 && sender != null)
 			{
-				sender.Jf(direction);
+				sender.SendIndex(direction);
 			}
 		}
 
@@ -1173,7 +1173,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.WM(code, text);
+				sender.SendMessage(code, text);
 			}
 		}
 
@@ -1182,7 +1182,7 @@ namespace Ixvazo
 		{
 			if (sender != null)
 			{
-				sender.xW(code, first, second);
+				sender.SendTriple(code, first, second);
 			}
 		}
 	}
