@@ -10,18 +10,17 @@ namespace Ixvazo {
         //Initializing class instance
         public OutputRedirector(SharePointClient2 owner, object output) : base(null, output) {
             client = owner;
+            // The HTTP proxy (shared object) and the firewall settings (cloned) are both copied.
             SetProxySettings(client.GetProxySettings2());
-            // The two proxy setters run in this order, so where their settings overlap, the second
-            // call (from GetProxySettings) wins.
             SetProxySettings(client.GetProxySettings());
-            SetRecordFile(client.GetRecordFile());
+            SetRecordFile(((ExpectSession)client).GetRecordFile());
             SetFollowRedirects(client.GetFollowRedirects());
             // A new, empty buffer is created only when the owner records. The owner's recorded
             // data is not shared.
             RecordingBuffer = client.RecordingBuffer != null ? new ByteBuffer2() : null;
             SetUserAgent(client.GetUserAgent());
             SetLogLevel(client.GetLogLevel());
-            Ub(client.rW());
+            SetTimeoutSeconds(client.GetTimeoutSeconds());
             ApplyConfig("GuiAvailable=" + client.ApplyConfig("GuiAvailable"));
         }
         /// <summary>
@@ -37,70 +36,60 @@ namespace Ixvazo {
         public override void ForwardBlob(byte[] data, string first, string second, string third, bool[] options) {
             client.ForwardBlob(data, first, second, third, options);
         }
+        /// <summary>
+        /// The traffic of this client goes into the owner's memory recording (RecordToString), so
+        /// it is logged only while the owner records.
+        /// </summary>
         public override void ForwardLimit(int mode) {
-            // Nothing is logged unless an owner exists and its GetLastError() returns true.
-            if (client == null || !client.GetLastError()) {
+            if (client == null || client.RecordingBuffer == null) {
                 return;
             }
 
             string msg = "\r\n==============================================================\r\n";
             byte[] bytes = StringHelper.wR(msg);
 
-            // Mode 0 writes the separator through the owner's GetLength, and mode 1 appends it as
-            // bytes. In each case this only happens when the owner's matching counter is above
-            // zero. Other modes write nothing.
-            switch (mode) {
-                case 0: {
-                    if (client.GetPostDataAfterNegotiate() > 0) {
-                        client.GetLength(msg);
-                    }
-                    break;
-                }
-                case 1: {
-                    if (client.GetResponseLogLength() > 0) {
-                        client.AppendResponseLog(bytes, bytes.Length);
-                    }
-                    break;
-                }
+            // At the start of the request (mode 0) or of the response (mode 1), a separator is
+            // written when the recording already holds something. Other modes write nothing.
+            if ((mode == 0 || mode == 1) && client.RecordingBuffer.GetLength() > 0) {
+                client.WriteRecordedData(bytes);
             }
         }
         public override void ForwardCount(int mode) {
-            if (client == null || !client.GetLastError()) {
+            if (client == null || client.RecordingBuffer == null) {
                 return;
             }
 
             switch (mode) {
+                // At the end of the request its header text is recorded; any other mode records
+                // the response bytes.
                 case 0: {
-                    client.GetLength(GetRequestRecordingText());
+                    client.WriteRecordedData(SentHeaderBytes);
                     break;
                 }
-                // Any mode other than 0 appends the response bytes. GetResponseBytes() is called
-                // twice, once for the data and once for its length.
                 default: {
-                    client.AppendResponseLog(GetResponseBytes(), GetResponseBytes().Length);
+                    client.WriteRecordedData(GetResponseBytes());
                     break;
                 }
             }
         }
 
         /// <summary>
-        /// Only the message is recorded, followed by CRLF. The index and data are not used.
+        /// Only the message is recorded (when the owner records), followed by CRLF. The index and
+        /// data are not used.
         /// </summary>
         public override void ForwardTriple(int index, string message, string data) {
-            client.RecordBuffer.r(message);
-            client.RecordBuffer.r("\r\n");
+            client.WriteRecordedData(StringHelper.wR(message + "\r\n"));
         }
 
         protected internal override void ResetTransferState() {
-            // The proxy values read by N() and a() are saved before the base reset and written
-            // back through C() and P() afterwards, so a reset clears the transfer state but keeps
-            // these two proxy settings. Moving the reads below the base call would restore values
-            // the reset had already changed.
-            string first = ProxySettings.N();
-            string second = ProxySettings.a();
+            // The proxy host and user are saved before the base reset and written back
+            // afterwards, so a reset clears the transfer state but keeps these two proxy settings.
+            ProxySettings proxy = GetProxySettings2();
+            string first = proxy.GetHost();
+            string second = proxy.GetUserName();
             base.ResetTransferState();
-            ProxySettings.C(first);
-            ProxySettings.P(second);
+            proxy.SetHost(first);
+            proxy.SetUserName(second);
         }
     }
     /// <summary>
