@@ -512,7 +512,7 @@ namespace Ixvazo
 		private void SendBody(byte[] body)
 		{
 			this.ProgressTrackers[0].SetTotal(body.Length);
-			this.ForwardCount(0);
+			this.ForwardLimit(0);
 			int offset = 0;
 			while (offset < body.Length)
 			{
@@ -524,7 +524,7 @@ namespace Ixvazo
 				this.ForwardChunk(0, offset, this.ProgressTrackers[0].ComputePercent(offset), part);
 			}
 			
-			this.ForwardLimit(0);
+			this.ForwardCount(0);
 		}
 
 		/// <summary>
@@ -532,7 +532,7 @@ namespace Ixvazo
 		/// </summary>
 		private void SendStream(ByteStream2 source)
 		{
-			this.ForwardCount(0);
+			this.ForwardLimit(0);
 			byte[] buffer = new byte[16384];
 			long sent = 0;
 			bool chunked = this.useChunkedEncoding || !source.IsSeekable();
@@ -561,7 +561,7 @@ namespace Ixvazo
 				this.SendBytes(Encoding.ASCII.GetBytes("0\r\n\r\n"));
 			}
 			
-			this.ForwardLimit(0);
+			this.ForwardCount(0);
 		}
 
 		private void ReceiveResponse(string method)
@@ -898,7 +898,7 @@ namespace Ixvazo
 			}
 			
 			this.ProgressTrackers[1].SetTotal(this.contentLength > 0 ? this.contentLength : 0);
-			this.ForwardCount(1);
+			this.ForwardLimit(1);
 			if (this.noResponseBody || this.statusCode == 204 || this.statusCode == 304)
 			{
 				this.ResponseState = ResponseDone;
@@ -983,7 +983,7 @@ namespace Ixvazo
 				}
 			}
 			
-			this.ForwardLimit(1);
+			this.ForwardCount(1);
 		}
 
 		/// <summary>
