@@ -2483,7 +2483,7 @@ namespace Ixvazo
 						buffer.Append(chunk, 0, count);
 						tempFileLength += (long) count;
 					}
-					return new ByteArrayDataSource(buffer.GetBuffer(), 0, buffer.Length());
+					return new ByteArrayDataSource(buffer.GetBuffer(), 0, buffer.GetLength());
 				}
 				tempFile = FilePath.CreateTempFile(this.encodeTempDir);
 				output = new FileOutputStream(tempFile, false);

@@ -140,20 +140,20 @@ namespace Ixvazo
 				session.Connect();
 			}
 
-			// A running log is reset; a stopped one is started only when files are not kept, so
-			// with kept files and no running log nothing is started.
-			if(messageLog.IsStarted())
+			// Without a log directory the log file name is cleared; with one, a log file is
+			// created unless one exists already.
+			if(messageLog.IsDirectoryEmpty())
 			{
 				messageLog.Reset();
 			}
 			else
 			{
-				if(!messageLog.KeepsFiles())
+				if(!messageLog.HasPath())
 				{
-					messageLog.Start();
+					messageLog.CreateLogFile();
 				}
 			}
-			string mdnFile = messageLog.CreateFileName(".as3-mdn");
+			string mdnFile = messageLog.GetLogPath(".as3-mdn");
             
 			session.SetFileName(mdnFile);
 			session.GetAbsoluteTimeout();
@@ -174,7 +174,7 @@ namespace Ixvazo
 
 				// The temporary file is deleted while its stream is still open and before the
 				// finally block closes it.
-				if(!messageLog.KeepsFiles())
+				if(!messageLog.HasPath())
 				{
 					new FilePath(mdnFile).Delete();
 				}
@@ -240,7 +240,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							totalSize = request.GetLength();
+							totalSize = request.GetRemaining();
 						}
 					}
 					catch(System.IO.IOException)
@@ -256,7 +256,7 @@ namespace Ixvazo
 					this.GetDelay();
 				}
 					
-				string localFile = messageLog.CreateFileName(".as3");
+				string localFile = messageLog.GetLogPath(".as3");
 				try
 				{
 					FileOutputStream output = new FileOutputStream(localFile);
@@ -308,7 +308,7 @@ namespace Ixvazo
 					// A MIC already set is kept; one is computed only when none exists yet.
 					if(ExpectedMic == null)
 					{
-						ExpectedMic = CmsEngine.ComputeMic();
+						ExpectedMic = CmsEngine.GetEncoderHeader();
 					}
 					request.Close();
 					request = null;
@@ -329,7 +329,7 @@ namespace Ixvazo
 				session.UploadFile();
 
 				//remove the local temp file
-				if(!messageLog.KeepsFiles())
+				if(!messageLog.HasPath())
 				{
 					// The temporary file is removed only after the upload returns normally.
 					new FilePath(localFile).Delete();
@@ -342,10 +342,10 @@ namespace Ixvazo
 				// log level, and then rethrown.
 				DebugLog = DebugLog + "[AS3Sender] ERROR: " + ex.GetErrorText() + "\r\n";
 				if(this.ShouldLog(As2Sender.LogStatusLevel)){
-					messageLog.Append(".log", "\r\n\r\nFAILURE: " + ex.GetErrorText());
+					messageLog.WriteText(".log", "\r\n\r\nFAILURE: " + ex.GetErrorText());
 				}
 				if(this.ShouldLog(As2Sender.LogErrorsLevel)){
-					messageLog.Append(".err", "FAILURE: " + ex.GetErrorText());
+					messageLog.WriteText(".err", "FAILURE: " + ex.GetErrorText());
 				}
 				throw ex;
 			}
@@ -504,7 +504,7 @@ namespace Ixvazo
 		public void SetEncoding(string remoteFile)
 		{
 			session.SetRemoteFile(remoteFile);
-			session.DownloadFile();
+			session.ListDirectory();
 		}
 
 		public void GetDelay()

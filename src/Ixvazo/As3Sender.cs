@@ -36,9 +36,9 @@ namespace Ixvazo
 
 			// The AS3 header names replace the ones the base class would otherwise use; ResetState
 			// must set the same three.
-			FromHeaderName = "AS3-From";
-			ToHeaderName = "AS3-To";
-			VersionHeaderName = "AS3-Version";
+			as2FromHeader = "AS3-From";
+			as2ToHeader = "AS3-To";
+			as2VersionHeader = "AS3-Version";
 		}
 
 		/// <summary>
@@ -94,17 +94,17 @@ namespace Ixvazo
 
 			Session.SetRemoteFile(fileName);
             
-			// The logger is started only once; uploading is set only when this call started it, so
-			// an already-started log leaves the flag as it was.
-			if(!Logger.IsStarted())
+			// With a log directory configured, a fresh log file is created and uploading is set;
+			// without one the flag is left as it was.
+			if(!Logger.IsDirectoryEmpty())
 			{
 				Logger.Reset();
-				Logger.Start();
+				Logger.CreateLogFile();
 				uploading = true;
 			}
 			// The session fetches the remote file into a fresh ".as3" log file, and that local
 			// copy is what gets parsed.
-			string localFile = Logger.CreateFileName(".as3");
+			string localFile = Logger.GetLogPath(".as3");
 			Session.SetFileName(localFile);
 			Session.GetAbsoluteTimeout();
 
@@ -114,7 +114,7 @@ namespace Ixvazo
 				// RequestFile keeps the local path after the stream is closed and nulled in the
 				// finally block.
 				RequestFile = Session.GetFileName(); //store returned message for future reference
-				RequestStream = new FileInputStream(Session.GetFileName());
+				requestStream = new FileInputStream(Session.GetFileName());
 				ReadRequest();
 				MessageBody.Clear();
 			}
@@ -126,12 +126,12 @@ namespace Ixvazo
 			{
 				// A failure while closing is rethrown as error 304, which replaces any 305 already
 				// in flight.
-				if(RequestStream != null)
+				if(requestStream != null)
 				{
 					try
 					{
-						RequestStream.Close();
-						RequestStream = null;
+						requestStream.Close();
+						requestStream = null;
 					}
 					catch(System.Exception)
 					{
@@ -160,12 +160,12 @@ namespace Ixvazo
 				throw new PgpException(903, "You must specify a remote file.");
 			}
 
-			// The logger is started here only when files are not kept and it is not running yet;
-			// otherwise the existing log state is reused.
-			if(!Logger.KeepsFiles() && (!Logger.IsStarted()))
+			// A log file is created here only when a log directory is configured and no log file
+			// exists yet; otherwise the existing log state is reused.
+			if(!Logger.HasPath() && (!Logger.IsDirectoryEmpty()))
 			{
 				Logger.Reset();
-				Logger.Start();
+				Logger.CreateLogFile();
 			}
 
 			// The MDN log entry is written before the MDN file, so it exists even if the write or
@@ -177,7 +177,7 @@ namespace Ixvazo
 			FileOutputStream stream = null;
 			try
 			{
-				mdnFile = Logger.CreateFileName(".as3-mdn");
+				mdnFile = Logger.GetLogPath(".as3-mdn");
 				stream = new FileOutputStream(mdnFile);
 				// File layout is receipt content, then CRLF, then the receipt data bytes.
 				byte[] bytes = StringHelper.GetBytes(OutgoingReceipt.GetContent());
@@ -207,7 +207,7 @@ namespace Ixvazo
 
 			// The MDNTo and connection checks come after the local file is written, so a failure
 			// here can leave that file on disk.
-			if(GetMdnTo() == null || GetMdnTo().Equals(""))
+			if(GetDispositionNotificationTo() == null || GetDispositionNotificationTo().Equals(""))
 			{
 				throw new PgpException(1002, 
 					"A response was not requested or MDNTo was not specified.");
@@ -223,7 +223,7 @@ namespace Ixvazo
 
 			// The temporary MDN file is removed only after a successful upload; an upload
 			// exception skips the delete.
-			if(!Logger.KeepsFiles())
+			if(!Logger.HasPath())
 			{
 				//remove our mdn filename
 				new FilePath(mdnFile).Delete();
@@ -338,9 +338,9 @@ namespace Ixvazo
 			catch(PgpException)
 			{
 			}
-			FromHeaderName = "AS3-From";
-			ToHeaderName = "AS3-To";
-			VersionHeaderName = "AS3-Version";
+			as2FromHeader = "AS3-From";
+			as2ToHeader = "AS3-To";
+			as2VersionHeader = "AS3-Version";
 		}
 
 
@@ -371,7 +371,7 @@ namespace Ixvazo
 		public void ProcessFile(string remoteFile)
 		{
 			Session.SetRemoteFile(remoteFile);
-			Session.DownloadFile();
+			Session.ListDirectory();
 		}
 
 		public void GetConfiguration()

@@ -36,29 +36,29 @@ namespace Ixvazo
     }
     protected internal override KeyValue2 CreateExchange(XmlStreamParser parser, XmlNode node, int start, int count)
     {
-      // The exchange is kept in hir so that a later resend or receipt can reuse its key and value.
-      hir = base.CreateExchange(parser, node, start, count);
-      return hir;
+      // The exchange is kept in _Receipt so that a later resend or receipt can reuse its key and value.
+      _Receipt = base.CreateExchange(parser, node, start, count);
+      return _Receipt;
     }
     /// 
     /// Creates and sends a message containing the payloads using the AS4 protocol. 
     /// 
     public void StartTimeoutClock()
     {
-      // hV runs before the URL check, so any work it does happens even when the send is then
+      // PrepareLogging runs before the URL check, so any work it does happens even when the send is then
       // refused for a missing URL.
-      hV();
-      if (StringHelper.Ht(GetRequestUrl()))
+      PrepareLogging();
+      if (StringHelper.Ht(((HttpRequestClient)this).GetRequestUrl()))
       {
         Log(0, "URL is required.");
         throw new PgpException(1211, "URL is required.");
       }
       // The state from any earlier exchange is cleared before a new message is built, so errors
       // and keys from a previous send cannot leak into this one.
-      ke = "";
-      hir.Clear();
-      rf = 0;
-      SoapSecurityMessage soapMsg = w(hig, "", "", false, true);
+      _originalMessageId = "";
+      _Receipt.Clear();
+      _state = 0;
+      SoapSecurityMessage soapMsg = BuildMessage(_refToMessageId, "", "", false, true);
       try
       {
         // The request is posted before the message XML is stored, so a failed post skips
@@ -87,33 +87,33 @@ namespace Ixvazo
       if (IsPostingToFile())
         return;
 
-      hja = new ByteArrayDataSource(GetResponseBytes());
-      FB(GetResponseHeaders());
+      _inputStream = new ByteArrayDataSource(((HttpRequestClient)this).GetResponseBytes());
+      SetHeadersText(((HttpRequestClient)this).GetResponseHeaders());
       ReadMessage();
-      // Only when the read leaves rf at 1 is the response parsed further; the receive errors are
+      // Only when the read leaves _state at 1 is the response parsed further; the receive errors are
       // checked either way.
-      if (rf == 1)
+      if (_state == 1)
       {
         ParseRequest();
       }
       ThrowReceiveErrors(GetAuthScheme());
-      Ft(his);
+      VerifyReceipt(_SignalMessage);
     }
     /// 
     /// Resends a previous message. 
     /// 
     public void GetCharsetModeValue()
     {
-      hV();
-      // When the exchange is the same object as his it is cleared first, so the resend goes out
+      PrepareLogging();
+      // When the exchange is the same object as _SignalMessage it is cleared first, so the resend goes out
       // with the cleared key and value.
-      if (hir == his)
+      if (_Receipt == _SignalMessage)
       {
-        hir.Clear();
+        _Receipt.Clear();
       }
       // The fourth argument is true only here, which marks this message as a resend of the earlier
       // exchange.
-      SoapSecurityMessage soapMsg = w("", hir.GetKey(), hir.GetValue(), true, false);
+      SoapSecurityMessage soapMsg = BuildMessage("", _Receipt.GetKey(), _Receipt.GetValue(), true, false);
       try
       {
         PostRequest(soapMsg);
@@ -124,19 +124,19 @@ namespace Ixvazo
           soapMsg.ResetState();
       }
 
-      // rf is reset after posting rather than before, so the post itself runs with the state left
+      // _state is reset after posting rather than before, so the post itself runs with the state left
       // by the last exchange.
-      rf = 0;
+      _state = 0;
       if (IsPostingToFile())
         return;
 
-      hja = new ByteArrayDataSource(GetResponseBytes());
-      FB(GetResponseHeaders());
+      _inputStream = new ByteArrayDataSource(((HttpRequestClient)this).GetResponseBytes());
+      SetHeadersText(((HttpRequestClient)this).GetResponseHeaders());
       ProcessResponse();
     }
 
     /// <summary>
-    /// Unlike the send and receipt paths, this parses the response without checking rf first; it is
+    /// Unlike the send and receipt paths, this parses the response without checking _state first; it is
     /// shared by resend and by loading a response from a file.
     /// </summary>
     private void ProcessResponse()
@@ -151,14 +151,14 @@ namespace Ixvazo
         /// 
         public void AttachCurrentThread()
         {
-            hV();
+            PrepareLogging();
 
-            // A receipt can only answer an exchange that is still held in hir.
-            if (this.hir == null)
+            // A receipt can only answer an exchange that is still held in _Receipt.
+            if (this._Receipt == null)
             {
                 throw new PgpException(705, "There is no receipt to send.");
             }
-            SoapSecurityMessage soapMsg = w("", hir.GetKey(), hir.GetValue(), false, false);
+            SoapSecurityMessage soapMsg = BuildMessage("", _Receipt.GetKey(), _Receipt.GetValue(), false, false);
             try
             {
                 PostRequest(soapMsg);
@@ -168,19 +168,19 @@ namespace Ixvazo
                 if (soapMsg != null)
                     soapMsg.ResetState();
             }
-            rf = 0;
+            _state = 0;
 
             if (IsPostingToFile())
                 return;
 
-            hja = new ByteArrayDataSource(GetResponseBytes());
-            FB(GetResponseHeaders());
+            _inputStream = new ByteArrayDataSource(((HttpRequestClient)this).GetResponseBytes());
+            SetHeadersText(((HttpRequestClient)this).GetResponseHeaders());
             ReadMessage();
-            if (rf == 1)
+            if (_state == 1)
             {
                 ParseRequest();
             }
-            ThrowReceiveErrors(ka);
+            ThrowReceiveErrors(_receiptMessageId);
         }
         private bool IsPostingToFile()
         {
@@ -210,7 +210,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    HTTPSoapMsg = new ChannelStreams(kl, "");
+                    HTTPSoapMsg = new ChannelStreams(_tempPath, "");
                     soapMsg.SetOutputStream(HTTPSoapMsg.CreateWriteStream());
                     soapMsg.WriteMultipartBody();
                     HTTPSoapMsg.Rewind();
@@ -225,19 +225,19 @@ namespace Ixvazo
                 {
                     // When posting to a file the request line, optional headers and body go to the
                     // file and nothing is sent.
-                    Hl7Utilities.WriteToStream(GetRequestBytes("POST"), includeHeaders, HTTPMessageBody, GetPostData(), postToFile);
+                    Hl7Utilities.WriteToStream(GetRequestBytes("POST"), includeHeaders, HTTPMessageBody, ((HttpRequestClient)this).GetPostData(), postToFile);
                 }
 
-                // When rK is 1 the root SOAP content is saved before the URL is used, so the later
+                // When _PackageMessageType is 1 the root SOAP content is saved before the URL is used, so the later
                 // receipt can be matched to it.
-                if (rK == 1)
+                if (_PackageMessageType == 1)
                 {
                     SaveAsyncReceiptInfo(soapMsg.GetRootSoapContent());
                 }
 
                 if (!IsPostingToFile())
                 {
-                    ParseIntLenient(GetRequestUrl());
+                    Post(((HttpRequestClient)this).GetRequestUrl());
                 }
             }
             catch (Exception ex)
@@ -246,8 +246,8 @@ namespace Ixvazo
                 // explain why the server refused the post.
                 string msg = "Unable to post request: " + PgpException.w(ex);
                 Log(0, msg);
-                Log(0, GetResponseHeaders());
-                Log(0, StringHelper.wa(GetResponseBytes()));
+                Log(0, ((HttpRequestClient)this).GetResponseHeaders());
+                Log(0, StringHelper.wa(((HttpRequestClient)this).GetResponseBytes()));
                 throw new PgpException(1212, msg);
             }
             finally
@@ -347,8 +347,8 @@ namespace Ixvazo
             while (xFile.op() > 0);
           }
 
-          FB(responseHeaders);
-          hja = xFile;
+          SetHeadersText(responseHeaders);
+          _inputStream = xFile;
           ProcessResponse();
         }
         catch (Exception ex)

@@ -40,24 +40,24 @@ namespace Ixvazo
     /// 
     public void IsPlatformSecurityEnabled()
     {
-      // An rf of 1 or higher means the request was already read, so repeated calls are no-ops.
-      if (rf >= 1)
+      // An _state of 1 or higher means the request was already read, so repeated calls are no-ops.
+      if (_state >= 1)
       {
         // Already read
         return;
       }
 
-      hV();
+      PrepareLogging();
       Log(1, "Reading request.");
 
-      // M records whether the request comes from RequestFile rather than from the HTTP context.
-      M = false;
+      // parsedStream records whether the request comes from RequestFile rather than from the HTTP context.
+      parsedStream = false;
       if (!StringHelper.Ht(requestFile))
       {
         try
         {
-          hja = new FileInputStream(requestFile);
-          M = true;
+          _inputStream = new FileInputStream(requestFile);
+          parsedStream = true;
         }
         catch (IOException ex)
         {
@@ -65,17 +65,17 @@ namespace Ixvazo
         }
       }
 
-      if (hja == null)
+      if (_inputStream == null)
       {
         Log(2, "Getting request stream from HTTP context.");
         throw new PgpException(704, "There is not a current HTTP Context.");
       }
 
-      // When hjc holds no entries, the headers can only come from the top of the request file;
+      // When _headers holds no entries, the headers can only come from the top of the request file;
       // without a file there is no context to read from.
-      if (hjc.w() <= 0)
+      if (_headers.w() <= 0)
       {
-        if (M)
+        if (parsedStream)
         {
           StringBuilder sb1 = new StringBuilder();
           try
@@ -83,15 +83,15 @@ namespace Ixvazo
             do
             {
               // Header lines are read up to the first empty line and passed on with CRLF endings,
-              // leaving hja at the start of the body.
-              string line1 = EbmsComponent.ReadLine(hja);
+              // leaving _inputStream at the start of the body.
+              string line1 = EbmsComponent.ReadLine(_inputStream);
               if (line1.Length <= 0)
               {
                 break;
               }
               sb1.Append(line1).Append("\r\n");
             }
-            while (hja.op() > 0);
+            while (_inputStream.op() > 0);
           }
           catch (Exception ex)
           {
@@ -118,25 +118,25 @@ namespace Ixvazo
     /// 
     public void GetLocalPath()
     {
-      // An rf of 4 or more marks the request as already acknowledged, so no second 200 OK is
+      // An _state of 4 or more marks the request as already acknowledged, so no second 200 OK is
       // written.
-      if (rf >= 4)
+      if (_state >= 4)
       {
         Log(2, "Request was already acknowledged, no Ack will be sent.");
         return;
       }
 
-      // When rK is 0 no acknowledgement is sent at all.
-      if (rK == 0)
+      // When _PackageMessageType is 0 no acknowledgement is sent at all.
+      if (_PackageMessageType == 0)
       {
         return;
       }
 
-      if (rK == 2)
+      if (_PackageMessageType == 2)
       {
         Log(1, "200 OK returned to client (no receipt requested).");
       }
-      else if (rK == 1)
+      else if (_PackageMessageType == 1)
       {
         Log(1, "200 OK returned to client.\r\nAsynchronous receipt to sender requested.");
       }
@@ -149,8 +149,8 @@ namespace Ixvazo
       {
         // The acknowledged state is set even if writing the 200 OK fails, so no retry sends a
         // second one.
-        rf = 4;
-        hiz.F();
+        _state = 4;
+        JLogger.Reset();
       }
     }
 
@@ -162,35 +162,35 @@ namespace Ixvazo
     /// 
     public void IsWindowsPlatform()
     {
-      // An rf below 2 means the request has not yet been read and parsed, so that is done before
+      // An _state below 2 means the request has not yet been read and parsed, so that is done before
       // the response is finished.
-      if (rf < 2)
+      if (_state < 2)
       {
         UpdateDelayClock();
       }
 
-      Ft(his);
+      VerifyReceipt(_SignalMessage);
     }
     /// 
     /// Sets the stream to be used to access the HTTP request.
     /// 
     public void SetRequestStream(ByteStream2 HTTPReq)
     {
-      hja = HTTPReq;
+      _inputStream = HTTPReq;
     }
     /// 
     /// Gets the environment to be used to access the HTTP response.
     /// 
     public ObjectList GetActiveThread()
     {
-      return hjc;
+      return _headers;
     }
     /// 
     /// Sets environment to be used to access the HTTP response.
     /// 
     public void SetRequestContext(ObjectList HTTPRes)
     {
-      hjc = HTTPRes;
+      _headers = HTTPRes;
     }
     protected internal override string ApplyConfigProperty(ConfigProperty property)
     {
@@ -270,21 +270,21 @@ namespace Ixvazo
     /// 
     private void SendResponseMessage()
     {
-      ke = "";
+      _originalMessageId = "";
 
-      // The rf of 2 is captured before being reset, since it decides below whether an empty pull
+      // The _state of 2 is captured before being reset, since it decides below whether an empty pull
       // should be reported.
-      bool stillHasMts = rf == 2;
-      rf = 0;
+      bool stillHasMts = _state == 2;
+      _state = 0;
       bool hasContent = false;
 
       // Look for User Message ready to send.
-      if (hip != null)
+      if (_Attachments != null)
       {
         // Only a dirty user message counts as content to send.
-        for (int idx = 0; idx < hip.w(); idx++)
+        for (int idx = 0; idx < _Attachments.w(); idx++)
         {
-          if (((EdiMessage)hip.U(idx)).IsDirty())
+          if (((EdiMessage)_Attachments.U(idx)).IsDirty())
           {
             hasContent = true;
             break;
@@ -292,41 +292,41 @@ namespace Ixvazo
         }
       }
 
-      // An empty pull is reported as EBMS:0006 only when bit 1 of hU is set, and it is tied to the
+      // An empty pull is reported as EBMS:0006 only when bit 1 of GetReceivedMessageType is set, and it is tied to the
       // pull message ID.
-      if (stillHasMts && !hasContent && (1 == (1 & hU())))
+      if (stillHasMts && !hasContent && (1 == (1 & GetReceivedMessageType())))
       {
         ErrorDetail err2994 = new ErrorDetail("EBMS:0006",
               0,
-              "The MPC " + kO + " is empty!",
+              "The MPC " + _mpc + " is empty!",
               "EmptyMessagePartitionChannel"
               );
         err2994.SetReference(GetPullMessageId());
-        hiq.Add(err2994);
+        _errors.Add(err2994);
       }
 
       string cid = "";
       string convid = "";
-      // The exchange key and value are reused only when rK is 0 and hir holds a value.
-      if (rK == 0 && hir != null && !hir.IsEmpty())
+      // The exchange key and value are reused only when _PackageMessageType is 0 and _Receipt holds a value.
+      if (_PackageMessageType == 0 && _Receipt != null && !_Receipt.IsEmpty())
       {
-        cid = hir.GetKey();
-        convid = hir.GetValue();
+        cid = _Receipt.GetKey();
+        convid = _Receipt.GetValue();
       }
 
-      SoapSecurityMessage soapMsg = w(i, cid, convid, false, hasContent);
+      SoapSecurityMessage soapMsg = BuildMessage(_receivedMessageId, cid, convid, false, hasContent);
       ChannelStreams httpClient = null;
       try
       {
         TextBuffer httpHeaders = new TextBuffer();
         soapMsg.WriteContentType(httpHeaders);
-        httpClient = new ChannelStreams(kl, "");
+        httpClient = new ChannelStreams(_tempPath, "");
         soapMsg.SetOutputStream(httpClient.CreateWriteStream());
         soapMsg.WriteMultipartBody();
         httpClient.Rewind();
-        // When rK is 1 the root SOAP content is saved before the response is written, so a later
+        // When _PackageMessageType is 1 the root SOAP content is saved before the response is written, so a later
         // receipt can be matched to it.
-        if (rK == 1)
+        if (_PackageMessageType == 1)
         {
           this.SaveAsyncReceiptInfo(soapMsg.GetRootSoapContent());
         }
@@ -357,9 +357,9 @@ namespace Ixvazo
     protected internal override void ClearState()
     {
       base.ClearState();
-      // hii and hij are cleared as well as the base state.
-      hii = "";
-      hij = "";
+      // _pullMessageId and _pullTimestamp are cleared as well as the base state.
+      _pullMessageId = "";
+      _pullTimestamp = "";
     }
 
     public override void WriteTokenPair(string name, string value)
@@ -407,11 +407,11 @@ namespace Ixvazo
     }
     public string IsReady()
     {
-      return this.Uz();
+      return this.GetHeadersText();
     }
     public void WriteMessage(string content)
     {
-      FB(content);
+      SetHeadersText(content);
     }
     public void GetState()
     {
@@ -421,8 +421,8 @@ namespace Ixvazo
       }
       finally
       {
-        // hiz.F runs even when sending fails.
-        hiz.F();
+        // JLogger.Reset runs even when sending fails.
+        JLogger.Reset();
       }
     }
     protected internal void WriteResponse(string headers, ChannelStreams httpClient)

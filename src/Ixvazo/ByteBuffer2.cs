@@ -158,6 +158,8 @@ namespace Ixvazo
             return U();
         }
 
+        internal string kj(int start, int end) { return TextEncoding.GetString(buffer, start, end - start); }
+
         /// <summary>
         /// Replaces the contents with a copy of data.
         /// </summary>

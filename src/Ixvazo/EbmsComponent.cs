@@ -1229,7 +1229,7 @@ namespace Ixvazo {
 					if (pFile == null && !StringHelper.Ht(GetTempDir())) {
 						FilePath directory = new FilePath(_tempDir);
 						directory.Ds();
-						string fPath = AS2Receiver.a(_tempDir, pMP.GetFileName(), "edi.data");
+						string fPath = AS2Receiver.GetUniqueFileName(_tempDir, pMP.GetFileName(), "edi.data");
 						pMP.SetContentNameRaw(fPath);
 						pFile = new FileOutputStream(fPath);
 						ownsFile = true;

@@ -786,7 +786,7 @@ namespace Ixvazo
 
                 ediDocument.w(oData.r());
                 // The stream is closed when it was opened here from the file name.
-                if (ediDocument.N() == null || dow)
+                if (ediDocument.N() == null || closeStreamAfterTransfer)
                     lobjStrmRd.ou();
             }
             catch (IOException e) { throw new PgpException(751, PgpException.w(e)); }

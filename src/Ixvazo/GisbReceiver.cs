@@ -1132,7 +1132,7 @@ namespace Ixvazo
 				TextAccumulator contentTypeHeader = HeaderBlock.FindHeader(fle, "content-type");
 				if (contentTypeHeader != null)
 				{
-					ByteBuffer2 buffer = new ByteBuffer2(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
+					ByteBuffer2 buffer = new ByteBuffer2().j(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
 					buffer.O(SecurityProvider.CrLfBytes).O(SecurityProvider.CrLfBytes);
 					buffer.O(ResponseBytes);
 					ResponseBytes = buffer.r();

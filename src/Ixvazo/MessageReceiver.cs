@@ -5,7 +5,7 @@ namespace Ixvazo
         public MessageReceiver(object owner, object context) : base(owner, context)
         {
             // Passes 5 to the base class at construction.
-            uc(5);
+            SetStandard(5);
         }
     }
 }

@@ -838,7 +838,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(3001,"Must read HTTP request first.");
 			}
-			message.U().I(ByteEncoding.N());
+			message.GetConfiguration().I(ByteEncoding.N());
 			message.ParseMessage();
 			messageDigest=message.GetSignedContent();
 		}

@@ -1070,10 +1070,10 @@ namespace Ixvazo
 	    document.SetCurrentName("MIME-Version: 1.0\r\nContent-Type: Multipart/Related;\r\n\tboundary=\"boundary-IPWRNIF-Msg\";\r\n\ttype=\"Application/x-RosettaNet\"\r\nContent-Description: RosettaNet business message");
 	    document.SetBoundary("boundary-IPWRNIF-Msg");
 		document.GetActiveThread();
-	    buffer.j(65792, 4);
+	    buffer.AppendByte(65792, 4);
 	    // The length field counts the header text plus the body, matching the two writes that
 	    // follow. The parser reads this value back as contentLength.
-	    buffer.j(document.GetCurrentName().Length + document.GetBody().Length, 4);
+	    buffer.AppendByte(document.GetCurrentName().Length + document.GetBody().Length, 4);
 	    buffer.j(document.GetCurrentName());
 	    buffer.O(document.GetBody());
 	    if (GetSignerCertificate() != null)
@@ -1084,14 +1084,14 @@ namespace Ixvazo
 		// The signature covers exactly the same header and body bytes that were written as
 		// content, which is what the parser passes to detached verification.
 		byte[] signature = smime.EncryptData(signedBuffer.r());
-		buffer.j(signature.Length, 4);
+		buffer.AppendByte(signature.Length, 4);
 		buffer.O(signature);
 	    }
 	    else
 	    {
 		// A zero length is written so the parser still finds its 4-byte signature length field and
 		// knows there is no signature.
-		buffer.j(0, 4);
+		buffer.AppendByte(0, 4);
 	    }
 	    rawMessage = buffer.r();
     }

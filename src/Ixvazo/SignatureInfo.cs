@@ -6,7 +6,7 @@ namespace Ixvazo
 	/// A message payload: content bytes or a file path, content type, file name, content id, and
 	/// optional input and output streams. Content is never null.
 	/// </summary>
-	internal sealed class SignatureInfo
+	internal class SignatureInfo
 	{
 		private static readonly byte[] Empty = new byte[0];
 		private string charset;
