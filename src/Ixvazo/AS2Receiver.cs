@@ -902,7 +902,7 @@ namespace Ixvazo
 
 		public ObjectList GetMessageParts()
 		{
-			return requestContext.lG();
+			return requestContext.GetParts();
 		}
 
 		public ObjectList GetReceivedMessages()
@@ -1052,9 +1052,9 @@ namespace Ixvazo
 			{
 				Logger.WriteText(".log", "\r\nFilename: " + fileName + "\r\n");
 			}
-			if (requestContext.lG().w() > 0)
+			if (requestContext.GetParts().w() > 0)
 			{
-				Logger.WriteText(".log", "\r\n\tWith " + requestContext.lG().w() + " attachments.\r\n");
+				Logger.WriteText(".log", "\r\n\tWith " + requestContext.GetParts().w() + " attachments.\r\n");
 			}
 			Logger.WriteText(".log", processingWarnings);
 		}
@@ -1201,9 +1201,9 @@ namespace Ixvazo
 			{
 				if (option.IsValueless())
 				{
-					return requestContext.U().ToString() ?? "";
+					return requestContext.GetConfiguration().ToString() ?? "";
 				}
-				requestContext.m(option.GetIntValue());
+				requestContext.SetMaxParts(option.GetIntValue());
 			}
 			else if (option.IsNamed("AS2Version") || option.IsNamed("AS2VersionOutgoing"))
 			{
@@ -2860,7 +2860,7 @@ namespace Ixvazo
 			signatureInfo.S();
 			try
 			{
-				ObjectList parts = requestContext.lG();
+				ObjectList parts = requestContext.GetParts();
 				for (int i = 0; i < parts.w(); i++)
 				{
 					MimePart2 part = (MimePart2)parts.N(i);
@@ -2892,7 +2892,7 @@ namespace Ixvazo
 				string text2 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.w(ex);
 				throw new PgpException(ex, 774, text2);
 			}
-			if (num != requestContext.lG().w())
+			if (num != requestContext.GetParts().w())
 			{
 				string text3 = "Unable to write incoming data.";
 				throw new PgpException(774, text3);
@@ -3240,13 +3240,13 @@ namespace Ixvazo
 				EmptyBody = SecurityProvider.EmptyBytes;
 				if (!isCertExchange)
 				{
-					requestContext.Z();
+					requestContext.OpenRecordFile();
 					// With MIME header processing on, a multipart/related payload is split. The
 					// first part becomes the main payload and the rest stay in the parts list as
 					// attachments.
 					if (processMimeHeaders && isMultipartRelated && signatureInfo.C() == null)
 					{
-						requestContext.V(text);
+						requestContext.SetCurrentName(text);
 						if (payloadFileName.Length > 0)
 						{
 							FilePath sourceFile = new FilePath(fileName);
@@ -3255,15 +3255,15 @@ namespace Ixvazo
 							FilePath mimeFile = new FilePath(fileName + ".mime");
 							DictionaryHelper.N(sourceFile, mimeFile);
 							fileName = mimeFile.Dw();
-							requestContext.U(StringHelper.wZ(fileName));
-							requestContext.P();
+							requestContext.SetBody(StringHelper.wZ(fileName));
+							requestContext.ParseFile();
 						}
 						else
 						{
-							requestContext.U(signatureInfo.a());
-							requestContext.j();
+							requestContext.SetBody(signatureInfo.a());
+							requestContext.IsLegacyPlatformSecurity();
 						}
-						ObjectList parts = requestContext.lG();
+						ObjectList parts = requestContext.GetParts();
 						if (parts.w() > 0)
 						{
 							MimeAttachment attachment = (MimeAttachment)parts.N(0);
@@ -3331,7 +3331,7 @@ namespace Ixvazo
 						}
 						// The payload name comes from the Content-Disposition filename parameter
 						// of the final headers.
-						fileName = GetDispositionFileName(ParseResult.Y(StringHelper.D(text, "content-disposition")));
+						fileName = GetDispositionFileName(ByteEncoding.DecodeWords(StringHelper.D(text, "content-disposition")));
 						payloadFileName = fileName;
 					}
 				}
@@ -3605,11 +3605,11 @@ namespace Ixvazo
 		/// </summary>
 		private void ProcessCertExchange(byte[] body, string headers)
 		{
-			requestContext.Z();
-			requestContext.V(headers);
-			requestContext.U(body);
-			requestContext.j();
-			ObjectList parts = requestContext.lG();
+			requestContext.OpenRecordFile();
+			requestContext.SetCurrentName(headers);
+			requestContext.SetBody(body);
+			requestContext.IsLegacyPlatformSecurity();
+			ObjectList parts = requestContext.GetParts();
 			int num = 0;
 			for (int i = 0; i < parts.w(); i++)
 			{
@@ -4357,7 +4357,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			if (instructions.PayloadUploads.Count > 1 && requestContext.lG().w() == instructions.PayloadUploads.Count - 1)
+			if (instructions.PayloadUploads.Count > 1 && requestContext.GetParts().w() == instructions.PayloadUploads.Count - 1)
 			{
 				for (int i = 1; i < instructions.PayloadUploads.Count; i++)
 				{
@@ -4365,7 +4365,7 @@ namespace Ixvazo
 					if (ShouldWriteStatus((ResponseRule)upload, succeeded))
 					{
 						string text3 = stagingDirectory + upload.ResponseId + ".uld";
-						System.IO.File.Move(((MimeAttachment)requestContext.lG().N(i - 1)).GetTextContent(), text3);
+						System.IO.File.Move(((MimeAttachment)requestContext.GetParts().N(i - 1)).GetTextContent(), text3);
 					}
 				}
 			}
@@ -4397,7 +4397,7 @@ namespace Ixvazo
 					string text4 = (string)inSituTestCase.PayloadFileNames[j];
 					// Filename rule 0 checks the main payload name. Later rules check attachments.
 					// Quotes and spaces are trimmed before comparing.
-					string received = ((j == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.lG().N(j - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
+					string received = ((j == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().N(j - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
 					bool flag5 = text4.Equals(received);
 					string path5 = stagingDirectory + rule.ResponseId + (flag5 ? "_P" : "_N") + ".sts";
 					WriteTextFile(path5, flag5 ? "" : ("Expected " + text4 + "; received " + received));
@@ -4456,7 +4456,7 @@ namespace Ixvazo
 				for (int i = 0; i < inSituTestCase.PayloadFileNames.Count; i++)
 				{
 					string expected = (string)inSituTestCase.PayloadFileNames[i];
-					string received = ((i == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.lG().N(i - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
+					string received = ((i == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().N(i - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
 					if (!expected.Equals(received))
 					{
 						result = false;

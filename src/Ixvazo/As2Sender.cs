@@ -493,7 +493,7 @@ namespace Ixvazo
 		{
 			if (sslAcceptServerCertType == 1)
 			{
-				SslAcceptServerCertificate = certificate;
+				caCertificate = certificate;
 				return;
 			}
 			this.SetSslClientCertificate(certificate);
@@ -503,7 +503,7 @@ namespace Ixvazo
 		{
 			if (sslAcceptServerCertType == 1)
 			{
-				return SslAcceptServerCertificate;
+				return caCertificate;
 			}
 			return this.GetSslClientCertificate();
 		}
@@ -1609,11 +1609,11 @@ namespace Ixvazo
 			errorText = (error == null) ? "" : error.GetErrorText();
 			if (InSituTestRequest != null & mdnExpected)
 			{
-				WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.Primary, true);
-				WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.Secondary, true);
-				if (InSituTestRequest.ReceiveMdnRule.Upload != null)
+				WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.ReportRule, true);
+				WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.TransportUpload, true);
+				if (InSituTestRequest.ReceiveMdnRule.SignatureRule != null)
 				{
-					WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.Upload, false);
+					WriteInSituFile(errorText, InSituTestRequest.ReceiveMdnRule.SignatureRule, false);
 				}
 			}
 			if (InSituTestRequest != null)
@@ -1924,7 +1924,7 @@ namespace Ixvazo
 
 		internal TestCase CompareOrdinal(string originator, string recipient)
 		{
-			return AS2Receiver.FindInSituTest(originator, recipient, false, InSituSettings, ref DebugLog);
+			return AS2Receiver.LocateInSituFile(originator, recipient, false, InSituSettings, ref DebugLog);
 		}
 
 		private void LoadInSituTest()
@@ -2571,18 +2571,18 @@ namespace Ixvazo
 					{
 						part.SetTextContent(attachment.GetFileName());
 					}
-					if (!StringHelper.IsNullOrEmpty(attachment.GetName()))
+					if (!StringHelper.IsNullOrEmpty(attachment.GetFieldName()))
 					{
-						part.SetFieldName(attachment.GetName());
+						part.SetFieldName(attachment.GetFieldName());
 						if (StringHelper.IsNullOrEmpty(part.GetFileName()))
 						{
-							part.SetFileName(attachment.GetName());
+							part.SetFileName(attachment.GetFieldName());
 						}
 					}
-					string contentType = attachment.GetContentType();
+					string contentType = attachment.GetMediaType();
 					if (contentType != null && contentType.Length > 0)
 					{
-						part.ParseContentType(attachment.GetContentType());
+						part.ParseContentType(attachment.GetMediaType());
 					}
 					parts.AddElement(part);
 				}
@@ -2758,11 +2758,11 @@ namespace Ixvazo
 			{
 				throw new PgpException(651, "You must set AS2To before posting.");
 			}
-			if (InSituTestRequest != null && InSituTestRequest.SendPayloadRule.Uploads != null)
+			if (InSituTestRequest != null && InSituTestRequest.SendPayloadRule.PayloadUploads != null)
 			{
-				for (int i = 0; i < InSituTestRequest.SendPayloadRule.Uploads.Count; i++)
+				for (int i = 0; i < InSituTestRequest.SendPayloadRule.PayloadUploads.Count; i++)
 				{
-					UploadInstruction upload = (UploadInstruction) InSituTestRequest.SendPayloadRule.Uploads[i];
+					UploadInstruction upload = (UploadInstruction) InSituTestRequest.SendPayloadRule.PayloadUploads[i];
 					WriteInSituFile("", upload, false);
 				}
 			}
@@ -2874,7 +2874,7 @@ namespace Ixvazo
 					document.WriteToStream(buffer);
 					this.OutgoingHeaders += document.GetCurrentName();
 					micAlgorithm = 1;
-					ExpectedMic = StringHelper.Base64Encode(micStream.GetDigest(), false);
+					ExpectedMic = StringHelper.EncodeBase64(micStream.GetDigest(), false);
 					data = ToStream(buffer);
 				}
 				else
@@ -3447,10 +3447,10 @@ namespace Ixvazo
 				if (InSituTestRequest != null)
 				{
 					resultsWritten = true;
-					WriteInSituFile("", InSituTestRequest.SendPayloadRule.Primary, false);
-					if (InSituTestRequest.SendPayloadRule.MultipartUpload != null)
+					WriteInSituFile("", InSituTestRequest.SendPayloadRule.ReportRule, false);
+					if (InSituTestRequest.SendPayloadRule.TransportUpload != null)
 					{
-						WriteInSituFile("", InSituTestRequest.SendPayloadRule.MultipartUpload, false);
+						WriteInSituFile("", InSituTestRequest.SendPayloadRule.TransportUpload, false);
 					}
 				}
 				ReceivedMdn = new DispositionReceipt(base.GetResponseHeaders(), base.GetResponseBytes(), false);
@@ -3521,17 +3521,17 @@ namespace Ixvazo
 					}
 					if (InSituTestRequest != null && !resultsWritten)
 					{
-						if (InSituTestRequest.SendPayloadRule.Uploads != null)
+						if (InSituTestRequest.SendPayloadRule.PayloadUploads != null)
 						{
-							for (int i = 0; i < InSituTestRequest.SendPayloadRule.Uploads.Count; i++)
+							for (int i = 0; i < InSituTestRequest.SendPayloadRule.PayloadUploads.Count; i++)
 							{
-								UploadInstruction upload = (UploadInstruction) InSituTestRequest.SendPayloadRule.Uploads[i];
+								UploadInstruction upload = (UploadInstruction) InSituTestRequest.SendPayloadRule.PayloadUploads[i];
 								WriteInSituFile(message, upload, false);
 							}
 						}
-						if (InSituTestRequest.SendPayloadRule.MultipartUpload != null)
+						if (InSituTestRequest.SendPayloadRule.TransportUpload != null)
 						{
-							WriteInSituFile(message, InSituTestRequest.SendPayloadRule.MultipartUpload, false);
+							WriteInSituFile(message, InSituTestRequest.SendPayloadRule.TransportUpload, false);
 						}
 						WriteInSituFile(message, InSituTestRequest.EvaluateRule, false);
 						DebugLog = DebugLog + "[AS2Sender, InSitu] Results of moving file: " + InSituSettings.ArchiveTestCase(InSituTestRequest);

@@ -453,6 +453,25 @@ namespace Ixvazo
             length = count >= length ? 0 : length - count;
         }
 
+        /// <summary>
+        /// Replaces every occurrence of pattern, scanning left to right, with replacement.
+        /// </summary>
+        internal ByteBuffer2 N(byte[] pattern, byte[] replacement)
+        {
+            if (pattern == null || pattern.Length == 0)
+            {
+                return this;
+            }
+            byte[] source = r();
+            length = 0;
+            int from = 0;
+            for (int at; (at = IndexOf(source, pattern, from, source.Length)) >= 0; from = at + pattern.Length)
+            {
+                H(source, from, at - from).O(replacement);
+            }
+            return H(source, from, source.Length - from);
+        }
+
         // Searching
 
         internal int bN(byte[] pattern)
