@@ -56,20 +56,20 @@ namespace Ixvazo {
       callbackSink = c;
       try {
         session = new As4ServerSession(this, d == null ? this : d);
-        session.SetKeyId("");
-        session.SetSignatureAlgorithm("");
-        session.SetEngineStatus("");
+        session.SetAgreementRef("");
+        session.SetAsyncReceiptInfoDir("");
+        session.SetConversationId("");
         session.SetEncryptionAlgorithm("AES128GCM");
         session.SetTempDir("");
-        session.SetProfileName("");
-        session.SetSessionId("");
-        session.SetProfileId(0);
-        session.SetSyncModeId(0);
-        session.SetKeyStatus("");
+        session.SetLogDirectory("");
+        session.SetMpc("");
+        session.SetProfile(0);
+        session.SetPackageMessageType(0);
+        session.SetRefToMessageId("");
         session.WriteMessage("");
         session.SetService("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
-        session.SetServiceAction("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
-        session.SetPolicyTarget("");
+        session.SetAction("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
+        session.SetServiceType("");
         session.SetSignatureHashAlgorithm("sha-256");
       } catch (Ixvazo.PgpException) {
       }
@@ -91,7 +91,7 @@ namespace Ixvazo {
     }
     public void SetKeyId(string c) {
       try {
-        session.SetKeyId(c);
+        session.SetAgreementRef(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -226,7 +226,7 @@ namespace Ixvazo {
     }
     public void SetSignatureAlgorithm(string c) {
       try {
-        session.SetSignatureAlgorithm(c);
+        session.SetAsyncReceiptInfoDir(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -631,7 +631,7 @@ namespace Ixvazo {
     }
     public void SetEngineStatus(string c) {
       try {
-        session.SetEngineStatus(c);
+        session.SetConversationId(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -935,18 +935,18 @@ namespace Ixvazo {
     }
 
     public string GetProfileName() {
-      return session.GetProfileName();
+      return session.GetLogDirectory();
     }
     public void SetProfileName(string c) {
       try {
-        session.SetProfileName(c);
+        session.SetLogDirectory(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
 
     public string GetProfileVersion() {
-      return session.GetProfileVersion();
+      return session.GetLogPath();
     }
 
     public string GetProfileSource() {
@@ -954,7 +954,7 @@ namespace Ixvazo {
     }
     public void SetProfileSource(string c) {
       try {
-        session.SetProfileSource(c);
+        session.SetMessageId(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1014,7 +1014,7 @@ namespace Ixvazo {
     }
     public void SetSessionId(string c) {
       try {
-        session.SetSessionId(c);
+        session.SetMpc(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1036,7 +1036,7 @@ namespace Ixvazo {
     }
     public void SetSessionScope(string c) {
       try {
-        session.SetSessionScope(c);
+        session.SetOriginalMessageId(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1072,7 +1072,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetProfileId(int c) {
       try {
-        session.SetProfileId(c);
+        session.SetProfile(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1106,21 +1106,21 @@ namespace Ixvazo {
 
     public void ResetTrustStore() {
       try {
-        session.SetTrustStore(null);
+        session.SetReceipt(null);
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetDefaultTrustStore() {
       try {
-        session.SetTrustStore(new Ixvazo.KeyValue2());
+        session.SetReceipt(new Ixvazo.KeyValue2());
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetTrustStore(string c, string d) {
       try {
-        session.SetTrustStore(new Ixvazo.KeyValue2(c, d));
+        session.SetReceipt(new Ixvazo.KeyValue2(c, d));
       } catch (Ixvazo.PgpException i) {
         throw new Ixvazo.CryptoException(i);
       }
@@ -1163,7 +1163,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetSyncModeId(int c) {
       try {
-        session.SetSyncModeId(c);
+        session.SetPackageMessageType(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1417,33 +1417,33 @@ namespace Ixvazo {
     }
     public void SetKeyStatus(string c) {
       try {
-        session.SetKeyStatus(c);
+        session.SetRefToMessageId(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
 
     public byte[] GetKeyMaterial() {
-      return session.GetKeyMaterial();
+      return session.GetBinaryCalculatedDigestValue();
     }
 
     public void SetKeyMaterial(byte[] c) {
       try {
-        session.SetKeyMaterial(c);
+        session.SetMessageBuffer(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public void SetKeyMaterialSegment(byte[] c, int d, int i) {
       try {
-        session.SetKeyMaterial(Ixvazo.StringHelper.SubArray(c, d, i));
+        session.SetMessageBuffer(Ixvazo.StringHelper.SubArray(c, d, i));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetKeyMaterialEncoded(string c) {
       try {
-        session.SetKeyMaterial(Ixvazo.TextEncoder.GetBytes(c, session.GetEncodingName()));
+        session.SetMessageBuffer(Ixvazo.TextEncoder.GetBytes(c, session.GetEncodingName()));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1512,7 +1512,7 @@ namespace Ixvazo {
     }
     public void SetPolicyScope(string c) {
       try {
-        session.SetServiceAction(c);
+        session.SetAction(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1523,7 +1523,7 @@ namespace Ixvazo {
     }
     public void SetPolicyTarget(string c) {
       try {
-        session.SetPolicyTarget(c);
+        session.SetServiceType(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -2337,7 +2337,7 @@ namespace Ixvazo {
     }
     public void ResetEngineOne() {
       try {
-        session.Start();
+        session.PauseBriefly();
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }

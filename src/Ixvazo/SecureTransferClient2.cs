@@ -27,7 +27,7 @@ namespace Ixvazo
         // sender always has a non-null owner.
         sender = new As3Sender(this, owner == null ? this : owner);
         sender.SetEncoding("1.0");
-        sender.SetDirectory("");
+        sender.SetLogDirectory("");
         sender.SetLocalFile("");
         sender.SetAutoConnect(true);
         sender.SetSignature("");
@@ -35,8 +35,8 @@ namespace Ixvazo
         // ParseInt is given an empty string here in the same way as the other setters, so the
         // value that SetText53 later changes starts from the same baseline.
         sender.ParseInt("");
-        sender.SetPayload(new byte[0]);
-        sender.SetRequestText("");
+        sender.SetRequestBytes(new byte[0]);
+        sender.SetRequestHeaderText("");
         // On the mapping used by GetSslModeName, code 3 is "NONE", so a new client starts with
         // that mode until SetSslMode or SetSslModeByName changes it.
         sender.SetMaxSize(3);
@@ -1339,13 +1339,13 @@ namespace Ixvazo
     }
     public string GetText33()
     {
-      return sender.GetDirectory();
+      return sender.GetLogDirectory();
     }
     public void SetText34(string value)
     {
       try
       {
-        sender.SetDirectory(value);
+        sender.SetLogDirectory(value);
       }
       catch (PgpException ex)
       {
@@ -1501,7 +1501,7 @@ namespace Ixvazo
     }
     public string GetText45()
     {
-      return sender.GetLocalFile();
+      return sender.GetDispositionNotificationTo();
     }
     public void SetText46(string value)
     {
@@ -1516,7 +1516,7 @@ namespace Ixvazo
     }
     public string GetText47()
     {
-      return sender.GetStatusText();
+      return sender.GetMdnWarning();
     }
     public bool GetBoolean2()
     {
@@ -1595,7 +1595,7 @@ namespace Ixvazo
     }
     public byte[] GetBytes5()
     {
-      return sender.GetPayload();
+      return sender.GetRequestBytes();
     }
     /// <summary>
     /// This setter stores the array as given, while most byte setters in this class clone it first.
@@ -1604,7 +1604,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(data);
+        sender.SetRequestBytes(data);
       }
       catch (PgpException ex)
       {
@@ -1615,7 +1615,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(StringHelper.Slice(data, offset, length));
+        sender.SetRequestBytes(StringHelper.Slice(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1630,7 +1630,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetPayload(TextEncoder.Encode(value, sender.GetEncodingName()));
+        sender.SetRequestBytes(TextEncoder.Encode(value, sender.GetEncodingName()));
       }
       catch (PgpException ex)
       {
@@ -1643,37 +1643,37 @@ namespace Ixvazo
     /// </summary>
     public void RemoveKeyValueAt(int index)
     {
-      sender.GetHeaderList().RemoveAt(index);
+      sender.GetRequestHeaders().RemoveAt(index);
     }
     public void ClearKeyValues()
     {
-      sender.GetHeaderList().Clear();
+      sender.GetRequestHeaders().Clear();
     }
     /// <summary>
     /// Adds an entry with no name or value, to be filled in later through the indexed setters.
     /// </summary>
     public void AddKeyValue()
     {
-      sender.GetHeaderList().Add(new TextAccumulator());
+      sender.GetRequestHeaders().Add(new TextAccumulator());
     }
     public void AddKeyValuePair(string name, string value)
     {
-      sender.GetHeaderList().Add(new TextAccumulator(name, value));
+      sender.GetRequestHeaders().Add(new TextAccumulator(name, value));
     }
     public int GetKeyValueCount()
     {
-      return sender.GetHeaderList().Count;
+      return sender.GetRequestHeaders().Count;
     }
     public string GetKeyValueName(int index)
     {
       // Every entry is cast to TextAccumulator; any other type throws InvalidCastException.
-      return ((TextAccumulator) sender.GetHeaderList()[index]).GetPrefix();
+      return ((TextAccumulator) sender.GetRequestHeaders()[index]).GetPrefix();
     }
     public void SetKeyValueName(int index, string value)
     {
       try
       {
-        ((TextAccumulator) sender.GetHeaderList()[index]).SetPrefix(value);
+        ((TextAccumulator) sender.GetRequestHeaders()[index]).SetPrefix(value);
       }
       catch (PgpException ex)
       {
@@ -1682,13 +1682,13 @@ namespace Ixvazo
     }
     public string GetKeyValueValue(int index)
     {
-      return ((TextAccumulator) sender.GetHeaderList()[index]).GetContent();
+      return ((TextAccumulator) sender.GetRequestHeaders()[index]).GetContent();
     }
     public void SetKeyValueValue(int index, string value)
     {
       try
       {
-        ((TextAccumulator) sender.GetHeaderList()[index]).SetContent(value);
+        ((TextAccumulator) sender.GetRequestHeaders()[index]).SetContent(value);
       }
       catch (PgpException ex)
       {
@@ -1697,13 +1697,13 @@ namespace Ixvazo
     }
     public string GetText55()
     {
-      return sender.GetRequestText();
+      return sender.GetRequestHeaderText();
     }
     public void SetText56(string value)
     {
       try
       {
-        sender.SetRequestText(value);
+        sender.SetRequestHeaderText(value);
       }
       catch (PgpException ex)
       {
@@ -1712,7 +1712,7 @@ namespace Ixvazo
     }
     public int GetInt6()
     {
-      return sender.GetResponseCode();
+      return sender.GetProcessingErrorFlags();
     }
     /// <summary>
     /// The receipt-certificate slot holds one certificate, which each Add method replaces.
@@ -4268,7 +4268,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.ApplySettings(first, second, third);
+        sender.CreateReceipt(first, second, third);
       }
       catch (PgpException ex)
       {
