@@ -41,53 +41,53 @@ namespace Ixvazo
                 // The defaults below run in this order inside one try block. If any call throws a
                 // PgpException, the calls after it are skipped and the exception is swallowed, so
                 // construction itself never fails with a PgpException.
-                this.receiver.SetCipherName("");
-                this.receiver.SetAllowOverwrite(false);
-                this.receiver.SetSignerName("");
-                this.receiver.SetRecipient("");
-                this.receiver.SetTitle("");
-                this.receiver.SetOwnerTag("");
+                this.receiver.SetServiceHeaderNote("");
+                this.receiver.SetServiceHeaderFlag(false);
+                this.receiver.SetServiceHeaderRemark("");
+                this.receiver.SetServiceHeaderDetail("");
+                this.receiver.SetServiceHeaderTag("");
+                this.receiver.SetDeliveryHeaderSource("");
                 // ParseInt is the same call SetContext makes, so the context starts as "3DES" and
                 // GetContext reads it back.
                 this.receiver.ParseInt("3DES");
-                this.receiver.SetTempFolder("");
-                this.receiver.SetLogFile("");
+                this.receiver.SetServiceHeaderTitle("");
+                this.receiver.SetServiceHeaderType("");
                 // 0 is the "TEST" environment in GetEnvironmentName, so a new wrapper starts in
                 // test mode.
-                this.receiver.SetEnvironment(0);
-                this.receiver.SetCertificatePath("");
-                this.receiver.SetPrivateKeyPath("");
-                this.receiver.SetPublicKeyPath("");
-                this.receiver.SetTrustStorePath("");
-                this.receiver.SetPassword("");
-                this.receiver.SetUserName("");
-                this.receiver.SetHostName("");
-                this.receiver.SetServerAddress("");
-                this.receiver.SetProxyAddress("");
-                this.receiver.SetProxyUser("");
-                this.receiver.SetProxyPassword("");
-                this.receiver.SetVerbose(false);
-                this.receiver.SetLocale("");
-                this.receiver.SetDateFormat("");
-                this.receiver.SetTimeFormat("");
-                this.receiver.SetNumberFormat("");
-                this.receiver.SetCurrencyFormat("");
+                this.receiver.SetServiceHeaderLevel(0);
+                this.receiver.SetDeliveryHeaderId("");
+                this.receiver.SetServiceHeaderName("");
+                this.receiver.SetDeliveryHeaderAddress("");
+                this.receiver.SetServiceHeaderVersion("");
+                this.receiver.SetDeliveryHeaderDescription("");
+                this.receiver.SetSenderName("");
+                this.receiver.SetServiceHeaderValue("");
+                this.receiver.SetServiceHeaderLabel("");
+                this.receiver.SetServiceHeaderRegion("");
+                this.receiver.SetServiceHeaderFormat("");
+                this.receiver.SetServiceHeaderPath("");
+                this.receiver.SetServiceAttached(false);
+                this.receiver.SetServiceHeaderFileName("");
+                this.receiver.SetServiceHeaderSubject("");
+                this.receiver.SetServiceHeaderLink("");
+                this.receiver.SetServiceHeaderSender("");
+                this.receiver.SetServiceHeaderReceiver("");
                 this.receiver.SetEncoding("");
-                this.receiver.SetCharset("");
-                this.receiver.SetSaveEnabled(false);
+                this.receiver.SetPreambleSource("");
+                this.receiver.SetServiceHeaderActive(false);
                 // The request body starts as an empty array rather than null.
                 this.receiver.SetRequestBody(new byte[] { });
                 this.receiver.SetHeaderText("");
-                this.receiver.SetLogEnabled(false);
-                this.receiver.SetUserAgent("");
-                this.receiver.SetReferer("");
-                this.receiver.SetAccept("");
-                this.receiver.SetChunked(false);
-                this.receiver.SetBoundary("");
-                this.receiver.SetDefaultFolder("");
+                this.receiver.SetDeliveryHeaderSigned(false);
+                this.receiver.SetPayloadName("");
+                this.receiver.SetServiceHeaderFile("");
+                this.receiver.SetServiceHeaderInfo("");
+                this.receiver.SetServiceHeaderEnabled(false);
+                this.receiver.SetServiceHeaderKey("");
+                this.receiver.SetPreambleType("");
                 this.receiver.PassThrough("");
-                this.receiver.SetTempPath("");
-                this.receiver.SetHomeFolder("");
+                this.receiver.SetServiceHeaderCategory("");
+                this.receiver.SetServiceHeaderGroup("");
             } catch (PgpException) { }
         }
 
@@ -116,7 +116,7 @@ namespace Ixvazo
 
         public void SetCipherName(string value) {
             try {
-                this.receiver.SetCipherName(value);
+                this.receiver.SetServiceHeaderNote(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -128,7 +128,7 @@ namespace Ixvazo
 
         public void SetAllowOverwrite(bool value) {
             try {
-                this.receiver.SetAllowOverwrite(value);
+                this.receiver.SetServiceHeaderFlag(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -140,7 +140,7 @@ namespace Ixvazo
 
         public void SetSignerName(string value) {
             try {
-                this.receiver.SetSignerName(value);
+                this.receiver.SetServiceHeaderRemark(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -152,7 +152,7 @@ namespace Ixvazo
 
         public void SetRecipient(string value) {
             try {
-                this.receiver.SetRecipient(value);
+                this.receiver.SetServiceHeaderDetail(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -335,7 +335,7 @@ namespace Ixvazo
 
         public void SetTitle(string value) {
             try {
-                this.receiver.SetTitle(value);
+                this.receiver.SetServiceHeaderTag(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -830,7 +830,7 @@ namespace Ixvazo
         public void SetOwnerTag(string value)
         {
             try {
-                this.receiver.SetOwnerTag(value);
+                this.receiver.SetDeliveryHeaderSource(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -879,7 +879,7 @@ namespace Ixvazo
         public void SetMode(int value)
         {
             try {
-                this.receiver.SetMode(value);
+                this.receiver.SetEncryptionType(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -920,7 +920,7 @@ namespace Ixvazo
         public void SetTempFolder(string value)
         {
             try {
-                this.receiver.SetTempFolder(value);
+                this.receiver.SetServiceHeaderTitle(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -933,7 +933,7 @@ namespace Ixvazo
         public void SetLogFile(string value)
         {
             try {
-                this.receiver.SetLogFile(value);
+                this.receiver.SetServiceHeaderType(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -965,7 +965,7 @@ namespace Ixvazo
         public void SetEnvironment(int value)
         {
             try {
-                this.receiver.SetEnvironment(value);
+                this.receiver.SetServiceHeaderLevel(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1003,7 +1003,7 @@ namespace Ixvazo
         public void SetCertificatePath(string value)
         {
             try {
-                this.receiver.SetCertificatePath(value);
+                this.receiver.SetDeliveryHeaderId(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1016,7 +1016,7 @@ namespace Ixvazo
         public void SetPrivateKeyPath(string value)
         {
             try {
-                this.receiver.SetPrivateKeyPath(value);
+                this.receiver.SetServiceHeaderName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1029,7 +1029,7 @@ namespace Ixvazo
         public void SetPublicKeyPath(string value)
         {
             try {
-                this.receiver.SetPublicKeyPath(value);
+                this.receiver.SetDeliveryHeaderAddress(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1042,7 +1042,7 @@ namespace Ixvazo
         public void SetTrustStorePath(string value)
         {
             try {
-                this.receiver.SetTrustStorePath(value);
+                this.receiver.SetServiceHeaderVersion(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1055,7 +1055,7 @@ namespace Ixvazo
         public void SetPassword(string value)
         {
             try {
-                this.receiver.SetPassword(value);
+                this.receiver.SetDeliveryHeaderDescription(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1068,7 +1068,7 @@ namespace Ixvazo
         public void SetUserName(string value)
         {
             try {
-                this.receiver.SetUserName(value);
+                this.receiver.SetSenderName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1081,7 +1081,7 @@ namespace Ixvazo
         public void SetHostName(string value)
         {
             try {
-                this.receiver.SetHostName(value);
+                this.receiver.SetServiceHeaderValue(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1094,7 +1094,7 @@ namespace Ixvazo
         public void SetServerAddress(string value)
         {
             try {
-                this.receiver.SetServerAddress(value);
+                this.receiver.SetServiceHeaderLabel(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1107,7 +1107,7 @@ namespace Ixvazo
         public void SetProxyAddress(string value)
         {
             try {
-                this.receiver.SetProxyAddress(value);
+                this.receiver.SetServiceHeaderRegion(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1120,7 +1120,7 @@ namespace Ixvazo
         public void SetProxyUser(string value)
         {
             try {
-                this.receiver.SetProxyUser(value);
+                this.receiver.SetServiceHeaderFormat(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1133,7 +1133,7 @@ namespace Ixvazo
         public void SetProxyPassword(string value)
         {
             try {
-                this.receiver.SetProxyPassword(value);
+                this.receiver.SetServiceHeaderPath(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1146,7 +1146,7 @@ namespace Ixvazo
         public void SetVerbose(bool value)
         {
             try {
-                this.receiver.SetVerbose(value);
+                this.receiver.SetServiceAttached(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1159,7 +1159,7 @@ namespace Ixvazo
         public void SetLocale(string value)
         {
             try {
-                this.receiver.SetLocale(value);
+                this.receiver.SetServiceHeaderFileName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1172,7 +1172,7 @@ namespace Ixvazo
         public void SetDateFormat(string value)
         {
             try {
-                this.receiver.SetDateFormat(value);
+                this.receiver.SetServiceHeaderSubject(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1185,7 +1185,7 @@ namespace Ixvazo
         public void SetTimeFormat(string value)
         {
             try {
-                this.receiver.SetTimeFormat(value);
+                this.receiver.SetServiceHeaderLink(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1198,7 +1198,7 @@ namespace Ixvazo
         public void SetNumberFormat(string value)
         {
             try {
-                this.receiver.SetNumberFormat(value);
+                this.receiver.SetServiceHeaderSender(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1211,7 +1211,7 @@ namespace Ixvazo
         public void SetCurrencyFormat(string value)
         {
             try {
-                this.receiver.SetCurrencyFormat(value);
+                this.receiver.SetServiceHeaderReceiver(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1237,7 +1237,7 @@ namespace Ixvazo
         public void SetCharset(string value)
         {
             try {
-                this.receiver.SetCharset(value);
+                this.receiver.SetPreambleSource(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1770,7 +1770,7 @@ namespace Ixvazo
         public void SetSaveEnabled(bool value)
         {
             try {
-                this.receiver.SetSaveEnabled(value);
+                this.receiver.SetServiceHeaderActive(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1933,7 +1933,7 @@ namespace Ixvazo
         public void SetLogEnabled(bool value)
         {
             try {
-                this.receiver.SetLogEnabled(value);
+                this.receiver.SetDeliveryHeaderSigned(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1946,7 +1946,7 @@ namespace Ixvazo
         public void SetUserAgent(string value)
         {
             try {
-                this.receiver.SetUserAgent(value);
+                this.receiver.SetPayloadName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1959,7 +1959,7 @@ namespace Ixvazo
         public void SetReferer(string value)
         {
             try {
-                this.receiver.SetReferer(value);
+                this.receiver.SetServiceHeaderFile(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1972,7 +1972,7 @@ namespace Ixvazo
         public void SetAccept(string value)
         {
             try {
-                this.receiver.SetAccept(value);
+                this.receiver.SetServiceHeaderInfo(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1985,7 +1985,7 @@ namespace Ixvazo
         public void SetChunked(bool value)
         {
             try {
-                this.receiver.SetChunked(value);
+                this.receiver.SetServiceHeaderEnabled(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1998,7 +1998,7 @@ namespace Ixvazo
         public void SetBoundary(string value)
         {
             try {
-                this.receiver.SetBoundary(value);
+                this.receiver.SetServiceHeaderKey(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2475,7 +2475,7 @@ namespace Ixvazo
         public void SetDefaultFolder(string value)
         {
             try {
-                this.receiver.SetDefaultFolder(value);
+                this.receiver.SetPreambleType(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2504,7 +2504,7 @@ namespace Ixvazo
         public void SetTempPath(string value)
         {
             try {
-                this.receiver.SetTempPath(value);
+                this.receiver.SetServiceHeaderCategory(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2517,7 +2517,7 @@ namespace Ixvazo
         public void SetHomeFolder(string value)
         {
             try {
-                this.receiver.SetHomeFolder(value);
+                this.receiver.SetServiceHeaderGroup(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2598,7 +2598,7 @@ namespace Ixvazo
         /// </summary>
         public virtual void WriteStatus(int code, string message) {
             if (listener != null) {
-                this.listener.OnStatus(code, message);
+                this.listener.ReportDetail(code, message);
             }
         }
     }
