@@ -43,46 +43,46 @@ namespace Ixvazo
 			try
 			{
 				sender = new RnifHttpSender(this, owner == null ? this : owner);
-				sender.SetPerformTime("");
-				sender.SetAcknowledgeReceiptTime(false);
-				sender.SetBusinessCode("");
-				sender.SetFromRole("");
-				sender.SetAcknowledgeAcceptanceTime("");
+				sender.SetServiceHeaderNote("");
+				sender.SetServiceHeaderFlag(false);
+				sender.SetServiceHeaderRemark("");
+				sender.SetServiceHeaderDetail("");
+				sender.SetServiceHeaderTag("");
 				sender.PassThrough("");
 				// ParseIntLenient is the same call SetEncryptionAlgorithm uses, so this sets the
 				// default encryption algorithm.
 				sender.ParseIntLenient("3DES");
-				sender.SetMessageGuideline("");
-				sender.SetValidationCode("");
-				sender.SetRetryLimit(0);
-				sender.SetSignatureMethod("");
-				sender.SetActionCode("");
-				sender.SetDocumentVersion("");
-				sender.SetPropertyCode("");
-				sender.SetTrackingId("");
-				sender.SetNotificationUrl("");
-				sender.SetSenderTimestamp("");
-				sender.SetReceiverTimestamp("");
-				sender.SetAttachmentCount("");
-				sender.SetMimeBoundary("");
-				sender.SetHttpContentType("");
-				sender.SetTimeStampRequired(false);
-				sender.SetHttpUserAgent("");
-				sender.SetTransactionType("");
-				sender.SetPartnerName("");
-				sender.SetTransactionUrl("");
-				sender.SetHeaderDigest("");
-				sender.SetCorrelationId("");
+				sender.SetServiceHeaderTitle("");
+				sender.SetServiceHeaderType("");
+				sender.SetServiceHeaderLevel(0);
+				sender.SetDeliveryHeaderId("");
+				sender.SetServiceHeaderName("");
+				sender.SetDeliveryHeaderAddress("");
+				sender.SetServiceHeaderVersion("");
+				sender.SetDeliveryHeaderDescription("");
+				sender.SetSenderName("");
+				sender.SetServiceHeaderValue("");
+				sender.SetServiceHeaderLabel("");
+				sender.SetServiceHeaderRegion("");
+				sender.SetServiceHeaderFormat("");
+				sender.SetServiceHeaderPath("");
+				sender.SetServiceAttached(false);
+				sender.SetServiceHeaderFileName("");
+				sender.SetServiceHeaderSubject("");
+				sender.SetServiceHeaderLink("");
+				sender.SetServiceHeaderSender("");
+				sender.SetServiceHeaderReceiver("");
+				sender.SetServiceHeaderStamp("");
 				// ParseLong is the same call SetRecordFile uses, so the record file starts out
 				// empty.
 				sender.ParseLong("");
-				sender.SetSigned(false);
-				sender.SetEncryptionRequired(false);
-				sender.SetAddress("");
-				sender.SetConversationId("");
-				sender.SetAcknowledgmentUrl("");
-				sender.SetAcknowledgmentRequired(false);
-				sender.SetServiceCode("");
+				sender.SetServiceHeaderActive(false);
+				sender.SetDeliveryHeaderSigned(false);
+				sender.SetPayloadName("");
+				sender.SetServiceHeaderFile("");
+				sender.SetServiceHeaderInfo("");
+				sender.SetServiceHeaderEnabled(false);
+				sender.SetServiceHeaderKey("");
 				// GetLength is the same call SetHashAlgorithm uses, so this sets the default hash
 				// algorithm rather than reading anything.
 				sender.GetLength("sha-256");
@@ -92,8 +92,8 @@ namespace Ixvazo
 				sender.SetProcessInstanceId("");
 				// The default timeout is 60 seconds.
 				sender.SetTimeoutSeconds(60);
-				sender.SetDigestValue("");
-				sender.SetSchemaLocation("");
+				sender.SetServiceHeaderCategory("");
+				sender.SetServiceHeaderGroup("");
 				sender.SetUrl("");
 			}
 			catch (PgpException)
@@ -136,7 +136,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetPerformTime(value);
+				sender.SetServiceHeaderNote(value);
 			}
 			catch (PgpException ex)
 			{
@@ -156,7 +156,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAcknowledgeReceiptTime(value);
+				sender.SetServiceHeaderFlag(value);
 			}
 			catch (PgpException ex)
 			{
@@ -176,7 +176,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetBusinessCode(value);
+				sender.SetServiceHeaderRemark(value);
 			}
 			catch (PgpException ex)
 			{
@@ -199,7 +199,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetFromRole(value);
+				sender.SetServiceHeaderDetail(value);
 			}
 			catch (PgpException ex)
 			{
@@ -445,7 +445,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAcknowledgeAcceptanceTime(value);
+				sender.SetServiceHeaderTag(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1472,7 +1472,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetMessageGuideline(value);
+				sender.SetServiceHeaderTitle(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1489,7 +1489,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetValidationCode(value);
+				sender.SetServiceHeaderType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1531,7 +1531,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetRetryLimit(value);
+				sender.SetServiceHeaderLevel(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1591,7 +1591,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetSignatureMethod(value);
+				sender.SetDeliveryHeaderId(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1608,7 +1608,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetActionCode(value);
+				sender.SetServiceHeaderName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1625,7 +1625,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetDocumentVersion(value);
+				sender.SetDeliveryHeaderAddress(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1642,7 +1642,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetPropertyCode(value);
+				sender.SetServiceHeaderVersion(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1659,7 +1659,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetTrackingId(value);
+				sender.SetDeliveryHeaderDescription(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1676,7 +1676,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetNotificationUrl(value);
+				sender.SetSenderName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1693,7 +1693,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetSenderTimestamp(value);
+				sender.SetServiceHeaderValue(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1710,7 +1710,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetReceiverTimestamp(value);
+				sender.SetServiceHeaderLabel(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1727,7 +1727,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAttachmentCount(value);
+				sender.SetServiceHeaderRegion(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1744,7 +1744,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetMimeBoundary(value);
+				sender.SetServiceHeaderFormat(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1761,7 +1761,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetHttpContentType(value);
+				sender.SetServiceHeaderPath(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1778,7 +1778,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetTimeStampRequired(value);
+				sender.SetServiceAttached(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1795,7 +1795,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetHttpUserAgent(value);
+				sender.SetServiceHeaderFileName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1812,7 +1812,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetTransactionType(value);
+				sender.SetServiceHeaderSubject(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1829,7 +1829,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetPartnerName(value);
+				sender.SetServiceHeaderLink(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1846,7 +1846,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetTransactionUrl(value);
+				sender.SetServiceHeaderSender(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1863,7 +1863,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetHeaderDigest(value);
+				sender.SetServiceHeaderReceiver(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1880,7 +1880,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetCorrelationId(value);
+				sender.SetServiceHeaderStamp(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3436,7 +3436,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetSigned(value);
+				sender.SetServiceHeaderActive(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3548,7 +3548,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetLegacyPlatformSecurity(value);
+				sender.SetRnifVersion(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3595,7 +3595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetEncryptionRequired(value);
+				sender.SetDeliveryHeaderSigned(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3612,7 +3612,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAddress(value);
+				sender.SetPayloadName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3629,7 +3629,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetConversationId(value);
+				sender.SetServiceHeaderFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3646,7 +3646,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAcknowledgmentUrl(value);
+				sender.SetServiceHeaderInfo(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3663,7 +3663,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetAcknowledgmentRequired(value);
+				sender.SetServiceHeaderEnabled(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3680,7 +3680,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetServiceCode(value);
+				sender.SetServiceHeaderKey(value);
 			}
 			catch (PgpException ex)
 			{
@@ -5902,7 +5902,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetDigestValue(value);
+				sender.SetServiceHeaderCategory(value);
 			}
 			catch (PgpException ex)
 			{
@@ -5919,7 +5919,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sender.SetSchemaLocation(value);
+				sender.SetServiceHeaderGroup(value);
 			}
 			catch (PgpException ex)
 			{
