@@ -65,11 +65,11 @@ namespace Ixvazo {
 				receiver = new AS2Receiver(this, syncRoot == null ? (object)this : syncRoot);
 				// These calls give the settings an empty or false starting value through the same
 				// setters the public members use.
-				receiver.DD("");
-				receiver.m("");
-				receiver.DO("");
-				receiver.Dv("");
-				receiver.DR(false);
+				receiver.SetIncomingDirectory("");
+				receiver.SetLogDirectory("");
+				receiver.SetRequestHeaderText("");
+				receiver.SetRestartDirectory("");
+				receiver.SetUsePss(false);
 			}
 			catch (PgpException) {
 			}
@@ -1198,7 +1198,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearArchive() {
 			try {
-				receiver.DU((FirewallSettings) null);
+				receiver.SetFirewall((FirewallSettings) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1210,7 +1210,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateArchive() {
 			try {
-				receiver.DU(new FirewallSettings());
+				receiver.SetFirewall(new FirewallSettings());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1218,12 +1218,12 @@ namespace Ixvazo {
 		}
 
 		public bool ProxyEnabled() {
-			return receiver.HI().IsAutoDetect();
+			return receiver.GetFirewall().IsAutoDetect();
 		}
 
 		public void SetProxyEnabled(bool value) {
 			try {
-				receiver.HI().SetAutoDetect(value);
+				receiver.GetFirewall().SetAutoDetect(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1231,7 +1231,7 @@ namespace Ixvazo {
 		}
 
 		public int ProxyKindCode() {
-			return receiver.HI().GetFirewallType();
+			return receiver.GetFirewall().GetFirewallType();
 		}
 
 		/// <summary>
@@ -1274,7 +1274,7 @@ namespace Ixvazo {
 
 		public void SetProxyKindCode(int kind) {
 			try {
-				receiver.HI().SetFirewallType(kind);
+				receiver.GetFirewall().SetFirewallType(kind);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1327,12 +1327,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyHost() {
-			return receiver.HI().GetHost();
+			return receiver.GetFirewall().GetHost();
 		}
 
 		public void SetProxyHost(String value) {
 			try {
-				receiver.HI().SetHost(value);
+				receiver.GetFirewall().SetHost(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1340,12 +1340,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyUser() {
-			return receiver.HI().GetPassword();
+			return receiver.GetFirewall().GetPassword();
 		}
 
 		public void SetProxyUser(String value) {
 			try {
-				receiver.HI().SetPassword(value);
+				receiver.GetFirewall().SetPassword(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1353,12 +1353,12 @@ namespace Ixvazo {
 		}
 
 		public int ProxyPort() {
-			return receiver.HI().GetPort();
+			return receiver.GetFirewall().GetPort();
 		}
 
 		public void SetProxyPort(int value) {
 			try {
-				receiver.HI().SetPort(value);
+				receiver.GetFirewall().SetPort(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1366,12 +1366,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyPassword() {
-			return receiver.HI().GetUser();
+			return receiver.GetFirewall().GetUser();
 		}
 
 		public void SetProxyPassword(String value) {
 			try {
-				receiver.HI().SetUser(value);
+				receiver.GetFirewall().SetUser(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1379,12 +1379,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultText() {
-			return receiver.wB();
+			return receiver.GetIncomingDirectory();
 		}
 
 		public void SetDefaultText(String value) {
 			try {
-				receiver.DD(value);
+				receiver.SetIncomingDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1405,12 +1405,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultTitle() {
-			return receiver.wp();
+			return receiver.GetLogDirectory();
 		}
 
 		public void SetDefaultTitle(String value) {
 			try {
-				receiver.m(value);
+				receiver.SetLogDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1418,7 +1418,7 @@ namespace Ixvazo {
 		}
 
 		public String DefaultSecret() {
-			return receiver.wu();
+			return receiver.GetLogPath();
 		}
 
 		/// <summary>
@@ -1426,7 +1426,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearDefaultSecret() {
 			try {
-				receiver.DK((DispositionReceipt) null);
+				receiver.SetReceipt((DispositionReceipt) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1435,7 +1435,7 @@ namespace Ixvazo {
 
 		public void CreateDefaultSecret() {
 			try {
-				receiver.DK(new DispositionReceipt());
+				receiver.SetReceipt(new DispositionReceipt());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1447,7 +1447,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateDefaultSecretPair(String text, byte[] data) {
 			try {
-				receiver.DK(new DispositionReceipt(text, (byte[])((data == null) ? null : data.Clone())));
+				receiver.SetReceipt(new DispositionReceipt(text, (byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1459,12 +1459,12 @@ namespace Ixvazo {
 		/// data.
 		/// </summary>
 		public byte[] DefaultBytes() {
-			return receiver.wO().GetData();
+			return receiver.GetReceipt().GetData();
 		}
 
 		public void SetDefaultBytes(byte[] data) {
 			try {
-				receiver.wO().SetData((byte[])((data == null) ? null : data.Clone()));
+				receiver.GetReceipt().SetData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1473,7 +1473,7 @@ namespace Ixvazo {
 
 		public void SetDefaultBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.wO().SetData(StringHelper.a(data, offset, length));
+				receiver.GetReceipt().SetData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1482,7 +1482,7 @@ namespace Ixvazo {
 
 		public void SetDefaultSecretText(String value) {
 			try {
-				receiver.wO().SetData(StringHelper.wR(value));
+				receiver.GetReceipt().SetData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1490,20 +1490,20 @@ namespace Ixvazo {
 		}
 
 		public int DefaultFlags() {
-			return receiver.wO().GetHeaderCount();
+			return receiver.GetReceipt().GetHeaderCount();
 		}
 
 		public String DefaultName() {
-			return receiver.wO().GetCurrentHeaderName();
+			return receiver.GetReceipt().GetCurrentHeaderName();
 		}
 
 		public int DefaultMode() {
-			return receiver.wO().GetHeaderIndex();
+			return receiver.GetReceipt().GetHeaderIndex();
 		}
 
 		public void SetDefaultMode(int value) {
 			try {
-				receiver.wO().SetHeaderIndex(value);
+				receiver.GetReceipt().SetHeaderIndex(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1511,12 +1511,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultPath() {
-			return receiver.wO().GetContent();
+			return receiver.GetReceipt().GetContent();
 		}
 
 		public void SetDefaultPath(String value) {
 			try {
-				receiver.wO().SetContent(value);
+				receiver.GetReceipt().SetContent(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1524,39 +1524,39 @@ namespace Ixvazo {
 		}
 
 		public String DefaultExtra() {
-			return receiver.wO().GetCurrentHeaderValue();
+			return receiver.GetReceipt().GetCurrentHeaderValue();
 		}
 
 		public String DefaultPrefix() {
-			return receiver.wO().GetDispositionNotification();
+			return receiver.GetReceipt().GetDispositionNotification();
 		}
 
 		public String DefaultSuffix() {
-			return receiver.wO().GetTextPart();
+			return receiver.GetReceipt().GetTextPart();
 		}
 
 		public String DefaultEncoding() {
-			return receiver.wO().GetReceivedMic();
+			return receiver.GetReceipt().GetReceivedMic();
 		}
 
 		public String DefaultVersion() {
-			return receiver.wO().GetProtocolName();
+			return receiver.GetReceipt().GetProtocolName();
 		}
 
 		public String DefaultLabel() {
-			return receiver.wJ();
+			return receiver.GetDispositionNotificationTo();
 		}
 
 		public String DefaultComment() {
-			return receiver.wm();
+			return receiver.GetMessageId();
 		}
 
 		public String DefaultSource() {
-			return receiver.wC();
+			return receiver.GetReceiptDeliveryOption();
 		}
 
 		public byte[] DefaultRaw() {
-			return receiver.wq();
+			return receiver.GetRequestBytes();
 		}
 
 		/// <summary>
@@ -1565,7 +1565,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRaw(byte[] data) {
 			try {
-				receiver.DF(data);
+				receiver.SetRequestBytes(data);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1574,7 +1574,7 @@ namespace Ixvazo {
 
 		public void SetDefaultRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.DF(StringHelper.a(data, offset, length));
+				receiver.SetRequestBytes(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1587,7 +1587,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRawText(String value) {
 			try {
-				receiver.DF(TextEncoder.w(value, receiver.GetEncodingName()));
+				receiver.SetRequestBytes(TextEncoder.w(value, receiver.GetEncodingName()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1598,15 +1598,15 @@ namespace Ixvazo {
 		/// Index errors from the list are not converted to CryptoException.
 		/// </summary>
 		public void RemoveDefaultEntry(int index) {
-			receiver.wa().RemoveAt(index);
+			receiver.GetRequestHeaders().RemoveAt(index);
 		}
 
 		public void ClearDefaultEntries() {
-			receiver.wa().Clear();
+			receiver.GetRequestHeaders().Clear();
 		}
 
 		public void AddDefaultEntry() {
-			receiver.wa().Add((object)new TextAccumulator());
+			receiver.GetRequestHeaders().Add((object)new TextAccumulator());
 		}
 
 		/// <summary>
@@ -1614,20 +1614,20 @@ namespace Ixvazo {
 		/// instead.
 		/// </summary>
 		public void AddDefaultEntryPair(String prefix, String content) {
-			receiver.wa().Add((object)new TextAccumulator(prefix, content));
+			receiver.GetRequestHeaders().Add((object)new TextAccumulator(prefix, content));
 		}
 
 		public int DefaultEntryCount() {
-			return receiver.wa().Count;
+			return receiver.GetRequestHeaders().Count;
 		}
 
 		public String GetDefaultEntryName(int index) {
-			return ((TextAccumulator)receiver.wa()[index]).GetPrefix();
+			return ((TextAccumulator)receiver.GetRequestHeaders()[index]).GetPrefix();
 		}
 
 		public void SetDefaultEntryName(int index, String value) {
 			try {
-				((TextAccumulator)receiver.wa()[index]).SetPrefix(value);
+				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetPrefix(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1635,12 +1635,12 @@ namespace Ixvazo {
 		}
 
 		public String GetDefaultEntryValue(int index) {
-			return ((TextAccumulator)receiver.wa()[index]).GetContent();
+			return ((TextAccumulator)receiver.GetRequestHeaders()[index]).GetContent();
 		}
 
 		public void SetDefaultEntryValue(int index, String value) {
 			try {
-				((TextAccumulator)receiver.wa()[index]).SetContent(value);
+				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetContent(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1648,12 +1648,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultKeyText() {
-			return receiver.wR();
+			return receiver.GetRequestHeaderText();
 		}
 
 		public void SetDefaultKeyText(String value) {
 			try {
-				receiver.DO(value);
+				receiver.SetRequestHeaderText(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1661,12 +1661,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultKeyTitle() {
-			return receiver.HC();
+			return receiver.GetRestartDirectory();
 		}
 
 		public void SetDefaultKeyTitle(String value) {
 			try {
-				receiver.Dv(value);
+				receiver.SetRestartDirectory(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -2238,7 +2238,7 @@ namespace Ixvazo {
 		}
 
 		public int SecondaryMode() {
-			return receiver.Hw();
+			return receiver.GetProcessingErrorFlags();
 		}
 
 		/// <summary>
@@ -3934,12 +3934,12 @@ namespace Ixvazo {
 		}
 
 		public bool IsHandleOpen() {
-			return receiver.HF();
+			return receiver.GetUsePss();
 		}
 
 		public void SetHandleOpen(bool value) {
 			try {
-				receiver.DR(value);
+				receiver.SetUsePss(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -3957,7 +3957,7 @@ namespace Ixvazo {
 
 		public String LookupCertificate(String name) {
 			try {
-				return receiver.w(name);
+				return receiver.ApplyConfig(name);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -3966,7 +3966,7 @@ namespace Ixvazo {
 
 		public void CopyCertificate(String source, String target, String options) {
 			try {
-				receiver.w(source, target, options);
+				receiver.CreateReceipt(source, target, options);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4023,7 +4023,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ExportHandle(String name, byte[] data, String type) {
 			try {
-				receiver.r(name, data, type);
+				receiver.SendAsyncMdn(name, data, type);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4045,7 +4045,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void LoadHandleStream(Stream stream) {
 			try {
-				receiver.Dp((ByteStream2)stream);
+				receiver.SetRequestStream((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -4054,7 +4054,7 @@ namespace Ixvazo {
 
 		public void LoadHandleText(String text) {
 			try {
-				receiver.DZ(text);
+				receiver.LoadProfile(text);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
