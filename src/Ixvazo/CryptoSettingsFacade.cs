@@ -56,30 +56,30 @@ namespace Ixvazo {
                 this.session = new As4ClientSession(this, syncRoot == null ? ((object) (this)) : syncRoot);
                 // The default values follow. Their order matches the session setters one by one,
                 // and each later call runs only if every earlier one did not throw.
-                this.session.SetPrivateKeyPath("");
-                this.session.SetFilePath("");
-                this.session.SetCompressionKind(0);
-                this.session.SetLocalName("");
+                this.session.SetAgreementRef("");
+                this.session.SetAsyncReceiptInfoDir("");
+                this.session.SetCompressionType(0);
+                this.session.SetConversationId("");
                 // The string defaults here are passed to the session as written. Callers change
                 // them through the matching setters, and the facade applies no validation of its
                 // own.
                 this.session.SetEncryptionAlgorithm("AES128GCM");
                 this.session.SetTempDir("");
                 this.session.SetLogDirectory("");
-                this.session.SetCacheDirectory("");
-                this.session.SetCacheMode(0);
-                this.session.SetMode(0);
-                this.session.SetUdAddress("");
-                this.session.SetUsAddress("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
-                this.session.SetUiAddress("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
-                this.session.SetUjAddress("");
-                this.session.SetUgAddress("sha-256");
+                this.session.SetMpc("");
+                this.session.SetProfile(0);
+                this.session.SetPackageMessageType(0);
+                this.session.SetRefToMessageId("");
+                this.session.SetService("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
+                this.session.SetAction("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
+                this.session.SetServiceType("");
+                this.session.SetSignatureHashAlgorithm("sha-256");
                 // 60 is handed to SetTimeoutSeconds. GetDigestKind and SetDigestKind read and
                 // write the same session value.
                 this.session.SetTimeoutSeconds(60);
-                this.session.SetDigestKindName("");
-                this.session.SetSignatureKind(0);
-                this.session.SetSignatureSource("");
+                this.session.SetPassword("");
+                this.session.SetPasswordType(0);
+                this.session.SetUser("");
                 this.session.SetUrl("");
             }
             catch (PgpException) {}
@@ -117,7 +117,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPrivateKeyPath(System.String value) {
             try {
-                this.session.SetPrivateKeyPath(value);
+                this.session.SetAgreementRef(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -320,7 +320,7 @@ namespace Ixvazo {
         
         public void SetFilePath(System.String value) {
             try {
-                this.session.SetFilePath(value);
+                this.session.SetAsyncReceiptInfoDir(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -938,7 +938,7 @@ namespace Ixvazo {
         
         public void SetCompressionKind(int value) {
             try {
-                this.session.SetCompressionKind(value);
+                this.session.SetCompressionType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -980,7 +980,7 @@ namespace Ixvazo {
         
         public void SetLocalName(System.String value) {
             try {
-                this.session.SetLocalName(value);
+                this.session.SetConversationId(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -1720,7 +1720,7 @@ namespace Ixvazo {
         }
         
         public System.String GetLogTag() {
-            return this.session.GetLogTag();
+            return this.session.GetLogPath();
         }
         
         /// <summary>
@@ -1732,7 +1732,7 @@ namespace Ixvazo {
         
         public void SetLogFormat(System.String value) {
             try {
-                this.session.SetLogFormat(value);
+                this.session.SetMessageId(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -1820,7 +1820,7 @@ namespace Ixvazo {
         
         public void SetCacheDirectory(System.String value) {
             try {
-                this.session.SetCacheDirectory(value);
+                this.session.SetMpc(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -1849,7 +1849,7 @@ namespace Ixvazo {
         
         public void SetCacheKey(System.String value) {
             try {
-                this.session.SetCacheKey(value);
+                this.session.SetOriginalMessageId(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -1890,7 +1890,7 @@ namespace Ixvazo {
         
         public void SetCacheMode(int value) {
             try {
-                this.session.SetCacheMode(value);
+                this.session.SetProfile(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2205,7 +2205,7 @@ namespace Ixvazo {
         /// </summary>
         public void ClearCredentials() {
             try {
-                this.session.SetCredentials(null);
+                this.session.SetReceipt(null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2214,7 +2214,7 @@ namespace Ixvazo {
         
         public void SetEmptyCredentials() {
             try {
-                this.session.SetCredentials(new KeyValue2());
+                this.session.SetReceipt(new KeyValue2());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2226,7 +2226,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCredentials(System.String key, System.String value) {
             try {
-                this.session.SetCredentials(new KeyValue2(key, value));
+                this.session.SetReceipt(new KeyValue2(key, value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2280,7 +2280,7 @@ namespace Ixvazo {
         
         public void SetMode(int value) {
             try {
-                this.session.SetMode(value);
+                this.session.SetPackageMessageType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2636,7 +2636,7 @@ namespace Ixvazo {
         
         public void SetUdAddress(System.String value) {
             try {
-                this.session.SetUdAddress(value);
+                this.session.SetRefToMessageId(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2653,7 +2653,7 @@ namespace Ixvazo {
         
         public void SetUsAddress(System.String value) {
             try {
-                this.session.SetUsAddress(value);
+                this.session.SetService(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2670,7 +2670,7 @@ namespace Ixvazo {
         
         public void SetUiAddress(System.String value) {
             try {
-                this.session.SetUiAddress(value);
+                this.session.SetAction(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2686,7 +2686,7 @@ namespace Ixvazo {
         
         public void SetUjAddress(System.String value) {
             try {
-                this.session.SetUjAddress(value);
+                this.session.SetServiceType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2697,12 +2697,12 @@ namespace Ixvazo {
         /// The constructor sets this to "sha-256".
         /// </summary>
         public System.String GetUgAddress() {
-            return this.session.GetUgAddress();
+            return this.session.GetSignatureHashAlgorithm();
         }
         
         public void SetUgAddress(System.String value) {
             try {
-                this.session.SetUgAddress(value);
+                this.session.SetSignatureHashAlgorithm(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5198,12 +5198,12 @@ namespace Ixvazo {
         }
         
         public System.String GetDigestKindName() {
-            return this.session.GetDigestKindName();
+            return this.session.GetPassword();
         }
         
         public void SetDigestKindName(System.String value) {
             try {
-                this.session.SetDigestKindName(value);
+                this.session.SetPassword(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5214,7 +5214,7 @@ namespace Ixvazo {
         /// Only 0 (DIGEST) and 1 (TEXT) have names. The constructor sets 0.
         /// </summary>
         public int GetSignatureKind() {
-            return this.session.GetSignatureKind();
+            return this.session.GetPasswordType();
         }
         
         public System.String GetSignatureKindName() {
@@ -5238,7 +5238,7 @@ namespace Ixvazo {
         
         public void SetSignatureKind(int value) {
             try {
-                this.session.SetSignatureKind(value);
+                this.session.SetPasswordType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5268,12 +5268,12 @@ namespace Ixvazo {
         }
         
         public System.String GetSignatureSource() {
-            return this.session.GetSignatureSource();
+            return this.session.GetUser();
         }
         
         public void SetSignatureSource(System.String value) {
             try {
-                this.session.SetSignatureSource(value);
+                this.session.SetUser(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
