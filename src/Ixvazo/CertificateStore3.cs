@@ -1218,12 +1218,12 @@ namespace Ixvazo {
 		}
 
 		public bool ProxyEnabled() {
-			return receiver.HI().IsAutoDetect();
+			return receiver.GetFirewall().IsAutoDetect();
 		}
 
 		public void SetProxyEnabled(bool value) {
 			try {
-				receiver.HI().SetAutoDetect(value);
+				receiver.GetFirewall().SetAutoDetect(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1231,7 +1231,7 @@ namespace Ixvazo {
 		}
 
 		public int ProxyKindCode() {
-			return receiver.HI().GetFirewallType();
+			return receiver.GetFirewall().GetFirewallType();
 		}
 
 		/// <summary>
@@ -1274,7 +1274,7 @@ namespace Ixvazo {
 
 		public void SetProxyKindCode(int kind) {
 			try {
-				receiver.HI().SetFirewallType(kind);
+				receiver.GetFirewall().SetFirewallType(kind);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1327,12 +1327,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyHost() {
-			return receiver.HI().GetHost();
+			return receiver.GetFirewall().GetHost();
 		}
 
 		public void SetProxyHost(String value) {
 			try {
-				receiver.HI().SetHost(value);
+				receiver.GetFirewall().SetHost(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1340,12 +1340,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyUser() {
-			return receiver.HI().GetPassword();
+			return receiver.GetFirewall().GetPassword();
 		}
 
 		public void SetProxyUser(String value) {
 			try {
-				receiver.HI().SetPassword(value);
+				receiver.GetFirewall().SetPassword(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1353,12 +1353,12 @@ namespace Ixvazo {
 		}
 
 		public int ProxyPort() {
-			return receiver.HI().GetPort();
+			return receiver.GetFirewall().GetPort();
 		}
 
 		public void SetProxyPort(int value) {
 			try {
-				receiver.HI().SetPort(value);
+				receiver.GetFirewall().SetPort(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1366,12 +1366,12 @@ namespace Ixvazo {
 		}
 
 		public String ProxyPassword() {
-			return receiver.HI().GetUser();
+			return receiver.GetFirewall().GetUser();
 		}
 
 		public void SetProxyPassword(String value) {
 			try {
-				receiver.HI().SetUser(value);
+				receiver.GetFirewall().SetUser(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1459,12 +1459,12 @@ namespace Ixvazo {
 		/// data.
 		/// </summary>
 		public byte[] DefaultBytes() {
-			return receiver.wO().GetData();
+			return receiver.GetReceipt().GetData();
 		}
 
 		public void SetDefaultBytes(byte[] data) {
 			try {
-				receiver.wO().SetData((byte[])((data == null) ? null : data.Clone()));
+				receiver.GetReceipt().SetData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1473,7 +1473,7 @@ namespace Ixvazo {
 
 		public void SetDefaultBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.wO().SetData(StringHelper.a(data, offset, length));
+				receiver.GetReceipt().SetData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1482,7 +1482,7 @@ namespace Ixvazo {
 
 		public void SetDefaultSecretText(String value) {
 			try {
-				receiver.wO().SetData(StringHelper.wR(value));
+				receiver.GetReceipt().SetData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1490,20 +1490,20 @@ namespace Ixvazo {
 		}
 
 		public int DefaultFlags() {
-			return receiver.wO().GetHeaderCount();
+			return receiver.GetReceipt().GetHeaderCount();
 		}
 
 		public String DefaultName() {
-			return receiver.wO().GetCurrentHeaderName();
+			return receiver.GetReceipt().GetCurrentHeaderName();
 		}
 
 		public int DefaultMode() {
-			return receiver.wO().GetHeaderIndex();
+			return receiver.GetReceipt().GetHeaderIndex();
 		}
 
 		public void SetDefaultMode(int value) {
 			try {
-				receiver.wO().SetHeaderIndex(value);
+				receiver.GetReceipt().SetHeaderIndex(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1511,12 +1511,12 @@ namespace Ixvazo {
 		}
 
 		public String DefaultPath() {
-			return receiver.wO().GetContent();
+			return receiver.GetReceipt().GetContent();
 		}
 
 		public void SetDefaultPath(String value) {
 			try {
-				receiver.wO().SetContent(value);
+				receiver.GetReceipt().SetContent(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1524,23 +1524,23 @@ namespace Ixvazo {
 		}
 
 		public String DefaultExtra() {
-			return receiver.wO().GetCurrentHeaderValue();
+			return receiver.GetReceipt().GetCurrentHeaderValue();
 		}
 
 		public String DefaultPrefix() {
-			return receiver.wO().GetDispositionNotification();
+			return receiver.GetReceipt().GetDispositionNotification();
 		}
 
 		public String DefaultSuffix() {
-			return receiver.wO().GetTextPart();
+			return receiver.GetReceipt().GetTextPart();
 		}
 
 		public String DefaultEncoding() {
-			return receiver.wO().GetReceivedMic();
+			return receiver.GetReceipt().GetReceivedMic();
 		}
 
 		public String DefaultVersion() {
-			return receiver.wO().GetProtocolName();
+			return receiver.GetReceipt().GetProtocolName();
 		}
 
 		public String DefaultLabel() {
@@ -1598,15 +1598,15 @@ namespace Ixvazo {
 		/// Index errors from the list are not converted to CryptoException.
 		/// </summary>
 		public void RemoveDefaultEntry(int index) {
-			receiver.wa().RemoveAt(index);
+			receiver.GetRequestHeaders().RemoveAt(index);
 		}
 
 		public void ClearDefaultEntries() {
-			receiver.wa().Clear();
+			receiver.GetRequestHeaders().Clear();
 		}
 
 		public void AddDefaultEntry() {
-			receiver.wa().Add((object)new TextAccumulator());
+			receiver.GetRequestHeaders().Add((object)new TextAccumulator());
 		}
 
 		/// <summary>
@@ -1614,20 +1614,20 @@ namespace Ixvazo {
 		/// instead.
 		/// </summary>
 		public void AddDefaultEntryPair(String prefix, String content) {
-			receiver.wa().Add((object)new TextAccumulator(prefix, content));
+			receiver.GetRequestHeaders().Add((object)new TextAccumulator(prefix, content));
 		}
 
 		public int DefaultEntryCount() {
-			return receiver.wa().Count;
+			return receiver.GetRequestHeaders().Count;
 		}
 
 		public String GetDefaultEntryName(int index) {
-			return ((TextAccumulator)receiver.wa()[index]).GetPrefix();
+			return ((TextAccumulator)receiver.GetRequestHeaders()[index]).GetPrefix();
 		}
 
 		public void SetDefaultEntryName(int index, String value) {
 			try {
-				((TextAccumulator)receiver.wa()[index]).SetPrefix(value);
+				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetPrefix(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
@@ -1635,12 +1635,12 @@ namespace Ixvazo {
 		}
 
 		public String GetDefaultEntryValue(int index) {
-			return ((TextAccumulator)receiver.wa()[index]).GetContent();
+			return ((TextAccumulator)receiver.GetRequestHeaders()[index]).GetContent();
 		}
 
 		public void SetDefaultEntryValue(int index, String value) {
 			try {
-				((TextAccumulator)receiver.wa()[index]).SetContent(value);
+				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetContent(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException((PgpException) ex);
