@@ -2435,9 +2435,9 @@ namespace Ixvazo
 			
 			try
 			{
-				// Clears the primary certificate. GetPrimaryCertificate callers may then receive
+				// Clears the trusted certificate. GetTrustedCertificate callers may then receive
 				// null.
-				m_oEngine.SetPrimaryCertificate(null);
+				m_oEngine.SetTrustedCertificate(null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2446,7 +2446,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2());
+				m_oEngine.SetTrustedCertificate(new CertificateManager2());
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2455,7 +2455,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_sValue));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_sValue));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2464,7 +2464,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2((((System.Array)p_rgbData) != null) ? ((byte[])((System.Array)p_rgbData).Clone()) : null));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2((((System.Array)p_rgbData) != null) ? ((byte[])((System.Array)p_rgbData).Clone()) : null));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2473,7 +2473,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, p_sPassword));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, p_sPassword));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2482,7 +2482,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, p_sPassword, p_sDomain));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, p_sPassword, p_sDomain));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2491,7 +2491,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, (((System.Array)p_rgbPassword) != null) ? ((byte[])((System.Array)p_rgbPassword).Clone()) : null));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, p_sHost, p_sLogin, (((System.Array)p_rgbPassword) != null) ? ((byte[])((System.Array)p_rgbPassword).Clone()) : null));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2500,7 +2500,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, p_sPassword));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, p_sPassword));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2509,7 +2509,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, p_sPassword, p_sDomain));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, p_sPassword, p_sDomain));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2518,20 +2518,20 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetPrimaryCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, (((System.Array)p_rgbPassword) != null) ? ((byte[])((System.Array)p_rgbPassword).Clone()) : null));
+				m_oEngine.SetTrustedCertificate(new CertificateManager2(p_flags, (((System.Array)p_rgbHost) != null) ? ((byte[])((System.Array)p_rgbHost).Clone()) : null, p_sLogin, (((System.Array)p_rgbPassword) != null) ? ((byte[])((System.Array)p_rgbPassword).Clone()) : null));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignatureText()
 		{
-			// GetPrimaryCertificate returns the object behind every Signature getter and setter
+			// GetTrustedCertificate returns the object behind every Signature getter and setter
 			// from here to GetSignatureStoreFolder.
-			return m_oEngine.GetPrimaryCertificate().GetNotAfter();
+			return m_oEngine.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetSignatureBytes()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetPublicBytes();
+			return m_oEngine.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		public void SetSignatureBytesValue(byte[] p_rgbValue)
@@ -2539,7 +2539,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetTrustedCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2548,7 +2548,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetTrustedCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2557,18 +2557,18 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetTrustedCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignatureIndicator()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetNotBefore();
+			return m_oEngine.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetSignatureName()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetExtKeyUsage();
+			return m_oEngine.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetSignatureNameValue(string p_sValue)
@@ -2576,43 +2576,43 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetExtKeyUsage(p_sValue);
+				m_oEngine.GetTrustedCertificate().SetExtKeyUsage(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignaturePath()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetMd5Fingerprint();
+			return m_oEngine.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetSignatureContainer()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetCommonName();
+			return m_oEngine.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetSignatureType()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetPrivateKeyExport();
+			return m_oEngine.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsSignatureEncrypted()
 		{
-			return m_oEngine.GetPrimaryCertificate().HasPrivateKey();
+			return m_oEngine.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetSignatureProvider()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetPrivateKeyInfo();
+			return m_oEngine.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetSignatureStorePath()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetPrivateKeyExportXml();
+			return m_oEngine.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetSignatureStoreAlias()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetKeyAlgorithmName();
+			return m_oEngine.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetSignaturePath(string p_sValue)
@@ -2620,28 +2620,28 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetStorePasswordIfOpen(p_sValue);
+				m_oEngine.GetTrustedCertificate().SetStorePasswordIfOpen(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetSignatureBits()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetVersion();
+			return m_oEngine.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetSignatureLength()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSerialNumber();
+			return m_oEngine.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetSignatureEncoding()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSignature();
+			return m_oEngine.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetSignatureRaw()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetCertData();
+			return m_oEngine.GetTrustedCertificate().GetCertData();
 		}
 
 		public void SetSignatureRaw(byte[] p_rgbValue)
@@ -2649,7 +2649,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetTrustedCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2658,7 +2658,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetTrustedCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2667,13 +2667,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetTrustedCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignatureHost()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetStorePassword();
+			return m_oEngine.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetSignatureHost(string p_sValue)
@@ -2681,13 +2681,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetStorePassword(p_sValue);
+				m_oEngine.GetTrustedCertificate().SetStorePassword(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetSignatureKind()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetStoreType();
+			return m_oEngine.GetTrustedCertificate().GetStoreType();
 		}
 
 		public string GetSignatureKindName()
@@ -2781,7 +2781,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetStoreType(p_iValue);
+				m_oEngine.GetTrustedCertificate().SetStoreType(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2900,7 +2900,7 @@ namespace Ixvazo
 
 		public string GetSignatureLocalAddress()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSubjectNameText();
+			return m_oEngine.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetSignatureStorePath(string p_sValue)
@@ -2908,33 +2908,33 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyAlias(p_sValue);
+				m_oEngine.GetTrustedCertificate().SetKeyAlias(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignatureStoreName()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSubjectAltNames();
+			return m_oEngine.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetSignatureStoreUser()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSubjectKeyHash();
+			return m_oEngine.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetSignatureStoreDomain()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSubjectText();
+			return m_oEngine.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetSignatureStoreHost()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetIssuerHash();
+			return m_oEngine.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetSignatureStorePort()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetKeyUsageName();
+			return m_oEngine.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetSignatureStoreSecret(string p_sValue)
@@ -2942,13 +2942,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyUsageName(p_sValue);
+				m_oEngine.GetTrustedCertificate().SetKeyUsageName(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetSignatureStoreTimeout()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetKeyUsageFlags();
+			return m_oEngine.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetSignatureStoreTimeout(int p_iValue)
@@ -2956,13 +2956,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPrimaryCertificate().SetKeyUsageFlags(p_iValue);
+				m_oEngine.GetTrustedCertificate().SetKeyUsageFlags(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetSignatureStoreFolder()
 		{
-			return m_oEngine.GetPrimaryCertificate().GetSignatureAlgorithm();
+			return m_oEngine.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		public void ClearRecipient()
@@ -3516,13 +3516,13 @@ namespace Ixvazo
 
 		public string GetReplyBody()
 		{
-			// GetReplyCertificate returns the object that every Reply getter and setter uses.
-			return m_oEngine.GetReplyCertificate().GetNotAfter();
+			// GetPeerCertificate returns the object that every Reply getter and setter uses.
+			return m_oEngine.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetReplyBytes()
 		{
-			return m_oEngine.GetReplyCertificate().GetPublicBytes();
+			return m_oEngine.GetPeerCertificate().GetPublicBytes();
 		}
 
 		public void SetReplyBytes(byte[] p_rgbValue)
@@ -3530,7 +3530,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetPeerCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3539,7 +3539,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetPeerCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3548,18 +3548,18 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetPeerCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyIndicator()
 		{
-			return m_oEngine.GetReplyCertificate().GetNotBefore();
+			return m_oEngine.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetReplyName()
 		{
-			return m_oEngine.GetReplyCertificate().GetExtKeyUsage();
+			return m_oEngine.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetReplyNameValue(string p_sValue)
@@ -3567,43 +3567,43 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetExtKeyUsage(p_sValue);
+				m_oEngine.GetPeerCertificate().SetExtKeyUsage(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyFilePath()
 		{
-			return m_oEngine.GetReplyCertificate().GetMd5Fingerprint();
+			return m_oEngine.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetReplyContainer()
 		{
-			return m_oEngine.GetReplyCertificate().GetCommonName();
+			return m_oEngine.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetReplyType()
 		{
-			return m_oEngine.GetReplyCertificate().GetPrivateKeyExport();
+			return m_oEngine.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsReplyEncrypted()
 		{
-			return m_oEngine.GetReplyCertificate().HasPrivateKey();
+			return m_oEngine.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetReplyProvider()
 		{
-			return m_oEngine.GetReplyCertificate().GetPrivateKeyInfo();
+			return m_oEngine.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetReplyStorePath()
 		{
-			return m_oEngine.GetReplyCertificate().GetPrivateKeyExportXml();
+			return m_oEngine.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetReplyStoreAlias()
 		{
-			return m_oEngine.GetReplyCertificate().GetKeyAlgorithmName();
+			return m_oEngine.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetReplyPath(string p_sValue)
@@ -3611,28 +3611,28 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetStorePasswordIfOpen(p_sValue);
+				m_oEngine.GetPeerCertificate().SetStorePasswordIfOpen(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyBits()
 		{
-			return m_oEngine.GetReplyCertificate().GetVersion();
+			return m_oEngine.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetReplyLength()
 		{
-			return m_oEngine.GetReplyCertificate().GetSerialNumber();
+			return m_oEngine.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetReplyEncoding()
 		{
-			return m_oEngine.GetReplyCertificate().GetSignature();
+			return m_oEngine.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetReplyRaw()
 		{
-			return m_oEngine.GetReplyCertificate().GetCertData();
+			return m_oEngine.GetPeerCertificate().GetCertData();
 		}
 
 		public void SetReplyRawValue(byte[] p_rgbValue)
@@ -3640,7 +3640,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetPeerCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3649,7 +3649,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetPeerCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3658,13 +3658,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetPeerCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyHost()
 		{
-			return m_oEngine.GetReplyCertificate().GetStorePassword();
+			return m_oEngine.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetReplyHost(string p_sValue)
@@ -3672,13 +3672,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetStorePassword(p_sValue);
+				m_oEngine.GetPeerCertificate().SetStorePassword(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyKind()
 		{
-			return m_oEngine.GetReplyCertificate().GetStoreType();
+			return m_oEngine.GetPeerCertificate().GetStoreType();
 		}
 
 		public string GetReplyKindName()
@@ -3772,7 +3772,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetStoreType(p_iValue);
+				m_oEngine.GetPeerCertificate().SetStoreType(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3891,7 +3891,7 @@ namespace Ixvazo
 
 		public string GetReplyLocalAddress()
 		{
-			return m_oEngine.GetReplyCertificate().GetSubjectNameText();
+			return m_oEngine.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetReplyStorePath(string p_sValue)
@@ -3899,33 +3899,33 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyAlias(p_sValue);
+				m_oEngine.GetPeerCertificate().SetKeyAlias(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyStoreName()
 		{
-			return m_oEngine.GetReplyCertificate().GetSubjectAltNames();
+			return m_oEngine.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetReplyStoreUser()
 		{
-			return m_oEngine.GetReplyCertificate().GetSubjectKeyHash();
+			return m_oEngine.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetReplyStoreDomain()
 		{
-			return m_oEngine.GetReplyCertificate().GetSubjectText();
+			return m_oEngine.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetReplyStoreHost()
 		{
-			return m_oEngine.GetReplyCertificate().GetIssuerHash();
+			return m_oEngine.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetReplyStorePort()
 		{
-			return m_oEngine.GetReplyCertificate().GetKeyUsageName();
+			return m_oEngine.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetReplyStoreSecret(string p_sValue)
@@ -3933,13 +3933,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyUsageName(p_sValue);
+				m_oEngine.GetPeerCertificate().SetKeyUsageName(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyStoreTimeout()
 		{
-			return m_oEngine.GetReplyCertificate().GetKeyUsageFlags();
+			return m_oEngine.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetReplyStoreTimeout(int p_iValue)
@@ -3947,13 +3947,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetReplyCertificate().SetKeyUsageFlags(p_iValue);
+				m_oEngine.GetPeerCertificate().SetKeyUsageFlags(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyStoreFolder()
 		{
-			return m_oEngine.GetReplyCertificate().GetSignatureAlgorithm();
+			return m_oEngine.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		public int GetFormatKind()
