@@ -327,7 +327,7 @@ namespace Ixvazo
                     throw new PgpException(ErrorCodes.ErrorCode192, "Length of initialization vector must be 8.");
                 }
 
-                if (envelopedData.RecipientInfos.r() == 0)
+                if (envelopedData.RecipientInfos.ChildCount() == 0)
                 {
                     throw new PgpException(ErrorCodes.ErrorCode192, "No RecipientInfos specified!");
                 }
@@ -336,9 +336,9 @@ namespace Ixvazo
                 int recipientIndex = -1;
                 int certificateIndex = -1;
                 string unmatched = "";
-                for (int j = 0; j < envelopedData.RecipientInfos.r(); j++)
+                for (int j = 0; j < envelopedData.RecipientInfos.ChildCount(); j++)
                 {
-                    RecipientInfo info = (RecipientInfo)envelopedData.RecipientInfos.F(j);
+                    RecipientInfo info = (RecipientInfo)envelopedData.RecipientInfos.GetChild(j);
                     byte[] rawSerial = info.IssuerAndSerial.SerialNumber.content;
                     byte[] keyId = info.SubjectKeyId.content;
                     byte[] serial = new BigIntegerValue(1, rawSerial).V();
@@ -352,7 +352,7 @@ namespace Ixvazo
                     if (certSerial != null && CertificateEncoding.AreIntegerBytesEqual(serial, certSerial))
                     {
                         serialMatched = true;
-                        issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.F(j)).IssuerAndSerial);
+                        issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial);
                         recipientIndex = j;
                         certificateIndex = certificates.w() - 1;
                         if (issuerMatched)
@@ -368,7 +368,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.F(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
+                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
                         if (certificateIndex >= 0)
                         {
                             certificateMatched = true;
@@ -385,7 +385,7 @@ namespace Ixvazo
 
                     if (!certificateMatched && !serialMatched && !keyIdMatched)
                     {
-                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.F(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
+                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
                         if (certificateIndex >= 0)
                         {
                             certificateMatched = true;
@@ -397,7 +397,7 @@ namespace Ixvazo
 
                     if (StringHelper.Ht(matchedIssuer[0]))
                     {
-                        issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.F(j)).IssuerAndSerial);
+                        issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial);
                         if (issuerMatched)
                         {
                             matchedIssuer[0] = certIssuer;
@@ -406,7 +406,7 @@ namespace Ixvazo
 
                     if ((serialMatched & issuerMatched) || keyIdMatched || certificateMatched)
                     {
-                        recipient = (RecipientInfo)envelopedData.RecipientInfos.F(j);
+                        recipient = (RecipientInfo)envelopedData.RecipientInfos.GetChild(j);
                         break;
                     }
 
@@ -416,7 +416,7 @@ namespace Ixvazo
 
                 if (recipient == null && recipientIndex != -1)
                 {
-                    recipient = (RecipientInfo)envelopedData.RecipientInfos.F(recipientIndex);
+                    recipient = (RecipientInfo)envelopedData.RecipientInfos.GetChild(recipientIndex);
                 }
 
                 if (recipient == null)
@@ -479,7 +479,7 @@ namespace Ixvazo
 
                         if (oaepParameters.TaggedValue1 != null)
                         {
-                            sOAEPMgf1HashAlg = Oids.GetHashName(oaepParameters.TaggedValue1.l.y.objectId);
+                            sOAEPMgf1HashAlg = Oids.GetHashName(oaepParameters.TaggedValue1.MaskHashAlgorithm.Oid.objectId);
                         }
 
                         if (oaepParameters.TaggedAlgorithm2 != null && oaepParameters.TaggedAlgorithm2.x != null && oaepParameters.TaggedAlgorithm2.x.content != null && oaepParameters.TaggedAlgorithm2.x.content.Length != 0)
@@ -600,10 +600,10 @@ namespace Ixvazo
                 return;
             }
 
-            Log(logger, 2, logHeader, "RecipientInfo count: " + ed.RecipientInfos.r());
-            for (int i = 0; i < ed.RecipientInfos.r(); i++)
+            Log(logger, 2, logHeader, "RecipientInfo count: " + ed.RecipientInfos.ChildCount());
+            for (int i = 0; i < ed.RecipientInfos.ChildCount(); i++)
             {
-                RecipientInfo info = (RecipientInfo)ed.RecipientInfos.F(i);
+                RecipientInfo info = (RecipientInfo)ed.RecipientInfos.GetChild(i);
                 Log(logger, 2, logHeader, "-----BEGIN RecipientInfo " + i + "-----");
                 Log(logger, 2, logHeader, "CMSVersion      : " + info.Version.x);
                 if (info.SubjectKeyId.content.Length != 0)

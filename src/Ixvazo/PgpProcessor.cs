@@ -887,13 +887,13 @@ namespace Ixvazo
 						throw new PgpException(135, "PGPZip temp file already exists and Overwrite is False.");
 					}
 					pgpZip.Reset();
-					pgpZip.P(overwrite);
+					pgpZip.SetStreamEnabled(overwrite);
 					message.m("Starting to compress PGPZip files \"");
 					message.r(pgpZipDir.H());
 					message.r("\" to ");
 					if (inputFile.N() > 0)
 					{
-						pgpZip.cx(inputFile.H());
+						pgpZip.SetArchiveFile(inputFile.H());
 						message.r("\"");
 						message.r(inputFile.H());
 						message.r("\"");
@@ -905,8 +905,8 @@ namespace Ixvazo
 						message.r("memory");
 					}
 					LogInfo(message.H());
-					pgpZip.O(pgpZipDir.H());
-					pgpZip.qG();
+					pgpZip.ProcessPatterns(pgpZipDir.H());
+					pgpZip.ValidateEntries();
 					LogInfo("Finished compressing PGPZip files");
 				}
 			}
@@ -1050,19 +1050,19 @@ namespace Ixvazo
 				if (state == StateDecrypt || state == StateVerify || state == StateDecryptAndVerify)
 				{
 					pgpZip.Reset();
-					pgpZip.P(overwrite);
-					pgpZip.Y(pgpZipDir.H());
+					pgpZip.SetStreamEnabled(overwrite);
+					pgpZip.SetBaseDirectory(pgpZipDir.H());
 					message.m("Starting to extract PGPZip files from ");
 					if (outputFile.N() > 0)
 					{
-						pgpZip.cx(outputFile.H());
+						pgpZip.SetArchiveFile(outputFile.H());
 						message.r("\"");
 						message.r(outputFile.H());
 						message.r("\"");
 					}
 					else
 					{
-						pgpZip.kg(outputMessage.I());
+						pgpZip.LoadFromBytes(outputMessage.I());
 						message.r("memory");
 					}
 					message.r(" to \"");
@@ -1071,7 +1071,7 @@ namespace Ixvazo
 					bool opened = false;
 					try
 					{
-						pgpZip.qv();
+						pgpZip.BeginProcessing();
 						opened = true;
 					}
 					catch (PgpException)
@@ -1080,7 +1080,7 @@ namespace Ixvazo
 					if (opened)
 					{
 						LogInfo(message.H());
-						pgpZip.qh();
+						pgpZip.Test();
 						LogInfo("Finished extracting PGPZip files");
 					}
 				}
@@ -1691,7 +1691,7 @@ namespace Ixvazo
 			{
 				bool valid = key.VerifySignature(signature, keyId.H(), hash);
 				result = (valid ? SignatureValid : SignatureInvalid);
-				if (valid && key.GetPublicKeyRing().fJ(keyId.H()))
+				if (valid && key.GetPublicKeyRing().IsKeyExpired(keyId.H()))
 				{
 					result = SignatureValidKeyFlagged;
 				}

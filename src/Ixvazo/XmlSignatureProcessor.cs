@@ -125,22 +125,22 @@ namespace Ixvazo
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.x.H();
+					return signatureInfo.signatureVerifier.CachedKeyInfo.H();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.x.m( ( string ) rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.CachedKeyInfo.m( ( string ) rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyName" ) )
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.D.H();
+					return signatureInfo.signatureVerifier.KeyName.H();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.D.m( ( string ) rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.KeyName.m( ( string ) rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureRelationship" ) )
@@ -156,16 +156,16 @@ namespace Ixvazo
 			}
 			else if( rGetPty.IsNamed( "SignerCertCount" ) && rGetPty.IsValueless() )
 			{
-				return signatureInfo.signatureVerifier.jeh.a().ToString() ?? "";
+				return signatureInfo.signatureVerifier.Certificates.a().ToString() ?? "";
 			}
 			else if( rGetPty.IsNamed( "SignerCertEncoded" ) && rGetPty.IsValueless() )
 			{
 				int nPos = rGetPty.GetIndex();
-				if( nPos < 0 || nPos >= signatureInfo.signatureVerifier.jeh.a() )
+				if( nPos < 0 || nPos >= signatureInfo.signatureVerifier.Certificates.a() )
 				{
 					return "";
 				}
-				return signatureInfo.signatureVerifier.jeh.H( nPos );
+				return signatureInfo.signatureVerifier.Certificates.H( nPos );
 			}
 			else
 			{
@@ -472,13 +472,13 @@ namespace Ixvazo
 			// Show progress
 			ProcessWithFlag( 30, 0 );
 
-			if( signatureInfo.signatureVerifier.jei )
+			if( signatureInfo.signatureVerifier.IsValid )
 			{
 				keyInfo = TempKeyInfo;
 			}
 
 			base.ParseLong( "Firing SignatureInfo event." );
-			RaiseSignatureInfoEvent( this.GetCharsetModeValue(), signatureInfo.signatureVerifier.jei );
+			RaiseSignatureInfoEvent( this.GetCharsetModeValue(), signatureInfo.signatureVerifier.IsValid );
 
 			base.ParseLong( "SignatureInfo event has returned. The current references are:" );
 			signatureInfo.GetContext();
@@ -656,11 +656,11 @@ namespace Ixvazo
 				// It's important to remove \r\n as C14N does.
 				if( c14nXMLStr.rD( "<X509Data>" ) )
 				{
-					signatureInfo.signatureVerifier.jeg.m( c14nXMLStr.H() );
+					signatureInfo.signatureVerifier.X509Data.m( c14nXMLStr.H() );
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.a.m( c14nXMLStr.H() );
+					signatureInfo.signatureVerifier.KeyValue.m( c14nXMLStr.H() );
 				}
 			}
 		}
