@@ -143,7 +143,7 @@ namespace Ixvazo
 	
 		public byte[] GetBlobBytes()
 		{
-			return receiver.IsReady().a();
+			return receiver.IsReady().GetContent();
 		}
 	
 		/// <summary>
@@ -153,7 +153,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.IsReady().w((value != null) ? (byte[]) value.Clone() : null);
+					receiver.IsReady().SetContent((value != null) ? (byte[]) value.Clone() : null);
 				}
 				catch (PgpException exception)
 			{
@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.IsReady().w(StringHelper.a(value, offset, length));
+					receiver.IsReady().SetContent(StringHelper.a(value, offset, length));
 				}
 				catch (PgpException exception)
 			{
@@ -177,7 +177,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.IsReady().w(StringHelper.wR(text));
+				receiver.IsReady().SetContent(StringHelper.wR(text));
 			}
 			catch (PgpException exception)
 			{
@@ -187,14 +187,14 @@ namespace Ixvazo
 	
 		public string GetBlobName()
 		{
-			return receiver.IsReady().X();
+			return receiver.IsReady().GetContentType();
 		}
 	
 		public void SetBlobName(string value)
 		{
 			try
 			{
-				receiver.IsReady().X(value);
+				receiver.IsReady().SetContentType(value);
 			}
 			catch (PgpException exception)
 			{
@@ -204,14 +204,14 @@ namespace Ixvazo
 	
 		public string GetBlobInfo()
 		{
-			return receiver.IsReady().S();
+			return receiver.IsReady().GetEncodingName();
 		}
 	
 		public void SetBlobInfo(string value)
 		{
 			try
 			{
-				receiver.IsReady().F(value);
+				receiver.IsReady().SetEncoding(value);
 			}
 			catch (PgpException exception)
 			{
@@ -221,7 +221,7 @@ namespace Ixvazo
 	
 		public Stream GetBlobStream()
 		{
-				return (Stream) receiver.IsReady().N();
+				return (Stream) receiver.IsReady().GetInputSource();
 		}
 	
 		/// <summary>
@@ -232,7 +232,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.IsReady().N((ByteStream2) stream);
+				receiver.IsReady().SetInputSource((ByteStream2) stream);
 			}
 			catch (PgpException exception)
 			{
@@ -242,14 +242,14 @@ namespace Ixvazo
 	
 		public string GetBlobFormat()
 		{
-			return receiver.IsReady().I();
+			return receiver.IsReady().GetFileName();
 		}
 	
 		public void SetBlobFormat(string value)
 		{
 			try
 			{
-				receiver.IsReady().S(value);
+				receiver.IsReady().SetFileNameFromParameter(value);
 			}
 			catch (PgpException exception)
 			{
@@ -259,14 +259,14 @@ namespace Ixvazo
 	
 		public Stream GetBlobOutputStream()
 		{
-				return (Stream) receiver.IsReady().C();
+				return (Stream) receiver.IsReady().GetOutputTarget();
 		}
 	
 		public void SetBlobOutputStream(Stream stream)
 		{
 			try
 			{
-				receiver.IsReady().r((ByteStream2) stream);
+				receiver.IsReady().SetOutputTarget((ByteStream2) stream);
 			}
 			catch (PgpException e)
 			{
