@@ -35,9 +35,9 @@ namespace Ixvazo
 
         internal static void SetKeyProvider(string b, string c, uint d, int e, IntPtr f)
         {
-            // c is passed by ref, so the provider name handed on is whatever GetProvType leaves in
+            // c is passed by ref, so the provider name handed on is whatever GetProviderType leaves in
             // it.
-            SetKeyProviderInfo(b, c, d, e, SMIMECryptProv.GetProvType(ref c), f);
+            SetKeyProviderInfo(b, c, d, e, CertificateStore.GetProviderType(ref c), f);
         }
 
         // set cert key context data
@@ -47,7 +47,7 @@ namespace Ixvazo
             // overrides f. A leading colon, or a null or empty name, keeps f.
             if (!string.IsNullOrEmpty(c) && c.IndexOf(':') > 0)
             {
-                f = SMIMECryptProv.GetProvType(ref c);
+                f = CertificateStore.GetProviderType(ref c);
             }
 
             ProviderInfo k;

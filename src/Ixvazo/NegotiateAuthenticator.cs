@@ -278,12 +278,14 @@ namespace Ixvazo
 
 		public byte[] EncryptData(byte[] data)
 		{
-			return B(data, 0u);
+			return EncryptMessageData(contextHandle, false, data, 0);
 		}
 
 		public void DecryptData(byte[] data, byte[] output)
 		{
-			j(data, 0u, output);
+			bool noEncrypt = false;
+			byte[] plain = DecryptMessageData(contextHandle, data, 0, ref noEncrypt);
+			global::System.Array.Copy(plain, output, global::System.Math.Min(plain.Length, output.Length));
 		}
 
 		/// <summary>

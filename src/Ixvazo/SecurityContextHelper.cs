@@ -167,6 +167,177 @@ namespace Ixvazo
 			return token;
 		}
 
+		[StructLayout(LayoutKind.Sequential)]
+		private unsafe struct AnsiAuthIdentity
+		{
+			public byte* User;
+			public uint UserLength;
+			public byte* Domain;
+			public uint DomainLength;
+			public byte* Password;
+			public uint PasswordLength;
+			public uint Flags;
+		}
+
+		/// <summary>
+		/// Acquires credentials of the package and starts an empty context handle. An empty user
+		/// takes the logged-on user's credentials; otherwise user, domain and password are passed
+		/// as an ANSI identity. isServer acquires inbound credentials, else outbound ones.
+		/// </summary>
+		internal static unsafe void w(string principal, string package, string user, string domainName, string pass, bool isServer, ref SecHandle credentials, ref SecHandle context)
+		{
+			ReleaseHandles(ref credentials, ref context);
+			credentials = new SecHandle();
+			context = new SecHandle();
+			ulong expiry = 0ul;
+			int use = isServer ? 1 : 2;
+			int status;
+			if (string.IsNullOrEmpty(user))
+			{
+				status = SecurityBase.AcquireCredentialsHandle(principal, package, use, null, null, 0u, 0u, credentials, &expiry);
+			}
+			else
+			{
+				byte[] userBytes = System.Text.Encoding.Default.GetBytes(user + "\0");
+				byte[] domainBytes = System.Text.Encoding.Default.GetBytes((domainName ?? "") + "\0");
+				byte[] passBytes = System.Text.Encoding.Default.GetBytes((pass ?? "") + "\0");
+				fixed (byte* userPtr = userBytes, domainPtr = domainBytes, passPtr = passBytes)
+				{
+					AnsiAuthIdentity identity = default(AnsiAuthIdentity);
+					identity.User = userPtr;
+					identity.UserLength = unchecked((uint)(userBytes.Length - 1));
+					identity.Domain = domainPtr;
+					identity.DomainLength = unchecked((uint)(domainBytes.Length - 1));
+					identity.Password = passPtr;
+					identity.PasswordLength = unchecked((uint)(passBytes.Length - 1));
+					// 1 marks the identity strings as ANSI.
+					identity.Flags = 1u;
+					status = SecurityBase.AcquireCredentialsHandle(principal, package, use, null, &identity, 0u, 0u, credentials, &expiry);
+				}
+			}
+			if (status != 0)
+			{
+				ReleaseHandles(ref credentials, ref context);
+				throw new System.SystemException(System.String.Format("Could not acquire credentials ({0:X8}): {1}", status, QosInterop.FormatErrorMessage(status)));
+			}
+		}
+
+		/// <summary>
+		/// Continues the client side of the exchange with the peer's token and returns the next
+		/// token to send, or null when the package has nothing more to send.
+		/// </summary>
+		private static unsafe byte[] X(string target, byte[] input, bool withTarget, ref SecHandle credentials, ref SecHandle context, ref SecHandle tlsContext, bool useChannelBinding, uint requirements)
+		{
+			SecBuffer[] inputBuffers = new SecBuffer[2];
+			SecBufferDesc inputDesc = default(SecBufferDesc);
+			SecBufferDesc outputDesc = default(SecBufferDesc);
+			SecBuffer outputBuffer = default(SecBuffer);
+			uint contextAttributes = 0u;
+			ulong expiry = 0ul;
+			byte[] token = null;
+			byte[] buffer = new byte[16384];
+			bool first = (context.dwLower == IntPtr.Zero) && (context.dwUpper == IntPtr.Zero);
+			int status;
+			fixed (byte* bufferPtr = buffer, inputPtr = input)
+			{
+				fixed (SecBuffer* inputBuffersPtr = inputBuffers)
+				{
+					outputBuffer.pvBuffer = bufferPtr;
+					outputBuffer.BufferType = 2u;
+					outputBuffer.cbBuffer = buffer.Length;
+					outputDesc.cBuffers = 1u;
+					outputDesc.pBuffers = &outputBuffer;
+					outputDesc.ulVersion = 0u;
+					inputBuffers[0].pvBuffer = inputPtr;
+					inputBuffers[0].cbBuffer = input.Length;
+					inputBuffers[0].BufferType = 2u;
+					inputDesc.cBuffers = 1u;
+					inputDesc.pBuffers = inputBuffersPtr;
+					inputDesc.ulVersion = 0u;
+					if (useChannelBinding && (tlsContext != null))
+					{
+						SecPkgContext_Bindings bindings = default(SecPkgContext_Bindings);
+						status = SecurityBase.QueryContextAttributes(tlsContext, 26u, &bindings);
+						if (status < 0)
+						{
+							throw new System.SystemException(System.String.Format("Error querying Channel Bindings token for TLS ({0:X8}): {1}", status, QosInterop.GetLastErrorMessage()));
+						}
+						inputBuffers[1].BufferType = 14u;
+						inputBuffers[1].cbBuffer = unchecked((int)bindings.BindingsLength);
+						inputBuffers[1].pvBuffer = (byte*)bindings.Bindings;
+						inputDesc.cBuffers = 2u;
+					}
+					status = SecurityBase.InitializeSecurityContext(credentials, first ? null : context, target, requirements, 0u, ConfidentialityFlag, &inputDesc, 0u, context, &outputDesc, ref contextAttributes, ref expiry);
+				}
+				if (status < 0)
+				{
+					throw new System.SystemException(System.String.Format("Could not initialize security context ({0:X8}): {1}", status, QosInterop.GetLastErrorMessage()));
+				}
+				if (outputBuffer.cbBuffer != 0)
+				{
+					token = new byte[outputBuffer.cbBuffer];
+					global::System.Array.Copy(buffer, 0, token, 0, token.Length);
+				}
+			}
+			return token;
+		}
+
+		/// <summary>
+		/// One step of the exchange with the peer's token (empty on the first client step). The
+		/// server side accepts, the client side initializes. integrity asks for signed and sealed
+		/// messages, which EncryptMessageData and DecryptMessageData need. Returns true once the
+		/// context is complete; output holds the token for the peer, or null.
+		/// </summary>
+		internal static unsafe bool w(string package, string target, bool integrity, byte[] input, bool isServer, ref SecHandle credentials, ref SecHandle context, out byte[] output)
+		{
+			output = null;
+			SecBuffer inputBuffer = default(SecBuffer);
+			SecBuffer outputBuffer = default(SecBuffer);
+			SecBufferDesc inputDesc = default(SecBufferDesc);
+			SecBufferDesc outputDesc = default(SecBufferDesc);
+			uint requirements = ConnectionFlag | (integrity ? (IntegrityFlag | ConfidentialityFlag | ReplayDetectFlag) : 0u);
+			uint contextAttributes = 0u;
+			ulong expiry = 0ul;
+			byte[] buffer = new byte[16384];
+			bool first = (context.dwLower == IntPtr.Zero) && (context.dwUpper == IntPtr.Zero);
+			bool hasInput = (input != null) && (input.Length > 0);
+			int status;
+			fixed (byte* bufferPtr = buffer, inputPtr = input)
+			{
+				outputBuffer.pvBuffer = bufferPtr;
+				outputBuffer.BufferType = 2u;
+				outputBuffer.cbBuffer = buffer.Length;
+				outputDesc.cBuffers = 1u;
+				outputDesc.pBuffers = &outputBuffer;
+				outputDesc.ulVersion = 0u;
+				inputBuffer.pvBuffer = inputPtr;
+				inputBuffer.cbBuffer = hasInput ? input.Length : 0;
+				inputBuffer.BufferType = 2u;
+				inputDesc.cBuffers = 1u;
+				inputDesc.pBuffers = &inputBuffer;
+				inputDesc.ulVersion = 0u;
+				if (isServer)
+				{
+					status = SecurityBase.AcceptSecurityContext(credentials, first ? null : context, &inputDesc, requirements, ConfidentialityFlag, context, &outputDesc, ref contextAttributes, ref expiry);
+				}
+				else
+				{
+					status = SecurityBase.InitializeSecurityContext(credentials, first ? null : context, target, requirements, 0u, ConfidentialityFlag, hasInput ? &inputDesc : null, 0u, context, &outputDesc, ref contextAttributes, ref expiry);
+				}
+				if (status < 0)
+				{
+					throw new System.SystemException(System.String.Format("Could not process the {0} token ({1:X8}): {2}", package, status, QosInterop.FormatErrorMessage(status)));
+				}
+				if (outputBuffer.cbBuffer != 0)
+				{
+					output = new byte[outputBuffer.cbBuffer];
+					global::System.Array.Copy(buffer, 0, output, 0, output.Length);
+				}
+			}
+			// 590610 is SEC_I_CONTINUE_NEEDED: the peer must answer the output token first.
+			return status == 0;
+		}
+
 		public static unsafe byte[] EncryptMessageData(SecHandle context, bool noEncrypt, byte[] data, int sequence)
 		{
 			SecBufferDesc desc = default(SecBufferDesc);

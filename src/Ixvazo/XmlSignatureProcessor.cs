@@ -156,16 +156,16 @@ namespace Ixvazo
 			}
 			else if( rGetPty.IsNamed( "SignerCertCount" ) && rGetPty.IsValueless() )
 			{
-				return signatureInfo.signatureVerifier.Certificates.a().ToString() ?? "";
+				return signatureInfo.signatureVerifier.Certificates.Count().ToString() ?? "";
 			}
 			else if( rGetPty.IsNamed( "SignerCertEncoded" ) && rGetPty.IsValueless() )
 			{
 				int nPos = rGetPty.GetIndex();
-				if( nPos < 0 || nPos >= signatureInfo.signatureVerifier.Certificates.a() )
+				if( nPos < 0 || nPos >= signatureInfo.signatureVerifier.Certificates.Count() )
 				{
 					return "";
 				}
-				return signatureInfo.signatureVerifier.Certificates.H( nPos );
+				return signatureInfo.signatureVerifier.Certificates.ItemAsText( nPos );
 			}
 			else
 			{

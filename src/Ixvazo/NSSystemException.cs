@@ -1,0 +1,12 @@
+namespace Ixvazo
+{
+	/// <summary>
+	/// A failed native system call, with a message that names the operation.
+	/// </summary>
+	internal class NSSystemException : System.SystemException
+	{
+		public NSSystemException(string message) : base(message)
+		{
+		}
+	}
+}
