@@ -451,6 +451,28 @@ namespace Ixvazo
             length = count >= length ? 0 : length - count;
         }
 
+        /// <summary>
+        /// Replaces every occurrence of pattern with replacement, left to right; the search goes on
+        /// after each inserted replacement, so it is never matched again.
+        /// </summary>
+        internal ByteBuffer2 Replace(byte[] pattern, byte[] replacement)
+        {
+            if (pattern == null || pattern.Length == 0 || length == 0)
+            {
+                return this;
+            }
+            byte[] source = r();
+            H();
+            int start = 0;
+            for (int at = IndexOf(source, pattern, 0, source.Length); at >= 0; at = IndexOf(source, pattern, start, source.Length))
+            {
+                AppendRange(source, start, at - start);
+                O(replacement);
+                start = at + pattern.Length;
+            }
+            return AppendRange(source, start, source.Length - start);
+        }
+
         // Searching
 
         internal int bN(byte[] pattern)

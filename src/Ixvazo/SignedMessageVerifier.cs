@@ -623,10 +623,10 @@ namespace Ixvazo
 					Log(log, 2, tag, "CertInfoType ExtendedCertificate");
 
 					CertificateCollection extended = choice.ExtendedCertificate;
-					Log(log, 2, tag, "CMSVersion      : " + extended.CertificateEntry.v.x.ToString());
+					Log(log, 2, tag, "CMSVersion      : " + extended.CertificateEntry.Version.x.ToString());
 
-					LogCertificate(log, tag, extended.CertificateEntry.y);
-					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.wy(extended.CertificateEntry.b.content));
+					LogCertificate(log, tag, extended.CertificateEntry.CertificateBody);
+					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.wy(extended.CertificateEntry.Extras.content));
 					Log(log, 2, tag, "SignatureAlg    : " + extended.ReservedSlot.Oid.objectId + " (" + CertificateEncoding.GetSignatureAlgorithmName(extended.ReservedSlot.Oid.objectId) + ")");
 					Log(log, 2, tag, "SignatureVal    : (" + extended.Trailer.content.Length.ToString() + " bytes) " + StringHelper.wy(extended.Trailer.content));
 				}
@@ -725,7 +725,7 @@ namespace Ixvazo
 				{
 					PssParameters pss = (PssParameters) info.SignatureAlgorithm.Parameters;
 					Log(log, 2, tag, "PSS sigAlgorithm:     " + pss.HashAlgorithm.Oid.objectId);
-					Log(log, 2, tag, "PSS maskGenAlgorithm: " + pss.MaskGenAlgorithm.l.Oid.objectId);
+					Log(log, 2, tag, "PSS maskGenAlgorithm: " + pss.MaskGenAlgorithm.MaskHashAlgorithm.Oid.objectId);
 					Log(log, 2, tag, "PSS saltLength:       " + pss.SaltLength.x.ToString());
 				}
 				Log(log, 2, tag, "SignatureVal : (" + info.Signature.content.Length.ToString() + " bytes) " + StringHelper.wy(info.Signature.content));
@@ -904,7 +904,7 @@ namespace Ixvazo
 						chain.Add(StringHelper.wq(((CertificateManager2) chainCertificates.U(chainIndex)).GetKeyBytes()));
 					}
 
-					uint chainResult = CertificateEncoding.l(match, chain, "", "", 0, null, null, warning, message);
+					uint chainResult = CertificateEncoding.VerifyServerCertificate(match, chain, "", "", 0, null, null, warning, message);
 					if (writer != null && !StringHelper.Ht(warning[0]))
 					{
 						writer.WriteTokenCode(280, warning[0]);
@@ -920,7 +920,7 @@ namespace Ixvazo
 
 				signerCert.DecodeComplete(match.GetRawCertBytes());
 
-				Asn1Sequence publicKey = signerCert.TbsCertificate.SubjectPublicKeyInfo.a;
+				Asn1Sequence publicKey = signerCert.TbsCertificate.SubjectPublicKeyInfo.PublicKey;
 				string hashName = Oids.TryGetHashName(digestAlgorithm.Oid.objectId);
 
 				if (hashName.Equals("md5"))
@@ -1104,7 +1104,7 @@ namespace Ixvazo
 				}
 				else if (choice.ExtendedCertificate != null)
 				{
-					list.Add(new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.y.GetEncoded()));
+					list.Add(new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.CertificateBody.GetEncoded()));
 				}
 				else if (blockWriter != null)
 				{
@@ -1452,12 +1452,12 @@ namespace Ixvazo
 			ByteBuffer2 buffer = new ByteBuffer2();
 
 			buffer.K(data);
-			buffer.N(SecurityProvider.LineFeedBytes, SecurityProvider.CrLfBytes); // Convert LF to CRLF
+			buffer.Replace(SecurityProvider.LineFeedBytes, SecurityProvider.CrLfBytes); // Convert LF to CRLF
 			byte[] doubled = new byte[3];
 			doubled[0] = 13;
 			doubled[1] = 13;
 			doubled[2] = 10;
-			buffer.N(doubled, SecurityProvider.CrLfBytes); // Collapse CR CR LF into CRLF
+			buffer.Replace(doubled, SecurityProvider.CrLfBytes); // Collapse CR CR LF into CRLF
 			return buffer.r();
 		}
 

@@ -1,23 +1,23 @@
 using System.Security.Cryptography;
 
-namespace talvoria {
-  internal sealed class ROj {
+namespace Ixvazo {
+  internal sealed class RandomIndexSource {
     /// <summary>
     /// The underlying random number generator.
     /// </summary>
-    private CD _randomnumbergenerator;
+    private RandomNumberGenerator _randomnumbergenerator;
 
-    public ROj() {
-      _randomnumbergenerator = new CD();
+    public RandomIndexSource() {
+      _randomnumbergenerator = RandomNumberGenerator.Create();
     }
 
-    public void K(byte[] data) {
+    public void FillBytes(byte[] data) {
       _randomnumbergenerator.GetBytes(data);
     } // ends GetBytes(byte[] data)
 
     public int q(int max) {
       byte[] b = new byte[4];
-      K(b);
+      FillBytes(b);
       // The mask clears the top four bits, so the value is a non-negative 28-bit number. For
       // example, 0x12345678 becomes 37021304, and % 100 gives 4. A max of zero throws
       // DivideByZeroException.
@@ -25,5 +25,5 @@ namespace talvoria {
     } // ends Next(int max)
 
 
-  } // ends ROj
+  } // ends RandomIndexSource
 } // ends Namespace
