@@ -6,6 +6,11 @@ namespace Ixvazo
 {
     internal sealed partial class BufferedReadStream4 : Stream
     {
+        private TextBuffer queue;
+        private byte[] readBuffer;
+        private int readPos;
+        private int readCount;
+        private IEventRelay source;
         internal BufferedReadStream4(IEventRelay relay)
         {
             queue = new TextBuffer();
@@ -119,24 +124,26 @@ namespace Ixvazo
         {
             readPos = 0;
             readCount = 0;
-            if (queue.GetCount() <= 0)
+            if (queue.GetLength() <= 0)
             {
                 source.ReportReadProgress(queue);
             }
-            if (queue.GetCount() > 0)
+            if (queue.GetLength() > 0)
             {
-                readCount = queue.GetCount();
+                readCount = queue.GetLength();
                 if (readCount >= 131072)
                 {
                     readCount = 131072;
                 }
                 PgpCryptoHelper.TransformBytes(queue.GetBytes(), 0, readBuffer, 0, readCount);
-                queue.Remove(readCount);
+                queue.RemoveStart(readCount);
             }
         }
     }
     internal sealed partial class BufferedWriteStream : Stream
     {
+        private TextBuffer queue;
+        private IEventRelay target;
         internal BufferedWriteStream(IEventRelay relay)
         {
             queue = new TextBuffer();
@@ -145,7 +152,7 @@ namespace Ixvazo
         public void WriteSingleByte(int value)
         {
             queue.AppendByte((byte)value);
-            if (queue.GetCount() >= 131072)
+            if (queue.GetLength() >= 131072)
             {
                 Flush();
             }
@@ -153,14 +160,14 @@ namespace Ixvazo
         public override void Write(byte[] buffer, int offset, int count)
         {
             queue.Append(StringHelper.Slice(buffer, offset, count), count);
-            if (queue.GetCount() >= 131072)
+            if (queue.GetLength() >= 131072)
             {
                 Flush();
             }
         }
         public override void Flush()
         {
-            if (queue.GetCount() > 0)
+            if (queue.GetLength() > 0)
             {
                 target.ReportWriteProgress(queue);
                 queue.Clear();
@@ -225,6 +232,12 @@ namespace Ixvazo
     }
     internal sealed partial class AeadTransform : ICryptoTransform, IDisposable
     {
+        private AeadAlgorithm cipher;
+        private ChaCha20Core chacha;
+        private byte[] nonce;
+        private byte[] packet;
+        private bool encrypting;
+        private bool disposed;
         public AeadTransform(byte[] key, byte[] iv, int tagLength, bool encrypt, bool useChaCha)
         {
             try
@@ -308,7 +321,7 @@ namespace Ixvazo
                 }
                 catch (Exception ex)
                 {
-                    string message = "Packet " + (encrypting ? "encryption" : "decryption") + " failed: " + PgpException.GetErrorMessage(ex);
+                    string message = "Packet " + (encrypting ? "encryption" : "decryption") + " failed: " + PgpException.GetMessage(ex);
                     throw new PgpException(1015, message);
                 }
                 int size = packet.Length;
@@ -430,6 +443,8 @@ namespace Ixvazo
     }
     internal sealed partial class InputBuffer : InputSource
     {
+        private ByteBuffer2 buffer;
+        private int cursor;
         public InputBuffer()
         {
             buffer = new ByteBuffer2();
@@ -437,15 +452,15 @@ namespace Ixvazo
         }
         public void Append(byte[] data)
         {
-            buffer.AddAll(data);
+            buffer.Append(data);
         }
         public void AppendRange(byte[] data, int offset, int count)
         {
-            buffer.AddRange(data, offset, count);
+            buffer.AppendRange(data, offset, count);
         }
         public void Commit()
         {
-            if (cursor >= 0 && buffer.GetCount() > 0)
+            if (cursor >= 0 && buffer.GetLength() > 0)
             {
                 buffer.RemoveRange(0, cursor);
                 cursor = -1;
@@ -454,9 +469,9 @@ namespace Ixvazo
         public override int ReadNext()
         {
             cursor++;
-            if (cursor >= 0 && cursor < buffer.GetCount())
+            if (cursor >= 0 && cursor < buffer.GetLength())
             {
-                return buffer.GetAt(cursor) & 255;
+                return buffer.ByteAt(cursor) & 255;
             }
             cursor = -1;
             buffer.Clear();
@@ -466,9 +481,9 @@ namespace Ixvazo
         {
             if (cursor < 0)
             {
-                return buffer.GetCount();
+                return buffer.GetLength();
             }
-            return buffer.GetCount() - cursor - 1;
+            return buffer.GetLength() - cursor - 1;
         }
         public void Reset()
         {
@@ -478,6 +493,7 @@ namespace Ixvazo
     }
     internal sealed partial class ReaderStream : Stream
     {
+        private TempBackedStream inner;
         internal ReaderStream(TempBackedStream source)
         {
             inner = source;
@@ -546,6 +562,7 @@ namespace Ixvazo
     }
     internal sealed partial class WriterStream : Stream
     {
+        private TempBackedStream inner;
         internal WriterStream(TempBackedStream target)
         {
             inner = target;
@@ -614,6 +631,11 @@ namespace Ixvazo
     }
     internal partial class SubRangeStream : Stream, IReadableStream
     {
+        private RandomAccessFile source;
+        private long startOffset;
+        private long endOffset;
+        private long position;
+        private bool deferSeek;
         public SubRangeStream(RandomAccessFile file, long offset, long length)
         {
             source = file;
@@ -648,7 +670,7 @@ namespace Ixvazo
             {
                 source.SeekTo(position++);
             }
-            return source.ReadSingleByte() & 255;
+            return source.Read() & 255;
         }
         public override int Read(byte[] buffer, int offset, int count)
         {
@@ -666,7 +688,7 @@ namespace Ixvazo
                 {
                     source.SeekTo(position);
                 }
-                int read = source.ReadInto(buffer, offset, count);
+                int read = source.Read(buffer, offset, count);
                 if (read > 0)
                 {
                     position += read;
@@ -786,6 +808,17 @@ namespace Ixvazo
     }
     internal sealed partial class BlockWriteStream : Stream, IWritableStream
     {
+        private Folder manifest;
+        private FileItemList blockTable;
+        private IStreamSink blockSink;
+        private Crc32Calculator blockMap;
+        private ByteStream2 blockStream;
+        private int blockIndex;
+        private bool inBlock;
+        private long blockLimit;
+        private long blockWritten;
+        private long writtenCount;
+        private long totalLength;
         public BlockWriteStream(Folder folder, FileItemList items, IStreamSink sink)
         {
             blockMap = new Crc32Calculator();
@@ -802,7 +835,7 @@ namespace Ixvazo
             }
             if (blockStream != null)
             {
-                blockStream.WriteSingleByte(value);
+                blockStream.WriteByte(value);
             }
             blockMap.Update((byte)value);
             blockWritten++;
@@ -987,6 +1020,18 @@ namespace Ixvazo
     }
     internal sealed partial class BlockReadStream : Stream, IReadableStream, ICursor
     {
+        private Folder manifest;
+        private FileItemList blockTable;
+        private IStreamSource resolver;
+        private Crc32Calculator blockMap;
+        private ByteStream2 blockSource;
+        private byte[] singleByte;
+        private int blockIndex;
+        private bool inBlock;
+        private long blockLength;
+        private long blockRead;
+        private long totalRead;
+        private long completedBytes;
         public BlockReadStream(Folder folder, FileItemList items, IStreamSource source)
         {
             singleByte = new byte[1];
@@ -1182,6 +1227,17 @@ namespace Ixvazo
     }
     internal sealed partial class BufferedChunkStream : Stream, IWritableStream
     {
+        private const int BufferSize = 4096;
+        private Crc32Calculator checksum;
+        private byte[] singleByte;
+        private byte[] buffer;
+        private int bufferPos;
+        private FileAccessor stream;
+        private ByteStream2 sink;
+        private bool usesSink;
+        private IStreamSource progress;
+        private long writtenCount;
+        private long totalLength;
         public BufferedChunkStream(FileAccessor file, IStreamSource listener)
         {
             checksum = new Crc32Calculator();
@@ -1339,6 +1395,9 @@ namespace Ixvazo
     }
     internal sealed partial class ConcatenatedStream : Stream
     {
+        private List<Stream> streams;
+        private IEnumerator<int> enumerator;
+        private long position;
         public ConcatenatedStream(params Stream[] items)
         {
             streams = new List<Stream>(items);
@@ -1472,6 +1531,7 @@ namespace Ixvazo
     }
     internal sealed partial class DecompressionStream : Stream
     {
+        private ByteStream2 reader;
         internal DecompressionStream(ByteStream2 source)
         {
             reader = source;
@@ -1555,6 +1615,7 @@ namespace Ixvazo
     }
     internal sealed partial class CompressionWrapper : Stream
     {
+        private ByteStream2 writer;
         internal CompressionWrapper(ByteStream2 target)
         {
             writer = target;
@@ -1628,7 +1689,7 @@ namespace Ixvazo
         }
         public override void WriteByte(byte value)
         {
-            writer.WriteSingleByte(value);
+            writer.WriteByte(value);
         }
     }
 }
