@@ -41,18 +41,19 @@ namespace Ixvazo
                 // The wrapper passes itself as the first argument, which lets the core call back
                 // into the On* methods below.
                 this._family = new SessionCore2(this, rose != null ? rose : this);
-                this._family.r(true);
-                this._family.K($"{Setting.StyleSheet__ReviewRequired__1}");
-                this._family.X($"{Setting.Version__ReviewRequired__2}");
-                this._family.I($"{Setting.MappingMode__ReviewRequired__3}");
-                this._family.ParseInt($"{Setting.Encoding__ReviewRequired__4}");
-                this._family.S(false);
-                this._family.Y(true);
-                this._family.D($"{Setting.FormLayoutTemplate__ReviewRequired__7}");
-                this._family.O($"{Setting.Writer__ReviewRequired__8}");
-                this._family.ParseIntLenient($"{Setting.Reader__ReviewRequired__9}");
-                this._family.C($"{Setting.PropertyVisibility__ReviewRequired__10}");
-                this._family.m($"{Setting.NamingMode__ReviewRequired__11}");
+                this._family.SetBuildDom(true);
+                // The string defaults were unresolved review placeholders; "" is the value the core's own Reset() sets.
+                this._family.SetInputData("");
+                this._family.SetOutputData("");
+                this._family.SetInputFile("");
+                this._family.ParseInt("");
+                this._family.SetOverwrite(false);
+                this._family.SetNestingFlag(true);
+                this._family.SetValueText("");
+                this._family.SetLocalName("");
+                this._family.ParseIntLenient("");
+                this._family.SetTextContent("");
+                this._family.SetDomText("");
             }
             catch (PgpException)
             {
@@ -95,7 +96,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.r(value);
+                _family.SetBuildDom(value);
             }
             catch (PgpException e)
             {
@@ -105,14 +106,14 @@ namespace Ixvazo
 
         public string GetName()
         {
-            return _family.X();
+            return _family.GetInputData();
         }
 
         public void SetName(string value)
         {
             try
             {
-                _family.K(value);
+                _family.SetInputData(value);
             }
             catch (PgpException e)
             {
@@ -122,14 +123,14 @@ namespace Ixvazo
 
         public string GetTitle()
         {
-            return _family.K();
+            return _family.GetOutputData();
         }
 
         public void SetTitle(string value)
         {
             try
             {
-                _family.X(value);
+                _family.SetOutputData(value);
             }
             catch (PgpException e)
             {
@@ -143,12 +144,12 @@ namespace Ixvazo
         /// </summary>
         public void RemoveHeaderAt(int index)
         {
-            _family.bM().RemoveAt(index);
+            _family.GetNamespaceList().RemoveAt(index);
         }
 
         public void ClearHeaders()
         {
-            _family.bM().Clear();
+            _family.GetNamespaceList().Clear();
         }
 
         /// <summary>
@@ -157,17 +158,17 @@ namespace Ixvazo
         /// </summary>
         public void AddHeader()
         {
-            _family.bM().Add(new XmlNamespace());
+            _family.GetNamespaceList().Add(new XmlNamespace());
         }
 
         public void AddHeaderValue(string name, string value)
         {
-            _family.bM().Add(new XmlNamespace(name, value));
+            _family.GetNamespaceList().Add(new XmlNamespace(name, value));
         }
 
         public int GetHeaderCount()
         {
-            return _family.bM().Count;
+            return _family.GetNamespaceList().Count;
         }
 
         /// <summary>
@@ -176,7 +177,7 @@ namespace Ixvazo
         /// </summary>
         public string GetHeaderName(int index)
         {
-            return ((XmlNamespace)_family.bM()[index]).GetPrefix();
+            return ((XmlNamespace)_family.GetNamespaceList()[index]).GetPrefix();
         }
 
         /// <summary>
@@ -187,7 +188,7 @@ namespace Ixvazo
         {
             try
             {
-                ((XmlNamespace)_family.bM()[index]).SetPrefix(value);
+                ((XmlNamespace)_family.GetNamespaceList()[index]).SetPrefix(value);
             }
             catch (PgpException e)
             {
@@ -197,7 +198,7 @@ namespace Ixvazo
 
         public string GetHeaderValue(int index)
         {
-            return ((XmlNamespace)_family.bM()[index]).GetValue();
+            return ((XmlNamespace)_family.GetNamespaceList()[index]).GetValue();
         }
 
         /// <summary>
@@ -208,7 +209,7 @@ namespace Ixvazo
         {
             try
             {
-                ((XmlNamespace)_family.bM()[index]).SetValue(value);
+                ((XmlNamespace)_family.GetNamespaceList()[index]).SetValue(value);
             }
             catch (PgpException e)
             {
@@ -218,14 +219,14 @@ namespace Ixvazo
 
         public string GetBody()
         {
-            return _family.S();
+            return _family.GetInputFile();
         }
 
         public void SetBody(string value)
         {
             try
             {
-                _family.I(value);
+                _family.SetInputFile(value);
             }
             catch (PgpException e)
             {
@@ -259,7 +260,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.S(value);
+                _family.SetOverwrite(value);
             }
             catch (PgpException e)
             {
@@ -269,14 +270,14 @@ namespace Ixvazo
 
         public bool IsHidden()
         {
-            return _family.I();
+            return _family.GetNestingFlag();
         }
 
         public void SetHidden(bool value)
         {
             try
             {
-                _family.Y(value);
+                _family.SetNestingFlag(value);
             }
             catch (PgpException e)
             {
@@ -291,42 +292,42 @@ namespace Ixvazo
         /// </summary>
         public void RemoveAttachmentAt(int index)
         {
-            _family.bG().RemoveAt(index);
+            _family.GetAttributeList().RemoveAt(index);
         }
 
         public void ClearAttachments()
         {
-            _family.bG().Clear();
+            _family.GetAttributeList().Clear();
         }
 
         public void AddAttachment()
         {
-            _family.bG().Add(new XmlAttribute());
+            _family.GetAttributeList().Add(new XmlAttribute());
         }
 
         public int GetAttachmentCount()
         {
-            return _family.bG().Count;
+            return _family.GetAttributeList().Count;
         }
 
         public string GetAttachmentName(int index)
         {
-            return ((XmlAttribute)_family.bG()[index]).a();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).a();
         }
 
         public string GetAttachmentType(int index)
         {
-            return ((XmlAttribute)_family.bG()[index]).m();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).m();
         }
 
         public string GetAttachmentPath(int index)
         {
-            return ((XmlAttribute)_family.bG()[index]).U();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).U();
         }
 
         public string GetAttachmentData(int index)
         {
-            return ((XmlAttribute)_family.bG()[index]).D();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).D();
         }
 
         /// <summary>
@@ -335,42 +336,42 @@ namespace Ixvazo
         /// </summary>
         public void RemoveRecipientAt(int index)
         {
-            _family.O().RemoveAt(index);
+            _family.GetChildNodes().RemoveAt(index);
         }
 
         public void ClearRecipients()
         {
-            _family.O().Clear();
+            _family.GetChildNodes().Clear();
         }
 
         public void AddRecipient()
         {
-            _family.O().Add(new XmlNode());
+            _family.GetChildNodes().Add(new XmlNode());
         }
 
         public int GetRecipientCount()
         {
-            return _family.O().Count;
+            return _family.GetChildNodes().Count;
         }
 
         public string GetRecipientName(int index)
         {
-            return ((XmlNode)_family.O()[index]).GetLocalName();
+            return ((XmlNode)_family.GetChildNodes()[index]).GetLocalName();
         }
 
         public string GetRecipientEmail(int index)
         {
-            return ((XmlNode)_family.O()[index]).GetNamespaceName();
+            return ((XmlNode)_family.GetChildNodes()[index]).GetNamespaceName();
         }
 
         public string GetRecipientKind(int index)
         {
-            return ((XmlNode)_family.O()[index]).GetPrefix();
+            return ((XmlNode)_family.GetChildNodes()[index]).GetPrefix();
         }
 
         public string GetRecipientRole(int index)
         {
-            return ((XmlNode)_family.O()[index]).GetAnnotation();
+            return ((XmlNode)_family.GetChildNodes()[index]).GetAnnotation();
         }
 
         /// <summary>
@@ -379,39 +380,39 @@ namespace Ixvazo
         /// </summary>
         public void RemoveAddressAt(int index)
         {
-            _family.E().RemoveAt(index);
+            _family.GetEmptyList().RemoveAt(index);
         }
 
         public void ClearAddresses()
         {
-            _family.E().Clear();
+            _family.GetEmptyList().Clear();
         }
 
         public void AddAddress()
         {
-            _family.E().Add(new StringHolder());
+            _family.GetEmptyList().Add(new StringHolder());
         }
 
         public void AddAddressFrom(string value)
         {
-            _family.E().Add(new StringHolder(value));
+            _family.GetEmptyList().Add(new StringHolder(value));
         }
 
         public int GetAddressCount()
         {
-            return _family.E().Count;
+            return _family.GetEmptyList().Count;
         }
 
         public string GetAddressValue(int index)
         {
-            return ((StringHolder)_family.E()[index]).GetValue();
+            return ((StringHolder)_family.GetEmptyList()[index]).GetValue();
         }
 
         public void SetAddressValue(int index, string value)
         {
             try
             {
-                ((StringHolder)_family.E()[index]).SetValue(value);
+                ((StringHolder)_family.GetEmptyList()[index]).SetValue(value);
             }
             catch (PgpException e)
             {
@@ -421,14 +422,14 @@ namespace Ixvazo
 
         public string GetReplyTo()
         {
-            return _family.Q();
+            return _family.GetValueText();
         }
 
         public void SetReplyTo(string value)
         {
             try
             {
-                _family.D(value);
+                _family.SetValueText(value);
             }
             catch (PgpException e)
             {
@@ -444,7 +445,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.a((Credential)null);
+                _family.SetDeclaration((Credential)null);
             }
             catch (PgpException e)
             {
@@ -459,7 +460,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.a(new Credential());
+                _family.SetDeclaration(new Credential());
             }
             catch (PgpException e)
             {
@@ -474,7 +475,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.a(new Credential(user, secret, flag));
+                _family.SetDeclaration(new Credential(user, secret, flag));
             }
             catch (PgpException e)
             {
@@ -489,14 +490,14 @@ namespace Ixvazo
         /// </summary>
         public string GetCredentialsUser()
         {
-            return _family.bl().K();
+            return _family.GetDeclaration().GetVersion();
         }
 
         public void SetCredentialsUser(string value)
         {
             try
             {
-                _family.bl().E(value);
+                _family.GetDeclaration().SetVersion(value);
             }
             catch (PgpException e)
             {
@@ -506,14 +507,14 @@ namespace Ixvazo
 
         public bool GetCredentialsFlag()
         {
-            return _family.bl().P();
+            return _family.GetDeclaration().GetStandalone();
         }
 
         public void SetCredentialsFlag(bool value)
         {
             try
             {
-                _family.bl().K(value);
+                _family.GetDeclaration().SetStandalone(value);
             }
             catch (PgpException e)
             {
@@ -523,14 +524,14 @@ namespace Ixvazo
 
         public string GetCredentialsSecret()
         {
-            return _family.bl().E();
+            return _family.GetDeclaration().GetEncoding();
         }
 
         public void SetCredentialsSecret(string value)
         {
             try
             {
-                _family.bl().U(value);
+                _family.GetDeclaration().SetEncoding(value);
             }
             catch (PgpException e)
             {
@@ -540,14 +541,14 @@ namespace Ixvazo
 
         public string GetPath()
         {
-            return _family.by();
+            return _family.GetLocalName();
         }
 
         public void SetPath(string value)
         {
             try
             {
-                _family.O(value);
+                _family.SetLocalName(value);
             }
             catch (PgpException e)
             {
@@ -557,7 +558,7 @@ namespace Ixvazo
 
         public string GetHost()
         {
-            return _family.ba();
+            return _family.GetParentName();
         }
 
         /// <summary>
@@ -565,7 +566,7 @@ namespace Ixvazo
         /// </summary>
         public string GetPort()
         {
-            return _family.bb();
+            return _family.GetLastPath();
         }
 
         public void SetHost(string value)
@@ -582,14 +583,14 @@ namespace Ixvazo
 
         public string GetEncoding()
         {
-            return _family.bS();
+            return _family.GetTextContent();
         }
 
         public void SetEncoding(string value)
         {
             try
             {
-                _family.C(value);
+                _family.SetTextContent(value);
             }
             catch (PgpException e)
             {
@@ -599,19 +600,19 @@ namespace Ixvazo
 
         public string GetCharset()
         {
-            return _family.bu();
+            return _family.GetPrefixText();
         }
 
         public string GetMimeType()
         {
-            return _family.bX();
+            return _family.GetDomText();
         }
 
         public void SetMimeType(string value)
         {
             try
             {
-                _family.m(value);
+                _family.SetDomText(value);
             }
             catch (PgpException e)
             {
@@ -623,7 +624,7 @@ namespace Ixvazo
         {
             try
             {
-                return _family.w(name);
+                return _family.ApplyConfig(name);
             }
             catch (PgpException e)
             {
@@ -635,7 +636,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bC();
+                _family.WriteEndElement();
             }
             catch (PgpException e)
             {
@@ -647,7 +648,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bp();
+                _family.FlushOutput();
             }
             catch (PgpException e)
             {
@@ -659,7 +660,7 @@ namespace Ixvazo
         {
             try
             {
-                return _family.rW(name);
+                return _family.GetAttribute(name);
             }
             catch (PgpException e)
             {
@@ -671,7 +672,7 @@ namespace Ixvazo
         {
             try
             {
-                return _family.rG(value);
+                return _family.HasNode(value);
             }
             catch (PgpException e)
             {
@@ -683,7 +684,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rP(value);
+                _family.ParseWithReader(value);
             }
             catch (PgpException e)
             {
@@ -695,7 +696,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rX(value);
+                _family.ReplaceNode(value);
             }
             catch (PgpException e)
             {
@@ -707,7 +708,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bK();
+                _family.ParseInput();
             }
             catch (PgpException e)
             {
@@ -719,7 +720,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.w(first, second, third);
+                _family.WriteAttribute(first, second, third);
             }
             catch (PgpException e)
             {
@@ -743,7 +744,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rl(value);
+                _family.WriteComment(value);
             }
             catch (PgpException e)
             {
@@ -755,7 +756,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.H(first, second, third);
+                _family.WriteElement(first, second, third);
             }
             catch (PgpException e)
             {
@@ -767,7 +768,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rr(value);
+                _family.WriteRaw(value);
             }
             catch (PgpException e)
             {
@@ -779,7 +780,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rK(value);
+                _family.WriteString(value);
             }
             catch (PgpException e)
             {
@@ -791,7 +792,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rI(value);
+                _family.RemoveNode(value);
             }
             catch (PgpException e)
             {
@@ -803,7 +804,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bI();
+                _family.SkipNode();
             }
             catch (PgpException e)
             {
@@ -815,7 +816,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bd();
+                _family.CloseNode();
             }
             catch (PgpException e)
             {
@@ -827,7 +828,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bv();
+                _family.Reset();
             }
             catch (PgpException e)
             {
@@ -839,7 +840,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.bN();
+                _family.FinishParsing();
             }
             catch (PgpException e)
             {
@@ -851,7 +852,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rS(value);
+                _family.BuildDomFrom(value);
             }
             catch (PgpException e)
             {
@@ -868,7 +869,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rf((ByteStream2)stream);
+                _family.SetInputStream((ByteStream2)stream);
             }
             catch (PgpException e)
             {
@@ -883,7 +884,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.rt((ByteStream2)stream);
+                _family.SetOutputStream((ByteStream2)stream);
             }
             catch (PgpException e)
             {
@@ -895,7 +896,7 @@ namespace Ixvazo
         {
             try
             {
-                _family.U(name, value);
+                _family.WriteStartElement(name, value);
             }
             catch (PgpException e)
             {
@@ -907,7 +908,7 @@ namespace Ixvazo
         {
             try
             {
-                return _family.rb(value);
+                return _family.IsXPathValid(value);
             }
             catch (PgpException e)
             {
@@ -1122,7 +1123,8 @@ namespace Ixvazo
                 _Style.SetBuildDom(true);
                 _Style.SetDefaultFlag(true);
                 _Style.SetNestingFlag(true);
-                _Style.ExpectXPath($"{Setting.CodePage__ReviewRequired__12}");
+                // The XPath default was an unresolved review placeholder; "" leaves the parser at its start.
+                _Style.ExpectXPath("");
             }
             catch (PgpException)
             {
@@ -1402,7 +1404,7 @@ namespace Ixvazo
         {
             try
             {
-                _Style.D(buffer, offset, count);
+                _Style.WriteChars(buffer, offset, count);
             }
             catch (PgpException e)
             {
@@ -1426,7 +1428,7 @@ namespace Ixvazo
         {
             try
             {
-                return _Style.w(name);
+                return _Style.ApplyConfig(name);
             }
             catch (PgpException e)
             {
