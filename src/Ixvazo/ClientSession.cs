@@ -159,7 +159,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetSaslMechanismCode(
+        connection.SetAuthScheme(
           value);
       }
       catch (PgpException ex)
@@ -251,7 +251,7 @@ namespace Ixvazo
 
     public int GetSaslTimeout()
     {
-      return connection.GetSaslTimeout();
+      return connection.GetFetchTimeout();
     }
 
     public void SetSaslTimeout(
@@ -259,7 +259,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetSaslTimeout(
+        connection.SetFetchTimeout(
           value);
       }
       catch (PgpException ex)
@@ -1102,7 +1102,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetHeaderMessage((AmqpMessage)null);
+        connection.SetOutgoingMessage((AmqpMessage)null);
       }
       catch (PgpException ex)
       {
@@ -1117,7 +1117,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetHeaderMessage(new AmqpMessage());
+        connection.SetOutgoingMessage(new AmqpMessage());
       }
       catch (PgpException ex)
       {
@@ -1691,23 +1691,23 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Number of entries in the list from GetParameters. Valid indexes run from 0 to this count
+    /// Number of entries in the list from GetPendingOutgoingMessages. Valid indexes run from 0 to this count
     /// minus one.
     /// </summary>
     public int GetParameterCount()
     {
-      return connection.GetParameters().Count;
+      return connection.GetPendingOutgoingMessages().Count;
     }
 
     /// <summary>
     /// The parameter accessors follow the same pattern as the column accessors but use the list
-    /// from GetParameters. Each entry is cast to AmqpMessage, and lookup or cast errors are not
+    /// from GetPendingOutgoingMessages. Each entry is cast to AmqpMessage, and lookup or cast errors are not
     /// wrapped.
     /// </summary>
     public long GetParameterId(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetMessageIdNumber();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetMessageIdNumber();
     }
 
     public void SetParameterId(
@@ -1716,7 +1716,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetMessageId(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetMessageId(value);
       }
       catch (PgpException ex)
       {
@@ -1727,7 +1727,7 @@ namespace Ixvazo
     public string GetParameterName(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetCorrelationIdString();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetCorrelationIdString();
     }
 
     public void SetParameterName(
@@ -1736,7 +1736,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetContentType(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetContentType(value);
       }
       catch (PgpException ex)
       {
@@ -1747,7 +1747,7 @@ namespace Ixvazo
     public string GetParameterLabel(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetContentType();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetContentType();
     }
 
     public void SetParameterLabel(
@@ -1756,7 +1756,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetContentEncoding(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetContentEncoding(value);
       }
       catch (PgpException ex)
       {
@@ -1767,7 +1767,7 @@ namespace Ixvazo
     public string GetParameterDescription(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetContentEncoding();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetContentEncoding();
     }
 
     public void SetParameterDescription(
@@ -1776,7 +1776,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetUserId(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetUserId(value);
       }
       catch (PgpException ex)
       {
@@ -1787,7 +1787,7 @@ namespace Ixvazo
     public long GetParameterOffset(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetAbsoluteExpiry();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetAbsoluteExpiry();
     }
 
     public void SetParameterOffset(
@@ -1796,7 +1796,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetAbsoluteExpiry(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetAbsoluteExpiry(value);
       }
       catch (PgpException ex)
       {
@@ -1807,7 +1807,7 @@ namespace Ixvazo
     public long GetParameterLength(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetHeaderTtl();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetHeaderTtl();
     }
 
     public void SetParameterLength(
@@ -1816,7 +1816,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetHeaderTtl(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetHeaderTtl(value);
       }
       catch (PgpException ex)
       {
@@ -1827,7 +1827,7 @@ namespace Ixvazo
     public bool IsParameterEnabled(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).IsDurable();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).IsDurable();
     }
 
     public void SetParameterEnabled(
@@ -1836,7 +1836,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetDurable(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetDurable(value);
       }
       catch (PgpException ex)
       {
@@ -1847,7 +1847,7 @@ namespace Ixvazo
     public bool IsParameterVisible(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).IsFirstAcquirer();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).IsFirstAcquirer();
     }
 
     public void SetParameterVisible(
@@ -1856,7 +1856,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetFirstAcquirer(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetFirstAcquirer(value);
       }
       catch (PgpException ex)
       {
@@ -1867,7 +1867,7 @@ namespace Ixvazo
     public string GetParameterCategory(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetUserId();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetUserId();
     }
 
     public void SetParameterCategory(
@@ -1876,7 +1876,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetSubject(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetSubject(value);
       }
       catch (PgpException ex)
       {
@@ -1887,7 +1887,7 @@ namespace Ixvazo
     public long GetParameterTimestamp(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetDeliveryCount();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetDeliveryCount();
     }
 
     public void SetParameterTimestamp(
@@ -1896,7 +1896,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetCreationTime(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetCreationTime(value);
       }
       catch (PgpException ex)
       {
@@ -1910,13 +1910,13 @@ namespace Ixvazo
     public string GetParameterOwner(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetRawContent();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetRawContent();
     }
 
     public string GetParameterSource(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetTo();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetTo();
     }
 
     public void SetParameterSource(
@@ -1925,7 +1925,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetReplyTo(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetReplyTo(value);
       }
       catch (PgpException ex)
       {
@@ -1936,7 +1936,7 @@ namespace Ixvazo
     public int GetParameterPriority(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetHeaderPriority();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetHeaderPriority();
     }
 
     public void SetParameterPriority(
@@ -1945,7 +1945,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetPriority(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetPriority(value);
       }
       catch (PgpException ex)
       {
@@ -1956,7 +1956,7 @@ namespace Ixvazo
     public string GetParameterTitle(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetSubject();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetSubject();
     }
 
     public void SetParameterTitle(
@@ -1965,7 +1965,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetCorrelationId(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetCorrelationId(value);
       }
       catch (PgpException ex)
       {
@@ -1976,7 +1976,7 @@ namespace Ixvazo
     public string GetParameterNote(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetReplyTo();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetReplyTo();
     }
 
     public void SetParameterNote(
@@ -1985,7 +1985,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetReplyToGroupId(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetReplyToGroupId(value);
       }
       catch (PgpException ex)
       {
@@ -1996,7 +1996,7 @@ namespace Ixvazo
     public bool IsParameterLocked(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).IsEditable();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).IsEditable();
     }
 
     public void SetParameterLocked(
@@ -2005,7 +2005,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetEditable(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetEditable(value);
       }
       catch (PgpException ex)
       {
@@ -2016,7 +2016,7 @@ namespace Ixvazo
     public string GetParameterColor(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetCorrelationId();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetCorrelationId();
     }
 
     public void SetParameterColor(
@@ -2025,7 +2025,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetTo(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetTo(value);
       }
       catch (PgpException ex)
       {
@@ -2036,7 +2036,7 @@ namespace Ixvazo
     public string GetParameterIcon(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetGroupId();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetGroupId();
     }
 
     public void SetParameterIcon(
@@ -2045,7 +2045,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetGroupId(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetGroupId(value);
       }
       catch (PgpException ex)
       {
@@ -2056,7 +2056,7 @@ namespace Ixvazo
     public long GetParameterSize(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetHeaderTimestamp();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetHeaderTimestamp();
     }
 
     public void SetParameterSize(
@@ -2065,7 +2065,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetDeliveryCount(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetDeliveryCount(value);
       }
       catch (PgpException ex)
       {
@@ -2076,7 +2076,7 @@ namespace Ixvazo
     public string GetParameterTag(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetReplyToGroupId();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetReplyToGroupId();
     }
 
     public void SetParameterTag(
@@ -2085,7 +2085,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetApplicationPropertiesText(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetApplicationPropertiesText(value);
       }
       catch (PgpException ex)
       {
@@ -2096,7 +2096,7 @@ namespace Ixvazo
     public string GetParameterKeyword(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetBodyValueText();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetBodyValueText();
     }
 
     public void SetParameterKeyword(
@@ -2105,7 +2105,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetBodyValueText(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetBodyValueText(value);
       }
       catch (PgpException ex)
       {
@@ -2116,7 +2116,7 @@ namespace Ixvazo
     public int GetParameterType(
       int index)
     {
-      return ((AmqpMessage)connection.GetParameters()[index]).GetBodyType();
+      return ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).GetBodyType();
     }
 
     public void SetParameterType(
@@ -2125,7 +2125,7 @@ namespace Ixvazo
     {
       try
       {
-        ((AmqpMessage)connection.GetParameters()[index]).SetBodyType(value);
+        ((AmqpMessage)connection.GetPendingOutgoingMessages()[index]).SetBodyType(value);
       }
       catch (PgpException ex)
       {
@@ -2727,7 +2727,7 @@ namespace Ixvazo
     /// </summary>
     public int GetFetchMode()
     {
-      return connection.GetFetchMode();
+      return connection.GetDefaultReceiveMode();
     }
 
     /// <summary>
@@ -2763,7 +2763,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetFetchMode(
+        connection.SetDefaultReceiveMode(
           value);
       }
       catch (PgpException ex)
@@ -2844,41 +2844,41 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Number of entries in the list from GetCounters. Entries are cast to ChannelState by the
+    /// Number of entries in the list from GetSessions. Entries are cast to ChannelState by the
     /// getters below, and lookup or cast errors are not wrapped.
     /// </summary>
     public int GetCounterCount()
     {
-      return connection.GetCounters().Count;
+      return connection.GetSessions().Count;
     }
 
     public long GetCounterSequence(
       int index)
     {
-      return ((ChannelState)connection.GetCounters()[index]).Available();
+      return ((ChannelState)connection.GetSessions()[index]).Available();
     }
 
     public string GetCounterDisplayName(
       int index)
     {
-      return ((ChannelState)connection.GetCounters()[index]).Label();
+      return ((ChannelState)connection.GetSessions()[index]).Label();
     }
 
     public long GetCounterSpan(
       int index)
     {
-      return ((ChannelState)connection.GetCounters()[index]).Remaining();
+      return ((ChannelState)connection.GetSessions()[index]).Remaining();
     }
 
     /// <summary>
     /// Passes null as the local certificate. The local key accessors below call methods on
-    /// GetLocalCertificate() directly, so they rely on a certificate object being present.
+    /// GetTrustedCertificate() directly, so they rely on a certificate object being present.
     /// </summary>
     public void ClearLocalKeyMaterial()
     {
       try
       {
-        connection.SetLocalCertificate(null);
+        connection.SetTrustedCertificate(null);
       }
       catch (PgpException ex)
       {
@@ -2894,7 +2894,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2());
+        connection.SetTrustedCertificate(new CertificateManager2());
       }
       catch (PgpException ex)
       {
@@ -2907,7 +2907,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(value));
+        connection.SetTrustedCertificate(new CertificateManager2(value));
       }
       catch (PgpException ex)
       {
@@ -2924,7 +2924,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(value != null ? ((byte[])value.Clone()) : null));
+        connection.SetTrustedCertificate(new CertificateManager2(value != null ? ((byte[])value.Clone()) : null));
       }
       catch (PgpException ex)
       {
@@ -2944,7 +2944,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(storeType, store, password, subject));
+        connection.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
       }
       catch (PgpException ex)
       {
@@ -2961,7 +2961,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(storeType, store, password, subject, options));
+        connection.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, options));
       }
       catch (PgpException ex)
       {
@@ -2978,7 +2978,7 @@ namespace Ixvazo
       try
       {
         // Only the data array is cloned; the string arguments are passed as they are.
-        connection.SetLocalCertificate(new CertificateManager2(storeType, store, password, data != null ? ((byte[])data.Clone()) : null));
+        connection.SetTrustedCertificate(new CertificateManager2(storeType, store, password, data != null ? ((byte[])data.Clone()) : null));
       }
       catch (PgpException ex)
       {
@@ -2994,7 +2994,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(storeType, store != null ? ((byte[])store.Clone()) : null, password, subject));
+        connection.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? ((byte[])store.Clone()) : null, password, subject));
       }
       catch (PgpException ex)
       {
@@ -3011,7 +3011,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLocalCertificate(new CertificateManager2(storeType, store != null ? ((byte[])store.Clone()) : null, password, subject, options));
+        connection.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? ((byte[])store.Clone()) : null, password, subject, options));
       }
       catch (PgpException ex)
       {
@@ -3028,7 +3028,7 @@ namespace Ixvazo
       try
       {
         // Both arrays are cloned independently, and either one may be null.
-        connection.SetLocalCertificate(
+        connection.SetTrustedCertificate(
           new CertificateManager2(
             storeType,
             store != null ? ((byte[])store.Clone()) : null,
@@ -3048,7 +3048,7 @@ namespace Ixvazo
     /// </summary>
     public string GetLocalKeyValue()
     {
-      return connection.GetLocalCertificate().GetNotAfter();
+      return connection.GetTrustedCertificate().GetNotAfter();
     }
 
     /// <summary>
@@ -3057,7 +3057,7 @@ namespace Ixvazo
     /// </summary>
     public byte[] GetLocalKeyBytes()
     {
-      return connection.GetLocalCertificate().GetPublicBytes();
+      return connection.GetTrustedCertificate().GetPublicBytes();
     }
 
     /// <summary>
@@ -3068,7 +3068,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyData(value != null ? ((byte[])value.Clone()) : null);
+        connection.GetTrustedCertificate().SetKeyData(value != null ? ((byte[])value.Clone()) : null);
       }
       catch (PgpException ex)
       {
@@ -3087,7 +3087,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
+        connection.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -3103,7 +3103,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyData(StringHelper.ToBytes(value));
+        connection.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(value));
       }
       catch (PgpException ex)
       {
@@ -3113,12 +3113,12 @@ namespace Ixvazo
 
     public string GetLocalKeyString()
     {
-      return connection.GetLocalCertificate().GetNotBefore();
+      return connection.GetTrustedCertificate().GetNotBefore();
     }
 
     public string GetLocalKeyFormat()
     {
-      return connection.GetLocalCertificate().GetExtKeyUsage();
+      return connection.GetTrustedCertificate().GetExtKeyUsage();
     }
 
     public void SetLocalKeyFormat(
@@ -3126,7 +3126,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetExtKeyUsage(value);
+        connection.GetTrustedCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex)
       {
@@ -3136,12 +3136,12 @@ namespace Ixvazo
 
     public string GetLocalKeyPassword()
     {
-      return connection.GetLocalCertificate().GetMd5Fingerprint();
+      return connection.GetTrustedCertificate().GetMd5Fingerprint();
     }
 
     public string GetLocalKeyAlias()
     {
-      return connection.GetLocalCertificate().GetCommonName();
+      return connection.GetTrustedCertificate().GetCommonName();
     }
 
     /// <summary>
@@ -3149,27 +3149,27 @@ namespace Ixvazo
     /// </summary>
     public string GetLocalKeyHash()
     {
-      return connection.GetLocalCertificate().GetPrivateKeyExport();
+      return connection.GetTrustedCertificate().GetPrivateKeyExport();
     }
 
     public bool IsLocalKeyEncrypted()
     {
-      return connection.GetLocalCertificate().HasPrivateKey();
+      return connection.GetTrustedCertificate().HasPrivateKey();
     }
 
     public string GetLocalKeyIssuer()
     {
-      return connection.GetLocalCertificate().GetPrivateKeyInfo();
+      return connection.GetTrustedCertificate().GetPrivateKeyInfo();
     }
 
     public string GetLocalKeySubject()
     {
-      return connection.GetLocalCertificate().GetPrivateKeyExportXml();
+      return connection.GetTrustedCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetLocalKeyThumbprint()
     {
-      return connection.GetLocalCertificate().GetKeyAlgorithmName();
+      return connection.GetTrustedCertificate().GetKeyAlgorithmName();
     }
 
     /// <summary>
@@ -3180,7 +3180,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetStorePasswordIfOpen(value);
+        connection.GetTrustedCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex)
       {
@@ -3190,22 +3190,22 @@ namespace Ixvazo
 
     public int GetLocalKeyVersion()
     {
-      return connection.GetLocalCertificate().GetVersion();
+      return connection.GetTrustedCertificate().GetVersion();
     }
 
     public string GetLocalKeyFingerprint()
     {
-      return connection.GetLocalCertificate().GetSerialNumber();
+      return connection.GetTrustedCertificate().GetSerialNumber();
     }
 
     public string GetLocalKeyFriendlyName()
     {
-      return connection.GetLocalCertificate().GetSignature();
+      return connection.GetTrustedCertificate().GetSignature();
     }
 
     public byte[] GetLocalKeyRawData()
     {
-      return connection.GetLocalCertificate().GetCertData();
+      return connection.GetTrustedCertificate().GetCertData();
     }
 
     public void SetLocalKeyRawData(
@@ -3213,7 +3213,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetCertData(value != null ? ((byte[])value.Clone()) : null);
+        connection.GetTrustedCertificate().SetCertData(value != null ? ((byte[])value.Clone()) : null);
       }
       catch (PgpException ex)
       {
@@ -3228,7 +3228,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
+        connection.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -3241,7 +3241,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetCertData(StringHelper.ToBytes(value));
+        connection.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(value));
       }
       catch (PgpException ex)
       {
@@ -3254,7 +3254,7 @@ namespace Ixvazo
     /// </summary>
     public string GetLocalKeyPath()
     {
-      return connection.GetLocalCertificate().GetStorePassword();
+      return connection.GetTrustedCertificate().GetStorePassword();
     }
 
     public void SetLocalKeyPath(
@@ -3262,7 +3262,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetStorePassword(
+        connection.GetTrustedCertificate().SetStorePassword(
           value);
       }
       catch (PgpException ex)
@@ -3273,7 +3273,7 @@ namespace Ixvazo
 
     public int GetLocalKeyType()
     {
-      return connection.GetLocalCertificate().GetStoreType();
+      return connection.GetTrustedCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -3356,7 +3356,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetStoreType(value);
+        connection.GetTrustedCertificate().SetStoreType(value);
       }
       catch (PgpException ex)
       {
@@ -3462,7 +3462,7 @@ namespace Ixvazo
 
     public string GetLocalKeyContainer()
     {
-      return connection.GetLocalCertificate().GetSubjectNameText();
+      return connection.GetTrustedCertificate().GetSubjectNameText();
     }
 
     public void SetLocalKeyContainer(
@@ -3470,7 +3470,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyAlias(
+        connection.GetTrustedCertificate().SetKeyAlias(
           value);
       }
       catch (PgpException ex)
@@ -3481,27 +3481,27 @@ namespace Ixvazo
 
     public string GetLocalKeyUsage()
     {
-      return connection.GetLocalCertificate().GetSubjectAltNames();
+      return connection.GetTrustedCertificate().GetSubjectAltNames();
     }
 
     public string GetLocalKeyExpiry()
     {
-      return connection.GetLocalCertificate().GetSubjectKeyHash();
+      return connection.GetTrustedCertificate().GetSubjectKeyHash();
     }
 
     public string GetLocalKeyIssuerName()
     {
-      return connection.GetLocalCertificate().GetSubjectText();
+      return connection.GetTrustedCertificate().GetSubjectText();
     }
 
     public string GetLocalKeyValidity()
     {
-      return connection.GetLocalCertificate().GetIssuerHash();
+      return connection.GetTrustedCertificate().GetIssuerHash();
     }
 
     public string GetLocalKeyStatus()
     {
-      return connection.GetLocalCertificate().GetKeyUsageName();
+      return connection.GetTrustedCertificate().GetKeyUsageName();
     }
 
     public void SetLocalKeyStatus(
@@ -3509,7 +3509,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyUsageName(
+        connection.GetTrustedCertificate().SetKeyUsageName(
           value);
       }
       catch (PgpException ex)
@@ -3520,7 +3520,7 @@ namespace Ixvazo
 
     public int GetLocalKeyLength()
     {
-      return connection.GetLocalCertificate().GetKeyUsageFlags();
+      return connection.GetTrustedCertificate().GetKeyUsageFlags();
     }
 
     public void SetLocalKeyLength(
@@ -3528,7 +3528,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetLocalCertificate().SetKeyUsageFlags(
+        connection.GetTrustedCertificate().SetKeyUsageFlags(
           value);
       }
       catch (PgpException ex)
@@ -3539,7 +3539,7 @@ namespace Ixvazo
 
     public string GetLocalKeyAlgorithm()
     {
-      return connection.GetLocalCertificate().GetSignatureAlgorithm();
+      return connection.GetTrustedCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>
@@ -4188,14 +4188,14 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Writes through SetConnectionMode on the connection.
+    /// Writes through SetConnectionModeEnabled on the connection.
     /// </summary>
     public void SetPeerReady(
       bool value)
     {
       try
       {
-        connection.SetConnectionMode(value);
+        connection.SetConnectionModeEnabled(value);
       }
       catch (PgpException ex)
       {
@@ -4726,7 +4726,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetLabel(value);
+        connection.CloseLink(value);
       }
       catch (PgpException ex)
       {
@@ -4739,7 +4739,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.SetAlias(value);
+        connection.CloseSession(value);
       }
       catch (PgpException ex)
       {
@@ -4786,7 +4786,7 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Passes session, name and target to AddEntry on the connection in that order.
+    /// Passes session, name and target to OpenIncomingLink on the connection in that order.
     /// </summary>
     public void AddSessionEntry(
       string session,
@@ -4795,7 +4795,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.AddEntry(
+        connection.OpenIncomingLink(
           session,
           name,
           target
@@ -4808,7 +4808,7 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Same arguments as AddSessionEntry, but calls InsertEntry.
+    /// Same arguments as AddSessionEntry, but calls OpenOutgoingLink.
     /// </summary>
     public void InsertSessionEntry(
       string session,
@@ -4817,7 +4817,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.InsertEntry(
+        connection.OpenOutgoingLink(
           session,
           name,
           target
@@ -4834,7 +4834,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.RemoveEntry(name
+        connection.OpenSession(name
           );
       }
       catch (PgpException ex)
@@ -4878,7 +4878,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.DetachEntry(
+        connection.FetchMessage(
           name);
       }
       catch (PgpException ex)
@@ -4918,13 +4918,13 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// Calls ResetMessage on the connection.
+    /// Calls ResetOutgoingMessage on the connection.
     /// </summary>
     public void RollbackSessionTransaction()
     {
       try
       {
-        connection.ResetMessage();
+        connection.ResetOutgoingMessage();
       }
       catch (PgpException ex)
       {
@@ -4937,7 +4937,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.ReleaseEntry(
+        connection.SendMessage(
           name);
       }
       catch (PgpException ex)
