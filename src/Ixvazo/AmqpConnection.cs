@@ -759,7 +759,7 @@ namespace Ixvazo
       expectingHeader = false;
       fetchTimeout = AmqpConnection.DEFAULT_CONNECTION_TIMEOUT;
       defaultReceiveMode = 0;
-      kl(AmqpConnection.DEFAULT_CONNECTION_TIMEOUT);
+      SetConnectionTimeout(AmqpConnection.DEFAULT_CONNECTION_TIMEOUT);
       messageOutcome.IncomingWindow();
       simplifiedJsonFormat = true;
       generateMessageIds = false;
@@ -1213,8 +1213,8 @@ namespace Ixvazo
             // The connect timeout may be overridden for the handshake. It is always restored in
             // finally, so later operations keep the caller's timeout.
             int savedTimeout = this.GetTimeoutSeconds();
-            if (this.ef() > 0) {
-              SetTimeoutSeconds(this.ef());
+            if (this.GetConnectionTimeout() > 0) {
+              SetTimeoutSeconds(this.GetConnectionTimeout());
             } else if (this.GetTimeoutSeconds() == 0) {
               // With no timeout set, the handshake still uses a 60-second limit rather than no
               // limit.
@@ -1848,7 +1848,7 @@ namespace Ixvazo
             session.RemoveChild(delID);
             // The peer's outcome is loaded into the shared outcome only while listeners are
             // notified, and is reset afterwards.
-            this.messageOutcome.Dr(outcome);
+            this.messageOutcome.CopyFrom(outcome);
             this.FireDisposition(session.Label(), link.GetLinkName(), dlv.GetTo(), 1, outcome.StateKind());
             this.messageOutcome.IncomingWindow();
             outgoingMessages.Remove(dlv);

@@ -345,15 +345,15 @@ namespace Ixvazo
 #endregion
 #region helper methods
         /// <summary>
-        /// The charset comes from the Content-Type only when the session's xP() is true. Otherwise,
-        /// or when Content-Type names no charset, the session's xw() setting is used. An
+        /// The charset comes from the Content-Type only when the session's IsDecodeBinaryMessage() is true. Otherwise,
+        /// or when Content-Type names no charset, the session's GetBinaryMessageEncoding() setting is used. An
         /// unsupported charset is reported through the session and the text is then decoded with
         /// the fallback branch.
         /// </summary>
         private string DecodeText(byte[] data)
         {
             string _charset = "";
-            if (this.session.xP())
+            if (this.session.IsDecodeBinaryMessage())
             {
                 var _found_charset = false;
                 if (!StringHelper.Ht(GetContentType()))
@@ -379,7 +379,7 @@ namespace Ixvazo
                 }
                 if (!_found_charset)
                 {
-                    _charset = this.session.xw().ToLower(CultureInfo.InvariantCulture);
+                    _charset = this.session.GetBinaryMessageEncoding().ToLower(CultureInfo.InvariantCulture);
                 }
             }
             if (StringHelper.DU("utf8", _charset))
@@ -413,23 +413,23 @@ namespace Ixvazo
                 case 1: return !body.ReceiverSettleMode() ? "false" : "true";
                 case 2: return body.Reset().ToString() ?? "";
                 case 3: return body.OfferedCapabilities().ToString() ?? "";
-                case 4: return body.xU().ToString() ?? "";
+                case 4: return body.GetUint().ToString() ?? "";
                 // The value is shown as unsigned, so a stored long of -1 prints as
                 // 18446744073709551615.
-                case 5: return ((ulong)body.xE()).ToString() ?? "";
-                case 6: return body.xK().ToString() ?? "";
-                case 7: return body.xP().ToString() ?? "";
-                case 8: return body.xw().ToString() ?? "";
-                case 9: return body.xQ().ToString() ?? "";
-                case 10: return body.xF().ToString() ?? "";
-                case 11: return body.xC().ToString() ?? "";
-                case 12: return StringHelper.wy(body.xY());
-                case 13: return body.xj().ToString() ?? "";
-                case 14: return body.UM().ToString() ?? "";
-                case 15: return body.xN();
-                case 16: return this.DecodeText(body.xV());
-                case 17: return body.xT();
-                case 18: return body.Ub();
+                case 5: return ((ulong)body.GetUlong()).ToString() ?? "";
+                case 6: return body.GetByte().ToString() ?? "";
+                case 7: return body.GetShort().ToString() ?? "";
+                case 8: return body.GetInt().ToString() ?? "";
+                case 9: return body.GetLong().ToString() ?? "";
+                case 10: return body.GetFloat().ToString() ?? "";
+                case 11: return body.GetDouble().ToString() ?? "";
+                case 12: return StringHelper.wy(body.GetDecimal());
+                case 13: return body.GetChar().ToString() ?? "";
+                case 14: return body.GetTimestamp().ToString() ?? "";
+                case 15: return body.GetUuid();
+                case 16: return this.DecodeText(body.GetBinary());
+                case 17: return body.GetString();
+                case 18: return body.GetSymbol();
                 case 19: return GetBodyDescribedText();
                 default: throw new PgpException(InvalidValueError, "Invalid value type.");
             }
@@ -445,7 +445,7 @@ namespace Ixvazo
             int _type = this.bodyType;
             switch (_type)
             {
-                case 0: body = this.WrapAsAmqpValue(AmqpValue.UK()); return;
+                case 0: body = this.WrapAsAmqpValue(AmqpValue.CreateNull()); return;
                 case 1:
                     {
                         var _value = this.ParseBool(value);
@@ -456,7 +456,7 @@ namespace Ixvazo
                 case 2:
                     {
                         var _value = (int)StringHelper.wC(value) & 0xff;
-                        body = this.WrapAsAmqpValue(AmqpValue.X(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateUbyte(_value));
                         return;
                     }
 
@@ -486,49 +486,49 @@ namespace Ixvazo
                 case 6:
                     {
                         var _value = (byte)(StringHelper.wC(value) & 0xff);
-                        body = this.WrapAsAmqpValue(AmqpValue.Q(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateByte(_value));
                         return;
                     }
 
                 case 7:
                     {
                         var _value = (short)(StringHelper.wC(value) & 0xffff);
-                        body = this.WrapAsAmqpValue(AmqpValue.Dy(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateShort(_value));
                         return;
                     }
 
                 case 8:
                     {
                         var _value = (int)(StringHelper.wC(value) & 0xffffffff);
-                        body = this.WrapAsAmqpValue(AmqpValue.DD(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateInt(_value));
                         return;
                     }
 
                 case 9:
                     {
                         var _value = StringHelper.wC(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.Di(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateLong(_value));
                         return;
                     }
 
                 case 10:
                     {
                         var _value = this.ParseFloat(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.Dg(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateFloat(_value));
                         return;
                     }
 
                 case 11:
                     {
                         var _value = this.ParseDouble(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.Dp(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateDouble(_value));
                         return;
                     }
 
                 case 12:
                     {
                         var _value = StringHelper.wS(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.DL(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateDecimal(_value));
                         return;
                     }
 
@@ -536,27 +536,27 @@ namespace Ixvazo
                     {
                         // Only the first character is used. An empty string throws.
                         var _value = value[0];
-                        body = this.WrapAsAmqpValue(AmqpValue.DH(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateChar(_value));
                         return;
                     }
 
                 case 14:
                     {
                         var _value = StringHelper.wC(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.Db(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateTimestamp(_value));
                         return;
                     }
 
-                case 15: body = this.WrapAsAmqpValue(AmqpValue.Dv(value)); return;
+                case 15: body = this.WrapAsAmqpValue(AmqpValue.CreateUuid(value)); return;
                 case 16:
                     {
                         var _value = StringHelper.wS(value);
-                        body = this.WrapAsAmqpValue(AmqpValue.DN(_value));
+                        body = this.WrapAsAmqpValue(AmqpValue.CreateBinary(_value));
                         return;
                     }
 
-                case 17: body = this.WrapAsAmqpValue(AmqpValue.DW(value)); return;
-                case 18: body = this.WrapAsAmqpValue(AmqpValue.DF(value)); return;
+                case 17: body = this.WrapAsAmqpValue(AmqpValue.CreateString(value)); return;
+                case 18: body = this.WrapAsAmqpValue(AmqpValue.CreateSymbol(value)); return;
                 // Type 19 takes JSON rather than a scalar text.
                 case 19: this.SetBodyFromJson(value); return;
                 default: throw new PgpException(InvalidValueError, "Invalid value type.");
@@ -584,7 +584,7 @@ namespace Ixvazo
 
         public string GetBodyDescribedText()
         {
-            return this.SimplifyDescribedValue(body.DO(this.ShouldEncode()));
+            return this.SimplifyDescribedValue(body.ToJson(this.ShouldEncode()));
         }
 
         /// <summary>
@@ -596,7 +596,7 @@ namespace Ixvazo
             this.body = new AmqpValue();
 
             json = this.NormalizeJsonBody(json);
-            this.body.Du(json);
+            this.body.FromJson(json);
         }
 #endregion
 
@@ -667,11 +667,11 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Encoding is on when there is no session, and otherwise follows the session's xK().
+        /// Encoding is on when there is no session, and otherwise follows the session's IsSimplifiedJsonFormat().
         /// </summary>
         public bool ShouldEncode()
         {
-            return this.session == null || this.session.xK();
+            return this.session == null || this.session.IsSimplifiedJsonFormat();
         }
 
         /// <summary>
@@ -685,16 +685,16 @@ namespace Ixvazo
             if (source.header != null)
             {
                 this.header = new MessageHeader();
-                header.Dr(source.header);
+                header.CopyFrom(source.header);
             }
             if (source.properties != null)
             {
                 this.properties = new MessageProperties();
-                properties.Dr(source.properties);
+                properties.CopyFrom(source.properties);
             }
             if (source.body != null)
             {
-                body = source.body.Ud();
+                body = source.body.Copy();
             }
             editable = source.editable;
 
@@ -750,7 +750,7 @@ namespace Ixvazo
 
             if (header != null)
             {
-                _buffer.AppendBytes(header.bc());
+                _buffer.AppendBytes(header.NextIncomingId());
             }
             if (properties != null)
             {
@@ -760,11 +760,11 @@ namespace Ixvazo
                     properties.SetContentEncoding(null);
                 }
 
-                _buffer.AppendBytes(properties.bc());
+                _buffer.AppendBytes(properties.NextIncomingId());
             }
             if (body != null)
             {
-                _buffer.AppendBytes(body.bc());
+                _buffer.AppendBytes(body.NextIncomingId());
             }
 
             return _buffer.ToArray();
@@ -828,20 +828,20 @@ namespace Ixvazo
 
             while (_buffer.GetRemaining() > 0) {
                 AmqpValue _receivedDesc = new AmqpValue();
-                _receivedDesc.iD(_buffer);
+                _receivedDesc.Deserialize(_buffer);
 
-                long _realDesc = _receivedDesc.Source().xE();
+                long _realDesc = _receivedDesc.Source().GetUlong();
 
                 if (_realDesc == 0x70L) {
                     header = new MessageHeader();
-                    header.Dr(_receivedDesc);
+                    header.CopyFrom(_receivedDesc);
                 } else if (_realDesc == DescriptorDeliveryAnnotations) {
                     deliveryAnnotations = _receivedDesc;
                 } else if (_realDesc == 0x72L) {
                     messageAnnotations = _receivedDesc;
                 } else if (_realDesc == 0x73L) {
                     properties = new MessageProperties();
-                    properties.Dr(_receivedDesc);
+                    properties.CopyFrom(_receivedDesc);
                 } else if (_realDesc == 0x74L) {
                     applicationProperties = _receivedDesc;
                 } else if (_realDesc == DescriptorValue || _realDesc == 0x75L || _realDesc == DescriptorSequence) {
@@ -863,7 +863,7 @@ namespace Ixvazo
             }
             else
             {
-                return applicationProperties.DO(this.ShouldEncode());
+                return applicationProperties.ToJson(this.ShouldEncode());
             }
         }
 
@@ -876,25 +876,25 @@ namespace Ixvazo
             JsonWriter _json_writer = new JsonWriter(null, new object());
             _json_writer.WriteStartObject();
             if (header != null) {
-                _json_writer.WritePropertyWithValue("header", header.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("header", header.ToJson(this.ShouldEncode()), 6);
             }
             if (deliveryAnnotations != null) {
-                _json_writer.WritePropertyWithValue("delivery-annotation", deliveryAnnotations.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("delivery-annotation", deliveryAnnotations.ToJson(this.ShouldEncode()), 6);
             }
             if (messageAnnotations != null) {
-                _json_writer.WritePropertyWithValue("message-annotation", messageAnnotations.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("message-annotation", messageAnnotations.ToJson(this.ShouldEncode()), 6);
             }
             if (properties != null) {
-                _json_writer.WritePropertyWithValue("properties", properties.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("properties", properties.ToJson(this.ShouldEncode()), 6);
             }
             if (applicationProperties != null) {
-                _json_writer.WritePropertyWithValue("application-properties", applicationProperties.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("application-properties", applicationProperties.ToJson(this.ShouldEncode()), 6);
             }
             if (body != null) {
-                _json_writer.WritePropertyWithValue("application-data", body.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("application-data", body.ToJson(this.ShouldEncode()), 6);
             }
             if (this.footer != null) {
-                _json_writer.WritePropertyWithValue("footer", this.footer.DO(this.ShouldEncode()), 6);
+                _json_writer.WritePropertyWithValue("footer", this.footer.ToJson(this.ShouldEncode()), 6);
             }
             _json_writer.WriteEndObject();
 
@@ -1022,9 +1022,9 @@ namespace Ixvazo
         private AmqpValue WrapAsAmqpValue(AmqpValue value)
         {
             AmqpValue _comp = new AmqpValue();
-            _comp.L(AmqpValue.SetDeliveryCount(DescriptorValue));
-            _comp.H(value.MaxMessageSize());
-            _comp.N(value.HasError());
+            _comp.SetDescriptor(AmqpValue.SetDeliveryCount(DescriptorValue));
+            _comp.SetType(value.MaxMessageSize());
+            _comp.SetContent(value.HasError());
             return _comp;
         }
         /// <summary>
