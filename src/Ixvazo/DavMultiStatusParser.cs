@@ -201,7 +201,7 @@ namespace Ixvazo
 							{
 								this.currentText = new TextBuffer2();
 							}
-							else if (this.client.queriedPropertyNames.N(localName) >= 0)
+							else if (this.client.queriedPropertyNames.IndexOf(localName) >= 0)
 							{
 								this.currentText = new TextBuffer2();
 							}
@@ -277,7 +277,7 @@ namespace Ixvazo
 					this.contentType = new TextBuffer2();
 					this.lastModified = new TextBuffer2();
 					this.isCollection = false;
-					if (this.client.queriedPropertyNames.a() > 0 && this.client.isListing)
+					if (this.client.queriedPropertyNames.Count() > 0 && this.client.isListing)
 					{
 						this.client.GetDelay();
 					}
@@ -320,7 +320,7 @@ namespace Ixvazo
 									{
 										this.lastModified = this.currentText;
 									}
-									else if (this.client.queriedPropertyNames.N(localName) >= 0)
+									else if (this.client.queriedPropertyNames.IndexOf(localName) >= 0)
 									{
 										int count = this.client.GetPropertyCount();
 										this.client.SetDelay(count + 1);
@@ -540,7 +540,7 @@ namespace Ixvazo
         private ByteBuffer2 receiveBuffer = new ByteBuffer2();
         private byte[] pongPayload = SecurityProvider.EmptyBytes;
         private int closeStatusCode = 1000;
-        private String closeStatusDescription = WebSocketFrame.T(1000);
+        private String closeStatusDescription = WebSocketFrame.GetCloseReason(1000);
         private int disconnectStatusCode = -1;
         private String disconnectStatusDescription = "";
         private String handshakeKey = "";
@@ -563,11 +563,11 @@ namespace Ixvazo
             this.origin = "";
             this.protocol = "";
             this.maxFrameSize = 131072;
-            this.incomingFrame.Jp();
+            this.incomingFrame.Reset();
             this.receiveBuffer.H();
             this.isSending = false;
             this.closeStatusCode = 1000;
-            this.closeStatusDescription = WebSocketFrame.T(1000);
+            this.closeStatusDescription = WebSocketFrame.GetCloseReason(1000);
             this.disconnectStatusCode = -1;
             this.disconnectStatusDescription = "";
             this.handshakeKey = "";
@@ -602,21 +602,21 @@ namespace Ixvazo
                 this.notifyReadyToSend = true;
                 this.SetFollowRedirects(1);
                 this.StartRequest(1);
-                int statusCode = HttpStatusParser.U(this.GetStatusCode(this.GetStatusLine()));
+                int statusCode = HttpStatusParser.ParseValue(this.GetStatusCode(this.GetStatusLine()));
                 String statusText = this.GetStatusMessage(this.GetStatusLine());
                 if (statusCode == 101)
                 {
                     if (!this.ValidateHandshake())
                     {
                         statusCode = 1002;
-                        statusText = WebSocketFrame.T(1002);
+                        statusText = WebSocketFrame.GetCloseReason(1002);
                         this.WriteTokenCode(4003, "Invalid handshake packet.");
                         this.OnConnectionMessage("Websocket connection broken.", statusCode, statusText, "");
-                        this.SendFrame(WebSocketFrame.a(13, statusCode, statusText, true));
+                        this.SendFrame(WebSocketFrame.CreateClose(13, statusCode, statusText, true));
                         this.connectionState = 2;
                         return;
                     }
-                    this.SetReadMode(false, this.Km());
+                    this.SetReadMode(false, this.GetMaxLineLength());
                     this.OnConnectionMessage("Websocket connection complete.", 0, "OK", "");
                     this.OnConnectComplete(0, "OK");
                     this.connectionState = 1;
@@ -643,12 +643,12 @@ namespace Ixvazo
                 {
                     this.connectionState = 2;
                     this.closeStatusCode = this.disconnectStatusCode > -1 ? this.disconnectStatusCode : 1000;
-                    this.closeStatusDescription = (IsEmpty(this.disconnectStatusDescription) ? WebSocketFrame.T(this.closeStatusCode) : this.disconnectStatusDescription);
+                    this.closeStatusDescription = (IsEmpty(this.disconnectStatusDescription) ? WebSocketFrame.GetCloseReason(this.closeStatusCode) : this.disconnectStatusDescription);
                     this.disconnectStatusCode = -1;
                     this.disconnectStatusDescription = "";
                     try
                     {
-                        this.SendFrame(WebSocketFrame.a(13, this.closeStatusCode, this.closeStatusDescription, true));
+                        this.SendFrame(WebSocketFrame.CreateClose(13, this.closeStatusCode, this.closeStatusDescription, true));
                     }
                     catch (PgpException ex)
                     {
@@ -712,7 +712,7 @@ namespace Ixvazo
                 switch (this.frameMode)
                 {
                     case 0:
-                        if (WebSocketFrame.bc(data, offset, length))
+                        if (WebSocketFrame.IsValidText(data, offset, length))
                         {
                             opcode = 1;
                         }
@@ -756,15 +756,15 @@ namespace Ixvazo
                     length -= chunkLength;
                     if (this.messageLength > 0)
                     {
-                        chunkFrame.Q(false);
+                        chunkFrame.SetFinal(false);
                         this.messageOffset += chunkLength;
                         if (this.messageOffset >= this.messageLength)
                         {
                             this.messageOffset %= this.messageLength;
-                            chunkFrame.Q(true);
+                            chunkFrame.SetFinal(true);
                         }
                     }
-                    byte[] frameBytes = chunkFrame.Jz();
+                    byte[] frameBytes = chunkFrame.Encode();
                     this.QueueAndFlush(frameBytes, 0, frameBytes.Length);
                 } while (length > 0);
                 this.OnRequestComplete();
@@ -966,15 +966,15 @@ namespace Ixvazo
                         int consumed = 0;
                         do
                         {
-                            consumed = this.incomingFrame.j(this.receiveBuffer.r(), 0);
+                            consumed = this.incomingFrame.Decode(this.receiveBuffer.r(), 0);
                             this.receiveBuffer.F(0, consumed);
-                            if (!this.incomingFrame.JA() && !this.incomingFrame.Ju())
+                            if (!this.incomingFrame.IsComplete() && !this.incomingFrame.HasData())
                             {
                                 break;
                             }
-                            if (this.incomingFrame.JA() || !this.bufferMessage)
+                            if (this.incomingFrame.IsComplete() || !this.bufferMessage)
                             {
-                                int opcode = this.incomingFrame.Jf();
+                                int opcode = this.incomingFrame.GetOpcode();
                                 switch (opcode)
                                 {
                                     case 8:
@@ -988,20 +988,20 @@ namespace Ixvazo
                                         {
                                             this.connectionState = 2;
                                             this.closeStatusCode = 1000;
-                                            this.closeStatusDescription = WebSocketFrame.T(this.closeStatusCode);
-                                            byte[] closePayload = this.incomingFrame.Jy();
+                                            this.closeStatusDescription = WebSocketFrame.GetCloseReason(this.closeStatusCode);
+                                            byte[] closePayload = this.incomingFrame.GetData();
                                             if (closePayload != null && closePayload.Length != 0)
                                             {
-                                                this.closeStatusCode = (int)WebSocketFrame.bf(closePayload, 0, 2);
+                                                this.closeStatusCode = (int)WebSocketFrame.ReadLength(closePayload, 0, 2);
                                                 this.closeStatusDescription = StringHelper.kj(closePayload, 2, closePayload.Length - 2);
                                                 if (IsEmpty(this.closeStatusDescription))
                                                 {
-                                                    this.closeStatusDescription = WebSocketFrame.T(this.closeStatusCode);
+                                                    this.closeStatusDescription = WebSocketFrame.GetCloseReason(this.closeStatusCode);
                                                 }
                                             }
                                             try
                                             {
-                                                this.SendFrame(WebSocketFrame.a(13, 1000, WebSocketFrame.T(1000), true));
+                                                this.SendFrame(WebSocketFrame.CreateClose(13, 1000, WebSocketFrame.GetCloseReason(1000), true));
                                             }
                                             catch (System.Exception)
                                             {
@@ -1015,20 +1015,20 @@ namespace Ixvazo
                                         }
                                         break;
                                     case 9:
-                                        byte[] pingPayload = this.incomingFrame.Jy();
+                                        byte[] pingPayload = this.incomingFrame.GetData();
                                         this.SendFrame(new WebSocketFrame(13, 10, true, pingPayload, 0, pingPayload.Length, -1));
                                         break;
                                     default:
                                         byte[] payload = null;
-                                        if (this.incomingFrame.JA())
+                                        if (this.incomingFrame.IsComplete())
                                         {
-                                            payload = this.incomingFrame.Jy();
+                                            payload = this.incomingFrame.GetData();
                                         }
                                         else
                                         {
-                                            payload = this.incomingFrame.Jl();
+                                            payload = this.incomingFrame.GetLastData();
                                         }
-                                        if (this.incomingFrame.Jf() != 10)
+                                        if (this.incomingFrame.GetOpcode() != 10)
                                         {
                                             try
                                             {
@@ -1046,18 +1046,18 @@ namespace Ixvazo
                                         {
                                             this.pongPayload = StringHelper.N(payload);
                                         }
-                                        int frameOpcode = this.incomingFrame.Jf();
-                                        bool isFinal = this.incomingFrame.JA();
+                                        int frameOpcode = this.incomingFrame.GetOpcode();
+                                        bool isFinal = this.incomingFrame.IsComplete();
                                         this.OnMessageReceived(frameOpcode, payload, isFinal);
                                         break;
                                 }
-                                if (this.incomingFrame.JA())
+                                if (this.incomingFrame.IsComplete())
                                 {
-                                    this.incomingFrame.Jp();
+                                    this.incomingFrame.Reset();
                                 }
                                 else
                                 {
-                                    this.incomingFrame.Js();
+                                    this.incomingFrame.ClearPayload();
                                 }
                             }
                             if (consumed <= 0)
@@ -1084,7 +1084,7 @@ namespace Ixvazo
             }
             try
             {
-                if (!this.Transport.Jl() && this.GetTimeoutSeconds() == 0)
+                if (!this.Transport.GetBlocking() && this.GetTimeoutSeconds() == 0)
                 {
                     throw new PgpException(SecurityProvider.PlatformUnavailableError, "This operation cannot be performed in a non-blocking manner.");
                 }
@@ -1111,7 +1111,7 @@ namespace Ixvazo
                     {
                         if (frame != null)
                         {
-                            frame.Q(false);
+                            frame.SetFinal(false);
                             this.SendFrame(frame);
                             this.bytesSent += frameLength;
                         }
@@ -1122,7 +1122,7 @@ namespace Ixvazo
                 }
                 if (frame != null)
                 {
-                    frame.Q(true);
+                    frame.SetFinal(true);
                     this.SendFrame(frame);
                     this.bytesSent += frameLength;
                 }
@@ -1150,7 +1150,7 @@ namespace Ixvazo
         {
             if (this.eventSink != null)
             {
-                this.eventSink.F(code, first, second);
+                this.eventSink.ReportTriple(code, first, second);
             }
         }
         private void QueueAndFlush(byte[] data, int offset, int length)
@@ -1257,7 +1257,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        this.ui(frame.Jz(), 1);
+                        this.ui(frame.Encode(), 1);
                     }
                     catch (System.Exception ex)
                     {
@@ -1266,13 +1266,13 @@ namespace Ixvazo
                         throw new PgpException(ex, 4001, message);
                     }
                 }
-                for (int i = 0; i < frame.Jc(); i++)
+                for (int i = 0; i < frame.GetFragmentCount(); i++)
                 {
                     lock (SyncLock)
                     {
                         try
                         {
-                            this.ui(frame.H(i).Jz(), 1);
+                            this.ui(frame.GetFragment(i).Encode(), 1);
                         }
                         catch (System.Exception ex)
                         {
@@ -1293,21 +1293,21 @@ namespace Ixvazo
             this.LogMessage("WebSocket Connection Complete", "Info");
             if (this.eventSink != null)
             {
-                this.eventSink.w(statusCode, description);
+                this.eventSink.ReportStatus(statusCode, description);
             }
         }
         public override void OnConnectionMessage(String message, int statusCode, String description, String detail)
         {
             if (this.eventSink != null)
             {
-                this.eventSink.w(message, statusCode, description);
+                this.eventSink.ReportEntry(message, statusCode, description);
             }
         }
         public virtual void OnMessageReceived(int opcode, byte[] data, bool isFinal)
         {
             if (this.eventSink != null)
             {
-                this.eventSink.X(opcode, data, isFinal);
+                this.eventSink.ReportData(opcode, data, isFinal);
             }
         }
         public virtual void OnDisconnected(int statusCode, String description)
@@ -1316,7 +1316,7 @@ namespace Ixvazo
             this.LogMessage("WebSocket Connection Closed: " + description, "Info");
             if (this.eventSink != null)
             {
-                this.eventSink.X(statusCode, description);
+                this.eventSink.ReportCode(statusCode, description);
             }
         }
         public override void OnDisconnectionComplete(int code, String description)
@@ -1327,7 +1327,7 @@ namespace Ixvazo
             }
             else if (this.connectionState != 3)
             {
-                this.OnDisconnected(1001, WebSocketFrame.T(1001));
+                this.OnDisconnected(1001, WebSocketFrame.GetCloseReason(1001));
             }
             this.connectionState = 3;
         }
@@ -1335,14 +1335,14 @@ namespace Ixvazo
         {
             if (this.eventSink != null)
             {
-                this.eventSink.F(code, text);
+                this.eventSink.ReportWarning(code, text);
             }
         }
         public override void ReportPair(String name, String value)
         {
             if (this.eventSink != null)
             {
-                this.eventSink.p(name, value);
+                this.eventSink.ReportPair(name, value);
             }
         }
         public override void OnRequestComplete()
@@ -1372,21 +1372,21 @@ namespace Ixvazo
             if (this.eventSink != null && this.notifyReadyToSend == true)
             {
                 this.notifyReadyToSend = false;
-                this.eventSink.w();
+                this.eventSink.ReportEnd();
             }
         }
         public override void RaiseRedirect(String location, bool [] accept)
         {
             if (this.eventSink != null)
             {
-                this.eventSink.B(location, accept);
+                this.eventSink.ReportFlags(location, accept);
             }
         }
         public override void RaiseCookieReceived(String name, String value, String expires, String domain, String path, bool secure)
         {
             if (this.eventSink != null)
             {
-                this.eventSink.w(name, value, expires, domain, path, secure);
+                this.eventSink.ReportRecord(name, value, expires, domain, path, secure);
             }
         }
         private static bool IsEmpty(String text)
