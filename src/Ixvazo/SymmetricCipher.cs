@@ -64,16 +64,16 @@ namespace Ixvazo
 				this.engine = new PlainSegmentCollection(this, o == null ? this : o);
 				// Initializes mode CBC, empty passphrase, key, IV and salt, empty strings, both
 				// flags off and PKCS7 padding.
-				this.engine.w(0);
-				this.engine.V("");
-				this.engine.N(new byte[0]);
-				this.engine.U(new byte[0]);
-				this.engine.E(new byte[0]);
-				this.engine.xF("");
-				this.engine.T("");
-				this.engine.xK(false);
-				this.engine.Q(0);
-				this.engine.xE(false);
+				this.engine.SetCipherMode(0);
+				this.engine.SetInputFileName("");
+				this.engine.SetSalt(new byte[0]);
+				this.engine.SetIv(new byte[0]);
+				this.engine.SetKey(new byte[0]);
+				this.engine.SetKeyPasswordString("");
+				this.engine.SetOutputFileName("");
+				this.engine.SetOverwriteOutput(false);
+				this.engine.SetPaddingMode(0);
+				this.engine.SetUseArmor(false);
 			}
 			catch (PgpException)
 			{
@@ -99,7 +99,7 @@ namespace Ixvazo
 
 		public int GetMode()
 		{
-			return this.engine.N();
+			return this.engine.IsReady();
 		}
 
 		public string GetModeName()
@@ -144,7 +144,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.w(value);
+				this.engine.SetCipherMode(value);
 			}
 			catch (PgpException ex)
 			{
@@ -203,14 +203,14 @@ namespace Ixvazo
 
 		public string GetPassphrase()
 		{
-			return this.engine.Dy();
+			return this.engine.GetInputFileName();
 		}
 
 		public void SetPassphrase(string value)
 		{
 			try
 			{
-				this.engine.V(value);
+				this.engine.SetInputFileName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -220,14 +220,14 @@ namespace Ixvazo
 
 		public byte[] GetKey()
 		{
-			return this.engine.O();
+			return this.engine.GetSalt();
 		}
 
 		public void SetKey(byte[] value)
 		{
 			try
 			{
-				this.engine.N(value);
+				this.engine.SetSalt(value);
 			}
 			catch (PgpException ex)
 			{
@@ -240,7 +240,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the given slice of value is used as the key.
-				this.engine.N(StringHelper.a(value, offset, length));
+				this.engine.SetSalt(StringHelper.a(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -253,7 +253,7 @@ namespace Ixvazo
 			try
 			{
 				// The string is turned into bytes by the engine's ht() setting.
-				this.engine.N(TextEncoder.w(value, this.engine.ht()));
+				this.engine.SetSalt(TextEncoder.w(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -263,14 +263,14 @@ namespace Ixvazo
 
 		public byte[] GetIV()
 		{
-			return this.engine.D();
+			return this.engine.GetIv();
 		}
 
 		public void SetIV(byte[] value)
 		{
 			try
 			{
-				this.engine.U(value);
+				this.engine.SetIv(value);
 			}
 			catch (PgpException ex)
 			{
@@ -282,7 +282,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.U(StringHelper.a(value, offset, length));
+				this.engine.SetIv(StringHelper.a(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -294,7 +294,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.U(TextEncoder.w(value, this.engine.ht()));
+				this.engine.SetIv(TextEncoder.w(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -304,14 +304,14 @@ namespace Ixvazo
 
 		public byte[] GetSalt()
 		{
-			return this.engine.g();
+			return this.engine.GetLastError();
 		}
 
 		public void SetSalt(byte[] value)
 		{
 			try
 			{
-				this.engine.E(value);
+				this.engine.SetKey(value);
 			}
 			catch (PgpException ex)
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.E(StringHelper.a(value, offset, length));
+				this.engine.SetKey(StringHelper.a(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -335,7 +335,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.E(TextEncoder.w(value, this.engine.ht()));
+				this.engine.SetKey(TextEncoder.w(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -345,14 +345,14 @@ namespace Ixvazo
 
 		public string GetContextString()
 		{
-			return this.engine.Dv();
+			return this.engine.GetKeyPasswordString();
 		}
 
 		public void SetContextLabel(string value)
 		{
 			try
 			{
-				this.engine.xF(value);
+				this.engine.SetKeyPasswordString(value);
 			}
 			catch (PgpException ex)
 			{
@@ -362,14 +362,14 @@ namespace Ixvazo
 
 		public string GetContextLabel()
 		{
-			return this.engine.DD();
+			return this.engine.GetOutputFileName();
 		}
 
 		public void SetTag(string value)
 		{
 			try
 			{
-				this.engine.T(value);
+				this.engine.SetOutputFileName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -379,19 +379,19 @@ namespace Ixvazo
 
 		public byte[] GetTag()
 		{
-			return this.engine.Q();
+			return this.engine.GetCipherOutput();
 		}
 
 		public bool IsEnabledA()
 		{
-			return this.engine.Dp();
+			return this.engine.GetOverwriteOutput();
 		}
 
 		public void SetEnabledA(bool value)
 		{
 			try
 			{
-				this.engine.xK(value);
+				this.engine.SetOverwriteOutput(value);
 			}
 			catch (PgpException ex)
 			{
@@ -401,7 +401,7 @@ namespace Ixvazo
 
 		public int GetPadding()
 		{
-			return this.engine.F();
+			return this.engine.IsWindowsPlatform();
 		}
 
 		public string GetPaddingName()
@@ -435,7 +435,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.Q(value);
+				this.engine.SetPaddingMode(value);
 			}
 			catch (PgpException ex)
 			{
@@ -478,14 +478,14 @@ namespace Ixvazo
 
 		public bool IsEnabledB()
 		{
-			return engine.Dg();
+			return engine.GetUseArmor();
 		}
 
 		public void SetEnabledB(bool value)
 		{
 			try
 			{
-				this.engine.xE(value);
+				this.engine.SetUseArmor(value);
 			}
 			catch (PgpException ex)
 			{
@@ -500,7 +500,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.engine.w(text);
+				return this.engine.ApplyConfig(text);
 			}
 			catch (PgpException ex)
 			{
@@ -512,7 +512,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.Dt();
+				this.engine.DecryptStream();
 			}
 			catch (PgpException ex)
 			{
@@ -524,7 +524,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.engine.X(data, last);
+				return this.engine.DecryptBytes(data, last);
 			}
 			catch (PgpException ex)
 			{
@@ -536,7 +536,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.Dr();
+				this.engine.EncryptStream();
 			}
 			catch (PgpException ex)
 			{
@@ -548,7 +548,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.engine.w(data, last);
+				return this.engine.EncryptBytes(data, last);
 			}
 			catch (PgpException ex)
 			{
@@ -560,7 +560,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.DO();
+				this.engine.ResetState();
 			}
 			catch (PgpException ex)
 			{
@@ -574,7 +574,7 @@ namespace Ixvazo
 			{
 				// The stream must actually be a ByteStream2, or the cast throws
 				// InvalidCastException, which is not wrapped.
-				this.engine.UP((ByteStream2)stream);
+				this.engine.SetInputSource((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
@@ -586,7 +586,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.Ul((ByteStream2)stream);
+				this.engine.SetOutputSink((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
