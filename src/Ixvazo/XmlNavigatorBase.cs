@@ -31,7 +31,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	public ObjectList GetDataStream()
 	{
-		return Navigator.O();
+		return Navigator.GetChildNodes();
 	}
 
 	public int Address()
@@ -41,17 +41,17 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	public string GetState()
 	{
-		return Navigator.Q();
+		return Navigator.GetValueText();
 	}
 
 	public string GetStartByte()
 	{
-		return Navigator.ba();
+		return Navigator.GetParentName();
 	}
 
 	public string UpdateDelayClock()
 	{
-		return Navigator.bb();
+		return Navigator.GetLastPath();
 	}
 
 	public void SetPath2(string path)
@@ -61,12 +61,12 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	public string IsReady()
 	{
-		return Navigator.bu();
+		return Navigator.GetPrefixText();
 	}
 
 	public string GetCharsetModeValue()
 	{
-		return Navigator.bX();
+		return Navigator.GetDomText();
 	}
 
 	public override void Reset()
@@ -205,19 +205,19 @@ internal abstract class XmlNavigatorBase : TransferBase
 		{
 			return;
 		}
-		Navigator.K(body.H());
-		Navigator.bK();
+		Navigator.SetInputData(body.H());
+		Navigator.ParseInput();
 	}
 
 	internal void InitializeWriter()
 	{
-		Writer.bv();
-		Writer.r(true);
+		Writer.Reset();
+		Writer.SetBuildDom(true);
 	}
 
 	internal void JoinPath(string name, string value)
 	{
-		Writer.H(name, "", value);
+		Writer.WriteElement(name, "", value);
 	}
 
 	/// <summary>
@@ -254,19 +254,19 @@ internal abstract class XmlNavigatorBase : TransferBase
 	/// </summary>
 	internal void InitializeNavigator()
 	{
-		Navigator.bv();
-		Navigator.r(true);
-		Navigator.w("StringProcessingOptions=1");
+		Navigator.Reset();
+		Navigator.SetBuildDom(true);
+		Navigator.ApplyConfig("StringProcessingOptions=1");
 
 		if (PreserveWhitespace)
 		{
-			Navigator.w("PreserveWhitespace=true");
+			Navigator.ApplyConfig("PreserveWhitespace=true");
 		}
 		else
 		{
-			Navigator.w("PreserveWhitespace=false");
+			Navigator.ApplyConfig("PreserveWhitespace=false");
 		}
-		Navigator.w("ResolveXPathOnSet=False");
+		Navigator.ApplyConfig("ResolveXPathOnSet=False");
 	}
 
 	/// <summary>
@@ -312,7 +312,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	internal bool NodeExists(string path)
 	{
-		return Navigator.rG(path);
+		return Navigator.HasNode(path);
 	}
 
 	internal bool PathExists(string basePath, string relativePath)
@@ -327,12 +327,12 @@ internal abstract class XmlNavigatorBase : TransferBase
 	/// </summary>
 	internal bool ParseValueString(string path, string attributeName, TextBuffer output)
 	{
-		string text = Navigator.bb();
+		string text = Navigator.GetLastPath();
 		if (!PathIsValid(path))
 		{
 			return false;
 		}
-		output.m(Navigator.rW(attributeName));
+		output.m(Navigator.GetAttribute(attributeName));
 		Navigator.ParseIntLenient(text);
 		return output.N() > 0;
 	}
@@ -343,19 +343,19 @@ internal abstract class XmlNavigatorBase : TransferBase
 	/// </summary>
 	internal bool TryGetNode(string path, TextBuffer output)
 	{
-		string text = Navigator.bb();
+		string text = Navigator.GetLastPath();
 		if (!PathIsValid(path))
 		{
 			return false;
 		}
-		output.m(Navigator.bX());
+		output.m(Navigator.GetDomText());
 		Navigator.ParseIntLenient(text);
 		return true;
 	}
 
 	internal bool PathIsValid(string path)
 	{
-		return Navigator.rb(path);
+		return Navigator.IsXPathValid(path);
 	}
 
 	internal bool PathPartsAreValid(string basePath, string relativePath)
