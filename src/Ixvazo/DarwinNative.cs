@@ -144,12 +144,12 @@ namespace Ixvazo
                 intPtr = CreateCFArray(array);
                 intPtr2 = CreateSecPolicy(b, c);
                 errorCode = SecTrustCreateWithCertificates(intPtr, intPtr2, out intPtr3);
-                if (errorCode != ErrorCode.StatusSuccess || intPtr3 == IntPtr.Zero)
+                if (errorCode != ErrorCode.Success || intPtr3 == IntPtr.Zero)
                 {
                     throw new NSSystemException("Create SecTrust with certificates failed: " + errorCode.ToString() + ".");
                 }
                 errorCode = SecTrustEvaluate(intPtr3, out sessionState);
-                if (errorCode != ErrorCode.StatusSuccess)
+                if (errorCode != ErrorCode.Success)
                 {
                     throw new NSSystemException("Evaluate trust failed: " + errorCode.ToString() + ".");
                 }

@@ -213,8 +213,8 @@ namespace Ixvazo
             fpj.B();
             ApplyConfig("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
-            ((SecurityProvider)this).Configuration.R("utf-8");
-            ((SecurityProvider)this).Configuration.L("utf-8");
+            ((SecurityProvider)this).Configuration.SetCharset("utf-8");
+            ((SecurityProvider)this).Configuration.SetCharset("utf-8");
         }
 
         /// <summary>
