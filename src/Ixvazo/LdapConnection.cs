@@ -278,7 +278,7 @@ namespace Ixvazo
 		}
 		public void SendExtended (string aa, byte[] ab)
 		{
-			extendedName = StringHelper.F (aa);
+			extendedName = StringHelper.wZ (aa);
 			extendedValue = ab;
 			BeginAction (ActionExtended);
 		}
@@ -625,7 +625,7 @@ namespace Ixvazo
 		internal override void EndReceive ()
 		{
 			base.EndReceive ();
-			if (dqf == 2) {
+			if (GetConnectionMode () == 2) {
 				extendedName = StartTlsOid;
 				extendedValue = SecurityProvider.EmptyBytes;
 				sslState = 1;
@@ -652,7 +652,7 @@ namespace Ixvazo
 		internal override void ResetSession ()
 		{
 			base.ResetSession ();
-			dqd = 0;
+			base.sslState = 0;
 		}
 		public int GetCurrentAction ()
 		{
@@ -862,7 +862,7 @@ namespace Ixvazo
 					// host.
 					ad = "LDAP/" + GetRemoteHost();
 				}
-				ac = E (GetState () == AuthNtlm ? "NTLM" : "Kerberos", GetBaseDn (), GetPassword (), ad, aa);
+				ac = BuildAuthToken (GetState () == AuthNtlm ? "NTLM" : "Kerberos", GetBaseDn (), GetPassword (), ad, aa);
 				break;
 			}
 			if (ac != null) {

@@ -1403,8 +1403,8 @@ namespace Ixvazo {
                         // The caller's timeout is saved and restored in every path, since
                         // connecting may replace it.
                         int ae = GetTimeoutSeconds();
-                        if (ef() > 0) {
-                            SetTimeoutSeconds(ef());
+                        if (GetConnectionTimeout() > 0) {
+                            SetTimeoutSeconds(GetConnectionTimeout());
                         } else if (GetTimeoutSeconds() == 0) {
                             SetTimeoutSeconds(DefaultInterval);
                         } // if
@@ -2925,8 +2925,8 @@ namespace Ixvazo {
                     forwarder.SetLocalHost(Address());
                     ((SecureTcpClient)(forwarder)).SetLocalPort(GetLocalPort());
 
-                    forwarder.Hi(GetSyncLock());
-                    if (GetRemotePort() > 0) forwarder.Hj(GetRemotePort());
+                    forwarder.SetRemoteHost(GetSyncLock());
+                    if (GetRemotePort() > 0) forwarder.SetRemotePort(GetRemotePort());
 
                     forwarder.SetProxySettings(GetProxySettings());
                     forwarder.UF(rC());
