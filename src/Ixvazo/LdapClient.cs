@@ -47,10 +47,10 @@ namespace Ixvazo {
 				connection.SetBaseDn("");
 				connection.SetPageSize(0);
 				connection.SetDerefAliases(0);
-				connection.SetTypesOnly(true);
+				connection.SetReturnValues(true);
 				connection.SetSearchScope(2);
 				connection.StartSsl(0);
-				connection.SetClientCertificateFormat(0);
+				connection.SetTimeLimit(0);
 				connection.SetSslProviderName("");
 				connection.SetSslAlgorithmList("");
 				((SecureTcpClient)connection).SetConnectionMode(3);
@@ -412,7 +412,7 @@ namespace Ixvazo {
 			}
 		}
 		public int GetPageSize() {
-			return connection.GetResultPageSize();
+			return connection.GetMessageId();
 		}
 		public void SetReferralChaseValue(int c) {
 			try {
@@ -510,11 +510,11 @@ namespace Ixvazo {
 			}
 		}
 		public bool IsTypesOnly() {
-			return connection.GetTypesOnly();
+			return connection.GetReturnValues();
 		}
 		public void SetTypesOnly(bool c) {
 			try {
-				connection.SetTypesOnly(c);
+				connection.SetReturnValues(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -582,7 +582,7 @@ namespace Ixvazo {
 		}
 		public void SetClientCertificateFormat(int c) {
 			try {
-				connection.SetClientCertificateFormat(c);
+				connection.SetTimeLimit(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -602,7 +602,7 @@ namespace Ixvazo {
 		}
 		public void SetClientCertificateFlags(int c) {
 			try {
-				connection.SetClientCertificateFlags(c);
+				connection.SetServerPort(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -1393,7 +1393,7 @@ namespace Ixvazo {
 		}
 		public void SetCertificateCheckEnabled(bool c) {
 			try {
-				connection.SetCertificateCheckEnabled(c);
+				connection.SetConnectionModeEnabled(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
