@@ -696,7 +696,7 @@ namespace Ixvazo
             {
                 for (int i = 0; i < iFN.Count(); i++)
                 {
-                    m_logger.PutAlert(117, iFN.ItemAsText(i));
+                    m_logger.WriteTokenCode(117, iFN.ItemAsText(i));
                 }
             }
 

@@ -35,7 +35,7 @@ namespace Ixvazo
 		{
 			name = paramName;
 			valueBuffer.X("UTF-8");
-			valueBuffer.w(paramValue, byteLen);
+			valueBuffer.H(paramValue, 0, byteLen);
 		}
 
 		/// <summary>Gets the name of the method parameter.</summary>
