@@ -343,9 +343,9 @@ namespace Ixvazo
 
         public void ClearKeyInfo() {
             try {
-                // Passing null to SetKeyInfo clears the key info. ResetKeyInfo installs an empty
+                // Passing null to SetSignerCertificate clears the key info. ResetKeyInfo installs an empty
                 // CertificateManager2 instead.
-                this.receiver.SetKeyInfo(null);
+                this.receiver.SetSignerCertificate(null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -353,7 +353,7 @@ namespace Ixvazo
 
         public void ResetKeyInfo() {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2());
+                this.receiver.SetSignerCertificate(new CertificateManager2());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -362,7 +362,7 @@ namespace Ixvazo
         public void SetKeyInfoFromString(string value)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(value));
+                this.receiver.SetSignerCertificate(new CertificateManager2(value));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -374,7 +374,7 @@ namespace Ixvazo
                 // Both the blob and the data arrays are cloned in the overloads below. This way
                 // the CertificateManager2 never shares an array with the caller, and a null array
                 // stays null.
-                this.receiver.SetKeyInfo(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSignerCertificate(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -387,7 +387,7 @@ namespace Ixvazo
         public void SetKeyInfoDetails(int storeType, string store, string password, string subject)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, store, password, subject));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, store, password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -396,7 +396,7 @@ namespace Ixvazo
         public void SetKeyInfoDetailsFull(int storeType, string store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, store, password, subject, options));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, store, password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -405,7 +405,7 @@ namespace Ixvazo
         public void SetKeyInfoWithBytes(int storeType, string store, string password, byte[] data)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -414,7 +414,7 @@ namespace Ixvazo
         public void SetKeyInfoBytesFirst(int storeType, byte[] store, string password, string subject)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -423,7 +423,7 @@ namespace Ixvazo
         public void SetKeyInfoBytesFull(int storeType, byte[] store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -432,7 +432,7 @@ namespace Ixvazo
         public void SetKeyInfoAllBytes(int storeType, byte[] store, string password, byte[] data)
         {
             try {
-                this.receiver.SetKeyInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSignerCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -440,7 +440,7 @@ namespace Ixvazo
 
         public string GetKeyInfoName() {
             // All KeyInfo getters read from the object returned by GetDelay, which is the same
-            // object SetKeyInfo replaces.
+            // object SetSignerCertificate replaces.
             return this.receiver.GetDelay().GetNotAfter();
         }
 
@@ -1303,7 +1303,7 @@ namespace Ixvazo
             try {
                 // Passing null clears the extra info. ResetExtraInfo installs an empty
                 // CertificateManager2 instead.
-                this.receiver.SetExtraInfo(null);
+                this.receiver.SetSigningCertificate(null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1311,7 +1311,7 @@ namespace Ixvazo
 
         public void ResetExtraInfo() {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2());
+                this.receiver.SetSigningCertificate(new CertificateManager2());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1320,7 +1320,7 @@ namespace Ixvazo
         public void SetExtraInfoText(string value)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(value));
+                this.receiver.SetSigningCertificate(new CertificateManager2(value));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1329,7 +1329,7 @@ namespace Ixvazo
         public void SetExtraInfoBytes(byte[] data)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSigningCertificate(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1338,7 +1338,7 @@ namespace Ixvazo
         public void SetExtraInfoDetails(int storeType, string store, string password, string subject)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, store, password, subject));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, store, password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1347,7 +1347,7 @@ namespace Ixvazo
         public void SetExtraInfoDetailsFull(int storeType, string store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, store, password, subject, options));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, store, password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1356,7 +1356,7 @@ namespace Ixvazo
         public void SetExtraInfoWithBytes(int storeType, string store, string password, byte[] data)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1365,7 +1365,7 @@ namespace Ixvazo
         public void SetExtraInfoBytesFirst(int storeType, byte[] store, string password, string subject)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1374,7 +1374,7 @@ namespace Ixvazo
         public void SetExtraInfoBytesFull(int storeType, byte[] store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1383,7 +1383,7 @@ namespace Ixvazo
         public void SetExtraInfoAllBytes(int storeType, byte[] store, string password, byte[] data)
         {
             try {
-                this.receiver.SetExtraInfo(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetSigningCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1391,7 +1391,7 @@ namespace Ixvazo
 
         public string GetExtraInfoName() {
             // All ExtraInfo getters read from GetCharsetModeValue, which is the object
-            // SetExtraInfo replaces.
+            // SetSigningCertificate replaces.
             return this.receiver.GetCharsetModeValue().GetNotAfter();
         }
 
@@ -2008,7 +2008,7 @@ namespace Ixvazo
             try {
                 // Passing null clears the attachment certificate. NewAttachment installs an empty
                 // CertificateManager2 instead.
-                this.receiver.SetAttachment(null);
+                this.receiver.SetEncryptionCertificate(null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2016,7 +2016,7 @@ namespace Ixvazo
 
         public void NewAttachment() {
             try {
-                this.receiver.SetAttachment(new CertificateManager2());
+                this.receiver.SetEncryptionCertificate(new CertificateManager2());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2025,7 +2025,7 @@ namespace Ixvazo
         public void AddAttachmentFromText(string value)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(value));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(value));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2034,7 +2034,7 @@ namespace Ixvazo
         public void AddAttachmentFromBytes(byte[] data)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2((byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2043,7 +2043,7 @@ namespace Ixvazo
         public void AddAttachmentDetails(int storeType, string store, string password, string subject)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, store, password, subject));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, store, password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2052,7 +2052,7 @@ namespace Ixvazo
         public void AddAttachmentDetailsFull(int storeType, string store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, store, password, subject, options));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, store, password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2061,7 +2061,7 @@ namespace Ixvazo
         public void AddAttachmentWithBytes(int storeType, string store, string password, byte[] data)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, store, password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2070,7 +2070,7 @@ namespace Ixvazo
         public void AddAttachmentBytesFirst(int storeType, byte[] store, string password, string subject)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2079,7 +2079,7 @@ namespace Ixvazo
         public void AddAttachmentBytesFull(int storeType, byte[] store, string password, string subject, string options)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, subject, options));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2088,7 +2088,7 @@ namespace Ixvazo
         public void AddAttachmentAllBytes(int storeType, byte[] store, string password, byte[] data)
         {
             try {
-                this.receiver.SetAttachment(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
+                this.receiver.SetEncryptionCertificate(new CertificateManager2(storeType, (byte[]) (store != null ? store.Clone() : null), password, (byte[]) (data != null ? data.Clone() : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2096,7 +2096,7 @@ namespace Ixvazo
 
         public string GetAttachmentName() {
             // All Attachment getters read from GetAbsoluteTimeout, which is the object
-            // SetAttachment replaces.
+            // SetEncryptionCertificate replaces.
             return this.receiver.GetAbsoluteTimeout().GetNotAfter();
         }
 

@@ -333,7 +333,7 @@ namespace Ixvazo {
         /// </summary>
         public void ClearPayload() {
             try {
-                this.session.SetPayload(null);
+                this.session.SetSigningCert(null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -342,7 +342,7 @@ namespace Ixvazo {
         
         public void SetEmptyPayload() {
             try {
-                this.session.SetPayload(new CertificateManager2());
+                this.session.SetSigningCert(new CertificateManager2());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -351,7 +351,7 @@ namespace Ixvazo {
         
         public void SetPayloadText(System.String value) {
             try {
-                this.session.SetPayload(new CertificateManager2(value));
+                this.session.SetSigningCert(new CertificateManager2(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -364,7 +364,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPayloadBytes(byte[] value) {
             try {
-                this.session.SetPayload(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
+                this.session.SetSigningCert(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -377,7 +377,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPayloadWithMetadata(int storeType, System.String store, System.String storePassword, System.String subject) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, store, storePassword, subject));
+                this.session.SetSigningCert(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -386,7 +386,7 @@ namespace Ixvazo {
         
         public void SetPayloadWithFullMetadata(int storeType, System.String store, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.session.SetSigningCert(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -398,7 +398,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPayloadBytesWithMetadata(int storeType, System.String store, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetSigningCert(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -407,7 +407,7 @@ namespace Ixvazo {
         
         public void SetPayloadBytesAndNames(int storeType, byte[] storeBlob, System.String storePassword, System.String subject) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
+                this.session.SetSigningCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -416,7 +416,7 @@ namespace Ixvazo {
         
         public void SetPayloadBytesFull(int storeType, byte[] storeBlob, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
+                this.session.SetSigningCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -428,7 +428,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPayloadBytesPair(int storeType, byte[] storeBlob, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetPayload(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetSigningCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -437,7 +437,7 @@ namespace Ixvazo {
         
         /// <summary>
         /// Each payload accessor from here to SetKeyStoreSerialNumber works on whatever object
-        /// GetIfModifiedSince returns, which is the object installed by SetPayload. They throw
+        /// GetIfModifiedSince returns, which is the object installed by SetSigningCert. They throw
         /// NullReferenceException if none is installed.
         /// </summary>
         public System.String GetPayloadText() {
@@ -2710,12 +2710,12 @@ namespace Ixvazo {
         }
         
         /// <summary>
-        /// Null removes the feature-key object. After that, the GetFeatureKey-based accessors below
+        /// Null removes the feature-key object. After that, the GetEncryptionCert-based accessors below
         /// throw NullReferenceException.
         /// </summary>
         public void ClearFeatureKey() {
             try {
-                this.session.SetFeatureKey(null);
+                this.session.SetEncryptionCert(null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2724,7 +2724,7 @@ namespace Ixvazo {
         
         public void SetEmptyFeatureKey() {
             try {
-                this.session.SetFeatureKey(new CertificateManager2());
+                this.session.SetEncryptionCert(new CertificateManager2());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2733,7 +2733,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyText(System.String value) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(value));
+                this.session.SetEncryptionCert(new CertificateManager2(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2745,7 +2745,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetFeatureKeyBytes(byte[] value) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
+                this.session.SetEncryptionCert(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2754,7 +2754,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyWithMetadata(int storeType, System.String store, System.String storePassword, System.String subject) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, store, storePassword, subject));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2763,7 +2763,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyFull(int storeType, System.String store, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2772,7 +2772,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyBytesWithMetadata(int storeType, System.String store, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2781,7 +2781,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyBytesAndNames(int storeType, byte[] storeBlob, System.String storePassword, System.String subject) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2790,7 +2790,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyBytesFull(int storeType, byte[] storeBlob, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2799,7 +2799,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyBytesPair(int storeType, byte[] storeBlob, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetFeatureKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetEncryptionCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2808,19 +2808,19 @@ namespace Ixvazo {
         
         /// <summary>
         /// The feature-key accessors from here to GetFeatureKeyStoreThumbprint follow the same
-        /// field mapping as the payload accessors, applied to GetFeatureKey().
+        /// field mapping as the payload accessors, applied to GetEncryptionCert().
         /// </summary>
         public System.String GetFeatureText() {
-            return this.session.GetFeatureKey().GetNotAfter();
+            return this.session.GetEncryptionCert().GetNotAfter();
         }
         
         public byte[] GetFeatureBytes() {
-            return this.session.GetFeatureKey().GetPublicBytes();
+            return this.session.GetEncryptionCert().GetPublicBytes();
         }
         
         public void SetFeatureBytes(byte[] value) {
             try {
-                this.session.GetFeatureKey().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetEncryptionCert().SetKeyData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2829,7 +2829,7 @@ namespace Ixvazo {
         
         public void SetFeatureSegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetFeatureKey().SetKeyData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetEncryptionCert().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2838,7 +2838,7 @@ namespace Ixvazo {
         
         public void SetFeatureEncoded(System.String value) {
             try {
-                this.session.GetFeatureKey().SetKeyData(StringHelper.ToBytes(value));
+                this.session.GetEncryptionCert().SetKeyData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2846,16 +2846,16 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureString() {
-            return this.session.GetFeatureKey().GetNotBefore();
+            return this.session.GetEncryptionCert().GetNotBefore();
         }
         
         public System.String GetFeatureDecoded() {
-            return this.session.GetFeatureKey().GetExtKeyUsage();
+            return this.session.GetEncryptionCert().GetExtKeyUsage();
         }
         
         public void SetFeatureDecoded(System.String value) {
             try {
-                this.session.GetFeatureKey().SetExtKeyUsage(value);
+                this.session.GetEncryptionCert().SetExtKeyUsage(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2863,36 +2863,36 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureEncodingName() {
-            return this.session.GetFeatureKey().GetMd5Fingerprint();
+            return this.session.GetEncryptionCert().GetMd5Fingerprint();
         }
         
         public System.String GetFeatureContentType() {
-            return this.session.GetFeatureKey().GetCommonName();
+            return this.session.GetEncryptionCert().GetCommonName();
         }
         
         public System.String GetFeatureMimeType() {
-            return this.session.GetFeatureKey().GetPrivateKeyExport();
+            return this.session.GetEncryptionCert().GetPrivateKeyExport();
         }
         
         public System.Boolean IsFeatureCompressed() {
-            return this.session.GetFeatureKey().HasPrivateKey();
+            return this.session.GetEncryptionCert().HasPrivateKey();
         }
         
         public System.String GetFeatureCharset() {
-            return this.session.GetFeatureKey().GetPrivateKeyInfo();
+            return this.session.GetEncryptionCert().GetPrivateKeyInfo();
         }
         
         public System.String GetFeatureEncoding() {
-            return this.session.GetFeatureKey().GetPrivateKeyExportXml();
+            return this.session.GetEncryptionCert().GetPrivateKeyExportXml();
         }
         
         public System.String GetFeatureHashName() {
-            return this.session.GetFeatureKey().GetKeyAlgorithmName();
+            return this.session.GetEncryptionCert().GetKeyAlgorithmName();
         }
         
         public void SetFeatureHashName(System.String value) {
             try {
-                this.session.GetFeatureKey().SetStorePasswordIfOpen(value);
+                this.session.GetEncryptionCert().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2900,24 +2900,24 @@ namespace Ixvazo {
         }
         
         public int GetFeatureIterationCount() {
-            return this.session.GetFeatureKey().GetVersion();
+            return this.session.GetEncryptionCert().GetVersion();
         }
         
         public System.String GetFeatureSaltText() {
-            return this.session.GetFeatureKey().GetSerialNumber();
+            return this.session.GetEncryptionCert().GetSerialNumber();
         }
         
         public System.String GetFeatureSaltFormat() {
-            return this.session.GetFeatureKey().GetSignature();
+            return this.session.GetEncryptionCert().GetSignature();
         }
         
         public byte[] GetFeatureRawKey() {
-            return this.session.GetFeatureKey().GetCertData();
+            return this.session.GetEncryptionCert().GetCertData();
         }
         
         public void SetFeatureRawKey(byte[] value) {
             try {
-                this.session.GetFeatureKey().SetCertData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetEncryptionCert().SetCertData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2926,7 +2926,7 @@ namespace Ixvazo {
         
         public void SetFeatureRawKeySegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetFeatureKey().SetCertData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetEncryptionCert().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2935,7 +2935,7 @@ namespace Ixvazo {
         
         public void SetFeatureRawKeyText(System.String value) {
             try {
-                this.session.GetFeatureKey().SetCertData(StringHelper.ToBytes(value));
+                this.session.GetEncryptionCert().SetCertData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2943,12 +2943,12 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureKeyFormat() {
-            return this.session.GetFeatureKey().GetStorePassword();
+            return this.session.GetEncryptionCert().GetStorePassword();
         }
         
         public void SetFeatureKeyFormatText(System.String value) {
             try {
-                this.session.GetFeatureKey().SetStorePassword(value);
+                this.session.GetEncryptionCert().SetStorePassword(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2956,7 +2956,7 @@ namespace Ixvazo {
         }
         
         public int GetFeatureKeyStoreKind() {
-            return this.session.GetFeatureKey().GetStoreType();
+            return this.session.GetEncryptionCert().GetStoreType();
         }
         
         /// <summary>
@@ -3050,7 +3050,7 @@ namespace Ixvazo {
         
         public void SetFeatureKeyStoreKind(int value) {
             try {
-                this.session.GetFeatureKey().SetStoreType(value);
+                this.session.GetEncryptionCert().SetStoreType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3171,12 +3171,12 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureKeyStoreFormat() {
-            return this.session.GetFeatureKey().GetSubjectNameText();
+            return this.session.GetEncryptionCert().GetSubjectNameText();
         }
         
         public void SetFeatureKeyStoreFormat(System.String value) {
             try {
-                this.session.GetFeatureKey().SetKeyAlias(value);
+                this.session.GetEncryptionCert().SetKeyAlias(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3184,28 +3184,28 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureKeyStorePath() {
-            return this.session.GetFeatureKey().GetSubjectAltNames();
+            return this.session.GetEncryptionCert().GetSubjectAltNames();
         }
         
         public System.String GetFeatureKeyStoreId() {
-            return this.session.GetFeatureKey().GetSubjectKeyHash();
+            return this.session.GetEncryptionCert().GetSubjectKeyHash();
         }
         
         public System.String GetFeatureKeyStoreAlias() {
-            return this.session.GetFeatureKey().GetSubjectText();
+            return this.session.GetEncryptionCert().GetSubjectText();
         }
         
         public System.String GetFeatureKeyStoreSubject() {
-            return this.session.GetFeatureKey().GetIssuerHash();
+            return this.session.GetEncryptionCert().GetIssuerHash();
         }
         
         public System.String GetFeatureKeyStoreIssuer() {
-            return this.session.GetFeatureKey().GetKeyUsageName();
+            return this.session.GetEncryptionCert().GetKeyUsageName();
         }
         
         public void SetFeatureKeyStoreIssuer(System.String value) {
             try {
-                this.session.GetFeatureKey().SetKeyUsageName(value);
+                this.session.GetEncryptionCert().SetKeyUsageName(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3213,12 +3213,12 @@ namespace Ixvazo {
         }
         
         public int GetFeatureKeyStoreSerial() {
-            return this.session.GetFeatureKey().GetKeyUsageFlags();
+            return this.session.GetEncryptionCert().GetKeyUsageFlags();
         }
         
         public void SetFeatureKeyStoreSerial(int value) {
             try {
-                this.session.GetFeatureKey().SetKeyUsageFlags(value);
+                this.session.GetEncryptionCert().SetKeyUsageFlags(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3226,7 +3226,7 @@ namespace Ixvazo {
         }
         
         public System.String GetFeatureKeyStoreThumbprint() {
-            return this.session.GetFeatureKey().GetSignatureAlgorithm();
+            return this.session.GetEncryptionCert().GetSignatureAlgorithm();
         }
         
         /// <summary>
@@ -3235,7 +3235,7 @@ namespace Ixvazo {
         /// </summary>
         public void ClearSecretKey() {
             try {
-                this.session.SetSecretKey(null);
+                this.session.SetRecipientCert(null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3244,7 +3244,7 @@ namespace Ixvazo {
         
         public void SetEmptySecretKey() {
             try {
-                this.session.SetSecretKey(new CertificateManager2());
+                this.session.SetRecipientCert(new CertificateManager2());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3253,7 +3253,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyText(System.String value) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(value));
+                this.session.SetRecipientCert(new CertificateManager2(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3262,7 +3262,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyBytes(byte[] value) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
+                this.session.SetRecipientCert(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3271,7 +3271,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyWithMetadata(int storeType, System.String store, System.String storePassword, System.String subject) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, store, storePassword, subject));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3280,7 +3280,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyFull(int storeType, System.String store, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3289,7 +3289,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyBytesWithMetadata(int storeType, System.String store, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3298,7 +3298,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyBytesAndNames(int storeType, byte[] storeBlob, System.String storePassword, System.String subject) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3307,7 +3307,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyBytesFull(int storeType, byte[] storeBlob, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3316,7 +3316,7 @@ namespace Ixvazo {
         
         public void SetSecretKeyBytesPair(int storeType, byte[] storeBlob, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetSecretKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetRecipientCert(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3749,7 +3749,7 @@ namespace Ixvazo {
         /// </summary>
         public void ClearPublicKey() {
             try {
-                this.session.SetPublicKey(null);
+                this.session.SetTrustedCertificate(null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3758,7 +3758,7 @@ namespace Ixvazo {
         
         public void SetEmptyPublicKey() {
             try {
-                this.session.SetPublicKey(new CertificateManager2());
+                this.session.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3767,7 +3767,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyText(System.String value) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(value));
+                this.session.SetTrustedCertificate(new CertificateManager2(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3776,7 +3776,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyBytes(byte[] value) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
+                this.session.SetTrustedCertificate(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3785,7 +3785,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyWithMetadata(int storeType, System.String store, System.String storePassword, System.String subject) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, store, storePassword, subject));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3794,7 +3794,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyFull(int storeType, System.String store, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3803,7 +3803,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyBytesWithMetadata(int storeType, System.String store, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3812,7 +3812,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyBytesAndNames(int storeType, byte[] storeBlob, System.String storePassword, System.String subject) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3821,7 +3821,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyBytesFull(int storeType, byte[] storeBlob, System.String storePassword, System.String subject, System.String configuration) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, subject, configuration));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3830,7 +3830,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyBytesPair(int storeType, byte[] storeBlob, System.String storePassword, byte[] certBlob) {
             try {
-                this.session.SetPublicKey(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, storeBlob != null ? (byte[]) storeBlob.Clone() : null, storePassword, certBlob != null ? (byte[]) certBlob.Clone() : null));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3838,16 +3838,16 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicText() {
-            return this.session.GetPublicKey().GetNotAfter();
+            return this.session.GetTrustedCertificate().GetNotAfter();
         }
         
         public byte[] GetPublicBytes() {
-            return this.session.GetPublicKey().GetPublicBytes();
+            return this.session.GetTrustedCertificate().GetPublicBytes();
         }
         
         public void SetPublicBytes(byte[] value) {
             try {
-                this.session.GetPublicKey().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetTrustedCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3856,7 +3856,7 @@ namespace Ixvazo {
         
         public void SetPublicSegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetPublicKey().SetKeyData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3865,7 +3865,7 @@ namespace Ixvazo {
         
         public void SetPublicEncoded(System.String value) {
             try {
-                this.session.GetPublicKey().SetKeyData(StringHelper.ToBytes(value));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3873,16 +3873,16 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicString() {
-            return this.session.GetPublicKey().GetNotBefore();
+            return this.session.GetTrustedCertificate().GetNotBefore();
         }
         
         public System.String GetPublicDecoded() {
-            return this.session.GetPublicKey().GetExtKeyUsage();
+            return this.session.GetTrustedCertificate().GetExtKeyUsage();
         }
         
         public void SetPublicDecoded(System.String value) {
             try {
-                this.session.GetPublicKey().SetExtKeyUsage(value);
+                this.session.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3890,36 +3890,36 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicEncodingName() {
-            return this.session.GetPublicKey().GetMd5Fingerprint();
+            return this.session.GetTrustedCertificate().GetMd5Fingerprint();
         }
         
         public System.String GetPublicContentType() {
-            return this.session.GetPublicKey().GetCommonName();
+            return this.session.GetTrustedCertificate().GetCommonName();
         }
         
         public System.String GetPublicMimeType() {
-            return this.session.GetPublicKey().GetPrivateKeyExport();
+            return this.session.GetTrustedCertificate().GetPrivateKeyExport();
         }
         
         public System.Boolean IsPublicCompressed() {
-            return this.session.GetPublicKey().HasPrivateKey();
+            return this.session.GetTrustedCertificate().HasPrivateKey();
         }
         
         public System.String GetPublicCharset() {
-            return this.session.GetPublicKey().GetPrivateKeyInfo();
+            return this.session.GetTrustedCertificate().GetPrivateKeyInfo();
         }
         
         public System.String GetPublicEncoding() {
-            return this.session.GetPublicKey().GetPrivateKeyExportXml();
+            return this.session.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
         
         public System.String GetPublicHashName() {
-            return this.session.GetPublicKey().GetKeyAlgorithmName();
+            return this.session.GetTrustedCertificate().GetKeyAlgorithmName();
         }
         
         public void SetPublicHashName(System.String value) {
             try {
-                this.session.GetPublicKey().SetStorePasswordIfOpen(value);
+                this.session.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3927,24 +3927,24 @@ namespace Ixvazo {
         }
         
         public int GetPublicIterationCount() {
-            return this.session.GetPublicKey().GetVersion();
+            return this.session.GetTrustedCertificate().GetVersion();
         }
         
         public System.String GetPublicSaltText() {
-            return this.session.GetPublicKey().GetSerialNumber();
+            return this.session.GetTrustedCertificate().GetSerialNumber();
         }
         
         public System.String GetPublicSaltFormat() {
-            return this.session.GetPublicKey().GetSignature();
+            return this.session.GetTrustedCertificate().GetSignature();
         }
         
         public byte[] GetPublicRawKey() {
-            return this.session.GetPublicKey().GetCertData();
+            return this.session.GetTrustedCertificate().GetCertData();
         }
         
         public void SetPublicRawKey(byte[] value) {
             try {
-                this.session.GetPublicKey().SetCertData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetTrustedCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3953,7 +3953,7 @@ namespace Ixvazo {
         
         public void SetPublicRawKeySegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetPublicKey().SetCertData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3962,7 +3962,7 @@ namespace Ixvazo {
         
         public void SetPublicRawKeyText(System.String value) {
             try {
-                this.session.GetPublicKey().SetCertData(StringHelper.ToBytes(value));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3970,12 +3970,12 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicKeyFormat() {
-            return this.session.GetPublicKey().GetStorePassword();
+            return this.session.GetTrustedCertificate().GetStorePassword();
         }
         
         public void SetPublicKeyFormatText(System.String value) {
             try {
-                this.session.GetPublicKey().SetStorePassword(value);
+                this.session.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -3983,7 +3983,7 @@ namespace Ixvazo {
         }
         
         public int GetPublicKeyStoreKind() {
-            return this.session.GetPublicKey().GetStoreType();
+            return this.session.GetTrustedCertificate().GetStoreType();
         }
         
         /// <summary>
@@ -4076,7 +4076,7 @@ namespace Ixvazo {
         
         public void SetPublicKeyStoreKind(int value) {
             try {
-                this.session.GetPublicKey().SetStoreType(value);
+                this.session.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4194,12 +4194,12 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicKeyStoreFormat() {
-            return this.session.GetPublicKey().GetSubjectNameText();
+            return this.session.GetTrustedCertificate().GetSubjectNameText();
         }
         
         public void SetPublicKeyStoreFormat(System.String value) {
             try {
-                this.session.GetPublicKey().SetKeyAlias(value);
+                this.session.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4207,28 +4207,28 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicKeyStorePath() {
-            return this.session.GetPublicKey().GetSubjectAltNames();
+            return this.session.GetTrustedCertificate().GetSubjectAltNames();
         }
         
         public System.String GetPublicKeyStoreId() {
-            return this.session.GetPublicKey().GetSubjectKeyHash();
+            return this.session.GetTrustedCertificate().GetSubjectKeyHash();
         }
         
         public System.String GetPublicKeyStoreAlias() {
-            return this.session.GetPublicKey().GetSubjectText();
+            return this.session.GetTrustedCertificate().GetSubjectText();
         }
         
         public System.String GetPublicKeyStoreSubject() {
-            return this.session.GetPublicKey().GetIssuerHash();
+            return this.session.GetTrustedCertificate().GetIssuerHash();
         }
         
         public System.String GetPublicKeyStoreIssuer() {
-            return this.session.GetPublicKey().GetKeyUsageName();
+            return this.session.GetTrustedCertificate().GetKeyUsageName();
         }
         
         public void SetPublicKeyStoreIssuer(System.String value) {
             try {
-                this.session.GetPublicKey().SetKeyUsageName(value);
+                this.session.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4236,12 +4236,12 @@ namespace Ixvazo {
         }
         
         public int GetPublicKeyStoreSerial() {
-            return this.session.GetPublicKey().GetKeyUsageFlags();
+            return this.session.GetTrustedCertificate().GetKeyUsageFlags();
         }
         
         public void SetPublicKeyStoreSerial(int value) {
             try {
-                this.session.GetPublicKey().SetKeyUsageFlags(value);
+                this.session.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4249,7 +4249,7 @@ namespace Ixvazo {
         }
         
         public System.String GetPublicKeyStoreThumbprint() {
-            return this.session.GetPublicKey().GetSignatureAlgorithm();
+            return this.session.GetTrustedCertificate().GetSignatureAlgorithm();
         }
         
         /// <summary>
@@ -4763,19 +4763,19 @@ namespace Ixvazo {
         
         /// <summary>
         /// No setter installs the root certificate object in this class. These accessors work only
-        /// on what GetRootCertificate returns.
+        /// on what GetPeerCertificate returns (the certificate the server presented).
         /// </summary>
         public System.String GetRootText() {
-            return this.session.GetRootCertificate().GetNotAfter();
+            return this.session.GetPeerCertificate().GetNotAfter();
         }
         
         public byte[] GetRootBytes() {
-            return this.session.GetRootCertificate().GetPublicBytes();
+            return this.session.GetPeerCertificate().GetPublicBytes();
         }
         
         public void SetRootBytes(byte[] value) {
             try {
-                this.session.GetRootCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4784,7 +4784,7 @@ namespace Ixvazo {
         
         public void SetRootSegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetRootCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4793,7 +4793,7 @@ namespace Ixvazo {
         
         public void SetRootEncoded(System.String value) {
             try {
-                this.session.GetRootCertificate().SetKeyData(StringHelper.ToBytes(value));
+                this.session.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4801,16 +4801,16 @@ namespace Ixvazo {
         }
         
         public System.String GetRootString() {
-            return this.session.GetRootCertificate().GetNotBefore();
+            return this.session.GetPeerCertificate().GetNotBefore();
         }
         
         public System.String GetRootDecoded() {
-            return this.session.GetRootCertificate().GetExtKeyUsage();
+            return this.session.GetPeerCertificate().GetExtKeyUsage();
         }
         
         public void SetRootDecodedText(System.String value) {
             try {
-                this.session.GetRootCertificate().SetExtKeyUsage(value);
+                this.session.GetPeerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4818,36 +4818,36 @@ namespace Ixvazo {
         }
         
         public System.String GetRootEncodingName() {
-            return this.session.GetRootCertificate().GetMd5Fingerprint();
+            return this.session.GetPeerCertificate().GetMd5Fingerprint();
         }
         
         public System.String GetRootContentType() {
-            return this.session.GetRootCertificate().GetCommonName();
+            return this.session.GetPeerCertificate().GetCommonName();
         }
         
         public System.String GetRootMimeType() {
-            return this.session.GetRootCertificate().GetPrivateKeyExport();
+            return this.session.GetPeerCertificate().GetPrivateKeyExport();
         }
         
         public System.Boolean IsRootCompressed() {
-            return this.session.GetRootCertificate().HasPrivateKey();
+            return this.session.GetPeerCertificate().HasPrivateKey();
         }
         
         public System.String GetRootCharset() {
-            return this.session.GetRootCertificate().GetPrivateKeyInfo();
+            return this.session.GetPeerCertificate().GetPrivateKeyInfo();
         }
         
         public System.String GetRootEncoding() {
-            return this.session.GetRootCertificate().GetPrivateKeyExportXml();
+            return this.session.GetPeerCertificate().GetPrivateKeyExportXml();
         }
         
         public System.String GetRootHashName() {
-            return this.session.GetRootCertificate().GetKeyAlgorithmName();
+            return this.session.GetPeerCertificate().GetKeyAlgorithmName();
         }
         
         public void SetRootHashName(System.String value) {
             try {
-                this.session.GetRootCertificate().SetStorePasswordIfOpen(value);
+                this.session.GetPeerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4855,24 +4855,24 @@ namespace Ixvazo {
         }
         
         public int GetRootIterationCount() {
-            return this.session.GetRootCertificate().GetVersion();
+            return this.session.GetPeerCertificate().GetVersion();
         }
         
         public System.String GetRootSaltText() {
-            return this.session.GetRootCertificate().GetSerialNumber();
+            return this.session.GetPeerCertificate().GetSerialNumber();
         }
         
         public System.String GetRootSaltFormat() {
-            return this.session.GetRootCertificate().GetSignature();
+            return this.session.GetPeerCertificate().GetSignature();
         }
         
         public byte[] GetRootRawKey() {
-            return this.session.GetRootCertificate().GetCertData();
+            return this.session.GetPeerCertificate().GetCertData();
         }
         
         public void SetRootRawKey(byte[] value) {
             try {
-                this.session.GetRootCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4881,7 +4881,7 @@ namespace Ixvazo {
         
         public void SetRootRawKeySegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetRootCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4890,7 +4890,7 @@ namespace Ixvazo {
         
         public void SetRootRawKeyText(System.String value) {
             try {
-                this.session.GetRootCertificate().SetCertData(StringHelper.ToBytes(value));
+                this.session.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4898,12 +4898,12 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyFormat() {
-            return this.session.GetRootCertificate().GetStorePassword();
+            return this.session.GetPeerCertificate().GetStorePassword();
         }
         
         public void SetRootKeyFormatText(System.String value) {
             try {
-                this.session.GetRootCertificate().SetStorePassword(value);
+                this.session.GetPeerCertificate().SetStorePassword(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4911,7 +4911,7 @@ namespace Ixvazo {
         }
         
         public int GetRootKeyStoreKind() {
-            return this.session.GetRootCertificate().GetStoreType();
+            return this.session.GetPeerCertificate().GetStoreType();
         }
         
         /// <summary>
@@ -5004,7 +5004,7 @@ namespace Ixvazo {
         
         public void SetRootKeyStoreKind(int value) {
             try {
-                this.session.GetRootCertificate().SetStoreType(value);
+                this.session.GetPeerCertificate().SetStoreType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5122,12 +5122,12 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStoreFormat() {
-            return this.session.GetRootCertificate().GetSubjectNameText();
+            return this.session.GetPeerCertificate().GetSubjectNameText();
         }
         
         public void SetRootKeyStoreFormat(System.String value) {
             try {
-                this.session.GetRootCertificate().SetKeyAlias(value);
+                this.session.GetPeerCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5135,28 +5135,28 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStorePath() {
-            return this.session.GetRootCertificate().GetSubjectAltNames();
+            return this.session.GetPeerCertificate().GetSubjectAltNames();
         }
         
         public System.String GetRootKeyStoreId() {
-            return this.session.GetRootCertificate().GetSubjectKeyHash();
+            return this.session.GetPeerCertificate().GetSubjectKeyHash();
         }
         
         public System.String GetRootKeyStoreAlias() {
-            return this.session.GetRootCertificate().GetSubjectText();
+            return this.session.GetPeerCertificate().GetSubjectText();
         }
         
         public System.String GetRootKeyStoreSubject() {
-            return this.session.GetRootCertificate().GetIssuerHash();
+            return this.session.GetPeerCertificate().GetIssuerHash();
         }
         
         public System.String GetRootKeyStoreIssuer() {
-            return this.session.GetRootCertificate().GetKeyUsageName();
+            return this.session.GetPeerCertificate().GetKeyUsageName();
         }
         
         public void SetRootKeyStoreIssuer(System.String value) {
             try {
-                this.session.GetRootCertificate().SetKeyUsageName(value);
+                this.session.GetPeerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5164,12 +5164,12 @@ namespace Ixvazo {
         }
         
         public int GetRootKeyStoreSerial() {
-            return this.session.GetRootCertificate().GetKeyUsageFlags();
+            return this.session.GetPeerCertificate().GetKeyUsageFlags();
         }
         
         public void SetRootKeyStoreSerial(int value) {
             try {
-                this.session.GetRootCertificate().SetKeyUsageFlags(value);
+                this.session.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5177,7 +5177,7 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStoreThumbprint() {
-            return this.session.GetRootCertificate().GetSignatureAlgorithm();
+            return this.session.GetPeerCertificate().GetSignatureAlgorithm();
         }
         
         /// <summary>

@@ -234,70 +234,70 @@ namespace Ixvazo {
 
     public void ResetEncryptionKey() {
       try {
-        session.SetEncryptionKey(null);
+        session.SetSigningCert(null);
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetDefaultEncryptionKey() {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2());
+        session.SetSigningCert(new Ixvazo.CertificateManager2());
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetEncryptionKeyName(string c) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public void SetEncryptionKeyBytes(byte[] c) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetKeyEntry(int c, string d, string i, string k) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d, i, k));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d, i, k));
       } catch (Ixvazo.PgpException n) {
         throw new Ixvazo.CryptoException(n);
       }
     }
     public void SetKeyEntryFull(int c, string d, string i, string k, string n) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d, i, k, n));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d, i, k, n));
       } catch (Ixvazo.PgpException o) {
         throw new Ixvazo.CryptoException(o);
       }
     }
     public void SetKeyEntryBytes(int c, string d, string i, byte[] k) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
     }
     public void SetKeyEntryBytesFirst(int c, byte[] d, string i, string k) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
       } catch (Ixvazo.PgpException s) {
         throw new Ixvazo.CryptoException(s);
       }
     }
     public void SetKeyEntryBytesFull(int c, byte[] d, string i, string k, string n) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
       } catch (Ixvazo.PgpException v) {
         throw new Ixvazo.CryptoException(v);
       }
     }
     public void SetKeyEntryBothBytes(int c, byte[] d, string i, byte[] k) {
       try {
-        session.SetEncryptionKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetSigningCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
@@ -1542,188 +1542,188 @@ namespace Ixvazo {
 
     public void ResetPolicyKey() {
       try {
-        session.SetPolicyKey(null);
+        session.SetEncryptionCert(null);
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetDefaultPolicyKey() {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2());
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2());
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetPolicyKeyName(string c) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public void SetPolicyKeyBytes(byte[] c) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetPolicyKeyEntry(int c, string d, string i, string k) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d, i, k));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d, i, k));
       } catch (Ixvazo.PgpException n) {
         throw new Ixvazo.CryptoException(n);
       }
     }
     public void SetPolicyKeyEntryFull(int c, string d, string i, string k, string n) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d, i, k, n));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d, i, k, n));
       } catch (Ixvazo.PgpException o) {
         throw new Ixvazo.CryptoException(o);
       }
     }
     public void SetPolicyKeyEntryBytes(int c, string d, string i, byte[] k) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
     }
     public void SetPolicyKeyEntryBytesFirst(int c, byte[] d, string i, string k) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
       } catch (Ixvazo.PgpException s) {
         throw new Ixvazo.CryptoException(s);
       }
     }
     public void SetPolicyKeyEntryBytesFull(int c, byte[] d, string i, string k, string n) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
       } catch (Ixvazo.PgpException v) {
         throw new Ixvazo.CryptoException(v);
       }
     }
     public void SetPolicyKeyEntryBothBytes(int c, byte[] d, string i, byte[] k) {
       try {
-        session.SetPolicyKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetEncryptionCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
     }
 
     public string GetPolicyKeyValue() {
-      return session.GetPolicyKey().GetNotAfter();
+      return session.GetEncryptionCert().GetNotAfter();
     }
     public byte[] GetPolicyKeyBytes() {
-      return session.GetPolicyKey().GetPublicBytes();
+      return session.GetEncryptionCert().GetPublicBytes();
     }
     public void SetPolicyKeyValueBytes(byte[] c) {
       try {
-        session.GetPolicyKey().SetKeyData(c != null ? (byte[]) c.Clone() : null);
+        session.GetEncryptionCert().SetKeyData(c != null ? (byte[]) c.Clone() : null);
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetPolicyKeySegment(byte[] c, int d, int i) {
       try {
-        session.GetPolicyKey().SetKeyData(Ixvazo.StringHelper.SubArray(c, d, i));
+        session.GetEncryptionCert().SetKeyData(Ixvazo.StringHelper.SubArray(c, d, i));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetPolicyKeyEncoded(string c) {
       try {
-        session.GetPolicyKey().SetKeyData(Ixvazo.StringHelper.DecodeBytes(c));
+        session.GetEncryptionCert().SetKeyData(Ixvazo.StringHelper.DecodeBytes(c));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public string GetPolicyKeyHex() {
-      return session.GetPolicyKey().GetNotBefore();
+      return session.GetEncryptionCert().GetNotBefore();
     }
     public string GetPolicyKeyText() {
-      return session.GetPolicyKey().GetExtKeyUsage();
+      return session.GetEncryptionCert().GetExtKeyUsage();
     }
     public void SetPolicyKeyTextValue(string c) {
       try {
-        session.GetPolicyKey().SetExtKeyUsage(c);
+        session.GetEncryptionCert().SetExtKeyUsage(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public string GetPolicyKeyFingerprint() {
-      return session.GetPolicyKey().GetMd5Fingerprint();
+      return session.GetEncryptionCert().GetMd5Fingerprint();
     }
     public string GetPolicyKeyAlias() {
-      return session.GetPolicyKey().GetCommonName();
+      return session.GetEncryptionCert().GetCommonName();
     }
     public string GetPolicyKeyLabel() {
-      return session.GetPolicyKey().GetPrivateKeyExport();
+      return session.GetEncryptionCert().GetPrivateKeyExport();
     }
     public bool GetPolicyKeyFlag() {
-      return session.GetPolicyKey().HasPrivateKey();
+      return session.GetEncryptionCert().HasPrivateKey();
     }
     public string GetPolicyKeySubject() {
-      return session.GetPolicyKey().GetPrivateKeyInfo();
+      return session.GetEncryptionCert().GetPrivateKeyInfo();
     }
     public string GetPolicyKeyIssuer() {
-      return session.GetPolicyKey().GetPrivateKeyExportXml();
+      return session.GetEncryptionCert().GetPrivateKeyExportXml();
     }
     public string GetPolicyKeyPath() {
-      return session.GetPolicyKey().GetKeyAlgorithmName();
+      return session.GetEncryptionCert().GetKeyAlgorithmName();
     }
     public void SetPolicyKeyPath(string c) {
       try {
-        session.GetPolicyKey().SetStorePasswordIfOpen(c);
+        session.GetEncryptionCert().SetStorePasswordIfOpen(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public int GetPolicyKeySize() {
-      return session.GetPolicyKey().GetVersion();
+      return session.GetEncryptionCert().GetVersion();
     }
     public string GetPolicyKeyProvider() {
-      return session.GetPolicyKey().GetSerialNumber();
+      return session.GetEncryptionCert().GetSerialNumber();
     }
     public string GetPolicyKeyContainer() {
-      return session.GetPolicyKey().GetSignature();
+      return session.GetEncryptionCert().GetSignature();
     }
     public byte[] GetPolicyKeyRaw() {
-      return session.GetPolicyKey().GetCertData();
+      return session.GetEncryptionCert().GetCertData();
     }
     public void SetPolicyKeyRaw(byte[] c) {
       try {
-        session.GetPolicyKey().SetCertData(c != null ? (byte[]) c.Clone() : null);
+        session.GetEncryptionCert().SetCertData(c != null ? (byte[]) c.Clone() : null);
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetPolicyKeyRawSegment(byte[] c, int d, int i) {
       try {
-        session.GetPolicyKey().SetCertData(Ixvazo.StringHelper.SubArray(c, d, i));
+        session.GetEncryptionCert().SetCertData(Ixvazo.StringHelper.SubArray(c, d, i));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetPolicyKeyRawEncoded(string c) {
       try {
-        session.GetPolicyKey().SetCertData(Ixvazo.StringHelper.DecodeBytes(c));
+        session.GetEncryptionCert().SetCertData(Ixvazo.StringHelper.DecodeBytes(c));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public string GetPolicyKeySecret() {
-      return session.GetPolicyKey().GetStorePassword();
+      return session.GetEncryptionCert().GetStorePassword();
     }
     public void SetPolicyKeySecret(string c) {
       try {
-        session.GetPolicyKey().SetStorePassword(c);
+        session.GetEncryptionCert().SetStorePassword(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public int GetPolicyKeyStoreType() {
-      return session.GetPolicyKey().GetStoreType();
+      return session.GetEncryptionCert().GetStoreType();
     }
 
     /// <summary>
@@ -1794,7 +1794,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetPolicyKeyStoreType(int c) {
       try {
-        session.GetPolicyKey().SetStoreType(c);
+        session.GetEncryptionCert().SetStoreType(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
@@ -1889,117 +1889,117 @@ namespace Ixvazo {
       }
     }
     public string GetPolicyKeySource() {
-      return session.GetPolicyKey().GetSubjectNameText();
+      return session.GetEncryptionCert().GetSubjectNameText();
     }
     public void SetPolicyKeySource(string c) {
       try {
-        session.GetPolicyKey().SetKeyAlias(c);
+        session.GetEncryptionCert().SetKeyAlias(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public string GetPolicyKeyOwner() {
-      return session.GetPolicyKey().GetSubjectAltNames();
+      return session.GetEncryptionCert().GetSubjectAltNames();
     }
     public string GetPolicyKeyScope() {
-      return session.GetPolicyKey().GetSubjectKeyHash();
+      return session.GetEncryptionCert().GetSubjectKeyHash();
     }
     public string GetPolicyKeyUsage() {
-      return session.GetPolicyKey().GetSubjectText();
+      return session.GetEncryptionCert().GetSubjectText();
     }
     public string GetPolicyKeyLocation() {
-      return session.GetPolicyKey().GetIssuerHash();
+      return session.GetEncryptionCert().GetIssuerHash();
     }
     public string GetPolicyKeyTarget() {
-      return session.GetPolicyKey().GetKeyUsageName();
+      return session.GetEncryptionCert().GetKeyUsageName();
     }
     public void SetPolicyKeyTarget(string c) {
       try {
-        session.GetPolicyKey().SetKeyUsageName(c);
+        session.GetEncryptionCert().SetKeyUsageName(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public int GetPolicyKeyLimit() {
-      return session.GetPolicyKey().GetKeyUsageFlags();
+      return session.GetEncryptionCert().GetKeyUsageFlags();
     }
     public void SetPolicyKeyLimit(int c) {
       try {
-        session.GetPolicyKey().SetKeyUsageFlags(c);
+        session.GetEncryptionCert().SetKeyUsageFlags(c);
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public string GetPolicyKeyDetail() {
-      return session.GetPolicyKey().GetSignatureAlgorithm();
+      return session.GetEncryptionCert().GetSignatureAlgorithm();
     }
 
     public void ResetDecryptKey() {
       try {
-        session.SetDecryptKey(null);
+        session.SetRecipientCert(null);
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetDefaultDecryptKey() {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2());
+        session.SetRecipientCert(new Ixvazo.CertificateManager2());
       } catch (Ixvazo.PgpException c) {
         throw new Ixvazo.CryptoException(c);
       }
     }
     public void SetDecryptKeyName(string c) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c));
       } catch (Ixvazo.PgpException d) {
         throw new Ixvazo.CryptoException(d);
       }
     }
     public void SetDecryptKeyBytes(byte[] c) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c != null ? (byte[]) c.Clone() : null));
       } catch (Ixvazo.PgpException k) {
         throw new Ixvazo.CryptoException(k);
       }
     }
     public void SetDecryptKeyEntry(int c, string d, string i, string k) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d, i, k));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d, i, k));
       } catch (Ixvazo.PgpException n) {
         throw new Ixvazo.CryptoException(n);
       }
     }
     public void SetDecryptKeyEntryFull(int c, string d, string i, string k, string n) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d, i, k, n));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d, i, k, n));
       } catch (Ixvazo.PgpException o) {
         throw new Ixvazo.CryptoException(o);
       }
     }
     public void SetDecryptKeyEntryBytes(int c, string d, string i, byte[] k) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
     }
     public void SetDecryptKeyEntryBytesFirst(int c, byte[] d, string i, string k) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k));
       } catch (Ixvazo.PgpException s) {
         throw new Ixvazo.CryptoException(s);
       }
     }
     public void SetDecryptKeyEntryBytesFull(int c, byte[] d, string i, string k, string n) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k, n));
       } catch (Ixvazo.PgpException v) {
         throw new Ixvazo.CryptoException(v);
       }
     }
     public void SetDecryptKeyEntryBothBytes(int c, byte[] d, string i, byte[] k) {
       try {
-        session.SetDecryptKey(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
+        session.SetRecipientCert(new Ixvazo.CertificateManager2(c, d != null ? (byte[]) d.Clone() : null, i, k != null ? (byte[]) k.Clone() : null));
       } catch (Ixvazo.PgpException y) {
         throw new Ixvazo.CryptoException(y);
       }
