@@ -89,7 +89,7 @@ namespace Ixvazo
         {
             CleanSession();
             ediDocument = new EdiFileWriter();
-            ediDocument.X("X12");
+            ediDocument.SetContentType("X12");
             dataFrom = "";
             dataTo = "";
             ediVersion = DefaultVersion;
@@ -340,7 +340,7 @@ namespace Ixvazo
         {
             byte[] chunk = new byte[length];
             SystemUtils.CopyElements(buffer, offset, chunk, 0, length);
-            ediDocument.w(chunk);
+            ediDocument.SetContent(chunk);
         }
 
         public bool AttachCurrentThread()
@@ -741,7 +741,7 @@ namespace Ixvazo
         {
             logger.WriteText(".log", "\r\n---BEGIN EDI DATA---\r\n");
 
-            byte[] printData = ediDocument.a();
+            byte[] printData = ediDocument.GetContent();
 
             // Data up to 1,000,000 bytes is logged whole; anything larger is cut to the first
             // 10,000 bytes, so a 2,000,000-byte file logs 10,000 bytes and a note with both sizes.
@@ -777,16 +777,16 @@ namespace Ixvazo
                 byte[] hlByte = new byte[4096];
                 int bytesRead = 0;
 
-                ByteStream2 lobjStrmRd = ediDocument.N();
+                ByteStream2 lobjStrmRd = ediDocument.GetInputSource();
                 if (lobjStrmRd == null)
-                    lobjStrmRd = new FileInputStream(ediDocument.S());
+                    lobjStrmRd = new FileInputStream(ediDocument.GetEncodingName());
 
                 while ((bytesRead = lobjStrmRd.qk(hlByte)) > 0)
                     oData.I(hlByte, 0, bytesRead);
 
-                ediDocument.w(oData.r());
+                ediDocument.SetContent(oData.r());
                 // The stream is closed when it was opened here from the file name.
-                if (ediDocument.N() == null || closeStreamAfterTransfer)
+                if (ediDocument.GetInputSource() == null || closeStreamAfterTransfer)
                     lobjStrmRd.ou();
             }
             catch (IOException e) { throw new PgpException(751, PgpException.w(e)); }
@@ -807,10 +807,10 @@ namespace Ixvazo
             string format = "application/octet-stream";
             if (contentType.Length > 0)
                 format = contentType;
-            else if (ediDocument.X().Equals("X12"))
+            else if (ediDocument.GetContentType().Equals("X12"))
                 format = "application/edi-x12";
 
-            pgp.SetContent(ediDocument.a());
+            pgp.SetContent(ediDocument.GetContent());
             pgp.ParseLong("Content-Type: " + format + "\r\n");
 
             if (SignatureEnabled && EncryptionEnabled)
@@ -856,7 +856,7 @@ namespace Ixvazo
                 AddFormField("receipt-disposition-to", receiptDispositionTo);
                 AddFormField("receipt-report-type", receiptReportType);
             }
-            AddFormField("input-format", ediDocument.X());
+            AddFormField("input-format", ediDocument.GetContentType());
 
             int lhIdx = partNames.w();
 
@@ -875,7 +875,7 @@ namespace Ixvazo
 
             AddOpenPGPParams();
 
-            string ccl = ediDocument.I();
+            string ccl = ediDocument.GetFileName();
             // A document with no file name is posted as edi.dat.
             string cc2 = (ccl.Length > 0) ? ccl : "edi.dat";
 
@@ -933,13 +933,13 @@ namespace Ixvazo
                 throw new PgpException(651, "You must set DataTo before posting.");
             // Only a document with no bytes but with a stream or file name is loaded here; after
             // that, empty data is an error.
-            if ((ediDocument.a().Length == 0) && ((ediDocument.N() != null) || !ediDocument.S().Equals("")))
+            if ((ediDocument.GetContent().Length == 0) && ((ediDocument.GetInputSource() != null) || !ediDocument.GetEncodingName().Equals("")))
                 ExpandEdiDocument();
-            if (ediDocument.a().Length == 0)
+            if (ediDocument.GetContent().Length == 0)
                 throw new PgpException(651, "You must set GISBData before posting.");
 
-            if (HasLogOption(LogPayload) && (ediDocument.a().Length != 0))
-                logger.WriteBytes(".dat", ediDocument.a());
+            if (HasLogOption(LogPayload) && (ediDocument.GetContent().Length != 0))
+                logger.WriteBytes(".dat", ediDocument.GetContent());
 
             // Setup the control, set required Http post transmission variables
             SetPostData(null);

@@ -399,7 +399,7 @@ namespace Ixvazo
 			{
 				log.WriteText(".log", "\r\n---BEGIN EDI DATA---\r\n");
 			}
-			byte[] processedData = ediFile.a();
+			byte[] processedData = ediFile.GetContent();
 			if (processedData.Length <= 1000000)
 			{
 				if (IsLogEnabled(logProcessingDetails))
@@ -667,7 +667,7 @@ namespace Ixvazo
 				this.StatusText = "EEDM101: Missing \"to\" Common Code Identifier";
 				throw new PgpException(651, "To field not specified in message.");
 			}
-			if (ediFile.X().Equals(""))
+			if (ediFile.GetContentType().Equals(""))
 			{
 				this.StatusText = "EEDM102: Missing input format";
 				throw new PgpException(651, "Input format field not specified in message.");
@@ -715,14 +715,14 @@ namespace Ixvazo
 				}
 				if (text.Equals("input-format"))
 				{
-					ediFile.X(StringHelper.wx(array));
+					ediFile.SetContentType(StringHelper.wx(array));
 				}
 				if (text.Equals("input-data"))
 				{
 					inputData = array;
 					inputContentType = mimeDocument.GetPart(index).GetMediaType();
 					inputHeaders = mimeDocument.GetPart(index).GetHeaderString();
-					ediFile.S(Path.GetFileName(mimeDocument.GetPart(index).GetFileName()));
+					ediFile.SetFileNameFromParameter(Path.GetFileName(mimeDocument.GetPart(index).GetFileName()));
 				}
 				if (text.Equals("version"))
 				{
@@ -875,7 +875,7 @@ namespace Ixvazo
 			inputData = pgp.GetContent();
 			// An input-format of "error" means the sender is reporting an error. In that case the
 			// payload becomes ErrorText and is not stored as EDI data.
-			if (ediFile.X().ToLower(CultureInfo.InvariantCulture).Equals("error"))
+			if (ediFile.GetContentType().ToLower(CultureInfo.InvariantCulture).Equals("error"))
 			{
 				ErrorText = StringHelper.wx(inputData);
 				if (!wasEncrypted && !wasSigned)
@@ -887,7 +887,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				ediFile.w(inputData);
+				ediFile.SetContent(inputData);
 			}
 			if (gISBProcessorException == null)
 			{
@@ -934,18 +934,18 @@ namespace Ixvazo
 					log.WriteText(".log", "\r\n---END PROCESS OPENPGP---\r\n\r\n");
 				}
 				this.LogEdiData();
-				if (ediFile.C() != null || ediFile.S().Length > 0)
+				if (ediFile.GetOutputTarget() != null || ediFile.GetEncodingName().Length > 0)
 				{
-					ByteStream2 output = ediFile.C();
+					ByteStream2 output = ediFile.GetOutputTarget();
 					try
 					{
 						try
 						{
 							if (output == null)
 							{
-								output = new FileOutputStream(ediFile.S());
+								output = new FileOutputStream(ediFile.GetEncodingName());
 							}
-							output.kG(ediFile.a());
+							output.kG(ediFile.GetContent());
 						}
 						catch (IOException innerException)
 						{
@@ -966,7 +966,7 @@ namespace Ixvazo
 						}
 						// The stored EDI data is released after writing, whether or not the write
 						// succeeded.
-						ediFile.w(null);
+						ediFile.SetContent(null);
 					}
 				}
 			}

@@ -570,7 +570,7 @@ namespace Ixvazo {
 		
 		public byte[] GetBodyBytes()
 		{
-			return sender.GetCharsetModeValue().a();
+			return sender.GetCharsetModeValue().GetContent();
 		}
 		
 		/// <summary>
@@ -581,7 +581,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().w((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.GetCharsetModeValue().SetContent((byte[]) (data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -594,7 +594,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().w(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.a(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -607,7 +607,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().w(Ixvazo.StringHelper.wR(text));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.wR(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -618,14 +618,14 @@ namespace Ixvazo {
 		
 		public string GetBodyCharset()
 		{
-			return sender.GetCharsetModeValue().X();
+			return sender.GetCharsetModeValue().GetContentType();
 		}
 		
 		public void SetBodyCharset(string value)
 		{
 			try
 			{
-				sender.GetCharsetModeValue().X(value);
+				sender.GetCharsetModeValue().SetContentType(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -636,14 +636,14 @@ namespace Ixvazo {
 		
 		public string GetBodyContentType()
 		{
-			return sender.GetCharsetModeValue().S();
+			return sender.GetCharsetModeValue().GetEncodingName();
 		}
 		
 		public void SetBodyContentType(string value)
 		{
 			try
 			{
-				sender.GetCharsetModeValue().F(value);
+				sender.GetCharsetModeValue().SetEncoding(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -654,7 +654,7 @@ namespace Ixvazo {
 		
 		public System.IO.Stream GetBodyStream()
 		{
-			return (System.IO.Stream) sender.GetCharsetModeValue().N();
+			return (System.IO.Stream) sender.GetCharsetModeValue().GetInputSource();
 		}
 		
 		/// <summary>
@@ -665,7 +665,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().N((Ixvazo.ByteStream2) stream);
+				sender.GetCharsetModeValue().SetInputSource((Ixvazo.ByteStream2) stream);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -676,14 +676,14 @@ namespace Ixvazo {
 		
 		public string GetBodyFileName()
 		{
-			return sender.GetCharsetModeValue().I();
+			return sender.GetCharsetModeValue().GetFileName();
 		}
 		
 		public void SetBodyFileName(string value)
 		{
 			try
 			{
-				sender.GetCharsetModeValue().S(value);
+				sender.GetCharsetModeValue().SetFileNameFromParameter(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -694,14 +694,14 @@ namespace Ixvazo {
 		
 		public System.IO.Stream GetBodyOutputStream()
 		{
-			return (System.IO.Stream) sender.GetCharsetModeValue().C();
+			return (System.IO.Stream) sender.GetCharsetModeValue().GetOutputTarget();
 		}
 		
 		public void SetBodyOutputStream(System.IO.Stream stream)
 		{
 			try
 			{
-				sender.GetCharsetModeValue().r((Ixvazo.ByteStream2) stream);
+				sender.GetCharsetModeValue().SetOutputTarget((Ixvazo.ByteStream2) stream);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
