@@ -754,8 +754,8 @@ namespace Ixvazo
                 }
                 else
                 {
-                    sender.CmsEngine.K().Clear();
-                    sender.CmsEngine.K().Add(new CertificateManager2(System.IO.Path.Combine(this.ReceiveDirectory, this.currentTestCase.EncryptionCertFile)));
+                    sender.CmsEngine.GetRecordFile().Clear();
+                    sender.CmsEngine.GetRecordFile().Add(new CertificateManager2(System.IO.Path.Combine(this.ReceiveDirectory, this.currentTestCase.EncryptionCertFile)));
                 }
                 if (this.currentTestCase.MdnEnabled)
                 {
@@ -797,7 +797,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                return "[InSitu.cs] ERROR in InSitu: " + sender.w("debuginfo") + " - " + ex.Message;
+                return "[InSitu.cs] ERROR in InSitu: " + sender.ApplyConfig("debuginfo") + " - " + ex.Message;
             }
         }
 
