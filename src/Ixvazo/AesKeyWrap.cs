@@ -40,7 +40,7 @@ namespace Ixvazo
             {
                 throw new CryptoException2("Invalid length.");
             }
-            AesAlgorithm2 aes = new AesAlgorithm2 { Padding = PaddingMode.None, Mode = CipherMode.ECB };
+            AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
             aes.Wo(a);
             ICryptoTransform bh = aes.CreateEncryptor();
             byte[] array = new byte[e + 8];
@@ -87,7 +87,7 @@ namespace Ixvazo
             {
                 throw new CryptoException2("Invalid length.");
             }
-            AesAlgorithm2 aes = new AesAlgorithm2 { Padding = PaddingMode.None, Mode = CipherMode.ECB };
+            AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
             aes.Wo(a);
             ICryptoTransform bh = aes.CreateDecryptor();
             byte[] array  = new byte[e - 8];

@@ -467,7 +467,7 @@ namespace Ixvazo
 			}
 
 			WriteArmorHeader(blockKind, output, false);
-			output.xj(payload.I(), payload.N());
+			output.r(Convert.ToBase64String(payload.I(), 0, payload.N(), Base64FormattingOptions.InsertLineBreaks));
 			// The checksum line must start on its own line, so a newline is added if the encoded
 			// body does not already end with one.
 			if (output.rC(output.N() - 1) != '\n')
@@ -1429,13 +1429,13 @@ namespace Ixvazo
 		private static void EncodeChecksum(int value, TextBuffer output)
 		{
 			// Only the low 24 bits are a CRC24 value; the shifts in Crc24 leave higher bits set in
-			// the int. The three big-endian bytes are then base64-encoded by xj, giving a
+			// the int. The three big-endian bytes are then base64-encoded, giving a
 			// 4-character checksum.
 			value &= 0xffffff;
 			TextBuffer tempBytes = new TextBuffer();
 			PgpCryptoHelper.AppendLongBigEndian(tempBytes, value, 3);
 			output.B();
-			output.xj(tempBytes.I(), 3);
+			output.AppendBase64(tempBytes.I(), 3);
 		}
 
 		/// <summary>

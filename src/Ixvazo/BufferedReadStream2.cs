@@ -32,9 +32,9 @@ namespace Ixvazo{
                 readPosition = 0;
             }
             return readPosition < bufferedCount;}
-        public override int GetPosition(){
-            // The position is the source's, so it counts bytes read ahead into the buffer too.
-            return source.GetPosition();}
+        public override int GetRemaining(){
+            // The count is the source's, so bytes already read ahead into the buffer are not included.
+            return source.GetRemaining();}
         /// <summary> Return one character from the buffer.
         /// </summary>
         /// <returns> One character from the buffer.

@@ -93,7 +93,7 @@ namespace Ixvazo
             // sees data while the session has no errors.
             if (objCon != null && ((SecurityProvider)this).LastError == null)
             {
-                objCon.b(data, host, port);
+                objCon.WriteBytes(data, host, port);
             }
         }
         /// <summary>
@@ -107,7 +107,7 @@ namespace Ixvazo
             // failure.
             if (objCon != null)
             {
-               objCon.y(code, text);
+               objCon.WriteStatus(code, text);
             }
         }
         /// <summary>
@@ -118,7 +118,7 @@ namespace Ixvazo
             // Writable notices are held back after an error, the same as received data.
             if (objCon != null && ((SecurityProvider)this).LastError == null) 
             {
-                objCon.b();
+                objCon.Flush();
             }
         }
     }

@@ -21,11 +21,11 @@ internal sealed class DataSink : TarArchive {
 
   public void Reset() {
     // Base state is cleared before the target is detached.
-    qx();
+    ResetState();
     SetTarget(null);
   }
 
-  protected internal override void WriteData(byte[] n, string aa, long ab, int ac) {
+  protected internal override void RaiseProgress(byte[] n, string aa, long ab, int ac) {
     if (Target != null) {
       Target.K(n);
     }

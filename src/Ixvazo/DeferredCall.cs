@@ -79,7 +79,7 @@ namespace Ixvazo
         internal void StageDispose(string description)
         {
             pendingAction = DeferredCall.ActionDispose;
-            // Only secondArgument is set, and Dispatch passes just that field to HandleDispose.
+            // Only secondArgument is set, and Dispatch passes just that field to FireLinkNotification.
             secondArgument = description;
         }
 
@@ -107,19 +107,19 @@ namespace Ixvazo
                 switch (action)
                 {
                     case 1:
-                        connection.HandleAttach(firstArgument, secondArgument, this.thirdArgument, numbers);
+                        connection.FireMessageIn(firstArgument, secondArgument, this.thirdArgument, numbers);
                         break;
                     case 2:
-                        connection.HandleTransfer(firstArgument, secondArgument, thirdArgument, firstNumber, secondNumber);
+                        connection.FireDisposition(firstArgument, secondArgument, thirdArgument, firstNumber, secondNumber);
                         break;
                     case 3:
                         connection.WriteTokenCode(flowCode, flowText);
                         break;
                     case 4:
-                        connection.HandleDispose(secondArgument);
+                        connection.FireLinkNotification(secondArgument);
                         break;
                     case 5:
-                        connection.HandleDetach(firstArgument, secondArgument, thirdArgument);
+                        connection.FireMessageOut(firstArgument, secondArgument, thirdArgument);
                         break;
                 }
                 // Wakes every thread waiting on the connection's lock, even when no action was

@@ -197,12 +197,12 @@ namespace Ixvazo
         private AmqpValue DecodeBody(ByteBuffer4 b)
         {
             AmqpValue value = new AmqpValue();
-            value.Decode(b);
+            value.Deserialize(b);
 
             AmqpValue result;
             // Maps the performative and SASL descriptor codes to typed wrappers. Any other
             // descriptor is returned as a plain AmqpValue.
-            long descriptor = value.Source().AsLong();
+            long descriptor = value.Source().GetUlong();
             if (descriptor == 16L)
             {
                 result = new Open2();

@@ -1247,12 +1247,12 @@ internal class KeyWrapper : IOffsetReader, IDisposable
 
     public string GetTertiaryLabel()
     {
-        return operation.GetPrimaryKey().GetKeyFormat();
+        return operation.GetPrimaryKey().ExportPrivateKey();
     }
 
     /// <summary>
     /// Imports text as a private key into the existing primary key object rather than replacing the
-    /// slot. The getter reads GetKeyFormat, not the imported text.
+    /// slot. The getter reads it back through ExportPrivateKey.
     /// </summary>
     public void SetTertiaryLabel(string text)
     {
@@ -2216,7 +2216,7 @@ internal class KeyWrapper : IOffsetReader, IDisposable
 
     public string GetQuinaryLabel()
     {
-        return operation.GetRecipientKey().GetKeyFormat();
+        return operation.GetRecipientKey().ExportPrivateKey();
     }
 
     /// <summary>
@@ -3130,7 +3130,7 @@ internal class KeyWrapper : IOffsetReader, IDisposable
 
     public string GetOctonaryLabel()
     {
-        return operation.GetSignerKey().GetKeyFormat();
+        return operation.GetSignerKey().ExportPrivateKey();
     }
 
     public void SetOctonaryLabel(string text)

@@ -576,7 +576,7 @@ namespace Ixvazo {
                     // check attributes
                     string strPrivilege = FormatUnixPermissions(attr);
                     if (strPrivilege == null) {
-                        log.vu(202, "The DirEntry \"" + name +
+                        log.WriteTokenCode(202, "The DirEntry \"" + name +
                                         "\" has an invalid permission " +
                                         "value \"" + attr +
                                         "\", ignore it.");
@@ -585,7 +585,7 @@ namespace Ixvazo {
 
                     var tm = ParseModifiedTime(tf);
                     if (tm == null) {
-                        log.vu(202, "The DirEntry \"" + name +
+                        log.WriteTokenCode(202, "The DirEntry \"" + name +
                                         "\" has an invalid modified time " +
                                         "string \"" + tf + "\", ignore it.");
                         continue;

@@ -479,7 +479,7 @@ namespace Ixvazo
 
 		public int GetEncryptionAlgorithm()
 		{
-			return ((TransferBase) this.connection).UpdateDelayClock();
+			return ((TransferBase) this.connection).GetEncryptionAlgorithm();
 		}
 
 		/// <summary>
@@ -612,7 +612,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetEncryptionPassword()
 		{
-			return ((TransferBase) this.connection).IsPlatformSecurityEnabled();
+			return ((TransferBase) this.connection).GetEncryptionPassword();
 		}
 
 		public void SetEncryptionPassword(string value)
@@ -923,7 +923,7 @@ namespace Ixvazo
 
 		public string GetLocalFile()
 		{
-			return ((TransferBase) this.connection).IsWindowsPlatform();
+			return ((TransferBase) this.connection).GetLocalFile();
 		}
 
 		public void SetLocalFile(string value)
@@ -991,7 +991,7 @@ namespace Ixvazo
 
 		public bool GetOverwrite()
 		{
-			return ((TransferBase) this.connection).IsLegacyPlatformSecurity();
+			return ((TransferBase) this.connection).GetOverwrite();
 		}
 
 		public void SetOverwrite(bool value)

@@ -459,7 +459,7 @@ namespace Ixvazo
             }
             char[] arrayOfChar = text.ToCharArray();
             char[] delimiters = delimiterChars.ToCharArray();
-            GetMaxSearchResults list = new GetMaxSearchResults();
+            System.Collections.ArrayList list = new System.Collections.ArrayList();
             int Value = 0;
             for (int i = 0; i < arrayOfChar.Length; i++)
             {

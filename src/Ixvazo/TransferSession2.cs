@@ -149,6 +149,27 @@ namespace Ixvazo
 			this.D(source, destination, false);
 		}
 
+		/// <summary>
+		/// Renames an object of the current bucket. Overwrite is sent only while OverwriteOnRename
+		/// is true; with prefix, every object under the source name is renamed.
+		/// </summary>
+		private void D(string source, string destination, bool prefix)
+		{
+			RequireBucket();
+			TextBuffer url = new TextBuffer();
+			this.ComposeUrl(BucketName.H(), source, url);
+			AddRequestHeader(DestinationHeader, destination);
+			if (overwriteOnRename)
+			{
+				AddRequestHeader("Overwrite", "true");
+			}
+			if (prefix)
+			{
+				AddRequestHeader("X-Wasabi-Prefix", "true");
+			}
+			this.SendRequest(url.H(), 8, "");
+		}
+
 		public override void ReportBits(int first, int second, bool[] bits)
 		{
 			if (blockReader != null)
