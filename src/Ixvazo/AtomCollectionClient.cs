@@ -591,7 +591,7 @@ namespace Ixvazo {
         /// <summary>	Builds the feed document from the namespaces and the feed properties. </summary>
         private void BuildFeed() {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<feed");
+            buffer.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<feed");
             EnsureAtomNamespace();
             for (int i = 0; i < namespaces.Size(); i++) {
                 XmlNamespace declaration = (XmlNamespace) namespaces.Get(i);
@@ -643,7 +643,7 @@ namespace Ixvazo {
         /// <summary>	Forwards a received data block with its progress to the sink. </summary>
         public override void OnDataBlock(int direction, long count, byte[] data) {
             if (sink != null) {
-                sink.RaiseBlockEvent(direction, count, ProgressTrackers[direction].GetPercent(count), data);
+                sink.RaiseBlockEvent(direction, count, ProgressTrackers[direction].ComputePercent(count), data);
             }
         }
 

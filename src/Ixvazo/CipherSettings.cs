@@ -609,7 +609,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return cipher.ProcessText(strText);
+				return cipher.ApplyConfig(strText);
 			}
 			catch (PgpException ex)
 			{

@@ -5,7 +5,7 @@ namespace Ixvazo
 	/// </summary>
 	internal abstract class DetailListenerBase : DetailListener
 	{
-		public virtual void ReportDetail(int code, string message)
+		public virtual void OnStatus(int code, string message)
 		{
 		}
 	}

@@ -62,7 +62,7 @@ namespace Ixvazo
                         "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
                 }
 
-                pubkey[i] = pubkeyInfo[i].TbsCertificate.fhw.a;
+                pubkey[i] = pubkeyInfo[i].TbsCertificate.fhw.PublicKey;
             }
 
             byte[] iv = new byte[givenName.StartsWith("2.16.840.1.101.3.4.1", StringComparison.Ordinal) ?
@@ -83,9 +83,8 @@ namespace Ixvazo
             }
             byte[] rawKey = new byte[bits / 8];
 
-            RandomIndexSource random = new RandomIndexSource();
-            random.FillBytes(iv);
-            random.FillBytes(rawKey);
+            CryptoUtilities.FillRandomBytes(iv);
+            CryptoUtilities.FillRandomBytes(rawKey);
 
             byte[] param = SecurityProvider.EmptyBytes;
 

@@ -265,8 +265,8 @@ namespace Ixvazo
                     byte[] hashBytes = data;
                     SmimeMessage smime = new(null, owner);
                     smime.SetApplyBase64Encoding(false);
-                    smime.w("IncludeHeaders=false");
-                    smime.w("IncludeInternalHeaders=false");
+                    smime.ApplyConfig("IncludeHeaders=false");
+                    smime.ApplyConfig("IncludeInternalHeaders=false");
                     smime.SetSigningIdentity(certificate);
                     smime.SetInputBytes(ToBytes(level));
                     smime.BoolToBit(false);
@@ -343,8 +343,8 @@ namespace Ixvazo
                     byte[] hashBytes = data;
                     SmimeMessage smime = new(null, owner);
                     smime.SetApplyBase64Encoding(false);
-                    smime.w("IncludeHeaders=false");
-                    smime.w("IncludeInternalHeaders=false");
+                    smime.ApplyConfig("IncludeHeaders=false");
+                    smime.ApplyConfig("IncludeInternalHeaders=false");
                     smime.SetSigningIdentity(certificate);
                     smime.SetInputBytes(ToBytes(level));
                     smime.BoolToBit(false);

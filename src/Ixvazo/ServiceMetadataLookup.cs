@@ -364,14 +364,14 @@ namespace Ixvazo
 			{
 				parser.ExpectXPath("/ServiceMetadata/ServiceInformation/ParticipantIdentifier");
 				SetAuthorizationString(parser.GetDomText());
-				SetThreadCulture(parser.F("scheme", true));
+				SetThreadCulture(parser.GetAttributeValue("scheme", true));
 			}
 
 			if (parser.HasNode("/ServiceMetadata/ServiceInformation/DocumentIdentifier"))
 			{
 				parser.ExpectXPath("/ServiceMetadata/ServiceInformation/DocumentIdentifier");
 				documentIdentifier = parser.GetDomText();
-				documentScheme = parser.F("scheme", true);
+				documentScheme = parser.GetAttributeValue("scheme", true);
 			}
 			string processPath = "/ServiceMetadata/ServiceInformation/ProcessList/Process";
 			for (int i = 1; parser.HasNode(processPath + "[" + i.ToString() + "]"); i += 1)
@@ -382,7 +382,7 @@ namespace Ixvazo
 				{
 					parser.ExpectXPath(processItemPath + "/ProcessIdentifier");
 					process.SetIdentifier(parser.GetDomText());
-					process.SetTransport(parser.F("scheme", true));
+					process.SetTransport(parser.GetAttributeValue("scheme", true));
 				}
 
 				if (parser.HasNode(processItemPath + "/ServiceEndpointList"))
@@ -393,7 +393,7 @@ namespace Ixvazo
 						EdiHeaderData endpoint = new EdiHeaderData();
 						string endpointPath = processItemPath + "/ServiceEndpointList/Endpoint[" + j.ToString() + "]";
 						parser.ExpectXPath(endpointPath);
-						endpoint.SetQualifier(parser.F("transportProfile", true));
+						endpoint.SetQualifier(parser.GetAttributeValue("transportProfile", true));
 						string address = GetNodeText(parser, endpointPath + "/EndpointURI");
 						if (StringHelper.Ht(address))
 						{
@@ -441,7 +441,7 @@ namespace Ixvazo
 		private void FollowRedirect(XmlStreamParser parser)
 		{
 			parser.ExpectXPath("/ServiceMetadata/Redirect");
-			string href = parser.F("href", true);
+			string href = parser.GetAttributeValue("href", true);
 			if (StringHelper.Ht(href))
 			{
 				throw new PgpException("Redirect href can't be null or empty.");
@@ -464,7 +464,7 @@ namespace Ixvazo
 			for (int i = 1; parser.HasNode(referencePath + "[" + i.ToString() + "]"); i += 1)
 			{
 				parser.ExpectXPath(referencePath + "[" + i.ToString() + "]");
-				string href = parser.F("href", true);
+				string href = parser.GetAttributeValue("href", true);
 				if (StringHelper.Ht(href))
 				{
 					continue;

@@ -203,28 +203,28 @@ connection.SetLocalCertificateSubject(caCerts);
 connection.SetServerName(hostName);
 }
 
-public override void WriteTokenCode(int f,string n){if(sender!=null)sender.kM(f,n);
+public override void WriteTokenCode(int f,string n){if(sender!=null)sender.ReportStatus(f,n);
 }
 
-public void OnDataReceived(byte[] f,int n,int t){if(sender!=null)sender.ib(f,n,t);
+public void OnDataReceived(byte[] f,int n,int t){if(sender!=null)sender.ReceiveChunk(f,n,t);
 }
 
-public void OnDataWritten(byte[] f,int n,int t){if(sender!=null)sender.iW(f,n,t);
+public void OnDataWritten(byte[] f,int n,int t){if(sender!=null)sender.SendChunk(f,n,t);
 }
 
 public void StartSession(){sessionActive=true;
-if(sender!=null)sender.z();
+if(sender!=null)sender.Begin();
 }
 
 public void StopSession(){sessionActive=false;
-if(sender!=null)sender.Gd();
+if(sender!=null)sender.End();
 }
 
 /// <summary>
-/// Enabled sessions forward through the IBaseWriter2 interface, disabled ones through eq.
+/// Enabled sessions forward through the IBaseWriter2 interface, disabled ones through ReportEnvelope.
 /// </summary>
 public void ForwardBlob(byte[] f,string n,string t,string aa,bool[] ab){if(sender!=null){if(enabled)((IBaseWriter2)sender).ForwardBlob(f,n,t,aa,ab);
-else sender.eq(f,n,t,aa,ab);
+else sender.ReportEnvelope(f,n,t,aa,ab);
 }
 }
 

@@ -53,9 +53,9 @@ namespace Ixvazo
 			{
 				string providerPath = listPath + "[" + providerIndex.ToString() + "]/";
 				TrustServiceProvider provider = new TrustServiceProvider();
-				provider.SetName(parser.ResolvePath(providerPath + "TSPInformation/TSPName/Name").xw());
-				provider.SetTradeName(parser.ResolvePath(providerPath + "TSPInformation/TSPTradeName/Name").xw());
-				provider.SetAddress(parser.ResolvePath(providerPath + "TSPInformation/TSPAddress/ElectronicAddress/URI").xw());
+				provider.SetName(parser.ResolvePath(providerPath + "TSPInformation/TSPName/Name").GetAnnotation());
+				provider.SetTradeName(parser.ResolvePath(providerPath + "TSPInformation/TSPTradeName/Name").GetAnnotation());
+				provider.SetAddress(parser.ResolvePath(providerPath + "TSPInformation/TSPAddress/ElectronicAddress/URI").GetAnnotation());
 				string servicesPath = providerPath + "TSPServices/";
 				parser.ExpectXPath(servicesPath);
 				int serviceCount = parser.GetNodeIndex();
@@ -64,7 +64,7 @@ namespace Ixvazo
 				{
 					string servicePath = servicesPath + "[" + serviceIndex.ToString() + "]/";
 					TrustService service = new TrustService();
-					service.SetServiceName(parser.ResolvePath(servicePath + "ServiceInformation/ServiceName/Name").xw());
+					service.SetServiceName(parser.ResolvePath(servicePath + "ServiceInformation/ServiceName/Name").GetAnnotation());
 					string identityPath = servicePath + "ServiceInformation/ServiceDigitalIdentity/";
 					parser.ExpectXPath(identityPath);
 					int identityCount = parser.GetNodeIndex();
@@ -72,7 +72,7 @@ namespace Ixvazo
 					while (identityIndex <= identityCount)
 					{
 						string certificatePath = identityPath + "[" + identityIndex.ToString() + "]/";
-						string certificateText = parser.ResolvePath(certificatePath + "X509Certificate").xw();
+						string certificateText = parser.ResolvePath(certificatePath + "X509Certificate").GetAnnotation();
 						certificateText = "-----BEGIN CERTIFICATE-----\r\n" + certificateText + "\r\n-----END CERTIFICATE-----";
 						CertificateManager2 certificate = new CertificateManager2(9, certificateText, "", "*");
 						service.AddCertificate(certificate);
