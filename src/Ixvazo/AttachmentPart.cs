@@ -104,7 +104,7 @@ namespace Ixvazo
 				{
 					FilePath f = new FilePath(_filename);
 					FilePath f2 = new FilePath(System.IO.Path.Combine(_directory,new FilePath(base.FileName).GetName()));
-					DictionaryHelper.CopyFile(f,f2);
+					System.IO.File.Copy(f.GetFullPath(), f2.GetFullPath(), true);
 					base.FileName = f2.GetFullPath();
 				}
 			}

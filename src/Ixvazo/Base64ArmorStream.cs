@@ -118,7 +118,7 @@ namespace Ixvazo
             return read;
         }
 
-        public override int ReadBuffer(byte[] buffer)
+        public override int Read(byte[] buffer)
         {
             return ReadBytes(buffer, 0x00, buffer.Length);
         }

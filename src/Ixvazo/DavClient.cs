@@ -924,7 +924,7 @@ namespace Ixvazo
 			// Saves the connection settings, cookies and credentials, clears the base state, and
 			// then restores them, so only per-request state is lost.
 			ProxySettings proxy = null;
-			System.String authorization = GetDataStream();
+			System.String authorization = GetAuthorization();
 			try
 			{
 				// A failed proxy clone only means the proxy settings are not restored.

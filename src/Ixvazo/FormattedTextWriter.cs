@@ -129,7 +129,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.FormatText(text);
+				return writer.ApplyConfig(text);
 			}
 			catch (PgpException ex)
 			{

@@ -93,9 +93,9 @@ namespace Ixvazo
         {
             if (isSequence)
             {
-                // A Peek result of 0 is taken to mean the current file is used up, and that is
+                // A GetRemaining result of 0 is taken to mean the current file is used up, and that is
                 // what moves reading on to the next file.
-                if (this.Peek() == 0)
+                if (this.GetRemaining() == 0)
                 {
                     OpenNextFile(fileNamePattern);
                 }
@@ -162,15 +162,15 @@ namespace Ixvazo
             return innerStream.Seek(position);
         }
 
-        public override int Peek()
+        public override int GetRemaining()
         {
-            if (isSequence && innerStream.Peek() == 0)
+            if (isSequence && innerStream.GetRemaining() == 0)
             {
                 OpenNextFile(fileNamePattern);
             }
             if (innerStream != null)
             {
-                return innerStream.Peek();
+                return innerStream.GetRemaining();
             }
             // 0 means no data, which matches the signal that triggers rotation.
             return 0;
@@ -184,9 +184,9 @@ namespace Ixvazo
             }
         }
 
-        public override bool HasData()
+        public override bool IsSeekable()
         {
-            return innerStream.HasData();
+            return innerStream.IsSeekable();
         }
 
         public int GetReadIndex()

@@ -29,7 +29,7 @@ namespace Ixvazo
 			{
 				// With init, the session's current data is copied in first, so new writes add to
 				// it instead of replacing it.
-				byte[] bytes = conn.GreetingMessage();
+				byte[] bytes = conn.GetFileData();
 				if ( bytes!=null && bytes.Length!=0 )
 				{
 					m_memory.Write(bytes, 0, bytes.Length);
@@ -67,9 +67,9 @@ namespace Ixvazo
 			if ( m_memory!=null )
 			{
 				// On close, the buffered bytes are handed to the session through
-				// SetWelcomeMessage. This happens only on the first Close.
+				// SetBuffer. This happens only on the first Close.
 				m_memory.Flush();
-				m_FTPConnection.SetWelcomeMessage(m_memory.GetBytes());
+				m_FTPConnection.SetBuffer(m_memory.GetBytes());
 				m_memory.Close();
 				m_memory = null;
 			}

@@ -324,7 +324,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.w(name);
+				return writer.ApplyConfig(name);
 			}
 			catch (PgpException ex)
 			{

@@ -615,7 +615,7 @@ namespace Ixvazo
             int count)
         {
             byte[] encoded = StringHelper.Hv(StringHelper.kj(data, offset, count));
-            return ByteBuffer2.w(data, offset, encoded, 0, count);
+            return ByteBuffer2.RegionMatches(data, offset, encoded, 0, count);
         }
     }
 }
