@@ -197,6 +197,10 @@ namespace Ixvazo
 		private bool busy;
 		
 		private bool bodyDropped;
+		
+		private bool appendToFile;
+		
+		private bool transferredRequest;
 
 		public HttpRequestClient(object sink, object owner) : base(sink, owner)
 		{
@@ -970,7 +974,7 @@ namespace Ixvazo
 			{
 				if (this.LocalStream == null)
 				{
-					this.OpenFileForWrite(0);
+					this.OpenFileForWrite(this.appendToFile && File.Exists(this.FileName) ? new FileInfo(this.FileName).Length : 0);
 				}
 				
 				try
@@ -1313,6 +1317,57 @@ namespace Ixvazo
 		public byte[] GetResponseBytes()
 		{
 			return this.responseBody.r();
+		}
+
+		/// <summary>
+		/// Drops the body received so far; a body read in parts is then delivered only through the
+		/// chunk events and not also kept in memory or written out at the end.
+		/// </summary>
+		public void ResetResponseBuffers()
+		{
+			this.responseBody = new ByteBuffer2();
+		}
+
+		/// <summary>
+		/// Content-Length of the last response, -1 when it gave none (chunked or read to close).
+		/// </summary>
+		public long GetResponseContentLength()
+		{
+			return this.contentLength;
+		}
+
+		/// <summary>
+		/// Resume mode: a downloaded body is appended to the existing local file instead of
+		/// replacing it.
+		/// </summary>
+		public void SetAppendMode(bool value)
+		{
+			this.appendToFile = value;
+		}
+
+		/// <summary>
+		/// The TransferredRequest setting: while on, subclasses keep the raw text of each request
+		/// and response.
+		/// </summary>
+		public bool GetTransferredRequest()
+		{
+			return this.transferredRequest;
+		}
+
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
+		{
+			if (property.IsNamed("TransferredRequest"))
+			{
+				if (property.IsValueless())
+				{
+					return this.transferredRequest ? "True" : "False";
+				}
+				
+				this.transferredRequest = property.GetBooleanValue();
+				return "";
+			}
+			
+			return base.ApplyConfigProperty(property);
 		}
 
 		public string GetResponseHeaders()

@@ -580,7 +580,7 @@ namespace Ixvazo
             {
                 // Raw request and response settings can be read only while TransferredRequest is
                 // on; setting them has no effect.
-                if (!Kw())
+                if (!GetTransferredRequest())
                 {
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
@@ -592,7 +592,7 @@ namespace Ixvazo
             }
             else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
             {
-                if (!Kw())
+                if (!GetTransferredRequest())
                 {
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
@@ -832,7 +832,7 @@ namespace Ixvazo
             // Needs either a data buffer or a local file name.
             if (ac == null && GetLength(GetCharsetModeValue()) == 0)
             {
-                throw new PgpException(SecurityProvider.A,
+                throw new PgpException(SecurityProvider.InvalidArgumentError,
                               "Must provide either a file or data to encrypt/decrypt.");
             }
 
@@ -853,7 +853,7 @@ namespace Ixvazo
                 }
                 else if (ac != null && ac.j() > 0)
                 {
-                    crypto.c(ac.D());
+                    crypto.SetSalt(ac.D());
                 }
                 else
                 {
@@ -901,7 +901,7 @@ namespace Ixvazo
                 // With no local file, the decrypted bytes are put into the caller's buffer.
                 if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    ac.j(crypto.M());
+                    ac.j(crypto.GetCipherOutput());
                 }
             }
         }
@@ -972,17 +972,17 @@ namespace Ixvazo
             {
                 if (encryptionAlgorithm == 0)
                 {
-                    return new UG(key.I(), iv.I(), CipherMode.CBC,
-                                  PaddingMode.PKCS7, 128);
+                    return new RijndaelModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                                  PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 1)
                 {
-                    return new oF(key.I(), iv.I(), CipherMode.CBC,
+                    return new BlowfishDecryptor(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 2)
                 {
-                    return new oq(key.I(), iv.I(), CipherMode.CBC,
+                    return new Cast5Decryptor(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 3)
@@ -1021,18 +1021,18 @@ namespace Ixvazo
                 }
                 else if (encryptionAlgorithm == 10)
                 {
-                    return new CO(key.I(), iv.I(), CipherMode.CBC,
+                    return new RijndaelModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 11)
                 {
-                    return new Yi(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7, 0);
+                    return new WideBlockDecryptor(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
                 else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
-                        return new CY(key.I(), iv.I(), CipherMode.CBC,
+                        return new Block64ModeTransform(key.I(), iv.I(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
                     catch (CryptoException2 e)
@@ -1054,7 +1054,7 @@ namespace Ixvazo
         /// <param name="iv">returns iv</param>
         protected internal void DeriveKeyAndIv(TextBuffer key, TextBuffer iv)
         {
-            Ci x = new Ci();
+            Pbkdf1Deriver x = new Pbkdf1Deriver();
             byte[] keyBytes = null;
             byte[] ivBytes = null;
 
@@ -1072,14 +1072,14 @@ namespace Ixvazo
 
             crypto.SetKeySize2(encryptionAlgorithm);
 
-            keyBytes = new byte[crypto.I() / 8];
-            ivBytes = new byte[crypto.dY(crypto.w())];
+            keyBytes = new byte[crypto.GetSyncLock() / 8];
+            ivBytes = new byte[crypto.ComputeIvLength(crypto.GetBlockSize())];
 
-            x.I(keyPassword.H());
+            x.SetPassword(keyPassword.H());
 
             try
             {
-                x.U(10, keyBytes, ivBytes, false);
+                x.DeriveSplit(10, keyBytes, ivBytes, false);
 
                 key.O(keyBytes);
                 iv.O(ivBytes);
@@ -1099,14 +1099,14 @@ namespace Ixvazo
         {
             AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
-            kdfa.M(false);
-            kdfa.L(aa);
-            kdfa.c(8);
+            kdfa.g(false);
+            kdfa.N(aa);
+            kdfa.Dy(8);
 
-            // If derivation fails, SecurityProvider.kzw is written first and then overwritten by kdfa.X().
+            // If derivation fails, SecurityProvider.EmptyBytes is written first and then overwritten by kdfa.X().
             try
             {
-                kdfa.R();
+                kdfa.g();
             }
             catch (PgpException)
             {
@@ -1122,8 +1122,8 @@ namespace Ixvazo
         /// </summary>
         protected internal void EG()
         {
-            // A local file is removed when the response length (dda[1].n) is zero.
-            if (dda[1].n == 0)
+            // A local file is removed when the response length (ProgressTrackers[1].Total) is zero.
+            if (ProgressTrackers[1].Total == 0)
             {
                 try
                 {
@@ -1164,7 +1164,7 @@ namespace Ixvazo
         {
             string f;
 
-            f = FilePath.CreateTempFile(fpj.H()).bg();
+            f = FilePath.CreateTempFile(fpj.H()).GetPath();
 
             aa.m(f);
         }
@@ -1319,7 +1319,7 @@ namespace Ixvazo
         {
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
-            // base.h(true).
+            // base.SetAppendMode(true).
             if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
@@ -1328,7 +1328,7 @@ namespace Ixvazo
                 {
                     if (LocalPath2.Length() > 0)
                     {
-                        base.h(true);
+                        base.SetAppendMode(true);
                     }
                 }
                 else
@@ -1342,7 +1342,7 @@ namespace Ixvazo
                     {
                         if (foy.N() > 0)
                         {
-                            base.h(true);
+                            base.SetAppendMode(true);
                         }
                     }
                 }
@@ -1433,7 +1433,7 @@ namespace Ixvazo
             // Ends any open progress level, releases the resume mode and data limit, then detaches
             // the streams through rd.
             GetRequestRecordingText();
-            base.h(false);
+            base.SetAppendMode(false);
             II(false);
             ResetAfterTransfer();
         }
@@ -1511,7 +1511,7 @@ namespace Ixvazo
 
             if (downloadTarget != null | ac)
             {
-                ae.bL(size);
+                ae.j(new byte[size]);
 
                 int remaining = size;
 
@@ -1583,7 +1583,7 @@ namespace Ixvazo
 
                     if (StartByte > 0)
                     {
-                        file.dP(StartByte);
+                        file.Skip(StartByte);
                     }
                 }
                 catch (Exception)
@@ -1931,17 +1931,17 @@ namespace Ixvazo
 
                 case 3:
                     // A negative total in the receive-start state means no length was passed to
-                    // IF, so it is filled in here from dda[1].n, shifted by StartByte when
-                    // progress is absolute.
+                    // IF, so it is filled in here from ProgressTrackers[1].Total, shifted by StartByte
+                    // when progress is absolute; a response without a length leaves it unknown.
                     if (progressTotal < 0)
                     {
-                        if (B() == 2 && z() == 2)
+                        if (GetResponseContentLength() < 0)
                         {
                             progressTotal = -1;
                         }
                         else
                         {
-                            progressTotal = dda[1].n;
+                            progressTotal = ProgressTrackers[1].Total;
 
                             if (fpf)
                             {
@@ -2112,16 +2112,16 @@ namespace Ixvazo
 
         private void AppendRawRequest(TextBuffer aa)
         {
-            if (!Kw())
+            if (!GetTransferredRequest())
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.r((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(cwy.h()));
+            aa.r((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(GetPostData()));
         }
 
         private void AppendRawResponse(TextBuffer aa)
         {
-            if (!Kw())
+            if (!GetTransferredRequest())
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
@@ -2149,7 +2149,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void GetAllowCompression()
         {
-            if (!Kw())
+            if (!GetTransferredRequest())
             {
                 return;
             }
@@ -2526,14 +2526,14 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// CA counts cumulative bytes; base.q() is passed so progress gets the size of the arriving
-        /// fragment, per the note below.
+        /// ab counts the bytes of the current request only (HttpRequestClient starts it afresh for
+        /// each request), so progress gets the size of the current fragment, per the note below.
         /// </summary>
         public override void ForwardChunk(int aa, long ab, int ac, byte[] ad)
         {
             if (allowTransferEventOnlyFlag)
             {
-                dy();
+                ResetResponseBuffers();
             }
 
             if (eventSink != null)
@@ -2541,10 +2541,8 @@ namespace Ixvazo
                 eventSink.ForwardChunk(aa, ab, ac, ad);
             }
 
-            // Number of bytes transferred is cumulative and is returned from
-            // BytesTransferred; this number should be incremental, so we
-            // get the number of bytes of the just arrived fragment here:
-            UpdateProgress(aa, base.q());
+            // Progress adds the bytes of the current fragment on top of the earlier fragments:
+            UpdateProgress(aa, ab);
         }
     }
 }
