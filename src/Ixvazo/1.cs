@@ -866,8 +866,8 @@ namespace Ixvazo
                               "Cannot change LocalHost when Listening is true.");
                 }
 
-                this.dnz=p_host;
-                this.Transport.so(StringHelper.H(p_host));
+                this.localHost=p_host;
+                this.Transport.SetLocalHost(StringHelper.H(p_host));
             }
         }
 
@@ -899,11 +899,11 @@ namespace Ixvazo
             {
                 if (this.listening)
                 {
-                    return DictionaryHelper.C(this.serverSocket);
+                    return DictionaryHelper.GetLocalAddress(this.serverSocket);
                 }
-                else if (this.dnz!=null && this.dnz.Length>0)
+                else if (this.localHost!=null && this.localHost.Length>0)
                 {
-                    return this.dnz;
+                    return this.localHost;
                 }
                 else if (this.useLocalAddress)
                 {

@@ -23,7 +23,7 @@ namespace Ixvazo
 			this.filter.WriteData(buffer, offset, count, false);
 		}
 
-		public override void Finish()
+		public override void Close()
 		{
 			// The final chunk is empty with the last-chunk flag set, so it only signals the end;
 			// it must come before any flush so the filter completes its output first.

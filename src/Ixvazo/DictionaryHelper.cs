@@ -223,6 +223,14 @@ namespace Ixvazo
 			return MoveFile(source.GetPath(), target.GetPath());
 		}
 
+		/// <summary>
+		/// Copies a file, replacing an existing target.
+		/// </summary>
+		public static void CopyFile(FilePath source, FilePath target)
+		{
+			File.Copy(source.GetPath(), target.GetPath(), true);
+		}
+
 		public static bool N(string source, string target)
 		{
 			return MoveFile(source, target);
@@ -354,6 +362,14 @@ namespace Ixvazo
 		public static int GetRemotePort(Socket socket)
 		{
 			return j(socket);
+		}
+
+		/// <summary>
+		/// Local address a socket is bound to, as text.
+		/// </summary>
+		public static string GetLocalAddress(Socket socket)
+		{
+			return ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
 		}
 
 		/// <summary>

@@ -247,11 +247,11 @@ namespace Ixvazo
             rsa.SetDataBuffer(encryptedKeyBytes.D());
             if (digest.N() > 0)
             {
-                rsa.SetHashAlgorithmId(DigestNameToIndex(digest.H()));
+                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.H()));
             }
             else
             {
-                rsa.SetHashAlgorithmId(DigestNameToIndex("SHA1"));
+                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex("SHA1"));
             }
 
             rsa.SetKeyCertificate(certificate);

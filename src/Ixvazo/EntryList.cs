@@ -60,7 +60,7 @@ namespace Ixvazo {
             return base.RemoveEntry(item);
         }
 
-        internal override void RemoveAt(int index) {
+        public override void RemoveAt(int index) {
             int offset = this.GetEntryOffset();
             rootElement.RemoveAt(offset + index);
             base.RemoveAt(index);

@@ -56,6 +56,13 @@ internal sealed class FileAccessor
     {
         stream = fileStream;
     }
+    /// <summary>
+    /// The open file as a stream, sharing this accessor's position.
+    /// </summary>
+    internal Stream GetStream()
+    {
+        return stream;
+    }
     public void Close()
     {
         stream.Close();

@@ -110,27 +110,27 @@ namespace Ixvazo
 		/// </summary>
 		public string GetEntryText(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).O();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetLastCommand();
 		}
 
 		public int GetEntryNumber(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).K();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetSessionIndex();
 		}
 
 		public string GetEntryLabel(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).N();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetLocalPath();
 		}
 
 		public string GetEntryFormat(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).F();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetCurrentDirectory();
 		}
 
 		public byte[] GetEntryBytes(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).wv();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetFileData();
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).C((value != null) ? (byte[]) value.Clone() : null);
+				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer((value != null) ? (byte[]) value.Clone() : null);
 			}
 			catch (PgpException exception)
 			{
@@ -158,7 +158,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).C(StringHelper.a(value, offset, length));
+				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.a(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -170,7 +170,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).C(StringHelper.wR(text));
+				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.wR(text));
 			}
 			catch (PgpException exception)
 			{
@@ -180,32 +180,32 @@ namespace Ixvazo
 
 		public string GetEntryComment(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).w();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).IsWindowsPlatform();
 		}
 
 		public bool IsEntryFlagged(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).m();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).IsTlsRequested();
 		}
 
 		public string GetEntryFileName(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).C();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetLocalAddress();
 		}
 
 		public string GetEntryAlias(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).I();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetRemoteHost();
 		}
 
 		public int GetEntryFlags(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).oR();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetRemotePort();
 		}
 
 		public int GetEntryLength(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).S();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).GetTimeoutSeconds();
 		}
 
 		/// <summary>
@@ -213,7 +213,7 @@ namespace Ixvazo
 		/// </summary>
 		public string SetEntryDescription(object key)
 		{
-			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).H();
+			return ((IKeyEntry)((ConnectionServer)host).OpenRecordFile()[key]).IsPlatformSecurityEnabled();
 		}
 
 		public int GetSessionState()

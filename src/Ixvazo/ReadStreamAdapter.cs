@@ -6,7 +6,7 @@ namespace Ixvazo
     internal sealed class ReadStreamAdapter : ByteStream2
     {
         public ReadStreamAdapter(IEventRelay relay)
-            : base(new PacketReaderStream(relay))
+            : base(new BufferedReadStream4(relay))
         {
         }
     }

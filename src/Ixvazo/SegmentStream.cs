@@ -28,7 +28,7 @@ namespace Ixvazo
 
         public SegmentStream(FileAccessor accessor, long start, long length)
         {
-            Source = new RandomAccessFile(accessor);
+            Source = new RandomAccessFile(accessor.GetStream());
             Position = start;
             End = start + length;
         }

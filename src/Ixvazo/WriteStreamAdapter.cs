@@ -6,7 +6,7 @@ namespace Ixvazo
     internal sealed class WriteStreamAdapter : ByteStream2
     {
         public WriteStreamAdapter(IEventRelay relay)
-            : base(new PacketWriterStream(relay))
+            : base(new BufferedWriteStream(relay))
         {
         }
     }

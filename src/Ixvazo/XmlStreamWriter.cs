@@ -620,6 +620,11 @@ namespace Ixvazo
 			isContentMixed = false;
 		}
 
+		/// <summary>The text with its special characters replaced by entity references.</summary>
+		public string FormatText(string aString) {
+			return escape(aString);
+		}
+
 		/// <summary>Replaces special characters with their entity references.</summary>
 		/// <param name="aString">Text string to substitute values in.</param>
 		/// <returns>The escaped text.</returns>
