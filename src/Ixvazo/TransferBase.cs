@@ -1540,7 +1540,7 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.nb(ab.UM((int)StartByte), size);
+                ae.SetRange(StringHelper.a(ab.D(), (int)StartByte, size), size);
             }
         }
 
