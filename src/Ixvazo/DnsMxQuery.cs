@@ -452,14 +452,14 @@ namespace Ixvazo
 				DictionaryHelper.w(SyncLock);
 			}
 			if (eventSink != null)
-				eventSink.l(command, query, result, preference, ttl, errorNumber, description, flag);
+				eventSink.Notify(command, query, result, preference, ttl, errorNumber, description, flag);
 		}
 
         public override void WriteTokenCode(int command, string message)
 		{
 			pendingRequestId = 0; // return to idle state
             if (eventSink != null)
-                eventSink.l(command, message);
+                eventSink.Notify(command, message);
 		}
 	}
 }

@@ -828,7 +828,7 @@ namespace Ixvazo
 
 				// The parser reads names from this buffer so that compression pointers can reach
 				// anywhere in the packet.
-				message.w(bytesRec, bytesRec.Length);
+				message.Load(bytesRec);
 				int i = 0;
 				while (i < qdcount)
 				{

@@ -603,7 +603,7 @@ namespace Ixvazo {
 					string header = parts[0];
 
 					if (header[0] == '<' && header.EndsWith(">1", StringComparison.Ordinal)) {
-						priority = ParseIntLenient(StringHelper.DO(header, 1));
+						priority = ParseInt(StringHelper.DO(header, 1));
 						conforms = true;
 					}
 

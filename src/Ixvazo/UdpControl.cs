@@ -228,7 +228,7 @@ namespace Ixvazo
 			{
 				if (t.IsValueless()) { if (this.destinationAddress != null) { return this.destinationAddress.ToString();}return "";	}
 			}
-			else if (t.IsNamed(FVx.D))
+			else if (t.IsNamed("CreatePacketError"))
 			{
 				if (t.IsValueless()) { return extraOption.ToString() ?? ""; } extraOption = t.GetIntValue();
 			}

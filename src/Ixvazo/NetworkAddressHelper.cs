@@ -5,13 +5,13 @@ using System.Collections;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
-namespace talvoria {
+namespace Ixvazo {
 	/// <summary>
 	/// Lists this machine's local addresses for one address family through a socket control query.
 	/// </summary>
-	internal sealed class RCf {
+	internal sealed class NetworkAddressHelper {
 		private const Int32 AddressListQuery = 0x48000016;
-		internal static System.Collections.ArrayList K(bool ipv6) {
+		internal static System.Collections.ArrayList U(bool ipv6) {
 			IntPtr buf = Marshal.AllocHGlobal(2048);
 			ArrayList addrs = new ArrayList();
 			Socket sock = null;
