@@ -70,7 +70,7 @@ namespace Ixvazo
     {
       // Each Next or First getter wraps a pointer into the same native buffer. Those objects stay
       // valid only while the buffer filled by the constructor is alive.
-      get { return CreateAdapterAddresses(ReadIntPtr(NextOffset)); }
+      get { return WrapSecondaryRecord(ReadIntPtr(NextOffset)); }
     }
     internal string AdapterName
     {
@@ -78,19 +78,19 @@ namespace Ixvazo
     }
     internal UnicastAddress FirstUnicastAddress
     {
-      get { return CreateUnicastAddress(ReadIntPtr(UnicastOffset)); }
+      get { return WrapNodeRecord(ReadIntPtr(UnicastOffset)); }
     }
     internal AnycastAddress FirstAnycastAddress
     {
-      get { return CreateAnycastAddress(ReadIntPtr(AnycastOffset)); }
+      get { return WrapEntry(ReadIntPtr(AnycastOffset)); }
     }
     internal MulticastAddress FirstMulticastAddress
     {
-      get { return CreateMulticastAddress(ReadIntPtr(MulticastOffset)); }
+      get { return WrapExtension(ReadIntPtr(MulticastOffset)); }
     }
     internal DnsServerAddress FirstDnsServerAddress
     {
-      get { return CreateDnsServerAddress(ReadIntPtr(DnsServerOffset)); }
+      get { return WrapAttribute(ReadIntPtr(DnsServerOffset)); }
     }
     internal string DnsSuffix
     {
@@ -148,7 +148,7 @@ namespace Ixvazo
     }
     internal PrefixAddress FirstPrefix
     {
-      get { return CreatePrefixAddress(ReadIntPtr(FirstPrefixOffset)); }
+      get { return WrapPolicy(ReadIntPtr(FirstPrefixOffset)); }
     }
     internal long TransmitLinkSpeed
     {
@@ -173,7 +173,7 @@ namespace Ixvazo
       get
       {
         if (hasExtendedFields)
-          return CreateDnsServerAddress(ReadIntPtr(WinsServerOffset));
+          return WrapAttribute(ReadIntPtr(WinsServerOffset));
         return null;
       }
     }
@@ -182,7 +182,7 @@ namespace Ixvazo
       get
       {
         if (hasExtendedFields)
-          return CreateDnsServerAddress(ReadIntPtr(GatewayOffset));
+          return WrapAttribute(ReadIntPtr(GatewayOffset));
         return null;
       }
     }
@@ -218,7 +218,7 @@ namespace Ixvazo
       get
       {
         if (hasExtendedFields)
-          return ReadSocketAddress(Dhcpv4ServerOffset);
+          return ReadIpAddress(Dhcpv4ServerOffset);
         return null;
       }
     }
@@ -338,11 +338,11 @@ namespace Ixvazo
     }
     internal UnicastAddress Next
     {
-      get { return CreateUnicastAddress(ReadIntPtr(NextOffset)); }
+      get { return WrapNodeRecord(ReadIntPtr(NextOffset)); }
     }
     internal IPAddress Address
     {
-      get { return ReadSocketAddress(AddressOffset); }
+      get { return ReadIpAddress(AddressOffset); }
     }
     internal CacheMode PrefixOrigin
     {
@@ -422,11 +422,11 @@ namespace Ixvazo
     }
     internal AnycastAddress Next
     {
-      get { return CreateAnycastAddress(ReadIntPtr(NextOffset)); }
+      get { return WrapEntry(ReadIntPtr(NextOffset)); }
     }
     internal IPAddress Address
     {
-      get { return ReadSocketAddress(AddressOffset); }
+      get { return ReadIpAddress(AddressOffset); }
     }
 
     internal static int LengthOffset = 0;
@@ -465,11 +465,11 @@ namespace Ixvazo
     }
     internal MulticastAddress Next
     {
-      get { return CreateMulticastAddress(ReadIntPtr(NextOffset)); }
+      get { return WrapExtension(ReadIntPtr(NextOffset)); }
     }
     internal IPAddress Address
     {
-      get { return ReadSocketAddress(AddressOffset); }
+      get { return ReadIpAddress(AddressOffset); }
     }
 
     internal static int LengthOffset = 0;
@@ -504,11 +504,11 @@ namespace Ixvazo
     }
     internal DnsServerAddress Next
     {
-      get { return CreateDnsServerAddress(ReadIntPtr(NextOffset)); }
+      get { return WrapAttribute(ReadIntPtr(NextOffset)); }
     }
     internal IPAddress Address
     {
-      get { return ReadSocketAddress(AddressOffset); }
+      get { return ReadIpAddress(AddressOffset); }
     }
 
     internal static int LengthOffset = 0;
@@ -543,11 +543,11 @@ namespace Ixvazo
     }
     internal PrefixAddress Next
     {
-      get { return CreatePrefixAddress(ReadIntPtr(NextOffset)); }
+      get { return WrapPolicy(ReadIntPtr(NextOffset)); }
     }
     internal IPAddress Address
     {
-      get { return ReadSocketAddress(AddressOffset); }
+      get { return ReadIpAddress(AddressOffset); }
     }
     internal int PrefixLength
     {
@@ -579,7 +579,7 @@ namespace Ixvazo
 
     internal DnsSuffixEntry Next
     {
-      get { return CreateDnsSuffixEntry(ReadIntPtr(NextOffset)); }
+      get { return WrapUsage(ReadIntPtr(NextOffset)); }
     }
     internal string Suffix
     {
@@ -608,10 +608,10 @@ namespace Ixvazo
     internal static int DnsServerListOffset = CurrentDnsServerOffset + PTR_SIZE;
     /// <summary>
     /// The DNS server list is embedded inline, not referenced by a pointer, so its full
-    /// IpAddressEntry size is skipped here. This is why DnsServerList uses ReadIpAddressEntry while
+    /// ReadCreatedId size is skipped here. This is why DnsServerList uses ReadBlob while
     /// CurrentDnsServer follows a pointer.
     /// </summary>
-    internal static int NodeTypeOffset = DnsServerListOffset + IpAddressEntry.StructSize;
+    internal static int NodeTypeOffset = DnsServerListOffset + ReadCreatedId.BlockSize;
     internal static int ScopeIdOffset = NodeTypeOffset + 4;
     /// <summary>
     /// ScopeId reads 260 bytes: a 256-byte string plus 4.
@@ -650,13 +650,13 @@ namespace Ixvazo
     {
       get { return ReadCString(DomainNameOffset, CurrentDnsServerOffset - DomainNameOffset); }
     }
-    internal IpAddressEntry CurrentDnsServer
+    internal ReadCreatedId CurrentDnsServer
     {
-      get { return CreateIpAddressEntry(ReadIntPtr(CurrentDnsServerOffset)); }
+      get { return WrapBlob(ReadIntPtr(CurrentDnsServerOffset)); }
     }
-    internal IpAddressEntry DnsServerList
+    internal ReadCreatedId DnsServerList
     {
-      get { return ReadIpAddressEntry(DnsServerListOffset); }
+      get { return ReadBlob(DnsServerListOffset); }
     }
     internal int NodeType
     {
@@ -1175,7 +1175,7 @@ namespace Ixvazo
 			v.IpAddress = hostAddress;
 			IntPtr lpInAddress = IntPtr.Zero;
 			if (inAddress != null)
-				lpInAddress = ListFileVersions.AllocSocketAddress(inAddress);
+				lpInAddress = ListFileVersions.ToNativeIpAddress(inAddress);
 			ret = ResolveIpNetEntry2(v.p, lpInAddress);
 			if (lpInAddress != IntPtr.Zero)
 				Marshal.FreeHGlobal(lpInAddress);
@@ -1253,7 +1253,7 @@ namespace Ixvazo
 		np.hostName		 = info.HostName;
 		np.domainName	 = info.DomainName;
 		np.nodeType		 = info.NodeType;
-		IpAddressEntry static_ips = info.CurrentDnsServer;
+		ReadCreatedId static_ips = info.CurrentDnsServer;
 		if (static_ips != null)
 		{
 			np.dnsServer = static_ips.IpAddress.Value;
@@ -1284,7 +1284,7 @@ namespace Ixvazo
 	/// </summary>
 	/// <param name="ips">An IP_ADDR_STRING structure.</param>
 	/// <returns>A string of DNS server addresses</returns>
-	internal static string GetDnsServerList(IpAddressEntry ips)
+	internal static string GetDnsServerList(ReadCreatedId ips)
 	{
 		// includeFirst is true, so every entry of the given list is joined.
 		return JoinIpAddresses(ips, true);
@@ -1296,7 +1296,7 @@ namespace Ixvazo
 	/// <param name="ips">An IP_ADDR_STRING structure.</param>
 	/// <param name="includeFirst">Whether to include the address of the first entry. If false, only the following entries are returned.</param>
 	/// <returns>The addresses, space delimited.</returns>
-	internal static string JoinIpAddresses(IpAddressEntry ips, bool includeFirst)
+	internal static string JoinIpAddresses(ReadCreatedId ips, bool includeFirst)
 	{
 		// A null wrapper or a null pointer gives an empty string, not null.
 		if (ips == null || ips.p == IntPtr.Zero)

@@ -130,13 +130,13 @@ namespace Ixvazo
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal enum AuthMode
 	{
-		Basic = 1,
-		Digest,
-		Ntlm,
-		Negotiate,
-		Kerberos,
-		OAuth,
-		Certificate
+		Up = 1,
+		Down,
+		Testing,
+		Unknown,
+		Dormant,
+		NotPresent,
+		LowerLayerDown
 	}
 
 	/// <summary>
@@ -157,11 +157,11 @@ namespace Ixvazo
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal enum DisplayMode
 	{
-		Default,
-		Compact,
-		Detailed,
-		Hidden,
-		Full
+		Invalid,
+		Tentative,
+		Duplicate,
+		Deprecated,
+		Preferred
 	}
 
 	/// <summary>

@@ -30,6 +30,8 @@ namespace Ixvazo
 
         internal NativeCString NameString => ReadCString2(ReadCreatedId.NameFieldOffset);
 
+        internal NativeCString IpAddress => NameString;
+
         internal NativeCString Value => ReadCString2(ReadCreatedId.ValueFieldOffset);
 
         internal long Ticks => ReadLong(ReadCreatedId.TicksOffset, StructBase.PTR_SIZE);
