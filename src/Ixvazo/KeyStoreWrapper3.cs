@@ -734,7 +734,7 @@ namespace Ixvazo
         }
         public string GetPropertyLabel(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetLabel();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetLocalAddress();
         }
         /// <summary>
         /// The getter returns the delay, while SetPropertyLength writes the maximum record size.
@@ -923,7 +923,7 @@ namespace Ixvazo
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).Dispatch((ByteStream2)value);
+                ((OftpSession)server.OpenRecordFile()[key]).SetStream((ByteStream2)value);
             }
             catch (PgpException ex)
             {
@@ -2139,47 +2139,47 @@ namespace Ixvazo
         public virtual void ReadMailboxEntry(string connectionId, string name, string detail, int code, int[] numbers, bool[] flags, int[] values, string[] items)
         {
             if (listener != null)
-                listener.ReadMailboxEntry(connectionId, name, detail, code, numbers, flags, values, items);
+                listener.OnFormFields(connectionId, name, detail, code, numbers, flags, values, items);
         }
         public virtual void ReadMailboxGroup(string connectionId, string name, string detail, string path, string description, bool[] flags, string[] names, bool[] options, int[] codes, string[] messages)
         {
             if (listener != null)
-                listener.ReadMailboxGroup(connectionId, name, detail, path, description, flags, names, options, codes, messages);
+                listener.OnFormRecord(connectionId, name, detail, path, description, flags, names, options, codes, messages);
         }
         public virtual void ReadMailboxNumber(string connectionId, string text, int code)
         {
             if (listener != null)
-                listener.ReadMailboxNumber(connectionId, text, code);
+                listener.OnNameCount(connectionId, text, code);
         }
         public virtual void ReadMailboxCode(string connectionId, int code, string text)
         {
             if (listener != null)
-                listener.ReadMailboxCode(connectionId, code, text);
+                listener.OnIndexedText(connectionId, code, text);
         }
         public virtual void ReadMailboxFlags(string connectionId, int code, bool[] flags)
         {
             if (listener != null)
-                listener.ReadMailboxFlags(connectionId, code, flags);
+                listener.OnIndexedFlags(connectionId, code, flags);
         }
         public virtual void ReadMailboxText(string connectionId, int code, string text)
         {
             if (listener != null)
-                listener.ReadMailboxText(connectionId, code, text);
+                listener.OnIndexedValue(connectionId, code, text);
         }
         public virtual void ReadMailboxFull(string connectionId, string name, string detail, string path, string description, string owner, int code, string text, string[] items, string message, int status)
         {
             if (listener != null)
-                listener.ReadMailboxFull(connectionId, name, detail, path, description, owner, code, text, items, message, status);
+                listener.OnEnvelope(connectionId, name, detail, path, description, owner, code, text, items, message, status);
         }
         public virtual void ReadMailboxRecord(string connectionId, int code, string name, string detail, string path, string description, string owner, int status, string text, long size, string message, bool[] flags)
         {
             if (listener != null)
-                listener.ReadMailboxRecord(connectionId, code, name, detail, path, description, owner, status, text, size, message, flags);
+                listener.OnRecord(connectionId, code, name, detail, path, description, owner, status, text, size, message, flags);
         }
         public virtual void ReadMailboxLabel(string connectionId, int code, string text)
         {
             if (listener != null)
-                listener.ReadMailboxLabel(connectionId, code, text);
+                listener.OnIndexedLabel(connectionId, code, text);
         }
         /// <summary>
         /// length is passed through unchanged. Consumers should read only that many bytes of data,
@@ -2188,37 +2188,37 @@ namespace Ixvazo
         public virtual void ReadMailboxBlock(string connectionId, int code, byte[] data, int length, string text)
         {
             if (listener != null)
-                listener.ReadMailboxBlock(connectionId, code, data, length, text);
+                listener.OnChunk(connectionId, code, data, length, text);
         }
         public virtual void ReadMailboxName(string connectionId)
         {
             if (listener != null)
-                listener.ReadMailboxName(connectionId);
+                listener.OnText(connectionId);
         }
         public virtual void NotifyBlob(string connectionId, byte[] data, string name, string detail, string text, bool[] flags)
         {
             if (listener != null)
-                listener.NotifyBlob(connectionId, data, name, detail, text, flags);
+                listener.OnBlob(connectionId, data, name, detail, text, flags);
         }
         public virtual void NotifyStrings(string connectionId, string name, string detail, int[] codes, string[] items, string[] values, string[] messages)
         {
             if (listener != null)
-                listener.NotifyStrings(connectionId, name, detail, codes, items, values, messages);
+                listener.OnFullRecord(connectionId, name, detail, codes, items, values, messages);
         }
         public virtual void NotifyPair(string connectionId, string text)
         {
             if (listener != null)
-                listener.NotifyPair(connectionId, text);
+                listener.OnPair(connectionId, text);
         }
         public virtual void ReadMailboxList(string connectionId, int code, string[] items, string name, string detail, string path, string text)
         {
             if (listener != null)
-                listener.ReadMailboxList(connectionId, code, items, name, detail, path, text);
+                listener.OnBatch(connectionId, code, items, name, detail, path, text);
         }
         public virtual void ReadMailboxData(string connectionId, int code, string name, string detail, string path, string description, string text, long size, byte[] data)
         {
             if (listener != null)
-                listener.ReadMailboxData(connectionId, code, name, detail, path, description, text, size, data);
+                listener.OnSummary(connectionId, code, name, detail, path, description, text, size, data);
         }
     }
 }

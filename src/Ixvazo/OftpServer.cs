@@ -581,7 +581,7 @@ namespace Ixvazo
 				if (session != null)
 				{
 					// Read-only. An unknown connection gives "".
-					return session.Address().X();
+					return session.Address().GetDescription();
 				}
 				return "";
 			}
@@ -591,7 +591,7 @@ namespace Ixvazo
 				string algorithm;
 				if (session != null)
 				{
-					algorithm = session.Address().kj().ToString();
+					algorithm = session.Address().GetDigestCode().ToString();
 					if (algorithm == null)
 					{
 						return "";
@@ -650,9 +650,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSyncLock().O().ToString() ?? "";
+						return session.GetSyncLock().GetBufferSize().ToString() ?? "";
 					}
-					session.GetSyncLock().C(property.GetIntValue());
+					session.GetSyncLock().SetBufferSize(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("CreditCount"))
@@ -674,9 +674,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSyncLock().X().ToString() ?? "";
+						return session.GetSyncLock().GetSendReceiveCode().ToString() ?? "";
 					}
-					session.GetSyncLock().F(property.GetIntValue());
+					session.GetSyncLock().SetSendReceiveCode(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("ReceivedConnectionType"))
@@ -686,9 +686,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSynchronizeEvents().X().ToString() ?? "";
+						return session.GetSynchronizeEvents().GetSendReceiveCode().ToString() ?? "";
 					}
-					session.GetSynchronizeEvents().F(property.GetIntValue());
+					session.GetSynchronizeEvents().SetSendReceiveCode(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("FileDescription"))
@@ -748,9 +748,9 @@ namespace Ixvazo
 					{
 						// Called with a bare name it reads the value; called with "name=value" it
 						// sets it.
-						return session.w("SendingFileDateTime");
+						return session.ApplyConfig("SendingFileDateTime");
 					}
-					session.w("SendingFileDateTime=" + property.GetValue());
+					session.ApplyConfig("SendingFileDateTime=" + property.GetValue());
 				}
 			}
 			else if (property.IsNamed("ReceivedFileDateTime") && property.IsValueless())
@@ -758,7 +758,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					return session.w("ReceivedFileDateTime");
+					return session.ApplyConfig("ReceivedFileDateTime");
 				}
 			}
 			else

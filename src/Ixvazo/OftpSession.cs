@@ -168,11 +168,11 @@ internal sealed class OftpSession : SocketConnection {
     private string receiveFileTemplate;
     internal OftpSession(OftpServer ad, System.Net.Sockets.Socket ao, object aq, string ar) : base(ad, ao, aq, ar) {
         server = ad;
-        SetReadLength(4);
+        SetMaxLineLength(4);
         this.SetRemotePort(DefaultPort);
         this.Reset();
     }
-    public override void Dispatch(ByteStream2 ad) {
+    public override void SetStream(ByteStream2 ad) {
         uploadStream = ad;
     }
     public void SetSourceStream(ByteStream2 ad) {
@@ -961,7 +961,7 @@ internal sealed class OftpSession : SocketConnection {
                 if (LastError != null) {
                     if (LastError.GetCode() == 201) {
                         try {
-                            ForceDisconnect(false, true);
+                            ChangtorleLixionState(false, true);
                         } catch (PgpException) {
                         }
                     }
@@ -1212,7 +1212,7 @@ internal sealed class OftpSession : SocketConnection {
     }
     private void SendPacket(PacketBuffer ad) {
         ad.WriteLengthHeader();
-        SendRaw(ad.GetData(), 1);
+        SendWithFlags(ad.GetData(), 1);
         TrackPacket(1, ad.GetData());
     }
     private ByteStream2 PrepareOutgoingStream(ByteStream2 ad) {
@@ -1515,7 +1515,7 @@ internal sealed class OftpSession : SocketConnection {
     }
     private void EndSession() {
         if (CanEndSession()) {
-            CloseTransport();
+            DetachSsl();
         }
         base.Disconnect();
     }
@@ -1878,7 +1878,7 @@ internal sealed class OftpSession : SocketConnection {
         try {
             if (receiveStream != null) {
                 receiveStream.Close();
-            } else if (downloadStream != null && closeStreams) {
+            } else if (downloadStream != null && closeStreamAfterTransfer) {
                 downloadStream.Close();
             }
             receiveStream = null;
@@ -2067,7 +2067,7 @@ internal sealed class OftpSession : SocketConnection {
                     ba.AddRecipientCertificate(verifyCertificate);
                 }
                 ba.SetAutoFlushInput(false);
-                receiveStream = new ChunkedOutputStream(ba, closeStreams);
+                receiveStream = new ChunkedOutputStream(ba, closeStreamAfterTransfer);
             }
             if (receiveStream == null && receiveFilePaths[0].Length > 0) {
                 bytesReceived = 0L;
@@ -2100,16 +2100,16 @@ internal sealed class OftpSession : SocketConnection {
                     SystemUtils.CopyElements(ad, 0, header, headerOffset, ad.Length);
                     headerOffset += ad.Length;
                     if (headerOffset < header.Length) {
-                        SetReadLength(header.Length - headerOffset);
+                        SetMaxLineLength(header.Length - headerOffset);
                     } else {
                         int aq = StringHelper.ReadNumber(header, 1, 3);
                         if (aq - headerOffset == 0) {
-                            SetReadLength(4);
+                            SetMaxLineLength(4);
                             headerOffset = 0;
                         } else {
                             packet = new byte[aq];
                             SystemUtils.CopyElements(header, 0, packet, 0, header.Length);
-                            SetReadLength(aq - headerOffset);
+                            SetMaxLineLength(aq - headerOffset);
                             packetOffset = 4;
                             readPhase = 1;
                         }
@@ -2119,10 +2119,10 @@ internal sealed class OftpSession : SocketConnection {
                     SystemUtils.CopyElements(ad, 0, packet, packetOffset, ad.Length);
                     packetOffset += ad.Length;
                     if (packetOffset < packet.Length) {
-                        SetReadLength(packet.Length - packetOffset);
+                        SetMaxLineLength(packet.Length - packetOffset);
                     } else {
                         TrackPacket(0, packet);
-                        SetReadLength(4);
+                        SetMaxLineLength(4);
                         readPhase = 0;
                         headerOffset = 0;
                         HandlePacket();
@@ -2144,7 +2144,7 @@ internal sealed class OftpSession : SocketConnection {
         try {
             if (receiveStream != null) {
                 receiveStream.Close();
-            } else if (downloadStream != null && closeStreams) {
+            } else if (downloadStream != null && closeStreamAfterTransfer) {
                 downloadStream.Close();
             }
             receiveStream = null;
@@ -2214,35 +2214,35 @@ internal sealed class OftpSession : SocketConnection {
         }
     }
     public override void OnRequestComplete() {
-        SetReadLength(4);
+        SetMaxLineLength(4);
         SendCommand(CommandReadyMessage);
     }
     public void NotifyReadyToTransfer() {
-        server.NotifyClientClosed(SessionId);
+        server.NotifyClientClosed(connectionId);
     }
     public void RaiseAuthentication(string ad, string ao, int aq, int[] ar, bool[] ba, int[] bb, string[] bc) {
-        server.RaiseSessionEvent(SessionId, ad, ao, aq, ar, ba, bb, bc);
+        server.RaiseSessionEvent(connectionId, ad, ao, aq, ar, ba, bb, bc);
     }
     public void RaiseFileAccept(string ad, string ao, string aq, string ar, bool[] ba, string[] bb, bool[] bc, int[] bd, string[] be) {
-        server.RaiseFileStatusChanged(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be);
+        server.RaiseFileStatusChanged(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be);
     }
     public void RaiseDataRecord(int ad, byte[] ao, int aq, string ar) {
-        server.RaiseDataReceived(SessionId, ad, ao, aq, ar);
+        server.RaiseDataReceived(connectionId, ad, ao, aq, ar);
     }
     public void RaiseFileStart(int ad, string[] ao, string aq, string ar, string ba, string bb) {
-        server.RaiseReceiptEvent(SessionId, ad, ao, aq, ar, ba, bb);
+        server.RaiseReceiptEvent(connectionId, ad, ao, aq, ar, ba, bb);
     }
     public void RaiseFileProgress(int ad, string ao, string aq, string ar, string ba, string bb, long bc, byte[] bd) {
-        server.RaiseFileCompleted(SessionId, ad, ao, aq, ar, ba, bb, bc, bd);
+        server.RaiseFileCompleted(connectionId, ad, ao, aq, ar, ba, bb, bc, bd);
     }
     public void RaiseFileComplete(int ad, string ao, string aq, string ar, string ba, string bb, int bc, string bd, long be, string bf, bool[] bh) {
-        server.RaiseFileTransferred(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf, bh);
+        server.RaiseFileTransferred(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf, bh);
     }
     public void RaiseFileSend(string ad, string ao, string aq, string ar, string ba, int bb, string bc, string[] bd, string be, int bf) {
-        server.RaiseSessionAlert(SessionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf);
+        server.RaiseSessionAlert(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf);
     }
     public void RaiseFileError(string ad, int ao) {
-        server.RaiseNotification(SessionId, ad, ao);
+        server.RaiseNotification(connectionId, ad, ao);
     }
 }
 }

@@ -810,7 +810,7 @@ namespace Ixvazo
 
 		public override void Reset()
 		{
-			this.SetReadLength(4);
+			this.SetMaxLineLength(4);
 			this.SetRemotePort(3305);
 			this.SetSecureSession(false);
 			this.packetData = SecurityProvider.EmptyBytes;
@@ -1436,7 +1436,7 @@ namespace Ixvazo
 						{
 							try
 							{
-								this.Abort(false, true);
+								this.ChangtorleLixionState(false, true);
 							}
 							catch (PgpException)
 							{
@@ -2044,7 +2044,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (stream != null && this.CloseStreams)
+                if (stream != null && this.closeStreamAfterTransfer)
                 {
                     try
                     {
@@ -2186,7 +2186,7 @@ namespace Ixvazo
 		{
 			if (this.IsConnectionOpen())
 			{
-				this.StopSsl();
+				this.DetachSsl();
 			}
 			base.Disconnect();
 		}
@@ -2640,7 +2640,7 @@ namespace Ixvazo
 				{
 					this.receiveStream.Close();
 				}
-				else if (this.LocalStream != null && this.CloseStreams)
+				else if (this.LocalStream != null && this.closeStreamAfterTransfer)
 				{
 					this.LocalStream.Close();
 				}
@@ -2879,7 +2879,7 @@ namespace Ixvazo
 						filter.AddRecipientCertificate(this.recipientSigningCertificate);
 					}
 					filter.SetAutoFlushInput(false);
-					this.receiveStream = new ChunkedOutputStream(filter, this.CloseStreams);
+					this.receiveStream = new ChunkedOutputStream(filter, this.closeStreamAfterTransfer);
 				}
 				if (this.receiveStream == null && this.receivedFileNames[0].Length > 0)
 				{
@@ -2929,20 +2929,20 @@ namespace Ixvazo
 					this.headerBytesRead += data.Length;
 					if (this.headerBytesRead < this.packetHeader.Length)
 					{
-						this.SetReadLength(this.packetHeader.Length - this.headerBytesRead);
+						this.SetMaxLineLength(this.packetHeader.Length - this.headerBytesRead);
 					}
 					else
 					{
 						int packetLength = StringHelper.ReadInt(this.packetHeader, 1, 3);
 						if (packetLength - this.headerBytesRead == 0)
 						{
-							this.SetReadLength(4);
+							this.SetMaxLineLength(4);
 							this.headerBytesRead = 0;
 						}
 						else
 						{
 							this.packetData = new byte[packetLength - this.headerBytesRead];
-							this.SetReadLength(packetLength - this.headerBytesRead);
+							this.SetMaxLineLength(packetLength - this.headerBytesRead);
 							this.packetBytesRead = 0;
 							this.readPhase = 1;
 						}
@@ -2953,7 +2953,7 @@ namespace Ixvazo
 					this.packetBytesRead += data.Length;
 					if (this.packetBytesRead < this.packetData.Length)
 					{
-						this.SetReadLength(this.packetData.Length - this.packetBytesRead);
+						this.SetMaxLineLength(this.packetData.Length - this.packetBytesRead);
 					}
 					else
 					{
@@ -2961,7 +2961,7 @@ namespace Ixvazo
 						{
 							this.HandleData();
 						}
-						this.SetReadLength(4);
+						this.SetMaxLineLength(4);
 						this.readPhase = 0;
 						this.TrackPacket(1, this.packetData);
 						if (this.packetData[0] == 84)
@@ -3001,7 +3001,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (this.LocalStream != null && this.CloseStreams)
+				if (this.LocalStream != null && this.closeStreamAfterTransfer)
 				{
 					try
 					{
