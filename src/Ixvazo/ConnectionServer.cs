@@ -221,7 +221,7 @@ internal class ConnectionServer : ListenerBase
 
     public void ClearBuffer(object connectionId)
     {
-        this.GetConnection(connectionId).ClearInputBuffer();
+        this.GetConnection(connectionId).DetachSsl();
     }
 
     public override void SetActive(bool value)
@@ -525,7 +525,7 @@ internal class ConnectionServer : ListenerBase
             SecureTcpClient client = CreattorleLixion(socket, connectionId);
             client.OnCommitResult(false);
             client.SetTimeoutSeconds(this.IsWindowsPlatform());
-            client.SetConnectTimeout(this.CleanSession());
+            client.SetConnectionTimeout(this.CleanSession());
             client.SetRawSocketData(this.GetRecordFile());
             client.SetSingleLineMode(this.IsPlatformSecurityEnabled());
             client.SetMaxLineLength(this.GetConfiguration());
@@ -534,10 +534,10 @@ internal class ConnectionServer : ListenerBase
             client.SetKeepAliveInterval(GetKeepAliveInterval());
             client.SetKeepAliveTime(GetKeepAliveTime());
             client.SetTcpKeepAlive(this.IsTcpKeepAlive());
-            client.SetRetryValue(this.GetRetryValue());
-            client.SetTimeoutValue(this.GetTimeoutValue());
-            client.SetWriterOpen(this.IsWriterOpen());
-            client.SetSendBufferSize(this.GetSendBufferSize());
+            client.SetRetryValue(this.GetOutBufferSize());
+            client.SetTimeoutValue(this.GetInBufferSize());
+            client.SetCloseStreamAfterTransfer(this.IsWriterOpen());
+            client.SetMaxTransferRate(this.GetMaxTransferRate());
             client.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
             client.SetEncoding(GetEncodingName());
             ((ExpectSession)client).SetThreadCulture(((ExpectSession)this).IsReady());
@@ -549,7 +549,7 @@ internal class ConnectionServer : ListenerBase
             client.SetSslAlgorithmList(GetSslAlgorithmList());
             client.SetSslEnabledProtocols(GetSslEnabledProtocols());
             client.ParseIntLenient(base.GetAbsoluteTimeout());
-            client.SetRecordStream(base.OpenRecordFile());
+            client.SetTls13SupportedGroups(base.OpenRecordFile());
             client.SetTerminalModes(((SecureTcpClient)this).GetSyncLock());
             client.SetServerCaKey(GetCharsetModeValue());
             client.SetSslSecurityFlags(GetSslSecurityFlags());
@@ -560,15 +560,15 @@ internal class ConnectionServer : ListenerBase
             // listener holds.
             client.SetSslClientMode(false);
             client.SetServerCertificate(GetServerCertificate());
-            client.SetSslVerifyMode(this.GetSslVerifyMode());
+            client.SetServerCaCerts(this.GetServerCaCerts());
             client.SetActive(IsActive());
-            client.SetOwner(this);
+            client.CopyCertChainSettings(this);
             client.SetSslEnableRenegotiation(GetSslEnableRenegotiation());
-            client.preferredDhGroupBits = dhGroupBits;
+            client.DhKeySize = dhGroupBits;
             client.SetDelay(GetAbsoluteTimeout());
-            client.SetSslProtocolOptions(GetSslProtocolOptions());
+            client.SetAllowPlatformAes(GetAllowPlatformAes());
             client.SetCleanSession(GetLocalPath());
-            client.SetSslSessionOptions(GetSslSessionOptions());
+            client.SetAllowWeakDhKeys(GetAllowWeakDhKeys());
             // The client is registered before it starts, so events raised during connect can find
             // it by id.
             DictionaryHelper.Put((IDictionary)Connections, connectionId, client);

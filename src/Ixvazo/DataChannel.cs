@@ -149,10 +149,10 @@ namespace Ixvazo
 			m_FTP = session;
 			SetSingleLineMode( false );
 			SetRawSocketData( SecurityProvider.EmptyBytes );
-			SetReceiveBufferSize( FlagWide );
+			SetMaxLineLength( FlagWide );
 			// These thresholds are passed on to the base class; their meaning is defined there.
-			SetThresholds( 100, 1 );
-			Transport.SetNoDelay( true );
+			SetPollTiming( 100, 1 );
+			Transport.SetConnectPending( true );
 		}
 
 		/// <summary>
@@ -254,7 +254,7 @@ namespace Ixvazo
 				else
 				{
 					SetSendEnabled(false);
-					SetActive(true, false);
+					ChangtorleLixionState(true, false);
 				}
 				m_DTPthread.Start();
 			}
@@ -459,7 +459,7 @@ namespace Ixvazo
 			String strHost = DictionaryHelper.GetRemoteAddress( sock );
 			// The session's host name takes the place of the peer IP only when the IP matches the
 			// control connection's IP, the name differs from it, and the session allows it.
-			if ( strHost.Equals( m_FTP.GetRemoteHostIp() ) && ( !strHost.Equals( m_FTP.GetRemoteHost() ) ) && m_FTP.OpenRecordFile( ) )
+			if ( strHost.Equals( m_FTP.GetRemoteHostIp() ) && ( !strHost.Equals( m_FTP.GetRemoteHost() ) ) && m_FTP.GetForwardOption( ) )
 			{
 				SetRemoteHost( m_FTP.GetRemoteHost() );
 			} else 
@@ -471,7 +471,7 @@ namespace Ixvazo
 			// connect in between.
 			CloseListener( false );
 			AttachSocket( sock );
-			SetActive( true, false );
+			ChangtorleLixionState( true, false );
 			LogDebug("End registerSocket");
 			return true;
 		}
@@ -616,7 +616,7 @@ namespace Ixvazo
 			}
 			if (m_FTP != null)
 			{
-				m_FTP.FireError(this, errorCode, description);
+				m_FTP.OnChannelError(this, errorCode, description);
 			}
 		}
 
@@ -627,7 +627,7 @@ namespace Ixvazo
 			base.OnDataReceived(errorCode);
 			if (m_FTP != null)
 			{
-				m_FTP.FireRedirectError(this, errorCode);
+				m_FTP.OnChannelDataReceived(this, errorCode);
 			}
 		}
 
@@ -637,7 +637,7 @@ namespace Ixvazo
 		{
 			if (m_FTP != null)
 			{
-				m_FTP.FireDescisionEvent(this, description);
+				m_FTP.OnChannelMessage(this, description);
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace Ixvazo
 		{
 			if (m_FTP != null)
 			{
-				m_FTP.FireTransferReport(this, depth, message, reportType);
+				m_FTP.OnChannelTrace(this, depth, message, reportType);
 			}
 		}
 
@@ -657,7 +657,7 @@ namespace Ixvazo
 		{
 			if (m_FTP != null)
 			{
-				m_FTP.FireStartTransfer(direction);
+				m_FTP.OnTransferStart(direction);
 			}
 		}
 
@@ -667,7 +667,7 @@ namespace Ixvazo
 		{
 			if (m_FTP != null)
 			{
-				m_FTP.FireTransfer(direction, bytesTransferred, bytes);
+				m_FTP.OnDataTransferred(direction, bytesTransferred, bytes);
 			}
 		}
 
@@ -677,7 +677,7 @@ namespace Ixvazo
 		{
 			if (m_FTP != null)
 			{
-				m_FTP.FireEndTransfer(direction, errorCode, description);
+				m_FTP.OnTransferComplete(direction, errorCode, description);
 			}
 		}
 
@@ -750,11 +750,11 @@ namespace Ixvazo
 								{
 									LogDebug("DI ModeZ enabled for sending data. ModeZLevel = " + IsLegacyPlatformSecurity().ToString());
 									byte[] tempByte = m_deflatorStream.CompressRange(m_sendByte, 0, m_sendByte.Length);
-									SendData(tempByte, 0, tempByte.Length, 3);
+									SendSegment(tempByte, 0, tempByte.Length, 3);
 								}
 								else
 								{
-									SendData(m_sendByte, 0, m_sendByte.Length, 3);
+									SendSegment(m_sendByte, 0, m_sendByte.Length, 3);
 								}
 								LogDebug("DI finished sending data.");
 							}
@@ -779,7 +779,7 @@ namespace Ixvazo
 							try
 							{
 								// A buffer size of 0 falls back to FlagWide.
-								byte[] bytes = new byte[GetBufferSize() == 0 ? FlagWide : GetBufferSize()];
+								byte[] bytes = new byte[GetOutBufferSize() == 0 ? FlagWide : GetOutBufferSize()];
 								int length = 0;
 								OnTransferStart(1);
 								LogVerbose("DI starting to send file.");
@@ -798,11 +798,11 @@ namespace Ixvazo
 									if (m_deflatorStream != null)
 									{
 										byte[] compressed = m_deflatorStream.CompressRange(bytes, 0, length);
-										SendData(compressed, 0, compressed.Length, 3);
+										SendSegment(compressed, 0, compressed.Length, 3);
 									}
 									else
 									{
-										SendData(bytes, 0, length, 3);
+										SendSegment(bytes, 0, length, 3);
 									}
 									// The count is the uncompressed file bytes read, not the bytes
 									// put on the wire.

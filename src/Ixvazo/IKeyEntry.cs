@@ -409,9 +409,9 @@ namespace Ixvazo
                     SendResponse(234, "Starting TLS...");
                     this.tlsRequested = true;
                     int timeout = TimeoutStart > 0 ? TimeoutSeconds : 20;
-                    if (this.ef() > 0)
+                    if (this.GetConnectionTimeout() > 0)
                     {
-                        timeout = this.ef();
+                        timeout = this.GetConnectionTimeout();
                     }
                     this.StartSsl(timeout);
                 }
@@ -1124,7 +1124,7 @@ namespace Ixvazo
         {
             this.dataChannel = new DataChannel(this, SyncLock);
             dataChannel.SetUseIPv6(this.server.GetUseIPv6());
-            if (!StringHelper.Ht(this.dnz))
+            if (!StringHelper.Ht(this.localHost))
             {
                 dataChannel.SetLocalHost(GetLocalHost());
             }
@@ -1136,18 +1136,18 @@ namespace Ixvazo
                 dataChannel.SetProxySettings(GetProxySettings());
                 dataChannel.OnCommitResult(false);
                 dataChannel.SetTimeoutSeconds(GetTimeoutSeconds());
-                dataChannel.kl(ef());
+                dataChannel.SetConnectionTimeout(GetConnectionTimeout());
                 dataChannel.SetRawSocketData(GetRawSocketData());
                 dataChannel.SetSingleLineMode(GetSingleLineMode());
-                dataChannel.hF(Ke());
-                dataChannel.hj(Ka());
+                dataChannel.SetLinger(GetLinger());
+                dataChannel.SetLingerTime(GetLingerTime());
                 dataChannel.SetKeepAliveInterval(GetKeepAliveInterval());
                 dataChannel.SetKeepAliveTime(GetKeepAliveTime());
                 dataChannel.SetTcpKeepAlive(IsTcpKeepAlive());
                 dataChannel.SetRetryValue(bufferSize);
                 dataChannel.SetTimeoutValue(readChunkSize);
-                dataChannel.xN(IsWriterOpen());
-                dataChannel.hV(Ir());
+                dataChannel.SetCloseStreamAfterTransfer(IsWriterOpen());
+                dataChannel.SetMaxTransferRate(GetMaxTransferRate());
                 dataChannel.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
                 dataChannel.SetEncoding(GetEncodingName());
                 ((ExpectSession)this.dataChannel).SetThreadCulture(((ExpectSession)this).IsReady());
@@ -1159,7 +1159,7 @@ namespace Ixvazo
                 dataChannel.SetSslAlgorithmList(GetSslAlgorithmList());
                 dataChannel.SetSslEnabledProtocols(GetSslEnabledProtocols());
                 this.dataChannel.ParseIntLenient(base.GetAbsoluteTimeout());
-                dataChannel.xU(base.OpenRecordFile());
+                dataChannel.SetTls13SupportedGroups(base.OpenRecordFile());
                 dataChannel.SetTerminalModes(base.GetSyncLock());
                 dataChannel.SetServerCaKey(base.GetCharsetModeValue());
                 dataChannel.SetSslSecurityFlags(GetSslSecurityFlags());
@@ -1168,16 +1168,16 @@ namespace Ixvazo
                 dataChannel.SetSslClientMode(false);
                 dataChannel.SetServerCertificate(GetServerCertificate());
                 dataChannel.SetActive(IsActive());
-                dataChannel.UU(this);
+                dataChannel.CopyCertChainSettings(this);
                 dataChannel.SetSslEnableRenegotiation(this.GetSslEnableRenegotiation());
-                dataChannel.dpk = dpk;
+                dataChannel.DhKeySize = DhKeySize;
                 this.dataChannel.SetDelay(((ExpectSession)this).GetDelay());
                 this.dataChannel.SetCleanSession(((SecureTcpClient)this).GetLocalPath());
                 if (GetForwardOption())
                 {
-                    this.dataChannel.Y(base.IsReady());
+                    this.dataChannel.SetSessionObject(base.IsReady());
                 }
-                if (!StringHelper.Ht(this.dnz))
+                if (!StringHelper.Ht(this.localHost))
                 {
                     dataChannel.SetLocalHost(GetLocalHost());
                 }
@@ -1346,7 +1346,7 @@ namespace Ixvazo
         {
             if (this.server != null)
             {
-                this.server.Q(this.IsPlatformSecurityEnabled(), "[DI] " + message);
+                this.server.NotifyMessage(this.IsPlatformSecurityEnabled(), "[DI] " + message);
             }
         }
 
@@ -2098,11 +2098,11 @@ namespace Ixvazo
                         (GetConnectionMode() == 0)
                             && (server.GetLocalPort() != 21))
             {
-                dqf = 1;
+                activtorleLixionMode = 1;
             }
             else
             {
-                dqf = 3;
+                activtorleLixionMode = 3;
             }
         }
     }

@@ -71,9 +71,9 @@ namespace Ixvazo
 				m_events = (IQueryWriter)events;
 			}
 
-			// Control port 21 is the default; m_defaultDIMode is a base-class setting.
+			// Control port 21 is the default; defaultConnectionMode is a base-class setting.
 			base.SetLocalPort( 21 );
-			m_defaultDIMode = 2;
+			defaultConnectionMode = 2;
 		}
 
 		/// <summary> 
@@ -300,7 +300,7 @@ namespace Ixvazo
 			{
 				throw new PgpException( 202, "The FTP connection \"" + id + "\" does not exist." );
 			}
-			conn.Initialize( command, startOfs, fileName, append, transferState, hostAddress );
+			conn.AddDirEntry( command, startOfs, fileName, append, transferState, hostAddress );
 		}
 
 		/// <summary>
@@ -313,7 +313,7 @@ namespace Ixvazo
 			{
 				throw new PgpException( 202, "The FTP connection \"" + id + "\" does not exist." );
 			}
-			conn.SetSendStream( stream );
+			conn.SetDownloadStream( stream );
 		}
 
 		/// <summary>
@@ -326,7 +326,7 @@ namespace Ixvazo
 			{
 				throw new PgpException( 202, "The FTP connection \"" + id + "\" does not exist." );
 			}
-			conn.SetReceiveStream( stream );
+			conn.SetUploadStream( stream );
 		}
 
 		/// <summary>
@@ -339,7 +339,7 @@ namespace Ixvazo
 			{
 				throw new PgpException( 202, "The FTP connection \"" + id + "\" does not exist." );
 			}
-			conn.Stop();
+			conn.Disconnect();
 		}
 
 		/// <summary>
@@ -362,7 +362,7 @@ namespace Ixvazo
 				{
 					String id = conns.Current.ToString();
 					IKeyEntry conn = FindSession( id );
-					if (conn != null && (time - conn.LastHandledTick()) > time2)
+					if (conn != null && (time - conn.GetLastActivity()) > time2)
 					{
 						conns2.Add( id );
 					}
@@ -417,7 +417,7 @@ namespace Ixvazo
 			aa3[0] = user.GetLinkTarget();
 			// One-element arrays act as out parameters, so the event handler can change the accept
 			// flag and both directories.
-			RaiseCommandResult(conn.GetConnectionId(), conn.GetAbsoluteTimeout(), conn.GetRecordFile(), userName, password, aa2, aa3, aa);
+			RaiseCommandResult(conn.IsPlatformSecurityEnabled(), conn.GetSessionInfo(), conn.GetSessionIndex(), userName, password, aa2, aa3, aa);
 			if (aa[0])
 			{
 				if (!StringHelper.IsNullOrEmpty(aa2[0]))
@@ -428,8 +428,8 @@ namespace Ixvazo
 				{
 					user.SetLinkTarget(aa3[0]);
 				}
-				LogInfo(conn.GetConnectionId(), "Set the root directory to \"" + user.GetGroupName() + "\".");
-				LogInfo(conn.GetConnectionId(), "User " + user.GetFullPath() + " logged on from IP address " + conn.GetRemoteHostIp() + ".");
+				LogInfo(conn.IsPlatformSecurityEnabled(), "Set the root directory to \"" + user.GetGroupName() + "\".");
+				LogInfo(conn.IsPlatformSecurityEnabled(), "User " + user.GetFullPath() + " logged on from IP address " + conn.GetRemoteHostIp() + ".");
 			}
 			else
 			{
@@ -443,16 +443,16 @@ namespace Ixvazo
 		{
 			IKeyEntry connection = new IKeyEntry(this, n, SyncLock, aa);
 			connection.SetTimeoutSeconds(base.IsWindowsPlatform());
-			connection.NewLine = m_messageFix;
-			connection.SetPeerAddress(DictionaryHelper.GetRemoteAddress(n));
-			connection.SetPeerPort(DictionaryHelper.GetRemotePort(n));
+			connection.LineDelimiter = m_messageFix;
+			connection.SetSessionInfo(DictionaryHelper.GetRemoteAddress(n));
+			connection.SetSessionIndex(DictionaryHelper.GetRemotePort(n));
 			connection.SetLocalHost(GetLocalHost());
-			connection.SetDataInBufferSize(m_DIBufferSize);
-			connection.SetDataOutBufferSize(m_DIOutBufferSize);
-			connection.SetDefaultConnectionTimeout(GetDefaultConnectionTimeout());
-			connection.SetTransportEncrypted(IsTransportEncrypted());
-			connection.SetConnectionId(aa);
-			connection.ApplySettings(base.Settings);
+			connection.SetReadChunkSize(m_DIBufferSize);
+			connection.SetBufferSize(m_DIOutBufferSize);
+			connection.SetConnectionTimeout(GetConnectionTimeout());
+			connection.SetMaskSensitive(IsTransportEncrypted());
+			connection.SetUserName(aa);
+			connection.SetCertificateCache(base.Settings);
 			return connection;
 		}
 
@@ -473,8 +473,8 @@ namespace Ixvazo
 			IKeyEntry connection = FindSession( connectionId );
 			// This is the accept handler: it raises the session-start event and sends the greeting
 			// if the connection was accepted.
-			RaiseSessionStarted( connection.GetConnectionId() );
-			if ( statusCode == 0 && !connection.RejectLogging() )
+			RaiseSessionStarted( connection.IsPlatformSecurityEnabled() );
+			if ( statusCode == 0 && !connection.IsTlsRequested() )
 			{
 				if ( m_banner.Contains("\r") || m_banner.Contains("\n") )
 				{
@@ -489,10 +489,10 @@ namespace Ixvazo
 						bb += "220-" + aa[i] + m_messageFix;
 					}
 					bb += "220 " + aa[aa.Length-1];
-					connection.SendReply(-1, bb);
+					connection.SendResponse(-1, bb);
 					return;
 				}
-				connection.SendReply(220, m_banner);
+				connection.SendResponse(220, m_banner);
 			}
 		}
 
@@ -503,8 +503,8 @@ namespace Ixvazo
 		{
 			IKeyEntry connection = FindSession( connectionId );
 			// The disconnect message names the user only if a login succeeded.
-			LogInfo( connection.GetConnectionId(), ( connection.GetUser() == null ? "TCP client disconnected. IP address " : "User " + connection.GetUser().GetFullPath() + " logged off. IP address " ) + connection.GetRemoteHostIp() + "." );
-			RaiseSessionEnded( connection.GetConnectionId() );
+			LogInfo( connection.IsPlatformSecurityEnabled(), ( connection.GetUser() == null ? "TCP client disconnected. IP address " : "User " + connection.GetUser().GetFullPath() + " logged off. IP address " ) + connection.GetRemoteHostIp() + "." );
+			RaiseSessionEnded( connection.IsPlatformSecurityEnabled() );
 		}
 
 		/// <summary>
@@ -603,9 +603,9 @@ namespace Ixvazo
 			{
 				if (request.IsValueless())
 				{
-					return GetDefaultConnectionTimeout().ToString() + "";
+					return GetConnectionTimeout().ToString() + "";
 				}
-				SetDefaultConnectionTimeout(request.GetIntValue());
+				((SecureTcpClient)this).SetConnectionTimeout(request.GetIntValue());
 			}
 			else if (request.IsNamed("IncludeFiletimeAge"))
 			{
