@@ -38,7 +38,7 @@ try {
 // always has a non-null owner.
 server=new ConnectionServer(this,owner==null?(object)this:owner);
 // The defaults below are applied in order: an empty payload, port 0, a line length of 2048, the
-// secondary option off, keep-alive level 0, TCP keep-alive off, the final flag on, and connection
+// secondary option off, keep-alive level 0, TCP keep-alive off, linger on, and connection
 // mode 3.
 server.SetPayload(new byte[0 ]);
 server.SetLocalPort(0 );
@@ -46,7 +46,7 @@ server.SetLineLength(2048 );
 server.SetSecondaryEnabled(false );
 server.SetKeepAliveLevel(0 );
 server.SetTcpKeepAlive(false );
-server.SetFinal(true );
+server.SetLinger(true );
 ((SecureTcpClient)server).SetLocalPort(0 );
 server.SetActive(false );
 // Mode 3 maps to "NONE" in GetPaddingName, so a new wrapper starts with no SSL mode selected.
@@ -188,14 +188,14 @@ throw new CryptoException(ex);
 }
 }
 public string GetText(object connectionId) {
-return((SocketConnection)server.OpenRecordFile()[connectionId]).GetActiveThread();
+return((SocketConnection)server.OpenRecordFile()[connectionId]).GetLocalAddress();
 }
 public int GetLength(object connectionId) {
-return((SocketConnection)server.OpenRecordFile()[connectionId]).GetLength();
+return((SocketConnection)server.OpenRecordFile()[connectionId]).GetMaxLineLength();
 }
 public void SetLength(object connectionId,int value) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).SetLength(value);
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetMaxLineLength(value);
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
@@ -205,11 +205,11 @@ public bool HasValue(object connectionId) {
 return((SocketConnection)server.OpenRecordFile()[connectionId]).IsSecurelyConnected();
 }
 public int GetSize(object connectionId) {
-return((SocketConnection)server.OpenRecordFile()[connectionId]).GetSize();
+return((SocketConnection)server.OpenRecordFile()[connectionId]).GetReceiveChunkSize();
 }
 public void SetSize(object connectionId,int value) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).SetSize(value);
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetReceiveChunkSize(value);
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
@@ -245,18 +245,18 @@ throw new CryptoException(ex);
 }
 public void SetStream(object connectionId,System.IO.Stream stream) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).Dispatch((ByteStream2)stream);
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetStream((ByteStream2)stream);
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
 }
 }
 public byte[]GetRaw(object connectionId) {
-return((SocketConnection)server.OpenRecordFile()[connectionId]).IsWindowsPlatform();
+return((SocketConnection)server.OpenRecordFile()[connectionId]).GetData();
 }
 public void SetRaw(object connectionId,byte[]data) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).SetBuffer(data!=null?(byte[])data.Clone():null);
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetData(data!=null?(byte[])data.Clone():null);
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
@@ -264,7 +264,7 @@ throw new CryptoException(ex);
 }
 public void SetRawRange(object connectionId,byte[]data,int offset,int length) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).SetBuffer(StringHelper.CopyRange(data,offset,length));
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetData(StringHelper.CopyRange(data,offset,length));
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
@@ -272,7 +272,7 @@ throw new CryptoException(ex);
 }
 public void SetTextRaw(object connectionId,string text) {
 try {
-((SocketConnection)server.OpenRecordFile()[connectionId]).SetBuffer(StringHelper.ToBytes(text));
+((SocketConnection)server.OpenRecordFile()[connectionId]).SetData(StringHelper.ToBytes(text));
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);
@@ -363,11 +363,11 @@ throw new CryptoException(ex);
 }
 }
 public bool IsFinal() {
-return server.IsFinal();
+return server.GetLinger();
 }
 public void SetFinal(bool value) {
 try {
-server.SetFinal(value);
+server.SetLinger(value);
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);

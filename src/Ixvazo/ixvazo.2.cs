@@ -464,7 +464,7 @@ namespace Ixvazo
                     flg == 0x9c ||
                     flg == 0xda))
                 {
-                    data = zlibBuffer.GetBytesFrom(2);
+                    data = zlibBuffer.GetTail(2);
                 }
                 else
                 {
@@ -475,7 +475,7 @@ namespace Ixvazo
                 zlibBuffer = null;
             }
             count = 0;
-            outputBuffer.Reset();
+            outputBuffer.Clear();
             if (useDeflateStream)
             {
                 deflateDecoder.WriteInput(data, offset, length);
@@ -746,7 +746,7 @@ namespace Ixvazo
                             SystemUtils.CopyElements(chunk, 0, buffer, offset, remaining);
                             total += remaining;
                             offset += remaining;
-                            chunks.Insert(StringHelper.CopyRange(chunk, remaining, chunk.Length - remaining), 0);
+                            chunks.InsertAt(StringHelper.CopyRange(chunk, remaining, chunk.Length - remaining), 0);
                         }
                     }
                     else
@@ -1137,22 +1137,22 @@ namespace Ixvazo
 
         public static byte[] EncodeInteger(int value, int prefixBits)
         {
-            ByteBuffer3 output = new ByteBuffer3();
+            ByteBuffer2 output = new ByteBuffer2();
             int maxPrefix = (1 << prefixBits) - 1;
             if (value < maxPrefix)
             {
-                output.Append((byte)(value & 0xff));
+                output.AppendByte((byte)(value & 0xff));
             }
             else
             {
-                output.Append((byte)(maxPrefix & 0xff));
+                output.AppendByte((byte)(maxPrefix & 0xff));
                 value -= maxPrefix;
                 while (value >= 128)
                 {
-                    output.Append((byte)(((value % 128) + 128) & 0xff));
+                    output.AppendByte((byte)(((value % 128) + 128) & 0xff));
                     value /= 128;
                 }
-                output.Append((byte)(value & 0xff));
+                output.AppendByte((byte)(value & 0xff));
             }
             return output.ToArray();
         }
