@@ -1386,14 +1386,14 @@ namespace Ixvazo {
                 ((SecureTcpClient)dataChannel).SetCleanSession(((SecureTcpClient)this).GetLocalPath());
             }
             dataChannel.SetSslClientMode(true);
-            dataChannel.SetRequirePss(Address());
+            dataChannel.SetRequirePss(((SecureTcpClient)this).Address());
             bool extendedPassive = useEpsv;
             bool extendedPort = useEprt;
             if (GetUseIPv6()) {
                 extendedPassive = extendedPort = true;
                 dataChannel.SetUseIPv6(true);
             }
-            if (!StringHelper.Ht(dnz)) {
+            if (!StringHelper.Ht(localHost)) {
                 dataChannel.SetLocalHost(this.GetLocalHost());
             }
             dataChannel.ConfigureDecoder(useModeZ, compressionLevel);
@@ -1408,12 +1408,12 @@ namespace Ixvazo {
                         SendFtpCommand("PASV");
                     }
                     if (ResponseText[0] == '2' && ResponseText[1] == '2') {
-                        if (doi == null) {
+                        if (firewall == null) {
                             dataChannel.SetProxySettings(null);
                         }
                         else {
                             try {
-                                dataChannel.SetProxySettings((FirewallSettings)doi.Clone());
+                                dataChannel.SetProxySettings((FirewallSettings)firewall.Clone());
                             }
                             catch (Exception) { }
                         }
@@ -1596,7 +1596,7 @@ namespace Ixvazo {
         }
 
         internal override void ApplyTimeout() {
-            dqf = 3;
+            activtorleLixionMode = 3;
         }
 
         // Send the requisite handshake to negotiate a secure FTP connection.
@@ -1759,8 +1759,8 @@ namespace Ixvazo {
                     if (action == ActionAbort) {
                         try {
                             byte[] interruptSequence = new byte[] { 0xff, 0xf4, 0xff, 0xf2 };
-                            hY(true);
-                            this.hE(interruptSequence);
+                            SetOutOfBandInline(true);
+                            this.SendUrgentData(interruptSequence);
                             this.SendFtpCommand("ABOR", null, false, false);
                             abortSent = true;
                         }
@@ -1812,7 +1812,7 @@ namespace Ixvazo {
             if (FileName.Length > 0) {
                 localFile = new FilePath(FileName);
             }
-            closeStreams = dow;
+            closeStreams = closeStreamAfterTransfer;
             startOffset = 0;
             try {
                 if (startByte != null && startByte.Length > 0) {
@@ -1850,7 +1850,7 @@ namespace Ixvazo {
                             }
                             if (useClearCommandChannel) {
                                 this.SendFtpCommand("CCC");
-                                rO();
+                                DetachSsl();
                             }
                             if (transferType == 1) {
                                 SendFtpCommand("TYPE", "A");
@@ -1885,8 +1885,8 @@ namespace Ixvazo {
                                     }
                                 }
                                 finally {
-                                    if (stopSslBeforeDisconnecting && dqd == 3) {
-                                        rO();
+                                    if (stopSslBeforeDisconnecting && sslState == 3) {
+                                        DetachSsl();
                                     }
                                     ConnectInternal(false);
                                 }
