@@ -65,6 +65,55 @@ namespace Ixvazo
             30,
         };
 
+        private static HuffmanTree2 tree;
+
+        /// <summary>Huffman-encodes the Latin-1 bytes of text, padding the last byte with 1 bits.</summary>
+        internal static byte[] Encode(string text)
+        {
+            byte[] input = StringHelper.GetBytes(text);
+            System.IO.MemoryStream output = new System.IO.MemoryStream();
+            long bits = 0;
+            int count = 0;
+            foreach (byte b in input)
+            {
+                bits = (bits << Lengths[b]) | (uint)Codes[b];
+                count += Lengths[b];
+                while (count >= 8)
+                {
+                    count -= 8;
+                    output.WriteByte((byte)(bits >> count));
+                }
+            }
+            if (count > 0)
+            {
+                output.WriteByte((byte)((bits << (8 - count)) | (0xff >> count)));
+            }
+            return output.ToArray();
+        }
+
+        /// <summary>Decodes a Huffman-encoded string; trailing padding bits that end no code are dropped.</summary>
+        internal static string Decode(byte[] data)
+        {
+            if (tree == null)
+            {
+                tree = new HuffmanTree2();
+            }
+            TextBuffer2 output = new TextBuffer2();
+            System.Collections.Generic.List<byte> path = new System.Collections.Generic.List<byte>();
+            foreach (byte b in data)
+            {
+                for (int i = 7; i >= 0; i--)
+                {
+                    path.Add((byte)((b >> i) & 1));
+                    if (tree.Decode(path.ToArray(), output))
+                    {
+                        path.Clear();
+                    }
+                }
+            }
+            return output.ToString();
+        }
+
         /// <summary>Number of codes, the end-of-string code included.</summary>
         internal static int F()
         {
