@@ -77,6 +77,8 @@ namespace Ixvazo
             return serverCertificate;
         }
 
+        public CertificateManager2 GetHostCertificate() { return serverCertificate; }
+
         public ObjectList IsReady()
         {
             return altCertificates;
