@@ -28,7 +28,7 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 			this.SetFromRole("");
 		} catch (PgpException) {
 		} finally {
-			base.Jt();
+			base.CloseOpenElement();
 		}
 	}
 
