@@ -609,7 +609,7 @@ namespace Ixvazo
                 {
                     return parser.IsReady().ToString() ?? "";
                 }
-                parser.D(property.GetIntValue());
+                parser.SetStringProcessingOptions(property.GetIntValue());
             }
             else if (property.IsNamed("RawText") && property.IsValueless())
             {
