@@ -213,7 +213,7 @@ namespace Ixvazo
 
 		public string GetNameValue(object connectionId)
 		{
-			return ((MllpServerConnection)server.OpenRecordFile()[connectionId]).GetActiveThread();
+			return StringHelper.BytesToString(((MllpServerConnection)server.OpenRecordFile()[connectionId]).CleanSession());
 		}
 
 		public byte[] GetRawBytes(object connectionId)
