@@ -592,6 +592,15 @@ namespace Ixvazo
 			}
 		}
 
+		/// <summary>
+		/// Line mode splits received data at CRLF, one line at a time; otherwise data arrives raw.
+		/// maxLength becomes the MaxLineLength setting.
+		/// </summary>
+		protected internal void SetReadMode(bool lineMode, long maxLength)
+		{
+			this.ConfigureReceiveMode(lineMode ? CrLfBytes : SecurityProvider.EmptyBytes, (int) maxLength, lineMode);
+		}
+
 		public override void OnDataReceived(byte[] data, bool lineComplete)
 		{
 			if (this.ResponseState == ResponseDone || data == null)
