@@ -1,19 +1,19 @@
 using System;
-namespace talvoria
+namespace Ixvazo
 {
-	internal sealed class Deflate64Inflater : RAf
+	internal sealed class Deflate64Decoder : Inflater
 	{
-		public Deflate64Inflater()
+		public Deflate64Decoder()
 		{
-			this.kG();
-			j = 0;
-			kss = 0;
-			ksq = new BitInput();
-			t = new OutputWindow(65536);
-			u = 0;
+			InitializeTables();
+			bytesIn = 0;
+			bytesOut = 0;
+			bitReader = new BitReader();
+			window = new OutputWindow(65536);
+			blockState = 0;
 		}
 
-		protected internal override void kG()
+		protected internal override void InitializeTables()
 		{
 			int[] lengthBase = new int[]
 			{
@@ -41,10 +41,10 @@ namespace talvoria
 				9, 9, 10, 10, 11, 11, 12, 12, 13, 13,
 				14, 14
 			};
-			Array.Copy(lengthBase, RAf.ksj, lengthBase.Length);
-			Array.Copy(lengthExtraBits, RAf.ksk, lengthExtraBits.Length);
-			Array.Copy(distanceBase, RAf.ksl, distanceBase.Length);
-			Array.Copy(distanceExtraBits, RAf.ksm, distanceExtraBits.Length);
+			Array.Copy(lengthBase, LengthBase, lengthBase.Length);
+			Array.Copy(lengthExtraBits, LengthExtraBits, lengthExtraBits.Length);
+			Array.Copy(distanceBase, DistanceBase, distanceBase.Length);
+			Array.Copy(distanceExtraBits, DistanceExtraBits, distanceExtraBits.Length);
 		}
 	}
 }
