@@ -26,8 +26,7 @@ namespace Ixvazo {
 		/// password and strength.
 		/// </summary>
 		private void DeriveKeys(int strength, byte[] password, AesExtraData data) {
-			KeyDerivationOptions options = new KeyDerivationOptions(strength);
-			data.r(password, options);
+			data.r(password, strength);
 			salt = data.a();
 			aesKey = data.H();
 			hmacKey = data.F();

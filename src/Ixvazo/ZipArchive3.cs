@@ -1346,7 +1346,7 @@ namespace Ixvazo
                 }
                 if (entry.IsAesEncrypted())
                 {
-                    stream = new AesDecryptStream(stream, Password, entry.GetEncryptionStrength(), entry.GetHeaderOffset(), AesData);
+                    stream = new ZipAesReadStream(stream, Password, entry.GetEncryptionStrength(), entry.GetHeaderOffset(), AesData);
                 }
                 else if (entry.IsAesLegacy())
                 {
