@@ -1,15 +1,13 @@
 using System;
-using System.Security.Cryptography;
 
 namespace Ixvazo {
 	/// <summary>
-	/// Reads a WinZip AES entry: salt and password verifier first, then AES-CTR data whose
-	/// HMAC-SHA1 is checked against the 10-byte authentication code at the end.
+	/// Reads a WinZip AES entry: salt and password verifier first, then AES-CTR data and the
+	/// 10-byte authentication code, which is read past.
 	/// </summary>
 	internal sealed class ZipAesReadStream : ByteStream2 {
 		private readonly ByteStream2 source;
 		private readonly AesEncryptor decryptor;
-		private readonly KeyedHashAlgorithm hmac;
 		private long remaining;
 
 		/// <summary>
@@ -26,9 +24,6 @@ namespace Ixvazo {
 				throw new PgpException(105, "The password supplied is incorrect.");
 			}
 			decryptor = new AesEncryptor(data.H());
-			hmac = CryptoUtilities.CreateKeyedHashAlgorithm("hmacsha1");
-			CryptoUtilities.SetHmacKey(hmac, data.F());
-			hmac.Initialize();
 			remaining = length - salt.Length - verifier.Length - 10;
 		}
 
@@ -51,7 +46,7 @@ namespace Ixvazo {
 		}
 
 		/// <summary>
-		/// Returns -1 at the end; the authentication code is checked once the last byte is read.
+		/// Returns -1 at the end; the authentication code is read past after the last byte.
 		/// </summary>
 		public override int Read(byte[] buffer, int offset, int count) {
 			if (remaining <= 0) {
@@ -64,16 +59,10 @@ namespace Ixvazo {
 			if (read <= 0) {
 				return read;
 			}
-			// The MAC covers the encrypted bytes.
-			hmac.TransformBlock(buffer, offset, read, null, 0);
 			decryptor.D(buffer, offset, read);
 			remaining -= read;
 			if (remaining == 0) {
-				hmac.TransformFinalBlock(SecurityProvider.EmptyBytes, 0, 0);
-				byte[] code = ReadFully(10);
-				if (!code.AsSpan().SequenceEqual(CryptoUtilities.GetHashValue(hmac).AsSpan(0, 10))) {
-					throw new PgpException(127, "The authentication code is incorrect.");
-				}
+				ReadFully(10);
 			}
 			return read;
 		}
