@@ -666,12 +666,12 @@ namespace Ixvazo
             ParseValues(parentIds, ",", parents);
             AddResponseHeader("supportsAllDrives", "true");
             this.UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             base.WriteElement("name", newName);
             this.WriteOptionalChildList("parents", parents, 2);
             WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
-            SetupSession.km();
-            SendRequest(path.H(), 2, SetupSession.T());
+            SetupSession.WriteEndObject();
+            SendRequest(path.H(), 2, SetupSession.GetOutputText());
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
         }
@@ -683,7 +683,7 @@ namespace Ixvazo
             ParseValues(parentIds, ",", parents);
             AddResponseHeader("supportsAllDrives", "true");
             this.UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             base.WriteElement("kind", "drive#file");
             base.WriteElement("name", name);
             base.WriteElement("mimeType", FolderMimeType);
@@ -699,8 +699,8 @@ namespace Ixvazo
                 WriteElementIfPresent("starred", source.Ri() ? "true" : "", 4);
             }
 
-            SetupSession.km();
-            SendRequest("/drive/v3/files", 2, SetupSession.T());
+            SetupSession.WriteEndObject();
+            SendRequest("/drive/v3/files", 2, SetupSession.GetOutputText());
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
         }
@@ -711,11 +711,11 @@ namespace Ixvazo
             CheckNotEmpty(requestId, "Must specify a non-empty request Id when calling this method.");
             AddResponseHeader("requestId", requestId);
             this.UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             base.WriteElement("kind", "drive#drive");
             base.WriteElement("name", name);
-            SetupSession.km();
-            SendRequest("/drive/v3/drives", 2, SetupSession.T());
+            SetupSession.WriteEndObject();
+            SendRequest("/drive/v3/drives", 2, SetupSession.GetOutputText());
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
         }
@@ -762,17 +762,17 @@ namespace Ixvazo
 
             if (mimeType.N() > 0)
             {
-                if (LocalPath2.r() > 0 && extension.N() > 0)
+                if (LocalPath2.Length() > 0 && extension.N() > 0)
                 {
                     TextBuffer localPath = new TextBuffer();
                     TextBuffer expectedExtension = new TextBuffer();
-                    localPath.m(LocalPath2.P());
+                    localPath.m(LocalPath2.GetValue());
                     expectedExtension.rY(extension);
                     localPath.m();
                     expectedExtension.m();
                     if (!localPath.rI(expectedExtension.H()))
                     {
-                        LocalPath2.S(extension.H());
+                        LocalPath2.Append(extension.H());
                         ProcessItem(LocalPath2);
                     }
                 }
@@ -1255,12 +1255,12 @@ namespace Ixvazo
             path.KI(driveId);
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
             this.UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             WriteElementIfPresent("name", name, 2);
             if (setRestrictions != 0 || unsetRestrictions != 0)
             {
-                SetupSession.km("restrictions");
-                SetupSession.kf();
+                SetupSession.WritePropertyName("restrictions");
+                SetupSession.WriteStartObject();
                 int changed = setRestrictions | unsetRestrictions;
                 if (HasFlag(changed, RestrictionAdminManaged))
                 {
@@ -1282,11 +1282,11 @@ namespace Ixvazo
                     WriteBoolean("driveMembersOnly", HasFlag(setRestrictions, DrivtorleLixion.RestrictionDriveMembersOnly));
                 }
 
-                SetupSession.km();
+                SetupSession.WriteEndObject();
             }
 
-            SetupSession.km();
-            SendRequest(path.H(), 7, SetupSession.T());
+            SetupSession.WriteEndObject();
+            SendRequest(path.H(), 7, SetupSession.GetOutputText());
         }
 
         public void UpdatePermissionRole(string driveId, string permissionId, int role)
@@ -1346,7 +1346,7 @@ namespace Ixvazo
             {
                 r(transferOwnership, "transferOwnership", "true");
                 TextBuffer text = new TextBuffer();
-                SetupSession.kf();
+                SetupSession.WriteStartObject();
                 WriteRoleName(permission.I(), text);
                 base.WriteElement("role", text.H());
                 if (operation == 1)
@@ -1368,11 +1368,11 @@ namespace Ixvazo
                     }
                 }
 
-                SetupSession.km();
+                SetupSession.WriteEndObject();
             }
 
             action = operation == 2 ? 7 : operation == 1 ? 2 : 6;
-            SendRequest(path.H(), action, SetupSession.T());
+            SendRequest(path.H(), action, SetupSession.GetOutputText());
             permission.N(0);
             if (operation == 1)
             {
@@ -1384,7 +1384,7 @@ namespace Ixvazo
         private void WriteFileMetadata(string name, string mimeType, FileResource file, bool update)
         {
             this.UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             base.WriteElement("kind", "drive#file");
             base.WriteElement("name", name);
             WriteElementIfPresent("mimeType", mimeType, 2);
@@ -1418,7 +1418,7 @@ namespace Ixvazo
             }
 
             WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
-            SetupSession.km();
+            SetupSession.WriteEndObject();
         }
 
         private void DownloadMedia(string resourceId, long size)
@@ -1487,7 +1487,7 @@ namespace Ixvazo
                 this.GetPath();
             }
 
-            if (this.LocalPath2.r() == 0 && this.uploadSource == null)
+            if (this.LocalPath2.Length() == 0 && this.uploadSource == null)
             {
                 this.ReadResponseBytes(this.uploadData);
             }
@@ -1795,12 +1795,12 @@ namespace Ixvazo
             UpdateDelayClock();
             if (clientModifiedTime.N() > 0)
             {
-                SetupSession.kf();
+                SetupSession.WriteStartObject();
                 WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
-                SetupSession.km();
+                SetupSession.WriteEndObject();
             }
 
-            SendRequest(path.H(), 7, SetupSession.T());
+            SendRequest(path.H(), 7, SetupSession.GetOutputText());
         }
 
         private void ReadChanges()
@@ -2281,7 +2281,7 @@ namespace Ixvazo
             this.SetOtherHeaders(headers.H());
             try
             {
-                this.SendRequestInternal(path.H(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.T(), false);
+                this.SendRequestInternal(path.H(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.GetOutputText(), false);
             }
             finally
             {
@@ -2350,7 +2350,7 @@ namespace Ixvazo
                     }
 
                     this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
-                    this.SendRequest(path.H(), update ? 7 : 2, this.SetupSession.T());
+                    this.SendRequest(path.H(), update ? 7 : 2, this.SetupSession.GetOutputText());
                     return;
                 }
 
@@ -2393,10 +2393,10 @@ namespace Ixvazo
             AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
             AddResponseHeader("fields", "id,trashed");
             UpdateDelayClock();
-            SetupSession.kf();
+            SetupSession.WriteStartObject();
             WriteBoolean("trashed", trashed);
-            SetupSession.km();
-            SendRequest(path.H(), 7, SetupSession.T());
+            SetupSession.WriteEndObject();
+            SendRequest(path.H(), 7, SetupSession.GetOutputText());
         }
 
         private void ResolveExportFormat(TextBuffer mimeType, TextBuffer extension)
@@ -2808,10 +2808,10 @@ namespace Ixvazo
             this.GetPostDataAfterNegotiate();
             try
             {
-                this.Session.D(body.H());
-                this.Session.kP();
-                this.Session.Q("/json/error/message");
-                message.m(this.Session.kT());
+                this.Session.SetInputText(body.H());
+                this.Session.ProcessInput();
+                this.Session.SetFilterPath("/json/error/message");
+                message.m(this.Session.GetErrorMessage());
             }
             catch (System.Exception)
             {
