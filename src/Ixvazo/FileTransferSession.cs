@@ -19,7 +19,7 @@ namespace Ixvazo {
         public FileTransferSession(FtpClientSession owner, object elm) : base(elm) {
             _owner = owner;
             SetSingleLineMode(true);
-            SetBufferSize(FlagWide);
+            SetRetryValue(FlagWide);
         }
         public override void DisposeManaged(bool v) {
             _owner = null;
@@ -30,18 +30,18 @@ namespace Ixvazo {
         }
         public void Start() {
             SetReuseSslSession(_owner.IsReuseSslSessionInDi());
-            if (_owner.GetCharsetModeValue()) SetSslEnabled(((SecureTcpClient)_owner).IsReady());
-            SetRequirePss(_owner.GetRequirePss());
+            if (_owner.GetCharsetModeValue()) SetSessionObject(((SecureTcpClient)_owner).IsReady());
+            SetRequirePss(((SecureTcpClient)_owner).Address());
             if (!StringHelper.IsEmpty(_owner.localHost)) SetLocalHost(_owner.GetLocalHost());
 
             SetSendEnabled(false);
             _waiting = true;
-            SetActive(true, false);
+            SetConnected(true, false);
         }
         public override void SetListening(bool v) {
             SetReuseSslSession(_owner.IsReuseSslSessionInDi());
-            if (_owner.GetCharsetModeValue()) SetSslEnabled(((SecureTcpClient)_owner).IsReady());
-            SetRequirePss(_owner.GetRequirePss());
+            if (_owner.GetCharsetModeValue()) SetSessionObject(((SecureTcpClient)_owner).IsReady());
+            SetRequirePss(((SecureTcpClient)_owner).Address());
             SetLocalHost(_owner.GetLocalHost());
             SetSendEnabled(false);
             if (v) _waiting = true;
@@ -127,7 +127,7 @@ namespace Ixvazo {
         /// </summary>
         private void HandleListingData(byte[] v, int w) {
             _owner.rawDirListData = v;
-            string line = _owner.GetTextCodec().Decode(v);
+            string line = _owner.ByteEncoding.Decode(v);
 
             if (null != _codec) {
                 string[] lines = StringHelper.Split(line, "\r\n");
@@ -164,7 +164,7 @@ namespace Ixvazo {
             SetRemotePort(DictionaryHelper.GetRemotePort(sok));
             CloseListener(false);
             AttachSocket(sok);
-            SetActive(true, false);
+            SetConnected(true, false);
             return true;
         }
         public override void OnConnectionStateChanged(int v, string tag) {
@@ -174,9 +174,9 @@ namespace Ixvazo {
                 return;
             }
             // In connection mode 2, the first call only starts TLS and returns. A later call with
-            // sslStage set goes on to the transfer.
-            if (2 == GetConnectionMode() && 0 == sslStage) {
-                sslStage = 2;
+            // sslState set goes on to the transfer.
+            if (2 == GetConnectionMode() && 0 == sslState) {
+                sslState = 2;
                 StartSsl(0);
                 return;
             }
@@ -186,7 +186,7 @@ namespace Ixvazo {
                 if (_mode == 2) {
                     try {
                         _owner.ForwardLimit(0);
-                        byte[] temp = new byte[(0 == GetBufferSize()) ? FlagWide : GetBufferSize()];
+                        byte[] temp = new byte[(0 == GetOutBufferSize()) ? FlagWide : GetOutBufferSize()];
 
                         int done_bytes = 0;
                         SyndicationDate t1 = new SyndicationDate().AddSeconds(_idleSeconds);
@@ -202,9 +202,9 @@ namespace Ixvazo {
                                     // The buffer is replaced by the compressed output, so later
                                     // reads use a buffer whose length is the compressed size.
                                     temp = _codec.CompressRange(temp, 0, done_bytes);
-                                    SendData(temp, 0, temp.Length, 3);
+                                    SendSegment(temp, 0, temp.Length, 3);
                                 } else {
-                                    SendData(temp, 0, done_bytes, 3);
+                                    SendSegment(temp, 0, done_bytes, 3);
                                 }
                                 // Progress counts uncompressed bytes read. In follow mode -1 is
                                 // reported instead of a position.
@@ -226,7 +226,7 @@ namespace Ixvazo {
                         return;
                     } finally {
                         _owner.ForwardCount(0);
-                        SetActive(false, false);
+                        SetConnected(false, false);
                     }
                 } else {
                     _owner.ForwardLimit(1);
