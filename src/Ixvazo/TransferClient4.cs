@@ -106,7 +106,7 @@ namespace Ixvazo
 
         private long startByte;
 
-        private AmazonS3Provider s3Client;
+        private S3StorageClassConfig s3Client;
 
         private RemoteFileManager blobManager;
 
@@ -626,7 +626,7 @@ namespace Ixvazo
                             // with this object, then given the client once the client exists.
                             // Every provider case below uses the same two-step wiring.
                             PlainListingSink sink = new PlainListingSink(this);
-                            s3Client = new AmazonS3Provider(sink, SyncLock);
+                            s3Client = new S3StorageClassConfig(sink, SyncLock);
                             sink.SetFilter(s3Client);
                         }
                         return s3Client.ApplyConfigProperty(setting);
@@ -1025,7 +1025,7 @@ namespace Ixvazo
                         if (this.s3Client == null)
                         {
                             PlainListingSink sink = new PlainListingSink(this);
-                            s3Client = new AmazonS3Provider(sink, SyncLock);
+                            s3Client = new S3StorageClassConfig(sink, SyncLock);
                             sink.SetFilter(s3Client);
                         }
                         this.ApplyFirewall(s3Client);
@@ -1091,7 +1091,7 @@ namespace Ixvazo
                         folderManager.SetClientCertificate(this.progressHandler);
                         this.activeSession = this.folderManager.GetServerCertificate();
                         ((IFileShareOperations)this.folderManager).ApplyConfig(this.settings.GetUsername());
-                        this.folderManager.SetAccountKey(this.settings.GetPassword());
+                        this.folderManager.SetAccount(this.settings.GetPassword());
                         this.folderManager.SetEncryptionAlgorithm(this.transferMode);
                         this.folderManager.SetEncoding(this.encryptionPassword.GetText());
                         ((TransferBase)this.folderManager).SetEncryptionIV(this.encryptionIv.GetText());
@@ -1431,7 +1431,7 @@ namespace Ixvazo
         /// </summary>
         private void ApplyLocalHost(HttpRequestClient client)
         {
-            if (client.LocalHostName.Equals(this.localHost.GetText()))
+            if (client.localHost.Equals(this.localHost.GetText()))
             {
                 return;
             }
@@ -2199,7 +2199,7 @@ namespace Ixvazo
                 case ProviderBox:
                     {
                         // Session state is cleared before the rename call on these providers.
-                        this.entryManager.CleanSession().Clear();
+                        this.entryManager.GetCookies().Clear();
                         this.entryManager.SetEntryTime(fullPath.GetText(), newName);
                         break;
                     }
@@ -2209,13 +2209,13 @@ namespace Ixvazo
                     }
                 case ProviderDropbox:
                     {
-                        this.treeSession.CleanSession().Clear();
+                        this.treeSession.GetCookies().Clear();
                         this.treeSession.Relink(fullPath.GetText(), newName);
                         break;
                     }
                 case ProviderGoogleDrive:
                     {
-                        ((TransferBase)this.fileIndex).CleanSession().Clear();
+                        ((TransferBase)this.fileIndex).GetCookies().Clear();
                         this.fileIndex.UploadFile(fullPath.GetText(), newName);
                         break;
                     }
@@ -2226,7 +2226,7 @@ namespace Ixvazo
                     }
                 case ProviderSftp:
                     {
-                        this.timestampClient.CleanSession().Clear();
+                        this.timestampClient.GetCookies().Clear();
                         this.timestampClient.SetRecordAt(fullPath.GetText(), newName);
                         break;
                     }
@@ -2242,7 +2242,7 @@ namespace Ixvazo
                     }
                 case ProviderOneDrive:
                     {
-                        this.chunkedUpload.CleanSession().Clear();
+                        this.chunkedUpload.GetCookies().Clear();
                         this.chunkedUpload.CompareIgnoreCase(fullPath.GetText(), newName);
                         break;
                     }
@@ -2566,7 +2566,7 @@ namespace Ixvazo
             format.SetText(this.dateFormat.GetText());
             if (value.Length() > 0 && format.Length() > 0)
             {
-                string normalized = SyndicationDate.ParseDateWithFormats(value.GetText(), DateFormats, true);
+                System.DateTime normalized = SyndicationDate.ParseDateWithFormats(value.GetText(), DateFormats, true);
                 SyndicationDate date = new SyndicationDate(normalized);
                 if (this.providerType != ProviderBox && value.EndsWith("Z"))
                 {
