@@ -410,7 +410,7 @@ namespace Ixvazo
 					TextBuffer compareBuffer = new TextBuffer();
 					// The base64 payload collected so far is decoded in place before its CRC is
 					// compared with the checksum line.
-					payload.a();
+					payload.DecodeBase64();
 					ComputeChecksum(payload, compareBuffer);
 					if (!compareBuffer.rr(mLine.H()))
 					{
@@ -911,14 +911,14 @@ namespace Ixvazo
 				}
 			}
 
-			// Armored data arrives as base64 text; here it is decoded in place with a(). The CRC
+			// Armored data arrives as base64 text; here it is decoded in place with DecodeBase64(). The CRC
 			// is updated over the decoded bytes, because CRC24 covers the binary payload and not
 			// its armor text.
 			if (!clear && dataLength > 0)
 			{
 				TextBuffer cacheBytes = new TextBuffer();
 				cacheBytes.Q(dataBuffer, dataLength);
-				cacheBytes.a();
+				cacheBytes.DecodeBase64();
 				crc = Crc24(cacheBytes, crc);
 				PgpCryptoHelper.TransformBytes(cacheBytes.I(), 0, dataBuffer, 0, cacheBytes.N());
 				dataLength = cacheBytes.N();

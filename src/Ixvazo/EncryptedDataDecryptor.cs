@@ -238,7 +238,7 @@ namespace Ixvazo
                     TextBuffer oaepParams = new TextBuffer();
                     TextBuffer label = new TextBuffer();
                     oaepParams.r(encryptedKey.OaepParams.H());
-                    oaepParams.a();
+                    oaepParams.DecodeBase64();
                     XmlSignatureHelper.EncodeHashBytes(oaepParams.I(), oaepParams.N(), label);
                     rsa.SetOaepLabel(label.H());
                 }

@@ -86,7 +86,7 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 		this.challengeToken.O(token);
 		if (this.decodeToken)
 		{
-			this.challengeToken.a();
+			this.challengeToken.DecodeBase64();
 		}
 	}
 

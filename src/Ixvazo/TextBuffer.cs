@@ -628,6 +628,8 @@ namespace Ixvazo
 
 		/// <summary>True when the buffer holds nothing.</summary>
 		public bool a() { return length == 0; }
+		/// <summary>Decodes the Base64 text held into its bytes, in place.</summary>
+		public void DecodeBase64() { O(StringHelper.j(StringHelper.CodeBase64, data, 0, length)); }
 
 		/// <summary>Removes trailing occurrences of the character.</summary>
 		public void rv(char c)
