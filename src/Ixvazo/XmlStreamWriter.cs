@@ -499,7 +499,7 @@ namespace Ixvazo
 				if (!ns.IsDeclared())
 				{
 					ns.SetDeclared(true);
-					writeRaw("");
+					writeRaw(" xmlns");
 					if (ns.GetPrefix().Length > 0)
 					{
 						writeRaw(":" + ns.GetPrefix());
