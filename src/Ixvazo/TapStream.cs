@@ -36,6 +36,11 @@ namespace Ixvazo
 			return num;
 		}
 
+		public override int Read(byte[] data)
+		{
+			return Read(data, 0, data.Length);
+		}
+
 		public override int Read(byte[] data, int offset, int count)
 		{
 			// Only the bytes actually returned by the source are logged, not the requested count.
