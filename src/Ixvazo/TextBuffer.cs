@@ -208,6 +208,8 @@ namespace Ixvazo
 		public void Append(char c) { a(c); }
 		public void Append(byte[] bytes) { K(bytes); }
 		public void Append(byte[] bytes, int count) { E(bytes, count); }
+		/// <summary>Appends the raw byte (without this, a byte would bind to Append(int) and be written as decimal text).</summary>
+		public void Append(byte value) { Z(value); }
 		public void Append(int value) { X(value); }
 		public void Append(long value) { N(value); }
 		public void AppendText(string text) { r(text); }
