@@ -208,6 +208,8 @@ namespace Ixvazo
 		public void Append(char c) { a(c); }
 		public void Append(byte[] bytes) { K(bytes); }
 		public void Append(byte[] bytes, int count) { E(bytes, count); }
+		/// <summary>Appends the raw byte (without this, a byte would bind to Append(int) and be written as decimal text).</summary>
+		public void Append(byte value) { Z(value); }
 		public void Append(int value) { X(value); }
 		public void Append(long value) { N(value); }
 		public void AppendText(string text) { r(text); }
@@ -628,6 +630,8 @@ namespace Ixvazo
 
 		/// <summary>True when the buffer holds nothing.</summary>
 		public bool a() { return length == 0; }
+		/// <summary>Decodes the Base64 text held into its bytes, in place.</summary>
+		public void DecodeBase64() { O(StringHelper.j(StringHelper.CodeBase64, data, 0, length)); }
 
 		/// <summary>Removes trailing occurrences of the character.</summary>
 		public void rv(char c)
