@@ -285,14 +285,7 @@ namespace Ixvazo
 		/// <summary>Hex text of data, upper- or lower-case.</summary>
 		public static byte[] r(byte[] data, bool upper)
 		{
-			string digits = upper ? "0123456789ABCDEF" : "0123456789abcdef";
-			byte[] result = new byte[data.Length * 2];
-			for (int i = 0; i < data.Length; i++)
-			{
-				result[2 * i] = (byte)digits[data[i] >> 4];
-				result[2 * i + 1] = (byte)digits[data[i] & 15];
-			}
-			return result;
+			return StringHelper.HexEncode(data, 0, data.Length, upper);
 		}
 
 		/// <summary>Hex text of the MD5 digest of data.</summary>

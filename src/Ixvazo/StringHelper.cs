@@ -582,7 +582,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Hex digits of the bytes as ASCII bytes (uppercase when upper is true).
 		/// </summary>
-		private static byte[] HexEncode(byte[] data, int offset, int count, bool upper)
+		internal static byte[] HexEncode(byte[] data, int offset, int count, bool upper)
 		{
 			string digits = upper ? HexDigitsUpper : HexDigitsLower;
 			byte[] result = new byte[count * 2];
