@@ -280,12 +280,19 @@ namespace Ixvazo
 		/// <summary>
 		/// Appends an element value, putting the release character before every character that is
 		/// a delimiter in use or the release character itself. Without a release character the
-		/// value is written as it is.
+		/// value is written as it is. Without an element separator the elements are fixed-width,
+		/// so the value is padded with spaces to the length its definition gives.
 		/// </summary>
 		public static void WriteElementValue(SimpleElement schema, string value, DelimiterSet delimiters, StringBuilder output)
 		{
 			if (value == null)
 			{
+				return;
+			}
+			if (schema != null && delimiters != null && delimiters.GetElementSeparator() == '\0')
+			{
+				output.Append(value);
+				H(schema.GetMaxLength() - value.Length, ' ', output);
 				return;
 			}
 			char release = delimiters == null ? '\0' : delimiters.GetReleaseCharacter();
@@ -582,7 +589,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Extra text for a segment; empty here.
+		/// Control number read from a trailer: its second field.
 		/// Each name of this operation passes on to the next, so an override of any of
 		/// them is reached.
 		/// </summary>
@@ -598,7 +605,7 @@ namespace Ixvazo
 
 		public virtual string ReadSegmentName(Segment3 segment)
 		{
-			return "";
+			return segment.GetFieldValue(1);
 		}
 
 		/// <summary>
@@ -1002,7 +1009,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Fills in a transaction trailer from its header and segment count; nothing to do here.
+		/// Fills in a transaction trailer from its header and segment count: the count, then the
+		/// header's control number where the format checks control numbers.
 		/// Each name of this operation passes on to the next, so an override of any of
 		/// them is reached.
 		/// </summary>
@@ -1028,10 +1036,23 @@ namespace Ixvazo
 
 		public virtual void AssignTxeLoop(TransactionSet2 transactionSet, Segment3 header, Segment3 trailer, int count)
 		{
+			LoopDefinition definition = transactionSet == null ? null : transactionSet.FindLoop(C());
+			FillTrailer(definition != null ? definition : GetSegmentDefinition(C()), C(), trailer, count, header == null ? null : Ap(header));
+		}
+
+		private void FillTrailer(LoopDefinition definition, string tag, Segment3 trailer, int count, string controlNumber)
+		{
+			trailer.Initialize(definition);
+			trailer.SetCachedValue(tag);
+			trailer.SetIntValue(0, count);
+			if (Rl() && controlNumber != null)
+			{
+				trailer.SetFieldText(1, controlNumber);
+			}
 		}
 
 		/// <summary>
-		/// Fills in a group trailer from its header and transaction count; nothing to do here.
+		/// Fills in a group trailer from its header and transaction count, as for a transaction.
 		/// Each name of this operation passes on to the next, so an override of any of
 		/// them is reached.
 		/// </summary>
@@ -1047,11 +1068,12 @@ namespace Ixvazo
 
 		public virtual void ApplyBtsDefinition(Segment3 header, Segment3 trailer, int count)
 		{
+			FillTrailer(GetSegmentDefinition(Y()), Y(), trailer, count, header == null ? null : At(header));
 		}
 
 		/// <summary>
-		/// Fills in an interchange trailer from its header and group or transaction count; nothing to
-		/// do here.
+		/// Fills in an interchange trailer from its header and group or transaction count, as for a
+		/// transaction.
 		/// Each name of this operation passes on to the next, so an override of any of
 		/// them is reached.
 		/// </summary>
@@ -1082,6 +1104,7 @@ namespace Ixvazo
 
 		public virtual void AssignIxeLoop(Segment3 header, Segment3 trailer, int count)
 		{
+			FillTrailer(GetSegmentDefinition(j()), j(), trailer, count, header == null ? null : Ak(header));
 		}
 
 		/// <summary>

@@ -145,6 +145,14 @@ namespace Ixvazo
 		}
 		
 		/// <summary>
+		/// Trailers carry no control number.
+		/// </summary>
+		public override string GetSuffix(Segment3 segment)
+		{
+			return "";
+		}
+
+		/// <summary>
 		/// Extracts the message type, joining its first two components with an underscore.
 		/// </summary>
 		/// <param name="segment">the header segment.</param>

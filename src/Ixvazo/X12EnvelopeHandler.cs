@@ -207,12 +207,12 @@ namespace Ixvazo
                     }
                 }
                 string fieldValue = segment.GetField(8).N();
-                if (fieldValue.Length != 6 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, ""))
+                if (fieldValue.Length != 6 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, "yyMMdd"))
                 {
                     throw new PgpException(1103, "ISA09 contains invalid date.");
                 }
                 fieldValue = segment.GetField(9).N();
-                if (fieldValue.Length != 4 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, ""))
+                if (fieldValue.Length != 4 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, "HHmm"))
                 {
                     throw new PgpException(1104, "ISA10 contains invalid time.");
                 }
