@@ -751,8 +751,8 @@ namespace Ixvazo
 			else if (!this.dialect.w(text))
 			{
 				// A body segment outside any transaction gets a synthetic transaction header built
-				// from the buffered raw text and processed recursively. The cursor may only exist
-				// after that, so positioning is done afterwards.
+				// from the buffered raw text and processed recursively. That starts a new cursor, so
+				// the segment is positioned afterwards even when its definition is already known.
 				if (!this.inTransaction && !this.dialect.bG())
 				{
 					Segment3 header = new Segment3(this.input.x, this.input.l);
@@ -760,7 +760,7 @@ namespace Ixvazo
 					this.dialect.Wd(null, c.GetCachedValue(), header);
 					header.SetCachedValue(this.dialect.F());
 					this.ProcessSegment(header);
-					if (this.cursor != null && c.GetSchema() == null)
+					if (this.cursor != null)
 					{
 						this.ApplySchemaPosition(c);
 						this.dialect.Au(c);
@@ -908,7 +908,7 @@ namespace Ixvazo
 			Segment3 segment = new Segment3(this.input.x, this.input.l);
 			this.dialect.ib(null, segment, segment, this.GetCounter(0));
 			segment.SetCachedValue(this.dialect.C());
-			this.ProcessSegment(segment);
+			this.ProcessBuiltSegment(segment);
 		}
 
 		private void OpenInterchange()
@@ -916,7 +916,7 @@ namespace Ixvazo
 			Segment3 segment = new Segment3(this.input.x, this.input.l);
 			this.dialect.An(segment);
 			segment.SetCachedValue(this.dialect.w());
-			this.ProcessSegment(segment);
+			this.ProcessBuiltSegment(segment);
 		}
 
 		private void CloseInterchange()
@@ -925,7 +925,25 @@ namespace Ixvazo
 			// Uses the group count, or the transaction count when the interchange had no groups.
 			this.dialect.bz(segment, segment, (this.GetCounter(2) == 0) ? this.GetCounter(1) : this.GetCounter(2));
 			segment.SetCachedValue(this.dialect.j());
-			this.ProcessSegment(segment);
+			this.ProcessBuiltSegment(segment);
+		}
+
+		/// <summary>
+		/// An envelope segment that the input does not carry is built here and processed without
+		/// validation, since none of its elements come from the input.
+		/// </summary>
+		private void ProcessBuiltSegment(Segment3 c)
+		{
+			int level = this.maxLevel;
+			this.maxLevel = 0;
+			try
+			{
+				this.ProcessSegment(c);
+			}
+			finally
+			{
+				this.maxLevel = level;
+			}
 		}
 
 		private void ReportUnexpectedSegment(Segment3 c)

@@ -120,6 +120,8 @@ namespace Ixvazo
 					}
 					field.Y(part);
 				}
+				// The fields split off are bound to their definitions like the first one.
+				curStructure.ApplySchema(loop);
 			}
 		}
 
