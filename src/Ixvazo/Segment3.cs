@@ -435,7 +435,13 @@ namespace Ixvazo {
 				else if (delims.GetElementSeparator() != '\0')
 					builder.Append(delims.GetElementSeparator());
 				CompositeElement segment = GetField(i);
-				if (segment != null)
+				if (segment != null && i == count && count > 0)
+				{
+					// The first field written after a skipped header field holds the encoding
+					// characters themselves, so it is written as it is.
+					builder.Append(segment.j());
+				}
+				else if (segment != null)
 				{
 					int numElements = skipTag ? segment.E() : segment.Q();
 					if (numElements > 0)
