@@ -11,14 +11,14 @@ namespace Ixvazo
 		{
 			if (client != null)
 			{
-				client.LogWithLevel(t, "[Kerberos] " + aa, "Kerberos");
+				client.ForwardTriple(t, "[Kerberos] " + aa, "Kerberos");
 			}
 		}
 		public override void OnTraceData(int t, string aa)
 		{
 			if (client != null)
 			{
-				client.LogWithLevel(3, "[Kerberos] Direction: " + t + ", Description: " + aa, "Kerberos");
+				client.ForwardTriple(3, "[Kerberos] Direction: " + t + ", Description: " + aa, "Kerberos");
 			}
 		}
 		public void DetachLogger()
