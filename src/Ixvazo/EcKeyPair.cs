@@ -5,6 +5,8 @@ namespace Ixvazo
 	/// <summary>
 	/// Elliptic-curve key as curve id (the version: 0 P-256, 1 P-384, 2 P-521, 10 secp256k1 and
 	/// the other CertificateKey ids) plus the big-endian public coordinates and private scalar.
+	/// An Edwards or Montgomery key (Ed25519, X25519, ...) keeps its raw public key as X and its
+	/// raw private key as D, and has no Y.
 	/// </summary>
 	internal sealed class EcKeyPair
 	{
@@ -40,7 +42,14 @@ namespace Ixvazo
 		/// <summary>True when the key holds no public point.</summary>
 		public bool IsKeyEmpty()
 		{
-			return IsEmpty(this.publicX) || IsEmpty(this.publicY);
+			return IsEmpty(this.publicX) || (IsPoint() && IsEmpty(this.publicY));
+		}
+
+		private bool IsPoint()
+		{
+			CertificateKey key = new CertificateKey();
+			key.wv = this.version;
+			return key.rr();
 		}
 
 		/// <summary>True when the key holds no private scalar (the public point may be present).</summary>
@@ -97,9 +106,9 @@ namespace Ixvazo
 		public void LoadKeyParams(CertificateKey key, bool includePrivate)
 		{
 			this.version = key.wv;
-			this.publicX = Copy(key.e);
-			this.publicY = Copy(key.bsc);
-			this.privateD = includePrivate ? Copy(key.bsb) : null;
+			this.publicX = Copy(key.rr() ? key.e : key.bse);
+			this.publicY = key.rr() ? Copy(key.bsc) : null;
+			this.privateD = includePrivate ? Copy(key.rr() ? key.bsb : key.bsf) : null;
 		}
 
 		/// <summary>
@@ -110,6 +119,12 @@ namespace Ixvazo
 		{
 			key = new CertificateKey();
 			key.wv = this.version;
+			if (!key.rr())
+			{
+				key.bse = Copy(this.publicX);
+				key.bsf = includePrivate ? Copy(this.privateD) : null;
+				return;
+			}
 			key.e = Copy(this.publicX);
 			key.bsc = Copy(this.publicY);
 			if (includePrivate)
