@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
 # Kerberos KDC (MIT krb5-kdc) for the ProtocolSession tests: realm SECURITY.TEST on 127.0.0.1:10088
-# (udp and tcp), a user with a password and a service principal; and a softhsm2 token for the
-# Pkcs11TokenManager tests. Config, data and logs under /tmp/security-ci/.
+# (udp and tcp), with a user that has a password and a service principal. Config, database and log
+# under /tmp/security-ci/krb5/.
 set -euo pipefail
 SUDO="${SUDO:-}"
-$SUDO apt-get install -y --no-install-recommends krb5-kdc krb5-admin-server softhsm2 opensc >/dev/null
+$SUDO apt-get install -y --no-install-recommends krb5-kdc krb5-admin-server >/dev/null
 
 DIR=/tmp/security-ci/krb5
 if [ -f "$DIR/krb5kdc.pid" ]; then kill "$(cat "$DIR/krb5kdc.pid")" 2>/dev/null || true; sleep 1; fi

@@ -279,14 +279,25 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	private IOverloadedWriter callback;
 
-	[DllImport("kernel32", EntryPoint = "LoadLibrary", SetLastError = true)]
-	internal static extern IntPtr ApplyConfig(string p0);
+	// The library is loaded through NativeLibrary, which works on every platform (kernel32's
+	// LoadLibrary exists only on Windows).
+	internal static IntPtr ApplyConfig(string p0)
+	{
+		IntPtr handle;
+		return NativeLibrary.TryLoad(p0, out handle) ? handle : IntPtr.Zero;
+	}
 
-	[DllImport("kernel32.dll", EntryPoint = "FreeLibrary", SetLastError = true)]
-	internal static extern bool FreeLibrary(IntPtr p0);
+	internal static bool FreeLibrary(IntPtr p0)
+	{
+		NativeLibrary.Free(p0);
+		return true;
+	}
 
-	[DllImport("kernel32.dll", EntryPoint = "GetProcAddress", SetLastError = true)]
-	internal static extern IntPtr GetProcAddress(IntPtr p0, string p1);
+	internal static IntPtr GetProcAddress(IntPtr p0, string p1)
+	{
+		IntPtr address;
+		return NativeLibrary.TryGetExport(p0, p1, out address) ? address : IntPtr.Zero;
+	}
 
 	public Pkcs11TokenManager(object f, object n)
 		: base(n)
@@ -582,13 +593,13 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		EnsureDllPath();
 		slotIds.Clear();
 		IntPtr count = IntPtr.Zero;
-		uint[] slotList = null;
+		nint[] slotList = null;
 		// First C_GetSlotList call passes a null list and only returns the count. The second call
 		// fills a buffer of that size.
 		int result = getSlotListFunc(false, null, ref count);
 		CheckResult(result, "C_GetSlotList");
 		int slotCount = (int)count;
-		slotList = new uint[slotCount];
+		slotList = new nint[slotCount];
 		result = getSlotListFunc(true, slotList, ref count);
 		CheckResult(result, "C_GetSlotList");
 		// An empty slot list is treated as "no token connected" and raises ErrorGeneral.
@@ -619,7 +630,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				SlotInfoStruct slotInfo = (SlotInfoStruct)Marshal.PtrToStructure(slotInfoPtr, typeof(SlotInfoStruct));
 				string desc = StringHelper.DK(StringHelper.wq(slotInfo.slotDescription), new char[1] { ' ' });
 				string manufacturerId = StringHelper.DK(StringHelper.wq(slotInfo.slotManufacturerId), new char[1] { ' ' });
-				long tokenFlags = slotInfo.slotFlags;
+				long tokenFlags = (long)slotInfo.slotFlags;
 				string tokenLabel = ((tokenInfo.label == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.label), new char[1] { ' ' }));
 				string tokenModel = ((tokenInfo.model == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.model), new char[1] { ' ' }));
 				string tokenSerial = ((tokenInfo.serialNumber == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.serialNumber), new char[1] { ' ' }));
@@ -657,8 +668,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		try
 		{
 			// The template means object class = 4 and token object = true. The class value is
-			// written as a 4-byte int.
-			AttributeStruct classAttribute = CreateAttribute(0, BitConverter.GetBytes(4));
+			// written as a CK_ULONG.
+			AttributeStruct classAttribute = CreateAttribute(0, UlongBytes(4));
 			AttributeStruct tokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			secretTemplate = new AttributeStruct[2] { classAttribute, tokenAttribute };
 			ulong[] secretHandles = FindObjects(secretTemplate);
@@ -673,9 +684,9 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					values = GetAttributeValues(secretHandles[j], secretAttributeTypes);
 					int keyType = Marshal.ReadInt32(values[1].attributeValue);
 					byte[] id = new byte[values[2].attributeValueLength];
-					Marshal.Copy(values[2].attributeValue, id, 0, values[2].attributeValueLength);
+					Marshal.Copy(values[2].attributeValue, id, 0, id.Length);
 					byte[] label = new byte[values[3].attributeValueLength];
-					Marshal.Copy(values[3].attributeValue, label, 0, values[3].attributeValueLength);
+					Marshal.Copy(values[3].attributeValue, label, 0, label.Length);
 					byte[] value = new byte[values[4].attributeValueLength];
 					// Passing -1 as the index tells the callback that secret keys have no entry in
 					// keys.
@@ -701,7 +712,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		publicTemplate = null;
 		try
 		{
-			AttributeStruct publicClassAttribute = CreateAttribute(0, BitConverter.GetBytes(2));
+			AttributeStruct publicClassAttribute = CreateAttribute(0, UlongBytes(2));
 			AttributeStruct publicTokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			publicTemplate = new AttributeStruct[2] { publicClassAttribute, publicTokenAttribute };
 			ulong[] publicHandles = FindObjects(publicTemplate);
@@ -720,9 +731,9 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					}
 					int keyType = Marshal.ReadInt32(values[1].attributeValue);
 					byte[] id = new byte[values[2].attributeValueLength];
-					Marshal.Copy(values[2].attributeValue, id, 0, values[2].attributeValueLength);
+					Marshal.Copy(values[2].attributeValue, id, 0, id.Length);
 					byte[] label = new byte[values[3].attributeValueLength];
-					Marshal.Copy(values[3].attributeValue, label, 0, values[3].attributeValueLength);
+					Marshal.Copy(values[3].attributeValue, label, 0, label.Length);
 					string certName = StringHelper.wq(label);
 					string text = GetKeyPem(id);
 					Hashtable table = new Hashtable();
@@ -1270,7 +1281,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			mechanism = CreateMechanism(mechanismType, algorithmParameter);
 			mechanismPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MechanismStruct)));
 			Marshal.StructureToPtr(mechanism, mechanismPtr, fDeleteOld: false);
-			AttributeStruct classAttribute = CreateAttribute(0, BitConverter.GetBytes(4));
+			AttributeStruct classAttribute = CreateAttribute(0, UlongBytes(4));
 			AttributeStruct idAttribute = CreateAttribute(258, keyId);
 			AttributeStruct tokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			AttributeStruct decryptAttribute = CreateAttribute(AttrDecrypt, new byte[1] { 1 });
@@ -1282,7 +1293,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			AttributeStruct extractableAttribute = CreateAttribute(AttrExtractable, new byte[1] { 1 });
 			// When keyLength is 0 or less, CKA_VALUE_LEN is sent with an empty value, which
 			// CreateAttribute turns into a null pointer and a length of 0.
-			AttributeStruct valueLengthAttribute = CreateAttribute(AttrValueLength, (keyLength > 0) ? BitConverter.GetBytes(keyLength) : SecurityProvider.EmptyBytes);
+			AttributeStruct valueLengthAttribute = CreateAttribute(AttrValueLength, (keyLength > 0) ? UlongBytes(keyLength) : SecurityProvider.EmptyBytes);
 			template = new AttributeStruct[11] { classAttribute, tokenAttribute, idAttribute, decryptAttribute, signAttribute, privateAttribute, tokenFlagAttribute, modifiableAttribute, encryptAttribute, extractableAttribute, valueLengthAttribute };
 			templatePtr = MarshalAttributes(template);
 			int result = generateKeyFunc(sessionHandle, mechanismPtr, templatePtr, new IntPtr(template.Length), ref keyHandle);
@@ -1336,18 +1347,18 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			Marshal.StructureToPtr(mechanism, mechanismPtr, fDeleteOld: false);
 			publicTemplate = new AttributeStruct[7]
 			{
-				CreateAttribute(0, BitConverter.GetBytes(2)),
+				CreateAttribute(0, UlongBytes(2)),
 				CreateAttribute(1, new byte[1] { 1 }),
 				CreateAttribute(AttrPrivate, new byte[1] { 1 }),
 				CreateAttribute(AttrSign, new byte[1] { 1 }),
 				CreateAttribute(AttrModifiable, new byte[1] { 1 }),
-				CreateAttribute(289, BitConverter.GetBytes((keyLength > 0) ? keyLength : 1024)),
+				CreateAttribute(289, UlongBytes((keyLength > 0) ? keyLength : 1024)),
 				CreateAttribute(258, keyId)
 			};
 			publicTemplatePtr = MarshalAttributes(publicTemplate);
 			privateTemplate = new AttributeStruct[7]
 			{
-				CreateAttribute(0, BitConverter.GetBytes(3)),
+				CreateAttribute(0, UlongBytes(3)),
 				CreateAttribute(1, new byte[1] { 1 }),
 				CreateAttribute(AttrToken, new byte[1] { 1 }),
 				CreateAttribute(AttrEncrypt, new byte[1] { 1 }),
@@ -1480,8 +1491,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			Marshal.Copy(inputData, 0, wrappedKeyPtr, inputData.Length);
 			templates = new AttributeStruct[2]
 			{
-				CreateAttribute(0, BitConverter.GetBytes(keyClass)),
-				CreateAttribute(256, BitConverter.GetBytes(keyType))
+				CreateAttribute(0, UlongBytes(keyClass)),
+				CreateAttribute(256, UlongBytes(keyType))
 			};
 			templatePtr = MarshalAttributes(templates);
 			IntPtr phKey = IntPtr.Zero;
@@ -1628,7 +1639,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	/// </summary>
 	private void MonitorSlots()
 	{
-		uint slot = 0u;
+		nint slot = 0;
 		while (!stopMonitor)
 		{
 			int result = waitForSlotEventFunc(new IntPtr(1L), ref slot, IntPtr.Zero);
@@ -1648,7 +1659,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			getSlotListFunc(false, null, ref count);
 			if (!(count == IntPtr.Zero))
 			{
-				uint[] slotList = new uint[(int)count];
+				nint[] slotList = new nint[(int)count];
 				getSlotListFunc(true, slotList, ref count);
 				bool present = false;
 				for (int i = 0; i < (int)count; i++)
@@ -2192,6 +2203,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	/// to ask for sizes. A non-empty value is copied into unmanaged memory that FreeAttributes must
 	/// release.
 	/// </summary>
+	/// <summary>A CK_ULONG attribute value (class, key type, length), as wide as a pointer.</summary>
+	private static byte[] UlongBytes(int f)
+	{
+		return (IntPtr.Size == 8) ? BitConverter.GetBytes((long)f) : BitConverter.GetBytes(f);
+	}
+
 	private AttributeStruct CreateAttribute(int f, byte[] n)
 	{
 		AttributeStruct result;
@@ -2220,8 +2237,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		long address = buffer.ToInt64();
 		for (int i = 0; i < f.Length; i++)
 		{
-			// Element i starts at base + i × size. With Pack=1 on a 64-bit process the size is 4 +
-			// 8 + 4 = 16 bytes, so element 2 starts at base + 32.
+			// Element i starts at base + i × size. On a 64-bit process the size is 8 + 8 + 8 = 24
+			// bytes, so element 2 starts at base + 48.
 			IntPtr ptr = new IntPtr(address + i * Marshal.SizeOf(typeof(AttributeStruct)));
 			Marshal.StructureToPtr(f[i], ptr, fDeleteOld: false);
 		}
@@ -2374,7 +2391,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		AttributeStruct[] template = null;
 		try
 		{
-			AttributeStruct classAttribute = CreateAttribute(0, BitConverter.GetBytes(1));
+			AttributeStruct classAttribute = CreateAttribute(0, UlongBytes(1));
 			AttributeStruct tokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			AttributeStruct idAttribute = CreateAttribute(258, f);
 			template = new AttributeStruct[3] { classAttribute, tokenAttribute, idAttribute };
@@ -2428,7 +2445,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		AttributeStruct[] template = null;
 		try
 		{
-			AttributeStruct classAttribute = CreateAttribute(0, BitConverter.GetBytes(privateKey ? 3 : 2));
+			AttributeStruct classAttribute = CreateAttribute(0, UlongBytes(privateKey ? 3 : 2));
 			AttributeStruct tokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			AttributeStruct idAttribute = CreateAttribute(258, f);
 			template = new AttributeStruct[3] { classAttribute, tokenAttribute, idAttribute };
@@ -2722,17 +2739,17 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	private delegate int SignInitFunc(IntPtr session, IntPtr mechanism, IntPtr key);
 
 	/// <summary>
-	/// The type and length are 4-byte ints and the struct uses Pack=1, so its layout matches a
-	/// library only when those widths agree with the library's CK_ULONG.
+	/// CK_ATTRIBUTE: the type and length are CK_ULONG, pointer-sized like the other CK_ULONG
+	/// fields of this class.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	internal struct AttributeStruct
 	{
-		public int attributeType;
+		public nint attributeType;
 
 		public IntPtr attributeValue;
 
-		public int attributeValueLength;
+		public nint attributeValueLength;
 	}
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -2779,6 +2796,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 		public IntPtr totalPrivateMemory;
 
+		public IntPtr freePrivateMemory;
+
 		public VersionStruct hardwareVersion;
 
 		public VersionStruct firmwareVersion;
@@ -2788,7 +2807,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	}
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	private delegate int WaitForSlotEventFunc(IntPtr flags, ref uint slot, IntPtr reserved);
+	private delegate int WaitForSlotEventFunc(IntPtr flags, ref nint slot, IntPtr reserved);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	private delegate int GetTokenInfoFunc(IntPtr slot, IntPtr info);
@@ -2815,7 +2834,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	private delegate int VerifyFunc(IntPtr session, byte[] data, IntPtr dataLength, byte[] signature, IntPtr signatureLength);
 
 	/// <summary>
-	/// slotFlags is read as a 4-byte int.
+	/// slotFlags is a CK_FLAGS, pointer-sized like the other CK_ULONG fields.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	internal struct SlotInfoStruct
@@ -2826,7 +2845,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
 		public byte[] slotManufacturerId;
 
-		public int slotFlags;
+		public IntPtr slotFlags;
 
 		public VersionStruct slotHardwareVersion;
 
@@ -2849,7 +2868,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	private delegate int LoginFunc(IntPtr session, IntPtr userType, string pin, IntPtr pinLength);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	private delegate int GetSlotListFunc(bool tokenPresent, uint[] slotList, ref IntPtr count);
+	private delegate int GetSlotListFunc(bool tokenPresent, nint[] slotList, ref IntPtr count);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	private delegate int SessionCallbackFunc(uint session, uint notification, IntPtr application);
