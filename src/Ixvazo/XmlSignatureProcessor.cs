@@ -318,7 +318,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Signs the document.
 		/// </summary>
-		public void IsReady()
+		public override void IsReady()
 		{
 			processMode = 2;
 			// Used for debug.
