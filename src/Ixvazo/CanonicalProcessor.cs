@@ -294,7 +294,7 @@ namespace Ixvazo
 			this.SortAttributes(attributeNames);
 			for (int i = 0; i < namespaceNames.Count(); i++)
 			{
-				if (this.StartsWithValue(namespaceNames.ItemAsText(i), ""))
+				if (XmlCryptoUtilities.CompareOrdinal(namespaceNames.ItemAsText(i), ""))
 				{
 					namespaceValues.PushString("");
 				}

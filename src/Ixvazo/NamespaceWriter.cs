@@ -199,7 +199,7 @@ namespace Ixvazo
             {
                 String attrName = load_key.ItemAsText(i);
                 String szUri = load_val.ItemAsText(i);
-                if (ContainsText(attrName, ""))
+                if (ContainsText(attrName, "xmlns"))
                     cl.AddPrimary(attrName, szUri);
                 else
                     cl.AddSecondary(attrName, szUri);
