@@ -149,12 +149,12 @@ namespace Ixvazo
             SplitPrefixedName(pszElementName, szNsUri, pszElementPrefix);
             if (szNsUri.N() > 0)
             {     /* prefix was specified */
-                lookupName.m("");    /* default XML prefix */
+                lookupName.m("xmlns:");    /* default XML prefix */
                 lookupName.r(szNsUri.H());
             }
             else
             {
-                lookupName.m("");    /* default XML prefix */
+                lookupName.m("xmlns");    /* default XML prefix */
             }
 
             return pszElementPrefix.rr(attr) && StartsWithValue(Parse(lookupName.H(), true), value);
