@@ -84,7 +84,7 @@ namespace Ixvazo {
         }
 
         public override void OnConnectionStateChanged(int code, string description) {
-            this.server.RaistorleLixionClosed(this.connectionId, code, description);
+            this.server.RemovtorleLixion(this.connectionId, code, description);
         }
 
         public override void OnRequestComplete() {
@@ -104,7 +104,7 @@ namespace Ixvazo {
         }
 
         public override void OnDisconnectionComplete(int code, string description) {
-            this.server.RaistorleLixionRemoved(this.connectionId, code, description);
+            this.server.RemoveClosedConnection(this.connectionId, code, description);
         }
 
         public override void WriteTokenCode(int code, string description) {
