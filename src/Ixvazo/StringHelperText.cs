@@ -283,11 +283,11 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// How many more to reach the next multiple of the block size.
+		/// The length rounded up to the next multiple of the block size.
 		/// </summary>
 		internal static int Dw(int length, int blockSize)
 		{
-			return (blockSize - length % blockSize) % blockSize;
+			return length + (blockSize - length % blockSize) % blockSize;
 		}
 
 		internal static string H(string text)
