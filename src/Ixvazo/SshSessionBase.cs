@@ -2674,16 +2674,16 @@ namespace Ixvazo
 		/// </summary>
 		protected internal void DeriveKeys()
 		{
-			clientKeyA = DeriveKey('A', CryptoHelper.GetCipherKeyLength(clientEncryptionName));
-			clientIvKey = DeriveKey('C', CryptoHelper.GetCipherIvLength(clientEncryptionName));
+			clientKeyA = DeriveKey('A', CryptoHelper.GetCipherIvLength(clientEncryptionName));
+			clientIvKey = DeriveKey('C', CryptoHelper.GetCipherKeyLength(clientEncryptionName));
 			// AEAD ciphers have no separate MAC
 			if (!IsAeadAlgorithm(clientEncryptionName))
 			{
 				clientKeyE = DeriveKey('E', CryptoHelper.GetMacKeyLength(clientMacName, bugCompatibleHmac));
 			}
 
-			serverKeyB = DeriveKey('B', CryptoHelper.GetCipherKeyLength(serverEncryptionName));
-			serverIvKey = DeriveKey('D', CryptoHelper.GetCipherIvLength(serverEncryptionName));
+			serverKeyB = DeriveKey('B', CryptoHelper.GetCipherIvLength(serverEncryptionName));
+			serverIvKey = DeriveKey('D', CryptoHelper.GetCipherKeyLength(serverEncryptionName));
 
 			if (!IsAeadAlgorithm(serverEncryptionName))
 			{
