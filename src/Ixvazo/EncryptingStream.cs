@@ -288,7 +288,7 @@ namespace Ixvazo
             return this.Read(data, 0, data.Length);
         }
 
-        public override int Read(byte[] data, int offset, int length)
+        public override int ReadRange(byte[] data, int offset, int length)
         {
             int bytesRead = 0;
             while (bytesRead < length)
