@@ -739,7 +739,7 @@ namespace Ixvazo
 			{
 				if (directMode)
 				{
-					this.generatedDate = SyndicationDate.FormatCurrentDefault();
+					this.generatedDate = SyndicationDate.FormatNow(SyndicationDate.RfcDateFormat);
 				}
 				if (this.generatedDate.Length > 0)
 				{
