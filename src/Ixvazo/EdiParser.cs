@@ -292,12 +292,12 @@ namespace Ixvazo
 		/// <summary>
 		/// Buffers the header segment and returns true once a complete one has been handed to
 		/// ProcessSegment. Leading whitespace and a byte-order mark are skipped while the buffer is
-		/// empty.
+		/// empty; XML (kind 2) keeps its whitespace, which may be an element's content.
 		/// </summary>
 		public bool TryEndSegment(EdiInputSource c, char f)
 		{
 			bool result;
-			if (this.headerBuffer.Length == 0 && (char.IsWhiteSpace(f) || f == '\ufeff'))
+			if (this.headerBuffer.Length == 0 && (char.IsWhiteSpace(f) && this.dialect.Ru() != 2 || f == '\ufeff'))
 			{
 				result = false;
 			}
