@@ -51,7 +51,9 @@ namespace Ixvazo
       this.parser.SetListener(null);
     }
 
-    public override int GetProtocolVersion()
+    // Overrides GetDialectId, which GetProtocolVersion and Ru reach: the XML converter asks its
+    // dialect by GetDialectId and took EDIFACT for X12 (code 0).
+    public override int GetDialectId()
     {
       return 1;
     }
