@@ -645,7 +645,7 @@ namespace Ixvazo
         Component2 component = element.GetComponent(index);
 
         component.SetUseDefaults(ending);
-        String componentName = Hl7Utilities.SanitizeIdentifier(component.GetName());
+        String componentName = Hl7Utilities.SanitizeIdentifier(component.GetEffectiveValue());
         if (componentName.Length <= 0)
         {
           componentName = name + "." + (index + 1).ToString();
@@ -670,7 +670,7 @@ namespace Ixvazo
           {
             Component2 subComponent = component.GetSubComponent(subIndex);
             subComponent.SetUseDefaults(this.ending);
-            String subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetName());
+            String subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetEffectiveValue());
             if (subName.Length <= 0)
             {
               subName = componentName + "." + (subIndex + 1).ToString();

@@ -248,7 +248,7 @@ namespace Ixvazo
           if (!tag.Equals(this.owner.DescTag))
           {
             next.component = new Component2();
-            next.component.SetName(tag);
+            next.component.SetRawValue(tag);
             next.state = 26;
           }
           break;

@@ -793,14 +793,14 @@ namespace Ixvazo
 					{
 						XmlNode componentNode = child.ChildAt(i);
 						Component2 component = new Component2();
-						component.SetName(this.StripPrefix(componentNode.GetLocalName()));
+						component.SetRawValue(this.StripPrefix(componentNode.GetLocalName()));
 						if (Hl7Utilities.EqualsIgnoreCase(componentNode.GetAttributeValue("type"), "Composite") || componentNode.CountChildren() > 0 && (componentNode.CountChildren() != 2 || !"Code".Equals(componentNode.ChildAt(0).GetLocalName()) || !"Value".Equals(componentNode.ChildAt(1).GetLocalName())))
 						{
 							for (int j = 0; j < componentNode.CountChildren(); j++)
 							{
 								XmlNode subNode = componentNode.ChildAt(j);
 								Component2 subComponent = new Component2();
-								subComponent.SetName(this.StripPrefix(subNode.GetLocalName()));
+								subComponent.SetRawValue(this.StripPrefix(subNode.GetLocalName()));
 								subComponent.SetValue(subNode.GetAnnotation());
 								component.AddSubComponent(subComponent);
 							}
@@ -879,7 +879,7 @@ namespace Ixvazo
 			{
 				Component2 component = field.GetComponent(i);
 				component.SetUseDefaults(this.writeEmpty);
-				string componentName = Hl7Utilities.SanitizeIdentifier(component.GetName());
+				string componentName = Hl7Utilities.SanitizeIdentifier(component.GetEffectiveValue());
 				// An unnamed component falls back to its position within the field. For example,
 				// component index 2 of field "N1" becomes "N1.3".
 				if (componentName.Length <= 0)
@@ -937,7 +937,7 @@ namespace Ixvazo
 					{
 						Component2 subComponent = component.GetSubComponent(j);
 						subComponent.SetUseDefaults(this.writeEmpty);
-						string subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetName());
+						string subName = Hl7Utilities.SanitizeIdentifier(subComponent.GetEffectiveValue());
 						if (subName.Length <= 0)
 						{
 							subName = componentName + "." + (j + 1).ToString();
