@@ -244,7 +244,9 @@ namespace Ixvazo
     {
       if (handler != null)
       {
-        return handler.GetSegmentDefinition(tag);
+        // A transaction header read from JSON carries the neutral name; the handler defines it
+        // under its own tag (a fixed-width TXS is no segment of the message's schema).
+        return handler.GetSegmentDefinition(IsTransactionHeader(tag) ? handler.GetTransactionHeaderTag() : tag);
       }
       return null;
     }
