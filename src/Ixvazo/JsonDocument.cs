@@ -1491,7 +1491,9 @@ internal sealed class JsonDocument:ExpectSession
 	private void CloseValue(int kind)
 	{
 		if (domMode) {
-			RootNode.Slot = position;
+			// A container ends after its bracket; a value's end is read one character past it
+			// (its closing quote or the delimiter that ended it).
+			RootNode.Slot = kind > 1 ? position - 1 : position;
 			RootNode.SetTag(kind);
 			RaiseRawToken(RootNode.GetName());
 			if (RootNode.GetParent() != null) {
