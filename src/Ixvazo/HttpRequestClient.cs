@@ -50,11 +50,11 @@ namespace Ixvazo
 		
 		public const int RequestPost = 2;
 		
-		public const int RequestPut = 3;
+		public const int RequestPut = 5;
 		
 		public const int RequestReset = 4;
 		
-		public const int RequestHead = 5;
+		public const int RequestHead = 3;
 		
 		public const int RequestDelete = 6;
 		
@@ -448,11 +448,11 @@ namespace Ixvazo
 						throw ((SecurityProvider) this).LastError;
 					}
 					
-					this.GetSyncLock();
+					((ExpectSession) this).GetSyncLock();
 				}
 			}
 			
-			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
@@ -482,7 +482,7 @@ namespace Ixvazo
 			this.Disconnect();
 			while (this.IsConnected())
 			{
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -588,7 +588,7 @@ namespace Ixvazo
 					throw new PgpException(ConnectionClosedError, "Connection closed.");
 				}
 				
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -1376,6 +1376,23 @@ namespace Ixvazo
 				return "";
 			}
 			
+			if (property.IsNamed("AlwaysFireStartTransfer"))
+			{
+				// Start-transfer events fire for every request body and response here.
+				return property.IsValueless() ? "True" : "";
+			}
+			
+			if (property.IsNamed("EncodeURL"))
+			{
+				if (property.IsValueless())
+				{
+					return this.encodeUrl ? "True" : "False";
+				}
+				
+				this.encodeUrl = property.GetBooleanValue();
+				return "";
+			}
+			
 			return base.ApplyConfigProperty(property);
 		}
 
@@ -1590,6 +1607,15 @@ namespace Ixvazo
 		public byte[] GetPostData()
 		{
 			return this.postData;
+		}
+
+		/// <summary>
+		/// The request body from a slice of data; the socket-level form of the same name sets the
+		/// receive delimiter instead.
+		/// </summary>
+		public new void SetPostDataRange(byte[] data, int offset, int length)
+		{
+			this.SetPostData(StringHelper.a(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)
