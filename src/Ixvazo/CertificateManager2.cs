@@ -801,7 +801,7 @@ namespace Ixvazo
 		public String GetSignatureAlgorithm() {
 			if (certificate == null)
 				return "";
-			return certificate.GetSessionId();
+			return certificate.GetLanguage();
 		}
 
 		public AsymmetricKey GetPrivateKey() {
