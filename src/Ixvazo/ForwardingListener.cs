@@ -7,9 +7,9 @@ namespace Ixvazo
     internal sealed class ForwardingListener : S3ClientBase<ExchangeIdentity, TransferOptions, MessageEnvelope>
     {
         private IRecordSession session;
-        private ObjectList bucketItems;
-        private ObjectList objectItems;
-        private ObjectList partItems;
+        private ObjectList bucketItems = new ObjectList();
+        private ObjectList objectItems = new ObjectList();
+        private ObjectList partItems = new ObjectList();
 
         /// <summary>
         /// Starts as an Amazon S3 client (provider 0). Events go to the owner when it is an
@@ -22,9 +22,6 @@ namespace Ixvazo
             {
                 session = (IRecordSession)owner;
             }
-            bucketItems = new ObjectList();
-            objectItems = new ObjectList();
-            partItems = new ObjectList();
         }
 
         protected internal override ExchangeIdentity NewBucketEntry()
