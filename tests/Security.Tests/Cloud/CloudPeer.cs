@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Ixvazo;
+
+namespace Security.Tests
+{
+	/// <summary>
+	/// The loopback peers started by .ci/servers/15-cloud.sh, and a listener that accepts only
+	/// the certificate that script made for them.
+	/// </summary>
+	internal class CloudPeer : IRequestHandler
+	{
+		public const string AzureAccount = "devstoreaccount1";
+		public const string AzureKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
+		public const string S3Url = "http://127.0.0.1:10600";
+		public const string S3Key = "S3RVER";
+
+		public int Listed;
+
+		public static string Name(string prefix)
+		{
+			return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
+		}
+
+		public void HandleBlock(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			X509Certificate2 expected = X509Certificate2.CreateFromPem(File.ReadAllText("/tmp/security-ci/cloud/cert.pem"));
+			accept[0] = expected.Equals(X509Certificate2.CreateFromPem(Encoding.ASCII.GetString(certificate)));
+		}
+
+		public void HandleRequest(string p0, string p1, int p2, string p3, long p4, string p5, string p6, string p7, string p8, bool p9, bool p10, int p11) { Listed++; }
+		public void HandleRange(string p0, int p1, int p2) { }
+		public void HandleOption(string p0, string p1, string p2, bool p3, int p4) { }
+		public void HandleCode(int p0) { }
+		public void HandleMessage(int p0, string p1) { }
+		public void HandleFlags(int p0, int p1, bool[] p2) { }
+		public void HandlePair(string p0, string p1) { }
+		public void HandleField(int p0, string p1, string p2) { }
+		public void HandleRecord(string p0, string p1, string p2, string p3, string p4) { }
+		public void HandleName(string p0) { }
+		public void HandleSpan(int p0, long p1, long p2, int p3) { }
+		public void HandleKey(string p0) { }
+		public void HandleStatus(int p0) { }
+		public void HandleBuffer(int p0, long p1, int p2, byte[] p3) { }
+	}
+}

@@ -1,0 +1,40 @@
+using System.Text;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class TransferClient2Tests
+	{
+		[Fact]
+		public void BlobRoundTripAgainstAzurite()
+		{
+			string container = CloudPeer.Name("c");
+			byte[] content = Encoding.ASCII.GetBytes("Azure blob content");
+			using (TransferClient2 blobs = new TransferClient2(new CloudPeer()))
+			{
+				// SetDirectory is the account, Execute the access key, SetRootDirectory the
+				// container; Flush creates it, WriteRemote uploads, Connect lists, MoveRemote
+				// downloads and SetRemoteMode deletes.
+				blobs.SetDirectory(CloudPeer.AzureAccount);
+				blobs.Execute(CloudPeer.AzureKey);
+				blobs.ExecuteCommand("Endpoint=.localhost:10500");
+				blobs.SetRootDirectory(container);
+				blobs.Flush();
+				blobs.SetData(content);
+				blobs.WriteRemote("a.txt", 0, 0);
+				blobs.Connect();
+				Assert.Equal(1, blobs.EntryCount());
+				Assert.Equal("a.txt", blobs.GetEntryTarget(0));
+				Assert.Equal(content.Length, blobs.GetEntrySize(0));
+				blobs.SetData(new byte[0]);
+				blobs.MoveRemote("a.txt");
+				Assert.Equal(content, blobs.GetData());
+				blobs.SetRemoteMode("a.txt", 0);
+				blobs.Connect();
+				Assert.Equal(0, blobs.EntryCount());
+				blobs.Close();
+			}
+		}
+	}
+}

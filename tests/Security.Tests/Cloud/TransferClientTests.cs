@@ -1,0 +1,82 @@
+using System.IO;
+using System.Text;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class TransferClientTests
+	{
+		/// <summary>
+		/// Rename makes a folder (the bucket or container), Abort uploads the local file named by
+		/// SetSignature to the remote file named by SetSubject, Open downloads it, SetIssuer changes
+		/// the remote directory and Disconnect lists it, Connect deletes a file and DeleteItem
+		/// removes the folder.
+		/// </summary>
+		private static void RoundTrip(TransferClient client, string folder)
+		{
+			string local = Path.GetTempFileName();
+			string copy = local + ".copy";
+			byte[] content = Encoding.ASCII.GetBytes("multi-provider content");
+			File.WriteAllBytes(local, content);
+			try
+			{
+				client.Rename(folder);
+				client.SetSignature(local);
+				client.SetSubject(folder + "/a.txt");
+				client.Abort();
+				client.SetSignature(copy);
+				client.Open();
+				Assert.Equal(content, File.ReadAllBytes(copy));
+				// The remote file is also the listing's name mask, so it is cleared to list all.
+				client.SetSubject("");
+				client.SetIssuer(folder);
+				client.Disconnect();
+				Assert.Equal(1, client.GetItemCount());
+				Assert.Equal("a.txt", client.GetItemName(0));
+				Assert.Equal(content.Length, client.GetItemSize(0));
+				client.SetIssuer("/");
+				client.Connect(folder + "/a.txt");
+				client.SetIssuer(folder);
+				client.Disconnect();
+				Assert.Equal(0, client.GetItemCount());
+				client.SetIssuer("/");
+				client.DeleteItem(folder);
+			}
+			finally
+			{
+				File.Delete(local);
+				File.Delete(copy);
+			}
+		}
+
+		[Fact]
+		public void AmazonS3ProviderAgainstS3rver()
+		{
+			using (TransferClient client = new TransferClient())
+			{
+				// SetUsername is the access key and SetProxyUsername the secret.
+				client.SetStorageProviderId(0);
+				client.SetUsername(CloudPeer.S3Key);
+				client.SetProxyUsername(CloudPeer.S3Key);
+				client.QueryServer("URL=" + CloudPeer.S3Url);
+				client.QueryServer("UseVirtualHosting=false");
+				RoundTrip(client, "/" + CloudPeer.Name("b"));
+			}
+		}
+
+		[Fact]
+		public void WebHdfsProviderAgainstStandIn()
+		{
+			using (TransferClient client = new TransferClient())
+			{
+				// Provider 10 is the WebHDFS client; SetRealm is its base URL and SetProxyDomain
+				// the user name.
+				client.SetStorageProviderId(10);
+				client.SetRealm("http://127.0.0.1:10611");
+				client.SetProxyDomain("hdfs");
+				RoundTrip(client, "/" + CloudPeer.Name("d"));
+			}
+		}
+	}
+}
