@@ -10,14 +10,12 @@ namespace Security.Tests
 	/// The loopback peers started by .ci/servers/15-cloud.sh, and a listener that accepts only
 	/// the certificate that script made for them.
 	/// </summary>
-	internal class CloudPeer : IRequestHandler
+	internal class CloudPeer : IRequestHandler, IRecordReader, IColumnWriter
 	{
 		public const string AzureAccount = "devstoreaccount1";
 		public const string AzureKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
 		public const string S3Url = "http://127.0.0.1:10600";
 		public const string S3Key = "S3RVER";
-
-		public int Listed;
 
 		public static string Name(string prefix)
 		{
@@ -30,7 +28,17 @@ namespace Security.Tests
 			accept[0] = expected.Equals(X509Certificate2.CreateFromPem(Encoding.ASCII.GetString(certificate)));
 		}
 
-		public void HandleRequest(string p0, string p1, int p2, string p3, long p4, string p5, string p6, string p7, string p8, bool p9, bool p10, int p11) { Listed++; }
+		public void ReadBlock(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			HandleBlock(certificate, subject, issuer, status, accept);
+		}
+
+		public void OnDataBlockReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			HandleBlock(certificate, subject, issuer, status, accept);
+		}
+
+		public void HandleRequest(string p0, string p1, int p2, string p3, long p4, string p5, string p6, string p7, string p8, bool p9, bool p10, int p11) { }
 		public void HandleRange(string p0, int p1, int p2) { }
 		public void HandleOption(string p0, string p1, string p2, bool p3, int p4) { }
 		public void HandleCode(int p0) { }
@@ -44,5 +52,24 @@ namespace Security.Tests
 		public void HandleKey(string p0) { }
 		public void HandleStatus(int p0) { }
 		public void HandleBuffer(int p0, long p1, int p2, byte[] p3) { }
+		public void ReadRecord(string p0, bool p1, long p2, string p3) { }
+		public void ReadCode(int p0) { }
+		public void ReadText(int p0, string p1) { }
+		public void ReadPair(int p0, string p1, string p2) { }
+		public void ReadRange(int p0, long p1, long p2, int p3) { }
+		public void ReadName(string p0) { }
+		public void ReadFlag(int p0) { }
+		public void ReadBuffer(int p0, long p1, int p2, byte[] p3) { }
+		public void HandltorleLixionInfo(string p0, string p1, string p2, int p3, string p4, string p5) { }
+		public void OnStatusChanged(int p0) { }
+		public void OnItemRenamed(int p0, string p1) { }
+		public void OnFlagsUpdated(int p0, int p1, bool[] p2) { }
+		public void OnKeyValueReceived(string p0, string p1) { }
+		public void OnMessageReceived(int p0, string p1, string p2) { }
+		public void OnRangeReported(int p0, long p1, long p2, int p3) { }
+		public void OnTransferCompleted(string p0, string p1, string p2, string p3, int p4, string p5, string p6, long p7, string p8, bool p9) { }
+		public void OnErrorReported(string p0) { }
+		public void OnCodeReceived(int p0) { }
+		public void OnBufferReceived(int p0, long p1, int p2, byte[] p3) { }
 	}
 }

@@ -66,6 +66,20 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void AzureBlobProviderAgainstAzurite()
+		{
+			using (TransferClient client = new TransferClient(new CloudPeer()))
+			{
+				// SetUsername is the access key and SetPassword the account.
+				client.SetStorageProviderId(6);
+				client.SetUsername(CloudPeer.AzureKey);
+				client.SetPassword(CloudPeer.AzureAccount);
+				client.QueryServer("Endpoint=.localhost:10500");
+				RoundTrip(client, "/" + CloudPeer.Name("c"));
+			}
+		}
+
+		[Fact]
 		public void WebHdfsProviderAgainstStandIn()
 		{
 			using (TransferClient client = new TransferClient())
