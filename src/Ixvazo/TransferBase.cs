@@ -2130,7 +2130,7 @@ namespace Ixvazo
 
         protected internal string GetHeaderValue(string aa)
         {
-            ObjectList cookies = GetCookies();
+            ObjectList cookies = RequestHeaders;
             for (int z = 0; z < cookies.w(); z++)
             {
                 TextAccumulator ck = (TextAccumulator)(cookies.U(z));
