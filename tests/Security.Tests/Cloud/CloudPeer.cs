@@ -10,7 +10,7 @@ namespace Security.Tests
 	/// The loopback peers started by .ci/servers/15-cloud.sh, and a listener that accepts only
 	/// the certificate that script made for them.
 	/// </summary>
-	internal class CloudPeer : IRequestHandler, IRecordReader, IColumnWriter
+	internal class CloudPeer : IRequestHandler, IRecordReader, IColumnWriter, IHeaderSender, ISchemaSender
 	{
 		public const string AzureAccount = "devstoreaccount1";
 		public const string AzureKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
@@ -34,6 +34,11 @@ namespace Security.Tests
 		}
 
 		public void OnDataBlockReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			HandleBlock(certificate, subject, issuer, status, accept);
+		}
+
+		public void OnDataReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
 		{
 			HandleBlock(certificate, subject, issuer, status, accept);
 		}
@@ -71,5 +76,27 @@ namespace Security.Tests
 		public void OnErrorReported(string p0) { }
 		public void OnCodeReceived(int p0) { }
 		public void OnBufferReceived(int p0, long p1, int p2, byte[] p3) { }
+		public void OnConnectionOpened(string p0, string p1, bool p2, string p3, int p4) { }
+		public void OnErrorReported(int p0, string p1) { }
+		public void OnValueChanged(string p0, string p1) { }
+		public void OnEntryAdded(int p0, string p1, string p2) { }
+		public void OnRequestCompleted(string p0, int p1, int p2, string p3, string p4, bool p5) { }
+		public void OnProgressUpdated(int p0, long p1, long p2, int p3) { }
+		public void OnRecordSaved(string p0, string p1, string p2, string p3, int p4, string p5, string p6, string p7, long p8, bool p9) { }
+		public void OnItemLoaded(string p0, string p1, string p2, bool p3, int p4, int p5) { }
+		public void OnMessageReceived(string p0) { }
+		public void OnStateChanged(int p0) { }
+		public void OnBlockWritten(int p0, long p1, int p2, byte[] p3) { }
+		public void OnStart(int p0) { }
+		public void OnWarning(int p0, string p1) { }
+		public void OnPacketReceived(int p0, int p1, bool[] p2) { }
+		public void OnNameResolved(string p0, string p1) { }
+		public void OnFailure(int p0, string p1, string p2) { }
+		public void OnProgress(int p0, long p1, long p2, int p3) { }
+		public void OnResponse(string p0, string p1, string p2, int p3, string p4, long p5, int p6, string p7, string p8, bool p9) { }
+		public void OnRecordParsed(string p0, string p1, string p2, string p3, int p4, int p5, string p6) { }
+		public void OnNotice(string p0) { }
+		public void OnComplete(int p0) { }
+		public void OnBytesReceived(int p0, long p1, int p2, byte[] p3) { }
 	}
 }
