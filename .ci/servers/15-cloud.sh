@@ -20,7 +20,7 @@ sleep 1
 node --tls-max-v1.2 --tls-cipher-list=ECDHE-RSA-AES128-SHA256:AES128-SHA256 "$(command -v azurite-blob)" --blobHost 127.0.0.1 --blobPort 10500 --location $D/azurite --skipApiVersionCheck --loose \
   --cert $D/cert.pem --key $D/key.pem --silent --disableTelemetry >$D/azurite.log 2>&1 & echo $! >$D/azurite.pid
 s3rver --directory $D/s3rver --address 127.0.0.1 --port 10600 --silent >$D/s3rver.log 2>&1 & echo $! >$D/s3rver.pid
-for s in "$ROOT"/stubs/cloud/*.py; do
+for s in "$ROOT"/stubs/cloud/[!_]*.py; do
   [ -f "$s" ] || continue
   n=$(basename "$s" .py)
   python3 "$s" >$D/$n.log 2>&1 & echo $! >$D/$n.pid

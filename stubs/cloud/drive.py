@@ -5,20 +5,18 @@ Serves the file calls that Ixvazo/DrivtorleLixion.cs makes: resumable uploads (P
 /upload/drive/v3/files?uploadType=resumable answered with a session Location, then PUT of the
 content), listing (/drive/v3/files, with the folder/non-folder mimeType queries the client sends),
 file metadata, alt=media download and delete. Files are kept in memory. The bearer token is taken
-as given (no sign-in service). TLS uses the certificate that .ci/servers/15-cloud.sh makes, with
-TLS 1.2 CBC suites.
+as given (no sign-in service). TLS as in _https.py.
 """
 import json
-import ssl
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import BaseHTTPRequestHandler
 from urllib.parse import urlparse, parse_qs, unquote
 
+from _https import serve
+
 PORT = 10613
-CERT = "/tmp/security-ci/cloud/cert.pem"
-KEY = "/tmp/security-ci/cloud/key.pem"
 FOLDER = "application/vnd.google-apps.folder"
 files = {}      # id -> metadata dict plus "content"
 sessions = {}   # upload id -> metadata
@@ -110,10 +108,4 @@ class Handler(BaseHTTPRequestHandler):
 
 
 if __name__ == "__main__":
-    context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    context.maximum_version = ssl.TLSVersion.TLSv1_2
-    context.set_ciphers("ECDHE-RSA-AES128-SHA256:AES128-SHA256")
-    context.load_cert_chain(CERT, KEY)
-    server = ThreadingHTTPServer(("127.0.0.1", PORT), Handler)
-    server.socket = context.wrap_socket(server.socket, server_side=True)
-    server.serve_forever()
+    serve(Handler, PORT)

@@ -4,21 +4,20 @@
 Ixvazo/RemoteSessionBase.cs has fixed https://api.dropboxapi.com and content.dropboxapi.com URLs
 and no setting for them, so the client reaches this server through its own firewall setting (an
 HTTP CONNECT tunnel). Each connection starts with CONNECT, is answered 200, and then carries TLS
-(the certificate that .ci/servers/15-cloud.sh makes, TLS 1.2 CBC suites). Served calls:
+(see _https.py). Served calls:
 files/upload_session/start, append_v2 and finish, files/list_folder, files/download and
 files/delete_v2. Files are kept in memory. The bearer token is taken as given (no sign-in service).
 """
 import hashlib
 import json
-import ssl
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import BaseHTTPRequestHandler
+
+from _https import serve
 
 PORT = 10614
-CERT = "/tmp/security-ci/cloud/cert.pem"
-KEY = "/tmp/security-ci/cloud/key.pem"
 files = {}      # lower-case path -> (display path, bytes, modified)
 sessions = {}   # session id -> bytes received
 
@@ -98,28 +97,5 @@ class Handler(BaseHTTPRequestHandler):
         sys.stderr.write("%s\n" % (fmt % args))
 
 
-class TunnelServer(ThreadingHTTPServer):
-    """Answers the client's CONNECT, then speaks TLS on the same connection."""
-
-    def finish_request(self, request, client_address):
-        head = b""
-        while b"\r\n\r\n" not in head:
-            part = request.recv(1)
-            if not part:
-                return
-            head += part
-        if not head.startswith(b"CONNECT "):
-            request.sendall(b"HTTP/1.1 405 Method Not Allowed\r\nContent-Length: 0\r\n\r\n")
-            return
-        request.sendall(b"HTTP/1.1 200 Connection established\r\n\r\n")
-        self.RequestHandlerClass(self.context.wrap_socket(request, server_side=True), client_address, self)
-
-
 if __name__ == "__main__":
-    context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    context.maximum_version = ssl.TLSVersion.TLSv1_2
-    context.set_ciphers("ECDHE-RSA-AES128-SHA256:AES128-SHA256")
-    context.load_cert_chain(CERT, KEY)
-    server = TunnelServer(("127.0.0.1", PORT), Handler)
-    server.context = context
-    server.serve_forever()
+    serve(Handler, PORT, tunnel=True)

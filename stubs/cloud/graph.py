@@ -4,22 +4,20 @@
 Serves the drive-item calls that Ixvazo/GraphDriveClient.cs makes under /v1.0/me/drive, with
 items addressed by path (root:/a/b:) or id: item metadata, children listings, upload sessions
 (createUploadSession, then PUT ranges to the upload URL), content download and delete. Items are
-kept in memory. The bearer token is taken as given (no sign-in service). TLS uses the certificate
-that .ci/servers/15-cloud.sh makes, with TLS 1.2 CBC suites.
+kept in memory. The bearer token is taken as given (no sign-in service). TLS as in _https.py.
 """
 import hashlib
 import json
 import re
-import ssl
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import BaseHTTPRequestHandler
+
+from _https import serve
 from urllib.parse import urlparse, unquote
 
 PORT = 10612
-CERT = "/tmp/security-ci/cloud/cert.pem"
-KEY = "/tmp/security-ci/cloud/key.pem"
 files = {}      # path -> (bytes, modified)
 folders = {"/"}
 sessions = {}   # token -> (path, received bytes)
@@ -161,10 +159,4 @@ class Handler(BaseHTTPRequestHandler):
 
 
 if __name__ == "__main__":
-    context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    context.maximum_version = ssl.TLSVersion.TLSv1_2
-    context.set_ciphers("ECDHE-RSA-AES128-SHA256:AES128-SHA256")
-    context.load_cert_chain(CERT, KEY)
-    server = ThreadingHTTPServer(("127.0.0.1", PORT), Handler)
-    server.socket = context.wrap_socket(server.socket, server_side=True)
-    server.serve_forever()
+    serve(Handler, PORT)

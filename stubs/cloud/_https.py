@@ -1,0 +1,43 @@
+"""Shared serving code for the HTTPS stand-ins of stubs/cloud (imported, not started itself).
+
+serve() runs a handler over TLS with the certificate that .ci/servers/15-cloud.sh makes, limited
+to the TLS 1.2 CBC suites the library's TLS runs. With tunnel=True each connection first takes
+an HTTP CONNECT, as sent by a client whose firewall setting points here because its API hosts
+are fixed, and TLS starts after the 200 answer.
+"""
+import ssl
+from http.server import ThreadingHTTPServer
+
+CERT = "/tmp/security-ci/cloud/cert.pem"
+KEY = "/tmp/security-ci/cloud/key.pem"
+
+
+class TunnelServer(ThreadingHTTPServer):
+    """Answers the client's CONNECT, then speaks TLS on the same connection."""
+
+    def finish_request(self, request, client_address):
+        head = b""
+        while b"\r\n\r\n" not in head:
+            part = request.recv(1)
+            if not part:
+                return
+            head += part
+        if not head.startswith(b"CONNECT "):
+            request.sendall(b"HTTP/1.1 405 Method Not Allowed\r\nContent-Length: 0\r\n\r\n")
+            return
+        request.sendall(b"HTTP/1.1 200 Connection established\r\n\r\n")
+        self.RequestHandlerClass(self.context.wrap_socket(request, server_side=True), client_address, self)
+
+
+def serve(handler, port, tunnel=False):
+    context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    context.maximum_version = ssl.TLSVersion.TLSv1_2
+    context.set_ciphers("ECDHE-RSA-AES128-SHA256:AES128-SHA256")
+    context.load_cert_chain(CERT, KEY)
+    if tunnel:
+        server = TunnelServer(("127.0.0.1", port), handler)
+        server.context = context
+    else:
+        server = ThreadingHTTPServer(("127.0.0.1", port), handler)
+        server.socket = context.wrap_socket(server.socket, server_side=True)
+    server.serve_forever()
