@@ -10,7 +10,7 @@ namespace Security.Tests
 	/// The loopback peers started by .ci/servers/15-cloud.sh, and a listener that accepts only
 	/// the certificate that script made for them.
 	/// </summary>
-	internal class CloudPeer : IRequestHandler, IRecordReader, IColumnWriter, IHeaderSender, ISchemaSender
+	internal class CloudPeer : IRequestHandler, IRecordReader, IColumnWriter, IHeaderSender, ISchemaSender, IFileReader
 	{
 		public const string AzureAccount = "devstoreaccount1";
 		public const string AzureKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
@@ -39,6 +39,11 @@ namespace Security.Tests
 		}
 
 		public void OnDataReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			HandleBlock(certificate, subject, issuer, status, accept);
+		}
+
+		public void ReadFileBlock(byte[] certificate, string subject, string issuer, string status, bool[] accept)
 		{
 			HandleBlock(certificate, subject, issuer, status, accept);
 		}
@@ -98,5 +103,16 @@ namespace Security.Tests
 		public void OnNotice(string p0) { }
 		public void OnComplete(int p0) { }
 		public void OnBytesReceived(int p0, long p1, int p2, byte[] p3) { }
+		public void BeginRead(int p0) { }
+		public void ReadFileLine(int p0, string p1) { }
+		public void ReadFileFlags(int p0, int p1, bool[] p2) { }
+		public void ReadFileEntry(string p0, string p1) { }
+		public void ReadFileField(int p0, string p1, string p2) { }
+		public void ReadFileRecord(string p0, string p1, int p2, string p3, string p4, string p5) { }
+		public void ReadFileRange(int p0, long p1, long p2, int p3) { }
+		public void ReadFileHeader(string p0, string p1, string p2, int p3, string p4, string p5, long p6, string p7, string p8, string p9, bool p10, string p11) { }
+		public void ReadFileName(string p0) { }
+		public void EndRead(int p0) { }
+		public void ReadFileBuffer(int p0, long p1, int p2, byte[] p3) { }
 	}
 }
