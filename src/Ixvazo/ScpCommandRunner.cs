@@ -94,7 +94,7 @@ namespace Ixvazo
 					    }
 
 					    while (!IsConnected())
-					        GetSyncLock();
+					        ((ExpectSession)this).GetSyncLock();
 					    if (TimeoutSeconds == 0)
 					        RestorePreviousThread();
 					    base.Channel = OpenChannelDefault ("session");
@@ -136,7 +136,7 @@ namespace Ixvazo
 		    {
 		        while (IsClosed == false)
 		        {
-				    GetSyncLock();
+				    ((ExpectSession)this).GetSyncLock();
 		            if (IsClosed)
 		                break;
 

@@ -416,7 +416,7 @@ namespace Ixvazo
 			}
 
 			while (IsTransferring())
-			    GetSyncLock();
+			    ((ExpectSession)this).GetSyncLock();
 
 		}
 
@@ -444,7 +444,7 @@ namespace Ixvazo
 		private void WaitResponseWindow()
 		{
 			for (var i = 0; i < m_responseWindow / 20; ++i)
-			    GetSyncLock();
+			    ((ExpectSession)this).GetSyncLock();
 		}
 
 		private void StartAction(int state)
@@ -691,7 +691,7 @@ namespace Ixvazo
 		        readlen += writelen;
 
 				if ((readlen % 262144) == 0)
-					GetSyncLock();
+					((ExpectSession)this).GetSyncLock();
 
 		        byte[] bytesTransferred = StringHelper.a(s, 0, writelen);
 
@@ -1029,7 +1029,7 @@ namespace Ixvazo
 
 				                while (m_bTransferring && LastError == null)
 				                {
-				                    GetSyncLock();
+				                    ((ExpectSession)this).GetSyncLock();
 				                    if (!IsConnected())
 				                    {
 				                        String Message = "Encountered error while waiting for packet: server disconnected.";
@@ -1143,7 +1143,7 @@ namespace Ixvazo
 		    {
 		        lock (SyncLock)
 		        {
-				    GetSyncLock();
+				    ((ExpectSession)this).GetSyncLock();
 
 		            if (m_msgBuffer.a() > 0)
 		            {

@@ -819,13 +819,13 @@ namespace Ixvazo
 						{
 							if (ai)
 							{
-								AttachCurrentThread();
+								((ExpectSession)this).AttachCurrentThread();
 							}
 							if (waitForChannelClose)
 							{
 								while (IsConnected() && DictionaryHelper.E(ag) > 0)
 								{
-									GetSyncLock();
+									((ExpectSession)this).GetSyncLock();
 								}
 							}
 							return;
@@ -837,7 +837,7 @@ namespace Ixvazo
 							{
 								while (IsConnected())
 								{
-									GetSyncLock();
+									((ExpectSession)this).GetSyncLock();
 								}
 							}
 							else
