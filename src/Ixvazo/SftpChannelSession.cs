@@ -240,12 +240,12 @@ namespace Ixvazo {
 		private void WriteSendBufferdData(ByteBuffer4 packet) {
 			lock (SyncLock) {
 				while (waitEmptyIO) {
-					GetSyncLock();
+					((ExpectSession)this).GetSyncLock();
 				}
 
 				if (!waitEmptyIO) {
 					while (!IsKeyExchangeDone()) {
-						GetSyncLock();
+						((ExpectSession)this).GetSyncLock();
 					}
 				}
 
@@ -364,7 +364,7 @@ namespace Ixvazo {
 						break;
 					}
 				}
-				GetSyncLock();
+				((ExpectSession)this).GetSyncLock();
 			}
 
 			errorDetail = "";
