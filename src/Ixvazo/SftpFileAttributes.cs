@@ -379,7 +379,7 @@ namespace Ixvazo
 		}
 		public string GetPermissionString()
 		{
-			byte[] text = StringHelper.wZ("");
+			byte[] text = StringHelper.wZ("-rwxrwxrwx");
 			if (this.isVersion2 || this.GetVersion() == 2)
 			{
 				text[0] = (byte)'d';
