@@ -1437,12 +1437,14 @@ namespace Ixvazo
 
 		protected internal override void OnChannelEof(SshChannel channel)
 		{
-		    m_isCommandExited = false;
+		    if (channel == m_sessionChannel)
+		        m_isCommandExited = false;
 		}
 
 		protected internal override void OnChannelClosed(SshChannel channel)
 		{
-		    m_isCommandExited = false;
+		    if (channel == m_sessionChannel)
+		        m_isCommandExited = false;
 		}
 
 		public override void OnConnectionStateChanged(int code, string message)
