@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.IO;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class SshClientFacadeTests
+	{
+		/// <summary>Accepts the host key and records the transfer errors ScpTransfer reports.</summary>
+		class Sink : EventSink
+		{
+			public List<string> Errors = new List<string>();
+			public void StatusCode(int code, string text) { }
+			public void StatusNamedEvent(string text, int code, string name) { }
+			public void StatusMessage(int code, string text) { }
+			public void StatusQuad(int code, string text, string name, string value) { }
+			public void StatusFivefold(int code, string text, string name, string value, string detail) { Errors.Add(code + " " + text); }
+			public void StatusTriple(int code, string text, string name) { }
+			public void StatusNames(string[] names) { }
+			public void StatusNameList(string text, string name, string value, string[] names, bool enabled) { }
+			public void StatusBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags) { flags[0] = true; }
+			public void StatusText(string text) { }
+			public void StatusListed(int code, string text, string name, string value, string[] names) { }
+			public void StatusPayload(int code, string text, string name, string value, long size, int count, byte[] data) { }
+		}
+
+		/// <summary>
+		/// The SCP wrapper's names are shuffled against ScpTransfer: SetSessionTarget sets the
+		/// user, SetSessionLabel the password, ConnectSession connects, SetCompressionOption is the
+		/// local file, SetHostKeyList the remote file, DisconnectSession uploads and StopSession
+		/// downloads.
+		/// </summary>
+		static SshClientFacade Connect(Sink sink)
+		{
+			SshClientFacade scp = new SshClientFacade(sink);
+			scp.SetSessionTarget(SshPeer.User);
+			scp.SetSessionLabel(SshPeer.Password);
+			scp.ConnectSession(SshPeer.Host, SshPeer.Port);
+			return scp;
+		}
+
+		[Fact]
+		public void UploadAndDownload()
+		{
+			string name = SshPeer.UniqueName("scp") + ".txt";
+			string remote = Path.Combine(SshPeer.Home(), name);
+			string local = Path.GetTempFileName();
+			string copy = Path.GetTempFileName();
+			File.Delete(copy);
+			try
+			{
+				File.WriteAllText(local, "scp upload content\n");
+				using (SshClientFacade scp = Connect(new Sink()))
+				{
+					scp.SetCompressionOption(local);
+					scp.SetHostKeyList(name);
+					scp.DisconnectSession();
+					Assert.Equal("scp upload content\n", File.ReadAllText(remote));
+
+					scp.SetCompressionOption(copy);
+					scp.StopSession();
+					Assert.Equal("scp upload content\n", File.ReadAllText(copy));
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+				File.Delete(copy);
+			}
+		}
+
+		[Fact]
+		public void MissingRemoteFileIsReportedByTheServer()
+		{
+			string copy = Path.GetTempFileName();
+			File.Delete(copy);
+			Sink sink = new Sink();
+			using (SshClientFacade scp = Connect(sink))
+			{
+				scp.SetCompressionOption(copy);
+				scp.SetHostKeyList(SshPeer.UniqueName("missing"));
+				CryptoException error = Assert.Throws<CryptoException>(() => scp.StopSession());
+				Assert.Equal(ScpTransfer.ErrorRemote, error.ErrorCode);
+				Assert.Contains("No such file", error.Message);
+				Assert.False(File.Exists(copy));
+			}
+		}
+	}
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class SshClientTests
+	{
+		/// <summary>Records what SshClient reports: channel data, closed channels and the offered host key.</summary>
+		class Listener : IDocumentReader
+		{
+			public bool AcceptHostKey = true;
+			public byte[] HostKey;
+			public string HostKeyAlgorithm;
+			public StringBuilder Data = new StringBuilder();
+			public List<string> Closed = new List<string>();
+			public void ReadDocumentCode(int p0, string p1) { }
+			public void ReadDocumentEntry(string p0, int p1, string p2) { }
+			public void ReadDocumentValue(int p0, string p1) { }
+			public void ReadDocumentLabel(int p0, string p1) { }
+			public void ReadDocumentPair(int p0, string p1, string p2) { }
+			public void ReadDocumentName(string p0) { Closed.Add(p0); }
+			public void ReadDocumentBytes(string p0, byte[] p1) { Data.Append(Encoding.UTF8.GetString(p1)); }
+			public void ReadDocumentKey(string p0) { }
+			public void ReadDocumentTag(string p0) { }
+			public void ReadDocumentBlock(string p0, string p1, byte[] p2, bool[] p3) { }
+			public void ReadDocumentTitle(string p0) { }
+			public void ReadDocumentSegment(string p0, string p1, byte[] p2, bool[] p3) { }
+			public void ReadDocumentData(string p0, string p1, byte[] p2) { }
+			public void ReadDocumentList(string[] p0) { }
+			public void ReadDocumentGroup(string p0, string p1, string p2, string[] p3, bool p4) { }
+			public void ReadDocumentSegment2(byte[] p0, string p1, string p2, string p3, string p4, string p5, bool[] p6)
+			{
+				HostKey = p0;
+				HostKeyAlgorithm = p2;
+				p6[0] = AcceptHostKey;
+			}
+			public void ReadDocumentItem(string p0) { }
+		}
+
+		/// <summary>Opens a session channel, starts the service and pumps events until the server closes the channel.</summary>
+		static string Run(SshClient ssh, Listener listener, string service, string argument, string input)
+		{
+			string channel = ssh.ComputeHash("session");
+			ssh.Notify(channel, service, argument);
+			if (input != null)
+			{
+				ssh.SendData(channel, Encoding.ASCII.GetBytes(input));
+			}
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while (!listener.Closed.Contains(channel) && DateTime.Now < end)
+			{
+				ssh.Shutdown();
+			}
+			Assert.Contains(channel, listener.Closed);
+			return listener.Data.ToString();
+		}
+
+		[Fact]
+		public void PasswordLoginRunsAShellAndSeesTheServersHostKey()
+		{
+			Listener listener = new Listener();
+			using (SshClient ssh = new SshClient(listener))
+			{
+				// The wrapper's setter names are shuffled against the core: SetHostKeyAlgorithmList
+				// sets the user, SetKexList the password and SetOption(host, port) connects.
+				ssh.SetHostKeyAlgorithmList(SshPeer.User);
+				ssh.SetKexList(SshPeer.Password);
+				ssh.SetOption(SshPeer.Host, SshPeer.Port);
+				Assert.True(ssh.IsConnected());
+				Assert.Equal("ssh-ed25519", listener.HostKeyAlgorithm);
+				Assert.Equal(SshPeer.HostKeyBlob("ed25519"), listener.HostKey);
+
+				string output = Run(ssh, listener, "shell", "", "echo shell-$((6*7)) $(id -un); exit\n");
+				Assert.Contains("shell-42 " + SshPeer.User, output);
+			}
+		}
+
+		[Fact]
+		public void KeyLoginRunsACommand()
+		{
+			Listener listener = new Listener();
+			using (SshClient ssh = new SshClient(listener))
+			{
+				ssh.SetHostKeyAlgorithmList(SshPeer.User);
+				// PEMKEY_FILE (6) with the private key the server has as authorized key; no password.
+				ssh.SetAuthCredentials(6, SshPeer.KeyFile, "", "*");
+				ssh.SetOption(SshPeer.Host, SshPeer.Port);
+				Assert.Equal("key " + SshPeer.User + "\n", Run(ssh, listener, "exec", "echo key $(id -un)", null));
+			}
+		}
+
+		[Fact]
+		public void WrongPasswordAndRejectedHostKeyAreRefused()
+		{
+			using (SshClient ssh = new SshClient(new Listener()))
+			{
+				ssh.SetHostKeyAlgorithmList(SshPeer.User);
+				ssh.SetKexList("wrong-password");
+				CryptoException refused = Assert.Throws<CryptoException>(() => ssh.SetOption(SshPeer.Host, SshPeer.Port));
+				Assert.Equal(SshClient2.ErrorAuthentication, refused.ErrorCode);
+				Assert.Contains("Password authentication failed", refused.Message);
+				Assert.False(ssh.IsConnected());
+			}
+			using (SshClient ssh = new SshClient(new Listener { AcceptHostKey = false }))
+			{
+				ssh.SetHostKeyAlgorithmList(SshPeer.User);
+				ssh.SetKexList(SshPeer.Password);
+				CryptoException rejected = Assert.Throws<CryptoException>(() => ssh.SetOption(SshPeer.Host, SshPeer.Port));
+				Assert.Equal(SshClient2.ErrorHostKeyRejected, rejected.ErrorCode);
+			}
+		}
+	}
+}
