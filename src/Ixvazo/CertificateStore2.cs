@@ -135,10 +135,10 @@ namespace Ixvazo {
                         candidates.Add(null);
                     }
                     if (entry.SecretKeyEntry != null) {
-                        candidates.Add(entry.SecretKeyEntry.Certificate);
+                        candidates.Add(entry.SecretKeyEntry.Certificate?.Structure);
                     }
                     if (entry.BcfksEntry != null) {
-                        candidates.Add(entry.BcfksEntry.FirstCertificate);
+                        candidates.Add(entry.BcfksEntry.FirstCertificate?.Structure);
                     }
                 }
                 // FindMatchingCertIndex must skip null candidates, or a plain key entry could be

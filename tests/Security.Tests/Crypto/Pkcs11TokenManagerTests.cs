@@ -68,5 +68,32 @@ namespace Security.Tests
 				token.Dispose();
 			}
 		}
+	
+		[Fact]
+		public void CertificateBesideATokenIdentityIsFoundBySubject()
+		{
+			Pkcs11TokenManager token = new Pkcs11TokenManager(null, new object());
+			string identity;
+			try
+			{
+				token.ScanAllSlots(Module, "1234");
+				// The module path and the token's "SECURITY KEY" block.
+				identity = Encoding.ASCII.GetString(((CertificateManager2)token.GetKeyList().U(0)).GetCertData());
+			}
+			finally
+			{
+				token.Dispose();
+			}
+			string other;
+			using (RSA rsa = RSA.Create(2048))
+			{
+				CertificateRequest request = new CertificateRequest("CN=Other", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				other = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)).ExportCertificatePem();
+			}
+			// Two entries: CertificateStore2 matches the subject over the token's certificate and the
+			// other one.
+			CertificateManager2 certificate = new CertificateManager2(20, identity + "\n" + other, "1234", "CN=Other");
+			Assert.Equal("CN=Other", certificate.GetSubjectNameText());
+		}
 	}
 }
