@@ -128,7 +128,7 @@ namespace Ixvazo
 			}
 			buffer.O(data);
 			// Reads the first four buffered bytes as the declared payload length; a message counts
-			// as complete once the buffer holds at least that many bytes.
+			// as complete once the buffer holds the prefix and that many bytes.
 			int size = StringHelper.m(buffer.r(), 0, 4);
 			// A negative or oversized length cannot be framed, so the whole buffer for this
 			// endpoint is discarded rather than kept growing.
@@ -137,7 +137,7 @@ namespace Ixvazo
 				buffers.Remove(key);
 				return;
 			}
-			if (buffer.a() >= size)
+			if (buffer.a() >= size + 4)
 			{
 				owner.be(buffer.bO(4), host, port);
 				// Drops the 4-byte prefix plus payload, e.g. size 10 removes 14 bytes, leaving any
