@@ -193,7 +193,7 @@ internal sealed class BoundaryReader : ByteStream2
 		return this.boundaryFound;
 	}
 
-	public override int Read(byte[] target, int offset, int count)
+	public override int ReadRange(byte[] target, int offset, int count)
 	{
 		if (this.pendingError != null)
 		{
