@@ -1975,7 +1975,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     result = new TextBuffer();
     mapper = new XmlCryptoUtilities((object) null, new object());
-    mapper.MapDigestNameToUri(value, result);
+    mapper.MapDigestNameToUri(value.ToUpper(System.Globalization.CultureInfo.InvariantCulture), result);
     this.digestAlgorithm = result.H();
   }
   public string Km()
