@@ -1,0 +1,90 @@
+using System;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class XmlSecurityContextTests
+	{
+		private const string Body = "<m:Order xmlns:m=\"urn:orders\"><m:Item>book</m:Item></m:Order>";
+
+		// Accepts the UsernameToken when it carries alice's password.
+		private class PasswordCheck : IPairWriter2
+		{
+			public void OnCodeReceived(int code, string text) { }
+			public void OnTextReceived(string name, string value) { }
+			public void OnRecordReceived(string name, string value, string type, string source) { }
+			public void OnBinaryReceived(string name, string value, string type, byte[] data) { }
+			public void OnFlagsReceived(string name, string[] values, string type, bool[] flags)
+			{
+				flags[0] = name == "alice" && values[0] == "secret";
+			}
+		}
+
+		// Password type 1 sends the password as text: the digest type needs the timestamp format
+		// that stays in the hidden-string table. "EnableSendingSoap" writes the bare SOAP
+		// envelope; ResetToFormatTwo encodes.
+		private static string Encode(string password, byte[] signingPfx)
+		{
+			MemoryOutputStream output = new MemoryOutputStream();
+			using (XmlSecurityContext soap = new XmlSecurityContext())
+			{
+				soap.SetUsername("alice");
+				soap.SetPassword(password);
+				soap.SetPasswordType(1);
+				if (signingPfx != null)
+				{
+					// The RecipientCert members hold the certificate that signs.
+					soap.SetRecipientCert(3, signingPfx, "pw", "*");
+				}
+				soap.SetBodyText(Body);
+				soap.SetOutputStream(output);
+				soap.ApplyConfig("EnableSendingSoap=true");
+				soap.ResetToFormatTwo();
+			}
+			return Encoding.UTF8.GetString(output.X());
+		}
+
+		// ResetToFormatFive decodes: it checks the UsernameToken through the listener and verifies
+		// the signature with the EncryptionCert certificate.
+		private static string Decode(string message, byte[] signerCertificate)
+		{
+			using (XmlSecurityContext soap = new XmlSecurityContext(new PasswordCheck()))
+			{
+				if (signerCertificate != null)
+				{
+					soap.SetEncryptionCert(signerCertificate);
+				}
+				soap.SetInputStream(new ByteArrayDataSource(Encoding.UTF8.GetBytes(message)));
+				soap.ResetToFormatFive();
+				return soap.GetBodyText();
+			}
+		}
+
+		[Fact]
+		public void SignedMessageWithUsernameTokenVerifiesAndFailsOnceChanged()
+		{
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = new CertificateRequest("CN=Soap Signer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				string message = Encode("secret", certificate.Export(X509ContentType.Pkcs12, "pw"));
+				Assert.Contains("<wsse:Username>alice</wsse:Username>", message);
+				Assert.Contains("SignatureValue", message);
+				Assert.Equal(Body, Decode(message, certificate.RawData));
+				Assert.Throws<CryptoException>(() => Decode(message.Replace("book", "boot"), certificate.RawData));
+			}
+		}
+
+		[Fact]
+		public void UsernameTokenIsAcceptedOnlyWithThePassword()
+		{
+			Assert.Equal(Body, Decode(Encode("secret", null), null));
+			CryptoException error = Assert.Throws<CryptoException>(() => Decode(Encode("wrong", null), null));
+			Assert.Contains("UsernameToken not accepted", error.Message);
+		}
+	}
+}
