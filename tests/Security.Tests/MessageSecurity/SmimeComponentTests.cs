@@ -64,6 +64,11 @@ namespace Security.Tests
 					Assert.Equal("Hello S/MIME", Encoding.ASCII.GetString(reader.GetOutputBytes()));
 					Assert.Equal(certificate.RawData, reader.GetVerifiedSignerData());
 				}
+				using (RSA otherKey = RSA.Create(2048))
+				using (X509Certificate2 other = CreateCertificate(otherKey, "CN=Other User"))
+				{
+					Assert.Throws<Ixvazo.CryptoException>(() => Unwrap(other.Export(X509ContentType.Pkcs12, "pw"), headers, message).Dispose());
+				}
 			}
 		}
 
