@@ -149,12 +149,12 @@ namespace Ixvazo
             SplitPrefixedName(pszElementName, szNsUri, pszElementPrefix);
             if (szNsUri.N() > 0)
             {     /* prefix was specified */
-                lookupName.m("");    /* default XML prefix */
+                lookupName.m("xmlns:");    /* default XML prefix */
                 lookupName.r(szNsUri.H());
             }
             else
             {
-                lookupName.m("");    /* default XML prefix */
+                lookupName.m("xmlns");    /* default XML prefix */
             }
 
             return pszElementPrefix.rr(attr) && StartsWithValue(Parse(lookupName.H(), true), value);
@@ -199,7 +199,7 @@ namespace Ixvazo
             {
                 String attrName = load_key.ItemAsText(i);
                 String szUri = load_val.ItemAsText(i);
-                if (ContainsText(attrName, ""))
+                if (ContainsText(attrName, "xmlns"))
                     cl.AddPrimary(attrName, szUri);
                 else
                     cl.AddSecondary(attrName, szUri);
