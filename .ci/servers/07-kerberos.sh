@@ -39,8 +39,8 @@ CONF
 touch "$DIR/kadm5.acl"
 export KRB5_CONFIG="$DIR/krb5.conf" KRB5_KDC_PROFILE="$DIR/kdc.conf"
 kdb5_util create -s -r SECURITY.TEST -P master-secret >/dev/null
-kadmin.local -r SECURITY.TEST -q "addprinc -pw UserPassword1 testuser" >/dev/null
-kadmin.local -r SECURITY.TEST -q "addprinc -pw ServicePassword1 HTTP/service.security.test" >/dev/null
+kadmin.local -r SECURITY.TEST -q "addprinc -pw UserPassword1 testuser" >/dev/null 2>&1
+kadmin.local -r SECURITY.TEST -q "addprinc -pw ServicePassword1 HTTP/service.security.test" >/dev/null 2>&1
 krb5kdc -r SECURITY.TEST -P "$DIR/krb5kdc.pid"
 for i in $(seq 1 50); do
   if (exec 3<>/dev/tcp/127.0.0.1/10088) 2>/dev/null; then break; fi
