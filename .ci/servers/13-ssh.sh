@@ -38,7 +38,7 @@ LogLevel VERBOSE
 CONF
 $SUDO /usr/sbin/sshd -f "$D/sshd_config" -E "$D/sshd.log"
 for i in $(seq 1 50); do
-  if exec 3<>/dev/tcp/127.0.0.1/10022 2>/dev/null && head -c 4 <&3 | grep -q SSH; then exec 3<&-; echo "sshd on 127.0.0.1:10022"; exit 0; fi
+  if timeout 2 bash -c 'exec 3<>/dev/tcp/127.0.0.1/10022 && head -c 4 <&3' 2>/dev/null | grep -q SSH; then echo "sshd on 127.0.0.1:10022"; exit 0; fi
   sleep 0.2
 done
 echo "sshd did not answer on 10022" >&2; cat "$D/sshd.log" >&2; exit 1
