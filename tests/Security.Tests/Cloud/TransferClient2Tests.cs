@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using Ixvazo;
 using Xunit;
@@ -34,6 +35,20 @@ namespace Security.Tests
 				blobs.Connect();
 				Assert.Equal(0, blobs.EntryCount());
 				blobs.Close();
+			}
+		}
+
+		[Fact]
+		public void WrongKeyGetsTheServerError()
+		{
+			using (TransferClient2 blobs = new TransferClient2(new CloudPeer()))
+			{
+				blobs.SetDirectory(CloudPeer.AzureAccount);
+				blobs.Execute(Convert.ToBase64String(new byte[64]));
+				blobs.ExecuteCommand("Endpoint=.localhost:10500");
+				blobs.SetRootDirectory(CloudPeer.Name("c"));
+				CryptoException error = Assert.Throws<CryptoException>(() => blobs.Flush());
+				Assert.Contains("AuthorizationFailure", error.Message);
 			}
 		}
 	}

@@ -92,5 +92,23 @@ namespace Security.Tests
 				RoundTrip(client, "/" + CloudPeer.Name("d"));
 			}
 		}
+
+		[Fact]
+		public void BackblazeB2ProviderThroughTunnelToStandIn()
+		{
+			using (TransferClient client = new TransferClient(new CloudPeer()))
+			{
+				// Provider 12 is the B2 client; SetDomain is its application key id and
+				// SetHostname the key. The authorization host is fixed, so the firewall setting
+				// (type 1, an HTTP CONNECT tunnel) leads to the stand-in.
+				client.SetStorageProviderId(12);
+				client.SetDomain("0011cloudtest");
+				client.SetHostname("K001cloudtestsecret");
+				client.SetProxyTypeId(1);
+				client.SetProxyAddress("127.0.0.1");
+				client.SetProxyPort(10616);
+				RoundTrip(client, "/" + CloudPeer.Name("b"));
+			}
+		}
 	}
 }
