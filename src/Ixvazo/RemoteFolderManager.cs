@@ -147,7 +147,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			}
 		}
 
-		this.UploadFile(name.H());
+		base.UploadFile(name.H());
 	}
 }
 }
