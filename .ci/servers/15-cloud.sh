@@ -25,7 +25,7 @@ for s in "$ROOT"/stubs/cloud/[!_]*.py; do
   n=$(basename "$s" .py)
   python3 "$s" >$D/$n.log 2>&1 & echo $! >$D/$n.pid
 done
-for port in 10500 10600 10610 10611 10612 10613 10614 10615 10616; do
+for port in 10500 10600 10610 10611 10612 10613 10614 10615 10616 10617; do
   for i in $(seq 1 60); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.5; done
 done
 echo "cloud peers up"

@@ -80,6 +80,21 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void AzureFileProviderAgainstStandIn()
+		{
+			using (TransferClient client = new TransferClient(new CloudPeer()))
+			{
+				// Provider 11 is the Azure Files client; SetUsername is the access key and
+				// SetPassword the account, as for blobs.
+				client.SetStorageProviderId(11);
+				client.SetUsername(CloudPeer.AzureKey);
+				client.SetPassword(CloudPeer.AzureAccount);
+				client.QueryServer("Endpoint=.localhost:10617");
+				RoundTrip(client, "/" + CloudPeer.Name("s"));
+			}
+		}
+
+		[Fact]
 		public void WebHdfsProviderAgainstStandIn()
 		{
 			using (TransferClient client = new TransferClient())
