@@ -299,23 +299,23 @@ namespace Ixvazo
 
 		private bool useAttachmentNameParam;
 
-		private string profile;
+		private string profile = "";
 
 		private string idleTag;
 
-		private string gmailSearchString;
+		private string gmailSearchString = "";
 
-		private string gmailSearchId;
+		private string gmailSearchId = "";
 
-		private string gmailSearchThreadId;
+		private string gmailSearchThreadId = "";
 
-		private string gmailSearchLabels;
+		private string gmailSearchLabels = "";
 
-		private string gmailMessageId;
+		private string gmailMessageId = "";
 
-		private string gmailMessageThreadId;
+		private string gmailMessageThreadId = "";
 
-		private string gmailMessageLabels;
+		private string gmailMessageLabels = "";
 
 		private bool includeHeaders;
 
