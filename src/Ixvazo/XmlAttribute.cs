@@ -65,9 +65,9 @@ namespace Ixvazo
             value = attributeValue;
         }
 
-        public void D(string attributeValue)
+        public void D(string uri)
         {
-            SetValue(attributeValue);
+            SetNamespaceUri(uri);
         }
 
         public bool MatchesName(string name)
