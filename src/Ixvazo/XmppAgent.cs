@@ -72,7 +72,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
             // The initial local host value is "*", not an empty string.
             agent.SetAuthMethods("*");
             // The default port is 5222.
-            agent.SetLocalPort(5222);
+            agent.SetServerPort(5222);
             agent.SetPassword("");
             agent.SetServerName("");
             agent.SetFileName("");
@@ -464,14 +464,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetLocalPort()
     {
-        return agent.GetLocalPort();
+        return agent.GetServerPort();
     }
 
     public void SetLocalPort(int value)
     {
         try
         {
-            agent.SetLocalPort(value);
+            agent.SetServerPort(value);
         }
         catch (PgpException ex)
         {
