@@ -13,8 +13,7 @@ namespace Security.Tests
 		public void SendsSignedAndEncryptedMail()
 		{
 			string subject = "smime " + Guid.NewGuid();
-			Send(subject, "Hello Alice, this is S/MIME.");
-			MimeMessage message = MailboxReader.Find("alice", subject);
+			MimeMessage message = Send(subject, "Hello Alice, this is S/MIME.");
 			using (TemporarySecureMimeContext context = SmimeTestCertificates.Context())
 			{
 				MimeEntity decrypted = ((ApplicationPkcs7Mime)message.Body).Decrypt(context);
@@ -26,8 +25,11 @@ namespace Security.Tests
 			}
 		}
 
-		/// <summary>Sends an S/MIME mail, signed by bob and encrypted for alice, as MailClient's caller does.</summary>
-		internal static void Send(string subject, string text)
+		/// <summary>
+		/// Sends an S/MIME mail, signed by bob and encrypted for alice, as MailClient's caller does,
+		/// and returns it once it is in alice's mailbox.
+		/// </summary>
+		internal static MimeMessage Send(string subject, string text)
 		{
 			using (MailClient client = new MailClient())
 			{
@@ -42,6 +44,7 @@ namespace Security.Tests
 				client.SignAndEncrypt();
 				client.Send();
 			}
+			return MailboxReader.Find("alice", subject);
 		}
 	}
 }

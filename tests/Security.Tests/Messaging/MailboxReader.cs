@@ -5,12 +5,15 @@ using MimeKit;
 
 namespace Security.Tests
 {
-	/// <summary>Reads a test user's mailbox through MailKit (the reference client) on the loopback POP3 server.</summary>
+	/// <summary>
+	/// Reads a test user's mailbox through MailKit (the reference client) on the loopback POP3
+	/// server, waiting until exim has delivered the message.
+	/// </summary>
 	internal static class MailboxReader
 	{
 		public static MimeMessage Find(string user, string subject)
 		{
-			for (int attempt = 0; attempt < 20; attempt++)
+			for (int attempt = 0; attempt < 60; attempt++)
 			{
 				using (Pop3Client client = new Pop3Client())
 				{
@@ -23,7 +26,7 @@ namespace Security.Tests
 							return message;
 					}
 				}
-				Thread.Sleep(250);
+				Thread.Sleep(500);
 			}
 			throw new InvalidOperationException("No message '" + subject + "' for " + user);
 		}

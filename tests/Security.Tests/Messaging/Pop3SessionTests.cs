@@ -37,6 +37,7 @@ namespace Security.Tests
 			sender.SetSubject(subject);
 			sender.SetMessageText("Hello Bob.");
 			sender.Send();
+			MailboxReader.Find("bob", subject);
 
 			string uniqueId;
 			Pop3Probe session = new Pop3Probe("bob-pw");

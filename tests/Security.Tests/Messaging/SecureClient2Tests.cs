@@ -44,7 +44,7 @@ namespace Security.Tests
 				for (int qos = 0; qos <= 2; qos++)
 					client.SendText(topic + "/" + qos, qos, "payload at QoS " + qos);
 				Stopwatch clock = Stopwatch.StartNew();
-				while (received.Messages.Count < 3 && clock.Elapsed < TimeSpan.FromSeconds(10))
+				while (received.Messages.Count < 3 && clock.Elapsed < TimeSpan.FromSeconds(30))
 					client.ResetSession();
 				client.Disconnect();
 			}

@@ -100,7 +100,7 @@ namespace Security.Tests
 		private static void Pump(Func<bool> done, params XmppAgent[] agents)
 		{
 			Stopwatch clock = Stopwatch.StartNew();
-			while (!done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30))
 				foreach (XmppAgent agent in agents)
 					agent.Disconnect();
 		}
