@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class ImapSessionTests
+	{
+		[Fact]
+		public void CreatesAppendsFetchesAndDeletesMailbox()
+		{
+			string mailbox = "Tests-" + Guid.NewGuid().ToString("N");
+			ImapSession session = new ImapSession(null, new object());
+			// ImapSession's names are shuffled against its actions: SetLastResponse is the host,
+			// SetMessageCount the port, SetMessageInfoLabels the user, SetUidValidity the password;
+			// GetAbsoluteTimeout logs in, GetDelay creates the mailbox named by PassThrough,
+			// ListSubscribed selects it, GetActiveThread appends, SearchMessages searches and
+			// fetches envelopes, FetchToFile fetches the text, GetCharsetModeValue deletes and
+			// AppendMessage lists.
+			session.SetLastResponse("127.0.0.1");
+			session.SetMessageCount(10143);
+			session.SetMessageInfoLabels("bob");
+			session.SetUidValidity("bob-pw");
+			session.GetAbsoluteTimeout();
+			session.PassThrough(mailbox);
+			session.GetDelay();
+			session.ListSubscribed();
+			session.SetEnvelopeHeaders("From: alice@localhost\r\nTo: bob@localhost\r\nSubject: appended\r\n");
+			session.SetMessageData("Appended over IMAP.\r\n");
+			session.GetActiveThread();
+			session.SearchMessages("SUBJECT appended");
+			Assert.Equal("appended", session.GetEnvelopeFrom());
+			session.SetMessageSet(session.GetMessageUid());
+			session.FetchToFile();
+			Assert.Equal("Appended over IMAP.", Encoding.ASCII.GetString(session.GetMessageBytes()).Trim());
+
+			session.PassThrough("INBOX");
+			session.ListSubscribed();
+			session.PassThrough(mailbox);
+			session.GetCharsetModeValue();
+			session.PassThrough("*");
+			session.AppendMessage();
+			List<string> mailboxes = new List<string>();
+			for (int i = 0; i < session.GetMailboxCount(); i++)
+				mailboxes.Add(session.GetMailbox(i).GetPrimary());
+			Assert.Contains("INBOX", mailboxes);
+			Assert.DoesNotContain(mailbox, mailboxes);
+			session.Disconnect();
+		}
+	}
+}
