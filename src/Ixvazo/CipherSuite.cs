@@ -967,13 +967,17 @@ namespace Ixvazo
             {
                 return;
             }
+            // The AEAD transforms take key, nonce and associated data when made, so each record gets
+            // a new one, with a 128-bit tag.
+            AeadAlgorithm aead = (AeadAlgorithm)cipher;
+            aead.SetTagLength(128);
             if (tag != null && tag.Length != 0)
             {
-                ((CipherModeTransform)(object)GetDecryptor()).InitializeState(nonce, associatedData, tag, 128);
+                decryptor = aead.CreateGcmDecryptor(cipher.Key, nonce, associatedData, tag);
             }
             else
             {
-                ((AeadEncryptor)(object)GetEncryptor()).RM(nonce, associatedData, 128);
+                encryptor = aead.CreateGcmEncryptor(cipher.Key, nonce, associatedData);
             }
         }
         public byte[] EncryptBlock(byte[] data)
