@@ -645,7 +645,7 @@ namespace Ixvazo
 					if (!IsConnected ()) {
 						throw new PgpException (336, "Explicit SSL Failed. Protocol Error.");
 					}
-					GetSyncLock ();
+					((ExpectSession)this).GetSyncLock();
 				}
 			}
 		}
@@ -1071,7 +1071,7 @@ namespace Ixvazo
 				if (!IsConnected ()) {
 					throw new PgpException (336, "Protocol error.");
 				}
-				GetSyncLock ();
+				((ExpectSession)this).GetSyncLock();
 			}
 		}
 		/// <summary>

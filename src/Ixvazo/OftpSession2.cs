@@ -754,7 +754,7 @@ namespace Ixvazo
 					}
 					while (this.IsConnected())
 					{
-						this.GetSyncLock();
+						((ExpectSession)this).GetSyncLock();
 					}
 					return;
 				}
@@ -775,7 +775,7 @@ namespace Ixvazo
 				this.SetSendEnabled(true);
 				while (this.receiving)
 				{
-					this.GetSyncLock();
+					((ExpectSession)this).GetSyncLock();
 				}
 				this.SetSendEnabled(false);
 				if (!this.fileReceived)
@@ -1406,7 +1406,7 @@ namespace Ixvazo
 					case 21:
 						while (!this.isSpeaker)
 						{
-							this.GetSyncLock();
+							((ExpectSession)this).GetSyncLock();
 						}
 						if (this.outgoingReceipt.GetReasonCodeValue() != 0)
 						{
@@ -1468,7 +1468,7 @@ namespace Ixvazo
 						{
 							throw new PgpException(1120, "Connection dropped by remote host.");
 						}
-						this.GetSyncLock();
+						((ExpectSession)this).GetSyncLock();
 					}
 				}
 				finally
@@ -1621,7 +1621,7 @@ namespace Ixvazo
 				}
 				while (this.receiving)
 				{
-					this.GetSyncLock();
+					((ExpectSession)this).GetSyncLock();
 				}
 				if (!this.fileReceived)
 				{
@@ -2036,7 +2036,7 @@ namespace Ixvazo
                         credit++;
                     }
                 }
-                this.GetSyncLock();
+                ((ExpectSession)this).GetSyncLock();
             }
             catch (Exception ex)
             {

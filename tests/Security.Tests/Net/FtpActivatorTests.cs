@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class FtpActivatorTests
+	{
+		// Upload, rename, list, download and delete through FtpActivator; returns the listed names.
+		static string RunJobs(int port, string user, string password)
+		{
+			string dir = Directory.CreateTempSubdirectory().FullName;
+			string upload = Path.Combine(dir, "up.txt");
+			string download = Path.Combine(dir, "down.txt");
+			File.WriteAllText(upload, "FTP upload content\r\nline 2\r\n");
+			using (FtpActivator ftp = new FtpActivator())
+			{
+				ftp.SetRemoteHost("127.0.0.1");
+				ftp.SetRemotePort(port);
+				ftp.SetUserName(user);
+				ftp.SetPassword(password);
+				ftp.Connect();
+
+				ftp.SetFileName(upload);
+				ftp.SetRemoteFile("a.txt");
+				ftp.UploadFile();
+				// QueryLength renames the remote file to the name given.
+				ftp.QueryLength("b.txt");
+				// Receive lists the working directory; each entry's file name is its content type.
+				ftp.SetRemoteFile("");
+				ftp.Receive();
+				string names = "";
+				for (int i = 0; i < ftp.GetDirEntryCount(); i++)
+				{
+					names += ftp.GetDirEntryContentType(i) + ":" + ftp.GetDirEntrySize(i) + " ";
+				}
+				// QueryAbsoluteTimeout downloads the remote file to the local file name.
+				ftp.SetRemoteFile("b.txt");
+				ftp.SetFileName(download);
+				ftp.QueryAbsoluteTimeout();
+				Assert.Equal(File.ReadAllText(upload), File.ReadAllText(download));
+				ftp.DeleteFile("b.txt");
+				// The file is gone, so a second download gets the server's error.
+				ftp.SetOverwriteEnabled(true);
+				CryptoException error = Assert.Throws<CryptoException>(() => ftp.QueryAbsoluteTimeout());
+				Assert.Matches("FTP protocol error: [45]50 ", error.Message);
+				ftp.QueryLegacyPlatformSecurity();
+				return names;
+			}
+		}
+
+		[Fact]
+		public void TransfersAgainstVsftpd()
+		{
+			// The .ci/servers/12-net.sh vsftpd on 127.0.0.1:10121, user sectest.
+			Assert.Contains("b.txt:28 ", RunJobs(10121, "sectest", "sectest"));
+		}
+
+		[Fact]
+		public void TransfersAgainstServerHostAndRefusesWrongPassword()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			File.WriteAllText(Path.Combine(root, "hello.txt"), "server file");
+			using (KeyContainer2 server = new KeyContainer2())
+			{
+				server.SetHashName("127.0.0.1");
+				server.SetPassphrase(root);
+				server.AddNamedRecord("alice", "secret", root, "/", 65535);
+				server.SetCacheEnabled(true);
+				int port = server.GetIterationCount();
+
+				Assert.Equal("b.txt:28 hello.txt:11 ", RunJobs(port, "alice", "secret"));
+				Assert.Equal(new[] { Path.Combine(root, "hello.txt") }, Directory.GetFiles(root));
+				CryptoException error = Assert.Throws<CryptoException>(() => RunJobs(port, "alice", "wrong"));
+				Assert.Contains("530", error.Message);
+			}
+		}
+	}
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	// Against the .ci/servers/12-net.sh slapd on 127.0.0.1:10389 (suffix dc=security,dc=test).
+	public class LdapClientTests
+	{
+		const string Admin = "cn=admin,dc=security,dc=test";
+		const string People = "ou=people,dc=security,dc=test";
+
+		// Each search entry arrives with its attributes in the client's attribute list.
+		class EntrySink : TransferSinkBase
+		{
+			public LdapClient Client;
+			public List<string> Entries = new List<string>();
+
+			public override void OnPeerJoined(int messageId, string dn)
+			{
+				string entry = dn;
+				for (int i = 0; i < Client.GetAttributeCount(); i++)
+				{
+					entry += " " + Client.GetAttributeName(i) + "=" + Client.GetAttributeValue(i);
+				}
+				Entries.Add(entry);
+			}
+		}
+
+		static LdapClient Bound(EntrySink sink, string password)
+		{
+			LdapClient ldap = new LdapClient(sink);
+			sink.Client = ldap;
+			ldap.SetClientCertificatePath("127.0.0.1");
+			ldap.SetClientCertificateFlags(10389);
+			ldap.SetBaseDn(Admin);
+			ldap.SetCustomFilter(password);
+			ldap.Bind();
+			return ldap;
+		}
+
+		static string Search(LdapClient ldap, EntrySink sink, string filter)
+		{
+			sink.Entries.Clear();
+			ldap.SetBaseDn(People);
+			ldap.ClearAttributes();
+			// ModifyEntry sends a search with the filter under the base DN.
+			ldap.ModifyEntry(filter);
+			Assert.Equal(0, ldap.GetRetryCount());
+			return string.Join("\n", sink.Entries);
+		}
+
+		[Fact]
+		public void AddSearchModifyDelete()
+		{
+			EntrySink sink = new EntrySink();
+			string dn = "cn=jobs," + People;
+			using (LdapClient ldap = Bound(sink, "adminpw"))
+			{
+				Assert.Equal(0, ldap.GetRetryCount());
+				// Connect sends an add request for the base DN with the attribute list.
+				ldap.SetBaseDn(dn);
+				ldap.ClearAttributes();
+				ldap.AddAttributeValue("objectClass", "inetOrgPerson");
+				ldap.AddAttributeValue("cn", "jobs");
+				ldap.AddAttributeValue("sn", "Before");
+				ldap.Connect();
+				Assert.Equal(0, ldap.GetRetryCount());
+				Assert.Equal(dn + " objectClass=inetOrgPerson cn=jobs sn=Before", Search(ldap, sink, "cn=jobs"));
+				Assert.Contains("sn: Before", Process.Start(new ProcessStartInfo("ldapsearch", "-x -LLL -H ldap://127.0.0.1:10389 -b " + dn + " sn") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd());
+
+				// Flush sends a modify request; 2 is LDAP's replace operation.
+				ldap.SetBaseDn(dn);
+				ldap.ClearAttributes();
+				ldap.AddAttributeTyped("sn", "After", 2);
+				ldap.Flush();
+				Assert.Equal(0, ldap.GetRetryCount());
+				Assert.Equal(dn + " objectClass=inetOrgPerson cn=jobs sn=After", Search(ldap, sink, "cn=jobs"));
+
+				// StartTls sends a delete request for the base DN.
+				ldap.SetBaseDn(dn);
+				ldap.StartTls();
+				Assert.Equal(0, ldap.GetRetryCount());
+				Assert.Equal("", Search(ldap, sink, "cn=jobs"));
+				ldap.Cancel();
+			}
+		}
+
+		[Fact]
+		public void WrongPasswordGetsInvalidCredentials()
+		{
+			using (LdapClient ldap = Bound(new EntrySink(), "wrong"))
+			{
+				Assert.Equal(49, ldap.GetRetryCount());
+				Assert.Equal("[invalid credentials]", ldap.GetDistinguishedName());
+			}
+		}
+	}
+}
