@@ -297,7 +297,7 @@ namespace Ixvazo
             return result;
         }
 
-        private static string CurrentTimestamp() => new SyndicationDate().Format("");
+        private static string CurrentTimestamp() => new SyndicationDate().Format(SyndicationDate.CompactFormat);
 
         private static bool ContainsIgnoreCase(string text, string part)
         {
@@ -345,12 +345,12 @@ namespace Ixvazo
             if (level >= 2)
             {
                 string text = null;
-                text = date.Format("");
+                text = date.Format(SyndicationDate.CompactFormat);
                 fileDate = StringHelper.kD(text, 0, 8);
                 fileTime = StringHelper.DO(text, 8);
                 return;
             }
-            string shortText = date.Format("");
+            string shortText = date.Format("yyMMddHHmmss");
             fileDate = StringHelper.kD(shortText, 0, 6);
             fileTime = StringHelper.DO(shortText, 6);
         }
@@ -422,9 +422,9 @@ namespace Ixvazo
             SyndicationDate parsed = new SyndicationDate(SyndicationDate.ParseDateLenient(value, false));
             if (level >= 2)
             {
-                return parsed.Format("");
+                return parsed.Format(SyndicationDate.CompactFormat);
             }
-            return parsed.Format("");
+            return parsed.Format("yyMMddHHmmss");
         }
 
         public void ReadFromBytes(byte[] data, int offset, int level)
