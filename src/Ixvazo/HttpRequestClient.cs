@@ -440,7 +440,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -448,17 +448,17 @@ namespace Ixvazo
 						throw ((SecurityProvider) this).LastError;
 					}
 					
-					this.GetSyncLock();
+					((ExpectSession)this).GetSyncLock();
 				}
 			}
 			
-			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -482,7 +482,7 @@ namespace Ixvazo
 			this.Disconnect();
 			while (this.IsConnected())
 			{
-				this.GetSyncLock();
+				((ExpectSession)this).GetSyncLock();
 			}
 		}
 
@@ -588,7 +588,7 @@ namespace Ixvazo
 					throw new PgpException(ConnectionClosedError, "Connection closed.");
 				}
 				
-				this.GetSyncLock();
+				((ExpectSession)this).GetSyncLock();
 			}
 		}
 
