@@ -1,0 +1,52 @@
+using System;
+using System.Threading;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class SyslogClientTests
+	{
+		class Sink : IRecordWriter3
+		{
+			public string Received;
+			public ManualResetEventSlim Arrived = new ManualResetEventSlim();
+
+			public void RelayMessageDetails(int facility, string facilityName, int severity, string severityName, string timestamp, string host, string message, bool conforms, byte[] packet, string source, int port)
+			{
+				Received = facilityName + "|" + severityName + "|" + message + "|" + conforms + "|" + source;
+				Arrived.Set();
+			}
+			public void RelayStatusChanged(int code, string text) { }
+			public void RelayPacketReceived(string host, int port, int length, string text) { }
+			public void RelayPacketDropped(string host, int port, int length, string text) { }
+			public void RelayNotify(string name, int code, string text) { }
+			public void RelayRecordBatchAlt(string name, int index, byte[] data, string type, string encoding, string text, bool[] flags) { }
+			public void RelayRecordBatch(string name, int index, byte[] data, string type, string encoding, string text, bool[] flags) { }
+			public void RelayTextEvent(string name, int index, string text) { }
+		}
+
+		[Fact]
+		public void MessageSentOverUdpIsReceivedAndParsed()
+		{
+			Sink sink = new Sink();
+			using (SyslogClient receiver = new SyslogClient(sink, new object()))
+			using (SyslogClient sender = new SyslogClient(null, new object()))
+			{
+				receiver.SetLocalHost("127.0.0.1");
+				receiver.SetLocalPort(0);
+				receiver.SetActive(true);
+				sender.SetLocalHost("127.0.0.1");
+				sender.SetLocalPort(0);
+				sender.SetRemoteHost("127.0.0.1");
+				sender.SetRemotePort(receiver.GetLocalPort());
+				sender.SetActive(true);
+
+				// Facility 4 (security/authorization), severity 3 (error).
+				sender.SendMessage(4, 3, "syslog test message");
+				Assert.True(sink.Arrived.Wait(10000));
+				Assert.Equal("Security/authorization|Error Condition|syslog test message|True|127.0.0.1", sink.Received);
+			}
+		}
+	}
+}

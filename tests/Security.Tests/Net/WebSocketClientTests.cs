@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class WebSocketClientTests
+	{
+		class Sink : IDataWriter2
+		{
+			public BlockingCollection<string> Messages = new BlockingCollection<string>();
+
+			public void ReportData(int opcode, byte[] data, bool final)
+			{
+				Messages.Add(opcode + ":" + Encoding.UTF8.GetString(data));
+			}
+			public void ReportStatus(int code, string text) { }
+			public void ReportEntry(string name, int index, string text) { }
+			public void ReportCode(int code, string text) { }
+			public void ReportWarning(int code, string text) { }
+			public void ReportPair(string name, string value) { }
+			public void ReportEnd() { }
+			public void ReportFlags(string name, bool[] flags) { }
+			public void ReportRecord(string url, string status, string type, string location, string text, bool redirected) { }
+			public void ReportTriple(int code, string name, string value) { }
+			public void ForwardMessage(string message) { }
+			public void ForwardBlob(byte[] data, string subject, string issuer, string status, bool[] accept) { }
+		}
+
+		static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void TextFramesBothWaysWithHttpListenerEndpoint()
+		{
+			string prefix = "http://127.0.0.1:" + FreePort() + "/ws/";
+			HttpListener http = new HttpListener();
+			http.Prefixes.Add(prefix);
+			http.Start();
+			string serverGot = null;
+			WebSocketReceiveResult closing = null;
+			// The endpoint greets, echoes one text frame, then answers the client's close.
+			Task server = Task.Run(async () =>
+			{
+				WebSocket ws = (await (await http.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
+				byte[] buffer = new byte[4096];
+				await ws.SendAsync(Encoding.UTF8.GetBytes("welcome"), WebSocketMessageType.Text, true, CancellationToken.None);
+				WebSocketReceiveResult received = await ws.ReceiveAsync(buffer, CancellationToken.None);
+				serverGot = received.MessageType + ":" + Encoding.UTF8.GetString(buffer, 0, received.Count);
+				await ws.SendAsync(Encoding.UTF8.GetBytes("echo: " + Encoding.UTF8.GetString(buffer, 0, received.Count)), WebSocketMessageType.Text, true, CancellationToken.None);
+				closing = await ws.ReceiveAsync(buffer, CancellationToken.None);
+				await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+			});
+			try
+			{
+				Sink sink = new Sink();
+				using (WebSocketClient client = new WebSocketClient(sink, new object()))
+				{
+					client.ConnectTo(prefix.Replace("http:", "ws:"));
+					Assert.Equal("1:welcome", sink.Messages.Take(new CancellationTokenSource(10000).Token));
+					// SetServerCaKey sends the text as one text frame.
+					client.SetServerCaKey("hello server");
+					Assert.Equal("1:echo: hello server", sink.Messages.Take(new CancellationTokenSource(10000).Token));
+					client.Disconnect();
+				}
+				Assert.True(server.Wait(10000));
+				Assert.Equal("Text:hello server", serverGot);
+				Assert.Equal(WebSocketCloseStatus.NormalClosure, closing.CloseStatus);
+			}
+			finally
+			{
+				http.Stop();
+			}
+		}
+	}
+}
