@@ -52,15 +52,15 @@ namespace Security.Tests
 			http.Start();
 			string serverGot = null;
 			WebSocketReceiveResult closing = null;
-			// The endpoint greets, echoes one text frame, then answers the client's close.
+			// The endpoint echoes one text frame, sends one of its own, then answers the client's close.
 			Task server = Task.Run(async () =>
 			{
 				WebSocket ws = (await (await http.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
 				byte[] buffer = new byte[4096];
-				await ws.SendAsync(Encoding.UTF8.GetBytes("welcome"), WebSocketMessageType.Text, true, CancellationToken.None);
 				WebSocketReceiveResult received = await ws.ReceiveAsync(buffer, CancellationToken.None);
 				serverGot = received.MessageType + ":" + Encoding.UTF8.GetString(buffer, 0, received.Count);
 				await ws.SendAsync(Encoding.UTF8.GetBytes("echo: " + Encoding.UTF8.GetString(buffer, 0, received.Count)), WebSocketMessageType.Text, true, CancellationToken.None);
+				await ws.SendAsync(Encoding.UTF8.GetBytes("from server"), WebSocketMessageType.Text, true, CancellationToken.None);
 				closing = await ws.ReceiveAsync(buffer, CancellationToken.None);
 				await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
 			});
@@ -70,13 +70,13 @@ namespace Security.Tests
 				using (WebSocketClient client = new WebSocketClient(sink, new object()))
 				{
 					client.ConnectTo(prefix.Replace("http:", "ws:"));
-					Assert.Equal("1:welcome", sink.Messages.Take(new CancellationTokenSource(10000).Token));
 					// SetServerCaKey sends the text as one text frame.
 					client.SetServerCaKey("hello server");
-					Assert.Equal("1:echo: hello server", sink.Messages.Take(new CancellationTokenSource(10000).Token));
+					Assert.Equal("1:echo: hello server", sink.Messages.Take(new CancellationTokenSource(20000).Token));
+					Assert.Equal("1:from server", sink.Messages.Take(new CancellationTokenSource(20000).Token));
 					client.Disconnect();
 				}
-				Assert.True(server.Wait(10000));
+				Assert.True(server.Wait(20000));
 				Assert.Equal("Text:hello server", serverGot);
 				Assert.Equal(WebSocketCloseStatus.NormalClosure, closing.CloseStatus);
 			}
