@@ -81,7 +81,7 @@ namespace Ixvazo
 
         public virtual int Read(byte[] buffer)
         {
-            return this.ReadRange(buffer, 0, buffer.Length);
+            return this.Read(buffer, 0, buffer.Length);
         }
 
         /// <summary>
@@ -173,9 +173,9 @@ namespace Ixvazo
         public virtual int qk(byte[] buffer) { return Read(buffer); }
 
         public virtual int Read(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int bv(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int ReadBlock(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int ReadBytes(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
+        public virtual int bv(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
+        public virtual int ReadBlock(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
+        public virtual int ReadBytes(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
 
         public virtual void Write(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
         public virtual void bJ(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }

@@ -41,12 +41,12 @@ internal sealed class RecordingStream : ByteStream2
 	
 	//---CLASS INSTANCE METHODS-----------
 	
-	public override int op()
+	public override int GetRemaining()
 	{
 		return source.op();
 	}
 	
-	public override int os()
+	public override int ReadByte()
 	{
 		int b = source.os();
 		if (b != -1)
@@ -62,7 +62,7 @@ internal sealed class RecordingStream : ByteStream2
 		return b;
 	}
 	
-	public override int bv(byte[] buffer, int i, int j)
+	public override int ReadRange(byte[] buffer, int i, int j)
 	{
 		j = source.bv(buffer, i, j);
 		// Only bytes actually read are logged; zero or end-of-stream reads write nothing.
@@ -78,7 +78,7 @@ internal sealed class RecordingStream : ByteStream2
 	/// A wrapped RecordingStream is always closed, and IO errors raised while closing are
 	/// swallowed.
 	/// </summary>
-	public override void ou()
+	public override void Close()
 	{
 		if (dontClose || source is RecordingStream)
 		{
