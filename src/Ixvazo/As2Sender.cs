@@ -3432,7 +3432,7 @@ namespace Ixvazo
 					SetDataStream(data);
 				}
 				this.SetOtherHeaders(this.OutgoingHeaders);
-				ParseIntLenient(base.GetRequestUrl());
+				Post(base.GetRequestUrl());
 				if (RestartDataDir.Length == 0 || cemMode == 1 || cemMode == 2)
 				{
 					if (ExpectedMic == null)
