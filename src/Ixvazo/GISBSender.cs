@@ -1089,7 +1089,7 @@ namespace Ixvazo
 
                 try
                 {
-                    ParseIntLenient(GetRequestUrl());
+                    Post(GetRequestUrl());
                 }
                 finally
                 {
