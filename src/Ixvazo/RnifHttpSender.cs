@@ -816,7 +816,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				base.ParseIntLenient(GetRequestUrl());
+				base.Post(GetRequestUrl());
 				// Only version 2.0 replies are parsed. A sync reply is parsed and then processed
 				// in full, while an async reply gets only the lighter parse.
 				if(rnifVersion==Version20)
