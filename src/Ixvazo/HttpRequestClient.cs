@@ -309,7 +309,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -1276,6 +1278,11 @@ namespace Ixvazo
 		/// Clears the state of the last response before a new request.
 		/// </summary>
 		protected internal virtual void ResetTransferState()
+		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
 		{
 			this.statusLine = "";
 			this.statusCode = 0;
