@@ -998,7 +998,7 @@ namespace Ixvazo {
             int savedMaxDirEntries = maxDirEntries;
             maxDirEntries = -1;
             try {
-                GetSyncLock();
+                ((ExpectSession)this).GetSyncLock();
                 this.GetActiveThread();
                 return dirEntries.w() > 0;
             }
@@ -1359,7 +1359,7 @@ namespace Ixvazo {
             dataChannel.SetProxyPrincipal("");
             dataChannel.r(false, false);
             while (!dataChannel.IsDisconnected()) {
-                GetSyncLock();
+                ((ExpectSession)this).GetSyncLock();
                 dataChannel.WaitForTimeout(20);
             }
             dataChannel.ResetSession();
@@ -1512,7 +1512,7 @@ namespace Ixvazo {
                         // Wait for the connection to complete before continuing.
                         if (blockConnectOnPasv) {
                             while (!dataChannel.IsConnected()) {
-                                GetSyncLock();
+                                ((ExpectSession)this).GetSyncLock();
                             }
                         }
                     }
@@ -1933,7 +1933,7 @@ namespace Ixvazo {
                             }
                             SendFtpCommand("RETR", this.remoteFile);
                             while (dataChannel.GetActiveThread() != 0) {
-                                GetSyncLock();
+                                ((ExpectSession)this).GetSyncLock();
                             }
                             break;
 
@@ -1984,7 +1984,7 @@ namespace Ixvazo {
                                     break;
                             }
                             while (dataChannel.GetActiveThread() != 0) {
-                                GetSyncLock();
+                                ((ExpectSession)this).GetSyncLock();
                             }
                             break;
 
@@ -2010,7 +2010,7 @@ namespace Ixvazo {
                                 this.OpenDataChannel();
                                 SendFtpCommand(useMlsd ? "MLSD" : "NLST", applyFileMaskLocally ? "" : this.remoteFile);
                                 while (dataChannel.GetActiveThread() != 0) {
-                                    GetSyncLock();
+                                    ((ExpectSession)this).GetSyncLock();
                                 }
                             }
                             break;
@@ -2028,7 +2028,7 @@ namespace Ixvazo {
                                 this.OpenDataChannel();
                                 SendFtpCommand(useMlsd ? "MLSD" : "LIST", applyFileMaskLocally ? "" : this.remoteFile);
                                 while (dataChannel.GetActiveThread() != 0) {
-                                    GetSyncLock();
+                                    ((ExpectSession)this).GetSyncLock();
                                 }
                             }
                             break;
@@ -2101,12 +2101,12 @@ namespace Ixvazo {
             try {
                 lock (SyncLock) {
                     while (dataChannel.IsConnecting()) {
-                        GetSyncLock();
+                        ((ExpectSession)this).GetSyncLock();
                     }
                     dataChannel.r(false, false); // Don't force data channel disconnect.
                     ((ListenerBase)dataChannel).GetActiveThread();
                     while (dataChannel.GetActiveThread() != 0) {
-                        GetSyncLock();
+                        ((ExpectSession)this).GetSyncLock();
                     }
                 }
             }
