@@ -19,7 +19,7 @@ namespace Ixvazo
 		private const string TimestampFormat = "yyyy-MM-dd-HH-mm-ss-fff";
 		public static string GetTimestamp()
 		{
-			return SyndicationDate.FormatNow("");
+			return SyndicationDate.FormatNow(TimestampFormat);
 		}
 		public static string ExpandEmpty()
 		{
