@@ -11,7 +11,7 @@ if ! id as3test >/dev/null 2>&1; then
 fi
 echo 'as3test:as3pass' | $SUDO chpasswd
 $SUDO chown as3test "$DIR/home"
-cat > "$DIR/vsftpd.conf" <<CONF
+$SUDO tee "$DIR/vsftpd.conf" >/dev/null <<CONF
 listen=YES
 listen_ipv6=NO
 listen_address=127.0.0.1
