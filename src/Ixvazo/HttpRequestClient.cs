@@ -309,7 +309,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -440,7 +442,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -458,7 +460,7 @@ namespace Ixvazo
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -541,7 +543,7 @@ namespace Ixvazo
 			long sent = 0;
 			bool chunked = this.useChunkedEncoding || !source.IsSeekable();
 			int read;
-			while ((read = source.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				byte[] part = new byte[read];
 				Array.Copy(buffer, 0, part, 0, read);
@@ -1214,10 +1216,12 @@ namespace Ixvazo
 				request.Append("Connection: Keep-Alive\r\n");
 			}
 			
-			string extra = this.GetOtherHeaders();
-			if (extra != null && extra.Length > 0)
+			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
+			// would end the head early and put a line break in front of the body.
+			string extra = this.GetOtherHeaders() == null ? "" : this.GetOtherHeaders().TrimEnd('\r', '\n');
+			if (extra.Length > 0)
 			{
-				request.Append(extra.EndsWith("\r\n", StringComparison.Ordinal) ? extra : extra + "\r\n");
+				request.Append(extra + "\r\n");
 			}
 			
 			this.AppendCustomHeaders(request);
@@ -1274,6 +1278,11 @@ namespace Ixvazo
 		/// Clears the state of the last response before a new request.
 		/// </summary>
 		protected internal virtual void ResetTransferState()
+		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
 		{
 			this.statusLine = "";
 			this.statusCode = 0;
