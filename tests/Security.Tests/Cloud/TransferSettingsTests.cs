@@ -39,5 +39,20 @@ namespace Security.Tests
 				gcs.DisconnectSession();
 			}
 		}
+
+		[Fact]
+		public void WrongHmacSecretGetsTheServerError()
+		{
+			using (TransferSettings gcs = new TransferSettings())
+			{
+				gcs.ResolveValue("AccessKey=GOOG1CLOUDTEST");
+				gcs.ResolveValue("SecretKey=not-the-secret");
+				gcs.ResolveValue("URL=http://127.0.0.1:10610");
+				gcs.ResolveValue("UseVirtualHosting=false");
+				gcs.SetPassword(CloudPeer.Name("g"));
+				CryptoException error = Assert.Throws<CryptoException>(() => gcs.ConnectSession());
+				Assert.Contains("SignatureDoesNotMatch", error.Message);
+			}
+		}
 	}
 }
