@@ -50,11 +50,11 @@ namespace Ixvazo
 		
 		public const int RequestPost = 2;
 		
-		public const int RequestPut = 3;
+		public const int RequestPut = 5;
 		
 		public const int RequestReset = 4;
 		
-		public const int RequestHead = 5;
+		public const int RequestHead = 3;
 		
 		public const int RequestDelete = 6;
 		
@@ -309,7 +309,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -440,7 +442,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -448,17 +450,17 @@ namespace Ixvazo
 						throw ((SecurityProvider) this).LastError;
 					}
 					
-					this.GetSyncLock();
+					((ExpectSession) this).GetSyncLock();
 				}
 			}
 			
-			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -482,7 +484,7 @@ namespace Ixvazo
 			this.Disconnect();
 			while (this.IsConnected())
 			{
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -541,7 +543,7 @@ namespace Ixvazo
 			long sent = 0;
 			bool chunked = this.useChunkedEncoding || !source.IsSeekable();
 			int read;
-			while ((read = source.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				byte[] part = new byte[read];
 				Array.Copy(buffer, 0, part, 0, read);
@@ -588,7 +590,7 @@ namespace Ixvazo
 					throw new PgpException(ConnectionClosedError, "Connection closed.");
 				}
 				
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -1214,10 +1216,12 @@ namespace Ixvazo
 				request.Append("Connection: Keep-Alive\r\n");
 			}
 			
-			string extra = this.GetOtherHeaders();
-			if (extra != null && extra.Length > 0)
+			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
+			// would end the head early and put a line break in front of the body.
+			string extra = this.GetOtherHeaders() == null ? "" : this.GetOtherHeaders().TrimEnd('\r', '\n');
+			if (extra.Length > 0)
 			{
-				request.Append(extra.EndsWith("\r\n", StringComparison.Ordinal) ? extra : extra + "\r\n");
+				request.Append(extra + "\r\n");
 			}
 			
 			this.AppendCustomHeaders(request);
@@ -1274,6 +1278,11 @@ namespace Ixvazo
 		/// Clears the state of the last response before a new request.
 		/// </summary>
 		protected internal virtual void ResetTransferState()
+		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
 		{
 			this.statusLine = "";
 			this.statusCode = 0;
@@ -1373,6 +1382,23 @@ namespace Ixvazo
 				}
 				
 				this.transferredRequest = property.GetBooleanValue();
+				return "";
+			}
+			
+			if (property.IsNamed("AlwaysFireStartTransfer"))
+			{
+				// Start-transfer events fire for every request body and response here.
+				return property.IsValueless() ? "True" : "";
+			}
+			
+			if (property.IsNamed("EncodeURL"))
+			{
+				if (property.IsValueless())
+				{
+					return this.encodeUrl ? "True" : "False";
+				}
+				
+				this.encodeUrl = property.GetBooleanValue();
 				return "";
 			}
 			
@@ -1590,6 +1616,15 @@ namespace Ixvazo
 		public byte[] GetPostData()
 		{
 			return this.postData;
+		}
+
+		/// <summary>
+		/// The request body from a slice of data; the socket-level form of the same name sets the
+		/// receive delimiter instead.
+		/// </summary>
+		public new void SetPostDataRange(byte[] data, int offset, int length)
+		{
+			this.SetPostData(StringHelper.a(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)
