@@ -415,7 +415,7 @@ internal class FileTransfer : SecureTcpClient
             {
                 // Output is closed before the error is raised, so a failed write never leaves the
                 // file open.
-                this.IsReady();
+                this.CloseLocalFile();
                 throw new PgpException(304, "Cannot write to local stream.");
             }
         }
@@ -431,13 +431,13 @@ internal class FileTransfer : SecureTcpClient
             }
             catch (IOException)
             {
-                this.IsReady();
+                this.CloseLocalFile();
                 throw new PgpException(304, "Cannot write file \"" + FileName + "\".");
             }
         }
     }
 
-    protected internal void IsReady()
+    protected internal void CloseLocalFile()
     {
         if (LocalStream != null)
         {

@@ -992,7 +992,7 @@ namespace Ixvazo
 				}
 				finally
 				{
-					this.IsReady();
+					this.CloseLocalFile();
 				}
 			}
 			
@@ -1389,6 +1389,14 @@ namespace Ixvazo
 		public string GetStatusLine()
 		{
 			return this.statusLine;
+		}
+
+		/// <summary>
+		/// Status code of the last response, 0 before one has arrived.
+		/// </summary>
+		public int IsReady()
+		{
+			return this.statusCode;
 		}
 
 		/// <summary>

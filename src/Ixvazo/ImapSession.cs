@@ -988,7 +988,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				base.IsReady();
+				base.CloseLocalFile();
 			}
 		}
 
@@ -1023,7 +1023,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				base.IsReady();
+				base.CloseLocalFile();
 			}
 		}
 
@@ -3627,7 +3627,7 @@ namespace Ixvazo
 					}
 					if (aa == ActionFetchText || aa == ActionFetchPart)
 					{
-						base.IsReady();
+						base.CloseLocalFile();
 					}
 				}
 			}

@@ -1373,7 +1373,7 @@ internal class Pop3Session : FileTransfer
 					{
 						if (!allowTerminationOctet  ||  !Transport.GetDataAvailable())
 						{
-							base.IsReady();
+							base.CloseLocalFile();
 							this.ForwardCount(1);
 							
 							receiveState = ReceiveNone;
