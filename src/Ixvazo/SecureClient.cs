@@ -2810,7 +2810,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.ParseIntLenient(url);
+			httpClient.Post(url);
 		}
 		catch (PgpException ex)
 		{
