@@ -42,5 +42,91 @@ namespace Security.Tests
 			}
 			Assert.Equal(new[] { "GET /get?x=1 ", "POST /post a=1&b=2", "PUT /put new content", "DELETE /delete ", "HEAD /head " }, seen);
 		}
+
+		[Fact]
+		public void FollowsRedirectsOnlyWhenThePolicyAllows()
+		{
+			using (LoopbackHttpServer server = new LoopbackHttpServer(context =>
+			{
+				if (context.Request.Url.AbsolutePath == "/old")
+				{
+					context.Response.RedirectLocation = "/new";
+					LoopbackHttpServer.Reply(context, 302, "text/plain", "moved");
+				}
+				else
+				{
+					LoopbackHttpServer.Reply(context, 200, "text/plain", "at " + context.Request.Url.AbsolutePath);
+				}
+			}))
+			using (SecureClient client = new SecureClient())
+			{
+				CryptoException error = Assert.Throws<CryptoException>(() => client.SetTemplate(server.Url("/old")));
+				Assert.Equal(HttpRequestClient.RedirectError, error.GetErrorCode());
+				client.SetRedirectPolicyName("always");
+				client.SetTemplate(server.Url("/old"));
+				Assert.Equal("at /new", Encoding.UTF8.GetString(client.GetReceivedBytes()));
+				Assert.Equal(server.Url("/new"), client.GetWorkingDirectory());
+			}
+		}
+
+		[Fact]
+		public void ReceivedCookiesAreSentBack()
+		{
+			using (LoopbackHttpServer server = new LoopbackHttpServer(context =>
+			{
+				if (context.Request.Url.AbsolutePath == "/login")
+				{
+					context.Response.AddHeader("Set-Cookie", "session=abc123; Path=/");
+				}
+				LoopbackHttpServer.Reply(context, 200, "text/plain", "cookie " + context.Request.Headers["Cookie"]);
+			}))
+			using (SecureClient client = new SecureClient())
+			{
+				client.AddHeader("lang", "en");
+				client.SetTemplate(server.Url("/login"));
+				Assert.Equal("cookie lang=en", Encoding.UTF8.GetString(client.GetReceivedBytes()));
+				Assert.Equal(2, client.GetHeaderCount());
+				Assert.Equal("session", client.GetHeaderDescription(1));
+				Assert.Equal("abc123", client.GetHeaderOwner(1));
+				client.SetTemplate(server.Url("/page"));
+				Assert.Equal("cookie lang=en; session=abc123", Encoding.UTF8.GetString(client.GetReceivedBytes()));
+			}
+		}
+
+		[Fact]
+		public void BasicAuthenticationAndServerErrors()
+		{
+			using (LoopbackHttpServer server = new LoopbackHttpServer(context =>
+			{
+				string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("alice:s3cret"));
+				if (context.Request.Url.AbsolutePath != "/private")
+				{
+					LoopbackHttpServer.Reply(context, 404, "text/plain", "no such page");
+				}
+				else if (context.Request.Headers["Authorization"] != expected)
+				{
+					context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"test\"");
+					LoopbackHttpServer.Reply(context, 401, "text/plain", "who are you");
+				}
+				else
+				{
+					LoopbackHttpServer.Reply(context, 200, "text/plain", "welcome alice");
+				}
+			}))
+			using (SecureClient client = new SecureClient())
+			{
+				CryptoException missing = Assert.Throws<CryptoException>(() => client.SetTemplate(server.Url("/missing")));
+				Assert.Equal(HttpRequestClient.ProtocolError, missing.GetErrorCode());
+				Assert.Contains("404 Not Found", missing.Message);
+				Assert.Equal(404, client.GetRetryCount());
+				client.SetMimeType("alice");
+				client.SetLogFile("wrong");
+				CryptoException refused = Assert.Throws<CryptoException>(() => client.SetTemplate(server.Url("/private")));
+				Assert.Contains("401 Unauthorized", refused.Message);
+				client.SetLogFile("s3cret");
+				client.SetTemplate(server.Url("/private"));
+				Assert.Equal("welcome alice", Encoding.UTF8.GetString(client.GetReceivedBytes()));
+			}
+		}
 	}
 }
