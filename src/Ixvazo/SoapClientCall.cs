@@ -1017,9 +1017,9 @@ namespace Ixvazo
 					return parser.GetDomText();
 				}
 			}
-			else if (parser.HasNode(""))
+			else if (parser.HasNode("/Envelope/Body/Fault/faultstring"))
 			{
-				parser.ExpectXPath("");
+				parser.ExpectXPath("/Envelope/Body/Fault/faultstring");
 				return parser.GetDomText();
 			}
 			return "";
