@@ -148,6 +148,14 @@ namespace Ixvazo
 				}
 				methodAttributes = iPropID.GetRawValue();
 			}
+			else if (iPropID.IsNamed("SoapVersion"))
+			{
+				if (iPropID.IsValueless())
+				{
+					return soapVersion.ToString();
+				}
+				SetSoapVersion(iPropID.GetIntValue());
+			}
 			else if (iPropID.IsNamed("ParseResponse"))
 			{
 				if (iPropID.IsValueless())
