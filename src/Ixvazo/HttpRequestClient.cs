@@ -1215,8 +1215,10 @@ namespace Ixvazo
 			}
 			
 			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
-			// would end the head early and put a line break in front of the body.
-			string extra = this.GetOtherHeaders() == null ? "" : this.GetOtherHeaders().TrimEnd('\r', '\n');
+			// would end the head early and put a line break in front of the body. The field is
+			// read, not GetOtherHeaders: the WebDAV and Atom clients override that getter with
+			// the caller's headers and hand the request's full header set to this class.
+			string extra = this.otherHeaders.TrimEnd('\r', '\n');
 			if (extra.Length > 0)
 			{
 				request.Append(extra + "\r\n");
