@@ -132,7 +132,7 @@ namespace Ixvazo
         public override string ToString()
         {
             TextBuffer2 sb = new TextBuffer2();
-            sb.yR("");
+            sb.yR("xmlns");
 
             if (!prefix.Equals("xmlns"))
             {
