@@ -623,7 +623,7 @@ namespace Ixvazo
 				base.SetFileName("");
 			}
 		}
-		/// <summary>Puts the given data at the given URL on the server.
+		/// <summary>Posts the given data to the given URL on the server.
 		/// </summary>
 		public void Put(System.String url, byte[] data)
 		{
@@ -632,7 +632,7 @@ namespace Ixvazo
 			base.SetOtherHeaders(CreateRequestBuilder().r());
 			try
 			{
-				base.ParseIntLenient(url);
+				base.Post(url);
 			}
 			finally
 			{
