@@ -426,7 +426,7 @@ namespace Ixvazo {
                 }
                 SetLocalPath(this.mediaFile);
                 SetPostData(SecurityProvider.EmptyBytes);
-                base.ParseIntLenient(url);
+                base.Post(url);
                 SetLocalPath("");
             } else {
                 EnsureAtomNamespace();
@@ -434,7 +434,7 @@ namespace Ixvazo {
                 ByteBuffer2 body = new ByteBuffer2();
                 currentEntry.WriteXml(body);
                 SetPostData(body.ToArray());
-                base.ParseIntLenient(url);
+                base.Post(url);
                 Writer.WriteRaw(Configuration.GetString(this.GetResponseBytes()));
                 currentEntry = new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText());
                 entries.Clear();
