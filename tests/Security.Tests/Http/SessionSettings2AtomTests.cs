@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class SessionSettings2AtomTests
+	{
+		private static readonly XNamespace Atom = "http://www.w3.org/2005/Atom";
+
+		/// <summary>
+		/// An AtomPub collection at /feed: GET lists the entries, POST adds one (201 with the stored
+		/// entry and its edit link; the Slug header is kept), PUT and DELETE on /entry/N replace and
+		/// remove one.
+		/// </summary>
+		private sealed class AtomService : IDisposable
+		{
+			public readonly Dictionary<int, XElement> Entries = new Dictionary<int, XElement>();
+			public readonly LoopbackHttpServer Server;
+			public string Slug;
+			private int next = 1;
+
+			public AtomService()
+			{
+				Server = new LoopbackHttpServer(context =>
+				{
+					string path = context.Request.Url.AbsolutePath;
+					lock (Entries)
+					{
+						if (path == "/feed" && context.Request.HttpMethod == "GET")
+						{
+							XElement feed = new XElement(Atom + "feed", new XElement(Atom + "title", "Test feed"), new XElement(Atom + "id", "urn:test:feed"), Entries.Values);
+							LoopbackHttpServer.Reply(context, 200, "application/atom+xml", feed.ToString());
+						}
+						else if (path == "/feed" && context.Request.HttpMethod == "POST")
+						{
+							int id = next++;
+							Slug = context.Request.Headers["Slug"];
+							Entries[id] = Store(id, XElement.Parse(LoopbackHttpServer.ReadBody(context.Request)));
+							context.Response.AddHeader("Location", Server.Url("/entry/" + id));
+							LoopbackHttpServer.Reply(context, 201, "application/atom+xml;type=entry", Entries[id].ToString());
+						}
+						else if (path.StartsWith("/entry/") && Entries.ContainsKey(int.Parse(path.Substring(7))))
+						{
+							int id = int.Parse(path.Substring(7));
+							if (context.Request.HttpMethod == "PUT")
+							{
+								Entries[id] = Store(id, XElement.Parse(LoopbackHttpServer.ReadBody(context.Request)));
+								LoopbackHttpServer.Reply(context, 200, "application/atom+xml;type=entry", Entries[id].ToString());
+							}
+							else
+							{
+								Entries.Remove(id);
+								LoopbackHttpServer.Reply(context, 200, null, "");
+							}
+						}
+						else
+						{
+							LoopbackHttpServer.Reply(context, 404, "text/plain", "no entry " + path);
+						}
+					}
+				});
+			}
+
+			private XElement Store(int id, XElement entry)
+			{
+				Assert.Equal(Atom + "entry", entry.Name);
+				entry.Elements(Atom + "id").Remove();
+				entry.Elements(Atom + "link").Remove();
+				entry.Add(new XElement(Atom + "id", "urn:test:entry:" + id), new XElement(Atom + "link", new XAttribute("rel", "edit"), new XAttribute("href", Server.Url("/entry/" + id))));
+				return entry;
+			}
+
+			public void Dispose()
+			{
+				Server.Dispose();
+			}
+		}
+
+		[Fact]
+		public void PublishesEditsListsAndDeletesEntries()
+		{
+			using (AtomService service = new AtomService())
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPartBody("First post");
+				atom.SetPartFileName("Hello Atom");
+				atom.SetPartType("alice");
+				atom.SetKeyStoreName("first-post");
+				atom.SetCoreGroup(service.Server.Url("/feed"));
+				XElement stored = service.Entries[1];
+				Assert.Equal("first-post", service.Slug);
+				Assert.Equal("First post", stored.Element(Atom + "title").Value);
+				Assert.Equal("Hello Atom", stored.Element(Atom + "content").Value);
+				Assert.Equal("alice", stored.Element(Atom + "author").Element(Atom + "name").Value);
+				Assert.Equal("urn:test:entry:1", atom.GetPartGroup());
+				string edit = atom.GetPartZone();
+				Assert.Equal(service.Server.Url("/entry/1"), edit);
+
+				atom.SetPartBody("Edited post");
+				atom.SetCoreZone(edit);
+				Assert.Equal("Edited post", service.Entries[1].Element(Atom + "title").Value);
+
+				atom.SetCoreOwner(service.Server.Url("/feed"));
+				Assert.Equal("Test feed", atom.GetMimeType());
+				Assert.Equal(1, atom.GetHeaderTotal());
+				Assert.Equal("Edited post", atom.GetEntryTitle(0));
+				Assert.Equal("Hello Atom", atom.GetHeaderNote(0));
+
+				atom.SetCoreValue(edit);
+				Assert.Empty(service.Entries);
+				CryptoException missing = Assert.Throws<CryptoException>(() => atom.SetCoreValue(edit));
+				Assert.Contains("404", missing.Message);
+			}
+		}
+	}
+}
