@@ -50,11 +50,11 @@ namespace Ixvazo
 		
 		public const int RequestPost = 2;
 		
-		public const int RequestPut = 3;
+		public const int RequestPut = 5;
 		
 		public const int RequestReset = 4;
 		
-		public const int RequestHead = 5;
+		public const int RequestHead = 3;
 		
 		public const int RequestDelete = 6;
 		
@@ -309,7 +309,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -440,7 +442,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -458,7 +460,7 @@ namespace Ixvazo
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -1279,6 +1281,11 @@ namespace Ixvazo
 		/// </summary>
 		protected internal virtual void ResetTransferState()
 		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
+		{
 			this.statusLine = "";
 			this.statusCode = 0;
 			this.responseHeaders = "";
@@ -1377,6 +1384,23 @@ namespace Ixvazo
 				}
 				
 				this.transferredRequest = property.GetBooleanValue();
+				return "";
+			}
+			
+			if (property.IsNamed("AlwaysFireStartTransfer"))
+			{
+				// Start-transfer events fire for every request body and response here.
+				return property.IsValueless() ? "True" : "";
+			}
+			
+			if (property.IsNamed("EncodeURL"))
+			{
+				if (property.IsValueless())
+				{
+					return this.encodeUrl ? "True" : "False";
+				}
+				
+				this.encodeUrl = property.GetBooleanValue();
 				return "";
 			}
 			
@@ -1602,6 +1626,15 @@ namespace Ixvazo
 		public byte[] GetPostData()
 		{
 			return this.postData;
+		}
+
+		/// <summary>
+		/// The request body from a slice of data; the socket-level form of the same name sets the
+		/// receive delimiter instead.
+		/// </summary>
+		public new void SetPostDataRange(byte[] data, int offset, int length)
+		{
+			this.SetPostData(StringHelper.a(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)
