@@ -1417,9 +1417,9 @@ namespace Ixvazo
             }
 
             // An empty allow-list, or a certificate with no signature algorithm, skips this check.
-            if (!StringHelper.Ht(allowedAlgorithms) && certificate != null && certificate.GetSignature() != null)
+            if (!StringHelper.Ht(allowedAlgorithms) && certificate != null && certificate.GetSignatureAlgorithm() != null)
             {
-                string algorithm = certificate.GetSignature().Trim();
+                string algorithm = certificate.GetSignatureAlgorithm().Trim();
 
                 bool allowed = true;
                 if (StringHelper.DU(algorithm, "sha1RSA"))
