@@ -1,5 +1,5 @@
 namespace talvoria {
-    internal sealed class iTB : RBk {
+    internal sealed class iTB : Ixvazo.AtomBase {
         private string password = "";
 
         internal static byte[] IK;
