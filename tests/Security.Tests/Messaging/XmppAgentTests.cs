@@ -59,12 +59,12 @@ namespace Security.Tests
 				alice.ExecuteCommand("bob@localhost");
 				bob.SendNamedMessage(3, "Busy with tests");
 				Pump(() => Has(aliceEvents.Presences, "bob@localhost 3 Busy with tests"), alice, bob);
-				Assert.Contains("bob@localhost 3 Busy with tests", aliceEvents.Presences);
+				Assert.True(Has(aliceEvents.Presences, "bob@localhost 3 Busy with tests"));
 
 				alice.SetOrigin("Hello Bob over XMPP.");
 				alice.DiscoverService("bob@localhost");
 				Pump(() => Has(bobEvents.Messages, "alice@localhost: Hello Bob over XMPP."), alice, bob);
-				Assert.Contains("alice@localhost: Hello Bob over XMPP.", bobEvents.Messages);
+				Assert.True(Has(bobEvents.Messages, "alice@localhost: Hello Bob over XMPP."));
 				alice.Connect();
 				bob.Connect();
 			}
