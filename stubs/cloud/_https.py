@@ -32,7 +32,6 @@ class TunnelServer(ThreadingHTTPServer):
 def serve(handler, port, tunnel=False):
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.maximum_version = ssl.TLSVersion.TLSv1_2
-    context.set_ciphers("ECDHE-RSA-AES128-SHA256:AES128-SHA256")
     context.load_cert_chain(CERT, KEY)
     if tunnel:
         server = TunnelServer(("127.0.0.1", port), handler)
