@@ -235,7 +235,7 @@ namespace Ixvazo
 		public static byte[] ClientAppTrafficLabel = StringHelper.wZ("c ap traffic");
 		public static byte[] ServerAppTrafficLabel = StringHelper.wZ("s ap traffic");
 		public static byte[] DerivedLabel = StringHelper.wZ("derived");
-		public static byte[] EmptyLabel = StringHelper.wZ("");
+		public static byte[] EmptyLabel = StringHelper.wZ("tls13 ");
 		public static byte[] DowngradeTls13Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 1 };
 		public static byte[] DowngradeTls12Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 0 };
 		public static byte[] EmptyBytes = new byte[] { };
