@@ -238,7 +238,7 @@ namespace Ixvazo
 		public static byte[] EmptyLabel = StringHelper.wZ("tls13 ");
 		public static byte[] DowngradeTls13Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 1 };
 		public static byte[] DowngradeTls12Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 0 };
-		public static byte[] EmptyBytes = new byte[] { };
+		public static byte[] EmptyBytes = new byte[] { 207, 33, 173, 116, 229, 154, 97, 17, 190, 29, 140, 2, 30, 101, 184, 145, 194, 162, 17, 22, 122, 187, 140, 94, 7, 158, 9, 226, 200, 168, 51, 156 };
 
 		internal static byte[] Concat(byte[] arr1, byte[] arr2)
 		{
