@@ -21,6 +21,7 @@ namespace Security.Tests
 		{
 			public Socket Socket;
 			public string Subject;
+			public string Error;
 			public BlockingCollection<string> Plain = new BlockingCollection<string>();
 			public ManualResetEventSlim Ready = new ManualResetEventSlim();
 
@@ -28,7 +29,7 @@ namespace Security.Tests
 			public void ReceiveChunk(byte[] data, int offset, int count) { Plain.Add(Encoding.ASCII.GetString(data, offset, count)); }
 			public void Begin() { Ready.Set(); }
 			public void End() { }
-			public void ReportStatus(int code, string message) { }
+			public void ReportStatus(int code, string message) { Error = message; }
 			public void ReportEnvelope(byte[] data, string name, string type, string source, bool[] accept) { }
 			public void NotifyStatus(string name, int code, string message) { }
 			public void NotifyTextPair(string name, string value) { }
@@ -40,8 +41,12 @@ namespace Security.Tests
 			public void ForwardMessage(string message) { }
 		}
 
-		[Fact]
-		public void ClientTalksTls12WithDotNetSslStream()
+		[Theory]
+		[InlineData(SslProtocols.Tls12, null)]
+		[InlineData(SslProtocols.Tls13, null)]
+		// With no key share offered, the server asks for one in a HelloRetryRequest.
+		[InlineData(SslProtocols.Tls13, "")]
+		public void ClientTalksTlsWithDotNetSslStream(SslProtocols protocol, string keyShareGroups)
 		{
 			using (RSA key = RSA.Create(2048))
 			using (X509Certificate2 certificate = X509CertificateLoader.LoadPkcs12(new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
@@ -51,12 +56,14 @@ namespace Security.Tests
 				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 				listener.Start();
 				string serverGot = null;
+				SslProtocols negotiated = SslProtocols.None;
 				Task server = Task.Run(() =>
 				{
 					using (TcpClient connection = listener.AcceptTcpClient())
 					using (SslStream tls = new SslStream(connection.GetStream()))
 					{
-						tls.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
+						tls.AuthenticateAsServer(certificate, false, protocol, false);
+						negotiated = tls.SslProtocol;
 						byte[] buffer = new byte[100];
 						serverGot = Encoding.ASCII.GetString(buffer, 0, tls.Read(buffer, 0, buffer.Length));
 						tls.Write(Encoding.ASCII.GetBytes("reply to " + serverGot));
@@ -83,8 +90,14 @@ namespace Security.Tests
 						catch (Exception) { }
 					}) { IsBackground = true };
 					reader.Start();
+					if (keyShareGroups != null)
+					{
+						ssl.SetKeyExchangeGroups(keyShareGroups);
+					}
 					ssl.StartSsl();
 					Assert.True(sink.Ready.Wait(10000));
+					// A failed handshake reports its error before it ends, and SendRecord would wait on it for ever.
+					Assert.Null(sink.Error);
 					byte[] message = Encoding.ASCII.GetBytes("hello tls");
 					ssl.SendRecord(message, 0, message.Length, 0);
 					Assert.Equal("reply to hello tls", sink.Plain.Take(new CancellationTokenSource(10000).Token));
@@ -92,6 +105,7 @@ namespace Security.Tests
 				socket.Shutdown(SocketShutdown.Both);
 				Assert.True(server.Wait(10000));
 				listener.Stop();
+				Assert.Equal(protocol, negotiated);
 				Assert.Equal("hello tls", serverGot);
 				Assert.Equal("CN=localhost", sink.Subject);
 			}
