@@ -16,8 +16,7 @@ sleep 1
 [ -f $D/cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
   -addext "subjectAltName=DNS:localhost,DNS:*.localhost,DNS:*.blob.localhost,DNS:*.file.localhost,IP:127.0.0.1" \
   -keyout $D/key.pem -out $D/cert.pem 2>/dev/null
-# The library's TLS 1.3 does not run yet (see the README), so the peer offers TLS 1.2.
-node --tls-max-v1.2 "$(command -v azurite-blob)" --blobHost 127.0.0.1 --blobPort 10500 --location $D/azurite --skipApiVersionCheck --loose \
+azurite-blob --blobHost 127.0.0.1 --blobPort 10500 --location $D/azurite --skipApiVersionCheck --loose \
   --cert $D/cert.pem --key $D/key.pem --silent --disableTelemetry >$D/azurite.log 2>&1 & echo $! >$D/azurite.pid
 s3rver --directory $D/s3rver --address 127.0.0.1 --port 10600 --silent >$D/s3rver.log 2>&1 & echo $! >$D/s3rver.pid
 for s in "$ROOT"/stubs/cloud/[!_]*.py; do

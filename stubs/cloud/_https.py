@@ -1,9 +1,8 @@
 """Shared serving code for the HTTPS stand-ins of stubs/cloud (imported, not started itself).
 
-serve() runs a handler over TLS with the certificate that .ci/servers/15-cloud.sh makes, limited
-to the TLS 1.2 CBC suites the library's TLS runs. With tunnel=True each connection first takes
-an HTTP CONNECT, as sent by a client whose firewall setting points here because its API hosts
-are fixed, and TLS starts after the 200 answer.
+serve() runs a handler over TLS with the certificate that .ci/servers/15-cloud.sh makes. With
+tunnel=True each connection first takes an HTTP CONNECT, as sent by a client whose firewall
+setting points here because its API hosts are fixed, and TLS starts after the 200 answer.
 """
 import ssl
 from http.server import ThreadingHTTPServer
@@ -31,7 +30,6 @@ class TunnelServer(ThreadingHTTPServer):
 
 def serve(handler, port, tunnel=False):
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    context.maximum_version = ssl.TLSVersion.TLSv1_2
     context.load_cert_chain(CERT, KEY)
     if tunnel:
         server = TunnelServer(("127.0.0.1", port), handler)
