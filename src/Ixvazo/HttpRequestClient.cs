@@ -448,11 +448,11 @@ namespace Ixvazo
 						throw ((SecurityProvider) this).LastError;
 					}
 					
-					this.GetSyncLock();
+					((ExpectSession) this).GetSyncLock();
 				}
 			}
 			
-			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
@@ -482,7 +482,7 @@ namespace Ixvazo
 			this.Disconnect();
 			while (this.IsConnected())
 			{
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -541,7 +541,7 @@ namespace Ixvazo
 			long sent = 0;
 			bool chunked = this.useChunkedEncoding || !source.IsSeekable();
 			int read;
-			while ((read = source.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				byte[] part = new byte[read];
 				Array.Copy(buffer, 0, part, 0, read);
@@ -588,7 +588,7 @@ namespace Ixvazo
 					throw new PgpException(ConnectionClosedError, "Connection closed.");
 				}
 				
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -1214,10 +1214,12 @@ namespace Ixvazo
 				request.Append("Connection: Keep-Alive\r\n");
 			}
 			
-			string extra = this.GetOtherHeaders();
-			if (extra != null && extra.Length > 0)
+			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
+			// would end the head early and put a line break in front of the body.
+			string extra = this.GetOtherHeaders() == null ? "" : this.GetOtherHeaders().TrimEnd('\r', '\n');
+			if (extra.Length > 0)
 			{
-				request.Append(extra.EndsWith("\r\n", StringComparison.Ordinal) ? extra : extra + "\r\n");
+				request.Append(extra + "\r\n");
 			}
 			
 			this.AppendCustomHeaders(request);
