@@ -249,7 +249,8 @@ namespace Ixvazo
 		{
 			if (kind == RequestReset)
 			{
-				this.Reset();
+				// Not the virtual Reset: SoapClientCall's Reset starts this very request.
+				this.ResetRequest();
 				return ;
 			}
 			
@@ -1301,6 +1302,13 @@ namespace Ixvazo
 
 		public override void Reset()
 		{
+			this.ResetRequest();
+		}
+
+		private void ResetRequest()
+		{
+			// A kept-alive connection would outlive the reset connection state.
+			this.CloseConnection();
 			base.Reset();
 			this.ResetTransferState();
 			this.url = "";
