@@ -832,7 +832,7 @@ namespace Ixvazo
 				XmlNamespace at = parser.GetNamespaceAt(i);
 				if (!at.MatchesValue(envUri))
 				{
-					s.j(" xmlns:" + at.GetPrefix() + "=\"" + at.GetValue() + "\"");
+					s.j(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
 				}
 			}
 			s.j(">");
