@@ -529,7 +529,7 @@ namespace Ixvazo
 			{
 				ab.r("<Method ID=\"");
 				ab.X(ah);
-				ab.r("");
+				ab.r("\" Cmd=\"");
 				if (this.moderate)
 				{
 					ab.r("Moderate");

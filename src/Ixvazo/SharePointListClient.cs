@@ -1102,7 +1102,7 @@ namespace Ixvazo
 						{
 							output.r("<Method ID=\"");
 							output.X(index + 1);
-							output.r("");
+							output.r("\" Cmd=\"");
 							output.r(method);
 							output.r("\">");
 
