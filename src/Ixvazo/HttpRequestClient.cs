@@ -236,9 +236,13 @@ namespace Ixvazo
 			this.StartRequest(RequestDelete);
 		}
 
+		/// <summary>
+		/// The HTTP request itself, also where a subclass gives StartRequest other operations
+		/// (SoapClientCall's SOAP calls).
+		/// </summary>
 		public void ExecuteRequest(int kind)
 		{
-			this.StartRequest(kind);
+			this.RunRequest(kind);
 		}
 
 		/// <summary>
@@ -246,6 +250,11 @@ namespace Ixvazo
 		/// redirects as the policy allows. A final status of 300 or more is raised as error 151.
 		/// </summary>
 		public virtual void StartRequest(int kind)
+		{
+			this.RunRequest(kind);
+		}
+
+		private void RunRequest(int kind)
 		{
 			if (kind == RequestReset)
 			{
