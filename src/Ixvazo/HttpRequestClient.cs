@@ -498,21 +498,23 @@ namespace Ixvazo
 
 		private byte[] RequestBody(string method)
 		{
-			if (this.bodyDropped)
+			// A GET or HEAD sends no body, whatever post data an earlier request left.
+			if (this.bodyDropped || method == "GET" || method == "HEAD")
 			{
 				return null;
 			}
 			
-			if (this.postData != null && this.postData.Length > 0)
-			{
-				return this.postData;
-			}
-			
+			byte[] head = this.postData != null ? this.postData : SecurityProvider.EmptyBytes;
 			if (this.LocalPath.Length > 0 && this.DataStream == null && (method == "POST" || method == "PUT"))
 			{
+				// The file follows the post data, as a FrontPage RPC "put document" sends it.
 				try
 				{
-					return File.ReadAllBytes(this.LocalPath);
+					byte[] file = File.ReadAllBytes(this.LocalPath);
+					byte[] body = new byte[head.Length + file.Length];
+					Array.Copy(head, body, head.Length);
+					Array.Copy(file, 0, body, head.Length, file.Length);
+					return body;
 				}
 				catch (IOException)
 				{
@@ -520,7 +522,7 @@ namespace Ixvazo
 				}
 			}
 			
-			return null;
+			return head.Length > 0 ? head : null;
 		}
 
 		private void SendBody(byte[] body)
