@@ -360,8 +360,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     {
             base.ResetTransferState();
             SetFollowRedirects(1);
-            base.ParseIntLenient(base.IsReady());
-            SetMethodName(this.GetConfiguration());
+            SetUserName(base.IsReady());
+            SetPassword(this.GetConfiguration());
             SetContentType("application/x-vermeer-urlencoded");
             this.SetOtherHeaders("X-Vermeer-Content-Type: application/x-vermeer-urlencoded");
             this.SetTransferLimit(0);
@@ -421,9 +421,10 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             response.O(GetResponseBytes());
 
-            // The put flag is cleared after every RPC, so only the call immediately following
-            // HasPath uploads the local file.
+            // The put flag and the upload file are cleared after every RPC, so only the call
+            // immediately following HasPath uploads the local file.
             isPutCall = false;
+            SetLocalPath("");
     }
 
     /// <summary>
@@ -732,8 +733,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             base.ResetTransferState();
             SetFollowRedirects(1);
-            base.ParseIntLenient(base.IsReady());
-            SetMethodName(this.GetConfiguration());
+            SetUserName(base.IsReady());
+            SetPassword(this.GetConfiguration());
             this.EnsureFormCookies();
             this.EnsureSpOnlineCookies();
 
