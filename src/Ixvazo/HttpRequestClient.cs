@@ -319,7 +319,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -450,7 +452,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -468,7 +470,7 @@ namespace Ixvazo
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -1288,6 +1290,11 @@ namespace Ixvazo
 		/// Clears the state of the last response before a new request.
 		/// </summary>
 		protected internal virtual void ResetTransferState()
+		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
 		{
 			this.statusLine = "";
 			this.statusCode = 0;
