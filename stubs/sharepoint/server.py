@@ -26,7 +26,6 @@ SP = "http://schemas.microsoft.com/sharepoint/soap/"
 LOCK = threading.Lock()
 ACCOUNT = ("alice", "alice-pw")
 SESSIONS = set()
-DEBUG = True
 
 
 class Fault(Exception):
@@ -1011,7 +1010,6 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_POST(self):
         body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
-        if DEBUG: self.log_error("%s %r %r", self.path, dict(self.headers), body[:300])
         path = urllib.parse.urlparse(self.path).path.lower()
         user = self.user()
         if path == "/sts":
@@ -1047,7 +1045,7 @@ class Handler(BaseHTTPRequestHandler):
     do_HEAD = do_GET
 
     def log_request(self, code="-", size="-"):
-        if DEBUG: super().log_request(code, size)
+        pass
 
 
 def sts(body, ctype):
