@@ -1016,12 +1016,14 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(*sts(body, self.headers.get("Content-Type", "")))
         if path == "/_vti_bin/_vti_aut/author.dll":
             if user is None:
-                return self.reply(401, "")
+                return self.reply(401, "401 UNAUTHORIZED", "text/plain")
             with LOCK:
                 return self.reply(200, rpc(body, user), "application/x-vermeer-rpc")
         ctx = {"base": "http://%s/" % self.headers.get("Host", "127.0.0.1"), "user": user}
         try:
             status, text, cookie = soap(path, body, ctx)
+            if status == 401:
+                return self.reply(401, "401 UNAUTHORIZED", "text/plain")
         except (ET.ParseError, StopIteration, IndexError) as e:
             self.log_error("unreadable request %s: %r", e, body[:2000])
             return self.reply(400, "Bad Request", "text/plain")
@@ -1030,7 +1032,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_GET(self):
         if self.user() is None:
-            return self.reply(401, "")
+            return self.reply(401, "401 UNAUTHORIZED", "text/plain")
         with LOCK:
             data = download(urllib.parse.urlparse(self.path).path)
         if data is None:

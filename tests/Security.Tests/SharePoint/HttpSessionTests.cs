@@ -87,6 +87,29 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ReadsItemsPageByPage()
+		{
+			string list = SharePointSite.CreateList("Pages", 100);
+			Listener listener = new Listener();
+			using (HttpSession items = Open(listener, list))
+			{
+				AddRow(items, "Title", "one");
+				AddRow(items, "Title", "two");
+				AddRow(items, "Title", "three");
+				items.StartEngine();
+				listener.Rows.Clear();
+				items.EncodeEngineText("RowLimit=2");
+				items.SaveEngine();
+				// The session state is the position of the next page; reading on from it appends.
+				Assert.Equal("Paged=TRUE&p_ID=2", items.GetSessionState());
+				items.SaveEngine();
+				Assert.Equal("", items.GetSessionState());
+				Assert.Equal(new[] { "1:one", "2:two", "3:three" }, listener.Rows);
+				Assert.Equal(3, items.GetHeaderCount());
+			}
+		}
+
+		[Fact]
 		public async Task AddsListsAndDeletesAnAttachment()
 		{
 			string list = SharePointSite.CreateList("Notes", 100);
