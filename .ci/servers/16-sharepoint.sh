@@ -1,11 +1,10 @@
 #!/usr/bin/env bash
 # Stand-in SharePoint site and sign-in token service for the issue-16 tests
 # (tests/Security.Tests/SharePoint): stubs/sharepoint/server.py (python3, standard library) on
-# 127.0.0.1:10810, account alice/alice-pw. Its token signing key and certificate are made with
-# openssl; data and log are under /tmp/security-ci/sharepoint/.
+# 127.0.0.1:10810, account alice/alice-pw; its log is under /tmp/security-ci/sharepoint/.
 set -euo pipefail
 SUDO=${SUDO:-}
-$SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends python3 openssl >/dev/null
+$SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends python3 >/dev/null
 D=/tmp/security-ci/sharepoint
 ROOT=$(cd "$(dirname "$0")/../.." && pwd)
 if [ -f $D/server.pid ]; then
@@ -13,9 +12,7 @@ if [ -f $D/server.pid ]; then
   for i in $(seq 20); do kill -0 "$(cat $D/server.pid)" 2>/dev/null || break; sleep 0.25; done
 fi
 rm -rf $D && mkdir -p $D
-openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=Stand-in STS" -keyout $D/sts.key -out $D/sts.crt 2>/dev/null
-setsid python3 "$ROOT/stubs/sharepoint/server.py" --port 10810 --account alice:alice-pw --key $D/sts.key --cert $D/sts.crt \
-  </dev/null >$D/server.log 2>&1 &
+setsid python3 "$ROOT/stubs/sharepoint/server.py" --port 10810 --account alice:alice-pw </dev/null >$D/server.log 2>&1 &
 echo $! >$D/server.pid
 for i in $(seq 40); do
   if python3 -c "import socket; socket.create_connection(('127.0.0.1', 10810), 1)" 2>/dev/null; then exit 0; fi

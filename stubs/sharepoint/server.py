@@ -1050,16 +1050,58 @@ class Handler(BaseHTTPRequestHandler):
         pass
 
 
+STS_ISSUER = "urn:stand-in:sts"
+CLAIMS = "http://schemas.xmlsoap.org/ws/2005/05/identity/claims"
+
+
 def sts(body, ctype):
-    return 404, "Not Found", "text/plain"
+    """WS-Trust Issue: the request's signed SAML assertion names the user, the answer is a new
+    (unsigned) SAML assertion for that user and the request's AppliesTo."""
+    root = ET.fromstring(body)
+    ns_env = root.tag[1:].split("}")[0]
+    els = {local(e.tag): e for e in root.iter()}
+    rst = els.get("RequestSecurityToken")
+    given = els.get("Assertion")
+    user = "".join(els["NameID"].itertext()) if "NameID" in els else "".join(els["NameIdentifier"].itertext()) if "NameIdentifier" in els else ""
+    if rst is None or given is None or "X509Certificate" not in els or user not in SITE.users:
+        reason = "Authentication Failure"
+        fault = ('<soap:Fault><soap:Code><soap:Value>soap:Sender</soap:Value><soap:Subcode><soap:Value xmlns:t="%s">t:FailedAuthentication</soap:Value>'
+                 '</soap:Subcode></soap:Code><soap:Reason><soap:Text xml:lang="en">%s</soap:Text></soap:Reason></soap:Fault>' % (rst.tag[1:].split("}")[0] if rst is not None else "", reason))
+        return 500, envelope(ns_env, fault), "application/soap+xml; charset=utf-8"
+    trust = rst.tag[1:].split("}")[0]
+    applies_to = "".join(els["Address"].itertext()) if "Address" in els else ""
+    token_type = "".join(els["TokenType"].itertext()) if "TokenType" in els else "urn:oasis:names:tc:SAML:2.0:assertion"
+    start = datetime.datetime.utcnow()
+    created, expires = start.strftime("%Y-%m-%dT%H:%M:%SZ"), (start + datetime.timedelta(hours=8)).strftime("%Y-%m-%dT%H:%M:%SZ")
+    aid = "_" + uuid.uuid4().hex
+    if "SAML:1.0" in token_type:
+        assertion = ('<saml:Assertion xmlns:saml="urn:oasis:names:tc:SAML:1.0:assertion" MajorVersion="1" MinorVersion="1" AssertionID="%s" Issuer="%s" IssueInstant="%s">'
+                     '<saml:Conditions NotBefore="%s" NotOnOrAfter="%s"><saml:AudienceRestrictionCondition><saml:Audience>%s</saml:Audience></saml:AudienceRestrictionCondition></saml:Conditions>'
+                     '<saml:AttributeStatement><saml:Subject><saml:NameIdentifier>%s</saml:NameIdentifier></saml:Subject>'
+                     '<saml:Attribute AttributeName="name" AttributeNamespace="%s"><saml:AttributeValue>%s</saml:AttributeValue></saml:Attribute></saml:AttributeStatement></saml:Assertion>'
+                     % (aid, STS_ISSUER, created, created, expires, escape(applies_to), escape(user), CLAIMS, escape(user)))
+    else:
+        assertion = ('<saml:Assertion xmlns:saml="urn:oasis:names:tc:SAML:2.0:assertion" ID="%s" Version="2.0" IssueInstant="%s"><saml:Issuer>%s</saml:Issuer>'
+                     '<saml:Subject><saml:NameID>%s</saml:NameID></saml:Subject><saml:Conditions NotBefore="%s" NotOnOrAfter="%s"><saml:AudienceRestriction><saml:Audience>%s</saml:Audience>'
+                     '</saml:AudienceRestriction></saml:Conditions><saml:AuthnStatement AuthnInstant="%s" SessionIndex="_%s"><saml:AuthnContext><saml:AuthnContextClassRef>'
+                     'urn:oasis:names:tc:SAML:2.0:ac:classes:X509</saml:AuthnContextClassRef></saml:AuthnContext></saml:AuthnStatement><saml:AttributeStatement>'
+                     '<saml:Attribute Name="%s/name" NameFormat="urn:oasis:names:tc:SAML:2.0:attrname-format:uri"><saml:AttributeValue>%s</saml:AttributeValue></saml:Attribute>'
+                     '</saml:AttributeStatement></saml:Assertion>' % (aid, created, STS_ISSUER, escape(user), created, expires, escape(applies_to), created, uuid.uuid4().hex, CLAIMS, escape(user)))
+    rstr = ('<t:RequestSecurityTokenResponse Context="%s"><t:Lifetime><u:Created>%s</u:Created><u:Expires>%s</u:Expires></t:Lifetime>'
+            '<wsp:AppliesTo xmlns:wsp="http://schemas.xmlsoap.org/ws/2004/09/policy"><a:EndpointReference><a:Address>%s</a:Address></a:EndpointReference></wsp:AppliesTo>'
+            '<t:RequestedSecurityToken>%s</t:RequestedSecurityToken><t:TokenType>%s</t:TokenType><t:RequestType>%s/Issue</t:RequestType></t:RequestSecurityTokenResponse>'
+            % (uuid.uuid4(), created, expires, escape(applies_to), assertion, escape(token_type), trust))
+    if trust.endswith("200512"):
+        rstr = "<t:RequestSecurityTokenResponseCollection>%s</t:RequestSecurityTokenResponseCollection>" % rstr
+    answer = envelope(ns_env, rstr).replace("<soap:Body>", '<soap:Body xmlns:t="%s" xmlns:a="http://www.w3.org/2005/08/addressing" '
+                                             'xmlns:u="http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd">' % trust)
+    return 200, answer, "application/soap+xml; charset=utf-8"
 
 
 if __name__ == "__main__":
     parser = argparse.ArgumentParser()
     parser.add_argument("--port", type=int, default=10810)
     parser.add_argument("--account", default="alice:alice-pw")
-    parser.add_argument("--key", help="PEM private key that signs the issued tokens")
-    parser.add_argument("--cert", help="PEM certificate of that key")
     args = parser.parse_args()
     ACCOUNT = tuple(args.account.split(":", 1))
     SITE = Site()

@@ -6,7 +6,7 @@ namespace Security.Tests
 {
 	public class ClientSettingsTests
 	{
-		private sealed class Listener : IDocumentWriter
+		internal sealed class Listener : IDocumentWriter
 		{
 			public readonly List<string> Permissions = new List<string>();
 			public void WriteDocumentCode(int code, string text) { }
@@ -15,16 +15,22 @@ namespace Security.Tests
 			public void WriteDocumentName(string message) { }
 		}
 
+		internal static ClientSettings Open(Listener listener, string scheme, string password)
+		{
+			ClientSettings permissions = new ClientSettings(listener);
+			permissions.SetAuthenticationSchemeName(scheme);
+			permissions.SetUserDomain(SharePointSite.Url);
+			permissions.SetWorkstation(SharePointSite.User);
+			permissions.SetRealm(password);
+			return permissions;
+		}
+
 		[Fact]
 		public void ListsThePermissionsOfAList()
 		{
 			Listener listener = new Listener();
-			using (ClientSettings permissions = new ClientSettings(listener))
+			using (ClientSettings permissions = Open(listener, "BASIC", SharePointSite.Password))
 			{
-				permissions.SetAuthenticationSchemeName("BASIC");
-				permissions.SetUserDomain(SharePointSite.Url);
-				permissions.SetWorkstation(SharePointSite.User);
-				permissions.SetRealm(SharePointSite.Password);
 				// AddCustomHeader asks the Permissions service for the collection of a list.
 				permissions.AddCustomHeader("Shared Documents", "List");
 			}

@@ -1,0 +1,400 @@
+namespace Ixvazo
+{
+	using System;
+
+	/// <summary>
+	/// WS-Trust sign-on token client. A token request (CommitConfiguration) carries a SAML
+	/// assertion for the user, issued by the identity provider and signed with the signing
+	/// certificate through AssertionIdPrefixer, in the WS-Security header of a WS-Trust Issue
+	/// request for the service provider (AppliesTo); it is posted over HTTP to the endpoint of the
+	/// security token service. The answer is read for the issued token, its SAML assertion and
+	/// the assertion's attributes; with a token certificate set, the assertion's signature is
+	/// verified against it, again through AssertionIdPrefixer. ProcessText reads a token answer,
+	/// a SAML protocol response or an assertion given as text in the same way.
+	/// </summary>
+	internal class XAk : HttpRequestClient
+	{
+		private const int SamlVersion11 = 0;
+		private const int AuthSharePointOnline = 0;
+		private const string Trust2005 = "http://schemas.xmlsoap.org/ws/2005/02/trust";
+		private const string Trust13 = "http://docs.oasis-open.org/ws-sx/ws-trust/200512";
+		private const string Saml11 = "urn:oasis:names:tc:SAML:1.0:assertion";
+		private const string Saml20 = "urn:oasis:names:tc:SAML:2.0:assertion";
+
+		private IFileEventSink sink;
+		private string endpoint = "";
+		private string user = "";
+		private string identityProvider = "";
+		private string serviceProvider = "";
+		private string loginUrl = "";
+		private string logoutUrl = "";
+		private string documentText = "";
+		private bool givenRequest;
+		private int samlVersion = 1;
+		private int authType = AuthSharePointOnline;
+		private CertificateManager2 signingCertificate;
+		private CertificateManager2 tokenCertificate;
+		// What the last answer or text read held.
+		private string assertion = "", assertionId = "", issuer = "", audience = "", nameId = "", sessionIndex = "", destination = "";
+		private string rawResponse = "", responseXml = "", responseId = "", responseStatus = "", responseIssuer = "";
+		private string token = "", tokenId = "", tokenExpiry = "";
+		private ObjectList entries = new ObjectList();
+		private ObjectList attributes = new ObjectList();
+		private ObjectList nodes = new ObjectList();
+
+		public XAk(object owner, object context) : base(owner, context)
+		{
+			if (owner is IFileEventSink)
+			{
+				sink = (IFileEventSink)owner;
+			}
+		}
+
+		/// <summary>User the signed request assertion is issued for.</summary>
+		public void DO(string value) { user = value ?? ""; }
+		public string C() { return endpoint; }
+		public void D(string value) { endpoint = value ?? ""; }
+		/// <summary>SAML version of the assertions: 0 SAML 1.1, 1 SAML 2.0.</summary>
+		public int g() { return samlVersion; }
+		public void Y(int value) { samlVersion = value; }
+		/// <summary>Kind of token service: 0 SharePoint Online (WS-Trust 2005), 1 Dynamics CRM,
+		/// 2 ADFS, 3 custom (WS-Trust 1.3).</summary>
+		public int j() { return authType; }
+		public void O(int value) { authType = value; }
+		public string a() { return identityProvider; }
+		public void m(string value) { identityProvider = value ?? ""; }
+		public string U() { return serviceProvider; }
+		public void Z(string value) { serviceProvider = value ?? ""; }
+		public string w() { return loginUrl; }
+		public void Dl(string value) { loginUrl = value ?? ""; }
+		public string eW() { return logoutUrl; }
+		public void kt(string value) { logoutUrl = value ?? ""; }
+		/// <summary>The token request sent last; when set by the caller, the next request sends it
+		/// as it is.</summary>
+		public string eb() { return documentText; }
+		public void kk(string value) { documentText = value ?? ""; givenRequest = documentText.Length > 0; }
+		/// <summary>Certificate (with private key) that signs the request assertion.</summary>
+		public CertificateManager2 D() { return signingCertificate; }
+		public void U(CertificateManager2 value) { signingCertificate = value; }
+		/// <summary>Certificate of the token service that signs the tokens it issues.</summary>
+		public CertificateManager2 Z() { return tokenCertificate; }
+		public void DD(CertificateManager2 value) { tokenCertificate = value; }
+		public CertificateManager2 hd() { return GetSslClientCertificate(); }
+		public void kM(CertificateManager2 value) { SetSslClientCertificate(value); }
+		public ProxySettings xs() { return GetProxySettings2(); }
+		public void Hf(ProxySettings value) { SetProxySettings(value); }
+
+		public string T() { return assertion; }
+		public string O() { return assertionId; }
+		public string F() { return issuer; }
+		public string I() { return audience; }
+		public string N() { return nameId; }
+		public string X() { return sessionIndex; }
+		public string r() { return destination; }
+		public string Cr() { return rawResponse; }
+		public string Cp() { return responseXml; }
+		public string CZ() { return responseId; }
+		public string ql() { return responseStatus; }
+		public string CU() { return responseIssuer; }
+		public string qC() { return token; }
+		public string qq() { return tokenId; }
+		public string qy() { return tokenExpiry; }
+		/// <summary>The attributes (XAE) of the assertion.</summary>
+		public ObjectList K() { return entries; }
+		/// <summary>The XML attributes and the child elements of the assertion element.</summary>
+		public ObjectList Cw() { return attributes; }
+		public ObjectList Cv() { return nodes; }
+
+		/// <summary>Clears the request document and what the last answer held.</summary>
+		public void CC()
+		{
+			kk("");
+			assertion = assertionId = issuer = audience = nameId = sessionIndex = destination = "";
+			rawResponse = responseXml = responseId = responseStatus = responseIssuer = "";
+			token = tokenId = tokenExpiry = "";
+			entries = new ObjectList();
+			attributes = new ObjectList();
+			nodes = new ObjectList();
+		}
+
+		/// <summary>Requests a token from the token service and reads the answer.</summary>
+		public void Cq()
+		{
+			if (endpoint.Length == 0)
+			{
+				throw new PgpException(ArgumentError, "No token service endpoint specified.");
+			}
+			if (!givenRequest)
+			{
+				documentText = BuildRequest();
+			}
+			givenRequest = false;
+			SetUrl(endpoint);
+			SetContentType("application/soap+xml; charset=utf-8");
+			SetPostData(StringHelper.Hv(documentText));
+			if (sink != null)
+			{
+				sink.OnMessageSent(documentText);
+			}
+			try
+			{
+				Post(endpoint);
+			}
+			catch (PgpException)
+			{
+				// A SOAP fault comes back as its own error.
+				ReadAnswer(GetReturnedContentType().IndexOf("xml", StringComparison.Ordinal) >= 0);
+				throw;
+			}
+			ReadAnswer(true);
+			if (sink != null)
+			{
+				sink.OnTokenReceived(token);
+			}
+		}
+
+		private void ReadAnswer(bool xml)
+		{
+			string answer = StringHelper.wa(GetResponseBytes());
+			rawResponse = GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + answer;
+			if (xml)
+			{
+				DH(answer);
+			}
+		}
+
+		/// <summary>Reads a token answer (WS-Trust response or SOAP fault), a SAML protocol response
+		/// or a SAML assertion.</summary>
+		public void DH(string text)
+		{
+			XmlStreamParser parser = new XmlStreamParser(null, SyncLock);
+			parser.SetBuildDom(true);
+			parser.Parse(text, false);
+			responseXml = text;
+			if (parser.HasNode("/Envelope/Body/Fault"))
+			{
+				string reason = parser.HasNode("/Envelope/Body/Fault/Reason/Text") ? "/Envelope/Body/Fault/Reason/Text" : "/Envelope/Body/Fault/faultstring";
+				parser.ExpectXPath(parser.HasNode(reason) ? reason : "/Envelope/Body/Fault");
+				throw new PgpException(ProtocolError, "Token service fault: " + parser.GetDomText());
+			}
+			string response = "";
+			foreach (string path in new string[] { "/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse", "/Envelope/Body/RequestSecurityTokenResponse", "/Response" })
+			{
+				if (response.Length == 0 && parser.HasNode(path))
+				{
+					response = path;
+				}
+			}
+			string assertionPath = response.EndsWith("/Response", StringComparison.Ordinal) ? response + "/Assertion" : response.Length > 0 ? response + "/RequestedSecurityToken/Assertion" : "/Assertion";
+			responseId = responseStatus = responseIssuer = tokenExpiry = destination = "";
+			if (response.Length > 0)
+			{
+				parser.ExpectXPath(response);
+				responseId = parser.FindAttributeValue(response == "/Response" ? "ID" : "Context");
+				destination = parser.FindAttributeValue("Destination");
+				responseIssuer = Text(parser, response + "/Issuer");
+				if (parser.HasNode(response + "/Status/StatusCode"))
+				{
+					parser.ExpectXPath(response + "/Status/StatusCode");
+					responseStatus = parser.FindAttributeValue("Value");
+				}
+				tokenExpiry = Text(parser, response + "/Lifetime/Expires");
+				if (destination.Length == 0)
+				{
+					destination = Text(parser, response + "/AppliesTo/EndpointReference/Address");
+				}
+			}
+			ReadAssertion(parser, assertionPath);
+			if (assertion.Length == 0 && parser.HasNode(response + "/RequestedSecurityToken/BinarySecurityToken"))
+			{
+				parser.ExpectXPath(response + "/RequestedSecurityToken/BinarySecurityToken");
+				token = parser.GetDomText();
+				tokenId = parser.FindAttributeValue("Id");
+			}
+			if (token.Length == 0)
+			{
+				throw new PgpException(ProtocolError, "No security token found in the response.");
+			}
+		}
+
+		private static string Text(XmlStreamParser parser, string path)
+		{
+			if (!parser.HasNode(path))
+			{
+				return "";
+			}
+			parser.ExpectXPath(path);
+			return parser.GetDomText();
+		}
+
+		private void ReadAssertion(XmlStreamParser parser, string path)
+		{
+			assertion = assertionId = issuer = audience = nameId = sessionIndex = token = tokenId = "";
+			entries = new ObjectList();
+			attributes = new ObjectList();
+			nodes = new ObjectList();
+			if (!parser.HasNode(path))
+			{
+				return;
+			}
+			parser.ExpectXPath(path);
+			assertion = parser.GetPrefixText();
+			attributes = parser.GetAttributeList();
+			nodes = parser.GetChildNodes();
+			bool saml11 = parser.FindAttributeValue("AssertionID").Length > 0;
+			assertionId = parser.FindAttributeValue(saml11 ? "AssertionID" : "ID");
+			issuer = saml11 ? parser.FindAttributeValue("Issuer") : Text(parser, path + "/Issuer");
+			audience = Text(parser, path + (saml11 ? "/Conditions/AudienceRestrictionCondition/Audience" : "/Conditions/AudienceRestriction/Audience"));
+			foreach (string statement in new string[] { "/AuthenticationStatement/Subject/NameIdentifier", "/AttributeStatement/Subject/NameIdentifier", "/Subject/NameID" })
+			{
+				if (nameId.Length == 0)
+				{
+					nameId = Text(parser, path + statement);
+				}
+			}
+			if (parser.HasNode(path + "/AuthnStatement"))
+			{
+				parser.ExpectXPath(path + "/AuthnStatement");
+				sessionIndex = parser.FindAttributeValue("SessionIndex");
+			}
+			if (parser.HasNode(path + "/AttributeStatement"))
+			{
+				parser.ExpectXPath(path + "/AttributeStatement");
+				int count = parser.GetNodeIndex();
+				for (int i = 1; i <= count; i++)
+				{
+					parser.ExpectXPath(path + "/AttributeStatement/[" + i + "]");
+					string element = parser.GetValueText();
+					if (element.Substring(element.IndexOf(':') + 1) == "Attribute")
+					{
+						entries.Add(new XAE(parser, saml11));
+					}
+				}
+			}
+			token = assertion;
+			tokenId = assertionId;
+			if (tokenCertificate != null)
+			{
+				AssertionIdPrefixer verifier = new AssertionIdPrefixer(null, SyncLock, saml11 ? SamlVersion11 : 1);
+				verifier.SetAssertion(this);
+				verifier.SetBufferedOutput(assertion);
+				verifier.Verify();
+				if (sink != null)
+				{
+					sink.OnTokenValidated(assertion);
+				}
+			}
+		}
+
+		/// <summary>The WS-Trust Issue request with the signed assertion for the user.</summary>
+		private string BuildRequest()
+		{
+			bool saml11 = samlVersion == SamlVersion11;
+			string trust = authType == AuthSharePointOnline ? Trust2005 : Trust13;
+			DateTime now = DateTime.UtcNow;
+			string created = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			string expires = now.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			string id = "_" + Guid.NewGuid().ToString("N");
+			TextBuffer xml = new TextBuffer();
+			if (saml11)
+			{
+				xml.r("<saml:Assertion xmlns:saml=\"" + Saml11 + "\" MajorVersion=\"1\" MinorVersion=\"1\" AssertionID=\"" + id + "\" Issuer=\"");
+				xml.rh(identityProvider);
+				xml.r("\" IssueInstant=\"" + created + "\"><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestrictionCondition><saml:Audience>");
+				xml.Kl(serviceProvider);
+				xml.r("</saml:Audience></saml:AudienceRestrictionCondition></saml:Conditions><saml:AuthenticationStatement AuthenticationMethod=\"urn:oasis:names:tc:SAML:1.0:am:X509-PKI\" AuthenticationInstant=\"" + created + "\"><saml:Subject><saml:NameIdentifier>");
+				xml.Kl(user);
+				xml.r("</saml:NameIdentifier><saml:SubjectConfirmation><saml:ConfirmationMethod>urn:oasis:names:tc:SAML:1.0:cm:bearer</saml:ConfirmationMethod></saml:SubjectConfirmation></saml:Subject></saml:AuthenticationStatement></saml:Assertion>");
+			}
+			else
+			{
+				xml.r("<saml:Assertion xmlns:saml=\"" + Saml20 + "\" ID=\"" + id + "\" Version=\"2.0\" IssueInstant=\"" + created + "\"><saml:Issuer>");
+				xml.Kl(identityProvider);
+				xml.r("</saml:Issuer><saml:Subject><saml:NameID>");
+				xml.Kl(user);
+				xml.r("</saml:NameID><saml:SubjectConfirmation Method=\"urn:oasis:names:tc:SAML:2.0:cm:bearer\"/></saml:Subject><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestriction><saml:Audience>");
+				xml.Kl(serviceProvider);
+				xml.r("</saml:Audience></saml:AudienceRestriction></saml:Conditions><saml:AuthnStatement AuthnInstant=\"" + created + "\" SessionIndex=\"_" + Guid.NewGuid().ToString("N") + "\"><saml:AuthnContext><saml:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:X509</saml:AuthnContextClassRef></saml:AuthnContext></saml:AuthnStatement></saml:Assertion>");
+			}
+			string signed = xml.H();
+			if (signingCertificate != null)
+			{
+				// SAML 1.1 references the assertion by AssertionID and takes the signature last, SAML
+				// 2.0 by ID with the signature after the Issuer.
+				AssertionIdPrefixer signer = new AssertionIdPrefixer(null, SyncLock, saml11 ? SamlVersion11 : 1);
+				signer.SetAssertion(this);
+				signer.SetInsertionNode(signingCertificate);
+				signer.SetBufferedOutput(signed);
+				signer.GetConfiguration().Add(new SignatureReference((saml11 ? "@AssertionID=" : "@ID=") + id, id, "SHA256", "", "ENVELOPED,C14N"));
+				signer.SetSignatureMethod("RSA-SHA256");
+				signer.SetAlgorithmCode(0);
+				signer.SetXPath(saml11 ? "/Assertion" : "/Assertion/Issuer");
+				((SecurityProvider)signer).ApplyConfig("SignatureRelationship=" + (saml11 ? 0 : 1));
+				signer.IsReady();
+				signed = ((XmlOutputWriter)signer).GetOutputText();
+			}
+			TextBuffer request = new TextBuffer();
+			request.r("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
+			request.r("<a:Action s:mustUnderstand=\"1\">" + trust + "/RST/Issue</a:Action><a:MessageID>urn:uuid:" + Guid.NewGuid() + "</a:MessageID><a:To s:mustUnderstand=\"1\">");
+			request.Kl(endpoint);
+			request.r("</a:To><o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"><u:Timestamp u:Id=\"_0\"><u:Created>" + created + "</u:Created><u:Expires>" + expires + "</u:Expires></u:Timestamp>");
+			request.r(signed);
+			request.r("</o:Security></s:Header><s:Body><t:RequestSecurityToken xmlns:t=\"" + trust + "\"><wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\"><a:EndpointReference><a:Address>");
+			request.Kl(serviceProvider);
+			request.r("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>" + (trust == Trust2005 ? "http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey" : Trust13 + "/Bearer"));
+			request.r("</t:KeyType><t:RequestType>" + trust + "/Issue</t:RequestType><t:TokenType>" + (saml11 ? Saml11 : Saml20) + "</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
+			return request.H();
+		}
+	}
+
+	/// <summary>An attribute of a SAML assertion: name, first value, the number of values, the
+	/// SAML 1.1 namespace or the SAML 2.0 name format and friendly name, the element's prefix and
+	/// its XML, and flags the caller may set.</summary>
+	internal sealed class XAE
+	{
+		private string name, value, nameSpace, prefix, format, friendlyName, xml;
+		private int valueCount;
+		private int flags;
+
+		public XAE(XmlStreamParser parser, bool saml11)
+		{
+			name = parser.FindAttributeValue(saml11 ? "AttributeName" : "Name");
+			nameSpace = parser.FindAttributeValue("AttributeNamespace");
+			format = parser.FindAttributeValue("NameFormat");
+			friendlyName = parser.FindAttributeValue("FriendlyName");
+			prefix = parser.GetCurrentDomNode().GetPrefix();
+			xml = parser.GetPrefixText();
+			valueCount = parser.GetNodeIndex();
+			value = "";
+			if (valueCount > 0)
+			{
+				parser.ExpectXPath("[1]");
+				value = parser.GetDomText();
+			}
+		}
+
+		public string H() { return name; }
+		public string F() { return value; }
+		public int r() { return valueCount; }
+		public int a() { return flags; }
+		public void H(int value) { flags = value; }
+		public string Y() { return nameSpace; }
+		public string w() { return prefix; }
+		public string U() { return format; }
+		public string N() { return friendlyName; }
+		public string P() { return xml; }
+	}
+
+	/// <summary>The listener a caller hands SettingsFacade for the token client's events.</summary>
+	internal interface tp
+	{
+		void hW(string token);
+		void hq(string token);
+		void es(string user, string password, string domain, bool persist);
+		void be(int code, string message);
+		void hk(string message);
+		void vp(byte[] data, string name, string type, string source, bool[] accept);
+		void ht(string message);
+		void eu(string id, string user, string state, bool active);
+	}
+}
