@@ -3,7 +3,7 @@
 
 It is not SharePoint: it answers, on one loopback port, the calls that the library's SharePoint
 clients make (src/Ixvazo/*ServiceClient.cs, SharePointListClient, ViewRequest, aa.cs,
-SharePointDocumentClient) and keeps what they change in memory:
+SharePointDocumentClient, XAk) and keeps what they change in memory:
   - SOAP web services under /_vti_bin/: Lists.asmx (lists, fields, items, attachments, field
     versions, content types, check-in/out), Views.asmx, Webs.asmx (site columns, content types,
     sub-sites, list templates), UserGroup.asmx (users, groups, role definitions and assignments),
@@ -12,8 +12,10 @@ SharePointDocumentClient) and keeps what they change in memory:
     (sub-site creation and removal);
   - FrontPage RPC (POST /_vti_bin/_vti_aut/author.dll) for document libraries, and GET of files
     and attachments (with Range);
-  - a WS-Trust security token service at /sts (the sign-in service is not rebuilt: it checks the
-    UsernameToken and answers with a SAML assertion made from the request's user and AppliesTo).
+  - a WS-Trust security token service at /sts. The sign-in service is not rebuilt: a request
+    whose WS-Security header holds a signed SAML assertion (the signature is not checked) for a
+    user of the site gets a new, unsigned SAML assertion for that user and the request's
+    AppliesTo; any other request gets a FailedAuthentication fault.
 Requests need HTTP Basic credentials of the account given with --account, or the cookie of a form
 sign-in. Usage: server.py [--port 10810] [--account alice:alice-pw]
 """
