@@ -50,11 +50,11 @@ namespace Ixvazo
 		
 		public const int RequestPost = 2;
 		
-		public const int RequestPut = 3;
+		public const int RequestPut = 5;
 		
 		public const int RequestReset = 4;
 		
-		public const int RequestHead = 5;
+		public const int RequestHead = 3;
 		
 		public const int RequestDelete = 6;
 		
@@ -1006,7 +1006,7 @@ namespace Ixvazo
 				}
 				finally
 				{
-					this.IsReady();
+					this.CloseLocalFile();
 				}
 			}
 			
@@ -1229,8 +1229,10 @@ namespace Ixvazo
 			}
 			
 			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
-			// would end the head early and put a line break in front of the body.
-			string extra = this.GetOtherHeaders() == null ? "" : this.GetOtherHeaders().TrimEnd('\r', '\n');
+			// would end the head early and put a line break in front of the body. The field is
+			// read, not GetOtherHeaders: the WebDAV and Atom clients override that getter with
+			// the caller's headers and hand the request's full header set to this class.
+			string extra = this.otherHeaders.TrimEnd('\r', '\n');
 			if (extra.Length > 0)
 			{
 				request.Append(extra + "\r\n");
@@ -1404,6 +1406,23 @@ namespace Ixvazo
 				return "";
 			}
 			
+			if (property.IsNamed("AlwaysFireStartTransfer"))
+			{
+				// Start-transfer events fire for every request body and response here.
+				return property.IsValueless() ? "True" : "";
+			}
+			
+			if (property.IsNamed("EncodeURL"))
+			{
+				if (property.IsValueless())
+				{
+					return this.encodeUrl ? "True" : "False";
+				}
+				
+				this.encodeUrl = property.GetBooleanValue();
+				return "";
+			}
+			
 			return base.ApplyConfigProperty(property);
 		}
 
@@ -1415,6 +1434,14 @@ namespace Ixvazo
 		public string GetStatusLine()
 		{
 			return this.statusLine;
+		}
+
+		/// <summary>
+		/// Status code of the last response, 0 before one has arrived.
+		/// </summary>
+		public int IsReady()
+		{
+			return this.statusCode;
 		}
 
 		/// <summary>
@@ -1618,6 +1645,15 @@ namespace Ixvazo
 		public byte[] GetPostData()
 		{
 			return this.postData;
+		}
+
+		/// <summary>
+		/// The request body from a slice of data; the socket-level form of the same name sets the
+		/// receive delimiter instead.
+		/// </summary>
+		public new void SetPostDataRange(byte[] data, int offset, int length)
+		{
+			this.SetPostData(StringHelper.a(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)

@@ -148,6 +148,14 @@ namespace Ixvazo
 				}
 				methodAttributes = iPropID.GetRawValue();
 			}
+			else if (iPropID.IsNamed("SoapVersion"))
+			{
+				if (iPropID.IsValueless())
+				{
+					return soapVersion.ToString();
+				}
+				SetSoapVersion(iPropID.GetIntValue());
+			}
 			else if (iPropID.IsNamed("ParseResponse"))
 			{
 				if (iPropID.IsValueless())
@@ -1017,9 +1025,9 @@ namespace Ixvazo
 					return parser.GetDomText();
 				}
 			}
-			else if (parser.HasNode(""))
+			else if (parser.HasNode("/Envelope/Body/Fault/faultstring"))
 			{
-				parser.ExpectXPath("");
+				parser.ExpectXPath("/Envelope/Body/Fault/faultstring");
 				return parser.GetDomText();
 			}
 			return "";
