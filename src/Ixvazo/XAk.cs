@@ -3,13 +3,13 @@ namespace Ixvazo
 	using System;
 
 	/// <summary>
-	/// WS-Trust sign-on token client. A token request (CommitConfiguration) carries a SAML
+	/// WS-Trust sign-on token client. A token request (Cq) carries a SAML
 	/// assertion for the user, issued by the identity provider and signed with the signing
 	/// certificate through AssertionIdPrefixer, in the WS-Security header of a WS-Trust Issue
 	/// request for the service provider (AppliesTo); it is posted over HTTP to the endpoint of the
 	/// security token service. The answer is read for the issued token, its SAML assertion and
 	/// the assertion's attributes; with a token certificate set, the assertion's signature is
-	/// verified against it, again through AssertionIdPrefixer. ProcessText reads a token answer,
+	/// verified against it, again through AssertionIdPrefixer. DH reads a token answer,
 	/// a SAML protocol response or an assertion given as text in the same way.
 	/// </summary>
 	internal class XAk : HttpRequestClient
@@ -65,6 +65,7 @@ namespace Ixvazo
 		public void m(string value) { identityProvider = value ?? ""; }
 		public string U() { return serviceProvider; }
 		public void Z(string value) { serviceProvider = value ?? ""; }
+		/// <summary>Sign-in and sign-out pages of the service provider, kept for the caller.</summary>
 		public string w() { return loginUrl; }
 		public void Dl(string value) { loginUrl = value ?? ""; }
 		public string eW() { return logoutUrl; }
