@@ -835,7 +835,7 @@ namespace Ixvazo
 			map.CopySecondaryTo(attributeNames);
 			for (int i = 0; i < attributeNames.Count(); i++)
 			{
-				prefix.SetText("");
+				prefix.SetText("xmlns");
 				name.SetText(attributeNames.ItemAsText(i));
 				colon = name.IndexOf(":");
 				if (colon > 0)
@@ -849,7 +849,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			prefix.SetText("");
+			prefix.SetText("xmlns");
 			name.SetText(map.GetCurrentName());
 			colon = name.IndexOf(":");
 			if (colon > 0)
