@@ -432,7 +432,7 @@ namespace Ixvazo
 					ValueStack matched = new ValueStack();
 					for (int i = 0; i < this.visibleNamespaces.Count(); i++)
 					{
-						name.SetText("");
+						name.SetText("xmlns:");
 						name.Append(this.visibleNamespaces.ItemAsText(i));
 						uri.Clear();
 						if (name.EqualsText("xmlns:#default"))
