@@ -437,7 +437,7 @@ namespace Ixvazo
 						uri.Clear();
 						if (name.EqualsText("xmlns:#default"))
 						{
-							name.SetText("");
+							name.SetText("xmlns");
 						}
 						map.TryGetPrimary(name.GetText(), uri);
 						if (uri.Length() <= 0 && knownScopes.IndexOf(name.GetText()) != -1)
