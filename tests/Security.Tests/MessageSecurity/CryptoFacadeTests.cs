@@ -17,34 +17,78 @@ namespace Security.Tests
 				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
 		}
 
-		[Fact]
-		public void SignedDocumentVerifiesWithSignedXml()
+		// The Payload certificate signs; SetCipherMode takes the input XML and SetCipherPadding
+		// the output file; FinalizeSecret signs.
+		private static string Sign(X509Certificate2 certificate, string input, Action<CryptoFacade> configure)
 		{
 			string path = Path.Combine(Path.GetTempPath(), "w8-xmldsig-" + Guid.NewGuid().ToString("N") + ".xml");
-			using (RSA key = RSA.Create(2048))
-			using (X509Certificate2 certificate = CreateCertificate(key))
 			using (CryptoFacade xml = new CryptoFacade())
 			{
-				// The Payload certificate signs; SetCipherMode takes the input XML and
-				// SetCipherPadding the output file; FinalizeSecret signs.
 				xml.SetBytesFirstPartsInput(3, certificate.Export(X509ContentType.Pkcs12, "pw"), "pw", "*");
-				xml.SetCipherMode("<order id=\"1\"><item>book</item></order>");
+				configure(xml);
+				xml.SetCipherMode(input);
 				xml.SetCipherPadding(path);
-				string signed;
 				try
 				{
 					xml.FinalizeSecret();
-					signed = File.ReadAllText(path);
+					return File.ReadAllText(path);
 				}
 				finally
 				{
 					File.Delete(path);
 				}
-				XmlDocument document = new XmlDocument { PreserveWhitespace = true };
-				document.LoadXml(signed);
-				SignedXml reference = new SignedXml(document);
-				reference.LoadXml((XmlElement)document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
-				Assert.True(reference.CheckSignature(certificate, true));
+			}
+		}
+
+		private static bool CheckWithSignedXml(string signed, X509Certificate2 certificate)
+		{
+			XmlDocument document = new XmlDocument { PreserveWhitespace = true };
+			document.LoadXml(signed);
+			SignedXml reference = new SignedXml(document);
+			reference.LoadXml((XmlElement)document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+			return reference.CheckSignature(certificate, true);
+		}
+
+		// An enveloped signature of the whole document; a given canonicalization transform is
+		// also the SignedInfo's canonicalization method.
+		private static string SignWithSignedXml(RSA key, X509Certificate2 certificate, string input, Transform canonicalization)
+		{
+			XmlDocument document = new XmlDocument { PreserveWhitespace = true };
+			document.LoadXml(input);
+			SignedXml signer = new SignedXml(document) { SigningKey = key };
+			Reference reference = new Reference("");
+			reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+			if (canonicalization != null)
+			{
+				reference.AddTransform(canonicalization);
+				signer.SignedInfo.CanonicalizationMethod = canonicalization.Algorithm;
+			}
+			signer.AddReference(reference);
+			KeyInfo keyInfo = new KeyInfo();
+			keyInfo.AddClause(new KeyInfoX509Data(certificate));
+			signer.KeyInfo = keyInfo;
+			signer.ComputeSignature();
+			document.DocumentElement.AppendChild(document.ImportNode(signer.GetXml(), true));
+			return document.OuterXml;
+		}
+
+		// CloseOperation verifies the signatures of the input XML.
+		private static void Verify(string signed)
+		{
+			using (CryptoFacade xml = new CryptoFacade())
+			{
+				xml.SetCipherMode(signed);
+				xml.CloseOperation();
+			}
+		}
+
+		[Fact]
+		public void SignedDocumentVerifiesWithSignedXml()
+		{
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = CreateCertificate(key))
+			{
+				Assert.True(CheckWithSignedXml(Sign(certificate, "<order id=\"1\"><item>book</item></order>", xml => { }), certificate));
 			}
 		}
 
@@ -54,30 +98,32 @@ namespace Security.Tests
 			using (RSA key = RSA.Create(2048))
 			using (X509Certificate2 certificate = CreateCertificate(key))
 			{
-				XmlDocument document = new XmlDocument { PreserveWhitespace = true };
-				document.LoadXml("<order id=\"1\"><item>book</item></order>");
-				SignedXml signer = new SignedXml(document) { SigningKey = key };
-				Reference reference = new Reference("");
-				reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-				signer.AddReference(reference);
-				KeyInfo keyInfo = new KeyInfo();
-				keyInfo.AddClause(new KeyInfoX509Data(certificate));
-				signer.KeyInfo = keyInfo;
-				signer.ComputeSignature();
-				document.DocumentElement.AppendChild(document.ImportNode(signer.GetXml(), true));
-				string signed = document.OuterXml;
+				string signed = SignWithSignedXml(key, certificate, "<order id=\"1\"><item>book</item></order>", null);
+				Verify(signed);
+				Assert.Throws<CryptoException>(() => Verify(signed.Replace("book", "boot")));
+			}
+		}
 
-				using (CryptoFacade xml = new CryptoFacade())
+		// Exclusive C14N puts out only the namespaces that an element uses (not x here) and those
+		// of the transform's PrefixList, where "#default" is the default namespace.
+		[Fact]
+		public void ExclusiveC14NSignaturesInteroperateWithSignedXml()
+		{
+			const string Document = "<o:order xmlns:o=\"urn:o\" xmlns:x=\"urn:x\" xmlns=\"urn:d\"><o:item>book</o:item></o:order>";
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = CreateCertificate(key))
+			{
+				// Mode 4 canonicalizes SignedInfo with EXC_C14N; the first entry is the reference,
+				// its transforms set by name.
+				string signed = Sign(certificate, Document, xml =>
 				{
-					// CloseOperation verifies the signatures of the input XML.
-					xml.SetCipherMode(signed);
-					xml.CloseOperation();
-				}
-				using (CryptoFacade xml = new CryptoFacade())
-				{
-					xml.SetCipherMode(signed.Replace("book", "boot"));
-					Assert.Throws<CryptoException>(() => xml.CloseOperation());
-				}
+					xml.SetMode(4);
+					xml.AddEmptyEntry();
+					xml.SetEntryValue(0, "ENVELOPED,EXC_C14N");
+				});
+				Assert.Contains("<ds:CanonicalizationMethod Algorithm=\"" + SignedXml.XmlDsigExcC14NTransformUrl + "\">", signed);
+				Assert.True(CheckWithSignedXml(signed, certificate));
+				Verify(SignWithSignedXml(key, certificate, Document, new XmlDsigExcC14NTransform("#default")));
 			}
 		}
 	}

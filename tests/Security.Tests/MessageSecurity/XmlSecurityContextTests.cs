@@ -1,7 +1,9 @@
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text;
+using System.Xml;
 using Ixvazo;
 using Xunit;
 
@@ -21,6 +23,17 @@ namespace Security.Tests
 			public void OnFlagsReceived(string name, string[] values, string type, bool[] flags)
 			{
 				flags[0] = name == "alice" && values[0] == "secret";
+			}
+		}
+
+		// The signature's references name their elements by wsu:Id.
+		private class WsuSignedXml : SignedXml
+		{
+			public WsuSignedXml(XmlDocument document) : base(document) { }
+			public override XmlElement GetIdElement(XmlDocument document, string idValue)
+			{
+				return (XmlElement)document.SelectSingleNode("//*[@*[local-name()='Id' and namespace-uri()='"
+					+ "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd'] = '" + idValue + "']");
 			}
 		}
 
@@ -64,8 +77,10 @@ namespace Security.Tests
 			}
 		}
 
+		// The message is signed with exclusive C14N (its SignedInfo and the Body reference carry
+		// InclusiveNamespaces PrefixLists): .NET's SignedXml verifies it too.
 		[Fact]
-		public void SignedMessageWithUsernameTokenVerifiesAndFailsOnceChanged()
+		public void SignedMessageWithUsernameTokenVerifiesHereAndWithSignedXmlAndFailsOnceChanged()
 		{
 			using (RSA key = RSA.Create(2048))
 			using (X509Certificate2 certificate = new CertificateRequest("CN=Soap Signer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
@@ -73,7 +88,12 @@ namespace Security.Tests
 			{
 				string message = Encode("secret", certificate.Export(X509ContentType.Pkcs12, "pw"));
 				Assert.Contains("<wsse:Username>alice</wsse:Username>", message);
-				Assert.Contains("SignatureValue", message);
+				XmlDocument document = new XmlDocument { PreserveWhitespace = true };
+				document.LoadXml(message);
+				SignedXml reference = new WsuSignedXml(document);
+				reference.LoadXml((XmlElement)document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+				Assert.Equal(SignedXml.XmlDsigExcC14NTransformUrl, reference.SignedInfo.CanonicalizationMethod);
+				Assert.True(reference.CheckSignature(certificate, true));
 				Assert.Equal(Body, Decode(message, certificate.RawData));
 				Assert.Throws<CryptoException>(() => Decode(message.Replace("book", "boot"), certificate.RawData));
 			}
