@@ -81,7 +81,7 @@ namespace Ixvazo
 
         public virtual int Read(byte[] buffer)
         {
-            return this.ReadRange(buffer, 0, buffer.Length);
+            return this.Read(buffer, 0, buffer.Length);
         }
 
         /// <summary>
@@ -159,9 +159,9 @@ namespace Ixvazo
         public virtual bool CanSeek() { return IsSeekable(); }
 
         public virtual int Available() { return GetRemaining(); }
-        public virtual int op() { return GetRemaining(); }
-        public virtual int GetAvailable() { return GetRemaining(); }
-        public virtual int GetAvailableBytes() { return GetRemaining(); }
+        public virtual int op() { return Available(); }
+        public virtual int GetAvailable() { return Available(); }
+        public virtual int GetAvailableBytes() { return Available(); }
 
         public virtual long Skip(long offset) { return SeekRelative(offset); }
         public virtual long Seek(long offset) { return SeekRelative(offset); }
@@ -172,10 +172,11 @@ namespace Ixvazo
 
         public virtual int qk(byte[] buffer) { return Read(buffer); }
 
+        // Subclasses override either ReadRange or Read; the aliases go through Read so both reach them.
         public virtual int Read(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int bv(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int ReadBlock(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
-        public virtual int ReadBytes(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
+        public virtual int bv(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
+        public virtual int ReadBlock(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
+        public virtual int ReadBytes(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
 
         public virtual void Write(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
         public virtual void bJ(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
