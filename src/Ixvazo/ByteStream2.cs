@@ -128,7 +128,7 @@ namespace Ixvazo
 
         public virtual void Write(byte[] buffer)
         {
-            WriteRange(buffer, 0, buffer.Length);
+            Write(buffer, 0, buffer.Length);
         }
 
         /// <summary>
@@ -172,17 +172,18 @@ namespace Ixvazo
 
         public virtual int qk(byte[] buffer) { return Read(buffer); }
 
-        // Subclasses override either ReadRange or Read; the aliases go through Read so both reach them.
+        // Subclasses override either ReadRange/WriteRange or Read/Write; the aliases go through
+        // Read and Write so both reach them.
         public virtual int Read(byte[] buffer, int offset, int count) { return ReadRange(buffer, offset, count); }
         public virtual int bv(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
         public virtual int ReadBlock(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
         public virtual int ReadBytes(byte[] buffer, int offset, int count) { return Read(buffer, offset, count); }
 
         public virtual void Write(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
-        public virtual void bJ(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
-        public virtual void WriteStreamData(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
-        public virtual void WriteBlock(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
-        public virtual void WriteBytes(byte[] buffer, int offset, int count) { WriteRange(buffer, offset, count); }
+        public virtual void bJ(byte[] buffer, int offset, int count) { Write(buffer, offset, count); }
+        public virtual void WriteStreamData(byte[] buffer, int offset, int count) { Write(buffer, offset, count); }
+        public virtual void WriteBlock(byte[] buffer, int offset, int count) { Write(buffer, offset, count); }
+        public virtual void WriteBytes(byte[] buffer, int offset, int count) { Write(buffer, offset, count); }
 
         public virtual void WriteByte(byte[] buffer) { Write(buffer); }
         public virtual int ReadBytes(byte[] buffer) { return ReadBytes(buffer, 0, buffer.Length); }
