@@ -109,7 +109,9 @@ namespace Ixvazo
 
 		protected internal void SetFileAttributes(FilePath f, int n)
 		{
-			f.a((System.IO.FileAttributes)n);
+			// Only the DOS attribute byte is applied; archives made on Unix keep the file mode in
+			// the high bits, which are no FileAttributes.
+			f.a((System.IO.FileAttributes)(n & 0xFF));
 		}
 
 		public bool IsWriteToFile()
