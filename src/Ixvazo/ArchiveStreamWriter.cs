@@ -236,7 +236,7 @@ try
 OpenDecompressor();
 try
 {
-decompressor.ReadStreamHeader();
+decompressor.StartWithHeader();
 }
 catch(System.Exception ex)
 {
