@@ -182,7 +182,7 @@ namespace Ixvazo {
 					if (headerDecoder.IsComplete ()) {
 						// Only the tail after consumed belongs to the compressed body, so it
 						// starts at that offset.
-						luf.AppendRange (pendingInput, consumed, pendingInput.Length);
+						luf.AppendRange (pendingInput, consumed, pendingInput.Length - consumed);
 						pendingInput = null;
 					} else {
 						pendingInput = null;
