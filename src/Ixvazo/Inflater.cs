@@ -32,12 +32,13 @@ namespace Ixvazo {
 		private HuffmanTable literalTable;
 		private HuffmanTable distanceTable;
 		/// <summary>
-		/// These static tables are refilled by every constructor with the same values.
+		/// Each instance fills its own tables, so a Deflate64 decoder leaves the deflate ones as
+		/// they are.
 		/// </summary>
-		protected internal static int[] LengthBase = new int[29];
-		protected internal static int[] LengthExtraBits = new int[29];
-		protected internal static int[] DistanceBase = new int[32];
-		protected internal static int[] DistanceExtraBits = new int[32];
+		protected internal int[] LengthBase = new int[29];
+		protected internal int[] LengthExtraBits = new int[29];
+		protected internal int[] DistanceBase = new int[32];
+		protected internal int[] DistanceExtraBits = new int[32];
 
 		protected internal virtual void InitializeTables () {
 			int index = 0;
