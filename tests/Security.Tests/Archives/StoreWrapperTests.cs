@@ -1,0 +1,50 @@
+using System.IO;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class StoreWrapperTests
+	{
+		[Fact]
+		public void Bzip2FileIsReadByBzip2AndBzip2OutputIsExtracted()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			string text = ArchiveTool.Sample();
+			File.WriteAllText(Path.Combine(directory, "plain.txt"), text);
+			using (StoreWrapper store = new StoreWrapper())
+			{
+				// WriteString names the archive, WriteLabel the file; Drain compresses.
+				store.WriteString(Path.Combine(directory, "plain.txt.bz2"));
+				store.WriteLabel(Path.Combine(directory, "plain.txt"));
+				store.Drain();
+			}
+			Assert.Equal(text, ArchiveTool.Run(directory, "bzip2", "-dc", "plain.txt.bz2"));
+
+			File.WriteAllText(Path.Combine(directory, "tool.txt"), text);
+			ArchiveTool.Run(directory, "bzip2", "tool.txt");
+			using (StoreWrapper store = new StoreWrapper())
+			{
+				// SendText names the output directory; Advance extracts every stream.
+				store.WriteString(Path.Combine(directory, "tool.txt.bz2"));
+				store.SendText(Path.Combine(directory, "out"));
+				store.Advance();
+			}
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "tool.txt")));
+		}
+
+		[Fact]
+		public void NonBzip2InputIsReportedAsInvalidHeader()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			File.WriteAllText(Path.Combine(directory, "plain.bz2"), "not bzip2 data");
+			using (StoreWrapper store = new StoreWrapper())
+			{
+				store.WriteString(Path.Combine(directory, "plain.bz2"));
+				store.SendText(Path.Combine(directory, "out"));
+				CryptoException error = Assert.Throws<CryptoException>(() => store.Advance());
+				Assert.Equal(104, error.ErrorCode);
+			}
+		}
+	}
+}
