@@ -50,11 +50,11 @@ namespace Ixvazo
 		
 		public const int RequestPost = 2;
 		
-		public const int RequestPut = 3;
+		public const int RequestPut = 5;
 		
 		public const int RequestReset = 4;
 		
-		public const int RequestHead = 5;
+		public const int RequestHead = 3;
 		
 		public const int RequestDelete = 6;
 		
@@ -236,9 +236,13 @@ namespace Ixvazo
 			this.StartRequest(RequestDelete);
 		}
 
+		/// <summary>
+		/// The HTTP request itself, also where a subclass gives StartRequest other operations
+		/// (SoapClientCall's SOAP calls).
+		/// </summary>
 		public void ExecuteRequest(int kind)
 		{
-			this.StartRequest(kind);
+			this.RunRequest(kind);
 		}
 
 		/// <summary>
@@ -247,9 +251,15 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void StartRequest(int kind)
 		{
+			this.RunRequest(kind);
+		}
+
+		private void RunRequest(int kind)
+		{
 			if (kind == RequestReset)
 			{
-				this.Reset();
+				// Not the virtual Reset: SoapClientCall's Reset starts this very request.
+				this.ResetRequest();
 				return ;
 			}
 			
@@ -309,7 +319,9 @@ namespace Ixvazo
 			this.bodyDropped = false;
 			for (int redirects = 0; ; redirects++)
 			{
-				this.ResetTransferState();
+				// Not the virtual ResetTransferState: subclasses override that one as their
+				// component reset (ServiceMetadataLookup clears its participant there).
+				this.ClearResponse();
 				this.SendRequest(method, kind);
 				this.ReceiveResponse(method);
 				this.FinishBody();
@@ -440,7 +452,7 @@ namespace Ixvazo
 				this.SetConnectionModeEnabled(https);
 				this.SetRemoteHost(connectHost);
 				this.SetRemotePort(connectPort);
-				this.ConnectInternal(true);
+				base.ConnectInternal(true);
 				while (!this.IsConnected())
 				{
 					if (((SecurityProvider) this).LastError != null)
@@ -448,17 +460,17 @@ namespace Ixvazo
 						throw ((SecurityProvider) this).LastError;
 					}
 					
-					this.GetSyncLock();
+					((ExpectSession) this).GetSyncLock();
 				}
 			}
 			
-			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, 0, false);
+			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
 			this.pending.H();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
-			this.SendBytes(head);
+			base.SendRaw(head, 0, head.Length);
 			if (body != null && body.Length > 0)
 			{
 				this.SendBody(body);
@@ -482,27 +494,29 @@ namespace Ixvazo
 			this.Disconnect();
 			while (this.IsConnected())
 			{
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
 		private byte[] RequestBody(string method)
 		{
-			if (this.bodyDropped)
+			// A GET or HEAD sends no body, whatever post data an earlier request left.
+			if (this.bodyDropped || method == "GET" || method == "HEAD")
 			{
 				return null;
 			}
 			
-			if (this.postData != null && this.postData.Length > 0)
-			{
-				return this.postData;
-			}
-			
+			byte[] head = this.postData != null ? this.postData : SecurityProvider.EmptyBytes;
 			if (this.LocalPath.Length > 0 && this.DataStream == null && (method == "POST" || method == "PUT"))
 			{
+				// The file follows the post data, as a FrontPage RPC "put document" sends it.
 				try
 				{
-					return File.ReadAllBytes(this.LocalPath);
+					byte[] file = File.ReadAllBytes(this.LocalPath);
+					byte[] body = new byte[head.Length + file.Length];
+					Array.Copy(head, body, head.Length);
+					Array.Copy(file, 0, body, head.Length, file.Length);
+					return body;
 				}
 				catch (IOException)
 				{
@@ -510,7 +524,7 @@ namespace Ixvazo
 				}
 			}
 			
-			return null;
+			return head.Length > 0 ? head : null;
 		}
 
 		private void SendBody(byte[] body)
@@ -541,7 +555,7 @@ namespace Ixvazo
 			long sent = 0;
 			bool chunked = this.useChunkedEncoding || !source.IsSeekable();
 			int read;
-			while ((read = source.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				byte[] part = new byte[read];
 				Array.Copy(buffer, 0, part, 0, read);
@@ -588,7 +602,7 @@ namespace Ixvazo
 					throw new PgpException(ConnectionClosedError, "Connection closed.");
 				}
 				
-				this.GetSyncLock();
+				((ExpectSession) this).GetSyncLock();
 			}
 		}
 
@@ -992,7 +1006,7 @@ namespace Ixvazo
 				}
 				finally
 				{
-					this.IsReady();
+					this.CloseLocalFile();
 				}
 			}
 			
@@ -1214,10 +1228,14 @@ namespace Ixvazo
 				request.Append("Connection: Keep-Alive\r\n");
 			}
 			
-			string extra = this.GetOtherHeaders();
-			if (extra != null && extra.Length > 0)
+			// A trailing blank line in the extra headers (AS2 and S/MIME headers end with one)
+			// would end the head early and put a line break in front of the body. The field is
+			// read, not GetOtherHeaders: the WebDAV and Atom clients override that getter with
+			// the caller's headers and hand the request's full header set to this class.
+			string extra = this.otherHeaders.TrimEnd('\r', '\n');
+			if (extra.Length > 0)
 			{
-				request.Append(extra.EndsWith("\r\n", StringComparison.Ordinal) ? extra : extra + "\r\n");
+				request.Append(extra + "\r\n");
 			}
 			
 			this.AppendCustomHeaders(request);
@@ -1275,6 +1293,11 @@ namespace Ixvazo
 		/// </summary>
 		protected internal virtual void ResetTransferState()
 		{
+			this.ClearResponse();
+		}
+
+		private void ClearResponse()
+		{
 			this.statusLine = "";
 			this.statusCode = 0;
 			this.responseHeaders = "";
@@ -1299,6 +1322,13 @@ namespace Ixvazo
 
 		public override void Reset()
 		{
+			this.ResetRequest();
+		}
+
+		private void ResetRequest()
+		{
+			// A kept-alive connection would outlive the reset connection state.
+			this.CloseConnection();
 			base.Reset();
 			this.ResetTransferState();
 			this.url = "";
@@ -1376,6 +1406,23 @@ namespace Ixvazo
 				return "";
 			}
 			
+			if (property.IsNamed("AlwaysFireStartTransfer"))
+			{
+				// Start-transfer events fire for every request body and response here.
+				return property.IsValueless() ? "True" : "";
+			}
+			
+			if (property.IsNamed("EncodeURL"))
+			{
+				if (property.IsValueless())
+				{
+					return this.encodeUrl ? "True" : "False";
+				}
+				
+				this.encodeUrl = property.GetBooleanValue();
+				return "";
+			}
+			
 			return base.ApplyConfigProperty(property);
 		}
 
@@ -1387,6 +1434,14 @@ namespace Ixvazo
 		public string GetStatusLine()
 		{
 			return this.statusLine;
+		}
+
+		/// <summary>
+		/// Status code of the last response, 0 before one has arrived.
+		/// </summary>
+		public int IsReady()
+		{
+			return this.statusCode;
 		}
 
 		/// <summary>
@@ -1590,6 +1645,15 @@ namespace Ixvazo
 		public byte[] GetPostData()
 		{
 			return this.postData;
+		}
+
+		/// <summary>
+		/// The request body from a slice of data; the socket-level form of the same name sets the
+		/// receive delimiter instead.
+		/// </summary>
+		public new void SetPostDataRange(byte[] data, int offset, int length)
+		{
+			this.SetPostData(StringHelper.a(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)

@@ -299,23 +299,23 @@ namespace Ixvazo
 
 		private bool useAttachmentNameParam;
 
-		private string profile;
+		private string profile = "";
 
 		private string idleTag;
 
-		private string gmailSearchString;
+		private string gmailSearchString = "";
 
-		private string gmailSearchId;
+		private string gmailSearchId = "";
 
-		private string gmailSearchThreadId;
+		private string gmailSearchThreadId = "";
 
-		private string gmailSearchLabels;
+		private string gmailSearchLabels = "";
 
-		private string gmailMessageId;
+		private string gmailMessageId = "";
 
-		private string gmailMessageThreadId;
+		private string gmailMessageThreadId = "";
 
-		private string gmailMessageLabels;
+		private string gmailMessageLabels = "";
 
 		private bool includeHeaders;
 
@@ -988,7 +988,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				base.IsReady();
+				base.CloseLocalFile();
 			}
 		}
 
@@ -1023,7 +1023,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				base.IsReady();
+				base.CloseLocalFile();
 			}
 		}
 
@@ -3627,7 +3627,7 @@ namespace Ixvazo
 					}
 					if (aa == ActionFetchText || aa == ActionFetchPart)
 					{
-						base.IsReady();
+						base.CloseLocalFile();
 					}
 				}
 			}

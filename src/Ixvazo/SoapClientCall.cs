@@ -148,6 +148,14 @@ namespace Ixvazo
 				}
 				methodAttributes = iPropID.GetRawValue();
 			}
+			else if (iPropID.IsNamed("SoapVersion"))
+			{
+				if (iPropID.IsValueless())
+				{
+					return soapVersion.ToString();
+				}
+				SetSoapVersion(iPropID.GetIntValue());
+			}
 			else if (iPropID.IsNamed("ParseResponse"))
 			{
 				if (iPropID.IsValueless())
@@ -832,7 +840,7 @@ namespace Ixvazo
 				XmlNamespace at = parser.GetNamespaceAt(i);
 				if (!at.MatchesValue(envUri))
 				{
-					s.j(" xmlns:" + at.GetPrefix() + "=\"" + at.GetValue() + "\"");
+					s.j(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
 				}
 			}
 			s.j(">");
@@ -1017,9 +1025,9 @@ namespace Ixvazo
 					return parser.GetDomText();
 				}
 			}
-			else if (parser.HasNode(""))
+			else if (parser.HasNode("/Envelope/Body/Fault/faultstring"))
 			{
-				parser.ExpectXPath("");
+				parser.ExpectXPath("/Envelope/Body/Fault/faultstring");
 				return parser.GetDomText();
 			}
 			return "";
