@@ -1403,13 +1403,13 @@ namespace Ixvazo
         /// </summary>
         public void SuspendChanges()
         {
-            // Close the stream
-            Source.Close();
-            suspended = true;
+            // Only a file can be opened again, so a buffer or stream source stays open.
             if (!Source.IsFileBacked())
             {
                 return;
             }
+            Source.Close();
+            suspended = true;
             FilePath file = new FilePath(ArchivePath);
             lastModifiedAtSuspend = file.LastModified();
         }
