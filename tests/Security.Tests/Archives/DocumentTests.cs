@@ -65,7 +65,8 @@ namespace Security.Tests
 			ArchiveTool.Run(directory, "zip", "-r", "tool.jar", "META-INF", "Main.class");
 			using (Document jar = new Document())
 			{
-				jar.SetName(Path.Combine(directory, "tool.jar"));
+				// AppendBytes reads the jar from memory.
+				jar.AppendBytes(File.ReadAllBytes(Path.Combine(directory, "tool.jar")));
 				jar.WriteComma();
 				Assert.Equal(Path.Combine("META-INF", "MANIFEST.MF"), jar.GetValue());
 				jar.SetSeparator(Path.Combine(directory, "out"));

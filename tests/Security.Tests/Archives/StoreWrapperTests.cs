@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using Ixvazo;
 using Xunit;
 
@@ -11,12 +12,11 @@ namespace Security.Tests
 		{
 			string directory = ArchiveTool.NewDirectory();
 			string text = ArchiveTool.Sample();
-			File.WriteAllText(Path.Combine(directory, "plain.txt"), text);
 			using (StoreWrapper store = new StoreWrapper())
 			{
-				// WriteString names the archive, WriteLabel the file; Drain compresses.
+				// WriteString names the archive, WriteBytes gives the data; Drain compresses.
 				store.WriteString(Path.Combine(directory, "plain.txt.bz2"));
-				store.WriteLabel(Path.Combine(directory, "plain.txt"));
+				store.WriteBytes(Encoding.ASCII.GetBytes(text));
 				store.Drain();
 			}
 			Assert.Equal(text, ArchiveTool.Run(directory, "bzip2", "-dc", "plain.txt.bz2"));

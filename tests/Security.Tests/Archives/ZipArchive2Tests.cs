@@ -58,6 +58,24 @@ namespace Security.Tests
 			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
 		}
 
+		[Fact]
+		public void EntriesAreDeletedAndAppended()
+		{
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lib.zip"));
+			zip.ProcessPatterns(Path.Combine(directory, "big.txt") + "|" + Path.Combine(directory, "small.txt"));
+			zip.ValidateEntries();
+			zip.RemoveEntries("small.txt");
+			Assert.Equal(1, zip.Entries().Size());
+			File.WriteAllText(Path.Combine(directory, "new.txt"), "new\n");
+			zip.ProcessPatterns(Path.Combine(directory, "new.txt"));
+			zip.Append();
+			zip.Dispose();
+			Assert.Equal("big.txt\nnew.txt\n", ArchiveTool.Run(directory, "zipinfo", "-1", "lib.zip"));
+			Assert.Equal(text + "new\n", ArchiveTool.Run(directory, "unzip", "-p", "lib.zip"));
+		}
+
 		[Theory]
 		[InlineData("7z", "-mm=Deflate64", "")]
 		[InlineData("7z", "-mm=BZip2", "")]

@@ -50,6 +50,27 @@ namespace Security.Tests
 			AssertExtracted(directory, "lib.7z", password, text);
 		}
 
+		[Fact]
+		public void EntriesAreDeletedAndAppended()
+		{
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ZipArchive archive = Open(directory, "lib.7z", "");
+			archive.ProcessPatterns(Path.Combine(directory, "big.txt") + "|" + Path.Combine(directory, "small.txt"));
+			archive.ValidateEntries();
+			// Remove deletes the matching entries and Save appends the listed files.
+			archive.Remove("small.txt");
+			archive.Entries().Clear();
+			File.WriteAllText(Path.Combine(directory, "new.txt"), "new\n");
+			archive.ProcessPatterns(Path.Combine(directory, "new.txt"));
+			archive.Save();
+			archive.Dispose();
+			string listing = ArchiveTool.Run(directory, "7z", "l", "-slt", "lib.7z");
+			Assert.Contains("Path = big.txt", listing);
+			Assert.Contains("Path = new.txt", listing);
+			Assert.DoesNotContain("Path = small.txt", listing);
+			Assert.Equal(text + "new\n", ArchiveTool.Run(directory, "7z", "x", "-so", "lib.7z"));
+		}
+
 		[Theory]
 		[InlineData("-m0=LZMA2")]
 		[InlineData("-m0=LZMA")]
