@@ -3,8 +3,7 @@ using System.IO;
 namespace Ixvazo
 {
     /// <summary>
-    /// Unix compress (".Z") LZW codec. The hash and code tables are static, so two compressions
-    /// running at once would corrupt each other.
+    /// Unix compress (".Z") LZW codec. Each compression has hash and code tables of its own.
     /// </summary>
     internal sealed class LzwCodec
     {
@@ -15,9 +14,6 @@ namespace Ixvazo
         private const int HashSize = 69019;
         private const int MaxBits = 16;
 
-        private static int[] hashTable = new int[HashSize];
-        private static int[] codeTable = new int[HashSize];
-
         public static void CompressStream(ByteStream2 c, ByteStream2 d, ISpanReader e, long f)
         {
             // The bytes 0x1F 0x9D are the ".Z" magic; 0x90 sets block mode (0x80) and 16 maximum
@@ -26,8 +22,9 @@ namespace Ixvazo
             d.kG(157);
             d.kG(0x90);
 
-            // -1 marks an empty slot; the table has to be reset on every call because it is
-            // shared.
+            // -1 marks an empty slot.
+            var hashTable = new int[HashSize];
+            var codeTable = new int[HashSize];
             for (var i = 0; i < HashSize; i++)
             {
                 hashTable[i] = -1;
