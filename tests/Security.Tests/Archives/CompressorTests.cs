@@ -37,7 +37,7 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void UnixCompressFileIsReadByUncompressAndCompressOutputIsExtracted()
+		public void UnixCompressFileIsReadByCompressAndCompressOutputIsExtracted()
 		{
 			string directory = ArchiveTool.NewDirectory();
 			string text = ArchiveTool.Sample();
@@ -49,7 +49,7 @@ namespace Security.Tests
 				compressor.SetComment(Path.Combine(directory, "plain.txt"));
 				compressor.Initialize();
 			}
-			Assert.Equal(text, ArchiveTool.Run(directory, "uncompress", "-c", "plain.txt.Z"));
+			Assert.Equal(text, ArchiveTool.Run(directory, "compress", "-dc", "plain.txt.Z"));
 
 			File.WriteAllText(Path.Combine(directory, "tool.txt"), text);
 			ArchiveTool.Run(directory, "compress", "tool.txt");

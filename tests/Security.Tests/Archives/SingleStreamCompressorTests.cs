@@ -10,7 +10,7 @@ namespace Security.Tests
 	public class TarStreamTests
 	{
 		[Fact]
-		public void UnixCompressFileIsReadByUncompressAndBack()
+		public void UnixCompressFileIsReadByCompressAndBack()
 		{
 			// TarStream is a .Z compressor: SetHashAlgorithm names the plain file.
 			string directory = ArchiveTool.NewDirectory();
@@ -20,7 +20,7 @@ namespace Security.Tests
 			compressor.SetArchiveFile(Path.Combine(directory, "plain.txt.Z"));
 			compressor.SetHashAlgorithm(Path.Combine(directory, "plain.txt"));
 			compressor.StartTimeoutClock();
-			Assert.Equal(text, ArchiveTool.Run(directory, "uncompress", "-c", "plain.txt.Z"));
+			Assert.Equal(text, ArchiveTool.Run(directory, "compress", "-dc", "plain.txt.Z"));
 
 			File.WriteAllText(Path.Combine(directory, "tool.txt"), text);
 			ArchiveTool.Run(directory, "compress", "tool.txt");
