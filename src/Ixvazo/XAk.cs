@@ -326,7 +326,7 @@ namespace Ixvazo
 				signer.SetAssertion(this);
 				signer.SetInsertionNode(signingCertificate);
 				signer.SetBufferedOutput(signed);
-				signer.GetConfiguration().Add(new SignatureReference((saml11 ? "@AssertionID=" : "@ID=") + id, id, "SHA256", "", "ENVELOPED,C14N"));
+				signer.GetConfiguration().Add(new SignatureReference((saml11 ? "@AssertionID=" : "@ID=") + id, id, "SHA256", "", "ENVELOPED,EXC_C14N"));
 				signer.SetSignatureMethod("RSA-SHA256");
 				signer.SetAlgorithmCode(0);
 				signer.SetXPath(saml11 ? "/Assertion" : "/Assertion/Issuer");
