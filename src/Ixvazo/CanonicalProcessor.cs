@@ -432,12 +432,12 @@ namespace Ixvazo
 					ValueStack matched = new ValueStack();
 					for (int i = 0; i < this.visibleNamespaces.Count(); i++)
 					{
-						name.SetText("");
+						name.SetText("xmlns:");
 						name.Append(this.visibleNamespaces.ItemAsText(i));
 						uri.Clear();
 						if (name.EqualsText("xmlns:#default"))
 						{
-							name.SetText("");
+							name.SetText("xmlns");
 						}
 						map.TryGetPrimary(name.GetText(), uri);
 						if (uri.Length() <= 0 && knownScopes.IndexOf(name.GetText()) != -1)
@@ -835,7 +835,7 @@ namespace Ixvazo
 			map.CopySecondaryTo(attributeNames);
 			for (int i = 0; i < attributeNames.Count(); i++)
 			{
-				prefix.SetText("");
+				prefix.SetText("xmlns");
 				name.SetText(attributeNames.ItemAsText(i));
 				colon = name.IndexOf(":");
 				if (colon > 0)
@@ -849,7 +849,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			prefix.SetText("");
+			prefix.SetText("xmlns");
 			name.SetText(map.GetCurrentName());
 			colon = name.IndexOf(":");
 			if (colon > 0)

@@ -236,9 +236,13 @@ namespace Ixvazo
 			this.StartRequest(RequestDelete);
 		}
 
+		/// <summary>
+		/// The HTTP request itself, also where a subclass gives StartRequest other operations
+		/// (SoapClientCall's SOAP calls).
+		/// </summary>
 		public void ExecuteRequest(int kind)
 		{
-			this.StartRequest(kind);
+			this.RunRequest(kind);
 		}
 
 		/// <summary>
@@ -247,9 +251,15 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void StartRequest(int kind)
 		{
+			this.RunRequest(kind);
+		}
+
+		private void RunRequest(int kind)
+		{
 			if (kind == RequestReset)
 			{
-				this.Reset();
+				// Not the virtual Reset: SoapClientCall's Reset starts this very request.
+				this.ResetRequest();
 				return ;
 			}
 			
@@ -490,21 +500,23 @@ namespace Ixvazo
 
 		private byte[] RequestBody(string method)
 		{
-			if (this.bodyDropped)
+			// A GET or HEAD sends no body, whatever post data an earlier request left.
+			if (this.bodyDropped || method == "GET" || method == "HEAD")
 			{
 				return null;
 			}
 			
-			if (this.postData != null && this.postData.Length > 0)
-			{
-				return this.postData;
-			}
-			
+			byte[] head = this.postData != null ? this.postData : SecurityProvider.EmptyBytes;
 			if (this.LocalPath.Length > 0 && this.DataStream == null && (method == "POST" || method == "PUT"))
 			{
+				// The file follows the post data, as a FrontPage RPC "put document" sends it.
 				try
 				{
-					return File.ReadAllBytes(this.LocalPath);
+					byte[] file = File.ReadAllBytes(this.LocalPath);
+					byte[] body = new byte[head.Length + file.Length];
+					Array.Copy(head, body, head.Length);
+					Array.Copy(file, 0, body, head.Length, file.Length);
+					return body;
 				}
 				catch (IOException)
 				{
@@ -512,7 +524,7 @@ namespace Ixvazo
 				}
 			}
 			
-			return null;
+			return head.Length > 0 ? head : null;
 		}
 
 		private void SendBody(byte[] body)
@@ -1310,6 +1322,13 @@ namespace Ixvazo
 
 		public override void Reset()
 		{
+			this.ResetRequest();
+		}
+
+		private void ResetRequest()
+		{
+			// A kept-alive connection would outlive the reset connection state.
+			this.CloseConnection();
 			base.Reset();
 			this.ResetTransferState();
 			this.url = "";

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using Ixvazo;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class ClientSettingsTests
+	{
+		internal sealed class Listener : IDocumentWriter
+		{
+			public readonly List<string> Permissions = new List<string>();
+			public void WriteDocumentCode(int code, string text) { }
+			public void WriteDocumentEntry(string id, int mask, bool isUser, bool isGlobal, string login) { Permissions.Add(login + " " + mask + " " + isUser); }
+			public void WriteDocumentBlock(byte[] data, string a, string b, string c, bool[] flags) { }
+			public void WriteDocumentName(string message) { }
+		}
+
+		internal static ClientSettings Open(Listener listener, string scheme, string password)
+		{
+			ClientSettings permissions = new ClientSettings(listener);
+			permissions.SetAuthenticationSchemeName(scheme);
+			permissions.SetUserDomain(SharePointSite.Url);
+			permissions.SetWorkstation(SharePointSite.User);
+			permissions.SetRealm(password);
+			return permissions;
+		}
+
+		[Fact]
+		public void ListsThePermissionsOfAList()
+		{
+			Listener listener = new Listener();
+			using (ClientSettings permissions = Open(listener, "BASIC", SharePointSite.Password))
+			{
+				// AddCustomHeader asks the Permissions service for the collection of a list.
+				permissions.AddCustomHeader("Shared Documents", "List");
+			}
+			Assert.Contains("alice -1 True", listener.Permissions);
+		}
+	}
+}
