@@ -4,11 +4,32 @@ serve() runs a handler over TLS with the certificate that .ci/servers/15-cloud.s
 tunnel=True each connection first takes an HTTP CONNECT, as sent by a client whose firewall
 setting points here because its API hosts are fixed, and TLS starts after the 200 answer.
 """
+import json
 import ssl
-from http.server import ThreadingHTTPServer
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 CERT = "/tmp/security-ci/cloud/cert.pem"
 KEY = "/tmp/security-ci/cloud/key.pem"
+
+
+class Handler(BaseHTTPRequestHandler):
+    """Base of the stand-ins' handlers: an HTTP/1.1 reply with its length; a dict or list body
+    goes as JSON, a text body as UTF-8."""
+    protocol_version = "HTTP/1.1"
+
+    def reply(self, code, body=b"", kind="application/json", headers=None):
+        if isinstance(body, (dict, list)):
+            body = json.dumps(body).encode()
+        elif isinstance(body, str):
+            body = body.encode()
+        self.send_response(code)
+        self.send_header("Content-Type", kind)
+        for name, value in (headers or {}).items():
+            self.send_header(name, value)
+        self.send_header("Content-Length", str(len(body)))
+        self.end_headers()
+        if self.command != "HEAD":
+            self.wfile.write(body)
 
 
 class TunnelServer(ThreadingHTTPServer):

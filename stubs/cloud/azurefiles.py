@@ -12,31 +12,19 @@ import re
 import sys
 import time
 from email.utils import formatdate
-from http.server import BaseHTTPRequestHandler
 from urllib.parse import urlparse, parse_qs, unquote
 from xml.sax.saxutils import escape
 
+import _https
 from _https import serve
 
 PORT = 10617
 shares = {}     # share -> {"dirs": set(), "files": {path: bytearray}}
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
+class Handler(_https.Handler):
     def reply(self, code, body=b"", kind="application/xml", headers=None):
-        if isinstance(body, str):
-            body = body.encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        self.send_header("x-ms-version", "2019-02-02")
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
+        super().reply(code, body, kind, dict(headers or {}, **{"x-ms-version": "2019-02-02"}))
 
     def error(self, code, name, message):
         self.reply(code, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>%s</Code><Message>%s</Message></Error>" % (name, escape(message)))

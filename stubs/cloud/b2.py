@@ -15,9 +15,9 @@ import json
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler
 from urllib.parse import urlparse, parse_qs, unquote
 
+import _https
 from _https import serve
 
 PORT = 10616
@@ -35,21 +35,7 @@ def info(file_id):
             "fileInfo": {}, "fileName": f["name"], "uploadTimestamp": f["time"]}
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json", headers=None):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, name, message):
         self.reply(code, {"status": code, "code": name, "message": message})
 

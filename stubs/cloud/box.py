@@ -13,9 +13,9 @@ import json
 import sys
 import time
 from email.parser import BytesParser
-from http.server import BaseHTTPRequestHandler
 from urllib.parse import urlparse
 
+import _https
 from _https import serve
 
 PORT = 10615
@@ -31,18 +31,7 @@ def resource(file_id):
             "modified_at": moment, "parent": {"type": "folder", "id": meta["parent"]}}
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json"):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, name, message):
         self.reply(code, {"type": "error", "status": code, "code": name, "message": message})
 

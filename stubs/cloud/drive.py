@@ -11,9 +11,9 @@ import json
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler
 from urllib.parse import urlparse, parse_qs, unquote
 
+import _https
 from _https import serve
 
 PORT = 10613
@@ -29,21 +29,7 @@ def public(meta):
     return shown
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json", headers=None):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, reason, message):
         self.reply(code, {"error": {"code": code, "message": message, "errors": [{"reason": reason, "message": message}]}})
 

@@ -13,8 +13,8 @@ import json
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler
 
+import _https
 from _https import serve
 
 PORT = 10614
@@ -31,20 +31,7 @@ def metadata(lower):
             "is_downloadable": True, "content_hash": hashlib.sha256(data).hexdigest()}
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json", headers=None):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, summary, tag):
         self.reply(code, {"error_summary": summary, "error": {".tag": tag}})
 

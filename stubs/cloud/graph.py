@@ -12,8 +12,8 @@ import re
 import sys
 import time
 import uuid
-from http.server import BaseHTTPRequestHandler
 
+import _https
 from _https import serve
 from urllib.parse import urlparse, unquote
 
@@ -56,21 +56,7 @@ def children(path):
     return sorted(p for p in set(files) | folders if p != path and p.startswith(base) and "/" not in p[len(base):])
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json", headers=None):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, name, message):
         self.reply(code, {"error": {"code": name, "message": message}})
 

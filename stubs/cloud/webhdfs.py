@@ -9,8 +9,10 @@ No sign-in is rebuilt: the user.name parameter is taken as given.
 import json
 import sys
 import time
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import ThreadingHTTPServer
 from urllib.parse import urlparse, parse_qs, quote, unquote
+
+import _https
 
 PORT = 10611
 PREFIX = "/webhdfs/v1"
@@ -30,19 +32,7 @@ def status(path):
             "accessTime": now, "blockSize": 0, "replication": 0, "childrenNum": 0}
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", kind="application/json"):
-        if isinstance(body, (dict, list)):
-            body = json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", kind)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, exception, message):
         self.reply(code, {"RemoteException": {"exception": exception, "message": message}})
 
