@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Security.Tests
 {
@@ -16,80 +14,58 @@ namespace Security.Tests
 	{
 		internal delegate byte[] Handler(string headers, byte[] body, out string responseHeaders);
 
-		private readonly HttpListener listener = new HttpListener();
-		private readonly Thread thread;
-		private readonly Handler handler;
+		private readonly LoopbackHttpServer server;
 		public readonly string Url;
 		public Exception Error;
 
 		public B2bHttpHost(Handler handler)
 		{
-			this.handler = handler;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port + "/";
-			listener.Prefixes.Add(Url);
-			listener.Start();
-			thread = new Thread(Serve) { IsBackground = true };
-			thread.Start();
+			server = new LoopbackHttpServer(context => Serve(handler, context));
+			Url = server.Url("/");
 		}
 
-		private void Serve()
+		private void Serve(Handler handler, HttpListenerContext context)
 		{
-			while (listener.IsListening)
+			try
 			{
-				HttpListenerContext context;
-				try
+				StringBuilder headers = new StringBuilder();
+				foreach (string name in context.Request.Headers.AllKeys)
 				{
-					context = listener.GetContext();
+					headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
 				}
-				catch (Exception)
+				MemoryStream body = new MemoryStream();
+				context.Request.InputStream.CopyTo(body);
+				string responseHeaders;
+				byte[] reply = handler(headers.ToString(), body.ToArray(), out responseHeaders);
+				foreach (string line in (responseHeaders ?? "").Replace("\r\n ", " ").Replace("\r\n\t", " ").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
 				{
-					return;
-				}
-				try
-				{
-					StringBuilder headers = new StringBuilder();
-					foreach (string name in context.Request.Headers.AllKeys)
+					int colon = line.IndexOf(':');
+					string name = line.Substring(0, colon).Trim();
+					string value = line.Substring(colon + 1).Trim();
+					if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
 					{
-						headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
+						context.Response.ContentType = value;
 					}
-					MemoryStream body = new MemoryStream();
-					context.Request.InputStream.CopyTo(body);
-					string responseHeaders;
-					byte[] reply = handler(headers.ToString(), body.ToArray(), out responseHeaders);
-					foreach (string line in (responseHeaders ?? "").Replace("\r\n ", " ").Replace("\r\n\t", " ").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+					else if (!name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
 					{
-						int colon = line.IndexOf(':');
-						string name = line.Substring(0, colon).Trim();
-						string value = line.Substring(colon + 1).Trim();
-						if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-						{
-							context.Response.ContentType = value;
-						}
-						else if (!name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
-						{
-							context.Response.Headers[name] = value;
-						}
+						context.Response.Headers[name] = value;
 					}
-					reply = reply ?? new byte[0];
-					context.Response.ContentLength64 = reply.Length;
-					context.Response.OutputStream.Write(reply, 0, reply.Length);
 				}
-				catch (Exception ex)
-				{
-					Error = ex;
-					context.Response.StatusCode = 500;
-				}
-				context.Response.Close();
+				reply = reply ?? new byte[0];
+				context.Response.ContentLength64 = reply.Length;
+				context.Response.OutputStream.Write(reply, 0, reply.Length);
 			}
+			catch (Exception ex)
+			{
+				Error = ex;
+				context.Response.StatusCode = 500;
+			}
+			context.Response.Close();
 		}
 
 		public void Dispose()
 		{
-			listener.Close();
+			server.Dispose();
 		}
 	}
 }
