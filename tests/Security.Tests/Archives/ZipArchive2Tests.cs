@@ -124,6 +124,19 @@ namespace Security.Tests
 			}
 		}
 
+		[Fact]
+		public void LzmaEntryIsReportedAsUnsupported()
+		{
+			// The reader knows methods 0, 8, 9, 12 and 98; a ZIP LZMA entry (method 14) is refused.
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ArchiveTool.Run(directory, "7z", "a", "-tzip", "-mm=LZMA", "lzma.zip", "big.txt");
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lzma.zip"));
+			zip.BeginProcessing();
+			zip.SetBaseDirectory(Path.Combine(directory, "out"));
+			Assert.Equal(199, Assert.Throws<PgpException>(() => zip.Test()).E());
+		}
+
 		/// <summary>Extracts the other archive on the first progress event.</summary>
 		private sealed class NestedExtraction : IArchiveReader
 		{
