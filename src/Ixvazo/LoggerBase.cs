@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Ixvazo
@@ -9,7 +10,7 @@ namespace Ixvazo
 	/// (encrypted-timestamp pre-authentication) and a service ticket with the TGS exchange, from the
 	/// KDC at the set host and port, over UDP (this control) or TCP (ControlChannel). Messages are
 	/// DER through BerCodec; keys and encryption are aes256-cts-hmac-sha1-96 and
-	/// aes128-cts-hmac-sha1-96 (RFC 3962) over AesAlgorithm, Pbkdf2Generator and HMAC-SHA1.
+	/// aes128-cts-hmac-sha1-96 (RFC 3962) over AesAlgorithm (its CTS mode), Pbkdf2Generator and HMAC-SHA1.
 	/// </summary>
 	internal class LoggerBase : UdpControl
 	{
@@ -759,72 +760,13 @@ namespace Ixvazo
 			return StringHelper.a(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, 0x99), data), 0, 12);
 		}
 
-		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3).</summary>
+		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3), the project's CTS mode.</summary>
 		private static byte[] Cts(byte[] key, byte[] data, bool encrypt)
 		{
-			uint[] encryptSchedule = new uint[64];
-			uint[] decryptSchedule = new uint[64];
-			int rounds = AesAlgorithm.r(key, 0, key.Length, encryptSchedule, decryptSchedule);
-			int blocks = (data.Length + 15) / 16;
-			int last = data.Length - (blocks - 1) * 16;
-			byte[] result = new byte[data.Length];
-			byte[] previous = new byte[16];
-			byte[] block = new byte[16];
-			if (encrypt)
-			{
-				byte[] padded = new byte[blocks * 16];
-				Array.Copy(data, padded, data.Length);
-				for (int i = 0; i < blocks; i++)
-				{
-					for (int k = 0; k < 16; k++)
-					{
-						previous[k] ^= padded[i * 16 + k];
-					}
-					AesAlgorithm.H(previous, encryptSchedule, rounds);
-					Array.Copy(previous, 0, padded, i * 16, 16);
-				}
-				if (blocks == 1)
-				{
-					return padded;
-				}
-				Array.Copy(padded, 0, result, 0, (blocks - 2) * 16);
-				Array.Copy(padded, (blocks - 1) * 16, result, (blocks - 2) * 16, 16);
-				Array.Copy(padded, (blocks - 2) * 16, result, (blocks - 1) * 16, last);
-				return result;
-			}
-			if (blocks == 1)
-			{
-				Array.Copy(data, block, 16);
-				AesAlgorithm.I(block, decryptSchedule, rounds);
-				return block;
-			}
-			for (int i = 0; i < blocks - 2; i++)
-			{
-				Array.Copy(data, i * 16, block, 0, 16);
-				AesAlgorithm.I(block, decryptSchedule, rounds);
-				for (int k = 0; k < 16; k++)
-				{
-					result[i * 16 + k] = (byte)(block[k] ^ previous[k]);
-				}
-				Array.Copy(data, i * 16, previous, 0, 16);
-			}
-			// The full block before the short one is the encrypted last block; the short one is the
-			// front of the block before it, whose tail the decryption gives back.
-			byte[] lastPlain = new byte[16];
-			Array.Copy(data, (blocks - 2) * 16, lastPlain, 0, 16);
-			AesAlgorithm.I(lastPlain, decryptSchedule, rounds);
-			Array.Copy(lastPlain, block, 16);
-			Array.Copy(data, (blocks - 1) * 16, block, 0, last);
-			for (int k = 0; k < last; k++)
-			{
-				result[(blocks - 1) * 16 + k] = (byte)(lastPlain[k] ^ block[k]);
-			}
-			AesAlgorithm.I(block, decryptSchedule, rounds);
-			for (int k = 0; k < 16; k++)
-			{
-				result[(blocks - 2) * 16 + k] = (byte)(block[k] ^ previous[k]);
-			}
-			return result;
+			AesAlgorithm aes = new AesAlgorithm();
+			aes.Mode = CipherMode.CTS;
+			ICryptoTransform transform = encrypt ? aes.CreateEncryptor(key, new byte[16]) : aes.CreateDecryptor(key, new byte[16]);
+			return transform.TransformFinalBlock(data, 0, data.Length);
 		}
 	}
 }
