@@ -512,11 +512,7 @@ namespace Ixvazo
 				// The file follows the post data, as a FrontPage RPC "put document" sends it.
 				try
 				{
-					byte[] file = File.ReadAllBytes(this.LocalPath);
-					byte[] body = new byte[head.Length + file.Length];
-					Array.Copy(head, body, head.Length);
-					Array.Copy(file, 0, body, head.Length, file.Length);
-					return body;
+					return StringHelper.Concat(head, File.ReadAllBytes(this.LocalPath));
 				}
 				catch (IOException)
 				{
