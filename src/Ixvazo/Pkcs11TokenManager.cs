@@ -2198,17 +2198,17 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		keys.Clear();
 	}
 
-	/// <summary>
-	/// A null or empty value gives a null pointer and length 0. GetAttributeValues relies on this
-	/// to ask for sizes. A non-empty value is copied into unmanaged memory that FreeAttributes must
-	/// release.
-	/// </summary>
 	/// <summary>A CK_ULONG attribute value (class, key type, length), as wide as a pointer.</summary>
 	private static byte[] UlongBytes(int f)
 	{
 		return (IntPtr.Size == 8) ? BitConverter.GetBytes((long)f) : BitConverter.GetBytes(f);
 	}
 
+	/// <summary>
+	/// A null or empty value gives a null pointer and length 0. GetAttributeValues relies on this
+	/// to ask for sizes. A non-empty value is copied into unmanaged memory that FreeAttributes must
+	/// release.
+	/// </summary>
 	private AttributeStruct CreateAttribute(int f, byte[] n)
 	{
 		AttributeStruct result;
