@@ -4,10 +4,11 @@
 # under /tmp/security-ci/krb5/.
 set -euo pipefail
 SUDO="${SUDO:-}"
+. "$(dirname "$0")/lib.bash"
 $SUDO apt-get install -y --no-install-recommends krb5-kdc krb5-admin-server >/dev/null
 
 DIR=/tmp/security-ci/krb5
-if [ -f "$DIR/krb5kdc.pid" ]; then kill "$(cat "$DIR/krb5kdc.pid")" 2>/dev/null || true; sleep 1; fi
+stop_pidfile "$DIR/krb5kdc.pid"
 rm -rf "$DIR"; mkdir -p "$DIR"
 cat > "$DIR/krb5.conf" <<CONF
 [libdefaults]
@@ -42,9 +43,5 @@ kdb5_util create -s -r SECURITY.TEST -P master-secret >/dev/null
 kadmin.local -r SECURITY.TEST -q "addprinc -pw UserPassword1 testuser" >/dev/null 2>&1
 kadmin.local -r SECURITY.TEST -q "addprinc -pw ServicePassword1 HTTP/service.security.test" >/dev/null 2>&1
 krb5kdc -r SECURITY.TEST -P "$DIR/krb5kdc.pid"
-for i in $(seq 1 50); do
-  if (exec 3<>/dev/tcp/127.0.0.1/10088) 2>/dev/null; then break; fi
-  sleep 0.2
-done
-(exec 3<>/dev/tcp/127.0.0.1/10088) 2>/dev/null || { echo "KDC did not start"; cat "$DIR/kdc.log"; exit 1; }
+wait_port 10088 10 || { echo "KDC did not start"; cat "$DIR/kdc.log"; exit 1; }
 echo "KDC SECURITY.TEST on 127.0.0.1:10088"

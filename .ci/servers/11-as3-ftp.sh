@@ -3,6 +3,7 @@
 # test user as3test / as3pass, whose home is a writable directory the AS3 sender and receiver share.
 set -euo pipefail
 SUDO="${SUDO:-}"
+. "$(dirname "$0")/lib.bash"
 command -v vsftpd >/dev/null || $SUDO apt-get install -y --no-install-recommends vsftpd
 DIR=/tmp/security-ci/as3-ftp
 $SUDO mkdir -p "$DIR/empty" "$DIR/home"
@@ -37,8 +38,5 @@ if [ -f "$DIR/vsftpd.pid" ]; then
   sleep 1
 fi
 $SUDO sh -c "vsftpd '$DIR/vsftpd.conf' >'$DIR/stdout.log' 2>&1 & echo \$! > '$DIR/vsftpd.pid'"
-for i in $(seq 1 50); do
-  if (exec 3<>/dev/tcp/127.0.0.1/10021) 2>/dev/null; then echo "vsftpd ready on 127.0.0.1:10021"; exit 0; fi
-  sleep 0.2
-done
+wait_port 10021 10 && { echo "vsftpd ready on 127.0.0.1:10021"; exit 0; }
 echo "vsftpd did not start" >&2; cat "$DIR/stdout.log" >&2; exit 1

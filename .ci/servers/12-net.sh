@@ -4,13 +4,14 @@
 # cn=admin,dc=security,dc=test / adminpw) and dnsmasq on 127.0.0.1:10053 (zone security.test).
 set -euo pipefail
 SUDO="${SUDO:-}"
+. "$(dirname "$0")/lib.bash"
 D=/tmp/security-ci/net
 $SUDO apt-get install -y --no-install-recommends vsftpd slapd ldap-utils dnsmasq-base >/dev/null
 $SUDO mkdir -p $D
 $SUDO chmod 755 /tmp/security-ci $D
 
-stop() { if [ -f "$1" ]; then $SUDO kill "$(cat "$1")" 2>/dev/null || true; $SUDO rm -f "$1"; sleep 1; fi; }
-stop $D/vsftpd.pid; stop $D/slapd.pid; stop $D/dnsmasq.pid
+stop_pidfile $D/vsftpd.pid; stop_pidfile $D/slapd.pid; stop_pidfile $D/dnsmasq.pid
+$SUDO rm -f $D/vsftpd.pid $D/slapd.pid $D/dnsmasq.pid
 
 # FTP: a local user with a writable home; PAM wants a shell listed in /etc/shells.
 id sectest >/dev/null 2>&1 || $SUDO useradd -M -d $D/ftp -s /bin/sh sectest

@@ -5,17 +5,12 @@
 # passwords alice-pw and bob-pw). Config, mail and logs are under /tmp/security-ci/mail/.
 set -euo pipefail
 SUDO=${SUDO:-}
+. "$(dirname "$0")/lib.bash"
 $SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends exim4-daemon-light dovecot-imapd dovecot-pop3d
 D=/tmp/security-ci/mail
 # Stop the instances a run before started.
-stop() {
-  [ -f "$1" ] || return 0
-  local pid; pid=$(cat "$1")
-  $SUDO kill "$pid" 2>/dev/null || return 0
-  for i in $(seq 20); do $SUDO kill -0 "$pid" 2>/dev/null || return 0; sleep 0.5; done
-}
-stop $D/exim.pid
-stop $D/dovecot/master.pid
+stop_pidfile $D/exim.pid
+stop_pidfile $D/dovecot/master.pid
 $SUDO rm -rf $D
 $SUDO mkdir -p $D/spool $D/log $D/maildir $D/dovecot $D/dovecot-state
 MAILUSER=Debian-exim
@@ -105,10 +100,6 @@ $SUDO exim -C $D/exim.conf -bd -q1m -oX 10025 -oP $D/exim.pid </dev/null >$D/log
 $SUDO dovecot -c $D/dovecot.conf </dev/null >$D/log/dovecot.out 2>&1
 
 for port in 10025 10143 10110; do
-  for i in $(seq 30); do
-    (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break
-    [ "$i" = 30 ] && { echo "port $port does not answer"; exit 1; }
-    sleep 1
-  done
+  wait_port $port 30 || { echo "port $port does not answer"; exit 1; }
 done
 echo "mail servers up: SMTP 10025, IMAP 10143, POP3 10110"

@@ -6,6 +6,7 @@
 # Config, data and logs are under /tmp/security-ci/messaging/.
 set -euo pipefail
 SUDO=${SUDO:-}
+. "$(dirname "$0")/lib.bash"
 SUDOE=${SUDO:+$SUDO -E}
 $SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends mosquitto rabbitmq-server prosody
 D=/tmp/security-ci/messaging
@@ -20,16 +21,10 @@ export HOME=$D/rabbitmq RABBITMQ_NODENAME=security14@localhost RABBITMQ_NODE_IP_
   RABBITMQ_SERVER_ADDITIONAL_ERL_ARGS="-kernel inet_dist_use_interface {127,0,0,1}"
 
 # Stop the instances a run before started.
-stop() {
-  [ -f "$1" ] || return 0
-  local pid; pid=$(cat "$1")
-  $SUDO kill "$pid" 2>/dev/null || return 0
-  for i in $(seq 40); do $SUDO kill -0 "$pid" 2>/dev/null || return 0; sleep 0.5; done
-}
-stop $D/mosquitto.pid
-stop $D/prosody/prosody.pid
+stop_pidfile $D/mosquitto.pid
+stop_pidfile $D/prosody/prosody.pid
 [ -d $D/rabbitmq ] && $SUDOE /usr/lib/rabbitmq/bin/rabbitmqctl stop >/dev/null 2>&1 || true
-stop $D/rabbitmq/pid
+stop_pidfile $D/rabbitmq/pid
 $SUDO rm -rf $D
 $SUDO mkdir -p $D/rabbitmq/log $D/prosody/data
 
@@ -80,10 +75,6 @@ as_user prosody prosodyctl --config $D/prosody/prosody.cfg.lua register bob loca
 as_user prosody setsid prosody --config $D/prosody/prosody.cfg.lua </dev/null >/dev/null 2>&1 &
 
 for port in 10883 10222 10672; do
-  for i in $(seq 120); do
-    (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break
-    [ "$i" = 120 ] && { echo "port $port does not answer"; exit 1; }
-    sleep 1
-  done
+  wait_port $port 120 || { echo "port $port does not answer"; exit 1; }
 done
 echo "messaging servers up: MQTT 10883, AMQP 10672, XMPP 10222"

@@ -4,6 +4,7 @@
 # loopback, so the clients' own endpoint settings (account.blob.localhost, bucket hosts) reach them.
 set -euo pipefail
 SUDO="${SUDO:-}"
+. "$(dirname "$0")/lib.bash"
 ROOT=$(cd "$(dirname "$0")/../.." && pwd)
 D=/tmp/security-ci/cloud
 dpkg -s libnss-myhostname openssl python3 >/dev/null 2>&1 || $SUDO apt-get install -y --no-install-recommends libnss-myhostname openssl python3 >/dev/null
@@ -25,6 +26,6 @@ for s in "$ROOT"/stubs/cloud/[!_]*.py; do
   python3 "$s" >$D/$n.log 2>&1 & echo $! >$D/$n.pid
 done
 for port in 10500 10600 10610 10611 10612 10613 10614 10615 10616 10617; do
-  for i in $(seq 1 60); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.5; done
+  wait_port $port 30 || true
 done
 echo "cloud peers up"

@@ -5,16 +5,13 @@
 # DocumentRoot are under /tmp/security-ci/dav/.
 set -euo pipefail
 SUDO=${SUDO:-}
+. "$(dirname "$0")/lib.bash"
 $SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends apache2 apache2-utils curl
 D=/tmp/security-ci/dav
 M=/usr/lib/apache2/modules
 
 # Stop the instance a run before started.
-if [ -f $D/httpd.pid ]; then
-  pid=$(cat $D/httpd.pid)
-  $SUDO kill "$pid" 2>/dev/null || true
-  for i in $(seq 40); do $SUDO kill -0 "$pid" 2>/dev/null || break; sleep 0.5; done
-fi
+stop_pidfile $D/httpd.pid
 $SUDO rm -rf $D
 $SUDO mkdir -p $D/docs/dav $D/lock $D/run
 $SUDO htpasswd -bc $D/htpasswd alice alice-pw >/dev/null 2>&1

@@ -4,18 +4,13 @@
 # 127.0.0.1:10810, account alice/alice-pw; its log is under /tmp/security-ci/sharepoint/.
 set -euo pipefail
 SUDO=${SUDO:-}
+. "$(dirname "$0")/lib.bash"
 $SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends python3 >/dev/null
 D=/tmp/security-ci/sharepoint
 ROOT=$(cd "$(dirname "$0")/../.." && pwd)
-if [ -f $D/server.pid ]; then
-  kill "$(cat $D/server.pid)" 2>/dev/null || true
-  for i in $(seq 20); do kill -0 "$(cat $D/server.pid)" 2>/dev/null || break; sleep 0.25; done
-fi
+stop_pidfile $D/server.pid
 rm -rf $D && mkdir -p $D
 setsid python3 "$ROOT/stubs/sharepoint/server.py" --port 10810 --account alice:alice-pw </dev/null >$D/server.log 2>&1 &
 echo $! >$D/server.pid
-for i in $(seq 40); do
-  if python3 -c "import socket; socket.create_connection(('127.0.0.1', 10810), 1)" 2>/dev/null; then exit 0; fi
-  sleep 0.25
-done
+wait_port 10810 10 && exit 0
 echo "SharePoint stand-in did not start:" >&2; cat $D/server.log >&2; exit 1
