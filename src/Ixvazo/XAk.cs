@@ -1,6 +1,7 @@
 namespace Ixvazo
 {
 	using System;
+	using System.Globalization;
 
 	/// <summary>
 	/// WS-Trust sign-on token client. A token request (Cq) carries a SAML
@@ -293,8 +294,8 @@ namespace Ixvazo
 			bool saml11 = samlVersion == SamlVersion11;
 			string trust = authType == AuthSharePointOnline ? Trust2005 : Trust13;
 			DateTime now = DateTime.UtcNow;
-			string created = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-			string expires = now.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			string created = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+			string expires = now.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 			string id = "_" + Guid.NewGuid().ToString("N");
 			TextBuffer xml = new TextBuffer();
 			if (saml11)
