@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -34,28 +32,16 @@ namespace Security.Tests
 			public void ForwardBlob(byte[] data, string subject, string issuer, string status, bool[] accept) { }
 		}
 
-		static int FreePort()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
-
 		[Fact]
 		public void TextFramesBothWaysWithHttpListenerEndpoint()
 		{
-			string prefix = "http://127.0.0.1:" + FreePort() + "/ws/";
-			HttpListener http = new HttpListener();
-			http.Prefixes.Add(prefix);
-			http.Start();
 			string serverGot = null;
 			WebSocketReceiveResult closing = null;
+			ManualResetEventSlim served = new ManualResetEventSlim();
 			// The endpoint echoes one text frame, sends one of its own, then answers the client's close.
-			Task server = Task.Run(async () =>
+			using (LoopbackHttpServer http = new LoopbackHttpServer(context => Task.Run(async () =>
 			{
-				WebSocket ws = (await (await http.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
+				WebSocket ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
 				byte[] buffer = new byte[4096];
 				WebSocketReceiveResult received = await ws.ReceiveAsync(buffer, CancellationToken.None);
 				serverGot = received.MessageType + ":" + Encoding.UTF8.GetString(buffer, 0, received.Count);
@@ -63,26 +49,22 @@ namespace Security.Tests
 				await ws.SendAsync(Encoding.UTF8.GetBytes("from server"), WebSocketMessageType.Text, true, CancellationToken.None);
 				closing = await ws.ReceiveAsync(buffer, CancellationToken.None);
 				await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
-			});
-			try
+				served.Set();
+			})))
 			{
 				Sink sink = new Sink();
 				using (WebSocketClient client = new WebSocketClient(sink, new object()))
 				{
-					client.ConnectTo(prefix.Replace("http:", "ws:"));
+					client.ConnectTo(http.Url("/ws/").Replace("http:", "ws:"));
 					// SetServerCaKey sends the text as one text frame.
 					client.SetServerCaKey("hello server");
 					Assert.Equal("1:echo: hello server", sink.Messages.Take(new CancellationTokenSource(20000).Token));
 					Assert.Equal("1:from server", sink.Messages.Take(new CancellationTokenSource(20000).Token));
 					client.Disconnect();
 				}
-				Assert.True(server.Wait(20000));
+				Assert.True(served.Wait(20000));
 				Assert.Equal("Text:hello server", serverGot);
 				Assert.Equal(WebSocketCloseStatus.NormalClosure, closing.CloseStatus);
-			}
-			finally
-			{
-				http.Stop();
 			}
 		}
 	}
