@@ -97,7 +97,7 @@ namespace Ixvazo
         /// Returns -1 only when the first byte hits end of stream; an IOException after that ends
         /// the read early and the bytes already copied are returned.
         /// </summary>
-        public override int ReadBytes(byte[] buffer, int offset, int count)
+        public override int Read(byte[] buffer, int offset, int count)
         {
             int value = ReadByte();
             if (value == -0x01) return -0x01;

@@ -38,7 +38,7 @@ namespace Ixvazo
 			SystemUtils.CopyElements(b, c, buffer, readPosition, d);
 		}
 
-		public override int os()
+		public override int ReadByte()
 		{
 			// Once more than 64 KiB has been consumed, the read prefix is dropped so the buffer
 			// does not grow without bound.
@@ -61,7 +61,7 @@ namespace Ixvazo
 			return bv(b, 0, b.Length);
 		}
 
-		public override int bv(byte[] b, int c, int d)
+		public override int Read(byte[] b, int c, int d)
 		{
 			int num = 0;
 			int num2 = -1;

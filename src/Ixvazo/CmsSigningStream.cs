@@ -172,7 +172,7 @@ namespace Ixvazo
 			}
 		}
 		
-		public override int ReadBlock(byte[] target, int offset, int count)
+		public override int Read(byte[] target, int offset, int count)
 		{
 			int total = 0;
 			while (total < count) {

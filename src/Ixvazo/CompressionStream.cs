@@ -58,7 +58,7 @@ namespace Ixvazo
             return ReadBlock(target, 0, target.Length);
         }
 
-        public override int ReadBlock(byte[] target, int offset, int count)
+        public override int Read(byte[] target, int offset, int count)
         {
             int total = 0;
             while (total < count)

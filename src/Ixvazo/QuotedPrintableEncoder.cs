@@ -135,7 +135,7 @@ namespace Ixvazo
 			}
 		}
 		
-		public override int ReadBlock(byte[] target, int offset, int count)
+		public override int Read(byte[] target, int offset, int count)
 		{
 			if (bufferLength == 0) {
 				this.readPosition = 0;

@@ -39,7 +39,7 @@ internal sealed class TeeStream : ByteStream2
 		return middle.op();
 	}
 	
-	public override int os()
+	public override int ReadByte()
 	{
 		int i = middle.os();
 		if (i != -1)
@@ -52,7 +52,7 @@ internal sealed class TeeStream : ByteStream2
 		return i;
 	}
 	
-	public override int bv(byte[] buffer, int i, int j)
+	public override int Read(byte[] buffer, int i, int j)
 	{
 		j = middle.bv(buffer, i, j);
 		if (j > 0)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -30,6 +31,31 @@ namespace Security.Tests
 				CmsEnvelopedData reference = new CmsEnvelopedData(cms.GetDigestBytes());
 				RecipientInformation recipient = Assert.Single(reference.GetRecipientInfos().GetRecipients());
 				Assert.Equal(content, recipient.GetContent(DotNetUtilities.GetRsaKeyPair(key).Private));
+			}
+		}
+
+		[Fact]
+		public void EncapsulatedSignatureAndCompressionReadWithBouncyCastle()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("CMS signed and compressed content");
+			using (CmsEnvelope cms = new CmsEnvelope())
+			{
+				// Store type 3 is a PFX blob; SetStrictMode turns on compression, done here before
+				// signing, so the signed content is the compressed entity after its MIME headers.
+				cms.AddCertEntryLeadingBytes(3, SmimeTestCertificates.Pfx(SmimeTestCertificates.Bob), SmimeTestCertificates.Password, "*");
+				cms.SetFormatName("DER");
+				cms.SetStrictMode(true);
+				cms.ComputeText("CompressBeforeSign=true");
+				cms.SetKeyBytes(content);
+				cms.ProcessStageG();
+
+				CmsSignedData signed = new CmsSignedData(cms.GetDigestBytes());
+				SignerInformation signer = Assert.Single(signed.GetSignerInfos().GetSigners());
+				Assert.True(signer.Verify(DotNetUtilities.FromX509Certificate(SmimeTestCertificates.Bob)));
+				MemoryStream entity = new MemoryStream();
+				signed.SignedContent.Write(entity);
+				int body = Encoding.ASCII.GetString(entity.ToArray()).IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+				Assert.Equal(content, new CmsCompressedData(entity.ToArray().AsSpan(body).ToArray()).GetContent());
 			}
 		}
 	}
