@@ -270,8 +270,12 @@ namespace Ixvazo
             return j(text);
         }
 
+        /// <summary>
+        /// Replaces the contents with text.
+        /// </summary>
         internal ByteBuffer2 N(string text)
         {
+            H();
             return j(text);
         }
 

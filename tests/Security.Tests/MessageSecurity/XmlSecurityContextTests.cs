@@ -99,6 +99,38 @@ namespace Security.Tests
 			}
 		}
 
+		// .NET EncryptedXml encrypts the Body content with AES-256 and wraps the key with RSA-OAEP
+		// for the certificate that the decoder holds (the SigningCert members hold the decrypting one).
+		[Fact]
+		public void BodyEncryptedByEncryptedXmlDecodes()
+		{
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = new CertificateRequest("CN=Soap Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			using (Aes aes = Aes.Create())
+			{
+				XmlDocument document = new XmlDocument { PreserveWhitespace = true };
+				document.LoadXml("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Header><wsse:Security xmlns:wsse=\""
+					+ "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"/></s:Header><s:Body>" + Body + "</s:Body></s:Envelope>");
+				XmlElement body = (XmlElement)document.DocumentElement.LastChild;
+				aes.KeySize = 256;
+				EncryptedKey encryptedKey = new EncryptedKey { EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncRSAOAEPUrl) };
+				encryptedKey.CipherData.CipherValue = EncryptedXml.EncryptKey(aes.Key, certificate.GetRSAPublicKey(), true);
+				encryptedKey.KeyInfo.AddClause(new KeyInfoX509Data(certificate));
+				document.DocumentElement.FirstChild.FirstChild.AppendChild(document.ImportNode(encryptedKey.GetXml(), true));
+				EncryptedData data = new EncryptedData { Type = EncryptedXml.XmlEncElementContentUrl, EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncAES256Url) };
+				data.CipherData.CipherValue = new EncryptedXml().EncryptData(body, aes, true);
+				EncryptedXml.ReplaceElement(body, data, true);
+				using (XmlSecurityContext soap = new XmlSecurityContext())
+				{
+					soap.SetSigningCert(3, certificate.Export(X509ContentType.Pkcs12, "pw"), "pw", "*");
+					soap.SetInputStream(new ByteArrayDataSource(Encoding.UTF8.GetBytes(document.OuterXml)));
+					soap.ResetToFormatFive();
+					Assert.Equal(Body, soap.GetBodyText());
+				}
+			}
+		}
+
 		[Fact]
 		public void UsernameTokenIsAcceptedOnlyWithThePassword()
 		{
