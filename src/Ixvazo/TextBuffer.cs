@@ -578,7 +578,8 @@ namespace Ixvazo
 			if (count > text.Length) count = text.Length;
 			if (count > 0) r(text.Substring(0, count));
 		}
-		public void xY(string text, int count) { w(text, count); }
+		/// <summary>Appends the Base64 form of the first count characters of the text.</summary>
+		public void xY(string text, int count) { TextBuffer raw = new TextBuffer(); raw.w(text, count); AppendBase64(raw.data, raw.length); }
 
 		/// <summary>Replaces the content with the first count characters of the text.</summary>
 		public void U(string text, int count)

@@ -39,6 +39,28 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void BlobAboveSimpleUploadLimitGoesUpInBlocks()
+		{
+			byte[] content = new byte[200003];
+			new Random(24).NextBytes(content);
+			using (TransferClient2 blobs = new TransferClient2(new CloudPeer()))
+			{
+				blobs.SetDirectory(CloudPeer.AzureAccount);
+				blobs.Execute(CloudPeer.AzureKey);
+				blobs.ExecuteCommand("Endpoint=.localhost:10500");
+				blobs.ExecuteCommand("SimpleUploadLimit=65536");
+				blobs.ExecuteCommand("FragmentSize=65536");
+				blobs.SetRootDirectory(CloudPeer.Name("c"));
+				blobs.Flush();
+				blobs.SetData(content);
+				blobs.WriteRemote("big.bin", 0, 0);
+				blobs.SetData(new byte[0]);
+				blobs.MoveRemote("big.bin");
+				Assert.Equal(content, blobs.GetData());
+			}
+		}
+
+		[Fact]
 		public void WrongKeyGetsTheServerError()
 		{
 			using (TransferClient2 blobs = new TransferClient2(new CloudPeer()))

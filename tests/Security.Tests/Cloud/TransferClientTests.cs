@@ -55,10 +55,10 @@ namespace Security.Tests
 		{
 			using (TransferClient client = new TransferClient())
 			{
-				// SetUsername is the access key and SetProxyUsername the secret.
+				// SetUsername is the access key and SetProxyPassword the secret.
 				client.SetStorageProviderId(0);
 				client.SetUsername(CloudPeer.S3Key);
-				client.SetProxyUsername(CloudPeer.S3Key);
+				client.SetProxyPassword(CloudPeer.S3Key);
 				client.QueryServer("URL=" + CloudPeer.S3Url);
 				client.QueryServer("UseVirtualHosting=false");
 				RoundTrip(client, "/" + CloudPeer.Name("b"));
