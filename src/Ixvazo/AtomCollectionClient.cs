@@ -89,9 +89,14 @@ namespace Ixvazo {
             namespaces.Clear();
             Reader.CloseTagNode();
             Reader.SetBuildDom(true);
+            Reader.ParseLong("http://www.w3.org/2005/Atom");
+            ResetWriter();
+        }
+
+        /// <summary>	Prepares the reply parser for a new document. </summary>
+        private void ResetWriter() {
             Writer.CloseTagNode();
             Writer.SetBuildDom(true);
-            Reader.ParseLong("http://www.w3.org/2005/Atom");
             Writer.ParseLong("http://www.w3.org/2005/Atom");
         }
 
@@ -435,6 +440,7 @@ namespace Ixvazo {
                 currentEntry.WriteXml(body);
                 SetPostData(body.ToArray());
                 base.Post(url);
+                ResetWriter();
                 Writer.WriteRaw(Configuration.GetString(this.GetResponseBytes()));
                 currentEntry = new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText());
                 entries.Clear();
@@ -462,6 +468,7 @@ namespace Ixvazo {
                 currentEntry.WriteXml(body);
                 SetPostData(body.ToArray());
                 this.Put(url);
+                ResetWriter();
                 Writer.WriteRaw(Configuration.GetString(this.GetResponseBytes()));
                 currentEntry = new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText());
                 entries.Clear();

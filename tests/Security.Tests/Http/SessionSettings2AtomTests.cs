@@ -116,5 +116,21 @@ namespace Security.Tests
 				Assert.Contains("404", missing.Message);
 			}
 		}
+
+		[Fact]
+		public void EachPostReadsItsOwnEntry()
+		{
+			using (AtomService service = new AtomService())
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				for (int id = 1; id <= 2; id++)
+				{
+					atom.SetPartBody("Post " + id);
+					atom.SetCoreGroup(service.Server.Url("/feed"));
+					Assert.Equal("urn:test:entry:" + id, atom.GetPartGroup());
+					Assert.Equal(service.Server.Url("/entry/" + id), atom.GetPartZone());
+				}
+			}
+		}
 	}
 }
