@@ -2222,7 +2222,7 @@ namespace Ixvazo
 					// the ids they supplied.
 					if (encodeBlockIds) {
 							ContentHeaders.m(base.GetCharsetModeValue());
-							ContentHeaders.a();
+							ContentHeaders.DecodeBase64();
 							block.SetLabel(ContentHeaders.H());
 					} else {
 							block.SetLabel(base.GetCharsetModeValue());

@@ -57,6 +57,11 @@ namespace Security.Tests
 				blobs.SetData(new byte[0]);
 				blobs.MoveRemote("big.bin");
 				Assert.Equal(content, blobs.GetData());
+				// A staged block is listed under the id it was given.
+				blobs.SetData(content);
+				blobs.ResolvePath("staged.bin", "block-1");
+				blobs.OpenRemote("staged.bin", 1);
+				Assert.Equal("block-1", blobs.GetRuleName(0));
 			}
 		}
 
