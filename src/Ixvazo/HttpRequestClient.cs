@@ -237,24 +237,19 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The HTTP request itself, also where a subclass gives StartRequest other operations
-		/// (SoapClientCall's SOAP calls).
-		/// </summary>
-		public void ExecuteRequest(int kind)
-		{
-			this.RunRequest(kind);
-		}
-
-		/// <summary>
 		/// Kind 4 only clears the request settings. Every other kind sends one request, following
 		/// redirects as the policy allows. A final status of 300 or more is raised as error 151.
 		/// </summary>
 		public virtual void StartRequest(int kind)
 		{
-			this.RunRequest(kind);
+			this.ExecuteRequest(kind);
 		}
 
-		private void RunRequest(int kind)
+		/// <summary>
+		/// The HTTP request itself, also where a subclass gives StartRequest other operations
+		/// (SoapClientCall's SOAP calls).
+		/// </summary>
+		public void ExecuteRequest(int kind)
 		{
 			if (kind == RequestReset)
 			{
