@@ -247,7 +247,7 @@ namespace Ixvazo
 			authenticator.BeginSequence();
 			authenticator.WriteConstructedInteger(0xA0, grantingKeyType == EtypeAes256 ? 16 : 15);
 			authenticator.BeginConstructed(0xA1);
-			authenticator.WriteOctetString(Checksum(grantingKey, 6, body));
+			authenticator.WriteOctetString(Mac96(grantingKey, 6, 0x99, body));
 			authenticator.EndConstructed();
 			authenticator.EndSequence();
 			authenticator.EndConstructed();
@@ -733,8 +733,7 @@ namespace Ixvazo
 		private static byte[] Encrypt(byte[] key, int usage, byte[] plain)
 		{
 			byte[] data = StringHelper.aa(CryptoUtilities.GenerateRandomBytes(16), plain);
-			byte[] mac = CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, 0x55), data);
-			return StringHelper.aa(Cts(UsageKey(key, usage, 0xAA), data, true), StringHelper.a(mac, 0, 12));
+			return StringHelper.aa(Cts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
 		}
 
 		private static byte[] Decrypt(byte[] key, int usage, byte[] cipher)
@@ -744,20 +743,16 @@ namespace Ixvazo
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
 			byte[] data = Cts(UsageKey(key, usage, 0xAA), StringHelper.a(cipher, 0, cipher.Length - 12), false);
-			byte[] mac = CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, 0x55), data);
-			for (int i = 0; i < 12; i++)
+			if (!CryptographicOperations.FixedTimeEquals(Mac96(key, usage, 0x55, data), new ReadOnlySpan<byte>(cipher, cipher.Length - 12, 12)))
 			{
-				if (mac[i] != cipher[cipher.Length - 12 + i])
-				{
-					throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
-				}
+				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
 			return StringHelper.a(data, 16, data.Length - 16);
 		}
 
-		private static byte[] Checksum(byte[] key, int usage, byte[] data)
+		private static byte[] Mac96(byte[] key, int usage, int kind, byte[] data)
 		{
-			return StringHelper.a(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, 0x99), data), 0, 12);
+			return StringHelper.a(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, kind), data), 0, 12);
 		}
 
 		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3), the project's CTS mode.</summary>
