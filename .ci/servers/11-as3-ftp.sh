@@ -33,10 +33,7 @@ xferlog_enable=YES
 xferlog_file=$DIR/xfer.log
 vsftpd_log_file=$DIR/vsftpd.log
 CONF
-if [ -f "$DIR/vsftpd.pid" ]; then
-  $SUDO kill "$(cat "$DIR/vsftpd.pid")" 2>/dev/null || true
-  sleep 1
-fi
+stop_pidfile "$DIR/vsftpd.pid"
 $SUDO sh -c "vsftpd '$DIR/vsftpd.conf' >'$DIR/stdout.log' 2>&1 & echo \$! > '$DIR/vsftpd.pid'"
 wait_port 10021 10 && { echo "vsftpd ready on 127.0.0.1:10021"; exit 0; }
 echo "vsftpd did not start" >&2; cat "$DIR/stdout.log" >&2; exit 1

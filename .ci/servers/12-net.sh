@@ -75,9 +75,8 @@ $SUDO dnsmasq --conf-file=/dev/null --port=10053 --listen-address=127.0.0.1 --bi
   --host-record=www.security.test,127.0.0.5 --mx-host=security.test,mail.security.test,10 \
   --host-record=mail.security.test,127.0.0.6 --txt-record=security.test,"v=spf1 -all"
 
-for i in $(seq 1 30); do
-  if exec 3<>/dev/tcp/127.0.0.1/10121 2>/dev/null && exec 3>&- \
-    && ldapsearch -x -H ldap://127.0.0.1:10389 -b dc=security,dc=test -s base >/dev/null 2>&1 \
+wait_port 10121 30 && for i in $(seq 1 30); do
+  if ldapsearch -x -H ldap://127.0.0.1:10389 -b dc=security,dc=test -s base >/dev/null 2>&1 \
     && [ -s $D/dnsmasq.pid ]; then echo "net servers up"; exit 0; fi
   sleep 1
 done

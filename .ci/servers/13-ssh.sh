@@ -5,10 +5,11 @@
 # ($D/id_rsa, PEM, read by tests/Security.Tests/Ssh), sftp subsystem internal-sftp, and scp.
 set -euo pipefail
 SUDO="${SUDO:-}"
+. "$(dirname "$0")/lib.bash"
 $SUDO apt-get install -y --no-install-recommends openssh-server openssh-client
 D=/tmp/security-ci/ssh
 $SUDO mkdir -p "$D" /run/sshd
-if [ -f "$D/sshd.pid" ]; then $SUDO kill "$(cat "$D/sshd.pid")" 2>/dev/null || true; sleep 1; fi
+stop_pidfile "$D/sshd.pid"
 id sshtest >/dev/null 2>&1 || $SUDO useradd -m -s /bin/sh sshtest
 echo 'sshtest:sshtest-pw' | $SUDO chpasswd
 H=$(getent passwd sshtest | cut -d: -f6)

@@ -5,15 +5,13 @@
 set -euo pipefail
 SUDO="${SUDO:-}"
 . "$(dirname "$0")/lib.bash"
-ROOT=$(cd "$(dirname "$0")/../.." && pwd)
 D=/tmp/security-ci/cloud
 dpkg -s libnss-myhostname openssl python3 >/dev/null 2>&1 || $SUDO apt-get install -y --no-install-recommends libnss-myhostname openssl python3 >/dev/null
 command -v npm >/dev/null || $SUDO apt-get install -y --no-install-recommends nodejs npm >/dev/null
 command -v azurite-blob >/dev/null || $SUDO npm install -g azurite
 command -v s3rver >/dev/null || $SUDO npm install -g s3rver
 mkdir -p $D/azurite $D/s3rver
-for p in $D/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; rm -f "$p"; done
-sleep 1
+for p in $D/*.pid; do stop_pidfile "$p"; rm -f "$p"; done
 [ -f $D/cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
   -addext "subjectAltName=DNS:localhost,DNS:*.localhost,DNS:*.blob.localhost,DNS:*.file.localhost,IP:127.0.0.1" \
   -keyout $D/key.pem -out $D/cert.pem 2>/dev/null

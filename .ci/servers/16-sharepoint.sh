@@ -7,7 +7,6 @@ SUDO=${SUDO:-}
 . "$(dirname "$0")/lib.bash"
 $SUDO apt-get -o DPkg::Lock::Timeout=300 install -y --no-install-recommends python3 >/dev/null
 D=/tmp/security-ci/sharepoint
-ROOT=$(cd "$(dirname "$0")/../.." && pwd)
 stop_pidfile $D/server.pid
 rm -rf $D && mkdir -p $D
 setsid python3 "$ROOT/stubs/sharepoint/server.py" --port 10810 --account alice:alice-pw </dev/null >$D/server.log 2>&1 &

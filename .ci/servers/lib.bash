@@ -1,5 +1,8 @@
 # Helpers that the .ci/servers/*.sh scripts source (this file is no server script itself).
 
+# ROOT: the checkout the sourcing script belongs to.
+ROOT=$(cd "$(dirname "$0")/../.." && pwd)
+
 # stop_pidfile FILE: stops the daemon whose pid FILE names, waiting up to 20 s until it is gone.
 stop_pidfile() {
   [ -f "$1" ] || return 0
