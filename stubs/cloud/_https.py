@@ -6,7 +6,9 @@ setting points here because its API hosts are fixed, and TLS starts after the 20
 """
 import json
 import ssl
+import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import urlparse, parse_qs
 
 CERT = "/tmp/security-ci/cloud/cert.pem"
 KEY = "/tmp/security-ci/cloud/key.pem"
@@ -30,6 +32,16 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         if self.command != "HEAD":
             self.wfile.write(body)
+
+    def read_body(self):
+        length = int(self.headers.get("Content-Length") or 0)
+        return self.rfile.read(length) if length else b""
+
+    def query(self):
+        return {k: v[0] for k, v in parse_qs(urlparse(self.path).query).items()}
+
+    def log_message(self, fmt, *args):
+        sys.stderr.write("%s\n" % (fmt % args))
 
 
 class TunnelServer(ThreadingHTTPServer):

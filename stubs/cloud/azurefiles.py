@@ -9,10 +9,9 @@ Shares are kept in memory. The SharedKey header is required but taken as given (
 TLS as in _https.py.
 """
 import re
-import sys
 import time
 from email.utils import formatdate
-from urllib.parse import urlparse, parse_qs, unquote
+from urllib.parse import urlparse, unquote
 from xml.sax.saxutils import escape
 
 import _https
@@ -31,9 +30,8 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        query = {k: v[0] for k, v in parse_qs(url.query).items()}
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        query = self.query()
+        body = self.read_body()
         if not self.headers.get("Authorization", "").startswith("SharedKey ") and "sig" not in query:
             return self.error(403, "AuthenticationFailed", "Server failed to authenticate the request.")
         parts = unquote(url.path).strip("/").split("/", 1)
@@ -124,9 +122,6 @@ class Handler(_https.Handler):
         return self.reply(200, data, "application/octet-stream", headers)
 
     do_GET = do_PUT = do_DELETE = do_HEAD = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

@@ -12,10 +12,9 @@ import base64
 import hashlib
 import itertools
 import json
-import sys
 import time
 import uuid
-from urllib.parse import urlparse, parse_qs, unquote
+from urllib.parse import urlparse, unquote
 
 import _https
 from _https import serve
@@ -46,8 +45,7 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        body = self.read_body()
         auth = self.headers.get("Authorization", "")
         call = url.path.rsplit("/", 1)[-1]
         if call == "b2_authorize_account":
@@ -76,7 +74,7 @@ class Handler(_https.Handler):
             if not found:
                 return self.error(404, "not_found", "File not present: " + name)
             return self.content(max(found))
-        args = {k: v[0] for k, v in parse_qs(url.query).items()}
+        args = self.query()
         if body.lstrip().startswith(b"{"):
             args.update(json.loads(body))
         if call == "b2_list_buckets":
@@ -121,9 +119,6 @@ class Handler(_https.Handler):
         return self.error(400, "bad_request", "Unsupported call: " + call)
 
     do_GET = do_POST = do_HEAD = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

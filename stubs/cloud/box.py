@@ -10,7 +10,6 @@ token is taken as given (no sign-in service).
 import hashlib
 import itertools
 import json
-import sys
 import time
 from email.parser import BytesParser
 from urllib.parse import urlparse
@@ -37,8 +36,7 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        body = self.read_body()
         if not self.headers.get("Authorization", "").startswith("Bearer "):
             return self.error(401, "unauthorized", "Unauthorized")
         parts = url.path.strip("/").split("/")
@@ -75,9 +73,6 @@ class Handler(_https.Handler):
         return self.error(400, "bad_request", "Unsupported call.")
 
     do_GET = do_POST = do_DELETE = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

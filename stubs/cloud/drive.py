@@ -8,10 +8,9 @@ file metadata, alt=media download and delete. Files are kept in memory. The bear
 as given (no sign-in service). TLS as in _https.py.
 """
 import json
-import sys
 import time
 import uuid
-from urllib.parse import urlparse, parse_qs, unquote
+from urllib.parse import urlparse, unquote
 
 import _https
 from _https import serve
@@ -35,9 +34,8 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        query = {k: v[0] for k, v in parse_qs(url.query).items()}
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        query = self.query()
+        body = self.read_body()
         if not self.headers.get("Authorization", "").startswith("Bearer "):
             return self.error(401, "authError", "Invalid Credentials")
         now = time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime())
@@ -88,9 +86,6 @@ class Handler(_https.Handler):
         return self.error(404, "notFound", "Unsupported call.")
 
     do_GET = do_PUT = do_POST = do_DELETE = do_PATCH = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

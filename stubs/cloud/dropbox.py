@@ -10,7 +10,6 @@ files/delete_v2. Files are kept in memory. The bearer token is taken as given (n
 """
 import hashlib
 import json
-import sys
 import time
 import uuid
 
@@ -36,8 +35,7 @@ class Handler(_https.Handler):
         self.reply(code, {"error_summary": summary, "error": {".tag": tag}})
 
     def do_POST(self):
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        body = self.read_body()
         if not self.headers.get("Authorization", "").startswith("Bearer "):
             return self.error(401, "invalid_access_token/", "invalid_access_token")
         arg = json.loads(self.headers.get("Dropbox-API-Arg") or (body.decode() if body and self.headers.get("Content-Type", "").startswith("application/json") else "{}") or "{}")
@@ -79,9 +77,6 @@ class Handler(_https.Handler):
             del files[lower]
             return self.reply(200, {"metadata": gone})
         return self.error(400, "unsupported/", "unsupported")
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

@@ -9,7 +9,6 @@ kept in memory. The bearer token is taken as given (no sign-in service). TLS as 
 import hashlib
 import json
 import re
-import sys
 import time
 import uuid
 
@@ -83,8 +82,7 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        body = self.read_body()
         if url.path.startswith("/upload/"):
             return self.upload(url.path[len("/upload/"):], body)
         if not self.headers.get("Authorization", "").startswith("Bearer "):
@@ -139,9 +137,6 @@ class Handler(_https.Handler):
         return self.reply(201, resource(path))
 
     do_GET = do_PUT = do_POST = do_DELETE = do_PATCH = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":

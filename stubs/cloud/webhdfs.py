@@ -7,7 +7,6 @@ OPEN, LISTSTATUS, GETFILESTATUS, MKDIRS, RENAME and DELETE. Files and folders ar
 No sign-in is rebuilt: the user.name parameter is taken as given.
 """
 import json
-import sys
 import time
 from http.server import ThreadingHTTPServer
 from urllib.parse import urlparse, parse_qs, quote, unquote
@@ -42,8 +41,7 @@ class Handler(_https.Handler):
         if not url.path.startswith(PREFIX):
             return self.error(404, "FileNotFoundException", "Not a WebHDFS path")
         path = "/" + unquote(url.path[len(PREFIX):]).strip("/")
-        length = int(self.headers.get("Content-Length") or 0)
-        data = self.rfile.read(length) if length else b""
+        data = self.read_body()
         op = query.get("op", "").upper()
         if op in ("CREATE", "APPEND") and query.get("datanode") != "true":
             if op == "CREATE" and path in files and query.get("overwrite") != "true":
@@ -106,9 +104,6 @@ class Handler(_https.Handler):
         return self.error(400, "IllegalArgumentException", "Invalid value for webhdfs parameter \"op\": " + op)
 
     do_GET = do_PUT = do_POST = do_DELETE = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":
