@@ -9,12 +9,13 @@ buckets; put, get, head and delete objects. Buckets and objects are kept in memo
 """
 import hashlib
 import hmac
-import sys
 import time
 from email.utils import formatdate
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import ThreadingHTTPServer
 from urllib.parse import urlparse, unquote, quote
 from xml.sax.saxutils import escape
+
+import _https
 
 PORT = 10610
 KEYS = {"GOOG1CLOUDTEST": "cloud-test-secret"}
@@ -33,23 +34,10 @@ def canonical_query(raw):
     return "&".join("%s=%s" % pair for pair in sorted(pairs))
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-
-    def reply(self, code, body=b"", headers=None):
-        if isinstance(body, str):
-            body = body.encode()
-        self.send_response(code)
-        for name, value in (headers or {}).items():
-            self.send_header(name, value)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
-
+class Handler(_https.Handler):
     def error(self, code, name, message):
         self.reply(code, "<?xml version='1.0' encoding='UTF-8'?><Error><Code>%s</Code><Message>%s</Message></Error>"
-                   % (name, escape(message)), {"Content-Type": "application/xml"})
+                   % (name, escape(message)), "application/xml")
 
     def signature_ok(self, url, body):
         auth = self.headers.get("Authorization", "")
@@ -77,15 +65,14 @@ class Handler(BaseHTTPRequestHandler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        body = self.read_body()
         if not self.signature_ok(url, body):
             return self.error(403, "SignatureDoesNotMatch", "The request signature we calculated does not match the signature you provided.")
         parts = unquote(url.path).lstrip("/").split("/", 1)
         bucket, key = parts[0], parts[1] if len(parts) > 1 else ""
         if not bucket:
             listing = "".join("<Bucket><Name>%s</Name><CreationDate>2024-01-01T00:00:00.000Z</CreationDate></Bucket>" % escape(b) for b in sorted(buckets))
-            return self.reply(200, "<?xml version='1.0' encoding='UTF-8'?><ListAllMyBucketsResult><Buckets>%s</Buckets></ListAllMyBucketsResult>" % listing, {"Content-Type": "application/xml"})
+            return self.reply(200, "<?xml version='1.0' encoding='UTF-8'?><ListAllMyBucketsResult><Buckets>%s</Buckets></ListAllMyBucketsResult>" % listing, "application/xml")
         if not key:
             if self.command == "PUT":
                 if bucket in buckets:
@@ -106,26 +93,23 @@ class Handler(BaseHTTPRequestHandler):
                 % (escape(k), time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(o[1])), hashlib.md5(o[0]).hexdigest(), len(o[0]))
                 for k, o in sorted(buckets[bucket].items()) if k.startswith(prefix))
             return self.reply(200, "<?xml version='1.0' encoding='UTF-8'?><ListBucketResult><Name>%s</Name><Prefix>%s</Prefix><IsTruncated>false</IsTruncated>%s</ListBucketResult>"
-                              % (escape(bucket), escape(prefix), contents), {"Content-Type": "application/xml"})
+                              % (escape(bucket), escape(prefix), contents), "application/xml")
         if bucket not in buckets:
             return self.error(404, "NoSuchBucket", "The specified bucket does not exist.")
         objects = buckets[bucket]
         if self.command == "PUT":
             objects[key] = (body, time.time())
-            return self.reply(200, b"", {"ETag": "\"%s\"" % hashlib.md5(body).hexdigest()})
+            return self.reply(200, b"", headers={"ETag": "\"%s\"" % hashlib.md5(body).hexdigest()})
         if key not in objects:
             return self.error(404, "NoSuchKey", "The specified key does not exist.")
         if self.command == "DELETE":
             del objects[key]
             return self.reply(204)
         data, stamp = objects[key]
-        return self.reply(200, data, {"Content-Type": "application/octet-stream", "ETag": "\"%s\"" % hashlib.md5(data).hexdigest(),
-                                      "Last-Modified": formatdate(stamp, usegmt=True)})
+        return self.reply(200, data, "application/octet-stream", {"ETag": "\"%s\"" % hashlib.md5(data).hexdigest(),
+                                                                  "Last-Modified": formatdate(stamp, usegmt=True)})
 
     do_GET = do_PUT = do_POST = do_DELETE = do_HEAD = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":
