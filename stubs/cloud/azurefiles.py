@@ -107,14 +107,6 @@ class Handler(_https.Handler):
             del store["files"][path]
             return self.reply(202, b"")
         headers = {"ETag": "\"0x1\"", "Last-Modified": stamp, "x-ms-type": "File"}
-        if self.command == "HEAD":
-            self.send_response(200)
-            for name, value in headers.items():
-                self.send_header(name, value)
-            self.send_header("Content-Type", "application/octet-stream")
-            self.send_header("Content-Length", str(len(data)))
-            self.end_headers()
-            return
         match = re.match(r"bytes=(\d+)-(\d*)", self.headers.get("x-ms-range") or self.headers.get("Range") or "")
         if match:
             end = int(match.group(2)) + 1 if match.group(2) else len(data)
