@@ -367,9 +367,6 @@ def update_batch(lst, batch, user):
     return ('<Results xmlns:z="#RowsetSchema">%s</Results>' % "".join(results))
 
 
-SITE = Site()
-
-
 # ---------------------------------------------------------------- SOAP operations
 def t(p, name, default=""):
     el = p.get(name)
