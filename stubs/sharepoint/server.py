@@ -1061,15 +1061,15 @@ def sts(body, ctype):
     els = {local(e.tag): e for e in root.iter()}
     rst = els.get("RequestSecurityToken")
     given = els.get("Assertion")
-    user = "".join(els["NameID"].itertext()) if "NameID" in els else "".join(els["NameIdentifier"].itertext()) if "NameIdentifier" in els else ""
+    user = t(els, "NameID", t(els, "NameIdentifier"))
     if rst is None or given is None or "X509Certificate" not in els or user not in SITE.users:
         reason = "Authentication Failure"
         fault = ('<soap:Fault><soap:Code><soap:Value>soap:Sender</soap:Value><soap:Subcode><soap:Value xmlns:t="%s">t:FailedAuthentication</soap:Value>'
                  '</soap:Subcode></soap:Code><soap:Reason><soap:Text xml:lang="en">%s</soap:Text></soap:Reason></soap:Fault>' % (rst.tag[1:].split("}")[0] if rst is not None else "", reason))
         return 500, envelope(ns_env, fault), "application/soap+xml; charset=utf-8"
     trust = rst.tag[1:].split("}")[0]
-    applies_to = "".join(els["Address"].itertext()) if "Address" in els else ""
-    token_type = "".join(els["TokenType"].itertext()) if "TokenType" in els else "urn:oasis:names:tc:SAML:2.0:assertion"
+    applies_to = t(els, "Address")
+    token_type = t(els, "TokenType", "urn:oasis:names:tc:SAML:2.0:assertion")
     start = datetime.datetime.utcnow()
     created, expires = start.strftime("%Y-%m-%dT%H:%M:%SZ"), (start + datetime.timedelta(hours=8)).strftime("%Y-%m-%dT%H:%M:%SZ")
     aid = "_" + uuid.uuid4().hex
