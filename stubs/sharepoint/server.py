@@ -554,26 +554,20 @@ def update_list(p):
 
 
 def list_ctype(p, remove=False):
-    lst = SITE.find_list(t(p, "listName"))
-    ct = next((c for c in lst["ctypes"] if c["ID"].upper() == t(p, "contentTypeId").upper()), None)
+    return find_ctype(SITE.find_list(t(p, "listName"))["ctypes"], t(p, "contentTypeId"), remove)
+
+
+def find_ctype(ctypes, cid, remove=False):
+    ct = next((c for c in ctypes if c["ID"].upper() == cid.upper()), None)
     if ct is None:
         raise Fault("The content type cannot be found.", "0x81020005")
     if remove:
-        lst["ctypes"].remove(ct)
-    return ct
-
-
-def site_ctype(cid, remove=False):
-    ct = next((c for c in SITE.ctypes if c["ID"].upper() == cid.upper()), None)
-    if ct is None:
-        raise Fault("The content type cannot be found.", "0x81020005")
-    if remove:
-        SITE.ctypes.remove(ct)
+        ctypes.remove(ct)
     return ct
 
 
 def create_ctype(p):
-    parent = site_ctype(t(p, "parentType"))
+    parent = find_ctype(SITE.ctypes, t(p, "parentType"))
     if any(c["Name"] == t(p, "displayName") for c in SITE.ctypes):
         raise Fault("A duplicate content type name \"%s\" was found." % t(p, "displayName"), "0x81020044")
     ct = {"ID": parent["ID"] + "00" + uuid.uuid4().hex.upper(), "Name": t(p, "displayName"), "Group": "Custom Content Types",
@@ -585,7 +579,7 @@ def create_ctype(p):
 
 def apply_ctype(p):
     lst = SITE.find_list(t(p, "listName"))
-    ct = site_ctype(t(p, "contentTypeId"))
+    ct = find_ctype(SITE.ctypes, t(p, "contentTypeId"))
     lst["ctypes"].append(dict(ct, ID=ct["ID"] + "00" + uuid.uuid4().hex.upper(), Fields=list(ct["Fields"])))
     for f in ct["Fields"]:
         if not any(g["Name"] == f["Name"] for g in lst["fields"]):
@@ -594,7 +588,7 @@ def apply_ctype(p):
 
 
 def update_ctype(p):
-    ct = list_ctype(p) if "listName" in p else site_ctype(t(p, "contentTypeId"))
+    ct = list_ctype(p) if "listName" in p else find_ctype(SITE.ctypes, t(p, "contentTypeId"))
     props = x(p, "contentTypeProperties")
     for k, v in ({} if props is None else props.attrib).items():
         ct[k] = v
@@ -764,8 +758,8 @@ LISTS = {
 }
 WEBS = {
     "CreateContentType": create_ctype,
-    "DeleteContentType": lambda p: site_ctype(t(p, "contentTypeId"), True) and "<Success />",
-    "GetContentType": lambda p: ctype_xml(site_ctype(t(p, "contentTypeId"))),
+    "DeleteContentType": lambda p: find_ctype(SITE.ctypes, t(p, "contentTypeId"), True) and "<Success />",
+    "GetContentType": lambda p: ctype_xml(find_ctype(SITE.ctypes, t(p, "contentTypeId"))),
     "GetContentTypes": lambda p: "<ContentTypes>%s</ContentTypes>" % "".join(ctype_xml(c, False) for c in SITE.ctypes),
     "UpdateContentType": update_ctype,
     "GetColumns": lambda p: "<Fields>%s</Fields>" % "".join(field_xml(f) for f in SITE.columns),
