@@ -9,10 +9,9 @@ Shares are kept in memory. The SharedKey header is required but taken as given (
 TLS as in _https.py.
 """
 import re
-import sys
 import time
 from email.utils import formatdate
-from urllib.parse import urlparse, parse_qs, unquote
+from urllib.parse import urlparse, unquote
 from xml.sax.saxutils import escape
 
 import _https
@@ -31,9 +30,8 @@ class Handler(_https.Handler):
 
     def handle_any(self):
         url = urlparse(self.path)
-        query = {k: v[0] for k, v in parse_qs(url.query).items()}
-        length = int(self.headers.get("Content-Length") or 0)
-        body = self.rfile.read(length) if length else b""
+        query = self.query()
+        body = self.read_body()
         if not self.headers.get("Authorization", "").startswith("SharedKey ") and "sig" not in query:
             return self.error(403, "AuthenticationFailed", "Server failed to authenticate the request.")
         parts = unquote(url.path).strip("/").split("/", 1)
@@ -109,14 +107,6 @@ class Handler(_https.Handler):
             del store["files"][path]
             return self.reply(202, b"")
         headers = {"ETag": "\"0x1\"", "Last-Modified": stamp, "x-ms-type": "File"}
-        if self.command == "HEAD":
-            self.send_response(200)
-            for name, value in headers.items():
-                self.send_header(name, value)
-            self.send_header("Content-Type", "application/octet-stream")
-            self.send_header("Content-Length", str(len(data)))
-            self.end_headers()
-            return
         match = re.match(r"bytes=(\d+)-(\d*)", self.headers.get("x-ms-range") or self.headers.get("Range") or "")
         if match:
             end = int(match.group(2)) + 1 if match.group(2) else len(data)
@@ -124,9 +114,6 @@ class Handler(_https.Handler):
         return self.reply(200, data, "application/octet-stream", headers)
 
     do_GET = do_PUT = do_DELETE = do_HEAD = handle_any
-
-    def log_message(self, fmt, *args):
-        sys.stderr.write("%s\n" % (fmt % args))
 
 
 if __name__ == "__main__":
