@@ -7,14 +7,14 @@ namespace Security.Tests
 {
 	public class ScpSftpSessionTests
 	{
-		/// <summary>ScpSftpSession's owner: accepts the host key and collects exec output and errors.</summary>
+		/// <summary>ScpSftpSession's owner: accepts the host key and collects exec output.</summary>
 		class Owner : HostKeyAcceptingWriter, IRecordWriter
 		{
-			public StringBuilder Output = new StringBuilder(), Errors = new StringBuilder();
+			public StringBuilder Output = new StringBuilder();
 			public void WriteRecordCode(int p0, string p1) { }
 			public void WriteRecordEntry(string p0, int p1, string p2) { }
 			public void WriteRecordValue(int p0, string p1) { }
-			public void WriteRecordDetail(string p0, int p1, string p2, string p3, string p4) { Errors.Append(p1 + " " + p2); }
+			public void WriteRecordDetail(string p0, int p1, string p2, string p3, string p4) { }
 			public void WriteRecordBytes(string p0, byte[] p1) { }
 			// Regular channel data goes through CommandChannel.OnStderr to NotifyStderr, which
 			// reports it here.

@@ -9,16 +9,15 @@ namespace Security.Tests
 {
 	public class SecureShellClientTests
 	{
-		/// <summary>Accepts the host key and records the listed entry names and reported errors.</summary>
+		/// <summary>Accepts the host key.</summary>
 		internal class Listener : IClientListener
 		{
-			public List<string> Errors = new List<string>();
 			public void CloseCode(int code, string text) { }
 			public void CloseNamedEvent(string text, int code, string name) { }
 			public void CloseDetails(string text, string name, bool enabled, long size, string value, bool active) { }
 			public void CloseStatus(int code, string text) { }
 			public void CloseTriple(int code, string text, string name) { }
-			public void CloseQuad(int code, string text, string name, string value) { Errors.Add(code + " " + text); }
+			public void CloseQuad(int code, string text, string name, string value) { }
 			public void ReleaseHandles(int code, string text, string name) { }
 			public void ReleaseNames(string[] names) { }
 			public void CloseNameList(string text, string name, string value, string[] names, bool enabled) { }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Ixvazo;
 using Xunit;
@@ -7,15 +6,14 @@ namespace Security.Tests
 {
 	public class SshClientFacadeTests
 	{
-		/// <summary>Accepts the host key and records the transfer errors ScpTransfer reports.</summary>
+		/// <summary>Accepts the host key.</summary>
 		class Sink : EventSink
 		{
-			public List<string> Errors = new List<string>();
 			public void StatusCode(int code, string text) { }
 			public void StatusNamedEvent(string text, int code, string name) { }
 			public void StatusMessage(int code, string text) { }
 			public void StatusQuad(int code, string text, string name, string value) { }
-			public void StatusFivefold(int code, string text, string name, string value, string detail) { Errors.Add(code + " " + text); }
+			public void StatusFivefold(int code, string text, string name, string value, string detail) { }
 			public void StatusTriple(int code, string text, string name) { }
 			public void StatusNames(string[] names) { }
 			public void StatusNameList(string text, string name, string value, string[] names, bool enabled) { }
