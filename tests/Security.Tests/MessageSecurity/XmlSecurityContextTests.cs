@@ -14,13 +14,9 @@ namespace Security.Tests
 		private const string Body = "<m:Order xmlns:m=\"urn:orders\"><m:Item>book</m:Item></m:Order>";
 
 		// Accepts the UsernameToken when it carries alice's password.
-		private class PasswordCheck : IPairWriter2
+		private class PasswordCheck : MessageHandler3
 		{
-			public void OnCodeReceived(int code, string text) { }
-			public void OnTextReceived(string name, string value) { }
-			public void OnRecordReceived(string name, string value, string type, string source) { }
-			public void OnBinaryReceived(string name, string value, string type, byte[] data) { }
-			public void OnFlagsReceived(string name, string[] values, string type, bool[] flags)
+			public override void OnFlagsReceived(string name, string[] values, string type, bool[] flags)
 			{
 				flags[0] = name == "alice" && values[0] == "secret";
 			}

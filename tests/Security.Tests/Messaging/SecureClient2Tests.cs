@@ -10,22 +10,10 @@ namespace Security.Tests
 	public class SecureClient2Tests
 	{
 		/// <summary>Keeps the messages that SecureClient2 reports as received (topic, QoS, payload).</summary>
-		private sealed class Received : IBlockWriter3
+		private sealed class Received : ExtendedCallbackBase
 		{
 			public readonly List<Tuple<string, int, string>> Messages = new List<Tuple<string, int, string>>();
-			public void NotifyKeyBlob(int index, string name, int length, byte[] data, bool encrypted, bool final) { Messages.Add(Tuple.Create(name, length, Encoding.UTF8.GetString(data))); }
-			public void NotifyIntName(int code, string name) { }
-			public void NotifyNameIntText(string name, int code, string text) { }
-			public void NotifyIntNameAlt(int code, string name) { }
-			public void NotifyIntNameB(int code, string name) { }
-			public void NotifyIntTwoStrings(int code, string name, string value) { }
-			public void NotifyFourInts(int first, int second, int third, int fourth) { }
-			public void NotifyKeyBlobAlt(int index, string name, int length, byte[] data, bool encrypted, bool final) { }
-			public void NotifyCompleted() { }
-			public void NotifyBytesRecord(byte[] data, string name, string type, string text, bool[] flags) { }
-			public void NotifyText(string text) { }
-			public void NotifyNameRange(string name, int start, int end) { }
-			public void NotifyNameCount(string name, int count) { }
+			public override void NotifyKeyBlob(int index, string name, int length, byte[] data, bool encrypted, bool final) { Messages.Add(Tuple.Create(name, length, Encoding.UTF8.GetString(data))); }
 		}
 
 		[Fact]

@@ -9,27 +9,13 @@ namespace Security.Tests
 	public class XmppAgentTests
 	{
 		/// <summary>Keeps the messages and presences an XmppAgent reports, and accepts every subscription request.</summary>
-		private sealed class Events : IReplySender
+		private sealed class Events : EventListenerBase
 		{
 			public readonly List<string> Messages = new List<string>();
 			public readonly List<string> Presences = new List<string>();
-			public void OnExtendedRecord(string id, string node, string domain, string resource, int type, string subject, string thread, string body, string html, string other) { lock (Messages) Messages.Add(node + "@" + domain + ": " + body); }
-			public void OnLabeledEntry(string node, string domain, string resource, int state, string status) { lock (Presences) Presences.Add(node + "@" + domain + " " + state + " " + status); }
-			public void OnFlagList(string node, string domain, bool[] accept) { accept[0] = true; }
-			public void OnStart(int code) { }
-			public void OnNamedValue(int index, string value) { }
-			public void OnSizedText(string name, int size, string text) { }
-			public void OnTagged(int tag, string text) { }
-			public void OnFlaggedPair(int index, string name, string value, bool flag) { }
-			public void OnOptionalText(int code, string text) { }
-			public void OnFlaggedRecord(string id, string from, string to, string type, bool[] flags) { }
-			public void OnKeyedValue(int key, string value) { }
-			public void OnReset() { }
-			public void OnBinaryRecord(byte[] data, string name, string type, string text, bool[] flags) { }
-			public void OnText(string text) { }
-			public void OnDetailedRecord(int id, string from, string to, string name, string type, string[] items, string text, long size, bool[] flags) { }
-			public void OnFinish() { }
-			public void OnSizedBinaryRecord(int id, string from, string name, long offset, int length, byte[] data, bool[] flags) { }
+			public override void OnExtendedRecord(string id, string node, string domain, string resource, int type, string subject, string thread, string body, string html, string other) { lock (Messages) Messages.Add(node + "@" + domain + ": " + body); }
+			public override void OnLabeledEntry(string node, string domain, string resource, int state, string status) { lock (Presences) Presences.Add(node + "@" + domain + " " + state + " " + status); }
+			public override void OnFlagList(string node, string domain, bool[] accept) { accept[0] = true; }
 		}
 
 		[Fact]

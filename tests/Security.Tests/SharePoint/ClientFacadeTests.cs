@@ -7,13 +7,10 @@ namespace Security.Tests
 {
 	public class ClientFacadeTests
 	{
-		private sealed class Listener : IConfigWriter
+		private sealed class Listener : MessageHandler
 		{
 			public readonly List<string> Views = new List<string>();
-			public void WriteConfigCode(int code, string text) { }
-			public void WriteConfigBlock(byte[] data, string a, string b, string c, bool[] flags) { }
-			public void WriteConfigName(string message) { }
-			public void WriteConfigEntry(string id, string displayName, string type, string url, bool isDefault) { Views.Add(displayName + " " + type + " " + isDefault); }
+			public override void WriteConfigEntry(string id, string displayName, string type, string url, bool isDefault) { Views.Add(displayName + " " + type + " " + isDefault); }
 		}
 
 		private static ClientFacade Open(Listener listener)

@@ -6,13 +6,10 @@ namespace Security.Tests
 {
 	public class ClientSettingsTests
 	{
-		internal sealed class Listener : IDocumentWriter
+		internal sealed class Listener : MessageSinkBase
 		{
 			public readonly List<string> Permissions = new List<string>();
-			public void WriteDocumentCode(int code, string text) { }
-			public void WriteDocumentEntry(string id, int mask, bool isUser, bool isGlobal, string login) { Permissions.Add(login + " " + mask + " " + isUser); }
-			public void WriteDocumentBlock(byte[] data, string a, string b, string c, bool[] flags) { }
-			public void WriteDocumentName(string message) { }
+			public override void WriteDocumentEntry(string id, int mask, bool isUser, bool isGlobal, string login) { Permissions.Add(login + " " + mask + " " + isUser); }
 		}
 
 		internal static ClientSettings Open(Listener listener, string scheme, string password)

@@ -11,15 +11,12 @@ namespace Security.Tests
 {
 	public class HttpSessionTests
 	{
-		private sealed class Listener : IDocumentReader2
+		private sealed class Listener : CallbackHandler
 		{
 			public readonly List<string> Rows = new List<string>();
 			public readonly List<string> Attachments = new List<string>();
-			public void OnError(string url) { Attachments.Add(url); }
-			public void OnResponse(int code, string text) { }
-			public void OnRequest(int index, string id, string title, string created) { Rows.Add(id + ":" + title); }
-			public void OnDataReceived(byte[] data, string name, string type, string source, bool[] accept) { }
-			public void OnClosed(string reason) { }
+			public override void OnError(string url) { Attachments.Add(url); }
+			public override void OnRequest(int index, string id, string title, string created) { Rows.Add(id + ":" + title); }
 		}
 
 		private static HttpSession Open(Listener listener, string list)

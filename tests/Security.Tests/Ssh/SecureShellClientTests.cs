@@ -10,21 +10,9 @@ namespace Security.Tests
 	public class SecureShellClientTests
 	{
 		/// <summary>Accepts the host key.</summary>
-		internal class Listener : IClientListener
+		internal class Listener : ClientEventsBase
 		{
-			public void CloseCode(int code, string text) { }
-			public void CloseNamedEvent(string text, int code, string name) { }
-			public void CloseDetails(string text, string name, bool enabled, long size, string value, bool active) { }
-			public void CloseStatus(int code, string text) { }
-			public void CloseTriple(int code, string text, string name) { }
-			public void CloseQuad(int code, string text, string name, string value) { }
-			public void ReleaseHandles(int code, string text, string name) { }
-			public void ReleaseNames(string[] names) { }
-			public void CloseNameList(string text, string name, string value, string[] names, bool enabled) { }
-			public void CloseBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags) { flags[0] = true; }
-			public void FlushName(string text) { }
-			public void FlushRecord(int code, string text, string name) { }
-			public void CloseWithPayload(int code, string text, string name, long size, int count, byte[] data, bool[] flags) { }
+			public override void CloseBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags) { flags[0] = true; }
 		}
 
 		/// <summary>

@@ -7,20 +7,9 @@ namespace Security.Tests
 	public class SshClientFacadeTests
 	{
 		/// <summary>Accepts the host key.</summary>
-		class Sink : EventSink
+		class Sink : EventSinkBase11
 		{
-			public void StatusCode(int code, string text) { }
-			public void StatusNamedEvent(string text, int code, string name) { }
-			public void StatusMessage(int code, string text) { }
-			public void StatusQuad(int code, string text, string name, string value) { }
-			public void StatusFivefold(int code, string text, string name, string value, string detail) { }
-			public void StatusTriple(int code, string text, string name) { }
-			public void StatusNames(string[] names) { }
-			public void StatusNameList(string text, string name, string value, string[] names, bool enabled) { }
-			public void StatusBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags) { flags[0] = true; }
-			public void StatusText(string text) { }
-			public void StatusListed(int code, string text, string name, string value, string[] names) { }
-			public void StatusPayload(int code, string text, string name, string value, long size, int count, byte[] data) { }
+			public override void StatusBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags) { flags[0] = true; }
 		}
 
 		/// <summary>

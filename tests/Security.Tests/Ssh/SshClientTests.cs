@@ -9,35 +9,21 @@ namespace Security.Tests
 	public class SshClientTests
 	{
 		/// <summary>Records what SshClient reports: channel data, closed channels and the offered host key.</summary>
-		class Listener : IDocumentReader
+		class Listener : SessionEventHandler
 		{
 			public bool AcceptHostKey = true;
 			public byte[] HostKey;
 			public string HostKeyAlgorithm;
 			public StringBuilder Data = new StringBuilder();
 			public List<string> Closed = new List<string>();
-			public void ReadDocumentCode(int p0, string p1) { }
-			public void ReadDocumentEntry(string p0, int p1, string p2) { }
-			public void ReadDocumentValue(int p0, string p1) { }
-			public void ReadDocumentLabel(int p0, string p1) { }
-			public void ReadDocumentPair(int p0, string p1, string p2) { }
-			public void ReadDocumentName(string p0) { Closed.Add(p0); }
-			public void ReadDocumentBytes(string p0, byte[] p1) { Data.Append(Encoding.UTF8.GetString(p1)); }
-			public void ReadDocumentKey(string p0) { }
-			public void ReadDocumentTag(string p0) { }
-			public void ReadDocumentBlock(string p0, string p1, byte[] p2, bool[] p3) { }
-			public void ReadDocumentTitle(string p0) { }
-			public void ReadDocumentSegment(string p0, string p1, byte[] p2, bool[] p3) { }
-			public void ReadDocumentData(string p0, string p1, byte[] p2) { }
-			public void ReadDocumentList(string[] p0) { }
-			public void ReadDocumentGroup(string p0, string p1, string p2, string[] p3, bool p4) { }
-			public void ReadDocumentSegment2(byte[] p0, string p1, string p2, string p3, string p4, string p5, bool[] p6)
+			public override void ReadDocumentName(string p0) { Closed.Add(p0); }
+			public override void ReadDocumentBytes(string p0, byte[] p1) { Data.Append(Encoding.UTF8.GetString(p1)); }
+			public override void ReadDocumentSegment2(byte[] p0, string p1, string p2, string p3, string p4, string p5, bool[] p6)
 			{
 				HostKey = p0;
 				HostKeyAlgorithm = p2;
 				p6[0] = AcceptHostKey;
 			}
-			public void ReadDocumentItem(string p0) { }
 		}
 
 		/// <summary>Opens a session channel, starts the service and pumps events until the server closes the channel.</summary>

@@ -23,10 +23,10 @@ namespace Security.Tests
 		}
 
 		/// <summary>Records the host key the client is offered.</summary>
-		class ClientListener : SecureShellClientTests.Listener, IClientListener
+		class ClientListener : SecureShellClientTests.Listener
 		{
 			public byte[] HostKey;
-			void IClientListener.CloseBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags)
+			public override void CloseBlob(byte[] data, string text, string name, string value, string detail, string note, bool[] flags)
 			{
 				HostKey = data;
 				flags[0] = true;
