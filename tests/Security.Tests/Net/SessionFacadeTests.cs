@@ -31,28 +31,12 @@ namespace Security.Tests
 			}
 		}
 
-		class ClientSink : IEnvelopeSender
-		{
-			public void OnBoolValue(bool value) { }
-			public void OnBoolArray(bool[] values) { }
-			public void OnIndexedString(int index, string value) { }
-			public void OnNamedIndexedString(string name, int index, string value) { }
-			public void OnIndexedValue(int index, string value) { }
-			public void OnReset() { }
-			public void OnIndexedLabel(int index, string label) { }
-			public void OnIndexedPair(int index, string name, string value) { }
-			public void OnBlobWithFlags(byte[] data, string name, string type, string text, bool[] flags) { }
-			public void OnText(string text) { }
-			public void OnComplete() { }
-			public void OnLongBlob(long offset, byte[] data) { }
-		}
-
 		[Fact]
 		public void Hl7MessageAndAckAreFramedAndCommitted()
 		{
 			ServerSink sink = new ServerSink();
 			using (KeyStoreWrapper2 server = new KeyStoreWrapper2(sink))
-			using (SessionFacade client = new SessionFacade(new ClientSink()))
+			using (SessionFacade client = new SessionFacade())
 			{
 				sink.Server = server;
 				server.SetLabel("127.0.0.1");
