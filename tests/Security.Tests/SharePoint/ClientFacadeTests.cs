@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Ixvazo;
 using Xunit;
@@ -28,7 +27,7 @@ namespace Security.Tests
 		[Fact]
 		public void AddsReadsUpdatesAndDeletesAView()
 		{
-			string name = "View " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string name = SharePointSite.UniqueName("View");
 			Listener listener = new Listener();
 			using (ClientFacade views = Open(listener))
 			{
