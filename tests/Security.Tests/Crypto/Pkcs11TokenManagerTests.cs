@@ -84,12 +84,7 @@ namespace Security.Tests
 			{
 				token.Dispose();
 			}
-			string other;
-			using (RSA rsa = RSA.Create(2048))
-			{
-				CertificateRequest request = new CertificateRequest("CN=Other", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-				other = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)).ExportCertificatePem();
-			}
+			string other = As2Sender2Tests.MakeCertificate("CN=Other").ExportCertificatePem();
 			// Two entries: CertificateStore2 matches the subject over the token's certificate and the
 			// other one.
 			CertificateManager2 certificate = new CertificateManager2(20, identity + "\n" + other, "1234", "CN=Other");
