@@ -64,14 +64,7 @@ namespace Security.Tests
 			using (ItemSet tar = new ItemSet())
 			{
 				tar.SetText(Path.Combine(directory, name));
-				if (tarFlag == "z")
-				{
-					tar.SetAuthenticated(true);
-				}
-				else
-				{
-					tar.Lookup("UseBzip2Compression=true");
-				}
+				Compression(tar, tarFlag);
 				tar.Rename(Path.Combine(directory, "src", "two.txt"));
 				tar.Finish();
 			}
@@ -83,6 +76,16 @@ namespace Security.Tests
 			using (ItemSet tar = new ItemSet())
 			{
 				tar.SetText(Path.Combine(directory, "tool." + name));
+				Compression(tar, tarFlag);
+				tar.SetValue(Path.Combine(directory, "out"));
+				// Flush extracts every entry.
+				tar.Flush();
+			}
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "src", "two.txt")));
+			Assert.Equal("one\n", File.ReadAllText(Path.Combine(directory, "out", "src", "one.txt")));
+
+			static void Compression(ItemSet tar, string tarFlag)
+			{
 				if (tarFlag == "z")
 				{
 					tar.SetAuthenticated(true);
@@ -91,12 +94,7 @@ namespace Security.Tests
 				{
 					tar.Lookup("UseBzip2Compression=true");
 				}
-				tar.SetValue(Path.Combine(directory, "out"));
-				// Flush extracts every entry.
-				tar.Flush();
 			}
-			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "src", "two.txt")));
-			Assert.Equal("one\n", File.ReadAllText(Path.Combine(directory, "out", "src", "one.txt")));
 		}
 
 		[Fact]
