@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Ixvazo;
 using Xunit;
@@ -7,13 +6,10 @@ namespace Security.Tests
 {
 	public class ClientFacadeTests
 	{
-		private sealed class Listener : IConfigWriter
+		private sealed class Listener : MessageHandler
 		{
 			public readonly List<string> Views = new List<string>();
-			public void WriteConfigCode(int code, string text) { }
-			public void WriteConfigBlock(byte[] data, string a, string b, string c, bool[] flags) { }
-			public void WriteConfigName(string message) { }
-			public void WriteConfigEntry(string id, string displayName, string type, string url, bool isDefault) { Views.Add(displayName + " " + type + " " + isDefault); }
+			public override void WriteConfigEntry(string id, string displayName, string type, string url, bool isDefault) { Views.Add(displayName + " " + type + " " + isDefault); }
 		}
 
 		private static ClientFacade Open(Listener listener)
@@ -31,7 +27,7 @@ namespace Security.Tests
 		[Fact]
 		public void AddsReadsUpdatesAndDeletesAView()
 		{
-			string name = "View " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string name = SharePointSite.UniqueName("View");
 			Listener listener = new Listener();
 			using (ClientFacade views = Open(listener))
 			{
