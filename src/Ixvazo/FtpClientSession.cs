@@ -1102,7 +1102,7 @@ namespace Ixvazo {
                     case '4':
                     case '5':
                         while (dataChannel.IsConnecting()) {
-                            dataChannel.GetSyncLock();
+                            ((ExpectSession)dataChannel).GetSyncLock();
                         }
                         dataChannel.r(false, false);
                         if (!dataChannel.IsConnected()) {
