@@ -3303,11 +3303,15 @@ namespace Ixvazo
 											FilePath attachmentSource = new FilePath(sourcePath);
 											FilePath attachmentTarget = new FilePath(text10);
 											signatureInfo.F(text10);
-											DictionaryHelper.N(attachmentSource, attachmentTarget);
+											if (!DictionaryHelper.N(attachmentSource, attachmentTarget))
+											{
+												throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
+											}
 										}
 									}
 									catch (Exception)
 									{
+										throw;
 									}
 								}
 								catch (Exception ex6)
@@ -3716,7 +3720,7 @@ namespace Ixvazo
 		private bool AppendMdnField(string name, TextBuffer2 buffer, bool[] used)
 		{
 			int num = extraMdnFieldNames.IndexOf(name);
-			if (num != -1)
+			if (num != -1 && !used[num])
 			{
 				buffer.yR(name + ": " + (string)extraMdnFieldValues.N(num) + "\r\n");
 				used[num] = true;
@@ -3801,7 +3805,7 @@ namespace Ixvazo
 			}
 			if (MdnMicAlgorithm == 9)
 			{
-				return "sha256";
+				return "sha-256";
 			}
 			return "";
 		}
@@ -4013,8 +4017,6 @@ namespace Ixvazo
 			{
 				buffer.yR("Reporting-UA: " + mdnReportingUa + "\r\n");
 			}
-			// The second call for Reporting-UA writes the extra field again only if the first call
-			// did not find it, and in that case it adds nothing.
 			AppendMdnField("Reporting-UA", buffer, array);
 			AppendMdnField("MDN-Gateway", buffer, array);
 			if (!AppendMdnField("Original-Recipient", buffer, array))
