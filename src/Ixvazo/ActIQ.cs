@@ -1170,7 +1170,7 @@ namespace Ixvazo
         {
             try
             {
-                Algorithm.TransformBlock(data, ibStart, cbSize, data, 0);
+                Algorithm.TransformBlock(data, ibStart, cbSize, data, ibStart);
             }
             catch (CryptoException2 ex)
             {
@@ -1262,7 +1262,7 @@ namespace Ixvazo
             // Read fills the buffer after any carried-over bytes. The loop leaves on the first
             // short read, so only full buffers go through TransformBlock. The partial tail,
             // possibly empty, goes to TransformFinalBlock, which adds PKCS7 padding.
-            while ((count += oInput.bv(inputBuffer, count, inputBuffer.Length - count)) > 0)
+            while ((count += Math.Max(0, oInput.bv(inputBuffer, count, inputBuffer.Length - count))) > 0)
             {
                 if (count != inputBuffer.Length)
                 {
@@ -1626,7 +1626,7 @@ namespace Ixvazo
             if (ContentTypeId.objectId.Equals("1.2.840.113549.1.12.10.1.2"))
             {
                 offset = Content.DecodeInto(data, offset, new ShroudedKeyBag());
-                if (!ContentTypeId.complete)
+                if (!Content.complete)
                 {
                     return offset;
                 }
@@ -1634,7 +1634,7 @@ namespace Ixvazo
             else if (ContentTypeId.objectId.Equals("1.2.840.113549.1.12.10.1.3"))
             {
                 offset = Content.DecodeInto(data, offset, new CertBag());
-                if (!ContentTypeId.complete)
+                if (!Content.complete)
                 {
                     return offset;
                 }
@@ -1642,7 +1642,7 @@ namespace Ixvazo
             else if (ContentTypeId.objectId.Equals("1.2.840.113549.1.12.10.1.1"))
             {
                 offset = Content.DecodeInto(data, offset, new KeyBag());
-                if (!ContentTypeId.complete)
+                if (!Content.complete)
                 {
                     return offset;
                 }
