@@ -184,7 +184,7 @@ namespace Ixvazo {
 		private bool FillBuffer() {
 			byte[] chunk = new byte[65536];
 			int read = source.Read(chunk, 0, chunk.Length);
-			if (read < 0) {
+			if (read <= 0) {
 				return false;
 			}
 			totalRead += read;
