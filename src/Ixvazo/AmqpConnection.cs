@@ -1487,10 +1487,10 @@ namespace Ixvazo
         this.SendBytesChecked(pending);
         this.LogInfo("Successfully sent all " + pending.Length.ToString() + " leftover bytes.");
       } catch (PgpException e) {
-        if (e.E() == 135 && this.GetPendingCount() > 0) {
+        if (e.E() == 135) {
           // For example, if 1000 bytes are pending and 300 go out, the last 700 are requeued. The
           // exception is still rethrown so callers know the flush was incomplete.
-          this.outputBuffer.I(pending, this.GetPendingCount(), pending.Length - this.GetPendingCount());
+          this.outputBuffer.I(pending, this.GetPendingCount(), pending.Length);
           this.LogInfo("Successfully sent " + this.GetPendingCount().ToString() + " leftover bytes; " + this.outputBuffer.a().ToString() + " bytes still remain.");
         }
         throw e;
@@ -2155,8 +2155,10 @@ namespace Ixvazo
       // the case where part of it may already have been sent in chunks.
       if (message.GetEncodedBytes().Length > message.GetSendState().GetMaxMessageSize()) {
         Frame frame = this.NextTransferFrame(message);
-        ((Transfer) frame.Body()).SetAborted(true);
-        this.SendFrame(frame);
+        if (frame != null) {
+          ((Transfer) frame.Body()).SetAborted(true);
+          this.SendFrame(frame);
+        }
       }
       this.outgoingMessages.Remove(message);
       message.GetSendState().SetCurrentMessage(null);

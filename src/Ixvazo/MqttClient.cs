@@ -1556,7 +1556,7 @@ namespace Ixvazo {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
                     if(ad.E() == 135 && (GetTransportPendingCount()) > 0) {
-                        sendBuffer.I(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length - GetTransportPendingCount());
+                        sendBuffer.I(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
 
                         LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (aa.Encode().Length) + " bytes sent successfully.");
                         commandState = CommandBlocked;
@@ -1932,8 +1932,8 @@ namespace Ixvazo {
 
                 LogInfo("Successfully sent all " + (aa.Length) + " leftover bytes.");
             } catch(PgpException ac) {
-                if(ac.E() == 135 && GetTransportPendingCount() > 0) {
-                    sendBuffer.I(aa, GetTransportPendingCount(), aa.Length - GetTransportPendingCount());
+                if(ac.E() == 135) {
+                    sendBuffer.I(aa, GetTransportPendingCount(), aa.Length);
 
                     LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.a()) + " bytes still remain.");
 
