@@ -1487,8 +1487,9 @@ public static AmqpValue CreateMap(Hashtable c) {
 			// The output is the constructor, with its descriptor prefix if any, followed by the
 			// body. A null body, as for null, is left out.
 			var tempOut = new ByteBuffer4(); // output
-			tempOut.AppendBytes(EncodeType());
+			// The body is built first because it settles the width of a compound type code.
 			var encodedContent = EncodeContent();
+			tempOut.AppendBytes(EncodeType());
 			if (encodedContent != null) {
 				tempOut.AppendBytes(encodedContent);
 			}
@@ -1631,10 +1632,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 					return GetLong() + "";
 				case 114:
 					i[0] = 3;
-					return GetFloat() + "";
+					return GetFloat().ToString(CultureInfo.InvariantCulture);
 				case 130:
 					i[0] = 3;
-					return GetDouble() + "";
+					return GetDouble().ToString(CultureInfo.InvariantCulture);
 				case 116:
 				case 132:
 				case 148:
@@ -1819,6 +1820,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 					// The 8-bit code is chosen only if both the count and the encoded length of
 					// this value are below 255. Outcome() encodes the value as it currently
 					// stands, after its elements have been set.
+					typeCode = typestr.Equals("list") ? TypeList8 : typestr.Equals("map") ? TypeMap8 : TypeArray8;
 					var tii = HasInfo() < 0xff && Outcome() < 0xff;
 					if (typestr.Equals("list")) {
 						typeCode = tii ? TypeList8 : TypeList32;
@@ -1836,17 +1838,17 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = new[]{(byte) (StringHelper.wB(valuestr) & 0xff)};
 					} else if ("byte".Equals(typestr)) {
 						typeCode = 0x51;
-						// Masking with 0x7f clears the sign bit, so a negative byte becomes a
-						// non-negative value, for example -1 becomes 127.
-						content = new[]{(byte) (StringHelper.wB(valuestr) & 0x7f)};
+						// Masking with 0xff keeps all eight bits, so a negative byte keeps its
+						// bit pattern, for example -1 becomes 0xff.
+						content = new[]{(byte) (StringHelper.wB(valuestr) & 0xff)};
 					} else if ("ushort".Equals(typestr)) {
 						typeCode = TypeUshort;
 						content = ToBytes(StringHelper.wB(valuestr) & 0xffff, 2);
 					} else if ("short".Equals(typestr)) {
 						typeCode = TypeShort;
-						// Masking with 0x7fff clears the sign bit in the same way, for example -2
-						// becomes 32766.
-						content = ToBytes(StringHelper.wB(valuestr) & 0x7fff, 2);
+						// Masking with 0xffff keeps all sixteen bits in the same way, for example -2
+						// becomes 0xfffe.
+						content = ToBytes(StringHelper.wB(valuestr) & 0xffff, 2);
 					} else if ("uint".Equals(typestr)) {
 						var tl = long.Parse(valuestr);
 						CopyFrom(SetAvailable(tl));
@@ -1880,11 +1882,11 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = StringHelper.Hv(valuestr);
 						typeCode = content.Length < 0xff ? TypeString8 : TypeString32;
 					} else if (NameFloat.Equals(typestr)) {
-						var tf = float.Parse(valuestr);
+						var tf = float.Parse(valuestr, CultureInfo.InvariantCulture);
 						content = FloatToBytes(tf);
 						typeCode = 0x72;
 					} else if ("double".Equals(typestr)) {
-						double td = double.Parse(valuestr);
+						double td = double.Parse(valuestr, CultureInfo.InvariantCulture);
 						content = DoubleToBytes(td);
 						typeCode = TypeDouble;
 					} else if ("decimal".Equals(typestr)) {
@@ -2388,10 +2390,12 @@ public static AmqpValue CreateMap(Hashtable c) {
 				if (tos.GetLength() < 0xff && HasInfo() <= 0xff) {
 					// The size written includes the count field width (1 here, 4 below), matching
 					// the subtraction done in ReadCompound.
+					typeCode = (typeCode & 0x0f) | TypeList8;
 					counterTos.AppendByteInt(tos.GetLength() + 1);
 					counterTos.AppendByteInt(HasInfo());
 					counterTos.AppendBytes(tos.ToArray());
 				} else {
+					typeCode = (typeCode & 0x0f) | TypeList32;
 					counterTos.AppendInt32(tos.GetLength() + 4);
 					counterTos.AppendInt32(HasInfo());
 					counterTos.AppendBytes(tos.ToArray());
@@ -2416,34 +2420,37 @@ public static AmqpValue CreateMap(Hashtable c) {
 				var counterTos = new ByteBuffer4();
 				var tos = new ByteBuffer4();
 				// The first element supplies the shared constructor for the whole array. An empty
-				// array would fail here, and elements of differing types would be encoded under
-				// the first element's type.
-				var unified = (AmqpValue) elements.U(0);
-				tos.AppendBytes(unified.EncodeType());
-				for (var i = 0; i < elements.w(); i++) {
+				// array uses the null constructor, and elements of differing types would be encoded
+				// under the first element's type.
+				var unified = HasInfo() > 0 ? (AmqpValue) elements.U(0) : CreateNull();
+				var shared = unified.EncodeType();
+				var n = unified.MaxMessageSize();
+				// True, false, uint zero and ulong zero hold their value in the code, which an array
+				// shares, so the array takes the sized code and each element gets a body.
+				if (n == TypeTrue || n == TypeFalse || n == TypeUintZero || n == TypeUlongZero) {
+					shared[shared.Length - 1] = (byte) (n == TypeUintZero ? TypeUint : n == TypeUlongZero ? TypeUlong : TypeBoolean);
+				}
+				tos.AppendBytes(shared);
+				for (var i = 0; i < HasInfo(); i++) {
 					var at = ((AmqpValue) elements.U(i)).EncodeContent();
 					if (at == null) {
-						// An element whose content encodes to nothing, such as null, true or uint
-						// zero, is written as its own code byte so that it still takes room in the
-						// body.
-						var n = ((AmqpValue) elements.U(i)).MaxMessageSize();
-						if (n > 0xff) {
-							at = ToBytes(n, 2);
-						} else {
-							at = new[]{(byte)(n & 0xff)};
-						}
+						// Null takes no room in the body, as ReadArray expects.
+						var m = ((AmqpValue) elements.U(i)).MaxMessageSize();
+						at = m == TypeTrue ? new byte[]{1} : m == TypeFalse ? new byte[]{0} : m == TypeUintZero ? new byte[4] : m == TypeUlongZero ? new byte[8] : new byte[0];
 					}
 					tos.AppendBytes(at);
 				}
 				// The same one-byte versus four-byte header rule applies as for lists, with the
 				// size counting the shared constructor bytes too.
-				if (tos.GetLength() < 0xff && elements.w() <= 0xff) {
+				if (tos.GetLength() < 0xff && HasInfo() <= 0xff) {
+					typeCode = TypeArray8;
 					counterTos.AppendByteInt(tos.GetLength() + 1);
-					counterTos.AppendByteInt(elements.w());
+					counterTos.AppendByteInt(HasInfo());
 					counterTos.AppendBytes(tos.ToArray());
 				} else {
+					typeCode = TypeArray32;
 					counterTos.AppendInt32(tos.GetLength() + 4);
-					counterTos.AppendInt32(elements.w());
+					counterTos.AppendInt32(HasInfo());
 					counterTos.AppendBytes(tos.ToArray());
 				}
 				return counterTos.ToArray();
@@ -2578,7 +2585,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		private static byte[] CharToBytes(char c) {
 			try {
 				// UTF-32 gives four bytes per char. A lone surrogate cannot be encoded on its own.
-				return System.Text.Encoding.UTF32.GetBytes(new[]{c});
+				return new System.Text.UTF32Encoding(true, false).GetBytes(new[]{c});
 			} catch (Exception e) {
 				throw new PgpException(e);
 			}
@@ -2597,7 +2604,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		private static char BytesToChar(byte[] c) {
 			try {
 			    // Only the first decoded char is returned.
-			    return System.Text.Encoding.UTF32.GetString(c)[0];
+			    return new System.Text.UTF32Encoding(true, false).GetString(c)[0];
 			} catch (Exception e) {
 				throw new PgpException(e);
 			}
