@@ -564,6 +564,7 @@ namespace Ixvazo
 			// Avoid duplicates
 			if (seen.Contains(canonicalPath))
 				return;
+			seen.Add(canonicalPath);
 
 			if ((!isDirectory) || (entryName.Length > 0))
 			{
