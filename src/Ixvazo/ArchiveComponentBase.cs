@@ -355,6 +355,7 @@ namespace Ixvazo
 			{
 				try
 				{
+					EnsureDirectory(f[0]);
 					new FileOutputStream(f[0]).ou();
 				}
 				catch (System.IO.IOException f2)
