@@ -179,7 +179,7 @@ namespace Ixvazo
                             }
                             // In pass 0, segment 0, references stay inside the lane itself,
                             // because other lanes have nothing computed yet.
-                            int num9 = ((k == 0 && l == 0) ? m : (num8 % parallelism));
+                            int num9 = ((k == 0 && l == 0) ? m : (int)((num8 & 4294967295L) % parallelism));
                             // num10 is where the reference window starts. Pass 0 starts at block
                             // 0, and later passes start at the segment after the current one,
                             // wrapping mod num2.
