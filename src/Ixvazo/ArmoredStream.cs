@@ -536,8 +536,11 @@ namespace Ixvazo
 				// the first Read.
 				if (r < 1 || !PgpCryptoHelper.IsOneOctetLength((byte)(firstByte[0] & 255)))
 				{
-					// When r is 0 this still stores firstByte[0] (zero) and sets dataLength to 1.
-					dataBuffer[dataLength++] = (byte)(firstByte[0] & 255);
+					// When nothing was read, no byte is stored and dataLength stays 0.
+					if (r > 0)
+					{
+						dataBuffer[dataLength++] = (byte)(firstByte[0] & 255);
+					}
 					this.kind = ArmoredStream.PassThrough;
 					return;
 				}
