@@ -13,6 +13,7 @@ namespace Ixvazo
         internal bool indefinite;
         internal bool headerParsed;
         internal bool complete;
+        private int indefiniteLength;
         public void SetExpectedTag(int value)
         {
             expectedTag = value;
@@ -73,7 +74,18 @@ namespace Ixvazo
                     CheckTag();
                 }
             }
+            int start = offset;
             offset = DecodeContent(data, offset);
+            if (indefinite)
+            {
+                // An indefinite element counts the bytes its content used, end-of-contents included.
+                indefiniteLength += offset - start;
+                if (complete)
+                {
+                    headerLength = 2;
+                    contentLength = indefiniteLength;
+                }
+            }
             if (complete)
             {
                 this.OnDecoded();
@@ -138,6 +150,7 @@ namespace Ixvazo
                 if (indefinite)
                 {
                     headerParsed = true;
+                    headerLength = length;
                     return offset;
                 }
                 // At most 4 length bytes are accepted; a result that overflows into the sign bit
