@@ -1606,7 +1606,7 @@ namespace Ixvazo
 				}
 				if(this.ExistsAt(ac.H(), "/contentLength"))
 				{
-					ae.SetTimestamp(this.GetLongValue());
+					ae.SetOffset(this.GetLongValue());
 				}
 				ab.Add(ae);
 				if(aa)
@@ -1809,7 +1809,7 @@ namespace Ixvazo
 				{
 					ag.m(af.ItemAsText(ai));
 					aj = ag.rf('=');
-					if((aj < 0) || (aj >= (ag.N() - 1)))
+					if(aj < 0)
 					{
 						ah.B();
 					}

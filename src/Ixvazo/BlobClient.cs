@@ -2532,9 +2532,9 @@ namespace Ixvazo
 				for (int index = 0; index < pairs.Count(); index++) {
 					name.m(pairs.ItemAsText(index));
 					int equals = name.rf('=');
-					// A pair with no '=' or ending in '=' is kept with an empty value, and the '='
-					// stays in the name in the second case. A pair starting with '=' is skipped.
-					if (equals < 0 || equals >= name.N() - 1) {
+					// A pair with no '=' or ending in '=' is kept with an empty value. A pair
+					// starting with '=' is skipped.
+					if (equals < 0) {
 						value.B();
 					} else if (equals <= 0) {
 						continue;

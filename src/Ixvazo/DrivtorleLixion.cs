@@ -2737,7 +2737,7 @@ namespace Ixvazo
                 {
                     name.m(pairs.ItemAsText(index));
                     int separator = name.rf('=');
-                    if (separator < 0 || separator >= name.N() - 1)
+                    if (separator < 0)
                     {
                         value.B();
                     }

@@ -1643,7 +1643,7 @@ namespace Ixvazo {
           key.SetText(pairs.ItemAsText(i));
           int equals = key.IndexOf('=');
           // A pair with no value part gets an empty value. A pair starting with '=' is dropped.
-          if (equals < 0 || equals >= key.Length() - 1) {
+          if (equals < 0) {
             value.Clear();
           } else {
             if (equals <= 0) {

@@ -1966,7 +1966,7 @@ namespace Ixvazo
 					int equals = name.rf((Char)'=');
 					// A pair with no '=' or nothing after it is kept by name with an empty value;
 					// a pair that starts with '=' is dropped.
-					if(equals < 0 || equals >= name.N() - 1)
+					if(equals < 0)
 					{
 						paramValue.B();
 					}

@@ -1199,10 +1199,9 @@ namespace Ixvazo
 				{
 					name.m(pairs.ItemAsText(i));
 					int separator = name.rf('=');
-					// A pair with no "=" or with nothing after "=" keeps its whole text as the
-					// name and gets an empty value. A pair with "=" first and a value after it,
-					// such as "=x", is skipped.
-					if (separator < 0 || separator >= name.N() - 1)
+					// A pair with no "=" or with nothing after "=" gets an empty value. A pair
+					// with "=" first, such as "=x", is skipped.
+					if (separator < 0)
 					{
 						value.B();
 					}
