@@ -121,6 +121,12 @@ namespace Ixvazo {
                     Certificates.Add(certificate);
                 }
             }
+            else if (type == 0) {
+                /*vertrauenswürdiges Zertifikat*/
+                CertificateChoice certificate = new CertificateChoice();
+                certificate.DecodeComplete(entryData);
+                Certificates.Add(certificate);
+            }
             else if (type == 2 || type == 4) {
                 BerCodec secretData = new BerCodec(entryData);
                 secretData.ParseChildren();
