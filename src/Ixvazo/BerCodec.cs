@@ -1005,6 +1005,7 @@ namespace Ixvazo
 			}
 			else
 			{ // 0 = short definite form
+				isIndefinite = false;
 				contentLength = lengthField;
 			}
 			// Four length octets with the top bit set overflow into a negative int and are
@@ -1224,7 +1225,7 @@ namespace Ixvazo
 
 		internal void WriteObjectIdText(string text, int tag)
 		{
-			EncodeObjectId(ParseObjectIdText(text), TagObjectId);
+			EncodeObjectId(ParseObjectIdText(text), tag);
 		}
 
 		internal void WriteObjectId(string text)
