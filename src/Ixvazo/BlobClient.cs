@@ -1010,11 +1010,10 @@ namespace Ixvazo
 				} finally {
 					useHttps = savedUseHttps;
 				}
-				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so if
-				// a signature was appended there the URL already has a '?' and a second one is
-				// added.
+				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so it
+				// is joined with '&' when a signature was appended there.
 				if (snapshot.N() > 0) {
-					url.r("?snapshot=");
+					url.r(url.rf('?') == -1 ? "?snapshot=" : "&snapshot=");
 					url.KI(snapshot.H());
 				}
 				AddRequestHeader("x-ms-copy-source", url.H());
