@@ -56,13 +56,14 @@ namespace Ixvazo {
 		}
 
 		/// <summary>
-		/// Sink failures are ignored, but the bytes still count toward totalProcessed.
+		/// Sink failures propagate to the caller, and those bytes do not count toward totalProcessed.
 		/// </summary>
 		public void WriteChunk (byte[] data, int offset, int count) {
 			if (sink != null) {
 				try {
 					sink.WriteChunk (data, offset, count);
 				} catch (System.Exception) {
+					throw;
 				}
 			}
 			totalProcessed += count;
