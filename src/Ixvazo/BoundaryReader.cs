@@ -54,7 +54,7 @@ internal sealed class BoundaryReader : ByteStream2
 			// In inline mode a match counts only when followed by '-', CR, LF, space or tab, so
 			// "--abc" does not match inside "--abcd". A match too close to the end of the buffer
 			// to check the next byte is accepted.
-			if (!this.inlineBoundary || index == -1 || this.buffer.Length <= index + this.boundary.Length)
+			if (!this.inlineBoundary || index == -1 || this.length <= index + this.boundary.Length)
 			{
 				break;
 			}
@@ -153,7 +153,7 @@ internal sealed class BoundaryReader : ByteStream2
 			throw this.pendingError;
 		}
 
-		if (!this.moreData)
+		if (!this.moreData && this.boundaryIndex > this.length)
 		{
 			if (this.position >= this.length)
 			{
@@ -200,7 +200,7 @@ internal sealed class BoundaryReader : ByteStream2
 			throw this.pendingError;
 		}
 
-		if (!this.moreData)
+		if (!this.moreData && this.boundaryIndex > this.length)
 		{
 			int available = count < (this.length - this.position) ? count : (this.length - this.position);
 			if (available == 0)
