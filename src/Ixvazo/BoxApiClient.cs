@@ -488,7 +488,7 @@ namespace Ixvazo {
 			uploadResumed = true;
 			SendRequest(url.H(), AccessCompany, "");
 			base.ApplyConfig("/json/expiring_embed_link/url");
-			return base.GetCharsetModeValue();
+			return base.IsLegacyPlatformSecurity();
 		}
 		public void DeleteMetadata(string resourceId, string scope, string templateKey) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -940,6 +940,7 @@ namespace Ixvazo {
 		private void DownloadResource(string url, bool isContent, long fileSize) {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
+			savedHeaders.m(GetOtherHeaders());
 			try {
 				ResumeIfNeeded(isContent);
 				// When resuming a download, an open-ended Range is appended to the caller's
@@ -1745,6 +1746,7 @@ namespace Ixvazo {
 					// The Digest header is already built, so the digest buffer is reused to
 					// collect the uploaded parts list.
 					ListUploadedParts(digest);
+					SetContentType("application/json");
 					base.UpdateDelayClock();
 					SetupSession.WriteStartObject();
 					if (clientModifiedTime.N() > 0) {
