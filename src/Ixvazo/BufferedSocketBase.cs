@@ -199,7 +199,16 @@ lock(SyncLock)
 {
 // The ring keeps one slot free, so it must be longer than the request size to hold one full chunk.
 if(c>=ringBuffer.Length)
-ringBuffer=new byte[c+1];
+{
+byte[] n=new byte[c+1];
+int p=AdvanceRing(writePosition,-readStart);
+int s=AdvanceRing(scanPosition,-readStart);
+CopyFromRing(n,p);
+ringBuffer=n;
+readStart=0;
+scanPosition=s;
+writePosition=p;
+}
 bufferLimit=c;
 if(autoProcess)
 Flush();
