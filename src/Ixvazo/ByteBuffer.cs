@@ -115,7 +115,7 @@ namespace Ixvazo
         internal ByteBuffer AddRange(byte[] source, int offset, int count)
         {
             if (length != 0)
-            { return this.AppendRange(source, offset, count); }
+            { return this.AppendRange(source, offset, offset + count); }
             return this.Assign(source, offset, count);
         }
 
@@ -290,12 +290,11 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The end passed here is source.Length - pattern.Length, and IndexOfRange subtracts
-        /// pattern.Length again. Matches in the final 2*pattern.Length-1 bytes cannot be found.
+        /// The end passed here is source.Length; IndexOfRange keeps the whole pattern before it.
         /// </summary>
         internal static int IndexOfFrom(byte[] source, byte[] pattern, int start)
         {
-            return ByteBuffer.IndexOfRange(source, pattern, start, source.Length - pattern.Length);
+            return ByteBuffer.IndexOfRange(source, pattern, start, source.Length);
         }
 
         /// <summary>
@@ -386,9 +385,9 @@ namespace Ixvazo
 
         internal static int LastIndexOf(byte[] source, byte[] pattern)
         {
-            // The start passed here is already moved back by the pattern length, and
-            // LastIndexOfRange moves it back again.
-            return ByteBuffer.LastIndexOfRange(source, pattern, source.Length - pattern.Length, -1);
+            // The start passed here is the last index of the array, and LastIndexOfRange moves it
+            // back so the whole pattern fits.
+            return ByteBuffer.LastIndexOfRange(source, pattern, source.Length - 1, -1);
         }
 
         internal int LastIndexOfFrom(byte[] pattern, int start)
