@@ -49,10 +49,10 @@ internal class ByteBuffer4
         // copies zero bytes.
         SystemUtils.CopyElements(Data, offset + count, remaining, offset, remaining.Length - offset);
         Data = remaining;
-        // Position and Length both become the new array size, even if Length was smaller before
-        // the removal.
-        Position = Data.Length;
-        Length = Data.Length;
+        // Length drops by the number of valid bytes removed, and Position moves to the new end of
+        // the valid data.
+        Length -= System.Math.Max(0, System.Math.Min(offset + count, Length) - offset);
+        Position = Length;
     }
 
     /**
@@ -603,9 +603,8 @@ internal class ByteBuffer4
         for (end = this.Position; end < this.Length && this.Data[end] != 0; end++)
         {
         }
-        // The loop stops at Length at the latest, so end never exceeds Length. An unterminated
-        // string at the end is read without error, and Position ends one past Length.
-        if (end > this.Length)
+        // The loop stops at Length at the latest; reaching Length means no terminator was found.
+        if (end >= this.Length)
         {
             string message = "Could not find null terminator for string.";
             throw new PgpException(0, message);
