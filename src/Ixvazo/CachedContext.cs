@@ -88,12 +88,12 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// A hyphen separates the parts, so for example user "a-b" in domain "c" gives the same key
-		/// as user "a" in domain "b-c".
+		/// A hyphen separates the parts, and the user and domain names are each prefixed with their
+		/// length, so for example user "a-b" in domain "c" gives a different key from user "a" in domain "b-c".
 		/// </summary>
 		public static string BuildKey(string user, string domainName, string target)
 		{
-			return global::System.String.Format("{0}-{1}-{2}", user, domainName, target);
+			return global::System.String.Format("{0}:{1}-{2}:{3}-{4}", (user ?? "").Length, user, (domainName ?? "").Length, domainName, target);
 		}
 
 		public void FreeCredentials()
