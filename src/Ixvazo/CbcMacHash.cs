@@ -98,6 +98,11 @@ namespace Ixvazo {
                 System.Array.Copy(result, 0, block, 0, block.Length);
                 result = block;
             }
+            if (result.Length > HashSizeValue / 8) {
+                byte[] mac = new byte[HashSizeValue / 8];
+                System.Array.Copy(result, 0, mac, 0, mac.Length);
+                result = mac;
+            }
             // Resets so the same instance can hash again.
             Initialize();
             return result;
