@@ -254,8 +254,8 @@ namespace Ixvazo
 					certificate.SignatureAlgorithm.y.b = signatureOid;
 					var rawSignature = CryptoUtilities.SignData((DSAParameters)ToDsaParametersObject(issuer), certificate.TbsCertificate.GetEncoded(), "SHA1");
 					IntegerPair pair = new IntegerPair();
-					pair.First.content = StringHelper.a(rawSignature, 0, IvBlockBytes);
-					pair.Second.content = StringHelper.a(rawSignature, IvBlockBytes, IvBlockBytes);
+					pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, IvBlockBytes));
+					pair.Second.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, IvBlockBytes, IvBlockBytes));
 
 					signature = pair.GetEncoded();
 				}
@@ -278,8 +278,8 @@ namespace Ixvazo
 				certificate.SignatureAlgorithm.y.b = signatureOid;
 				var rawSignature = CryptoUtilities.SignData((DSAParameters)subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
-				pair.First.content = StringHelper.a(rawSignature, 0, rawSignature.Length / 2);
-				pair.Second.content = StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
+				pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
+				pair.Second.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = pair.GetEncoded();
 			}
 			else if (subject.IsEc())
@@ -418,16 +418,22 @@ namespace Ixvazo
 		{
 			if (issuerCert.GetKeyAlgorithmId() == 1)
 			{
-				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), rawSig, rawData, GetHashNameFromOid(signatureAlgorithm));
+				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), new ByteBuffer2(rawSig, 1, rawSig.Length - 1).r(), rawData, GetHashNameFromOid(signatureAlgorithm));
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 2)
 			{
 				var dsaParameters = (DSAParameters)ToDsaParametersObject(issuerCert);
 				var pair = new IntegerPair();
 				pair.DecodeFrom(rawSig, 1);
-				var array = new byte[pair.First.content.Length + pair.Second.content.Length];
-				SystemUtils.CopyElements(pair.First.content, 0, array, 0, pair.First.content.Length);
-				SystemUtils.CopyElements(pair.Second.content, 0, array, pair.First.content.Length, pair.Second.content.Length);
+				var size = dsaParameters.Q.Length;
+				// Q may carry a sign byte; each signature half is as long as Q without it.
+				if (dsaParameters.Q[0] == 0)
+				{
+					size--;
+				}
+				var array = new byte[size * 2];
+				CopyRightAligned(pair.First.content, array, 0, size);
+				CopyRightAligned(pair.Second.content, array, size, size);
 				return CryptoUtilities.VerifyData(dsaParameters, array, rawData, "SHA1");
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 3)
@@ -646,6 +652,17 @@ namespace Ixvazo
 				return padded;
 			}
 			return data;
+		}
+
+		private static void CopyRightAligned(byte[] source, byte[] target, int offset, int size)
+		{
+			var start = 0;
+			while (start < source.Length - 1 && source[start] == 0)
+			{
+				start++;
+			}
+			var length = source.Length - start;
+			SystemUtils.CopyElements(source, start, target, offset + size - length, length);
 		}
 
 		private static void AddCertificateBag(SafeContentsList contents, PkcsAttribute attribute, X509Certificate certificate)
