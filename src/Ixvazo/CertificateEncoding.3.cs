@@ -1115,14 +1115,28 @@ namespace Ixvazo
                             break;
                         }
                         string extensionOid = item.ReadObjectIdStringAt(0);
-                        // The second element is taken as the value. An extension that carries the
-                        // optional critical flag would put the BOOLEAN here instead.
+                        // The second element is taken as the value, unless a third element exists;
+                        // then the second is the optional critical flag and the third is the value.
                         BerCodec value = item.ReadNestedAt(1);
+                        BerCodec critical = null;
+                        try
+                        {
+                            BerCodec third = item.ReadNestedAt(2);
+                            critical = value;
+                            value = third;
+                        }
+                        catch (System.Exception)
+                        {
+                        }
                         Extension extension = new Extension();
                         extension.ExtensionId.objectId = extensionOid;
                         extension.ExtensionValue.content = value.data;
-                        // Critical is cleared, so every parsed extension counts as non-critical.
-                        extension.Critical.includeHeader = false;
+                        // Critical is kept only when the flag was present.
+                        extension.Critical.includeHeader = critical != null;
+                        if (critical != null)
+                        {
+                            extension.Critical.content = critical.data;
+                        }
                         extensions.AddChild(extension);
                         position++;
                     }
