@@ -394,8 +394,7 @@ namespace Ixvazo
 							{
 								throw new PgpException(271, "Unsupported 'crv' value.");
 							}
-							// X448 is given the same wv value, 5, as X25519.
-							key.EdParameters.wv = 5;
+							key.EdParameters.wv = 6;
 						}
 					}
 					else if ("x".Equals(name))
