@@ -1056,6 +1056,14 @@ namespace Ixvazo
 							{
 								rsaKey.RsaParameters.Q = StringHelper.DecodeBase64(child.GetAnnotation());
 							}
+							else if (child.MatchesName("DP"))
+							{
+								rsaKey.RsaParameters.DP = StringHelper.DecodeBase64(child.GetAnnotation());
+							}
+							else if (child.MatchesName("DQ"))
+							{
+								rsaKey.RsaParameters.DQ = StringHelper.DecodeBase64(child.GetAnnotation());
+							}
 							else if (child.MatchesName("InverseQ"))
 							{
 								rsaKey.RsaParameters.InverseQ = StringHelper.DecodeBase64(child.GetAnnotation());
