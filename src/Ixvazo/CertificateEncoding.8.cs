@@ -106,6 +106,9 @@ namespace Ixvazo {
             for (int entryIndex = 0; entryIndex < entries.Length; entryIndex++) {
                 System.String[] parts = StringHelper.g(entries[entryIndex], "-", true, true);
                 if (parts.Length == 2) {
+                    // Digest and signature must both match within the same entry.
+                    digestMatched = false;
+                    signatureMatched = false;
                     // The policy side is lowercased with the invariant culture, but
                     // digestAlgorithm and signatureAlgorithm are compared as given, so callers
                     // must pass them already lowercased.
