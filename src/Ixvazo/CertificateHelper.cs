@@ -97,31 +97,31 @@ namespace Ixvazo
             fixed (byte* ptr = d)
             {
                 o.pszObjId = ptr;
-            }
-            o.Parameters = n;
-            // The attribute is set only when both i and k are given. Otherwise e's own attribute
-            // fields go to the call. e is a copy, so the caller's struct never changes.
-            if (i != null && k != null)
-            {
+                o.Parameters = n;
+                // The attribute is set only when both i and k are given. Otherwise e's own attribute
+                // fields go to the call. e is a copy, so the caller's struct never changes.
                 fixed (byte* ptr2 = k)
                 {
                     fixed (byte* ptr3 = i)
                     {
-                        p.cbData = i.Length;
-                        p.pbData = (IntPtr)ptr3;
-                        s.Pointer = ptr2;
-                        s.Length = 1;
-                        s.BlobPointer = &p;
-                        e.cAttribute = 1;
-                        e.rgAttribute = &s;
+                        if (i != null && k != null)
+                        {
+                            p.cbData = i.Length;
+                            p.pbData = (IntPtr)ptr3;
+                            s.Pointer = ptr2;
+                            s.Length = 1;
+                            s.BlobPointer = &p;
+                            e.cAttribute = 1;
+                            e.rgAttribute = &s;
+                        }
+                        fixed (byte* ptr4 = f)
+                        {
+                            if (!CertApi.y(b, c, 65537, 4, &e, &o, IntPtr.Zero, ptr4, ref l))
+                            {
+                                throw new NSSystemException("Cannot create certificate signing request.");
+                            }
+                        }
                     }
-                }
-            }
-            fixed (byte* ptr = f)
-            {
-                if (!CertApi.y(b, c, 65537, 4, &e, &o, IntPtr.Zero, ptr, ref l))
-                {
-                    throw new NSSystemException("Cannot create certificate signing request.");
                 }
             }
         }
