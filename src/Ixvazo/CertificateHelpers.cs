@@ -611,12 +611,16 @@ namespace Ixvazo
 			int encodingType = 65537;
 			while ((long)(pCertContext = CertApi.C(store, encodingType, 0, 0, IntPtr.Zero, null)) != 0L)
 			{
-				ProviderInfo providerInfo;
 				int pcbData = 512;
+				byte[] infoBuffer = new byte[pcbData];
 				IntPtr provider = IntPtr.Zero;
-				if (CertApi.by(pCertContext, 2, &providerInfo, ref pcbData))
+				fixed (byte* infoPtr = infoBuffer)
 				{
-					WinSSL.CryptAcquireContext(ref provider, new string(providerInfo.l), new string(providerInfo.r), providerInfo.x, providerInfo.bia | 0x10u);
+					ProviderInfo* providerInfo = (ProviderInfo*)infoPtr;
+					if (CertApi.by(pCertContext, 2, providerInfo, ref pcbData))
+					{
+						WinSSL.CryptAcquireContext(ref provider, new string(providerInfo->l), new string(providerInfo->r), providerInfo->x, providerInfo->bia | 0x10u);
+					}
 				}
 				CertApi.B(pCertContext);
 			}
@@ -795,6 +799,7 @@ namespace Ixvazo
 					credentialData.ChainContexts = paCred;
 				}
 			}
+			System.Runtime.InteropServices.GCHandle idsHandle = default(System.Runtime.InteropServices.GCHandle);
 			string text = supportedAlgorithms;
 			// An empty list or "*" keeps the defaults. If any entry contains "CALG_", every entry
 			// is looked up by name and unknown names are dropped. Otherwise every entry is parsed
@@ -820,13 +825,22 @@ namespace Ixvazo
 				}
 				uint[] algorithmIds = (uint[])algorithmList.ToArray(typeof(uint));
 				credentialData.ElementCount = (uint)algorithmIds.Length;
-				fixed (uint* pinnedIds = algorithmIds)
-				{
-					credentialData.Lengths = pinnedIds;
-				}
+				idsHandle = System.Runtime.InteropServices.GCHandle.Alloc(algorithmIds, System.Runtime.InteropServices.GCHandleType.Pinned);
+				credentialData.Lengths = (uint*)(void*)idsHandle.AddrOfPinnedObject();
 			}
 			credentials = new SecHandle();
-			int status = SecurityBase.AcquireCredentialsHandle(null, packageName, credentialUse, null, (void*)(&credentialData), 0u, 0u, credentials, (void*)(&ptsTimeStamp));
+			int status;
+			try
+			{
+				status = SecurityBase.AcquireCredentialsHandle(null, packageName, credentialUse, null, (void*)(&credentialData), 0u, 0u, credentials, (void*)(&ptsTimeStamp));
+			}
+			finally
+			{
+				if (idsHandle.IsAllocated)
+				{
+					idsHandle.Free();
+				}
+			}
 			if (status != 0)
 			{
 				if (credentials != null)
