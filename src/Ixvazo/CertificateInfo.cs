@@ -123,9 +123,11 @@ namespace Ixvazo
 		/// <returns>The object.</returns>
 		public System.Object Clone()
 		{
-			// A shallow copy shares the eTag, lastModified and name buffers with the original;
-			// CopyFrom copies the values instead.
-			return MemberwiseClone();
+			// A new instance gets its own eTag, lastModified and name buffers;
+			// CopyFrom copies the values into them.
+			CertificateInfo theCopy = new CertificateInfo();
+			theCopy.CopyFrom(this);
+			return theCopy;
 		}
 		
 		/// <summary>
