@@ -1202,8 +1202,11 @@ namespace Ixvazo {
                 if ((key != null)) {
                     this.LogInfo("Using private key specified by the CSRKey setting.");
                 }
-                // With no CSRKey a new key is made here and never kept, so the private key for the
-                // request cannot be got back through this class.
+                if (((key == null) && (!StringHelper.Ht(keyName)))) {
+                    key = this.keyStore.GetKeyByAlias(keyName);
+                }
+                // With no CSRKey and no stored key named keyName, a new key is made here and never
+                // kept, so the private key for the request cannot be got back through this class.
                 if ((key == null)) {
                     string algorithm = StringHelper.Ht(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
                     key = CertificateEncoding.CreateKeyFromAlgorithm((this.csp.Contains("DSS") ? "DSA" : algorithm), this.keyLength);
