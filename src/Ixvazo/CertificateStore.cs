@@ -951,7 +951,7 @@ namespace Ixvazo
             // The TBS data is signed with the hash algorithm named by signatureAlgorithm, so it
             // must match the OID set above.
             byte[] signature = rsaProvider.SignData(certBody.TbsCertificate.GetEncoded(), CryptoProvider.GetProvider().CreateHashAlgorithm(signatureAlgorithm));
-            if (signature == null || signature.Length == 0 || signature[0] == 0)
+            if (signature == null || signature.Length == 0)
             {
                 certBody.SignatureValue!.content = signature!;
             }
