@@ -33,6 +33,7 @@ namespace Ixvazo
         public void Initialize(byte[] key, byte[] nonce, long initialCounter)
         {
             SetupState(state, key, nonce, initialCounter);
+            position = 0;
         }
 
         
