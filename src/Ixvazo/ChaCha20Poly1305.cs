@@ -225,6 +225,7 @@ namespace Ixvazo
                 }
             }
             this.state = 0;
+            processedLength = 0L;
             return result;
         }
 
