@@ -1300,7 +1300,7 @@ namespace Ixvazo
 					processingState = 0;
 				}
 			}
-			if (!c && processingState == 1)
+			if (c && processingState == 1)
 			{
 				processingState = 0;
 			}
