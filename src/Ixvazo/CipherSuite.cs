@@ -1267,7 +1267,7 @@ namespace Ixvazo
         }
         public CipherSuite CloneInitialized(bool useAlternateProvider)
         {
-            CipherSuite copy = new CipherSuite(name, id, keyExchange, hashAlgorithm, algorithmName, keyLength * 8, versionAllowance, strength);
+            CipherSuite copy = new CipherSuite(name, id, keyExchange, hashAlgorithm, algorithmName, keyLength * 8, versionAllowance, strength, protocolVersion);
             copy.Initialize(useAlternateProvider);
             return copy;
         }
