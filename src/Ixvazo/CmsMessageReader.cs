@@ -81,13 +81,16 @@ namespace Ixvazo
             bool checkFormat = true;
             int length = 0;
             int offset = 0;
-            byte[] buffer = new byte[4096];
+            byte[] readBuffer = new byte[4096];
+            byte[] buffer = readBuffer;
             try
             {
                 // Each chunk is run through PEM stripping, format detection and Base64 decoding
                 // before the ASN.1 parse.
-                while ((length = input.Read(buffer)) > 0)
+                while ((length = input.Read(readBuffer)) > 0)
                 {
+                    buffer = readBuffer;
+                    offset = 0;
                     // Strips the input of the header and footer
                     // returns a new offset that determines where the data starts
                     if (pemReader.Feed(buffer, 0, length))
