@@ -1295,6 +1295,9 @@ namespace Ixvazo {
             if (kdf >= CngEcdsa.KdfHmacSha1 && kdf <= CngEcdsa.KdfHmacMd5) {
                 ((KeyedHashAlgorithm)hash).Key = hmacKey;
             }
+            if (prepend == null) {
+                prepend = EmptyBytes;
+            }
             hash.TransformBlock(prepend, 0, prepend.Length, prepend, 0);
             hash.TransformBlock(secret, 0, secret.Length, secret, 0);
             hash.TransformFinalBlock(append, 0, append.Length);
@@ -1436,7 +1439,7 @@ namespace Ixvazo {
                 // multiply the private scalar by the cofactor
                 BigNumber original = new BigNumber();
                 BigNumber.CopyFrom(ref original, scalar);
-                for (int x = 2; x < curve.Cofactor; x++) {
+                for (int x = 2; x <= curve.Cofactor; x++) {
                     BigNumber.Add(scalar, original, scalar);
                 }
             }
