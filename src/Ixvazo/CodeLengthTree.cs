@@ -30,6 +30,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void BuildRunLengths() {
 			int i = 0;
+			Count = 0;
 			Symbols = new byte[CodeLengths.Length];
 			ExtraBits = new int[CodeLengths.Length];
 			ExtraBitLengths = new int[CodeLengths.Length];
