@@ -66,7 +66,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetEffectiveValue()
 		{
-			if (useDefaults && label.Length > 0)
+			if (useDefaults && !StringHelper.IsEmpty(label))
 				return label;
 			return name;
 		}
@@ -347,7 +347,7 @@ namespace Ixvazo
 		
 		public string GetCurrentValue()
 		{
-			if (HasChildren())
+			if (HasChildren() && GetChild(currentIndex) != null)
 			{
 				return GetChild(currentIndex).GetEffectiveValue();
 			}
@@ -357,7 +357,7 @@ namespace Ixvazo
 		public string GetCurrentTypeCode()
 		{
 			int code = 0;
-			if (HasChildren())
+			if (HasChildren() && GetChild(currentIndex) != null)
 			{
 				code = GetChild(currentIndex).GetTypeCode();
 			}
@@ -366,7 +366,7 @@ namespace Ixvazo
 		
 		public string GetCurrentName()
 		{
-			if (HasChildren())
+			if (HasChildren() && GetChild(currentIndex) != null)
 			{
 				return GetChild(currentIndex).GetName();
 			}
@@ -583,7 +583,7 @@ namespace Ixvazo
 		
 		private FieldDefinitionBase GetCurrentSchema()
 		{
-			if (HasChildren())
+			if (HasChildren() && GetChild(currentIndex) != null)
 			{
 				return GetChild(currentIndex).GetSchema();
 			}
