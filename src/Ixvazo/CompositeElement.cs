@@ -667,7 +667,7 @@ namespace Ixvazo
 			componentLists.Add(components);
 			repetitionValues.Add("");
 			repeatCount++;
-			repetitionIndex++;
+			repetitionIndex = repeatCount - 1;
 		}
 		
 		public void AddComponent(Component2 component)
