@@ -252,6 +252,7 @@ namespace Ixvazo {
 				luf = null;
 			}
 			pendingInput = null;
+			headerDecoder = null;
 			capturedOutput.H ();
 			capturing = false;
 		}
