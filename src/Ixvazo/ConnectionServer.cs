@@ -172,9 +172,9 @@ internal class ConnectionServer : ListenerBase
 
         try
         {
-            // Waits until every tracked connection has been queued for removal before forcing the
+            // Gives connections already closing one chance to queue for removal before forcing the
             // rest closed.
-            while (PendingRemovals.Size() < DictionaryHelper.GetCount(Connections))
+            if (PendingRemovals.Size() < DictionaryHelper.GetCount(Connections))
             {
                 ((ExpectSession)this).GetSyncLock();
             }
@@ -571,7 +571,10 @@ internal class ConnectionServer : ListenerBase
             client.SetAllowWeakDhKeys(GetAllowWeakDhKeys());
             // The client is registered before it starts, so events raised during connect can find
             // it by id.
-            DictionaryHelper.Put((IDictionary)Connections, connectionId, client);
+            lock (SyncLock)
+            {
+                DictionaryHelper.Put((IDictionary)Connections, connectionId, client);
+            }
             // Connect runs off the accept thread so a slow TLS handshake does not hold up further
             // accepts.
             Task.Run(() => DisconnectClient(client));
@@ -705,13 +708,19 @@ internal class ConnectionServer : ListenerBase
             // RemoveClosedConnection, while an error code drops it at once after the event.
             if (code == 0)
             {
-                PendingRemovals.Add(connectionId);
+                lock (SyncLock)
+                {
+                    PendingRemovals.Add(connectionId);
+                }
             }
 
             this.RaistorleLixionClosed((string)connectionId, code, description);
             if (code != 0 && Connections.ContainsKey(connectionId))
             {
-                Connections.Remove(connectionId);
+                lock (SyncLock)
+                {
+                    Connections.Remove(connectionId);
+                }
             }
         }
     }
