@@ -45,7 +45,7 @@ namespace Ixvazo
 				for (int index = entries.Count - 1; index >= 0; index--)
 				{
 					CachedContext entry = (CachedContext)entries[index];
-					if ((!entry.IsValid()) || (!entry.HasReferences()))
+					if ((!entry.IsValid()) && (!entry.HasReferences()))
 					{
 						entries.RemoveAt(index);
 						entry.FreeCredentials();
