@@ -447,7 +447,8 @@ namespace Ixvazo
         // covers every zero. If it does not, the outer loop draws a new batch.
         byte[] extra = new byte[zeroCount * 3];
         generator.GetBytes(extra);
-        // The variables position and extraPosition are not reset between batches. Filled slots are
+        extraPosition = 0;
+        // The variable position is not reset between batches. Filled slots are
         // not scanned again, and the scan resumes at the zero that was still unfilled.
         for(; position < buffer.Length; position++)
         {
@@ -678,8 +679,9 @@ namespace Ixvazo
         }
         else if(key is CertificateKey)
         {
-          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm("ECDSA");
-          ecdsa.ImportParameters((CertificateKey)key);
+          CertificateKey certificateKey = (CertificateKey)key;
+          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm(certificateKey.a() ? "EdDSA" : "ECDSA");
+          ecdsa.ImportParameters(certificateKey);
           return ecdsa.VerifyHash(hash, signature);
         }
         else
@@ -991,7 +993,7 @@ namespace Ixvazo
         KeySizes sizes = legalSizes[index];
         if(keySize >= GetMinSize(sizes) && keySize <= GetMaxSize(sizes))
         {
-          if ((keySize - GetMinSize(sizes)) % GetSkipSize(sizes) == 0) return true;
+          if (GetSkipSize(sizes) == 0 || (keySize - GetMinSize(sizes)) % GetSkipSize(sizes) == 0) return true;
         }
       }
 
@@ -1069,7 +1071,7 @@ namespace Ixvazo
         // transformed; with 32 bytes available, 16 are held and 16 are transformed.
         pendingLength = available % blockSize;
         if(pendingLength == 0) pendingLength = Math.Min(available, pending.Length);
-        Array.Copy(buffer, available - pendingLength, pending, 0, pendingLength);
+        Array.Copy(buffer, offset + available - pendingLength, pending, 0, pendingLength);
         available -= pendingLength;
         hasPending = true;
         written = transform.TransformBlock(buffer, offset, available, buffer, 0);
