@@ -725,6 +725,10 @@ public static bool TryDecodePoint(
 	wK(ref c.y, 1);
 	PowSquareRoot(ref c.K, c.K);
 	wB(ref c.N, c.y, c.K);
+	if (GetSignOfElement(c.N) == 0)
+	{
+		return false;
+	}
 	PowInverse(ref c.y, c.N);
 	wB(ref c.h, c.N, c.y);
 	// Only bit 7 of e[56] is compared; its lower seven bits are ignored.
