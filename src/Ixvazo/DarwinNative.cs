@@ -140,6 +140,10 @@ namespace Ixvazo
                 for (int i = 0; i < e.Length; i++)
                 {
                     array[i] = CreateCFData(e[i]);
+                    if (array[i] == IntPtr.Zero)
+                    {
+                        throw new NSSystemException("Create certificate failed at index " + i.ToString() + ".");
+                    }
                 }
                 intPtr = CreateCFArray(array);
                 intPtr2 = CreateSecPolicy(b, c);
