@@ -793,6 +793,8 @@ namespace Ixvazo
 								{
 									if (!IsConnected())
 									{
+										m_nErrorCode = 204;
+										m_strLocalError = "Error on sending data: connection closed.";
 										break;
 									}
 									if (m_deflatorStream != null)
