@@ -292,7 +292,7 @@ namespace Ixvazo
 			if (index < 0 || index >= properties.w())
 				throw new PgpException(202, "Invalid DAVPropertyIndex.");
 			if (properties.N(index) == null)
-				properties.r(new DavLockInfo(), index);
+				properties.r(new DavNamedProperty(), index);
 		}
 		internal void GetDelay()
 		{
@@ -416,11 +416,10 @@ namespace Ixvazo
 			{
 				for (int index = 0; index < properties.w(); index++)
 				{
-					// The loop index is replaced by the search result, so this finds the first
-					// property with an empty name and stops.
-					index = FindEmptyPropertyIndex();
-					if (index == - 1)
-						break;
+					// Each slot is checked in turn, so this finds the first property with an
+					// empty name and an empty value.
+					if (!StringHelper.DU("", GetProperty(index).GetName()))
+						continue;
 					if (GetProperty(index).GetOwner().Equals(""))
 					{
 						found = index;
@@ -952,9 +951,10 @@ namespace Ixvazo
 		}
 		public override void OnDataBlock(int direction, long position, byte[] data)
 		{
-			if (dispatcher != null)
+			if (dispatcher != null || parseMode == 1)
 			{
-				dispatcher.NotifyTransfer(direction, position, ProgressTrackers[direction].X(position), data);
+				if (dispatcher != null)
+					dispatcher.NotifyTransfer(direction, position, ProgressTrackers[direction].X(position), data);
 				try
 				{
 					// Only received data from a 2xx response during a PROPFIND or PROPPATCH is
