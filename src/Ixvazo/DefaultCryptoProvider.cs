@@ -16,7 +16,7 @@ namespace Ixvazo
         /// <summary>
         /// These lists only drive the Supports* checks; the Create* methods below accept further
         /// names not listed here (for example twofish, idea, sha3-256), and some listed names such
-        /// as "aesgcm" and "eddsa" map differently.
+        /// as "eddsa" map differently.
         /// </summary>
         public DefaultCryptoProvider()
         {
@@ -325,9 +325,8 @@ namespace Ixvazo
             {
                 return new RijndaelCore();
             }
-            // Only the hyphenated form is recognised here, while the name list advertises
-            // "aesgcm".
-            if (lowerName.Equals("aes-gcm"))
+            // Both the hyphenated form and the listed "aesgcm" form are recognised here.
+            if (lowerName.Equals("aes-gcm") || lowerName.Equals("aesgcm"))
             {
                 return new GcmCore();
             }
