@@ -63,14 +63,15 @@ namespace Ixvazo
 
 		public BigIntegerValue Next()
 		{
-			for (int i = this.position; i < this.sieve.Length; i++)
+			int i;
+			for (i = this.position; i < this.sieve.Length; i++)
 			{
 				if (!this.sieve[i])
 				{
-					this.position = i;
 					break;
 				}
 			}
+			this.position = i;
 			// Only true when the scan found no unmarked slot, or when the previous call consumed
 			// the last slot; then the window advances by step times the window length.
 			if (this.position == this.sieve.Length)
