@@ -381,6 +381,7 @@ namespace Ixvazo
 				// Processing responses
 				string best = "";
 				int bestPreference = 65535;
+				bool found = false;
 				for (i = 0; i < answerCount; i++)
 				{
 					TextBuffer2 answerName = new TextBuffer2();
@@ -412,11 +413,18 @@ namespace Ixvazo
 							bestPreference = preference;
 							best = answerName.r();
 						}
+						found = true;
 						OnResponse(id, queryName.r(), answerName.r(), preference, ttl, responseCode, "OK", flag);
 					}
 					offset += dataLength;
 				}
 				mailExchanger = best;
+				if (!found)
+				{
+					errorText = "No mail servers were found.";
+					OnResponse(id, queryName.r(), "", 0, 0, 0x64, errorText, flag);
+					return ;
+				}
 				errorText = "OK";
 				return ;
 			}
