@@ -457,9 +457,9 @@ namespace Ixvazo
 				packet.ba(0);
 				packet.ba(0);
 				packet.ba(0);
-				// The position is a byte, so names of 256 bytes or more would wrap it. Each label
+				// The position is an int, so long names do not wrap it. Each label
 				// length is written as a single byte.
-				byte pos = 0;
+				int pos = 0;
 				byte[] nameBytes = StringHelper.wR(queryName);
 				if (useIDNs && !StringHelper.Hm(queryName))
 				{
@@ -469,7 +469,7 @@ namespace Ixvazo
 				// example, "a.bc" becomes 1 'a' 2 'b' 'c'. A trailing dot produces no empty label.
 				while (pos < nameBytes.Length)
 				{
-					byte start = pos;
+					int start = pos;
 					for (; pos < nameBytes.Length && nameBytes[pos] != 46; pos++)
 					{
 					}
@@ -717,8 +717,8 @@ namespace Ixvazo
 				JsonNode Questions = GetJsonNode(parser, "/json/Question");
 				JsonNode Answers = GetJsonNode(parser, "/json/Answer");
 				JsonNode Additional = GetJsonNode(parser, "/json/Additional");
-				// The lowercase "authority" path differs in case from the other JSON keys.
-				JsonNode Authority = GetJsonNode(parser, "/json/authority");
+				// The "Authority" path matches the case of the other JSON keys.
+				JsonNode Authority = GetJsonNode(parser, "/json/Authority");
 				LogText("\t\tquestions = ").LogText((Questions.CountChildren().ToString() ?? ""));
 				LogText(", answers = ").LogText((Answers.CountChildren().ToString() ?? ""));
 				LogText(", authority records = ").LogText((Authority.CountChildren().ToString() ?? ""));
