@@ -79,13 +79,13 @@ namespace Ixvazo
 			{
 				if (buffer[position] == Dot && atLineStart)
 				{
-					target[written++] = Dot;
+					target[offset + written++] = Dot;
 					atLineStart = false;
 				}
 				else
 				{
 					atLineStart = buffer[position] == NewLine;
-					target[written++] = buffer[position++];
+					target[offset + written++] = buffer[position++];
 				}
 			}
 
