@@ -81,7 +81,7 @@ namespace Ixvazo {
                 return result.GetEncodedBytes();
             }
 
-            public override int GetHashCode() => base.GetHashCode();
+            public override int GetHashCode() => publicValue.GetHashCode();
 
             /// <summary>
             /// Matches when all domain parameters and the public value are equal.
@@ -133,7 +133,7 @@ namespace Ixvazo {
                 return result.GetEncodedBytes();
             }
 
-            public override int GetHashCode() => base.GetHashCode();
+            public override int GetHashCode() => privateValue.GetHashCode();
 
             public override bool Equals(object obj) {
                 if (!(obj is IRecordProvider))

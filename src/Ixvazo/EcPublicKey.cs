@@ -81,12 +81,9 @@ namespace Ixvazo
 			return this.curveName.Equals(xkey.curveName);
 		}
 
-		/// <summary>
-		/// The hash stays reference-based, so equal keys may hash differently.
-		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return this.point.AffineX().GetHashCode() ^ this.point.AffineY().GetHashCode();
 		}
 	}
 }

@@ -74,12 +74,11 @@ namespace Ixvazo
 			return ByteBuffer2.AreEqual(this.GetData(), xkey.GetData());
 		}
 
-		/// <summary>
-		/// The hash stays reference-based, so equal keys may hash differently.
-		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			System.HashCode hash = new System.HashCode();
+			hash.AddBytes(this.GetData());
+			return hash.ToHashCode();
 		}
 	}
 }
