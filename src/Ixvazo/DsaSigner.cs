@@ -309,6 +309,7 @@ namespace Ixvazo
 			// A caller stream is closed here only when shouldCloseSource was set by the last
 			// OpenDataSource.
 			CloseDataSource();
+			dataSource = null;
 			// Hash id 2 is the default after construction and every Reset.
 			hashAlgorithmId = 2;
 			totalBytes = 0L;
