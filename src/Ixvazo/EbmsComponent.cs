@@ -767,7 +767,8 @@ namespace Ixvazo {
 				if (!StringHelper.Ht(_asyncReceiptInfoDir)) {
 					string messageId = parameters.GetKey();
 					if (!StringHelper.Ht(messageId)) {
-						_originalMessage = this.ReadAsyncReceiptInfo(messageId);
+						bool plainName = messageId.Equals(Path.GetFileName(messageId)) && !Path.IsPathRooted(messageId);
+						_originalMessage = plainName ? this.ReadAsyncReceiptInfo(messageId) : "";
 						if (StringHelper.Ht(_originalMessage)) {
 							Log(0, "Original message was not found in the AsyncReceiptInfoDir: " + ResetRequestKind());
 							RecordError(1214);
@@ -3156,7 +3157,9 @@ namespace Ixvazo {
 			_receiptTimestamp = timestamp;
 
 			// Reaching this point with no Receipt child leaves receipt null.
-			receipt.SetKey(refMessageId);
+			if (receipt != null) {
+				receipt.SetKey(refMessageId);
+			}
 		}
 
 		private void ClearPayloadFields() {
@@ -3398,9 +3401,9 @@ namespace Ixvazo {
 		public static string FormatSeverity(int severity) {
 			switch (severity) {
 				case 0:
-					return "WARNING";
+					return "warning";
 				case 1:
-					return "FAILURE";
+					return "failure";
 				default:
 					return "";
 			}
