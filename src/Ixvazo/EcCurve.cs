@@ -1,5 +1,6 @@
 namespace Ixvazo {
     using System;
+    using System.Linq;
 
     /// <summary>
     /// Curve over a field with coefficients a and b and an optional seed. The seed is copied on the
@@ -46,9 +47,8 @@ namespace Ixvazo {
                 return false;
 
             EcCurve other = (EcCurve)obj;
-            // object.Equals on arrays compares references. Curves with separately copied equal
-            // seeds therefore compare unequal.
-            return field.Equals(other.field) && coefficientA.Equals(other.coefficientA) && coefficientB.Equals(other.coefficientB) && object.Equals(seed, other.seed);
+            // Seeds are compared by content, so separately copied equal seeds compare equal.
+            return field.Equals(other.field) && coefficientA.Equals(other.coefficientA) && coefficientB.Equals(other.coefficientB) && ((seed == null) ? other.seed == null : (other.seed != null && seed.SequenceEqual(other.seed)));
         }
 
         public override int GetHashCode() => (field.GetHashCode() << 6) + (coefficientA.GetHashCode() << 4) + (coefficientB.GetHashCode() << 2) + ((seed == null) ? 0 : seed.Length);
