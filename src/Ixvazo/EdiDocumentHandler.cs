@@ -368,6 +368,10 @@ namespace Ixvazo
       this.document = new JsonDocument(this, new object());
       this.document.SetStrictMode(true);
       this.document.SetCacheInput(false);
+      if (rootState != null)
+      {
+        currentState = rootState;
+      }
     }
 
     public void CreateHandler(int kind)
