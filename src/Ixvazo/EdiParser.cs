@@ -386,7 +386,7 @@ namespace Ixvazo
 				}
 				else if (this.dialect.Ru() == 3)
 				{
-					char previous = (this.headerBuffer.Length == 0) ? '\0' : this.headerBuffer[this.headerBuffer.Length - 1];
+					char previous = (this.headerBuffer.Length < 2) ? '\0' : this.headerBuffer[this.headerBuffer.Length - 2];
 					DelimiterSet delimiters = this.dialect.E();
 					// For kind 3 a terminator ends the segment only when the buffer is not empty
 					// and the character before it is not the release character, so an escaped
