@@ -237,6 +237,7 @@ namespace Ixvazo
             {
               next.state = 20;
               next.element = new CompositeElement();
+              next.element.SetName(tag);
             }
           }
           break;
