@@ -801,7 +801,7 @@ namespace Ixvazo
 								XmlNode subNode = componentNode.ChildAt(j);
 								Component2 subComponent = new Component2();
 								subComponent.SetRawValue(this.StripPrefix(subNode.GetLocalName()));
-								subComponent.SetValue(subNode.GetAnnotation());
+								subComponent.SetValue(subNode.CountChildren() > 0 ? subNode.ChildAt(0).GetAnnotation() : subNode.GetAnnotation());
 								component.AddSubComponent(subComponent);
 							}
 						}
