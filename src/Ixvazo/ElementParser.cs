@@ -88,6 +88,11 @@ namespace Ixvazo
 		{
 			if (currentContainer != null)
 			{
+				if (state == StateReadingValue && strBuilder.Length > 0)
+				{
+					//if the input ends in a text then get it.
+					EndValue(rInterchangeDelims.GetElementSeparator());
+				}
 				CompleteSegment(currentContainer);
 				ResetState();
 			}
