@@ -19,6 +19,7 @@ namespace Ixvazo
 		private SchemaNode2 current;
 		private SchemaNode2 parent;
 		private ObjectList stateStack = new ObjectList();
+		private ObjectList nodeStack = new ObjectList();
 
 		public ElementReader(SchemaDocument schemaDocument) : base(null, new object())
 		{
@@ -33,6 +34,7 @@ namespace Ixvazo
 		public void ApplyConfig(string path)
 		{
 			stateStack.Clear();
+			nodeStack.Clear();
 			PushDepth(0);
 			current = null;
 			parent = null;
@@ -64,6 +66,17 @@ namespace Ixvazo
 			{
 				stateStack.w(stateStack.w() - 1);
 			}
+		}
+
+		private SchemaNode2 PopParent()
+		{
+			if (nodeStack.w() == 0)
+			{
+				return null;
+			}
+			SchemaNode2 node = (SchemaNode2)nodeStack.U(nodeStack.w() - 1);
+			nodeStack.w(nodeStack.w() - 1);
+			return node;
 		}
 
 		private void ReadNodeAttributes()
@@ -132,8 +145,9 @@ namespace Ixvazo
 			string name = Hl7Utilities.ToLowerCase(localName);
 			if (name.Equals("data"))
 			{
-				// Only one parent level is tracked, so after a nested close current goes back to
-				// the saved parent, not to the real grandparent.
+				// Enclosing nodes are kept on a stack, so after a nested close current goes back to
+				// the real enclosing node.
+				nodeStack.Add(current);
 				parent = current;
 				current = new SchemaNode2();
 				PushDepth(1);
@@ -141,6 +155,7 @@ namespace Ixvazo
 			}
 			else if (name.Equals("composite"))
 			{
+				nodeStack.Add(current);
 				parent = current;
 				current = new SchemaNode2();
 				PushDepth(2);
@@ -160,6 +175,7 @@ namespace Ixvazo
 			string name = Hl7Utilities.ToLowerCase(qualifiedName);
 			if (name.Equals("data"))
 			{
+				parent = PopParent();
 				if (current != null)
 				{
 					if (!Hl7Utilities.IsNullOrEmpty(current.GetNodeName()))
@@ -177,6 +193,7 @@ namespace Ixvazo
 			}
 			else if (name.Equals("composite"))
 			{
+				parent = PopParent();
 				if (current != null)
 				{
 					if (!Hl7Utilities.IsNullOrEmpty(current.GetNodeName()))
