@@ -95,7 +95,7 @@ namespace Ixvazo {
 		/// are empty.
 		/// </summary>
 		internal int ReadByte () {
-			if (!IsInputConsumed ()) {
+			if (inputOffset < inputEnd) {
 				return inputData[inputOffset++] & 255;
 			}
 			return -1;
