@@ -1073,6 +1073,10 @@ namespace Ixvazo
 
                 operationState = 2;
 
+                var archiveFile = new FilePath(archiveFileName);
+                var archiveExisted = archiveFile.w();
+                var archiveLength = archiveExisted ? archiveFile.v : 0L;
+
                 // Opened in append mode, so earlier members stay and the new one follows them.
                 archiveOut = archiveFileName.Equals("") ? null : new FileOutputStream(archiveFileName, true);
 
@@ -1123,9 +1127,21 @@ namespace Ixvazo
                 // Always closed, since append never writes to a caller-supplied stream.
                 archiveOut.ou();
 
+                // Only the partial new member is removed; earlier members are kept.
                 if (abortRequested && deleteOnAbort)
                 {
-                    new FilePath(archiveFileName).Q();
+                    if (archiveExisted)
+                    {
+                        using (var truncate = new System.IO.FileStream(archiveFileName, System.IO.FileMode.Open, System.IO.FileAccess.Write))
+                        {
+                            truncate.SetLength(archiveLength);
+                        }
+                    }
+                    else
+                    {
+                        new FilePath(archiveFileName).Q();
+                    }
+
                     abortRequested = false;
                 }
 
