@@ -24,7 +24,7 @@ internal sealed class FolderFilterSink : ListingForwarder, IChannelWriter, IData
 	public void RaiseEntryInfo(string name, string path, string etag, int entryType, string lastModified, long size, string properties)
 	{
 		// Existence probes are hidden from the listing. entryType 1 means a directory.
-		if ((base.Target != null) && !this.folderManager.Probing)
+		if ((base.Target != null) && ((this.folderManager == null) || !this.folderManager.Probing))
 		{
 			base.Target.AddRemoteItem(name, entryType == 1, size, "", "");
 		}
@@ -32,7 +32,7 @@ internal sealed class FolderFilterSink : ListingForwarder, IChannelWriter, IData
 
 	public void RaiseListingEntry(string name, string path, string etag, int entryType)
 	{
-		if ((base.Target != null) && !this.folderManager.Probing)
+		if ((base.Target != null) && ((this.folderManager == null) || !this.folderManager.Probing))
 		{
 			// Always reported as a folder.
 			base.Target.AddRemoteItem(name, true, 0L, "", "");
