@@ -80,6 +80,10 @@ namespace Ixvazo
 			case 7:
 				element = new Asn1OctetString();
 				break;
+			default:
+				// Forms 3, 4, 5 and 8 are read whole but give no value.
+				element = new Asn1Sequence();
+				break;
 			}
 			// The expected tag becomes the context-specific (0x80) form of the number that was
 			// read.
@@ -111,9 +115,13 @@ namespace Ixvazo
 				}
 				Value = (element.content[0] & 0xFF) + "." + (element.content[1] & 0xFF) + "." + (element.content[2] & 0xFF) + "." + (element.content[3] & 0xFF);
 			}
-			else
+			else if (tagNumber <= 2 || tagNumber == 6)
 			{
 				Value = StringHelper.wx(element.content);
+			}
+			else
+			{
+				Value = null;
 			}
 			headerLength = element.headerLength;
 			contentLength = element.contentLength;
