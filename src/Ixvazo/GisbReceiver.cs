@@ -627,7 +627,7 @@ namespace Ixvazo
 			FromId = "";
 			ToId = "";
 			ErrorText = "";
-			inputData = null;
+			inputData = SecurityProvider.EmptyBytes;
 			this.ReceiptSecurity = "";
 			headers.Clear();
 			Version = "1.4";
