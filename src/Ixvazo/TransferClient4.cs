@@ -2031,16 +2031,29 @@ namespace Ixvazo
                         TextBuffer key = new TextBuffer();
                         TransferBase.SplitPath(fullPath.GetText(), bucket, key, true);
                         this.s3Client.SetEncryptionIV(bucket.GetText());
-                        // A bucket is removed by deleting the objects returned by one ListObjects
-                        // call and then the bucket itself. No further pages are requested here.
+                        // A bucket is removed by deleting the objects of every listing page and
+                        // then the bucket itself.
                         if (key.Length() == 0)
                         {
-                            this.s3Client.ListObjects();
-                            int i = 0;
-                            while (i < this.s3Client.GetObjectEntries().GetCount())
+                            try
                             {
-                                this.s3Client.DeleteObject(((TransferOptions)this.s3Client.GetObjectEntries().GetItem(i)).GetSecondLabel());
-                                i++;
+                                do
+                                {
+                                    // Each pass lists from the start, so every page is deleted once.
+                                    this.s3Client.PassThrough("");
+                                    this.s3Client.ListObjects();
+                                    int i = 0;
+                                    while (i < this.s3Client.GetObjectEntries().GetCount())
+                                    {
+                                        this.s3Client.DeleteObject(((TransferOptions)this.s3Client.GetObjectEntries().GetItem(i)).GetSecondLabel());
+                                        i++;
+                                    }
+                                }
+                                while (this.s3Client.GetListMarker().Length > 0);
+                            }
+                            finally
+                            {
+                                this.s3Client.PassThrough("");
                             }
                             this.s3Client.DeleteBucket();
                         }
@@ -2082,12 +2095,25 @@ namespace Ixvazo
                         this.s3ConfigClient.SetEncryptionIV(bucket.GetText());
                         if (key.Length() == 0)
                         {
-                            this.s3ConfigClient.ListObjects();
-                            int i = 0;
-                            while (i < this.s3ConfigClient.GetObjectEntries().GetCount())
+                            try
                             {
-                                this.s3ConfigClient.DeleteObject(((TransferOptions)this.s3ConfigClient.GetObjectEntries().GetItem(i)).GetSecondLabel());
-                                i++;
+                                do
+                                {
+                                    // Each pass lists from the start, so every page is deleted once.
+                                    this.s3ConfigClient.PassThrough("");
+                                    this.s3ConfigClient.ListObjects();
+                                    int i = 0;
+                                    while (i < this.s3ConfigClient.GetObjectEntries().GetCount())
+                                    {
+                                        this.s3ConfigClient.DeleteObject(((TransferOptions)this.s3ConfigClient.GetObjectEntries().GetItem(i)).GetSecondLabel());
+                                        i++;
+                                    }
+                                }
+                                while (this.s3ConfigClient.GetListMarker().Length > 0);
+                            }
+                            finally
+                            {
+                                this.s3ConfigClient.PassThrough("");
                             }
                             this.s3ConfigClient.DeleteBucket();
                         }
