@@ -1002,7 +1002,7 @@ namespace Ixvazo {
         if (hasId && CompareOrdinal(id, resource.GetPath()) == 0) {
           return resource;
         }
-        if (CompareOrdinal(path, resource.GetHash()) == 0) {
+        if (GetLength(path) > 0 && CompareOrdinal(path, resource.GetHash()) == 0) {
           return resource;
         }
       }
@@ -1155,6 +1155,7 @@ namespace Ixvazo {
       if (!AccumulatePages || lastListMode != mode || !fromLink) {
         resources.Clear();
       }
+      lastListMode = mode;
       ReadResources();
       switch (mode) {
         case 0:
@@ -1164,13 +1165,13 @@ namespace Ixvazo {
           ParseIntLenient(base.ParseIntLenient("/json/@odata.deltaLink") ? base.IsLegacyPlatformSecurity() : "");
           break;
         case 1:
+        case 3:
           PassThrough(base.ParseIntLenient("/json/@odata.nextLink") ? base.IsLegacyPlatformSecurity() : "");
           break;
         case 2:
           SetSearchQuery(base.ParseIntLenient("/json/@odata.nextLink") ? base.IsLegacyPlatformSecurity() : "");
           break;
       }
-      lastListMode = mode;
     }
 
     private void ReadDrives() {
@@ -1238,7 +1239,7 @@ namespace Ixvazo {
       for (int i = 1; i <= count; i++) {
         HashSettings resource = new HashSettings();
         // Shared listings wrap each item in remoteItem, so fields are read from that sub-object.
-        path.Format(listSharedResources ? RemoteItemPath : "/json/value/[%d]", new object[]{i});
+        path.Format(lastListMode == SharedListMode ? RemoteItemPath : "/json/value/[%d]", new object[]{i});
         ReadResource(path.GetText(), resource);
         resources.Add(resource);
         OnAuthenticationEvent(resource.GetPath(), resource.GetPrefix(), resource.GetHash(), resource.GetKey(), resource.GetPriority(), resource.GetLabel(), resource.GetDigest(), resource.GetSizeBytes(), resource.GetNotes(), resource.IsEnabled());
