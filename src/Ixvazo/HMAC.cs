@@ -8,7 +8,7 @@ namespace Ixvazo {
 /// </summary>
 internal abstract class HmacBase : KeyedHashAlgorithm {
   	public static HashAlgorithm CreateDefault () {
-		return Create ("HMAC");
+		return Create ("HMACSHA1");
 		}
 
 	public static HashAlgorithm Create (string c)
@@ -219,6 +219,9 @@ internal abstract class HmacBase : KeyedHashAlgorithm {
 	/// </summary>
 	protected override byte[] HashFinal ()
 		{
+		if (!hashing) {
+			HashCore (new byte[0], 0, 0);
+		}
 		innerHash.TransformFinalBlock (buffer, 0, bufferCount);
 		bufferCount = 0;
 		byte[] c = CryptoUtilities.GetHashValue (innerHash);

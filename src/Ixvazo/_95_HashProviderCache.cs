@@ -166,6 +166,8 @@ namespace Ixvazo {
         }
 
         protected override byte[] HashFinal() {
+            if (hashHandle == IntPtr.Zero)
+                CreateHash(algorithmName, Key);
             // Reads the hash length property from the native object instead of relying on
             // HashSizeValue.
             int hashLength = BitConverter.ToInt32(BCryptNative.X(hashHandle, BCryptNative.lk), 0);
