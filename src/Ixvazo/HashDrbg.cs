@@ -66,11 +66,18 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 		}
 
 	/// <summary>
-	/// Output bytes are not filtered, so zero bytes can still occur.
+	/// Any zero output byte is replaced with a freshly generated non-zero byte.
 	/// </summary>
 	public override void GetNonZeroBytes (byte[] data)
 		{
 		GetBytes (data);
+		byte[] one = new byte[1];
+		for (int i = 0; i < data.Length; i++) {
+			while (data[i] == 0) {
+				GetBytes (one);
+				data[i] = one[0];
+			}
+		}
 		}
 
 	public override void GetBytes (byte[] data)

@@ -46,13 +46,24 @@ namespace Ixvazo
             return state;
         }
 
-        public override void GetBytes(byte[] data)
+        /// <summary>
+        /// Any zero output byte is replaced with a freshly generated non-zero byte.
+        /// </summary>
+        public override void GetNonZeroBytes(byte[] data)
         {
-            // Output can contain zero bytes, as the result is any state value 0 to 255.
-            GetNonZeroBytes(data);
+            GetBytes(data);
+            byte[] one = new byte[1];
+            for (int i = 0; data != null && i < data.Length; i++)
+            {
+                while (data[i] == 0)
+                {
+                    GetBytes(one);
+                    data[i] = one[0];
+                }
+            }
         }
 
-        public override void GetNonZeroBytes(byte[] data)
+        public override void GetBytes(byte[] data)
         {
             if (data == null || data.Length == 0)
             {
