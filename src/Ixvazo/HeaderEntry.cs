@@ -66,9 +66,8 @@ namespace Ixvazo
 		/// <returns>The object.</returns>
 		public System.Object Clone()
 		{
-			// The clone shares the name and value buffers with the original, so changing one
-			// changes both.
-			return MemberwiseClone();
+			// The clone has its own name and value buffers, so changing one leaves the other as is.
+			return new HeaderEntry(GetName(), GetValue());
 		}
 		
 		///////////////////////////////////////////////////////////////////////
