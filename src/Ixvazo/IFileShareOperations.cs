@@ -1946,7 +1946,10 @@ namespace Ixvazo
 			for(int index = 0; index < queryParams.w(); index++)
 			{
 				parameter = (SortKey)queryParams.U(index);
-				AddResponseHeader(parameter.GetKeyPart(),parameter.GetValuePart());
+				if(!HasHeader(ResponseHeaders,parameter.GetKeyPart()))
+				{
+					AddResponseHeader(parameter.GetKeyPart(),parameter.GetValuePart());
+				}
 			}
 			
 			// Parse query
