@@ -127,12 +127,26 @@ namespace Ixvazo
 			RequireBucket(bucket);
 			if (name.N() == 0)
 			{
-				// A bucket has to be emptied before it can be deleted; only one listing page is
+				// A bucket has to be emptied before it can be deleted; every listing page is
 				// deleted here.
-				ListObjects();
-				for (int i = 0; i < GetObjectItems().w(); i++)
+				try
 				{
-					DeleteObject(((TransferOptions)GetObjectItems().U(i)).GetSecondLabel());
+					do
+					{
+						// Each pass lists from the start, so pages accumulated before are not
+						// deleted twice.
+						PassThrough("");
+						ListObjects();
+						for (int i = 0; i < GetObjectItems().w(); i++)
+						{
+							DeleteObject(((TransferOptions)GetObjectItems().U(i)).GetSecondLabel());
+						}
+					}
+					while (((SecurityProvider)this).GetLength(GetListMarker()) > 0);
+				}
+				finally
+				{
+					PassThrough("");
 				}
 				DeleteBucket();
 				return;
