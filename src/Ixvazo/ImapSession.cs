@@ -2259,6 +2259,7 @@ namespace Ixvazo
 				if (b == 37 && i + 2 < array.Length)
 				{
 					fVC.ba((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
+					i += 2;
 				}
 				else
 				{
