@@ -250,7 +250,7 @@ namespace Ixvazo
                 // (x & 1020) >> 2 picks a word index from 0 to 255 out of bits 2 to 9.
                 int num3 = memory[(num2 & 1020) >> 2] + accumulator + lastResult;
                 memory[num1] = num3;
-                lastResult = memory[(num3 & 1020) >> 2] + num2;
+                lastResult = memory[((num3 >> 8) & 1020) >> 2] + num2;
                 results[num1] = lastResult;
                 int num4 = num1 + 1;
                 int num5 = memory[num4];
@@ -261,7 +261,7 @@ namespace Ixvazo
                 ++index1;
                 int num6 = memory[(num5 & 1020) >> 2] + accumulator + lastResult;
                 memory[num4] = num6;
-                lastResult = memory[(num6 & 1020) >> 2] + num5;
+                lastResult = memory[((num6 >> 8) & 1020) >> 2] + num5;
                 results[num4] = lastResult;
                 int num7 = num4 + 1;
                 int num8 = memory[num7];
@@ -270,7 +270,7 @@ namespace Ixvazo
                 ++index1;
                 int num9 = memory[(num8 & 1020) >> 2] + accumulator + lastResult;
                 memory[num7] = num9;
-                lastResult = memory[(num9 & 1020) >> 2] + num8;
+                lastResult = memory[((num9 >> 8) & 1020) >> 2] + num8;
                 results[num7] = lastResult;
                 int index2 = num7 + 1;
                 int num10 = memory[index2];
@@ -279,7 +279,7 @@ namespace Ixvazo
                 ++index1;
                 int num11 = memory[(num10 & 1020) >> 2] + accumulator + lastResult;
                 memory[index2] = num11;
-                lastResult = memory[(num11 & 1020) >> 2] + num10;
+                lastResult = memory[((num11 >> 8) & 1020) >> 2] + num10;
                 results[index2] = lastResult;
                 num1 = index2 + 1;
             }
@@ -291,7 +291,7 @@ namespace Ixvazo
                 ++index;
                 int num3 = memory[(num2 & 1020) >> 2] + accumulator + lastResult;
                 memory[num1] = num3;
-                lastResult = memory[(num3 & 1020) >> 2] + num2;
+                lastResult = memory[((num3 >> 8) & 1020) >> 2] + num2;
                 results[num1] = lastResult;
                 int num4 = num1 + 1;
                 int num5 = memory[num4];
@@ -300,7 +300,7 @@ namespace Ixvazo
                 ++index;
                 int num6 = memory[(num5 & 1020) >> 2] + accumulator + lastResult;
                 memory[num4] = num6;
-                lastResult = memory[(num6 & 1020) >> 2] + num5;
+                lastResult = memory[((num6 >> 8) & 1020) >> 2] + num5;
                 results[num4] = lastResult;
                 int num7 = num4 + 1;
                 int num8 = memory[num7];
@@ -309,7 +309,7 @@ namespace Ixvazo
                 ++index;
                 int num9 = memory[(num8 & 1020) >> 2] + accumulator + lastResult;
                 memory[num7] = num9;
-                lastResult = memory[(num9 & 1020) >> 2] + num8;
+                lastResult = memory[((num9 >> 8) & 1020) >> 2] + num8;
                 results[num7] = lastResult;
                 int num10 = num7 + 1;
                 int num11 = memory[num10];
@@ -318,7 +318,7 @@ namespace Ixvazo
                 ++index;
                 int num12 = memory[(num11 & 1020) >> 2] + accumulator + lastResult;
                 memory[num10] = num12;
-                lastResult = memory[(num12 & 1020) >> 2] + num11;
+                lastResult = memory[((num12 >> 8) & 1020) >> 2] + num11;
                 results[num10] = lastResult;
                 num1 = num10 + 1;
             }
