@@ -3174,6 +3174,7 @@ namespace Ixvazo
 				else
 				{
 					Log("Unknown extention \"" + type.ToString() + "\" in the CertificateRequest, ignore it.");
+					extensions.Advance(extensionLength);
 				}
 			}
 			state = 3;
@@ -4237,7 +4238,7 @@ namespace Ixvazo
 			message.AppendBytes(signedData);
 			if (!pendingSession.ReadState.Signer.IsAnonymous())
 			{
-				string hashName = "MD5SHA1";
+				string hashName = ((pendingSession.ReadState.Signer.GetKeyExchangeKind() == 11) ? "SHA1" : "MD5SHA1");
 				if (pendingSession.IsTls12())
 				{
 					int hashId;
