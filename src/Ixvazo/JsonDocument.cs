@@ -512,7 +512,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (inputFormat == 0 && state != StateEnd) {
 			throw new PgpException(0x2818, "Invalid end state for parser.");
 		}
-		if (inputFormat == 0 || inputFormat == 3) {
+		if (inputFormat == 0 || inputFormat == 1 || inputFormat == 3) {
 			if (state != StateEnd && state != StateValueComplete) {
 				throw new PgpException(0x2818, "Invalid end state for parser.");
 			}
@@ -1537,7 +1537,7 @@ internal sealed class JsonDocument:ExpectSession
 	}
 	private void CompleteValue(int kind, int type)
 	{
-		if (!domMode && kind == 0) {
+		if (!domMode && kind == 0 && pathStack != null) {
 			pathStack.SetMarker(type);
 			if (trackNames) {
 				containerKind = type;
