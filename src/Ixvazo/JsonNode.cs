@@ -619,14 +619,17 @@ namespace Ixvazo
 				case 0:
 					if(parent == null)
 						return false;
+					newChild.parent = parent;
 					parent.insertAfter(previousSibling, newChild);
 					break;
 				case 1:
 					if(parent == null)
 						return false;
+					newChild.parent = parent;
 					parent.insertAfter(this, newChild);
 					break;
 				case 2:
+					length++;
 					addFirst(newChild);
 					break;
 				case 3:
@@ -662,6 +665,8 @@ namespace Ixvazo
 			// Only an insertion after the current last child moves the end of the list.
 			if(next == null)
 				last = newChild;
+			else
+				next.previousSibling = newChild;
 		}
 
 		/// <summary>
