@@ -1073,14 +1073,16 @@ namespace Ixvazo
 
 		private void CloseOutput()
 			{
+					System.IO.IOException flushError = null;
 					if (this.outputStream != null)
 					{
 							try
 							{
 									this.outputStream.hA();
 							}
-							catch (System.IO.IOException)
+							catch (System.IO.IOException ex)
 							{
+									flushError = ex;
 							}
 					}
 
@@ -1096,6 +1098,11 @@ namespace Ixvazo
 							{
 							}
 							this.outputStream = null;
+					}
+
+					if (flushError != null)
+					{
+							throw new PgpException(304, PgpException.w(flushError));
 					}
 			}
 	}
