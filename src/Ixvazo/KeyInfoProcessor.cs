@@ -81,6 +81,7 @@ namespace Ixvazo
             RetrievalUri.B();
             Transforms.B();
             CachedKeyInfo.B();
+            ExtraXml.B();
             Certificates.Clear();
             IsValid = false;
         }
