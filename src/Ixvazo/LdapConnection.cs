@@ -345,6 +345,30 @@ namespace Ixvazo
 			}
 			return sb.ToString ();
 		}
+		/// <summary>
+		/// Escapes a value for use inside one RDN, so that DN special characters stay part of the
+		/// value. A null value yields an empty string.
+		/// </summary>
+		private static string EscapeDnValue (string value)
+		{
+			if (value == null) {
+				return "";
+			}
+			StringBuilder sb = new StringBuilder ();
+			for (int i = 0; i < value.Length; i++) {
+				char c = value [i];
+				if (c == ',' || c == '+' || c == '"' || c == '\\' || c == '<' || c == '>' || c == ';' || c == '='
+					|| (c == '#' && i == 0) || (c == ' ' && (i == 0 || i == value.Length - 1))) {
+					sb.Append ('\\');
+					sb.Append (c);
+				} else if (c == '\0') {
+					sb.Append ("\\00");
+				} else {
+					sb.Append (c);
+				}
+			}
+			return sb.ToString ();
+		}
 		private void SearchGroupMembers (string aa)
 		{
 			if (!groupMembersFilter.StartsWith ("(", StringComparison.Ordinal) || !groupMembersFilter.EndsWith (")", StringComparison.Ordinal)) {
@@ -479,7 +503,7 @@ namespace Ixvazo
 			try {
 				// Temporarily points dn at the user's entry under the current base DN. The finally
 				// block puts the base DN back.
-				dn = "CN=" + aa + "," + ad;
+				dn = "CN=" + EscapeDnValue (aa) + "," + ad;
 				attributes.Clear ();
 				if (!StringHelper.Ht (ab)) {
 					DirectoryAttribute ag = new DirectoryAttribute ("unicodePwd");
@@ -1018,7 +1042,7 @@ namespace Ixvazo
 				ae.SetPendingTag (TagExtendedRequest);
 				ae.WriteTaggedBytes (extendedName, ContextTag0);
 				if (extendedValue != null && extendedValue.Length != 0) {
-					ae.WriteTaggedBytes (extendedValue, ContextTag0);
+					ae.WriteTaggedBytes (extendedValue, ContextTag1);
 				}
 				break;
 			}
