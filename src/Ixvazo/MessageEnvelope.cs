@@ -107,11 +107,22 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Memberwise copy: the text buffers are shared with the clone.
+		/// Memberwise copy: the clone gets its own text buffers holding the same text.
 		/// </summary>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			MessageEnvelope copy = (MessageEnvelope)this.MemberwiseClone();
+			copy.senderId = new TextBuffer();
+			copy.senderId.m(senderId.H());
+			copy.receiverId = new TextBuffer();
+			copy.receiverId.m(receiverId.H());
+			copy.controlNumber = new TextBuffer();
+			copy.controlNumber.m(controlNumber.H());
+			copy.dateText = new TextBuffer();
+			copy.dateText.m(dateText.H());
+			copy.typeText = new TextBuffer();
+			copy.typeText.m(typeText.H());
+			return copy;
 		}
 	}
 
