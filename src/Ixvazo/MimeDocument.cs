@@ -1245,8 +1245,8 @@ internal class MimeDocument : ExpectSession
 		}
 
 		// Header notifications use index -1 for the top-level message. Parts are added only after
-		// ReadHeaders, so Size() - 1 gives the index of the previous part, not of this one.
-		int partIndex = this.parts.Size() - 1;
+		// ReadHeaders, so Size() gives the index this part will take once added.
+		int partIndex = this.parts.Size();
 		if ((object) part == (object) this.message)
 		{
 			partIndex =  - 1;
