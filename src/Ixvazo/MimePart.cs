@@ -460,12 +460,14 @@ namespace Ixvazo
                 {
                     TextBuffer mime = new TextBuffer();
                     WriteHeaders(mime);
-                    algorithm.ComputeHash(mime.I());
-                    algorithm.ComputeHash(SecurityProvider.DoubleCrLfBytes);
+                    byte[] headerBytes = mime.I();
+                    byte[] separatorBytes = SecurityProvider.DoubleCrLfBytes;
+                    algorithm.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
+                    algorithm.TransformBlock(separatorBytes, 0, separatorBytes.Length, null, 0);
                     if (algorithm2 != null)
                     {
-                        algorithm2.ComputeHash(mime.I());
-                        algorithm2.ComputeHash(SecurityProvider.DoubleCrLfBytes);
+                        algorithm2.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
+                        algorithm2.TransformBlock(separatorBytes, 0, separatorBytes.Length, null, 0);
                     }
                 }
             }
@@ -475,10 +477,21 @@ namespace Ixvazo
             }
             try
             {
-                algorithm.ComputeHash(content);
+                byte[] hashChunk = new byte[4096];
+                while (true)
+                {
+                    int hashCount = content.qk(hashChunk);
+                    if (hashCount <= 0)
+                    {
+                        break;
+                    }
+                    algorithm.TransformBlock(hashChunk, 0, hashCount, null, 0);
+                }
+                algorithm.TransformFinalBlock(new byte[0], 0, 0);
                 if (algorithm2 != null)
                 {
-                    algorithm2.ComputeHash(buffer.r());
+                    byte[] canonicalBytes = buffer.r();
+                    algorithm2.TransformFinalBlock(canonicalBytes, 0, canonicalBytes.Length);
                 }
             }
             catch (Exception)
@@ -871,7 +884,7 @@ namespace Ixvazo
         {
             // The pending input is loaded first, and only into an empty stream, so nothing is
             // duplicated.
-            if (GetInputStream() != null && currentStream.IsEmpty())
+            if (GetInputStream() != null && GetCurrentStream().IsEmpty())
             {
                 LoadInputIntoCurrent();
             }
