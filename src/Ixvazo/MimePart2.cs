@@ -590,6 +590,7 @@ namespace Ixvazo
 			// SetTextWithFlags filled in.
 			if (TextContent.Length != 0)
 			{
+				TextContent = "";
 				SetFieldName("");
 				ParseDisposition("");
 				this.SetFileName("");
