@@ -175,7 +175,7 @@ namespace Ixvazo
                 }
                 logLevel = property.GetIntValue();
             } else {
-                base.ApplyConfigProperty(property);
+                return base.ApplyConfigProperty(property);
             }
             return "";
         }
@@ -291,6 +291,14 @@ namespace Ixvazo
                 WriteTokenCode(671, "Receive Timeout. Server failed to send full data block; data received as part of the current incoming transfer may be invalid and will be ignored.");
                 receiveState = 0;
                 receiveDeadline = -1L;
+                if (outputFileStream != null) {
+                    try {
+                        outputFileStream.ou();
+                    } catch (System.Exception) {
+                    } finally {
+                        outputFileStream = null;
+                    }
+                }
             }
         }
         public override void OnDataReceived(byte[] data, bool isLast)
