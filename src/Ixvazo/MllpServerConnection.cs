@@ -269,6 +269,14 @@ namespace Ixvazo
         /// </summary>
         public void GetCharsetModeValue()
         {
+            if (outputFileStream != null) {
+                try {
+                    outputFileStream.ou();
+                } catch (System.Exception) {
+                } finally {
+                    outputFileStream = null;
+                }
+            }
             receiveDeadline = -1L;
             receivedCount = -1L;
             receiveState = 0;
