@@ -2464,7 +2464,7 @@ namespace Ixvazo {
                         break;
                     case PropIdServerKeepAlive: // 2 byte int, 0x13
                         ab.PushString(PropServerKeepAliveValue);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdAuthenticationMethod:
                         ab.PushString(PropAuthenticationMethod);
@@ -2500,11 +2500,11 @@ namespace Ixvazo {
                         break;
                     case PropIdReceiveMaximum: // 2 byte int, 0x21
                         ab.PushString(PropReceiveMaximumValue);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAliasMaximum:
                         ab.PushString(PropTopicAliasMaximum);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAlias: // 2 byte int, 0x23
                         ab.PushString(PropTopicAliasName);
@@ -2635,9 +2635,9 @@ namespace Ixvazo {
         private void CheckServerLimits(MqttPacket aa) {
             int ab = connAckPropNames.IndexOf(PropReceiveMaximumValue);
             if (ab >= 0) {
-                // Sending is refused when the queue is larger than the server's receive maximum;
-                // the check applies to every outgoing packet.
-                if(connAckPropValues.ItemAsInt(ab) < outgoingMessages.w()) {
+                // A new QoS 1 or 2 publish is refused once the queue has reached the server's
+                // receive maximum; other packets and resends are not limited.
+                if(aa.GetPacketType() == 3 /*PUBLISH*/ && aa.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, aa.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.w()) {
                     throw new PgpException(500, "The number of QoS 1 and QoS 2 unacked publications exceeds Server's" + " Receive Maximum limitation");
                 }
             }
