@@ -297,7 +297,7 @@ namespace Ixvazo
 			IntPtr info = IntPtr.Zero;
 			try
 			{
-				uint result = DsGetDcName(domainName, null, IntPtr.Zero,
+				uint result = DsGetDcName(null, domainName, IntPtr.Zero,
 					null,
 					1073741824u, out info);
 				if (result != 0u)
