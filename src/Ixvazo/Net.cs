@@ -1090,7 +1090,7 @@ namespace Ixvazo
 		{
 			// Only the first matching adapter is used. The return below stops the loop even when
 			// the API call succeeds.
-			if (info.Adapters[x].Name.ToUpper().IndexOf(name, StringComparison.Ordinal) > 0)
+			if (info.Adapters[x].Name.ToUpper().IndexOf(name, StringComparison.Ordinal) >= 0)
 			{
 				int err = 0;
 				if (release)
