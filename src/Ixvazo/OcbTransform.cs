@@ -13,6 +13,7 @@ namespace Ixvazo
         private uint[] tweakSchedule;
         private byte[] tweak;
         private long nonce;
+        private long blockIndex;
         private bool encrypting;
         protected byte[] BlockBuffer;
         private bool disposed;
@@ -113,7 +114,7 @@ namespace Ixvazo
                 i += 16;
                 // Every RefreshInterval bytes, the nonce advances and the tweak is derived again.
                 // RefreshInterval must be at least 16, or the modulo divides by zero.
-                if (num5 % (this.RefreshInterval / 16) == 0 && num5 != 0) { this.nonce += 1L; this.UpdateTweak(); }
+                if (this.blockIndex % (this.RefreshInterval / 16) == 0 && this.blockIndex != 0) { this.nonce += 1L; this.UpdateTweak(); }
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
                 this.ProcessBlock();
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
@@ -122,8 +123,9 @@ namespace Ixvazo
                 j += 16;
                 num4 -= 16;
                 num5++;
+                this.blockIndex++;
             }
-            if (num5 % (this.RefreshInterval / 16) == 0 && num5 != 0) { this.nonce += 1L; this.UpdateTweak(); }
+            if (num2 > 0 && this.blockIndex % (this.RefreshInterval / 16) == 0 && this.blockIndex != 0) { this.nonce += 1L; this.UpdateTweak(); }
             if (num2 > 0)
             {
                 byte[] array = new byte[16];
