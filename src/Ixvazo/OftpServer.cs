@@ -417,8 +417,12 @@ namespace Ixvazo
 				}
 				else
 				{
-					// No null check: an unknown connection id here reaches a member call on null.
+					// An unknown connection id here returns "".
 					OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
+					if (session == null)
+					{
+						return "";
+					}
 					if (property.IsValueless())
 					{
 						return session.GetTempPath();
