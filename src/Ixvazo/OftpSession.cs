@@ -739,7 +739,6 @@ internal sealed class OftpSession : SocketConnection {
             if (!fileReceived) {
                 break;
             }
-            SendCommand(CommandEfpa);
             if (fileAccepted) {
                 outgoingReceipt.CopyFromHeader(incomingHeader);
                 RequestState(StateSendReceipt);
@@ -1304,7 +1303,7 @@ internal sealed class OftpSession : SocketConnection {
             ad.Close();
             FilePath bj = new FilePath(ba);
             DictionaryHelper.MoveFile(ba, System.IO.Path.Combine(bj.GetParent(), ao + ".processed"));
-            encodedFilePath = bj.GetPath();
+            encodedFilePath = System.IO.Path.Combine(bj.GetParent(), ao + ".processed");
             ad = null;
         } else {
             processedFilePath = ba;
