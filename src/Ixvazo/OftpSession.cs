@@ -1535,7 +1535,7 @@ internal sealed class OftpSession : SocketConnection {
     }
     private void ProcessAuthenticationChallenge() {
         int ad = PacketBuffer.JoinBytes(packet[5], packet[6]);
-        byte[] ao = StringHelper.CopyRange(packet, 7, 7 + ad);
+        byte[] ao = StringHelper.CopyRange(packet, 7, ad);
         SmimeMessage aq = new SmimeMessage(new SmimeLogger(this), new object());
         PacketBuffer ar;
         try {

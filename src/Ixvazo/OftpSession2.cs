@@ -1935,8 +1935,9 @@ namespace Ixvazo
 			{
 				stream.Close();
 				FilePath result = new FilePath(currentPath);
-				DictionaryHelper.MoveFile(currentPath, System.IO.Path.Combine(result.GetParent(), fileName + ".processed"));
-				this.encodedFileName = result.GetAbsolutePath();
+				string processedPath = System.IO.Path.Combine(result.GetParent(), fileName + ".processed");
+				DictionaryHelper.MoveFile(currentPath, processedPath);
+				this.encodedFileName = (new FilePath(processedPath)).GetAbsolutePath();
 				stream = null;
 			}
 			else
@@ -2231,7 +2232,7 @@ namespace Ixvazo
 		private void HandleAuthChallenge()
 		{
 			int length = PacketBuffer.JoinBytes(this.packetData[1], this.packetData[2]);
-			byte[] challenge = StringHelper.CopyRange(this.packetData, 3, 7 + length);
+			byte[] challenge = StringHelper.CopyRange(this.packetData, 3, length);
             SmimeMessage message = new SmimeMessage(new SmimeLogger(this), new object());
 			try
 			{
