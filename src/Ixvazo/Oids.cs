@@ -882,7 +882,9 @@ namespace Ixvazo {
                 ApplyLengthState(Oid.headerLength + Oid.contentLength, c, d);
             }
             if (Parameters.IsIncludeHeader()) {
-                if (Oid.objectId.Equals("1.2.840.113549.1.1.10")) {
+                if (Parameters.GetType() != typeof(Asn1Sequence)) {
+                    // A parameter object chosen on an earlier call keeps its partial state.
+                } else if (Oid.objectId.Equals("1.2.840.113549.1.1.10")) {
                     Parameters = new PssParameters();
                 } else if (Oid.objectId.Equals("1.2.840.10045.2.1")) {
                     Parameters = new Asn1ObjectId();
@@ -1460,6 +1462,9 @@ namespace Ixvazo {
             while (d < c.Length) {
                 SignedCertificateBody e = new SignedCertificateBody();
                 d = e.DecodeFrom(c, d);
+                if (!e.complete) {
+                    return d;
+                }
                 Attributes.Add(e);
             }
             d = SkipEndOfContents(c, d);
