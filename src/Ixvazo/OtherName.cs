@@ -51,7 +51,14 @@ namespace Ixvazo
 			}
 			else
 			{
-				new PgpException(224, "Unrecognized Content-Type object identifier " + Oid.objectId);
+				// Any other type is read whole, so the offset stays after this name.
+				Asn1Sequence value = new Asn1Sequence();
+				value.SetCheckTag(false);
+				offset = Content.DecodeInto(data, offset, value);
+				if (!Content.complete)
+				{
+					return offset;
+				}
 			}
 			offset = SkipEndOfContents(data, offset);
 			return offset;
