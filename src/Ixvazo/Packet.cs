@@ -63,8 +63,12 @@ namespace Ixvazo
         public void SetTag( int iTag )
         {
             m_tag = iTag;
-            // Changing the tag makes the body stale, so it is rebuilt on the next GetBody.
-            m_flag = STATE_DIRTY;
+            // Changing the tag makes the body stale, so it is rebuilt on the next GetBody,
+            // unless a supplied body is still waiting to be decoded.
+            if ( !this.IsNeedingDecode() )
+            {
+                m_flag = STATE_DIRTY;
+            }
         }
 
         /*
