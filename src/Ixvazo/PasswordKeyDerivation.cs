@@ -107,17 +107,16 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// When the derived flag is set, the stored raw key is replaced in place by its encoded
-		/// form, so each call while the flag stays set encodes the previous result again.
+		/// When the derived flag is set, the stored raw key is returned in its encoded form and
+		/// the stored key itself stays raw.
 		/// </summary>
 		public byte[] GetDerivedKey()
 		{
 			if (derived)
 			{
 				TextBuffer c = new TextBuffer();
-				c.E(derivedKey.I(), derivedKey.N());
-				derivedKey.B();
-				XmlSignatureHelper.EncodeHashBytes(c.I(), c.N(), derivedKey);
+				XmlSignatureHelper.EncodeHashBytes(derivedKey.I(), derivedKey.N(), c);
+				return c.I();
 			}
 			return derivedKey.I();
 		}
