@@ -91,7 +91,7 @@ namespace Ixvazo
                     else
                     {
                         //there was more data for us to continue looking
-                        buffer.I(data, offset + take, count - take);
+                        buffer.I(data, offset + take, offset + count);
                         outputBuffer = buffer.r();
                         outputOffset = 0;
                         outputLength = (outputBuffer.Length);
