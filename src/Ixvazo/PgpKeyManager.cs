@@ -839,7 +839,7 @@ namespace Ixvazo
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
             this.GetSecretKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.H(), seconds);
-            if (!this.HasPublicKey())
+            if (this.HasPublicKey())
             {
                 this.GetPublicKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.H(), seconds);
             }
