@@ -321,8 +321,8 @@ namespace Ixvazo
       }
       val.Append(_content);
       byte[] val_bytes = val.ToArray();
-      // When sign is true the engine is asked for a detached signature rather than encryption, as
-      // pgpcom_encrypt shows.
+      // When sign is true the engine is asked to encrypt and sign the content, as pgpcom_encrypt
+      // shows.
       byte[] ct = (_mode == PgpMessage.ModeStandard) ? my_encrypt(val_bytes, sign) : pgpcom_encrypt(val_bytes, sign);
             
       if (header)
