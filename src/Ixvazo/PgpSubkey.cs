@@ -130,9 +130,9 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
       }
       TextBuffer d = new TextBuffer();
       c.WriteKeyId(d);
-      // Only signatures whose 8-byte issuer ID matches the primary key are checked; others are
-      // skipped without error.
-      if (d.V(bindingSignature.GetIssuerKeyId(), 8) && !bindingSignature.VerifyPacket(c, keyPacket)) {
+      // The binding signature is always checked; other signatures are checked only when their
+      // 8-byte issuer ID matches the primary key, and are skipped without error otherwise.
+      if (!bindingSignature.VerifyPacket(c, keyPacket)) {
         throw new PgpException(119, "Subkey signature is not valid!");
       }
       for (int f = 0; f < signatures.w(); f++) {
