@@ -155,11 +155,19 @@ namespace Ixvazo {
          */
         private byte[] DecryptWithPasswordFallback(byte[] data, System.String algorithmOid, Asn1Sequence parameters) {
             // An empty password can be encoded by tools either as no bytes or as a single NUL
-            // character; the other form is tried only when the first result is not a complete BER
-            // encoding.
-            byte[] decrypted = this.DecryptContent(data, algorithmOid, parameters);
+            // character; the other form is tried only when the first attempt fails or its result
+            // is not a complete BER encoding.
+            byte[] decrypted = null;
+            try {
+                decrypted = this.DecryptContent(data, algorithmOid, parameters);
+            }
+            catch (Exception) {
+                if (!"".Equals(password) && !"\0".Equals(password)) {
+                    throw;
+                }
+            }
             if ("".Equals(password) || "\0".Equals(password)) {
-                if (!BerCodec.IsCompleteEncoding(decrypted)) {
+                if (decrypted == null || !BerCodec.IsCompleteEncoding(decrypted)) {
                     System.String originalPassword = password;
                     try {
                         password = "\0".Equals(password) ? "" : "\0"; /* wechseln Sie das Passwort*/
@@ -169,6 +177,9 @@ namespace Ixvazo {
                         }
                     }
                     catch (Exception) {
+                        if (decrypted == null) {
+                            throw;
+                        }
                     }
                     finally {
                         // The stored password is restored so later bags start again with the
