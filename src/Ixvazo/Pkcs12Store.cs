@@ -198,15 +198,24 @@ namespace Ixvazo
 
 		/// <summary>
 		/// An empty password may have been encoded either as no bytes or as a single NUL, depending
-		/// on the tool that wrote the bundle. If the first try does not yield complete BER, the
-		/// other form is tried; its failure is ignored and the password is always restored.
+		/// on the tool that wrote the bundle. If the first try fails or does not yield complete BER,
+		/// the other form is tried; its failure is ignored and the password is always restored.
 		/// </summary>
 		private byte[] DecryptWithPasswordFallback(byte[] data, string oid, Asn1Sequence parameters)
 		{
-			byte[] result = this.DecryptContent(data, oid, parameters);
+			byte[] result = null;
+			Exception firstError = null;
+			try
+			{
+				result = this.DecryptContent(data, oid, parameters);
+			}
+			catch (Exception ex) when (this.password.Equals("") || this.password.Equals("\0"))
+			{
+				firstError = ex;
+			}
 			if (this.password.Equals("") || this.password.Equals("\0"))
 			{
-				bool complete = BerCodec.IsCompleteEncoding(result);
+				bool complete = result != null && BerCodec.IsCompleteEncoding(result);
 				if (!complete)
 				{
 					string savedPassword = this.password;
@@ -227,6 +236,10 @@ namespace Ixvazo
 						this.password = savedPassword;
 					}
 				}
+			}
+			if (result == null && firstError != null)
+			{
+				throw firstError;
 			}
 			return result;
 		}
@@ -500,13 +513,18 @@ namespace Ixvazo
 		{
 			if (this.keyEntries.Count > 0)
 			{
-				ShroudedKeyBag keyBag = ((KeyEntry)this.keyEntries.GetItem(0)).EncryptedKey;
-				byte[] decrypted = null;
-				string oid = keyBag.EncryptionAlgorithm.Algorithm.Value;
-				Asn1Sequence parameters = keyBag.EncryptionAlgorithm.Parameters;
-				decrypted = this.DecryptWithPasswordFallback(keyBag.EncryptedData.content, oid, parameters);
-				PrivateKeyInfo keyInfo = new PrivateKeyInfo();
-				keyInfo.DecodeComplete(decrypted);
+				KeyEntry firstEntry = (KeyEntry)this.keyEntries.GetItem(0);
+				ShroudedKeyBag keyBag = firstEntry.EncryptedKey;
+				PrivateKeyInfo keyInfo = firstEntry.PlainKey;
+				if (keyBag != null)
+				{
+					byte[] decrypted = null;
+					string oid = keyBag.EncryptionAlgorithm.Algorithm.Value;
+					Asn1Sequence parameters = keyBag.EncryptionAlgorithm.Parameters;
+					decrypted = this.DecryptWithPasswordFallback(keyBag.EncryptedData.content, oid, parameters);
+					keyInfo = new PrivateKeyInfo();
+					keyInfo.DecodeComplete(decrypted);
+				}
 				this.keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Algorithm.Value;
 				if (this.keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 				{
@@ -553,6 +571,7 @@ namespace Ixvazo
 				else if (keyEntry.PlainKey != null)
 				{
 					keyInfo = keyEntry.PlainKey;
+					decrypted = keyInfo.GetEncoded();
 				}
 				if (keyInfo == null)
 				{
