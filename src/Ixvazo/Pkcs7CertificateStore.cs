@@ -383,7 +383,7 @@ namespace Ixvazo
 		}
 		/// <summary>
 		/// This reorders the list in place, root first. The first loop walks upward from item 0,
-		/// prepending each issuer it finds. The second loop starts again from the new head and
+		/// prepending each issuer it finds. The second loop starts from the tail and
 		/// appends certificates issued by the current one. For example, [leaf, root, mid] becomes
 		/// [root, mid, leaf]. Entries reached by neither walk are dropped when the list is rebuilt.
 		/// Lists of zero or one item are left untouched.
@@ -408,7 +408,7 @@ namespace Ixvazo
 				current = next;
 				chain.InsertAt(current, 0);
 			}
-			current = (CertificateBag)chain.GetItem(0);
+			current = (CertificateBag)chain.GetItem(chain.Size() - 1);
 			while (true)
 			{
 				CertificateBag next = TakeLinked(current, list, false);
@@ -560,6 +560,7 @@ namespace Ixvazo
 				signedData.CertificateList.ContentType.Value = "1.2.840.113549.1.7.1";
 				signedData.CertificateList.ContentType.SetIncludeHeader(false);
 				signedData.CertificateList.Body.SetIncludeHeader(false);
+				contentInfo.ContentType.Value = "1.2.840.113549.1.7.2";
 			}
 			CertificateChoice choice = new CertificateChoice();
 			SignedCertificateBody certificate = new SignedCertificateBody();
