@@ -2849,7 +2849,7 @@ namespace Ixvazo
 
 		private void SendAuthResponse(string aa, bool ab)
 		{
-			OnReplyText(0, aa);
+			OnReplyText(0, (State3 == AuthPlainAlt || State3 == AuthSaslPlain) ? "********" : aa);
 			base.SendCommand(aa, "\r\n");
 			OnReplyText(1, ResponseText);
 			if (ab && !ResponseText.StartsWith(commandTag + " OK ", StringComparison.Ordinal))
@@ -2896,6 +2896,10 @@ namespace Ixvazo
 			if (aa.Equals("LOGIN")) 
 			{
 				OnReplyText(0, fZw2.r());
+			}
+			else if (aa.Equals("AUTHENTICATE XOAUTH2"))
+			{
+				OnReplyText(0, aa2 + " " + aa + " ********");
 			}
 			else
 			{

@@ -79,6 +79,7 @@ internal class Pop3Session : FileTransfer
 	private string toText = "";
 	private string charset = "";
 	private bool populateMessageText = true;
+	private bool maskNextCommand;
 
 	public Pop3Session(object sink, object owner) : base(sink,owner)
 	{
@@ -285,6 +286,19 @@ internal class Pop3Session : FileTransfer
 				{
 					logged = "PASS ********";
 				}
+				else if (logged.StartsWith("AUTH PLAIN ", StringComparison.Ordinal))
+				{
+					logged = "AUTH PLAIN ********";
+				}
+				else if (logged.StartsWith("AUTH XOAUTH2 ", StringComparison.Ordinal))
+				{
+					logged = "AUTH XOAUTH2 ********";
+				}
+				else if (maskNextCommand)
+				{
+					logged = "********";
+				}
+				maskNextCommand = false;
 				OnReplyText(0, logged);
 			}
 		}
@@ -534,6 +548,7 @@ internal class Pop3Session : FileTransfer
 								ExecuteCommand(authCommand);
 								if (base.ResponseText.StartsWith("+ ",StringComparison.Ordinal))
 								{
+									maskNextCommand = true;
 									ExecuteCommand(token);
 								}
 							}
@@ -1433,6 +1448,7 @@ internal class Pop3Session : FileTransfer
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
+					DictionaryHelper.w(SyncLock);
 				}
 				break;
 			}
@@ -1449,6 +1465,7 @@ internal class Pop3Session : FileTransfer
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
+					DictionaryHelper.w(SyncLock);
 				}
 				break;
 			}
