@@ -627,7 +627,7 @@ namespace Ixvazo
 
 		private void UpdateAuthorizationHeader()
 			{
-				if (userName.Length == 0 || password.Length == 0) this.AuthorizationHeader = "";
+				if (userName.Length == 0 || password.Length == 0) { this.AuthorizationHeader = ""; return; }
 
 				switch (schemeIndex)
 				{
