@@ -217,7 +217,9 @@ namespace Ixvazo
 					ephemeralKey.RawKey = PgpCryptoHelper.ExtractEdDsaPoint(this.GetCiphertext1());
 				else
 					ephemeralKey.SetEncodedPoint(this.GetCiphertext1());
-				PublicKeyEncryptedSessionKeyPacket.WrapOrUnwrapSessionKey(sesKeyBuf, false, this.IsSubpacket(), key, ephemeralKey, aSesKeyBuf, aTempBuf);
+				TextBuffer wrappedKey = new TextBuffer();
+				wrappedKey.Assign(this.ciphertext2.GetBytesFrom(1), this.GetCiphertext2Length() - 1);
+				PublicKeyEncryptedSessionKeyPacket.WrapOrUnwrapSessionKey(sesKeyBuf, false, wrappedKey.GetBytes(), key, ephemeralKey, aSesKeyBuf, aTempBuf);
 			}
 			else
 				throw new PgpException(508, "Unsupported asymmetric algorithm, should not happen!");
@@ -387,8 +389,12 @@ namespace Ixvazo
 			{
 				this.ReadMpi(this.ciphertext1);
 				// Reads the one-byte length and then that many wrapped-key bytes. The length byte
-				// itself is not kept, although EncryptSessionKey stores it.
-				this.CopyOctets(this.ciphertext2, this.ReadOctets(1));
+				// is kept, as EncryptSessionKey stores it.
+				int wrappedLen = this.ReadOctets(1);
+				TextBuffer wrappedBuf = new TextBuffer();
+				this.CopyOctets(wrappedBuf, wrappedLen);
+				Packet.WriteOctets(this.ciphertext2, wrappedLen, 1);
+				this.ciphertext2.Append(wrappedBuf.GetBytes(), wrappedBuf.GetLength());
 			}
 		}
 
