@@ -471,10 +471,11 @@ namespace Ixvazo
 			if (obj is CertificateKey)
 			{
 				CertificateKey ekey = (CertificateKey) obj;
-				// Curve25519 keys are set to ECDH (18) for X25519 or EdDSA (22), and their curve
-				// id is not changed here.
+				// Curve25519 keys are set to ECDH (18) for X25519 or EdDSA (22), and take the
+				// curve id of the key.
 				if (ekey.IsEd25519() || ekey.IsX25519())
 				{	// Curve25519 key pair for X25519/Ed25519
+					SetCurveId(ekey.CurveId);
 					byte[] point = PgpCryptoHelper.EncodeEdDsaPoint(ekey.RawKey);
 					SetEcPoint(point, point.Length);
 					SetAlgorithm(ekey.IsX25519() ? (byte) 18 : (byte) 22);
@@ -544,6 +545,7 @@ namespace Ixvazo
 						tempBuf.Append(ResetBuffer(), MarkClean());
 					}
 					PgpCryptoHelper.HashFinalize(md, tempBuf.GetBytes(), tempBuf.GetLength());
+					this.fingerprint.Clear();
 					PgpCryptoHelper.AppendHashDigest(md, this.fingerprint);
 				}
 				catch(CryptoException2 e) 
@@ -608,7 +610,9 @@ namespace Ixvazo
 				case 18:	// ECDH curve OID, EC point and KDF parameters
 					Packet.WriteLengthPrefixed(buf, PgpCryptoHelper.GetCurveOid(this.GetCurveId()));
 					Packet.WriteMpi(buf, ecPoint.GetBytes(), ecPoint.GetLength());
-					if (algorithm == 18)
+					if (algorithm == 18 && kdfParameters.GetLength() > 0)
+						buf.Append(kdfParameters.GetBytes(), kdfParameters.GetLength());
+					else if (algorithm == 18)
 					{
 						// KDF parameters: SHA-256 and AES-256
 						byte[] kdf = { 3, 1, 8, 9 };
