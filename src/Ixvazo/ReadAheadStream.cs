@@ -86,6 +86,10 @@ namespace Ixvazo {
 		}
 
 		public override long Seek(long offset, SeekOrigin origin) {
+			if (buffer != null) {
+				Position = origin == SeekOrigin.Begin ? offset : origin == SeekOrigin.Current ? Position + offset : Length + offset;
+				return Position;
+			}
 			return stream.Seek(offset, origin);
 		}
 
