@@ -80,12 +80,14 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// MemberwiseClone shares the label and unit buffers with the original. The timestamp, code
+		/// The clone gets its own label and unit buffers holding the same text. The timestamp, code
 		/// and offset fields are copied by value.
 		/// </summary>
 		public object Clone()
 		{
-			return MemberwiseClone();
+			Reading copy = new Reading();
+			copy.CopyFrom(this);
+			return copy;
 		}
 
 		/// <summary>
