@@ -10,6 +10,7 @@ namespace Ixvazo
 		public bool isBatching;
 		private ValueStack ids = new ValueStack();
 		private ValueStack paths = new ValueStack();
+		private bool resolveMissing;
 
 		public RemoteFileIndex(object owner, object context, TransferClient4 transferClient)
 			: base(owner, context)
@@ -157,6 +158,7 @@ namespace Ixvazo
 						TextBuffer message = new TextBuffer();
 						message.m("File not found: ");
 						message.r(path);
+						resolveMissing = true;
 						throw new PgpException(604, message.H());
 					}
 				}
@@ -187,12 +189,17 @@ namespace Ixvazo
 		public bool TryResolve(string path)
 		{
 			TextBuffer id = new TextBuffer();
+			resolveMissing = false;
 			try
 			{
 				ResolveId(path, id, false);
 			}
 			catch (PgpException)
 			{
+				if (!resolveMissing)
+				{
+					throw;
+				}
 			}
 			return id.N() > 0;
 		}
