@@ -1,8 +1,8 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Subpacket 12 holds a class byte, an algorithm byte and a fingerprint. A class of 64 is read
-	/// as sensitive; setting insensitive writes 128.
+	/// Subpacket 12 holds a class byte, an algorithm byte and a fingerprint. A class with bit 64
+	/// set is read as sensitive; setting sensitive writes 192 and insensitive 128.
 	/// </summary>
 	internal sealed class RevocationKeySubpacket : Packet
 	{
@@ -44,12 +44,12 @@ namespace Ixvazo
 
 		public new bool IsNeedingDecode()
 		{
-			return EnsureParsed() == 64;
+			return (EnsureParsed() & 64) != 0;
 		}
 
 		public void SetSensitive(bool sensitive)
 		{
-			SetClass((!sensitive) ? 128 : 64);
+			SetClass((!sensitive) ? 128 : 192);
 		}
 
 		public int GetPublicKeyAlgorithm()
