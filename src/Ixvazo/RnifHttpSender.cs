@@ -366,11 +366,11 @@ namespace Ixvazo
 			message.SetDeliveryHeaderSource(value);
 		}
 		/// <summary>
-		/// Calls ToString on the raw message value rather than decoding its contents.
+		/// Returns the raw message value converted to text.
 		/// </summary>
 		public string GetRequestBodyText()
 		{
-			return(message.GetRawMessage().ToString());
+			return(StringHelper.wx(message.GetRawMessage()));
 		}
 		public void SetRequestBodyText(string value)
 		{
