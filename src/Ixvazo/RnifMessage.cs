@@ -782,7 +782,7 @@ namespace Ixvazo
 	    string contentId = attachment.GetContentType();
 	    if (StringHelper.Ht(contentId))
 	    {
-		contentId = this.MakeContentId("service-attachment");
+		contentId = this.MakeContentId("service-attachment" + i);
 		attachment.SetContentType(contentId);
 	    }
 	}
@@ -804,8 +804,8 @@ namespace Ixvazo
 	    payloadDocument = new MimeDocument((string)null, SyncLock);
 	}
 	// Type 2 makes the service header the start part and labels the result as a payload container.
-	// Other types make the service content the start part. Both branches add the service header
-	// first.
+	// Other types make the service content the start part and put the service header into the
+	// outer message. Both branches add the service header first.
 	if (encryptionType == 2)
 	{
 	    startId = serviceHeaderId;
@@ -816,7 +816,7 @@ namespace Ixvazo
 	{
 	    startId = serviceContentId;
 	    description = "Content-Description: This is the payload.\r\n";
-	    payloadDocument.GetParts().j((object)serviceHeaderPart);
+	    message.GetParts().j((object)serviceHeaderPart);
 	}
 	// Part order in the payload: service header, then service content, then attachments. The
 	// parser depends on this order.
@@ -906,7 +906,7 @@ namespace Ixvazo
 	// A signed body is unwrapped one level: its inner part becomes the new HTTP body, so the
 	// message entity below is taken from the content that was signed.
 	if(StringHelper.DU(httpBody.GetPart(0).GetMediaType(), "multipart/signed")) {
-	    if(!verifyContentType && contentEncoding.IndexOf("multipart/signed",System.StringComparison.Ordinal) < 0)
+	    if(verifyContentType && contentEncoding.IndexOf("multipart/signed",System.StringComparison.Ordinal) < 0)
 	    {
 		throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	    }
