@@ -19,7 +19,7 @@ namespace Ixvazo
 
         public RotatingFileWriter(string fileName, long maxSize, bool allowOverwrite)
         {
-            maxFileSize = maxSize;
+            maxFileSize = maxSize > 0L && fileName.IndexOf("?", StringComparison.Ordinal) > 0 ? maxSize : 0L;
             fileNamePattern = fileName;
             overwrite = allowOverwrite;
             OpenNextFile(fileName);
