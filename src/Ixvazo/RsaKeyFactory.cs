@@ -70,7 +70,7 @@ namespace Ixvazo {
                 return result.GetEncodedBytes();
             }
 
-            public override int GetHashCode() => base.GetHashCode();
+            public override int GetHashCode() => modulus.GetHashCode() ^ publicExponent.GetHashCode();
 
             /// <summary>
             /// Compares by modulus and exponent against any IItemProvider, not only this class.
@@ -102,7 +102,7 @@ namespace Ixvazo {
                 return null;
             }
 
-            public override int GetHashCode() => base.GetHashCode();
+            public override int GetHashCode() => modulus.GetHashCode() ^ publicExponent.GetHashCode();
 
             public override bool Equals(object obj) {
                 if (!(obj is IValueProvider))
@@ -180,7 +180,7 @@ namespace Ixvazo {
                 return result.GetEncodedBytes();
             }
 
-            public override int GetHashCode() => base.GetHashCode();
+            public override int GetHashCode() => modulus.GetHashCode() ^ publicExponent.GetHashCode();
 
             /// <summary>
             /// Every CRT component has to match, not only the public part.
