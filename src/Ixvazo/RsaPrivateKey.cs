@@ -46,11 +46,10 @@ namespace Ixvazo
 			Exponent1.WriteTo(encoder);
 			Exponent2.WriteTo(encoder);
 			Coefficient.WriteTo(encoder);
-			// When written, the extra primes use tag 160, but decoding looks for a SEQUENCE tag
-			// (48).
+			// When written, the extra primes use a SEQUENCE tag (48), as decoding looks for.
 			if (OtherPrimeInfos.IsIncludeHeader())
 			{
-				OtherPrimeInfos.SetExpectedTag(160);
+				OtherPrimeInfos.SetExpectedTag(48);
 				OtherPrimeInfos.WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
