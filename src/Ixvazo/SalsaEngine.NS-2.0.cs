@@ -19,14 +19,15 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// counter sets the starting 64-bit block counter. The offset held in position is left as
-        /// it is.
+        /// counter sets the starting 64-bit block counter. The offset held in position is reset to
+        /// 0.
         /// </summary>
         public void Initialize(byte[] key, byte[] nonce, ulong counter, int rounds, int mode)
         {
             Salsa20Engine.SetupState(this.state, key, nonce, counter, mode);
             this.mode = mode;
             this.rounds = rounds;
+            this.position = 0;
         }
 
         /// <summary>
