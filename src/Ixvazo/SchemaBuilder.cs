@@ -143,15 +143,15 @@ namespace Ixvazo
 			for (int t = 0; t < components.w(); t++)
 			{
 				SchemaNode2 component = (SchemaNode2)components.U(t);
-				SchemaNode2 componentDefinition = null;
+				SchemaNode2 componentDefinition = component;
 
 				if (!Hl7Utilities.IsNullOrEmpty(component.GetNodeRef()))
 				{
 					componentDefinition = document.FindNamedNode(component.GetNodeRef());
 				}
 
-				// The component definition stays null when there is no ref, and BuildElement reads
-				// it without a check.
+				// The component itself serves as its definition when there is no ref, as in
+				// AddFields.
 				for (int aa = 0; aa < component.GetMaxLength(); aa++)
 				{
 					SimpleElement simple = BuildElement(component, componentDefinition, document, group.GetValue(), ++componentPosition);
