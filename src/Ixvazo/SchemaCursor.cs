@@ -239,7 +239,7 @@ namespace Ixvazo
 				if (s.IsSkipped())
 					continue;
 				
-				if (minOccurs == -1)
+				if (minOccurs == -1 || s.GetPosition() == -1)
 				{
 					cursor = i;
 					return true;
