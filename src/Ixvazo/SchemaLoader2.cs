@@ -80,6 +80,7 @@ internal sealed class SchemaLoader2 : AtomBase
     {
         try
         {
+            int n0 = loops.w();
             if (i == 0)
             {
                 if (IsBinarySchema(b))
@@ -134,9 +135,10 @@ internal sealed class SchemaLoader2 : AtomBase
             else
                 throw new PgpException(1044, "Invalid schema format.");
 			
-            // Runs for every format, so fns grows in step with loops only when each loader adds
-            // exactly one result; an archive that yields several results breaks that index match.
-            RecordSegmentKey(b);
+            // Runs for every format and adds one file key per new result, so fns grows in step
+            // with loops.
+            for (int k = n0; k < loops.w(); ++k)
+                RecordSegmentKey(b);
         }
         catch (System.IO.IOException e1)
         {
@@ -399,6 +401,12 @@ internal sealed class SchemaLoader2 : AtomBase
         for (int i0 = 0; i0 < c.loops.w(); ++i0)
         {
             loops.Add(c.loops.U(i0));
+        }
+		
+		fns.Clear();
+        for (int i1 = 0; i1 < c.fns.w(); ++i1)
+        {
+            fns.Add(c.fns.U(i1));
         }
 	}
 	
