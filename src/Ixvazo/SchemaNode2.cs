@@ -157,7 +157,7 @@ namespace Ixvazo
 
 		public int CountChildren()
 		{
-			return children.w();
+			return children == null ? 0 : children.w();
 		}
 
 		public string GetNodeLabel()
