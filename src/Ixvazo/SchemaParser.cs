@@ -127,17 +127,15 @@ namespace Ixvazo
 					else
 					{
 						// After a "-" the remaining values go to includes instead of items. The
-						// loop stops at the dash, provided the next word is text.
+						// loop continues past the dash, provided the next word is text.
 						if (reader.IsMatch(tokens[0], "-"))
 						{
 							dashSeen = true;
 							next = reader.PeekWord();
-							if (reader.IsWordText(next))
-								break;
-							reader.ThrowParseError("Failed to parse CodeSet.");
-							break;
+							if (!reader.IsWordText(next))
+								reader.ThrowParseError("Failed to parse CodeSet.");
 						}
-						if (!reader.IsMatch(tokens[0], ","))
+						else if (!reader.IsMatch(tokens[0], ","))
 						{
 							if (reader.IsMatch(tokens[0], "#"))
 							{
@@ -357,8 +355,7 @@ namespace Ixvazo
 			int[] ordinal = new int[1];
 			ReadSegmentRefs(reader, specs, tokens, ordinal);
 			// With "+", rule functions are read until a symbol character is reached. tokens[0] is
-			// not advanced after that loop, so the "," notes check that follows still tests the
-			// "+" token.
+			// then advanced past the rules, so a "," notes section can follow the "+" section.
 			if (reader.IsMatch(tokens[0], "+"))
 			{
 				while (true)
@@ -368,6 +365,7 @@ namespace Ixvazo
 						break;
 					set.AddRef(rule);
 				}
+				tokens[0] = reader.ReadWord();
 			}
 			if (reader.IsMatch(tokens[0], ","))
 			{
@@ -427,7 +425,7 @@ namespace Ixvazo
 						break;
 					segment.AddFunction(rule);
 				}
-				// Unlike ReadCompositeDefinition, this read advances past the rules, so a "," can
+				// As in ReadCompositeDefinition, this read advances past the rules, so a "," can
 				// follow the "+" section.
 				tokens[0] = reader.ReadWord();
 			}
