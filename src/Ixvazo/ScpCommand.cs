@@ -866,8 +866,8 @@ namespace Ixvazo
 							}
 
 						if (!Connection.IsPlatformSecurityEnabled()) {
-							// Chunks are 1024 bytes; a read error leaves count at 0 and sends
-							// nothing for this pass.
+							// Chunks are 1024 bytes; a read error leaves count at 0, and a source
+							// that yields nothing before fileSize ends the entry with an error.
 							byte[] data = new byte[1024];
 							int count = 0;
 							try {
@@ -875,15 +875,20 @@ namespace Ixvazo
 								} catch (System.Exception) {
 								}
 
+							if (count <= 0 && transferred < fileSize) {
+								throw new PgpException(303, "Cannot read LocalFile.");
+								}
+							// The end of a source that is already complete, e.g. an empty file,
+							// still finishes the entry.
+							if (count < 0) {
+								count = 0;
+								}
+
 							if (count >= 0) {
 								this.SendBuffered(data, 0, count);
 								Connection.OnDataReceived(0);
 
 								transferred += count;
-								// Pump is called when transferred is an exact multiple of 256 KiB
-								// (262144), e.g. after 256 full chunks.
-								if (transferred % 262144L == 0)
-									Pump();
 
 								data = StringHelper.a(data, 0, count);
 
@@ -904,6 +909,10 @@ namespace Ixvazo
 									ReadReply(false);
 									State = 5;
 									}
+								// Pump is called when transferred is an exact multiple of 256 KiB
+								// (262144), e.g. after 256 full chunks, while the file is still open.
+								if (State == 4 && transferred % 262144L == 0)
+									Pump();
 								}
 							}
 						break;
