@@ -907,6 +907,8 @@ namespace Ixvazo {
 			// All operations run under SyncLock, so at most one operation starts at a time on this
 			// session, and a result id is registered before another caller can look it up.
 			lock(SyncLock) {
+				scpInterrupted = false;
+				sftpInterrupted = false;
 				// Changing directory is the one operation that does not force a connection, so a
 				// remote path can be set before connecting; the SFTP channel is then opened only
 				// if a connection already exists.
@@ -1204,7 +1206,7 @@ namespace Ixvazo {
 
 		/// <summary>
 		/// For SCP and SFTP the interrupted flag is set under SyncLock so that only the first call
-		/// goes on to interrupt; later calls return at once. The SFTP branch does nothing at all
+		/// during an operation goes on to interrupt; later calls during it return at once. The SFTP branch does nothing at all
 		/// while disconnected.
 		/// </summary>
 		public override void Interrupt() {
@@ -1251,7 +1253,7 @@ namespace Ixvazo {
 			while (keys.MoveNext()) {
 				string key = (string) keys.Current;
 				SessionChannel channel = (SessionChannel)DictionaryHelper.r(openChannels, key);
-				if (error != null) {
+				if (error != null && channel != null) {
 					channel.SetError(error.E(), error.N());
 				}
 				if (channel is ExecChannel) {
