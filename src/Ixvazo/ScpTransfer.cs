@@ -568,7 +568,7 @@ namespace Ixvazo
 							NotifyFileStart(0, localFileName, "", remoteFileName, permissionResult);
 
 
-					        string scpD = "D" + permissionResult[0] + " 0 " + QuotePath(fileName) + "\n";
+					        string scpD = "D" + permissionResult[0] + " 0 " + fileName + "\n";
 					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpD));
 
 					        UploadDirectory(pattern, localFileName, remoteFileName);
@@ -651,7 +651,7 @@ namespace Ixvazo
 		    }
 
 
-		    String command = "C" + permissionResult[0] + " " + filesize.ToString() + " " + QuotePath(remoteName) + "\n";
+		    String command = "C" + permissionResult[0] + " " + filesize.ToString() + " " + remoteName + "\n";
 		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(command));
 
 		    String errorResult2 = ReadResponse();
@@ -755,9 +755,10 @@ namespace Ixvazo
 							{
 								lengthInBytes = m_uploadStream.op();
 							}
-							catch (IOException)
+							catch (IOException ex)
 							{
-								// ignore
+								String Message = "Cannot read file: " + PgpException.w(ex);
+								throw new PgpException(305, Message);
 							}
 
 							HandleFileTime("", true);
