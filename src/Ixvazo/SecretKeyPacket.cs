@@ -290,11 +290,11 @@ namespace Ixvazo {
             if (!this.HasSecretMaterial()) {
                 throw new PgpException(508, "Have not decrypted, should not happen!");
             }
-            // Version 3 packets use a separate layout; an empty passphrase is refused there unless
-            // the key is already marked unencrypted.
+            // Version 3 packets use a separate layout that is always encrypted, so an empty
+            // passphrase is refused there.
             if (this.EnsureParsed()==3) {
                 //Version 3 key
-                if (PgpCryptoHelper.IsNullOrEmptyText(passphrase)&&this.GetExpirationDays()!=0) {
+                if (PgpCryptoHelper.IsNullOrEmptyText(passphrase)) {
                     throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                 }
                 this.EncryptV3SecretData(passphrase);
