@@ -2521,6 +2521,11 @@ namespace Ixvazo {
    				this.proxyStage = 3;
    				this.Transport.SetEchoEnabled(false);
    				this.Transport.SetDelimiter(SecurityProvider.EmptyBytes);
+   				// With no body to read, credentials are sent at once.
+   				if (this.contentLength == 0) {
+   					this.proxyStage = 4;
+   					this.SendDigestAuthorization();
+   				}
    			}
    			
    			string headerName = HeaderBlock.ExtractName(line);
