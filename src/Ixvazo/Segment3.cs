@@ -592,11 +592,11 @@ namespace Ixvazo {
 			System.String msg;
 			if (!IsLengthValid(val_, el.Reset(), el.GetMaxLength(), el.IsOptional()))
 			{
-				msg = "Value for field " + ((FieldDefinitionBase)el).GetValue() + " has length (" + val_.Length + ") outside of range [" + el.Reset() + "," + el.GetMaxLength() + "].";
+				msg = "Value for field " + ((FieldDefinitionBase)el).GetValue() + " has length (" + (val_ == null ? 0 : val_.Length) + ") outside of range [" + el.Reset() + "," + el.GetMaxLength() + "].";
 				// Code 4 marks a value that is too short and 5 one that is too long. A null value
-				// would throw here when building the message, because IsLengthValid passes null
-				// only for an optional field.
-				char c = val_.Length < el.Reset() ? '4' : '5';
+				// counts as length zero and too short, because IsLengthValid passes null only for
+				// an optional field.
+				char c = (val_ == null || val_.Length < el.Reset()) ? '4' : '5';
 				obs.Report(11, msg, t.GetPosition(), t.GetCachedValue(), "000", "8", c.ToString(), i, t.GetStartPosition(i), t.GetStartOffset(i));
 			}
 			if (!el.ContainsValue(val_))
