@@ -18,13 +18,14 @@ internal sealed class SegmentData : AtomBase
 	}
 	
 	/// <summary>
-	/// Clears the name and both lists but leaves the cached hashtable in place.
+	/// Clears the name, both lists and the cached hashtable.
 	/// </summary>
 	public void Reset()
 	{
 		name = "";
 		elements.Clear();
 		components.Clear();
+		cache = null;
 	}
 	
 	public string GetName()
