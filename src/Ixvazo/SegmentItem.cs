@@ -111,9 +111,8 @@ namespace Ixvazo
                 resolved = new ObjectList();
                 if (isRequired && owner != null)
                 {
-                    // This appends the segment's expanded values to includes, not to resolved, so
-                    // for a required item they are then removed from the resolved list.
-                    AppendItems(includes, owner.GetExpandedValues(), false);
+                    // This appends the segment's expanded values to the resolved list.
+                    AppendItems(resolved, owner.GetExpandedValues(), false);
                 }
                 if (parentIndex > 0 && owner != null)
                 {
