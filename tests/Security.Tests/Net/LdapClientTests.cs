@@ -89,6 +89,46 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void PasswordModifyExtendedRequestCarriesItsValue()
+		{
+			EntrySink sink = new EntrySink();
+			string dn = "cn=exop," + People;
+			using (LdapClient ldap = Bound(sink, "adminpw"))
+			{
+				ldap.SetBaseDn(dn);
+				ldap.ClearAttributes();
+				ldap.AddAttributeValue("objectClass", "inetOrgPerson");
+				ldap.AddAttributeValue("cn", "exop");
+				ldap.AddAttributeValue("sn", "Exop");
+				ldap.AddAttributeValue("userPassword", "oldpw");
+				ldap.Connect();
+				Assert.Equal(0, ldap.GetRetryCount());
+				try
+				{
+					// RFC 3062 password modify: the value is SEQUENCE { [0] userIdentity, [2] newPasswd },
+					// sent as the request's [1] requestValue.
+					byte[] user = System.Text.Encoding.ASCII.GetBytes(dn), password = System.Text.Encoding.ASCII.GetBytes("newpw");
+					List<byte> value = new List<byte> { 0x30, (byte)(4 + user.Length + password.Length), 0x80, (byte)user.Length };
+					value.AddRange(user);
+					value.Add(0x82);
+					value.Add((byte)password.Length);
+					value.AddRange(password);
+					ldap.SendRequest("1.3.6.1.4.1.4203.1.11.1", value.ToArray());
+					Assert.Equal(0, ldap.GetRetryCount());
+					Process check = Process.Start(new ProcessStartInfo("ldapwhoami", "-x -H ldap://127.0.0.1:10389 -D " + dn + " -w newpw") { RedirectStandardOutput = true });
+					check.WaitForExit();
+					Assert.Equal(0, check.ExitCode);
+				}
+				finally
+				{
+					// StartTls sends a delete request for the base DN.
+					ldap.SetBaseDn(dn);
+					ldap.StartTls();
+				}
+			}
+		}
+
+		[Fact]
 		public void WrongPasswordGetsInvalidCredentials()
 		{
 			using (LdapClient ldap = Bound(new EntrySink(), "wrong"))
