@@ -58,6 +58,33 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void WildcardUploadKeepsSpacesInRemoteNames()
+		{
+			// A wildcard local path uploads into the remote folder under the names the C header
+			// carries, so a name with a space must arrive as it is, without quote characters.
+			string name = SshPeer.UniqueName("scp space") + ".txt";
+			string remote = Path.Combine(SshPeer.Home(), name);
+			string folder = Path.Combine(Path.GetTempPath(), SshPeer.UniqueName("scpdir"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				File.WriteAllText(Path.Combine(folder, name), "spaced name\n");
+				using (SshClientFacade scp = Connect(new Sink()))
+				{
+					scp.SetCompressionOption(Path.Combine(folder, "*.txt"));
+					scp.SetHostKeyList(Path.Combine(SshPeer.Home(), "unused"));
+					scp.DisconnectSession();
+					Assert.Equal("spaced name\n", File.ReadAllText(remote));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+				File.Delete(remote);
+			}
+		}
+
+		[Fact]
 		public void MissingRemoteFileIsReportedByTheServer()
 		{
 			string copy = Path.GetTempFileName();
