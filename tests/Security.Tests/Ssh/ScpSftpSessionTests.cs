@@ -70,5 +70,36 @@ namespace Security.Tests
 				File.Delete(local);
 			}
 		}
+
+		[Fact]
+		public void ScpUploadRunsAfterAnEarlierInterrupt()
+		{
+			Owner owner = new Owner();
+			string name = SshPeer.UniqueName("scpint") + ".txt";
+			string local = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllText(local, "after interrupt\n");
+				using (ScpSftpSession session = new ScpSftpSession(owner, owner))
+				{
+					session.SetUserName(SshPeer.User);
+					session.SetPassword(SshPeer.Password);
+					session.ConnectTo(SshPeer.Host, SshPeer.Port);
+					// Channel type 2 is SCP. An interrupt belongs to the operation it was called in,
+					// so the next upload still runs.
+					session.SetGssapiMechanisms(2);
+					session.Interrupt();
+					session.ParseInt(name);
+					session.GetLength(local);
+					session.UploadFile();
+					Assert.Equal("after interrupt\n", File.ReadAllText(Path.Combine(SshPeer.Home(), name)));
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+				File.Delete(Path.Combine(SshPeer.Home(), name));
+			}
+		}
 	}
 }
