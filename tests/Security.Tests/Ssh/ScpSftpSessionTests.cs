@@ -72,7 +72,7 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void ScpUploadRunsAfterAnEarlierInterrupt()
+		public void ScpUploadsAfterAnInterruptAndOfAnEmptyFile()
 		{
 			Owner owner = new Owner();
 			string name = SshPeer.UniqueName("scpint") + ".txt";
@@ -93,6 +93,11 @@ namespace Security.Tests
 					session.GetLength(local);
 					session.UploadFile();
 					Assert.Equal("after interrupt\n", File.ReadAllText(Path.Combine(SshPeer.Home(), name)));
+
+					// An empty source ends at once and must still finish its entry.
+					File.WriteAllText(local, "");
+					session.UploadFile();
+					Assert.Equal("", File.ReadAllText(Path.Combine(SshPeer.Home(), name)));
 				}
 			}
 			finally
