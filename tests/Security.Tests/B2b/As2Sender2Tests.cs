@@ -21,12 +21,16 @@ namespace Security.Tests
 
 		// The receiving side as a user's web server runs it: the posted headers and body go to
 		// CertificateStore3 (core AS2Receiver), which decrypts, verifies and builds the MDN.
-		private static byte[] Receive(X509Certificate2 receiver, X509Certificate2 trustedSigner, string headers, byte[] body, out string responseHeaders, out string error, out byte[] payload)
+		private static byte[] Receive(X509Certificate2 receiver, X509Certificate2 trustedSigner, string headers, byte[] body, out string responseHeaders, out string error, out byte[] payload, string config = null)
 		{
 			using (CertificateStore3 store = new CertificateStore3())
 			{
 				store.CreateCertificateFromBytesPair(3, receiver.Export(X509ContentType.Pfx, "pw"), "pw", "*");
 				store.CreateSecondaryBytes(trustedSigner.RawData);
+				if (config != null)
+				{
+					store.LookupCertificate(config);
+				}
 				store.SetDefaultKeyText(headers);
 				store.SetDefaultRaw(body);
 				error = null;
@@ -78,6 +82,25 @@ namespace Security.Tests
 				Assert.Null(receiverError);
 				Assert.Equal(Edi, Encoding.ASCII.GetString(received));
 				Assert.EndsWith("automatic-action/MDN-sent-automatically; processed", sender.GetMdnReceiptNotification().Split('\n').First(l => l.StartsWith("Disposition:")).Trim());
+			}
+		}
+
+		[Fact]
+		public void MdnMicAlgorithm9FallsBackToSha256WhenNoneIsRequested()
+		{
+			X509Certificate2 senderCert = MakeCertificate("CN=AS2 Sender");
+			X509Certificate2 receiverCert = MakeCertificate("CN=AS2 Receiver");
+			string receiverError = "";
+			byte[] received = null;
+			using (B2bHttpHost host = new B2bHttpHost((string headers, byte[] body, out string responseHeaders) =>
+				Receive(receiverCert, senderCert, headers, body, out responseHeaders, out receiverError, out received, "MDNMICAlgorithm=9")))
+			using (As2Sender2 sender = MakeSender(host.Url, senderCert, receiverCert))
+			{
+				// SetProxyAuthScheme sets the MDN options: a signed receipt with no micalg.
+				sender.SetProxyAuthScheme("signed-receipt-protocol=optional, pkcs7-signature");
+				sender.Send();
+				Assert.Null(receiverError);
+				Assert.EndsWith(", sha-256", sender.GetMdnReceiptNotification().Split('\n').First(l => l.StartsWith("Received-Content-MIC:")).Trim());
 			}
 		}
 

@@ -109,6 +109,19 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void PostWithoutInputDataIsRefusedAsMissingData()
+		{
+			string body = "--b\r\nContent-Disposition: form-data; name=\"from\"\r\n\r\nSENDERDUNS\r\n--b\r\nContent-Disposition: form-data; name=\"to\"\r\n\r\nRECEIVERDUNS\r\n--b\r\nContent-Disposition: form-data; name=\"input-format\"\r\n\r\nX12\r\n--b--\r\n";
+			using (DataBlobWrapper receiver = new DataBlobWrapper())
+			{
+				receiver.SetRootAddress("Content-Type: multipart/form-data; boundary=b\r\n");
+				receiver.SetRootSignature(Encoding.ASCII.GetBytes(body));
+				CryptoException error = Assert.Throws<CryptoException>(() => receiver.ExportRoot());
+				Assert.Equal("Input data field not specified in message.", error.Message);
+			}
+		}
+
+		[Fact]
 		public void PostSignedByAnotherKeyGetsAnErrorReceipt()
 		{
 			PgpSecretKeyRing senderKey = MakePgpKey("Sender <sender@example.com>", "sender pass");
