@@ -37,5 +37,23 @@ namespace Security.Tests
 				Assert.Equal("54686520717566636B2062726F776E20666F78206A756D70", Convert.ToHexString(tripleDes.DecryptBytes(cipherText, true)));
 			}
 		}
+
+		[Fact]
+		public void IncludedIvSplitAcrossCallsIsKept()
+		{
+			byte[] key = Convert.FromHexString("0123456789ABCDEF");
+			byte[] plain = Convert.FromHexString("4E6F77206973207468652074696D6520666F7220616C6C20");
+			using (IndexedSegmentCollection des = new IndexedSegmentCollection(null, new object()))
+			{
+				des.SetCipherMode(CipherProcessor.ModeCbc);
+				des.SetPaddingMode(CipherProcessor.PaddingPkcs7);
+				des.SetIncludeIv(true);
+				des.SetKey(key);
+				byte[] cipherText = des.EncryptBytes(plain, true);
+				// The first chunk holds only part of the 8-byte IV.
+				Assert.Empty(des.DecryptBytes(cipherText[..3], false));
+				Assert.Equal(plain, des.DecryptBytes(cipherText[3..], true));
+			}
+		}
 	}
 }
