@@ -39,4 +39,21 @@ public class ChaCha20CoreTests
 		core.ProcessBytes(tail);
 		Assert.Equal(Expected, Convert.ToHexString(head) + Convert.ToHexString(tail));
 	}
+
+	[Fact]
+	public void InitializeStartsAFreshBlock()
+	{
+		byte[] key = new byte[32];
+		for (int i = 0; i < 32; i++)
+		{
+			key[i] = (byte)i;
+		}
+		ChaCha20Core core = Create();
+		// A segment that ends inside a block, then the same key and nonce again.
+		core.ProcessBytes(new byte[10]);
+		core.Initialize(key, Convert.FromHexString("000000000000004A00000000"), 1);
+		byte[] data = Encoding.ASCII.GetBytes(Text);
+		core.ProcessBytes(data);
+		Assert.Equal(Expected, Convert.ToHexString(data));
+	}
 }
