@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Ixvazo;
@@ -30,6 +31,55 @@ namespace Security.Tests
 				Assert.Equal("05", leaf.SerialNumber);
 				// The CA certificate carries no basic constraints, so the signature is checked directly.
 				new Org.BouncyCastle.X509.X509Certificate(leaf.RawData).Verify(new Org.BouncyCastle.X509.X509Certificate(ca.RawData).GetPublicKey());
+			}
+		}
+
+		[Fact]
+		public void AltNamesPastDirectoryAndOtherNamesAreRead()
+		{
+			using (RSA key = RSA.Create(2048))
+			{
+				CertificateRequest request = new CertificateRequest("CN=Host", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				Org.BouncyCastle.Asn1.X509.GeneralNames names = new Org.BouncyCastle.Asn1.X509.GeneralNames(new[]
+				{
+					new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.OtherName, new Org.BouncyCastle.Asn1.DerSequence(new Org.BouncyCastle.Asn1.DerObjectIdentifier("1.3.6.1.5.5.7.8.9"), new Org.BouncyCastle.Asn1.DerTaggedObject(true, 0, new Org.BouncyCastle.Asn1.DerUtf8String("user@example.com")))),
+					new Org.BouncyCastle.Asn1.X509.GeneralName(new Org.BouncyCastle.Asn1.X509.X509Name("CN=Directory")),
+					new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.DnsName, "www.example.com")
+				});
+				request.CertificateExtensions.Add(new X509Extension("2.5.29.17", names.GetDerEncoded(), false));
+				X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+
+				CertificateManager2 manager = new CertificateManager2(certificate.RawData);
+				Assert.EndsWith("dns:www.example.com", manager.GetSubjectAltNamesText());
+				Assert.Equal("www.example.com", manager.GetSubjectAltNames().Split(", ")[^1]);
+			}
+		}
+
+		[Fact]
+		public void CertificateSignaturesOfRsaAndDsaIssuersVerify()
+		{
+			using (RSA key = RSA.Create(2048))
+			{
+				X509Certificate2 rsa = new CertificateRequest("CN=Rsa", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+				Assert.True(CertificateEncoding.VerifyCertificateSignature(rsa.RawData, rsa.RawData));
+			}
+			Org.BouncyCastle.Crypto.Generators.DsaParametersGenerator parameters = new Org.BouncyCastle.Crypto.Generators.DsaParametersGenerator();
+			parameters.Init(1024, 80, new Org.BouncyCastle.Security.SecureRandom());
+			Org.BouncyCastle.Crypto.Generators.DsaKeyPairGenerator generator = new Org.BouncyCastle.Crypto.Generators.DsaKeyPairGenerator();
+			generator.Init(new Org.BouncyCastle.Crypto.Parameters.DsaKeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), parameters.GenerateParameters()));
+			Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair pair = generator.GenerateKeyPair();
+			Org.BouncyCastle.X509.X509V3CertificateGenerator builder = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+			builder.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+			builder.SetIssuerDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=Dsa"));
+			builder.SetSubjectDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=Dsa"));
+			builder.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+			builder.SetNotAfter(DateTime.UtcNow.AddDays(1));
+			builder.SetPublicKey(pair.Public);
+			// Several signatures, so r or s shorter than q and with the top bit set both occur.
+			for (int i = 0; i < 8; i++)
+			{
+				byte[] dsa = builder.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA1WITHDSA", pair.Private)).GetEncoded();
+				Assert.True(CertificateEncoding.VerifyCertificateSignature(dsa, dsa));
 			}
 		}
 	}
