@@ -82,5 +82,29 @@ namespace Security.Tests
 				Assert.True(CertificateEncoding.VerifyCertificateSignature(dsa, dsa));
 			}
 		}
+
+		[Fact]
+		public void Pkcs7BundleStartingAtTheIntermediateKeepsTheLeaf()
+		{
+			using (RSA rootKey = RSA.Create(2048))
+			using (RSA midKey = RSA.Create(2048))
+			using (RSA leafKey = RSA.Create(2048))
+			{
+				DateTimeOffset from = DateTimeOffset.UtcNow.AddDays(-1);
+				DateTimeOffset to = DateTimeOffset.UtcNow.AddDays(1);
+				CertificateRequest rootRequest = new CertificateRequest("CN=Root", rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+				X509Certificate2 root = rootRequest.CreateSelfSigned(from, to);
+				CertificateRequest midRequest = new CertificateRequest("CN=Mid", midKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				midRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+				X509Certificate2 mid = midRequest.Create(root, from, to, new byte[] { 2 }).CopyWithPrivateKey(midKey);
+				X509Certificate2 leaf = new CertificateRequest("CN=Leaf", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).Create(mid, from, to, new byte[] { 3 });
+				byte[] bundle = new X509Certificate2Collection(new[] { mid, leaf, root }).Export(X509ContentType.Pkcs7);
+
+				Pkcs7CertificateStore store = new Pkcs7CertificateStore();
+				store.OpenStore(12, bundle, "");
+				Assert.Equal(leaf.RawData, store.FindBySubjectKey("CN=Leaf", new byte[0]).GetPayload());
+			}
+		}
 	}
 }
