@@ -106,5 +106,16 @@ namespace Security.Tests
 				Assert.Equal(leaf.RawData, store.FindBySubjectKey("CN=Leaf", new byte[0]).GetPayload());
 			}
 		}
+
+		[Fact]
+		public void ExtensionListWithAnIndefiniteLengthEntryDecodes()
+		{
+			// A definite-length list whose first extension uses BER indefinite length.
+			byte[] data = Convert.FromHexString("301C" + "3080" + "0603551D0F" + "0403030201" + "0000" + "300C" + "0603551D13" + "04053003010100");
+			ExtensionList list = new ExtensionList();
+			list.DecodeComplete(data);
+			Assert.Equal(2, list.ChildCount());
+			Assert.Equal("2.5.29.19", ((Extension)list.GetChild(1)).ExtensionId.objectId);
+		}
 	}
 }
