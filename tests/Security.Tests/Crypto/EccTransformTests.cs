@@ -84,5 +84,18 @@ namespace Security.Tests
 			byte[] shared = BigIntegers.AsUnsignedByteArray(agreement.GetFieldSize(), agreement.CalculateAgreement(PublicKey(bob.GetKeyParams())));
 			Assert.Equal(SHA256.HashData(shared), alice.GetOutputData());
 		}
+
+		[Fact]
+		public void Ed448PointWhoseXSquaredIsNoSquareIsRejected()
+		{
+			// y = 3 lies on the curve; for y = 2, (y^2 - 1) / (d y^2 - 1) has no square root.
+			byte[] encoding = new byte[57];
+			Ed448Field point = new Ed448Field();
+			encoding[0] = 3;
+			Assert.True(CurveMath.TryDecodePoint(ref point, encoding));
+			point = new Ed448Field();
+			encoding[0] = 2;
+			Assert.False(CurveMath.TryDecodePoint(ref point, encoding));
+		}
 	}
 }
