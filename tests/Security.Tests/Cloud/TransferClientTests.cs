@@ -66,6 +66,42 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void DeletingABucketEmptiesEveryListingPage()
+		{
+			string folder = "/" + CloudPeer.Name("b");
+			string local = Path.GetTempFileName();
+			File.WriteAllBytes(local, Encoding.ASCII.GetBytes("paged"));
+			try
+			{
+				using (TransferClient client = new TransferClient())
+				{
+					client.SetStorageProviderId(0);
+					client.SetUsername(CloudPeer.S3Key);
+					client.SetProxyPassword(CloudPeer.S3Key);
+					client.QueryServer("URL=" + CloudPeer.S3Url);
+					client.QueryServer("UseVirtualHosting=false");
+					// One object a listing page, so the three objects span three pages (s3rver
+					// pages only the legacy listing).
+					client.QueryServer("UseLegacyListObjectsAPI=true");
+					client.QueryServer("MaxObjects=1");
+					client.Rename(folder);
+					client.SetSignature(local);
+					foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+					{
+						client.SetSubject(folder + "/" + name);
+						client.Abort();
+					}
+					client.SetSubject("");
+					client.DeleteItem(folder);
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+			}
+		}
+
+		[Fact]
 		public void AzureBlobProviderAgainstAzurite()
 		{
 			using (TransferClient client = new TransferClient(new CloudPeer()))
