@@ -97,5 +97,26 @@ namespace Security.Tests
 			expander.ProcessPending();
 			Assert.Equal(text, expander.GetActiveThread());
 		}
+
+		[Fact]
+		public void ResetFilterReadsTheHeaderOfTheNextStream()
+		{
+			byte[] text = Encoding.ASCII.GetBytes("first stream, then the same once more after a reset");
+			MemoryStream packed = new MemoryStream();
+			using (Stream encoder = DotNetEncoder(2, packed))
+			{
+				encoder.Write(text);
+			}
+			CompressionFilter expander = new CompressionFilter(null, new object());
+			for (int pass = 0; pass < 2; pass++)
+			{
+				// IsLegacyPlatformSecurity is the reset; it sets the format back to raw.
+				expander.IsLegacyPlatformSecurity();
+				expander.Format(2);
+				expander.SetPendingInput(packed.ToArray());
+				expander.ProcessPending();
+				Assert.Equal(text, expander.GetActiveThread());
+			}
+		}
 	}
 }
