@@ -54,6 +54,18 @@ namespace Security.Tests
 			Assert.Equal("docs/second.txt\nagain/one.txt\n", ArchiveTool.Run(directory, "tar", "tf", "a.tar"));
 		}
 
+		[Fact]
+		public void FileNamedTwiceInOneListIsAddedOnce()
+		{
+			string directory = MakeFiles("two\n");
+			using (ItemSet tar = new ItemSet())
+			{
+				tar.SetText(Path.Combine(directory, "a.tar"));
+				tar.Rename(Path.Combine(directory, "src", "one.txt") + "|" + Path.Combine(directory, "src", "one.txt"));
+				Assert.Equal(1, tar.GetItemCount());
+			}
+		}
+
 		[Theory]
 		[InlineData("a.tar.gz", "z")]
 		[InlineData("a.tar.bz2", "j")]
