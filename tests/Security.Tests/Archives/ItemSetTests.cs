@@ -66,6 +66,19 @@ namespace Security.Tests
 			}
 		}
 
+		[Fact]
+		public void ArchiveIsWrittenIntoAFolderThatDoesNotExistYet()
+		{
+			string directory = MakeFiles("two\n");
+			using (ItemSet tar = new ItemSet())
+			{
+				tar.SetText(Path.Combine(directory, "new", "a.tar"));
+				tar.Rename(Path.Combine(directory, "src", "one.txt"));
+				tar.Finish();
+			}
+			Assert.Equal("one.txt\n", ArchiveTool.Run(Path.Combine(directory, "new"), "tar", "tf", "a.tar"));
+		}
+
 		[Theory]
 		[InlineData("a.tar.gz", "z")]
 		[InlineData("a.tar.bz2", "j")]
