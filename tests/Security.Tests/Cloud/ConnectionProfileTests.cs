@@ -40,8 +40,12 @@ namespace Security.Tests
 				int index = Find(box, id);
 				Assert.Equal(name, box.GetContactFax(index));
 				box.SetPayload(new byte[0]);
+				// The caller's extra headers (SetHeaderText) outlive a download.
+				box.SetHeaderText("X-Caller: kept\r\n");
 				box.RunRequest(id);
 				Assert.Equal(content, box.GetPayload());
+				Assert.Equal("X-Caller: kept\r\n", box.GetHeaderText());
+				box.SetHeaderText("");
 				box.RunCommand(id);
 				box.RunList("");
 				Assert.Equal(-1, Find(box, id));
