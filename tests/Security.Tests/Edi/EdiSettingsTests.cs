@@ -43,6 +43,17 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ReadsHeaderWithEscapedTerminator()
+		{
+			// The released "'" in the STX sender name does not end the header.
+			string invoiceNumber;
+			EdiEvents events = Read(Interchange.Replace(":SENDER+", ":SENDER?'S+"), out invoiceNumber);
+			Assert.Empty(events.Named("DialFullProgress"));
+			Assert.Equal(2, events.Named("DialQuadAlt").Length);
+			Assert.Equal("INV2", invoiceNumber);
+		}
+
+		[Fact]
 		public void ReportsWrongMessageSegmentCount()
 		{
 			string invoiceNumber;
