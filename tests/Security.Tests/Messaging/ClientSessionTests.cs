@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using Ixvazo;
 using Xunit;
 
@@ -43,6 +44,36 @@ namespace Security.Tests
 				// The broker answers SASL outcome 1 (auth), which the client reports as its text.
 				Assert.Contains("Connection authentication failed", error.Message);
 			}
+		}
+
+		[Fact]
+		public void AmqpValuesSurviveJsonAndTheWire()
+		{
+			// NextIncomingId encodes a value and Deserialize reads it back. The list holds a byte
+			// and a short with the sign bit set, an array of booleans and a map of one entry
+			// whose value needs the four-byte size header.
+			AmqpValue array = new AmqpValue();
+			array.SetType(AmqpValue.TypeArray8);
+			array.SetElement(AmqpValue.GetModifiedAnnotations(true), 0);
+			array.SetElement(AmqpValue.GetModifiedAnnotations(false), 1);
+			Hashtable entries = new Hashtable();
+			entries["k"] = new string('v', 300);
+			AmqpValue list = new AmqpValue();
+			list.SetType(AmqpValue.TypeList8);
+			list.SetElement(AmqpValue.CreateByte(0xff), 0);
+			list.SetElement(AmqpValue.CreateShort(-2), 1);
+			list.SetElement(array, 2);
+			list.SetElement(AmqpValue.CreateMap(entries), 3);
+			string json = list.ToJson(false);
+
+			AmqpValue decoded = new AmqpValue();
+			decoded.Deserialize(new ByteBuffer4(list.NextIncomingId()));
+			Assert.Equal(json, decoded.ToJson(false));
+			AmqpValue parsed = new AmqpValue();
+			parsed.FromJson(json);
+			Assert.Equal(json, parsed.ToJson(false));
+			// A char is UTF-32 in network byte order.
+			Assert.Equal(new byte[] { 0x73, 0, 0, 0, 0x41 }, AmqpValue.CreateChar('A').NextIncomingId());
 		}
 
 		private static ClientSession Create(string password)
