@@ -47,6 +47,20 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void StreamsBareTopLevelValue()
+		{
+			EdiEvents events;
+			using (TokenReader json = new TokenReader(EdiEvents.Listen<ILifecycle>(out events)))
+			{
+				// SetAllowTrailing(false) builds no DOM, so the events stream as parsed.
+				json.SetAllowTrailing(false);
+				json.SetCurrentValue("42");
+				json.PopScope();
+				Assert.Equal(new[] { "OnEndObject|", "OnString|42", "OnNull|" }, events.Calls);
+			}
+		}
+
+		[Fact]
 		public void ReportsMalformedJsonAndUnknownPath()
 		{
 			using (TokenReader json = new TokenReader())
