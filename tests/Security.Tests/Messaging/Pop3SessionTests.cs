@@ -23,6 +23,8 @@ namespace Security.Tests
 
 			public override void NotifyStatus(int messageNumber, string id) { UniqueIds[messageNumber] = id; }
 			public override void NotifyCode(int messageNumber, int size) { Sizes[messageNumber] = size; }
+			public readonly List<string> Sent = new List<string>();
+			public override void OnReplyText(int code, string text) { if (code == 0) Sent.Add(text); }
 		}
 
 		[Fact]
@@ -70,6 +72,17 @@ namespace Security.Tests
 			again.ListUniqueIds();
 			again.Disconnect();
 			Assert.DoesNotContain(uniqueId, again.UniqueIds.Values);
+		}
+
+		[Fact]
+		public void PlainSignInIsMaskedInTheCommandLog()
+		{
+			Pop3Probe session = new Pop3Probe("bob-pw");
+			// SetState2 selects the sign-in mechanism; 4 is SASL PLAIN.
+			session.SetState2(4);
+			session.GetConfiguration();
+			session.Disconnect();
+			Assert.Contains("AUTH PLAIN ********", session.Sent);
 		}
 
 		[Fact]
