@@ -8,6 +8,29 @@ namespace Security.Tests
 {
 	public class ImapSessionTests
 	{
+		private sealed class ImapProbe : ImapSession
+		{
+			public readonly List<string> Sent = new List<string>();
+			public ImapProbe() : base(null, new object()) { }
+			public override void OnReplyText(int aa, string ab) { if (aa == 0) Sent.Add(ab); base.OnReplyText(aa, ab); }
+		}
+
+		[Fact]
+		public void PlainSignInIsMaskedInTheCommandLog()
+		{
+			ImapProbe session = new ImapProbe();
+			session.SetLastResponse("127.0.0.1");
+			session.SetMessageCount(10143);
+			session.SetMessageInfoLabels("bob");
+			session.SetUidValidity("bob-pw");
+			// SetState2 selects the sign-in mechanism; 4 is SASL PLAIN.
+			session.SetState2(ImapSession.AuthSaslPlain);
+			session.GetAbsoluteTimeout();
+			session.Disconnect();
+			Assert.Contains("AUTHENTICATE PLAIN", string.Join("\n", session.Sent));
+			Assert.DoesNotContain(Convert.ToBase64String(Encoding.ASCII.GetBytes("\0bob\0bob-pw")), string.Join("\n", session.Sent));
+		}
+
 		[Fact]
 		public void CreatesAppendsFetchesAndDeletesMailbox()
 		{
