@@ -43,8 +43,8 @@ namespace Ixvazo
 		
 
 		/// <summary>
-		/// Unhandled names go to the session. Reading LogFilename returns GetUserAgent() rather
-		/// than the log file name.
+		/// Unhandled names go to the session. Reading LogFilename returns GetUserAgent(), which
+		/// gives the message log's file name.
 		/// </summary>
 		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{

@@ -1051,8 +1051,8 @@ namespace Ixvazo
             if (listener != null) { listener.WriteSignatureCode(code, message); }
         }
         /// <summary>
-        /// Row, column and the ignored name are dropped; fieldValue goes through as the source
-        /// argument.
+        /// Row, column and the ignored name are dropped; fieldName goes through as the source
+        /// argument and fieldValue as the field name, the order the parse path reports them in.
         /// </summary>
         public override void OnError(int code, string message, int segmentNumber, string segmentTag, string ignoredName, string fieldName, string fieldValue, int position, int ignoredRow, int ignoredColumn)
         {

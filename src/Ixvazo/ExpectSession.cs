@@ -668,7 +668,7 @@ namespace Ixvazo{
                 cc = (char) bytes[i];
                 switch(cc)
                 {
-                    // Line breaks are dropped so each recorded entry stays on one quoted line.
+                    // Line breaks are written as they are, not in octal: a quoted word may span lines.
                     case '\n':
                         break;
                     case '\r':
