@@ -1010,11 +1010,10 @@ namespace Ixvazo
 				} finally {
 					useHttps = savedUseHttps;
 				}
-				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so if
-				// a signature was appended there the URL already has a '?' and a second one is
-				// added.
+				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so it
+				// is joined with '&' when a signature was appended there.
 				if (snapshot.N() > 0) {
-					url.r("?snapshot=");
+					url.r(url.rf('?') == -1 ? "?snapshot=" : "&snapshot=");
 					url.KI(snapshot.H());
 				}
 				AddRequestHeader("x-ms-copy-source", url.H());
@@ -2532,9 +2531,9 @@ namespace Ixvazo
 				for (int index = 0; index < pairs.Count(); index++) {
 					name.m(pairs.ItemAsText(index));
 					int equals = name.rf('=');
-					// A pair with no '=' or ending in '=' is kept with an empty value, and the '='
-					// stays in the name in the second case. A pair starting with '=' is skipped.
-					if (equals < 0 || equals >= name.N() - 1) {
+					// A pair with no '=' or ending in '=' is kept with an empty value. A pair
+					// starting with '=' is skipped.
+					if (equals < 0) {
 						value.B();
 					} else if (equals <= 0) {
 						continue;

@@ -1946,7 +1946,10 @@ namespace Ixvazo
 			for(int index = 0; index < queryParams.w(); index++)
 			{
 				parameter = (SortKey)queryParams.U(index);
-				AddResponseHeader(parameter.GetKeyPart(),parameter.GetValuePart());
+				if(!HasHeader(ResponseHeaders,parameter.GetKeyPart()))
+				{
+					AddResponseHeader(parameter.GetKeyPart(),parameter.GetValuePart());
+				}
 			}
 			
 			// Parse query
@@ -1966,7 +1969,7 @@ namespace Ixvazo
 					int equals = name.rf((Char)'=');
 					// A pair with no '=' or nothing after it is kept by name with an empty value;
 					// a pair that starts with '=' is dropped.
-					if(equals < 0 || equals >= name.N() - 1)
+					if(equals < 0)
 					{
 						paramValue.B();
 					}

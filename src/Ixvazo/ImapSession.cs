@@ -2259,6 +2259,7 @@ namespace Ixvazo
 				if (b == 37 && i + 2 < array.Length)
 				{
 					fVC.ba((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
+					i += 2;
 				}
 				else
 				{
@@ -2848,7 +2849,7 @@ namespace Ixvazo
 
 		private void SendAuthResponse(string aa, bool ab)
 		{
-			OnReplyText(0, aa);
+			OnReplyText(0, (State3 == AuthPlainAlt || State3 == AuthSaslPlain) ? "********" : aa);
 			base.SendCommand(aa, "\r\n");
 			OnReplyText(1, ResponseText);
 			if (ab && !ResponseText.StartsWith(commandTag + " OK ", StringComparison.Ordinal))
@@ -2895,6 +2896,10 @@ namespace Ixvazo
 			if (aa.Equals("LOGIN")) 
 			{
 				OnReplyText(0, fZw2.r());
+			}
+			else if (aa.Equals("AUTHENTICATE XOAUTH2"))
+			{
+				OnReplyText(0, aa2 + " " + aa + " ********");
 			}
 			else
 			{

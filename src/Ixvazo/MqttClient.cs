@@ -1556,7 +1556,7 @@ namespace Ixvazo {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
                     if(ad.E() == 135 && (GetTransportPendingCount()) > 0) {
-                        sendBuffer.I(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length - GetTransportPendingCount());
+                        sendBuffer.I(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
 
                         LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (aa.Encode().Length) + " bytes sent successfully.");
                         commandState = CommandBlocked;
@@ -1932,8 +1932,8 @@ namespace Ixvazo {
 
                 LogInfo("Successfully sent all " + (aa.Length) + " leftover bytes.");
             } catch(PgpException ac) {
-                if(ac.E() == 135 && GetTransportPendingCount() > 0) {
-                    sendBuffer.I(aa, GetTransportPendingCount(), aa.Length - GetTransportPendingCount());
+                if(ac.E() == 135) {
+                    sendBuffer.I(aa, GetTransportPendingCount(), aa.Length);
 
                     LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.a()) + " bytes still remain.");
 
@@ -2464,7 +2464,7 @@ namespace Ixvazo {
                         break;
                     case PropIdServerKeepAlive: // 2 byte int, 0x13
                         ab.PushString(PropServerKeepAliveValue);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdAuthenticationMethod:
                         ab.PushString(PropAuthenticationMethod);
@@ -2500,11 +2500,11 @@ namespace Ixvazo {
                         break;
                     case PropIdReceiveMaximum: // 2 byte int, 0x21
                         ab.PushString(PropReceiveMaximumValue);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAliasMaximum:
                         ab.PushString(PropTopicAliasMaximum);
-                        ac.PushInt(ad.ReadInt16());
+                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAlias: // 2 byte int, 0x23
                         ab.PushString(PropTopicAliasName);
@@ -2635,9 +2635,9 @@ namespace Ixvazo {
         private void CheckServerLimits(MqttPacket aa) {
             int ab = connAckPropNames.IndexOf(PropReceiveMaximumValue);
             if (ab >= 0) {
-                // Sending is refused when the queue is larger than the server's receive maximum;
-                // the check applies to every outgoing packet.
-                if(connAckPropValues.ItemAsInt(ab) < outgoingMessages.w()) {
+                // A new QoS 1 or 2 publish is refused once the queue has reached the server's
+                // receive maximum; other packets and resends are not limited.
+                if(aa.GetPacketType() == 3 /*PUBLISH*/ && aa.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, aa.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.w()) {
                     throw new PgpException(500, "The number of QoS 1 and QoS 2 unacked publications exceeds Server's" + " Receive Maximum limitation");
                 }
             }
