@@ -432,8 +432,8 @@ namespace Ixvazo
 					size--;
 				}
 				var array = new byte[size * 2];
-				CopyRightAligned(pair.First.content, array, 0, size);
-				CopyRightAligned(pair.Second.content, array, size, size);
+				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.First.content, size), 0, array, 0, size);
+				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.Second.content, size), 0, array, size, size);
 				return CryptoUtilities.VerifyData(dsaParameters, array, rawData, "SHA1");
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 3)
@@ -652,17 +652,6 @@ namespace Ixvazo
 				return padded;
 			}
 			return data;
-		}
-
-		private static void CopyRightAligned(byte[] source, byte[] target, int offset, int size)
-		{
-			var start = 0;
-			while (start < source.Length - 1 && source[start] == 0)
-			{
-				start++;
-			}
-			var length = source.Length - start;
-			SystemUtils.CopyElements(source, start, target, offset + size - length, length);
 		}
 
 		private static void AddCertificateBag(SafeContentsList contents, PkcsAttribute attribute, X509Certificate certificate)
