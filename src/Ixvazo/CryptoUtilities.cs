@@ -430,7 +430,7 @@ namespace Ixvazo
     /// Every zero byte is replaced by a nonzero byte from fresh generator output. When the loop
     /// ends, the buffer holds no zeros.
     /// </summary>
-    private static void ReplaceZeroBytes(RandomNumberGenerator generator, byte[] buffer)
+    internal static void ReplaceZeroBytes(RandomNumberGenerator generator, byte[] buffer)
     {
       int zeroCount = 0;
       for(int index = 0; index < buffer.Length; index++)

@@ -66,18 +66,12 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 		}
 
 	/// <summary>
-	/// Any zero output byte is replaced with a freshly generated non-zero byte.
+	/// Any zero output byte is replaced with a non-zero byte of fresh output.
 	/// </summary>
 	public override void GetNonZeroBytes (byte[] data)
 		{
 		GetBytes (data);
-		byte[] one = new byte[1];
-		for (int i = 0; i < data.Length; i++) {
-			while (data[i] == 0) {
-				GetBytes (one);
-				data[i] = one[0];
-			}
-		}
+		CryptoUtilities.ReplaceZeroBytes (this, data);
 		}
 
 	public override void GetBytes (byte[] data)

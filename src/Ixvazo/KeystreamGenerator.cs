@@ -47,19 +47,14 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Any zero output byte is replaced with a freshly generated non-zero byte.
+        /// Any zero output byte is replaced with a non-zero byte of fresh output.
         /// </summary>
         public override void GetNonZeroBytes(byte[] data)
         {
             GetBytes(data);
-            byte[] one = new byte[1];
-            for (int i = 0; data != null && i < data.Length; i++)
+            if (data != null)
             {
-                while (data[i] == 0)
-                {
-                    GetBytes(one);
-                    data[i] = one[0];
-                }
+                CryptoUtilities.ReplaceZeroBytes(this, data);
             }
         }
 
