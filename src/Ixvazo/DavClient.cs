@@ -402,13 +402,6 @@ namespace Ixvazo
 					return index;
 			return - 1;
 		}
-		public int FindEmptyPropertyIndex()
-		{
-			for (int index = 0; index < properties.w(); index++)
-				if (StringHelper.DU("", GetProperty(index).GetName()))
-					return index;
-			return - 1;
-		}
 		public void CompareOrdinal(System.String name, System.String value)
 		{
 			int found = FindPropertyIndex(name);

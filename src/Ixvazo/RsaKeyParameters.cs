@@ -474,18 +474,9 @@ namespace Ixvazo
 		public override object Clone()
 		{
 			// The clone gets its own TextBuffer instances holding copies of the key parts.
-			RsaKeyParameters c = (RsaKeyParameters)this.MemberwiseClone();
-			c.exponent = new TextBuffer();
-			c.modulus = new TextBuffer();
-			c.prime1 = new TextBuffer();
-			c.prime2 = new TextBuffer();
-			c.exponent1 = new TextBuffer();
-			c.exponent2 = new TextBuffer();
-			c.coefficient = new TextBuffer();
-			c.privateExponent = new TextBuffer();
-			c.publicKeyText = new TextBuffer();
-			c.privateKeyText = new TextBuffer();
+			RsaKeyParameters c = new RsaKeyParameters();
 			c.CopyFrom(this);
+			c.keyFormat = keyFormat;
 			return c;
 		}
 	}
