@@ -296,7 +296,7 @@ namespace Ixvazo
 				{
 					url = "http://b-";
 					byte[] hash;
-					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.wR(participantId));
+					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.wR(Hl7Utilities.ToLowerCase(participantId)));
 					url += StringHelper.wx(AuthEncodingStream.r(hash, false));
 					url = url + "." + participantScheme;
 					url = url + "." + smlDomain;
@@ -327,12 +327,13 @@ namespace Ixvazo
 		}
 		private void LoadMetadata(string url)
 		{
-			if (StringHelper.Ht(responseText))
+			string xml = responseText;
+			if (StringHelper.Ht(xml))
 			{
 				Get(url);
-				responseText = StringHelper.wx(GetResponseBytes());
+				xml = StringHelper.wx(GetResponseBytes());
 			}
-			ParseMetadata(responseText);
+			ParseMetadata(xml);
 		}
 		private void ParseMetadata(string xml)
 		{
