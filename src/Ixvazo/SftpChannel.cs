@@ -117,6 +117,7 @@ namespace Ixvazo
 
             this.lengthBuffer = new byte[4];
             this.syncLock = session.SyncLock;
+            this.SetReadChunkSize(32768);
 
             // setting access methods
             this.isClient = !(session is IIndexWriter);
@@ -603,7 +604,7 @@ namespace Ixvazo
             EvalState request = this.CreateReadRequest(directory, fileName, offset, length, buffer);
             try
             { while (request.Flags != 99) { if (this.IsCloseSent()) throw new PgpException("Channel is closed."); if (!this.GetSession().IsConnected()) throw new PgpException("Connection disconnected."); Pump(); } }
-            catch (PgpException) { this.RemoveRequest(request); }
+            catch (PgpException err) { this.RemoveRequest(request); throw err; }
             return request.BlockCount;
         }
         public EvalState CreateReadRequest(string directory, string fileName, long offset, int length, byte[] buffer)
@@ -827,7 +828,8 @@ namespace Ixvazo
                         string newPath = request.Extension;
                         if (!request.Extension.StartsWith(SftpHelper.NormalizeSeparator(request.IsFinal, "\\"), System.StringComparison.Ordinal)) newPath = SftpHelper.CombineRemotePath(request.IsFinal, request.InputPath, request.Extension);
 
-                        string oldPath = SftpHelper.CombineRemotePath(request.IsFinal, request.InputPath, request.OutputPath);
+                        string oldPath = request.OutputPath;
+                        if (!request.OutputPath.StartsWith(SftpHelper.NormalizeSeparator(request.IsFinal, "\\"), System.StringComparison.Ordinal)) oldPath = SftpHelper.CombineRemotePath(request.IsFinal, request.InputPath, request.OutputPath);
 
                         ByteBuffer4 renamePacket = SftpHelper.CreateTypedPacket((byte)18);
                         renamePacket.AppendNamedString(oldPath, this.GetSession().GetEncodingName());
@@ -2014,7 +2016,7 @@ namespace Ixvazo
                                     if (request.WindowSize == 1 && SftpHelper.BytesDiffer(request.WorkBuffer, request.HeaderBytes)) SftpHelper.ReplaceStream(output, data, request.HeaderBytes, request.WorkBuffer);
                                     else output.kG(data);
                                 }
-                                catch (System.IO.IOException) { }
+                                catch (System.IO.IOException writeError) { throw new PgpException(writeError); }
                             }
 
                             int percent = request.Offset != 0L ? (int)(((double)request.BlockCount / (double)request.Offset) * 100) : -1;
@@ -2245,7 +2247,7 @@ namespace Ixvazo
 
                                 request.BytesWritten += bytesRead;
                             }
-                            catch (System.IO.IOException) { }
+                            catch (System.IO.IOException readError) { throw new PgpException(readError); }
 
                             goto case 5;
                         }
@@ -2540,7 +2542,7 @@ namespace Ixvazo
             int requestId = packet.ReadInt32();
             string handle = packet.ReadString();
             long offset = packet.ReadInt64();
-            int length = packet.ReadInt32();
+            int length = Math.Min(packet.ReadInt32(), 131072);
 
             int[] status = new int[1];
             byte[] data = new byte[length];

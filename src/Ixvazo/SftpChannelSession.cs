@@ -664,7 +664,7 @@ namespace Ixvazo {
 			int id = buffer.ReadInt32();
 			string path = buffer.ReadString();
 			long pos = buffer.ReadInt64();
-			int len = buffer.ReadInt32();
+			int len = Math.Min(buffer.ReadInt32(), 131072);
 			int[] responseValue = new int[1];
 			byte[] outHandle = new byte[len];
 			int length = ReadIndexBlock(path, pos, len, outHandle, responseValue);
