@@ -541,7 +541,7 @@ namespace Ixvazo {
 
 				fullPath[i] = filename[0];
 				fileId[i] = longName;
-				if (responseValue[0] == 1) {
+				if (responseValue[0] != 0) {
 					range = i;
 					break;
 				}
@@ -785,11 +785,15 @@ namespace Ixvazo {
 					try {
 						checksum.O(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
 					} catch (Exception) {
+						SendError(id, 4);
+						return;
 					}
 					if (hash.Equals(checksum.U())) {
 						try {
 							checksum.K(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
 						} catch (Exception) {
+							SendError(id, 4);
+							return;
 						}
 					} else {
 						checksum.H();
@@ -810,6 +814,8 @@ namespace Ixvazo {
 							}
 						}
 					} catch (Exception) {
+						SendError(id, 4);
+						return;
 					}
 					response = InitializePacket(201);
 					response.AppendInt32(id);
