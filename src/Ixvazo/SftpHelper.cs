@@ -466,7 +466,7 @@ namespace Ixvazo
 
         /// <summary>
         /// Splits on both '/' and '\', drops "." and resolves ".." by clearing its own slot and the
-        /// slot before it. "/a/b/../c" gives "/a/c". A ".." in first position has nothing before
+        /// nearest kept slot before it. "/a/b/../c" gives "/a/c". A ".." in first position has nothing before
         /// it, so it cannot climb above the start.
         /// </summary>
         internal static String NormalizePath(String path)
@@ -481,9 +481,13 @@ namespace Ixvazo
                 else if (segments[i].Equals(".."))
                 {
                     segments[i] = null;
-                    if (i > 0)
+                    for (var j = i - 1; j >= 0; j--)
                     {
-                        segments[i - 1] = null;
+                        if (segments[j] != null)
+                        {
+                            segments[j] = null;
+                            break;
+                        }
                     }
                 }
             }
@@ -1149,9 +1153,11 @@ namespace Ixvazo
             byte[] payload = null;
             if (transferMode == 1 && BytesDiffer(search, replacement))
             {
-                payload = ReplaceBytes(data, search, replacement, length);
+                byte[] source = new byte[length];
+                SystemUtils.CopyElements(data, dataOffset, source, 0, length);
+                payload = ReplaceBytes(source, search, replacement, length);
                 length = payload.Length;
-                packet.AppendLengthPrefixed(payload, dataOffset, length);
+                packet.AppendLengthPrefixed(payload, 0, length);
             }
             else
             {
