@@ -964,7 +964,7 @@ namespace Ixvazo
         {
             try
             {
-                ((PermissionMask)this.client.IsWindowsPlatform()[index]).SetUserLogin(value);
+                ((PermissionMask)this.client.IsWindowsPlatform()[index]).SetOwnerName(value);
             }
             catch (PgpException ex)
             {
