@@ -741,6 +741,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
             savedHeaders.m(base.GetOtherHeaders());
+            headers.m(savedHeaders.H());
 
             bool resume = false;
             // Resuming requests everything from resumeOffset to the end. Example: an offset of
