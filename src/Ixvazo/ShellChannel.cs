@@ -483,9 +483,13 @@ namespace Ixvazo
                 // Sends a command.
                 this.SendBuffered(command, 0, command.Length);
 
-                // With an empty command the state stays idle, so a blocking call returns at once
-                // only if Running is set.
+                // With an empty command a blocking call ends at once; otherwise the state stays
+                // idle.
                 State = StateSending;
+              }
+              else if (!Running)
+              {
+                State = StateDone;
               }
 
               break;
