@@ -303,7 +303,7 @@ namespace Ixvazo
 
 		/// <summary>
 		/// A v3 signature keeps its issuer in a fixed field. A v4 signature uses subpacket 16,
-		/// searched in the unhashed area before the hashed one. The result is empty when there is
+		/// searched in the hashed area before the unhashed one. The result is empty when there is
 		/// none.
 		/// </summary>
 		public byte[] GetIssuerKeyId()
@@ -715,12 +715,12 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The unhashed area is searched first, so a subpacket there shadows one with the same tag
-		/// in the hashed area.
+		/// The hashed area is searched first, so a subpacket there shadows one with the same tag
+		/// in the unhashed area.
 		/// </summary>
 		private Packet FindSubpacket(int tag)
 		{
-			ObjectList subpackets = GetUnhashedSubpackets();
+			ObjectList subpackets = ResetBuffer();
 			for (int i = 0; i < subpackets.w(); i++)
 			{
 				Packet subpacket = (Packet)subpackets.U(i);
@@ -729,7 +729,7 @@ namespace Ixvazo
 					return subpacket;
 				}
 			}
-			subpackets = ResetBuffer();
+			subpackets = GetUnhashedSubpackets();
 			for (int j = 0; j < subpackets.w(); j++)
 			{
 				Packet subpacket = (Packet)subpackets.U(j);
@@ -865,8 +865,9 @@ namespace Ixvazo
 					allowedTypes[1] = 17;
 					allowedTypes[2] = 18;
 					allowedTypes[3] = 19;
+					allowedTypes[4] = 48;
 					value[0] = 180;
-					CheckSignatureType(allowedTypes, 4);
+					CheckSignatureType(allowedTypes, 5);
 					if (GetVersion() == 4)
 					{
 						PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
