@@ -200,6 +200,7 @@ namespace Ixvazo
 						{
 							parser.ExpectXPath(transformsPath);
 							int transformCount = parser.GetNodeIndex();
+							int appendedCount = 0;
 							for (int j = 0; j < transformCount; j++)
 							{
 								parser.ExpectXPath(this.AppendText(referencePath.GetText(), "/Transforms"));
@@ -210,14 +211,15 @@ namespace Ixvazo
 									parser.ExpectXPath(transformPath.GetText());
 									this.ReadAttributeInto(parser, transformPath.GetText(), "Algorithm", transformAlgorithm);
 									this.MapAlgorithmUriToName(transformAlgorithm.GetText(), transformAlgorithm);
-									// A comma is added for every index after 0, so a non-Transform
-									// child at position 0 shifts the lists; transforms and prefix
-									// lists stay parallel either way.
-									if (j > 0)
+									// A comma is added before every Transform after the first, so
+									// non-Transform children do not shift the lists; transforms and
+									// prefix lists stay parallel either way.
+									if (appendedCount > 0)
 									{
 										transforms.Append(",");
 										prefixLists.Append(",");
 									}
+									appendedCount++;
 									transforms.Append(transformAlgorithm.GetText());
 									transformPath.Append("/InclusiveNamespaces");
 									prefixList.Clear();
