@@ -100,6 +100,7 @@ namespace Ixvazo
 		{
 			FilePath tempFile = null;
 			byte[] message = GetMessageBytes();
+			bool merged = false;
 			// The bytes are cleared first so the message is held only in the new file.
 			SetMessageBytes(Ixvazo.SecurityProvider.EmptyBytes);
 			ByteStream2 input = null;
@@ -118,6 +119,7 @@ namespace Ixvazo
 				while ((read = input.Read(chunk)) > 0) {
 					output.Write(chunk, 0, read);
 				}
+				merged = true;
 			} catch (IOException writeError) {
 				throw new PgpException(304, "Error writing to temporary file (" + PgpException.Describe((Exception)writeError, true) + ").");
 			} finally {
@@ -129,19 +131,42 @@ namespace Ixvazo
 						output.Dispose();
 					}
 				} catch (IOException) {}
-				// The old temp file is deleted even when copying fails, and TempFile is then set
-				// to the new file, which may be null.
+				// The old temp file is replaced only after a complete copy; otherwise the message
+				// bytes are restored and the new file is removed.
+				if (merged) {
+					if (this.TempFile.Exists()) {
+						this.TempFile.Delete();
+					}
+					this.TempFile = tempFile;
+				} else {
+					SetMessageBytes(message);
+					if (tempFile != null && tempFile.Exists()) {
+						tempFile.Delete();
+					}
+				}
+			}
+			return this.TempFile;
+		}
+
+		// After a complete run the output file replaces the old temp file and becomes the message
+		// body through SetLocalPath; after a failed one the partial output is removed.
+		private void ReplaceTempFile(bool done, FilePath tempFile)
+		{
+			if (done) {
 				if (this.TempFile.Exists()) {
 					this.TempFile.Delete();
 				}
 				this.TempFile = tempFile;
+				this.SetLocalPath(this.TempFile.GetPath());
+			} else if (tempFile != null && tempFile.Exists()) {
+				tempFile.Delete();
 			}
-			return this.TempFile;
 		}
 
 		public void GetDataStream()
 		{
 			base.IsPlatformSecurityEnabled();
+			bool done = false;
 			// Large messages go through files: the merged file is the input and a new temp file
 			// receives the result.
 			if (this.useTempFile) {
@@ -160,6 +185,7 @@ namespace Ixvazo
 					this.signer.SetOutputStream(output);
 					this.signer.SetInputHeaderText(base.GetExtraHeaders());
 					this.signer.EnvelopeMessage();
+					done = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -169,12 +195,7 @@ namespace Ixvazo
 							output.Dispose();
 						}
 					} catch (IOException) {}
-					if (this.TempFile.Exists()) {
-						this.TempFile.Delete();
-					}
-					// The output file becomes the message body through SetLocalPath.
-					this.TempFile = tempFile;
-					this.SetLocalPath(this.TempFile.GetPath());
+					ReplaceTempFile(done, tempFile);
 				}
 			} else {
 				this.signer.SetInputBytes(GetMessageBytes());
@@ -189,6 +210,7 @@ namespace Ixvazo
 		public void IsReady()
 		{
 			base.IsPlatformSecurityEnabled();
+			bool done = false;
 			if (this.useTempFile) {
 				FilePath tempFile = null;
 				ByteStream2 input = null;
@@ -205,6 +227,7 @@ namespace Ixvazo
 					this.signer.SetOutputStream(output);
 					this.signer.SetInputHeaderText(base.GetExtraHeaders());
 					this.signer.SignMessage();
+					done = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -214,11 +237,7 @@ namespace Ixvazo
 							output.Dispose();
 						}
 					} catch (IOException) {}
-					if (this.TempFile.Exists()) {
-						this.TempFile.Delete();
-					}
-					this.TempFile = tempFile;
-					this.SetLocalPath(this.TempFile.GetPath());
+					ReplaceTempFile(done, tempFile);
 				}
 			} else {
 				this.signer.SetInputBytes(GetMessageBytes());
@@ -232,6 +251,7 @@ namespace Ixvazo
 		public void GetConfiguration()
 		{
 			base.IsPlatformSecurityEnabled();
+			bool done = false;
 			if (this.useTempFile) {
 				FilePath tempFile = null;
 				ByteStream2 input = null;
@@ -248,6 +268,7 @@ namespace Ixvazo
 					this.signer.SetOutputStream(output);
 					this.signer.SetInputHeaderText(base.GetExtraHeaders());
 					this.signer.EncryptMessage();
+					done = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -257,11 +278,7 @@ namespace Ixvazo
 							output.Dispose();
 						}
 					} catch (IOException) {}
-					if (this.TempFile.Exists()) {
-						this.TempFile.Delete();
-					}
-					this.TempFile = tempFile;
-					this.SetLocalPath(this.TempFile.GetPath());
+					ReplaceTempFile(done, tempFile);
 				}
 			} else {
 				this.signer.SetInputBytes(GetMessageBytes());
