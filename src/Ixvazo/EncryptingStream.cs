@@ -93,7 +93,7 @@ namespace Ixvazo
             {
                 Object pubk = null;
 
-                if (CertificateEncoding.GetSignatureAlgorithmName(pubkeyInfo[i].SignatureAlgorithm.Oid.objectId).Contains("ECDSA"))
+                if (pubkeyInfo[i].TbsCertificate.fhw.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
                 {
                     CertificateKey _temp = new CertificateKey();
                     _temp.X(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.l.Parameters).objectId);

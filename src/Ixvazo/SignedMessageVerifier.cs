@@ -1042,7 +1042,7 @@ namespace Ixvazo
 
 				Object key = null;
 
-				if (CertificateEncoding.GetSignatureAlgorithmName(signerCert.SignatureAlgorithm.Oid.objectId).Contains("ECDSA"))
+				if (signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
 				{
 					CertificateKey ecKey = new CertificateKey();
 					ecKey.X(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Parameters).objectId);
