@@ -114,6 +114,10 @@ namespace Ixvazo
 			if (SignedAttrs.IsIncludeHeader())
 			{
 				offset = SignedAttrs.DecodeFrom(data, offset);
+				if (!SignedAttrs.complete)
+				{
+					return offset;
+				}
 			}
 			offset = SignatureAlgorithm.DecodeFrom(data, offset);
 			if (!SignatureAlgorithm.complete)
