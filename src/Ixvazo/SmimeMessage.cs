@@ -1280,7 +1280,7 @@ namespace Ixvazo {
 				filter.PassThrough(this.RecipientCertificateFile);
 				filter.SetRecipientCertificates(this.GetVerificationCertificates());
 				filter.SetSkipRevocationCheck(verifyCertChain);
-				filter.ProcessMessage(this.FormatHeadersWithSpace(this.ResultHeaders), this.inputStream);
+				filter.ProcessMessage(this.FormatHeadersWithSpace(this.MessageHeaders), this.inputStream);
 				this.SetResultHeaderText(filter.GetCurrentHeaders());
 				this.VerifiedSigner = filter.GetVerifierSigningCertificate();
 				this.VerifiedCertificates = filter.GetSignerCertificateList();
