@@ -1033,6 +1033,8 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 							responseIndex++;
 						}
 
+						// every prompt sent so far must have been answered.
+						if(responseIndex < promptIndex) success[0] = false;
 						if(!success[0]) break;			// failed
 						// no more prompts, send empty response and look for more
 						// authentication requests
