@@ -54,6 +54,7 @@ internal sealed class StringTokenizer : TokenEnumerator
     public void SetSource(string source)
     {
         str = source;
+        maxPosition = source.Length;
     }
     /// <summary>
     /// The offset is ignored, and maxPosition is not updated here.
@@ -207,9 +208,10 @@ internal sealed class StringTokenizer : TokenEnumerator
             char ch = str[position];
             // Delimiters inside a quoted part do not end the token; the quotes stay in the token
             // text.
-            if (treatQuotes && (ch == '"' || ch == '\'') && (position = SkipQuoted(position)) >= maxPosition)
+            if (treatQuotes && (ch == '"' || ch == '\''))
             {
-                break;
+                position = SkipQuoted(position);
+                continue;
             }
             if (ch <= maxDelimChar && delimiters.IndexOf(ch) >= 0)
             {
@@ -308,7 +310,7 @@ internal sealed class StringTokenizer : TokenEnumerator
             {
                 count++;
             }
-            position = this.SkipDelimitersForCount(end);
+            position = skipDelims ? this.SkipDelimitersForCount(end) : end + 1;
             // Without skipping, a trailing delimiter implies one more empty token at the end.
             if (position == maxPosition && position > end && !skipDelims)
             {
@@ -352,9 +354,10 @@ internal sealed class StringTokenizer : TokenEnumerator
         while (position < maxPosition)
         {
             char ch = str[position];
-            if (treatQuotes && (ch == '"' || ch == '\'') && (position = SkipQuoted(position)) >= maxPosition)
+            if (treatQuotes && (ch == '"' || ch == '\''))
             {
-                break;
+                position = SkipQuoted(position);
+                continue;
             }
             if (ch <= maxDelimChar && delimiters.IndexOf(ch) >= 0)
             {
