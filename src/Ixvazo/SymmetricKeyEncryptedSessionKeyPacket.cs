@@ -28,6 +28,7 @@ namespace Ixvazo
 
 		public byte Algorithm()
 		{
+			this.EnsureParsed();
 			return algorithm;
 		}
 
