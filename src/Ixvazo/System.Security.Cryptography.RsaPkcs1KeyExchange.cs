@@ -455,13 +455,13 @@ namespace Ixvazo
             RSAParameters param = new RSAParameters();
             param.Modulus = m_n.V();
             param.Exponent = CryptoUtilities.GetTrimmedBytes(m_e);
-            param.P = CryptoUtilities.GetTrimmedBytes(m_p);
-            param.Q = CryptoUtilities.GetTrimmedBytes(m_q);
-            param.DP = CryptoUtilities.GetTrimmedBytes(m_dp);
-            param.DQ = CryptoUtilities.GetTrimmedBytes(m_dq);
-            param.InverseQ = CryptoUtilities.GetTrimmedBytes(m_inverseQ);
             if (includePrivateParameters)
             {
+                param.P = CryptoUtilities.GetTrimmedBytes(m_p);
+                param.Q = CryptoUtilities.GetTrimmedBytes(m_q);
+                param.DP = CryptoUtilities.GetTrimmedBytes(m_dp);
+                param.DQ = CryptoUtilities.GetTrimmedBytes(m_dq);
+                param.InverseQ = CryptoUtilities.GetTrimmedBytes(m_inverseQ);
                 param.D = CryptoUtilities.GetTrimmedBytes(m_d);
             }
             return param;
@@ -505,6 +505,11 @@ namespace Ixvazo
             m_n = n;
             m_e = e;
             m_d = d;
+            m_p = null;
+            m_q = null;
+            m_dp = null;
+            m_dq = null;
+            m_inverseQ = null;
             // import all the CRT parameters as they are all optional.
             // optimized ops will be used if supplied and fallback to regular ones
             if (parameters.P != null && parameters.P.Length != 0)
@@ -1158,9 +1163,9 @@ namespace Ixvazo
                         m_dp = m_e.a(pMinus1);
                         m_dq = m_e.a(qMinus1);
                         m_inverseQ = m_q.a(m_p);
+                        if ((m_d.j() + 7) / 8 == KeySizeValue / 8)
+                            break;
                     }
-                    if ((m_d.j() + 7) / 8 == KeySizeValue / 8)
-                        break;
                 }
             }
         }
