@@ -24,7 +24,7 @@ internal sealed class TaggedBlock
 	internal TaggedBlock(ByteBuffer4 reader)
 	{
 		Revision = reader.ReadInt16();
-		int length = reader.ReadInt16();
+		int length = reader.ReadInt16() & 0xFFFF;
 		Payload = reader.ReadBytes(length);
 	}
 	public TaggedBlock()
