@@ -294,6 +294,10 @@ namespace Ixvazo
                 operationState = 3;
                 bool[] aa = new[] { false };
                 RaiseOperationStarting(0, aa);
+                if (aa[0])
+                {
+                    return;
+                }
                 totalSize = f.Available();
 
 
