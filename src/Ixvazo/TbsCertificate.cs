@@ -15,6 +15,8 @@ namespace Ixvazo
 		/// </summary>
 		internal TaggedContent Version = new TaggedContent(160);
 
+		private bool versionStarted;
+
 		internal RawBitString SerialNumber = new RawBitString();
 
 		internal AlgorithmIdentifier2 Signature = new AlgorithmIdentifier2();
@@ -112,9 +114,14 @@ namespace Ixvazo
 			{
 				return offset;
 			}
-			if (this.ReadByte(data, offset) == 160)
+			if ((versionStarted && !Version.complete) || this.ReadByte(data, offset) == 160)
 			{
+				versionStarted = true;
 				offset = Version.DecodeFrom(data, offset);
+				if (!Version.complete)
+				{
+					return offset;
+				}
 			}
 			else if (!Version.complete)
 			{
