@@ -1520,7 +1520,7 @@ namespace Ixvazo
                                 OnError(err);
                                 return;
                             }
-                            throw err;
+                            OnError(err);
                         }
 
                         // IsReady may run user code that disconnects or rtorlelixs; if the socket
