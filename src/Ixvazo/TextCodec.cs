@@ -91,7 +91,7 @@ namespace Ixvazo
             {
                 count = 0;
             }
-            if (offset + count > source.Length)
+            if (count > source.Length - offset)
             {
                 count = source.Length - offset;
             }
@@ -435,9 +435,10 @@ namespace Ixvazo
             count = Math.Min(count, items.Length - offset);
 
             TextBuilder buffer = new TextBuilder();
+            int start = offset;
             for (; offset < count; offset++)
             {
-                if (offset != 0)
+                if (offset != start)
                 {
                     buffer.Append(separator);
                 }
