@@ -36,8 +36,7 @@ namespace Ixvazo
 			try
 			{
 				// With no owner, the wrapper itself is passed as owner. A PgpException anywhere in
-				// this block is swallowed, so later defaults stay unset. If the JsonWriter
-				// constructor threw, writer stays null.
+				// this block is rethrown as CryptoException, so no half-built wrapper is returned.
 				writer = new JsonWriter(this, owner == null ? this : owner);
 				// Each call below gives the value that the matching setter can later change. A
 				// throw stops the rest of the sequence.
@@ -53,8 +52,9 @@ namespace Ixvazo
 				writer.SetFilterPath("");
 				writer.PassThrough("");
 			}
-			catch (PgpException)
+			catch (PgpException ex)
 			{
+				throw new CryptoException(ex);
 			}
 		}
 		public void Dispose()
