@@ -224,7 +224,7 @@ internal sealed class TokenReader2
             // preceded by a backslash.
             int closing = this.LastIndexOf((byte)Quote);
             int opening = this.LastIndexOf((byte)Quote, closing - 1);
-            while (this.data[opening - 1] == Backslash)
+            while (opening != 0 && this.data[opening - 1] == Backslash)
             {
                 opening = this.LastIndexOf((byte)Quote, opening - 1);
             }
