@@ -68,6 +68,9 @@ namespace Ixvazo {
                     return null;
                 }
                 this.SkipWhitespace();
+                if (this.IsEndOfStream()) {
+                    return null;
+                }
                 char first = this.ReadChar();
                 // A quoted string is returned as a whole token, even if it is empty or contains
                 // delimiter characters.
