@@ -377,14 +377,15 @@ namespace Ixvazo
                             if (this.CompareOrdinal("..", parts.ItemAsText(j)) == 0)
                             {
                                 // Going above the root is an error rather than a no-op. The stack
-                                // is unchanged at the throw, because each earlier segment only
-                                // pushed or popped.
+                                // is rebuilt from currentDirectory before the throw, so earlier
+                                // segments of this path leave no trace.
                                 if (this.directoryParts.Count() > 0)
                                 {
                                     this.directoryParts.Discard(this.directoryParts.Count() - 1);
                                 }
                                 else
                                 {
+                                    this.SplitInto(this.currentDirectory.GetText(), "/", this.directoryParts);
                                     throw new PgpException(604, "Cannot change to parent directory. The current directory is the root.");
                                 }
                             }
@@ -960,11 +961,11 @@ namespace Ixvazo
         {
             this.CheckNotBusy();
             this.currentAction = action;
-            // Every option is pushed to the client on each action, so changes made between calls
-            // take effect without recreating the client.
-            this.PrepareProvider();
             try
             {
+                // Every option is pushed to the client on each action, so changes made between calls
+                // take effect without recreating the client.
+                this.PrepareProvider();
                 switch (this.currentAction)
                 {
                     case 6:
