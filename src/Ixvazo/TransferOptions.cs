@@ -44,8 +44,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Clears every buffer in place rather than replacing it, so any clone that shares these
-		/// buffers is cleared too.
+		/// Clears every buffer in place rather than replacing it.
 		/// </summary>
 		public void ResetOptions()
 		{
@@ -174,11 +173,20 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Virtual so subclasses can replace the copy. The base copy shares all buffers.
+		/// Virtual so subclasses can replace the copy. The base copy gives the clone its own buffers.
 		/// </summary>
 		public virtual object Clone()
 		{
-			return this.MemberwiseClone();
+			TransferOptions copy = (TransferOptions)this.MemberwiseClone();
+			copy.keyValue = new TextBuffer(keyValue.H());
+			copy.firstLabel = new TextBuffer(firstLabel.H());
+			copy.secondLabel = new TextBuffer(secondLabel.H());
+			copy.thirdLabel = new TextBuffer(thirdLabel.H());
+			copy.fourthLabel = new TextBuffer(fourthLabel.H());
+			copy.fifthLabel = new TextBuffer(fifthLabel.H());
+			copy.sixthLabel = new TextBuffer(sixthLabel.H());
+			copy.seventhLabel = new TextBuffer(seventhLabel.H());
+			return copy;
 		}
 	}
 
