@@ -729,8 +729,8 @@ namespace Ixvazo
             bool exportWholeKey = true;
             if (!isSubkey)
             {
-                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(this.revocations.w() - 1));
-                // When the last revocation was made by a key outside this key, the whole key is
+                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(this.FindRevocationIndex()));
+                // When the revocation certificate was made by a key outside this key, the whole key is
                 // exported; otherwise only that revocation signature is written.
                 exportWholeKey = !this.HasKeyOrSubkey(revocation.GetHex());
             }
@@ -739,7 +739,7 @@ namespace Ixvazo
                 TransferableKey.ExportKey(this, output);
                 return;
             }
-            PgpRevocation lastRevocation = (PgpRevocation) (this.revocations.U(this.revocations.w() - 1));
+            PgpRevocation lastRevocation = (PgpRevocation) (this.revocations.U(this.FindRevocationIndex()));
             PacketStream2.WritePackets(new ObjectList
             {
                 ((Packet) (lastRevocation.GetRevocationSig()))
