@@ -26,7 +26,7 @@ internal sealed class ValueSink : ListingForwarder, IStatisticsWriter, IDataWrit
 		if (base.Target != null)
 		{
 			// The full path is reported as the name, and entryType 1 marks a folder.
-			base.Target.AddRemoteItem(path, entryType == 1, size, valueSource.FormatUtcTime(modifiedTime), "");
+			base.Target.AddRemoteItem(path, entryType == 1, size, (valueSource != null) ? valueSource.FormatUtcTime(modifiedTime) : "", "");
 		}
 	}
 }
