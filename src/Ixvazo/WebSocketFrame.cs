@@ -364,15 +364,19 @@ namespace Ixvazo
                         {
                             throw new PgpException(ErrorInvalidPacket, "Invalid data packet.");
                         }
+                        if (!IsBitSet(current, 7))
+                        {
+                            break;
+                        }
                         if (next < data.Length)
                         {
                             current = data[next++];
                         }
                         else
                         {
-                            return position;
+                            return position - 1;
                         }
-                    } while (IsBitSet(current, 7));
+                    } while (true);
                     position = next;
                 }
                 state = ParsePayload;
