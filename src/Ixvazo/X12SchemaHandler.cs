@@ -189,7 +189,7 @@ namespace Ixvazo
 			m_ISAordEn.Flush();
 			Segment3 iss = m_ISAordEn.GetLastSegment();
 			
-			if (iss.GetFieldCount() >= 2)
+			if (iss.GetFieldCount() >= 3)
 			{
 				System.String nstrUNAorUNB = iss.GetField(2).N();
 				// A trailing "UCS" is removed, then one trailing "0". Example: "4010UCS" becomes
