@@ -149,7 +149,7 @@ namespace Ixvazo
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return namespaceUri.GetHashCode() * 31 + localName.GetHashCode();
         }
 
         public override string ToString()
