@@ -189,13 +189,14 @@ namespace Ixvazo
 		{
 			base.NotifyInfo("Starting to decrypt XML.");
 			this.GetOutputText();
+			TextBuffer inputFile = null;
 			try
 			{
 				// Stream input, or the read-progress flag, is first directed to a temporary input
 				// path, which is deleted and reset afterwards.
 				if (this.InputStream != null || this.readProgressEvent)
 				{
-					TextBuffer inputFile = new TextBuffer();
+					inputFile = new TextBuffer();
 					this.CreateTempFileName(inputFile);
 					this.SetInputPath(inputFile.GetText());
 				}
@@ -207,8 +208,11 @@ namespace Ixvazo
 			finally
 			{
 				base.NotifyInfo("Finished decrypting XML.");
-				this.DeleteFileQuietly(((XmlOutputWriter)this).IsPlatformSecurityEnabled());
-				this.SetInputPath("");
+				if (inputFile != null)
+				{
+					this.DeleteFileQuietly(((XmlOutputWriter)this).IsPlatformSecurityEnabled());
+					this.SetInputPath("");
+				}
 			}
 		}
 		/// <summary>
