@@ -439,9 +439,8 @@ namespace Ixvazo
             }
             int wordShift = (int)(bits >> (((5))));
             int bitShift = (int)(bits & (((31))));
-            // A shift of at least all the words makes the result zero. When wordShift equals
-            // WordCount this test fails, and the code below handles that case.
-            if (wordShift > number.WordCount)
+            // A shift of at least all the words makes the result zero.
+            if (wordShift >= number.WordCount)
             {
                 number.WordCount = (((1)));
                 number.Words[(((0)))] = (((0)));
@@ -570,7 +569,7 @@ namespace Ixvazo
         /// </summary>
         static void AddMagnitudes(BigNumber longer, BigNumber shorter, BigNumber result)
         {
-            result.IsPositive = (((true)));
+            result.IsPositive = longer.IsPositive || shorter.IsPositive;
             uint[] longerWords = longer.Words;
             uint[] shorterWords = shorter.Words;
             uint[] target = result.Words;
