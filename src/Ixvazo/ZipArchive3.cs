@@ -1064,13 +1064,16 @@ namespace Ixvazo
                         ApplyEntrySettings(item, newEntry);
                         long headerStart = Entries[index].GetArchiveLength();
                         long storedSize = Entries[index].GetHeaderOffset();
-                        // The data ends where the next entry begins, so the data start is that end
-                        // minus the compressed size. This includes any header and extra data of
-                        // whatever length.
-                        long dataStart = headerStart + entrySize - storedSize;
+                        // The data starts after the 30-byte local header, the name and the extra
+                        // data, whose lengths are read from the local header.
+                        Source.Seek(headerStart + 26L);
+                        int localNameLength = ReadUInt16();
+                        int localExtraLength = ReadUInt16();
+                        long dataStart = headerStart + 30L + localNameLength + localExtraLength;
                         writer.SetStreamOptions(newEntry);
                         Source.Seek(dataStart);
                         CopyBytes(Source, output, storedSize, archive);
+                        Source.Seek(headerStart + entrySize);
                         writer.WriteDataDescriptor();
                     }
                     else
@@ -1089,6 +1092,12 @@ namespace Ixvazo
                         dataSize += 30 + this.EncodeString(Entries[index].GetFileName()).Length + Entries[index].GetExtraData().Length + (Entries[index].UsesZip64() ? 20 : 0);
                         dataSize += newEntry.GetArchiveLength();
                         dataSize += newEntry.GetVersionMadeBy();
+                    }
+                    else
+                    {
+                        output.Close();
+                        tempFile.Delete();
+                        return;
                     }
                 }
             }
