@@ -17,7 +17,7 @@ namespace Ixvazo
         public const int VersionOffset = 6;
         public const int CrcOffset = 14;
         public const int NameLengthOffset = 26;
-        public const int ExtraLengthOffset = 30;
+        public const int ExtraLengthOffset = 28;
         //------------------------------------------------------------------------------------------
         // Extra Field
         //------------------------------------------------------------------------------------------
