@@ -148,8 +148,9 @@ namespace Ixvazo {
 		int flags = 0;
 			if (entry.IsIncluded()) flags |= FlagEncrypted;
 
-			// Bit 3 is set only when the output cannot seek back to patch the local header.
-			if(output.IsStreamOpen())
+			// Bit 3 is set when the output cannot seek back to patch the local header, and for
+			// time-checked entries, whose descriptor always follows the data.
+			if(output.IsStreamOpen() || entry.IsTemporary())
 				flags |= FlagDataDescriptor;
 
 			if(!StringHelper.Ht(this.encodingName)) {
@@ -352,7 +353,7 @@ namespace Ixvazo {
 		public void WriteDataDescriptor() 
 		{
 			// On a seekable sink this also seeks back to the "descriptor" mark.
-			bool htdescrp = output.HasStreamName("descriptor");
+			bool htdescrp = !currentEntry.IsTemporary() && output.HasStreamName("descriptor");
 
 			long usize = currentEntry.GetHeaderOffset();
 			entryBytesWritten = currentEntry.GetCompressedSize();
@@ -464,10 +465,11 @@ namespace Ixvazo {
 
 		public void WriteChunk(byte[] buffer, int offset, int length)
 		{
-			// Exceptions raised while copying a chunk are discarded here.
+			// Exceptions raised while copying a chunk are passed on to the caller.
 			try {
 				ProcessOutput(buffer, length);
 			} catch (Exception) {
+				throw;
 			}
 		}
 
