@@ -378,20 +378,19 @@ namespace Ixvazo {
             int index;
 
             // The user XML is built by plain concatenation inside single-quoted attributes. Values
-            // are written exactly as stored, so a value that contains a quote or a "<" changes the
-            // XML that is sent.
+            // are XML-escaped before they are written.
             usersXml.r("<Users xmlns=''>");
 
             for (index = 0; index < users.w(); index++) {
                 ListSnapshot user = (ListSnapshot)users.U(index);
                 usersXml.r("<User Name='");
-                usersXml.r(user.GetListCreated());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
                 usersXml.r("'  LoginName='");
-                usersXml.r(user.GetListDescription());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListDescription()));
                 usersXml.r("'  Email='");
-                usersXml.r(user.GetListName());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListName()));
                 usersXml.r("'  Notes='");
-                usersXml.r(user.GetListModified());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListModified()));
                 usersXml.r("'/>");
             }
 
@@ -418,13 +417,13 @@ namespace Ixvazo {
                 ListSnapshot user = (ListSnapshot)users.U(index);
 
                 usersXml.r("<User Name='");
-                usersXml.r(user.GetListCreated());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
                 usersXml.r("'  LoginName='");
-                usersXml.r(user.GetListDescription());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListDescription()));
                 usersXml.r("'  Email='");
-                usersXml.r(user.GetListName());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListName()));
                 usersXml.r("'  Notes='");
-                usersXml.r(user.GetListModified());
+                usersXml.r(System.Security.SecurityElement.Escape(user.GetListModified()));
                 usersXml.r("'/>");
             }
 
@@ -1177,11 +1176,21 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// MemberwiseClone copies the references to the TextBuffer fields, so the clone shares
-        /// those buffers with the original, and a setter on either one changes both.
+        /// MemberwiseClone copies the plain fields, and each TextBuffer is then copied into a new
+        /// buffer, so the clone and the original can be changed independently.
         /// </summary>
         public System.Object Clone() {
-            return this.MemberwiseClone();
+            SiteRequestOptions copy = (SiteRequestOptions)this.MemberwiseClone();
+            copy.firstValue = new TextBuffer(firstValue.H());
+            copy.secondValue = new TextBuffer(secondValue.H());
+            copy.thirdValue = new TextBuffer(thirdValue.H());
+            copy.keyText = new TextBuffer(keyText.H());
+            copy.pendingValue = new TextBuffer(pendingValue.H());
+            copy.noteText = new TextBuffer(noteText.H());
+            copy.extraText = new TextBuffer(extraText.H());
+            copy.codeText = new TextBuffer(codeText.H());
+            copy.footerText = new TextBuffer(footerText.H());
+            return copy;
         }
     }
     /// <summary>
@@ -1218,9 +1227,14 @@ namespace Ixvazo {
         }
 
         public System.Object Clone() {
-            // The clone shares both ValueStack instances with the original, so adding to one list
-            // also changes the other.
-            return this.MemberwiseClone();
+            // The clone gets its own ValueStack instances holding the same pairs.
+            StringPairList copy = (StringPairList)this.MemberwiseClone();
+            copy.leftValues = new ValueStack();
+            copy.rightValues = new ValueStack();
+            for (int index = 0; index < GetCount(); index++) {
+                copy.AddPair(GetLeft(index), GetRight(index));
+            }
+            return copy;
         }
 
         private ValueStack leftValues = new ValueStack();
