@@ -38,7 +38,7 @@ namespace Ixvazo
             int read = ReadNextByte();
             if (read == -1)
             {
-                return read;
+                return 0;
             }
             buffer[offset] = (byte)read;
             read = 1;
@@ -462,7 +462,7 @@ namespace Ixvazo
         {
             if (cursor >= 0 && buffer.GetLength() > 0)
             {
-                buffer.RemoveRange(0, cursor);
+                buffer.RemoveRange(0, cursor + 1);
                 cursor = -1;
             }
         }
@@ -668,8 +668,9 @@ namespace Ixvazo
             }
             if (!deferSeek)
             {
-                source.SeekTo(position++);
+                source.SeekTo(position);
             }
+            position++;
             return source.Read() & 255;
         }
         public override int Read(byte[] buffer, int offset, int count)
@@ -679,7 +680,7 @@ namespace Ixvazo
                 count = (int)(endOffset - position);
                 if (count == 0)
                 {
-                    return -1;
+                    return 0;
                 }
             }
             try
@@ -786,7 +787,7 @@ namespace Ixvazo
             switch (origin)
             {
                 case SeekOrigin.Begin:
-                    position = offset;
+                    position = startOffset + offset;
                     break;
                 case SeekOrigin.Current:
                     position += offset;
