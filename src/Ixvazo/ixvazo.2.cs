@@ -656,7 +656,7 @@ namespace Ixvazo
 
         private void SendLoop()
         {
-            while (!closed)
+            while (!closed || chunks.Size() > 0)
             {
                 lock (syncLock)
                 {
@@ -728,7 +728,7 @@ namespace Ixvazo
             }
             lock (syncLock)
             {
-                while (!closed && total < count)
+                while (total < count && (!closed || chunks.Size() > 0))
                 {
                     if (chunks.Size() > 0)
                     {
@@ -755,8 +755,8 @@ namespace Ixvazo
                         source.Flush();
                     }
                 }
+                bufferedBytes -= total;
             }
-            bufferedBytes -= total;
             return total;
         }
 
@@ -1327,7 +1327,7 @@ namespace Ixvazo
                     table.Add(name, value);
                     table.EvictTo(owner.GetConnection().GetMaxFrameSize());
                 }
-                else if ((first & NeverIndexedFlag) == NeverIndexedFlag)
+                else if ((first & 0xf0) == NeverIndexedFlag)
                 {
                     if (first != NeverIndexedFlag)
                     {
