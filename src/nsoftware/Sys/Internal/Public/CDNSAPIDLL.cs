@@ -177,8 +177,8 @@ namespace nsoftware.Sys.Internal.Public {
         private static string GetTypeText(DNSTypes dType)
         {
             // Strips the enum prefix up to the last underscore, so DNS_TYPE_CNAME becomes "CNAME".
-            // A type value with no enum member gives a null name.
-            var s = Enum.GetName(typeof(DNSTypes), dType);
+            // A type value with no enum member gives its number as text.
+            var s = Enum.GetName(typeof(DNSTypes), dType) ?? ((int)dType).ToString();
             int index = s.LastIndexOf("_", StringComparison.Ordinal);
             if (index >= 0)
             {
@@ -489,6 +489,17 @@ namespace nsoftware.Sys.Internal.Public {
                             IP6Char[13] = (byte)((ip6.IP6Word7) & 0xff);
                             IP6Char[14] = (byte)((ip6.IP6Word8 >> 8) & 0xff);
                             IP6Char[15] = (byte)((ip6.IP6Word8) & 0xff);
+                            // The words hold network-order bytes read in host order, so each byte
+                            // pair is swapped back on a little-endian machine.
+                            if (BitConverter.IsLittleEndian)
+                            {
+                                for (var b = 0; b < 16; b += 2)
+                                {
+                                    byte t = IP6Char[b];
+                                    IP6Char[b] = IP6Char[b + 1];
+                                    IP6Char[b + 1] = t;
+                                }
+                            }
                             fields.Add(new IPAddress(IP6Char).ToString());
                         }
                         break;
