@@ -71,7 +71,7 @@ namespace nsoftware.Sys.Internal.Public {
       IntPtr apcContext,
       ref sockaddr_in6 sourceAddress,
       ref sockaddr_in6 destinationAddress,
-      [MarshalAs(UnmanagedType.LPArray, SizeParamIndex= 6)]
+      [MarshalAs(UnmanagedType.LPArray, SizeParamIndex= 7)]
       byte[] requestData,
       short requestSize,
       ref ip_option_information options,
@@ -87,7 +87,7 @@ namespace nsoftware.Sys.Internal.Public {
       IntPtr apcContext,
       ref sockaddr_in6 sourceAddress,
       ref sockaddr_in6 destinationAddress,
-      [MarshalAs(UnmanagedType.LPArray, SizeParamIndex= 6)]
+      [MarshalAs(UnmanagedType.LPArray, SizeParamIndex= 7)]
       byte[] requestData,
       short requestSize,
       ref ip_option_information options,
@@ -185,9 +185,9 @@ namespace nsoftware.Sys.Internal.Public {
     }
 
     /// <summary>
-    /// For the array size, SizeParamIndex=6 refers to requestSize in the native signature. It
-    /// counts from zero over handle, evt, apcRoutine, apcContext, sourceAddress and
-    /// destinationAddress.
+    /// For the array size, SizeParamIndex=7 refers to requestSize in the native signature. It
+    /// counts from zero over handle, evt, apcRoutine, apcContext, sourceAddress,
+    /// destinationAddress and requestData.
     /// </summary>
     public static int Icmp6SendEcho2(
       IntPtr handle,
