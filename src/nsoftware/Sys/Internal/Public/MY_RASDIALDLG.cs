@@ -4,14 +4,14 @@ using System.Runtime.InteropServices;
 
 namespace nsoftware.Sys.Internal.Public {
     /// <summary>
-    /// The owner window is an int, not an IntPtr, so on 64-bit the struct size differs from a
-    /// pointer-sized layout; dwSize must match what native code expects.
+    /// The owner window is an IntPtr, so the layout matches the native pointer-sized handle
+    /// on both 32-bit and 64-bit; dwSize must match what native code expects.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
     [StructLayout(LayoutKind.Sequential)]
     internal struct MY_RASDIALDLG {
         public int dwSize;
-        public int hwndOwnder;
+        public IntPtr hwndOwnder;
         public int dwFlags;
         public int xDlg;
         public int yDlg;
