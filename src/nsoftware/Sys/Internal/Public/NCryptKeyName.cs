@@ -9,7 +9,7 @@ namespace nsoftware.Sys.Internal.Public {
         public string pszName;
         [MarshalAs(UnmanagedType.LPWStr)]
         public string pszAlgid;
-        public ulong dwLegacyKeySpec;
-        public ulong dwFlags;
+        public uint dwLegacyKeySpec;
+        public uint dwFlags;
     }
 }
