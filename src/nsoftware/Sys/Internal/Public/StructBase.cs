@@ -32,6 +32,7 @@ namespace nsoftware.Sys.Internal.Public
 
 		private bool wordBounded;
 		private bool ansi = true;
+		private bool ownsPointer = true;
 
 		// These structures are outputs, so I only need to be able to cast to this.
 		public static implicit operator IntPtr(StructBase obj)
@@ -86,6 +87,7 @@ namespace nsoftware.Sys.Internal.Public
 			this.wordBounded = wordBounded;
 			this.ansi = ansi;
 			this.p = ptr;
+			this.ownsPointer = false;
 			// Here the block belongs to the caller, yet the size field is still written into it
 			// when posStructSize is set.
 			if (posStructSize > -1) Marshal.WriteInt32(ptr, this.posStructSize, this.dwSize);
@@ -101,7 +103,7 @@ namespace nsoftware.Sys.Internal.Public
 		#region Implementation of IDisposable
 		public virtual void Dispose()
 		{
-			QosInterop.FreeHLocal(ref p);
+			if (ownsPointer) QosInterop.FreeHLocal(ref p);
 		}
 		#endregion
 
@@ -135,6 +137,7 @@ namespace nsoftware.Sys.Internal.Public
 			// carries over.
 			QosInterop.FreeHLocal(ref p);
 			p = QosInterop.AllocHLocal(size);
+			ownsPointer = true;
 		}
 
 
@@ -146,7 +149,7 @@ namespace nsoftware.Sys.Internal.Public
 			if (length == 0) return;
 			// Never copies more characters than the string holds. For example, "abc" with a length
 			// of 10 copies 3 characters and then writes the terminator.
-			length = Math.Min(value.Length, length);
+			length = Math.Min(value.Length, ansi ? length : length / CHAR_WIDTH);
 			IntPtr pos = new IntPtr((p).ToInt64() + offset);
 			if (ansi)
 			{
