@@ -88,9 +88,12 @@ namespace nsoftware.Sys.Internal.Secur32 {
 			SecBufferDesc* pOutput,
 			out uint pfContextAttr,
 			out long ptsExpiry) {
+			IntPtr* phContext = stackalloc IntPtr[2];
+			phContext[0] = pContext;
+			phContext[1] = IntPtr.Zero;
 			return InitializeSecurityContext(
 			  new IntPtr[] { pCredential, IntPtr.Zero },
-			  pContext != IntPtr.Zero ? (IntPtr)(&pContext) : IntPtr.Zero,
+			  pContext != IntPtr.Zero ? (IntPtr)phContext : IntPtr.Zero,
 			  pszTargetName,
 			  fContextReq,
 			  Reserved1,
@@ -138,7 +141,7 @@ namespace nsoftware.Sys.Internal.Secur32 {
 		internal static extern uint DeleteSecurityContext(
 			IntPtr phContext);
 		
-		[DllImport("Secur32.dll", SetLastError=true)]
+		[DllImport("Secur32.dll", EntryPoint="FreeCredentialsHandle", SetLastError=true)]
 		internal static extern uint FreeCredentialHandle(
 			IntPtr handle);
 			
