@@ -12,6 +12,7 @@ namespace talvoria
         internal iGk Algorithm = new iGk();
         public iGs Parameters = new iGs();
         private bool parametersChecked;
+        private bool parametersChosen;
 
         public AlgorithmIdentifier()
         {
@@ -53,7 +54,11 @@ namespace talvoria
             // the generic parameter object.
             if (this.Parameters.q())
             {
-                if (this.Algorithm.L.Equals("1.2.840.113549.1.1.10"))
+                if (this.parametersChosen)
+                {
+                    // The parameter object was already chosen on an earlier pass.
+                }
+                else if (this.Algorithm.L.Equals("1.2.840.113549.1.1.10"))
                 {
                     this.Parameters = new RsassaPssParameters();
                 }
@@ -73,6 +78,7 @@ namespace talvoria
                 {
                     this.Parameters = new Rc2CbcParameters();
                 }
+                this.parametersChosen = true;
                 offset = this.Parameters.Gl(data, offset);
                 if (!this.Parameters.k)
                 {
