@@ -67,8 +67,8 @@ namespace Ixvazo
             arcs = new int[count];
             SystemUtils.CopyElements(buffer, 0, arcs, 0, count);
             arc = arcs[1];
-            arcs[0] = arc / 40;
-            arcs[1] = arc % 40;
+            arcs[0] = arc < 80 ? arc / 40 : 2;
+            arcs[1] = arc < 80 ? arc % 40 : arc - 80;
             return arcs;
         }
         private static string FormatArcs(int[] arcs)

@@ -908,10 +908,10 @@ namespace Ixvazo
 			int[] result = new int[count];
 			SystemUtils.CopyElements(arcs, 0, result, 0, count);
 			// The first subidentifier holds two arcs as 40 * first + second. For example, 42
-			// becomes 1 and 2, so 2A 86 48 decodes to 1.2.840.
+			// becomes 1 and 2, so 2A 86 48 decodes to 1.2.840. From 80 on the first arc is 2.
 			arc = result[1];
-			result[0] = arc / 40;
-			result[1] = arc % 40;
+			result[0] = arc < 80 ? arc / 40 : 2;
+			result[1] = arc < 80 ? arc % 40 : arc - 80;
 			return result;
 		}
 
@@ -1462,14 +1462,13 @@ namespace Ixvazo
 			}
 			else
 			{
-				// The first two arcs share one octet as 40 * first + second. For example, 1.2
-				// gives 2A.
-				osEncoder.kG(40 * arcs[0] + arcs[1]);
-				i += 2;
+				// The first two arcs share one subidentifier as 40 * first + second. For example,
+				// 1.2 gives 2A.
+				i += 1;
 			}
 			while (i < length)
 			{
-				subidentifier = (uint)arcs[i++];
+				subidentifier = (uint)(i == 1 ? 40 * arcs[0] + arcs[i++] : arcs[i++]);
 				if ((0 <= subidentifier) && (subidentifier < 127))
 				{
 					osEncoder.kG((long)subidentifier);

@@ -397,7 +397,7 @@ namespace talvoria
 			}
 			// Sign-extends from the first value byte so that, for example, 0xFF reads as -1.
 			value = ((PeekByte() & 0x80) != 0) ? -1 : 0;
-			for (int i = 0; i < valueLength; i++)
+			for (int i = 0; i < Math.Min(valueLength, 4); i++)
 			{
 				value = value << 8 | ReadByte();
 			}
@@ -647,8 +647,8 @@ namespace talvoria
 			// The first subidentifier is split into two arcs. Example: 43 gives 1 and 3.
 			subId = result[1];
 			// first subidentifier is (X * 40) + Y
-			result[0] = subId / 40;
-			result[1] = subId % 40;
+			result[0] = subId < 80 ? subId / 40 : 2;
+			result[1] = subId < 80 ? subId % 40 : subId - 80;
 			return result;
 		}
 
@@ -733,6 +733,7 @@ namespace talvoria
 			}
 			else
 			{
+				indefiniteLength = false;
 				valueLength = length;
 			}
 			if (valueLength < 0)
@@ -1167,7 +1168,7 @@ namespace talvoria
 		}
 
 		/// <summary>
-		/// The first two arcs are packed into one byte as 40 * first + second; each later arc is
+		/// The first two arcs are packed into one subidentifier as 40 * first + second; each arc is
 		/// written base 128, most significant group first, with the high bit set on all but the
 		/// last byte.
 		/// </summary>
@@ -1188,12 +1189,11 @@ namespace talvoria
 			}
 			else
 			{
-				body.PC(40 * oid[0] + oid[1]);
-				index += 2;
+				index += 1;
 			}
 			while (index < count)
 			{
-				value = (uint)oid[index++];
+				value = (uint)(index == 1 ? 40 * oid[0] + oid[index++] : oid[index++]);
 				if (value < 127u)
 				{
 					body.PC((long)value);
