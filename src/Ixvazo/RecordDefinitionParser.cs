@@ -253,6 +253,8 @@ namespace Ixvazo {
                 } else if (StringHelper.DU(i, "LEVEL")) {
                     // The LEVEL value is a bracketed list that becomes the children of this node.
                     ReadSegmentLevel(c, f);
+                } else {
+                    c.ReadRequiredToken("field value");
                 }
                 d = c.ReadToken();
                 if (c.IsToken(d, "}")) {

@@ -223,6 +223,9 @@ namespace talvoria {
 				else if (RHz.It(fieldName, "LEVEL")) {
 					BotsGrammarReader.ReadStructureLevel(tokenizer, node);
 				}
+				else {
+					tokenizer.NextRequiredToken("field value");
+				}
 
 
 				token = tokenizer.NextToken();
