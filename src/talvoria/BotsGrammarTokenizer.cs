@@ -60,6 +60,9 @@ reader = null;
 					return null;
 				}
 				SkipWhitespace();
+				if (this.IsEndOfFile()) {
+					return null;
+				}
 				char first = ReadChar();
 				if (first == '\'') {
 					return ReadQuotedString();
