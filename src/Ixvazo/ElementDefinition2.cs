@@ -106,11 +106,17 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Memberwise copy: the buffers are shared with the clone.
+		/// Memberwise copy: the clone gets its own text buffers holding the same text.
 		/// </summary>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			ElementDefinition2 copy = (ElementDefinition2)this.MemberwiseClone();
+			copy.elementName = new TextBuffer(elementName.H());
+			copy.elementRef = new TextBuffer(elementRef.H());
+			copy.elementInfo = new TextBuffer(elementInfo.H());
+			copy.elementType = new TextBuffer(elementType.H());
+			copy.elementNodeName = new TextBuffer(elementNodeName.H());
+			return copy;
 		}
 	}
 

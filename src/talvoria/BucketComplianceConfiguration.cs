@@ -93,10 +93,22 @@ namespace talvoria {
 		}
 
 		/// <summary>
-		/// Shallow copy: the clone and this object share the RBx fields.
+		/// Copy whose RBx fields are separate holders, so the clone and this object do not share them.
 		/// </summary>
 		public object Clone() {
-			return MemberwiseClone();
+			BucketComplianceConfiguration copy = (BucketComplianceConfiguration)MemberwiseClone();
+			copy.status = copyOf(this.status);
+			copy.lockTime = copyOf(this.lockTime);
+			copy.isLocked = copyOf(this.isLocked);
+			copy.conditionalHold = copyOf(this.conditionalHold);
+			copy.deleteAfterRetention = copyOf(this.deleteAfterRetention);
+			return copy;
+		}
+
+		private static RBx copyOf(RBx source) {
+			RBx copy = new RBx();
+			copy.q(source.f());
+			return copy;
 		}
 	}
 
