@@ -95,6 +95,7 @@ namespace Ixvazo
       lineEnding = PlatformInfo.LineFeedString;
       StdinPath = "";
       StandardInput = null;
+      signalMessage = "";
     }
 
     /// <summary>

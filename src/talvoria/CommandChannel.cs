@@ -32,6 +32,7 @@ namespace talvoria {
             this.lineEnding = RHC.lav;
             this.stdInFilePath = "";
             this.stdIn = null;
+            this.exitSignal = "";
         }
 
         /// <summary>
