@@ -226,9 +226,11 @@ namespace talvoria {
 			}
 
 			try {
-				status = ActiveState.Idle;
+				status = ActiveState.Busy;
 				bool[] cancelled = new bool[1];
 				DispatchEvent(0, cancelled);
+				if (cancelled[0])
+					return;
 
 				size = inStream.tS();
                 RDe.e(inStream, outStream, FileTransfer, size);
@@ -237,7 +239,7 @@ namespace talvoria {
 			} catch (IOException e) {
 				throw new RBi(e);
 			} finally {
-				status = ActiveState.Inactive;
+				status = ActiveState.Ready;
 				try {
 					if (inStream != null)
 						inStream.tG();
