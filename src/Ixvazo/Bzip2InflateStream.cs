@@ -10,9 +10,6 @@ namespace Ixvazo
 			decoder.SetWindow(this);
 		}
 
-		/// <summary>
-		/// An IOException is dropped here, so the decoder just sees no new input.
-		/// </summary>
 		public void TryFill()
 		{
 			try
@@ -21,6 +18,7 @@ namespace Ixvazo
 			}
 			catch (IOException)
 			{
+				throw;
 			}
 		}
 	}

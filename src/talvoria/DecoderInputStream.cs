@@ -16,6 +16,7 @@ namespace talvoria
 			}
 			catch (IOException)
 			{
+				throw;
 			}
 		}
 	}
