@@ -305,7 +305,7 @@ namespace Ixvazo
 		/// </summary>
 		private void FillWindow()
 		{
-			if (this.isReady + this.inputEnd - this.inputOffset >= 65535)
+			if (this.isReady + this.inputEnd - this.inputOffset >= 65535 && this.phase > 32768)
 			{
 				int shift = this.phase - 32768;
 				SystemUtils.CopyElements(this.scratchBuffer, shift, this.scratchBuffer, 0, this.isReady - shift);

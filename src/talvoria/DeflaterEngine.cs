@@ -269,7 +269,7 @@ namespace talvoria
 
 		private void FillWindow()
 		{
-			if (this.X + this.m - this.O >= V)
+			if (this.X + this.m - this.O >= V && this.R > 32768)
 			{
 				int offset = this.R - 32768;
 				RBH.Y(this.ksb, offset, this.ksb, 0, this.X - offset);
