@@ -44,7 +44,7 @@ namespace Ixvazo
 
 		public override void OnEndTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			if (StringHelper.DU(qualifiedName, "Field"))
+			if (StringHelper.DU(localName, "Field"))
 			{
 				// A repeated field name replaces the earlier list in the document.
 				document.AddNodeList(fieldName, codes);

@@ -36,7 +36,7 @@ namespace talvoria {
 		}
 
 		public override void rF(string namespaceUri, string localName, string qualifiedName, bool isEmpty) {
-			if (RHz.It(qualifiedName, "Field")) {
+			if (RHz.It(localName, "Field")) {
 				schema.addCodeList(fieldName, codes);
 				fieldName = null;
 				codes = null;
