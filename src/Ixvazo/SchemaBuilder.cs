@@ -95,8 +95,9 @@ namespace Ixvazo
 
 				if (!Hl7Utilities.IsNullOrEmpty(element.GetNodeRef()))
 				{
-					// The named lookup can return null, and the next lines would then throw.
-					definition = document.FindNamedNode(element.GetNodeRef());
+					// An unknown name leaves the element itself, so the fields after it keep their
+					// positions.
+					definition = document.FindNamedNode(element.GetNodeRef()) ?? element;
 				}
 
 				FieldDefinitionBase field = null;
@@ -147,11 +148,11 @@ namespace Ixvazo
 
 				if (!Hl7Utilities.IsNullOrEmpty(component.GetNodeRef()))
 				{
-					componentDefinition = document.FindNamedNode(component.GetNodeRef());
+					componentDefinition = document.FindNamedNode(component.GetNodeRef()) ?? component;
 				}
 
-				// The component itself serves as its definition when there is no ref, as in
-				// AddFields.
+				// The component itself serves as its definition when there is no ref or an unknown
+				// one, as in AddFields.
 				for (int aa = 0; aa < component.GetMaxLength(); aa++)
 				{
 					SimpleElement simple = BuildElement(component, componentDefinition, document, group.GetValue(), ++componentPosition);

@@ -72,8 +72,11 @@ namespace talvoria {
 				EdiSchemaEntry definition = entry;
 				if (!Rim.q(entry.getRef())) {
 					// A referenced element takes its definition from the schema; an unknown ref
-					// gives null.
+					// leaves the entry itself, so the elements after it keep their positions.
 					definition = schema.getElement(entry.getRef());
+				}
+				if (definition == null) {
+					definition = entry;
 				}
 				RsQ element = null;
 				for (int j = 0; j < entry.getMergedEntries(); j++) {
@@ -106,6 +109,9 @@ namespace talvoria {
 				EdiSchemaEntry childDefinition = child;
 				if (!Rim.q(child.getRef())) {
 					childDefinition = schema.getElement(child.getRef());
+				}
+				if (childDefinition == null) {
+					childDefinition = child;
 				}
 				for (int j = 0; j < child.getMergedEntries(); j++) {
 					RGN element = createElement(child, childDefinition, schema, composite.v(), ++childIndex);
