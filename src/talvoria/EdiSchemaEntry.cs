@@ -27,7 +27,7 @@ namespace talvoria {
 		}
 
 		/// <summary>
-		/// children is created lazily by addChild, so this throws if no child was ever added.
+		/// children is created lazily by addChild, so it may still be null here.
 		/// </summary>
 		public void reset() {
 			minOccurs = 1;
@@ -35,7 +35,7 @@ namespace talvoria {
 			minLength = 0;
 			maxLength = 1;
 			mergedEntries = 1;
-			children.Clear();
+			children?.Clear();
 			name = null;
 			reference = null;
 			nodeName = null;
@@ -130,7 +130,7 @@ namespace talvoria {
 		}
 
 		public int getChildCount() {
-			return children.T();
+			return children == null ? 0 : children.T();
 		}
 
 		public string getInfo() {
