@@ -172,7 +172,7 @@ namespace Ixvazo
 
 		public override void OnEndTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			string name = Hl7Utilities.ToLowerCase(qualifiedName);
+			string name = Hl7Utilities.ToLowerCase(localName);
 			if (name.Equals("data"))
 			{
 				parent = PopParent();

@@ -17,6 +17,7 @@ namespace talvoria {
 		private EdiSchemaEntry current;
 		private EdiSchemaEntry parent;
 		private RCi states = new RCi();
+		private RCi parents = new RCi();
 
 		public EdiSegmentParser(EdiSchema schema) : base(null, new object()) {
 			this.schema = schema;
@@ -26,6 +27,7 @@ namespace talvoria {
 
 		public void parse(string path) {
 			states.Clear();
+			parents.Clear();
 			pushState(STATE_NONE);
 			current = null;
 			parent = null;
@@ -43,6 +45,15 @@ namespace talvoria {
 
 		public void pushState(int state) {
 			states.Add((object)state);
+		}
+
+		private EdiSchemaEntry popParent() {
+			if (parents.T() == 0) {
+				return null;
+			}
+			EdiSchemaEntry entry = (EdiSchemaEntry)parents.s(parents.T() - 1);
+			parents.U(parents.T() - 1);
+			return entry;
 		}
 
 		public void popState() {
@@ -95,6 +106,7 @@ namespace talvoria {
 			if (name.Equals("data")) {
 				// Remembers the enclosing entry so the end tag can attach this entry and restore
 				// it.
+				parents.Add((object)parent);
 				parent = current;
 				current = new EdiSchemaEntry();
 				pushState(STATE_DATA);
@@ -102,6 +114,7 @@ namespace talvoria {
 				return;
 			}
 			if (name.Equals("composite")) {
+				parents.Add((object)parent);
 				parent = current;
 				current = new EdiSchemaEntry();
 				pushState(STATE_COMPOSITE);
@@ -118,7 +131,7 @@ namespace talvoria {
 		}
 
 		public override void rF(string namespaceUri, string localName, string qualifiedName, bool isEmpty) {
-			string name = Rim.D(qualifiedName);
+			string name = Rim.D(localName);
 			if (name.Equals("data")) {
 				if (current != null) {
 					// A named entry is registered as a reusable element; an unnamed one must have
@@ -128,9 +141,10 @@ namespace talvoria {
 					} else {
 						parent.addChild(current);
 					}
-					// Only one parent level is kept, so after two levels of nesting current goes
-					// back to the immediate parent, not to the segment.
+					// current goes back to the immediate parent, and parent to the entry that
+					// enclosed it.
 					current = parent;
+					parent = popParent();
 					popState();
 				}
 			} else if (name.Equals("composite")) {
@@ -141,6 +155,7 @@ namespace talvoria {
 						parent.addChild(current);
 					}
 					current = parent;
+					parent = popParent();
 					popState();
 				}
 			} else if (name.Equals("segment")) {
