@@ -126,6 +126,7 @@ namespace talvoria {
 				} else if (RHz.It(field, "filesize")) {
 					// long.Parse throws on a value that is not numeric or does not fit in a long.
 					this.size = long.Parse(val);
+					this.hasSize = true;
 				}
 			}
 		}
