@@ -75,10 +75,10 @@ namespace Ixvazo
 			{
 				return;
 			}
-			// The check runs only when ExpectedCrc is nonzero and a checksum exists. Both sides
-			// are compared as unsigned values, so -1 compares as 4294967295. On a mismatch the
-			// throw leaves Closed false and BaseStream open.
-			if (this.ExpectedCrc != 0 && this.Checksum != null && (long)((ulong)((uint)this.ExpectedCrc)) != this.Checksum.GetCrcValue())
+			// The check runs only when the codec is finished, ExpectedCrc is nonzero and a checksum
+			// exists. Both sides are compared as unsigned values, so -1 compares as 4294967295. On a
+			// mismatch the throw leaves Closed false and BaseStream open.
+			if (this.Codec.IsFinished() && this.ExpectedCrc != 0 && this.Checksum != null && (long)((ulong)((uint)this.ExpectedCrc)) != this.Checksum.GetCrcValue())
 			{
 				throw new PgpException(127, "The CRC checksum is incorrect.");
 			}

@@ -93,7 +93,7 @@ namespace talvoria
 			{
 				return;
 			}
-			if (this.expectedChecksum != 0 && this.checksum != null && (long)((ulong)((uint)this.expectedChecksum)) != this.checksum.Ax())
+			if (this.inflater.n() && this.expectedChecksum != 0 && this.checksum != null && (long)((ulong)((uint)this.expectedChecksum)) != this.checksum.Ax())
 			{
 				throw new RBi(127, "The CRC checksum is incorrect.");
 			}
