@@ -484,7 +484,7 @@ namespace Ixvazo
 		}
 		
 		/// <summary>
-		/// Sub-components are added as the same instances, so the copy and the original share them.
+		/// Sub-components are cloned before they are added, so the copy owns its own sub-components.
 		/// </summary>
 		public override System.Object Clone()
 		{
@@ -498,7 +498,7 @@ namespace Ixvazo
 				int i = 0;
 				int count = base.GetCount(); while (i < count)
 				{
-					copy.AddChild(base.GetAt(i));
+					copy.AddChild((Component2)base.GetAt(i).Clone());
 					i++;
 				}
 			}

@@ -269,8 +269,8 @@ namespace talvoria{
         public override Object Clone()
         {
             iBD copy = new iBD();
-            // The children themselves are appended, not cloned, so the copy and the source share
-            // child objects.
+            // Each child is cloned before it is appended, so the copy owns its own child
+            // objects.
             copy.schema = schema;
             copy.name = name;
             copy.altName = altName;
@@ -278,7 +278,7 @@ namespace talvoria{
             copy.o(useAltName);
             if (this.g())
                 for (int i = 0; i < base.p(); i++)
-                    copy.TE(T(i));
+                    copy.TE((iBD)T(i).Clone());
             else
                 copy.text = this.text;
             return copy;
