@@ -58,12 +58,12 @@ namespace Ixvazo
 			contentType.m(value);
 		}
 
-		/// <summary>
-		/// Memberwise copy: both copies share the two buffers.
-		/// </summary>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			CloudMetaHeader copy = (CloudMetaHeader)this.MemberwiseClone();
+			copy.metaValue = new TextBuffer(metaValue.H());
+			copy.contentType = new TextBuffer(contentType.H());
+			return copy;
 		}
 	}
 }

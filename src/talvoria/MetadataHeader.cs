@@ -46,7 +46,12 @@ namespace talvoria {
 		}
 
 		public object Clone() {
-			return MemberwiseClone();
+			MetadataHeader copy = (MetadataHeader)MemberwiseClone();
+			copy.name = new RBx();
+			copy.name.q(name.f());
+			copy.value = new RBx();
+			copy.value.q(value.f());
+			return copy;
 		}
 	}
 }
