@@ -160,11 +160,12 @@ namespace Ixvazo
 			}
 		}
 
-		/// <summary>Flushes the stream set by the caller.</summary>
+		/// <summary>Flushes the open output stream, or else the stream set by the caller.</summary>
 		public void GetDelay() {
-			if (baseStream != null) {
+			ByteStream2 target = outputStream ?? baseStream;
+			if (target != null) {
 				try {
-					baseStream.hA();
+					target.hA();
 				}
 				catch (IOException ex)
 				{

@@ -359,11 +359,12 @@ internal sealed class XmlStreamWriter : iGH
 
     public void Flush()
     {
-        if (outputStream is not null)
+        RCD target = stream ?? outputStream;
+        if (target is not null)
         {
             try
             {
-                outputStream.AV();
+                target.AV();
             }
             catch (IOException ex)
             {
