@@ -171,8 +171,7 @@ namespace Ixvazo
 
 		/// <summary>
 		/// Later matches override earlier ones, so with "*" the last certificate wins, and a
-		/// raw-bytes match beats a name match only if it comes later. Throws if nothing matches,
-		/// since found stays null.
+		/// raw-bytes match beats a name match only if it comes later. Gives "" if nothing matches.
 		/// </summary>
 		public override string GetPublicKeyPem(string identifier, byte[] mac_bytes)
 		{
@@ -192,6 +191,10 @@ namespace Ixvazo
 				{
 					found = bag;
 				}
+			}
+			if (found == null)
+			{
+				return "";
 			}
 			return PrivateKeyStore.GetSerialNumber(found.Certificate);
 		}
@@ -392,7 +395,7 @@ namespace Ixvazo
 
 		/// <summary>
 		/// Returns the key as PKCS#8 PEM only for RSA, DSA, EC, Ed25519 and Ed448; other algorithms
-		/// give "". Only shrouded keys are decoded here.
+		/// give "". Shrouded keys are decoded here, and plain key bags are written as they are.
 		/// </summary>
 		public override string GetPrivateKeyXml(string localKeyId)
 		{
@@ -404,7 +407,16 @@ namespace Ixvazo
 			string text;
 			try
 			{
-				byte[] value = this.DecodePrivateKey(keyEntry.EncryptedKey);
+				byte[] value;
+				if (keyEntry.EncryptedKey != null)
+				{
+					value = this.DecodePrivateKey(keyEntry.EncryptedKey);
+				}
+				else
+				{
+					this.keyAlgorithmOid = keyEntry.PlainKey.PrivateKeyAlgorithm.Algorithm.Value;
+					value = keyEntry.PlainKey.GetEncoded();
+				}
 				if (this.keyAlgorithmOid.Equals("1.2.840.113549.1.1.1") || this.keyAlgorithmOid.Equals("1.2.840.10040.4.1") || this.keyAlgorithmOid.Equals("1.2.840.10045.2.1") || this.keyAlgorithmOid.Equals("1.3.101.112") || this.keyAlgorithmOid.Equals("1.3.101.113"))
 				{
 					text = StringHelper.BytesToText(StringHelper.ToPem(value, "PRIVATE KEY"));

@@ -183,7 +183,7 @@ namespace talvoria
         }
         /// <summary>
         /// Later matches override earlier ones, so the last matching entry wins; with no match
-        /// found stays null and the final line throws.
+        /// an empty string is returned.
         /// </summary>
         public override string GS(string subject, byte[] encoded)
         {
@@ -204,6 +204,10 @@ namespace talvoria
                     found = entry;
                 }
             }
+            if (found == null)
+            {
+                return "";
+            }
             return iNm.ir(found.Certificate);
         }
 
@@ -213,12 +217,25 @@ namespace talvoria
         /// </summary>
         private byte[] DecryptWithPasswordFallback(byte[] data, string algorithmOid, iGs parameters)
         {
-            byte[] result = Decrypt(data, algorithmOid, parameters);
+            byte[] result = null;
+            RBi firstError = null;
+            try
+            {
+                result = Decrypt(data, algorithmOid, parameters);
+            }
+            catch (RBi ex)
+            {
+                if (!base.G.Equals("") && !base.G.Equals("\0"))
+                {
+                    throw;
+                }
+                firstError = ex;
+            }
             if (base.G.Equals("") || base.G.Equals("\0"))
             {
-                // The retry happens only when the first result does not pass the structure check;
-                // a failing retry is ignored and the first result kept.
-                if (!iGe.Sm(result))
+                // The retry happens only when the first decryption fails or its result does not
+                // pass the structure check; a failing retry is ignored and the first outcome kept.
+                if (firstError != null || !iGe.Sm(result))
                 {
                     string password = base.G;
                     try
@@ -239,6 +256,10 @@ namespace talvoria
                         base.G = password;
                     }
                 }
+            }
+            if (firstError != null && result == null)
+            {
+                throw firstError;
             }
             return result;
         }
@@ -401,7 +422,17 @@ namespace talvoria
             }
             try
             {
-                byte[] privateKey = this.DecryptPrivateKeyInfo(entry.EncryptedKey);
+                byte[] privateKey;
+                if (entry.EncryptedKey != null)
+                {
+                    privateKey = this.DecryptPrivateKeyInfo(entry.EncryptedKey);
+                }
+                else
+                {
+                    iDi plainKeyInfo = entry.PlainKey;
+                    keyAlgorithmOid = plainKeyInfo.U.X.L;
+                    privateKey = RHz.B(plainKeyInfo.v());
+                }
                 // PEM is produced only for RSA, DSA, EC, Ed25519 and Ed448 keys; other algorithms
                 // yield an empty string.
                 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1") || keyAlgorithmOid.Equals("1.2.840.10040.4.1") || keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
@@ -498,13 +529,18 @@ namespace talvoria
         {
             if (keyEntries.T() > 0)
             {
-                iOw encryptedKey = ((KeyEntry)keyEntries.s(0)).EncryptedKey;
+                KeyEntry firstEntry = (KeyEntry)keyEntries.s(0);
+                iOw encryptedKey = firstEntry.EncryptedKey;
                 byte[] keyInfoBytes = null;
-                string algorithmOid = encryptedKey.i.X.L;
-                iGs algorithmParameters = encryptedKey.i.I;
-                keyInfoBytes = DecryptWithPasswordFallback(encryptedKey.y.i, algorithmOid, algorithmParameters);
-                iDi keyInfo = new iDi();
-                keyInfo.T(keyInfoBytes);
+                iDi keyInfo = firstEntry.PlainKey;
+                if (encryptedKey != null)
+                {
+                    string algorithmOid = encryptedKey.i.X.L;
+                    iGs algorithmParameters = encryptedKey.i.I;
+                    keyInfoBytes = DecryptWithPasswordFallback(encryptedKey.y.i, algorithmOid, algorithmParameters);
+                    keyInfo = new iDi();
+                    keyInfo.T(keyInfoBytes);
+                }
                 keyAlgorithmOid = keyInfo.U.X.L;
                 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
                 {
@@ -547,6 +583,7 @@ namespace talvoria
                 else if (entry.PlainKey != null)
                 {
                     keyInfo = entry.PlainKey;
+                    keyInfoBytes = keyInfo.v();
                 }
                 if (keyInfo == null)
                 {
@@ -585,8 +622,7 @@ namespace talvoria
                 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1"))
                 {
                     iTH ecKey = new iTH();
-                    // EC and Edwards keys are rebuilt from the decrypted bytes, which stay null
-                    // for a plain key bag.
+                    // EC and Edwards keys are rebuilt from the decrypted or plain key bytes.
                     iTi.ND(ecKey, 3, keyInfoBytes);
                     return iTi.Ih(ecKey, eig).f();
                 }
