@@ -198,6 +198,7 @@ namespace talvoria
                 {
                     index = SkipQuotedString(index);
                     if (index >= maxPosition) break;
+                    continue;
                 }
                 if (ch <= maxDelimChar && delimiters.IndexOf(ch) >= 0) break;
                 ++index;
@@ -255,6 +256,8 @@ namespace talvoria
                     ++count;
 
                 current = SkipAllDelimiters(tokenEnd);
+                if (!skipDelims&&current<maxPosition&&current>tokenEnd+1)
+                    count += current - tokenEnd - 1;
                 if (current==maxPosition&&current>tokenEnd&&!skipDelims)
                     ++count;
             }
@@ -290,6 +293,7 @@ namespace talvoria
                 {
                     index = SkipQuotedString(index);
                     if (index >= maxPosition) break;
+                    continue;
                 }
                 if (ch <= maxDelimChar && delimiters.IndexOf(ch) >= 0) break;
                 index++;
