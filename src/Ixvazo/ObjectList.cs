@@ -81,7 +81,7 @@ internal class ObjectList : ArrayList
 	for (int i = 0; i < Count; i++)
 	{
 	  if (i > 0) builder.Append(", ");
-	  builder.Append(this[i].ToString());
+	  builder.Append(this[i]);
 	}
 	builder.Append(']');
 	return builder.ToString();

@@ -114,7 +114,7 @@ internal class RCi:ArrayList
 			{
 				builder.Append(", ");
 			}
-			builder.Append(this[i].ToString());
+			builder.Append(this[i]);
 		}
 		builder.Append(']');
 		return builder.ToString();
