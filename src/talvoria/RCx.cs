@@ -10,6 +10,7 @@ internal sealed class RCx
 		if(host==null||host.Length==0)
 		{
 			host=Dns.GetHostName();
+			return Dns.GetHostAddresses(host)[0];
 		}
 		return Parse(host, false);
 	}
