@@ -632,6 +632,7 @@ namespace Ixvazo
             catch (IOException)
             {
             }
+            gzipInput = null;
         }
 
         /// <summary>

@@ -529,6 +529,7 @@ namespace talvoria
 			{
 				//nada
 			}
+			this.reader = null;
 		}
 
 
