@@ -168,7 +168,7 @@ namespace talvoria
 				RGV r=hwc.c(this.P);
 				if(!r.B()&&hwe<=0)
 				{
-					r.a(j,n,p!=null?p.f():null,p.AJ(0),p.Ap(0));
+					r.a(j,n,p!=null?p.f():null,p!=null?p.AJ(0):default,p!=null?p.Ap(0):default);
 				}
 			}
 		}
