@@ -133,8 +133,8 @@ namespace talvoria
                 flags |= X;
             }
 
-            // file data to come after local header
-            if (ksd.Pk())
+            // file data to come after local header; time-checked entries always get one
+            if (ksd.Pk() || entry.o())
             {
                 flags |= I;
             }
@@ -398,6 +398,10 @@ namespace talvoria
             // descriptor.
             if (currentEntry.o() || !fRestoreStream)
             {
+                if (fRestoreStream)
+                {
+                    this.ksd.PQ(); // return to the open end before appending the descriptor
+                }
                 // 134695760 is the data descriptor signature 0x08074b50: 16 bytes, or 24 when the
                 // sizes are 64-bit.
                 this.c(134695760);
