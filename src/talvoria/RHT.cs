@@ -1139,6 +1139,13 @@ namespace talvoria
                         currentOffset += q.Xf();
                         currentOffset += q.Xo();
                     }
+                    else
+                    {
+                        //clean up and return
+                        bos.tG();
+                        newZip.q();
+                        return;
+                    }
                 }
             }
 
