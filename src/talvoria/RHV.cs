@@ -63,9 +63,8 @@ namespace talvoria
             int count = u.a(buffer, st, nD); // throws IOException
             if (count > 0)
             {
-                // Advances by the requested count, not by count, so a short read also skips the
-                // unread bytes.
-                T += nD;
+                // Advances by the number of bytes actually read.
+                T += count;
             }
             return count;
         }
