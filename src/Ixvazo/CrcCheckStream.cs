@@ -46,7 +46,22 @@ namespace Ixvazo
 
         public override long Skip(long count)
         {
-            return Inner.Skip(count);
+            if (Checksum == null)
+            {
+                return Inner.Skip(count);
+            }
+            byte[] buffer = new byte[4096];
+            long skipped = 0;
+            while (skipped < count)
+            {
+                int read = Read(buffer, 0, (int)System.Math.Min(buffer.Length, count - skipped));
+                if (read <= 0)
+                {
+                    break;
+                }
+                skipped += read;
+            }
+            return skipped;
         }
 
         public override int Read(byte[] buffer, int offset, int count)

@@ -35,7 +35,22 @@ namespace talvoria
 
 		public override long dP(long count)
 		{
-			return D.dP(count);
+			if (U == null)
+			{
+				return D.dP(count);
+			}
+			byte[] buffer = new byte[4096];
+			long skipped = 0;
+			while (skipped < count)
+			{
+				int n = EF(buffer, 0, (int) System.Math.Min(buffer.Length, count - skipped));
+				if (n <= 0)
+				{
+					break;
+				}
+				skipped += n;
+			}
+			return skipped;
 		}
 
 		public override int EF(byte[] buffer, int offset, int length)
