@@ -353,14 +353,14 @@ namespace talvoria
                 YY ecKey = (YY) parameters;
                 if (ecKey.T() || ecKey.n())
                 {
+                    X(ecKey.vt);
                     byte[] point = RwY.IP(ecKey.H);
                     U(point, point.Length);
                     s(ecKey.n() ? (byte) 18 : (byte) 22);
                 }
                 else
                 {
-                    // Only the 19 branch stores the curve id. The 18 and 22 branches keep whatever
-                    // value H already had.
+                    // Every branch stores the curve id from ecKey.vt.
                     X(ecKey.vt);
                     byte[] encoded = ecKey.g(false);
                     U(encoded, encoded.Length);
@@ -493,12 +493,20 @@ namespace talvoria
                     byte[] curveOid = RwY.IN(sV());
                     s(output, curveOid);
                     o(output, this.l.X(), this.l.n());
-                    // Algorithm 18 is followed by a fixed 4-byte KDF field. QA rejects anything
-                    // whose length is not 4, so this field always round-trips.
+                    // Algorithm 18 is followed by a 4-byte KDF field. QA rejects anything whose
+                    // length is not 4, so a field that was read always round-trips; otherwise
+                    // default values are written.
                     if (this.jhi == 18)
                     {
-                        byte[] kdfParameters = new byte[4]; kdfParameters[0]=0x03;kdfParameters[1]=0x01;kdfParameters[2]=0x08;kdfParameters[3]=0x09;
-                        output.J(kdfParameters, 4);
+                        if (this.m.n() == 4)
+                        {
+                            output.J(this.m.X(), 4);
+                        }
+                        else
+                        {
+                            byte[] kdfParameters = new byte[4]; kdfParameters[0]=0x03;kdfParameters[1]=0x01;kdfParameters[2]=0x08;kdfParameters[3]=0x09;
+                            output.J(kdfParameters, 4);
+                        }
                     }
                     break;
                 }
