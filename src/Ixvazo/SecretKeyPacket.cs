@@ -414,7 +414,7 @@ namespace Ixvazo {
             if (PgpCryptoHelper.IsNullOrEmptyText(passphrase)&&this.GetExpirationDays()!=0) {
                 throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
             }
-            if (this.EnsureParsed()==3) {
+            if (this.EnsureParsed()==3&&this.GetExpirationDays()!=0) {
                 this.DecryptV3SecretData(passphrase);
             } else {
                 TextBuffer check=new TextBuffer();

@@ -308,8 +308,11 @@ namespace talvoria
     {
      throw new RBi(122, RwY.It(122));
     }
-    EncryptV3(passphrase);
-    return;
+    if (!RwY.IM(passphrase))
+    {
+     EncryptV3(passphrase);
+     return;
+    }
    }
    if (RwY.IM(passphrase))
    {
@@ -448,7 +451,7 @@ namespace talvoria
    {
     throw new RBi(122, RwY.It(122));
    }
-   if (L() == 3)
+   if (L() == 3 && this.Y() != 0)
    {
     this.DecryptV3(passphrase);
     return;
