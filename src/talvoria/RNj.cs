@@ -38,16 +38,16 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Only the exact value 64 counts as sensitive. Other classes with that bit set do not.
+        /// Any class with the 64 bit set counts as sensitive.
         /// </summary>
         public bool X()
         {
-            return this.c() == SensitiveClass;
+            return (this.c() & SensitiveClass) != 0;
         }
 
         public void I(bool sensitive)
         {
-            this.a(sensitive ? SensitiveClass : DefaultClass);
+            this.a(sensitive ? (DefaultClass | SensitiveClass) : DefaultClass);
         }
 
         public int h()
