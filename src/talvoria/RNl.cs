@@ -362,7 +362,7 @@ namespace talvoria
 
         public void a(byte[] data, int length)
         {
-            RwN existing = (RwN)this.FindSubpacket(32);
+            Rwf existing = (Rwf)this.FindSubpacket(32);
             if (existing == null)
             {
                 Rwf created = (Rwf)CreateSubpacket(32, false);
@@ -736,12 +736,12 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Searches the unhashed area first, so an unhashed subpacket shadows a hashed one of the
-        /// same type. Returns null when neither area has it.
+        /// Searches the hashed area first, so a hashed subpacket takes precedence over an unhashed
+        /// one of the same type. Returns null when neither area has it.
         /// </summary>
         private RNT FindSubpacket(int type)
         {
-            RCi subpackets = this.R();
+            RCi subpackets = this.n();
             for (int index = 0; index < subpackets.T(); index++)
             {
                 RNT subpacket = (RNT)subpackets.s(index);
@@ -751,7 +751,7 @@ namespace talvoria
                 }
             }
 
-            subpackets = this.n();
+            subpackets = this.R();
             for (int index = 0; index < subpackets.T(); index++)
             {
                 RNT subpacket = (RNT)subpackets.s(index);
