@@ -1076,8 +1076,7 @@ namespace Ixvazo
 
         /// <summary>
         /// The cached text is rebuilt only when forced or still empty. With several user ids, the
-        /// newest one among those after the first becomes the primary text, and all the others, the
-        /// first included, are joined with ", ".
+        /// newest one becomes the primary text, and all the others are joined with ", ".
         /// </summary>
         private void UpdateUserIdSummary(bool force)
         {
@@ -1099,7 +1098,7 @@ namespace Ixvazo
                 return;
             }
             PgpKey newest = null;
-            for (int i = 1; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.w(); i++)
             {
                 entry = (PgpKey) (this.userIds.U(i));
                 if (newest == null || entry.IsNewerThan(newest))

@@ -1013,9 +1013,8 @@ internal sealed class RNs : RBk {
       primaryUserId.q(userId.w()); return;
     }
     RfH primary = (null);
-    // The scan starts at 1, so with several user ids the first one is never chosen as primary. It
-    // is still listed among the others.
-    for (int index = 1; index < userIds.T(); index++) {
+    // The scan covers every user id; the ones not chosen as primary are listed among the others.
+    for (int index = 0; index < userIds.T(); index++) {
       userId = ((RfH)userIds.s(index));
       if (primary == null || userId.L(primary)) { primary = userId; }
     }
