@@ -1199,6 +1199,7 @@ namespace Ixvazo {
 				SignedMessageVerifier verifier = new SignedMessageVerifier(null, null, this.GetVerificationCertificates(), "");
 				verifier.SetRequirePss(RequirePss);
 				SigningOptions options = verifier.VerifyDetached(signature, content);
+				this.VerifiedCertificates = new ObjectList();
 				this.VerifiedCertificates.F((System.Collections.ICollection)verifier.GetChainCertificates());
 				this.VerifiedSigner = options.Certificate;
 				SetDigestAlgorithmName(options.Reason);

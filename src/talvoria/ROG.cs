@@ -1533,6 +1533,7 @@ namespace talvoria
                 RPH verifier = new RPH(null, null, GetKnownSignerCerts(), "");
                 verifier.w(this.jqb);
                 RPB result = verifier.D(message, signature);
+                jqs = new RCi();
                 jqs.p(verifier.J());
                 jrg = result.T;
                 Gp(result.D);
@@ -1634,7 +1635,7 @@ namespace talvoria
             reader.JY(this.jqy);
             reader.JO(GetKnownSignerCerts());
             reader.JT(this.verifyCertChain);
-            reader.L(eS(this.jql), this.inputStream);
+            reader.L(eS(this.jqk), this.inputStream);
             this.GJ(reader.se());
             this.jrg = reader.sw();
             this.jqs = reader.sd();
