@@ -1080,7 +1080,7 @@ namespace Ixvazo
 
 				            HandleFileTime(m_targetFilename, false);
 
-				            if (LastError != null && LastError.E () == 201)
+				            if (LastError != null && (LastError.E () == 201 || LastError.E () == 301))
 				            {
 				                throw LastError;
 				            }

@@ -639,9 +639,10 @@ namespace talvoria
         } catch (System.IO.IOException e)
         {
             string errorText = "Cannot open LocalFile: " + RBi.U(e);
-            // The error is only reported, not thrown, so dir is still null when the next line runs
-            // after a failed open.
+            // The error is only reported, not thrown, and a directory that cannot be opened is
+            // skipped.
             h(303, errorText, localDir, "", remoteDir);
+            return;
         }
         
         string[] files = dir.bA();
@@ -1300,8 +1301,8 @@ namespace talvoria
                         I(TransferDownload, this.currentLocalFile, this.currentFileName, this.currentRemoteDir);
                     } catch (RBi e)
                     {
-                        // The error is kept in lan; only a code 201 error is rethrown below, and
-                        // other errors come up again at the next HandleError.
+                        // The error is kept in lan; only a code 201 or 301 error is rethrown below,
+                        // and other errors come up again at the next HandleError.
                         this.lan = e;
                     } finally
                     {
@@ -1331,7 +1332,7 @@ namespace talvoria
                     // Sets the local file time from the "T" header; a failure is only reported.
                     UpdateFileTime(this.currentLocalFile, false);
                     
-                    if (this.lan != null && this.lan.U() == 201)
+                    if (this.lan != null && (this.lan.U() == 201 || this.lan.U() == 301))
                     {
                   	    throw this.lan;
                     }
