@@ -126,6 +126,7 @@ namespace talvoria
 		public void s()
 		{
 			L();
+			bool done = false;
 			if (useTempFile)
 			{
 				RBz tempFile = null;
@@ -147,6 +148,7 @@ namespace talvoria
 					jpf.v(output);
 					jpf.GM(base.WW());
 					jpf.I();
+					done = true;
 				}
 				finally
 				{
@@ -160,12 +162,19 @@ namespace talvoria
 					}
 					// Deletes the previous backing file before cuf points to the new output file,
 					// so only one temporary file stays per step.
-					if (cuf.w())
+					if (done)
 					{
-						cuf.q();
+						if (cuf.w())
+						{
+							cuf.q();
+						}
+						cuf = tempFile;
+						((iVf)this).I(cuf.bg());
 					}
-					cuf = tempFile;
-					((iVf)this).I(cuf.bg());
+					else if (tempFile != null && tempFile.w())
+					{
+						tempFile.q();
+					}
 				}
 			}
 			else
@@ -182,6 +191,7 @@ namespace talvoria
 		public void J()
 		{
 			L();
+			bool done = false;
 			if (useTempFile)
 			{
 				RBz tempFile = null;
@@ -203,6 +213,7 @@ namespace talvoria
 					jpf.v(output);
 					jpf.GM(base.WW());
 					jpf.g();
+					done = true;
 				}
 				finally
 				{
@@ -214,12 +225,19 @@ namespace talvoria
 					catch (IOException)
 					{
 					}
-					if (cuf.w())
+					if (done)
 					{
-						cuf.q();
+						if (cuf.w())
+						{
+							cuf.q();
+						}
+						cuf = tempFile;
+						((iVf)this).I(cuf.bg());
 					}
-					cuf = tempFile;
-					((iVf)this).I(cuf.bg());
+					else if (tempFile != null && tempFile.w())
+					{
+						tempFile.q();
+					}
 				}
 			}
 			else
@@ -235,6 +253,7 @@ namespace talvoria
 		public void z()
 		{
 			L();
+			bool done = false;
 			if (useTempFile)
 			{
 				RBz tempFile = null;
@@ -256,6 +275,7 @@ namespace talvoria
 					jpf.v(output);
 					jpf.GM(base.WW());
 					jpf.p();
+					done = true;
 				}
 				finally
 				{
@@ -267,12 +287,19 @@ namespace talvoria
 					catch (IOException)
 					{
 					}
-					if (cuf.w())
+					if (done)
 					{
-						cuf.q();
+						if (cuf.w())
+						{
+							cuf.q();
+						}
+						cuf = tempFile;
+						((iVf)this).I(cuf.bg());
 					}
-					cuf = tempFile;
-					((iVf)this).I(cuf.bg());
+					else if (tempFile != null && tempFile.w())
+					{
+						tempFile.q();
+					}
 				}
 			}
 			else
