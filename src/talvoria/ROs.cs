@@ -62,6 +62,7 @@ namespace talvoria
 		{
 			if (available == 0)
 			{
+				readPosition = 0;
 				Encode();
 				if (available == 0)
 				{
