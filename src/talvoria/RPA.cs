@@ -98,7 +98,7 @@ namespace talvoria
 					}
 					else
 					{
-						buffer.X(input, offset + needed, count - needed);
+						buffer.X(input, offset + needed, offset + count);
 						data = buffer.h();
 						dataOffset = 0;
 						this.dataLength = data.Length;
