@@ -82,7 +82,7 @@ namespace Ixvazo
 
         public void Write(byte[] array, int offset, int count)
         {
-            if (bufferedLength + count >= buffer.Length)
+            if (bufferedLength + count > buffer.Length)
             {
                 byte[] combined = new byte[bufferedLength + count];
                 SystemUtils.CopyElements(buffer, 0, combined, 0, bufferedLength);

@@ -73,7 +73,7 @@ namespace talvoria
 		}
 		public void Ex(byte[] data, int offset, int length)
 		{
-			if (pendingLength + length >= pending.Length)
+			if (pendingLength + length > pending.Length)
 			{
 				byte[] merged = new byte[pendingLength + length];
 				RBH.Y(pending, 0, merged, 0, pendingLength);
