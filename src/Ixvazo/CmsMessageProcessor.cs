@@ -295,10 +295,10 @@ namespace Ixvazo
         public void AddSignerCertificate(byte[] encoded)
         {
             CertificateManager2 certificate = new CertificateManager2(encoded);
-            certificates.Add((object)certificate);
+            signerInfos.Add((object)certificate);
             if (verifier != null)
             {
-                verifier.SetRecipientCertificates(certificates);
+                verifier.SetRecipientCertificates(signerInfos);
             }
         }
 
@@ -812,26 +812,23 @@ namespace Ixvazo
             }
             catch (PgpException)
             {
-                if (!IsUsingCryptoApi())
+                try
                 {
-                    try
+                    if (ownsInput)
                     {
-                        if (ownsInput)
-                        {
-                            activeInput.Close();
-                            activeInput = null;
-                        }
-                        if (ownsOutput)
-                        {
-                            activeOutput.Close();
-                            activeOutput = null;
-                        }
+                        activeInput.Close();
+                        activeInput = null;
                     }
-                    catch (Exception)
+                    if (ownsOutput)
                     {
+                        activeOutput.Close();
+                        activeOutput = null;
                     }
-                    throw;
                 }
+                catch (Exception)
+                {
+                }
+                throw;
             }
             CloseStreams();
             currentOperation = 0;

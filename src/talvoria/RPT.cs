@@ -469,10 +469,10 @@ internal sealed class RPT : RHH, ROl, ROO
 	public void c(byte[] aa)
 	{
 		iTs value = new iTs(aa);
-		recipientCertificates.Add(value);
+		signerCertificates.Add(value);
 		if (verifier != null)
 		{
-			verifier.JO(recipientCertificates);
+			verifier.JO(signerCertificates);
 		}
 	}
 
@@ -998,26 +998,23 @@ internal sealed class RPT : RHH, ROl, ROO
 		}
 		catch (RBi value)
 		{
-			if (!UsesCryptoApi())
+			try
 			{
-				try
+				if (inputStreamOwned)
 				{
-					if (inputStreamOwned)
-					{
-						activeInput.tG();
-						activeInput = null;
-					}
-					if (outputStreamOwned)
-					{
-						activeOutput.tG();
-						activeOutput = null;
-					}
+					activeInput.tG();
+					activeInput = null;
 				}
-				catch (Exception)
+				if (outputStreamOwned)
 				{
+					activeOutput.tG();
+					activeOutput = null;
 				}
-				throw value;
 			}
+			catch (Exception)
+			{
+			}
+			throw value;
 		}
 		hs();
 		currentOperation = 0;
