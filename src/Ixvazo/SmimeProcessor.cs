@@ -183,24 +183,23 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Accepts either a name such as "AESCBC256" or an OID, case-insensitively. The RC2 OID
-		/// repeats across the 40, 64 and 128 branches, so a bare RC2 OID always gets 40. An
-		/// unmatched cipher leaves keyLength 0, which is then raised to 128 only for the RC2 and
-		/// AES-128 OIDs.
+		/// Accepts either a name such as "AESCBC256" or an OID, case-insensitively. A bare RC2 OID
+		/// names no key length. An unmatched cipher leaves keyLength 0, which is then raised to
+		/// 128 only for the RC2 and AES-128 OIDs.
 		/// </summary>
 		public void ParseIntLenient(string cipher)
 		{
 			cipher = cipher.ToUpper(CultureInfo.InvariantCulture);
 			cipherOid = StringHelper.H(cipher);
-			if (cipherOid.Equals("RC2CBC40") || cipherOid.Equals("1.2.840.113549.3.2"))
+			if (cipherOid.Equals("RC2CBC40"))
 			{
 				keyLength = 40;
 			}
-			else if (cipherOid.Equals("RC2CBC64") || cipherOid.Equals("1.2.840.113549.3.2"))
+			else if (cipherOid.Equals("RC2CBC64"))
 			{
 				keyLength = 64;
 			}
-			else if (cipherOid.Equals("RC2CBC128") || cipherOid.Equals("1.2.840.113549.3.2"))
+			else if (cipherOid.Equals("RC2CBC128"))
 			{
 				keyLength = 128;
 			}

@@ -262,15 +262,15 @@ namespace talvoria
 			// the current locale.
 			algorithm = algorithm.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			this.encryptionAlgorithm = RHz.L(algorithm);
-			if (this.encryptionAlgorithm.Equals("RC2CBC40") || this.encryptionAlgorithm.Equals("1.2.840.113549.3.2"))
+			if (this.encryptionAlgorithm.Equals("RC2CBC40"))
 			{
 				this.keyLength = 40;
 			}
-			else if (this.encryptionAlgorithm.Equals("RC2CBC64") || this.encryptionAlgorithm.Equals("1.2.840.113549.3.2"))
+			else if (this.encryptionAlgorithm.Equals("RC2CBC64"))
 			{
 				this.keyLength = 64;
 			}
-			else if (this.encryptionAlgorithm.Equals("RC2CBC128") || this.encryptionAlgorithm.Equals("1.2.840.113549.3.2"))
+			else if (this.encryptionAlgorithm.Equals("RC2CBC128"))
 			{
 				this.keyLength = 128;
 			}
