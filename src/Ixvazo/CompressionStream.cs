@@ -69,7 +69,7 @@ namespace Ixvazo
                 }
                 if (bufferLength < 0)
                 {
-                    break;
+                    return (total == 0) ? -1 : total;
                 }
                 int chunk = System.Math.Min(count - total, bufferLength - bufferPosition);
                 SystemUtils.CopyElements(buffer, bufferPosition, target, offset + total, chunk);

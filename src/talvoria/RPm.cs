@@ -95,7 +95,7 @@ internal sealed class RPm : RCD
 				position += num2;
 				continue;
 			}
-			break;
+			return (num == 0) ? -1 : num;
 		}
 		return num;
 	}
