@@ -376,7 +376,7 @@ namespace talvoria
 			}
 			else if (dialect.OG() == 3)
 			{
-				char previous = headerBuffer.Length == 0 ? '\0' : headerBuffer[headerBuffer.Length - 1];
+				char previous = headerBuffer.Length < 2 ? '\0' : headerBuffer[headerBuffer.Length - 2];
 				Rsj delimiters = dialect.h();
 				// A terminator counts only when it is not preceded by the character for which g()
 				// is true, so an escaped terminator stays in the header.
