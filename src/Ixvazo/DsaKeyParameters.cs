@@ -301,8 +301,12 @@ namespace Ixvazo
 
 		public override object Clone()
 		{
-			// This is a shallow copy, so the clone shares its buffers with this object.
-			return MemberwiseClone();
+			// The clone gets its own buffers holding copies of the key parts.
+			DsaKeyParameters c = new DsaKeyParameters();
+			c.CopyFrom(this);
+			c.privateKey.Q(privateKey.I(), privateKey.N());
+			c.keyFormat = keyFormat;
+			return c;
 		}
 
 		private byte[] GetBytes(TextBuffer buffer)

@@ -351,8 +351,23 @@ namespace talvoria
 	    
 	    public override System.Object Clone()
 	    {
-		    // A shallow copy: the clone shares the same part buffers with this container.
-		    return this.MemberwiseClone();
+		    // The clone gets its own part buffers holding copies of this container's parts.
+		    RTB copy = (RTB)this.MemberwiseClone();
+		    copy.prime = CopyBuffer(prime);
+		    copy.order = CopyBuffer(order);
+		    copy.generator = CopyBuffer(generator);
+		    copy.publicKey = CopyBuffer(publicKey);
+		    copy.privateKey = CopyBuffer(privateKey);
+		    copy.keyPackage = new RBx();
+		    copy.privateKeyPackage = new RBx();
+		    return copy;
+	    }
+
+	    private static RBx CopyBuffer(RBx source_buffer)
+	    {
+		    RBx result = new RBx();
+		    result.K(source_buffer.X(), source_buffer.n());
+		    return result;
 	    }
        
 		   
