@@ -445,6 +445,7 @@ namespace talvoria
               // This closes only a stream that this object opened, or one marked for closing by
               // CloseInputStreamAfterProcessing.
               CloseInputStream();
+              inputStream = null;
 	          
 	          // Default hash algorithm identifier; RVi.n turns it into the name given to the hash
 	          // and signature calls.
