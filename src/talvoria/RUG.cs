@@ -938,12 +938,12 @@ namespace talvoria
 							{
 								readLength = current.J.EF(readBuffer, 0, readBuffer.Length);
 							}
-							catch (Exception )
+							catch (Exception readError)
 							{
+								throw new RBi(readError);
 							}
 
-							// A read that fails leaves readLength at 0, which sends nothing and
-							// waits for the next pass.
+							// A read that fails ends this item with the error recorded.
 							if (readLength >= 0)
 							{
 								e(readBuffer, 0, readLength);
@@ -953,7 +953,7 @@ namespace talvoria
 								transferred += readLength;
 								// Every 256 KiB sent, Qk is called again so the loop re-enters
 								// while transferring.
-								if (transferred%262144 == 0)
+								if (readLength > 0 && transferred%262144 == 0)
 								{
 									Qk();
 								}
