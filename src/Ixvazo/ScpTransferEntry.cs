@@ -36,7 +36,7 @@ namespace Ixvazo
 
 		public override object Clone()
 		{
-			return new ScpTransferEntry(name, Owner);
+			return new ScpTransferEntry(name, Owner) { index = index };
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace talvoria
 		/// </summary>
 		public override Object Clone()
 		{
-			return new RUT(P, L);
+			return new RUT(P, L) { h = h };
 		}
 	}
 }
