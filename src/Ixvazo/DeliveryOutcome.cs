@@ -206,8 +206,9 @@ namespace Ixvazo
                 return false;
             }
             // Reads the delivery-failed flag of a received modified outcome; false for any other
-            // outcome.
-            return SetRemoteChannel(0).ReceiverSettleMode();
+            // outcome, or when the field is absent.
+            AmqpValue failed = SetRemoteChannel(0);
+            return failed != null && failed.ReceiverSettleMode();
         }
 
         // Access the modified undeliverable here indicator.
@@ -219,7 +220,8 @@ namespace Ixvazo
             {
                 return false;
             }
-            return SetRemoteChannel(1).ReceiverSettleMode();
+            AmqpValue undeliverable = SetRemoteChannel(1);
+            return undeliverable != null && undeliverable.ReceiverSettleMode();
         }
 
         // Access the modified message annotations.
@@ -230,8 +232,14 @@ namespace Ixvazo
             {
                 return "";
             }
-            // Renders the received annotations as JSON; flag is passed through to ToJson.
-            return SetRemoteChannel(2).ToJson(flag);
+            // Renders the received annotations as JSON; flag is passed through to ToJson. Absent
+            // annotations give "".
+            AmqpValue annotations = SetRemoteChannel(2);
+            if (annotations == null)
+            {
+                return "";
+            }
+            return annotations.ToJson(flag);
         }
 
         // Access the modifiable indicator.

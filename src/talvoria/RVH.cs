@@ -877,9 +877,10 @@ namespace talvoria
 			*/
 		public System.String c()
 		{
-			// Reads the first field of the nested source (or target) list. This assumes the field
-			// is present; when it is absent, n(5) or n(6) may be null.
-			return T(n(5).n(0), (string)null);
+			// Reads the first field of the nested source (or target) list. When the field is
+			// absent, n(5) or n(6) is null and the result is null.
+			Rxj source = n(5);
+			return T(source == null ? null : source.n(0), (string)null);
 		}
 
 		/**
@@ -887,7 +888,8 @@ namespace talvoria
 			*/
 		public System.String s()
 		{
-			return T(n(6).n(0), (string)null);
+			Rxj target = n(6);
+			return T(target == null ? null : target.n(0), (string)null);
 		}
 
 		public System.Collections.Hashtable f()
@@ -2039,8 +2041,9 @@ namespace talvoria
 				return false;
 			}
 
-			// Assumes field 0 is present on a modified outcome. If it is absent, n(0) may be null.
-			return n(0).c();
+			// An absent field 0 on a modified outcome reads as false.
+			Rxj failed = n(0);
+			return failed != null && failed.c();
 		}
 
 		public bool X()
@@ -2050,7 +2053,8 @@ namespace talvoria
 				return false;
 			}
 
-			return n(1).c();
+			Rxj undeliverable = n(1);
+			return undeliverable != null && undeliverable.c();
 		}
 
 		public System.String K(bool value)
@@ -2060,7 +2064,13 @@ namespace talvoria
 				return "";
 			}
 
-			return n(2).nV(value);
+			Rxj annotations = n(2);
+			if (annotations == null)
+			{
+				return "";
+			}
+
+			return annotations.nV(value);
 		}
 
 		public void X(bool value)
