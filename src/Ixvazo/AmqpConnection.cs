@@ -1704,7 +1704,7 @@ namespace Ixvazo
           Disposition disposition = (Disposition) frame.Body();
           long min = disposition.FirstDeliveryId(), max = disposition.HasLastDeliveryId() ? disposition.LastDeliveryId() : min;
           // A disposition may cover a range of ids, first to last inclusive. With no last id, only
-          // the first is handled.
+          // the first is handled. The link of the first delivery found settles the whole range.
           for (long delID = min; delID <= max; delID++) {
             AmqpMessage delivery = session.FindChild(delID);
             if (delivery == null) {
@@ -1712,6 +1712,7 @@ namespace Ixvazo
               return;
             }
             this.HandleLinkFrame(session, delivery.GetSendState(), frame);
+            break;
           }
         } else if (ms == AmqpConnection.FrameTransfer) {
           Transfer transfer = (Transfer) frame.Body();

@@ -1507,7 +1507,7 @@ namespace talvoria
             }
             catch (RBi ex)
             {
-                if (ex.U() == ErrorWouldBlock && Ar() > 0)
+                if (ex.U() == ErrorWouldBlock)
                 {
                     pendingSendBuffer.X(data, Ar(), data.Length - Ar());
                     LogInfo("Successfully sent " + Ar() + " leftover bytes; " + pendingSendBuffer.T() + " bytes still remain.");
@@ -1830,6 +1830,7 @@ namespace talvoria
                             }
 
                             ProcessLinkFrame(session, message.sl(), frame);
+                            break;
                         }
                     }
                     else if (frameType == ipk)
