@@ -182,7 +182,7 @@ namespace Ixvazo
 
 		public static void ComputeKeyedHash( byte[] bIpt, int dwInputLen, string sIpt, TextBuffer pOpt )
 		{
-			pOpt.K( StringHelper.Dl( bIpt, sIpt ) );
+			pOpt.K( StringHelper.Dl( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
 		}
 
 		public static void ComputeKeyedStringHash( string pIpt, string pOpt, TextBuffer pEli )

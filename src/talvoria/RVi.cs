@@ -166,7 +166,9 @@ namespace talvoria
 		}
 		public static void p(byte[] data, int length, string encoding, RBx output)
 		{
-			output.X(RHz.R(data, encoding));
+			byte[] bytes = new byte[length];
+			System.Array.Copy(data, 0, bytes, 0, length);
+			output.X(RHz.R(bytes, encoding));
 		}
 		public static void f(string text, string encoding, RBx output)
 		{
