@@ -1402,7 +1402,7 @@ namespace talvoria
 			}
 			// IV collection only applies to decryption, so an encrypt call drops any partial IV
 			// prefix that was being gathered.
-			if (!encrypt && this.state == 1)
+			if (encrypt && this.state == 1)
 			{
 				this.state = 0;
 			}
