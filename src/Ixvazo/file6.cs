@@ -1312,9 +1312,10 @@ namespace Ixvazo
         {
             WriteSingleByte(value);
         }
-        public void Close()
+        public override void Close()
         {
             Flush();
+            base.Close();
         }
         public override void Flush()
         {

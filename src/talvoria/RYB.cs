@@ -111,9 +111,10 @@ namespace talvoria
             Write(value);
         }
 
-        public void Close()
+        public override void Close()
         {
             Flush();
+            base.Close();
         }
 
         public override void Flush()
