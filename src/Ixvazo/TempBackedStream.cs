@@ -117,10 +117,8 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		if(b > -1){
 			this.readPosition++;
 		}
-		// End of data returns 0, which is the same as a zero byte; callers must use lengths, not
-		// this value, to stop.
 		if(b<0){
-			return 0;
+			return -1;
 		}
 		return b;
 	}

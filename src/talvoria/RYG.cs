@@ -171,7 +171,7 @@ namespace talvoria
             }
             if ((value < 0))
             {
-                return 0;
+                return -1;
             }
             return value;
         }
