@@ -1043,7 +1043,8 @@ namespace Ixvazo
         }
         public int ReadSingleByte()
         {
-            return Read(singleByte, 0, 1);
+            int n = Read(singleByte, 0, 1);
+            return n > 0 ? (singleByte[0] & 255) : -1;
         }
         public override int Read(byte[] buffer, int offset, int count)
         {

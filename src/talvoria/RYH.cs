@@ -16,7 +16,8 @@ namespace talvoria
 
 		public int K()
 		{
-			return Read(r, 0, 1);
+			int n = Read(r, 0, 1);
+			return n > 0 ? (r[0] & 0xFF) : -1;
 		}
 
 		/// <summary>
