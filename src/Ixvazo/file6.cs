@@ -775,11 +775,11 @@ namespace Ixvazo
         {
             get
             {
-                return position;
+                return position - startOffset;
             }
             set
             {
-                position = value;
+                position = startOffset + value;
             }
         }
         public override long Seek(long offset, SeekOrigin origin)
@@ -796,7 +796,7 @@ namespace Ixvazo
                     position = endOffset + offset;
                     break;
             }
-            return position;
+            return position - startOffset;
         }
         public override void SetLength(long value)
         {

@@ -47,21 +47,22 @@ namespace talvoria
 			}
 			if (!D)
 			{
-				v.q(h++);
+				v.q(h);
 			}
-			// In the no-seek mode h does not move, so the end check above depends on the caller.
+			h++;
+			// In the no-seek mode h still moves, so the end check above holds as well.
 			return v.h() & 255;
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			// At the end of the window this returns -1, not the 0 that Stream callers expect.
+			// At the end of the window this returns 0, as Stream callers expect.
 			if (count > G - h)
 			{
 				count = (int)(G - h);
 				if (count == 0)
 				{
-					return -1;
+					return 0;
 				}
 			}
 			try
@@ -73,8 +74,8 @@ namespace talvoria
 				int read = v.a(buffer, offset, count);
 				if (read > 0)
 				{
-					// h moves by the count asked for, not by the bytes actually read.
-					h += count;
+					// h moves by the bytes actually read.
+					h += read;
 				}
 				return read;
 			}
@@ -154,12 +155,11 @@ namespace talvoria
 
 		public override long Position
 		{ get{
-			// Position and Seek work on absolute source offsets, but Pl is counted from the window
-			// start.
-			return h;
+			// Position and Seek are counted from the window start, as Pl is.
+			return h - kwu;
 		}
 			set{
-			h = value;
+			h = kwu + value;
 		} }
 
 		public override long Seek(long offset, System.IO.SeekOrigin origin)
@@ -168,7 +168,7 @@ namespace talvoria
 			{
 				case System.IO.SeekOrigin.Begin:
 				{
-									 h = offset;
+									 h = kwu + offset;
 									 break;
 				}
 				case System.IO.SeekOrigin.Current:
@@ -182,7 +182,7 @@ namespace talvoria
 									 break;
 				}
 			}
-			return h;
+			return h - kwu;
 		}
 
 		public override void SetLength(long value)
