@@ -607,6 +607,20 @@ namespace Ixvazo
 		/// <summary> console sequence</summary>
 		private bool IsSequenceComplete(byte b)
 		{
+			if (sequence.bK(IconAndWindowTitlePrefix) || sequence.bK(WindowTitlePrefix))
+			{
+				return b == Bell;
+			}
+			// A character-set designation ends with the designator byte after the parenthesis.
+			if (sequence.a() == 2)
+			{
+				byte first = sequence.r()[0];
+				if (first == ((byte) (40)) || first == ((byte) (41)))
+				{
+					HandleSequence(first == ((byte) (40)) ? "Font Set G0" : "Font Set G1");
+					return true;
+				}
+			}
 			if (b == (byte) ('"'))
 			{
 				inQuote = !inQuote;
@@ -614,10 +628,6 @@ namespace Ixvazo
 			if (inQuote)
 			{
 				return false;
-			}
-			if (sequence.bK(IconAndWindowTitlePrefix) || sequence.bK(WindowTitlePrefix))
-			{
-				return b == Bell;
 			}
 
 			System.String tmp = "";
@@ -697,14 +707,14 @@ namespace Ixvazo
 			{
 				if (Matches("("))
 				{
-					tmp = "Font Set G0";
+					return false;
 				}
 			}
 			else if(b == ((byte) (41)) )
 			{
 				if (Matches(")"))
 				{
-					tmp = "Font Set G1";
+					return false;
 				}
 			}
 			else if(b == ((byte) 72) )

@@ -57,6 +57,21 @@ namespace talvoria
 		/// </summary>
 		private bool ProcessSequenceByte(byte a)
 		{
+			// Window title commands run until the bell byte, so their text cannot end them early.
+			if (this.sequence.n(ReP.titlePrefixIconAndTitle) || this.sequence.n(ReP.titlePrefixTitle))
+			{
+				return a == 7;
+			}
+			// A character-set designation ends with the designator byte after the parenthesis.
+			if (this.sequence.T() == 2u)
+			{
+				byte first = this.sequence.h()[0];
+				if (first == 40 || first == 41)
+				{
+					this.ReportSequence(first == 40 ? "Font Set G0" : "Font Set G1");
+					return true;
+				}
+			}
 			// Double quotes toggle quoting; nothing inside quotes, including the closing quote
 			// byte, can end the sequence.
 			if (a == 34)
@@ -66,11 +81,6 @@ namespace talvoria
 			if (this.inQuotes)
 			{
 				return false;
-			}
-			// Window title commands run until the bell byte, so their text cannot end them early.
-			if (this.sequence.n(ReP.titlePrefixIconAndTitle) || this.sequence.n(ReP.titlePrefixTitle))
-			{
-				return a == 7;
 			}
 			string text = "";
 			if (a == 99)
@@ -148,14 +158,14 @@ namespace talvoria
 			{
 				if (this.SequenceEquals("("))
 				{
-					text = "Font Set G0";
+					return false;
 				}
 			}
 			else if (a == 41)
 			{
 				if (this.SequenceEquals(")"))
 				{
-					text = "Font Set G1";
+					return false;
 				}
 			}
 			else if (a == 72)
