@@ -288,6 +288,9 @@ namespace Ixvazo {
 			int index = stream.GetPosition();
 			while (index < stream.GetLength()) {
 				int length = stream.ReadInt32At(index);
+				if (length < 0) {
+					break;
+				}
 				index += 4 + length;
 				count++;
 			}
@@ -1310,14 +1313,14 @@ namespace Ixvazo {
 		public void WriteIndexPair(string oldname, string newname, int flag, int[] responseValue) {
 			oldname = ResolvePath(oldname);
 			newname = ResolvePath(newname);
+			NotifyRenameFile(GetLastError(), GetPendingMessage(), oldname, newname, flag, true, responseValue);
+			if (responseValue[0] != 0) {
+				return;
+			}
 			if (UpdateDelayClock()) {
 				try {
 					string oldLocal = ResolveLocalPath(oldname);
 					string newLocal = ResolveLocalPath(newname);
-					NotifyRenameFile(GetLastError(), GetPendingMessage(), oldLocal, newLocal, flag, true, responseValue);
-					if (responseValue[0] != 0) {
-						return;
-					}
 					FilePath source = new FilePath(oldLocal);
 					if (!source.F(new FilePath(newLocal))) {
 						responseValue[0] = 4;

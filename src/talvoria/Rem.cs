@@ -91,7 +91,7 @@ protected internal ReU sm(){if(y==null||y.Length==0)return null;return this.hand
 protected internal byte Ga(iTz packet){return packet.p(0);}
 private iTz CreatePacket(byte type){iTz packet=new iTz();packet.SF(0);packet.Sp(type);return packet;}
 private string[]ReadStringList(iTz packet)
-{int count=0;int position=packet.J();while(position<packet.B()){int length=packet.L(position);position+=4+length;count++;}
+{int count=0;int position=packet.J();while(position<packet.B()){int length=packet.L(position);if(length<0)break;position+=4+length;count++;}
 string[]list=new string[count];for(int index=0;index<count;index++){list[index]=packet.Sn("UTF-8");}return list;}
 private void SendStatus(int requestId,int code)
 {if(statusMessage.Length==0)statusMessage=ReN.U(code);iTz packet=CreatePacket(101);packet.SF(requestId);packet.SF(code);packet.n(statusMessage,"UTF-8");statusMessage="";packet.Sw(languageTag);this.SendPacket(packet);}
@@ -151,7 +151,7 @@ protected internal void GR(iTz packet)
 string[]name=new string[]{""};ReV[]attributes=new ReV[maxListEntries];string[]longNames=new string[maxListEntries];
 string[]names=new string[maxListEntries];int count=maxListEntries;
 for(int index=0;index<maxListEntries;index++){attributes[index]=new ReV();rx(handleId,name,attributes[index],status);longNames[index]=longName;names[index]=name[0];
-if(status[0]==1){count=index;break;}}
+if(status[0]==1||status[0]==9){count=index;break;}}
 if(count>0){iTz reply=CreatePacket(104);reply.SF(requestId);reply.SF(count);for(int entry=0;entry<count;entry++){WriteNameEntry(reply,attributes[entry],longNames[entry],names[entry]);}this.SendPacket(reply);}else{SendStatus(requestId,status[0]);}}
 protected internal void eh(iTz packet)
 {int requestId=packet.a();string path=packet.Sn("UTF-8");int flags=65535;if(protocolVersion>3)flags=packet.a();bool byHandle=Ga(packet)==8;
@@ -303,7 +303,7 @@ public int Ab(string handleId,long offset,int length,byte[]buffer,int[] status)
 if(handle==null||handle.e()){status[0]=9;return 0;}int read=0;
 if(!handle.v()){if(!handle.s()){status[0]=9;return 0;}
 try{read=handle.q(buffer,offset);if(read==0){status[0]=1;}else{transferData=read==buffer.Length?buffer:RHz.D(buffer,0,read);}}
-catch(System.IO.IOException error){string message="Can't read from file \""+handle.c()+"\": "+RBi.U(error);FG(RHH.X,message);}}
+catch(System.IO.IOException error){string message="Can't read from file \""+handle.c()+"\": "+RBi.U(error);FG(RHH.X,message);status[0]=4;a(message);}}
 byte[]before=transferData;g(this.L(),se(),handleId,offset,length,status);if(before!=transferData){read=transferData.Length;RBH.Y(transferData,0,buffer,0,read);}return read;}}
 public void ri(string handleId,byte[]data,long offset,int[]status)
 {lock((((RHH)this).r)){transferData=data;Rex handle=this.eT(handleId);
@@ -313,9 +313,8 @@ v(this.L(),se(),handleId,offset,true,status);if(status[0]!=0){return;}
 try{handle.D(data,offset);}catch(System.IO.IOException error){string message="Can't write to file \""+handle.c()+"\": "+RBi.U(error);FG(304,message);status[0]=4;a(message);}}
 v(this.L(),se(),handleId,offset,false,status);}}
 public void rb(string oldPath,string newPath,int flags,int[]status)
-{oldPath=ey(oldPath);newPath=ey(newPath);if(o()){
+{oldPath=ey(oldPath);newPath=ey(newPath);this.D(this.L(),se(),oldPath,newPath,flags,true,status);if(status[0]!=0){return;}if(o()){
 try{string oldPhysical=eJ(oldPath);string newPhysical=eJ(newPath);
-this.D(this.L(),se(),oldPhysical,newPhysical,flags,true,status);if(status[0]!=0){return;}
 RBz file=new RBz(oldPhysical);if(!file.n(new RBz(newPhysical))){status[0]=4;a("Cannot rename file \""+oldPath+"\" to \""+newPath+"\".");}}
 catch(RBi error){status[0]=2;this.GP(error);}}
 this.D(this.L(),se(),oldPath,newPath,flags,false,status);}
