@@ -150,8 +150,9 @@ using System;
         }
 
         /// <summary>
-        /// Only signatures whose issuer ID matches the primary key are verified; others are
-        /// skipped, and the state still becomes 2.
+        /// The binding signature is always verified against the primary key; extra signatures are
+        /// verified only when their issuer ID matches it, others are skipped, and the state still
+        /// becomes 2.
         /// </summary>
         public void e(RNO primaryKey)
         {
@@ -164,7 +165,7 @@ using System;
                 }
                 RBx keyId = new RBx();
                 primaryKey.D(keyId);
-                if (keyId.o(bindingSignature.ss(), 8) && !bindingSignature.e(primaryKey, subkey))
+                if (!bindingSignature.e(primaryKey, subkey))
                 {
                     throw new RBi(RfY.I, "Subkey signature is not valid!");
                 }
