@@ -269,6 +269,7 @@ namespace talvoria
 					{
 						h.state = SegmentElement;
 						h.element = new iBQ();
+						h.element.B(label);
 					}
 					break;
 				case 21:
