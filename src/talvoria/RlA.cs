@@ -72,7 +72,7 @@ namespace talvoria {
 			l = krz;
 		}
 		internal int v() {
-			if (!B()) {
+			if (O < m) {
 				return G[O++] & 255;
 			}
 			return -1;
@@ -146,6 +146,7 @@ namespace talvoria {
 					listener.Qd(buffer, offset, count);
 				}
 				catch (Exception ) {
+					throw;
 				}
 			}
 			f += count;
