@@ -244,6 +244,7 @@ namespace talvoria {
 				krv = null;
 			}
 			pendingData = null;
+			headerDetector = null;
 			collected.B();
 			collecting = false;
 		}
