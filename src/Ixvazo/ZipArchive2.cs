@@ -1013,7 +1013,7 @@ if (new FilePath(archiveFileName).Length + totalSize > 4200000000L)
 ((FileZipArchive)ActiveArchive).SetAutoFlush(true);
 }
 
-if ((base.entries.Size() + base.entries.Size()) > 65534)
+if ((existing.Entries().Size() + addCount) > 65534)
 {
 ((FileZipArchive)ActiveArchive).SetAutoFlush(true);
 }

@@ -927,12 +927,13 @@ namespace talvoria {
                     // Update the archive comment
                     ((RHx)kqy).bt(o());
                     // The large-archive format is switched on when the file plus the new data
-                    // could pass about 4 GiB. It is also switched on when twice the entry count
-                    // passes 65534, which is near the 65535-entry limit of the classic format.
+                    // could pass about 4 GiB. It is also switched on when the existing entries plus
+                    // the new ones pass 65534, which is near the 65535-entry limit of the classic
+                    // format.
                     if (new RBz(P).t + ((RDf)this).U > 4200000000L) {
                         ((RHx)kqy).iZ(true);
                     }
-                    if (base.G.T() + base.G.T() > 65534) {
+                    if (existing.L().T() + addCount > 65534) {
                         ((RHx)kqy).iZ(true);
                     }
                     kon = 2;
