@@ -88,7 +88,7 @@ namespace Ixvazo
 
 				if (result == 0)
 				{
-					this.mode = ModePath;
+					this.mode = selectors.w() == 0 ? ModeAll : ModePath;
 				}
 			}
 			else
@@ -142,6 +142,11 @@ namespace Ixvazo
 				}
 				else
 				{
+					if (state.GetPosition() >= selectors.w())
+					{
+						return false;
+					}
+
 					NamespaceSelector step = (NamespaceSelector) selectors.U(state.GetPosition());
 					if (state.Matches(map, step))
 					{
@@ -202,10 +207,10 @@ namespace Ixvazo
 					matched = true;
 				}
 
-				if (selectors.w() > 1)
+				if (matched && selectors.w() > state.GetPosition())
 				{
-					NamespaceSelector second = (NamespaceSelector) selectors.U(1);
-					state.SetPendingName(second.GetExpression());
+					NamespaceSelector pending = (NamespaceSelector) selectors.U(state.GetPosition());
+					state.SetPendingName(pending.GetExpression());
 				}
 
 				if (matched)

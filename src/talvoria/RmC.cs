@@ -104,7 +104,7 @@ namespace talvoria
                 }
                 if (result == 0)
                 {
-                    mode = 2;
+                    mode = steps.T() == 0 ? 3 : 2;
                 }
             }
             else
@@ -156,6 +156,10 @@ namespace talvoria
                 }
                 else
                 {
+                    if (last.g() >= steps.T())
+                    {
+                        return false;
+                    }
                     RmH step = (RmH)steps.s(last.g());
                     if (last.X(element, step))
                     {
@@ -216,9 +220,9 @@ namespace talvoria
                 }
                 // Assumes at least one step exists, which holds for any path that compiled into
                 // mode 2.
-                if (steps.T() > 1)
+                if (matched && steps.T() > root.g())
                 {
-                    RmH secondStep = (RmH)steps.s(1);
+                    RmH secondStep = (RmH)steps.s(root.g());
                     root.p(secondStep.B());
                 }
                 if (matched)
