@@ -123,14 +123,13 @@ internal sealed class RmO : RHH
   /// </returns>
   public byte[] p()
   {
-    // The reversed key is written back into derivedKey, so every call with reverseOrder set flips
-    // it again; two calls in a row return the original order.
+    // The reversed key is built in a separate buffer, so derivedKey keeps its original order and
+    // every call with reverseOrder set returns the same bytes.
     if (reverseOrder)
     {
       RBx reversed = new RBx();
-      reversed.J(derivedKey.X(), derivedKey.n());
-      derivedKey.w();
-      RVi.T(reversed.X(), reversed.n(), derivedKey);
+      RVi.T(derivedKey.X(), derivedKey.n(), reversed);
+      return reversed.X();
     }
     return derivedKey.X();
   }
