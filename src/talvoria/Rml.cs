@@ -384,8 +384,23 @@ internal sealed class Rml : RBk
   }
 
   /// <summary>
-  /// The copy shares the component buffers with this instance, so changing one changes both.
+  /// The copy holds its own component buffers, so changing one does not change the other.
   /// </summary>
-  public override object Clone() => MemberwiseClone();
+  public override object Clone()
+  {
+    Rml copy = (Rml)MemberwiseClone();
+    copy.exponent = new RBx();
+    copy.modulus = new RBx();
+    copy.primeP = new RBx();
+    copy.primeQ = new RBx();
+    copy.dp = new RBx();
+    copy.dq = new RBx();
+    copy.inverseQ = new RBx();
+    copy.privateExponent = new RBx();
+    copy.publicKeyText = new RBx();
+    copy.privateKeyText = new RBx();
+    copy.iX(this);
+    return copy;
+  }
 }
 }
