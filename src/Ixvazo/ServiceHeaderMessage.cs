@@ -726,24 +726,24 @@ namespace Ixvazo
                 throw new PgpException(3008, "Cannot specify both known and unkwnon partner.");
             }
             TryReadField("PartnerIdentification", true);
-            if (knownPartner)
+            if (TryReadField("domain", false))
             {
-                if (TryReadField("domain", false))
-                {
-                    ReadFieldRequiring(domain, "FreeFormText/", "../..", true);
-                }
-                else
-                {
-                    // A missing domain defaults to "DUNS", the same value GetContext sets.
-                    domain.m("DUNS");
-                }
-                ReadFieldRequiring(this.initiatingPartnerId, "GlobalBusinessIdentifier", "..", true);
-                if (TryReadField("locationID", false))
-                {
-                    ReadFieldRequiring(locationId, "Value/", "../..", true);
-                }
+                ReadFieldRequiring(domain, "FreeFormText/", "../..", true);
             }
             else
+            {
+                // A missing domain defaults to "DUNS", the same value GetContext sets.
+                domain.m("DUNS");
+            }
+            if (knownPartner || this.HasNode("GlobalBusinessIdentifier"))
+            {
+                ReadFieldRequiring(this.initiatingPartnerId, "GlobalBusinessIdentifier", "..", true);
+            }
+            if (TryReadField("locationID", false))
+            {
+                ReadFieldRequiring(locationId, "Value/", "../..", true);
+            }
+            if (!knownPartner)
             {
                 ReadField(this.resourceLocator, "UniformResourceLocator", true);
             }

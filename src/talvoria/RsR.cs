@@ -593,7 +593,7 @@ namespace talvoria
 			a(pipVersion, "../../pipVersion/VersionIdentifier", "../..", true);
 			if (M("QualityOfServiceSpecification", false)) {
 				qualityOfService.Clear();
-				if (M("QualityOfServiceElement[" + qualityOfService.T().ToString() + 1.ToString() + "]", false)) {
+				while (M("QualityOfServiceElement[" + (qualityOfService.T() + 1).ToString() + "]", false)) {
 					RBx code = new RBx();
 					RBx value = new RBx();
 					L(code, "QualityOfServiceClassificationCode", true);
@@ -612,20 +612,20 @@ namespace talvoria
 				throw new RBi(3008, "Cannot specify both known and unkwnon partner.");
 			}
 			M("PartnerIdentification", true);
-			if (knownPartner) {
-				if (M("domain", false)) {
-					a(partnerDomain, "FreeFormText/", "../..", true);
-				}
-				else {
-					// An absent domain falls back to DUNS.
-					partnerDomain.q("DUNS");
-				}
-				a(partnerBusinessId, "GlobalBusinessIdentifier", "..", true);
-				if (M("locationID", false)) {
-					a(partnerLocationId, "Value/", "../..", true);
-				}
+			if (M("domain", false)) {
+				a(partnerDomain, "FreeFormText/", "../..", true);
 			}
 			else {
+				// An absent domain falls back to DUNS.
+				partnerDomain.q("DUNS");
+			}
+			if (knownPartner || Bo("GlobalBusinessIdentifier")) {
+				a(partnerBusinessId, "GlobalBusinessIdentifier", "..", true);
+			}
+			if (M("locationID", false)) {
+				a(partnerLocationId, "Value/", "../..", true);
+			}
+			if (!knownPartner) {
 				L(partnerUrl, "UniformResourceLocator", true);
 			}
 			M("..", true);
