@@ -22,13 +22,19 @@ namespace talvoria
 			U.PC(value);
 			byte[] data = new byte[1];
 			data[0] = (byte)(value & 255);
-			Q.rr(v, data, 0, 1);
+			if (Q != null)
+			{
+				Q.rr(v, data, 0, 1);
+			}
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
 			U.EN(buffer, offset, count);
-			Q.rr(v, buffer, offset, count);
+			if (Q != null)
+			{
+				Q.rr(v, buffer, offset, count);
+			}
 		}
 
 		public override bool CanRead
