@@ -786,7 +786,7 @@ namespace Ixvazo
         // For X12 kinds 0 and 7 the release character is written as a space. A missing repetition
         // separator is also shown as a space, matching the UNA layout that
         // ParseServiceStringAdvice reads back.
-        char release = (handler.GetProtocolVersion() == 0) || (handler.GetProtocolVersion() == 7) ? ' ' : delimiters.GetReleaseCharacter();
+        char release = (handler != null) && ((handler.GetProtocolVersion() == 0) || (handler.GetProtocolVersion() == 7)) ? ' ' : delimiters.GetReleaseCharacter();
         char repetition = delimiters.GetRepetitionSeparator();
         if (repetition == 0)
         {

@@ -691,6 +691,7 @@ namespace talvoria
 				if (xDesc !=null)
 				{
 					rp.J(c, xDesc.ToString(), 2);
+					xDesc = null;
 				}
 				rp.MN();
 			}
@@ -759,7 +760,7 @@ namespace talvoria
 			{
 				// Inner dialect kinds 0 and 7 have no decimal mark slot, so a space stands in for
 				// it.
-				char e1 = (innerDialect.OG() == 0 || innerDialect.OG() == 7) ? ' ' : svc.e();
+				char e1 = (innerDialect !=null && (innerDialect.OG() == 0 || innerDialect.OG() == 7)) ? ' ' : svc.e();
 				char e2 = (svc.v() == 0) ? ' ' : svc.v();
 				String str = svc.D().ToString() + svc.M().ToString() + "."
 							 + e1.ToString()
