@@ -30,15 +30,15 @@ namespace talvoria
 		}
 
 		/// <summary>
-		/// One byte is read first so that a source at its end returns -1 and not 0, unlike the
-		/// usual Stream contract.
+		/// One byte is read first so that a source at its end returns 0, as the usual Stream
+		/// contract requires.
 		/// </summary>
 		public override int Read(byte[] buffer, int offset, int count)
 		{
 			int read = ReadSingle();
 			if (read == -1)
 			{
-				return read;
+				return 0;
 			}
 			buffer[offset] = (byte)read;
 			read = 1;
