@@ -121,7 +121,9 @@ namespace Ixvazo
 				int offset = prefixData.N()+blockSize+2;
 				output.rY(prefixData);
 				output.K(cryptoTransform.TransformFinalBlock(EnsureParsed(), offset, OutputLength()-offset));
-				PgpCryptoHelper.HashFinalize(hashAlgorithm, output.I(), output.N()-20);
+				// The 2-byte marker and the 20-byte hash are left out here; VerifyIntegrity hashes
+				// the marker.
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, output.I(), output.N()-22);
 				decryptedData.Q(output.re(output.N()-22), 22);
 				output.rq(output.N()-22);
 			}

@@ -119,9 +119,9 @@ internal sealed class RwQ : RNm {
 			int bpsiz = prefix.n() + this.blockSize + 2;
 			fd.Aq(prefix);
 			fd.X(cipher.TransformFinalBlock(T(), bpsiz, n() - bpsiz));
-			// The trailing 22 bytes are a 2-byte marker and a 20-byte hash; the hash takes
-			// everything except the last 20.
-			RwY.B(integrityHash, fd.X(), fd.n() - 20);
+			// The trailing 22 bytes are a 2-byte marker and a 20-byte hash; everything before
+			// them is hashed here, and M hashes the marker.
+			RwY.D(integrityHash, fd.X(), fd.n() - 22);
 			// The last 22 bytes are kept for M and cut off from the output.
 			this.decrypted.K(fd.AM(fd.n() - 22), 22);
 			fd.Gf(fd.n() - 22);
