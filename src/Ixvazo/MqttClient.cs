@@ -1347,10 +1347,10 @@ namespace Ixvazo {
                     long af;
                     if(GetKeepAliveInterval() > 0 && !ae) {
                         af = SystemUtils.GetUnixTimeMillis();
-                        // && binds tighter than ||, so a ping goes out when nothing was received
-                        // for the interval with no ping pending, or when nothing was sent for the
-                        // interval. With a 60 s interval: 61 s of silence sends PINGREQ.
-                        if(pingSentTime == 0 && af - lastReceiveTime > GetKeepAliveInterval() * 1000 || af - lastSendTime > GetKeepAliveInterval() * 1000) {
+                        // With no ping pending, a ping goes out when nothing was received or
+                        // nothing was sent for the interval. With a 60 s interval: 61 s of silence
+                        // sends PINGREQ.
+                        if(pingSentTime == 0 && (af - lastReceiveTime > GetKeepAliveInterval() * 1000 || af - lastSendTime > GetKeepAliveInterval() * 1000)) {
                             SendPacket(new MqttPacket(12)); // PINGREQ
 
                             pingSentTime = af;

@@ -1350,11 +1350,10 @@ namespace talvoria
                     if (AE() > 0 && !sendFailed)
                     {
                         long now = RBH.B();
-                        // A PINGREQ (type 12) is sent when nothing has been received for the
-                        // keep-alive interval with no ping outstanding, or when nothing has been
-                        // sent for that interval. For example, with keep-alive 30 the limit is
-                        // 30000 ms.
-                        if ((pingSentTime == 0 && now - lastReceiveTime > AE() * 1000) || now - lastSendTime > AE() * 1000)
+                        // A PINGREQ (type 12) is sent, with no ping outstanding, when nothing has
+                        // been received or nothing has been sent for the keep-alive interval. For
+                        // example, with keep-alive 30 the limit is 30000 ms.
+                        if (pingSentTime == 0 && (now - lastReceiveTime > AE() * 1000 || now - lastSendTime > AE() * 1000))
                         {
                             SendPacket(new Rfs(12));
                             pingSentTime = now;
