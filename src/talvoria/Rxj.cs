@@ -256,7 +256,7 @@ namespace talvoria
 		}
 		public int ST() {
 			if (typeCode == o) {
-				return (data[0] & 0xff);
+				return (sbyte) data[0];
 			} else if (typeCode == sp) {
 				return (int) RHz.L(data, 0, 4);
 			}
@@ -266,7 +266,7 @@ namespace talvoria
 		}
 		public long SJ() {
 			if (typeCode == iul) {
-				return (data[0] & 0xff);
+				return (sbyte) data[0];
 			} else if (typeCode == sV) {
 				return RHz.X(data, 0, 8);
 			}
@@ -644,8 +644,8 @@ namespace talvoria
 		public virtual byte[] Ei()
 		{
 			iTz b = new iTz();
-			b.Sa(EncodeType());
 			byte[] intermediate = EncodeBody();
+			b.Sa(EncodeType());
 			if (intermediate != null) {
 				b.Sa(intermediate);
 			}
@@ -879,7 +879,7 @@ namespace talvoria
 						element.nB(ReadNode(jsonMapper, "/json/value/[" + ((i + 1)).ToString() + "]"));
 						U(element, i);
 					}
-					bool small = L() < 255 && R() < 255;
+					bool small = L() < 255 && (L() == 0 || R() < 255);
 					if (typeString.Equals(t)) {
 						typeCode = small ? Rxj.sX : Rxj.sU;
 					}
@@ -898,7 +898,7 @@ namespace talvoria
 					}
 					if (Rxj.iup.Equals(typeString)) {
 						typeCode = X;
-						data = new byte[] { (byte) (RHz.xs(ps) & 0x7f) };
+						data = new byte[] { (byte) (RHz.xs(ps) & 0xff) };
 						return;
 					}
 					if (Rxj.ium.Equals(typeString)) {
@@ -908,7 +908,7 @@ namespace talvoria
 					}
 					if (Rxj.iuq.Equals(typeString)) {
 						typeCode = ss;
-						data = RHz.IR(RHz.xs(ps) & 0x7fff, 2);
+						data = RHz.IR(RHz.xs(ps) & 0xffff, 2);
 						return;
 					}
 					if (Rxj.iun.Equals(typeString)) {
@@ -1269,7 +1269,10 @@ namespace talvoria
 						be.Sa(element.Ei());
 					}
 				}
-				if (be.B() < 255 && L() <= 255) {
+				if (a() == Rxj.sX && (be.B() >= 255 || L() > 255)) {
+					typeCode += 0x10;
+				}
+				if (a() == Rxj.sX) {
 					ba.Sd(be.B() + 1);
 					ba.Sd(L());
 					ba.Sa(be.K());
@@ -1289,9 +1292,13 @@ namespace talvoria
 			if (this.p()) {
 				iTz ba = new iTz();
 				iTz be = new iTz();
-				Rxj element = (Rxj) elements.s(0);
-				be.Sa(element.EncodeType());
-				for (int i = 0; i < elements.T(); i++) {
+				if (L() == 0) {
+					be.Sd(Rxj.iuf);
+				} else {
+					Rxj element = (Rxj) elements.s(0);
+					be.Sa(element.EncodeType());
+				}
+				for (int i = 0; i < L(); i++) {
 					byte[] bytes = ((Rxj) elements.s(i)).EncodeBody();
 					if (bytes == null) {
 						int ty = ((Rxj) elements.s(i)).w();
@@ -1303,13 +1310,16 @@ namespace talvoria
 					}
 					be.Sa(bytes);
 				}
-				if (be.B() < 255 && elements.T() <= 255) {
+				if (a() == Rxj.sK && (be.B() >= 255 || L() > 255)) {
+					typeCode += 0x10;
+				}
+				if (a() == Rxj.sK) {
 					ba.Sd(be.B() + 1);
-					ba.Sd(elements.T());
+					ba.Sd(L());
 					ba.Sa(be.K());
 				} else {
 					ba.SF(be.B() + 4);
-					ba.SF(elements.T());
+					ba.SF(L());
 					ba.Sa(be.K());
 				}
 				return ba.K();
