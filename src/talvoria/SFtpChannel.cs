@@ -1056,9 +1056,10 @@ namespace talvoria
 					Qk();
 				}
 			}
-			catch (RBi)
+			catch (RBi ex)
 			{
 				RemoveTask(task);
+				throw ex;
 			}
 			return task.Q;
 		}
@@ -1370,7 +1371,11 @@ namespace talvoria
 							{
 								target = ReN.h(task.jwr, task.i, task.jwy);
 							}
-							string source = ReN.h(task.jwr, task.i, task.Y);
+							string source = task.Y;
+							if (!task.Y.StartsWith(ReN.a(task.jwr, "\\"), StringComparison.Ordinal))
+							{
+								source = ReN.h(task.jwr, task.i, task.Y);
+							}
 							iTz packet = ReN.D((byte)18);
 							packet.n(source, mF().Ad());
 							packet.n(target, mF().Ad());
@@ -2932,8 +2937,9 @@ namespace talvoria
 											output.PC(data);
 										}
 									}
-									catch (System.IO.IOException)
+									catch (System.IO.IOException ioException)
 									{
+										throw new RBi(ioException);
 									}
 								}
 								int percent = task.a != 0L ? (int)((double)task.Q / (double)task.a * 100d) : -1;
@@ -3233,8 +3239,9 @@ namespace talvoria
 									task.t += read;
 									task.d += read;
 								}
-								catch (System.IO.IOException)
+								catch (System.IO.IOException ioException)
 								{
+									throw new RBi(ioException);
 								}
 							}
 							advance = true;
@@ -3595,7 +3602,7 @@ namespace talvoria
 			int requestId = request.a();
 			string handle = request.JJ();
 			long offset = request.JB();
-			int length = request.a();
+			int length = System.Math.Min(request.a(), 131072);
 			int[] status = new int[1];
 			byte[] data = new byte[length];
 			int count = server == null ? 0 : server.Ab(handle, offset, length, data, status);
