@@ -222,8 +222,8 @@ namespace talvoria {
                 try {
                     switch (this.step) {
                         case 0:
-                            // With an empty command the step stays at 0; a sync Run would then
-                            // never reach step 3.
+                            // With an empty command an async run stays at step 0; a sync Run
+                            // finishes without sending anything.
                             if (!RHz.Lx(this.GetCommand())) {
                                 if (this.isAsync) {
                                     this.requestId = this.client.QQ();
@@ -231,6 +231,8 @@ namespace talvoria {
                                 byte[] data = RHz.Hf(this.GetCommand());
                                 this.e(data, 0, data.Length);
                                 this.step = 2;
+                            } else if (!this.isAsync) {
+                                this.step = 3;
                             }
                             break;
                         case 2:
