@@ -109,6 +109,10 @@ namespace talvoria
             if (this.AuthenticatedAttributes.q())
             {
                 offset = this.AuthenticatedAttributes.Gl(data, offset);
+                if (!this.AuthenticatedAttributes.k)
+                {
+                    return offset;
+                }
             }
             offset = this.DigestEncryptionAlgorithm.Gl(data, offset);
             if (!this.DigestEncryptionAlgorithm.k)
