@@ -112,8 +112,6 @@ namespace Ixvazo
 					return ;
 				
 				case 6: 
-					// The prefix and comments flags reach this handler only here. Set them before
-					// selecting standard 6, or select it again afterwards.
 					validator = new EdiDocumentHandler();
 					((EdiDocumentHandler) validator).SetValidating(isa11RepetitionSeparator);
 					((EdiDocumentHandler) validator).SetPending(allowSpaceDelimiter);
@@ -202,11 +200,15 @@ namespace Ixvazo
 		}
 		
 		/// <summary>
-		/// Only stores the value. A handler already installed for standard 6 keeps its old prefix.
+		/// Same pattern as SetUseMasterThread, for the JSON prefix.
 		/// </summary>
 		public void SetJsonPrefix(string value)
 		{
 			jsonPrefix = value;
+			if (standard == 6)
+			{
+				((EdiDocumentHandler) validator).SetTagPrefix(value);
+			}
 		}
 		
 		public bool GetDelay()
@@ -242,11 +244,15 @@ namespace Ixvazo
 		}
 		
 		/// <summary>
-		/// Only stores the value. It is read when SetStandard(6) builds the handler.
+		/// Same pattern as SetUseMasterThread, for the JSON comments flag.
 		/// </summary>
 		public void SetCommentsToJson(bool value)
 		{
 			commentsToJson = value;
+			if (standard == 6)
+			{
+				((EdiDocumentHandler) validator).SetIncludeDescriptions(value);
+			}
 		}
 		
 		public SchemaLoader2 GetSchemaSet()

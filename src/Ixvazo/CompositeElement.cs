@@ -563,7 +563,7 @@ namespace Ixvazo
 		
 		public string GetCurrentComponentValue()
 		{
-			if (IsComposite())
+			if (IsComposite() && GetComponentAt(componentIndex) != null)
 			{
 				return GetComponentAt(componentIndex).GetEffectiveValue();
 			}
@@ -573,7 +573,7 @@ namespace Ixvazo
 		public string GetCurrentTypeName()
 		{
 			int code = 0;
-			if (IsComposite())
+			if (IsComposite() && GetComponentAt(componentIndex) != null)
 			{
 				code = GetComponentAt(componentIndex).GetTypeCode();
 			}
@@ -582,7 +582,7 @@ namespace Ixvazo
 		
 		public string GetCurrentDisplayValue()
 		{
-			if (IsComposite())
+			if (IsComposite() && GetComponentAt(componentIndex) != null)
 			{
 				return GetComponentAt(componentIndex).GetName();
 			}
@@ -836,7 +836,7 @@ namespace Ixvazo
 		
 		private FieldDefinitionBase GetCurrentSchema()
 		{
-			if (IsComposite())
+			if (IsComposite() && GetComponentAt(componentIndex) != null)
 			{
 				return GetComponentAt(componentIndex).GetSchema();
 			}

@@ -271,18 +271,18 @@ namespace talvoria{
             current = index;
         }
         public String jG() {
-            if (this.D())
+            if (this.D() && U(current) != null)
                 return U(current).Y();
             return "";
         }
         public String jf() {
             int j= 0;
-            if (this.D())
+            if (this.D() && U(current) != null)
                 j = U(current).Wp();
             return Rim.a(j);
         }
         public String ja() {
-            if (this.D())
+            if (this.D() && U(current) != null)
                 return U(current).s();
             return this.h();
         }
@@ -333,7 +333,7 @@ namespace talvoria{
             lists.Add(list);
             values.Add("");
             repeatCount++;
-            repeatIndex++;
+            repeatIndex = repeatCount - 1;
         }
         public void v(iBD item) {
             iBl list = a();
@@ -449,7 +449,7 @@ namespace talvoria{
         }
 
         private RsQ CurrentSchema() {
-            if (this.D())
+            if (this.D() && U(current) != null)
                 return U(current).p();
             return null;
         }
@@ -697,6 +697,8 @@ namespace talvoria{
         public void h(String value)
         {
             jsonPrefix = value;
+            if (this.standard == 6)
+                ((Rsz)format).v(value);
         }
         public bool L()
         {
@@ -725,6 +727,8 @@ namespace talvoria{
         public void J(bool value)
         {
             this.jsonComments = value;
+            if (this.standard == 6)
+                ((Rsz)format).a(value);
         }
         public RGk ND()
         {
