@@ -1264,12 +1264,13 @@ namespace talvoria {
                     RBx ad = new RBx();
                     pq (ad);
                     
-                    o.ComputeHash(ad.X());
-                    o.ComputeHash(RHH.lag);
+                    byte[] ae = ad.X();
+                    o.TransformBlock(ae, 0, ae.Length, null, 0);
+                    o.TransformBlock(RHH.lag, 0, RHH.lag.Length, null, 0);
                     
                     if (ac != null){
-                        ac.ComputeHash (ad.X());
-                        ac.ComputeHash (RHH.lag);                        
+                        ac.TransformBlock (ae, 0, ae.Length, null, 0);
+                        ac.TransformBlock (RHH.lag, 0, RHH.lag.Length, null, 0);                        
                     }
                 }
             }
@@ -1278,10 +1279,16 @@ namespace talvoria {
             }
 
             try {
-                o.ComputeHash(ab);
+                byte[] af = new byte[4096];
+                int ag;
+                while ((ag = ab.kP (af)) > 0) {
+                    o.TransformBlock(af, 0, ag, null, 0);
+                }
+                o.TransformFinalBlock(af, 0, 0);
 
                 if (ac != null) {
-                    ac.ComputeHash (aa.h());
+                    byte[] ah = aa.h();
+                    ac.TransformFinalBlock (ah, 0, ah.Length);
                 }
             }
             catch (System.Exception) {
