@@ -342,9 +342,10 @@ internal abstract class RemoteFolderNode : TransferBase
 	internal bool TryGetValue(string path, bool skipNull, TextBuffer value)
 	{
 		string previousPath = Session.GetFilterPath();
-		// On the false branch the previous path is not restored.
+		// Both branches restore the previous path.
 		if (!ParseIntLenient(path) || (skipNull && IsNull()))
 		{
+			Session.SetFilterPath(previousPath);
 			return false;
 		}
 

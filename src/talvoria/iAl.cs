@@ -309,6 +309,7 @@ namespace talvoria
             String ad = fpy.z();
             if (!B(aa) || (ab && iX()))
             {
+                fpy.X(ad);
                 return false;
             }
             ac.q(fpy.MM());
