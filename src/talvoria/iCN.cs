@@ -515,7 +515,7 @@ internal sealed class iCN : iBj {
          "Value for field ",
          type.v(),
          " has length (",
-         value.Length.ToString(),
+         (value == null ? 0 : value.Length).ToString(),
          ") outside of range [",
          type.L().ToString(),
          ",",
@@ -524,7 +524,7 @@ internal sealed class iCN : iBj {
        };
        string message = string.Concat(parts);
        // Code "4" means too short and "5" too long.
-       callback.H(iBz.iw, message, segment.h(), segment.D(), "000", "8", value.Length < type.L() ? "4" : "5", fieldNumber, segment.AJ(fieldNumber), segment.Ap(fieldNumber));
+       callback.H(iBz.iw, message, segment.h(), segment.D(), "000", "8", (value == null ? 0 : value.Length) < type.L() ? "4" : "5", fieldNumber, segment.AJ(fieldNumber), segment.Ap(fieldNumber));
      }//< !IsValidLength(...)
 
      if (!type.U(value)) {
@@ -624,6 +624,7 @@ internal sealed class iCN : iBj {
    /// </summary>
    private iBQ GetOrCreateField(int index) {
      int count = fields.T();
+     if (index < 0) { index = count; }//< index < 0
      iBQ field = null;
      if (index < count) {
        field = (iBQ)fields.s(index);
