@@ -1770,8 +1770,8 @@ namespace Ixvazo
 		}
 		
 		/// <summary>
-		/// Fields renamed to an empty target are skipped. Any exception here is swallowed, so a bad
-		/// field ends writing of that segment's remaining fields without an error.
+		/// Fields renamed to an empty target are skipped. An exception here is passed on to the
+		/// caller, so the run fails instead of truncating output.
 		/// </summary>
 		private void WriteElements(Segment3 n)
 		{
@@ -1789,6 +1789,7 @@ namespace Ixvazo
 			}
 			catch(System.Exception)
 			{
+				throw;
 			}
 		}
 		
@@ -1859,7 +1860,7 @@ namespace Ixvazo
 			EnvelopeBase aq = writer.ky();
 			if(inputFormat == 0)
 			{
-				aq = ((EdiToXmlConverter)aq).RM();
+				aq = aq.RM();
 			}
 			if(aq != null)
 			{
@@ -1994,7 +1995,7 @@ namespace Ixvazo
 			EnvelopeBase aq = writer.ky();
 			if(inputFormat == 0)
 			{
-				aq = ((EdiToXmlConverter)aq).RM();
+				aq = aq.RM();
 			}
 			int ar = ac.ChildCount();
 			// Without footers, the last child is dropped when its tag matches the trailer tag.

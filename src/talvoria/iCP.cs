@@ -1859,8 +1859,8 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Errors while writing elements are swallowed, so a bad element truncates that segment's
-        /// output without failing the run.
+        /// Errors while writing elements are passed on to the caller, so the run fails instead of
+        /// truncating output.
         /// </summary>
         private void WriteElements(iCN segment)
         {
@@ -1879,6 +1879,7 @@ namespace talvoria
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -1964,9 +1965,9 @@ namespace talvoria
             RiR reader = writer.No();
             if (inputFormat == FormatEdi)
             {
-                // For EDI input the writer's reader is XML, and its inner reader provides the
-                // trailer tags.
-                reader = ((RiT)reader).Oj();
+                // For EDI input the writer's reader is XML or JSON, and its inner reader provides
+                // the trailer tags.
+                reader = reader.Oj();
             }
             if (reader != null)
             {
@@ -2148,7 +2149,7 @@ namespace talvoria
             RiR reader = writer.No();
             if (inputFormat == FormatEdi)
             {
-                reader = ((RiT)reader).Oj();
+                reader = reader.Oj();
             }
             int count = transaction.X();
             // Drops the last item when footers are off and it is the trailer.
