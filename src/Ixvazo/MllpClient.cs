@@ -380,10 +380,10 @@ namespace Ixvazo
                             offset += 4;
                         } else {
                             // A data message is starting. The output file is opened here, once per
-                            // message, and only the start byte is skipped, so the first payload
-                            // byte is read in state 2.
+                            // message, unless an output stream takes the data, and only the start
+                            // byte is skipped, so the first payload byte is read in state 2.
                             IsReady();
-                            if (GetConfiguration().Length > 0) {
+                            if (UpdateDelayClock() == null && GetConfiguration().Length > 0) {
                                 outputFileStream = new FileOutputStream(GetConfiguration());
                             }
                             offset++;

@@ -249,9 +249,9 @@ namespace talvoria
             }
             else
             {
-                // Unknown names go to the base class; setters and unknown names return an empty
-                // string.
-                base.QZ(property);
+                // Unknown names go to the base class and return its value; setters return an
+                // empty string.
+                return base.QZ(property);
             }
             return "";
         }
@@ -339,8 +339,8 @@ namespace talvoria
                 }
                 else
                 {
-                    LogVerbose("Sending data from InputData (" + inputData.Length + " bytes).");
-                    hf(B());
+                    LogVerbose("Sending data from InputData (" + (inputData == null ? 0 : inputData.Length) + " bytes).");
+                    hf(B() ?? RHH.kzw);
                 }
 
                 // The trailing EOL after the end block completes the frame.
@@ -393,6 +393,20 @@ namespace talvoria
                 FG(ErrorProtocol,
                     "Receive Timeout. Server failed to send full data block; data received as part of the current incoming transfer may be invalid and will be ignored.");
                 state = StateIdle;
+                if (outputFileStream != null)
+                {
+                    try
+                    {
+                        outputFileStream.tG();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        outputFileStream = null;
+                    }
+                }
             }
         }
 
@@ -506,7 +520,7 @@ namespace talvoria
                                 // incoming message.
                                 f();
 
-                                if (L().Length > 0)
+                                if (M() == null && L().Length > 0)
                                 {
                                     outputFileStream = new RCB(L());
                                 }
