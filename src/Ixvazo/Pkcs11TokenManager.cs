@@ -419,12 +419,15 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	}
 
 	/// <summary>
-	/// Full teardown. Delegates are dropped first, then the monitor thread is stopped, then the
+	/// Full teardown. The monitor thread is stopped first, then delegates are dropped, then the
 	/// session is closed, C_Finalize is called, and finally the library is freed. The library must
 	/// be freed last because closeSessionFunc and finalizeFunc point into it.
 	/// </summary>
 	public void IsLegacyPlatformSecurity()
 	{
+		// The monitor thread calls waitForSlotEventFunc and getSlotListFunc, so it is joined
+		// before getSlotListFunc is cleared below and before C_Finalize and FreeLibrary run.
+		SetMonitoring(false);
 		initializeFunc = null;
 		getSlotListFunc = null;
 		getSlotInfoFunc = null;
@@ -459,9 +462,6 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		outputData = SecurityProvider.EmptyBytes;
 		keyId = SecurityProvider.EmptyBytes;
 		selectedKey = -1;
-		// The monitor thread calls waitForSlotEventFunc and getSlotListFunc, whose delegates are
-		// not cleared above. It must be joined before C_Finalize and FreeLibrary run.
-		SetMonitoring(false);
 		// closeSessionFunc is already null at this point, so this close is skipped. C_Finalize
 		// below still ends all sessions in the library.
 		if (sessionHandle != IntPtr.Zero && closeSessionFunc != null)
@@ -602,6 +602,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		slotList = new nint[slotCount];
 		result = getSlotListFunc(true, slotList, ref count);
 		CheckResult(result, "C_GetSlotList");
+		slotCount = (int)count;
 		// An empty slot list is treated as "no token connected" and raises ErrorGeneral.
 		if (slotCount <= 0)
 		{
@@ -673,9 +674,10 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			AttributeStruct tokenAttribute = CreateAttribute(1, new byte[1] { 1 });
 			secretTemplate = new AttributeStruct[2] { classAttribute, tokenAttribute };
 			ulong[] secretHandles = FindObjects(secretTemplate);
-			// The attribute types read are CKA_CLASS (0), CKA_KEY_TYPE (256), CKA_ID (258),
-			// CKA_LABEL (3) and CKA_VALUE (17). values[i] follows this order.
-			int[] secretAttributeTypes = new int[5] { 0, 256, 258, 3, 17 };
+			// The attribute types read are CKA_CLASS (0), CKA_KEY_TYPE (256), CKA_ID (258) and
+			// CKA_LABEL (3). values[i] follows this order. CKA_VALUE (17) is read on its own,
+			// since a sensitive key does not reveal it.
+			int[] secretAttributeTypes = new int[4] { 0, 256, 258, 3 };
 			for (int j = 0; j < secretHandles.Length; j++)
 			{
 				AttributeStruct[] values = null;
@@ -687,10 +689,27 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					Marshal.Copy(values[2].attributeValue, id, 0, id.Length);
 					byte[] label = new byte[values[3].attributeValueLength];
 					Marshal.Copy(values[3].attributeValue, label, 0, label.Length);
-					byte[] value = new byte[values[4].attributeValueLength];
+					byte[] value = SecurityProvider.EmptyBytes;
+					AttributeStruct[] valueAttributes = null;
+					try
+					{
+						valueAttributes = GetAttributeValues(secretHandles[j], new int[1] { 17 });
+						value = new byte[valueAttributes[0].attributeValueLength];
+						Marshal.Copy(valueAttributes[0].attributeValue, value, 0, value.Length);
+					}
+					catch (Exception)
+					{
+						value = SecurityProvider.EmptyBytes;
+					}
+					finally
+					{
+						if (valueAttributes != null)
+						{
+							FreeAttributes(valueAttributes);
+						}
+					}
 					// Passing -1 as the index tells the callback that secret keys have no entry in
 					// keys.
-					Marshal.Copy(values[4].attributeValue, value, 0, value.Length);
 					NotifyKeyFound(id, StringHelper.wq(label), value, SecretKeyLabel, keyType, -1);
 				}
 				finally
@@ -1148,8 +1167,9 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	}
 
 	/// <summary>
-	/// Both inits receive the same mechanism and the public key handle. The output of
-	/// C_SignEncryptUpdate is the whole result, and no final call follows.
+	/// Both inits receive the same mechanism; signing uses the private key handle and encryption
+	/// the public key handle. The output of C_SignEncryptUpdate is the whole result, and no final
+	/// call follows.
 	/// </summary>
 	public void SignAndEncrypt()
 	{
@@ -1173,7 +1193,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			mechanism = CreateMechanism(mechanismType, algorithmParameter);
 			mechanismPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MechanismStruct)));
 			Marshal.StructureToPtr(mechanism, mechanismPtr, fDeleteOld: false);
-			int result = signInitFunc(sessionHandle, mechanismPtr, keyHandle);
+			int result = signInitFunc(sessionHandle, mechanismPtr, new IntPtr((long)GetPrivateKeyHandle(selectedKey)));
 			CheckResult(result, "C_SignInit");
 			result = encryptInitFunc(sessionHandle, mechanismPtr, keyHandle);
 			CheckResult(result, "C_EncryptInit");
@@ -1204,8 +1224,9 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	}
 
 	/// <summary>
-	/// Decrypt and verify init share one mechanism and the private key handle. The output comes
-	/// from a single C_DecryptVerifyUpdate call.
+	/// Decrypt and verify init share one mechanism; decryption uses the private key handle and
+	/// verification the public key handle. The output comes from a single C_DecryptVerifyUpdate
+	/// call.
 	/// </summary>
 	public void DecryptAndVerify()
 	{
@@ -1231,7 +1252,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			Marshal.StructureToPtr(mechanism, mechanismPtr, fDeleteOld: false);
 			int result = decryptInitFunc(sessionHandle, mechanismPtr, keyHandle);
 			CheckResult(result, "C_DecryptInit");
-			result = verifyInitFunc(sessionHandle, mechanismPtr, keyHandle);
+			result = verifyInitFunc(sessionHandle, mechanismPtr, new IntPtr((long)GetPublicKeyHandle(selectedKey)));
 			CheckResult(result, "C_VerifyInit");
 			IntPtr length = IntPtr.Zero;
 			result = decryptVerifyUpdateFunc(sessionHandle, inputData, new IntPtr(inputData.Length), IntPtr.Zero, ref length);
@@ -2563,7 +2584,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			values = null;
 			try
 			{
-				values = GetAttributeValues(f, new int[2] { 256, 17 });
+				values = GetAttributeValues(f, new int[1] { 256 });
 				return result;
 			}
 			finally

@@ -459,12 +459,13 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Tears down everything tied to the loaded library. Session and key state are cleared
-        /// first. The event thread is then stopped before C_Finalize and FreeLibrary, because the
-        /// watcher calls into the library.
+        /// Tears down everything tied to the loaded library. The event thread is stopped first,
+        /// because the watcher calls into the library through the delegates cleared here. Session
+        /// and key state are then cleared before C_Finalize and FreeLibrary.
         /// </summary>
         public void w()
         {
+            w(false);
             initializeFunc = null;
             getSlotListFunc = null;
             getSlotInfoFunc = null;
@@ -499,8 +500,6 @@ namespace talvoria
             outputData = RHH.kzw;
             keyId = RHH.kzw;
             currentKey = -1;
-            // The watcher must be joined before the library is finalized and unloaded below.
-            w(false);
             // closeSessionFunc was set to null a few lines above, so this check decides whether
             // C_CloseSession runs.
             if ((session != IntPtr.Zero) && (closeSessionFunc != null))
@@ -653,6 +652,7 @@ namespace talvoria
             slotList = new uint[count];
             erro = getSlotListFunc(true, slotList, ref countPtr);
             Checkerr(erro, "C_GetSlotList");
+            count = (int)countPtr;
             // A count of zero is treated as "no token present".
             if (count <= 0)
             {
@@ -724,9 +724,9 @@ namespace talvoria
                 CK_ATTRIBUTE tokenAttribute = InitAttribute(1, new byte[] { 1 });
                 searchTemplate = new CK_ATTRIBUTE[2] { classAttribute, tokenAttribute };
                 ulong[] handles = InitKeyObjs(searchTemplate);
-                // The attribute order here fixes the indexes below: 1 is the key type, 2 the id, 3
-                // the label and 4 the value.
-                int[] types = new int[5] { 0, 256, Yi, 3, S };
+                // The attribute order here fixes the indexes below: 1 is the key type, 2 the id and
+                // 3 the label. The value is read on its own, since a sensitive key does not reveal it.
+                int[] types = new int[4] { 0, 256, Yi, 3 };
                 for (int i = 0; i < handles.Length; i++)
                 {
                     CK_ATTRIBUTE[] attributes = null;
@@ -741,8 +741,25 @@ namespace talvoria
                         Marshal.Copy(attributes[2].pValue, id, 0, attributes[2].ulValueLen);
                         byte[] label = new byte[attributes[3].ulValueLen];
                         Marshal.Copy(attributes[3].pValue, label, 0, attributes[3].ulValueLen);
-                        byte[] value = new byte[attributes[4].ulValueLen];
-                        Marshal.Copy(attributes[4].pValue, value, 0, value.Length);
+                        byte[] value = RHH.kzw;
+                        CK_ATTRIBUTE[] valueAttributes = null;
+                        try
+                        {
+                            valueAttributes = GetKeyObjAttributes(handles[i], new int[1] { S });
+                            value = new byte[valueAttributes[0].ulValueLen];
+                            Marshal.Copy(valueAttributes[0].pValue, value, 0, value.Length);
+                        }
+                        catch (Exception)
+                        {
+                            value = RHH.kzw;
+                        }
+                        finally
+                        {
+                            if (valueAttributes != null)
+                            {
+                                FreeAttributes(valueAttributes);
+                            }
+                        }
                         c(id, RHz.HD(label), value, "SecretKey", keyType, -1);
                     }
                     finally
@@ -1241,8 +1258,9 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Runs a dual sign-and-encrypt update with one mechanism and the public key handle for
-        /// both operations. Both operations must be initialized before C_SignEncryptUpdate. Only
+        /// Runs a dual sign-and-encrypt update with one mechanism, signing with the private key
+        /// handle and encrypting with the public key handle. Both operations must be initialized
+        /// before C_SignEncryptUpdate. Only
         /// the update output is returned; no final sign or encrypt call is made.
         /// </summary>
         public void Ah()
@@ -1266,7 +1284,7 @@ namespace talvoria
                 mech = InitMechanism(mechanism, algorithmParameter);
                 mechPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CK_MECHANISM)));
                 Marshal.StructureToPtr(mech, mechPtr, fDeleteOld: false);
-                int erro = signInitFunc(session, mechPtr, keyHandle);
+                int erro = signInitFunc(session, mechPtr, new IntPtr((long)GetPrivateKeyHandle(currentKey)));
                 Checkerr(erro, "C_SignInit");
                 erro = encryptInitFunc(session, mechPtr, keyHandle);
                 Checkerr(erro, "C_EncryptInit");
@@ -1299,8 +1317,9 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Runs a dual decrypt-and-verify update with one mechanism and the private key handle for
-        /// both operations. Only the update output is returned; no final call is made.
+        /// Runs a dual decrypt-and-verify update with one mechanism, decrypting with the private key
+        /// handle and verifying with the public key handle. Only the update output is returned; no
+        /// final call is made.
         /// </summary>
         public void AX()
         {
@@ -1325,7 +1344,7 @@ namespace talvoria
                 Marshal.StructureToPtr(mech, mechPtr, fDeleteOld: false);
                 int erro = decryptInitFunc(session, mechPtr, keyHandle);
                 Checkerr(erro, "C_DecryptInit");
-                erro = verifyInitFunc(session, mechPtr, keyHandle);
+                erro = verifyInitFunc(session, mechPtr, new IntPtr((long)GetPublicKeyHandle(currentKey)));
                 Checkerr(erro, "C_VerifyInit");
 
                 IntPtr outLen = IntPtr.Zero;
@@ -2728,7 +2747,7 @@ namespace talvoria
             {
                 try
                 {
-                    attributes = GetKeyObjAttributes(aa, new int[2] { 256, S });
+                    attributes = GetKeyObjAttributes(aa, new int[1] { 256 });
                 }
                 finally
                 {
