@@ -196,7 +196,14 @@ namespace talvoria
             {
                 if (size >= eus.Length)
                 {
-                    eus = new byte[size + 1];
+                    int pending = p(euu, -this.w);
+                    int scanned = p(this.H, -this.w);
+                    byte[] grown = new byte[size + 1];
+                    I(grown, pending);
+                    eus = grown;
+                    this.w = 0;
+                    this.H = scanned;
+                    euu = pending;
                 }
                 this.chunkSize = size;
                 if (eur)
