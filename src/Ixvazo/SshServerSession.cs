@@ -1274,7 +1274,8 @@ namespace Ixvazo
                 {
                     IsClosed = this.MatchesPrompt(outputBuffer.r(), shellPrompt) || this.MatchesExpression(outputBuffer.r(), shellPromptExpression);
                 }
-                // The data is taken back out of the buffer after matching.
+                // Only this chunk is kept for the next match, so a prompt split across two
+                // packets still matches.
                 outputBuffer.K(data);
             }
         }
