@@ -119,5 +119,45 @@ namespace Security.Tests
 				Assert.Equal(0, lookup.GetHeaderCount());
 			}
 		}
+
+		[Fact]
+		public void SecondDocumentLookupReadsThatDocumentsMetadata()
+		{
+			const string CreditNote = "urn:oasis:names:specification:ubl:schema:xsd:CreditNote-2::CreditNote##urn:cen.eu:en16931:2017::2.1";
+			const string CreditProcess = "urn:fdc:peppol.eu:2017:poacc:credit:01:1.0";
+			using (Smp smp = new Smp())
+			using (SessionWrapper lookup = new SessionWrapper())
+			{
+				string participantPath = "/" + Encode(ParticipantScheme, Participant);
+				smp.Put(participantPath, "<ServiceGroup xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\"/>");
+				smp.Put(participantPath + "/services/" + Encode(DocumentScheme, Document), Metadata(Document, Process));
+				smp.Put(participantPath + "/services/" + Encode(DocumentScheme, CreditNote), Metadata(CreditNote, CreditProcess));
+				lookup.SetPrivateKeyPolicy(smp.Url);
+				lookup.SetHostName(Participant);
+				lookup.SetUserName(ParticipantScheme);
+
+				lookup.SendCommand(Document, DocumentScheme);
+				lookup.SetPort(lookup.GetTimeout() - 1);
+				Assert.Equal(Process, lookup.GetLocalPath());
+
+				// The second lookup fetches the credit note's metadata, not the invoice's again.
+				lookup.SendCommand(CreditNote, DocumentScheme);
+				lookup.SetPort(lookup.GetTimeout() - 1);
+				Assert.Equal(CreditProcess, lookup.GetLocalPath());
+			}
+		}
+
+		private static string Metadata(string document, string process)
+		{
+			return "<SignedServiceMetadata xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\" xmlns:id=\"http://busdox.org/transport/identifiers/1.0/\" xmlns:wsa=\"http://www.w3.org/2005/08/addressing\">"
+				+ "<ServiceMetadata><ServiceInformation>"
+				+ "<id:ParticipantIdentifier scheme=\"" + ParticipantScheme + "\">" + Participant + "</id:ParticipantIdentifier>"
+				+ "<id:DocumentIdentifier scheme=\"" + DocumentScheme + "\">" + document + "</id:DocumentIdentifier>"
+				+ "<ProcessList><Process><id:ProcessIdentifier scheme=\"cenbii-procid-ubl\">" + process + "</id:ProcessIdentifier>"
+				+ "<ServiceEndpointList><Endpoint transportProfile=\"peppol-transport-as4-v2_0\">"
+				+ "<wsa:EndpointReference><wsa:Address>" + Endpoint + "</wsa:Address></wsa:EndpointReference>"
+				+ "</Endpoint></ServiceEndpointList></Process></ProcessList>"
+				+ "</ServiceInformation></ServiceMetadata></SignedServiceMetadata>";
+		}
 	}
 }
