@@ -98,5 +98,36 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void SignatureOfAnEcKeyCertifiedByAnRsaAuthorityVerifies()
+		{
+			using (RSA caKey = RSA.Create(2048))
+			using (X509Certificate2 ca = CreateCertificate(caKey, "CN=Rsa Authority"))
+			using (ECDsa key = ECDsa.Create(ECCurve.NamedCurves.nistP256))
+			using (X509Certificate2 issued = new CertificateRequest("CN=Ec Signer", key, HashAlgorithmName.SHA256)
+				.Create(ca.SubjectName, X509SignatureGenerator.CreateForRSA(caKey, RSASignaturePadding.Pkcs1), DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddHours(1), new byte[] { 1, 2, 3, 4 }))
+			using (X509Certificate2 certificate = issued.CopyWithPrivateKey(key))
+			{
+				byte[] pfx = certificate.Export(X509ContentType.Pkcs12, "pw");
+				byte[] message;
+				string headers;
+				using (SmimeComponent writer = new SmimeComponent())
+				{
+					writer.SetSigningCertificate(3, pfx, "pw", "*");
+					writer.SetInputText("Signed by an EC key");
+					writer.Sign();
+					message = writer.GetOutputBytes();
+					headers = writer.GetResultHeaderText();
+				}
+				using (SmimeComponent reader = new SmimeComponent())
+				{
+					reader.SetInputHeaderText(headers);
+					reader.SetInputBytes(message);
+					reader.Verify();
+					Assert.Equal(certificate.RawData, reader.GetVerifiedSignerData());
+				}
+			}
+		}
 	}
 }
