@@ -75,5 +75,32 @@ namespace Security.Tests
 				Assert.DoesNotContain(listener.Groups, g => g.StartsWith(group));
 			}
 		}
+
+		[Fact]
+		public void AddsAUserWhoseNameHasAnApostropheAndAnAmpersand()
+		{
+			string group = SharePointSite.UniqueName("Owners");
+			Listener listener = new Listener();
+			using (SharePointClient directory = Open(listener))
+			{
+				directory.AddEntry();
+				directory.SetEntryOwner(0, group);
+				directory.SetEntryLabel(0, SharePointSite.User);
+				directory.SetEntryTitle(0, SharePointSite.User);
+				directory.SetEntryUrl(0, "People who own");
+				directory.OpenSession();
+
+				directory.AddAttribute();
+				directory.SetAttributeKind(0, "carol");
+				directory.SetAttributeLabel(0, "Carol O'Brien & Sons");
+				directory.SetAttributeName(0, "carol@example.test");
+				directory.DeleteItem(group);
+
+				directory.ReadItem("UserGroup=" + group);
+				directory.ResetSession();
+				Assert.Contains("carol Carol O'Brien & Sons carol@example.test", listener.Users);
+				directory.RenameItem(group);
+			}
+		}
 	}
 }
