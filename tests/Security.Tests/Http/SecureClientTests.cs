@@ -128,5 +128,18 @@ namespace Security.Tests
 				Assert.Equal("welcome alice", Encoding.UTF8.GetString(client.GetReceivedBytes()));
 			}
 		}
+
+		[Fact]
+		public void Http2HeaderBlockWithATableSizeUpdateDecodes()
+		{
+			// A dynamic table size update to 4096 (0x3f 0xe1 0x1f), then ":status: 200" from the
+			// static table (0x88).
+			Http2Stream stream = new Http2Stream(new Http2Connection(new HttpRequestClient(null, new object())));
+			byte[] block = { 0x3f, 0xe1, 0x1f, 0x88 };
+			ObjectList headers = HeadersFrame.DecodeHeaders(block, 0, block.Length, stream);
+			Assert.Equal(1, headers.Count);
+			Assert.Equal(":status", ((HeaderField)headers[0]).Name());
+			Assert.Equal("200", ((HeaderField)headers[0]).Value());
+		}
 	}
 }
