@@ -495,7 +495,7 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Transmits the information of the functional group header segment.
+        /// Transmits the information of the interchange header segment.
         /// </summary>
         public override void Vu(iCN fhs)
         {
@@ -507,7 +507,7 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Transmits the information of the functional group trailer segment.
+        /// Transmits the information of the functional group header segment.
         /// </summary>
         public override void Vx(iCN fts)
         {
