@@ -168,8 +168,8 @@ namespace talvoria {
 		}
 
 		private iNB GetRecordInfo (iNB node) {
-			// Paths are tried with "appInfo" here but "appinfo" in the notes lookup; matching is
-			// case-sensitive.
+			// Paths are tried with "appInfo" here but "appinfo" in the notes lookup; node names
+			// are matched without case, so both find the same element.
 			RCk path = new RCk((("annotation" + "/appInfo/recordInfo")), "/");
 			return node.B(path);
 		}
