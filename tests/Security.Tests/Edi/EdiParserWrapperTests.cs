@@ -51,5 +51,23 @@ namespace Security.Tests
 			EdiEvents events = Read(Interchange.Replace("DTM+137:20240102", "DTM+:20240102"), out documentNumber);
 			Assert.Contains("OnExtendedEvent|11|Value for field DTM0101 has length (0) outside of range [1,3].|12|DTM|000|8|4|1", events.Calls);
 		}
+
+		[Fact]
+		public void ReadsAnEmptyCompositeElement()
+		{
+			EdiEvents events;
+			using (EdiParserWrapper parser = new EdiParserWrapper(EdiEvents.Listen<IGroupSender>(out events)))
+			{
+				parser.LoadFromString(EdiEvents.Schema("EDIFACT", "D96A_INVOIC"));
+				parser.SetSenderId(Interchange.Replace("BGM+380+INV2+9", "BGM++INV2+9"));
+				parser.Validate();
+				parser.SetDelimiterSet("/IX/TX[2]/BGM");
+				// BGM01 is the composite C002, empty here: GetSegmentTag reads its current component
+				// value and GetElementValue its current display value.
+				Assert.Equal("", parser.GetSegmentTag(0));
+				Assert.Equal("", parser.GetElementValue(0));
+				Assert.Equal("INV2", parser.GetElementValue(1));
+			}
+		}
 	}
 }
