@@ -41,5 +41,30 @@ namespace Security.Tests
 			Assert.Equal("ITEM1", json.RootElement.GetProperty("transactionsets")[0].GetProperty("segments")[2]
 				.GetProperty("LINLoop")[0].GetProperty("LIN03").GetProperty("LIN0301").GetProperty("value").GetString());
 		}
+
+		[Fact]
+		public void GeneratesSchemaFileForEdifactToJson()
+		{
+			// SetInputData writes the XSD of the loaded schema for the chosen formats.
+			string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".xsd");
+			try
+			{
+				using (DocumentParserWrapper translator = new DocumentParserWrapper())
+				{
+					translator.LoadFromString(EdiEvents.Schema("EDIFACT", "D96A_INVOIC"));
+					translator.SetDocumentFormat(2);
+					translator.SetTokenCount(1);
+					translator.SetInputData(path);
+				}
+				XmlDocument xsd = new XmlDocument();
+				xsd.Load(path);
+				Assert.Equal("schema", xsd.DocumentElement.LocalName);
+				Assert.Contains("name=\"BGM\"", xsd.OuterXml);
+			}
+			finally
+			{
+				System.IO.File.Delete(path);
+			}
+		}
 	}
 }
