@@ -53,16 +53,17 @@ namespace talvoria
 
 
 		/// <summary>
-		/// Creates string text representation of the version
+		/// Callers store the specification name (X12, EFACT, JSON) here with w, and OS exports it
+		/// as specName.
 		/// </summary>
-		/// <returns> Returns the version</returns>
+		/// <returns> Returns the specification name</returns>
 		public string q()
 		{
 			return mVersion;
 		}
 
 		/// <summary>
-		/// Sets the Version
+		/// Sets the specification name
 		/// </summary>
 		public void w(string pVersion)
 		{
@@ -70,16 +71,16 @@ namespace talvoria
 		}
 
 		/// <summary>
-		/// Creates a string text representation of the specification.
+		/// Callers store the version here with c, and OS exports it as version.
 		/// </summary>
-		/// <returns> Returns the Specification</returns>
+		/// <returns> Returns the version</returns>
 		public string T()
 		{
 			return mSpec;
 		}
 
 		/// <summary>
-		/// Sets the Specification
+		/// Sets the version
 		/// </summary>
 		public void c(string pSpec)
 		{
