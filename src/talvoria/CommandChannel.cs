@@ -165,8 +165,8 @@ namespace talvoria {
             if (requestType.Equals("exit-status")) {
                 this.exitStatus = packet.a();
             } else if (requestType.Equals("exit-signal")) {
-                // Reads the fields around the signal name in order and keeps only the UTF-8 name
-                // in exitSignal.
+                // Reads the fields in order and keeps only the UTF-8 error message (the third
+                // field) in exitSignal.
                 packet.JJ();
                 packet.f();
                 this.exitSignal = packet.Sn("UTF-8");
