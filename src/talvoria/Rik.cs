@@ -1,8 +1,8 @@
 namespace talvoria
 {
 /// <summary>
-/// Reads a segment whose field count is capped at the owner's Et() value and whose length may be
-/// fixed by its definition.
+/// Reads a segment whose tag is the owner's Et() characters long and whose length may be fixed by
+/// its definition.
 /// </summary>
 internal sealed class Rik : RTV { 
    private int fieldLimit; 
@@ -39,8 +39,8 @@ internal sealed class Rik : RTV {
    } 
    protected internal override void VN(RiG input, char ch) {
       base.VN(input, ch); 
-      // Reaching the field limit closes the record at once, so extra separators are not split into
-      // new fields.
+      // The segment starts as soon as the tag holds fieldLimit characters (the owner's tag length);
+      // no separator follows the tag.
       if(J() == fieldLimit) { 
          uW(input); 
       } 
