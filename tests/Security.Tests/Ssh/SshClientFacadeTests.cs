@@ -100,5 +100,50 @@ namespace Security.Tests
 				Assert.False(File.Exists(copy));
 			}
 		}
+
+		/// <summary>Interrupts the transfer at its first progress event.</summary>
+		class InterruptingSink : Sink
+		{
+			public SshClientFacade Scp;
+			public override void StatusPayload(int code, string first, string second, string third, long size, int count, byte[] data)
+			{
+				if (Scp != null)
+				{
+					Scp.OpenSessionChannel();
+					Scp = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void DownloadInterruptedWhileDataArrivesEndsWithTheInterrupt()
+		{
+			// OpenSessionChannel interrupts; called from the progress event of a download, the
+			// download must end with the interrupt (301) instead of waiting for the next header.
+			string name = SshPeer.UniqueName("scpstop") + ".txt";
+			string remote = Path.Combine(SshPeer.Home(), name);
+			string copy = Path.GetTempFileName();
+			File.Delete(copy);
+			InterruptingSink sink = new InterruptingSink();
+			try
+			{
+				File.WriteAllText(remote, "download to interrupt\n");
+				using (SshClientFacade scp = Connect(sink))
+				{
+					// SetSessionWindowSize is the timeout in seconds.
+					scp.SetSessionWindowSize(10);
+					scp.SetCompressionOption(copy);
+					scp.SetHostKeyList(name);
+					sink.Scp = scp;
+					CryptoException error = Assert.Throws<CryptoException>(() => scp.StopSession());
+					Assert.Equal(301, error.ErrorCode);
+				}
+			}
+			finally
+			{
+				File.Delete(remote);
+				File.Delete(copy);
+			}
+		}
 	}
 }
