@@ -106,5 +106,16 @@ namespace Security.Tests
 				File.Delete(Path.Combine(SshPeer.Home(), name));
 			}
 		}
+
+		[Fact]
+		public void StripAnsiFilterRemovesCharsetDesignationsAndQuotedTitles()
+		{
+			// StripANSI puts an EscapeSequenceFilter on the shell channel. "ESC ( B" (as tput sgr0
+			// writes) ends after its designator byte, and a window title ends at the bell even with
+			// a quote in its text, so the text after each comes through.
+			EscapeSequenceFilter filter = new EscapeSequenceFilter();
+			byte[] output = filter.Filter(Encoding.ASCII.GetBytes("a\u001b(Bb\u001b[mc\u001b]0;it\"s\u0007 after"));
+			Assert.Equal("abc after", Encoding.ASCII.GetString(output));
+		}
 	}
 }
