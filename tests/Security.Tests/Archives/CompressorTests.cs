@@ -86,5 +86,24 @@ namespace Security.Tests
 				Assert.Throws<CryptoException>(() => compressor.Finish());
 			}
 		}
+
+		[Fact]
+		public void GzipFileIsExtractedAgainByASecondStart()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			string text = ArchiveTool.Sample();
+			File.WriteAllText(Path.Combine(directory, "tool.txt"), text);
+			ArchiveTool.Run(directory, "gzip", "tool.txt");
+			using (Compressor compressor = new Compressor())
+			{
+				compressor.SetPrefix(Path.Combine(directory, "tool.txt.gz"));
+				compressor.SetTrailer(Path.Combine(directory, "first"));
+				compressor.Start();
+				compressor.SetTrailer(Path.Combine(directory, "second"));
+				compressor.Start();
+			}
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "first", "tool.txt")));
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "second", "tool.txt")));
+		}
 	}
 }
