@@ -184,5 +184,31 @@ namespace Security.Tests
 			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "d64", "big.txt")));
 			Assert.Equal(runs, File.ReadAllText(Path.Combine(directory, "out", "runs.txt")));
 		}
+
+		[Fact]
+		public void AppendingPastTheClassicEntryLimitKeepsEveryEntryListed()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			using (System.IO.Compression.ZipArchive existing = System.IO.Compression.ZipFile.Open(Path.Combine(directory, "many.zip"), System.IO.Compression.ZipArchiveMode.Create))
+			{
+				for (int i = 0; i < 65500; i++)
+				{
+					existing.CreateEntry("old" + i + ".txt", System.IO.Compression.CompressionLevel.NoCompression);
+				}
+			}
+			string[] added = new string[100];
+			for (int i = 0; i < added.Length; i++)
+			{
+				added[i] = Path.Combine(directory, "new" + i + ".txt");
+				File.WriteAllText(added[i], "new\n");
+			}
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "many.zip"));
+			zip.ProcessPatterns(string.Join("|", added));
+			zip.Append();
+			zip.Dispose();
+			// 65600 entries do not fit the classic format's 16-bit count.
+			Assert.Equal(65600, ArchiveTool.Run(directory, "zipinfo", "-1", "many.zip").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+		}
 	}
 }
