@@ -107,5 +107,24 @@ namespace Security.Tests
 			binary[binary.Length - 30] ^= 0x20;
 			Assert.Throws<CryptoException>(() => DecryptAndVerify(publicKey, secretKey, binary));
 		}
+
+		// In memory mode the whole integrity protected packet is decrypted at once and its
+		// modification detection code checked after.
+		[Fact]
+		public void MessageDecryptsAndVerifiesInMemoryMode()
+		{
+			CreateKeys(out byte[] publicKey, out byte[] secretKey);
+			byte[] armored = SignAndEncrypt(publicKey, secretKey, "Hello OpenPGP", true);
+			using (ZipArchive4 pgp = new ZipArchive4())
+			{
+				pgp.ComputeHash("UseMemoryMode=true");
+				pgp.AddFileBytes(secretKey);
+				pgp.SetFileSource(0, "pass");
+				pgp.AddLinkBytes(publicKey);
+				pgp.SetKey(armored);
+				pgp.Refresh();
+				Assert.Equal("Hello OpenPGP", Encoding.ASCII.GetString(pgp.GetIv()));
+			}
+		}
 	}
 }
