@@ -117,5 +117,30 @@ namespace Security.Tests
 			Assert.Equal(2, list.ChildCount());
 			Assert.Equal("2.5.29.19", ((Extension)list.GetChild(1)).ExtensionId.objectId);
 		}
+
+		// Store type 3 is a PFX blob; here its key sits in a plain (not shrouded) key bag.
+		[Fact]
+		public void KeyOfAPlainKeyBagIsExportedAsPem()
+		{
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = new CertificateRequest("CN=Plain", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				System.Security.Cryptography.Pkcs.Pkcs9LocalKeyId id = new System.Security.Cryptography.Pkcs.Pkcs9LocalKeyId(new byte[] { 1 });
+				System.Security.Cryptography.Pkcs.Pkcs12SafeContents contents = new System.Security.Cryptography.Pkcs.Pkcs12SafeContents();
+				contents.AddCertificate(certificate).Attributes.Add(id);
+				contents.AddKeyUnencrypted(key).Attributes.Add(id);
+				System.Security.Cryptography.Pkcs.Pkcs12Builder builder = new System.Security.Cryptography.Pkcs.Pkcs12Builder();
+				builder.AddSafeContentsUnencrypted(contents);
+				builder.SealWithMac("pw", HashAlgorithmName.SHA1, 2048);
+
+				CertificateManager2 manager = new CertificateManager2(3, builder.Encode(), "pw", "*");
+				using (RSA exported = RSA.Create())
+				{
+					exported.ImportFromPem(manager.GetPrivateKeyPem());
+					Assert.Equal(key.ExportParameters(true).D, exported.ExportParameters(true).D);
+				}
+			}
+		}
 	}
 }
