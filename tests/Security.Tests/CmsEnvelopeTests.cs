@@ -58,5 +58,23 @@ namespace Security.Tests
 				Assert.Equal(content, new CmsCompressedData(entity.ToArray().AsSpan(body).ToArray()).GetContent());
 			}
 		}
+
+		[Fact]
+		public void SignatureWithoutCertificatesVerifiesWithTheSignerCertificateGiven()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("CMS signed content");
+			System.Security.Cryptography.Pkcs.SignedCms reference = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(content));
+			reference.ComputeSignature(new System.Security.Cryptography.Pkcs.CmsSigner(SmimeTestCertificates.Bob) { IncludeOption = X509IncludeOption.None });
+			using (CmsEnvelope cms = new CmsEnvelope())
+			{
+				// SetContentBytes gives the signer certificate, which the message leaves out;
+				// SetKeyBytes sets the input, ProcessStageI verifies and GetDigestBytes reads the
+				// output.
+				cms.SetContentBytes(SmimeTestCertificates.Bob.RawData);
+				cms.SetKeyBytes(reference.Encode());
+				cms.ProcessStageI();
+				Assert.Equal(content, cms.GetDigestBytes());
+			}
+		}
 	}
 }
