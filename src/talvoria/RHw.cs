@@ -222,8 +222,8 @@ namespace talvoria
                 h.TransformFinalBlock(RHH.kzw, 0, 0);
                 byte[] mac = Yx.jk(h);
                 U.Qi(mac, 0, 10);
-                // y counts only the trailer here; the bytes of data blocks written through Qi are
-                // never added to it.
+                // y counts the salt, verifier and trailer only; RHP adds the data bytes, which it
+                // counts itself, to the entry size.
                 y += 10;
                 this.L = true;
             }
