@@ -210,5 +210,26 @@ namespace Security.Tests
 			// 65600 entries do not fit the classic format's 16-bit count.
 			Assert.Equal(65600, ArchiveTool.Run(directory, "zipinfo", "-1", "many.zip").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
 		}
+
+		[Fact]
+		public void TimeCheckedZipCryptoIsTestedBy7zAndReadBack()
+		{
+			// UseFileModifiedByte checks the password against the time, so each entry ends in a
+			// data descriptor.
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lib.zip"));
+			zip.SetPassword("secret");
+			zip.ApplyConfig("UseFileModifiedByte=true");
+			zip.ProcessPatterns(Path.Combine(directory, "big.txt") + "|" + Path.Combine(directory, "small.txt"));
+			zip.ValidateEntries();
+			zip.Dispose();
+			Assert.Contains("Everything is Ok", ArchiveTool.Run(directory, "7z", "t", "-psecret", "lib.zip"));
+			Assert.Equal(text, ArchiveTool.Run(directory, "unzip", "-p", "-P", "secret", "lib.zip", "big.txt"));
+
+			Extract(directory, "lib.zip", "secret", "out");
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "big.txt")));
+			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
+		}
 	}
 }
