@@ -231,5 +231,23 @@ namespace Security.Tests
 			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "big.txt")));
 			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
 		}
+
+		[Fact]
+		public void EntryWithADataDescriptorKeepsItsDataWhenUpdated()
+		{
+			// zip writing into a pipe ends each entry in a data descriptor.
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ArchiveTool.Run(directory, "sh", "-c", "zip - big.txt small.txt | cat > lib.zip");
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lib.zip"));
+			zip.BeginProcessing();
+			zip.UpdateFiles("big.txt");
+			zip.Dispose();
+			Assert.Contains("Everything is Ok", ArchiveTool.Run(directory, "7z", "t", "lib.zip"));
+
+			Extract(directory, "lib.zip", "", "out");
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "big.txt")));
+			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
+		}
 	}
 }
