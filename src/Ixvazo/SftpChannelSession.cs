@@ -288,6 +288,9 @@ namespace Ixvazo {
 			int index = stream.GetPosition();
 			while (index < stream.GetLength()) {
 				int length = stream.ReadInt32At(index);
+				if (length < 0) {
+					break;
+				}
 				index += 4 + length;
 				count++;
 			}
@@ -541,7 +544,7 @@ namespace Ixvazo {
 
 				fullPath[i] = filename[0];
 				fileId[i] = longName;
-				if (responseValue[0] == 1) {
+				if (responseValue[0] != 0) {
 					range = i;
 					break;
 				}
@@ -664,7 +667,7 @@ namespace Ixvazo {
 			int id = buffer.ReadInt32();
 			string path = buffer.ReadString();
 			long pos = buffer.ReadInt64();
-			int len = buffer.ReadInt32();
+			int len = Math.Min(buffer.ReadInt32(), 131072);
 			int[] responseValue = new int[1];
 			byte[] outHandle = new byte[len];
 			int length = ReadIndexBlock(path, pos, len, outHandle, responseValue);
@@ -785,11 +788,15 @@ namespace Ixvazo {
 					try {
 						checksum.O(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
 					} catch (Exception) {
+						SendError(id, 4);
+						return;
 					}
 					if (hash.Equals(checksum.U())) {
 						try {
 							checksum.K(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
 						} catch (Exception) {
+							SendError(id, 4);
+							return;
 						}
 					} else {
 						checksum.H();
@@ -810,6 +817,8 @@ namespace Ixvazo {
 							}
 						}
 					} catch (Exception) {
+						SendError(id, 4);
+						return;
 					}
 					response = InitializePacket(201);
 					response.AppendInt32(id);
@@ -1304,14 +1313,14 @@ namespace Ixvazo {
 		public void WriteIndexPair(string oldname, string newname, int flag, int[] responseValue) {
 			oldname = ResolvePath(oldname);
 			newname = ResolvePath(newname);
+			NotifyRenameFile(GetLastError(), GetPendingMessage(), oldname, newname, flag, true, responseValue);
+			if (responseValue[0] != 0) {
+				return;
+			}
 			if (UpdateDelayClock()) {
 				try {
 					string oldLocal = ResolveLocalPath(oldname);
 					string newLocal = ResolveLocalPath(newname);
-					NotifyRenameFile(GetLastError(), GetPendingMessage(), oldLocal, newLocal, flag, true, responseValue);
-					if (responseValue[0] != 0) {
-						return;
-					}
 					FilePath source = new FilePath(oldLocal);
 					if (!source.F(new FilePath(newLocal))) {
 						responseValue[0] = 4;

@@ -1199,6 +1199,7 @@ namespace Ixvazo {
 				SignedMessageVerifier verifier = new SignedMessageVerifier(null, null, this.GetVerificationCertificates(), "");
 				verifier.SetRequirePss(RequirePss);
 				SigningOptions options = verifier.VerifyDetached(signature, content);
+				this.VerifiedCertificates = new ObjectList();
 				this.VerifiedCertificates.F((System.Collections.ICollection)verifier.GetChainCertificates());
 				this.VerifiedSigner = options.Certificate;
 				SetDigestAlgorithmName(options.Reason);
@@ -1280,7 +1281,7 @@ namespace Ixvazo {
 				filter.PassThrough(this.RecipientCertificateFile);
 				filter.SetRecipientCertificates(this.GetVerificationCertificates());
 				filter.SetSkipRevocationCheck(verifyCertChain);
-				filter.ProcessMessage(this.FormatHeadersWithSpace(this.ResultHeaders), this.inputStream);
+				filter.ProcessMessage(this.FormatHeadersWithSpace(this.MessageHeaders), this.inputStream);
 				this.SetResultHeaderText(filter.GetCurrentHeaders());
 				this.VerifiedSigner = filter.GetVerifierSigningCertificate();
 				this.VerifiedCertificates = filter.GetSignerCertificateList();

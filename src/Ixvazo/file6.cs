@@ -38,7 +38,7 @@ namespace Ixvazo
             int read = ReadNextByte();
             if (read == -1)
             {
-                return read;
+                return 0;
             }
             buffer[offset] = (byte)read;
             read = 1;
@@ -462,7 +462,7 @@ namespace Ixvazo
         {
             if (cursor >= 0 && buffer.GetLength() > 0)
             {
-                buffer.RemoveRange(0, cursor);
+                buffer.RemoveRange(0, cursor + 1);
                 cursor = -1;
             }
         }
@@ -668,8 +668,9 @@ namespace Ixvazo
             }
             if (!deferSeek)
             {
-                source.SeekTo(position++);
+                source.SeekTo(position);
             }
+            position++;
             return source.Read() & 255;
         }
         public override int Read(byte[] buffer, int offset, int count)
@@ -679,7 +680,7 @@ namespace Ixvazo
                 count = (int)(endOffset - position);
                 if (count == 0)
                 {
-                    return -1;
+                    return 0;
                 }
             }
             try
@@ -774,11 +775,11 @@ namespace Ixvazo
         {
             get
             {
-                return position;
+                return position - startOffset;
             }
             set
             {
-                position = value;
+                position = startOffset + value;
             }
         }
         public override long Seek(long offset, SeekOrigin origin)
@@ -786,7 +787,7 @@ namespace Ixvazo
             switch (origin)
             {
                 case SeekOrigin.Begin:
-                    position = offset;
+                    position = startOffset + offset;
                     break;
                 case SeekOrigin.Current:
                     position += offset;
@@ -795,7 +796,7 @@ namespace Ixvazo
                     position = endOffset + offset;
                     break;
             }
-            return position;
+            return position - startOffset;
         }
         public override void SetLength(long value)
         {
@@ -1042,7 +1043,8 @@ namespace Ixvazo
         }
         public int ReadSingleByte()
         {
-            return Read(singleByte, 0, 1);
+            int n = Read(singleByte, 0, 1);
+            return n > 0 ? (singleByte[0] & 255) : -1;
         }
         public override int Read(byte[] buffer, int offset, int count)
         {
@@ -1311,9 +1313,10 @@ namespace Ixvazo
         {
             WriteSingleByte(value);
         }
-        public void Close()
+        public override void Close()
         {
             Flush();
+            base.Close();
         }
         public override void Flush()
         {

@@ -184,5 +184,70 @@ namespace Security.Tests
 			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "d64", "big.txt")));
 			Assert.Equal(runs, File.ReadAllText(Path.Combine(directory, "out", "runs.txt")));
 		}
+
+		[Fact]
+		public void AppendingPastTheClassicEntryLimitKeepsEveryEntryListed()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			using (System.IO.Compression.ZipArchive existing = System.IO.Compression.ZipFile.Open(Path.Combine(directory, "many.zip"), System.IO.Compression.ZipArchiveMode.Create))
+			{
+				for (int i = 0; i < 65500; i++)
+				{
+					existing.CreateEntry("old" + i + ".txt", System.IO.Compression.CompressionLevel.NoCompression);
+				}
+			}
+			string[] added = new string[100];
+			for (int i = 0; i < added.Length; i++)
+			{
+				added[i] = Path.Combine(directory, "new" + i + ".txt");
+				File.WriteAllText(added[i], "new\n");
+			}
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "many.zip"));
+			zip.ProcessPatterns(string.Join("|", added));
+			zip.Append();
+			zip.Dispose();
+			// 65600 entries do not fit the classic format's 16-bit count.
+			Assert.Equal(65600, ArchiveTool.Run(directory, "zipinfo", "-1", "many.zip").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+		}
+
+		[Fact]
+		public void TimeCheckedZipCryptoIsTestedBy7zAndReadBack()
+		{
+			// UseFileModifiedByte checks the password against the time, so each entry ends in a
+			// data descriptor.
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lib.zip"));
+			zip.SetPassword("secret");
+			zip.ApplyConfig("UseFileModifiedByte=true");
+			zip.ProcessPatterns(Path.Combine(directory, "big.txt") + "|" + Path.Combine(directory, "small.txt"));
+			zip.ValidateEntries();
+			zip.Dispose();
+			Assert.Contains("Everything is Ok", ArchiveTool.Run(directory, "7z", "t", "-psecret", "lib.zip"));
+			Assert.Equal(text, ArchiveTool.Run(directory, "unzip", "-p", "-P", "secret", "lib.zip", "big.txt"));
+
+			Extract(directory, "lib.zip", "secret", "out");
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "big.txt")));
+			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
+		}
+
+		[Fact]
+		public void EntryWithADataDescriptorKeepsItsDataWhenUpdated()
+		{
+			// zip writing into a pipe ends each entry in a data descriptor.
+			string directory = ArchiveTool.BigAndSmallFiles(out string text);
+			ArchiveTool.Run(directory, "sh", "-c", "zip - big.txt small.txt | cat > lib.zip");
+			ZipArchive2 zip = new ZipArchive2(null, new object());
+			zip.SetArchiveFile(Path.Combine(directory, "lib.zip"));
+			zip.BeginProcessing();
+			zip.UpdateFiles("big.txt");
+			zip.Dispose();
+			Assert.Contains("Everything is Ok", ArchiveTool.Run(directory, "7z", "t", "lib.zip"));
+
+			Extract(directory, "lib.zip", "", "out");
+			Assert.Equal(text, File.ReadAllText(Path.Combine(directory, "out", "big.txt")));
+			Assert.Equal("small\n", File.ReadAllText(Path.Combine(directory, "out", "small.txt")));
+		}
 	}
 }
