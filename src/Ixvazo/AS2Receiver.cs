@@ -3295,23 +3295,16 @@ namespace Ixvazo
 								{
 									string sourcePath = attachment.GetTextContent();
 									string attachmentName = attachment.GetFileName();
-									try
+									lock (fileLock)
 									{
-										lock (fileLock)
+										string text10 = GetUniqueFileName(incomingDirectory, attachmentName, "edi.data");
+										FilePath attachmentSource = new FilePath(sourcePath);
+										FilePath attachmentTarget = new FilePath(text10);
+										signatureInfo.F(text10);
+										if (!DictionaryHelper.N(attachmentSource, attachmentTarget))
 										{
-											string text10 = GetUniqueFileName(incomingDirectory, attachmentName, "edi.data");
-											FilePath attachmentSource = new FilePath(sourcePath);
-											FilePath attachmentTarget = new FilePath(text10);
-											signatureInfo.F(text10);
-											if (!DictionaryHelper.N(attachmentSource, attachmentTarget))
-											{
-												throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
-											}
+											throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
 										}
-									}
-									catch (Exception)
-									{
-										throw;
 									}
 								}
 								catch (Exception ex6)

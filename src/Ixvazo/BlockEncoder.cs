@@ -60,11 +60,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void WriteChunk (byte[] data, int offset, int count) {
 			if (sink != null) {
-				try {
-					sink.WriteChunk (data, offset, count);
-				} catch (System.Exception) {
-					throw;
-				}
+				sink.WriteChunk (data, offset, count);
 			}
 			totalProcessed += count;
 		}

@@ -12,14 +12,7 @@ namespace Ixvazo
 
 		public void TryFill()
 		{
-			try
-			{
-				this.FillBuffer();
-			}
-			catch (IOException)
-			{
-				throw;
-			}
+			this.FillBuffer();
 		}
 	}
 }

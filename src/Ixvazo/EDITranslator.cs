@@ -1775,21 +1775,14 @@ namespace Ixvazo
 		/// </summary>
 		private void WriteElements(Segment3 n)
 		{
-			try
+			for(int ab = n.GetFieldCount(), ac = 0; ac < ab; ac++)
 			{
-				for(int ab = n.GetFieldCount(), ac = 0; ac < ab; ac++)
+				CompositeElement ad = n.GetField(ac);
+				string ao = ApplyRenaming(ad.a());
+				if(ao == null || GetLength(ao) != 0)
 				{
-					CompositeElement ad = n.GetField(ac);
-					string ao = ApplyRenaming(ad.a());
-					if(ao == null || GetLength(ao) != 0)
-					{
-						writer.WriteField(ad, ao);
-					}
+					writer.WriteField(ad, ao);
 				}
-			}
-			catch(System.Exception)
-			{
-				throw;
 			}
 		}
 		

@@ -466,11 +466,7 @@ namespace Ixvazo {
 		public void WriteChunk(byte[] buffer, int offset, int length)
 		{
 			// Exceptions raised while copying a chunk are passed on to the caller.
-			try {
-				ProcessOutput(buffer, length);
-			} catch (Exception) {
-				throw;
-			}
+			ProcessOutput(buffer, length);
 		}
 
 		/* ---------------------------------------------------------------------------
