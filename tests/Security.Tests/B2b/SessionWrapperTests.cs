@@ -67,20 +67,11 @@ namespace Security.Tests
 			{
 				string participantPath = "/" + Encode(ParticipantScheme, Participant);
 				smp.Put(participantPath, "<ServiceGroup xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\"/>");
-				smp.Put(participantPath + "/services/" + Encode(DocumentScheme, Document),
-					"<SignedServiceMetadata xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\" xmlns:id=\"http://busdox.org/transport/identifiers/1.0/\" xmlns:wsa=\"http://www.w3.org/2005/08/addressing\">"
-					+ "<ServiceMetadata><ServiceInformation>"
-					+ "<id:ParticipantIdentifier scheme=\"" + ParticipantScheme + "\">" + Participant + "</id:ParticipantIdentifier>"
-					+ "<id:DocumentIdentifier scheme=\"" + DocumentScheme + "\">" + Document + "</id:DocumentIdentifier>"
-					+ "<ProcessList><Process><id:ProcessIdentifier scheme=\"cenbii-procid-ubl\">" + Process + "</id:ProcessIdentifier>"
-					+ "<ServiceEndpointList><Endpoint transportProfile=\"peppol-transport-as4-v2_0\">"
-					+ "<wsa:EndpointReference><wsa:Address>" + Endpoint + "</wsa:Address></wsa:EndpointReference>"
-					+ "<RequireBusinessLevelSignature>false</RequireBusinessLevelSignature>"
+				smp.Put(participantPath + "/services/" + Encode(DocumentScheme, Document), Metadata(Document, Process,
+					"<RequireBusinessLevelSignature>false</RequireBusinessLevelSignature>"
 					+ "<Certificate>" + Convert.ToBase64String(accessPoint.RawData) + "</Certificate>"
 					+ "<ServiceDescription>Test access point</ServiceDescription>"
-					+ "<TechnicalContactUrl>https://ap.example.com/contact</TechnicalContactUrl>"
-					+ "</Endpoint></ServiceEndpointList></Process></ProcessList>"
-					+ "</ServiceInformation></ServiceMetadata></SignedServiceMetadata>");
+					+ "<TechnicalContactUrl>https://ap.example.com/contact</TechnicalContactUrl>"));
 
 				// The SML domain setting takes the SMP's URL directly in place of a DNS lookup.
 				lookup.SetPrivateKeyPolicy(smp.Url);
@@ -147,7 +138,9 @@ namespace Security.Tests
 			}
 		}
 
-		private static string Metadata(string document, string process)
+		// The signed service metadata of one document and process; endpointDetails follow the
+		// endpoint's address.
+		private static string Metadata(string document, string process, string endpointDetails = "")
 		{
 			return "<SignedServiceMetadata xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\" xmlns:id=\"http://busdox.org/transport/identifiers/1.0/\" xmlns:wsa=\"http://www.w3.org/2005/08/addressing\">"
 				+ "<ServiceMetadata><ServiceInformation>"
@@ -156,6 +149,7 @@ namespace Security.Tests
 				+ "<ProcessList><Process><id:ProcessIdentifier scheme=\"cenbii-procid-ubl\">" + process + "</id:ProcessIdentifier>"
 				+ "<ServiceEndpointList><Endpoint transportProfile=\"peppol-transport-as4-v2_0\">"
 				+ "<wsa:EndpointReference><wsa:Address>" + Endpoint + "</wsa:Address></wsa:EndpointReference>"
+				+ endpointDetails
 				+ "</Endpoint></ServiceEndpointList></Process></ProcessList>"
 				+ "</ServiceInformation></ServiceMetadata></SignedServiceMetadata>";
 		}
