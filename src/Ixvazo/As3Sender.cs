@@ -447,19 +447,19 @@ namespace Ixvazo
 			}
 			else if(property.IsNamed("LogOptions"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else if(property.IsNamed("LogDebug"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else if(property.IsNamed("RequireEncrypt"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else if(property.IsNamed("RequireSign"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else
 			{

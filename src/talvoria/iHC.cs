@@ -408,19 +408,19 @@ namespace talvoria
 			}
 			else if (setting.w("LogOptions"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else if (setting.w("LogDebug"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else if (setting.w("RequireEncrypt"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else if (setting.w("RequireSign"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else
 			{
