@@ -2871,7 +2871,7 @@ private string inSituStatusMessage = "";
             if (this.xC == 1) {
                 return "sha1";
             } else if (this.xC == 9) {
-                return "sha256";
+                return "sha-256";
             }
             return "";
         }
