@@ -96,11 +96,11 @@ namespace Ixvazo
 			}
 			else if(property.IsNamed("LogOptions"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else if(property.IsNamed("LogDebug"))
 			{
-				base.ApplyConfigProperty(property);
+				return base.ApplyConfigProperty(property);
 			}
 			else
 			{

@@ -98,11 +98,11 @@ namespace talvoria
 			}
 			else if (setting.w("LogOptions"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else if (setting.w("LogDebug"))
 			{
-				base.QZ(setting);
+				return base.QZ(setting);
 			}
 			else
 			{
