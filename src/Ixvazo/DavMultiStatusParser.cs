@@ -565,6 +565,7 @@ namespace Ixvazo
             this.maxFrameSize = 131072;
             this.incomingFrame.Reset();
             this.receiveBuffer.H();
+            this.pendingOutput.B();
             this.isSending = false;
             this.closeStatusCode = 1000;
             this.closeStatusDescription = WebSocketFrame.GetCloseReason(1000);
@@ -618,8 +619,8 @@ namespace Ixvazo
                     }
                     this.SetReadMode(false, this.GetMaxLineLength());
                     this.OnConnectionMessage("Websocket connection complete.", 0, "OK", "");
-                    this.OnConnectComplete(0, "OK");
                     this.connectionState = 1;
+                    this.OnConnectComplete(0, "OK");
                     this.OnDataReceived(SecurityProvider.EmptyBytes, false);
                     this.SetSendEnabled(true);
                     this.OnRequestComplete();
@@ -1243,13 +1244,17 @@ namespace Ixvazo
                 }
                 this.QueueAndFlush(null, 0, 0);
             }
-            while (this.isSending)
+            while (true)
             {
+                lock (SyncLock)
+                {
+                    if (!this.isSending)
+                    {
+                        this.isSending = true;
+                        break;
+                    }
+                }
                 this.UpdateDelayClock();
-            }
-            lock (SyncLock)
-            {
-                this.isSending = true;
             }
             try
             {

@@ -111,6 +111,8 @@ namespace talvoria
 
 			receiveBuffer.B();
 
+			sendBuffer.w();
+
 
 			this.sending = false;
 
@@ -199,8 +201,8 @@ namespace talvoria
 
 					this.q(false, (long)this.Bi());
 					yH("Websocket connection complete.", 0, "OK", "");
-					this.s(0, "OK");
 					O = 1;
+					this.s(0, "OK");
 					// Passing an empty buffer runs the frame parser on bytes already buffered
 					// during the handshake, which GW stores while O is 0.
 					GW(RHH.kzw, false);
@@ -952,13 +954,17 @@ namespace talvoria
 				}
 				SendBuffered(null, 0, 0);
 			}
-			while (this.sending)
+			while (true)
 			{
+				lock (((RHH)this).r)
+				{
+					if (!this.sending)
+					{
+						this.sending = true;
+						break;
+					}
+				}
 				base.X();
-			}
-			lock (((RHH)this).r)
-			{
-				this.sending = true;
 			}
 			try
 			{
