@@ -498,13 +498,17 @@ namespace talvoria
                         {
                             throw new RBi(P, "Invalid data packet.");
                         }
+                        if (!IsBitSet(current, 7))
+                        {
+                            break;
+                        }
                         if (position >= data.Length)
                         {
-                            return offset;
+                            return offset - 1;
                         }
                         current = data[position++];
                     }
-                    while (IsBitSet(current, 7));
+                    while (true);
                     offset = position;
                 }
                 parseState = 4;
