@@ -1553,7 +1553,7 @@ namespace Ixvazo
         /// The checks run before any network work. A remote name is always required. A local target
         /// is needed unless AllowTransferEventOnly is set or a download stream is given. An
         /// existing file is refused unless Overwrite is set or the download resumes (StartByte &gt;
-        /// 0). A resume with no encryption settings needs the local file to exist already.
+        /// 0). A resume with no encryption settings needs a set local file to exist already.
         /// </summary>
         private void DoDownload()
         {
@@ -1572,7 +1572,7 @@ namespace Ixvazo
             {
                 throw new PgpException(608, "LocalFile already exists and Overwrite is False.");
             }
-            if (this.startByte > 0 && this.encryptionPassword.Length() == 0 && this.encryptionKey.Length() == 0 && this.encryptionIv.Length() == 0 && !this.LocalFileExists(this.localFile))
+            if (this.startByte > 0 && this.encryptionPassword.Length() == 0 && this.encryptionKey.Length() == 0 && this.encryptionIv.Length() == 0 && this.localFile.Length() > 0 && !this.LocalFileExists(this.localFile))
             {
                 throw new PgpException(611, "Local file does not exist and StartByte > 0.");
             }

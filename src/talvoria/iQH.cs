@@ -859,12 +859,12 @@ namespace talvoria
             // event during an action therefore throws code 143.
             this.CheckNotBusy();
             this.currentAction = action;
-            // PrepareProvider runs inside the busy window but outside the try block. If it throws,
-            // for example on an unsupported provider, currentAction stays set and every later
-            // action fails as busy until Reset.
-            PrepareProvider();
+            // PrepareProvider runs inside the busy window and inside the try block. If it throws,
+            // for example on an unsupported provider, the finally block still clears
+            // currentAction.
             try
             {
+                PrepareProvider();
                 switch (this.currentAction)
                 {
                     case 6:
@@ -1412,8 +1412,8 @@ namespace talvoria
             }
             // A resume with StartByte greater than 0 needs the partial local file to exist. When
             // any encryption setting is non-empty this check is skipped. The same happens when no
-            // local file is set, because the existence check then runs on an empty name.
-            if (startByte > 0 && encryptionPassword.n() == 0 && encryptionKey.n() == 0 && encryptionIV.n() == 0 && !LocalFileExists(localFile))
+            // local file is set.
+            if (startByte > 0 && encryptionPassword.n() == 0 && encryptionKey.n() == 0 && encryptionIV.n() == 0 && localFile.s() > 0 && !LocalFileExists(localFile))
             {
                 throw new RBi(611, "Local file does not exist and StartByte > 0.");
             }
@@ -1798,15 +1798,27 @@ namespace talvoria
                     RBx key0 = new RBx();
                     iAD.D(fullPath.f(), bucket0, key0, true);
                     amazonS3Client.h(bucket0.f());
-                    // Deleting a bare bucket first lists it once, deletes each object listed, and
-                    // then deletes the bucket. Only the objects returned in that single page are
-                    // removed.
+                    // Deleting a bare bucket first lists it page by page, deletes each object
+                    // listed, and then deletes the bucket.
                     if (key0.n() == 0)
                     {
-                        amazonS3Client.RP();
-                        for (int i = 0; i < amazonS3Client.iG().T(); i++)
+                        try
                         {
-                            amazonS3Client.Lh(((iYG)amazonS3Client.iG().s(i)).D());
+                            do
+                            {
+                                // Each pass lists from the start, so every page is deleted once.
+                                amazonS3Client.EY("");
+                                amazonS3Client.RP();
+                                for (int i = 0; i < amazonS3Client.iG().T(); i++)
+                                {
+                                    amazonS3Client.Lh(((iYG)amazonS3Client.iG().s(i)).D());
+                                }
+                            }
+                            while (base.T(amazonS3Client.ik()) > 0);
+                        }
+                        finally
+                        {
+                            amazonS3Client.EY("");
                         }
                         amazonS3Client.RV();
                     }
@@ -1840,10 +1852,23 @@ namespace talvoria
                     digitalOceanClient.h(bucket8.f());
                     if (key8.n() == 0)
                     {
-                        digitalOceanClient.RP();
-                        for (int i = 0; i < digitalOceanClient.iG().T(); i++)
+                        try
                         {
-                            digitalOceanClient.Lh(((iYG)digitalOceanClient.iG().s(i)).D());
+                            do
+                            {
+                                // Each pass lists from the start, so every page is deleted once.
+                                digitalOceanClient.EY("");
+                                digitalOceanClient.RP();
+                                for (int i = 0; i < digitalOceanClient.iG().T(); i++)
+                                {
+                                    digitalOceanClient.Lh(((iYG)digitalOceanClient.iG().s(i)).D());
+                                }
+                            }
+                            while (base.T(digitalOceanClient.ik()) > 0);
+                        }
+                        finally
+                        {
+                            digitalOceanClient.EY("");
                         }
                         digitalOceanClient.RV();
                     }
