@@ -125,7 +125,10 @@ internal sealed class RemoteEntryManager : BoxApiClient
 							break;
 						}
 					}
-				} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
+				} while (!found && ((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
+				// A match on an early page leaves the marker set; it is cleared so the next
+				// listing of another folder starts at its first page.
+				SetRangeSpec("");
 				if (!found)
 				{
 					id.B();
@@ -246,8 +249,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
 			UpdateResource(entry.GetZip());
-			// The old path is replaced by parent plus the new name, under the same id.
-			this.RemoveCachedEntry(path, false);
+			// The old path and its cached children are dropped; parent plus the new name is
+			// cached under the same id.
+			this.RemoveCachedEntry(path, true);
 			TransferBase.SplitPath(path, parent, name, false);
 			parent.a('/');
 			parent.r(entry.GetFax());

@@ -115,7 +115,10 @@ namespace talvoria
                             }
                         }
                     }
-                    while (((RHH)this).T(Y()) > 0);
+                    while (!ag && ((RHH)this).T(Y()) > 0);
+                    // A match on an early page leaves the marker set; it is cleared so the next
+                    // listing of another folder starts at its first page.
+                    g("");
                     if (!ag)
                     {
                         ab.w();
@@ -235,7 +238,7 @@ namespace talvoria
                 X().Clear();
                 X().Add(ad);
                 Uy(ad.J());
-                J(aa, false);
+                J(aa, true);
                 iAD.D(aa, ae, af, false);
                 ae.w('/');
                 ae.f(ad.L());
