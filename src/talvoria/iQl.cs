@@ -135,10 +135,22 @@ namespace talvoria
 			// With only a bucket given, every object in it is deleted first, then the bucket.
 			if (name.n() == 0)
 			{
-				this.RP();
-				for (int i = 0; i < this.rk().T(); i++)
+				try
 				{
-					Lh(((iYG)this.rk().s(i)).D());
+					do
+					{
+						// Each pass lists from the start; pages kept from before are not deleted twice.
+						EY("");
+						this.RP();
+						for (int i = 0; i < this.rk().T(); i++)
+						{
+							Lh(((iYG)this.rk().s(i)).D());
+						}
+					} while (((RHH)this).T(this.ik()) > 0);
+				}
+				finally
+				{
+					EY("");
 				}
 				this.RV();
 				return;
