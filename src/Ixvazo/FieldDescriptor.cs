@@ -86,11 +86,15 @@ internal sealed class FieldDescriptor : ICloneable
 	}
 
 	/// <summary>
-	/// A shallow copy: the clone shares its name, value and description buffers with the original.
+	/// A copy with its own name, value and description buffers, filled with the original's content.
 	/// </summary>
 	public object Clone()
 	{
-		return MemberwiseClone();
+		FieldDescriptor copy = (FieldDescriptor)MemberwiseClone();
+		copy.name = new TextBuffer(name.I());
+		copy.value = new TextBuffer(value.I());
+		copy.description = new TextBuffer(description.I());
+		return copy;
 	}
 }
 }

@@ -3,8 +3,8 @@ using System;
 namespace talvoria
 {
 	/// <summary>
-	/// Record with three texts, a number and a flag. Clone is shallow, so a clone shares the same
-	/// RBx holders as the original.
+	/// Record with three texts, a number and a flag. Clone gives the copy its own RBx holders,
+	/// filled with the original's texts.
 	/// </summary>
 	internal sealed class iQz : ICloneable
 	{
@@ -96,7 +96,14 @@ namespace talvoria
 		
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			iQz copy = (iQz)this.MemberwiseClone();
+			copy.firstText = new RBx();
+			copy.firstText.q(firstText.f());
+			copy.secondText = new RBx();
+			copy.secondText.q(secondText.f());
+			copy.thirdText = new RBx();
+			copy.thirdText.q(thirdText.f());
+			return copy;
 		}
     	#endregion
 		#pragma warning restore
