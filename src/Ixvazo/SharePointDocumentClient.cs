@@ -386,8 +386,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             }
 
             // A stream source is encrypted into a temp file in the same way. The stream is then
-            // detached so the request reads only from the encrypted file.
-            if (DataStream != null)
+            // detached so the request reads only from the encrypted file. Only a put consumes it.
+            if (DataStream != null && isPutCall)
             {
                     if (keyPassword.N() > 0 || (encryptionKey.N() > 0 && encryptionIv.N() > 0))
                     {
@@ -475,8 +475,6 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                 DataStream = savedStream;
             }
 
-            ValidateFileNames(StartTimeoutClock(), remoteName);
-
             // With no remote name, the last path segment of the local file is used. Whichever
             // separator comes later wins. Example: "C:\docs/a\b.txt" gives "b.txt".
             if (name.N() == 0)
@@ -489,6 +487,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     else if (slash != -1)
                             name.ra(slash + 1);
             }
+            ValidateFileNames(StartTimeoutClock(), name.H());
 
             // Specifies that this is a put call, needs
             // to be checked in after call.

@@ -419,7 +419,7 @@ namespace talvoria
 					((iVf)this).I(h());
 				}
 			}
-			if (dcv != null && (encryptionPassword.n() > 0 || (encryptionKey.n() > 0 && encryptionIv.n() > 0)))
+			if (dcv != null && uploadPending && (encryptionPassword.n() > 0 || (encryptionKey.n() > 0 && encryptionIv.n() > 0)))
 			{
 				encrypted = true;
 				Ju(tempFile);
@@ -497,7 +497,6 @@ namespace talvoria
 			{
 				dcv = stream;
 			}
-			ValidateFileNames(n(), remoteFile);
 			if (fileName.n() == 0)
 			{
 				fileName.q(n());
@@ -514,6 +513,7 @@ namespace talvoria
 					fileName.GX(slash + 1);
 				}
 			}
+			ValidateFileNames(n(), fileName.f());
 			uploadPending = true;
 			RBx escapedName = new RBx();
 			EscapeBrackets(fileName.f(), escapedName);
@@ -819,7 +819,7 @@ namespace talvoria
 				// download only and then cleared.
 				requestBody.Aq(versionUrl);
 			}
-			kA(headers.f());
+			kA(resume ? headers.f() : originalHeaders.f());
 			((ikk)this).h(resume);
 			base.M(requestBody.f());
 			try
