@@ -44,8 +44,9 @@ namespace talvoria {
             iGx thisUpdate = new iGx();
             thisUpdate.T(ks.Si(pos++).X());
             this.T = thisUpdate.e();
-            // Tag 23 (UTCTime) after thisUpdate means the optional nextUpdate is present.
-            if (ks.Si(pos).T() == 23) {
+            // Tag 23 (UTCTime) or 24 (GeneralizedTime) after thisUpdate means the optional
+            // nextUpdate is present.
+            if (ks.Si(pos).T() == 23 || ks.Si(pos).T() == 24) {
                 iGx nextUpdate = new iGx();
                 nextUpdate.T(ks.Si(pos++).X());
                 this.l = nextUpdate.e();
