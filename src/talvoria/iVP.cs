@@ -203,7 +203,10 @@ namespace talvoria {
             }
             // No terminating comma means the value runs to the end of the header.
             if (end == -1) {
-                end = header.Length - 1;
+                end = header.Length;
+                if (end > start && header[end - 1] == '"') {
+                    end--;
+                }
             }
             return RHz.Nv(header, start, end);
         }
