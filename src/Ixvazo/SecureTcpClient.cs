@@ -2321,11 +2321,10 @@ namespace Ixvazo {
    			if (data.Length == 0 || data[0] == 13) {
    				try {
    					// Index 9 is the first digit of the status code in "HTTP/1.x NNN". 50 is '2'
-   					// and 52 is '4'. Any other first digit is neither accepted nor rejected at
-   					// this point.
+   					// and accepts the tunnel; any other first digit rejects it.
    					if (this.statusLine[9] == 50) {
    						this.OnTunnelEstablished();
-   					} else if (this.statusLine[9] == 52) {
+   					} else {
    						throw new PgpException(118, "Firewall error. " + StringHelper.Di(this.statusLine, this.httpErrorEncoding) + ".");
    					}
    				} catch (System.Exception) {

@@ -2885,14 +2885,14 @@ namespace talvoria
 					try
 					{
 						// The status digit is taken from index 9, just after "HTTP/1.x ". A '2'
-						// (50) completes the tunnel and a '4' (52) fails it. A status line shorter
-						// than 10 bytes raises an exception, which the catch below turns into the
-						// same firewall error.
+						// (50) completes the tunnel and any other status fails it. A status line
+						// shorter than 10 bytes raises an exception, which the catch below turns
+						// into the same firewall error.
 						if (proxyStatusLine[9] == 50)
 						{
 							ComplettorleLixion();
 						}
-						else if (proxyStatusLine[9] == 52)
+						else
 						{
 							throw new RBi(OO, "Firewall error. " + RHz.IN(proxyStatusLine, errorEncoding) + ".");
 						}
@@ -3145,6 +3145,10 @@ namespace talvoria
 						proxyPhase = DigestBody;
 						ded.md(false);
 						ded.Gl(RHH.kzw);
+						if (contentLength == 0)
+						{
+							SendDigestAuth();
+						}
 					}
 					string name = ifT.R(line);
 					string value = ifT.X(line);
