@@ -960,7 +960,7 @@ namespace talvoria {
         public override string ToString() => suiteName + " (0x" + RHz.NR(suiteId, 2, false) + ")";
 
         public ifQ h(bool useNative) {
-            var copy = new ifQ(suiteName, suiteId, keyExchange, macAlgorithm, cipherName, keyLength * 8, prfAlgorithm, verifyDataLength);
+            var copy = new ifQ(suiteName, suiteId, keyExchange, macAlgorithm, cipherName, keyLength * 8, prfAlgorithm, verifyDataLength, minVersion);
             copy.c(useNative);
 
             return copy;
