@@ -230,7 +230,7 @@ namespace Ixvazo {
 
 				value = rawHeader.Substring(i).Trim();
 
-				if(name.Length == 0) {
+				if(name.Length == 0 && nameValues.w() > 0) {
 					((TextAccumulator)nameValues.j()).AppendWord(value);
 				} else {
 					nameValues.j(new TextAccumulator(name, value));

@@ -151,9 +151,9 @@ internal sealed class ifT
         }
       }
             string value = RHz.IM(str, j).Trim();
-            // An empty name is added to the value of the last field; this expects at least one
-            // field already parsed.
-            if(name.Length == 0)
+            // An empty name is added to the value of the last field; when no field has been
+            // parsed yet, it is kept as a field with an empty name.
+            if(name.Length == 0 && headers.T() > 0)
             {
                 ((iks)headers.c()).T(value);
             }
