@@ -1013,6 +1013,7 @@ internal class ijQ : iAl, iYz, iYD, iPP
 		RBx headers=new RBx();
 		RBx savedHeaders=new RBx();
 		RBx range=new RBx();
+		savedHeaders.q(this.tN());
 		try
 		{
 			this.BuildResourceUrl("content","",url);
@@ -1283,6 +1284,7 @@ internal class ijQ : iAl, iYz, iYD, iPP
 			this.J(base.B(ijQ.DeltaLinkPath)?this.J():"");
 			break;
 		case ijQ.ListChildren:
+		case ijQ.ListShared:
 			this.w(base.B(ijQ.NextLinkPath)?this.J():"");
 			break;
 		case ijQ.ListSearch:
