@@ -255,7 +255,7 @@ namespace Ixvazo
 							if (aj != null && aj.Length > IdleAction)
 							{
 								ab.SetPartRawBytes(ag, ((ByteContent)images.N(ah)).GetBytes());
-								ab.SetPartContentType(ag, "image/bmp");
+								ab.SetPartContentType(ag, GetImage(ah).GetContentType());
 							}
 							else
 							{
@@ -290,7 +290,7 @@ namespace Ixvazo
 							string aq = "";
 							if (ao.LastIndexOf(".", StringComparison.Ordinal) >= 0)
 							{
-								aq = StringHelper.DO(ao, ao.IndexOf(".", StringComparison.Ordinal));
+								aq = StringHelper.DO(ao, ao.LastIndexOf(".", StringComparison.Ordinal));
 							}
 							if (aq.Equals(".css"))
 							{

@@ -342,7 +342,7 @@ namespace talvoria
                             if (data != null && data.Length != 0)
                             {
                                 message.YE(partIndex, ((ikR)images.v(imageIndex)).M());
-                                message.U(partIndex, "image/bmp");
+                                message.U(partIndex, ((ikT)z(imageIndex)).J());
                             }
                             // references a file path in the item's FileName property
                             else
@@ -385,7 +385,7 @@ namespace talvoria
                             String extension = "";
                             if (linkPath.LastIndexOf(".", StringComparison.Ordinal) >= 0)
                             {
-                                extension = RHz.IM(linkPath, linkPath.IndexOf(".", StringComparison.Ordinal));
+                                extension = RHz.IM(linkPath, linkPath.LastIndexOf(".", StringComparison.Ordinal));
                             }
                             if (extension.Equals(".css"))
                             {
