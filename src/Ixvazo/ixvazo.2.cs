@@ -75,7 +75,7 @@ namespace Ixvazo
             {
                 return;
             }
-            if (SystemUtils.GetUnixTimeMillis() > timeoutDeadline)
+            if (currentStream != null && SystemUtils.GetUnixTimeMillis() > timeoutDeadline)
             {
                 currentStream.HandleTimeout();
             }

@@ -122,7 +122,7 @@ namespace talvoria
 			{
 				return;
 			}
-			if (RBH.B() > idleDeadline)
+			if (activeStream != null && RBH.B() > idleDeadline)
 			{
 				activeStream.B();
 			}
