@@ -446,8 +446,8 @@ if((read=sendStream.EF(buffer,0,buffer.Length))>0){
 if(Ay()){
 //ModeZ
 if(compressor!=null){
-buffer=compressor.f(buffer,0,read);
-I(buffer,0,buffer.Length,3);
+byte[] compressed=compressor.f(buffer,0,read);
+I(compressed,0,compressed.Length,3);
 }else{
 I(buffer,0,read,3);
 }
