@@ -1386,7 +1386,7 @@ internal class ixO : iGH {
 				iks header = (iks) headers.v(index);
 				header.R(((RHH) this).u.g(header.T()));
 			}
-			int partIndex = parts.T() - 1;
+			int partIndex = parts.T();
 			// Headers of the message itself are reported with part index -1.
 			if (part == mainPart) {
 				partIndex = -1;
