@@ -1299,8 +1299,8 @@ namespace Ixvazo
 		}
 		/// <summary>
 		/// Returns the first RDN of a DN, treating commas inside double quotes as part of the
-		/// value. For example, "CN=\"a,b\",DC=x" gives "CN=\"a,b\"". Backslash escapes are not
-		/// recognized.
+		/// value. For example, "CN=\"a,b\",DC=x" gives "CN=\"a,b\"". A backslash-escaped comma
+		/// is kept in the value too.
 		/// </summary>
 		private string FirstRdn (string aa)
 		{
@@ -1319,6 +1319,8 @@ namespace Ixvazo
 						ad = false;
 					}
 					ab += af.ToString ();
+				} else if (af == '\\' && ae + 1 < aa.Length) {
+					ab += af.ToString () + aa[++ae].ToString ();
 				} else if (af == '"') {
 					ad = true;
 					ab += af.ToString ();

@@ -467,7 +467,7 @@ namespace talvoria{
                     if(((ixk)attributes.v(i)).T().Equals("memberOf")){
                         groups.Add(aR(D((ixk)attributes.v(i),false)));
                         i++;
-                        for(;((ixk)attributes.v(i)).T().Equals("");i++){
+                        for(;i<attributes.T() && ((ixk)attributes.v(i)).T().Equals("");i++){
                             groups.Add(aR(D((ixk)attributes.v(i),false)));
                         }
                         break;
@@ -1191,10 +1191,10 @@ namespace talvoria{
                     TraceOperation("extendedReq",nextMessageId-1,dbg);           
                     protocolOp.Sd(ExtendedRequestTag); // Tag it as an extended request.
                     protocolOp.z(extendedName,ContextTag0); // Attach the object identifier.
-                    // When the value is present it is tagged [0], the same tag as the request
-                    // name.
+                    // When the value is present it is tagged [1], after the request name tagged
+                    // [0].
                     if(extendedValue!=null && extendedValue.Length!=0){
-                        protocolOp.z(extendedValue,ContextTag0); // Attach the optional extended data.
+                        protocolOp.z(extendedValue,ContextTag1); // Attach the optional extended data.
                     }
                     break;
             }
@@ -1463,8 +1463,8 @@ namespace talvoria{
             string relativeDN="";
             bool deduceDN=true;
             bool startsInQuote=false;
-            // The scan copies up to the first ',' after '=' that is not inside quotes. For
-            // example, CN="a,b",OU=x gives CN="a,b".
+            // The scan copies up to the first ',' after '=' that is not inside quotes and not
+            // escaped with a backslash. For example, CN="a,b",OU=x gives CN="a,b".
             for(int i=0;i<fullDn.Length;i++){
                 char key=fullDn[i];
                 if(deduceDN){
@@ -1477,6 +1477,8 @@ namespace talvoria{
                         startsInQuote=false;
                     }
                     relativeDN+=key.ToString();
+                } else if(key=='\\' && i+1<fullDn.Length){
+                    relativeDN+=key.ToString()+fullDn[++i].ToString();
                 } else if(key=='"'){
                     startsInQuote=true;
                     relativeDN+=key.ToString();
