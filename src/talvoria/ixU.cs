@@ -37,7 +37,7 @@ internal sealed class ixU : RCD {
 				// When hyphens are required, a match counts only if a hyphen, CR, LF, space or tab
 				// follows it. Otherwise the search resumes after the match. A match at the buffer
 				// end is accepted without this check.
-				if (requireHyphens && found != -1 && buffer.Length > found + boundary.Length) {
+				if (requireHyphens && found != -1 && validLength > found + boundary.Length) {
 					byte next = buffer[found + boundary.Length];
 					/* if the next character is a hyphen, cr, nl, space, or tab, it is a valid boundary. */
 					if (next == '-' || next == '\r' || next == '\n' ||
