@@ -1040,8 +1040,8 @@ namespace talvoria
 			}
 
 			// The start parameter points to the service header when the whole container is
-			// encrypted, and to the service content otherwise. Both cases add the header here so
-			// the part order stays the same.
+			// encrypted, and to the service content otherwise. Otherwise the header goes into the
+			// message multipart in clear, before the payload.
 			if (encryptionType == 2)
 			{
 				str3 = str1;
@@ -1052,7 +1052,7 @@ namespace talvoria
 			{
 				str3 = str2;
 				str4 = PayloadDescription;
-				payload.EW().T(serviceHeader);
+				xOAttachments.EW().T(serviceHeader);
 			}
 
 			payload.EW().T(serviceContent);
