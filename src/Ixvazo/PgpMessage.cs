@@ -415,7 +415,8 @@ namespace Ixvazo
       byte[] data = null;
       // A header without "boundary" is treated as bare ciphertext. Otherwise the ciphertext is
       // taken from MIME part index 1.
-      if (_headers.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("boundary", System.StringComparison.Ordinal) == -1)
+      bool header = _headers.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("boundary", System.StringComparison.Ordinal) != -1;
+      if (!header)
       {
         data = _content;
       }
@@ -433,9 +434,12 @@ namespace Ixvazo
       byte[] decrypted_data = (_mode == PgpMessage.ModeStandard) ? my_decrypt(data) : pgpcom_decrypt(data);
       
       _content = decrypted_data;
-      // Decrypted output may start with headers that were encrypted along with the body, so those
-      // are split back out.
-      ExtractHeader();
+      // Decrypted output starts with headers only when EncryptContent put them there (MIME with
+      // _preserveHeader), so only then are they split back out.
+      if (_preserveHeader & header)
+        ExtractHeader();
+      else
+        _headers = "";
     }
     public bool VerifyContent()
     {

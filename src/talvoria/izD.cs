@@ -482,7 +482,8 @@ namespace talvoria
 			byte[] content;
 			// Without a boundary parameter, the data is treated as raw PGP ciphertext and is not
 			// parsed as MIME.
-			if (this.headers.ToLower(CultureInfo.InvariantCulture).IndexOf("boundary", StringComparison.Ordinal) == -1)
+			bool asMime = this.headers.ToLower(CultureInfo.InvariantCulture).IndexOf("boundary", StringComparison.Ordinal) != -1;
+			if (!asMime)
 			{
 				content = this.data;
 			}
@@ -500,7 +501,14 @@ namespace talvoria
 			this.data = result;
 			// The decrypted text may hold headers encrypted by R, so they are split off again
 			// here.
-			this.Ku();
+			if (this.encryptHeaders && asMime)
+			{
+				this.Ku();
+			}
+			else
+			{
+				this.headers = "";
+			}
 		}
 
 		/// <summary>
