@@ -2586,7 +2586,7 @@ namespace talvoria
 		private void HandleAuthenticationChallenge()
 		{
 			int length = izm.M(message[1], message[2]);
-			byte[] challenge = RHz.D(message, 3, 7 + length);
+			byte[] challenge = RHz.D(message, 3, length);
 			ROG decryptor = new ROG(new izN(this), new object());
 			try
 			{
