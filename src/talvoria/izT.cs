@@ -1968,7 +1968,7 @@ namespace talvoria
 		private void AnswerChallenge()
 		{
 			int ChallengeLength = izm.M(packet[5], packet[6]);
-			byte[] tempChallenge = RHz.D(packet, 7, 7 + ChallengeLength);
+			byte[] tempChallenge = RHz.D(packet, 7, ChallengeLength);
 			ROG tempEncompassCMS = new ROG(new izN(this), new object());
 			try
 			{
