@@ -1,7 +1,7 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Growable in-memory buffer. Writes go at the read position, and reads consume from the front.
+	/// Growable in-memory buffer. Writes go after the existing data, and reads consume from the front.
 	/// </summary>
 	internal sealed class ByteBufferStream : ByteStream2
 	{
@@ -26,16 +26,17 @@ namespace Ixvazo
 
 		public override void bJ(byte[] b, int c, int d)
 		{
-			// When a write does not fit, the array grows to exactly the needed size, keeping its
-			// existing contents.
-			if (d + readPosition > buffer.Length)
+			// The array grows to exactly the needed size, keeping its existing contents; new
+			// bytes go after the existing data, so unread bytes are kept.
+			int end = buffer.Length;
+			if (d + end > buffer.Length)
 			{
 				byte[] array = new byte[buffer.Length];
 				SystemUtils.CopyElements(buffer, 0, array, 0, buffer.Length);
-				buffer = new byte[d + readPosition];
+				buffer = new byte[d + end];
 				SystemUtils.CopyElements(array, 0, buffer, 0, array.Length);
 			}
-			SystemUtils.CopyElements(b, c, buffer, readPosition, d);
+			SystemUtils.CopyElements(b, c, buffer, end, d);
 		}
 
 		public override int ReadByte()

@@ -23,14 +23,15 @@ namespace talvoria
         public override void EN(byte[] data, int offset, int count)
         {
             // Do we need to realloc extra space?
-            if (count + s > v.Length) {
+            int end = v.Length;
+            if (count + end > v.Length) {
                 byte[] old = new byte[v.Length];
                 RBH.Y(v, 0, old, 0, (v.Length));
-                v = new byte[count + s];
+                v = new byte[count + end];
                 RBH.Y(old, 0, v, 0, (old.Length));
             }
-            // Data is copied in at the read position s, not after the existing data.
-            RBH.Y(data, offset, v, s, (count));
+            // Data is copied in after the existing data.
+            RBH.Y(data, offset, v, end, (count));
         }
 
         // Need to take care to avoid extending buffer inappropriately
