@@ -60,6 +60,19 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void SettingsHandledByTheBaseReadBackTheirValues()
+		{
+			using (SecureMessageSettings sender = new SecureMessageSettings())
+			using (SecureTransferClient2 receiver = new SecureTransferClient2())
+			{
+				sender.FormatSmimeValue("LogOptions=Info,Debug");
+				Assert.Equal("info,debug", sender.FormatSmimeValue("LogOptions"));
+				receiver.ResolveText("RequireSign=true");
+				Assert.Equal("True", receiver.ResolveText("RequireSign"));
+			}
+		}
+
+		[Fact]
 		public void WrongFtpPasswordGetsTheServersRefusal()
 		{
 			using (SecureTransferClient2 receiver = new SecureTransferClient2())
