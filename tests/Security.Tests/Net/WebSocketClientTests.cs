@@ -19,7 +19,12 @@ namespace Security.Tests
 			{
 				Messages.Add(opcode + ":" + Encoding.UTF8.GetString(data));
 			}
-			public void ReportStatus(int code, string text) { }
+			public Action Connected;
+
+			public void ReportStatus(int code, string text)
+			{
+				Connected?.Invoke();
+			}
 			public void ReportEntry(string name, int index, string text) { }
 			public void ReportCode(int code, string text) { }
 			public void ReportWarning(int code, string text) { }
@@ -65,6 +70,31 @@ namespace Security.Tests
 				Assert.True(served.Wait(20000));
 				Assert.Equal("Text:hello server", serverGot);
 				Assert.Equal(WebSocketCloseStatus.NormalClosure, closing.CloseStatus);
+			}
+		}
+
+		[Fact]
+		public void SendFromTheConnectedEventReachesTheServer()
+		{
+			using (LoopbackHttpServer http = new LoopbackHttpServer(context => Task.Run(async () =>
+			{
+				WebSocket ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
+				byte[] buffer = new byte[4096];
+				WebSocketReceiveResult received = await ws.ReceiveAsync(buffer, CancellationToken.None);
+				await ws.SendAsync(Encoding.UTF8.GetBytes("echo: " + Encoding.UTF8.GetString(buffer, 0, received.Count)), WebSocketMessageType.Text, true, CancellationToken.None);
+				await ws.ReceiveAsync(buffer, CancellationToken.None);
+				await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+			})))
+			{
+				Sink sink = new Sink();
+				using (WebSocketClient client = new WebSocketClient(sink, new object()))
+				{
+					// The connected event (ReportStatus) is where a listener sends its first message.
+					sink.Connected = () => client.SetServerCaKey("hello on connect");
+					client.ConnectTo(http.Url("/ws/").Replace("http:", "ws:"));
+					Assert.Equal("1:echo: hello on connect", sink.Messages.Take(new CancellationTokenSource(20000).Token));
+					client.Disconnect();
+				}
 			}
 		}
 	}
