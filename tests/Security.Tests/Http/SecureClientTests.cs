@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Ixvazo;
 using Xunit;
 
@@ -127,6 +129,50 @@ namespace Security.Tests
 				client.SetTemplate(server.Url("/private"));
 				Assert.Equal("welcome alice", Encoding.UTF8.GetString(client.GetReceivedBytes()));
 			}
+		}
+
+		[Fact]
+		public void TunnelProxyAnsweringConnectWith503FailsTheRequest()
+		{
+			// A bare TCP proxy that refuses every CONNECT with a 5xx status.
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			Thread serve = new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient peer = proxy.AcceptTcpClient())
+					{
+						NetworkStream stream = peer.GetStream();
+						string request = "";
+						byte[] buffer = new byte[1024];
+						int read = 1;
+						while (!request.Contains("\r\n\r\n") && read > 0)
+						{
+							read = stream.Read(buffer, 0, buffer.Length);
+							request += Encoding.ASCII.GetString(buffer, 0, read);
+						}
+						byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 503 Service Unavailable\r\n\r\n");
+						stream.Write(reply, 0, reply.Length);
+						// The connection stays open, so only the status can end the connect.
+						stream.Read(buffer, 0, buffer.Length);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}) { IsBackground = true };
+			serve.Start();
+			using (SecureClient client = new SecureClient())
+			{
+				client.SetProxyType(1);
+				client.SetProxyHost("127.0.0.1");
+				client.SetProxyPort(((IPEndPoint) proxy.LocalEndpoint).Port);
+				client.SetTimeout(10);
+				CryptoException error = Assert.Throws<CryptoException>(() => client.SetTemplate("http://127.0.0.1:9/page"));
+				Assert.Contains("Firewall error", error.Message);
+			}
+			proxy.Stop();
 		}
 
 		[Fact]
