@@ -102,6 +102,38 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ResumedDownloadIntoAStreamIsAccepted()
+		{
+			string folder = "/" + CloudPeer.Name("b");
+			string local = Path.GetTempFileName();
+			File.WriteAllBytes(local, Encoding.ASCII.GetBytes("resumed content"));
+			try
+			{
+				using (TransferClient client = new TransferClient())
+				{
+					client.SetStorageProviderId(0);
+					client.SetUsername(CloudPeer.S3Key);
+					client.SetProxyPassword(CloudPeer.S3Key);
+					client.QueryServer("URL=" + CloudPeer.S3Url);
+					client.QueryServer("UseVirtualHosting=false");
+					client.Rename(folder);
+					client.SetSignature(local);
+					client.SetSubject(folder + "/a.txt");
+					client.Abort();
+					// A stream as target clears the local file; SetTotalBytes is the StartByte. No
+					// local file has to exist for a resume into a stream.
+					client.Send(new MemoryStream());
+					client.SetTotalBytes(8);
+					client.Open();
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+			}
+		}
+
+		[Fact]
 		public void AzureBlobProviderAgainstAzurite()
 		{
 			using (TransferClient client = new TransferClient(new CloudPeer()))
