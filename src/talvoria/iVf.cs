@@ -219,8 +219,8 @@ namespace talvoria
         }
 
         /// <summary>
-        /// Does nothing when the connection is already down; otherwise it clears the receive buffer
-        /// and closes under the lock.
+        /// Opens the connection: does nothing when already connected; otherwise it clears the
+        /// receive buffer and connects (L(true, true)) under the lock.
         /// </summary>
         internal virtual void WG()
         {
