@@ -80,5 +80,28 @@ namespace Security.Tests
 				File.Delete(local);
 			}
 		}
+
+		[Fact]
+		public void UploadWithAnEmptyRemoteNameUsesTheLocalFileName()
+		{
+			string library = SharePointSite.CreateList("Reports", 101);
+			string local = Path.Combine(Path.GetTempPath(), "w16c-" + Guid.NewGuid().ToString("N"));
+			Listener listener = new Listener();
+			try
+			{
+				using (SharePointComponent documents = Open(listener, library))
+				{
+					File.WriteAllText(local, "draft");
+					documents.SetLocalHost(local);
+					documents.CheckPath("");
+					documents.Refresh();
+					Assert.Equal(new[] { Path.GetFileName(local) + "  v1" }, listener.Documents);
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+			}
+		}
 	}
 }
