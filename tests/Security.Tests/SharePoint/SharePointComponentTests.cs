@@ -82,6 +82,33 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void EncryptedStreamUploadAfterCreatingAFolderKeepsItsContent()
+		{
+			string library = SharePointSite.CreateList("Reports", 101);
+			string local = Path.Combine(Path.GetTempPath(), "w16d-" + Guid.NewGuid().ToString("N"));
+			Listener listener = new Listener();
+			try
+			{
+				using (SharePointComponent documents = Open(listener, library))
+				{
+					documents.Config("EncryptionKey=000102030405060708090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f");
+					documents.Config("EncryptionIV=0f0e0d0c0b0a09080706050403020100");
+					documents.SetUploadSource(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("streamed text")));
+					// The folder RPC comes first; the stream is meant for the upload after it.
+					documents.QueryLength("Archive");
+					documents.CheckPath("report.txt");
+					documents.SetLocalHost(local);
+					documents.Get("report.txt");
+					Assert.Equal("streamed text", File.ReadAllText(local));
+				}
+			}
+			finally
+			{
+				File.Delete(local);
+			}
+		}
+
+		[Fact]
 		public void UploadWithAnEmptyRemoteNameUsesTheLocalFileName()
 		{
 			string library = SharePointSite.CreateList("Reports", 101);
