@@ -51,7 +51,7 @@ namespace talvoria
         }
 
         protected internal const char koq = '/';
-        protected internal bool X = false; // Allow overwriting existing stuff?
+        protected internal bool X = false; // Default answer of the error listener (B): go on past a file error?
         protected internal bool r = false; // Allow overwriting of existing readonly files?
         protected internal bool kou = false; // Write data to progress event?
         protected internal bool S = true;  // Automatically delete file on abort
@@ -63,7 +63,7 @@ namespace talvoria
         protected internal string x = ""; // Encoding to use when reading/writing file names
         protected internal bool V = true; // Specifies if we preserve time stamps on Extract
         protected internal string A = ""; // Digest algorithm to use when digesting zipped/extracted files
-        protected internal bool kot = true; // Automatically (re)create a directory that is missing
+        protected internal bool kot = true; // Overwrite existing files? Default answer of the overwrite listener (Qm, RDQ, Rlw); Rfx sets it from Overwrite
         protected internal int D = 4; // COMPRESSION_LEVEL_DEFAULT
         protected internal string P = "";
 
@@ -335,7 +335,7 @@ namespace talvoria
                 write = true;
             } else {
                 bool[] overwrite = new bool[1];
-                // The listener's default answer comes from kot, not from the overwrite setting X.
+                // The listener's default answer is the overwrite setting kot.
                 overwrite[0] = this.kot;
                 this.T(path, overwrite);
                 
