@@ -129,6 +129,38 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void MoveKeepsRdnWithEscapedComma()
+		{
+			EntrySink sink = new EntrySink();
+			string rdn = "cn=Mover\\, Rdn", dn = rdn + "," + People, moved = rdn + ",dc=security,dc=test";
+			using (LdapClient ldap = Bound(sink, "adminpw"))
+			{
+				ldap.SetBaseDn(dn);
+				ldap.ClearAttributes();
+				ldap.AddAttributeValue("objectClass", "inetOrgPerson");
+				ldap.AddAttributeValue("cn", "Mover, Rdn");
+				ldap.AddAttributeValue("sn", "Mover");
+				ldap.Connect();
+				Assert.Equal(0, ldap.GetRetryCount());
+				try
+				{
+					// AddEntry sends a modifyDN request with the base DN's first RDN and the new superior.
+					ldap.AddEntry("dc=security,dc=test");
+					Assert.Equal(0, ldap.GetRetryCount());
+					// StartTls sends a delete request for the base DN.
+					ldap.SetBaseDn(moved);
+					ldap.StartTls();
+					Assert.Equal(0, ldap.GetRetryCount());
+				}
+				finally
+				{
+					ldap.SetBaseDn(dn);
+					ldap.StartTls();
+				}
+			}
+		}
+
+		[Fact]
 		public void WrongPasswordGetsInvalidCredentials()
 		{
 			using (LdapClient ldap = Bound(new EntrySink(), "wrong"))
