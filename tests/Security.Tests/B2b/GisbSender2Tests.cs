@@ -109,6 +109,29 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void Version14PostKeepsEdiWithABlankLine()
+		{
+			PgpSecretKeyRing senderKey = MakePgpKey("Sender <sender@example.com>", "sender pass");
+			PgpSecretKeyRing receiverKey = MakePgpKey("Receiver <receiver@example.com>", "receiver pass");
+			byte[] publicRings = PublicRings(senderKey, receiverKey);
+			string[] result = new string[3];
+			string edi = Edi + "\r\n\r\nGS*PO*SENDER*RECEIVER~";
+			using (B2bHttpHost host = Receiver(receiverKey, publicRings, "Sender <sender@example.com>", result))
+			using (GisbSender2 sender = MakeSender(host.Url, senderKey, publicRings))
+			{
+				// Version 1.4 posts bare armored ciphertext, with no headers encrypted inside it.
+				sender.SetDocumentType("1.4");
+				sender.SetContentBytes(Encoding.ASCII.GetBytes(edi), "X12");
+				sender.SetReceiptMicAlg("");
+				sender.Disconnect();
+				Assert.Null(host.Error);
+				Assert.Null(result[2]);
+				Assert.Contains("-----BEGIN PGP MESSAGE-----", result[0]);
+				Assert.Equal(edi, result[1]);
+			}
+		}
+
+		[Fact]
 		public void PostWithoutInputDataIsRefusedAsMissingData()
 		{
 			string body = "--b\r\nContent-Disposition: form-data; name=\"from\"\r\n\r\nSENDERDUNS\r\n--b\r\nContent-Disposition: form-data; name=\"to\"\r\n\r\nRECEIVERDUNS\r\n--b\r\nContent-Disposition: form-data; name=\"input-format\"\r\n\r\nX12\r\n--b--\r\n";
