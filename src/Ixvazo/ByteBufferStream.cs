@@ -29,14 +29,10 @@ namespace Ixvazo
 			// The array grows to exactly the needed size, keeping its existing contents; new
 			// bytes go after the existing data, so unread bytes are kept.
 			int end = buffer.Length;
-			if (d + end > buffer.Length)
-			{
-				byte[] array = new byte[buffer.Length];
-				SystemUtils.CopyElements(buffer, 0, array, 0, buffer.Length);
-				buffer = new byte[d + end];
-				SystemUtils.CopyElements(array, 0, buffer, 0, array.Length);
-			}
-			SystemUtils.CopyElements(b, c, buffer, end, d);
+			byte[] grown = new byte[d + end];
+			SystemUtils.CopyElements(buffer, 0, grown, 0, end);
+			SystemUtils.CopyElements(b, c, grown, end, d);
+			buffer = grown;
 		}
 
 		public override int ReadByte()

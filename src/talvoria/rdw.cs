@@ -22,16 +22,12 @@ namespace talvoria
 
         public override void EN(byte[] data, int offset, int count)
         {
-            // Do we need to realloc extra space?
+            // The array grows by count; data is copied in after the existing data.
             int end = v.Length;
-            if (count + end > v.Length) {
-                byte[] old = new byte[v.Length];
-                RBH.Y(v, 0, old, 0, (v.Length));
-                v = new byte[count + end];
-                RBH.Y(old, 0, v, 0, (old.Length));
-            }
-            // Data is copied in after the existing data.
-            RBH.Y(data, offset, v, end, (count));
+            byte[] grown = new byte[count + end];
+            RBH.Y(v, 0, grown, 0, end);
+            RBH.Y(data, offset, grown, end, count);
+            v = grown;
         }
 
         // Need to take care to avoid extending buffer inappropriately
