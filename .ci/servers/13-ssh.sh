@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Issue 13: a second OpenSSH server on 127.0.0.1:10022 (not the machine's port 22 service) with
+# A second OpenSSH server on 127.0.0.1:10022 (not the machine's port 22 service) with
 # its own config, host keys and pid file under /tmp/security-ci/ssh/, a test user "sshtest"
 # (password "sshtest-pw") whose authorized key is the client key pair made here
 # ($D/id_rsa, PEM, read by tests/Security.Tests/Ssh), sftp subsystem internal-sftp, and scp.
