@@ -450,7 +450,7 @@ namespace Ixvazo
 		
 		public int OfferedCapabilities() {
 			if (typeCode == TypeUshort) {
-				return (int) StringHelper.m(content, 0, 2) & 0xffff;
+				return StringHelper.m(content, 0, 2) & 0xffff;
 			}
 			throw new PgpException(604, "Cannot convert to ushort.");
 		}
@@ -543,7 +543,7 @@ namespace Ixvazo
 				return (sbyte) content[0];
 			}
 			if (typeCode == TypeInt) {
-				return (int) (StringHelper.m(content, 0, 4));
+				return StringHelper.m(content, 0, 4);
 			}
 			throw new PgpException(604, "Cannot convert to int.");
 		}

@@ -1117,7 +1117,7 @@ namespace Ixvazo
             }
             try
             {
-                return (int)this.stream.I() & 255;
+                return this.stream.I() & 255;
             }
             catch (System.IO.IOException ex)
             {

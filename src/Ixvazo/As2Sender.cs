@@ -3598,7 +3598,7 @@ namespace Ixvazo
 						throw new PgpException(102, "The GZIP header is invalid.");
 					}
 					int high = (byte)((int)highByte & 255);
-					for (int extraLength = (int)low + ((int)high << 8), i = 0; i < extraLength; i++)
+					for (int extraLength = (int)low + (high << 8), i = 0; i < extraLength; i++)
 					{
 						offset++;
 					}

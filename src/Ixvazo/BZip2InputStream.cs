@@ -704,7 +704,7 @@ namespace Ixvazo
 				code = (code << 1) | bit;
 			}
 			
-			nextSymbol = (int) perm[table][code - baseTable[table][length]];
+			nextSymbol = perm[table][code - baseTable[table][length]];
 
 			while (true)
 			{
@@ -758,7 +758,7 @@ namespace Ixvazo
 							bitsAvailable--;
 							runCode = (runCode << 1) | runBit;
 						}
-						nextSymbol = (int) perm[runTable][runCode - baseTable[runTable][runCodeLength]];
+						nextSymbol = perm[runTable][runCode - baseTable[runTable][runCodeLength]];
 					}
 					while (nextSymbol == Bzip2Constants.RunA || nextSymbol == Bzip2Constants.RunB);
 					runLength++;
@@ -820,7 +820,7 @@ namespace Ixvazo
 						bitsAvailable--;
 						symbolCode = (symbolCode << 1) | symbolBit;
 					}
-					nextSymbol = (int) perm[symbolTable][symbolCode - baseTable[symbolTable][symbolCodeLength]];
+					nextSymbol = perm[symbolTable][symbolCode - baseTable[symbolTable][symbolCodeLength]];
 				}
 			}
 		}

@@ -816,7 +816,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorDecoding, "Error decoding.");
 			}
-			return (((int)(bytes[0]&0xFF)).ToString() + "." + ((int)(bytes[1] & 0xFF)).ToString() + "." + ((int)(bytes[2] & 0xFF)).ToString() + "." + ((int)(bytes[3] & 0xFF)).ToString());
+			return ((bytes[0]&0xFF).ToString() + "." + (bytes[1] & 0xFF).ToString() + "." + (bytes[2] & 0xFF).ToString() + "." + (bytes[3] & 0xFF).ToString());
 		}
 
 		/// <summary>

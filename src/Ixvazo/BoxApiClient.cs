@@ -1581,7 +1581,7 @@ namespace Ixvazo {
 			base.ApplyConfig("/json/session_expires_at");
 			uploadSessionExpiry.m(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig("/json/part_size");
-			FragmentSize = (int)base.GetIntValue();
+			FragmentSize = base.GetIntValue();
 			base.ApplyConfig("/json/num_parts_processed");
 			// The resume point is the part size times the number of parts the server has already
 			// processed. For example, a part_size of 8388608 with 3 parts processed gives

@@ -271,12 +271,12 @@ namespace Ixvazo
 			else if (subject.IsRsa())
 			{
 				certificate.SignatureAlgorithm.y.b = signatureOid;
-				signature = CryptoUtilities.SignData((RSAParameters)subject.ExportRsaPrivate(), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
+				signature = CryptoUtilities.SignData(subject.ExportRsaPrivate(), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
 			}
 			else if (subject.IsDsa())
 			{
 				certificate.SignatureAlgorithm.y.b = signatureOid;
-				var rawSignature = CryptoUtilities.SignData((DSAParameters)subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
+				var rawSignature = CryptoUtilities.SignData(subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
 				pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
 				pair.Second.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));

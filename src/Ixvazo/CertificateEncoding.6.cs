@@ -238,7 +238,7 @@ namespace Ixvazo
 			// Reads a little-endian bit length; all field offsets below are derived from it, so a
 			// bit length that does not match the blob's real size makes SubArray read the wrong
 			// bytes or run past the end.
-			int bitLength = (int)System.BitConverter.ToInt32(blob, HeaderLengthOffset);
+			int bitLength = System.BitConverter.ToInt32(blob, HeaderLengthOffset);
 			int byteLength = bitLength / 8;
 			if (magic == "RSA2")
 			{
@@ -370,9 +370,9 @@ namespace Ixvazo
 		private static void WriteUnsignedBlock(ByteBuffer2 buffer, byte[] value, int length)
 		{
 			int padding = 0;
-			if ((int)value.Length < length)
+			if (value.Length < length)
 			{
-				padding = length - (int)value.Length;
+				padding = length - value.Length;
 				length -= padding;
 			}
 			System.Array.Reverse(value);
@@ -978,7 +978,7 @@ namespace Ixvazo
 			byte[] encodedPoint = codec.ReadRawValue();
 			// Only uncompressed points (prefix 4) are accepted; each coordinate takes half of the
 			// remaining bytes. Example: 65 bytes give two 32-byte coordinates.
-			int coordinateLength = (int)(encodedPoint.Length - 1) / 2;
+			int coordinateLength = (encodedPoint.Length - 1) / 2;
 			byte[] xBytes = new byte[coordinateLength];
 			byte[] yBytes = new byte[coordinateLength];
 			if (encodedPoint[0] == 4)

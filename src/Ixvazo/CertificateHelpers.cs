@@ -1837,8 +1837,8 @@ namespace Ixvazo
 				algorithm = nCryptKeyName.pszAlgid;
 				// The property bytes are read as a little-endian 32-bit value. For example 00 08
 				// 00 00 gives 2048.
-				keyLength = (int)(lengthBytes[0] | (lengthBytes[1] << 8) | (lengthBytes[2] << 16) | (lengthBytes[3] << 24));
-				keyUsage = (int)(usageBytes[0] | (usageBytes[1] << 8) | (usageBytes[2] << 16) | (usageBytes[3] << 24));
+				keyLength = (lengthBytes[0] | (lengthBytes[1] << 8) | (lengthBytes[2] << 16) | (lengthBytes[3] << 24));
+				keyUsage = (usageBytes[0] | (usageBytes[1] << 8) | (usageBytes[2] << 16) | (usageBytes[3] << 24));
 			}
 			return status == 0;
 		}

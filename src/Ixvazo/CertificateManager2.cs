@@ -772,7 +772,7 @@ namespace Ixvazo
 				return 0;
 			Asn1BitString n = new Asn1BitString();
 			n.DecodeComplete(c);
-			return (int)StringHelper.m(n.content,0,n.content.Length)&255;
+			return StringHelper.m(n.content,0,n.content.Length)&255;
 		}
 
 		public void SetKeyUsageFlags(int c) {

@@ -20,7 +20,7 @@ namespace Ixvazo
         /// <summary>
         /// Windows Certificate Store class defult constructor
         /// </summary>
-        protected internal CertificateStore() : base((object)new ()) 
+        protected internal CertificateStore() : base(new ()) 
         {
             // Only Windows has an X509Store backed by the system store, so construction fails at
             // once elsewhere instead of at the first store call.

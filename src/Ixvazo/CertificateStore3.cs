@@ -124,7 +124,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).ParseContentType(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -136,10 +136,10 @@ namespace Ixvazo {
 			try {
 				// The stored bytes are turned into text using the receiver's current encoding
 				// name. Changing that encoding changes what this returns for the same bytes.
-				return TextEncoder.X((byte[])((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
+				return TextEncoder.X(((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetFileName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetHeadersFromString(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetPrimaryPayload((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -233,7 +233,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetFieldName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -249,7 +249,7 @@ namespace Ixvazo {
 				((MimeAttachment)receiver.GetMessageParts()[index]).SetSecondaryPayload((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetAccepted(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetCertificateContentId(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -318,7 +318,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetIssuerName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -331,7 +331,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetSerialNumber(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -341,10 +341,10 @@ namespace Ixvazo {
 
 		public String GetOptionText(int index) {
 			try {
-				return TextEncoder.X((byte[])((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
+				return TextEncoder.X(((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -356,7 +356,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -365,7 +365,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -374,7 +374,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -387,7 +387,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetPassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -400,7 +400,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreType(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -413,7 +413,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetCertAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -426,7 +426,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetCertUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -439,7 +439,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetReasonForRejection(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -452,7 +452,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetRespondByDate(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -465,7 +465,7 @@ namespace Ixvazo {
 				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetResponseUrl(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -477,7 +477,7 @@ namespace Ixvazo {
 				receiver.w((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -490,7 +490,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -499,7 +499,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -512,7 +512,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -525,7 +525,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -534,7 +534,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -543,7 +543,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -555,7 +555,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -564,7 +564,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -573,7 +573,7 @@ namespace Ixvazo {
 				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -594,7 +594,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -603,7 +603,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -612,7 +612,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -629,7 +629,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -666,7 +666,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -691,7 +691,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -700,7 +700,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -709,7 +709,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -722,7 +722,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -842,7 +842,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -855,7 +855,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -997,7 +997,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1010,7 +1010,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1039,7 +1039,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1052,7 +1052,7 @@ namespace Ixvazo {
 				receiver.GetRecordFile().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1086,7 +1086,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1102,7 +1102,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().w((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1111,7 +1111,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().w(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1120,7 +1120,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().w(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1133,7 +1133,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().X(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1146,7 +1146,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().F(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1163,7 +1163,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().N((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1176,7 +1176,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().S(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1189,7 +1189,7 @@ namespace Ixvazo {
 				receiver.OpenRecordFile().r((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1201,7 +1201,7 @@ namespace Ixvazo {
 				receiver.SetFirewall((FirewallSettings) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1213,7 +1213,7 @@ namespace Ixvazo {
 				receiver.SetFirewall(new FirewallSettings());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1226,7 +1226,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetAutoDetect(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1268,7 +1268,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1277,7 +1277,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetFirewallType(kind);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1322,7 +1322,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1335,7 +1335,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetHost(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1348,7 +1348,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetPassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1361,7 +1361,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetPort(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1374,7 +1374,7 @@ namespace Ixvazo {
 				receiver.GetFirewall().SetUser(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1387,7 +1387,7 @@ namespace Ixvazo {
 				receiver.SetIncomingDirectory(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1400,7 +1400,7 @@ namespace Ixvazo {
 				receiver.SetTarget(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1413,7 +1413,7 @@ namespace Ixvazo {
 				receiver.SetLogDirectory(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1429,7 +1429,7 @@ namespace Ixvazo {
 				receiver.SetReceipt((DispositionReceipt) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1438,7 +1438,7 @@ namespace Ixvazo {
 				receiver.SetReceipt(new DispositionReceipt());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1450,7 +1450,7 @@ namespace Ixvazo {
 				receiver.SetReceipt(new DispositionReceipt(text, (byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1467,7 +1467,7 @@ namespace Ixvazo {
 				receiver.GetReceipt().SetData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1476,7 +1476,7 @@ namespace Ixvazo {
 				receiver.GetReceipt().SetData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1485,7 +1485,7 @@ namespace Ixvazo {
 				receiver.GetReceipt().SetData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1506,7 +1506,7 @@ namespace Ixvazo {
 				receiver.GetReceipt().SetHeaderIndex(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1519,7 +1519,7 @@ namespace Ixvazo {
 				receiver.GetReceipt().SetContent(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1568,7 +1568,7 @@ namespace Ixvazo {
 				receiver.SetRequestBytes(data);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1577,7 +1577,7 @@ namespace Ixvazo {
 				receiver.SetRequestBytes(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1590,7 +1590,7 @@ namespace Ixvazo {
 				receiver.SetRequestBytes(TextEncoder.w(value, receiver.GetEncodingName()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1630,7 +1630,7 @@ namespace Ixvazo {
 				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetPrefix(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1643,7 +1643,7 @@ namespace Ixvazo {
 				((TextAccumulator)receiver.GetRequestHeaders()[index]).SetContent(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1656,7 +1656,7 @@ namespace Ixvazo {
 				receiver.SetRequestHeaderText(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1669,7 +1669,7 @@ namespace Ixvazo {
 				receiver.SetRestartDirectory(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1681,7 +1681,7 @@ namespace Ixvazo {
 				receiver.Q((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1690,7 +1690,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1699,7 +1699,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1708,7 +1708,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1717,7 +1717,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1726,7 +1726,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1735,7 +1735,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1744,7 +1744,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1753,7 +1753,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1762,7 +1762,7 @@ namespace Ixvazo {
 				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1779,7 +1779,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1788,7 +1788,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1797,7 +1797,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1814,7 +1814,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1851,7 +1851,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1876,7 +1876,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1885,7 +1885,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1894,7 +1894,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -1907,7 +1907,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2025,7 +2025,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2034,7 +2034,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2174,7 +2174,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2187,7 +2187,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2216,7 +2216,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2229,7 +2229,7 @@ namespace Ixvazo {
 				receiver.GetDelay().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2249,7 +2249,7 @@ namespace Ixvazo {
 				receiver.DQ((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2258,7 +2258,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2267,7 +2267,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2276,7 +2276,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2285,7 +2285,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2294,7 +2294,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2303,7 +2303,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2312,7 +2312,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2321,7 +2321,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2330,7 +2330,7 @@ namespace Ixvazo {
 				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2347,7 +2347,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2356,7 +2356,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2365,7 +2365,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2382,7 +2382,7 @@ namespace Ixvazo {
 				receiver.wG().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2419,7 +2419,7 @@ namespace Ixvazo {
 				receiver.wG().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2444,7 +2444,7 @@ namespace Ixvazo {
 				receiver.wG().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2453,7 +2453,7 @@ namespace Ixvazo {
 				receiver.wG().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2462,7 +2462,7 @@ namespace Ixvazo {
 				receiver.wG().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2475,7 +2475,7 @@ namespace Ixvazo {
 				receiver.wG().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2593,7 +2593,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2602,7 +2602,7 @@ namespace Ixvazo {
 				receiver.wG().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2742,7 +2742,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2755,7 +2755,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2784,7 +2784,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2797,7 +2797,7 @@ namespace Ixvazo {
 				receiver.wG().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2813,7 +2813,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2822,7 +2822,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2831,7 +2831,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2840,7 +2840,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2849,7 +2849,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2858,7 +2858,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2867,7 +2867,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2876,7 +2876,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2885,7 +2885,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2894,7 +2894,7 @@ namespace Ixvazo {
 				receiver.SetRolloverCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2911,7 +2911,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2920,7 +2920,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2929,7 +2929,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2946,7 +2946,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -2983,7 +2983,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3008,7 +3008,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3017,7 +3017,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3026,7 +3026,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3039,7 +3039,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3157,7 +3157,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3166,7 +3166,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3306,7 +3306,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3319,7 +3319,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3348,7 +3348,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3361,7 +3361,7 @@ namespace Ixvazo {
 				receiver.GetRolloverCert().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3377,7 +3377,7 @@ namespace Ixvazo {
 				receiver.Y((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3386,7 +3386,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2());
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3395,7 +3395,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3404,7 +3404,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3413,7 +3413,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3422,7 +3422,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3431,7 +3431,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3440,7 +3440,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3449,7 +3449,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3458,7 +3458,7 @@ namespace Ixvazo {
 				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3475,7 +3475,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3484,7 +3484,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3493,7 +3493,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3510,7 +3510,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3547,7 +3547,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3572,7 +3572,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3581,7 +3581,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3590,7 +3590,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3603,7 +3603,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3721,7 +3721,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3730,7 +3730,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3870,7 +3870,7 @@ namespace Ixvazo {
 				}
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3883,7 +3883,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3912,7 +3912,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3925,7 +3925,7 @@ namespace Ixvazo {
 				receiver.StartTimeoutClock().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3942,7 +3942,7 @@ namespace Ixvazo {
 				receiver.SetUsePss(value);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3951,7 +3951,7 @@ namespace Ixvazo {
 				receiver.CheckResponse();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3960,7 +3960,7 @@ namespace Ixvazo {
 				return receiver.ApplyConfig(name);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3969,7 +3969,7 @@ namespace Ixvazo {
 				receiver.CreateReceipt(source, target, options);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3978,7 +3978,7 @@ namespace Ixvazo {
 				receiver.ParseRequest();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3987,7 +3987,7 @@ namespace Ixvazo {
 				receiver.FinishReceive();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -3996,7 +3996,7 @@ namespace Ixvazo {
 				receiver.Process();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4005,7 +4005,7 @@ namespace Ixvazo {
 				receiver.ThrowNoRequest();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4014,7 +4014,7 @@ namespace Ixvazo {
 				receiver.ResetState();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4026,7 +4026,7 @@ namespace Ixvazo {
 				receiver.SendAsyncMdn(name, data, type);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4035,7 +4035,7 @@ namespace Ixvazo {
 				receiver.ThrowNoResponse();
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4048,7 +4048,7 @@ namespace Ixvazo {
 				receiver.SetRequestStream((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 
@@ -4057,7 +4057,7 @@ namespace Ixvazo {
 				receiver.LoadProfile(text);
 			}
 			catch (PgpException ex) {
-				throw new CryptoException((PgpException) ex);
+				throw new CryptoException(ex);
 			}
 		}
 

@@ -35,10 +35,10 @@ abstract class CoderBase{
 		this.OutStreams.H(b, c);
 	}
 	public IWritableStream GetOutStream(int b) {
-		return (IWritableStream)this.OutStreams.GetOutStream(b);
+		return this.OutStreams.GetOutStream(b);
 	}
 	public IReadableStream GetInStream(int b) {
-		return (IReadableStream)this.InStreams.GetDecoder(b);
+		return this.InStreams.GetDecoder(b);
 	}
 	public abstract void Execute();
 	/// <summary>
@@ -47,7 +47,7 @@ abstract class CoderBase{
 	/// </summary>
 	public void ValidateOutputs() {
 		for (int i = 0; i < this.OutStreams.a(); i++) {
-			IWritableStream localFjt = (IWritableStream)this.OutStreams.GetOutStream(i);
+			IWritableStream localFjt = this.OutStreams.GetOutStream(i);
 			long l1 = localFjt.GetReadLength();
 			if ((l1 > 0L) && (localFjt.GetReadPosition() < l1)) {
 				throw new PgpException("Code error");

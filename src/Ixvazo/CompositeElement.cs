@@ -292,7 +292,7 @@ namespace Ixvazo
 		
 		public string GetCurrentSeparator()
 		{
-			return (string) repetitionValues[GetRepetitionIndex()];
+			return repetitionValues[GetRepetitionIndex()];
 		}
 		
 		/// <summary>

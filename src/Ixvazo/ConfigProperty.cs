@@ -113,7 +113,7 @@ namespace Ixvazo
             {
                 if (normalized.StartsWith("0x", StringComparison.Ordinal))
                 {
-                    return (int) StringHelper.HH(StringHelper.DO(normalized, 2));
+                    return StringHelper.HH(StringHelper.DO(normalized, 2));
                 }
                 return int.Parse(normalized);
             }

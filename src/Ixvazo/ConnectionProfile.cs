@@ -131,42 +131,42 @@ namespace Ixvazo
         /// </summary>
         public string GetUserName()
         {
-            return (string)client.GetLocalPath().K();
+            return client.GetLocalPath().K();
         }
 
         public string GetPassword()
         {
-            return (string)client.GetLocalPath().I();
+            return client.GetLocalPath().I();
         }
 
         public string GetHost()
         {
-            return (string)client.GetLocalPath().X();
+            return client.GetLocalPath().X();
         }
 
         public string GetProxyHost()
         {
-            return (string)client.GetLocalPath().P();
+            return client.GetLocalPath().P();
         }
 
         public string GetProxyUser()
         {
-            return (string)client.GetLocalPath().S();
+            return client.GetLocalPath().S();
         }
 
         public string GetProxyPassword()
         {
-            return (string)client.GetLocalPath().D();
+            return client.GetLocalPath().D();
         }
 
         public string GetCertificatePath()
         {
-            return (string)client.GetLocalPath().N();
+            return client.GetLocalPath().N();
         }
 
         public string GetComment()
         {
-            return (string)client.GetLocalPath().m();
+            return client.GetLocalPath().m();
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace Ixvazo
         /// </summary>
         public int GetAccessLevelValue()
         {
-            return (int)client.GetLocalPath().O();
+            return client.GetLocalPath().O();
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace Ixvazo
         /// </summary>
         public int GetStatusValue()
         {
-            return (int)client.GetLocalPath().C();
+            return client.GetLocalPath().C();
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace Ixvazo
 
         public string GetOwner()
         {
-            return (string)client.GetLocalPath().a();
+            return client.GetLocalPath().a();
         }
 
         /// <summary>
@@ -256,12 +256,12 @@ namespace Ixvazo
         /// </summary>
         public long GetLocalDirectory()
         {
-            return (long)client.GetLocalPath().Z();
+            return client.GetLocalPath().Z();
         }
 
         public long GetRemoteDirectory()
         {
-            return (long)client.GetLocalPath().rl();
+            return client.GetLocalPath().rl();
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace Ixvazo
         /// </summary>
         public string GetSessionKey()
         {
-            return (string)client.GetAuthorization();
+            return client.GetAuthorization();
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Ixvazo
         /// </summary>
         public int GetMaxRetries()
         {
-            return (int)((SecureTcpClient)client).StartTimeoutClock();
+            return ((SecureTcpClient)client).StartTimeoutClock();
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace Ixvazo
         /// </summary>
         public int GetTypeValue()
         {
-            return (int)client.GetRecordFile();
+            return client.GetRecordFile();
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace Ixvazo
         /// </summary>
         public int GetCipherValue()
         {
-            return (int)((TransferBase)client).GetEncryptionAlgorithm();
+            return ((TransferBase)client).GetEncryptionAlgorithm();
         }
 
         /// <summary>
@@ -524,7 +524,7 @@ namespace Ixvazo
         /// </summary>
         public string GetDescription()
         {
-            return (string)((SecurityProvider)client).GetEncodingName();
+            return ((SecurityProvider)client).GetEncodingName();
         }
 
         public void SetDescription(string value)
@@ -578,7 +578,7 @@ namespace Ixvazo
         /// </summary>
         public bool IsEnabled()
         {
-            return (bool)client.GetProxySettings().IsAutoDetect();
+            return client.GetProxySettings().IsAutoDetect();
         }
 
         public void SetEnabled(bool value)
@@ -598,7 +598,7 @@ namespace Ixvazo
         /// </summary>
         public int GetProxyTypeValue()
         {
-            return (int)client.GetProxySettings().GetFirewallType();
+            return client.GetProxySettings().GetFirewallType();
         }
 
         /// <summary>
@@ -692,7 +692,7 @@ namespace Ixvazo
         /// </summary>
         public string GetProxyAccount()
         {
-            return (string)client.GetProxySettings().GetHost();
+            return client.GetProxySettings().GetHost();
         }
 
         public void SetProxyAccount(string value)
@@ -712,7 +712,7 @@ namespace Ixvazo
         /// </summary>
         public string GetProxyTarget()
         {
-            return (string)client.GetProxySettings().GetPassword();
+            return client.GetProxySettings().GetPassword();
         }
 
         public void SetProxyTarget(string value)
@@ -729,7 +729,7 @@ namespace Ixvazo
 
         public int GetProxyPort()
         {
-            return (int)client.GetProxySettings().GetPort();
+            return client.GetProxySettings().GetPort();
         }
 
         public void SetProxyPort(int value)
@@ -749,7 +749,7 @@ namespace Ixvazo
         /// </summary>
         public string GetProxyRealm()
         {
-            return (string)client.GetProxySettings().GetUser();
+            return client.GetProxySettings().GetUser();
         }
 
         public void SetProxyRealm(string value)
@@ -769,12 +769,12 @@ namespace Ixvazo
         /// </summary>
         public bool IsReadOnly()
         {
-            return (bool)((HttpRequestClient)client).IsIdle();
+            return ((HttpRequestClient)client).IsIdle();
         }
 
         public string GetFileName()
         {
-            return (string)client.IsWindowsPlatform();
+            return client.IsWindowsPlatform();
         }
 
         /// <summary>
@@ -795,7 +795,7 @@ namespace Ixvazo
 
         public string GetBaseDirectory()
         {
-            return (string)client.GetLocalHost();
+            return client.GetLocalHost();
         }
 
         public void SetBaseDirectory(string value)
@@ -835,7 +835,7 @@ namespace Ixvazo
 
         public int GetItemCount()
         {
-            return (int)client.AttachCurrentThread().Count;
+            return client.AttachCurrentThread().Count;
         }
 
         /// <summary>
@@ -844,7 +844,7 @@ namespace Ixvazo
         /// </summary>
         public string GetItemValue(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetValueFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetValueFilter();
         }
 
         public void SetItemValue(int index, string value)
@@ -861,7 +861,7 @@ namespace Ixvazo
 
         public string GetItemName(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetNameFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetNameFilter();
         }
 
         public void SetItemName(int index, string value)
@@ -881,7 +881,7 @@ namespace Ixvazo
         /// </summary>
         public int GetItemFlags(int index)
         {
-            return (int)((FieldMatcher)client.AttachCurrentThread()[index]).GetStage();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetStage();
         }
 
         public void SetItemFlags(int index, int value)
@@ -898,7 +898,7 @@ namespace Ixvazo
 
         public string GetItemTitle(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetGroupFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetGroupFilter();
         }
 
         public void SetItemTitle(int index, string value)
@@ -915,7 +915,7 @@ namespace Ixvazo
 
         public string GetItemPath(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetOwnerFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetOwnerFilter();
         }
 
         public void SetItemPath(int index, string value)
@@ -932,7 +932,7 @@ namespace Ixvazo
 
         public string GetItemNote(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetKindFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetKindFilter();
         }
 
         public void SetItemNote(int index, string value)
@@ -949,7 +949,7 @@ namespace Ixvazo
 
         public string GetItemLabel(int index)
         {
-            return (string)((FieldMatcher)client.AttachCurrentThread()[index]).GetRegionFilter();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetRegionFilter();
         }
 
         public void SetItemLabel(int index, string value)
@@ -969,7 +969,7 @@ namespace Ixvazo
         /// </summary>
         public int GetItemSize(int index)
         {
-            return (int)((FieldMatcher)client.AttachCurrentThread()[index]).GetMode();
+            return ((FieldMatcher)client.AttachCurrentThread()[index]).GetMode();
         }
 
         public void SetItemSize(int index, int value)
@@ -989,7 +989,7 @@ namespace Ixvazo
         /// </summary>
         public string GetHeaderText()
         {
-            return (string)client.GetOtherHeaders();
+            return client.GetOtherHeaders();
         }
 
         public void SetHeaderText(string value)
@@ -1010,7 +1010,7 @@ namespace Ixvazo
         /// </summary>
         public bool IsHeaderEnabled()
         {
-            return (bool)((TransferBase)client).GetOverwrite();
+            return ((TransferBase)client).GetOverwrite();
         }
 
         public void SetHeaderEnabled(bool value)
@@ -1031,7 +1031,7 @@ namespace Ixvazo
         /// </summary>
         public int GetParamCount()
         {
-            return (int)client.GetRequestHeaders().Count;
+            return client.GetRequestHeaders().Count;
         }
 
         /// <summary>
@@ -1039,7 +1039,7 @@ namespace Ixvazo
         /// </summary>
         public string GetParamValue(int index)
         {
-            return (string)((TextAccumulator)client.GetRequestHeaders()[index]).GetPrefix();
+            return ((TextAccumulator)client.GetRequestHeaders()[index]).GetPrefix();
         }
 
         public void SetParamValue(int index, string value)
@@ -1059,7 +1059,7 @@ namespace Ixvazo
         /// </summary>
         public string GetParamName(int index)
         {
-            return (string)((TextAccumulator)client.GetRequestHeaders()[index]).GetContent();
+            return ((TextAccumulator)client.GetRequestHeaders()[index]).GetContent();
         }
 
         public void SetParamName(int index, string value)
@@ -1141,7 +1141,7 @@ namespace Ixvazo
         /// </summary>
         public int GetAuthMethodValue()
         {
-            return (int)client.GetProxySettings2().GetSchemeIndex();
+            return client.GetProxySettings2().GetSchemeIndex();
         }
 
         /// <summary>
@@ -1232,7 +1232,7 @@ namespace Ixvazo
 
         public bool IsAuthEnabled()
         {
-            return (bool)client.GetProxySettings2().IsAutoDetect();
+            return client.GetProxySettings2().IsAutoDetect();
         }
 
         public void SetAuthEnabled(bool value)
@@ -1252,7 +1252,7 @@ namespace Ixvazo
         /// </summary>
         public string GetAuthUser()
         {
-            return (string)client.GetProxySettings2().GetPassword();
+            return client.GetProxySettings2().GetPassword();
         }
 
         public void SetAuthUser(string value)
@@ -1272,7 +1272,7 @@ namespace Ixvazo
         /// </summary>
         public int GetAuthRetries()
         {
-            return (int)client.GetProxySettings2().GetPort();
+            return client.GetProxySettings2().GetPort();
         }
 
         public void SetAuthRetries(int value)
@@ -1292,7 +1292,7 @@ namespace Ixvazo
         /// </summary>
         public string GetAuthPassword()
         {
-            return (string)client.GetProxySettings2().GetHost();
+            return client.GetProxySettings2().GetHost();
         }
 
         public void SetAuthPassword(string value)
@@ -1312,7 +1312,7 @@ namespace Ixvazo
         /// </summary>
         public int GetKeepAliveValue()
         {
-            return (int)client.GetProxySettings2().GetAuthType();
+            return client.GetProxySettings2().GetAuthType();
         }
 
         /// <summary>
@@ -1396,7 +1396,7 @@ namespace Ixvazo
         /// </summary>
         public string GetAuthDomain()
         {
-            return (string)client.GetProxySettings2().GetUserName();
+            return client.GetProxySettings2().GetUserName();
         }
 
         public void SetAuthDomain(string value)
@@ -1444,7 +1444,7 @@ namespace Ixvazo
 
         public int GetPairCount()
         {
-            return (int)client.IsLegacyPlatformSecurity().Count;
+            return client.IsLegacyPlatformSecurity().Count;
         }
 
         /// <summary>
@@ -1452,7 +1452,7 @@ namespace Ixvazo
         /// </summary>
         public string GetPairName(int index)
         {
-            return (string)((SortKey)client.IsLegacyPlatformSecurity()[index]).GetKeyPart();
+            return ((SortKey)client.IsLegacyPlatformSecurity()[index]).GetKeyPart();
         }
 
         public void SetPairName(int index, string value)
@@ -1472,7 +1472,7 @@ namespace Ixvazo
         /// </summary>
         public string GetPairValue(int index)
         {
-            return (string)((SortKey)client.IsLegacyPlatformSecurity()[index]).GetValuePart();
+            return ((SortKey)client.IsLegacyPlatformSecurity()[index]).GetValuePart();
         }
 
         public void SetPairValue(int index, string value)
@@ -1494,7 +1494,7 @@ namespace Ixvazo
         /// </summary>
         public byte[] GetPayload()
         {
-            return (byte[])client.GetAbsoluteTimeout();
+            return client.GetAbsoluteTimeout();
         }
 
         public void SetPayload(byte[] value)
@@ -1546,7 +1546,7 @@ namespace Ixvazo
         /// </summary>
         public string GetContentText()
         {
-            return (string)client.UpdateDelayClock();
+            return client.UpdateDelayClock();
         }
 
         public void SetContentPath(string value)
@@ -1586,22 +1586,22 @@ namespace Ixvazo
 
         public int GetContactCount()
         {
-            return (int)client.GetPostDataAfterNegotiate().Count;
+            return client.GetPostDataAfterNegotiate().Count;
         }
 
         public string GetContactEmail(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetEmail();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetEmail();
         }
 
         public string GetContactPhone(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetPhone();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetPhone();
         }
 
         public string GetContactAddress(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetAddress();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetAddress();
         }
 
         public void SetContactAddress(int index, string value)
@@ -1618,17 +1618,17 @@ namespace Ixvazo
 
         public string GetContactCity(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCity();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCity();
         }
 
         public string GetContactCountry(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCountry();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCountry();
         }
 
         public string GetContactZip(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetZip();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetZip();
         }
 
         public void SetContactZip(int index, string value)
@@ -1645,17 +1645,17 @@ namespace Ixvazo
 
         public string GetContactWeb(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetWeb();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetWeb();
         }
 
         public string GetContactNote(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetNote();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetNote();
         }
 
         public string GetContactFax(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetFax();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetFax();
         }
 
         public void SetContactFax(int index, string value)
@@ -1672,12 +1672,12 @@ namespace Ixvazo
 
         public string GetContactMobile(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetMobile();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetMobile();
         }
 
         public string GetContactPager(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetPager();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetPager();
         }
 
         public void SetContactPager(int index, string value)
@@ -1694,17 +1694,17 @@ namespace Ixvazo
 
         public string GetContactLabel(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetLabel();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetLabel();
         }
 
         public int GetContactOrder(int index)
         {
-            return (int)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetOrder();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetOrder();
         }
 
         public bool IsContactHidden(int index)
         {
-            return (bool)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetHidden();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetHidden();
         }
 
         /// <summary>
@@ -1712,12 +1712,12 @@ namespace Ixvazo
         /// </summary>
         public long GetContactCreated(int index)
         {
-            return (long)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCreated();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCreated();
         }
 
         public int GetContactWeight(int index)
         {
-            return (int)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetWeight();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetWeight();
         }
 
         public void SetContactWeight(int index, int value)
@@ -1734,7 +1734,7 @@ namespace Ixvazo
 
         public string GetContactSuffix(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetSuffix();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetSuffix();
         }
 
         public void SetContactSuffix(int index, string value)
@@ -1751,22 +1751,22 @@ namespace Ixvazo
 
         public bool IsContactLocked(int index)
         {
-            return (bool)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetLocked();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetLocked();
         }
 
         public string GetContactCode(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCode();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetCode();
         }
 
         public int GetContactRank(int index)
         {
-            return (int)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetRank();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetRank();
         }
 
         public string GetContactKey(int index)
         {
-            return (string)((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetKey();
+            return ((ContactRecord)client.GetPostDataAfterNegotiate()[index]).GetKey();
         }
 
         /// <summary>
@@ -1775,7 +1775,7 @@ namespace Ixvazo
         /// </summary>
         public string GetText()
         {
-            return (string)client.GetResponseState();
+            return client.GetResponseState();
         }
 
         public void SetText(string value)
@@ -1792,7 +1792,7 @@ namespace Ixvazo
 
         public string GetSource()
         {
-            return (string)client.GetIntValue();
+            return client.GetIntValue();
         }
 
         public void SetSource(string value)
@@ -1950,12 +1950,12 @@ namespace Ixvazo
         /// </summary>
         public string GetClientCertNotAfter()
         {
-            return (string)client.rC().GetNotAfter();
+            return client.rC().GetNotAfter();
         }
 
         public byte[] GetClientCertPublicBytes()
         {
-            return (byte[])client.rC().GetPublicBytes();
+            return client.rC().GetPublicBytes();
         }
 
         public void SetClientCertKeyData(byte[] value)
@@ -2001,12 +2001,12 @@ namespace Ixvazo
 
         public string GetClientCertNotBefore()
         {
-            return (string)client.rC().GetNotBefore();
+            return client.rC().GetNotBefore();
         }
 
         public string GetClientCertExtKeyUsage()
         {
-            return (string)client.rC().GetExtKeyUsage();
+            return client.rC().GetExtKeyUsage();
         }
 
         public void SetClientCertExtKeyUsage(string value)
@@ -2026,37 +2026,37 @@ namespace Ixvazo
         /// </summary>
         public string GetClientCertFingerprint()
         {
-            return (string)client.rC().GetMd5Fingerprint();
+            return client.rC().GetMd5Fingerprint();
         }
 
         public string GetClientCertCommonName()
         {
-            return (string)client.rC().GetCommonName();
+            return client.rC().GetCommonName();
         }
 
         public string GetClientCertPrivateKeyExport()
         {
-            return (string)client.rC().GetPrivateKeyExport();
+            return client.rC().GetPrivateKeyExport();
         }
 
         public bool HasClientCertPrivateKey()
         {
-            return (bool)client.rC().HasPrivateKey();
+            return client.rC().HasPrivateKey();
         }
 
         public string GetClientCertPrivateKeyInfo()
         {
-            return (string)client.rC().GetPrivateKeyInfo();
+            return client.rC().GetPrivateKeyInfo();
         }
 
         public string GetClientCertPrivateKeyXml()
         {
-            return (string)client.rC().GetPrivateKeyExportXml();
+            return client.rC().GetPrivateKeyExportXml();
         }
 
         public string GetClientCertKeyAlgorithm()
         {
-            return (string)client.rC().GetKeyAlgorithmName();
+            return client.rC().GetKeyAlgorithmName();
         }
 
         /// <summary>
@@ -2077,24 +2077,24 @@ namespace Ixvazo
 
         public int GetClientCertVersion()
         {
-            return (int)client.rC().GetVersion();
+            return client.rC().GetVersion();
         }
 
         public string GetClientCertSerialNumber()
         {
-            return (string)client.rC().GetSerialNumber();
+            return client.rC().GetSerialNumber();
         }
 
         public string GetClientCertSignature()
         {
-            return (string)client.rC().GetSignature();
+            return client.rC().GetSignature();
         }
 
         public byte[] GetClientCertData()
         {
             // This returns the stored array without cloning it, although the setters clone their
             // input.
-            return (byte[])client.rC().GetCertData();
+            return client.rC().GetCertData();
         }
 
         public void SetClientCertData(byte[] value)
@@ -2135,7 +2135,7 @@ namespace Ixvazo
 
         public string GetClientCertStorePassword()
         {
-            return (string)client.rC().GetStorePassword();
+            return client.rC().GetStorePassword();
         }
 
         public void SetClientCertStorePassword(string value)
@@ -2152,7 +2152,7 @@ namespace Ixvazo
 
         public int GetClientCertStoreTypeValue()
         {
-            return (int)client.rC().GetStoreType();
+            return client.rC().GetStoreType();
         }
 
         /// <summary>
@@ -2340,7 +2340,7 @@ namespace Ixvazo
 
         public string GetClientCertSubjectName()
         {
-            return (string)client.rC().GetSubjectNameText();
+            return client.rC().GetSubjectNameText();
         }
 
         public void SetClientCertKeyAlias(string value)
@@ -2357,27 +2357,27 @@ namespace Ixvazo
 
         public string GetClientCertSubjectAltNames()
         {
-            return (string)client.rC().GetSubjectAltNames();
+            return client.rC().GetSubjectAltNames();
         }
 
         public string GetClientCertSubjectKeyHash()
         {
-            return (string)client.rC().GetSubjectKeyHash();
+            return client.rC().GetSubjectKeyHash();
         }
 
         public string GetClientCertSubjectText()
         {
-            return (string)client.rC().GetSubjectText();
+            return client.rC().GetSubjectText();
         }
 
         public string GetClientCertIssuerHash()
         {
-            return (string)client.rC().GetIssuerHash();
+            return client.rC().GetIssuerHash();
         }
 
         public string GetClientCertKeyUsageName()
         {
-            return (string)client.rC().GetKeyUsageName();
+            return client.rC().GetKeyUsageName();
         }
 
         public void SetClientCertKeyUsageName(string value)
@@ -2398,7 +2398,7 @@ namespace Ixvazo
         /// </summary>
         public int GetClientCertKeyUsageFlags()
         {
-            return (int)client.rC().GetKeyUsageFlags();
+            return client.rC().GetKeyUsageFlags();
         }
 
         public void SetClientCertKeyUsageFlags(int value)
@@ -2415,7 +2415,7 @@ namespace Ixvazo
 
         public string GetClientCertSignatureAlgorithm()
         {
-            return (string)client.rC().GetSignatureAlgorithm();
+            return client.rC().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -2550,12 +2550,12 @@ namespace Ixvazo
         /// </summary>
         public string GetServerCertNotAfter()
         {
-            return (string)client.GetServerCertificate().GetNotAfter();
+            return client.GetServerCertificate().GetNotAfter();
         }
 
         public byte[] GetServerCertPublicBytes()
         {
-            return (byte[])client.GetServerCertificate().GetPublicBytes();
+            return client.GetServerCertificate().GetPublicBytes();
         }
 
         public void SetServerCertKeyData(byte[] value)
@@ -2596,12 +2596,12 @@ namespace Ixvazo
 
         public string GetServerCertNotBefore()
         {
-            return (string)client.GetServerCertificate().GetNotBefore();
+            return client.GetServerCertificate().GetNotBefore();
         }
 
         public string GetServerCertExtKeyUsage()
         {
-            return (string)client.GetServerCertificate().GetExtKeyUsage();
+            return client.GetServerCertificate().GetExtKeyUsage();
         }
 
         public void SetServerCertExtKeyUsage(string value)
@@ -2618,37 +2618,37 @@ namespace Ixvazo
 
         public string GetServerCertFingerprint()
         {
-            return (string)client.GetServerCertificate().GetMd5Fingerprint();
+            return client.GetServerCertificate().GetMd5Fingerprint();
         }
 
         public string GetServerCertCommonName()
         {
-            return (string)client.GetServerCertificate().GetCommonName();
+            return client.GetServerCertificate().GetCommonName();
         }
 
         public string GetServerCertPrivateKeyExport()
         {
-            return (string)client.GetServerCertificate().GetPrivateKeyExport();
+            return client.GetServerCertificate().GetPrivateKeyExport();
         }
 
         public bool HasServerCertPrivateKey()
         {
-            return (bool)client.GetServerCertificate().HasPrivateKey();
+            return client.GetServerCertificate().HasPrivateKey();
         }
 
         public string GetServerCertPrivateKeyInfo()
         {
-            return (string)client.GetServerCertificate().GetPrivateKeyInfo();
+            return client.GetServerCertificate().GetPrivateKeyInfo();
         }
 
         public string GetServerCertPrivateKeyXml()
         {
-            return (string)client.GetServerCertificate().GetPrivateKeyExportXml();
+            return client.GetServerCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetServerCertKeyAlgorithm()
         {
-            return (string)client.GetServerCertificate().GetKeyAlgorithmName();
+            return client.GetServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetServerCertStorePasswordIfOpen(string value)
@@ -2665,22 +2665,22 @@ namespace Ixvazo
 
         public int GetServerCertVersion()
         {
-            return (int)client.GetServerCertificate().GetVersion();
+            return client.GetServerCertificate().GetVersion();
         }
 
         public string GetServerCertSerialNumber()
         {
-            return (string)client.GetServerCertificate().GetSerialNumber();
+            return client.GetServerCertificate().GetSerialNumber();
         }
 
         public string GetServerCertSignature()
         {
-            return (string)client.GetServerCertificate().GetSignature();
+            return client.GetServerCertificate().GetSignature();
         }
 
         public byte[] GetServerCertData()
         {
-            return (byte[])client.GetServerCertificate().GetCertData();
+            return client.GetServerCertificate().GetCertData();
         }
 
         public void SetServerCertData(byte[] value)
@@ -2721,7 +2721,7 @@ namespace Ixvazo
 
         public string GetServerCertStorePassword()
         {
-            return (string)client.GetServerCertificate().GetStorePassword();
+            return client.GetServerCertificate().GetStorePassword();
         }
 
         public void SetServerCertStorePassword(string value)
@@ -2738,7 +2738,7 @@ namespace Ixvazo
 
         public int GetServerCertStoreTypeValue()
         {
-            return (int)client.GetServerCertificate().GetStoreType();
+            return client.GetServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2923,7 +2923,7 @@ namespace Ixvazo
 
         public string GetServerCertSubjectName()
         {
-            return (string)client.GetServerCertificate().GetSubjectNameText();
+            return client.GetServerCertificate().GetSubjectNameText();
         }
 
         public void SetServerCertKeyAlias(string value)
@@ -2940,27 +2940,27 @@ namespace Ixvazo
 
         public string GetServerCertSubjectAltNames()
         {
-            return (string)client.GetServerCertificate().GetSubjectAltNames();
+            return client.GetServerCertificate().GetSubjectAltNames();
         }
 
         public string GetServerCertSubjectKeyHash()
         {
-            return (string)client.GetServerCertificate().GetSubjectKeyHash();
+            return client.GetServerCertificate().GetSubjectKeyHash();
         }
 
         public string GetServerCertSubjectText()
         {
-            return (string)client.GetServerCertificate().GetSubjectText();
+            return client.GetServerCertificate().GetSubjectText();
         }
 
         public string GetServerCertIssuerHash()
         {
-            return (string)client.GetServerCertificate().GetIssuerHash();
+            return client.GetServerCertificate().GetIssuerHash();
         }
 
         public string GetServerCertKeyUsageName()
         {
-            return (string)client.GetServerCertificate().GetKeyUsageName();
+            return client.GetServerCertificate().GetKeyUsageName();
         }
 
         public void SetServerCertKeyUsageName(string value)
@@ -2977,7 +2977,7 @@ namespace Ixvazo
 
         public int GetServerCertKeyUsageFlags()
         {
-            return (int)client.GetServerCertificate().GetKeyUsageFlags();
+            return client.GetServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetServerCertKeyUsageFlags(int value)
@@ -2994,7 +2994,7 @@ namespace Ixvazo
 
         public string GetServerCertSignatureAlgorithm()
         {
-            return (string)client.GetServerCertificate().GetSignatureAlgorithm();
+            return client.GetServerCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -3003,12 +3003,12 @@ namespace Ixvazo
         /// </summary>
         public string GetExtraCertNotAfter()
         {
-            return (string)client.rh().GetNotAfter();
+            return client.rh().GetNotAfter();
         }
 
         public byte[] GetExtraCertPublicBytes()
         {
-            return (byte[])client.rh().GetPublicBytes();
+            return client.rh().GetPublicBytes();
         }
 
         public void SetExtraCertKeyData(byte[] value)
@@ -3049,12 +3049,12 @@ namespace Ixvazo
 
         public string GetExtraCertNotBefore()
         {
-            return (string)client.rh().GetNotBefore();
+            return client.rh().GetNotBefore();
         }
 
         public string GetExtraCertExtKeyUsage()
         {
-            return (string)client.rh().GetExtKeyUsage();
+            return client.rh().GetExtKeyUsage();
         }
 
         public void SetExtraCertExtKeyUsage(string value)
@@ -3071,37 +3071,37 @@ namespace Ixvazo
 
         public string GetExtraCertFingerprint()
         {
-            return (string)client.rh().GetMd5Fingerprint();
+            return client.rh().GetMd5Fingerprint();
         }
 
         public string GetExtraCertCommonName()
         {
-            return (string)client.rh().GetCommonName();
+            return client.rh().GetCommonName();
         }
 
         public string GetExtraCertPrivateKeyExport()
         {
-            return (string)client.rh().GetPrivateKeyExport();
+            return client.rh().GetPrivateKeyExport();
         }
 
         public bool HasExtraCertPrivateKey()
         {
-            return (bool)client.rh().HasPrivateKey();
+            return client.rh().HasPrivateKey();
         }
 
         public string GetExtraCertPrivateKeyInfo()
         {
-            return (string)client.rh().GetPrivateKeyInfo();
+            return client.rh().GetPrivateKeyInfo();
         }
 
         public string GetExtraCertPrivateKeyXml()
         {
-            return (string)client.rh().GetPrivateKeyExportXml();
+            return client.rh().GetPrivateKeyExportXml();
         }
 
         public string GetExtraCertKeyAlgorithm()
         {
-            return (string)client.rh().GetKeyAlgorithmName();
+            return client.rh().GetKeyAlgorithmName();
         }
 
         public void SetExtraCertStorePasswordIfOpen(string value)
@@ -3118,22 +3118,22 @@ namespace Ixvazo
 
         public int GetExtraCertVersion()
         {
-            return (int)client.rh().GetVersion();
+            return client.rh().GetVersion();
         }
 
         public string GetExtraCertSerialNumber()
         {
-            return (string)client.rh().GetSerialNumber();
+            return client.rh().GetSerialNumber();
         }
 
         public string GetExtraCertSignature()
         {
-            return (string)client.rh().GetSignature();
+            return client.rh().GetSignature();
         }
 
         public byte[] GetExtraCertData()
         {
-            return (byte[])client.rh().GetCertData();
+            return client.rh().GetCertData();
         }
 
         public void SetExtraCertData(byte[] value)
@@ -3174,7 +3174,7 @@ namespace Ixvazo
 
         public string GetExtraCertStorePassword()
         {
-            return (string)client.rh().GetStorePassword();
+            return client.rh().GetStorePassword();
         }
 
         public void SetExtraCertStorePassword(string value)
@@ -3191,7 +3191,7 @@ namespace Ixvazo
 
         public int GetExtraCertStoreTypeValue()
         {
-            return (int)client.rh().GetStoreType();
+            return client.rh().GetStoreType();
         }
 
         /// <summary>
@@ -3371,7 +3371,7 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectName()
         {
-            return (string)client.rh().GetSubjectNameText();
+            return client.rh().GetSubjectNameText();
         }
 
         public void SetExtraCertKeyAlias(string value)
@@ -3388,27 +3388,27 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectAltNames()
         {
-            return (string)client.rh().GetSubjectAltNames();
+            return client.rh().GetSubjectAltNames();
         }
 
         public string GetExtraCertSubjectKeyHash()
         {
-            return (string)client.rh().GetSubjectKeyHash();
+            return client.rh().GetSubjectKeyHash();
         }
 
         public string GetExtraCertSubjectText()
         {
-            return (string)client.rh().GetSubjectText();
+            return client.rh().GetSubjectText();
         }
 
         public string GetExtraCertIssuerHash()
         {
-            return (string)client.rh().GetIssuerHash();
+            return client.rh().GetIssuerHash();
         }
 
         public string GetExtraCertKeyUsageName()
         {
-            return (string)client.rh().GetKeyUsageName();
+            return client.rh().GetKeyUsageName();
         }
 
         public void SetExtraCertKeyUsageName(string value)
@@ -3425,7 +3425,7 @@ namespace Ixvazo
 
         public int GetExtraCertKeyUsageFlags()
         {
-            return (int)client.rh().GetKeyUsageFlags();
+            return client.rh().GetKeyUsageFlags();
         }
 
         public void SetExtraCertKeyUsageFlags(int value)
@@ -3442,7 +3442,7 @@ namespace Ixvazo
 
         public string GetExtraCertSignatureAlgorithm()
         {
-            return (string)client.rh().GetSignatureAlgorithm();
+            return client.rh().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -3450,7 +3450,7 @@ namespace Ixvazo
         /// </summary>
         public long GetStartByte()
         {
-            return (long)client.GetStartByte();
+            return client.GetStartByte();
         }
 
         public void SetStartByte(long value)
@@ -3470,7 +3470,7 @@ namespace Ixvazo
         /// </summary>
         public int GetTimeoutSeconds()
         {
-            return (int)client.GetTimeoutSeconds();
+            return client.GetTimeoutSeconds();
         }
 
         public void SetTimeoutSeconds(int value)
@@ -3490,7 +3490,7 @@ namespace Ixvazo
         /// </summary>
         public bool GetResponseState()
         {
-            return (bool)((TransferBase)client).GetResponseState();
+            return ((TransferBase)client).GetResponseState();
         }
 
         public void SetBitFlag(bool value)
@@ -3507,7 +3507,7 @@ namespace Ixvazo
 
         public string GetOptionText()
         {
-            return (string)client.GetVersionOffset();
+            return client.GetVersionOffset();
         }
 
         public void SetOptionText(string value)
@@ -3558,7 +3558,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)((SecurityProvider)client).ApplyConfig(value);
+                return ((SecurityProvider)client).ApplyConfig(value);
             }
             catch (PgpException e)
             {
@@ -3570,7 +3570,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.CopyResource(first, second, third);
+                return client.CopyResource(first, second, third);
             }
             catch (PgpException e)
             {
@@ -3582,7 +3582,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.CreateFolder(first, second);
+                return client.CreateFolder(first, second);
             }
             catch (PgpException e)
             {
@@ -3594,7 +3594,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.PassThrough(value);
+                return client.PassThrough(value);
             }
             catch (PgpException e)
             {
@@ -3618,7 +3618,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.GetEmbedLink(value);
+                return client.GetEmbedLink(value);
             }
             catch (PgpException e)
             {
@@ -3921,7 +3921,7 @@ namespace Ixvazo
         {
             try
             {
-                return (string)client.CompareIgnoreCase(first, second);
+                return client.CompareIgnoreCase(first, second);
             }
             catch (PgpException e)
             {

@@ -398,7 +398,7 @@ internal class ConnectionServer : ListenerBase
             {
                 if (!StringHelper.IsNullOrEmpty(property.GetIndexText()))
                 {
-                    return ((SecureTcpClient)this.GetConnection(property.GetIndexText())).ApplyConfig(property.GetName());
+                    return this.GetConnection(property.GetIndexText()).ApplyConfig(property.GetName());
                 }
             }
             else

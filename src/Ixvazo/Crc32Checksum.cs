@@ -339,7 +339,7 @@ namespace Ixvazo
 		{
 			// The 0x00FFFFFF mask has no effect on a uint shift right by 8, whose top byte is
 			// already zero. The result matches a plain (value >> 8).
-			value = Table[(((int) value) ^ data) & unchecked((int) 0xFF)] ^ ((value >> 8) & 0x00FFFFFF);
+			value = Table[(((int) value) ^ data) & unchecked(0xFF)] ^ ((value >> 8) & 0x00FFFFFF);
 			return value;
 		}
 
@@ -362,7 +362,7 @@ namespace Ixvazo
 			crc ^= XorMask;
 			while (--count >= 0)
 			{
-				crc = Table[(((int) crc) ^ data[offset++]) & unchecked((int) 0xFF)] ^ ((crc >> 8) & 0x00FFFFFF);
+				crc = Table[(((int) crc) ^ data[offset++]) & unchecked(0xFF)] ^ ((crc >> 8) & 0x00FFFFFF);
 			}
 			crc ^= XorMask;
 		}

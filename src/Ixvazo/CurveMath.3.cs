@@ -27,7 +27,7 @@ namespace Ixvazo
 			Ed448Point result = new Ed448Point();
 			ResetProjectivePoint(result);
 			Numeric scalar = ScalarValue(e, e.Length);
-			for (long bit = (long)scalar.GetBitLength() - 1; bit >= 0; bit--)
+			for (long bit = scalar.GetBitLength() - 1; bit >= 0; bit--)
 			{
 				DoubleProjectivePoint(result);
 				if (!((scalar >> (int)bit) & Numeric.One).IsZero)

@@ -84,7 +84,7 @@ namespace Ixvazo
 		// Constructors
 		public DavClient(System.Object owner, System.Object context):base(owner, context)
 		{
-			if ((System.Object) owner is IEventDispatcher)
+			if (owner is IEventDispatcher)
 				dispatcher = (IEventDispatcher) owner;
 			try
 			{

@@ -134,7 +134,7 @@ namespace Ixvazo
 		{
 			if (this.Read(this.singleByte, 0, 1) > 0)
 			{
-				return (int)(this.singleByte[0] & 255);
+				return (this.singleByte[0] & 255);
 			}
 			return -1;
 		}

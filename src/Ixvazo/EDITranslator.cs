@@ -708,7 +708,7 @@ namespace Ixvazo
 			ByteStream2 ab = null;
 			try
 			{
-				ab = CreateOutputFile((string)n);
+				ab = CreateOutputFile(n);
 				PrepareTranslation();
 				ConfigureTranslation();
 				ObjectList ac = base.GetSchemaSet().GetResults();
@@ -860,7 +860,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					ab = CreateOutputFile((string)n);
+					ab = CreateOutputFile(n);
 				}
 			}
 			catch(System.Exception ac)

@@ -95,7 +95,7 @@ namespace Ixvazo
 		private static Numeric[] Multiply(Numeric[] point, Numeric k, Numeric a, Numeric p, bool binary)
 		{
 			Numeric[] result = null;
-			for (long bit = (long)k.GetBitLength() - 1; bit >= 0; bit--)
+			for (long bit = k.GetBitLength() - 1; bit >= 0; bit--)
 			{
 				result = Add(result, result, a, p, binary);
 				if (!((k >> (int)bit) & Numeric.One).IsZero)
@@ -172,8 +172,8 @@ namespace Ixvazo
 					product ^= left << bit;
 				}
 			}
-			long degree = (long)p.GetBitLength() - 1;
-			for (long top = (long)product.GetBitLength() - 1; top >= degree; top = (long)product.GetBitLength() - 1)
+			long degree = p.GetBitLength() - 1;
+			for (long top = product.GetBitLength() - 1; top >= degree; top = product.GetBitLength() - 1)
 			{
 				product ^= p << (int)(top - degree);
 			}
@@ -188,7 +188,7 @@ namespace Ixvazo
 			}
 			// value^(2^m - 2) = the product of value^(2^i) for i = 1 .. m - 1
 			Numeric result = Numeric.One, power = value;
-			for (long index = 1; index < (long)p.GetBitLength() - 1; index++)
+			for (long index = 1; index < p.GetBitLength() - 1; index++)
 			{
 				power = Multiply(power, power, p, true);
 				result = Multiply(result, power, p, true);

@@ -615,7 +615,7 @@ namespace Ixvazo
 
     private void WriteComposite(StringBuilder output, CompositeElement element, int repetition, String[] lastName, bool includeEmpty, bool useCodeLists, JsonWriter writer)
     {
-      FieldDefinitionBase definition = (FieldDefinitionBase)element.GetDefinition();
+      FieldDefinitionBase definition = element.GetDefinition();
       StringBuilder value = null;
       StringBuilder subValue = null;
 

@@ -118,7 +118,7 @@ namespace Ixvazo
 			int length = c.Length;
 			for (int i = 0; i < length; i++)
 			{
-				num = num * 10 + (int)(c[i] - '0');
+				num = num * 10 + (c[i] - '0');
 			}
 			return num;
 		}

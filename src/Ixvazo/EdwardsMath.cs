@@ -258,7 +258,7 @@ namespace Ixvazo
 		private static Point Multiply(Numeric scalar, Point point, int a, Numeric d, Numeric p)
 		{
 			Point result = new Point { X = Numeric.Zero, Y = Numeric.One, Z = Numeric.One };
-			for (long bit = (long)scalar.GetBitLength() - 1; bit >= 0; bit--)
+			for (long bit = scalar.GetBitLength() - 1; bit >= 0; bit--)
 			{
 				result = Add(result, result, a, d, p);
 				if (!((scalar >> (int)bit) & Numeric.One).IsZero)

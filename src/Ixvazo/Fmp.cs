@@ -725,7 +725,7 @@ namespace Ixvazo
                 if (this.currentTestCase.PayloadFileNames.Count > 1) {
                     for (int i = 1; i < this.currentTestCase.PayloadFileNames.Count; i++) {
                         MimeAttachment attachment = new MimeAttachment(this.PayloadDirectory + (string)this.currentTestCase.PayloadFileNames[i]);
-                        sender.GetEncodeUrl().Add((MimeAttachment)attachment);
+                        sender.GetEncodeUrl().Add(attachment);
                     }
                 }
 

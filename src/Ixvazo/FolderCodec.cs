@@ -31,16 +31,16 @@ sealed class FolderCodec{
 			BindSequentially();
 		}
 		for (int i = 0; i < bindings.a(); i++) {
-			StreamBinding localBinding = (StreamBinding)this.bindings.GetCodec(i);
+			StreamBinding localBinding = this.bindings.GetCodec(i);
 			TempBackedStream localStream = new TempBackedStream(this.tempPath);
-			((CoderBase)this.coders.GetMethod(localBinding.OutCoder)).SetOutStream(localBinding.OutIndex, localStream);
-			((CoderBase)this.coders.GetMethod(localBinding.InCoder)).SetInStream(localBinding.InIndex, localStream);
+			this.coders.GetMethod(localBinding.OutCoder).SetOutStream(localBinding.OutIndex, localStream);
+			this.coders.GetMethod(localBinding.InCoder).SetInStream(localBinding.InIndex, localStream);
 			this.tempStreams.H(localStream);
 		}
 		if (this.defaultInStream != null) {
 			IntList j=GetSourceCoders();
 			if(j.a() > 0){
-				((CoderBase)this.coders.GetMethod(j.U(0))).SetInStream(0, this.defaultInStream);
+				this.coders.GetMethod(j.U(0)).SetInStream(0, this.defaultInStream);
 			}
 		}
 		// The first unbound output goes to the caller's stream; later unbound outputs get extra
@@ -48,12 +48,12 @@ sealed class FolderCodec{
 		if (this.outStreams.a() > 0) {
 			bool k=false;
 			for (int n = 0; n < this.coders.a(); n++) {
-				CoderBase i1 = (CoderBase)this.coders.GetMethod(n);
+				CoderBase i1 = this.coders.GetMethod(n);
 				for (int i2 = 0; i2 < i1.OutStreamCount(); i2++) {
 					if (FindBinding(n, i2) == null){
 						IWritableStream localFjt = null;
 						if (!k) {
-							localFjt = (IWritableStream)this.outStreams.GetOutStream(0);
+							localFjt = this.outStreams.GetOutStream(0);
 							i1.SetOutStream(i2, localFjt);
 							k = true;
 						}else {
@@ -69,7 +69,7 @@ sealed class FolderCodec{
 	}
 	public void CloseTempStreams() {
 		for (int i = 0; i < this.tempStreams.a(); i++) {
-			TempBackedStream localStream = (TempBackedStream)this.tempStreams.GetCoderInfo(i);
+			TempBackedStream localStream = this.tempStreams.GetCoderInfo(i);
 			if (localStream != null) {
 				localStream.Close();
 			}
@@ -132,7 +132,7 @@ sealed class FolderCodec{
 	}
 	private StreamBinding FindBinding(int c, int d) {
 		for (int i = 0; i < this.bindings.a(); i++) {
-			StreamBinding j=(StreamBinding)this.bindings.GetCodec(i);
+			StreamBinding j=this.bindings.GetCodec(i);
 			if ((j.OutCoder == c) && (j.OutIndex == d)) {
 				return j;
 			}
@@ -173,8 +173,8 @@ sealed class FolderCodec{
 	private IntList GetInputCoders(int c) {
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.a(); i++) {
-			if (((StreamBinding)this.bindings.GetCodec(i)).InCoder == c) {
-				localFUm.H(((StreamBinding)this.bindings.GetCodec(i)).OutCoder);
+			if (this.bindings.GetCodec(i).InCoder == c) {
+				localFUm.H(this.bindings.GetCodec(i).OutCoder);
 			}
 		}
 		return localFUm;
@@ -182,8 +182,8 @@ sealed class FolderCodec{
 	private IntList GetOutputCoders(int c) {
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.a(); i++) {
-			if (((StreamBinding)this.bindings.GetCodec(i)).OutCoder == c) {
-				localFUm.H(((StreamBinding)this.bindings.GetCodec(i)).InCoder);
+			if (this.bindings.GetCodec(i).OutCoder == c) {
+				localFUm.H(this.bindings.GetCodec(i).InCoder);
 			}
 		}
 		return localFUm;
@@ -194,7 +194,7 @@ sealed class FolderCodec{
 	/// </summary>
 	private void ExecuteCoders(){
 		for (int i = 0; i < this.order.a(); i++) {
-			CoderBase localFoS = (CoderBase)this.coders.GetMethod(this.order.U(i));
+			CoderBase localFoS = this.coders.GetMethod(this.order.U(i));
 			localFoS.Execute();
 			localFoS.ValidateOutputs();
 			long l1 = 0L;
@@ -209,7 +209,7 @@ sealed class FolderCodec{
 	/// </summary>
 	private void MergeOutputs() {
 		if (this.outStreams.a() > 1) {
-			IWritableStream localFjt = (IWritableStream)this.outStreams.GetOutStream(0);
+			IWritableStream localFjt = this.outStreams.GetOutStream(0);
 			for (int i = 1; i < this.outStreams.a(); i++) {
 				TempBackedStream localStream = (TempBackedStream)this.outStreams.GetOutStream(i);
 				CopyStream(localStream, localFjt);
@@ -234,7 +234,7 @@ sealed class FolderCodec{
 		if (localFUm.a() != 1) {
 			throw new PgpException("Destination coder is not unique.");
 		}
-		((CoderBase)this.coders.GetMethod(localFUm.U(0))).SetOutStream(0, c);
+		this.coders.GetMethod(localFUm.U(0)).SetOutStream(0, c);
 	}
 	/// <summary>
 	/// Packed streams are taken in folder order across the inputs of all source coders, so the
@@ -244,10 +244,10 @@ sealed class FolderCodec{
 		IntList localFUm = GetSourceCoders();
 		int i = 0;
 		for (int j = 0; j < localFUm.a(); j++) {
-			CoderBase k = (CoderBase)this.coders.GetMethod(localFUm.U(j));
+			CoderBase k = this.coders.GetMethod(localFUm.U(j));
 			CoderInfo m = k.GetInfo();
 			for (int n = 0; n < m.NumInStreams; n++) {
-				PackedStreamInfo localFUD = (PackedStreamInfo)d.r(c.PackedStreams.U(i));
+				PackedStreamInfo localFUD = d.r(c.PackedStreams.U(i));
 			    i++;
 			    BindingInStream localFjm = new BindingInStream(e, localFUD.Offset, localFUD.Size);
 			    k.SetInStream(n, localFjm);
@@ -256,7 +256,7 @@ sealed class FolderCodec{
 		}
 	}
 	private void SetCoderInStream(int c, int d, IReadableStream e) {
-		((CoderBase)this.coders.GetMethod(c)).SetInStream(d, e);
+		this.coders.GetMethod(c).SetInStream(d, e);
 	}
 	private void AddOutStream(IWritableStream c) {
 		this.outStreams.H(c);
@@ -264,7 +264,7 @@ sealed class FolderCodec{
 	private StreamList BuildPackedStreams() {
 		StreamList localFUS = new StreamList();
 		for (int i = 0; i < this.outStreams.a(); i++) {
-			IWritableStream localFjt = (IWritableStream)this.outStreams.GetOutStream(i);
+			IWritableStream localFjt = this.outStreams.GetOutStream(i);
 			PackedStreamInfo localFUD = new PackedStreamInfo();
 			localFUD.Crc = localFjt.ReadWriteCode();
 			localFUD.Size = localFjt.GetReadPosition();
@@ -287,7 +287,7 @@ sealed class FolderCodec{
 	private void ApplyUnpackSizes(UInt64List c) {
 		int i = 0;
 		for (int j = 0; j < this.order.a(); j++) {
-			CoderBase k=(CoderBase)this.coders.GetMethod(this.order.U(j));
+			CoderBase k=this.coders.GetMethod(this.order.U(j));
 			for (int n = 0; n < k.GetInfo().NumOutStreams; n++){
 				if (i >= c.a()){
 					throw new PgpException("unpacked size invalid");
@@ -305,13 +305,13 @@ sealed class FolderCodec{
 		BindPairList localFUy = new BindPairList();
 		for (int i = 0; i < this.bindings.a(); i++) {
 			BindPair localFUA = new BindPair();
-			StreamBinding localBinding = (StreamBinding)this.bindings.GetCodec(i);
+			StreamBinding localBinding = this.bindings.GetCodec(i);
 			for (int j = 0; j < localBinding.OutCoder; j++) {
-				localFUA.OutIndex += ((CoderBase)this.coders.GetMethod(j)).GetInfo().NumOutStreams;
+				localFUA.OutIndex += this.coders.GetMethod(j).GetInfo().NumOutStreams;
 			}
 			localFUA.OutIndex += localBinding.OutIndex;
 			for (int k = 0; k < localBinding.InCoder; k++) {
-				localFUA.InIndex += ((CoderBase)this.coders.GetMethod(k)).GetInfo().NumInStreams;
+				localFUA.InIndex += this.coders.GetMethod(k).GetInfo().NumInStreams;
 			}
 			localFUA.InIndex += localBinding.InIndex;
 			localFUy.H(localFUA);

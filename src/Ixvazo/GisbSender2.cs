@@ -546,7 +546,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetEdiDocument(new EdiFileWriter((byte[]) (data == null ? null : (byte[]) data.Clone()), name));
+				sender.SetEdiDocument(new EdiFileWriter((data == null ? null : (byte[]) data.Clone()), name));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -581,7 +581,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().SetContent((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.GetCharsetModeValue().SetContent((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1340,7 +1340,7 @@ namespace Ixvazo {
 			{
 				// Byte arrays are cloned before the certificate manager is built, so the caller
 				// can reuse or wipe its buffer afterwards. Null stays null.
-				sender.UF(new Ixvazo.CertificateManager2((byte[]) (data == null ? null : (byte[]) data.Clone())));
+				sender.UF(new Ixvazo.CertificateManager2((data == null ? null : (byte[]) data.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1379,7 +1379,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, store, password, (byte[]) (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.UF(new Ixvazo.CertificateManager2(storeType, store, password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1392,7 +1392,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, subject));
+				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1405,7 +1405,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
+				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1420,7 +1420,7 @@ namespace Ixvazo {
 			{
 				// Both arrays are cloned on their own, and either one may be null without
 				// affecting the other.
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, (byte[]) (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1443,7 +1443,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetKeyData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.rC().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1573,7 +1573,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetCertData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.rC().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1943,7 +1943,7 @@ namespace Ixvazo {
 			try
 			{
 				// The array is cloned before use. Null stays null.
-				sender.SetServerCertificate(new Ixvazo.CertificateManager2((byte[]) (data == null ? null : (byte[]) data.Clone())));
+				sender.SetServerCertificate(new Ixvazo.CertificateManager2((data == null ? null : (byte[]) data.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1982,7 +1982,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, store, password, (byte[]) (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, store, password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1995,7 +1995,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, subject));
+				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2008,7 +2008,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
+				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2021,7 +2021,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (byte[]) (store == null ? null : (byte[]) store.Clone()), password, (byte[]) (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.SetServerCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2044,7 +2044,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetKeyData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.GetServerCertificate().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2174,7 +2174,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetCertData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.GetServerCertificate().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2513,7 +2513,7 @@ namespace Ixvazo {
 			try
 			{
 				// The array is cloned before storing. Null stays null.
-				sender.rh().SetKeyData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.rh().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2643,7 +2643,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetCertData((byte[]) (data == null ? null : (byte[]) data.Clone()));
+				sender.rh().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{

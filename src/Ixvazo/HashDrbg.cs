@@ -238,12 +238,12 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 		int num = 0;
 		int num2;
 		for (int i = 1; i <= c.Length; i++) {
-			num2 = (int)(b[b.Length - i] & 255) + (int)(c[c.Length - i] & 255) + num;
+			num2 = (b[b.Length - i] & 255) + (c[c.Length - i] & 255) + num;
 			num = ((num2 > 255) ? 1 : 0);
 			b[b.Length - i] = (byte)num2;
 		}
 		for (int j = c.Length + 1; j <= b.Length; j++) {
-			num2 = (int)(b[b.Length - j] & 255) + num;
+			num2 = (b[b.Length - j] & 255) + num;
 			num = ((num2 > 255) ? 1 : 0);
 			b[b.Length - j] = (byte)num2;
 		}

@@ -170,7 +170,7 @@ namespace Ixvazo {
 			for (int i = 0; i < lengths.Length; i++) {
 				if (lengths[i] > MaxBits) {
 					overflowCounts[lengths[i]]++;
-					lengths[i] = (byte)MaxBits;
+					lengths[i] = MaxBits;
 					overflowed = true;
 				}
 				lengthCounts[lengths[i]]++;

@@ -955,7 +955,7 @@ namespace Ixvazo
 						TextBuffer range = new TextBuffer();
 						range.m("bytes=");
 						range.N(StartByte);
-						range.a((Char)'-');
+						range.a('-');
 						AddRequestHeader("x-ms-range",range.H());
 					}
 				}
@@ -1470,7 +1470,7 @@ namespace Ixvazo
 			anEndpoint.r(account.H());
 			anEndpoint.r(".file");
 			anEndpoint.r(endpoint.H());
-			anEndpoint.a((Char)'/');
+			anEndpoint.a('/');
 			
 			// Add resource
 			if(((SecurityProvider)this).GetLength(theResource) > 0)
@@ -1482,7 +1482,7 @@ namespace Ixvazo
 					// never gets a double slash.
 					if(CompareOrdinalLength("/",thePath,1) != 0)
 					{
-						anEndpoint.a((Char)'/');
+						anEndpoint.a('/');
 					}
 					SharedKeySigner.Y(thePath,anEndpoint);
 					// A trailing slash is removed, so "dir/" and "dir" give the same URL.
@@ -1507,7 +1507,7 @@ namespace Ixvazo
 			thePathResult.B();
 			if(CompareOrdinalLength("/",thePath,1) != 0)
 			{
-				thePathResult.a((Char)'/');
+				thePathResult.a('/');
 			}
 	        thePathResult.r(thePath);
 	        // The length check keeps the root path "/" intact; for example "a/b/" becomes "/a/b"
@@ -1658,7 +1658,7 @@ namespace Ixvazo
 				
 				// Parse the full file path
 				fullPath.m(theParent);
-				fullPath.a((Char)'/');
+				fullPath.a('/');
 				AppendIndexedPath("/EnumerationResults/Entries",index,"/Name");
 				fullPath.r(this.GetCharsetModeValue());
 				
@@ -1759,7 +1759,7 @@ namespace Ixvazo
 			AddRequestHeader(WriteHeader,"update");
 			range.m("bytes=");
 			range.N(theOffset);
-			range.a((Char)'-');
+			range.a('-');
 			range.N(lastByte);
 			AddRequestHeader("x-ms-range",range.H());
 			try
@@ -1887,7 +1887,7 @@ namespace Ixvazo
 				signature.m(this.GetSharedAccessSignature());
 				
 				// Drop anything up to a leading query separator
-				int separator = signature.rf((Char)'?');
+				int separator = signature.rf('?');
 				if(separator > -1)
 				{
 					// The SAS may be given with or without a leading "?" or a full URL before it;
@@ -1896,7 +1896,7 @@ namespace Ixvazo
 				}
 
                 // Look for a query separator to confirm that the resource has an existing query string
-				separator = theURI.rf((Char)'?');
+				separator = theURI.rf('?');
 				if(separator == -1)
 				{
 					theURI.r("?");
@@ -1953,7 +1953,7 @@ namespace Ixvazo
 			}
 			
 			// Parse query
-			int separator = theURI.rf((Char)'?');
+			int separator = theURI.rf('?');
 			if(separator > -1)
 			{
 				ValueStack pairs = new ValueStack();
@@ -1966,7 +1966,7 @@ namespace Ixvazo
 				for(int index = 0; index < pairs.Count(); index++)
 				{
 					name.m(pairs.ItemAsText(index));
-					int equals = name.rf((Char)'=');
+					int equals = name.rf('=');
 					// A pair with no '=' or nothing after it is kept by name with an empty value;
 					// a pair that starts with '=' is dropped.
 					if(equals < 0)
@@ -1997,7 +1997,7 @@ namespace Ixvazo
 				// '&'.
 				theURI.a(index > 0 ? '&' : '?');
 				theURI.KI(header.GetKeyPart());
-				theURI.a((Char)'=');
+				theURI.a('=');
 				theURI.KI(header.GetValuePart());
 			}
 		}
@@ -2022,7 +2022,7 @@ namespace Ixvazo
 			{
 				// Get individual name/value pairs
 				line.m(tokenizer.ReadNextToken());
-				int colon = line.rf((Char)':');
+				int colon = line.rf(':');
 				if(colon >= 0)
 				{
 					// Save name/value pair
@@ -2226,13 +2226,13 @@ namespace Ixvazo
 				{
 					message.r(" (Reason: ");
 					message.r(this.GetCharsetModeValue());
-					message.a((char)')');
+					message.a(')');
 				}
 				if(PathIsValid("/Error/HeaderName"))
 				{
 					message.r(" (HeaderName: ");
 					message.r(this.GetCharsetModeValue());
-					message.a((char)')');
+					message.a(')');
 				}
 			}
 			

@@ -2050,7 +2050,7 @@ namespace Ixvazo
 						break;
 					default:
 						resultCode = 336;
-						errorMessage = "unknown response type: " + ((int)ae.GetPendingTag ()).ToString () + ".";
+						errorMessage = "unknown response type: " + ae.GetPendingTag ().ToString () + ".";
 						TraceField (errorMessage, null, ah);
 						SetLastException (new PgpException (336, "LDAP protocol error. " + errorMessage));
 						ReportError (LastError);

@@ -473,7 +473,7 @@ namespace Ixvazo
 
             // Reads 3 bytes little-endian, shifts off the bit offset and keeps the low b bits.
             // With b at most 16 and an offset at most 7 this fits in 24 bits.
-            var i = (int)(((bitBuffer[c] & 0xff) | ((bitBuffer[c + 1] & 0xff) << 8) | ((bitBuffer[c + 2] & 0xff) << 16)) >> (bitPosition % 8) & (~(-1 << b)));
+            var i = (((bitBuffer[c] & 0xff) | ((bitBuffer[c + 1] & 0xff) << 8) | ((bitBuffer[c + 2] & 0xff) << 16)) >> (bitPosition % 8) & (~(-1 << b)));
 
             bitPosition += b;
 

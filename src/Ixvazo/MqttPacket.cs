@@ -209,7 +209,7 @@ internal class MqttPacket : AtomBase
       int multiplier = 1;
       do
       {
-         current = (byte)source.ReadByte();
+         current = source.ReadByte();
          count++;
          value += (current & 127) * multiplier;
          multiplier *= 128;

@@ -359,11 +359,11 @@ namespace Ixvazo
 			{
 				if (names.First != IntPtr.Zero)
 				{
-					SecurityBase.FreeContextBuffer(((IntPtr)names.First).ToPointer());
+					SecurityBase.FreeContextBuffer(names.First.ToPointer());
 				}
 				if (names.Second != IntPtr.Zero)
 				{
-					SecurityBase.FreeContextBuffer(((IntPtr)names.Second).ToPointer());
+					SecurityBase.FreeContextBuffer(names.Second.ToPointer());
 				}
 			}
 			return "";
@@ -390,7 +390,7 @@ namespace Ixvazo
 			{
 				if (names.w != IntPtr.Zero)
 				{
-					SecurityBase.FreeContextBuffer(((IntPtr)names.w).ToPointer());
+					SecurityBase.FreeContextBuffer(names.w.ToPointer());
 				}
 			}
 			return "";

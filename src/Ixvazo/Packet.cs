@@ -505,7 +505,7 @@ namespace Ixvazo
 
         public static bool IsPartialLengthHeader(byte b)
         {
-            int opt = (int)(b & ByteMask);
+            int opt = (b & ByteMask);
             // 224 to 254 is partial length; 255 is the five-octet form and is excluded.
             return (opt > 223 && opt < ByteMask);
         }

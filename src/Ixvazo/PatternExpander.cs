@@ -35,7 +35,7 @@ namespace Ixvazo
 				return false;
 			}
 
-			charArray[charArrayIndex] = (char)((char)charArray[charArrayIndex] + (char)1);
+			charArray[charArrayIndex] = (char)(charArray[charArrayIndex] + (char)1);
 			return true;
 		}
 

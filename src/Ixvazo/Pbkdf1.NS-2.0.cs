@@ -139,7 +139,7 @@ namespace Ixvazo
                     int num3 = 1;
                     for (int num4 = 63; num4 >= 0; num4--)
                     {
-                        num3 += (int)(array4[n * 64 + num4] & byte.MaxValue) + (int)(array6[num4] & byte.MaxValue);
+                        num3 += (array4[n * 64 + num4] & byte.MaxValue) + (array6[num4] & byte.MaxValue);
                         array4[n * 64 + num4] = (byte)num3;
                         num3 >>= 8;
                     }

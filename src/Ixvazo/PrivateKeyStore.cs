@@ -924,7 +924,7 @@ namespace Ixvazo
         }
         protected internal string GetCertificateVersion(CertificateChoice cert)
         {
-            switch ((int)((VersionNumber)cert.Certificate.d.l.a).x)
+            switch (((VersionNumber)cert.Certificate.d.l.a).x)
             {
                 case 0:
                     {

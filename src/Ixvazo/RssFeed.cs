@@ -517,7 +517,7 @@ namespace Ixvazo {
 			string[] result = new string[3];
 		
 			// determine if this is a valid property request
-			int n = path.IndexOf((string)("/"), StringComparison.Ordinal);
+			int n = path.IndexOf("/", StringComparison.Ordinal);
 			if(n <= 0) { // request for "channel" properties
 				result[0] = "channel";
 				n = 0; // in-case properties are requested
@@ -526,7 +526,7 @@ namespace Ixvazo {
 				path = path.Substring(n+1);
 			}
 		
-			n = path.IndexOf((string)("@"), StringComparison.Ordinal);
+			n = path.IndexOf("@", StringComparison.Ordinal);
 			if(n < 0) {
 				result[1] = path; // found only the tag, with no attribute
 				result[2] = "";
@@ -898,7 +898,7 @@ namespace Ixvazo {
 				if(path[4] != '[') {
 					throw new PgpException(ErrorInvalidProperty, "Invalid property name (" + path + ").");
 				}
-				n = path.IndexOf((string)("]"), 4, StringComparison.Ordinal);
+				n = path.IndexOf("]", 4, StringComparison.Ordinal);
 			}
 		
 			if(n > -1) {
@@ -1015,7 +1015,7 @@ namespace Ixvazo {
 				string ver = parser.GetAttribute("version");
 				for(int h=0; h<versionNames.Length; h++) {
 					if(new string(versionNames[h].ToCharArray()).Equals(ver)) {
-						version = (int)(h);
+						version = h;
 					}
 				}
 			

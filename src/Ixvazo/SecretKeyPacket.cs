@@ -751,11 +751,11 @@ namespace Ixvazo {
         protected internal override void ReadBody() {
             base.ReadBody();
             this.bodyStart=((Packet)this).GetPosition();
-            this.s2kUsage=(int)this.ReadOctets(1);
+            this.s2kUsage=this.ReadOctets(1);
             if (this.s2kUsage==0) {
                 this.symmetricAlgorithm=0;
             } else if (this.s2kUsage==254||this.s2kUsage==255) {
-                this.symmetricAlgorithm=(int)this.ReadOctets(1);
+                this.symmetricAlgorithm=this.ReadOctets(1);
                 base.ReadField(this.s2k);
             } else {
                 this.symmetricAlgorithm=this.s2kUsage;

@@ -2281,14 +2281,14 @@ namespace Ixvazo {
    	/// CRLF after any firewallData, so that data is sent as extra headers.
    	/// </summary>
    	private void SendHttpConnect() {
-   		string request = "CONNECT " + this.remoteHost + ":" + ((int) this.remotePort).ToString() + " HTTP/1.0\r\n";
+   		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\n";
    		string authorization = this.firewall.GetAuthorization();
    		if (authorization.Length > 0) {
    			request = request + "Proxy-Authorization: Basic " + authorization + "\r\n";
    		}
    		
    		request += GetUserAgentHeader();
-   		this.SendProxyBytes(StringHelper.wR((string) (request.ToString())));
+   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2437,7 +2437,7 @@ namespace Ixvazo {
    		string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), "");
    		this.ForwardTriple(2, this.GetDataStream(), "Info");
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR((string) (request.ToString())));
+   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2446,7 +2446,7 @@ namespace Ixvazo {
    	}
    	private void SendDigestConnect() {
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nHost: " + this.remoteHost + ":" + this.remotePort.ToString() + "\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR((string) (request.ToString())));
+   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2477,9 +2477,9 @@ namespace Ixvazo {
    		case 1:
    			line = this.lineBuffer.U();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
-   			secondSpace = line.IndexOf(" ", (int) (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (int) (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (int) (secondSpace + 1));
+   			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
+   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.DO(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2583,9 +2583,9 @@ namespace Ixvazo {
    		case 5:
    			line = this.lineBuffer.U();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
-   			secondSpace = line.IndexOf(" ", (int) (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (int) (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (int) (secondSpace + 1));
+   			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
+   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.DO(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
    				this.WriteTokenCode(118, this.responseBuffer.U());
@@ -2610,7 +2610,7 @@ namespace Ixvazo {
    		this.digestAuth.SetRequestInfo("CONNECT", this.firewall.GetBypassList(), SecurityProvider.EmptyBytes);
    		string authorization = this.digestAuth.BuildAuthorizationHeader();
    		string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\nProxy-Authorization: " + authorization + "\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR((string) (request)));
+   		this.SendProxyBytes(StringHelper.wR(request));
    		this.proxyStage = 5;
    	}
    	/// <summary>
@@ -2638,9 +2638,9 @@ namespace Ixvazo {
    		case 1:
    			line = this.lineBuffer.U();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
-   			secondSpace = line.IndexOf(" ", (int) (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (int) (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (int) (secondSpace + 1));
+   			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
+   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.DO(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2671,7 +2671,7 @@ namespace Ixvazo {
    				// The header value is "<scheme> <token>". Only the token, starting after the
    				// scheme name and a space, is kept for BuildAuthToken.
    				if (headerValue.Length > scheme.Length + 1) {
-   					this.responseBuffer.N(StringHelper.DO(headerValue, (int) (scheme.Length + 1)));
+   					this.responseBuffer.N(StringHelper.DO(headerValue, (scheme.Length + 1)));
    				}
    			} else if (StringHelper.DU(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.DU(headerValue, "Chunked")) {
    				this.chunked = true;
@@ -2712,9 +2712,9 @@ namespace Ixvazo {
    		case 4:
    			line = this.lineBuffer.U();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
-   			secondSpace = line.IndexOf(" ", (int) (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (int) (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (int) (secondSpace + 1));
+   			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
+   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.DO(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
    				this.WriteTokenCode(118, this.responseBuffer.U());
@@ -2752,7 +2752,7 @@ namespace Ixvazo {
    			} else {
    				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.U());
    				string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   				this.SendProxyBytes(StringHelper.wR((string) (request)));
+   				this.SendProxyBytes(StringHelper.wR(request));
    				this.chunked = false;
    				// The counters are cleared so the headers of the final reply start from a known
    				// state.

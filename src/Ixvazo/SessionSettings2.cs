@@ -230,7 +230,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			// The scheme is read a second time only to build the message. It is raised as
 			// PgpException so the catch below turns it into a CryptoException like every other
 			// failure.
-			throw new PgpException("The Enum value '" + ((int)GetAuthTypeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetAuthTypeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -267,7 +267,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			}
 			// ToUpper follows the current culture, so under some cultures a lowercase name may not
 			// match its uppercase case label.
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "BASIC":
 					SetAuthTypeValue(0);
@@ -768,7 +768,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			}
 			// Values other than 0, 1 and 2 make the getter throw; the raw setter does not restrict
 			// them.
-			throw new PgpException("The Enum value '" + ((int)GetBodyFormatValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetBodyFormatValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -799,7 +799,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetBodyFormatValue(0);
@@ -861,7 +861,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetEncodingValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetEncodingValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -892,7 +892,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetEncodingValue(0);
@@ -954,7 +954,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetContentValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetContentValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -985,7 +985,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetContentValue(0);
@@ -1967,7 +1967,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 10:
 					return "SOCKS4A";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetSecurityModeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetSecurityModeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -2001,7 +2001,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "NONE":
 					SetSecurityModeValue(0);
@@ -2137,7 +2137,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "SAME_SCHEME";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetRedirectValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetRedirectValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -2168,7 +2168,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "NEVER":
 					SetRedirectValue(0);
@@ -2518,7 +2518,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 5:
 					return "NEGOTIATE";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetKeyStoreValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetKeyStoreValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -2549,7 +2549,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "BASIC":
 					SetKeyStoreValue(0);
@@ -2686,7 +2686,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 3:
 					return "TUNNEL";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetKeyStoreLocationValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetKeyStoreLocationValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -2717,7 +2717,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "AUTOMATIC":
 					SetKeyStoreLocationValue(0);
@@ -3254,7 +3254,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 99:
 					return "AUTO";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetKeyTypeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetKeyTypeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -3289,7 +3289,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "USER":
 					SetKeyTypeValue(0);
@@ -3892,7 +3892,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 99:
 					return "AUTO";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPublicKeyTypeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPublicKeyTypeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -3923,7 +3923,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "USER":
 					SetPublicKeyTypeValue(0);
@@ -4386,7 +4386,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 99:
 					return "AUTO";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPrivateKeyTypeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPrivateKeyTypeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -4417,7 +4417,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "USER":
 					SetPrivateKeyTypeValue(0);
@@ -4890,7 +4890,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPartBodyFormatValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPartBodyFormatValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -4921,7 +4921,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetPartBodyFormatValue(0);
@@ -5311,7 +5311,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPartIndexValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPartIndexValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -5342,7 +5342,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetPartIndexValue(0);
@@ -5424,7 +5424,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPartCountValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPartCountValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -5455,7 +5455,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetPartCountValue(0);
@@ -5517,7 +5517,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 				case 2:
 					return "XHTML";
 			}
-			throw new PgpException("The Enum value '" + ((int)GetPartSizeValue()).ToString() + "' is invalid.");
+			throw new PgpException("The Enum value '" + GetPartSizeValue().ToString() + "' is invalid.");
 		}
 		catch (PgpException ex)
 		{
@@ -5548,7 +5548,7 @@ internal class SessionSettings2 : ISinkWriter, IBaseWriter2, IDisposable
 			{
 				throw new PgpException("The Enum string value can't be null.");
 			}
-			switch (((string)(value.ToUpper())))
+			switch (value.ToUpper())
 			{
 				case "TEXT":
 					SetPartSizeValue(0);

@@ -72,7 +72,7 @@ namespace Ixvazo
 			// later setter replaces any of them.
 			try
 			{
-				this.connection = new DrivtorleLixion((IBatchWriter) this, (object) ((owner == null) ? ((object) this) : owner));
+				this.connection = new DrivtorleLixion((IBatchWriter) this, ((owner == null) ? ((object) this) : owner));
 				this.connection.SetAuthorizationHeader("");
 				this.connection.SetEncryptionAlgorithm(0);
 				((TransferBase) this.connection).ApplyConfig("");

@@ -1193,7 +1193,7 @@ namespace Ixvazo
                     case 5:
                         ByteBuffer4 mkdirPacket = SftpHelper.CreateTypedPacket((byte)14);
                         mkdirPacket.AppendNamedString(request.Tag, this.GetSession().GetEncodingName());
-                        mkdirPacket.AppendInt32((int)0);
+                        mkdirPacket.AppendInt32(0);
                         if (this.requestedVersion >= 4) mkdirPacket.AppendByteInt(2);
 
                         int mkdirId = this.SendRequest(mkdirPacket);
@@ -1996,7 +1996,7 @@ namespace Ixvazo
                         {
                             bool limitReached = false;
 
-                            int dataLength = (int)dataResponse.ReadInt32();
+                            int dataLength = dataResponse.ReadInt32();
                             byte[] data = dataResponse.ReadBytes(dataLength);
 
                             if (request.StartOffset > 0 && (data.Length + request.BlockCount) > request.StartOffset)
@@ -2228,7 +2228,7 @@ namespace Ixvazo
                             request.Buffer = new byte[request.MinLevel];
                             try
                             {
-                                int bytesRead = request.OutputStream.bv(request.Buffer, 0, (int)request.Buffer.Length);
+                                int bytesRead = request.OutputStream.bv(request.Buffer, 0, request.Buffer.Length);
                                 if (bytesRead <= 0)
                                 {
                                     if (request.IsEncoded == true && request.RecordHeader.CompareTo2(SyndicationDate.CreateNow()) > 0) goto case 5;
@@ -2239,7 +2239,7 @@ namespace Ixvazo
                                     goto case 6;
                                 }
 
-                                ByteBuffer4 dataPacket = SftpHelper.BuildDataPacket(request.Checksum, (long)request.BytesRead, request.Buffer, 0, bytesRead, request.WindowSize, request.WorkBuffer, request.HeaderBytes);
+                                ByteBuffer4 dataPacket = SftpHelper.BuildDataPacket(request.Checksum, request.BytesRead, request.Buffer, 0, bytesRead, request.WindowSize, request.WorkBuffer, request.HeaderBytes);
                                 int dataId = this.SendRequest(dataPacket);
                                 request.PushMark(dataId);
 
@@ -2646,7 +2646,7 @@ namespace Ixvazo
                         try
                         {
                             int chunkSize = ((request.BlockSize - (int)request.BytesWritten) > this.readChunkSize ? this.readChunkSize : (request.BlockSize - (int)request.BytesWritten));
-                            ByteBuffer4 dataPacket = SftpHelper.BuildDataPacket(request.Checksum, (long)request.BytesRead, request.Buffer, (int)request.BytesWritten, chunkSize, this.transferMode, this.localNewline, this.remoteNewline);
+                            ByteBuffer4 dataPacket = SftpHelper.BuildDataPacket(request.Checksum, request.BytesRead, request.Buffer, (int)request.BytesWritten, chunkSize, this.transferMode, this.localNewline, this.remoteNewline);
                             int dataId = this.SendRequest(dataPacket);
 
                             request.BytesRead += chunkSize;
@@ -2779,7 +2779,7 @@ namespace Ixvazo
                             if (dataResponse.GetByteAt(0) == 103)
                             {
                                 int dataLength = dataResponse.ReadInt32();
-                                dataResponse.ReadInto(request.Buffer, (int)request.BlockCount, (int)dataLength);
+                                dataResponse.ReadInto(request.Buffer, request.BlockCount, dataLength);
                                 request.BlockCount += dataLength;
                             }
 
@@ -2934,7 +2934,7 @@ namespace Ixvazo
             // send request
             try
             {
-                packet.WriteInt32At(0, (int)(packet.GetLength() - 4));
+                packet.WriteInt32At(0, (packet.GetLength() - 4));
                 if (this.isClient == true && packet.GetByteAt(4) != 1) { this.lastRequestId++; requestId = this.lastRequestId; packet.WriteInt32At(5, requestId); }
 
                 this.SendExtended(packet.GetData(), 0, packet.GetLength());

@@ -178,7 +178,7 @@ namespace Ixvazo
 		private void AppendAttributes( ValueStack bNameList, ValueStack bValueList, TextBuffer strOutput )
 		{
 
-			for( int i = 0; i < ( int ) bNameList.Count(); i++ )
+			for( int i = 0; i < bNameList.Count(); i++ )
 			{
 				if( !XmlCryptoUtilities.CompareOrdinal( bNameList.ItemAsText( i ), "" ) )
 				{

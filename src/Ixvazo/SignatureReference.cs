@@ -40,7 +40,7 @@ namespace Ixvazo
 					
 					bTransformed = true;
 					this.digestPipe.AddDefaultCanonicalProcessor( transformAlgoList.ItemAsText( i ), GetUri(), bUseExcC14N, bUseExcTP,
-					            ( string ) transformExcNSList.ItemAsText( i ) );
+					            transformExcNSList.ItemAsText( i ) );
 				}
 			}
 

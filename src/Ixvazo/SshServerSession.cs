@@ -54,12 +54,12 @@ namespace Ixvazo
 
         public override int GetLogLevel()
         {
-            return (int) logLevel;
+            return logLevel;
         }
 
         public override void SetLogLevel(int level)
         {
-            logLevel = (int)level;
+            logLevel = level;
         }
 
         public bool IsLegacyPlatformSecurity()
@@ -86,22 +86,22 @@ namespace Ixvazo
 
         public string[] GetConfiguration()
         {
-            return (string[]) this.compressionAlgorithms;
+            return this.compressionAlgorithms;
         }
 
         public string[] GetSyncLock()
         {
-            return (string[]) encryptionAlgorithms;
+            return encryptionAlgorithms;
         }
 
         public string[] GetCharsetModeValue()
         {
-            return (string[]) keyExchangeAlgorithms;
+            return keyExchangeAlgorithms;
         }
 
         public string[] GetLastError()
         {
-            return (string[]) macAlgorithms;
+            return macAlgorithms;
         }
 
         public string[] ThrowPendingErrors()
@@ -141,7 +141,7 @@ namespace Ixvazo
             {
                 // A failure here turns into an empty array, which makes CreattorleLixion refuse
                 // the connection with error 1005.
-                return (string[]) new string[0];
+                return new string[0];
             }
         }
 

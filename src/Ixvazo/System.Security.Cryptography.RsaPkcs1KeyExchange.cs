@@ -187,7 +187,7 @@ namespace Ixvazo
             // verify the Y, seed, and lHash check out in light of the current implicit and explicit params
             for (i = 0; i < hLen; i++)
             {
-                result |= (int)(maskedDB[i] ^ lHash[i]);
+                result |= (maskedDB[i] ^ lHash[i]);
             }
 
             // step 3.c -- (DB = PS | 00000001 | M) -- PS is of length k - mLen - 2hlen -2

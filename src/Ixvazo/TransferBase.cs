@@ -1521,7 +1521,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        remaining -= aa.Read(ae.T(), (int)(size - remaining), remaining);
+                        remaining -= aa.Read(ae.T(), (size - remaining), remaining);
                     }
                     catch (IOException e)
                     {
@@ -2425,7 +2425,7 @@ namespace Ixvazo
                 ab.rl(1);
             }
 
-            int z = (ad ? ab.rS("/") : (int)ab.rG("/"));
+            int z = (ad ? ab.rS("/") : ab.rG("/"));
 
             if (z > -1)
             {

@@ -1900,7 +1900,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The array is cloned so that later changes made by the caller to their buffer do
 				// not reach the stored certificate. Null is passed on as null.
-				client.UF(new CertificateManager2(encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.UF(new CertificateManager2(encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -1950,7 +1950,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.UF(new CertificateManager2(storeType, store, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -1965,7 +1965,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, subject));
+				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject));
 				
 			}
 			catch (PgpException exc)
@@ -1979,7 +1979,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, subject, options));
+				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject, options));
 				
 			}
 			catch (PgpException exc)
@@ -1994,7 +1994,7 @@ using System.Runtime.CompilerServices;
 			try
 			{
 				// Both arrays are cloned independently, and either may be null.
-				client.UF(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -2023,7 +2023,7 @@ using System.Runtime.CompilerServices;
 			try
 			{
 				// Cloning keeps the stored key data separate from the caller's array.
-				client.rC().SetKeyData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.rC().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -2160,7 +2160,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rC().SetCertData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.rC().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -2588,7 +2588,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The array is cloned so that later changes made by the caller do not reach the
 				// stored certificate.
-				client.SetServerCertificate(new CertificateManager2(encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.SetServerCertificate(new CertificateManager2(encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -2634,7 +2634,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.SetServerCertificate(new CertificateManager2(storeType, store, password, encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.SetServerCertificate(new CertificateManager2(storeType, store, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -2649,7 +2649,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, subject));
+				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject));
 				
 			}
 			catch (PgpException exc)
@@ -2663,7 +2663,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, subject, options));
+				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject, options));
 				
 			}
 			catch (PgpException exc)
@@ -2677,7 +2677,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? (byte[]) ((byte[]) storeData.Clone()) : null, password, encoded != null ? (byte[]) ((byte[]) encoded.Clone()) : null));
+				client.SetServerCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -2705,7 +2705,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.GetServerCertificate().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -2840,7 +2840,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.GetServerCertificate().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3229,7 +3229,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetKeyData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.rh().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3364,7 +3364,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetCertData(data != null ? (byte[]) ((byte[]) data.Clone()) : null);
+				client.rh().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)

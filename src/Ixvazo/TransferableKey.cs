@@ -59,7 +59,7 @@ namespace Ixvazo
             }
             else if (this.primaryKey.EnsureParsed() == 3)
             {
-                num2 = (long) PgpCryptoHelper.DaysToSeconds((int)this.primaryKey.GetExpirationDays());
+                num2 = (long) PgpCryptoHelper.DaysToSeconds(this.primaryKey.GetExpirationDays());
             }
             if (num2 == (long)0)
             {
@@ -109,7 +109,7 @@ namespace Ixvazo
             }
             if (this.primaryKey.EnsureParsed() == 3)
             {
-                PgpCryptoHelper.AppendFormattedTime(PgpCryptoHelper.DaysToSeconds((int)this.primaryKey.GetExpirationDays()), this.primaryKey.IsNeedingDecode(), output);
+                PgpCryptoHelper.AppendFormattedTime(PgpCryptoHelper.DaysToSeconds(this.primaryKey.GetExpirationDays()), this.primaryKey.IsNeedingDecode(), output);
                 return;
             }
             throw new PgpException(508, "Unknown version, should not happen!");
@@ -1253,7 +1253,7 @@ namespace Ixvazo
             }
             else if (this.primaryKey.EnsureParsed() == 3)
             {
-                int expireDays = (int)this.primaryKey.GetExpirationDays();
+                int expireDays = this.primaryKey.GetExpirationDays();
                 expiration = (long) PgpCryptoHelper.DaysToSeconds(expireDays);
                 message.r(", KeyExpireDays: ");
                 message.X(expireDays);

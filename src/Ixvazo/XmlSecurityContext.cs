@@ -204,7 +204,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartBytes(int index, byte[] data) {
             try {
-                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -216,7 +216,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPartBytes(int index, byte[] data, int offset, int length) {
             try {
-                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -224,7 +224,7 @@ namespace Ixvazo {
 
         public void SetPartText(int index, string text) {
             try {
-                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(((byte[])(StringHelper.ToBytes(text))));
+                ((MimePart)(this.message.GetMimePartList()[index])).WriteBytes(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -443,7 +443,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCert(byte[] data) {
             try {
-                this.message.SetSigningCert(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
+                this.message.SetSigningCert(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -471,7 +471,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCert(int storeType, string store, string password, byte[] encoded) {
             try {
-                this.message.SetSigningCert(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetSigningCert(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -482,7 +482,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCert(int storeType, byte[] storeData, string password, string subject) {
             try {
-                this.message.SetSigningCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
+                this.message.SetSigningCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -490,7 +490,7 @@ namespace Ixvazo {
 
         public void SetSigningCert(int storeType, byte[] storeData, string password, string subject, string extra) {
             try {
-                this.message.SetSigningCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
+                this.message.SetSigningCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -498,7 +498,7 @@ namespace Ixvazo {
 
         public void SetSigningCert(int storeType, byte[] storeData, string password, byte[] encoded) {
             try {
-                this.message.SetSigningCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetSigningCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -518,7 +518,7 @@ namespace Ixvazo {
 
         public void SetSigningCertKeyData(byte[] data) {
             try {
-                this.message.a().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.a().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -529,7 +529,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(byte[] data, int offset, int length) {
             try {
-                this.message.a().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.a().SetKeyData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -540,7 +540,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(string text) {
             try {
-                this.message.a().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.a().SetKeyData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -616,7 +616,7 @@ namespace Ixvazo {
 
         public void SetSigningCertData(byte[] data) {
             try {
-                this.message.a().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.a().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -624,7 +624,7 @@ namespace Ixvazo {
 
         public void SetSigningCertData(byte[] data, int offset, int length) {
             try {
-                this.message.a().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.a().SetCertData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -632,7 +632,7 @@ namespace Ixvazo {
 
         public void SetSigningCertData(string text) {
             try {
-                this.message.a().SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.a().SetCertData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -958,7 +958,7 @@ namespace Ixvazo {
 
         public void AddEncryptionCert(byte[] data) {
             // The array is cloned before it is stored in the list.
-            this.message.R().Add(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, string subject) {
@@ -970,19 +970,19 @@ namespace Ixvazo {
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, byte[] encoded) {
-            this.message.R().Add(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject) {
-            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
+            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject, string extra) {
-            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
+            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, byte[] encoded) {
-            this.message.R().Add(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
         }
 
         /// <summary>
@@ -1014,7 +1014,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1022,7 +1022,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data, int offset, int length) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1030,7 +1030,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, string text) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                ((CertificateManager2)(this.message.R()[index])).SetKeyData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1132,7 +1132,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -1144,7 +1144,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1156,7 +1156,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                ((CertificateManager2)(this.message.R()[index])).SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1362,7 +1362,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetEncryptionCert(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
+                this.message.SetEncryptionCert(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1398,7 +1398,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetEncryptionCert(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetEncryptionCert(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1410,7 +1410,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetEncryptionCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
+                this.message.SetEncryptionCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
             }
             catch (PgpException ex)
             {
@@ -1422,7 +1422,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetEncryptionCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
+                this.message.SetEncryptionCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
             }
             catch (PgpException ex)
             {
@@ -1434,7 +1434,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetEncryptionCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetEncryptionCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1460,7 +1460,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.GetEncryptionCert().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -1472,7 +1472,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.GetEncryptionCert().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1484,7 +1484,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.GetEncryptionCert().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1585,7 +1585,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.GetEncryptionCert().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -1597,7 +1597,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.GetEncryptionCert().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1609,7 +1609,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.GetEncryptionCert().SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.GetEncryptionCert().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1938,7 +1938,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetRecipientCert(new CertificateManager2(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null)))));
+                this.message.SetRecipientCert(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1974,7 +1974,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetRecipientCert(new CertificateManager2(storeType, store, password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetRecipientCert(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -1986,7 +1986,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetRecipientCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject));
+                this.message.SetRecipientCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
             }
             catch (PgpException ex)
             {
@@ -1998,7 +1998,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetRecipientCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, subject, extra));
+                this.message.SetRecipientCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
             }
             catch (PgpException ex)
             {
@@ -2010,7 +2010,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetRecipientCert(new CertificateManager2(storeType, ((byte[])(((storeData != null) ? ((byte[])(storeData.Clone())) : null))), password, ((byte[])(((encoded != null) ? ((byte[])(encoded.Clone())) : null)))));
+                this.message.SetRecipientCert(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
             }
             catch (PgpException ex)
             {
@@ -2035,7 +2035,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetKeyData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.Ku().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -2047,7 +2047,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetKeyData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.Ku().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2059,7 +2059,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetKeyData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.Ku().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2160,7 +2160,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetCertData(((byte[])(((data != null) ? ((byte[])(data.Clone())) : null))));
+                this.message.Ku().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -2172,7 +2172,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetCertData(((byte[])(StringHelper.CopyRange(data, offset, length))));
+                this.message.Ku().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2184,7 +2184,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetCertData(((byte[])(StringHelper.ToBytes(text))));
+                this.message.Ku().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {

@@ -107,7 +107,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.ParseLong( ( string ) rGetPty.GetValue() );
+					this.ParseLong( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureXML" ) )
@@ -118,7 +118,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					ParseInt( ( string ) rGetPty.GetValue() );
+					ParseInt( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyInfoXML" ) )
@@ -129,7 +129,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.CachedKeyInfo.m( ( string ) rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.CachedKeyInfo.m( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyName" ) )
@@ -140,7 +140,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.KeyName.m( ( string ) rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.KeyName.m( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureRelationship" ) )
@@ -243,7 +243,7 @@ namespace Ixvazo
 		public void SetAlgorithmCode( int aVal )
 		{
 			C14nIndexToName( aVal, leftBuffer );
-			signatureInfo.canonicalizationMethod.m( ( string ) leftBuffer.H() );
+			signatureInfo.canonicalizationMethod.m( leftBuffer.H() );
 		}
 
 		public void SetSignatureMethod( string aVal )
@@ -405,7 +405,7 @@ namespace Ixvazo
 					SetStartProgress( begin );
 					SetEndProgress( end );
 
-					VerifySignature( ( string ) signatureList.ItemAsText( i ) );
+					VerifySignature( signatureList.ItemAsText( i ) );
 				}
 
 				ProcessRange( 50, 95, 100, 0 );

@@ -437,8 +437,8 @@ namespace Ixvazo
             {
                 throw new CryptoException2(OverflowMessage);
             }
-            int wordShift = (int)(bits >> (((5))));
-            int bitShift = (int)(bits & (((31))));
+            int wordShift = (bits >> (((5))));
+            int bitShift = (bits & (((31))));
             // A shift of at least all the words makes the result zero.
             if (wordShift >= number.WordCount)
             {
@@ -489,7 +489,7 @@ namespace Ixvazo
                 return;
             }
             // True when Words[0] + value overflows 32 bits. Example: 0xFFFFFFF0 + 0x20 carries.
-            if ((UInt64)(number.Words[(((0)))] & 0xFFFFFFFFUL) > (UInt64)(0xFFFFFFFFUL - (value & 0xFFFFFFFFUL)))
+            if ((number.Words[(((0)))] & 0xFFFFFFFFUL) > (0xFFFFFFFFUL - (value & 0xFFFFFFFFUL)))
             {
                 result.Words[(((0)))] = number.Words[(((0)))] + value;
                 int index = (((1)));
@@ -768,7 +768,7 @@ namespace Ixvazo
             {
                 high = low;
                 low = number.Words[index - (((1)))];
-                number.Words[index] = (((uint)(high << bits | low >> backShift)));
+                number.Words[index] = ((high << bits | low >> backShift));
             }
             number.Words[(((0)))] <<= bits;
         }

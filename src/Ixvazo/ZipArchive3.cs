@@ -687,7 +687,7 @@ namespace Ixvazo
             Source.Seek(headerStart + 14L);
             // Offset 14 holds the CRC, which is compared against the central CRC kept in the
             // UncompressedSize slot.
-            if ((long)entry.GetUncompressedSize() != (ReadUInt32() & Mask32))
+            if (entry.GetUncompressedSize() != (ReadUInt32() & Mask32))
             {
                 HandleError(false, new PgpException(101, "CRC mismatch"), index);
             }

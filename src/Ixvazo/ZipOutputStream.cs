@@ -642,7 +642,7 @@ namespace Ixvazo {
 				cd_length += 46 + entryname.Length + z64_localsize + extra.Length +  myComment.Length;
 			}
 			if (zip64) {
-				WriteZip64EndRecord((int)entries.w(), (int)cd_length);
+				WriteZip64EndRecord(entries.w(), cd_length);
 			}
 
 			/* EOCD */
