@@ -1304,8 +1304,7 @@ public static int ComputeAffineInverse(
 	wB(ref r.P, _2, _4);
 	wK(ref _1, 1);
 
-	int i = Dl(_1);
-	return i;
+	return Dl(_1);
 }
 
 public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector n_0)

@@ -183,9 +183,7 @@ namespace Ixvazo
 		/* Returns the records of the current record source. */
 		public ObjectList AttachCurrentThread()
 		{
-			ObjectList theRecords = responseSet[currentRecordSource];
-
-			return theRecords;
+			return responseSet[currentRecordSource];
 		}
 
 		/* Returns the named field of the indicated record. */

@@ -287,8 +287,7 @@ namespace Ixvazo
 		public bool VerifyData()
 		{
 			PrepareHash();
-			bool result = Verify();
-			return result;
+			return Verify();
 		}
 
 		public void SetDataSource(ByteStream2 source)

@@ -99,8 +99,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(280, "Error decoding key: Unsupported EC curve.");
 			}
-			EcDomainParameters parameters = new EcDomainParameters(new EcCurve(new PrimeField(new BigIntegerValue(1, domain.Prime)), new BigIntegerValue(1, domain.A), new BigIntegerValue(1, domain.B), null), new EcPoint(new BigIntegerValue(1, domain.Gx), new BigIntegerValue(1, domain.Gy)), new BigIntegerValue(1, domain.Order), domain.Cofactor);
-			return parameters;
+			return new EcDomainParameters(new EcCurve(new PrimeField(new BigIntegerValue(1, domain.Prime)), new BigIntegerValue(1, domain.A), new BigIntegerValue(1, domain.B), null), new EcPoint(new BigIntegerValue(1, domain.Gx), new BigIntegerValue(1, domain.Gy)), new BigIntegerValue(1, domain.Order), domain.Cofactor);
 		}
 
 		/// <summary>

@@ -44,8 +44,7 @@ namespace Ixvazo {
                 return null;
             }
 
-            string ret = permissionStrings[l] + permissionStrings[m] + permissionStrings[n];
-            return ret;
+            return permissionStrings[l] + permissionStrings[m] + permissionStrings[n];
         }
 
         /// <summary>

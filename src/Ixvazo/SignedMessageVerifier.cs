@@ -470,9 +470,7 @@ namespace Ixvazo
 				ContentInfo parsed = new ContentInfo((IBufferSink) null);
 				parsed.DecodeComplete(signatureBytes);
 
-				SigningOptions result = VerifySignature(parsed, null, HashComputer.ComputeHash2("md5", content), HashComputer.ComputeHash2("sha1", content), HashComputer.ComputeHash2("sha-256", content), HashComputer.ComputeHash2("sha-384", content), HashComputer.ComputeHash2("sha-512", content), HashComputer.ComputeHash2("sha-224", content));
-
-				return result;
+				return VerifySignature(parsed, null, HashComputer.ComputeHash2("md5", content), HashComputer.ComputeHash2("sha1", content), HashComputer.ComputeHash2("sha-256", content), HashComputer.ComputeHash2("sha-384", content), HashComputer.ComputeHash2("sha-512", content), HashComputer.ComputeHash2("sha-224", content));
 			}
 			catch (System.Exception ex)
 			{
@@ -545,8 +543,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						SigningOptions result = VerifySignerInfo(parsed, index, writer, md5Hash, sha1Hash, sha256Hash, sha384Hash, sha512Hash, sha224Hash);
-						return result;
+						return VerifySignerInfo(parsed, index, writer, md5Hash, sha1Hash, sha256Hash, sha384Hash, sha512Hash, sha224Hash);
 					}
 					catch (ValidationException ex)
 					{
@@ -1350,8 +1347,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				byte[] hash = HashComputer.ComputeHash2(Oids.GetHashName(digestOid), data);
-				return hash;
+				return HashComputer.ComputeHash2(Oids.GetHashName(digestOid), data);
 			}
 			catch (CryptoException2 ex)
 			{

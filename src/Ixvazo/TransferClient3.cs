@@ -229,8 +229,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryValue(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetSecondValue();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetSecondValue();
 		}
 
 		public void SetEntryValue(int index, string value) {
@@ -242,8 +241,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryLabel(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetCodeText();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetCodeText();
 		}
 
 		public void SetEntryLabel(int index, string value) {
@@ -255,8 +253,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryTag(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetThirdValue();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetThirdValue();
 		}
 
 		public void SetEntryTag(int index, string value) {
@@ -268,8 +265,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryAlias(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetFooterText();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetFooterText();
 		}
 
 		public void SetEntryAlias(int index, string value) {
@@ -299,8 +295,7 @@ namespace Ixvazo {
 		/// Read-only accessor; no setter is exposed for this entry field.
 		/// </summary>
 		public bool IsEntryRequired(int index) {
-			bool value = ((SiteRequestOptions) (client.GetDataStream()[index])).IsSiteAdmin();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).IsSiteAdmin();
 		}
 
 		public int GetEntryTimeout(int index) {
@@ -318,8 +313,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryComment(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetKeyText();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetKeyText();
 		}
 
 		public void SetEntryComment(int index, string value) {
@@ -346,8 +340,7 @@ namespace Ixvazo {
 		}
 
 		public string GetEntryDescription(int index) {
-			string value = ((SiteRequestOptions) (client.GetDataStream()[index])).GetNoteText();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).GetNoteText();
 		}
 
 		public void SetEntryDescription(int index, string value) {
@@ -359,8 +352,7 @@ namespace Ixvazo {
 		}
 
 		public bool IsEntryLocked(int index) {
-			bool value = ((SiteRequestOptions) (client.GetDataStream()[index])).IsAdmin();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).IsAdmin();
 		}
 
 		public void SetEntryLocked(int index, bool value) {
@@ -372,8 +364,7 @@ namespace Ixvazo {
 		}
 
 		public bool IsEntryReadOnly(int index) {
-			bool value = ((SiteRequestOptions) (client.GetDataStream()[index])).IsActive();
-			return value;
+			return ((SiteRequestOptions) (client.GetDataStream()[index])).IsActive();
 		}
 
 		public void SetEntryReadOnly(int index, bool value) {
@@ -439,8 +430,7 @@ namespace Ixvazo {
 		}
 
 		public int GetProxyType() {
-			int value = client.GetProxySettings().GetFirewallType();
-			return value;
+			return client.GetProxySettings().GetFirewallType();
 		}
 
 		/// <summary>
@@ -518,8 +508,7 @@ namespace Ixvazo {
 		}
 
 		public string GetProxyHost() {
-			string value = client.GetProxySettings().GetHost();
-			return value;
+			return client.GetProxySettings().GetHost();
 		}
 
 		public void SetProxyHost(string value) {
@@ -547,8 +536,7 @@ namespace Ixvazo {
 		}
 
 		public int GetProxyPort() {
-			int value = client.GetProxySettings().GetPort();
-			return value;
+			return client.GetProxySettings().GetPort();
 		}
 
 		public void SetProxyPort(int value) {
@@ -560,8 +548,7 @@ namespace Ixvazo {
 		}
 
 		public string GetProxyPassword() {
-			string value = client.GetProxySettings().GetUser();
-			return value;
+			return client.GetProxySettings().GetUser();
 		}
 
 		public void SetProxyPassword(string value) {
@@ -576,8 +563,7 @@ namespace Ixvazo {
 		/// Returns the client's IsIdle flag as is.
 		/// </summary>
 		public bool IsOpen() {
-			bool value = client.IsIdle();
-			return value;
+			return client.IsIdle();
 		}
 
 		public string GetBaseText() {
@@ -640,8 +626,7 @@ namespace Ixvazo {
 		/// type. FORM_BASED and SPONLINE are not accepted here.
 		/// </summary>
 		public int GetServerAuthType() {
-			int value = client.GetProxySettings2().GetSchemeIndex();
-			return value;
+			return client.GetProxySettings2().GetSchemeIndex();
 		}
 
 		public string GetServerAuthTypeName() {
@@ -713,8 +698,7 @@ namespace Ixvazo {
 		}
 
 		public bool IsServerFlagEnabled() {
-			bool value = client.GetProxySettings2().IsAutoDetect();
-			return value;
+			return client.GetProxySettings2().IsAutoDetect();
 		}
 
 		public void SetServerFlagEnabled(bool value) {
@@ -741,8 +725,7 @@ namespace Ixvazo {
 		}
 
 		public int GetServerPort() {
-			int value = client.GetProxySettings2().GetPort();
-			return value;
+			return client.GetProxySettings2().GetPort();
 		}
 
 		public void SetServerPort(int value) {
@@ -754,8 +737,7 @@ namespace Ixvazo {
 		}
 
 		public string GetServerPath() {
-			string value = client.GetProxySettings2().GetHost();
-			return value;
+			return client.GetProxySettings2().GetHost();
 		}
 
 		public void SetServerPath(string value) {
@@ -771,8 +753,7 @@ namespace Ixvazo {
 		/// GetServerPolicyName throw.
 		/// </summary>
 		public int GetServerPolicy() {
-			int value = client.GetProxySettings2().GetAuthType();
-			return value;
+			return client.GetProxySettings2().GetAuthType();
 		}
 
 		public string GetServerPolicyName() {
@@ -951,8 +932,7 @@ namespace Ixvazo {
 		}
 
 		public byte[] GetClientKeyBytes() {
-			byte[] value = client.GetServerCertificate().GetPublicBytes();
-			return value;
+			return client.GetServerCertificate().GetPublicBytes();
 		}
 
 		public void SetClientKeyBytes(byte[] data) {
@@ -985,13 +965,11 @@ namespace Ixvazo {
 		}
 
 		public string GetClientKeyPath() {
-			string value = client.GetServerCertificate().GetNotBefore();
-			return value;
+			return client.GetServerCertificate().GetNotBefore();
 		}
 
 		public string GetClientKeyPassword() {
-			string value = client.GetServerCertificate().GetExtKeyUsage();
-			return value;
+			return client.GetServerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetClientKeyPassword(string value) {
@@ -1003,38 +981,31 @@ namespace Ixvazo {
 		}
 
 		public string GetClientKeySubject() {
-			string value = client.GetServerCertificate().GetMd5Fingerprint();
-			return value;
+			return client.GetServerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetClientKeyIssuer() {
-			string value = client.GetServerCertificate().GetCommonName();
-			return value;
+			return client.GetServerCertificate().GetCommonName();
 		}
 
 		public string GetClientKeyThumbprint() {
-			string value = client.GetServerCertificate().GetPrivateKeyExport();
-			return value;
+			return client.GetServerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsClientKeyLoaded() {
-			bool value = client.GetServerCertificate().HasPrivateKey();
-			return value;
+			return client.GetServerCertificate().HasPrivateKey();
 		}
 
 		public string GetClientKeyAlgorithm() {
-			string value = client.GetServerCertificate().GetPrivateKeyInfo();
-			return value;
+			return client.GetServerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetClientKeyFingerprint() {
-			string value = client.GetServerCertificate().GetPrivateKeyExportXml();
-			return value;
+			return client.GetServerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetClientKeyEncoding() {
-			string value = client.GetServerCertificate().GetKeyAlgorithmName();
-			return value;
+			return client.GetServerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetClientKeyEncoding(string value) {
@@ -1048,23 +1019,19 @@ namespace Ixvazo {
 		}
 
 		public int GetClientKeySize() {
-			int value = client.GetServerCertificate().GetVersion();
-			return value;
+			return client.GetServerCertificate().GetVersion();
 		}
 
 		public string GetClientKeyComment() {
-			string value = client.GetServerCertificate().GetSerialNumber();
-			return value;
+			return client.GetServerCertificate().GetSerialNumber();
 		}
 
 		public string GetClientKeyOwner() {
-			string value = client.GetServerCertificate().GetSignature();
-			return value;
+			return client.GetServerCertificate().GetSignature();
 		}
 
 		public byte[] GetClientKeyData() {
-			byte[] value = client.GetServerCertificate().GetCertData();
-			return value;
+			return client.GetServerCertificate().GetCertData();
 		}
 
 		public void SetClientKeyData(byte[] data) {
@@ -1092,8 +1059,7 @@ namespace Ixvazo {
 		}
 
 		public string GetClientKeyName() {
-			string value = client.GetServerCertificate().GetStorePassword();
-			return value;
+			return client.GetServerCertificate().GetStorePassword();
 		}
 
 		public void SetClientKeyName(string value) {
@@ -1105,8 +1071,7 @@ namespace Ixvazo {
 		}
 
 		public int GetClientKeyFormat() {
-			int value = client.GetServerCertificate().GetStoreType();
-			return value;
+			return client.GetServerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1291,28 +1256,23 @@ namespace Ixvazo {
 		}
 
 		public string GetClientKeyNote() {
-			string value = client.GetServerCertificate().GetSubjectAltNames();
-			return value;
+			return client.GetServerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetClientKeyAddress() {
-			string value = client.GetServerCertificate().GetSubjectKeyHash();
-			return value;
+			return client.GetServerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetClientKeyPrefix() {
-			string value = client.GetServerCertificate().GetSubjectText();
-			return value;
+			return client.GetServerCertificate().GetSubjectText();
 		}
 
 		public string GetClientKeySuffix() {
-			string value = client.GetServerCertificate().GetIssuerHash();
-			return value;
+			return client.GetServerCertificate().GetIssuerHash();
 		}
 
 		public string GetClientKeyTitle() {
-			string value = client.GetServerCertificate().GetKeyUsageName();
-			return value;
+			return client.GetServerCertificate().GetKeyUsageName();
 		}
 
 		public void SetClientKeyTitle(string value) {
@@ -1338,8 +1298,7 @@ namespace Ixvazo {
 		}
 
 		public string GetClientKeyLabel() {
-			string value = client.GetServerCertificate().GetSignatureAlgorithm();
-			return value;
+			return client.GetServerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -1430,13 +1389,11 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyString() {
-			string value = client.GetTrustedCertificate().GetNotAfter();
-			return value;
+			return client.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetHostKeyBytes() {
-			byte[] value = client.GetTrustedCertificate().GetPublicBytes();
-			return value;
+			return client.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		public void SetHostKeyBytes(byte[] data) {
@@ -1464,13 +1421,11 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyPath() {
-			string value = client.GetTrustedCertificate().GetNotBefore();
-			return value;
+			return client.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetHostKeyPassword() {
-			string value = client.GetTrustedCertificate().GetExtKeyUsage();
-			return value;
+			return client.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetHostKeyPassword(string value) {
@@ -1482,38 +1437,31 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeySubject() {
-			string value = client.GetTrustedCertificate().GetMd5Fingerprint();
-			return value;
+			return client.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetHostKeyIssuer() {
-			string value = client.GetTrustedCertificate().GetCommonName();
-			return value;
+			return client.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetHostKeyThumbprint() {
-			string value = client.GetTrustedCertificate().GetPrivateKeyExport();
-			return value;
+			return client.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsHostKeyLoaded() {
-			bool value = client.GetTrustedCertificate().HasPrivateKey();
-			return value;
+			return client.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetHostKeyAlgorithm() {
-			string value = client.GetTrustedCertificate().GetPrivateKeyInfo();
-			return value;
+			return client.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetHostKeyFingerprint() {
-			string value = client.GetTrustedCertificate().GetPrivateKeyExportXml();
-			return value;
+			return client.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetHostKeyEncoding() {
-			string value = client.GetTrustedCertificate().GetKeyAlgorithmName();
-			return value;
+			return client.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetHostKeyEncoding(string value) {
@@ -1525,23 +1473,19 @@ namespace Ixvazo {
 		}
 
 		public int GetHostKeySize() {
-			int value = client.GetTrustedCertificate().GetVersion();
-			return value;
+			return client.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetHostKeyComment() {
-			string value = client.GetTrustedCertificate().GetSerialNumber();
-			return value;
+			return client.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetHostKeyOwner() {
-			string value = client.GetTrustedCertificate().GetSignature();
-			return value;
+			return client.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetHostKeyData() {
-			byte[] value = client.GetTrustedCertificate().GetCertData();
-			return value;
+			return client.GetTrustedCertificate().GetCertData();
 		}
 
 		public void SetHostKeyData(byte[] data) {
@@ -1569,8 +1513,7 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyName() {
-			string value = client.GetTrustedCertificate().GetStorePassword();
-			return value;
+			return client.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetHostKeyName(string value) {
@@ -1582,8 +1525,7 @@ namespace Ixvazo {
 		}
 
 		public int GetHostKeyFormat() {
-			int value = client.GetTrustedCertificate().GetStoreType();
-			return value;
+			return client.GetTrustedCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1748,8 +1690,7 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyUsage() {
-			string value = client.GetTrustedCertificate().GetSubjectNameText();
-			return value;
+			return client.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetHostKeyUsage(string value) {
@@ -1761,28 +1702,23 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyNote() {
-			string value = client.GetTrustedCertificate().GetSubjectAltNames();
-			return value;
+			return client.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetHostKeyAddress() {
-			string value = client.GetTrustedCertificate().GetSubjectKeyHash();
-			return value;
+			return client.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetHostKeyPrefix() {
-			string value = client.GetTrustedCertificate().GetSubjectText();
-			return value;
+			return client.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetHostKeySuffix() {
-			string value = client.GetTrustedCertificate().GetIssuerHash();
-			return value;
+			return client.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetHostKeyTitle() {
-			string value = client.GetTrustedCertificate().GetKeyUsageName();
-			return value;
+			return client.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetHostKeyTitle(string value) {
@@ -1794,8 +1730,7 @@ namespace Ixvazo {
 		}
 
 		public int GetHostKeyLength() {
-			int value = client.GetTrustedCertificate().GetKeyUsageFlags();
-			return value;
+			return client.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetHostKeyLength(int value) {
@@ -1807,8 +1742,7 @@ namespace Ixvazo {
 		}
 
 		public string GetHostKeyLabel() {
-			string value = client.GetTrustedCertificate().GetSignatureAlgorithm();
-			return value;
+			return client.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -1816,13 +1750,11 @@ namespace Ixvazo {
 		/// already holds in GetPeerCertificate.
 		/// </summary>
 		public string GetUserKeyString() {
-			string value = client.GetPeerCertificate().GetNotAfter();
-			return value;
+			return client.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetUserKeyBytes() {
-			byte[] value = client.GetPeerCertificate().GetPublicBytes();
-			return value;
+			return client.GetPeerCertificate().GetPublicBytes();
 		}
 
 		public void SetUserKeyBytes(byte[] data) {
@@ -1851,13 +1783,11 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyPath() {
-			string value = client.GetPeerCertificate().GetNotBefore();
-			return value;
+			return client.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetUserKeyPassword() {
-			string value = client.GetPeerCertificate().GetExtKeyUsage();
-			return value;
+			return client.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetUserKeyPassword(string value) {
@@ -1869,38 +1799,31 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeySubject() {
-			string value = client.GetPeerCertificate().GetMd5Fingerprint();
-			return value;
+			return client.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetUserKeyIssuer() {
-			string value = client.GetPeerCertificate().GetCommonName();
-			return value;
+			return client.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetUserKeyThumbprint() {
-			string value = client.GetPeerCertificate().GetPrivateKeyExport();
-			return value;
+			return client.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsUserKeyLoaded() {
-			bool value = client.GetPeerCertificate().HasPrivateKey();
-			return value;
+			return client.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetUserKeyAlgorithm() {
-			string value = client.GetPeerCertificate().GetPrivateKeyInfo();
-			return value;
+			return client.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetUserKeyFingerprint() {
-			string value = client.GetPeerCertificate().GetPrivateKeyExportXml();
-			return value;
+			return client.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetUserKeyEncoding() {
-			string value = client.GetPeerCertificate().GetKeyAlgorithmName();
-			return value;
+			return client.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetUserKeyEncoding(string value) {
@@ -1912,23 +1835,19 @@ namespace Ixvazo {
 		}
 
 		public int GetUserKeySize() {
-			int value = client.GetPeerCertificate().GetVersion();
-			return value;
+			return client.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetUserKeyComment() {
-			string value = client.GetPeerCertificate().GetSerialNumber();
-			return value;
+			return client.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetUserKeyOwner() {
-			string value = client.GetPeerCertificate().GetSignature();
-			return value;
+			return client.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetUserKeyData() {
-			byte[] value = client.GetPeerCertificate().GetCertData();
-			return value;
+			return client.GetPeerCertificate().GetCertData();
 		}
 
 		public void SetUserKeyData(byte[] data) {
@@ -1956,8 +1875,7 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyName() {
-			string value = client.GetPeerCertificate().GetStorePassword();
-			return value;
+			return client.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetUserKeyName(string value) {
@@ -1969,8 +1887,7 @@ namespace Ixvazo {
 		}
 
 		public int GetUserKeyFormat() {
-			int value = client.GetPeerCertificate().GetStoreType();
-			return value;
+			return client.GetPeerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2135,8 +2052,7 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyUsage() {
-			string value = client.GetPeerCertificate().GetSubjectNameText();
-			return value;
+			return client.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetUserKeyUsage(string value) {
@@ -2148,28 +2064,23 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyNote() {
-			string value = client.GetPeerCertificate().GetSubjectAltNames();
-			return value;
+			return client.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetUserKeyAddress() {
-			string value = client.GetPeerCertificate().GetSubjectKeyHash();
-			return value;
+			return client.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetUserKeyPrefix() {
-			string value = client.GetPeerCertificate().GetSubjectText();
-			return value;
+			return client.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetUserKeySuffix() {
-			string value = client.GetPeerCertificate().GetIssuerHash();
-			return value;
+			return client.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetUserKeyTitle() {
-			string value = client.GetPeerCertificate().GetKeyUsageName();
-			return value;
+			return client.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetUserKeyTitle(string value) {
@@ -2181,8 +2092,7 @@ namespace Ixvazo {
 		}
 
 		public int GetUserKeyLength() {
-			int value = client.GetPeerCertificate().GetKeyUsageFlags();
-			return value;
+			return client.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetUserKeyLength(int value) {
@@ -2194,16 +2104,14 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyLabel() {
-			string value = client.GetPeerCertificate().GetSignatureAlgorithm();
-			return value;
+			return client.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
 		/// Seconds; the constructor sets 60.
 		/// </summary>
 		public int GetTimeout() {
-			int value = client.GetTimeoutSeconds();
-			return value;
+			return client.GetTimeoutSeconds();
 		}
 
 		/// <summary>
@@ -2255,8 +2163,7 @@ namespace Ixvazo {
 		/// </summary>
 		public string InvokeWithResult(string first, string second) {
 			try {
-				string result = client.CreateContentType(first, second);
-				return result;
+				return client.CreateContentType(first, second);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2355,8 +2262,7 @@ namespace Ixvazo {
 
 		public string ExecuteWithResult(string value) {
 			try {
-				string result = client.GetSoapResponseValue(value);
-				return result;
+				return client.GetSoapResponseValue(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2440,8 +2346,7 @@ namespace Ixvazo {
 
 		public string ExecuteWithResult(string first, string second, string third) {
 			try {
-				string result = client.SendRequest(first, second, third);
-				return result;
+				return client.SendRequest(first, second, third);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
