@@ -1,7 +1,7 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// The settings SessionWrapper2 (RecordPreview.cs) starts its core and its XPath with. Each
+	/// The settings SessionWrapper2 (SessionWrapper2.cs) starts its core and its XPath with. Each
 	/// holds the empty default: the core's string setters that take them accept only empty
 	/// values, and Reset puts the same fields back to "".
 	/// </summary>

@@ -2,7 +2,7 @@
 """Stand-in for a SharePoint site and its sign-in token service (python3 standard library only).
 
 It is not SharePoint: it answers, on one loopback port, the calls that the library's SharePoint
-clients make (src/Ixvazo/*ServiceClient.cs, SharePointListClient, ViewRequest, aa.cs,
+clients make (src/Ixvazo/*ServiceClient.cs, SharePointListClient, ViewRequest, DirectoryAdminClient.cs,
 SharePointDocumentClient, XAk) and keeps what they change in memory:
   - SOAP web services under /_vti_bin/: Lists.asmx (lists, fields, items, attachments, field
     versions, content types, check-in/out), Views.asmx, Webs.asmx (site columns, content types,

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-	/// <summary>ZipArchive (FAB.cs) is the 7z archive.</summary>
+	/// <summary>ZipArchive (ZipArchive.cs) is the 7z archive.</summary>
 	public class ZipArchiveTests
 	{
 		private static ZipArchive Open(string directory, string name, string password)
