@@ -69,7 +69,7 @@ namespace Ixvazo
         }
         public static void DecryptFolderCoders(Folder folder, int folderIndex, IByteStore store, bool isHeader, string defaultPassword)
         {
-            folder.Methods.H();
+            folder.Methods.Clear();
             for (int index = 0; index < folder.Coders.a(); index++)
             {
                 CoderInfo info = folder.Coders.a(index);
@@ -122,7 +122,7 @@ namespace Ixvazo
                         throw new PgpException(105, "A password is required, but was not supplied.");
                     }
                 }
-                folder.Methods.H(coder);
+                folder.Methods.AddItem(coder);
             }
         }
         private static int ComputeCrc(byte[] data, int offset, int length)
@@ -877,13 +877,13 @@ namespace Ixvazo
                 totalOutStreams += coder.NumOutStreams;
             }
             int bindPairCount = totalOutStreams - 1;
-            folder.BindPairs.H();
+            folder.BindPairs.Clear();
             for (int index = 0; index < bindPairCount; index++)
             {
                 BindPair pair = new BindPair();
                 pair.InIndex = this.ReadNumberAsInt();
                 pair.OutIndex = this.ReadNumberAsInt();
-                folder.BindPairs.H(pair);
+                folder.BindPairs.AddItem(pair);
             }
             if (totalInStreams < bindPairCount)
             {

@@ -71,20 +71,20 @@ namespace Ixvazo
                 entry.Size = long.MaxValue;
             }
             entry.IsDeleted = isDirectory;
-            target.p(entry);
+            target.AddEntry(entry);
             return (entry);
         }
 
         public void Close()
         {
-            writer.L();
+            writer.Close();
             return;
         }
 
         public void Finish()
         {
             // Index -1 picks the job-wide password for the header.
-            writer.p(callback.IsAborted(), callback.IsNewArchive(), callback.GetItemPath(-1));
+            writer.WriteFinalHeader(callback.IsAborted(), callback.IsNewArchive(), callback.GetItemPath(-1));
             return;
         }
 
@@ -92,8 +92,8 @@ namespace Ixvazo
         {
             // Clears the collected entry lists and writes a fresh signature with an empty start
             // header.
-            writer.e();
-            writer.D();
+            writer.ClearEntries();
+            writer.WriteSignature();
             return;
         }
 

@@ -5,7 +5,7 @@ namespace Ixvazo
 	/// </summary>
 	internal static class ArrayFiller
 	{
-		internal static void w<T>(T[] array, T value)
+		internal static void Fill<T>(T[] array, T value)
 		{
 			System.Array.Fill(array, value);
 		}

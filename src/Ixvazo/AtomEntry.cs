@@ -1033,7 +1033,7 @@ namespace Ixvazo {
 			try
 			{
 				var tempRest = defaultFormat;
-				return PatternMatcher.H(date.ToString(dateFormat, tempRest), "([+-]\\d\\d):(\\d\\d)", "$1$2");
+				return PatternMatcher.ReplaceAll(date.ToString(dateFormat, tempRest), "([+-]\\d\\d):(\\d\\d)", "$1$2");
 			}
 			catch (System.Exception)
 			{

@@ -12,43 +12,43 @@ namespace Ixvazo
 		/// <summary>
 		/// BCRYPT_HASH_REUSABLE_FLAG.
 		/// </summary>
-		public const int W = 0x20;
+		public const int BCRYPT_HASH_REUSABLE_FLAG = 0x20;
 
 		/// <summary>
 		/// BCRYPT_ALG_HANDLE_HMAC_FLAG.
 		/// </summary>
-		public const int b = 0x8;
+		public const int BCRYPT_ALG_HANDLE_HMAC_FLAG = 0x8;
 
-		public const string cek = "SHA1";
-		public const string Z = "SHA256";
-		public const string lx = "SHA384";
-		public const string ll = "SHA512";
+		public const string BCRYPT_SHA1_ALGORITHM = "SHA1";
+		public const string BCRYPT_SHA256_ALGORITHM = "SHA256";
+		public const string BCRYPT_SHA384_ALGORITHM = "SHA384";
+		public const string BCRYPT_SHA512_ALGORITHM = "SHA512";
 
 		/// <summary>
 		/// Diffie-Hellman algorithm id.
 		/// </summary>
-		public const string i = "DH";
+		public const string BCRYPT_DH_ALGORITHM = "DH";
 
 		/// <summary>
 		/// Hash digest length property.
 		/// </summary>
-		public const string lk = "HashDigestLength";
+		public const string BCRYPT_HASH_LENGTH = "HashDigestLength";
 
-		public const string cei = "DHPUBLICBLOB";
-		public const string o = "DHPRIVATEBLOB";
+		public const string BCRYPT_DH_PUBLIC_BLOB = "DHPUBLICBLOB";
+		public const string BCRYPT_DH_PRIVATE_BLOB = "DHPRIVATEBLOB";
 
 		/// <summary>
 		/// BCRYPT_DH_PUBLIC_MAGIC and BCRYPT_DH_PRIVATE_MAGIC as little-endian bytes.
 		/// </summary>
-		public static readonly byte[] ced = { 0x44, 0x48, 0x50, 0x42 };
-		public static readonly byte[] cee = { 0x44, 0x48, 0x50, 0x56 };
+		public static readonly byte[] BCRYPT_DH_PUBLIC_MAGIC = { 0x44, 0x48, 0x50, 0x42 };
+		public static readonly byte[] BCRYPT_DH_PRIVATE_MAGIC = { 0x44, 0x48, 0x50, 0x56 };
 
 		/// <summary>
 		/// Key derivation parameter types: hash algorithm name, bytes before and after the secret.
 		/// </summary>
-		public const int f = 0;
-		public const int t = 1;
-		public const int ceg = 2;
+		public const int KDF_HASH_ALGORITHM = 0;
+		public const int KDF_SECRET_PREPEND = 1;
+		public const int KDF_SECRET_APPEND = 2;
 
 		[StructLayout(LayoutKind.Sequential)]
 		internal struct CryptBuffer

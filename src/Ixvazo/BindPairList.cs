@@ -9,26 +9,26 @@ namespace Ixvazo
 	{
 		private List<BindPair> items = new List<BindPair>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(BindPair item)
+		internal void AddItem(BindPair item)
 		{
 			items.Add(item);
 		}
 
-		internal BindPair U(int index)
+		internal BindPair Get(int index)
 		{
 			return items[index];
 		}
 
-		internal void a(BindPairList other) { items.AddRange(other.items); }
+		internal void AddRange(BindPairList other) { items.AddRange(other.items); }
 	}
 }

@@ -548,16 +548,16 @@ namespace Ixvazo
             else if (k.KeyType == KeyTypeEc)
             {
                 EcKey ecdsa = new EcKey();
-                if (k.EcParameters.e != null && k.EcParameters.bsc != null &&
-                    k.EcParameters.e.Length > 0 && k.EcParameters.bsc.Length > 0)
+                if (k.EcParameters.publicX != null && k.EcParameters.publicY != null &&
+                    k.EcParameters.publicX.Length > 0 && k.EcParameters.publicY.Length > 0)
                 {
-                    ecdsa.PublicX = new BigIntegerValue(1, k.EcParameters.e);
-                    ecdsa.PublicY = new BigIntegerValue(1, k.EcParameters.bsc);
-                    ecdsa.CurveId = k.EcParameters.wv;
+                    ecdsa.PublicX = new BigIntegerValue(1, k.EcParameters.publicX);
+                    ecdsa.PublicY = new BigIntegerValue(1, k.EcParameters.publicY);
+                    ecdsa.CurveId = k.EcParameters.curveId;
                 }
-                if (k.EcParameters.bsb != null && k.EcParameters.bsb.Length > 0)
+                if (k.EcParameters.privateScalar != null && k.EcParameters.privateScalar.Length > 0)
                 {
-                    ecdsa.PrivateValue = new BigIntegerValue(1, k.EcParameters.bsb);
+                    ecdsa.PrivateValue = new BigIntegerValue(1, k.EcParameters.privateScalar);
                 }
                 ecdsa.Load(password);
                 result = ecdsa;
@@ -567,7 +567,7 @@ namespace Ixvazo
                 string comment =
                     (string)DictionaryHelper.r(k.Properties, "comment");
 
-                result = new EdDsaKey(k.EdParameters.wv, k.EdParameters.bse, k.EdParameters.bsf,
+                result = new EdDsaKey(k.EdParameters.curveId, k.EdParameters.rawPublicKey, k.EdParameters.rawPrivateKey,
                     (comment == null ? "" : comment), password);
             }
             else if (k.KeyType == KeyTypeDsa)
@@ -645,7 +645,7 @@ namespace Ixvazo
                 {
                     comment = "ecdsa-key-" + dtf.FormatUtc("yyyyMMdd");
                 }
-                int hashType = k.EcParameters.wv;
+                int hashType = k.EcParameters.curveId;
                 if (hashType == CurveP256)
                 {
                     keyType = EcdsaP256Name;
@@ -668,15 +668,15 @@ namespace Ixvazo
                 {
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
-                byte[] pub = k.EcParameters.K(false);
+                byte[] pub = k.EcParameters.EncodePublicPoint(false);
                 publicBlob.AppendPrefixed(pub);
-                privateBlob.AppendSizedBytes(k.EcParameters.bsb, 0, k.EcParameters.bsb.Length);
+                privateBlob.AppendSizedBytes(k.EcParameters.privateScalar, 0, k.EcParameters.privateScalar.Length);
             }
             else if (k.KeyType == KeyTypeEdDsa)
             {
-                byte[] pub = k.EdParameters.bse;
+                byte[] pub = k.EdParameters.rawPublicKey;
                 string alg;
-                if (k.EdParameters.wv == CurveEd25519)
+                if (k.EdParameters.curveId == CurveEd25519)
                 {
                     alg = "ssh-ed25519";
                 }
@@ -688,12 +688,12 @@ namespace Ixvazo
                 if (comment.Length == 0)
                 {
                     comment = ((
-                        k.EdParameters.wv == CurveEd25519 ?
+                        k.EdParameters.curveId == CurveEd25519 ?
                         "ed25519-key-" : "ed448-key-") + dtf.FormatUtc("yyyyMMdd"));
                 }
                 publicBlob.AppendString(alg);
                 publicBlob.AppendPrefixed(pub);
-                byte[] priv = k.EdParameters.bsf;
+                byte[] priv = k.EdParameters.rawPrivateKey;
                 privateBlob.AppendInt32(priv.Length);
                 privateBlob.AppendBytes(priv);
             }
@@ -776,7 +776,7 @@ namespace Ixvazo
                         // key and iv.
                         SystemUtils.CopyElements(buf1, 0, key, 0, 20);
                         SystemUtils.CopyElements(buf2, 0, key, 20, 12);
-                        ArrayFiller.w<byte>(iv, 0);
+                        ArrayFiller.Fill<byte>(iv, 0);
 
                         // PuTTY default spec.
                         CryptoUtilities.SetCipherMode(aes, CipherMode.CBC);
@@ -877,19 +877,19 @@ namespace Ixvazo
             {
                 jwk.r("\"kty\":\"EC\"");
 
-                if (k.EcParameters.wv == 0)
+                if (k.EcParameters.curveId == 0)
                 {
                     jwk.r(""); // P256
                 }
-                else if (k.EcParameters.wv == 1)
+                else if (k.EcParameters.curveId == 1)
                 {
                     jwk.r(""); // P384
                 }
-                else if (k.EcParameters.wv == 2)
+                else if (k.EcParameters.curveId == 2)
                 {
                     jwk.r(""); // P521
                 }
-                else if (k.EcParameters.wv == CertificateEncoding.Secp256k1CurveId)
+                else if (k.EcParameters.curveId == CertificateEncoding.Secp256k1CurveId)
                 {
                     jwk.r(",\"crv\":\"secp256k1\""); // K256
                 }
@@ -898,11 +898,11 @@ namespace Ixvazo
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
 
-                byte[] x = CertificateKey.a(k.EcParameters.e, k.EcParameters.S());
-                byte[] y = CertificateKey.a(k.EcParameters.bsc, k.EcParameters.S());
+                byte[] x = CertificateKey.FitToSize(k.EcParameters.publicX, k.EcParameters.GetCoordinateSize());
+                byte[] y = CertificateKey.FitToSize(k.EcParameters.publicY, k.EcParameters.GetCoordinateSize());
                 jwk.r(",\"x\":\"" + StringHelper.wv(x) + "\"");
                 jwk.r(",\"y\":\"" + StringHelper.wv(y) + "\"");
-                byte[] d = CertificateKey.a(k.EcParameters.bsb, k.EcParameters.S());
+                byte[] d = CertificateKey.FitToSize(k.EcParameters.privateScalar, k.EcParameters.GetCoordinateSize());
                 if (includePri)
                 {
                     jwk.r(",\"d\":\"" + StringHelper.wv(d) + "\"");
@@ -911,19 +911,19 @@ namespace Ixvazo
             else if (k.KeyType == KeyTypeEdDsa)
             {
                 jwk.r("\"kty\":\"OKP\"");
-                if (k.EdParameters.wv == CurveEd25519)
+                if (k.EdParameters.curveId == CurveEd25519)
                 {
                     jwk.r(",\"crv\":\"Ed25519\"");
                 }
-                else if (k.EdParameters.wv == CurveEd448)
+                else if (k.EdParameters.curveId == CurveEd448)
                 {
                     jwk.r(",\"crv\":\"Ed448\"");
                 }
-                else if (k.EdParameters.wv == CurveX25519)
+                else if (k.EdParameters.curveId == CurveX25519)
                 {
                     jwk.r(",\"crv\":\"X25519\"");
                 }
-                else if (k.EdParameters.wv == CurveX448)
+                else if (k.EdParameters.curveId == CurveX448)
                 {
                     jwk.r(""); // X448
                 }
@@ -932,10 +932,10 @@ namespace Ixvazo
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
 
-                jwk.r(",\"x\":\"" + StringHelper.wv(k.EdParameters.bse) + "\"");
+                jwk.r(",\"x\":\"" + StringHelper.wv(k.EdParameters.rawPublicKey) + "\"");
                 if (includePri)
                 {
-                    jwk.r(",\"d\":\"" + StringHelper.wv(k.EdParameters.bsf) + "\"");
+                    jwk.r(",\"d\":\"" + StringHelper.wv(k.EdParameters.rawPrivateKey) + "\"");
                 }
             }
             else
@@ -1204,15 +1204,15 @@ namespace Ixvazo
             }
             else if (keyInfo.KeyType == KeyTypeEc)
             {
-                if (keyInfo.EcParameters.K() == CurveP256)
+                if (keyInfo.EcParameters.GetCurveId() == CurveP256)
                 {
                     dataBody.AppendString(EcdsaP256Name);
                 }
-                else if (keyInfo.EcParameters.K() == CurveP384)
+                else if (keyInfo.EcParameters.GetCurveId() == CurveP384)
                 {
                     dataBody.AppendString(EcdsaP384Name);
                 }
-                else if (keyInfo.EcParameters.K() == CurveP521)
+                else if (keyInfo.EcParameters.GetCurveId() == CurveP521)
                 {
                     dataBody.AppendString("ecdsa-sha2-nistp521");
                 }
@@ -1221,20 +1221,20 @@ namespace Ixvazo
                     throw new PgpException(288,
                         "Unsupported key algorithm");
                 }
-                dataBody.AppendString(EcKey.CurveNameFromId(keyInfo.EcParameters.K()));
+                dataBody.AppendString(EcKey.CurveNameFromId(keyInfo.EcParameters.GetCurveId()));
                 CertificateKey pub = new CertificateKey();
-                pub.wv = keyInfo.EcParameters.K();
-                pub.e = CertificateKey.a(keyInfo.EcParameters.e, pub.S());
-                pub.bsc = CertificateKey.a(keyInfo.EcParameters.bsc, pub.S());
-                dataBody.AppendPrefixed(pub.K(false));
+                pub.curveId = keyInfo.EcParameters.GetCurveId();
+                pub.publicX = CertificateKey.FitToSize(keyInfo.EcParameters.publicX, pub.GetCoordinateSize());
+                pub.publicY = CertificateKey.FitToSize(keyInfo.EcParameters.publicY, pub.GetCoordinateSize());
+                dataBody.AppendPrefixed(pub.EncodePublicPoint(false));
             }
             else if (keyInfo.KeyType == KeyTypeEdDsa)
             {
-                if (keyInfo.EdParameters.K() == CurveEd25519)
+                if (keyInfo.EdParameters.GetCurveId() == CurveEd25519)
                 {
                     dataBody.AppendString("ssh-ed25519");
                 }
-                else if (keyInfo.EdParameters.K() == CurveEd448)
+                else if (keyInfo.EdParameters.GetCurveId() == CurveEd448)
                 {
                     dataBody.AppendString("ssh-ed448");
                 }
@@ -1244,7 +1244,7 @@ namespace Ixvazo
                         "Invalid EdDSA algorithm.");
                 }
 
-                dataBody.AppendPrefixed(keyInfo.EdParameters.bse);
+                dataBody.AppendPrefixed(keyInfo.EdParameters.rawPublicKey);
             }
             else
             {
@@ -1270,26 +1270,26 @@ namespace Ixvazo
                 }
                 else if (keyInfo.KeyType == KeyTypeEc)
                 {
-                    if (keyInfo.EcParameters.K() == CurveP256)
+                    if (keyInfo.EcParameters.GetCurveId() == CurveP256)
                     {
                         prefix = "ecdsa-sha2-nistp256 ";
                     }
-                    else if (keyInfo.EcParameters.K() == CurveP384)
+                    else if (keyInfo.EcParameters.GetCurveId() == CurveP384)
                     {
                         prefix = "ecdsa-sha2-nistp384 ";
                     }
-                    else if (keyInfo.EcParameters.K() == CurveP521)
+                    else if (keyInfo.EcParameters.GetCurveId() == CurveP521)
                     {
                         prefix = "ecdsa-sha2-nistp521 ";
                     }
                 }
                 else if (keyInfo.KeyType == KeyTypeEdDsa)
                 {
-                    if (keyInfo.EdParameters.K() == CurveEd25519)
+                    if (keyInfo.EdParameters.GetCurveId() == CurveEd25519)
                     {
                         prefix = "ssh-ed25519 ";
                     }
-                    else if (keyInfo.EdParameters.K() == CurveEd448)
+                    else if (keyInfo.EdParameters.GetCurveId() == CurveEd448)
                     {
                         prefix = "ssh-ed448 ";
                     }
@@ -1348,9 +1348,9 @@ namespace Ixvazo
             else if (privateKey.KeyType == KeyTypeEc)
             {
                 dataBody.AppendInt32(1);
-                dataBody.AppendString(EcKey.CurveNameFromId(privateKey.EcParameters.wv));
-                dataBody.AppendInt32(8 * privateKey.EcParameters.bsb.Length);
-                dataBody.AppendBytes(privateKey.EcParameters.bsb);
+                dataBody.AppendString(EcKey.CurveNameFromId(privateKey.EcParameters.curveId));
+                dataBody.AppendInt32(8 * privateKey.EcParameters.privateScalar.Length);
+                dataBody.AppendBytes(privateKey.EcParameters.privateScalar);
             }
             else
             {

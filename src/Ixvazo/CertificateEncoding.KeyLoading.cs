@@ -84,21 +84,21 @@ namespace Ixvazo
 				// KeyType comes from the source object rather than the constant 3 used in the
 				// branch test.
 				key.KeyType = ecKey.GetKeyType();
-				key.EcParameters.wv = ecKey.CurveId;
+				key.EcParameters.curveId = ecKey.CurveId;
 				if (ecKey.PublicX != null)
 				{
 					// Each EC coordinate is passed through CertificateKey.a with the curve's S()
 					// value, after wv has been set from the curve id above, so the curve must be
 					// assigned before any coordinate.
-					key.EcParameters.e = CertificateKey.a(ecKey.PublicX.V(), key.EcParameters.S());
+					key.EcParameters.publicX = CertificateKey.FitToSize(ecKey.PublicX.V(), key.EcParameters.GetCoordinateSize());
 				}
 				if (ecKey.PublicY != null)
 				{
-					key.EcParameters.bsc = CertificateKey.a(ecKey.PublicY.V(), key.EcParameters.S());
+					key.EcParameters.publicY = CertificateKey.FitToSize(ecKey.PublicY.V(), key.EcParameters.GetCoordinateSize());
 				}
 				if (ecKey.PrivateValue != null)
 				{
-					key.EcParameters.bsb = CertificateKey.a(ecKey.PrivateValue.V(), key.EcParameters.S());
+					key.EcParameters.privateScalar = CertificateKey.FitToSize(ecKey.PrivateValue.V(), key.EcParameters.GetCoordinateSize());
 					return;
 				}
 			}
@@ -106,17 +106,17 @@ namespace Ixvazo
 			{
 				EdDsaKey edKey = (EdDsaKey)source;
 				key.KeyType = edKey.GetKeyType();
-				key.EdParameters.wv = edKey.Curve;
+				key.EdParameters.curveId = edKey.Curve;
 				if (edKey.GetPublicKey() != null)
 				{
 					// Despite the names, GetPublicKey() guards the assignment of PrivateData to
 					// bse and GetPrivateKey() guards PublicData to bsf; the PPK and OpenSSH
 					// loaders put public bytes in bse and private bytes in bsf.
-					key.EdParameters.bse = edKey.PrivateData;
+					key.EdParameters.rawPublicKey = edKey.PrivateData;
 				}
 				if (edKey.GetPrivateKey() != null)
 				{
-					key.EdParameters.bsf = edKey.PublicData;
+					key.EdParameters.rawPrivateKey = edKey.PublicData;
 				}
 			}
 		}
@@ -221,9 +221,9 @@ namespace Ixvazo
 					byte[] publicData = publicReader.ReadLengthPrefixed();
 					// wv 3 marks Ed25519 and 4 marks Ed448, the same values the JWK and OpenSSH
 					// loaders use.
-					key.EdParameters.wv = (StringHelper.DU(algorithm, "ssh-ed25519") ? 3 : 4);
-					key.EdParameters.bse = publicData;
-					key.EdParameters.bsf = privateData;
+					key.EdParameters.curveId = (StringHelper.DU(algorithm, "ssh-ed25519") ? 3 : 4);
+					key.EdParameters.rawPublicKey = publicData;
+					key.EdParameters.rawPrivateKey = privateData;
 					return;
 				}
 				catch (Exception)
@@ -238,9 +238,9 @@ namespace Ixvazo
 				{
 					// The curve name is read from the public blob after the algorithm string, and
 					// must be read before the point so that the reader is positioned correctly.
-					key.EcParameters.wv = EcKey.CurveIdFromName(publicReader.ReadString());
-					key.EcParameters.I(publicReader.ReadLengthPrefixed());
-					key.EcParameters.bsb = privateReader.ReadLengthPrefixed();
+					key.EcParameters.curveId = EcKey.CurveIdFromName(publicReader.ReadString());
+					key.EcParameters.ReadEncodedPoint(publicReader.ReadLengthPrefixed());
+					key.EcParameters.privateScalar = privateReader.ReadLengthPrefixed();
 					return;
 				}
 				catch (Exception)
@@ -299,15 +299,15 @@ namespace Ixvazo
 					{
 						if ("P-256".Equals(value))
 						{
-							key.EcParameters.wv = 0;
+							key.EcParameters.curveId = 0;
 						}
 						else if ("P-384".Equals(value))
 						{
-							key.EcParameters.wv = 1;
+							key.EcParameters.curveId = 1;
 						}
 						else if ("P-521".Equals(value))
 						{
-							key.EcParameters.wv = 2;
+							key.EcParameters.curveId = 2;
 						}
 						else
 						{
@@ -317,20 +317,20 @@ namespace Ixvazo
 							}
 							// secp256k1 uses a named constant, while P-256, P-384 and P-521 map to
 							// 0, 1 and 2.
-							key.EcParameters.wv = Secp256k1CurveId;
+							key.EcParameters.curveId = Secp256k1CurveId;
 						}
 					}
 					else if ("x".Equals(name))
 					{
-						key.EcParameters.e = StringHelper.ww(value);
+						key.EcParameters.publicX = StringHelper.ww(value);
 					}
 					else if ("y".Equals(name))
 					{
-						key.EcParameters.bsc = StringHelper.ww(value);
+						key.EcParameters.publicY = StringHelper.ww(value);
 					}
 					else if ("d".Equals(name))
 					{
-						key.EcParameters.bsb = StringHelper.ww(value);
+						key.EcParameters.privateScalar = StringHelper.ww(value);
 					}
 				}
 				if (key.KeyType == 1)
@@ -378,15 +378,15 @@ namespace Ixvazo
 					{
 						if ("Ed25519".Equals(value))
 						{
-							key.EdParameters.wv = 3;
+							key.EdParameters.curveId = 3;
 						}
 						else if ("Ed448".Equals(value))
 						{
-							key.EdParameters.wv = 4;
+							key.EdParameters.curveId = 4;
 						}
 						else if ("X25519".Equals(value))
 						{
-							key.EdParameters.wv = 5;
+							key.EdParameters.curveId = 5;
 						}
 						else
 						{
@@ -394,16 +394,16 @@ namespace Ixvazo
 							{
 								throw new PgpException(271, "Unsupported 'crv' value.");
 							}
-							key.EdParameters.wv = 6;
+							key.EdParameters.curveId = 6;
 						}
 					}
 					else if ("x".Equals(name))
 					{
-						key.EdParameters.bse = StringHelper.ww(value);
+						key.EdParameters.rawPublicKey = StringHelper.ww(value);
 					}
 					else if ("d".Equals(name))
 					{
-						key.EdParameters.bsf = StringHelper.ww(value);
+						key.EdParameters.rawPrivateKey = StringHelper.ww(value);
 					}
 				}
 				// Every member, recognized or not, is also copied into Properties under a key
@@ -419,7 +419,7 @@ namespace Ixvazo
 					throw new PgpException(271, "RSA's 'n' and/or 'e' header is missing.");
 				}
 			}
-			else if (key.KeyType == 3 && (key.EcParameters.e == null || key.EcParameters.bsc == null))
+			else if (key.KeyType == 3 && (key.EcParameters.publicX == null || key.EcParameters.publicY == null))
 			{
 				throw new PgpException(271, "ECDSA's 'x' and/or 'y' header is missing.");
 			}
@@ -644,11 +644,11 @@ namespace Ixvazo
 					key.KeyType = 3;
 					keyReader.ReadInt32();
 					keyReader.ReadInt32();
-					key.EcParameters.wv = EcKey.CurveIdFromName(keyReader.ReadString());
+					key.EcParameters.curveId = EcKey.CurveIdFromName(keyReader.ReadString());
 					// Only the private scalar is stored; D() is called afterwards and the public
 					// point is not read from the file.
-					key.EcParameters.bsb = CertificateKey.a(keyReader.ReadBitPrefixed(), key.EcParameters.S());
-					key.EcParameters.D();
+					key.EcParameters.privateScalar = CertificateKey.FitToSize(keyReader.ReadBitPrefixed(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.DerivePublicKey();
 				}
 				catch (Exception)
 				{
@@ -739,8 +739,8 @@ namespace Ixvazo
 				try
 				{
 					key.KeyType = 3;
-					key.EcParameters.wv = EcKey.CurveIdFromName(reader.ReadString());
-					key.EcParameters.I(reader.ReadLengthPrefixed());
+					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
+					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
 					return;
 				}
 				catch (Exception)
@@ -754,9 +754,9 @@ namespace Ixvazo
 			if (StringHelper.DU(algorithm, "ssh-ed25519"))
 			{
 				key.KeyType = 4;
-				key.EdParameters.wv = 3;
-				key.EdParameters.bse = reader.ReadLengthPrefixed();
-				key.EdParameters.bsf = null;
+				key.EdParameters.curveId = 3;
+				key.EdParameters.rawPublicKey = reader.ReadLengthPrefixed();
+				key.EdParameters.rawPrivateKey = null;
 				return;
 			}
 			throw new PgpException(271, "Cannot open certificate store: Unrecognized SSH public key algorithm.");
@@ -886,9 +886,9 @@ namespace Ixvazo
 				if (privateType.StartsWith("ecdsa-sha2-", StringComparison.Ordinal))
 				{
 					key.KeyType = 3;
-					key.EcParameters.wv = EcKey.CurveIdFromName(reader.ReadString());
-					key.EcParameters.I(reader.ReadLengthPrefixed());
-					key.EcParameters.bsb = CertificateKey.a(reader.ReadLengthPrefixed(), key.EcParameters.S());
+					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
+					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
+					key.EcParameters.privateScalar = CertificateKey.FitToSize(reader.ReadLengthPrefixed(), key.EcParameters.GetCoordinateSize());
 					return;
 				}
 				if (StringHelper.DU(privateType, "ssh-ed25519"))
@@ -901,9 +901,9 @@ namespace Ixvazo
 					byte[] seed = new byte[privateData.Length / 2];
 					SystemUtils.CopyElements(privateData, 0, seed, 0, seed.Length);
 					key.KeyType = 4;
-					key.EdParameters.wv = 3;
-					key.EdParameters.bsf = seed;
-					key.EdParameters.bse = publicData;
+					key.EdParameters.curveId = 3;
+					key.EdParameters.rawPrivateKey = seed;
+					key.EdParameters.rawPublicKey = publicData;
 					DictionaryHelper.H(key.Properties, "comment", comment);
 					return;
 				}
@@ -915,9 +915,9 @@ namespace Ixvazo
 					byte[] seed2 = new byte[privateData2.Length / 2];
 					SystemUtils.CopyElements(privateData2, 0, seed2, 0, seed2.Length);
 					key.KeyType = 4;
-					key.EdParameters.wv = 4;
-					key.EdParameters.bsf = seed2;
-					key.EdParameters.bse = publicData2;
+					key.EdParameters.curveId = 4;
+					key.EdParameters.rawPrivateKey = seed2;
+					key.EdParameters.rawPublicKey = publicData2;
 					DictionaryHelper.H(key.Properties, "comment", comment2);
 				}
 			}
@@ -1053,18 +1053,18 @@ namespace Ixvazo
 					if (asn.GetChild(0).GetChild(1).GetTagByte() == 48)
 					{
 						EcDomainParameters domain = ParseEcPrivateKey(asn.GetChild(0).GetChild(1).ReadRawValue());
-						key.EcParameters.wv = EcKey.CurveIdFromParameters(domain);
+						key.EcParameters.curveId = EcKey.CurveIdFromParameters(domain);
 					}
 					else
 					{
-						key.EcParameters.X(asn.GetChild(0).GetChild(1).ReadObjectIdString());
+						key.EcParameters.SetCurveFromOid(asn.GetChild(0).GetChild(1).ReadObjectIdString());
 					}
-					key.EcParameters.I(asn.GetChild(1).ReadBitStringBytes());
+					key.EcParameters.ReadEncodedPoint(asn.GetChild(1).ReadBitStringBytes());
 				}
 				else if (key.KeyType == 4)
 				{
-					key.EdParameters.X(asn.GetChild(0).GetChild(0).ReadObjectIdString());
-					key.EdParameters.bse = asn.GetChild(1).ReadBitStringBytes();
+					key.EdParameters.SetCurveFromOid(asn.GetChild(0).GetChild(0).ReadObjectIdString());
+					key.EdParameters.rawPublicKey = asn.GetChild(1).ReadBitStringBytes();
 				}
 				else
 				{
@@ -1125,7 +1125,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					if (!oid.Equals("1.3.101.112") && !oid.Equals("1.3.101.113") && !oid.Equals(CertificateKey.M) && !oid.Equals(CertificateKey.brj))
+					if (!oid.Equals("1.3.101.112") && !oid.Equals("1.3.101.113") && !oid.Equals(CertificateKey.X25519Oid) && !oid.Equals(CertificateKey.X448Oid))
 					{
 						string message = "Unknown algorithm OID: " + oid;
 						throw new PgpException(271, message);

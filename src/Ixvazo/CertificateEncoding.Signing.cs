@@ -171,11 +171,11 @@ namespace Ixvazo
 			}
 			else if (keyType == 3)
 			{
-				signatureOid = GetEcdsaSignatureOid(subject.EcParameters.wv);
+				signatureOid = GetEcdsaSignatureOid(subject.EcParameters.curveId);
 			}
 			else if (keyType == 4)
 			{
-				signatureOid = subject.EdParameters.Y();
+				signatureOid = subject.EdParameters.GetCurveOid();
 			}
 
 			// ordinary common cert
@@ -324,12 +324,12 @@ namespace Ixvazo
 
 			if (keyPair.IsEc())
 			{
-				request.l.y.b = GetEcdsaSignatureOid(keyPair.EcParameters.wv);
+				request.l.y.b = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
 				request.l.x.SetIncludeHeader(false);
 			}
 			else if (keyPair.IsEd())
 			{
-				request.l.y.b = keyPair.EdParameters.Y();
+				request.l.y.b = keyPair.EdParameters.GetCurveOid();
 				request.l.x.SetIncludeHeader(false);
 			}
 

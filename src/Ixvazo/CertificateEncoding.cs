@@ -217,8 +217,8 @@ namespace Ixvazo {
 						// content is encoded.
 						attribute.AttributeValue.content = attribute.AttributeValue.expectedTag == HeaderLengthOffset ? StringHelper.Hv (text) : StringHelper.wZ (text);
 						RelativeDistinguishedName rdn = new RelativeDistinguishedName ();
-						rdn.H (attribute);
-						result.H (rdn);
+						rdn.AddChild (attribute);
+						result.AddChild (rdn);
 						// Fresh buffers for the next attribute. The old buffers are not cleared in
 						// place.
 						complete = false;
@@ -244,10 +244,10 @@ namespace Ixvazo {
 		/// RDNs are joined with ", ", and attributes within one RDN with a single space.
 		/// </summary>
 		public static string FormatDistinguishedName (RdnSequence sequence, bool hexUnknown) {
-			ObjectList rdns = sequence.y;
+			ObjectList rdns = sequence.Items;
 			string result = "";
 			for (int i = 0; i < rdns.w (); i++) {
-				ObjectList attributes = ((RelativeDistinguishedName)rdns.U (i)).y;
+				ObjectList attributes = ((RelativeDistinguishedName)rdns.U (i)).Items;
 				string part = "";
 				for (int j = 0; j < attributes.w (); j++) {
 					AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.U (j);
@@ -506,21 +506,21 @@ namespace Ixvazo {
 			if (privateKey != null) {
 				domain = privateKey.GetCurveParameters ();
 				curveId = EcKey.CurveIdFromParameters (domain);
-				key.bsb = CertificateKey.a (GetBytesOrNull (privateKey.GetPrivateValue ()), CertificateKey.D (curveId));
+				key.privateScalar = CertificateKey.FitToSize (GetBytesOrNull (privateKey.GetPrivateValue ()), CertificateKey.GetCoordinateSize (curveId));
 			}
 			if (publicKey != null) {
 				domain = publicKey.GetCurveParameters ();
 				if (curveId == -1)
 					curveId = EcKey.CurveIdFromParameters (domain);
-				key.e = CertificateKey.a (GetBytesOrNull (publicKey.GetPoint ().a ()), CertificateKey.D (curveId));
-				key.bsc = CertificateKey.a (GetBytesOrNull (publicKey.GetPoint ().X ()), CertificateKey.D (curveId));
+				key.publicX = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().a ()), CertificateKey.GetCoordinateSize (curveId));
+				key.publicY = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().X ()), CertificateKey.GetCoordinateSize (curveId));
 			}
 			// A domain whose curve cannot be identified is rejected. Returning a key without a
 			// curve id is never allowed.
 			if (domain != null) {
 				if (curveId == -1)
 					throw new PgpException (280, "Error decoding key: Unsupported EC algorithm.");
-				key.wv = curveId;
+				key.curveId = curveId;
 			}
 			return key;
 		}
@@ -544,18 +544,18 @@ namespace Ixvazo {
 			if (privateKey != null) {
 				algorithm = privateKey.GetAlgorithm ();
 				algorithmId = algorithm.GetAlgorithm ();
-				key.bsf = privateKey.GetPublicData ();
+				key.rawPrivateKey = privateKey.GetPublicData ();
 			}
 			if (publicKey != null) {
 				algorithm = publicKey.GetAlgorithm ();
 				if (algorithmId == -1)
 					algorithmId = algorithm.GetAlgorithm ();
-				key.bse = publicKey.GetData ();
+				key.rawPublicKey = publicKey.GetData ();
 			}
 			// Reached only when at least one key was given but neither yielded an algorithm id.
 			if (algorithmId == -1)
 				throw new PgpException (280, "Error decoding key: Unsupported EdDSA algorithm.");
-			key.wv = algorithmId;
+			key.curveId = algorithmId;
 			return key;
 		}
 
@@ -677,7 +677,7 @@ namespace Ixvazo {
 		}
 
 		protected internal static byte[] NormalizePrivateKeyBytes (byte[] data) {
-			MatchResult match = PemRegex.K (StringHelper.wq (data));
+			MatchResult match = PemRegex.Match (StringHelper.wq (data));
 			if (!match.U ())
 				return data;
 			// Group 9 is the base64 body of a PEM block. Data that does not match the pattern is
@@ -953,19 +953,19 @@ namespace Ixvazo {
 			info.Version.x = 0;
 			// In this branch, the private value is wrapped in an OCTET STRING and the algorithm
 			// OID carries no parameters.
-			if (key.a ()) {
+			if (key.IsEdDsaCurve ()) {
 				BerCodec writer = new BerCodec ();
-				writer.WriteOctetString (key.bsf);
+				writer.WriteOctetString (key.rawPrivateKey);
 				info.PrivateKey.content = writer.GetEncodedBytes ();
-				info.PrivateKeyAlgorithm.y.objectId = key.Y ();
+				info.PrivateKeyAlgorithm.y.objectId = key.GetCurveOid ();
 				info.PrivateKeyAlgorithm.x.includeHeader = false;
 				info.Attributes.includeHeader = false;
 				// When a public key is present it is written as context tag 129 after the other
 				// fields, and the version becomes 1 to mark the extra field.
-				if (key.I ()) {
+				if (key.HasPublicValue ()) {
 					info.Version.x = 1;
 					BerCodec publicWriter = new BerCodec ();
-					publicWriter.WriteBytesWithTag (key.bse, 129);
+					publicWriter.WriteBytesWithTag (key.rawPublicKey, 129);
 					info.trailingBytes = publicWriter.GetEncodedBytes ();
 				}
 			} else {
@@ -974,16 +974,16 @@ namespace Ixvazo {
 				// curve, [1] (tag 161) BIT STRING public point }.
 				writer.BeginSequence ();
 				writer.WriteInteger (1);
-				byte[] privateValue = CertificateKey.a (key.bsb, CertificateKey.D (key.K ()));
+				byte[] privateValue = CertificateKey.FitToSize (key.privateScalar, CertificateKey.GetCoordinateSize (key.GetCurveId ()));
 				writer.WriteBytesWithTag (privateValue, 4);
-				byte[] publicPoint = key.K (false);
+				byte[] publicPoint = key.EncodePublicPoint (false);
 				writer.BeginConstructed (161);
 				writer.WriteUnsignedBytes (publicPoint, 3);
 				writer.EndConstructed ();
 				writer.EndSequence ();
 				info.PrivateKey.content = writer.GetEncodedBytes ();
 				Asn1ObjectId curveOid = new Asn1ObjectId ();
-				curveOid.objectId = key.Y ();
+				curveOid.objectId = key.GetCurveOid ();
 				// id-ecPublicKey, with the named curve OID as its parameter.
 				info.PrivateKeyAlgorithm.y.objectId = "1.2.840.10045.2.1";
 				info.PrivateKeyAlgorithm.x = curveOid;

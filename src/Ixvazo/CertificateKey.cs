@@ -32,10 +32,10 @@ namespace Ixvazo
 		public static string Ed448Oid = "1.3.101.113";
 
 		/// <summary>X25519 algorithm OID.</summary>
-		public static string M = "1.3.101.110";
+		public static string X25519Oid = "1.3.101.110";
 
 		/// <summary>X448 algorithm OID.</summary>
-		public static string brj = "1.3.101.111";
+		public static string X448Oid = "1.3.101.111";
 
 		public static string P160Oid = "1.3.132.0.9";
 		public static string P192Oid = "1.3.132.0.31";
@@ -43,25 +43,25 @@ namespace Ixvazo
 		public static string Secp256k1Oid = "1.3.132.0.10";
 
 		/// <summary>Curve id.</summary>
-		public int wv;
+		public int curveId;
 
 		/// <summary>Algorithm OID last given to X, if any.</summary>
 		public string Algorithm;
 
 		/// <summary>Public X coordinate (big-endian).</summary>
-		public byte[] e;
+		public byte[] publicX;
 
 		/// <summary>Public Y coordinate (big-endian).</summary>
-		public byte[] bsc;
+		public byte[] publicY;
 
 		/// <summary>Private scalar of a Weierstrass key (big-endian).</summary>
-		public byte[] bsb;
+		public byte[] privateScalar;
 
 		/// <summary>Raw public key of an Edwards or Montgomery key.</summary>
-		public byte[] bse;
+		public byte[] rawPublicKey;
 
 		/// <summary>Raw private key of an Edwards or Montgomery key.</summary>
-		public byte[] bsf;
+		public byte[] rawPrivateKey;
 
 		public CertificateKey()
 		{
@@ -73,87 +73,87 @@ namespace Ixvazo
 		/// </summary>
 		public CertificateKey(int curveId, byte[] publicValue)
 		{
-			this.wv = curveId;
-			if (this.rr())
+			this.curveId = curveId;
+			if (this.IsShortWeierstrass())
 			{
-				this.I(publicValue);
+				this.ReadEncodedPoint(publicValue);
 			}
 			else
 			{
-				this.bse = publicValue;
+				this.rawPublicKey = publicValue;
 			}
 		}
 
 		public int CurveId
 		{
-			get { return this.wv; }
-			set { this.wv = value; }
+			get { return this.curveId; }
+			set { this.curveId = value; }
 		}
 
 		public int CurveParameters
 		{
-			get { return this.wv; }
-			set { this.wv = value; }
+			get { return this.curveId; }
+			set { this.curveId = value; }
 		}
 
 		public int CurveType
 		{
-			get { return this.wv; }
-			set { this.wv = value; }
+			get { return this.curveId; }
+			set { this.curveId = value; }
 		}
 
 		public byte[] PublicX
 		{
-			get { return this.e; }
-			set { this.e = value; }
+			get { return this.publicX; }
+			set { this.publicX = value; }
 		}
 
 		public byte[] PublicY
 		{
-			get { return this.bsc; }
-			set { this.bsc = value; }
+			get { return this.publicY; }
+			set { this.publicY = value; }
 		}
 
 		public byte[] PrivateKey
 		{
-			get { return this.bsb; }
-			set { this.bsb = value; }
+			get { return this.privateScalar; }
+			set { this.privateScalar = value; }
 		}
 
 		public byte[] PrivateKeyValue
 		{
-			get { return this.bsb; }
-			set { this.bsb = value; }
+			get { return this.privateScalar; }
+			set { this.privateScalar = value; }
 		}
 
 		public byte[] EdPublicKey
 		{
-			get { return this.bse; }
-			set { this.bse = value; }
+			get { return this.rawPublicKey; }
+			set { this.rawPublicKey = value; }
 		}
 
 		public byte[] RawKey
 		{
-			get { return this.bse; }
-			set { this.bse = value; }
+			get { return this.rawPublicKey; }
+			set { this.rawPublicKey = value; }
 		}
 
 		public byte[] PublicKeyBytes
 		{
-			get { return this.bse; }
-			set { this.bse = value; }
+			get { return this.rawPublicKey; }
+			set { this.rawPublicKey = value; }
 		}
 
 		public byte[] EdPrivateKey
 		{
-			get { return this.bsf; }
-			set { this.bsf = value; }
+			get { return this.rawPrivateKey; }
+			set { this.rawPrivateKey = value; }
 		}
 
 		public byte[] PrivateKeyBytes
 		{
-			get { return this.bsf; }
-			set { this.bsf = value; }
+			get { return this.rawPrivateKey; }
+			set { this.rawPrivateKey = value; }
 		}
 
 		/// <summary>Curve id for an OID (curve or algorithm OID); -1 when unknown.</summary>
@@ -183,11 +183,11 @@ namespace Ixvazo
 			{
 				return CurveEd448;
 			}
-			if (oid == M)
+			if (oid == X25519Oid)
 			{
 				return CurveX25519;
 			}
-			if (oid == brj)
+			if (oid == X448Oid)
 			{
 				return CurveX448;
 			}
@@ -226,9 +226,9 @@ namespace Ixvazo
 				case CurveEd448:
 					return Ed448Oid;
 				case CurveX25519:
-					return M;
+					return X25519Oid;
 				case CurveX448:
-					return brj;
+					return X448Oid;
 				case CurveSecp160k1:
 					return P160Oid;
 				case CurveSecp192k1:
@@ -243,7 +243,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Coordinate (or raw key) size in bytes for a curve id; 0 when unknown.</summary>
-		public static int D(int curveId)
+		public static int GetCoordinateSize(int curveId)
 		{
 			switch (curveId)
 			{
@@ -276,33 +276,33 @@ namespace Ixvazo
 
 		public static int GetFieldSize(int curveId)
 		{
-			return D(curveId);
+			return GetCoordinateSize(curveId);
 		}
 
 		public static int GetFieldSizeBytes(int curveId)
 		{
-			return D(curveId);
+			return GetCoordinateSize(curveId);
 		}
 
 		/// <summary>Coordinate (or raw key) size in bytes of this key's curve.</summary>
-		public int S()
+		public int GetCoordinateSize()
 		{
-			return D(this.wv);
+			return GetCoordinateSize(this.curveId);
 		}
 
 		public int GetKeySize()
 		{
-			return this.S();
+			return this.GetCoordinateSize();
 		}
 
 		/// <summary>Curve id.</summary>
-		public int K()
+		public int GetCurveId()
 		{
-			return this.wv;
+			return this.curveId;
 		}
 
 		/// <summary>Sets the curve from a curve or algorithm OID.</summary>
-		public void X(string oid)
+		public void SetCurveFromOid(string oid)
 		{
 			this.Algorithm = oid;
 			int curveId = CurveIdFromOid(oid);
@@ -310,76 +310,76 @@ namespace Ixvazo
 			{
 				throw new PgpException(280, "Unsupported curve: " + oid);
 			}
-			this.wv = curveId;
+			this.curveId = curveId;
 		}
 
 		public void SetCurveOid(string oid)
 		{
-			this.X(oid);
+			this.SetCurveFromOid(oid);
 		}
 
 		public void SetAlgorithm(string oid)
 		{
-			this.X(oid);
+			this.SetCurveFromOid(oid);
 		}
 
 		/// <summary>OID of this key's curve (the algorithm OID for Edwards and Montgomery curves).</summary>
-		public string Y()
+		public string GetCurveOid()
 		{
-			return OidFromCurveId(this.wv);
+			return OidFromCurveId(this.curveId);
 		}
 
 		public string GetAlgorithmOid()
 		{
-			return this.Y();
+			return this.GetCurveOid();
 		}
 
 		/// <summary>Ed25519 or Ed448.</summary>
-		public bool a()
+		public bool IsEdDsaCurve()
 		{
-			return this.wv == CurveEd25519 || this.wv == CurveEd448;
+			return this.curveId == CurveEd25519 || this.curveId == CurveEd448;
 		}
 
 		public bool IsEdwardsCurve()
 		{
-			return this.a();
+			return this.IsEdDsaCurve();
 		}
 
 		/// <summary>X25519.</summary>
-		public bool N()
+		public bool IsCurveX25519()
 		{
-			return this.wv == CurveX25519;
+			return this.curveId == CurveX25519;
 		}
 
 		public bool IsX25519()
 		{
-			return this.N();
+			return this.IsCurveX25519();
 		}
 
 		public bool IsX448()
 		{
-			return this.wv == CurveX448;
+			return this.curveId == CurveX448;
 		}
 
 		public bool IsEd25519()
 		{
-			return this.wv == CurveEd25519;
+			return this.curveId == CurveEd25519;
 		}
 
 		public bool IsEd448()
 		{
-			return this.wv == CurveEd448;
+			return this.curveId == CurveEd448;
 		}
 
 		public bool IsCurve25519Family()
 		{
-			return this.wv == CurveEd25519 || this.wv == CurveX25519;
+			return this.curveId == CurveEd25519 || this.curveId == CurveX25519;
 		}
 
 		/// <summary>A short Weierstrass curve (NIST or secp-k1), i.e. one with a public point.</summary>
-		public bool rr()
+		public bool IsShortWeierstrass()
 		{
-			switch (this.wv)
+			switch (this.curveId)
 			{
 				case CurveP256:
 				case CurveP384:
@@ -396,37 +396,37 @@ namespace Ixvazo
 
 		public bool IsWeierstrassCurve()
 		{
-			return this.rr();
+			return this.IsShortWeierstrass();
 		}
 
 		/// <summary>Whether the public value is present.</summary>
-		public bool I()
+		public bool HasPublicValue()
 		{
-			if (this.rr())
+			if (this.IsShortWeierstrass())
 			{
-				return !IsEmpty(this.e) && !IsEmpty(this.bsc);
+				return !IsEmpty(this.publicX) && !IsEmpty(this.publicY);
 			}
-			return !IsEmpty(this.bse);
+			return !IsEmpty(this.rawPublicKey);
 		}
 
 		public bool HasPublicKey()
 		{
-			return this.I();
+			return this.HasPublicValue();
 		}
 
 		public bool HasPrivateKey()
 		{
-			if (this.rr())
+			if (this.IsShortWeierstrass())
 			{
-				return !IsEmpty(this.bsb);
+				return !IsEmpty(this.privateScalar);
 			}
-			return !IsEmpty(this.bsf);
+			return !IsEmpty(this.rawPrivateKey);
 		}
 
 		/// <summary>
 		/// Left-pads with zero bytes, or drops leading bytes, to exactly size bytes. null stays null.
 		/// </summary>
-		public static byte[] a(byte[] value, int size)
+		public static byte[] FitToSize(byte[] value, int size)
 		{
 			if (value == null)
 			{
@@ -450,26 +450,26 @@ namespace Ixvazo
 
 		public static byte[] PadLeft(byte[] value, int size)
 		{
-			return a(value, size);
+			return FitToSize(value, size);
 		}
 
 		/// <summary>
 		/// SEC 1 encoded public point: 04 || X || Y, or 02/03 || X when compressed. Coordinates are
 		/// padded to the curve size.
 		/// </summary>
-		public byte[] K(bool compressed)
+		public byte[] EncodePublicPoint(bool compressed)
 		{
-			if (!this.rr())
+			if (!this.IsShortWeierstrass())
 			{
-				return this.bse;
+				return this.rawPublicKey;
 			}
-			if (IsEmpty(this.e) || IsEmpty(this.bsc))
+			if (IsEmpty(this.publicX) || IsEmpty(this.publicY))
 			{
 				throw new PgpException(280, "The key has no public point.");
 			}
-			int size = this.S();
-			byte[] x = a(TrimZeros(this.e), size);
-			byte[] y = a(TrimZeros(this.bsc), size);
+			int size = this.GetCoordinateSize();
+			byte[] x = FitToSize(TrimZeros(this.publicX), size);
+			byte[] y = FitToSize(TrimZeros(this.publicY), size);
 			if (compressed)
 			{
 				byte[] shortForm = new byte[1 + size];
@@ -486,43 +486,43 @@ namespace Ixvazo
 
 		public byte[] GetEncodedPoint(bool compressed)
 		{
-			return this.K(compressed);
+			return this.EncodePublicPoint(compressed);
 		}
 
 		public byte[] EncodePoint(bool compressed)
 		{
-			return this.K(compressed);
+			return this.EncodePublicPoint(compressed);
 		}
 
 		/// <summary>
 		/// Reads a SEC 1 encoded public point into e and bsc. For curves without points the value
 		/// is taken as the raw public key.
 		/// </summary>
-		public void I(byte[] point)
+		public void ReadEncodedPoint(byte[] point)
 		{
-			if (!this.rr())
+			if (!this.IsShortWeierstrass())
 			{
-				this.bse = point;
+				this.rawPublicKey = point;
 				return;
 			}
 			if (point == null || point.Length == 0)
 			{
 				throw new PgpException(280, "Invalid encoded point.");
 			}
-			int size = this.S();
+			int size = this.GetCoordinateSize();
 			if (point[0] == 4 && point.Length == 1 + size * 2)
 			{
-				this.e = new byte[size];
-				this.bsc = new byte[size];
-				Array.Copy(point, 1, this.e, 0, size);
-				Array.Copy(point, 1 + size, this.bsc, 0, size);
+				this.publicX = new byte[size];
+				this.publicY = new byte[size];
+				Array.Copy(point, 1, this.publicX, 0, size);
+				Array.Copy(point, 1 + size, this.publicY, 0, size);
 				return;
 			}
 			if ((point[0] == 2 || point[0] == 3) && point.Length == 1 + size)
 			{
 				byte[] x = new byte[size];
 				Array.Copy(point, 1, x, 0, size);
-				ECCurve curve = GetExplicitCurve(this.wv);
+				ECCurve curve = GetExplicitCurve(this.curveId);
 				Numeric p = ToNumeric(curve.Prime);
 				Numeric xValue = ToNumeric(x);
 				Numeric rhs = Mod(xValue * xValue * xValue + ToNumeric(curve.A) * xValue + ToNumeric(curve.B), p);
@@ -535,8 +535,8 @@ namespace Ixvazo
 				{
 					yValue = p - yValue;
 				}
-				this.e = x;
-				this.bsc = ToBytes(yValue, size);
+				this.publicX = x;
+				this.publicY = ToBytes(yValue, size);
 				return;
 			}
 			throw new PgpException(280, "Invalid encoded point.");
@@ -544,54 +544,54 @@ namespace Ixvazo
 
 		public void SetEncodedPoint(byte[] point)
 		{
-			this.I(point);
+			this.ReadEncodedPoint(point);
 		}
 
 		public void ImportPublicPoint(byte[] point)
 		{
-			this.I(point);
+			this.ReadEncodedPoint(point);
 		}
 
 		public void DecodePoint(byte[] point)
 		{
-			this.I(point);
+			this.ReadEncodedPoint(point);
 		}
 
 		public void SetPublicKey(byte[] point)
 		{
-			this.I(point);
+			this.ReadEncodedPoint(point);
 		}
 
 		/// <summary>Copies the curve and public values, and the private values when asked.</summary>
-		public void D(CertificateKey source, bool includePrivate)
+		public void CopyKeyFrom(CertificateKey source, bool includePrivate)
 		{
-			this.wv = source.wv;
+			this.curveId = source.curveId;
 			this.Algorithm = source.Algorithm;
-			this.e = Copy(source.e);
-			this.bsc = Copy(source.bsc);
-			this.bse = Copy(source.bse);
-			this.bsb = includePrivate ? Copy(source.bsb) : null;
-			this.bsf = includePrivate ? Copy(source.bsf) : null;
+			this.publicX = Copy(source.publicX);
+			this.publicY = Copy(source.publicY);
+			this.rawPublicKey = Copy(source.rawPublicKey);
+			this.privateScalar = includePrivate ? Copy(source.privateScalar) : null;
+			this.rawPrivateKey = includePrivate ? Copy(source.rawPrivateKey) : null;
 		}
 
 		public void CopyFrom(CertificateKey source, bool includePrivate)
 		{
-			this.D(source, includePrivate);
+			this.CopyKeyFrom(source, includePrivate);
 		}
 
 		/// <summary>Overwrites and drops the private values.</summary>
 		public void Clear()
 		{
-			if (this.bsb != null)
+			if (this.privateScalar != null)
 			{
-				Array.Clear(this.bsb, 0, this.bsb.Length);
+				Array.Clear(this.privateScalar, 0, this.privateScalar.Length);
 			}
-			if (this.bsf != null)
+			if (this.rawPrivateKey != null)
 			{
-				Array.Clear(this.bsf, 0, this.bsf.Length);
+				Array.Clear(this.rawPrivateKey, 0, this.rawPrivateKey.Length);
 			}
-			this.bsb = null;
-			this.bsf = null;
+			this.privateScalar = null;
+			this.rawPrivateKey = null;
 		}
 
 		/// <summary>
@@ -600,23 +600,23 @@ namespace Ixvazo
 		/// </summary>
 		public bool IsValid(bool checkPrivate)
 		{
-			int size = this.S();
+			int size = this.GetCoordinateSize();
 			if (size == 0)
 			{
 				return false;
 			}
 			try
 			{
-				if (this.rr())
+				if (this.IsShortWeierstrass())
 				{
-					if (!this.I())
+					if (!this.HasPublicValue())
 					{
 						return false;
 					}
-					ECCurve curve = GetExplicitCurve(this.wv);
+					ECCurve curve = GetExplicitCurve(this.curveId);
 					Numeric p = ToNumeric(curve.Prime);
-					Numeric x = ToNumeric(this.e);
-					Numeric y = ToNumeric(this.bsc);
+					Numeric x = ToNumeric(this.publicX);
+					Numeric y = ToNumeric(this.publicY);
 					if (x >= p || y >= p)
 					{
 						return false;
@@ -629,7 +629,7 @@ namespace Ixvazo
 					}
 					if (checkPrivate && this.HasPrivateKey())
 					{
-						Numeric d = ToNumeric(this.bsb);
+						Numeric d = ToNumeric(this.privateScalar);
 						if (d.IsZero || d >= ToNumeric(curve.Order))
 						{
 							return false;
@@ -637,19 +637,19 @@ namespace Ixvazo
 					}
 					return true;
 				}
-				int publicSize = this.wv == CurveEd448 ? 57 : size;
-				if (!this.I() || this.bse.Length != publicSize)
+				int publicSize = this.curveId == CurveEd448 ? 57 : size;
+				if (!this.HasPublicValue() || this.rawPublicKey.Length != publicSize)
 				{
 					return false;
 				}
 				if (checkPrivate && this.HasPrivateKey())
 				{
-					if (this.bsf.Length != publicSize)
+					if (this.rawPrivateKey.Length != publicSize)
 					{
 						return false;
 					}
-					byte[] expected = DerivePublic(this.wv, this.bsf);
-					return ConstantEquals(expected, this.bse);
+					byte[] expected = DerivePublic(this.curveId, this.rawPrivateKey);
+					return ConstantEquals(expected, this.rawPublicKey);
 				}
 				return true;
 			}
@@ -660,65 +660,65 @@ namespace Ixvazo
 		}
 
 		/// <summary>Derives bse from bsf for Edwards and Montgomery keys.</summary>
-		public void D()
+		public void DerivePublicKey()
 		{
-			if (this.rr())
+			if (this.IsShortWeierstrass())
 			{
 				throw new PgpException(280, "Cannot compute the public key of this curve.");
 			}
-			if (IsEmpty(this.bsf))
+			if (IsEmpty(this.rawPrivateKey))
 			{
 				throw new PgpException(280, "The key has no private value.");
 			}
-			this.bse = DerivePublic(this.wv, this.bsf);
+			this.rawPublicKey = DerivePublic(this.curveId, this.rawPrivateKey);
 		}
 
 		public void ComputePublicKey()
 		{
-			this.D();
+			this.DerivePublicKey();
 		}
 
 		/// <summary>Fills in a missing public key from the private key.</summary>
 		public void Initialize()
 		{
-			if (!this.rr() && IsEmpty(this.bse) && !IsEmpty(this.bsf))
+			if (!this.IsShortWeierstrass() && IsEmpty(this.rawPublicKey) && !IsEmpty(this.rawPrivateKey))
 			{
-				this.D();
+				this.DerivePublicKey();
 			}
 		}
 
 		/// <summary>Domain parameters of this key's Weierstrass curve; null for other curves.</summary>
 		public CurveDefinition GetCurve()
 		{
-			return CurveDefinition.Get(this.wv);
+			return CurveDefinition.Get(this.curveId);
 		}
 
 		/// <summary>Fresh random key pair on the given curve.</summary>
 		public static CertificateKey GenerateKeyPair(int curveId)
 		{
 			CertificateKey key = new CertificateKey();
-			key.wv = curveId;
-			if (key.rr())
+			key.curveId = curveId;
+			if (key.IsShortWeierstrass())
 			{
 				using (ECDiffieHellman generator = ECDiffieHellman.Create(GetNamedCurve(curveId)))
 				{
 					ECParameters parameters = generator.ExportParameters(true);
-					int size = key.S();
-					key.e = a(parameters.Q.X, size);
-					key.bsc = a(parameters.Q.Y, size);
-					key.bsb = a(parameters.D, size);
+					int size = key.GetCoordinateSize();
+					key.publicX = FitToSize(parameters.Q.X, size);
+					key.publicY = FitToSize(parameters.Q.Y, size);
+					key.privateScalar = FitToSize(parameters.D, size);
 				}
 				return key;
 			}
-			int length = D(curveId);
+			int length = GetCoordinateSize(curveId);
 			if (length == 0)
 			{
 				throw new PgpException(280, "Unsupported curve.");
 			}
 			byte[] secret = new byte[length];
 			RandomNumberGenerator.Fill(secret);
-			key.bsf = secret;
-			key.D();
+			key.rawPrivateKey = secret;
+			key.DerivePublicKey();
 			return key;
 		}
 
@@ -814,7 +814,7 @@ namespace Ixvazo
 
 		private static byte[] ToBytes(Numeric value, int size)
 		{
-			return a(value.IsZero ? new byte[] { 0 } : value.ToByteArray(true, true), size);
+			return FitToSize(value.IsZero ? new byte[] { 0 } : value.ToByteArray(true, true), size);
 		}
 
 		private static Numeric Mod(Numeric value, Numeric modulus)

@@ -877,30 +877,30 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						IExtendedSource p = (IExtendedSource)o;
 						if (p != null) {
 							CertificateKey z = new CertificateKey();
-							z.wv = EcKey.CurveIdFromParameters(
+							z.curveId = EcKey.CurveIdFromParameters(
 								p.GetCurveParameters());
-							z.e = CertificateKey.a(EcKey.ToByteArray(
-						    p.GetPoint().a()), z.S());
-							z.bsc = CertificateKey.a(EcKey.ToByteArray(
-						    p.GetPoint().X()), z.S());
+							z.publicX = CertificateKey.FitToSize(EcKey.ToByteArray(
+						    p.GetPoint().a()), z.GetCoordinateSize());
+							z.publicY = CertificateKey.FitToSize(EcKey.ToByteArray(
+						    p.GetPoint().X()), z.GetCoordinateSize());
 							String aa = EcKey.CurveNameFromId(
-							    z.wv);
+							    z.curveId);
 							n.AppendString("ecdsa-sha2-"+aa);
 							n.AppendString(aa);
-							n.AppendPrefixed(z.K(false));
+							n.AppendPrefixed(z.EncodePublicPoint(false));
 						}
 					} else if (GetKeyAlgorithmId() == 4) {
 						EdPublicKey p = (EdPublicKey)o;
 						if (p != null) {
 							CertificateKey z = new CertificateKey();
-							z.wv = p.GetAlgorithm().a();
-							z.bse = p.GetData();
-							if (z.wv == 3)
+							z.curveId = p.GetAlgorithm().a();
+							z.rawPublicKey = p.GetData();
+							if (z.curveId == 3)
 								n.AppendString(
 								   "ssh-ed25519");
 							else
 								n.AppendString("ssh-ed448");
-							n.AppendPrefixed(z.bse);
+							n.AppendPrefixed(z.rawPublicKey);
 						}
 					}
 				}

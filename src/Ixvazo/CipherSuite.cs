@@ -1187,11 +1187,11 @@ namespace Ixvazo
             int curveAlgorithm = -1;
             if (certificate != null && certificate.GetKeyAlgorithmId() == 3)
             {
-                curveAlgorithm = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEcParametersObject(certificate)).wv);
+                curveAlgorithm = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEcParametersObject(certificate)).curveId);
             }
             else if (certificate != null && certificate.GetKeyAlgorithmId() == 4)
             {
-                curveAlgorithm = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEdParametersObject(certificate)).wv);
+                curveAlgorithm = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEdParametersObject(certificate)).curveId);
             }
             bool hasTls13Group = false;
             bool hasCertificateCurve = false;

@@ -173,11 +173,11 @@ namespace Ixvazo
                         enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.l.content).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture);
                     ObjectList names = ((RecipientInfo)
-                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.x.l.y;
+                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.x.l.Items;
                     string issuer = "";
                     for (int nameIndex = 0; nameIndex < names.w(); nameIndex++)
                     {
-                        ObjectList attributes = ((RelativeDistinguishedName)names.U(nameIndex)).y;
+                        ObjectList attributes = ((RelativeDistinguishedName)names.U(nameIndex)).Items;
                         for (int attributeIndex = 0; attributeIndex < attributes.w(); attributeIndex++)
                         {
                             AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.U(attributeIndex);

@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         public StreamBinding GetCodec(int index)
         {
-            return (StreamBinding)this.l.U(index);
+            return (StreamBinding)this.l.Get(index);
         }
     }
 }

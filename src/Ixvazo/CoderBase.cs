@@ -22,17 +22,17 @@ abstract class CoderBase{
 	public void SetInfo(CoderInfo b) {
 		this.info = b;
 		// The stream lists are sized from the info, so SetInfo must run before any stream is set.
-		this.OutStreams.D(b.NumOutStreams);
-		this.InStreams.D(b.NumInStreams);
+		this.OutStreams.SetCount(b.NumOutStreams);
+		this.InStreams.SetCount(b.NumInStreams);
 	}
 	public CoderInfo GetInfo() {
 		return this.info;
 	}
 	public virtual void SetInStream(int b, IReadableStream c) {
-		this.InStreams.H(b, c);
+		this.InStreams.Set(b, c);
 	}
 	public virtual void SetOutStream(int b, IWritableStream c) {
-		this.OutStreams.H(b, c);
+		this.OutStreams.Set(b, c);
 	}
 	public IWritableStream GetOutStream(int b) {
 		return this.OutStreams.GetOutStream(b);
@@ -46,7 +46,7 @@ abstract class CoderBase{
 	/// length skips the check.
 	/// </summary>
 	public void ValidateOutputs() {
-		for (int i = 0; i < this.OutStreams.a(); i++) {
+		for (int i = 0; i < this.OutStreams.GetCount(); i++) {
 			IWritableStream localFjt = this.OutStreams.GetOutStream(i);
 			long l1 = localFjt.GetReadLength();
 			if ((l1 > 0L) && (localFjt.GetReadPosition() < l1)) {
@@ -73,13 +73,13 @@ abstract class CoderBase{
 		if (this.OutStreams == null) {
 			return 1;
 		}
-		return this.OutStreams.a();
+		return this.OutStreams.GetCount();
 	}
 	int InStreamCount(){
 		if (this.InStreams == null) {
 			return 1;
 		}
-		return this.InStreams.a();
+		return this.InStreams.GetCount();
 	}
 	/// <summary>
 	/// Maps a method id to an encoder (c true) or decoder. Returns null for unknown ids; PPMd

@@ -38,20 +38,20 @@ sealed class CoderFactory{
 				e=o;
 				break;
 		}
-		c.Methods.H(e);
+		c.Methods.AddItem(e);
 		// The x86 branch filter is put at position 0 so it runs on the raw input before
 		// compression.
 		if(b.IsCreatingArchive() && IsExecutable(a)){
 			long f=50528515;
 			FilterCoder g= new FilterCoder(true, f);
-			c.Methods.F(g, 0);
+			c.Methods.Insert(g, 0);
 		}
 		if(b.HasName(a.Kind)){
 			string i=b.GetItemPath(a.Kind);
 			if(i != null && i.Length > 0){
 				AesCoder k= new AesCoder(true);
 				k.SetPassword(i);
-				c.Methods.H(k);
+				c.Methods.AddItem(k);
 				// Marks the entry as encrypted.
 				a.IsCached=true;
 				// Bytes cached per password are reused, so items with the same password share one

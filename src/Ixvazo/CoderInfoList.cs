@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         public TempBackedStream GetCoderInfo(int index)
         {
-            return (TempBackedStream)this.l.U(index);
+            return (TempBackedStream)this.l.Get(index);
         }
     }
 }

@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         public CoderBase GetMethod(int index)
         {
-            return (CoderBase)this.l.U(index);
+            return (CoderBase)this.l.Get(index);
         }
     }
 }

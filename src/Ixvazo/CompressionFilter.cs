@@ -15,7 +15,7 @@ namespace Ixvazo {
 		private MemoryOutputStream memoryOutput;
 		private ByteStream2 compressStream;
 		private DecodingStream2 decodeStream;
-		private InputBuffer luf;
+		private InputBuffer compressedInput;
 		private bool capturing;
 		private StreamDecoder headerDecoder;
 		private bool rawMode;
@@ -163,8 +163,8 @@ namespace Ixvazo {
 		/// </summary>
 		public void GetLastError () {
 			try {
-				if (luf == null) {
-					luf = new InputBuffer ();
+				if (compressedInput == null) {
+					compressedInput = new InputBuffer ();
 				}
 				if (headerDecoder == null) {
 					if (GZip == FormatKind) {
@@ -182,7 +182,7 @@ namespace Ixvazo {
 					if (headerDecoder.IsComplete ()) {
 						// Only the tail after consumed belongs to the compressed body, so it
 						// starts at that offset.
-						luf.AppendRange (pendingInput, consumed, pendingInput.Length - consumed);
+						compressedInput.AppendRange (pendingInput, consumed, pendingInput.Length - consumed);
 						pendingInput = null;
 					} else {
 						pendingInput = null;
@@ -190,11 +190,11 @@ namespace Ixvazo {
 					}
 				}
 				if (pendingInput != null && pendingInput.Length != 0) {
-					luf.Append (pendingInput);
+					compressedInput.Append (pendingInput);
 					pendingInput = null;
 				}
 				if (decodeStream == null) {
-					decodeStream = CreateDecoder (luf);
+					decodeStream = CreateDecoder (compressedInput);
 					decodeStream.I (true);
 					decodeStream.SetCloseBaseStream (true);
 				}
@@ -208,7 +208,7 @@ namespace Ixvazo {
 					}
 					EmitDecompressed (chunk, 0, count);
 				}
-				luf.Commit ();
+				compressedInput.Commit ();
 			} catch (System.IO.IOException exception) {
 				throw new PgpException ((System.Exception) exception);
 			}
@@ -244,12 +244,12 @@ namespace Ixvazo {
 				}
 				decodeStream = null;
 			}
-			if (luf != null) {
+			if (compressedInput != null) {
 				try {
-					luf.Close ();
+					compressedInput.Close ();
 				} catch (System.IO.IOException) {
 				}
-				luf = null;
+				compressedInput = null;
 			}
 			pendingInput = null;
 			headerDecoder = null;

@@ -14,7 +14,7 @@ namespace Ixvazo
 		/// An outgoing packet: 4 bytes for the packet length and 1 for the padding length, both
 		/// filled in when the packet is written, then the message type.
 		/// </summary>
-		public static ByteBuffer4 I(byte messageType)
+		public static ByteBuffer4 CreatePacket(byte messageType)
 		{
 			ByteBuffer4 packet = new ByteBuffer4();
 			packet.AppendInt32(0);
@@ -24,13 +24,13 @@ namespace Ixvazo
 		}
 
 		/// <summary>Packet bytes as hex text.</summary>
-		public static string r(byte[] packet)
+		public static string PacketToHex(byte[] packet)
 		{
 			return Convert.ToHexString(packet ?? new byte[0]);
 		}
 
 		/// <summary>Hex text (whitespace allowed) back to packet bytes.</summary>
-		public static byte[] K(string text)
+		public static byte[] HexToPacket(string text)
 		{
 			string hex = System.Text.RegularExpressions.Regex.Replace(text ?? "", "\\s", "");
 			try
@@ -47,14 +47,14 @@ namespace Ixvazo
 		/// Reads the payload field by field, as listed by the comma separated type codes in
 		/// fields, and returns the last field read as text.
 		/// </summary>
-		public static string D(byte[] payload, string fields)
+		public static string ReadFieldText(byte[] payload, string fields)
 		{
 			object value = ReadField(payload, fields);
 			return value is byte[] bytes ? Convert.ToHexString(bytes) : value.ToString();
 		}
 
 		/// <summary>As D, but returns the raw bytes of the last field read.</summary>
-		public static byte[] a(byte[] payload, string fields)
+		public static byte[] ReadFieldBytes(byte[] payload, string fields)
 		{
 			object value = ReadField(payload, fields);
 			if (value is byte[] bytes) return bytes;
@@ -62,7 +62,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Returns a copy of the payload with one field of the given type appended.</summary>
-		public static byte[] U(byte[] payload, string fieldType, string value)
+		public static byte[] AppendField(byte[] payload, string fieldType, string value)
 		{
 			ByteBuffer4 buffer = new ByteBuffer4();
 			if (payload != null) buffer.AppendBytes(payload);
@@ -73,10 +73,10 @@ namespace Ixvazo
 				case "i": buffer.AppendInt32Wide(uint.Parse(value)); break;
 				case "l": buffer.AppendInt64(long.Parse(value)); break;
 				case "s": buffer.AppendPrefixed(System.Text.Encoding.UTF8.GetBytes(value ?? "")); break;
-				case "sb": buffer.AppendPrefixed(K(value)); break;
+				case "sb": buffer.AppendPrefixed(HexToPacket(value)); break;
 				case "m":
 				{
-					byte[] magnitude = K(value);
+					byte[] magnitude = HexToPacket(value);
 					int start = 0;
 					while (start < magnitude.Length && magnitude[start] == 0) start++;
 					int length = magnitude.Length - start;

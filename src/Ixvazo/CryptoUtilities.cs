@@ -145,7 +145,7 @@ namespace Ixvazo
       }
       else if(algorithm is IDsaAlgorithm)
       {
-        ((IDsaAlgorithm)algorithm).Wq((DSAParameters)parameters);
+        ((IDsaAlgorithm)algorithm).ImportParameters((DSAParameters)parameters);
       }
       else if(algorithm is ElGamalCipher)
       {
@@ -259,7 +259,7 @@ namespace Ixvazo
     {
       // Only the base cipher name, capture group 1, goes to the provider. Any key-size or
       // -cbc/-ecb suffix in the name is matched but not passed on.
-      MatchResult match = SymmetricAlgorithmPattern.K(name);
+      MatchResult match = SymmetricAlgorithmPattern.Match(name);
       if(match.U())
       {
         return CryptoProvider.GetProvider().CreateSymmetricAlgorithm(match.D(1));
@@ -272,7 +272,7 @@ namespace Ixvazo
 
     internal static SymmetricAlgorithm CreateSymmetricAlgorithmOfBits(string name, int kind)
     {
-      MatchResult match = SymmetricAlgorithmPattern.K(name);
+      MatchResult match = SymmetricAlgorithmPattern.Match(name);
       if(match.U())
       {
         return CryptoProvider.CreateProvider(kind).CreateSymmetricAlgorithm(match.D(1));
@@ -484,7 +484,7 @@ namespace Ixvazo
         CertificateKey certificateKey = (CertificateKey)key;
         // An EdDSA key signs the whole message rather than a digest, so no hash is computed on
         // this path.
-        if(certificateKey.a() && StringHelper.Ht(hashAlgorithm))
+        if(certificateKey.IsEdDsaCurve() && StringHelper.Ht(hashAlgorithm))
         {
           CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
           edDsa.SetCngMode(false);
@@ -566,18 +566,18 @@ namespace Ixvazo
         else
         {
           IDsaAlgorithm dsa = (IDsaAlgorithm)algorithm;
-          dsa.Wq((DSAParameters)key);
+          dsa.ImportParameters((DSAParameters)key);
           // When useAlternateFormat is set, a different signature format is selected before
           // signing.
-          if(useAlternateFormat) dsa.w(1);
-          return dsa.X(hash, hashAlgorithm);
+          if(useAlternateFormat) dsa.SetSignatureFormat(1);
+          return dsa.CreateSignature(hash, hashAlgorithm);
         }
       }
       else if(key is CertificateKey)
       {
         CertificateKey certificateKey = (CertificateKey)key;
         CngEcdsa ecdsa;
-        if(certificateKey.a())
+        if(certificateKey.IsEdDsaCurve())
         {
           ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
         }
@@ -610,7 +610,7 @@ namespace Ixvazo
         if(key is CertificateKey)
         {
           CertificateKey certificateKey = (CertificateKey)key;
-          if(certificateKey.a() && StringHelper.Ht(hashAlgorithm))
+          if(certificateKey.IsEdDsaCurve() && StringHelper.Ht(hashAlgorithm))
           {
             CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
             edDsa.SetCngMode(false);
@@ -680,7 +680,7 @@ namespace Ixvazo
         else if(key is CertificateKey)
         {
           CertificateKey certificateKey = (CertificateKey)key;
-          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm(certificateKey.a() ? "EdDSA" : "ECDSA");
+          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm(certificateKey.IsEdDsaCurve() ? "EdDSA" : "ECDSA");
           ecdsa.ImportParameters(certificateKey);
           return ecdsa.VerifyHash(hash, signature);
         }
@@ -698,8 +698,8 @@ namespace Ixvazo
           else
           {
             IDsaAlgorithm dsa = (IDsaAlgorithm)algorithm;
-            dsa.Wq((DSAParameters)key);
-            return dsa.K(hash, hashAlgorithm, signature);
+            dsa.ImportParameters((DSAParameters)key);
+            return dsa.VerifySignature(hash, hashAlgorithm, signature);
           }
         }
       }
@@ -821,7 +821,7 @@ namespace Ixvazo
       {
         throw new CryptoException2("Private key is missing. Should not happen.");
       }
-      else if(privateKey.wv != publicKey.wv)
+      else if(privateKey.curveId != publicKey.curveId)
       {
         throw new CryptoException2("Not on the same curve. Should not happen.");
       }
@@ -833,7 +833,7 @@ namespace Ixvazo
         return ecdh.DeriveSharedSecret(publicKey, 99, null, null, null);
       }
 
-      return CngEcdsa.ComputeSharedSecret(privateKey.rr() ? privateKey.bsb : privateKey.bsf, publicKey, false);
+      return CngEcdsa.ComputeSharedSecret(privateKey.IsShortWeierstrass() ? privateKey.privateScalar : privateKey.rawPrivateKey, publicKey, false);
     }
 
     internal static object CreateEcdhKey(int curveId)

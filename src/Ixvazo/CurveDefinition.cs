@@ -68,8 +68,8 @@ namespace Ixvazo
 		private static CurveDefinition Load(int curveId)
 		{
 			CertificateKey probe = new CertificateKey();
-			probe.wv = curveId;
-			if (!probe.rr())
+			probe.curveId = curveId;
+			if (!probe.IsShortWeierstrass())
 			{
 				return null;
 			}

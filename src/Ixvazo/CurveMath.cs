@@ -595,8 +595,8 @@ public static void AssignProjectivePoint(
 }
 
 public static void AssignTriplePoint(
-	ref jU		d,
-	jU			n)
+	ref TriplePoint		d,
+	TriplePoint			n)
 {
 	wd(ref d.l, n.l);
 	wd(ref d.q, n.q);
@@ -639,7 +639,7 @@ public static void ResetProjectivePoint(
 }
 
 public static void ResetTriplePoint(
-	jU			d)
+	TriplePoint			d)
 {
 	O(d.l);
 	O(d.q);
@@ -748,7 +748,7 @@ public static bool TryDecodePoint(
 
 public static void AddTriplePointA(
 	ref Ed448Point d,
-	jU			n)
+	TriplePoint			n)
 {
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
@@ -781,7 +781,7 @@ public static void AddTriplePointA(
 /// </summary>
 public static void AddTriplePointB(
 	ref Ed448Point d,
-	jU			n)
+	TriplePoint			n)
 {
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
@@ -1007,7 +1007,7 @@ public static void ExtractProjectiveFromBuffered(
 
 public static void LoadProjectiveFromTriple(
 	ref Ed448Point c,
-	jU e)
+	TriplePoint e)
 {
 	wp(ref c.D, e.q, e.l);
 	wu(ref c.y, e.q, e.l);

@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         public IReadableStream GetDecoder(int index)
         {
-            return (IReadableStream)this.l.U(index);
+            return (IReadableStream)this.l.Get(index);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Ixvazo {
             GCHandle buffersHandle = default(GCHandle);
             var buffers = new BCryptNative.CryptBuffer[3];
             byte[] blob = null;
-            if (BCryptNative.w(out algorithm, BCryptNative.i, (string)null, 0) != 0)
+            if (BCryptNative.w(out algorithm, BCryptNative.BCRYPT_DH_ALGORITHM, (string)null, 0) != 0)
                 throw new CryptoException(1003, "Cannot open Diffie Hellman algorithm provider.");
 
             try {
@@ -53,7 +53,7 @@ namespace Ixvazo {
                 // value.
                 int blobLength = 8 + keyLength * 3;
                 int offset = 0;
-                Array.Copy(BCryptNative.ced, 0, blob, offset, 4);
+                Array.Copy(BCryptNative.BCRYPT_DH_PUBLIC_MAGIC, 0, blob, offset, 4);
                 offset += 4;
                 Array.Copy(lengthBytes, 0, blob, offset, 4);
                 offset += 4;
@@ -64,14 +64,14 @@ namespace Ixvazo {
                 Array.Copy(peerPublicBytes, 0, blob, offset, keyLength);
                 // The peer key must be imported first. The blob buffer is then reused for the key
                 // pair.
-                if (BCryptNative.X(algorithm, IntPtr.Zero, BCryptNative.cei, ref peerKey, blob, blobLength, 0u) != 0)
+                if (BCryptNative.X(algorithm, IntPtr.Zero, BCryptNative.BCRYPT_DH_PUBLIC_BLOB, ref peerKey, blob, blobLength, 0u) != 0)
                     throw new CryptoException(1004, "Cannot import Diffie Hellman key pair. A");
 
                 // Private blob: the same header and fields, plus the private value as a fourth
                 // field.
                 blobLength = 8 + keyLength * 4;
                 offset = 0;
-                Array.Copy(BCryptNative.cee, 0, blob, offset, 4);
+                Array.Copy(BCryptNative.BCRYPT_DH_PRIVATE_MAGIC, 0, blob, offset, 4);
                 offset += 4;
                 Array.Copy(lengthBytes, 0, blob, offset, 4);
                 offset += 4;
@@ -82,7 +82,7 @@ namespace Ixvazo {
                 Array.Copy(publicBytes, 0, blob, offset, keyLength);
                 offset += keyLength;
                 Array.Copy(privateBytes, 0, blob, offset, keyLength);
-                if (BCryptNative.X(algorithm, IntPtr.Zero, BCryptNative.o, ref keyPair, blob, blobLength, 0u) != 0)
+                if (BCryptNative.X(algorithm, IntPtr.Zero, BCryptNative.BCRYPT_DH_PRIVATE_BLOB, ref keyPair, blob, blobLength, 0u) != 0)
                     throw new CryptoException(1004, "Cannot import Diffie Hellman key pair.");
 
                 // Wipes the private value from managed memory as soon as it has been imported.
@@ -95,19 +95,19 @@ namespace Ixvazo {
                 // Only this derivation function takes parameters. For the others the descriptor
                 // stays empty.
                 if (kdf == BCryptNative.j) {
-                    buffers[0].x = BCryptNative.f;
+                    buffers[0].x = BCryptNative.KDF_HASH_ALGORITHM;
                     // Buffer length in bytes of the UTF-16 name, including its terminating null.
                     buffers[0].b = (hashAlgorithm.Length + 1) * 2;
                     hashName = Marshal.StringToCoTaskMemUni(hashAlgorithm);
                     buffers[0].cep = hashName;
-                    buffers[1].x = BCryptNative.t;
+                    buffers[1].x = BCryptNative.KDF_SECRET_PREPEND;
                     buffers[1].b = prepend == null ? 0 : prepend.Length;
                     if (prepend != null && prepend.Length > 0) {
                         prependBuffer = Marshal.AllocHGlobal(prepend.Length);
                         Marshal.Copy(prepend, 0, prependBuffer, prepend.Length);
                     }
                     buffers[1].cep = prependBuffer;
-                    buffers[2].x = BCryptNative.ceg;
+                    buffers[2].x = BCryptNative.KDF_SECRET_APPEND;
                     buffers[2].b = append == null ? 0 : append.Length;
                     if (append != null && append.Length > 0) {
                         appendBuffer = Marshal.AllocHGlobal(append.Length);

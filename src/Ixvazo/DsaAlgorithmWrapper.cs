@@ -55,12 +55,12 @@ namespace Ixvazo
 
 		public void Reset()
 		{
-			((IDsaAlgorithm)algorithm).K();
+			((IDsaAlgorithm)algorithm).Reset();
 		}
 
 		public void ImportParameters(System.Security.Cryptography.DSAParameters parameters)
 		{
-			((IDsaAlgorithm)algorithm).Wq(parameters);
+			((IDsaAlgorithm)algorithm).ImportParameters(parameters);
 		}
 
 		public System.Security.Cryptography.DSAParameters ExportParameters(bool includePrivate)
@@ -72,7 +72,7 @@ namespace Ixvazo
 
 		public System.Security.Cryptography.DSAParameters ExportParametersCore(bool includePrivate, bool normalize)
 		{
-			return ((IDsaAlgorithm)algorithm).w(includePrivate, normalize);
+			return ((IDsaAlgorithm)algorithm).ExportParameters(includePrivate, normalize);
 		}
 
 		/// <summary>
@@ -80,13 +80,13 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] CreateSignature(byte[] hash, string hashAlgorithm, int format)
 		{
-			((IDsaAlgorithm)algorithm).w(format);
-			return ((IDsaAlgorithm)algorithm).X(hash, hashAlgorithm);
+			((IDsaAlgorithm)algorithm).SetSignatureFormat(format);
+			return ((IDsaAlgorithm)algorithm).CreateSignature(hash, hashAlgorithm);
 		}
 
 		public bool VerifySignature(byte[] hash, string hashAlgorithm, byte[] signature)
 		{
-			return ((IDsaAlgorithm)algorithm).K(hash, hashAlgorithm, signature);
+			return ((IDsaAlgorithm)algorithm).VerifySignature(hash, hashAlgorithm, signature);
 		}
 	}
 }

@@ -48,8 +48,8 @@ namespace Ixvazo
 		private bool IsPoint()
 		{
 			CertificateKey key = new CertificateKey();
-			key.wv = this.version;
-			return key.rr();
+			key.curveId = this.version;
+			return key.IsShortWeierstrass();
 		}
 
 		/// <summary>True when the key holds no private scalar (the public point may be present).</summary>
@@ -105,10 +105,10 @@ namespace Ixvazo
 		/// </summary>
 		public void LoadKeyParams(CertificateKey key, bool includePrivate)
 		{
-			this.version = key.wv;
-			this.publicX = Copy(key.rr() ? key.e : key.bse);
-			this.publicY = key.rr() ? Copy(key.bsc) : null;
-			this.privateD = includePrivate ? Copy(key.rr() ? key.bsb : key.bsf) : null;
+			this.version = key.curveId;
+			this.publicX = Copy(key.IsShortWeierstrass() ? key.publicX : key.rawPublicKey);
+			this.publicY = key.IsShortWeierstrass() ? Copy(key.publicY) : null;
+			this.privateD = includePrivate ? Copy(key.IsShortWeierstrass() ? key.privateScalar : key.rawPrivateKey) : null;
 		}
 
 		/// <summary>
@@ -118,18 +118,18 @@ namespace Ixvazo
 		public void ExportKeyParams(ref CertificateKey key, bool includePrivate)
 		{
 			key = new CertificateKey();
-			key.wv = this.version;
-			if (!key.rr())
+			key.curveId = this.version;
+			if (!key.IsShortWeierstrass())
 			{
-				key.bse = Copy(this.publicX);
-				key.bsf = includePrivate ? Copy(this.privateD) : null;
+				key.rawPublicKey = Copy(this.publicX);
+				key.rawPrivateKey = includePrivate ? Copy(this.privateD) : null;
 				return;
 			}
-			key.e = Copy(this.publicX);
-			key.bsc = Copy(this.publicY);
+			key.publicX = Copy(this.publicX);
+			key.publicY = Copy(this.publicY);
 			if (includePrivate)
 			{
-				key.bsb = Copy(this.privateD);
+				key.privateScalar = Copy(this.privateD);
 			}
 		}
 

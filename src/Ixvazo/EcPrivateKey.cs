@@ -51,17 +51,17 @@ namespace Ixvazo
 		public byte[] Encode()
 		{
 			CertificateKey key = new CertificateKey();
-			key.X(this.curveName);
-			key.bsb = CertificateKey.a(this.PrivateValue.V(), key.S());
-			key.e = CertificateKey.a(this.PublicX.V(), key.S());
-			key.bsc = CertificateKey.a(this.PublicY.V(), key.S());
+			key.SetCurveFromOid(this.curveName);
+			key.privateScalar = CertificateKey.FitToSize(this.PrivateValue.V(), key.GetCoordinateSize());
+			key.publicX = CertificateKey.FitToSize(this.PublicX.V(), key.GetCoordinateSize());
+			key.publicY = CertificateKey.FitToSize(this.PublicY.V(), key.GetCoordinateSize());
 			AsnWriter inner = new AsnWriter(AsnEncodingRules.DER);
 			inner.PushSequence();
 			inner.WriteInteger(1);
-			inner.WriteOctetString(key.bsb);
+			inner.WriteOctetString(key.privateScalar);
 			Asn1Tag publicTag = new Asn1Tag(TagClass.ContextSpecific, 1, true);
 			inner.PushSequence(publicTag);
-			inner.WriteBitString(key.K(false));
+			inner.WriteBitString(key.EncodePublicPoint(false));
 			inner.PopSequence(publicTag);
 			inner.PopSequence();
 			AsnWriter writer = new AsnWriter(AsnEncodingRules.DER);

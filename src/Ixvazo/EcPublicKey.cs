@@ -43,10 +43,10 @@ namespace Ixvazo
 		public byte[] Encode()
 		{
 			CertificateKey key = new CertificateKey();
-			key.X(this.curveName);
-			key.e = CertificateKey.a(this.point.AffineX().V(), key.S());
-			key.bsc = CertificateKey.a(this.point.AffineY().V(), key.S());
-			byte[] publicKeyValue = key.K(false);
+			key.SetCurveFromOid(this.curveName);
+			key.publicX = CertificateKey.FitToSize(this.point.AffineX().V(), key.GetCoordinateSize());
+			key.publicY = CertificateKey.FitToSize(this.point.AffineY().V(), key.GetCoordinateSize());
+			byte[] publicKeyValue = key.EncodePublicPoint(false);
 			AsnWriter writer = new AsnWriter(AsnEncodingRules.DER);
 			writer.PushSequence();
 			writer.PushSequence();

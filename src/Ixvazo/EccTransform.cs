@@ -302,7 +302,7 @@ namespace Ixvazo
 
 				// The private component is copied into key only when the blob carried one. A
 				// public-only blob leaves key as it was.
-				if (parameters.bsb != null && parameters.bsb.Length > 0)
+				if (parameters.privateScalar != null && parameters.privateScalar.Length > 0)
 				{
 					key.LoadKeyParams(parameters, true);
 				}
@@ -332,7 +332,7 @@ namespace Ixvazo
 
 		public int GetKeySizeBits()
 		{
-			int bytes = CertificateKey.D(GetKeySize());
+			int bytes = CertificateKey.GetCoordinateSize(GetKeySize());
 			// P-521 keys are 66 bytes, and 66 * 8 = 528 overshoots the real size. Multiplying the
 			// byte length by 8 would give 528 instead of 521, because 521 is not a multiple of 8,
 			// so that id is special-cased.
@@ -994,7 +994,7 @@ namespace Ixvazo
 				parameters = LoadKeyFromCertificate(keyCertificate);
 				// The curve is set on the adapter before the parameters are imported, so the
 				// import is interpreted for the matching curve.
-				ApplyKeySize(parameters.wv);
+				ApplyKeySize(parameters.curveId);
 			}
 			else
 			{
@@ -1048,7 +1048,7 @@ namespace Ixvazo
 				if (useCertificate && signerKey.IsKeyEmpty())
 				{
 					parameters = LoadKeyFromCertificate(signerCertificate);
-					ApplyKeySize(parameters.wv);
+					ApplyKeySize(parameters.curveId);
 				}
 				else
 				{

@@ -11,7 +11,7 @@ CertificateKey peerKey;
 /// Keys for which rr() is true encode their point through K(false); any other key returns its raw
 /// bse bytes.
 /// </summary>
-public override byte[] GetPublicBytes(){if(localKey.rr())return localKey.K(false);return localKey.bse;}
+public override byte[] GetPublicBytes(){if(localKey.IsShortWeierstrass())return localKey.EncodePublicPoint(false);return localKey.rawPublicKey;}
 
 public override byte[] GetPaddedPublicValue(){return GetPublicBytes();}
 
@@ -35,7 +35,7 @@ public override byte[] GetSharedSecret(){return CryptoUtilities.ComputeSharedSec
 public override byte[] GetPaddedSharedSecret(){return GetSharedSecret();}
 
 public void CreateGeneric(){
-localKey=(CertificateKey)CryptoUtilities.CreateEcdhKey(peerKey.wv);
+localKey=(CertificateKey)CryptoUtilities.CreateEcdhKey(peerKey.curveId);
 }
 
 public void SetEphemeralKey(CertificateKey e){localKey=e;}
@@ -43,15 +43,15 @@ public void SetEphemeralKey(CertificateKey e){localKey=e;}
 /// PrimeBitLength follows the received value, e.g. a 65-byte value gives 520; a null peerKey.e
 /// gives 0.
 /// </summary>
-public override void ReceivePeerValue(byte[] e){if(peerKey.rr()){peerKey.I(e);PrimeBitLength=peerKey.e==null?0:peerKey.e.Length*8;return;}
-peerKey.bse=e;PrimeBitLength=e.Length*8;}
+public override void ReceivePeerValue(byte[] e){if(peerKey.IsShortWeierstrass()){peerKey.ReadEncodedPoint(e);PrimeBitLength=peerKey.publicX==null?0:peerKey.publicX.Length*8;return;}
+peerKey.rawPublicKey=e;PrimeBitLength=e.Length*8;}
 
 public void ImportPeerKey(CertificateKey e){if(peerKey==null)peerKey=new CertificateKey();
-peerKey.D(e,false);PrimeBitLength=peerKey.S();
+peerKey.CopyKeyFrom(e,false);PrimeBitLength=peerKey.GetCoordinateSize();
 }
 
 public void SetCurveId(int e){if(peerKey==null)peerKey=new CertificateKey();
-peerKey.wv=e;}
+peerKey.curveId=e;}
 
 /// <summary>
 /// e is a TLS group id such as 23 and is stored as the internal index (23 becomes 0); RequestedSize
@@ -61,7 +61,7 @@ public void SetNamedCurve(int e,bool f){int k=MapToCurveIndex(e);SetCurveId(k);
 if(f)RequestedSize=e;
 }
 
-public int GetCurveAlgorithm(){return MapCurveToAlgorithm(peerKey.wv);}
+public int GetCurveAlgorithm(){return MapCurveToAlgorithm(peerKey.curveId);}
 
 /// <summary>
 /// Indexes 3 and 5 both map to 29, and 4 and 6 both to 30, so this mapping is not the exact inverse

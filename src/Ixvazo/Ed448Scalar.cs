@@ -5,7 +5,7 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class Ed448Scalar
 	{
-		public jU w = new jU();
+		public TriplePoint w = new TriplePoint();
 
 		public EdFieldVector buf = new EdFieldVector();
 

@@ -9,12 +9,12 @@ namespace Ixvazo
 		/// <summary>
 		/// Line number, counted from 0 and increased at every line feed.
 		/// </summary>
-		internal int x;
+		internal int line;
 
 		/// <summary>
 		/// Column within the line: reset to 0 at a line feed and increased for every character
 		/// other than a carriage return.
 		/// </summary>
-		internal int l;
+		internal int column;
 	}
 }

@@ -252,12 +252,12 @@ namespace Ixvazo
 		{
 			if (c == '\n')
 			{
-				this.input.x += 1;
-				this.input.l = 0;
+				this.input.line += 1;
+				this.input.column = 0;
 			}
 			else if (c != '\r')
 			{
-				this.input.l += 1;
+				this.input.column += 1;
 			}
 			this.rawText.Append(c);
 			switch (this.state)
@@ -755,7 +755,7 @@ namespace Ixvazo
 				// the segment is positioned afterwards even when its definition is already known.
 				if (!this.inTransaction && !this.dialect.bG())
 				{
-					Segment3 header = new Segment3(this.input.x, this.input.l);
+					Segment3 header = new Segment3(this.input.line, this.input.column);
 					header.SetFieldText(0, this.rawText.ToString());
 					this.dialect.Wd(null, c.GetCachedValue(), header);
 					header.SetCachedValue(this.dialect.F());
@@ -905,7 +905,7 @@ namespace Ixvazo
 		/// </summary>
 		private void CloseTransaction()
 		{
-			Segment3 segment = new Segment3(this.input.x, this.input.l);
+			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			this.dialect.ib(null, segment, segment, this.GetCounter(0));
 			segment.SetCachedValue(this.dialect.C());
 			this.ProcessBuiltSegment(segment);
@@ -913,7 +913,7 @@ namespace Ixvazo
 
 		private void OpenInterchange()
 		{
-			Segment3 segment = new Segment3(this.input.x, this.input.l);
+			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			this.dialect.An(segment);
 			segment.SetCachedValue(this.dialect.w());
 			this.ProcessBuiltSegment(segment);
@@ -921,7 +921,7 @@ namespace Ixvazo
 
 		private void CloseInterchange()
 		{
-			Segment3 segment = new Segment3(this.input.x, this.input.l);
+			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			// Uses the group count, or the transaction count when the interchange had no groups.
 			this.dialect.bz(segment, segment, (this.GetCounter(2) == 0) ? this.GetCounter(1) : this.GetCounter(2));
 			segment.SetCachedValue(this.dialect.j());

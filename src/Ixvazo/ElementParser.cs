@@ -157,7 +157,7 @@ namespace Ixvazo
 				if ((prevState == StateScanning && state == StateReadingValue) ||
 				    (rCh == rInterchangeDelims.GetElementSeparator() || rCh == rInterchangeDelims.GetDecimalMark()))
 				{
-					currentContainer.AddField(new CompositeElement(rStruct.x, rStruct.l));
+					currentContainer.AddField(new CompositeElement(rStruct.line, rStruct.column));
 				}
 				else if (rCh == rInterchangeDelims.GetRepetitionSeparator())
 				{
@@ -283,7 +283,7 @@ namespace Ixvazo
 		protected internal virtual void StartSegment(EdiInputSource parserBuffer)
 		{
 			// The start column is moved back over the tag text and the separator that ended it.
-			currentContainer = new Segment3(parserBuffer.x, parserBuffer.l - strBuilder.Length - 1);
+			currentContainer = new Segment3(parserBuffer.line, parserBuffer.column - strBuilder.Length - 1);
 			currentContainer.SetCachedValue(strBuilder.ToString());
 
 			ReportTag(currentContainer.GetCachedValue());

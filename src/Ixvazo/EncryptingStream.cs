@@ -96,8 +96,8 @@ namespace Ixvazo
                 if (pubkeyInfo[i].TbsCertificate.fhw.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
                 {
                     CertificateKey _temp = new CertificateKey();
-                    _temp.X(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.l.Parameters).objectId);
-                    _temp.I(pubkey[i].content);
+                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.l.Parameters).objectId);
+                    _temp.ReadEncodedPoint(pubkey[i].content);
                     pubk = _temp;
                 }
                 else

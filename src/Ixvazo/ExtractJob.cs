@@ -77,7 +77,7 @@ namespace Ixvazo
             {
                 writer = new SevenZipWriter(tempOutput.OpenWriteStream(), (IStreamSource)options, workPath);
             }
-            writer.D();
+            writer.WriteSignature();
             return;
         }
 
@@ -101,8 +101,8 @@ namespace Ixvazo
                         continue;
                     }
                     FileEntryState file = (FileEntryState)reader.FileItems.w(fileIndex).Clone();
-                    writer.kvs.H(file);
-                    newFolder.FileIndices.Add(writer.kvs.a() - 1);
+                    writer.fileList.H(file);
+                    newFolder.FileIndices.Add(writer.fileList.a() - 1);
                     if ((options).IsUpdated(fileIndex))
                     {
                         updated++;
@@ -121,7 +121,7 @@ namespace Ixvazo
                 {
                     newFolder.Coders.H(folder.Coders.a(coderIndex));
                 }
-                newFolder.BindPairs.a(folder.BindPairs);
+                newFolder.BindPairs.AddRange(folder.BindPairs);
                 // Any removed or replaced entry forces the block to be unpacked and packed again;
                 // otherwise the packed bytes are copied as they are.
                 if (skipped != 0 || updated != 0)
@@ -143,7 +143,7 @@ namespace Ixvazo
                         for (int i = 0; i < newFolder.Coders.a(); i++)
                         {
                             CoderBase coder = CoderBase.Create(newFolder.Coders.a(i), true);
-                            newFolder.Methods.H(coder);
+                            newFolder.Methods.AddItem(coder);
                             if (!(coder is AesCoder))
                             {
                                 continue;
@@ -172,10 +172,10 @@ namespace Ixvazo
                             }
                         }
                         (options).SetInput(repacked);
-                        BlockReadStream source = new BlockReadStream(newFolder, writer.kvs, options);
+                        BlockReadStream source = new BlockReadStream(newFolder, writer.fileList, options);
                         try
                         {
-                            writer.h(newFolder, source, workPath, null);
+                            writer.PackFolder(newFolder, source, workPath, null);
                         }
                         finally
                         {
@@ -203,8 +203,8 @@ namespace Ixvazo
                 newFolder.Crc = folder.Crc;
                 newFolder.HasCrc = folder.HasCrc;
                 newFolder.Streams.a(folder.Streams);
-                writer.u.H(newFolder);
-                writer.kvt.a(newFolder.Streams);
+                writer.folderList.H(newFolder);
+                writer.packSizeList.a(newFolder.Streams);
             }
             return;
         }
@@ -222,7 +222,7 @@ namespace Ixvazo
                 }
                 FileEntryState copy = (FileEntryState)entry.Clone();
                 (options).ApplyEntryInfo(copy);
-                writer.p(copy);
+                writer.AddEntry(copy);
             }
             return;
         }
@@ -231,14 +231,14 @@ namespace Ixvazo
         {
             // The header has to be written before the start header can be built, as it holds the
             // header offset, size and checksum.
-            writer.p(reader.HasEncodedHeader, reader.IsAesEncrypted, reader.GetFileName());
+            writer.WriteFinalHeader(reader.HasEncodedHeader, reader.IsAesEncrypted, reader.GetFileName());
             reader.FlushIfPresent();
             // In memory the start header goes straight into the buffer at offset 8, right after
             // the signature and version bytes.
             if (outputFile == null)
             {
                 byte[] data = tempOutput.GetMemoryBytes();
-                byte[] startHeader = writer.B();
+                byte[] startHeader = writer.GetStartHeader();
                 Array.Copy(startHeader, 0, data, 8, startHeader.Length);
             }
             if (outputFile != null)
@@ -256,7 +256,7 @@ namespace Ixvazo
             (options).CopyToTarget(tempOutput);
             tempOutput.Close();
             tempOutput = null;
-            writer.L();
+            writer.Close();
             writer = null;
             return;
         }
@@ -275,7 +275,7 @@ namespace Ixvazo
                     {
                         break;
                     }
-                    target.q(buffer, 0, count, false);
+                    target.WriteOutput(buffer, 0, count, false);
                 }
             }
             return;

@@ -6,7 +6,7 @@ namespace Ixvazo
 	/// Wraps a MessageReceiver for writing, turns each PgpException into a CryptoException, and
 	/// passes status events to an optional IStatusWriter2.
 	/// </summary>
-	internal class FileDocumentWriter : FFp, ISignatureWriter, IDisposable
+	internal class FileDocumentWriter : NullSignatureWriter, ISignatureWriter, IDisposable
 	{
 		public const int ModeCreate = 0;
 		

@@ -6,7 +6,7 @@ namespace Ixvazo
 /// Wraps the engine object X12FlexibleSettings for output files, with the same null-owner fallback and error
 /// mapping.
 /// </summary>
-internal class FileWriterWrapper : FFp, ISignatureWriter, System.IDisposable
+internal class FileWriterWrapper : NullSignatureWriter, ISignatureWriter, System.IDisposable
 {
 /// <summary>
 /// File mode codes 0 to 2, which SetFileMode passes to writer.T.

@@ -24,9 +24,9 @@ namespace Ixvazo
         }
         internal int FindBindPairByInIndex(int inIndex)
         {
-            for (int index = 0; index < this.BindPairs.a(); index++)
+            for (int index = 0; index < this.BindPairs.GetCount(); index++)
             {
-                if (this.BindPairs.U(index).InIndex == inIndex)
+                if (this.BindPairs.Get(index).InIndex == inIndex)
                 {
                     return index;
                 }
@@ -50,9 +50,9 @@ namespace Ixvazo
         }
         internal int FindBindPairByOutIndex(int outIndex)
         {
-            for (int index = 0; index < this.BindPairs.a(); index++)
+            for (int index = 0; index < this.BindPairs.GetCount(); index++)
             {
-                if (this.BindPairs.U(index).OutIndex == outIndex)
+                if (this.BindPairs.Get(index).OutIndex == outIndex)
                 {
                     return index;
                 }

@@ -16,10 +16,10 @@ sealed class FolderCodec{
 	private IReadableStream defaultInStream;
 	private string tempPath="";
 	public void AddCoder(CoderBase c){
-		this.coders.H(c);
+		this.coders.AddItem(c);
 	}
 	public void AddBinding(int c, int d, int e, int f) {
-		this.bindings.H(new StreamBinding(c, d, e, f));
+		this.bindings.AddItem(new StreamBinding(c, d, e, f));
 	}
 
 	/// <summary>
@@ -27,15 +27,15 @@ sealed class FolderCodec{
 	/// shared as one coder's output and the next coder's input.
 	/// </summary>
 	public void ConnectStreams() {
-		if (this.bindings.a() == 0) {
+		if (this.bindings.GetCount() == 0) {
 			BindSequentially();
 		}
-		for (int i = 0; i < bindings.a(); i++) {
+		for (int i = 0; i < bindings.GetCount(); i++) {
 			StreamBinding localBinding = this.bindings.GetCodec(i);
 			TempBackedStream localStream = new TempBackedStream(this.tempPath);
 			this.coders.GetMethod(localBinding.OutCoder).SetOutStream(localBinding.OutIndex, localStream);
 			this.coders.GetMethod(localBinding.InCoder).SetInStream(localBinding.InIndex, localStream);
-			this.tempStreams.H(localStream);
+			this.tempStreams.AddItem(localStream);
 		}
 		if (this.defaultInStream != null) {
 			IntList j=GetSourceCoders();
@@ -45,9 +45,9 @@ sealed class FolderCodec{
 		}
 		// The first unbound output goes to the caller's stream; later unbound outputs get extra
 		// temp streams, which MergeOutputs appends in order.
-		if (this.outStreams.a() > 0) {
+		if (this.outStreams.GetCount() > 0) {
 			bool k=false;
-			for (int n = 0; n < this.coders.a(); n++) {
+			for (int n = 0; n < this.coders.GetCount(); n++) {
 				CoderBase i1 = this.coders.GetMethod(n);
 				for (int i2 = 0; i2 < i1.OutStreamCount(); i2++) {
 					if (FindBinding(n, i2) == null){
@@ -58,9 +58,9 @@ sealed class FolderCodec{
 							k = true;
 						}else {
 							localFjt = new TempBackedStream(this.tempPath);
-							this.tempStreams.H((TempBackedStream)localFjt);
+							this.tempStreams.AddItem((TempBackedStream)localFjt);
 							i1.SetOutStream(i2, localFjt);
-							this.outStreams.H(localFjt);
+							this.outStreams.AddItem(localFjt);
 						}
 					}
 				}
@@ -68,7 +68,7 @@ sealed class FolderCodec{
 		}
 	}
 	public void CloseTempStreams() {
-		for (int i = 0; i < this.tempStreams.a(); i++) {
+		for (int i = 0; i < this.tempStreams.GetCount(); i++) {
 			TempBackedStream localStream = this.tempStreams.GetCoderInfo(i);
 			if (localStream != null) {
 				localStream.Close();
@@ -89,9 +89,9 @@ sealed class FolderCodec{
 		}
 	}
 	public void Reset() {
-		this.coders.H();
-		this.tempStreams.H();
-		this.bindings.H();
+		this.coders.Clear();
+		this.tempStreams.Clear();
+		this.bindings.Clear();
 		this.order.H();
 		this.unpackSizes.H();
 	}
@@ -101,7 +101,7 @@ sealed class FolderCodec{
 	/// </summary>
 	public void Decode(Folder c, StreamList d, RandomAccessFile e, IWritableStream f) {
 		RandomAccessFile i=e;
-		this.coders.a(c.Methods);
+		this.coders.AddRange(c.Methods);
 		PrepareCoders();
 		BindPackedStreams(c, d, i);
 		SetDestination(f);
@@ -126,12 +126,12 @@ sealed class FolderCodec{
 	/// Example: 3 coders give links 0→1 and 1→2 on stream index 0.
 	/// </summary>
 	void BindSequentially(){
-		for (int i = 0; i < coders.a() - 1; i++){
+		for (int i = 0; i < coders.GetCount() - 1; i++){
 			AddBinding(i, 0, i+1, 0);
 		}
 	}
 	private StreamBinding FindBinding(int c, int d) {
-		for (int i = 0; i < this.bindings.a(); i++) {
+		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			StreamBinding j=this.bindings.GetCodec(i);
 			if ((j.OutCoder == c) && (j.OutIndex == d)) {
 				return j;
@@ -154,7 +154,7 @@ sealed class FolderCodec{
 	}
 	private IntList GetSourceCoders() {
 		IntList localFUm = new IntList();
-		for (int i = 0; i < this.coders.a(); i++) {
+		for (int i = 0; i < this.coders.GetCount(); i++) {
 			if (GetInputCoders(i).a() == 0) {
 				localFUm.H(i);
 			}
@@ -163,7 +163,7 @@ sealed class FolderCodec{
 	}
 	private IntList GetSinkCoders() {
 		IntList localFUm = new IntList();
-		for (int i = 0; i < this.coders.a(); i++) {
+		for (int i = 0; i < this.coders.GetCount(); i++) {
 			if (GetOutputCoders(i).a() == 0) {
 				localFUm.H(i);
 			}
@@ -172,7 +172,7 @@ sealed class FolderCodec{
 	}
 	private IntList GetInputCoders(int c) {
 		IntList localFUm = new IntList();
-		for (int i = 0; i < this.bindings.a(); i++) {
+		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).InCoder == c) {
 				localFUm.H(this.bindings.GetCodec(i).OutCoder);
 			}
@@ -181,7 +181,7 @@ sealed class FolderCodec{
 	}
 	private IntList GetOutputCoders(int c) {
 		IntList localFUm = new IntList();
-		for (int i = 0; i < this.bindings.a(); i++) {
+		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).OutCoder == c) {
 				localFUm.H(this.bindings.GetCodec(i).InCoder);
 			}
@@ -208,9 +208,9 @@ sealed class FolderCodec{
 	/// Extra outputs are appended to output 0 in index order, then all temp streams are closed.
 	/// </summary>
 	private void MergeOutputs() {
-		if (this.outStreams.a() > 1) {
+		if (this.outStreams.GetCount() > 1) {
 			IWritableStream localFjt = this.outStreams.GetOutStream(0);
-			for (int i = 1; i < this.outStreams.a(); i++) {
+			for (int i = 1; i < this.outStreams.GetCount(); i++) {
 				TempBackedStream localStream = (TempBackedStream)this.outStreams.GetOutStream(i);
 				CopyStream(localStream, localFjt);
 				localStream.Close();
@@ -259,11 +259,11 @@ sealed class FolderCodec{
 		this.coders.GetMethod(c).SetInStream(d, e);
 	}
 	private void AddOutStream(IWritableStream c) {
-		this.outStreams.H(c);
+		this.outStreams.AddItem(c);
 	}
 	private StreamList BuildPackedStreams() {
 		StreamList localFUS = new StreamList();
-		for (int i = 0; i < this.outStreams.a(); i++) {
+		for (int i = 0; i < this.outStreams.GetCount(); i++) {
 			IWritableStream localFjt = this.outStreams.GetOutStream(i);
 			PackedStreamInfo localFUD = new PackedStreamInfo();
 			localFUD.Crc = localFjt.ReadWriteCode();
@@ -274,11 +274,11 @@ sealed class FolderCodec{
 	}
 	private void LoadCoders(Folder c) {
 		CoderMethodList localFUU = c.Methods;
-		for (int i = 0; i < localFUU.a(); i++) {
+		for (int i = 0; i < localFUU.GetCount(); i++) {
 			AddCoder(localFUU.GetMethod(i));
 		}
 		if (c.Codecs != null) {
-			this.bindings.a((IListSink)c.Codecs);
+			this.bindings.AddRange((IListSink)c.Codecs);
 		}
 	}
 	/// <summary>
@@ -303,7 +303,7 @@ sealed class FolderCodec{
 	/// </summary>
 	public BindPairList GetCoderStats() {
 		BindPairList localFUy = new BindPairList();
-		for (int i = 0; i < this.bindings.a(); i++) {
+		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			BindPair localFUA = new BindPair();
 			StreamBinding localBinding = this.bindings.GetCodec(i);
 			for (int j = 0; j < localBinding.OutCoder; j++) {
@@ -314,7 +314,7 @@ sealed class FolderCodec{
 				localFUA.InIndex += this.coders.GetMethod(k).GetInfo().NumInStreams;
 			}
 			localFUA.InIndex += localBinding.InIndex;
-			localFUy.H(localFUA);
+			localFUy.AddItem(localFUA);
 		}
 		return localFUy;
 	}

@@ -2283,7 +2283,7 @@ namespace Ixvazo {
                     // custom dir entry parsing
                     bool matched = false;
                     if (dirEntryMatcher != null) {
-                        if ((match = dirEntryMatcher.K(line)).U()) {
+                        if ((match = dirEntryMatcher.Match(line)).U()) {
                             matched = true;
                             if (isDirIndex != -1) {
                                 isDirectory = match.D(isDirIndex).Equals(dirValue);
@@ -2291,7 +2291,7 @@ namespace Ixvazo {
                             if (sizeIndex != -1) {
                                 string sizeText = match.D(sizeIndex);
                                 if (sizeText != null && sizeText.Length > 0) {
-                                    size = long.Parse(PatternMatcher.H(sizeText, ",", ""));
+                                    size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
                                 }
                             }
                             if (dateIndex != -1) {
@@ -2310,25 +2310,25 @@ namespace Ixvazo {
                             modified = dirEntryFormat.GetFileTime();
                             name = dirEntryFormat.GetFileName();
                         }
-                        else if ((match = unixListMatcher.K(line)).U()) {
+                        else if ((match = unixListMatcher.Match(line)).U()) {
                             isDirectory = StringHelper.DU(match.D(1), "d");
                             size = long.Parse(match.D(2));
                             modified = match.D(3);
                             name = match.D(4);
                         }
-                        else if ((match = dosListMatcher.K(line)).U()) {
+                        else if ((match = dosListMatcher.Match(line)).U()) {
                             modified = match.D(1);
                             isDirectory = StringHelper.DU(match.D(2), "<DIR>");
                             if (!isDirectory) {
-                                size = long.Parse(PatternMatcher.H(match.D(2), ",", ""));
+                                size = long.Parse(PatternMatcher.ReplaceAll(match.D(2), ",", ""));
                             }
                             name = match.D(3);
                         }
-                        else if ((match = alternateListMatcher.K(line)).U()) {
+                        else if ((match = alternateListMatcher.Match(line)).U()) {
                             name = match.D(3);
                             string sizeText = match.D(1);
                             if (sizeText != null && sizeText.Length > 0) {
-                                size = long.Parse(PatternMatcher.H(sizeText, ",", ""));
+                                size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
                             }
                             modified = match.D(2);
                             isDirectory = false;

@@ -47,22 +47,22 @@ namespace Ixvazo {
         public IntPtr GetProvider(string algorithm) {
             if (algorithm == "SHA1") {
                 if (sha1Provider == IntPtr.Zero)
-                    OpenProvider(BCryptNative.cek, true, out sha1Provider);
+                    OpenProvider(BCryptNative.BCRYPT_SHA1_ALGORITHM, true, out sha1Provider);
                 return sha1Provider;
             }
             else if (algorithm == "SHA256") {
                 if (sha256Provider == IntPtr.Zero)
-                    OpenProvider(BCryptNative.Z, true, out sha256Provider);
+                    OpenProvider(BCryptNative.BCRYPT_SHA256_ALGORITHM, true, out sha256Provider);
                 return sha256Provider;
             }
             else if (algorithm == "SHA384") {
                 if (sha384Provider == IntPtr.Zero)
-                    OpenProvider(BCryptNative.lx, true, out sha384Provider);
+                    OpenProvider(BCryptNative.BCRYPT_SHA384_ALGORITHM, true, out sha384Provider);
                 return sha384Provider;
             }
             else if (algorithm == "SHA512") {
                 if (sha512Provider == IntPtr.Zero)
-                    OpenProvider(BCryptNative.ll, true, out sha512Provider);
+                    OpenProvider(BCryptNative.BCRYPT_SHA512_ALGORITHM, true, out sha512Provider);
                 return sha512Provider;
             }
             return IntPtr.Zero;
@@ -75,9 +75,9 @@ namespace Ixvazo {
         void OpenProvider(string algorithm, bool keyed, out IntPtr handle) {
             int flags = 0;
             if (keyed)
-                flags |= BCryptNative.b;
+                flags |= BCryptNative.BCRYPT_ALG_HANDLE_HMAC_FLAG;
 
-            int status = BCryptNative.w(out handle, algorithm, null, flags | BCryptNative.W);
+            int status = BCryptNative.w(out handle, algorithm, null, flags | BCryptNative.BCRYPT_HASH_REUSABLE_FLAG);
             if (status != 0) {
                 status = BCryptNative.w(out handle, algorithm, null, flags);
                 if (status == 0)
@@ -127,7 +127,7 @@ namespace Ixvazo {
 
             // Retries without the flag if the flagged call fails, and remembers the result for
             // later hashes.
-            int flags = providers.SupportsFlags() ? BCryptNative.W : 0;
+            int flags = providers.SupportsFlags() ? BCryptNative.BCRYPT_HASH_REUSABLE_FLAG : 0;
             int status = BCryptNative.B(provider, out hashHandle, IntPtr.Zero, 0, key, key.Length, flags);
             if (status != 0 && providers.SupportsFlags()) {
                 status = BCryptNative.B(provider, out hashHandle, IntPtr.Zero, 0, key, key.Length, 0);
@@ -170,7 +170,7 @@ namespace Ixvazo {
                 CreateHash(algorithmName, Key);
             // Reads the hash length property from the native object instead of relying on
             // HashSizeValue.
-            int hashLength = BitConverter.ToInt32(BCryptNative.X(hashHandle, BCryptNative.lk), 0);
+            int hashLength = BitConverter.ToInt32(BCryptNative.X(hashHandle, BCryptNative.BCRYPT_HASH_LENGTH), 0);
             byte[] hash = new byte[hashLength];
             int status = BCryptNative.B(hashHandle, hash, hashLength, 0);
             if (status != 0)

@@ -199,10 +199,10 @@ namespace Ixvazo
         /// </summary>
         private void Build()
         {
-            for (int i = 0; i < HuffmanCodes.F(); i++)
+            for (int i = 0; i < HuffmanCodes.GetCodeCount(); i++)
             {
-                byte[] arr = HuffmanCodes.H(i);
-                this.Insert(arr, (char)HuffmanCodes.F(i));
+                byte[] arr = HuffmanCodes.GetCodeBits(i);
+                this.Insert(arr, (char)HuffmanCodes.GetSymbol(i));
             }
         }
 

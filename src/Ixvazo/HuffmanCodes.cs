@@ -115,19 +115,19 @@ namespace Ixvazo
         }
 
         /// <summary>Number of codes, the end-of-string code included.</summary>
-        internal static int F()
+        internal static int GetCodeCount()
         {
             return Codes.Length;
         }
 
         /// <summary>Symbol of code i.</summary>
-        internal static int F(int i)
+        internal static int GetSymbol(int i)
         {
             return i;
         }
 
         /// <summary>Bits of code i, most significant first, one 0 or 1 per element.</summary>
-        internal static byte[] H(int i)
+        internal static byte[] GetCodeBits(int i)
         {
             int length = Lengths[i];
             byte[] bits = new byte[length];

@@ -15,7 +15,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Drops the current key.
 		/// </summary>
-		public void K()
+		public void Reset()
 		{
 			Release();
 		}
@@ -23,7 +23,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Imports DSA parameters.
 		/// </summary>
-		public void Wq(DSAParameters parameters)
+		public void ImportParameters(DSAParameters parameters)
 		{
 			try
 			{
@@ -41,7 +41,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Exports the key; the platform already gives the parameters at their normal lengths.
 		/// </summary>
-		public DSAParameters w(bool includePrivateParameters, bool normalize)
+		public DSAParameters ExportParameters(bool includePrivateParameters, bool normalize)
 		{
 			return WW(includePrivateParameters);
 		}
@@ -49,7 +49,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Selects the signature format: 1 for a DER sequence, anything else for r || s.
 		/// </summary>
-		public void w(int value)
+		public void SetSignatureFormat(int value)
 		{
 			format = value;
 		}
@@ -65,7 +65,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Signs a hash; the hash name is not needed by DSA.
 		/// </summary>
-		public byte[] X(byte[] hash, string hashAlgorithm)
+		public byte[] CreateSignature(byte[] hash, string hashAlgorithm)
 		{
 			try
 			{
@@ -77,7 +77,7 @@ namespace Ixvazo
 			}
 		}
 
-		public bool K(byte[] hash, string hashAlgorithm, byte[] signature)
+		public bool VerifySignature(byte[] hash, string hashAlgorithm, byte[] signature)
 		{
 			try
 			{

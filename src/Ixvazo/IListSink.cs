@@ -12,41 +12,41 @@ namespace Ixvazo
 
 		internal sealed class Items : List<object>
 		{
-			public object U(int index)
+			public object Get(int index)
 			{
 				return this[index];
 			}
 		}
 
-		public int a()
+		public int GetCount()
 		{
 			return l.Count;
 		}
 
-		public void H()
+		public void Clear()
 		{
 			l.Clear();
 		}
 
-		public void H(object item)
+		public void AddItem(object item)
 		{
 			l.Add(item);
 		}
 
 		/// <summary>Replaces the item at index; the slot must exist (see D).</summary>
-		public void H(int index, object item)
+		public void Set(int index, object item)
 		{
 			l[index] = item;
 		}
 
 		/// <summary>Appends every item of the other list.</summary>
-		public void a(IListSink other)
+		public void AddRange(IListSink other)
 		{
 			l.AddRange(other.l);
 		}
 
 		/// <summary>Sets the count to size, padding with empty slots or cutting off the tail.</summary>
-		public void D(int size)
+		public void SetCount(int size)
 		{
 			if (size < l.Count)
 			{
@@ -58,7 +58,7 @@ namespace Ixvazo
 			}
 		}
 
-		public void F(object item, int index)
+		public void Insert(object item, int index)
 		{
 			l.Insert(index, item);
 		}

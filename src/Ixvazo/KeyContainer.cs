@@ -40,9 +40,9 @@ namespace Ixvazo
 					// derived.
 					return (DsaParameters.P != null) && (DsaParameters.P.Length != 0) && (DsaParameters.Q != null) && (DsaParameters.Q.Length != 0) && (DsaParameters.G != null) && (DsaParameters.G.Length != 0) && (DsaParameters.X != null) && (DsaParameters.X.Length != 0);
 				case 3:
-					return (this.EcParameters.bsb != null) && (this.EcParameters.bsb.Length != 0);
+					return (this.EcParameters.privateScalar != null) && (this.EcParameters.privateScalar.Length != 0);
 				case 4:
-					return (this.EdParameters.bsf != null) && (this.EdParameters.bsf.Length != 0);
+					return (this.EdParameters.rawPrivateKey != null) && (this.EdParameters.rawPrivateKey.Length != 0);
 				default:
 					return false;
 			}
@@ -163,10 +163,10 @@ namespace Ixvazo
 			if (this.KeyType == 3)
 			{
 				CertificateKey result = new CertificateKey();
-				result.wv = this.EcParameters.wv;
+				result.curveId = this.EcParameters.curveId;
 				result.Algorithm = this.EcParameters.Algorithm;
-				result.e = this.EcParameters.e;
-				result.bsc = this.EcParameters.bsc;
+				result.publicX = this.EcParameters.publicX;
+				result.publicY = this.EcParameters.publicY;
 				return result;
 			}
 			throw new PgpException(288, "Cannot export ECDSA parameters from a non-ECDSA key store.");
@@ -179,11 +179,11 @@ namespace Ixvazo
 				if (this.IsComplete())
 				{
 					CertificateKey result = new CertificateKey();
-					result.wv = this.EcParameters.wv;
+					result.curveId = this.EcParameters.curveId;
 					result.Algorithm = this.EcParameters.Algorithm;
-					result.e = this.EcParameters.e;
-					result.bsc = this.EcParameters.bsc;
-					result.bsb = this.EcParameters.bsb;
+					result.publicX = this.EcParameters.publicX;
+					result.publicY = this.EcParameters.publicY;
+					result.privateScalar = this.EcParameters.privateScalar;
 					return result;
 				}
 				throw new PgpException(288, "Cannot export ECDSA private parameters.");
@@ -202,9 +202,9 @@ namespace Ixvazo
 				if (this.EdParameters.HasPublicKey())
 				{
 					CertificateKey result = new CertificateKey();
-					result.wv = this.EdParameters.wv;
+					result.curveId = this.EdParameters.curveId;
 					result.Algorithm = this.EdParameters.Algorithm;
-					result.bse = this.EdParameters.bse;
+					result.rawPublicKey = this.EdParameters.rawPublicKey;
 					return result;
 				}
 				throw new PgpException(288, "Cannot export EdDSA public parameters.");
@@ -219,10 +219,10 @@ namespace Ixvazo
 				if (this.EdParameters.HasPrivateKey())
 				{
 					CertificateKey result = new CertificateKey();
-					result.wv = this.EdParameters.wv;
+					result.curveId = this.EdParameters.curveId;
 					result.Algorithm = this.EdParameters.Algorithm;
-					result.bse = this.EdParameters.bse;
-					result.bsf = this.EdParameters.bsf;
+					result.rawPublicKey = this.EdParameters.rawPublicKey;
+					result.rawPrivateKey = this.EdParameters.rawPrivateKey;
 					return result;
 				}
 				throw new PgpException(288, "Cannot export EdDSA private parameters.");

@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         public IWritableStream GetOutStream(int index)
         {
-            return (IWritableStream)this.l.U(index);
+            return (IWritableStream)this.l.Get(index);
         }
     }
 }

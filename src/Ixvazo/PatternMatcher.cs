@@ -43,7 +43,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Searches the text for the first match; MatchResult.E moves on to the next one.
 		/// </summary>
-		public MatchResult K(string text)
+		public MatchResult Match(string text)
 		{
 			return new MatchResult(regex.Match(text == null ? "" : text));
 		}
@@ -51,7 +51,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Whether the pattern occurs anywhere in the text.
 		/// </summary>
-		public bool r(string text)
+		public bool IsMatch(string text)
 		{
 			return regex.IsMatch(text == null ? "" : text);
 		}
@@ -59,14 +59,14 @@ namespace Ixvazo
 		/// <summary>
 		/// Replaces every match of the pattern in the text; the replacement may use $1 and the like.
 		/// </summary>
-		public static string H(string text, string pattern, string replacement)
+		public static string ReplaceAll(string text, string pattern, string replacement)
 		{
 			return Regex.Replace(text, pattern, replacement, RegexOptions.CultureInvariant);
 		}
 
 		public static string Replace(string text, string pattern, string replacement)
 		{
-			return H(text, pattern, replacement);
+			return ReplaceAll(text, pattern, replacement);
 		}
 	}
 }

@@ -300,14 +300,14 @@ namespace Ixvazo
 				CertificateKey certificateKey = (CertificateKey)b;
 				// The minimum digest length is the curve's bit length divided by 8. P-521 maps to
 				// 512 bits here, so it needs a 64-byte digest.
-				int num = GetEcdsaBitLength(certificateKey.wv) / 8;
+				int num = GetEcdsaBitLength(certificateKey.curveId) / 8;
 				if (num > i) {
 					throw new PgpException(120, "Incorrect hash size for ECDSA.  Requires a " + (num * 8).ToString() + " bit or larger hash.");
 				}
 				buffer.B();
 				// Each signature half is padded to the width that certificateKey.S() reports, not
 				// to the digest length.
-				int num2 = certificateKey.S();
+				int num2 = certificateKey.GetCoordinateSize();
 				while (checked(d + buffer.N()) < num2) {
 					buffer.a('\0');
 				}
@@ -318,7 +318,7 @@ namespace Ixvazo
 				buffer.E(e, f);
 				// When a() is true, the key signs the whole message rather than a digest. The
 				// joined bytes then go to VerifyData with no hash name.
-				if (certificateKey.a()) {
+				if (certificateKey.IsEdDsaCurve()) {
 					return CryptoUtilities.VerifyData(b, buffer.I(), g, "");
 				}
 			}
@@ -350,7 +350,7 @@ namespace Ixvazo
 				}
 			} else if (b is CertificateKey) {
 				CertificateKey certificateKey = (CertificateKey)b;
-				int num = GetEcdsaBitLength(certificateKey.wv) / 8;
+				int num = GetEcdsaBitLength(certificateKey.curveId) / 8;
 				if (num > d) {
 					StringBuilder stringBuilder = new StringBuilder();
 					stringBuilder.AppendFormat("Incorrect hash size for ECDSA.  Requires a {0} bit or larger hash.", num * 8);
@@ -358,11 +358,11 @@ namespace Ixvazo
 				}
 				// ECDSA truncation applies only to keys where a() is false. Keys that sign the
 				// whole message keep their full input.
-				if (!certificateKey.a() && num < d) {
+				if (!certificateKey.IsEdDsaCurve() && num < d) {
 					c = StringHelper.a(c, 0, num);
 					d = num;
 				}
-				if (certificateKey.a()) {
+				if (certificateKey.IsEdDsaCurve()) {
 					f.K(CryptoUtilities.SignData(b, c, ""));
 					return;
 				}
@@ -568,7 +568,7 @@ namespace Ixvazo
 		}
 
 		public static bool MatchesUserIdPattern(string b) {
-			return userIdPattern.r(b);
+			return userIdPattern.IsMatch(b);
 		}
 
 		private static SyndicationDate ToSyndicationDate(long b) {

@@ -4,35 +4,35 @@ namespace Ixvazo {
     using System.Security.Cryptography;
 
     internal sealed class Pkcs11Store {
-        public const string P = "PKCS11_DLL_PATH";
+        public const string KeyDllPath = "PKCS11_DLL_PATH";
 
-        public const string I = "PKCS11_SLOT_ID";
+        public const string KeySlotId = "PKCS11_SLOT_ID";
 
-        public const string w = "PKCS11_SLOT_DESC";
+        public const string KeySlotDescription = "PKCS11_SLOT_DESC";
 
-        public const string c = "PKCS11_MANUFACTURER_ID";
+        public const string KeyManufacturerId = "PKCS11_MANUFACTURER_ID";
 
-        public const string x = "PKCS11_HARDWARE_VERSION";
+        public const string KeyHardwareVersion = "PKCS11_HARDWARE_VERSION";
 
-        public const string u = "PKCS11_FIRMWARE_VERSION";
+        public const string KeyFirmwareVersion = "PKCS11_FIRMWARE_VERSION";
 
-        public const string J = "PKCS11_TOKEN_LABEL";
+        public const string KeyTokenLabel = "PKCS11_TOKEN_LABEL";
 
-        public const string g = "PKCS11_TOKEN_MANUFACTURER_ID";
+        public const string KeyTokenManufacturerId = "PKCS11_TOKEN_MANUFACTURER_ID";
 
-        public const string y = "PKCS11_TOKEN_MODEL";
+        public const string KeyTokenModel = "PKCS11_TOKEN_MODEL";
 
-        public const string A = "PKCS11_SERIAL_NUMBER";
+        public const string KeySerialNumber = "PKCS11_SERIAL_NUMBER";
 
-        public const string cmi = "PKCS11_PUBLIC_KEY_PEM";
+        public const string KeyPublicKeyPem = "PKCS11_PUBLIC_KEY_PEM";
 
-        public const string F = "PKCS11_KEY_ID";
+        public const string KeyKeyId = "PKCS11_KEY_ID";
 
-        public const string Q = "PKCS11_CERT_NAME";
+        public const string KeyCertName = "PKCS11_CERT_NAME";
 
-        public const string M = "PKCS11_PRIVATE_KEY_HANDLE";
+        public const string KeyPrivateKeyHandle = "PKCS11_PRIVATE_KEY_HANDLE";
 
-        public const string t = "PKCS11_PUBLIC_KEY_HANDLE";
+        public const string KeyPublicKeyHandle = "PKCS11_PUBLIC_KEY_HANDLE";
 
         public Hashtable Attributes = new Hashtable();
 
@@ -61,24 +61,24 @@ namespace Ixvazo {
                 if (root.GetChildCount() != 14) {
                     throw new PgpException(202, "Invalid PKCS#11 certificate store");
                 }
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.P, ((object)libPath));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.I, ((object)root.GetChild(0).ReadInteger()));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.w, root.GetChild(1).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.c, root.GetChild(2).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.x, root.GetChild(3).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.u, root.GetChild(4).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.J, root.GetChild(5).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.g, root.GetChild(6).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.y, root.GetChild(7).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.A, root.GetChild(8).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyDllPath, ((object)libPath));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySlotId, ((object)root.GetChild(0).ReadInteger()));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySlotDescription, root.GetChild(1).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyManufacturerId, root.GetChild(2).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyHardwareVersion, root.GetChild(3).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyFirmwareVersion, root.GetChild(4).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenLabel, root.GetChild(5).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenManufacturerId, root.GetChild(6).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenModel, root.GetChild(7).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySerialNumber, root.GetChild(8).ReadRawValue());
                 string pubKeyPem = StringHelper.wq(root.GetChild(9).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.cmi, ((object)pubKeyPem));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.F, root.GetChild(10).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.Q, ((object)StringHelper.wa(root.GetChild(11).ReadRawValue())));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPublicKeyPem, ((object)pubKeyPem));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyKeyId, root.GetChild(10).ReadRawValue());
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.wa(root.GetChild(11).ReadRawValue())));
                 // Handles are stored as decimal text and come back as ulong; Serialize writes them out
                 // again through ToString.
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.M, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(12).ReadRawValue()))));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.t, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(13).ReadRawValue()))));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(12).ReadRawValue()))));
+                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(13).ReadRawValue()))));
                 // A certificate PEM gives both the certificate and its key, while any other PEM is
                 // loaded as a bare public key.
                 if (pubKeyPem.StartsWith("-----BEGIN CERTIFICATE-----", System.StringComparison.Ordinal)) {
@@ -101,23 +101,23 @@ namespace Ixvazo {
         /// type Parse stored, or the casts throw.
         /// </summary>
         public string Serialize(string pwd) {
-            string libPath = (string)DictionaryHelper.r(this.Attributes, Pkcs11Store.P);
+            string libPath = (string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyDllPath);
             BerCodec root = new BerCodec();
             root.BeginSequence();
-            root.WriteInteger(((int)DictionaryHelper.r(this.Attributes, Pkcs11Store.I)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.w)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.c)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.x)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.u)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.J)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.g)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.y)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.A)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.cmi))));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.F)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.Q))));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.M)).ToString()));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.t)).ToString()));
+            root.WriteInteger(((int)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySlotId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySlotDescription)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyHardwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyFirmwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenLabel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenModel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySerialNumber)));
+            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
+            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyKeyId)));
+            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyCertName))));
+            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
+            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
             root.EndSequence();
             return libPath + "\n-----BEGIN SECURITY KEY-----\n" +
                 StringHelper.Z(root.GetEncodedBytes()) +

@@ -2546,17 +2546,17 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				if (reader.GetTagByte() == 48)
 				{
 					EcDomainParameters domain = CertificateEncoding.ParseEcPrivateKey(reader.ReadRawValue());
-					key.wv = EcKey.CurveIdFromParameters(domain);
+					key.curveId = EcKey.CurveIdFromParameters(domain);
 				}
 				else
 				{
-					key.X(reader.ReadObjectIdString());
+					key.SetCurveFromOid(reader.ReadObjectIdString());
 				}
 				data = new byte[values[1].attributeValueLength];
 				Marshal.Copy(values[1].attributeValue, data, 0, data.Length);
 				reader = new BerCodec(data);
 				reader.ParseChildren();
-				key.I(reader.ReadRawValue());
+				key.ReadEncodedPoint(reader.ReadRawValue());
 				return CertificateEncoding.EcPublicKeyPem(key, true);
 			}
 			finally

@@ -102,14 +102,14 @@ namespace Ixvazo {
                         //Extrahieren Sie das X.509-Zertifikat
                         CertificateChoice certificate = new CertificateChoice();
                         certificate.DecodeComplete(((X509Certificate)certBag.Content.a).content);
-                        CertificateLocalKeyIds.Add(ReadAttribute(bag.Attributes.y, "1.2.840.113549.1.9.21"));
-                        CertificateFriendlyNames.Add(ReadAttribute(bag.Attributes.y, "1.2.840.113549.1.9.20"));
+                        CertificateLocalKeyIds.Add(ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.21"));
+                        CertificateFriendlyNames.Add(ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.20"));
                         Certificates.Add(certificate);
                     }
                 } /*Entschlüsseln der privaten Schlüsselinformationen*/
                 else if (bag.Content.a is ShroudedKeyBag) {
-                    System.String localKeyId = ReadAttribute(bag.Attributes.y, "1.2.840.113549.1.9.21");
-                    System.String friendlyName = ReadAttribute(bag.Attributes.y, "1.2.840.113549.1.9.20"); /*Erhalten Sie den friendlyName*/
+                    System.String localKeyId = ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.21");
+                    System.String friendlyName = ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.20"); /*Erhalten Sie den friendlyName*/
                     KeyLocalKeyIds.Add(localKeyId);
                     this.KeyFriendlyNames.Add(friendlyName);
                     // Keys are stored as PEM text with a "PRIVATE KEY" header and loaded later
@@ -381,13 +381,13 @@ namespace Ixvazo {
                 // context tag 0x81.
                 if (keyInfo.trailingBytes == null || keyInfo.trailingBytes.Length == 0) {
                     CertificateKey edKey = new CertificateKey();
-                    edKey.X(keyInfo.PrivateKeyAlgorithm.Oid.b);
+                    edKey.SetCurveFromOid(keyInfo.PrivateKeyAlgorithm.Oid.b);
                     BerCodec reader = new BerCodec(edKeyBytes);
-                    edKey.bsf = reader.ReadRawValue();
-                    edKey.D();
+                    edKey.rawPrivateKey = reader.ReadRawValue();
+                    edKey.DerivePublicKey();
 
                     BerCodec writer = new BerCodec();
-                    writer.WriteBytesWithTag(edKey.bse, 0x81);
+                    writer.WriteBytesWithTag(edKey.rawPublicKey, 0x81);
                     keyInfo.trailingBytes = writer.GetEncodedBytes();
                 }
                 edInfo.trailingBytes = keyInfo.trailingBytes;

@@ -69,7 +69,7 @@ namespace Ixvazo
                 }
             }
             int initialCount = this.certificates.w();
-            MatchResult match = raw ? new MatchResult("", (string[])null) : CertificateEncoding.PemRegex.K(text);
+            MatchResult match = raw ? new MatchResult("", (string[])null) : CertificateEncoding.PemRegex.Match(text);
             if (match.U())
             {
                 do
@@ -131,7 +131,7 @@ namespace Ixvazo
                 }
                 else if (type == 13 || type == 10)
                 {
-                    match = CertificateEncoding.SshRegex.K(text);
+                    match = CertificateEncoding.SshRegex.Match(text);
                     if (match.U())
                     {
                         text = match.D(6);
@@ -637,10 +637,10 @@ namespace Ixvazo
                         curveName = "nistp521";
                     }
                     CertificateKey point = new CertificateKey();
-                    point.wv = curveId;
-                    point.e = CertificateKey.a(ec.PublicX.V(), point.S());
-                    point.bsc = CertificateKey.a(ec.PublicY.V(), point.S());
-                    byte[] encodedPoint = point.K(false);
+                    point.curveId = curveId;
+                    point.publicX = CertificateKey.FitToSize(ec.PublicX.V(), point.GetCoordinateSize());
+                    point.publicY = CertificateKey.FitToSize(ec.PublicY.V(), point.GetCoordinateSize());
+                    byte[] encodedPoint = point.EncodePublicPoint(false);
                     publicBlob.AppendString(curveName);
                     publicBlob.AppendPrefixed(encodedPoint);
                     output.AppendPrefixed(publicBlob.ToArray());
@@ -801,7 +801,7 @@ namespace Ixvazo
                     info.SetRealm("EdDSA");
                 }
                 byte[] keyData = SecurityProvider.EmptyBytes;
-                if (!CertificateEncoding.PemRegex.K(StringHelper.wq(this.publicKeyBytes)).U())
+                if (!CertificateEncoding.PemRegex.Match(StringHelper.wq(this.publicKeyBytes)).U())
                 {
                     keyData = CertificateEncoding.EnsureLeadingZero(this.publicKeyBytes);
                 }

@@ -337,7 +337,7 @@ namespace Ixvazo {
                 // Each shared pattern object is locked while in use, so concurrent parses do not
                 // share match state.
                 System.Threading.Monitor.Enter(f, ref i);
-                MatchResult n = NumericFilePattern.K(d);
+                MatchResult n = NumericFilePattern.Match(d);
                 if (n.U()) {
                     c.SetContextLevel(0);
                     c.SetContextName(n.D(1).ToUpper(CultureInfo.InvariantCulture));
@@ -356,7 +356,7 @@ namespace Ixvazo {
             i = false;
             try {
                 System.Threading.Monitor.Enter(f, ref i);
-                MatchResult o = AlphaNumericFilePattern.K(d);
+                MatchResult o = AlphaNumericFilePattern.Match(d);
                 if (o.U()) {
                     c.SetContextLevel(1);
                     c.SetContextName(o.D(1).ToUpper(CultureInfo.InvariantCulture));

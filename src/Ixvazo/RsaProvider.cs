@@ -20,10 +20,10 @@ namespace Ixvazo
         /// <summary>Encrypts data with the public key.</summary>
         private byte[] EncryptKeyData(byte[] rgb)
         {
-            if (m_n == null || m_e == null)
+            if (m_modulus == null || m_exponent == null)
                 throw new CryptoException2("RSA parameters not set (public key data missing).");
             BigIntegerValue m1 = new BigIntegerValue(1, rgb);
-            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.j(m_e, m_n));
+            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.j(m_exponent, m_modulus));
             if (ret.Length < (KeySizeValue / 8))
             {
                 byte[] ret2 = new byte[(KeySizeValue / 8)];
@@ -36,7 +36,7 @@ namespace Ixvazo
         /// <summary>Decrypts data with the private key.</summary>
         private byte[] DecryptKeyData(byte[] rgb)
         {
-            if ((m_d == null || m_n == null) &&
+            if ((m_privateExponent == null || m_modulus == null) &&
                 (m_p == null || m_q == null || m_inverseQ == null))
             {
                 throw new CryptoException2("RSA parameters not set (private key data missing).");
@@ -55,10 +55,10 @@ namespace Ixvazo
                 BigIntegerValue m = m_q.P(h);
                 decryptedData = m2.I(m).V();
             }
-            else if (m_d != null && m_n != null)
+            else if (m_privateExponent != null && m_modulus != null)
             {
                 // Compute the result directly.
-                decryptedData = c.j(m_d, m_n).V();
+                decryptedData = c.j(m_privateExponent, m_modulus).V();
             }
             else
             {
@@ -81,7 +81,7 @@ namespace Ixvazo
         {
             if (rgb == null)
                 throw new ArgumentNullException("rgb");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
             // determine the hLen
@@ -94,7 +94,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (keyLength < (2 * hLen + 2))
@@ -218,11 +218,11 @@ namespace Ixvazo
         {
             if (rgb == null)
                 throw new ArgumentNullException("rgb");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
             if (keyLength < 11)
                 throw new CryptoException2("RSA key too short to decrypt message.");
             byte[] encodedData = DecryptKeyData(rgb);
@@ -277,7 +277,7 @@ namespace Ixvazo
         {
             if (rgb == null)
                 throw new ArgumentNullException("rgb");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
             // determine the hLen
@@ -290,7 +290,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (rgb.Length > (keyLength - (2 * hLen) - 2))
@@ -398,10 +398,10 @@ namespace Ixvazo
         {
             if (rgb == null)
                 throw new ArgumentNullException("rgb");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
             if (rgb.Length > keyLength - 11)
                 throw new CryptoException2("Message too long.");
             byte[] encodedData = new byte[keyLength];
@@ -438,7 +438,7 @@ namespace Ixvazo
         /// <summary>Returns an RSAParameters structure associated with the RSA provider.</summary>
         public RSAParameters ExportOrGenerateKey(bool includePrivateParameters, bool isOeapFormatter)
         {
-            if ((m_n == null) && (!isOeapFormatter))
+            if ((m_modulus == null) && (!isOeapFormatter))
             {
                 createKeyPair();
             }
@@ -448,13 +448,13 @@ namespace Ixvazo
         /// <summary>Returns an RSAParameters structure associated with the RSA provider.</summary>
         public override RSAParameters ExportKeyParameters(bool includePrivateParameters)
         {
-            if (m_n == null)
+            if (m_modulus == null)
             {
                 generateKeyPair();	// create a new random pair
             }
             RSAParameters param = new RSAParameters();
-            param.Modulus = m_n.V();
-            param.Exponent = CryptoUtilities.GetTrimmedBytes(m_e);
+            param.Modulus = m_modulus.V();
+            param.Exponent = CryptoUtilities.GetTrimmedBytes(m_exponent);
             if (includePrivateParameters)
             {
                 param.P = CryptoUtilities.GetTrimmedBytes(m_p);
@@ -462,7 +462,7 @@ namespace Ixvazo
                 param.DP = CryptoUtilities.GetTrimmedBytes(m_dp);
                 param.DQ = CryptoUtilities.GetTrimmedBytes(m_dq);
                 param.InverseQ = CryptoUtilities.GetTrimmedBytes(m_inverseQ);
-                param.D = CryptoUtilities.GetTrimmedBytes(m_d);
+                param.D = CryptoUtilities.GetTrimmedBytes(m_privateExponent);
             }
             return param;
         }
@@ -502,9 +502,9 @@ namespace Ixvazo
             }
 
             KeySizeValue = n.j();
-            m_n = n;
-            m_e = e;
-            m_d = d;
+            m_modulus = n;
+            m_exponent = e;
+            m_privateExponent = d;
             m_p = null;
             m_q = null;
             m_dp = null;
@@ -518,12 +518,12 @@ namespace Ixvazo
                 m_q = new BigIntegerValue(1, parameters.Q);
             if (parameters.DP != null && parameters.DP.Length != 0)
                 m_dp = new BigIntegerValue(1, parameters.DP);
-            else if ((m_d != null) && (m_p != null))
-				this.m_dp = m_d.O(m_p.X(BigIntegerValue.cdk));
+            else if ((m_privateExponent != null) && (m_p != null))
+				this.m_dp = m_privateExponent.O(m_p.X(BigIntegerValue.cdk));
 			if ((parameters.DQ != null) && (parameters.DQ.Length != 0))
 				this.m_dq = new BigIntegerValue(1, parameters.DQ);
-			else if ((m_d != null) && (m_q != null))
-				this.m_dq = m_d.O(m_q.X(BigIntegerValue.cdk));
+			else if ((m_privateExponent != null) && (m_q != null))
+				this.m_dq = m_privateExponent.O(m_q.X(BigIntegerValue.cdk));
 			if ((parameters.InverseQ != null) && (parameters.InverseQ.Length != 0))
 				this.m_inverseQ = new BigIntegerValue(1, parameters.InverseQ);
 			else if ((m_p != null) && (m_q != null))
@@ -537,10 +537,10 @@ namespace Ixvazo
                 throw new ArgumentNullException("rgbHash");
             if ((rgbOID.Length != 0) && (rgbHash.Length != rgbOID[rgbOID.Length - 1]))
                 throw new CryptoException2("Hash size invalid.");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to sign message.");
             byte[] DER = new byte[keyLength];
@@ -586,12 +586,12 @@ namespace Ixvazo
                 throw new ArgumentNullException("mgf1HashAlg");
             if (hash == null)
                 throw new ArgumentNullException("rgbHash");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_n.j() - 1, saltLength);
+            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_modulus.j() - 1, saltLength);
             byte[] signature = DecryptKeyData(encodedMessage);
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
             return correctLength(signature, keyLength);
         }
 
@@ -638,7 +638,7 @@ namespace Ixvazo
                 db[i] ^= dbMask[i];
             }
 
-            int topBits = (m_n.j() - 1) & 7;
+            int topBits = (m_modulus.j() - 1) & 7;
             if (topBits > 0)
                 db[0] &= (byte)(0xFF >> (8 - topBits));
 
@@ -765,15 +765,15 @@ namespace Ixvazo
         /// <summary>
         /// RSA modulus.
         /// </summary>
-        private BigIntegerValue m_n;
+        private BigIntegerValue m_modulus;
         /// <summary>
         /// RSA exponent.
         /// </summary>
-        private BigIntegerValue m_e;
+        private BigIntegerValue m_exponent;
         /// <summary>
         /// RSA private key.
         /// </summary>
-        private BigIntegerValue m_d;
+        private BigIntegerValue m_privateExponent;
         /// <summary>
         /// One prime factor of the modulus.
         /// </summary>
@@ -878,11 +878,11 @@ namespace Ixvazo
                 throw new ArgumentNullException("rgbSignature");
             if (mgf1HashAlg == null || mgf1HashAlg.Length == 0)
                 throw new ArgumentNullException("mgf1HashAlg");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
 
             // check the length of the signature is equal to the length of the modulus
             if (rgbSignature.Length != keyLength)
@@ -891,7 +891,7 @@ namespace Ixvazo
             byte[] decryptedSignature = EncryptKeyData(rgbSignature);
 
             // emBits = modBits - 1
-            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_n.j() - 1, saltLength);
+            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_modulus.j() - 1, saltLength);
         }
 
         // From PKCS#1 v2.1 section 9.1.2 EMSA-PSS verification operation
@@ -907,7 +907,7 @@ namespace Ixvazo
             if (em[em.Length - 1] != 0xBC)
                 return false;
 
-            int topBits = (m_n.j() - 1) & 7;
+            int topBits = (m_modulus.j() - 1) & 7;
             if ((em[0] & (0xFF << topBits)) != 0)
                 return false;
 
@@ -975,10 +975,10 @@ namespace Ixvazo
                 throw new ArgumentNullException("rgbSignature");
             if (rgbHash.Length != rgbOID[rgbOID.Length - 1])
                 throw new CryptoException2("Invalid hash size.");
-            if (m_n == null)
+            if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_n.j() + 7) / 8;
+            int keyLength = (m_modulus.j() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to decrypt message.");
 
@@ -1090,9 +1090,9 @@ namespace Ixvazo
         /// <summary>Removes all key data.</summary>
         public void ClearKeys()
         {
-            m_n = null;
-            m_e = null;
-            m_d = null;
+            m_modulus = null;
+            m_exponent = null;
+            m_privateExponent = null;
             m_p = null;
             m_q = null;
             m_inverseQ = null;
@@ -1103,7 +1103,7 @@ namespace Ixvazo
         /// <summary>Creates a key pair whose first prime is taken from a fixed range.</summary>
         private void createKeyPair()
         {
-            m_e = new BigIntegerValue("65537");
+            m_exponent = new BigIntegerValue("65537");
             PlaceholderDigest random = new PlaceholderDigest();
             BigIntegerValue two = BigIntegerValue.r(2L);
             BigIntegerValue lower = BigIntegerValue.r(182L).Z(KeySizeValue / 2 - 8);
@@ -1119,26 +1119,26 @@ namespace Ixvazo
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_n = m_p.P(m_q);
-                if (m_n.j() == KeySizeValue)
+                m_modulus = m_p.P(m_q);
+                if (m_modulus.j() == KeySizeValue)
                 {
                     pMinus1 = m_p.X(BigIntegerValue.cdk);
                     qMinus1 = m_q.X(BigIntegerValue.cdk);
                     phi = pMinus1.P(qMinus1);
-                    if (m_e.m(phi).Equals(BigIntegerValue.cdk))
+                    if (m_exponent.m(phi).Equals(BigIntegerValue.cdk))
                         break;
                 }
             }
-            m_d = m_e.a(phi);
-            m_dp = m_e.a(pMinus1);
-            m_dq = m_e.a(qMinus1);
+            m_privateExponent = m_exponent.a(phi);
+            m_dp = m_exponent.a(pMinus1);
+            m_dq = m_exponent.a(qMinus1);
             m_inverseQ = m_q.a(m_p);
         }
 
         /// <summary>Generates a new random key pair.</summary>
         private void generateKeyPair()
         {
-            m_e = new BigIntegerValue("65537");
+            m_exponent = new BigIntegerValue("65537");
             PlaceholderDigest random = new PlaceholderDigest();
             while (true)
             {
@@ -1151,19 +1151,19 @@ namespace Ixvazo
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_n = m_p.P(m_q);
-                if (m_n.j() == KeySizeValue)
+                m_modulus = m_p.P(m_q);
+                if (m_modulus.j() == KeySizeValue)
                 {
                     pMinus1 = m_p.X(BigIntegerValue.cdk);
                     qMinus1 = m_q.X(BigIntegerValue.cdk);
                     phi = pMinus1.P(qMinus1);
-                    if (m_e.m(phi).Equals(BigIntegerValue.cdk))
+                    if (m_exponent.m(phi).Equals(BigIntegerValue.cdk))
                     {
-                        m_d = m_e.a(phi);
-                        m_dp = m_e.a(pMinus1);
-                        m_dq = m_e.a(qMinus1);
+                        m_privateExponent = m_exponent.a(phi);
+                        m_dp = m_exponent.a(pMinus1);
+                        m_dq = m_exponent.a(qMinus1);
                         m_inverseQ = m_q.a(m_p);
-                        if ((m_d.j() + 7) / 8 == KeySizeValue / 8)
+                        if ((m_privateExponent.j() + 7) / 8 == KeySizeValue / 8)
                             break;
                     }
                 }

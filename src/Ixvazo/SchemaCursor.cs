@@ -21,7 +21,7 @@ namespace Ixvazo
 			parent = null;
 			node = null;
 			cursor = 0;
-			vc = 0;
+			repeatCount = 0;
 		}
 		
 		public SchemaCursor(SchemaCursor p, SchemaNode n) : base()
@@ -29,7 +29,7 @@ namespace Ixvazo
 			parent = p;
 			node = n;
 			cursor = 0;
-			vc = 0;
+			repeatCount = 0;
 		}
 		
 		public SchemaCursor(SchemaCursor p, SchemaNode n, int c) : base()
@@ -37,7 +37,7 @@ namespace Ixvazo
 			parent = p;
 			node = n;
 			cursor = c;
-			vc = 0;
+			repeatCount = 0;
 		}
 		
 		public void Init(SchemaCursor p, SchemaNode n, int c)
@@ -45,7 +45,7 @@ namespace Ixvazo
 			parent = p;
 			node = n;
 			cursor = c;
-			vc = 0;
+			repeatCount = 0;
 		}
 		
 		//---CLASS INSTANCE METHODS-----------
@@ -53,7 +53,7 @@ namespace Ixvazo
 		public bool Advance()
 		{
 			cursor++;
-			vc = 0;
+			repeatCount = 0;
 			
 			return (cursor < node.ChildCount());
 		}
@@ -168,19 +168,19 @@ namespace Ixvazo
 		
 		public void IncrementRepeat()
 		{
-			vc++;
+			repeatCount++;
 		}
 		
 		public int GetRepeatCount()
 		{
-			return vc;
+			return repeatCount;
 		}
 		
 		public void ReportOccurrence(ILogEntryWriter v, int i, string tag, int row, int col)
 		{
 			if (cursor >= 0 && cursor < node.ChildCount())
 			{
-				node.GetChild(cursor).ReportOccurrenceErrors(v, vc, i, tag, row, col);
+				node.GetChild(cursor).ReportOccurrenceErrors(v, repeatCount, i, tag, row, col);
 			}
 		}
 		
@@ -193,7 +193,7 @@ namespace Ixvazo
 			if (cursor >= 0 && cursor < node.ChildCount())
 			{
 				SchemaNode sub = node.GetChild(cursor);
-				if (!sub.IsRequired() && vc <= 0)
+				if (!sub.IsRequired() && repeatCount <= 0)
 				{
 					sub.ReportMissing(v, i, (seg != null) ? seg.GetValue() : null, (seg != null) ? seg.GetStartPosition(0) : 0, (seg != null) ? seg.GetStartOffset(0) : 0);
 				}
@@ -223,10 +223,10 @@ namespace Ixvazo
 		/// </summary>
 		public bool MoveToNextSibling()
 		{
-			if (vc > 0 && node.GetKind() == 3)
+			if (repeatCount > 0 && node.GetKind() == 3)
 				return false;
 			
-			vc = 0;
+			repeatCount = 0;
 			if (cursor < 0 || cursor >= node.ChildCount())
 				return false;
 			
@@ -265,7 +265,7 @@ namespace Ixvazo
 			if (cursor < 0 || cursor >= node.ChildCount())
 				return false;
 			
-			if (vc > 0 && node.GetKind() == 3)
+			if (repeatCount > 0 && node.GetKind() == 3)
 				return false;
 			
 			if (!HasTag(seg.GetCachedValue()))
@@ -385,6 +385,6 @@ namespace Ixvazo
 		private SchemaCursor parent;
 		private SchemaNode node;
 		private int cursor;
-		private int vc;
+		private int repeatCount;
     } //End class SchemaCursor
 }

@@ -202,24 +202,24 @@ namespace Ixvazo {
                 // For this kind of key, the scalar is copied and passed through StringHelper.Hl
                 // before going into bsf, the same steps FromKeyParameters applies in the other
                 // direction.
-                if (ecdsa.N()) {
-                    ecdsa.bsf=StringHelper.N(this.GetSecretScalar());
-                    StringHelper.Hl(ecdsa.bsf);
+                if (ecdsa.IsCurveX25519()) {
+                    ecdsa.rawPrivateKey=StringHelper.N(this.GetSecretScalar());
+                    StringHelper.Hl(ecdsa.rawPrivateKey);
                 } else {
-                    ecdsa.bsb=this.GetSecretScalar();
+                    ecdsa.privateScalar=this.GetSecretScalar();
                 }
                 return ecdsa;
             }
             case 19: {
                 //PKA.ECDH
                 CertificateKey ecdh=(CertificateKey)parameters;
-                ecdh.bsb=this.GetSecretScalar();
+                ecdh.privateScalar=this.GetSecretScalar();
                 return ecdh;
             }
             case 22: {
                 //PKA.EdDSA
                 CertificateKey eddsa=(CertificateKey)parameters;
-                eddsa.bsf=this.GetSecretScalar();
+                eddsa.rawPrivateKey=this.GetSecretScalar();
                 return eddsa;
             }
             default:
@@ -258,19 +258,19 @@ namespace Ixvazo {
                 CertificateKey ecKey=(CertificateKey)parameters;
                 // The EdDSA check comes before the ECDSA check, so a key for which a() is true is
                 // always stored as 22, whatever N() returns.
-                if (ecKey.a()) {
+                if (ecKey.IsEdDsaCurve()) {
                     //PKA.EDDSA
-                    this.SetExponent(ecKey.bsf, ecKey.bsf.Length);
+                    this.SetExponent(ecKey.rawPrivateKey, ecKey.rawPrivateKey.Length);
                     this.SetAlgorithm(22);
-                } else if (ecKey.N()) {
+                } else if (ecKey.IsCurveX25519()) {
                     //PKA.ECDSA
-                    byte[] scalar=StringHelper.N(ecKey.bsf);
+                    byte[] scalar=StringHelper.N(ecKey.rawPrivateKey);
                     StringHelper.Hl(scalar);
                     this.SetExponent(scalar, scalar.Length);
                     this.SetAlgorithm(18);
                 } else {
                     //PKA.ECDH
-                    this.SetExponent(ecKey.bsb, ecKey.bsb.Length);
+                    this.SetExponent(ecKey.privateScalar, ecKey.privateScalar.Length);
                     this.SetAlgorithm(19);
                 }
             } else {

@@ -11,9 +11,9 @@ namespace Ixvazo
     /// </summary>
     internal sealed class SevenZipWriter
     {
-        internal FileItemList kvs = new FileItemList();
-        internal FolderList u = new FolderList();
-        internal StreamList kvt = new StreamList();
+        internal FileItemList fileList = new FileItemList();
+        internal FolderList folderList = new FolderList();
+        internal StreamList packSizeList = new StreamList();
         public SevenZipWriter(FileAccessor file, IStreamSource handler, string path)
         {
             outputFile = file;
@@ -41,19 +41,19 @@ namespace Ixvazo
             return;
         }
 
-        public bool M()
+        public bool IsStreamOutput()
         {
             return (useStream);
         }
 
-        public void p(bool compressHeader, bool encryptHeader, string password)
+        public void WriteFinalHeader(bool compressHeader, bool encryptHeader, string password)
         {
             MemoryOutputStream buffer = new MemoryOutputStream();
             UseHeaderBuffer(buffer);
             bool packHeader = false;
             // Compression only pays off with more than one entry; encryption always packs the
             // header.
-            if (compressHeader && kvs.a() > 1)
+            if (compressHeader && fileList.a() > 1)
             {
                 packHeader = true;
             }
@@ -63,7 +63,7 @@ namespace Ixvazo
             }
             // The header offset is the total of all pack sizes, since packed data follows the
             // start header directly.
-            nextHeaderOffset = WriteHeader(kvs, u, kvt);
+            nextHeaderOffset = WriteHeader(fileList, folderList, packSizeList);
             this.nextHeaderSize = 0;
             this.nextHeaderCrc = 0;
             if (packHeader)
@@ -75,7 +75,7 @@ namespace Ixvazo
                 CoderMethodList coders = new CoderMethodList();
                 if (compressHeader | encryptHeader)
                 {
-                    coders.H(new LzmaEncoder());
+                    coders.AddItem(new LzmaEncoder());
                     if (encryptHeader)
                     {
                         if (password != null && password.Length > 0)
@@ -90,7 +90,7 @@ namespace Ixvazo
                             {
                                 throw new PgpException(ex);
                             }
-                            coders.H(cipher);
+                            coders.AddItem(cipher);
                         }
                     }
                 }
@@ -102,7 +102,7 @@ namespace Ixvazo
                 byte[] packed = header.ToByteArray();
                 // The packed header is written as a stream and a short header describing it
                 // follows; the offset moves past that stream.
-                this.q(packed, 0, packed.Length, true);
+                this.WriteOutput(packed, 0, packed.Length, true);
                 header.Clear();
                 // 23 marks an encoded header.
                 WriteByte(23);
@@ -116,7 +116,7 @@ namespace Ixvazo
             }
             byte[] data;
             data = header.ToByteArray();
-            this.q(data, 0, data.Length, true);
+            this.WriteOutput(data, 0, data.Length, true);
             this.nextHeaderSize = data.Length;
             this.nextHeaderCrc = ComputeCrc(data, 0, data.Length);
             // Write the start header last, once the next header's offset, size and checksum are
@@ -125,7 +125,7 @@ namespace Ixvazo
             return;
         }
 
-        public static void L(Folder folder, IReadableStream source, string path, IWritableStream target)
+        public static void EncodeFolder(Folder folder, IReadableStream source, string path, IWritableStream target)
         {
             FolderCodec encoder = new FolderCodec();
             encoder.SetTempPath(path);
@@ -135,10 +135,10 @@ namespace Ixvazo
             return;
         }
 
-        public long h(Folder folder, IReadableStream source, string path, IStreamSource handler)
+        public long PackFolder(Folder folder, IReadableStream source, string path, IStreamSource handler)
         {
             BufferedChunkStream output = null;
-            if (M())
+            if (IsStreamOutput())
             {
                 output = new BufferedChunkStream(outputStream, handler);
             }
@@ -146,17 +146,17 @@ namespace Ixvazo
             {
                 output = new BufferedChunkStream(outputFile, handler);
             }
-            L(folder, source, path, (IWritableStream)output);
+            EncodeFolder(folder, source, path, (IWritableStream)output);
             output.Flush();
-            u.H(folder);
-            kvt.a(folder.Streams);
+            folderList.H(folder);
+            packSizeList.a(folder.Streams);
             return (output.GetReadPosition());
         }
 
-        public void p(FileEntryState entry)
+        public void AddEntry(FileEntryState entry)
         {
-            int index = kvs.a();
-            kvs.H(entry);
+            int index = fileList.a();
+            fileList.H(entry);
             // Entries without data are only listed; those with data each get their own block.
             if (!entry.IsPending())
             {
@@ -165,10 +165,10 @@ namespace Ixvazo
             Folder folder = new Folder();
             folder.FileIndices.Add(index);
             CoderFactory.ConfigureCoders(entry, callback, folder);
-            BlockReadStream source = new BlockReadStream(folder, kvs, callback);
+            BlockReadStream source = new BlockReadStream(folder, fileList, callback);
             try
             {
-                entry.Offset = h(folder, source, workPath, callback);
+                entry.Offset = PackFolder(folder, source, workPath, callback);
             }
             finally
             {
@@ -177,19 +177,19 @@ namespace Ixvazo
             return;
         }
 
-        public void D()
+        public void WriteSignature()
         {
             // Version bytes 0 and 3, then 24 zero bytes kept for the start header filled in at the
             // end.
             byte[] version = new byte[] { 0, 3 };
             byte[] startHeader = new byte[24];
-            this.q(Signature, 0, Signature.Length, true);
-            this.q(version, 0, version.Length, true);
-            this.q(startHeader, 0, 24, true);
+            this.WriteOutput(Signature, 0, Signature.Length, true);
+            this.WriteOutput(version, 0, version.Length, true);
+            this.WriteOutput(startHeader, 0, 24, true);
             return;
         }
 
-        public void L()
+        public void Close()
         {
             if (useStream)
             {
@@ -219,15 +219,15 @@ namespace Ixvazo
             return;
         }
 
-        public void e()
+        public void ClearEntries()
         {
-            kvs.H();
-            u.H();
-            kvt.H();
+            fileList.H();
+            folderList.H();
+            packSizeList.H();
             return;
         }
 
-        public void q(byte[] buffer, int offset, int count, bool report)
+        public void WriteOutput(byte[] buffer, int offset, int count, bool report)
         {
             try
             {
@@ -257,7 +257,7 @@ namespace Ixvazo
             return;
         }
 
-        public byte[] B()
+        public byte[] GetStartHeader()
         {
             return (this.BuildStartHeader(nextHeaderOffset, this.nextHeaderSize, this.nextHeaderCrc));
         }
@@ -279,10 +279,10 @@ namespace Ixvazo
             source.Write(data, 0, data.Length);
             TempBackedStream target = new TempBackedStream("");
             Folder folder = new Folder();
-            folder.Methods.a(coders);
+            folder.Methods.AddRange(coders);
             try
             {
-                L(folder, source, "", target);
+                EncodeFolder(folder, source, "", target);
             }
             finally
             {
@@ -358,7 +358,7 @@ namespace Ixvazo
                 return;
             }
             byte[] startHeader = this.BuildStartHeader(offset, size, crc);
-            this.q(startHeader, 0, startHeader.Length, false);
+            this.WriteOutput(startHeader, 0, startHeader.Length, false);
             return;
         }
 
@@ -793,7 +793,7 @@ namespace Ixvazo
         {
             if (folder.Coders.a() == 0)
             {
-                for (int i = 0; i < folder.Methods.a(); i++)
+                for (int i = 0; i < folder.Methods.GetCount(); i++)
                 {
                     CoderInfo coder = folder.Methods.GetMethod(i).GetInfo();
                     coder.Properties = folder.Methods.GetMethod(i).GetProperties();
@@ -845,9 +845,9 @@ namespace Ixvazo
                     this.WriteBytes(props, 0, (int)propsSize);
                 }
             }
-            for (int i = 0; i < folder.BindPairs.a(); i++)
+            for (int i = 0; i < folder.BindPairs.GetCount(); i++)
             {
-                BindPair pair = folder.BindPairs.U(i);
+                BindPair pair = folder.BindPairs.Get(i);
                 WriteNumber(pair.InIndex);
                 WriteNumber(pair.OutIndex);
             }

@@ -755,7 +755,7 @@ namespace Ixvazo
         // A new matcher is built for every chunk received.
         PatternMatcher matcher = new PatternMatcher(pattern, 2);
 
-        return matcher.r(StringHelper.wx(data));
+        return matcher.IsMatch(StringHelper.wx(data));
       }
       else
       {

@@ -782,12 +782,12 @@ namespace Ixvazo
 
 				string serial = StringHelper.wy(info.Sid.l.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				byte[] signatureBytes = info.Signature.content;
-				ObjectList rdns = info.Sid.x.l.y;
+				ObjectList rdns = info.Sid.x.l.Items;
 				string issuer = "";
 
 				for (int rdnIndex = 0; rdnIndex < rdns.w(); rdnIndex++)
 				{
-					ObjectList atvs = ((RelativeDistinguishedName) rdns.U(rdnIndex)).y;
+					ObjectList atvs = ((RelativeDistinguishedName) rdns.U(rdnIndex)).Items;
 					for (int atvIndex = 0; atvIndex < atvs.w(); atvIndex++)
 					{
 						AttributeTypeAndValue atv = (AttributeTypeAndValue) atvs.U(atvIndex);
@@ -1042,8 +1042,8 @@ namespace Ixvazo
 				if (signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
 				{
 					CertificateKey ecKey = new CertificateKey();
-					ecKey.X(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Parameters).objectId);
-					ecKey.I(publicKey.content);
+					ecKey.SetCurveFromOid(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Parameters).objectId);
+					ecKey.ReadEncodedPoint(publicKey.content);
 					key = ecKey;
 				}
 				else

@@ -10,7 +10,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public const string hnq = "http://www.w3.org/2003/05/soap-envelope";
   public const string H = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
   public const string l = "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd";
-  public const string b = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
+  public const string WsuNamespace = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
   public const string hnr = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
   public const string u = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0";
   public const string C = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest";
@@ -27,13 +27,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public const string hnx = "http://www.w3.org/2001/04/xmlenc#Content";
   public const string hny = "http://www.w3.org/2001/10/xml-exc-c14n#";
   public const string V = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315";
-  public const string hnz = "soapenv";
-  public const int hoa = 1;
-  public const int hob = 2;
+  public const string DefaultSoapPrefix = "soapenv";
+  public const int LogLevelInfo = 1;
+  public const int LogLevelDebug = 2;
   public const int q = 1;
-  public const int hoc = 0;
+  public const int LogLevelError = 0;
   public const int hod = 2;
-  public const int hoe = 1;
+  public const int SoapVersion11 = 1;
   public const int hof = 0;
   public const string y = ".log";
   public const string F = ".in";
@@ -41,18 +41,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public const string QE = ".ieb";
   public const string QQ = ".oeb";
   public const string Qa = ".decrypted";
-  public const string QH = "all";
-  public const string Ql = "log";
-  public const string Qb = "Outgoing";
-  public const string QI = "Incoming";
-  public const string Qu = "IncomingMessage";
-  public const string QC = "OutgoingMessage";
-  public const string QW = "AESCBC128";
-  public const string Qg = "AESCBC192";
-  public const string Qs = "AESCBC256";
+  public const string DebugTargetAll = "all";
+  public const string DebugTargetLog = "log";
+  public const string DebugTargetOutgoing = "Outgoing";
+  public const string DebugTargetIncoming = "Incoming";
+  public const string DebugTargetIncomingMessage = "IncomingMessage";
+  public const string DebugTargetOutgoingMessage = "OutgoingMessage";
+  public const string AlgorithmAesCbc128 = "AESCBC128";
+  public const string AlgorithmAesCbc192 = "AESCBC192";
+  public const string AlgorithmAesCbc256 = "AESCBC256";
   public const int t = 0;
   public const int hoh = 1;
-  public const int hoi = 2;
+  public const int SoapVersion12 = 2;
   public const int hoj = 3;
   private const int OpNone = 0;
   private const int OpReset = 1;
@@ -214,7 +214,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.signerCaCerts.Clear();
     this.signerCaCerts.F(certs);
   }
-  public int g()
+  public int GetRootPartEncoding()
   {
     return this.rootPartEncoding;
   }
@@ -245,7 +245,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.extraSecurityElements.r((object) value, index);
     }
   }
-  public bool n()
+  public bool GetNormalizeIssuerSubject()
   {
     return this.normalizeIssuerSubject;
   }
@@ -261,7 +261,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.buildInclusiveNamespaces = value;
   }
-  public int o()
+  public int GetSigningFormat()
   {
     return this.signingTokenFormat;
   }
@@ -269,7 +269,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.signingTokenFormat = value;
   }
-  public int f()
+  public int GetEncryptionFormat()
   {
     return this.encryptionTokenFormat;
   }
@@ -277,7 +277,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.encryptionTokenFormat = value;
   }
-  public CertificateManager2 a()
+  public CertificateManager2 GetSigningCert()
   {
     return this.certificate;
   }
@@ -293,7 +293,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.signerCert = value;
   }
-  public ObjectList R()
+  public ObjectList GetEncryptionCerts()
   {
     return this.recipientCerts;
   }
@@ -301,7 +301,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.recipientCerts = value;
   }
-  public string v()
+  public string GetEncryptionAlgorithm()
   {
     return this.encryptionAlgorithm;
   }
@@ -315,15 +315,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     algorithm = value.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
     algorithm = StringHelper.H(algorithm);
-    if (algorithm.Equals(QW) || algorithm.Equals("AES") || algorithm.Equals("2.16.840.1.101.3.4.1.2"))
+    if (algorithm.Equals(AlgorithmAesCbc128) || algorithm.Equals("AES") || algorithm.Equals("2.16.840.1.101.3.4.1.2"))
     {
       algorithm = "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
     }
-    else if (algorithm.Equals(Qg) || algorithm.Equals("2.16.840.1.101.3.4.1.22"))
+    else if (algorithm.Equals(AlgorithmAesCbc192) || algorithm.Equals("2.16.840.1.101.3.4.1.22"))
     {
       algorithm = "http://www.w3.org/2001/04/xmlenc#aes192-cbc";
     }
-    else if (algorithm.Equals(Qs) || algorithm.Equals("2.16.840.1.101.3.4.1.42"))
+    else if (algorithm.Equals(AlgorithmAesCbc256) || algorithm.Equals("2.16.840.1.101.3.4.1.42"))
     {
       algorithm = "http://www.w3.org/2001/04/xmlenc#aes256-cbc";
     }
@@ -407,7 +407,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void jy(string value)
   {
   }
-  public string lg()
+  public string GetMessageHeaders()
   {
     if (this.messageHeaders.N() == 0)
     {
@@ -415,11 +415,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     return this.messageHeaders.ToString();
   }
-  public void jB(string value)
+  public void SetMessageHeaders(string value)
   {
     this.messageHeaders.m(value);
   }
-  public bool lD()
+  public bool GetUseSignerCert()
   {
     return this.requireSigningCert;
   }
@@ -439,7 +439,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     this.keyEncryptionAlgorithm = value;
   }
-  public int ln()
+  public int GetTimestampTtl()
   {
     return this.timestampTtl;
   }
@@ -455,19 +455,19 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.signTimestamp = value;
   }
-  public void lE()
+  public void RunDecodeFirst()
   {
     RunOperation(OpDecodeFirst);
   }
-  public void lo()
+  public void RunDecodeThird()
   {
     RunOperation(OpDecodeThird);
   }
-  public void lQ()
+  public void RunEncodeFirst()
   {
     RunOperation(OpEncodeFirst);
   }
-  public void lf()
+  public void RunReset()
   {
     RunOperation(OpReset);
   }
@@ -479,15 +479,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.outputStream = stream;
   }
-  public void la()
+  public void RunEncodeSecond()
   {
     RunOperation(OpEncodeSecond);
   }
-  public void lp()
+  public void RunEncodeThird()
   {
     RunOperation(OpEncodeThird);
   }
-  public void ly()
+  public void RunDecodeSecond()
   {
     RunOperation(OpDecodeSecond);
   }
@@ -567,7 +567,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (config.IsValueless())
       {
-        return n().ToString() ?? "";
+        return GetNormalizeIssuerSubject().ToString() ?? "";
       }
       SetNormalizeIssuerSubject(config.GetBooleanValue());
     }
@@ -597,7 +597,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (config.IsValueless())
       {
-        return o().ToString() ?? "";
+        return GetSigningFormat().ToString() ?? "";
       }
       SetSigningFormat(config.GetIntValue());
     }
@@ -605,7 +605,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (config.IsValueless())
       {
-        return f().ToString() ?? "";
+        return GetEncryptionFormat().ToString() ?? "";
       }
       this.SetEncryptionFormat(config.GetIntValue());
     }
@@ -613,7 +613,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (config.IsValueless())
       {
-        return KH().ToString() ?? "";
+        return GetSoapVersion().ToString() ?? "";
       }
       SetSoapVersion(config.GetIntValue());
     }
@@ -621,7 +621,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (config.IsValueless())
       {
-        return IE().ToString() ?? "";
+        return GetUsePasswordNonce().ToString() ?? "";
       }
       SetUsePasswordNonce(config.GetBooleanValue());
     }
@@ -681,7 +681,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void EncodeMessage()
   {
-    lg();
+    GetMessageHeaders();
     try
     {
       WriteMultipartBody();
@@ -754,7 +754,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (error != null)
       {
-        this.w(error.E(), error.N());
+        this.ReportError(error.E(), error.N());
       }
       if (this.currentOperation != OpNone && this.currentOperation != OpReset)
       {
@@ -820,8 +820,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
     this.xmlParser.CloseOpenElement();
-    this.logLevel = SoapSecurityMessage.hoa;
-    this.logFilter = SoapSecurityMessage.QH;
+    this.logLevel = SoapSecurityMessage.LogLevelInfo;
+    this.logFilter = SoapSecurityMessage.DebugTargetAll;
     this.wasDecrypted = false;
     this.wasVerified = false;
     this.userName = "";
@@ -834,7 +834,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.messageHeaders.B();
     this.signingTokenFormat = 0;
     this.encryptionTokenFormat = 0;
-    SetSoapPrefix(SoapSecurityMessage.hnz);
+    SetSoapPrefix(SoapSecurityMessage.DefaultSoapPrefix);
     this.buildInclusiveNamespaces = true;
     this.debugKeyIds.Clear();
     this.debugKeys.Clear();
@@ -909,7 +909,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void ReadMessageParts()
   {
     ByteStream2 input = this.inputStream;
-    if (IsDebugTargetEnabled(SoapSecurityMessage.QI))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncoming))
     {
       input = new TapStream(input, this.logSink, ".in", this.contentType.H());
     }
@@ -989,7 +989,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
     }
     ParseRootSoap();
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Qu))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncomingMessage))
     {
       this.logSink.WriteBytes(".ieb", this.rootSoap.r());
     }
@@ -1000,7 +1000,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.xmlParser.SetBuildDom(true);
     try
     {
-      if (this.logLevel >= hob)
+      if (this.logLevel >= LogLevelDebug)
       {
         LogDebug("Loading root soap:" + this.rootSoap.U());
       }
@@ -1021,11 +1021,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           if (ns.GetValue().Equals("http://schemas.xmlsoap.org/soap/envelope/"))
           {
-            this.soapVersion = SoapSecurityMessage.hoe;
+            this.soapVersion = SoapSecurityMessage.SoapVersion11;
           }
           else
           {
-            this.soapVersion = SoapSecurityMessage.hoi;
+            this.soapVersion = SoapSecurityMessage.SoapVersion12;
           }
           break;
         }
@@ -1034,7 +1034,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (this.xmlParser.HasNode("/Envelope/Header"))
     {
       this.xmlParser.ExpectXPath("/Envelope/Header");
-      string roleAttribute = this.soapVersion == SoapSecurityMessage.hoe ? "actor" : "role";
+      string roleAttribute = this.soapVersion == SoapSecurityMessage.SoapVersion11 ? "actor" : "role";
       this.securityPath.B();
       this.usernameTokenPath.B();
       bool foundSecurity;
@@ -1121,7 +1121,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             {
               SetSignedInfo(this.xmlParser.GetTextRange(child.line, child.column));
             }
-            this.headerPayloadId.m(WsSecurityUtil.GetNamespacedAttribute(child, "Id", b));
+            this.headerPayloadId.m(WsSecurityUtil.GetNamespacedAttribute(child, "Id", WsuNamespace));
           }
           if (found && this.headerPayload.a() > 0)
           {
@@ -1144,11 +1144,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         bodyParser.SetBuildDom(true);
         bodyParser.WriteText(canonicalBody);
         bodyParser.ExpectXPath("/Body/");
-        tD(bodyParser.GetContentText());
+        SetBodyText(bodyParser.GetContentText());
       }
       else
       {
-        tD(this.xmlParser.GetContentText());
+        SetBodyText(this.xmlParser.GetContentText());
       }
     }
   }
@@ -1206,10 +1206,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private CertificateManager2 GetSigningCertificate()
   {
-    CertificateManager2 cert = Ku();
-    if (cert == null && !lD())
+    CertificateManager2 cert = GetRecipientCert();
+    if (cert == null && !GetUseSignerCert())
     {
-      cert = a();
+      cert = GetSigningCert();
     }
     return cert;
   }
@@ -1433,9 +1433,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           string keyCipherValue = WsSecurityUtil.FindSingleNodeText(WsSecurityUtil.FindFirstNode(encryptedKeyNode, "CipherValue", "http://www.w3.org/2001/04/xmlenc#"), "CipherValue", "http://www.w3.org/2001/04/xmlenc#");
           LogDebug("CipherValue: " + keyCipherValue);
           ReportRecipient(index, algorithm);
-          if (a() == null)
+          if (GetSigningCert() == null)
           {
-            if (this.logLevel >= hob && this.debugKeys.w() > 0)
+            if (this.logLevel >= LogLevelDebug && this.debugKeys.w() > 0)
             {
               LogDebug("It seems that we are debugging, Certificate is null, but we have debug symmetric key, let's continue.");
             }
@@ -1448,7 +1448,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           try
           {
             LogDebug("doDecryptKey now");
-            if (a() == null && this.logLevel >= hob && this.debugKeys.w() > 0)
+            if (GetSigningCert() == null && this.logLevel >= LogLevelDebug && this.debugKeys.w() > 0)
             {
               LogDebug("It seems that we are debugging, Certificate is null, try use debug symmetric key");
               if (this.debugKeys.w() == 1)
@@ -1477,9 +1477,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             }
             if (key.j() == 0)
             {
-              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, a(), mgf, oaepParameters.H(), key);
+              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.H(), key);
             }
-            if (this.logLevel >= hob)
+            if (this.logLevel >= LogLevelDebug)
             {
               LogDebug("decrypted symmetric key:" + StringHelper.wy(key.D()));
               LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.D()));
@@ -1493,7 +1493,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             string message = "Cannot decrypt key. This may indicate the incorrect certificate is specified.";
             if (!StringHelper.Ht(issuer))
             {
-              CertificateManager2 current = a();
+              CertificateManager2 current = GetSigningCert();
               if (!issuer.Equals(current.GetCommonName()))
               {
                 message = message + " The required certificate's issuer is: '" + issuer + "' but the specified certificate's issuer is '" + current.GetCommonName() + "'.";
@@ -1622,7 +1622,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string failureMessage = "UsernameToken not accepted.";
     if (StringHelper.DU(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
     {
-      string created = WsSecurityUtil.FindSingleNodeText(token, "Created", b);
+      string created = WsSecurityUtil.FindSingleNodeText(token, "Created", WsuNamespace);
       TextBuffer digest = new TextBuffer();
       try
       {
@@ -1657,18 +1657,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().U(childIndex);
         if (child.MatchesName("EncryptedData"))
         {
-          if (this.logLevel >= hob)
+          if (this.logLevel >= LogLevelDebug)
           {
             LogDebug("Found:" + child.GetFullPath());
           }
           int start = child.line;
           int end = child.column;
-          if (this.logLevel >= hob)
+          if (this.logLevel >= LogLevelDebug)
           {
             LogDebug("Before decrypt:" + child.GetFullPath() + ":" + this.xmlParser.GetTextRange(start, end));
           }
           string decrypted = DecryptData(child);
-          if (this.logLevel >= hob)
+          if (this.logLevel >= LogLevelDebug)
           {
             LogDebug("After decrypt:" + child.GetFullPath() + ":" + decrypted);
           }
@@ -1729,7 +1729,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     for (int tokenIndex = 0; tokenIndex < binaryTokens.w(); tokenIndex++)
     {
       XmlNode tokenNode = (XmlNode) binaryTokens.U(tokenIndex);
-      this.tokenIds.Add((object) WsSecurityUtil.GetNamespacedAttribute(tokenNode, "Id", b));
+      this.tokenIds.Add((object) WsSecurityUtil.GetNamespacedAttribute(tokenNode, "Id", WsuNamespace));
       this.tokenValueTypes.Add((object) WsSecurityUtil.GetAttributeValue(tokenNode, "ValueType"));
       this.tokenValues.Add((object) tokenNode.GetAnnotation());
     }
@@ -1773,7 +1773,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
       }
       string decryptedHeader = DecryptChildren(this.requiredElement);
-      if (this.logLevel >= hob)
+      if (this.logLevel >= LogLevelDebug)
       {
         LogDebug("decryptedHeader:" + decryptedHeader);
       }
@@ -1781,7 +1781,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     DecryptAll("/Envelope/EncryptedData");
     DecryptAll("/Envelope/Body/EncryptedData");
     DecryptAll(this.securityPath.H() + "/EncryptedData");
-    if (this.logLevel >= hob)
+    if (this.logLevel >= LogLevelDebug)
     {
       this.logSink.WriteBytes(".decrypted", this.rootSoap.r());
     }
@@ -1890,7 +1890,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       AddSignedHeaderId(id);
     }
   }
-  public string KQ()
+  public string GetBodyText()
   {
     return this.bodyPayload.U();
   }
@@ -1898,7 +1898,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.bodyPayload.r();
   }
-  public void tD(string value)
+  public void SetBodyText(string value)
   {
     this.bodyPayload.X(this.encoding);
     this.bodyPayload.N(value);
@@ -1940,7 +1940,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.outputStream;
   }
-  public string Ky()
+  public string GetSignedHeaderId()
   {
     return this.headerPayloadId.H();
   }
@@ -1956,7 +1956,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.soapPrefix = value;
   }
-  public int KH()
+  public int GetSoapVersion()
   {
     return this.soapVersion;
   }
@@ -1978,11 +1978,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     mapper.MapDigestNameToUri(value.ToUpper(System.Globalization.CultureInfo.InvariantCulture), result);
     this.digestAlgorithm = result.H();
   }
-  public string Km()
+  public string GetDigestAlgorithm()
   {
     return this.digestAlgorithm;
   }
-  public string KC()
+  public string GetSignatureAlgorithm()
   {
     return this.signatureAlgorithm;
   }
@@ -2033,7 +2033,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     mapper.MapDigestNameToUriCompat(value, result);
     this.signatureAlgorithm = result.H();
   }
-  public CertificateManager2 Ku()
+  public CertificateManager2 GetRecipientCert()
   {
     return this.signingCert;
   }
@@ -2041,11 +2041,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.signingCert = value;
   }
-  public bool Kv()
+  public bool GetEncryptHeaderPayload()
   {
     return this.encryptHeaderPayload;
   }
-  public bool Ks()
+  public bool GetEncryptBodyPayload()
   {
     return this.encryptBodyPayload;
   }
@@ -2106,11 +2106,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   private void WriteUsernameToken(TextBuffer output)
   {
     output.r(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
-    if (!StringHelper.Ht(Ig()))
+    if (!StringHelper.Ht(GetUsername()))
     {
-      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, Ig()));
+      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, GetUsername()));
     }
-    string passwordValue = ID();
+    string passwordValue = GetPassword();
     string type = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText";
     if (this.passwordType == 0)
     {
@@ -2150,16 +2150,16 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       SetSoapPrefix("soapenv");
     }
     string mustUnderstand = "true";
-    if (this.soapVersion == SoapSecurityMessage.hoe)
+    if (this.soapVersion == SoapSecurityMessage.SoapVersion11)
     {
       mustUnderstand = "1";
     }
     string securityOpen = StringHelper.Ht(this.securityRole)
-      ? WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" >", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand)
-      : WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + this.securityRole + "\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
-    string signedSecurityOpen = WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", b, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
+      ? WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" >", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand)
+      : WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + this.securityRole + "\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
+    string signedSecurityOpen = WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
     string securityClose = "</" + this.wssePrefix + ":Security>";
-    string envelopeNamespace = this.soapVersion == SoapSecurityMessage.hoi ? "http://www.w3.org/2003/05/soap-envelope" : "http://schemas.xmlsoap.org/soap/envelope/";
+    string envelopeNamespace = this.soapVersion == SoapSecurityMessage.SoapVersion12 ? "http://www.w3.org/2003/05/soap-envelope" : "http://schemas.xmlsoap.org/soap/envelope/";
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Envelope", envelopeNamespace);
     this.xmlWriter.WriteAttributeString("xmlns:xsd", "", "http://www.w3.org/1999/XMLSchema");
     this.xmlWriter.WriteAttributeString("xmlns:xsi", "", "http://www.w3.org/1999/XMLSchema-instance");
@@ -2170,7 +2170,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       headerId = WsSecurityUtil.CreateUniqueId();
     }
-    this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", b, headerId);
+    this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, headerId);
     if (!StringHelper.Ht(securityHeader))
     {
       this.xmlWriter.ParseIntLenient(securityHeader);
@@ -2203,7 +2203,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     if (writeBodyId)
     {
-      this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", b, bodyId);
+      this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, bodyId);
     }
     if (!StringHelper.Ht(bodyContent))
     {
@@ -2249,7 +2249,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       this.LogInfo("Root Soap:");
       this.LogInfo(this.rootSoap.U());
-      if (IsDebugTargetEnabled(SoapSecurityMessage.QC))
+      if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoingMessage))
       {
         this.logSink.WriteBytes(".oeb", this.rootSoap.r());
       }
@@ -2293,7 +2293,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           headerPrefixes = "";
         }
-        string headerReferenceId = Ky();
+        string headerReferenceId = GetSignedHeaderId();
         string headerDigest = ComputeReferenceDigest(this.rootSoap.U(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
         string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
         references.Add((object) headerReference);
@@ -2346,7 +2346,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           if (StringHelper.Ht(elementId))
           {
             elementId = WsSecurityUtil.CreateUniqueId();
-            element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", b, "wsu", elementId);
+            element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", WsuNamespace, "wsu", elementId);
             this.extraSecurityElements.r((object) element, elementIndex);
           }
           string elementPrefixes = "xsd xsi";
@@ -2372,19 +2372,19 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       string keyInfoId = WsSecurityUtil.CreateUniqueId();
       string tokenReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
       string tokenId = "";
-      if (o() == TokenFormatX509)
+      if (GetSigningFormat() == TokenFormatX509)
       {
         tokenId = WsSecurityUtil.CreateUniqueId();
         AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", signingCertificate);
         signingTokenIndex = this.tokenIds.w() - 1;
       }
-      else if (o() == TokenFormatPkiPath)
+      else if (GetSigningFormat() == TokenFormatPkiPath)
       {
         tokenId = WsSecurityUtil.CreateUniqueId();
         AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", signingCertificate);
         signingTokenIndex = this.tokenIds.w() - 1;
       }
-      string keyInfo = WsSecurityUtil.BuildKeyInfo(o(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
+      string keyInfo = WsSecurityUtil.BuildKeyInfo(GetSigningFormat(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
       string signatureId = WsSecurityUtil.CreateUniqueId();
       string signaturePrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
       if (!this.buildInclusiveNamespaces)
@@ -2405,7 +2405,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       try
       {
         WsSecurityUtil.GenerateSymmetricKey(this.encryptionAlgorithm, symmetricKey);
-        if (this.logLevel >= hob)
+        if (this.logLevel >= LogLevelDebug)
         {
           LogDebug("Generated symmetric key:" + StringHelper.wy(symmetricKey.D()));
         }
@@ -2414,12 +2414,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorEncrypt, ex);
       }
-      if (this.Kv() && this.headerPayload.a() > 0)
+      if (this.GetEncryptHeaderPayload() && this.headerPayload.a() > 0)
       {
         encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
-      if (this.Ks() && this.bodyPayload.a() > 0)
+      if (this.GetEncryptBodyPayload() && this.bodyPayload.a() > 0)
       {
         encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
@@ -2482,28 +2482,28 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, recipient, this.oaepParams);
         string recipientReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
         string recipientTokenId = "";
-        if (f() == TokenFormatX509)
+        if (GetEncryptionFormat() == TokenFormatX509)
         {
           recipientTokenId = WsSecurityUtil.CreateUniqueId();
           AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", recipient);
           keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
         }
-        else if (f() == TokenFormatPkiPath)
+        else if (GetEncryptionFormat() == TokenFormatPkiPath)
         {
           recipientTokenId = WsSecurityUtil.CreateUniqueId();
           AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", recipient);
           keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
         }
         string recipientKeyInfoId = WsSecurityUtil.CreateUniqueId();
-        string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(f(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
+        string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(GetEncryptionFormat(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
         string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
         encryptedKeys.Add((object) encryptedKey);
       }
     }
     TextBuffer usernameSecurity = new TextBuffer();
-    if (In() || !StringHelper.Ht(Ig()))
+    if (GetUseUsernameToken() || !StringHelper.Ht(GetUsername()))
     {
-      if (StringHelper.Ht(ID()))
+      if (StringHelper.Ht(GetPassword()))
       {
         Fail(ErrorNoPassword, "Password is empty.");
       }
@@ -2618,12 +2618,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.rootPart.SetSource(this.partOptions.H());
     this.rootPart.SetMimeType("<" + this.startId.H() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
-    this.rootPart.SetEncodingMode(g());
+    this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
     this.rootPart.SetContentBytes(this.rootSoap.r());
     string separator = "--" + this.boundary.H();
     ByteStream2 output = this.outputStream;
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Qb))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
       output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.H());
     }
@@ -2658,10 +2658,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.rootPart.SetSource(this.partOptions.H());
     this.rootPart.SetMimeType("<" + this.startId.H() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
-    this.rootPart.SetEncodingMode(g());
+    this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
     this.rootPart.SetContentBytes(this.rootSoap.r());
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Qb))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
       return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.H());
     }
@@ -2673,7 +2673,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       return false;
     }
-    return this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(SoapSecurityMessage.QH.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1 || this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(category.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1;
+    return this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(SoapSecurityMessage.DebugTargetAll.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1 || this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(category.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1;
   }
   public void SetKeyInfoPrefix(string value)
   {
@@ -2699,7 +2699,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.rootPart;
   }
-  public string Ig()
+  public string GetUsername()
   {
     return this.userName;
   }
@@ -2707,7 +2707,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.userName = value;
   }
-  public string ID()
+  public string GetPassword()
   {
     return this.password;
   }
@@ -2723,7 +2723,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.securityRole = value;
   }
-  public bool In()
+  public bool GetUseUsernameToken()
   {
     return this.useUsernameToken;
   }
@@ -2731,7 +2731,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.useUsernameToken = value;
   }
-  public int IJ()
+  public int GetPasswordType()
   {
     return this.passwordType;
   }
@@ -2739,7 +2739,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.passwordType = value;
   }
-  public bool IE()
+  public bool GetUsePasswordNonce()
   {
     return this.usePasswordNonce;
   }
@@ -2749,11 +2749,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void LogDebug(string message)
   {
-    if (this.logLevel < hob)
+    if (this.logLevel < LogLevelDebug)
     {
       return;
     }
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetLog))
     {
       this.logSink.WriteText(".log", "[DEBUG]" + message + SecurityProvider.NewLine);
     }
@@ -2761,11 +2761,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void LogInfo(string message)
   {
-    if (this.logLevel < SoapSecurityMessage.hoa)
+    if (this.logLevel < SoapSecurityMessage.LogLevelInfo)
     {
       return;
     }
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetLog))
     {
       this.logSink.WriteText(".log", "[INFO]" + message + SecurityProvider.NewLine);
     }
@@ -2773,11 +2773,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void LogError(string message)
   {
-    if (this.logLevel < hoc)
+    if (this.logLevel < LogLevelError)
     {
       return;
     }
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetLog))
     {
       this.logSink.WriteText(".log", "[ERROR]" + message + SecurityProvider.NewLine);
     }
@@ -2785,7 +2785,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void LogErrorStream(ByteStream2 stream)
   {
-    if (this.logLevel < hoc)
+    if (this.logLevel < LogLevelError)
     {
       return;
     }
@@ -2803,7 +2803,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       while (stream.Available() > 0);
     }
-    if (IsDebugTargetEnabled(SoapSecurityMessage.Ql))
+    if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetLog))
     {
       this.logSink.WriteText(".log", "[ERROR]\r\n" + content + SecurityProvider.NewLine);
     }
@@ -2818,7 +2818,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     Fail(code, error.Message);
   }
-  public void w(int code, string message)
+  public void ReportError(int code, string message)
   {
     TextBuffer text = new TextBuffer();
     text.m("Error[");

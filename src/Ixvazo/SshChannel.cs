@@ -373,7 +373,7 @@ namespace Ixvazo
                 SshSessionBase fiL = this.session;
                 this.session = null;
                 this.closeSent = true;
-                ByteBuffer4 xmt = CryptoHelper.I(97);
+                ByteBuffer4 xmt = CryptoHelper.CreatePacket(97);
                 xmt.AppendInt32(this.remoteChannelId);
                 if (fiL.IsConnected())
                 {
@@ -396,7 +396,7 @@ namespace Ixvazo
         {
             if (!this.eofSent && this.session != null)
             {
-                ByteBuffer4 xmt = CryptoHelper.I(96);
+                ByteBuffer4 xmt = CryptoHelper.CreatePacket(96);
                 xmt.AppendInt32(this.remoteChannelId);
                 if (this.session.IsConnected())
                 {

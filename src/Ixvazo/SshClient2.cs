@@ -951,7 +951,7 @@ namespace Ixvazo
 			if (KeyExchangeAlgorithms.N(KeyExchangeName))
 			{
 				byte[] array = null;
-				CertificateKey pK_ = new CertificateKey(lbp.wv, serverEcdhPublic);
+				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
 				try
 				{
 					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
@@ -983,7 +983,7 @@ namespace Ixvazo
 			if (KeyExchangeAlgorithms.N(KeyExchangeName))
 			{
 				byte[] array = null;
-				CertificateKey pK_ = new CertificateKey(lbp.wv, serverEcdhPublic);
+				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
 				try
 				{
 					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
@@ -1085,7 +1085,7 @@ namespace Ixvazo
 				}
 				lbp = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
 				byte[] array = SecurityProvider.EmptyBytes;
-				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? lbp.K(false) : lbp.bse);
+				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? lbp.EncodePublicPoint(false) : lbp.rawPublicKey);
 				SetClientDhBytes(array);
 				aa.AppendPrefixed(array);
 				SendPacketDuringKex(aa, true);
@@ -1457,7 +1457,7 @@ namespace Ixvazo
 								}
 								else if (num == 3)
 								{
-									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetPrivateKey())).wv)
+									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetPrivateKey())).curveId)
 									{
 									case 0:
 										text4 = "SHA256";
@@ -1475,7 +1475,7 @@ namespace Ixvazo
 								}
 								else if (num == 4)
 								{
-									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetPrivateKey())).wv)
+									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetPrivateKey())).curveId)
 									{
 									case 3:
 										text3 = "ssh-ed25519";

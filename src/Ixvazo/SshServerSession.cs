@@ -636,17 +636,17 @@ namespace Ixvazo
 
         public byte[] EncryptData(byte[] data, string key)
         {
-            return CryptoHelper.a(data, key);
+            return CryptoHelper.ReadFieldBytes(data, key);
         }
 
         public string DecryptData(byte[] data, string key)
         {
-            return CryptoHelper.D(data, key);
+            return CryptoHelper.ReadFieldText(data, key);
         }
 
         public byte[] SignData(byte[] data, string key, string algorithm)
         {
-            return CryptoHelper.U(data, key, algorithm);
+            return CryptoHelper.AppendField(data, key, algorithm);
         }
 
         public void SendChannelBytes(string channelId, byte[] data)
@@ -982,15 +982,15 @@ namespace Ixvazo
                 CertificateKey ecdsaKey = (CertificateKey)SshSessionBase.GetKeyParameters(certificate, false);
                 // The wv value picks the curve: 0 gives P-256, 1 gives P-384 and 2 gives P-521.
                 // Any other value falls through to null.
-                if (ecdsaKey.wv == 0)
+                if (ecdsaKey.curveId == 0)
                 {
                     return new string[] { "ecdsa-sha2-nistp256" };
                 }
-                else if (ecdsaKey.wv == 1)
+                else if (ecdsaKey.curveId == 1)
                 {
                     return new string[] { "ecdsa-sha2-nistp384" };
                 }
-                else if (ecdsaKey.wv == 2)
+                else if (ecdsaKey.curveId == 2)
                 {
                     return new string[] { "ecdsa-sha2-nistp521" };
                 }
@@ -999,11 +999,11 @@ namespace Ixvazo
             {
                 CertificateKey edwardsKey = (CertificateKey)SshSessionBase.GetKeyParameters(certificate, false);
                 // For algorithm id 4, a wv value of 3 means Ed25519 and 4 means Ed448.
-                if (edwardsKey.wv == 3)
+                if (edwardsKey.curveId == 3)
                 {
                     return new string[] { "ssh-ed25519" };
                 }
-                else if (edwardsKey.wv == 4)
+                else if (edwardsKey.curveId == 4)
                 {
                     return new string[] { "ssh-ed448" };
                 }
@@ -1334,7 +1334,7 @@ namespace Ixvazo
                 // The expression is compiled again on every call, using mode 2.
                 PatternMatcher matcher = new PatternMatcher(expression, 2);
 
-                return matcher.r(StringHelper.wx(output));
+                return matcher.IsMatch(StringHelper.wx(output));
             }
             return false;
         }

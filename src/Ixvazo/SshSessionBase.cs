@@ -1058,27 +1058,27 @@ namespace Ixvazo
 
 		public byte[] EncodeText(byte[] aa, string ab)
 		{
-			return CryptoHelper.a(aa, ab);
+			return CryptoHelper.ReadFieldBytes(aa, ab);
 		}
 		
 		public string DecodeText(byte[] aa, string ab)
 		{
-			return CryptoHelper.D(aa, ab);
+			return CryptoHelper.ReadFieldText(aa, ab);
 		}
 		
 		public byte[] ConvertText(byte[] aa, string ab, string ac)
 		{
-			return CryptoHelper.U(aa, ab, ac);
+			return CryptoHelper.AppendField(aa, ab, ac);
 		}
 		
 		public string EncodeBytesToString(byte[] aa)
 		{
-			return CryptoHelper.r(aa);
+			return CryptoHelper.PacketToHex(aa);
 		}
 		
 		public byte[] DecodeStringToBytes(string aa)
 		{
-			return CryptoHelper.K(aa);
+			return CryptoHelper.HexToPacket(aa);
 		}
 		
 		/// <summary> Sends a message of the given type, addressed to a channel when a channel id is given. </summary>
@@ -1121,7 +1121,7 @@ namespace Ixvazo
 		/// <summary> Creates an SSH packet of the given message type. </summary>
 		public static ByteBuffer4 NewPacket(byte aa)
 		{
-			return CryptoHelper.I(aa);
+			return CryptoHelper.CreatePacket(aa);
 		}
 
 		protected internal virtual void InitializeProtocol()
@@ -1482,20 +1482,20 @@ namespace Ixvazo
 			{
 				CertificateKey aKey = (CertificateKey) key;
 								
-				if (aKey.wv == 0)
+				if (aKey.curveId == 0)
 				{
 					alg = "SHA256";
 				}
-				else if (aKey.wv == 1)
+				else if (aKey.curveId == 1)
 				{
 					alg = "SHA384";
 				}
-				else if (aKey.wv == 2)
+				else if (aKey.curveId == 2)
 				{
 					alg = "SHA512";
 				}
 				
-				if (aKey.a())
+				if (aKey.IsEdDsaCurve())
 				{
 					alg = null;
 				}
@@ -1503,8 +1503,8 @@ namespace Ixvazo
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4(sig);
 					ByteBuffer2 tmpBytes = new ByteBuffer2();
-					tmpBytes.O(CertificateKey.a(tmpMsg.ReadLengthPrefixed(), aKey.S()));
-					tmpBytes.O(CertificateKey.a(tmpMsg.ReadLengthPrefixed(), aKey.S()));
+					tmpBytes.O(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
+					tmpBytes.O(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
 					sig = tmpBytes.r();
 				}
 			}
@@ -1683,19 +1683,19 @@ namespace Ixvazo
 				{
 					CertificateKey aKey = (CertificateKey) key;
 					
-					if (aKey.wv == 0)
+					if (aKey.curveId == 0)
 					{
 						alg = "SHA256";
 					}
-					else if (aKey.wv == 1)
+					else if (aKey.curveId == 1)
 					{
 						alg = "SHA384";
 					}
-					else if (aKey.wv == 2)
+					else if (aKey.curveId == 2)
 					{
 						alg = "SHA512";
 					}
-					else if (aKey.a())
+					else if (aKey.IsEdDsaCurve())
 					{
 						alg = null;
 					}
@@ -1720,7 +1720,7 @@ namespace Ixvazo
 
 				ret = CryptoUtilities.SignData(key, ab, alg);
 				
-				if (key is CertificateKey && !((CertificateKey)key).a())
+				if (key is CertificateKey && !((CertificateKey)key).IsEdDsaCurve())
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4();
 					int strLen = ret.Length / 2;
@@ -1746,23 +1746,23 @@ namespace Ixvazo
 				{
 					CertificateKey aKey = (CertificateKey) key;
 					
-					if (aKey.wv == 0)
+					if (aKey.curveId == 0)
 					{
 						c = "ecdsa-sha2-nistp256";
 					}
-					else if (aKey.wv == 1)
+					else if (aKey.curveId == 1)
 					{
 						c = "ecdsa-sha2-nistp384";
 					}
-					else if (aKey.wv == 2)
+					else if (aKey.curveId == 2)
 					{
 						c = "ecdsa-sha2-nistp521";
 					}
-					else if (aKey.wv == 3)
+					else if (aKey.curveId == 3)
 					{
 						c = "ssh-ed25519";
 					}
-					else if (aKey.wv == 4)
+					else if (aKey.curveId == 4)
 					{
 						c = "ssh-ed448";
 					}
@@ -3191,19 +3191,19 @@ namespace Ixvazo
 			}
 			else if (key is CertificateKey)
 			{
-				if (((CertificateKey)key).a())
+				if (((CertificateKey)key).IsEdDsaCurve())
 				{
 					CertificateKey pk = (CertificateKey)key;
-					msg.AppendString(pk.wv == 3 ? "ssh-ed25519" : "ssh-ed448");
-					msg.AppendPrefixed(pk.bse);
+					msg.AppendString(pk.curveId == 3 ? "ssh-ed25519" : "ssh-ed448");
+					msg.AppendPrefixed(pk.rawPublicKey);
 				}
 				else
 				{
 					CertificateKey pk = (CertificateKey)key;
-					string _n = EcKey.CurveNameFromId(pk.wv);
+					string _n = EcKey.CurveNameFromId(pk.curveId);
 					msg.AppendString("ecdsa-sha2-" + _n);
 					msg.AppendString(_n);
-					msg.AppendPrefixed(pk.K(false));
+					msg.AppendPrefixed(pk.EncodePublicPoint(false));
 				}
 			}
 			else

@@ -658,7 +658,7 @@ namespace Ixvazo {
 				}
 			}
 			else {
-				MatchResult match = legacyPattern.K(text);
+				MatchResult match = legacyPattern.Match(text);
 
 				if (match.U()) {
 					int priority = int.Parse(match.D(1));

@@ -2293,7 +2293,7 @@ namespace Ixvazo
 				int ecGroup;
 				if (suite.UsesStaticEcdh())
 				{
-					ecGroup = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEcParametersObject(localCertificate)).wv);
+					ecGroup = EcdhKeyExchange.MapCurveToAlgorithm(((CertificateKey)CertificateEncoding.ToEcParametersObject(localCertificate)).curveId);
 				}
 				else
 				{
@@ -2359,7 +2359,7 @@ namespace Ixvazo
 			}
 			case 3:
 			{
-				int curve = ((CertificateKey)CertificateEncoding.ToEcParametersObject(certificate)).wv;
+				int curve = ((CertificateKey)CertificateEncoding.ToEcParametersObject(certificate)).curveId;
 				for (int i = 0; i < schemes.Length; i++)
 				{
 					int scheme = schemes[i];
@@ -2380,7 +2380,7 @@ namespace Ixvazo
 			}
 			case 4:
 			{
-				int curve = ((CertificateKey)CertificateEncoding.ToEdParametersObject(certificate)).wv;
+				int curve = ((CertificateKey)CertificateEncoding.ToEdParametersObject(certificate)).curveId;
 				for (int i = 0; i < schemes.Length; i++)
 				{
 					int scheme = schemes[i];

@@ -141,19 +141,19 @@ namespace Ixvazo
 
 		public void WriteOverwrite(string source, string destination)
 		{
-			this.D(source, destination, true);
+			this.RenameObject(source, destination, true);
 		}
 
 		public void WriteAppend(string source, string destination)
 		{
-			this.D(source, destination, false);
+			this.RenameObject(source, destination, false);
 		}
 
 		/// <summary>
 		/// Renames an object of the current bucket. Overwrite is sent only while OverwriteOnRename
 		/// is true; with prefix, every object under the source name is renamed.
 		/// </summary>
-		private void D(string source, string destination, bool prefix)
+		private void RenameObject(string source, string destination, bool prefix)
 		{
 			RequireBucket();
 			TextBuffer url = new TextBuffer();

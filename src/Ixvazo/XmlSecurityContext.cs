@@ -509,16 +509,16 @@ namespace Ixvazo {
         /// the one SetSigningCert installs.
         /// </summary>
         public string GetSigningCertNotAfter() {
-            return this.message.a().GetNotAfter();
+            return this.message.GetSigningCert().GetNotAfter();
         }
 
         public byte[] GetSigningCertPublicBytes() {
-            return this.message.a().GetPublicBytes();
+            return this.message.GetSigningCert().GetPublicBytes();
         }
 
         public void SetSigningCertKeyData(byte[] data) {
             try {
-                this.message.a().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                this.message.GetSigningCert().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -529,7 +529,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(byte[] data, int offset, int length) {
             try {
-                this.message.a().SetKeyData(StringHelper.CopyRange(data, offset, length));
+                this.message.GetSigningCert().SetKeyData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -540,83 +540,83 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertKeyData(string text) {
             try {
-                this.message.a().SetKeyData(StringHelper.ToBytes(text));
+                this.message.GetSigningCert().SetKeyData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertNotBefore() {
-            return this.message.a().GetNotBefore();
+            return this.message.GetSigningCert().GetNotBefore();
         }
 
         public string GetSigningCertExtKeyUsage() {
-            return this.message.a().GetExtKeyUsage();
+            return this.message.GetSigningCert().GetExtKeyUsage();
         }
 
         public void SetSigningCertExtKeyUsage(string value) {
             try {
-                this.message.a().SetExtKeyUsage(value);
+                this.message.GetSigningCert().SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertMd5Fingerprint() {
-            return this.message.a().GetMd5Fingerprint();
+            return this.message.GetSigningCert().GetMd5Fingerprint();
         }
 
         public string GetSigningCertCommonName() {
-            return this.message.a().GetCommonName();
+            return this.message.GetSigningCert().GetCommonName();
         }
 
         public string GetSigningCertPrivateKeyExport() {
-            return this.message.a().GetPrivateKeyExport();
+            return this.message.GetSigningCert().GetPrivateKeyExport();
         }
 
         public bool SigningCertHasPrivateKey() {
-            return this.message.a().HasPrivateKey();
+            return this.message.GetSigningCert().HasPrivateKey();
         }
 
         public string GetSigningCertPrivateKeyInfo() {
-            return this.message.a().GetPrivateKeyInfo();
+            return this.message.GetSigningCert().GetPrivateKeyInfo();
         }
 
         public string GetSigningCertPrivateKeyExportXml() {
-            return this.message.a().GetPrivateKeyExportXml();
+            return this.message.GetSigningCert().GetPrivateKeyExportXml();
         }
 
         public string GetSigningCertKeyAlgorithmName() {
-            return this.message.a().GetKeyAlgorithmName();
+            return this.message.GetSigningCert().GetKeyAlgorithmName();
         }
 
         public void SetSigningCertStorePasswordIfOpen(string value) {
             try {
-                this.message.a().SetStorePasswordIfOpen(value);
+                this.message.GetSigningCert().SetStorePasswordIfOpen(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertVersion() {
-            return this.message.a().GetVersion();
+            return this.message.GetSigningCert().GetVersion();
         }
 
         public string GetSigningCertSerialNumber() {
-            return this.message.a().GetSerialNumber();
+            return this.message.GetSigningCert().GetSerialNumber();
         }
 
         public string GetSigningCertSignature() {
-            return this.message.a().GetSignature();
+            return this.message.GetSigningCert().GetSignature();
         }
 
         public byte[] GetSigningCertData() {
-            return this.message.a().GetCertData();
+            return this.message.GetSigningCert().GetCertData();
         }
 
         public void SetSigningCertData(byte[] data) {
             try {
-                this.message.a().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                this.message.GetSigningCert().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -624,7 +624,7 @@ namespace Ixvazo {
 
         public void SetSigningCertData(byte[] data, int offset, int length) {
             try {
-                this.message.a().SetCertData(StringHelper.CopyRange(data, offset, length));
+                this.message.GetSigningCert().SetCertData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -632,26 +632,26 @@ namespace Ixvazo {
 
         public void SetSigningCertData(string text) {
             try {
-                this.message.a().SetCertData(StringHelper.ToBytes(text));
+                this.message.GetSigningCert().SetCertData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertStorePassword() {
-            return this.message.a().GetStorePassword();
+            return this.message.GetSigningCert().GetStorePassword();
         }
 
         public void SetSigningCertStorePassword(string value) {
             try {
-                this.message.a().SetStorePassword(value);
+                this.message.GetSigningCert().SetStorePassword(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertStoreType() {
-            return this.message.a().GetStoreType();
+            return this.message.GetSigningCert().GetStoreType();
         }
 
         /// <summary>
@@ -724,7 +724,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetSigningCertStoreType(int storeType) {
             try {
-                this.message.a().SetStoreType(storeType);
+                this.message.GetSigningCert().SetStoreType(storeType);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -822,59 +822,59 @@ namespace Ixvazo {
         }
 
         public string GetSigningCertSubjectNameText() {
-            return this.message.a().GetSubjectNameText();
+            return this.message.GetSigningCert().GetSubjectNameText();
         }
 
         public void SetSigningCertKeyAlias(string value) {
             try {
-                this.message.a().SetKeyAlias(value);
+                this.message.GetSigningCert().SetKeyAlias(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertSubjectAltNames() {
-            return this.message.a().GetSubjectAltNames();
+            return this.message.GetSigningCert().GetSubjectAltNames();
         }
 
         public string GetSigningCertSubjectKeyHash() {
-            return this.message.a().GetSubjectKeyHash();
+            return this.message.GetSigningCert().GetSubjectKeyHash();
         }
 
         public string GetSigningCertSubjectText() {
-            return this.message.a().GetSubjectText();
+            return this.message.GetSigningCert().GetSubjectText();
         }
 
         public string GetSigningCertIssuerHash() {
-            return this.message.a().GetIssuerHash();
+            return this.message.GetSigningCert().GetIssuerHash();
         }
 
         public string GetSigningCertKeyUsageName() {
-            return this.message.a().GetKeyUsageName();
+            return this.message.GetSigningCert().GetKeyUsageName();
         }
 
         public void SetSigningCertKeyUsageName(string value) {
             try {
-                this.message.a().SetKeyUsageName(value);
+                this.message.GetSigningCert().SetKeyUsageName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public int GetSigningCertKeyUsageFlags() {
-            return this.message.a().GetKeyUsageFlags();
+            return this.message.GetSigningCert().GetKeyUsageFlags();
         }
 
         public void SetSigningCertKeyUsageFlags(int flags) {
             try {
-                this.message.a().SetKeyUsageFlags(flags);
+                this.message.GetSigningCert().SetKeyUsageFlags(flags);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetSigningCertSignatureAlgorithm() {
-            return this.message.a().GetSignatureAlgorithm();
+            return this.message.GetSigningCert().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -905,12 +905,12 @@ namespace Ixvazo {
         }
 
         public string GetContentType() {
-            return this.message.lg();
+            return this.message.GetMessageHeaders();
         }
 
         public void SetContentTypeBoundary(string value) {
             try {
-                this.message.jB(value);
+                this.message.SetMessageHeaders(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -921,7 +921,7 @@ namespace Ixvazo {
         /// its tripledes-cbc URI.
         /// </summary>
         public string GetEncryptionAlgorithm() {
-            return this.message.v();
+            return this.message.GetEncryptionAlgorithm();
         }
 
         public void SetEncryptionAlgorithm(string value) {
@@ -937,11 +937,11 @@ namespace Ixvazo {
         /// accessors take an index; single-cert accessors take none.
         /// </summary>
         public void RemoveEncryptionCert(int index) {
-            this.message.R().RemoveAt(index);
+            this.message.GetEncryptionCerts().RemoveAt(index);
         }
 
         public void ClearEncryptionCerts() {
-            this.message.R().Clear();
+            this.message.GetEncryptionCerts().Clear();
         }
 
         /// <summary>
@@ -949,55 +949,55 @@ namespace Ixvazo {
         /// constructor reaches the caller unwrapped, unlike the Set overloads.
         /// </summary>
         public void AddEncryptionCert() {
-            this.message.R().Add(new CertificateManager2());
+            this.message.GetEncryptionCerts().Add(new CertificateManager2());
         }
 
         public void AddEncryptionCert(string source) {
-            this.message.R().Add(new CertificateManager2(source));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(source));
         }
 
         public void AddEncryptionCert(byte[] data) {
             // The array is cloned before it is stored in the list.
-            this.message.R().Add(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2((((data != null) ? ((byte[])(data.Clone())) : null))));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, string subject) {
-            this.message.R().Add(new CertificateManager2(storeType, store, password, subject));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, subject));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, string subject, string extra) {
-            this.message.R().Add(new CertificateManager2(storeType, store, password, subject, extra));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, subject, extra));
         }
 
         public void AddEncryptionCert(int storeType, string store, string password, byte[] encoded) {
-            this.message.R().Add(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, store, password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject) {
-            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, string subject, string extra) {
-            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, subject, extra));
         }
 
         public void AddEncryptionCert(int storeType, byte[] storeData, string password, byte[] encoded) {
-            this.message.R().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
+            this.message.GetEncryptionCerts().Add(new CertificateManager2(storeType, (((storeData != null) ? ((byte[])(storeData.Clone())) : null)), password, (((encoded != null) ? ((byte[])(encoded.Clone())) : null))));
         }
 
         /// <summary>
         /// Upper bound for every indexed encryption-cert accessor.
         /// </summary>
         public int GetEncryptionCertCount() {
-            return this.message.R().Count;
+            return this.message.GetEncryptionCerts().Count;
         }
 
         public string GetEncryptionCertNotAfter(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetNotAfter();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetNotAfter();
         }
 
         public byte[] GetEncryptionCertPublicBytes(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetPublicBytes();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes();
         }
 
         /// <summary>
@@ -1006,7 +1006,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetEncryptionCertPublicText(int index) {
             try {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.R()[index])).GetPublicBytes(), this.message.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes(), this.message.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1014,7 +1014,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1022,7 +1022,7 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, byte[] data, int offset, int length) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData(StringHelper.CopyRange(data, offset, length));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1030,62 +1030,62 @@ namespace Ixvazo {
 
         public void SetEncryptionCertKeyData(int index, string text) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyData(StringHelper.ToBytes(text));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyData(StringHelper.ToBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetEncryptionCertNotBefore(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetNotBefore();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetNotBefore();
         }
 
         public string GetEncryptionCertExtKeyUsage(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetExtKeyUsage();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetExtKeyUsage();
         }
 
         public void SetEncryptionCertExtKeyUsage(int index, string value) {
             try {
-                ((CertificateManager2)(this.message.R()[index])).SetExtKeyUsage(value);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
         }
 
         public string GetEncryptionCertMd5Fingerprint(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetMd5Fingerprint();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetMd5Fingerprint();
         }
 
         public string GetEncryptionCertCommonName(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetCommonName();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCommonName();
         }
 
         public string GetEncryptionCertPrivateKeyExport(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyExport();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyExport();
         }
 
         public bool EncryptionCertHasPrivateKey(int index) {
-            return ((CertificateManager2)(this.message.R()[index])).HasPrivateKey();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).HasPrivateKey();
         }
         public string GetEncryptionCertPrivateKeyInfo(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyInfo();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyInfo();
         }
 
         public string GetEncryptionCertPrivateKeyExportXml(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetPrivateKeyExportXml();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPrivateKeyExportXml();
         }
         public string GetEncryptionCertKeyAlgorithmName(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetKeyAlgorithmName();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyAlgorithmName();
         }
 
         public void SetEncryptionCertStorePasswordIfOpen(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetStorePasswordIfOpen(value);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1095,22 +1095,22 @@ namespace Ixvazo {
 
         public int GetEncryptionCertVersion(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetVersion();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetVersion();
         }
 
         public string GetEncryptionCertSerialNumber(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSerialNumber();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSerialNumber();
         }
 
         public string GetEncryptionCertSignature(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSignature();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSignature();
         }
 
         public byte[] GetEncryptionCertData(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetCertData();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData();
         }
 
         /// <summary>
@@ -1120,7 +1120,7 @@ namespace Ixvazo {
         {
             try
             {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.R()[index])).GetCertData(), this.message.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData(), this.message.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -1132,7 +1132,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -1144,7 +1144,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData(StringHelper.CopyRange(data, offset, length));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1156,7 +1156,7 @@ namespace Ixvazo {
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetCertData(StringHelper.ToBytes(text));
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -1166,14 +1166,14 @@ namespace Ixvazo {
 
         public string GetEncryptionCertStorePassword(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetStorePassword();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetStorePassword();
         }
 
         public void SetEncryptionCertStorePassword(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetStorePassword(value);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1183,14 +1183,14 @@ namespace Ixvazo {
 
         public int GetEncryptionCertStoreType(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetStoreType();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetStoreType();
         }
 
         public void SetEncryptionCertStoreType(int index, int storeType)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetStoreType(storeType);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetStoreType(storeType);
             }
             catch (PgpException ex)
             {
@@ -1200,14 +1200,14 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSubjectNameText(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSubjectNameText();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectNameText();
         }
 
         public void SetEncryptionCertKeyAlias(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyAlias(value);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -1217,34 +1217,34 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSubjectAltNames(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSubjectAltNames();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectAltNames();
         }
 
         public string GetEncryptionCertSubjectKeyHash(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSubjectKeyHash();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectKeyHash();
         }
 
         public string GetEncryptionCertSubjectText(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSubjectText();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSubjectText();
         }
 
         public string GetEncryptionCertIssuerHash(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetIssuerHash();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetIssuerHash();
         }
 
         public string GetEncryptionCertKeyUsageName(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetKeyUsageName();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyUsageName();
         }
 
         public void SetEncryptionCertKeyUsageName(int index, string value)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyUsageName(value);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -1254,14 +1254,14 @@ namespace Ixvazo {
 
         public int GetEncryptionCertKeyUsageFlags(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetKeyUsageFlags();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetKeyUsageFlags();
         }
 
         public void SetEncryptionCertKeyUsageFlags(int index, int flags)
         {
             try
             {
-                ((CertificateManager2)(this.message.R()[index])).SetKeyUsageFlags(flags);
+                ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).SetKeyUsageFlags(flags);
             }
             catch (PgpException ex)
             {
@@ -1271,7 +1271,7 @@ namespace Ixvazo {
 
         public string GetEncryptionCertSignatureAlgorithm(int index)
         {
-            return ((CertificateManager2)(this.message.R()[index])).GetSignatureAlgorithm();
+            return ((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -1279,7 +1279,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetDigestAlgorithm()
         {
-            return this.message.Km();
+            return this.message.GetDigestAlgorithm();
         }
 
         public void SetDigestAlgorithm(string value)
@@ -1300,7 +1300,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetSignatureAlgorithm()
         {
-            return this.message.KC();
+            return this.message.GetSignatureAlgorithm();
         }
 
         public void SetSignatureAlgorithm(string value)
@@ -2023,19 +2023,19 @@ namespace Ixvazo {
         /// </summary>
         public string GetRecipientCertNotAfter()
         {
-            return this.message.Ku().GetNotAfter();
+            return this.message.GetRecipientCert().GetNotAfter();
         }
 
         public byte[] GetRecipientCertPublicBytes()
         {
-            return this.message.Ku().GetPublicBytes();
+            return this.message.GetRecipientCert().GetPublicBytes();
         }
 
         public void SetRecipientCertKeyData(byte[] data)
         {
             try
             {
-                this.message.Ku().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                this.message.GetRecipientCert().SetKeyData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -2047,7 +2047,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetKeyData(StringHelper.CopyRange(data, offset, length));
+                this.message.GetRecipientCert().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2059,7 +2059,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetKeyData(StringHelper.ToBytes(text));
+                this.message.GetRecipientCert().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2069,19 +2069,19 @@ namespace Ixvazo {
 
         public string GetRecipientCertNotBefore()
         {
-            return this.message.Ku().GetNotBefore();
+            return this.message.GetRecipientCert().GetNotBefore();
         }
 
         public string GetRecipientCertExtKeyUsage()
         {
-            return this.message.Ku().GetExtKeyUsage();
+            return this.message.GetRecipientCert().GetExtKeyUsage();
         }
 
         public void SetRecipientCertExtKeyUsage(string value)
         {
             try
             {
-                this.message.Ku().SetExtKeyUsage(value);
+                this.message.GetRecipientCert().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2091,44 +2091,44 @@ namespace Ixvazo {
 
         public string GetRecipientCertMd5Fingerprint()
         {
-            return this.message.Ku().GetMd5Fingerprint();
+            return this.message.GetRecipientCert().GetMd5Fingerprint();
         }
 
         public string GetRecipientCertCommonName()
         {
-            return this.message.Ku().GetCommonName();
+            return this.message.GetRecipientCert().GetCommonName();
         }
 
         public string GetRecipientCertPrivateKeyExport()
         {
-            return this.message.Ku().GetPrivateKeyExport();
+            return this.message.GetRecipientCert().GetPrivateKeyExport();
         }
 
         public bool RecipientCertHasPrivateKey()
         {
-            return this.message.Ku().HasPrivateKey();
+            return this.message.GetRecipientCert().HasPrivateKey();
         }
 
         public string GetRecipientCertPrivateKeyInfo()
         {
-            return this.message.Ku().GetPrivateKeyInfo();
+            return this.message.GetRecipientCert().GetPrivateKeyInfo();
         }
 
         public string GetRecipientCertPrivateKeyExportXml()
         {
-            return this.message.Ku().GetPrivateKeyExportXml();
+            return this.message.GetRecipientCert().GetPrivateKeyExportXml();
         }
 
         public string GetRecipientCertKeyAlgorithmName()
         {
-            return this.message.Ku().GetKeyAlgorithmName();
+            return this.message.GetRecipientCert().GetKeyAlgorithmName();
         }
 
         public void SetRecipientCertStorePasswordIfOpen(string value)
         {
             try
             {
-                this.message.Ku().SetStorePasswordIfOpen(value);
+                this.message.GetRecipientCert().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2138,29 +2138,29 @@ namespace Ixvazo {
 
         public int GetRecipientCertVersion()
         {
-            return this.message.Ku().GetVersion();
+            return this.message.GetRecipientCert().GetVersion();
         }
 
         public string GetRecipientCertSerialNumber()
         {
-            return this.message.Ku().GetSerialNumber();
+            return this.message.GetRecipientCert().GetSerialNumber();
         }
 
         public string GetRecipientCertSignature()
         {
-            return this.message.Ku().GetSignature();
+            return this.message.GetRecipientCert().GetSignature();
         }
 
         public byte[] GetRecipientCertData()
         {
-            return this.message.Ku().GetCertData();
+            return this.message.GetRecipientCert().GetCertData();
         }
 
         public void SetRecipientCertData(byte[] data)
         {
             try
             {
-                this.message.Ku().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
+                this.message.GetRecipientCert().SetCertData((((data != null) ? ((byte[])(data.Clone())) : null)));
             }
             catch (PgpException ex)
             {
@@ -2172,7 +2172,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetCertData(StringHelper.CopyRange(data, offset, length));
+                this.message.GetRecipientCert().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2184,7 +2184,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetCertData(StringHelper.ToBytes(text));
+                this.message.GetRecipientCert().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2194,14 +2194,14 @@ namespace Ixvazo {
 
         public string GetRecipientCertStorePassword()
         {
-            return this.message.Ku().GetStorePassword();
+            return this.message.GetRecipientCert().GetStorePassword();
         }
 
         public void SetRecipientCertStorePassword(string value)
         {
             try
             {
-                this.message.Ku().SetStorePassword(value);
+                this.message.GetRecipientCert().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2211,7 +2211,7 @@ namespace Ixvazo {
 
         public int GetRecipientCertStoreType()
         {
-            return this.message.Ku().GetStoreType();
+            return this.message.GetRecipientCert().GetStoreType();
         }
 
         /// <summary>
@@ -2286,7 +2286,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.Ku().SetStoreType(storeType);
+                this.message.GetRecipientCert().SetStoreType(storeType);
             }
             catch (PgpException ex)
             {
@@ -2392,14 +2392,14 @@ namespace Ixvazo {
 
         public string GetRecipientCertSubjectNameText()
         {
-            return this.message.Ku().GetSubjectNameText();
+            return this.message.GetRecipientCert().GetSubjectNameText();
         }
 
         public void SetRecipientCertKeyAlias(string value)
         {
             try
             {
-                this.message.Ku().SetKeyAlias(value);
+                this.message.GetRecipientCert().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2409,34 +2409,34 @@ namespace Ixvazo {
 
         public string GetRecipientCertSubjectAltNames()
         {
-            return this.message.Ku().GetSubjectAltNames();
+            return this.message.GetRecipientCert().GetSubjectAltNames();
         }
 
         public string GetRecipientCertSubjectKeyHash()
         {
-            return this.message.Ku().GetSubjectKeyHash();
+            return this.message.GetRecipientCert().GetSubjectKeyHash();
         }
 
         public string GetRecipientCertSubjectText()
         {
-            return this.message.Ku().GetSubjectText();
+            return this.message.GetRecipientCert().GetSubjectText();
         }
 
         public string GetRecipientCertIssuerHash()
         {
-            return this.message.Ku().GetIssuerHash();
+            return this.message.GetRecipientCert().GetIssuerHash();
         }
 
         public string GetRecipientCertKeyUsageName()
         {
-            return this.message.Ku().GetKeyUsageName();
+            return this.message.GetRecipientCert().GetKeyUsageName();
         }
 
         public void SetRecipientCertKeyUsageName(string value)
         {
             try
             {
-                this.message.Ku().SetKeyUsageName(value);
+                this.message.GetRecipientCert().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2446,14 +2446,14 @@ namespace Ixvazo {
 
         public int GetRecipientCertKeyUsageFlags()
         {
-            return this.message.Ku().GetKeyUsageFlags();
+            return this.message.GetRecipientCert().GetKeyUsageFlags();
         }
 
         public void SetRecipientCertKeyUsageFlags(int flags)
         {
             try
             {
-                this.message.Ku().SetKeyUsageFlags(flags);
+                this.message.GetRecipientCert().SetKeyUsageFlags(flags);
             }
             catch (PgpException ex)
             {
@@ -2463,19 +2463,19 @@ namespace Ixvazo {
 
         public string GetRecipientCertSignatureAlgorithm()
         {
-            return this.message.Ku().GetSignatureAlgorithm();
+            return this.message.GetRecipientCert().GetSignatureAlgorithm();
         }
 
         public string GetBodyText()
         {
-            return this.message.KQ();
+            return this.message.GetBodyText();
         }
 
         public void SetBodyText(string value)
         {
             try
             {
-                this.message.tD(value);
+                this.message.SetBodyText(value);
             }
             catch (PgpException ex)
             {
@@ -2505,7 +2505,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetPassword()
         {
-            return this.message.ID();
+            return this.message.GetPassword();
         }
 
         public void SetPassword(string value)
@@ -2522,7 +2522,7 @@ namespace Ixvazo {
 
         public int GetPasswordType()
         {
-            return this.message.IJ();
+            return this.message.GetPasswordType();
         }
 
         /// <summary>
@@ -2599,7 +2599,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetUsername()
         {
-            return this.message.Ig();
+            return this.message.GetUsername();
         }
 
         public void SetUsername(string value)
@@ -2616,7 +2616,7 @@ namespace Ixvazo {
 
         public int GetSignedHeaderFormat()
         {
-            return this.message.ln();
+            return this.message.GetTimestampTtl();
         }
 
         public void SetSignedHeaderFormat(int format)
@@ -2651,7 +2651,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.lE();
+                this.message.RunDecodeFirst();
             }
             catch (PgpException ex)
             {
@@ -2663,7 +2663,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.lo();
+                this.message.RunDecodeThird();
             }
             catch (PgpException ex)
             {
@@ -2675,7 +2675,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.lQ();
+                this.message.RunEncodeFirst();
             }
             catch (PgpException ex)
             {
@@ -2687,7 +2687,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.lf();
+                this.message.RunReset();
             }
             catch (PgpException ex)
             {
@@ -2729,7 +2729,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.la();
+                this.message.RunEncodeSecond();
             }
             catch (PgpException ex)
             {
@@ -2741,7 +2741,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.lp();
+                this.message.RunEncodeThird();
             }
             catch (PgpException ex)
             {
@@ -2756,7 +2756,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.ly();
+                this.message.RunDecodeSecond();
             }
             catch (PgpException ex)
             {

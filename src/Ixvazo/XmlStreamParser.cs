@@ -2154,7 +2154,7 @@ namespace Ixvazo
 			if (num > -1)
 			{
 				string input = StringHelper.DO(target, num + 1);
-				MatchResult matchResult = pat.K(input);
+				MatchResult matchResult = pat.Match(input);
 				if (matchResult.U())
 				{
 					do

@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Base of FileWriterWrapper: ignores the ISignatureWriter events. The wrapper implements the
 	/// interface again with its own methods.
 	/// </summary>
-	internal class FFp : ISignatureWriter
+	internal class NullSignatureWriter : ISignatureWriter
 	{
 		public virtual void WriteSignatureCode(int p0, string p1)
 		{

@@ -3,7 +3,7 @@ namespace Ixvazo
 	/// <summary>
 	/// Ed448 point precomputed as the triple (l, q, y) used by the addition formulas.
 	/// </summary>
-	internal sealed class jU
+	internal sealed class TriplePoint
 	{
 		public EdFieldVector l = new EdFieldVector();
 
@@ -11,7 +11,7 @@ namespace Ixvazo
 
 		public EdFieldVector y = new EdFieldVector();
 
-		public jU()
+		public TriplePoint()
 		{
 		}
 	}
