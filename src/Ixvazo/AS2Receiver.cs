@@ -2411,18 +2411,18 @@ namespace Ixvazo
 				if (!isCertExchange)
 				{
 					payloadFileName = (fileName = smimeFilter.UpdateDelayClock());
-					signatureInfo.w(smimeFilter.IsReady());
-					signatureInfo.X(smimeFilter.GetContentName());
-					signatureInfo.S(smimeFilter.StartTimeoutClock());
-					signatureInfo.m(payloadFileName);
-					signatureInfo.B(fileName);
+					signatureInfo.SetData(smimeFilter.IsReady());
+					signatureInfo.SetContentType(smimeFilter.GetContentName());
+					signatureInfo.SetName(smimeFilter.StartTimeoutClock());
+					signatureInfo.SetContentId(payloadFileName);
+					signatureInfo.SetFilePath(fileName);
 					// AlternateCharsetNames is a ';'-separated list of "name:alias" entries. With
 					// "iso-8859-1:latin1" and a detected "ISO-8859-1", the alias "latin1" is
 					// stored.
-					if (!StringHelper.Ht(alternateCharsetNames) && !StringHelper.Ht(signatureInfo.hp()))
+					if (!StringHelper.Ht(alternateCharsetNames) && !StringHelper.Ht(signatureInfo.GetCharset()))
 					{
 						string text2 = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-						string text3 = signatureInfo.hp().ToLower(System.Globalization.CultureInfo.InvariantCulture);
+						string text3 = signatureInfo.GetCharset().ToLower(System.Globalization.CultureInfo.InvariantCulture);
 						if (text2.Contains(text3))
 						{
 							string[] array = StringHelper.Z(text2, ";", true);
@@ -2430,7 +2430,7 @@ namespace Ixvazo
 							{
 								if (text4.StartsWith(text3 + ":", StringComparison.Ordinal))
 								{
-									signatureInfo.E(text4.Substring(text3.Length + 1));
+									signatureInfo.SetCharset(text4.Substring(text3.Length + 1));
 									break;
 								}
 							}
@@ -2870,7 +2870,7 @@ namespace Ixvazo
 				return;
 			}
 			int num = 0;
-			signatureInfo.S();
+			signatureInfo.GetFilePath();
 			try
 			{
 				ObjectList parts = requestContext.GetParts();
@@ -3225,7 +3225,7 @@ namespace Ixvazo
 				// S/MIME path, which then reports what was missing.
 				if (text8.StartsWith("multipart/signed", StringComparison.Ordinal) || text8.StartsWith("application/pkcs7-mime", StringComparison.Ordinal) || requireEncrypt || requireSign)
 				{
-					ProcessSecuredContent(signatureInfo.C());
+					ProcessSecuredContent(signatureInfo.GetOutputStream());
 					text = smimeFilter.GetCurrentHeaders();
 				}
 				else
@@ -3257,7 +3257,7 @@ namespace Ixvazo
 					// With MIME header processing on, a multipart/related payload is split. The
 					// first part becomes the main payload and the rest stay in the parts list as
 					// attachments.
-					if (processMimeHeaders && isMultipartRelated && signatureInfo.C() == null)
+					if (processMimeHeaders && isMultipartRelated && signatureInfo.GetOutputStream() == null)
 					{
 						requestContext.SetCurrentName(text);
 						if (payloadFileName.Length > 0)
@@ -3273,7 +3273,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							requestContext.SetBody(signatureInfo.a());
+							requestContext.SetBody(signatureInfo.GetData());
 							requestContext.IsLegacyPlatformSecurity();
 						}
 						ObjectList parts = requestContext.GetParts();
@@ -3281,13 +3281,13 @@ namespace Ixvazo
 						{
 							MimeAttachment attachment = (MimeAttachment)parts.N(0);
 							parts.qx(0);
-							signatureInfo.X(attachment.GetMediaType());
+							signatureInfo.SetContentType(attachment.GetMediaType());
 							payloadFileName = System.IO.Path.Combine(incomingDirectory, GetBaseFileName(attachment.GetFileName()));
-							signatureInfo.F(payloadFileName);
-							signatureInfo.m(payloadFileName);
-							if (signatureInfo.C() != null)
+							signatureInfo.SetFileName(payloadFileName);
+							signatureInfo.SetContentId(payloadFileName);
+							if (signatureInfo.GetOutputStream() != null)
 							{
-								attachment.SaveTo(signatureInfo.C());
+								attachment.SaveTo(signatureInfo.GetOutputStream());
 							}
 							else if (incomingDirectory.Length > 0)
 							{
@@ -3300,7 +3300,7 @@ namespace Ixvazo
 										string text10 = GetUniqueFileName(incomingDirectory, attachmentName, "edi.data");
 										FilePath attachmentSource = new FilePath(sourcePath);
 										FilePath attachmentTarget = new FilePath(text10);
-										signatureInfo.F(text10);
+										signatureInfo.SetFileName(text10);
 										if (!DictionaryHelper.N(attachmentSource, attachmentTarget))
 										{
 											throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
@@ -3315,8 +3315,8 @@ namespace Ixvazo
 							}
 							else
 							{
-								signatureInfo.w(attachment.GetData());
-								signatureInfo.E(attachment.hp());
+								signatureInfo.SetData(attachment.GetData());
+								signatureInfo.SetCharset(attachment.hp());
 							}
 						}
 					}
@@ -3334,7 +3334,7 @@ namespace Ixvazo
 								{
 									string text12 = StripDuplicateSuffix(decodedFile.H());
 									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, text12, "edi.data"));
-									signatureInfo.F(incomingFile.Dw());
+									signatureInfo.SetFileName(incomingFile.Dw());
 									DictionaryHelper.N(decodedFile, incomingFile);
 								}
 							}
@@ -3528,7 +3528,7 @@ namespace Ixvazo
 				{
 					payloadLog = new TeeStream2(null, Logger, ".dat");
 				}
-				MimePartStream partStream = new MimePartStream((decodeTempDirectory.Length > 0) ? decodeTempDirectory : incomingDirectory, GetRequestHeaderText(), false, payloadLog, signatureInfo.C(), (IBlockWriter)this);
+				MimePartStream partStream = new MimePartStream((decodeTempDirectory.Length > 0) ? decodeTempDirectory : incomingDirectory, GetRequestHeaderText(), false, payloadLog, signatureInfo.GetOutputStream(), (IBlockWriter)this);
 				HashingWriter hashingWriter = null;
 				string text = GetMicAlgorithm();
 				if (StringHelper.Ht(text))
@@ -3554,11 +3554,11 @@ namespace Ixvazo
 				receivedMic = StringHelper.a(hashingWriter.GetHash(), false);
 				fileName = partStream.GetUniquePath();
 				payloadFileName = fileName;
-				signatureInfo.w(partStream.GetResultBytes());
-				signatureInfo.X(partStream.GetContentType());
-				signatureInfo.S(partStream.GetFileName());
-				signatureInfo.m(payloadFileName);
-				signatureInfo.B(fileName);
+				signatureInfo.SetData(partStream.GetResultBytes());
+				signatureInfo.SetContentType(partStream.GetContentType());
+				signatureInfo.SetName(partStream.GetFileName());
+				signatureInfo.SetContentId(payloadFileName);
+				signatureInfo.SetFilePath(fileName);
 			}
 			catch (Exception ex2)
 			{
@@ -4351,17 +4351,17 @@ namespace Ixvazo
 				string text2 = stagingDirectory + firstUpload.ResponseId + ".wip";
 				if (signatureInfo != null)
 				{
-					byte[] array = signatureInfo.a();
+					byte[] array = signatureInfo.GetData();
 					if (array != null && array.Length != 0)
 					{
 						// Writing to ".wip" and then renaming means a reader never sees a
 						// half-written ".uld" file.
-						WriteBytesFile(text2, signatureInfo.a());
+						WriteBytesFile(text2, signatureInfo.GetData());
 						System.IO.File.Move(text2, path);
 					}
-					else if (signatureInfo.S().Length > 0)
+					else if (signatureInfo.GetFilePath().Length > 0)
 					{
-						System.IO.File.Move(System.IO.Path.Combine(incomingDirectory, signatureInfo.S()), path);
+						System.IO.File.Move(System.IO.Path.Combine(incomingDirectory, signatureInfo.GetFilePath()), path);
 					}
 				}
 			}

@@ -18,7 +18,7 @@ namespace Ixvazo
 		{
 			return canCreateDrives;
 		}
-		internal void D(bool value)
+		internal void SetCanCreateDrives(bool value)
 		{
 			canCreateDrives = value;
 		}
@@ -27,7 +27,7 @@ namespace Ixvazo
 		{
 			return maxUploadSize;
 		}
-		internal void a(long value)
+		internal void SetMaxUploadSize(long value)
 		{
 			maxUploadSize = value;
 		}
@@ -36,7 +36,7 @@ namespace Ixvazo
 		{
 			return userEmail;
 		}
-		internal void H(string value)
+		internal void SetUserEmail(string value)
 		{
 			userEmail = value == null ? "" : value;
 		}
@@ -45,7 +45,7 @@ namespace Ixvazo
 		{
 			return userName;
 		}
-		internal void K(string value)
+		internal void SetUserName(string value)
 		{
 			userName = value == null ? "" : value;
 		}
@@ -54,7 +54,7 @@ namespace Ixvazo
 		{
 			return permissionId;
 		}
-		internal void w(string value)
+		internal void SetPermissionId(string value)
 		{
 			permissionId = value == null ? "" : value;
 		}
@@ -63,7 +63,7 @@ namespace Ixvazo
 		{
 			return storageLimit;
 		}
-		internal void Q(long value)
+		internal void SetStorageLimit(long value)
 		{
 			storageLimit = value;
 		}
@@ -72,7 +72,7 @@ namespace Ixvazo
 		{
 			return storageUsage;
 		}
-		internal void F(long value)
+		internal void SetStorageUsage(long value)
 		{
 			storageUsage = value;
 		}
@@ -81,13 +81,13 @@ namespace Ixvazo
 		{
 			return storageUsageInTrash;
 		}
-		internal void Y(long value)
+		internal void SetStorageUsageInTrash(long value)
 		{
 			storageUsageInTrash = value;
 		}
 
 		/// <summary>Clears every value.</summary>
-		internal void w()
+		internal void Clear()
 		{
 			canCreateDrives = false;
 			maxUploadSize = 0L;

@@ -152,7 +152,7 @@ namespace Ixvazo
 
 			if (saltSize == 0 && ivSize == 0)
 			{
-				return stream.X();
+				return stream.ToArray();
 			}
 
 			// Sizes are stored less one in each nibble, so the flag bit plus the nibble gives the
@@ -174,7 +174,7 @@ namespace Ixvazo
 				stream.bJ(iv, 0, ivSize);
 			}
 
-			return stream.X();
+			return stream.ToArray();
 		}
 
 

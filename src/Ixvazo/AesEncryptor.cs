@@ -16,14 +16,14 @@ namespace Ixvazo {
 			aes.Key = key;
 		}
 
-		public void D(byte[] data) {
-			D(data, 0, data.Length);
+		public void Transform(byte[] data) {
+			Transform(data, 0, data.Length);
 		}
 
 		/// <summary>
 		/// Continues the key stream where the last call stopped.
 		/// </summary>
-		public void D(byte[] data, int offset, int count) {
+		public void Transform(byte[] data, int offset, int count) {
 			for (int i = offset; i < offset + count; i++) {
 				if (used == 16) {
 					for (int j = 0; j < 16 && ++counter[j] == 0; j++) {

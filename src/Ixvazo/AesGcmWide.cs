@@ -37,7 +37,7 @@ namespace Ixvazo
 
         public override void GenerateKey()
         {
-            this.Wo(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
+            this.SetKey(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
         }
 
         public override void GenerateIV()

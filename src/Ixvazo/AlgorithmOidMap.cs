@@ -42,19 +42,19 @@ namespace Ixvazo
 		/// <summary>
 		/// The friendly name.
 		/// </summary>
-		public string ii = "";
+		public string FriendlyName = "";
 		/// <summary>
 		/// The object identifier.
 		/// </summary>
-		public string ic = "";
+		public string Oid = "";
 
 		/// <summary>
 		/// Initializes a new entry mapping a friendly name to an object identifier.
 		/// </summary>
 		public AlgorithmOidMap(string name, string oid)
 		{
-			ii = name;
-			ic = oid;
+			FriendlyName = name;
+			Oid = oid;
 		}
 
 		/// <summary>
@@ -71,9 +71,9 @@ namespace Ixvazo
 			{
 				// The match is ordinal and case-sensitive: "sha1" is not found, while "SHA1" gives
 				// "1.3.14.3.2.26".
-				if (value.Equals(entries[i].ii))
+				if (value.Equals(entries[i].FriendlyName))
 				{
-					return entries[i].ic;
+					return entries[i].Oid;
 				}
 			}
 			// Unknown names pass through unchanged, so an OID that is already numeric can be given here
@@ -94,9 +94,9 @@ namespace Ixvazo
 			// name wins, e.g. "2.16.840.1.101.3.4.2.1" gives "SHA256", not "SHA-256".
 			for (int i = 0; i < entries.Length; ++i)
 			{
-				if (value.Equals(entries[i].ic))
+				if (value.Equals(entries[i].Oid))
 				{
-					return entries[i].ii;
+					return entries[i].FriendlyName;
 				}
 			}
 			// Unknown OIDs come back unchanged, so the result may still be numeric.

@@ -289,9 +289,9 @@ namespace Ixvazo
                     this.PackStreams.H(info);
                 }
                 int packStreamIndex = 0;
-                for (int folderIndex = 0; folderIndex < this.Folders.a(); folderIndex++)
+                for (int folderIndex = 0; folderIndex < this.Folders.GetCount(); folderIndex++)
                 {
-                    Folder folder = this.Folders.Q(folderIndex);
+                    Folder folder = this.Folders.Get(folderIndex);
                     folder.NumUnpackStreams = numUnpackStreams.U(folderIndex);
                     folder.Streams = new StreamList();
                     for (int streamIndex = 0; streamIndex < folder.PackedStreams.a(); streamIndex++)
@@ -321,9 +321,9 @@ namespace Ixvazo
             }
             this.ReadFilesInfo(this.FileItems, skippedIds, unpackSizes, digests, digestsDefined, externals);
             int fileIndex = 0;
-            for (int folderIndex = 0; folderIndex < this.Folders.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < this.Folders.GetCount(); folderIndex++)
             {
-                Folder folder = this.Folders.Q(folderIndex);
+                Folder folder = this.Folders.Get(folderIndex);
                 int found = 0;
                 while (found < folder.NumUnpackStreams)
                 {
@@ -398,9 +398,9 @@ namespace Ixvazo
                         case 14:
                             {
                                 this.ReadBoolVector(fileCount, emptyStreams);
-                                for (int index = 0; index < emptyStreams.a(); index++)
+                                for (int index = 0; index < emptyStreams.GetCount(); index++)
                                 {
-                                    if (emptyStreams.w(index))
+                                    if (emptyStreams.Get(index))
                                     {
                                         emptyStreamCount++;
                                     }
@@ -462,7 +462,7 @@ namespace Ixvazo
                                 for (int index = 0; index < fileCount; index++)
                                 {
                                     FileEntryState entry = files.w(index);
-                                    entry.IsActive = attributesDefined.w(index);
+                                    entry.IsActive = attributesDefined.Get(index);
                                     if (entry.IsActive)
                                     {
                                         entry.Index = this.ReadUInt32();
@@ -513,17 +513,17 @@ namespace Ixvazo
             for (int index = 0; index < fileCount; index++)
             {
                 FileEntryState entry = files.w(index);
-                if (!emptyStreams.w(index))
+                if (!emptyStreams.Get(index))
                 {
                     entry.IsDeleted = false;
                     entry.Size = unpackSizes.D(sizeIndex);
                     entry.Attributes = digests.U(sizeIndex);
-                    entry.IsLocked = digestsDefined.w(sizeIndex);
+                    entry.IsLocked = digestsDefined.Get(sizeIndex);
                     sizeIndex++;
                 }
                 else
                 {
-                    entry.IsDeleted = !emptyFiles.w(emptyIndex);
+                    entry.IsDeleted = !emptyFiles.Get(emptyIndex);
                     emptyIndex++;
                     entry.Size = 0L;
                     entry.IsLocked = false;
@@ -576,7 +576,7 @@ namespace Ixvazo
                 id = this.ReadId();
                 if (id == 13)
                 {
-                    for (int folderIndex = 0; folderIndex < folders.a(); folderIndex++)
+                    for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
                         numUnpackStreams.H(this.ReadNumberAsInt());
                     }
@@ -592,7 +592,7 @@ namespace Ixvazo
             }
             if (numUnpackStreams.D())
             {
-                for (int folderIndex = 0; folderIndex < folders.a(); folderIndex++)
+                for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                 {
                     numUnpackStreams.H(1);
                 }
@@ -612,7 +612,7 @@ namespace Ixvazo
                             sum += streamSize;
                         }
                     }
-                    unpackSizes.H(folders.Q(folderIndex).GetFinalUnpackSize() - sum);
+                    unpackSizes.H(folders.Get(folderIndex).GetFinalUnpackSize() - sum);
                 }
             }
             if (id == 9)
@@ -621,10 +621,10 @@ namespace Ixvazo
             }
             int missingDigestCount = 0;
             int totalStreamCount = 0;
-            for (int folderIndex = 0; folderIndex < folders.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
             {
                 int streamCount = numUnpackStreams.U(folderIndex);
-                if (streamCount != 1 || !folders.Q(folderIndex).HasCrc)
+                if (streamCount != 1 || !folders.Get(folderIndex).HasCrc)
                 {
                     missingDigestCount += streamCount;
                 }
@@ -638,20 +638,20 @@ namespace Ixvazo
                     IntList digestList = new IntList();
                     this.ReadHashDigests(missingDigestCount, definedList, digestList);
                     int digestIndex = 0;
-                    for (int folderIndex = 0; folderIndex < folders.a(); folderIndex++)
+                    for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
                         int streamCount = numUnpackStreams.U(folderIndex);
-                        Folder folder = folders.Q(folderIndex);
+                        Folder folder = folders.Get(folderIndex);
                         if (streamCount == 1 && folder.HasCrc)
                         {
-                            digestsDefined.H(true);
+                            digestsDefined.Add(true);
                             digests.H(folder.Crc);
                         }
                         else
                         {
                             for (int streamIndex = 0; streamIndex < streamCount; streamIndex++)
                             {
-                                digestsDefined.H(definedList.w(digestIndex));
+                                digestsDefined.Add(definedList.Get(digestIndex));
                                 digests.H(digestList.U(digestIndex));
                                 digestIndex++;
                             }
@@ -668,7 +668,7 @@ namespace Ixvazo
                 }
                 id = this.ReadId();
             }
-            if (!digestsDefined.D())
+            if (!digestsDefined.IsEmpty())
             {
                 return;
             }
@@ -705,7 +705,7 @@ namespace Ixvazo
                     this.SkipData();
                 }
             }
-            if (packCrcsDefined.D())
+            if (packCrcsDefined.IsEmpty())
             {
                 Ixvazo.ArchiveReader.FillBoolList(packCrcsDefined, packCount, false);
                 packCrcs.H();
@@ -723,7 +723,7 @@ namespace Ixvazo
             for (int index = 0; index < count; index++)
             {
                 int digest = 0;
-                if (defined.w(index))
+                if (defined.Get(index))
                 {
                     digest = this.ReadUInt32();
                 }
@@ -735,17 +735,17 @@ namespace Ixvazo
             this.SkipToAttribute(11);
             int folderCount = this.ReadNumberAsInt();
             this.ReadExternalSwitch(externals);
-            folders.H();
+            folders.Clear();
             for (int index = 0; index < folderCount; index++)
             {
                 Folder folder = new Folder();
-                folders.H(folder);
+                folders.Add(folder);
                 this.ReadFolder(folder);
             }
             this.SkipToAttribute(12);
             for (int index = 0; index < folderCount; index++)
             {
-                Folder folder = folders.Q(index);
+                Folder folder = folders.Get(index);
                 int sizeCount = folder.GetTotalInStreamCount();
                 for (int sizeIndex = 0; sizeIndex < sizeCount; sizeIndex++)
                 {
@@ -766,8 +766,8 @@ namespace Ixvazo
                     this.ReadHashDigests(folderCount, crcDefined, crcs);
                     for (int index = 0; index < folderCount; index++)
                     {
-                        Folder folder = folders.Q(index);
-                        folder.HasCrc = crcDefined.w(index);
+                        Folder folder = folders.Get(index);
+                        folder.HasCrc = crcDefined.Get(index);
                         folder.Crc = crcs.U(index);
                     }
                 }
@@ -788,7 +788,7 @@ namespace Ixvazo
             BoolList digestsDefined = new BoolList();
             IntList digests = new IntList();
             long packPosition = this.ReadStreamsInfo(null, dataOffset, packSizes, packCrcsDefined, packCrcs, folders, numUnpackStreams, unpackSizes, digestsDefined, digests);
-            Folder folder = folders.Q(0);
+            Folder folder = folders.Get(0);
             StreamList packStreams = new StreamList();
             long offset = 0L;
             for (int packIndex = 0; packIndex < packSizes.a(); packIndex++)
@@ -917,10 +917,10 @@ namespace Ixvazo
         }
         private static void FillBoolList(BoolList list, int count, bool value)
         {
-            list.H();
+            list.Clear();
             for (int index = 0; index < count; index++)
             {
-                list.H(value);
+                list.Add(value);
             }
         }
         private static int ReadUInt16LE(byte[] data, int offset)
@@ -955,7 +955,7 @@ namespace Ixvazo
             for (int index = 0; index < count; index++)
             {
                 long value = 0L;
-                if (defined.w(index))
+                if (defined.Get(index))
                 {
                     value = this.ReadUInt64();
                 }
@@ -964,7 +964,7 @@ namespace Ixvazo
         }
         private void ReadBoolVector(int count, BoolList list)
         {
-            list.H();
+            list.Clear();
             int current = 0;
             int mask = 0;
             for (int index = 0; index < count; index++)
@@ -974,7 +974,7 @@ namespace Ixvazo
                     current = this.ReadByte();
                     mask = 128;
                 }
-                list.H((current & mask) != 0);
+                list.Add((current & mask) != 0);
                 mask >>= 1;
             }
         }
@@ -985,10 +985,10 @@ namespace Ixvazo
                 this.ReadBoolVector(count, list);
                 return;
             }
-            list.H();
+            list.Clear();
             for (int index = 0; index < count; index++)
             {
-                list.H(true);
+                list.Add(true);
             }
         }
         private void SkipToAttribute(int attribute)

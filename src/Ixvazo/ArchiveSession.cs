@@ -18,9 +18,9 @@ namespace Ixvazo
         }
         public void ExtractFolders(IStreamSink sink, string tempPath, RandomAccessFile input)
         {
-            for (int folderIndex = 0; folderIndex < this.reader.Folders.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < this.reader.Folders.GetCount(); folderIndex++)
             {
-                Folder folder = this.reader.Folders.Q(folderIndex);
+                Folder folder = this.reader.Folders.Get(folderIndex);
                 bool selected = false;
                 for (int index = 0; index < folder.FileIndices.a(); index++)
                 {

@@ -292,7 +292,7 @@ namespace Ixvazo
             hash.Initialize();
             // The digest size is capped at 64 bytes, and the full requested length is still hashed
             // as a 4-byte little-endian prefix.
-            hash.D((length > 64) ? 64 : length);
+            hash.SetDigestLength((length > 64) ? 64 : length);
             hash.TransformBlock(ToBytes(length), 0, 4, null, 0);
             return hash;
         }
@@ -313,7 +313,7 @@ namespace Ixvazo
                 num += 32;
                 length -= 32;
                 hash.Initialize();
-                hash.D((length > 64) ? 64 : length);
+                hash.SetDigestLength((length > 64) ? 64 : length);
                 hash.TransformFinalBlock(array, 0, 64);
             }
             array = CryptoUtilities.GetHashValue(hash);

@@ -117,7 +117,7 @@ namespace Ixvazo
 			this.delimiter.B();
 			this.downloadAuthToken.B();
 			this.downloadUrl.B();
-			this.body.g();
+			this.body.ClearContent();
 			this.startFileName.B();
 			this.files.Clear();
 			this.sha1Hasher.ResetHash();
@@ -197,11 +197,11 @@ namespace Ixvazo
 		}
 		public byte[] GetConfiguration()
 		{
-			return this.body.D();
+			return this.body.GetBytes();
 		}
 		public void SetBody(byte[] aa)
 		{
-			this.body.j(aa);
+			this.body.SetContent(aa);
 		}
 		public string GetDelay()
 		{
@@ -1163,7 +1163,7 @@ namespace Ixvazo
 			long ad = -1;
 			if(ab != null)
 			{
-				this.sha1Hasher.SetHashValue(ab.D());
+				this.sha1Hasher.SetHashValue(ab.GetBytes());
 			}
 			else if(this.GetLength(aa) > 0)
 			{
@@ -1180,7 +1180,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				this.sha1Hasher.SetHashValue(this.body.D());
+				this.sha1Hasher.SetHashValue(this.body.GetBytes());
 			}
 			sha1Hasher.ProcessInput();
 			SeekUploadStream(ad);
@@ -1719,7 +1719,7 @@ namespace Ixvazo
 				this.SetAuthorizationHeader(ab);
 				if(this.TryDeleteRemote(ad.H()))
 				{
-					this.SendBytes(aa, 2, this.body.D(), this.body.j(), true);
+					this.SendBytes(aa, 2, this.body.GetBytes(), this.body.ByteCount(), true);
 				}
 				else
 				{
@@ -1774,11 +1774,11 @@ namespace Ixvazo
 			this.SetAuthorizationHeader(this.uploadPartAuthToken.H());
 			this.AddRequestIntHeader("X-Bz-Part-Number", this.partNumber);
 			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", ab);
-			this.SendBytes(this.uploadPartUrl.H(), 2, aa.D(), aa.j(), true);
+			this.SendBytes(this.uploadPartUrl.H(), 2, aa.GetBytes(), aa.ByteCount(), true);
 			// StartByte and partNumber move forward only after SendBytes returns. A part that
 			// throws is sent again under the same number and at the same offset. This lets a saved
 			// ResumableUploadState continue from the failed part.
-			this.StartByte += aa.j();
+			this.StartByte += aa.ByteCount();
 			this.partNumber++;
 		}
 		private void BuildRequestUrl(string aa, TextBuffer ab)

@@ -82,11 +82,11 @@ namespace Ixvazo
 		public override System.String GetElementValue(Segment3 main)
 		{
 			CompositeElement br = main.GetField(1);
-			if (br.bb() > 0)
+			if (br.GetComponentCount() > 0)
 			{
-				return br.P(0).K();
+				return br.GetComponentAt(0).GetName();
 			}
-			return br.j();
+			return br.GetCurrentSeparator();
 		}
 
 		public override void ApplySegment(Segment3 curSegment)
@@ -98,9 +98,9 @@ namespace Ixvazo
 			if ("MHD".Equals(segName))
 			{
 				CompositeElement fsf = curSegment.GetField(1);
-				if (fsf.bb() >= 2)
+				if (fsf.GetComponentCount() >= 2)
 				{
-					SetMessageType(fsf.P(1).K());
+					SetMessageType(fsf.GetComponentAt(1).GetName());
 				}
 			}
 		}

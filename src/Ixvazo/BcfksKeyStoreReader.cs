@@ -43,7 +43,7 @@ namespace Ixvazo {
             /*Überprüfen Sie den Schutzalgorithmus*/
             AlgorithmIdentifier2 protection = new AlgorithmIdentifier2();
             protection.DecodeComplete(store.GetChild(0).GetChild(0).GetData());
-            if (!protection.Oid.b.Equals("1.2.840.113549.1.5.13")) {
+            if (!protection.Oid.Value.Equals("1.2.840.113549.1.5.13")) {
                 throw new PgpException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
             store.GetChild(0).GetChild(1).ParseChildren();
@@ -55,7 +55,7 @@ namespace Ixvazo {
             /*Überprüfen Sie den Prüfsummenerkennungsalgorithmus.*/
             AlgorithmIdentifier2 macAlgorithm = new AlgorithmIdentifier2(); 
             macAlgorithm.DecodeComplete(store.GetChild(1).GetChild(0).GetData());
-            System.String macOid = macAlgorithm.Oid.b;
+            System.String macOid = macAlgorithm.Oid.Value;
             macAlgorithm = new AlgorithmIdentifier2();
             macAlgorithm.DecodeComplete(store.GetChild(1).GetChild(1).GetData());
             store.GetChild(1).GetChild(2).ParseChildren();
@@ -141,7 +141,7 @@ namespace Ixvazo {
         private void ReadSecretKey(BerCodec secret) {
             AlgorithmIdentifier2 protection = new AlgorithmIdentifier2();
             protection.DecodeComplete(secret.GetChild(0).GetData());
-            if (!protection.Oid.b.Equals("1.2.840.113549.1.5.13")) {
+            if (!protection.Oid.Value.Equals("1.2.840.113549.1.5.13")) {
                 throw new PgpException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
             byte[] encrypted = secret.GetChild(1).ReadRawValue();
@@ -153,7 +153,7 @@ namespace Ixvazo {
         private void ReadPrivateKey(BerCodec privateKey) {
             AlgorithmIdentifier2 protection = new AlgorithmIdentifier2();
             protection.DecodeComplete(privateKey.GetChild(0).GetData());
-            if (!protection.Oid.b.Equals("1.2.840.113549.1.5.13")) {
+            if (!protection.Oid.Value.Equals("1.2.840.113549.1.5.13")) {
                 throw new PgpException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
             byte[] encrypted = privateKey.GetChild(1).ReadRawValue();
@@ -161,7 +161,7 @@ namespace Ixvazo {
             byte[] decrypted = DecryptData(encrypted, "PRIVATE_KEY_ENCRYPTION", protection.Parameters);
             PrivateKeyInfo keyInfo = new PrivateKeyInfo();
             keyInfo.DecodeComplete(decrypted);
-            keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.b;
+            keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.Value;
             PrivateKeys.Add(StringHelper.wq(StringHelper.Dl(keyInfo.GetEncoded(), "PRIVATE KEY")));
         }
         ///<summary>
@@ -176,7 +176,7 @@ namespace Ixvazo {
             System.Int32 iterations = 0;
             System.Int32 keyLength = 0;
             AlgorithmIdentifier2 prf = new AlgorithmIdentifier2(); /*PBKDF2-PRF*/
-            if (!pbkdAlgorithm.Oid.b.Equals("1.2.840.113549.1.5.12")) {
+            if (!pbkdAlgorithm.Oid.Value.Equals("1.2.840.113549.1.5.12")) {
                 throw new PgpException("BCFKS KeyStore: unrecognized MAC PBKD.");
             }
             BerCodec parameters = new BerCodec(pbkdAlgorithm.Parameters.GetEncoded());
@@ -200,7 +200,7 @@ namespace Ixvazo {
                     throw new PgpException("HMAC algorithm \"" + macOid + "\" is not supported.");
                 }
                 KeyedHashAlgorithm hmac = CryptoUtilities.CreateKeyedHashAlgorithm("HMACSHA512");
-                CryptoUtilities.SetHmacKey(hmac, DeriveKey("INTEGRITY_CHECK", salt, iterations, keyLength, prf.Oid.b));
+                CryptoUtilities.SetHmacKey(hmac, DeriveKey("INTEGRITY_CHECK", salt, iterations, keyLength, prf.Oid.Value));
                 return hmac.ComputeHash(data);
             }
             catch (Exception) {
@@ -236,7 +236,7 @@ namespace Ixvazo {
                 nonce = scheme.GetChild(1).GetChild(1).GetChild(0).ReadRawValue();
                 tagLength = scheme.GetChild(1).GetChild(1).GetChild(1).ReadInteger();
             }
-            byte[] key = DeriveKey(purpose, salt, iterations, keyLength, prf.Oid.b);
+            byte[] key = DeriveKey(purpose, salt, iterations, keyLength, prf.Oid.Value);
             try {
                 AeadAlgorithm cipher = (AeadAlgorithm)CryptoUtilities.CreateSymmetricAlgorithm("AES-CCM");
                 cipher.SetTagLength(8 * tagLength);

@@ -1116,7 +1116,7 @@ namespace Ixvazo
 			{
 				// The prefix length is recorded relative to the start of this encoder's output, so
 				// the offset of what was already written is added.
-				prefixLength = part.PrefixLength + ((int)(output.a()));
+				prefixLength = part.PrefixLength + ((int)(output.GetLength()));
 			}
 			try
 			{
@@ -1504,7 +1504,7 @@ namespace Ixvazo
 					osEncoder.kG((long)(subidentifier & mask));
 				}
 			}
-			byte[] contents = osEncoder.X();
+			byte[] contents = osEncoder.ToArray();
 			try
 			{
 				WriteHeader(output, tag, contents.Length);
@@ -1528,9 +1528,9 @@ namespace Ixvazo
 				{
 					// The inner output is wrapped in a definite-length header using the inner
 					// encoder's pending tag. With no tag, it is appended as it is.
-					WriteHeader(output, input.pendingTag, (int)input.output.a());
+					WriteHeader(output, input.pendingTag, (int)input.output.GetLength());
 				}
-				output.kG(input.output.X()); // append the already encoded data
+				output.kG(input.output.ToArray()); // append the already encoded data
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -1614,15 +1614,15 @@ namespace Ixvazo
 					}
 					else
 					{ // definite length encoding
-						WriteHeader(tagged, pendingTag, (int)output.a()); // then write id tag, len
+						WriteHeader(tagged, pendingTag, (int)output.GetLength()); // then write id tag, len
 					}
-					tagged.kG(output.X()); // then write content
+					tagged.kG(output.ToArray()); // then write content
 					if (part.PrefixLength != 0)
 					{ // indefinite length encoding
 						// Indefinite content is closed by the two zero end-of-contents octets.
 						tagged.kG(new byte[2]); // end-of-contents octets = 2 bytes
 					}
-					part.Bytes = tagged.X();
+					part.Bytes = tagged.ToArray();
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -1633,7 +1633,7 @@ namespace Ixvazo
 			{ // raw data written to the encoder
 				// Without a pending tag, the output goes out unwrapped and keeps the recorded
 				// prefix length.
-				part.Bytes = output.X();
+				part.Bytes = output.ToArray();
 				part.PrefixLength = prefixLength;
 			}
 			return part;
@@ -2003,7 +2003,7 @@ namespace Ixvazo
 		{
 			// The offset of the tag is stacked so that EndConstructedMode can fill in the length
 			// later. Constructed elements nest like brackets, and the innermost must end first.
-			PushLengthPosition((int)output.a()); // the length is not known yet
+			PushLengthPosition((int)output.GetLength()); // the length is not known yet
 			try
 			{
 				// 0x80 is a placeholder. It stays as the indefinite marker or is replaced by the
@@ -2040,8 +2040,8 @@ namespace Ixvazo
 			{ // go back and put the length field in
 				// The content starts two octets after the tag, right after the placeholder.
 				int contentStart = lengthPosition + 2;
-				int contentSize = (int)output.a() - contentStart;
-				byte[] old = output.X();
+				int contentSize = (int)output.GetLength() - contentStart;
+				byte[] old = output.ToArray();
 				if (contentSize < LongFormFlag)
 				{ // 1 byte
 					// Short lengths fit into the placeholder octet itself.
@@ -2073,7 +2073,7 @@ namespace Ixvazo
 					old = expanded;
 				}
 				// set new contents
-				output.S(); // clear current contents
+				output.Clear(); // clear current contents
 				try
 				{
 					output.kG(old);

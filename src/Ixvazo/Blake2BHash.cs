@@ -43,7 +43,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets the digest length in bytes and restarts the hash.
 		/// </summary>
-		public void D(int length)
+		public void SetDigestLength(int length)
 		{
 			if (length < 1 || length > 64)
 			{

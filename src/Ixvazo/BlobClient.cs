@@ -179,7 +179,7 @@ namespace Ixvazo
 			account.B();
 			apiVersion.m(DefaultApiVersion);
 			blobs.Clear();
-			requestBody.g();
+			requestBody.ClearContent();
 			delimiter.B();
 			marker.B();
 			blockList.Clear();
@@ -295,14 +295,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public byte[] IsLegacyPlatformSecurity()
 		{
-			return requestBody.D();
+			return requestBody.GetBytes();
 		}
 		/// <summary>
 		/// The data to upload.
 		/// </summary>
 		public void SetRequestBodyBytes(byte[] data)
 		{
-			requestBody.j(data);
+			requestBody.SetContent(data);
 		}
 		/// <summary>
 		/// The character used to delimit hierarchical blobs within a container. This property is optional;
@@ -2354,7 +2354,7 @@ namespace Ixvazo
 			AddResponseHeader("blockid", sentId.H());
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
 			if (data != null) {
-				SendBytes(url.H(), 5, data.D(), data.j(), false);
+				SendBytes(url.H(), 5, data.GetBytes(), data.ByteCount(), false);
 			} else {
 				UploadData(url.H(), false);
 			}
@@ -2385,7 +2385,7 @@ namespace Ixvazo
 			try {
 				EnterProgress(length);
 				if (sendFromMemory) {
-					SendBytes(url, 5, requestBody.D(), requestBody.j(), false);
+					SendBytes(url, 5, requestBody.GetBytes(), requestBody.ByteCount(), false);
 					return;
 				}
 				signer.D(length);
@@ -2475,7 +2475,7 @@ namespace Ixvazo
 				TextBuffer blockId = new TextBuffer();
 				WriteDate(blockId);
 				PutBlock(blockUploadBlob.H(), blockId.H(), ContentHeaders, chunk);
-				StartByte += chunk.j();
+				StartByte += chunk.ByteCount();
 			} finally {
 				autoAddBlocks = savedAutoAddBlocks;
 				encodeBlockIds = savedEncodeBlockIds;

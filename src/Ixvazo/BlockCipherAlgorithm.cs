@@ -20,7 +20,7 @@ namespace Ixvazo
         public override void GenerateKey()
         {
             // A 256-bit key size gives 32 random bytes.
-            Wo(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()

@@ -26,7 +26,7 @@ namespace Ixvazo
 
 		public override void GenerateKey()
 		{
-			Wo(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+			SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
@@ -213,7 +213,7 @@ namespace Ixvazo
 		/// 32-byte text "OxychromaticBlowfishSwatDynamite" encrypted 64 times; each output word is
 		/// written little-endian.
 		/// </summary>
-		internal static void F(byte[] passwordHash, byte[] saltHash, byte[] output)
+		internal static void BcryptHash(byte[] passwordHash, byte[] saltHash, byte[] output)
 		{
 			uint[] state = CreateState();
 			ExpandState(state, saltHash, passwordHash);

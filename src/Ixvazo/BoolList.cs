@@ -9,33 +9,33 @@ namespace Ixvazo
 	{
 		private List<bool> items = new List<bool>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(bool item)
+		internal void Add(bool item)
 		{
 			items.Add(item);
 		}
 
 		/// <summary>Whether the list is empty.</summary>
-		internal bool D()
+		internal bool IsEmpty()
 		{
 			return items.Count == 0;
 		}
 
-		internal bool w(int index)
+		internal bool Get(int index)
 		{
 			return items[index];
 		}
 
-		internal void H(int index, bool value)
+		internal void Set(int index, bool value)
 		{
 			items[index] = value;
 		}

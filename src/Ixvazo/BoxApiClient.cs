@@ -155,7 +155,7 @@ namespace Ixvazo {
 			multipartBody.OpenRecordFile();
 			searchFilters.Clear();
 			resourceItems.Clear();
-			uploadContent.g();
+			uploadContent.ClearContent();
 			listMarker.B();
 			uploadSessionId.B();
 			retryAfter.B();
@@ -216,10 +216,10 @@ namespace Ixvazo {
 			return searchFilters;
 		}
 		public byte[] GetAbsoluteTimeout() {
-			return uploadContent.D();
+			return uploadContent.GetBytes();
 		}
 		public void SetResourceData(byte[] value) {
-			uploadContent.j(value);
+			uploadContent.SetContent(value);
 		}
 		public string UpdateDelayClock() {
 			return listMarker.H();
@@ -1173,8 +1173,8 @@ namespace Ixvazo {
 			long position = -1L;
 			// The content to hash is chosen in this order: the given bytes, a file path, the
 			// upload stream, the local path, then the in-memory upload content.
-			if (data.j() > 0) {
-				formWriter.SetHashValue(data.D());
+			if (data.ByteCount() > 0) {
+				formWriter.SetHashValue(data.GetBytes());
 			}
 			else if (GetLength(filePath) > 0) {
 				formWriter.SetFilePath(filePath);
@@ -1187,7 +1187,7 @@ namespace Ixvazo {
 				formWriter.SetFilePath(((TransferBase)this).GetCharsetModeValue());
 			}
 			else  {
-				formWriter.SetHashValue(uploadContent.D());
+				formWriter.SetHashValue(uploadContent.GetBytes());
 			}
 			formWriter.ProcessInput();
 			// When the input is to stay open, the stream is moved back to where hashing started. A
@@ -1923,8 +1923,8 @@ namespace Ixvazo {
 			else if (LocalPath2.Length() > 0) {
 				filePart.SetTextContent(((TransferBase)this).GetCharsetModeValue());
 			}
-			else if (uploadContent.j() > 0) {
-				filePart.Data = uploadContent.D();
+			else if (uploadContent.ByteCount() > 0) {
+				filePart.Data = uploadContent.GetBytes();
 			}
 			TextBuffer partHeaders = new TextBuffer();
 			partHeaders.C(FilePartHeaderFormat, new object[] {
@@ -1979,16 +1979,16 @@ namespace Ixvazo {
 			// 0-999/5000", and the next part then starts at 1000.
 			headers.C("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] {
 								StartByte,
-								StartByte + chunk.j() - AccessCompany,
+								StartByte + chunk.ByteCount() - AccessCompany,
 								totalLength,
 								digest.H()
 						});
 			SetOtherHeaders(headers.H());
 			SetContentType("application/octet-stream");
-			SendBytes(uploadSessionId.H(), ThumbnailSize256, chunk.D(), chunk.j(), true);
+			SendBytes(uploadSessionId.H(), ThumbnailSize256, chunk.GetBytes(), chunk.ByteCount(), true);
 			// StartByte is only advanced after SendBytes returns. If a part fails, the next
 			// attempt starts from that same part's offset.
-			StartByte += chunk.j();
+			StartByte += chunk.ByteCount();
 		}
 		private void BuildRequestUrl(string url, TextBuffer result) {
 			result.m(url);

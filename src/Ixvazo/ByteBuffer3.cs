@@ -15,19 +15,19 @@ namespace Ixvazo
         /// <summary>
         /// Empties the buffer.
         /// </summary>
-        internal void g()
+        internal void ClearContent()
         {
             data = new byte[0];
         }
 
         internal void Reset()
         {
-            g();
+            ClearContent();
         }
 
         internal void Clear()
         {
-            g();
+            ClearContent();
         }
 
         internal byte[] D()
@@ -45,46 +45,46 @@ namespace Ixvazo
             return data;
         }
 
-        internal int j()
+        internal int ByteCount()
         {
             return data.Length;
         }
 
         internal int Length()
         {
-            return j();
+            return ByteCount();
         }
 
         internal int GetLength()
         {
-            return j();
+            return ByteCount();
         }
 
         /// <summary>
         /// Replaces the contents; the array is kept, not copied. null empties the buffer.
         /// </summary>
-        internal void j(byte[] value)
+        internal void SetContent(byte[] value)
         {
             data = value == null ? new byte[0] : value;
         }
 
         internal void SetBytes(byte[] value)
         {
-            j(value);
+            SetContent(value);
         }
 
-        internal void E(byte[] value)
+        internal void AddBytes(byte[] value)
         {
             if (value != null)
             {
-                ni(value, value.Length);
+                AddBytes(value, value.Length);
             }
         }
 
         /// <summary>
         /// Appends the first count bytes of value.
         /// </summary>
-        internal void ni(byte[] value, int count)
+        internal void AddBytes(byte[] value, int count)
         {
             if (value == null || count <= 0)
             {
@@ -98,18 +98,18 @@ namespace Ixvazo
 
         internal void nb(byte[] value, int count)
         {
-            ni(value, count);
+            AddBytes(value, count);
         }
 
         internal void AppendBytes(byte[] value, int count)
         {
-            ni(value, count);
+            AddBytes(value, count);
         }
 
         /// <summary>
         /// Appends the text, one byte per character (low 8 bits).
         /// </summary>
-        internal void Y(string text)
+        internal void AddLatin1Text(string text)
         {
             if (text == null)
             {
@@ -120,34 +120,34 @@ namespace Ixvazo
             {
                 bytes[i] = (byte)text[i];
             }
-            E(bytes);
+            AddBytes(bytes);
         }
 
         internal void AddText(string text)
         {
-            Y(text);
+            AddLatin1Text(text);
         }
 
         internal void SetString(string text)
         {
-            g();
-            Y(text);
+            ClearContent();
+            AddLatin1Text(text);
         }
 
         internal void SetRange(byte[] value, int count)
         {
-            g();
-            ni(value, count);
+            ClearContent();
+            AddBytes(value, count);
         }
 
         internal byte[] GetData()
         {
-            return D();
+            return GetBytes();
         }
 
         internal void SetData(byte[] value)
         {
-            j(value);
+            SetContent(value);
         }
 
         /// <summary>
@@ -155,10 +155,10 @@ namespace Ixvazo
         /// </summary>
         internal void Decode()
         {
-            Q();
+            DecodeBase64();
         }
 
-        internal void Q()
+        internal void DecodeBase64()
         {
             char[] chars = new char[data.Length];
             for (int i = 0; i < data.Length; i++)
@@ -171,7 +171,7 @@ namespace Ixvazo
         /// <summary>
         /// Returns a copy of the first count bytes.
         /// </summary>
-        internal byte[] UM(int count)
+        internal byte[] GetFirstBytes(int count)
         {
             if (count > data.Length)
             {
@@ -186,23 +186,23 @@ namespace Ixvazo
         // was consumed, and dropping the consumed bytes otherwise.
         internal int GetCurrent()
         {
-            return j();
+            return ByteCount();
         }
 
         internal void Advance()
         {
-            g();
+            ClearContent();
         }
 
         internal void SetCurrent(int count)
         {
-            Ul(count);
+            RemoveFirst(count);
         }
 
         /// <summary>
         /// Drops the first count bytes.
         /// </summary>
-        internal void Ul(int count)
+        internal void RemoveFirst(int count)
         {
             if (count >= data.Length)
             {

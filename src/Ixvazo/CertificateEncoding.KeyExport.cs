@@ -76,7 +76,7 @@ namespace Ixvazo
                 tmp.SkipElements(1);
                 X509CsrCri = StringHelper.a(certReqInfo, 0, tmp.GetOffset());
                 if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.y.l), CryptoUtilities.TrimLeadingZero(req.b.content),
-                  X509CsrCri, GetHashAlgorithmName(req.l.y.b)))
+                  X509CsrCri, GetHashAlgorithmName(req.l.y.Value)))
                 {
                     throw new Exception("Verify Failed.");
                 }
@@ -90,7 +90,7 @@ namespace Ixvazo
             csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.y.l)));
             csr.GetCertificate().SetSecure(true);
             csr.GetCertificate().SetSessionId(req.y.y.x.ToString() ?? "");
-            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.l.y.b));
+            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.l.y.Value));
             csr.GetCertificate().SetResource(ToDistinguishedName(req.y.x.l));
             csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.y.x.l, true));
             attr = ToExtensionList(ParseCertificateExtensions(req.y.fiw));
@@ -115,9 +115,9 @@ namespace Ixvazo
                   tmp.Replace("{0}", csr.GetSignatureAlgorithm())
                     .Replace("{1}", StringHelper.Hw(req.y.y.x))
                     .Replace("{2}", csr.GetSubjectNameText())
-                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.y.l.Algorithm.y.b + ")")
+                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.y.l.Algorithm.y.Value + ")")
                     .Replace("{4}", csr.GetVersion().ToString() ?? "")
-                    .Replace("{5}", csr.GetSignature() + " (" + req.l.y.b + ")");
+                    .Replace("{5}", csr.GetSignature() + " (" + req.l.y.Value + ")");
             }
 
             return csr;

@@ -31,16 +31,16 @@ namespace Ixvazo
             encryptionInfo.Identifier.content = salt;
             encryptionInfo.Payload.x = 2000;
             ShroudedKeyBag keyBag = new ShroudedKeyBag();
-            keyBag.w.y.b = "1.2.840.113549.1.12.1.3";
+            keyBag.w.y.Value = "1.2.840.113549.1.12.1.3";
             keyBag.w.x = encryptionInfo;
             keyBag.l.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             PkcsAttribute localKeyId = new PkcsAttribute();
-            localKeyId.x.b = "1.2.840.113549.1.9.21";
+            localKeyId.x.Value = "1.2.840.113549.1.9.21";
             Asn1OctetString keyId = new Asn1OctetString();
             keyId.content = StringHelper.Hd(16777216);
             localKeyId.l.AddChild(keyId);
             PkcsAttribute friendlyName = new PkcsAttribute();
-            friendlyName.x.b = "1.2.840.113549.1.9.20";
+            friendlyName.x.Value = "1.2.840.113549.1.9.20";
 
             // Construct key friendly name
             var text = "";
@@ -55,7 +55,7 @@ namespace Ixvazo
             nameValue.content = StringHelper.Dt(text, "UTF-16BE");
             friendlyName.l.AddChild(nameValue);
             ContentInfo3 keySafeBag = new ContentInfo3();
-            keySafeBag.ContentTypeId.b = "1.2.840.113549.1.12.10.1.2";
+            keySafeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.2";
             keySafeBag.Content.a = keyBag;
             keySafeBag.Attributes.AddChild(localKeyId);
             keySafeBag.Attributes.AddChild(friendlyName);
@@ -64,7 +64,7 @@ namespace Ixvazo
             BerOctetString keyData = new BerOctetString();
             keyData.content = keyContents.GetEncoded();
             ContentInfo keyContentInfo = new ContentInfo();
-            keyContentInfo.ContentType.b = "1.2.840.113549.1.7.1";
+            keyContentInfo.ContentType.Value = "1.2.840.113549.1.7.1";
             keyContentInfo.Body.a = keyData;
 
             //////////////////////////////////////////////////////////////////
@@ -94,21 +94,21 @@ namespace Ixvazo
             CryptoUtilities.FillRandomBytes(salt);
             encryptionInfo.Identifier.content = salt;
             encryptedCerts.Version.x = 0;
-            encryptedCerts.Key.l.b = "1.2.840.113549.1.7.1";
+            encryptedCerts.Key.l.Value = "1.2.840.113549.1.7.1";
             encryptedCerts.Key.x.x = encryptionInfo;
             if (SecurityProvider.FipsCompliantEnabled)
             {
-                encryptedCerts.Key.x.y.b = "1.2.840.113549.1.12.1.3";
+                encryptedCerts.Key.x.y.Value = "1.2.840.113549.1.12.1.3";
                 encryptedCerts.Key.a.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             }
             else
             {
-                encryptedCerts.Key.x.y.b = "1.2.840.113549.1.12.1.6";
+                encryptedCerts.Key.x.y.Value = "1.2.840.113549.1.12.1.6";
                 encryptedCerts.Key.a.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.6", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             }
 
             ContentInfo certContentInfo = new ContentInfo();
-            certContentInfo.ContentType.b = "1.2.840.113549.1.7.6";
+            certContentInfo.ContentType.Value = "1.2.840.113549.1.7.6";
             certContentInfo.Body.a = encryptedCerts;
             ContentInfoList authenticatedSafe = new ContentInfoList();
             authenticatedSafe.AddChild(keyContentInfo);
@@ -117,7 +117,7 @@ namespace Ixvazo
             /////////////////////////////////////////////////////////////////
             ///////////////// mac data
             EncryptedContentInfo2 macData = new EncryptedContentInfo2();
-            macData.ContentTypeId.h.y.b = "1.3.14.3.2.26";
+            macData.ContentTypeId.h.y.Value = "1.3.14.3.2.26";
             macData.ContentTypeId.h.x.SetIncludeHeader(false);
             salt = new byte[IvBlockBytes];
             CryptoUtilities.FillRandomBytes(salt);
@@ -129,7 +129,7 @@ namespace Ixvazo
             ///////////////// final pfx
             EncryptedContentWithParams pfx = new EncryptedContentWithParams();
             pfx.Version.x = 3;
-            pfx.ContentType.ContentType.b = "1.2.840.113549.1.7.1";
+            pfx.ContentType.ContentType.Value = "1.2.840.113549.1.7.1";
             pfx.ContentType.Body.a = new Asn1OctetString(authenticatedSafe.GetEncoded());
             pfx.Parameters = macData;
             return pfx.GetEncoded();
@@ -212,7 +212,7 @@ namespace Ixvazo
 
 			var signature = (byte[])null;
 			certificate.TbsCertificate.fhw = ToPublicKey(subject);
-			certificate.TbsCertificate.x.y.b = signatureOid;
+			certificate.TbsCertificate.x.y.Value = signatureOid;
 			if (extensions != null && extensions.w() > 0)
 			{
 				certificate.TbsCertificate.p.includeHeader = true;
@@ -223,7 +223,7 @@ namespace Ixvazo
 
 					string extensionId = data.GetText();
 					Extension extension = new Extension();
-					extension.ExtensionId.b = extensionId;
+					extension.ExtensionId.Value = extensionId;
 					extension.ExtensionValue.content = data.GetData();
 					if (data.GetEnabled())
 					{
@@ -246,12 +246,12 @@ namespace Ixvazo
 			{
 				if (issuer.GetKeyAlgorithmId() == 1)
 				{
-					certificate.SignatureAlgorithm.y.b = signatureOid;
+					certificate.SignatureAlgorithm.y.Value = signatureOid;
 					signature = CryptoUtilities.SignData((RSAParameters)ToRsaOrDsaParameters(issuer), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
 				}
 				else if (issuer.GetKeyAlgorithmId() == 2)
 				{
-					certificate.SignatureAlgorithm.y.b = signatureOid;
+					certificate.SignatureAlgorithm.y.Value = signatureOid;
 					var rawSignature = CryptoUtilities.SignData((DSAParameters)ToDsaParametersObject(issuer), certificate.TbsCertificate.GetEncoded(), "SHA1");
 					IntegerPair pair = new IntegerPair();
 					pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, IvBlockBytes));
@@ -270,12 +270,12 @@ namespace Ixvazo
 			}
 			else if (subject.IsRsa())
 			{
-				certificate.SignatureAlgorithm.y.b = signatureOid;
+				certificate.SignatureAlgorithm.y.Value = signatureOid;
 				signature = CryptoUtilities.SignData(subject.ExportRsaPrivate(), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
 			}
 			else if (subject.IsDsa())
 			{
-				certificate.SignatureAlgorithm.y.b = signatureOid;
+				certificate.SignatureAlgorithm.y.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
 				pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
@@ -284,7 +284,7 @@ namespace Ixvazo
 			}
 			else if (subject.IsEc())
 			{
-				certificate.SignatureAlgorithm.y.b = signatureOid;
+				certificate.SignatureAlgorithm.y.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportEcPrivate(), certificate.TbsCertificate.GetEncoded(), GetEcdsaHashNameFromOid(signatureOid));
 				IntegerPair ecdsaSignature = new IntegerPair();
 				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
@@ -293,7 +293,7 @@ namespace Ixvazo
 			}
 			else if (subject.IsEd())
 			{
-				certificate.SignatureAlgorithm.y.b = signatureOid;
+				certificate.SignatureAlgorithm.y.Value = signatureOid;
 				certificate.SignatureAlgorithm.x.SetIncludeHeader(false);
 				signature = CryptoUtilities.SignData(subject.ExportEdPrivate(), certificate.TbsCertificate.GetEncoded(), null);
 			}
@@ -310,7 +310,7 @@ namespace Ixvazo
 			request.y.y.x = 0;
 			request.y.x.l = ParseDistinguishedName(distinguishedName);
 			request.y.l = ToPublicKey(keyPair);
-			request.l.y.b = GetSignatureOid(hashAlgorithm);
+			request.l.y.Value = GetSignatureOid(hashAlgorithm);
 			if (attributes != null && attributes.w() > 0)
 			{
 				request.y.fiw.includeHeader = true;
@@ -318,18 +318,18 @@ namespace Ixvazo
 			}
 			if (keyPair.IsDsa())
 			{
-				request.l.y.b = "1.2.840.10040.4.3";
+				request.l.y.Value = "1.2.840.10040.4.3";
 				request.l.x.SetIncludeHeader(false);
 			}
 
 			if (keyPair.IsEc())
 			{
-				request.l.y.b = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
+				request.l.y.Value = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
 				request.l.x.SetIncludeHeader(false);
 			}
 			else if (keyPair.IsEd())
 			{
-				request.l.y.b = keyPair.EdParameters.GetCurveOid();
+				request.l.y.Value = keyPair.EdParameters.GetCurveOid();
 				request.l.x.SetIncludeHeader(false);
 			}
 
@@ -337,7 +337,7 @@ namespace Ixvazo
 			byte[] rawSignature;
 			if (keyPair.IsRsa())
 			{
-				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.y.GetEncoded(), GetHashNameFromOid(request.l.y.b));
+				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.y.GetEncoded(), GetHashNameFromOid(request.l.y.Value));
 			}
 			else if (keyPair.IsDsa())
 			{
@@ -349,7 +349,7 @@ namespace Ixvazo
 			}
 			else if (keyPair.IsEc())
 			{
-				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.y.GetEncoded(), GetEcdsaHashNameFromOid(request.l.y.b));
+				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.y.GetEncoded(), GetEcdsaHashNameFromOid(request.l.y.Value));
 				var ecdsaSignature = new IntegerPair();
 				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
 				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
@@ -411,7 +411,7 @@ namespace Ixvazo
 
         public static bool VerifyCertificate(SignedCertificateBody certificate, CertificateManager2 issuerCert)
         {
-            return VerifyHash(certificate.SignatureValue.content, certificate.TbsCertificate.GetEncoded(), certificate.SignatureAlgorithm.y.b, issuerCert);
+            return VerifyHash(certificate.SignatureValue.content, certificate.TbsCertificate.GetEncoded(), certificate.SignatureAlgorithm.y.Value, issuerCert);
         }
 
 		public static bool VerifyHash(byte[] rawSig, byte[] rawData, string signatureAlgorithm, CertificateManager2 issuerCert)
@@ -657,10 +657,10 @@ namespace Ixvazo
 		private static void AddCertificateBag(SafeContentsList contents, PkcsAttribute attribute, X509Certificate certificate)
         {
             var certBag = new CertBag();
-            certBag.ContentTypeId.b = "1.2.840.113549.1.9.22.1";
+            certBag.ContentTypeId.Value = "1.2.840.113549.1.9.22.1";
             certBag.Content.a = certificate;
             var safeBag = new ContentInfo3();
-            safeBag.ContentTypeId.b = "1.2.840.113549.1.12.10.1.3";
+            safeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.3";
             safeBag.Content.a = certBag;
             if (attribute != null)
             {

@@ -178,7 +178,7 @@ namespace Ixvazo
         internal static unsafe IntPtr AdvanceAcPointer(IntPtr b)
         {
             // Steps the address by one element of AC's size.
-            AC* ptr = (AC*)b;
+            CertChainElement* ptr = (CertChainElement*)b;
             ptr++;
             return (IntPtr)ptr;
         }

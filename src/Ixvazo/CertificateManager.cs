@@ -1194,7 +1194,7 @@ namespace Ixvazo {
                     IndefiniteElement element = new IndefiniteElement();
                     element.DecodeComplete(extensions.GetEncodedBytes());
                     // The extension list is sent as the PKCS#9 extensionRequest attribute.
-                    attribute.AttributeType.b = "1.2.840.113549.1.9.14";
+                    attribute.AttributeType.Value = "1.2.840.113549.1.9.14";
                     attribute.Values.AddChild(element);
                     attributes.Add(attribute);
                 }

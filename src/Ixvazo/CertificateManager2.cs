@@ -944,7 +944,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.y.d.fhw.l.y.b;
+				return c.GetCertificate().Structure.y.d.fhw.l.y.Value;
 			}
 			return "";
 		}
@@ -954,7 +954,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.y.d.x.y.b;
+				return c.GetCertificate().Structure.y.d.x.y.Value;
 			}
 			return "";
 		}

@@ -349,7 +349,7 @@ namespace Ixvazo
                     keyInfo.Version!.x = 0;
                     // The PKCS#1 key is wrapped in PKCS#8 PrivateKeyInfo with the rsaEncryption
                     // OID, so the PEM label is "PRIVATE KEY" and not "RSA PRIVATE KEY".
-                    keyInfo.PrivateKeyAlgorithm!.y!.b = "1.2.840.113549.1.1.1";
+                    keyInfo.PrivateKeyAlgorithm!.y!.Value = "1.2.840.113549.1.1.1";
                     keyInfo.PrivateKey!.content = rsaKey.GetEncoded();
                     keyInfo.Attributes!.includeHeader = false;
                     return StringHelper.wx(StringHelper.Dl(keyInfo.GetEncoded(), "PRIVATE KEY"));
@@ -367,7 +367,7 @@ namespace Ixvazo
                     privateValue.content = new BigIntegerValue(1, dSAParameters.X).V();
                     // For DSA, the domain parameters p, q and g go in the algorithm identifier and
                     // only the private value x goes in the key octet string.
-                    PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { y = { b = "1.2.840.10040.4.1" } } };
+                    PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { y = { Value = "1.2.840.10040.4.1" } } };
                     dsaKeyInfo.PrivateKeyAlgorithm!.x!.SetIncludeHeader(true);
                     dsaKeyInfo.PrivateKeyAlgorithm!.x = dsaParams;
                     dsaKeyInfo.PrivateKey!.content = privateValue.GetEncoded();
@@ -462,7 +462,7 @@ namespace Ixvazo
                     // before the key bytes. For example, 270 key bytes become 271 content bytes.
                     byte[] bitString = new byte[publicKey.Length + 1];
                     Array.Copy(publicKey, 0, bitString, 1, publicKey.Length);
-                    SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { y = { b = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
+                    SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { y = { Value = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
                     return StringHelper.wx(StringHelper.Dl(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
                 if (foundCert.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1"))
@@ -475,7 +475,7 @@ namespace Ixvazo
                     byte[] dsaPublicKey = foundCert.GetPublicKey();
                     byte[] dsaBitString = new byte[dsaPublicKey.Length + 1];
                     Array.Copy(dsaPublicKey, 0, dsaBitString, 1, dsaPublicKey.Length);
-                    SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { y = { b = "1.2.840.10040.4.1" }, x = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
+                    SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { y = { Value = "1.2.840.10040.4.1" }, x = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
                     dsaKeyInfo.Algorithm!.x = dsaParameters;
                     return StringHelper.wx(StringHelper.Dl(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
@@ -885,7 +885,7 @@ namespace Ixvazo
             SignedCertificateBody certBody = new ();
             certBody.TbsCertificate!.l!.a = version;
             certBody.TbsCertificate.b!.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).V();
-            certBody.TbsCertificate.x!.y!.b = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
+            certBody.TbsCertificate.x!.y!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
             // The issuer is the subject of the certificate last found (Resource, in reversed RDN
             // order), so FindCertificate must run before this method.
             certBody.TbsCertificate.a!.l = CertificateEncoding.ParseDistinguishedName(X509Cert!.GetResource());
@@ -903,11 +903,11 @@ namespace Ixvazo
             certBody.TbsCertificate.fhv = csr.y.x;
             // The subject public key is always labelled rsaEncryption, whatever algorithm the
             // request's key actually uses.
-            certBody.TbsCertificate.fhw!.Algorithm!.y!.b = "1.2.840.113549.1.1.1";
+            certBody.TbsCertificate.fhw!.Algorithm!.y!.Value = "1.2.840.113549.1.1.1";
             certBody.TbsCertificate.fhw.PublicKeyBits = csr.y.l!.PublicKeyBits;
             // The outer signature algorithm must equal the one inside the TBS data; certificate
             // verifiers reject a mismatch.
-            certBody.SignatureAlgorithm!.y!.b = certBody.TbsCertificate.x.y.b;
+            certBody.SignatureAlgorithm!.y!.Value = certBody.TbsCertificate.x.y.Value;
             AttributeSet attributes = csr.y.fiw!;
             // Request attributes are turned into certificate extensions only when at least one
             // attribute is present.

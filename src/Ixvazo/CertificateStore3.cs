@@ -474,7 +474,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearCertificate() {
 			try {
-				receiver.w((CertificateManager2) null);
+				receiver.SetCertificate((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -487,7 +487,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateCertificate() {
 			try {
-				receiver.w(new CertificateManager2());
+				receiver.SetCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -496,7 +496,7 @@ namespace Ixvazo {
 
 		public void CreateCertificateFromText(String text) {
 			try {
-				receiver.w(new CertificateManager2(text));
+				receiver.SetCertificate(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -509,7 +509,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateCertificateFromBytes(byte[] data) {
 			try {
-				receiver.w(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
+				receiver.SetCertificate(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -522,7 +522,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateCertificateWithIndex(int type, String store, String password, String subject) {
 			try {
-				receiver.w(new CertificateManager2(type, store, password, subject));
+				receiver.SetCertificate(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -531,7 +531,7 @@ namespace Ixvazo {
 
 		public void CreateCertificateWithFlags(int type, String store, String password, String subject, String extra) {
 			try {
-				receiver.w(new CertificateManager2(type, store, password, subject, extra));
+				receiver.SetCertificate(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -540,7 +540,7 @@ namespace Ixvazo {
 
 		public void CreateCertificateWithBytes(int type, String store, String password, byte[] encoded) {
 			try {
-				receiver.w(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetCertificate(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -552,7 +552,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void CreateCertificateFromBytesPair(int type, byte[] storeData, String password, String subject) {
 			try {
-				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
+				receiver.SetCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -561,7 +561,7 @@ namespace Ixvazo {
 
 		public void CreateCertificateFromBytesTriple(int type, byte[] storeData, String password, String subject, String extra) {
 			try {
-				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
+				receiver.SetCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -570,7 +570,7 @@ namespace Ixvazo {
 
 		public void CreateCertificateFromBytesQuad(int type, byte[] storeData, String password, byte[] encoded) {
 			try {
-				receiver.w(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1091,7 +1091,7 @@ namespace Ixvazo {
 		}
 
 		public byte[] ArchiveBytes() {
-			return receiver.OpenRecordFile().a();
+			return receiver.OpenRecordFile().GetData();
 		}
 
 		/// <summary>
@@ -1099,7 +1099,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetArchiveBytes(byte[] data) {
 			try {
-				receiver.OpenRecordFile().w((byte[])((data == null) ? null : data.Clone()));
+				receiver.OpenRecordFile().SetData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1108,7 +1108,7 @@ namespace Ixvazo {
 
 		public void SetArchiveBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.OpenRecordFile().w(StringHelper.a(data, offset, length));
+				receiver.OpenRecordFile().SetData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1117,7 +1117,7 @@ namespace Ixvazo {
 
 		public void SetArchiveText(String value) {
 			try {
-				receiver.OpenRecordFile().w(StringHelper.wR(value));
+				receiver.OpenRecordFile().SetData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1125,12 +1125,12 @@ namespace Ixvazo {
 		}
 
 		public String ArchiveName() {
-			return receiver.OpenRecordFile().X();
+			return receiver.OpenRecordFile().GetContentType();
 		}
 
 		public void SetArchiveNameValue(String value) {
 			try {
-				receiver.OpenRecordFile().X(value);
+				receiver.OpenRecordFile().SetContentType(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1138,12 +1138,12 @@ namespace Ixvazo {
 		}
 
 		public String ArchiveLabel() {
-			return receiver.OpenRecordFile().S();
+			return receiver.OpenRecordFile().GetFilePath();
 		}
 
 		public void SetArchiveLabel(String value) {
 			try {
-				receiver.OpenRecordFile().F(value);
+				receiver.OpenRecordFile().SetFileName(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1151,7 +1151,7 @@ namespace Ixvazo {
 		}
 
 		public Stream ArchiveStream() {
-			return (Stream)receiver.OpenRecordFile().N();
+			return (Stream)receiver.OpenRecordFile().GetInputStream();
 		}
 
 		/// <summary>
@@ -1160,7 +1160,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetArchiveStream(Stream stream) {
 			try {
-				receiver.OpenRecordFile().N((ByteStream2)stream);
+				receiver.OpenRecordFile().SetInputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1168,12 +1168,12 @@ namespace Ixvazo {
 		}
 
 		public String ArchiveComment() {
-			return receiver.OpenRecordFile().I();
+			return receiver.OpenRecordFile().GetFileName();
 		}
 
 		public void SetArchiveComment(String value) {
 			try {
-				receiver.OpenRecordFile().S(value);
+				receiver.OpenRecordFile().SetName(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1181,12 +1181,12 @@ namespace Ixvazo {
 		}
 
 		public Stream ArchiveReader() {
-			return (Stream)receiver.OpenRecordFile().C();
+			return (Stream)receiver.OpenRecordFile().GetOutputStream();
 		}
 
 		public void SetArchiveReader(Stream stream) {
 			try {
-				receiver.OpenRecordFile().r((ByteStream2)stream);
+				receiver.OpenRecordFile().SetOutputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1678,7 +1678,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearMainSecret() {
 			try {
-				receiver.Q((CertificateManager2) null);
+				receiver.SetRolloverCertificate((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1687,7 +1687,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecret() {
 			try {
-				receiver.Q(new CertificateManager2());
+				receiver.SetRolloverCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1696,7 +1696,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretText(String text) {
 			try {
-				receiver.Q(new CertificateManager2(text));
+				receiver.SetRolloverCertificate(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1705,7 +1705,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretBytes(byte[] data) {
 			try {
-				receiver.Q(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
+				receiver.SetRolloverCertificate(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1714,7 +1714,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretIndexed(int type, String store, String password, String subject) {
 			try {
-				receiver.Q(new CertificateManager2(type, store, password, subject));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1723,7 +1723,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretFlagged(int type, String store, String password, String subject, String extra) {
 			try {
-				receiver.Q(new CertificateManager2(type, store, password, subject, extra));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1732,7 +1732,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretMixed(int type, String store, String password, byte[] encoded) {
 			try {
-				receiver.Q(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1741,7 +1741,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretPair(int type, byte[] storeData, String password, String subject) {
 			try {
-				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1750,7 +1750,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretTriple(int type, byte[] storeData, String password, String subject, String extra) {
 			try {
-				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1759,7 +1759,7 @@ namespace Ixvazo {
 
 		public void CreateMainSecretQuad(int type, byte[] storeData, String password, byte[] encoded) {
 			try {
-				receiver.Q(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetRolloverCertificate(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2246,7 +2246,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearSecondary() {
 			try {
-				receiver.DQ((CertificateManager2) null);
+				receiver.SetSignerCert((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2255,7 +2255,7 @@ namespace Ixvazo {
 
 		public void CreateSecondary() {
 			try {
-				receiver.DQ(new CertificateManager2());
+				receiver.SetSignerCert(new CertificateManager2());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2264,7 +2264,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryText(String text) {
 			try {
-				receiver.DQ(new CertificateManager2(text));
+				receiver.SetSignerCert(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2273,7 +2273,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryBytes(byte[] data) {
 			try {
-				receiver.DQ(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
+				receiver.SetSignerCert(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2282,7 +2282,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryIndexed(int type, String store, String password, String subject) {
 			try {
-				receiver.DQ(new CertificateManager2(type, store, password, subject));
+				receiver.SetSignerCert(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2291,7 +2291,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryFlagged(int type, String store, String password, String subject, String extra) {
 			try {
-				receiver.DQ(new CertificateManager2(type, store, password, subject, extra));
+				receiver.SetSignerCert(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2300,7 +2300,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryMixed(int type, String store, String password, byte[] encoded) {
 			try {
-				receiver.DQ(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetSignerCert(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2309,7 +2309,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryPair(int type, byte[] storeData, String password, String subject) {
 			try {
-				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
+				receiver.SetSignerCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2318,7 +2318,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryTriple(int type, byte[] storeData, String password, String subject, String extra) {
 			try {
-				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
+				receiver.SetSignerCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2327,7 +2327,7 @@ namespace Ixvazo {
 
 		public void CreateSecondaryQuad(int type, byte[] storeData, String password, byte[] encoded) {
 			try {
-				receiver.DQ(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetSignerCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2335,16 +2335,16 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryText() {
-			return receiver.wG().GetNotAfter();
+			return receiver.GetSignerCert().GetNotAfter();
 		}
 
 		public byte[] SecondaryBytes() {
-			return receiver.wG().GetPublicBytes();
+			return receiver.GetSignerCert().GetPublicBytes();
 		}
 
 		public void SetSecondaryBytes(byte[] data) {
 			try {
-				receiver.wG().SetKeyData((byte[])((data == null) ? null : data.Clone()));
+				receiver.GetSignerCert().SetKeyData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2353,7 +2353,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.wG().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.GetSignerCert().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2362,7 +2362,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryText(String value) {
 			try {
-				receiver.wG().SetKeyData(StringHelper.wR(value));
+				receiver.GetSignerCert().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2370,16 +2370,16 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryIdentifier() {
-			return receiver.wG().GetNotBefore();
+			return receiver.GetSignerCert().GetNotBefore();
 		}
 
 		public String SecondaryLabel() {
-			return receiver.wG().GetExtKeyUsage();
+			return receiver.GetSignerCert().GetExtKeyUsage();
 		}
 
 		public void SetSecondaryLabel(String value) {
 			try {
-				receiver.wG().SetExtKeyUsage(value);
+				receiver.GetSignerCert().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2387,36 +2387,36 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryComment() {
-			return receiver.wG().GetMd5Fingerprint();
+			return receiver.GetSignerCert().GetMd5Fingerprint();
 		}
 
 		public String SecondarySource() {
-			return receiver.wG().GetCommonName();
+			return receiver.GetSignerCert().GetCommonName();
 		}
 
 		public String SecondaryTarget() {
-			return receiver.wG().GetPrivateKeyExport();
+			return receiver.GetSignerCert().GetPrivateKeyExport();
 		}
 
 		public bool SecondaryEnabled() {
-			return receiver.wG().HasPrivateKey();
+			return receiver.GetSignerCert().HasPrivateKey();
 		}
 
 		public String SecondaryHint() {
-			return receiver.wG().GetPrivateKeyInfo();
+			return receiver.GetSignerCert().GetPrivateKeyInfo();
 		}
 
 		public String SecondaryTitle() {
-			return receiver.wG().GetPrivateKeyExportXml();
+			return receiver.GetSignerCert().GetPrivateKeyExportXml();
 		}
 
 		public String SecondaryNote() {
-			return receiver.wG().GetKeyAlgorithmName();
+			return receiver.GetSignerCert().GetKeyAlgorithmName();
 		}
 
 		public void SetSecondaryNote(String value) {
 			try {
-				receiver.wG().SetStorePasswordIfOpen(value);
+				receiver.GetSignerCert().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2424,24 +2424,24 @@ namespace Ixvazo {
 		}
 
 		public int SecondaryFlags() {
-			return receiver.wG().GetVersion();
+			return receiver.GetSignerCert().GetVersion();
 		}
 
 		public String SecondaryPath() {
-			return receiver.wG().GetSerialNumber();
+			return receiver.GetSignerCert().GetSerialNumber();
 		}
 
 		public String SecondaryExtra() {
-			return receiver.wG().GetSignature();
+			return receiver.GetSignerCert().GetSignature();
 		}
 
 		public byte[] SecondaryRaw() {
-			return receiver.wG().GetCertData();
+			return receiver.GetSignerCert().GetCertData();
 		}
 
 		public void SetSecondaryRaw(byte[] data) {
 			try {
-				receiver.wG().SetCertData((byte[])((data == null) ? null : data.Clone()));
+				receiver.GetSignerCert().SetCertData((byte[])((data == null) ? null : data.Clone()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2450,7 +2450,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.wG().SetCertData(StringHelper.a(data, offset, length));
+				receiver.GetSignerCert().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2459,7 +2459,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawText(String value) {
 			try {
-				receiver.wG().SetCertData(StringHelper.wR(value));
+				receiver.GetSignerCert().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2467,12 +2467,12 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryContent() {
-			return receiver.wG().GetStorePassword();
+			return receiver.GetSignerCert().GetStorePassword();
 		}
 
 		public void SetSecondaryContent(String value) {
 			try {
-				receiver.wG().SetStorePassword(value);
+				receiver.GetSignerCert().SetStorePassword(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2480,7 +2480,7 @@ namespace Ixvazo {
 		}
 
 		public int SecondaryKindCode() {
-			return receiver.wG().GetStoreType();
+			return receiver.GetSignerCert().GetStoreType();
 		}
 
 		/// <summary>
@@ -2599,7 +2599,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryKindCode(int mode) {
 			try {
-				receiver.wG().SetStoreType(mode);
+				receiver.GetSignerCert().SetStoreType(mode);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2747,12 +2747,12 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryKind() {
-			return receiver.wG().GetSubjectNameText();
+			return receiver.GetSignerCert().GetSubjectNameText();
 		}
 
 		public void SetSecondaryKind(String value) {
 			try {
-				receiver.wG().SetKeyAlias(value);
+				receiver.GetSignerCert().SetKeyAlias(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2760,28 +2760,28 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryExtension() {
-			return receiver.wG().GetSubjectAltNames();
+			return receiver.GetSignerCert().GetSubjectAltNames();
 		}
 
 		public String SecondaryPrefix() {
-			return receiver.wG().GetSubjectKeyHash();
+			return receiver.GetSignerCert().GetSubjectKeyHash();
 		}
 
 		public String SecondarySuffix() {
-			return receiver.wG().GetSubjectText();
+			return receiver.GetSignerCert().GetSubjectText();
 		}
 
 		public String SecondaryEncoding() {
-			return receiver.wG().GetIssuerHash();
+			return receiver.GetSignerCert().GetIssuerHash();
 		}
 
 		public String SecondaryVersion() {
-			return receiver.wG().GetKeyUsageName();
+			return receiver.GetSignerCert().GetKeyUsageName();
 		}
 
 		public void SetSecondaryVersion(String value) {
 			try {
-				receiver.wG().SetKeyUsageName(value);
+				receiver.GetSignerCert().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2789,12 +2789,12 @@ namespace Ixvazo {
 		}
 
 		public int SecondaryLength() {
-			return receiver.wG().GetKeyUsageFlags();
+			return receiver.GetSignerCert().GetKeyUsageFlags();
 		}
 
 		public void SetSecondaryLength(int value) {
 			try {
-				receiver.wG().SetKeyUsageFlags(value);
+				receiver.GetSignerCert().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2802,7 +2802,7 @@ namespace Ixvazo {
 		}
 
 		public String SecondaryCode() {
-			return receiver.wG().GetSignatureAlgorithm();
+			return receiver.GetSignerCert().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -3374,7 +3374,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void ClearQuaternary() {
 			try {
-				receiver.Y((CertificateManager2) null);
+				receiver.SetSslCert((CertificateManager2) null);
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3383,7 +3383,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternary() {
 			try {
-				receiver.Y(new CertificateManager2());
+				receiver.SetSslCert(new CertificateManager2());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3392,7 +3392,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryText(String text) {
 			try {
-				receiver.Y(new CertificateManager2(text));
+				receiver.SetSslCert(new CertificateManager2(text));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3401,7 +3401,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryBytes(byte[] data) {
 			try {
-				receiver.Y(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
+				receiver.SetSslCert(new CertificateManager2((byte[])((data == null) ? null : data.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3410,7 +3410,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryIndexed(int type, String store, String password, String subject) {
 			try {
-				receiver.Y(new CertificateManager2(type, store, password, subject));
+				receiver.SetSslCert(new CertificateManager2(type, store, password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3419,7 +3419,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryFlagged(int type, String store, String password, String subject, String extra) {
 			try {
-				receiver.Y(new CertificateManager2(type, store, password, subject, extra));
+				receiver.SetSslCert(new CertificateManager2(type, store, password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3428,7 +3428,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryMixed(int type, String store, String password, byte[] encoded) {
 			try {
-				receiver.Y(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetSslCert(new CertificateManager2(type, store, password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3437,7 +3437,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryPair(int type, byte[] storeData, String password, String subject) {
 			try {
-				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
+				receiver.SetSslCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3446,7 +3446,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryTriple(int type, byte[] storeData, String password, String subject, String extra) {
 			try {
-				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
+				receiver.SetSslCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, subject, extra));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3455,7 +3455,7 @@ namespace Ixvazo {
 
 		public void CreateQuaternaryQuad(int type, byte[] storeData, String password, byte[] encoded) {
 			try {
-				receiver.Y(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
+				receiver.SetSslCert(new CertificateManager2(type, (byte[])((storeData == null) ? null : storeData.Clone()), password, (byte[])((encoded == null) ? null : encoded.Clone())));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);

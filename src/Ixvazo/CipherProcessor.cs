@@ -849,8 +849,8 @@ namespace Ixvazo
 			outputData.B();
 			inputFileName.B();
 			outputFileName.B();
-			outputBuffer.g();
-			pendingInput.g();
+			outputBuffer.ClearContent();
+			pendingInput.ClearContent();
 			key.B();
 			ivSource.B();
 			ivActual.B();
@@ -1049,7 +1049,7 @@ namespace Ixvazo
 				{
 					if (outputSink is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputSink).X());
+						outputData.O(((MemoryOutputStream)outputSink).ToArray());
 					}
 					outputSink.ou();
 					outputSink = null;
@@ -1292,7 +1292,7 @@ namespace Ixvazo
 			bool flag = IsGcmMode();
 			bool flag2 = IsStreamCipher();
 			bool flag3 = GetAeadKind() != 2;
-			outputBuffer.g();
+			outputBuffer.ClearContent();
 			if (processingState == 2 || processingState == 3)
 			{
 				if (processingState != ((!c) ? 3 : 2))
@@ -1333,48 +1333,48 @@ namespace Ixvazo
 					n = array;
 				}
 				InitializeCipher(c);
-				pendingInput.g();
+				pendingInput.ClearContent();
 				if (includeIv & c)
 				{
-					outputBuffer.nb(ivActual.I(), ivActual.N());
+					outputBuffer.AppendBytes(ivActual.I(), ivActual.N());
 				}
 				processingState = ((!c) ? 3 : 2);
 			}
-			pendingInput.ni(n, aa);
+			pendingInput.AddBytes(n, aa);
 			if (flag && !c && includeAuthTag)
 			{
-				num2 = ((pendingInput.j() - num3) / num5 - 1) * num5;
+				num2 = ((pendingInput.ByteCount() - num3) / num5 - 1) * num5;
 			}
 			else if (flag3 && !c && includeAuthTag)
 			{
-				num2 = ((pendingInput.j() - authTagLength / 8) / num5 - 1) * num5;
+				num2 = ((pendingInput.ByteCount() - authTagLength / 8) / num5 - 1) * num5;
 			}
 			else if (flag2 || (IsReady() == 8 && IsWindowsPlatform() == 2))
 			{
 				// Stream ciphers pass every buffered byte through; there is no block to hold back.
-				num2 = pendingInput.j();
+				num2 = pendingInput.ByteCount();
 			}
 			else
 			{
-				num2 = (pendingInput.j() / num5 - 1) * num5;
+				num2 = (pendingInput.ByteCount() / num5 - 1) * num5;
 			}
 			if (num2 > 0)
 			{
 				try
 				{
 					byte[] array2 = new byte[num2];
-					num4 = transform.TransformBlock(pendingInput.D(), 0, num2, array2, 0);
-					outputBuffer.ni(array2, num4);
+					num4 = transform.TransformBlock(pendingInput.GetBytes(), 0, num2, array2, 0);
+					outputBuffer.AddBytes(array2, num4);
 				}
 				catch (Exception ex)
 				{
 					throw new PgpException(105, PgpException.w(ex));
 				}
-				pendingInput.Ul(num2);
+				pendingInput.RemoveFirst(num2);
 			}
 			if (ab)
 			{
-				num2 = pendingInput.j();
+				num2 = pendingInput.ByteCount();
 				if (flag3 && !c && includeAuthTag)
 				{
 					if (num2 < num3)
@@ -1382,12 +1382,12 @@ namespace Ixvazo
 						throw new PgpException(128, "No AuthTag found!");
 					}
 					num2 -= num3;
-					((ICryptoStream)transform).SetAdditionalData(pendingInput.UM(num2));
+					((ICryptoStream)transform).SetAdditionalData(pendingInput.GetFirstBytes(num2));
 				}
 				try
 				{
-					byte[] array2 = transform.TransformFinalBlock(pendingInput.D(), 0, num2);
-					outputBuffer.ni(array2, array2.Length);
+					byte[] array2 = transform.TransformFinalBlock(pendingInput.GetBytes(), 0, num2);
+					outputBuffer.AddBytes(array2, array2.Length);
 				}
 				catch (Exception ex2)
 				{
@@ -1405,12 +1405,12 @@ namespace Ixvazo
 					byte[] array3 = ((ICryptoStream)transform).GetTag();
 					if (includeAuthTag)
 					{
-						outputBuffer.E(array3);
+						outputBuffer.AddBytes(array3);
 					}
 					authTag.Q(array3, array3.Length);
 				}
 			}
-			return outputBuffer.D();
+			return outputBuffer.GetBytes();
 		}
 
 		private void ProcessStream(bool c)

@@ -1214,7 +1214,7 @@ namespace Ixvazo
                 }
                 if (ownsOutput && activeOutput is MemoryOutputStream)
                 {
-                    sessionKeyData = ((MemoryOutputStream)activeOutput).X();
+                    sessionKeyData = ((MemoryOutputStream)activeOutput).ToArray();
                 }
                 if (detachedContent != null)
                 {

@@ -152,7 +152,7 @@ namespace Ixvazo
             {
                 EnvelopedData enveloped = (EnvelopedData)contentInfo.Body.a;
                 // Only enveloped content of type id-data is accepted.
-                if (!enveloped.EncryptedContent.l.b.Equals("1.2.840.113549.1.7.1"))
+                if (!enveloped.EncryptedContent.l.Value.Equals("1.2.840.113549.1.7.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode193,
                         "Unrecognized encrypted content type.");
@@ -181,7 +181,7 @@ namespace Ixvazo
                         for (int attributeIndex = 0; attributeIndex < attributes.w(); attributeIndex++)
                         {
                             AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.U(attributeIndex);
-                            string type = attribute.AttributeType.b;
+                            string type = attribute.AttributeType.Value;
                             string value = "";
                             // Tag 30 is a BMPString, decoded as UTF-16BE; tag 12 is a UTF8String;
                             // any other tag goes through the default decoding.
@@ -210,7 +210,7 @@ namespace Ixvazo
                         }
                     }
 
-                    string algorithm = enveloped.EncryptedContent.x.y.b;
+                    string algorithm = enveloped.EncryptedContent.x.y.Value;
                     if (!unwrapKeys)
                     {
                         Asn1Sequence parameters = enveloped.EncryptedContent.x.x;
@@ -222,7 +222,7 @@ namespace Ixvazo
                             keyBits = ((Rc2Parameters)parameters).GetKeyBits();
                         }
 
-                        algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.x.y.b, keyBits);
+                        algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.x.y.Value, keyBits);
                     }
 
                     this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.wy(keyId).ToUpper(System.Globalization

@@ -138,7 +138,7 @@ internal sealed class CompressedDataPacket : PacketStream {
       // Close must come before reading the buffer, so the compressor flushes its trailing bytes
       // into it.
       n.Close();
-      byte[] p = i.X();
+      byte[] p = i.ToArray();
       // The compressed result is appended to any data already held.
       this.ReadChunk(p, p.Length);
     } catch (System.IO.IOException t) {

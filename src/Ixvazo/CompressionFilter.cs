@@ -144,12 +144,12 @@ namespace Ixvazo {
 					compressStream.Close ();
 					compressStream = null;
 				}
-				byte[] compressed = memoryOutput.X ();
+				byte[] compressed = memoryOutput.ToArray ();
 				EmitCompressed (compressed);
 				if (final) {
 					memoryOutput = null;
 				} else {
-					memoryOutput.S ();
+					memoryOutput.Clear ();
 				}
 			} catch (System.IO.IOException exception) {
 				throw new PgpException ((System.Exception) exception);

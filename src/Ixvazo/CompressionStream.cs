@@ -26,14 +26,14 @@ namespace Ixvazo
             contentName = name;
             logger = log;
             ContentEnvelope envelope = new ContentEnvelope();
-            envelope.EncryptionAlgorithm.y.b = "1.2.840.113549.1.9.16.3.8";
+            envelope.EncryptionAlgorithm.y.Value = "1.2.840.113549.1.9.16.3.8";
             envelope.EncryptionAlgorithm.x.SetIncludeHeader(false);
             envelope.Content.Body.a = new BerOctetString();
-            envelope.Content.ContentType.b = "1.2.840.113549.1.7.1";
+            envelope.Content.ContentType.Value = "1.2.840.113549.1.7.1";
             EncodedPart encoded = new ContentInfo
             {
                 Body = { a = envelope },
-                ContentType = { b = "1.2.840.113549.1.9.16.1.9" }
+                ContentType = { Value = "1.2.840.113549.1.9.16.1.9" }
             }.Encode();
             headerBytes = StringHelper.a(encoded.Bytes, 0, encoded.PrefixLength);
             trailerBytes = StringHelper.a(encoded.Bytes, encoded.PrefixLength, encoded.Bytes.Length - encoded.PrefixLength);

@@ -81,7 +81,7 @@ namespace Ixvazo
       // Key property.
       if(algorithm is SymmetricCipherBase)
       {
-        ((SymmetricCipherBase)algorithm).Wo(key);
+        ((SymmetricCipherBase)algorithm).SetKey(key);
       }
       else
       {
@@ -177,7 +177,7 @@ namespace Ixvazo
       }
       else if(algorithm is IDsaAlgorithm)
       {
-        return ((IDsaAlgorithm)algorithm).WW(includePrivate);
+        return ((IDsaAlgorithm)algorithm).ExportParameters(includePrivate);
       }
       else if(algorithm is ElGamalCipher)
       {

@@ -89,7 +89,7 @@ namespace Ixvazo
             }
 
             Algorithm.m(algorithm);
-            ivBuffer.g();
+            ivBuffer.ClearContent();
             debugBuffer.B();
             ParseLong("Starting to decrypt data.");
             ParseLong(FormatOne("Algorithm: {0}.", algorithm));
@@ -109,7 +109,7 @@ namespace Ixvazo
                 }
 
                 aesCipher.SetKeySize(keySize);
-                aesCipher.SetKey(key.D());
+                aesCipher.SetKey(key.GetBytes());
                 blockSize = 16;
                 if (PopDepth())
                 {
@@ -125,13 +125,13 @@ namespace Ixvazo
             if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
-                desCipher.SetKey(key.D());
+                desCipher.SetKey(key.GetBytes());
                 blockSize = 8;
                 return;
             }
 
             tripleDesCipher = new Key192Cipher(null, new object());
-            tripleDesCipher.SetKey(key.D());
+            tripleDesCipher.SetKey(key.GetBytes());
             blockSize = 8;
         }
 
@@ -146,7 +146,7 @@ namespace Ixvazo
             decoder.N(StringHelper.wR(text));
             decoder.Dy(1);
             decoder.g();
-            inputBuffer.E(decoder.X());
+            inputBuffer.AddBytes(decoder.X());
             ProcessPending(false);
         }
 
@@ -216,31 +216,31 @@ namespace Ixvazo
 
         private void ProcessPending(bool isFinal)
         {
-            int count = inputBuffer.j();
+            int count = inputBuffer.ByteCount();
             ByteBuffer3 pending = new ByteBuffer3();
-            pending.nb(inputBuffer.D(), count);
+            pending.AppendBytes(inputBuffer.GetBytes(), count);
             EnsureSlotValue(inputBuffer, count);
             if (state == StateWaitingForIv)
             {
-                int ivCount = ((pending.j() <= blockSize - ivBuffer.j()) ? pending.j() : (blockSize - ivBuffer.j()));
+                int ivCount = ((pending.ByteCount() <= blockSize - ivBuffer.ByteCount()) ? pending.ByteCount() : (blockSize - ivBuffer.ByteCount()));
                 if (ivCount > 0)
                 {
-                    ivBuffer.ni(pending.D(), ivCount);
+                    ivBuffer.AddBytes(pending.GetBytes(), ivCount);
                     EnsureSlotValue(pending, ivCount);
                 }
 
-                if (ivBuffer.j() != blockSize)
+                if (ivBuffer.ByteCount() != blockSize)
                 {
                     return;
                 }
 
-                SetCipherIv(ivBuffer.D());
+                SetCipherIv(ivBuffer.GetBytes());
                 state = StateDecrypting;
             }
 
             if (state == StateDecrypting)
             {
-                DecryptChunk(pending.D(), isFinal);
+                DecryptChunk(pending.GetBytes(), isFinal);
             }
         }
 

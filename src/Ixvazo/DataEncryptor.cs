@@ -84,7 +84,7 @@ namespace Ixvazo
                 }
 
                 aesCipher.SetKeySize(keySize);
-                aesCipher.SetKey(key.D());
+                aesCipher.SetKey(key.GetBytes());
                 aesCipher.SetIv(iv.I());
                 if (PopDepth())
                 {
@@ -96,17 +96,17 @@ namespace Ixvazo
             else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
-                desCipher.SetKey(key.D());
+                desCipher.SetKey(key.GetBytes());
                 desCipher.SetIv(iv.I());
             }
             else
             {
                 tripleDesCipher = new Key192Cipher(null, new object());
-                tripleDesCipher.SetKey(key.D());
+                tripleDesCipher.SetKey(key.GetBytes());
                 tripleDesCipher.SetIv(iv.I());
             }
 
-            pendingBytes.nb(iv.I(), iv.N());
+            pendingBytes.AppendBytes(iv.I(), iv.N());
         }
 
         /// <summary>
@@ -216,17 +216,17 @@ namespace Ixvazo
 
             if (encrypted.Length != 0)
             {
-                pendingBytes.E(encrypted);
-                int count = pendingBytes.j() / 3 * 3;
+                pendingBytes.AddBytes(encrypted);
+                int count = pendingBytes.ByteCount() / 3 * 3;
                 TextBuffer encoded = new TextBuffer();
                 ByteBuffer3 chunk = new ByteBuffer3();
                 if (isFinal)
                 {
-                    count = pendingBytes.j();
+                    count = pendingBytes.ByteCount();
                 }
 
-                chunk.nb(pendingBytes.D(), count);
-                encoded.m(StringHelper.wq(StringHelper.a(chunk.D(), false)));
+                chunk.AppendBytes(pendingBytes.GetBytes(), count);
+                encoded.m(StringHelper.wq(StringHelper.a(chunk.GetBytes(), false)));
                 EnsureSlotValue(pendingBytes, count);
                 LogDebugText(encoded.H());
                 if (externalEncryptor != null)

@@ -43,7 +43,7 @@ namespace Ixvazo
                     MemoryOutputStream decoded = new MemoryOutputStream();
                     if (As2Sender.DecompressInto(body, header.GetContent(), decoded))
                     {
-                        body = decoded.X();
+                        body = decoded.ToArray();
                         // The encoding header is removed and Content-Length is updated so that the
                         // headers describe the decoded body.
                         headerList.qJ(header);

@@ -358,12 +358,12 @@ namespace Ixvazo
 		/// </summary>
 		public int GetElementMaxLength(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bb();
+			return ((CompositeElement)component.GetNodeList()[index]).GetComponentCount();
 		}
 
 		public int GetElementMinLength(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).bG();
+			return ((CompositeElement)component.GetNodeList()[index]).GetComponentIndex();
 		}
 
 		public void SetElementMaxLength(int index, int newVal)
@@ -371,7 +371,7 @@ namespace Ixvazo
 			// Only PgpException is wrapped. An index or cast failure propagates unchanged.
 			try
 			{
-				((CompositeElement)component.GetNodeList()[index]).j(newVal);
+				((CompositeElement)component.GetNodeList()[index]).SetComponentIndex(newVal);
 			}
 			catch (PgpException vse)
 			{
@@ -411,24 +411,24 @@ namespace Ixvazo
 
 		public string GetElementCode(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).a();
+			return ((CompositeElement)component.GetNodeList()[index]).GetRepetitionValue();
 		}
 
 		public int GetElementPosition(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).E();
+			return ((CompositeElement)component.GetNodeList()[index]).GetRepeatCount();
 		}
 
 		public int GetElementKind(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).T();
+			return ((CompositeElement)component.GetNodeList()[index]).GetSeparatorCode();
 		}
 
 		public void SetElementPosition(int index, int newVal)
 		{
 			try
 			{
-				((CompositeElement)component.GetNodeList()[index]).N(newVal);
+				((CompositeElement)component.GetNodeList()[index]).SetRepetitionIndex(newVal);
 			}
 			catch (PgpException vse)
 			{
@@ -448,7 +448,7 @@ namespace Ixvazo
 
 		public string GetElementNote(int index)
 		{
-			return ((CompositeElement)component.GetNodeList()[index]).j();
+			return ((CompositeElement)component.GetNodeList()[index]).GetCurrentSeparator();
 		}
 
 		public string GetPath()

@@ -1900,12 +1900,12 @@ namespace Ixvazo
 		/// </summary>
 		public int GetSegmentLevel(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bb();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetComponentCount();
 		}
 
 		public int GetSegmentFlag(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).bG();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetComponentIndex();
 		}
 
 		/// <summary>
@@ -1916,7 +1916,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)parser.GetNodeList()[index]).j(value);
+				((CompositeElement)parser.GetNodeList()[index]).SetComponentIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1956,17 +1956,17 @@ namespace Ixvazo
 
 		public string GetSegmentId(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).a();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetRepetitionValue();
 		}
 
 		public int GetSegmentPosition(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).E();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetRepeatCount();
 		}
 
 		public int GetSegmentLength(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).T();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetSeparatorCode();
 		}
 
 		/// <summary>
@@ -1976,7 +1976,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement)parser.GetNodeList()[index]).N(value);
+				((CompositeElement)parser.GetNodeList()[index]).SetRepetitionIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1996,7 +1996,7 @@ namespace Ixvazo
 
 		public string GetSegmentLabel(int index)
 		{
-			return ((CompositeElement)parser.GetNodeList()[index]).j();
+			return ((CompositeElement)parser.GetNodeList()[index]).GetCurrentSeparator();
 		}
 
 		public string GetHeaderValue()

@@ -149,7 +149,7 @@ namespace Ixvazo
             includeAllFields = true;
             SetContentType("application/json");
 
-            about.w();
+            about.Clear();
             changes.Clear();
             searchResources.Clear();
             changesPageToken.B();
@@ -164,7 +164,7 @@ namespace Ixvazo
             permissionsPageToken.B();
             extraQueryClauses.Clear();
             resources.Clear();
-            uploadData.g();
+            uploadData.ClearContent();
             resourcesPageToken.B();
             resumeUrl.B();
             sharedDriveId.B();
@@ -326,12 +326,12 @@ namespace Ixvazo
 
         public byte[] GetUploadBytes()
         {
-            return uploadData.D();
+            return uploadData.GetBytes();
         }
 
         public void SetUploadBytes(byte[] value)
         {
-            uploadData.j(value);
+            uploadData.SetContent(value);
         }
 
         public string GetDrivePageToken()
@@ -801,45 +801,45 @@ namespace Ixvazo
             }
 
             SendRequest("/drive/v3/about", 1, "");
-            about.w();
+            about.Clear();
             if (ParseIntLenient("/json/canCreateDrives"))
             {
-                about.D(GetResponseState());
+                about.SetCanCreateDrives(GetResponseState());
             }
 
             if (ParseIntLenient("/json/storageQuota/usageInDrive"))
             {
-                about.a(GetLongValue());
+                about.SetMaxUploadSize(GetLongValue());
             }
 
             if (ParseIntLenient("/json/user/emailAddress"))
             {
-                about.H(base.IsLegacyPlatformSecurity());
+                about.SetUserEmail(base.IsLegacyPlatformSecurity());
             }
 
             if (ParseIntLenient("/json/user/displayName"))
             {
-                about.K(base.IsLegacyPlatformSecurity());
+                about.SetUserName(base.IsLegacyPlatformSecurity());
             }
 
             if (ParseIntLenient("/json/user/permissionId"))
             {
-                about.w(base.IsLegacyPlatformSecurity());
+                about.SetPermissionId(base.IsLegacyPlatformSecurity());
             }
 
             if (ParseIntLenient("/json/storageQuota/limit"))
             {
-                about.Q(GetLongValue());
+                about.SetStorageLimit(GetLongValue());
             }
 
             if (ParseIntLenient("/json/storageQuota/usage"))
             {
-                about.F(GetLongValue());
+                about.SetStorageUsage(GetLongValue());
             }
 
             if (ParseIntLenient("/json/storageQuota/usageInDriveTrash"))
             {
-                about.Y(GetLongValue());
+                about.SetStorageUsageInTrash(GetLongValue());
             }
         }
 
@@ -2593,7 +2593,7 @@ namespace Ixvazo
         {
             this.SetContentRangeHeaders(length, 0L, length - 1L, length);
             bool inMemory = this.TryDeleteRemote(tempFile);
-            if (inMemory && this.uploadData.j() == 0)
+            if (inMemory && this.uploadData.ByteCount() == 0)
             {
                 return;
             }
@@ -2604,7 +2604,7 @@ namespace Ixvazo
                 this.absoluteUrlRequest = true;
                 if (inMemory)
                 {
-                    SendBytes(this.resumeUrl.H(), 5, this.uploadData.D(), this.uploadData.j(), true);
+                    SendBytes(this.resumeUrl.H(), 5, this.uploadData.GetBytes(), this.uploadData.ByteCount(), true);
                     return;
                 }
 
@@ -2619,10 +2619,10 @@ namespace Ixvazo
         protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long total)
         {
             this.absoluteUrlRequest = true;
-            this.SetContentRangeHeaders(chunk.j(), this.StartByte, this.StartByte + chunk.j() - 1L, total);
+            this.SetContentRangeHeaders(chunk.ByteCount(), this.StartByte, this.StartByte + chunk.ByteCount() - 1L, total);
             try
             {
-                this.SendBytes(this.resumeUrl.H(), 5, chunk.D(), chunk.j(), true);
+                this.SendBytes(this.resumeUrl.H(), 5, chunk.GetBytes(), chunk.ByteCount(), true);
                 this.StartByte = total;
             }
             catch (PgpException)

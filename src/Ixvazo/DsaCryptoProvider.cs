@@ -75,7 +75,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Exports the key, generating one first when none is set.
 		/// </summary>
-		public DSAParameters WW(bool includePrivateParameters)
+		public DSAParameters ExportParameters(bool includePrivateParameters)
 		{
 			try
 			{

@@ -55,7 +55,7 @@ namespace Ixvazo
 			// Setting a hash directly drops every data input, so PrepareHash signs this hash
 			// rather than re-hashing older input.
 			dataSource = null;
-			inputBytes.g();
+			inputBytes.ClearContent();
 			inputFile.B();
 			hashValue.O(data);
 		}
@@ -82,14 +82,14 @@ namespace Ixvazo
 
 		public byte[] GetLastError()
 		{
-			return inputBytes.D();
+			return inputBytes.GetBytes();
 		}
 
 		public void SetInputBytes(byte[] data)
 		{
 			// Setting data clears any stored hash, so PrepareHash recomputes it from this input.
 			hashValue.B();
-			inputBytes.j(data);
+			inputBytes.SetContent(data);
 		}
 
 		public string IsLegacyPlatformSecurity()
@@ -303,7 +303,7 @@ namespace Ixvazo
 			signerKeyParameters.ClearParameters();
 			hashValue.B();
 			signatureData.B();
-			inputBytes.g();
+			inputBytes.ClearContent();
 			inputFile.B();
 			// A caller stream is closed here only when shouldCloseSource was set by the last
 			// OpenDataSource.
@@ -377,7 +377,7 @@ namespace Ixvazo
 		{
 			// Any data input makes the hash be recomputed, overwriting hashValue; a directly set
 			// hash is used only when no input is set.
-			if (inputFile.N() > 0 || inputBytes.j() > 0 || dataSource != null)
+			if (inputFile.N() > 0 || inputBytes.ByteCount() > 0 || dataSource != null)
 			{
 				ComputeHash(hashValue);
 				// With convertOutput on, hashValue holds the encoded text form, and Sign and
@@ -487,7 +487,7 @@ namespace Ixvazo
 				{
 					// With no file and no stream, the input bytes are hashed, even when there are
 					// none.
-					dataSource = new ByteArrayDataSource(inputBytes.D());
+					dataSource = new ByteArrayDataSource(inputBytes.GetBytes());
 				}
 			}
 			else

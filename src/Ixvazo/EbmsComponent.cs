@@ -1313,7 +1313,7 @@ namespace Ixvazo {
 					}
 
 					if (isEDIData) {
-						pMP.SetData(((MemoryOutputStream) pFile).X());
+						pMP.SetData(((MemoryOutputStream) pFile).ToArray());
 					}
 					// Restores the dirty flag read before the copy, because SetData may change it.
 					pMP.SetDirty(isEDI);
@@ -1648,7 +1648,7 @@ namespace Ixvazo {
 				_pullMessageId = NewMessageId();
 				_pullTimestamp = GetTimestamp();
 
-				string pullString = StringHelper.wx(output.X());
+				string pullString = StringHelper.wx(output.ToArray());
 				CreateSignalMessage(msg, pullString, _pullMessageId, _pullTimestamp, "", false);
 			}
 

@@ -1191,7 +1191,7 @@ namespace Ixvazo
 					{
 						// The in-memory result has to be captured before the stream is closed and
 						// dropped. Otherwise it would be lost.
-						memoryOutput.O(((MemoryOutputStream)outputStream).X());
+						memoryOutput.O(((MemoryOutputStream)outputStream).ToArray());
 					}
 
 					outputStream.ou();

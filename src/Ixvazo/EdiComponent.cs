@@ -882,7 +882,7 @@ namespace Ixvazo
             if (segment.GetFieldCount() <= 0) {
                 return 0;
             }
-            return Hl7Utilities.ParseInt(segment.GetField(0).j());
+            return Hl7Utilities.ParseInt(segment.GetField(0).GetCurrentSeparator());
         }
 
         /// <summary>
@@ -1028,9 +1028,9 @@ namespace Ixvazo
                 for (int i = 0; i < segment.GetFieldCount(); i++) {
                     CompositeElement field = segment.GetField(i);
                     stringBuilder.Append(" ");
-                    stringBuilder.Append(field.a());
+                    stringBuilder.Append(field.GetRepetitionValue());
                     stringBuilder.Append("=\"");
-                    EdiToXmlConverter.EscapeXmlText(field.N(), stringBuilder);
+                    EdiToXmlConverter.EscapeXmlText(field.GetCurrentSeparator(), stringBuilder);
                     stringBuilder.Append("\"");
                 }
             }

@@ -352,7 +352,7 @@ internal class EdiDocument : IAccountWriter, System.IDisposable
 
 	public int GetItemType(int i)
 	{
-		return ((CompositeElement)component.GetNodeList()[i]).T();
+		return ((CompositeElement)component.GetNodeList()[i]).GetSeparatorCode();
 	}
 
 	public void SetItemOrder(int i, int value)

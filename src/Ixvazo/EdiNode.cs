@@ -84,7 +84,7 @@ namespace Ixvazo
 				return false;
 			}
 			CompositeElement field = element.FindField(c);
-			return field != null && StringHelper.DU(d, field.N());
+			return field != null && StringHelper.DU(d, field.GetCurrentSeparator());
 		}
 		public bool HasFieldValueOrAny(string c, string d)
 		{
@@ -94,7 +94,7 @@ namespace Ixvazo
 				return false;
 			}
 			CompositeElement field = element.FindField(c);
-			return field != null && (d == null || StringHelper.DU(d, field.N()));
+			return field != null && (d == null || StringHelper.DU(d, field.GetCurrentSeparator()));
 		}
 		public virtual bool MatchesName(string c)
 		{

@@ -856,7 +856,7 @@ namespace Ixvazo
 			}
 			if (num != num2)
 			{
-				string text = element.a() + " has an invalid total count number. Actual count was " + this.GetCounter(g).ToString();
+				string text = element.GetRepetitionValue() + " has an invalid total count number. Actual count was " + this.GetCounter(g).ToString();
 				this.ReportError(c, f, text, "000", "8", "7");
 			}
 		}
@@ -881,7 +881,7 @@ namespace Ixvazo
 			}
 			if (!g.Equals(b))
 			{
-				string text = ((element == null) ? f.GetValue() : element.a()) + " has an invalid control number. Expected value was: " + g;
+				string text = ((element == null) ? f.GetValue() : element.GetRepetitionValue()) + " has an invalid control number. Expected value was: " + g;
 				this.ReportError(c, f, text, (c == 4) ? "001" : "000", "8", "7");
 			}
 		}

@@ -397,12 +397,12 @@ namespace Ixvazo
 		/// </summary>
 		public int GetSegmentLength(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bb();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetComponentCount();
 		}
 
 		public int GetSegmentRepeat(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).bG();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetComponentIndex();
 		}
 
 		/// <summary>
@@ -413,7 +413,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement) (m_impl.GetNodeList()[index])).j(value);
+				((CompositeElement) (m_impl.GetNodeList()[index])).SetComponentIndex(value);
 			}
 			catch (PgpException e)
 			{
@@ -453,17 +453,17 @@ namespace Ixvazo
 
 		public string GetSegmentId(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).a();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetRepetitionValue();
 		}
 
 		public int GetSegmentIndex(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).E();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetRepeatCount();
 		}
 
 		public int GetSegmentOffset(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).T();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetSeparatorCode();
 		}
 
 		/// <summary>
@@ -474,7 +474,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CompositeElement) (m_impl.GetNodeList()[index])).N(value);
+				((CompositeElement) (m_impl.GetNodeList()[index])).SetRepetitionIndex(value);
 			}
 			catch (PgpException e)
 			{
@@ -494,7 +494,7 @@ namespace Ixvazo
 
 		public string GetSegmentData(int index)
 		{
-			return ((CompositeElement) (m_impl.GetNodeList()[index])).j();
+			return ((CompositeElement) (m_impl.GetNodeList()[index])).GetCurrentSeparator();
 		}
 
 		public string GetDocumentTitle()

@@ -319,19 +319,19 @@ return this.parser.GetNodeList().Count;
         /// </summary>
         public int GetSegmentLength(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bb();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetComponentCount();
 }
 
         public int GetSegmentFlags(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).bG();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetComponentIndex();
 }
 
         public void SetSegmentFlags(int index, int flags)
 {
             try
             {
-                ((CompositeElement)this.parser.GetNodeList()[index]).j(flags);
+                ((CompositeElement)this.parser.GetNodeList()[index]).SetComponentIndex(flags);
             }
             catch (PgpException ex)
             {
@@ -371,24 +371,24 @@ return ((CompositeElement)this.parser.GetNodeList()[index]).GetTypeName();
 
         public System.String GetElementCode(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).a();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetRepetitionValue();
 }
 
         public int GetElementLength(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).E();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetRepeatCount();
 }
 
         public int GetElementIndex(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).T();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetSeparatorCode();
 }
 
         public void SetElementValue(int index, int value)
 {
             try
             {
-                ((CompositeElement)this.parser.GetNodeList()[index]).N(value);
+                ((CompositeElement)this.parser.GetNodeList()[index]).SetRepetitionIndex(value);
             }
             catch (PgpException ex)
             {
@@ -408,7 +408,7 @@ return ((CompositeElement)this.parser.GetNodeList()[index]).GetSchemaPattern();
 
         public System.String GetComponentType(int index)
 {
-return ((CompositeElement)this.parser.GetNodeList()[index]).j();
+return ((CompositeElement)this.parser.GetNodeList()[index]).GetCurrentSeparator();
 }
 
         public System.String GetDelimiterSet()

@@ -430,7 +430,7 @@ namespace Ixvazo
 
 		public int GetSegmentDepth(int nIndex)
 		{
-			return ((CompositeElement)reader.GetNodeList()[nIndex]).T();
+			return ((CompositeElement)reader.GetNodeList()[nIndex]).GetSeparatorCode();
 		}
 
 

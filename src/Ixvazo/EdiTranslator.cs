@@ -900,7 +900,7 @@ namespace Ixvazo
 				if(Hl7Utilities.IsNullOrEmpty(n))
 				{
 					// Runs in finally, so RenamingRulesData is updated even after a write error.
-					renamingRulesData = StringHelper.wa(((MemoryOutputStream)ab).X());
+					renamingRulesData = StringHelper.wa(((MemoryOutputStream)ab).ToArray());
 				}
 				if(ab != null)
 				{
@@ -1226,7 +1226,7 @@ namespace Ixvazo
 			{
 				return 0;
 			}
-			return Hl7Utilities.ParseInt(n.GetField(0).j());
+			return Hl7Utilities.ParseInt(n.GetField(0).GetCurrentSeparator());
 		}
 		
 		private void CheckBusy()
@@ -1778,7 +1778,7 @@ namespace Ixvazo
 			for(int ab = n.GetFieldCount(), ac = 0; ac < ab; ac++)
 			{
 				CompositeElement ad = n.GetField(ac);
-				string ao = ApplyRenaming(ad.a());
+				string ao = ApplyRenaming(ad.GetRepetitionValue());
 				if(ao == null || GetLength(ao) != 0)
 				{
 					writer.WriteField(ad, ao);
@@ -2341,41 +2341,41 @@ namespace Ixvazo
 			CompositeElement ao = ab.GetField(ad);
 			if(ac.Length == 1)
 			{
-				return ao.j();
+				return ao.GetCurrentSeparator();
 			}
 			
 			ad = StringHelper.wB(ac[1]);
 			// Repetition 0 is always accepted, even when the field reports no repetitions.
-			if(ad < 0 || ad > 0 && ad >= ao.E())
+			if(ad < 0 || ad > 0 && ad >= ao.GetRepeatCount())
 			{
 				return null;
 			}
 			
-			ao.N(ad);
+			ao.SetRepetitionIndex(ad);
 			if(ac.Length == 2)
 			{
-				return ao.j();
+				return ao.GetCurrentSeparator();
 			}
 			
 			ad = StringHelper.wB(ac[2]);
-			if(ad < 0 || ad >= ao.bb())
+			if(ad < 0 || ad >= ao.GetComponentCount())
 			{
 				return null;
 			}
 			
-			Component2 ap = ao.P(ad);
+			Component2 ap = ao.GetComponentAt(ad);
 			if(ac.Length == 3)
 			{
-				return ap.K();
+				return ap.GetName();
 			}
 			
 			ad = StringHelper.wB(ac[3]);
-			if(ad < 0 || ad >= ap.O())
+			if(ad < 0 || ad >= ap.GetChildCount())
 			{
 				return null;
 			}
 			
-			return ap.S(ad);
+			return ap.GetValueAt(ad);
 		}
 		
 		private void WriteSampleTransactionSet(System.Text.StringBuilder n, string ab, string ac, string ad, TransactionSet2 ao)
@@ -2678,10 +2678,10 @@ namespace Ixvazo
 				if(n.GetFieldCount() >= 2)
 				{
 					CompositeElement ao = n.GetField(1);
-					if(ao.bb() >= 4)
+					if(ao.GetComponentCount() >= 4)
 					{
-						Component2 ap = ao.P(3);
-						writer.SetUnhAgency(ap.K());
+						Component2 ap = ao.GetComponentAt(3);
+						writer.SetUnhAgency(ap.GetName());
 					}
 				}
 			}

@@ -156,7 +156,7 @@ namespace Ixvazo
         {
             // Pulls the pending bytes of a still-open memory stream before returning, so the
             // result includes output not yet closed.
-            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).X()); }
+            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).ToArray()); }
             return outputBytes.I();
         }
         public bool IsCloseStreamAfterInterchange() { return closeStreamAfterInterchange; }
@@ -436,7 +436,7 @@ namespace Ixvazo
             CompositeElement field = null;
             if (position < currentSegment.GetFieldCount()) { field = currentSegment.GetField(position); }
             if (field == null) { currentSegment.EnsureField(position); field = currentSegment.GetField(position); }
-            field.F(value);
+            field.SetName(value);
         }
         public void StartLoop(string loopId)
         {
@@ -631,7 +631,7 @@ namespace Ixvazo
         public void WriteField(CompositeElement field, string value)
         {
             LoopDefinition segmentSchema = currentSegment.GetSchema();
-            FieldDefinitionBase definition = field.O();
+            FieldDefinitionBase definition = field.GetSchemaElement();
             if (definition != null && segmentSchema != null) // skip the positions before the field's definition
             {
                 FieldDefinitionBase current = currentSegment.GetElementDefinition(elementPosition);
@@ -642,14 +642,14 @@ namespace Ixvazo
                     // segment.
                     if (elementPosition >= segmentSchema.GetKind())
                     {
-                        throw Hl7Utilities.UndefinedSegmentError(field.a());
+                        throw Hl7Utilities.UndefinedSegmentError(field.GetRepetitionValue());
                     }
                     current = currentSegment.GetElementDefinition(elementPosition);
                 }
             }
-            if (field.ba())
+            if (field.IsComposite())
             {
-                int componentArrayLength = field.E();
+                int componentArrayLength = field.GetRepeatCount();
                 // Each repetition after the first forces a repetition separator before its
                 // components.
                 if (componentArrayLength > 0) // repeatable composite
@@ -657,28 +657,28 @@ namespace Ixvazo
                     StartElement();
                     for (int repetition = 0; repetition < componentArrayLength; repetition++)
                     {
-                        field.N(repetition);
+                        field.SetRepetitionIndex(repetition);
                         if (repetition > 0) { StartRepeatedElement(); }
-                        ComponentList list = field.K();
-                        if (list == null || list.H() <= 0) { this.WriteComponentString(field.j()); }
+                        ComponentList list = field.GetCurrentComponents();
+                        if (list == null || list.H() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
                         else
                         {
                             for (int index = 0; index < list.H(); index++)
                             {
                                 Component2 component = list.N(index);
-                                bool nested = component.Y();
-                                this.WriteComponentString(nested ? "" : component.K());
+                                bool nested = component.HasChildren();
+                                this.WriteComponentString(nested ? "" : component.GetName());
                                 if (nested)
                                 {
                                     // A nested component with no children is written as one
                                     // sub-component with its own text.
-                                    if (component.O() <= 0) { WriteRepetitionString(component.K()); }
+                                    if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
                                     else
                                     {
                                         for (int subIndex = 0; subIndex < ((ComponentList)component).H(); subIndex++)
                                         {
                                             Component2 child = ((ComponentList)component).N(subIndex);
-                                            WriteRepetitionString(child.K());
+                                            WriteRepetitionString(child.GetName());
                                         }
                                     }
                                 }
@@ -690,24 +690,24 @@ namespace Ixvazo
                 else
                 {
                     StartElement();
-                    ComponentList list = field.K();
-                    if (list == null || list.H() <= 0) { this.WriteComponentString(field.j()); }
+                    ComponentList list = field.GetCurrentComponents();
+                    if (list == null || list.H() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
                     else
                     {
                         for (int index = 0; index < list.H(); index++)
                         {
                             Component2 component = list.N(index);
-                            bool nested = component.Y();
-                            this.WriteComponentString(nested ? "" : component.K());
+                            bool nested = component.HasChildren();
+                            this.WriteComponentString(nested ? "" : component.GetName());
                             if (nested)
                             {
-                                if (component.O() <= 0) { WriteRepetitionString(component.K()); }
+                                if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
                                 else
                                 {
                                     for (int subIndex = 0; subIndex < ((ComponentList)component).H(); subIndex++)
                                     {
                                         Component2 child = ((ComponentList)component).N(subIndex);
-                                        WriteRepetitionString(child.K());
+                                        WriteRepetitionString(child.GetName());
                                     }
                                 }
                             }
@@ -718,19 +718,19 @@ namespace Ixvazo
             }
             else
             {
-                int repeat = field.E();
+                int repeat = field.GetRepeatCount();
                 if (repeat > 0)
                 {
                     for (int repetition = 0; repetition < repeat; repetition++)
                     {
-                        field.N(repetition);
+                        field.SetRepetitionIndex(repetition);
                         if (repetition > 0) { StartRepeatedElement(); }
-                        this.WriteElement(field.j());
+                        this.WriteElement(field.GetCurrentSeparator());
                     }
                 }
                 else
                 {
-                    this.WriteElement(field.j());
+                    this.WriteElement(field.GetCurrentSeparator());
                 }
             }
             // Overwrites the element just written with the given value.
@@ -882,7 +882,7 @@ namespace Ixvazo
                     {
                         // Memory output is saved before the stream is closed so GetOutputBytes can
                         // still return it.
-                        if (outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).X()); }
+                        if (outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).ToArray()); }
                         outputStream.ou(); outputStream = null;
                     }
                 }

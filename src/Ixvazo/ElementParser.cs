@@ -334,7 +334,7 @@ namespace Ixvazo
 			}
 
 			CompositeElement fp = currentContainer.GetLastField();
-			fp.U(keyLocation);
+			fp.SetSchemaElement(keyLocation);
 
 			//A composite value goes on in the component state with the same character.
 			if (finalState)
@@ -344,7 +344,7 @@ namespace Ixvazo
 				return;
 			}
 
-			fp.Y(strBuilder.ToString());
+			fp.SetCurrentSeparator(strBuilder.ToString());
 			setState(StateReadingValue);
 		}
 
@@ -387,14 +387,14 @@ namespace Ixvazo
 			if (rInterchangeDelims.IsDelimiterChar(rCh))
 			{
 				Component2 tempField = new Component2();
-				tempField.P(strBuilder.ToString());
+				tempField.SetName(strBuilder.ToString());
 				currentContainer.AddComponent(tempField);
 
 				if (rInterchangeDelims.IsComponentSeparatorChar(rCh))
 				{
 					// The component is cleared again before the sub component step adds the buffer
 					// contents under it.
-					tempField.P("");
+					tempField.SetName("");
 					doFieldSubComponent(rCh);
 				}
 				else if (rInterchangeDelims.IsTerminatorOrSeparator(rCh))
@@ -418,7 +418,7 @@ namespace Ixvazo
 			if (rInterchangeDelims.IsDelimiterChar(rCh))
 			{
 				Component2 tempField = new Component2();
-				tempField.P(strBuilder.ToString());
+				tempField.SetName(strBuilder.ToString());
 				currentContainer.AddComponentToLastField(tempField);
 
 				if (rInterchangeDelims.IsSeparatorChar(rCh))

@@ -6,15 +6,15 @@ namespace Ixvazo {
 		private int dictionarySize = 8 << 20;
 		private int mode = 2;
 
-		public void a(int dictionarySize) {
+		public void SetDictionarySize(int dictionarySize) {
 			this.dictionarySize = dictionarySize;
 		}
 
-		public int U() {
+		public int GetDictionarySize() {
 			return dictionarySize;
 		}
 
-		public int Q() {
+		public int GetMode() {
 			return mode;
 		}
 	}

@@ -212,8 +212,8 @@ namespace Ixvazo
             ByteBuffer3 sessionKey = new ByteBuffer3();
             ByteBuffer3 encryptedKeyBytes = new ByteBuffer3();
             bool useOaep = false;
-            encryptedKeyBytes.Y(encryptedKey.CipherValue.H());
-            encryptedKeyBytes.Q();
+            encryptedKeyBytes.AddLatin1Text(encryptedKey.CipherValue.H());
+            encryptedKeyBytes.DecodeBase64();
             if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.H()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.H()) == 0)
             {
                 ParseLong("Using OAEP.");
@@ -244,7 +244,7 @@ namespace Ixvazo
                 }
             }
 
-            rsa.SetDataBuffer(encryptedKeyBytes.D());
+            rsa.SetDataBuffer(encryptedKeyBytes.GetBytes());
             if (digest.N() > 0)
             {
                 rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.H()));
@@ -256,7 +256,7 @@ namespace Ixvazo
 
             rsa.SetKeyCertificate(certificate);
             rsa.EncryptData();
-            sessionKey.j(rsa.GetResultData());
+            sessionKey.SetContent(rsa.GetResultData());
             ParseLong("SymmetricKey decrypted.");
             decryptor.Initialize(this, sessionKey, text);
         }

@@ -15,19 +15,19 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 		this.archive=b;
 		// Starts with one unselected flag per entry, so indexes line up with the entry list.
 		for(int c=0;c<b.Entries().w();c++){
-			selection.H(false);
+			selection.Add(false);
 		}
 	}
 	public void SelectAll(){
 		for(int b=0;b<this.archive.Entries().w();b++){
-			selection.H(b,true);
+			selection.Set(b,true);
 		}
 	}
 	public void SetSelected(int b, bool c){
-		selection.H(b,c);
+		selection.Set(b,c);
 	}
 	public bool IsSelected(int b){
-		return selection.w(b);
+		return selection.Get(b);
 	}
 	/// <summary>
 	/// Resets both counters, then adds the size of every selected entry to the total.
@@ -37,7 +37,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 		this.archive.SetBytesProcessed(0);
 		for(int b=0;b<this.archive.Entries().w();b++){
 			ArchiveEntry2 c=(ArchiveEntry2)this.archive.Entries().U(b);
-			if(selection.w(b)){
+			if(selection.Get(b)){
 				this.archive.SetTotalSize(((ArchiveComponentBase)this.archive).IsLegacyPlatformSecurity()+c.GetSize());
 			}
 		}
@@ -48,7 +48,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	/// </summary>
 	public ByteStream2 GetStream(int b, bool c){
 		ArchiveEntry2 d=(ArchiveEntry2)this.archive.Entries().N(b);
-		bool e=!selection.w(b);
+		bool e=!selection.Get(b);
 		// Passed as a one-element array so the event handler can change the skip decision.
 		bool[] f=new bool[]{e};
 		this.archive.RaiseOperationStarting(b, f);
@@ -141,7 +141,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 			if(entryStream != null || ((ArchiveComponentBase)this.archive).IsStreamEnabled()){
 				this.archive.SetBytesProcessed(this.archive.GetBytesProcessed()+e);
 			}
-			if(selection.w(b)){
+			if(selection.Get(b)){
 				if(((ArchiveComponentBase)this.archive).IsStreamEnabled()){
 					this.archive.WriteEntry(b, c, d, e);
 				}else{

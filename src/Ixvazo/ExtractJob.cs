@@ -85,10 +85,10 @@ namespace Ixvazo
         {
             // Entries are added to the new list in block order, so block entry indexes stay
             // consistent with the rebuilt entry list.
-            for (int folderIndex = 0; folderIndex < reader.Folders.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < reader.Folders.GetCount(); folderIndex++)
             {
                 Folder newFolder = new Folder();
-                Folder folder = reader.Folders.Q(folderIndex);
+                Folder folder = reader.Folders.Get(folderIndex);
                 int skipped = 0;
                 int updated = 0;
                 long updatedSize = 0;
@@ -203,7 +203,7 @@ namespace Ixvazo
                 newFolder.Crc = folder.Crc;
                 newFolder.HasCrc = folder.HasCrc;
                 newFolder.Streams.a(folder.Streams);
-                writer.folderList.H(newFolder);
+                writer.folderList.Add(newFolder);
                 writer.packSizeList.a(newFolder.Streams);
             }
             return;

@@ -9,22 +9,22 @@ namespace Ixvazo
 	{
 		private List<Folder> items = new List<Folder>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(Folder item)
+		internal void Add(Folder item)
 		{
 			items.Add(item);
 		}
 
-		internal Folder Q(int index)
+		internal Folder Get(int index)
 		{
 			return items[index];
 		}

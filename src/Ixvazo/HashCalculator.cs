@@ -73,24 +73,24 @@ namespace Ixvazo
 
 		public new byte[] GetSyncLock()
 		{
-			return inputBytes.D();
+			return inputBytes.GetBytes();
 		}
 
 		/// <summary>Sets the input bytes to hash.</summary>
 		public void SetHashValue(byte[] data)
 		{
-			inputBytes.j(data);
+			inputBytes.SetContent(data);
 		}
 
 		public new byte[] IsLegacyPlatformSecurity()
 		{
-			return key.D();
+			return key.GetBytes();
 		}
 
 		/// <summary>Sets the HMAC key (ignored by the plain hashes).</summary>
 		public void SetKey(byte[] value)
 		{
-			key.j(value);
+			key.SetContent(value);
 		}
 
 		public void SetInputSource(ByteStream2 source)
@@ -110,8 +110,8 @@ namespace Ixvazo
 			closeInputStreamAfterProcessing = true;
 			dataSource = null;
 			inputFile.B();
-			inputBytes.g();
-			key.g();
+			inputBytes.ClearContent();
+			key.ClearContent();
 			result.B();
 			running = null;
 		}
@@ -144,7 +144,7 @@ namespace Ixvazo
 			{
 				if (source == null)
 				{
-					source = inputFile.N() > 0 ? new FileInputStream(inputFile.H()) : new ByteArrayDataSource(inputBytes.D());
+					source = inputFile.N() > 0 ? new FileInputStream(inputFile.H()) : new ByteArrayDataSource(inputBytes.GetBytes());
 				}
 				try
 				{
@@ -230,7 +230,7 @@ namespace Ixvazo
 				if (hashId >= 10 && hashId <= 16)
 				{
 					System.Security.Cryptography.KeyedHashAlgorithm hmac = CryptoUtilities.CreateKeyedHashAlgorithm(name);
-					CryptoUtilities.SetHmacKey(hmac, key.D());
+					CryptoUtilities.SetHmacKey(hmac, key.GetBytes());
 					return hmac;
 				}
 				return usePlatformHash ? CryptoUtilities.CreateHashAlgorithmOfSize(name, 3) : CryptoUtilities.CreateHashAlgorithm(name);

@@ -163,12 +163,12 @@ namespace Ixvazo
 			// component is returned alone.
 			var field = segment.GetField(8);
 			var value = "";
-			if (field.bb() > 0)
+			if (field.GetComponentCount() > 0)
 			{
-				value = field.w(0);
-				if (field.bb() > 1)
+				value = field.GetComponentValue(0);
+				if (field.GetComponentCount() > 1)
 				{
-					value = value + "_" + field.w(1);
+					value = value + "_" + field.GetComponentValue(1);
 				}
 			}
 			return value;
@@ -189,12 +189,12 @@ namespace Ixvazo
 				var field = segment.GetField(11);
 				// A composite version takes its first component; otherwise the whole field value
 				// is used.
-				if (field.bb() > 0)
+				if (field.GetComponentCount() > 0)
 				{
-					AM(field.w(0));
+					AM(field.GetComponentValue(0));
 					return;
 				}
-				AM(field.N());
+				AM(field.GetCurrentSeparator());
 			}
 		}
 		/// <summary>
@@ -302,11 +302,11 @@ namespace Ixvazo
 			var segment = headerParser.GetLastSegment();
 			// Fields 0 and 1 are then filled with the real separator and encoding chars that the
 			// parse left empty.
-			segment.GetField(0).Y(delimiters.GetElementSeparator() + "");
+			segment.GetField(0).SetCurrentSeparator(delimiters.GetElementSeparator() + "");
 			var encodingField = segment.GetField(1);
 			// The encoding chars come back in header order: "^~\&" for the default set.
 			var encoding = "" + delimiters.GetSubElementSeparator() + delimiters.GetRepetitionSeparator() + delimiters.GetReleaseCharacter() + delimiters.GetComponentSeparator();
-			encodingField.Y(encoding);
+			encodingField.SetCurrentSeparator(encoding);
 			return segment;
 		}
 		

@@ -315,7 +315,7 @@ namespace Ixvazo
 				}
 				if (!ShouldUseTempFile())
 				{
-					base.SetMessageText(base.GetMessageText() + StringHelper.wx(((MemoryOutputStream)n).X()));
+					base.SetMessageText(base.GetMessageText() + StringHelper.wx(((MemoryOutputStream)n).ToArray()));
 				}
 				messageBuilt = true;
 			}

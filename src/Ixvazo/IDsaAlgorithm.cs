@@ -43,7 +43,7 @@ namespace Ixvazo
 		/// </summary>
 		public DSAParameters ExportParameters(bool includePrivateParameters, bool normalize)
 		{
-			return WW(includePrivateParameters);
+			return ExportParameters(includePrivateParameters);
 		}
 
 		/// <summary>

@@ -142,7 +142,7 @@ namespace Ixvazo
 			
 			// Reset enumerations
 			entries.Clear();
-			fileData.g();
+			fileData.ClearContent();
 			marker.B();
 			this.shareName.B();
 			
@@ -337,7 +337,7 @@ namespace Ixvazo
 		/// <returns>The byte[].</returns>
 		public System.Byte[] OpenRecordFile()
 		{
-			return fileData.D();
+			return fileData.GetBytes();
 		}
 		
 		/// <summary>
@@ -346,7 +346,7 @@ namespace Ixvazo
 		/// <param name="theValue">The byte[].</param>
 		public void SetFileData(System.Byte[] theValue)
 		{
-			fileData.j(theValue);
+			fileData.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -1742,7 +1742,7 @@ namespace Ixvazo
 		{
 			// Build range
 			TextBuffer range = new TextBuffer();
-			System.Int64 length = theBlock != null ? theBlock.j() : GetUploadLength(fileData);
+			System.Int64 length = theBlock != null ? theBlock.ByteCount() : GetUploadLength(fileData);
 			// The x-ms-range end is inclusive: 100 bytes at offset 200 give "bytes=200-299". Zero
 			// bytes give "bytes=200-200".
 			System.Int64 lastByte = length;
@@ -1770,11 +1770,11 @@ namespace Ixvazo
 				// Upload
 				if(theBlock != null)
 				{
-					SendBytes(theFilePath,5,theBlock.D(),theBlock.j(),false);
+					SendBytes(theFilePath,5,theBlock.GetBytes(),theBlock.ByteCount(),false);
 				}
 				else if(TryDeleteRemote(""))
 				{
-					SendBytes(theFilePath,5,fileData.D(),fileData.j(),false);
+					SendBytes(theFilePath,5,fileData.GetBytes(),fileData.ByteCount(),false);
 				}
 				else
 				{
@@ -1871,7 +1871,7 @@ namespace Ixvazo
 			// Fragments are written one after another; StartByte advances by each fragment's
 			// length, so the next one lands directly after it.
 			UploadFragment(uploadUrl.H(),StartByte,theFragment);
-			StartByte += theFragment.j();
+			StartByte += theFragment.ByteCount();
 		}
 		
 		/// <summary>

@@ -33,7 +33,7 @@ internal class IdeaAlgorithm : SymmetricCipherBase {
 
 	public override void GenerateKey ()
 		{
-		Wo (CryptoUtilities.GenerateRandomBytes (KeySizeValue / 8));
+		SetKey (CryptoUtilities.GenerateRandomBytes (KeySizeValue / 8));
 		}
 
 	public override void GenerateIV ()
@@ -41,9 +41,9 @@ internal class IdeaAlgorithm : SymmetricCipherBase {
 		SetIV (CryptoUtilities.GenerateRandomBytes (BlockSizeValue / 8));
 		}
 	
-	public override void Wo (byte[] b)
+	public override void SetKey (byte[] b)
 		{
-		base.Wo (b);
+		base.SetKey (b);
 		}
 	}
 }

@@ -72,14 +72,14 @@ namespace Ixvazo
 
 		public override System.String GetElementValue(Segment3 main)
 		{
-			return main.GetField(0).j();
+			return main.GetField(0).GetCurrentSeparator();
 		}
 
 		public override void ApplySegment(Segment3 curStructure)
 		{
 			if (HL7_ENVELOPE_START_SEGMENT.Equals(curStructure.GetCachedValue()))
 			{
-				SetMessageType(curStructure.GetField(1).j());
+				SetMessageType(curStructure.GetField(1).GetCurrentSeparator());
 				return;
 			}
 			if (Hl7Utilities.EqualsNullSafe(curStructure.GetCachedValue(), "TXE"))
@@ -96,7 +96,7 @@ namespace Ixvazo
 			LoopDefinition loop = curStructure.GetSchema();
 			if (loop != null && curStructure.GetFieldCount() == 1 && loop.GetKind() > 1)
 			{
-				string rest = curStructure.GetField(0).N();
+				string rest = curStructure.GetField(0).GetCurrentSeparator();
 				for (int i = 0; i < loop.GetKind(); i++)
 				{
 					SimpleElement key = (SimpleElement) loop.GetSegment(i);
@@ -118,7 +118,7 @@ namespace Ixvazo
 						part = padded.ToString();
 						rest = "";
 					}
-					field.Y(part);
+					field.SetCurrentSeparator(part);
 				}
 				// The fields split off are bound to their definitions like the first one.
 				curStructure.ApplySchema(loop);
@@ -211,7 +211,7 @@ namespace Ixvazo
 			{
 				CompositeElement field = curStructure.GetField(0);
 				string controlNumber = "";
-				string text = field.N();
+				string text = field.GetCurrentSeparator();
 				int start = 0;
 				for (; start < text.Length && (text[start] == '\r' || text[start] == '\n'); start++)
 				{

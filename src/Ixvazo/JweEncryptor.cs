@@ -183,12 +183,12 @@ namespace Ixvazo
 
 		public byte[] GetKeyBytes()
 		{
-			return keyBytes.D();
+			return keyBytes.GetBytes();
 		}
 
 		public void SetKeyBytes(byte[] value)
 		{
-			keyBytes.j(value);
+			keyBytes.SetContent(value);
 		}
 
 		public bool IsOverwrite()
@@ -395,7 +395,7 @@ namespace Ixvazo
 			outputData.B();
 			inputPath.B();
 			outputPath.B();
-			keyBytes.g();
+			keyBytes.ClearContent();
 			keyPassword.B();
 			headers.Clear();
 			overwrite = false;
@@ -474,7 +474,7 @@ namespace Ixvazo
 				{
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputStream).X());
+						outputData.O(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;
@@ -490,7 +490,7 @@ namespace Ixvazo
 		{
 			if (directKeyMode)
 			{
-				if (keyBytes.j() <= 0)
+				if (keyBytes.ByteCount() <= 0)
 				{
 					throw new PgpException(109, "Key must be set.");
 				}
@@ -504,7 +504,7 @@ namespace Ixvazo
 						throw new PgpException(110, "Certificate (or RecipientCert) must be set for the selected algorithm.");
 					}
 				}
-				if ((components.Header.GetTag() || components.Header.IsAesGcmKwAlg() || components.Header.IsAesKwAlg()) && keyBytes.j() <= 0)
+				if ((components.Header.GetTag() || components.Header.IsAesGcmKwAlg() || components.Header.IsAesKwAlg()) && keyBytes.ByteCount() <= 0)
 				{
 					throw new PgpException(109, "Key must be set for the selected algorithm.");
 				}
@@ -566,7 +566,7 @@ namespace Ixvazo
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptDirect(key.D(), payload.I(), jwe);
+				EncryptDirect(key.GetBytes(), payload.I(), jwe);
 			}
 			else if (jwe.Header.IsRsaAlg())
 			{
@@ -576,7 +576,7 @@ namespace Ixvazo
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptAesKw(key.D(), payload.I(), jwe);
+				EncryptAesKw(key.GetBytes(), payload.I(), jwe);
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
@@ -615,13 +615,13 @@ namespace Ixvazo
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				plainText = DecryptDirect(key.D(), jwe);
+				plainText = DecryptDirect(key.GetBytes(), jwe);
 			}
 			else if (jwe.Header.IsAesKwAlg() || jwe.Header.IsAesGcmKwAlg())
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				plainText = DecryptAesKw(key.D(), jwe);
+				plainText = DecryptAesKw(key.GetBytes(), jwe);
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
@@ -1003,25 +1003,25 @@ namespace Ixvazo
 			ByteBuffer3 algorithmInfo = new ByteBuffer3();
 			byte[] lengthBytes = new byte[4];
 			WriteUInt32((uint)algorithmId.N(), lengthBytes, 0);
-			algorithmInfo.E(lengthBytes);
-			algorithmInfo.ni(algorithmId.I(), algorithmId.N());
+			algorithmInfo.AddBytes(lengthBytes);
+			algorithmInfo.AddBytes(algorithmId.I(), algorithmId.N());
 			byte[] partyU = jwe.Header.GetApuBytes();
 			byte[] partyV = jwe.Header.GetApvBytes();
 			ByteBuffer3 partyUInfo = new ByteBuffer3();
 			lengthBytes = new byte[4];
 			WriteUInt32((uint)partyU.Length, lengthBytes, 0);
-			partyUInfo.E(lengthBytes);
-			partyUInfo.E(partyU);
+			partyUInfo.AddBytes(lengthBytes);
+			partyUInfo.AddBytes(partyU);
 			ByteBuffer3 partyVInfo = new ByteBuffer3();
 			WriteUInt32((uint)partyV.Length, lengthBytes, 0);
-			partyVInfo.E(lengthBytes);
-			partyVInfo.E(partyV);
+			partyVInfo.AddBytes(lengthBytes);
+			partyVInfo.AddBytes(partyV);
 			lengthBytes = new byte[4];
 			WriteUInt32((uint)(keyLength * 8), lengthBytes, 0);
 			EccTransform ecc = new EccTransform(null, new object());
-			ecc.SetConcatAlgorithmId(algorithmInfo.D());
-			ecc.SetConcatPartyUInfo(partyUInfo.D());
-			ecc.SetConcatPartyVInfo(partyVInfo.D());
+			ecc.SetConcatAlgorithmId(algorithmInfo.GetBytes());
+			ecc.SetConcatPartyUInfo(partyUInfo.GetBytes());
+			ecc.SetConcatPartyVInfo(partyVInfo.GetBytes());
 			ecc.SetConcatSuppPubInfo(lengthBytes);
 			ecc.SetConcatSuppPrivInfo(null);
 			ecc.SetOperationMode(13);

@@ -115,10 +115,10 @@ public EcKeyPair GetEphemeralKey() {
 return ephemeralKey;
 }
 public void SetSalt(byte[] c) {
-salt.j(c);
+salt.SetContent(c);
 }
 public byte[] GetSalt() {
-return salt.D();
+return salt.GetBytes();
 }
 public void SetPbes2Count(int c) {
 this.pbes2Count = c;
@@ -144,7 +144,7 @@ compression.B();
 apu.B();
 apv.B();
 ephemeralKey.ResetKey();
-salt.g();
+salt.ClearContent();
 this.pbes2Count = 0;
 keyAlgIndex = 0;
 encAlgIndex = 0;
@@ -237,9 +237,9 @@ d.B();
 d.X(this.pbes2Count);
 JwsHeader2.AddHeader(c, "p2c", d.H(), 3);
 }
-if (salt.j() > 0) {
+if (salt.ByteCount() > 0) {
 d.B();
-XmlSignatureHelper.DecompressBytes(salt.D(), 0, salt.j(), d);
+XmlSignatureHelper.DecompressBytes(salt.GetBytes(), 0, salt.ByteCount(), d);
 JwsHeader2.AddHeader(c, "p2s", d.H(), 2);
 }
 }

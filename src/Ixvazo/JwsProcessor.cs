@@ -138,11 +138,11 @@ namespace Ixvazo
         }
         public byte[] GetKeyBytes()
         {
-            return key.D();
+            return key.GetBytes();
         }
         public void SetKeyBytes(byte[] value)
         {
-            key.j(value);
+            key.SetContent(value);
         }
         public bool GetOverwrite()
         {
@@ -348,7 +348,7 @@ namespace Ixvazo
             outputFile.B();
 
             state.Reset();
-            key.g();
+            key.ClearContent();
 
             customHeaders.Clear();
 
@@ -435,7 +435,7 @@ namespace Ixvazo
                 {
                     if (outputStream is MemoryOutputStream)
                     {
-                        serialized.O(((MemoryOutputStream)outputStream).X());
+                        serialized.O(((MemoryOutputStream)outputStream).ToArray());
                     }
 
                     outputStream.ou();
@@ -511,14 +511,14 @@ namespace Ixvazo
 
             if (target.Header.GetJku()) // Symmetric key.
             {
-                if (key.j() <= 0)
+                if (key.ByteCount() <= 0)
                 {
                     throw new PgpException(203, "Key must be specified.");
                 }
                 ByteBuffer3 decodedKey = new ByteBuffer3();
 
                 XmlSignatureHelper.ConvertEncoding(key, keyEncoding, decodedKey);
-                SignHmac(decodedKey.D(), target);
+                SignHmac(decodedKey.GetBytes(), target);
             }
             else if (target.Header.GetKeyId())
             {
@@ -573,13 +573,13 @@ namespace Ixvazo
             }
             if (target.Header.GetJku()) // Symmetric key.
             {
-                if (this.key.j() <= 0)
+                if (this.key.ByteCount() <= 0)
                 {
                     throw new PgpException(203, "Key must be specified.");
                 }
                 ByteBuffer3 decodedKey = new ByteBuffer3();
                 XmlSignatureHelper.ConvertEncoding(this.key, this.keyEncoding, decodedKey);
-                verified = VerifyHmac(decodedKey.D(), target);
+                verified = VerifyHmac(decodedKey.GetBytes(), target);
             }
             else if (target.Header.GetKeyId())
             {

@@ -260,13 +260,13 @@ namespace Ixvazo
                                 case TagEquality:
                                     leftoverChars = TagSubstrings;  // substring
                                     child = new BerCodec(); 
-                                    child.WriteTaggedBytes(vlr.X(), TagInitial); 
+                                    child.WriteTaggedBytes(vlr.ToArray(), TagInitial); 
                                     break;
                                 // A later '*' closes a middle chunk, written under tag 129. Empty
                                 // chunks, as in "**", are not written.
                                 case TagSubstrings:
                                     {
-                                        var value = vlr.X();
+                                        var value = vlr.ToArray();
 
                                         if (value.Length != 0)
                                         {
@@ -296,7 +296,7 @@ namespace Ixvazo
                                 // It is skipped when the value ends in '*'. Worked example:
                                 // "(cn=ab*c)" gives initial "ab" and final "c".
                                 case TagSubstrings:
-                                    var value = vlr.X();
+                                    var value = vlr.ToArray();
 
                                     if (value.Length != 0)
                                     {
@@ -311,7 +311,7 @@ namespace Ixvazo
                                 case TagGreaterOrEqual:
                                 case TagLessOrEqual:
                                 case TagApprox:
-                                    attrDesc.WriteOctetString(vlr.X());
+                                    attrDesc.WriteOctetString(vlr.ToArray());
                                     break;
                             }
                             // The collected content is wrapped under the filter-kind tag.

@@ -137,7 +137,7 @@ namespace Ixvazo
 			this.SetXmlResponse("listName", this.listName.H());
 			this.SetXmlResponse("listItemID", aa);
 			this.SetXmlResponse("fileName", ad.H());
-			this.X("attachment", ae.D(), ae.j());
+			this.X("attachment", ae.GetBytes(), ae.ByteCount());
 			ae = null;
 			this.ExecuteRequestInternal(this.ListsServicePath.H(), true);
 		}

@@ -40,7 +40,7 @@ namespace Ixvazo
 				byte[] outBuffer = new byte[initialInputBufferSize];
 				while (true)
 				{
-					int n = decoderStream.a(outBuffer, 0, initialInputBufferSize);
+					int n = decoderStream.Read(outBuffer, 0, initialInputBufferSize);
 					if (n <= 0)
                         break;
 					output.bJ(outBuffer, 0, n);

@@ -69,13 +69,13 @@ namespace Ixvazo
                 encoderStream.Gp();
 
                 this.props = new byte[1];
-                if (options.Q() == 0)
+                if (options.GetMode() == 0)
                 {
                     this.props[0] = 0;
                 }
                 else
                 {
-                    int n = Math.Max(options.U(), 4096);
+                    int n = Math.Max(options.GetDictionarySize(), 4096);
                     // The property byte is the bit count of the dictionary size minus one, less
                     // 23; the minimum of 4096 keeps it non-negative.
                     this.props[0] = (byte)(BitMath.a(n - 1) - 23);
@@ -114,7 +114,7 @@ namespace Ixvazo
             }
             try
             {
-                options.a(memoryUsage);
+                options.SetDictionarySize(memoryUsage);
             }
             catch (UnsupportedException)
             {

@@ -17,7 +17,7 @@ namespace Ixvazo {
 		/// <summary>
 		/// Returns 0 at the end of the stream.
 		/// </summary>
-		public int a(byte[] buffer, int offset, int count) {
+		public int Read(byte[] buffer, int offset, int count) {
 			return lzma.Read(buffer, offset, count);
 		}
 	}

@@ -24,9 +24,9 @@ sealed class LzmaDecoder:CoderBase{
 		try{
 			LzmaDecodeEngine e=new LzmaDecodeEngine();
 			if (this.properties != null && this.properties.Length != 0){
-				e.bf(this.properties);
+				e.SetProperties(this.properties);
 			}
-			e.el(inStream, outStream, c, d, null);
+			e.Decode(inStream, outStream, c, d, null);
 		}catch(IOException f){
 			throw new PgpException(f);
 		}
@@ -58,9 +58,9 @@ sealed class LzmaDecoder:CoderBase{
 		try{
 			LzmaDecodeEngine e=new LzmaDecodeEngine();
 			if(this.properties != null && this.properties.Length != 0){
-				e.bf(this.properties);
+				e.SetProperties(this.properties);
 			}
-			e.el(inStream, outStream, c, d, null);
+			e.Decode(inStream, outStream, c, d, null);
 		}catch(IOException f){
 			throw new PgpException(f);
 		}

@@ -50,7 +50,7 @@ sealed class LzmaEncoder:CoderBase{
 				// needs.
 				MemoryOutputStream e=new MemoryOutputStream();
 				d.bn(e);
-				this.properties=e.X();
+				this.properties=e.ToArray();
 			}catch(IOException f){
 				throw new PgpException(f);
 			}

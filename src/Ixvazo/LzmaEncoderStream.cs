@@ -46,9 +46,9 @@ namespace Ixvazo {
 		private void WriteChunk() {
 			int u = chunkLength - 1;
 			byte[] packed = null;
-			if (options.Q() != 0) {
+			if (options.GetMode() != 0) {
 				MemoryStream ms = new MemoryStream();
-				LzmaStream lzma = new LzmaStream(new LzmaEncoderProperties(false, Math.Max(options.U(), 4096)), false, ms);
+				LzmaStream lzma = new LzmaStream(new LzmaEncoderProperties(false, Math.Max(options.GetDictionarySize(), 4096)), false, ms);
 				lzma.Write(chunk, 0, chunkLength);
 				byte[] props = lzma.Properties;
 				lzma.Dispose();

@@ -338,7 +338,7 @@ namespace Ixvazo
             }
             if (output is MemoryOutputStream)
             {
-                result = ((MemoryOutputStream)output).X();
+                result = ((MemoryOutputStream)output).ToArray();
             }
             if (echoStream != null)
                 echoStream.Close();

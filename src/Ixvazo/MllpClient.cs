@@ -76,11 +76,11 @@ namespace Ixvazo
         }
         public byte[] GetRecordFile()
         {
-            return outputData.D();
+            return outputData.GetBytes();
         }
         public void SetOutputData(byte[] data)
         {
-            outputData.j(data);
+            outputData.SetContent(data);
         }
         public string GetDataStream()
         {
@@ -204,7 +204,7 @@ namespace Ixvazo
             nakCharText = "0x15";
             outputStream = null;
             outputFile = "";
-            outputData.g();
+            outputData.ClearContent();
             receiveState = 0;
             receivedCount = -1;
             receiveTimeout = 0;
@@ -241,7 +241,7 @@ namespace Ixvazo
                 ((ExpectSession)this).StartTimeoutClock();
                 // Drops any partial acknowledgement bytes carried over from earlier reads so that
                 // they are not joined to the reply to this message.
-                pendingFrame.g();
+                pendingFrame.ClearContent();
                 LogInfo("Beginning outgoing data transfer.");
                 // The start block goes out alone, before the payload. The payload source is the
                 // input stream first, then the input file, then InputData.
@@ -343,7 +343,7 @@ namespace Ixvazo
                     }
                     LogVerbose("Received a start block character.");
                     receivedCount = 0;
-                    outputData.g();
+                    outputData.ClearContent();
                     // The offset stays on the start block because state 1 needs it as the first
                     // byte of a possible four-byte ACK or NAK frame.
                     offset = start;
@@ -353,16 +353,16 @@ namespace Ixvazo
                     // At least four bytes are needed to compare against an acknowledgement frame.
                     // Shorter tails are buffered in pendingFrame until a later read completes
                     // them; for example, reads of 2 and then 3 bytes give 5 bytes to test.
-                    if (pendingFrame.j() + data.Length - offset < 4) {
-                        pendingFrame.E(StringHelper.a(data, offset, data.Length - offset));
+                    if (pendingFrame.ByteCount() + data.Length - offset < 4) {
+                        pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
-                        if (pendingFrame.j() > 0) {
-                            pendingFrame.E(StringHelper.a(data, offset, data.Length - offset));
+                        if (pendingFrame.ByteCount() > 0) {
+                            pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
                             // The buffered bytes and the new read are merged into one array, and
                             // parsing continues in that array from offset 0.
-                            data = pendingFrame.D();
-                            pendingFrame.g();
+                            data = pendingFrame.GetBytes();
+                            pendingFrame.ClearContent();
                             offset = 0;
                         }
                         byte[] frame = StringHelper.a(data, offset, 4);
@@ -487,7 +487,7 @@ namespace Ixvazo
                 }
             }
             LogInfo("Writing received data to OutputData.");
-            outputData.E(chunk);
+            outputData.AddBytes(chunk);
         }
         public override void OnConnectionStateChanged(int code, string description)
         {

@@ -46,7 +46,7 @@ namespace Ixvazo
                 System.Threading.Monitor.Enter(syncRoot, ref lockTaken);
                 // Partial acknowledgement bytes from earlier reads are discarded so that they
                 // cannot be merged with this reply.
-                pendingFrame.g();
+                pendingFrame.ClearContent();
                 server.LogInfo(base.GetLocalPath(), "Beginning outgoing data transfer.");
                 SendBytesChecked(new byte[] { server.GetCharsetModeValue() });
                 if (GetInputStream() != null) {
@@ -130,7 +130,7 @@ namespace Ixvazo
                     }
                     server.LogVerbose(base.GetLocalPath(), "Received a start block character.");
                     receivedCount = 0L;
-                    outputData.g();
+                    outputData.ClearContent();
                     // The offset stays on the start block so that state 1 can compare the full
                     // four-byte frame.
                     offset = start;
@@ -139,14 +139,14 @@ namespace Ixvazo
                 case 1:
                     // Fewer than four bytes cannot be classified yet, so they are held in
                     // pendingFrame until a later read arrives.
-                    if (pendingFrame.j() + data.Length - offset < 4) {
-                        pendingFrame.E(StringHelper.a(data, offset, data.Length - offset));
+                    if (pendingFrame.ByteCount() + data.Length - offset < 4) {
+                        pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
-                        if (pendingFrame.j() > 0) {
-                            pendingFrame.E(StringHelper.a(data, offset, data.Length - offset));
-                            data = pendingFrame.D();
-                            pendingFrame.g();
+                        if (pendingFrame.ByteCount() > 0) {
+                            pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
+                            data = pendingFrame.GetBytes();
+                            pendingFrame.ClearContent();
                             offset = 0;
                         }
                         byte[] frame = StringHelper.a(data, offset, 4);
@@ -261,7 +261,7 @@ namespace Ixvazo
                 }
             }
             server.LogInfo(base.GetLocalPath(), "Writing received data to OutputData.");
-            outputData.E(chunk);
+            outputData.AddBytes(chunk);
         }
         /// <summary>
         /// Called by the server timer on timeout: disarms the deadline and returns to waiting for a
@@ -313,11 +313,11 @@ namespace Ixvazo
         }
         public byte[] CleanSession()
         {
-            return outputData.D();
+            return outputData.GetBytes();
         }
         public void SetOutputData(byte[] data)
         {
-            outputData.j(data);
+            outputData.SetContent(data);
         }
         public string GetDelay()
         {

@@ -487,7 +487,7 @@ namespace Ixvazo
 			} else if (b == 17) {
 				DsaCryptoProvider dsaProvider = (DsaCryptoProvider)CryptoUtilities.CreateAsymmetricAlgorithm("DSA");
 				dsaProvider.KeySize = c;
-				result = dsaProvider.WW(true);
+				result = dsaProvider.ExportParameters(true);
 			} else if (b == 16) {
 				// ElGamal key generation is refused in FIPS mode. RSA and DSA are not checked
 				// here.

@@ -1025,7 +1025,7 @@ namespace Ixvazo
 					LogDebug("Closing output stream");
 					if (outputStream is MemoryOutputStream)
 					{
-						outputMessage.O(((MemoryOutputStream)outputStream).X());
+						outputMessage.O(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					try

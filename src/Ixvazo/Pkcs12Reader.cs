@@ -52,7 +52,7 @@ namespace Ixvazo {
                 }
                 else if (info.Body.a is VersionAndKey) {
                     VersionAndKey encrypted = (VersionAndKey)info.Body.a;
-                    System.String algorithmOid = encrypted.Key.x.Oid.b;
+                    System.String algorithmOid = encrypted.Key.x.Oid.Value;
                     Asn1Sequence parameters = encrypted.Key.x.Parameters;
                     byte[] decrypted = this.DecryptWithPasswordFallback(encrypted.Key.a.content, algorithmOid, parameters);
                     ParseSafeContents(decrypted);
@@ -98,7 +98,7 @@ namespace Ixvazo {
                 if (bag.Content.a is CertBag) {
                     CertBag certBag = (CertBag)bag.Content.a;
                     // Only X.509 certificate bags are read; other certificate types are skipped.
-                    if ("1.2.840.113549.1.9.22.1".Equals(certBag.ContentTypeId.b)) {
+                    if ("1.2.840.113549.1.9.22.1".Equals(certBag.ContentTypeId.Value)) {
                         //Extrahieren Sie das X.509-Zertifikat
                         CertificateChoice certificate = new CertificateChoice();
                         certificate.DecodeComplete(((X509Certificate)certBag.Content.a).content);
@@ -127,7 +127,7 @@ namespace Ixvazo {
         private System.String ReadAttribute(ObjectList attributes, System.String attributeOid) {
             for (System.Int32 index = 0; index < attributes.w(); index++) {
                 PkcsAttribute attribute = (PkcsAttribute)attributes.U(index);
-                if (attribute.x.b.Equals(attributeOid)) {
+                if (attribute.x.Value.Equals(attributeOid)) {
                     Asn1Sequence value = attribute.l.GetChild(0);
                     byte[] valueBytes = value.content;
                     // The local key id is accepted only as an OCTET STRING (tag 4) and the
@@ -324,7 +324,7 @@ namespace Ixvazo {
             // cannot be parsed.
             byte[] decrypted = null;
             if (bag != null) {
-                System.String algorithmOid = bag.w.Oid.b;
+                System.String algorithmOid = bag.w.Oid.Value;
                 Asn1Sequence parameters = bag.w.Parameters;
                 decrypted = this.DecryptWithPasswordFallback(bag.l.content, algorithmOid, parameters);
             }
@@ -338,7 +338,7 @@ namespace Ixvazo {
             }
             // Set the field on every key so the last key decides; the key is then re-encoded
             // without its attributes.
-            keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.b;
+            keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.Value;
             /*RSA*/
             if ("1.2.840.113549.1.1.1".Equals(keyAlgorithmOid)) {
                 byte[] rsaKey = StringHelper.N(keyInfo.PrivateKey.content);
@@ -346,7 +346,7 @@ namespace Ixvazo {
                 // RSA keys are rebuilt with version 0 and the algorithm OID only, so the original
                 // algorithm parameters are dropped.
                 keyInfo.Version.x = (0);
-                keyInfo.PrivateKeyAlgorithm.Oid.b = keyAlgorithmOid;
+                keyInfo.PrivateKeyAlgorithm.Oid.Value = keyAlgorithmOid;
                 keyInfo.PrivateKey.content = rsaKey;
                 return StringHelper.N(keyInfo.GetEncoded());
             }
@@ -381,7 +381,7 @@ namespace Ixvazo {
                 // context tag 0x81.
                 if (keyInfo.trailingBytes == null || keyInfo.trailingBytes.Length == 0) {
                     CertificateKey edKey = new CertificateKey();
-                    edKey.SetCurveFromOid(keyInfo.PrivateKeyAlgorithm.Oid.b);
+                    edKey.SetCurveFromOid(keyInfo.PrivateKeyAlgorithm.Oid.Value);
                     BerCodec reader = new BerCodec(edKeyBytes);
                     edKey.rawPrivateKey = reader.ReadRawValue();
                     edKey.DerivePublicKey();

@@ -499,14 +499,14 @@ namespace Ixvazo
                     sha512.Initialize();
                     sha512.TransformFinalBlock(countSalt, 0, countSalt.Length);
                     byte[] saltHash = CryptoUtilities.GetHashValue(sha512);
-                    BlowfishAlgorithm.F(passHash, saltHash, result);
+                    BlowfishAlgorithm.BcryptHash(passHash, saltHash, result);
                     System.Array.Copy(result, 0, temp, 0, temp.Length);
                     for (int round = 1; round < rounds; round++)
                     {
                         sha512.Initialize();
                         sha512.TransformFinalBlock(temp, 0, temp.Length);
                         saltHash = CryptoUtilities.GetHashValue(sha512);
-                        BlowfishAlgorithm.F(passHash, saltHash, temp);
+                        BlowfishAlgorithm.BcryptHash(passHash, saltHash, temp);
                         for (int j = 0; j < 32; j++)
                         {
                             result[j] ^= temp[j];
@@ -912,7 +912,7 @@ namespace Ixvazo
         }
         protected internal string GetSubjectKeyId(CertificateChoice cert)
         {
-            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.Q.y.b);
+            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.Q.y.Value);
         }
         protected internal static string GetDisplayName(CertificateChoice cert)
         {

@@ -52,7 +52,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 		queryParams.Clear();
 		resources.Clear();
 		sharedLinks.Clear();
-		resourceData.g();
+		resourceData.ClearContent();
 		resourceMarker.B();
 		sessionRoot.B();
 		teamMemberId.B();
@@ -98,8 +98,8 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public void AddQueryParam(string name, string value) { AddHeader(queryParams, name, value, false); }
 
 	/// <summary>Data uploaded when no local file or stream is set, and downloaded data when neither is set.</summary>
-	public byte[] GetResourceData() { return resourceData.D(); }
-	public void SetResourceData(byte[] value) { resourceData.j(value); }
+	public byte[] GetResourceData() { return resourceData.GetBytes(); }
+	public void SetResourceData(byte[] value) { resourceData.SetContent(value); }
 
 	/// <summary>Listing cursor; empty once the last page of ListResources has been read.</summary>
 	public string GetResourceMarker() { return resourceMarker.H(); }
@@ -527,12 +527,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 			WriteCursor(StartByte);
 		}
 		SetupSession.WriteEndObject();
-		SendContent(start ? "files/upload_session/start" : "files/upload_session/append_v2", chunk.D(), chunk.j(), start);
+		SendContent(start ? "files/upload_session/start" : "files/upload_session/append_v2", chunk.GetBytes(), chunk.ByteCount(), start);
 		if (start) {
 			uploadSessionId.m(ReadText("/json/session_id"));
 		}
 		// Advanced only after the fragment was accepted, so a failed upload resumes at it.
-		StartByte += chunk.j();
+		StartByte += chunk.ByteCount();
 	}
 
 	private void WriteCursor(long offset)

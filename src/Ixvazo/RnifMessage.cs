@@ -853,7 +853,7 @@ namespace Ixvazo
 	    smime.SetInputStream((ByteStream2)source);
 	    smime.SetOutputStream(output);
 	    smime.EncryptContent(false, false, true, 0);
-	    MimePart2 payloadPart = new MimePart2(smime.GetResultHeaderText() + description, 3, output.X());
+	    MimePart2 payloadPart = new MimePart2(smime.GetResultHeaderText() + description, 3, output.ToArray());
 	    message.GetParts().j((object)payloadPart);
 	}
 	message.SetBoundary("boundary-IPWRNIF-Msg");
@@ -874,7 +874,7 @@ namespace Ixvazo
 	    smime.EncryptContent(false, true, false, 0);
 	    // The signed bytes are kept so callers can read them back through GetSignedContent.
 	    signedContent = smime.GetResultData();
-	    httpBody.GetParts().j((object)new MimePart2(smime.GetResultHeaderText() + "Content-Description: This is a Signed RosettaNet Business Message.\r\n", 3, signedOutput.X()));
+	    httpBody.GetParts().j((object)new MimePart2(smime.GetResultHeaderText() + "Content-Description: This is a Signed RosettaNet Business Message.\r\n", 3, signedOutput.ToArray()));
 	    httpBody.SetCurrentName("Mime-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"boundary-IPWRNIF-HTTP-Body\"; type=\"multipart/signed\"");
 	}
 	else
@@ -974,7 +974,7 @@ namespace Ixvazo
 	    smime.SignDataWithOptions(true,false,encryptionExpected,false);
 	    payloadEntity = new RnifPartEntity(SyncLock);
 	    payloadEntity.SetCurrentHeaders(smime.GetResultHeaders());
-	    payloadEntity.SetBody(output.X());
+	    payloadEntity.SetBody(output.ToArray());
 	    payloadEntity.IsLegacyPlatformSecurity();
 	    partIndex = 0;
 	    if(!headerFound) {

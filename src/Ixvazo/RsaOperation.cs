@@ -77,7 +77,7 @@ namespace Ixvazo
 		public void SetHashValue(byte[] c)
 		{
 			InputStream = null;
-			dataBuffer.g();
+			dataBuffer.ClearContent();
 			inputFile.B();
 			hashValue.O(c);
 		}
@@ -124,7 +124,7 @@ namespace Ixvazo
 
 		public byte[] GetDataBuffer()
 		{
-			return dataBuffer.D();
+			return dataBuffer.GetBytes();
 		}
 
 		public void SetDataBuffer(byte[] c)
@@ -132,7 +132,7 @@ namespace Ixvazo
 			// Setting any input source clears a stored hash value; PrepareHash would recompute it
 			// from input anyway.
 			hashValue.B();
-			dataBuffer.j(c);
+			dataBuffer.SetContent(c);
 		}
 
 		public byte[] GetResultData()
@@ -527,13 +527,13 @@ namespace Ixvazo
 		{
 			// Clearing the wrapper's keys makes sure no earlier key survives a reset.
 			rsa.GenerateKey();
-			ResultBuffer.g();
+			ResultBuffer.ClearContent();
 			primaryKey.Clear();
 			recipientKey.Clear();
 			signerKey.Clear();
 			hashValue.B();
 			signature.B();
-			dataBuffer.g();
+			dataBuffer.ClearContent();
 			outputData.B();
 			inputFile.B();
 			outputFile.B();
@@ -629,7 +629,7 @@ namespace Ixvazo
 		{
 			// Any data source takes precedence over a preset hash value; without either one, this
 			// throws 113.
-			if ((inputFile.N() > 0) || (dataBuffer.j() > 0) || (InputStream != null))
+			if ((inputFile.N() > 0) || (dataBuffer.ByteCount() > 0) || (InputStream != null))
 			{
 				ComputeHash(hashValue);
 				// In hex mode, the hash is stored as hex text, because SignHash and VerifyHash
@@ -691,7 +691,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					InputStream = new ByteArrayDataSource(dataBuffer.D());
+					InputStream = new ByteArrayDataSource(dataBuffer.GetBytes());
 				}
 			}
 			else
@@ -748,7 +748,7 @@ namespace Ixvazo
 					// dropped.
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputStream).X());
+						outputData.O(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;

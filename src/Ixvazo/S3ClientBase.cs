@@ -336,7 +336,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		authorization.B ();
 		hashCalculator.ResetHash ();
 		ifMatch.B ();
-		ContentBuffer.g ();
+		ContentBuffer.ClearContent ();
 		delimiter.B ();
 		listMarker.B ();
 		prefix.B ();
@@ -580,11 +580,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public byte[] GetContentBytes () {
-		return ContentBuffer.D ();
+		return ContentBuffer.GetBytes ();
 	}
 
 	public void WriteRecordedData (byte[] value) {
-		ContentBuffer.j (value);
+		ContentBuffer.SetContent (value);
 	}
 
 	public string GetDelimiter () {
@@ -2299,7 +2299,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		long position = -1;
 		if (data != null) {
-			hashCalculator.SetHashValue (data.D ());
+			hashCalculator.SetHashValue (data.GetBytes ());
 		}
 		else if (((SecurityProvider)this).GetLength (filePath) > 0) {
 			hashCalculator.SetFilePath (filePath);
@@ -2312,7 +2312,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			hashCalculator.SetFilePath (((TransferBase)this).GetCharsetModeValue ());
 		}
 		else {
-			hashCalculator.SetHashValue (ContentBuffer.D ());
+			hashCalculator.SetHashValue (ContentBuffer.GetBytes ());
 		}
 
 		hashCalculator.ProcessInput ();
@@ -2349,7 +2349,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			if (data != null) {
-				hash = hashAlgorithm.ComputeHash (data.T (), 0, data.j ());
+				hash = hashAlgorithm.ComputeHash (data.GetBytes (), 0, data.ByteCount ());
 			}
 			else if (filePath.Length > 0) {
 				stream = new FileInputStream (filePath);
@@ -2365,7 +2365,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				hash = hashAlgorithm.ComputeHash ((System.IO.Stream)stream);
 			}
 			else {
-				hash = hashAlgorithm.ComputeHash (ContentBuffer.T (), 0, ContentBuffer.j ());
+				hash = hashAlgorithm.ComputeHash (ContentBuffer.GetBytes (), 0, ContentBuffer.ByteCount ());
 			}
 		}
 		catch (Exception ex) {
@@ -3265,7 +3265,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			ComputeHash (2, tempFile.H (), null, false, PayloadHash);
 
 			if (TryDeleteRemote (tempFile.H ())) {
-				SendBytes (url, action, ContentBuffer.T (), ContentBuffer.j (), true);
+				SendBytes (url, action, ContentBuffer.GetBytes (), ContentBuffer.ByteCount (), true);
 				return;
 			}
 
@@ -3305,9 +3305,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			ComputeHash (2, "", chunk, false, PayloadHash);
 
-			SendBytes (url.H (), 5, chunk.D (), chunk.j (), true);
+			SendBytes (url.H (), 5, chunk.GetBytes (), chunk.ByteCount (), true);
 
-			StartByte += chunk.j ();
+			StartByte += chunk.ByteCount ();
 			partNumber++;
 		}
 		finally {
@@ -3459,7 +3459,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	private void AddPayloadHeaders (byte[] data, int length) {
 		if (sendContentMd5) {
 			ByteBuffer3 buffer = new ByteBuffer3 ();
-			buffer.nb (data, length);
+			buffer.AppendBytes (data, length);
 
 			ComputeHash (7, "", buffer, true, ContentHeaders);
 			AddRequestHeader ("Content-MD5", ContentHeaders.H ());

@@ -522,7 +522,7 @@ namespace Ixvazo
 
 		public byte[] GetSignerCertificate()
 		{
-			return ((As2Sender)receiver).IsPlatformSecurityEnabled().a();
+			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetData();
 		}
 
 
@@ -530,7 +530,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().w(data!=null?(byte[])data.Clone():null);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(data!=null?(byte[])data.Clone():null);
 			}
 
 
@@ -545,7 +545,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().w(StringHelper.a(data,offset,length));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.a(data,offset,length));
 			}
 
 
@@ -560,7 +560,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().w(StringHelper.wR(value));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.wR(value));
 			}
 
 
@@ -573,7 +573,7 @@ namespace Ixvazo
 
 		public string GetSignerEmail()
 		{
-			return ((As2Sender)receiver).IsPlatformSecurityEnabled().X();
+			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetContentType();
 		}
 
 
@@ -581,7 +581,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().X(value);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetContentType(value);
 			}
 
 
@@ -594,7 +594,7 @@ namespace Ixvazo
 
 		public string GetSignerSubject()
 		{
-			return ((As2Sender)receiver).IsPlatformSecurityEnabled().S();
+			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetFilePath();
 		}
 
 
@@ -602,7 +602,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().F(value);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetFileName(value);
 			}
 
 
@@ -615,7 +615,7 @@ namespace Ixvazo
 
 		public Stream GetSignerStream()
 		{
-			return (Stream)((As2Sender)receiver).IsPlatformSecurityEnabled().N();
+			return (Stream)((As2Sender)receiver).IsPlatformSecurityEnabled().GetInputStream();
 		}
 
 
@@ -623,7 +623,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().N((ByteStream2)stream);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetInputStream((ByteStream2)stream);
 			}
 
 
@@ -636,7 +636,7 @@ namespace Ixvazo
 
 		public string GetSignerKeyId()
 		{
-			return ((As2Sender)receiver).IsPlatformSecurityEnabled().I();
+			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetFileName();
 		}
 
 
@@ -644,7 +644,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().S(value);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetName(value);
 			}
 
 
@@ -657,7 +657,7 @@ namespace Ixvazo
 
 		public Stream GetSignerData()
 		{
-			return (Stream)((As2Sender)receiver).IsPlatformSecurityEnabled().C();
+			return (Stream)((As2Sender)receiver).IsPlatformSecurityEnabled().GetOutputStream();
 		}
 
 
@@ -665,7 +665,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().r((ByteStream2)stream);
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetOutputStream((ByteStream2)stream);
 			}
 
 

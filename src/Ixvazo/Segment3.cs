@@ -78,7 +78,7 @@ namespace Ixvazo {
 				{
 					if (i >= definition.GetKind())
 						break;
-					GetField(i).U(definition.GetSegment(i));
+					GetField(i).SetSchemaElement(definition.GetSegment(i));
 				}
 			}
 		}
@@ -145,7 +145,7 @@ namespace Ixvazo {
 			for (int i = 0; i < fields.w(); i++)
 			{
 				CompositeElement e = (CompositeElement)fields.U(i);
-				if (Hl7Utilities.EqualsIgnoreCase(tag, e.a()) || Hl7Utilities.EqualsIgnoreCase(tag, e.GetDataValue()))
+				if (Hl7Utilities.EqualsIgnoreCase(tag, e.GetRepetitionValue()) || Hl7Utilities.EqualsIgnoreCase(tag, e.GetDataValue()))
 					return e;
 			}
 			return null;
@@ -174,7 +174,7 @@ namespace Ixvazo {
 				CompositeElement segment = GetField(len - 1);
 				if (segment != null && !segment.IsOptionalField())
 					break;
-				if (segment != null && segment.Q() > 0)
+				if (segment != null && segment.CountNonEmptyRepetitions() > 0)
 					break;
 			}
 			return len;
@@ -191,14 +191,14 @@ namespace Ixvazo {
 		{
 			if (i < 0 || i >= GetFieldCount())
 				return false;
-			return !Hl7Utilities.IsNullOrEmpty(GetField(i).j());
+			return !Hl7Utilities.IsNullOrEmpty(GetField(i).GetCurrentSeparator());
 		}
 
 		public string GetFieldValue(int i)
 		{
 			if (i < 0 || i >= GetFieldCount())
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
-			return GetField(i).j();
+			return GetField(i).GetCurrentSeparator();
 		}
 
 		public void SetIntValue(int f, int val_)
@@ -213,8 +213,8 @@ namespace Ixvazo {
 			CompositeElement segment = GetOrCreateField(f);
 			if (segment == null)
 				throw Hl7Utilities.MissingElementError(this.GetValue(), f);
-			if (!segment.ba())
-				segment.Y(val_);
+			if (!segment.IsComposite())
+				segment.SetCurrentSeparator(val_);
 			else
 				throw Hl7Utilities.CompositeElementError(this.GetValue(), f);
 		}
@@ -233,7 +233,7 @@ namespace Ixvazo {
 		{
 			if (i < 0 || i >= GetFieldCount())
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
-			return GetField(i).w(j);
+			return GetField(i).GetComponentValue(j);
 		}
 
 		public void SetComponentValue(int i, int j, string val_)
@@ -243,9 +243,9 @@ namespace Ixvazo {
 			{
 				// A field with a definition that is not composite refuses component writes. A
 				// field without a definition accepts them.
-				if (node.O() != null && !node.ba())
+				if (node.GetSchemaElement() != null && !node.IsComposite())
 					throw Hl7Utilities.NonCompositeElementError(this.GetValue(), i);
-				node.F(j, val_);
+				node.SetComponentValue(j, val_);
 			}
 			else
 				throw Hl7Utilities.MissingElementError(this.GetValue(), i);
@@ -273,7 +273,7 @@ namespace Ixvazo {
 			CompositeElement node = GetOrCreateField(i);
 			if (node != null)
 			{
-				if (node.O() != null && !node.ba())
+				if (node.GetSchemaElement() != null && !node.IsComposite())
 					throw Hl7Utilities.NonCompositeElementError(this.GetValue(), i);
 				node.SetComponentData(j, k, val_);
 			}
@@ -311,7 +311,7 @@ namespace Ixvazo {
 				return startOffset;
 			count--;
 			if (fields.w() <= count)
-				return ((CompositeElement)fields.U(fields.w() - 1)).GetFieldNumber() + GetLastField().j().Length;
+				return ((CompositeElement)fields.U(fields.w() - 1)).GetFieldNumber() + GetLastField().GetCurrentSeparator().Length;
 			return ((CompositeElement)fields.U(count)).GetFieldNumber();
 		}
 
@@ -326,15 +326,15 @@ namespace Ixvazo {
 		{
 			// An unnamed field gets a generated name made from the segment tag and its 1-based
 			// position in the segment.
-			if (Hl7Utilities.IsNullOrEmpty(segment.a()))
-				segment.F(Hl7Utilities.AppendPaddedNumber(GetCachedValue(), GetFieldCount() + 1));
+			if (Hl7Utilities.IsNullOrEmpty(segment.GetRepetitionValue()))
+				segment.SetName(Hl7Utilities.AppendPaddedNumber(GetCachedValue(), GetFieldCount() + 1));
 			fields.Add(segment);
 		}
 
 		public void AddComponent(Component2 comp)
 		{
 			if (fields.w() > 0)
-				((CompositeElement)fields.U(fields.w() - 1)).C(comp);
+				((CompositeElement)fields.U(fields.w() - 1)).AddComponent(comp);
 		}
 
 		public void AddComponentToLastField(Component2 comp)
@@ -342,11 +342,11 @@ namespace Ixvazo {
 			if (fields.w() > 0)
 			{
 				CompositeElement segment = (CompositeElement)fields.U(fields.w() - 1);
-				ComponentList repeats = segment.K();
+				ComponentList repeats = segment.GetCurrentComponents();
 				if (repeats != null)
 				{
 					if (repeats.H() > 0)
-						repeats.N(repeats.H() - 1).m(comp);
+						repeats.N(repeats.H() - 1).AddChild(comp);
 				}
 			}
 		}
@@ -364,8 +364,8 @@ namespace Ixvazo {
 				CompositeElement o = (CompositeElement)fields.U(fields.w() - 1);
 
 				System.Text.StringBuilder builder = new System.Text.StringBuilder();
-				o.T(delims, true, builder);
-				o.Y(builder.ToString());
+				o.WriteTo(delims, true, builder);
+				o.SetCurrentSeparator(builder.ToString());
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace Ixvazo {
 			{
 				CompositeElement o = (CompositeElement)fields.U(fields.w() - 1);
 
-				ComponentList repeats = o.K();
+				ComponentList repeats = o.GetCurrentComponents();
 				if (repeats != null)
 				{
 					if (repeats.H() > 0)
@@ -383,7 +383,7 @@ namespace Ixvazo {
 						var comp = repeats.N(repeats.H() - 1);
 						System.Text.StringBuilder builder = new System.Text.StringBuilder();
 						comp.WriteTo(delims, true, builder);
-						comp.P(builder.ToString());
+						comp.SetName(builder.ToString());
 					}
 				}
 			}
@@ -392,7 +392,7 @@ namespace Ixvazo {
 		public void ResetFields()
 		{
 			for (int i = 0; i < GetFieldCount(); i++)
-				GetField(i).N(0);
+				GetField(i).SetRepetitionIndex(0);
 		}
 
 		public void EnsureField(int i)
@@ -407,7 +407,7 @@ namespace Ixvazo {
 			for (int i = 0; i < fields.w(); i++)
 			{
 				CompositeElement e = (CompositeElement)fields.U(i);
-				if (Hl7Utilities.EqualsIgnoreCase(tag, e.X()))
+				if (Hl7Utilities.EqualsIgnoreCase(tag, e.GetNameOrDefault()))
 					return !e.IsEmptyValue();
 			}
 			return false;
@@ -439,25 +439,25 @@ namespace Ixvazo {
 				{
 					// The first field written after a skipped header field holds the encoding
 					// characters themselves, so it is written as it is.
-					builder.Append(segment.j());
+					builder.Append(segment.GetCurrentSeparator());
 				}
 				else if (segment != null)
 				{
-					int numElements = skipTag ? segment.E() : segment.Q();
+					int numElements = skipTag ? segment.GetRepeatCount() : segment.CountNonEmptyRepetitions();
 					if (numElements > 0)
 					{
 						for (int j = 0; j < numElements; j++)
 						{
 							// Selects repetition j before serializing, so the field's current
 							// repetition is left at the last one written.
-							segment.N(j);
-							segment.T(delims, skipTag, builder);
+							segment.SetRepetitionIndex(j);
+							segment.WriteTo(delims, skipTag, builder);
 							if (j < numElements - 1)
 								builder.Append(delims.GetRepetitionSeparator());
 						}
 					}
 					else
-						segment.T(delims, skipTag, builder);
+						segment.WriteTo(delims, skipTag, builder);
 				}
 			}
 			char term = delims.GetSegmentTerminator();
@@ -522,7 +522,7 @@ namespace Ixvazo {
 				for (int i = l2; i < jlen; i++)
 				{
 					CompositeElement segment = GetField(i);
-					System.String m = "Element " + segment.a() + " is not defined in the schema, but is present.";
+					System.String m = "Element " + segment.GetRepetitionValue() + " is not defined in the schema, but is present.";
 
 					obs.Report(14, m, GetPosition(), GetCachedValue(), "000", "8", "13", i + 1, GetStartPosition(i + 1), GetStartOffset(i + 1));
 				}
@@ -551,7 +551,7 @@ namespace Ixvazo {
 				if (reps.H() <= 0)
 					return;
 				comp2 = reps.N(0);
-				if (comp2.Dw())
+				if (comp2.IsEmpty())
 					return;
 			}
 			for (int j = 0; j < reps.H(); j++)
@@ -563,7 +563,7 @@ namespace Ixvazo {
 					if (comp.IsComposite())
 						ValidateComposite(t, obs, (SchemaGroup)comp, j + 1, (ComponentList)comp2);
 					else
-						ValidateSimpleElement(t, obs, (SimpleElement)comp, comp2.K(), elIndex, j + 1);
+						ValidateSimpleElement(t, obs, (SimpleElement)comp, comp2.GetName(), elIndex, j + 1);
 				}
 				else
 				{

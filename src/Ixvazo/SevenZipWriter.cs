@@ -95,7 +95,7 @@ namespace Ixvazo
                     }
                 }
                 EncodeHeader(plainHeader, packSizes, folders, coders);
-                if (folders.a() == 0)
+                if (folders.GetCount() == 0)
                 {
                     throw new PgpException("encode header error");
                 }
@@ -148,7 +148,7 @@ namespace Ixvazo
             }
             EncodeFolder(folder, source, path, (IWritableStream)output);
             output.Flush();
-            folderList.H(folder);
+            folderList.Add(folder);
             packSizeList.a(folder.Streams);
             return (output.GetReadPosition());
         }
@@ -222,7 +222,7 @@ namespace Ixvazo
         public void ClearEntries()
         {
             fileList.H();
-            folderList.H();
+            folderList.Clear();
             packSizeList.H();
             return;
         }
@@ -292,7 +292,7 @@ namespace Ixvazo
             this.WriteBytes(packed, 0, packed.Length);
             folder.HasCrc = true;
             folder.Crc = ComputeCrc(data, 0, data.Length);
-            folders.H(folder);
+            folders.Add(folder);
             folder.FileIndices.Add(0);
             packSizes.a(folder.Streams);
             return;
@@ -386,7 +386,7 @@ namespace Ixvazo
             }
             long result = total;
             WriteByte(1);
-            if (folders.a() > 0)
+            if (folders.GetCount() > 0)
             {
                 WriteByte(4);
                 WritePackInfo(0, packSizes);
@@ -400,7 +400,7 @@ namespace Ixvazo
                     if (file.IsPending())
                     {
                         sizes.H(file.Size);
-                        digestDefined.H(file.IsLocked);
+                        digestDefined.Add(file.IsLocked);
                         digests.H(file.Attributes);
                     }
                 }
@@ -422,10 +422,10 @@ namespace Ixvazo
             {
                 if (files.w(index).IsPending())
                 {
-                    hasStream.H(false);
+                    hasStream.Add(false);
                     continue;
                 }
-                hasStream.H(true);
+                hasStream.Add(true);
                 streamCount++;
             }
             if (streamCount > 0)
@@ -443,7 +443,7 @@ namespace Ixvazo
                         continue;
                     }
                     // The empty-file bit is set for data-less entries that are not directories.
-                    emptyFile.H(!file.IsDeleted);
+                    emptyFile.Add(!file.IsDeleted);
                     if (!file.IsDeleted)
                     {
                         emptyFileCount++;
@@ -498,7 +498,7 @@ namespace Ixvazo
             for (int i = 0; i < files.a(); i++)
             {
                 bool defined = files.w(i).IsActive;
-                attributeDefined.H(defined);
+                attributeDefined.Add(defined);
                 if (defined)
                 {
                     attributeCount++;
@@ -524,26 +524,26 @@ namespace Ixvazo
         private void WriteSubStreamsInfo(FileItemList files, FolderList folders, BoolList digestDefined, IntList digests)
         {
             WriteByte(8);
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                Folder folder = folders.Q(i);
+                Folder folder = folders.Get(i);
                 // Per-block entry counts are written only when some block holds other than one
                 // entry.
                 if (folder.FileIndices.a() != 1)
                 {
                     WriteByte(13);
-                    for (int j = 0; j < folders.a(); j++)
+                    for (int j = 0; j < folders.GetCount(); j++)
                     {
-                        folder = folders.Q(j);
+                        folder = folders.Get(j);
                         WriteNumber(folder.FileIndices.a());
                     }
                     break;
                 }
             }
             bool first = true;
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                Folder folder = folders.Q(i);
+                Folder folder = folders.Get(i);
                 for (int j = 0; j < folder.FileIndices.a(); j++)
                 {
                     // The last entry size in each block is left out, as readers work it out from
@@ -563,9 +563,9 @@ namespace Ixvazo
             BoolList defined = new BoolList();
             IntList values = new IntList();
             int digestIndex = 0;
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                Folder folder = folders.Q(i);
+                Folder folder = folders.Get(i);
                 int streams = folder.FileIndices.a();
                 // A single-entry block that already has a block checksum needs no separate entry
                 // checksum.
@@ -577,7 +577,7 @@ namespace Ixvazo
                 int k = 0;
                 while (k < streams)
                 {
-                    defined.H(digestDefined.w(digestIndex));
+                    defined.Add(digestDefined.Get(digestIndex));
                     values.H(digests.GetAt(digestIndex));
                     k++;
                     digestIndex++;
@@ -590,22 +590,22 @@ namespace Ixvazo
 
         private void WriteFolders(FolderList folders)
         {
-            if (folders.a() == 0)
+            if (folders.GetCount() == 0)
             {
                 return;
             }
             WriteByte(7);
             WriteByte(11);
-            WriteNumber(folders.a());
+            WriteNumber(folders.GetCount());
             WriteByte(0);
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                WriteFolder(folders.Q(i));
+                WriteFolder(folders.Get(i));
             }
             WriteByte(12);
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                Folder folder = folders.Q(i);
+                Folder folder = folders.Get(i);
                 // Sizes are stored last-to-first and written in reverse to restore stream order.
                 for (int j = folder.UnpackSizes.a() - 1; j >= 0; j--)
                 {
@@ -615,10 +615,10 @@ namespace Ixvazo
             }
             BoolList defined = new BoolList();
             IntList digests = new IntList();
-            for (int i = 0; i < folders.a(); i++)
+            for (int i = 0; i < folders.GetCount(); i++)
             {
-                Folder folder = folders.Q(i);
-                defined.H(folder.HasCrc);
+                Folder folder = folders.Get(i);
+                defined.Add(folder.HasCrc);
                 digests.H(folder.Crc);
             }
             WriteDigests(defined, digests);
@@ -629,9 +629,9 @@ namespace Ixvazo
         private void WriteDigests(BoolList defined, IntList digests)
         {
             int count = 0;
-            for (int i = 0; i < defined.a(); i++)
+            for (int i = 0; i < defined.GetCount(); i++)
             {
-                if (defined.w(i))
+                if (defined.Get(i))
                 {
                     count++;
                 }
@@ -641,7 +641,7 @@ namespace Ixvazo
                 return;
             }
             WriteByte(10);
-            if (count == defined.a())
+            if (count == defined.GetCount())
             {
                 WriteByte(1);
             }
@@ -652,7 +652,7 @@ namespace Ixvazo
             }
             for (int i = 0; i < digests.a(); i++)
             {
-                if (defined.w(i))
+                if (defined.Get(i))
                 {
                     WriteUInt32(digests.GetAt(i));
                 }
@@ -662,7 +662,7 @@ namespace Ixvazo
 
         private int BitFieldSize(BoolList vector)
         {
-            return ((vector.a() + 7) / 8);
+            return ((vector.GetCount() + 7) / 8);
         }
 
         private void WriteUInt32(int value)
@@ -694,11 +694,11 @@ namespace Ixvazo
                 if (times.D(i) != 0)
                 {
                     count++;
-                    defined.H(true);
+                    defined.Add(true);
                 }
                 else
                 {
-                    defined.H(false);
+                    defined.Add(false);
                 }
             }
             if (count == 0)
@@ -706,9 +706,9 @@ namespace Ixvazo
                 return;
             }
             WriteVectorHeader(defined, count, id, 8);
-            for (int i = 0; i < defined.a(); i++)
+            for (int i = 0; i < defined.GetCount(); i++)
             {
-                if (defined.w(i))
+                if (defined.Get(i))
                 {
                     WriteUInt64(times.D(i));
                 }
@@ -720,12 +720,12 @@ namespace Ixvazo
         {
             // The size field counts the items, the bit field when not all items are defined, and
             // the all-defined and external bytes. For example 3 times out of 3 gives 3*8+0+2 = 26.
-            int bitsSize = count == defined.a() ? 0 : BitFieldSize(defined);
+            int bitsSize = count == defined.GetCount() ? 0 : BitFieldSize(defined);
             long size = (long)count * itemSize + bitsSize + 2;
             Reserve(3 + bitsSize + NumberSize(size), itemSize);
             WriteByte(id);
             WriteNumber(size);
-            if (count == defined.a())
+            if (count == defined.GetCount())
             {
                 WriteByte(1);
             }
@@ -768,9 +768,9 @@ namespace Ixvazo
         {
             int current = 0;
             int mask = 128;
-            for (int i = 0; i < vector.a(); i++)
+            for (int i = 0; i < vector.GetCount(); i++)
             {
-                if (vector.w(i))
+                if (vector.Get(i))
                 {
                     current |= mask;
                 }

@@ -1139,10 +1139,10 @@ namespace Ixvazo
                 {
                     case 0:
                         string basePath = "";
-                        if (request.Tag.StartsWith(KeyExchangeAlgorithms.lgq, System.StringComparison.Ordinal)) basePath = "/";
+                        if (request.Tag.StartsWith(KeyExchangeAlgorithms.PathSeparator, System.StringComparison.Ordinal)) basePath = "/";
                         else basePath = request.InputPath;
 
-                        string[] segments = StringHelper.Dx(request.Tag, KeyExchangeAlgorithms.lgq);
+                        string[] segments = StringHelper.Dx(request.Tag, KeyExchangeAlgorithms.PathSeparator);
                         request.Tag = basePath;
 
                         for (int i = 0; i < segments.Length; i++) request.Settings.Add(segments[i]);
@@ -1257,7 +1257,7 @@ namespace Ixvazo
                 {
                     case 0:
                         string path = "";
-                        if (request.Tag.StartsWith(KeyExchangeAlgorithms.lgq, System.StringComparison.Ordinal)) path = request.Tag;
+                        if (request.Tag.StartsWith(KeyExchangeAlgorithms.PathSeparator, System.StringComparison.Ordinal)) path = request.Tag;
                         else path = SftpHelper.CombineRemotePath(request.IsFinal, request.InputPath, request.Tag);
 
                         ByteBuffer4 rmdirPacket = SftpHelper.CreateTypedPacket((byte)15);
@@ -2851,7 +2851,7 @@ namespace Ixvazo
                         response.ReadInt32(); // always 1
                         request.InputPath = response.ReadEncoded(this.GetSession().GetEncodingName());
 
-                        if (!request.InputPath.EndsWith(KeyExchangeAlgorithms.lgq, System.StringComparison.Ordinal)) request.InputPath = request.InputPath + KeyExchangeAlgorithms.lgq;
+                        if (!request.InputPath.EndsWith(KeyExchangeAlgorithms.PathSeparator, System.StringComparison.Ordinal)) request.InputPath = request.InputPath + KeyExchangeAlgorithms.PathSeparator;
 
                         request.Flags = 11;
                         break;

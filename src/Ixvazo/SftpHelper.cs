@@ -839,7 +839,7 @@ namespace Ixvazo
                 }
                 return new TextBuffer2().yR(basePath).yR(path).r();
             }
-            return DictionaryHelper.j(basePath, path).Replace("\\", KeyExchangeAlgorithms.lgq);
+            return DictionaryHelper.j(basePath, path).Replace("\\", KeyExchangeAlgorithms.PathSeparator);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Ixvazo
 			matched = false;
 			digestIdAttr = false;
 			useExcC14N = true;
-			m_customDomOutputInfo.g();
+			m_customDomOutputInfo.ClearContent();
 			appendPosition = 0;
 		}
 
@@ -46,7 +46,7 @@ namespace Ixvazo
 			appendPosition = iAppendPos;
 			digestIdAttr = bDigestIdAttr;
 			useExcC14N = bUseExcC14N;
-			m_customDomOutputInfo.nb( customDomOutputInfo.D(), customDomOutputInfo.j() );
+			m_customDomOutputInfo.AppendBytes( customDomOutputInfo.GetBytes(), customDomOutputInfo.ByteCount() );
 
 			this.ApplyConfig( bstrXPath );
 

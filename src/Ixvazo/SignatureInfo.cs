@@ -105,7 +105,7 @@ namespace Ixvazo
 		internal string S() { return GetFilePath(); }
 
 		/// <summary>Sets the path only; the file name stays.</summary>
-		internal void B(string value)
+		internal void SetFilePath(string value)
 		{
 			filePath = value;
 		}
@@ -142,7 +142,7 @@ namespace Ixvazo
 			return contentId;
 		}
 
-		internal void m(string value)
+		internal void SetContentId(string value)
 		{
 			contentId = value;
 		}
@@ -171,12 +171,12 @@ namespace Ixvazo
 		}
 		internal void r(ByteStream2 value) { SetOutputStream(value); }
 
-		internal string hp()
+		internal string GetCharset()
 		{
 			return charset;
 		}
 
-		internal void E(string value)
+		internal void SetCharset(string value)
 		{
 			charset = value;
 		}

@@ -1405,7 +1405,7 @@ namespace Ixvazo {
 						}
 					}
 					if (this.outputStream is MemoryOutputStream) {
-						this.outputBytes = ((MemoryOutputStream)(object)this.outputStream).X();
+						this.outputBytes = ((MemoryOutputStream)(object)this.outputStream).ToArray();
 					}
 				}
 				if (this.OwnsOutputStream || this.closeOutputStream) {

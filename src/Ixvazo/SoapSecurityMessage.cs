@@ -1458,7 +1458,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 {
                   LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.N(0)?.ToString());
                 }
-                key.j(StringHelper.wS(this.debugKeys.N(0).ToString()));
+                key.SetContent(StringHelper.wS(this.debugKeys.N(0).ToString()));
               }
               else
               {
@@ -1469,20 +1469,20 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                   {
                     string debugKey = this.debugKeys.N(debugIndex).ToString();
                     LogDebug("OK, found debug symmetric key: " + debugKey);
-                    key.j(StringHelper.wS(debugKey));
+                    key.SetContent(StringHelper.wS(debugKey));
                     break;
                   }
                 }
               }
             }
-            if (key.j() == 0)
+            if (key.ByteCount() == 0)
             {
               WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.H(), key);
             }
             if (this.logLevel >= LogLevelDebug)
             {
-              LogDebug("decrypted symmetric key:" + StringHelper.wy(key.D()));
-              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.D()));
+              LogDebug("decrypted symmetric key:" + StringHelper.wy(key.GetBytes()));
+              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.GetBytes()));
             }
             this.decryptedKeys.r((object) key, index);
           }
@@ -2407,7 +2407,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         WsSecurityUtil.GenerateSymmetricKey(this.encryptionAlgorithm, symmetricKey);
         if (this.logLevel >= LogLevelDebug)
         {
-          LogDebug("Generated symmetric key:" + StringHelper.wy(symmetricKey.D()));
+          LogDebug("Generated symmetric key:" + StringHelper.wy(symmetricKey.GetBytes()));
         }
       }
       catch (Exception ex)

@@ -586,7 +586,7 @@ namespace Ixvazo
 					{
 						return this.kexAlgorithmStrength.ToString() ?? "";
 					}
-					this.kexAlgorithmStrength = KeyExchangeAlgorithms.Ey(aa.GetIntValue());
+					this.kexAlgorithmStrength = KeyExchangeAlgorithms.NormalizeGroupSize(aa.GetIntValue());
 				}
 				else if (aa.IsNamed("AllowRejectedSignature"))
 				{
@@ -948,7 +948,7 @@ namespace Ixvazo
 
 		private void ComputeSharedSecretFips()
 		{
-			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				byte[] array = null;
 				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
@@ -980,7 +980,7 @@ namespace Ixvazo
 				ComputeSharedSecretFips();
 				return;
 			}
-			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				byte[] array = null;
 				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
@@ -1028,11 +1028,11 @@ namespace Ixvazo
 		protected internal override void ReadAlgorithmList(ByteBuffer4 aa)
 		{
 			base.ReadAlgorithmList(aa);
-			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
 				SendDhGroupKexInit();
 			}
-			else if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			else if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				SendEcdhKexInit();
 			}
@@ -1103,7 +1103,7 @@ namespace Ixvazo
 			int num = dhPrime.j();
 			try
 			{
-				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.lho)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
+				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
 			}
 			catch (CryptoException2 oC2)
 			{
@@ -1236,7 +1236,7 @@ namespace Ixvazo
 				}
 				LogInfo("Verified server's host key matched original.");
 			}
-			if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				SetServerDhBytes(aa.ReadLengthPrefixed());
 			}
@@ -2181,7 +2181,7 @@ namespace Ixvazo
 
 		private bool HandleKeyExchangeMessage(ByteBuffer4 aa)
 		{
-			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
 				switch (SshSessionBase.GetMessageType(aa))
 				{

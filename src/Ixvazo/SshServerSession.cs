@@ -29,11 +29,11 @@ namespace Ixvazo
         private void Initialize()
         {
             channels = new System.Collections.Hashtable();
-            keyExchangeAlgorithms = KeyExchangeAlgorithms.lhs; 
-            publicKeyAlgorithms = KeyExchangeAlgorithms.lhu; 
-            encryptionAlgorithms = KeyExchangeAlgorithms.f; 
-            macAlgorithms = KeyExchangeAlgorithms.D; 
-            this.compressionAlgorithms = KeyExchangeAlgorithms.lht; 
+            keyExchangeAlgorithms = KeyExchangeAlgorithms.DefaultKexAlgorithms; 
+            publicKeyAlgorithms = KeyExchangeAlgorithms.DefaultHostKeyAlgorithms; 
+            encryptionAlgorithms = KeyExchangeAlgorithms.DefaultEncryptionAlgorithms; 
+            macAlgorithms = KeyExchangeAlgorithms.DefaultMacAlgorithms; 
+            this.compressionAlgorithms = KeyExchangeAlgorithms.DefaultCompressionAlgorithms; 
             serverCertificate = null; 
             sshVersion = ""; 
             authMethods = "password,publickey"; 
@@ -135,7 +135,7 @@ namespace Ixvazo
             {
                 // The configured public key list is combined with the names the certificates
                 // support, labelled "public key".
-                return KeyExchangeAlgorithms.X(publicKeyAlgorithms, "public key", (string[]) algorithms.ToArray(typeof(string)));
+                return KeyExchangeAlgorithms.FilterSupported(publicKeyAlgorithms, "public key", (string[]) algorithms.ToArray(typeof(string)));
             }
             catch (PgpException)
             {
@@ -406,10 +406,10 @@ namespace Ixvazo
                 // alone because it is not a cryptographic algorithm.
                 if (SecurityProvider.FipsCompliantEnabled)
                 {
-                    this.keyExchangeAlgorithms = KeyExchangeAlgorithms.Eh(keyExchangeAlgorithms);
-                    this.publicKeyAlgorithms = KeyExchangeAlgorithms.EN(publicKeyAlgorithms);
-                    this.encryptionAlgorithms = KeyExchangeAlgorithms.O(encryptionAlgorithms);
-                    this.macAlgorithms = KeyExchangeAlgorithms.EE(macAlgorithms);
+                    this.keyExchangeAlgorithms = KeyExchangeAlgorithms.FilterFipsKexAlgorithms(keyExchangeAlgorithms);
+                    this.publicKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(publicKeyAlgorithms);
+                    this.encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(encryptionAlgorithms);
+                    this.macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(macAlgorithms);
                 }
             }
             else if (property.IsNamed("SSHPubKeyAuthSigAlgorithms"))
@@ -544,27 +544,27 @@ namespace Ixvazo
 
         public void StoreCompressionAlgorithms(string[] algorithms)
         {
-            this.compressionAlgorithms = KeyExchangeAlgorithms.g(algorithms);
+            this.compressionAlgorithms = KeyExchangeAlgorithms.FilterCompressionAlgorithms(algorithms);
         }
 
         public void StoreEncryptionAlgorithms(string[] algorithms)
         {
-            encryptionAlgorithms = KeyExchangeAlgorithms.O(algorithms);
+            encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(algorithms);
         }
 
         public void StoreKeyExchangeAlgorithms(string[] algorithms)
         {
-            keyExchangeAlgorithms = KeyExchangeAlgorithms.Z(algorithms);
+            keyExchangeAlgorithms = KeyExchangeAlgorithms.FilterKexAlgorithms(algorithms);
         }
 
         public void StoreMacAlgorithms(string[] algorithms)
         {
-            macAlgorithms = KeyExchangeAlgorithms.EE(algorithms);
+            macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(algorithms);
         }
 
         public void StorePublicKeyAlgorithms(string[] algorithms)
         {
-            publicKeyAlgorithms = KeyExchangeAlgorithms.EN(algorithms);
+            publicKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(algorithms);
         }
 
         public Hashtable GetChannels()
@@ -699,15 +699,15 @@ namespace Ixvazo
         #endregion
         #region Fields
 
-        private string[] keyExchangeAlgorithms = KeyExchangeAlgorithms.lhs;
+        private string[] keyExchangeAlgorithms = KeyExchangeAlgorithms.DefaultKexAlgorithms;
 
-        private string[] publicKeyAlgorithms = KeyExchangeAlgorithms.lhu;
+        private string[] publicKeyAlgorithms = KeyExchangeAlgorithms.DefaultHostKeyAlgorithms;
 
-        private string[] encryptionAlgorithms = KeyExchangeAlgorithms.f;
+        private string[] encryptionAlgorithms = KeyExchangeAlgorithms.DefaultEncryptionAlgorithms;
 
-        private string[] macAlgorithms = KeyExchangeAlgorithms.D;
+        private string[] macAlgorithms = KeyExchangeAlgorithms.DefaultMacAlgorithms;
 
-        private string[] compressionAlgorithms = KeyExchangeAlgorithms.lht;
+        private string[] compressionAlgorithms = KeyExchangeAlgorithms.DefaultCompressionAlgorithms;
 
         private System.Collections.Hashtable channels = new System.Collections.Hashtable();
 

@@ -235,11 +235,11 @@ namespace Ixvazo
 		private long renegotiationThreshold = 1073741824L;
 		private bool puttyCompatible = true;
 		private bool openSshCompatible = true;
-		private string[] kexAlgorithms = KeyExchangeAlgorithms.lhs;
-		private string[] hostKeyAlgorithms = KeyExchangeAlgorithms.lhu;
-		private string[] encryptionAlgorithms = KeyExchangeAlgorithms.f;
-		private string[] macAlgorithms = KeyExchangeAlgorithms.D;
-		private string[] compressionAlgorithms = KeyExchangeAlgorithms.lht;
+		private string[] kexAlgorithms = KeyExchangeAlgorithms.DefaultKexAlgorithms;
+		private string[] hostKeyAlgorithms = KeyExchangeAlgorithms.DefaultHostKeyAlgorithms;
+		private string[] encryptionAlgorithms = KeyExchangeAlgorithms.DefaultEncryptionAlgorithms;
+		private string[] macAlgorithms = KeyExchangeAlgorithms.DefaultMacAlgorithms;
+		private string[] compressionAlgorithms = KeyExchangeAlgorithms.DefaultCompressionAlgorithms;
 		protected internal int kexWindowSize = 1024;
 		protected internal int kexMaxPacketSize = 8192;
 		protected internal string localVersion = "";
@@ -295,11 +295,11 @@ namespace Ixvazo
 			debugLogging = false;
 			puttyCompatible = true;
 			openSshCompatible = true;
-			kexAlgorithms = KeyExchangeAlgorithms.lhs;
-			hostKeyAlgorithms = KeyExchangeAlgorithms.lhu;
-			encryptionAlgorithms = KeyExchangeAlgorithms.f;
-			macAlgorithms = KeyExchangeAlgorithms.D;
-			compressionAlgorithms = KeyExchangeAlgorithms.lht;
+			kexAlgorithms = KeyExchangeAlgorithms.DefaultKexAlgorithms;
+			hostKeyAlgorithms = KeyExchangeAlgorithms.DefaultHostKeyAlgorithms;
+			encryptionAlgorithms = KeyExchangeAlgorithms.DefaultEncryptionAlgorithms;
+			macAlgorithms = KeyExchangeAlgorithms.DefaultMacAlgorithms;
+			compressionAlgorithms = KeyExchangeAlgorithms.DefaultCompressionAlgorithms;
 			publicKeyAlgorithms = "ssh-rsa,rsa-sha2-256,rsa-sha2-512,ssh-dss,ecdsa-sha2-nistp256,ecdsa-sha2-nistp384,ecdsa-sha2-nistp521,ssh-ed25519";
 			clientCertificate = null;
 			dhPrime = null;
@@ -601,27 +601,27 @@ namespace Ixvazo
 
 		public void SetCompressionList(string[] aa)
 		{
-			compressionAlgorithms = KeyExchangeAlgorithms.g(aa);
+			compressionAlgorithms = KeyExchangeAlgorithms.FilterCompressionAlgorithms(aa);
 		}
 
 		public void SetEncryptionList(string[] aa)
 		{
-			encryptionAlgorithms = KeyExchangeAlgorithms.O(aa);
+			encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(aa);
 		}
 
 		public void SetKexList(string[] aa)
 		{
-			kexAlgorithms = KeyExchangeAlgorithms.Z(aa);
+			kexAlgorithms = KeyExchangeAlgorithms.FilterKexAlgorithms(aa);
 		}
 
 		public void SetMacList(string[] aa)
 		{
-			macAlgorithms = KeyExchangeAlgorithms.EE(aa);
+			macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(aa);
 		}
 
 		public void SetPublicKeyList(string[] aa)
 		{
-			hostKeyAlgorithms = KeyExchangeAlgorithms.EN(aa);
+			hostKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(aa);
 		}
 
 		public void SetPublicKeyAlgorithmsText(string aa)
@@ -1018,10 +1018,10 @@ namespace Ixvazo
 						base.ApplyConfigProperty(aa);
 						if (SecurityProvider.FipsMode)
 						{
-							kexAlgorithms = KeyExchangeAlgorithms.Eh(kexAlgorithms);
-							hostKeyAlgorithms = KeyExchangeAlgorithms.EN(hostKeyAlgorithms);
-							encryptionAlgorithms = KeyExchangeAlgorithms.O(encryptionAlgorithms);
-							macAlgorithms = KeyExchangeAlgorithms.EE(macAlgorithms);
+							kexAlgorithms = KeyExchangeAlgorithms.FilterFipsKexAlgorithms(kexAlgorithms);
+							hostKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(hostKeyAlgorithms);
+							encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(encryptionAlgorithms);
+							macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(macAlgorithms);
 						}
 					}
 				}
@@ -2029,13 +2029,13 @@ namespace Ixvazo
 		{
 			compressionEnabled = false;
 			if (SecurityProvider.FipsMode)
-				kexAlgorithms = KeyExchangeAlgorithms.Eh(kexAlgorithms);
+				kexAlgorithms = KeyExchangeAlgorithms.FilterFipsKexAlgorithms(kexAlgorithms);
 			else
-				kexAlgorithms = KeyExchangeAlgorithms.Z(kexAlgorithms);
-			hostKeyAlgorithms = KeyExchangeAlgorithms.EN(hostKeyAlgorithms);
-			encryptionAlgorithms = KeyExchangeAlgorithms.O(encryptionAlgorithms);
-			macAlgorithms = KeyExchangeAlgorithms.EE(macAlgorithms);
-			compressionAlgorithms = KeyExchangeAlgorithms.g(compressionAlgorithms);
+				kexAlgorithms = KeyExchangeAlgorithms.FilterKexAlgorithms(kexAlgorithms);
+			hostKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(hostKeyAlgorithms);
+			encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(encryptionAlgorithms);
+			macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(macAlgorithms);
+			compressionAlgorithms = KeyExchangeAlgorithms.FilterCompressionAlgorithms(compressionAlgorithms);
 			this.outSequence = 0;
 			this.inSequence = 0;
 			
@@ -2225,47 +2225,47 @@ namespace Ixvazo
 			int bits = 0;
 			try
 			{
-				if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhi))
+				if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGroup1Sha1Name))
 				{
 					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE65381FFFFFFFFFFFFFFFF", 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = 1024;
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA1");
 				}
-				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhj))
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGroup14Sha1Name))
 				{
 					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = 2048;
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA1");
 				}
-				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhk))
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGroup14Sha256Name))
 				{
 					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = 2048;
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
 				}
-				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhl))
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGroup16Sha512Name))
 				{
 					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A92108011A723C12A787E6D788719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA993B4EA988D8FDDC186FFB7DC90A6C08F4DF435C934063199FFFFFFFFFFFFFFFF", 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = 4096;
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA512");
 				}
-				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhm))
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGroup18Sha512Name))
 				{
 					dhPrime = new BigIntegerValue("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A92108011A723C12A787E6D788719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA993B4EA988D8FDDC186FFB7DC90A6C08F4DF435C93402849236C3FAB4D27C7026C1D4DCB2602646DEC9751E763DBA37BDF8FF9406AD9E530EE5DB382F413001AEB06A53ED9027D831179727B0865A8918DA3EDBEBCF9B14ED44CE6CBACED4BB1BDB7F1447E6CC254B332051512BD7AF426FB8F401378CD2BF5983CA01C64B92ECF032EA15D1721D03F482D7CE6E74FEF6D55E702F46980C82B5A84031900B1C9E59E7C97FBEC7E8F323A97A7E36CC88BE0F1D45B7FF585AC54BD407B22B4154AACC8F6D7EBF48E1D814CC5ED20F8037E0A79715EEF29BE32806A1D58BB7C5DA76F550AA3D8A1FBFF0EB19CCB1A313D55CDA56C9EC2EF29632387FE8D76E3C0468043E8F663F4860EE12BF2D5B0B7474D6E694F91E6DBE115974A3926F12FEE5E438777CB6A932DF8CD8BEC4D073B931BA3BC832B68D9DD300741FA7BF8AFC47ED2576F6936BA424663AAB639C5AE4F5683423B4742BF1C978238F16CBE39D652DE3FDB8BEFC848AD922222E04A4037C0713EB57A81A23F0C73473FC646CEA306B4BCBC8862F8385DDFA9D4B7FA2C087E879683303ED5BDD3A062B3CF5B3A278A66D2A13F83F44F82DDF310EE074AB6A364597E899A0255DC164F31CC50846851DF9AB48195DED7EA1B1D510BD7EE74D73FAF36BC31ECFA268359046F4EB879F924009438B481C6CD7889A002ED5EE382BC9190DA6FC026E479558E4475677E9AA9E3050E2765694DFC81F56E880B96E7160C980DD98EDD3DFFFFFFFFFFFFFFFFF", 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = 8192;
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA512");
 				}
-				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lhn) || KeyExchangeName.Equals(KeyExchangeAlgorithms.lho))
+				else if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha1Name) || KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name))
 				{
 					int index = -1;
-					for (int i = 0; i < KeyExchangeAlgorithms.lhv.Length; i++)
+					for (int i = 0; i < KeyExchangeAlgorithms.GroupSizes.Length; i++)
 					{
-						if (KeyExchangeAlgorithms.lhv[i] >= this.kexAlgorithmStrength)
+						if (KeyExchangeAlgorithms.GroupSizes[i] >= this.kexAlgorithmStrength)
 						{
 							index = i;
 							break;
@@ -2279,15 +2279,15 @@ namespace Ixvazo
 						}
 						else
 						{
-							index = KeyExchangeAlgorithms.lhv.Length - 1;
+							index = KeyExchangeAlgorithms.GroupSizes.Length - 1;
 						}
 					}
-					dhPrime = new BigIntegerValue(KeyExchangeAlgorithms.lhw[index], 16);
+					dhPrime = new BigIntegerValue(KeyExchangeAlgorithms.GroupPrimes[index], 16);
 					dhGenerator = new BigIntegerValue("2", 10);
 					bits = dhPrime.j();
 					try
 					{
-						if (KeyExchangeName.Equals(KeyExchangeAlgorithms.lho))
+						if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name))
 						{
 							keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
 						}
@@ -2434,7 +2434,7 @@ namespace Ixvazo
 		/// <summary> Computes the exchange hash using the information gathered about the connection. </summary>
 		protected internal void BuildExchangeHashLegacy()
 		{
-			bool isECDH = KeyExchangeAlgorithms.N(KeyExchangeName);
+			bool isECDH = KeyExchangeAlgorithms.IsEcdh(KeyExchangeName);
 			bool pubKeyValidateOK = true;
 			ByteBuffer4 msg;
 
@@ -2488,7 +2488,7 @@ namespace Ixvazo
 			msg.AppendPrefixed(serverKexCookie);
 			msg.AppendPrefixed(hostKeyBytes);
 
-			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexWindowSize);
@@ -2604,7 +2604,7 @@ namespace Ixvazo
 			msg.AppendPrefixed(clientKexCookie);
 			msg.AppendPrefixed(serverKexCookie);
 			msg.AppendPrefixed(hostKeyBytes);
-			if (KeyExchangeAlgorithms.E(KeyExchangeName))
+			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexWindowSize);
@@ -2617,7 +2617,7 @@ namespace Ixvazo
 				msg.AppendPrefixed(dhClientValue.V());
 				msg.AppendPrefixed(dhSharedSecret.V());
 			}
-			else if (KeyExchangeAlgorithms.N(KeyExchangeName))
+			else if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				msg.AppendPrefixed(clientEcdhPublic);
 				msg.AppendPrefixed(serverEcdhPublic);
@@ -2779,7 +2779,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] DeriveKey(char aa, int ab)
 		{
-			if (SecurityProvider.FipsMode && !KeyExchangeAlgorithms.N(KeyExchangeName))
+			if (SecurityProvider.FipsMode && !KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				return DeriveKeyLegacy(aa, ab);
 			}

@@ -80,7 +80,7 @@ namespace Ixvazo
             return this.Key;
         }
 
-        public virtual void Wo(byte[] b)
+        public virtual void SetKey(byte[] b)
         {
             this.Key = (byte[])b.Clone();
         }

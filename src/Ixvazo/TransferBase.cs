@@ -851,9 +851,9 @@ namespace Ixvazo
                     crypto.SetCloseInputAfter(IsWriterOpen());
                     crypto.SetInputSource(ad);
                 }
-                else if (ac != null && ac.j() > 0)
+                else if (ac != null && ac.ByteCount() > 0)
                 {
-                    crypto.SetSalt(ac.D());
+                    crypto.SetSalt(ac.GetBytes());
                 }
                 else
                 {
@@ -901,7 +901,7 @@ namespace Ixvazo
                 // With no local file, the decrypted bytes are put into the caller's buffer.
                 if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    ac.j(crypto.GetCipherOutput());
+                    ac.SetContent(crypto.GetCipherOutput());
                 }
             }
         }
@@ -1199,9 +1199,9 @@ namespace Ixvazo
             {
                 return new FilePath(GetCharsetModeValue()).v;
             }
-            else if (aa.j() != 0)
+            else if (aa.ByteCount() != 0)
             {
-                return aa.j();
+                return aa.ByteCount();
             }
             else
             {
@@ -1511,7 +1511,7 @@ namespace Ixvazo
 
             if (downloadTarget != null | ac)
             {
-                ae.j(new byte[size]);
+                ae.SetContent(new byte[size]);
 
                 int remaining = size;
 
@@ -1521,11 +1521,11 @@ namespace Ixvazo
                 {
                     try
                     {
-                        remaining -= aa.Read(ae.T(), (size - remaining), remaining);
+                        remaining -= aa.Read(ae.GetBytes(), (size - remaining), remaining);
                     }
                     catch (IOException e)
                     {
-                        ae.g();
+                        ae.ClearContent();
                         if (ac)
                         {
                             throw new PgpException(611, "Error when reading file: " + PgpException.w(e));
@@ -1540,7 +1540,7 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.SetRange(StringHelper.a(ab.D(), (int)StartByte, size), size);
+                ae.SetRange(StringHelper.a(ab.GetBytes(), (int)StartByte, size), size);
             }
         }
 
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 
         protected internal void ReadResponseBytes(ByteBuffer3 aa)
         {
-            aa.j(GetResponseBytes());
+            aa.SetContent(GetResponseBytes());
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Ixvazo
 
 			// The transformed bytes are wrapped as a byte stream before they are passed on to
 			// Complete.
-			ByteArrayDataSource data = new ByteArrayDataSource(memory.X());
+			ByteArrayDataSource data = new ByteArrayDataSource(memory.ToArray());
 
 			Complete(data, output, parameters, encodedParameters);
 		}

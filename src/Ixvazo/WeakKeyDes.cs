@@ -65,7 +65,7 @@ namespace Ixvazo
         {
             // 8 random bytes, checked against the weak tables by Wo, which throws on a match
             // rather than retrying.
-            Wo(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
@@ -73,10 +73,10 @@ namespace Ixvazo
             SetIV(CryptoUtilities.GenerateRandomBytes(BlockSizeValue / 8));
         }
 
-        public override void Wo(byte[] key)
+        public override void SetKey(byte[] key)
         {
             ValidateKey(key, 0);
-            base.Wo(key);
+            base.SetKey(key);
         }
 
         protected static void ValidateKey(byte[] key, int offset)

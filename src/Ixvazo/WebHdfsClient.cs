@@ -73,7 +73,7 @@ namespace Ixvazo
 			password.B();
 			basePath.B();
 			userName.B();
-			fileContent.g();
+			fileContent.ClearContent();
 
 			customParams.Clear();
 			fileStatusCache.Clear();
@@ -194,7 +194,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] GetFileContent()
 		{
-			return fileContent.D();
+			return fileContent.GetBytes();
 		}
 
 		/// <summary>
@@ -204,7 +204,7 @@ namespace Ixvazo
 		/// </param>
 		public void SetFileContent(byte[] cacheData)
 		{
-			fileContent.j(cacheData);
+			fileContent.SetContent(cacheData);
 		}
 
 		/// <summary>
@@ -1099,7 +1099,7 @@ namespace Ixvazo
 
 				if (sendContent)
 				{
-					SendBytes(requestUri.H(), iHTTPMethod, fileContent.D(), fileContent.j(), true);
+					SendBytes(requestUri.H(), iHTTPMethod, fileContent.GetBytes(), fileContent.ByteCount(), true);
 					return;
 				}
 				SendRequest(requestUri.H(), iHTTPMethod, "");

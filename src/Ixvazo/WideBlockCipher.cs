@@ -38,7 +38,7 @@ namespace Ixvazo {
             return IVValue;
         }
         public override void GenerateKey() {
-            Wo(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
         public override void GenerateIV() {
             // One block, 64 bytes.

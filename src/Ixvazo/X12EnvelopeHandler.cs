@@ -180,7 +180,7 @@ namespace Ixvazo
                 {
                     throw new PgpException(1101, "Invalid segment: Missing elements in GS. Cannot parse version value.");
                 }
-                this.AM(segment.GetField(7).N());
+                this.AM(segment.GetField(7).GetCurrentSeparator());
                 return;
             }
             if ("ISA".Equals(segment.GetCachedValue()))
@@ -194,10 +194,10 @@ namespace Ixvazo
                     for (int i = 0; i < segment.GetFieldCount(); i++)
                     {
                         CompositeElement elementAt = segment.GetField(i);
-                        SimpleElement definition = (SimpleElement)elementAt.O();
+                        SimpleElement definition = (SimpleElement)elementAt.GetSchemaElement();
                         if (definition != null)
                         {
-                            string value = elementAt.N();
+                            string value = elementAt.GetCurrentSeparator();
                             if (value.Length > definition.GetMaxLength() || (!this.allowShortElements && value.Length < definition.Reset()))
                             {
                                 string message = "Value for field " + ((FieldDefinitionBase)definition).GetValue() + " has length (" + value.Length + ") outside of range [" + definition.Reset() + "," + definition.GetMaxLength() + "].";
@@ -206,12 +206,12 @@ namespace Ixvazo
                         }
                     }
                 }
-                string fieldValue = segment.GetField(8).N();
+                string fieldValue = segment.GetField(8).GetCurrentSeparator();
                 if (fieldValue.Length != 6 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, "yyMMdd"))
                 {
                     throw new PgpException(1103, "ISA09 contains invalid date.");
                 }
-                fieldValue = segment.GetField(9).N();
+                fieldValue = segment.GetField(9).GetCurrentSeparator();
                 if (fieldValue.Length != 4 || !Hl7Utilities.IsAllDigits(fieldValue) || !Hl7Utilities.IsValidDateFormat(fieldValue, "HHmm"))
                 {
                     throw new PgpException(1104, "ISA10 contains invalid time.");
@@ -260,7 +260,7 @@ namespace Ixvazo
                 CompositeElement elementAt = segment.GetField(segment.GetFieldCount() - 1);
                 string data;
                 char HTTP_SendInstructionsCHAR = '\0';
-                data = elementAt.N();
+                data = elementAt.GetCurrentSeparator();
                 if (data.Length > 0)
                 {
                     HTTP_SendInstructionsCHAR = data[0];
@@ -271,7 +271,7 @@ namespace Ixvazo
                 }
                 delimiters.SetSubElementSeparator(HTTP_SendInstructionsCHAR);
                 CompositeElement elementAt2 = segment.GetField(11);
-                this.AM((data=elementAt2.N()));
+                this.AM((data=elementAt2.GetCurrentSeparator()));
                 int num = 401;
                 try
                 {
@@ -283,9 +283,9 @@ namespace Ixvazo
                 if (num >= 404 && this.enforceVersionRules)
                 {
                     elementAt2 = segment.GetField(10);
-                    if (elementAt2.C() != 'U')
+                    if (elementAt2.GetSeparatorChar() != 'U')
                     {
-                        delimiters.SetRepetitionSeparator(elementAt2.C());
+                        delimiters.SetRepetitionSeparator(elementAt2.GetSeparatorChar());
                     }
                 }
                 this.Ay(delimiters);

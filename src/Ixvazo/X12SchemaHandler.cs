@@ -99,12 +99,12 @@ namespace Ixvazo
 				for (int i = 0; i < DXSNode.GetFieldCount(); i++)
 				{
 					CompositeElement member = DXSNode.GetField(i);
-					ordEl = (SimpleElement) member.O();
+					ordEl = (SimpleElement) member.GetSchemaElement();
 					// The length limit is checked only for fields that carry a simple-element
 					// definition.
 					if (ordEl != null)
 					{
-						val = member.N();
+						val = member.GetCurrentSeparator();
 						if (val.Length > ordEl.GetMaxLength())
 						{
 							System.String message = "Value for field " + ((FieldDefinitionBase) ordEl).GetValue() + " has length (" + val.Length + ") outside of range [" + ordEl.Reset() + "," + ordEl.GetMaxLength() + "].";
@@ -115,7 +115,7 @@ namespace Ixvazo
 				
 				
 				//checking value DXS02
-				element = DXSNode.GetField(1).N();
+				element = DXSNode.GetField(1).GetCurrentSeparator();
 				// Only the exact value "DX" is accepted; the comparison is case-sensitive.
 				if (!element.Equals("DX"))
 				{
@@ -123,7 +123,7 @@ namespace Ixvazo
 				}
 
                 //Checking value DXS06
-				element = DXSNode.GetField(5).N();
+				element = DXSNode.GetField(5).GetCurrentSeparator();
 				// The test indicator must be exactly "P" or "T".
 				if (!element.Equals("P") && !element.Equals("T"))
 				{
@@ -191,7 +191,7 @@ namespace Ixvazo
 			
 			if (iss.GetFieldCount() >= 3)
 			{
-				System.String nstrUNAorUNB = iss.GetField(2).N();
+				System.String nstrUNAorUNB = iss.GetField(2).GetCurrentSeparator();
 				// A trailing "UCS" is removed, then one trailing "0". Example: "4010UCS" becomes
 				// "4010", then "401".
 				if (nstrUNAorUNB.EndsWith("UCS",System.StringComparison.Ordinal))

@@ -355,7 +355,7 @@ namespace Ixvazo
 		{
 			if( nFmt == 0 )
 			{
-				bCmrwOptHandle.nb( bCmrwIptHandle.D(), bCmrwIptHandle.j() );
+				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.ByteCount() );
 				return;
 			}
 
@@ -365,10 +365,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.E( bCmrwIptHandle.D(), 0, bCmrwIptHandle.j() );
+			pB64.E( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
 			pB64.Dy( nCmrwOpt );
 			pB64.g();
-			bCmrwOptHandle.j( pB64.X() );
+			bCmrwOptHandle.SetContent( pB64.X() );
 			return;
 		}
 
@@ -376,7 +376,7 @@ namespace Ixvazo
 		{
 			if( nFmt == 0 )
 			{
-				bCmrwOptHandle.nb( bCmrwIptHandle.D(), bCmrwIptHandle.j() );
+				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.ByteCount() );
 				return;
 			}
 
@@ -386,10 +386,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.U( bCmrwIptHandle.D(), 0, bCmrwIptHandle.j() );
+			pB64.U( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
 			pB64.Dy( nCmrwIpt );
 			pB64.j();
-			bCmrwOptHandle.j( pB64.O() );
+			bCmrwOptHandle.SetContent( pB64.O() );
 			return;
 		}
 

@@ -94,7 +94,7 @@ namespace Ixvazo
 
 		public byte[] IsPlatformSecurityEnabled()
 		{
-			return keyData.D();
+			return keyData.GetBytes();
 		}
 
 		protected internal override string ApplyConfigProperty( ConfigProperty rGetPty )
@@ -263,7 +263,7 @@ namespace Ixvazo
 
 		public void SetKeyBytes( string aVal )
 		{
-			keyData.Y( aVal );
+			keyData.AddLatin1Text( aVal );
 		}
 
 		public void SetXPath( string aVal )
@@ -273,7 +273,7 @@ namespace Ixvazo
 
 		public void SetEncodedBytes( byte[] pRaw )
 		{
-			keyData.j( pRaw );
+			keyData.SetContent( pRaw );
 		}
 
 
@@ -307,7 +307,7 @@ namespace Ixvazo
 			}
 
 			signatureList.Clear();
-			keyData.g();
+			keyData.ClearContent();
 			( ( NamespaceWriter ) this ).SetMode( 2 );
 
 			signatureInfo.CloseOpenElement();				// Set signature information.
@@ -605,9 +605,9 @@ namespace Ixvazo
 				pVerifyHMAC.SetHashId( 11 );
 				pVerifyHMAC.SetHashValue( signedInfoBytes );
 				// Set the key
-				if( keyData.j() > 0 )
+				if( keyData.ByteCount() > 0 )
 				{
-					pVerifyHMAC.SetKey( keyData.D() );
+					pVerifyHMAC.SetKey( keyData.GetBytes() );
 				}
 				pVerifyHMAC.ProcessInput();
 				decodingBuffer.m( StringHelper.wq( StringHelper.a( pVerifyHMAC.GetFinalResult(), false ) ) );

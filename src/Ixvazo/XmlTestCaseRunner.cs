@@ -720,8 +720,8 @@ namespace Ixvazo
                 
                
                 SignatureInfo payloadInfo = sender.IsPlatformSecurityEnabled();
-                payloadInfo.F(this.PayloadDirectory + (string)this.currentTestCase.PayloadFileNames[0]);
-                payloadInfo.X((string)this.currentTestCase.PayloadContentTypes[0]);
+                payloadInfo.SetFileName(this.PayloadDirectory + (string)this.currentTestCase.PayloadFileNames[0]);
+                payloadInfo.SetContentType((string)this.currentTestCase.PayloadContentTypes[0]);
                 if (this.currentTestCase.PayloadFileNames.Count > 1) {
                     for (int i = 1; i < this.currentTestCase.PayloadFileNames.Count; i++) {
                         MimeAttachment attachment = new MimeAttachment(this.PayloadDirectory + (string)this.currentTestCase.PayloadFileNames[i]);

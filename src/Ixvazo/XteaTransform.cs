@@ -26,7 +26,7 @@ namespace Ixvazo
 
 		public override void GenerateKey()
 		{
-			Wo(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+			SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()

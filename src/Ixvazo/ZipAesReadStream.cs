@@ -59,7 +59,7 @@ namespace Ixvazo {
 			if (read <= 0) {
 				return read;
 			}
-			decryptor.D(buffer, offset, read);
+			decryptor.Transform(buffer, offset, read);
 			remaining -= read;
 			if (remaining == 0) {
 				ReadFully(10);

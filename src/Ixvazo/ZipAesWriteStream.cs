@@ -81,7 +81,7 @@ namespace Ixvazo {
 					SystemUtils.CopyElements(data, offset, pendingBlock, pendingCount, take);
 					pendingCount += take;
 					if (pendingCount == AesBlockSize) {
-						aesEncryptor.D(pendingBlock);
+						aesEncryptor.Transform(pendingBlock);
 						byte[] unused = new byte[pendingBlock.Length];
 						hmac.TransformBlock(pendingBlock, 0, pendingBlock.Length, unused, 0);
 						innerStream.WriteStreamBuffer(pendingBlock, 0, AesBlockSize);
@@ -97,7 +97,7 @@ namespace Ixvazo {
 					int whole = length - length % AesBlockSize;
 					if (whole > 0) {
 						byte[] block = StringHelper.a(data, offset, whole);
-						aesEncryptor.D(block);
+						aesEncryptor.Transform(block);
 						// The MAC is fed the encrypted block after encryption.
 						hmac.TransformBlock(block, 0, block.Length, block, 0);
 						innerStream.WriteStreamBuffer(block, 0, block.Length);
@@ -130,7 +130,7 @@ namespace Ixvazo {
 		private void FinishEncryption() {
 			try {
 				if (pendingCount > 0) {
-					aesEncryptor.D(pendingBlock);
+					aesEncryptor.Transform(pendingBlock);
 					hmac.TransformBlock(pendingBlock, 0, pendingCount, pendingBlock, 0);
 					innerStream.WriteStreamBuffer(pendingBlock, 0, pendingCount);
 				}

@@ -33,7 +33,7 @@ namespace Security.Tests
 			MemoryOutputStream output = new MemoryOutputStream();
 			encryptor.SetOutputStream(output);
 			encryptor.PopDepth();
-			return Encoding.UTF8.GetString(output.X());
+			return Encoding.UTF8.GetString(output.ToArray());
 		}
 
 		private static string Decrypt(X509Certificate2 certificate, string encrypted)
@@ -44,7 +44,7 @@ namespace Security.Tests
 			MemoryOutputStream output = new MemoryOutputStream();
 			decryptor.SetOutputStream(output);
 			decryptor.GetIgnoreBadAttributePrefixes();
-			return Encoding.UTF8.GetString(output.X());
+			return Encoding.UTF8.GetString(output.ToArray());
 		}
 
 		[Fact]

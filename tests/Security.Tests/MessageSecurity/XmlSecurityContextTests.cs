@@ -54,7 +54,7 @@ namespace Security.Tests
 				soap.ApplyConfig("EnableSendingSoap=true");
 				soap.ResetToFormatTwo();
 			}
-			return Encoding.UTF8.GetString(output.X());
+			return Encoding.UTF8.GetString(output.ToArray());
 		}
 
 		// ResetToFormatFive decodes: it checks the UsernameToken through the listener and verifies

@@ -8,7 +8,7 @@ namespace Ixvazo
 	/// trust status and the usage and revocation details.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
-	internal unsafe struct AC
+	internal unsafe struct CertChainElement
 	{
 		public int Size;
 		public CERT_CONTEXT* Certificate;
