@@ -963,7 +963,7 @@ namespace Ixvazo
 		{
 			if (StringHelper.DU(field, "AS2From"))
 			{
-				buffer.yR(SenderId);
+				buffer.AppendText(SenderId);
 			}
 			else if (StringHelper.DU(field, "MessageId"))
 			{
@@ -993,11 +993,11 @@ namespace Ixvazo
 				// derived from this, so changing the option changes which markers are found.
 				if (quoteEncodedMessageId)
 				{
-					buffer.yR("{" + EncodedMessageId + "}");
+					buffer.AppendText("{" + EncodedMessageId + "}");
 				}
 				else
 				{
-					buffer.yR(EncodedMessageId);
+					buffer.AppendText(EncodedMessageId);
 				}
 			}
 			else
@@ -1006,7 +1006,7 @@ namespace Ixvazo
 				{
 					return false;
 				}
-				buffer.yR(customData);
+				buffer.AppendText(customData);
 			}
 			return true;
 		}
@@ -1052,9 +1052,9 @@ namespace Ixvazo
 			{
 				Logger.WriteText(".log", "\r\nFilename: " + fileName + "\r\n");
 			}
-			if (requestContext.GetParts().w() > 0)
+			if (requestContext.GetParts().GetCount() > 0)
 			{
-				Logger.WriteText(".log", "\r\n\tWith " + requestContext.GetParts().w() + " attachments.\r\n");
+				Logger.WriteText(".log", "\r\n\tWith " + requestContext.GetParts().GetCount() + " attachments.\r\n");
 			}
 			Logger.WriteText(".log", processingWarnings);
 		}
@@ -2468,7 +2468,7 @@ namespace Ixvazo
 				{
 					if (smimeFilter.UpdateDelayClock().Length > 0)
 					{
-						new FilePath(smimeFilter.UpdateDelayClock()).Q();
+						new FilePath(smimeFilter.UpdateDelayClock()).DeletePath();
 					}
 				}
 				string message = ex.N();
@@ -2630,9 +2630,9 @@ namespace Ixvazo
 			{
 				return false;
 			}
-			for (int i = 0; i < signerCaCerts.w(); i++)
+			for (int i = 0; i < signerCaCerts.GetCount(); i++)
 			{
-				string text = (string)signerCaCerts.U(i);
+				string text = (string)signerCaCerts.Get(i);
 				CertificateManager2 caCert = new CertificateManager2(7, text, "", "*");
 				try
 				{
@@ -2694,7 +2694,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(704, "No request present.");
 			}
-			if (MessageBody.w() == 0)
+			if (MessageBody.GetCount() == 0)
 			{
 				ByteBuffer2 buffer = new ByteBuffer2();
 				try
@@ -2820,7 +2820,7 @@ namespace Ixvazo
 			FilePath file = new FilePath(text);
 			// Tries "order-duplicate-1.edi", then "-duplicate-2", and so on, until a path does not
 			// exist yet.
-			for (int i = 1; file.w() && i <= int.MaxValue; i++)
+			for (int i = 1; file.PathExists() && i <= int.MaxValue; i++)
 			{
 				text = basePath + "-duplicate-" + i.ToString() + extension;
 				file = new FilePath(text);
@@ -2874,9 +2874,9 @@ namespace Ixvazo
 			try
 			{
 				ObjectList parts = requestContext.GetParts();
-				for (int i = 0; i < parts.w(); i++)
+				for (int i = 0; i < parts.GetCount(); i++)
 				{
-					MimePart2 part = (MimePart2)parts.N(i);
+					MimePart2 part = (MimePart2)parts.Get(i);
 					string sourcePath = part.GetTextContent();
 					string partName = part.GetFileName();
 					try
@@ -2888,7 +2888,7 @@ namespace Ixvazo
 							string text = GetUniqueFileName(incomingDirectory, partName, "_attachment.dat");
 							FilePath sourceFile = new FilePath(sourcePath);
 							FilePath targetFile = new FilePath(text);
-							part.SetFileName(targetFile.H());
+							part.SetFileName(targetFile.FileName());
 							DictionaryHelper.N(sourceFile, targetFile);
 						}
 						// A part that fails to move is skipped here and caught by the count check
@@ -2905,12 +2905,12 @@ namespace Ixvazo
 				string text2 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.w(ex);
 				throw new PgpException(ex, 774, text2);
 			}
-			if (num != requestContext.GetParts().w())
+			if (num != requestContext.GetParts().GetCount())
 			{
 				string text3 = "Unable to write incoming data.";
 				throw new PgpException(774, text3);
 			}
-			new FilePath(fileName).Q();
+			new FilePath(fileName).DeletePath();
 		}
 
 		/// <summary>
@@ -2963,18 +2963,18 @@ namespace Ixvazo
 				try
 				{
 					FilePath logDirectory = new FilePath(profile.IsLegacyPlatformSecurity(), "Received");
-					if (!logDirectory.w())
+					if (!logDirectory.PathExists())
 					{
-						logDirectory.Ds();
+						logDirectory.EnsureDirectories();
 					}
-					if (logDirectory.w() && logDirectory.DJ())
+					if (logDirectory.PathExists() && logDirectory.IsExistingDirectory())
 					{
-						SetLogDirectory(logDirectory.DH());
+						SetLogDirectory(logDirectory.FullPathStrict());
 					}
 				}
 				catch (System.IO.IOException)
 				{
-					string message = "Uanble to access the log directory " + profile.IsLegacyPlatformSecurity() + FilePath.y + "Received.";
+					string message = "Uanble to access the log directory " + profile.IsLegacyPlatformSecurity() + FilePath.SeparatorString + "Received.";
 					throw new PgpException(701, message);
 				}
 			}
@@ -3006,9 +3006,9 @@ namespace Ixvazo
 			{
 				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(text, false)));
 				long length = 0L;
-				if (restartFile.w())
+				if (restartFile.PathExists())
 				{
-					length = restartFile.v;
+					length = restartFile.SizeInBytes;
 				}
 				SendRestartResponse(length);
 			}
@@ -3085,9 +3085,9 @@ namespace Ixvazo
 				try
 				{
 					FilePath directory = new FilePath(restartDirectory);
-					if (!directory.w())
+					if (!directory.PathExists())
 					{
-						directory.Ds();
+						directory.EnsureDirectories();
 					}
 					if (ShouldLog(RequestTag))
 					{
@@ -3106,7 +3106,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException ex2)
 					{
-						string text4 = "Unable to open restart log file " + restartFile.H() + ": " + PgpException.w(ex2);
+						string text4 = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.w(ex2);
 						throw new PgpException(775, text4);
 					}
 					int count = 0;
@@ -3118,7 +3118,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex3)
 				{
-					string text5 = "Unable to write log file " + restartFile.H() + ": " + PgpException.w(ex3);
+					string text5 = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.w(ex3);
 					throw new PgpException(701, text5);
 				}
 				finally
@@ -3147,7 +3147,7 @@ namespace Ixvazo
 						}
 					}
 				}
-				RequestFile = restartFile.Dw();
+				RequestFile = restartFile.FullPathOrGiven();
 				try
 				{
 					requestStream = new FileInputStream(RequestFile);
@@ -3267,7 +3267,7 @@ namespace Ixvazo
 							// parts can take the original names.
 							FilePath mimeFile = new FilePath(fileName + ".mime");
 							DictionaryHelper.N(sourceFile, mimeFile);
-							fileName = mimeFile.Dw();
+							fileName = mimeFile.FullPathOrGiven();
 							requestContext.SetBody(StringHelper.wZ(fileName));
 							requestContext.ParseFile();
 						}
@@ -3277,10 +3277,10 @@ namespace Ixvazo
 							requestContext.IsLegacyPlatformSecurity();
 						}
 						ObjectList parts = requestContext.GetParts();
-						if (parts.w() > 0)
+						if (parts.GetCount() > 0)
 						{
-							MimeAttachment attachment = (MimeAttachment)parts.N(0);
-							parts.qx(0);
+							MimeAttachment attachment = (MimeAttachment)parts.Get(0);
+							parts.RemoveIndex(0);
 							signatureInfo.SetContentType(attachment.GetMediaType());
 							payloadFileName = System.IO.Path.Combine(incomingDirectory, GetBaseFileName(attachment.GetFileName()));
 							signatureInfo.SetFileName(payloadFileName);
@@ -3332,9 +3332,9 @@ namespace Ixvazo
 								FilePath decodedFile = new FilePath(fileName);
 								if (!StringHelper.Ht(fileName))
 								{
-									string text12 = StripDuplicateSuffix(decodedFile.H());
+									string text12 = StripDuplicateSuffix(decodedFile.FileName());
 									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, text12, "edi.data"));
-									signatureInfo.SetFileName(incomingFile.Dw());
+									signatureInfo.SetFileName(incomingFile.FullPathOrGiven());
 									DictionaryHelper.N(decodedFile, incomingFile);
 								}
 							}
@@ -3420,11 +3420,11 @@ namespace Ixvazo
 					text = StringHelper.kD(text, 0, text.Length - 1);
 				}
 				TextBuffer2 pathBuffer = new TextBuffer2();
-				pathBuffer.yR(text + FilePath.y);
+				pathBuffer.AppendText(text + FilePath.SeparatorString);
 				if (WriteTransactionField(pathBuffer, "MessageId"))
 				{
-					FilePath markerFile = new FilePath(pathBuffer.r());
-					if (markerFile.w())
+					FilePath markerFile = new FilePath(pathBuffer.GetString());
+					if (markerFile.PathExists())
 					{
 						ByteStream2 input = null;
 						try
@@ -3447,14 +3447,14 @@ namespace Ixvazo
 								input.ou();
 							}
 							// An unreadable marker is deleted so it cannot block later messages.
-							markerFile.Q();
+							markerFile.DeletePath();
 							return 2;
 						}
 						return 1;
 					}
 					// A marker is written only when a MIC exists. Without one, a duplicate cannot
 					// be detected later.
-					if (record && markerFile.Da())
+					if (record && markerFile.CreateFileIfAbsent())
 					{
 						ByteStream2 output = null;
 						try
@@ -3474,7 +3474,7 @@ namespace Ixvazo
 							{
 								output.ou();
 							}
-							markerFile.Q();
+							markerFile.DeletePath();
 							return 2;
 						}
 						return 0;
@@ -3621,18 +3621,18 @@ namespace Ixvazo
 			requestContext.IsLegacyPlatformSecurity();
 			ObjectList parts = requestContext.GetParts();
 			int num = 0;
-			for (int i = 0; i < parts.w(); i++)
+			for (int i = 0; i < parts.GetCount(); i++)
 			{
-				MimeAttachment part = (MimeAttachment)parts.U(i);
+				MimeAttachment part = (MimeAttachment)parts.Get(i);
 				if (part.GetMediaType().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
 				{
 					num = certExchange.ParseMessage(StringHelper.wq(part.GetData()));
 					break;
 				}
 			}
-			for (int k = 0; k < parts.w(); k++)
+			for (int k = 0; k < parts.GetCount(); k++)
 			{
-				MimeAttachment certPart = (MimeAttachment)parts.U(k);
+				MimeAttachment certPart = (MimeAttachment)parts.Get(k);
 				if (certPart.GetMediaType().IndexOf("application/pkcs7-mime", StringComparison.Ordinal) < 0 || ((MimePart2)certPart).GetContentTypeParams().IndexOf("certs-only", StringComparison.Ordinal) < 0)
 				{
 					continue;
@@ -3650,12 +3650,12 @@ namespace Ixvazo
 						FilePath certFile = new FilePath(text);
 						try
 						{
-							text = certFile.Dw();
+							text = certFile.FullPathOrGiven();
 						}
 						catch (Exception)
 						{
 						}
-						if (certFile.w())
+						if (certFile.PathExists())
 						{
 							if (!overwriteCemCerts)
 							{
@@ -3663,7 +3663,7 @@ namespace Ixvazo
 								text = "";
 							}
 						}
-						else if (!certFile.Da())
+						else if (!certFile.CreateFileIfAbsent())
 						{
 							WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\".");
 							text = "";
@@ -3687,7 +3687,7 @@ namespace Ixvazo
 					{
 						try
 						{
-							new FilePath(text).Q();
+							new FilePath(text).DeletePath();
 						}
 						catch (Exception)
 						{
@@ -3715,7 +3715,7 @@ namespace Ixvazo
 			int num = extraMdnFieldNames.IndexOf(name);
 			if (num != -1 && !used[num])
 			{
-				buffer.yR(name + ": " + (string)extraMdnFieldValues.N(num) + "\r\n");
+				buffer.AppendText(name + ": " + (string)extraMdnFieldValues.Get(num) + "\r\n");
 				used[num] = true;
 				return true;
 			}
@@ -4001,46 +4001,46 @@ namespace Ixvazo
 		private string BuildMdnFields()
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			bool[] array = new bool[extraMdnFieldNames.w()];
+			bool[] array = new bool[extraMdnFieldNames.GetCount()];
 			for (int i = 0; i < array.Length; i++)
 			{
 				array[i] = false;
 			}
 			if (!AppendMdnField("Reporting-UA", buffer, array) && mdnReportingUa != null && !mdnReportingUa.Equals(""))
 			{
-				buffer.yR("Reporting-UA: " + mdnReportingUa + "\r\n");
+				buffer.AppendText("Reporting-UA: " + mdnReportingUa + "\r\n");
 			}
 			AppendMdnField("Reporting-UA", buffer, array);
 			AppendMdnField("MDN-Gateway", buffer, array);
 			if (!AppendMdnField("Original-Recipient", buffer, array))
 			{
-				buffer.yR("Original-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
+				buffer.AppendText("Original-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
 			}
 			if (!AppendMdnField("Final-Recipient", buffer, array))
 			{
-				buffer.yR("Final-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
+				buffer.AppendText("Final-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
 			}
 			if (!AppendMdnField("Original-Message-ID", buffer, array))
 			{
-				buffer.yR("Original-Message-ID: " + MessageId + "\r\n");
+				buffer.AppendText("Original-Message-ID: " + MessageId + "\r\n");
 			}
 			if (!AppendMdnField("Disposition", buffer, array))
 			{
-				buffer.yR("Disposition: " + (StringHelper.Ht(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
+				buffer.AppendText("Disposition: " + (StringHelper.Ht(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
 			}
 			if (!AppendMdnField("Received-Content-MIC", buffer, array))
 			{
-				buffer.yR(BuildMicHeader());
+				buffer.AppendText(BuildMicHeader());
 			}
 			// Extra fields that match no standard name are appended last, in insertion order.
 			for (int k = 0; k < array.Length; k++)
 			{
 				if (!array[k])
 				{
-					buffer.yR(extraMdnFieldNames.N(k) + ": " + extraMdnFieldValues.N(k) + "\r\n");
+					buffer.AppendText(extraMdnFieldNames.Get(k) + ": " + extraMdnFieldValues.Get(k) + "\r\n");
 				}
 			}
-			return buffer.r();
+			return buffer.GetString();
 		}
 
 		private string BuildReceiptHeaders()
@@ -4099,8 +4099,8 @@ namespace Ixvazo
 			}
 			MimeDocument document = new MimeDocument(null, SyncLock);
 			document.SetDontFoldHeaders(true);
-			document.GetParts().j(new MimePart2("Content-Type: text/plain", StringHelper.wR(text)));
-			document.GetParts().j(new MimePart2("Content-Type: message/disposition-notification", StringHelper.wR(fields)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: text/plain", StringHelper.wR(text)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: message/disposition-notification", StringHelper.wR(fields)));
 			// A fixed boundary keeps the receipt body stable. The content type below must name the
 			// same boundary the document reports.
 			document.SetBoundary("MDNBoundary");
@@ -4365,7 +4365,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			if (instructions.PayloadUploads.Count > 1 && requestContext.GetParts().w() == instructions.PayloadUploads.Count - 1)
+			if (instructions.PayloadUploads.Count > 1 && requestContext.GetParts().GetCount() == instructions.PayloadUploads.Count - 1)
 			{
 				for (int i = 1; i < instructions.PayloadUploads.Count; i++)
 				{
@@ -4373,7 +4373,7 @@ namespace Ixvazo
 					if (ShouldWriteStatus((ResponseRule)upload, succeeded))
 					{
 						string text3 = stagingDirectory + upload.ResponseId + ".uld";
-						System.IO.File.Move(((MimeAttachment)requestContext.GetParts().N(i - 1)).GetTextContent(), text3);
+						System.IO.File.Move(((MimeAttachment)requestContext.GetParts().Get(i - 1)).GetTextContent(), text3);
 					}
 				}
 			}
@@ -4405,7 +4405,7 @@ namespace Ixvazo
 					string text4 = (string)inSituTestCase.PayloadFileNames[j];
 					// Filename rule 0 checks the main payload name. Later rules check attachments.
 					// Quotes and spaces are trimmed before comparing.
-					string received = ((j == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().N(j - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
+					string received = ((j == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().Get(j - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
 					bool flag5 = text4.Equals(received);
 					string path5 = stagingDirectory + rule.ResponseId + (flag5 ? "_P" : "_N") + ".sts";
 					WriteTextFile(path5, flag5 ? "" : ("Expected " + text4 + "; received " + received));
@@ -4464,7 +4464,7 @@ namespace Ixvazo
 				for (int i = 0; i < inSituTestCase.PayloadFileNames.Count; i++)
 				{
 					string expected = (string)inSituTestCase.PayloadFileNames[i];
-					string received = ((i == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().N(i - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
+					string received = ((i == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().Get(i - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
 					if (!expected.Equals(received))
 					{
 						result = false;

@@ -1100,8 +1100,8 @@ namespace Ixvazo
         // If the flush still would block, the links stay blocked and no notifications are sent.
         return;
       }
-      for (int index = 0; index < links.w(); index++) {
-        LinkSendState link = (LinkSendState)links.U(index);
+      for (int index = 0; index < links.GetCount(); index++) {
+        LinkSendState link = (LinkSendState)links.Get(index);
         // Once pending bytes have been flushed, links that were blocked are re-checked, and any
         // that can now send are reported.
         if (link.UpdateFlowState(3)) {
@@ -1169,8 +1169,8 @@ namespace Ixvazo
       lock (SyncLock) {
         if (this.IsConnected()) {
           // Each periodic pass first resumes any message a link left part-sent.
-          for (int index = 0; index < links.w(); index++) {
-            AmqpMessage message = ((LinkSendState)links.U(index)).GetCurrentMessage();
+          for (int index = 0; index < links.GetCount(); index++) {
+            AmqpMessage message = ((LinkSendState)links.Get(index)).GetCurrentMessage();
             if (message != null) {
               this.SendNonBlocking(message);
             }
@@ -1274,7 +1274,7 @@ namespace Ixvazo
         case 1: // open session
           if (this.FindSessionByName(currentSessionName) != null) {
             throw new PgpException(202, "A session named '" + currentSessionName + "' already exists."); 
-          } else if (sessions.w() > negotiatedMaxSessions) {
+          } else if (sessions.GetCount() > negotiatedMaxSessions) {
             throw new PgpException(603, "The maximum number of sessions has been reached.");
           }
           
@@ -1443,8 +1443,8 @@ namespace Ixvazo
           // A would-block error marks every link as blocked, so they can be notified again once
           // the socket drains.
           if (e.E() == 135) {
-            for (int index = 0; index < links.w(); index++) {
-              ((LinkSendState)links.U(index)).UpdateFlowState(2);
+            for (int index = 0; index < links.GetCount(); index++) {
+              ((LinkSendState)links.Get(index)).UpdateFlowState(2);
             }
           }
           // On a would-block error with some bytes accepted, the unsent tail is kept in
@@ -2511,8 +2511,8 @@ namespace Ixvazo
     /// <returns></returns>
     private ChannelState FindSessionByName(string sessionName)
     {
-      for (int j = 0; j < sessions.w(); j++) {
-        ChannelState session = (ChannelState)sessions.U(j);
+      for (int j = 0; j < sessions.GetCount(); j++) {
+        ChannelState session = (ChannelState)sessions.Get(j);
         if (session.Label().Equals(sessionName)) {
           return session;
         }
@@ -2522,8 +2522,8 @@ namespace Ixvazo
 
     private ChannelState FindSessionByRemoteChannel(int channel)
     {
-      for (int j = 0; j < sessions.w(); j++) {
-        ChannelState session = (ChannelState)sessions.U(j);
+      for (int j = 0; j < sessions.GetCount(); j++) {
+        ChannelState session = (ChannelState)sessions.Get(j);
         if (session.SlotIndex() == channel) {
           return session;
         }
@@ -2533,8 +2533,8 @@ namespace Ixvazo
 
     private ChannelState FindSessionByLocalChannel(int channel)
     {
-      for (int j = 0; j < sessions.w(); j++) {
-        ChannelState session = (ChannelState)sessions.U(j);
+      for (int j = 0; j < sessions.GetCount(); j++) {
+        ChannelState session = (ChannelState)sessions.Get(j);
         if (session.Mode() == channel) {
           return session;
         }
@@ -2549,8 +2549,8 @@ namespace Ixvazo
     /// <returns></returns>
     private LinkSendState FindLinkByName(string linkName)
     {
-      for (int j = 0; j < links.w(); j++) {
-        LinkSendState link = (LinkSendState)links.U(j);
+      for (int j = 0; j < links.GetCount(); j++) {
+        LinkSendState link = (LinkSendState)links.Get(j);
         if (link.GetLinkName().Equals(linkName)) {
           return link;
         }
@@ -2560,8 +2560,8 @@ namespace Ixvazo
 
     private LinkSendState FindLinkByHandle(long handle)
     {
-      for (int j = 0; j < links.w(); j++) {
-        LinkSendState link = (LinkSendState)links.U(j);
+      for (int j = 0; j < links.GetCount(); j++) {
+        LinkSendState link = (LinkSendState)links.Get(j);
         if (link.GetLastSentId() == handle) {
           return link;
         }
@@ -2577,8 +2577,8 @@ namespace Ixvazo
     /// <returns></returns>
     private AmqpMessage FindIncomingDelivery(long handle, long deliveryId)
     {
-      for (int index = 0; index < incomingDeliveries.w(); index++) {
-        AmqpMessage message = (AmqpMessage)incomingDeliveries.U(index);
+      for (int index = 0; index < incomingDeliveries.GetCount(); index++) {
+        AmqpMessage message = (AmqpMessage)incomingDeliveries.Get(index);
         if (message.GetSendState().GetLastSentId() == handle) {
           if (deliveryId < 0) {
             return message;
@@ -2720,8 +2720,8 @@ namespace Ixvazo
 
     private int IndexOfLink(string linkName)
     {
-      for (int j = 0; j < links.w(); j++) {
-        if (((LinkSendState)links.U(j)).GetLinkName().Equals(linkName))
+      for (int j = 0; j < links.GetCount(); j++) {
+        if (((LinkSendState)links.Get(j)).GetLinkName().Equals(linkName))
         {
           return j;
         }
@@ -2731,8 +2731,8 @@ namespace Ixvazo
 
     private int IndexOfSession(string sessionName)
     {
-      for (int j = 0; j < sessions.w(); j++) {
-        if (((ChannelState)sessions.U(j)).Label().Equals(sessionName))
+      for (int j = 0; j < sessions.GetCount(); j++) {
+        if (((ChannelState)sessions.Get(j)).Label().Equals(sessionName))
         {
           return j;
         }

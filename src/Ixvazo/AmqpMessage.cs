@@ -638,7 +638,7 @@ namespace Ixvazo
         }
         public Frame GetAnnotationAt(int index)
         {
-            return (Frame)annotations.U(index);
+            return (Frame)annotations.Get(index);
         }
         public void AddAnnotation(Frame frame)
         {
@@ -646,7 +646,7 @@ namespace Ixvazo
         }
         public int GetAnnotationCount()
         {
-            return annotations.w();
+            return annotations.GetCount();
         }
         public void SetSettled(bool value)
         {

@@ -230,7 +230,7 @@ namespace Ixvazo
 		
 		public int HasInfo() {
 			if (elements != null) {
-				return elements.w();
+				return elements.GetCount();
 			}
 			return 0;
 		}
@@ -284,10 +284,10 @@ namespace Ixvazo
 		
 		public AmqpValue SetRemoteChannel(int c) {
 			// A negative index is not caught here and goes on to the list lookup.
-			if (elements == null || c >= elements.w()) {
+			if (elements == null || c >= elements.GetCount()) {
 				return null;
 			}
-			return (AmqpValue) elements.U(c);
+			return (AmqpValue) elements.Get(c);
 		}
 
 
@@ -350,8 +350,8 @@ namespace Ixvazo
 			if(elements == null) {
 				elements = new ObjectList();
 			}
-			while (elements.w() <= i) elements.Add(null);
-			elements.r(c, i);
+			while (elements.GetCount() <= i) elements.Add(null);
+			elements.Set(c, i);
 		}
 
 
@@ -1811,7 +1811,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				c.SetFilterPath("/json/value");
 				if (typestr.Equals("list") || typestr.Equals("map") || typestr.Equals("array")) {
 					var items = c.GetDelay();
-					for (var i = 0; i < items.w(); i++) {
+					for (var i = 0; i < items.GetCount(); i++) {
 						var tValue = new AmqpValue();
 						// JSON array paths here are one-based, so element i is read from [i + 1].
 						tValue.FromJson(ReadText(c, "/json/value/[" + (i + 1) + "]"));
@@ -2006,13 +2006,13 @@ public static AmqpValue CreateMap(Hashtable c) {
 		    // escape that was consumed.
 		    for (; bsi >= 0; bsi = c.IndexOf('\\', beg)) {
 		        if (beg < bsi) {
-		            sb.yR(StringHelper.kD(c, beg, bsi));
+		            sb.AppendText(StringHelper.kD(c, beg, bsi));
 		        }
 		        bsi++; /* skip the backslash */
 		        beg = bsi + 1;
 		        // A trailing lone backslash is kept literally.
 		        if (bsi >= end) {
-		            sb.yR('\\');
+		            sb.AppendChar('\\');
 		            break;
 		        }
 		        var ch = c[bsi];
@@ -2020,22 +2020,22 @@ public static AmqpValue CreateMap(Hashtable c) {
 		            case '"':
 		            case '/':
 		            case '\\':
-		                sb.yR(ch);
+		                sb.AppendChar(ch);
 		                continue;
 		            case 'b':
-		                sb.yR('\b');
+		                sb.AppendChar('\b');
 		                continue;
 		            case 'f':
-		                sb.yR('\f');
+		                sb.AppendChar('\f');
 		                continue;
 		            case 'n':
-		                sb.yR('\n');
+		                sb.AppendChar('\n');
 		                continue;
 		            case 'r':
-		                sb.yR('\r');
+		                sb.AppendChar('\r');
 		                continue;
 		            case 't':
-		                sb.yR('\t');
+		                sb.AppendChar('\t');
 		                continue;
 		            case 'u':
 		                if (bsi + 4 < end) {
@@ -2044,19 +2044,19 @@ public static AmqpValue CreateMap(Hashtable c) {
 		                                      NumberStyles.HexNumber) & 0xff);
 		                    bs[1] = (byte) (int.Parse(StringHelper.kD(c, bsi + 3, bsi + 5),
 		                                      NumberStyles.HexNumber) & 0xff);
-		                    sb.yR((char) (((bs[0] & 0xff) << 8) | (bs[1] & 0xff)));
+		                    sb.AppendChar((char) (((bs[0] & 0xff) << 8) | (bs[1] & 0xff)));
 		                    beg += 4;
 		                    continue;
 		                }
 		                break;
 		        }
-		        sb.yR('\\');
-		        sb.yR(ch);
+		        sb.AppendChar('\\');
+		        sb.AppendChar(ch);
 		    }
 			if (beg < end) {
-			    sb.yR(StringHelper.kD(c, beg, end));
+			    sb.AppendText(StringHelper.kD(c, beg, end));
 			}
-			return sb.r();
+			return sb.GetString();
 		}
 
 
@@ -2375,7 +2375,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				var counterTos = new ByteBuffer4();
 				var tos = new ByteBuffer4();
 				for (var i = 0; i < HasInfo(); i++) {
-					var at = (AmqpValue) elements.U(i);
+					var at = (AmqpValue) elements.Get(i);
 					if (at == null) {
 						// A null slot left by SetElement padding is encoded as the single null
 						// constructor byte.
@@ -2422,7 +2422,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				// The first element supplies the shared constructor for the whole array. An empty
 				// array uses the null constructor, and elements of differing types would be encoded
 				// under the first element's type.
-				var unified = HasInfo() > 0 ? (AmqpValue) elements.U(0) : CreateNull();
+				var unified = HasInfo() > 0 ? (AmqpValue) elements.Get(0) : CreateNull();
 				var shared = unified.EncodeType();
 				var n = unified.MaxMessageSize();
 				// True, false, uint zero and ulong zero hold their value in the code, which an array
@@ -2432,10 +2432,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 				}
 				tos.AppendBytes(shared);
 				for (var i = 0; i < HasInfo(); i++) {
-					var at = ((AmqpValue) elements.U(i)).EncodeContent();
+					var at = ((AmqpValue) elements.Get(i)).EncodeContent();
 					if (at == null) {
 						// Null takes no room in the body, as ReadArray expects.
-						var m = ((AmqpValue) elements.U(i)).MaxMessageSize();
+						var m = ((AmqpValue) elements.Get(i)).MaxMessageSize();
 						at = m == TypeTrue ? new byte[]{1} : m == TypeFalse ? new byte[]{0} : m == TypeUintZero ? new byte[4] : m == TypeUlongZero ? new byte[8] : new byte[0];
 					}
 					tos.AppendBytes(at);

@@ -78,7 +78,7 @@ namespace Ixvazo
 			int num = 0;
 			if (!t)
 			{
-				n = f.DJ();
+				n = f.IsExistingDirectory();
 			}
 			// Attribute bits: 16 means directory, 2 hidden, 1 read-only, 32 archive and 4 system.
 			// For example, a hidden read-only file gives 3.
@@ -86,7 +86,7 @@ namespace Ixvazo
 			{
 				num |= 16;
 			}
-			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.DH());
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.FullPathStrict());
 			System.IO.FileAttributes attributes = fileInfo.Attributes;
 			if ((attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
 			{
@@ -111,7 +111,7 @@ namespace Ixvazo
 		{
 			// Only the DOS attribute byte is applied; archives made on Unix keep the file mode in
 			// the high bits, which are no FileAttributes.
-			f.a((System.IO.FileAttributes)(n & 0xFF));
+			f.SetAttributes((System.IO.FileAttributes)(n & 0xFF));
 		}
 
 		public bool IsWriteToFile()
@@ -240,7 +240,7 @@ namespace Ixvazo
 		}
 
 		protected internal static int BufferSize2 = 4096;
-		protected internal static char PathSeparator = FilePath.d;
+		protected internal static char PathSeparator = FilePath.DirSeparatorChar;
 		protected internal static bool IsForwardSlashSeparator = '/' == PathSeparator;
 
 		public int IsReady()
@@ -322,7 +322,7 @@ namespace Ixvazo
 			bool flag = false;
 			string text = f[0];
 			FilePath lF = new FilePath(f[0]);
-			if (!lF.w())
+			if (!lF.PathExists())
 			{
 				flag = true;
 			}
@@ -338,12 +338,12 @@ namespace Ixvazo
 			lF = new FilePath(f[0]);
 			// A read-only target is only unlocked and deleted when overwriteReadOnly is set.
 			// Otherwise it is refused through ReportFileIssue.
-			if ((lF.w() & flag) && ((lF.D() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
+			if ((lF.PathExists() & flag) && ((lF.GetAttributes() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
 			{
 				if (overwriteReadOnly)
 				{
-					lF.a(lF.D() & ~System.IO.FileAttributes.ReadOnly);
-					lF.Q();
+					lF.SetAttributes(lF.GetAttributes() & ~System.IO.FileAttributes.ReadOnly);
+					lF.DeletePath();
 				}
 				else
 				{
@@ -411,7 +411,7 @@ namespace Ixvazo
 				return; // Nothing to do.
 			}
 			FilePath lF = new FilePath(text);
-			if (!lF.w() && !TryCreateDirectory(text))
+			if (!lF.PathExists() && !TryCreateDirectory(text))
 			{
 				ThrowError(113, "Failed to create necessary directories.");
 			}
@@ -421,7 +421,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath((new FilePath(f)).DH()));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath((new FilePath(f)).FullPathStrict()));
 			}
 			catch (Exception)
 			{
@@ -440,7 +440,7 @@ namespace Ixvazo
 			ByteStream2 lF = null;
 			if (!f.Equals("") && writeToFile)
 			{
-				if (!archiveFileName.Equals("") && (new FilePath(f).DH()).Equals((new FilePath(archiveFileName).DH())))
+				if (!archiveFileName.Equals("") && (new FilePath(f).FullPathStrict()).Equals((new FilePath(archiveFileName).FullPathStrict())))
 				{
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
@@ -569,7 +569,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						(new FilePath(f)).Q();
+						(new FilePath(f)).DeletePath();
 					}
 					catch (Exception)
 					{
@@ -579,7 +579,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						if (!(new FilePath(f)).H(aa))
+						if (!(new FilePath(f)).TrySetLastWriteTime(aa))
 						{
 							ReportFileIssue("Unable to set file date.", 128, ab, f);
 						}

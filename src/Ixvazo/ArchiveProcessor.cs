@@ -383,7 +383,7 @@ namespace Ixvazo
 				// and later runs do not see it.
 				if (abortRequested && deleteOnAbort)
 				{
-					(new FilePath(archiveFileName)).Q();
+					(new FilePath(archiveFileName)).DeletePath();
 					abortRequested = false;
 				}
 				RaiseOperationEnded(0);
@@ -515,8 +515,8 @@ namespace Ixvazo
 					ConfirmOverwrite(array, 0, false);
 					archiveFileName = array[0];
 				}
-				string text = (new FilePath(archiveFileName)).DH();
-				string text2 = (inputStream == null) ? (new FilePath(archivePath)).DH() : "";
+				string text = (new FilePath(archiveFileName)).FullPathStrict();
+				string text2 = (inputStream == null) ? (new FilePath(archivePath)).FullPathStrict() : "";
 				// Compares full paths. When input comes from a stream, the empty string can never
 				// match a real path.
 				if (text.Equals(text2))
@@ -551,7 +551,7 @@ namespace Ixvazo
 					else if (!archiveFileName.Length.Equals(0))
 					{
 						FilePath lF = new FilePath(archiveFileName);
-						reader = new BZip2InputStream(new FileInputStream(archiveFileName), lF.v);
+						reader = new BZip2InputStream(new FileInputStream(archiveFileName), lF.SizeInBytes);
 					}
 				}
 				catch (System.IO.IOException f)

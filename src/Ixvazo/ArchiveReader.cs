@@ -286,7 +286,7 @@ namespace Ixvazo
                     info.Size = packSizes.D(packIndex);
                     info.Crc = packCrcs.U(packIndex);
                     offset += info.Size;
-                    this.PackStreams.H(info);
+                    this.PackStreams.AddItem(info);
                 }
                 int packStreamIndex = 0;
                 for (int folderIndex = 0; folderIndex < this.Folders.GetCount(); folderIndex++)
@@ -296,7 +296,7 @@ namespace Ixvazo
                     folder.Streams = new StreamList();
                     for (int streamIndex = 0; streamIndex < folder.PackedStreams.a(); streamIndex++)
                     {
-                        folder.Streams.H(this.PackStreams.r(packStreamIndex + streamIndex));
+                        folder.Streams.AddItem(this.PackStreams.Get(packStreamIndex + streamIndex));
                     }
                     packStreamIndex += folder.PackedStreams.a();
                 }
@@ -798,7 +798,7 @@ namespace Ixvazo
                 info.Size = packSizes.D(packIndex);
                 info.Crc = packCrcs.U(packIndex);
                 offset += info.Size;
-                packStreams.H(info);
+                packStreams.AddItem(info);
             }
             this.IsAesEncrypted = folder.IsAesEncrypted();
             folder.NumUnpackStreams = 1;
@@ -1044,9 +1044,9 @@ namespace Ixvazo
                 {
                     break;
                 }
-                builder.yR((char)character);
+                builder.AppendChar((char)character);
             }
-            return builder.r();
+            return builder.GetString();
         }
         private int ReadId()
         {

@@ -73,7 +73,7 @@ namespace Ixvazo
 
       // When _headers holds no entries, the headers can only come from the top of the request file;
       // without a file there is no context to read from.
-      if (_headers.w() <= 0)
+      if (_headers.GetCount() <= 0)
       {
         if (parsedStream)
         {
@@ -282,9 +282,9 @@ namespace Ixvazo
       if (_Attachments != null)
       {
         // Only a dirty user message counts as content to send.
-        for (int idx = 0; idx < _Attachments.w(); idx++)
+        for (int idx = 0; idx < _Attachments.GetCount(); idx++)
         {
-          if (((EdiMessage)_Attachments.U(idx)).IsDirty())
+          if (((EdiMessage)_Attachments.Get(idx)).IsDirty())
           {
             hasContent = true;
             break;

@@ -28,11 +28,11 @@ namespace Ixvazo
 
         public int ChildCount()
         {
-            return children.w();
+            return children.GetCount();
         }
         public Asn1Sequence GetChild(int index)
         {
-            return (Asn1Sequence)children.U(index);
+            return (Asn1Sequence)children.Get(index);
         }
         /// <summary>
         /// A partly decoded last child is resumed rather than replaced, so the data can arrive
@@ -43,7 +43,7 @@ namespace Ixvazo
             while (!this.complete)
             {
                 Asn1Sequence child;
-                int count = children.w();
+                int count = children.GetCount();
                 if (count > 0 && !GetChild(count - 1).complete)
                 {
                     child = GetChild(count - 1);

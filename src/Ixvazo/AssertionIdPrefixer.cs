@@ -21,9 +21,9 @@ namespace Ixvazo
         {
             // Every reference's URI is rewritten. GetReferenceType() must return at least one
             // character, because Substring(1) drops the first one.
-            for (int i = 0; i < GetConfiguration().w(); i++)
+            for (int i = 0; i < GetConfiguration().GetCount(); i++)
             {
-                SignatureReference reference = (SignatureReference)GetConfiguration().N(i);
+                SignatureReference reference = (SignatureReference)GetConfiguration().Get(i);
                 // Mode 0 writes AssertionID, Mode 1 writes ID; any other mode leaves URIs
                 // unchanged.
                 if (Mode == 0)

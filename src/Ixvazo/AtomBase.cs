@@ -31,7 +31,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Copies the base-level data of another instance into this one.
 		/// </summary>
-		internal virtual void uf(AtomBase source)
+		internal virtual void CopyBaseFrom(AtomBase source)
 		{
 			if (source == null)
 			{

@@ -108,11 +108,11 @@ namespace Ixvazo {
 		
 		protected internal XmlAttribute FindAttribute(ObjectList attributes, System.String name)
 		{
-			for (var i = 0; i < attributes.w(); i++)
+			for (var i = 0; i < attributes.GetCount(); i++)
 			{
-				if (((XmlAttribute)attributes.N(i)).a().Equals(name))
+				if (((XmlAttribute)attributes.Get(i)).a().Equals(name))
 				{
-					return (XmlAttribute)attributes.N(i);
+					return (XmlAttribute)attributes.Get(i);
 				}
 			}
 			return null;
@@ -634,7 +634,7 @@ namespace Ixvazo {
 			
 			for (var i = keys.Length - 1; i >= 0; i--)
 			{
-                if (current.GetChildCount() != 0 || (current.attributes.w() != 0 && !hasOnlyType(current.attributes)))
+                if (current.GetChildCount() != 0 || (current.attributes.GetCount() != 0 && !hasOnlyType(current.attributes)))
 				{
                     break;
                 }
@@ -651,9 +651,9 @@ namespace Ixvazo {
         private bool hasOnlyType(ObjectList atts)
         {
             bool response = true;
-            for (int y = 0; y < atts.w(); y++)
+            for (int y = 0; y < atts.GetCount(); y++)
             {
-                if (!((XmlAttribute)atts.U(y)).a().Equals("type"))
+                if (!((XmlAttribute)atts.Get(y)).a().Equals("type"))
                 {
                     response = false;
                 }
@@ -707,9 +707,9 @@ namespace Ixvazo {
 			buffer.j("\r\n" + indenting + "<entry");
 			// add namespaces
 			
-			for (var i = 0; i < namespaceVector.w(); i++)
+			for (var i = 0; i < namespaceVector.GetCount(); i++)
 			{
-				var ns = (XmlNamespace) namespaceVector.U(i);
+				var ns = (XmlNamespace) namespaceVector.Get(i);
 				buffer.j(" xmlns");
 				if (!ns.GetPrefix().Equals("xmlns"))
 				{
@@ -737,9 +737,9 @@ namespace Ixvazo {
 					
                     buffer.j("\r\n" + indenting + "<" + child.GetLocalName());
 
-                    for (int yy = 0; yy < child.attributes.w(); yy++)
+                    for (int yy = 0; yy < child.attributes.GetCount(); yy++)
                     {
-                        var curAtt = (XmlAttribute)child.attributes.N(yy);
+                        var curAtt = (XmlAttribute)child.attributes.Get(yy);
                         var attName = (curAtt.U().Length > 0)?(curAtt.U() + ":" + curAtt.a()):curAtt.a();
                         buffer.j(" " + attName + "=\"" + curAtt.D() + "\"");
                     }
@@ -806,34 +806,34 @@ namespace Ixvazo {
                 switch (ch)
                 {
                     case '<':
-                        s.yR("&lt;");
+                        s.AppendText("&lt;");
                         break;
 
                     case '>':
-                        s.yR("&gt;");
+                        s.AppendText("&gt;");
                         break;
 
                     case '&':
-                        s.yR("&amp;");
+                        s.AppendText("&amp;");
                         break;
 
                     case '"':
                         if (inAttribute)
                         {
-                            s.yR("&quot;");
+                            s.AppendText("&quot;");
                         }
                         else
                         {
-                            s.yR(ch);
+                            s.AppendChar(ch);
                         }
                         break;
 
                     default:
-                        s.yR(ch);
+                        s.AppendChar(ch);
                         break;
                 }
             }
-            return s.r();
+            return s.GetString();
         }
 		
 		/// <returns> The type name written to the feed for the given type code:

@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is Attribute))
+				if (!(children.Get(i) is Attribute))
 				{
 					throw new PgpException(222, "Type validation error in PrivateKeyAttributes.");
 				}
-				((Attribute)children.U(i)).WriteTo(encoder);
+				((Attribute)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

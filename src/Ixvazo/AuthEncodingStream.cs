@@ -114,7 +114,7 @@ namespace Ixvazo
 			else if (property.IsNamed("HMACKey"))
 			{
 				if (property.IsValueless()) return TextEncoder.Decode(hmacKey, charset);
-				hmacKey = TextEncoder.w(property.GetRawValue(), charset);
+				hmacKey = TextEncoder.Encode(property.GetRawValue(), charset);
 			}
 			else
 			{

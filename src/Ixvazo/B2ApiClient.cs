@@ -553,9 +553,9 @@ namespace Ixvazo
 				Reading ad = null;
 				// One SHA-1 per listed part. An upload with no listed parts produces an empty
 				// array.
-				for(int ae = 0; ae < ab.w(); ae++)
+				for(int ae = 0; ae < ab.GetCount(); ae++)
 				{
-					ad = (Reading)ab.U(ae);
+					ad = (Reading)ab.Get(ae);
 					this.SetupSession.WriteToken(ad.Unit(), 2);
 				}
 				this.SetupSession.WriteEndArray();
@@ -584,7 +584,7 @@ namespace Ixvazo
 			// Metadata replaces the source's only when SendMetadataOnCopy is set and there is
 			// metadata to send. Otherwise the source's metadata is copied. Without a content type,
 			// b2/x-auto is sent.
-			if((this.sendMetadataOnCopy) && ((this.contentType.N() > 0) || (this.clientModifiedTime.N() > 0) || (this.fileInfos.w() > 0)))
+			if((this.sendMetadataOnCopy) && ((this.contentType.N() > 0) || (this.clientModifiedTime.N() > 0) || (this.fileInfos.GetCount() > 0)))
 			{
 				this.WriteElement("metadataDirective", "REPLACE");
 				this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
@@ -1021,9 +1021,9 @@ namespace Ixvazo
 				base.SetContentType((this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
 				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.H());
 				NamePair ag = null;
-				for(int ah = 0; ah < this.fileInfos.w(); ah++)
+				for(int ah = 0; ah < this.fileInfos.GetCount(); ah++)
 				{
-					ag = (NamePair)this.fileInfos.U(ah);
+					ag = (NamePair)this.fileInfos.Get(ah);
 					// Each info pair becomes an X-Bz-Info-<name> header, with its value written
 					// through KI, as the file name is.
 					this.ContentHeaders.m("X-Bz-Info-");
@@ -1074,7 +1074,7 @@ namespace Ixvazo
 		private void WriteFileInfo(string aa, bool ab)
 		{
 			bool ac = ((this.CompareOrdinal("fileInfo", aa) == 0) && (this.clientModifiedTime.N() > 0));
-			if((!ab) && (this.fileInfos.w() == 0) && (!ac))
+			if((!ab) && (this.fileInfos.GetCount() == 0) && (!ac))
 			{
 				return;
 			}
@@ -1085,9 +1085,9 @@ namespace Ixvazo
 				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.H());
 			}
 			NamePair ad = null;
-			for(int ae = 0; ae < this.fileInfos.w(); ae++)
+			for(int ae = 0; ae < this.fileInfos.GetCount(); ae++)
 			{
-				ad = (NamePair)this.fileInfos.U(ae);
+				ad = (NamePair)this.fileInfos.Get(ae);
 				this.WriteElement(ad.FirstName(), ad.LastName());
 			}
 			SetupSession.WriteEndObject();
@@ -1786,11 +1786,11 @@ namespace Ixvazo
 			ab.m(aa);
 			ab.O();
 			SortKey ad = null;
-			for(int ae = 0; ae < this.queryParameters.w(); ae++)
+			for(int ae = 0; ae < this.queryParameters.GetCount(); ae++)
 			{
 				// Query parameters added by the caller are merged with those already queued for
 				// this request.
-				ad = (SortKey)this.queryParameters.U(ae);
+				ad = (SortKey)this.queryParameters.Get(ae);
 				this.AddResponseHeader(ad.GetKeyPart(), ad.GetValuePart());
 			}
 			// A query string already in the URL is split into separate parameters, so every
@@ -1826,9 +1826,9 @@ namespace Ixvazo
 				}
 			}
 			// The first parameter is prefixed with '?' and each later one with '&'.
-			for(int ak = 0; ak < this.ResponseHeaders.w(); ak++)
+			for(int ak = 0; ak < this.ResponseHeaders.GetCount(); ak++)
 			{
-				ad = (SortKey)this.ResponseHeaders.U(ak);
+				ad = (SortKey)this.ResponseHeaders.Get(ak);
 				ab.a((ak > 0) ? '&' : '?');
 				ab.KI(ad.GetKeyPart());
 				ab.a('=');
@@ -1869,9 +1869,9 @@ namespace Ixvazo
 		{
 			TextBuffer aa = new TextBuffer();
 			SortKey ab = null;
-			for(int ac = 0; ac < this.RequestHeaders2.w(); ac++)
+			for(int ac = 0; ac < this.RequestHeaders2.GetCount(); ac++)
 			{
-				ab = (SortKey)this.RequestHeaders2.U(ac);
+				ab = (SortKey)this.RequestHeaders2.Get(ac);
 				aa.r(ab.GetKeyPart());
 				aa.r(": ");
 				aa.r(ab.GetValuePart());

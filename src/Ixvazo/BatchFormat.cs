@@ -18,7 +18,7 @@ namespace Ixvazo
 			// The inner parser has no listener, so parsing STX reports nothing and only the last
 			// segment is read back.
 			myParser.SetListener(null);
-			ipj = new string[] {"STX", "BAT", "MHD", "MTR", "EOB", "END"};
+			envelopeTags = new string[] {"STX", "BAT", "MHD", "MTR", "EOB", "END"};
 
 			//---ARRIVAL PATTERNS ---//
 			f_top("STX", HL7_BEGIN_STRUCTURE_LOCATION);
@@ -181,7 +181,7 @@ namespace Ixvazo
 				throw new PgpException(1099, "Could not locate STX segment. Make sure the Encoding set matches the document encoding.");
 			}
 
-			DelimiterSet di = E();
+			DelimiterSet di = CurrentDelimiters();
 			myParser.ResetState();
 			myParser.SetDelimiters(di);
 			myParser.SetLoopDefinition(GetLoopByName("STX"));

@@ -85,14 +85,14 @@ namespace Ixvazo {
             rawStoreBytes = data;
             // The first certificate and the first private key form the default identity, even when
             // they came from different entries.
-            FirstCertificate = Certificates.w() == 0 ? null : new CertificateWrapper((CertificateChoice)Certificates.U(0));
+            FirstCertificate = Certificates.GetCount() == 0 ? null : new CertificateWrapper((CertificateChoice)Certificates.Get(0));
             if (FirstCertificate == null) {
                 throw new PgpException("error");
             }
             else {
                 PrimaryKey = new KeyContainer();
                 // A store holding certificates but no private key fails here with an index error.
-                CertificateEncoding.LoadPemKey(PrimaryKey, (System.String)PrivateKeys.U(0));
+                CertificateEncoding.LoadPemKey(PrimaryKey, (System.String)PrivateKeys.Get(0));
             }
         }
 

@@ -1870,7 +1870,7 @@ namespace Ixvazo
 		{
 			if (children != null)
 			{
-				return children.w();
+				return children.GetCount();
 			}
 			return 0;
 		}
@@ -1880,7 +1880,7 @@ namespace Ixvazo
 		public BerCodec GetChild(int index)
 		{
 			// This is only valid after ParseChildren found a constructed element.
-			return (BerCodec)children.U(index);
+			return (BerCodec)children.Get(index);
 		}
 
 		/// <summary>Searches the children for an identifier.</summary>
@@ -2139,12 +2139,12 @@ namespace Ixvazo
 		private int PopLengthPosition()
 		{
 			// An End call without a matching Begin throws instead of reading an empty stack.
-			if (lengthPositions.w() <= 0)
+			if (lengthPositions.GetCount() <= 0)
 			{ // internal error
 				throw new PgpException(ErrorEncoding, "Asn encoding error.");
 			}
-			int lastPosition = (int)lengthPositions.j();
-			lengthPositions.qx(lengthPositions.w() - 1);
+			int lastPosition = (int)lengthPositions.LastElement();
+			lengthPositions.RemoveIndex(lengthPositions.GetCount() - 1);
 			return lastPosition;
 		}
 	}

@@ -4,7 +4,7 @@ namespace Ixvazo {
 		/// LZMA distance slot: twice the index of the highest set bit plus the bit below it, or
 		/// the value itself below 4. Example: 4095 gives 2 * 11 + 1 = 23.
 		/// </summary>
-		public static int a(int distance) {
+		public static int GetDistanceSlot(int distance) {
 			if (distance < 4) {
 				return distance;
 			}

@@ -630,37 +630,37 @@ namespace Ixvazo
 				int index = property.GetIndex();
 				// Indexed blob properties are taken from the last listing or fetch, so the index
 				// must lie within the current blobs collection.
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((RecordState)blobs.U(index)).GetName();
+				return ((RecordState)blobs.Get(index)).GetName();
 			} else if (property.IsNamed("BlobAccessTierChanged") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((RecordState)blobs.U(index)).GetDescription();
+				return ((RecordState)blobs.Get(index)).GetDescription();
 			} else if (property.IsNamed("BlobAccessTierInferred") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				if (!((RecordState)blobs.U(index)).GetIsActive()) {
+				if (!((RecordState)blobs.Get(index)).GetIsActive()) {
 					return "False";
 				}
 				return "True";
 			} else if (property.IsNamed("BlobArchiveStatus") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((RecordState)blobs.U(index)).GetCategory();
+				return ((RecordState)blobs.Get(index)).GetCategory();
 			} else if (property.IsNamed("BlobCacheControl")) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				RecordState blob = (RecordState)blobs.U(index);
+				RecordState blob = (RecordState)blobs.Get(index);
 				if (property.IsValueless()) {
 					return blob.GetTag();
 				} else {
@@ -668,10 +668,10 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("BlobContentLanguage")) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				RecordState blob = (RecordState)blobs.U(index);
+				RecordState blob = (RecordState)blobs.Get(index);
 				if (property.IsValueless()) {
 					return blob.GetNote();
 				} else {
@@ -679,16 +679,16 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("BlobRetentionDaysLeft") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((RecordState)blobs.U(index)).GetIndex().ToString();
+				return ((RecordState)blobs.Get(index)).GetIndex().ToString();
 			} else if (property.IsNamed("BlobSoftDeleteTime") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= blobs.w()) {
+				if (index < 0 || index >= blobs.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((RecordState)blobs.U(index)).GetSignature();
+				return ((RecordState)blobs.Get(index)).GetSignature();
 			} else if (property.IsNamed("BlockListStringSeparator")) {
 				if (property.IsValueless()) {
 					return blockListSeparator.H();
@@ -782,10 +782,10 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("PageRangeCleared") && property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= pageRanges.w()) {
+				if (index < 0 || index >= pageRanges.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				if (!((CursorState)pageRanges.U(index)).IsActive()) {
+				if (!((CursorState)pageRanges.Get(index)).IsActive()) {
 					return "False";
 				}
 				return "True";
@@ -1243,8 +1243,8 @@ namespace Ixvazo
 			ReadMetadataHeaders(metadata);
 			OnSessionStarted(blob.GetReference(), blob.GetOwner(), blob.GetWeight(), blob.GetVersion(), blob.GetLength(), blob.GetLabel(), blob.GetExtra(), blob.GetCode(), blob.GetComment(), blob.GetIsDeleted(), blob.GetIsLocked(), blob.GetPriority());
 			HeaderEntry entry = null;
-			for (int index = 0; index < metadata.w(); index++) {
-				entry = (HeaderEntry)metadata.U(index);
+			for (int index = 0; index < metadata.GetCount(); index++) {
+				entry = (HeaderEntry)metadata.Get(index);
 				OnCertificateReceived(container.H(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
 			}
 		}
@@ -1285,8 +1285,8 @@ namespace Ixvazo
 			ReadMetadataHeaders(metadata);
 			OnAuthenticated(info.GetNotes(), info.GetSummary(), info.GetTitle(), info.GetLocked(), info.GetLevel());
 			HeaderEntry entry = null;
-			for (int index = 0; index < metadata.w(); index++) {
-				entry = (HeaderEntry)metadata.U(index);
+			for (int index = 0; index < metadata.GetCount(); index++) {
+				entry = (HeaderEntry)metadata.Get(index);
 				OnCertificateReceived(info.GetNotes(), "", "", entry.GetName(), entry.GetValue());
 			}
 		}
@@ -1299,7 +1299,7 @@ namespace Ixvazo
 			CheckNotEmpty(account.H(), "The Account property must be set before calling this method.");
 			CheckNotEmpty(accessKey.H(), "The AccessKey property must be set before calling this method.");
 			int identifierIndex = FindHeaderIndex(queryParameters, "si");
-			if (identifierIndex < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParameters.U(identifierIndex)).GetValuePart()) == 0) {
+			if (identifierIndex < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParameters.Get(identifierIndex)).GetValuePart()) == 0) {
 				CheckNotEmpty(permissions, "Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
 				CheckNotEmpty(expiryTime, "ExpiryTime must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
 			}
@@ -1615,8 +1615,8 @@ namespace Ixvazo
 				base.Writer.WriteStartElement("BlockList", ""); 
 				LabeledValue block;
 				TextBuffer typeName = new TextBuffer();
-				for (int index = 0; index < blockList.w(); index++) {
-					block = (LabeledValue)blockList.U(index);
+				for (int index = 0; index < blockList.GetCount(); index++) {
+					block = (LabeledValue)blockList.Get(index);
 					GetBlockListTypeName(block.GetRank(), false, typeName);
 					// Block ids are base64-encoded here so they match the encoded ids sent when
 					// each block was staged.
@@ -1730,8 +1730,8 @@ namespace Ixvazo
 			SignedIdentifierEntry entry;
 			// Every stored identifier is written out; the request replaces the container's whole
 			// policy set, so an empty list removes all policies.
-			for (int index = 0; index < signedIdentifiers.w(); index++) {
-				entry = (SignedIdentifierEntry)signedIdentifiers.U(index); 
+			for (int index = 0; index < signedIdentifiers.GetCount(); index++) {
+				entry = (SignedIdentifierEntry)signedIdentifiers.Get(index); 
 				base.Writer.WriteStartElement("SignedIdentifier", "");
 				JoinPath("Id", entry.GetId());
 				base.Writer.WriteStartElement("AccessPolicy", "");
@@ -1853,8 +1853,8 @@ namespace Ixvazo
 		{
 			HeaderEntry entry;
 			TextBuffer name = new TextBuffer();
-			for (int index = 0; index < entries.w(); index++) {
-				entry = (HeaderEntry)entries.U(index);
+			for (int index = 0; index < entries.GetCount(); index++) {
+				entry = (HeaderEntry)entries.Get(index);
 				name.m(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are used as they are, so they are
 				// not prefixed twice.
@@ -1927,8 +1927,8 @@ namespace Ixvazo
 		private RecordState FindBlob(string blobName)
 		{
 			RecordState blob;
-			for (int index = 0; index < blobs.w(); index++) {
-				blob = (RecordState)blobs.U(index);
+			for (int index = 0; index < blobs.GetCount(); index++) {
+				blob = (RecordState)blobs.Get(index);
 				if (((SecurityProvider)this).GetLength(blob.GetVersion()) == 0 && CompareOrdinal(blobName, blob.GetReference()) == 0) {
 					return blob;
 				}
@@ -2307,8 +2307,8 @@ namespace Ixvazo
 		{
 			TextBuffer name = new TextBuffer(); 
 			ObjectList headers = GetRequestHeaders();
-			for (int index = 0; index < headers.w(); index++) {
-				TextAccumulator header = (TextAccumulator)headers.U(index);
+			for (int index = 0; index < headers.GetCount(); index++) {
+				TextAccumulator header = (TextAccumulator)headers.Get(index);
 				name.m(header.GetPrefix());
 				if (name.rX("x-ms-meta-")) {
 					// Removes the 10-character "x-ms-meta-" prefix, so only the bare name is
@@ -2484,8 +2484,8 @@ namespace Ixvazo
 		void AddQueryParameters(bool skipExisting)
 		{
 			SortKey parameter;
-			for (int index = 0; index < queryParameters.w(); index++) {
-				parameter = (SortKey)queryParameters.U(index);
+			for (int index = 0; index < queryParameters.GetCount(); index++) {
+				parameter = (SortKey)queryParameters.Get(index);
 				if (!skipExisting || !HasHeader(ResponseHeaders, parameter.GetKeyPart())) {
 					AddResponseHeader(parameter.GetKeyPart(), parameter.GetValuePart());
 				}
@@ -2546,8 +2546,8 @@ namespace Ixvazo
 				}
 			}
 			SortKey parameter;
-			for (int index = 0; index < ResponseHeaders.w(); index++) {
-				parameter = (SortKey)ResponseHeaders.U(index);
+			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
+				parameter = (SortKey)ResponseHeaders.Get(index);
 				result.a(index > 0 ? '&' : '?');
 				result.KI(parameter.GetKeyPart());
 				result.a('=');
@@ -2601,8 +2601,8 @@ namespace Ixvazo
 		{
 			TextBuffer headers = new TextBuffer();
 			SortKey header;
-			for (int index = 0; index < RequestHeaders2.w(); index++) {
-				header = (SortKey)RequestHeaders2.U(index);
+			for (int index = 0; index < RequestHeaders2.GetCount(); index++) {
+				header = (SortKey)RequestHeaders2.Get(index);
 				headers.r(header.GetKeyPart());
 				headers.r(": ");
 				headers.r(header.GetValuePart());

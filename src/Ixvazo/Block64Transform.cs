@@ -17,9 +17,9 @@ namespace Ixvazo
 				words[i] = ((uint)block[position++] | ((uint)block[position++] << 8 & 65280u) | ((uint)block[position++] << 16 & 16711680u) | ((uint)block[position++] << 24 & 4278190080u));
 				i++;
 			}
-			DesCore.N(words, key1);
-			DesCore.a(words, key2);
-			DesCore.N(words, key3);
+			DesCore.EncryptWords(words, key1);
+			DesCore.DecryptWords(words, key2);
+			DesCore.EncryptWords(words, key3);
 			i = 0;
 			position = 0;
 			while (i < 2)
@@ -44,9 +44,9 @@ namespace Ixvazo
 			}
 			// Applies the inverse sequence with keys in reverse order, so it undoes EncryptBlock64
 			// only when N and a are inverses.
-			DesCore.a(words, key3);
-			DesCore.N(words, key2);
-			DesCore.a(words, key1);
+			DesCore.DecryptWords(words, key3);
+			DesCore.EncryptWords(words, key2);
+			DesCore.DecryptWords(words, key1);
 			i = 0;
 			position = 0;
 			while (i < 2)

@@ -343,49 +343,49 @@ namespace Ixvazo {
 			} else if (property.IsNamed("ResourceClientCreatedTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				// Resource index properties read the last listing. Out-of-range indexes throw.
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetName();
+				return ((ContactRecord)resourceItems.Get(index)).GetName();
 			} else if (property.IsNamed("ResourceClientModifiedTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetAlias();
+				return ((ContactRecord)resourceItems.Get(index)).GetAlias();
 			} else if (property.IsNamed("ResourceExpirationTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetRegion();
+				return ((ContactRecord)resourceItems.Get(index)).GetRegion();
 			} else if (property.IsNamed("ResourcePurgeTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetSource();
+				return ((ContactRecord)resourceItems.Get(index)).GetSource();
 			} else if (property.IsNamed("ResourceSharedLinkCanDownload")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				if (!((ContactRecord)resourceItems.U(index)).GetEnabled()){
+				if (!((ContactRecord)resourceItems.Get(index)).GetEnabled()){
 					return "False";
 				}
 				return "True";
 			} else if (property.IsNamed("ResourceSharedLinkDownloadURL")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetFormat();
+				return ((ContactRecord)resourceItems.Get(index)).GetFormat();
 			} else if (property.IsNamed("ResourceSharedLinkExpiration")&& property.IsValueless()) {
 				int index = property.GetIndex();
-				if (index < 0 || index >= resourceItems.w()) {
+				if (index < 0 || index >= resourceItems.GetCount()) {
 					throw new PgpException(TransferBase.s, "Invalid index.");
 				}
-				return ((ContactRecord)resourceItems.U(index)).GetPrefix();
+				return ((ContactRecord)resourceItems.Get(index)).GetPrefix();
 			} else if (property.IsNamed("RetryAfter")) {
 				if (property.IsValueless()) {
 					return retryAfter.H();
@@ -894,7 +894,7 @@ namespace Ixvazo {
 			}
 			else  {
 				FieldMatcher item = null;
-				for (int index = 0; index < metadataOperations.w(); index++) {
+				for (int index = 0; index < metadataOperations.GetCount(); index++) {
 					item = GetMetadataOperation(index, resourceId, scope, templateKey, isUpdate);
 					if (item != null) {
 						if (isUpdate) {
@@ -930,7 +930,7 @@ namespace Ixvazo {
 				SendRequest(url.H(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
 				// Sent operations are reset to stage 0 so the same operations are not sent again.
 				for (int position = 0; position < sent.Size(); position++) {
-					((FieldMatcher)metadataOperations.U(sent.Get(position))).SetStage(TrustUnknown);
+					((FieldMatcher)metadataOperations.Get(sent.Get(position))).SetStage(TrustUnknown);
 				}
 			}
 			finally {
@@ -971,8 +971,8 @@ namespace Ixvazo {
 			if (GetLength(resourceId) == 0) {
 				return null;
 			}
-			for (int index = 0; index < resourceItems.w(); index++) {
-				ContactRecord resource = (ContactRecord)resourceItems.U(index);
+			for (int index = 0; index < resourceItems.GetCount(); index++) {
+				ContactRecord resource = (ContactRecord)resourceItems.Get(index);
 				if (CompareOrdinal(resourceId, resource.GetZip()) == 0) {
 					return resource;
 				}
@@ -1038,10 +1038,10 @@ namespace Ixvazo {
 			}
 		}
 		private FieldMatcher GetMetadataOperation(int index, string resourceId, string scope, string templateKey, bool isUpdate) {
-			if (index < 0 || index >= metadataOperations.w()) {
+			if (index < 0 || index >= metadataOperations.GetCount()) {
 				return null;
 			}
-			FieldMatcher item = (FieldMatcher)metadataOperations.U(index);
+			FieldMatcher item = (FieldMatcher)metadataOperations.Get(index);
 			// An update sends every operation with a non-zero stage. A create sends only stage 1
 			// (add) items. Both require the item to match the resource, scope and template.
 			if (((isUpdate && item.GetStage() > 0) || item.GetStage() == AccessCompany) && item.Matches(resourceId, scope, templateKey)) {
@@ -1254,7 +1254,7 @@ namespace Ixvazo {
 				// ancestor filter in place.
 				int filterIndex = FindHeaderIndex(searchFilters, "ancestor_folder_ids");
 				if (filterIndex > -1) {
-					SortKey filter = (SortKey)searchFilters.U(filterIndex);
+					SortKey filter = (SortKey)searchFilters.Get(filterIndex);
 					TextBuffer folderIds = new TextBuffer();
 					folderIds.m(filter.GetValuePart());
 					folderIds.xQ(UserResourcePrefix, "");
@@ -1911,7 +1911,7 @@ namespace Ixvazo {
 				attributesPart.SetEncodingIndex(4);
 				attributesPart.SetHeadersFromString(AttributesPartHeader);
 				attributesPart.SetData(attributes.I());
-				multipartBody.GetParts().j(attributesPart);
+				multipartBody.GetParts().AddItem(attributesPart);
 			}
 			filePart = new MimePart2();
 			if (GetLength(filePath) > 0) {
@@ -1932,7 +1932,7 @@ namespace Ixvazo {
 							});
 			filePart.SetEncodingIndex(4);
 			filePart.SetHeadersFromString(partHeaders.H());
-			multipartBody.GetParts().j(filePart);
+			multipartBody.GetParts().AddItem(filePart);
 			bool useTempFile = false;
 			try {
 				// With UploadTempFile set, the form body is built in that file and sent from it,
@@ -1997,8 +1997,8 @@ namespace Ixvazo {
 			// Search filters are added as query parameters only for ordinary requests. Upload
 			// session, commit and link calls set uploadResumed to keep them out.
 			if (!uploadResumed) {
-				for (int index = 0; index < searchFilters.w(); index++) {
-					SortKey filter = (SortKey)searchFilters.U(index);
+				for (int index = 0; index < searchFilters.GetCount(); index++) {
+					SortKey filter = (SortKey)searchFilters.Get(index);
 					AddResponseHeader(filter.GetKeyPart(), filter.GetValuePart());
 				}
 			}
@@ -2031,8 +2031,8 @@ namespace Ixvazo {
 					AddResponseHeader(name.H(), value.H());
 				}
 			}
-			for (int index = 0; index < ResponseHeaders.w(); index++) {
-				SortKey parameter = (SortKey)ResponseHeaders.U(index);
+			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
+				SortKey parameter = (SortKey)ResponseHeaders.Get(index);
 				result.a(index > TrustUnknown ? '&' : '?');
 				result.KI(parameter.GetKeyPart());
 				result.a('=');

@@ -79,9 +79,9 @@ namespace Ixvazo {
 			WriteStreamBuffer((byte[])null, 0, 0);
 			position = target.l.Position;
 			
-			for (int i=markNames.w()-1; i >=0 ; i--) {
-				if (((string)markNames.U(i)).Equals(name)) {
-					target.l.Seek((long)markPositions.U(i), SeekOrigin.Begin);
+			for (int i=markNames.GetCount()-1; i >=0 ; i--) {
+				if (((string)markNames.Get(i)).Equals(name)) {
+					target.l.Seek((long)markPositions.Get(i), SeekOrigin.Begin);
 					return true;
 				}
 			}

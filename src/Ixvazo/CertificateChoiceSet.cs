@@ -22,14 +22,14 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
 				// Each child is checked against Asn1Sequence and then cast to CertificateChoice.
-				if (!(children.U(i) is Asn1Sequence))
+				if (!(children.Get(i) is Asn1Sequence))
 				{
 					throw new PgpException(222, "Type validation error in ExtendedCertificatesAndCertificates.");
 				}
-				((CertificateChoice)children.U(i)).WriteTo(encoder);
+				((CertificateChoice)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

@@ -19,8 +19,8 @@ namespace Ixvazo {
             // that cannot be verified, or that lists the certificate, stops the whole check; later
             // URLs are never fetched.
             ObjectList crlUrls = certificate.GetCrlDistributionPoints();
-            for (int urlIndex = 0; urlIndex < crlUrls.w(); urlIndex++) {
-                string url = ((System.String)crlUrls.U(urlIndex)).Trim();
+            for (int urlIndex = 0; urlIndex < crlUrls.GetCount(); urlIndex++) {
+                string url = ((System.String)crlUrls.Get(urlIndex)).Trim();
                 // Only http and https URLs are downloaded; other schemes such as LDAP or file are
                 // skipped, so a certificate whose only distribution points use them passes without
                 // any revocation check.
@@ -30,7 +30,7 @@ namespace Ixvazo {
                     /*Nach Zertifikaten mit einem entsprechenden Betreff suchen.*/
                     CertificateManager2 issuer = null;
                     /*Werden CA-Zertifikate verwendet?*/
-                    if (chain.w() > 1) {
+                    if (chain.GetCount() > 1) {
                         // The issuer is searched first in the chain delivered by chainSource,
                         // starting at chainStart, so certificates before that index are never
                         // considered as CRL issuers.
@@ -73,16 +73,16 @@ namespace Ixvazo {
                         throw new PgpException(280, "Server CRL cert signature mismatched.");
                     }
                     /*Die Sperrliste oder die delta lise prüfen*/
-                    if (crl.Chain.w() != 0) {
+                    if (crl.Chain.GetCount() != 0) {
                         // The serial number is converted to bytes once and compared as an integer
                         // value, so leading zero bytes on either side do not cause a mismatch.
                         byte[] serialNumber = StringHelper.wS(certificate.GetSerialNumber());
-                        for (int revokedIndex  = 0; revokedIndex < crl.Chain.w(); revokedIndex++) {
+                        for (int revokedIndex  = 0; revokedIndex < crl.Chain.GetCount(); revokedIndex++) {
                             // crl.Chain holds the revoked serial numbers and crl.Names holds the
                             // matching revocation dates at the same index; the two lists must stay
                             // aligned.
-                            if (AreIntegerBytesEqual((byte[])crl.Chain.U(revokedIndex), serialNumber)) {
-                                throw new PgpException(280, "The certificate was revoked. The revocation date is: " + crl.Names.U(revokedIndex));
+                            if (AreIntegerBytesEqual((byte[])crl.Chain.Get(revokedIndex), serialNumber)) {
+                                throw new PgpException(280, "The certificate was revoked. The revocation date is: " + crl.Names.Get(revokedIndex));
                             }
                         }
                     }
@@ -198,16 +198,16 @@ namespace Ixvazo {
             // are looked up.
             ObjectList originalBags = new ObjectList();
             ObjectList certificates = new ObjectList();
-            for (int index = 0; index < bags.w(); index++) {
-                certificates.Add((System.Object)((CertificateBag)bags.U(index)).Certificate);
-                originalBags.Add(bags.U(index));
+            for (int index = 0; index < bags.GetCount(); index++) {
+                certificates.Add((System.Object)((CertificateBag)bags.Get(index)).Certificate);
+                originalBags.Add(bags.Get(index));
             }
             ChainCertificatesInOrder(certificates);
-            for (int bagIndex = 0; bagIndex < bags.w(); bagIndex++) {
+            for (int bagIndex = 0; bagIndex < bags.GetCount(); bagIndex++) {
                 // IndexOf finds the certificate object itself, so each bag maps to its own slot as
                 // long as no certificate instance is shared between bags.
-                int position = certificates.IndexOf((System.Object)((CertificateBag)originalBags.U(bagIndex)).Certificate);
-                bags.r(originalBags.U(bagIndex), position);
+                int position = certificates.IndexOf((System.Object)((CertificateBag)originalBags.Get(bagIndex)).Certificate);
+                bags.Set(originalBags.Get(bagIndex), position);
             }
         }
         /// <summary>
@@ -217,12 +217,12 @@ namespace Ixvazo {
         /// </summary>
         public static void ChainCertificatesInOrder(ObjectList certificates) {
             // Zero or one certificate is already ordered.
-            if (certificates.w() <= 1) {
+            if (certificates.GetCount() <= 1) {
                 return;
             }
             ObjectList ordered = new ObjectList();
-            CertificateChoice current = (CertificateChoice)certificates.U(0);
-            certificates.qx(0);
+            CertificateChoice current = (CertificateChoice)certificates.Get(0);
+            certificates.RemoveIndex(0);
             ordered.Add(current);
             while (true) {
                 // FindLinkedCertificate also removes the match from certificates, so each
@@ -233,12 +233,12 @@ namespace Ixvazo {
                 }
                 current = issuer;
                 // Issuers go to the front, so the root, if present, ends up first.
-                ordered.uo(current, 0);
+                ordered.InsertAt(current, 0);
                 certificates.Remove(issuer);
             }
             // The forward walk restarts from the last element, which is still the starting
             // certificate because issuers were only inserted in front of it.
-            current = (CertificateChoice)ordered.U(ordered.w() - 1);
+            current = (CertificateChoice)ordered.Get(ordered.GetCount() - 1);
             while (true) {
                 CertificateChoice subject = FindLinkedCertificate(current, certificates, false);
                 if (subject == null) {
@@ -249,13 +249,13 @@ namespace Ixvazo {
                 certificates.Remove(subject);
             }
             // Certificates that link to nothing in the chain are kept, appended unsorted.
-            for (int restIndex = 0; restIndex < certificates.w(); restIndex++) {
-                ordered.Add(certificates.U(restIndex));
+            for (int restIndex = 0; restIndex < certificates.GetCount(); restIndex++) {
+                ordered.Add(certificates.Get(restIndex));
             }
             // The list is refilled in place so callers holding the reference see the new order.
             certificates.Clear();
-            for (int orderedIndex = 0; orderedIndex < ordered.w(); orderedIndex++) {
-                certificates.Add(ordered.U(orderedIndex));
+            for (int orderedIndex = 0; orderedIndex < ordered.GetCount(); orderedIndex++) {
+                certificates.Add(ordered.Get(orderedIndex));
             }
         }
 
@@ -268,24 +268,24 @@ namespace Ixvazo {
             System.String subjectName = ToDistinguishedName(certificate.Certificate.d.fhv.l);
             System.String issuerName = ToDistinguishedName(certificate.Certificate.d.a.l);
             if (findIssuer) {
-                for (int index = 0; index < candidates.w(); index++) {
-                    CertificateChoice candidate = (CertificateChoice)candidates.U(index);
+                for (int index = 0; index < candidates.GetCount(); index++) {
+                    CertificateChoice candidate = (CertificateChoice)candidates.Get(index);
                     System.String candidateSubject = ToDistinguishedName(candidate.Certificate.d.fhv.l);
                     // A self-signed certificate in candidates would match its own issuer, but the
                     // certificate passed in has already been taken out of the list, so it cannot
                     // link to itself.
                     if (issuerName.Equals(candidateSubject)) {
-                        candidates.qx(index);
+                        candidates.RemoveIndex(index);
                         return candidate;
                     }
                 }
             }
             else {
-                for (int index = 0; index < candidates.w(); index++) {
-                    CertificateChoice candidate = (CertificateChoice)candidates.U(index);
+                for (int index = 0; index < candidates.GetCount(); index++) {
+                    CertificateChoice candidate = (CertificateChoice)candidates.Get(index);
                     System.String candidateIssuer = ToDistinguishedName(candidate.Certificate.d.a.l);
                     if (subjectName.Equals(candidateIssuer)) {
-                        candidates.qx(index);
+                        candidates.RemoveIndex(index);
                         return candidate;
                     }
                 }

@@ -37,7 +37,7 @@ namespace Ixvazo
             CertificateRequestAsn req;
             ObjectList attr;
 
-            if (new FilePath(pem).w())
+            if (new FilePath(pem).PathExists())
             {
                 try
                 {

@@ -288,9 +288,9 @@ namespace Ixvazo
 			}
 			document.SelectPathOrThrow("/json/");
 			ObjectList members = document.GetSelectedNodes();
-			for (int i = 0; i < members.w(); i++)
+			for (int i = 0; i < members.GetCount(); i++)
 			{
-				string name = ((JsonNode)members.U(i)).GetName();
+				string name = ((JsonNode)members.Get(i)).GetName();
 				document.SelectPathOrThrow("/json/" + name);
 				string value = document.GetCurrentRawText();
 				if (key.KeyType == 3)

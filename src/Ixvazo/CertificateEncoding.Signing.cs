@@ -31,9 +31,9 @@ namespace Ixvazo
             encryptionInfo.Identifier.content = salt;
             encryptionInfo.Payload.x = 2000;
             ShroudedKeyBag keyBag = new ShroudedKeyBag();
-            keyBag.w.y.Value = "1.2.840.113549.1.12.1.3";
-            keyBag.w.x = encryptionInfo;
-            keyBag.l.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+            keyBag.Algorithm.y.Value = "1.2.840.113549.1.12.1.3";
+            keyBag.Algorithm.x = encryptionInfo;
+            keyBag.Parameters.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             PkcsAttribute localKeyId = new PkcsAttribute();
             localKeyId.x.Value = "1.2.840.113549.1.9.21";
             Asn1OctetString keyId = new Asn1OctetString();
@@ -213,13 +213,13 @@ namespace Ixvazo
 			var signature = (byte[])null;
 			certificate.TbsCertificate.fhw = ToPublicKey(subject);
 			certificate.TbsCertificate.x.y.Value = signatureOid;
-			if (extensions != null && extensions.w() > 0)
+			if (extensions != null && extensions.GetCount() > 0)
 			{
 				certificate.TbsCertificate.p.includeHeader = true;
 				ExtensionList extensionList = new ExtensionList();
-				for (int i = 0; i < extensions.w(); i++)
+				for (int i = 0; i < extensions.GetCount(); i++)
 				{
-					var data = (RecordedData)extensions.U(i);
+					var data = (RecordedData)extensions.Get(i);
 
 					string extensionId = data.GetText();
 					Extension extension = new Extension();
@@ -311,7 +311,7 @@ namespace Ixvazo
 			request.y.x.l = ParseDistinguishedName(distinguishedName);
 			request.y.l = ToPublicKey(keyPair);
 			request.l.y.Value = GetSignatureOid(hashAlgorithm);
-			if (attributes != null && attributes.w() > 0)
+			if (attributes != null && attributes.GetCount() > 0)
 			{
 				request.y.fiw.includeHeader = true;
 				request.y.fiw.children = attributes;
@@ -793,65 +793,65 @@ namespace Ixvazo
                     }
                 }
 
-                for (var i = 0; i < names.w(); i++)
+                for (var i = 0; i < names.GetCount(); i++)
                 {
-                    if (((string)names.U(i)).Equals("S"))
+                    if (((string)names.Get(i)).Equals("S"))
                     {
-                        names.r("ST", i);
+                        names.Set("ST", i);
                     }
 
-                    if (((string)names.U(i)).Equals("EMAIL"))
+                    if (((string)names.Get(i)).Equals("EMAIL"))
                     {
-                        names.r("E", i);
+                        names.Set("E", i);
                     }
 
-                    if (((string)names.U(i)).Equals("EMAILADDRESS"))
+                    if (((string)names.Get(i)).Equals("EMAILADDRESS"))
                     {
-                        names.r("E", i);
+                        names.Set("E", i);
                     }
 
-                    if (((string)names.U(i)).Equals("TITLE"))
+                    if (((string)names.Get(i)).Equals("TITLE"))
                     {
-                        names.r("T", i);
+                        names.Set("T", i);
                     }
 
-                    if (((string)values.U(i)).StartsWith("#", StringComparison.Ordinal))
+                    if (((string)values.Get(i)).StartsWith("#", StringComparison.Ordinal))
                     {
-                        var hexValue = StringHelper.DO((string)values.U(i), 1);
+                        var hexValue = StringHelper.DO((string)values.Get(i), 1);
                         var element = new Asn1Sequence();
                         element.SetCheckTag(false);
                         element.DecodeComplete(StringHelper.wS(hexValue));
                         hexValue = FormatAttributeValue(element);
-                        values.r(hexValue, i);
+                        values.Set(hexValue, i);
                     }
                 }
 
-                for (var j = 0; j < names.w(); j++)
+                for (var j = 0; j < names.GetCount(); j++)
                 {
-                    for (var k = names.w() - 1; k > j; k--)
+                    for (var k = names.GetCount() - 1; k > j; k--)
                     {
-                        var leftName = (string)names.U(k - 1);
-                        string rightName = (string)names.U(k);
-                        var leftValue = (string)values.U(k - 1);
-                        var rightValue = (string)values.U(k);
+                        var leftName = (string)names.Get(k - 1);
+                        string rightName = (string)names.Get(k);
+                        var leftValue = (string)values.Get(k - 1);
+                        var rightValue = (string)values.Get(k);
                         if (StringHelper.DG(leftName, rightName) > 0 || (StringHelper.DG(leftName, rightName) == 0 && StringHelper.DG(leftValue, rightValue) > 0))
                         {
-                            names.r(rightName, k - 1);
-                            values.r(rightValue, k - 1);
-                            names.r(leftName, k);
-                            values.r(leftValue, k);
+                            names.Set(rightName, k - 1);
+                            values.Set(rightValue, k - 1);
+                            names.Set(leftName, k);
+                            values.Set(leftValue, k);
                         }
                     }
                 }
 
-                for (var l = 0; l < names.w(); l++)
+                for (var l = 0; l < names.GetCount(); l++)
                 {
                     if (result.Length > 0)
                     {
                         result += ",";
                     }
 
-                    result = result + names.U(l) + "=" + values.U(l);
+                    result = result + names.Get(l) + "=" + values.Get(l);
                 }
             }
             catch (Exception)

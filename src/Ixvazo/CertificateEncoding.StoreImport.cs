@@ -46,7 +46,7 @@ namespace Ixvazo
             // Line breaks are put back after the header and before the footer. This turns a
             // one-line block such as "-----BEGIN X-----AAAA-----END X-----" into the multi-line
             // form that ParsePemBlocks reads.
-            result.yR(StringHelper.kD(text, 0, headerEnd)).yR("\r\n");
+            result.AppendText(StringHelper.kD(text, 0, headerEnd)).AppendText("\r\n");
             int footerStart = text.IndexOf("----", headerEnd, StringComparison.Ordinal);
             if (footerStart < 0)
             {
@@ -54,7 +54,7 @@ namespace Ixvazo
                 return "";
             }
 
-            result.yR(StringHelper.kD(text, headerEnd, footerStart)).yR("\r\n");
+            result.AppendText(StringHelper.kD(text, headerEnd, footerStart)).AppendText("\r\n");
             string footer = StringHelper.DO(text, footerStart);
             if (!footer.EndsWith("----", StringComparison.Ordinal))
             {
@@ -68,8 +68,8 @@ namespace Ixvazo
                 return "";
             }
 
-            result.yR(footer);
-            return result.r();
+            result.AppendText(footer);
+            return result.GetString();
         }
         /// <summary>
         /// Parses the PEM blocks of the text into their tags, headers and decoded data.
@@ -278,7 +278,7 @@ namespace Ixvazo
             }
 
             // The result is true when any block was stored, even if a later block set an error.
-            return tags.w() > 0;
+            return tags.GetCount() > 0;
         }
         /// <summary>
         /// Decodes raw PEM object.
@@ -297,11 +297,11 @@ namespace Ixvazo
                 }
 
                 int i;
-                for (i = 0; i < tags.w(); i++)
+                for (i = 0; i < tags.GetCount(); i++)
                 {
-                    if (tag.Equals(tags.U(i)))
+                    if (tag.Equals(tags.Get(i)))
                     {
-                        return (byte[])payloads.U(i);
+                        return (byte[])payloads.Get(i);
                     }
                 }
             }
@@ -454,7 +454,7 @@ namespace Ixvazo
             if (data.Length < 1024)
             {
                 string fileName = StringHelper.wa(data);
-                if (new FilePath(fileName).w())
+                if (new FilePath(fileName).PathExists())
                 {
                     if (log != null)
                     {
@@ -491,12 +491,12 @@ namespace Ixvazo
                 CertificateWrapper lastCertificate = null;
                 KeyContainer lastPrivateKey = null;
                 int i;
-                for (i = 0; i < tags.w(); i++)
+                for (i = 0; i < tags.GetCount(); i++)
                 {
                     KeyContainer key = new KeyContainer();
-                    string tag = (string)(tags.U(i));
-                    Hashtable header = (Hashtable)(headers.U(i));
-                    byte[] payload = (byte[])(payloads.U(i));
+                    string tag = (string)(tags.Get(i));
+                    Hashtable header = (Hashtable)(headers.Get(i));
+                    byte[] payload = (byte[])(payloads.Get(i));
                     if (log != null)
                     {
                         log.r("current tag: " + tag + "\r\n");
@@ -721,7 +721,7 @@ namespace Ixvazo
                 // again. ImportRawData resets the store, so the separate PEM entries are replaced
                 // by the single PFX entry. format is set here because the nested call is passed no
                 // format array.
-                if (tags.w() == 2 && lastCertificate != null && lastPrivateKey != null)
+                if (tags.GetCount() == 2 && lastCertificate != null && lastPrivateKey != null)
                 {
                     byte[] pkcs12 = CertificateEncoding.CreatePkcs12(lastCertificate.Structure.y, password, lastPrivateKey, null);
                     ImportRawData(store, pkcs12, password);
@@ -882,19 +882,19 @@ namespace Ixvazo
                 }
 
                 int j;
-                for (j = 0; j < xmlCertificates.w(); j++)
+                for (j = 0; j < xmlCertificates.GetCount(); j++)
                 {
                     StoreEntry2 entry = new StoreEntry2();
-                    entry.CertificateEntry = (CertificateWrapper)(xmlCertificates.U(j));
+                    entry.CertificateEntry = (CertificateWrapper)(xmlCertificates.Get(j));
                     entry.RawBytes = StringHelper.Dl(entry.CertificateEntry.ToBytes(), "CERTIFICATE");
                     store.AddEntry(entry);
                 }
 
                 int k;
-                for (k = 0; k < xmlKeys.w(); k++)
+                for (k = 0; k < xmlKeys.GetCount(); k++)
                 {
                     StoreEntry2 entry = new StoreEntry2();
-                    entry.Key = (KeyContainer)(xmlKeys.U(k));
+                    entry.Key = (KeyContainer)(xmlKeys.Get(k));
                     entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(entry.Key));
                     store.AddEntry(entry);
                 }
@@ -1316,7 +1316,7 @@ namespace Ixvazo
 
             string chainText = "";
             int i;
-            for (i = 0; i < chain.w(); i++)
+            for (i = 0; i < chain.GetCount(); i++)
             {
                 if (chainText.Length > 0)
                 {
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 
                 // Chain entries are PEM texts joined with CRLF, so several certificates can be
                 // loaded as a single object.
-                chainText += (string)chain.U(i);
+                chainText += (string)chain.Get(i);
             }
 
 
@@ -1336,7 +1336,7 @@ namespace Ixvazo
                 CertificateManager2 target = certificate;
                 // With more than one chain element, the chain is validated as a whole instead of
                 // the single certificate.
-                if (chain.w() > 1 && chainText.Length > 0)
+                if (chain.GetCount() > 1 && chainText.Length > 0)
                 {
                     target = new CertificateManager2(9, chainText, "", certificate.GetSubjectNameText());
                 }
@@ -1371,9 +1371,9 @@ namespace Ixvazo
                             // trusted entries from index 1. The first element of the chain and of
                             // the trusted list is therefore not rechecked.
                             CheckCrlSignatureAndRevocation(certificate, 0, target, chain, trustedCertificates);
-                            for (int k = 1; k < chain.w(); k++)
+                            for (int k = 1; k < chain.GetCount(); k++)
                             {
-                                CheckCrlSignatureAndRevocation(new CertificateManager2(9, (string)(chain.U(k)), "", "*"), k, target, chain, trustedCertificates);
+                                CheckCrlSignatureAndRevocation(new CertificateManager2(9, (string)(chain.Get(k)), "", "*"), k, target, chain, trustedCertificates);
                             }
 
                             if (!StringHelper.Ht(trustedCertificates))

@@ -176,32 +176,32 @@ namespace Ixvazo {
 					if (ch == '=')
 						readingType = false;
 					else if (ch != ' ')
-						typeBuffer.yR (ch);
+						typeBuffer.AppendChar (ch);
 				} else {
 					if (inQuotes) {
 						if (ch == '"') {
 							inQuotes = false;
 							// Quote characters stay in the value buffer. They are removed later,
 							// only if the quoted text needs quoting.
-							valueBuffer.yR (ch);
+							valueBuffer.AppendChar (ch);
 						} else
-							valueBuffer.yR (ch);
+							valueBuffer.AppendChar (ch);
 					} else if (ch == '"') {
 						inQuotes = true;
-						valueBuffer.yR (ch);
+						valueBuffer.AppendChar (ch);
 					} else if (ch == ',') {
 						readingType = true;
 						complete = true;
 					} else
-						valueBuffer.yR (ch);
+						valueBuffer.AppendChar (ch);
 					// The last character of the input closes the pending attribute, because no
 					// trailing comma follows it.
 					if (index == name.Length - 1)
 						complete = true;
 					if (complete) {
 						AttributeTypeAndValue attribute = new AttributeTypeAndValue ();
-						string oid = FindOidForName (typeBuffer.r ());
-						string text = valueBuffer.r ();
+						string oid = FindOidForName (typeBuffer.GetString ());
+						string text = valueBuffer.GetString ();
 						attribute.AttributeType.objectId = oid;
 						attribute.AttributeValue.expectedTag = DetermineStringType (oid, text);
 						// Quotes are removed only when the inner text actually contains a special
@@ -246,11 +246,11 @@ namespace Ixvazo {
 		public static string FormatDistinguishedName (RdnSequence sequence, bool hexUnknown) {
 			ObjectList rdns = sequence.Items;
 			string result = "";
-			for (int i = 0; i < rdns.w (); i++) {
-				ObjectList attributes = ((RelativeDistinguishedName)rdns.U (i)).Items;
+			for (int i = 0; i < rdns.GetCount (); i++) {
+				ObjectList attributes = ((RelativeDistinguishedName)rdns.Get (i)).Items;
 				string part = "";
-				for (int j = 0; j < attributes.w (); j++) {
-					AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.U (j);
+				for (int j = 0; j < attributes.GetCount (); j++) {
+					AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.Get (j);
 					string typeName = attribute.AttributeType.objectId;
 					string text = "";
 					bool known = false;
@@ -512,8 +512,8 @@ namespace Ixvazo {
 				domain = publicKey.GetCurveParameters ();
 				if (curveId == -1)
 					curveId = EcKey.CurveIdFromParameters (domain);
-				key.publicX = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().a ()), CertificateKey.GetCoordinateSize (curveId));
-				key.publicY = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().X ()), CertificateKey.GetCoordinateSize (curveId));
+				key.publicX = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().AffineX ()), CertificateKey.GetCoordinateSize (curveId));
+				key.publicY = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().AffineY ()), CertificateKey.GetCoordinateSize (curveId));
 			}
 			// A domain whose curve cannot be identified is rejected. Returning a key without a
 			// curve id is never allowed.
@@ -581,7 +581,7 @@ namespace Ixvazo {
 		public static string RsaToXml (RSAParameters parameters, bool includePrivate) {
 			TextBuffer2 builder = new TextBuffer2 ();
 			CryptoUtilities.NormalizeRsaParameters (ref parameters);
-			builder.yR ("<RSAKeyValue>");
+			builder.AppendText ("<RSAKeyValue>");
 			AppendXmlElement (builder, "Modulus", parameters.Modulus);
 			AppendXmlElement (builder, "Exponent", parameters.Exponent);
 			if (includePrivate) {
@@ -592,14 +592,14 @@ namespace Ixvazo {
 				AppendXmlElement (builder, "InverseQ", parameters.InverseQ);
 				AppendXmlElement (builder, "D", parameters.D);
 			}
-			builder.yR ("</RSAKeyValue>");
-			return builder.r ();
+			builder.AppendText ("</RSAKeyValue>");
+			return builder.GetString ();
 		}
 
 		public static string DsaToXml (DSAParameters parameters, bool includePrivate) {
 			CryptoUtilities.NormalizeDsaParameters (ref parameters);
 			TextBuffer2 builder = new TextBuffer2 ();
-			builder.yR ("<DSAKeyValue>");
+			builder.AppendText ("<DSAKeyValue>");
 			AppendXmlElement (builder, "P", parameters.P);
 			AppendXmlElement (builder, "Q", parameters.Q);
 			AppendXmlElement (builder, "G", parameters.G);
@@ -607,8 +607,8 @@ namespace Ixvazo {
 			AppendXmlElement (builder, "J", parameters.J);
 			if (includePrivate)
 				AppendXmlElement (builder, "X", parameters.X);
-			builder.yR ("</DSAKeyValue>");
-			return builder.r ();
+			builder.AppendText ("</DSAKeyValue>");
+			return builder.GetString ();
 		}
 
 		private static void AppendXmlElement (TextBuffer2 builder, string name, byte[] data) {
@@ -616,9 +616,9 @@ namespace Ixvazo {
 			// produces no <J> element.
 			if (data == null || data.Length == 0)
 				return;
-			builder.yR ("<" + name + ">");
-			builder.yR (StringHelper.wq (StringHelper.a (data, false)));
-			builder.yR ("</" + name + ">");
+			builder.AppendText ("<" + name + ">");
+			builder.AppendText (StringHelper.wq (StringHelper.a (data, false)));
+			builder.AppendText ("</" + name + ">");
 		}
 
 		private static byte[] GetBytesOrNull (BigIntegerValue value) {
@@ -641,7 +641,7 @@ namespace Ixvazo {
 			// The buffer is sized from the file length when the file is opened. A file larger than
 			// int range, or one that shrinks during the read, ends in an error instead of partial
 			// data.
-			data = new byte[(int)file.v];
+			data = new byte[(int)file.SizeInBytes];
 			read = 0;
 			total = 0;
 			try {

@@ -99,23 +99,23 @@ internal sealed class CertificateExchange {
 	 */
 	public string BuildRequestXml() {
 		TextBuffer2 text = new TextBuffer2();
-		text.yR("<?xml version=\"1.0\" standalone=\"yes\"?>\r\n");
-		text.yR("<EDIINTCertificateExchangeRequest\r\n");
-		text.yR("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
-		text.yR("" +
+		text.AppendText("<?xml version=\"1.0\" standalone=\"yes\"?>\r\n");
+		text.AppendText("<EDIINTCertificateExchangeRequest\r\n");
+		text.AppendText("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
+		text.AppendText("" +
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-		text.yR("   requestId=\"" + this.GetRequestId() + "\">\r\n");
-		text.yR("  <TradingPartnerInfo>\r\n");
-		text.yR("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
-		text.yR("    <MessageOriginated>\r\n");
-		text.yR("      " + FormatMessageOriginated() + "\r\n");
-		text.yR("    </MessageOriginated>\r\n");
-		text.yR("  </TradingPartnerInfo>\r\n");
-		for (int index = 0; index < trustItems.w(); index++) {
-			text.yR(((CertificateTrustInfo)trustItems.U(index)).BuildTrustRequestXml(includeTrust));
+		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
+		text.AppendText("  <TradingPartnerInfo>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
+		text.AppendText("    <MessageOriginated>\r\n");
+		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
+		text.AppendText("    </MessageOriginated>\r\n");
+		text.AppendText("  </TradingPartnerInfo>\r\n");
+		for (int index = 0; index < trustItems.GetCount(); index++) {
+			text.AppendText(((CertificateTrustInfo)trustItems.Get(index)).BuildTrustRequestXml(includeTrust));
 		}
-		text.yR("</EDIINTCertificateExchangeRequest>");
-		return text.r();
+		text.AppendText("</EDIINTCertificateExchangeRequest>");
+		return text.GetString();
 	}
 
 	/*
@@ -123,23 +123,23 @@ internal sealed class CertificateExchange {
 	 */
 	public string BuildResponseXml() {
 		TextBuffer2 text = new TextBuffer2();
-		text.yR("<?xml version=\"1.0\"?>\r\n");
-		text.yR("<EDIINTCertificateExchangeResponse\r\n");
-		text.yR("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
-		text.yR("" +
+		text.AppendText("<?xml version=\"1.0\"?>\r\n");
+		text.AppendText("<EDIINTCertificateExchangeResponse\r\n");
+		text.AppendText("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
+		text.AppendText("" +
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-		text.yR("   requestId=\"" + this.GetRequestId() + "\">\r\n");
-		text.yR("  <TradingPartnerInfo>\r\n");
-		text.yR("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
-		text.yR("    <MessageOriginated>\r\n");
-		text.yR("      " + FormatMessageOriginated() + "\r\n");
-		text.yR("    </MessageOriginated>\r\n");
-		text.yR("  </TradingPartnerInfo>\r\n");
-		for (int index = 0; index < trustItems.w(); index++) {
-			text.yR(((CertificateTrustInfo)trustItems.U(index)).BuildTrustResponseXml(includeTrust));
+		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
+		text.AppendText("  <TradingPartnerInfo>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
+		text.AppendText("    <MessageOriginated>\r\n");
+		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
+		text.AppendText("    </MessageOriginated>\r\n");
+		text.AppendText("  </TradingPartnerInfo>\r\n");
+		for (int index = 0; index < trustItems.GetCount(); index++) {
+			text.AppendText(((CertificateTrustInfo)trustItems.Get(index)).BuildTrustResponseXml(includeTrust));
 		}
-		text.yR("</EDIINTCertificateExchangeResponse>\r\n");
-		return text.r();
+		text.AppendText("</EDIINTCertificateExchangeResponse>\r\n");
+		return text.GetString();
 	}
 
 	/*
@@ -170,8 +170,8 @@ internal sealed class CertificateExchange {
 		if (contentId.EndsWith(">", StringComparison.Ordinal)) {
 			contentId = StringHelper.kD(contentId, 0, contentId.Length-1);
 		}
-		for (int index = 0; index < trustItems.w(); index++) {
-			CertificateTrustInfo item = (CertificateTrustInfo)trustItems.U(index);
+		for (int index = 0; index < trustItems.GetCount(); index++) {
+			CertificateTrustInfo item = (CertificateTrustInfo)trustItems.Get(index);
 			if (StringHelper.DU(contentId, item.GetCertificateContentId())) {
 				item.SelectCertificateFromP7b(data, password);
 				return;
@@ -194,11 +194,11 @@ internal sealed class CertificateExchange {
 			parser.ExpectXPath(root);
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
-				XmlNode node = (XmlNode)parser.GetChildNodes().U(index);
+				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
 				if (StringHelper.DU(node.GetLocalName(), "TrustRequest")) {
 					String fragment = parser.a(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
-					((CertificateTrustInfo)trustItems.U(trustItems.w() - 1)).ParseTrustRequest(fragment);
+					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustRequest(fragment);
 				}
 			}
 		}
@@ -219,11 +219,11 @@ internal sealed class CertificateExchange {
 			parser.ExpectXPath(root);
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
-				XmlNode node = (XmlNode)parser.GetChildNodes().U(index);
+				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
 				if (StringHelper.DU(node.GetLocalName(), "TrustResponse")) {
 					String fragment = parser.a(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
-					((CertificateTrustInfo)trustItems.U(trustItems.w() - 1)).ParseTrustResponse(fragment);
+					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustResponse(fragment);
 				}
 			}
 		}

@@ -621,7 +621,7 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("CertCustomExtensionCount")) {
                 if (property.IsValueless()) {
-                    return Convert.ToString(this.customExtensions.w());
+                    return Convert.ToString(this.customExtensions.GetCount());
                 }
                 // Setting the count drops every existing custom extension and adds that many empty
                 // entries; nothing from before is kept.
@@ -633,30 +633,30 @@ namespace Ixvazo {
             else if (property.IsNamed("CertCustomExtensionCritical")) {
                 // The check lets an index equal to the count pass, so it does not catch every out
                 // of range index; the list lookup below sees those.
-                if ((property.GetIndex() > this.customExtensions.w())) {
+                if ((property.GetIndex() > this.customExtensions.GetCount())) {
                     throw new PgpException(202, "Index out of Extensions boundary");
                 }
-                RecordedData extension = ((RecordedData)(this.customExtensions.U(property.GetIndex())));
+                RecordedData extension = ((RecordedData)(this.customExtensions.Get(property.GetIndex())));
                 if (property.IsValueless()) {
                     return Convert.ToString(extension.GetEnabled());
                 }
                 extension.SetEnabled(property.GetBooleanValue());
             }
             else if (property.IsNamed("CertCustomExtensionOID")) {
-                if ((property.GetIndex() > this.customExtensions.w())) {
+                if ((property.GetIndex() > this.customExtensions.GetCount())) {
                     throw new PgpException(202, "Index out of Extensions boundary");
                 }
-                RecordedData extension = ((RecordedData)(this.customExtensions.U(property.GetIndex())));
+                RecordedData extension = ((RecordedData)(this.customExtensions.Get(property.GetIndex())));
                 if (property.IsValueless()) {
                     return extension.GetText();
                 }
                 extension.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("CertCustomExtensionValue")) {
-                if ((property.GetIndex() > this.customExtensions.w())) {
+                if ((property.GetIndex() > this.customExtensions.GetCount())) {
                     throw new PgpException(202, "Index out of Extensions boundary");
                 }
-                RecordedData extension = ((RecordedData)(this.customExtensions.U(property.GetIndex())));
+                RecordedData extension = ((RecordedData)(this.customExtensions.Get(property.GetIndex())));
                 if (property.IsValueless()) {
                     return StringHelper.wy(extension.GetData());
                 }
@@ -778,7 +778,7 @@ namespace Ixvazo {
                     // With no loaded certificate the issuer is null, so the result is self-signed.
                     // Pending custom extensions take priority over the loaded certificate's
                     // extensions.
-                    byte[] created = CertificateEncoding.CreateKeyBytes(subject, serialNumber, this.password, this.validityOffset, this.validityTime, null, this.certificate == null ? null : this.certificate.GetCertificate(), (this.customExtensions.w() > 0) ? customExtensions : this.GetCertificateChain(), this.keyLength, this.signatureAlgorithm, this.publicKeyAlgorithm);
+                    byte[] created = CertificateEncoding.CreateKeyBytes(subject, serialNumber, this.password, this.validityOffset, this.validityTime, null, this.certificate == null ? null : this.certificate.GetCertificate(), (this.customExtensions.GetCount() > 0) ? customExtensions : this.GetCertificateChain(), this.keyLength, this.signatureAlgorithm, this.publicKeyAlgorithm);
                     if ((this.storeType == 1 || this.storeType == 0)) {
                         this.LogInfo(("Adding newly created certificate into Windows " + ((this.storeType == 1) ? "machine" : "user") + " store."));
                         CertificateStore2 source = new CertificateStore2();
@@ -828,7 +828,7 @@ namespace Ixvazo {
             if (((this.storeType == 0) 
                         || (this.storeType == 1))) {
                 this.LogInfo("Issuing certificate and setting it to the Certificate property.");
-                byte[] issued = CertificateEncoding.CreateKeyBytes(subject, serialNumber, this.password, this.validityOffset, this.validityTime, this.certificate, this.certificate.GetCertificate(), (this.customExtensions.w() > 0) ? customExtensions : this.GetCertificateChain(), this.keyLength, this.signatureAlgorithm, this.publicKeyAlgorithm);
+                byte[] issued = CertificateEncoding.CreateKeyBytes(subject, serialNumber, this.password, this.validityOffset, this.validityTime, this.certificate, this.certificate.GetCertificate(), (this.customExtensions.GetCount() > 0) ? customExtensions : this.GetCertificateChain(), this.keyLength, this.signatureAlgorithm, this.publicKeyAlgorithm);
                 this.LogInfo(("Adding newly issued certificate into Windows " + ((this.storeType == 1) ? "machine" : "user") + " store."));
                 CertificateStore2 source = new CertificateStore2();
                 source.LoadWithPassword(issued, this.password);
@@ -1138,7 +1138,7 @@ namespace Ixvazo {
                 ObjectList attributes = new ObjectList();
                 BerCodec extensions = null;
                 KeyContainer key = null;
-                for (int i = 0; (i < this.certificateExtensions.w()); i = (i + 1)) {
+                for (int i = 0; (i < this.certificateExtensions.GetCount()); i = (i + 1)) {
                     RecordedData extension = ((RecordedData)(this.certificateExtensions[i]));
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
@@ -1330,8 +1330,8 @@ namespace Ixvazo {
                 try {
                     tokens.ScanAllSlots(StringHelper.wa(this.storeData), this.password);
                     ObjectList keys = tokens.GetKeyList();
-                    for (int i = 0; (i < keys.w()); i = (i + 1)) {
-                        CertificateManager2 entry = ((CertificateManager2)(keys.U(i)));
+                    for (int i = 0; (i < keys.GetCount()); i = (i + 1)) {
+                        CertificateManager2 entry = ((CertificateManager2)(keys.Get(i)));
                         this.WriteExtendedEntry(entry.GetCertData(), entry.GetSubjectNameText(), entry.GetCommonName(), entry.GetSerialNumber(), entry.HasPrivateKey());
                     }
                 }
@@ -1534,15 +1534,15 @@ namespace Ixvazo {
         /// null or empty. A new OID is added as non-critical, even when its value is empty.
         /// </summary>
         private void SetCustomExtension(string oid, byte[] value) {
-            for (int i = 0; (i < this.customExtensions.w()); i = (i + 1)) {
-                RecordedData extension = ((RecordedData)(this.customExtensions.N(i)));
+            for (int i = 0; (i < this.customExtensions.GetCount()); i = (i + 1)) {
+                RecordedData extension = ((RecordedData)(this.customExtensions.Get(i)));
                 if (oid.Equals(extension.GetText())) {
                     if (((value == null) 
                                 || (value.Length == 0))) {
-                        this.customExtensions.qx(i);
+                        this.customExtensions.RemoveIndex(i);
                         return;
                     }
-                    ((RecordedData)(this.customExtensions.U(i))).SetData(value);
+                    ((RecordedData)(this.customExtensions.Get(i))).SetData(value);
                     return;
                 }
             }
@@ -1550,8 +1550,8 @@ namespace Ixvazo {
         }
         
         private byte[] GetCustomExtension(string oid) {
-            for (int i = 0; (i < this.customExtensions.w()); i = (i + 1)) {
-                RecordedData extension = ((RecordedData)(this.customExtensions.U(i)));
+            for (int i = 0; (i < this.customExtensions.GetCount()); i = (i + 1)) {
+                RecordedData extension = ((RecordedData)(this.customExtensions.Get(i)));
                 if (oid.Equals(extension.GetText())) {
                     return extension.GetData();
                 }

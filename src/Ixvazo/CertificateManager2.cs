@@ -327,16 +327,16 @@ namespace Ixvazo
 				String pem = "";
 				ObjectList chain = new ObjectList();
 				ObjectList own = exportStore.GetAllCertificates();
-				for (int s = 0; s < own.w(); s++) {
-					byte[] der = ((CertificateWrapper)own.U(s)).Structure.y.D();
+				for (int s = 0; s < own.GetCount(); s++) {
+					byte[] der = ((CertificateWrapper)own.Get(s)).Structure.y.D();
 					pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
 				}
 				if (!StringHelper.Ht(c)) {
 					CertificateStore2 extra = new CertificateStore2();
 					extra.LoadFromString(c);
 					ObjectList more = extra.GetAllCertificates();
-					for (int z = 0; z < more.w(); z++) {
-						byte[] der = ((CertificateWrapper)more.U(z)).Structure.y.D();
+					for (int z = 0; z < more.GetCount(); z++) {
+						byte[] der = ((CertificateWrapper)more.Get(z)).Structure.y.D();
 						pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
 					}
 				}
@@ -488,8 +488,8 @@ namespace Ixvazo
 			if (extensions == null)
 				LoadExtensions();
 			if (extensions != null) {
-				for (int n = 0; n < extensions.w(); n++) {
-					RecordedData z = (RecordedData)extensions.N(n);
+				for (int n = 0; n < extensions.GetCount(); n++) {
+					RecordedData z = (RecordedData)extensions.Get(n);
 					if (c.Equals(z.GetText())) {
 						f = z.GetData();
 						break;
@@ -506,8 +506,8 @@ namespace Ixvazo
 			if (extensions == null)
 				LoadExtensions();
 			if (extensions != null) {
-				for (int n = 0; n < extensions.w(); n++) {
-					RecordedData z = (RecordedData)extensions.N(n);
+				for (int n = 0; n < extensions.GetCount(); n++) {
+					RecordedData z = (RecordedData)extensions.Get(n);
 					if (c.Equals(z.GetText())) {
 						z.SetData(f);
 						return;
@@ -635,8 +635,8 @@ namespace Ixvazo
 			if (n.Length > 0)
 				f.Add(n.ToString());
 			StringBuilder t  = new StringBuilder();
-			for (int u = f.w()-1; u >= 0; u--) {
-				String v = f.U(u).ToString().Trim();
+			for (int u = f.GetCount()-1; u >= 0; u--) {
+				String v = f.Get(u).ToString().Trim();
 				if (!StringHelper.Ht(v)) {
 					if (v.StartsWith("S=",StringComparison.Ordinal))
 						v = "ST="+StringHelper.DO(v,2);
@@ -787,10 +787,10 @@ namespace Ixvazo
                 if (extensions == null)
                     LoadExtensions();
 				if (extensions != null) {
-					for (int z = 0; z < extensions.w(); z++) {
-						RecordedData f = (RecordedData)extensions.N(z);
+					for (int z = 0; z < extensions.GetCount(); z++) {
+						RecordedData f = (RecordedData)extensions.Get(z);
 						if ("2.5.29.15".Equals(f.GetText())) {
-							extensions.qx(z);
+							extensions.RemoveIndex(z);
 							return;
 						}
 					}
@@ -880,9 +880,9 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 							z.curveId = EcKey.CurveIdFromParameters(
 								p.GetCurveParameters());
 							z.publicX = CertificateKey.FitToSize(EcKey.ToByteArray(
-						    p.GetPoint().a()), z.GetCoordinateSize());
+						    p.GetPoint().AffineX()), z.GetCoordinateSize());
 							z.publicY = CertificateKey.FitToSize(EcKey.ToByteArray(
-						    p.GetPoint().X()), z.GetCoordinateSize());
+						    p.GetPoint().AffineY()), z.GetCoordinateSize());
 							String aa = EcKey.CurveNameFromId(
 							    z.curveId);
 							n.AppendString("ecdsa-sha2-"+aa);
@@ -893,7 +893,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						EdPublicKey p = (EdPublicKey)o;
 						if (p != null) {
 							CertificateKey z = new CertificateKey();
-							z.curveId = p.GetAlgorithm().a();
+							z.curveId = p.GetAlgorithm().GetAlgorithm();
 							z.rawPublicKey = p.GetData();
 							if (z.curveId == 3)
 								n.AppendString(

@@ -21,10 +21,10 @@ namespace Ixvazo {
         /// empty store.
         /// </summary>
         private StoreEntry2 GetSelectedEntry() {
-            if (selectedIndex >= 0 && selectedIndex < entries.w()) {
-                return (StoreEntry2)entries.U(selectedIndex);
+            if (selectedIndex >= 0 && selectedIndex < entries.GetCount()) {
+                return (StoreEntry2)entries.Get(selectedIndex);
             }
-            return entries.w() > 0 ? (StoreEntry2)entries.U(0) : null;
+            return entries.GetCount() > 0 ? (StoreEntry2)entries.Get(0) : null;
         }
 
         /// <summary>
@@ -62,36 +62,36 @@ namespace Ixvazo {
             // an empty store resets to the first entry.
             selectedIndex = -1;
             subjectFilter = subject;
-            if (subject == null || subject.Length == 0 || subject.Equals("*") || entries.w() == 0) {
+            if (subject == null || subject.Length == 0 || subject.Equals("*") || entries.GetCount() == 0) {
                 return;
             }
             // A single entry is treated as a store holding several certificates, and the match is
             // made inside it; with several entries, whole entries are matched instead.
-            if (entries.w() == 1) {
+            if (entries.GetCount() == 1) {
                 /* Mit nur einem Eintrag wird das Zertifikat innerhalb dieses Speichers ausgewählt */
 
-                if (((StoreEntry2)entries.U(0)).Pkcs12Entry != null) {
+                if (((StoreEntry2)entries.Get(0)).Pkcs12Entry != null) {
                     /* PKCS12-Speicher: Zertifikate und private Schlüssel */
-                    Pkcs12Reader pkcs12 = ((StoreEntry2)entries.U(0)).Pkcs12Entry;
+                    Pkcs12Reader pkcs12 = ((StoreEntry2)entries.Get(0)).Pkcs12Entry;
                     System.Int32 pkcs12Index = CertificateEncoding.FindMatchingCertIndex(pkcs12.Certificates, subject);
                     if (pkcs12Index >= 0) {
-                        pkcs12.PrimaryCertificate = new CertificateWrapper((CertificateChoice)pkcs12.Certificates.U(pkcs12Index));
+                        pkcs12.PrimaryCertificate = new CertificateWrapper((CertificateChoice)pkcs12.Certificates.Get(pkcs12Index));
                         // The private key is reloaded only when the matched certificate has a
                         // local key id; otherwise PrivateKey keeps whatever key was loaded before.
-                        if (!StringHelper.Ht((System.String)pkcs12.CertificateLocalKeyIds.U(pkcs12Index))) {
-                            CertificateEncoding.LoadPemKey(pkcs12.PrivateKey, pkcs12.GetAttributeValue((System.String)pkcs12.CertificateLocalKeyIds.U(pkcs12Index)));
+                        if (!StringHelper.Ht((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index))) {
+                            CertificateEncoding.LoadPemKey(pkcs12.PrivateKey, pkcs12.GetAttributeValue((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index)));
                         }
                     }
                     else {
                         throw new PgpException(271, "No certificate in the store matches the given subject.");
                     }
                 }
-                if (((StoreEntry2)entries.U(0)).CertificateChainEntry != null) {
+                if (((StoreEntry2)entries.Get(0)).CertificateChainEntry != null) {
                     /* PKCS7-Speicher: Zertifikatskette */
-                    Pkcs7Container pkcs7 = ((StoreEntry2)entries.U(0)).CertificateChainEntry;
+                    Pkcs7Container pkcs7 = ((StoreEntry2)entries.Get(0)).CertificateChainEntry;
                     System.Int32 pkcs7Index = CertificateEncoding.FindMatchingCertIndex(pkcs7.Entries, subject);
                     if (pkcs7Index >= 0) {
-                        pkcs7.Certificate = new CertificateWrapper((CertificateChoice)pkcs7.Entries.U(pkcs7Index));
+                        pkcs7.Certificate = new CertificateWrapper((CertificateChoice)pkcs7.Entries.Get(pkcs7Index));
                     }
                     else {
                         throw new PgpException(271, "No certificate in the store matches the given subject.");
@@ -99,16 +99,16 @@ namespace Ixvazo {
                 }
                 // Unlike PKCS12 and PKCS7, a BCFKS store without a match does not throw and keeps
                 // its previous certificate.
-                if (((StoreEntry2)entries.U(0)).BcfksEntry != null) {
+                if (((StoreEntry2)entries.Get(0)).BcfksEntry != null) {
                     /* BCFKS-Speicher: Zertifikate und private Schlüssel */
-                    BcfksKeyStoreReader bcfks = ((StoreEntry2)entries.U(0)).BcfksEntry;
+                    BcfksKeyStoreReader bcfks = ((StoreEntry2)entries.Get(0)).BcfksEntry;
                     System.Int32 bcfksIndex = CertificateEncoding.FindMatchingCertIndex(bcfks.Certificates, subject);
                     if (bcfksIndex >= 0) {
-                        bcfks.FirstCertificate = new CertificateWrapper((CertificateChoice)bcfks.Certificates.U(bcfksIndex));
+                        bcfks.FirstCertificate = new CertificateWrapper((CertificateChoice)bcfks.Certificates.Get(bcfksIndex));
                         // Assumes PrivateKeys and Certificates have the same index for one
                         // identity; a BCFKS entry holding a chain adds several certificates but
                         // only one key.
-                        CertificateEncoding.LoadPemKey(bcfks.PrimaryKey, (System.String)bcfks.PrivateKeys.U(bcfksIndex));
+                        CertificateEncoding.LoadPemKey(bcfks.PrimaryKey, (System.String)bcfks.PrivateKeys.Get(bcfksIndex));
                     }
                 }
             }
@@ -118,8 +118,8 @@ namespace Ixvazo {
                 ObjectList candidates = new ObjectList();
                 // Exactly one candidate is added per entry, so the candidate index equals the
                 // entry index and can be stored directly in selectedIndex.
-                for (int index = 0; index < entries.w(); index++) {
-                    StoreEntry2 entry = (StoreEntry2)entries.U(index);
+                for (int index = 0; index < entries.GetCount(); index++) {
+                    StoreEntry2 entry = (StoreEntry2)entries.Get(index);
                     if (entry.Pkcs12Entry != null) {
                         candidates.Add(entry.Pkcs12Entry.PrimaryCertificate.Structure);
                     }
@@ -192,7 +192,7 @@ namespace Ixvazo {
         /// Bestimmen Sie, ob der Speicher leer ist
         /// </summary>
         public bool IsEmpty() {
-            return entries.w() == 0;
+            return entries.GetCount() == 0;
         }
         /// <summary>
         /// Ob der ausgewählte Eintrag ein PKCS12-Speicher ist
@@ -433,10 +433,10 @@ namespace Ixvazo {
         public void RemoveByAlias(System.String alias) {
             // Only plain key entries have an alias; only the first entry with that name is
             // removed.
-            for (System.Int32 index = 0; index < entries.w(); index++) {
-                StoreEntry2 entry = (StoreEntry2)entries.U(index);
+            for (System.Int32 index = 0; index < entries.GetCount(); index++) {
+                StoreEntry2 entry = (StoreEntry2)entries.Get(index);
                 if (entry.Key != null && entry.Key.GetKeyName().Equals(alias)) {
-                    entries.qx(index);
+                    entries.RemoveIndex(index);
                     return;
                 }
             }
@@ -447,8 +447,8 @@ namespace Ixvazo {
         /// <param name="alias"></param>
         /// <returns></returns>
         public KeyContainer GetKeyByAlias(System.String alias) {
-            for (System.Int32 index = 0; index < entries.w(); index++) {
-                StoreEntry2 entry = (StoreEntry2)entries.U(index);
+            for (System.Int32 index = 0; index < entries.GetCount(); index++) {
+                StoreEntry2 entry = (StoreEntry2)entries.Get(index);
                 if (entry.Key != null && entry.Key.GetKeyName().Equals(alias)) {
                     return entry.Key;
                 }
@@ -461,20 +461,20 @@ namespace Ixvazo {
         /// </summary>
         public ObjectList GetAllCertificates() {
             ObjectList certificates = new ObjectList();
-            for (System.Int32 index  = 0; index < entries.w(); index++) {
-                StoreEntry2 entry = (StoreEntry2)entries.U(index);
+            for (System.Int32 index  = 0; index < entries.GetCount(); index++) {
+                StoreEntry2 entry = (StoreEntry2)entries.Get(index);
                 // The else-if chain takes one kind per entry; a PKCS11 entry without a certificate
                 // contributes nothing.
                 if (entry.Pkcs12Entry != null) {
                     /*PKCS12*/
-                    for (System.Int32 pkcs12Index  = 0; pkcs12Index < entry.Pkcs12Entry.Certificates.w(); pkcs12Index++) {
-                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.Pkcs12Entry.Certificates.U(pkcs12Index)));
+                    for (System.Int32 pkcs12Index  = 0; pkcs12Index < entry.Pkcs12Entry.Certificates.GetCount(); pkcs12Index++) {
+                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.Pkcs12Entry.Certificates.Get(pkcs12Index)));
                     }
                 }
                 else if (entry.CertificateChainEntry != null) {
                     /*PKCS7*/
-                    for (System.Int32 pkcs7Index  = 0; pkcs7Index < entry.CertificateChainEntry.Entries.w(); pkcs7Index++) {
-                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.CertificateChainEntry.Entries.U(pkcs7Index)));
+                    for (System.Int32 pkcs7Index  = 0; pkcs7Index < entry.CertificateChainEntry.Entries.GetCount(); pkcs7Index++) {
+                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.CertificateChainEntry.Entries.Get(pkcs7Index)));
                     }
                 }
                 else if (entry.CertificateEntry != null) {
@@ -487,8 +487,8 @@ namespace Ixvazo {
                 }
                 else if (entry.BcfksEntry != null) {
                     /*BCFKS*/
-                    for (System.Int32 bcfksIndex  = 0; bcfksIndex < entry.BcfksEntry.Certificates.w(); bcfksIndex++) {
-                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.BcfksEntry.Certificates.U(bcfksIndex)));
+                    for (System.Int32 bcfksIndex  = 0; bcfksIndex < entry.BcfksEntry.Certificates.GetCount(); bcfksIndex++) {
+                        certificates.Add(new CertificateWrapper((CertificateChoice)entry.BcfksEntry.Certificates.Get(bcfksIndex)));
                     }
                 }
             }

@@ -136,7 +136,7 @@ namespace Ixvazo {
 			try {
 				// The stored bytes are turned into text using the receiver's current encoding
 				// name. Changing that encoding changes what this returns for the same bytes.
-				return TextEncoder.X(((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
+				return TextEncoder.Decode(((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -341,7 +341,7 @@ namespace Ixvazo {
 
 		public String GetOptionText(int index) {
 			try {
-				return TextEncoder.X(((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
+				return TextEncoder.Decode(((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1587,7 +1587,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRawText(String value) {
 			try {
-				receiver.SetRequestBytes(TextEncoder.w(value, receiver.GetEncodingName()));
+				receiver.SetRequestBytes(TextEncoder.Encode(value, receiver.GetEncodingName()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);

@@ -386,22 +386,22 @@ namespace Ixvazo
       LoadCertificateInfo(normalizeNames);
       TextBuffer2 xmlcert = new TextBuffer2();
 
-      xmlcert.yR("  <TrustRequest>\r\n");
-      xmlcert.yR(BuildCertUsageXml());
-      xmlcert.yR("    <RespondByDate>" + respondByDate.H() + "</RespondByDate>\r\n");
-      xmlcert.yR("    <ResponseURL>" + responseUrl.H() + "</ResponseURL>\r\n");
-      xmlcert.yR("    <EndEntity>\r\n");
-      xmlcert.yR("      <CertificateIdentifier>\r\n");
-      xmlcert.yR("        <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
-      xmlcert.yR("        <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
-      xmlcert.yR("      </CertificateIdentifier>\r\n");
-      xmlcert.yR("      <CertificateContentID>\r\n");
-      xmlcert.yR("        " + certificateContentId.H() + "\r\n");
-      xmlcert.yR("      </CertificateContentID>\r\n");
-      xmlcert.yR("    </EndEntity>\r\n");
-      xmlcert.yR("  </TrustRequest>\r\n");
+      xmlcert.AppendText("  <TrustRequest>\r\n");
+      xmlcert.AppendText(BuildCertUsageXml());
+      xmlcert.AppendText("    <RespondByDate>" + respondByDate.H() + "</RespondByDate>\r\n");
+      xmlcert.AppendText("    <ResponseURL>" + responseUrl.H() + "</ResponseURL>\r\n");
+      xmlcert.AppendText("    <EndEntity>\r\n");
+      xmlcert.AppendText("      <CertificateIdentifier>\r\n");
+      xmlcert.AppendText("        <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("        <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("      </CertificateIdentifier>\r\n");
+      xmlcert.AppendText("      <CertificateContentID>\r\n");
+      xmlcert.AppendText("        " + certificateContentId.H() + "\r\n");
+      xmlcert.AppendText("      </CertificateContentID>\r\n");
+      xmlcert.AppendText("    </EndEntity>\r\n");
+      xmlcert.AppendText("  </TrustRequest>\r\n");
 
-      return xmlcert.r();
+      return xmlcert.GetString();
     }
     /// 
     /// Creates a XML TrustResponse for sending a certificate.
@@ -411,15 +411,15 @@ namespace Ixvazo
       TextBuffer2 xmlcert = new TextBuffer2();
 
       LoadCertificateReference(use_org);
-      xmlcert.yR("  <TrustResponse>\r\n");
-      xmlcert.yR(BuildCertStatusXml());
-      xmlcert.yR("    <CertificateReference>\r\n");
-      xmlcert.yR("      <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
-      xmlcert.yR("      <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
-      xmlcert.yR("    </CertificateReference>\r\n");
-      xmlcert.yR("  </TrustResponse>\r\n");
+      xmlcert.AppendText("  <TrustResponse>\r\n");
+      xmlcert.AppendText(BuildCertStatusXml());
+      xmlcert.AppendText("    <CertificateReference>\r\n");
+      xmlcert.AppendText("      <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("      <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("    </CertificateReference>\r\n");
+      xmlcert.AppendText("  </TrustResponse>\r\n");
 
-      return xmlcert.r();
+      return xmlcert.GetString();
     }
     /// 
     /// Takes a TrustRequest and parses it to save its details. 
@@ -457,22 +457,22 @@ namespace Ixvazo
 
       if ((certUsage & UsageTlsClient) == UsageTlsClient)
       {
-        usageXml.yR("    <CertUsage>tlsClient</CertUsage>\r\n");
+        usageXml.AppendText("    <CertUsage>tlsClient</CertUsage>\r\n");
       }
       if ((certUsage & UsageTlsServer) == UsageTlsServer)
       {
-        usageXml.yR("    <CertUsage>tlsServer</CertUsage>\r\n");
+        usageXml.AppendText("    <CertUsage>tlsServer</CertUsage>\r\n");
       }
       if ((certUsage & UsageKeyEncipherment) == UsageKeyEncipherment)
       {
-        usageXml.yR("    <CertUsage>keyEncipherment</CertUsage>\r\n");
+        usageXml.AppendText("    <CertUsage>keyEncipherment</CertUsage>\r\n");
       }
       if ((certUsage & UsageDigitalSignature) == UsageDigitalSignature)
       {
-        usageXml.yR("    <CertUsage>digitalSignature</CertUsage>\r\n");
+        usageXml.AppendText("    <CertUsage>digitalSignature</CertUsage>\r\n");
       }
 
-      return usageXml.r();
+      return usageXml.GetString();
     }
     private string BuildCertStatusXml()
     {
@@ -481,23 +481,23 @@ namespace Ixvazo
       // Exactly one status element is written; an unknown status value writes none.
       if (certStatus == StatusPending)
       {
-        statusXml.yR("    <CertStatus></CertStatus>\r\n");
+        statusXml.AppendText("    <CertStatus></CertStatus>\r\n");
       }
       if (certStatus == StatusAccepted)
       {
-        statusXml.yR("    <CertStatus>Accepted</CertStatus>\r\n");
+        statusXml.AppendText("    <CertStatus>Accepted</CertStatus>\r\n");
       }
       if (certStatus == StatusRejected)
       {
-        statusXml.yR("    <CertStatus>Rejected</CertStatus>\r\n");
+        statusXml.AppendText("    <CertStatus>Rejected</CertStatus>\r\n");
         // ReasonForRejection is emitted only for a rejection that has a reason.
         if (reasonForRejection.N() > 0)
         {
-          statusXml.yR("    <ReasonForRejection>" + reasonForRejection.H() + "</ReasonForRejection>\r\n");
+          statusXml.AppendText("    <ReasonForRejection>" + reasonForRejection.H() + "</ReasonForRejection>\r\n");
         }
       }
 
-      return statusXml.r();
+      return statusXml.GetString();
     }
     private void ReadCertUsage(XmlStreamParser parser)
     {
@@ -512,7 +512,7 @@ namespace Ixvazo
         int nodeCount = parser.GetNodeIndex();
         for (int i = 0; i < nodeCount; i++)
         {
-          XmlNode node = (XmlNode)parser.GetChildNodes().U(i);
+          XmlNode node = (XmlNode)parser.GetChildNodes().Get(i);
           if (StringHelper.DU(node.GetLocalName(), "CertUsage"))
           {
             string val = node.GetAnnotation();
@@ -618,7 +618,7 @@ namespace Ixvazo
       {
         if (i > 0)
         {
-          normalized.yR(",");
+          normalized.AppendText(",");
         }
 
         string[] keyValue = StringHelper.g(keyValues[i], "=", true, false);
@@ -629,27 +629,27 @@ namespace Ixvazo
           string key = keyValue[0].Trim().ToUpper(CultureInfo.InvariantCulture);
           if (key.Equals("E"))
           {
-            normalized.yR("EMAIL");
+            normalized.AppendText("EMAIL");
           }
           else if (key.Equals("S"))
           {
-            normalized.yR("ST");
+            normalized.AppendText("ST");
           }
           else if (key.Equals("T"))
           {
-            normalized.yR("TITLE");
+            normalized.AppendText("TITLE");
           }
           else
           {
-            normalized.yR(keyValue[0]);
+            normalized.AppendText(keyValue[0]);
           }
 
-          normalized.yR("=");
-          normalized.yR(keyValue[1]);
+          normalized.AppendText("=");
+          normalized.AppendText(keyValue[1]);
         }
       }
 
-      return normalized.r();
+      return normalized.GetString();
     }
     public static string HexToDecimal(string hex)
     {

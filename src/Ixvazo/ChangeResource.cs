@@ -19,7 +19,7 @@ namespace Ixvazo
 		{
 			return fileId;
 		}
-		internal void H(string value)
+		internal void SetFileId(string value)
 		{
 			fileId = value == null ? "" : value;
 		}
@@ -32,7 +32,7 @@ namespace Ixvazo
 		{
 			return time;
 		}
-		internal void B(string value)
+		internal void SetTime(string value)
 		{
 			time = value == null ? "" : value;
 		}
@@ -45,7 +45,7 @@ namespace Ixvazo
 		{
 			return removed;
 		}
-		internal void w(bool value)
+		internal void SetRemoved(bool value)
 		{
 			removed = value;
 		}
@@ -58,7 +58,7 @@ namespace Ixvazo
 		{
 			return driveId;
 		}
-		internal void I(string value)
+		internal void SetDriveId(string value)
 		{
 			driveId = value == null ? "" : value;
 		}
@@ -71,7 +71,7 @@ namespace Ixvazo
 		{
 			return changeType;
 		}
-		internal void N(int value)
+		internal void SetChangeType(int value)
 		{
 			changeType = value;
 		}

@@ -117,7 +117,7 @@ namespace Ixvazo
       // the first tick.
       if (this.countdown <= 0L)
       {
-        for (int index = 0; index < this.endpoints.w(); ++index)
+        for (int index = 0; index < this.endpoints.GetCount(); ++index)
           this.GetEndpoint(index).UpdateFlowState(1);
       }
     }
@@ -163,9 +163,9 @@ namespace Ixvazo
 
     public AmqpMessage FindChild(long c)
     {
-      for (int index = 0; index < this.children.w(); ++index)
+      for (int index = 0; index < this.children.GetCount(); ++index)
       {
-        AmqpMessage message = (AmqpMessage) this.children.U(index);
+        AmqpMessage message = (AmqpMessage) this.children.Get(index);
         if (message.GetDeliveryNumber() == c)
           return message;
       }
@@ -176,9 +176,9 @@ namespace Ixvazo
 
     public void RemoveEndpoint(LinkSendState c) => this.endpoints.Remove((object) c);
 
-    public int EndpointCount() => this.endpoints.w();
+    public int EndpointCount() => this.endpoints.GetCount();
 
-    public LinkSendState GetEndpoint(int c) => (LinkSendState) this.endpoints.U(c);
+    public LinkSendState GetEndpoint(int c) => (LinkSendState) this.endpoints.Get(c);
 
     /// <summary>
     /// Matches on the endpoint's last settled id and returns the first hit, or null when none
@@ -186,9 +186,9 @@ namespace Ixvazo
     /// </summary>
     public LinkSendState FindEndpoint(long c)
     {
-      for (int index = 0; index < this.endpoints.w(); ++index)
+      for (int index = 0; index < this.endpoints.GetCount(); ++index)
       {
-        LinkSendState endpoint = (LinkSendState) this.endpoints.U(index);
+        LinkSendState endpoint = (LinkSendState) this.endpoints.Get(index);
         if (endpoint.GetLastSettledId() == c)
           return endpoint;
       }

@@ -1098,11 +1098,11 @@ namespace Ixvazo
             {
                 return -1;
             }
-            for (int index = 0; index < defaultSuites.w(); index++)
+            for (int index = 0; index < defaultSuites.GetCount(); index++)
             {
-                if (StringHelper.DU(((CipherSuite)defaultSuites.U(index)).name, suiteName))
+                if (StringHelper.DU(((CipherSuite)defaultSuites.Get(index)).name, suiteName))
                 {
-                    return ((CipherSuite)defaultSuites.U(index)).id;
+                    return ((CipherSuite)defaultSuites.Get(index)).id;
                 }
             }
             return -1;
@@ -1111,9 +1111,9 @@ namespace Ixvazo
         {
             ObjectList selected = new ObjectList();
             int[] result;
-            for (int index = 0; index < defaultSuites.w(); index++)
+            for (int index = 0; index < defaultSuites.GetCount(); index++)
             {
-                selected.Add(defaultSuites.U(index));
+                selected.Add(defaultSuites.Get(index));
             }
             if (filter.IndexOf("*", StringComparison.Ordinal) == -1)
             {
@@ -1132,42 +1132,42 @@ namespace Ixvazo
             {
                 ObjectList previous = selected;
                 selected = new ObjectList();
-                for (int index = 0; index < previous.w(); index++)
+                for (int index = 0; index < previous.GetCount(); index++)
                 {
-                    CipherSuite suite = (CipherSuite)previous.U(index);
+                    CipherSuite suite = (CipherSuite)previous.Get(index);
                     if (!suite.IsWeak())
                     {
                         selected.Add((object)suite);
                     }
                 }
             }
-            for (int index = selected.w() - 1; index >= 0; index--)
+            for (int index = selected.GetCount() - 1; index >= 0; index--)
             {
-                CipherSuite suite = (CipherSuite)selected.U(index);
+                CipherSuite suite = (CipherSuite)selected.Get(index);
                 if (suite.protocolVersion > maxVersion)
                 {
-                    selected.qx(index);
+                    selected.RemoveIndex(index);
                 }
                 else if (mode == 12288 && suite.protocolVersion < 772)
                 {
-                    selected.qx(index);
+                    selected.RemoveIndex(index);
                 }
             }
             if (recommendedOnly)
             {
-                for (int index = selected.w() - 1; index >= 0; index--)
+                for (int index = selected.GetCount() - 1; index >= 0; index--)
                 {
-                    CipherSuite suite = (CipherSuite)selected.U(index);
+                    CipherSuite suite = (CipherSuite)selected.Get(index);
                     if (!recommendedSuiteNames.Contains((object)suite.name))
                     {
-                        selected.qx(index);
+                        selected.RemoveIndex(index);
                     }
                 }
             }
-            result = new int[selected.w()];
+            result = new int[selected.GetCount()];
             for (int index = 0; index < result.Length; index++)
             {
-                result[index] = ((CipherSuite)selected.U(index)).id;
+                result[index] = ((CipherSuite)selected.Get(index)).id;
             }
             return result;
         }
@@ -1195,9 +1195,9 @@ namespace Ixvazo
             }
             bool hasTls13Group = false;
             bool hasCertificateCurve = false;
-            for (int index = 0; groups != null && index < groups.w(); index++)
+            for (int index = 0; groups != null && index < groups.GetCount(); index++)
             {
-                int group = (int)groups.U(index);
+                int group = (int)groups.Get(index);
                 if (TlsConnection.IsTls13Group(group))
                 {
                     hasTls13Group = true;
@@ -1237,22 +1237,22 @@ namespace Ixvazo
                     }
                 }
             }
-            if (candidates.w() > 0)
+            if (candidates.GetCount() > 0)
             {
                 if (preferTls13)
                 {
-                    for (int index = 0; index < candidates.w(); index++)
+                    for (int index = 0; index < candidates.GetCount(); index++)
                     {
-                        CipherSuite suite = (CipherSuite)candidates.U(index);
+                        CipherSuite suite = (CipherSuite)candidates.Get(index);
                         if (suite.protocolVersion == 772)
                         {
                             return suite;
                         }
                     }
                 }
-                for (int index = 0; index < candidates.w(); index++)
+                for (int index = 0; index < candidates.GetCount(); index++)
                 {
-                    CipherSuite suite = (CipherSuite)candidates.U(index);
+                    CipherSuite suite = (CipherSuite)candidates.Get(index);
                     if (suite.protocolVersion <= maxVersion)
                     {
                         return suite;
@@ -1342,9 +1342,9 @@ namespace Ixvazo
         }
         private static CipherSuite FindDefaultSuite(string suiteName)
         {
-            for (int index = 0; index < defaultSuites.w(); index++)
+            for (int index = 0; index < defaultSuites.GetCount(); index++)
             {
-                CipherSuite suite = (CipherSuite)defaultSuites.U(index);
+                CipherSuite suite = (CipherSuite)defaultSuites.Get(index);
                 if (suiteName.Equals(suite.name))
                 {
                     return suite;

@@ -187,7 +187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetRecipients()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetRecipients()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -330,7 +330,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetRecipients()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetRecipients()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -554,7 +554,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetRandomKeyBytes(TextEncoder.w(text, processor.GetEncodingName()));
+				processor.SetRandomKeyBytes(TextEncoder.Encode(text, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -753,7 +753,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetKeyBytes(TextEncoder.w(text, processor.GetEncodingName()));
+				processor.SetKeyBytes(TextEncoder.Encode(text, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -884,7 +884,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetCertificates()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetCertificates()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1021,7 +1021,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetCertificates()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetCertificates()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1273,7 +1273,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetSignerInfos()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetSignerInfos()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1410,7 +1410,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)processor.GetSignerInfos()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)processor.GetSignerInfos()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{

@@ -651,13 +651,13 @@ namespace Ixvazo
             string directory = "";
             try
             {
-                directory = new FilePath(logDirectory).DH();
-                if (!directory.EndsWith(FilePath.d.ToString() ?? "", System.StringComparison.Ordinal))
+                directory = new FilePath(logDirectory).FullPathStrict();
+                if (!directory.EndsWith(FilePath.DirSeparatorChar.ToString() ?? "", System.StringComparison.Ordinal))
                 {
-                    directory += FilePath.d.ToString();
+                    directory += FilePath.DirSeparatorChar.ToString();
                 }
                 FilePath folder = new FilePath(directory);
-                folder.Ds();
+                folder.EnsureDirectories();
             }
             catch (System.Exception ex)
             {
@@ -676,14 +676,14 @@ namespace Ixvazo
                 FilePath file = new FilePath(path + ".log");
                 try
                 {
-                    if (file.w() || !file.Da())
+                    if (file.PathExists() || !file.CreateFileIfAbsent())
                     {
                         int suffix = 2;
                         bool created = false;
                         while (suffix <= 2000)
                         {
                             file = new FilePath(path + "-" + suffix.ToString() + ".log");
-                            if (!file.w() && file.Da())
+                            if (!file.PathExists() && file.CreateFileIfAbsent())
                             {
                                 created = true;
                                 break;
@@ -1025,7 +1025,7 @@ namespace Ixvazo
             filter.SetEncrypted(true);
             filter.SetPreferStrongCipher(requireOaep);
             filter.SetIncludeCertsOnly(requirePss);
-            filter.SetSigningCertificate((CertificateManager2)recipients.U(0));
+            filter.SetSigningCertificate((CertificateManager2)recipients.Get(0));
             filter.SetRecipientCert(recipientCert);
             filter.PassThrough(recipientCertFile);
             filter.SetLogger(this);
@@ -1100,7 +1100,7 @@ namespace Ixvazo
             filter.SetIsSigned(true);
             filter.SetPreferStrongCipher(requireOaep);
             filter.SetIncludeCertsOnly(requirePss);
-            filter.SetSigningCertificate((CertificateManager2)recipients.U(0));
+            filter.SetSigningCertificate((CertificateManager2)recipients.Get(0));
             filter.SetRecipientCert(recipientCert);
             filter.PassThrough(recipientCertFile);
             filter.SetRecipientCertificates(signerInfos);
@@ -1150,7 +1150,7 @@ namespace Ixvazo
 
         protected internal void PrepareStreams()
         {
-            if (outputStream == null && outputFileName.Length > 0 && !overwriteOutput && new FilePath(outputFileName).w())
+            if (outputStream == null && outputFileName.Length > 0 && !overwriteOutput && new FilePath(outputFileName).PathExists())
             {
                 throw new PgpException(10289, "OutputFile already exists and Overwrite is False.");
             }
@@ -1236,9 +1236,9 @@ namespace Ixvazo
         protected internal void ValidateCertificates(ObjectList list)
         {
             int count = 0;
-            for (int index = 0; index < list.w(); index++)
+            for (int index = 0; index < list.GetCount(); index++)
             {
-                if (((CertificateManager2)list.N(index)).GetPublicBytes().Length != 0)
+                if (((CertificateManager2)list.Get(index)).GetPublicBytes().Length != 0)
                 {
                     count++;
                 }
@@ -1370,7 +1370,7 @@ namespace Ixvazo
                         break;
                     }
             }
-            if (headers.w() > 0)
+            if (headers.GetCount() > 0)
             {
                 internalHeaders = HeaderBlock.Serialize(headers);
             }

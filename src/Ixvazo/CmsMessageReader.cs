@@ -175,12 +175,12 @@ namespace Ixvazo
                     ObjectList names = ((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.x.l.Items;
                     string issuer = "";
-                    for (int nameIndex = 0; nameIndex < names.w(); nameIndex++)
+                    for (int nameIndex = 0; nameIndex < names.GetCount(); nameIndex++)
                     {
-                        ObjectList attributes = ((RelativeDistinguishedName)names.U(nameIndex)).Items;
-                        for (int attributeIndex = 0; attributeIndex < attributes.w(); attributeIndex++)
+                        ObjectList attributes = ((RelativeDistinguishedName)names.Get(nameIndex)).Items;
+                        for (int attributeIndex = 0; attributeIndex < attributes.GetCount(); attributeIndex++)
                         {
-                            AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.U(attributeIndex);
+                            AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.Get(attributeIndex);
                             string type = attribute.AttributeType.Value;
                             string value = "";
                             // Tag 30 is a BMPString, decoded as UTF-16BE; tag 12 is a UTF8String;

@@ -121,13 +121,13 @@ namespace Ixvazo
 			TextBuffer2 text = new TextBuffer2();
 			while ((opcode = modes.ReadByte()) != 0)
 			{
-				if (text.y > 0)
+				if (text.Length > 0)
 				{
-					text.yR(",");
+					text.AppendText(",");
 				}
-				text.yR(opcode.ToString() + "=" + modes.ReadInt32().ToString());
+				text.AppendText(opcode.ToString() + "=" + modes.ReadInt32().ToString());
 			}
-			return text.r();
+			return text.GetString();
 		}
 
 		/// <summary>

@@ -326,7 +326,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the implementation's current encoding name, so changing
 				// the encoding after this call does not re-encode data already set.
-				m_impl.SetInputData(TextEncoder.w(value, m_impl.GetEncodingName()));
+				m_impl.SetInputData(TextEncoder.Encode(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{
@@ -363,7 +363,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.SetInputBuffer(TextEncoder.w(value, m_impl.GetEncodingName()));
+				m_impl.SetInputBuffer(TextEncoder.Encode(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{

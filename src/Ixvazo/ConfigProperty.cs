@@ -54,27 +54,27 @@ namespace Ixvazo
                                     i++;
                                     if (this.value[i] == 'r')
                                     {
-                                        builder.yR('\r');
+                                        builder.AppendChar('\r');
                                     }
                                     else if (this.value[i] == 'n')
                                     {
-                                        builder.yR('\n');
+                                        builder.AppendChar('\n');
                                     }
                                     else if (this.value[i] == 't')
                                     {
-                                        builder.yR('\t');
+                                        builder.AppendChar('\t');
                                     }
                                     else
                                     {
-                                        builder.yR(this.value[i]);
+                                        builder.AppendChar(this.value[i]);
                                     }
                                 }
                                 else
                                 {
-                                    builder.yR(this.value[i]);
+                                    builder.AppendChar(this.value[i]);
                                 }
                             }
-                            this.value = builder.r();
+                            this.value = builder.GetString();
                         }
                     }
                 }

@@ -780,7 +780,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetContentText(string value) {
       try {
-        client.WriteRecordedData(TextEncoder.w(value, client.GetEncodingName()));
+        client.WriteRecordedData(TextEncoder.Encode(value, client.GetEncodingName()));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);

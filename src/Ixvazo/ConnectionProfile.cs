@@ -1533,7 +1533,7 @@ namespace Ixvazo
         {
             try
             {
-                client.SetResourceData(TextEncoder.w(value, client.GetEncodingName()));
+                client.SetResourceData(TextEncoder.Encode(value, client.GetEncodingName()));
             }
             catch (PgpException e)
             {

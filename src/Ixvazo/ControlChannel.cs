@@ -60,13 +60,13 @@ namespace Ixvazo
 				// Prefixes the payload with its 4-byte length, so 10 bytes go out as 14.
 				data = StringHelper.aa(StringHelper.Hd(length), data);
 				length += 4;
-				string host = owner.Ro();
-				int port = owner.RJ();
+				string host = owner.ChannelRemoteHost();
+				int port = owner.ChannelRemotePort();
 				client.WaitForTimeout(0);
 				if (!client.IsConnected())
 				{
-					client.SetLocalHost(owner.RG());
-					client.SetLocalPort(owner.Rv());
+					client.SetLocalHost(owner.ChannelLocalHost());
+					client.SetLocalPort(owner.ChannelLocalPort());
 					client.SetRemoteHost(host);
 					client.SetRemotePort(port);
 					Connect(true);
@@ -108,7 +108,7 @@ namespace Ixvazo
 			// for later operations.
 			client.SetTimeoutSeconds(60);
 			client.ConnectInternal(open);
-			client.SetTimeoutSeconds(owner.oR());
+			client.SetTimeoutSeconds(owner.GetTimeout());
 		}
 
 		private void AppendReceived(byte[] data, String host, int port)
@@ -139,7 +139,7 @@ namespace Ixvazo
 			}
 			if (buffer.a() >= size + 4)
 			{
-				owner.be(buffer.bO(4), host, port);
+				owner.ReceiveReply(buffer.bO(4), host, port);
 				// Drops the 4-byte prefix plus payload, e.g. size 10 removes 14 bytes, leaving any
 				// following message at the front.
 				buffer.F(0, size + 4);

@@ -22,9 +22,9 @@ namespace Ixvazo
         public static Cookie Parse(string text)
         {
             ObjectList list = MimeParameter.ParseParameters(text);
-            if (list.w() > 0)
+            if (list.GetCount() > 0)
             {
-                MimeParameter cookie = (MimeParameter)list.N(0);
+                MimeParameter cookie = (MimeParameter)list.Get(0);
                 string name = cookie.GetName();
                 string value = cookie.GetValue();
                 string expires = MimeParameter.GetParameterValue(list, "expires");

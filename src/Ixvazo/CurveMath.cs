@@ -187,8 +187,8 @@ public static bool TryDecodeElement(
 
 	// The low 28 bits go to the first limb of the pair and the high 28 bits to the second, so both
 	// limbs are always below 2^28.
-	c.y = (uint_32)(src & 0xFFFFFFF);
-	c.k = (uint_32)(src >> 28);
+	c.Limb0 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb1 = (uint_32)(src >> 28);
 
 	src = (uint)e[7];
 	src |= ((uint)e[8] & 0xFF) << 8;
@@ -198,8 +198,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[12] & 0xFF) << 40;
 	src |= ((ulong)e[13] & 0xFF) << 48;
 
-	c.p = (uint_32)(src & 0xFFFFFFF);
-	c.w = (uint_32)(src >> 28);
+	c.Limb2 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb3 = (uint_32)(src >> 28);
 
 	src = (uint)e[14];
 	src |= ((uint)e[15] & 0xFF) << 8;
@@ -209,8 +209,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[19] & 0xFF) << 40;
 	src |= ((ulong)e[20] & 0xFF) << 48;
 
-	c.j = (uint_32)(src & 0xFFFFFFF);
-	c.F = (uint_32)(src >> 28);
+	c.Limb4 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb5 = (uint_32)(src >> 28);
 
 	src = (uint)e[21];
 	src |= ((uint)e[22] & 0xFF) << 8;
@@ -220,8 +220,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[26] & 0xFF) << 40;
 	src |= ((ulong)e[27] & 0xFF) << 48;
 
-	c.R = (uint_32)(src & 0xFFFFFFF);
-	c.M = (uint_32)(src >> 28);
+	c.Limb6 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb7 = (uint_32)(src >> 28);
 
 	src = (uint)e[28];
 	src |= ((uint)e[29] & 0xFF) << 8;
@@ -231,8 +231,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[33] & 0xFF) << 40;
 	src |= ((ulong)e[34] & 0xFF) << 48;
 
-	c.N = (uint_32)(src & 0xFFFFFFF);
-	c.i = (uint_32)(src >> 28);
+	c.Limb8 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb9 = (uint_32)(src >> 28);
 
 	src = (uint)e[35];
 	src |= ((uint)e[36] & 0xFF) << 8;
@@ -242,8 +242,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[40] & 0xFF) << 40;
 	src |= ((ulong)e[41] & 0xFF) << 48;
 
-	c.U = (uint_32)(src & 0xFFFFFFF);
-	c.e = (uint_32)(src >> 28);
+	c.Limb10 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb11 = (uint_32)(src >> 28);
 
 	src = (uint)e[42];
 	src |= ((uint)e[43] & 0xFF) << 8;
@@ -253,8 +253,8 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[47] & 0xFF) << 40;
 	src |= ((ulong)e[48] & 0xFF) << 48;
 
-	c.t = (uint_32)(src & 0xFFFFFFF);
-	c.o = (uint_32)(src >> 28);
+	c.Limb12 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb13 = (uint_32)(src >> 28);
 
 	src = (uint)e[49];
 	src |= ((uint)e[50] & 0xFF) << 8;
@@ -264,31 +264,31 @@ public static bool TryDecodeElement(
 	src |= ((ulong)e[54] & 0xFF) << 40;
 	src |= ((ulong)e[55] & 0xFF) << 48;
 
-	c.b = (uint_32)(src & 0xFFFFFFF);
-	c.x = (uint_32)(src >> 28);
+	c.Limb14 = (uint_32)(src & 0xFFFFFFF);
+	c.Limb15 = (uint_32)(src >> 28);
 
 	// The mask starts as all ones and is ANDed with limbs, so it keeps only bits set in every limb
 	// it includes. The lower limbs are included only when N is not 0xFFFFFFF.
 	int i = -1;
-	if ((c.N ^ 0xFFFFFFF) != 0)
+	if ((c.Limb8 ^ 0xFFFFFFF) != 0)
 	{
-		i &= (int)c.y;
-		i &= (int)c.k;
-		i &= (int)c.p;
-		i &= (int)c.w;
-		i &= (int)c.j;
-		i &= (int)c.F;
-		i &= (int)c.R;
-		i &= (int)c.M;
-		i &= (((int)(c.N)) + 1);
+		i &= (int)c.Limb0;
+		i &= (int)c.Limb1;
+		i &= (int)c.Limb2;
+		i &= (int)c.Limb3;
+		i &= (int)c.Limb4;
+		i &= (int)c.Limb5;
+		i &= (int)c.Limb6;
+		i &= (int)c.Limb7;
+		i &= (((int)(c.Limb8)) + 1);
 	}
-	i &= (int)c.i;
-	i &= (int)c.U;
-	i &= (int)c.e;
-	i &= (int)c.t;
-	i &= (int)c.o;
-	i &= (int)c.b;
-	i &= (int)c.x;
+	i &= (int)c.Limb9;
+	i &= (int)c.Limb10;
+	i &= (int)c.Limb11;
+	i &= (int)c.Limb12;
+	i &= (int)c.Limb13;
+	i &= (int)c.Limb14;
+	i &= (int)c.Limb15;
 
 	// The result is false only when the combined mask equals 0x0FFFFFFF.
 	return (i ^ (0x0FFFFFFF)) != 0;
@@ -333,21 +333,21 @@ public static void EncodeElement(
 
 	/* Write to the bytes array */
 	ulong dest =
-		x.y + (((ulong)(x.k)) << 28);
+		x.Limb0 + (((ulong)(x.Limb1)) << 28);
 	WriteSevenBytes(c, dest, 0);
-	dest = x.p + (((ulong)(x.w)) << 28);
+	dest = x.Limb2 + (((ulong)(x.Limb3)) << 28);
 	WriteSevenBytes(c,dest, 7);
-	dest = x.j + (((ulong)(x.F)) << 28);
+	dest = x.Limb4 + (((ulong)(x.Limb5)) << 28);
 	WriteSevenBytes(c,dest, 14);
-	dest = x.R + (((ulong)(x.M)) << 28);
+	dest = x.Limb6 + (((ulong)(x.Limb7)) << 28);
 	WriteSevenBytes(c,dest, 21);
-	dest = x.N + (((ulong)(x.i)) << 28);
+	dest = x.Limb8 + (((ulong)(x.Limb9)) << 28);
 	WriteSevenBytes(c,dest, 28);
-	dest = x.U + (((ulong)(x.e)) << 28);
+	dest = x.Limb10 + (((ulong)(x.Limb11)) << 28);
 	WriteSevenBytes(c,dest, 35);
-	dest = x.t + (((ulong)(x.o)) << 28);
+	dest = x.Limb12 + (((ulong)(x.Limb13)) << 28);
 	WriteSevenBytes(c,dest, 42);
-	dest = x.b + (((ulong)(x.x)) << 28);
+	dest = x.Limb14 + (((ulong)(x.Limb15)) << 28);
 	WriteSevenBytes(c,dest, 49);
 }
 

@@ -339,7 +339,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetPgpOutput(TextEncoder.w(text, receiver.GetEncodingName()));
+				receiver.SetPgpOutput(TextEncoder.Encode(text, receiver.GetEncodingName()));
 			}
 			catch (PgpException exception)
 			{
@@ -403,7 +403,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetRequestBody(TextEncoder.w(text, receiver.GetEncodingName()));
+				receiver.SetRequestBody(TextEncoder.Encode(text, receiver.GetEncodingName()));
 			}
 			catch (PgpException exception)
 			{
@@ -490,7 +490,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.SetPgpBytes(TextEncoder.w(text, receiver.GetEncodingName()));
+					receiver.SetPgpBytes(TextEncoder.Encode(text, receiver.GetEncodingName()));
 				}
 				catch (PgpException exception)
 				{

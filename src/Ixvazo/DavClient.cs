@@ -140,15 +140,15 @@ namespace Ixvazo
 					break;
 				
 				case 1: 
-					headers.yR("Depth: 0\r\n");
+					headers.AppendText("Depth: 0\r\n");
 					break;
 				
 				case 2: 
-					headers.yR("Depth: 1\r\n");
+					headers.AppendText("Depth: 1\r\n");
 					break;
 				
 				case 3: 
-					headers.yR("Depth: infinity\r\n");
+					headers.AppendText("Depth: infinity\r\n");
 					break;
 				
 			}
@@ -231,7 +231,7 @@ namespace Ixvazo
 		}
 		public int CleanSession()
 		{
-			return namespaces.w();
+			return namespaces.GetCount();
 		}
 		public void AddNamespace(XmlNamespace entry)
 		{
@@ -240,9 +240,9 @@ namespace Ixvazo
 		public void RemoveNamespace(System.String prefix)
 		{
 			// Remove any existing attribute-name, value pair matching name
-			for (int index = 0; index < namespaces.w(); index++)
-				if (((XmlNamespace) namespaces.N(index)).GetPrefix().Equals(prefix))
-					namespaces.qx(index);
+			for (int index = 0; index < namespaces.GetCount(); index++)
+				if (((XmlNamespace) namespaces.Get(index)).GetPrefix().Equals(prefix))
+					namespaces.RemoveIndex(index);
 		}
 		/// <summary>
 		/// Makes sure the DAV namespace is declared once before a request body is built.
@@ -251,9 +251,9 @@ namespace Ixvazo
 		{
 			if (namespaces != null)
 			{
-				for (int index = 0; index < namespaces.w(); index++)
+				for (int index = 0; index < namespaces.GetCount(); index++)
 				{
-					XmlNamespace entry = (XmlNamespace) namespaces.U(index);
+					XmlNamespace entry = (XmlNamespace) namespaces.Get(index);
 					if ("DAV:".Equals(entry.GetValue()))
 						return ;
 				}
@@ -267,32 +267,32 @@ namespace Ixvazo
 			GetAbsoluteTimeout();
 			try
 			{
-				for (int index = 0; index < namespaces.w(); index++)
+				for (int index = 0; index < namespaces.GetCount(); index++)
 				{
-					XmlNamespace entry = (XmlNamespace) namespaces.N(index);
-					declarations.yR(" " + entry);
+					XmlNamespace entry = (XmlNamespace) namespaces.Get(index);
+					declarations.AppendText(" " + entry);
 				}
 			}
 			catch (PgpException)
 			{
 				// Not caught
 			}
-			return declarations.r();
+			return declarations.GetString();
 		}
 		
 		public DavNamedProperty GetProperty(int index)
 		{
 			EnsurePropertyAt(index);
-			return (DavNamedProperty) properties.N(index);
+			return (DavNamedProperty) properties.Get(index);
 		}
 		internal void EnsurePropertyAt(int index)
 		{
 			// Throws error 202 for an index outside the list; an empty slot is filled so callers
 			// never get null.
-			if (index < 0 || index >= properties.w())
+			if (index < 0 || index >= properties.GetCount())
 				throw new PgpException(202, "Invalid DAVPropertyIndex.");
-			if (properties.N(index) == null)
-				properties.r(new DavNamedProperty(), index);
+			if (properties.Get(index) == null)
+				properties.Set(new DavNamedProperty(), index);
 		}
 		internal void GetDelay()
 		{
@@ -304,18 +304,18 @@ namespace Ixvazo
 		}
 		public int GetPropertyCount()
 		{
-			return properties.w();
+			return properties.GetCount();
 		}
 		internal void SetDelay(int count)
 		{
 			// Shrinks by truncation or grows with empty properties, so the count afterwards is
 			// exactly the value passed in.
-			if (count <= properties.w())
-				properties.w(count);
+			if (count <= properties.GetCount())
+				properties.Resize(count);
 			else
 			{
-				for (int index = properties.w(); index < count; index++)
-					properties.j(new DavNamedProperty());
+				for (int index = properties.GetCount(); index < count; index++)
+					properties.AddItem(new DavNamedProperty());
 			}
 		}
 		/**
@@ -327,20 +327,20 @@ namespace Ixvazo
 		}
 		public void RemovePropertyAt(int index)
 		{
-			properties.qx(index);
+			properties.RemoveIndex(index);
 		}
 		
 		public DavLockInfo GetResource(int index)
 		{
 			EnsureResourceAt(index);
-			return (DavLockInfo) resources.N(index);
+			return (DavLockInfo) resources.Get(index);
 		}
 		private void EnsureResourceAt(int index)
 		{
 			if (index < 0 || index >= GetResourceCount())
 				throw new PgpException(202, "Invalid DAVResourceIndex.");
-			if (resources.N(index) == null)
-				resources.r(new DavLockInfo(), index);
+			if (resources.Get(index) == null)
+				resources.Set(new DavLockInfo(), index);
 		}
 		public ObjectList GetResources()
 		{
@@ -348,7 +348,7 @@ namespace Ixvazo
 		}
 		public int GetResourceCount()
 		{
-			return resources.w();
+			return resources.GetCount();
 		}
 		protected internal override System.String ApplyConfigProperty(ConfigProperty property)
 		{
@@ -366,7 +366,7 @@ namespace Ixvazo
 			{
 				int index = property.GetIndex();
 				EnsureResourceAt(index);
-				return System.Convert.ToString(((DavLockInfo) resources.U(index)).IsDeep())??"";
+				return System.Convert.ToString(((DavLockInfo) resources.Get(index)).IsDeep())??"";
 			}
 			else if (property.IsNamed("QueryPropertyNames"))
 			{
@@ -397,7 +397,7 @@ namespace Ixvazo
 		}
 		public int FindPropertyIndex(System.String name)
 		{
-			for (int index = 0; index < properties.w(); index++)
+			for (int index = 0; index < properties.GetCount(); index++)
 				if (StringHelper.DU(name, GetProperty(index).GetName()))
 					return index;
 			return - 1;
@@ -407,7 +407,7 @@ namespace Ixvazo
 			int found = FindPropertyIndex(name);
 			if (found == - 1)
 			{
-				for (int index = 0; index < properties.w(); index++)
+				for (int index = 0; index < properties.GetCount(); index++)
 				{
 					// Each slot is checked in turn, so this finds the first property with an
 					// empty name and an empty value.
@@ -423,7 +423,7 @@ namespace Ixvazo
 			// When no matching or empty slot exists, a new property in the DAV namespace is
 			// appended.
 			if (found == - 1)
-				properties.j(new DavNamedProperty("DAV:", name, 0, "", value, ""));
+				properties.AddItem(new DavNamedProperty("DAV:", name, 0, "", value, ""));
 			else
 			{
 				GetProperty(found).SetName(name);
@@ -436,7 +436,7 @@ namespace Ixvazo
 		}
 		public System.String GetPropertyValueByName(System.String name)
 		{
-			for (int index = 0; index < properties.w(); index++)
+			for (int index = 0; index < properties.GetCount(); index++)
 				if (GetProperty(index).GetName().Equals(name))
 					return GetProperty(index).GetOwner();
 			// Error 472 is thrown when no property has the name; the match is exact and
@@ -483,15 +483,15 @@ namespace Ixvazo
 			TextBuffer2 headers = CreateRequestBuilder();
 			AppendDepthHeader(headers);
 			if (lockTimeout.Length > 0)
-				headers.yR("Timeout: ").yR(lockTimeout).yR("\r\n");
+				headers.AppendText("Timeout: ").AppendText(lockTimeout).AppendText("\r\n");
 			// A lock token turns the request into a refresh: the If header names the lock and no
 			// body is sent.
 			if (lockToken.Length > 0)
-				headers.yR("If: (<").yR(lockToken).yR(">)\r\n");
+				headers.AppendText("If: (<").AppendText(lockToken).AppendText(">)\r\n");
 			ResetRequest();
 			SetUrl(url);
 			SetMethodOverride("LOCK");
-			base.SetOtherHeaders(headers.r());
+			base.SetOtherHeaders(headers.GetString());
 			if (lockToken.Length == 0)
 				SetPostData(StringHelper.wZ(BuildLockBody()));
 			try
@@ -559,9 +559,9 @@ namespace Ixvazo
 		{
 			TextBuffer2 headers = CreateRequestBuilder();
 			if (lockToken.Length > 0)
-				headers.yR("Lock-Token: <").yR(lockToken).yR(">\r\n");
+				headers.AppendText("Lock-Token: <").AppendText(lockToken).AppendText(">\r\n");
 			ResetRequest();
-			base.SetOtherHeaders(headers.r());
+			base.SetOtherHeaders(headers.GetString());
 			SetUrl(url);
 			SetMethodOverride("UNLOCK");
 			try
@@ -579,7 +579,7 @@ namespace Ixvazo
 		public void MakeCollection(System.String url)
 		{
 			ResetRequest();
-			base.SetOtherHeaders(CreateRequestBuilder().r());
+			base.SetOtherHeaders(CreateRequestBuilder().GetString());
 			SetUrl(url);
 			SetMethodOverride("MKCOL");
 			try
@@ -606,7 +606,7 @@ namespace Ixvazo
 				// The file name is passed to the base only for this request and cleared afterwards
 				// so later requests do not write to it.
 				base.SetFileName(requestUrl);
-				base.SetOtherHeaders(CreateRequestBuilder().r());
+				base.SetOtherHeaders(CreateRequestBuilder().GetString());
 				SetUrl(url);
 				StartRequest(1);
 			}
@@ -621,7 +621,7 @@ namespace Ixvazo
 		{
 			ResetRequest();
 			SetPostData(data);
-			base.SetOtherHeaders(CreateRequestBuilder().r());
+			base.SetOtherHeaders(CreateRequestBuilder().GetString());
 			try
 			{
 				base.Post(url);
@@ -640,7 +640,7 @@ namespace Ixvazo
 			{
 				ResetRequest();
 				SetLocalPath(requestUrl);
-				base.SetOtherHeaders(CreateRequestBuilder().r());
+				base.SetOtherHeaders(CreateRequestBuilder().GetString());
 				base.Put(url);
 			}
 			finally
@@ -672,7 +672,7 @@ namespace Ixvazo
 		public void Delete2(System.String url)
 		{
 			ResetRequest();
-			base.SetOtherHeaders(CreateRequestBuilder().r());
+			base.SetOtherHeaders(CreateRequestBuilder().GetString());
 			SetUrl(url);
 			SetMethodOverride("DELETE");
 			try
@@ -726,13 +726,13 @@ namespace Ixvazo
 			if (queriedPropertyNames.Count() > 0)
 			{
 				TextBuffer2 builder = new TextBuffer2();
-				builder.yR(DavClient.XmlDeclaration);
+				builder.AppendText(DavClient.XmlDeclaration);
 				System.String prefix = GetNamespacePrefix();
-				builder.yR("<" + prefix + PropFindElement + GetConfiguration() + ">").yR("<" + prefix + AllPropElement + "/>");
+				builder.AppendText("<" + prefix + PropFindElement + GetConfiguration() + ">").AppendText("<" + prefix + AllPropElement + "/>");
 				for (int index = 0; index < queriedPropertyNames.Count(); index++)
-					builder.yR("<").yR(queriedPropertyNames.ItemAsText(index)).yR("/>");
-				builder.yR("</" + prefix + PropFindElement + ">");
-				body = builder.r();
+					builder.AppendText("<").AppendText(queriedPropertyNames.ItemAsText(index)).AppendText("/>");
+				builder.AppendText("</" + prefix + PropFindElement + ">");
+				body = builder.GetString();
 			}
 			SendPropRequest(url, "PROPFIND", body);
 			// Left unchanged if the request throws, because no finally block resets it.
@@ -747,21 +747,21 @@ namespace Ixvazo
 			TextBuffer2 headers = new TextBuffer2(otherHeaders);
 			// The no-cache header is added only when a proxy host is set.
 			if (GetProxySettings2().GetHost().Length > 0)
-				headers.yR("Cache-Control: no-cache\r\n");
+				headers.AppendText("Cache-Control: no-cache\r\n");
 			return headers;
 		}
 		private void SendCopyOrMove(System.String method, System.String source, System.String destination)
 		{
 			TextBuffer2 headers = CreateRequestBuilder();
 			// The destination is percent-encoded only when URL encoding is turned on.
-			headers.yR("Destination: ").yR(GetEncodeUrl()?StringHelper.wp(destination):destination).yR("\r\n");
+			headers.AppendText("Destination: ").AppendText(GetEncodeUrl()?StringHelper.wp(destination):destination).AppendText("\r\n");
 			AppendDepthHeader(headers);
 			// Sends Overwrite only as T; when the flag is off the header is left out and the
 			// server's default applies.
 			if (overwrite == true)
-				headers.yR("Overwrite: ").yR("T").yR("\r\n");
+				headers.AppendText("Overwrite: ").AppendText("T").AppendText("\r\n");
 			if (lockToken.Length > 0)
-				headers.yR("If: (<").yR(lockToken).yR(">)\r\n");
+				headers.AppendText("If: (<").AppendText(lockToken).AppendText(">)\r\n");
 			if (pendingBody.Length > 0)
 				SetPostData(StringHelper.wZ(pendingBody));
 			// The post data set above is not cleared here, because the reset keeps only connection
@@ -769,7 +769,7 @@ namespace Ixvazo
 			ResetRequest();
 			SetMethodOverride(method);
 			SetUrl(source);
-			base.SetOtherHeaders(headers.r());
+			base.SetOtherHeaders(headers.GetString());
 			try
 			{
 				StartRequest(2);
@@ -785,7 +785,7 @@ namespace Ixvazo
 		{
 			TextBuffer2 body = new TextBuffer2();
 			System.String prefix = GetNamespacePrefix();
-			body.yR("<?xml version=\"1.0\" encoding=\"utf-8\"?>").yR("<" + prefix + LockInfoElement + GetConfiguration() + ">");
+			body.AppendText("<?xml version=\"1.0\" encoding=\"utf-8\"?>").AppendText("<" + prefix + LockInfoElement + GetConfiguration() + ">");
 			if (lockScope.Length > 0)
 			{
 				System.String scope = lockScope;
@@ -793,59 +793,59 @@ namespace Ixvazo
 				// written as given, so they may carry their own prefix.
 				if (scope.Equals(DavClient.ExclusiveScope) || scope.Equals(DavClient.SharedScope))
 					scope = prefix + scope;
-				body.yR("<" + prefix + LockScopeElement + ">").yR("<").yR(scope).yR("/>").yR("</" + prefix + LockScopeElement + ">");
+				body.AppendText("<" + prefix + LockScopeElement + ">").AppendText("<").AppendText(scope).AppendText("/>").AppendText("</" + prefix + LockScopeElement + ">");
 			}
 			if (lockType.Length > 0)
 			{
 				System.String type = lockType;
 				if (type.Equals(DavClient.WriteLockType))
 					type = prefix + type;
-				body.yR("<" + prefix + LockTypeElement + ">").yR("<").yR(type).yR("/>").yR("</" + prefix + LockTypeElement + ">");
+				body.AppendText("<" + prefix + LockTypeElement + ">").AppendText("<").AppendText(type).AppendText("/>").AppendText("</" + prefix + LockTypeElement + ">");
 			}
-			body.yR("<" + prefix + OwnerElement + ">").yR("<" + prefix + HrefElement + ">").yR(lockOwner).yR("</" + prefix + HrefElement + ">").yR("</" + prefix + OwnerElement + ">");
-			body.yR("</" + prefix + LockInfoElement + ">");
-			return body.r();
+			body.AppendText("<" + prefix + OwnerElement + ">").AppendText("<" + prefix + HrefElement + ">").AppendText(lockOwner).AppendText("</" + prefix + HrefElement + ">").AppendText("</" + prefix + OwnerElement + ">");
+			body.AppendText("</" + prefix + LockInfoElement + ">");
+			return body.GetString();
 		}
 		
 		internal System.String GetNamespacePrefix()
 		{
 			System.String prefix = "";
-			for (int index = 0; index < namespaces.w(); index++)
+			for (int index = 0; index < namespaces.GetCount(); index++)
 			{
-				XmlNamespace entry = (XmlNamespace) namespaces.U(index);
+				XmlNamespace entry = (XmlNamespace) namespaces.Get(index);
 				// The last matching declaration wins; a default or xmlns-only declaration gives no
 				// prefix.
 				if (entry.GetValue().Equals(DavClient.DavNamespace) && entry.GetPrefix().Length > 0 && !entry.GetPrefix().Equals(DavClient.XmlnsPrefix))
-					prefix = ((XmlNamespace) namespaces.U(index)).GetPrefix() + ":";
+					prefix = ((XmlNamespace) namespaces.Get(index)).GetPrefix() + ":";
 			}
 			return prefix;
 		}
 		private System.String BuildPropFindBody()
 		{
 			TextBuffer2 body = new TextBuffer2();
-			body.yR(DavClient.XmlDeclaration);
+			body.AppendText(DavClient.XmlDeclaration);
 			System.String prefix = GetNamespacePrefix();
-			body.yR("<" + prefix + PropFindElement + GetConfiguration() + ">");
-			if (properties.w() == 0)
-				body.yR("<" + prefix + AllPropElement + "/>");
+			body.AppendText("<" + prefix + PropFindElement + GetConfiguration() + ">");
+			if (properties.GetCount() == 0)
+				body.AppendText("<" + prefix + AllPropElement + "/>");
 			else
 			{
-				body.yR("<" + prefix + PropElement + ">");
-				for (int index = 0; index < properties.w(); index++)
+				body.AppendText("<" + prefix + PropElement + ">");
+				for (int index = 0; index < properties.GetCount(); index++)
 				{
 					DavNamedProperty property = GetProperty(index);
-					body.yR("<").yR(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).yR(property.GetName() + "/>");
+					body.AppendText("<").AppendText(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).AppendText(property.GetName() + "/>");
 				}
-				body.yR("</" + prefix + PropElement + ">");
+				body.AppendText("</" + prefix + PropElement + ">");
 			}
-			body.yR("</" + prefix + PropFindElement + ">");
-			return body.r();
+			body.AppendText("</" + prefix + PropFindElement + ">");
+			return body.GetString();
 		}
 		private System.String GetPrefixForNamespace(System.String namespaceUri)
 		{
-			for (int index = 0; index < namespaces.w(); index++)
+			for (int index = 0; index < namespaces.GetCount(); index++)
 			{
-				XmlNamespace entry = (XmlNamespace) namespaces.U(index);
+				XmlNamespace entry = (XmlNamespace) namespaces.Get(index);
 				// Returns an empty prefix when the namespace is not declared, which puts the
 				// property in the default namespace.
 				if (entry.GetValue().Equals(namespaceUri) && !entry.GetPrefix().Equals(DavClient.XmlnsPrefix))
@@ -857,10 +857,10 @@ namespace Ixvazo
 		{
 			TextBuffer2 body = new TextBuffer2();
 			System.String prefix = GetNamespacePrefix();
-			body.yR(DavClient.XmlDeclaration);
-			body.yR("<" + prefix + PropertyUpdateElement + GetConfiguration() + ">");
+			body.AppendText(DavClient.XmlDeclaration);
+			body.AppendText("<" + prefix + PropertyUpdateElement + GetConfiguration() + ">");
 			bool hasOperation = false;
-			for (int index = 0; index < properties.w(); index++)
+			for (int index = 0; index < properties.GetCount(); index++)
 			{
 				int operation = GetProperty(index).GetLevel();
 				// Properties with no operation are left out; if none remain, error 477 is thrown
@@ -869,25 +869,25 @@ namespace Ixvazo
 				{
 					hasOperation = true;
 					DavNamedProperty property = GetProperty(index);
-					body.yR("<" + prefix + PropertyOperations[operation] + ">").yR("<" + prefix + "prop>").yR("<").yR(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).yR(property.GetName());
+					body.AppendText("<" + prefix + PropertyOperations[operation] + ">").AppendText("<" + prefix + "prop>").AppendText("<").AppendText(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).AppendText(property.GetName());
 					if (property.GetOwner().Length > 0)
-						body.yR(">" + property.GetOwner() + "</").yR(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).yR(property.GetName() + ">");
+						body.AppendText(">" + property.GetOwner() + "</").AppendText(property.GetNamespaceUri().Length > 0?GetPrefixForNamespace(property.GetNamespaceUri()):prefix).AppendText(property.GetName() + ">");
 					else
-						body.yR("/>");
-					body.yR("</" + prefix + "prop>").yR("</" + prefix + PropertyOperations[operation] + ">");
+						body.AppendText("/>");
+					body.AppendText("</" + prefix + "prop>").AppendText("</" + prefix + PropertyOperations[operation] + ">");
 				}
 			}
 			if (hasOperation == false)
 				throw new PgpException(477, "PatchProperties cannot be performed when no property operations are specified.");
-			body.yR("</" + prefix + PropertyUpdateElement + ">");
-			return body.r();
+			body.AppendText("</" + prefix + PropertyUpdateElement + ">");
+			return body.GetString();
 		}
 		internal void SendPropRequest(System.String url, System.String method, System.String body)
 		{
 			ResetRequest();
 			TextBuffer2 headers = CreateRequestBuilder();
 			AppendDepthHeader(headers);
-			base.SetOtherHeaders(headers.r());
+			base.SetOtherHeaders(headers.GetString());
 			SetContentType("text/xml; charset=\"utf-8\"");
 			SetMethodOverride(method);
 			SetUrl(url);
@@ -897,7 +897,7 @@ namespace Ixvazo
 			parseMode = 1;
 			// Earlier properties and namespaces are cleared so that the parsed response fills them
 			// again.
-			properties.w(0);
+			properties.Resize(0);
 			namespaces.Clear();
 			multiStatusParser.CloseOpenElement();
 			try
@@ -930,7 +930,7 @@ namespace Ixvazo
 			System.String scheme = GetScheme();
 			System.String host = GetHost();
 			ObjectList cookies = new ObjectList();
-			cookies.F(GetCookies());
+			cookies.AddAll(GetCookies());
 			base.ResetTransferState();
 			SetAuthorizationString(authorization);
 			base.SetUserName(userName);
@@ -947,7 +947,7 @@ namespace Ixvazo
 			if (dispatcher != null || parseMode == 1)
 			{
 				if (dispatcher != null)
-					dispatcher.NotifyTransfer(direction, position, ProgressTrackers[direction].X(position), data);
+					dispatcher.NotifyTransfer(direction, position, ProgressTrackers[direction].ComputePercent(position), data);
 				try
 				{
 					// Only received data from a 2xx response during a PROPFIND or PROPPATCH is
@@ -1039,10 +1039,10 @@ namespace Ixvazo
 		{
 			// Resources past the cap are not stored, but the dispatcher still hears about every
 			// one of them.
-			if (maxResources == - 1 || maxResources > 0 && resources.w() < maxResources)
+			if (maxResources == - 1 || maxResources > 0 && resources.GetCount() < maxResources)
 			{
 				var resource = new DavLockInfo(href, displayName, contentType, contentLength, lastModified, creationDate, isCollection);
-				resources.j(resource);
+				resources.AddItem(resource);
 			}
 			if (dispatcher != null)
 				dispatcher.NotifyBody(href, displayName, contentType, contentLength, lastModified, creationDate);

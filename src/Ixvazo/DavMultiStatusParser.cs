@@ -62,7 +62,7 @@ namespace Ixvazo
 				char c = text[i];
 				if (this.propertyXml != null)
 				{
-					this.propertyXml.yR(c);
+					this.propertyXml.AppendChar(c);
 				}
 				if (this.responseXml != null)
 				{
@@ -81,22 +81,22 @@ namespace Ixvazo
 		private String BuildNamespaceAttributes()
 		{
 			TextBuffer2 result = new TextBuffer2();
-			for (int i = 0; i < this.namespacePrefixes.w(); i++)
+			for (int i = 0; i < this.namespacePrefixes.GetCount(); i++)
 			{
 				try
 				{
-					result.yR("").yR((String) this.namespacePrefixes.N(i)).yR("=\"").yR((String) this.namespaceUris.N(i)).yR("\"");
+					result.AppendText("").AppendText((String) this.namespacePrefixes.Get(i)).AppendText("=\"").AppendText((String) this.namespaceUris.Get(i)).AppendText("\"");
 				}
 				catch (System.Exception)
 				{
 				}
 			}
-			for (int j = 0; j < this.attributeList.w(); j++)
+			for (int j = 0; j < this.attributeList.GetCount(); j++)
 			{
-				XmlAttribute attribute = (XmlAttribute) this.attributeList.N(j);
+				XmlAttribute attribute = (XmlAttribute) this.attributeList.Get(j);
 				try
 				{
-					result.yR(attribute.a()).yR("=\"").yR(attribute.D()).yR("\"");
+					result.AppendText(attribute.a()).AppendText("=\"").AppendText(attribute.D()).AppendText("\"");
 				}
 				catch (PgpException ex)
 				{
@@ -104,7 +104,7 @@ namespace Ixvazo
 				}
 			}
 			this.elementAttributes = (ObjectList)this.attributeList.Clone();
-			return result.r();
+			return result.GetString();
 		}
 
 		public override void OnStartTag(String namespaceUri, String localName, String qualifiedName, bool isEmpty)
@@ -209,7 +209,7 @@ namespace Ixvazo
 						else
 						{
 							this.propertyXml = new TextBuffer2();
-							this.propertyXml.yR("<").yR(qualifiedName).yR(this.BuildNamespaceAttributes()).yR(isEmpty ? "/>" : ">");
+							this.propertyXml.AppendText("<").AppendText(qualifiedName).AppendText(this.BuildNamespaceAttributes()).AppendText(isEmpty ? "/>" : ">");
 						}
 					}
 					this.skipDepth++;
@@ -237,7 +237,7 @@ namespace Ixvazo
 					this.parseState = 1;
 					if (!this.client.isListing)
 					{
-						this.client.OnNamedAction(this.href.r(), this.responseXml.w());
+						this.client.OnNamedAction(this.href.GetString(), this.responseXml.w());
 					}
 					this.href = null;
 					this.responseXml = null;
@@ -247,19 +247,19 @@ namespace Ixvazo
 					this.parseState = StateResponse;
 					if (this.client.isListing)
 					{
-						this.client.AddResource(this.href.r(), this.displayName.r(), this.contentLanguage.r(), this.contentLength.r(), this.contentType.r(), this.lastModified.r(), this.isCollection);
+						this.client.AddResource(this.href.GetString(), this.displayName.GetString(), this.contentLanguage.GetString(), this.contentLength.GetString(), this.contentType.GetString(), this.lastModified.GetString(), this.isCollection);
 					}
 					else
 					{
 						try
 						{
-							String statusCode = this.ParseStatusCode(this.status.r());
-							String statusMessage = this.ParseStatusMessage(this.status.r());
-							if (!statusCode.Equals("200") && this.responseDescription.y > 0)
+							String statusCode = this.ParseStatusCode(this.status.GetString());
+							String statusMessage = this.ParseStatusMessage(this.status.GetString());
+							if (!statusCode.Equals("200") && this.responseDescription.Length > 0)
 							{
-								statusMessage = statusMessage + ": " + this.responseDescription.r();
+								statusMessage = statusMessage + ": " + this.responseDescription.GetString();
 							}
-							if (this.propertyStartIndex > -1 && this.status.y > 0)
+							if (this.propertyStartIndex > -1 && this.status.Length > 0)
 							{
 								for (int i = this.propertyStartIndex; i < this.client.GetPropertyCount(); i++)
 								{
@@ -327,7 +327,7 @@ namespace Ixvazo
 										DavNamedProperty property = this.client.GetProperty(count);
 										property.SetName(localName);
 										property.SetNamespaceUri(namespaceUri);
-										property.SetOwner((this.currentText == null ? "" : this.currentText.r()));
+										property.SetOwner((this.currentText == null ? "" : this.currentText.GetString()));
 									}
 								}
 								else
@@ -336,13 +336,13 @@ namespace Ixvazo
 									this.client.SetDelay(index + 1);
 									DavNamedProperty property = this.client.GetProperty(index);
 									String attributes = "";
-									for (int k = 0; k < this.elementAttributes.w();k++)
+									for (int k = 0; k < this.elementAttributes.GetCount();k++)
 									{
 										if (k > 0)
 										{
 											attributes += " ";
 										}
-										XmlAttribute attribute = (XmlAttribute)elementAttributes.U(k);
+										XmlAttribute attribute = (XmlAttribute)elementAttributes.Get(k);
 										attributes += attribute.U() + ":" + attribute.a() + "=\"" + attribute.D() + "\"";
 									}
 									this.elementAttributes.Clear();
@@ -350,7 +350,7 @@ namespace Ixvazo
 									property.SetToken(attributes);
 									property.SetName(localName);
 									property.SetNamespaceUri(this.FindNamespaceUri(prefix));
-									String xml = this.propertyXml.r();
+									String xml = this.propertyXml.GetString();
 									int start = xml.IndexOf(">", StringComparison.Ordinal) + 1;
 									int end = xml.LastIndexOf("<", StringComparison.Ordinal);
 									if (start > 0 && end > start)
@@ -378,49 +378,49 @@ namespace Ixvazo
 
 		public override void OnEntity(String entityName, TextBuffer2 output)
 		{
-			output.r(0);
+			output.SetLength(0);
 			if (entityName.Equals("lt"))
 			{
-				output.yR("<");
+				output.AppendText("<");
 			}
 			else if (entityName.Equals("gt"))
 			{
-				output.yR(">");
+				output.AppendText(">");
 			}
 			else if (entityName.Equals("amp"))
 			{
-				output.yR("&");
+				output.AppendText("&");
 			}
 			else if (entityName.Equals("apos"))
 			{
-				output.yR("'");
+				output.AppendText("'");
 			}
 			else if (entityName.Equals("quot"))
 			{
-				output.yR("\"");
+				output.AppendText("\"");
 			}
 			else if (entityName.StartsWith("#", StringComparison.Ordinal))
 			{
 				try
 				{
 					char c = (char) int.Parse(StringHelper.DO(entityName, 1));
-					output.yR(c);
+					output.AppendChar(c);
 				}
 				catch(System.Exception)
 				{
 				}
 			}
-			if (output.y == 0)
+			if (output.Length == 0)
 			{
-				output.yR("&" + entityName + ";");
+				output.AppendText("&" + entityName + ";");
 			}
 		}
 		
 		private String FindNamespaceUri(String prefix)
 		{
-			for (int i = 0; i < this.client.IsWindowsPlatform().w(); i++)
+			for (int i = 0; i < this.client.IsWindowsPlatform().GetCount(); i++)
 			{
-				XmlNamespace ns = (XmlNamespace) this.client.IsWindowsPlatform().U(i);
+				XmlNamespace ns = (XmlNamespace) this.client.IsWindowsPlatform().Get(i);
 				if (ns.GetPrefix().Equals(prefix))
 				{
 					return ns.GetValue();
@@ -467,9 +467,9 @@ namespace Ixvazo
 		{
 			ObjectList namespaces = this.client.IsWindowsPlatform();
 			bool found = false;
-			for (int i = 0; i < namespaces.w(); i++)
+			for (int i = 0; i < namespaces.GetCount(); i++)
 			{
-				if (((XmlNamespace)namespaces.U(i)).GetValue().Equals(uri))
+				if (((XmlNamespace)namespaces.Get(i)).GetValue().Equals(uri))
 				{
 					found = true;
 				}
@@ -481,12 +481,12 @@ namespace Ixvazo
 			int index = this.namespacePrefixes.IndexOf(prefix);
 			if (index < 0)
 			{
-				this.namespacePrefixes.j(prefix);
-				this.namespaceUris.j(uri);
+				this.namespacePrefixes.AddItem(prefix);
+				this.namespaceUris.AddItem(uri);
 			}
 			else
 			{
-				this.namespaceUris.r(uri, index);
+				this.namespaceUris.Set(uri, index);
 			}
 		}
 		
@@ -495,8 +495,8 @@ namespace Ixvazo
 			int index = this.namespacePrefixes.IndexOf(prefix);
 			if (index > -1)
 			{
-				this.namespacePrefixes.qx(index);
-				this.namespaceUris.qx(index);
+				this.namespacePrefixes.RemoveIndex(index);
+				this.namespaceUris.RemoveIndex(index);
 			}
 		}
 		
@@ -504,7 +504,7 @@ namespace Ixvazo
 		{
 			if (this.currentText != null)
 			{
-				this.currentText.yR(text);
+				this.currentText.AppendText(text);
 			}
 		}
 		public override void OnCData(String sectionType, String text)
@@ -513,7 +513,7 @@ namespace Ixvazo
 			{
 				if (sectionType.Equals("CDATA"))
 				{
-					this.currentText.yR(text);
+					this.currentText.AppendText(text);
 				}
 			}
 		}
@@ -923,23 +923,23 @@ namespace Ixvazo
         }
         protected internal override void AppendCustomHeaders(TextBuffer2 headers)
         {
-            headers.yR("Upgrade: websocket").yR("\r\n");
+            headers.AppendText("Upgrade: websocket").AppendText("\r\n");
             if (this.useKeepAlive)
             {
-                headers.yR("Connection: Upgrade,Keep-Alive").yR("\r\n");
+                headers.AppendText("Connection: Upgrade,Keep-Alive").AppendText("\r\n");
             }
             else
             {
-                headers.yR("Connection: Upgrade").yR("\r\n");
+                headers.AppendText("Connection: Upgrade").AppendText("\r\n");
             }
             this.handshakeKey = StringHelper.Z(Ixvazo.CryptoUtilities.GenerateRandomBytes(16));
-            headers.yR("Sec-WebSocket-Key: " + this.handshakeKey).yR("\r\n");
-            headers.yR("Sec-WebSocket-Version: " + System.Convert.ToString(13)).yR("\r\n");
+            headers.AppendText("Sec-WebSocket-Key: " + this.handshakeKey).AppendText("\r\n");
+            headers.AppendText("Sec-WebSocket-Version: " + System.Convert.ToString(13)).AppendText("\r\n");
             if (!IsEmpty(this.protocol))
             {
-                headers.yR("Sec-WebSocket-Protocol: " + this.protocol).yR("\r\n");
+                headers.AppendText("Sec-WebSocket-Protocol: " + this.protocol).AppendText("\r\n");
             }
-            headers.yR("Origin: " + (IsEmpty(this.origin) ? "null" : this.origin)).yR("\r\n");
+            headers.AppendText("Origin: " + (IsEmpty(this.origin) ? "null" : this.origin)).AppendText("\r\n");
         }
         public override void OnDataReceived(byte[] data, bool endOfLine)
         {

@@ -245,7 +245,7 @@ namespace Ixvazo
 		{
 			// Base data is copied first, then all seven characters are replaced, including unset
 			// '\0' ones.
-			base.uf(mXmTemplate);
+			base.CopyBaseFrom(mXmTemplate);
 			this.m_cSegment = mXmTemplate.m_cSegment;
 			this.m_cComposite = mXmTemplate.m_cComposite;
 			this.m_cRepetition = mXmTemplate.m_cRepetition;

@@ -179,7 +179,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Encrypts the two little-endian words in place.
 		/// </summary>
-		internal static void N(uint[] words, uint[] schedule)
+		internal static void EncryptWords(uint[] words, uint[] schedule)
 		{
 			Crypt(words, schedule, false);
 		}
@@ -187,7 +187,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Decrypts the two little-endian words in place.
 		/// </summary>
-		internal static void a(uint[] words, uint[] schedule)
+		internal static void DecryptWords(uint[] words, uint[] schedule)
 		{
 			Crypt(words, schedule, true);
 		}

@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is AlgorithmIdentifier))
+				if (!(children.Get(i) is AlgorithmIdentifier))
 				{
 					throw new PgpException(222, "Type validation error in DigestAlgorithmIdentifiers.");
 				}
-				((AlgorithmIdentifier)children.U(i)).WriteTo(encoder);
+				((AlgorithmIdentifier)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

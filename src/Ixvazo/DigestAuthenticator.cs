@@ -270,18 +270,18 @@ namespace Ixvazo
 							return "";
 					}
 					TextBuffer2 extraBuffer = new TextBuffer2("Digest username=\"" + this.username + "\"");
-					extraBuffer.yR(", realm=\"" + this.realm + "\"");
+					extraBuffer.AppendText(", realm=\"" + this.realm + "\"");
 					if (this.qop.Length > 0)
 					{
-							extraBuffer.yR(", qop=\"" + this.qop + "\"");
+							extraBuffer.AppendText(", qop=\"" + this.qop + "\"");
 					}
-					extraBuffer.yR(", algorithm=\"" + this.algorithm + "\"");
-					extraBuffer.yR(", uri=\"" + this.digestUri + "\"");
-					extraBuffer.yR(", nonce=\"" + this.nonce + "\"");
+					extraBuffer.AppendText(", algorithm=\"" + this.algorithm + "\"");
+					extraBuffer.AppendText(", uri=\"" + this.digestUri + "\"");
+					extraBuffer.AppendText(", nonce=\"" + this.nonce + "\"");
 					// The counter is pre-incremented so each header carries a new nc; it is
 					// written as 4 bytes hex-encoded, giving eight hex digits.
 					byte[] nc = StringHelper.U(HexEncodingCode, StringHelper.m(++this.nonceCount, 4));
-					extraBuffer.yR(", nc=" + StringHelper.wx(nc));
+					extraBuffer.AppendText(", nc=" + StringHelper.wx(nc));
 					string propCnonce = this.cnonce;
 					if (propCnonce.StartsWith("*", System.StringComparison.Ordinal))
 					{
@@ -289,15 +289,15 @@ namespace Ixvazo
 					}
 					// cnonce and nc are sent even when qop is empty, though the response then
 					// leaves them out of the hash.
-					extraBuffer.yR(", cnonce=\"" + propCnonce + "\"");
+					extraBuffer.AppendText(", cnonce=\"" + propCnonce + "\"");
 					// Must come after the increment above so the response hash uses the same nc as
 					// the header.
-					extraBuffer.yR(", response=\"" + this.ComputeResponseDigest() + "\"");
+					extraBuffer.AppendText(", response=\"" + this.ComputeResponseDigest() + "\"");
 					if (this.opaque.Length > 0)
 					{
-							extraBuffer.yR(", opaque=\"" + this.opaque + "\"");
+							extraBuffer.AppendText(", opaque=\"" + this.opaque + "\"");
 					}
-					return extraBuffer.r();
+					return extraBuffer.GetString();
 			}
 
 		/// <summary>

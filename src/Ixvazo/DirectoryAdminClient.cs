@@ -174,8 +174,8 @@ namespace Ixvazo {
             TextBuffer check = new TextBuffer();
             int index;
 
-            for (index = 0; index < groups.w(); index++) {
-                RequestContext group = (RequestContext)groups.U(index);
+            for (index = 0; index < groups.GetCount(); index++) {
+                RequestContext group = (RequestContext)groups.Get(index);
                 check.m(group.GetViewName());
                 if (check.N() == 0) {
                     // Each entry is checked for owner login, default login and group name in that
@@ -225,8 +225,8 @@ namespace Ixvazo {
             TextBuffer response = new TextBuffer();
             int index;
 
-            for (index = 0; index < groups.w(); index++) {
-                RequestContext group = (RequestContext)groups.U(index);
+            for (index = 0; index < groups.GetCount(); index++) {
+                RequestContext group = (RequestContext)groups.Get(index);
                 base.IsPlatformSecurityEnabled();
                 BuildSoapAction("AddGroupToRole", "directory/", response);
                 SetXmlResponse("roleName", roleName);
@@ -253,8 +253,8 @@ namespace Ixvazo {
             TextBuffer response = new TextBuffer();
             int index;
 
-            for (index = 0; index < roles.w(); index++) {
-                PermissionMask role = (PermissionMask)roles.U(index);
+            for (index = 0; index < roles.GetCount(); index++) {
+                PermissionMask role = (PermissionMask)roles.Get(index);
                 base.IsPlatformSecurityEnabled();
                 BuildSoapAction("AddRoleDef", "directory/", response);
                 SetXmlResponse("roleName", role.GetGroupName());
@@ -381,8 +381,8 @@ namespace Ixvazo {
             // are XML-escaped before they are written.
             usersXml.r("<Users xmlns=''>");
 
-            for (index = 0; index < users.w(); index++) {
-                ListSnapshot user = (ListSnapshot)users.U(index);
+            for (index = 0; index < users.GetCount(); index++) {
+                ListSnapshot user = (ListSnapshot)users.Get(index);
                 usersXml.r("<User Name='");
                 usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
                 usersXml.r("'  LoginName='");
@@ -413,8 +413,8 @@ namespace Ixvazo {
 
             usersXml.r("<Users xmlns=''>");
 
-            for (index = 0; index < users.w(); index++) {
-                ListSnapshot user = (ListSnapshot)users.U(index);
+            for (index = 0; index < users.GetCount(); index++) {
+                ListSnapshot user = (ListSnapshot)users.Get(index);
 
                 usersXml.r("<User Name='");
                 usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
@@ -543,7 +543,7 @@ namespace Ixvazo {
                 groups.Add(entry);
                 // j() is expected to return the entry that was just added. Its fields are filled
                 // through this reference after Add.
-                RequestContext group = (RequestContext)groups.j();
+                RequestContext group = (RequestContext)groups.LastElement();
                 group.SetWebUrl(SetServerCaKey("ID"));
                 group.SetFolderPath(SetServerCaKey("Name"));
                 group.SetListItemId(SetServerCaKey("Description"));
@@ -576,7 +576,7 @@ namespace Ixvazo {
                 SelectPath(path.H());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.j();
+                PermissionMask role = (PermissionMask)roles.LastElement();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));
@@ -641,7 +641,7 @@ namespace Ixvazo {
                 SelectPath(path.H());
                 ListSnapshot entry = new ListSnapshot();
                 users.Add(entry);
-                ListSnapshot user = (ListSnapshot)users.j();
+                ListSnapshot user = (ListSnapshot)users.LastElement();
                 user.SetListTitle(SetServerCaKey("ID"));
                 user.SetListViewUrl(SetServerCaKey("Sid"));
                 user.SetListCreated(SetServerCaKey("Name"));
@@ -665,8 +665,8 @@ namespace Ixvazo {
             TextBuffer response = new TextBuffer();
             int index;
 
-            for (index = 0; index < groups.w(); index++) {
-                RequestContext group = (RequestContext)groups.U(index);
+            for (index = 0; index < groups.GetCount(); index++) {
+                RequestContext group = (RequestContext)groups.Get(index);
                 base.IsPlatformSecurityEnabled();
                 BuildSoapAction("UpdateGroupInfo", "directory/", response);
                 SetXmlResponse("oldGroupName", group.GetFolderPath());
@@ -698,8 +698,8 @@ namespace Ixvazo {
             TextBuffer response = new TextBuffer();
             int index;
 
-            for (index = 0; index < roles.w(); index++) {
-                PermissionMask role = (PermissionMask)roles.U(index);
+            for (index = 0; index < roles.GetCount(); index++) {
+                PermissionMask role = (PermissionMask)roles.Get(index);
                 base.IsPlatformSecurityEnabled();
                 BuildSoapAction("UpdateRoleDefInfo", "directory/", response);
                 SetXmlResponse("oldRoleName", role.GetGroupName());
@@ -732,8 +732,8 @@ namespace Ixvazo {
             TextBuffer response = new TextBuffer();
             int index;
 
-            for (index = 0; index < users.w(); index++) {
-                ListSnapshot user = (ListSnapshot)users.U(index);
+            for (index = 0; index < users.GetCount(); index++) {
+                ListSnapshot user = (ListSnapshot)users.Get(index);
                 base.IsPlatformSecurityEnabled();
                 BuildSoapAction("UpdateUserInfo", "directory/", response);
                 SetXmlResponse("userLoginName", user.GetListDescription());
@@ -778,7 +778,7 @@ namespace Ixvazo {
                 SelectPath(path.H());
                 RequestContext entry = new RequestContext();
                 groups.Add(entry);
-                RequestContext group = (RequestContext)groups.j();
+                RequestContext group = (RequestContext)groups.LastElement();
                 group.SetWebUrl(SetServerCaKey("ID"));
                 group.SetFolderPath(SetServerCaKey("Name"));
                 group.SetListItemId(SetServerCaKey("Description"));
@@ -812,7 +812,7 @@ namespace Ixvazo {
                 SelectPath(path.H());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.j();
+                PermissionMask role = (PermissionMask)roles.LastElement();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));
@@ -849,7 +849,7 @@ namespace Ixvazo {
                 SelectPath(path.H());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.j();
+                PermissionMask role = (PermissionMask)roles.LastElement();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));

@@ -46,7 +46,7 @@ namespace Ixvazo
                         body = decoded.ToArray();
                         // The encoding header is removed and Content-Length is updated so that the
                         // headers describe the decoded body.
-                        headerList.qJ(header);
+                        headerList.RemoveFirstMatch(header);
                         header = HeaderBlock.FindHeader(headerList, "Content-Length");
                         if (header != null)
                             header.SetContent(body.Length.ToString());
@@ -64,7 +64,7 @@ namespace Ixvazo
             mp.IsLegacyPlatformSecurity();
             content = mp.GetCurrentName();
             headers.Clear();
-            headers.F((ICollection)mp.GetCurrentHeaders());
+            headers.AddAll((ICollection)mp.GetCurrentHeaders());
 
             isMultipartSigned = content.ToLower(CultureInfo.InvariantCulture).IndexOf("multipart/signed", StringComparison.Ordinal) != -1;
             if (isMultipartSigned)
@@ -74,9 +74,9 @@ namespace Ixvazo
                 HeaderBlock.ParseInto(contentHeaders, content);
                 string type = SmimeMessage.FormatHeaderCollection(contentHeaders, "Content-Type");
                 ObjectList parameters = MimeParameter.ParseParameters(StringHelper.DO(type, type.IndexOf(";", StringComparison.Ordinal) + 1));
-                for (int i = 0; i < parameters.w(); i++)
+                for (int i = 0; i < parameters.GetCount(); i++)
                 {
-                    MimeParameter parameter = (MimeParameter)parameters.N(i);
+                    MimeParameter parameter = (MimeParameter)parameters.Get(i);
                     if (parameter.MatchesName("protocol"))
                         protocolName = parameter.GetValue();
                 }
@@ -89,7 +89,7 @@ namespace Ixvazo
             }
 
             // Get the disposition and receipt
-            for (int i = 0; i < mp.GetParts().w(); i++)
+            for (int i = 0; i < mp.GetParts().GetCount(); i++)
             {
                 // Only the first text part and the first disposition-notification part are kept.
                 if (mp.GetPart(i).GetMediaType().ToLower(CultureInfo.InvariantCulture).StartsWith("text/", StringComparison.Ordinal))
@@ -98,7 +98,7 @@ namespace Ixvazo
                     break;
                 }
             }
-            for (int i = 0; i < mp.GetParts().w(); i++)
+            for (int i = 0; i < mp.GetParts().GetCount(); i++)
             {
                 if (mp.GetPart(i).GetMediaType().ToLower(CultureInfo.InvariantCulture).Equals("message/disposition-notification"))
                 {
@@ -208,7 +208,7 @@ namespace Ixvazo
 
         public int GetHeaderCount()
         {
-            return headers.w();
+            return headers.GetCount();
         }
 
         public int GetHeaderIndex()
@@ -226,15 +226,15 @@ namespace Ixvazo
         /// </summary>
         public string GetCurrentHeaderName()
         {
-            if (headerIndex >= 0 && headerIndex < headers.w())
-                return ((TextAccumulator)headers.U(headerIndex)).GetPrefix();
+            if (headerIndex >= 0 && headerIndex < headers.GetCount())
+                return ((TextAccumulator)headers.Get(headerIndex)).GetPrefix();
             return "";
         }
 
         public string GetCurrentHeaderValue()
         {
-            if (headerIndex >= 0 && headerIndex < headers.w())
-                return ((TextAccumulator)headers.U(headerIndex)).GetContent();
+            if (headerIndex >= 0 && headerIndex < headers.GetCount())
+                return ((TextAccumulator)headers.Get(headerIndex)).GetContent();
             return "";
         }
 

@@ -297,9 +297,9 @@ namespace Ixvazo
 					int labelLength = packet[index];
 					if (index + 1 + labelLength > packet.Length)
 						return packet.Length;
-					if (name.y > 0)
-						name.yR('.');
-					name.yR(StringHelper.kg(packet, index + 1, labelLength));
+					if (name.Length > 0)
+						name.AppendChar('.');
+					name.AppendText(StringHelper.kg(packet, index + 1, labelLength));
 					index += labelLength + 1;
 				}
 			}
@@ -360,7 +360,7 @@ namespace Ixvazo
 				ParseName(packet, offset, queryName);
 				// Any error reply is still passed on, which clears the pending id and wakes the
 				// waiting caller.
-				OnResponse(id, queryName.r(), "", 0, 0, responseCode, errorText, flag);
+				OnResponse(id, queryName.GetString(), "", 0, 0, responseCode, errorText, flag);
 				return ;
 			}
 			{
@@ -372,7 +372,7 @@ namespace Ixvazo
 				{
 					errorText = "No mail servers were found.";
 					// No answers is reported with code 0x64, apart from the DNS codes 0 to 5.
-					OnResponse(id, queryName.r(), "", 0, 0, 0x64, errorText, flag);
+					OnResponse(id, queryName.GetString(), "", 0, 0, 0x64, errorText, flag);
 					return ;
 				}
 				int i;
@@ -411,10 +411,10 @@ namespace Ixvazo
 						if (preference < bestPreference)
 						{
 							bestPreference = preference;
-							best = answerName.r();
+							best = answerName.GetString();
 						}
 						found = true;
-						OnResponse(id, queryName.r(), answerName.r(), preference, ttl, responseCode, "OK", flag);
+						OnResponse(id, queryName.GetString(), answerName.GetString(), preference, ttl, responseCode, "OK", flag);
 					}
 					offset += dataLength;
 				}
@@ -422,7 +422,7 @@ namespace Ixvazo
 				if (!found)
 				{
 					errorText = "No mail servers were found.";
-					OnResponse(id, queryName.r(), "", 0, 0, 0x64, errorText, flag);
+					OnResponse(id, queryName.GetString(), "", 0, 0, 0x64, errorText, flag);
 					return ;
 				}
 				errorText = "OK";

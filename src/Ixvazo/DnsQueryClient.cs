@@ -152,7 +152,7 @@ namespace Ixvazo
 			// The protocol log is cleared only while logging is on. A log that was gathered
 			// earlier stays readable after logging is turned off.
 			if (m_eDebug)
-				ourDebugTracker.r(0);
+				ourDebugTracker.SetLength(0);
 		}
 
 		public override void SetReplyName(string StringAddress)
@@ -192,12 +192,12 @@ namespace Ixvazo
 			ObjectList rs = AttachCurrentThread();
 			// The index is checked against the current record source only. A switch of source
 			// through SetRecordSource changes which indexes are valid.
-			if (vIndex < 0 || vIndex >= rs.w())
+			if (vIndex < 0 || vIndex >= rs.GetCount())
 			{
 				String errStr = "Invalid record index (out of range).";
 				throw new PgpException(ErrorRecordIndex, errStr);
 			}
-			return StringHelper.wx(((DnsRecord)rs.N(vIndex)).GetFieldDataByName(vKey));
+			return StringHelper.wx(((DnsRecord)rs.Get(vIndex)).GetFieldDataByName(vKey));
 		}
 
 		public void SetQueryType(int type)
@@ -908,7 +908,7 @@ namespace Ixvazo
 
 				for (k = 0; ((k < 3) && m_eDebug); k++)
 				{
-					if (responseSet[k].w() > 0)
+					if (responseSet[k].GetCount() > 0)
 					{
 
 						if (k == 0)
@@ -918,9 +918,9 @@ namespace Ixvazo
 						else if (k == 2)
 							LogText("\tADDITIONAL RECORDS:").LogText("\r\n");
 
-						for (int j = 0; (j < responseSet[k].w()); j++)
+						for (int j = 0; (j < responseSet[k].GetCount()); j++)
 						{
-							LogRecord((DnsRecord)responseSet[k].U(j));
+							LogRecord((DnsRecord)responseSet[k].Get(j));
 						}
 					}
 				}
@@ -1074,7 +1074,7 @@ namespace Ixvazo
 			if (property.IsNamed("DNSProtocolLog"))
 			{
 				if (property.IsValueless())
-					return ourDebugTracker.r();
+					return ourDebugTracker.GetString();
 				else
 					m_eDebug = property.GetBooleanValue();
 			}
@@ -1116,7 +1116,7 @@ namespace Ixvazo
 		private DnsQueryClient LogText(String text)
 		{
 			if (m_eDebug)
-				ourDebugTracker.yR(text);
+				ourDebugTracker.AppendText(text);
 			return this;
 		}
 

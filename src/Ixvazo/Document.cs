@@ -216,7 +216,7 @@ namespace Ixvazo
 			try
 			{
 				// Decodes with the same archive.GetEncodingName() value that AppendText uses to encode.
-				return TextEncoder.X(((JarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
+				return TextEncoder.Decode(((JarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -301,7 +301,7 @@ namespace Ixvazo
 			try
 			{
 				// Encodes with archive.GetEncodingName(), matching GetDecodedAt.
-				archive.WriteRaw(TextEncoder.w(text, archive.GetEncodingName()));
+				archive.WriteRaw(TextEncoder.Encode(text, archive.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

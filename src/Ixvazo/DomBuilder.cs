@@ -18,7 +18,7 @@ namespace Ixvazo
             ByteStream2 stream = null;
             try
             {
-                stream = (ByteStream2) FilePath.r(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+                stream = (ByteStream2) FilePath.OpenFileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                 WriteSignature(stream);
                 XmlNode root = parser.rootNode;
                 WriteNode(stream, root);
@@ -57,10 +57,10 @@ namespace Ixvazo
             WriteString(stream, node.GetLocalName());
             WriteString(stream, node.GetNamespaceName());
             WriteString(stream, node.annotation.ToString());
-            WriteInt(stream, node.attributes.w());
-            for (int index = 0; index < node.attributes.w(); index++)
+            WriteInt(stream, node.attributes.GetCount());
+            for (int index = 0; index < node.attributes.GetCount(); index++)
             {
-                XmlAttribute attribute = (XmlAttribute) node.attributes.U(index);
+                XmlAttribute attribute = (XmlAttribute) node.attributes.Get(index);
                 WriteAttribute(stream, attribute);
             }
             WriteInt(stream, node.CountChildren());

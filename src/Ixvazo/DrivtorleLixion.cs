@@ -440,12 +440,12 @@ namespace Ixvazo
             else if (property.IsNamed("IconLink") && property.IsValueless())
             {
                 int index = property.GetIndex();
-                if (index < 0 || index >= resources.w())
+                if (index < 0 || index >= resources.GetCount())
                 {
                     throw new PgpException(TransferBase.s, "Invalid index.");
                 }
 
-                return ((FileResource) resources.U(index)).iy();
+                return ((FileResource) resources.Get(index)).iy();
             }
             else if (property.IsNamed("IncludeFolderProperties"))
             {
@@ -521,24 +521,24 @@ namespace Ixvazo
             else if (property.IsNamed("NormalizedFileName") && property.IsValueless())
             {
                 int index = property.GetIndex();
-                if (index < 0 || index >= resources.w())
+                if (index < 0 || index >= resources.GetCount())
                 {
                     throw new PgpException(TransferBase.s, "Invalid index.");
                 }
 
                 TextBuffer fileName = new TextBuffer();
-                BuildNormalizedFileName((FileResource) resources.U(index), fileName);
+                BuildNormalizedFileName((FileResource) resources.Get(index), fileName);
                 return fileName.H();
             }
             else if (property.IsNamed("ResourceKey") && property.IsValueless())
             {
                 int index = property.GetIndex();
-                if (index < 0 || index >= resources.w())
+                if (index < 0 || index >= resources.GetCount())
                 {
                     throw new PgpException(TransferBase.s, "Invalid index.");
                 }
 
-                return ((FileResource) resources.U(index)).RJ();
+                return ((FileResource) resources.Get(index)).RJ();
             }
             else if (property.IsNamed("SearchIncomplete") && property.IsValueless())
             {
@@ -690,9 +690,9 @@ namespace Ixvazo
             this.WriteOptionalChildList("parents", parents, 2);
             WriteElementIfPresent("createdTime", clientCreatedTime.H(), 2);
             WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
-            if (includeFolderProperties && resources.w() > 0)
+            if (includeFolderProperties && resources.GetCount() > 0)
             {
-                FileResource source = (FileResource) resources.U(0);
+                FileResource source = (FileResource) resources.Get(0);
                 WriteElementIfPresent("createdTime", clientCreatedTime.N() > 0 ? "" : source.@in(), 2);
                 WriteElementIfPresent("description", source.@if(), 2);
                 WriteElementIfPresent("modifiedTime", clientModifiedTime.N() > 0 ? "" : source.Rd(), 2);
@@ -897,9 +897,9 @@ namespace Ixvazo
 
                 resources.Clear();
                 SetRangeSpec("");
-                for (int index = 0; index < loaded.w(); index++)
+                for (int index = 0; index < loaded.GetCount(); index++)
                 {
-                    FileResource file = (FileResource) loaded.U(index);
+                    FileResource file = (FileResource) loaded.Get(index);
                     resources.Add(file);
                     ForwardNormalizedName(file.il(), file.RG(), file.ic(), file.@if(), file.RW(), file.RR(), file.@in(), file.Rd(), file.Rx(), file.Rb());
                 }
@@ -1188,9 +1188,9 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
             GetEncodeUrl();
             verboseLogging = true;
-            for (int index = 0; index < permissions.w(); index++)
+            for (int index = 0; index < permissions.GetCount(); index++)
             {
-                PermissionResource permission = (PermissionResource) permissions.U(index);
+                PermissionResource permission = (PermissionResource) permissions.Get(index);
                 try
                 {
                     this.SendPermissionRequest(resourceId, permission);
@@ -1308,7 +1308,7 @@ namespace Ixvazo
         public string UploadFile(string fileName, string mimeType)
         {
             CheckNotEmpty(fileName, "Must specify a file name to use as the new resource name when calling this method.");
-            FileResource file = resources.w() > 0 ? (FileResource) resources.U(0) : null;
+            FileResource file = resources.GetCount() > 0 ? (FileResource) resources.Get(0) : null;
             this.UploadResource(fileName, mimeType, file, false);
             this.ApplyConfig(wN);
             if (file != null)
@@ -1495,9 +1495,9 @@ namespace Ixvazo
 
         protected internal FileResource FindResourceById(string resourceId)
         {
-            for (int index = 0; index < resources.w(); index++)
+            for (int index = 0; index < resources.GetCount(); index++)
             {
-                FileResource file = (FileResource) resources.U(index);
+                FileResource file = (FileResource) resources.Get(index);
                 if (((SecurityProvider) this).CompareOrdinal(resourceId, file.il()) == 0)
                 {
                     return file;
@@ -1817,7 +1817,7 @@ namespace Ixvazo
                 path.a(']');
                 ReadChange(path.H(), change);
                 changes.Add(change);
-                OnSessionOpened(change.T(), change.g(), change.D(), change.j(), change.P());
+                OnSessionOpened(change.GetFileId(), change.GetTime(), change.IsRemoved(), change.GetDriveId(), change.GetChangeType());
             }
         }
 
@@ -1825,27 +1825,27 @@ namespace Ixvazo
         {
             if (ExistsAt(path, "/removed"))
             {
-                change.w(GetResponseState());
+                change.SetRemoved(GetResponseState());
             }
 
             if (ExistsAt(path, "/fileId"))
             {
-                change.H(base.IsLegacyPlatformSecurity());
+                change.SetFileId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/driveId"))
             {
-                change.I(base.IsLegacyPlatformSecurity());
+                change.SetDriveId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/time"))
             {
-                change.B(base.IsLegacyPlatformSecurity());
+                change.SetTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/changeType"))
             {
-                change.N(ParseChangeType(base.IsLegacyPlatformSecurity()));
+                change.SetChangeType(ParseChangeType(base.IsLegacyPlatformSecurity()));
             }
         }
 
@@ -2653,9 +2653,9 @@ namespace Ixvazo
         private void MergeQueryClauses()
         {
             TextBuffer query = new TextBuffer();
-            for (int index = this.ResponseHeaders.w() - 1; index >= 0; index--)
+            for (int index = this.ResponseHeaders.GetCount() - 1; index >= 0; index--)
             {
-                SortKey parameter = (SortKey) this.ResponseHeaders.U(index);
+                SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
                 if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
                 {
                     if (query.N() > 0)
@@ -2666,20 +2666,20 @@ namespace Ixvazo
                     query.a('(');
                     query.r(parameter.GetValuePart());
                     query.a(')');
-                    this.ResponseHeaders.qx(index);
+                    this.ResponseHeaders.RemoveIndex(index);
                 }
             }
 
             int queryIndex = -1;
             if (query.N() > 0)
             {
-                queryIndex = this.ResponseHeaders.w();
+                queryIndex = this.ResponseHeaders.GetCount();
                 this.AddResponseHeader(DrivtorleLixion.QueryParam, query.H());
             }
 
-            for (int index = 0; index < this.extraQueryClauses.w(); index++)
+            for (int index = 0; index < this.extraQueryClauses.GetCount(); index++)
             {
-                SortKey clause = (SortKey) this.extraQueryClauses.U(index);
+                SortKey clause = (SortKey) this.extraQueryClauses.Get(index);
                 if (((SecurityProvider) this).CompareOrdinal(clause.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
                 {
                     if (queryIndex >= 0)
@@ -2689,7 +2689,7 @@ namespace Ixvazo
                             continue;
                         }
 
-                        SortKey existing = (SortKey) this.ResponseHeaders.U(queryIndex);
+                        SortKey existing = (SortKey) this.ResponseHeaders.Get(queryIndex);
                         TextBuffer merged = new TextBuffer();
                         merged.a('(');
                         merged.r(existing.GetValuePart());
@@ -2700,7 +2700,7 @@ namespace Ixvazo
                         continue;
                     }
 
-                    queryIndex = this.ResponseHeaders.w();
+                    queryIndex = this.ResponseHeaders.GetCount();
                 }
 
                 this.AddResponseHeader(clause.GetKeyPart(), clause.GetValuePart());
@@ -2756,9 +2756,9 @@ namespace Ixvazo
                 }
             }
 
-            for (int index = 0; index < this.ResponseHeaders.w(); index++)
+            for (int index = 0; index < this.ResponseHeaders.GetCount(); index++)
             {
-                SortKey parameter = (SortKey) this.ResponseHeaders.U(index);
+                SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
                 url.a(index > 0 ? '&' : '?');
                 url.KI(parameter.GetKeyPart());
                 url.a('=');

@@ -230,11 +230,11 @@ namespace Ixvazo {
 		}
 
 		public int CleanSession() {
-			return _WsseHeaderPayloadNodes.w();
+			return _WsseHeaderPayloadNodes.GetCount();
 		}
 
 		public void SetWsseHeaderPayloadNodesCount(int value) {
-			_WsseHeaderPayloadNodes.w(value);
+			_WsseHeaderPayloadNodes.Resize(value);
 		}
 
 		/// <summary>
@@ -242,15 +242,15 @@ namespace Ixvazo {
 		/// must be set first.
 		/// </summary>
 		public string GetWsseHeaderPayloadNode(int index) {
-			if (index >= 0 && index < _WsseHeaderPayloadNodes.w()) {
-				return (string) _WsseHeaderPayloadNodes.U(index);
+			if (index >= 0 && index < _WsseHeaderPayloadNodes.GetCount()) {
+				return (string) _WsseHeaderPayloadNodes.Get(index);
 			}
 			return "";
 		}
 
 		public void SetWsseHeaderPayloadNode(int index, string xpath) {
-			if (index >= 0 && index < _WsseHeaderPayloadNodes.w()) {
-				_WsseHeaderPayloadNodes.r(xpath, index);
+			if (index >= 0 && index < _WsseHeaderPayloadNodes.GetCount()) {
+				_WsseHeaderPayloadNodes.Set(xpath, index);
 			}
 		}
 
@@ -1077,7 +1077,7 @@ namespace Ixvazo {
 				SetFollowLinks(property.GetBooleanValue());
 			} else if (property.IsNamed("EDIDataPartId")) {
 				int i = property.GetIndex();
-				EdiMessage pMP = (EdiMessage) _Attachments.U(i);
+				EdiMessage pMP = (EdiMessage) _Attachments.Get(i);
 
 				if (pMP != null) {
 					if (property.IsValueless()) {
@@ -1219,8 +1219,8 @@ namespace Ixvazo {
 		/// builds a receipt unless one already exists. Every collected error is logged.
 		/// </summary>
 		protected internal virtual void WriteParts() {
-			for (int i = 0; _parsed && (i < _Attachments.w()); i++) {
-				EdiMessage pMP = (EdiMessage) _Attachments.U(i);
+			for (int i = 0; _parsed && (i < _Attachments.GetCount()); i++) {
+				EdiMessage pMP = (EdiMessage) _Attachments.Get(i);
 
 				bool isEDI = pMP.IsDirty();
 				bool ownsFile = false;
@@ -1229,7 +1229,7 @@ namespace Ixvazo {
 				try {
 					if (pFile == null && !StringHelper.Ht(GetTempDir())) {
 						FilePath directory = new FilePath(_tempDir);
-						directory.Ds();
+						directory.EnsureDirectories();
 						string fPath = AS2Receiver.GetUniqueFileName(_tempDir, pMP.GetFileName(), "edi.data");
 						pMP.SetContentNameRaw(fPath);
 						pFile = new FileOutputStream(fPath);
@@ -1357,8 +1357,8 @@ namespace Ixvazo {
 				}
 			}
 
-			for (int i = 0; i < _errors.w(); i++) {
-				Log(0, _errors.U(i).ToString());
+			for (int i = 0; i < _errors.GetCount(); i++) {
+				Log(0, _errors.Get(i).ToString());
 			}
 		}
 
@@ -1379,10 +1379,10 @@ namespace Ixvazo {
 		/// is set, warnings (severity 0) are left out. The thrown 1213 carries one error per line.
 		/// </summary>
 		protected internal void ThrowReceiveErrors(string receiptId) {
-			if (_errors != null && _errors.w() > 0) {
+			if (_errors != null && _errors.GetCount() > 0) {
 				string errors = "";
-				for (int i = 0; i < _errors.w(); i++) {
-					ErrorDetail p2 = (ErrorDetail) _errors.U(i);
+				for (int i = 0; i < _errors.GetCount(); i++) {
+					ErrorDetail p2 = (ErrorDetail) _errors.Get(i);
 
 					string errorStr = p2.ToString();
 
@@ -1390,7 +1390,7 @@ namespace Ixvazo {
 
 					Log(0, "Receive error: " + errorStr);
 
-					if (StringHelper.Ht(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.w() == 1) {
+					if (StringHelper.Ht(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.GetCount() == 1) {
 						if (!_allowWarnings || p2.GetSeverity() != 0) {
 							if (!StringHelper.Ht(errors)) {
 								errors += "\r\n";
@@ -1552,7 +1552,7 @@ namespace Ixvazo {
 			wi.SetNormalizeIssuerSubject(IsReady());
 			wi.SetUseSignerCert(GetForceSigningCert());
 
-			if (_encryptionCerts != null && _encryptionCerts.w() > 0) {
+			if (_encryptionCerts != null && _encryptionCerts.GetCount() > 0) {
 				wi.SetEncryptionCerts(_encryptionCerts);
 			}
 
@@ -1656,17 +1656,17 @@ namespace Ixvazo {
 			// dropped here, so each error is sent only once.
 			RemoveSentErrors();
 
-			if (_errors.w() > 0) {
+			if (_errors.GetCount() > 0) {
 				_errorMessageId = NewMessageId();
 				_errorTimestamp = GetTimestamp();
 
 				// If every error refers to the same message id, that id becomes RefToMessageId of
 				// the error signal. One empty or different reference clears it. For example,
 				// references "a","a","b" give "".
-				string s = ((ErrorDetail) _errors.U(0)).GetReference();
+				string s = ((ErrorDetail) _errors.Get(0)).GetReference();
 
-				for (int i = 1; i < _errors.w(); i++) {
-					string rid = ((ErrorDetail) _errors.U(i)).GetReference();
+				for (int i = 1; i < _errors.GetCount(); i++) {
+					string rid = ((ErrorDetail) _errors.Get(i)).GetReference();
 
 					if (StringHelper.Ht(rid) || !rid.Equals(s)) {
 						s = "";
@@ -1701,9 +1701,9 @@ namespace Ixvazo {
 			_OAEP.SetDebugTargets(GetLogOptions());
 			_OAEP.SetDebugLevel(GetLogLevel2());
 
-			if (_DebugSymmetricKeys.w() > 0) {
-				for (int i = 0; i < _DebugSymmetricKeys.w(); i++) {
-					string value = _DebugSymmetricKeys.N(i).ToString();
+			if (_DebugSymmetricKeys.GetCount() > 0) {
+				for (int i = 0; i < _DebugSymmetricKeys.GetCount(); i++) {
+					string value = _DebugSymmetricKeys.Get(i).ToString();
 					_OAEP.ApplyConfig(value);
 				}
 			}
@@ -1806,8 +1806,8 @@ namespace Ixvazo {
 				// siblings.
 				int packageNo = 0;
 
-				for (int i = 0; i < nodeset.w(); i++) {
-					XmlNode node = (XmlNode) nodeset.U(i);
+				for (int i = 0; i < nodeset.GetCount(); i++) {
+					XmlNode node = (XmlNode) nodeset.Get(i);
 
 					if (node.MatchesName("UserMessage")) {
 						ProcessUserMessage(messagingDocument, node);
@@ -2463,7 +2463,7 @@ namespace Ixvazo {
 		/// addErrors, all queued errors are written and signalContent is ignored.
 		/// </summary>
 		private void CreateSignalMessage(XmlStreamWriter xmlDoc, string signalContent, string signalMessageId, string timestamp, string reftoMessageId, bool addErrors) {
-			if (StringHelper.Ht(signalContent) && _errors.w() == 0) {
+			if (StringHelper.Ht(signalContent) && _errors.GetCount() == 0) {
 				// do not add signal message element if we don't have errors or signal content
 				return;
 			}
@@ -2481,8 +2481,8 @@ namespace Ixvazo {
 			xmlDoc.GetAbsoluteTimeout(); // close MessageInfo
 
 			if (addErrors) {
-				for (int i = 0; i < _errors.w(); i++) {
-					AddError(xmlDoc, (ErrorDetail) _errors.U(i));
+				for (int i = 0; i < _errors.GetCount(); i++) {
+					AddError(xmlDoc, (ErrorDetail) _errors.Get(i));
 				}
 			} else {
 				xmlDoc.ParseIntLenient(signalContent);
@@ -2499,7 +2499,7 @@ namespace Ixvazo {
 		/// </summary>
 		private void BuildUserMessage(XmlStreamWriter xmlDoc, SoapSecurityMessage oai2, string id) {
 			Log(1, "Started building user message.");
-			if (_Attachments == null || _Attachments.w() <= 0) {
+			if (_Attachments == null || _Attachments.GetCount() <= 0) {
 				// No data to send
 				return;
 			}
@@ -2625,12 +2625,12 @@ namespace Ixvazo {
 			xmlDoc.GetAbsoluteTimeout(); // close CollaborationInfo
 
 			// Add optional MessageProperties element
-			if (_Properties != null && _Properties.w() > 0) {
+			if (_Properties != null && _Properties.GetCount() > 0) {
 				Log(2, "Building MessageProperties element.");
 
 				xmlDoc.WriteStartElement(_EBPrefix + ":MessageProperties", EbmsNamespace);
-				for (int i = 0; i < _Properties.w(); i++) {
-					NamedProperty xvv = (NamedProperty) _Properties.U(i);
+				for (int i = 0; i < _Properties.GetCount(); i++) {
+					NamedProperty xvv = (NamedProperty) _Properties.Get(i);
 
 					xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 					xmlDoc.WriteAttributeString("name", "", xvv.GetName());
@@ -2655,8 +2655,8 @@ namespace Ixvazo {
 			// gets no href in PartInfo.
 			bool sendMultiMimeWithManifest = _attachXmlFiles || _Profile == PROF_4C1;
 
-			for (int i = 0; i < _Attachments.w(); i++) {
-				EdiMessage xvu = (EdiMessage) _Attachments.U(i);
+			for (int i = 0; i < _Attachments.GetCount(); i++) {
+				EdiMessage xvu = (EdiMessage) _Attachments.Get(i);
 
 				if (xvu.IsDirty()) {
 					// The first XML payload without href goes into the SOAP body.
@@ -2695,11 +2695,11 @@ namespace Ixvazo {
 					}
 
 					if (xvu.GetPartCount() > 0) {
-						xvvFLE.F((ICollection) xvu.GetParts());
+						xvvFLE.AddAll((ICollection) xvu.GetParts());
 					}
 
-					for (int j = 0; j < xvvFLE.w(); j++) {
-						NamedProperty xvv = (NamedProperty) xvvFLE.U(j);
+					for (int j = 0; j < xvvFLE.GetCount(); j++) {
+						NamedProperty xvv = (NamedProperty) xvvFLE.Get(j);
 						xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 						xmlDoc.WriteAttributeString("name", "", xvv.GetName());
 						xmlDoc.WriteString(xvv.GetValue());
@@ -2728,8 +2728,8 @@ namespace Ixvazo {
 			Log(2, "UserMessage XML is ready. Starting to build SOAP message");
 
 			// Add payloads
-			for (int i = 0; i < _Attachments.w(); i++) {
-				EdiMessage xvu = (EdiMessage) _Attachments.U(i);
+			for (int i = 0; i < _Attachments.GetCount(); i++) {
+				EdiMessage xvu = (EdiMessage) _Attachments.Get(i);
 
 				if (xvu.IsDirty()) {
 					MimePart oai2Payload = null;
@@ -2783,7 +2783,7 @@ namespace Ixvazo {
 					oai2Payload.SetRetained(_closeStreamAfterProcessing);
 					oai2Payload.SetMimeType(xvu.GetContentId());
 					oai2Payload.SetContentType(xvu.GetContentType());
-					oai2Payload.SetSigned(_encryptionCerts.w() > 0);
+					oai2Payload.SetSigned(_encryptionCerts.GetCount() > 0);
 
 					if (xvu == optionalEdiDataPayload) {
 						ByteBuffer2 byteArrayOutputStream = new ByteBuffer2();
@@ -2944,16 +2944,16 @@ namespace Ixvazo {
 				}
 
 				TextBuffer2 fileStreamFactory = new TextBuffer2();
-				fileStreamFactory.yR(s_path + FilePath.y);
+				fileStreamFactory.AppendText(s_path + FilePath.SeparatorString);
 
 				if (WriteTransactionField(fileStreamFactory, prefix)) {
-					FilePath dirPath = new FilePath(fileStreamFactory.r());
+					FilePath dirPath = new FilePath(fileStreamFactory.GetString());
 
-					if (dirPath.w()) {
+					if (dirPath.PathExists()) {
 						return 1;
 					}
 
-					if (createFile && dirPath.Da()) {
+					if (createFile && dirPath.CreateFileIfAbsent()) {
 						ByteStream2 fos = null;
 
 						try {
@@ -2962,7 +2962,7 @@ namespace Ixvazo {
 							if (soapMsg != null && soapMsg.Length > 0) {
 								fos = new FileOutputStream(dirPath);
 
-								fos.kG(StringHelper.Hv(dirPath.H()));
+								fos.kG(StringHelper.Hv(dirPath.FileName()));
 								fos.hA();
 
 								fos.ou();
@@ -2973,7 +2973,7 @@ namespace Ixvazo {
 								fos.ou();
 							}
 
-							dirPath.Q();
+							dirPath.DeletePath();
 							return 2;
 						}
 
@@ -3037,20 +3037,20 @@ namespace Ixvazo {
 
 			if (!logPath.Equals(GetLogPath())) {
 				FilePath doc = new FilePath(GetLogPath());
-				string receipt = doc.H();
+				string receipt = doc.FileName();
 				FilePath log = new FilePath(logDir);
-				FilePath[] dir = log.DY();
+				FilePath[] dir = log.ListFilePaths();
 
 				for (int i = 0; i < dir.Length; i++) {
-					string filename = dir[i].H();
+					string filename = dir[i].FileName();
 					// The suffix starts at the first dot, so "x.tar.log" keeps ".tar.log". A name
 					// with no dot gives IndexOf -1.
 					string suffix = StringHelper.DO(filename, filename.IndexOf('.'));
 					FilePath snap = new FilePath(GetLogDirectory(), receipt + suffix);
 
-					if (!snap.H().Equals(filename)) {
-						if (snap.w()) {
-							snap.Q();
+					if (!snap.FileName().Equals(filename)) {
+						if (snap.PathExists()) {
+							snap.DeletePath();
 						}
 
 						DictionaryHelper.N(dir[i], snap);
@@ -3058,7 +3058,7 @@ namespace Ixvazo {
 				}
 
 				if (!GetLogDirectory().Equals(logDir)) {
-					log.Q();
+					log.DeletePath();
 				}
 			}
 		}
@@ -3191,11 +3191,11 @@ namespace Ixvazo {
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.DJ()) {
-				directory.Ds();
+			if (!directory.IsExistingDirectory()) {
+				directory.EnsureDirectories();
 			}
 
-			FilePath file = new FilePath(directory.DH(), fileName);
+			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
 			FileOutputStream output = null;
 
 			try {
@@ -3227,12 +3227,12 @@ namespace Ixvazo {
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.DJ()) {
+			if (!directory.IsExistingDirectory()) {
 				return "";
 			}
 
-			FilePath file = new FilePath(directory.DH(), fileName);
-			if (!file.Dx()) {
+			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
+			if (!file.IsFile()) {
 				return "";
 			}
 
@@ -3279,21 +3279,21 @@ namespace Ixvazo {
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.DJ()) {
+			if (!directory.IsExistingDirectory()) {
 				return;
 			}
 
-			FilePath file = new FilePath(directory.DH(), fileName);
-			if (!file.Dx()) {
+			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
+			if (!file.IsFile()) {
 				return;
 			}
 
-			file.Q();
+			file.DeletePath();
 		}
 
 		protected internal void RemoveSentErrors() {
-			for (int i = _errors.w() - 1; i >= 0; i--) {
-				if (!((ErrorDetail) _errors.U(i)).IsEnabled()) {
+			for (int i = _errors.GetCount() - 1; i >= 0; i--) {
+				if (!((ErrorDetail) _errors.Get(i)).IsEnabled()) {
 					_errors.RemoveAt(i);
 				}
 			}
@@ -3353,9 +3353,9 @@ namespace Ixvazo {
 		protected internal string GetAttributeValue(XmlNode node, string name, bool required) {
 			XmlAttribute foundAttribute = null;
 
-			for (int index = 0; index < node.attributes.w(); index++) {
-				if (((XmlAttribute) node.attributes.N(index)).g(name)) {
-					foundAttribute = (XmlAttribute) node.attributes.N(index);
+			for (int index = 0; index < node.attributes.GetCount(); index++) {
+				if (((XmlAttribute) node.attributes.Get(index)).g(name)) {
+					foundAttribute = (XmlAttribute) node.attributes.Get(index);
 					break;
 				}
 			}
@@ -3489,9 +3489,9 @@ namespace Ixvazo {
 				if (_FromPartyId.GetCount() > 0) {
 					string str0 = _FromPartyId.GetKeyAt(0);
 					str0 = str0.Replace(":", "_");
-					aa.yR(str0);
+					aa.AppendText(str0);
 				} else {
-					aa.yR(WsSecurityUtil.CreateUniqueId());
+					aa.AppendText(WsSecurityUtil.CreateUniqueId());
 				}
 				return true;
 			}
@@ -3525,7 +3525,7 @@ namespace Ixvazo {
 				}
 
 				str = StringHelper.kD(str, ws1, ws2);
-				aa.yR("{" + ProfileStore.GetLength(str) + "}");
+				aa.AppendText("{" + ProfileStore.GetLength(str) + "}");
 				return true;
 			}
 			return false;

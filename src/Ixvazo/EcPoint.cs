@@ -6,22 +6,22 @@ namespace Ixvazo {
     /// </summary>
     internal sealed class EcPoint {
         public static readonly EcPoint Infinity = new EcPoint();
-        private BigIntegerValue x;
-        private BigIntegerValue y;
+        private BigIntegerValue affineX;
+        private BigIntegerValue affineY;
         private EcPoint() {
-            x = y = null;
+            affineX = affineY = null;
         }
         public EcPoint(BigIntegerValue x, BigIntegerValue y) {
             if (x == null || y == null)
                 throw new NullReferenceException("Affine coordinate x or y is null");
 
-            this.x = x;
-            this.y = y;
+            this.affineX = x;
+            this.affineY = y;
         }
 
-        public BigIntegerValue AffineX() => x;
+        public BigIntegerValue AffineX() => affineX;
 
-        public BigIntegerValue AffineY() => y;
+        public BigIntegerValue AffineY() => affineY;
 
         public BigIntegerValue a() => AffineX();
 
@@ -38,14 +38,14 @@ namespace Ixvazo {
                 return false;
 
             EcPoint other = (EcPoint)obj;
-            return x.Equals(other.x) && y.Equals(other.y);
+            return affineX.Equals(other.affineX) && affineY.Equals(other.affineY);
         }
 
         public override int GetHashCode() {
             if (Equals(Infinity))
                 return 0;
             // Operator precedence makes this a shift by 5 plus the hash of y.
-            return x.GetHashCode() << 5 + y.GetHashCode();
+            return affineX.GetHashCode() << 5 + affineY.GetHashCode();
         }
     }
 }

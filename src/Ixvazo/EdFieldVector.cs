@@ -16,22 +16,22 @@ namespace Ixvazo
 		/// <summary>The field prime 2^448 - 2^224 - 1.</summary>
 		public static readonly Numeric Prime = (Numeric.One << 448) - (Numeric.One << 224) - 1;
 
-		public uint y;
-		public uint k;
-		public uint p;
-		public uint w;
-		public uint j;
-		public uint F;
-		public uint R;
-		public uint M;
-		public uint N;
-		public uint i;
-		public uint U;
-		public uint e;
-		public uint t;
-		public uint o;
-		public uint b;
-		public uint x;
+		public uint Limb0;
+		public uint Limb1;
+		public uint Limb2;
+		public uint Limb3;
+		public uint Limb4;
+		public uint Limb5;
+		public uint Limb6;
+		public uint Limb7;
+		public uint Limb8;
+		public uint Limb9;
+		public uint Limb10;
+		public uint Limb11;
+		public uint Limb12;
+		public uint Limb13;
+		public uint Limb14;
+		public uint Limb15;
 
 		public EdFieldVector()
 		{
@@ -49,37 +49,37 @@ namespace Ixvazo
 				switch (index)
 				{
 				case 0:
-					return this.y;
+					return this.Limb0;
 				case 1:
-					return this.k;
+					return this.Limb1;
 				case 2:
-					return this.p;
+					return this.Limb2;
 				case 3:
-					return this.w;
+					return this.Limb3;
 				case 4:
-					return this.j;
+					return this.Limb4;
 				case 5:
-					return this.F;
+					return this.Limb5;
 				case 6:
-					return this.R;
+					return this.Limb6;
 				case 7:
-					return this.M;
+					return this.Limb7;
 				case 8:
-					return this.N;
+					return this.Limb8;
 				case 9:
-					return this.i;
+					return this.Limb9;
 				case 10:
-					return this.U;
+					return this.Limb10;
 				case 11:
-					return this.e;
+					return this.Limb11;
 				case 12:
-					return this.t;
+					return this.Limb12;
 				case 13:
-					return this.o;
+					return this.Limb13;
 				case 14:
-					return this.b;
+					return this.Limb14;
 				case 15:
-					return this.x;
+					return this.Limb15;
 					default:
 						throw new System.IndexOutOfRangeException();
 				}
@@ -89,52 +89,52 @@ namespace Ixvazo
 				switch (index)
 				{
 				case 0:
-					this.y = value;
+					this.Limb0 = value;
 					break;
 				case 1:
-					this.k = value;
+					this.Limb1 = value;
 					break;
 				case 2:
-					this.p = value;
+					this.Limb2 = value;
 					break;
 				case 3:
-					this.w = value;
+					this.Limb3 = value;
 					break;
 				case 4:
-					this.j = value;
+					this.Limb4 = value;
 					break;
 				case 5:
-					this.F = value;
+					this.Limb5 = value;
 					break;
 				case 6:
-					this.R = value;
+					this.Limb6 = value;
 					break;
 				case 7:
-					this.M = value;
+					this.Limb7 = value;
 					break;
 				case 8:
-					this.N = value;
+					this.Limb8 = value;
 					break;
 				case 9:
-					this.i = value;
+					this.Limb9 = value;
 					break;
 				case 10:
-					this.U = value;
+					this.Limb10 = value;
 					break;
 				case 11:
-					this.e = value;
+					this.Limb11 = value;
 					break;
 				case 12:
-					this.t = value;
+					this.Limb12 = value;
 					break;
 				case 13:
-					this.o = value;
+					this.Limb13 = value;
 					break;
 				case 14:
-					this.b = value;
+					this.Limb14 = value;
 					break;
 				case 15:
-					this.x = value;
+					this.Limb15 = value;
 					break;
 					default:
 						throw new System.IndexOutOfRangeException();

@@ -234,7 +234,7 @@ namespace Ixvazo
                 EnvelopeBase envelope = this.ky();
                 for (; node != null; node = node.GetParent()) {
                     if (node.GetNodeType() == 5) {
-                        return envelope.As(node.GetEdiElement());
+                        return envelope.GetElementValue(node.GetEdiElement());
                     }
                 }
             }
@@ -335,8 +335,8 @@ namespace Ixvazo
             if (list == null) {
                 list = Ixvazo.EdiComponent.EmptyList;
             }
-            for (int i = 0; i < list.w(); i++) {
-                ((CompositeElement)list.N(i)).SetUseDefaults(this.useSchemaId);
+            for (int i = 0; i < list.GetCount(); i++) {
+                ((CompositeElement)list.Get(i)).SetUseDefaults(this.useSchemaId);
             }
             return list;
         }
@@ -953,23 +953,23 @@ namespace Ixvazo
             if (envelope == null) {
                 return 7;
             }
-            if (envelope.a(tag)) {
+            if (envelope.MatchesInterchangeHeader(tag)) {
                 return 4;
             }
-            if (envelope.H(tag)) {
+            if (envelope.MatchesGroupHeader(tag)) {
                 return 11;
             }
             // The same check as the one above, so this branch is never reached.
-            if (envelope.H(tag)) {
+            if (envelope.MatchesGroupHeader(tag)) {
                 return 5;
             }
-            if (envelope.Q(tag)) {
+            if (envelope.MatchesGroupTrailer(tag)) {
                 return 10;
             }
-            if (envelope.K(tag)) {
+            if (envelope.MatchesTransactionHeader(tag)) {
                 return 6;
             }
-            if (envelope.w(tag)) {
+            if (envelope.MatchesTransactionTrailer(tag)) {
                 return 9;
             }
             return 7;
@@ -1167,7 +1167,7 @@ namespace Ixvazo
             }
             EnvelopeBase envelope = this.ky();
             string text = envelope.Ap(segment);
-            string text2 = envelope.As(segment);
+            string text2 = envelope.GetElementValue(segment);
             this.RaiseSegmentData(segment.GetCachedValue(), text, text2, this.parser.RawText());
         }
 

@@ -68,11 +68,11 @@ namespace Ixvazo {
             c.AddChild(segment);
 
             ObjectList children = f.GetChildren();
-            int last = children.w() - 1;
+            int last = children.GetCount() - 1;
             for (int s = 0; s < last; s++) {
-                AddSegmentNode(c, d, (SegmentNode)children.U(s));
+                AddSegmentNode(c, d, (SegmentNode)children.Get(s));
             }
-            AddSegmentNode(c, d, (SegmentNode)children.U(last));
+            AddSegmentNode(c, d, (SegmentNode)children.Get(last));
         }
 
         /**
@@ -112,8 +112,8 @@ namespace Ixvazo {
             c.AddChild(segment);
             if (f.HasChildren()) {
                 ObjectList children = f.GetChildren();
-                for (int s = 0; s < children.w(); s++) {
-                    AddSegmentNode(c, d, (SegmentNode)children.U(s));
+                for (int s = 0; s < children.GetCount(); s++) {
+                    AddSegmentNode(c, d, (SegmentNode)children.Get(s));
                 }
             }
         }
@@ -127,8 +127,8 @@ namespace Ixvazo {
          */
         private void AddElements(LoopDefinition c, SegmentDefinition2 d) {
             ObjectList j = d.GetElements();
-            for (int i = 0; i < j.w(); i++) {
-                ParseState n = (ParseState)j.U(i);
+            for (int i = 0; i < j.GetCount(); i++) {
+                ParseState n = (ParseState)j.Get(i);
                 // BOTSID elements are left out of the built segment.
                 if (Hl7Utilities.EqualsNullSafe("BOTSID", n.GetCurrentText())) // skip BOTSIDs
                     continue;
@@ -152,8 +152,8 @@ namespace Ixvazo {
             d.SetValue(this.ReplaceHashes(c.GetCurrentText()));
             d.SetMinOccurs(this.UsageToMinOccurs(c.GetDelimiter()));
             ObjectList j = c.GetChildren();
-            for (int i = 0; i < j.w(); i++) {
-                ParseState n = (ParseState)j.U(i);
+            for (int i = 0; i < j.GetCount(); i++) {
+                ParseState n = (ParseState)j.Get(i);
                 SimpleElement o = this.BuildSimpleElement(n);
                 // Child names are the composite name with a padded position starting at 1.
                 o.SetValue(Hl7Utilities.AppendPaddedNumber(d.GetValue(), i + 1));

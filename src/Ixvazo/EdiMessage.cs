@@ -160,8 +160,8 @@ internal sealed class EdiMessage : AtomBase {
 		this.SetDirty(true);
 		contentType = newContentType;
 		ObjectList parameters = MimeParameter.ParseParameters(newContentType);
-		for (int i=0;i < parameters.w();i++) {
-			MimeParameter parameter = (MimeParameter)parameters.N(i);
+		for (int i=0;i < parameters.GetCount();i++) {
+			MimeParameter parameter = (MimeParameter)parameters.Get(i);
 			if (parameter.MatchesName("charset")) {
 				charset = parameter.GetValue();
 			}
@@ -210,7 +210,7 @@ internal sealed class EdiMessage : AtomBase {
 	public void SetContentName(string newName) {
 		this.SetDirty(true);
 		contentName = newName;
-		SetFileName(new FilePath(newName).H());
+		SetFileName(new FilePath(newName).FileName());
 	}
 
 	/*
@@ -327,7 +327,7 @@ internal sealed class EdiMessage : AtomBase {
 	 * Returns the number of parts.
 	 */
 	public int GetPartCount() {
-		return Parts.w();
+		return Parts.GetCount();
 	}
 
 	/*
@@ -335,12 +335,12 @@ internal sealed class EdiMessage : AtomBase {
 	 */
 	public void SetPartCount(int newSize) {
 		this.SetDirty(true);
-		if (newSize > Parts.w()) {
-			for (int i = Parts.w();i < newSize;i++) {
+		if (newSize > Parts.GetCount()) {
+			for (int i = Parts.GetCount();i < newSize;i++) {
 				Parts.Add(new NamedProperty());
 			}
-		} else if (newSize < Parts.w()) {
-			Parts.w(newSize);
+		} else if (newSize < Parts.GetCount()) {
+			Parts.Resize(newSize);
 		}
 	}
 
@@ -362,7 +362,7 @@ internal sealed class EdiMessage : AtomBase {
 	 * Returns the name of the part at the current index.
 	 */
 	public string GetCurrentPartName() {
-		return ((NamedProperty)Parts.U(currentIndex)).GetName();
+		return ((NamedProperty)Parts.Get(currentIndex)).GetName();
 	}
 
 	/*
@@ -370,14 +370,14 @@ internal sealed class EdiMessage : AtomBase {
 	 */
 	public void SetCurrentPartName(string newName) {
 		this.SetDirty(true);
-		((NamedProperty)Parts.U(currentIndex)).SetName(newName);
+		((NamedProperty)Parts.Get(currentIndex)).SetName(newName);
 	}
 
 	/*
 	 * Returns the value of the part at the current index.
 	 */
 	public string GetCurrentPartValue() {
-		return ((NamedProperty)Parts.U(currentIndex)).GetValue();
+		return ((NamedProperty)Parts.Get(currentIndex)).GetValue();
 	}
 
 	/*
@@ -385,7 +385,7 @@ internal sealed class EdiMessage : AtomBase {
 	 */
 	public void SetCurrentPartValue(string newValue) {
 		this.SetDirty(true);
-		((NamedProperty)Parts.U(currentIndex)).SetValue(newValue);
+		((NamedProperty)Parts.Get(currentIndex)).SetValue(newValue);
 	}
 
 	/*

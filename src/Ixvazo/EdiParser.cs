@@ -335,7 +335,7 @@ namespace Ixvazo
 				}
 				else if (this.dialect.Ru() == 7)
 				{
-					if (f == this.dialect.E().GetSegmentTerminator() || f == '\r' || f == '\n')
+					if (f == this.dialect.CurrentDelimiters().GetSegmentTerminator() || f == '\r' || f == '\n')
 					{
 						this.EmitBufferedSegment(c);
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
@@ -354,11 +354,11 @@ namespace Ixvazo
 					// segment terminator.
 					if (this.delimitersKnown)
 					{
-						if (this.dialect.E().IsSegmentTerminatorChar(f))
+						if (this.dialect.CurrentDelimiters().IsSegmentTerminatorChar(f))
 						{
-							Segment3 segment = this.dialect.Ah(c, this.headerBuffer.ToString());
+							Segment3 segment = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 							this.ProcessSegment(segment);
-							this.elementParser.SetDelimiters(this.dialect.E());
+							this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
 							Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 							result = true;
 						}
@@ -371,7 +371,7 @@ namespace Ixvazo
 					{
 						if (this.headerBuffer.ToString().IndexOf("UNA", StringComparison.Ordinal) == 0)
 						{
-							this.dialect.Ah(c, this.headerBuffer.ToString());
+							this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 							Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 						}
 						this.delimitersKnown = true;
@@ -387,15 +387,15 @@ namespace Ixvazo
 				else if (this.dialect.Ru() == 3)
 				{
 					char previous = (this.headerBuffer.Length < 2) ? '\0' : this.headerBuffer[this.headerBuffer.Length - 2];
-					DelimiterSet delimiters = this.dialect.E();
+					DelimiterSet delimiters = this.dialect.CurrentDelimiters();
 					// For kind 3 a terminator ends the segment only when the buffer is not empty
 					// and the character before it is not the release character, so an escaped
 					// terminator stays part of the data.
 					if (delimiters.IsSegmentTerminatorChar(f) && previous != '\0' && !delimiters.IsReleaseCharacter(previous))
 					{
-						Segment3 segment2 = this.dialect.Ah(c, this.headerBuffer.ToString());
+						Segment3 segment2 = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 						this.ProcessSegment(segment2);
-						this.elementParser.SetDelimiters(this.dialect.E());
+						this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 						result = true;
 					}
@@ -408,16 +408,16 @@ namespace Ixvazo
 				{
 					if (f == '\r')
 					{
-						Segment3 segment3 = this.dialect.Ah(c, this.headerBuffer.ToString());
+						Segment3 segment3 = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 						// For kind 5 a carriage return ends the header. An interchange is opened
 						// first unless this segment is itself an interchange opener, so later
 						// closing logic has a matching open.
-						if (!this.inInterchange && !this.dialect.a(segment3.GetCachedValue()))
+						if (!this.inInterchange && !this.dialect.MatchesInterchangeHeader(segment3.GetCachedValue()))
 						{
 							this.OpenInterchange();
 						}
 						this.ProcessSegment(segment3);
-						this.elementParser.SetDelimiters(this.dialect.E());
+						this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
 						// The element parser's state is reset as well as its delimiters, because
 						// the header may define new separators.
 						this.elementParser.ResetState();
@@ -433,7 +433,7 @@ namespace Ixvazo
 				{
 					if (f == '>')
 					{
-						Segment3 segment4 = this.dialect.Ah(c, this.headerBuffer.ToString());
+						Segment3 segment4 = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 						// Kinds 2 and 6 return null until a whole header has been seen; the buffer
 						// is still cleared, and parsing stays in header state.
@@ -452,7 +452,7 @@ namespace Ixvazo
 				{
 					if (f == '}')
 					{
-						Segment3 segment5 = this.dialect.Ah(c, this.headerBuffer.ToString());
+						Segment3 segment5 = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 						if (segment5 != null)
 						{
@@ -475,9 +475,9 @@ namespace Ixvazo
 
 		private void EmitBufferedSegment(EdiInputSource c)
 		{
-			Segment3 segment = this.dialect.Ah(c, this.headerBuffer.ToString());
+			Segment3 segment = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 			this.ProcessSegment(segment);
-			this.elementParser.SetDelimiters(this.dialect.E());
+			this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
 		}
 
 		/// <summary>
@@ -487,7 +487,7 @@ namespace Ixvazo
 		private void BeginTransaction(Segment3 c)
 		{
 			this.schema = null;
-			string schemaKey = this.dialect.As(c);
+			string schemaKey = this.dialect.GetElementValue(c);
 			this.WriteSecurityPair(this.dialect, schemaKey);
 		}
 
@@ -604,9 +604,9 @@ namespace Ixvazo
 			{
 				if (c.GetSchema() == null)
 				{
-					c.ApplySchema(this.dialect.AA(c.GetCachedValue()));
+					c.ApplySchema(this.dialect.GetSegmentDefinition(c.GetCachedValue()));
 				}
-				this.dialect.Au(c);
+				this.dialect.ApplySegment(c);
 			}
 			catch (PgpException error)
 			{
@@ -642,7 +642,7 @@ namespace Ixvazo
 				}
 			}
 			string text = c.GetCachedValue();
-			if (this.dialect.a(text))
+			if (this.dialect.MatchesInterchangeHeader(text))
 			{
 				// A new interchange opener closes the previous interchange unless the dialect
 				// flags otherwise; group and interchange counters restart for the new envelope.
@@ -656,7 +656,7 @@ namespace Ixvazo
 				this.ResetCounter(1);
 				this.interchangeControlNumber = this.dialect.Ak(c);
 			}
-			else if (this.dialect.F(text))
+			else if (this.dialect.MatchesInterchangeTrailer(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -679,7 +679,7 @@ namespace Ixvazo
 				// its header sniffed again.
 				this.state = 0;
 			}
-			else if (this.dialect.H(text))
+			else if (this.dialect.MatchesGroupHeader(text))
 			{
 				this.WriteSecurityCert(c);
 				this.ResetCounter(1);
@@ -709,7 +709,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			else if (this.dialect.Q(text))
+			else if (this.dialect.MatchesGroupTrailer(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -722,7 +722,7 @@ namespace Ixvazo
 					this.CheckControlNumber(5, c, this.groupControlNumber);
 				}
 			}
-			else if (this.dialect.K(text))
+			else if (this.dialect.MatchesTransactionHeader(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -742,13 +742,13 @@ namespace Ixvazo
 				this.IncrementCounter(1);
 				// The header counts toward the transaction's own segment count only when the
 				// dialect, or its inner dialect if set, says so.
-				if (((this.dialect.RM() != null) ? this.dialect.RM() : this.dialect).bG())
+				if (((this.dialect.GetInnerDialect() != null) ? this.dialect.GetInnerDialect() : this.dialect).bG())
 				{
 					this.IncrementCounter(0);
 				}
 				this.transactionControlNumber = this.dialect.Ap(c);
 			}
-			else if (!this.dialect.w(text))
+			else if (!this.dialect.MatchesTransactionTrailer(text))
 			{
 				// A body segment outside any transaction gets a synthetic transaction header built
 				// from the buffered raw text and processed recursively. That starts a new cursor, so
@@ -758,12 +758,12 @@ namespace Ixvazo
 					Segment3 header = new Segment3(this.input.line, this.input.column);
 					header.SetFieldText(0, this.rawText.ToString());
 					this.dialect.Wd(null, c.GetCachedValue(), header);
-					header.SetCachedValue(this.dialect.F());
+					header.SetCachedValue(this.dialect.TransactionHeaderTagName());
 					this.ProcessSegment(header);
 					if (this.cursor != null)
 					{
 						this.ApplySchemaPosition(c);
-						this.dialect.Au(c);
+						this.dialect.ApplySegment(c);
 					}
 				}
 				this.IncrementCounter(0);
@@ -865,7 +865,7 @@ namespace Ixvazo
 		{
 			// Checks run only when the dialect, or its inner dialect, turns control-number checks
 			// on. A failed read leaves the compared value empty, so it is reported as a mismatch.
-			if (!((this.dialect.RM() != null) ? this.dialect.RM() : this.dialect).Rl())
+			if (!((this.dialect.GetInnerDialect() != null) ? this.dialect.GetInnerDialect() : this.dialect).Rl())
 			{
 				return;
 			}
@@ -896,7 +896,7 @@ namespace Ixvazo
 
 		private bool UsesMessageScanner()
 		{
-			return this.dialect != null && this.dialect.bo() > 0;
+			return this.dialect != null && this.dialect.GetDepth() > 0;
 		}
 
 		/// <summary>
@@ -906,16 +906,16 @@ namespace Ixvazo
 		private void CloseTransaction()
 		{
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
-			this.dialect.ib(null, segment, segment, this.GetCounter(0));
-			segment.SetCachedValue(this.dialect.C());
+			this.dialect.AssignTransactionTrailer(null, segment, segment, this.GetCounter(0));
+			segment.SetCachedValue(this.dialect.TransactionTrailerTagName());
 			this.ProcessBuiltSegment(segment);
 		}
 
 		private void OpenInterchange()
 		{
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
-			this.dialect.An(segment);
-			segment.SetCachedValue(this.dialect.w());
+			this.dialect.AssignInterchangeDefinition(segment);
+			segment.SetCachedValue(this.dialect.InterchangeHeaderTagName());
 			this.ProcessBuiltSegment(segment);
 		}
 
@@ -923,8 +923,8 @@ namespace Ixvazo
 		{
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			// Uses the group count, or the transaction count when the interchange had no groups.
-			this.dialect.bz(segment, segment, (this.GetCounter(2) == 0) ? this.GetCounter(1) : this.GetCounter(2));
-			segment.SetCachedValue(this.dialect.j());
+			this.dialect.AssignInterchangeTrailer(segment, segment, (this.GetCounter(2) == 0) ? this.GetCounter(1) : this.GetCounter(2));
+			segment.SetCachedValue(this.dialect.InterchangeTrailerTagName());
 			this.ProcessBuiltSegment(segment);
 		}
 
@@ -1095,7 +1095,7 @@ namespace Ixvazo
 			// these segments define delimiters.
 			if (this.dialect.Ru() == 5 && (Hl7Utilities.EqualsNullSafe(c, "FHS") || Hl7Utilities.EqualsNullSafe(c, "BHS") || Hl7Utilities.EqualsNullSafe(c, "MSH")))
 			{
-				DelimiterSet delimiters = this.dialect.E();
+				DelimiterSet delimiters = this.dialect.CurrentDelimiters();
 				Hl7Utilities.TruncateBuilder(this.rawText, 0);
 				Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 				this.headerBuffer.Append(c);
@@ -1103,13 +1103,13 @@ namespace Ixvazo
 				this.state = 0;
 				return;
 			}
-			LoopDefinition definition = this.dialect.AA(c);
+			LoopDefinition definition = this.dialect.GetSegmentDefinition(c);
 			if (definition != null)
 			{
 				this.elementParser.SetLoopDefinition(definition);
 				return;
 			}
-			if (this.cursor != null && this.dialect.bo() > 0)
+			if (this.cursor != null && this.dialect.GetDepth() > 0)
 			{
 				this.lookupSegment.Initialize(null);
 				this.lookupSegment.SetCachedValue(c);

@@ -6,7 +6,7 @@ namespace Ixvazo
 /// Wraps the engine object X12DefaultSettings, passes its callbacks on to an optional IGroupSender listener and
 /// turns every PgpException the wrapped calls raise into a CryptoException.
 /// </summary>
-internal class EdiParserWrapper : FFX, IAccountWriter, System.IDisposable
+internal class EdiParserWrapper : AccountWriterBase, IAccountWriter, System.IDisposable
 {
 /// <summary>
 /// Ack scope codes 0 to 3; GetAckScopeName and SetAckScopeByName map these same numbers to names.

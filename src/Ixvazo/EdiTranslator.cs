@@ -410,7 +410,7 @@ namespace Ixvazo
 		
 		public virtual int RenamingCount()
 		{
-			return renameFrom.w();
+			return renameFrom.GetCount();
 		}
 		
 		/// <summary>
@@ -447,7 +447,7 @@ namespace Ixvazo
 			}
 			
 			int n = ClampRenamingIndex();
-			return (string)renameFrom.U(n) + ":" + (string)renameTo.U(n);
+			return (string)renameFrom.Get(n) + ":" + (string)renameTo.Get(n);
 		}
 		
 		/// <summary>
@@ -466,8 +466,8 @@ namespace Ixvazo
 			string[] ad = new string[1];
 			if(ParseRenamingRule(n, ac, ad))
 			{
-				renameFrom.r(ac[0], ab);
-				renameTo.r(ad[0], ab);
+				renameFrom.Set(ac[0], ab);
+				renameTo.Set(ad[0], ab);
 			}
 		}
 		
@@ -712,7 +712,7 @@ namespace Ixvazo
 				PrepareTranslation();
 				ConfigureTranslation();
 				ObjectList ac = base.GetSchemaSet().GetResults();
-				if(ac.w() == 0)
+				if(ac.GetCount() == 0)
 				{
 					throw new PgpException(1005, "No schema.");
 				}
@@ -882,10 +882,10 @@ namespace Ixvazo
 			
 			try
 			{
-				for(int ad = renameFrom.w(), ao = 0; ao < ad; ao++)
+				for(int ad = renameFrom.GetCount(), ao = 0; ao < ad; ao++)
 				{
-					string ap = (string)renameFrom.U(ao);
-					string aq = (string)renameTo.U(ao);
+					string ap = (string)renameFrom.Get(ao);
+					string aq = (string)renameTo.Get(ao);
 					ab.kG(StringHelper.Hv(ap + ":" + aq + "\r\n"));
 					ab.hA();
 				}
@@ -1579,11 +1579,11 @@ namespace Ixvazo
 		{
 			if(inputFormat == 0)
 			{
-				for(int ab = renameFrom.w(), ac = 0; ac < ab; ac++)
+				for(int ab = renameFrom.GetCount(), ac = 0; ac < ab; ac++)
 				{
-					if(n.Equals(renameFrom.U(ac)))
+					if(n.Equals(renameFrom.Get(ac)))
 					{
-						return (string)renameTo.U(ac);
+						return (string)renameTo.Get(ac);
 					}
 				}
 			}
@@ -1596,7 +1596,7 @@ namespace Ixvazo
 		/// </summary>
 		private string GetLoopPath(string n)
 		{
-			int ab = loopPath.w();
+			int ab = loopPath.GetCount();
 			if(ab == 0)
 			{
 				return n;
@@ -1605,7 +1605,7 @@ namespace Ixvazo
 			string ac = "";
 			for(int ad = 0; ad < ab; ad++)
 			{
-				ac = ac + (string)loopPath.U(ad) + "/";
+				ac = ac + (string)loopPath.Get(ad) + "/";
 			}
 			ac += n;
 			return ac;
@@ -1645,7 +1645,7 @@ namespace Ixvazo
 				if(!customDelimiters)
 				{
 					EnvelopeBase ac = ky();
-					ab.Ay(ac.E());
+					ab.Ay(ac.CurrentDelimiters());
 				}
 			}
 			writer.StartInterchange("");
@@ -1665,10 +1665,10 @@ namespace Ixvazo
 				parser.DelimitersKnown(false);
 			}
 			EnvelopeBase ab = ky();
-			EnvelopeBase ac = (ab.RM() != null)?ab.RM():ab;
+			EnvelopeBase ac = (ab.GetInnerDialect() != null)?ab.GetInnerDialect():ab;
 			// The trailer is written either when footers are requested and the input is EDI, or
 			// when the envelope asks for it.
-			if((ab.bd() && includeFooters && inputFormat == 0) || ac.nd(n))
+			if((ab.bd() && includeFooters && inputFormat == 0) || ac.HasElements(n))
 			{
 				WriteSegmentOutput(n, true);
 			}
@@ -1685,8 +1685,8 @@ namespace Ixvazo
 		private void EndGroupOutput(Segment3 n)
 		{
 			EnvelopeBase ab = ky();
-			EnvelopeBase ac = (ab.RM() != null)?ab.RM():ab;
-			if((includeFooters && inputFormat == 0) || ac.nd(n))
+			EnvelopeBase ac = (ab.GetInnerDialect() != null)?ab.GetInnerDialect():ab;
+			if((includeFooters && inputFormat == 0) || ac.HasElements(n))
 			{
 				WriteSegmentOutput(n, true);
 			}
@@ -1697,8 +1697,8 @@ namespace Ixvazo
 		{
 			EnvelopeBase ab = ky();
 			EnvelopeBase ad = writer.ky();
-			string ac = ab.As(n);
-			ad.AM(ab.Ry());
+			string ac = ab.GetElementValue(n);
+			ad.SetMessageType(ab.Ry());
 			writer.StartTransaction(ac);
 			if(ad.bG())
 			{
@@ -1853,11 +1853,11 @@ namespace Ixvazo
 			EnvelopeBase aq = writer.ky();
 			if(inputFormat == 0)
 			{
-				aq = aq.RM();
+				aq = aq.GetInnerDialect();
 			}
 			if(aq != null)
 			{
-				LoopDefinition av = aq.AA(aq.j());
+				LoopDefinition av = aq.GetSegmentDefinition(aq.InterchangeTrailerTagName());
 				// Footer elements are forced optional, appearing at most once, and are emitted
 				// only when IncludeFooters is on.
 				if(av != null && includeFooters)
@@ -1900,7 +1900,7 @@ namespace Ixvazo
 			
 			if(aq != null)
 			{
-				LoopDefinition ba = aq.AA(aq.Y());
+				LoopDefinition ba = aq.GetSegmentDefinition(aq.GroupTrailerTagName());
 				if(ba != null && includeFooters)
 				{
 					ad = "      ";
@@ -1915,9 +1915,9 @@ namespace Ixvazo
 			ad = "  ";
 			WriteTransactionSetTypes(n, ad, ab);
 			n.Append(typeDefinitions.H());
-			for(int bb = 0; bb < restrictions.w(); bb++)
+			for(int bb = 0; bb < restrictions.GetCount(); bb++)
 			{
-				((StringRestriction)restrictions.U(bb)).WriteSchema(n, ad);
+				((StringRestriction)restrictions.Get(bb)).WriteSchema(n, ad);
 			}
 			n.Append("</xs:schema>");
 		}
@@ -1928,7 +1928,7 @@ namespace Ixvazo
 			n.Append(ab + "<xs:complexType name=\"transactionset\">\r\n");
 			// With several transaction sets the element is a choice of them; with one it is a
 			// sequence.
-			if(ac.w() > 1)
+			if(ac.GetCount() > 1)
 			{
 				n.Append(ab + "  <xs:choice>\r\n");
 			}
@@ -1936,14 +1936,14 @@ namespace Ixvazo
 			{
 				n.Append(ab + "  <xs:sequence>\r\n");
 			}
-			for(int ao = 0; ao < ac.w(); ao++)
+			for(int ao = 0; ao < ac.GetCount(); ao++)
 			{
-				string ap = EdiToXmlConverter.SchemaNameFor((TransactionSet2)ac.U(ao));
+				string ap = EdiToXmlConverter.SchemaNameFor((TransactionSet2)ac.Get(ao));
 				string aq = ap + "-Type";
 				n.Append(ab + "    <xs:element name=\"" + ap + "\" type=\"" + aq + "\"/>\r\n");
 				ad.Add(aq);
 			}
-			if(ac.w() > 1)
+			if(ac.GetCount() > 1)
 			{
 				n.Append(ab + "  </xs:choice>\r\n");
 			}
@@ -1952,9 +1952,9 @@ namespace Ixvazo
 				n.Append(ab + "  </xs:sequence>\r\n");
 			}
 			n.Append(ab + "</xs:complexType>\r\n");
-			for(int ar = 0; ar < ac.w(); ar++)
+			for(int ar = 0; ar < ac.GetCount(); ar++)
 			{
-				WriteTransactionSetType(n, ab, (TransactionSet2)ac.U(ar), (string)ad.U(ar));
+				WriteTransactionSetType(n, ab, (TransactionSet2)ac.Get(ar), (string)ad.Get(ar));
 			}
 		}
 		
@@ -1988,11 +1988,11 @@ namespace Ixvazo
 			EnvelopeBase aq = writer.ky();
 			if(inputFormat == 0)
 			{
-				aq = aq.RM();
+				aq = aq.GetInnerDialect();
 			}
 			int ar = ac.ChildCount();
 			// Without footers, the last child is dropped when its tag matches the trailer tag.
-			if(!includeFooters && aq != null && aq.C().Equals(ac.GetChild(ar - 1).GetTag()))
+			if(!includeFooters && aq != null && aq.TransactionTrailerTagName().Equals(ac.GetChild(ar - 1).GetTag()))
 			{
 				--ar;
 			}
@@ -2235,9 +2235,9 @@ namespace Ixvazo
 			StringRestriction ab = new StringRestriction(n.Reset(), n.GetMaxLength());
 			if(!ab.IsDefaultRestriction())
 			{
-				for(int ac = 0; ac < restrictions.w(); ac++)
+				for(int ac = 0; ac < restrictions.GetCount(); ac++)
 				{
-					if(ab.IsEquivalentTo((StringRestriction)restrictions.U(ac)))
+					if(ab.IsEquivalentTo((StringRestriction)restrictions.Get(ac)))
 					{
 						return ab.GetTypeName();
 					}
@@ -2251,16 +2251,16 @@ namespace Ixvazo
 		private string GenerateSampleXml()
 		{
 			ObjectList ar = base.GetSchemaSet().GetResults();
-			if(ar.w() == 0)
+			if(ar.GetCount() == 0)
 			{
 				throw new PgpException(1005, "No schema.");
 			}
 			// The sample is built from the most recently loaded transaction set.
-			TransactionSet2 n = (TransactionSet2)ar.U(ar.w() - 1);
+			TransactionSet2 n = (TransactionSet2)ar.Get(ar.GetCount() - 1);
 			EnvelopeBase ab = ky();
-			ab.Al(expandQualifierValues);
-			LoopDefinition ac = ab.AA(ab.w());
-			LoopDefinition ad = ab.AA(ab.Q());
+			ab.StoreValidationMode(expandQualifierValues);
+			LoopDefinition ac = ab.GetSegmentDefinition(ab.InterchangeHeaderTagName());
+			LoopDefinition ad = ab.GetSegmentDefinition(ab.GroupHeaderTagName());
 			
 			System.Text.StringBuilder ao = new System.Text.StringBuilder();
 			string ap = "  ";
@@ -2445,7 +2445,7 @@ namespace Ixvazo
 		
 		private void WriteSampleSegment(System.Text.StringBuilder n, string ab, string ac, string ad, LoopDefinition ao, bool ap)
 		{
-			if(!includeFooters && ky().w(ao.GetLabel()))
+			if(!includeFooters && ky().MatchesTransactionTrailer(ao.GetLabel()))
 			{
 				return;
 			}
@@ -2613,7 +2613,7 @@ namespace Ixvazo
 			if(alwaysOutputFunctionalGroup && (openState & 2) != 0)
 			{
 				openState &= ~(1 << 1);
-				RaiseGroupEnd(ab.Y(), "", 0, "");
+				RaiseGroupEnd(ab.GroupTrailerTagName(), "", 0, "");
 				writer.WriteFunctionalGroupMarker(false);
 			}
 			lastSegment = n;
@@ -2665,7 +2665,7 @@ namespace Ixvazo
 			if(alwaysOutputFunctionalGroup && (openState & 2) == 0)
 			{
 				openState |= 1 << 1;
-				RaiseSegmentEnd(ab.Q(), "", "");
+				RaiseSegmentEnd(ab.GroupHeaderTagName(), "", "");
 				writer.WriteFunctionalGroupMarker(true);
 			}
 			lastSegment = n;
@@ -2686,7 +2686,7 @@ namespace Ixvazo
 				}
 			}
 			string ac = ab.Ap(n);
-			string ad = ab.As(n);
+			string ad = ab.GetElementValue(n);
 			RaiseSegmentHeader(n.GetCachedValue(), ac, ad, parser.RawText());
 			StartTransactionOutput(n);
 		}
@@ -2722,7 +2722,7 @@ namespace Ixvazo
 			EndLoopOutput();
 			// Removes the innermost loop, matching the order in which WriteSecurityName adds
 			// loops.
-			loopPath.qx(loopPath.w() - 1);
+			loopPath.RemoveIndex(loopPath.GetCount() - 1);
 		}
 		
 		public virtual void WriteSecurityAccess(Segment3 n)

@@ -202,7 +202,7 @@ namespace Ixvazo
                 OpenOutput(); // open an output stream if necessary
                 // Without a segment delimiter, a suffix or an envelope-supplied terminator,
                 // segments could not be told apart.
-                if (D() != FormatXml && this.Z().GetSegmentTerminator() == 0 && newlineMode == 0 && envelope.bo() <= 0) // no delimiter or suffix.
+                if (D() != FormatXml && this.Z().GetSegmentTerminator() == 0 && newlineMode == 0 && envelope.GetDepth() <= 0) // no delimiter or suffix.
                 {
                     throw new PgpException(InvalidStateErrorCode, "Suffix is required when segment delimiter is empty.");
                 }
@@ -461,13 +461,13 @@ namespace Ixvazo
         }
         public void EndLoop()
         {
-            if (openLoops.w() == 0) { throw Hl7Utilities.MessageError("No loop need to end."); }
+            if (openLoops.GetCount() == 0) { throw Hl7Utilities.MessageError("No loop need to end."); }
             if (currentSegment != null) { CloseSegment(); } // close the current segment.
 
             // Pops a loop from a stack of open loops
-            string loopId = (string)openLoops.j();
+            string loopId = (string)openLoops.LastElement();
             // Removes the top entry read just above, keeping the list a stack.
-            openLoops.qx(openLoops.w() - 1);
+            openLoops.RemoveIndex(openLoops.GetCount() - 1);
             if (D() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
             {
                 string text = "</" + loopId + ">";

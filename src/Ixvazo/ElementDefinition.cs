@@ -85,12 +85,12 @@ internal sealed class ElementDefinition : AtomBase
 	
 	public int ChildCount()
 	{
-		return sub.w();
+		return sub.GetCount();
 	}
 	
 	public ElementDefinition GetChild(int i)
 	{
-		return (ElementDefinition)sub.U(i);
+		return (ElementDefinition)sub.Get(i);
 	}
 	
 	/// <summary>
@@ -99,7 +99,7 @@ internal sealed class ElementDefinition : AtomBase
 	/// </summary>
 	public bool HasChildren()
 	{
-		return sub.w() > 0;
+		return sub.GetCount() > 0;
 	}
 
     /// <summary>
@@ -108,7 +108,7 @@ internal sealed class ElementDefinition : AtomBase
     /// </summary>
     public void SetElementList(ObjectList v) { syntax = v; }
     public ObjectList GetElementList() { return syntax; }
-    public int ElementCount() { return syntax.w(); }
+    public int ElementCount() { return syntax.GetCount(); }
 
     //---PRIVATE CLASS DATA---------------
 

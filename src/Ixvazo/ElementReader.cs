@@ -48,11 +48,11 @@ namespace Ixvazo
 		/// </summary>
 		public int IsPlatformSecurityEnabled()
 		{
-			if (stateStack.w() == 0)
+			if (stateStack.GetCount() == 0)
 			{
 				return 0;
 			}
-			return (int)stateStack.U(stateStack.w() - 1);
+			return (int)stateStack.Get(stateStack.GetCount() - 1);
 		}
 
 		public void PushDepth(int state)
@@ -62,28 +62,28 @@ namespace Ixvazo
 
 		public void PopDepth()
 		{
-			if (stateStack.w() > 0)
+			if (stateStack.GetCount() > 0)
 			{
-				stateStack.w(stateStack.w() - 1);
+				stateStack.Resize(stateStack.GetCount() - 1);
 			}
 		}
 
 		private SchemaNode2 PopParent()
 		{
-			if (nodeStack.w() == 0)
+			if (nodeStack.GetCount() == 0)
 			{
 				return null;
 			}
-			SchemaNode2 node = (SchemaNode2)nodeStack.U(nodeStack.w() - 1);
-			nodeStack.w(nodeStack.w() - 1);
+			SchemaNode2 node = (SchemaNode2)nodeStack.Get(nodeStack.GetCount() - 1);
+			nodeStack.Resize(nodeStack.GetCount() - 1);
 			return node;
 		}
 
 		private void ReadNodeAttributes()
 		{
-			for (int index = 0; index < attributeList.w(); index++)
+			for (int index = 0; index < attributeList.GetCount(); index++)
 			{
-				XmlAttribute attribute = (XmlAttribute)attributeList.U(index);
+				XmlAttribute attribute = (XmlAttribute)attributeList.Get(index);
 
 				if (attribute.g("name"))
 				{

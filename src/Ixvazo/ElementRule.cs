@@ -26,12 +26,12 @@ namespace Ixvazo
 
 		public string GetArgument(int i)
 		{
-			return (string) arguments.U(i);
+			return (string) arguments.Get(i);
 		}
 
 		public int GetArgumentCount()
 		{
-			return arguments.w();
+			return arguments.GetCount();
 		}
 
 		/// <summary>

@@ -43,7 +43,7 @@ internal sealed class ElementRuleValidator : AtomBase
 	
 	public string GetFirstSubject()
 	{
-		return (string)sub.U(0);
+		return (string)sub.Get(0);
 	}
 	
 	
@@ -101,10 +101,10 @@ internal sealed class ElementRuleValidator : AtomBase
 		
 		// Subjects are joined with commas and no spaces, for example "A,B,C".
 		string r = "";
-		int j = sub.w();
+		int j = sub.GetCount();
 		for (int i = 0; i < j; ++i)
 		{
-			r += sub.U(i)?.ToString();
+			r += sub.Get(i)?.ToString();
 			if (i < j - 1)
 				r += ",";
 		}
@@ -119,10 +119,10 @@ internal sealed class ElementRuleValidator : AtomBase
     private void ValidateOneOrNone(ElementLookup lookup, int row, string tag, int bytesCount, int charCount, int byteOffset, ILogEntryWriter log)
     {
         ObjectList present = new ObjectList();
-        int c = sub.w();
+        int c = sub.GetCount();
         for (int o = 0; o < c; ++o)
         {
-            string s = (string)sub.U(o);
+            string s = (string)sub.Get(o);
             if (IsPresent(lookup, s))
             {
                 present.Add(s);
@@ -130,16 +130,16 @@ internal sealed class ElementRuleValidator : AtomBase
         }
 
         // Two or more present subjects fail the rule; none or exactly one passes.
-        if (present.w() > 1)
+        if (present.GetCount() > 1)
         {
             string message = "One or None validation failed. Only one of the elements can be present or none should be present, but the following elements are present: ";
-            int count = present.w();
+            int count = present.GetCount();
             for (int n = 0; n < count; ++n)
             {
                 if (n > 0)
                     message += ", ";
 
-                message += (string)present.U(n);
+                message += (string)present.Get(n);
             }
 
             log.Report(46, message, row, tag, "000", "8", "I12", bytesCount, charCount, byteOffset);
@@ -158,10 +158,10 @@ internal sealed class ElementRuleValidator : AtomBase
         }
 
         string found = "";
-        int count = sub.w();
+        int count = sub.GetCount();
         for (int n = 1; n < count; ++n)
         {
-            string s = (string)sub.U(n);
+            string s = (string)sub.Get(n);
             if (IsPresent(lookup, s))
             {
                 if (found.Length > 0)
@@ -188,10 +188,10 @@ internal sealed class ElementRuleValidator : AtomBase
         bool allPresent = true;
         bool anyPresent = false;
         string missing = "";
-        int e = sub.w();
+        int e = sub.GetCount();
         for (int c = 0; c < e; ++c)
         {
-            string s = (string)sub.U(c);
+            string s = (string)sub.Get(c);
             if (IsPresent(lookup, s))
             {
                 anyPresent = true;
@@ -222,10 +222,10 @@ internal sealed class ElementRuleValidator : AtomBase
     {
         bool anyPresent = false;
         string listed = "";
-        int c = sub.w();
+        int c = sub.GetCount();
         for (int e = 0; e < c; ++e)
         {
-            string s = (string)sub.U(e);
+            string s = (string)sub.Get(e);
             listed += s;
             if (e < c - 1)
                 listed += ", ";
@@ -252,10 +252,10 @@ internal sealed class ElementRuleValidator : AtomBase
         bool onePresent = false;
         bool morePresent = false;
         string listed = "";
-        int count = sub.w();
+        int count = sub.GetCount();
         for (int c = 0; c < count; ++c)
         {
-            string s = (string)sub.U(c);
+            string s = (string)sub.Get(c);
             listed += s;
             if (c < count - 1)
                 listed += ", ";
@@ -291,10 +291,10 @@ internal sealed class ElementRuleValidator : AtomBase
         }
 
         string missing = "";
-        int count = sub.w();
+        int count = sub.GetCount();
         for (int n = 1; n < count; ++n)
         {
-            string s = (string)sub.U(n);
+            string s = (string)sub.Get(n);
             if (!IsPresent(lookup, s))
             {
                 missing += s;
@@ -324,10 +324,10 @@ internal sealed class ElementRuleValidator : AtomBase
 
         int v = 0;
         string missing = "";
-        int c = sub.w();
+        int c = sub.GetCount();
         for (int e = 1; e < c; ++e)
         {
-            string s = (string)sub.U(e);
+            string s = (string)sub.Get(e);
             if (IsPresent(lookup, s))
             {
                 v++;

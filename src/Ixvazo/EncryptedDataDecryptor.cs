@@ -273,9 +273,9 @@ namespace Ixvazo
 
         private EncryptedDataInfo FindEncryptedData(string id)
         {
-            for (int i = 0; i < encryptedDataList.w(); i++)
+            for (int i = 0; i < encryptedDataList.GetCount(); i++)
             {
-                EncryptedDataInfo data = (EncryptedDataInfo)encryptedDataList.U(i);
+                EncryptedDataInfo data = (EncryptedDataInfo)encryptedDataList.Get(i);
                 if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.H()) == 0)
                 {
                     dataIndex = i;
@@ -283,10 +283,10 @@ namespace Ixvazo
                 }
             }
 
-            if (dataIndex + 1 < encryptedDataList.w())
+            if (dataIndex + 1 < encryptedDataList.GetCount())
             {
                 dataIndex++;
-                return (EncryptedDataInfo)encryptedDataList.U(dataIndex);
+                return (EncryptedDataInfo)encryptedDataList.Get(dataIndex);
             }
 
             return null;
@@ -296,18 +296,18 @@ namespace Ixvazo
         {
             if (GetLength(dataId) == 0)
             {
-                if (keyIndex + 1 < encryptedKeyList.w())
+                if (keyIndex + 1 < encryptedKeyList.GetCount())
                 {
                     keyIndex++;
-                    return (EncryptedDataInfo)encryptedKeyList.U(keyIndex);
+                    return (EncryptedDataInfo)encryptedKeyList.Get(keyIndex);
                 }
 
                 return null;
             }
 
-            for (int i = 0; i < encryptedKeyList.w(); i++)
+            for (int i = 0; i < encryptedKeyList.GetCount(); i++)
             {
-                EncryptedDataInfo key = (EncryptedDataInfo)encryptedKeyList.U(i);
+                EncryptedDataInfo key = (EncryptedDataInfo)encryptedKeyList.Get(i);
                 if (key.ReferenceUris.IndexOf(dataId) != -1)
                 {
                     return key;

@@ -48,13 +48,13 @@ namespace Ixvazo
 
             for (int i = 0; i < numCerts; ++i)
             {
-                if (chain.U(i) == null)
+                if (chain.Get(i) == null)
                 {
                     throw new PgpException(ErrorCodes.ErrorCode202, "Certificate " + (i + 1) + " was null.");
                 }
 
                 pubkeyInfo[i] = new SignedCertificateBody();
-                pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.U(i)).GetRawCertBytes());
+                pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.Get(i)).GetRawCertBytes());
 
                 if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.fhw.l.Oid.objectId, "1.2.840.10040.4.1"))
                 {
@@ -145,7 +145,7 @@ namespace Ixvazo
 
             for (int i = 0; i < numCerts; ++i)
             {
-                Log(pg, 1, "Encrypting with certificate: \"" + CertificateEncoding.NormalizeDistinguishedName(((CertificateManager2)chain.U(i)).GetCommonName()) + "\"", "ENCRYPT");
+                Log(pg, 1, "Encrypting with certificate: \"" + CertificateEncoding.NormalizeDistinguishedName(((CertificateManager2)chain.Get(i)).GetCommonName()) + "\"", "ENCRYPT");
                 RecipientInfo rset = new RecipientInfo();
                 rset.EncryptedKey.content = wrappedKeys[i];
 
@@ -160,7 +160,7 @@ namespace Ixvazo
                 else
                 {
                     rset.Version.x = 2;
-                    rset.SubjectKeyId.content = ((CertificateManager2)chain.U(i)).GetSubjectKeyId();
+                    rset.SubjectKeyId.content = ((CertificateManager2)chain.Get(i)).GetSubjectKeyId();
                 }
 
                 rset.KeyEncryptionAlgorithm.Oid.objectId = useOAEP ? "1.2.840.113549.1.1.7" : "1.2.840.113549.1.1.1";

@@ -83,9 +83,9 @@ namespace Ixvazo
         /// </summary>
         public String GetItemPath(int index)
         {
-            if (index >= 0 && index < settings.Entries().w())
+            if (index >= 0 && index < settings.Entries().GetCount())
             {
-                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().U(index);
+                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().Get(index);
                 if (item != null)
                 {
                     String password = item.GetGroupName();
@@ -100,9 +100,9 @@ namespace Ixvazo
 
         public int GetCompressionLevel(int index)
         {
-            if (index >= 0 && index < settings.Entries().w())
+            if (index >= 0 && index < settings.Entries().GetCount())
             {
-                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().U(index);
+                ArchiveEntry2 item = (ArchiveEntry2)settings.Entries().Get(index);
                 if (item != null)
                 {
                     int level = item.GetGroupId();
@@ -152,7 +152,7 @@ namespace Ixvazo
         {
             if (settings != null)
             {
-                TarEntry2 item = (TarEntry2)settings.Entries().U(entry.Kind);
+                TarEntry2 item = (TarEntry2)settings.Entries().Get(entry.Kind);
                 if (item.IsDecoded() || this.IsUpdated(entry.Kind))
                 {
                     entry.Size = item.GetSize();
@@ -185,9 +185,9 @@ namespace Ixvazo
         {
             if (settings != null)
             {
-                if (index >= 0 && index < settings.Entries().w())
+                if (index >= 0 && index < settings.Entries().GetCount())
                 {
-                    int value = ((ArchiveEntry2)settings.Entries().U(index)).GetEntryIndex();
+                    int value = ((ArchiveEntry2)settings.Entries().Get(index)).GetEntryIndex();
                     if (value != -1)
                     {
                         return (value);

@@ -15,7 +15,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The envelope tags, in the order described above; a format without a level has "".
 		/// </summary>
-		protected internal string[] ipj;
+		protected internal string[] envelopeTags;
 		private DelimiterSet delimiters;
 		private bool validationMode;
 		private string messageVersion = "";
@@ -23,7 +23,7 @@ namespace Ixvazo
 
 		protected EnvelopeBase()
 		{
-			this.ipj = new string[] { "ISA", "GS", "ST", "SE", "GE", "IEA" };
+			this.envelopeTags = new string[] { "ISA", "GS", "ST", "SE", "GE", "IEA" };
 			this.delimiters = new DelimiterSet();
 			ConfigureDelimiters(this.delimiters);
 		}
@@ -32,11 +32,11 @@ namespace Ixvazo
 		{
 			get
 			{
-				return this.ipj;
+				return this.envelopeTags;
 			}
 			set
 			{
-				this.ipj = value;
+				this.envelopeTags = value;
 			}
 		}
 
@@ -44,26 +44,26 @@ namespace Ixvazo
 		{
 			get
 			{
-				return this.ipj;
+				return this.envelopeTags;
 			}
 			set
 			{
-				this.ipj = value;
+				this.envelopeTags = value;
 			}
 		}
 
 		public string[] GetEnvelopeNames()
 		{
-			return this.ipj;
+			return this.envelopeTags;
 		}
 
 		private string Tag(int index)
 		{
-			if (this.ipj == null || index >= this.ipj.Length || this.ipj[index] == null)
+			if (this.envelopeTags == null || index >= this.envelopeTags.Length || this.envelopeTags[index] == null)
 			{
 				return "";
 			}
-			return this.ipj[index];
+			return this.envelopeTags[index];
 		}
 
 		/// <summary>
@@ -75,182 +75,182 @@ namespace Ixvazo
 			return tag.Length > 0 && tag.Equals(name);
 		}
 
-		public string w()
+		public string InterchangeHeaderTagName()
 		{
 			return Tag(0);
 		}
 
 		public string GetInterchangeHeaderTag()
 		{
-			return w();
+			return InterchangeHeaderTagName();
 		}
 
-		public string Q()
+		public string GroupHeaderTagName()
 		{
 			return Tag(1);
 		}
 
 		public string GetGroupHeaderTag()
 		{
-			return Q();
+			return GroupHeaderTagName();
 		}
 
-		public string F()
+		public string TransactionHeaderTagName()
 		{
 			return Tag(2);
 		}
 
 		public string GetTransactionHeaderTag()
 		{
-			return F();
+			return TransactionHeaderTagName();
 		}
 
-		public string C()
+		public string TransactionTrailerTagName()
 		{
 			return Tag(3);
 		}
 
 		public string GetTransactionTrailerTag()
 		{
-			return C();
+			return TransactionTrailerTagName();
 		}
 
-		public string Y()
+		public string GroupTrailerTagName()
 		{
 			return Tag(4);
 		}
 
 		public string GetGroupTrailerTag()
 		{
-			return Y();
+			return GroupTrailerTagName();
 		}
 
-		public string j()
+		public string InterchangeTrailerTagName()
 		{
 			return Tag(5);
 		}
 
 		public string GetInterchangeTrailerTag()
 		{
-			return j();
+			return InterchangeTrailerTagName();
 		}
 
-		public bool a(string name)
+		public bool MatchesInterchangeHeader(string name)
 		{
 			return IsTag(0, name);
 		}
 
 		public bool IsInterchangeHeader(string name)
 		{
-			return a(name);
+			return MatchesInterchangeHeader(name);
 		}
 
 		public bool IsInterchangeStart(string name)
 		{
-			return a(name);
+			return MatchesInterchangeHeader(name);
 		}
 
-		public bool H(string name)
+		public bool MatchesGroupHeader(string name)
 		{
 			return IsTag(1, name);
 		}
 
 		public bool IsGroupHeader(string name)
 		{
-			return H(name);
+			return MatchesGroupHeader(name);
 		}
 
 		public bool IsGroupStart(string name)
 		{
-			return H(name);
+			return MatchesGroupHeader(name);
 		}
 
-		public bool K(string name)
+		public bool MatchesTransactionHeader(string name)
 		{
 			return IsTag(2, name);
 		}
 
 		public bool IsTransactionHeader(string name)
 		{
-			return K(name);
+			return MatchesTransactionHeader(name);
 		}
 
 		public bool IsTransactionStart(string name)
 		{
-			return K(name);
+			return MatchesTransactionHeader(name);
 		}
 
-		public bool w(string name)
+		public bool MatchesTransactionTrailer(string name)
 		{
 			return IsTag(3, name);
 		}
 
 		public bool IsTransactionTrailer(string name)
 		{
-			return w(name);
+			return MatchesTransactionTrailer(name);
 		}
 
 		public bool IsTransactionEnd(string name)
 		{
-			return w(name);
+			return MatchesTransactionTrailer(name);
 		}
 
-		public bool Q(string name)
+		public bool MatchesGroupTrailer(string name)
 		{
 			return IsTag(4, name);
 		}
 
 		public bool IsGroupTrailer(string name)
 		{
-			return Q(name);
+			return MatchesGroupTrailer(name);
 		}
 
 		public bool IsGroupEnd(string name)
 		{
-			return Q(name);
+			return MatchesGroupTrailer(name);
 		}
 
-		public bool F(string name)
+		public bool MatchesInterchangeTrailer(string name)
 		{
 			return IsTag(5, name);
 		}
 
 		public bool IsInterchangeTrailer(string name)
 		{
-			return F(name);
+			return MatchesInterchangeTrailer(name);
 		}
 
 		public bool IsInterchangeEnd(string name)
 		{
-			return F(name);
+			return MatchesInterchangeTrailer(name);
 		}
 
 		/// <summary>
 		/// The delimiters in use; changes to the returned set apply to this envelope.
 		/// </summary>
-		public DelimiterSet E()
+		public DelimiterSet CurrentDelimiters()
 		{
 			return this.delimiters;
 		}
 
 		public DelimiterSet GetDelimiters()
 		{
-			return E();
+			return CurrentDelimiters();
 		}
 
-		public bool K()
+		public bool IsStrictValidation()
 		{
 			return this.validationMode;
 		}
 
 		public bool P()
 		{
-			return K();
+			return IsStrictValidation();
 		}
 
 		public bool GetValidationMode()
 		{
-			return K();
+			return IsStrictValidation();
 		}
 
 		/// <summary>
@@ -269,7 +269,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Appends count copies of the character; nothing when count is 0 or less.
 		/// </summary>
-		public static void H(int count, char fill, StringBuilder output)
+		public static void AppendRepeated(int count, char fill, StringBuilder output)
 		{
 			for (int i = 0; i < count; i++)
 			{
@@ -292,7 +292,7 @@ namespace Ixvazo
 			if (schema != null && delimiters != null && delimiters.GetElementSeparator() == '\0')
 			{
 				output.Append(value);
-				H(schema.GetMaxLength() - value.Length, ' ', output);
+				AppendRepeated(schema.GetMaxLength() - value.Length, ' ', output);
 				return;
 			}
 			char release = delimiters == null ? '\0' : delimiters.GetReleaseCharacter();
@@ -330,10 +330,10 @@ namespace Ixvazo
 
 		public virtual void ResetAll()
 		{
-			Rc();
+			ResetToDefaults();
 		}
 
-		public virtual void Rc()
+		public virtual void ResetToDefaults()
 		{
 			this.messageVersion = "";
 			this.delimiters.CopyFrom(new DelimiterSet());
@@ -879,7 +879,7 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteUnbDefinition(Segment3 segment)
 		{
-			An(segment);
+			AssignInterchangeDefinition(segment);
 		}
 
 		public virtual void An(Segment3 segment)
@@ -1016,7 +1016,7 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteCompositeCount(TransactionSet2 transactionSet, Segment3 header, Segment3 trailer, int count)
 		{
-			ib(transactionSet, header, trailer, count);
+			AssignTransactionTrailer(transactionSet, header, trailer, count);
 		}
 
 		public virtual void ib(TransactionSet2 transactionSet, Segment3 header, Segment3 trailer, int count)
@@ -1036,8 +1036,8 @@ namespace Ixvazo
 
 		public virtual void AssignTxeLoop(TransactionSet2 transactionSet, Segment3 header, Segment3 trailer, int count)
 		{
-			LoopDefinition definition = transactionSet == null ? null : transactionSet.FindLoop(C());
-			FillTrailer(definition != null ? definition : GetSegmentDefinition(C()), C(), trailer, count, header == null ? null : Ap(header));
+			LoopDefinition definition = transactionSet == null ? null : transactionSet.FindLoop(TransactionTrailerTagName());
+			FillTrailer(definition != null ? definition : GetSegmentDefinition(TransactionTrailerTagName()), TransactionTrailerTagName(), trailer, count, header == null ? null : Ap(header));
 		}
 
 		private void FillTrailer(LoopDefinition definition, string tag, Segment3 trailer, int count, string controlNumber)
@@ -1068,7 +1068,7 @@ namespace Ixvazo
 
 		public virtual void ApplyBtsDefinition(Segment3 header, Segment3 trailer, int count)
 		{
-			FillTrailer(GetSegmentDefinition(Y()), Y(), trailer, count, header == null ? null : At(header));
+			FillTrailer(GetSegmentDefinition(GroupTrailerTagName()), GroupTrailerTagName(), trailer, count, header == null ? null : At(header));
 		}
 
 		/// <summary>
@@ -1079,7 +1079,7 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteRepetitionCount(Segment3 header, Segment3 trailer, int count)
 		{
-			bz(header, trailer, count);
+			AssignInterchangeTrailer(header, trailer, count);
 		}
 
 		public virtual void bz(Segment3 header, Segment3 trailer, int count)
@@ -1104,7 +1104,7 @@ namespace Ixvazo
 
 		public virtual void AssignIxeLoop(Segment3 header, Segment3 trailer, int count)
 		{
-			FillTrailer(GetSegmentDefinition(j()), j(), trailer, count, header == null ? null : Ak(header));
+			FillTrailer(GetSegmentDefinition(InterchangeTrailerTagName()), InterchangeTrailerTagName(), trailer, count, header == null ? null : Ak(header));
 		}
 
 		/// <summary>
@@ -1114,10 +1114,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void SetValidationMode(bool value)
 		{
-			Al(value);
+			StoreValidationMode(value);
 		}
 
-		public virtual void Al(bool value)
+		public virtual void StoreValidationMode(bool value)
 		{
 			this.validationMode = value;
 		}

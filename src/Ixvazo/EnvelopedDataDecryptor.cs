@@ -261,9 +261,9 @@ namespace Ixvazo
                 {
                     bool noSerials = true;
                     bool noKeyIds = true;
-                    for (int i = 0; i < certificates.w(); i++)
+                    for (int i = 0; i < certificates.GetCount(); i++)
                     {
-                        CertificateManager2 candidate = (CertificateManager2)certificates.U(i);
+                        CertificateManager2 candidate = (CertificateManager2)certificates.Get(i);
                         if (noSerials)
                         {
                             noSerials = StringHelper.Ht(candidate.GetSerialNumber());
@@ -354,7 +354,7 @@ namespace Ixvazo
                         serialMatched = true;
                         issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial);
                         recipientIndex = j;
-                        certificateIndex = certificates.w() - 1;
+                        certificateIndex = certificates.GetCount() - 1;
                         if (issuerMatched)
                         {
                             matchedIssuer[0] = certIssuer;
@@ -364,7 +364,7 @@ namespace Ixvazo
                     {
                         keyIdMatched = true;
                         recipientIndex = j;
-                        certificateIndex = certificates.w() - 1;
+                        certificateIndex = certificates.GetCount() - 1;
                     }
                     else
                     {
@@ -373,8 +373,8 @@ namespace Ixvazo
                         {
                             certificateMatched = true;
                             recipientIndex = j;
-                            certIssuer = ((CertificateManager2)certificates.U(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.wS(((CertificateManager2)certificates.U(certificateIndex)).GetSerialNumber());
+                            certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
+                            certSerial = StringHelper.wS(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
@@ -390,8 +390,8 @@ namespace Ixvazo
                         {
                             certificateMatched = true;
                             recipientIndex = j;
-                            certIssuer = ((CertificateManager2)certificates.U(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.wS(((CertificateManager2)certificates.U(certificateIndex)).GetSerialNumber());
+                            certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
+                            certSerial = StringHelper.wS(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
@@ -436,7 +436,7 @@ namespace Ixvazo
                 Log(logger, 1, "DECRYPT", "Encryption algorithm: " + contentAlgorithmOid + " (" + CertificateEncoding.OidToName(contentAlgorithmOid) + ")");
                 Log(logger, 3, "DECRYPT", "EncryptedKey        : (" + recipient.EncryptedKey.content.Length + " bytes) " + StringHelper.wy(recipient.EncryptedKey.content));
                 byte[] ciphertext = recipient.EncryptedKey.content;
-                CertificateManager2 certificate = (CertificateManager2)certificates.U(certificateIndex);
+                CertificateManager2 certificate = (CertificateManager2)certificates.Get(certificateIndex);
                 byte[] secretKey = null;
                 keyEncryptionPadding = Oids.GetEncryptionPaddingName(recipient.KeyEncryptionAlgorithm.y.objectId);
                 bool bISRSAESOAEP;
@@ -560,15 +560,15 @@ namespace Ixvazo
         private int findRecipInfoMatch(IssuerAndSerialNumber issAndSerial, byte[] subjKeyId, ObjectList ids, string[] matchIssuer)
         {
             int result = -1;
-            if (ids == null || ids.w() == 0)
+            if (ids == null || ids.GetCount() == 0)
             {
                 return -1;
             }
 
             byte[] bytes = new BigIntegerValue(1, issAndSerial.SerialNumber.content).V();
-            for (int i = 0; i < ids.w(); i++)
+            for (int i = 0; i < ids.GetCount(); i++)
             {
-                CertificateManager2 certificate = (CertificateManager2)ids.U(i);
+                CertificateManager2 certificate = (CertificateManager2)ids.Get(i);
                 string serial = certificate.GetSerialNumber();
                 serial = ((serial.Length % 2 == 1) ? ("0" + serial) : serial);
                 if (!StringHelper.Ht(serial))

@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is Extension))
+				if (!(children.Get(i) is Extension))
 				{
 					throw new PgpException(222, "Type validation error in Extensions.");
 				}
-				((Extension)children.U(i)).WriteTo(encoder);
+				((Extension)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

@@ -14,12 +14,12 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	public ExtractCallback(ZipArchive b){
 		this.archive=b;
 		// Starts with one unselected flag per entry, so indexes line up with the entry list.
-		for(int c=0;c<b.Entries().w();c++){
+		for(int c=0;c<b.Entries().GetCount();c++){
 			selection.Add(false);
 		}
 	}
 	public void SelectAll(){
-		for(int b=0;b<this.archive.Entries().w();b++){
+		for(int b=0;b<this.archive.Entries().GetCount();b++){
 			selection.Set(b,true);
 		}
 	}
@@ -35,8 +35,8 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	public void ReportTotals(){
 		this.archive.SetTotalSize(0);
 		this.archive.SetBytesProcessed(0);
-		for(int b=0;b<this.archive.Entries().w();b++){
-			ArchiveEntry2 c=(ArchiveEntry2)this.archive.Entries().U(b);
+		for(int b=0;b<this.archive.Entries().GetCount();b++){
+			ArchiveEntry2 c=(ArchiveEntry2)this.archive.Entries().Get(b);
 			if(selection.Get(b)){
 				this.archive.SetTotalSize(((ArchiveComponentBase)this.archive).IsLegacyPlatformSecurity()+c.GetSize());
 			}
@@ -47,7 +47,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	/// to the stream event instead of a file.
 	/// </summary>
 	public ByteStream2 GetStream(int b, bool c){
-		ArchiveEntry2 d=(ArchiveEntry2)this.archive.Entries().N(b);
+		ArchiveEntry2 d=(ArchiveEntry2)this.archive.Entries().Get(b);
 		bool e=!selection.Get(b);
 		// Passed as a one-element array so the event handler can change the skip decision.
 		bool[] f=new bool[]{e};
@@ -73,7 +73,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 				// Rejects entry paths that resolve outside the base folder, such as ones
 				// containing "..".
 				EnsureWithinBase(((ArchiveBase)this.archive).GetBaseDirectory(), g);
-				if(!new FilePath(g).w() && !new FilePath(g).Ds()){
+				if(!new FilePath(g).PathExists() && !new FilePath(g).EnsureDirectories()){
 					this.archive.ThrowError(113, "Failed to create necessary directories.");
 				}
 			}
@@ -101,7 +101,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	/// not write this entry.
 	/// </summary>
 	private FilePath PrepareTargetFile(int b){
-		string c=((ArchiveEntry2)this.archive.Entries().N(b)).GetFilePath();
+		string c=((ArchiveEntry2)this.archive.Entries().Get(b)).GetFilePath();
 		if(!c.Equals("") && (((ArchiveComponentBase)this.archive).IsWriteToFile())){
 			string e=((ArchiveBase)this.archive).GetBaseDirectory();
 			c=e+c;
@@ -161,7 +161,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 					}
 				}
 				if(targetFile != null){
-					targetFile.Q();
+					targetFile.DeletePath();
 				}
 				throw new EntryAbortException("User aborted.");
 			}
@@ -181,7 +181,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 				throw new PgpException(g);
 			}
 		}
-		ArchiveEntry2 d=(ArchiveEntry2)this.archive.Entries().N(b);
+		ArchiveEntry2 d=(ArchiveEntry2)this.archive.Entries().Get(b);
 		if(targetFile != null && !((ArchiveComponentBase)this.archive).GetRecordFile()){
 			// The low 32 bits hold the expected CRC; zero means no stored CRC and skips the check.
 			int e=(int)(d.GetStartPosition()&4294967295);
@@ -194,7 +194,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 					long f=d.GetLastModifiedTime();
 					if(f != 0){
 						f=TimeConverter.ToUnixMillis(f);
-						if(!targetFile.H(f)){
+						if(!targetFile.TrySetLastWriteTime(f)){
 							this.archive.ReportFileIssue("Unable to set file date.", 128, b, d.GetFilePath());
 						}
 					}

@@ -202,9 +202,9 @@ namespace Ixvazo
                 }
                 newFolder.Crc = folder.Crc;
                 newFolder.HasCrc = folder.HasCrc;
-                newFolder.Streams.a(folder.Streams);
+                newFolder.Streams.AddRange(folder.Streams);
                 writer.folderList.Add(newFolder);
-                writer.packSizeList.a(newFolder.Streams);
+                writer.packSizeList.AddRange(newFolder.Streams);
             }
             return;
         }
@@ -264,9 +264,9 @@ namespace Ixvazo
         private static void CopyPackedStreams(ArchiveReader source, SevenZipWriter target, StreamList packStreams)
         {
             byte[] buffer = new byte[1024];
-            for (int i = 0; i < packStreams.a(); i++)
+            for (int i = 0; i < packStreams.GetCount(); i++)
             {
-                PackedStreamInfo packStream = packStreams.r(i);
+                PackedStreamInfo packStream = packStreams.Get(i);
                 BindingInStream stream = source.OpenStream(packStream);
                 while (true)
                 {

@@ -41,17 +41,17 @@ this.SetLink(link);
 internal FeedItem(XmlStreamParser parser,XmlNode node,bool includeChildren):base(parser,node,includeChildren){
 TextBuffer2 builder=new TextBuffer2("<item");
 ObjectList namespaces=node.namespaces;
-for(int i=0; i < namespaces.w(); i++){
-XmlNamespace ns=(XmlNamespace)namespaces.N(i);
+for(int i=0; i < namespaces.GetCount(); i++){
+XmlNamespace ns=(XmlNamespace)namespaces.Get(i);
 // An empty prefix means the default namespace, written as a bare xmlns attribute.
 if(ns.GetPrefix().Length > 0){
-builder.yR(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetValue() + "\"");
+builder.AppendText(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetValue() + "\"");
 }else{
-builder.yR(" xmlns=\"" + ns.GetValue() + "\"");
+builder.AppendText(" xmlns=\"" + ns.GetValue() + "\"");
 }
 }
-builder.yR(">" + parser.a(node.depth,node.offset) + "</item>");
-xml=builder.r();
+builder.AppendText(">" + parser.a(node.depth,node.offset) + "</item>");
+xml=builder.GetString();
 }
 /// <summary>
 /// Returns the cached XML, re-rendering first if any setter has marked the item dirty.
@@ -60,7 +60,7 @@ public string GetElementName(){
 if(isDirty){
 TextBuffer2 buffer=new TextBuffer2();
 this.WriteTo(buffer);
-xml=buffer.r();
+xml=buffer.GetString();
 }
 return xml;
 }
@@ -205,11 +205,11 @@ isDirty=true;
 /// </summary>
 public override object Clone(){
 FeedItem copy=new FeedItem();
-for(int i=0; i < base.w(); i++){
-if(((ObjectList)this).N(i) is System.ICloneable){
-copy.Add(((FeedNode)((ObjectList)this).N(i)).Clone());
+for(int i=0; i < base.GetCount(); i++){
+if(((ObjectList)this).Get(i) is System.ICloneable){
+copy.Add(((FeedNode)((ObjectList)this).Get(i)).Clone());
 }else{
-copy.Add(((ObjectList)this).N(i));
+copy.Add(((ObjectList)this).Get(i));
 }
 }
 copy.SetTrailer(this.trailer);
@@ -221,7 +221,7 @@ return copy;
 public override void WriteContent(TextBuffer2 buffer){
 base.WriteContent(buffer);
 if(trailer.Length > 0){
-buffer.yR(trailer + "\r\n");
+buffer.AppendText(trailer + "\r\n");
 }
 }
 }

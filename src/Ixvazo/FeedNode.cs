@@ -31,13 +31,13 @@ if(includeChildren){
 capacity=current.column - current.line;
 }
 TextBuffer2 buffer=new TextBuffer2(capacity);
-buffer.yR(current.annotation.ToString());
+buffer.AppendText(current.annotation.ToString());
 if(includeChildren){
 for(XmlNode child=current.GetFirstChild(); child != null; child=child.GetNextSibling()){
-buffer.yR(parser.a(child.depth,child.offset));
+buffer.AppendText(parser.a(child.depth,child.offset));
 }
 }
-content=buffer.r();
+content=buffer.GetString();
 }
 public const int ModeEscaped=0;
 public const int ModeRaw=1;
@@ -46,7 +46,7 @@ public const int ModeRaw=1;
 /// </summary>
 public string CountChildrenNamed(string name){
 int count=0;
-for(int i=0; i < this.w(); i++){
+for(int i=0; i < this.GetCount(); i++){
 if(GetChild(i).GetElementName().Equals(name)){
 count++;
 }
@@ -101,9 +101,9 @@ return null;
 return attribute.u;
 }
 private XmlAttribute FindAttribute(string name){
-for(int i=0; i < attributes.w(); i++){
-if(((XmlAttribute)attributes.N(i)).a().Equals(name)){
-return (XmlAttribute)attributes.N(i);
+for(int i=0; i < attributes.GetCount(); i++){
+if(((XmlAttribute)attributes.Get(i)).a().Equals(name)){
+return (XmlAttribute)attributes.Get(i);
 }
 }
 return null;
@@ -117,14 +117,14 @@ attribute.v=name;
 attribute.u=value;
 }
 public FeedNode GetChild(int index){
-return (FeedNode)base.N(index);
+return (FeedNode)base.Get(index);
 }
 /// <summary>
 /// A name like "category[2]" that starts with a child's name and ends in "]" selects the child at
 /// offset 2 from the first match; a bad or too large index throws.
 /// </summary>
 public FeedNode FindChild(string name){
-for(int i=0; i < this.w(); i++){
+for(int i=0; i < this.GetCount(); i++){
 FeedNode child=GetChild(i);
 if(child.GetElementName().Equals(name)){
 return child;
@@ -139,30 +139,30 @@ public void WriteOpenTag(TextBuffer2 buffer){
 if(elementName.StartsWith("image/",StringComparison.Ordinal) || elementName.ToLower(CultureInfo.InvariantCulture).StartsWith("textinput/",StringComparison.Ordinal)){
 return;
 }
-buffer.yR("<" + elementName);
+buffer.AppendText("<" + elementName);
 WriteAttributes(buffer);
 // Elements with neither text nor children become self-closing; text stays on the tag's line, while
 // child-only content starts on a new line.
 if(HasContent()){
-buffer.yR(content.Length > 0 ? ">" : ">\r\n");
+buffer.AppendText(content.Length > 0 ? ">" : ">\r\n");
 }else{
-buffer.yR("/>\r\n");
+buffer.AppendText("/>\r\n");
 }
 }
 public bool HasContent(){
 if(content.Length <= 0){
-return this.w() > 0;
+return this.GetCount() > 0;
 }
 return true;
 }
 public void WriteAttributes(TextBuffer2 buffer){
-for(int i=0; i < attributes.w(); i++){
-XmlAttribute attribute=(XmlAttribute)attributes.N(i);
-buffer.yR(" ");
+for(int i=0; i < attributes.GetCount(); i++){
+XmlAttribute attribute=(XmlAttribute)attributes.Get(i);
+buffer.AppendText(" ");
 if(attribute.H.Length > 0){
-buffer.yR(attribute.H + ":");
+buffer.AppendText(attribute.H + ":");
 }
-buffer.yR(attribute.v + "=\"" + Escape(attribute.u,true) + "\"");
+buffer.AppendText(attribute.v + "=\"" + Escape(attribute.u,true) + "\"");
 }
 }
 public void WriteCloseTag(TextBuffer2 buffer){
@@ -170,13 +170,13 @@ if(elementName.StartsWith("image/",StringComparison.Ordinal) || elementName.ToLo
 return;
 }
 if(HasContent()){
-buffer.yR("</" + elementName + ">\r\n");
+buffer.AppendText("</" + elementName + ">\r\n");
 }
 }
 public string Render(){
 TextBuffer2 buffer=new TextBuffer2();
 this.WriteContent(buffer);
-return buffer.r();
+return buffer.GetString();
 }
 /// <summary>
 /// Mode 0 escapes the text; the parent's mode is pushed onto every child before it is written, so
@@ -187,8 +187,8 @@ if(elementName.StartsWith("image/",StringComparison.Ordinal) || elementName.ToLo
 return;
 }
 if(HasContent()){
-buffer.yR(escapeMode == 0 ? Escape(content,false) : content);
-for(int i=0; i < this.w(); i++){
+buffer.AppendText(escapeMode == 0 ? Escape(content,false) : content);
+for(int i=0; i < this.GetCount(); i++){
 GetChild(i).SetEscapeMode(escapeMode);
 GetChild(i).WriteTo(buffer);
 }
@@ -233,28 +233,28 @@ case '\t':
 case '\n':
 case '\r':
 case ' ':
-buffer.yR(ch);
+buffer.AppendChar(ch);
 continue;
 case '<':
-buffer.yR("&lt;");
+buffer.AppendText("&lt;");
 continue;
 case '>':
-buffer.yR("&gt;");
+buffer.AppendText("&gt;");
 continue;
 case '&':
-buffer.yR("&amp;");
+buffer.AppendText("&amp;");
 continue;
 case '"':
 if(inAttribute){
-buffer.yR("&quot;");
+buffer.AppendText("&quot;");
 continue;
 }
-buffer.yR(ch);
+buffer.AppendChar(ch);
 continue;
 }
-buffer.yR(ch);
+buffer.AppendChar(ch);
 }
-return buffer.r();
+return buffer.GetString();
 }
 private string elementName="";
 private string content="";

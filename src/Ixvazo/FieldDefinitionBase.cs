@@ -135,7 +135,7 @@ namespace Ixvazo
 		{
 			// Base data is copied first, then every field here is overwritten, so nothing from the
 			// previous state survives.
-			base.uf(fxbTemplate);
+			base.CopyBaseFrom(fxbTemplate);
 			this.m_sName = fxbTemplate.m_sName;
 			this.m_sDescription = fxbTemplate.m_sDescription;
 			this.m_sUsage = fxbTemplate.m_sUsage;

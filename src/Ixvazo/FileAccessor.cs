@@ -46,7 +46,7 @@ internal sealed class FileAccessor
     }
     internal FileAccessor(FilePath file, string mode)
     {
-        this.Open(file.DH(), mode);
+        this.Open(file.FullPathStrict(), mode);
     }
     internal FileAccessor(string path, string mode)
     {

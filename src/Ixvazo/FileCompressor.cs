@@ -97,9 +97,9 @@ namespace Ixvazo
             }
 
             var file = new FilePath(GetFileName());
-            if (file.w())
+            if (file.PathExists())
             {
-                return file.v;
+                return file.SizeInBytes;
             }
 
             return -1L;
@@ -371,10 +371,10 @@ namespace Ixvazo
 
                 if (!archiveFileName.Equals(""))
                 {
-                    string archiveCanonicalPath = new FilePath(archiveFileName).DH();
+                    string archiveCanonicalPath = new FilePath(archiveFileName).FullPathStrict();
                     // A stream source has no path, so the empty string here never matches the
                     // archive path and the self-compression check is skipped.
-                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).DH() : "";
+                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).FullPathStrict() : "";
                     if (archiveCanonicalPath.Equals(sourceCanonicalPath))
                     {
                         ThrowError(112, "File cannot be compressed to itself.");
@@ -393,7 +393,7 @@ namespace Ixvazo
 
                 if (@in == null)
                 {
-                    totalSize = new FilePath(localFileName).v;
+                    totalSize = new FilePath(localFileName).SizeInBytes;
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace Ixvazo
                 // writer's default.
                 if (sourceStream == null)
                 {
-                    gzipOut.SetModificationTime(new FilePath(localFileName).Y());
+                    gzipOut.SetModificationTime(new FilePath(localFileName).LastWriteMillis());
                 }
 
                 gzipOut.SetLevel(compressionLevel);
@@ -481,7 +481,7 @@ namespace Ixvazo
                 // with no delete leaves abortRequested set.
                 if (abortRequested && deleteOnAbort)
                 {
-                    new FilePath(archiveFileName).Q();
+                    new FilePath(archiveFileName).DeletePath();
                     abortRequested = false;
                 }
 
@@ -667,7 +667,7 @@ namespace Ixvazo
                 bytesProcessed = 0L;
                 // Sized from the archive file, so stream and buffer sources get no real total
                 // here.
-                totalSize = new FilePath(archiveFileName).v;
+                totalSize = new FilePath(archiveFileName).SizeInBytes;
                 OpenInput();
 
                 PrepareStream();
@@ -687,7 +687,7 @@ namespace Ixvazo
                 {
                     if (!prefixPath.Equals(""))
                     {
-                        new FilePath(prefixPath).Ds();
+                        new FilePath(prefixPath).EnsureDirectories();
                     }
 
                     string filename = prefixPath.Length > 0 ? prefixPath + localFileName : localFileName;
@@ -1048,8 +1048,8 @@ namespace Ixvazo
 
                 if (!archiveFileName.Equals(""))
                 {
-                    string archiveCanonicalPath = new FilePath(archiveFileName).DH();
-                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).DH() : "";
+                    string archiveCanonicalPath = new FilePath(archiveFileName).FullPathStrict();
+                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).FullPathStrict() : "";
                     if (archiveCanonicalPath.Equals(sourceCanonicalPath))
                     {
                         ThrowError(112, "File cannot be compressed to itself.");
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 
                 if (@in == null)
                 {
-                    totalSize = new FilePath(localFileName).v;
+                    totalSize = new FilePath(localFileName).SizeInBytes;
                 }
                 else
                 {
@@ -1075,8 +1075,8 @@ namespace Ixvazo
                 operationState = 2;
 
                 var archiveFile = new FilePath(archiveFileName);
-                var archiveExisted = archiveFile.w();
-                var archiveLength = archiveExisted ? archiveFile.v : 0L;
+                var archiveExisted = archiveFile.PathExists();
+                var archiveLength = archiveExisted ? archiveFile.SizeInBytes : 0L;
 
                 // Opened in append mode, so earlier members stay and the new one follows them.
                 archiveOut = archiveFileName.Equals("") ? null : new FileOutputStream(archiveFileName, true);
@@ -1098,7 +1098,7 @@ namespace Ixvazo
 
                 if (sourceStream == null)
                 {
-                    gzipOut.SetModificationTime(new FilePath(localFileName).Y());
+                    gzipOut.SetModificationTime(new FilePath(localFileName).LastWriteMillis());
                 }
 
                 gzipOut.SetLevel(compressionLevel);
@@ -1140,7 +1140,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        new FilePath(archiveFileName).Q();
+                        new FilePath(archiveFileName).DeletePath();
                     }
 
                     abortRequested = false;

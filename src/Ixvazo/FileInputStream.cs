@@ -8,7 +8,7 @@ internal sealed class FileInputStream : ByteStream2
   /// <summary>
   /// Opens by the path's Dw() name for shared read; any failure is rethrown as IOException.
   /// </summary>
-  internal FileInputStream(FilePath file) : this(file.Dw())
+  internal FileInputStream(FilePath file) : this(file.FullPathOrGiven())
   {
   }
   
@@ -16,7 +16,7 @@ internal sealed class FileInputStream : ByteStream2
   {
 	try
 	{
-	  stream = FilePath.r(name, FileMode.Open, FileAccess.Read, FileShare.Read);
+	  stream = FilePath.OpenFileStream(name, FileMode.Open, FileAccess.Read, FileShare.Read);
 	}
 	catch (Exception ioe)
 	{

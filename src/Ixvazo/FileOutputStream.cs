@@ -8,11 +8,11 @@ internal sealed class FileOutputStream : ByteStream2
   /// <summary>
   /// This overload uses DH() for the name and truncates, unlike the append overload which uses Dw().
   /// </summary>
-  internal FileOutputStream(FilePath file) : this(file.DH(), false)
+  internal FileOutputStream(FilePath file) : this(file.FullPathStrict(), false)
   {
   }
 
-  internal FileOutputStream(FilePath file, bool append) : this(file.Dw(), append)
+  internal FileOutputStream(FilePath file, bool append) : this(file.FullPathOrGiven(), append)
   {
   }
 
@@ -30,7 +30,7 @@ internal sealed class FileOutputStream : ByteStream2
 	{
 	  // Append keeps existing content; otherwise the file is created or truncated. The default
 	  // share is None, so others cannot open it meanwhile.
-	  stream = FilePath.r(name, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
+	  stream = FilePath.OpenFileStream(name, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
 	}
 	catch (Exception ioe)
 	{

@@ -12,7 +12,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Full paths longer than this many characters count as long paths.
 		/// </summary>
-		internal const int W = 247;
+		internal const int LongPathThreshold = 247;
 
 		private FileNotFoundException pathError;
 		private FileInfo fileInfo;
@@ -67,7 +67,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				if (Path.GetFullPath(path).Length > W)
+				if (Path.GetFullPath(path).Length > LongPathThreshold)
 				{
 					return true;
 				}
@@ -82,7 +82,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The directory part; empty when the path could not be parsed.
 		/// </summary>
-		internal string a()
+		internal string DirectoryName()
 		{
 			if (fileInfo != null)
 			{
@@ -93,13 +93,13 @@ namespace Ixvazo
 
 		internal string GetParent()
 		{
-			return a();
+			return DirectoryName();
 		}
 
 		/// <summary>
 		/// The last name in the path.
 		/// </summary>
-		internal string H()
+		internal string FileName()
 		{
 			if (fileInfo != null)
 			{
@@ -110,37 +110,37 @@ namespace Ixvazo
 
 		internal string GetName()
 		{
-			return H();
+			return FileName();
 		}
 
 		internal string GetFileName()
 		{
-			return H();
+			return FileName();
 		}
 
-		internal bool w()
+		internal bool PathExists()
 		{
 			if (fileInfo != null)
 			{
 				// FileInfo.Exists is false for a directory, so the directory check is needed too.
 				fileInfo.Refresh();
-				return fileInfo.Exists || DJ();
+				return fileInfo.Exists || IsExistingDirectory();
 			}
 			return false;
 		}
 
 		internal bool Exists()
 		{
-			return w();
+			return PathExists();
 		}
 
 		/// <summary>
 		/// Deletes the file or empty directory; false when nothing was there or it could not be
 		/// deleted.
 		/// </summary>
-		internal bool Q()
+		internal bool DeletePath()
 		{
-			if (!w())
+			if (!PathExists())
 			{
 				return false;
 			}
@@ -148,7 +148,7 @@ namespace Ixvazo
 			{
 				// Directory.Delete without the recursive flag fails on a non-empty directory, which
 				// ends up as false.
-				if (DJ())
+				if (IsExistingDirectory())
 				{
 					Directory.Delete(fileInfo.FullName);
 				}
@@ -166,13 +166,13 @@ namespace Ixvazo
 
 		internal bool Delete()
 		{
-			return Q();
+			return DeletePath();
 		}
 
 		/// <summary>
 		/// Size in bytes; 0 for a directory, a missing file or an unparsable path.
 		/// </summary>
-		internal long v
+		internal long SizeInBytes
 		{
 			get
 			{
@@ -200,13 +200,13 @@ namespace Ixvazo
 		{
 			get
 			{
-				return v;
+				return SizeInBytes;
 			}
 		}
 
 		private FileSystemInfo Entry()
 		{
-			if (DJ())
+			if (IsExistingDirectory())
 			{
 				return new DirectoryInfo(fileInfo.FullName);
 			}
@@ -216,9 +216,9 @@ namespace Ixvazo
 		/// <summary>
 		/// Last write time; 0 when the path does not exist.
 		/// </summary>
-		internal long Y()
+		internal long LastWriteMillis()
 		{
-			if (!w())
+			if (!PathExists())
 			{
 				return 0;
 			}
@@ -227,20 +227,20 @@ namespace Ixvazo
 
 		internal long LastModified()
 		{
-			return Y();
+			return LastWriteMillis();
 		}
 
 		internal long GetLastWriteTime()
 		{
-			return Y();
+			return LastWriteMillis();
 		}
 
 		/// <summary>
 		/// Creation time; 0 when the path does not exist.
 		/// </summary>
-		internal long U()
+		internal long CreationMillis()
 		{
-			if (!w())
+			if (!PathExists())
 			{
 				return 0;
 			}
@@ -249,15 +249,15 @@ namespace Ixvazo
 
 		internal long GetCreationTime()
 		{
-			return U();
+			return CreationMillis();
 		}
 
 		/// <summary>
 		/// Last access time; 0 when the path does not exist.
 		/// </summary>
-		internal long O()
+		internal long LastAccessMillis()
 		{
-			if (!w())
+			if (!PathExists())
 			{
 				return 0;
 			}
@@ -266,14 +266,14 @@ namespace Ixvazo
 
 		internal long GetLastAccessTime()
 		{
-			return O();
+			return LastAccessMillis();
 		}
 
 		/// <summary>
 		/// Sets the last write time. Only IOException becomes false; other failures, such as
 		/// denied access, reach the caller.
 		/// </summary>
-		internal bool H(long time)
+		internal bool TrySetLastWriteTime(long time)
 		{
 			try
 			{
@@ -288,18 +288,18 @@ namespace Ixvazo
 
 		internal bool SetLastWriteTime(long time)
 		{
-			return H(time);
+			return TrySetLastWriteTime(time);
 		}
 
 		internal bool SetLastModified(long time)
 		{
-			return H(time);
+			return TrySetLastWriteTime(time);
 		}
 
 		/// <summary>
 		/// Sets the last access time; IOException becomes false.
 		/// </summary>
-		internal bool K(long time)
+		internal bool TrySetLastAccessTime(long time)
 		{
 			try
 			{
@@ -314,13 +314,13 @@ namespace Ixvazo
 
 		internal bool SetLastAccessTime(long time)
 		{
-			return K(time);
+			return TrySetLastAccessTime(time);
 		}
 
 		/// <summary>
 		/// Sets the creation time; IOException becomes false.
 		/// </summary>
-		internal bool w(long time)
+		internal bool TrySetCreationTime(long time)
 		{
 			try
 			{
@@ -335,15 +335,15 @@ namespace Ixvazo
 
 		internal bool SetCreationTime(long time)
 		{
-			return w(time);
+			return TrySetCreationTime(time);
 		}
 
-		internal FileAttributes D()
+		internal FileAttributes GetAttributes()
 		{
 			return Entry().Attributes;
 		}
 
-		internal void a(FileAttributes attributes)
+		internal void SetAttributes(FileAttributes attributes)
 		{
 			Entry().Attributes = attributes;
 		}
@@ -357,27 +357,27 @@ namespace Ixvazo
 		/// GetTempFileName creates an empty file on disk, so the returned object already exists.
 		/// The prefix and suffix are not used.
 		/// </summary>
-		internal static FilePath D(string prefix, string suffix)
+		internal static FilePath NewTempFile(string prefix, string suffix)
 		{
 			return new FilePath(CreateTempFileName());
 		}
 
 		internal static FilePath CreateTempFile(string prefix, string suffix)
 		{
-			return D(prefix, suffix);
+			return NewTempFile(prefix, suffix);
 		}
 
 		internal static FilePath CreateTemp(string prefix, string suffix)
 		{
-			return D(prefix, suffix);
+			return NewTempFile(prefix, suffix);
 		}
 
 		/// <summary>
 		/// Only builds a random name inside the directory; no file is created.
 		/// </summary>
-		internal static FilePath U(string prefix, string suffix, FilePath directory)
+		internal static FilePath WithRandomName(string prefix, string suffix, FilePath directory)
 		{
-			string path = directory.DH();
+			string path = directory.FullPathStrict();
 			// Adds a separator only when one is missing, so "dir" and "dir/" give the same result.
 			if (!path.EndsWith(new string(Path.DirectorySeparatorChar, 1), StringComparison.Ordinal))
 			{
@@ -389,13 +389,13 @@ namespace Ixvazo
 
 		internal static FilePath CreateTempFile(string prefix, string suffix, FilePath directory)
 		{
-			return U(prefix, suffix, directory);
+			return WithRandomName(prefix, suffix, directory);
 		}
 
 		/// <summary>
 		/// An empty or null directory gives a created temp file; otherwise only a name is built.
 		/// </summary>
-		internal static FilePath Q(string directory)
+		internal static FilePath TempPathIn(string directory)
 		{
 			string path = null;
 			if (string.IsNullOrEmpty(directory))
@@ -411,23 +411,23 @@ namespace Ixvazo
 
 		internal static FilePath CreateTempFile(string directory)
 		{
-			return Q(directory);
+			return TempPathIn(directory);
 		}
 
 		internal static FilePath CreateTemp(string directory)
 		{
-			return Q(directory);
+			return TempPathIn(directory);
 		}
 
 		internal static FilePath FromPath(string directory)
 		{
-			return Q(directory);
+			return TempPathIn(directory);
 		}
 
 		/// <summary>
 		/// The directory separator as a string.
 		/// </summary>
-		public static string y
+		public static string SeparatorString
 		{
 			get
 			{
@@ -439,11 +439,11 @@ namespace Ixvazo
 		{
 			get
 			{
-				return y;
+				return SeparatorString;
 			}
 		}
 
-		internal static char d
+		internal static char DirSeparatorChar
 		{
 			get
 			{
@@ -455,14 +455,14 @@ namespace Ixvazo
 		{
 			get
 			{
-				return d;
+				return DirSeparatorChar;
 			}
 		}
 
 		/// <summary>
 		/// Returns true only when this call created the file, and false when it already existed.
 		/// </summary>
-		internal bool Da()
+		internal bool CreateFileIfAbsent()
 		{
 			if (fileInfo == null && pathError != null)
 			{
@@ -494,24 +494,24 @@ namespace Ixvazo
 
 		internal bool CreateNewFile()
 		{
-			return Da();
+			return CreateFileIfAbsent();
 		}
 
 		/// <summary>
 		/// Renames (moves) to the target path; false on any failure, such as an existing target.
 		/// </summary>
-		internal bool F(FilePath target)
+		internal bool MoveTo(FilePath target)
 		{
 			try
 			{
 				// Moved by path, so this object keeps naming the old path afterwards.
-				if (DJ())
+				if (IsExistingDirectory())
 				{
-					Directory.Move(fileInfo.FullName, target.DH());
+					Directory.Move(fileInfo.FullName, target.FullPathStrict());
 				}
 				else
 				{
-					File.Move(fileInfo.FullName, target.DH());
+					File.Move(fileInfo.FullName, target.FullPathStrict());
 				}
 			}
 			catch (Exception)
@@ -523,13 +523,13 @@ namespace Ixvazo
 
 		internal bool RenameTo(FilePath target)
 		{
-			return F(target);
+			return MoveTo(target);
 		}
 
 		/// <summary>
 		/// The full path; throws the construction failure when the path could not be parsed.
 		/// </summary>
-		internal string DH()
+		internal string FullPathStrict()
 		{
 			if (fileInfo != null)
 			{
@@ -541,17 +541,17 @@ namespace Ixvazo
 
 		internal string GetCanonicalPath()
 		{
-			return DH();
+			return FullPathStrict();
 		}
 
 		internal string GetAbsolutePath()
 		{
-			return DH();
+			return FullPathStrict();
 		}
 
 		internal FilePath GetAbsoluteFile()
 		{
-			return new FilePath(DH());
+			return new FilePath(FullPathStrict());
 		}
 
 		internal FilePath DK()
@@ -562,7 +562,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Unlike DH, falls back to the path as given instead of throwing.
 		/// </summary>
-		internal string Dw()
+		internal string FullPathOrGiven()
 		{
 			if (fileInfo != null)
 			{
@@ -573,25 +573,25 @@ namespace Ixvazo
 
 		internal string GetPath()
 		{
-			return Dw();
+			return FullPathOrGiven();
 		}
 
 		internal string GetFullPath()
 		{
-			return Dw();
+			return FullPathOrGiven();
 		}
 
-		internal bool DJ()
+		internal bool IsExistingDirectory()
 		{
 			return fileInfo != null && Directory.Exists(fileInfo.FullName);
 		}
 
 		internal bool IsDirectory()
 		{
-			return DJ();
+			return IsExistingDirectory();
 		}
 
-		internal bool Dx()
+		internal bool IsFile()
 		{
 			return fileInfo != null && File.Exists(fileInfo.FullName);
 		}
@@ -599,9 +599,9 @@ namespace Ixvazo
 		/// <summary>
 		/// True when the path carries the hidden attribute.
 		/// </summary>
-		internal bool Dc()
+		internal bool IsHidden()
 		{
-			if (fileInfo == null || !w())
+			if (fileInfo == null || !PathExists())
 			{
 				return false;
 			}
@@ -611,31 +611,31 @@ namespace Ixvazo
 		/// <summary>
 		/// Writable unless the read-only attribute is set; an unparsable path counts as writable.
 		/// </summary>
-		internal bool Db()
+		internal bool CanWrite()
 		{
-			if (fileInfo == null || !w())
+			if (fileInfo == null || !PathExists())
 			{
 				return true;
 			}
 			return (Entry().Attributes & FileAttributes.ReadOnly) == 0;
 		}
 
-		internal bool Ds()
+		internal bool EnsureDirectories()
 		{
-			return Y(false);
+			return EnsureDirectories(false);
 		}
 
 		internal bool CreateDirectories()
 		{
-			return Ds();
+			return EnsureDirectories();
 		}
 
 		internal bool MakeDirectories()
 		{
-			return Ds();
+			return EnsureDirectories();
 		}
 
-		internal bool Y(bool asDirectory)
+		internal bool EnsureDirectories(bool asDirectory)
 		{
 			try
 			{
@@ -669,7 +669,7 @@ namespace Ixvazo
 		/// Returns bare names, cut after the last '/' and the last '\\', so either separator works;
 		/// null on any failure.
 		/// </summary>
-		internal string[] DF()
+		internal string[] ListNames()
 		{
 			try
 			{
@@ -689,15 +689,15 @@ namespace Ixvazo
 
 		internal string[] List()
 		{
-			return DF();
+			return ListNames();
 		}
 
 		/// <summary>
 		/// The entries of this directory; null when it cannot be listed.
 		/// </summary>
-		internal FilePath[] DY()
+		internal FilePath[] ListFilePaths()
 		{
-			string[] names = DF();
+			string[] names = ListNames();
 			if (names == null)
 			{
 				return null;
@@ -705,7 +705,7 @@ namespace Ixvazo
 			FilePath[] files = new FilePath[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
-				files[i] = new FilePath(DH(), names[i]);
+				files[i] = new FilePath(FullPathStrict(), names[i]);
 			}
 			return files;
 		}
@@ -739,7 +739,7 @@ namespace Ixvazo
 		/// Opens the file directly: mode "r" reads an existing file, any other mode reads and
 		/// writes, creating the file when missing.
 		/// </summary>
-		internal FileStream U(string mode)
+		internal FileStream OpenStream(string mode)
 		{
 			if (fileInfo == null)
 			{
@@ -752,7 +752,7 @@ namespace Ixvazo
 			return new FileStream(fileInfo.FullName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
 		}
 
-		internal static Stream r(string path, FileMode mode, FileAccess access, FileShare share)
+		internal static Stream OpenFileStream(string path, FileMode mode, FileAccess access, FileShare share)
 		{
 			return new FileStream(path, mode, access, share);
 		}

@@ -247,7 +247,7 @@ sealed class FolderCodec{
 			CoderBase k = this.coders.GetMethod(localFUm.U(j));
 			CoderInfo m = k.GetInfo();
 			for (int n = 0; n < m.NumInStreams; n++) {
-				PackedStreamInfo localFUD = d.r(c.PackedStreams.U(i));
+				PackedStreamInfo localFUD = d.Get(c.PackedStreams.U(i));
 			    i++;
 			    BindingInStream localFjm = new BindingInStream(e, localFUD.Offset, localFUD.Size);
 			    k.SetInStream(n, localFjm);
@@ -268,7 +268,7 @@ sealed class FolderCodec{
 			PackedStreamInfo localFUD = new PackedStreamInfo();
 			localFUD.Crc = localFjt.ReadWriteCode();
 			localFUD.Size = localFjt.GetReadPosition();
-			localFUS.H(localFUD);
+			localFUS.AddItem(localFUD);
 		}
 		return localFUS;
 	}

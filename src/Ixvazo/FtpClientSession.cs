@@ -1000,7 +1000,7 @@ namespace Ixvazo {
             try {
                 ((ExpectSession)this).GetSyncLock();
                 this.GetActiveThread();
-                return dirEntries.w() > 0;
+                return dirEntries.GetCount() > 0;
             }
             catch (Exception) {
             }
@@ -1894,17 +1894,17 @@ namespace Ixvazo {
                             break;
 
                         case ActionDownload:
-                            if (!overwrite && localFile != null && localFile.w() && !appendToLocalFile) {
+                            if (!overwrite && localFile != null && localFile.PathExists() && !appendToLocalFile) {
                                 throw new PgpException(148, "LocalFile already exists and Overwrite is False.");
                             }
                             if (this.remoteFile == null || this.remoteFile.Length == 0) {
                                 throw new PgpException(146, "Please specify a remote file for download.");
                             }
                             if (localFile != null) {
-                                if (startOffset > 0 && !localFile.w()) {
+                                if (startOffset > 0 && !localFile.PathExists()) {
                                     throw new PgpException(145, "Local file does not exist and StartByte > 0");
                                 }
-                                if (appendToLocalFile && !localFile.w()) {
+                                if (appendToLocalFile && !localFile.PathExists()) {
                                     throw new PgpException(145, "Local file does not exist and AppendToLocalFile=True");
                                 }
                                 downloadStream = new BufferedStream(new FileOutputStream(localFile, startOffset > 0 || appendToLocalFile));
@@ -1914,11 +1914,11 @@ namespace Ixvazo {
                                 downloadStream = LocalStream;
                             }
 
-                            ProgressTrackers[1].x = 0;
+                            ProgressTrackers[1].Total = 0;
                             if (calculatePercentDone) {
                                 try {
                                     SendFtpCommand("SIZE", this.remoteFile);
-                                    ProgressTrackers[1].x = long.Parse(StringHelper.DO(ResponseText, 4));
+                                    ProgressTrackers[1].Total = long.Parse(StringHelper.DO(ResponseText, 4));
                                 }
                                 catch (PgpException) {
                                 }
@@ -1947,17 +1947,17 @@ namespace Ixvazo {
                                 throw new PgpException(145, "Please specify a local file for upload.");
                             }
                             uploadStream = DataStream;
-                            ProgressTrackers[1].x = 0;
+                            ProgressTrackers[1].Total = 0;
                             if (uploadStream == null) {
                                 uploadStream = new DecodingStream(new FileInputStream(localFile));
                                 closeStreams = true;
                                 if (calculatePercentDone) {
-                                    ProgressTrackers[0].x = localFile.v;
+                                    ProgressTrackers[0].Total = localFile.SizeInBytes;
                                 }
                             }
                             else if (calculatePercentDone) {
                                 try {
-                                    ProgressTrackers[0].x = DataStream.op();
+                                    ProgressTrackers[0].Total = DataStream.op();
                                 }
                                 catch (System.IO.IOException) { }
                             }
@@ -2147,12 +2147,12 @@ namespace Ixvazo {
 
                         if (value.Length == 14) {
                             DateTime time = DateTime.ParseExact(value, "yyyyMMddHHmmss", null);
-                            localFile.H((long)(time.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds + milliseconds));
+                            localFile.TrySetLastWriteTime((long)(time.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds + milliseconds));
                         }
                     }
 
                     if (action == ActionUpload && localFile != null && preserveFileTime) {
-                        SyndicationDate fileTime = new SyndicationDate(localFile.Y());
+                        SyndicationDate fileTime = new SyndicationDate(localFile.LastWriteMillis());
                         string formatted = fileTime.FormatUtc("");
                         this.SendFtpCommand("MFMT", formatted + " " + this.remoteFile, true, true);
                     }
@@ -2163,8 +2163,8 @@ namespace Ixvazo {
             }
 
             if (error != null) {
-                if (action == ActionDownload && localFile != null && localFile.v == 0) {
-                    localFile.Q();
+                if (action == ActionDownload && localFile != null && localFile.SizeInBytes == 0) {
+                    localFile.DeletePath();
                 }
                 if (error.E() == SecurityProvider.ProcessingError) {
                     string message = IsConnected() ? "Interrupted." : "Timeout.";
@@ -2205,20 +2205,20 @@ namespace Ixvazo {
         }
 
         public int GetDirEntryCount() {
-            return dirEntries.w();
+            return dirEntries.GetCount();
         }
 
         public DavFileInfo GetDirEntry(int index) {
             this.EnsureDirEntry(index);
-            return (DavFileInfo)dirEntries.N(index);
+            return (DavFileInfo)dirEntries.Get(index);
         }
 
         internal void EnsureDirEntry(int index) {
-            if (index < 0 || index >= dirEntries.w()) {
+            if (index < 0 || index >= dirEntries.GetCount()) {
                 throw new PgpException(202, "Invalid DirEntry index.");
             }
-            if (dirEntries.N(index) == null) {
-                dirEntries.r(new DavFileInfo(), index);
+            if (dirEntries.Get(index) == null) {
+                dirEntries.Set(new DavFileInfo(), index);
             }
         }
 
@@ -2373,7 +2373,7 @@ namespace Ixvazo {
                 return;
             }
             if (entryNotifier != null) {
-                entryNotifier.ForwardChunk(index, position, calculatePercentDone ? ProgressTrackers[index].X(position) : 0, data);
+                entryNotifier.ForwardChunk(index, position, calculatePercentDone ? ProgressTrackers[index].ComputePercent(position) : 0, data);
             }
         }
 
@@ -2409,9 +2409,9 @@ namespace Ixvazo {
                 WaitForSynchronizedEvents();
                 return;
             }
-            if (maxDirEntries == -1 || (maxDirEntries > 0 && dirEntries.w() < maxDirEntries)) {
+            if (maxDirEntries == -1 || (maxDirEntries > 0 && dirEntries.GetCount() < maxDirEntries)) {
                 DavFileInfo entry = new DavFileInfo(line, name, isDirectory, false, size, modified);
-                dirEntries.j(entry);
+                dirEntries.AddItem(entry);
             }
             if (entryNotifier != null) {
                 entryNotifier.NotifyTransfer(line, name, isDirectory, size, modified);

@@ -345,9 +345,9 @@ namespace Ixvazo
 		/// </summary>
 		public string FindHeaderValue(string str)
 		{
-			for (int i = 0; i < headers.w(); i++)
+			for (int i = 0; i < headers.GetCount(); i++)
 			{
-				EdiPartyInfo party = (EdiPartyInfo)headers.N(i);
+				EdiPartyInfo party = (EdiPartyInfo)headers.Get(i);
 				if (party.GetIdentifier().Equals(str))
 				{
 					return party.GetQualifier();
@@ -365,7 +365,7 @@ namespace Ixvazo
 		{
 			if (StringHelper.DU(arg2, "TransactionId"))
 			{
-				arg1.yR(TransactionId);
+				arg1.AppendText(TransactionId);
 			}
 			else
 			{
@@ -694,7 +694,7 @@ namespace Ixvazo
 			mimeDocument.SetCurrentName(this.RequestHeaders);
 			mimeDocument.SetBody(RequestBytes);
 			mimeDocument.IsLegacyPlatformSecurity();
-			for (int index = 0; index < mimeDocument.GetParts().w(); index++)
+			for (int index = 0; index < mimeDocument.GetParts().GetCount(); index++)
 			{
 				string aa = mimeDocument.GetPart(index).GetDispositionValue();
 				mimeDocument.GetPart(index).GetMediaType();
@@ -1060,11 +1060,11 @@ namespace Ixvazo
 			text += "\r\n</P> </BODY></HTML>\r\n";
 			htmlPart.SetData(StringHelper.wR(text));
 			mimeDocument.GetParts().Clear();
-			mimeDocument.GetParts().j(htmlPart);
+			mimeDocument.GetParts().AddItem(htmlPart);
 			MimePart2 textPart = new MimePart2();
 			textPart.ParseContentType("text/plain");
 			textPart.SetData(StringHelper.wR(this.BuildReceiptFields()));
-			mimeDocument.GetParts().j(textPart);
+			mimeDocument.GetParts().AddItem(textPart);
 			mimeDocument.SetContentType("multipart/report");
 			mimeDocument.SetContentEncoding("report-type=gisb-acknowledgement-receipt");
 			mimeDocument.GetActiveThread();

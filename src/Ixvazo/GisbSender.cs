@@ -691,8 +691,8 @@ namespace Ixvazo
         /// </summary>
         public int FindRequestHeader(string s)
         {
-            for (int i = 0; i < customHeaderNames.w(); i++)
-                if (StringHelper.DU(s, (string)customHeaderNames.N(i)))
+            for (int i = 0; i < customHeaderNames.GetCount(); i++)
+                if (StringHelper.DU(s, (string)customHeaderNames.Get(i)))
                     return i;
             return -1;
         }
@@ -705,19 +705,19 @@ namespace Ixvazo
         {
             int hInd;
             if ((hInd = FindRequestHeader("Accept")) != -1)
-                this.SetAccept((string)customHeaderValues.N(hInd));
+                this.SetAccept((string)customHeaderValues.Get(hInd));
             if ((hInd = FindRequestHeader("From")) != -1)
-                SetFrom((string)customHeaderValues.N(hInd));
+                SetFrom((string)customHeaderValues.Get(hInd));
             if ((hInd = FindRequestHeader("Referer")) != -1)
-                this.SetReferer((string)customHeaderValues.N(hInd));
+                this.SetReferer((string)customHeaderValues.Get(hInd));
             if ((hInd = FindRequestHeader("Pragma")) != -1)
-                this.SetPragma((string)customHeaderValues.N(hInd));
+                this.SetPragma((string)customHeaderValues.Get(hInd));
         }
 
         public bool WriteTransactionField(TextBuffer2 pkt, string HeaderField)
         {
             if (StringHelper.DU(HeaderField, "TransactionId"))
-                pkt.yR(transactionId);
+                pkt.AppendText(transactionId);
             else
                 return false;
             return true;
@@ -858,14 +858,14 @@ namespace Ixvazo
             }
             AddFormField("input-format", ediDocument.GetContentType());
 
-            int lhIdx = partNames.w();
+            int lhIdx = partNames.GetCount();
 
             for (int i = 0; i < lhIdx; i++)
             {
-                string name = "Content-Disposition: form-data; name=\"" + (string)partNames.U(i) + "\"\r\n";
-                byte[] lkB = StringHelper.wR((string)partValues.U(i));
+                string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
+                byte[] lkB = StringHelper.wR((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
-                mpm.GetParts().j(pb);
+                mpm.GetParts().AddItem(pb);
             }
 
             // The lists are emptied so that the second loop emits only the fields added after
@@ -882,25 +882,25 @@ namespace Ixvazo
             string name2 = "Content-Disposition: form-data; name=\"input-data\"; filename=\"" + cc2 + "\"\r\n" + pgp.IsPlatformSecurityEnabled();
             byte[] value2 = pgp.GetContent();
             MimePart2 pb2 = new MimePart2(name2, 0, value2);
-            mpm.GetParts().j(pb2);
+            mpm.GetParts().AddItem(pb2);
 
             if (!ediVersion.Equals("1.4") && !receiptDispositionTo.Equals("") && receiptSecuritySelection.Length > 0)
                 AddFormField("receipt-security-selection", receiptSecuritySelection);
 
-            for (int i = 0; i < extraHeaders.w(); i++)
+            for (int i = 0; i < extraHeaders.GetCount(); i++)
             {
-                EdiPartyInfo pUd = (EdiPartyInfo)extraHeaders.N(i);
+                EdiPartyInfo pUd = (EdiPartyInfo)extraHeaders.Get(i);
                 AddFormField(pUd.GetIdentifier(), pUd.GetQualifier());
             }
 
-            lhIdx = partNames.w();
+            lhIdx = partNames.GetCount();
 
             for (int i = 0; i < lhIdx; i++)
             {
-                string name = "Content-Disposition: form-data; name=\"" + (string)partNames.U(i) + "\"\r\n";
-                byte[] lkB = StringHelper.wR((string)partValues.U(i));
+                string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
+                byte[] lkB = StringHelper.wR((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
-                mpm.GetParts().j(pb);
+                mpm.GetParts().AddItem(pb);
             }
 
             mpm.GetActiveThread();

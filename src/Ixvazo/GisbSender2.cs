@@ -1141,7 +1141,7 @@ namespace Ixvazo {
 			{
 				// The text is encoded with the sender's current encoding name. Changing that
 				// encoding before this call changes the bytes produced from the same text.
-				sender.SetPgpOutput(Ixvazo.TextEncoder.w(text, sender.GetEncodingName()));
+				sender.SetPgpOutput(Ixvazo.TextEncoder.Encode(text, sender.GetEncodingName()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1264,7 +1264,7 @@ namespace Ixvazo {
 			{
 				// The encoding comes from the sender at the time of the call, as in
 				// SetSignatureText.
-				sender.SetPgpSignedData(Ixvazo.TextEncoder.w(text, sender.GetEncodingName()));
+				sender.SetPgpSignedData(Ixvazo.TextEncoder.Encode(text, sender.GetEncodingName()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{

@@ -414,7 +414,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.SetHashValue(TextEncoder.w(value, m_impl.GetEncodingName()));
+				m_impl.SetHashValue(TextEncoder.Encode(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{
@@ -462,7 +462,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the implementation's encoding name at the time of this
 				// call.
-				m_impl.SetKey(TextEncoder.w(value, m_impl.GetEncodingName()));
+				m_impl.SetKey(TextEncoder.Encode(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{

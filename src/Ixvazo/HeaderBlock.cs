@@ -55,7 +55,7 @@ namespace Ixvazo {
 		///			  information.</returns>
 		//=========================================================================
 		public int Count() {
-			return headers.w();
+			return headers.GetCount();
 		}
 	
 		//=========================================================================
@@ -67,7 +67,7 @@ namespace Ixvazo {
 		///			of "Content-Type: text/html")</returns>
 		//=========================================================================
 		public string GetName(int index) {
-			return ((TextAccumulator)headers.N(index)).GetPrefix();
+			return ((TextAccumulator)headers.Get(index)).GetPrefix();
 		}
 	
 		//=========================================================================
@@ -79,7 +79,7 @@ namespace Ixvazo {
 		///			"text/html" in "Content-Type: text/html").</returns>
 		//=========================================================================
 		public string GetValue(int index) {
-			return ((TextAccumulator)headers.N(index)).GetContent();
+			return ((TextAccumulator)headers.Get(index)).GetContent();
 		}
 	
 		//=========================================================================
@@ -230,10 +230,10 @@ namespace Ixvazo {
 
 				value = rawHeader.Substring(i).Trim();
 
-				if(name.Length == 0 && nameValues.w() > 0) {
-					((TextAccumulator)nameValues.j()).AppendWord(value);
+				if(name.Length == 0 && nameValues.GetCount() > 0) {
+					((TextAccumulator)nameValues.LastElement()).AppendWord(value);
 				} else {
-					nameValues.j(new TextAccumulator(name, value));
+					nameValues.AddItem(new TextAccumulator(name, value));
 				}
 			}
 		}
@@ -258,8 +258,8 @@ namespace Ixvazo {
 		public static string Serialize(ObjectList nameValues) {
 			var result = "";
 	
-			for(var i = 0; i < nameValues.w(); i++) {
-				var header = (TextAccumulator)nameValues.N(i);
+			for(var i = 0; i < nameValues.GetCount(); i++) {
+				var header = (TextAccumulator)nameValues.Get(i);
 				if(header.GetPrefix().Length > 0) {
 					result += header.GetPrefix() + ":";
 				}
@@ -284,8 +284,8 @@ namespace Ixvazo {
 		/// </returns>
 		//=========================================================================
 		public static bool ContainsHeader(ObjectList nameValues, string headerName) {
-			for(var i = 0; i < nameValues.w(); i++)
-				if(((TextAccumulator)nameValues.N(i)).MatchesPrefix(headerName)) {
+			for(var i = 0; i < nameValues.GetCount(); i++)
+				if(((TextAccumulator)nameValues.Get(i)).MatchesPrefix(headerName)) {
 					return true;
 				}
 			return false;
@@ -311,8 +311,8 @@ namespace Ixvazo {
 				return null;
 			}
 	
-			for(var i = 0; i < nameValues.w(); i++) {
-				var header = (TextAccumulator)nameValues.N(i);
+			for(var i = 0; i < nameValues.GetCount(); i++) {
+				var header = (TextAccumulator)nameValues.Get(i);
 				if(header.MatchesPrefix(field)) {
 					return header;
 				}

@@ -96,7 +96,7 @@ namespace Ixvazo
 
         public global::Ixvazo.HeaderField GetEntry(int index)
         {
-            return (global::Ixvazo.HeaderField)this.entries.U(index);
+            return (global::Ixvazo.HeaderField)this.entries.Get(index);
         }
 
         /// <summary>
@@ -107,8 +107,8 @@ namespace Ixvazo
         {
             while (this.size > maxSize)
             {
-                int num = this.entries.w() - 1;
-                object obj = this.entries.U(num);
+                int num = this.entries.GetCount() - 1;
+                object obj = this.entries.Get(num);
                 this.entries.Remove(obj);
                 HeaderField field = (HeaderField)obj;
                 // Must subtract exactly the amount Add counted for this entry, so that size
@@ -124,7 +124,7 @@ namespace Ixvazo
         /// </summary>
         public void Add(string name, string value)
         {
-            this.entries.uv(62, new global::Ixvazo.HeaderField(name, value));
+            this.entries.InsertItem(62, new global::Ixvazo.HeaderField(name, value));
             this.size += name.Length + value.Length + 32;
         }
 
@@ -134,10 +134,10 @@ namespace Ixvazo
         /// </summary>
         public int FindExactIndex(global::Ixvazo.HeaderField field)
         {
-            for (int i = 1; i < this.entries.w(); i++)
+            for (int i = 1; i < this.entries.GetCount(); i++)
             {
-                if (((global::Ixvazo.HeaderField)this.entries.U(i)).Name().Equals(field.Name()) && 
-                    ((global::Ixvazo.HeaderField)this.entries.U(i)).Value().Equals(field.Value()))
+                if (((global::Ixvazo.HeaderField)this.entries.Get(i)).Name().Equals(field.Name()) && 
+                    ((global::Ixvazo.HeaderField)this.entries.Get(i)).Value().Equals(field.Value()))
                 {
                     return i;
                 }
@@ -152,9 +152,9 @@ namespace Ixvazo
         public int FindNameIndex(string name)
         {
             int result = -1;
-            for (int i = 1; i < this.entries.w(); i++)
+            for (int i = 1; i < this.entries.GetCount(); i++)
             {
-                if (((global::Ixvazo.HeaderField)this.entries.U(i)).Name().Equals(name))
+                if (((global::Ixvazo.HeaderField)this.entries.Get(i)).Name().Equals(name))
                 {
                     result = i;
                     return result;
@@ -250,7 +250,7 @@ namespace Ixvazo
             }
             if (node.ZeroChild == null && node.OneChild == null)
             {
-                output.yR(node.Symbol);
+                output.AppendChar(node.Symbol);
                 return true;
             }
             return false;

@@ -52,7 +52,7 @@ namespace Ixvazo
 		
 		public void ResetState()
 		{
-			this.Rc();
+			this.ResetToDefaults();
 			headerParser.SetListener(null);
 		}
 		
@@ -191,10 +191,10 @@ namespace Ixvazo
 				// is used.
 				if (field.GetComponentCount() > 0)
 				{
-					AM(field.GetComponentValue(0));
+					SetMessageType(field.GetComponentValue(0));
 					return;
 				}
-				AM(field.GetCurrentSeparator());
+				SetMessageType(field.GetCurrentSeparator());
 			}
 		}
 		/// <summary>
@@ -270,7 +270,7 @@ namespace Ixvazo
 				throw new PgpException(1102, "Invalid segment: Missing elements in MSH or MSH too short.");
 			}
 			var delimiters = new DelimiterSet();
-			delimiters.CopyFrom(this.E());
+			delimiters.CopyFrom(this.CurrentDelimiters());
 			delimiters.SetSegmentTerminator('\r');
 			// HL7 headers declare their own delimiters: the char after the three-letter tag is the
 			// field separator, and the next four are the encoding chars.
@@ -415,7 +415,7 @@ namespace Ixvazo
 		private void AddSimpleField(LoopDefinition definition, string name, int type, int minLength, int maxLength, bool optional, string label)
 		{
 			definition.CreateField(name, type, minLength, maxLength, optional, label);
-			if (P())
+			if (GetValidationMode())
 			{
 				// The new field is the last one added, at GetKind() minus one; code tables are
 				// loaded only when P() holds.
@@ -429,7 +429,7 @@ namespace Ixvazo
 		private void AddComponent(SchemaGroup group, int type, int minLength, int maxLength, bool optional, string label)
 		{
 			group.AddNamedElement(type, minLength, maxLength, optional, label);
-			if (P())
+			if (GetValidationMode())
 			{
 				CodeTableLoader.Populate(1, (SimpleElement) group.GetChild(group.GetChildCount() - 1), label);
 			}
@@ -490,7 +490,7 @@ namespace Ixvazo
 		private void InitializeSegmentTags()
 		{
 			// These tags are the segments this envelope recognises itself.
-			ipj = new string[] {"FHS", "BHS", "MSH", "TXE", "BTS", "FTS"};
+			envelopeTags = new string[] {"FHS", "BHS", "MSH", "TXE", "BTS", "FTS"};
 		}
 		
 		/// <summary>

@@ -455,7 +455,7 @@ namespace Ixvazo
 		public static string ReadAllText(string path)
 		{
 			var file = new FilePath(path);
-			return file.a();
+			return file.DirectoryName();
 		}
 		
 		/// <summary>
@@ -718,7 +718,7 @@ namespace Ixvazo
 		public static bool HasValidContent(string path)
 		{
 			var file = new FilePath(path);
-			return file.w();
+			return file.PathExists();
 		}
 		
 		/// <summary>

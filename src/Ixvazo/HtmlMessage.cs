@@ -148,7 +148,7 @@ namespace Ixvazo
 			{
 				if (ShouldUseTempFile())
 				{
-					TempFile = FilePath.Q(tempFilePath);
+					TempFile = FilePath.TempPathIn(tempFilePath);
 					try
 					{
 						n = new BufferedStream(new FileOutputStream(TempFile));
@@ -164,10 +164,10 @@ namespace Ixvazo
 				}
 				MimeDocument aa = null;
 				MimeDocument ab = new MimeDocument(null, SyncLock);
-				int ac = 1 + images.w() + attachments.w() + linkedFiles.w();
-				if (ac == 1 && htmlText.y == 0)
+				int ac = 1 + images.GetCount() + attachments.GetCount() + linkedFiles.GetCount();
+				if (ac == 1 && htmlText.Length == 0)
 				{
-					base.SetMessageText(plainText.r());
+					base.SetMessageText(plainText.GetString());
 					SetExtraHeadersRaw(GetExtraHeaders());
 				}
 				else
@@ -178,17 +178,17 @@ namespace Ixvazo
 					{
 						ab.GetParts().Add(new MimePart2());
 					}
-					if (htmlText.y > 0)
+					if (htmlText.Length > 0)
 					{
 						aa = new MimeDocument(null, SyncLock);
 						aa.GetParts().Add(new MimePart2());
 						aa.GetParts().Add(new MimePart2());
 						aa.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
 						aa.SetContentType("multipart/alternative");
-						aa.SetPartRawBytes(IdleAction, Configuration.N(plainText.r()));
+						aa.SetPartRawBytes(IdleAction, Configuration.N(plainText.GetString()));
 						aa.SetPartContentType(IdleAction, "text/plain");
 						aa.SetPartEncodingCode(IdleAction, messageTextEncoding);
-						aa.SetPartRawBytes(SendAction, Configuration.N(htmlText.r()));
+						aa.SetPartRawBytes(SendAction, Configuration.N(htmlText.GetString()));
 						aa.SetPartEncodingCode(SendAction, messageTextEncoding);
 						aa.SetPartContentType(SendAction, "text/html");
 						string af = Configuration.U();
@@ -211,7 +211,7 @@ namespace Ixvazo
 							base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 							if (ShouldUseTempFile())
 							{
-								SetLocalPath(TempFile.Dw());
+								SetLocalPath(TempFile.FullPathOrGiven());
 							}
 						}
 					}
@@ -223,13 +223,13 @@ namespace Ixvazo
 							{
 								ab.SetPartCharset(IdleAction, "charset=\"" + Configuration.U() + "\"");
 							}
-							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.N(plainText.r()));
+							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.N(plainText.GetString()));
 							ab.SetPartContentType(IdleAction, "text/plain");
 							ab.SetPartEncodingCode(IdleAction, messageTextEncoding);
 						}
 						else
 						{
-							base.SetMessageText(plainText.r());
+							base.SetMessageText(plainText.GetString());
 						}
 					}
 					if (ac > SendAction)
@@ -238,7 +238,7 @@ namespace Ixvazo
 						{
 							ab.SetContentType(outerContentType);
 						}
-						else if (images.w() > IdleAction)
+						else if (images.GetCount() > IdleAction)
 						{
 							ab.SetContentType("multipart/related");
 						}
@@ -247,14 +247,14 @@ namespace Ixvazo
 							ab.SetContentType("multipart/mixed");
 						}
 						int ag = SendAction;
-						for (int ah = IdleAction; ah < images.w(); ah++)
+						for (int ah = IdleAction; ah < images.GetCount(); ah++)
 						{
 							string ai = GetImage(ah).GetString();
 							ai = ResolvePath(ai);
 							byte[] aj = GetImage(ah).GetBytes();
 							if (aj != null && aj.Length > IdleAction)
 							{
-								ab.SetPartRawBytes(ag, ((ByteContent)images.N(ah)).GetBytes());
+								ab.SetPartRawBytes(ag, ((ByteContent)images.Get(ah)).GetBytes());
 								ab.SetPartContentType(ag, GetImage(ah).GetContentType());
 							}
 							else
@@ -270,15 +270,15 @@ namespace Ixvazo
 						for (int al = 0; al < IsWindowsPlatform(); al++)
 						{
 							ObjectList ay = ab.GetParts();
-							MailAttachment am = (MailAttachment)attachments.U(al);
+							MailAttachment am = (MailAttachment)attachments.Get(al);
 							if (encodeAttachments)
 							{
 								am.SetFileName(am.GetFieldName());
 							}
-							ay.r(am, ag);
+							ay.Set(am, ag);
 							ag++;
 						}
-						for (int an = IdleAction; an < linkedFiles.w(); an++)
+						for (int an = IdleAction; an < linkedFiles.GetCount(); an++)
 						{
 							string ao = GetLinkedFileName(an);
 							string ap = GetLinkedFileId(an, ao);
@@ -309,7 +309,7 @@ namespace Ixvazo
 						base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 						if (ShouldUseTempFile())
 						{
-							SetLocalPath(TempFile.Dw());
+							SetLocalPath(TempFile.FullPathOrGiven());
 						}
 					}
 				}
@@ -378,11 +378,11 @@ namespace Ixvazo
 				{
 					try
 					{
-						TempFile.Q();
+						TempFile.DeletePath();
 					}
 					catch (Exception)
 					{
-						ReportError(new PgpException(304, "Could not delete temporary file \"" + TempFile.H() + "\"."));
+						ReportError(new PgpException(304, "Could not delete temporary file \"" + TempFile.FileName() + "\"."));
 					}
 					TempFile = null;
 				}
@@ -452,9 +452,9 @@ namespace Ixvazo
 				int ab = n.GetIndex();
 				if (n.IsValueless())
 				{
-					return ((MailAttachment)attachments.U(ab)).GetMediaType();
+					return ((MailAttachment)attachments.Get(ab)).GetMediaType();
 				}
-				((MailAttachment)attachments.U(ab)).ParseContentType(n.GetValue());
+				((MailAttachment)attachments.Get(ab)).ParseContentType(n.GetValue());
 			}
 			else if (n.IsNamed("MessageTextEncoding"))
 			{
@@ -481,9 +481,9 @@ namespace Ixvazo
 				int ac = n.GetIndex();
 				if (n.IsValueless())
 				{
-					return ((MailAttachment)attachments.U(ac)).GetEncodingIndex().ToString();
+					return ((MailAttachment)attachments.Get(ac)).GetEncodingIndex().ToString();
 				}
-				((MailAttachment)attachments.U(ac)).SetEncodingIndex(n.GetIntValue());
+				((MailAttachment)attachments.Get(ac)).SetEncodingIndex(n.GetIntValue());
 			}
 			else if (n.IsNamed("ConvertImgData2CID"))
 			{
@@ -515,7 +515,7 @@ namespace Ixvazo
 		private void EnsureFileExists(string n)
 		{
 			FilePath aa = new FilePath(n);
-			if (!aa.w())
+			if (!aa.PathExists())
 			{
 				throw new PgpException(303, "File '" + n + "' does not exist.");
 			}
@@ -527,28 +527,28 @@ namespace Ixvazo
 		public MailAttachment SetState(int n)
 		{
 			EnsureAttachment(n);
-			return (MailAttachment)attachments.N(n);
+			return (MailAttachment)attachments.Get(n);
 		}
 		internal void EnsureAttachment(int n)
 		{
-			if (n < IdleAction || n >= attachments.w())
+			if (n < IdleAction || n >= attachments.GetCount())
 			{
 				throw new PgpException(202, "Invalid AttachmentIndex.");
 			}
-			if (attachments.N(n) == null)
+			if (attachments.Get(n) == null)
 			{
-				attachments.r(new MailAttachment(), n);
+				attachments.Set(new MailAttachment(), n);
 			}
 		}
 		public int IsWindowsPlatform()
 		{
-			return attachments.w();
+			return attachments.GetCount();
 		}
 		private void SetAttachmentCount(int n)
 		{
 			if (n >= IdleAction)
 			{
-				attachments.w(n);
+				attachments.Resize(n);
 			}
 		}
 		public bool CleanSession()
@@ -572,8 +572,8 @@ namespace Ixvazo
 		private void ParseHtml()
 		{
 			ClearResources();
-			plainText.r(IdleAction);
-			htmlText.r(IdleAction);
+			plainText.SetLength(IdleAction);
+			htmlText.SetLength(IdleAction);
 			inPre = false;
 			inStyle = false;
 			baseUrl = "";
@@ -602,7 +602,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							htmlText.Wy(ab, IdleAction, aa);
+							htmlText.AppendChars(ab, IdleAction, aa);
 						}
 					}
 				}
@@ -621,7 +621,7 @@ namespace Ixvazo
 							}
 							else
 							{
-								htmlText.Wy(ab, IdleAction, aa);
+								htmlText.AppendChars(ab, IdleAction, aa);
 							}
 						}
 					}
@@ -649,17 +649,17 @@ namespace Ixvazo
 		public ByteContent GetImage(int n)
 		{
 			SetDelay(n);
-			return (ByteContent)images.N(n);
+			return (ByteContent)images.Get(n);
 		}
 		internal void SetDelay(int n)
 		{
-			if (n < IdleAction || n >= images.w())
+			if (n < IdleAction || n >= images.GetCount())
 			{
 				throw new PgpException(202, "Inavlid ImageIndex.");
 			}
-			if (images.N(n) == null)
+			if (images.Get(n) == null)
 			{
-				images.r(new ByteContent(), n);
+				images.Set(new ByteContent(), n);
 			}
 		}
 		public ObjectList GetDelay()
@@ -668,7 +668,7 @@ namespace Ixvazo
 		}
 		public string OpenRecordFile()
 		{
-			return htmlText.r();
+			return htmlText.GetString();
 		}
 		public void SetServerCaKey(string n)
 		{
@@ -695,7 +695,7 @@ namespace Ixvazo
 				return n;
 			}
 			FilePath aa = new FilePath(this.currentDirectory, n);
-			return aa.Dw();
+			return aa.FullPathOrGiven();
 		}
 		public string GetHtmlFilePath()
 		{
@@ -707,7 +707,7 @@ namespace Ixvazo
 			ParseHtml();
 			if (n.Length > IdleAction)
 			{
-				SetCurrentDirectory(StringHelper.kD(n, IdleAction, n.LastIndexOf(FilePath.y, StringComparison.Ordinal) + SendAction));
+				SetCurrentDirectory(StringHelper.kD(n, IdleAction, n.LastIndexOf(FilePath.SeparatorString, StringComparison.Ordinal) + SendAction));
 			}
 		}
 		private string ToContentId(string n)
@@ -718,20 +718,20 @@ namespace Ixvazo
 				char ac = n[ab];
 				if (char.IsLetterOrDigit(ac))
 				{
-					aa.yR(ac);
+					aa.AppendChar(ac);
 				}
 				else
 				{
-					aa.yR(((int)ac).ToString());
+					aa.AppendText(((int)ac).ToString());
 				}
 			}
-			return aa.r();
+			return aa.GetString();
 		}
 		private int FindResource(string n, ObjectList aa)
 		{
-			for (int ab = IdleAction; ab < aa.w(); ab++)
+			for (int ab = IdleAction; ab < aa.GetCount(); ab++)
 			{
-				if (((EmbeddedResource)aa.N(ab)).GetName().Equals(n))
+				if (((EmbeddedResource)aa.Get(ab)).GetName().Equals(n))
 				{
 					return ab;
 				}
@@ -741,7 +741,7 @@ namespace Ixvazo
 		private string GetResourceId(int n, ObjectList aa, string ab)
 		{
 			ab = StringHelper.H(3, ab);
-			if (n == -1 || n >= aa.w())
+			if (n == -1 || n >= aa.GetCount())
 			{
 				n = FindResource(ab, aa);
 			}
@@ -769,12 +769,12 @@ namespace Ixvazo
 				{
 					aa.Add(new ByteContent(ab, ToContentId(ab), "application/binary"));
 				}
-				n = aa.w() - SendAction;
+				n = aa.GetCount() - SendAction;
 			}
-			ac = ((ByteContent)aa.N(n)).GetContentId();
+			ac = ((ByteContent)aa.Get(n)).GetContentId();
 			if (ac == null)
 			{
-				((ByteContent)aa.N(n)).SetContentId(ac = ToContentId(ab));
+				((ByteContent)aa.Get(n)).SetContentId(ac = ToContentId(ab));
 			}
 			return ac;
 		}
@@ -808,7 +808,7 @@ namespace Ixvazo
 			int ae = FindResource(ad, images);
 			if (ae >= 0)
 			{
-				return ((ByteContent)images.U(ae)).GetContentId();
+				return ((ByteContent)images.Get(ae)).GetContentId();
 			}
 			images.Add(new ByteContent(ac, ad, ab));
 			return ad;
@@ -823,22 +823,22 @@ namespace Ixvazo
 		}
 		private string GetLinkedFileName(int n)
 		{
-			return ((EmbeddedResource)linkedFiles.N(n)).GetName();
+			return ((EmbeddedResource)linkedFiles.Get(n)).GetName();
 		}
 		private string GetLinkedFileContentType(int n)
 		{
-			return ((EmbeddedResource)linkedFiles.N(n)).GetContentType();
+			return ((EmbeddedResource)linkedFiles.Get(n)).GetContentType();
 		}
 		public override string GetMessageText()
 		{
-			return plainText.r();
+			return plainText.GetString();
 		}
 		public override void SetMessageText(string n)
 		{
-			plainText.r(IdleAction);
+			plainText.SetLength(IdleAction);
 			if (n != null)
 			{
-				plainText.yR(n);
+				plainText.AppendText(n);
 			}
 		}
 		public bool GetHtmlStreamMode()
@@ -908,7 +908,7 @@ namespace Ixvazo
 			base.ReceivedData = ab;
 			if (eventSink != null)
 			{
-				eventSink.OnBytesTransferred(n, aa, ProgressTrackers[n].X(aa));
+				eventSink.OnBytesTransferred(n, aa, ProgressTrackers[n].ComputePercent(aa));
 			}
 		}
 		public override void ForwardCount(int n)
@@ -929,9 +929,9 @@ namespace Ixvazo
 		{
 			bool aa = false;
 			string ab;
-			if (plainText.y > IdleAction)
+			if (plainText.Length > IdleAction)
 			{
-				char ac = StringHelper.DF(plainText, plainText.y - SendAction);
+				char ac = StringHelper.DF(plainText, plainText.Length - SendAction);
 				if (ac == ' ' || ac == '\n')
 				{
 					aa = true;
@@ -951,41 +951,41 @@ namespace Ixvazo
 				case '\n':break;
 				case '\r':break;
 				case '\x0001':
-					plainText.yR('<');
+					plainText.AppendChar('<');
 					aa = false;
-					htmlText.yR("&lt;");
+					htmlText.AppendText("&lt;");
 					continue;
 				case '\x0002':
-					plainText.yR('>');
+					plainText.AppendChar('>');
 					aa = false;
-					htmlText.yR("&gt;");
+					htmlText.AppendText("&gt;");
 					continue;
 				case '\x0003':
-					plainText.yR('&');
+					plainText.AppendChar('&');
 					aa = false;
-					htmlText.yR("&amp;");
+					htmlText.AppendText("&amp;");
 					continue;
 				case '\x0004':
-					plainText.yR(' ');
+					plainText.AppendChar(' ');
 					aa = true;
-					htmlText.yR("");
+					htmlText.AppendText("");
 					continue;
 				case '\x0005':
-					plainText.yR('"');
+					plainText.AppendChar('"');
 					aa = false;
-					htmlText.yR("&quot;");
+					htmlText.AppendText("&quot;");
 					continue;
 				case ' ':break;
 				default:
-					plainText.yR(ae);
+					plainText.AppendChar(ae);
 					aa = false;
-					htmlText.yR(ae);
+					htmlText.AppendChar(ae);
 					continue;
 				}
-				htmlText.yR(ae);
+				htmlText.AppendChar(ae);
 				if (inPre)
 				{
-					plainText.yR(ae);
+					plainText.AppendChar(ae);
 				}
 				else
 				{
@@ -993,7 +993,7 @@ namespace Ixvazo
 					{
 						continue;
 					}
-					plainText.yR(' ');
+					plainText.AppendChar(' ');
 				}
 				aa = true;
 			}
@@ -1006,15 +1006,15 @@ namespace Ixvazo
 		}
 		public void RaiseClosed(string n)
 		{
-			if (plainText.y > IdleAction)
+			if (plainText.Length > IdleAction)
 			{
-				char aa = StringHelper.DF(plainText, plainText.y - SendAction);
+				char aa = StringHelper.DF(plainText, plainText.Length - SendAction);
 				if (aa != ' ' && aa != '\n')
 				{
-					plainText.yR(' ');
+					plainText.AppendChar(' ');
 				}
 			}
-			htmlText.yR(n);
+			htmlText.AppendText(n);
 		}
 		public void RaiseListChanged(string n, string[] aa)
 		{
@@ -1046,7 +1046,7 @@ namespace Ixvazo
 		}
 		public void RaiseStateChanged(string n, string aa, string ab, bool ac)
 		{
-			htmlText.yR("<").yR(ab);
+			htmlText.AppendText("<").AppendText(ab);
 			bool ad = StringHelper.DU(ab, "IMG");
 			bool ae = StringHelper.DU(ab, "LINK");
 			bool af = StringHelper.DU(ab, "BODY");
@@ -1059,16 +1059,16 @@ namespace Ixvazo
 			{
 				inStyle = true;
 			}
-			for (int ah = IdleAction; ah < parser.attributeList.w(); ah++)
+			for (int ah = IdleAction; ah < parser.attributeList.GetCount(); ah++)
 			{
-				XmlAttribute aq = (XmlAttribute)parser.attributeList.N(ah);
+				XmlAttribute aq = (XmlAttribute)parser.attributeList.Get(ah);
 				string ai = aq.a();
 				string aj = aq.D();
 				if (aj.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("file:///", StringComparison.Ordinal))
 				{
 					aj = StringHelper.DO(aj, "file:///".Length);
 				}
-				htmlText.yR(" " + ai);
+				htmlText.AppendText(" " + ai);
 				if (aj.Length > IdleAction)
 				{
 					bool ak = aj.IndexOf("://", StringComparison.Ordinal) >= 0;
@@ -1077,7 +1077,7 @@ namespace Ixvazo
 						ak = baseUrl.IndexOf("://", StringComparison.Ordinal) >= 0;
 					}
 					char al = aj.IndexOf("\"", StringComparison.Ordinal) > 0 ? '\'' : '"';
-					htmlText.yR("=" + al);
+					htmlText.AppendText("=" + al);
 					if (ad && !ak && StringHelper.DU(ai, "SRC"))
 					{
 						if (aj.StartsWith("data:", StringComparison.Ordinal))
@@ -1091,38 +1091,38 @@ namespace Ixvazo
 								}
 								else
 								{
-									htmlText.yR("cid:" + am);
+									htmlText.AppendText("cid:" + am);
 								}
 							}
 							else
 							{
-								htmlText.yR(aj);
+								htmlText.AppendText(aj);
 							}
 						}
 						else
 						{
-							htmlText.yR("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
+							htmlText.AppendText("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
 					else if (ae && !ak && StringHelper.DU(ai, "HREF") && aj[IdleAction] != '/')
 					{
-						htmlText.yR("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
+						htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 					}
 					else if (af && !ak && StringHelper.DU(ai, "BACKGROUND"))
 					{
 						if (IsImageFile(aj))
 						{
-							htmlText.yR("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
+							htmlText.AppendText("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
 						}
 						else
 						{
-							htmlText.yR("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
+							htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
 					else if (ag && StringHelper.DU(ai, "HREF"))
 					{
 						baseUrl = aj;
-						htmlText.yR(aj);
+						htmlText.AppendText(aj);
 					}
 					else
 					{
@@ -1132,39 +1132,39 @@ namespace Ixvazo
 							switch (an[ao])
 							{
 							case '\x0001':
-								htmlText.yR("&lt;");
+								htmlText.AppendText("&lt;");
 								continue;
 							case '\x0002':
-								htmlText.yR("&gt;");
+								htmlText.AppendText("&gt;");
 								continue;
 							case '\x0003':
-								htmlText.yR("&amp;");
+								htmlText.AppendText("&amp;");
 								continue;
 							case '\x0004':
-								htmlText.yR("");
+								htmlText.AppendText("");
 								continue;
 							case '\x0005':
-								htmlText.yR("&quot;");
+								htmlText.AppendText("&quot;");
 								continue;
 							}
-							htmlText.yR(an[ao]);
+							htmlText.AppendChar(an[ao]);
 						}
 					}
-					htmlText.yR(al);
+					htmlText.AppendChar(al);
 				}
 			}
-			htmlText.yR(">");
+			htmlText.AppendText(">");
 			if (StringHelper.DU(ab, "P"))
 			{
-				plainText.yR("\r\n\r\n");
+				plainText.AppendText("\r\n\r\n");
 			}
 			else if (StringHelper.DU(ab, "BR") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD") || StringHelper.DU(ab, "UL") || StringHelper.DU(ab, "H1") || StringHelper.DU(ab, "H2") || StringHelper.DU(ab, "H3") || StringHelper.DU(ab, "H4") || StringHelper.DU(ab, "H5") || StringHelper.DU(ab, "H6") || StringHelper.DU(ab, "H7") || StringHelper.DU(ab, "H8") || StringHelper.DU(ab, "H9") || StringHelper.DU(ab, "DIV") || StringHelper.DU(ab, "OL") || StringHelper.DU(ab, "TR"))
 			{
-				plainText.yR("\r\n");
+				plainText.AppendText("\r\n");
 			}
 			if (StringHelper.DU(ab, "TD") || StringHelper.DU(ab, "TH") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD"))
 			{
-				plainText.yR("  ");
+				plainText.AppendText("  ");
 			}
 		}
 		public void RaiseProgress(string n, string aa, string ab, bool ac)
@@ -1179,29 +1179,29 @@ namespace Ixvazo
 			}
 			if (!ac)
 			{
-				htmlText.yR("</" + ab + ">");
+				htmlText.AppendText("</" + ab + ">");
 			}
 		}
 		public void RaiseLoaded(string n)
 		{
-			htmlText.yR("<?" + n + ">");
+			htmlText.AppendText("<?" + n + ">");
 		}
 		public void RaiseNotice(string n)
 		{
-			htmlText.yR("<!--" + n + "-->");
+			htmlText.AppendText("<!--" + n + "-->");
 		}
 		public void RaiseSaved(string n, string aa)
 		{
 			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.DU(n, "endif"))
 			{
-				htmlText.yR("<![" + n + "]>");
+				htmlText.AppendText("<![" + n + "]>");
 				return;
 			}
-			htmlText.yR("<![ " + n + " [" + aa + "]]>");
+			htmlText.AppendText("<![ " + n + " [" + aa + "]]>");
 		}
 		public void RaiseOpened(string n)
 		{
-			htmlText.yR("<!" + n + ">");
+			htmlText.AppendText("<!" + n + ">");
 		}
 		private bool IsImageFile(string n)
 		{

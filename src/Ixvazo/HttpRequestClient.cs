@@ -1231,7 +1231,7 @@ namespace Ixvazo
 			
 			this.AppendCustomHeaders(request);
 			request.Append("\r\n");
-			return Encoding.GetEncoding("ISO-8859-1").GetBytes(request.r());
+			return Encoding.GetEncoding("ISO-8859-1").GetBytes(request.GetString());
 		}
 
 		private void AppendHeader(TextBuffer2 request, string name, string value)

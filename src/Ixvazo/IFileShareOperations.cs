@@ -1026,7 +1026,7 @@ namespace Ixvazo
 			int index = FindHeaderIndex(queryParams,"si");
 			// A non-empty "si" parameter names a stored access policy that can supply permissions
 			// and expiry, so both are required only when it is absent.
-			if(index < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParams.U(index)).GetValuePart()) == 0)
+			if(index < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParams.Get(index)).GetValuePart()) == 0)
 			{
 				CheckNotEmpty(thePermissions,"Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
 				CheckNotEmpty(theExpiryTime,"ExpiryTime must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
@@ -1440,9 +1440,9 @@ namespace Ixvazo
 			// Add metadata
 			HeaderEntry entry;
 			TextBuffer name = new TextBuffer();
-			for(int index = 0; index < metadata.w(); index++)
+			for(int index = 0; index < metadata.GetCount(); index++)
 			{
-				entry = (HeaderEntry)metadata.U(index);
+				entry = (HeaderEntry)metadata.Get(index);
 				name.m(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are sent unchanged; for example
 				// "color" becomes "x-ms-meta-color".
@@ -1582,9 +1582,9 @@ namespace Ixvazo
 			// Parse headers
 			TextBuffer name = new TextBuffer();
 			ObjectList headers = GetRequestHeaders();
-			for(int index = 0; index < headers.w(); index++)
+			for(int index = 0; index < headers.GetCount(); index++)
 			{
-				TextAccumulator header = (TextAccumulator)headers.U(index);
+				TextAccumulator header = (TextAccumulator)headers.Get(index);
 	            name.m(header.GetPrefix());
 				if(name.rX("x-ms-meta-"))
 				{
@@ -1918,9 +1918,9 @@ namespace Ixvazo
 		private void AddCustomQueryParams(System.Boolean theIsSigning)
 		{
 			// Add custom parameters first
-			for(int index = 0; index < queryParams.w(); index++)
+			for(int index = 0; index < queryParams.GetCount(); index++)
 			{
-				SortKey parameter = (SortKey)queryParams.U(index);
+				SortKey parameter = (SortKey)queryParams.Get(index);
 				// Outside signing, every custom parameter is added even if a parameter of that
 				// name already exists.
 				if(!theIsSigning || !HasHeader(ResponseHeaders,parameter.GetKeyPart()))
@@ -1943,9 +1943,9 @@ namespace Ixvazo
 			
 			// Add custom parameters
 			SortKey parameter;
-			for(int index = 0; index < queryParams.w(); index++)
+			for(int index = 0; index < queryParams.GetCount(); index++)
 			{
-				parameter = (SortKey)queryParams.U(index);
+				parameter = (SortKey)queryParams.Get(index);
 				if(!HasHeader(ResponseHeaders,parameter.GetKeyPart()))
 				{
 					AddResponseHeader(parameter.GetKeyPart(),parameter.GetValuePart());
@@ -1990,9 +1990,9 @@ namespace Ixvazo
 			}
 			
 			// Recontinue URL construction
-			for(int index = 0;index < ResponseHeaders.w(); index++)
+			for(int index = 0;index < ResponseHeaders.GetCount(); index++)
 			{
-				SortKey header = (SortKey)ResponseHeaders.U(index);
+				SortKey header = (SortKey)ResponseHeaders.Get(index);
 				// The first pair starts the query with '?' and every later pair is joined with
 				// '&'.
 				theURI.a(index > 0 ? '&' : '?');
@@ -2070,9 +2070,9 @@ namespace Ixvazo
 			// Build string
 			TextBuffer text = new TextBuffer();
 			SortKey header = null;
-			for(int index = 0; index < RequestHeaders2.w(); index++)
+			for(int index = 0; index < RequestHeaders2.GetCount(); index++)
 			{
-				header = (SortKey)RequestHeaders2.U(index);
+				header = (SortKey)RequestHeaders2.Get(index);
 				text.r(header.GetKeyPart());
 				text.r(": ");
 				text.r(header.GetValuePart());

@@ -910,7 +910,7 @@ namespace Ixvazo
                     this.currentFile = path;
                     if (GetLocalRoot().Length > 0)
                     {
-                        if (!GetLocalFile(path).w())
+                        if (!GetLocalFile(path).PathExists())
                         {
                             SendResponse(550, "\"" + path + "\" not found.");
                         }
@@ -1253,17 +1253,17 @@ namespace Ixvazo
             {
                 host = DictionaryHelper.B();
             }
-            text.yR("(");
+            text.AppendText("(");
             string[] octets = StringHelper.Dx(host, ".");
             for (int i = 0; i < octets.Length; i++)
             {
-                text.yR(octets[i]);
-                text.yR(",");
+                text.AppendText(octets[i]);
+                text.AppendText(",");
             }
-            text.yR((port >> 8).ToString() + ",");
-            text.yR((port & 0xFF).ToString() + ")");
+            text.AppendText((port >> 8).ToString() + ",");
+            text.AppendText((port & 0xFF).ToString() + ")");
 
-            return text.r();
+            return text.GetString();
         }
 
         /** Parse IP string and port string of the data port.
@@ -1486,7 +1486,7 @@ namespace Ixvazo
                     FilePath file = GetLocalFile(path);
                     if (file != null)
                     {
-                        localPath[0] = file.DH();
+                        localPath[0] = file.FullPathStrict();
                     }
                 }
                 catch (Exception)
@@ -1507,18 +1507,18 @@ namespace Ixvazo
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
-                if (file.Dx())
+                if (file.IsFile())
                 {
                     try
                     {
-                        this.downloadStream = new FileInputStream(file.DH());
+                        this.downloadStream = new FileInputStream(file.FullPathStrict());
                         if (dataChannel.IsWindowsPlatform() > 0)
                         {
                             ((FileInputStream)downloadStream).tk(dataChannel.IsWindowsPlatform());
                             LogInfo("Restart transferring file from "
                                 + dataChannel.IsWindowsPlatform().ToString() + ".");
                         }
-                        LogInfo("Downloaded server file at \"" + path + "\"(" + file.DH() + ")");
+                        LogInfo("Downloaded server file at \"" + path + "\"(" + file.FullPathStrict() + ")");
                     }
                     catch (IOException ex)
                     {
@@ -1590,7 +1590,7 @@ namespace Ixvazo
                     FilePath file = GetLocalFile(path);
                     if (file != null)
                     {
-                        localPath[0] = file.DH();
+                        localPath[0] = file.FullPathStrict();
                     }
                 }
                 catch (Exception)
@@ -1611,13 +1611,13 @@ namespace Ixvazo
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
-                if (file.Dx())
+                if (file.IsFile())
                 {
                     if (unique)
                     {
                         try
                         {
-                            string existing = file.DH();
+                            string existing = file.FullPathStrict();
                             string[] extension = new string[1];
                             string[] suffix = new string[1];
                             file = ListingBuilder.CreateUniqueFile(existing, extension, suffix);
@@ -1651,7 +1651,7 @@ namespace Ixvazo
                 }
                 try
                 {
-                    string target = file.DH();
+                    string target = file.FullPathStrict();
                     if (dataChannel.IsWindowsPlatform() > 0)
                     {
                         this.uploadStream = new LocalFileStream(target, true);
@@ -1724,9 +1724,9 @@ namespace Ixvazo
             if (GetLocalRoot().Length > 0)
             {
                 FilePath file = GetLocalFile(path);
-                if (file.Dx())
+                if (file.IsFile())
                 {
-                    if (!file.Q())
+                    if (!file.DeletePath())
                     {
                         code[0] = 207;
                         error[0] = "The file \"" + path + "\" cannot be deleted.";
@@ -1775,7 +1775,7 @@ namespace Ixvazo
             {
                 FilePath sourceFile = GetLocalFile(source);
                 FilePath targetFile = GetLocalFile(target);
-                if (!sourceFile.F(targetFile))
+                if (!sourceFile.MoveTo(targetFile))
                 {
                     code[0] = 208;
                     error[0] = "Failed to rename file \"" + source + "\" to \"" + target + "\"";
@@ -1827,18 +1827,18 @@ namespace Ixvazo
             if (GetLocalRoot().Length > 0)
             {
                 FilePath file = GetLocalFile(path);
-                if (!file.w())
+                if (!file.PathExists())
                 {
                     code[0] = 303;
                     error[0] = "The file \"" + path + "\" does not exist.";
                 }
                 else if (choice.Equals("SIZE"))
                 {
-                    value[0] = (file.v.ToString() ?? "");
+                    value[0] = (file.SizeInBytes.ToString() ?? "");
                 }
                 else if (choice.Equals("MDTM"))
                 {
-                    SyndicationDate date = new SyndicationDate(file.Y());
+                    SyndicationDate date = new SyndicationDate(file.LastWriteMillis());
                     value[0] = date.FormatUtc("");
                 }
             }
@@ -1869,14 +1869,14 @@ namespace Ixvazo
             if (GetLocalRoot().Length > 0)
             {
                 FilePath file = GetLocalFile(path);
-                if (!file.w())
+                if (!file.PathExists())
                 {
                     code[0] = 303;
                     error[0] = "The file \"" + path + "\" does not exist.";
                 }
                 else if (choice.Equals("SIZE"))
                 {
-                    value[0] = (file.v.ToString() ?? "");
+                    value[0] = (file.SizeInBytes.ToString() ?? "");
                 }
             }
             if (code[0] != 0)
@@ -1908,7 +1908,7 @@ namespace Ixvazo
                 this.dirEntries = null;
                 return false;
             }
-            if (this.dirEntries.w() > 0)
+            if (this.dirEntries.GetCount() > 0)
             {
                 listing[0] = ListingBuilder.FormatEntries(listType, path, LineDelimiter, this.user, this.dirEntries, format, this);
 
@@ -1932,7 +1932,7 @@ namespace Ixvazo
                 this.dirEntries = null;
                 return false;
             }
-            if (this.dirEntries.w() > 0)
+            if (this.dirEntries.GetCount() > 0)
             {
                 listing[0] = ListingBuilder.FormatEntries(listType, path, LineDelimiter, this.user, this.dirEntries, format, this);
 
@@ -1998,9 +1998,9 @@ namespace Ixvazo
             {
                 string localPath = ListingBuilder.CombinePathAfterPrefix(GetLocalRoot(), GetActiveThread(), path);
                 FilePath directory = new FilePath(localPath);
-                if (directory.DJ())
+                if (directory.IsExistingDirectory())
                 {
-                    if (!directory.Q())
+                    if (!directory.DeletePath())
                     {
                         code[0] = 207;
                         error[0] = "The directory \"" + localPath + "\" cannot be deleted.";
@@ -2047,7 +2047,7 @@ namespace Ixvazo
             {
                 string localPath = ListingBuilder.CombinePathAfterPrefix(GetLocalRoot(), GetActiveThread(), path);
                 FilePath directory = new FilePath(localPath);
-                if (!directory.DJ() && !directory.Ds())
+                if (!directory.IsExistingDirectory() && !directory.EnsureDirectories())
                 {
                     code[0] = 208;
                     error[0] = "Failed to create directory \"" + localPath + "\".";

@@ -757,15 +757,15 @@ namespace Ixvazo
 			{
 				if (aa.IsNamed("GmailId") && aa.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailA();
+					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailA();
 				}
 				if (aa.IsNamed("GmailLabels") && aa.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailC();
+					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailC();
 				}
 				if (aa.IsNamed("GmailThreadId") && aa.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.U(aa.GetIndex())).GetDetailB();
+					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailB();
 				}
 				return base.ApplyConfigProperty(aa);
 			}
@@ -955,7 +955,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SaveToFile(string aa)
 		{
-			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).w())
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).PathExists())
 			{
 				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
 			}
@@ -994,7 +994,7 @@ namespace Ixvazo
 
 		public void FetchToFile()
 		{
-			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).w())
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).PathExists())
 			{
 				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
 			}
@@ -1198,17 +1198,17 @@ namespace Ixvazo
 
 		public NamedReference GetRecipient(int aa) {
 			EnsureRecipient(aa);
-			return (NamedReference) recipients.N(aa);
+			return (NamedReference) recipients.Get(aa);
 		}
 
 		internal void EnsureRecipient(int aa) {
-			if (aa < 0 || aa >= recipients.w()) 
+			if (aa < 0 || aa >= recipients.GetCount()) 
 			{
 				throw new PgpException(202, "Invalid RecipientIndex.");
 			}
-			if (recipients.N(aa) == null) 
+			if (recipients.Get(aa) == null) 
 			{
-				recipients.r(new NamedReference(), aa);
+				recipients.Set(new NamedReference(), aa);
 			}
 		}
 
@@ -1225,18 +1225,18 @@ namespace Ixvazo
 		}
 
 		public int GetRecipientCount() {
-			return recipients.w();
+			return recipients.GetCount();
 		}
 
 		public void SetRecipientCount(int aa) {
 			if (aa >= 0) 
 			{
-				if (aa <= recipients.w()) 
+				if (aa <= recipients.GetCount()) 
 				{
-					recipients.w(aa);
+					recipients.Resize(aa);
 					return;
 				}
-				for (int ab = recipients.w(); ab < aa; ab++) 
+				for (int ab = recipients.GetCount(); ab < aa; ab++) 
 				{
 					recipients.Add(new NamedReference());
 				}
@@ -1248,7 +1248,7 @@ namespace Ixvazo
 		}
 
 		public int GetGmailMessageCount() {
-			return messageInfos.w();
+			return messageInfos.GetCount();
 		}
 
 		public ObjectList GetAttachmentParts() {
@@ -1256,22 +1256,22 @@ namespace Ixvazo
 		}
 
 		public int GetAttachmentPartCount() {
-			return messageParts.w();
+			return messageParts.GetCount();
 		}
 
 		public TriPartValue GetMailbox(int aa) {
 			EnsureMailbox(aa);
-			return (TriPartValue) mailboxes.N(aa);
+			return (TriPartValue) mailboxes.Get(aa);
 		}
 
 		internal void EnsureMailbox(int aa) {
-			if (aa < 0 || aa >= mailboxes.w()) 
+			if (aa < 0 || aa >= mailboxes.GetCount()) 
 			{
 				throw new PgpException(202, "Invalid MailboxIndex.");
 			}
-			if (mailboxes.N(aa) == null) 
+			if (mailboxes.Get(aa) == null) 
 			{
-				mailboxes.r(new TriPartValue(), aa);
+				mailboxes.Set(new TriPartValue(), aa);
 			}
 		}
 
@@ -1280,18 +1280,18 @@ namespace Ixvazo
 		}
 
 		public int GetMailboxCount() {
-			return mailboxes.w();
+			return mailboxes.GetCount();
 		}
 
 		public void SetMailboxCount(int aa) {
 			if (aa >= 0) 
 			{
-				if (aa <= mailboxes.w()) 
+				if (aa <= mailboxes.GetCount()) 
 				{
-					mailboxes.w(aa);
+					mailboxes.Resize(aa);
 					return;
 				}
-				for (int ab = mailboxes.w(); ab < aa; ab++) 
+				for (int ab = mailboxes.GetCount(); ab < aa; ab++) 
 				{
 					mailboxes.Add(new TriPartValue());
 				}
@@ -1656,7 +1656,7 @@ namespace Ixvazo
 				while (true)
 				{
 					base.WaitForResponse();
-					fZw.yR(ResponseText);
+					fZw.AppendText(ResponseText);
 					if (!ResponseText.EndsWith("}", StringComparison.Ordinal)) 
 					{
 						break;
@@ -1666,8 +1666,8 @@ namespace Ixvazo
 					// int.Parse throw.
 					int num = ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1;
 					int num2 = int.Parse(ResponseText.Substring(num, ResponseText.Length - 1 - num));
-					fZw.yR("\r\n");
-					ProgressTrackers[1].x = num2;
+					fZw.AppendText("\r\n");
+					ProgressTrackers[1].Total = num2;
 					if (num2 > 0) 
 					{
 						if (currentAction != ActionFetchInfo) 
@@ -1703,7 +1703,7 @@ namespace Ixvazo
 									{
 										OnTransferProgress(1, num3, text);
 									}
-									fZw.yR(text);
+									fZw.AppendText(text);
 								}
 							}
 							SetSendEnabled(false);
@@ -1716,7 +1716,7 @@ namespace Ixvazo
 						SetRawSocketData(SecurityProvider.CrLfBytes);
 					}
 				}
-				ResponseText = fZw.r();
+				ResponseText = fZw.GetString();
 			}
 			finally
 			{
@@ -1973,9 +1973,9 @@ namespace Ixvazo
 			TextBuffer2 fZw = new TextBuffer2(ParseAddress(array).Format());
 			while ((array = xNA.ReadToken(false)).Length != 0)
 			{
-				fZw.yR(", ").yR(ParseAddress(array).Format());
+				fZw.AppendText(", ").AppendText(ParseAddress(array).Format());
 			}
-			return fZw.r();
+			return fZw.GetString();
 		}
 
 		private ObjectList ParseAddressList(byte[] aa)
@@ -1988,10 +1988,10 @@ namespace Ixvazo
 			}
 			TokenReader2 xNA = new TokenReader2(aa, true);
 			byte[] array = xNA.ReadToken(false);
-			fLE.j(ParseAddress(array));
+			fLE.AddItem(ParseAddress(array));
 			while ((array = xNA.ReadToken(false)).Length != 0)
 			{
-				fLE.j(ParseAddress(array));
+				fLE.AddItem(ParseAddress(array));
 			}
 			return fLE;
 		}
@@ -2010,23 +2010,23 @@ namespace Ixvazo
 			senderList = FormatAddressList(xNA.ReadToken(false));
 			replyToList = FormatAddressList(xNA.ReadToken(false));
 			ObjectList fLE = ParseAddressList(xNA.ReadToken(false));
-			for (int i = 0; i < fLE.w(); i++)
+			for (int i = 0; i < fLE.GetCount(); i++)
 			{
-				NamedReference xhV = (NamedReference) fLE.N(i);
+				NamedReference xhV = (NamedReference) fLE.Get(i);
 				xhV.SetKind(0);
 				recipients.Add(xhV);
 			}
 			ObjectList fLE2 = ParseAddressList(xNA.ReadToken(false));
-			for (int j = 0; j < fLE2.w(); j++)
+			for (int j = 0; j < fLE2.GetCount(); j++)
 			{
-				NamedReference xhV2 = (NamedReference) fLE2.N(j);
+				NamedReference xhV2 = (NamedReference) fLE2.Get(j);
 				xhV2.SetKind(1);
 				recipients.Add(xhV2);
 			}
 			ObjectList fLE3 = ParseAddressList(xNA.ReadToken(false));
-			for (int k = 0; k < fLE3.w(); k++)
+			for (int k = 0; k < fLE3.GetCount(); k++)
 			{
-				NamedReference xhV3 = (NamedReference) fLE3.N(k);
+				NamedReference xhV3 = (NamedReference) fLE3.Get(k);
 				xhV3.SetKind(2);
 				recipients.Add(xhV3);
 			}
@@ -2325,9 +2325,9 @@ namespace Ixvazo
 								continue;
 							}
 							ObjectList fLE = MimeParameter.ParseParameters(xrG.GetValue(i));
-							for (int j = 0; j < fLE.w(); j++)
+							for (int j = 0; j < fLE.GetCount(); j++)
 							{
-								MimeParameter xqE = (MimeParameter) fLE.N(j);
+								MimeParameter xqE = (MimeParameter) fLE.Get(j);
 								if (xqE.MatchesName("charset"))
 								{
 									partCharset = xqE.GetValue();
@@ -2494,7 +2494,7 @@ namespace Ixvazo
 			{
 				// The expected length is the text plus 4, which covers the CRLFs added per line
 				// and the final blank line.
-				ProgressTrackers[1].x = aa.Length + 4;
+				ProgressTrackers[1].Total = aa.Length + 4;
 				ForwardLimit(1);
 			}
 			string[] array = StringHelper.Dx(StringHelper.O(aa), "\r\n");
@@ -2729,7 +2729,7 @@ namespace Ixvazo
 					ReportError(x);
 				}
 			}
-			ProgressTrackers[1].x = num;
+			ProgressTrackers[1].Total = num;
 			ForwardLimit(1);
 			bool flag2 = fetchTextAndHeaders && !includeHeaders;
 			if (num < 0)
@@ -2867,35 +2867,35 @@ namespace Ixvazo
 			TextBuffer2 fZw = new TextBuffer2();
 			TextBuffer2 fZw2 = new TextBuffer2();
 			string aa2 = StringHelper.Hw(++commandTag);
-			fZw.yR(aa2).yR(' ');
-			fZw.yR(aa);
+			fZw.AppendText(aa2).AppendChar(' ');
+			fZw.AppendText(aa);
 			if (ab != null)
 			{
-				fZw.yR(" ").yR((ab.Length > 0) ? ab : "\"\"");
+				fZw.AppendText(" ").AppendText((ab.Length > 0) ? ab : "\"\"");
 			}
 			if (ac != null)
 			{
-				fZw.yR(" ");
+				fZw.AppendText(" ");
 				if (aa.Equals("LOGIN"))
 				{
-					fZw2.yR(fZw.r());
+					fZw2.AppendText(fZw.GetString());
 					int num = ((ac.Length > 0) ? ac.Length : 2);
 					for (int i = 0; i < num; i++)
 					{
-						fZw2.yR('*');
+						fZw2.AppendChar('*');
 					}
 				}
-				fZw.yR((ac.Length > 0) ? ac : "\"\"");
+				fZw.AppendText((ac.Length > 0) ? ac : "\"\"");
 			}
 			if (ad != null)
 			{
 				int length = Configuration.N(ad).Length;
-				fZw.yR(" {").yR(length.ToString()).yR("}");
+				fZw.AppendText(" {").AppendText(length.ToString()).AppendText("}");
 			}
-			string text = fZw.r();
+			string text = fZw.GetString();
 			if (aa.Equals("LOGIN")) 
 			{
-				OnReplyText(0, fZw2.r());
+				OnReplyText(0, fZw2.GetString());
 			}
 			else if (aa.Equals("AUTHENTICATE XOAUTH2"))
 			{
@@ -3410,7 +3410,7 @@ namespace Ixvazo
 				case ActionAppend:
 				{
 					EnsureMailboxSelected();
-					string aa4 = ((headers.w() > 0) ? (FormatHeaders(true) + "\r\n") : "") + GetMessageData();
+					string aa4 = ((headers.GetCount() > 0) ? (FormatHeaders(true) + "\r\n") : "") + GetMessageData();
 					string text5 = null;
 					if (messageFlags != null && messageFlags.Length > 0)
 					{
@@ -3719,9 +3719,9 @@ namespace Ixvazo
 		internal string FormatHeaders(bool aa)
 		{
 			string text = "";
-			for (int i = 0; i < headers.w(); i++)
+			for (int i = 0; i < headers.GetCount(); i++)
 			{
-				TextAccumulator xqS = (TextAccumulator) headers.N(i);
+				TextAccumulator xqS = (TextAccumulator) headers.Get(i);
 				if (aa)
 				{
 					text = text + (Configuration.EncodeHeader(xqS.GetPrefix() + ": ", xqS.GetContent(), 72)) + "\r\n";
@@ -3871,20 +3871,20 @@ namespace Ixvazo
 			// A header line without a name continues the last header. The limit also allows the
 			// header at the limit to grow, while new headers stop once the count reaches the
 			// limit.
-			if (aa.Length == 0 && headers.w() > 0)
+			if (aa.Length == 0 && headers.GetCount() > 0)
 			{
-				if (headerLimit == -1 || headers.w() <= headerLimit)
+				if (headerLimit == -1 || headers.GetCount() <= headerLimit)
 				{
-					((TextAccumulator) headers.j()).AppendText(ab, ac);
+					((TextAccumulator) headers.LastElement()).AppendText(ab, ac);
 				}
 			}
 			else
 			{
 				if (aa.Length > 0)
 				{
-					if (headerLimit == -1 || headers.w() < headerLimit)
+					if (headerLimit == -1 || headers.GetCount() < headerLimit)
 					{
-						headers.j(new TextAccumulator(aa, ab));
+						headers.AddItem(new TextAccumulator(aa, ab));
 					}
 				}
 			}
@@ -3913,7 +3913,7 @@ namespace Ixvazo
 			if (mailboxLimit == -1 || (mailboxLimit > 0 && GetMailboxCount() < mailboxLimit))
 			{
 				TriPartValue xhU = new TriPartValue(aa, ab, ac);
-				mailboxes.j(xhU);
+				mailboxes.AddItem(xhU);
 			}
 			if (eventSink != null) 
 			{
@@ -3929,7 +3929,7 @@ namespace Ixvazo
 			if (messageInfoLimit == -1 || (messageInfoLimit > 0 && GetGmailMessageCount() < messageInfoLimit))
 			{
 				RecordInfo xho = new RecordInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
-				messageInfos.j(xho);
+				messageInfos.AddItem(xho);
 			}
 			if (eventSink != null && !suppressEvents) 
 			{
@@ -3942,7 +3942,7 @@ namespace Ixvazo
 			if (messagePartLimit == -1 || (messagePartLimit > 0 && GetAttachmentPartCount() < messagePartLimit))
 			{
 				EntryInfo xhj = new EntryInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
-				messageParts.j(xhj);
+				messageParts.AddItem(xhj);
 			}
 			if (eventSink != null && !suppressEvents) 
 			{
@@ -3953,7 +3953,7 @@ namespace Ixvazo
 		public virtual void OnTransferProgress(int aa, int ab, string ac) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyProgress(aa, ab, ProgressTrackers[aa].X(ab), ac);
+				eventSink.NotifyProgress(aa, ab, ProgressTrackers[aa].ComputePercent(ab), ac);
 			}
 		}
 

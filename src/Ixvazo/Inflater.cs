@@ -188,7 +188,7 @@ namespace Ixvazo {
 		}
 
 		public bool NeedsInput () {
-			return bitReader.B ();
+			return bitReader.IsEndOfInput ();
 		}
 
 		private bool DecodeHuffman () {
@@ -221,12 +221,12 @@ namespace Ixvazo {
 				}
 				if (huffmanState == HuffmanLengthExtra) {
 					if (extraBits > 0) {
-						int extra = bitReader.w (extraBits);
+						int extra = bitReader.PeekBits (extraBits);
 						if (extra < 0) {
 							return false;
 						}
 						copyLength += extra;
-						bitReader.X (extraBits);
+						bitReader.DropBits (extraBits);
 					}
 					huffmanState = HuffmanDistance;
 				}
@@ -246,12 +246,12 @@ namespace Ixvazo {
 						return true;
 					}
 					if (extraBits > 0) {
-						int extra = bitReader.w (extraBits);
+						int extra = bitReader.PeekBits (extraBits);
 						if (extra < 0) {
 							return false;
 						}
 						copyDistance += extra;
-						bitReader.X (extraBits);
+						bitReader.DropBits (extraBits);
 					}
 					window.r (copyLength, copyDistance);
 					free -= copyLength;
@@ -274,7 +274,7 @@ namespace Ixvazo {
 						return false;
 					}
 					// Reads 3 bits: bit 0 is BFINAL and bits 1 to 2 are BTYPE. Type 3 is invalid.
-					header = bitReader.F (3);
+					header = bitReader.ReadBits (3);
 					if (header == -1) {
 						return false;
 					}
@@ -284,7 +284,7 @@ namespace Ixvazo {
 					case 0:
 						// Stored blocks start on a byte boundary, so the remaining bits of the
 						// current byte are discarded.
-						bitReader.F ();
+						bitReader.AlignToByte ();
 						blockState = 1;
 						break;
 					case 1:
@@ -305,14 +305,14 @@ namespace Ixvazo {
 				case 2:
 				case 3:
 					if (blockState == 1) {
-						storedLength = bitReader.F (16);
+						storedLength = bitReader.ReadBits (16);
 						if (storedLength == -1) {
 							return false;
 						}
 						blockState = 2;
 					}
 					if (blockState == 2) {
-						int complement = bitReader.F (16);
+						int complement = bitReader.ReadBits (16);
 						if (complement == -1) {
 							return false;
 						}
@@ -330,7 +330,7 @@ namespace Ixvazo {
 						return true;
 					}
 					// Continues only while input remains. Otherwise the caller must supply more.
-					return !bitReader.B ();
+					return !bitReader.IsEndOfInput ();
 				case 6:
 				case 8:
 					if (blockState == 6) {
@@ -356,7 +356,7 @@ namespace Ixvazo {
 		}
 
 		public void AddInput (byte[] data, int offset, int count) {
-			bitReader.X (data, offset, count);
+			bitReader.SetInput (data, offset, count);
 			bytesIn += count;
 		}
 
@@ -389,7 +389,7 @@ namespace Ixvazo {
 		}
 
 		public int AvailableInput () {
-			return bitReader.X ();
+			return bitReader.BytesRemaining ();
 		}
 
 		/// <summary>
@@ -397,9 +397,9 @@ namespace Ixvazo {
 		/// trailer or the bytes that follow.
 		/// </summary>
 		public byte[] ReadRemaining () {
-			byte[] remaining = new byte[bitReader.X ()];
-			bitReader.F ();
-			bitReader.w (remaining, 0, remaining.Length);
+			byte[] remaining = new byte[bitReader.BytesRemaining ()];
+			bitReader.AlignToByte ();
+			bitReader.CopyStoredBytes (remaining, 0, remaining.Length);
 			return remaining;
 		}
 
@@ -411,8 +411,8 @@ namespace Ixvazo {
 				count = AvailableInput ();
 			}
 			byte[] result = new byte[count];
-			bitReader.F ();
-			bitReader.w (result, 0, result.Length);
+			bitReader.AlignToByte ();
+			bitReader.CopyStoredBytes (result, 0, result.Length);
 			return result;
 		}
 

@@ -114,7 +114,7 @@ namespace Ixvazo
 					else
 					{
 						System.Text.StringBuilder padded = new System.Text.StringBuilder(part);
-						EnvelopeBase.H(key.GetMaxLength() - part.Length, ' ', padded);
+						EnvelopeBase.AppendRepeated(key.GetMaxLength() - part.Length, ' ', padded);
 						part = padded.ToString();
 						rest = "";
 					}
@@ -262,7 +262,7 @@ namespace Ixvazo
 		{
 			// Empty entries fill the level slots this format does not use, keeping the order of
 			// the level names.
-			ipj = new string[] {HL7_BEGIN_SEGMENT, "", HL7_ENVELOPE_START_SEGMENT, "TXE", "", "IXE"};
+			envelopeTags = new string[] {HL7_BEGIN_SEGMENT, "", HL7_ENVELOPE_START_SEGMENT, "TXE", "", "IXE"};
 		}
 
 		private void LoadLocations()

@@ -431,9 +431,9 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void EncryptToken()
 	{
-		for (int i = 0; i < this.parameters.w(); i++)
+		for (int i = 0; i < this.parameters.GetCount(); i++)
 		{
-			CredentialPair pair = (CredentialPair) this.parameters.U(i);
+			CredentialPair pair = (CredentialPair) this.parameters.Get(i);
 			this.encryptor.AddHeaderEntry(pair.GetFirstValue(), pair.GetSecondValue(), pair.GetIterationCount());
 		}
 		this.encryptor.SetCertificate(this.verificationKey);
@@ -463,9 +463,9 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void SignToken()
 	{
-		for (int i = 0; i < this.parameters.w(); i++)
+		for (int i = 0; i < this.parameters.GetCount(); i++)
 		{
-			CredentialPair pair = (CredentialPair) this.parameters.U(i);
+			CredentialPair pair = (CredentialPair) this.parameters.Get(i);
 			this.signer.AddCustomHeader(pair.GetFirstValue(), pair.GetSecondValue(), pair.GetIterationCount());
 		}
 		TextBuffer payload = new TextBuffer();
@@ -530,9 +530,9 @@ internal sealed class JoseEngine : SecurityProvider {
 	private void CopyParameters(ObjectList source)
 	{
 		this.parameters.Clear();
-		for (int i = 0; i < source.w(); i++)
+		for (int i = 0; i < source.GetCount(); i++)
 		{
-			CredentialPair pair = (CredentialPair) source.U(i);
+			CredentialPair pair = (CredentialPair) source.Get(i);
 			JwsHeader2.AddHeader(this.parameters, pair.GetFirstValue(), pair.GetSecondValue(), pair.GetIterationCount());
 		}
 	}
@@ -578,9 +578,9 @@ internal sealed class JoseEngine : SecurityProvider {
 		{
 			writer.WritePropertyWithValue("sub", this.subject.H(), 2);
 		}
-		for (int i = 0; i < this.claims.w(); i++)
+		for (int i = 0; i < this.claims.GetCount(); i++)
 		{
-			CustomHeader header = (CustomHeader) this.claims.U(i);
+			CustomHeader header = (CustomHeader) this.claims.Get(i);
 			writer.WritePropertyWithValue(header.Name(), header.Value(), header.ValueType());
 		}
 		writer.WriteEndObject();

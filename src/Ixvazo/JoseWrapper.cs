@@ -61,7 +61,7 @@ namespace Ixvazo
         /// The engine is created in the constructor and set to null by Dispose. After Dispose, any
         /// member that uses it throws NullReferenceException.
         /// </summary>
-        private JoseEngine jni;
+        private JoseEngine engine;
 
         public JoseWrapper() : this(null)
         {
@@ -81,25 +81,25 @@ namespace Ixvazo
             try {
                 // The engine must exist before the reset calls below, because they all go through
                 // it.
-                jni = new JoseEngine(this, javaPeer == null ? this : javaPeer);
+                engine = new JoseEngine(this, javaPeer == null ? this : javaPeer);
                 // This puts every string property into a known empty state, every selector to 0,
                 // and the secret to an empty array. With 0 as the default, the initial choices are
                 // A128CBC_HS256, RSA1_5 and HS256.
-                jni.Audience("");
-                jni.Expiration("");
-                jni.IssuedAt("");
-                jni.SetEncoding("");
-                jni.TokenId("");
-                jni.ApplyConfig("");
-                jni.GetLength("");
-                jni.ProcessingMode(0);
-                jni.EncodedToken("");
-                jni.ProcessingFlags(0);
+                engine.Audience("");
+                engine.Expiration("");
+                engine.IssuedAt("");
+                engine.SetEncoding("");
+                engine.TokenId("");
+                engine.ApplyConfig("");
+                engine.GetLength("");
+                engine.ProcessingMode(0);
+                engine.EncodedToken("");
+                engine.ProcessingFlags(0);
                 // The secret starts as a zero-length array rather than null.
-                jni.Payload(new byte[0]);
-                jni.PassThrough("");
-                jni.KeyId("");
-                jni.EncryptionMode(0);
+                engine.Payload(new byte[0]);
+                engine.PassThrough("");
+                engine.KeyId("");
+                engine.EncryptionMode(0);
             } catch (PgpException) {
                 // ignore
             }
@@ -111,10 +111,10 @@ namespace Ixvazo
         /// </summary>
         public void Dispose()
         {
-            if (jni != null)
+            if (engine != null)
             {
-                jni.Dispose();
-                jni = null;
+                engine.Dispose();
+                engine = null;
             }
         }
 
@@ -132,7 +132,7 @@ namespace Ixvazo
         public void ResetPrimaryKey()
         {
             try {
-                jni.SigningKey(null);
+                engine.SigningKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -145,7 +145,7 @@ namespace Ixvazo
         public void SetPrimaryKeyEmpty()
         {
             try {
-                jni.SigningKey(new CertificateManager2());
+                engine.SigningKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -154,7 +154,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromText(string privateKey)
         {
             try {
-                jni.SigningKey(new CertificateManager2(privateKey));
+                engine.SigningKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -167,7 +167,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.SigningKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                engine.SigningKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -176,7 +176,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -185,7 +185,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -194,7 +194,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -203,7 +203,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -212,7 +212,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -221,7 +221,7 @@ namespace Ixvazo
         public void SetPrimaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.SigningKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -234,18 +234,18 @@ namespace Ixvazo
         /// </summary>
         public string PrimaryId()
         {
-            return jni.SigningKey().GetNotAfter();
+            return engine.SigningKey().GetNotAfter();
         }
 
         public byte[] PrimaryData()
         {
-            return jni.SigningKey().GetPublicBytes();
+            return engine.SigningKey().GetPublicBytes();
         }
 
         public void SetPrimaryData(byte[] password)
         {
             try {
-                jni.SigningKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                engine.SigningKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -258,7 +258,7 @@ namespace Ixvazo
         public void SetPrimarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.SigningKey().SetKeyData(StringHelper.a(password, offset, length));
+                engine.SigningKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -270,7 +270,7 @@ namespace Ixvazo
         public void SetPrimaryText(string password)
         {
             try {
-                jni.SigningKey().SetKeyData(StringHelper.wR(password));
+                engine.SigningKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -278,18 +278,18 @@ namespace Ixvazo
 
         public string PrimaryKind()
         {
-            return jni.SigningKey().GetNotBefore();
+            return engine.SigningKey().GetNotBefore();
         }
 
         public string PrimaryLabel()
         {
-            return jni.SigningKey().GetExtKeyUsage();
+            return engine.SigningKey().GetExtKeyUsage();
         }
 
         public void SetPrimaryLabel(string signer)
         {
             try {
-                jni.SigningKey().SetExtKeyUsage(signer);
+                engine.SigningKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -297,43 +297,43 @@ namespace Ixvazo
 
         public string PrimaryFingerprint()
         {
-            return jni.SigningKey().GetMd5Fingerprint();
+            return engine.SigningKey().GetMd5Fingerprint();
         }
 
         public string PrimaryThumbprint()
         {
-            return jni.SigningKey().GetCommonName();
+            return engine.SigningKey().GetCommonName();
         }
 
         public string PrimaryCurve()
         {
-            return jni.SigningKey().GetPrivateKeyExport();
+            return engine.SigningKey().GetPrivateKeyExport();
         }
 
         public bool PrimaryIsPrivate()
         {
-            return jni.SigningKey().HasPrivateKey();
+            return engine.SigningKey().HasPrivateKey();
         }
 
         public string PrimaryOwner()
         {
-            return jni.SigningKey().GetPrivateKeyInfo();
+            return engine.SigningKey().GetPrivateKeyInfo();
         }
 
         public string PrimaryVersion()
         {
-            return jni.SigningKey().GetPrivateKeyExportXml();
+            return engine.SigningKey().GetPrivateKeyExportXml();
         }
 
         public string PrimaryPassword()
         {
-            return jni.SigningKey().GetKeyAlgorithmName();
+            return engine.SigningKey().GetKeyAlgorithmName();
         }
 
         public void SetPrimaryPassword(string keypairFingerprint)
         {
             try {
-                jni.SigningKey().SetStorePasswordIfOpen(keypairFingerprint);
+                engine.SigningKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -341,28 +341,28 @@ namespace Ixvazo
 
         public int PrimaryIterations()
         {
-            return jni.SigningKey().GetVersion();
+            return engine.SigningKey().GetVersion();
         }
 
         public string PrimarySalt()
         {
-            return jni.SigningKey().GetSerialNumber();
+            return engine.SigningKey().GetSerialNumber();
         }
 
         public string PrimaryNonce()
         {
-            return jni.SigningKey().GetSignature();
+            return engine.SigningKey().GetSignature();
         }
 
         public byte[] PrimaryRaw()
         {
-            return jni.SigningKey().GetCertData();
+            return engine.SigningKey().GetCertData();
         }
 
         public void SetPrimaryRaw(byte[] charset)
         {
             try {
-                jni.SigningKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                engine.SigningKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -371,7 +371,7 @@ namespace Ixvazo
         public void SetPrimaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.SigningKey().SetCertData(StringHelper.a(data, offset, length));
+                engine.SigningKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -380,7 +380,7 @@ namespace Ixvazo
         public void SetPrimaryRawText(string charset)
         {
             try {
-                jni.SigningKey().SetCertData(StringHelper.wR(charset));
+                engine.SigningKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -388,13 +388,13 @@ namespace Ixvazo
 
         public string PrimaryRawTextValue()
         {
-            return jni.SigningKey().GetStorePassword();
+            return engine.SigningKey().GetStorePassword();
         }
 
         public void SetPrimaryKeyName(string location)
         {
             try {
-                jni.SigningKey().SetStorePassword(location);
+                engine.SigningKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -405,7 +405,7 @@ namespace Ixvazo
         /// </summary>
         public int PrimaryFormat()
         {
-            return jni.SigningKey().GetStoreType();
+            return engine.SigningKey().GetStoreType();
         }
 
         /// <summary>
@@ -482,7 +482,7 @@ namespace Ixvazo
         public void SetPrimaryFormat(int mode)
         {
             try {
-                jni.SigningKey().SetStoreType(mode);
+                engine.SigningKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -585,13 +585,13 @@ namespace Ixvazo
 
         public string PrimaryUsage()
         {
-            return jni.SigningKey().GetSubjectNameText();
+            return engine.SigningKey().GetSubjectNameText();
         }
 
         public void SetPrimaryUsage(string certificateThumbprint)
         {
             try {
-                jni.SigningKey().SetKeyAlias(certificateThumbprint);
+                engine.SigningKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -599,33 +599,33 @@ namespace Ixvazo
 
         public string PrimaryCertificate()
         {
-            return jni.SigningKey().GetSubjectAltNames();
+            return engine.SigningKey().GetSubjectAltNames();
         }
 
         public string PrimaryEncoding()
         {
-            return jni.SigningKey().GetSubjectKeyHash();
+            return engine.SigningKey().GetSubjectKeyHash();
         }
 
         public string PrimaryHash()
         {
-            return jni.SigningKey().GetSubjectText();
+            return engine.SigningKey().GetSubjectText();
         }
 
         public string PrimarySubject()
         {
-            return jni.SigningKey().GetIssuerHash();
+            return engine.SigningKey().GetIssuerHash();
         }
 
         public string PrimaryIssuer()
         {
-            return jni.SigningKey().GetKeyUsageName();
+            return engine.SigningKey().GetKeyUsageName();
         }
 
         public void SetPrimaryCertificate(string password)
         {
             try {
-                jni.SigningKey().SetKeyUsageName(password);
+                engine.SigningKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -633,13 +633,13 @@ namespace Ixvazo
 
         public int PrimaryKeySize()
         {
-            return jni.SigningKey().GetKeyUsageFlags();
+            return engine.SigningKey().GetKeyUsageFlags();
         }
 
         public void SetPrimaryKeySize(int port)
         {
             try {
-                jni.SigningKey().SetKeyUsageFlags(port);
+                engine.SigningKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -647,7 +647,7 @@ namespace Ixvazo
 
         public string PrimaryExpiry()
         {
-            return jni.SigningKey().GetSignatureAlgorithm();
+            return engine.SigningKey().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -656,13 +656,13 @@ namespace Ixvazo
         /// </summary>
         public string Context()
         {
-            return jni.Audience();
+            return engine.Audience();
         }
 
         public void SetContext(string preMasterSecretHex)
         {
             try {
-                jni.Audience(preMasterSecretHex);
+                engine.Audience(preMasterSecretHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -670,13 +670,13 @@ namespace Ixvazo
 
         public string Audience()
         {
-            return jni.IsWindowsPlatform();
+            return engine.IsWindowsPlatform();
         }
 
         public void SetAudience(string clientRandomHex)
         {
             try {
-                jni.Expiration(clientRandomHex);
+                engine.Expiration(clientRandomHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -684,13 +684,13 @@ namespace Ixvazo
 
         public string Nonce()
         {
-            return jni.IssuedAt();
+            return engine.IssuedAt();
         }
 
         public void SetNonce(string serverRandomHex)
         {
             try {
-                jni.IssuedAt(serverRandomHex);
+                engine.IssuedAt(serverRandomHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -698,13 +698,13 @@ namespace Ixvazo
 
         public string Tag()
         {
-            return jni.GetSyncLock();
+            return engine.GetSyncLock();
         }
 
         public void SetTag(string masterSecretHex)
         {
             try {
-                jni.SetEncoding(masterSecretHex);
+                engine.SetEncoding(masterSecretHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -712,13 +712,13 @@ namespace Ixvazo
 
         public string Scope()
         {
-            return jni.TokenId();
+            return engine.TokenId();
         }
 
         public void SetScope(string keyBlockHex)
         {
             try {
-                jni.TokenId(keyBlockHex);
+                engine.TokenId(keyBlockHex);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -726,13 +726,13 @@ namespace Ixvazo
 
         public string Kid()
         {
-            return jni.IsPlatformSecurityEnabled();
+            return engine.IsPlatformSecurityEnabled();
         }
 
         public void SetKid(string id)
         {
             try {
-                jni.ApplyConfig(id);
+                engine.ApplyConfig(id);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -744,33 +744,33 @@ namespace Ixvazo
         /// </summary>
         public void RemoveCustomHeader(int index)
         {
-            jni.ClaimList().RemoveAt(index);
+            engine.ClaimList().RemoveAt(index);
         }
 
         public void ClearCustomHeaders()
         {
-            jni.ClaimList().Clear();
+            engine.ClaimList().Clear();
         }
 
         public void AddCustomHeader()
         {
             // This adds a default header, which can then be filled through index-based setters.
-            jni.ClaimList().Add(new CustomHeader());
+            engine.ClaimList().Add(new CustomHeader());
         }
 
         public void AddCustomHeaderPair(string nameStr, string valueStr)
         {
-            jni.ClaimList().Add(new CustomHeader(nameStr, valueStr));
+            engine.ClaimList().Add(new CustomHeader(nameStr, valueStr));
         }
 
         public void AddCustomHeaderTriple(string nameStr, string valueStr, int flags)
         {
-            jni.ClaimList().Add(new CustomHeader(nameStr, valueStr, flags));
+            engine.ClaimList().Add(new CustomHeader(nameStr, valueStr, flags));
         }
 
         public int CustomHeaderCount()
         {
-            return jni.ClaimList().Count;
+            return engine.ClaimList().Count;
         }
 
         /// <summary>
@@ -779,7 +779,7 @@ namespace Ixvazo
         /// </summary>
         public int CustomHeaderNumber(int index)
         {
-            return ((CustomHeader)jni.ClaimList()[index]).ValueType();
+            return ((CustomHeader)engine.ClaimList()[index]).ValueType();
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace Ixvazo
         public void SetCustomHeaderNumber(int index, int value)
         {
             try {
-                ((CustomHeader)jni.ClaimList()[index]).ValueType(value);
+                ((CustomHeader)engine.ClaimList()[index]).ValueType(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -797,13 +797,13 @@ namespace Ixvazo
 
         public string CustomHeaderName(int index)
         {
-            return ((CustomHeader)jni.ClaimList()[index]).Name();
+            return ((CustomHeader)engine.ClaimList()[index]).Name();
         }
 
         public void SetCustomHeaderName(int index, string value)
         {
             try {
-                ((CustomHeader)jni.ClaimList()[index]).Name(value);
+                ((CustomHeader)engine.ClaimList()[index]).Name(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -811,13 +811,13 @@ namespace Ixvazo
 
         public string CustomHeaderValue(int index)
         {
-            return ((CustomHeader)jni.ClaimList()[index]).Value();
+            return ((CustomHeader)engine.ClaimList()[index]).Value();
         }
 
         public void SetCustomHeaderValue(int index, string value)
         {
             try {
-                ((CustomHeader)jni.ClaimList()[index]).Value(value);
+                ((CustomHeader)engine.ClaimList()[index]).Value(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -825,13 +825,13 @@ namespace Ixvazo
 
         public string EngineType()
         {
-            return jni.GetConfiguration();
+            return engine.GetConfiguration();
         }
 
         public void SetEngineType(string kek)
         {
             try {
-                jni.GetLength(kek);
+                engine.GetLength(kek);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -839,7 +839,7 @@ namespace Ixvazo
 
         public int ContentEncryption()
         {
-            return jni.IsReady();
+            return engine.IsReady();
         }
 
         /// <summary>
@@ -879,7 +879,7 @@ namespace Ixvazo
         public void SetContentEncryption(int value)
         {
             try {
-                jni.ProcessingMode(value);
+                engine.ProcessingMode(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -925,13 +925,13 @@ namespace Ixvazo
 
         public string Purpose()
         {
-            return jni.EncodedToken();
+            return engine.EncodedToken();
         }
 
         public void SetPurpose(string id)
         {
             try {
-                jni.EncodedToken(id);
+                engine.EncodedToken(id);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -939,7 +939,7 @@ namespace Ixvazo
 
         public int KeyAlgorithm()
         {
-            return jni.ProcessingFlags();
+            return engine.ProcessingFlags();
         }
 
         /// <summary>
@@ -998,7 +998,7 @@ namespace Ixvazo
         public void SetKeyAlgorithm(int alg)
         {
             try {
-                jni.ProcessingFlags(alg);
+                engine.ProcessingFlags(alg);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1082,45 +1082,45 @@ namespace Ixvazo
         /// </summary>
         public void RemoveSignature(int index)
         {
-            jni.Parameters().RemoveAt(index);
+            engine.Parameters().RemoveAt(index);
         }
 
         public void ClearSignatures()
         {
-            jni.Parameters().Clear();
+            engine.Parameters().Clear();
         }
 
         public void AddSignature()
         {
-            jni.Parameters().Add(new CredentialPair());
+            engine.Parameters().Add(new CredentialPair());
         }
 
         public void AddSignaturePair(string nameStr, string valueStr)
         {
-            jni.Parameters().Add(new CredentialPair(nameStr, valueStr));
+            engine.Parameters().Add(new CredentialPair(nameStr, valueStr));
         }
 
         public void AddSignatureTriple(string nameStr, string valueStr, int flags)
         {
-            jni.Parameters().Add(new CredentialPair(nameStr, valueStr, flags));
+            engine.Parameters().Add(new CredentialPair(nameStr, valueStr, flags));
         }
 
         public int SignatureCount()
         {
-            return jni.Parameters().Count;
+            return engine.Parameters().Count;
         }
 
         public int SignatureNumber(int index)
         {
             // The cast assumes every entry is a CredentialPair, which is the only type the add
             // methods create.
-            return ((CredentialPair)jni.Parameters()[index]).GetIterationCount();
+            return ((CredentialPair)engine.Parameters()[index]).GetIterationCount();
         }
 
         public void SetSignatureNumber(int index, int value)
         {
             try {
-                ((CredentialPair)jni.Parameters()[index]).SetIterationCount(value);
+                ((CredentialPair)engine.Parameters()[index]).SetIterationCount(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1128,13 +1128,13 @@ namespace Ixvazo
 
         public string SignatureName(int index)
         {
-            return ((CredentialPair)jni.Parameters()[index]).GetFirstValue();
+            return ((CredentialPair)engine.Parameters()[index]).GetFirstValue();
         }
 
         public void SetSignatureName(int index, string value)
         {
             try {
-                ((CredentialPair)jni.Parameters()[index]).SetFirstValue(value);
+                ((CredentialPair)engine.Parameters()[index]).SetFirstValue(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1142,13 +1142,13 @@ namespace Ixvazo
 
         public string SignatureValue(int index)
         {
-            return ((CredentialPair)jni.Parameters()[index]).GetSecondValue();
+            return ((CredentialPair)engine.Parameters()[index]).GetSecondValue();
         }
 
         public void SetSignatureValue(int index, string value)
         {
             try {
-                ((CredentialPair)jni.Parameters()[index]).SetSecondValue(value);
+                ((CredentialPair)engine.Parameters()[index]).SetSecondValue(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1159,7 +1159,7 @@ namespace Ixvazo
         /// </summary>
         public byte[] Secret()
         {
-            return jni.Payload();
+            return engine.Payload();
         }
 
         /// <summary>
@@ -1168,7 +1168,7 @@ namespace Ixvazo
         public void SetSecret(byte[] value)
         {
             try {
-                jni.Payload(value);
+                engine.Payload(value);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1177,7 +1177,7 @@ namespace Ixvazo
         public void SetSecretSegment(byte[] value, int offset, int length)
         {
             try {
-                jni.Payload(StringHelper.a(value, offset, length));
+                engine.Payload(StringHelper.a(value, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1190,7 +1190,7 @@ namespace Ixvazo
         public void SetSecretFromText(string valueStr)
         {
             try {
-                jni.Payload(TextEncoder.w(valueStr, jni.GetEncodingName()));
+                engine.Payload(TextEncoder.Encode(valueStr, engine.GetEncodingName()));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1198,13 +1198,13 @@ namespace Ixvazo
 
         public string Label()
         {
-            return jni.Token();
+            return engine.Token();
         }
 
         public void SetLabel(string cek)
         {
             try {
-                jni.PassThrough(cek);
+                engine.PassThrough(cek);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1212,13 +1212,13 @@ namespace Ixvazo
 
         public string Comment()
         {
-            return jni.GetCharsetModeValue();
+            return engine.GetCharsetModeValue();
         }
 
         public void SetComment(string iv)
         {
             try {
-                jni.KeyId(iv);
+                engine.KeyId(iv);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1231,7 +1231,7 @@ namespace Ixvazo
         public void ClearSecondaryKey()
         {
             try {
-                jni.VerificationKey(null);
+                engine.VerificationKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1240,7 +1240,7 @@ namespace Ixvazo
         public void SetSecondaryKeyEmpty()
         {
             try {
-                jni.VerificationKey(new CertificateManager2());
+                engine.VerificationKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1249,7 +1249,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromText(string privateKey)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(privateKey));
+                engine.VerificationKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1262,7 +1262,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                engine.VerificationKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1271,7 +1271,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1280,7 +1280,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1289,7 +1289,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1298,7 +1298,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1307,7 +1307,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1316,7 +1316,7 @@ namespace Ixvazo
         public void SetSecondaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.VerificationKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1325,18 +1325,18 @@ namespace Ixvazo
 
         public string SecondaryId()
         {
-            return jni.VerificationKey().GetNotAfter();
+            return engine.VerificationKey().GetNotAfter();
         }
 
         public byte[] SecondaryData()
         {
-            return jni.VerificationKey().GetPublicBytes();
+            return engine.VerificationKey().GetPublicBytes();
         }
 
         public void SetSecondaryData(byte[] password)
         {
             try {
-                jni.VerificationKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                engine.VerificationKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1345,7 +1345,7 @@ namespace Ixvazo
         public void SetSecondarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.VerificationKey().SetKeyData(StringHelper.a(password, offset, length));
+                engine.VerificationKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1354,7 +1354,7 @@ namespace Ixvazo
         public void SetSecondaryText(string password)
         {
             try {
-                jni.VerificationKey().SetKeyData(StringHelper.wR(password));
+                engine.VerificationKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1362,18 +1362,18 @@ namespace Ixvazo
 
         public string SecondaryKind()
         {
-            return jni.VerificationKey().GetNotBefore();
+            return engine.VerificationKey().GetNotBefore();
         }
 
         public string SecondaryLabel()
         {
-            return jni.VerificationKey().GetExtKeyUsage();
+            return engine.VerificationKey().GetExtKeyUsage();
         }
 
         public void SetSecondaryLabel(string signer)
         {
             try {
-                jni.VerificationKey().SetExtKeyUsage(signer);
+                engine.VerificationKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1381,43 +1381,43 @@ namespace Ixvazo
 
         public string SecondaryFingerprint()
         {
-            return jni.VerificationKey().GetMd5Fingerprint();
+            return engine.VerificationKey().GetMd5Fingerprint();
         }
 
         public string SecondaryThumbprint()
         {
-            return jni.VerificationKey().GetCommonName();
+            return engine.VerificationKey().GetCommonName();
         }
 
         public string SecondaryCurve()
         {
-            return jni.VerificationKey().GetPrivateKeyExport();
+            return engine.VerificationKey().GetPrivateKeyExport();
         }
 
         public bool SecondaryIsPrivate()
         {
-            return jni.VerificationKey().HasPrivateKey();
+            return engine.VerificationKey().HasPrivateKey();
         }
 
         public string SecondaryOwner()
         {
-            return jni.VerificationKey().GetPrivateKeyInfo();
+            return engine.VerificationKey().GetPrivateKeyInfo();
         }
 
         public string SecondaryVersion()
         {
-            return jni.VerificationKey().GetPrivateKeyExportXml();
+            return engine.VerificationKey().GetPrivateKeyExportXml();
         }
 
         public string SecondaryPassword()
         {
-            return jni.VerificationKey().GetKeyAlgorithmName();
+            return engine.VerificationKey().GetKeyAlgorithmName();
         }
 
         public void SetSecondaryPassword(string keypairFingerprint)
         {
             try {
-                jni.VerificationKey().SetStorePasswordIfOpen(keypairFingerprint);
+                engine.VerificationKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1425,28 +1425,28 @@ namespace Ixvazo
 
         public int SecondaryIterations()
         {
-            return jni.VerificationKey().GetVersion();
+            return engine.VerificationKey().GetVersion();
         }
 
         public string SecondarySalt()
         {
-            return jni.VerificationKey().GetSerialNumber();
+            return engine.VerificationKey().GetSerialNumber();
         }
 
         public string SecondaryNonce()
         {
-            return jni.VerificationKey().GetSignature();
+            return engine.VerificationKey().GetSignature();
         }
 
         public byte[] SecondaryRaw()
         {
-            return jni.VerificationKey().GetCertData();
+            return engine.VerificationKey().GetCertData();
         }
 
         public void SetSecondaryRaw(byte[] charset)
         {
             try {
-                jni.VerificationKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                engine.VerificationKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1455,7 +1455,7 @@ namespace Ixvazo
         public void SetSecondaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.VerificationKey().SetCertData(StringHelper.a(data, offset, length));
+                engine.VerificationKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1464,7 +1464,7 @@ namespace Ixvazo
         public void SetSecondaryRawText(string charset)
         {
             try {
-                jni.VerificationKey().SetCertData(StringHelper.wR(charset));
+                engine.VerificationKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1472,13 +1472,13 @@ namespace Ixvazo
 
         public string SecondaryRawTextValue()
         {
-            return jni.VerificationKey().GetStorePassword();
+            return engine.VerificationKey().GetStorePassword();
         }
 
         public void SetSecondaryKeyName(string location)
         {
             try {
-                jni.VerificationKey().SetStorePassword(location);
+                engine.VerificationKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1486,7 +1486,7 @@ namespace Ixvazo
 
         public int SecondaryFormat()
         {
-            return jni.VerificationKey().GetStoreType();
+            return engine.VerificationKey().GetStoreType();
         }
 
         /// <summary>
@@ -1559,7 +1559,7 @@ namespace Ixvazo
         public void SetSecondaryFormat(int mode)
         {
             try {
-                jni.VerificationKey().SetStoreType(mode);
+                engine.VerificationKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1660,13 +1660,13 @@ namespace Ixvazo
 
         public string SecondaryUsage()
         {
-            return jni.VerificationKey().GetSubjectNameText();
+            return engine.VerificationKey().GetSubjectNameText();
         }
 
         public void SetSecondaryUsage(string certificateThumbprint)
         {
             try {
-                jni.VerificationKey().SetKeyAlias(certificateThumbprint);
+                engine.VerificationKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1674,33 +1674,33 @@ namespace Ixvazo
 
         public string SecondaryCertificate()
         {
-            return jni.VerificationKey().GetSubjectAltNames();
+            return engine.VerificationKey().GetSubjectAltNames();
         }
 
         public string SecondaryEncoding()
         {
-            return jni.VerificationKey().GetSubjectKeyHash();
+            return engine.VerificationKey().GetSubjectKeyHash();
         }
 
         public string SecondaryHash()
         {
-            return jni.VerificationKey().GetSubjectText();
+            return engine.VerificationKey().GetSubjectText();
         }
 
         public string SecondarySubject()
         {
-            return jni.VerificationKey().GetIssuerHash();
+            return engine.VerificationKey().GetIssuerHash();
         }
 
         public string SecondaryIssuer()
         {
-            return jni.VerificationKey().GetKeyUsageName();
+            return engine.VerificationKey().GetKeyUsageName();
         }
 
         public void SetSecondaryCertificate(string password)
         {
             try {
-                jni.VerificationKey().SetKeyUsageName(password);
+                engine.VerificationKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1708,13 +1708,13 @@ namespace Ixvazo
 
         public int SecondaryKeySize()
         {
-            return jni.VerificationKey().GetKeyUsageFlags();
+            return engine.VerificationKey().GetKeyUsageFlags();
         }
 
         public void SetSecondaryKeySize(int port)
         {
             try {
-                jni.VerificationKey().SetKeyUsageFlags(port);
+                engine.VerificationKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1722,7 +1722,7 @@ namespace Ixvazo
 
         public string SecondaryExpiry()
         {
-            return jni.VerificationKey().GetSignatureAlgorithm();
+            return engine.VerificationKey().GetSignatureAlgorithm();
         }
         /// <summary>
         /// The tertiary slot follows the same rules as the primary slot. Null clears it, and byte
@@ -1731,7 +1731,7 @@ namespace Ixvazo
         public void ClearTertiaryKey()
         {
             try {
-                jni.EncryptionKey(null);
+                engine.EncryptionKey(null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1740,7 +1740,7 @@ namespace Ixvazo
         public void SetTertiaryKeyEmpty()
         {
             try {
-                jni.EncryptionKey(new CertificateManager2());
+                engine.EncryptionKey(new CertificateManager2());
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1749,7 +1749,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromText(string privateKey)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(privateKey));
+                engine.EncryptionKey(new CertificateManager2(privateKey));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1762,7 +1762,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromBytes(byte[] privateKey)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
+                engine.EncryptionKey(new CertificateManager2(privateKey != null ? (byte[])privateKey.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1771,7 +1771,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromParts(int cert_store_type, string cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1780,7 +1780,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromPartsFull(int cert_store_type, string cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1789,7 +1789,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromPartsBytes(int cert_store_type, string cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1798,7 +1798,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataParts(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1807,7 +1807,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataFull(int cert_store_type, byte[] cert_store, string cert_password, string cert_subject, string cert_encoded)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_subject, cert_encoded));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1816,7 +1816,7 @@ namespace Ixvazo
         public void SetTertiaryKeyFromDataBytes(int cert_store_type, byte[] cert_store, string cert_password, byte[] cert_encoded)
         {
             try {
-                jni.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
+                engine.EncryptionKey(new CertificateManager2(cert_store_type, cert_store != null ? (byte[])cert_store.Clone() : null, cert_password, cert_encoded != null ? (byte[])cert_encoded.Clone() : null));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1825,18 +1825,18 @@ namespace Ixvazo
 
         public string TertiaryId()
         {
-            return jni.EncryptionKey().GetNotAfter();
+            return engine.EncryptionKey().GetNotAfter();
         }
 
         public byte[] TertiaryData()
         {
-            return jni.EncryptionKey().GetPublicBytes();
+            return engine.EncryptionKey().GetPublicBytes();
         }
 
         public void SetTertiaryData(byte[] password)
         {
             try {
-                jni.EncryptionKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
+                engine.EncryptionKey().SetKeyData(password != null ? (byte[])password.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1845,7 +1845,7 @@ namespace Ixvazo
         public void SetTertiarySegment(byte[] password, int offset, int length)
         {
             try {
-                jni.EncryptionKey().SetKeyData(StringHelper.a(password, offset, length));
+                engine.EncryptionKey().SetKeyData(StringHelper.a(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1854,7 +1854,7 @@ namespace Ixvazo
         public void SetTertiaryText(string password)
         {
             try {
-                jni.EncryptionKey().SetKeyData(StringHelper.wR(password));
+                engine.EncryptionKey().SetKeyData(StringHelper.wR(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1862,18 +1862,18 @@ namespace Ixvazo
 
         public string TertiaryKind()
         {
-            return jni.EncryptionKey().GetNotBefore();
+            return engine.EncryptionKey().GetNotBefore();
         }
 
         public string TertiaryLabel()
         {
-            return jni.EncryptionKey().GetExtKeyUsage();
+            return engine.EncryptionKey().GetExtKeyUsage();
         }
 
         public void SetTertiaryLabel(string signer)
         {
             try {
-                jni.EncryptionKey().SetExtKeyUsage(signer);
+                engine.EncryptionKey().SetExtKeyUsage(signer);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1881,43 +1881,43 @@ namespace Ixvazo
 
         public string TertiaryFingerprint()
         {
-            return jni.EncryptionKey().GetMd5Fingerprint();
+            return engine.EncryptionKey().GetMd5Fingerprint();
         }
 
         public string TertiaryThumbprint()
         {
-            return jni.EncryptionKey().GetCommonName();
+            return engine.EncryptionKey().GetCommonName();
         }
 
         public string TertiaryCurve()
         {
-            return jni.EncryptionKey().GetPrivateKeyExport();
+            return engine.EncryptionKey().GetPrivateKeyExport();
         }
 
         public bool TertiaryIsPrivate()
         {
-            return jni.EncryptionKey().HasPrivateKey();
+            return engine.EncryptionKey().HasPrivateKey();
         }
 
         public string TertiaryOwner()
         {
-            return jni.EncryptionKey().GetPrivateKeyInfo();
+            return engine.EncryptionKey().GetPrivateKeyInfo();
         }
 
         public string TertiaryVersion()
         {
-            return jni.EncryptionKey().GetPrivateKeyExportXml();
+            return engine.EncryptionKey().GetPrivateKeyExportXml();
         }
 
         public string TertiaryPassword()
         {
-            return jni.EncryptionKey().GetKeyAlgorithmName();
+            return engine.EncryptionKey().GetKeyAlgorithmName();
         }
 
         public void SetTertiaryPassword(string keypairFingerprint)
         {
             try {
-                jni.EncryptionKey().SetStorePasswordIfOpen(keypairFingerprint);
+                engine.EncryptionKey().SetStorePasswordIfOpen(keypairFingerprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1925,28 +1925,28 @@ namespace Ixvazo
 
         public int TertiaryIterations()
         {
-            return jni.EncryptionKey().GetVersion();
+            return engine.EncryptionKey().GetVersion();
         }
 
         public string TertiarySalt()
         {
-            return jni.EncryptionKey().GetSerialNumber();
+            return engine.EncryptionKey().GetSerialNumber();
         }
 
         public string TertiaryNonce()
         {
-            return jni.EncryptionKey().GetSignature();
+            return engine.EncryptionKey().GetSignature();
         }
 
         public byte[] TertiaryRaw()
         {
-            return jni.EncryptionKey().GetCertData();
+            return engine.EncryptionKey().GetCertData();
         }
 
         public void SetTertiaryRaw(byte[] charset)
         {
             try {
-                jni.EncryptionKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
+                engine.EncryptionKey().SetCertData(charset != null ? (byte[])charset.Clone() : null);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1955,7 +1955,7 @@ namespace Ixvazo
         public void SetTertiaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                jni.EncryptionKey().SetCertData(StringHelper.a(data, offset, length));
+                engine.EncryptionKey().SetCertData(StringHelper.a(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1964,7 +1964,7 @@ namespace Ixvazo
         public void SetTertiaryRawText(string charset)
         {
             try {
-                jni.EncryptionKey().SetCertData(StringHelper.wR(charset));
+                engine.EncryptionKey().SetCertData(StringHelper.wR(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1972,13 +1972,13 @@ namespace Ixvazo
 
         public string TertiaryRawTextValue()
         {
-            return jni.EncryptionKey().GetStorePassword();
+            return engine.EncryptionKey().GetStorePassword();
         }
 
         public void SetTertiaryKeyName(string location)
         {
             try {
-                jni.EncryptionKey().SetStorePassword(location);
+                engine.EncryptionKey().SetStorePassword(location);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1986,7 +1986,7 @@ namespace Ixvazo
 
         public int TertiaryFormat()
         {
-            return jni.EncryptionKey().GetStoreType();
+            return engine.EncryptionKey().GetStoreType();
         }
 
         /// <summary>
@@ -2059,7 +2059,7 @@ namespace Ixvazo
         public void SetTertiaryFormat(int mode)
         {
             try {
-                jni.EncryptionKey().SetStoreType(mode);
+                engine.EncryptionKey().SetStoreType(mode);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2160,13 +2160,13 @@ namespace Ixvazo
 
         public string TertiaryUsage()
         {
-            return jni.EncryptionKey().GetSubjectNameText();
+            return engine.EncryptionKey().GetSubjectNameText();
         }
 
         public void SetTertiaryUsage(string certificateThumbprint)
         {
             try {
-                jni.EncryptionKey().SetKeyAlias(certificateThumbprint);
+                engine.EncryptionKey().SetKeyAlias(certificateThumbprint);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2174,33 +2174,33 @@ namespace Ixvazo
 
         public string TertiaryCertificate()
         {
-            return jni.EncryptionKey().GetSubjectAltNames();
+            return engine.EncryptionKey().GetSubjectAltNames();
         }
 
         public string TertiaryEncoding()
         {
-            return jni.EncryptionKey().GetSubjectKeyHash();
+            return engine.EncryptionKey().GetSubjectKeyHash();
         }
 
         public string TertiaryHash()
         {
-            return jni.EncryptionKey().GetSubjectText();
+            return engine.EncryptionKey().GetSubjectText();
         }
 
         public string TertiarySubject()
         {
-            return jni.EncryptionKey().GetIssuerHash();
+            return engine.EncryptionKey().GetIssuerHash();
         }
 
         public string TertiaryIssuer()
         {
-            return jni.EncryptionKey().GetKeyUsageName();
+            return engine.EncryptionKey().GetKeyUsageName();
         }
 
         public void SetTertiaryCertificate(string password)
         {
             try {
-                jni.EncryptionKey().SetKeyUsageName(password);
+                engine.EncryptionKey().SetKeyUsageName(password);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2208,13 +2208,13 @@ namespace Ixvazo
 
         public int TertiaryKeySize()
         {
-            return jni.EncryptionKey().GetKeyUsageFlags();
+            return engine.EncryptionKey().GetKeyUsageFlags();
         }
 
         public void SetTertiaryKeySize(int port)
         {
             try {
-                jni.EncryptionKey().SetKeyUsageFlags(port);
+                engine.EncryptionKey().SetKeyUsageFlags(port);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2222,12 +2222,12 @@ namespace Ixvazo
 
         public string TertiaryExpiry()
         {
-            return jni.EncryptionKey().GetSignatureAlgorithm();
+            return engine.EncryptionKey().GetSignatureAlgorithm();
         }
 
         public int SigningAlgorithm()
         {
-            return jni.IsLegacyPlatformSecurity();
+            return engine.IsLegacyPlatformSecurity();
         }
 
         /// <summary>
@@ -2283,7 +2283,7 @@ namespace Ixvazo
         public void SetSigningAlgorithm(int alg)
         {
             try {
-                jni.EncryptionMode(alg);
+                engine.EncryptionMode(alg);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2356,7 +2356,7 @@ namespace Ixvazo
         public void AddEngineEntry(string dsa_x, string dsa_y, int curveId)
         {
             try {
-                jni.AddClaim(dsa_x, dsa_y, curveId);
+                engine.AddClaim(dsa_x, dsa_y, curveId);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2365,7 +2365,7 @@ namespace Ixvazo
         public void SetEngineEntry(string rsa_n, string rsa_e, int keyLen)
         {
             try {
-                jni.AddParameter(rsa_n, rsa_e, keyLen);
+                engine.AddParameter(rsa_n, rsa_e, keyLen);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2376,7 +2376,7 @@ namespace Ixvazo
             try {
                 // This needs the engine to also be a SecurityProvider. If it is not, the cast
                 // throws InvalidCastException, which is not wrapped.
-                return ((SecurityProvider)jni).ApplyConfig(privateKey);
+                return ((SecurityProvider)engine).ApplyConfig(privateKey);
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2385,7 +2385,7 @@ namespace Ixvazo
         public void BeginSession()
         {
             try {
-                jni.CheckSignature();
+                engine.CheckSignature();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2394,7 +2394,7 @@ namespace Ixvazo
         public void EndSession()
         {
             try {
-                jni.Sign();
+                engine.Sign();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2403,7 +2403,7 @@ namespace Ixvazo
         public void CancelSession()
         {
             try {
-                jni.Process();
+                engine.Process();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2412,7 +2412,7 @@ namespace Ixvazo
         public void ValidateSession()
         {
             try {
-                jni.ResetProcessing();
+                engine.ResetProcessing();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2421,7 +2421,7 @@ namespace Ixvazo
         public void RefreshSession()
         {
             try {
-                jni.Encrypt();
+                engine.Encrypt();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -2430,7 +2430,7 @@ namespace Ixvazo
         public void CloseSession()
         {
             try {
-                jni.Decrypt();
+                engine.Decrypt();
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }

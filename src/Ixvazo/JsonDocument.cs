@@ -487,10 +487,10 @@ internal sealed class JsonDocument:ExpectSession
 		}
 		// With trimWhitespace, the raw text runs from BaseIndex so that it starts at the value and
 		// not at the whitespace before it.
-		if (trimWhitespace && CurrentNode.Key.y <= 0 && CurrentNode.BaseIndex >= CurrentNode.Index) {
+		if (trimWhitespace && CurrentNode.Key.Length <= 0 && CurrentNode.BaseIndex >= CurrentNode.Index) {
 			return Slice(input, CurrentNode.BaseIndex, CurrentNode.Slot);
 		}
-		return CurrentNode.Key.r();
+		return CurrentNode.Key.GetString();
 	}
 	public PathStack GetContextStack()
 	{
@@ -1517,8 +1517,8 @@ internal sealed class JsonDocument:ExpectSession
 				string value = parseOptions == 0 ? CurrentToken() : DecodeText(input, tokenStart, position - 1);
 				RaiseStringValue(value);
 				if (RootNode != null) {
-					RootNode.Key.yR(value);
-					if (trimWhitespace && RootNode.Key.y == 0) {
+					RootNode.Key.AppendText(value);
+					if (trimWhitespace && RootNode.Key.Length == 0) {
 						RootNode.BaseIndex = 0;
 					}
 				}

@@ -533,7 +533,7 @@ namespace Ixvazo
 						if (next == '[' || next == ']' || next == '\\')
 						{
 							i++;
-							buffer.yR(segment[i]);
+							buffer.AppendChar(segment[i]);
 							continue;
 						}
 					}
@@ -547,9 +547,9 @@ namespace Ixvazo
 							break;
 						}
 					}
-					buffer.yR(ch);
+					buffer.AppendChar(ch);
 				}
-				return buffer.r();
+				return buffer.GetString();
 			}
 
 			if (segment.Contains("["))
@@ -810,7 +810,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetKey()
 		{
-			return Key.r();
+			return Key.GetString();
 		}
 
 		/// <summary>
@@ -821,8 +821,8 @@ namespace Ixvazo
 		public void SetKey(string path)
 		{
 			// The key is replaced, not appended to.
-			Key.r(0);
-			Key.yR(path);
+			Key.SetLength(0);
+			Key.AppendText(path);
 		}
 
 		/// <summary>

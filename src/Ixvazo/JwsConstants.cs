@@ -273,9 +273,9 @@ namespace Ixvazo
         {
             headerEntries.Clear();
 
-            for (int i = 0; i < entries.w(); i++)
+            for (int i = 0; i < entries.GetCount(); i++)
             {
-                headerEntries.Add(entries.U(i));
+                headerEntries.Add(entries.Get(i));
             }
         }
         public bool CheckCriticalHeaders()
@@ -361,17 +361,17 @@ namespace Ixvazo
                 AddHeader(fields, "tag", encodedTag.H(), 2);
             }
 
-            for (int i = 0; i < headerEntries.w(); i++)
+            for (int i = 0; i < headerEntries.GetCount(); i++)
             {
-                CredentialPair entry = (CredentialPair)headerEntries.U(i);
+                CredentialPair entry = (CredentialPair)headerEntries.Get(i);
                 AddHeader(fields, entry.GetFirstValue(), entry.GetSecondValue(), entry.GetIterationCount());
             }
 
             JsonWriter json = new JsonWriter(this, this);
             json.WriteStartObject();
-            for (int i = 0; i < fields.w(); i++)
+            for (int i = 0; i < fields.GetCount(); i++)
             {
-                CredentialPair entry = (CredentialPair)fields.U(i);
+                CredentialPair entry = (CredentialPair)fields.Get(i);
                 json.WritePropertyWithValue(entry.GetFirstValue(), entry.GetSecondValue(), entry.GetIterationCount()); // name, value, value type.
             }
 
@@ -482,7 +482,7 @@ namespace Ixvazo
         {
             int num = flags;
 
-            if (trusted.w() > 0)
+            if (trusted.GetCount() > 0)
             {
                 num &= -17;
             }
@@ -499,7 +499,7 @@ namespace Ixvazo
                 chainCertificate = new CertificateManager2(9, text, "", certificate.GetSubjectNameText(), "UseInternalSecurityAPI=True");
             }
 
-            if (trusted.w() > 0)
+            if (trusted.GetCount() > 0)
             {
                 paramList = trusted;
             }

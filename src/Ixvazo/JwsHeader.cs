@@ -104,8 +104,8 @@ throw new PgpException(205, "Certificate must be set to an X.509 certificate for
 ClearX5cChain();
 ObjectList n = new ObjectList();
 CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.H(), n);
-for (int o = 0; o < n.w(); o ++ ) {
-this.AddX5cEntry(StringHelper.wx(((CertificateManager2)n.U(o)).GetKeyBytes()));
+for (int o = 0; o < n.GetCount(); o ++ ) {
+this.AddX5cEntry(StringHelper.wx(((CertificateManager2)n.Get(o)).GetKeyBytes()));
 }
 }
 }

@@ -90,7 +90,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.SetChallengeToken(TextEncoder.w(text, engine.GetEncodingName()));
+				engine.SetChallengeToken(TextEncoder.Encode(text, engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is Asn1ObjectId))
+				if (!(children.Get(i) is Asn1ObjectId))
 				{
 					throw new PgpException(222, "Type validation error in ExtKeyUsage.");
 				}
-				((Asn1ObjectId)children.U(i)).WriteTo(encoder);
+				((Asn1ObjectId)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

@@ -203,9 +203,9 @@ namespace Ixvazo
 		}
 		public string GetLength (string aa)
 		{
-			for (int ab = 0; ab < attributes.w(); ab++) {
-				if (((DirectoryAttribute)attributes.N (ab)).GetName ().Equals (aa)) {
-					return DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ab), false));
+			for (int ab = 0; ab < attributes.GetCount(); ab++) {
+				if (((DirectoryAttribute)attributes.Get (ab)).GetName ().Equals (aa)) {
+					return DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.Get (ab), false));
 				}
 			}
 			return "";
@@ -416,22 +416,22 @@ namespace Ixvazo
 				string ad = GetLength ("primaryGroupID");
 				// memberOf values are stored as one named entry followed by unnamed entries, so
 				// the loop collects values until the next named attribute appears.
-				for (int ae = 0; ae < attributes.w(); ae++) {
-					if (((DirectoryAttribute)attributes.N (ae)).GetName ().Equals ("memberOf")) {
-						ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ae), false)));
+				for (int ae = 0; ae < attributes.GetCount(); ae++) {
+					if (((DirectoryAttribute)attributes.Get (ae)).GetName ().Equals ("memberOf")) {
+						ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.Get (ae), false)));
 						ae++;
-						for (; ae < attributes.w() && ((DirectoryAttribute)attributes.N (ae)).GetName ().Equals (""); ae++) {
-							ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.N (ae), false)));
+						for (; ae < attributes.GetCount() && ((DirectoryAttribute)attributes.Get (ae)).GetName ().Equals (""); ae++) {
+							ac.Add ((object)DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.Get (ae), false)));
 						}
 						break;
 					}
 				}
-				for (int af = 0; af < ac.w(); af++) {
+				for (int af = 0; af < ac.GetCount(); af++) {
 					attributes.Clear ();
 					// Uses as the base DN everything after the first comma of the group DN. For
 					// example, "CN=G,OU=X,DC=d" gives "OU=X,DC=d".
-					dn = StringHelper.DO ((string)ac.U (af), ((string)ac.U (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
-					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.U (af)) + "))";
+					dn = StringHelper.DO ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
+					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.Get (af)) + "))";
 					BeginAction (ActionSearch);
 					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
 				}
@@ -909,8 +909,8 @@ namespace Ixvazo
 		private void BuildAndSendRequest (int aa, ReadState ab)
 		{
 			TextBuffer ac = new TextBuffer ();
-			responseControlOids.w (0);
-			responseControlValues.w (0);
+			responseControlOids.Resize (0);
+			responseControlValues.Resize (0);
 			BerCodec ad = new BerCodec ();
 			BerCodec ae = new BerCodec ();
 			BerCodec af = new BerCodec ();
@@ -969,8 +969,8 @@ namespace Ixvazo
 				if (pagingContinuation) {
 					TraceField ("size", pageSize.ToString () ?? "", ac);
 					TraceField ("pageCookie", FormatBytes (pageCookie), ac);
-					for (int ai = 0; ai < pagedAttributeNames.w(); ai++) {
-						af.WriteOctetString (EncodeText ((string)pagedAttributeNames.U (ai)));
+					for (int ai = 0; ai < pagedAttributeNames.GetCount(); ai++) {
+						af.WriteOctetString (EncodeText ((string)pagedAttributeNames.Get (ai)));
 					}
 				} else {
 					for (int ai = 0; ai < GetAttributeCount(); ai++) {
@@ -1057,15 +1057,15 @@ namespace Ixvazo
 					ak.WriteBuffer (sortControl);
 				}
 			}
-			if (requestControlOids.w() > 0) {
+			if (requestControlOids.GetCount() > 0) {
 				if (ak == null) {
 					ak = new BerCodec ();
 				}
-				for (int am = 0; am < requestControlOids.w(); am++) {
+				for (int am = 0; am < requestControlOids.GetCount(); am++) {
 					BerCodec an = new BerCodec ();
-					an.WriteOctetString ((byte[])requestControlOids.N (am));
+					an.WriteOctetString ((byte[])requestControlOids.Get (am));
 					an.WriteBool (false);
-					byte[] ao = (byte[])requestControlValues.N (am);
+					byte[] ao = (byte[])requestControlValues.Get (am);
 					if (ao.Length != 0) {
 						an.WriteOctetString (ao);
 					}
@@ -1112,16 +1112,16 @@ namespace Ixvazo
 			int af = 0;
 			while (af < ae) {
 				if (af > 0) {
-					ab.yR ("\r\n");
+					ab.AppendText ("\r\n");
 				}
-				ab.yR (StringHelper.kk (af, 4, true));
-				ab.yR ("  ");
-				ac.r (0);
+				ab.AppendText (StringHelper.kk (af, 4, true));
+				ab.AppendText ("  ");
+				ac.SetLength (0);
 				int ag = 0;
 				while (ag < 16) {
 					char ah;
 					if (af < ad) {
-						ab.yR (StringHelper.kk (aa [af], 1, true));
+						ab.AppendText (StringHelper.kk (aa [af], 1, true));
 						int aj;
 						if (aa [af] >= 32 && aa [af] <= 126) {
 							aj = aa [af];
@@ -1130,17 +1130,17 @@ namespace Ixvazo
 						}
 						ah = (char)aj;
 					} else {
-						ab.yR ("  ");
+						ab.AppendText ("  ");
 						ah = ' ';
 					}
-					ab.yR (' ');
-					ac.yR (ah);
+					ab.AppendChar (' ');
+					ac.AppendChar (ah);
 					ag++;
 					af++;
 				}
-				ab.yR ("  ").yR (ac.r ());
+				ab.AppendText ("  ").AppendText (ac.GetString ());
 			}
-			return ab.r ();
+			return ab.GetString ();
 		}
 		private string ResultCodeName (int aa)
 		{
@@ -1358,7 +1358,7 @@ namespace Ixvazo
 				}
 				// The limit counts values, not attribute types. For example, with maxAttributes =
 				// 3 and an attribute of five values, only the first three are kept.
-				if (maxAttributes == -1 || attributes.w() < maxAttributes) {
+				if (maxAttributes == -1 || attributes.GetCount() < maxAttributes) {
 					attributes.Add ((object)new DirectoryAttribute (this, DecodeText (ab.ReadBytesAt (0)), ae, 0));
 				}
 				int af = 1;
@@ -1368,7 +1368,7 @@ namespace Ixvazo
 						break;
 					}
 					if (maxAttributes != -1) {
-						if (attributes.w() >= maxAttributes) {
+						if (attributes.GetCount() >= maxAttributes) {
 							continue;
 						}
 					}
@@ -1380,11 +1380,11 @@ namespace Ixvazo
 		public DirectoryAttribute GetAttribute (int aa)
 		{
 			CheckAttributeIndex (aa);
-			return (DirectoryAttribute)attributes.N (aa);
+			return (DirectoryAttribute)attributes.Get (aa);
 		}
 		internal void CheckAttributeIndex (int aa)
 		{
-			if (aa < 0 || aa >= attributes.w()) {
+			if (aa < 0 || aa >= attributes.GetCount()) {
 				throw new PgpException (202, "Invalid LDAPAttributeIndex.");
 			}
 		}
@@ -1394,14 +1394,14 @@ namespace Ixvazo
 		}
 		public int GetAttributeCount ()
 		{
-			return attributes.w();
+			return attributes.GetCount();
 		}
 		private void SetAttributeCount (int aa)
 		{
 			if (aa < 0) {
 				throw new PgpException (202, "Invalid LDAPAttributeCount.");
 			}
-			attributes.w (aa);
+			attributes.Resize (aa);
 		}
 		public void AddAttribute (DirectoryAttribute aa)
 		{
@@ -1410,20 +1410,20 @@ namespace Ixvazo
 		}
 		public void RemoveAttribute (int aa)
 		{
-			attributes.qx (aa);
+			attributes.RemoveIndex (aa);
 		}
 		public TextValue GetReferral (int aa)
 		{
 			CheckReferralIndex (aa);
-			return (TextValue)referrals.N (aa);
+			return (TextValue)referrals.Get (aa);
 		}
 		internal void CheckReferralIndex (int aa)
 		{
-			if (aa < 0 || aa >= referrals.w()) {
+			if (aa < 0 || aa >= referrals.GetCount()) {
 				throw new PgpException (202, "Invalid LDAPReferenceIndex.");
 			}
-			if (referrals.N (aa) == null) {
-				referrals.r (new TextValue (), aa);
+			if (referrals.Get (aa) == null) {
+				referrals.Set (new TextValue (), aa);
 			}
 		}
 		public ObjectList GetReferrals ()
@@ -1432,7 +1432,7 @@ namespace Ixvazo
 		}
 		public int GetReferralCount ()
 		{
-			return referrals.w();
+			return referrals.GetCount();
 		}
 		public string GetBaseDn ()
 		{
@@ -1569,8 +1569,8 @@ namespace Ixvazo
 			PathQuery ad = new PathQuery (aa);
 			AuthEncodingStream ae = new AuthEncodingStream (null, SyncLock);
 			ae.Dy (8);
-			ab.w (0);
-			ac.w (0);
+			ab.Resize (0);
+			ac.Resize (0);
 			while (ad.E ()) {
 				string af = ad.K ();
 				byte[] ag = SecurityProvider.EmptyBytes;
@@ -1579,8 +1579,8 @@ namespace Ixvazo
 					ae.DX (1);
 					ag = ae.X ();
 				}
-				ab.j ((object)StringHelper.wZ (af));
-				ac.j ((object)ag);
+				ab.AddItem ((object)StringHelper.wZ (af));
+				ac.AddItem ((object)ag);
 			}
 		}
 		/// <summary>
@@ -1591,16 +1591,16 @@ namespace Ixvazo
 			TextBuffer2 ac = new TextBuffer2 ();
 			AuthEncodingStream ad = new AuthEncodingStream (null, SyncLock);
 			ad.Dy (8);
-			for (int ae = 0; ae < aa.w(); ae++) {
-				ad.H ((byte[])ab.N (ae));
+			for (int ae = 0; ae < aa.GetCount(); ae++) {
+				ad.H ((byte[])ab.Get (ae));
 				ad.DX (2);
-				ac.yR (StringHelper.wq ((byte[])aa.N (ae)));
-				ac.yR (' ');
+				ac.AppendText (StringHelper.wq ((byte[])aa.Get (ae)));
+				ac.AppendChar (' ');
 				byte[] af = ad.O ();
 				string ag = ((af.Length != 0)) ? StringHelper.wq (af) : "-";
-				ac.yR (ag);
+				ac.AppendText (ag);
 			}
-			return ac.r ();
+			return ac.GetString ();
 		}
 		public string GetSortControls ()
 		{
@@ -1793,8 +1793,8 @@ namespace Ixvazo
 							continue;
 						}
 					}
-					responseControlOids.j ((object)ad);
-					responseControlValues.j ((object)ae);
+					responseControlOids.AddItem ((object)ad);
+					responseControlValues.AddItem ((object)ae);
 				} catch (PgpException) {
 				}
 				af++;

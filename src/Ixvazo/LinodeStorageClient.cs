@@ -136,9 +136,9 @@ namespace Ixvazo
 						// deleted twice.
 						PassThrough("");
 						ListObjects();
-						for (int i = 0; i < GetObjectItems().w(); i++)
+						for (int i = 0; i < GetObjectItems().GetCount(); i++)
 						{
-							DeleteObject(((TransferOptions)GetObjectItems().U(i)).GetSecondLabel());
+							DeleteObject(((TransferOptions)GetObjectItems().Get(i)).GetSecondLabel());
 						}
 					}
 					while (((SecurityProvider)this).GetLength(GetListMarker()) > 0);

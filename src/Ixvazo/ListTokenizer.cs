@@ -29,11 +29,11 @@ namespace Ixvazo
 			int index;
 			// Walks backwards so that removing an entry does not shift the indexes still to be
 			// visited.
-			for (index = list.w() - 1; index >= 0; index--)
+			for (index = list.GetCount() - 1; index >= 0; index--)
 			{
-				if (((NamedReference)list.U(index)).GetKind() == kind)
+				if (((NamedReference)list.Get(index)).GetKind() == kind)
 				{
-					list.qx(index);
+					list.RemoveIndex(index);
 				}
 			}
 			// Parse the new items
@@ -52,19 +52,19 @@ namespace Ixvazo
 		{
 			// Join the matching items
 			TextBuffer2 result = new TextBuffer2();
-			for (int index = 0; index < list.w(); index++)
+			for (int index = 0; index < list.GetCount(); index++)
 			{
-				NamedReference entry = (NamedReference)list.N(index);
+				NamedReference entry = (NamedReference)list.Get(index);
 				if (entry.GetKind() == kind)
 				{
 					// A separator is written only once something is already in the buffer, so the
 					// result never starts with a comma.
-					if (result.y != 0)
-						result.yR(", ");
-					result.yR(entry.Format());
+					if (result.Length != 0)
+						result.AppendText(", ");
+					result.AppendText(entry.Format());
 				}
 			}
-			return result.r();
+			return result.GetString();
 		}
 		/// <summary>The value (address) of the current entry.</summary>
 		private string value = "";

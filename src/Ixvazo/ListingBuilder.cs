@@ -56,9 +56,9 @@ namespace Ixvazo {
         /// The pre-calculated string width.</returns>
         private static int GetMaxWidth(ObjectList strings) {
             int preCalcWidth = 0;
-            for (int i = 0; i < strings.w(); i++) {
-                if ((strings.U(i)).ToString().Length > preCalcWidth) {
-                    preCalcWidth = (strings.U(i)).ToString().Length;
+            for (int i = 0; i < strings.GetCount(); i++) {
+                if ((strings.Get(i)).ToString().Length > preCalcWidth) {
+                    preCalcWidth = (strings.Get(i)).ToString().Length;
                 }
             }
             return preCalcWidth;
@@ -84,7 +84,7 @@ namespace Ixvazo {
                                       ObjectList strGroup) {
 
             string privilege;
-            if (info.Dx())
+            if (info.IsFile())
                 privilege = ti.GetFilePermissions();
             else
                 privilege = ti.GetDirectoryPermissions();
@@ -125,7 +125,7 @@ namespace Ixvazo {
             }
 
             FilePath ff = new FilePath(directory);
-            directory = ff.Dw();
+            directory = ff.FullPathOrGiven();
 
             return Path.Combine(directory, path);
         }
@@ -150,7 +150,7 @@ namespace Ixvazo {
                 return true;
             }
 
-            return (new FilePath(CombinePathAfterPrefix(dir, curDir, path))).DJ();
+            return (new FilePath(CombinePathAfterPrefix(dir, curDir, path))).IsExistingDirectory();
         }
 
         /// <summary>
@@ -210,15 +210,15 @@ namespace Ixvazo {
             // generate the final result
             var bb = new TextBuffer2();
             if (path.StartsWith("/", StringComparison.Ordinal)) {
-                bb.yR("/");
+                bb.AppendText("/");
             }
             for (i = 0; i < dirs.Length; i++) {
                 if (dirs[i] != null) {
-                    bb.yR(dirs[i]);
-                    bb.yR("/");
+                    bb.AppendText(dirs[i]);
+                    bb.AppendText("/");
                 }
             }
-            var resultPath = bb.r();
+            var resultPath = bb.GetString();
             if (!path.EndsWith("/", StringComparison.Ordinal)) {
                 resultPath = StringHelper.kD(resultPath, 0, resultPath.Length - 1);
             }
@@ -238,7 +238,7 @@ namespace Ixvazo {
         public static bool SetModifiedTime(string path, string timeval,
                                  string[] errmsg) {
             var f = new FilePath(path);
-            if (!f.Dx()) {
+            if (!f.IsFile()) {
                 errmsg[0] = "The file \"" + path + "\" does not exist.";
                 return false;
             }
@@ -253,7 +253,7 @@ namespace Ixvazo {
             try {
                 var date = SyndicationDate.ParseDateWithFormats(timeval, new string[] {
                         "yyyyMMddHHmmss", "yyyyMMddHHmmss.fff"}, false);
-                f.H(ToUnixMilliseconds(date));
+                f.TrySetLastWriteTime(ToUnixMilliseconds(date));
             }
             catch (Exception e) {
                 errmsg[0] = PgpException.w(e);
@@ -303,7 +303,7 @@ namespace Ixvazo {
                     if (sName.Contains("*") || sName.Contains("?") ||
                             (sName.IndexOf("[", System.StringComparison.Ordinal) >= 0 &&
                              sName.IndexOf("]", System.StringComparison.Ordinal) > sName.IndexOf("[", System.StringComparison.Ordinal))) {
-                        if (!((new FilePath(path)).w()) && (new FilePath(curPath)).w()) {
+                        if (!((new FilePath(path)).PathExists()) && (new FilePath(curPath)).PathExists()) {
                             path = curPath;
                             curDir = dirPath;
                             filter = sName;
@@ -320,13 +320,13 @@ namespace Ixvazo {
 
             var dir = new FilePath(path);
 
-            if (!dir.w()) {
+            if (!dir.PathExists()) {
                 errcode[0] = 303;
                 errmsg[0] = "The directory \"" + path + "\" does not exist.";
                 return;
             }
 
-            if (dir.Dx() &&!command.Equals("MLST")) {
+            if (dir.IsFile() &&!command.Equals("MLST")) {
                 errcode[0] = 303;
                 errmsg[0] = "The \"" + path +
                     "\" is a file, not a directory.";
@@ -335,61 +335,61 @@ namespace Ixvazo {
 
             var buffer = new TextBuffer2();
             if (command.Equals("MLST")) {
-                var tf1 = new SyndicationDate(dir.Y());
+                var tf1 = new SyndicationDate(dir.LastWriteMillis());
                 string tf = tf1.FormatUtc("");
-                buffer.yR("250-Listing " + curDir + eol);
+                buffer.AppendText("250-Listing " + curDir + eol);
 
-                if (dir.DJ()) {
-                    buffer.yR(" type=dir" +
+                if (dir.IsExistingDirectory()) {
+                    buffer.AppendText(" type=dir" +
                                   ";modify=" + tf +
                                   "; " + curDir + eol);
                 }
                 else {
-                    buffer.yR(" type=file" +
-                                  ";size=" + dir.v +
+                    buffer.AppendText(" type=file" +
+                                  ";size=" + dir.SizeInBytes +
                                   ";modify=" + tf +
                                   "; " + curDir + eol);
                 }
-                buffer.yR("250 End");
+                buffer.AppendText("250 End");
 
-                result[0] = buffer.r();
+                result[0] = buffer.GetString();
                 return;
             }
 
-            FilePath[] files = dir.DY();
+            FilePath[] files = dir.ListFilePaths();
 
             if (command.Equals("NLST")) {
                 for (int i = 0; i < files.Length; i++) {
-                    buffer.yR(files[i].H());
-                    buffer.yR(eol);
+                    buffer.AppendText(files[i].FileName());
+                    buffer.AppendText(eol);
                 }
 
-                result[0] = buffer.r();
+                result[0] = buffer.GetString();
                 return;
             }
 
             if (command.Equals("MLSD")) {
                 for (int i = 0; i < files.Length; i++) {
-                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].H(), filter)) {
+                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].FileName(), filter)) {
                         continue;
                     }
 
-                    buffer.yR("type=");
-                    if (files[i].Dx()) {
-                        buffer.yR("file;");
-                        buffer.yR("size=" + files[i].v + ";");
+                    buffer.AppendText("type=");
+                    if (files[i].IsFile()) {
+                        buffer.AppendText("file;");
+                        buffer.AppendText("size=" + files[i].SizeInBytes + ";");
                     }
                     else {
-                        buffer.yR("dir;");
+                        buffer.AppendText("dir;");
                     }
-                    buffer.yR("modify=");
-                    var tf2 = new SyndicationDate(files[i].Y());
-                    buffer.yR(tf2.FormatUtc(""));
-                    buffer.yR("; " + files[i].H());
-                    buffer.yR(eol);
+                    buffer.AppendText("modify=");
+                    var tf2 = new SyndicationDate(files[i].LastWriteMillis());
+                    buffer.AppendText(tf2.FormatUtc(""));
+                    buffer.AppendText("; " + files[i].FileName());
+                    buffer.AppendText(eol);
                 }
 
-                result[0] = buffer.r();
+                result[0] = buffer.GetString();
                 return;
             }
 
@@ -405,21 +405,21 @@ namespace Ixvazo {
                 var lines = new TextBuffer();
                 int i = 0;
                 for (; i < files.Length; i++) {
-                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].H(), filter)) {
+                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].FileName(), filter)) {
                         continue;
                     }
 
                     AddEntryColumns(files[i], ti,
                                        strPrivileges, strOwners, strGroups);
 
-                    filesize.Add(((files[i].Dx() ? files[i].v : 0L).ToString()));
+                    filesize.Add(((files[i].IsFile() ? files[i].SizeInBytes : 0L).ToString()));
                     string format = "MMM dd  yyyy";
-                    if (SystemUtils.GetUnixTimeMillis() - files[i].Y() < usTime) {
+                    if (SystemUtils.GetUnixTimeMillis() - files[i].LastWriteMillis() < usTime) {
                         format = "MMM dd HH:mm";
                     }
-                    var tf4 = new SyndicationDate(files[i].Y());
+                    var tf4 = new SyndicationDate(files[i].LastWriteMillis());
                     lastModified.Add( tf4.FormatUtc(format));
-                    curputFilename.Add( files[i].H());
+                    curputFilename.Add( files[i].FileName());
                 }
 
                 int widthOwner = GetMaxWidth(strOwners);
@@ -427,10 +427,10 @@ namespace Ixvazo {
                 string pattern = "%s 1 %" + widthOwner +
                                    "s %" + widthGroup + "s %20s %s %s" +
                                     eol;
-                for (i = 0; i < strPrivileges.w(); i++) {
-                    lines.P(pattern, new object[] { strPrivileges.U(i),
-                            strOwners.U(i), strGroups.U(i), filesize.U(i),
-                            lastModified.U(i), curputFilename.U(i) });
+                for (i = 0; i < strPrivileges.GetCount(); i++) {
+                    lines.P(pattern, new object[] { strPrivileges.Get(i),
+                            strOwners.Get(i), strGroups.Get(i), filesize.Get(i),
+                            lastModified.Get(i), curputFilename.Get(i) });
                 }
 
                 result[0] = lines.H();
@@ -489,27 +489,27 @@ namespace Ixvazo {
                     path = StringHelper.DO(path, ls + 1);
                 }
 
-                for (int i = 0; i < info.w(); i += SIZE) {
-                    string name = (string)info.U(i + 0);
-                    string size = (string)info.U(i + 1);
-                    string tf = (string)info.U(i + 2);
-                    string strIsFile = (string)info.U(i + 3);
+                for (int i = 0; i < info.GetCount(); i += SIZE) {
+                    string name = (string)info.Get(i + 0);
+                    string size = (string)info.Get(i + 1);
+                    string tf = (string)info.Get(i + 2);
+                    string strIsFile = (string)info.Get(i + 3);
                     bool isFile = "true".Equals(strIsFile.ToLower(System.Globalization.CultureInfo.InvariantCulture));
                     if (name.Equals(path)) {
-                        buffer.yR("250-Listing " + curDir + eol);
+                        buffer.AppendText("250-Listing " + curDir + eol);
                         if (!isFile) {
-                            buffer.yR(" type=dir" +
+                            buffer.AppendText(" type=dir" +
                                           ";modify=" + tf +
                                           "; " + curDir + eol);
                         }
                         else {
-                            buffer.yR(" type=file"
+                            buffer.AppendText(" type=file"
                                     + ";size=" + size
                                     + ";modify=" + tf +
                                     "; " + curDir + eol);
                         }
-                        buffer.yR("250 End");
-                        return buffer.r();
+                        buffer.AppendText("250 End");
+                        return buffer.GetString();
                     }
                 }
 
@@ -517,39 +517,39 @@ namespace Ixvazo {
             }
 
             if (command.Equals("NLST")) {
-                for (int i = 0; i < info.w(); i += SIZE) {
-                    string name = (string)info.U(i + 0);
-                    buffer.yR(name);
-                    buffer.yR(eol);
+                for (int i = 0; i < info.GetCount(); i += SIZE) {
+                    string name = (string)info.Get(i + 0);
+                    buffer.AppendText(name);
+                    buffer.AppendText(eol);
                 }
 
-                return buffer.r();
+                return buffer.GetString();
             }
 
             if (command.Equals("MLSD")) {
-                for (int i = 0; i < info.w(); i += SIZE) {
-                    string name = (string)info.U(i + 0);
-                    string size = (string)info.U(i + 1);
-                    string tf = (string)info.U(i + 2);
-                    string strIsFile = (string)info.U(i + 3);
+                for (int i = 0; i < info.GetCount(); i += SIZE) {
+                    string name = (string)info.Get(i + 0);
+                    string size = (string)info.Get(i + 1);
+                    string tf = (string)info.Get(i + 2);
+                    string strIsFile = (string)info.Get(i + 3);
                     bool isFile = "true".Equals(strIsFile.ToLower(System.Globalization.CultureInfo.InvariantCulture));
                     if (filter.Length > 0 &&  !WildcardMatcher.Matches(name, filter)) {
                         continue;
                     }
-                    buffer.yR("type=");
+                    buffer.AppendText("type=");
                     if (isFile) {
-                        buffer.yR("file;");
-                        buffer.yR("size=" + size + ";");
+                        buffer.AppendText("file;");
+                        buffer.AppendText("size=" + size + ";");
                     }
                     else {
-                        buffer.yR("dir;");
+                        buffer.AppendText("dir;");
                     }
-                    buffer.yR("modify=");
-                    buffer.yR(tf);
-                    buffer.yR("; " + name + eol);
+                    buffer.AppendText("modify=");
+                    buffer.AppendText(tf);
+                    buffer.AppendText("; " + name + eol);
                 }
 
-                return buffer.r();
+                return buffer.GetString();
             }
 
             if (command.Equals("LIST")) {
@@ -563,14 +563,14 @@ namespace Ixvazo {
                 var lastModified = new ObjectList();
                 var curputFilename = new ObjectList();
                 var lines = new TextBuffer();
-                for (int i = 0; i < info.w(); i += SIZE) {
-                    string name = (string)info.U(i + 0);
-                    string size = (string)info.U(i + 1);
-                    string tf = (string)info.U(i + 2);
-                    string strIsFile = (string)info.U(i + 3);
+                for (int i = 0; i < info.GetCount(); i += SIZE) {
+                    string name = (string)info.Get(i + 0);
+                    string size = (string)info.Get(i + 1);
+                    string tf = (string)info.Get(i + 2);
+                    string strIsFile = (string)info.Get(i + 3);
                     bool isFile = "true".Equals(strIsFile.ToLower(System.Globalization.CultureInfo.InvariantCulture));
-                    int attr = (int)StringHelper.wC((string)info.U(i + 4));
-                    string version4Attributes = (string)info.U(i + 5);
+                    int attr = (int)StringHelper.wC((string)info.Get(i + 4));
+                    string version4Attributes = (string)info.Get(i + 5);
 
                     // check attributes
                     string strPrivilege = FormatUnixPermissions(attr);
@@ -626,10 +626,10 @@ namespace Ixvazo {
                 string pattern = "%s %" + widthLink +
                                   "s %" + widthOwner + "s %" + widthGroup +
                                   "s %20s %s %s" + eol;
-                for (int i = 0; i < privilege.w(); i++) {
-                    lines.P(pattern, new object[] { privilege.U(i),
-                            nlink.U(i), owner.U(i), group.U(i),
-                            filesize.U(i), lastModified.U(i), curputFilename.U(i) });
+                for (int i = 0; i < privilege.GetCount(); i++) {
+                    lines.P(pattern, new object[] { privilege.Get(i),
+                            nlink.Get(i), owner.Get(i), group.Get(i),
+                            filesize.Get(i), lastModified.Get(i), curputFilename.Get(i) });
                 }
 
                 return lines.H();
@@ -664,7 +664,7 @@ namespace Ixvazo {
             }
 
             int index = 0;
-            while ((new FilePath(fbase + index + fext)).w()) {
+            while ((new FilePath(fbase + index + fext)).PathExists()) {
                 ++index;
             }
 

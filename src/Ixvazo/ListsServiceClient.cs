@@ -259,7 +259,7 @@ namespace Ixvazo
 					this.rows.Add(ah);
 					ListItemRow wa;
 
-					wa = (ListItemRow)this.rows.j();
+					wa = (ListItemRow)this.rows.LastElement();
 					for (int ai = 0; ai < GetElementCount(); ++ai)
 					{
 						string aj = GetItemName(ai);
@@ -361,7 +361,7 @@ namespace Ixvazo
 					this.rows.Add(af);
 					ListItemRow wa;
 
-					wa = (ListItemRow)this.rows.j();
+					wa = (ListItemRow)this.rows.LastElement();
 					for (int ag = 0; ag < GetElementCount(); ++ag)
 					{
 						string ah = GetItemName(ag);
@@ -401,7 +401,7 @@ namespace Ixvazo
 			ListItemRow ac;
 			int ad, ae;
 
-			ac = (ListItemRow)this.rows.U(aa);
+			ac = (ListItemRow)this.rows.Get(aa);
 			ad = ac.GetColumnCount();
 			ae = 0;
 			while (ae < ad)
@@ -523,7 +523,7 @@ namespace Ixvazo
 				ab.r(" DateInUtc=\"True\"");
 			}
 			ab.r(">");
-			ag = this.rows.w();
+			ag = this.rows.GetCount();
 			ah = 0;
 			while (ah < ag)
 			{
@@ -542,7 +542,7 @@ namespace Ixvazo
 
 				ListItemRow wa;
 
-				wa = (ListItemRow)this.rows.U(ah);
+				wa = (ListItemRow)this.rows.Get(ah);
 				ai = wa.GetColumnCount();
 				aj = 0;
 				while (aj < ai)
@@ -605,7 +605,7 @@ namespace Ixvazo
 						this.rows.Add(wa);
 						ListItemRow row;
 
-						row = (ListItemRow)this.rows.j();
+						row = (ListItemRow)this.rows.LastElement();
 						for (aj = 0; aj < GetElementCount(); ++aj)
 						{
 							row.AddRow();

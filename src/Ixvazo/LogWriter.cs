@@ -123,13 +123,13 @@ namespace Ixvazo
 			string text = this.directory;
 			try
 			{
-				text = new FilePath(text).DH();
-				if (!text.EndsWith(FilePath.d.ToString() ?? "", StringComparison.Ordinal))
+				text = new FilePath(text).FullPathStrict();
+				if (!text.EndsWith(FilePath.DirSeparatorChar.ToString() ?? "", StringComparison.Ordinal))
 				{
-					text += FilePath.d.ToString();
+					text += FilePath.DirSeparatorChar.ToString();
 				}
 				FilePath directoryPath = new FilePath(text);
-				directoryPath.Ds();
+				directoryPath.EnsureDirectories();
 			}
 			catch (Exception exception)
 			{
@@ -148,14 +148,14 @@ namespace Ixvazo
 				FilePath logFile = new FilePath(fileName + ".log");
 				try
 				{
-					if (logFile.w() || !logFile.Da())
+					if (logFile.PathExists() || !logFile.CreateFileIfAbsent())
 					{
 						int num = 2;
 						bool flag = false;
 						while (num <= 2000)
 						{
 							logFile = new FilePath(fileName + "-" + num + ".log");
-							if (!logFile.w() && logFile.Da())
+							if (!logFile.PathExists() && logFile.CreateFileIfAbsent())
 							{
 								flag = true;
 								break;
@@ -181,7 +181,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					new FilePath(this.path + ".log").Q();
+					new FilePath(this.path + ".log").DeletePath();
 				}
 				catch (Exception)
 				{
@@ -231,30 +231,30 @@ namespace Ixvazo
 					if (ch == '%')
 					{
 						flag = false;
-						string text = variable.r();
-						variable.r(0);
+						string text = variable.GetString();
+						variable.SetLength(0);
 						if (StringHelper.DU(text, "Timestamp"))
 						{
-							builder.yR(LogWriter.GetTimestamp());
+							builder.AppendText(LogWriter.GetTimestamp());
 						}
 						else if (StringHelper.DU(text, "Date"))
 						{
-							builder.yR(SyndicationDate.FormatNow("yyyy-MM-dd"));
+							builder.AppendText(SyndicationDate.FormatNow("yyyy-MM-dd"));
 						}
 						else if (text.ToLower(CultureInfo.InvariantCulture).StartsWith("date:", StringComparison.Ordinal))
 						{
 							string format = StringHelper.DO(text, 5);
-							builder.yR(SyndicationDate.FormatNow(format));
+							builder.AppendText(SyndicationDate.FormatNow(format));
 						}
 						else if (!c.WriteTransactionField(builder, text))
 						{
-							builder.yR("%" + text);
+							builder.AppendText("%" + text);
 							flag = true;
 						}
 					}
 					else
 					{
-						variable.yR(ch);
+						variable.AppendChar(ch);
 					}
 				}
 				else if (ch == '%')
@@ -263,18 +263,18 @@ namespace Ixvazo
 				}
 				else
 				{
-					builder.yR(ch);
+					builder.AppendChar(ch);
 				}
 			}
 			if (flag)
 			{
-				builder.yR('%');
+				builder.AppendChar('%');
 			}
-			if (variable.y > 0)
+			if (variable.Length > 0)
 			{
-				builder.yR(variable.r());
+				builder.AppendText(variable.GetString());
 			}
-			return builder.r();
+			return builder.GetString();
 		}
 		private string ToChannelName(string c)
 		{

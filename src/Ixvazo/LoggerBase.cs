@@ -56,107 +56,107 @@ namespace Ixvazo
 		}
 
 		/// <summary>Ticket of the last exchange (DER Ticket).</summary>
-		public byte[] Q()
+		public byte[] GetTicket()
 		{
 			return ticket;
 		}
 
 		/// <summary>KDC host.</summary>
-		public string P()
+		public string GetKdcHost()
 		{
 			return GetRemoteHostInput();
 		}
 
-		public void N(string t)
+		public void SetKdcHost(string t)
 		{
 			SetRemoteHost(t);
 		}
 
 		/// <summary>KDC port.</summary>
-		public int K()
+		public int GetKdcPort()
 		{
 			return GetRemotePort();
 		}
 
-		public void F(int t)
+		public void SetKdcPort(int t)
 		{
 			SetRemotePort(t);
 		}
 
 		/// <summary>Password of the user.</summary>
-		public string U()
+		public string GetPassword()
 		{
 			return password;
 		}
 
-		public void w(string t)
+		public void SetPassword(string t)
 		{
 			password = t;
 			grantingTicket = null;
 		}
 
 		/// <summary>Service principal name, e.g. HTTP/host or HTTP/host@REALM.</summary>
-		public string w()
+		public string GetServicePrincipal()
 		{
 			return servicePrincipal;
 		}
 
-		public void U(string t)
+		public void SetServicePrincipal(string t)
 		{
 			servicePrincipal = t;
 		}
 
 		/// <summary>Timeout in seconds.</summary>
-		public int oR()
+		public int GetTimeout()
 		{
 			return GetTimeoutSeconds();
 		}
 
-		public void qR(int t)
+		public void SetTimeout(int t)
 		{
 			SetTimeoutSeconds(t);
 		}
 
 		/// <summary>User principal, user@REALM.</summary>
-		public string E()
+		public string GetUser()
 		{
 			return user;
 		}
 
-		public void j(string t)
+		public void SetUser(string t)
 		{
 			user = t;
 			grantingTicket = null;
 		}
 
 		/// <summary>Whether the KDC is reached over TCP instead of UDP.</summary>
-		public bool Y()
+		public bool GetUseTcp()
 		{
 			return useTcp;
 		}
 
-		public void g(bool t)
+		public void SetUseTcp(bool t)
 		{
 			useTcp = t;
 		}
 
 		// Endpoints for the TCP channel.
-		internal string Ro()
+		internal string ChannelRemoteHost()
 		{
 			return GetRemoteHostInput();
 		}
 
-		internal int RJ()
+		internal int ChannelRemotePort()
 		{
 			return GetRemotePort();
 		}
 
-		internal string RG()
+		internal string ChannelLocalHost()
 		{
 			return GetLocalHost();
 		}
 
-		internal int Rv()
+		internal int ChannelLocalPort()
 		{
 			return GetLocalPort();
 		}
@@ -169,7 +169,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Authenticates the user: the AS exchange, which leaves the ticket-granting ticket in Q().
 		/// </summary>
-		public void xU()
+		public void Authenticate()
 		{
 			ResetSession();
 			string realm = RealmOf(user, RealmOf(servicePrincipal, null));
@@ -225,11 +225,11 @@ namespace Ixvazo
 		/// Gets a ticket for the service principal with the TGS exchange (authenticating first
 		/// when there is no ticket-granting ticket yet); the ticket is left in Q().
 		/// </summary>
-		public void ot()
+		public void RequestServiceTicket()
 		{
 			if (grantingTicket == null)
 			{
-				xU();
+				Authenticate();
 			}
 			ResetSession();
 			string realm = RealmOf(user, null);
@@ -280,21 +280,21 @@ namespace Ixvazo
 		}
 
 		/// <summary>Resets every setting to its default and drops the tickets.</summary>
-		public void oW()
+		public void ResetToDefaults()
 		{
-			ol();
-			N("");
-			F(88);
-			w("");
-			U("");
-			qR(60);
-			j("");
-			g(false);
+			AbortExchange();
+			SetKdcHost("");
+			SetKdcPort(88);
+			SetPassword("");
+			SetServicePrincipal("");
+			SetTimeout(60);
+			SetUser("");
+			SetUseTcp(false);
 			ticket = new byte[0];
 		}
 
 		/// <summary>Interrupts an exchange in progress and closes the connection.</summary>
-		public void ol()
+		public void AbortExchange()
 		{
 			lock (SyncLock)
 			{
@@ -343,11 +343,11 @@ namespace Ixvazo
 		/// <summary>A reply received over UDP.</summary>
 		public override void OnDataReceived(byte[] a, string s, int i)
 		{
-			be(a, s, i);
+			ReceiveReply(a, s, i);
 		}
 
 		/// <summary>A reply received over TCP (ControlChannel) or UDP.</summary>
-		internal void be(byte[] t, string aa, int ab)
+		internal void ReceiveReply(byte[] t, string aa, int ab)
 		{
 			lock (SyncLock)
 			{
@@ -733,7 +733,7 @@ namespace Ixvazo
 		private static byte[] Encrypt(byte[] key, int usage, byte[] plain)
 		{
 			byte[] data = StringHelper.aa(CryptoUtilities.GenerateRandomBytes(16), plain);
-			return StringHelper.aa(Cts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
+			return StringHelper.aa(AesCts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
 		}
 
 		private static byte[] Decrypt(byte[] key, int usage, byte[] cipher)
@@ -742,7 +742,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
-			byte[] data = Cts(UsageKey(key, usage, 0xAA), StringHelper.a(cipher, 0, cipher.Length - 12), false);
+			byte[] data = AesCts(UsageKey(key, usage, 0xAA), StringHelper.a(cipher, 0, cipher.Length - 12), false);
 			if (!CryptographicOperations.FixedTimeEquals(Mac96(key, usage, 0x55, data), new ReadOnlySpan<byte>(cipher, cipher.Length - 12, 12)))
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
@@ -756,7 +756,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3), the project's CTS mode.</summary>
-		private static byte[] Cts(byte[] key, byte[] data, bool encrypt)
+		private static byte[] AesCts(byte[] key, byte[] data, bool encrypt)
 		{
 			AesAlgorithm aes = new AesAlgorithm();
 			aes.Mode = CipherMode.CTS;

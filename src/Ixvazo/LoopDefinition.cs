@@ -50,14 +50,14 @@ namespace Ixvazo
 		/// </summary>
 		public int GetKind()
 		{
-			return keys.w();
+			return keys.GetCount();
 		}
 
 		public FieldDefinitionBase GetSegment(int i)
 		{
-			if (i < keys.w())
+			if (i < keys.GetCount())
 			{
-				return (FieldDefinitionBase) keys.U(i);
+				return (FieldDefinitionBase) keys.Get(i);
 			}
 
 			return null;
@@ -147,9 +147,9 @@ namespace Ixvazo
 		{
 			int length = 0;
 
-			for (int i = 0;i < keys.w();i ++)
+			for (int i = 0;i < keys.GetCount();i ++)
 			{
-				FieldDefinitionBase key = (FieldDefinitionBase) keys.U(i);
+				FieldDefinitionBase key = (FieldDefinitionBase) keys.Get(i);
 
 				length += key.GetMaxLength();
 			}
@@ -177,9 +177,9 @@ namespace Ixvazo
 		/// </summary>
 		public void Validate(ElementLookup sLine, int fieldcnt, string fDelim, int schema_version, int reppos, int Rcnt, ILogEntryWriter log)
 		{
-			for (int i = 0; i < segmentPs.w(); i++)
+			for (int i = 0; i < segmentPs.GetCount(); i++)
 			{
-				((ElementRuleValidator) segmentPs.U(i)).Validate(sLine, fieldcnt, fDelim, schema_version, reppos, Rcnt, log);
+				((ElementRuleValidator) segmentPs.Get(i)).Validate(sLine, fieldcnt, fDelim, schema_version, reppos, Rcnt, log);
 			}
 		}
 
@@ -201,9 +201,9 @@ namespace Ixvazo
 				segment.AppendChild(key.GetChildElements());
 			}
 
-			for (int s = 0; s < segmentPs.w(); ++s)
+			for (int s = 0; s < segmentPs.GetCount(); ++s)
 			{
-				ElementRuleValidator segmentP = (ElementRuleValidator) segmentPs.U(s);
+				ElementRuleValidator segmentP = (ElementRuleValidator) segmentPs.Get(s);
 				segment.AppendChild(segmentP.BuildXml());
 			}
 			return segment;

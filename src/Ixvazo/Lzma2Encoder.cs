@@ -78,7 +78,7 @@ namespace Ixvazo
                     int n = Math.Max(options.GetDictionarySize(), 4096);
                     // The property byte is the bit count of the dictionary size minus one, less
                     // 23; the minimum of 4096 keeps it non-negative.
-                    this.props[0] = (byte)(BitMath.a(n - 1) - 23);
+                    this.props[0] = (byte)(BitMath.GetDistanceSlot(n - 1) - 23);
                 }
             }
             catch (IOException ex)

@@ -10,7 +10,7 @@ namespace Ixvazo {
 
 		public Lzma2InputStream(ByteStream2 input, int dictionarySize) {
 			// LZMA2 takes the one-byte dictionary property, the distance slot of size - 1 less 23.
-			byte[] properties = new byte[] { (byte)(BitMath.a(dictionarySize - 1) - 23) };
+			byte[] properties = new byte[] { (byte)(BitMath.GetDistanceSlot(dictionarySize - 1) - 23) };
 			lzma = new LzmaStream(properties, input, -1, -1, null, true);
 		}
 

@@ -14,7 +14,7 @@ namespace Ixvazo {
 		/// <summary>
 		/// Name sets the dictionary size and Usage the number of fast bytes.
 		/// </summary>
-		public void sf(ItemKind[] kinds, object[] values) {
+		public void SetCoderProperties(ItemKind[] kinds, object[] values) {
 			for (int i = 0; i < kinds.Length; i++) {
 				if (kinds[i] == ItemKind.Name) {
 					dictionarySize = (int)values[i];
@@ -24,7 +24,7 @@ namespace Ixvazo {
 			}
 		}
 
-		public void el(ByteStream2 input, ByteStream2 output, long inSize, long outSize, object progress) {
+		public void Encode(ByteStream2 input, ByteStream2 output, long inSize, long outSize, object progress) {
 			LzmaStream lzma = new LzmaStream(new LzmaEncoderProperties(false, dictionarySize, fastBytes), false, output);
 			((Stream)input).CopyTo(lzma);
 			properties = lzma.Properties;
@@ -34,7 +34,7 @@ namespace Ixvazo {
 		/// <summary>
 		/// Writes the 5 properties bytes the decoder needs.
 		/// </summary>
-		public void bn(ByteStream2 output) {
+		public void WriteCoderProperties(ByteStream2 output) {
 			output.Write(properties);
 		}
 	}

@@ -44,12 +44,12 @@ sealed class LzmaEncoder:CoderBase{
 		try{
 			LzmaEncodeEngine d=new LzmaEncodeEngine();
 			ConfigureEngine(d);
-			d.el(inStream, outStream, b, c, null);
+			d.Encode(inStream, outStream, b, c, null);
 			try{
 				// Properties are captured only after encoding and are what the decoder later
 				// needs.
 				MemoryOutputStream e=new MemoryOutputStream();
-				d.bn(e);
+				d.WriteCoderProperties(e);
 				this.properties=e.ToArray();
 			}catch(IOException f){
 				throw new PgpException(f);
@@ -78,6 +78,6 @@ sealed class LzmaEncoder:CoderBase{
 			c=67108864;
 			d=64;
 		}
-		b.sf(new ItemKind[]{ItemKind.Name, ItemKind.Usage}, new object[]{c, d});
+		b.SetCoderProperties(new ItemKind[]{ItemKind.Name, ItemKind.Usage}, new object[]{c, d});
 	}
 }

@@ -560,13 +560,13 @@ namespace Ixvazo
             var directoryEntry = -1;
             var manifestEntry = -1;
 
-            var len = ((ArchiveBase)this).entries.w();
+            var len = ((ArchiveBase)this).entries.GetCount();
 
             // Stops early once both entries are found. Names with and without a leading slash both
             // count, in any case.
             for (var i = 0; i < len && (directoryEntry == -1 || manifestEntry == -1); i++)
             {
-                string fileName = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetEntryName();
+                string fileName = ((JarEntry)((ArchiveBase)this).entries.Get(i)).GetEntryName();
                 if (fileName.ToUpper(System.Globalization.CultureInfo.InvariantCulture).Equals("META-INF/"))
                 {
                     directoryEntry = i;
@@ -586,33 +586,33 @@ namespace Ixvazo
             // inserted the same way.
             if (manifestEntry == -1)
             {
-                ((ArchiveBase)this).entries.uv(0, new JarEntry());
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetEntryName("META-INF/MANIFEST.MF");
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetFilePath(manifest);
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserId(0x20);
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserName("");
+                ((ArchiveBase)this).entries.InsertItem(0, new JarEntry());
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetEntryName("META-INF/MANIFEST.MF");
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetFilePath(manifest);
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetUserId(0x20);
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetUserName("");
                 manifestEntry = 0;
             }
 
             if (directoryEntry == -1)
             {
-                ((ArchiveBase)this).entries.uv(0, new JarEntry());
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetEntryName("META-INF/");
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetFilePath("");
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserId(0x10);
-                ((JarEntry)((ArchiveBase)this).entries.N(0)).SetUserName("");
+                ((ArchiveBase)this).entries.InsertItem(0, new JarEntry());
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetEntryName("META-INF/");
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetFilePath("");
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetUserId(0x10);
+                ((JarEntry)((ArchiveBase)this).entries.Get(0)).SetUserName("");
                 // The directory insert moves the manifest down one slot, so the index follows it.
                 manifestEntry++;
             }
 
             if (!manifest.Equals(""))
             {
-                ((JarEntry)((ArchiveBase)this).entries.N(manifestEntry)).SetFilePath(manifest);
+                ((JarEntry)((ArchiveBase)this).entries.Get(manifestEntry)).SetFilePath(manifest);
             }
 
             writeMetaDirectory = true;
             // An entry with no source path gets the default manifest written in SaveEntry.
-            writeManifest = ((JarEntry)((ArchiveBase)this).entries.N(manifestEntry)).GetFilePath().Equals("");
+            writeManifest = ((JarEntry)((ArchiveBase)this).entries.Get(manifestEntry)).GetFilePath().Equals("");
 
             base.ValidateEntries();
         }
@@ -624,16 +624,16 @@ namespace Ixvazo
             // none exists.
             manifest = "";
 
-            var totalEntries = ((ArchiveBase)this).entries.w();
+            var totalEntries = ((ArchiveBase)this).entries.GetCount();
 
             for (var i = 0; i < totalEntries; i++)
             {
-                var fileName = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetEntryName().ToUpper(
+                var fileName = ((JarEntry)((ArchiveBase)this).entries.Get(i)).GetEntryName().ToUpper(
                     System.Globalization.CultureInfo.InvariantCulture);
 
                 if (fileName.Equals("META-INF/MANIFEST.MF") || fileName.Equals("/META-INF/MANIFEST.MF"))
                 {
-                    manifest = ((JarEntry)((ArchiveBase)this).entries.N(i)).GetFilePath();
+                    manifest = ((JarEntry)((ArchiveBase)this).entries.Get(i)).GetFilePath();
                     return;
                 }
             }
@@ -641,7 +641,7 @@ namespace Ixvazo
 
         protected internal override void SaveEntry(int f, IStreamOperations n)
         {
-            var fileName = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetEntryName().ToUpper(
+            var fileName = ((JarEntry)((ArchiveBase)this).entries.Get(f)).GetEntryName().ToUpper(
                 System.Globalization.CultureInfo.InvariantCulture);
 
             // The flags make each generated entry be written at most once per Save.
@@ -689,7 +689,7 @@ namespace Ixvazo
 
         protected internal override void ExtractEntry(int f)
         {
-            string fileName = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetEntryName().ToUpper(
+            string fileName = ((JarEntry)((ArchiveBase)this).entries.Get(f)).GetEntryName().ToUpper(
                 System.Globalization.CultureInfo.InvariantCulture);
 
             if (fileName.Equals("META-INF/MANIFEST.MF") || fileName.Equals("/META-INF/MANIFEST.MF"))
@@ -700,7 +700,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        var sfname = ((JarEntry)((ArchiveBase)this).entries.N(f)).GetFilePath();
+                        var sfname = ((JarEntry)((ArchiveBase)this).entries.Get(f)).GetFilePath();
                         ExtractFile(sfname, manifest, ActiveArchive.OpenEntry(f),
                             ActiveArchive.GetEntry(f).GetLastModified(), f);
                     }

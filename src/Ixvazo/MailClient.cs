@@ -1257,7 +1257,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.SetMessageBytes(TextEncoder.w(value, client.GetEncodingName()));
+                    client.SetMessageBytes(TextEncoder.Encode(value, client.GetEncodingName()));
                 }
                 catch (PgpException ex)
                 {

@@ -1313,7 +1313,7 @@ namespace Ixvazo
         public string GetCertificateText(int index)
         {
             try {
-                return TextEncoder.X(((ByteContent)client.GetDelay()[index]).GetBytes(), client.GetEncodingName());
+                return TextEncoder.Decode(((ByteContent)client.GetDelay()[index]).GetBytes(), client.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }

@@ -52,9 +52,9 @@ namespace Ixvazo {
 			// The position is saved first so FlushStream can return to it after patching.
 			savedPosition = file.GetPosition();
 			// The newest mark with the given name is used.
-			for (int i=markNames.w() -1; i >=0 ; i--) {
-				if (((String)markNames.U(i)).Equals(name)) {
-					file.SeekTo((long)markPositions.U(i));
+			for (int i=markNames.GetCount() -1; i >=0 ; i--) {
+				if (((String)markNames.Get(i)).Equals(name)) {
+					file.SeekTo((long)markPositions.Get(i));
 					return true;
 				}
 			}

@@ -27,7 +27,7 @@ namespace Ixvazo
 			// The tag length comes from the envelope, so a segment starts once that many chars
 			// have been buffered.
 			this.envelope = envelope;
-			tagLength = this.envelope.bo();
+			tagLength = this.envelope.GetDepth();
 			// Minus one means no fixed length is known yet; IsSegmentTerminator then defers to the
 			// base rules.
 			segmentLength = - 1;
@@ -131,7 +131,7 @@ namespace Ixvazo
 			// needs and reported at once; other lengths pass on silently.
 			if (envelope != null && this.GetLoopDefinition() == null && BufferLength() == 2)
 			{
-				envelope.AM(this.BufferText());
+				envelope.SetMessageType(this.BufferText());
 				this.ReportSegment(envelope);
 			}
 		}

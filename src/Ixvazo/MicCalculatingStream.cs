@@ -211,17 +211,17 @@ namespace Ixvazo
                 if (!mdnFileName.Equals(""))
                 {
                     TextBuffer2 text = new TextBuffer2();
-                    text.yR("<AsyncMDNVerificationData>\n");
-                    text.yR("<OriginalContentMIC>" + GetMic() + "</OriginalContentMIC>\n");
-                    text.yR("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
+                    text.AppendText("<AsyncMDNVerificationData>\n");
+                    text.AppendText("<OriginalContentMIC>" + GetMic() + "</OriginalContentMIC>\n");
+                    text.AppendText("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
                     if (!StringHelper.Ht(customData))
                     {
-                        text.yR("<CustomData>" + customData + "</CustomData>\n");
+                        text.AppendText("<CustomData>" + customData + "</CustomData>\n");
                     }
 
-                    text.yR("</AsyncMDNVerificationData>\n");
+                    text.AppendText("</AsyncMDNVerificationData>\n");
                     FilePath path = new FilePath(mdnFileName, mdnDirectory);
-                    byte[] bytes = StringHelper.wR(text.r());
+                    byte[] bytes = StringHelper.wR(text.GetString());
                     FileOutputStream output = null;
                     try
                     {

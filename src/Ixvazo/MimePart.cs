@@ -515,9 +515,9 @@ namespace Ixvazo
             contentTypeText.m(part.GetMediaType());
             contentIdText.m(part.GetContentId());
             dispositionText.m(part.GetDisposition());
-            for (int i = 0; i < part.GetHeaders().w(); i++)
+            for (int i = 0; i < part.GetHeaders().GetCount(); i++)
             {
-                TextAccumulator header = (TextAccumulator)part.GetHeaders().U(i);
+                TextAccumulator header = (TextAccumulator)part.GetHeaders().Get(i);
                 if (header.GetPrefix().Equals("Content-Location"))
                 {
                     locationText.m(header.GetContent());

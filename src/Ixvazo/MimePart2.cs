@@ -217,9 +217,9 @@ namespace Ixvazo
 			// Cleared first so parameters from an earlier header do not pile up.
 			DispositionParams = "";
 			ObjectList al = MimeParameter.ParseParameters(c);
-			for (int i = 0; i < al.w(); i++)
+			for (int i = 0; i < al.GetCount(); i++)
 			{
-				MimeParameter param = (MimeParameter) al.N(i);
+				MimeParameter param = (MimeParameter) al.Get(i);
 				if (param.MatchesName("filename"))
 				{
 					FileName = HeaderBlock.Unfold(param.GetValue());
@@ -251,7 +251,7 @@ namespace Ixvazo
 		public static string SanitizeFileName(string c)
 		{
 			TextBuffer2 sb = new TextBuffer2(c);
-			for (int i = 0; i < sb.y; i++)
+			for (int i = 0; i < sb.Length; i++)
 			{
 				char currentChar = sb[i];
 				bool replace = false;
@@ -278,11 +278,11 @@ namespace Ixvazo
 				{
 					// Replacement is one character for one character, so the length of the name is
 					// unchanged.
-					sb.K(i, '_'); // replace it with _
+					sb.SetCharAt(i, '_'); // replace it with _
 				}
 			}
 
-			return sb.r();
+			return sb.GetString();
 		}
 
 		/// <summary> Returns the Content-Disposition parameters, including name and filename.</summary>
@@ -339,9 +339,9 @@ namespace Ixvazo
 			// charset set earlier.
 			Charset = "";
 			ObjectList al = MimeParameter.ParseParameters(c);
-			for (int i = 0; i < al.w(); i++)
+			for (int i = 0; i < al.GetCount(); i++)
 			{
-				MimeParameter param = (MimeParameter) al.N(i);
+				MimeParameter param = (MimeParameter) al.Get(i);
 				if (param.MatchesName("name"))
 				{
 					FieldName = HeaderBlock.Unfold(param.GetValue());
@@ -472,9 +472,9 @@ namespace Ixvazo
 			// remain.
 			ParsedHeaders.Clear();
 			GeneratedHeaders.Clear();
-			for (int i = 0; i < c.w(); i++)
+			for (int i = 0; i < c.GetCount(); i++)
 			{
-				TextAccumulator n = (TextAccumulator) c.N(i);
+				TextAccumulator n = (TextAccumulator) c.Get(i);
 				bool userHeader = true;
 				// With d false, the recognised Content-* headers are listed but not parsed into
 				// fields.
@@ -506,13 +506,13 @@ namespace Ixvazo
 				if (userHeader)
 					GeneratedHeaders.Add(n);
 				else
-					ParsedHeaders.j(n);
+					ParsedHeaders.AddItem(n);
 			}
 		}
 
 		public ObjectList GetHeaders()
 		{
-			if (GeneratedHeaders.w() == 0)
+			if (GeneratedHeaders.GetCount() == 0)
 				BuildHeaders();
 			return GeneratedHeaders;
 		}
@@ -564,7 +564,7 @@ namespace Ixvazo
 			// and file name, and the part is sent as a base64 attachment.
 			if (d || (TransferEncodingName.Length == 0 && MediaType.Length == 0))
 			{
-				string fn = new FilePath(c).H();
+				string fn = new FilePath(c).FileName();
 				SetEncodingIndex(EncodingBase64);
 				SetFieldName(fn);
 				this.ParseDisposition("attachment");
@@ -669,7 +669,7 @@ namespace Ixvazo
 			else
 			{
 				if (TextContent.Length > 0)
-					return (int)new FilePath(TextContent).v;
+					return (int)new FilePath(TextContent).SizeInBytes;
 				if (Data != null && Data.Length != 0)
 					return Data.Length;
 				if (EncodedLength > 0L)
@@ -717,26 +717,26 @@ namespace Ixvazo
 				// quotes.
 				if (document != null && document.GetDontQuoteBoundary())
 				{
-					s.yR("boundary=" + Boundary);
+					s.AppendText("boundary=" + Boundary);
 				}
 				else
 				{
-					s.yR("boundary=\"" + Boundary + "\"");
+					s.AppendText("boundary=\"" + Boundary + "\"");
 				}
 			}
 			if (FieldName.Length > 0)
 			{
-				if (s.y > 0)
-					s.yR("; ");
-				s.yR("name=\"" + FieldName + "\"");
+				if (s.Length > 0)
+					s.AppendText("; ");
+				s.AppendText("name=\"" + FieldName + "\"");
 			}
 			if (ContentTypeParams.Length > 0)
 			{
-				if (s.y > 0)
-					s.yR("; ");
-				s.yR(ContentTypeParams);
+				if (s.Length > 0)
+					s.AppendText("; ");
+				s.AppendText(ContentTypeParams);
 			}
-			return s.r();
+			return s.GetString();
 		}
 
 		/// <summary>For 
@@ -748,20 +748,20 @@ namespace Ixvazo
 			string fname = FileName;
 			TextBuffer2 buf = new TextBuffer2();
 			if (fn.Length > 0)
-				buf.yR("name=\"" + fn + "\"");
+				buf.AppendText("name=\"" + fn + "\"");
 			if (fname.Length > 0)
 			{
-				if (buf.y > 0)
-					buf.yR("; ");
-				buf.yR("filename=\"" + fname + "\"");
+				if (buf.Length > 0)
+					buf.AppendText("; ");
+				buf.AppendText("filename=\"" + fname + "\"");
 			}
 			if (DispositionParams.Length > 0)
 			{
-				if (buf.y > 0)
-					buf.yR("; ");
-				buf.yR(DispositionParams);
+				if (buf.Length > 0)
+					buf.AppendText("; ");
+				buf.AppendText(DispositionParams);
 			}
-			return buf.r();
+			return buf.GetString();
 		}
 
 		/// <summary>For 
@@ -776,7 +776,7 @@ namespace Ixvazo
 			string cid = this.GetContentId();
 			if (cid.Length > 0)
 			{
-				GeneratedHeaders.j(new TextAccumulator("Content-Id", cid));
+				GeneratedHeaders.AddItem(new TextAccumulator("Content-Id", cid));
 			}
 			string cd;
 			cd = GetDisposition();
@@ -785,7 +785,7 @@ namespace Ixvazo
 				string dparams = this.GetDispositionValue();
 				if (dparams.Length > 0)
 					cd = cd + "; " + dparams;
-				GeneratedHeaders.j(new TextAccumulator("Content-Disposition", cd));
+				GeneratedHeaders.AddItem(new TextAccumulator("Content-Disposition", cd));
 			}
 			string ct;
 			ct = GetMediaType();
@@ -794,18 +794,18 @@ namespace Ixvazo
 				string cparams = GetContentTypeParams();
 				if (cparams.Length > 0)
 					ct = ct + "; " + cparams;
-				GeneratedHeaders.j(new TextAccumulator("Content-Type", ct));
+				GeneratedHeaders.AddItem(new TextAccumulator("Content-Type", ct));
 			}
 			string ce;
 			ce = this.GetTransferEncodingName();
 			if (ce.Length > 0)
 			{
-				GeneratedHeaders.j(new TextAccumulator("Content-Transfer-Encoding", ce));
+				GeneratedHeaders.AddItem(new TextAccumulator("Content-Transfer-Encoding", ce));
 			}
-			for (int i = 0; i < ParsedHeaders.w(); i++)
+			for (int i = 0; i < ParsedHeaders.GetCount(); i++)
 			{
-				TextAccumulator nv = (TextAccumulator) ParsedHeaders.N(i);
-				GeneratedHeaders.j(nv);
+				TextAccumulator nv = (TextAccumulator) ParsedHeaders.Get(i);
+				GeneratedHeaders.AddItem(nv);
 			}
 		}
 

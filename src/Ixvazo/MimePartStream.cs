@@ -148,7 +148,7 @@ namespace Ixvazo
             if (tdir.Length != 0)
             {
                 FilePath tdirDir = new FilePath(tdir);
-                tdirDir.Ds();
+                tdirDir.EnsureDirectories();
             }
 
             // If we didn't get a file name, lets make one up!
@@ -257,8 +257,8 @@ namespace Ixvazo
                     if (!StringHelper.Ht(uniquePath))
                     {
                         FilePath toDel = new FilePath(uniquePath);
-                        if (toDel.w())
-                            toDel.Q();
+                        if (toDel.PathExists())
+                            toDel.DeletePath();
                     }
                 }
                 catch (Exception)
@@ -384,13 +384,13 @@ namespace Ixvazo
         {
             String tname = nameBase + ext;
             FilePath df = new FilePath(tname);
-            if (!df.w() && df.Da())
+            if (!df.PathExists() && df.CreateFileIfAbsent())
                 return tname;
             for (int i = 1; i <= int.MaxValue; ++i)
             {
                 tname = nameBase + "-duplicate-" + i + ext;
                 df = new FilePath(tname);
-                if (!df.w() && df.Da())
+                if (!df.PathExists() && df.CreateFileIfAbsent())
                     break;
             }
             return tname;

@@ -1010,24 +1010,24 @@ namespace Ixvazo {
             LogNotice("Saving session data...", CategorySession);
 
             lock (SyncLock) {
-                LogVerbose("Outgoing messages count: " + (outgoingMessages.w()), CategorySession);
+                LogVerbose("Outgoing messages count: " + (outgoingMessages.GetCount()), CategorySession);
 
                 // Every outgoing QoS 1 or 2 message is saved whatever its state.
-                for(int ae = 0; ae < outgoingMessages.w(); ae++) {
-                    PublishPacket af = (PublishPacket)outgoingMessages.U(ae);
+                for(int ae = 0; ae < outgoingMessages.GetCount(); ae++) {
+                    PublishPacket af = (PublishPacket)outgoingMessages.Get(ae);
                     aa.r("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.wy(af.Encode()) + "\r\n");
                 } // for
 
-                if(incomingMessages.w() > 0) {
+                if(incomingMessages.GetCount() > 0) {
                     // A whitespace-only line separates the two groups; RestoreSession skips blank
                     // lines and sorts entries by their state.
                     aa.r(' ' + "\r\n");
                 } // if
 
-                LogVerbose("Incoming messages count: " + (incomingMessages.w()), CategorySession);
+                LogVerbose("Incoming messages count: " + (incomingMessages.GetCount()), CategorySession);
 
-                for(int ag = 0; ag < incomingMessages.w(); ag++) {
-                    PublishPacket ah = (PublishPacket)incomingMessages.U(ag);
+                for(int ag = 0; ag < incomingMessages.GetCount(); ag++) {
+                    PublishPacket ah = (PublishPacket)incomingMessages.Get(ag);
                     // Incoming QoS 1 messages are acknowledged and removed at once, so only QoS 2
                     // messages awaiting PUBREL are saved.
                     if(((MqttPacket)ah).GetQualityOfService() != 1) {
@@ -1373,8 +1373,8 @@ namespace Ixvazo {
                         // Cutoff in milliseconds; for example an interval of 60 gives now minus
                         // 60000.
                         ah = SystemUtils.GetUnixTimeMillis() - republishInterval * 1000;
-                        for (int ai = 0; ai < outgoingMessages.w(); ai++) {
-                            PublishPacket aj = (PublishPacket)outgoingMessages.U(ai);
+                        for (int ai = 0; ai < outgoingMessages.GetCount(); ai++) {
+                            PublishPacket aj = (PublishPacket)outgoingMessages.Get(ai);
                             if (ah > aj.ReadUInt16()) {
                                 ResendMessage(aj, "RepublishInterval expired: ");
                             }
@@ -1480,7 +1480,7 @@ namespace Ixvazo {
 
                             // Waits until every tracked outgoing message is acknowledged, not only
                             // this one.
-                            while(outgoingMessages.w() > 0) { // outgoing queue empty?
+                            while(outgoingMessages.GetCount() > 0) { // outgoing queue empty?
                                 ((ExpectSession)this).GetSyncLock();
                             } // while
 
@@ -1506,7 +1506,7 @@ namespace Ixvazo {
                         // With a positive timeout the call blocks until all pending subscribe and
                         // unsubscribe requests are acknowledged.
                         if(GetTimeoutSeconds() > 0) {
-                            while(subUnsubPackets.w() > 0) {
+                            while(subUnsubPackets.GetCount() > 0) {
                                 ((ExpectSession)this).GetSyncLock();
                             } // while
 
@@ -1523,7 +1523,7 @@ namespace Ixvazo {
                         subUnsubPackets.Add(ab);
 
                         if(GetTimeoutSeconds() > 0) { // needn't wait completion.
-                            while(subUnsubPackets.w() > 0) {
+                            while(subUnsubPackets.GetCount() > 0) {
                                 ((ExpectSession)this).GetSyncLock();
                             } // while
                         } // if
@@ -1643,7 +1643,7 @@ namespace Ixvazo {
                                 return;
                             } // if
 
-                            PublishPacket ai = (PublishPacket)outgoingMessages.U(ah);
+                            PublishPacket ai = (PublishPacket)outgoingMessages.Get(ah);
                             if(((MqttPacket)ai).GetQualityOfService() != 1) { // server protocol error
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=2, but received a PUBACK packet.");
                             } // if
@@ -1666,7 +1666,7 @@ namespace Ixvazo {
                             // Order matters: acknowledge with the queue index, then remove, then
                             // report delivery.
                             NotifyAcknowledged(((MqttPacket)ai).GetPacketId(), 0, ah, aj);
-                            outgoingMessages.qx(ah);
+                            outgoingMessages.RemoveIndex(ah);
                             NotifyDelivery(((MqttPacket)ai).GetPacketId(), ai.GetQualityOfService(), ((MqttPacket)ai).GetQualityOfService(), ai.ExtractPayload(), ai.GetRetain(), ai.HasDuplicateFlag());
 
                             break;
@@ -1677,7 +1677,7 @@ namespace Ixvazo {
                                 return;
                             } // if
 
-                            PublishPacket al = (PublishPacket)outgoingMessages.U(ak);
+                            PublishPacket al = (PublishPacket)outgoingMessages.Get(ak);
                             if(((MqttPacket)al).GetQualityOfService() != 2) {
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=1, but received a PUBREC packet.");
                             } // if
@@ -1713,7 +1713,7 @@ namespace Ixvazo {
                                 return;
                             } // if
 
-                            PublishPacket ao = (PublishPacket)outgoingMessages.U(an);
+                            PublishPacket ao = (PublishPacket)outgoingMessages.Get(an);
                             if(((MqttPacket)ao).GetQualityOfService() != 2) {
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=1, but received a PUBCOMP packet.");
                             } // if
@@ -1729,7 +1729,7 @@ namespace Ixvazo {
                             } // if
 
                             NotifyAcknowledged(((MqttPacket)ao).GetPacketId(), 0, an, ap);
-                            outgoingMessages.qx(an);
+                            outgoingMessages.RemoveIndex(an);
                             NotifyDelivery(((MqttPacket)ao).GetPacketId(), ao.GetQualityOfService(), ((MqttPacket)ao).GetQualityOfService(), ao.ExtractPayload(), ao.GetRetain(), ao.HasDuplicateFlag());
 
                             break;
@@ -1739,7 +1739,7 @@ namespace Ixvazo {
                                 throw new PgpException(500, "No unacknowledged packet found in SubUnsubPackets queue with Id '" + (aa.GetPacketId()) + "'.");
                             } // if
 
-                            SubscriptionPacket ar = (SubscriptionPacket)subUnsubPackets.U(aq);
+                            SubscriptionPacket ar = (SubscriptionPacket)subUnsubPackets.Get(aq);
                             ar.ReadPayload(aa);
 
                             String[] @as = ar.GetTopicFilters();
@@ -1757,7 +1757,7 @@ namespace Ixvazo {
                                 NotifyTopicEvent(@as[av], at[av], au[av]);
                             } // for
 
-                            subUnsubPackets.qx(aq);
+                            subUnsubPackets.RemoveIndex(aq);
                             break;
                         case 11: // UNSUBACK
                             int aw = FindPacketIndex(subUnsubPackets, aa.GetPacketId());
@@ -1766,7 +1766,7 @@ namespace Ixvazo {
                             } // if
 
                             if (IsProtocolV5()) { // MQTT V5
-                                SubscriptionPacket ci = (SubscriptionPacket)subUnsubPackets.U(aw);
+                                SubscriptionPacket ci = (SubscriptionPacket)subUnsubPackets.Get(aw);
                                 ci.Read(aa);
 
                                 String[] ax = ci.GetTopicFilters();
@@ -1780,10 +1780,10 @@ namespace Ixvazo {
                             } else {
                                 // 3.1.1 UNSUBACK has no per-topic codes, so one status is reported
                                 // for the whole filter list.
-                                NotifyTopicStatus(((SubscriptionPacket)subUnsubPackets.U(aw)).GetTopicFilterList(), 0);
+                                NotifyTopicStatus(((SubscriptionPacket)subUnsubPackets.Get(aw)).GetTopicFilterList(), 0);
                             } // if
 
-                            subUnsubPackets.qx(aw);
+                            subUnsubPackets.RemoveIndex(aw);
                             break;
                         case 3: // PUBLISH
                             PublishPacket bb = (PublishPacket)aa;
@@ -1807,7 +1807,7 @@ namespace Ixvazo {
                             if(bb.HasDuplicateFlag()) {
                                 int bf = FindPacketIndex(incomingMessages, ((MqttPacket)bb).GetPacketId());
                                 if(bf >= 0) {
-                                    incomingMessages.qx(bf);
+                                    incomingMessages.RemoveIndex(bf);
                                 } // if
                             } // if
 
@@ -1823,8 +1823,8 @@ namespace Ixvazo {
 
                                     // The QoS 1 message is queued only long enough to report its
                                     // index, then removed before delivery.
-                                    NotifyAcknowledged(((MqttPacket)bb).GetPacketId(), 1, incomingMessages.w() - 1, 0);
-                                    incomingMessages.qx(incomingMessages.w() - 1);
+                                    NotifyAcknowledged(((MqttPacket)bb).GetPacketId(), 1, incomingMessages.GetCount() - 1, 0);
+                                    incomingMessages.RemoveIndex(incomingMessages.GetCount() - 1);
 
                                     DeliverMessage(((MqttPacket)bb).GetPacketId(), bb.GetQualityOfService(), ((MqttPacket)bb).GetQualityOfService(), bb.ExtractPayload(), bb.GetRetain(), bb.HasDuplicateFlag());
                                     break;
@@ -1846,7 +1846,7 @@ namespace Ixvazo {
                                 return;
                             } // if
 
-                            PublishPacket bh = (PublishPacket)incomingMessages.U(bg);
+                            PublishPacket bh = (PublishPacket)incomingMessages.Get(bg);
                             if(((MqttPacket)bh).GetQualityOfService() != 2) {
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=1, but received a PUBCOMP packet.");
                             } // if
@@ -1872,7 +1872,7 @@ namespace Ixvazo {
                             bh.SetStateCode(8); // INCOMING_SEND_PUBCOMP
                             SendPacket(CreateAckPacket(7, ((MqttPacket)bh).GetPacketId()));
                             NotifyAcknowledged(aa.GetPacketId(), 1, bg, 0);
-                            incomingMessages.qx(bg);
+                            incomingMessages.RemoveIndex(bg);
 
                             DeliverMessage(((MqttPacket)bh).GetPacketId(), bh.GetQualityOfService(), ((MqttPacket)bh).GetQualityOfService(), bh.ExtractPayload(), bh.GetRetain(), bh.HasDuplicateFlag());
                             break;
@@ -1953,12 +1953,12 @@ namespace Ixvazo {
         private void ResendOutgoingMessages() {
             LogInfo("Connected. Resending outgoing messages...");
 
-            for(int aa = 0; aa < outgoingMessages.w(); aa++) {
-                ResendMessage((PublishPacket)outgoingMessages.U(aa), "");
+            for(int aa = 0; aa < outgoingMessages.GetCount(); aa++) {
+                ResendMessage((PublishPacket)outgoingMessages.Get(aa), "");
             } // for
 
             // Blocks until every outgoing message is acknowledged.
-            while (outgoingMessages.w() > 0) { // outgoing queue empty?
+            while (outgoingMessages.GetCount() > 0) { // outgoing queue empty?
                 ((ExpectSession)this).GetSyncLock();
             } // while
 
@@ -2574,8 +2574,8 @@ namespace Ixvazo {
             ag.SetFilterPath("/json");
 
             ObjectList ad = ag.GetDelay();
-            for(int ae = 0; ae < ad.w(); ae++) {
-                JsonNode af = (JsonNode)ad.U(ae);
+            for(int ae = 0; ae < ad.GetCount(); ae++) {
+                JsonNode af = (JsonNode)ad.Get(ae);
                 ab.PushString(af.GetName());
                 ac.PushString(af.GetKey());
             }
@@ -2617,8 +2617,8 @@ namespace Ixvazo {
         }
 
         private int FindPacketIndex(ObjectList aa, int ab) {
-            for(int ac = 0; ac < aa.w(); ac++) {
-                if(((MqttPacket)aa.U(ac)).GetPacketId() == ab) {
+            for(int ac = 0; ac < aa.GetCount(); ac++) {
+                if(((MqttPacket)aa.Get(ac)).GetPacketId() == ab) {
                     return ac;
                 } // if
             } // for
@@ -2637,7 +2637,7 @@ namespace Ixvazo {
             if (ab >= 0) {
                 // A new QoS 1 or 2 publish is refused once the queue has reached the server's
                 // receive maximum; other packets and resends are not limited.
-                if(aa.GetPacketType() == 3 /*PUBLISH*/ && aa.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, aa.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.w()) {
+                if(aa.GetPacketType() == 3 /*PUBLISH*/ && aa.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, aa.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.GetCount()) {
                     throw new PgpException(500, "The number of QoS 1 and QoS 2 unacked publications exceeds Server's" + " Receive Maximum limitation");
                 }
             }
@@ -2663,7 +2663,7 @@ namespace Ixvazo {
             if (ab >= 0) {
                 // Incoming packets are refused when waiting QoS 2 messages exceed the client's
                 // receive maximum.
-                if(connectPropValues.ItemAsInt(ab) < incomingMessages.w()) {
+                if(connectPropValues.ItemAsInt(ab) < incomingMessages.GetCount()) {
                     throw new PgpException(500, "The number of QoS 1 and QoS 2 unacked publications exceeds Client's" + " Receive Maximum limitation");
                 }
             }

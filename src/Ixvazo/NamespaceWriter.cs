@@ -24,9 +24,9 @@ namespace Ixvazo
         public string GetContext()
         {
             leftBuffer.B();
-            for (int i = 0; i < matchers.w(); i++)
+            for (int i = 0; i < matchers.GetCount(); i++)
             {
-                PathMatcher cl = (PathMatcher)matchers.U(i);
+                PathMatcher cl = (PathMatcher)matchers.Get(i);
 
                 if (leftBuffer.N() > 0)
                     leftBuffer.r(",");
@@ -72,14 +72,14 @@ namespace Ixvazo
         /// <summary>Returns the number of Grains in the stack.</summary>
         public int GetOutputText()
         {
-            return scopes.w();
+            return scopes.GetCount();
         }
 
         public string SetOutputText(string pattern)
         {
             leftBuffer.B();
 
-            if (scopes.w() > 0)
+            if (scopes.GetCount() > 0)
                 IsPlatformSecurityEnabled().TryGetSecondary(pattern, leftBuffer);
 
             return leftBuffer.H();
@@ -89,9 +89,9 @@ namespace Ixvazo
         {
             leftBuffer.B();
 
-            for (int i = skip_tos ? scopes.w() - 1 : scopes.w() - 2; i >= 0; i--)
+            for (int i = skip_tos ? scopes.GetCount() - 1 : scopes.GetCount() - 2; i >= 0; i--)
             {
-                NameMap g = (NameMap)scopes.U(i);
+                NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
                     return leftBuffer.H();
@@ -106,7 +106,7 @@ namespace Ixvazo
 
             for (int i = start_at_top; i >= 0; i--)
             {
-                NameMap g = (NameMap)scopes.U(i);
+                NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
                     return leftBuffer.H();
@@ -117,9 +117,9 @@ namespace Ixvazo
 
         public void CollectScopes(ValueStack out_vec)
         {
-            for (int i = scopes.w() - 2; i >= 0; i--)
+            for (int i = scopes.GetCount() - 2; i >= 0; i--)
             {
-                NameMap g = (NameMap)scopes.U(i);
+                NameMap g = (NameMap)scopes.Get(i);
 
                 g.CopyPrimaryTo(out_vec, true);
             }
@@ -127,18 +127,18 @@ namespace Ixvazo
 
         public NameMap IsPlatformSecurityEnabled()
         {
-            if (scopes.w() == 0)
+            if (scopes.GetCount() == 0)
                 return null;
 
-            return (NameMap)scopes.j();
+            return (NameMap)scopes.LastElement();
         }
 
         public NameMap GetScopeAt(int nStackLoc)
         {
-            if (scopes.w() == 0)
+            if (scopes.GetCount() == 0)
                 return null;
 
-            return (NameMap)scopes.U(nStackLoc);
+            return (NameMap)scopes.Get(nStackLoc);
         }
 
         public bool IsMatch(string pszElementName, string attr, string value)
@@ -170,11 +170,11 @@ namespace Ixvazo
 
         private void CollectAttributes(ValueStack szQName, ValueStack szQValue)
         {
-            for (int n = attributeList.w(), i = 0; i < n; i++)
+            for (int n = attributeList.GetCount(), i = 0; i < n; i++)
             {
                 TextBuffer pszQName = new TextBuffer();
 
-                XmlAttribute psz = ((XmlAttribute)(attributeList.U(i)));
+                XmlAttribute psz = ((XmlAttribute)(attributeList.Get(i)));
 
                 String szUri = psz.U();
                 String szLocalName = psz.a();
@@ -209,18 +209,18 @@ namespace Ixvazo
 
         private bool UpdateMatchers(NameMap cl)
         {
-            for (int i = 0; i < matchers.w(); i++)
+            for (int i = 0; i < matchers.GetCount(); i++)
             {
-                NameMap parent = (scopes.w() < 2) ? null : (NameMap)scopes.U(scopes.w() - 2);
-                ((PathMatcher)matchers.U(i)).Advance(parent, cl);
+                NameMap parent = (scopes.GetCount() < 2) ? null : (NameMap)scopes.Get(scopes.GetCount() - 2);
+                ((PathMatcher)matchers.Get(i)).Advance(parent, cl);
             }
 
             if (matchedPath.N() > 0)
                 return false;
 
-            for (int i = 0; i < matchers.w(); i++)
+            for (int i = 0; i < matchers.GetCount(); i++)
             {
-                PathMatcher cli = (PathMatcher)matchers.U(i);
+                PathMatcher cli = (PathMatcher)matchers.Get(i);
                 if (cli.Matches(cl))
                 {
                     matchedPath.m(cli.GetPath());
@@ -234,7 +234,7 @@ namespace Ixvazo
 
         private bool IsSuppressed()
         {
-            if (matchers.w() > 0)
+            if (matchers.GetCount() > 0)
             {
                 switch (mode)
                 {
@@ -273,7 +273,7 @@ namespace Ixvazo
 
                 if (IsPlatformSecurityEnabled().GetMatched())
                     matchedPath.B();
-                scopes.qx(scopes.w() - 1);
+                scopes.RemoveIndex(scopes.GetCount() - 1);
             }
             else
             {

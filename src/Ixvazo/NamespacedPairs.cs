@@ -43,8 +43,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @return The first name, or an empty string if there is none.
 	 */
 	public string GetFirstKey() {
-		if (keys.w() > 0) {
-			return (string)keys.U(0);
+		if (keys.GetCount() > 0) {
+			return (string)keys.Get(0);
 		}
 		return "";
 	}
@@ -70,8 +70,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @return The first value, or an empty string if there is none.
 	 */
 	public string GetFirstValue() {
-		if (values.w() > 0) {
-			return (string)values.U(0);
+		if (values.GetCount() > 0) {
+			return (string)values.Get(0);
 		}
 		return "";
 	}
@@ -105,7 +105,7 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @return The number of names.
 	 */
 	public int GetCount() {
-		return keys.w();
+		return keys.GetCount();
 	}
 
 	/*
@@ -113,8 +113,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @param newSize The number of names and values.
 	 */
 	public void SetCount(int newSize) {
-		keys.w(newSize);
-		values.w(newSize);
+		keys.Resize(newSize);
+		values.Resize(newSize);
 	}
 
 	/*
@@ -123,8 +123,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @return The name at the specified position, or an empty string if the position is out of range.
 	 */
 	public string GetKeyAt(int position) {
-		if (position >= 0 && position < keys.w()) {
-			return (string)keys.U(position);
+		if (position >= 0 && position < keys.GetCount()) {
+			return (string)keys.Get(position);
 		}
 		return "";
 	}
@@ -136,8 +136,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @param newName The new name.
 	 */
 	public void SetKeyAt(int position,string newName) {
-		if (position >= 0 && position < keys.w()) {
-			keys.r(newName,position);
+		if (position >= 0 && position < keys.GetCount()) {
+			keys.Set(newName,position);
 		}
 	}
 
@@ -147,8 +147,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @return The value at the specified position, or an empty string if the position is out of range.
 	 */
 	public string GetValueAt(int position) {
-		if (position >= 0 && position < values.w()) {
-			return (string)values.U(position);
+		if (position >= 0 && position < values.GetCount()) {
+			return (string)values.Get(position);
 		}
 		return "";
 	}
@@ -160,8 +160,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @param newValue The new value.
 	 */
 	public void SetValueAt(int position,string newValue) {
-		if (position >= 0 && position < values.w()) {
-			values.r(newValue,position);
+		if (position >= 0 && position < values.GetCount()) {
+			values.Set(newValue,position);
 		}
 	}
 

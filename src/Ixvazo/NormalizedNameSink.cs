@@ -37,7 +37,7 @@ internal sealed class NormalizedNameSink : ListingForwarder, IBatchWriter, IData
 		{
 			// The newest resource is the one just listed. With 5 resources, for example, this
 			// reads NormalizedFileName[4].
-			string normalizedName = ((SecurityProvider)nameSource).ApplyConfig("NormalizedFileName[" + (nameSource.GetResources().w() - 1).ToString() + "]");
+			string normalizedName = ((SecurityProvider)nameSource).ApplyConfig("NormalizedFileName[" + (nameSource.GetResources().GetCount() - 1).ToString() + "]");
 			base.Target.AddRemoteItem(name, entryType == 1, size, modifiedTime, normalizedName);
 		}
 	}

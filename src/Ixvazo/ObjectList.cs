@@ -18,13 +18,13 @@ internal class ObjectList : ArrayList
   internal int GetCount() { return Count; }
 
   /// <summary>Shrinks from the end, or grows by appending nulls.</summary>
-  internal void w(int size)
+  internal void Resize(int size)
   {
 	if (size < Count) RemoveRange(size, Count - size);
 	else while (size > Count) Add(null);
   }
-  internal void SetCount(int size) { w(size); }
-  internal void SetSize(int size) { w(size); }
+  internal void SetCount(int size) { Resize(size); }
+  internal void SetSize(int size) { Resize(size); }
 
   internal virtual void uo(object item, int index) { Insert(index, item); }
   internal virtual void InsertAt(object item, int index) { Insert(index, item); }
@@ -35,22 +35,22 @@ internal class ObjectList : ArrayList
   internal virtual void AddItem(object item) { Add(item); }
   internal virtual void AddElement(object item) { Add(item); }
   internal virtual void Push(object item) { Add(item); }
-  internal virtual void F(ICollection items) { AddRange(items); }
+  internal virtual void AddAll(ICollection items) { AddRange(items); }
 
   internal virtual void r(object item, int index) { this[index] = item; }
   internal virtual void Set(object item, int index) { this[index] = item; }
   internal virtual void SetItem(object item, int index) { this[index] = item; }
 
   /// <summary>Last element; throws when the list is empty.</summary>
-  internal object j()
+  internal object LastElement()
   {
 	if (Count == 0) throw new Exception();
 	return this[Count - 1];
   }
-  internal object GetLast() { return j(); }
-  internal object U() { return j(); }
+  internal object GetLast() { return LastElement(); }
+  internal object U() { return LastElement(); }
 
-  internal bool F() { return Count == 0; }
+  internal bool IsEmpty() { return Count == 0; }
 
   internal object U(int index) { return this[index]; }
   internal object N(int index) { return this[index]; }
@@ -61,14 +61,14 @@ internal class ObjectList : ArrayList
   internal object ItemAt(int index) { return this[index]; }
 
   /// <summary>Removes only the first equal element.</summary>
-  internal virtual bool qJ(object item)
+  internal virtual bool RemoveFirstMatch(object item)
   {
 	int i = IndexOf(item);
 	if (i != -1) RemoveAt(i);
 	return i != -1;
   }
-  internal virtual bool RemoveEntry(object item) { return qJ(item); }
-  internal virtual bool RemoveItem(object item) { return qJ(item); }
+  internal virtual bool RemoveEntry(object item) { return RemoveFirstMatch(item); }
+  internal virtual bool RemoveItem(object item) { return RemoveFirstMatch(item); }
 
   internal virtual void qx(int index) { RemoveAt(index); }
   internal virtual void RemoveIndex(int index) { RemoveAt(index); }

@@ -608,26 +608,26 @@ namespace Ixvazo
 		{
 			lock (syncLock)
 			{
-				FilePath tempFile = FilePath.D("ipw", "tmp");
+				FilePath tempFile = FilePath.NewTempFile("ipw", "tmp");
 				if (directory.Length > 0)
 				{
-					FilePath movedFile = new FilePath(System.IO.Path.Combine(directory, tempFile.H()));
+					FilePath movedFile = new FilePath(System.IO.Path.Combine(directory, tempFile.FileName()));
 					if (!DictionaryHelper.N(tempFile, movedFile))
 					{
-						tempFile.Q();
-						throw new PgpException(304, "Failed to create the temporary file \"" + movedFile.H() + "\" in the directory \"" + directory + "\".");
+						tempFile.DeletePath();
+						throw new PgpException(304, "Failed to create the temporary file \"" + movedFile.FileName() + "\" in the directory \"" + directory + "\".");
 					}
 					tempFile = movedFile;
 				}
 				if (fileName.Length > 0)
 				{
-					fileName = new FilePath(fileName).H();
-					FilePath namedFile = new FilePath(System.IO.Path.Combine(tempFile.a(), fileName));
-					if (directory.Length == 0 && namedFile.w())
+					fileName = new FilePath(fileName).FileName();
+					FilePath namedFile = new FilePath(System.IO.Path.Combine(tempFile.DirectoryName(), fileName));
+					if (directory.Length == 0 && namedFile.PathExists())
 					{
 						try
 						{
-							namedFile.Q();
+							namedFile.DeletePath();
 						}
 						catch (Exception)
 						{
@@ -635,13 +635,13 @@ namespace Ixvazo
 					}
 					if (!DictionaryHelper.N(tempFile, namedFile))
 					{
-						tempFile.Q();
-						throw new PgpException(304, "Failed to create the temporary file \"" + namedFile.H() + "\" in the directory \"" + directory + "\".");
+						tempFile.DeletePath();
+						throw new PgpException(304, "Failed to create the temporary file \"" + namedFile.FileName() + "\" in the directory \"" + directory + "\".");
 					}
 					tempFile = namedFile;
 				}
-				string path = tempFile.Dw();
-				tempFile.Q();
+				string path = tempFile.FullPathOrGiven();
+				tempFile.DeletePath();
 				return (fileName.Length <= 0) ? (path + SystemUtils.GetUnixTimeMillis()) : path;
 			}
 		}
@@ -670,7 +670,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				new FilePath(path).Q();
+				new FilePath(path).DeletePath();
 			}
 			catch (Exception)
 			{

@@ -338,7 +338,7 @@ namespace Ixvazo
 			{
 				if (encoded)
 				{
-					new FilePath(fileName).Q();
+					new FilePath(fileName).DeletePath();
 				}
 			}
 		}

@@ -397,13 +397,13 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
+            for (int e = 0; e < children.GetCount(); e++) {
                 // Set members are written in list order with no sorting, and any child of the
                 // wrong type throws error 222.
-                if (!(children.U(e) is Asn1Sequence)) {
+                if (!(children.Get(e) is Asn1Sequence)) {
                     throw new PgpException(222, "Type validation error in SetOfAttributeValues.");
                 }
-                ((Asn1Sequence)children.U(e)).WriteTo(d);
+                ((Asn1Sequence)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -462,11 +462,11 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
-                if (!(children.U(e) is Attribute)) {
+            for (int e = 0; e < children.GetCount(); e++) {
+                if (!(children.Get(e) is Attribute)) {
                     throw new PgpException(222, "Type validation error in SetOfAttributeValues.");
                 }
-                ((Attribute)children.U(e)).WriteTo(d);
+                ((Attribute)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -495,11 +495,11 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
-                if (!(children.U(e) is AttributeTypeAndValue)) {
+            for (int e = 0; e < children.GetCount(); e++) {
+                if (!(children.Get(e) is AttributeTypeAndValue)) {
                     throw new PgpException(222, "Type validation error in RDNSequence.");
                 }
-                ((AttributeTypeAndValue)children.U(e)).WriteTo(d);
+                ((AttributeTypeAndValue)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -526,11 +526,11 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
-                if (!(children.U(e) is RelativeDistinguishedName)) {
+            for (int e = 0; e < children.GetCount(); e++) {
+                if (!(children.Get(e) is RelativeDistinguishedName)) {
                     throw new PgpException(222, "Type validation error in RDNSequence.");
                 }
-                ((RelativeDistinguishedName)children.U(e)).WriteTo(d);
+                ((RelativeDistinguishedName)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -552,11 +552,11 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
-                if (!(children.U(e) is AlgorithmIdentifier2)) {
+            for (int e = 0; e < children.GetCount(); e++) {
+                if (!(children.Get(e) is AlgorithmIdentifier2)) {
                     throw new PgpException(222, "Type validation error in RDNSequence.");
                 }
-                ((AlgorithmIdentifier2)children.U(e)).WriteTo(d);
+                ((AlgorithmIdentifier2)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -1032,11 +1032,11 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < children.w(); e++) {
-                if (!(children.U(e) is RecipientInfo)) {
+            for (int e = 0; e < children.GetCount(); e++) {
+                if (!(children.Get(e) is RecipientInfo)) {
                     throw new PgpException(222, "Type validation error in RDNSequence.");
                 }
-                ((RecipientInfo)children.U(e)).WriteTo(d);
+                ((RecipientInfo)children.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());
@@ -1474,8 +1474,8 @@ namespace Ixvazo {
         public override void WriteTo(BerCodec c)
         {
             BerCodec d = new BerCodec();
-            for (int e = 0; e < Attributes.w(); e++) {
-                ((SignedCertificateBody)Attributes.U(e)).WriteTo(d);
+            for (int e = 0; e < Attributes.GetCount(); e++) {
+                ((SignedCertificateBody)Attributes.Get(e)).WriteTo(d);
             }
             d.SetPendingTag(expectedTag);
             c.WriteEncodedPart(d.EncodeToPart());

@@ -191,15 +191,15 @@ namespace Ixvazo
 				mode += "w";
 				this.flags |= OpenFileHandle.FlagWrite;
 			}
-			if ((openFlags & SftpFileAttributes.FxfCreate) == 0 && !path.w())
+			if ((openFlags & SftpFileAttributes.FxfCreate) == 0 && !path.PathExists())
 			{
 				return 2;
 			}
-			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.w())
+			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.PathExists())
 			{
-				path.Q();
+				path.DeletePath();
 			}
-			if ((openFlags & SftpFileAttributes.FxfExclusive) != 0 && path.w())
+			if ((openFlags & SftpFileAttributes.FxfExclusive) != 0 && path.PathExists())
 			{
 				return 11;
 			}
@@ -213,7 +213,7 @@ namespace Ixvazo
 			}
 			catch (PathTooLongException ex)
 			{
-				System.IO.FileStream fileStream = path.U(mode);
+				System.IO.FileStream fileStream = path.OpenStream(mode);
 				if (fileStream != null)
 				{
 					this.stream = new FileAccessor(fileStream);
@@ -231,12 +231,12 @@ namespace Ixvazo
 		}
 		private int OpenDirectory(FilePath path, int openFlags)
 		{
-			if (!path.DJ())
+			if (!path.IsExistingDirectory())
 			{
 				return 19;
 			}
 			this.entryIndex = 0;
-			this.entries = path.DF();
+			this.entries = path.ListNames();
 			if (this.entries == null)
 			{
 				return 3;
@@ -255,10 +255,10 @@ namespace Ixvazo
 						validEntries.Add(this.entries[index]);
 					}
 				}
-				this.entries = new string[validEntries.w()];
+				this.entries = new string[validEntries.GetCount()];
 				for (int index = 0; index < this.entries.Length; index++)
 				{
-					this.entries[index] = (string)validEntries.U(index);
+					this.entries[index] = (string)validEntries.Get(index);
 				}
 			}
 			return 0;
@@ -266,7 +266,7 @@ namespace Ixvazo
 		private string GetFileName(string path)
 		{
 			FilePath file = new FilePath(path);
-			return file.H();
+			return file.FileName();
 		}
 	}
 }

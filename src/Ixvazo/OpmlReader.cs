@@ -82,9 +82,9 @@ internal sealed class OpmlReader : ExpectSession
 		{
 			parser.ExpectXPath("head");
 			ObjectList children = parser.GetChildNodes();
-			for (int index = 0; index < children.w(); index++)
+			for (int index = 0; index < children.GetCount(); index++)
 			{
-				XmlNode child = (XmlNode)children.U(index);
+				XmlNode child = (XmlNode)children.Get(index);
 				this.RaiseHeadItem(child.GetLocalName(), child.GetAnnotation());
 			}
 			parser.ExpectXPath("..");
@@ -96,7 +96,7 @@ internal sealed class OpmlReader : ExpectSession
 			int index;
 			// Child positions in the path are 1-based, so [1] is the first child. The count is
 			// read again on each pass.
-			for (index = 1; index <= (parser.GetChildNodes()).w(); index++)
+			for (index = 1; index <= (parser.GetChildNodes()).GetCount(); index++)
 			{
 				parser.ExpectXPath("[" + index.ToString() + "]");
 				if (this.IsCurrentElement("outline"))
@@ -127,9 +127,9 @@ internal sealed class OpmlReader : ExpectSession
 		string description = ("");
 
 		int index;
-		for (index = 0; index < (parser.attributeList).w(); index++)
+		for (index = 0; index < (parser.attributeList).GetCount(); index++)
 		{
-			XmlAttribute attribute = (XmlAttribute)parser.attributeList.N(index);
+			XmlAttribute attribute = (XmlAttribute)parser.attributeList.Get(index);
 			if (attribute.a().Equals("text"))
 			{
 				text = attribute.D();
@@ -164,17 +164,17 @@ internal sealed class OpmlReader : ExpectSession
 			}
 			else
 			{
-				if (otherAttributes.y > 0)
+				if (otherAttributes.Length > 0)
 				{
-					otherAttributes.yR(",");
+					otherAttributes.AppendText(",");
 				}
-				otherAttributes.yR(attribute.a());
+				otherAttributes.AppendText(attribute.a());
 			}
 		}
 		// The parent is reported before its children, so a sink sees outlines in document order
 		// with depth going up by one per level.
-		this.RaiseOutline(depth, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.r());
-		for (index = 1; index <= (parser.GetChildNodes()).w(); index++)
+		this.RaiseOutline(depth, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.GetString());
+		for (index = 1; index <= (parser.GetChildNodes()).GetCount(); index++)
 		{
 			parser.ExpectXPath("[" + index.ToString() + "]");
 			if (this.IsCurrentElement("outline"))

@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is OtherPrimeInfo))
+				if (!(children.Get(i) is OtherPrimeInfo))
 				{
 					throw new PgpException(222, "Type validation error in OtherPrimeInfos.");
 				}
-				((OtherPrimeInfo)children.U(i)).WriteTo(encoder);
+				((OtherPrimeInfo)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

@@ -78,7 +78,7 @@ namespace Ixvazo
 
 		public bool HasChildren()
 		{
-			return children != null && children.w() > 0;
+			return children != null && children.GetCount() > 0;
 		}
 
 		public ObjectList GetChildren()

@@ -88,7 +88,7 @@ namespace Ixvazo
 
 				if (result == 0)
 				{
-					this.mode = selectors.w() == 0 ? ModeAll : ModePath;
+					this.mode = selectors.GetCount() == 0 ? ModeAll : ModePath;
 				}
 			}
 			else
@@ -127,30 +127,30 @@ namespace Ixvazo
 			{
 				// Only the newest state is checked, which is the one for the deepest element
 				// reached so far.
-				if (matchStates.w() == 0)
+				if (matchStates.GetCount() == 0)
 				{
 					return false;
 				}
 
-				NamespaceMatchState state = (NamespaceMatchState) matchStates.j();
+				NamespaceMatchState state = (NamespaceMatchState) matchStates.LastElement();
 				if (state.GetLastNamespace() == null)
 				{
-					if (state.GetPosition() >= selectors.w())
+					if (state.GetPosition() >= selectors.GetCount())
 					{
 						return true;
 					}
 				}
 				else
 				{
-					if (state.GetPosition() >= selectors.w())
+					if (state.GetPosition() >= selectors.GetCount())
 					{
 						return false;
 					}
 
-					NamespaceSelector step = (NamespaceSelector) selectors.U(state.GetPosition());
+					NamespaceSelector step = (NamespaceSelector) selectors.Get(state.GetPosition());
 					if (state.Matches(map, step))
 					{
-						if (state.GetPosition() == (selectors.w() - 1))
+						if (state.GetPosition() == (selectors.GetCount() - 1))
 						{
 							return true;
 						}
@@ -160,9 +160,9 @@ namespace Ixvazo
 						NamespaceMatchState next = new NamespaceMatchState();
 						next.SetNamespace(map);
 						next.SetPosition(state.GetPosition() + 1);
-						if ((selectors.w() > state.GetPosition() + 1))
+						if ((selectors.GetCount() > state.GetPosition() + 1))
 						{
-							NamespaceSelector nextStep = (NamespaceSelector) selectors.U(state.GetPosition() + 1);
+							NamespaceSelector nextStep = (NamespaceSelector) selectors.Get(state.GetPosition() + 1);
 							next.SetPendingName(nextStep.GetExpression());
 						}
 
@@ -191,7 +191,7 @@ namespace Ixvazo
 				matchStates.Clear();
 				NamespaceMatchState state = new NamespaceMatchState();
 				state.SetNamespace(current);
-				NamespaceSelector first = (NamespaceSelector) selectors.U(0);
+				NamespaceSelector first = (NamespaceSelector) selectors.Get(0);
 				bool matched = false;
 				// A first step with a condition, or one whose name does not match, does not fix
 				// the root. A conditional step keeps position 0, so it is tested against the
@@ -207,9 +207,9 @@ namespace Ixvazo
 					matched = true;
 				}
 
-				if (matched && selectors.w() > state.GetPosition())
+				if (matched && selectors.GetCount() > state.GetPosition())
 				{
-					NamespaceSelector pending = (NamespaceSelector) selectors.U(state.GetPosition());
+					NamespaceSelector pending = (NamespaceSelector) selectors.Get(state.GetPosition());
 					state.SetPendingName(pending.GetExpression());
 				}
 
@@ -220,17 +220,17 @@ namespace Ixvazo
 			}
 			else
 			{
-				for (int index = 0; index < matchStates.w(); index++)
+				for (int index = 0; index < matchStates.GetCount(); index++)
 				{
-					NamespaceMatchState state = (NamespaceMatchState) matchStates.U(index);
+					NamespaceMatchState state = (NamespaceMatchState) matchStates.Get(index);
 					if (state.GetNamespace() == parent)
 					{
 						state.SetLastNamespace(current);
 						// States pushed after the state of the parent refer to elements the
 						// traversal has already left, so they are dropped.
-						for (int last = matchStates.w() - 1; last > index; last--)
+						for (int last = matchStates.GetCount() - 1; last > index; last--)
 						{
-							matchStates.qx(last);
+							matchStates.RemoveIndex(last);
 						}
 					}
 				}

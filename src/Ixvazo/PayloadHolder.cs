@@ -105,7 +105,7 @@ namespace Ixvazo
 			}
 			// Recomputed on every set because both body and headers count. Example: a body of 10
 			// bytes with 0 headers gives false.
-			hasContent = content != null && content.Length != 0 && headers.GetKeys().w() > 0;
+			hasContent = content != null && content.Length != 0 && headers.GetKeys().GetCount() > 0;
 		}
 		
 		/// <summary> Sets the headers. </summary>
@@ -124,15 +124,15 @@ namespace Ixvazo
 			
 			if (oHttpHeaders != null)
 			{
-				for (int i = 0; i < oHttpHeaders.w(); i++)
+				for (int i = 0; i < oHttpHeaders.GetCount(); i++)
 				{
 					// Each item must be a TextAccumulator holding a name and a value; any other
 					// type throws InvalidCastException.
-					TextAccumulator oPair = (TextAccumulator) oHttpHeaders.U(i);
+					TextAccumulator oPair = (TextAccumulator) oHttpHeaders.Get(i);
 					headers.Add(oPair.GetPrefix(), oPair.GetContent());
 				}
 			}
-			hasContent = content != null && content.Length != 0 && headers.GetKeys().w() > 0;
+			hasContent = content != null && content.Length != 0 && headers.GetKeys().GetCount() > 0;
 		}
 		
 		/// <summary> Returns a list containing the headers. 
@@ -144,9 +144,9 @@ namespace Ixvazo
 			ObjectList l = new ObjectList();
 			ObjectList oHeadersFromList = headers.GetKeys();
 			
-			for (int i = 0; i < oHeadersFromList.w(); i++)
+			for (int i = 0; i < oHeadersFromList.GetCount(); i++)
 			{
-				System.String header = ((System.String) oHeadersFromList.U(i));
+				System.String header = ((System.String) oHeadersFromList.Get(i));
 				// Only the first value per header name is kept, so repeated headers come back as a
 				// single entry.
 				l.Add(new TextAccumulator(header, headers.GetFirstValue(header)));

@@ -692,9 +692,9 @@ namespace Ixvazo
 			TextBuffer f = new TextBuffer();
 			TextBuffer n = new TextBuffer();
 			ObjectList p = keyring.GetKeys();
-			for (int aa = 0; aa < p.w(); aa++)
+			for (int aa = 0; aa < p.GetCount(); aa++)
 			{
-				PgpKeyManager ab = (PgpKeyManager) p.U(aa);
+				PgpKeyManager ab = (PgpKeyManager) p.Get(aa);
 				c.B();
 				f.B();
 				n.B();

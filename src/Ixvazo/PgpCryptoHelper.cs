@@ -29,7 +29,7 @@ namespace Ixvazo
 
 		static PgpCryptoHelper()
 		{
-			pathSeparator = FilePath.d;
+			pathSeparator = FilePath.DirSeparatorChar;
 			userIdPattern = new PatternMatcher("^([^\\(\\)<>]{1,})(\\s+\\([^\\(\\)]+\\))?(\\s+<[^<>@]+@[^<>@]+>)?$");
 			elGamalAllowed = false;
 			productInfo = new TextBuffer();
@@ -483,7 +483,7 @@ namespace Ixvazo
 			if (IsRsaAlgorithm(b)) {
 				RsaCipher rsaCipher = (RsaCipher)CryptoUtilities.CreateAsymmetricAlgorithm("RSA");
 				rsaCipher.KeySize = c;
-				result = rsaCipher.Wf(true);
+				result = rsaCipher.ExportKeyParameters(true);
 			} else if (b == 17) {
 				DsaCryptoProvider dsaProvider = (DsaCryptoProvider)CryptoUtilities.CreateAsymmetricAlgorithm("DSA");
 				dsaProvider.KeySize = c;
@@ -656,11 +656,11 @@ namespace Ixvazo
 		}
 
 		public static bool IsFilePath(string b) {
-			return new FilePath(b).DJ();
+			return new FilePath(b).IsExistingDirectory();
 		}
 
 		public static bool IsValidPathFormat(string b) {
-			return new FilePath(b).w();
+			return new FilePath(b).PathExists();
 		}
 
 		public static void DeleteFileIfExists(string b) {

@@ -151,8 +151,8 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
     if (!PacketStream2.IsEmptyPacket((Packet)selfSignature)) {
       c.Add((object)selfSignature);
     }
-    for (int d = 0; d < signatures.w(); d++) {
-      Packet f = (Packet)signatures.U(d);
+    for (int d = 0; d < signatures.GetCount(); d++) {
+      Packet f = (Packet)signatures.Get(d);
       c.Add((object)f);
     }
   }
@@ -202,14 +202,14 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
   }
 
   public int GetSignatureCount() {
-    return signatures.w();
+    return signatures.GetCount();
   }
 
   public SignaturePacket GetSignature(int c) {
-    if (c < 0 || c >= signatures.w()) {
+    if (c < 0 || c >= signatures.GetCount()) {
       throw new PgpException(508, "Invalid index, should not happen!");
     }
-    return (SignaturePacket)signatures.U(c);
+    return (SignaturePacket)signatures.Get(c);
   }
 
   public int GetKeyFlagAt(int c) {
@@ -289,9 +289,9 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
     PgpKey c = new PgpKey();
     c.SetUserId(userId);
     c.SetPrimaryKey(selfSignature, validity);
-    for (int d = 0; d < signatures.w(); d++) {
+    for (int d = 0; d < signatures.GetCount(); d++) {
       SignaturePacket f = new SignaturePacket();
-      SignaturePacket i = (SignaturePacket)signatures.U(d);
+      SignaturePacket i = (SignaturePacket)signatures.Get(d);
       f.SetBody(((Packet)i).GetBody(), i.GetBodyLength());
       c.signatures.Add((object)f);
     }

@@ -401,7 +401,7 @@ namespace Ixvazo
             {
                 keys.Add(this.GetSecretKeyRing());
             }
-            if (keys.w() <= 0)
+            if (keys.GetCount() <= 0)
             {
                 return;
             }
@@ -666,9 +666,9 @@ namespace Ixvazo
             TextBuffer expires = new TextBuffer();
             TextBuffer usage = new TextBuffer();
             ObjectList subkeys = this.SelectKey(true).GetSubkeys();
-            for (int i = 0; i < subkeys.w(); i++)
+            for (int i = 0; i < subkeys.GetCount(); i++)
             {
-                PgpSubkey subkey = (PgpSubkey)subkeys.U(i);
+                PgpSubkey subkey = (PgpSubkey)subkeys.Get(i);
                 long creationTime = subkey.GetSubkeyCreationTime();
                 created.B();
                 expires.B();
@@ -697,11 +697,11 @@ namespace Ixvazo
             TextBuffer signerText = new TextBuffer();
             TransferableKey key = this.SelectKey(false);
             ObjectList revocations = key.GetRevocations();
-            for (int i = 0; i < revocations.w(); i++)
+            for (int i = 0; i < revocations.GetCount(); i++)
             {
                 fingerprint.B();
                 keyIdText.B();
-                PgpRevocation revocation = (PgpRevocation)revocations.U(i);
+                PgpRevocation revocation = (PgpRevocation)revocations.Get(i);
                 PgpKeyManager signer = this.monitor.FindKey(revocation.GetHex());
                 if (signer == null && this.keyring != null)
                 {
@@ -742,9 +742,9 @@ namespace Ixvazo
                 this.monitor.WriteSignatureDetails(fingerprint.H(), keyIdText.H(), fingerprint.H(), PgpCryptoHelper.GetPublicKeyAlgorithmName(revocation.GetVersion()), signerText.H(), PgpCryptoHelper.GetHashAlgorithmName(revocation.GetAlgorithm()), date.H(), revocation.GetSignatureType(), revocation.GetState());
             }
             ObjectList userIds = key.GetUserIds();
-            for (int i = 0; i < userIds.w(); i++)
+            for (int i = 0; i < userIds.GetCount(); i++)
             {
-                PgpKey userIdKey = (PgpKey)userIds.U(i);
+                PgpKey userIdKey = (PgpKey)userIds.Get(i);
                 string userIdText = userIdKey.GetUserIdText();
                 // The self certification is reported with signature type 19 and state 2.
                 if (userIdKey.IsInitialized())

@@ -1106,9 +1106,9 @@ namespace Ixvazo
 					byte hashId = 0;
 					bool found = false;
 					ObjectList keys = signingKeys;
-					for (int i = 0; i < keys.w(); i++)
+					for (int i = 0; i < keys.GetCount(); i++)
 					{
-						PgpKeyManager key = (PgpKeyManager)keys.U(i);
+						PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 						if (key.HasSecretKey())
 						{
 							found = true;
@@ -1148,9 +1148,9 @@ namespace Ixvazo
 			{
 				byte cipher = 0;
 				ObjectList keys = recipientKeys;
-				for (int i = 0; i < keys.w(); i++)
+				for (int i = 0; i < keys.GetCount(); i++)
 				{
-					PgpKeyManager key = (PgpKeyManager)keys.U(i);
+					PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 					if (key.HasPublicKey() || key.HasSecretKey())
 					{
 						if (autoEncryption)
@@ -1294,15 +1294,15 @@ namespace Ixvazo
 			int previousCount = 0;
 			while (true)
 			{
-				previousCount = packets.w();
+				previousCount = packets.GetCount();
 				LogVerbose("Reading next packet");
 				PacketStream2.ReadPacketsFromStream(source, packets);
-				if (packets.w() <= previousCount)
+				if (packets.GetCount() <= previousCount)
 				{
 					LogVerbose("No more packets");
 					break;
 				}
-				Packet packet = (Packet)packets.U(previousCount);
+				Packet packet = (Packet)packets.Get(previousCount);
 				LogPacket(packet);
 				if (parseState == ParseNone)
 				{
@@ -1393,7 +1393,7 @@ namespace Ixvazo
 									{
 										if (verify)
 										{
-											if (keyring.Keys.w() <= 0)
+											if (keyring.Keys.GetCount() <= 0)
 											{
 												for (int i = 0; i < 7; i++)
 												{
@@ -1404,9 +1404,9 @@ namespace Ixvazo
 											}
 											try
 											{
-												for (int i = 0; i < keyring.Keys.w(); i++)
+												for (int i = 0; i < keyring.Keys.GetCount(); i++)
 												{
-													PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)keyring.Keys.U(i), buffer, 0, read);
+													PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)keyring.Keys.Get(i), buffer, 0, read);
 												}
 											}
 											catch (CryptoException2 ex)
@@ -1425,10 +1425,10 @@ namespace Ixvazo
 							}
 							fileName.m(literal.GetFileName());
 							LogInfo("Finished outputting message");
-							for (int i = 0; i < pendingSignatures.w(); i++)
+							for (int i = 0; i < pendingSignatures.GetCount(); i++)
 							{
 								LogInfo("Starting to verify message");
-								SignaturePacket signature = (SignaturePacket)pendingSignatures.U(i);
+								SignaturePacket signature = (SignaturePacket)pendingSignatures.Get(i);
 								VerifyWithHashes(signature, keyring.Buffer, keyring.Keys);
 								LogInfo("Finished verifying message");
 							}
@@ -1483,7 +1483,7 @@ namespace Ixvazo
 						break;
 				}
 			}
-			if (keyring.Mode > 0 || pendingSignatures.w() > 0)
+			if (keyring.Mode > 0 || pendingSignatures.GetCount() > 0)
 			{
 				throw new PgpException(134, "Unsupported signature structure.");
 			}
@@ -1494,9 +1494,9 @@ namespace Ixvazo
 			TextBuffer sessionKey = new TextBuffer();
 			byte algorithm = 0;
 			int index = 0;
-			while (sessionKey.N() <= 0 && index < packets.w())
+			while (sessionKey.N() <= 0 && index < packets.GetCount())
 			{
-				Packet packet = (Packet)packets.U(index);
+				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
@@ -1525,9 +1525,9 @@ namespace Ixvazo
 			message.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
 			LogInfo(message.H());
 			index = 0;
-			while (sessionKey.N() <= 0 && index < packets.w())
+			while (sessionKey.N() <= 0 && index < packets.GetCount())
 			{
-				Packet packet = (Packet)packets.U(index);
+				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
@@ -1624,9 +1624,9 @@ namespace Ixvazo
 					{
 						canonical.B();
 						PgpCryptoHelper.DearmorLines(buffer, read, false, canonical, pending);
-						for (int i = 0; i < hashes.w(); i++)
+						for (int i = 0; i < hashes.GetCount(); i++)
 						{
-							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.U(i), canonical.I(), 0, canonical.N());
+							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), canonical.I(), 0, canonical.N());
 						}
 						outputStream.bJ(buffer, 0, read);
 					}
@@ -1636,9 +1636,9 @@ namespace Ixvazo
 						PgpCryptoHelper.DearmorBuffer(pending, tail);
 						if (tail.N() > 0)
 						{
-							for (int i = 0; i < hashes.w(); i++)
+							for (int i = 0; i < hashes.GetCount(); i++)
 							{
-								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.U(i), tail.I(), tail.N());
+								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), tail.I(), tail.N());
 							}
 						}
 					}
@@ -1666,12 +1666,12 @@ namespace Ixvazo
 			ObjectList packets = new ObjectList();
 			PacketStream2.ReadPackets(packets, signatureData.I(), signatureData.N());
 			message.m("Packets in clear signature: count = ");
-			message.X(packets.w());
+			message.X(packets.GetCount());
 			LogVerbose(message.H());
 			LogPackets(packets);
-			for (int i = 0; i < packets.w(); i++)
+			for (int i = 0; i < packets.GetCount(); i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signature = (SignaturePacket)packet;
@@ -1715,13 +1715,13 @@ namespace Ixvazo
 			TextBuffer message = new TextBuffer();
 			PacketStream2.ReadPackets(packets, data, length);
 			message.m("Packets in detached signature: count = ");
-			message.X(packets.w());
+			message.X(packets.GetCount());
 			LogVerbose(message.H());
 			LogPackets(packets);
 			ObjectList hashes = new ObjectList();
-			for (int i = 0; i < packets.w(); i++)
+			for (int i = 0; i < packets.GetCount(); i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm(((SignaturePacket)packet).IsNeedingDecode());
@@ -1739,9 +1739,9 @@ namespace Ixvazo
 					{
 						hasData = true;
 					}
-					for (int i = 0; i < hashes.w(); i++)
+					for (int i = 0; i < hashes.GetCount(); i++)
 					{
-						PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.U(i), buffer, 0, read);
+						PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), buffer, 0, read);
 					}
 					outputStream.bJ(buffer, 0, read);
 					AdvanceReadProgress(read);
@@ -1761,13 +1761,13 @@ namespace Ixvazo
 				throw new PgpException(ex);
 			}
 			int hashIndex = 0;
-			for (int i = 0; i < packets.w(); i++)
+			for (int i = 0; i < packets.GetCount(); i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signature = (SignaturePacket)packet;
-					System.Security.Cryptography.HashAlgorithm hash = (System.Security.Cryptography.HashAlgorithm)hashes.U(hashIndex++);
+					System.Security.Cryptography.HashAlgorithm hash = (System.Security.Cryptography.HashAlgorithm)hashes.Get(hashIndex++);
 					VerifySignature(signature, hash);
 				}
 			}
@@ -1866,16 +1866,16 @@ namespace Ixvazo
 		}
 		private void ProcessPackets(ObjectList packets, bool listRecipientsOnly, bool decrypt, bool verify)
 		{
-			if (packets == null || packets.w() <= 0)
+			if (packets == null || packets.GetCount() <= 0)
 			{
 				return;
 			}
 			int parseState = ParseNone;
 			int start = 0;
 			TextBuffer message = new TextBuffer();
-			for (int i = 0; i <= packets.w(); i++)
+			for (int i = 0; i <= packets.GetCount(); i++)
 			{
-				Packet packet = i < packets.w() ? (Packet)packets.U(i) : null;
+				Packet packet = i < packets.GetCount() ? (Packet)packets.Get(i) : null;
 				switch (parseState)
 				{
 					case ParseNone:
@@ -1931,11 +1931,11 @@ namespace Ixvazo
 							DecryptPackets(packets, start, i, listRecipientsOnly, decrypted);
 							for (; i > start; i--)
 							{
-								packets.qx(start);
+								packets.RemoveIndex(start);
 							}
-							for (int j = 0; j < decrypted.w(); j++)
+							for (int j = 0; j < decrypted.GetCount(); j++)
 							{
-								packets.uo(decrypted.U(j), i + j);
+								packets.InsertAt(decrypted.Get(j), i + j);
 							}
 							LogInfo("Finished decrypting message");
 						}
@@ -1955,9 +1955,9 @@ namespace Ixvazo
 								LiteralDataPacket literal = null;
 								int depth = 0;
 								int end = i;
-								for (end = i; end < packets.w(); end++)
+								for (end = i; end < packets.GetCount(); end++)
 								{
-									Packet current = (Packet)packets.U(end);
+									Packet current = (Packet)packets.Get(end);
 									if (current.GetTag() == 4)
 									{
 										depth++;
@@ -1975,13 +1975,13 @@ namespace Ixvazo
 										}
 									}
 								}
-								if (literal == null || end >= packets.w())
+								if (literal == null || end >= packets.GetCount())
 								{
 									throw new PgpException(134, "Unsupported signature structure.");
 								}
-								VerifyLiteral((SignaturePacket)packets.U(end), literal);
-								packets.qx(end);
-								packets.qx(i);
+								VerifyLiteral((SignaturePacket)packets.Get(end), literal);
+								packets.RemoveIndex(end);
+								packets.RemoveIndex(i);
 								parseState = ParseNone;
 								i--;
 							}
@@ -1990,14 +1990,14 @@ namespace Ixvazo
 						{
 							if (verify)
 							{
-								if (i + 1 < packets.w())
+								if (i + 1 < packets.GetCount())
 								{
-									Packet next = (Packet)packets.U(i + 1);
+									Packet next = (Packet)packets.Get(i + 1);
 									if (next.GetTag() == 11)
 									{
 										LiteralDataPacket literal = (LiteralDataPacket)next;
 										VerifyLiteral((SignaturePacket)packet, literal);
-										packets.qx(i);
+										packets.RemoveIndex(i);
 										parseState = ParseNone;
 										i--;
 									}
@@ -2022,13 +2022,13 @@ namespace Ixvazo
 							((CompressedDataPacket)packet).Decompress(decompressed);
 							PacketStream2.ReadPackets(decompressedPackets, decompressed.I(), decompressed.N());
 							message.m("Decompressed packets: count = ");
-							message.X(decompressedPackets.w());
+							message.X(decompressedPackets.GetCount());
 							LogVerbose(message.H());
 							LogPackets(decompressedPackets);
-							packets.qx(i);
-							for (int j = 0; j < decompressedPackets.w(); j++)
+							packets.RemoveIndex(i);
+							for (int j = 0; j < decompressedPackets.GetCount(); j++)
 							{
-								packets.uo(decompressedPackets.U(j), i + j);
+								packets.InsertAt(decompressedPackets.Get(j), i + j);
 							}
 							parseState = ParseNone;
 							i--;
@@ -2086,7 +2086,7 @@ namespace Ixvazo
 				}
 				if (signature.IsNeedingDecode() == (hashIds.rC(i) & 255))
 				{
-					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.UnwrapHashAlgorithm((System.Security.Cryptography.HashAlgorithm)hashes.U(i));
+					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.UnwrapHashAlgorithm((System.Security.Cryptography.HashAlgorithm)hashes.Get(i));
 					VerifySignature(signature, hash);
 					break;
 				}
@@ -2121,7 +2121,7 @@ namespace Ixvazo
 			ObjectList packets = new ObjectList();
 			PacketStream2.ReadPackets(packets, data, length);
 			message.m("Packets in clear signature: count = ");
-			message.X(packets.w());
+			message.X(packets.GetCount());
 			LogVerbose(message.H());
 			LogPackets(packets);
 			TextBuffer canonical = new TextBuffer();
@@ -2129,9 +2129,9 @@ namespace Ixvazo
 			PgpCryptoHelper.DearmorBuffer(text, canonical);
 			literal.ReadChunk(canonical.I(), canonical.N());
 			literal.SetFormat(116);
-			for (int i = 0; i < packets.w(); i++)
+			for (int i = 0; i < packets.GetCount(); i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signature = (SignaturePacket)packet;
@@ -2144,7 +2144,7 @@ namespace Ixvazo
 			TextBuffer keyId = new TextBuffer();
 			for (int i = start; i < end; i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
@@ -2162,7 +2162,7 @@ namespace Ixvazo
 			int index = start;
 			while (sessionKey.N() <= 0 && index < end)
 			{
-				Packet packet = (Packet)packets.U(index);
+				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
@@ -2193,7 +2193,7 @@ namespace Ixvazo
 			index = start;
 			while (sessionKey.N() <= 0 && index < end)
 			{
-				Packet packet = (Packet)packets.U(index);
+				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
@@ -2226,7 +2226,7 @@ namespace Ixvazo
 			TextBuffer decrypted = new TextBuffer();
 			for (int i = start; i < end; i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				decrypted.B();
 				if (packet.GetTag() == 9)
 				{
@@ -2548,17 +2548,17 @@ namespace Ixvazo
 			}
 			byte hashId = PgpCryptoHelper.ParseHashAlgorithmId(GetSigningHashAlgorithm());
 			int count = 0;
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasSecretKey())
 				{
 					count++;
 					if (onePass)
 					{
-						for (int j = 0; j < output.w(); j++)
+						for (int j = 0; j < output.GetCount(); j++)
 						{
-							Packet packet = (Packet)output.U(j);
+							Packet packet = (Packet)output.Get(j);
 							if (packet.GetTag() == 4)
 							{
 								((OnePassSignaturePacket)packet).SetNested(true);
@@ -2697,9 +2697,9 @@ namespace Ixvazo
 		}
 		private void CopyHeaders(ArmoredStream armor)
 		{
-			for (int i = 0; i < headers.w(); i++)
+			for (int i = 0; i < headers.GetCount(); i++)
 			{
-				TextAccumulator header = (TextAccumulator)headers.U(i);
+				TextAccumulator header = (TextAccumulator)headers.Get(i);
 				string key = header.GetPrefix();
 				string value = header.GetContent();
 				if (armor.FindHeader(key) < 0)
@@ -2726,9 +2726,9 @@ namespace Ixvazo
 			int count = 0;
 			ObjectList hashes = new ObjectList();
 			TextBuffer enabled = new TextBuffer();
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				if (((PgpKeyManager)keys.U(i)).HasSecretKey())
+				if (((PgpKeyManager)keys.Get(i)).HasSecretKey())
 				{
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)hashId);
 					enabled.Z((byte)1);
@@ -2756,11 +2756,11 @@ namespace Ixvazo
 					{
 						hasData = true;
 					}
-					for (int i = 0; i < hashes.w(); i++)
+					for (int i = 0; i < hashes.GetCount(); i++)
 					{
-						if (enabled.rC(i) != 0 && hashes.U(i) != null)
+						if (enabled.rC(i) != 0 && hashes.Get(i) != null)
 						{
-							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.U(i), buffer, 0, read);
+							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), buffer, 0, read);
 						}
 					}
 					AdvanceReadProgress(read);
@@ -2779,14 +2779,14 @@ namespace Ixvazo
 			{
 				throw new PgpException(ex);
 			}
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasSecretKey())
 				{
 					SignaturePacket signature = new SignaturePacket();
 					key.SetPassphraseProvider(this);
-					key.SignKey((System.Security.Cryptography.HashAlgorithm)hashes.U(i), hashId, signature, keySelectionMethod, forceV3Signature);
+					key.SignKey((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), hashId, signature, keySelectionMethod, forceV3Signature);
 					output.Add((object)signature);
 				}
 			}
@@ -2809,9 +2809,9 @@ namespace Ixvazo
 			ObjectList signatures = new ObjectList();
 			ObjectList packets = new ObjectList();
 			SignLiteral(literal, packets);
-			for (int i = 0; i < packets.w(); i++)
+			for (int i = 0; i < packets.GetCount(); i++)
 			{
-				Packet packet = (Packet)packets.U(i);
+				Packet packet = (Packet)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					signatures.Add((object)packet);
@@ -2855,9 +2855,9 @@ namespace Ixvazo
 			ObjectList keys = signingKeys;
 			int count = 0;
 			output.Add((object)literal);
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasSecretKey())
 				{
 					OnePassSignaturePacket onePassPacket = new OnePassSignaturePacket();
@@ -2875,17 +2875,17 @@ namespace Ixvazo
 					key.SetPassphraseProvider(this);
 					key.SignKey(hashAlgorithm, hashId, signature, keySelectionMethod, forceV3Signature);
 					count++;
-					for (int j = 0; j < output.w(); j++)
+					for (int j = 0; j < output.GetCount(); j++)
 					{
-						Packet packet = (Packet)output.U(j);
+						Packet packet = (Packet)output.Get(j);
 						if (packet.GetTag() == 4)
 						{
 							((OnePassSignaturePacket)packet).SetNested(true);
 						}
 						else if (packet.GetTag() == 11)
 						{
-							output.uo(signature, j + 1);
-							output.uo(onePassPacket, j);
+							output.InsertAt(signature, j + 1);
+							output.InsertAt(onePassPacket, j);
 							break;
 						}
 					}
@@ -2944,9 +2944,9 @@ namespace Ixvazo
 			PgpCryptoHelper.AppendFingerprintAlgorithm(sessionKey, keyLength);
 			ObjectList keys = recipientKeys;
 			int count = 0;
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasPublicKey() || key.HasSecretKey())
 				{
 					count++;
@@ -2965,18 +2965,18 @@ namespace Ixvazo
 		private PgpKeyManager FindVerificationKey(string keyId)
 		{
 			ObjectList keys = verificationKeys;
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasUserId(keyId) && key.GetPublicKeyRing() != null)
 				{
 					return key;
 				}
 			}
 			TextBuffer userId = new TextBuffer();
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				userId.m(key.GetDefaultUserId());
 				if (userId.rr("*"))
 				{
@@ -2992,9 +2992,9 @@ namespace Ixvazo
 		private PgpKeyManager FindDecryptionKey(string keyId, bool useWildcards)
 		{
 			ObjectList keys = signingKeys;
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				if (key.HasUserId(keyId) && key.HasSecretKey())
 				{
 					return key;
@@ -3005,9 +3005,9 @@ namespace Ixvazo
 				return null;
 			}
 			TextBuffer userId = new TextBuffer();
-			for (int i = 0; i < keys.w(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				PgpKeyManager key = (PgpKeyManager)keys.U(i);
+				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
 				userId.m(key.GetDefaultUserId());
 				if (userId.rr("*"))
 				{

@@ -67,8 +67,8 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
     if (!PacketStream2.IsEmptyPacket((Packet)bindingSignature)) {
       c.Add((object)bindingSignature);
     }
-    for (int d = 0; d < signatures.w(); d++) {
-      Packet f = (Packet)signatures.U(d);
+    for (int d = 0; d < signatures.GetCount(); d++) {
+      Packet f = (Packet)signatures.Get(d);
       c.Add((object)f);
     }
   }
@@ -135,8 +135,8 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
       if (!bindingSignature.VerifyPacket(c, keyPacket)) {
         throw new PgpException(119, "Subkey signature is not valid!");
       }
-      for (int f = 0; f < signatures.w(); f++) {
-        SignaturePacket i = (SignaturePacket)signatures.U(f);
+      for (int f = 0; f < signatures.GetCount(); f++) {
+        SignaturePacket i = (SignaturePacket)signatures.Get(f);
         if (d.V(i.GetIssuerKeyId(), 8) && !i.VerifyPacket(c, keyPacket)) {
           throw new PgpException(119, "Subkey signature is not valid!");
         }
@@ -149,8 +149,8 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
   /// Despite the name, this reports whether any extra signature has type 40.
   /// </summary>
   public bool HasEncryptionFlag() {
-    for (int c = 0; c < signatures.w(); c++) {
-      if (((SignaturePacket)signatures.U(c)).GetSignatureType() == 40) {
+    for (int c = 0; c < signatures.GetCount(); c++) {
+      if (((SignaturePacket)signatures.Get(c)).GetSignatureType() == 40) {
         return true;
       }
     }
@@ -172,8 +172,8 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
     ObjectList d = c.signatures;
     ObjectList f = signatures;
     d.Clear();
-    for (int i = 0; i < f.w(); i++) {
-      d.Add((object)(Packet)f.U(i));
+    for (int i = 0; i < f.GetCount(); i++) {
+      d.Add((object)(Packet)f.Get(i));
     }
   }
 
@@ -199,9 +199,9 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
       }
     }
     c.SetKeyData(bindingSignature);
-    for (int i = 0; i < signatures.w(); i++) {
+    for (int i = 0; i < signatures.GetCount(); i++) {
       SignaturePacket n = new SignaturePacket();
-      SignaturePacket o = (SignaturePacket)signatures.U(i);
+      SignaturePacket o = (SignaturePacket)signatures.Get(i);
       n.SetBody(((Packet)o).GetBody(), o.GetBodyLength());
       c.signatures.Add((object)n);
     }

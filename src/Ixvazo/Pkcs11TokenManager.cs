@@ -796,15 +796,15 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		ObjectList allKeys = new ObjectList();
 		SetDllPath(f);
 		GetActiveThread();
-		for (int i = 0; i < slotIds.w(); i++)
+		for (int i = 0; i < slotIds.GetCount(); i++)
 		{
 			try
 			{
-				IntToString((int)slotIds.U(i));
+				IntToString((int)slotIds.Get(i));
 				Login(pin);
 				OpenRecordFile();
 				// Copied into allKeys here, because GetCharsetModeValue in finally clears keys.
-				allKeys.F(keys);
+				allKeys.AddAll(keys);
 			}
 			catch (Exception)
 			{
@@ -1558,7 +1558,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "Invalid key index");
 		}
-		CertificateManager2 certificate = (CertificateManager2)keys.U(f);
+		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
 		ulong value = (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
@@ -1580,7 +1580,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "Invalid certificate index");
 		}
-		ulong value = (ulong)DictionaryHelper.r(((CertificateManager2)keys.U(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong value = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
@@ -2666,11 +2666,11 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	/// </summary>
 	private ulong GetPrivateKeyHandle(int f)
 	{
-		if (f >= keys.w())
+		if (f >= keys.GetCount())
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.U(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No private key is available for the current key");
@@ -2680,11 +2680,11 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	private ulong GetPublicKeyHandle(int f)
 	{
-		if (f >= keys.w())
+		if (f >= keys.GetCount())
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.U(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No public key is available for the current key");
@@ -2698,11 +2698,11 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	/// </summary>
 	private ulong GetKeyHandle(int f)
 	{
-		if (f < 0 || f >= keys.w())
+		if (f < 0 || f >= keys.GetCount())
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		CertificateManager2 certificate = (CertificateManager2)keys.U(f);
+		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
 		ulong handle = (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle > 0)
 		{

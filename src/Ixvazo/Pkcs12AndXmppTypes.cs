@@ -190,7 +190,7 @@ namespace Ixvazo
                 char c = text[i];
                 if (rawText != null)
                 {
-                    rawText.yR(c);
+                    rawText.AppendChar(c);
                 }
 
                 // Text is fed to the base parser one character at a time, and pending errors are
@@ -207,7 +207,7 @@ namespace Ixvazo
             depth = 0;
             if (rawText != null)
             {
-                rawText.r(0);
+                rawText.SetLength(0);
             }
 
             base.CloseOpenElement();
@@ -215,8 +215,8 @@ namespace Ixvazo
 
         private string TakeRawText()
         {
-            string result = rawText.r();
-            rawText.r(0);
+            string result = rawText.GetString();
+            rawText.SetLength(0);
             return result;
         }
 
@@ -326,7 +326,7 @@ namespace Ixvazo
                     throw new PgpException(new System.IO.IOException("FileName resolves to a location outside of LocalPath."));
                 }
 
-                if (!overwrite && new FilePath(localPath + FileName).w())
+                if (!overwrite && new FilePath(localPath + FileName).PathExists())
                 {
                     throw new PgpException(613, "LocalFile exists and Overwrite is set to False.");
                 }
@@ -1529,16 +1529,16 @@ namespace Ixvazo
         public override void WriteTo(BerCodec oEncodeBuffer)
         {
             BerCodec content = new BerCodec();
-            for (int i = 0; i < children.w(); i++)
+            for (int i = 0; i < children.GetCount(); i++)
             {
                 // Each child must be of the exact expected type, or encoding fails with error 222
                 // before anything is written to the outer codec.
-                if (!(children.U(i) is ContentInfo))
+                if (!(children.Get(i) is ContentInfo))
                 {
                     throw new PgpException(222, "Type validation error in ContentInfos.");
                 }
 
-                ((ContentInfo)children.U(i)).WriteTo(content);
+                ((ContentInfo)children.Get(i)).WriteTo(content);
             }
 
             content.SetPendingTag(expectedTag);
@@ -1561,14 +1561,14 @@ namespace Ixvazo
         public override void WriteTo(BerCodec codec)
         {
             BerCodec content = new BerCodec();
-            for (int i = 0; i < children.w(); i++)
+            for (int i = 0; i < children.GetCount(); i++)
             {
-                if (!(children.U(i) is ContentInfo3))
+                if (!(children.Get(i) is ContentInfo3))
                 {
                     throw new PgpException(222, "Type validation error in SafeContents.");
                 }
 
-                ((ContentInfo3)children.U(i)).WriteTo(content);
+                ((ContentInfo3)children.Get(i)).WriteTo(content);
             }
 
             content.SetPendingTag(expectedTag);
@@ -1712,14 +1712,14 @@ namespace Ixvazo
         public override void WriteTo(BerCodec codec)
         {
             BerCodec content = new BerCodec();
-            for (int i = 0; i < children.w(); i++)
+            for (int i = 0; i < children.GetCount(); i++)
             {
-                if (!(children.U(i) is PkcsAttribute))
+                if (!(children.Get(i) is PkcsAttribute))
                 {
                     throw new PgpException(222, "Type validation error in PKCS12AttrSet.");
                 }
 
-                ((PkcsAttribute)children.U(i)).WriteTo(content);
+                ((PkcsAttribute)children.Get(i)).WriteTo(content);
             }
 
             content.SetPendingTag(expectedTag);

@@ -61,15 +61,15 @@ namespace Ixvazo {
             RawData = data;
             // The first certificate in file order is the default identity; a store without
             // certificates is an error.
-            PrimaryCertificate = Certificates.w() == 0 ? null : new CertificateWrapper((CertificateChoice)Certificates.U(0));
+            PrimaryCertificate = Certificates.GetCount() == 0 ? null : new CertificateWrapper((CertificateChoice)Certificates.Get(0));
             if (PrimaryCertificate == null) {
                 throw new PgpException("error");
             }
             //Den ersten passenden privaten Schlüssel verwenden.
-            for (System.Int32 keyIndex = 0; keyIndex < CertificateLocalKeyIds.w(); keyIndex++) {
-                if (!StringHelper.Ht(GetAttributeValue((System.String)CertificateLocalKeyIds.U(keyIndex)))) {
+            for (System.Int32 keyIndex = 0; keyIndex < CertificateLocalKeyIds.GetCount(); keyIndex++) {
+                if (!StringHelper.Ht(GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)))) {
                     PrivateKey = new KeyContainer();
-                    CertificateEncoding.LoadPemKey(PrivateKey, GetAttributeValue((System.String)CertificateLocalKeyIds.U(keyIndex)));
+                    CertificateEncoding.LoadPemKey(PrivateKey, GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)));
                     return;
                 }
             }
@@ -78,9 +78,9 @@ namespace Ixvazo {
         /// Lädt bei Bedarf den ersten privaten Schlüssel.
         /// </summary>
         public void EnsureKey() {
-            if (PrivateKey == null && PrivateKeys.w() > 0) {
+            if (PrivateKey == null && PrivateKeys.GetCount() > 0) {
                 PrivateKey = new KeyContainer();
-                CertificateEncoding.LoadPemKey(PrivateKey, (System.String)PrivateKeys.U(0));
+                CertificateEncoding.LoadPemKey(PrivateKey, (System.String)PrivateKeys.Get(0));
             }
         }
 
@@ -125,8 +125,8 @@ namespace Ixvazo {
         /// <param name="attributeOid">zu extrahierendes Attribut</param>
         /// <returns></returns>
         private System.String ReadAttribute(ObjectList attributes, System.String attributeOid) {
-            for (System.Int32 index = 0; index < attributes.w(); index++) {
-                PkcsAttribute attribute = (PkcsAttribute)attributes.U(index);
+            for (System.Int32 index = 0; index < attributes.GetCount(); index++) {
+                PkcsAttribute attribute = (PkcsAttribute)attributes.Get(index);
                 if (attribute.x.Value.Equals(attributeOid)) {
                     Asn1Sequence value = attribute.l.GetChild(0);
                     byte[] valueBytes = value.content;
@@ -307,9 +307,9 @@ namespace Ixvazo {
         public System.String GetAttributeValue(System.String localKeyId) {
             // Returns the PEM key at the same index as the matching key id, or an empty string
             // when none matches.
-            for (System.Int32 index  = 0; index < KeyLocalKeyIds.w(); index++) {
-                if (((System.String)KeyLocalKeyIds.U(index)).Equals(localKeyId)) {
-                    return (System.String)PrivateKeys.U(index);
+            for (System.Int32 index  = 0; index < KeyLocalKeyIds.GetCount(); index++) {
+                if (((System.String)KeyLocalKeyIds.Get(index)).Equals(localKeyId)) {
+                    return (System.String)PrivateKeys.Get(index);
                 }
             }
             return "";
@@ -324,9 +324,9 @@ namespace Ixvazo {
             // cannot be parsed.
             byte[] decrypted = null;
             if (bag != null) {
-                System.String algorithmOid = bag.w.Oid.Value;
-                Asn1Sequence parameters = bag.w.Parameters;
-                decrypted = this.DecryptWithPasswordFallback(bag.l.content, algorithmOid, parameters);
+                System.String algorithmOid = bag.Algorithm.Oid.Value;
+                Asn1Sequence parameters = bag.Algorithm.Parameters;
+                decrypted = this.DecryptWithPasswordFallback(bag.Parameters.content, algorithmOid, parameters);
             }
             PrivateKeyInfo keyInfo = new PrivateKeyInfo();
             try {

@@ -227,7 +227,7 @@ internal class Pop3Session : FileTransfer
 	
 	public void GetRecordFile()
 	{
-		ProgressTrackers[1].x = (getMessageSize ? GetMessageSize() : 0);
+		ProgressTrackers[1].Total = (getMessageSize ? GetMessageSize() : 0);
 		this.IntToString(ActionList);
 	}
 	
@@ -323,9 +323,9 @@ internal class Pop3Session : FileTransfer
 	 */
 	private void ParseHeaderFields()
 	{
-		for (int index=0; index<headers.w(); index++)
+		for (int index=0; index<headers.GetCount(); index++)
 		{
-			TextAccumulator header=(TextAccumulator)headers.U(index);
+			TextAccumulator header=(TextAccumulator)headers.Get(index);
 			if ( header.MatchesPrefix("subject") )
 			{
 				subjectText = header.GetContent();
@@ -411,9 +411,9 @@ internal class Pop3Session : FileTransfer
 	private void SetCharsetFromContentType(string contentType)
 	{
 		ObjectList parameters = MimeParameter.ParseParameters(contentType);
-		for (int i = 0; i < parameters.w(); i++)
+		for (int i = 0; i < parameters.GetCount(); i++)
 		{
-			MimeParameter parameter = (MimeParameter) parameters.N(i);
+			MimeParameter parameter = (MimeParameter) parameters.Get(i);
 			if (parameter.MatchesName("charset"))
 			{
 				Configuration.K(parameter.GetValue());
@@ -840,18 +840,18 @@ internal class Pop3Session : FileTransfer
 	public NamedReference SetState(int index)
 	{
 		this.EnsureRecipient(index);
-		return (NamedReference)recipients.N(index);
+		return (NamedReference)recipients.Get(index);
 	}
 	
 	internal void EnsureRecipient(int index)
 	{
-		if (index < 0  ||  index >= recipients.w())
+		if (index < 0  ||  index >= recipients.GetCount())
 		{
 			throw new PgpException(202, "Invalid MessageRecipientIndex.");
 		}
-		if (recipients.N(index) == null)
+		if (recipients.Get(index) == null)
 		{
-			recipients.r(new NamedReference(), index);
+			recipients.Set(new NamedReference(), index);
 		}
 	}
 
@@ -868,14 +868,14 @@ internal class Pop3Session : FileTransfer
 	 */
 	public int RecipientCount()
 	{
-		return recipients.w();
+		return recipients.GetCount();
 	}
 
 	public void TrimRecipients(int index)
 	{
 		if (index>=0)
 		{
-			recipients.w(index);
+			recipients.Resize(index);
 		}
 	}
 	
@@ -1115,13 +1115,13 @@ internal class Pop3Session : FileTransfer
 	public string GetHeadersText()
 	{
 		string text="";
-		for (int index=0; index<headers.w(); index++)
+		for (int index=0; index<headers.GetCount(); index++)
 		{
-			if ( ((TextAccumulator)headers.N(index)).GetPrefix().Length > 0 )
+			if ( ((TextAccumulator)headers.Get(index)).GetPrefix().Length > 0 )
 			{
-				text = text + ((TextAccumulator)headers.N(index)).GetPrefix() + ":";
+				text = text + ((TextAccumulator)headers.Get(index)).GetPrefix() + ":";
 			}
-			text = text + " " + ((TextAccumulator)headers.N(index)).GetContent() + "\r\n";
+			text = text + " " + ((TextAccumulator)headers.Get(index)).GetContent() + "\r\n";
 		}
 		return text;
 	}
@@ -1307,17 +1307,17 @@ internal class Pop3Session : FileTransfer
 					// plus CRLF but never drop below zero.
 					if (data.Length==0)
 					{
-						if (ProgressTrackers[1].x >= this.GetRawSocketData().Length)
+						if (ProgressTrackers[1].Total >= this.GetRawSocketData().Length)
 						{
-							ProgressTrackers[1].x -= this.GetRawSocketData().Length;
+							ProgressTrackers[1].Total -= this.GetRawSocketData().Length;
 						}
 						
 						BeginBody();
 						break;
 					}
-					if (ProgressTrackers[1].x >= data.Length + GetRawSocketData().Length)
+					if (ProgressTrackers[1].Total >= data.Length + GetRawSocketData().Length)
 					{
-						ProgressTrackers[1].x -= data.Length + GetRawSocketData().Length;
+						ProgressTrackers[1].Total -= data.Length + GetRawSocketData().Length;
 					}
 					string line = StringHelper.wq(data);
 					string name = HeaderBlock.ExtractName(line);
@@ -1343,7 +1343,7 @@ internal class Pop3Session : FileTransfer
 					{
 						try
 						{
-							TextAccumulator header = (TextAccumulator)headers.N(lastHeaderIndex);
+							TextAccumulator header = (TextAccumulator)headers.Get(lastHeaderIndex);
 							if (StringHelper.DU(ToHeaderName, header.GetPrefix()))
 							{
 								ListTokenizer.ReplaceEntries(recipients, header.GetContent(), 0);
@@ -1485,7 +1485,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (eventSink!=null)
 		{
-			eventSink.RaiseTransferEvent(direction, count, ProgressTrackers[direction].X(count), data, lineEnd);
+			eventSink.RaiseTransferEvent(direction, count, ProgressTrackers[direction].ComputePercent(count), data, lineEnd);
 		}
 	}
 	
@@ -1493,7 +1493,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (eventSink!=null)
 		{
-			eventSink.RaiseTransferEvent(direction, count, ProgressTrackers[direction].X(count), data, false);
+			eventSink.RaiseTransferEvent(direction, count, ProgressTrackers[direction].ComputePercent(count), data, false);
 		}
 	}
 	
@@ -1544,9 +1544,9 @@ internal class Pop3Session : FileTransfer
 		{
 			// A continuation line is added only while the header count is within maxHeaders.
 			// Adjacent encoded words are joined with no space, as RFC 2047 requires.
-			if (maxHeaders == -1  ||  headers.w() <= maxHeaders)
+			if (maxHeaders == -1  ||  headers.GetCount() <= maxHeaders)
 			{
-				TextAccumulator header = (TextAccumulator)headers.j();
+				TextAccumulator header = (TextAccumulator)headers.LastElement();
 				rawValue = rawValue.Trim();
 				if( autoDecodeHeaders  &&  lastRawValue.EndsWith("?=",StringComparison.Ordinal)  &&  rawValue.StartsWith("=?", StringComparison.Ordinal))
 				{
@@ -1558,10 +1558,10 @@ internal class Pop3Session : FileTransfer
 				}
 			}
 		}
-		else if (maxHeaders == -1  ||  headers.w() < maxHeaders)
+		else if (maxHeaders == -1  ||  headers.GetCount() < maxHeaders)
 		{
-			headers.j(new TextAccumulator(name, value));
-			lastHeaderIndex = headers.w()-1;
+			headers.AddItem(new TextAccumulator(name, value));
+			lastHeaderIndex = headers.GetCount()-1;
 		}
 		lastRawValue = rawValue;
 		if (eventSink!=null)

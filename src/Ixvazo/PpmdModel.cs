@@ -72,11 +72,11 @@ namespace Ixvazo {
 		/// </summary>
 		public int F(BitReader input, OutputWindow window) {
 			if (stream == null) {
-				int available = input.X();
+				int available = input.BytesRemaining();
 				if (available > 0) {
 					byte[] bytes = new byte[available];
-					input.F();
-					input.w(bytes, 0, available);
+					input.AlignToByte();
+					input.CopyStoredBytes(bytes, 0, available);
 					coded.Write(bytes, 0, available);
 				}
 				if (!inputEnded && (inputLength <= 0 || coded.Length < inputLength)) {

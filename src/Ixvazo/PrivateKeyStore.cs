@@ -68,7 +68,7 @@ namespace Ixvazo
                     raw = true;
                 }
             }
-            int initialCount = this.certificates.w();
+            int initialCount = this.certificates.GetCount();
             MatchResult match = raw ? new MatchResult("", (string[])null) : CertificateEncoding.PemRegex.Match(text);
             if (match.U())
             {
@@ -153,11 +153,11 @@ namespace Ixvazo
                         parser.WriteRaw(text);
                         ObjectList keys = new ObjectList();
                         PrivateKeyStore.ReadXmlKeys(parser.rootNode, this.alias, this.certificates, keys);
-                        if (this.certificates.w() <= 0 && keys.w() <= 0) {
+                        if (this.certificates.GetCount() <= 0 && keys.GetCount() <= 0) {
                             throw new PgpException(271, "Cannot open certificate store: XML encoding method is unknown.");
                         }
-                        if (keys.w() > 0) {
-                            this.privateKey = (AsymmetricKeyBase)keys.U(0);
+                        if (keys.GetCount() > 0) {
+                            this.privateKey = (AsymmetricKeyBase)keys.Get(0);
                         }
                     } else {
                         throw new PgpException(271, "Cannot open certificate store: XML encoding method is unknown.");
@@ -218,9 +218,9 @@ namespace Ixvazo
                             throw new PgpException("Invalid BCFKS certificate data");
                         }
                         ObjectList wrappers = this.keyStore.GetAllCertificates();
-                        for (int i = 0; i < wrappers.w(); i++)
+                        for (int i = 0; i < wrappers.GetCount(); i++)
                         {
-                            CertificateWrapper wrapper = (CertificateWrapper)wrappers.U(i);
+                            CertificateWrapper wrapper = (CertificateWrapper)wrappers.Get(i);
                             CertificateBag certificateBag = new CertificateBag();
                             certificateBag.Certificate = wrapper.Structure;
                             certificateBag.LocalKeyId = PrivateKeyStore.GetDisplayName(wrapper.Structure);
@@ -238,7 +238,7 @@ namespace Ixvazo
                         string message = "Cannot open certificate store: could not read store data.";
                         throw new PgpException(271, message);
                     }
-            if (this.certificates.w() == initialCount && this.privateKey != null && this.privateKey.GetPrivateKey() != null)
+            if (this.certificates.GetCount() == initialCount && this.privateKey != null && this.privateKey.GetPrivateKey() != null)
             {
                 CertificateBag keyBag = new CertificateBag();
                 keyBag.Certificate = PrivateKeyStore.CreateKeyCertificate(this.privateKey);
@@ -716,8 +716,8 @@ namespace Ixvazo
             {
                 thumbprint = thumbprint.ToLower(System.Globalization.CultureInfo.InvariantCulture);
             }
-            for (int i = 0; i < this.certificates.w(); i++) {
-                CertificateBag bag = (CertificateBag)this.certificates.U(i);
+            for (int i = 0; i < this.certificates.GetCount(); i++) {
+                CertificateBag bag = (CertificateBag)this.certificates.Get(i);
                 if (thumbprint != null && thumbprint.Length > 0)
                 {
                     string hash = "";
@@ -956,8 +956,8 @@ namespace Ixvazo
                 return this.privateKey.GetPublicKey();
             }
             CertificateBag match = null;
-            for (int i = 0; i < this.certificates.w(); i++) {
-                CertificateBag bag = (CertificateBag)this.certificates.U(i);
+            for (int i = 0; i < this.certificates.GetCount(); i++) {
+                CertificateBag bag = (CertificateBag)this.certificates.Get(i);
                 if (subject.Equals("*"))
                 {
                     match = bag;
@@ -988,8 +988,8 @@ namespace Ixvazo
         public virtual string GetPublicKeyPem(string subject, byte[] keyId)
         {
             CertificateBag match = null;
-            for (int i = 0; i < this.certificates.w(); i++) {
-                CertificateBag bag = (CertificateBag)this.certificates.U(i);
+            for (int i = 0; i < this.certificates.GetCount(); i++) {
+                CertificateBag bag = (CertificateBag)this.certificates.Get(i);
                 if (subject.Equals("*"))
                 {
                     match = bag;
@@ -1067,7 +1067,7 @@ namespace Ixvazo
         {
             if (this.privateKey == null)
             {
-                if (this.certificates.w() > 0)
+                if (this.certificates.GetCount() > 0)
                 {
                     return -1;
                 }
@@ -1082,16 +1082,16 @@ namespace Ixvazo
         {
             ObjectList chain = new ObjectList();
             CertificateChoice found = null;
-            for (int i = 0; i < this.certificates.w(); i++) {
-                CertificateBag bag = (CertificateBag)this.certificates.U(i);
+            for (int i = 0; i < this.certificates.GetCount(); i++) {
+                CertificateBag bag = (CertificateBag)this.certificates.Get(i);
                 if (bag.LocalKeyId.Equals(subject))
                 {
                     found = bag.Certificate;
                 }
             }
-            if (found == null && this.certificates.w() > 0)
+            if (found == null && this.certificates.GetCount() > 0)
             {
-                found = ((CertificateBag)this.certificates.U(0)).Certificate;
+                found = ((CertificateBag)this.certificates.Get(0)).Certificate;
             }
             if (found != null)
             {
@@ -1108,9 +1108,9 @@ namespace Ixvazo
             {
                 return;
             }
-            for (int i = 0; i < this.certificates.w(); i++)
+            for (int i = 0; i < this.certificates.GetCount(); i++)
             {
-                CertificateBag bag = (CertificateBag)this.certificates.U(i);
+                CertificateBag bag = (CertificateBag)this.certificates.Get(i);
                 string candidate = PrivateKeyStore.GetDisplayName(bag.Certificate);
                 if (issuer.Equals(candidate))
                 {
@@ -1132,9 +1132,9 @@ namespace Ixvazo
         }
         public virtual void ReadCertificates(CertificateManager manager)
         {
-            for (int i = 0; i < this.certificates.w(); i++)
+            for (int i = 0; i < this.certificates.GetCount(); i++)
             {
-                CertificateChoice cert = ((CertificateBag)this.certificates.U(i)).Certificate;
+                CertificateChoice cert = ((CertificateBag)this.certificates.Get(i)).Certificate;
                 manager.WriteExtendedEntry(StringHelper.Dl(this.GetRawBytes(cert), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(cert), this.GetIssuerName(cert), this.GetFingerprint(cert), false);
             }
         }

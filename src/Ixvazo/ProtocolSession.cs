@@ -37,13 +37,13 @@ namespace Ixvazo
                 this.session = new LoggerBase(this, ((owner != null) ? owner : this));
                 // Sets starting values through the same setters the public methods use: empty
                 // strings, 88, 60 and false.
-                this.session.N("");
-                this.session.F(88);
-                this.session.w("");
-                this.session.U("");
-                this.session.qR(60);
-                this.session.j("");
-                this.session.g(false);
+                this.session.SetKdcHost("");
+                this.session.SetKdcPort(88);
+                this.session.SetPassword("");
+                this.session.SetServicePrincipal("");
+                this.session.SetTimeout(60);
+                this.session.SetUser("");
+                this.session.SetUseTcp(false);
             }
             catch(PgpException)
             {
@@ -76,12 +76,12 @@ namespace Ixvazo
         /// </summary>
         public byte[] GetBytes()
         {
-            return this.session.Q();
+            return this.session.GetTicket();
         }
 
         public string GetText()
         {
-            return this.session.P();
+            return this.session.GetKdcHost();
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.N(title);
+                this.session.SetKdcHost(title);
             }
             catch(PgpException ex)
             {
@@ -102,14 +102,14 @@ namespace Ixvazo
 
         public int GetLength()
         {
-            return this.session.K();
+            return this.session.GetKdcPort();
         }
 
         public void SetCode(int code)
         {
             try
             {
-                this.session.F(code);
+                this.session.SetKdcPort(code);
             }
             catch(PgpException ex)
             {
@@ -119,14 +119,14 @@ namespace Ixvazo
 
         public string GetLabel()
         {
-            return this.session.U();
+            return this.session.GetPassword();
         }
 
         public void SetTag(string tag)
         {
             try
             {
-                this.session.w(tag);
+                this.session.SetPassword(tag);
             }
             catch(PgpException ex)
             {
@@ -136,14 +136,14 @@ namespace Ixvazo
 
         public string GetTagValue()
         {
-            return this.session.w();
+            return this.session.GetServicePrincipal();
         }
 
         public void SetPath(string path)
         {
             try
             {
-                this.session.U(path);
+                this.session.SetServicePrincipal(path);
             }
             catch(PgpException ex)
             {
@@ -153,14 +153,14 @@ namespace Ixvazo
 
         public int GetLimit()
         {
-            return this.session.oR();
+            return this.session.GetTimeout();
         }
 
         public void SetLimit(int limit)
         {
             try
             {
-                this.session.qR(limit);
+                this.session.SetTimeout(limit);
             }
             catch(PgpException ex)
             {
@@ -170,14 +170,14 @@ namespace Ixvazo
 
         public string GetHost()
         {
-            return this.session.E();
+            return this.session.GetUser();
         }
 
         public void SetHost(string host)
         {
             try
             {
-                this.session.j(host);
+                this.session.SetUser(host);
             }
             catch(PgpException ex)
             {
@@ -187,14 +187,14 @@ namespace Ixvazo
 
         public bool IsEnabled()
         {
-            return this.session.Y();
+            return this.session.GetUseTcp();
         }
 
         public void SetEnabled(bool enabled)
         {
             try
             {
-                this.session.g(enabled);
+                this.session.SetUseTcp(enabled);
             }
             catch(PgpException ex)
             {
@@ -206,7 +206,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.xU();
+                this.session.Authenticate();
             }
             catch(PgpException ex)
             {
@@ -234,7 +234,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.ot();
+                this.session.RequestServiceTicket();
             }
             catch(PgpException ex)
             {
@@ -246,7 +246,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.oW();
+                this.session.ResetToDefaults();
             }
             catch(PgpException ex)
             {
@@ -258,7 +258,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.ol();
+                this.session.AbortExchange();
             }
             catch(PgpException ex)
             {

@@ -49,7 +49,7 @@ internal sealed partial class RandomAccessFile
 
   internal RandomAccessFile(FilePath file, string mode)
   {
-	reinitFileStream(file.DH(), mode);
+	reinitFileStream(file.FullPathStrict(), mode);
   }
 
   internal RandomAccessFile(string name, string mode)

@@ -22,7 +22,7 @@ namespace Ixvazo
             ByteStream2 stream = null;
             try
             {
-                stream = (ByteStream2) FilePath.r(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                stream = (ByteStream2) FilePath.OpenFileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
             catch (Exception ex)
             {
@@ -137,9 +137,9 @@ namespace Ixvazo
 
         private void RegisterNamespace(string prefix, string namespaceUri)
         {
-            for (int index = 0; index < namespaces.w(); index++)
+            for (int index = 0; index < namespaces.GetCount(); index++)
             {
-                XmlNamespace ns = (XmlNamespace) namespaces.U(index);
+                XmlNamespace ns = (XmlNamespace) namespaces.Get(index);
                 if (prefix.Equals(ns.GetPrefix()) && namespaceUri.Equals(ns.GetValue()))
                 {
                     return;

@@ -288,7 +288,7 @@ namespace Ixvazo {
             SchemaContext i = new SchemaContext();
             // Sets the context level, name and value from the file name before the content is
             // read.
-            ParseFileName(i, d.H());
+            ParseFileName(i, d.FileName());
 
             // Scans for "from X" until X starts with "records". That token names the definitions
             // file, which is read from the same directory with ".py" appended.
@@ -305,7 +305,7 @@ namespace Ixvazo {
                     }
                 }
             }
-            FilePath o = new FilePath(d.a(), f + ".py");
+            FilePath o = new FilePath(d.DirectoryName(), f + ".py");
             i.SetContextLookup(ReadDefinitionsFromStream(o));
 
             // Skips ahead to "structure = [" and reads one root node. An optional trailing comma

@@ -26,9 +26,9 @@ namespace Ixvazo
 			this.digestList.Clear();
 			SignatureReference pRef;
 
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				digestList.PushString( pRef.GetDigestValue() );
 				pRef.SetDigestValue( "" );
 				pRef.CanonicalizeReference( ( ( XmlCryptoUtilities ) this ).GetContext(), true, bUseExcC14N, bUseExcTP );
@@ -39,9 +39,9 @@ namespace Ixvazo
 			ProcessWithFlag( 100, 0 );
 
 			TextBuffer tempDigest1 = new TextBuffer();
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() )
 				{
 					tempDigest1.m( digestList.ItemAsText( i ) );
@@ -79,9 +79,9 @@ namespace Ixvazo
 			this.pSInfo = aSignedInfo;
 			SignatureReference pRef;
 
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				pRef.SetDigestValue( "" );
 				pRef.CanonicalizeReference( ( ( XmlCryptoUtilities ) this ).GetContext(), false, bUseExcC14N, bUseExcTP );
 			}
@@ -91,9 +91,9 @@ namespace Ixvazo
 			ProcessWithFlag( 100, 0 );
 
 			TextBuffer tempDigest2 = new TextBuffer();
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() && tempDigest2.rr( pRef.GetDigestValue() ) )
 				{
 					TextBuffer errorMsg = new TextBuffer();
@@ -113,9 +113,9 @@ namespace Ixvazo
 
 			// Feed the normalized text to every reference.
 			SignatureReference pRef;
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() )
 				{
 					   pRef.AddTransformData( strXML, false );
@@ -129,9 +129,9 @@ namespace Ixvazo
 		{
 			// At the end, finalize all of them
 			SignatureReference pRef;
-			for( int i = 0; i < this.pSInfo.references.w(); i++ )
+			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
-				pRef = ( SignatureReference ) this.pSInfo.references.U( i );
+				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() )
 				{
 					pRef.AddTransformData( "", true );

@@ -128,9 +128,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			TransferBase.SplitPath(normalized.H(), bucketName, rest, true);
 			this.ListBuckets();
 			bool found = false;
-			for (int i = 0; i < this.IsWindowsPlatform().w(); i++)
+			for (int i = 0; i < this.IsWindowsPlatform().GetCount(); i++)
 			{
-				Contact bucket = (Contact)this.IsWindowsPlatform().U(i);
+				Contact bucket = (Contact)this.IsWindowsPlatform().Get(i);
 				// Phone() holds the bucket name and Name() holds its id.
 				CacheBucket(bucket.Phone(), bucket.Name());
 				if (bucketName.rr(bucket.Phone()))
@@ -266,9 +266,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			BookRecord version = null;
 			// Working from the last version back, unfinished large files (action "start") are
 			// cancelled and the rest deleted, so the bucket is empty before DeleteBucket runs.
-			for (int i = this.OpenRecordFile().w() - 1; i >= 0; i--)
+			for (int i = this.OpenRecordFile().GetCount() - 1; i >= 0; i--)
 			{
-				version = (BookRecord)this.OpenRecordFile().U(i);
+				version = (BookRecord)this.OpenRecordFile().Get(i);
 				if (((SecurityProvider)this).CompareOrdinal("start", version.Summary()) == 0)
 				{
 					this.CancelLargeFile(version.Genre());

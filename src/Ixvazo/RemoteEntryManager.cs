@@ -109,9 +109,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 				do
 				{
 					ListResources(id.H());
-					for (int i = 0; i < GetPostDataAfterNegotiate().w(); i++)
+					for (int i = 0; i < GetPostDataAfterNegotiate().GetCount(); i++)
 					{
-						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().U(i);
+						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().Get(i);
 						// A candidate path is built as parent plus "/" plus the child name, for
 						// example "/docs" and "a.txt" give "/docs/a.txt".
 						candidate.m(parent.H());

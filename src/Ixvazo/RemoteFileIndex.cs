@@ -132,9 +132,9 @@ namespace Ixvazo
 						ListFiles();
 						// Every child listed is cached, so siblings resolved later need no extra
 						// listing.
-						for (int i = 0; i < GetResources().w(); i++)
+						for (int i = 0; i < GetResources().GetCount(); i++)
 						{
-							FileResource item = (FileResource)(GetResources().U(i));
+							FileResource item = (FileResource)(GetResources().Get(i));
 							childPath.m(parent.H());
 							childPath.a('/');
 							childPath.r(item.RG());

@@ -179,9 +179,9 @@ internal sealed class RemoteFileManager : BlobClient
 		}
 
 		string blobName = null;
-		for (int i = 0; i < AttachCurrentThread().w(); i++)
+		for (int i = 0; i < AttachCurrentThread().GetCount(); i++)
 		{
-			blobName = ((RecordState)AttachCurrentThread().U(i)).GetReference();
+			blobName = ((RecordState)AttachCurrentThread().Get(i)).GetReference();
 			// Every blob under the prefix is handled first, and the folder marker blob itself
 			// last.
 			if (!name.rr(blobName))

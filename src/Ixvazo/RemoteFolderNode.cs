@@ -96,7 +96,7 @@ internal abstract class RemoteFolderNode : TransferBase
 				// An index outside 0..count-1 returns an empty string instead of throwing.
 				if ((index >= 0) && (index < this.StartTimeoutClock()))
 				{
-					return ((JsonNode)GetLocalPath().U(index)).GetName();
+					return ((JsonNode)GetLocalPath().Get(index)).GetName();
 				}
 			}
 		}
@@ -107,7 +107,7 @@ internal abstract class RemoteFolderNode : TransferBase
 				int index = property.GetIndex();
 				if ((index >= 0) && (index < this.StartTimeoutClock()))
 				{
-					return ((JsonNode)GetLocalPath().U(index)).GetKey();
+					return ((JsonNode)GetLocalPath().Get(index)).GetKey();
 				}
 			}
 		}
@@ -277,7 +277,7 @@ internal abstract class RemoteFolderNode : TransferBase
 			ObjectList children = GetLocalPath();
 			for (int count = this.StartTimeoutClock(), i = 0; i < count; i++)
 			{
-				texts.PushString(((JsonNode)children.U(i)).GetKey());
+				texts.PushString(((JsonNode)children.Get(i)).GetKey());
 			}
 		}
 		finally

@@ -699,7 +699,7 @@ namespace Ixvazo
 			{
 				// Looks up the attachment by the property's index. An empty string is returned
 				// when no part is found at that index.
-				AttachmentPart part=(AttachmentPart)message.GetSyncLock().U(property.GetIndex());
+				AttachmentPart part=(AttachmentPart)message.GetSyncLock().Get(property.GetIndex());
 				if(part!=null)
 				{
 					return(part.GetFilePath());

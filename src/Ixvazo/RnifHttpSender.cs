@@ -762,7 +762,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				headerValues.r(value,index);
+				headerValues.Set(value,index);
 			}
 		}
 		/// <summary>
@@ -772,11 +772,11 @@ namespace Ixvazo
 		private string BuildCustomHeaders()
 		{
 			TextBuffer2 text=new TextBuffer2();
-			for(int index=0;index<headerNames.w();index++)
+			for(int index=0;index<headerNames.GetCount();index++)
 			{
-				text.yR(headerNames.N(index)?.ToString()+": "+headerValues.N(index)?.ToString()+"\r\n");
+				text.AppendText(headerNames.Get(index)?.ToString()+": "+headerValues.Get(index)?.ToString()+"\r\n");
 			}
-			return(text.r());
+			return(text.GetString());
 		}
 		/// <summary>
 		/// Order matters. The signer and version headers are set before BuildMessage, and the built

@@ -136,10 +136,10 @@ namespace Ixvazo
     }
 
     public CertificateManager2 GetAbsoluteTimeout() {
-	if (smime.GetEncryptionCertificates().w() == 0) {
+	if (smime.GetEncryptionCertificates().GetCount() == 0) {
 	    return null;
 	}
-	return (CertificateManager2)smime.GetEncryptionCertificates().N(0);
+	return (CertificateManager2)smime.GetEncryptionCertificates().Get(0);
     }
 
     public CertificateManager2 GetSignerCertificate() {
@@ -414,7 +414,7 @@ namespace Ixvazo
     private void CheckAttachmentIndex(int n) {
 	// Attachment indexes are 1-based: valid values run from 1 to the attachment count inclusive,
 	// so an empty list rejects every index.
-	if (n < 1 || n > GetSyncLock().w()) {
+	if (n < 1 || n > GetSyncLock().GetCount()) {
 	    string message = "Attachment index must be in the range of 1 to AttachmentCount.";
 	    throw new PgpException(202, message);
 	}
@@ -440,7 +440,7 @@ namespace Ixvazo
 	// The list is always cleared first, so it holds at most one certificate; null leaves it empty.
 	smime.GetEncryptionCertificates().Clear();
 	if (n != null) {
-	    smime.GetEncryptionCertificates().j((object)n);
+	    smime.GetEncryptionCertificates().AddItem((object)n);
 	}
     }
 
@@ -776,9 +776,9 @@ namespace Ixvazo
 	ObjectList attachments = serviceHeader.GetAttachments();
 	// Attachments with no stored value get a generated ID here, before any part is built, so the
 	// later loop can turn every attachment's value into its Content-ID.
-	for (int i = 0; i < attachments.w(); i++)
+	for (int i = 0; i < attachments.GetCount(); i++)
 	{
-	    AttachmentPart attachment = (AttachmentPart)attachments.N(i);
+	    AttachmentPart attachment = (AttachmentPart)attachments.Get(i);
 	    string contentId = attachment.GetContentType();
 	    if (StringHelper.Ht(contentId))
 	    {
@@ -792,8 +792,8 @@ namespace Ixvazo
 	MimePart2 serviceContentPart = new MimePart2("Content-Type: application/XML; charset=utf-8\r\nContent-Location: RN-Service-Content\r\nContent-Description: RosettaNet-Service-Content\r\nContent-ID: " + serviceContentId, 3, StringHelper.Hv(payloadName));
 	// The preamble and the delivery header always stay as parts 0 and 1 of the message, outside
 	// any encryption. The parser reads them at those indexes.
-	message.GetParts().j((object)preamblePart);
-	message.GetParts().j((object)deliveryHeaderPart);
+	message.GetParts().AddItem((object)preamblePart);
+	message.GetParts().AddItem((object)deliveryHeaderPart);
 	string startId = "";
 	string description = "";
 	MimeDocument payloadDocument = message;
@@ -810,20 +810,20 @@ namespace Ixvazo
 	{
 	    startId = serviceHeaderId;
 	    description = "Content-Description: This is the payload container.\r\n";
-	    payloadDocument.GetParts().j((object)serviceHeaderPart);
+	    payloadDocument.GetParts().AddItem((object)serviceHeaderPart);
 	}
 	else
 	{
 	    startId = serviceContentId;
 	    description = "Content-Description: This is the payload.\r\n";
-	    message.GetParts().j((object)serviceHeaderPart);
+	    message.GetParts().AddItem((object)serviceHeaderPart);
 	}
 	// Part order in the payload: service header, then service content, then attachments. The
 	// parser depends on this order.
-	payloadDocument.GetParts().j((object)serviceContentPart);
-	for (int i = 0; i < attachments.w(); i++)
+	payloadDocument.GetParts().AddItem((object)serviceContentPart);
+	for (int i = 0; i < attachments.GetCount(); i++)
 	{
-	    AttachmentPart attachment = (AttachmentPart)attachments.N(i);
+	    AttachmentPart attachment = (AttachmentPart)attachments.Get(i);
 	    // Angle brackets are added here only when this.useAngleBrackets is set, matching the style
 	    // MakeContentId uses for the other parts.
 	    if (this.useAngleBrackets)
@@ -840,7 +840,7 @@ namespace Ixvazo
 	    {
 		attachment.SetTextWithFlags(attachment.GetFileName(), true);
 	    }
-	    payloadDocument.GetParts().j((object)attachment);
+	    payloadDocument.GetParts().AddItem((object)attachment);
 	}
 	if (encryptionType != 0)
 	{
@@ -854,7 +854,7 @@ namespace Ixvazo
 	    smime.SetOutputStream(output);
 	    smime.EncryptContent(false, false, true, 0);
 	    MimePart2 payloadPart = new MimePart2(smime.GetResultHeaderText() + description, 3, output.ToArray());
-	    message.GetParts().j((object)payloadPart);
+	    message.GetParts().AddItem((object)payloadPart);
 	}
 	message.SetBoundary("boundary-IPWRNIF-Msg");
 	message.GetActiveThread();
@@ -874,12 +874,12 @@ namespace Ixvazo
 	    smime.EncryptContent(false, true, false, 0);
 	    // The signed bytes are kept so callers can read them back through GetSignedContent.
 	    signedContent = smime.GetResultData();
-	    httpBody.GetParts().j((object)new MimePart2(smime.GetResultHeaderText() + "Content-Description: This is a Signed RosettaNet Business Message.\r\n", 3, signedOutput.ToArray()));
+	    httpBody.GetParts().AddItem((object)new MimePart2(smime.GetResultHeaderText() + "Content-Description: This is a Signed RosettaNet Business Message.\r\n", 3, signedOutput.ToArray()));
 	    httpBody.SetCurrentName("Mime-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"boundary-IPWRNIF-HTTP-Body\"; type=\"multipart/signed\"");
 	}
 	else
 	{
-	    httpBody.GetParts().j((object)new MimePart2("Mime-Version: 1.0\r\nContent-Type: multipart/related;\r\n\ttype=\"application/xml\";\r\n\tboundary=\"boundary-IPWRNIF-Msg\"\r\n" + "Content-Description: This is the RosettaNet Business Message.\r\n", 3, message.GetBody()));
+	    httpBody.GetParts().AddItem((object)new MimePart2("Mime-Version: 1.0\r\nContent-Type: multipart/related;\r\n\ttype=\"application/xml\";\r\n\tboundary=\"boundary-IPWRNIF-Msg\"\r\n" + "Content-Description: This is the RosettaNet Business Message.\r\n", 3, message.GetBody()));
 	    httpBody.SetCurrentName("Mime-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"boundary-IPWRNIF-HTTP-Body\"; type=\"multipart/related\"");
 	}
 	// The PrependMessageWithCRLF setting decides whether the body starts with a newline.
@@ -900,7 +900,7 @@ namespace Ixvazo
 	string contentEncoding = httpBody.GetContentEncoding();
 	// The HTTP body must hold exactly one part, the business message; everything below reads part
 	// 0.
-	if(httpBody.GetParts().w() > 1) {
+	if(httpBody.GetParts().GetCount() > 1) {
 	    throw new PgpException(3005, "Too many parts in MIME entity.");
 	}
 	// A signed body is unwrapped one level: its inner part becomes the new HTTP body, so the
@@ -1064,9 +1064,9 @@ namespace Ixvazo
 	    MimePart2 preamblePart = new MimePart2("Content-Type: Application/XML; RNSubType=\"preamble-header\"\r\nContent-Description: Preamble of business message", 3, ((RnifHeaderBase)preamble).GetTreatEntityAsText());
 	    MimePart2 serviceHeaderPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-header\"\r\nContent-Description: Service headr of business message", 3, serviceHeader.GetTreatEntityAsText());
 	    MimePart2 serviceContentPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-content\"\r\nContent-Description: Service content of business message", 3, StringHelper.Hv(payloadName));
-	    document.GetParts().j((object)preamblePart);
-	    document.GetParts().j((object)serviceHeaderPart);
-	    document.GetParts().j((object)serviceContentPart);
+	    document.GetParts().AddItem((object)preamblePart);
+	    document.GetParts().AddItem((object)serviceHeaderPart);
+	    document.GetParts().AddItem((object)serviceContentPart);
 	    document.SetCurrentName("MIME-Version: 1.0\r\nContent-Type: Multipart/Related;\r\n\tboundary=\"boundary-IPWRNIF-Msg\";\r\n\ttype=\"Application/x-RosettaNet\"\r\nContent-Description: RosettaNet business message");
 	    document.SetBoundary("boundary-IPWRNIF-Msg");
 		document.GetActiveThread();

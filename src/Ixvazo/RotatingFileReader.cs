@@ -60,7 +60,7 @@ namespace Ixvazo
                 fileIndex++;
             }
 
-            exists = new FilePath(fileName).w();
+            exists = new FilePath(fileName).PathExists();
             // The index has already gone up for a pattern, so this check only fires for a plain
             // file name. A missing first file in a series fails when it is opened instead.
             if (fileIndex == 0 && !exists)

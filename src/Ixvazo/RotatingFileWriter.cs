@@ -66,7 +66,7 @@ namespace Ixvazo
                 // GetWriteIndex returns the count of files opened.
                 fileIndex++;
             }
-            exists = new FilePath(fileName).w();
+            exists = new FilePath(fileName).PathExists();
             // The check runs before the stream is created, so an existing file fails with code 8
             // and is never truncated.
             if (!overwrite & exists)

@@ -615,22 +615,22 @@ namespace Ixvazo {
 				return;
 			}
 		
-			output.yR("<image>\r\n"
+			output.AppendText("<image>\r\n"
 				+ "<title>" + GetImageTitle() + "</title>\r\n");
 		
-			output.yR("<url>" + GetImageUrl() + "</url>\r\n"
+			output.AppendText("<url>" + GetImageUrl() + "</url>\r\n"
 				+ "<link>" + GetImageLink() + "</link>\r\n");
 			if(HasContent().Length > 0) {
-				output.yR("<description>" + HasContent() + "</description>\r\n");
+				output.AppendText("<description>" + HasContent() + "</description>\r\n");
 			}
 			if(GetImageHeight().Length > 0) {
-				output.yR("<height>" + GetImageHeight() + "</height>\r\n");
+				output.AppendText("<height>" + GetImageHeight() + "</height>\r\n");
 			}
 			if(GetImageWidth().Length > 0) {
-				output.yR("<width>" + GetImageWidth() + "</width>\r\n");
+				output.AppendText("<width>" + GetImageWidth() + "</width>\r\n");
 			}
 		
-			output.yR("</image>\r\n");
+			output.AppendText("</image>\r\n");
 		}
 	
 		//=========================================================================
@@ -647,9 +647,9 @@ namespace Ixvazo {
 				return;
 			}
 		
-			output.yR("<textinput>\r\n"
+			output.AppendText("<textinput>\r\n"
 				+ "<description>" + GetTextInputDescription() + "</description>\r\n");
-			output.yR("<link>" + GetTextInputLink() + "</link>\r\n"
+			output.AppendText("<link>" + GetTextInputLink() + "</link>\r\n"
 				+ "<name>" + GetTextInputName() + "</name>\r\n"
 				+ "<title>" + GetTextInputTitle() + "</title>\r\n</textinput>\r\n");
 		}
@@ -663,11 +663,11 @@ namespace Ixvazo {
 		public override object Clone() {
 			var copy = new RssChannel();
 			
-			for(int m = 0; m < base.w(); m++) {
-			    if(base.N(m) is System.ICloneable) {
-			        copy.Add(((FeedNode)(base.N(m))).Clone());
+			for(int m = 0; m < base.GetCount(); m++) {
+			    if(base.Get(m) is System.ICloneable) {
+			        copy.Add(((FeedNode)(base.Get(m))).Clone());
 			    } else {
-			        copy.Add(base.N(m));
+			        copy.Add(base.Get(m));
 			    }
 			}
 	

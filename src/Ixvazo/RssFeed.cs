@@ -293,7 +293,7 @@ namespace Ixvazo {
 			}
 		
 			// Iterate through each item verifying that it has not been updated.
-			for(int m=0; m < items.w(); m++) {
+			for(int m=0; m < items.GetCount(); m++) {
 				if(GetItem(m).isDirty==true) {
 					return true;
 				}
@@ -337,7 +337,7 @@ namespace Ixvazo {
 		//=========================================================================
 		public XmlNamespace GetAttribute(int index) {
 			IntToString(index);
-			return (XmlNamespace)documentAttributes.N(index);
+			return (XmlNamespace)documentAttributes.Get(index);
 		}
 	
 		//=========================================================================
@@ -347,11 +347,11 @@ namespace Ixvazo {
 		/// <param name="index">Index to check.</param>
 		//=========================================================================
 		internal void IntToString(int index) {
-			if(index < 0 || index >= documentAttributes.w()) {
+			if(index < 0 || index >= documentAttributes.GetCount()) {
 				throw new PgpException(232, "Invalid array index.");
 			}
-			if(documentAttributes.N(index) == null) {
-				documentAttributes.r(new XmlNamespace(), index);
+			if(documentAttributes.Get(index) == null) {
+				documentAttributes.Set(new XmlNamespace(), index);
 			}
 		}
 	
@@ -402,7 +402,7 @@ namespace Ixvazo {
 		/// <returns>Count of items.</returns>
 		//=========================================================================
 		public int IsReady() {
-			return items.w();
+			return items.GetCount();
 		}
 	
 		//=========================================================================
@@ -412,7 +412,7 @@ namespace Ixvazo {
 		/// <param name="index">Index to check.</param>
 		//=========================================================================
 		private void CheckItemIndex(int index) {
-			if(index < 0 || index >= items.w()) {
+			if(index < 0 || index >= items.GetCount()) {
 				throw new PgpException(232, "Invalid array index.");
 			}
 		}
@@ -428,7 +428,7 @@ namespace Ixvazo {
 			// Verify index.
 			CheckItemIndex(index);
 			// Return item at specified index.
-			return (FeedItem)items.U(index);
+			return (FeedItem)items.Get(index);
 		}
 	
 		//=========================================================================
@@ -487,8 +487,8 @@ namespace Ixvazo {
             }
             else if ( property.IsNamed("ItemAdditionalData") && !property.IsValueless()) {
                 int i = property.GetIndex();
-                if (i >= 0 && i < items.w())
-                    ((FeedItem)items.N(i)).SetTrailer(property.GetValue());
+                if (i >= 0 && i < items.GetCount())
+                    ((FeedItem)items.Get(i)).SetTrailer(property.GetValue());
             }
             else if ( property.IsNamed("CheckContentType")) {
                 if (property.IsValueless())
@@ -712,7 +712,7 @@ namespace Ixvazo {
 			}
 		
 			// Insert the item.
-			items.uo(new FeedItem(title, url, description), i);
+			items.InsertAt(new FeedItem(title, url, description), i);
 		
 			// Indicate properties have changed.
 			changed = true;
@@ -730,7 +730,7 @@ namespace Ixvazo {
 			CheckItemIndex(i);
 		
 			// Remove the item.
-			items.qx(i);
+			items.RemoveIndex(i);
 		
 			// Indicate properties have changed.
 			changed = true;
@@ -758,7 +758,7 @@ namespace Ixvazo {
 		/// <returns> Index of attribute in array.</returns>
 		//=========================================================================
 		internal int PassThrough(string name) {
-			for(int m = 0; m < documentAttributes.w(); m++) {
+			for(int m = 0; m < documentAttributes.GetCount(); m++) {
 				if(GetAttribute(m).GetPrefix().Equals(name)) {
 					return m;
 				}
@@ -908,7 +908,7 @@ namespace Ixvazo {
 				throw new PgpException(232, "Invalid array index.");
 			}
 
-			return (FeedNode)items.N(n);
+			return (FeedNode)items.Get(n);
 		}
 	
 		//=========================================================================
@@ -932,27 +932,27 @@ namespace Ixvazo {
 		
 			// add the prolog if none exist.
 			if(xmlProlog != null && xmlProlog.Length > 0) {
-				result.yR(xmlProlog);
+				result.AppendText(xmlProlog);
 				if(!xmlProlog.EndsWith("\r\n", StringComparison.Ordinal)) {
-					result.yR("\r\n");
+					result.AppendText("\r\n");
 				}
 			} else {
-				result.yR("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
+				result.AppendText("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
 			}
 		
 			// opening tag with all the attributes
-			result.yR("<rss " + attributes);
-			for(int m = 0; m < documentAttributes.w(); m++) {
+			result.AppendText("<rss " + attributes);
+			for(int m = 0; m < documentAttributes.GetCount(); m++) {
 				XmlNamespace attribute = GetAttribute(m);
-				result.yR(" ");
+				result.AppendText(" ");
 				if(attribute.GetPrefix().Length > 0) {
-					result.yR(":");
-					result.yR(attribute.GetPrefix());
+					result.AppendText(":");
+					result.AppendText(attribute.GetPrefix());
 				}
-				result.yR("=\"");
-				result.yR(attribute.GetValue()); result.yR("\"");
+				result.AppendText("=\"");
+				result.AppendText(attribute.GetValue()); result.AppendText("\"");
 			}
-			result.yR(">\r\n"); // give it a nice new line
+			result.AppendText(">\r\n"); // give it a nice new line
 		
 		
 			// generating each of the tags based on the content
@@ -962,22 +962,22 @@ namespace Ixvazo {
 			channel.WriteTextInput(result);
 		
 			// generating all the items
-			for(int m = 0; m < items.w(); m++) {
+			for(int m = 0; m < items.GetCount(); m++) {
 			    if(GetItem(m).isDirty) {
-					((FeedNode)items.N(m)).SetEscapeMode(GetState());
-					((FeedNode)items.N(m)).WriteTo(result);
+					((FeedNode)items.Get(m)).SetEscapeMode(GetState());
+					((FeedNode)items.Get(m)).WriteTo(result);
 				} else {
-					result.yR(GetItem(m).GetElementName());
+					result.AppendText(GetItem(m).GetElementName());
 				}
 				
 			}
 
 			// finishing by closing the channel.
 			channel.WriteCloseTag(result);
-			result.yR("");
+			result.AppendText("");
 
 	        // storing the rendered text as the content.
-            content = StringHelper.wR(result.r());
+            content = StringHelper.wR(result.GetString());
 
 			changed = false;
 		}
@@ -1048,7 +1048,7 @@ namespace Ixvazo {
 					BuildTree(channel, part);
 				} else if(StringHelper.DU(name, "item")) {
 			    	listed = new FeedItem(parser, part, false);
-					if(maxItems == -1 || items.w() < maxItems) {
+					if(maxItems == -1 || items.GetCount() < maxItems) {
 			    	    items.Add(listed);
 					}
 					BuildTree(listed, part);
@@ -1083,7 +1083,7 @@ namespace Ixvazo {
 
 		public override void OnDataBlock(int direction, long bytes, byte[] data) {
 	        if (relay != null)
-	            relay.OnLargeDataReceived(direction, bytes, base.ProgressTrackers[direction].X(bytes), data);
+	            relay.OnLargeDataReceived(direction, bytes, base.ProgressTrackers[direction].ComputePercent(bytes), data);
 	    }
 
 		public override void ForwardCount(int direction) {

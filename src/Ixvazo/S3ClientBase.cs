@@ -1289,8 +1289,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddResponseHeader (UploadIdParam, id);
 
 			body.m ("<CompleteMultipartUpload>");
-			for (int i = 0; i < parts.w (); i++) {
-				TPart part = (TPart)parts.U (i);
+			for (int i = 0; i < parts.GetCount (); i++) {
+				TPart part = (TPart)parts.Get (i);
 				body.P ("<Part><PartNumber>%d</PartNumber><ETag>%s</ETag></Part>", new object[] { part.GetVersion (), part.GetSenderId () });
 			}
 			body.r ("</CompleteMultipartUpload>");
@@ -1314,7 +1314,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		RequireBucket ();
 
-		if (GetObjectItems ().w () == 0) {
+		if (GetObjectItems ().GetCount () == 0) {
 			throw new PgpException (700, "You must supply the names of the Objects to compose together when calling this method.");
 		}
 
@@ -1325,7 +1325,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		AddResponseHeader ("compose", "");
 
 		if (serviceProvider == 2) {
-			if (metadataEntries.w () > 0) {
+			if (metadataEntries.GetCount () > 0) {
 				AddRequestHeader ("x-amz-metadata-directive", "REPLACE");
 			}
 			if (sendObjectAcls) {
@@ -1335,8 +1335,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		body.m ("<ComposeRequest>");
-		for (int i = 0; i < GetObjectItems ().w (); i++) {
-			TObject item = (TObject)GetObjectItems ().U (i);
+		for (int i = 0; i < GetObjectItems ().GetCount (); i++) {
+			TObject item = (TObject)GetObjectItems ().Get (i);
 			if (serviceProvider == 2) {
 				body.P ("<Component><Name>%s</Name></Component>", new object[] { item.GetSecondLabel () });
 			}
@@ -1387,7 +1387,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddRequestHeader ("x-amz-storage-class", StorageClass.H ());
 		}
 
-		if (metadataEntries.w () > 0) {
+		if (metadataEntries.GetCount () > 0) {
 			AddRequestHeader ("x-amz-metadata-directive", "REPLACE");
 			AddMetadataHeaders ();
 		}
@@ -1430,7 +1430,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddRequestHeader (CopySourceRangeHeader, source.H ());
 		}
 
-		if (metadataEntries.w () > 0) {
+		if (metadataEntries.GetCount () > 0) {
 			AddRequestHeader ("x-amz-metadata-directive", "REPLACE");
 		}
 
@@ -1711,8 +1711,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 			item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 
-		for (int i = 0; i < metadataEntries.w (); i++) {
-			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.U (i);
+		for (int i = 0; i < metadataEntries.GetCount (); i++) {
+			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.Get (i);
 			NotifyMetadataChanged (header.GetMetaValue (), header.GetContentType ());
 		}
 	}
@@ -2174,8 +2174,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	private void AddMetadataHeaders () {
 		TextBuffer name = new TextBuffer ();
 
-		for (int i = 0; i < metadataEntries.w (); i++) {
-			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.U (i);
+		for (int i = 0; i < metadataEntries.GetCount (); i++) {
+			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.Get (i);
 
 			name.m ("x-amz-meta-");
 			name.r (header.GetMetaValue ());
@@ -2623,8 +2623,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 					if (PathIsValid ("/ListBucketResult/NextMarker")) {
 						listMarker.m (GetCharsetModeValue ());
 					}
-					else if (GetObjectItems ().w () > 0) {
-						TObject last = (TObject)GetObjectItems ().U (GetObjectItems ().w () - 1);
+					else if (GetObjectItems ().GetCount () > 0) {
+						TObject last = (TObject)GetObjectItems ().Get (GetObjectItems ().GetCount () - 1);
 						listMarker.m (last.GetSecondLabel ());
 					}
 					else {
@@ -2919,8 +2919,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddHeader (queryItems, "DurationSeconds", duration.H (), false);
 		}
 
-		for (int i = 0; i < queryItems.w (); i++) {
-			SortKey item = (SortKey)queryItems.U (i);
+		for (int i = 0; i < queryItems.GetCount (); i++) {
+			SortKey item = (SortKey)queryItems.Get (i);
 
 			url.a (i > 0 ? '&' : '?');
 			url.KI (item.GetKeyPart ());
@@ -2941,8 +2941,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		client.SetAuthorizationHeader (signature.H ());
 
-		for (int i = 0; i < headers.w (); i++) {
-			SortKey header = (SortKey)headers.U (i);
+		for (int i = 0; i < headers.GetCount (); i++) {
+			SortKey header = (SortKey)headers.Get (i);
 			if (CompareIgnoreCase (header.GetKeyPart (), "date") == 0
 				|| CompareIgnoreCase (header.GetKeyPart (), "x-amz-date") == 0
 				|| CompareIgnoreCase (header.GetKeyPart (), "x-amz-content-sha256") == 0
@@ -3027,8 +3027,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void ParseMetadataHeaders () {
 		ObjectList headers = GetRequestHeaders ();
-		for (int i = 0; i < headers.w (); i++) {
-			TextAccumulator header = (TextAccumulator)headers.U (i);
+		for (int i = 0; i < headers.GetCount (); i++) {
+			TextAccumulator header = (TextAccumulator)headers.Get (i);
 			string name = header.GetPrefix ();
 
 			if (CompareOrdinalLength ("x-amz-meta-", name, 11) == 0
@@ -3392,8 +3392,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void AddQueryParams (bool skipExisting) {
-		for (int i = 0; i < queryParams.w (); i++) {
-			SortKey param = (SortKey)queryParams.U (i);
+		for (int i = 0; i < queryParams.GetCount (); i++) {
+			SortKey param = (SortKey)queryParams.Get (i);
 
 			if (!skipExisting || !HasHeader (ResponseHeaders, param.GetKeyPart ())) {
 				AddResponseHeader (param.GetKeyPart (), param.GetValuePart ());
@@ -3435,7 +3435,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (serviceProvider == 1) {
 			int index = FindHeaderIndex (ResponseHeaders, UploadIdParam);
 			if (index > -1) {
-				SortKey param = (SortKey)ResponseHeaders.U (index);
+				SortKey param = (SortKey)ResponseHeaders.Get (index);
 				TextBuffer decoded = new TextBuffer ();
 				decoded.m (param.GetValuePart ());
 				decoded.xQ ("%7E", "~");
@@ -3443,8 +3443,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 		}
 
-		for (int i = 0; i < ResponseHeaders.w (); i++) {
-			SortKey param = (SortKey)ResponseHeaders.U (i);
+		for (int i = 0; i < ResponseHeaders.GetCount (); i++) {
+			SortKey param = (SortKey)ResponseHeaders.Get (i);
 
 			path.a (i > 0 ? '&' : '?');
 			path.KI (param.GetKeyPart ());
@@ -3540,8 +3540,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		if (serviceProvider == 2 && authorization.N () > 0 && projectId.N () > 0) {
-			for (int i = 0; i < RequestHeaders2.w (); i++) {
-				header = (SortKey)RequestHeaders2.U (i);
+			for (int i = 0; i < RequestHeaders2.GetCount (); i++) {
+				header = (SortKey)RequestHeaders2.Get (i);
 
 				header.SetKeyPartPair ("x-amz-", "x-goog-");
 			}
@@ -3696,8 +3696,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer text = new TextBuffer ();
 		SortKey header = null;
 
-		for (int i = 0; i < RequestHeaders2.w (); i++) {
-			header = (SortKey)RequestHeaders2.U (i);
+		for (int i = 0; i < RequestHeaders2.GetCount (); i++) {
+			header = (SortKey)RequestHeaders2.Get (i);
 
 			text.r (header.GetKeyPart ());
 			text.r (": ");

@@ -41,9 +41,9 @@ namespace Ixvazo
 		private void AddNodes(SchemaNode parentNode, SchemaDocument document, ObjectList nodes)
 		{
 
-			for (int i = 0; i < nodes.w(); i++)
+			for (int i = 0; i < nodes.GetCount(); i++)
 			{
-				SchemaNode2 node = (SchemaNode2)nodes.U(i);
+				SchemaNode2 node = (SchemaNode2)nodes.Get(i);
 
 				if (node.HasChildren())
 				{
@@ -88,9 +88,9 @@ namespace Ixvazo
 		{
 			int position = 0;
 
-			for (int n = 0; n < elements.w(); n++)
+			for (int n = 0; n < elements.GetCount(); n++)
 			{
-				SchemaNode2 element = (SchemaNode2)elements.U(n);
+				SchemaNode2 element = (SchemaNode2)elements.Get(n);
 				SchemaNode2 definition = element;
 
 				if (!Hl7Utilities.IsNullOrEmpty(element.GetNodeRef()))
@@ -141,9 +141,9 @@ namespace Ixvazo
 
 			ObjectList components = definition.GetChildren();
 
-			for (int t = 0; t < components.w(); t++)
+			for (int t = 0; t < components.GetCount(); t++)
 			{
-				SchemaNode2 component = (SchemaNode2)components.U(t);
+				SchemaNode2 component = (SchemaNode2)components.Get(t);
 				SchemaNode2 componentDefinition = component;
 
 				if (!Hl7Utilities.IsNullOrEmpty(component.GetNodeRef()))

@@ -81,10 +81,10 @@ internal sealed class SchemaConverter : AtomBase
 			x.SetMinOccurs(definition.GetMinOccurs());
 			
 			ObjectList p = definition.GetChildren();
-			int l = p.w();
+			int l = p.GetCount();
 			for (int i = 0; i < l; ++i)
 			{
-				ElementDefinition j = (ElementDefinition)p.U(i);
+				ElementDefinition j = (ElementDefinition)p.Get(i);
 				AddNode(x, schema, j);
 			}
 		}

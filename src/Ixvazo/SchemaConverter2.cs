@@ -516,8 +516,8 @@ namespace Ixvazo
 
         private String GetAttribute(XmlNode c, String f) {
             ObjectList n = c.attributes;
-            for (int u = 0; u < n.w(); u++) {
-                XmlAttribute v = (XmlAttribute)n.N(u);
+            for (int u = 0; u < n.GetCount(); u++) {
+                XmlAttribute v = (XmlAttribute)n.Get(u);
                 if (v.a().Equals(f)) {
                     return v.D();
                 }

@@ -96,16 +96,16 @@ namespace Ixvazo
 		/// </summary>
 		public SchemaNode2 GetRootNodeAt(int index)
 		{
-			if (index >= rootNodes.w())
+			if (index >= rootNodes.GetCount())
 			{
 				return null;
 			}
-			return (SchemaNode2)rootNodes.U(index);
+			return (SchemaNode2)rootNodes.Get(index);
 		}
 
 		public int CountRootNodes()
 		{
-			return rootNodes.w();
+			return rootNodes.GetCount();
 		}
 	}
 

@@ -145,21 +145,21 @@ namespace Ixvazo
 
 		public bool HasComponents()
 		{
-			return this.components.w() > 0;
+			return this.components.GetCount() > 0;
 		}
 
 		public int ComponentCount()
 		{
-			return this.components.w();
+			return this.components.GetCount();
 		}
 
 		public SchemaElement GetComponent(int c)
 		{
-			if (c < 0 || c >= this.components.w())
+			if (c < 0 || c >= this.components.GetCount())
 			{
 				return null;
 			}
-			return (SchemaElement)this.components.U(c);
+			return (SchemaElement)this.components.Get(c);
 		}
 
 		public void AddComponent(SchemaElement c)
@@ -171,7 +171,7 @@ namespace Ixvazo
 
 		public void RemoveComponent(int c)
 		{
-			this.components.qx(c);
+			this.components.RemoveIndex(c);
 		}
 
 		public void AddQualifier(SegmentData c)
@@ -181,16 +181,16 @@ namespace Ixvazo
 
 		public int QualifierCount()
 		{
-			return this.qualifiers.w();
+			return this.qualifiers.GetCount();
 		}
 
 		public SegmentData GetQualifier(int c)
 		{
-			if (c < 0 || c >= this.qualifiers.w())
+			if (c < 0 || c >= this.qualifiers.GetCount())
 			{
 				return null;
 			}
-			return (SegmentData)this.qualifiers.U(c);
+			return (SegmentData)this.qualifiers.Get(c);
 		}
 
 		public void SyntaxRules(ObjectList c)

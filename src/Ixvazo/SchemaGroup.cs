@@ -15,8 +15,8 @@ namespace Ixvazo {
          */
         public override int GetMaxLength() {
             int total = 0;
-            for (int index = 0; index < children.w(); index++) {
-                FieldDefinitionBase child = (FieldDefinitionBase)children.U(index);
+            for (int index = 0; index < children.GetCount(); index++) {
+                FieldDefinitionBase child = (FieldDefinitionBase)children.Get(index);
                 total = total + child.GetMaxLength();
             }
             return total;
@@ -26,17 +26,17 @@ namespace Ixvazo {
          * Returns the number of child components.
          */
         public int GetChildCount() {
-            return children.w();
+            return children.GetCount();
         }
 
         /*
          * Returns the child at the specified index.
          */
         public FieldDefinitionBase GetChild(int index) {
-            if (index >= children.w()) {
+            if (index >= children.GetCount()) {
                 return null;
             } else {
-                return (FieldDefinitionBase)children.U(index);
+                return (FieldDefinitionBase)children.Get(index);
             }
         }
 
@@ -98,8 +98,8 @@ namespace Ixvazo {
          */
         public void ApplyRules(ElementLookup lookup, int index, string text, int start, int end,
                             int count, ILogEntryWriter writer) {
-            for (int i = 0; i < rules.w(); i++) {
-                ((ElementRuleValidator)rules.U(i)).Validate(lookup, index, text, start, end, count, writer);
+            for (int i = 0; i < rules.GetCount(); i++) {
+                ((ElementRuleValidator)rules.Get(i)).Validate(lookup, index, text, start, end, count, writer);
             }
         }
 
@@ -121,12 +121,12 @@ namespace Ixvazo {
                 if (theirs == null) {
                     theirs = new ObjectList();
                 }
-                if (mine.w() != theirs.w()) {
+                if (mine.GetCount() != theirs.GetCount()) {
                     return false;
                 }
-                for (int index = 0; index < mine.w(); index++) {
-                    FieldDefinitionBase first = (FieldDefinitionBase)mine.U(index);
-                    FieldDefinitionBase second = (FieldDefinitionBase)theirs.U(index);
+                for (int index = 0; index < mine.GetCount(); index++) {
+                    FieldDefinitionBase first = (FieldDefinitionBase)mine.Get(index);
+                    FieldDefinitionBase second = (FieldDefinitionBase)theirs.Get(index);
                     if (first.GetFieldKind() != second.GetFieldKind() || !first.IsEqualTo(second)) {
                         return false;
                     }
@@ -148,8 +148,8 @@ namespace Ixvazo {
                 FieldDefinitionBase child = GetChild(index);
                 node.AppendChild(child.GetChildElements());
             }
-            for (int index = 0; index < rules.w(); index++) {
-                ElementRuleValidator rule = (ElementRuleValidator)rules.U(index);
+            for (int index = 0; index < rules.GetCount(); index++) {
+                ElementRuleValidator rule = (ElementRuleValidator)rules.Get(index);
                 node.AppendChild(rule.BuildXml());
             }
             return node;
@@ -162,11 +162,11 @@ namespace Ixvazo {
             base.CopyFrom(other);
             children.Clear();
             rules.Clear();
-            for (int index = 0; index < other.children.w(); index++) {
-                children.Add(other.children.U(index));
+            for (int index = 0; index < other.children.GetCount(); index++) {
+                children.Add(other.children.Get(index));
             }
-            for (int index = 0; index < other.rules.w(); index++) {
-                rules.Add(other.rules.U(index));
+            for (int index = 0; index < other.rules.GetCount(); index++) {
+                rules.Add(other.rules.Get(index));
             }
         }
 

@@ -86,9 +86,9 @@ namespace Ixvazo
 			string label = schema.GetMaxOccurs() + "_" + schema.IsRequired() + "_" + schema.GetMinOccurs();
 			schema.SetLabel(label);
 			ObjectList elements = set.GetElementList();
-			for (int i = 0; i < elements.w(); i++)
+			for (int i = 0; i < elements.GetCount(); i++)
 			{
-				object entry = elements.U(i);
+				object entry = elements.Get(i);
 				if (entry is SefGroup)
 					schema.AddChild(BuildLoop((SefGroup) entry, file));
 				else if (entry is DataElement)
@@ -103,9 +103,9 @@ namespace Ixvazo
 			loop.SetMaxOccurs(group.GetIndexText());
 			loop.SetMinOccurs(1);
 			ObjectList children = group.GetChildren();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				object entry = children.U(i);
+				object entry = children.Get(i);
 				if (entry is SefGroup)
 					loop.AddChild(BuildLoop((SefGroup) entry, file));
 				else if (entry is DataElement)
@@ -140,9 +140,9 @@ namespace Ixvazo
 			// delimiter overrides. It is 1-based, and 0 means none.
 			ObjectList delimiters = ParseDelimiters(definition.GetCodes(), element.GetLength());
 			ObjectList specs = definition.GetElements();
-			for (int i = 0; i < specs.w(); i++)
+			for (int i = 0; i < specs.GetCount(); i++)
 			{
-				FieldSpec spec = (FieldSpec) specs.U(i);
+				FieldSpec spec = (FieldSpec) specs.Get(i);
 				ElementInfo info = file.FindElementInfo(spec.GetLabel());
 				FieldDefinitionBase field;
 				if (info == null)
@@ -153,9 +153,9 @@ namespace Ixvazo
 				segment.AddSegment(field);
 			}
 			ObjectList functions = definition.GetFunctions();
-			for (int i = 0; i < functions.w(); i++)
+			for (int i = 0; i < functions.GetCount(); i++)
 			{
-				ElementRule rule = (ElementRule) functions.U(i);
+				ElementRule rule = (ElementRule) functions.Get(i);
 				ElementRuleValidator validator = this.BuildValidator(rule, file, segment.GetTag());
 				segment.AddValidator(validator);
 			}
@@ -164,9 +164,9 @@ namespace Ixvazo
 
 		private void ApplyDelimiters(FieldDefinitionBase field, FieldSpec spec, ObjectList delimiters, int i, SefFile file)
 		{
-			if (i >= delimiters.w())
+			if (i >= delimiters.GetCount())
 				return;
-			Delimiters entry = (Delimiters) delimiters.U(i);
+			Delimiters entry = (Delimiters) delimiters.Get(i);
 			// Overrides are applied in order, so the close character wins over the open character,
 			// e.g. "@" then "C" gives min 0.
 			if (entry.GetOpen() == '#' || entry.GetOpen() == '-')
@@ -216,14 +216,14 @@ namespace Ixvazo
 		private void ApplyCodeList(SimpleElement element, FieldSpec spec, Segment2 codes)
 		{
 			ObjectList items = codes.GetItems();
-			if (items.w() == 0)
+			if (items.GetCount() == 0)
 				return;
 			string setName = currentSet == null ? "" : currentSet.GetName();
 			string elementName = currentElement == null ? "" : ((SchemaItem) currentElement).GetName();
 			int offset = currentElement == null ? 0 : currentElement.GetOffset();
-			for (int i = 0; i < items.w(); i++)
+			for (int i = 0; i < items.GetCount(); i++)
 			{
-				SegmentItem item = (SegmentItem) items.U(i);
+				SegmentItem item = (SegmentItem) items.Get(i);
 				int start = spec.GetStart();
 				int subStart = 0;
 				if (currentComposite != null)
@@ -243,9 +243,9 @@ namespace Ixvazo
 
 		private ObjectList ParseDelimiters(ObjectList list, int index)
 		{
-			if (index > 0 && list.w() >= index)
+			if (index > 0 && list.GetCount() >= index)
 			{
-				string text = (string) list.U(index - 1);
+				string text = (string) list.Get(index - 1);
 				if (text != null && text.Length > 0)
 					return SchemaParser.ParseEntries(text);
 			}
@@ -329,15 +329,15 @@ namespace Ixvazo
 			group.SetMaxOccurs(spec.GetRepeat());
 			group.SetMinOccurs(IsMandatoryComposite(spec, set) ? 1 : 0);
 			ObjectList specs = set.GetSpecs();
-			for (int i = 0; i < specs.w(); i++)
+			for (int i = 0; i < specs.GetCount(); i++)
 			{
-				FieldSpec child = (FieldSpec) specs.U(i);
+				FieldSpec child = (FieldSpec) specs.Get(i);
 				group.AddChild((SimpleElement) this.BuildSimpleElement(Hl7Utilities.AppendTwoDigitCode(group.GetValue(), i + 1), file.FindElementInfo(child.GetLabel()), child, file));
 			}
 			ObjectList functions = set.GetRefs();
-			for (int i = 0; i < functions.w(); i++)
+			for (int i = 0; i < functions.GetCount(); i++)
 			{
-				ElementRule rule = (ElementRule) functions.U(i);
+				ElementRule rule = (ElementRule) functions.Get(i);
 				ElementRuleValidator validator = this.BuildValidator(rule, file, spec.GetLabel());
 				group.AddRule(validator);
 			}

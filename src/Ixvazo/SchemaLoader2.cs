@@ -28,7 +28,7 @@ internal sealed class SchemaLoader2 : AtomBase
 	public void Reset()
 	{
         names.Clear();
-        fns.Clear();
+        fileKeys.Clear();
 		
         loops.Clear();
 		
@@ -80,7 +80,7 @@ internal sealed class SchemaLoader2 : AtomBase
     {
         try
         {
-            int n0 = loops.w();
+            int n0 = loops.GetCount();
             if (i == 0)
             {
                 if (IsBinarySchema(b))
@@ -137,7 +137,7 @@ internal sealed class SchemaLoader2 : AtomBase
 			
             // Runs for every format and adds one file key per new result, so fns grows in step
             // with loops.
-            for (int k = n0; k < loops.w(); ++k)
+            for (int k = n0; k < loops.GetCount(); ++k)
                 RecordSegmentKey(b);
         }
         catch (System.IO.IOException e1)
@@ -165,19 +165,19 @@ internal sealed class SchemaLoader2 : AtomBase
 		
 		s = s.ToUpper(CultureInfo.InvariantCulture);
 			
-		int r = names.w();
+		int r = names.GetCount();
 		for (int i = 0; i < r; ++i)
 		{
-			if (x != null && x.Equals(names.U(i)) || s.Equals(names.U(i)))
+			if (x != null && x.Equals(names.Get(i)) || s.Equals(names.Get(i)))
 			{
-                return (TransactionSet2)loops.U(i);
+                return (TransactionSet2)loops.Get(i);
 			}
 		}
 		
         // An outer envelope's kind, when there is one, overrides the envelope's own kind in the
         // fallbacks below.
         int ff = a.Ru();
-		EnvelopeBase t = a.RM();
+		EnvelopeBase t = a.GetInnerDialect();
 		if (t != null)
             ff = t.Ru();
 		
@@ -185,13 +185,13 @@ internal sealed class SchemaLoader2 : AtomBase
 		// "CONTRL".
 		if (ff == 1 && Hl7Utilities.EqualsNullSafe(c, "CONTRL"))
 		{
-			r = names.w();
+			r = names.GetCount();
 			for (int i = 0; i < r; ++i)
 			{
-				s = (string)names.U(i);
+				s = (string)names.Get(i);
 				if (s.EndsWith("CONTRL", StringComparison.Ordinal))
 				{
-                    return (TransactionSet2)loops.U(i);
+                    return (TransactionSet2)loops.Get(i);
 				}
 			}
 		}
@@ -200,12 +200,12 @@ internal sealed class SchemaLoader2 : AtomBase
 		// its index into loops.
 		if (ff == 4)
 		{
-			r = fns.w();
+			r = fileKeys.GetCount();
 			for (int i = 0; i < r; ++i)
 			{
-				if (((string)fns.U(i)).IndexOf(s, StringComparison.Ordinal) >= 0)
+				if (((string)fileKeys.Get(i)).IndexOf(s, StringComparison.Ordinal) >= 0)
 				{
-                    return (TransactionSet2)loops.U(i);
+                    return (TransactionSet2)loops.Get(i);
 				}
 			}
 		}
@@ -375,13 +375,13 @@ internal sealed class SchemaLoader2 : AtomBase
 		r = StringHelper.DO(r, i);
 		r = r.Replace("_", "-");
         r = r.ToUpper(CultureInfo.InvariantCulture);
-        fns.Add(r);
+        fileKeys.Add(r);
     }
 	
 	/// @exclude
 	public void CopyFrom(SchemaLoader2 c)
 	{
-		base.uf(c);
+		base.CopyBaseFrom(c);
 		
 		tStructName = c.tStructName;
 		x12Name = c.x12Name;
@@ -390,23 +390,23 @@ internal sealed class SchemaLoader2 : AtomBase
 		oldTradacomsName = c.oldTradacomsName;
 		
 		names.Clear();
-        int s = c.names.w();
+        int s = c.names.GetCount();
 		int i = 0;
 		for (; i < s; ++i)
 		{
-            names.Add(c.names.U(i));
+            names.Add(c.names.Get(i));
 		}
 		
 		loops.Clear();
-        for (int i0 = 0; i0 < c.loops.w(); ++i0)
+        for (int i0 = 0; i0 < c.loops.GetCount(); ++i0)
         {
-            loops.Add(c.loops.U(i0));
+            loops.Add(c.loops.Get(i0));
         }
 		
-		fns.Clear();
-        for (int i1 = 0; i1 < c.fns.w(); ++i1)
+		fileKeys.Clear();
+        for (int i1 = 0; i1 < c.fileKeys.GetCount(); ++i1)
         {
-            fns.Add(c.fns.U(i1));
+            fileKeys.Add(c.fileKeys.Get(i1));
         }
 	}
 	
@@ -493,7 +493,7 @@ internal sealed class SchemaLoader2 : AtomBase
 
 	private ObjectList names = new ObjectList();
 	private ObjectList loops = new ObjectList();
-	private ObjectList fns = new ObjectList();
+	private ObjectList fileKeys = new ObjectList();
 	
 	private string tStructName = "";
 	private string x12Name = "";

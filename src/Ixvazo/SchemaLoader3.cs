@@ -109,7 +109,7 @@ namespace Ixvazo
 				// With no path, the segment file is looked for in the current directory. The
 				// RSSBus_-prefixed name is tried first, for example RSSBus_850.json before
 				// 850.json.
-				string text = (d == null) ? "./" : (new FilePath(d).a() + "/");
+				string text = (d == null) ? "./" : (new FilePath(d).DirectoryName() + "/");
 				string text2 = text + "RSSBus_" + root + ".json";
 				if (!Hl7Utilities.HasValidContent(text2))
 				{
@@ -256,7 +256,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					d = new FilePath(d).Dw();
+					d = new FilePath(d).FullPathOrGiven();
 					o = new FileInputStream(d);
 				}
 				catch (System.IO.IOException u)

@@ -148,16 +148,16 @@ namespace Ixvazo
 		/// </summary>
 		public SchemaNode2 GetChildAt(int index)
 		{
-			if (index >= children.w())
+			if (index >= children.GetCount())
 			{
 				return null;
 			}
-			return (SchemaNode2)children.U(index);
+			return (SchemaNode2)children.Get(index);
 		}
 
 		public int CountChildren()
 		{
-			return children == null ? 0 : children.w();
+			return children == null ? 0 : children.GetCount();
 		}
 
 		public string GetNodeLabel()
@@ -181,7 +181,7 @@ namespace Ixvazo
 
 		public bool HasChildren()
 		{
-			return children != null && children.w() > 0;
+			return children != null && children.GetCount() > 0;
 		}
 
 		/// <summary>
@@ -192,7 +192,7 @@ namespace Ixvazo
 		{
 			if (this.HasChildren())
 			{
-				return ((SchemaNode2)children.U(0)).ResolveTagName();
+				return ((SchemaNode2)children.Get(0)).ResolveTagName();
 			}
 			if (this.GetNodeName() != null)
 			{

@@ -337,8 +337,8 @@ namespace Ixvazo
 					ReadSegmentRefs(reader, repeated, tokens, ordinal);
 					for (int i = 0; i < count; i++)
 					{
-						for (int j = 0; j < repeated.w(); j++)
-							list.Add(repeated.U(j));
+						for (int j = 0; j < repeated.GetCount(); j++)
+							list.Add(repeated.Get(j));
 					}
 				}
 			}
@@ -672,112 +672,112 @@ namespace Ixvazo
 			record.SetWeight(Hl7Utilities.ParseInt(what));
 			ObjectList parts = new ObjectList();
 			AddTokens(where, "~", parts);
-			int count = parts.w();
+			int count = parts.GetCount();
 			switch (kind)
 			{
 				case 0:
 					if (count > 0)
-						record.SetName((string) parts.U(0));
+						record.SetName((string) parts.Get(0));
 					if (count > 1)
-						record.SetOrdinal(Hl7Utilities.ParseInt((string) parts.U(1)));
+						record.SetOrdinal(Hl7Utilities.ParseInt((string) parts.Get(1)));
 					if (count > 2)
-						record.SetLevel(Hl7Utilities.ParseInt((string) parts.U(2)));
+						record.SetLevel(Hl7Utilities.ParseInt((string) parts.Get(2)));
 					if (count > 3)
 					{
-						if (IsInteger((string) parts.U(3)))
+						if (IsInteger((string) parts.Get(3)))
 						{
-							record.SetLength(Hl7Utilities.ParseInt((string) parts.U(3)));
+							record.SetLength(Hl7Utilities.ParseInt((string) parts.Get(3)));
 							if (count > 4)
-								record.SetPrefix((string) parts.U(4));
+								record.SetPrefix((string) parts.Get(4));
 							if (count > 5)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(5)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(5)));
 							if (count > 6)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(6)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(6)));
 						}
 						else
 						{
-							record.SetPrefix((string) parts.U(3));
+							record.SetPrefix((string) parts.Get(3));
 							if (count > 4)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(4)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(4)));
 							if (count > 5)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(5)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(5)));
 						}
 					}
 					break;
 				case 1:
 					if (count > 0)
-						record.SetDescription((string) parts.U(0));
+						record.SetDescription((string) parts.Get(0));
 					if (count > 1)
-						record.SetLevel(Hl7Utilities.ParseInt((string) parts.U(1)));
+						record.SetLevel(Hl7Utilities.ParseInt((string) parts.Get(1)));
 					if (count > 2)
 					{
-						if (IsInteger((string) parts.U(2)))
+						if (IsInteger((string) parts.Get(2)))
 						{
-							record.SetLength(Hl7Utilities.ParseInt((string) parts.U(2)));
+							record.SetLength(Hl7Utilities.ParseInt((string) parts.Get(2)));
 							if (count > 3)
-								record.SetPrefix((string) parts.U(3));
+								record.SetPrefix((string) parts.Get(3));
 							if (count > 4)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(4)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(4)));
 							if (count > 5)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(5)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(5)));
 						}
 						else
 						{
-							record.SetPrefix((string) parts.U(2));
+							record.SetPrefix((string) parts.Get(2));
 							if (count > 3)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(3)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(3)));
 							if (count > 4)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(4)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(4)));
 						}
 					}
 					break;
 				case 2:
 					if (count > 0)
-						record.SetLabel((string) parts.U(0));
+						record.SetLabel((string) parts.Get(0));
 					if (count > 1)
 					{
-						if (IsInteger((string) parts.U(1)))
+						if (IsInteger((string) parts.Get(1)))
 						{
-							record.SetLength(Hl7Utilities.ParseInt((string) parts.U(1)));
+							record.SetLength(Hl7Utilities.ParseInt((string) parts.Get(1)));
 							if (count > 2)
-								record.SetPrefix((string) parts.U(2));
+								record.SetPrefix((string) parts.Get(2));
 							if (count > 3)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(3)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(3)));
 							if (count > 4)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(4)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(4)));
 						}
 						else
 						{
-							record.SetPrefix((string) parts.U(1));
+							record.SetPrefix((string) parts.Get(1));
 							if (count > 2)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(2)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(2)));
 							if (count > 3)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(3)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(3)));
 						}
 					}
 					break;
 				case 3:
 					if (count > 0)
-						record.SetFormat((string) parts.U(0));
+						record.SetFormat((string) parts.Get(0));
 					if (count > 1)
 					{
-						if (IsInteger((string) parts.U(1)))
+						if (IsInteger((string) parts.Get(1)))
 						{
-							record.SetLength(Hl7Utilities.ParseInt((string) parts.U(1)));
+							record.SetLength(Hl7Utilities.ParseInt((string) parts.Get(1)));
 							if (count > 2)
-								record.SetPrefix((string) parts.U(2));
+								record.SetPrefix((string) parts.Get(2));
 							if (count > 3)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(3)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(3)));
 							if (count > 4)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(4)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(4)));
 						}
 						else
 						{
-							record.SetPrefix((string) parts.U(1));
+							record.SetPrefix((string) parts.Get(1));
 							if (count > 2)
-								record.SetWidth(Hl7Utilities.ParseInt((string) parts.U(2)));
+								record.SetWidth(Hl7Utilities.ParseInt((string) parts.Get(2)));
 							if (count > 3)
-								record.SetOffset(Hl7Utilities.ParseInt((string) parts.U(3)));
+								record.SetOffset(Hl7Utilities.ParseInt((string) parts.Get(3)));
 						}
 					}
 					break;

@@ -51,15 +51,15 @@ namespace Ixvazo
 		/// </summary>
 		private void LoadInclude(string href)
 		{
-			FilePath file = new FilePath(new FilePath(schemaPath).a(), href);
+			FilePath file = new FilePath(new FilePath(schemaPath).DirectoryName(), href);
 			string lowerHref = Hl7Utilities.ToLowerCase(href);
 			if (lowerHref.EndsWith(".segment", System.StringComparison.Ordinal))
 			{
-				elementReader.ApplyConfig(file.Dw());
+				elementReader.ApplyConfig(file.FullPathOrGiven());
 			}
 			else if (lowerHref.EndsWith(".codelist", System.StringComparison.Ordinal))
 			{
-				fieldCodeReader.GetLength(file.Dw());
+				fieldCodeReader.GetLength(file.FullPathOrGiven());
 			}
 		}
 
@@ -99,9 +99,9 @@ namespace Ixvazo
 
 		private void ReadNodeAttributes()
 		{
-			for (int index = 0; index < attributeList.w(); index++)
+			for (int index = 0; index < attributeList.GetCount(); index++)
 			{
-				XmlAttribute attribute = (XmlAttribute)attributeList.U(index);
+				XmlAttribute attribute = (XmlAttribute)attributeList.Get(index);
 
 				if (attribute.g("name"))
 				{
@@ -140,9 +140,9 @@ namespace Ixvazo
 
 		private SchemaNode2 PeekNode()
 		{
-			if (nodeStack.w() > 0)
+			if (nodeStack.GetCount() > 0)
 			{
-				return (SchemaNode2)nodeStack.U(nodeStack.w() - 1);
+				return (SchemaNode2)nodeStack.Get(nodeStack.GetCount() - 1);
 			}
 			return null;
 		}
@@ -153,7 +153,7 @@ namespace Ixvazo
 
 			if (node != null)
 			{
-				nodeStack.w(nodeStack.w() - 1);
+				nodeStack.Resize(nodeStack.GetCount() - 1);
 			}
 
 			return node;

@@ -13,16 +13,16 @@ namespace Ixvazo
 							this.scopes.Add(new ContainerScope(kind));
 							// current always points at the last list entry, the innermost open
 							// container.
-							this.current = (ContainerScope)this.scopes.U(this.scopes.w() - 1);
+							this.current = (ContainerScope)this.scopes.Get(this.scopes.GetCount() - 1);
 					}
 			}
 
 			public void PopScope()
 			{
-					if (this.scopes.w() > 0)
+					if (this.scopes.GetCount() > 0)
 					{
-							this.scopes.qx(this.scopes.w() - 1);
-							this.current = (this.scopes.w() > 0) ? (ContainerScope)this.scopes.U(this.scopes.w() - 1) : null;
+							this.scopes.RemoveIndex(this.scopes.GetCount() - 1);
+							this.current = (this.scopes.GetCount() > 0) ? (ContainerScope)this.scopes.Get(this.scopes.GetCount() - 1) : null;
 							if (this.current == null)
 							{
 									// Popping the last container marks the root state complete
@@ -45,7 +45,7 @@ namespace Ixvazo
 
 			public int GetDepth()
 			{
-					return this.scopes.w();
+					return this.scopes.GetCount();
 			}
 
 			public bool HasScope()
@@ -56,7 +56,7 @@ namespace Ixvazo
 			public bool IsEmpty()
 			{
 					// True only before any token is written or after Clear.
-					return this.current == null && this.scopes.w() == 0 && this.rootState == 0;
+					return this.current == null && this.scopes.GetCount() == 0 && this.rootState == 0;
 			}
 
 			public void Clear()

@@ -74,7 +74,7 @@ namespace Ixvazo
 		/// body.
 		/// </summary>
 		private static byte[] ackBytes = new byte[1];
-		private static char localSeparator = FilePath.d;
+		private static char localSeparator = FilePath.DirSeparatorChar;
 		/// <summary>
 		/// Names of the directories entered during a recursive download; D pushes a name, E pops
 		/// the last one.
@@ -251,7 +251,7 @@ namespace Ixvazo
 			// A wildcard or folder upload targets the parent folder, since each file carries its
 			// own name in its C header.
 			if (!download && source == null) {
-				if (HasWildcard(localPath) || new FilePath(localPath).DJ()) {
+				if (HasWildcard(localPath) || new FilePath(localPath).IsExistingDirectory()) {
 					remotePath = EnsureTrailingSeparator(GetParent(remotePath), '/');
 				}
 			}
@@ -495,7 +495,7 @@ namespace Ixvazo
 								remoteFile = BuildPath(GetParent(remotePath), directoryStack, '/');
 								localFile = BuildPath(localPath, directoryStack, localSeparator);
 								Connection.WriteFullPair(ChannelTag, 1, localFile, "", remoteFile);
-								directoryStack.qx(directoryStack.w() - 1);
+								directoryStack.RemoveIndex(directoryStack.GetCount() - 1);
 								Send(ackBytes);
 								State = 0;
 								goto case 0;
@@ -524,7 +524,7 @@ namespace Ixvazo
 								directoryPermissions = mode;
 								Connection.WriteFullList(ChannelTag, 1, localFile, "", remoteFile, new string[] { mode});
 								FilePath directory = new FilePath(localFile);
-								directory.Ds();
+								directory.EnsureDirectories();
 								Send(ackBytes);
 								State = 0;
 								goto case 0;
@@ -539,7 +539,7 @@ namespace Ixvazo
 								// appended.
 								if (!multiple) {
 									localFile = localPath;
-									isDirectory = new FilePath(localFile).DJ();
+									isDirectory = new FilePath(localFile).IsExistingDirectory();
 									}
 								if (multiple | isDirectory) {
 									localFile = BuildPath(localPath, directoryStack, localSeparator) + currentName;
@@ -568,7 +568,7 @@ namespace Ixvazo
 								FilePath target = new FilePath(localFile);
 								// With overwrite off an existing file is refused; multi-file
 								// copies report, send an error byte back and skip the entry.
-								if (!overwrite && target.w()) {
+								if (!overwrite && target.PathExists()) {
 									string message = "Cannot download file: LocalFile exists and Overwrite is set to false.";
 									if (multiple) {
 										Connection.NotifyMessage(ChannelTag, 1102, message);
@@ -761,7 +761,7 @@ namespace Ixvazo
 						baseDirectory = GetParent(localPath);
 						pattern = GetFileName(localPath);
 						} else
-					if (new FilePath(localPath).DJ()) {
+					if (new FilePath(localPath).IsExistingDirectory()) {
 						multiple = true;
 						baseDirectory = localPath;
 						}
@@ -776,12 +776,12 @@ namespace Ixvazo
 				}
 
 			do {
-				if (pendingUploads.w() == 0 || Connection.IsPlatformSecurityEnabled()) {
+				if (pendingUploads.GetCount() == 0 || Connection.IsPlatformSecurityEnabled()) {
 					break;
 					}
 
 				// Only the head of the queue is worked on; it is removed once it reaches State 5.
-				ChannelRequest entry = (ChannelRequest)pendingUploads.U(0);
+				ChannelRequest entry = (ChannelRequest)pendingUploads.Get(0);
 				try {
 					if (Error != null) {
 						throw Error;
@@ -941,9 +941,9 @@ namespace Ixvazo
 							}
 						}
 
-					pendingUploads.qx(0);
+					pendingUploads.RemoveIndex(0);
 					// The channel is closed only after the last queued entry is done.
-					if (pendingUploads.w() == 0) {
+					if (pendingUploads.GetCount() == 0) {
 						this.SendEof();
 						while (!IsCloseSent()) {
 							((ExpectSession)Connection).GetSyncLock();
@@ -987,7 +987,7 @@ namespace Ixvazo
 
 			FilePath folder = null;
 			try {
-				folder = new FilePath(directory).DK();
+				folder = new FilePath(directory).GetAbsoluteFile();
 				}
 			catch (System.IO.IOException ex) {
 				string message = "Cannot open LocalFile: " + PgpException.w(ex);
@@ -995,7 +995,7 @@ namespace Ixvazo
 				return;
 				}
 
-			var children = folder.DF();
+			var children = folder.ListNames();
 			if (children == null) {
 				return;
 				}
@@ -1007,7 +1007,7 @@ namespace Ixvazo
 
 				try {
 					FilePath child = new FilePath(childPath);
-					if (child.DJ()) {
+					if (child.IsExistingDirectory()) {
 						if (this.recursive) {
 							ChannelRequest entry = new ChannelRequest();
 							entry.Command = childPath;
@@ -1046,7 +1046,7 @@ namespace Ixvazo
 		/// </summary>
 		private void QueueFile(string path, string target) {
 			FilePath file = new FilePath(path);
-			if (!file.w()) {
+			if (!file.PathExists()) {
 				Connection.NotifyMessage(ChannelTag, 305, "Could not open file \"" + path + "\".");
 				return;
 			}
@@ -1066,7 +1066,7 @@ namespace Ixvazo
 			entry.Command = path;
 			entry.WorkingDirectory = GetFileName(target);
 			entry.Environment = GetParent(target);
-			entry.Position = file.v;
+			entry.Position = file.SizeInBytes;
 			entry.IsEof = true;
 			pendingUploads.Add(entry);
 			}
@@ -1165,9 +1165,9 @@ namespace Ixvazo
 				// file does not exist, in whole seconds.
 				modifiedTime = accessedTime = 0;
 				if (this.preserveTimes) {
-					if (new FilePath(path).w()) {
+					if (new FilePath(path).PathExists()) {
 						FilePath file = new FilePath(path);
-						modifiedTime = (int)(file.Y() / 1000L);
+						modifiedTime = (int)(file.LastWriteMillis() / 1000L);
 						accessedTime = modifiedTime;
 						return;
 					}
@@ -1180,7 +1180,7 @@ namespace Ixvazo
 					if (this.preserveTimes)
 					{
 						long modified = ((long)modifiedTime) * 1000L;
-						new FilePath(path).H(modified);
+						new FilePath(path).TrySetLastWriteTime(modified);
 					}
 				} catch (System.Exception) {
 					Connection.NotifyMessage(ChannelTag, 1105, "Failed to set the file time.(file:" + path + ")");
@@ -1240,9 +1240,9 @@ namespace Ixvazo
 		private static string BuildPath(string root, ObjectList parts, char separator)
 		{
 			root = EnsureTrailingSeparator(root, separator);
-			for (int index = 0; index < parts.w(); index++)
+			for (int index = 0; index < parts.GetCount(); index++)
 			{
-				root += (string)parts.U(index);
+				root += (string)parts.Get(index);
 				root += separator;
 			}
 

@@ -378,12 +378,12 @@ namespace Ixvazo {
 					byte mode = 0;
 					TextBuffer2 text = new TextBuffer2();
 					while((mode = modes.ReadByte()) != 0) {
-						if (text.y > 0) {
-							text.yR(",");
+						if (text.Length > 0) {
+							text.AppendText(",");
 						}
-						text.yR(mode.ToString() + "=" + modes.ReadInt32().ToString());
+						text.AppendText(mode.ToString() + "=" + modes.ReadInt32().ToString());
 					}
-					return text.r();
+					return text.GetString();
 				}
 				// An opcode of 0 stops parsing early, since it would end the list; a zero
 				// terminator is always appended. A malformed pair makes byte.Parse or int.Parse
@@ -1283,8 +1283,8 @@ namespace Ixvazo {
 			// Closed SCP channels are removed only after enumeration ends, because changing
 			// base.channels while enumerating its keys is not allowed; removal runs in reverse
 			// order.
-			for (int index=closedChannels.w()-1;index>=0; index--) {
-				base.channels.Remove(closedChannels.U(index));
+			for (int index=closedChannels.GetCount()-1;index>=0; index--) {
+				base.channels.Remove(closedChannels.Get(index));
 			}
 		}
 
@@ -1432,7 +1432,7 @@ namespace Ixvazo {
 					return;
 				}
 			}
-			entries.j(entry);
+			entries.AddItem(entry);
 			if (recordWriter != null) {
 				recordWriter.WriteRecordHeader(id, entry.GetName(), entry.GetContentType(), entry.IsCollection(), entry.GetSize(), entry.GetEtag(), entry.IsLocked2());
 			}

@@ -535,7 +535,7 @@ namespace Ixvazo
 			string[] fileList;
 		    try
 		    {
-		        localDirFile = (new FilePath(localDir)).DK();
+		        localDirFile = (new FilePath(localDir)).GetAbsoluteFile();
 		    }
 		        catch (IOException ex)
 		    {
@@ -545,7 +545,7 @@ namespace Ixvazo
 		    }
 
 
-		    fileList = localDirFile.DF();
+		    fileList = localDirFile.ListNames();
 		    if (fileList == null)
 		        return;
 		    for (int i = 0; i < fileList.Length; i++)
@@ -559,7 +559,7 @@ namespace Ixvazo
 		        try
 		        {
 		            FilePath localFile = new FilePath(localFileName);
-					if (localFile.DJ())
+					if (localFile.IsExistingDirectory())
 					{
 					    if (m_doRecursively)
 					    {
@@ -599,7 +599,7 @@ namespace Ixvazo
 		private void UploadFile(string localFile, string remoteFile)
 		{
 		    FilePath file = new FilePath(localFile);
-		    if (!file.w())
+		    if (!file.PathExists())
 		        throw new PgpException(305, "Could not open file \"" + localFile + "\".");
 
 
@@ -619,7 +619,7 @@ namespace Ixvazo
 		    {
 		        HandleFileTime(localFile, true);
 
-		        UploadFromStream(oos, localFile, ExtractFileName(remoteFile), ExtractDirectory(remoteFile), file.v);
+		        UploadFromStream(oos, localFile, ExtractFileName(remoteFile), ExtractDirectory(remoteFile), file.SizeInBytes);
 		    }
 		        finally
 		    {
@@ -796,7 +796,7 @@ namespace Ixvazo
 			            else
 			            {
 			                FilePath file = new FilePath(targetDir);
-			                if (file.DJ())
+			                if (file.IsExistingDirectory())
 			                {
 			                    isFileMode = true;
 			                    localSource = targetDir;
@@ -923,7 +923,7 @@ namespace Ixvazo
 				            m_targetFilename = BuildPath(targetDir, currentDirectory, LocalSeparator);
 
 				            NotifyFileEvent(STATE_DOWNLOAD, m_targetFilename, "", m_transferredRemoteDir);
-				            currentDirectory.qx(currentDirectory.w() - 1);
+				            currentDirectory.RemoveIndex(currentDirectory.GetCount() - 1);
 				            WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 				        }
 				        else
@@ -958,7 +958,7 @@ namespace Ixvazo
 				                NotifyFileStart(1, m_targetFilename, "", m_transferredRemoteDir, new []{permission});
 
 				                FilePath dir = new FilePath(m_targetFilename);
-				                dir.Ds();
+				                dir.EnsureDirectories();
 				                WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 
 				                continue;
@@ -972,7 +972,7 @@ namespace Ixvazo
 				                if (!overWriteForce)
 				                {
 				                    m_targetFilename = targetDir;
-				                    isDirectory = (new FilePath(m_targetFilename)).DJ();
+				                    isDirectory = (new FilePath(m_targetFilename)).IsExistingDirectory();
 				                }
 
 				                if (overWriteForce | isDirectory)
@@ -1000,7 +1000,7 @@ namespace Ixvazo
 				            if (m_oos == null)
 				            {
 				                FilePath file = new FilePath(m_targetFilename);
-				                if (!m_isOverwrite && file.w())
+				                if (!m_isOverwrite && file.PathExists())
 				                {
 				                    String Message = "Cannot download file: LocalFile exists and Overwrite is set to false.";
 				                    HandleError(new PgpException(ErrorFileExists, Message), m_targetFilename,
@@ -1268,10 +1268,10 @@ namespace Ixvazo
 
 		        if (m_doPreserveFileTime == true)
 		        {
-		            if ((new FilePath(path)).w ())
+		            if ((new FilePath(path)).PathExists ())
 		            {
 					    FilePath f = new FilePath (path);
-		                m_time_m = (int) (f.Y ()/1000);
+		                m_time_m = (int) (f.LastWriteMillis ()/1000);
 		                m_time_a = m_time_m;
 		            }
 		            else
@@ -1288,7 +1288,7 @@ namespace Ixvazo
 			        if (m_doPreserveFileTime == true)
 			        {
 			            long realDate = ((long) m_time_m) * 1000L;
-			            new FilePath (path).H (realDate);
+			            new FilePath (path).TrySetLastWriteTime (realDate);
 			        }
 				}
 				    catch (Exception)
@@ -1358,9 +1358,9 @@ namespace Ixvazo
 		private static string BuildPath (string localPath, ObjectList remoteList, char pst)
 		{
 		    localPath = AppendSeparator(localPath, pst);
-		    for (int i = 0; i < remoteList.w(); i++)
+		    for (int i = 0; i < remoteList.GetCount(); i++)
 		    {
-		        localPath += ((string) remoteList.U(i)) + pst;
+		        localPath += ((string) remoteList.Get(i)) + pst;
 		    }
 
 		    return localPath;
@@ -1507,7 +1507,7 @@ namespace Ixvazo
 		{
 		0
 		};
-		private static char LocalSeparator = FilePath.d;
+		private static char LocalSeparator = FilePath.DirSeparatorChar;
 
 
 	}

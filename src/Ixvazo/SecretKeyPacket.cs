@@ -615,13 +615,13 @@ namespace Ixvazo {
         private bool IsPrivateExponentValid(byte[] privateExponent) {
             try {
                 RsaCipher rsa=(RsaCipher)(object)CryptoUtilities.CreateAsymmetricAlgorithm("RSA");
-                rsa.Wc(new System.Security.Cryptography.RSAParameters() {
+                rsa.ImportKeyParameters(new System.Security.Cryptography.RSAParameters() {
                     D=privateExponent, Exponent=base.ResetBuffer(), Modulus=this.GetModulus()
                 });
                 TextBuffer sample=new TextBuffer();
                 sample.m("Hello Kitty");
-                byte[] encrypted=rsa.Wn(sample.I());
-                byte[] decrypted=rsa.WA(encrypted);
+                byte[] encrypted=rsa.EncryptPkcs1(sample.I());
+                byte[] decrypted=rsa.DecryptPkcs1(encrypted);
                 return sample.rP(decrypted);
             } catch (CryptoException2) {
                 return false;

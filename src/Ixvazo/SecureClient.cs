@@ -801,7 +801,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.SetPostData(TextEncoder.w(value, httpClient.GetEncodingName()));
+			httpClient.SetPostData(TextEncoder.Encode(value, httpClient.GetEncodingName()));
 		}
 		catch (PgpException ex)
 		{

@@ -356,7 +356,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.X(((PublishPacket)this.client.IncomingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
+                return TextEncoder.Decode(((PublishPacket)this.client.IncomingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -489,7 +489,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.X(((PublishPacket)this.client.OpenRecordFile()[index]).ExtractPayload(), this.client.GetEncodingName());
+                return TextEncoder.Decode(((PublishPacket)this.client.OpenRecordFile()[index]).ExtractPayload(), this.client.GetEncodingName());
             }
             catch (PgpException ex)
             {

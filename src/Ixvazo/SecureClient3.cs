@@ -3297,7 +3297,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.X(((CertificateManager2)this.session.GetCertificateStore()[index]).GetPublicBytes(), this.session.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)this.session.GetCertificateStore()[index]).GetPublicBytes(), this.session.GetEncodingName());
             }
             catch (PgpException inner)
             {
@@ -3441,7 +3441,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.X(((CertificateManager2)session.GetCertificateStore()[index]).GetCertData(), session.GetEncodingName());
+                return TextEncoder.Decode(((CertificateManager2)session.GetCertificateStore()[index]).GetCertData(), session.GetEncodingName());
             }
             catch (PgpException inner)
             {

@@ -203,7 +203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((MimeAttachment)receiver.GetEncodeUrl()[index]).GetHeaderString(),receiver.GetEncodingName());
+				return TextEncoder.Decode(((MimeAttachment)receiver.GetEncodeUrl()[index]).GetHeaderString(),receiver.GetEncodingName());
 			}
 
 
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)receiver.IsIdle()[index]).GetPublicBytes(),receiver.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)receiver.IsIdle()[index]).GetPublicBytes(),receiver.GetEncodingName());
 			}
 
 
@@ -2212,7 +2212,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)receiver.IsIdle()[index]).GetCertData(),receiver.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)receiver.IsIdle()[index]).GetCertData(),receiver.GetEncodingName());
 			}
 
 

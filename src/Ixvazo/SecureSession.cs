@@ -150,7 +150,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the client's current encoding name, so changing that
 				// name changes the bytes sent.
-				client.SendBytesChecked(TextEncoder.w(text, client.GetEncodingName()));
+				client.SendBytesChecked(TextEncoder.Encode(text, client.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -187,7 +187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.SetRawSocketData(TextEncoder.w(text, client.GetEncodingName()));
+				client.SetRawSocketData(TextEncoder.Encode(text, client.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

@@ -2088,7 +2088,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)core.AttachCurrentThread()[index]).GetPublicBytes(), core.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)core.AttachCurrentThread()[index]).GetPublicBytes(), core.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -2231,7 +2231,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.X(((CertificateManager2)core.AttachCurrentThread()[index]).GetCertData(), core.GetEncodingName());
+				return TextEncoder.Decode(((CertificateManager2)core.AttachCurrentThread()[index]).GetCertData(), core.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{

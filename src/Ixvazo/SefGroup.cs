@@ -50,9 +50,9 @@ namespace Ixvazo
         /// </summary>
         public void Normalize()
         {
-            if (children.w() > 1)
+            if (children.GetCount() > 1)
             {
-                object first = children.U(0);
+                object first = children.Get(0);
                 if (first is DataElement)
                 {
                     ((DataElement)first).SetRequired(true);

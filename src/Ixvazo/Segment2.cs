@@ -42,9 +42,9 @@ namespace Ixvazo
             if (this.expandedValues == null)
             {
                 this.expandedValues = new ObjectList();
-                for (int i = 0; i < rawItems.w(); i++)
+                for (int i = 0; i < rawItems.GetCount(); i++)
                 {
-                    string value = (string)rawItems.U(i);
+                    string value = (string)rawItems.Get(i);
                     if (PatternExpander.HasRangeSeparator(value))
                     {
                         PatternExpander.ExpandRange(value, this.expandedValues);
@@ -81,9 +81,9 @@ namespace Ixvazo
         //
         public SegmentItem FindItem(int index)
         {
-            for (int i = 0; i < items.w(); i++)
+            for (int i = 0; i < items.GetCount(); i++)
             {
-                SegmentItem item = (SegmentItem)items.U(i);
+                SegmentItem item = (SegmentItem)items.Get(i);
                 if (item.GetIndex() == index)
                     return item;
             }

@@ -142,9 +142,9 @@ namespace Ixvazo {
 
 		public CompositeElement FindField(string tag)
 		{
-			for (int i = 0; i < fields.w(); i++)
+			for (int i = 0; i < fields.GetCount(); i++)
 			{
-				CompositeElement e = (CompositeElement)fields.U(i);
+				CompositeElement e = (CompositeElement)fields.Get(i);
 				if (Hl7Utilities.EqualsIgnoreCase(tag, e.GetRepetitionValue()) || Hl7Utilities.EqualsIgnoreCase(tag, e.GetDataValue()))
 					return e;
 			}
@@ -153,12 +153,12 @@ namespace Ixvazo {
 
 		public CompositeElement GetField(int index)
 		{
-			return (CompositeElement)fields.U(index);
+			return (CompositeElement)fields.Get(index);
 		}
 
 		public int GetFieldCount()
 		{
-			return fields.w();
+			return fields.GetCount();
 		}
 
 		/// <summary>
@@ -182,8 +182,8 @@ namespace Ixvazo {
 
 		public CompositeElement GetLastField()
 		{
-			if (fields.w() > 0)
-				return (CompositeElement)fields.U(fields.w() - 1);
+			if (fields.GetCount() > 0)
+				return (CompositeElement)fields.Get(fields.GetCount() - 1);
 			return null;
 		}
 
@@ -297,22 +297,22 @@ namespace Ixvazo {
 		/// </summary>
 		public int GetStartPosition(int i)
 		{
-			if (i == 0 || fields.w() == 0)
+			if (i == 0 || fields.GetCount() == 0)
 				return startPosition;
 			i--;
-			if (fields.w() <= i)
-				return ((CompositeElement)fields.U(fields.w() - 1)).GetSegmentNumber();
-			return ((CompositeElement)fields.U(i)).GetSegmentNumber();
+			if (fields.GetCount() <= i)
+				return ((CompositeElement)fields.Get(fields.GetCount() - 1)).GetSegmentNumber();
+			return ((CompositeElement)fields.Get(i)).GetSegmentNumber();
 		}
 
 		public int GetStartOffset(int count)
 		{
-			if (count == 0 || fields.w() == 0)
+			if (count == 0 || fields.GetCount() == 0)
 				return startOffset;
 			count--;
-			if (fields.w() <= count)
-				return ((CompositeElement)fields.U(fields.w() - 1)).GetFieldNumber() + GetLastField().GetCurrentSeparator().Length;
-			return ((CompositeElement)fields.U(count)).GetFieldNumber();
+			if (fields.GetCount() <= count)
+				return ((CompositeElement)fields.Get(fields.GetCount() - 1)).GetFieldNumber() + GetLastField().GetCurrentSeparator().Length;
+			return ((CompositeElement)fields.Get(count)).GetFieldNumber();
 		}
 
 		public FieldDefinitionBase GetElementDefinition(int index)
@@ -333,15 +333,15 @@ namespace Ixvazo {
 
 		public void AddComponent(Component2 comp)
 		{
-			if (fields.w() > 0)
-				((CompositeElement)fields.U(fields.w() - 1)).AddComponent(comp);
+			if (fields.GetCount() > 0)
+				((CompositeElement)fields.Get(fields.GetCount() - 1)).AddComponent(comp);
 		}
 
 		public void AddComponentToLastField(Component2 comp)
 		{
-			if (fields.w() > 0)
+			if (fields.GetCount() > 0)
 			{
-				CompositeElement segment = (CompositeElement)fields.U(fields.w() - 1);
+				CompositeElement segment = (CompositeElement)fields.Get(fields.GetCount() - 1);
 				ComponentList repeats = segment.GetCurrentComponents();
 				if (repeats != null)
 				{
@@ -353,15 +353,15 @@ namespace Ixvazo {
 
 		public void TrimLastField()
 		{
-			if (fields.w() > 0)
-				((CompositeElement)fields.U(fields.w() - 1)).AddRepetition();
+			if (fields.GetCount() > 0)
+				((CompositeElement)fields.Get(fields.GetCount() - 1)).AddRepetition();
 		}
 
 		public void SerializeLastField(DelimiterSet delims)
 		{
-			if (fields.w() > 0)
+			if (fields.GetCount() > 0)
 			{
-				CompositeElement o = (CompositeElement)fields.U(fields.w() - 1);
+				CompositeElement o = (CompositeElement)fields.Get(fields.GetCount() - 1);
 
 				System.Text.StringBuilder builder = new System.Text.StringBuilder();
 				o.WriteTo(delims, true, builder);
@@ -371,9 +371,9 @@ namespace Ixvazo {
 
 		public void SerializeLastComponent(DelimiterSet delims)
 		{
-			if (fields.w() > 0)
+			if (fields.GetCount() > 0)
 			{
-				CompositeElement o = (CompositeElement)fields.U(fields.w() - 1);
+				CompositeElement o = (CompositeElement)fields.Get(fields.GetCount() - 1);
 
 				ComponentList repeats = o.GetCurrentComponents();
 				if (repeats != null)
@@ -404,9 +404,9 @@ namespace Ixvazo {
 
 		public override bool uz(string tag)
 		{
-			for (int i = 0; i < fields.w(); i++)
+			for (int i = 0; i < fields.GetCount(); i++)
 			{
-				CompositeElement e = (CompositeElement)fields.U(i);
+				CompositeElement e = (CompositeElement)fields.Get(i);
 				if (Hl7Utilities.EqualsIgnoreCase(tag, e.GetNameOrDefault()))
 					return !e.IsEmptyValue();
 			}
@@ -681,16 +681,16 @@ namespace Ixvazo {
 		/// </summary>
 		private CompositeElement GetOrCreateField(int i)
 		{
-			int e = fields.w();
+			int e = fields.GetCount();
 			CompositeElement segment = null;
 			if (i < e)
-				segment = (CompositeElement)fields.U(i);
+				segment = (CompositeElement)fields.Get(i);
 			if (segment == null)
 			{
 				var segment2 = new CompositeElement();
 				ApplyDefinition(i, segment2);
 				if (i < e)
-					fields.r(segment2, i);
+					fields.Set(segment2, i);
 				else if (i >= e)
 				{
 					for (int j = e; j < i; j++)
@@ -701,7 +701,7 @@ namespace Ixvazo {
 					}
 					fields.Add(segment2);
 				}
-				segment = (CompositeElement)fields.U(i);
+				segment = (CompositeElement)fields.Get(i);
 			}
 			return segment;
 		}

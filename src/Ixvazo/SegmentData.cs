@@ -40,12 +40,12 @@ internal sealed class SegmentData : AtomBase
 	
 	public string GetComponentValue(int i)
 	{
-		return (string)components.U(i);
+		return (string)components.Get(i);
 	}
 	
 	public void SetComponentValue(int i, string s)
 	{
-		components.r(s, i);
+		components.Set(s, i);
 	}
 	
 	public void AddComponentValue(string s)
@@ -55,12 +55,12 @@ internal sealed class SegmentData : AtomBase
 	
 	public string GetElementValue(int i)
 	{
-		return (string)elements.U(i);
+		return (string)elements.Get(i);
 	}
 	
 	public void SetElementValue(int i, string s)
 	{
-		elements.r(s, i);
+		elements.Set(s, i);
 	}
 	
 	public void AddElementValue(string s)
@@ -70,7 +70,7 @@ internal sealed class SegmentData : AtomBase
 	
 	public int ElementCount()
 	{
-		return elements.w();
+		return elements.GetCount();
 	}
 	
 	public ObjectList GetElements()
@@ -92,7 +92,7 @@ internal sealed class SegmentData : AtomBase
 		{
 			// Pairs each element with the component at the same index, so the component list is
 			// expected to be at least as long as the element list.
-			DictionaryHelper.H(t, elements.U(i), components.U(i));
+			DictionaryHelper.H(t, elements.Get(i), components.Get(i));
 		}
 		
 		cache = t;

@@ -58,12 +58,12 @@ internal sealed class SegmentDefinition : AtomBase
 	
 	public int CompositeCount()
 	{
-		return composites.w();
+		return composites.GetCount();
 	}
 	
 	public SchemaElement GetComposite(int i)
 	{
-		return (SchemaElement)composites.U(i);
+		return (SchemaElement)composites.Get(i);
 	}
 	
 	public void AddComposite(SchemaElement o)

@@ -140,13 +140,13 @@ namespace Ixvazo
 
         public bool Matches(string text, string pattern, int kind, int position, int length)
         {
-            if (rules.w() == 0)
+            if (rules.GetCount() == 0)
             {
                 return false;
             }
-            for (int i = 0; i < rules.w(); i++)
+            for (int i = 0; i < rules.GetCount(); i++)
             {
-                Rule rule = (Rule)rules.U(i);
+                Rule rule = (Rule)rules.Get(i);
                 if (rule.mode == 0)
                 {
                     if (rule.text.Equals(text) && rule.kind == kind && rule.position == position && rule.length == length)
@@ -170,9 +170,9 @@ namespace Ixvazo
         {
             if (expand)
             {
-                for (int i = 0; i < source.w(); i++)
+                for (int i = 0; i < source.GetCount(); i++)
                 {
-                    string value = (string)source.U(i);
+                    string value = (string)source.Get(i);
                     if (PatternExpander.HasRangeSeparator(value))
                     {
                         PatternExpander.ExpandRange(value, target);
@@ -185,9 +185,9 @@ namespace Ixvazo
             }
             else
             {
-                for (int i = 0; i < source.w(); i++)
+                for (int i = 0; i < source.GetCount(); i++)
                 {
-                    string value = (string)source.U(i);
+                    string value = (string)source.Get(i);
                     target.Add(value);
                 }
             }
@@ -195,16 +195,16 @@ namespace Ixvazo
 
         private void RemoveItems(ObjectList target, ObjectList source)
         {
-            for (int i = 0; i < source.w(); i++)
+            for (int i = 0; i < source.GetCount(); i++)
             {
-                string value = (string)source.U(i);
-                for (int j = 0; j < target.w(); j++)
+                string value = (string)source.Get(i);
+                for (int j = 0; j < target.GetCount(); j++)
                 {
-                    if (value.Equals(target.U(j)))
+                    if (value.Equals(target.Get(j)))
                     {
                         // Breaking after the first hit removes a single occurrence, so a
                         // duplicated value stays in the list once.
-                        target.qx(j);
+                        target.RemoveIndex(j);
                         break;
                     }
                 }

@@ -126,7 +126,7 @@ namespace Ixvazo
         /// </summary>
         protected internal override void BeforeRender()
         {
-            if (attachments.w() != renderedAttachmentCount)
+            if (attachments.GetCount() != renderedAttachmentCount)
             {
                 contentStale = true;
             }
@@ -341,9 +341,9 @@ namespace Ixvazo
                 WriteEndTagLine(f, "inReplyTo", 4);
             }
             WriteStartTagLine(f, "Manifest", 4, true);
-            for (int index = 0; index < attachments.w(); index++)
+            for (int index = 0; index < attachments.GetCount(); index++)
             {
-                AttachmentPart attachment = (AttachmentPart)attachments.N(index);
+                AttachmentPart attachment = (AttachmentPart)attachments.Get(index);
                 WriteStartTagLine(f, "Attachment", 5, true);
                 // The header string fills the description element, and it is left out when empty.
                 // The parser stores this element through SetContentId2, and stores the URI through
@@ -371,7 +371,7 @@ namespace Ixvazo
             }
             // This records how many attachments were rendered, so BeforeRender can detect a change
             // in the list. The same value is written as numberOfAttachments.
-            renderedAttachmentCount = attachments.w();
+            renderedAttachmentCount = attachments.GetCount();
             buffer.m("");
             buffer.X(renderedAttachmentCount);
             WriteNestedElement(f, "numberOfAttachments", "CountableAmount", buffer, 5);
@@ -417,12 +417,12 @@ namespace Ixvazo
             WriteNestedElement(f, "pipCode", "GlobalProcessIndicatorCode", pipCode, 2);
             WriteNestedElement(f, "pipInstanceId", "InstanceIdentifier", pipInstanceId, 2);
             WriteNestedElement(f, "pipVersion", "VersionIdentifier", pipVersion, 2);
-            if (qualityOfService.w() > 0)
+            if (qualityOfService.GetCount() > 0)
             {
                 WriteStartTagLine(f, "QualityOfServiceSpecification", 2, true);
-                for (int qosIndex = 0; qosIndex < qualityOfService.w(); qosIndex++)
+                for (int qosIndex = 0; qosIndex < qualityOfService.GetCount(); qosIndex++)
                 {
-                    NameValuePair element = (NameValuePair)qualityOfService.N(qosIndex);
+                    NameValuePair element = (NameValuePair)qualityOfService.Get(qosIndex);
                     WriteStartTagLine(f, "QualityOfServiceElement", 3, true);
                     this.WriteElementValue(f, "QualityOfServiceClassificationCode", element.GetName(), 4);
                     this.WriteElementValue(f, "Value", element.GetValue(), 4);
@@ -581,7 +581,7 @@ namespace Ixvazo
             // count. Reading stops at the first missing index. If attachments was not empty
             // beforehand, reading starts after the existing entries, and those entries are counted
             // as well.
-            while (TryReadField("Attachment[" + (attachments.w() + 1).ToString() + "]", false))
+            while (TryReadField("Attachment[" + (attachments.GetCount() + 1).ToString() + "]", false))
             {
                 TextBuffer description = new TextBuffer();
                 TextBuffer mimeType = new TextBuffer();
@@ -602,9 +602,9 @@ namespace Ixvazo
                     // Searches from attachmentStartIndex for the part whose Content-ID, without
                     // any angle brackets, matches. For example, "<x@y>" is compared as "x@y". The
                     // first match wins.
-                    for (int partIndex = attachmentStartIndex; partIndex < parts.w() && !found; partIndex++)
+                    for (int partIndex = attachmentStartIndex; partIndex < parts.GetCount() && !found; partIndex++)
                     {
-                        attachment = (AttachmentPart)parts.N(partIndex);
+                        attachment = (AttachmentPart)parts.Get(partIndex);
                         string contentId = attachment.GetContentId();
                         if (contentId.StartsWith("<", StringComparison.Ordinal))
                         {
@@ -634,7 +634,7 @@ namespace Ixvazo
                 }
                 attachment.SetContentType(resourceId.H());
                 attachment.SetContentId2(description.H());
-                attachments.j(attachment);
+                attachments.AddItem(attachment);
             }
             var countBuffer = new TextBuffer();
             ReadFieldRequiring(countBuffer, "numberOfAttachments/CountableAmount", "../..", true);
@@ -642,7 +642,7 @@ namespace Ixvazo
             // The declared count must equal the number of Attachment elements parsed; otherwise
             // code 3008 is thrown. Keeping renderedAttachmentCount in sync stops the next
             // BeforeRender from marking the content stale.
-            if (count != attachments.w())
+            if (count != attachments.GetCount())
             {
                 throw new PgpException(3008, "Invalid number of attachments.");
             }
@@ -704,13 +704,13 @@ namespace Ixvazo
                 // Clears any earlier entries, because the XPath indexes are built from the list
                 // count.
                 qualityOfService.Clear();
-                while (TryReadField("QualityOfServiceElement[" + (qualityOfService.w() + 1).ToString() + "]", false))
+                while (TryReadField("QualityOfServiceElement[" + (qualityOfService.GetCount() + 1).ToString() + "]", false))
                 {
                     TextBuffer classification = new TextBuffer();
                     TextBuffer value = new TextBuffer();
                     ReadField(classification, "QualityOfServiceClassificationCode", true);
                     ReadFieldRequiring(value, "../Value", "../..", true);
-                    qualityOfService.j(new NameValuePair(classification.H(), value.H()));
+                    qualityOfService.AddItem(new NameValuePair(classification.H(), value.H()));
                 }
                 TryReadField("..", true);
             }

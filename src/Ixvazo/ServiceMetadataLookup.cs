@@ -92,11 +92,11 @@ namespace Ixvazo
 		}
 		public ObjectList GetProcessEndpoints()
 		{
-			return ((ProcessInfo)processes.U(selectedIndex)).GetEndpoints();
+			return ((ProcessInfo)processes.Get(selectedIndex)).GetEndpoints();
 		}
 		public void SetProcessEndpoints(ObjectList value)
 		{
-			((ProcessInfo)processes.U(selectedIndex)).SetEndpoints(value);
+			((ProcessInfo)processes.Get(selectedIndex)).SetEndpoints(value);
 		}
 		public string GetParticipantId()
 		{
@@ -124,11 +124,11 @@ namespace Ixvazo
 		}
 		public int GetProcessCount()
 		{
-			return processes.w();
+			return processes.GetCount();
 		}
 		public void SetProcessCount(int value)
 		{
-			processes.w(value);
+			processes.Resize(value);
 		}
 		public int GetSelectedIndex()
 		{
@@ -140,35 +140,35 @@ namespace Ixvazo
 		}
 		public string GetProcessIdentifier()
 		{
-			return ((ProcessInfo)processes.U(selectedIndex)).GetIdentifier();
+			return ((ProcessInfo)processes.Get(selectedIndex)).GetIdentifier();
 		}
 		public void SetProcessIdentifier(string value)
 		{
-			if (selectedIndex < processes.w() && selectedIndex >= 0)
+			if (selectedIndex < processes.GetCount() && selectedIndex >= 0)
 			{
-				((ProcessInfo)processes.U(selectedIndex)).SetIdentifier(value);
+				((ProcessInfo)processes.Get(selectedIndex)).SetIdentifier(value);
 			}
 		}
 		public string GetProcessScheme()
 		{
-			return ((ProcessInfo)processes.U(selectedIndex)).GetScheme();
+			return ((ProcessInfo)processes.Get(selectedIndex)).GetScheme();
 		}
 		public void Head(string value)
 		{
-			if (selectedIndex < processes.w() && selectedIndex >= 0)
+			if (selectedIndex < processes.GetCount() && selectedIndex >= 0)
 			{
-				((ProcessInfo)processes.U(selectedIndex)).SetScheme(value);
+				((ProcessInfo)processes.Get(selectedIndex)).SetScheme(value);
 			}
 		}
 		public string GetProcessTransport()
 		{
-			return ((ProcessInfo)processes.U(selectedIndex)).GetTransport();
+			return ((ProcessInfo)processes.Get(selectedIndex)).GetTransport();
 		}
 		public void GetLength(string value)
 		{
-			if (selectedIndex < processes.w() && selectedIndex >= 0)
+			if (selectedIndex < processes.GetCount() && selectedIndex >= 0)
 			{
-				((ProcessInfo)processes.U(selectedIndex)).SetTransport(value);
+				((ProcessInfo)processes.Get(selectedIndex)).SetTransport(value);
 			}
 		}
 		public IContactWriter GetCallback()

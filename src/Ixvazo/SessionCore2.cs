@@ -629,7 +629,7 @@ namespace Ixvazo
                 if (this.GetLength(outputFile) > 0)
                 {
                     FilePath file = new FilePath(outputFile);
-                    if (!overwrite && file.w())
+                    if (!overwrite && file.PathExists())
                     {
                         throw new PgpException(304, "OutputFile already exists and Overwrite is False.");
                     }

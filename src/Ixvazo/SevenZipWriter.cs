@@ -109,9 +109,9 @@ namespace Ixvazo
                 WritePackInfo(nextHeaderOffset, packSizes);
                 this.WriteFolders(folders);
                 WriteByte(0);
-                for (int i = 0; i < packSizes.a(); i++)
+                for (int i = 0; i < packSizes.GetCount(); i++)
                 {
-                    nextHeaderOffset += packSizes.r(i).Size;
+                    nextHeaderOffset += packSizes.Get(i).Size;
                 }
             }
             byte[] data;
@@ -149,7 +149,7 @@ namespace Ixvazo
             EncodeFolder(folder, source, path, (IWritableStream)output);
             output.Flush();
             folderList.Add(folder);
-            packSizeList.a(folder.Streams);
+            packSizeList.AddRange(folder.Streams);
             return (output.GetReadPosition());
         }
 
@@ -223,7 +223,7 @@ namespace Ixvazo
         {
             fileList.H();
             folderList.Clear();
-            packSizeList.H();
+            packSizeList.Clear();
             return;
         }
 
@@ -294,7 +294,7 @@ namespace Ixvazo
             folder.Crc = ComputeCrc(data, 0, data.Length);
             folders.Add(folder);
             folder.FileIndices.Add(0);
-            packSizes.a(folder.Streams);
+            packSizes.AddRange(folder.Streams);
             return;
         }
 
@@ -380,9 +380,9 @@ namespace Ixvazo
                 return (0);
             }
             long total = 0;
-            for (int i = 0; i < packSizes.a(); i++)
+            for (int i = 0; i < packSizes.GetCount(); i++)
             {
-                total += packSizes.r(i).Size;
+                total += packSizes.Get(i).Size;
             }
             long result = total;
             WriteByte(1);
@@ -866,17 +866,17 @@ namespace Ixvazo
         private void WritePackInfo(long offset, StreamList packSizes)
         {
             // Nothing is written when there are no pack sizes.
-            if (packSizes.D())
+            if (packSizes.IsEmpty())
             {
                 return;
             }
             WriteByte(6);
             WriteNumber(offset);
-            WriteNumber(packSizes.a());
+            WriteNumber(packSizes.GetCount());
             WriteByte(9);
-            for (int i = 0; i < packSizes.a(); i++)
+            for (int i = 0; i < packSizes.GetCount(); i++)
             {
-                WriteNumber(packSizes.r(i).Size);
+                WriteNumber(packSizes.Get(i).Size);
             }
             WriteByte(0);
             return;

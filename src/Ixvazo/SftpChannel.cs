@@ -204,7 +204,7 @@ namespace Ixvazo
         public void ClearCachedFileInfo() { this.cachedFileInfo = null; }
 
         public void EnqueueIncomingPacket(ByteBuffer4 packet)
-        { lock (this.syncLock) { this.incomingPackets.j((object)packet); } }
+        { lock (this.syncLock) { this.incomingPackets.AddItem((object)packet); } }
 
         public void RemoveCachedResponse(string path)
         {
@@ -228,11 +228,11 @@ namespace Ixvazo
         }
 
         private void RemoveFirstIncoming()
-        { lock (this.syncLock) { this.incomingPackets.qx(0); } }
+        { lock (this.syncLock) { this.incomingPackets.RemoveIndex(0); } }
         private ByteBuffer4 PeekIncoming()
-        { return (ByteBuffer4)this.incomingPackets.N(0); }
+        { return (ByteBuffer4)this.incomingPackets.Get(0); }
         private int IncomingCount()
-        { return this.incomingPackets.w(); }
+        { return this.incomingPackets.GetCount(); }
 
         private void CacheHandle(string path, bool forRead, byte[] handle)
         {
@@ -276,15 +276,15 @@ namespace Ixvazo
             return expired;
         }
 
-        private void AddRequest(EvalState request) { lock (this.syncLock) { this.requests.uv(0, request); } }
-        private EvalState GetRequest(int index) { return (EvalState)this.requests.N(index); }
-        private void RemoveRequest(EvalState request) { lock (this.syncLock) { this.requests.qJ(request); } }
-        private int RequestCount() { return this.requests.w(); }
+        private void AddRequest(EvalState request) { lock (this.syncLock) { this.requests.InsertItem(0, request); } }
+        private EvalState GetRequest(int index) { return (EvalState)this.requests.Get(index); }
+        private void RemoveRequest(EvalState request) { lock (this.syncLock) { this.requests.RemoveFirstMatch(request); } }
+        private int RequestCount() { return this.requests.GetCount(); }
 
         private void CloseExpiredHandles()
         {
             ObjectList expired = this.CollectExpiredHandles();
-            for (int i = 0; expired != null && i < expired.w(); i++) this.SendCloseHandle((byte[])expired.U(i));
+            for (int i = 0; expired != null && i < expired.GetCount(); i++) this.SendCloseHandle((byte[])expired.Get(i));
         }
 
         private void SendCloseHandle(byte[] handle)
@@ -1151,9 +1151,9 @@ namespace Ixvazo
                         goto case 1;
 
                     case 1:
-                        if (request.Settings.w() == 0) { request.Flags = 11; break; }
-                        request.Tag = SftpHelper.CombineRemotePath(request.IsFinal, request.Tag, (string)request.Settings.U(0));
-                        request.Settings.qx(0);
+                        if (request.Settings.GetCount() == 0) { request.Flags = 11; break; }
+                        request.Tag = SftpHelper.CombineRemotePath(request.IsFinal, request.Tag, (string)request.Settings.Get(0));
+                        request.Settings.RemoveIndex(0);
                         if (!request.Tag.StartsWith(SftpHelper.NormalizeSeparator(request.IsFinal, "\\"), System.StringComparison.Ordinal)) request.Tag = SftpHelper.CombineRemotePath(request.IsFinal, request.InputPath, request.Tag);
 
                         ByteBuffer4 statPacket = SftpHelper.CreateTypedPacket((byte)17);
@@ -1872,13 +1872,13 @@ namespace Ixvazo
                             else if (request.Name.Length > 0)
                             {
                                 FilePath localFile = new FilePath(request.Name);
-                                if (request.HasHeader == false && localFile.w() == true && request.EndOffset == 0)
+                                if (request.HasHeader == false && localFile.PathExists() == true && request.EndOffset == 0)
                                 {
                                     string existsMessage = "Cannot download file: LocalFile exists and Overwrite is set to false.";
                                     throw new PgpException(1108, existsMessage);
                                 }
 
-                                if (request.EndOffset > 0 && localFile.w() == false)
+                                if (request.EndOffset > 0 && localFile.PathExists() == false)
                                 {
                                     string missingMessage = "Cannot download file: LocalFile does not exist and StartByte > 0";
                                     throw new PgpException(1107, missingMessage);
@@ -2079,7 +2079,7 @@ namespace Ixvazo
                 {
                     FilePath partialFile = new FilePath(request.Name);
 
-                    partialFile.Q();
+                    partialFile.DeletePath();
                 }
 
                 this.writer.WriteFullPair(request.Label, 1, request.Name, request.OutputPath, request.InputPath);
@@ -2905,9 +2905,9 @@ namespace Ixvazo
 
                 FilePath localFile = new FilePath(request.Name);
 
-                attributes.SetCreateTime(localFile.Y());
-                attributes.SetSize(localFile.O());
-                attributes.SetModifyTime(localFile.U());
+                attributes.SetCreateTime(localFile.LastWriteMillis());
+                attributes.SetSize(localFile.LastAccessMillis());
+                attributes.SetModifyTime(localFile.CreationMillis());
 
                 attributes.WriteAttributes(packet, this.negotiatedVersion);
             }
@@ -2920,9 +2920,9 @@ namespace Ixvazo
         {
             // setting its attributes
             FilePath localFile = new FilePath(path);
-            if (modifiedTime > 0) { try { localFile.H(modifiedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last modified time. (file: " + path + ")"); } }
-            if (accessedTime > 0) { try { localFile.K(accessedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last accessed time. (file: " + path + ")"); } }
-            if (creationTime > 0) { try { localFile.w(creationTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set creation time. (file: " + path + ")"); } }
+            if (modifiedTime > 0) { try { localFile.TrySetLastWriteTime(modifiedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last modified time. (file: " + path + ")"); } }
+            if (accessedTime > 0) { try { localFile.TrySetLastAccessTime(accessedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last accessed time. (file: " + path + ")"); } }
+            if (creationTime > 0) { try { localFile.TrySetCreationTime(creationTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set creation time. (file: " + path + ")"); } }
         }
 
         private int SendRequest(ByteBuffer4 packet)

@@ -133,7 +133,7 @@ namespace Ixvazo {
 			if (defaultDirectory.Length > 0) {
 				FilePath file = new FilePath(defaultDirectory);
 				try {
-					defaultDirectory = file.DH();
+					defaultDirectory = file.FullPathStrict();
 					if (defaultDirectory.EndsWith("\\", StringComparison.Ordinal)
 							|| defaultDirectory.EndsWith("/", StringComparison.Ordinal)) {
 						if (defaultDirectory.Length > 1) {
@@ -731,20 +731,20 @@ namespace Ixvazo {
 						return;
 					}
 
-					range = new FilePath(fileObj).v;
+					range = new FilePath(fileObj).SizeInBytes;
 				} else {
 					fileObj = ResolveLocalPath(type);
 					FilePath f = new FilePath(fileObj);
 
-					if (f.DJ()) {
+					if (f.IsExistingDirectory()) {
 						SendError(id, 24);
 						return;
 					}
-					if (!f.w()) {
+					if (!f.PathExists()) {
 						SendError(id, 10);
 						return;
 					}
-					range = f.v;
+					range = f.SizeInBytes;
 				}
 
 				if (hashByHandle) {
@@ -1081,7 +1081,7 @@ namespace Ixvazo {
 			if (UpdateDelayClock()) {
 				try {
 					FilePath dir = new FilePath(ResolveLocalPath(path));
-					dir.Y(true);
+					dir.EnsureDirectories(true);
 					WriteIndexKey(path, false, t, responseValue);
 				} catch (Exception e) {
 					string message = "Could not create directory \"" + path + "\": " + PgpException.w(e);
@@ -1101,7 +1101,7 @@ namespace Ixvazo {
 			if (UpdateDelayClock()) {
 				try {
 					FilePath dir = new FilePath(ResolveLocalPath(path));
-					if (!dir.Q()) {
+					if (!dir.DeletePath()) {
 						responseValue[0] = 22;
 					}
 				} catch (PgpException e) {
@@ -1181,7 +1181,7 @@ namespace Ixvazo {
 				if (UpdateDelayClock()) {
 					string localPath = ResolveLocalPath(path);
 					fh.SetBasePath(localPath);
-					existed = new FilePath(localPath).w();
+					existed = new FilePath(localPath).PathExists();
 					responseValue[0] = fh.Execute(access, mode, t, negotiatedVersion);
 					if (responseValue[0] == 0) {
 						if (StringHelper.Ht(handleName[0])) {
@@ -1215,8 +1215,8 @@ namespace Ixvazo {
 					try {
 						fh.Close();
 						FilePath file = new FilePath(fh.GetBasePath());
-						if (!existed && file.w()) {
-							file.Q();
+						if (!existed && file.PathExists()) {
+							file.DeletePath();
 						}
 					} catch (Exception) {
 					}
@@ -1322,7 +1322,7 @@ namespace Ixvazo {
 					string oldLocal = ResolveLocalPath(oldname);
 					string newLocal = ResolveLocalPath(newname);
 					FilePath source = new FilePath(oldLocal);
-					if (!source.F(new FilePath(newLocal))) {
+					if (!source.MoveTo(new FilePath(newLocal))) {
 						responseValue[0] = 4;
 						ApplyConfig("Cannot rename file \"" + oldname + "\" to \"" + newname + "\".");
 					}
@@ -1344,8 +1344,8 @@ namespace Ixvazo {
 				try {
 					string localPath = ResolveLocalPath(path);
 					FilePath file = new FilePath(localPath);
-					if (!file.Q()) {
-						if (allowOpenFileDelete && CloseHandleByName(localPath) && file.Q()) {
+					if (!file.DeletePath()) {
+						if (allowOpenFileDelete && CloseHandleByName(localPath) && file.DeletePath()) {
 							responseValue[0] = 0;
 						} else {
 							responseValue[0] = 4;

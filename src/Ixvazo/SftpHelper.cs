@@ -318,7 +318,7 @@ namespace Ixvazo
 
         public static bool IsEntryValid(FilePath entry)
         {
-            return entry.Dc();
+            return entry.IsHidden();
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace Ixvazo
             FilePath file = new FilePath(rootPath, resolved);
             try
             {
-                resolved = file.DH();
+                resolved = file.FullPathStrict();
             }
             catch (IOException e)
             {
@@ -392,7 +392,7 @@ namespace Ixvazo
         public static bool IsExistingDirectory(String path)
         {
             FilePath file = new FilePath(path);
-            return file.w() && file.DJ();
+            return file.PathExists() && file.IsExistingDirectory();
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace Ixvazo
             FilePath file = new FilePath(path);
             try
             {
-                String canonicalPath = file.DH();
+                String canonicalPath = file.FullPathStrict();
                 if (canonicalPath.Length == rootPath.Length)
                 {
                     return "/";
@@ -505,17 +505,17 @@ namespace Ixvazo
             {
                 if (segments[i] != null)
                 {
-                    stringBuffer.yR("/");
-                    stringBuffer.yR(segments[i]);
+                    stringBuffer.AppendText("/");
+                    stringBuffer.AppendText(segments[i]);
                 }
             }
-            if (stringBuffer.y == 0)
+            if (stringBuffer.Length == 0)
             {
                 return "/";
             }
             else
             {
-                return stringBuffer.r();
+                return stringBuffer.GetString();
             }
         }
 
@@ -604,12 +604,12 @@ namespace Ixvazo
         /// </summary>
         internal static bool PopulateAttributes(FilePath file, SftpFileAttributes attributes, int version, bool flag)
         {
-            if (!file.w())
+            if (!file.PathExists())
             {
                 return false;
             }
             var permissions = 0;
-            if (file.DJ())
+            if (file.IsExistingDirectory())
             {
                 attributes.SetVersion(2);
                 permissions = DefaultDirectoryMode;
@@ -625,7 +625,7 @@ namespace Ixvazo
             {
                 attributes.SetVersion(1);
                 permissions = DefaultFileMode;
-                if (!file.Db())
+                if (!file.CanWrite())
                 {
                     // -129 is ~128, which clears octal 0200, the owner-write bit, when file.Db()
                     // is false.
@@ -635,10 +635,10 @@ namespace Ixvazo
                 {
                     permissions |= 32768;
                 }
-                attributes.SetAccessTime(file.v);
+                attributes.SetAccessTime(file.SizeInBytes);
             }
             attributes.SetPermissions(permissions);
-            long lastModified = file.Y();
+            long lastModified = file.LastWriteMillis();
             // The millisecond remainder is scaled to nanoseconds, so 1234 ms gives 234 * 1000000 =
             // 234000000. The same value is stored in every nanos field.
             var nanos = (int)((lastModified % 1000L) * 1000000L);
@@ -659,7 +659,7 @@ namespace Ixvazo
         {
             FilePath file = new FilePath(path);
             long time = attributes.GetCreateTime() + attributes.GetCreateNanos() / 1000000;
-            file.H(time);
+            file.TrySetLastWriteTime(time);
         }
 
         /// <summary>
@@ -715,15 +715,15 @@ namespace Ixvazo
         public static String SerializeAttributes(SftpFileAttributes attributes)
         {
             TextBuffer2 stringBuffer = new TextBuffer2();
-            stringBuffer.yR("MIMEType").yR("=").yR(attributes.GetExtraLabel()).yR(";");
-            stringBuffer.yR("AllocationSize").yR("=").yR(attributes.GetExtendedSize().ToString()).yR(";");
-            stringBuffer.yR("ATimeNS").yR("=").yR(attributes.GetAccessNanos().ToString()).yR(";");
-            stringBuffer.yR("MTimeNS").yR("=").yR(attributes.GetCreateNanos().ToString()).yR(";");
-            stringBuffer.yR("CreateTimeNS").yR("=").yR(attributes.GetModifyNanos().ToString()).yR(";");
-            stringBuffer.yR("TextHint").yR("=").yR(attributes.GetExtensionFlags().ToString()).yR(";");
-            stringBuffer.yR("LinkCount").yR("=").yR(attributes.GetExtraNumber().ToString()).yR(";");
-            stringBuffer.yR("UntranslatedName").yR("=").yR(attributes.GetExtraValue());
-            return stringBuffer.r();
+            stringBuffer.AppendText("MIMEType").AppendText("=").AppendText(attributes.GetExtraLabel()).AppendText(";");
+            stringBuffer.AppendText("AllocationSize").AppendText("=").AppendText(attributes.GetExtendedSize().ToString()).AppendText(";");
+            stringBuffer.AppendText("ATimeNS").AppendText("=").AppendText(attributes.GetAccessNanos().ToString()).AppendText(";");
+            stringBuffer.AppendText("MTimeNS").AppendText("=").AppendText(attributes.GetCreateNanos().ToString()).AppendText(";");
+            stringBuffer.AppendText("CreateTimeNS").AppendText("=").AppendText(attributes.GetModifyNanos().ToString()).AppendText(";");
+            stringBuffer.AppendText("TextHint").AppendText("=").AppendText(attributes.GetExtensionFlags().ToString()).AppendText(";");
+            stringBuffer.AppendText("LinkCount").AppendText("=").AppendText(attributes.GetExtraNumber().ToString()).AppendText(";");
+            stringBuffer.AppendText("UntranslatedName").AppendText("=").AppendText(attributes.GetExtraValue());
+            return stringBuffer.GetString();
         }
 
         /// <summary>
@@ -837,7 +837,7 @@ namespace Ixvazo
                 {
                     basePath = basePath + "/";
                 }
-                return new TextBuffer2().yR(basePath).yR(path).r();
+                return new TextBuffer2().AppendText(basePath).AppendText(path).GetString();
             }
             return DictionaryHelper.j(basePath, path).Replace("\\", KeyExchangeAlgorithms.PathSeparator);
         }
@@ -949,7 +949,7 @@ namespace Ixvazo
         /// </summary>
         public static void InsertByPriority(ByteBuffer4 packet, ObjectList queue)
         {
-            if (queue.w() == 0)
+            if (queue.GetCount() == 0)
             {
                 queue.Add(packet);
                 return;
@@ -963,21 +963,21 @@ namespace Ixvazo
             }
 
             // Fast path: a value above the tail's value is appended without scanning.
-            if (((ByteBuffer4)queue.j()).ReadInt32At(1) < priority)
+            if (((ByteBuffer4)queue.LastElement()).ReadInt32At(1) < priority)
             {
                 queue.Add(packet);
                 return;
             }
 
-            for (var index = queue.w() - 2; index >= 0; index--)
+            for (var index = queue.GetCount() - 2; index >= 0; index--)
             {
-                if (((ByteBuffer4)queue.U(index)).ReadInt32At(1) < priority)
+                if (((ByteBuffer4)queue.Get(index)).ReadInt32At(1) < priority)
                 {
-                    queue.uo(packet, index + 1);
+                    queue.InsertAt(packet, index + 1);
                     return;
                 }
             }
-            queue.uo(packet, 0);
+            queue.InsertAt(packet, 0);
         }
 
         /// <summary>

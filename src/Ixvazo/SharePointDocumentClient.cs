@@ -1590,7 +1590,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             try
             {
                     FilePath file = new FilePath(fileName);
-                    file.Q();
+                    file.DeletePath();
             }
             catch (System.Exception)
             {
@@ -1875,8 +1875,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         // yields 0 or empty.
                         if (documentIndex < 0)
                             return documentFields.GetCount().ToString();
-                        if (documentFieldLists.w() > documentIndex)
-                            return ((StringPairList)documentFieldLists.U(documentIndex)).GetCount().ToString();
+                        if (documentFieldLists.GetCount() > documentIndex)
+                            return ((StringPairList)documentFieldLists.Get(documentIndex)).GetCount().ToString();
                         return "0";
                     }
             }
@@ -1886,8 +1886,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     {
                         if (documentIndex < 0)
                             return documentFields.GetLeft(property.GetIndex());
-                        if (documentFieldLists.w() > documentIndex)
-                            return ((StringPairList)documentFieldLists.U(documentIndex)).GetLeft(property.GetIndex());
+                        if (documentFieldLists.GetCount() > documentIndex)
+                            return ((StringPairList)documentFieldLists.Get(documentIndex)).GetLeft(property.GetIndex());
                         return "";
                     }
             }
@@ -1896,8 +1896,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     // This branch always returns, whether or not a value was supplied.
                     if (documentIndex < 0)
                         return documentFields.GetRight(property.GetIndex());
-                    if (documentFieldLists.w() > documentIndex)
-                        return ((StringPairList)documentFieldLists.U(documentIndex)).GetRight(property.GetIndex());
+                    if (documentFieldLists.GetCount() > documentIndex)
+                        return ((StringPairList)documentFieldLists.Get(documentIndex)).GetRight(property.GetIndex());
                     return "";
             }
             else if (property.IsNamed("Query"))
@@ -2014,7 +2014,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     {
             // The percent value is computed by the tracker for this transfer index before the
             // event is forwarded.
-            ForwardChunk(index, position, ProgressTrackers[index].X(position), data);
+            ForwardChunk(index, position, ProgressTrackers[index].ComputePercent(position), data);
     }
     //----------------------------------------------------------------------------
     public override void ForwardChunk(int index, long position, int percent, byte[] data)
@@ -2075,10 +2075,10 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     /// </summary>
     public void CreateTempFile(TextBuffer path)
     {
-            FilePath file = FilePath.Q(tempPath.H());
+            FilePath file = FilePath.TempPathIn(tempPath.H());
             string name =
-            file.Dw();
-            file.Q();
+            file.FullPathOrGiven();
+            file.DeletePath();
             path.m(name);
     }
     //----------------------------------------------------------------------------

@@ -1090,9 +1090,9 @@ namespace Ixvazo
 		{
 			output.m("<Fields>");
 
-			for (int index = 0; index < fields.w(); index++)
+			for (int index = 0; index < fields.GetCount(); index++)
 			{
-				SiteRequestOptions field = (SiteRequestOptions)fields.U(index);
+				SiteRequestOptions field = (SiteRequestOptions)fields.Get(index);
 			
 				if(CompareIgnoreCase(method, "new") != 0 || field.GetRetryCount() == 0)
 				{
@@ -1309,7 +1309,7 @@ namespace Ixvazo
 			{
 				int index = property.GetIndex();
 
-				if(index < 0 || index >= fields.w())
+				if(index < 0 || index >= fields.GetCount())
 				{
 					if(property.IsValueless())
 						return "";
@@ -1317,7 +1317,7 @@ namespace Ixvazo
 					throw new PgpException(912, "Index out of bounds.");
 				}
 
-				SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+				SiteRequestOptions column = (SiteRequestOptions)fields.Get(index);
 
 				if(property.IsValueless())
 					return column.IsSiteAdmin().ToString() ?? "";
@@ -1332,12 +1332,12 @@ namespace Ixvazo
 				{
 					int index = property.GetIndex();
 
-					if(index < 0 || index >= fields.w())
+					if(index < 0 || index >= fields.GetCount())
 					{
 						return "";
 					}
 
-					SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+					SiteRequestOptions column = (SiteRequestOptions)fields.Get(index);
 					TextBuffer value = new TextBuffer();
 
 					FindCustomizationProperty(column, "SspId", value);
@@ -1351,12 +1351,12 @@ namespace Ixvazo
 				{
 					int index = property.GetIndex();
 
-					if(index < 0 || index >= fields.w())
+					if(index < 0 || index >= fields.GetCount())
 					{
 						return "";
 					}
 
-					SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+					SiteRequestOptions column = (SiteRequestOptions)fields.Get(index);
 					TextBuffer value = new TextBuffer();
 
 					FindCustomizationProperty(column, "TermSetId", value);
@@ -1368,12 +1368,12 @@ namespace Ixvazo
 			{
 				int index = property.GetIndex();
 
-				if(index < 0 || index >= fields.w())
+				if(index < 0 || index >= fields.GetCount())
 				{
 					return "";
 				}
 
-				SiteRequestOptions column = (SiteRequestOptions)fields.U(index);
+				SiteRequestOptions column = (SiteRequestOptions)fields.Get(index);
 				TextBuffer value = new TextBuffer();
 
 				FindCustomizationProperty(column, "AnchorId", value);

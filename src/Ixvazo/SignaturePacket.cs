@@ -721,18 +721,18 @@ namespace Ixvazo
 		private Packet FindSubpacket(int tag)
 		{
 			ObjectList subpackets = ResetBuffer();
-			for (int i = 0; i < subpackets.w(); i++)
+			for (int i = 0; i < subpackets.GetCount(); i++)
 			{
-				Packet subpacket = (Packet)subpackets.U(i);
+				Packet subpacket = (Packet)subpackets.Get(i);
 				if (subpacket.GetTag() == tag)
 				{
 					return subpacket;
 				}
 			}
 			subpackets = GetUnhashedSubpackets();
-			for (int j = 0; j < subpackets.w(); j++)
+			for (int j = 0; j < subpackets.GetCount(); j++)
 			{
-				Packet subpacket = (Packet)subpackets.U(j);
+				Packet subpacket = (Packet)subpackets.Get(j);
 				if (subpacket.GetTag() == tag)
 				{
 					return subpacket;
@@ -1093,9 +1093,9 @@ namespace Ixvazo
 		{
 			TextBuffer buffer = new TextBuffer();
 			TextBuffer body = new TextBuffer();
-			for (int i = 0; subpackets != null && i < subpackets.w(); i++)
+			for (int i = 0; subpackets != null && i < subpackets.GetCount(); i++)
 			{
-				Packet subpacket = (Packet)subpackets.U(i);
+				Packet subpacket = (Packet)subpackets.Get(i);
 				if (!subpacket.IsSubpacket())
 				{
 					throw new PgpException(106, PgpCryptoHelper.GetErrorDescription(106));

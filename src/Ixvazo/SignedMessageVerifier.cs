@@ -785,12 +785,12 @@ namespace Ixvazo
 				ObjectList rdns = info.Sid.x.l.Items;
 				string issuer = "";
 
-				for (int rdnIndex = 0; rdnIndex < rdns.w(); rdnIndex++)
+				for (int rdnIndex = 0; rdnIndex < rdns.GetCount(); rdnIndex++)
 				{
-					ObjectList atvs = ((RelativeDistinguishedName) rdns.U(rdnIndex)).Items;
-					for (int atvIndex = 0; atvIndex < atvs.w(); atvIndex++)
+					ObjectList atvs = ((RelativeDistinguishedName) rdns.Get(rdnIndex)).Items;
+					for (int atvIndex = 0; atvIndex < atvs.GetCount(); atvIndex++)
 					{
-						AttributeTypeAndValue atv = (AttributeTypeAndValue) atvs.U(atvIndex);
+						AttributeTypeAndValue atv = (AttributeTypeAndValue) atvs.Get(atvIndex);
 						string typeName = atv.AttributeType.objectId;
 						string value = "";
 						if (atv.AttributeValue.expectedTag == 30)
@@ -825,12 +825,12 @@ namespace Ixvazo
 				PgpException[] error = new PgpException[1];
 
 				// Look for a matching certificate in the provided signing certificates first.
-				Log(logger, 1, "VERIFY", "Attempting to find a matching certificate in SignerCerts. SignerCerts count: " + signerCerts.w().ToString());
+				Log(logger, 1, "VERIFY", "Attempting to find a matching certificate in SignerCerts. SignerCerts count: " + signerCerts.GetCount().ToString());
 
 				CertificateManager2 match = FindMatchingCertificate(issuer, serial, keyId, signerCerts, true, logger, error);
 
 				// If no signing certificates were provided, look in the certificates included in the signature.
-				if (match == null && signerCerts.w() == 0)
+				if (match == null && signerCerts.GetCount() == 0)
 				{
 					Log(logger, 1, "VERIFY", "Attempting to find a matching certificate in signature (" + CertificateEncoding.NormalizeDistinguishedName(issuer) + ")");
 					match = FindMatchingCertificate(issuer, serial, keyId, certificates, false, logger, error);
@@ -856,13 +856,13 @@ namespace Ixvazo
 					}
 
 					// ERROR_INVALID_SIGNING_CERTIFICATE
-					if (signerCerts != null && signerCerts.w() > 0)
+					if (signerCerts != null && signerCerts.GetCount() > 0)
 					{
 						throw new ValidationException(ErrorCodes.ErrorCode201, "The certificate specified does not match the signature. The expected certificate's serial number is: " + serial + ".");
 					}
 
 					// ERROR_NO_SIGNING_CERTIFICATE
-					if (certificates == null || certificates.w() == 0)
+					if (certificates == null || certificates.GetCount() == 0)
 					{
 						throw new ValidationException(ErrorCodes.ErrorCode198, "A certificate was not provided, and was not included in the signed message. The expected certificate's serial number is: " + serial + ".");
 					}
@@ -875,9 +875,9 @@ namespace Ixvazo
 
 				// Collect the certificates that follow the signer certificate in the signature.
 				bool afterSigner = false;
-				for (int certIndex = 0; certIndex < certificates.w(); certIndex++)
+				for (int certIndex = 0; certIndex < certificates.GetCount(); certIndex++)
 				{
-					CertificateManager2 candidate = (CertificateManager2) certificates.U(certIndex);
+					CertificateManager2 candidate = (CertificateManager2) certificates.Get(certIndex);
 
 					if (afterSigner)
 					{
@@ -896,9 +896,9 @@ namespace Ixvazo
 					string[] message = new string[1];
 					ObjectList chain = new ObjectList();
 
-					for (int chainIndex = 0; chainIndex < chainCertificates.w(); chainIndex++)
+					for (int chainIndex = 0; chainIndex < chainCertificates.GetCount(); chainIndex++)
 					{
-						chain.Add(StringHelper.wq(((CertificateManager2) chainCertificates.U(chainIndex)).GetKeyBytes()));
+						chain.Add(StringHelper.wq(((CertificateManager2) chainCertificates.Get(chainIndex)).GetKeyBytes()));
 					}
 
 					uint chainResult = CertificateEncoding.VerifyServerCertificate(match, chain, "", "", 0, null, null, warning, message);
@@ -1117,7 +1117,7 @@ namespace Ixvazo
 		/// </summary>
 		private CertificateManager2 FindMatchingCertificate(string issuer, string serial, byte[] keyId, ObjectList candidates, bool allowStore, IStreamBuffer log, PgpException[] error)
 		{
-			if (candidates == null || candidates.w() == 0)
+			if (candidates == null || candidates.GetCount() == 0)
 			{
 				return null;
 			}
@@ -1125,9 +1125,9 @@ namespace Ixvazo
 			CertificateManager2 found = null;
 			issuer = CertificateEncoding.NormalizeDistinguishedName(issuer);
 
-			for (int index = 0; index < candidates.w(); index++)
+			for (int index = 0; index < candidates.GetCount(); index++)
 			{
-				CertificateManager2 candidate = (CertificateManager2) candidates.U(index);
+				CertificateManager2 candidate = (CertificateManager2) candidates.Get(index);
 
 				if (log != null && log.GetStatus() >= 2 && log.GetEnabled())
 				{
@@ -1157,9 +1157,9 @@ namespace Ixvazo
 			// If the certificate is not in the list, look it up through a wildcard store entry.
 			if (allowStore && found == null)
 			{
-				for (int index = 0; index < candidates.w(); index++)
+				for (int index = 0; index < candidates.GetCount(); index++)
 				{
-					CertificateManager2 storeEntry = (CertificateManager2) candidates.U(index);
+					CertificateManager2 storeEntry = (CertificateManager2) candidates.Get(index);
 					if (storeEntry != null && storeEntry.GetKeyPassword().Equals("*"))
 					{
 						try
@@ -1211,9 +1211,9 @@ namespace Ixvazo
 				string name = CertificateEncoding.OidToName(reader.ReadObjectIdString());
 
 				bool known = false;
-				for (int index = 0; index < names.w(); index++)
+				for (int index = 0; index < names.GetCount(); index++)
 				{
-					if (names.U(index).Equals(name))
+					if (names.Get(index).Equals(name))
 					{
 						known = true;
 						break;
@@ -1227,15 +1227,15 @@ namespace Ixvazo
 
 			text = "";
 
-			for (int index = 0; index < names.w(); index++)
+			for (int index = 0; index < names.GetCount(); index++)
 			{
 				if (index == 0)
 				{
-					text += names.U(index)?.ToString();
+					text += names.Get(index)?.ToString();
 				}
 				else
 				{
-					text = text + "," + names.U(index)?.ToString();
+					text = text + "," + names.Get(index)?.ToString();
 				}
 			}
 
@@ -1283,9 +1283,9 @@ namespace Ixvazo
 
 			HeaderBlock.ParseInto(lines, headers);
 
-			for (int index = 0; index < lines.w(); index++)
+			for (int index = 0; index < lines.GetCount(); index++)
 			{
-				TextAccumulator line = (TextAccumulator) lines.N(index);
+				TextAccumulator line = (TextAccumulator) lines.Get(index);
 
 				if (line.MatchesPrefix("Content-Type"))
 				{

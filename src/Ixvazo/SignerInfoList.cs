@@ -15,13 +15,13 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			for (int i = 0; i < children.w(); i++)
+			for (int i = 0; i < children.GetCount(); i++)
 			{
-				if (!(children.U(i) is SignerInfo))
+				if (!(children.Get(i) is SignerInfo))
 				{
 					throw new PgpException(222, "Type validation error in SignerInfos.");
 				}
-				((SignerInfo)children.U(i)).WriteTo(encoder);
+				((SignerInfo)children.Get(i)).WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());

@@ -230,10 +230,10 @@ namespace Ixvazo
                 // add certs to the collection
                 CertificateChoiceSet certsToPublish = new CertificateChoiceSet();
 
-                for (int i = 0; i < certs.w(); ++i)
+                for (int i = 0; i < certs.GetCount(); ++i)
                 {
 
-                    CertificateManager2 cert = (CertificateManager2)certs.U(i);
+                    CertificateManager2 cert = (CertificateManager2)certs.Get(i);
                     Log(pg, 1, "Signing with certificate \"" + CertificateEncoding.NormalizeDistinguishedName(cert.GetCommonName()) + "\"", "SIGN");
                     SignedCertificateBody issuerAndSerialNumber = ParseCertificate(cert);
                     SignerInfo signerInfo = CreateSignerInfo(content, messageDigestAlgorithm, signedAttributes, issuerAndSerialNumber, cert, wrapDigestInfo, usePss, sidType, capabilities);

@@ -142,11 +142,11 @@ namespace Ixvazo
             if (this.values != null)
             {
                 TextBuffer2 buffer = new TextBuffer2();
-                for (int i = 0; i < this.values.w(); i++)
+                for (int i = 0; i < this.values.GetCount(); i++)
                 {
-                    buffer.yR((string)this.values.U(i)).yR(separator);
+                    buffer.AppendText((string)this.values.Get(i)).AppendChar(separator);
                 }
-                return buffer.r();
+                return buffer.GetString();
             }
             return "";
         }
@@ -157,7 +157,7 @@ namespace Ixvazo
         /// </summary>
         public bool GetValue()
         {
-            return this.values != null && this.values.w() > 0;
+            return this.values != null && this.values.GetCount() > 0;
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Ixvazo
             ObjectList otherValues = element.values;
             if (typeCode != element.typeCode || this.minLength != element.minLength || maxLength != element.maxLength)
                 return false;
-            return (ownValues != null ? ownValues.w() : 0) == (otherValues != null ? otherValues.w() : 0);
+            return (ownValues != null ? ownValues.GetCount() : 0) == (otherValues != null ? otherValues.GetCount() : 0);
         }
 
         /// <summary>

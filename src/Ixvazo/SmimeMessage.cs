@@ -647,11 +647,11 @@ namespace Ixvazo {
 
 		public string FormatHeaders(ObjectList headers) {
 			string result = "";
-			for (int index = 0; index < headers.w(); index++) {
-				if (((TextAccumulator)headers.N(index)).GetPrefix().Length > 0) {
-					result = result + ((TextAccumulator)headers.N(index)).GetPrefix() + ":";
+			for (int index = 0; index < headers.GetCount(); index++) {
+				if (((TextAccumulator)headers.Get(index)).GetPrefix().Length > 0) {
+					result = result + ((TextAccumulator)headers.Get(index)).GetPrefix() + ":";
 				}
-				result = result + " " + ((TextAccumulator)headers.N(index)).GetContent() + "\r\n";
+				result = result + " " + ((TextAccumulator)headers.Get(index)).GetContent() + "\r\n";
 			}
 			return result;
 		}
@@ -792,8 +792,8 @@ namespace Ixvazo {
 
 		public string FormatHeadersWithSpace(ObjectList headers) {
 			string result = "";
-			for (int index = 0; index < headers.w(); index++) {
-				TextAccumulator header = (TextAccumulator)headers.N(index);
+			for (int index = 0; index < headers.GetCount(); index++) {
+				TextAccumulator header = (TextAccumulator)headers.Get(index);
 				if (header.GetPrefix().Length > 0) {
 					result = result + header.GetPrefix() + ": ";
 				}
@@ -1200,7 +1200,7 @@ namespace Ixvazo {
 				verifier.SetRequirePss(RequirePss);
 				SigningOptions options = verifier.VerifyDetached(signature, content);
 				this.VerifiedCertificates = new ObjectList();
-				this.VerifiedCertificates.F((System.Collections.ICollection)verifier.GetChainCertificates());
+				this.VerifiedCertificates.AddAll((System.Collections.ICollection)verifier.GetChainCertificates());
 				this.VerifiedSigner = options.Certificate;
 				SetDigestAlgorithmName(options.Reason);
 				this.ResultData = options.Content;
@@ -1239,19 +1239,19 @@ namespace Ixvazo {
 					certificate = new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.CertificateBody.D());
 				}
 				if (certificate != null) {
-					if (builder.y > 0) {
-						builder.yR("\r\n");
+					if (builder.Length > 0) {
+						builder.AppendText("\r\n");
 					}
-					builder.yR(certificate.GetIssuerHash());
+					builder.AppendText(certificate.GetIssuerHash());
 				}
 			}
-			return builder.r();
+			return builder.GetString();
 		}
 
 		private ObjectList GetVerificationCertificates() {
 			ObjectList certificates = new ObjectList();
-			if (this.AdditionalCertificates != null && this.AdditionalCertificates.w() > 0) {
-				certificates.F((System.Collections.ICollection)this.AdditionalCertificates);
+			if (this.AdditionalCertificates != null && this.AdditionalCertificates.GetCount() > 0) {
+				certificates.AddAll((System.Collections.ICollection)this.AdditionalCertificates);
 			}
 			if (this.VerifiedSigner != null) {
 				certificates.Add((object)this.VerifiedSigner);
@@ -1353,7 +1353,7 @@ namespace Ixvazo {
 				this.GetPipeline().Reset();
 			}
 			if (this.CustomOutputStream == null && this.outputFilePath.Length > 0 && !this.overwriteAllowed) {
-				if (new FilePath(this.outputFilePath).w()) {
+				if (new FilePath(this.outputFilePath).PathExists()) {
 					throw new PgpException(10289, "OutputFile already exists and Overwrite is False.");
 				}
 			}
@@ -1499,8 +1499,8 @@ namespace Ixvazo {
 
 		protected internal void RequireEncryptionCertificate() {
 			int count = 0;
-			for (int index = 0; index < this.EncryptionCertificates.w(); index++) {
-				if (((CertificateManager2)this.EncryptionCertificates.N(index)).GetPublicBytes().Length != 0) {
+			for (int index = 0; index < this.EncryptionCertificates.GetCount(); index++) {
+				if (((CertificateManager2)this.EncryptionCertificates.Get(index)).GetPublicBytes().Length != 0) {
 					count++;
 				}
 			}
@@ -1515,7 +1515,7 @@ namespace Ixvazo {
 			for (int index = 0; index < lines.Length; index++) {
 				int colon = lines[index].IndexOf(":",System.StringComparison.Ordinal);
 				if (colon == -1 || lines[index][0] == ' ' || lines[index][0] == '\t') {
-					TextAccumulator last = (TextAccumulator)headers.j();
+					TextAccumulator last = (TextAccumulator)headers.LastElement();
 					last.SetContent(last.GetContent() + "\r\n" + lines[index]);
 				}
 				else {
@@ -1585,7 +1585,7 @@ namespace Ixvazo {
 			ObjectList headers = (ObjectList)this.MessageHeaders.Clone();
 			switch (action) {
 				case 2:
-					if (headers.w() == 0) {
+					if (headers.GetCount() == 0) {
 						headers.Add((object)new TextAccumulator("Content-Type", "text/plain; charset=\"iso-8859-1\""));
 						headers.Add((object)new TextAccumulator("Content-Transfer-Encoding", "8bit"));
 					}
@@ -1601,7 +1601,7 @@ namespace Ixvazo {
 								this.preserveContentEncoding = true;
 							}
 						}
-						if (headers.w() == 0) {
+						if (headers.GetCount() == 0) {
 							headers.Add((object)new TextAccumulator("Content-Type", types == null ? "text/plain; charset=\"iso-8859-1\"" : types[0]));
 							headers.Add((object)new TextAccumulator("Content-Transfer-Encoding", types == null ? "7bit" : types[1]));
 						}
@@ -1619,7 +1619,7 @@ namespace Ixvazo {
 								headers.Add((object)new TextAccumulator("Content-Type", InputContentType));
 							}
 							else {
-								((TextAccumulator)headers.U(index)).SetContent(this.InputContentType);
+								((TextAccumulator)headers.Get(index)).SetContent(this.InputContentType);
 							}
 						}
 						if (!StringHelper.Ht(this.InputContentTransferEncoding)) {
@@ -1628,7 +1628,7 @@ namespace Ixvazo {
 								headers.Add((object)new TextAccumulator("Content-Transfer-Encoding", this.InputContentTransferEncoding));
 							}
 							else {
-								((TextAccumulator)headers.U(index)).SetContent(this.InputContentTransferEncoding);
+								((TextAccumulator)headers.Get(index)).SetContent(this.InputContentTransferEncoding);
 							}
 						}
 						break;
@@ -1638,8 +1638,8 @@ namespace Ixvazo {
 		}
 
 		private int FindHeaderIndex(ObjectList headers, string name) {
-			for (int index = 0; index < headers.w(); index++) {
-				TextAccumulator header = (TextAccumulator)headers.N(index);
+			for (int index = 0; index < headers.GetCount(); index++) {
+				TextAccumulator header = (TextAccumulator)headers.Get(index);
 				if (header != null && StringHelper.DG(header.GetPrefix().ToLower(System.Globalization.CultureInfo.InvariantCulture), name.ToLower(System.Globalization.CultureInfo.InvariantCulture)) == 0) {
 					return index;
 				}

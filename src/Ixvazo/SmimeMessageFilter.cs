@@ -970,14 +970,14 @@ namespace Ixvazo
             string[] error = new string[1];
             
             HeaderBlock.ParseLines(headers, text, error);
-            if (error[0] != null || headers.w() == 0)
+            if (error[0] != null || headers.GetCount() == 0)
             {
                 return false;
             }
 
-            for (int headerIndex = 0; headerIndex < headers.w(); headerIndex++)
+            for (int headerIndex = 0; headerIndex < headers.GetCount(); headerIndex++)
             {
-                string name = ((TextAccumulator)headers.N(headerIndex)).GetPrefix();
+                string name = ((TextAccumulator)headers.Get(headerIndex)).GetPrefix();
                 for (int charIndex = 0; charIndex < name.Length; charIndex++)
                 {
                     char current = name[charIndex];

@@ -65,20 +65,20 @@ namespace Ixvazo
 
 		public CertificateManager2 IsReady()
 		{
-			if (certificates.w() <= 0)
+			if (certificates.GetCount() <= 0)
 			{
 				return null;
 			}
-			return (CertificateManager2)certificates.U(0);
+			return (CertificateManager2)certificates.Get(0);
 		}
 
 		public CertificateManager2 GetCharsetModeValue()
 		{
-			if (certificates.w() <= 1)
+			if (certificates.GetCount() <= 1)
 			{
 				return null;
 			}
-			return (CertificateManager2)certificates.U(1);
+			return (CertificateManager2)certificates.Get(1);
 		}
 
 		/// <summary>
@@ -89,11 +89,11 @@ namespace Ixvazo
 		{
 			if (certificate != null)
 			{
-				while (certificates.w() < 2)
+				while (certificates.GetCount() < 2)
 				{
 					certificates.Add(null);
 				}
-				certificates.r(certificate, 1);
+				certificates.Set(certificate, 1);
 			}
 		}
 
@@ -104,13 +104,13 @@ namespace Ixvazo
 		{
 			if (certificate != null)
 			{
-				if (certificates.w() == 0)
+				if (certificates.GetCount() == 0)
 				{
 					certificates.Add(certificate);
 				}
 				else
 				{
-					certificates.r(certificate, 0);
+					certificates.Set(certificate, 0);
 				}
 			}
 		}
@@ -506,7 +506,7 @@ namespace Ixvazo
 				Log(debugLog, 1, "Beginning encryption");
 				// Encryption is always the outermost layer, and the headers of the previous stage
 				// travel inside the enveloped content.
-				output = new EncryptingStream(output, mimeHeaders, recipients, recipients.w(), cipherOid, keyLength, paddingEnabled, digestName, secret, certificateName, encryptionFlags, debugLog);
+				output = new EncryptingStream(output, mimeHeaders, recipients, recipients.GetCount(), cipherOid, keyLength, paddingEnabled, digestName, secret, certificateName, encryptionFlags, debugLog);
 				mimeHeaders = "Mime-Version: 1.0\r\n";
 				mimeHeaders += "Content-Type: application/pkcs7-mime; smime-type=enveloped-data; name=\"smime.p7m\"\r\n";
 				// Encrypted output uses the caller's base64 flag directly, as nothing wraps it

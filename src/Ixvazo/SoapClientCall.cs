@@ -213,9 +213,9 @@ namespace Ixvazo
 		/// <returns>Value of the parameter.</returns>
 		public string SetAuthorizationString(string ParamName)
 		{
-			for (int i = 0; i < parameters.w(); i++)
+			for (int i = 0; i < parameters.GetCount(); i++)
 			{
-				SoapParameter a = (SoapParameter)parameters.N(i);
+				SoapParameter a = (SoapParameter)parameters.Get(i);
 				if (a.GetName().Equals(ParamName))
 				{
 					return a.GetValue();
@@ -353,7 +353,7 @@ namespace Ixvazo
 		/// <summary>Gets the number of method parameters.</summary>
 		public int GetParameterCount()
 		{
-			return parameters.w();
+			return parameters.GetCount();
 		}
 
 		/// <summary>Sets the number of method parameters.</summary>
@@ -363,7 +363,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(202, "SOAPParamCount must be greater than or equal to 0.");
 			}
-			parameters.w(OutputParamCount);
+			parameters.Resize(OutputParamCount);
 		}
 
 		/// <summary>Adds a method parameter to the list of parameters that will be
@@ -382,7 +382,7 @@ namespace Ixvazo
 		/// <summary>Deletes the method parameter at the specified index.</summary>
 		public void SetDelay(int Index)
 		{
-			parameters.qx(Index);
+			parameters.RemoveIndex(Index);
 		}
 
 		/// <summary>Gets a value that specifies whether a node exists at the specified
@@ -402,11 +402,11 @@ namespace Ixvazo
 		/// <summary>Gets the value of the first parameter in the parameter list.</summary>
 		public string GetFirstParameterValue()
 		{
-			if (parameters.w() == 0)
+			if (parameters.GetCount() == 0)
 			{
 				return "";
 			}
-			SoapParameter a = (SoapParameter)parameters.N(0);
+			SoapParameter a = (SoapParameter)parameters.Get(0);
 			if (a == null)
 			{
 				return "";
@@ -635,33 +635,33 @@ namespace Ixvazo
 					case '\n':
 					case '\r':
 					case ' ':
-						sbTarget.yR(p);
+						sbTarget.AppendChar(p);
 						break;
 					case '<':
-						sbTarget.yR("&lt;");
+						sbTarget.AppendText("&lt;");
 						break;
 					case '>':
-						sbTarget.yR("&gt;");
+						sbTarget.AppendText("&gt;");
 						break;
 					case '&':
-						sbTarget.yR("&amp;");
+						sbTarget.AppendText("&amp;");
 						break;
 					case '"':
 						if (unescapeAttrib)
 						{
-							sbTarget.yR("&quot;");
+							sbTarget.AppendText("&quot;");
 						}
 						else
 						{
-							sbTarget.yR(p);
+							sbTarget.AppendChar(p);
 						}
 						break;
 					default:
-						sbTarget.yR(p);
+						sbTarget.AppendChar(p);
 						break;
 				}
 			}
-			return sbTarget.r();
+			return sbTarget.GetString();
 		}
 
 		/// <summary>Executes SOAP calls, sending the SOAP request and receiving the SOAP
@@ -774,7 +774,7 @@ namespace Ixvazo
 		{
 			if (IsLegacyPlatformSecurity() == SoapVersion11)
 			{
-				oStrBldr.yR("SOAPAction: " + soapAction + "\r\n");
+				oStrBldr.AppendText("SOAPAction: " + soapAction + "\r\n");
 			}
 		}
 
@@ -785,9 +785,9 @@ namespace Ixvazo
 		{
 			// First look for an envelope prefix
 			string prfx = GetSoapNamespace();
-			for (int i = 0; i < Address().w(); i++)
+			for (int i = 0; i < Address().GetCount(); i++)
 			{
-				XmlNamespace at = (XmlNamespace)Address().U(i);
+				XmlNamespace at = (XmlNamespace)Address().Get(i);
 				if (StringHelper.DU(prfx, at.GetValue()))
 				{
 					return at.GetPrefix();
@@ -874,9 +874,9 @@ namespace Ixvazo
 				s.j(methodAttributes);
 			}
 			s.j(">");
-			for (int i = 0; i < parameters.w(); i++)
+			for (int i = 0; i < parameters.GetCount(); i++)
 			{
-				SoapParameter mp = (SoapParameter)parameters.N(i);
+				SoapParameter mp = (SoapParameter)parameters.Get(i);
 				if (mp != null)
 				{
 					string mpNm = mp.GetName();
@@ -960,7 +960,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			int parmCount = parser.GetChildNodes().w();
+			int parmCount = parser.GetChildNodes().GetCount();
 			for (int i = 1; i <= parmCount; i++)
 			{
 				if (!parser.IsXPathValid("/Envelope/Body/[1]/[" + i.ToString() + "]"))
@@ -970,17 +970,17 @@ namespace Ixvazo
 				TextBuffer2 attribs = new TextBuffer2();
 				bool firstOnly = true;
 				// Add the attributes
-				for (int j = 0; j < parser.attributeList.w(); j++)
+				for (int j = 0; j < parser.attributeList.GetCount(); j++)
 				{
-					XmlAttribute attrib = (XmlAttribute)parser.attributeList.N(j);
+					XmlAttribute attrib = (XmlAttribute)parser.attributeList.Get(j);
 					if (!firstOnly)
 					{
-						attribs.yR(' ');
+						attribs.AppendChar(' ');
 					}
-					attribs.yR(attrib.a()).yR("=\"").yR(attrib.D()).yR("\"");
+					attribs.AppendText(attrib.a()).AppendText("=\"").AppendText(attrib.D()).AppendText("\"");
 					firstOnly = false;
 				}
-				parameters.Add(new SoapParameter(parser.GetValueText(), parser.GetDomText(), attribs.r()));
+				parameters.Add(new SoapParameter(parser.GetValueText(), parser.GetDomText(), attribs.GetString()));
 			}
 		}
 
@@ -1163,7 +1163,7 @@ namespace Ixvazo
 		{
 			if (direction == 1 && sender != null)
 			{
-				sender.SendRange(direction, bytesTransferred, ProgressTrackers[direction].X(bytesTransferred));
+				sender.SendRange(direction, bytesTransferred, ProgressTrackers[direction].ComputePercent(bytesTransferred));
 			}
 		}
 

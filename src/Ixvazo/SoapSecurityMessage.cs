@@ -212,7 +212,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void SetSignerCaCerts(ObjectList certs)
   {
     this.signerCaCerts.Clear();
-    this.signerCaCerts.F(certs);
+    this.signerCaCerts.AddAll(certs);
   }
   public int GetRootPartEncoding()
   {
@@ -224,25 +224,25 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public int GetSignedHeaderCount()
   {
-    return this.extraSecurityElements.w();
+    return this.extraSecurityElements.GetCount();
   }
   public void SetSignedHeaderCount(int count)
   {
-    this.extraSecurityElements.w(count);
+    this.extraSecurityElements.Resize(count);
   }
   public string GetSignedHeader(int index)
   {
-    if (index >= 0 && index < this.extraSecurityElements.w())
+    if (index >= 0 && index < this.extraSecurityElements.GetCount())
     {
-      return (string) this.extraSecurityElements.U(index);
+      return (string) this.extraSecurityElements.Get(index);
     }
     return "";
   }
   public void SetSignedHeader(int index, string value)
   {
-    if (index >= 0 && index < this.extraSecurityElements.w())
+    if (index >= 0 && index < this.extraSecurityElements.GetCount())
     {
-      this.extraSecurityElements.r((object) value, index);
+      this.extraSecurityElements.Set((object) value, index);
     }
   }
   public bool GetNormalizeIssuerSubject()
@@ -786,9 +786,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void ResetState()
   {
     this.currentOperation = OpNone;
-    for (int index = 0; index < this.attachments.w(); index++)
+    for (int index = 0; index < this.attachments.GetCount(); index++)
     {
-      ((MimePart) this.attachments.U(index)).CloseStreams();
+      ((MimePart) this.attachments.Get(index)).CloseStreams();
     }
     this.attachments.Clear();
     if (this.rootPart != null)
@@ -880,9 +880,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       TextBuffer headers = new TextBuffer();
       headerPart.CopyTransferEncodingTo(headers);
       ObjectList parameters = MimeParameter.ParseParameters(headers.H());
-      for (int index = 0; index < parameters.w(); index++)
+      for (int index = 0; index < parameters.GetCount(); index++)
       {
-        MimeParameter parameter = (MimeParameter) parameters.N(index);
+        MimeParameter parameter = (MimeParameter) parameters.Get(index);
         if (parameter.MatchesName("start"))
         {
           this.startId.m(HeaderBlock.Unfold(parameter.GetValue()));
@@ -1014,9 +1014,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     SetSoapPrefix(this.xmlParser.GetTextContent());
     if (!StringHelper.Ht(this.soapPrefix))
     {
-      for (int nsIndex = 0; nsIndex < this.xmlParser.GetNamespaceList().w(); nsIndex++)
+      for (int nsIndex = 0; nsIndex < this.xmlParser.GetNamespaceList().GetCount(); nsIndex++)
       {
-        XmlNamespace ns = (XmlNamespace) this.xmlParser.GetNamespaceList().U(nsIndex);
+        XmlNamespace ns = (XmlNamespace) this.xmlParser.GetNamespaceList().Get(nsIndex);
         if (ns.GetPrefix().Equals(this.soapPrefix))
         {
           if (ns.GetValue().Equals("http://schemas.xmlsoap.org/soap/envelope/"))
@@ -1070,9 +1070,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         ObjectList children = this.xmlParser.GetChildNodes();
         int securityCount = 0;
         bool found = false;
-        for (int childIndex = 0; childIndex < children.w(); childIndex++)
+        for (int childIndex = 0; childIndex < children.GetCount(); childIndex++)
         {
-          XmlNode child = (XmlNode) children.U(childIndex);
+          XmlNode child = (XmlNode) children.Get(childIndex);
           if (child.MatchesName("Security"))
           {
             foundSecurity = true;
@@ -1080,9 +1080,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             if (!found && child.FindChild("UsernameToken") == null)
             {
               string role = null;
-              for (int attributeIndex = 0; attributeIndex < child.attributes.w(); attributeIndex++)
+              for (int attributeIndex = 0; attributeIndex < child.attributes.GetCount(); attributeIndex++)
               {
-                XmlAttribute attribute = (XmlAttribute) child.attributes.U(attributeIndex);
+                XmlAttribute attribute = (XmlAttribute) child.attributes.Get(attributeIndex);
                 if (attribute.g(roleAttribute))
                 {
                   role = attribute.D();
@@ -1271,9 +1271,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     XmlNode envelope = this.xmlParser.ResolvePath("/Envelope");
     ObjectList references = WsSecurityUtil.FindNodes(signatureNode, "Reference", "http://www.w3.org/2000/09/xmldsig#");
-    for (int referenceIndex = 0; referenceIndex < references.w(); referenceIndex++)
+    for (int referenceIndex = 0; referenceIndex < references.GetCount(); referenceIndex++)
     {
-      XmlNode reference = (XmlNode) references.U(referenceIndex);
+      XmlNode reference = (XmlNode) references.Get(referenceIndex);
       string uri = WsSecurityUtil.GetAttributeValue(reference, "URI");
       LogDebug("Verify ref uri=" + uri);
       string digestMethod = WsSecurityUtil.FindNodeAttributeValue(reference, "DigestMethod", "http://www.w3.org/2000/09/xmldsig#", "Algorithm");
@@ -1352,13 +1352,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   private void VerifySignerChain()
   {
     ObjectList trusted = new ObjectList();
-    for (int index = 0; index < this.signerCaCerts.w(); index++)
+    for (int index = 0; index < this.signerCaCerts.GetCount(); index++)
     {
-      string caCert = (string) this.signerCaCerts.U(index);
+      string caCert = (string) this.signerCaCerts.Get(index);
       CertificateManager2 cert = new CertificateManager2(7, caCert, "", "*");
       trusted.Add((object) cert);
     }
-    if (this.checkSignerChain || trusted.w() > 0)
+    if (this.checkSignerChain || trusted.GetCount() > 0)
     {
       CertificateChainBuilder validator = new CertificateChainBuilder();
       validator.SetTrustedCertificates(trusted);
@@ -1396,19 +1396,19 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     ByteBuffer3 key = new ByteBuffer3();
     int keyIndex = -1;
-    for (int index = 0; index < this.encryptedKeyIds.w(); index++)
+    for (int index = 0; index < this.encryptedKeyIds.GetCount(); index++)
     {
-      if (StringHelper.Ht(keyId) || this.encryptedKeyIds.U(index).Equals((object) keyId))
+      if (StringHelper.Ht(keyId) || this.encryptedKeyIds.Get(index).Equals((object) keyId))
       {
-        if (this.encryptedKeyIds.U(index).Equals((object) keyId))
+        if (this.encryptedKeyIds.Get(index).Equals((object) keyId))
         {
           keyIndex = index;
         }
-        key = (ByteBuffer3) this.decryptedKeys.U(index);
+        key = (ByteBuffer3) this.decryptedKeys.Get(index);
         if (key == null)
         {
           LogDebug("Decrypting Key: " + keyId);
-          XmlNode encryptedKeyNode = this.xmlParser.ResolvePath(this.encryptedKeyPaths.U(index).ToString());
+          XmlNode encryptedKeyNode = this.xmlParser.ResolvePath(this.encryptedKeyPaths.Get(index).ToString());
           XmlNode encryptionMethod = WsSecurityUtil.FindFirstNode(encryptedKeyNode, "EncryptionMethod", "http://www.w3.org/2001/04/xmlenc#");
           string keyAlgorithm = WsSecurityUtil.GetAttributeValue(encryptionMethod, "Algorithm");
           LogDebug("Algorithm: " + keyAlgorithm);
@@ -1435,7 +1435,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           ReportRecipient(index, algorithm);
           if (GetSigningCert() == null)
           {
-            if (this.logLevel >= LogLevelDebug && this.debugKeys.w() > 0)
+            if (this.logLevel >= LogLevelDebug && this.debugKeys.GetCount() > 0)
             {
               LogDebug("It seems that we are debugging, Certificate is null, but we have debug symmetric key, let's continue.");
             }
@@ -1448,26 +1448,26 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           try
           {
             LogDebug("doDecryptKey now");
-            if (GetSigningCert() == null && this.logLevel >= LogLevelDebug && this.debugKeys.w() > 0)
+            if (GetSigningCert() == null && this.logLevel >= LogLevelDebug && this.debugKeys.GetCount() > 0)
             {
               LogDebug("It seems that we are debugging, Certificate is null, try use debug symmetric key");
-              if (this.debugKeys.w() == 1)
+              if (this.debugKeys.GetCount() == 1)
               {
-                LogDebug("There is only one debug symmetric key, just use it: " + this.debugKeys.N(0)?.ToString());
-                if (this.debugKeyIds.w() == 1)
+                LogDebug("There is only one debug symmetric key, just use it: " + this.debugKeys.Get(0)?.ToString());
+                if (this.debugKeyIds.GetCount() == 1)
                 {
-                  LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.N(0)?.ToString());
+                  LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.Get(0)?.ToString());
                 }
-                key.SetContent(StringHelper.wS(this.debugKeys.N(0).ToString()));
+                key.SetContent(StringHelper.wS(this.debugKeys.Get(0).ToString()));
               }
               else
               {
                 LogDebug("Try to find debug symmetric key, by key id: " + keyId);
-                for (int debugIndex = 0; debugIndex < this.debugKeyIds.w(); debugIndex++)
+                for (int debugIndex = 0; debugIndex < this.debugKeyIds.GetCount(); debugIndex++)
                 {
-                  if (StringHelper.DU(this.debugKeyIds.N(debugIndex).ToString(), keyId))
+                  if (StringHelper.DU(this.debugKeyIds.Get(debugIndex).ToString(), keyId))
                   {
-                    string debugKey = this.debugKeys.N(debugIndex).ToString();
+                    string debugKey = this.debugKeys.Get(debugIndex).ToString();
                     LogDebug("OK, found debug symmetric key: " + debugKey);
                     key.SetContent(StringHelper.wS(debugKey));
                     break;
@@ -1484,7 +1484,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
               LogDebug("decrypted symmetric key:" + StringHelper.wy(key.GetBytes()));
               LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.GetBytes()));
             }
-            this.decryptedKeys.r((object) key, index);
+            this.decryptedKeys.Set((object) key, index);
           }
           catch (PgpException ex)
           {
@@ -1517,10 +1517,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     if (keyIndex < 0)
     {
-      if (StringHelper.Ht(keyId) && this.decryptedKeys.w() > 0)
+      if (StringHelper.Ht(keyId) && this.decryptedKeys.GetCount() > 0)
       {
         keyIndex = 0;
-        key = (ByteBuffer3) this.decryptedKeys.U(0);
+        key = (ByteBuffer3) this.decryptedKeys.Get(0);
       }
       else
       {
@@ -1654,7 +1654,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.xmlParser.ExpectXPath(path);
       for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
       {
-        XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().U(childIndex);
+        XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().Get(childIndex);
         if (child.MatchesName("EncryptedData"))
         {
           if (this.logLevel >= LogLevelDebug)
@@ -1726,9 +1726,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
     ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
-    for (int tokenIndex = 0; tokenIndex < binaryTokens.w(); tokenIndex++)
+    for (int tokenIndex = 0; tokenIndex < binaryTokens.GetCount(); tokenIndex++)
     {
-      XmlNode tokenNode = (XmlNode) binaryTokens.U(tokenIndex);
+      XmlNode tokenNode = (XmlNode) binaryTokens.Get(tokenIndex);
       this.tokenIds.Add((object) WsSecurityUtil.GetNamespacedAttribute(tokenNode, "Id", WsuNamespace));
       this.tokenValueTypes.Add((object) WsSecurityUtil.GetAttributeValue(tokenNode, "ValueType"));
       this.tokenValues.Add((object) tokenNode.GetAnnotation());
@@ -1737,9 +1737,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.decryptedKeys.Clear();
     this.encryptedKeyPaths.Clear();
     ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
-    for (int keyIndex = 0; keyIndex < encryptedKeyNodes.w(); keyIndex++)
+    for (int keyIndex = 0; keyIndex < encryptedKeyNodes.GetCount(); keyIndex++)
     {
-      XmlNode keyNode = (XmlNode) encryptedKeyNodes.U(keyIndex);
+      XmlNode keyNode = (XmlNode) encryptedKeyNodes.Get(keyIndex);
       string keyPath = this.securityPath.H() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
       this.encryptedKeyPaths.Add((object) keyPath);
       this.encryptedKeyIds.Add((object) WsSecurityUtil.GetAttributeValue(keyNode, "Id"));
@@ -1790,7 +1790,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     int signatureCount = 0;
     for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
     {
-      XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().U(childIndex);
+      XmlNode child = (XmlNode) this.xmlParser.GetChildNodes().Get(childIndex);
       if (child.MatchesName("Signature"))
       {
         signatureCount++;
@@ -1810,9 +1810,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       return this.rootPart;
     }
-    for (int index = 0; index < this.attachments.w(); index++)
+    for (int index = 0; index < this.attachments.GetCount(); index++)
     {
-      MimePart cached = (MimePart) this.attachments.U(index);
+      MimePart cached = (MimePart) this.attachments.Get(index);
       if (cached.IsMimeTypeMatch(contentId))
       {
         return cached;
@@ -2311,9 +2311,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       string bodyDigest = ComputeReferenceDigest(this.rootSoap.U(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
       string bodyReference = WsSecurityUtil.BuildReferenceElement("#" + bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, bodyDigest);
       references.Add((object) bodyReference);
-      for (int partIndex = 0; partIndex < this.attachments.w(); partIndex++)
+      for (int partIndex = 0; partIndex < this.attachments.GetCount(); partIndex++)
       {
-        MimePart part = (MimePart) this.attachments.U(partIndex);
+        MimePart part = (MimePart) this.attachments.Get(partIndex);
         if (part.IsAppending())
         {
           TextBuffer partId = new TextBuffer();
@@ -2334,9 +2334,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           part.SetEncrypted(true);
         }
       }
-      for (int elementIndex = 0; elementIndex < this.extraSecurityElements.w(); elementIndex++)
+      for (int elementIndex = 0; elementIndex < this.extraSecurityElements.GetCount(); elementIndex++)
       {
-        string element = (string) this.extraSecurityElements.U(elementIndex);
+        string element = (string) this.extraSecurityElements.Get(elementIndex);
         if (!StringHelper.Ht(element))
         {
           XmlStreamParser elementParser = new XmlStreamParser(null, base.SyncLock);
@@ -2347,7 +2347,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             elementId = WsSecurityUtil.CreateUniqueId();
             element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", WsuNamespace, "wsu", elementId);
-            this.extraSecurityElements.r((object) element, elementIndex);
+            this.extraSecurityElements.Set((object) element, elementIndex);
           }
           string elementPrefixes = "xsd xsi";
           if (!this.buildInclusiveNamespaces)
@@ -2362,12 +2362,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     else
     {
-      for (int attachmentIndex = 0; attachmentIndex < this.attachments.w(); attachmentIndex++)
+      for (int attachmentIndex = 0; attachmentIndex < this.attachments.GetCount(); attachmentIndex++)
       {
-        ((MimePart) this.attachments.U(attachmentIndex)).SetEncrypted(false);
+        ((MimePart) this.attachments.Get(attachmentIndex)).SetEncrypted(false);
       }
     }
-    if (references.w() > 0)
+    if (references.GetCount() > 0)
     {
       string keyInfoId = WsSecurityUtil.CreateUniqueId();
       string tokenReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
@@ -2376,13 +2376,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         tokenId = WsSecurityUtil.CreateUniqueId();
         AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", signingCertificate);
-        signingTokenIndex = this.tokenIds.w() - 1;
+        signingTokenIndex = this.tokenIds.GetCount() - 1;
       }
       else if (GetSigningFormat() == TokenFormatPkiPath)
       {
         tokenId = WsSecurityUtil.CreateUniqueId();
         AddBinaryToken(tokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", signingCertificate);
-        signingTokenIndex = this.tokenIds.w() - 1;
+        signingTokenIndex = this.tokenIds.GetCount() - 1;
       }
       string keyInfo = WsSecurityUtil.BuildKeyInfo(GetSigningFormat(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
       string signatureId = WsSecurityUtil.CreateUniqueId();
@@ -2398,7 +2398,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ObjectList encryptedKeys = new ObjectList();
     string encryptedHeader = null;
     string encryptedBody = null;
-    if (this.recipientCerts != null && this.recipientCerts.w() > 0)
+    if (this.recipientCerts != null && this.recipientCerts.GetCount() > 0)
     {
       bool encrypted = false;
       ByteBuffer3 symmetricKey = new ByteBuffer3();
@@ -2424,9 +2424,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
-      for (int cryptIndex = 0; cryptIndex < this.attachments.w(); cryptIndex++)
+      for (int cryptIndex = 0; cryptIndex < this.attachments.GetCount(); cryptIndex++)
       {
-        MimePart part = (MimePart) this.attachments.U(cryptIndex);
+        MimePart part = (MimePart) this.attachments.Get(cryptIndex);
         if (part.IsSigned())
         {
           try
@@ -2456,9 +2456,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           encryptedBody = WsSecurityUtil.BuildEncryptedDataElement(bodyDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedBody, this.wssePrefix);
           dataReferences.Add((object) ("#" + bodyDataId));
         }
-        for (int dataIndex = 0; dataIndex < this.attachments.w(); dataIndex++)
+        for (int dataIndex = 0; dataIndex < this.attachments.GetCount(); dataIndex++)
         {
-          MimePart part = (MimePart) this.attachments.U(dataIndex);
+          MimePart part = (MimePart) this.attachments.Get(dataIndex);
           if (part.IsSigned())
           {
             TextBuffer partId = new TextBuffer();
@@ -2472,7 +2472,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             dataReferences.Add((object) ("#" + partDataId));
           }
         }
-        CertificateManager2 recipient = (CertificateManager2) this.recipientCerts.U(0);
+        CertificateManager2 recipient = (CertificateManager2) this.recipientCerts.Get(0);
         TextBuffer keyDigest = new TextBuffer();
         new DataEncryptor().MapDigestNameToUri(this.keyDigestAlgorithm, keyDigest);
         if (keyDigest.N() == 0)
@@ -2486,13 +2486,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           recipientTokenId = WsSecurityUtil.CreateUniqueId();
           AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3", recipient);
-          keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
+          keyTokenIndexes.Add((object) (this.tokenIds.GetCount() - 1));
         }
         else if (GetEncryptionFormat() == TokenFormatPkiPath)
         {
           recipientTokenId = WsSecurityUtil.CreateUniqueId();
           AddBinaryToken(recipientTokenId, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1", recipient);
-          keyTokenIndexes.Add((object) (this.tokenIds.w() - 1));
+          keyTokenIndexes.Add((object) (this.tokenIds.GetCount() - 1));
         }
         string recipientKeyInfoId = WsSecurityUtil.CreateUniqueId();
         string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(GetEncryptionFormat(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
@@ -2523,47 +2523,47 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       security.r(timestamp);
     }
-    for (int extraIndex = 0; extraIndex < this.extraSecurityElements.w(); extraIndex++)
+    for (int extraIndex = 0; extraIndex < this.extraSecurityElements.GetCount(); extraIndex++)
     {
-      string extra = (string) this.extraSecurityElements.U(extraIndex);
+      string extra = (string) this.extraSecurityElements.Get(extraIndex);
       if (!StringHelper.Ht(extra))
       {
         security.r(extra);
       }
     }
-    if (encryptedKeys.w() > 0)
+    if (encryptedKeys.GetCount() > 0)
     {
-      for (int keyIndex = 0; keyIndex < encryptedKeys.w(); keyIndex++)
+      for (int keyIndex = 0; keyIndex < encryptedKeys.GetCount(); keyIndex++)
       {
-        if (keyTokenIndexes.w() > 0)
+        if (keyTokenIndexes.GetCount() > 0)
         {
           int tokenIndex = 0;
-          if (keyIndex < keyTokenIndexes.w())
+          if (keyIndex < keyTokenIndexes.GetCount())
           {
-            tokenIndex = (int) keyTokenIndexes.U(keyIndex);
+            tokenIndex = (int) keyTokenIndexes.Get(keyIndex);
           }
-          if (tokenIndex >= 0 && tokenIndex < this.tokenIds.w())
+          if (tokenIndex >= 0 && tokenIndex < this.tokenIds.GetCount())
           {
-            security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.U(tokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.U(tokenIndex), (string) this.tokenValues.U(tokenIndex)));
+            security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(tokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(tokenIndex), (string) this.tokenValues.Get(tokenIndex)));
           }
         }
-        security.r(encryptedKeys.U(keyIndex).ToString());
+        security.r(encryptedKeys.Get(keyIndex).ToString());
         hasSecurityContent = true;
       }
     }
-    if (encryptedParts.w() > 0)
+    if (encryptedParts.GetCount() > 0)
     {
-      for (int encryptedPartIndex = 0; encryptedPartIndex < encryptedParts.w(); encryptedPartIndex++)
+      for (int encryptedPartIndex = 0; encryptedPartIndex < encryptedParts.GetCount(); encryptedPartIndex++)
       {
-        security.r(encryptedParts.U(encryptedPartIndex).ToString());
+        security.r(encryptedParts.Get(encryptedPartIndex).ToString());
         hasSecurityContent = true;
       }
     }
     if (!StringHelper.Ht(signature))
     {
-      if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.w())
+      if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.GetCount())
       {
-        security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.U(signingTokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.U(signingTokenIndex), (string) this.tokenValues.U(signingTokenIndex)));
+        security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(signingTokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(signingTokenIndex), (string) this.tokenValues.Get(signingTokenIndex)));
       }
       security.r(signature);
       hasSecurityContent = true;
@@ -2610,7 +2610,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private bool IsMultipart()
   {
-    return this.attachments.w() > 0 || !this.enableSendingSoap;
+    return this.attachments.GetCount() > 0 || !this.enableSendingSoap;
   }
   public void WriteMultipartBody()
   {
@@ -2638,9 +2638,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.rootPart.SetSource(this.partOptions.H());
       this.rootPart.WriteEncodedTo(output);
       output.kG(SecurityProvider.CrLfBytes);
-      for (int index = 0; index < this.attachments.w(); index++)
+      for (int index = 0; index < this.attachments.GetCount(); index++)
       {
-        MimePart part = (MimePart) this.attachments.U(index);
+        MimePart part = (MimePart) this.attachments.Get(index);
         output.kG(StringHelper.wR(separator));
         output.kG(SecurityProvider.CrLfBytes);
         part.SetSource(this.partOptions.H());
@@ -2875,12 +2875,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string tokenValue = null;
     string tokenValueType = "";
     string tokenId = StringHelper.DO(uri, 1);
-    for (int index = 0; index < this.tokenIds.w(); index++)
+    for (int index = 0; index < this.tokenIds.GetCount(); index++)
     {
-      if (this.tokenIds.U(index).Equals((object) tokenId))
+      if (this.tokenIds.Get(index).Equals((object) tokenId))
       {
-        tokenValue = (string) this.tokenValues.U(index);
-        tokenValueType = (string) this.tokenValueTypes.U(index);
+        tokenValue = (string) this.tokenValues.Get(index);
+        tokenValueType = (string) this.tokenValueTypes.Get(index);
         break;
       }
     }
@@ -2909,7 +2909,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void ReportRecipient(int keyIndex, string dataAlgorithm)
   {
-    XmlNode keyInfo = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.encryptedKeyPaths.U(keyIndex).ToString()), "KeyInfo", "http://www.w3.org/2000/09/xmldsig#");
+    XmlNode keyInfo = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.encryptedKeyPaths.Get(keyIndex).ToString()), "KeyInfo", "http://www.w3.org/2000/09/xmldsig#");
     LogDebug("Recipient Key info:");
     LogDebug(this.xmlParser.GetTextRange(keyInfo.line, keyInfo.column));
     CertificateManager2 recipient = GetReferencedCertificate(keyInfo);

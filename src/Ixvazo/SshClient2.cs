@@ -357,10 +357,10 @@ namespace Ixvazo
 					ac.Add(ab[ad]);
 				}
 			}
-			ab = new string[ac.w()];
-			for (int ae = 0; ae < ac.w(); ae++)
+			ab = new string[ac.GetCount()];
+			for (int ae = 0; ae < ac.GetCount(); ae++)
 			{
-				ab[ae] = (string)ac.U(ae);
+				ab[ae] = (string)ac.Get(ae);
 			}
 			this.SetPublicKeyList(ab);
 		}
@@ -951,10 +951,10 @@ namespace Ixvazo
 			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				byte[] array = null;
-				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
+				CertificateKey pK_ = new CertificateKey(ephemeralKey.curveId, serverEcdhPublic);
 				try
 				{
-					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
+					array = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
 				}
 				catch (Exception ex)
 				{
@@ -983,10 +983,10 @@ namespace Ixvazo
 			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				byte[] array = null;
-				CertificateKey pK_ = new CertificateKey(lbp.curveId, serverEcdhPublic);
+				CertificateKey pK_ = new CertificateKey(ephemeralKey.curveId, serverEcdhPublic);
 				try
 				{
-					array = CryptoUtilities.ComputeSharedSecret(lbp, pK_);
+					array = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
 				}
 				catch (Exception ex)
 				{
@@ -1083,9 +1083,9 @@ namespace Ixvazo
 					CryptoUtilities.SetCurveSize(bj, 5);
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
 				}
-				lbp = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
+				ephemeralKey = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
 				byte[] array = SecurityProvider.EmptyBytes;
-				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? lbp.EncodePublicPoint(false) : lbp.rawPublicKey);
+				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? ephemeralKey.EncodePublicPoint(false) : ephemeralKey.rawPublicKey);
 				SetClientDhBytes(array);
 				aa.AppendPrefixed(array);
 				SendPacketDuringKex(aa, true);

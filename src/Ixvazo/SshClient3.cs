@@ -1168,7 +1168,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.SetUploadBytes(TextEncoder.w(value, _obj.GetEncodingName()));
+                _obj.SetUploadBytes(TextEncoder.Encode(value, _obj.GetEncodingName()));
             }
             catch (PgpException ex)
             {

@@ -1595,7 +1595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.WriteInput(TextEncoder.w(value, this.client.GetEncodingName()));
+				this.client.WriteInput(TextEncoder.Encode(value, this.client.GetEncodingName()));
 			}
 			catch (PgpException error)
 			{

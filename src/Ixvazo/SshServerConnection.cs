@@ -249,9 +249,9 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 			byte[] secret = null;
 			// The client's point, which HandleDhKeyExchange stored in clientEcdhPublic, is
 			// combined with the local ECDH key created in ReadAlgorithmList.
-			CertificateKey peerKey = new CertificateKey(lbp.CurveParameters, clientEcdhPublic);
+			CertificateKey peerKey = new CertificateKey(ephemeralKey.CurveParameters, clientEcdhPublic);
 			try {
-				secret = CryptoUtilities.ComputeSharedSecret(lbp, peerKey);
+				secret = CryptoUtilities.ComputeSharedSecret(ephemeralKey, peerKey);
 			} catch(Exception e) {
 				// The failure is reported through WriteTokenCode, and the code then goes on to
 				// build the secret from whatever secret holds.
@@ -281,9 +281,9 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 		}
 		if(KeyExchangeAlgorithms.IsEcdh(KeyExchangeName)) {
 			byte[] secret = null;
-			CertificateKey peerKey = new CertificateKey(lbp.CurveParameters, clientEcdhPublic);
+			CertificateKey peerKey = new CertificateKey(ephemeralKey.CurveParameters, clientEcdhPublic);
 			try {
-				secret = CryptoUtilities.ComputeSharedSecret(lbp, peerKey);
+				secret = CryptoUtilities.ComputeSharedSecret(ephemeralKey, peerKey);
 			} catch(Exception e) {
 				WriteTokenCode(ErrorKeyExchange, PgpException.Describe(e));
 			}
@@ -500,14 +500,14 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
 				}
 
-				lbp = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(algorithm, true);
+				ephemeralKey = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(algorithm, true);
 				byte[] publicKey = SecurityProvider.EmptyBytes;
 				// Curve25519 keys are sent as their raw public key bytes, while NIST curves are
 				// sent as an uncompressed encoded point.
 				if(KeyExchangeName.Equals("curve25519-sha256") || KeyExchangeName.Equals("curve25519-sha256@libssh.org")) {
-					publicKey = lbp.PublicKeyBytes;
+					publicKey = ephemeralKey.PublicKeyBytes;
 				} else {
-					publicKey = lbp.GetEncodedPoint(false);
+					publicKey = ephemeralKey.GetEncodedPoint(false);
 				}
 
 				SetClientDhBytes(publicKey);

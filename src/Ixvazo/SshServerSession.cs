@@ -109,9 +109,9 @@ namespace Ixvazo
             ObjectList algorithms = new ObjectList();
             // Index 0 stands for the primary server certificate and indexes 1..n for the alternate
             // certificates, so the loop runs one past the alternate count.
-            for (int index = 0; index < this.altCertificates.w() + 1; index++)
+            for (int index = 0; index < this.altCertificates.GetCount() + 1; index++)
             {
-                string[] names = this.GetCertificateAlgorithms(index == 0 ? this.serverCertificate : (CertificateManager2)this.altCertificates.U(index - 1));
+                string[] names = this.GetCertificateAlgorithms(index == 0 ? this.serverCertificate : (CertificateManager2)this.altCertificates.Get(index - 1));
                 if (names != null)
                 {
                     for (int position = 0; position < names.Length; position++)
@@ -127,7 +127,7 @@ namespace Ixvazo
             }
             // With no usable certificate the configured list is returned unfiltered; the check for
             // an empty result happens later, when a connection is created.
-            if (algorithms.w() == 0)
+            if (algorithms.GetCount() == 0)
             {
                 return publicKeyAlgorithms;
             }
@@ -424,11 +424,11 @@ namespace Ixvazo
             }
             else if (property.IsNamed("AltSSHCertCount"))
             {
-                if (property.IsValueless()) return altCertificates.w().ToString() ?? "";
+                if (property.IsValueless()) return altCertificates.GetCount().ToString() ?? "";
                 int count = property.GetIntValue();
                 // The list only ever grows to the requested count; a smaller or non-positive count
                 // leaves the existing entries in place.
-                while (count > 0 && altCertificates.w() < count)
+                while (count > 0 && altCertificates.GetCount() < count)
                 {
                     altCertificates.Add((object)new CertificateManager2());
                 }
@@ -438,30 +438,30 @@ namespace Ixvazo
                 int storeTypeIndex = property.GetIndex();
                 // An index past the end gives an empty string instead of an error. A negative
                 // index is not checked here.
-                if (storeTypeIndex >= altCertificates.w()) return "";
-                if (property.IsValueless()) return ((CertificateManager2)altCertificates.U(storeTypeIndex)).GetStoreType().ToString() ?? "";
-                ((CertificateManager2)altCertificates.U(storeTypeIndex)).SetStoreType(property.GetIntValue());
+                if (storeTypeIndex >= altCertificates.GetCount()) return "";
+                if (property.IsValueless()) return ((CertificateManager2)altCertificates.Get(storeTypeIndex)).GetStoreType().ToString() ?? "";
+                ((CertificateManager2)altCertificates.Get(storeTypeIndex)).SetStoreType(property.GetIntValue());
             }
             else if (property.IsNamed("AltSSHCertStore"))
             {
                 int storeIndex = property.GetIndex();
-                if (storeIndex >= altCertificates.w()) return "";
-                if (property.IsValueless()) return StringHelper.wq(((CertificateManager2)altCertificates.U(storeIndex)).GetCertData());
-                ((CertificateManager2)altCertificates.U(storeIndex)).SetCertData(StringHelper.wZ(property.GetRawValue()));
+                if (storeIndex >= altCertificates.GetCount()) return "";
+                if (property.IsValueless()) return StringHelper.wq(((CertificateManager2)altCertificates.Get(storeIndex)).GetCertData());
+                ((CertificateManager2)altCertificates.Get(storeIndex)).SetCertData(StringHelper.wZ(property.GetRawValue()));
             }
             else if (property.IsNamed("AltSSHCertStorePassword"))
             {
                 int passwordIndex = property.GetIndex();
-                if (passwordIndex >= altCertificates.w()) return "";
-                if (property.IsValueless()) return ((CertificateManager2)altCertificates.U(passwordIndex)).GetStorePassword();
-                ((CertificateManager2)altCertificates.U(passwordIndex)).SetStorePassword(property.GetRawValue());
+                if (passwordIndex >= altCertificates.GetCount()) return "";
+                if (property.IsValueless()) return ((CertificateManager2)altCertificates.Get(passwordIndex)).GetStorePassword();
+                ((CertificateManager2)altCertificates.Get(passwordIndex)).SetStorePassword(property.GetRawValue());
             }
             else if (property.IsNamed("AltSSHCertSubject"))
             {
                 int subjectIndex = property.GetIndex();
-                if (subjectIndex >= altCertificates.w()) return "";
-                if (property.IsValueless()) return ((CertificateManager2)altCertificates.U(subjectIndex)).GetSubjectNameText();
-                ((CertificateManager2)altCertificates.U(subjectIndex)).SetKeyAlias(property.GetRawValue());
+                if (subjectIndex >= altCertificates.GetCount()) return "";
+                if (property.IsValueless()) return ((CertificateManager2)altCertificates.Get(subjectIndex)).GetSubjectNameText();
+                ((CertificateManager2)altCertificates.Get(subjectIndex)).SetKeyAlias(property.GetRawValue());
             }
             else if (property.IsNamed("MaxPacketSize"))
             {

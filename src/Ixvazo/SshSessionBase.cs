@@ -127,7 +127,7 @@ namespace Ixvazo
 		protected internal byte[] serverKeyB;
 		protected internal string serverMacName;
 		protected internal byte[] serverKeyF;
-		protected internal CertificateKey lbp;
+		protected internal CertificateKey ephemeralKey;
 		public string serverCompressionName;
 		/// <summary> Cipher used to encrypt outgoing data. </summary>
 		private System.Security.Cryptography.ICryptoTransform outCipher;
@@ -713,11 +713,11 @@ namespace Ixvazo
 							expired.Add(channel);
 						}
 					}
-					for (int i = 0; i < expired.w(); i++)
+					for (int i = 0; i < expired.GetCount(); i++)
 					{
 						try
 						{
-							CloseChannelNow((SshChannel)expired.U(i));
+							CloseChannelNow((SshChannel)expired.Get(i));
 						}
 						catch (PgpException err)
 						{
@@ -1398,7 +1398,7 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				while (receivedPackets.w() == 0)
+				while (receivedPackets.GetCount() == 0)
 				{
 					((ExpectSession)this).GetSyncLock();
 					if (!IsConnected())
@@ -1410,11 +1410,11 @@ namespace Ixvazo
 
 				try
 				{
-					return (ByteBuffer4)receivedPackets.N(0);
+					return (ByteBuffer4)receivedPackets.Get(0);
 				}
 				finally
 				{
-					receivedPackets.qx(0);
+					receivedPackets.RemoveIndex(0);
 				}
 			}
 		}
@@ -3222,9 +3222,9 @@ namespace Ixvazo
 		{
 			int i = 0;
 			CertificateManager2 _cert = null;
-			for (; i < additionalCertificates.w() + 1; i++)
+			for (; i < additionalCertificates.GetCount() + 1; i++)
 			{
-				_cert = i == 0 ? clientCertificate : (CertificateManager2)additionalCertificates.U(i - 1);
+				_cert = i == 0 ? clientCertificate : (CertificateManager2)additionalCertificates.Get(i - 1);
 
 				// Check whether the certificate fits the chosen key algorithm
 				if (_cert.GetKeyAlgorithmId() == 1)
@@ -3968,11 +3968,11 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				while (receivedPackets.w() > 0)
+				while (receivedPackets.GetCount() > 0)
 				{
 					try
 					{
-						ByteBuffer4 myPacket = (ByteBuffer4)receivedPackets.N(0);
+						ByteBuffer4 myPacket = (ByteBuffer4)receivedPackets.Get(0);
 						if (!DispatchMessage(myPacket) && GetMessageType(myPacket) != 82)
 						{
 							return;
@@ -3980,7 +3980,7 @@ namespace Ixvazo
 					}
 					finally
 					{
-						receivedPackets.qx(0);
+						receivedPackets.RemoveIndex(0);
 					}
 				}
 			}
@@ -4304,10 +4304,10 @@ namespace Ixvazo
 
 							if (!DispatchMessage(packetTmp))
 							{
-								receivedPackets.j(packetTmp);
+								receivedPackets.AddItem(packetTmp);
 							}
 							DictionaryHelper.w(SyncLock);
-							if (receivedPackets.w() > 0 && serverCompressionName.Equals("zlib@openssh.com") &&
+							if (receivedPackets.GetCount() > 0 && serverCompressionName.Equals("zlib@openssh.com") &&
 								GetMessageType(packetTmp) == 52)
 							{
 								if (len > 0)
@@ -4648,12 +4648,12 @@ namespace Ixvazo
 			{
 				for (int offset = 0; offset < 16 && start < aa.Length; offset++, start++)
 				{
-					buffer.yR(StringHelper.kk(aa[start], 1, true));
-					buffer.yR(" ");
+					buffer.AppendText(StringHelper.kk(aa[start], 1, true));
+					buffer.AppendText(" ");
 				}
-				buffer.yR("\r\n");
+				buffer.AppendText("\r\n");
 			}
-			return buffer.r();
+			return buffer.GetString();
 		}
 		
 		public void LogInfo(string aa)

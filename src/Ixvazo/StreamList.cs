@@ -9,19 +9,19 @@ namespace Ixvazo
 	{
 		private List<PackedStreamInfo> items = new List<PackedStreamInfo>();
 
-		internal void H(PackedStreamInfo item)
+		internal void AddItem(PackedStreamInfo item)
 		{
 			items.Add(item);
 		}
 
-		internal PackedStreamInfo r(int index)
+		internal PackedStreamInfo Get(int index)
 		{
 			return items[index];
 		}
 
-		internal int a() { return items.Count; }
-		internal void H() { items.Clear(); }
-		internal bool D() { return items.Count == 0; }
-		internal void a(StreamList other) { items.AddRange(other.items); }
+		internal int GetCount() { return items.Count; }
+		internal void Clear() { items.Clear(); }
+		internal bool IsEmpty() { return items.Count == 0; }
+		internal void AddRange(StreamList other) { items.AddRange(other.items); }
 	}
 }

@@ -1118,7 +1118,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static char DF(TextBuffer2 buffer, int index)
 		{
-			return buffer.r()[index];
+			return buffer.GetString()[index];
 		}
 
 		/// <summary>

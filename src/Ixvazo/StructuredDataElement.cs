@@ -43,8 +43,8 @@ namespace Ixvazo {
 		public override string ToString() {
 			string text = "[" + id;
 
-			for (int i = 0; i < paramNames.w(); i++) {
-				text += " " + paramNames.U(i)?.ToString() + "=\"" + paramValues.U(i)?.ToString() + "\"";
+			for (int i = 0; i < paramNames.GetCount(); i++) {
+				text += " " + paramNames.Get(i)?.ToString() + "=\"" + paramValues.Get(i)?.ToString() + "\"";
 			}
 
 			text += "]";
@@ -53,19 +53,19 @@ namespace Ixvazo {
 		}
 
 		public string GetParamName(int index) {
-			return (String)paramNames.U(index);
+			return (String)paramNames.Get(index);
 		}
 
 		public void SetParamName(string name, int index) {
-			paramNames.r(name, index);
+			paramNames.Set(name, index);
 		}
 
 		public string GetParamValue(int index) {
-			return (String)paramValues.U(index);
+			return (String)paramValues.Get(index);
 		}
 
 		public void SetParamValue(string value, int index) {
-			paramValues.r(value, index);
+			paramValues.Set(value, index);
 		}
 
 		public string GetId() {
@@ -77,12 +77,12 @@ namespace Ixvazo {
 		}
 
 		public int GetParamCount() {
-			return paramNames.w();
+			return paramNames.GetCount();
 		}
 
 		public void SetParamCount(int count) {
-			paramNames.w(count);
-			paramValues.w(count);
+			paramNames.Resize(count);
+			paramValues.Resize(count);
 		}
 	}
 }

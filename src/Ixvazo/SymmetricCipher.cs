@@ -253,7 +253,7 @@ namespace Ixvazo
 			try
 			{
 				// The string is turned into bytes by the engine's ht() setting.
-				this.engine.SetSalt(TextEncoder.w(value, this.engine.GetEncodingName()));
+				this.engine.SetSalt(TextEncoder.Encode(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -294,7 +294,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetIv(TextEncoder.w(value, this.engine.GetEncodingName()));
+				this.engine.SetIv(TextEncoder.Encode(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -335,7 +335,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetKey(TextEncoder.w(value, this.engine.GetEncodingName()));
+				this.engine.SetKey(TextEncoder.Encode(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

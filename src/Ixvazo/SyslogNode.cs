@@ -31,8 +31,8 @@ namespace Ixvazo {
 		}
 
 		public XmlNamespace FindEntry(string entryPrefix) {
-			for (int i = children.w() - 1; i >= 0; i--) {
-				XmlNamespace entry = (XmlNamespace)children.U(i);
+			for (int i = children.GetCount() - 1; i >= 0; i--) {
+				XmlNamespace entry = (XmlNamespace)children.Get(i);
 
 				if (entry.GetPrefix().Equals(entryPrefix)) {
 					return entry;

@@ -151,9 +151,9 @@ namespace Ixvazo
 			{
 				return fileLength;
 			}
-			if ((new FilePath(filePath)).w())
+			if ((new FilePath(filePath)).PathExists())
 			{
-				return (new FilePath(filePath)).v;
+				return (new FilePath(filePath)).SizeInBytes;
 			}
 			return -1;
 		}

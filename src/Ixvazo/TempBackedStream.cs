@@ -38,7 +38,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	}
 	private FileAccessor CreateTempFile(FilePath b){
 		try{
-			this.tempFile=FilePath.U("sevenzTemp", "tmpfile", b);
+			this.tempFile=FilePath.WithRandomName("sevenzTemp", "tmpfile", b);
 			return new FileAccessor(this.tempFile, "rw");
 		}catch(IOException d){
 			throw new PgpException(d);
@@ -153,7 +153,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			try{
 				this.file.Close();
 				this.file=null;
-				this.tempFile.Q();
+				this.tempFile.DeletePath();
 				this.tempFile=null;
 			}catch(IOException b){
 				throw new PgpException(b);

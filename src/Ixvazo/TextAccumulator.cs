@@ -231,7 +231,7 @@ namespace Ixvazo {
                     }
                     else if (ch == delimiter && !quoted) {
                         val = Trim(chars, start, i, true, true);
-                        list.j(new MimeParameter(key, val));
+                        list.AddItem(new MimeParameter(key, val));
                         start = i + 1;
                         state = StateKey;
                     }
@@ -243,7 +243,7 @@ namespace Ixvazo {
 
             if (state == MimeParameter.StateValue) {
                 val = Trim(chars, start, i, true, true);
-                list.j(new MimeParameter(key, val));
+                list.AddItem(new MimeParameter(key, val));
             }
 
             // merge the instances (continuations supported)
@@ -251,8 +251,8 @@ namespace Ixvazo {
             string cs = "";
             string lang = "";
             MimeParameter first = null;
-            for (int ii = 0; ii < list.w(); ii++) {
-                var e1 = (MimeParameter)list.N(ii);
+            for (int ii = 0; ii < list.GetCount(); ii++) {
+                var e1 = (MimeParameter)list.Get(ii);
                 key = e1.GetName();
                 val = e1.GetValue();
                 int i1 = key.IndexOf("*0", System.StringComparison.Ordinal);
@@ -280,7 +280,7 @@ namespace Ixvazo {
                 if (first != null && i1 < 0) {
                     if (key.StartsWith(prefix, System.StringComparison.Ordinal)) {
                         first.SetValue(first.GetValue() + val);
-                        list.qx(ii);
+                        list.RemoveIndex(ii);
                     }
                     else {
                         first = null;
@@ -291,8 +291,8 @@ namespace Ixvazo {
             }
 
             // decode the value string
-            for (int ii = 0; ii < list.w(); ii++) {
-                var e1 = (MimeParameter)list.N(ii);
+            for (int ii = 0; ii < list.GetCount(); ii++) {
+                var e1 = (MimeParameter)list.Get(ii);
                 if (e1.extended) {
                     e1.Decode();
                 }
@@ -312,8 +312,8 @@ namespace Ixvazo {
         /// True if the given key exists in the list.</returns>
         public static bool HasParameter(ObjectList vas, string key) {
             int i = 0;
-            while (i < vas.w()) {
-                var e1 = (MimeParameter)vas.N(i);
+            while (i < vas.GetCount()) {
+                var e1 = (MimeParameter)vas.Get(i);
                 if (e1.MatchesName(key)) {
                     return true;
                 }
@@ -334,8 +334,8 @@ namespace Ixvazo {
         /// The value of the given key, empty if the key does not exist.
         /// </returns>
         public static string GetParameterValue(ObjectList vas, string key) {
-            for (int i = 0; i < vas.w(); i++) {
-                var e1 = (MimeParameter) vas.N(i);
+            for (int i = 0; i < vas.GetCount(); i++) {
+                var e1 = (MimeParameter) vas.Get(i);
                 if (e1.MatchesName(key)) {
                     return e1.GetValue();
                 }

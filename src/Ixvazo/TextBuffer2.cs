@@ -26,39 +26,39 @@ namespace Ixvazo
 		}
 
 		/// <summary>Number of characters held.</summary>
-		public int y
+		public int Length
 		{
 			get { return text.Length; }
 		}
 
 		/// <summary>Appends the text (null appends nothing).</summary>
-		public TextBuffer2 yR(string value)
+		public TextBuffer2 AppendText(string value)
 		{
 			if (value != null) text.Append(value);
 			return this;
 		}
 
 		/// <summary>Appends a single character.</summary>
-		public TextBuffer2 yR(char value)
+		public TextBuffer2 AppendChar(char value)
 		{
 			text.Append(value);
 			return this;
 		}
 
-		public void Append(string value) { yR(value); }
-		public void Append(char value) { yR(value); }
+		public void Append(string value) { AppendText(value); }
+		public void Append(char value) { AppendChar(value); }
 
 		/// <summary>Appends count characters of the array starting at offset.</summary>
-		public void Wy(char[] chars, int offset, int count)
+		public void AppendChars(char[] chars, int offset, int count)
 		{
 			if (chars != null && count > 0) text.Append(chars, offset, count);
 		}
 
 		/// <summary>The text held.</summary>
-		public string r() { return text.ToString(); }
-		public string GetText() { return r(); }
-		public string ToText() { return r(); }
-		public override string ToString() { return r(); }
+		public string GetString() { return text.ToString(); }
+		public string GetText() { return GetString(); }
+		public string ToText() { return GetString(); }
+		public override string ToString() { return GetString(); }
 
 		public char this[int index]
 		{
@@ -66,13 +66,13 @@ namespace Ixvazo
 			set { text[index] = value; }
 		}
 
-		public void K(int index, char value)
+		public void SetCharAt(int index, char value)
 		{
 			text[index] = value;
 		}
 
 		/// <summary>Truncates (or pads with NUL) the text to the given length; r(0) empties it.</summary>
-		public void r(int newLength)
+		public void SetLength(int newLength)
 		{
 			text.Length = newLength < 0 ? 0 : newLength;
 		}

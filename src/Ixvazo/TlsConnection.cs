@@ -1932,11 +1932,11 @@ namespace Ixvazo
 				Fail(50, "Invalid length of HELLO_RETRY_REQUEST");
 			}
 			int groupId = 0;
-			for (int i = 0; i < types.w(); i++)
+			for (int i = 0; i < types.GetCount(); i++)
 			{
-				if ((int)types.U(i) == 51)
+				if ((int)types.Get(i) == 51)
 				{
-					byte[] data = (byte[])items.U(i);
+					byte[] data = (byte[])items.Get(i);
 					groupId = (data[0] & 0xFF);
 					groupId <<= 8;
 					groupId |= (data[1] & 0xFF);
@@ -2028,10 +2028,10 @@ namespace Ixvazo
 			ObjectList tls13Groups = new ObjectList();
 			ObjectList ecGroups = new ObjectList();
 			ObjectList signatureSchemes = new ObjectList();
-			for (int i = 0; i < extensionTypes.w(); i++)
+			for (int i = 0; i < extensionTypes.GetCount(); i++)
 			{
-				int type = (int)extensionTypes.U(i);
-				byte[] data = (byte[])extensionData.U(i);
+				int type = (int)extensionTypes.Get(i);
+				byte[] data = (byte[])extensionData.Get(i);
 				switch (type)
 				{
 				default:
@@ -2042,9 +2042,9 @@ namespace Ixvazo
 				{
 					ObjectList versions = new ObjectList();
 					ReadIntList(new ByteBuffer4(data), 1, 2, versions);
-					for (int j = 0; j < versions.w(); j++)
+					for (int j = 0; j < versions.GetCount(); j++)
 					{
-						version = (short)((int)versions.U(j) & 0xFFFF);
+						version = (short)((int)versions.Get(j) & 0xFFFF);
 						try
 						{
 							if (!TlsSession.IsTls13Version(version) || !SupportsTls13())
@@ -2071,9 +2071,9 @@ namespace Ixvazo
 					}
 					string[] tls13GroupNames = StringHelper.g(tls13NamedGroups, ",", true, false);
 					string[] ecGroupNames = StringHelper.g(supportedGroups, ",", true, false);
-					for (int j = 0; j < requestedGroups.w(); j++)
+					for (int j = 0; j < requestedGroups.GetCount(); j++)
 					{
-						int group = (int)requestedGroups.U(j);
+						int group = (int)requestedGroups.Get(j);
 						for (int k = 0; k < tls13GroupNames.Length; k++)
 						{
 							if (TlsUtilities.GroupId(tls13GroupNames[k]) == group)
@@ -2134,10 +2134,10 @@ namespace Ixvazo
 					suiteNames += suiteName;
 				}
 			}
-			for (int i = 0; i < signatureSchemes.w(); i++)
+			for (int i = 0; i < signatureSchemes.GetCount(); i++)
 			{
-				string schemeName = TlsUtilities.SignatureSchemeName((int)signatureSchemes.U(i));
-				if (!schemeName.Equals(((int)signatureSchemes.U(i)).ToString() ?? ""))
+				string schemeName = TlsUtilities.SignatureSchemeName((int)signatureSchemes.Get(i));
+				if (!schemeName.Equals(((int)signatureSchemes.Get(i)).ToString() ?? ""))
 				{
 					if (schemeNames.Length > 0)
 					{
@@ -2159,15 +2159,15 @@ namespace Ixvazo
 				Log("The certificate is changed in the event SSLConnectionRequest.");
 			}
 			int selectedScheme = 0;
-			if (signatureSchemes.w() != 0)
+			if (signatureSchemes.GetCount() != 0)
 			{
 				ObjectList ourSchemes = GetSignatureSchemes(localCertificate, tls13SignatureAlgorithms);
-				for (int i = 0; i < signatureSchemes.w(); i++)
+				for (int i = 0; i < signatureSchemes.GetCount(); i++)
 				{
-					int scheme = (int)signatureSchemes.U(i);
-					for (int j = 0; j < ourSchemes.w(); j++)
+					int scheme = (int)signatureSchemes.Get(i);
+					for (int j = 0; j < ourSchemes.GetCount(); j++)
 					{
-						if (scheme == (int)ourSchemes.U(j))
+						if (scheme == (int)ourSchemes.Get(j))
 						{
 							pendingSession.SignatureScheme = scheme;
 							selectedScheme = scheme;
@@ -2229,19 +2229,19 @@ namespace Ixvazo
 			{
 				byte[] keyShare = null;
 				int group = 0;
-				if (tls13Groups.w() == 0)
+				if (tls13Groups.GetCount() == 0)
 				{
 					SendAlert(2, 40);
 					throw new PgpException(278, "Could not agree on a group");
 				}
-				for (int i = 0; i < keyShareValues.w(); i++)
+				for (int i = 0; i < keyShareValues.GetCount(); i++)
 				{
-					int shareGroup = (int)keyShareGroupIds.U(i);
-					for (int j = 0; j < tls13Groups.w(); j++)
+					int shareGroup = (int)keyShareGroupIds.Get(i);
+					for (int j = 0; j < tls13Groups.GetCount(); j++)
 					{
-						if ((int)tls13Groups.U(j) == shareGroup)
+						if ((int)tls13Groups.Get(j) == shareGroup)
 						{
-							keyShare = (byte[])keyShareValues.U(i);
+							keyShare = (byte[])keyShareValues.Get(i);
 							group = shareGroup;
 							break;
 						}
@@ -2254,7 +2254,7 @@ namespace Ixvazo
 				Log("Selected Group: " + TlsUtilities.GroupName(group));
 				if (keyShare == null)
 				{
-					if (tls13Groups.w() > 0 && !pendingSession.IsResumed)
+					if (tls13Groups.GetCount() > 0 && !pendingSession.IsResumed)
 					{
 						pendingSession.SessionId = sessionId;
 						pendingSession.ReadState.SetSigner(suite);
@@ -2266,7 +2266,7 @@ namespace Ixvazo
 						handshakeMessages.AppendBytes(new byte[2]);
 						handshakeMessages.AppendByteInt(messagesHash.Length);
 						handshakeMessages.AppendBytes(messagesHash);
-						SendHelloRetryRequest(pendingSession, suite.GetSuiteId(), (int)tls13Groups.U(0));
+						SendHelloRetryRequest(pendingSession, suite.GetSuiteId(), (int)tls13Groups.Get(0));
 						return;
 					}
 					Fail(50, "Invalid key share for DHE group.");
@@ -2297,12 +2297,12 @@ namespace Ixvazo
 				}
 				else
 				{
-					if (ecGroups.w() == 0)
+					if (ecGroups.GetCount() == 0)
 					{
 						SendAlert(2, 40);
 						throw new PgpException(278, "Could not agree on a group");
 					}
-					ecGroup = (int)ecGroups.U(0);
+					ecGroup = (int)ecGroups.Get(0);
 				}
 				Log("Selected Group: " + TlsUtilities.GroupName(ecGroup));
 				DhAgreement ecAgreement = DhAgreement.CreateGeneric();
@@ -2648,9 +2648,9 @@ namespace Ixvazo
 			if (isTls13)
 			{
 				bool versionOffered = false;
-				for (int i = 0; i < offeredVersions.w(); i++)
+				for (int i = 0; i < offeredVersions.GetCount(); i++)
 				{
-					if (version == (int)offeredVersions.U(i))
+					if (version == (int)offeredVersions.Get(i))
 					{
 						versionOffered = true;
 						break;
@@ -2738,9 +2738,9 @@ namespace Ixvazo
 								keyLength = message.ReadInt16();
 								groupKey = message.ReadBytes(keyLength);
 								LogHexDump("group_key", groupKey);
-								for (int i = 0; i < keyShares.w(); i++)
+								for (int i = 0; i < keyShares.GetCount(); i++)
 								{
-									DhAgreement share = (DhAgreement)keyShares.U(i);
+									DhAgreement share = (DhAgreement)keyShares.Get(i);
 									if (share.GetRequestedSize() == group)
 									{
 										pendingSession.KeyAgreement = share;
@@ -2972,9 +2972,9 @@ namespace Ixvazo
 					break;
 				}
 			}
-			if (certificates.w() > 0)
+			if (certificates.GetCount() > 0)
 			{
-				pendingSession.LocalCertificate = new CertificateManager2((byte[])certificates.U(0));
+				pendingSession.LocalCertificate = new CertificateManager2((byte[])certificates.Get(0));
 			}
 			if (pendingSession.LocalCertificate == null && !clientMode && requireClientCertificate)
 			{
@@ -3128,17 +3128,17 @@ namespace Ixvazo
 					ObjectList peerSchemes = new ObjectList();
 					ReadIntList(extensions, 2, 2, peerSchemes);
 					ObjectList ourSchemes = GetSignatureSchemes(localCertificate, tls13SignatureAlgorithms);
-					if (ourSchemes.w() == 0)
+					if (ourSchemes.GetCount() == 0)
 					{
 						Fail(40, "Invalid signature schemes: " + tls13SignatureAlgorithms);
 					}
 					int selected = 0;
-					for (int i = 0; i < peerSchemes.w(); i++)
+					for (int i = 0; i < peerSchemes.GetCount(); i++)
 					{
-						int scheme = (int)peerSchemes.U(i);
-						for (int j = 0; j < ourSchemes.w(); j++)
+						int scheme = (int)peerSchemes.Get(i);
+						for (int j = 0; j < ourSchemes.GetCount(); j++)
 						{
-							if (scheme == (int)ourSchemes.U(j))
+							if (scheme == (int)ourSchemes.Get(j))
 							{
 								selected = scheme;
 								break;
@@ -3958,9 +3958,9 @@ namespace Ixvazo
 			int lengthPosition = message.GetPosition();
 			message.AppendUInt16(0);
 			int namesLength = 0;
-			for (int i = 0; i < names.w(); i++)
+			for (int i = 0; i < names.GetCount(); i++)
 			{
-				byte[] name = (byte[])names.U(i);
+				byte[] name = (byte[])names.Get(i);
 				if (message.GetPosition() + name.Length + 2 > 16384)
 				{
 					Log("CA certificates list exceeds 16K. The list will be truncated.");
@@ -4589,14 +4589,14 @@ namespace Ixvazo
 			string[] errors = new string[1];
 			ObjectList pemCertificates = new ObjectList();
 			string pemText = "";
-			for (int i = 0; i < certificates.w(); i++)
+			for (int i = 0; i < certificates.GetCount(); i++)
 			{
 				if (pemText.Length > 0)
 				{
 					pemText += "\r\n";
 				}
-				pemCertificates.Add(StringHelper.wq(StringHelper.Dl((byte[])certificates.U(i), "CERTIFICATE")));
-				pemText += (string)pemCertificates.U(i);
+				pemCertificates.Add(StringHelper.wq(StringHelper.Dl((byte[])certificates.Get(i), "CERTIFICATE")));
+				pemText += (string)pemCertificates.Get(i);
 			}
 			uint result = CertificateEncoding.VerifyServerCertificate(certificate, pemCertificates, crlPath, certificateStore, validationFlags, (clientMode && (validationFlags & 0x80000000L) == 0L) ? serverName : "", (clientMode && pendingSession.IsTls12()) ? tls12SignatureAlgorithms : "", warnings, errors, checkCrl);
 			if (checkCrl && result == TlsUtilities.ReservedZero)
@@ -4950,75 +4950,75 @@ namespace Ixvazo
 		internal static string DescribeCipherSuites(int[] suites)
 		{
 			TextBuffer2 text = new TextBuffer2();
-			text.yR("Cipher Suites:\r\n    ");
+			text.AppendText("Cipher Suites:\r\n    ");
 			for (int i = 0; i < suites.Length; i++)
 			{
 				if (i > 0)
 				{
-					text.yR(";\r\n    ");
+					text.AppendText(";\r\n    ");
 				}
-				text.yR(CipherSuite.LookupName(suites[i]));
+				text.AppendText(CipherSuite.LookupName(suites[i]));
 			}
-			return text.r();
+			return text.GetString();
 		}
 
 		internal static string DescribeVersion(int version)
 		{
 			TextBuffer2 text = new TextBuffer2();
-			text.yR("Selected TLS Version: ");
+			text.AppendText("Selected TLS Version: ");
 			switch (version)
 			{
 			case 771:
-				text.yR("TLS1.2");
+				text.AppendText("TLS1.2");
 				break;
 			case 770:
-				text.yR("TLS1.1");
+				text.AppendText("TLS1.1");
 				break;
 			case 769:
-				text.yR("TLS1.0");
+				text.AppendText("TLS1.0");
 				break;
 			case 768:
-				text.yR("SSL3.0");
+				text.AppendText("SSL3.0");
 				break;
 			default:
 				if (TlsSession.IsTls13Version((short)(version & 0xFFFF)))
 				{
-					text.yR("TLS1.3");
+					text.AppendText("TLS1.3");
 				}
 				else
 				{
-					text.yR("Unknown (" + version.ToString() + ")");
+					text.AppendText("Unknown (" + version.ToString() + ")");
 				}
 				break;
 			}
-			return text.r();
+			return text.GetString();
 		}
 
 		internal string DescribeEnabledVersions()
 		{
 			TextBuffer2 text = new TextBuffer2();
-			text.yR("Enabling TLS versions: ");
+			text.AppendText("Enabling TLS versions: ");
 			if (SupportsTls13())
 			{
-				text.yR("TLS1.3 ");
+				text.AppendText("TLS1.3 ");
 			}
 			if (SupportsTls12())
 			{
-				text.yR("TLS1.2 ");
+				text.AppendText("TLS1.2 ");
 			}
 			if (SupportsTls11())
 			{
-				text.yR("TLS1.1 ");
+				text.AppendText("TLS1.1 ");
 			}
 			if (SupportsTls10())
 			{
-				text.yR("TLS1.0 ");
+				text.AppendText("TLS1.0 ");
 			}
 			if (SupportsSsl3())
 			{
-				text.yR("SSL3.0");
+				text.AppendText("SSL3.0");
 			}
-			return text.r();
+			return text.GetString();
 		}
 
 		internal void LogIfVerbose(string message)

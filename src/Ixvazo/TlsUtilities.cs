@@ -516,9 +516,9 @@ namespace Ixvazo
 		internal static bool IsCommonNameMatch(string subject, string hostname)
 		{
 			ObjectList list = ParseParameters(subject);
-			for (int i = 0; i < list.w(); i++)
+			for (int i = 0; i < list.GetCount(); i++)
 			{
-				string text = ((string) list.U(i)).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				string text = ((string) list.Get(i)).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 
 				if (text.StartsWith("cn=", StringComparison.Ordinal))
 				{
@@ -536,9 +536,9 @@ namespace Ixvazo
 				return false;
 			}
 			ObjectList list = ParseParameters(dnsValue);
-			for (int i = 0; i < list.w(); i++)
+			for (int i = 0; i < list.GetCount(); i++)
 			{
-				string text = ((string) list.U(i)).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				string text = ((string) list.Get(i)).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 				if ((text.StartsWith("dns:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.DO(text, 4), true)) || (text.StartsWith("ip:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.DO(text, 3), true)))
 				{
 					return true;

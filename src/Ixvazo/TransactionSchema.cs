@@ -30,12 +30,12 @@ namespace Ixvazo
 
 		public ElementDefinition GetSegment(int c)
 		{
-			return (ElementDefinition)this.segments.U(c);
+			return (ElementDefinition)this.segments.Get(c);
 		}
 
 		public int SegmentCount()
 		{
-			return this.segments.w();
+			return this.segments.GetCount();
 		}
 
 		public void Segments(ObjectList c)

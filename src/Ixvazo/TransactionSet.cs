@@ -49,12 +49,12 @@ namespace Ixvazo
 
 		public DataElement GetElement(int i)
 		{
-			return (DataElement) Elements.U(i);
+			return (DataElement) Elements.Get(i);
 		}
 
 		public SefGroup GetLoop(int i)
 		{
-			return (SefGroup) Elements.U(i);
+			return (SefGroup) Elements.Get(i);
 		}
 	}
 }

@@ -113,7 +113,7 @@ namespace Ixvazo
 			{
 				// The text is turned into bytes with the charset the encoder reports, so changing
 				// that charset changes the bytes written.
-				encoder.H(TextEncoder.w(text, encoder.ht()));
+				encoder.H(TextEncoder.Encode(text, encoder.ht()));
 			}
 			catch (PgpException ex)
 			{
@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.N(TextEncoder.w(text, encoder.ht()));
+				encoder.N(TextEncoder.Encode(text, encoder.ht()));
 			}
 			catch (PgpException ex)
 			{

@@ -1127,7 +1127,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    new FilePath(GetCharsetModeValue()).Da();
+                    new FilePath(GetCharsetModeValue()).CreateFileIfAbsent();
                 }
                 catch (IOException e)
                 {
@@ -1150,7 +1150,7 @@ namespace Ixvazo
             try
             {
                 FilePath f = new FilePath(aa);
-                f.Q();
+                f.DeletePath();
             }
             catch (Exception)
             {
@@ -1177,7 +1177,7 @@ namespace Ixvazo
         {
             if (GetLength(aa) > 0)
             {
-                return new FilePath(aa).v;
+                return new FilePath(aa).SizeInBytes;
             }
 
             return 0;
@@ -1197,7 +1197,7 @@ namespace Ixvazo
             }
             else if (LocalPath2.Length() != 0)
             {
-                return new FilePath(GetCharsetModeValue()).v;
+                return new FilePath(GetCharsetModeValue()).SizeInBytes;
             }
             else if (aa.ByteCount() != 0)
             {
@@ -1214,7 +1214,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void GetRequestUrl()
         {
-            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).w())
+            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).PathExists())
             {
                 throw new PgpException(611,
                               "Cannot open file \"" + GetCharsetModeValue() + "\" for reading.");
@@ -1228,7 +1228,7 @@ namespace Ixvazo
         {
             if (LocalPath2.Length() > 0)
             {
-                bool fileExists = new FilePath(GetCharsetModeValue()).w();
+                bool fileExists = new FilePath(GetCharsetModeValue()).PathExists();
 
                 // Overwrite is refused only for a fresh download of the whole file: no StartByte
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
@@ -2131,9 +2131,9 @@ namespace Ixvazo
         protected internal string GetHeaderValue(string aa)
         {
             ObjectList cookies = RequestHeaders;
-            for (int z = 0; z < cookies.w(); z++)
+            for (int z = 0; z < cookies.GetCount(); z++)
             {
-                TextAccumulator ck = (TextAccumulator)(cookies.U(z));
+                TextAccumulator ck = (TextAccumulator)(cookies.Get(z));
                 if (ck.MatchesPrefix(aa))
                 {
                     return ck.GetContent();
@@ -2261,7 +2261,7 @@ namespace Ixvazo
             int z = (ac ? -1 : FindHeaderIndex(aa, ab.GetKeyPart()));
             if (z >= 0)
             {
-                ((SortKey)(aa.U(z))).SetValuePart(ab.GetValuePart());
+                ((SortKey)(aa.Get(z))).SetValuePart(ab.GetValuePart());
             }
             else
             {
@@ -2305,9 +2305,9 @@ namespace Ixvazo
 
         protected internal int FindHeaderIndex(ObjectList aa, string ab)
         {
-            for (int z = 0; z < aa.w(); z++)
+            for (int z = 0; z < aa.GetCount(); z++)
             {
-                SortKey temp = (SortKey)(aa.U(z));
+                SortKey temp = (SortKey)(aa.Get(z));
                 if (CompareIgnoreCase(ab, temp.GetKeyPart()) == 0)
                 {
                     return z;
@@ -2322,7 +2322,7 @@ namespace Ixvazo
             int z = FindHeaderIndex(aa, ab);
             if (z >= 0)
             {
-                aa.qx(z);
+                aa.RemoveIndex(z);
             }
         }
 

@@ -323,7 +323,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				this.client.SetRequestBodyBytes(TextEncoder.w(text, this.client.GetEncodingName()));
+				this.client.SetRequestBodyBytes(TextEncoder.Encode(text, this.client.GetEncodingName()));
 			}
 			catch (PgpException exc)
 			{

@@ -287,13 +287,13 @@ namespace Ixvazo
                 // Only a fresh start (StartByte 0) without Overwrite is refused here. A resumed
                 // download with StartByte above zero goes on, and the next check requires the file
                 // to be present.
-                if (!d && localFile.w()
+                if (!d && localFile.PathExists()
                     && startByte == (long)0)
                 {
                     string s = "Cannot download file: LocalFile exists and Overwrite is set to false.";
                     throw new PgpException(1108, s);
                 }
-                if (startByte > (long)0 && !localFile.w())
+                if (startByte > (long)0 && !localFile.PathExists())
                 {
                     string s = "Cannot download file: LocalFile does not exist and StartByte > 0";
                     throw new PgpException(1107, s);
@@ -331,12 +331,12 @@ namespace Ixvazo
                 throw new PgpException(1107, s);
             }
             var localFile = new FilePath(c);
-            if (!localFile.w())
+            if (!localFile.PathExists())
             {
                 string s = "Cannot upload file: LocalFile does not exist.";
                 throw new PgpException(1107, s);
             }
-            d[0] = localFile.v;
+            d[0] = localFile.SizeInBytes;
             try
             {
                 stream = new FileInputStream(c);

@@ -733,7 +733,7 @@ namespace Ixvazo
 		public void SetContentText(string value)
 		{
 			try {
-				client.WriteRecordedData(TextEncoder.w(value, client.GetEncodingName()));
+				client.WriteRecordedData(TextEncoder.Encode(value, client.GetEncodingName()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}

@@ -55,7 +55,7 @@ namespace Ixvazo
             if (this.primaryKey.EnsureParsed() == 4)
             {
                 // For a version 4 key this requires at least one user id, or the lookup fails.
-                num2 = ((PgpKey) (this.userIds.U(0))).GetKeyId();
+                num2 = ((PgpKey) (this.userIds.Get(0))).GetKeyId();
             }
             else if (this.primaryKey.EnsureParsed() == 3)
             {
@@ -77,7 +77,7 @@ namespace Ixvazo
             }
             if (num > 0)
             {
-                return ((PgpSubkey) (this.subkeys.U(num - 1))).IsExpired();
+                return ((PgpSubkey) (this.subkeys.Get(num - 1))).IsExpired();
             }
             return false;
         }
@@ -104,7 +104,7 @@ namespace Ixvazo
         {
             if (this.primaryKey.EnsureParsed() == 4)
             {
-                PgpCryptoHelper.AppendFormattedTime(((PgpKey) (this.userIds.U(0))).GetKeyId(), this.primaryKey.IsNeedingDecode(), output);
+                PgpCryptoHelper.AppendFormattedTime(((PgpKey) (this.userIds.Get(0))).GetKeyId(), this.primaryKey.IsNeedingDecode(), output);
                 return;
             }
             if (this.primaryKey.EnsureParsed() == 3)
@@ -134,7 +134,7 @@ namespace Ixvazo
             TextBuffer buffer = new TextBuffer();
             if (this.IsRevoked())
             {
-                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(this.FindRevocationIndex()));
+                PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()));
                 output.m(revocation.GetHex());
                 return;
             }
@@ -181,12 +181,12 @@ namespace Ixvazo
         /// </summary>
         public int GetCombinedUsageFlags(bool includeSubkeys)
         {
-            int num = ((PgpKey) (this.userIds.U(0))).GetKeyAlgorithm();
+            int num = ((PgpKey) (this.userIds.Get(0))).GetKeyAlgorithm();
             if (includeSubkeys)
             {
-                for (int i = 0; i < this.subkeys.w(); i++)
+                for (int i = 0; i < this.subkeys.GetCount(); i++)
                 {
-                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(i));
+                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
                     num |= subkey.GetKeyVersion();
                 }
             }
@@ -195,7 +195,7 @@ namespace Ixvazo
 
         public int GetPrimaryUserIdFlags()
         {
-            return ((PgpKey) (this.userIds.U(0))).GetKeyLength();
+            return ((PgpKey) (this.userIds.Get(0))).GetKeyLength();
         }
 
         public void WritePrimarySigners(TextBuffer output)
@@ -206,25 +206,25 @@ namespace Ixvazo
 
         public void WriteUserIdHeader(TextBuffer output)
         {
-            ((PgpKey) (this.userIds.U(0))).WriteFingerprint(output);
+            ((PgpKey) (this.userIds.Get(0))).WriteFingerprint(output);
         }
 
         public void WriteUserIdBody(TextBuffer output)
         {
-            ((PgpKey) (this.userIds.U(0))).WriteKeyMaterial(output);
+            ((PgpKey) (this.userIds.Get(0))).WriteKeyMaterial(output);
         }
 
         public void WriteUserIdTrailer(TextBuffer output)
         {
-            ((PgpKey) (this.userIds.U(0))).WriteKeyFlags(output);
+            ((PgpKey) (this.userIds.Get(0))).WriteKeyFlags(output);
         }
 
         public void WriteRevocationReasons(TextBuffer output)
         {
             TextBuffer reason = new TextBuffer();
-            for (int i = 0; i < this.revocations.w(); i++)
+            for (int i = 0; i < this.revocations.GetCount(); i++)
             {
-                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(i));
+                PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
                 if (!revocation.IsRevocationCertificate())
                 {
                     if (output.N() > 0)
@@ -249,7 +249,7 @@ namespace Ixvazo
             {
                 return 0;
             }
-            return ((PgpRevocation) (this.revocations.U(this.FindRevocationIndex()))).GetHashAlgorithm();
+            return ((PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()))).GetHashAlgorithm();
         }
 
         public void WriteRevocationReason(TextBuffer output)
@@ -259,7 +259,7 @@ namespace Ixvazo
             {
                 return;
             }
-            ((PgpRevocation) (this.revocations.U(this.FindRevocationIndex()))).WriteRevocationData(output);
+            ((PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()))).WriteRevocationData(output);
         }
 
         public ObjectList GetSubkeys()
@@ -288,24 +288,24 @@ namespace Ixvazo
             ((Packet) target.primaryKey).SetBody(this.primaryKey.GetBody(), this.primaryKey.GetBodyLength2());
             try
             {
-                for (int i = 0; i < this.subkeys.w(); i++)
+                for (int i = 0; i < this.subkeys.GetCount(); i++)
                 {
-                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(i));
+                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
                     PgpSubkey copy = new PgpSubkey();
                     subkey.CopyTo(copy, true);
                     target.subkeys.Add(copy);
                 }
-                for (int j = 0; j < this.userIds.w(); j++)
+                for (int j = 0; j < this.userIds.GetCount(); j++)
                 {
-                    target.userIds.Add(((PgpKey) (this.userIds.U(j))).Clone());
+                    target.userIds.Add(((PgpKey) (this.userIds.Get(j))).Clone());
                 }
-                for (int k = 0; k < this.revocations.w(); k++)
+                for (int k = 0; k < this.revocations.GetCount(); k++)
                 {
-                    target.revocations.Add(((PgpRevocation) (this.revocations.U(k))).Clone());
+                    target.revocations.Add(((PgpRevocation) (this.revocations.Get(k))).Clone());
                 }
-                for (int m = 0; m < this.userAttributes.w(); m++)
+                for (int m = 0; m < this.userAttributes.GetCount(); m++)
                 {
-                    target.userAttributes.Add(((UserAttributeGroup) (this.userAttributes.U(m))).Clone());
+                    target.userAttributes.Add(((UserAttributeGroup) (this.userAttributes.Get(m))).Clone());
                 }
             }
             catch (Exception exception)
@@ -349,9 +349,9 @@ namespace Ixvazo
             secretKey.EncryptSecretData(newPassword);
             if (includeSubkeys)
             {
-                for (int i = 0; i < this.subkeys.w(); i++)
+                for (int i = 0; i < this.subkeys.GetCount(); i++)
                 {
-                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(i));
+                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
                     if (subkey.IsSecretKeyPacket())
                     {
                         SecretSubkeyPacket subkeySecret = (SecretSubkeyPacket)subkey.GetKeyPacket();
@@ -368,7 +368,7 @@ namespace Ixvazo
             {
                 throw new PgpException(508, "No secret key, should not happen!");
             }
-            PgpKey firstUserId = (PgpKey) (this.userIds.U(0));
+            PgpKey firstUserId = (PgpKey) (this.userIds.Get(0));
             this.AddUserId(userId, (SecretKeyPacket) signer.primaryKey, password, this.GetUsageFlags(), hashAlgorithm, firstUserId.GetKeyId());
             this.UpdateUserIdSummary(true);
         }
@@ -429,13 +429,13 @@ namespace Ixvazo
             {
                 throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128));
             }
-            for (int i = 0; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.GetCount(); i++)
             {
-                ((PgpKey) (this.userIds.U(i))).InitializeKey(secretKey, password, expirationSeconds);
+                ((PgpKey) (this.userIds.Get(i))).InitializeKey(secretKey, password, expirationSeconds);
             }
-            for (int i = 0; i < this.subkeys.w(); i++)
+            for (int i = 0; i < this.subkeys.GetCount(); i++)
             {
-                ((PgpSubkey) (this.subkeys.U(i))).InitializeSubkey(secretKey, password, expirationSeconds);
+                ((PgpSubkey) (this.subkeys.Get(i))).InitializeSubkey(secretKey, password, expirationSeconds);
             }
         }
 
@@ -580,7 +580,7 @@ namespace Ixvazo
             else
             {
                 first = 0;
-                last = this.userIds.w();
+                last = this.userIds.GetCount();
             }
             signer.CheckNotRevoked((long)0);
             SecretKeyPacket secretKey = (SecretKeyPacket) signer.FindKeyPacket(keyId, false, true, usage);
@@ -590,7 +590,7 @@ namespace Ixvazo
             }
             while (first < last)
             {
-                PgpKey userIdEntry = (PgpKey) (this.userIds.U(first));
+                PgpKey userIdEntry = (PgpKey) (this.userIds.Get(first));
                 SignaturePacket signature = new SignaturePacket();
                 signature.SetSignatureType(16);
                 signature.AddDefaultSubpackets(16);
@@ -636,17 +636,17 @@ namespace Ixvazo
 
         public void RebindKeys()
         {
-            for (int i = 0; i < this.revocations.w(); i++)
+            for (int i = 0; i < this.revocations.GetCount(); i++)
             {
-                ((PgpRevocation) (this.revocations.U(i))).VerifyRevocation(this.primaryKey);
+                ((PgpRevocation) (this.revocations.Get(i))).VerifyRevocation(this.primaryKey);
             }
-            for (int i = 0; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.GetCount(); i++)
             {
-                ((PgpKey) (this.userIds.U(i))).VerifyUserIdSignature(this.primaryKey);
+                ((PgpKey) (this.userIds.Get(i))).VerifyUserIdSignature(this.primaryKey);
             }
-            for (int i = 0; i < this.subkeys.w(); i++)
+            for (int i = 0; i < this.subkeys.GetCount(); i++)
             {
-                ((PgpSubkey) (this.subkeys.U(i))).VerifySubkeyBinding(this.primaryKey);
+                ((PgpSubkey) (this.subkeys.Get(i))).VerifySubkeyBinding(this.primaryKey);
             }
         }
 
@@ -693,7 +693,7 @@ namespace Ixvazo
             PublicKeyPacket targetKey = null;
             if (isSubkey)
             {
-                targetKey = ((PgpSubkey) (this.subkeys.U(keyIndex - 1))).GetKeyPacket();
+                targetKey = ((PgpSubkey) (this.subkeys.Get(keyIndex - 1))).GetKeyPacket();
             }
             else
             {
@@ -702,7 +702,7 @@ namespace Ixvazo
             signature.SignSignedData(secretKey, this.primaryKey, password, (Packet) (targetKey));
             if (isSubkey)
             {
-                ((PgpSubkey) (this.subkeys.U(keyIndex - 1))).AddBindingSignature(signature);
+                ((PgpSubkey) (this.subkeys.Get(keyIndex - 1))).AddBindingSignature(signature);
                 return;
             }
             PgpRevocation revocation = new PgpRevocation();
@@ -718,7 +718,7 @@ namespace Ixvazo
             PgpSubkey subkey = null;
             if (isSubkey)
             {
-                subkey = (PgpSubkey) (this.subkeys.U(num - 1));
+                subkey = (PgpSubkey) (this.subkeys.Get(num - 1));
             }
             // A primary key needs a revocation certificate, and a subkey must pass
             // HasEncryptionFlag, before a certificate can be produced.
@@ -729,7 +729,7 @@ namespace Ixvazo
             bool exportWholeKey = true;
             if (!isSubkey)
             {
-                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(this.FindRevocationIndex()));
+                PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()));
                 // When the revocation certificate was made by a key outside this key, the whole key is
                 // exported; otherwise only that revocation signature is written.
                 exportWholeKey = !this.HasKeyOrSubkey(revocation.GetHex());
@@ -739,7 +739,7 @@ namespace Ixvazo
                 TransferableKey.ExportKey(this, output);
                 return;
             }
-            PgpRevocation lastRevocation = (PgpRevocation) (this.revocations.U(this.FindRevocationIndex()));
+            PgpRevocation lastRevocation = (PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()));
             PacketStream2.WritePackets(new ObjectList
             {
                 ((Packet) (lastRevocation.GetRevocationSig()))
@@ -793,9 +793,9 @@ namespace Ixvazo
                 return false;
             }
             TextBuffer buffer = new TextBuffer();
-            for (int i = 0; i < this.revocations.w(); i++)
+            for (int i = 0; i < this.revocations.GetCount(); i++)
             {
-                PgpRevocation revocation = (PgpRevocation) (this.revocations.U(i));
+                PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
                 buffer.m(revocation.GetSignatureText());
                 if (buffer.rK(fingerprint))
                 {
@@ -812,7 +812,7 @@ namespace Ixvazo
             {
                 throw new PgpException(508, "Not revocation cert key, should not happen!");
             }
-            PgpRevocation source = (PgpRevocation) (certificate.revocations.U(num));
+            PgpRevocation source = (PgpRevocation) (certificate.revocations.Get(num));
             PgpRevocation revocation = null;
             revocation = new PgpRevocation();
             this.revocations.Add(revocation);
@@ -840,23 +840,23 @@ namespace Ixvazo
             ObjectList targetRevocations = target.GetRevocations();
             ObjectList ownRevocations = this.revocations;
             targetRevocations.Clear();
-            for (int i = 0; i < ownRevocations.w(); i++)
+            for (int i = 0; i < ownRevocations.GetCount(); i++)
             {
-                targetRevocations.Add((PgpRevocation) ownRevocations.U(i));
+                targetRevocations.Add((PgpRevocation) ownRevocations.Get(i));
             }
             ObjectList targetSubkeys = target.GetSubkeys();
             ObjectList ownSubkeys = this.subkeys;
-            for(int i = 0; i < ownSubkeys.w(); i++)
+            for(int i = 0; i < ownSubkeys.GetCount(); i++)
             {
-                ((PgpSubkey) (ownSubkeys.U(i))).CopyBindingSignatures((PgpSubkey) (targetSubkeys.U(i)));
+                ((PgpSubkey) (ownSubkeys.Get(i))).CopyBindingSignatures((PgpSubkey) (targetSubkeys.Get(i)));
             }
         }
 
         private int FindRevocationIndex()
         {
-            for (int i = 0; i < this.revocations.w(); i++)
+            for (int i = 0; i < this.revocations.GetCount(); i++)
             {
-                if (((PgpRevocation) (this.revocations.U(i))).IsRevocationCertificate())
+                if (((PgpRevocation) (this.revocations.Get(i))).IsRevocationCertificate())
                 {
                     return i;
                 }
@@ -907,7 +907,7 @@ namespace Ixvazo
             if (message.N() <= 0 || message.rr("*"))
             {
                 message.B();
-                PgpKey firstUserId = (PgpKey) (this.userIds.U(0));
+                PgpKey firstUserId = (PgpKey) (this.userIds.Get(0));
                 bool pickNewest = usage == 2;
                 bool isSign = pickNewest || usage == 1;
                 bool primaryExpired = this.IsPrimaryKeyExpired();
@@ -947,9 +947,9 @@ namespace Ixvazo
                         this.AppendExpirationDetails(message);
                     }
                 }
-                for (int j = 0; j < this.subkeys.w(); j++)
+                for (int j = 0; j < this.subkeys.GetCount(); j++)
                 {
-                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(j));
+                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(j));
                     if (!subkey.HasEncryptionFlag())
                     {
                         if (PgpCryptoHelper.AreSubkeyOptionsCompatible(subkey.GetKeyBits(), subkey.HasValidKeyData() ? subkey.GetKeyVersion() : -1, forEncryption, forSigning))
@@ -998,7 +998,7 @@ namespace Ixvazo
                 }
                 else if (index > 0)
                 {
-                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(index - 1));
+                    PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(index - 1));
                     if (!subkey.HasEncryptionFlag())
                     {
                         if (PgpCryptoHelper.AreSubkeyOptionsCompatible(subkey.GetKeyBits(), subkey.HasValidKeyData() ? subkey.GetKeyVersion() : -1, forEncryption, forSigning))
@@ -1026,7 +1026,7 @@ namespace Ixvazo
             bool revoked = true;
             if (time != (long)0 && (revocationType == 1 || revocationType == 3))
             {
-                revoked = !((PgpRevocation) (this.revocations.U(this.FindRevocationIndex()))).IsCreatedAfter(time);
+                revoked = !((PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()))).IsCreatedAfter(time);
             }
             if (revoked)
             {
@@ -1086,21 +1086,21 @@ namespace Ixvazo
             }
             this.primaryUserIdText.B();
             this.otherUserIdsText.B();
-            if (this.userIds.w() <= 0)
+            if (this.userIds.GetCount() <= 0)
             {
                 return;
             }
             PgpKey entry = null;
-            if (this.userIds.w() == 1)
+            if (this.userIds.GetCount() == 1)
             {
-                entry = (PgpKey) (this.userIds.U(0));
+                entry = (PgpKey) (this.userIds.Get(0));
                 this.primaryUserIdText.m(entry.GetUserIdText());
                 return;
             }
             PgpKey newest = null;
-            for (int i = 0; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.GetCount(); i++)
             {
-                entry = (PgpKey) (this.userIds.U(i));
+                entry = (PgpKey) (this.userIds.Get(i));
                 if (newest == null || entry.IsNewerThan(newest))
                 {
                     newest = entry;
@@ -1111,9 +1111,9 @@ namespace Ixvazo
                 return;
             }
             this.primaryUserIdText.m(newest.GetUserIdText());
-            for (int i = 0; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.GetCount(); i++)
             {
-                entry = (PgpKey) (this.userIds.U(i));
+                entry = (PgpKey) (this.userIds.Get(i));
                 if (entry != newest)
                 {
                     if (this.otherUserIdsText.N() > 0)
@@ -1140,9 +1140,9 @@ namespace Ixvazo
             // Only a value that contains "@" after its first character also matches a user id that
             // holds it inside angle brackets.
             bool isEmail = text.rS("@") > 0;
-            for (int i = 0; i < this.userIds.w(); i++)
+            for (int i = 0; i < this.userIds.GetCount(); i++)
             {
-                PgpKey entry = (PgpKey) (this.userIds.U(i));
+                PgpKey entry = (PgpKey) (this.userIds.Get(i));
                 text.m(entry.GetUserIdText());
                 if (text.rX(userId))
                 {
@@ -1172,9 +1172,9 @@ namespace Ixvazo
             {
                 return 0;
             }
-            for (int i = 0; i < this.subkeys.w(); i++)
+            for (int i = 0; i < this.subkeys.GetCount(); i++)
             {
-                PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(i));
+                PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
                 fingerprint.m(subkey.GetKeyHex());
                 shortKeyId.m(subkey.GetKeyText());
                 if (fingerprint.rI(keyId) || shortKeyId.rI(keyId))
@@ -1199,11 +1199,11 @@ namespace Ixvazo
             {
                 throw new PgpException(119, "Missing Primary key packet.");
             }
-            if (this.subkeys.w() <= 0)
+            if (this.subkeys.GetCount() <= 0)
             {
                 throw new PgpException(119, "Missing User Id packet.");
             }
-            PgpSubkey subkey = (PgpSubkey) (this.subkeys.U(this.subkeys.w() - 1));
+            PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(this.subkeys.GetCount() - 1));
             if (signature.GetSignatureType() == 24 || signature.GetSignatureType() == 25)
             {
                 subkey.SetKeyData(signature);
@@ -1222,11 +1222,11 @@ namespace Ixvazo
             {
                 throw new PgpException(119, "Missing Primary key packet.");
             }
-            if (this.userIds.w() <= 0)
+            if (this.userIds.GetCount() <= 0)
             {
                 throw new PgpException(119, "Missing User Id packet.");
             }
-            PgpKey userIdEntry = (PgpKey) (this.userIds.U(this.userIds.w() - 1));
+            PgpKey userIdEntry = (PgpKey) (this.userIds.Get(this.userIds.GetCount() - 1));
             TextBuffer keyIdBuffer = new TextBuffer();
             this.primaryKey.WriteKeyId(keyIdBuffer);
             // A signature issued by the primary key becomes the user id's self-signature; any
@@ -1249,7 +1249,7 @@ namespace Ixvazo
             long expiration = (long)0;
             if (this.primaryKey.EnsureParsed() == 4)
             {
-                expiration = ((PgpKey) (this.userIds.U(0))).GetKeyId();
+                expiration = ((PgpKey) (this.userIds.Get(0))).GetKeyId();
             }
             else if (this.primaryKey.EnsureParsed() == 3)
             {
@@ -1283,13 +1283,13 @@ namespace Ixvazo
             }
             ObjectList packets = new ObjectList();
             PacketStream2.ReadPackets(packets, data, length);
-            if (packets.w() <= 0)
+            if (packets.GetCount() <= 0)
             {
                 return;
             }
-            for (int index = 0; index < packets.w(); index++)
+            for (int index = 0; index < packets.GetCount(); index++)
             {
-                Packet packet = (Packet) (packets.U(index));
+                Packet packet = (Packet) (packets.Get(index));
                 // Tag 12 packets are skipped in every state and never stored on a key.
                 if (packet.GetTag() != 12)
                 {
@@ -1392,7 +1392,7 @@ namespace Ixvazo
                                 }
                                 else if (packet.GetTag() == 2)
                                 {
-                                    ((UserAttributeGroup) (key.userAttributes.U(key.userAttributes.w() - 1))).AddCertification((SignaturePacket) packet);
+                                    ((UserAttributeGroup) (key.userAttributes.Get(key.userAttributes.GetCount() - 1))).AddCertification((SignaturePacket) packet);
                                 }
                                 else if (packet.GetTag() == 13)
                                 {
@@ -1441,9 +1441,9 @@ namespace Ixvazo
                     if (skipInvalid && error.N() > 0)
                     {
                         index++;
-                        while (index < packets.w())
+                        while (index < packets.GetCount())
                         {
-                            packet = (Packet) (packets.U(index));
+                            packet = (Packet) (packets.Get(index));
                             if (packet.GetTag() == 6 || packet.GetTag() == 5)
                             {
                                 index--;
@@ -1454,7 +1454,7 @@ namespace Ixvazo
                         // When the scan reached the end of the packet list, no report is made
                         // here; the key is still set and is reported once by the final check after
                         // the loop.
-                        if (index != packets.w())
+                        if (index != packets.GetCount())
                         {
                             TransferableKey.ReportLoadFailure(key, error.H(), errors);
                             if (key != null)
@@ -1493,14 +1493,14 @@ namespace Ixvazo
 
         public static void ExportKeys(ObjectList keys, TextBuffer output)
         {
-            if (keys == null || keys.w() <= 0)
+            if (keys == null || keys.GetCount() <= 0)
             {
                 return;
             }
             ObjectList packets = new ObjectList();
-            for (int i = 0; i < keys.w(); i++)
+            for (int i = 0; i < keys.GetCount(); i++)
             {
-                TransferableKey.CollectPackets((TransferableKey) keys.U(i), true, packets);
+                TransferableKey.CollectPackets((TransferableKey) keys.Get(i), true, packets);
             }
             PacketStream2.WritePackets(packets, output);
         }
@@ -1517,30 +1517,30 @@ namespace Ixvazo
                 throw new PgpException(118, "Invalid key structure. Key must has primary key packet.");
             }
             packets.Add(key.primaryKey);
-            for (int i = 0; i < key.revocations.w(); i++)
+            for (int i = 0; i < key.revocations.GetCount(); i++)
             {
-                PgpRevocation revocation = (PgpRevocation) (key.revocations.U(i));
+                PgpRevocation revocation = (PgpRevocation) (key.revocations.Get(i));
                 packets.Add(revocation.GetRevocationSig());
             }
-            if (validate && key.userIds.w() <= 0)
+            if (validate && key.userIds.GetCount() <= 0)
             {
                 throw new PgpException(118, "Invalid key structure. Key must has one user id packet at least.");
             }
-            for (int i = 0; i < key.userIds.w(); i++)
+            for (int i = 0; i < key.userIds.GetCount(); i++)
             {
-                PgpKey userIdEntry = (PgpKey) (key.userIds.U(i));
+                PgpKey userIdEntry = (PgpKey) (key.userIds.Get(i));
                 packets.Add(userIdEntry.GetUserId());
                 userIdEntry.CollectAllPackets(packets);
             }
-            for (int i = 0; i < key.userAttributes.w(); i++)
+            for (int i = 0; i < key.userAttributes.GetCount(); i++)
             {
-                UserAttributeGroup attributeGroup = (UserAttributeGroup) (key.userAttributes.U(i));
+                UserAttributeGroup attributeGroup = (UserAttributeGroup) (key.userAttributes.Get(i));
                 packets.Add(attributeGroup.GetUserAttribute());
                 attributeGroup.CollectCertifications(packets);
             }
-            for (int i = 0; i < key.subkeys.w(); i++)
+            for (int i = 0; i < key.subkeys.GetCount(); i++)
             {
-                PgpSubkey subkey = (PgpSubkey) (key.subkeys.U(i));
+                PgpSubkey subkey = (PgpSubkey) (key.subkeys.Get(i));
                 packets.Add(subkey.GetKeyPacket());
                 subkey.CollectPackets(packets);
             }

@@ -29,12 +29,12 @@ namespace Ixvazo
 
 		public int GetCertificateCount()
 		{
-			return certificates.w();
+			return certificates.GetCount();
 		}
 
 		public CertificateManager2 GetCertificate(int index)
 		{
-			return (CertificateManager2)certificates.U(index);
+			return (CertificateManager2)certificates.Get(index);
 		}
 
 		public void AddCertificate(CertificateManager2 certificate)

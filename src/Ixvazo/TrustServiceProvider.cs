@@ -55,12 +55,12 @@ internal sealed class TrustServiceProvider
 
 	public int GetServiceCount()
 	{
-		return services.w();
+		return services.GetCount();
 	}
 
 	public TrustService GetService(int index)
 	{
-		return (TrustService)services.U(index);
+		return (TrustService)services.Get(index);
 	}
 
 	public void AddService(TrustService service)

@@ -30,11 +30,11 @@ namespace Ixvazo
 		}
 		public int GetProviderCount()
 		{
-			return providers.w();
+			return providers.GetCount();
 		}
 		public TrustServiceProvider GetProvider(int index)
 		{
-			return (TrustServiceProvider)providers.U(index);
+			return (TrustServiceProvider)providers.Get(index);
 		}
 		public void AddProvider(TrustServiceProvider provider)
 		{
@@ -92,7 +92,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			if (trustedList.w() == 0)
+			if (trustedList.GetCount() == 0)
 			{
 				return;
 			}
@@ -114,7 +114,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				if (new FilePath(tlscaData).w())
+				if (new FilePath(tlscaData).PathExists())
 				{
 					tlscaData = ReadFileText(tlscaData, tlscaCharacterEncoding);
 				}
@@ -190,7 +190,7 @@ namespace Ixvazo
 			{
 				FilePath file = new FilePath(filePath);
 				input = new FileInputStream(filePath);
-				byte[] array = new byte[(int)file.v];
+				byte[] array = new byte[(int)file.SizeInBytes];
 				input.qk(array);
 				return Encoding.GetEncoding(characterEncoding).GetString(array, 0, array.Length);
 			}
@@ -241,9 +241,9 @@ namespace Ixvazo
 				chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
 				chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
 				System.Collections.Generic.HashSet<string> thumbprints = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
-				for (int i = 0; i < trustedList.w(); i++)
+				for (int i = 0; i < trustedList.GetCount(); i++)
 				{
-					X509Certificate2 trusted = ToX509Certificate((CertificateManager2)trustedList.U(i));
+					X509Certificate2 trusted = ToX509Certificate((CertificateManager2)trustedList.Get(i));
 					chain.ChainPolicy.ExtraStore.Add(trusted);
 					thumbprints.Add(trusted.Thumbprint);
 				}

@@ -37,7 +37,7 @@ internal sealed class TypedLiteral : AtomBase {
 	}
 
 	public int NameCount() {
-	return this.names.w();
+	return this.names.GetCount();
 	}
 
 	public int Index() {
@@ -50,11 +50,11 @@ internal sealed class TypedLiteral : AtomBase {
 	}
 
 	public string CurrentName() {
-	return (string) this.names.N(this.index);
+	return (string) this.names.Get(this.index);
 	}
 
 	public string CurrentValue() {
-	return (string) this.values.N(this.index);
+	return (string) this.values.Get(this.index);
 	}
 
 	public string Name()

@@ -15,8 +15,8 @@ sealed class UpdateCallback:IStreamSource, IByteStore{
 	/// An entry's own method index wins unless it is -1; otherwise the archive default is used.
 	/// </summary>
 	public int GetItemIndex(int a){
-		if(a >= 0 && a < this.archive.Entries().w()){
-			int b=((ArchiveEntry2)this.archive.Entries().U(a)).GetEntryIndex();
+		if(a >= 0 && a < this.archive.Entries().GetCount()){
+			int b=((ArchiveEntry2)this.archive.Entries().Get(a)).GetEntryIndex();
 			if(b != -1){
 				return b;
 			}
@@ -24,8 +24,8 @@ sealed class UpdateCallback:IStreamSource, IByteStore{
 		return this.archive.GetCompressionLevel();
 	}
 	public int GetCompressionLevel(int a){
-		if(a >= 0 && a < this.archive.Entries().w()){
-			ArchiveEntry2 b=(ArchiveEntry2)this.archive.Entries().U(a);
+		if(a >= 0 && a < this.archive.Entries().GetCount()){
+			ArchiveEntry2 b=(ArchiveEntry2)this.archive.Entries().Get(a);
 			if(b != null){
 				int c=b.GetGroupId();
 				// Only levels 1 to 5 are taken from the entry; anything else falls back to the
@@ -87,8 +87,8 @@ sealed class UpdateCallback:IStreamSource, IByteStore{
 	/// The entry's own group name is used if it is not empty, otherwise the archive-wide value.
 	/// </summary>
 	public string GetItemPath(int a){
-		if(a >= 0 && a < this.archive.Entries().w()){
-			ArchiveEntry2 b=(ArchiveEntry2)this.archive.Entries().U(a);
+		if(a >= 0 && a < this.archive.Entries().GetCount()){
+			ArchiveEntry2 b=(ArchiveEntry2)this.archive.Entries().Get(a);
 			if(b != null){
 				string c=b.GetGroupName();
 				if(c != null && c.Length > 0){

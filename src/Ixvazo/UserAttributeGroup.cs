@@ -28,8 +28,8 @@ internal sealed class UserAttributeGroup : AtomBase, System.ICloneable {
   }
 
   public void CollectCertifications(ObjectList c) {
-    for (int d = 0; d < certifications.w(); d++) {
-      Packet f = (Packet)certifications.U(d);
+    for (int d = 0; d < certifications.GetCount(); d++) {
+      Packet f = (Packet)certifications.Get(d);
       c.Add((object)f);
     }
   }
@@ -37,9 +37,9 @@ internal sealed class UserAttributeGroup : AtomBase, System.ICloneable {
   public override object Clone() {
     UserAttributeGroup c = new UserAttributeGroup();
     c.SetUserAttribute(userAttribute);
-    for (int d = 0; d < certifications.w(); d++) {
+    for (int d = 0; d < certifications.GetCount(); d++) {
       SignaturePacket f = new SignaturePacket();
-      SignaturePacket i = (SignaturePacket)certifications.U(d);
+      SignaturePacket i = (SignaturePacket)certifications.Get(d);
       f.SetBody(((Packet)i).GetBody(), i.GetBodyLength());
       c.certifications.Add((object)f);
     }

@@ -12,27 +12,27 @@ internal sealed class ValueStack
     public string ItemAsText(int index)
     {
         // Out-of-range and null items both read as empty text, so callers never get null here.
-        if (index < 0 || index >= items.w())
+        if (index < 0 || index >= items.GetCount())
         {
             return "";
         }
-        if (items.N(index) == null)
+        if (items.Get(index) == null)
         {
             return "";
         }
-        return items.N(index).ToString();
+        return items.Get(index).ToString();
     }
     /// <summary>
     /// Integers are stored as their decimal text, so ItemAsInt can parse them back.
     /// </summary>
     public int PushInt(int value)
     {
-        items.j(value.ToString() ?? "");
+        items.AddItem(value.ToString() ?? "");
         return 0;
     }
     public int PushString(string value)
     {
-        items.j(value);
+        items.AddItem(value);
         return 0;
     }
     public int PushSubstring(string value, int length)
@@ -43,15 +43,15 @@ internal sealed class ValueStack
         {
             length = value.Length;
         }
-        items.j(StringHelper.kD(value, 0, length));
+        items.AddItem(StringHelper.kD(value, 0, length));
         return 0;
     }
     public int AppendToTop(string value)
     {
         // Assumes the stack is not empty; on an empty stack the index is -1.
-        int last = items.w() - 1;
-        string combined = (string)items.N(last) + value;
-        items.r(combined, last);
+        int last = items.GetCount() - 1;
+        string combined = (string)items.Get(last) + value;
+        items.Set(combined, last);
         return 0;
     }
     public int PushFormat(string format, params object[] args)
@@ -61,12 +61,12 @@ internal sealed class ValueStack
     }
     public int RemoveItem(int index)
     {
-        items.w(index);
+        items.Resize(index);
         return 0;
     }
     public int InsertString(int index, string value)
     {
-        items.r(value, index);
+        items.Set(value, index);
         return 0;
     }
     public int InsertFormatted(int index, TextBuffer value)
@@ -75,16 +75,16 @@ internal sealed class ValueStack
     }
     public int InsertInt(int index, int value)
     {
-        items.r(value.ToString() ?? "", index);
+        items.Set(value.ToString() ?? "", index);
         return 0;
     }
     public int Count()
     {
-        return items.w();
+        return items.GetCount();
     }
     public void Clear()
     {
-        items.w(0);
+        items.Resize(0);
     }
     public int ItemAsInt(int index)
     {
@@ -124,9 +124,9 @@ internal sealed class ValueStack
     public int Discard(int index)
     {
         // Only valid indexes reach the list, so a bad index does nothing.
-        if (index >= 0 && index < items.w())
+        if (index >= 0 && index < items.GetCount())
         {
-            items.qx(index);
+            items.RemoveIndex(index);
         }
         return 0;
     }
@@ -140,13 +140,13 @@ internal sealed class ValueStack
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder("[");
-        if (items.w() > 0)
+        if (items.GetCount() > 0)
         {
-            builder.Append(items.N(0).ToString());
-            for (int i = 1; i < items.w(); i++)
+            builder.Append(items.Get(0).ToString());
+            for (int i = 1; i < items.GetCount(); i++)
             {
                 builder.Append(",");
-                builder.Append(items.N(i).ToString());
+                builder.Append(items.Get(i).ToString());
             }
         }
         builder.Append("]");

@@ -784,9 +784,9 @@ namespace Ixvazo
 
 		private FileStatus FindCachedFileStatus(string path)
 		{
-			for (int i = 0; i < fileStatusCache.w(); i++)
+			for (int i = 0; i < fileStatusCache.GetCount(); i++)
 			{
-				FileStatus tmpDir = (FileStatus) fileStatusCache.U(i);
+				FileStatus tmpDir = (FileStatus) fileStatusCache.Get(i);
 				// Matching is exact and ordinal, so the paths must be normalized the same way.
 				if (((SecurityProvider)this).CompareOrdinal(path, tmpDir.GetFullPath()) == 0)
 				{
@@ -1163,9 +1163,9 @@ namespace Ixvazo
 
 		private void AddCustomParams(bool skipExisting)
 		{
-			for (int i = 0; i < customParams.w(); i++)
+			for (int i = 0; i < customParams.GetCount(); i++)
 			{
-				SortKey param = (SortKey) customParams.U(i);
+				SortKey param = (SortKey) customParams.Get(i);
 				if (!skipExisting || !HasHeader(ResponseHeaders, param.GetKeyPart()))
 				{
 					AddResponseHeader(param.GetKeyPart(), param.GetValuePart());
@@ -1220,9 +1220,9 @@ namespace Ixvazo
 
 			// Parameters that came from the endpoint's own query are re-added here, so every
 			// parameter ends up written in this one loop.
-			for (int i = 0; i < ResponseHeaders.w(); i++)
+			for (int i = 0; i < ResponseHeaders.GetCount(); i++)
 			{
-				SortKey param = (SortKey) ResponseHeaders.U(i);
+				SortKey param = (SortKey) ResponseHeaders.Get(i);
 				requestUrl.a(i > 0 ? '&' : '?');
 				requestUrl.KI(param.GetKeyPart());
 				requestUrl.a('=');

@@ -167,9 +167,9 @@ namespace Ixvazo
 
         public void SetFinal(bool final)
         {
-            if (fragments.w() > 0)
+            if (fragments.GetCount() > 0)
             {
-                ((WebSocketFrame)fragments.N(fragments.w() - 1)).isFinal = final;
+                ((WebSocketFrame)fragments.Get(fragments.GetCount() - 1)).isFinal = final;
                 return;
             }
             isFinal = final;
@@ -212,12 +212,12 @@ namespace Ixvazo
 
         public int GetFragmentCount()
         {
-            return fragments.w();
+            return fragments.GetCount();
         }
 
         public WebSocketFrame GetFragment(int index)
         {
-            return (WebSocketFrame)fragments.U(index);
+            return (WebSocketFrame)fragments.Get(index);
         }
 
         public void SetVersion(int protocolVersion)
@@ -229,9 +229,9 @@ namespace Ixvazo
         {
             ByteBuffer2 buffer = new ByteBuffer2();
             buffer.O(payload);
-            for (int index = 0; index < fragments.w(); index++)
+            for (int index = 0; index < fragments.GetCount(); index++)
             {
-                buffer.O(((WebSocketFrame)fragments.U(index)).GetData());
+                buffer.O(((WebSocketFrame)fragments.Get(index)).GetData());
             }
             return buffer.r();
         }
@@ -515,14 +515,14 @@ namespace Ixvazo
             if (state == ParseFragments)
             {
                 WebSocketFrame fragment = null;
-                if (fragments.w() <= 0)
+                if (fragments.GetCount() <= 0)
                 {
                     fragment = new WebSocketFrame();
                     fragments.Add(fragment);
                 }
                 else
                 {
-                    fragment = (WebSocketFrame)fragments.U(fragments.w() - 1);
+                    fragment = (WebSocketFrame)fragments.Get(fragments.GetCount() - 1);
                     if (fragment.IsComplete())
                     {
                         fragment = new WebSocketFrame();

@@ -65,7 +65,7 @@ namespace Ixvazo
        
         public void ResetParser(bool enforceRules)
         {
-            base.Rc();
+            base.ResetToDefaults();
             this.parser.SetListener(null);
             this.enforceVersionRules = enforceRules;
             this.validateElementLengths = true;
@@ -120,7 +120,7 @@ namespace Ixvazo
         
         public override void SetValidationMode(bool value)
         {
-            if (value != this.P())
+            if (value != this.GetValidationMode())
             {
                 base.SetValidationMode(value);
                 this.InitializeDefinitions();
@@ -180,7 +180,7 @@ namespace Ixvazo
                 {
                     throw new PgpException(1101, "Invalid segment: Missing elements in GS. Cannot parse version value.");
                 }
-                this.AM(segment.GetField(7).GetCurrentSeparator());
+                this.SetMessageType(segment.GetField(7).GetCurrentSeparator());
                 return;
             }
             if ("ISA".Equals(segment.GetCachedValue()))
@@ -243,7 +243,7 @@ namespace Ixvazo
             {
                 HTTP_UploadInstructionsCHAR2 = '\0';
             }
-            delimiters.CopyFrom(this.E());
+            delimiters.CopyFrom(this.CurrentDelimiters());
             delimiters.SetElementSeparator(HTTP_UploadInstructionsCHAR1);
             delimiters.SetSegmentTerminator(HTTP_UploadInstructionsCHAR2);
             delimiters.SetSubElementSeparator('\0');
@@ -271,7 +271,7 @@ namespace Ixvazo
                 }
                 delimiters.SetSubElementSeparator(HTTP_SendInstructionsCHAR);
                 CompositeElement elementAt2 = segment.GetField(11);
-                this.AM((data=elementAt2.GetCurrentSeparator()));
+                this.SetMessageType((data=elementAt2.GetCurrentSeparator()));
                 int num = 401;
                 try
                 {
@@ -324,7 +324,7 @@ namespace Ixvazo
         public override void BuildIsaSegment(Segment3 segment)
         {
             segment.Initialize(this.GetSegmentDefinition("ISA"));
-            segment.SetFieldText(15, this.E().GetSubElementSeparator().ToString()??"");
+            segment.SetFieldText(15, this.CurrentDelimiters().GetSubElementSeparator().ToString()??"");
             segment.SetFieldText(10, "U");
         }
         public override void BuildGsSegment(Segment3 segment)
@@ -347,7 +347,7 @@ namespace Ixvazo
        
         public override void ValidateControlNumber(Segment3 segment)
         {
-            if (this.a(segment.GetCachedValue()))
+            if (this.MatchesInterchangeHeader(segment.GetCachedValue()))
             {
                 if (!segment.HasValue(12))
                 {
@@ -356,7 +356,7 @@ namespace Ixvazo
                 return;
             }
             else
-                if (this.H(segment.GetCachedValue()))
+                if (this.MatchesGroupHeader(segment.GetCachedValue()))
             {
                 if (!segment.HasValue(5))
                 {
@@ -364,7 +364,7 @@ namespace Ixvazo
                 }
                 return;
             }
-            else if (this.K(segment.GetCachedValue()) && !segment.HasValue(1))
+            else if (this.MatchesTransactionHeader(segment.GetCachedValue()) && !segment.HasValue(1))
             {
                 throw Hl7Utilities.MissingFieldValueError(segment.GetValue(), "Control Number");
             }
@@ -420,14 +420,14 @@ namespace Ixvazo
         private void AddElement(LoopDefinition definition, string name, int dataType, int minLength, int maxLength, bool optional, string description)
         {
             definition.CreateField(name, dataType, minLength, maxLength, optional, description);
-            if (this.P())
+            if (this.GetValidationMode())
             {
                 CodeTableLoader.Populate(0, (SimpleElement)definition.GetSegment(definition.GetKind() - 1), description);
             }
         }
         private void InitializeSegmentNames()
         {
-            this.ipj = new string[]{
+            this.envelopeTags = new string[]{
 				"ISA",
 				"GS",
 				"ST",

@@ -168,7 +168,7 @@ namespace Ixvazo
 			DelimiterSet alignDelims = new DelimiterSet();
 			char comp1 = nsDocument[nsDocument.Length - 1];
 			
-			alignDelims.CopyFrom(E());
+			alignDelims.CopyFrom(CurrentDelimiters());
 			alignDelims.SetElementSeparator(comp); //element separator.
 			alignDelims.SetSegmentTerminator(comp1); //segment terminator.
 			// Sub-element and repetition separators are cleared, so the DXS text is split on
@@ -201,7 +201,7 @@ namespace Ixvazo
 					{
 						nstrUNAorUNB = StringHelper.kD(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 1);
 					}
-					AM(nstrUNAorUNB);
+					SetMessageType(nstrUNAorUNB);
 				}
 			}
 			
@@ -267,7 +267,7 @@ namespace Ixvazo
 		public override void  ValidateControlNumber(Segment3 k)
 		{
 			//Validate control numbers
-			if (a(k.GetCachedValue()))
+			if (MatchesInterchangeHeader(k.GetCachedValue()))
 			{
 				// One segment kind keeps its control number in field 3 and the other in field 1;
 				// other segments are not checked.
@@ -276,7 +276,7 @@ namespace Ixvazo
 					throw Hl7Utilities.MissingFieldValueError(k.GetValue(), "Control Number");
 				}
 			}
-			else if (K(k.GetCachedValue()))
+			else if (MatchesTransactionHeader(k.GetCachedValue()))
 			{
 				if (!k.HasValue(1))
 				{
@@ -327,7 +327,7 @@ namespace Ixvazo
 		{
 			// The slots hold "DXS", "", "ST", "SE", "", "DXE"; the empty strings fill positions
 			// this envelope does not use.
-			ipj = new System.String[]{"DXS", "", "ST", "SE", "", "DXE"};
+			envelopeTags = new System.String[]{"DXS", "", "ST", "SE", "", "DXE"};
 		}
 		
 		/// <summary> Clears and defines the DXS and DXE segment stores.

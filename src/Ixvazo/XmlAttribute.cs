@@ -157,11 +157,11 @@ namespace Ixvazo
             TextBuffer2 text = new TextBuffer2();
             if (prefix.Length > 0)
             {
-                text.yR(prefix + ":");
+                text.AppendText(prefix + ":");
             }
             char quote = value.IndexOf("\"", StringComparison.Ordinal) >= 0 ? '\'' : '"';
-            text.yR(localName + "=" + quote + value + quote);
-            return text.r();
+            text.AppendText(localName + "=" + quote + value + quote);
+            return text.GetString();
         }
 
         public override object Clone()

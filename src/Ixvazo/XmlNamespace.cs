@@ -132,16 +132,16 @@ namespace Ixvazo
         public override string ToString()
         {
             TextBuffer2 sb = new TextBuffer2();
-            sb.yR("xmlns");
+            sb.AppendText("xmlns");
 
             if (!prefix.Equals("xmlns"))
             {
-                sb.yR(":" + prefix);
+                sb.AppendText(":" + prefix);
             }
 
-            sb.yR("=\"" + value + "\"");
+            sb.AppendText("=\"" + value + "\"");
 
-            return sb.r();
+            return sb.GetString();
         }
 
         /// <summary>

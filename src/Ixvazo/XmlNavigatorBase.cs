@@ -97,7 +97,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 				// An index outside 0..count-1 yields an empty string instead of throwing.
 				if (index >= 0 && index < Address())
 				{
-					result = ((JsonNode)GetDataStream().U(index)).GetName();
+					result = ((JsonNode)GetDataStream().Get(index)).GetName();
 				}
 				else
 				{
@@ -112,7 +112,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 				int index = property.GetIndex();
 				if (index >= 0 && index < Address())
 				{
-					result = ((JsonNode)GetDataStream().U(index)).GetKey();
+					result = ((JsonNode)GetDataStream().Get(index)).GetKey();
 				}
 				else
 				{

@@ -259,9 +259,9 @@ namespace Ixvazo
         /// <returns>Attribute value</returns>
         public string GetAttributeValue(string name)
         {
-            for (int j = 0; j < attributes.w(); j++)
+            for (int j = 0; j < attributes.GetCount(); j++)
             {
-                XmlAttribute ae = (XmlAttribute)attributes.N(j);
+                XmlAttribute ae = (XmlAttribute)attributes.Get(j);
 
                 if (ae.a().Equals(name))
                 {
@@ -485,9 +485,9 @@ namespace Ixvazo
         /// <returns>Namespace URI</returns>
         public string ResolveNamespace(string name)
         {
-            for (int j = 0; j < namespaces.w(); j++)
+            for (int j = 0; j < namespaces.GetCount(); j++)
             {
-                XmlNamespace ae = (XmlNamespace)namespaces.U(j);
+                XmlNamespace ae = (XmlNamespace)namespaces.Get(j);
 
                 if (ae.GetPrefix().Equals(name)
                         || ae.GetValue().Equals(name))
@@ -599,7 +599,7 @@ namespace Ixvazo
                             {
                                 if (step.Length == 0)
                                 {
-                                    tmp = (XmlNode)GetChildList().U(pos - 1);
+                                    tmp = (XmlNode)GetChildList().Get(pos - 1);
                                 }
                                 else
                                 {
@@ -832,9 +832,9 @@ namespace Ixvazo
                 name = StringHelper.DO(name, j + 1);
             }
 
-            for (j = 0; j < attributes.w(); j++)
+            for (j = 0; j < attributes.GetCount(); j++)
             {
-                XmlAttribute ae = (XmlAttribute)attributes.N(j);
+                XmlAttribute ae = (XmlAttribute)attributes.Get(j);
 
                 if (pref.Length <= 0 || ae.U().Equals(pref))
                 {

@@ -499,7 +499,7 @@ namespace Ixvazo
 
                 if (outputFile.N() > 0)
                 {
-                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.H()).w())
+                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.H()).PathExists())
                         throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 
                     try

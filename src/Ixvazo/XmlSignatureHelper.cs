@@ -128,7 +128,7 @@ namespace Ixvazo
 		public static bool ParseBoolean( string strName )
 		{
 			FilePath pIMtload = new FilePath( strName );
-			return pIMtload.w();
+			return pIMtload.PathExists();
 		}
 
 		public static string GetHashAlgorithmName( int hashAlgo )
@@ -398,7 +398,7 @@ namespace Ixvazo
 		public static long ParseLongValue( string filename )
 		{
 			FilePath fs = new FilePath( filename );
-			return ( fs.v );
+			return ( fs.SizeInBytes );
 		}
 
 		public static void ReadStreamInto( ByteStream2 aOpenOnly, TextBuffer pSetDtCmrwOpt )

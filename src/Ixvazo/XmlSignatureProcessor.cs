@@ -327,7 +327,7 @@ namespace Ixvazo
 			bool destroySignatureInfoKeyList = false;
 			try
 			{
-				destroySignatureInfoKeyList = signatureInfo.references.w() == 0;
+				destroySignatureInfoKeyList = signatureInfo.references.GetCount() == 0;
 				if( destroySignatureInfoKeyList )
 				{
 					SignatureReference keyRef = new SignatureReference();

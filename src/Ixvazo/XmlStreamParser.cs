@@ -695,9 +695,9 @@ namespace Ixvazo
 			{
 				if (startTagSaveBeginIndex < tagEndIndex)
 				{
-					attrValueBuffer.yR(xml.ToString(startTagSaveBeginIndex, tagEndIndex - startTagSaveBeginIndex));
+					attrValueBuffer.AppendText(xml.ToString(startTagSaveBeginIndex, tagEndIndex - startTagSaveBeginIndex));
 				}
-				return attrValueBuffer.r();
+				return attrValueBuffer.GetString();
 			}
 			if (tagEndIndex > startTagSaveBeginIndex)
 			{
@@ -755,24 +755,24 @@ namespace Ixvazo
 
 		internal int GetAttributeCount()
 		{
-			return attributeList.w();
+			return attributeList.GetCount();
 		}
 
 		internal string GetAttributeName(int index)
 		{
-			return ((XmlAttribute)attributeList.N(index)).a();
+			return ((XmlAttribute)attributeList.Get(index)).a();
 		}
 
 		internal string GetAttributeValueAt(int index)
 		{
-			return ((XmlAttribute)attributeList.N(index)).D();
+			return ((XmlAttribute)attributeList.Get(index)).D();
 		}
 
 		internal string FindAttributeValue(string name)
 		{
-			for (int i = 0; i < attributeList.w(); i++)
+			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
-				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.N(i);
+				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
 				if (xmlAttribute.a().Equals(name))
 				{
 					return xmlAttribute.D();
@@ -793,9 +793,9 @@ namespace Ixvazo
 			{
 				return FindAttributeValue(name);
 			}
-			for (int i = 0; i < attributeList.w(); i++)
+			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
-				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.N(i);
+				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
 				if (StringHelper.DU(xmlAttribute.a(), name))
 				{
 					return xmlAttribute.D();
@@ -1154,13 +1154,13 @@ namespace Ixvazo
 		public XmlNamespace GetNamespaceAt(int index)
 		{
 			ValidateNamespaceIndex(index);
-			return (XmlNamespace)namespaceList.N(index);
+			return (XmlNamespace)namespaceList.Get(index);
 		}
 
 		internal void ValidateNamespaceIndex(int index)
 		{
 			// Valid indexes are 0 to namespace count minus 1.
-			if (index < 0 || index >= namespaceList.w())
+			if (index < 0 || index >= namespaceList.GetCount())
 			{
 				throw new PgpException(202, "Invalid NamespaceIndex.");
 			}
@@ -1173,7 +1173,7 @@ namespace Ixvazo
 
 		public int GetNamespaceCount()
 		{
-			return namespaceList.w();
+			return namespaceList.GetCount();
 		}
 
 		public string GetExtraNameChars()
@@ -1429,7 +1429,7 @@ namespace Ixvazo
 				charEndIndex = parserBeginIndex;
 			}
 			FlushWorkspace(2);
-			if (DTDbalancing && openTagStack.w() > 0)
+			if (DTDbalancing && openTagStack.GetCount() > 0)
 			{
 				throw new PgpException(ErrorUnbalancedDocument, "Document contains unbalanced elements.");
 			}
@@ -1830,23 +1830,23 @@ namespace Ixvazo
 			int num = end - start;
 			if ((num == 2 && input[start] == 'l' && input[start + 1] == 't'))
 			{
-				output.yR('<');
+				output.AppendChar('<');
 			}
 			else if ((num == 2 && input[start] == 'g' && input[start + 1] == 't'))
 			{
-				output.yR('>');
+				output.AppendChar('>');
 			}
 			else if ((num == 3 && input[start] == 'a' && input[start + 1] == 'm' && input[start + 2] == 'p'))
 			{
-				output.yR('&');
+				output.AppendChar('&');
 			}
 			else if ((num == 4 && input[start] == 'a' && input[start + 1] == 'p' && input[start + 2] == 'o' && input[start + 3] == 's'))
 			{
-				output.yR('\'');
+				output.AppendChar('\'');
 			}
 			else if ((num == 4 && input[start] == 'q' && input[start + 1] == 'u' && input[start + 2] == 'o' && input[start + 3] == 't'))
 			{
-				output.yR('"');
+				output.AppendChar('"');
 			}
 			else if (num > 0 && input[start] == '#')
 			{
@@ -1854,7 +1854,7 @@ namespace Ixvazo
 				{
 					// "#x41" is parsed as hex and "#65" as decimal. Both give 'A'.
 					int num2 = (((input[start + 1] == 'x')) ? StringHelper.HH(input.ToString(start + 2, end - (start + 2))) : int.Parse(input.ToString(start + 1, end - (start + 1))));
-					output.yR((char)num2);
+					output.AppendChar((char)num2);
 				}
 				catch (System.Exception)
 				{
@@ -1874,7 +1874,7 @@ namespace Ixvazo
 			{
 				StripText(xml, entityStart, entityEnd, tempStrBuffer);
 			}
-			if (tempStrBuffer.y == 0)
+			if (tempStrBuffer.Length == 0)
 			{
 				string name = GetRange(entityStart, entityEnd);
 				// In strict mode an undecoded non-empty name is an error. The message shows the
@@ -1883,11 +1883,11 @@ namespace Ixvazo
 				{
 					throw new PgpException(204, "Unescaped character " + xml[entityStart - 1] + " in the XML");
 				}
-				tempStrBuffer.yR('&');
-				tempStrBuffer.yR(name);
+				tempStrBuffer.AppendChar('&');
+				tempStrBuffer.AppendText(name);
 				if (nextChar == ';')
 				{
-					tempStrBuffer.yR(nextChar);
+					tempStrBuffer.AppendChar(nextChar);
 				}
 			}
 			// Unless DisableEvalEntityEvent is set, the listener may replace the value through
@@ -1897,7 +1897,7 @@ namespace Ixvazo
 				string text = GetRange(entityStart, entityEnd);
 				OnEntity(text, tempStrBuffer);
 			}
-			return tempStrBuffer.r();
+			return tempStrBuffer.GetString();
 		}
 
 		/// <summary>
@@ -1912,7 +1912,7 @@ namespace Ixvazo
 			if (DTDbalancing)
 			{
 				elementStack.Push();
-				openTagStack.j(lastElementName);
+				openTagStack.AddItem(lastElementName);
 			}
 		}
 
@@ -1946,9 +1946,9 @@ namespace Ixvazo
 				elementStack.Add(xmlNamespace);
 				// Attributes of this tag already read with this prefix get the URI. Later ones
 				// resolve it through the scope.
-				for (int i = 0; i < attributeList.w(); i++)
+				for (int i = 0; i < attributeList.GetCount(); i++)
 				{
-					XmlAttribute xmlAttribute = (XmlAttribute)attributeList.U(i);
+					XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
 					if (xmlAttribute != null && text.Equals(xmlAttribute.U()))
 					{
 						xmlAttribute.D(text2);
@@ -2099,11 +2099,11 @@ namespace Ixvazo
 				{
 					// In nesting mode the end tag must match the innermost open name exactly.
 					// Otherwise ErrorUnbalancedTag is thrown.
-					if (openTagStack.F() || !tag.Equals(openTagStack.j()))
+					if (openTagStack.IsEmpty() || !tag.Equals(openTagStack.LastElement()))
 					{
 						throw new PgpException(201, "Unbalanced element tag: " + tag);
 					}
-					openTagStack.qx(openTagStack.w() - 1);
+					openTagStack.RemoveIndex(openTagStack.GetCount() - 1);
 					System.Collections.Generic.List<XmlNamespace> list = elementStack.GetItems();
 					if (list != null)
 					{
@@ -2783,7 +2783,7 @@ namespace Ixvazo
 						populateAtt = true;
 						// An unquoted value starting with an entity collects into attrValueBuffer,
 						// because the decoded text no longer matches a slice of xml.
-						attrValueBuffer.r(0);
+						attrValueBuffer.SetLength(0);
 					}
 					else
 					{
@@ -2854,7 +2854,7 @@ namespace Ixvazo
 							if (!populateAtt)
 							{
 								populateAtt = true;
-								attrValueBuffer.r(0);
+								attrValueBuffer.SetLength(0);
 							}
 							tagEndIndex = parserBeginIndex - 1;
 							entityStart = parserBeginIndex;
@@ -2885,7 +2885,7 @@ namespace Ixvazo
 							if (!populateAtt)
 							{
 								populateAtt = true;
-								attrValueBuffer.r(0);
+								attrValueBuffer.SetLength(0);
 							}
 							tagEndIndex = parserBeginIndex - 1;
 							entityStart = parserBeginIndex;
@@ -2951,9 +2951,9 @@ namespace Ixvazo
 							string text = ReadEntity(c);
 							if (tagEndIndex > startTagSaveBeginIndex)
 							{
-								attrValueBuffer.yR(GetRange(startTagSaveBeginIndex, tagEndIndex));
+								attrValueBuffer.AppendText(GetRange(startTagSaveBeginIndex, tagEndIndex));
 							}
-							attrValueBuffer.yR(text);
+							attrValueBuffer.AppendText(text);
 							state = 7;
 							if (c != ';')
 							{
@@ -2983,8 +2983,8 @@ namespace Ixvazo
 							rawEndIndex = parserBeginIndex;
 							entityEnd = parserBeginIndex - 1;
 							string text = ReadEntity(c);
-							attrValueBuffer.yR(GetRange(startTagSaveBeginIndex, tagEndIndex));
-							attrValueBuffer.yR(text);
+							attrValueBuffer.AppendText(GetRange(startTagSaveBeginIndex, tagEndIndex));
+							attrValueBuffer.AppendText(text);
 							// The slice start moves past the entity so the text after it is
 							// appended separately. When the terminator is ';', the start moves
 							// just past it.
@@ -3285,10 +3285,10 @@ namespace Ixvazo
 		{
 			if (saxClient != null)
 			{
-				string[] array = new string[1] { buffer.r() };
+				string[] array = new string[1] { buffer.GetString() };
 				saxClient.RaiseListChanged(name, array);
-				buffer.r(0);
-				buffer.yR(array[0]);
+				buffer.SetLength(0);
+				buffer.AppendText(array[0]);
 			}
 		}
 

@@ -494,9 +494,9 @@ namespace Ixvazo
 		private void closeStartTag(bool isEmpty)
 		{
 			SyslogNode node = (SyslogNode)namespaceStack.Peek();
-			for (int index = 0; index < node.children.w(); index++)
+			for (int index = 0; index < node.children.GetCount(); index++)
 			{
-				XmlNamespace ns = (XmlNamespace)node.children.U(index);
+				XmlNamespace ns = (XmlNamespace)node.children.Get(index);
 				if (!ns.IsDeclared())
 				{
 					ns.SetDeclared(true);

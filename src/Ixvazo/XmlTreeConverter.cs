@@ -174,9 +174,9 @@ namespace Ixvazo
 		{
 			ObjectList nodeAttributes = node.attributes;
 
-			for (int i = 0; i < nodeAttributes.w(); i++)
+			for (int i = 0; i < nodeAttributes.GetCount(); i++)
 			{
-				XmlAttribute attribute = (XmlAttribute)nodeAttributes.N(i);
+				XmlAttribute attribute = (XmlAttribute)nodeAttributes.Get(i);
 
 				if (attribute.a().Equals(name))
 				{

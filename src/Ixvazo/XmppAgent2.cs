@@ -570,13 +570,13 @@ namespace Ixvazo {
         }
 
         public string GetMessageOtherData() {
-            return messageOther.r();
+            return messageOther.GetString();
         }
 
         public void SetMessageOtherData(string value) {
             lock (SyncLock) {
-                messageOther.r(0);
-                messageOther.yR(value == null ? "" : value);
+                messageOther.SetLength(0);
+                messageOther.AppendText(value == null ? "" : value);
             }
         }
 
@@ -627,8 +627,8 @@ namespace Ixvazo {
                 htmlText = new TextBuffer2();
                 plainText = new TextBuffer2();
                 htmlParser.WriteText(value);
-                messageHtml = htmlText.r();
-                messageText = plainText.r();
+                messageHtml = htmlText.GetString();
+                messageText = plainText.GetString();
             } else {
                 messageHtml = value;
             }
@@ -660,20 +660,20 @@ namespace Ixvazo {
 
         public ContactInfo GetBuddy(int index) {
             EnsureBuddy(index);
-            return (ContactInfo) roster.N(index);
+            return (ContactInfo) roster.Get(index);
         }
 
         private void SetBuddy(int index, ContactInfo buddy) {
             EnsureBuddy(index);
-            roster.r(buddy, index);
+            roster.Set(buddy, index);
         }
 
         private void EnsureBuddy(int index) {
-            if (index < 0 || index >= roster.w()) {
+            if (index < 0 || index >= roster.GetCount()) {
                 throw new PgpException(202, "Invalid XMPPBuddyIndex.");
             }
-            if (roster.N(index) == null) {
-                roster.r(new ContactInfo(this), index);
+            if (roster.Get(index) == null) {
+                roster.Set(new ContactInfo(this), index);
             }
         }
 
@@ -682,7 +682,7 @@ namespace Ixvazo {
         }
 
         public int GetBuddyCount() {
-            return roster.w();
+            return roster.GetCount();
         }
 
         public void SaveBuddy(ContactInfo buddy) {
@@ -835,7 +835,7 @@ namespace Ixvazo {
                         }
                     }
                     Authenticate();
-                    if (useCompression && compressionMethods.w() > 0) {
+                    if (useCompression && compressionMethods.GetCount() > 0) {
                         StartCompression();
                     }
                     if (bindAvailable) {
@@ -953,10 +953,10 @@ namespace Ixvazo {
                 while (keys.MoveNext()) {
                     NameValuePair2 field = (NameValuePair2) DictionaryHelper.r(registrationFields, keys.Current);
                     if (field.Value.Length > 0) {
-                        fields.yR("<" + field.Key + ">" + field.Value + "</" + field.Key + ">");
+                        fields.AppendText("<" + field.Key + ">" + field.Value + "</" + field.Key + ">");
                     }
                 }
-                string request = "<iq type='set' to='" + GetCharsetModeValue() + "' id='" + NextRequestId() + "'><query xmlns='jabber:iq:register'>" + fields.r() + "</query></iq>";
+                string request = "<iq type='set' to='" + GetCharsetModeValue() + "' id='" + NextRequestId() + "'><query xmlns='jabber:iq:register'>" + fields.GetString() + "</query></iq>";
                 try {
                     SendAndExpect(request, "iq", "", false);
                 } finally {
@@ -988,33 +988,33 @@ namespace Ixvazo {
             if (!useDigest && !hasPassword) {
                 throw new PgpException(ErrorAuthFailed, "Cannot authenticate using plaintext IQ authentication.");
             }
-            int count = stanzaParser.GetChildNodes().w();
+            int count = stanzaParser.GetChildNodes().GetCount();
             TextBuffer2 request = new TextBuffer2();
-            request.yR("<iq type='set' id='" + NextRequestId() + "'>");
-            request.yR("<query xmlns='jabber:iq:auth'>");
+            request.AppendText("<iq type='set' id='" + NextRequestId() + "'>");
+            request.AppendText("<query xmlns='jabber:iq:auth'>");
             for (int index = 1; index <= count; index++) {
                 stanzaParser.ExpectXPath("[" + index.ToString() + "]");
                 if (IsNode("resource")) {
                     if (GetAbsoluteTimeout().Length > 0) {
-                        request.yR("<resource>" + GetAbsoluteTimeout() + "</resource>");
+                        request.AppendText("<resource>" + GetAbsoluteTimeout() + "</resource>");
                     } else {
-                        request.yR("<resource/>");
+                        request.AppendText("<resource/>");
                     }
                 } else if (IsNode("username")) {
-                    request.yR("<username>" + GetRecordFile() + "</username>");
+                    request.AppendText("<username>" + GetRecordFile() + "</username>");
                 } else if (IsNode("digest") && useDigest) {
-                    request.yR("<digest>" + ComputeDigest() + "</digest>");
+                    request.AppendText("<digest>" + ComputeDigest() + "</digest>");
                 } else if (IsNode("password") && !useDigest) {
-                    request.yR("<password>" + IsLegacyPlatformSecurity() + "</password>");
+                    request.AppendText("<password>" + IsLegacyPlatformSecurity() + "</password>");
                 } else if (stanzaParser.GetDomText().Length > 0) {
                     string name = stanzaParser.GetValueText();
-                    request.yR("<" + name + ">" + stanzaParser.GetDomText() + "</" + name + ">");
+                    request.AppendText("<" + name + ">" + stanzaParser.GetDomText() + "</" + name + ">");
                 }
                 stanzaParser.ExpectXPath("..");
             }
-            request.yR("</query>");
-            request.yR("</iq>");
-            SendRequest(request.r());
+            request.AppendText("</query>");
+            request.AppendText("</iq>");
+            SendRequest(request.GetString());
         }
 
         public void BindResource() {
@@ -1064,12 +1064,12 @@ namespace Ixvazo {
                 if (deliveryReceipts) {
                     receipt = "<request xmlns='urn:xmpp:receipts'/>";
                 }
-                string message = "<message" + toAttribute + fromAttribute + typeAttribute + " id='" + id + "'>" + thread + subject + body + messageHtml + messageOther.r() + receipt + "</message>";
+                string message = "<message" + toAttribute + fromAttribute + typeAttribute + " id='" + id + "'>" + thread + subject + body + messageHtml + messageOther.GetString() + receipt + "</message>";
                 messageThread = "";
                 messageSubject = "";
                 messageHtml = "";
                 messageText = "";
-                messageOther.r(0);
+                messageOther.SetLength(0);
                 if (connectHere) {
                     Connect();
                 }
@@ -1114,12 +1114,12 @@ namespace Ixvazo {
                     if (escapeNameAndGroup) {
                         group = EscapeXml(group);
                     }
-                    groups.yR("<group>" + group + "</group>");
+                    groups.AppendText("<group>" + group + "</group>");
                 }
             }
             string nameAttribute = buddy.DisplayName.Length > 0 ? " name='" + (escapeNameAndGroup ? EscapeXml(buddy.DisplayName) : buddy.DisplayName) + "'" : "";
             string nicknameAttribute = buddy.Group.Length > 0 ? " nickname='" + (escapeNameAndGroup ? EscapeXml(buddy.Group) : buddy.Group) + "'" : "";
-            string request = "<iq from='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + buddy.Address.BareJid + "'" + nameAttribute + nicknameAttribute + ">" + groups.r() + "</item></query></iq>";
+            string request = "<iq from='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + buddy.Address.BareJid + "'" + nameAttribute + nicknameAttribute + ">" + groups.GetString() + "</item></query></iq>";
             SendRequest(request);
         }
 
@@ -1208,7 +1208,7 @@ namespace Ixvazo {
             }
             bool[] accept = new bool[1]{true};
             string[] fileName = new string[1]{transfer.FileName};
-            FireFileTransfer(transfer.ChunkSize, transfer.Label, to, fileName, transfer.LastModified, transfer.x, accept);
+            FireFileTransfer(transfer.ChunkSize, transfer.Label, to, fileName, transfer.LastModified, transfer.Total, accept);
             transfer.FileName = fileName[0];
 
             if (!accept[0] || transfer.FileName == null || transfer.FileName.Length <= 0) {
@@ -1224,7 +1224,7 @@ namespace Ixvazo {
             if (transfer.LastModified != null && transfer.LastModified.Length > 0) {
                 fileElement = fileElement + " date='" + transfer.LastModified + "'";
             }
-            fileElement = fileElement + " size='" + transfer.x.ToString() + "'/>";
+            fileElement = fileElement + " size='" + transfer.Total.ToString() + "'/>";
 
             string offer = "<iq type='set' id='" + transfer.ContentType + "'" + toAttribute + fromAttribute + "><si xmlns='http://jabber.org/protocol/si' id='" + transfer.Label +
                            "' profile='http://jabber.org/protocol/si/profile/file-transfer'>" + fileElement +
@@ -1295,15 +1295,15 @@ namespace Ixvazo {
             waitingForResponse = false;
             streamOpen = false;
             streamHeaderReceived = false;
-            serverAuthMethods.w(0);
-            compressionMethods.w(0);
+            serverAuthMethods.Resize(0);
+            compressionMethods.Resize(0);
         }
 
         private void ParseRegistrationFields() {
             try {
                 registrationFields.Clear();
                 stanzaParser.ExpectXPath("/iq/query");
-                int count = stanzaParser.GetChildNodes().w();
+                int count = stanzaParser.GetChildNodes().GetCount();
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/iq/query/[" + index.ToString() + "]");
                     string name = stanzaParser.GetValueText();
@@ -1391,8 +1391,8 @@ namespace Ixvazo {
         private void Authenticate() {
             for (int methodIndex = 0; methodIndex < authMethods.Length; methodIndex++) {
                 string method = authMethods[methodIndex];
-                for (int serverIndex = 0; serverIndex < serverAuthMethods.w(); serverIndex++) {
-                    if (!StringHelper.DU(method, (string) serverAuthMethods.N(serverIndex))) {
+                for (int serverIndex = 0; serverIndex < serverAuthMethods.GetCount(); serverIndex++) {
+                    if (!StringHelper.DU(method, (string) serverAuthMethods.Get(serverIndex))) {
                         continue;
                     }
                     if (StringHelper.DU(method, SaslDigestMd5) || StringHelper.DU(method, SaslPlain) || StringHelper.DU(method, SaslNtlm) ||
@@ -1423,8 +1423,8 @@ namespace Ixvazo {
         }
 
         private void StartCompression() {
-            for (int index = 0; index < compressionMethods.w(); index++) {
-                if (StringHelper.DU("zlib", (string) compressionMethods.N(index))) {
+            for (int index = 0; index < compressionMethods.GetCount(); index++) {
+                if (StringHelper.DU("zlib", (string) compressionMethods.Get(index))) {
                     SendRequest("<compress xmlns='http://jabber.org/protocol/compress'><method>zlib</method></compress>");
                     compressor = new DeflateCodec();
                     ResetState();
@@ -1443,8 +1443,8 @@ namespace Ixvazo {
         }
 
         private void CancelTransfers() {
-            for (int index = 0; index < transfers.w(); index++) {
-                ((TransferStream) transfers.U(index)).FlushQuietly(closeStreamAfterTransfer);
+            for (int index = 0; index < transfers.GetCount(); index++) {
+                ((TransferStream) transfers.Get(index)).FlushQuietly(closeStreamAfterTransfer);
             }
             transfers.Clear();
         }
@@ -1541,7 +1541,7 @@ namespace Ixvazo {
             int code = 600;
             string errorMessage = "XMPP protocol error.";
             stanzaParser.ExpectXPath("/");
-            if (stanzaParser.GetChildNodes().w() > 0) {
+            if (stanzaParser.GetChildNodes().GetCount() > 0) {
                 stanzaParser.ExpectXPath("[1]");
                 errorMessage = stanzaParser.GetValueText();
                 stanzaParser.ExpectXPath("..");
@@ -1572,7 +1572,7 @@ namespace Ixvazo {
                 if (code.Length > 0) {
                     message = message + " (" + code + ")";
                 } else if (type.Equals("cancel") && stanzaParser.GetNodeIndex() == 1) {
-                    XmlNode condition = (XmlNode) stanzaParser.GetChildNodes().U(0);
+                    XmlNode condition = (XmlNode) stanzaParser.GetChildNodes().Get(0);
                     message = message + " (" + condition.GetLocalName() + ")";
                 }
 
@@ -1601,10 +1601,10 @@ namespace Ixvazo {
 
         private void ParseFeatures() {
             if (streamVersion >= 1) {
-                for (int index = 1; index <= stanzaParser.GetChildNodes().w(); index++) {
+                for (int index = 1; index <= stanzaParser.GetChildNodes().GetCount(); index++) {
                     stanzaParser.ExpectXPath("[" + index.ToString() + "]");
                     if (IsNode("mechanisms", "urn:ietf:params:xml:ns:xmpp-sasl")) {
-                        for (int mechanism = 1; mechanism <= stanzaParser.GetChildNodes().w() && !skipSaslMechanisms; mechanism++) {
+                        for (int mechanism = 1; mechanism <= stanzaParser.GetChildNodes().GetCount() && !skipSaslMechanisms; mechanism++) {
                             stanzaParser.ExpectXPath("mechanism[" + mechanism.ToString() + "]");
                             serverAuthMethods.Add("SASL/" + stanzaParser.GetDomText());
                             stanzaParser.ExpectXPath("..");
@@ -1629,7 +1629,7 @@ namespace Ixvazo {
                             tlsAvailable = true;
                         }
                     } else if (IsNode("compression", "http://jabber.org/features/compress")) {
-                        for (int method = 1; method <= stanzaParser.GetChildNodes().w(); method++) {
+                        for (int method = 1; method <= stanzaParser.GetChildNodes().GetCount(); method++) {
                             stanzaParser.ExpectXPath("method[" + method.ToString() + "]");
                             compressionMethods.Add(stanzaParser.GetDomText());
                             stanzaParser.ExpectXPath("..");
@@ -1689,7 +1689,7 @@ namespace Ixvazo {
             }
             int state = stanzaType.Length > 0 ? 0 : 1;
             string status = "";
-            int count = stanzaParser.GetChildNodes().w();
+            int count = stanzaParser.GetChildNodes().GetCount();
             for (int index = 1; index <= count; index++) {
                 stanzaParser.ExpectXPath("[" + index.ToString() + "]");
                 string nodeName = stanzaParser.GetValueText();
@@ -1746,7 +1746,7 @@ namespace Ixvazo {
                 string body = "";
                 string html = "";
                 TextBuffer2 other = new TextBuffer2();
-                int count = stanzaParser.GetChildNodes().w();
+                int count = stanzaParser.GetChildNodes().GetCount();
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/message/[" + index.ToString() + "]");
                     string nodeName = stanzaParser.GetValueText();
@@ -1765,13 +1765,13 @@ namespace Ixvazo {
                     } else if (IsNode("delay", "urn:xmpp:delay")) {
                         messageDelayStamp = stanzaParser.GetAttribute("stamp");
                     } else {
-                        other.yR(stanzaParser.GetPrefixText());
+                        other.AppendText(stanzaParser.GetPrefixText());
                     }
                 }
 
                 lock (SyncLock) {
                     messageXml = base.ResponseText;
-                    FireMessage(stanzaId, stanzaFrom, type, subject, thread, body, html, other.r());
+                    FireMessage(stanzaId, stanzaFrom, type, subject, thread, body, html, other.GetString());
                     messageXml = "";
                     deliveryReceiptId = "";
                     messageDelayStamp = "";
@@ -1796,7 +1796,7 @@ namespace Ixvazo {
 
             bool replied = false;
             try {
-                if (stanzaParser.GetChildNodes().w() > 0) {
+                if (stanzaParser.GetChildNodes().GetCount() > 0) {
                     stanzaParser.ExpectXPath("[1]");
                     if (IsNode("query", "jabber:iq:roster")) {
                         HandleRoster(type);
@@ -1891,7 +1891,7 @@ namespace Ixvazo {
                 // decode the incoming data and write to file
                 byte[] data = StringHelper.E(stanzaParser.GetDomText());
                 bool[] cancel = new bool[1];
-                FireTransferProgress(transfer.ChunkSize, transfer.Label, transfer.FileName, transfer.BytesTransferred + data.Length, transfer.X(transfer.BytesTransferred + data.Length), transfer.OutputStream == null ? data : SecurityProvider.EmptyBytes, cancel);
+                FireTransferProgress(transfer.ChunkSize, transfer.Label, transfer.FileName, transfer.BytesTransferred + data.Length, transfer.ComputePercent(transfer.BytesTransferred + data.Length), transfer.OutputStream == null ? data : SecurityProvider.EmptyBytes, cancel);
                 if (cancel[0]) {
                     SendIqError(id, from, "not-acceptable");
                     CloseTransfer(transfer, from, false, false);
@@ -1941,18 +1941,18 @@ namespace Ixvazo {
                     throw new PgpException(ex);
                 }
             } finally {
-                FireTransferComplete(transfer.ChunkSize, transfer.Label, transfer.FileName, success && !(transfer.BytesTransferred < transfer.x));
+                FireTransferComplete(transfer.ChunkSize, transfer.Label, transfer.FileName, success && !(transfer.BytesTransferred < transfer.Total));
                 lock (SyncLock) {
                     if (transfers.Contains(transfer)) {
-                        transfers.qJ(transfer);
+                        transfers.RemoveFirstMatch(transfer);
                     }
                 }
             }
         }
 
         private TransferStream FindTransfer(string key, bool bySession, int direction) {
-            for (int index = 0; index < transfers.w(); index++) {
-                TransferStream transfer = (TransferStream) transfers.U(index);
+            for (int index = 0; index < transfers.GetCount(); index++) {
+                TransferStream transfer = (TransferStream) transfers.Get(index);
                 if (!bySession && transfer.ContentType.Equals(key)) {
                     if (direction == -1 || transfer.ChunkSize == direction) {
                         return transfer;
@@ -1990,7 +1990,7 @@ namespace Ixvazo {
                 transfer.FileName = GetBareFileName(stanzaParser.GetAttribute("name"));
                 transfer.LastModified = stanzaParser.GetAttribute("date");
                 transfer.ContentType = id;
-                transfer.x = StringHelper.wC(stanzaParser.GetAttribute("size"));
+                transfer.Total = StringHelper.wC(stanzaParser.GetAttribute("size"));
 
                 if (!stanzaParser.SelectNode("/iq/si/feature/x/field")) {
                     WriteTokenCode(611, "XMPP file transfer protocol error: Miss field element.");
@@ -2006,7 +2006,7 @@ namespace Ixvazo {
 
                 string[] name = new string[1]{transfer.FileName};
                 bool[] accept = new bool[1]{true};
-                FireFileTransfer(transfer.ChunkSize, transfer.Label, from, name, transfer.LastModified, transfer.x, accept);
+                FireFileTransfer(transfer.ChunkSize, transfer.Label, from, name, transfer.LastModified, transfer.Total, accept);
                 transfer.FileName = name[0];
                 if (!accept[0] || transfer.FileName == null || transfer.FileName.Length <= 0) {
                     SendIqError(id, from, "not-acceptable");
@@ -2089,7 +2089,7 @@ namespace Ixvazo {
         }
 
         private void HandleRoster(string type) {
-            int count = stanzaParser.GetChildNodes().w();
+            int count = stanzaParser.GetChildNodes().GetCount();
 
             if (StringHelper.DU(type, "result")) {
                 roster.Clear();
@@ -2127,7 +2127,7 @@ namespace Ixvazo {
             }
 
             // iterate through group items
-            int groupCount = stanzaParser.GetChildNodes().w();
+            int groupCount = stanzaParser.GetChildNodes().GetCount();
             for (int group = 1; group <= groupCount; group++) {
                 stanzaParser.ExpectXPath("[" + group.ToString() + "]");
                 if (!IsNode("group")) {
@@ -2156,12 +2156,12 @@ namespace Ixvazo {
                 NotifyBuddyChanged(index);
                 return;
             }
-            if (index == roster.w()) {
+            if (index == roster.GetCount()) {
                 return;
             }
             SetBuddy(index, buddy);
             NotifyBuddyChanged(index);
-            roster.qx(index);
+            roster.RemoveIndex(index);
         }
 
         private string ComputeDigest() {
@@ -2389,15 +2389,15 @@ namespace Ixvazo {
             for (int index = 0; index < text.Length; index++) {
                 char ch = text[index];
                 switch (ch) {
-                    case '<': escaped.yR("&lt;"); break;
-                    case '>': escaped.yR("&gt;"); break;
-                    case '\'': escaped.yR("&apos;"); break;
-                    case '"': escaped.yR("&quot;"); break;
-                    case '&': escaped.yR("&amp;"); break;
-                    default: escaped.yR(ch); break;
+                    case '<': escaped.AppendText("&lt;"); break;
+                    case '>': escaped.AppendText("&gt;"); break;
+                    case '\'': escaped.AppendText("&apos;"); break;
+                    case '"': escaped.AppendText("&quot;"); break;
+                    case '&': escaped.AppendText("&amp;"); break;
+                    default: escaped.AppendChar(ch); break;
                 }
             }
-            return escaped.r();
+            return escaped.GetString();
         }
 
         private static string GetBareFileName(string name) {
@@ -2410,13 +2410,13 @@ namespace Ixvazo {
 
         private static void Append(TextBuffer2 buffer, string text) {
             if (buffer != null) {
-                buffer.yR(text);
+                buffer.AppendText(text);
             }
         }
 
         private static void Append(TextBuffer2 buffer, char ch) {
             if (buffer != null) {
-                buffer.yR(ch);
+                buffer.AppendChar(ch);
             }
         }
 
@@ -2517,8 +2517,8 @@ namespace Ixvazo {
             if (StringHelper.DU(tagName, "PRE")) {
                 preformatted = true;
             }
-            for (int index = 0; index < htmlParser.attributeList.w(); index++) {
-                XmlAttribute attribute = (XmlAttribute) htmlParser.attributeList.N(index);
+            for (int index = 0; index < htmlParser.attributeList.GetCount(); index++) {
+                XmlAttribute attribute = (XmlAttribute) htmlParser.attributeList.Get(index);
                 string name = attribute.a();
                 string value = attribute.D();
                 Append(htmlText, " " + name);

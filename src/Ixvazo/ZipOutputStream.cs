@@ -550,8 +550,8 @@ namespace Ixvazo {
 
 			int cd_length = 0;
 			int shortsize, intsize;
-			for(int i=0; i<entries.w(); i++) {
-				ZipEntry ze = (ZipEntry) entries.U(i);
+			for(int i=0; i<entries.GetCount(); i++) {
+				ZipEntry ze = (ZipEntry) entries.Get(i);
 
 				int z64_localsize = 0;
 
@@ -642,7 +642,7 @@ namespace Ixvazo {
 				cd_length += 46 + entryname.Length + z64_localsize + extra.Length +  myComment.Length;
 			}
 			if (zip64) {
-				WriteZip64EndRecord(entries.w(), cd_length);
+				WriteZip64EndRecord(entries.GetCount(), cd_length);
 			}
 
 			/* EOCD */
@@ -651,7 +651,7 @@ namespace Ixvazo {
 			this.WriteShort(0); /* Number of the disk with the start of the central directory */
 			// 0xFFFE entries or more are written as 0xFFFF, leaving the true count to the Zip64
 			// record.
-			shortsize = (entries.w() >= 0xfffe) ? -1 : entries.w();
+			shortsize = (entries.GetCount() >= 0xfffe) ? -1 : entries.GetCount();
 			this.WriteShort((short)shortsize);
 			this.WriteShort((short)shortsize);
 

@@ -57,7 +57,7 @@ namespace Security.Tests
 				// As SshClient2 does: a listed entry is loaded again, which logs in and selects its
 				// key; the default mechanism is CKM_RSA_PKCS over the DigestInfo.
 				token.ScanAllSlots(Module, "1234");
-				token.LoadCertificate((CertificateManager2)token.GetKeyList().U(0));
+				token.LoadCertificate((CertificateManager2)token.GetKeyList().Get(0));
 				token.SetInputData(Convert.FromHexString("3031300D060960864801650304020105000420").Concat(hash).ToArray());
 				token.Sign();
 				// GetSyncLock reads the output.
@@ -78,7 +78,7 @@ namespace Security.Tests
 			{
 				token.ScanAllSlots(Module, "1234");
 				// The module path and the token's "SECURITY KEY" block.
-				identity = Encoding.ASCII.GetString(((CertificateManager2)token.GetKeyList().U(0)).GetCertData());
+				identity = Encoding.ASCII.GetString(((CertificateManager2)token.GetKeyList().Get(0)).GetCertData());
 			}
 			finally
 			{

@@ -12,7 +12,7 @@ namespace Security.Tests
 			dns.SetQueryType(type);
 			dns.Query(name);
 			string result = dns.GetRetryCount() + " " + dns.GetErrorText();
-			for (int i = 0; i < dns.AttachCurrentThread().w(); i++)
+			for (int i = 0; i < dns.AttachCurrentThread().GetCount(); i++)
 			{
 				result += " " + dns.GetRecordValue(i, field);
 			}

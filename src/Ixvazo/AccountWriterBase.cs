@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Base of EdiParserWrapper: ignores the IAccountWriter events. The wrapper implements the
 	/// interface again with its own methods.
 	/// </summary>
-	internal class FFX : IAccountWriter
+	internal class AccountWriterBase : IAccountWriter
 	{
 		public virtual void WriteAccountCode(int p0, string p1)
 		{
