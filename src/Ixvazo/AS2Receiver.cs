@@ -2705,17 +2705,17 @@ namespace Ixvazo
 						int num = requestStream.os();
 						// Gives up on end of stream or after about 5000 header bytes without a
 						// blank line.
-						if (num == -1 || buffer.a() > 5000)
+						if (num == -1 || buffer.GetLength() > 5000)
 						{
 							throw new PgpException(SecurityProvider.PlatformUnavailableError, "Invalid headers: no message headers.");
 						}
-						buffer.E(num);
+						buffer.AppendByte(num);
 						// Only CRLF counts as a line end. The second CRLF in a row, the blank
 						// line, ends the header block.
 						if (num == 13)
 						{
 							num = requestStream.os();
-							buffer.E(num);
+							buffer.AppendByte(num);
 							if (num == 10)
 							{
 								if (afterLineBreak)
@@ -2734,7 +2734,7 @@ namespace Ixvazo
 					string text = "Cannot read request stream: " + PgpException.w(ex);
 					throw new PgpException(703, text);
 				}
-				SetRequestHeaderText(buffer.w());
+				SetRequestHeaderText(buffer.ToText());
 			}
 			// Headers set directly may skip parsing, so a missing Message-Id triggers a parse
 			// here.
@@ -2889,7 +2889,7 @@ namespace Ixvazo
 							FilePath sourceFile = new FilePath(sourcePath);
 							FilePath targetFile = new FilePath(text);
 							part.SetFileName(targetFile.FileName());
-							DictionaryHelper.N(sourceFile, targetFile);
+							DictionaryHelper.MoveFile(sourceFile, targetFile);
 						}
 						// A part that fails to move is skipped here and caught by the count check
 						// below.
@@ -3266,7 +3266,7 @@ namespace Ixvazo
 							// The raw multipart file is kept under a ".mime" suffix so the split
 							// parts can take the original names.
 							FilePath mimeFile = new FilePath(fileName + ".mime");
-							DictionaryHelper.N(sourceFile, mimeFile);
+							DictionaryHelper.MoveFile(sourceFile, mimeFile);
 							fileName = mimeFile.FullPathOrGiven();
 							requestContext.SetBody(StringHelper.wZ(fileName));
 							requestContext.ParseFile();
@@ -3301,7 +3301,7 @@ namespace Ixvazo
 										FilePath attachmentSource = new FilePath(sourcePath);
 										FilePath attachmentTarget = new FilePath(text10);
 										signatureInfo.SetFileName(text10);
-										if (!DictionaryHelper.N(attachmentSource, attachmentTarget))
+										if (!DictionaryHelper.MoveFile(attachmentSource, attachmentTarget))
 										{
 											throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
 										}
@@ -3335,7 +3335,7 @@ namespace Ixvazo
 									string text12 = StripDuplicateSuffix(decodedFile.FileName());
 									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, text12, "edi.data"));
 									signatureInfo.SetFileName(incomingFile.FullPathOrGiven());
-									DictionaryHelper.N(decodedFile, incomingFile);
+									DictionaryHelper.MoveFile(decodedFile, incomingFile);
 								}
 							}
 						}
@@ -3434,9 +3434,9 @@ namespace Ixvazo
 							ByteBuffer2 buffer = new ByteBuffer2();
 							for (int num = input.bv(array, 0, array.Length); num > 0; num = input.bv(array, 0, array.Length))
 							{
-								buffer.I(array, 0, num);
+								buffer.AppendBetween(array, 0, num);
 							}
-							receivedMic = buffer.r();
+							receivedMic = buffer.CopyContents();
 							input.ou();
 							input = null;
 						}

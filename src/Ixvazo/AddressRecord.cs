@@ -25,41 +25,41 @@ namespace Ixvazo
 		{
 			// Sequence resets to -1 rather than 0, so 0 stays a usable sequence number.
 			sequence = -1L;
-			street.B();
-			city.B();
-			region.B();
-			postal.B();
-			country.B();
+			street.ClearContent();
+			city.ClearContent();
+			region.ClearContent();
+			postal.ClearContent();
+			country.ClearContent();
 		}
 
 		public string Street()
 		{
-			return street.H();
+			return street.ToText();
 		}
 
 		public void SetStreet(string value)
 		{
-			street.m(value);
+			street.SetContent(value);
 		}
 
 		public string City()
 		{
-			return city.H();
+			return city.ToText();
 		}
 
 		public void SetCity(string value)
 		{
-			city.m(value);
+			city.SetContent(value);
 		}
 
 		public string Region()
 		{
-			return region.H();
+			return region.ToText();
 		}
 
 		public void SetRegion(string value)
 		{
-			region.m(value);
+			region.SetContent(value);
 		}
 
 		public long Sequence()
@@ -74,22 +74,22 @@ namespace Ixvazo
 
 		public string Postal()
 		{
-			return postal.H();
+			return postal.ToText();
 		}
 
 		public void SetPostal(string value)
 		{
-			postal.m(value);
+			postal.SetContent(value);
 		}
 
 		public string Country()
 		{
-			return country.H();
+			return country.ToText();
 		}
 
 		public void SetCountry(string value)
 		{
-			country.m(value);
+			country.SetContent(value);
 		}
 
 		/// <summary>

@@ -774,8 +774,8 @@ namespace Ixvazo
     }
 
     private void ClearConnectionState() {
-      inputBuffer.H();
-      outputBuffer.H();
+      inputBuffer.ClearContent();
+      outputBuffer.ClearContent();
       defaultLink.Reset();
       defaultSession.Reset();
       links.Clear();
@@ -984,7 +984,7 @@ namespace Ixvazo
     }
 
     public override void OnDataReceived(byte[] data, bool last) {
-      inputBuffer.O(data);
+      inputBuffer.AddBytes(data);
       while (true) {
         Frame frame = Frame.TryDecode(inputBuffer);
         if (frame != null) {
@@ -992,9 +992,9 @@ namespace Ixvazo
         } else {
           // A protocol header is tried only when no frame could be decoded, a header is expected,
           // and at least 8 bytes are buffered. A partial header waits for more data.
-          if (expectingHeader && inputBuffer.a() >= 8) {
-            byte[] header = inputBuffer.V(0, 8);
-            if (ByteBuffer2.Z(header, amqpHeader)) {
+          if (expectingHeader && inputBuffer.GetLength() >= 8) {
+            byte[] header = inputBuffer.CopyRange(0, 8);
+            if (ByteBuffer2.AreEqual(header, amqpHeader)) {
               if (connectionState != AmqpConnection.AMQP_CONNECTION_AWAITING_HDR_RCV) {
                 this.SetLastException(new PgpException(600, "Unexpected AMQP header."));
                 return;
@@ -1002,7 +1002,7 @@ namespace Ixvazo
               connectionState = AmqpConnection.AMQP_CONNECTION_HDR_EXCH;
               this.LogDebug("Receive AMQP Header(['A', 'M', 'Q', 'P', 0, 1, 0, 0])", FRAME);
               this.LogInfo("AMQP Header is exchanged.");
-            } else if (ByteBuffer2.Z(header, saslHeader)) {
+            } else if (ByteBuffer2.AreEqual(header, saslHeader)) {
               // A SASL header arriving while an AMQP header is awaited means the peer requires
               // SASL but we chose no authentication. This is reported as an authentication
               // failure, not a protocol error.
@@ -1024,8 +1024,8 @@ namespace Ixvazo
             // Only the 8 header bytes are consumed. The loop continues because a frame may follow
             // in the same read.
             expectingHeader = false;
-            inputBuffer.F(0, 8);
-            if (inputBuffer.a() == 0) {
+            inputBuffer.RemoveBetween(0, 8);
+            if (inputBuffer.GetLength() == 0) {
               break;
             }
           } else {
@@ -1042,7 +1042,7 @@ namespace Ixvazo
     public void FireLinkNotification(string linkName) {
       // Events raised off the active thread are staged and run by the owning thread. The caller
       // waits until they have been delivered, so listeners always run on one thread.
-      if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
         deferredCalls.StageDispose(linkName);
         WaitForEvents();
       } else if (listener != null) {
@@ -1052,11 +1052,11 @@ namespace Ixvazo
     }
 
     protected internal override void WaitForEvents() {
-      DictionaryHelper.w(this.SyncLock);
+      DictionaryHelper.NotifyAll(this.SyncLock);
       // The wait ends once all staged calls have run or an error has been recorded, polling every
       // 20 ms.
       while (((SecurityProvider) this).LastError == null && !deferredCalls.IsIdle()) {
-        DictionaryHelper.H(this.SyncLock, 20);
+        DictionaryHelper.TimedWait(this.SyncLock, 20);
       }
     }
 
@@ -1085,7 +1085,7 @@ namespace Ixvazo
     }
 
     public override void WriteTokenCode(int code, string message) {
-      if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
         deferredCalls.StageFlow(code, message);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1124,7 +1124,7 @@ namespace Ixvazo
     /// <param name="deliveryTag">Link delivery tag</param>
     /// <param name="state">Message state chosen by the listener</param>
     public void FireMessageIn(string sessionName, string linkName, string deliveryTag, int[] state) {
-      if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
         deferredCalls.StageAttach(sessionName, linkName, deliveryTag, state);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1139,7 +1139,7 @@ namespace Ixvazo
     /// <param name="linkName">Link name</param>
     /// <param name="deliveryTag">Link Delivery Tag</param>
     public void FireMessageOut(string sessionName, string linkName, string deliveryTag) {
-      if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
         deferredCalls.StageDetach(sessionName, linkName, deliveryTag);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1156,7 +1156,7 @@ namespace Ixvazo
     /// <param name="direction">Disposition direction</param>
     /// <param name="state">Disposition state</param>
     public void FireDisposition(string sessionName, string linkName, string deliveryTag, int direction, int state) {
-      if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
         deferredCalls.StageTransfer(sessionName, linkName, deliveryTag, direction, state);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1431,8 +1431,8 @@ namespace Ixvazo
       lock (SyncLock) {
         // we need to ensure that the output buffer is 
         // flushed prior to sending the frame on the wire
-        while (sending || outputBuffer.a() > 0) {
-          DictionaryHelper.H(SyncLock, 20);
+        while (sending || outputBuffer.GetLength() > 0) {
+          DictionaryHelper.TimedWait(SyncLock, 20);
         }
         // now prepare the outgoing buffer for the new message
         sending = true;
@@ -1453,7 +1453,7 @@ namespace Ixvazo
           if (e.E() == 135 && base.GetPendingCount() > 0) {
             // only some bytes were sent
             byte[] bytes = frame.Encode();
-            outputBuffer.I(bytes, this.GetPendingCount(), bytes.Length);
+            outputBuffer.AppendBetween(bytes, this.GetPendingCount(), bytes.Length);
             this.LogInfo("TCP would block. " + this.GetPendingCount().ToString() + " out of " + bytes.Length.ToString() + " bytes sent successfully.");
           } else {
             this.LogDebug("Failed to send frame.", "Frame");
@@ -1474,15 +1474,15 @@ namespace Ixvazo
     }
 
     private void FlushPendingOutput() {
-      if (this.outputBuffer.a() == 0) {
+      if (this.outputBuffer.GetLength() == 0) {
         return;
       } else if (this.GetTimeoutSeconds() == 0 && !base.IsSecurelyConnected()) {
         throw new PgpException(135, "Operation would block.");
       }
-      byte[] pending = this.outputBuffer.r();
+      byte[] pending = this.outputBuffer.CopyContents();
       // The buffer is cleared before the write. If only part goes out, just the unsent remainder
       // is put back, starting at the count of bytes sent.
-      this.outputBuffer.H();
+      this.outputBuffer.ClearContent();
       try {
         this.SendBytesChecked(pending);
         this.LogInfo("Successfully sent all " + pending.Length.ToString() + " leftover bytes.");
@@ -1490,8 +1490,8 @@ namespace Ixvazo
         if (e.E() == 135) {
           // For example, if 1000 bytes are pending and 300 go out, the last 700 are requeued. The
           // exception is still rethrown so callers know the flush was incomplete.
-          this.outputBuffer.I(pending, this.GetPendingCount(), pending.Length);
-          this.LogInfo("Successfully sent " + this.GetPendingCount().ToString() + " leftover bytes; " + this.outputBuffer.a().ToString() + " bytes still remain.");
+          this.outputBuffer.AppendBetween(pending, this.GetPendingCount(), pending.Length);
+          this.LogInfo("Successfully sent " + this.GetPendingCount().ToString() + " leftover bytes; " + this.outputBuffer.GetLength().ToString() + " bytes still remain.");
         }
         throw e;
       }
@@ -1547,8 +1547,8 @@ namespace Ixvazo
               this.remoteIdleTimeout = open.ReceiverSettleMode();
               // Get a reference to the peer product name
               System.Collections.Hashtable openProps = open.Description();
-              if (openProps != null && DictionaryHelper.r(openProps, "product") != null) {
-                this.peerProduct = (String) DictionaryHelper.r(openProps, "product");
+              if (openProps != null && DictionaryHelper.GetValue(openProps, "product") != null) {
+                this.peerProduct = (String) DictionaryHelper.GetValue(openProps, "product");
               }
               this.connectionState = AmqpConnection.AMQP_CONNECTION_OPENED;
               break;
@@ -2175,10 +2175,10 @@ namespace Ixvazo
 
       TextBuffer text = new TextBuffer();
       long frameType = frame.BodySize();
-      text.C("[AMQP] %s packet type (%d) %s.\r\n",
+      text.SetFormatted("[AMQP] %s packet type (%d) %s.\r\n",
         new object[] { outgoing ? "Outgoing" : "Incoming", (int) frameType, GetFrameTypeName(frameType)});
-      text.KX(frame.Encode());
-      ForwardTriple(3, text.H(), AmqpConnection.FRAME);
+      text.AddHexDump(frame.Encode());
+      ForwardTriple(3, text.ToText(), AmqpConnection.FRAME);
     }
 
     private void LogInfo(string message) 
@@ -2631,9 +2631,9 @@ namespace Ixvazo
       if (condition.HasInfo()) {
         str2 = str2 + "\r\nInfo:";
         Hashtable properties = condition.Info();
-        System.Collections.IEnumerator ienum = DictionaryHelper.r(properties);
+        System.Collections.IEnumerator ienum = DictionaryHelper.EnumerateKeys(properties);
         while (ienum.MoveNext()) {
-          str2 = str2 + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.r(properties, ienum.Current)?.ToString();
+          str2 = str2 + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.GetValue(properties, ienum.Current)?.ToString();
         }
       }
       return str2;

@@ -733,7 +733,7 @@ namespace Ixvazo
 			}
 			var map = new Hashtable();
 			for (var i = 0; i < HasInfo(); i += 2) {
-			    DictionaryHelper.H(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).GetString());
+			    DictionaryHelper.SetValue(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).GetString());
 			}
 			return map;
 		}
@@ -755,7 +755,7 @@ namespace Ixvazo
 			}
 			var map = new Hashtable();
 			for (var i = 0; i < HasInfo(); i += 2) {
-				DictionaryHelper.H(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).GetSymbol());
+				DictionaryHelper.SetValue(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).GetSymbol());
 			}
 			return map;
 		}
@@ -1062,12 +1062,12 @@ namespace Ixvazo
 			var stringBuilder = new TextBuffer();
 			for (var i = 0; i < c.Length; i++) {
 				if (c[i] != '-') {
-				    stringBuilder.r(c[i] + "");
+				    stringBuilder.Add(c[i] + "");
 				}
 			}
 			// Hyphens are dropped so that only the hex digits are converted to the sixteen content
 			// bytes.
-			return new AmqpValue(TypeUuid, StringHelper.wS(stringBuilder.H()));
+			return new AmqpValue(TypeUuid, StringHelper.wS(stringBuilder.ToText()));
 		}
 
 
@@ -1175,13 +1175,13 @@ public static AmqpValue CreateMap(Hashtable c) {
 	var tempValue = new AmqpValue();
 	// Keys become symbols and values become strings, stored alternately, so the element count is
 	// twice the entry count.
-	tempValue.SetType(DictionaryHelper.E(c) > 0xff ? TypeMap32 : TypeMap8);
-	var enu = DictionaryHelper.r(c);
+	tempValue.SetType(DictionaryHelper.ElementCount(c) > 0xff ? TypeMap32 : TypeMap8);
+	var enu = DictionaryHelper.EnumerateKeys(c);
 	var num = 0;
 	while (enu.MoveNext()) {
 		var key = (string)enu.Current;
 		tempValue.SetElement(CreateSymbol(key), num++);
-		tempValue.SetElement(CreateString((string) DictionaryHelper.r(c, key)), num++);
+		tempValue.SetElement(CreateString((string) DictionaryHelper.GetValue(c, key)), num++);
 	}
 	return tempValue;
 }

@@ -34,7 +34,7 @@ namespace Ixvazo
         {
             try
             {
-                this.stream.S();
+                this.stream.Close();
             }
             catch (System.IO.IOException ex)
             {
@@ -51,7 +51,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    this.stream.S();
+                    this.stream.Close();
                 }
                 catch (System.IO.IOException ex)
                 {
@@ -70,9 +70,9 @@ namespace Ixvazo
         public static void DecryptFolderCoders(Folder folder, int folderIndex, IByteStore store, bool isHeader, string defaultPassword)
         {
             folder.Methods.Clear();
-            for (int index = 0; index < folder.Coders.a(); index++)
+            for (int index = 0; index < folder.Coders.GetCount(); index++)
             {
-                CoderInfo info = folder.Coders.a(index);
+                CoderInfo info = folder.Coders.Get(index);
                 CoderBase coder = CoderBase.Create(info, false);
                 if (coder == null)
                 {
@@ -128,8 +128,8 @@ namespace Ixvazo
         private static int ComputeCrc(byte[] data, int offset, int length)
         {
             Crc32Calculator crc = new Crc32Calculator();
-            crc.w(data, (uint)offset, (uint)length);
-            return (int)crc.X();
+            crc.Add(data, (uint)offset, (uint)length);
+            return (int)crc.GetChecksum();
         }
         private static int ComputeCrc(byte[] data)
         {
@@ -167,15 +167,15 @@ namespace Ixvazo
             {
                 try
                 {
-                    long remaining = this.stream.d - this.stream.X();
+                    long remaining = this.stream.Length - this.stream.GetPosition();
                     int tailSize = 500;
                     if (remaining < tailSize)
                     {
                         tailSize = (int)remaining;
                     }
                     byte[] tail = new byte[tailSize];
-                    this.stream.P(this.stream.d - tailSize);
-                    this.stream.a(tail, 0, tailSize);
+                    this.stream.Seek(this.stream.Length - tailSize);
+                    this.stream.Read(tail, 0, tailSize);
                     int marker = 0;
                     marker = tailSize - 2;
                     while (marker >= 0)
@@ -188,7 +188,7 @@ namespace Ixvazo
                     }
                     if (marker < 0)
                     {
-                        if (this.stream.d == 32L)
+                        if (this.stream.Length == 32L)
                         {
                             return;
                         }
@@ -209,7 +209,7 @@ namespace Ixvazo
             }
             try
             {
-                this.stream.P(header.Length + nextHeaderOffset);
+                this.stream.Seek(header.Length + nextHeaderOffset);
             }
             catch (System.IO.IOException ex)
             {
@@ -219,7 +219,7 @@ namespace Ixvazo
             {
                 throw new PgpException("The header size is:" + nextHeaderSize.ToString() + ",This version does not support huge array.");
             }
-            if (nextHeaderSize < 0L || nextHeaderSize > this.stream.d)
+            if (nextHeaderSize < 0L || nextHeaderSize > this.stream.Length)
             {
                 this.ThrowFormatInvalid("Next header size invalid");
             }
@@ -803,7 +803,7 @@ namespace Ixvazo
             this.IsAesEncrypted = folder.IsAesEncrypted();
             folder.NumUnpackStreams = 1;
             long packedSize = packSizes.D(0);
-            if (packedSize < 0L || packedSize > 2147483647L || packedSize > this.stream.d)
+            if (packedSize < 0L || packedSize > 2147483647L || packedSize > this.stream.Length)
             {
                 this.ThrowFormatInvalid("Packed header size invalid");
             }
@@ -828,7 +828,7 @@ namespace Ixvazo
         private void ReadFolder(Folder folder)
         {
             int coderCount = this.ReadNumberAsInt();
-            folder.Coders.H();
+            folder.Coders.Clear();
             int totalInStreams = 0;
             int totalOutStreams = 0;
             for (int index = 0; index < coderCount; index++)
@@ -848,7 +848,7 @@ namespace Ixvazo
                     methodId |= value << 8 * byteIndex;
                 }
                 CoderInfo coder = CoderInfo.FromId(methodId);
-                folder.Coders.H(coder);
+                folder.Coders.Add(coder);
                 if ((flags & 16) != 0)
                 {
                     coder.NumInStreams = this.ReadNumberAsInt();
@@ -1018,7 +1018,7 @@ namespace Ixvazo
             }
             try
             {
-                return this.stream.d - this.stream.X();
+                return this.stream.Length - this.stream.GetPosition();
             }
             catch (System.IO.IOException ex)
             {
@@ -1117,7 +1117,7 @@ namespace Ixvazo
             }
             try
             {
-                return this.stream.I() & 255;
+                return this.stream.Read() & 255;
             }
             catch (System.IO.IOException ex)
             {

@@ -310,7 +310,7 @@ namespace Ixvazo
 		/// <returns> the clear signed text </returns>
 		public string GetCleartext()
 		{
-			return this.cleartext.H();
+			return this.cleartext.ToText();
 		}
 
 		/// <summary>
@@ -319,13 +319,13 @@ namespace Ixvazo
 		/// <param name="contents">  the new value </param>
 		public void SetCleartext(string contents)
 		{
-			this.cleartext.m(contents);
+			this.cleartext.SetContent(contents);
 		}
 
 		/// <returns> the message digest algorithms used in the message </returns>
 		public string GetHashes()
 		{
-			return hashes.H();
+			return hashes.ToText();
 		}
 
 		/// <summary>
@@ -334,19 +334,19 @@ namespace Ixvazo
 		/// <param name="values">  the new value </param>
 		public void SetHashes(string values)
 		{
-			hashes.m(values);
+			hashes.SetContent(values);
 		}
 
 		/// <returns> the ASCII Armor payload </returns>
 		public byte[] GetPayloadBytes()
 		{
-			return this.payload.I();
+			return this.payload.ToByteArray();
 		}
 
 		/// <returns> the length of the payload, in bytes </returns>
 		public int GetPayloadLength()
 		{
-			return payload.N();
+			return payload.ByteCount();
 		}
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace Ixvazo
 		/// <param name="length">  the number of bytes </param>
 		public void SetPayload(byte[] bytes, int length)
 		{
-			this.payload.Q(bytes, length);
+			this.payload.SetContent(bytes, length);
 		}
 
 		/// <returns> always zero </returns>
@@ -372,7 +372,7 @@ namespace Ixvazo
 		///               decoded part is removed from the buffer </param>
 		public void DecodeLines(TextBuffer armored, bool consume)
 		{
-			if (armored.N() <= 0)
+			if (armored.ByteCount() <= 0)
 			{
 				throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 			}
@@ -381,7 +381,7 @@ namespace Ixvazo
 			TextBuffer mLine = new TextBuffer();
 			int sBegin = 0, sEnd = 0;
 
-			string s = armored.H();
+			string s = armored.ToText();
 
 			do
 			{
@@ -389,20 +389,20 @@ namespace Ixvazo
 				sEnd = s.IndexOf("\n", sBegin, System.StringComparison.Ordinal);
 				// If no newline is left, the last line runs to the end of the buffer. The
 				// following sEnd++ then pushes sEnd past N, which ends the loop.
-				sEnd = sEnd < 0 ? armored.N() : sEnd;
-				sLine.m(StringHelper.kD(s, sBegin, sEnd));
+				sEnd = sEnd < 0 ? armored.ByteCount() : sEnd;
+				sLine.SetContent(StringHelper.kD(s, sBegin, sEnd));
 				PgpCryptoHelper.TrimLineEndings(sLine);
-				mLine.B();
+				mLine.ClearContent();
 				FilterLine(sLine, mLine);
 				switch (state)
 				{
 				case 2:
 					// [clear signed text]
-					cleartext.E(mLine.I(), mLine.N());
+					cleartext.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
 					break;
 				case 3:
 					// [ascii armored data block]
-					payload.E(mLine.I(), mLine.N());
+					payload.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
 					break;
 				case 4:
 				{
@@ -412,7 +412,7 @@ namespace Ixvazo
 					// compared with the checksum line.
 					payload.DecodeBase64();
 					ComputeChecksum(payload, compareBuffer);
-					if (!compareBuffer.rr(mLine.H()))
+					if (!compareBuffer.EqualTo(mLine.ToText()))
 					{
 						throw new PgpException(103, PgpCryptoHelper.GetErrorDescription(103));
 					}
@@ -420,7 +420,7 @@ namespace Ixvazo
 				}
 				}
 				sEnd++;
-			} while (sEnd <= armored.N() && state != 5);
+			} while (sEnd <= armored.ByteCount() && state != 5);
 
 			if (state != 5)
 			{
@@ -435,7 +435,7 @@ namespace Ixvazo
 			{
 				// Removes the decoded block and its END line (up to sEnd) so the next call can
 				// start at the following block.
-				armored.ra(sEnd);
+				armored.RemoveStart(sEnd);
 			}
 		}
 
@@ -453,35 +453,35 @@ namespace Ixvazo
 				do
 				{
 					begin = end;
-					end = cleartext.T("\n", begin);
-					end = end < 0 ? cleartext.N() : end;
+					end = cleartext.IndexOfText("\n", begin);
+					end = end < 0 ? cleartext.ByteCount() : end;
 					TextBuffer line = new TextBuffer();
-					line.w(cleartext.rO(begin), end-begin);
+					line.AppendFirstChars(cleartext.GetTextFrom(begin), end-begin);
 					EscapeLine(line);
-					output.r(line.H());
+					output.Add(line.ToText());
 					end++;
-				} while (end <= cleartext.N());
+				} while (end <= cleartext.ByteCount());
 				// A clear signed message is written as cleartext followed by a separate SIGNATURE
 				// block, and the payload goes into that block.
 				blockKind = ArmoredStream.Signature;
 			}
 
 			WriteArmorHeader(blockKind, output, false);
-			output.r(Convert.ToBase64String(payload.I(), 0, payload.N(), Base64FormattingOptions.InsertLineBreaks));
+			output.Add(Convert.ToBase64String(payload.ToByteArray(), 0, payload.ByteCount(), Base64FormattingOptions.InsertLineBreaks));
 			// The checksum line must start on its own line, so a newline is added if the encoded
 			// body does not already end with one.
-			if (output.rC(output.N() - 1) != '\n')
+			if (output.GetCharAt(output.ByteCount() - 1) != '\n')
 			{
-				output.r(PlatformInfo.NewLineString);
+				output.Add(PlatformInfo.NewLineString);
 			}
-			output.r("=");
+			output.Add("=");
 			ComputeChecksum(payload, checksum);
-			output.r(checksum.H());
-			output.r(PlatformInfo.NewLineString);
-			output.r("-----END ");
-			output.r(GetArmorLabel(blockKind));
-			output.r("-----");
-			output.r(PlatformInfo.NewLineString);
+			output.Add(checksum.ToText());
+			output.Add(PlatformInfo.NewLineString);
+			output.Add("-----END ");
+			output.Add(GetArmorLabel(blockKind));
+			output.Add("-----");
+			output.Add(PlatformInfo.NewLineString);
 		}
 
 		/// <param name="header"> the header name </param>
@@ -553,7 +553,7 @@ namespace Ixvazo
 			TextBuffer sLine = new TextBuffer();
 			// The first byte was already taken from the source to choose between armor and
 			// pass-through, so it seeds the first line before ReadLine appends the rest.
-			sLine.Q(firstByte, 1);
+			sLine.SetContent(firstByte, 1);
 			TextBuffer mLine = new TextBuffer();
 			do
 			{
@@ -562,8 +562,8 @@ namespace Ixvazo
 					throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 				}
 				FilterLine(sLine, mLine);
-				sLine.B();
-				mLine.B();
+				sLine.ClearContent();
+				mLine.ClearContent();
 			} while (state != ArmoredStream.StateCleartext && (state != ArmoredStream.StateData && state != ArmoredStream.StateChecksum));
 		}
 
@@ -647,7 +647,7 @@ namespace Ixvazo
 		public void BeginWrite(ByteStream2 output)
 		{
 			this.target = output;
-			pending.B();
+			pending.ClearContent();
 			dataReadPos = 0;
 			dataLength = 0;
 
@@ -663,7 +663,7 @@ namespace Ixvazo
 			state = (this.kind == ArmoredStream.SignedMessage) ? ArmoredStream.StateCleartext : ArmoredStream.StateData;
 			TextBuffer cache = new TextBuffer();
 			WriteArmorHeader(this.kind, cache, (this.kind == ArmoredStream.SignedMessage));
-			WriteToTarget(cache.I(), 0, cache.N());
+			WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
 		}
 
 		/// <summary>
@@ -675,30 +675,30 @@ namespace Ixvazo
 				return;
 			}
 			EncodeCached(false);
-			if (pending.N() > 0)
+			if (pending.ByteCount() > 0)
 			{
 				// The last, shorter base64 line must be terminated before the "=" checksum line.
-				pending.r(PlatformInfo.NewLineString);
-				WriteToTarget(pending.I(), 0, pending.N());
-				pending.B();
+				pending.Add(PlatformInfo.NewLineString);
+				WriteToTarget(pending.ToByteArray(), 0, pending.ByteCount());
+				pending.ClearContent();
 			}
 
 			TextBuffer cache = new TextBuffer();
 			TextBuffer buf = new TextBuffer();
-			cache.r("=");
+			cache.Add("=");
 
 			EncodeChecksum(crc, buf);
-			cache.r(buf.H());
-			cache.r(PlatformInfo.NewLineString);
+			cache.Add(buf.ToText());
+			cache.Add(PlatformInfo.NewLineString);
 
-			cache.r("-----END ");
+			cache.Add("-----END ");
 			// A clear signed message ends with the signature block, so the footer uses the
 			// SIGNATURE label.
-			cache.r(GetArmorLabel((this.kind == ArmoredStream.SignedMessage) ? ArmoredStream.Signature : this.kind));
-			cache.r("-----");
-			cache.r(PlatformInfo.NewLineString);
+			cache.Add(GetArmorLabel((this.kind == ArmoredStream.SignedMessage) ? ArmoredStream.Signature : this.kind));
+			cache.Add("-----");
+			cache.Add(PlatformInfo.NewLineString);
 
-			WriteToTarget(cache.I(), 0, cache.N());
+			WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
 			state = ArmoredStream.StateTerminator;
 		}
 
@@ -785,9 +785,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.m("An I/O exception has occurred: ");
-				eb.r(PgpException.w(e));
-				throw new PgpException(e, 116, eb.H());
+				eb.SetContent("An I/O exception has occurred: ");
+				eb.Add(PgpException.w(e));
+				throw new PgpException(e, 116, eb.ToText());
 			}
 		}
 
@@ -798,15 +798,15 @@ namespace Ixvazo
 		{
 			this.headerKeys.Clear();
 			this.headerValues.Clear();
-			this.payload.B();
-			this.hashes.B();
-			this.cleartext.B();
+			this.payload.ClearContent();
+			this.hashes.ClearContent();
+			this.cleartext.ClearContent();
 			this.kind = 0;
 			this.state = 0;
 			this.lineLength = 64;
 			this.firstCleartextLine = true;
 			this.wrapHeaders = true;
-			this.pending.B();
+			this.pending.ClearContent();
 			this.dataReadPos = 0;
 			this.dataLength = 0;
 			this.lineBufferPos = 0;
@@ -847,19 +847,19 @@ namespace Ixvazo
 
 			// Decoded bytes that did not fit in the last refill were parked in pending; they are
 			// moved first so the output order is kept.
-			if (pending.N() >= 0x180000)
+			if (pending.ByteCount() >= 0x180000)
 			{
-				PgpCryptoHelper.TransformBytes(pending.I(), 0, dataBuffer, dataLength, 0x180000);
+				PgpCryptoHelper.TransformBytes(pending.ToByteArray(), 0, dataBuffer, dataLength, 0x180000);
 				dataLength += 0x180000;
 				// After this copy dataLength equals 0x180000, so exactly the bytes just copied are
 				// dropped from pending.
-				pending.ra(dataLength);
+				pending.RemoveStart(dataLength);
 			}
-			else if (pending.N() > 0)
+			else if (pending.ByteCount() > 0)
 			{
-				PgpCryptoHelper.TransformBytes(pending.I(), 0, dataBuffer, dataLength, pending.N());
-				dataLength += pending.N();
-				pending.B();
+				PgpCryptoHelper.TransformBytes(pending.ToByteArray(), 0, dataBuffer, dataLength, pending.ByteCount());
+				dataLength += pending.ByteCount();
+				pending.ClearContent();
 			}
 
 			TextBuffer sLine = new TextBuffer();
@@ -877,8 +877,8 @@ namespace Ixvazo
 						break;
 					}
 				}
-				sLine.B();
-				mLine.B();
+				sLine.ClearContent();
+				mLine.ClearContent();
 
 				if (ReadLine(sLine) < 0)
 				{
@@ -897,20 +897,20 @@ namespace Ixvazo
 					int maxlen = 0x180000 - dataLength;
 					// A line longer than the remaining cache space is split; the tail goes to
 					// pending and is delivered on the next refill.
-					if (mLine.N() > maxlen)
+					if (mLine.ByteCount() > maxlen)
 					{
-						pending.Q(mLine.re(maxlen), mLine.N() - maxlen);
+						pending.SetContent(mLine.CopyBytesFrom(maxlen), mLine.ByteCount() - maxlen);
 					}
 					else
 					{
-						maxlen = mLine.N();
+						maxlen = mLine.ByteCount();
 					}
-					PgpCryptoHelper.TransformBytes(mLine.I(), 0, dataBuffer, dataLength, maxlen);
+					PgpCryptoHelper.TransformBytes(mLine.ToByteArray(), 0, dataBuffer, dataLength, maxlen);
 					dataLength += maxlen;
 				}
 				else if (state == ArmoredStream.StateChecksum)
 				{
-					cLine.rY(mLine);
+					cLine.SetContent(mLine);
 				}
 			}
 
@@ -920,21 +920,21 @@ namespace Ixvazo
 			if (!clear && dataLength > 0)
 			{
 				TextBuffer cacheBytes = new TextBuffer();
-				cacheBytes.Q(dataBuffer, dataLength);
+				cacheBytes.SetContent(dataBuffer, dataLength);
 				cacheBytes.DecodeBase64();
 				crc = Crc24(cacheBytes, crc);
-				PgpCryptoHelper.TransformBytes(cacheBytes.I(), 0, dataBuffer, 0, cacheBytes.N());
-				dataLength = cacheBytes.N();
+				PgpCryptoHelper.TransformBytes(cacheBytes.ToByteArray(), 0, dataBuffer, 0, cacheBytes.ByteCount());
+				dataLength = cacheBytes.ByteCount();
 			}
 
 			// The checksum line is compared only after the CRC has absorbed every data byte
 			// decoded in this call. The data before the "=" line is therefore complete when the
 			// check runs.
-			if (cLine.N() > 0)
+			if (cLine.ByteCount() > 0)
 			{
 				TextBuffer csumBytes = new TextBuffer();
 				EncodeChecksum(crc, csumBytes);
-				if (!cLine.rr(csumBytes.H()))
+				if (!cLine.EqualTo(csumBytes.ToText()))
 				{
 					throw new PgpException(103, PgpCryptoHelper.GetErrorDescription(103));
 				}
@@ -951,7 +951,7 @@ namespace Ixvazo
 			{
 				for (; lineBufferPos < lineBufferLength; ++lineBufferPos)
 				{
-					line.Z(lineBuffer[lineBufferPos]);
+					line.AddByte(lineBuffer[lineBufferPos]);
 					if (lineBuffer[lineBufferPos] == '\n')
 					{
 						break;
@@ -961,7 +961,7 @@ namespace Ixvazo
 				{
 					++lineBufferPos;
 					PgpCryptoHelper.TrimLineEndings(line);
-					length = line.N();
+					length = line.ByteCount();
 					break;
 				}
 				lineBufferPos = 0;
@@ -981,9 +981,9 @@ namespace Ixvazo
 				// returned only if nothing at all was read.
 				if (lineBufferLength <= 0)
 				{
-					if (line.N() > 0)
+					if (line.ByteCount() > 0)
 					{
-						length = line.N();
+						length = line.ByteCount();
 					}
 					break;
 				}
@@ -1001,7 +1001,7 @@ namespace Ixvazo
 			{
 				// Trimming is skipped for clear signed text, because whitespace in that text is
 				// part of the signed content.
-				sLine.O();
+				sLine.TrimWhiteSpace();
 			}
 
 			switch (state)
@@ -1009,16 +1009,16 @@ namespace Ixvazo
 			default:
 				return;
 			case ArmoredStream.StateVersion:
-				if (sLine.N() > 0)
+				if (sLine.ByteCount() > 0)
 				{
-					if (!sLine.rX("-----BEGIN "))
+					if (!sLine.HasPrefix("-----BEGIN "))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
-					sLine.rl(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
+					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
 					for (this.kind = ArmoredStream.Message; this.kind < ArmoredStream.KindReserved; this.kind++)
 					{
-						if (sLine.rX(GetArmorLabel(this.kind)))
+						if (sLine.HasPrefix(GetArmorLabel(this.kind)))
 						{
 							// Part labels share the "PGP MESSAGE, PART " prefix. A '/' after it
 							// (as in "PART 1/3") marks an inner part, and its absence marks the
@@ -1027,7 +1027,7 @@ namespace Ixvazo
 							{
 								break;
 							}
-							this.kind = sLine.rS("/") > 0 ? ArmoredStream.PartMessage : ArmoredStream.PartMessageLast;
+							this.kind = sLine.IndexOfText("/") > 0 ? ArmoredStream.PartMessage : ArmoredStream.PartMessageLast;
 							break;
 						}
 					}
@@ -1039,49 +1039,49 @@ namespace Ixvazo
 				}
 				break;
 			case ArmoredStream.StateHeaders:
-				if (sLine.N() > 0)
+				if (sLine.ByteCount() > 0)
 				{
-					int index = sLine.rS(ArmoredStream.HeaderSeparator);
+					int index = sLine.IndexOfText(ArmoredStream.HeaderSeparator);
 					if (index < 0)
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
 					TextBuffer header = new TextBuffer(), value = new TextBuffer();
-					header.w(sLine.H(), index);
+					header.AppendFirstChars(sLine.ToText(), index);
 					// The value starts after ": ", which is 2 characters past the separator index.
-					value.m(sLine.rO(index+2));
+					value.SetContent(sLine.GetTextFrom(index+2));
 
 					if (this.kind == ArmoredStream.SignedMessage)
 					{
 						// In a clear signed block only "Hash" headers are accepted. Repeated Hash
 						// lines are joined with commas into one list.
-						if (!header.rr(ArmoredStream.HashHeader))
+						if (!header.EqualTo(ArmoredStream.HashHeader))
 						{
 							throw new PgpException(104, PgpCryptoHelper.GetErrorDescription(104));
 						}
-						if (hashes.N() > 0)
+						if (hashes.ByteCount() > 0)
 						{
-							hashes.r(",");
+							hashes.Add(",");
 						}
-						hashes.r(value.H());
+						hashes.Add(value.ToText());
 					}
 					else
 					{
-						int col = FindHeader(header.H());
+						int col = FindHeader(header.ToText());
 						if (col >= 0)
 						{
 							TextBuffer comment = new TextBuffer();
-							comment.m(this.HeaderValue(col));
-							comment.r(value.H());
-							value.m(comment.H());
+							comment.SetContent(this.HeaderValue(col));
+							comment.Add(value.ToText());
+							value.SetContent(comment.ToText());
 						}
 						else
 						{
 							col = this.HeaderCount();
 							ResizeHeaders(col + 1);
 						}
-						this.SetHeaderKey(col, header.H());
-						SetHeaderValue(col, value.H());
+						this.SetHeaderKey(col, header.ToText());
+						SetHeaderValue(col, value.ToText());
 					}
 				}
 				else
@@ -1097,13 +1097,13 @@ namespace Ixvazo
 					throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 				}
 
-				if (sLine.rX("-----BEGIN "))
+				if (sLine.HasPrefix("-----BEGIN "))
 				{
-					sLine.rl(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
+					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
 					// Inside clear signed text, only a "BEGIN PGP SIGNATURE" line may start a new
 					// block. The kind becomes Signature so the later END line is matched against
 					// that label.
-					if (!sLine.rX(GetArmorLabel(ArmoredStream.Signature)))
+					if (!sLine.HasPrefix(GetArmorLabel(ArmoredStream.Signature)))
 					{
 						throw new PgpException(104, PgpCryptoHelper.GetErrorDescription(104));
 					}
@@ -1114,9 +1114,9 @@ namespace Ixvazo
 				{
 					// Lines starting with a dash are escaped as "- " in clear signed text; the
 					// escape is removed here to restore the original line.
-					if (sLine.rX("- "))
+					if (sLine.HasPrefix("- "))
 					{
-						sLine.rl(PgpCryptoHelper.GetStringLengthOrZero("- "));
+						sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("- "));
 					}
 
 					// A newline goes before every line except the first, so the text has no
@@ -1127,34 +1127,34 @@ namespace Ixvazo
 					}
 					else
 					{
-						mLine.r(PlatformInfo.NewLineString);
+						mLine.Add(PlatformInfo.NewLineString);
 					}
-					mLine.E(sLine.I(), sLine.N());
+					mLine.AddBytes(sLine.ToByteArray(), sLine.ByteCount());
 				}
 				break;
 			case ArmoredStream.StateData:
 				// A checksum line is "=" plus four base64 characters, five in all, the same length
 				// as FiveDashes. Only that length counts, so a data line that merely begins with
 				// "=" is not taken as a checksum.
-				if (sLine.rX(ArmoredStream.ChecksumPrefix) && sLine.N() == ArmoredStream.FiveDashes.Length)
+				if (sLine.HasPrefix(ArmoredStream.ChecksumPrefix) && sLine.ByteCount() == ArmoredStream.FiveDashes.Length)
 				{
-					mLine.E(sLine.re(1), ArmoredStream.FiveDashes.Length - 1);
+					mLine.AddBytes(sLine.CopyBytesFrom(1), ArmoredStream.FiveDashes.Length - 1);
 					state = ArmoredStream.StateChecksum;
 				}
 				else
 				{
-					mLine.E(sLine.I(), sLine.N());
+					mLine.AddBytes(sLine.ToByteArray(), sLine.ByteCount());
 				}
 				break;
 			case ArmoredStream.StateChecksum:
-				if (sLine.N() > 0)
+				if (sLine.ByteCount() > 0)
 				{
-					if (!sLine.rX(EndPrefix))
+					if (!sLine.HasPrefix(EndPrefix))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
-					sLine.rl(PgpCryptoHelper.GetStringLengthOrZero(EndPrefix));
-					if (!sLine.rX(GetArmorLabel(this.kind)))
+					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero(EndPrefix));
+					if (!sLine.HasPrefix(GetArmorLabel(this.kind)))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
@@ -1178,20 +1178,20 @@ namespace Ixvazo
 		/// <param name="clear"> true if the header is clear-signed </param>
 		private void WriteArmorHeader(int type, TextBuffer cache, bool clear)
 		{
-			cache.r("-----BEGIN ");
-			cache.r(GetArmorLabel(type));
-			cache.r("-----");
-			cache.r(PlatformInfo.NewLineString);
+			cache.Add("-----BEGIN ");
+			cache.Add(GetArmorLabel(type));
+			cache.Add("-----");
+			cache.Add(PlatformInfo.NewLineString);
 			if (clear)
 			{
-				if (hashes.N() > 0)
+				if (hashes.ByteCount() > 0)
 				{
-					cache.r(ArmoredStream.HashHeader);
-					cache.r(": ");
-					cache.r(hashes.H());
-					if (cache.rC(cache.N() - 1) != '\n')
+					cache.Add(ArmoredStream.HashHeader);
+					cache.Add(": ");
+					cache.Add(hashes.ToText());
+					if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
 					{
-						cache.r(PlatformInfo.NewLineString);
+						cache.Add(PlatformInfo.NewLineString);
 					}
 				}
 			}
@@ -1201,34 +1201,34 @@ namespace Ixvazo
 				TextBuffer headerv = new TextBuffer();
 				for (int index = 0; index < this.HeaderCount(); ++index)
 				{
-					headerk.m(this.HeaderKey(index));
-					headerv.m(this.HeaderValue(index));
+					headerk.SetContent(this.HeaderKey(index));
+					headerv.SetContent(this.HeaderValue(index));
 					// Values that are too long are written in pieces, each line repeating the key,
 					// so that key + ": " + value fits lineLength. Example: lineLength 64 and key
 					// "Comment" (7) leave 55 value characters per line.
-					while (wrapHeaders && headerv.N() + headerk.N() + PgpCryptoHelper.GetStringLengthOrZero(": ") > this.lineLength)
+					while (wrapHeaders && headerv.ByteCount() + headerk.ByteCount() + PgpCryptoHelper.GetStringLengthOrZero(": ") > this.lineLength)
 					{
-						cache.r(headerk.H());
-						cache.r(": ");
-						cache.U(headerv.H(), this.lineLength - headerk.N() - PgpCryptoHelper.GetStringLengthOrZero(": "));
-						if (cache.rC(cache.N() - 1) != '\n')
+						cache.Add(headerk.ToText());
+						cache.Add(": ");
+						cache.SetFirstChars(headerv.ToText(), this.lineLength - headerk.ByteCount() - PgpCryptoHelper.GetStringLengthOrZero(": "));
+						if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
 						{
-							cache.r(PlatformInfo.NewLineString);
+							cache.Add(PlatformInfo.NewLineString);
 						}
-						headerv.rl(this.lineLength - headerk.N() - PgpCryptoHelper.GetStringLengthOrZero(": "));
+						headerv.RemoveFirst(this.lineLength - headerk.ByteCount() - PgpCryptoHelper.GetStringLengthOrZero(": "));
 					}
-					cache.r(headerk.H());
-					cache.r(": ");
-					cache.r(headerv.H());
-					if (cache.rC(cache.N() - 1) != '\n')
+					cache.Add(headerk.ToText());
+					cache.Add(": ");
+					cache.Add(headerv.ToText());
+					if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
 					{
-						cache.r(PlatformInfo.NewLineString);
+						cache.Add(PlatformInfo.NewLineString);
 					}
 				}
 			}
 			// The empty line ends the armor headers; decoders rely on it to find where the body
 			// starts.
-			cache.r(PlatformInfo.NewLineString);
+			cache.Add(PlatformInfo.NewLineString);
 		}
 
 		/// <summary>
@@ -1245,9 +1245,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.m("An I/O exception has occurred: ");
-				eb.r(PgpException.w(e));
-				throw new PgpException(e, 116, eb.H());
+				eb.SetContent("An I/O exception has occurred: ");
+				eb.Add(PgpException.w(e));
+				throw new PgpException(e, 116, eb.ToText());
 			}
 		}
 
@@ -1263,9 +1263,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.m("An I/O exception has occurred: ");
-				eb.r(PgpException.w(e));
-				throw new PgpException(e, 116, eb.H());
+				eb.SetContent("An I/O exception has occurred: ");
+				eb.Add(PgpException.w(e));
+				throw new PgpException(e, 116, eb.ToText());
 			}
 		}
 
@@ -1282,29 +1282,29 @@ namespace Ixvazo
 			if (lineBufferLength > 0)
 			{
 				TextBuffer xtra = new TextBuffer();
-				xtra.rY(pending);
-				pending.B();
+				xtra.SetContent(pending);
+				pending.ClearContent();
 				for (int n = 0; n < lineBufferLength; n++)
 				{
-					xtra.Z(lineBuffer[n]);
+					xtra.AddByte(lineBuffer[n]);
 					if (lineBuffer[n] == '\n')
 					{
 						EscapeLine(xtra);
-						WriteToTarget(xtra.I(), 0, xtra.N());
-						xtra.B();
+						WriteToTarget(xtra.ToByteArray(), 0, xtra.ByteCount());
+						xtra.ClearContent();
 					}
 				}
 				lineBufferLength = 0;
-				if (xtra.N() > 0)
+				if (xtra.ByteCount() > 0)
 				{
 					if (clear)
 					{
-						pending.rY(xtra);
+						pending.SetContent(xtra);
 					}
 					else
 					{
 						EscapeLine(xtra);
-						WriteToTarget(xtra.I(), 0, xtra.N());
+						WriteToTarget(xtra.ToByteArray(), 0, xtra.ByteCount());
 					}
 				}
 				else if (!clear)
@@ -1318,16 +1318,16 @@ namespace Ixvazo
 			{
 				TextBuffer cache = new TextBuffer();
 				WriteArmorHeader(ArmoredStream.Signature, cache, false);
-				WriteToTarget(cache.I(), 0, cache.N());
+				WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
 				state = ArmoredStream.StateData;
 			}
 			if (dataLength > 0)
 			{
 				crc = Crc24(dataBuffer, dataLength, crc);
-				pending.K(StringHelper.w(dataBuffer, 0, dataLength, false));
+				pending.AddBytes(StringHelper.w(dataBuffer, 0, dataLength, false));
 				dataLength = 0;
-				int n = 0, length = pending.N();
-				byte[] chunk = pending.I();
+				int n = 0, length = pending.ByteCount();
+				byte[] chunk = pending.ToByteArray();
 				// Only whole lines of lineLength characters are written; the remainder stays in
 				// pending so the next call continues the same line, and Close writes it as the
 				// last line.
@@ -1339,7 +1339,7 @@ namespace Ixvazo
 				}
 				// n is the count of characters already written; this removes them and leaves the
 				// partial line.
-				pending.ra(n);
+				pending.RemoveStart(n);
 			}
 		}
 
@@ -1351,14 +1351,14 @@ namespace Ixvazo
 			PgpCryptoHelper.TrimLineEndings(line);
 			// A clear signed line starting with a dash gets a "- " prefix, so it cannot be
 			// mistaken for an armor delimiter line.
-			if (line.rX(DashPrefix))
+			if (line.HasPrefix(DashPrefix))
 			{
 				TextBuffer temp = new TextBuffer();
-				temp.m(ArmoredStream.EscapePrefix);
-				temp.r(line.H());
-				line.m(temp.H());
+				temp.SetContent(ArmoredStream.EscapePrefix);
+				temp.Add(line.ToText());
+				line.SetContent(temp.ToText());
 			}
-			line.r(PlatformInfo.NewLineString);
+			line.Add(PlatformInfo.NewLineString);
 		}
 
 		/// <summary>
@@ -1401,7 +1401,7 @@ namespace Ixvazo
 		/// </summary>
 		private static int Crc24(TextBuffer cache, int value)
 		{
-			return Crc24(cache.I(), cache.N(), value);
+			return Crc24(cache.ToByteArray(), cache.ByteCount(), value);
 		}
 
 		/// <summary>
@@ -1437,8 +1437,8 @@ namespace Ixvazo
 			value &= 0xffffff;
 			TextBuffer tempBytes = new TextBuffer();
 			PgpCryptoHelper.AppendLongBigEndian(tempBytes, value, 3);
-			output.B();
-			output.AppendBase64(tempBytes.I(), 3);
+			output.ClearContent();
+			output.AppendBase64(tempBytes.ToByteArray(), 3);
 		}
 
 		/// <summary>

@@ -197,7 +197,7 @@ namespace Ixvazo
                 // The content type is written first because the other headers and the request text
                 // are built from it.
                 soapMsg.WriteContentType(HTTPHeaders);
-                SetOtherHeaders(HTTPHeaders.H());
+                SetOtherHeaders(HTTPHeaders.ToText());
                 messageHeaders = GetRequestText("POST");
                 soapMsg.LoadRawContent(messageHeaders);
 

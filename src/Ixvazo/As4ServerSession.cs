@@ -435,7 +435,7 @@ namespace Ixvazo
         try
         {
           httpClient.CopyTo(HTTPSoapMsg);
-          Hl7Utilities.WriteWithContentLength(headers, HTTPSoapMsg.r(), responseFile);
+          Hl7Utilities.WriteWithContentLength(headers, HTTPSoapMsg.CopyContents(), responseFile);
         }
         catch (Exception ex)
         {
@@ -449,7 +449,7 @@ namespace Ixvazo
         try
         {
           httpClient.CopyTo(HTTPSoapMsg);
-          responseBody = StringHelper.wx(HTTPSoapMsg.r());
+          responseBody = StringHelper.wx(HTTPSoapMsg.CopyContents());
         }
         catch (Exception ex)
         {

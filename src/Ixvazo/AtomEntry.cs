@@ -672,7 +672,7 @@ namespace Ixvazo {
 			{
                 var sb = new ByteBuffer2();
                 WriteXml(sb);
-                xmlStr = sb.U();
+                xmlStr = sb.GetText();
 			}
 			
 			IsDirty = false;
@@ -698,33 +698,33 @@ namespace Ixvazo {
 			System.String indenting = "";
 			if (parentNode == null)
 			{
-				buffer.j("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+				buffer.Add("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 			}
 			else
 			{
 				indenting = "\t";
 			}
-			buffer.j("\r\n" + indenting + "<entry");
+			buffer.Add("\r\n" + indenting + "<entry");
 			// add namespaces
 			
 			for (var i = 0; i < namespaceVector.GetCount(); i++)
 			{
 				var ns = (XmlNamespace) namespaceVector.Get(i);
-				buffer.j(" xmlns");
+				buffer.Add(" xmlns");
 				if (!ns.GetPrefix().Equals("xmlns"))
 				{
-					buffer.j(":");
-					buffer.j(ns.GetPrefix());
+					buffer.Add(":");
+					buffer.Add(ns.GetPrefix());
 				}
-				buffer.j("=\"");
-				buffer.j(ns.GetValue());
-				buffer.j("\"");
+				buffer.Add("=\"");
+				buffer.Add(ns.GetValue());
+				buffer.Add("\"");
 			}
-			buffer.j(">");
+			buffer.Add(">");
 			
 			// add all the fragment's children and data to this node
 			childrenFieldsToString(Element, buffer, indenting + "\t");
-			buffer.j("\r\n" + indenting + "</entry>");
+			buffer.Add("\r\n" + indenting + "</entry>");
 		}
 		
 		private void  childrenFieldsToString(XmlNode node, ByteBuffer2 buffer, System.String indenting)
@@ -735,31 +735,31 @@ namespace Ixvazo {
 				{
 					XmlNode child = node.ChildAt(i);
 					
-                    buffer.j("\r\n" + indenting + "<" + child.GetLocalName());
+                    buffer.Add("\r\n" + indenting + "<" + child.GetLocalName());
 
                     for (int yy = 0; yy < child.attributes.GetCount(); yy++)
                     {
                         var curAtt = (XmlAttribute)child.attributes.Get(yy);
                         var attName = (curAtt.U().Length > 0)?(curAtt.U() + ":" + curAtt.a()):curAtt.a();
-                        buffer.j(" " + attName + "=\"" + curAtt.D() + "\"");
+                        buffer.Add(" " + attName + "=\"" + curAtt.D() + "\"");
                     }
 					
 					if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0)
 					{
-						buffer.j("/>");
+						buffer.Add("/>");
 					}
 					else
 					{
-						buffer.j(">");
+						buffer.Add(">");
 						if (child.GetChildCount() > 0)
 						{
 							childrenFieldsToString(child, buffer, indenting + "\t");
-							buffer.j("\r\n" + indenting + "</" + child.GetLocalName() + ">");
+							buffer.Add("\r\n" + indenting + "</" + child.GetLocalName() + ">");
 						}
 						else if (child.GetAnnotation().Length > 0)
 						{
 							addValue(child, buffer);
-							buffer.j("</" + child.GetLocalName() + ">");
+							buffer.Add("</" + child.GetLocalName() + ">");
 						}
 					}
 				}
@@ -771,28 +771,28 @@ namespace Ixvazo {
             // if no type specified, write the value as it is
             if(FindAttribute(fragment.attributes, "type") == null)
 			{
-				buffer.j(fragment.GetAnnotation());
+				buffer.Add(fragment.GetAnnotation());
 				return ;
 			}
 			var type = FindAttribute(fragment.attributes, "type").D();
 			switch (getTypeFromString(type))
 			{
 				
-				case 0:  var plain = (fragment.GetAnnotation()); buffer.j(escapeElementXml(plain, false)); break;
+				case 0:  var plain = (fragment.GetAnnotation()); buffer.Add(escapeElementXml(plain, false)); break;
 				
-				case 1:  var html = (fragment.GetAnnotation()); buffer.j(escapeElementXml(html, false)); break;
+				case 1:  var html = (fragment.GetAnnotation()); buffer.Add(escapeElementXml(html, false)); break;
 				
 				case 2:  var xhtml = (fragment.GetAnnotation());
 					if ((xhtml.IndexOf("div", System.StringComparison.Ordinal) < 0) || (xhtml.IndexOf(">", System.StringComparison.Ordinal) < xhtml.IndexOf("div", System.StringComparison.Ordinal)))
 					{
 						xhtml = "<div xmlns=\"http://www.w3.org/1999/xhtml\">" + xhtml + "</div>";
 					}
-					buffer.j(xhtml);
+					buffer.Add(xhtml);
 					break;
 				
-				case 3:  var other = (fragment.GetAnnotation()); buffer.j(other); break;
+				case 3:  var other = (fragment.GetAnnotation()); buffer.Add(other); break;
 				
-				default: buffer.j(fragment.GetAnnotation()); break;
+				default: buffer.Add(fragment.GetAnnotation()); break;
 				
 			}
 		}

@@ -37,41 +37,41 @@ namespace Ixvazo {
 		public AuthSession(bool server) : this(server, false, false) {
 		}
 
-		public void S(bool value) {
+		public void SetUseNtlmV2(bool value) {
 			this.useNtlmV2 = value;
 		}
 
-		public bool T() {
+		public bool GetUseNtlmV2() {
 			return this.useNtlmV2;
 		}
 
-		public void w(bool value) {
+		public void SetNoLmResponse(bool value) {
 			this.noLmResponse = value;
 		}
 
-		public bool E() {
+		public bool GetNoLmResponse() {
 			return this.noLmResponse;
 		}
 
 		/// <summary>
 		/// Use the platform login: an empty user then logs in as the current Windows or Kerberos user.
 		/// </summary>
-		public void F(bool value) {
+		public void SetUseSystemCredentials(bool value) {
 			this.useSystemCredentials = value;
 		}
 
-		public string w() {
+		public string GetWorkstation() {
 			return this.workstation;
 		}
 
-		public void B(string value) {
+		public void SetWorkstation(string value) {
 			this.workstation = value ?? "";
 		}
 
 		/// <summary>
 		/// Extended protection: bind the certificate set by m into the login.
 		/// </summary>
-		public void X(bool value) {
+		public void SetExtendedProtection(bool value) {
 			this.extendedProtection = value;
 		}
 
@@ -79,22 +79,22 @@ namespace Ixvazo {
 		/// The server certificate, bound into the login as tls-server-end-point when extended
 		/// protection is on.
 		/// </summary>
-		public void m(CertificateManager2 certificate) {
+		public void SetPeerCertificate(CertificateManager2 certificate) {
 			this.peerCertificate = certificate;
 		}
 
-		public CertificateManager2 Q() {
+		public CertificateManager2 GetPeerCertificate() {
 			return this.peerCertificate;
 		}
 
-		public string U() {
-			return this.log.H();
+		public string GetLog() {
+			return this.log.ToText();
 		}
 
 		/// <summary>
 		/// host is a host name (the SPN becomes HTTP/host) or a whole SPN such as XMPP/host.
 		/// </summary>
-		public byte[] H(string scheme, string user, string domain, string password, string host, byte[] challenge, object binding) {
+		public byte[] GetLoginToken(string scheme, string user, string domain, string password, string host, byte[] challenge, object binding) {
 			if (this.context == null || challenge == null || challenge.Length == 0) {
 				if (this.context != null) {
 					this.context.Dispose();
@@ -107,20 +107,20 @@ namespace Ixvazo {
 				}
 				options.Binding = (binding as ChannelBinding) ?? ((this.extendedProtection && this.peerCertificate != null) ? new EndPointBinding(this.peerCertificate.GetRawCertBytes()) : null);
 				this.context = new NegotiateAuthentication(options);
-				this.log.r("Package: " + options.Package + ", target: " + options.TargetName + ", NTLMv2: " + this.useNtlmV2 + ", no LM response: " + this.noLmResponse + ", workstation: " + this.workstation + "\r\n");
+				this.log.Add("Package: " + options.Package + ", target: " + options.TargetName + ", NTLMv2: " + this.useNtlmV2 + ", no LM response: " + this.noLmResponse + ", workstation: " + this.workstation + "\r\n");
 			}
 			bool[] completed = new bool[1];
-			return this.X(challenge, 0, completed);
+			return this.AnswerChallenge(challenge, 0, completed);
 		}
 
 		/// <summary>
 		/// Answers the next server token; completed[0] is set once the login is done. flags is 0 for
 		/// every caller.
 		/// </summary>
-		public byte[] X(byte[] challenge, int flags, bool[] completed) {
+		public byte[] AnswerChallenge(byte[] challenge, int flags, bool[] completed) {
 			NegotiateAuthenticationStatusCode status;
 			byte[] token = this.context.GetOutgoingBlob(challenge ?? new byte[0], out status);
-			this.log.r("Status: " + status + "\r\n");
+			this.log.Add("Status: " + status + "\r\n");
 			if (status != NegotiateAuthenticationStatusCode.Completed && status != NegotiateAuthenticationStatusCode.ContinueNeeded) {
 				throw new PgpException(0, this.context.Package + " authentication failed: " + status);
 			}
@@ -132,7 +132,7 @@ namespace Ixvazo {
 		/// Wraps data in the finished security context, encrypted when encrypt is set. flags is 0 for
 		/// every caller.
 		/// </summary>
-		public byte[] w(byte[] data, int flags, bool encrypt) {
+		public byte[] Wrap(byte[] data, int flags, bool encrypt) {
 			ArrayBufferWriter<byte> output = new ArrayBufferWriter<byte>();
 			bool encrypted;
 			NegotiateAuthenticationStatusCode status = this.context.Wrap(data, output, encrypt, out encrypted);

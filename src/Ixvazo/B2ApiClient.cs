@@ -102,33 +102,33 @@ namespace Ixvazo
 			this.simpleUploadLimit = -1;
 			this.retryingPart = false;
 			this.account.Reset();
-			this.apiUrl.B();
-			this.nextAppKeyId.B();
+			this.apiUrl.ClearContent();
+			this.nextAppKeyId.ClearContent();
 			this.keys.Clear();
-			this.applicationKey.B();
-			this.applicationKeyId.B();
-			this.authToken.B();
-			this.uploadPartAuthToken.B();
-			this.largeFileId.B();
-			this.uploadPartUrl.B();
+			this.applicationKey.ClearContent();
+			this.applicationKeyId.ClearContent();
+			this.authToken.ClearContent();
+			this.uploadPartAuthToken.ClearContent();
+			this.largeFileId.ClearContent();
+			this.uploadPartUrl.ClearContent();
 			this.buckets.Clear();
-			this.clientModifiedTime.B();
-			this.contentType.B();
-			this.delimiter.B();
-			this.downloadAuthToken.B();
-			this.downloadUrl.B();
+			this.clientModifiedTime.ClearContent();
+			this.contentType.ClearContent();
+			this.delimiter.ClearContent();
+			this.downloadAuthToken.ClearContent();
+			this.downloadUrl.ClearContent();
 			this.body.ClearContent();
-			this.startFileName.B();
+			this.startFileName.ClearContent();
 			this.files.Clear();
 			this.sha1Hasher.ResetHash();
-			this.ifRevision.B();
+			this.ifRevision.ClearContent();
 			this.fileInfos.Clear();
-			this.startPartNumber.B();
+			this.startPartNumber.ClearContent();
 			this.parts.Clear();
-			this.namePrefix.B();
+			this.namePrefix.ClearContent();
 			this.queryParameters.Clear();
-			this.rawHeaders.B();
-			this.nextFileName.B();
+			this.rawHeaders.ClearContent();
+			this.nextFileName.ClearContent();
 		}
 		public ImportRecord GetSyncLock()
 		{
@@ -136,11 +136,11 @@ namespace Ixvazo
 		}
 		public string GetSynchronizeEvents()
 		{
-			return this.nextAppKeyId.H();
+			return this.nextAppKeyId.ToText();
 		}
 		public void SetEncryptionKey(string aa)
 		{
-			this.nextAppKeyId.m(aa);
+			this.nextAppKeyId.SetContent(aa);
 		}
 		public ObjectList GetRecordFile()
 		{
@@ -148,32 +148,32 @@ namespace Ixvazo
 		}
 		public string IsPlatformSecurityEnabled()
 		{
-			return this.applicationKey.H();
+			return this.applicationKey.ToText();
 		}
 		public void SetThreadCulture(string aa)
 		{
 			// A change is flagged only when an existing nonempty value is replaced by a different
 			// one. Setting the key for the first time does not cause ParseAuthorizeResponse to
 			// override FragmentSize.
-			if((this.applicationKey.N() > 0) && (!this.applicationKey.rr(aa)))
+			if((this.applicationKey.ByteCount() > 0) && (!this.applicationKey.EqualTo(aa)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKey.m(aa);
+			this.applicationKey.SetContent(aa);
 		}
 		public string GetPostDataAfterNegotiate()
 		{
-			return this.applicationKeyId.H();
+			return this.applicationKeyId.ToText();
 		}
 		public void SetRecordFile(string aa) // ApplicationKeyId
 		{
 			// Same rule as the application key: only replacing a nonempty, different key ID counts
 			// as a credentials change.
-			if((this.applicationKeyId.N() > 0) && (!this.applicationKeyId.rr(aa)))
+			if((this.applicationKeyId.ByteCount() > 0) && (!this.applicationKeyId.EqualTo(aa)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKeyId.m(aa);
+			this.applicationKeyId.SetContent(aa);
 		}
 		public ObjectList IsWindowsPlatform()
 		{
@@ -181,19 +181,19 @@ namespace Ixvazo
 		}
 		public string CleanSession()
 		{
-			return this.contentType.H();
+			return this.contentType.ToText();
 		}
 		public void SetContentType2(string aa)
 		{
-			this.contentType.m(aa);
+			this.contentType.SetContent(aa);
 		}
 		public string GetAbsoluteTimeout()
 		{
-			return this.delimiter.H();
+			return this.delimiter.ToText();
 		}
 		public void ParseInt(string aa) // Delimiter
 		{
-			this.delimiter.m(aa);
+			this.delimiter.SetContent(aa);
 		}
 		public byte[] GetConfiguration()
 		{
@@ -205,11 +205,11 @@ namespace Ixvazo
 		}
 		public string GetDelay()
 		{
-			return this.startFileName.H();
+			return this.startFileName.ToText();
 		}
 		public void SetStartFileName(string aa)
 		{
-			this.startFileName.m(aa);
+			this.startFileName.SetContent(aa);
 		}
 		public ObjectList OpenRecordFile()
 		{
@@ -273,19 +273,19 @@ namespace Ixvazo
 		}
 		public string GetRawHeaders()
 		{
-			return this.rawHeaders.H();
+			return this.rawHeaders.ToText();
 		}
 		public void SetRawHeaders(string aa)
 		{
-			this.rawHeaders.m(aa);
+			this.rawHeaders.SetContent(aa);
 		}
 		public string GetStartPartNumber()
 		{
-			return this.startPartNumber.H();
+			return this.startPartNumber.ToText();
 		}
 		public void SetEncoding(string aa)
 		{
-			this.startPartNumber.m(aa);
+			this.startPartNumber.SetContent(aa);
 		}
 		public ObjectList GetParts()
 		{
@@ -293,11 +293,11 @@ namespace Ixvazo
 		}
 		public string GetNamePrefix()
 		{
-			return this.namePrefix.H();
+			return this.namePrefix.ToText();
 		}
 		public void PassThrough(string aa)
 		{
-			this.namePrefix.m(aa);
+			this.namePrefix.SetContent(aa);
 		}
 		public ObjectList GetQueryParameters()
 		{
@@ -305,11 +305,11 @@ namespace Ixvazo
 		}
 		public string GetRange() // RangeRequest
 		{
-			return this.RangeHeader.H();
+			return this.RangeHeader.ToText();
 		}
 		public void SetRange(string aa)
 		{
-			this.RangeHeader.m(aa);
+			this.RangeHeader.SetContent(aa);
 		}
 		/// <summary>
 		/// Format is fileId&lt;#[|]#&gt;partNumber, with &lt;#[|]#&gt;url&lt;#[|]#&gt;token
@@ -318,21 +318,21 @@ namespace Ixvazo
 		/// </summary>
 		public string GetResumableUploadState()
 		{
-			if((this.partNumber <= 0) || (this.largeFileId.N() == 0))
+			if((this.partNumber <= 0) || (this.largeFileId.ByteCount() == 0))
 			{
 				return "";
 			}
-			this.ContentHeaders.rY(this.largeFileId);
-			this.ContentHeaders.r("<#[|]#>");
-			this.ContentHeaders.X(this.partNumber);
-			if((this.uploadPartUrl.N() > 0) && (this.uploadPartAuthToken.N() > 0))
+			this.ContentHeaders.SetContent(this.largeFileId);
+			this.ContentHeaders.Add("<#[|]#>");
+			this.ContentHeaders.AddInt(this.partNumber);
+			if((this.uploadPartUrl.ByteCount() > 0) && (this.uploadPartAuthToken.ByteCount() > 0))
 			{
-				this.ContentHeaders.r("<#[|]#>");
-				this.ContentHeaders.r(this.uploadPartUrl.H());
-				this.ContentHeaders.r("<#[|]#>");
-				this.ContentHeaders.r(this.uploadPartAuthToken.H());
+				this.ContentHeaders.Add("<#[|]#>");
+				this.ContentHeaders.Add(this.uploadPartUrl.ToText());
+				this.ContentHeaders.Add("<#[|]#>");
+				this.ContentHeaders.Add(this.uploadPartAuthToken.ToText());
 			}
-			return this.ContentHeaders.H();
+			return this.ContentHeaders.ToText();
 		}
 		public void SetResumableUploadState(string aa)
 		{
@@ -344,7 +344,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(202, "Invalid ResumableUploadState value.");
 			}
-			this.largeFileId.m(ab.ItemAsText(0));
+			this.largeFileId.SetContent(ab.ItemAsText(0));
 			this.partNumber = ab.ItemAsInt(1);
 			if(this.partNumber <= 0)
 			{
@@ -352,8 +352,8 @@ namespace Ixvazo
 			}
 			if(ab.Count() == 4)
 			{
-				this.uploadPartUrl.m(ab.ItemAsText(2));
-				this.uploadPartAuthToken.m(ab.ItemAsText(3));
+				this.uploadPartUrl.SetContent(ab.ItemAsText(2));
+				this.uploadPartAuthToken.SetContent(ab.ItemAsText(3));
 			}
 		}
 		public long GetSimpleUploadLimit() // SimpleLimit
@@ -372,11 +372,11 @@ namespace Ixvazo
 		}
 		public string GetNextFileName()
 		{
-			return this.nextFileName.H();
+			return this.nextFileName.ToText();
 		}
 		public void SetNextFileName(string aa)
 		{
-			this.nextFileName.m(aa);
+			this.nextFileName.SetContent(aa);
 		}
 		public override void Reset()
 		{
@@ -387,7 +387,7 @@ namespace Ixvazo
 		{
 			if(aa.IsNamed("APIURL") && aa.IsValueless())
 			{
-				return this.apiUrl.H();
+				return this.apiUrl.ToText();
 			}
 			if(aa.IsNamed("APIVersion") && aa.IsValueless())
 			{
@@ -397,25 +397,25 @@ namespace Ixvazo
 			{
 				if(aa.IsValueless())
 				{
-					return this.clientModifiedTime.H();
+					return this.clientModifiedTime.ToText();
 				}
-				this.clientModifiedTime.m(aa.GetValue());
+				this.clientModifiedTime.SetContent(aa.GetValue());
 			}
 			else if(aa.IsNamed("DownloadAuthToken"))
 			{
 				if(aa.IsValueless())
 				{
-					return this.downloadAuthToken.H();
+					return this.downloadAuthToken.ToText();
 				}
-				this.downloadAuthToken.m(aa.GetValue());
+				this.downloadAuthToken.SetContent(aa.GetValue());
 			}
 			else if(aa.IsNamed("DownloadURL"))
 			{
 				if(aa.IsValueless())
 				{
-					return this.downloadUrl.H();
+					return this.downloadUrl.ToText();
 				}
-				this.downloadUrl.m(aa.GetValue());
+				this.downloadUrl.SetContent(aa.GetValue());
 			}
 			else if(aa.IsNamed("FragmentSize"))
 			{
@@ -429,9 +429,9 @@ namespace Ixvazo
 			{
 				if(aa.IsValueless())
 				{
-					return this.ifRevision.H();
+					return this.ifRevision.ToText();
 				}
-				this.ifRevision.m(aa.GetValue());
+				this.ifRevision.SetContent(aa.GetValue());
 			}
 			else if(aa.IsNamed("ListWithMetadata"))
 			{
@@ -502,7 +502,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_cancel_large_file", ab);
 			this.AddResponseHeader("fileId", aa);
-			SendRequest(ab.H(), 1, "");
+			SendRequest(ab.ToText(), 1, "");
 		}
 		public void AddCookie(string aa, string ab)
 		{
@@ -518,11 +518,11 @@ namespace Ixvazo
 		}
 		public void Authorize2()
 		{
-			this.CheckNotEmpty(this.applicationKeyId.H(), "The ApplicationKeyId property must be set before calling this method.");
-			this.CheckNotEmpty(this.applicationKey.H(), "The ApplicationKey property must be set before calling this method.");
+			this.CheckNotEmpty(this.applicationKeyId.ToText(), "The ApplicationKeyId property must be set before calling this method.");
+			this.CheckNotEmpty(this.applicationKey.ToText(), "The ApplicationKey property must be set before calling this method.");
 			this.SetAuthScheme(0);
-			base.SetUserName(this.applicationKeyId.H());
-			base.SetPassword(this.applicationKey.H());
+			base.SetUserName(this.applicationKeyId.ToText());
+			base.SetPassword(this.applicationKey.ToText());
 			this.authMode = -1;
 			this.SendRequest(AuthorizeUrl, 1, "");
 			this.ParseAuthorizeResponse();
@@ -536,13 +536,13 @@ namespace Ixvazo
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
 				ObjectList ab = new ObjectList();
-				this.ContentHeaders.B();
+				this.ContentHeaders.ClearContent();
 				// Pages through every part, up to 1000 per request, until nextPartNumber is empty.
 				// The SHA-1 array is then built in listing order.
 				do
 				{
 					this.ListPartsInternal(aa, 1000, false, ab, this.ContentHeaders);
-				} while(this.ContentHeaders.N() > 0);
+				} while(this.ContentHeaders.ByteCount() > 0);
 				TextBuffer ac = new TextBuffer();
 				this.BuildApiUrl("b2_finish_large_file", ac);
 				this.UpdateDelayClock();
@@ -560,7 +560,7 @@ namespace Ixvazo
 				}
 				this.SetupSession.WriteEndArray();
 				this.SetupSession.WriteEndObject();
-				this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
+				this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
 			}
 			finally
 			{
@@ -580,14 +580,14 @@ namespace Ixvazo
 			this.WriteElement("sourceFileId", aa);
 			this.WriteElementIfPresent("destinationBucketId", ab, 2);
 			this.WriteElement("fileName", ac);
-			this.WriteElementIfPresent("range", this.RangeHeader.H(), 2);
+			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
 			// Metadata replaces the source's only when SendMetadataOnCopy is set and there is
 			// metadata to send. Otherwise the source's metadata is copied. Without a content type,
 			// b2/x-auto is sent.
-			if((this.sendMetadataOnCopy) && ((this.contentType.N() > 0) || (this.clientModifiedTime.N() > 0) || (this.fileInfos.GetCount() > 0)))
+			if((this.sendMetadataOnCopy) && ((this.contentType.ByteCount() > 0) || (this.clientModifiedTime.ByteCount() > 0) || (this.fileInfos.GetCount() > 0)))
 			{
 				this.WriteElement("metadataDirective", "REPLACE");
-				this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
+				this.WriteElement("contentType", (this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
 				this.WriteFileInfo("fileInfo", false);
 			}
 			else
@@ -595,7 +595,7 @@ namespace Ixvazo
 				this.WriteElement("metadataDirective", "COPY");
 			}
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -611,9 +611,9 @@ namespace Ixvazo
 			this.WriteElement("sourceFileId", aa);
 			this.WriteElement("largeFileId", ab);
 			this.WriteInt("partNumber", ac);
-			this.WriteElementIfPresent("range", this.RangeHeader.H(), 2);
+			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 		}
 		public string CreateKey(string aa, string ab, string ac, string ad, long ae) // aa=KeyName
 		{
@@ -643,14 +643,14 @@ namespace Ixvazo
 			this.WriteElementIfPresent("bucketId", ac, 2);
 			this.WriteElementIfPresent("namePrefix", ad, 2);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(af.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(af.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/applicationKeyId");
 			// Returns the new key ID and the key itself, separated by a newline.
-			this.ContentHeaders.m(this.IsLegacyPlatformSecurity());
-			this.ContentHeaders.a('\n');
+			this.ContentHeaders.SetContent(this.IsLegacyPlatformSecurity());
+			this.ContentHeaders.AddChar('\n');
 			this.ApplyConfig("/json/applicationKey");
-			this.ContentHeaders.r(this.IsLegacyPlatformSecurity());
-			return this.ContentHeaders.H();
+			this.ContentHeaders.Add(this.IsLegacyPlatformSecurity());
+			return this.ContentHeaders.ToText();
 		}
 		public string CreateBucket(string aa, string ab)
 		{
@@ -670,7 +670,7 @@ namespace Ixvazo
 			this.WriteElement("bucketType", ab);
 			this.WriteFileInfo("bucketInfo", false);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/bucketId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -681,7 +681,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_delete_key", ab);
 			this.AddResponseHeader("applicationKeyId", aa);
-			SendRequest(ab.H(), 1, "");
+			SendRequest(ab.ToText(), 1, "");
 		}
 		public void DeleteBucket(string aa)
 		{
@@ -691,7 +691,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_delete_bucket", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.AddResponseHeader("bucketId", aa);
-			SendRequest(ab.H(), 1, "");
+			SendRequest(ab.ToText(), 1, "");
 		}
 		public void CompareIgnoreCase(string aa, string ab)
 		{
@@ -711,7 +711,7 @@ namespace Ixvazo
 				{
 					this.AddResponseHeader("fileName", ab);
 					this.AddResponseHeader("fileId", ac.ItemAsText(ae));
-					this.SendRequest(ad.H(), 1, "");
+					this.SendRequest(ad.ToText(), 1, "");
 				}
 			}
 			finally
@@ -734,7 +734,7 @@ namespace Ixvazo
 				this.BuildApiUrl("b2_delete_file_version", ac);
 				this.AddResponseHeader("fileName", ab.Publisher());
 				this.AddResponseHeader("fileId", aa);
-				SendRequest(ac.H(), 1, "");
+				SendRequest(ac.ToText(), 1, "");
 			}
 			finally
 			{
@@ -750,44 +750,44 @@ namespace Ixvazo
 		/// </summary>
 		public void DownloadFileByName(string aa, string ab)
 		{
-			if(this.authToken.N() == 0)
+			if(this.authToken.ByteCount() == 0)
 			{
-				if((this.downloadAuthToken.N() > 0) && (this.downloadUrl.N() == 0))
+				if((this.downloadAuthToken.ByteCount() > 0) && (this.downloadUrl.ByteCount() == 0))
 				{
 					throw new PgpException(202, "The DownloadURL config must be set if the DownloadAuthToken config is set.");
 				}
-				if((this.downloadAuthToken.N() == 0) && (this.downloadUrl.N() > 0))
+				if((this.downloadAuthToken.ByteCount() == 0) && (this.downloadUrl.ByteCount() > 0))
 				{
-					if((this.applicationKeyId.N() == 0) && (this.applicationKey.N() == 0))
+					if((this.applicationKeyId.ByteCount() == 0) && (this.applicationKey.ByteCount() == 0))
 					{
 						throw new PgpException(202, "The DownloadAuthToken config must be set if the DownloadURL config is set.");
 					}
 					this.Authorize2();
 				}
-				if((this.downloadAuthToken.N() == 0) && (this.downloadUrl.N() == 0))
+				if((this.downloadAuthToken.ByteCount() == 0) && (this.downloadUrl.ByteCount() == 0))
 				{
 					this.Authorize2();
 				}
 			}
-			else if(this.downloadUrl.N() == 0)
+			else if(this.downloadUrl.ByteCount() == 0)
 			{
 				throw new PgpException(202, "The DownloadURL config cannot be empty; call Authorize() or set it manually.");
 			}
 			this.CheckNotEmptyOrThrow(aa, "BucketName must be specified when calling this method.", true);
 			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
 			TextBuffer ac = new TextBuffer();
-			ac.m(this.downloadUrl.H());
-			ac.r("/file/");
-			ac.KI(aa);
-			ac.a('/');
-			ac.KI(ab);
+			ac.SetContent(this.downloadUrl.ToText());
+			ac.Add("/file/");
+			ac.AddUrlEncoded(aa);
+			ac.AddChar('/');
+			ac.AddUrlEncoded(ab);
 			// Mode 1 marks a failure as a download-token error, 701, so the API token is left
 			// intact.
-			if(this.downloadAuthToken.N() > 0)
+			if(this.downloadAuthToken.ByteCount() > 0)
 			{
 				this.authMode = 1;
 			}
-			this.DownloadFrom(ac.H(), (this.downloadAuthToken.N() > 0) ? this.downloadAuthToken.H() : this.authToken.H());
+			this.DownloadFrom(ac.ToText(), (this.downloadAuthToken.ByteCount() > 0) ? this.downloadAuthToken.ToText() : this.authToken.ToText());
 		}
 		public void DownloadFileById(string aa)
 		{
@@ -796,7 +796,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_download_file_by_id", ab);
 			this.AddResponseHeader("fileId", aa);
-			this.DownloadFrom(ab.H(), this.authToken.H());
+			this.DownloadFrom(ab.ToText(), this.authToken.ToText());
 		}
 		public void RefreshBucket(string aa)
 		{
@@ -806,7 +806,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_buckets", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.AddResponseHeader("bucketId", aa);
-			SendRequest(ab.H(), 1, "");
+			SendRequest(ab.ToText(), 1, "");
 			this.ApplyConfig("/json/buckets");
 			// Zero buckets in the response means the ID did not match, and this is raised as a
 			// not-found error.
@@ -833,7 +833,7 @@ namespace Ixvazo
 			this.AddResponseHeader("bucketId", aa);
 			this.AddResponseHeader("fileNamePrefix", ab);
 			this.AddResponseIntHeader("validDurationInSeconds", ac);
-			SendRequest(ad.H(), 1, "");
+			SendRequest(ad.ToText(), 1, "");
 			this.ApplyConfig("/json/authorizationToken");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -858,7 +858,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_hide_file", ac);
 			this.AddResponseHeader("bucketId", aa);
 			this.AddResponseHeader("fileName", ab);
-			SendRequest(ac.H(), 1, "");
+			SendRequest(ac.ToText(), 1, "");
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -869,11 +869,11 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_keys", aa);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.T(!(this.maxAppKeyResults == -1), "maxKeyCount", this.maxAppKeyResults);
-			this.xK("startApplicationKeyId", this.nextAppKeyId.H());
-			SendRequest(aa.H(), 1, "");
+			this.xK("startApplicationKeyId", this.nextAppKeyId.ToText());
+			SendRequest(aa.ToText(), 1, "");
 			// Keys are appended only when accumulating and a start key ID was sent. Otherwise the
 			// list is replaced.
-			if((!this.AccumulatePages) || (this.nextAppKeyId.N() == 0))
+			if((!this.AccumulatePages) || (this.nextAppKeyId.ByteCount() == 0))
 			{
 				this.keys.Clear();
 			}
@@ -882,7 +882,7 @@ namespace Ixvazo
 			// key.
 			if(!this.TryGetValue("/json/nextApplicationKeyId", true, this.nextAppKeyId))
 			{
-				this.nextAppKeyId.B();
+				this.nextAppKeyId.ClearContent();
 			}
 		}
 		public void ListBuckets()
@@ -893,7 +893,7 @@ namespace Ixvazo
 			this.AddResponseHeader("accountId", this.account.Name());
 			// A key restricted to one bucket lists only that bucket.
 			this.xK("bucketId", this.account.Title());
-			SendRequest(aa.H(), 1, "");
+			SendRequest(aa.ToText(), 1, "");
 			this.buckets.Clear();
 			this.ParseBuckets(this.listWithMetadata, false);
 		}
@@ -934,7 +934,7 @@ namespace Ixvazo
 			TextBuffer ae = new TextBuffer();
 			this.BuildApiUrl(ab, ae);
 			this.StartTransferInternal(false, -1, false);
-			this.SendRequestInternal(ae.H(), ad, ac, false);
+			this.SendRequestInternal(ae.ToText(), ad, ac, false);
 			this.FinishTransfer(this.body, false);
 			if(base.GetAbsoluteTimeout())
 			{
@@ -954,10 +954,10 @@ namespace Ixvazo
 			this.SetupSession.WriteStartObject();
 			this.WriteElement("bucketId", aa);
 			this.WriteElement("fileName", ab);
-			this.WriteElement("contentType", (this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
+			this.WriteElement("contentType", (this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
 			this.WriteFileInfo("fileInfo", false);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ac.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -984,12 +984,12 @@ namespace Ixvazo
 				this.WriteFileInfo("bucketInfo", true);
 			}
 			// When set, the ifRevision text is sent as a number in ifRevisionIs.
-			if(this.ifRevision.N() > 0)
+			if(this.ifRevision.ByteCount() > 0)
 			{
-				this.WriteLong("ifRevisionIs", this.ifRevision.E());
+				this.WriteLong("ifRevisionIs", this.ifRevision.ParseInt64());
 			}
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.H(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 		}
 		public string UploadFile(string aa, string ab)
 		{
@@ -1016,26 +1016,26 @@ namespace Ixvazo
 				TextBuffer ae = new TextBuffer();
 				TextBuffer af = new TextBuffer();
 				this.GetUploadUrl(aa, false, ad, ae);
-				af.KI(ab);
-				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.H());
-				base.SetContentType((this.contentType.N() > 0) ? this.contentType.H() : "b2/x-auto");
-				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.H());
+				af.AddUrlEncoded(ab);
+				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.ToText());
+				base.SetContentType((this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
+				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.ToText());
 				NamePair ag = null;
 				for(int ah = 0; ah < this.fileInfos.GetCount(); ah++)
 				{
 					ag = (NamePair)this.fileInfos.Get(ah);
 					// Each info pair becomes an X-Bz-Info-<name> header, with its value written
 					// through KI, as the file name is.
-					this.ContentHeaders.m("X-Bz-Info-");
-					this.ContentHeaders.r(ag.FirstName());
-					af.B();
-					af.KI(ag.LastName());
-					((TransferBase)this).AddRequestHeader(this.ContentHeaders.H(), af.H());
+					this.ContentHeaders.SetContent("X-Bz-Info-");
+					this.ContentHeaders.Add(ag.FirstName());
+					af.ClearContent();
+					af.AddUrlEncoded(ag.LastName());
+					((TransferBase)this).AddRequestHeader(this.ContentHeaders.ToText(), af.ToText());
 				}
 				// Mode 2 makes an authentication failure here give 702 without clearing the API
 				// token.
 				this.authMode = 2;
-				this.UploadContent(ad.H(), ae.H(), true);
+				this.UploadContent(ad.ToText(), ae.ToText(), true);
 			}
 			finally
 			{
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 				this.GetUploadUrl(aa, true, ac, ad);
 				this.AddRequestIntHeader("X-Bz-Part-Number", ab);
 				this.authMode = 2;
-				this.UploadContent(ac.H(), ad.H(), false);
+				this.UploadContent(ac.ToText(), ad.ToText(), false);
 			}
 			finally
 			{
@@ -1073,7 +1073,7 @@ namespace Ixvazo
 		/// </summary>
 		private void WriteFileInfo(string aa, bool ab)
 		{
-			bool ac = ((this.CompareOrdinal("fileInfo", aa) == 0) && (this.clientModifiedTime.N() > 0));
+			bool ac = ((this.CompareOrdinal("fileInfo", aa) == 0) && (this.clientModifiedTime.ByteCount() > 0));
 			if((!ab) && (this.fileInfos.GetCount() == 0) && (!ac))
 			{
 				return;
@@ -1082,7 +1082,7 @@ namespace Ixvazo
 			SetupSession.WriteStartObject();
 			if(ac)
 			{
-				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.H());
+				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.ToText());
 			}
 			NamePair ad = null;
 			for(int ae = 0; ae < this.fileInfos.GetCount(); ae++)
@@ -1098,23 +1098,23 @@ namespace Ixvazo
 		/// </summary>
 		private void EnsureAuthorized()
 		{
-			if(this.authToken.N() == 0)
+			if(this.authToken.ByteCount() == 0)
 			{
 				this.Authorize2();
 			}
 		}
 		private void BuildApiUrl(string aa, TextBuffer ab)
 		{
-			ab.m(this.apiUrl.H());
-			ab.r("/b2api/");
-			ab.r("v2");
-			ab.a('/');
-			ab.r(aa);
+			ab.SetContent(this.apiUrl.ToText());
+			ab.Add("/b2api/");
+			ab.Add("v2");
+			ab.AddChar('/');
+			ab.Add(aa);
 		}
 		private void DownloadFrom(string aa, string ab)
 		{
 			this.BuildRangeHeader(this.ContentHeaders);
-			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.H());
+			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.ToText());
 			try
 			{
 				this.ResumeIfNeeded(true);
@@ -1131,16 +1131,16 @@ namespace Ixvazo
 		protected internal bool FileExists(string aa, string ab)
 		{
 			TextBuffer ac = new TextBuffer();
-			ac.m(this.downloadUrl.H());
-			ac.r("/file/");
-			ac.KI(aa);
-			ac.a('/');
-			ac.KI(ab);
+			ac.SetContent(this.downloadUrl.ToText());
+			ac.Add("/file/");
+			ac.AddUrlEncoded(aa);
+			ac.AddChar('/');
+			ac.AddUrlEncoded(ab);
 			try
 			{
 				// Any failure, including a missing file or an authentication error, is reported as
 				// false.
-				this.SendRequest(ac.H(), 3, "");
+				this.SendRequest(ac.ToText(), 3, "");
 				return true;
 			}
 			catch(PgpException)
@@ -1184,15 +1184,15 @@ namespace Ixvazo
 			}
 			sha1Hasher.ProcessInput();
 			SeekUploadStream(ad);
-			ac.O(this.sha1Hasher.GetFinalResult());
-			ac.C();
+			ac.SetContent(this.sha1Hasher.GetFinalResult());
+			ac.TrimLeadingWhiteSpace();
 		}
 		private void FetchFileInfo(string aa, BookRecord ab)
 		{
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_get_file_info", ac);
 			this.AddResponseHeader("fileId", aa);
-			SendRequest(ac.H(), 1, "");
+			SendRequest(ac.ToText(), 1, "");
 			this.ParseFileRecord("/json", ab);
 		}
 		private void ListFilesInternal(int aa, string ab)
@@ -1201,49 +1201,49 @@ namespace Ixvazo
 			// A listing continues from the saved marker only when the previous call used the same
 			// mode and a marker is present. Switching mode restarts from the beginning, even when
 			// a marker is left over from another mode.
-			bool ad = ((this.lastListMode == aa) && (((aa == 2) && (this.nextFileName.N() > 0)) || (this.startFileName.N() > 0)));
-			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.N() == 0))
+			bool ad = ((this.lastListMode == aa) && (((aa == 2) && (this.nextFileName.ByteCount() > 0)) || (this.startFileName.ByteCount() > 0)));
+			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.ByteCount() == 0))
 			{
-				this.namePrefix.m(this.account.Code());
+				this.namePrefix.SetContent(this.account.Code());
 			}
 			this.AddResponseHeader("bucketId", ab);
 			// The unfinished-large-files call names this parameter namePrefix, while the other two
 			// calls name it prefix.
-			this.xK((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.H());
+			this.xK((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
 			switch(aa)
 			{
 			case 0:
 				this.BuildApiUrl("b2_list_file_names", ac);
-				this.xK("delimiter", this.delimiter.H());
+				this.xK("delimiter", this.delimiter.ToText());
 				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
-					AddResponseHeader("startFileName", startFileName.H());
+					AddResponseHeader("startFileName", startFileName.ToText());
 				}
 				break;
 			case 1:
 				this.BuildApiUrl("b2_list_unfinished_large_files", ac);
 				if(ad)
 				{
-					this.AddResponseHeader("startFileId", this.startFileName.H());
+					this.AddResponseHeader("startFileId", this.startFileName.ToText());
 				}
 				break;
 			case 2:
 				this.BuildApiUrl("b2_list_file_versions", ac);
-				this.xK("delimiter", this.delimiter.H());
+				this.xK("delimiter", this.delimiter.ToText());
 				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
 					ValueStack ae = new ValueStack();
 					// For versions the marker is name<#[|]#>id. startFileId is sent only when both
 					// parts were stored.
-					ParseValues(this.nextFileName.H(), "<#[|]#>", ae);
+					ParseValues(this.nextFileName.ToText(), "<#[|]#>", ae);
 					this.AddResponseHeader("startFileName", ae.ItemAsText(0));
 					this.r(ae.Count() == 2, "startFileId", ae.ItemAsText(1));
 				}
 				break;
 			}
-			SendRequest(ac.H(), 1, "");
+			SendRequest(ac.ToText(), 1, "");
 			// Results are appended only for a continued listing of the same mode with
 			// AccumulatePages set. Any other call replaces the list.
 			if((!this.AccumulatePages) || (this.lastListMode != aa) || (!ad))
@@ -1257,13 +1257,13 @@ namespace Ixvazo
 				// A missing marker empties startFileName, which ends paging for this mode.
 				if(!this.TryGetValue("/json/nextFileName", true, this.startFileName))
 				{
-					this.startFileName.B();
+					this.startFileName.ClearContent();
 				}
 				break;
 			case 1:
 				if(!this.TryGetValue("/json/nextFileId", true, this.startFileName))
 				{
-					this.startFileName.B();
+					this.startFileName.ClearContent();
 				}
 				break;
 			case 2:
@@ -1273,13 +1273,13 @@ namespace Ixvazo
 					// non-null nextFileId, so a name-only marker stays one field.
 					if(this.ParseIntLenient("/json/nextFileId") && !this.IsNull())
 					{
-						this.nextFileName.r("<#[|]#>");
-						this.nextFileName.r(this.IsLegacyPlatformSecurity());
+						this.nextFileName.Add("<#[|]#>");
+						this.nextFileName.Add(this.IsLegacyPlatformSecurity());
 					}
 				}
 				else
 				{
-					this.nextFileName.B();
+					this.nextFileName.ClearContent();
 				}
 				break;
 			}
@@ -1300,9 +1300,9 @@ namespace Ixvazo
 				this.AddResponseHeader("bucketId", aa);
 				this.AddResponseIntHeader("maxFileCount", 10000);
 				this.AddResponseHeader("prefix", ab);
-				this.xK("startFileName", ae.H());
-				this.xK("startFileId", af.H());
-				this.SendRequest(ad.H(), 1, "");
+				this.xK("startFileName", ae.ToText());
+				this.xK("startFileId", af.ToText());
+				this.SendRequest(ad.ToText(), 1, "");
 				this.ApplyConfig("/json/files");
 				int ag = this.StartTimeoutClock();
 				for(int ah = 1; ah <= ag; ah++)
@@ -1316,27 +1316,27 @@ namespace Ixvazo
 				}
 				if(!this.TryGetValue("/json/nextFileName", true, ae))
 				{
-					ae.B();
+					ae.ClearContent();
 				}
 				if(!this.TryGetValue("/json/nextFileId", true, af))
 				{
-					af.B();
+					af.ClearContent();
 				}
-			} while((ae.N() > 0) || (af.N() > 0));
+			} while((ae.ByteCount() > 0) || (af.ByteCount() > 0));
 		}
 		private void ListPartsInternal(string aa, int ab, bool ac, ObjectList ad, TextBuffer ae)
 		{
 			TextBuffer af = new TextBuffer();
 			this.BuildApiUrl("b2_list_parts", af);
 			this.AddResponseHeader("fileId", aa);
-			this.T((ae.N() > 0), "startPartNumber", ae.S());
+			this.T((ae.ByteCount() > 0), "startPartNumber", ae.ParseInt32());
 			this.T(!(ab == -1), "maxPartCount", ab);
-			this.SendRequest(af.H(), 1, "");
+			this.SendRequest(af.ToText(), 1, "");
 			// && binds tighter than ||. The list is cleared when this is the first page (no start
 			// part number), or when a public listing is not accumulating pages. With ac false, as
 			// FinishLargeFile passes, the list is cleared only on the first page, so every later
 			// page is appended.
-			if((ac) && (!this.AccumulatePages) || (ae.N() == 0))
+			if((ac) && (!this.AccumulatePages) || (ae.ByteCount() == 0))
 			{
 				ad.Clear();
 			}
@@ -1345,7 +1345,7 @@ namespace Ixvazo
 			// its paging loop.
 			if(!this.TryGetValue("/json/nextPartNumber", true, ae))
 			{
-				ae.B();
+				ae.ClearContent();
 			}
 		}
 		/// <summary>
@@ -1377,14 +1377,14 @@ namespace Ixvazo
 			if(this.ParseIntLenient("/json/authorizationToken"))
 			{
 				this.account.SetLabel(this.IsLegacyPlatformSecurity());
-				this.authToken.m(this.IsLegacyPlatformSecurity());
+				this.authToken.SetContent(this.IsLegacyPlatformSecurity());
 			}
 			if(this.ParseIntLenient("/json/allowed/capabilities"))
 			{
 				ValueStack aa = new ValueStack();
 				CollectChildTexts(aa);
 				JoinValues(aa, ",", ContentHeaders);
-				account.SetNote(this.ContentHeaders.H());
+				account.SetNote(this.ContentHeaders.ToText());
 			}
 			if(this.ParseIntLenient("/json/absoluteMinimumPartSize"))
 			{
@@ -1419,31 +1419,31 @@ namespace Ixvazo
 			for(int ae = 1; ae <= ac; ae++)
 			{
 				this.SetIndexedPath("/json/keys", ae);
-				ab.m(this.GetCharsetModeValue());
+				ab.SetContent(this.GetCharsetModeValue());
 				ad = new AddressRecord();
-				if(this.ExistsAt(ab.H(), "/bucketId"))
+				if(this.ExistsAt(ab.ToText(), "/bucketId"))
 				{
 					ad.SetStreet(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.H(), "/namePrefix"))
+				if(this.ExistsAt(ab.ToText(), "/namePrefix"))
 				{
 					ad.SetCity(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.H(), "/capabilities"))
+				if(this.ExistsAt(ab.ToText(), "/capabilities"))
 				{
 					CollectChildTexts(aa);
 					JoinValues(aa, ",", ContentHeaders);
-					ad.SetRegion(ContentHeaders.H());
+					ad.SetRegion(ContentHeaders.ToText());
 				}
-				if(this.ExistsAt(ab.H(), "/expirationTimestamp"))
+				if(this.ExistsAt(ab.ToText(), "/expirationTimestamp"))
 				{
 					ad.SetSequence(this.GetLongValue());
 				}
-				if(this.ExistsAt(ab.H(), "/applicationKeyId"))
+				if(this.ExistsAt(ab.ToText(), "/applicationKeyId"))
 				{
 					ad.SetPostal(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.H(), "/keyName"))
+				if(this.ExistsAt(ab.ToText(), "/keyName"))
 				{
 					ad.SetCountry(this.IsLegacyPlatformSecurity());
 				}
@@ -1460,21 +1460,21 @@ namespace Ixvazo
 			for(int af = 1; af <= ad; af++)
 			{
 				this.SetIndexedPath("/json/buckets", af);
-				ac.m(this.GetCharsetModeValue());
+				ac.SetContent(this.GetCharsetModeValue());
 				ae = new Contact();
-				if(this.ExistsAt(ac.H(), "/bucketId"))
+				if(this.ExistsAt(ac.ToText(), "/bucketId"))
 				{
 					ae.SetName(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.H(), "/bucketType"))
+				if(this.ExistsAt(ac.ToText(), "/bucketType"))
 				{
 					ae.SetEmail(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.H(), "/bucketName"))
+				if(this.ExistsAt(ac.ToText(), "/bucketName"))
 				{
 					ae.SetPhone(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.H(), "/revision"))
+				if(this.ExistsAt(ac.ToText(), "/revision"))
 				{
 					ae.SetRank(this.GetLongValue());
 				}
@@ -1482,10 +1482,10 @@ namespace Ixvazo
 				this.ForwardBucket(ae.Name(), ae.Phone(), ae.Email(), ae.Rank());
 				// Info entries are read only when metadata was requested and the object has
 				// entries. ab decides whether they are also kept in fileInfos or only reported.
-				if(aa && this.ExistsAt(ac.H(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
+				if(aa && this.ExistsAt(ac.ToText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
 				{
-					ac.m(this.GetCharsetModeValue());
-					this.ParseFileInfoEntries(ac.H(), ae.Name(), "", ab ? this.fileInfos : null);
+					ac.SetContent(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(ac.ToText(), ae.Name(), "", ab ? this.fileInfos : null);
 				}
 			}
 		}
@@ -1498,15 +1498,15 @@ namespace Ixvazo
 			for(int ad = 1; ad <= ab; ad++)
 			{
 				this.SetIndexedPath("/json/files", ad);
-				aa.m(this.GetCharsetModeValue());
+				aa.SetContent(this.GetCharsetModeValue());
 				ac = new BookRecord();
-				this.ParseFileRecord(aa.H(), ac);
+				this.ParseFileRecord(aa.ToText(), ac);
 				this.files.Add(ac);
 				this.ForwardObject(ac.Genre(), ac.Publisher(), ac.Title(), ac.Flags(), ac.Author(), ac.FirstId(), ac.LastId(), ac.Summary(), ac.Isbn());
-				if(this.listWithMetadata && this.ExistsAt(aa.H(), "/fileInfo") && (this.StartTimeoutClock() > 0))
+				if(this.listWithMetadata && this.ExistsAt(aa.ToText(), "/fileInfo") && (this.StartTimeoutClock() > 0))
 				{
-					aa.m(this.GetCharsetModeValue());
-					this.ParseFileInfoEntries(aa.H(), ac.Title(), ac.Genre(), null);
+					aa.SetContent(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(aa.ToText(), ac.Title(), ac.Genre(), null);
 				}
 			}
 		}
@@ -1586,25 +1586,25 @@ namespace Ixvazo
 			for(int af = 1; af <= ad; af++)
 			{
 				this.SetIndexedPath("/json/parts", af);
-				ac.m(this.GetCharsetModeValue());
+				ac.SetContent(this.GetCharsetModeValue());
 				ae = new Reading();
-				if(this.ExistsAt(ac.H(), "/uploadTimestamp"))
+				if(this.ExistsAt(ac.ToText(), "/uploadTimestamp"))
 				{
 					ae.SetTimestamp(this.GetLongValue());
 				}
-				if(this.ExistsAt(ac.H(), "/contentMd5") && !this.IsNull())
+				if(this.ExistsAt(ac.ToText(), "/contentMd5") && !this.IsNull())
 				{
 					ae.SetLabel(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.H(), "/partNumber"))
+				if(this.ExistsAt(ac.ToText(), "/partNumber"))
 				{
 					ae.SetCode(this.GetIntValue());
 				}
-				if(this.ExistsAt(ac.H(), "/contentSha1"))
+				if(this.ExistsAt(ac.ToText(), "/contentSha1"))
 				{
 					ae.SetUnit(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.H(), "/contentLength"))
+				if(this.ExistsAt(ac.ToText(), "/contentLength"))
 				{
 					ae.SetOffset(this.GetLongValue());
 				}
@@ -1620,11 +1620,11 @@ namespace Ixvazo
 			this.BuildApiUrl(ab ? "b2_get_upload_part_url" : "b2_get_upload_url", ac);
 			this.AddResponseHeader(ab ? "fileId" : "bucketId", aa);
 			// The part variant needs the large file's ID. The simple variant needs the bucket ID.
-			this.SendRequest(ac.H(), 1, "");
+			this.SendRequest(ac.ToText(), 1, "");
 			this.ApplyConfig("/json/uploadUrl");
-			ac.m(this.IsLegacyPlatformSecurity());
+			ac.SetContent(this.IsLegacyPlatformSecurity());
 			this.ApplyConfig("/json/authorizationToken");
-			ad.m(this.IsLegacyPlatformSecurity());
+			ad.SetContent(this.IsLegacyPlatformSecurity());
 		}
 		/// <summary>
 		/// When largeFileId is already set, the upload resumes with the saved file ID and part
@@ -1638,9 +1638,9 @@ namespace Ixvazo
 			{
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
-				if(!(this.largeFileId.N() > 0))
+				if(!(this.largeFileId.ByteCount() > 0))
 				{
-					this.largeFileId.m(this.AddRequestHeader(aa, ab));
+					this.largeFileId.SetContent(this.AddRequestHeader(aa, ab));
 					this.partNumber = 1;
 				}
 				// StartByte below the length means some bytes are still unsent. When everything
@@ -1655,29 +1655,29 @@ namespace Ixvazo
 						if(this.HasEncryptionInput())
 						{
 							this.GetTempPathFile(ad);
-							this.EncryptOrDecrypt(ad.H(), true, this.body, this.downloadTarget);
+							this.EncryptOrDecrypt(ad.ToText(), true, this.body, this.downloadTarget);
 							ae = true;
-							ac = this.GetRemoteFileSize(ad.H());
+							ac = this.GetRemoteFileSize(ad.ToText());
 						}
 					}
 					// A part URL restored from ResumableUploadState is reused. A new one is
 					// requested only when either value is empty.
-					if((this.uploadPartUrl.N() == 0) || (this.uploadPartAuthToken.N() == 0))
+					if((this.uploadPartUrl.ByteCount() == 0) || (this.uploadPartAuthToken.ByteCount() == 0))
 					{
-						GetUploadUrl(this.largeFileId.H(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+						GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
 					}
-					this.ProcessTransfer(ac, this.body, ad.H());
+					this.ProcessTransfer(ac, this.body, ad.ToText());
 				}
-				this.FinishLargeFile(this.largeFileId.H());
-				this.ContentHeaders.m(this.largeFileId.H());
+				this.FinishLargeFile(this.largeFileId.ToText());
+				this.ContentHeaders.SetContent(this.largeFileId.ToText());
 				// Clearing the resume state after finishing makes GetResumableUploadState return
 				// empty, and lets the next large upload start fresh.
 				this.StartByte = 0;
 				this.partNumber = 0;
-				this.uploadPartUrl.B();
-				this.uploadPartAuthToken.B();
-				this.largeFileId.B();
-				return this.ContentHeaders.H();
+				this.uploadPartUrl.ClearContent();
+				this.uploadPartAuthToken.ClearContent();
+				this.largeFileId.ClearContent();
+				return this.ContentHeaders.ToText();
 			}
 			finally
 			{
@@ -1685,7 +1685,7 @@ namespace Ixvazo
 				// The temporary encrypted file is deleted whether or not the upload succeeded.
 				if(ae)
 				{
-					this.DeleteLocalFile(ad.H());
+					this.DeleteLocalFile(ad.ToText());
 				}
 				this.ResetAfterTransfer();
 			}
@@ -1703,9 +1703,9 @@ namespace Ixvazo
 					if(this.HasEncryptionInput())
 					{
 						this.GetTempPathFile(ad);
-						this.EncryptOrDecrypt(ad.H(), true, this.body, this.downloadTarget);
+						this.EncryptOrDecrypt(ad.ToText(), true, this.body, this.downloadTarget);
 						ae = true;
-						af = this.GetRemoteFileSize(ad.H());
+						af = this.GetRemoteFileSize(ad.ToText());
 					}
 				}
 			}
@@ -1714,10 +1714,10 @@ namespace Ixvazo
 				this.EnterProgress(af);
 				// The temporary encrypted file is hashed when one was made, so the header matches
 				// the bytes actually sent.
-				this.ComputeSha1(ad.H(), null, this.ContentHeaders);
-				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.H());
+				this.ComputeSha1(ad.ToText(), null, this.ContentHeaders);
+				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.ToText());
 				this.SetAuthorizationHeader(ab);
-				if(this.TryDeleteRemote(ad.H()))
+				if(this.TryDeleteRemote(ad.ToText()))
 				{
 					this.SendBytes(aa, 2, this.body.GetBytes(), this.body.ByteCount(), true);
 				}
@@ -1731,7 +1731,7 @@ namespace Ixvazo
 				this.GetRequestRecordingText();
 				if(ae)
 				{
-					this.DeleteLocalFile(ad.H());
+					this.DeleteLocalFile(ad.ToText());
 				}
 			}
 		}
@@ -1741,7 +1741,7 @@ namespace Ixvazo
 			try
 			{
 				this.ComputeSha1("", aa, ac);
-				this.UploadChunk(aa, ac.H());
+				this.UploadChunk(aa, ac.ToText());
 				return;
 			}
 			catch(PgpException ad)
@@ -1753,8 +1753,8 @@ namespace Ixvazo
 					// progress therefore keeps its state between the failed try and the retry.
 					this.retryingPart = true;
 					this.ResetAfterTransfer();
-					GetUploadUrl(this.largeFileId.H(), true, this.uploadPartUrl, this.uploadPartAuthToken);
-					this.UploadChunk(aa, ac.H());
+					GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+					this.UploadChunk(aa, ac.ToText());
 				}
 				else
 				{
@@ -1771,10 +1771,10 @@ namespace Ixvazo
 		private void UploadChunk(ByteBuffer3 aa, string ab)
 		{
 			this.authMode = 3;
-			this.SetAuthorizationHeader(this.uploadPartAuthToken.H());
+			this.SetAuthorizationHeader(this.uploadPartAuthToken.ToText());
 			this.AddRequestIntHeader("X-Bz-Part-Number", this.partNumber);
 			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", ab);
-			this.SendBytes(this.uploadPartUrl.H(), 2, aa.GetBytes(), aa.ByteCount(), true);
+			this.SendBytes(this.uploadPartUrl.ToText(), 2, aa.GetBytes(), aa.ByteCount(), true);
 			// StartByte and partNumber move forward only after SendBytes returns. A part that
 			// throws is sent again under the same number and at the same offset. This lets a saved
 			// ResumableUploadState continue from the failed part.
@@ -1783,8 +1783,8 @@ namespace Ixvazo
 		}
 		private void BuildRequestUrl(string aa, TextBuffer ab)
 		{
-			ab.m(aa);
-			ab.O();
+			ab.SetContent(aa);
+			ab.TrimWhiteSpace();
 			SortKey ad = null;
 			for(int ae = 0; ae < this.queryParameters.GetCount(); ae++)
 			{
@@ -1796,22 +1796,22 @@ namespace Ixvazo
 			// A query string already in the URL is split into separate parameters, so every
 			// parameter is encoded the same way. A pair without '=' is sent with an empty value. A
 			// pair that starts with '=' has no name and is dropped.
-			int ac = ab.rf('?');
+			int ac = ab.IndexOfChar('?');
 			if(ac > -1)
 			{
 				ValueStack af = new ValueStack();
-				this.ParseValues(ab.rO(ac + 1), "&", af);
-				ab.N(0, ac);
+				this.ParseValues(ab.GetTextFrom(ac + 1), "&", af);
+				ab.KeepOnly(0, ac);
 				TextBuffer ag = new TextBuffer();
 				TextBuffer ah = new TextBuffer();
 				int aj = 0;
 				for(int ai = 0; ai < af.Count(); ai++)
 				{
-					ag.m(af.ItemAsText(ai));
-					aj = ag.rf('=');
+					ag.SetContent(af.ItemAsText(ai));
+					aj = ag.IndexOfChar('=');
 					if(aj < 0)
 					{
-						ah.B();
+						ah.ClearContent();
 					}
 					else
 					{
@@ -1819,20 +1819,20 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						ah.m(ag.rO(aj + 1));
-						ag.N(0, aj);
+						ah.SetContent(ag.GetTextFrom(aj + 1));
+						ag.KeepOnly(0, aj);
 					}
-					this.AddResponseHeader(ag.H(), ah.H());
+					this.AddResponseHeader(ag.ToText(), ah.ToText());
 				}
 			}
 			// The first parameter is prefixed with '?' and each later one with '&'.
 			for(int ak = 0; ak < this.ResponseHeaders.GetCount(); ak++)
 			{
 				ad = (SortKey)this.ResponseHeaders.Get(ak);
-				ab.a((ak > 0) ? '&' : '?');
-				ab.KI(ad.GetKeyPart());
-				ab.a('=');
-				ab.KI(ad.GetValuePart());
+				ab.AddChar((ak > 0) ? '&' : '?');
+				ab.AddUrlEncoded(ad.GetKeyPart());
+				ab.AddChar('=');
+				ab.AddUrlEncoded(ad.GetValuePart());
 			}
 		}
 		protected internal void ParseResponseHeaders()
@@ -1840,28 +1840,28 @@ namespace Ixvazo
 			TextBuffer aa = new TextBuffer();
 			StringTokenizer ab = new StringTokenizer();
 			SortKey ac = null;
-			ab.Initialize(this.rawHeaders.H(), "\r\n");
+			ab.Initialize(this.rawHeaders.ToText(), "\r\n");
 			ab.SetSkipDelimiters(true);
 			while(ab.HasMoreTokens())
 			{
-				aa.m(ab.ReadNextToken());
+				aa.SetContent(ab.ReadNextToken());
 				// Lines without a colon continue the previous header and are added to it after a
 				// single space. Such a line before any header is ignored.
-				int ad = aa.rf(':');
+				int ad = aa.IndexOfChar(':');
 				if(ad >= 0)
 				{
 					ac = new SortKey();
-					ac.SetKeyPartWithIndex(aa.H(), ad);
-					aa.ra(ad + 1);
-					aa.F();
-					ac.SetValuePart(aa.H());
+					ac.SetKeyPartWithIndex(aa.ToText(), ad);
+					aa.RemoveStart(ad + 1);
+					aa.TrimTrailingWhiteSpace();
+					ac.SetValuePart(aa.ToText());
 					this.RequestHeaders2.Add(ac);
 				}
 				else if(ac != null)
 				{
-					aa.F();
+					aa.TrimTrailingWhiteSpace();
 					ac.SetValueRaw(" ");
-					ac.SetValueRaw(aa.H());
+					ac.SetValueRaw(aa.ToText());
 				}
 			}
 		}
@@ -1872,12 +1872,12 @@ namespace Ixvazo
 			for(int ac = 0; ac < this.RequestHeaders2.GetCount(); ac++)
 			{
 				ab = (SortKey)this.RequestHeaders2.Get(ac);
-				aa.r(ab.GetKeyPart());
-				aa.r(": ");
-				aa.r(ab.GetValuePart());
-				aa.r("\r\n");
+				aa.Add(ab.GetKeyPart());
+				aa.Add(": ");
+				aa.Add(ab.GetValuePart());
+				aa.Add("\r\n");
 			}
-			this.SetOtherHeaders(aa.H());
+			this.SetOtherHeaders(aa.ToText());
 		}
 		protected internal override void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae)
 		{
@@ -1893,12 +1893,12 @@ namespace Ixvazo
 				// already set their own token.
 				if(this.authMode == 0)
 				{
-					this.SetAuthorizationHeader(this.authToken.H());
+					this.SetAuthorizationHeader(this.authToken.ToText());
 				}
 				this.BuildRequestUrl(aa, af);
 				this.ParseResponseHeaders();
 				this.BuildOtherHeaders();
-				this.SetUrl(af.H());
+				this.SetUrl(af.ToText());
 				this.SetPostDataRange(ac, 0, ad);
 				this.ExecuteRequest(ab, ae);
 			}
@@ -1941,30 +1941,30 @@ namespace Ixvazo
 			base.GetPostDataAfterNegotiate();
 			try
 			{
-				this.Session.SetInputText(aa.H());
+				this.Session.SetInputText(aa.ToText());
 				this.Session.ProcessInput();
 				this.Session.SetFilterPath("/json/code");
-				ab.C("Server Error [%s]", this.IsLegacyPlatformSecurity());
+				ab.SetFormatted("Server Error [%s]", this.IsLegacyPlatformSecurity());
 				if(this.ParseIntLenient("/json/message") && !this.IsNull())
 				{
-					ab.P(": %s", this.IsLegacyPlatformSecurity());
+					ab.AddFormatted(": %s", this.IsLegacyPlatformSecurity());
 				}
 			}
 			catch(Exception)
 			{
-				ab.m("Unable to parse the response error from the received data.");
+				ab.SetContent("Unable to parse the response error from the received data.");
 			}
 			// Which token is cleared depends on the request that failed. In mode 0 the API token
 			// is emptied, so the next EnsureAuthorized authorizes again. In mode 3 the part URL
 			// and token are emptied, so the next large upload fetches new ones. Download failures
 			// give 701 and simple uploads give 702, and neither clears anything.
-			if(ab.rD("bad_auth_token") || ab.rD("expired_auth_token"))
+			if(ab.ContainsText("bad_auth_token") || ab.ContainsText("expired_auth_token"))
 			{
 				int ac = 700;
 				switch(this.authMode)
 				{
 				case 0:
-					this.authToken.B();
+					this.authToken.ClearContent();
 					break;
 				case 1:
 					ac = 701;
@@ -1973,24 +1973,24 @@ namespace Ixvazo
 					ac = 702;
 					break;
 				case 3:
-					this.uploadPartAuthToken.B();
-					this.uploadPartUrl.B();
+					this.uploadPartAuthToken.ClearContent();
+					this.uploadPartUrl.ClearContent();
 					ac = 702;
 					break;
 				}
-				throw new PgpException(ac, ab.H());
+				throw new PgpException(ac, ab.ToText());
 			}
 			// A busy service is also reported as 702, so OnChunkTransferred handles it the same
 			// way as an expired upload token: it gets a fresh part URL and retries.
-			if(ab.rD("service_unavailable") && ab.rD("busy"))
+			if(ab.ContainsText("service_unavailable") && ab.ContainsText("busy"))
 			{
-				throw new PgpException(702, ab.H());
+				throw new PgpException(702, ab.ToText());
 			}
-			if(ab.rD("unauthorized") || ab.rD("unsupported"))
+			if(ab.ContainsText("unauthorized") || ab.ContainsText("unsupported"))
 			{
-				throw new PgpException(603, ab.H());
+				throw new PgpException(603, ab.ToText());
 			}
-			throw new PgpException(TransferBase.W, ab.H());
+			throw new PgpException(TransferBase.W, ab.ToText());
 		}
 		public void ReportBucketEvent(string aa, string ab, string ac, string ad, string ae, long af)
 		{

@@ -797,10 +797,10 @@ namespace Ixvazo
 			// order.
 			while (!contentDecoder.IsAtEnd())
 			{
-				collected.O(contentDecoder.ReadRawValue());
+				collected.AddBytes(contentDecoder.ReadRawValue());
 			}
 			contentDecoder.SkipEndOfContent(); // skip the end contents of the constructed form
-			return collected.r();
+			return collected.CopyContents();
 		}
 
 		/// <summary>

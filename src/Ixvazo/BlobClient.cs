@@ -174,39 +174,39 @@ namespace Ixvazo
 			simpleUploadLimit = MaxSimpleUploadSize;
 			storePrefixList = false;
 			useHttps = true;
-			accessKey.B();
+			accessKey.ClearContent();
 			signedIdentifiers.Clear();
-			account.B();
-			apiVersion.m(DefaultApiVersion);
+			account.ClearContent();
+			apiVersion.SetContent(DefaultApiVersion);
 			blobs.Clear();
 			requestBody.ClearContent();
-			delimiter.B();
-			marker.B();
+			delimiter.ClearContent();
+			marker.ClearContent();
 			blockList.Clear();
 			// Default separator for the block list string taken by CommitBlocks.
-			blockListSeparator.m(",");
-			container.B();
+			blockListSeparator.SetContent(",");
+			container.ClearContent();
 			containers.Clear();
-			containerMarker.B();
-			copyId.B();
-			copyProgress.B();
-			copySourceUrl.B();
-			copyStatus.B();
-			copyStatusDescription.B();
-			dateFormat.B();
-			endpoint.m(DefaultEndpoint);
-			ifMatch.B();
-			leaseId.B();
+			containerMarker.ClearContent();
+			copyId.ClearContent();
+			copyProgress.ClearContent();
+			copySourceUrl.ClearContent();
+			copyStatus.ClearContent();
+			copyStatusDescription.ClearContent();
+			dateFormat.ClearContent();
+			endpoint.SetContent(DefaultEndpoint);
+			ifMatch.ClearContent();
+			leaseId.ClearContent();
 			metadata.Clear();
-			blockUploadBlob.B();
-			prefix.B();
-			previousSnapshot.B();
+			blockUploadBlob.ClearContent();
+			prefix.ClearContent();
+			previousSnapshot.ClearContent();
 			pageRanges.Clear();
 			queryParameters.Clear();
-			sharedAccessSignature.B();
-			snapshot.B();
-			authorization.B();
-			otherHeaders.B();
+			sharedAccessSignature.ClearContent();
+			snapshot.ClearContent();
+			authorization.ClearContent();
+			otherHeaders.ClearContent();
 		}
 		public override void Reset()
 		{
@@ -219,14 +219,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetLocalPath()
 		{
-			return accessKey.H();
+			return accessKey.ToText();
 		}
 		/// <summary>
 		/// A valid Azure Storage access key for the account. This property is required.
 		/// </summary>
 		public void SetAccessKey(string value)
 		{
-			accessKey.m(value);
+			accessKey.SetContent(value);
 		}
 		/// <summary>
 		/// The signed identifiers of the container's access policy.
@@ -242,14 +242,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetRecordFile()
 		{
-			return account.H();
+			return account.ToText();
 		}
 		/// <summary>
 		/// The account name used to authenticate the request. This property is required.
 		/// </summary>
 		public void SetEncoding(string value)
 		{
-			account.m(value);
+			account.SetContent(value);
 		}
 		/// <summary>
 		/// The Azure Storage API version to use for the request.
@@ -257,14 +257,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string IsReady()
 		{
-			return apiVersion.H();
+			return apiVersion.ToText();
 		}
 		/// <summary>
 		/// The Azure Storage API version to use for the request.
 		/// </summary>
 		public void SetAuthorizationString(string value)
 		{
-			apiVersion.m(value);
+			apiVersion.SetContent(value);
 		}
 		/// <summary>
 		/// The authorization header value sent instead of a computed shared key signature, if not empty.
@@ -272,14 +272,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetCharsetModeValue()
 		{
-			return authorization.H();
+			return authorization.ToText();
 		}
 		/// <summary>
 		/// The authorization header value sent instead of a computed shared key signature, if not empty.
 		/// </summary>
 		public void SetThreadCulture(string value)
 		{
-			authorization.m(value);
+			authorization.SetContent(value);
 		}
 		/// <summary>
 		/// The blobs returned by the last listing or property request.
@@ -311,7 +311,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetAbsoluteTimeout()
 		{
-			return delimiter.H();
+			return delimiter.ToText();
 		}
 		/// <summary>
 		/// The character used to delimit hierarchical blobs within a container. This property is optional;
@@ -319,7 +319,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetRangeSpec(string value)
 		{
-			delimiter.m(value);
+			delimiter.SetContent(value);
 		}
 		/// <summary>
 		/// The marker used to continue a blob listing.
@@ -327,14 +327,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string UpdateDelayClock()
 		{
-			return marker.H();
+			return marker.ToText();
 		}
 		/// <summary>
 		/// The marker used to continue a blob listing.
 		/// </summary>
 		public void SetEncryptionIV(string value)
 		{
-			marker.m(value);
+			marker.SetContent(value);
 		}
 		/// <summary>
 		/// The block list of the current block blob.
@@ -350,7 +350,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetResponseState()
 		{
-			return container.H();
+			return container.ToText();
 		}
 		/// <summary>
 		/// The name of the container to operate on. Slashes are removed.
@@ -359,10 +359,10 @@ namespace Ixvazo
 		{
 			// Slashes are stripped because BuildUrl puts the container name directly before the
 			// blob path, and a slash here would shift the blob into a different path.
-			container.m(value);
-			container.xQ("/", "");
+			container.SetContent(value);
+			container.ReplaceAll("/", "");
 			// The call on the next line runs after the slashes have been removed.
-			container.C();
+			container.TrimLeadingWhiteSpace();
 		}
 		/// <summary>
 		/// The containers returned by the last listing or property request.
@@ -378,14 +378,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetListMarker()
 		{
-			return containerMarker.H();
+			return containerMarker.ToText();
 		}
 		/// <summary>
 		/// The marker used to continue a container listing.
 		/// </summary>
 		public void Head(string value)
 		{
-			containerMarker.m(value);
+			containerMarker.SetContent(value);
 		}
 		/// <summary>
 		/// The domain where the account's storage endpoint is located. This property is optional; if it is set to an empty string
@@ -394,7 +394,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetEndpoint()
 		{
-			return endpoint.H();
+			return endpoint.ToText();
 		}
 		/// <summary>
 		/// The domain where the account's storage endpoint is located.  This property is optional; if it is set to an empty string
@@ -402,18 +402,18 @@ namespace Ixvazo
 		/// </summary>
 		public void GetLength(string value)
 		{
-			endpoint.m(value);
+			endpoint.SetContent(value);
 			// The value is processed before the length test below, so input that becomes empty
 			// here also falls back to the default domain.
-			endpoint.F();
-			if (endpoint.N() == 0) {
-				endpoint.m(DefaultEndpoint);
+			endpoint.TrimTrailingWhiteSpace();
+			if (endpoint.ByteCount() == 0) {
+				endpoint.SetContent(DefaultEndpoint);
 				return;
 			}
 			// A single trailing slash is dropped because BuildUrl adds its own '/' after the
 			// endpoint; ".core.windows.net/" would otherwise give a double slash.
-			if (endpoint.rI("/")) {
-				endpoint.N(0, endpoint.N() - 1);
+			if (endpoint.HasSuffix("/")) {
+				endpoint.KeepOnly(0, endpoint.ByteCount() - 1);
 			}
 		}
 		/// <summary>
@@ -425,7 +425,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetLeaseId()
 		{
-			return leaseId.H();
+			return leaseId.ToText();
 		}
 		/// <summary>
 		/// The Azure Storage lease Id for the specified container or blob. This property is required to perform certain operations when a lease has 
@@ -435,7 +435,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetLeaseId(string value)
 		{
-			leaseId.m(value);
+			leaseId.SetContent(value);
 		}
 		int GetMaxResults()
 		{
@@ -464,14 +464,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetResponseHeaders2()
 		{
-			return otherHeaders.H();
+			return otherHeaders.ToText();
 		}
 		/// <summary>
 		/// Additional request headers, one "Name: Value" pair per line.
 		/// </summary>
 		public void SetResponseHeaders(string value)
 		{
-			otherHeaders.m(value);
+			otherHeaders.SetContent(value);
 		}
 		/// <summary>
 		/// The page ranges returned by the last page range listing.
@@ -487,14 +487,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetPrefix()
 		{
-			return prefix.H();
+			return prefix.ToText();
 		}
 		/// <summary>
 		/// The prefix used to filter listings.
 		/// </summary>
 		public void SetPrefix(string value)
 		{
-			prefix.m(value);
+			prefix.SetContent(value);
 		}
 		/// <summary>
 		/// The additional query parameters sent with each request.
@@ -510,14 +510,14 @@ namespace Ixvazo
 		/// <returns>String value.</returns>
 		public string GetPageRange()
 		{
-			return RangeHeader.H();
+			return RangeHeader.ToText();
 		}
 		/// <summary>
 		/// The byte range, in the form "start-end", used when listing page ranges.
 		/// </summary>
 		public void SetPageRange(string value)
 		{
-			RangeHeader.m(value);
+			RangeHeader.SetContent(value);
 		}
 		/// <summary>
 		/// The shared access signature appended to each request URL.
@@ -525,14 +525,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetSharedAccessSignature()
 		{
-			return sharedAccessSignature.H();
+			return sharedAccessSignature.ToText();
 		}
 		/// <summary>
 		/// The shared access signature appended to each request URL.
 		/// </summary>
 		public void SetSharedAccessSignature(string value)
 		{
-			sharedAccessSignature.m(value);
+			sharedAccessSignature.SetContent(value);
 		}
 		/// <summary>
 		/// The SimpleUploadLimit property is used to define the size of a direct file upload. The default direct file upload size is the 
@@ -563,14 +563,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetSnapshot()
 		{
-			return snapshot.H();
+			return snapshot.ToText();
 		}
 		/// <summary>
 		/// The snapshot of the blob to operate on.
 		/// </summary>
 		public void SetSnapshot(string value)
 		{
-			snapshot.m(value);
+			snapshot.SetContent(value);
 		}
 		/// <summary>
 		/// Whether blob prefixes found during listing are stored.
@@ -691,24 +691,24 @@ namespace Ixvazo
 				return ((RecordState)blobs.Get(index)).GetSignature();
 			} else if (property.IsNamed("BlockListStringSeparator")) {
 				if (property.IsValueless()) {
-					return blockListSeparator.H();
+					return blockListSeparator.ToText();
 				} else {
-					blockListSeparator.m(property.GetValue());
+					blockListSeparator.SetContent(property.GetValue());
 				}
 			} else if (property.IsNamed("CopyId") && property.IsValueless()) {
-				return copyId.H();
+				return copyId.ToText();
 			} else if (property.IsNamed("CopyProgress") && property.IsValueless()) {
-				return copyProgress.H();
+				return copyProgress.ToText();
 			} else if (property.IsNamed("CopyStatus") && property.IsValueless()) {
-				return copyStatus.H();
+				return copyStatus.ToText();
 			} else if (property.IsNamed("CopySourceURL")) {
 				if (property.IsValueless()) {
-					return copySourceUrl.H();
+					return copySourceUrl.ToText();
 				} else {
-					copySourceUrl.m(property.GetValue());
+					copySourceUrl.SetContent(property.GetValue());
 				}
 			} else if (property.IsNamed("CopyStatusDesc") && property.IsValueless()) {
-				return copyStatusDescription.H();
+				return copyStatusDescription.ToText();
 			} else if (property.IsNamed("EncodeBlockIds")) {
 				if (property.IsValueless()) {
 					if (!encodeBlockIds) {
@@ -726,9 +726,9 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("IfMatch")) {
 				if (property.IsValueless()) {
-					return ifMatch.H();
+					return ifMatch.ToText();
 				} else {
-					ifMatch.m(property.GetValue());
+					ifMatch.SetContent(property.GetValue());
 				}
 			} else if (property.IsNamed("IncludeSnapshots")) {
 				if (property.IsValueless()) {
@@ -760,7 +760,7 @@ namespace Ixvazo
 			} else if (property.IsNamed("LastStringToSign") && property.IsValueless()) {
 				// Returns the string the signer built most recently, for comparison when a
 				// signature is rejected.
-				return signer.a();
+				return signer.GetLastStringToSign();
 			} else if (property.IsNamed("LeaseBreakPeriod") && property.IsValueless()) {
 				return leaseBreakPeriod.ToString();
 			} else if (property.IsNamed("ListWithMetadata")) {
@@ -799,9 +799,9 @@ namespace Ixvazo
 				return prefixes.Count().ToString();
 			} else if (property.IsNamed("PreviousSnapshot")) {
 				if (property.IsValueless()) {
-					return previousSnapshot.H();
+					return previousSnapshot.ToText();
 				} else {
-					previousSnapshot.m(property.GetValue());
+					previousSnapshot.SetContent(property.GetValue());
 				}
 			} else if (property.IsNamed("SendMetadata")) {
 				if (property.IsValueless()) {
@@ -841,9 +841,9 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("SharedAccessSignature")) {
 				if (property.IsValueless()) {
-					return sharedAccessSignature.H();
+					return sharedAccessSignature.ToText();
 				} else {
-					sharedAccessSignature.m(property.GetValue());
+					sharedAccessSignature.SetContent(property.GetValue());
 				}
 			} else if (property.IsNamed("SimpleUploadLimit")) {
 				if (property.IsValueless()) {
@@ -864,9 +864,9 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("DateFormat")) {
 				if (property.IsValueless()) {
-					return dateFormat.H();
+					return dateFormat.ToText();
 				} else {
-					dateFormat.m(property.GetValue());
+					dateFormat.SetContent(property.GetValue());
 				}
 			} else {
 				return base.ApplyConfigProperty(property);
@@ -884,12 +884,12 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(destBlob, "DestBlob must be specified when calling this method.", true);
 			CheckNotEmpty(copyIdValue, "CopyId must be specified when calling this method.");
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), destBlob, url);
+			BuildUrl(container.ToText(), destBlob, url);
 			AddResponseHeader("comp", "copy");
 			AddResponseHeader("copyid", copyIdValue);
 			AddRequestHeader("x-ms-copy-action", "abort");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			SendRequest(url.H(), 5, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method adds a block identifier to the block list that is committed by the next block list upload.
@@ -940,13 +940,13 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "AppendBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "appendblock");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			// No encryption here, because appended blocks become part of an existing blob.
 			// Encryption is only allowed for the whole-blob upload in CreateBlob.
-			UploadData(url.H(), false);
+			UploadData(url.ToText(), false);
 		}
 		/// <summary>
 		/// This method clears a range of pages of a PageBlob, starting at the specified offset.
@@ -969,14 +969,14 @@ namespace Ixvazo
 			// The range end is inclusive. For example, offset 1024 with 2 pages gives
 			// bytes=1024-2047.
 			long endByte = byteOffset + (pageCount * PageSize) - 1;
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "page");
 			AddRequestHeader(PageWriteHeader, "clear");
-			ContentHeaders.C("bytes=%lld-%lld", new object[] {byteOffset, endByte});
-			AddRequestHeader("x-ms-range", ContentHeaders.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
-			SendRequest(url.H(), 5, "");
+			ContentHeaders.SetFormatted("bytes=%lld-%lld", new object[] {byteOffset, endByte});
+			AddRequestHeader("x-ms-range", ContentHeaders.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method copies a blob to a destination blob. The source is either the CopySourceURL setting or the given blob
@@ -989,16 +989,16 @@ namespace Ixvazo
 		/// then an empty string is returned.</returns>
 		public string StartCopy(string sourceBlob, string destBlob, string destContainer)
 		{
-			if (copySourceUrl.N() == 0) {
+			if (copySourceUrl.ByteCount() == 0) {
 					RequireContainer();
 					CheckNotEmptyOrThrow(sourceBlob, "SrcBlob must be specified when calling this method.", true);
-			} else if (container.N() == 0 && ((SecurityProvider)this).GetLength(destContainer) == 0) {
+			} else if (container.ByteCount() == 0 && ((SecurityProvider)this).GetLength(destContainer) == 0) {
 					throw new PgpException(202, "The destination container must be specified using the Container property or DestContainer when CopySourceURL is set.");
 			}
 			CheckNotEmptyOrThrow(destBlob, "DestBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			if (copySourceUrl.N() > 0) {
-				AddRequestHeader("x-ms-copy-source", copySourceUrl.H());
+			if (copySourceUrl.ByteCount() > 0) {
+				AddRequestHeader("x-ms-copy-source", copySourceUrl.ToText());
 			} else {
 				// The source URL is always built as https whatever UseHttps says, and the flag is
 				// restored even if BuildUrl throws. BuildUrl also appends the shared access
@@ -1006,24 +1006,24 @@ namespace Ixvazo
 				bool savedUseHttps = useHttps;
 				useHttps = true;
 				try {
-					BuildUrl(container.H(), sourceBlob, url);
+					BuildUrl(container.ToText(), sourceBlob, url);
 				} finally {
 					useHttps = savedUseHttps;
 				}
 				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so it
 				// is joined with '&' when a signature was appended there.
-				if (snapshot.N() > 0) {
-					url.r(url.rf('?') == -1 ? "?snapshot=" : "&snapshot=");
-					url.KI(snapshot.H());
+				if (snapshot.ByteCount() > 0) {
+					url.Add(url.IndexOfChar('?') == -1 ? "?snapshot=" : "&snapshot=");
+					url.AddUrlEncoded(snapshot.ToText());
 				}
-				AddRequestHeader("x-ms-copy-source", url.H());
+				AddRequestHeader("x-ms-copy-source", url.ToText());
 			}
-			ContentHeaders.m(((SecurityProvider)this).GetLength(destContainer) > 0 ? destContainer : container.H());
-			ContentHeaders.C();
+			ContentHeaders.SetContent(((SecurityProvider)this).GetLength(destContainer) > 0 ? destContainer : container.ToText());
+			ContentHeaders.TrimLeadingWhiteSpace();
 			// The same url buffer is reused for the destination; BuildUrl overwrites the source
 			// URL, which has already been copied into the header.
-			BuildUrl(ContentHeaders.H(), destBlob, url);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			BuildUrl(ContentHeaders.ToText(), destBlob, url);
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			if (sendMetadataOnCopy) {
 				SendMetadataHeaders(metadata);
 			}
@@ -1033,14 +1033,14 @@ namespace Ixvazo
 			if (!Overwrite) {
 				AddRequestHeader("If-None-Match", "*");
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.H());
+				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			}
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 			ReadCopyStatus();
 			// A copy id is returned only while the copy is still pending; a copy that finished at
 			// once returns "".
-			if (copyStatus.rr("pending")) {
-				return copyId.H();
+			if (copyStatus.EqualTo("pending")) {
+				return copyId.ToText();
 			}
 			return "";
 		}
@@ -1072,10 +1072,10 @@ namespace Ixvazo
 				// MB cannot be sent at all.
 				if (simpleUploadLimit == -1 && length > MaxSimpleUploadSize) {
 					TextBuffer message = new TextBuffer();
-					message.m("When performing a direct upload,  upload data size cannot be greater than ");
-					message.X(256);
-					message.r(" MB.");
-					throw new PgpException(202, message.H());
+					message.SetContent("When performing a direct upload,  upload data size cannot be greater than ");
+					message.AddInt(256);
+					message.Add(" MB.");
+					throw new PgpException(202, message.ToText());
 				}
 				else if (StartByte > 0) {
 					UploadInBlocks(blobName, length);
@@ -1083,10 +1083,10 @@ namespace Ixvazo
 				}
 			}
 			url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			GetBlobTypeName(blobType, ContentHeaders);
-			AddRequestHeader("x-ms-blob-type", ContentHeaders.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			AddRequestHeader("x-ms-blob-type", ContentHeaders.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			if (blobType == BlobTypePage) {
 				AddRequestLongHeader(BlobContentLengthHeader, pageBlobSize);
 			}
@@ -1096,21 +1096,21 @@ namespace Ixvazo
 			if (!Overwrite) {
 				AddRequestHeader("If-None-Match", "*");
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.H());
+				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			}
 			if (blobType == BlobTypeBlock) {
 				// Large data first creates an empty blob with the headers, metadata and
 				// conditions, then stages blocks and commits them. The create request uses the
 				// type, lease and conditions that the commit does not send again.
 				if (length > simpleUploadLimit && simpleUploadLimit != -1) {
-					SendRequest(url.H(), 5, "");
+					SendRequest(url.ToText(), 5, "");
 					UploadInBlocks(blobName, length);
 					return;
 				}
 				// Only this whole-blob path allows encryption of the uploaded data.
-				UploadData(url.H(), true);
+				UploadData(url.ToText(), true);
 			} else {
-				SendRequest(url.H(), 5, "");
+				SendRequest(url.ToText(), 5, "");
 			}
 		}
 		/// <summary>
@@ -1120,12 +1120,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
 			if (sendMetadata) {
 				SendMetadataHeaders(metadata);
 			}
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method creates a read-only snapshot of a blob.
@@ -1137,14 +1137,14 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", SnapshotParam);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			if (sendMetadataOnSnapshot) {
 				SendMetadataHeaders(metadata);
 			}
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 			return GetHeaderValue("x-ms-snapshot");
 		}
 		/// <summary>
@@ -1159,23 +1159,23 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			// DeleteAction is checked and used only when no snapshot is set. A snapshot delete
 			// removes just that snapshot.
-			if (snapshot.N() == 0) {
+			if (snapshot.ByteCount() == 0) {
 				if (deleteAction < DeleteBlobOnly || deleteAction > DeleteWithSnapshots) {
 					throw new PgpException(202, "DeleteAction must be 0, 1, or 2.");
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
-			if (snapshot.N() > 0) {
-				AddResponseHeader(SnapshotParam, snapshot.H());
+			BuildUrl(container.ToText(), blobName, url);
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			if (snapshot.ByteCount() > 0) {
+				AddResponseHeader(SnapshotParam, snapshot.ToText());
 			} else if (deleteAction >= DeleteSnapshotsOnly) {
 				// 1 maps to "only" (snapshots only) and 2 to "include" (the blob and its
 				// snapshots); 0 sends no header.
 				AddRequestHeader("x-ms-delete-snapshots", deleteAction == DeleteSnapshotsOnly ? "only": "include");
 			}
-			SendRequest(url.H(), 6, "");
+			SendRequest(url.ToText(), 6, "");
 		}
 		/// <summary>
 		/// This method marks the specified container for deletion. The container and any blobs contained within it are later deleted during garbage collection.
@@ -1184,11 +1184,11 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
-			SendRequest(url.H(), 6, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			SendRequest(url.ToText(), 6, "");
 		}
 		/// <summary>
 		/// This method downloads a blob, or the snapshot set in the Snapshot property.
@@ -1200,19 +1200,19 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
 			TextBuffer range = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
-			xK(SnapshotParam, snapshot.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			BuildUrl(container.ToText(), blobName, url);
+			xK(SnapshotParam, snapshot.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			BuildRangeHeader(range);
-			AddRequestHeaderIfValid("x-ms-range", range.H());
+			AddRequestHeaderIfValid("x-ms-range", range.ToText());
 			try {
 				// The resume and download setup must come before the request. The call in finally
 				// runs even if the request fails, and FinishTransfer runs only after a successful
 				// response.
 				ResumeIfNeeded(true);
 				StartDownload(true);
-				SendRequestInternal(url.H(), 1, "", false);
+				SendRequestInternal(url.ToText(), 1, "", false);
 			} finally {
 				GetPath();
 			}
@@ -1226,13 +1226,13 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			// The lease header is sent only for the base blob, because snapshots cannot be leased.
-			if (snapshot.N() == 0) {
-				AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			if (snapshot.ByteCount() == 0) {
+				AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			}
 			RecordState blob = new RecordState();
-			GetBlobProperties(blobName, snapshot.H(), blob);
+			GetBlobProperties(blobName, snapshot.ToText(), blob);
 			ReadCopyStatus();
 			// The committed block count header is present only for append blobs; for other types
 			// the parsed value depends on how ParseLong treats an empty string.
@@ -1245,7 +1245,7 @@ namespace Ixvazo
 			HeaderEntry entry = null;
 			for (int index = 0; index < metadata.GetCount(); index++) {
 				entry = (HeaderEntry)metadata.Get(index);
-				OnCertificateReceived(container.H(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
+				OnCertificateReceived(container.ToText(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1257,11 +1257,11 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
 			AddResponseHeader("comp", "acl");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			SendRequest(url.H(), 1, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			SendRequest(url.ToText(), 1, "");
 			signedIdentifiers.Clear();
 			ReadSignedIdentifiers();
 			return ParsePublicAccess(GetHeaderValue("x-ms-blob-public-access")); 
@@ -1273,12 +1273,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			SendRequest(url.H(), 3, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			SendRequest(url.ToText(), 3, "");
 			OptionsRecord info = new OptionsRecord();
-			ReadContainerProperties(container.H(), info);
+			ReadContainerProperties(container.ToText(), info);
 			containers.Clear();
 			metadata.Clear();
 			containers.Add(info);
@@ -1296,8 +1296,8 @@ namespace Ixvazo
 		public string GetSharedAccessSignatureUri(string blobName, string permissions, string startTime, string expiryTime)
 		{
 			RequireContainer();
-			CheckNotEmpty(account.H(), "The Account property must be set before calling this method.");
-			CheckNotEmpty(accessKey.H(), "The AccessKey property must be set before calling this method.");
+			CheckNotEmpty(account.ToText(), "The Account property must be set before calling this method.");
+			CheckNotEmpty(accessKey.ToText(), "The AccessKey property must be set before calling this method.");
 			int identifierIndex = FindHeaderIndex(queryParameters, "si");
 			if (identifierIndex < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParameters.Get(identifierIndex)).GetValuePart()) == 0) {
 				CheckNotEmpty(permissions, "Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
@@ -1305,18 +1305,18 @@ namespace Ixvazo
 			}
 			// ContentHeaders is reused as scratch space and ends up holding the signed URL, which
 			// is why it is returned after the finally block.
-			ContentHeaders.B();
+			ContentHeaders.ClearContent();
 			try {
 				TextBuffer resource = new TextBuffer();
-				AddResponseHeader("sv", apiVersion.H());
+				AddResponseHeader("sv", apiVersion.ToText());
 				xK("sp", permissions);
 				xK("st", startTime);
 				xK("se", expiryTime);
 				// sr=bs signs a blob snapshot, b a blob, and c the whole container when no blob
 				// name is given.
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					if (snapshot.N() > 0) {
-						AddResponseHeader(SnapshotParam, snapshot.H());
+					if (snapshot.ByteCount() > 0) {
+						AddResponseHeader(SnapshotParam, snapshot.ToText());
 						AddResponseHeader("sr", "bs");
 					} else {
 						AddResponseHeader("sr", "b");
@@ -1324,27 +1324,27 @@ namespace Ixvazo
 				} else {
 						AddResponseHeader("sr", "c");
 				}
-				resource.m(container.H());
+				resource.SetContent(container.ToText());
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					resource.a('/');
-					resource.r(blobName);
+					resource.AddChar('/');
+					resource.Add(blobName);
 				}
 				// User query parameters are added with skipExisting=true so they cannot replace
 				// the sv/sp/st/se/sr values that are part of the signature.
 				AddQueryParameters(true);
-				signer.H(account.H(), accessKey.H());
+				signer.SetAccount(account.ToText(), accessKey.ToText());
 				// The signature covers the canonical resource "container[/blob]" and the SAS query
 				// fields collected so far, then sig is added last.
-				signer.a("blob", resource.H(), ResponseHeaders, ContentHeaders);
-				AddResponseHeader("sig", ContentHeaders.H());
-				BuildUrl(container.H(), blobName, resource);
-				BuildSignedUrl(resource.H(), ContentHeaders); 
+				signer.SignSas("blob", resource.ToText(), ResponseHeaders, ContentHeaders);
+				AddResponseHeader("sig", ContentHeaders.ToText());
+				BuildUrl(container.ToText(), blobName, resource);
+				BuildSignedUrl(resource.ToText(), ContentHeaders); 
 			} finally {
 				// Resets the per-request query and header lists so the SAS fields do not leak into
 				// the next real request.
 				ResetAfterTransfer();
 			}
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		/// <summary>
 		/// This method is currently not supported.
@@ -1366,7 +1366,7 @@ namespace Ixvazo
 					throw new PgpException(202, "LeaseAction must be 0, 1, 2, 3, or 4.");
 			}
 			// Renew, change and release all need the current lease id. Acquire and break do not.
-			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease && leaseId.N() == 0) {
+			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease && leaseId.ByteCount() == 0) {
 					throw new PgpException(202, "The LeaseId property must be set before calling this method with a LeaseAction of 1, 2, or 3.");
 			}
 			if (leaseAction == LeaseActionChange && ((SecurityProvider)this).GetLength(newLeaseId) == 0) {
@@ -1386,19 +1386,19 @@ namespace Ixvazo
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "lease");
 			GetLeaseActionName(leaseAction, ContentHeaders);
-			AddRequestHeader("x-ms-lease-action", ContentHeaders.H());
+			AddRequestHeader("x-ms-lease-action", ContentHeaders.ToText());
 			// An empty blob name targets the container lease, which needs restype=container.
 			// If-Match applies only to blobs.
 			if (((SecurityProvider)this).GetLength(blobName) == 0) {
 				AddResponseHeader(wI, ResourceContainer);
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.H());
+				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			}
 			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease) {
-					AddRequestHeader(LeaseIdHeader, leaseId.H());
+					AddRequestHeader(LeaseIdHeader, leaseId.ToText());
 			}
 			if (leaseAction == LeaseActionAcquire || leaseAction == LeaseActionChange) {
 					AddRequestHeaderIfValid("x-ms-proposed-lease-id", newLeaseId);
@@ -1409,15 +1409,15 @@ namespace Ixvazo
 			if (leaseAction == LeaseActionBreak && duration != -1) {
 					AddRequestIntHeader("x-ms-lease-break-period", duration);
 			}
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 			// After acquire or renew, the server's lease id is stored. After change, the new id is
 			// stored. After release, the id is cleared. After break, the id is left as it was.
 			if (leaseAction <= LeaseActionRenew) {
-				leaseId.m(GetHeaderValue(LeaseIdHeader));
+				leaseId.SetContent(GetHeaderValue(LeaseIdHeader));
 			} else if (leaseAction == LeaseActionChange) {
-				leaseId.m(newLeaseId);
+				leaseId.SetContent(newLeaseId);
 			} else if (leaseAction == LeaseActionRelease) {
-				leaseId.B();
+				leaseId.ClearContent();
 			}
 			// The break period is reported only after a break; every other action resets it to -1.
 			leaseBreakPeriod = leaseAction == LeaseActionBreak ? ((SecurityProvider)this).ParseIntLenient(GetHeaderValue("x-ms-lease-time")) : -1;
@@ -1430,12 +1430,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
 			AddResponseHeader("comp", "list");
-			xK("marker", marker.H());
-			xK(wH, prefix.H());
-			xK("delimiter", delimiter.H());
+			xK("marker", marker.ToText());
+			xK(wH, prefix.ToText());
+			xK("delimiter", delimiter.ToText());
 			T(maxResults > 0, "maxresults", maxResults);
 			ValueStack include = new ValueStack();
 			if (includeSoftDeleted) {
@@ -1451,20 +1451,20 @@ namespace Ixvazo
 				include.PushString("uncommittedblobs");
 			}
 			JoinValues(include, ",", ContentHeaders);
-			xK("include", ContentHeaders.H());
-			SendRequest(url.H(), 1, "");
+			xK("include", ContentHeaders.ToText());
+			SendRequest(url.ToText(), 1, "");
 			// With AccumulatePages, a continued listing (non-empty marker) adds to the existing
 			// results. A first page always starts a fresh collection.
-			if (!AccumulatePages || marker.N() == 0) {
+			if (!AccumulatePages || marker.ByteCount() == 0) {
 				blobs.Clear();
 			}
-			if (!storePrefixList || marker.N() == 0) {
+			if (!storePrefixList || marker.ByteCount() == 0) {
 				prefixes.Clear();
 			}
 			ReadBlobList();
 			// The marker is cleared when the reply has no NextMarker, which signals the last page.
 			if (!TryGetNode(NextMarkerPath, marker)) {
-				marker.B();
+				marker.ClearContent();
 			}
 		}
 		/// <summary>
@@ -1476,22 +1476,22 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "BlockBlob must be specified when calling this method.", true);
-			if (snapshot.N() == 0) {
+			if (snapshot.ByteCount() == 0) {
 				if (blockListType < 0 || blockListType > 2) {
 					throw new PgpException(202, "BlockListType must be 0, 1, or 2.");
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "blocklist");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			if (snapshot.N() > 0) {
-				AddResponseHeader(SnapshotParam, snapshot.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			if (snapshot.ByteCount() > 0) {
+				AddResponseHeader(SnapshotParam, snapshot.ToText());
 			} else {
 				GetBlockListTypeName(blockListType, true, ContentHeaders);
-				AddResponseHeader("blocklisttype", ContentHeaders.H());
+				AddResponseHeader("blocklisttype", ContentHeaders.ToText());
 			}
-			SendRequest(url.H(), 1, "");
+			SendRequest(url.ToText(), 1, "");
 			ReadBlockList();
 		}
 		/// <summary>
@@ -1502,17 +1502,17 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			BuildUrl("", "", url);
 			AddResponseHeader("comp", "list");
-			xK("marker", containerMarker.H());
-			xK(wH, prefix.H());
+			xK("marker", containerMarker.ToText());
+			xK(wH, prefix.ToText());
 			T(maxResults > 0, "maxresults", maxResults);
 			r(listWithMetadata, "include", "metadata");
-			SendRequest(url.H(), 1, "");
-			if (!AccumulatePages || containerMarker.N() == 0) {
+			SendRequest(url.ToText(), 1, "");
+			if (!AccumulatePages || containerMarker.ByteCount() == 0) {
 				containers.Clear();
 			}
 			ReadContainerList();
 			if (!TryGetNode(NextMarkerPath, containerMarker)) {
-				containerMarker.B();
+				containerMarker.ClearContent();
 			}
 		}
 		/// <summary>
@@ -1524,18 +1524,18 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "PageBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "pagelist");
-			xK(SnapshotParam, snapshot.H());
-			xK("prevsnapshot", previousSnapshot.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
-			if (RangeHeader.N() > 0) {
-				ContentHeaders.m("bytes=");
-				ContentHeaders.r(RangeHeader.H());
-				AddRequestHeaderIfValid("x-ms-range", ContentHeaders.H());
+			xK(SnapshotParam, snapshot.ToText());
+			xK("prevsnapshot", previousSnapshot.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			if (RangeHeader.ByteCount() > 0) {
+				ContentHeaders.SetContent("bytes=");
+				ContentHeaders.Add(RangeHeader.ToText());
+				AddRequestHeaderIfValid("x-ms-range", ContentHeaders.ToText());
 			}
-			SendRequest(url.H(), 1, "");
+			SendRequest(url.ToText(), 1, "");
 			ReadPageRanges();
 		}
 		/// <summary>
@@ -1552,7 +1552,7 @@ namespace Ixvazo
 			// ContentHeaders receives the id exactly as sent (base64 when EncodeBlockIds is on),
 			// which is returned to the caller.
 			PutBlock(blobName, blockId, ContentHeaders, null);
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		/// <summary>
 		/// This method commits the block list to a block blob. The existing properties and metadata of the blob are kept,
@@ -1574,17 +1574,17 @@ namespace Ixvazo
 				TextBuffer savedHeaders = new TextBuffer();
 				RecordState blob = new RecordState();
 				ObjectList existingMetadata = new ObjectList();
-				AddRequestHeaderIfValid("If-Match", ifMatch.H());
+				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 				// The user's extra headers are held back during the property read so they do not
 				// affect the HEAD request, then put back for the commit.
-				savedHeaders.rY(otherHeaders);
-				otherHeaders.B();
+				savedHeaders.SetContent(otherHeaders);
+				otherHeaders.ClearContent();
 				try {
 					GetBlobProperties(blobName, "", blob);
 					ReadMetadataHeaders(existingMetadata);
 				}
 				catch (Exception) { }
-				otherHeaders.rY(savedHeaders);
+				otherHeaders.SetContent(savedHeaders);
 				// Committing blocks onto an existing page or append blob is refused before the
 				// request is sent.
 				if (((SecurityProvider)this).GetLength(blob.GetReference()) > 0 && blob.GetWeight() != BlobTypeBlock) {
@@ -1592,18 +1592,18 @@ namespace Ixvazo
 				}
 				ParseBlockListString(blockListText);
 				TextBuffer url = new TextBuffer();
-				BuildUrl(container.H(), blobName, url);
+				BuildUrl(container.ToText(), blobName, url);
 				AddResponseHeader("comp", "blocklist");
 				// The ETag just read is preferred, so the commit fails if the blob changed between
 				// the read and the commit.
-				AddRequestHeaderIfValid("If-Match", ((SecurityProvider)this).GetLength(blob.GetComment()) > 0 ? blob.GetComment() : ifMatch.H());
+				AddRequestHeaderIfValid("If-Match", ((SecurityProvider)this).GetLength(blob.GetComment()) > 0 ? blob.GetComment() : ifMatch.ToText());
 				SendMetadataHeaders(sendMetadataOnPutBlockList ? metadata : existingMetadata);
 				if (blob.GetIsLocked()) {
-					AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+					AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 				}
 				// Stored content headers are sent again only when the caller did not supply
 				// x-ms-blob-* headers of their own.
-				if (!otherHeaders.rD("x-ms-blob-")) {
+				if (!otherHeaders.ContainsText("x-ms-blob-")) {
 					AddRequestHeaderIfValid("x-ms-blob-cache-control", blob.GetTag());
 					AddRequestHeaderIfValid("x-ms-blob-content-disposition", blob.GetSource());
 					AddRequestHeaderIfValid("x-ms-blob-content-encoding", blob.GetTarget());
@@ -1622,14 +1622,14 @@ namespace Ixvazo
 					// each block was staged.
 					if (encodeBlockIds) {
 							block.ApplyTo(ContentHeaders);
-							JoinPath(typeName.H(), ContentHeaders.H());
+							JoinPath(typeName.ToText(), ContentHeaders.ToText());
 					} else {
-							JoinPath(typeName.H(), block.GetLabel());
+							JoinPath(typeName.ToText(), block.GetLabel());
 					}
 				}
 				base.Writer.WriteEndElement();
 				base.Writer.FlushOutput();
-				SendRequest(url.H(), 5, base.Writer.GetOutputData());
+				SendRequest(url.ToText(), 5, base.Writer.GetOutputData());
 			}
 			finally {
 				verboseLogging = false;
@@ -1651,17 +1651,17 @@ namespace Ixvazo
 			GetRequestUrl();
 			long length = GetUploadLength(requestBody);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "page");
 			AddRequestHeader(PageWriteHeader, "update");
 			// The range end is inclusive and follows the data length, for example 1024 bytes at
 			// offset 512 give bytes=512-1535. The data length itself is not checked against the
 			// 512-byte page size here.
-			ContentHeaders.C("bytes=%lld-%lld", new object [] {writeOffset, writeOffset + length - 1});
-			AddRequestHeader("x-ms-range", ContentHeaders.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
-			UploadData(url.H(), false);
+			ContentHeaders.SetFormatted("bytes=%lld-%lld", new object [] {writeOffset, writeOffset + length - 1});
+			AddRequestHeader("x-ms-range", ContentHeaders.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			UploadData(url.ToText(), false);
 		}
 		/// <summary>
 		/// This method sends a custom request to the container or blob.
@@ -1671,7 +1671,7 @@ namespace Ixvazo
 		/// <param name="requestData">The data to send with the request.</param>
 		public void SendFormatted(string httpMethod, string blobName, string requestData)
 		{
-			if (container.N() == 0 && ((SecurityProvider)this).GetLength(blobName) > 0) {
+			if (container.ByteCount() == 0 && ((SecurityProvider)this).GetLength(blobName) > 0) {
 				throw new PgpException(202, "The Container property must be set if Blob is non-empty.");
 			}
 			// The code numbers accepted here are the ones the other methods send with: 1 for GET,
@@ -1689,14 +1689,14 @@ namespace Ixvazo
 					throw new PgpException(202, "HttpMethod must be GET, HEAD, POST, PUT, or DELETE.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			if (((SecurityProvider)this).GetLength(blobName) > 0) {
-				xK(SnapshotParam, snapshot.H());
+				xK(SnapshotParam, snapshot.ToText());
 			}
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			StartTransferInternal(false, -1, false);
-			SendRequestInternal(url.H(), method, requestData, false);
+			SendRequestInternal(url.ToText(), method, requestData, false);
 			FinishTransfer(requestBody, false);
 			// Non-empty response bodies are kept as text and handed to HandleResponseBody.
 			if (base.IsLegacyPlatformSecurity()) {
@@ -1716,10 +1716,10 @@ namespace Ixvazo
 				throw new PgpException(202, "PublicAccess must be 0, 1, or 2.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), "", url);
+			BuildUrl(container.ToText(), "", url);
 			AddResponseHeader(wI, ResourceContainer);
 			AddResponseHeader("comp", "acl");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			// Private access (0) sends no header, which the service treats as removing public
 			// access.
 			if (publicAccess > 0) {
@@ -1743,7 +1743,7 @@ namespace Ixvazo
 			}
 			base.Writer.WriteEndElement();
 			base.Writer.FlushOutput();
-			SendRequest(url.H(), 5, base.Writer.GetOutputData());
+			SendRequest(url.ToText(), 5, base.Writer.GetOutputData());
 		}
 		/// <summary>
 		/// This method restores a soft-deleted blob during the delete retention period.
@@ -1754,9 +1754,9 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "undelete");
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets the properties of the blob from the matching item of the blob collection.
@@ -1771,23 +1771,23 @@ namespace Ixvazo
 			RecordState blob = FindBlob(blobName);
 			if (blob == null) {
 				TextBuffer message = new TextBuffer();
-				message.m("Could not find an item in the Blob");
-				message.r("s collection property");
-				message.r(" with the specified blob name.");
-				throw new PgpException(604, message.H());
+				message.SetContent("Could not find an item in the Blob");
+				message.Add("s collection property");
+				message.Add(" with the specified blob name.");
+				throw new PgpException(604, message.ToText());
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "properties");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			AddRequestHeaderIfValid("x-ms-blob-cache-control", blob.GetTag());
 			AddRequestHeaderIfValid("x-ms-blob-content-disposition", blob.GetSource());
 			AddRequestHeaderIfValid("x-ms-blob-content-encoding", blob.GetTarget());
 			AddRequestHeaderIfValid("x-ms-blob-content-language", blob.GetNote());
 			AddRequestHeaderIfValid("x-ms-blob-content-md5", blob.GetAlias());
 			AddRequestHeaderIfValid("x-ms-blob-content-type", blob.GetLabel());
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets the metadata of the container (when the blob name is empty) or of a blob.
@@ -1797,14 +1797,14 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			// restype=container is added only when no blob name is given, so the same method sets
 			// container or blob metadata.
 			r(((SecurityProvider)this).GetLength(blobName) == 0, wI, ResourceContainer);
 			AddResponseHeader("comp", "metadata");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			SendMetadataHeaders(metadata);
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets information on a page blob.
@@ -1833,21 +1833,21 @@ namespace Ixvazo
 				throw new PgpException(202, "When SequenceNumAction is 2 or 3, NewSequenceNum must be a value in the range 0 to 2^63 - 1.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "properties");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
-			AddRequestHeaderIfValid("If-Match", ifMatch.H());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			if (newSize != -1) {	
 				AddRequestLongHeader(BlobContentLengthHeader, newSize);
 			}
 			if (sequenceNumAction != 0) {
 				GetSequenceActionName(sequenceNumAction, ContentHeaders);
-				AddRequestHeader("x-ms-sequence-number-action", ContentHeaders.H());
+				AddRequestHeader("x-ms-sequence-number-action", ContentHeaders.ToText());
 				if (sequenceNumAction >= 2) {
 					AddRequestLongHeader("x-ms-blob-sequence-number", newSequenceNum);
 				}
 			}
-			SendRequest(url.H(), 5, "");
+			SendRequest(url.ToText(), 5, "");
 		}
 		private void SendMetadataHeaders(ObjectList entries)
 		{
@@ -1855,14 +1855,14 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			for (int index = 0; index < entries.GetCount(); index++) {
 				entry = (HeaderEntry)entries.Get(index);
-				name.m(entry.GetName());
+				name.SetContent(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are used as they are, so they are
 				// not prefixed twice.
-				if (!name.rX("x-ms-meta-")) {
-					name.m("x-ms-meta-");
-					name.r(entry.GetName());
+				if (!name.HasPrefix("x-ms-meta-")) {
+					name.SetContent("x-ms-meta-");
+					name.Add(entry.GetName());
 				}
-				AddRequestHeader(name.H(), entry.GetValue());
+				AddRequestHeader(name.ToText(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1874,19 +1874,19 @@ namespace Ixvazo
 		/// <param name="url">Receives the URL.</param>
 		private void BuildUrl(string containerName, string blobName, TextBuffer url)
 		{
-			if (account.N() == 0) {
+			if (account.ByteCount() == 0) {
 				throw new PgpException(603, "Account must be set.");
 			}
-			url.m(useHttps ? "https://" : "http://");
-			url.r(account.H());
-			url.r(".blob");
-			url.r(endpoint.H());
-			url.a('/');
+			url.SetContent(useHttps ? "https://" : "http://");
+			url.Add(account.ToText());
+			url.Add(".blob");
+			url.Add(endpoint.ToText());
+			url.AddChar('/');
 			if (((SecurityProvider)this).GetLength(containerName) > 0) {
-				url.r(containerName);
+				url.Add(containerName);
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					url.a('/');
-					SharedKeySigner.Y(blobName, url);
+					url.AddChar('/');
+					SharedKeySigner.AppendBlobPath(blobName, url);
 				}
 			}
 			AppendSharedAccessSignature(url);
@@ -1899,7 +1899,7 @@ namespace Ixvazo
 			ValueStack items = new ValueStack();
 			// Items are split on BlockListStringSeparator; an empty string leaves the current
 			// block list untouched.
-			ParseValuesInternal(text, blockListSeparator.H(), items, false, false, true);
+			ParseValuesInternal(text, blockListSeparator.ToText(), items, false, false, true);
 			if (items.Count() == 0) {
 				throw new PgpException(202, "Malformed block list string.");
 			}
@@ -1938,18 +1938,18 @@ namespace Ixvazo
 		private string FormatDate(string value, string format, TextBuffer outputFormat)
 		{
 			// Without an output format, the server's RFC 1123 date string is returned unchanged.
-			if (outputFormat.N() == 0 || value.Length == 0) {
+			if (outputFormat.ByteCount() == 0 || value.Length == 0) {
 				return value;
 			}
 			SyndicationDate date = new SyndicationDate(value, format);
-			return date.Format(outputFormat.H());
+			return date.Format(outputFormat.ToText());
 		} 
 		protected internal void GetBlobProperties(string blobName, string snapshotTime, RecordState blob)
 		{
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			xK(SnapshotParam, snapshotTime);
-			SendRequest(url.H(), 3, "");
+			SendRequest(url.ToText(), 3, "");
 			ReadBlobProperties(blobName, snapshotTime, blob);
 		}
 		int ParseBlobType(string name)
@@ -1966,11 +1966,11 @@ namespace Ixvazo
 		void GetBlobTypeName(int blobType, TextBuffer name)
 		{
 			if (blobType == BlobTypePage) {
-				name.m(PageBlobType);
+				name.SetContent(PageBlobType);
 			} else if (blobType == BlobTypeAppend) {
-				name.m(AppendBlobType);
+				name.SetContent(AppendBlobType);
 			} else  {
-				name.m(BlockBlobType);
+				name.SetContent(BlockBlobType);
 			}
 		}
 		/// <summary>
@@ -1979,25 +1979,25 @@ namespace Ixvazo
 		void GetBlockListTypeName(int blockListType, bool forQuery, TextBuffer name)
 		{
 			if (blockListType == BlockListUncommitted) {
-				name.m(forQuery ? "uncommitted" : "Uncommitted");
+				name.SetContent(forQuery ? "uncommitted" : "Uncommitted");
 			} else if (blockListType == BlockListLatest) {
-				name.m(forQuery ? "all" : "Latest");
+				name.SetContent(forQuery ? "all" : "Latest");
 			} else {
-				name.m(forQuery ? "committed" : "Committed");
+				name.SetContent(forQuery ? "committed" : "Committed");
 			}
 		}
 		void GetLeaseActionName(int leaseAction, TextBuffer name)
 		{
 			if (leaseAction == LeaseActionBreak) {
-				name.m(LeaseActionBreakName);
+				name.SetContent(LeaseActionBreakName);
 			} else if (leaseAction == LeaseActionRelease) {
-				name.m(LeaseActionReleaseName);
+				name.SetContent(LeaseActionReleaseName);
 			} else if (leaseAction == LeaseActionChange) {
-				name.m(LeaseActionChangeName);
+				name.SetContent(LeaseActionChangeName);
 			} else if (leaseAction == LeaseActionRenew) {
-				name.m(LeaseActionRenewName);
+				name.SetContent(LeaseActionRenewName);
 			} else {
-				name.m(LeaseActionAcquireName);
+				name.SetContent(LeaseActionAcquireName);
 			}
 		}
 		int ParseLeaseState(string name)
@@ -2030,13 +2030,13 @@ namespace Ixvazo
 		void GetSequenceActionName(int action, TextBuffer name)
 		{
 			if (action == 3) {
-				name.m("max");
+				name.SetContent("max");
 			} else if (action == 2) {
-				name.m("update");
+				name.SetContent("update");
 			} else if (action == 1) {
-				name.m("increment");
+				name.SetContent("increment");
 			} else {
-				name.B();
+				name.ClearContent();
 			}
 		}
 		void ReadSignedIdentifiers()
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 			blob.SetIsActive(((SecurityProvider)this).CompareIgnoreCase("true", GetHeaderValue("x-ms-access-tier-inferred")) == 0);
 			blob.SetCategory(GetHeaderValue("x-ms-archive-status"));
 			blob.SetTag(GetHeaderValue("Cache-Control"));
-			blob.SetOwner(container.H());
+			blob.SetOwner(container.ToText());
 			blob.SetSource(GetHeaderValue("Content-Disposition"));
 			blob.SetTarget(GetHeaderValue("Content-Encoding"));
 			blob.SetNote(GetHeaderValue("Content-Language"));
@@ -2097,7 +2097,7 @@ namespace Ixvazo
 			// The container name from the reply is preferred; the current setting is used only
 			// when the reply lacks it.
 			if (!ParseValueString("/EnumerationResults", "ContainerName", containerName)) {
-				containerName.rY(container);
+				containerName.SetContent(container);
 			}
 			SetPath2(BlobsPath); 
 			int count = Address();
@@ -2107,87 +2107,87 @@ namespace Ixvazo
 				// Children of Blobs are Blob or BlobPrefix; the prefixes appear only when a
 				// delimiter is set.
 				if (CompareOrdinal("Blob", GetState()) == 0) {
-					path.m(base.UpdateDelayClock());
+					path.SetContent(base.UpdateDelayClock());
 					RecordState blob = new RecordState();
-					blob.SetOwner(containerName.H());
-					if (PathPartsAreValid(path.H(), "/Properties/AccessTier")) {
+					blob.SetOwner(containerName.ToText());
+					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTier")) {
 						blob.SetName(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/AccessTierChangeTime")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTierChangeTime")) {
 						blob.SetDescription(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/AccessTierInferred")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTierInferred")) {
 						blob.SetIsActive(IsTrue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/ArchiveStatus")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/ArchiveStatus")) {
 						blob.SetCategory(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Cache-Control")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Cache-Control")) {
 						blob.SetTag(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-Disposition")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Disposition")) {
 						blob.SetSource(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-Encoding")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Encoding")) {
 						blob.SetTarget(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-Language")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Language")) {
 						blob.SetNote(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-Length")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Length")) {
 						blob.SetLength(EvaluateLong());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-MD5")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-MD5")) {
 						blob.SetAlias(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Content-Type")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Type")) {
 						blob.SetLabel(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Creation-Time")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Creation-Time")) {
 						blob.SetExtra(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Etag")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Etag")) {
 						blob.SetComment(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/LeaseStatus")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseStatus")) {
 						blob.SetIsLocked(CompareOrdinal("locked", base.GetCharsetModeValue()) == 0);
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/LeaseDuration")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseDuration")) {
 						blob.SetIsHidden(CompareOrdinal("infinite", base.GetCharsetModeValue()) == 0);
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/LeaseState")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseState")) {
 						blob.SetPriority(ParseLeaseState(base.GetCharsetModeValue()));
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/RemainingRetentionDays")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/RemainingRetentionDays")) {
 						blob.SetIndex(EvaluateInt());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/Last-Modified")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/Last-Modified")) {
 						blob.SetCode(FormatDate(base.GetCharsetModeValue(), LastModifiedFormat, dateFormat));
 					}
-					if (PathPartsAreValid(path.H(), "/Name")) {
+					if (PathPartsAreValid(path.ToText(), "/Name")) {
 						blob.SetReference(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/x-ms-blob-sequence-number")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/x-ms-blob-sequence-number")) {
 						blob.SetTimestamp(EvaluateLong());
 					}
-					if (PathPartsAreValid(path.H(), "/Snapshot")) {
+					if (PathPartsAreValid(path.ToText(), "/Snapshot")) {
 						blob.SetVersion(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Deleted")) {
+					if (PathPartsAreValid(path.ToText(), "/Deleted")) {
 						blob.SetIsDeleted(IsTrue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/DeletedTime")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/DeletedTime")) {
 						blob.SetSignature(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.H(), "/Properties/BlobType")) {
+					if (PathPartsAreValid(path.ToText(), "/Properties/BlobType")) {
 						blob.SetWeight(ParseBlobType(base.GetCharsetModeValue()));
 					}
 					blobs.Add(blob);
 					OnSessionStarted(blob.GetReference(), blob.GetOwner(), blob.GetWeight(), blob.GetVersion(), blob.GetLength(), blob.GetLabel(), blob.GetExtra(), blob.GetCode(), blob.GetComment(), blob.GetIsDeleted(), blob.GetIsLocked(), blob.GetPriority());
-					if (listWithMetadata && PathPartsAreValid(path.H(), "/Metadata") && Address() > 0) {
-						path.m(base.UpdateDelayClock());
+					if (listWithMetadata && PathPartsAreValid(path.ToText(), "/Metadata") && Address() > 0) {
+						path.SetContent(base.UpdateDelayClock());
 						for (int metaCount = Address(), metaIndex = 1; metaIndex <= metaCount; metaIndex++) {
-							AppendIndex(path.H(), metaIndex);
+							AppendIndex(path.ToText(), metaIndex);
 							// Metadata the service could not represent is reported as
 							// x-ms-invalid-name and skipped.
 							if (CompareOrdinal("x-ms-invalid-name", GetState()) != 0) {
@@ -2220,9 +2220,9 @@ namespace Ixvazo
 					// Ids are decoded back from base64 when EncodeBlockIds is on, so callers see
 					// the ids they supplied.
 					if (encodeBlockIds) {
-							ContentHeaders.m(base.GetCharsetModeValue());
+							ContentHeaders.SetContent(base.GetCharsetModeValue());
 							ContentHeaders.DecodeBase64();
-							block.SetLabel(ContentHeaders.H());
+							block.SetLabel(ContentHeaders.ToText());
 					} else {
 							block.SetLabel(base.GetCharsetModeValue());
 					}
@@ -2254,41 +2254,41 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			for (int index = 1; index <= count; index++) {
 				AppendIndex(ContainersPath, index);
-				path.m(base.UpdateDelayClock());
+				path.SetContent(base.UpdateDelayClock());
 				OptionsRecord info = new OptionsRecord();
-				if (PathPartsAreValid(path.H(), "/Properties/Etag")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/Etag")) {
 					info.SetTitle(base.GetCharsetModeValue());
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/HasImmutabilityPolicy")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/HasImmutabilityPolicy")) {
 					info.SetIsEnabled(IsTrue());
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/HasLegalHold")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/HasLegalHold")) {
 					info.SetVisible(IsTrue());
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/LeaseStatus")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseStatus")) {
 					info.SetLocked(CompareOrdinal("locked", base.GetCharsetModeValue()) == 0);
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/LeaseDuration")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseDuration")) {
 					info.SetArchived(CompareOrdinal("infinite", base.GetCharsetModeValue()) == 0);
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/LeaseState")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseState")) {
 					info.SetLevel(ParseLeaseState(base.GetCharsetModeValue()));
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/Last-Modified")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/Last-Modified")) {
 					info.SetSummary(FormatDate(base.GetCharsetModeValue(), LastModifiedFormat, dateFormat));
 				}
-				if (PathPartsAreValid(path.H(), "/Name")) {
+				if (PathPartsAreValid(path.ToText(), "/Name")) {
 					info.SetNotes(base.GetCharsetModeValue());
 				}
-				if (PathPartsAreValid(path.H(), "/Properties/PublicAccess")) {
+				if (PathPartsAreValid(path.ToText(), "/Properties/PublicAccess")) {
 					info.SetCount(ParsePublicAccess(base.GetCharsetModeValue()));
 				}
 				containers.Add(info);
 				OnAuthenticated(info.GetNotes(), info.GetSummary(), info.GetTitle(), info.GetLocked(), info.GetLevel());
-				if (listWithMetadata && PathPartsAreValid(path.H(), "/Metadata") && Address() > 0) {
-					path.m(base.UpdateDelayClock());
+				if (listWithMetadata && PathPartsAreValid(path.ToText(), "/Metadata") && Address() > 0) {
+					path.SetContent(base.UpdateDelayClock());
 					for (int metaCount = Address(), metaIndex = 1; metaIndex <= metaCount; metaIndex++) {
-						AppendIndex(path.H(), metaIndex);
+						AppendIndex(path.ToText(), metaIndex);
 						if (CompareOrdinal("x-ms-invalid-name", GetState()) != 0) {
 							OnCertificateReceived(info.GetNotes(), "", "", GetState(), base.GetCharsetModeValue());
 						}
@@ -2298,10 +2298,10 @@ namespace Ixvazo
 		}
 		void ReadCopyStatus()
 		{
-			copyId.m(GetHeaderValue("x-ms-copy-id"));
-			copyProgress.m(GetHeaderValue("x-ms-copy-progress"));
-			copyStatus.m(GetHeaderValue("x-ms-copy-status"));
-			copyStatusDescription.m(GetHeaderValue("x-ms-copy-status-description"));
+			copyId.SetContent(GetHeaderValue("x-ms-copy-id"));
+			copyProgress.SetContent(GetHeaderValue("x-ms-copy-progress"));
+			copyStatus.SetContent(GetHeaderValue("x-ms-copy-status"));
+			copyStatusDescription.SetContent(GetHeaderValue("x-ms-copy-status-description"));
 		}
 		void ReadMetadataHeaders(ObjectList entries)
 		{
@@ -2309,13 +2309,13 @@ namespace Ixvazo
 			ObjectList headers = GetRequestHeaders();
 			for (int index = 0; index < headers.GetCount(); index++) {
 				TextAccumulator header = (TextAccumulator)headers.Get(index);
-				name.m(header.GetPrefix());
-				if (name.rX("x-ms-meta-")) {
+				name.SetContent(header.GetPrefix());
+				if (name.HasPrefix("x-ms-meta-")) {
 					// Removes the 10-character "x-ms-meta-" prefix, so only the bare name is
 					// stored.
-					name.rl(10);
+					name.RemoveFirst(10);
 					HeaderEntry entry = new HeaderEntry();
-					entry.SetName(name.H());
+					entry.SetName(name.ToText());
 					entry.SetValue(header.GetContent());
 					entries.Add(entry);
 				}
@@ -2340,23 +2340,23 @@ namespace Ixvazo
 		void PutBlock(string blobName, string blockId, TextBuffer sentId, ByteBuffer3 data)
 		{
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.H(), blobName, url);
+			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "block");
-			sentId.B();
+			sentId.ClearContent();
 			if (encodeBlockIds) {
 				// The id is encoded to base64 when EncodeBlockIds is on. The service wants every
 				// block id in a blob to be the same length, so ids of uneven length can be
 				// rejected.
-				sentId.xY(blockId, ((SecurityProvider)this).GetLength(blockId));
+				sentId.AppendFirstCharsBase64(blockId, ((SecurityProvider)this).GetLength(blockId));
 			} else {
-				sentId.m(blockId);
+				sentId.SetContent(blockId);
 			}
-			AddResponseHeader("blockid", sentId.H());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.H());
+			AddResponseHeader("blockid", sentId.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			if (data != null) {
-				SendBytes(url.H(), 5, data.GetBytes(), data.ByteCount(), false);
+				SendBytes(url.ToText(), 5, data.GetBytes(), data.ByteCount(), false);
 			} else {
-				UploadData(url.H(), false);
+				UploadData(url.ToText(), false);
 			}
 			// The raw id is recorded, not the encoded one, because CommitBlocks encodes it again.
 			if (autoAddBlocks) {
@@ -2373,27 +2373,27 @@ namespace Ixvazo
 				if (length > 0 || downloadTarget != null) {
 					if (HasEncryptionInput()) {
 						GetTempPathFile(tempFile);
-						EncryptOrDecrypt(tempFile.H(), true, requestBody, downloadTarget);
+						EncryptOrDecrypt(tempFile.ToText(), true, requestBody, downloadTarget);
 						usedTempFile = true;
-						length = GetRemoteFileSize(tempFile.H());
+						length = GetRemoteFileSize(tempFile.ToText());
 					}
 				}
 			}
 			// The data is sent from memory unless the upload comes from a stream or a temporary
 			// encrypted file.
-			bool sendFromMemory = TryDeleteRemote(tempFile.H());
+			bool sendFromMemory = TryDeleteRemote(tempFile.ToText());
 			try {
 				EnterProgress(length);
 				if (sendFromMemory) {
 					SendBytes(url, 5, requestBody.GetBytes(), requestBody.ByteCount(), false);
 					return;
 				}
-				signer.D(length);
+				signer.SetContentLength(length);
 				SendRequest(url, 5, "");
 			} finally {
 				GetRequestRecordingText();
 				if (usedTempFile) {
-					DeleteLocalFile(tempFile.H());
+					DeleteLocalFile(tempFile.ToText());
 				}
 			}
 		}
@@ -2418,13 +2418,13 @@ namespace Ixvazo
 					if (length > 0 || downloadTarget != null) {
 						if (HasEncryptionInput()) {
 							GetTempPathFile(tempFile);
-							EncryptOrDecrypt(tempFile.H(), true, requestBody, downloadTarget);
+							EncryptOrDecrypt(tempFile.ToText(), true, requestBody, downloadTarget);
 							usedTempFile = true;
-							length = GetRemoteFileSize(tempFile.H());
+							length = GetRemoteFileSize(tempFile.ToText());
 						}
 					}
-					blockUploadBlob.m(blobName);
-					ProcessTransfer(length, requestBody, tempFile.H());
+					blockUploadBlob.SetContent(blobName);
+					ProcessTransfer(length, requestBody, tempFile.ToText());
 				}
 				// The commit sends the metadata chosen by SendMetadata, and the caller's
 				// SendMetadataOnPutBlockList is put back afterwards.
@@ -2437,16 +2437,16 @@ namespace Ixvazo
 			finally {
 				sendMetadataOnPutBlockList = savedSendMetadata;
 				verboseLogging = false;
-				blockUploadBlob.B();
+				blockUploadBlob.ClearContent();
 				if (usedTempFile) {
-					DeleteLocalFile(tempFile.H());
+					DeleteLocalFile(tempFile.ToText());
 				}
 				ResetAfterTransfer();
 			}
 		}
 		void RequireContainer()
 		{
-			if (container.N() == 0) {
+			if (container.ByteCount() == 0) {
 				throw new PgpException(604, "The Container property must be set before calling this method.");
 			}
 		}
@@ -2462,7 +2462,7 @@ namespace Ixvazo
 				now = lastBlockTime + 1;
 			}
 			lastBlockTime = now;
-			blockId.m(now.ToString("D19", System.Globalization.CultureInfo.InvariantCulture));
+			blockId.SetContent(now.ToString("D19", System.Globalization.CultureInfo.InvariantCulture));
 		}
 		protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long position)
 		{
@@ -2474,7 +2474,7 @@ namespace Ixvazo
 			try {
 				TextBuffer blockId = new TextBuffer();
 				WriteDate(blockId);
-				PutBlock(blockUploadBlob.H(), blockId.H(), ContentHeaders, chunk);
+				PutBlock(blockUploadBlob.ToText(), blockId.ToText(), ContentHeaders, chunk);
 				StartByte += chunk.ByteCount();
 			} finally {
 				autoAddBlocks = savedAutoAddBlocks;
@@ -2499,18 +2499,18 @@ namespace Ixvazo
 		{
 			if (((SecurityProvider)this).GetLength(GetSharedAccessSignature()) > 0) {
 				TextBuffer signature = new TextBuffer();
-				signature.m(GetSharedAccessSignature());
-				int position = signature.rf('?');
+				signature.SetContent(GetSharedAccessSignature());
+				int position = signature.IndexOfChar('?');
 				if (position > -1) {
-					signature.rl(position + 1);
+					signature.RemoveFirst(position + 1);
 				}
-				position = url.rf('?');
+				position = url.IndexOfChar('?');
 				if (position == -1) {
-					url.r("?");
+					url.Add("?");
 				} else {
-					url.r("&");
+					url.Add("&");
 				}
-				url.r(signature.H());
+				url.Add(signature.ToText());
 			}
 		}
 		/// <summary>
@@ -2519,82 +2519,82 @@ namespace Ixvazo
 		/// </summary>
 		void BuildSignedUrl(string url, TextBuffer result)
 		{
-			result.m(url);
-			result.O();
-			int queryStart = result.rf('?');
+			result.SetContent(url);
+			result.TrimWhiteSpace();
+			int queryStart = result.IndexOfChar('?');
 			if (queryStart > -1) {
 				ValueStack pairs = new ValueStack();
-				ParseValues(result.rO(queryStart + 1), "&", pairs);
-				result.N(0, queryStart);
+				ParseValues(result.GetTextFrom(queryStart + 1), "&", pairs);
+				result.KeepOnly(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int index = 0; index < pairs.Count(); index++) {
-					name.m(pairs.ItemAsText(index));
-					int equals = name.rf('=');
+					name.SetContent(pairs.ItemAsText(index));
+					int equals = name.IndexOfChar('=');
 					// A pair with no '=' or ending in '=' is kept with an empty value. A pair
 					// starting with '=' is skipped.
 					if (equals < 0) {
-						value.B();
+						value.ClearContent();
 					} else if (equals <= 0) {
 						continue;
 					} else {
-						value.m(name.rO(equals + 1));
-						value.Z();
-						name.N(0, equals);
+						value.SetContent(name.GetTextFrom(equals + 1));
+						value.DecodeUrl();
+						name.KeepOnly(0, equals);
 					}
-					AddResponseHeader(name.H(), value.H());
+					AddResponseHeader(name.ToText(), value.ToText());
 				}
 			}
 			SortKey parameter;
 			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
 				parameter = (SortKey)ResponseHeaders.Get(index);
-				result.a(index > 0 ? '&' : '?');
-				result.KI(parameter.GetKeyPart());
-				result.a('=');
-				result.KI(parameter.GetValuePart());
+				result.AddChar(index > 0 ? '&' : '?');
+				result.AddUrlEncoded(parameter.GetKeyPart());
+				result.AddChar('=');
+				result.AddUrlEncoded(parameter.GetValuePart());
 			}
 		}
 		void AddStandardHeaders()
 		{
 			TextBuffer line = new TextBuffer();
-			AddRequestHeader("x-ms-version", apiVersion.H());
+			AddRequestHeader("x-ms-version", apiVersion.ToText());
 			StringTokenizer tokens = new StringTokenizer();
 			SortKey header = null;
 			// Lines without a colon are continuation lines; they are joined to the previous header
 			// with one space.
-			tokens.Initialize(otherHeaders.H(), "\r\n");
+			tokens.Initialize(otherHeaders.ToText(), "\r\n");
 			tokens.SetSkipDelimiters(true);
 			while (tokens.HasMoreTokens()) {
-				line.m(tokens.ReadNextToken());
-				int colon = line.rf(':');
+				line.SetContent(tokens.ReadNextToken());
+				int colon = line.IndexOfChar(':');
 				if (colon >= 0) {
 					header = new SortKey();
-					header.SetKeyPartWithIndex(line.H(), colon);
-					line.ra(colon + 1);
-					line.F();
-					header.SetValuePart(line.H());
+					header.SetKeyPartWithIndex(line.ToText(), colon);
+					line.RemoveStart(colon + 1);
+					line.TrimTrailingWhiteSpace();
+					header.SetValuePart(line.ToText());
 					RequestHeaders2.Add(header);
 				} else if (header != null) {
-					line.F();
+					line.TrimTrailingWhiteSpace();
 					header.SetValueRaw(" ");
-					header.SetValueRaw(line.H());
+					header.SetValueRaw(line.ToText());
 				}
 			}
 		}
 		void Authorize(int httpMethod, string url)
 		{
 			// A supplied Authorization value replaces the SharedKey signature.
-			if (authorization.N() == 0) {
+			if (authorization.ByteCount() == 0) {
 				TextBuffer method = new TextBuffer();
 				TextBuffer signature = new TextBuffer();
 				WriteHttpAction(httpMethod, method);
-				signer.H(account.H(), accessKey.H());
+				signer.SetAccount(account.ToText(), accessKey.ToText());
 				// The signature must be computed after every header and query parameter has been
 				// added, so this call comes just before the headers are applied.
-				signer.a(method.H(), url, ResponseHeaders, RequestHeaders2, signature);
-				SetAuthorizationHeader(signature.H());
+				signer.SignRequest(method.ToText(), url, ResponseHeaders, RequestHeaders2, signature);
+				SetAuthorizationHeader(signature.ToText());
 			} else {
-				SetAuthorizationHeader(authorization.H());
+				SetAuthorizationHeader(authorization.ToText());
 			}
 		}
 		void ApplyRequestHeaders()
@@ -2603,12 +2603,12 @@ namespace Ixvazo
 			SortKey header;
 			for (int index = 0; index < RequestHeaders2.GetCount(); index++) {
 				header = (SortKey)RequestHeaders2.Get(index);
-				headers.r(header.GetKeyPart());
-				headers.r(": ");
-				headers.r(header.GetValuePart());
-				headers.r("\r\n");
+				headers.Add(header.GetKeyPart());
+				headers.Add(": ");
+				headers.Add(header.GetValuePart());
+				headers.Add("\r\n");
 			}
-			base.SetOtherHeaders(headers.H());
+			base.SetOtherHeaders(headers.ToText());
 		}
 		protected internal override void SendBytes(string requestUrl, int httpMethod, byte[] data, int length, bool option)
 		{
@@ -2624,11 +2624,11 @@ namespace Ixvazo
 				BuildSignedUrl(requestUrl, url);
 				AddStandardHeaders();
 				if (length > 0) {
-					signer.D(length);
+					signer.SetContentLength(length);
 				}
-				Authorize(httpMethod, url.H());
+				Authorize(httpMethod, url.ToText());
 				ApplyRequestHeaders();
-				base.SetUrl(url.H());
+				base.SetUrl(url.ToText());
 				SetPostDataRange(data, 0, length);
 				ExecuteRequest(httpMethod, option);
 			} finally {
@@ -2657,14 +2657,14 @@ namespace Ixvazo
 			}
 			TextBuffer message = new TextBuffer();
 			try {
-				message.C("Server Error [%s]: ", new object[] {errorCode});
-				message.r(GetStatusMessage(GetStatusLine()));
+				message.SetFormatted("Server Error [%s]: ", new object[] {errorCode});
+				message.Add(GetStatusMessage(GetStatusLine()));
 			} catch (Exception) { }
-			if (message.N() > 0) {
-				if (message.rD("AuthenticationFailed")) {
-					throw new PgpException(603, message.H());
+			if (message.ByteCount() > 0) {
+				if (message.ContainsText("AuthenticationFailed")) {
+					throw new PgpException(603, message.ToText());
 				}
-				throw new PgpException(TransferBase.W, message.H());
+				throw new PgpException(TransferBase.W, message.ToText());
 			}
 		}
 		protected internal override void HandleErrorBody(TextBuffer body)
@@ -2672,36 +2672,36 @@ namespace Ixvazo
 			TextBuffer message = new TextBuffer();
 			InitializeNavigator();
 			try {
-				base.Navigator.SetInputData(body.H());
+				base.Navigator.SetInputData(body.ToText());
 				base.Navigator.ParseInput();
 				SetPath2("/Error/Code");
-				message.C("Server Error [%s]", new object[] {base.GetCharsetModeValue()});
+				message.SetFormatted("Server Error [%s]", new object[] {base.GetCharsetModeValue()});
 				if (PathIsValid("/Error/Message")) {
-					message.r(": ");
-					message.r(base.GetCharsetModeValue());
+					message.Add(": ");
+					message.Add(base.GetCharsetModeValue());
 				}
 				if (PathIsValid("/Error/Reason")) {
-					message.r(" (Reason: ");
-					message.r(base.GetCharsetModeValue());
-					message.a(')');
+					message.Add(" (Reason: ");
+					message.Add(base.GetCharsetModeValue());
+					message.AddChar(')');
 				}
 				if (PathIsValid("/Error/HeaderName")) {
-					message.r(" (HeaderName: ");
-					message.r(base.GetCharsetModeValue());
-					message.a(')');
+					message.Add(" (HeaderName: ");
+					message.Add(base.GetCharsetModeValue());
+					message.AddChar(')');
 				}
 				if (PathIsValid("/Error/QueryParameterName")) {
-					message.r(" (QueryParameterName: ");
-					message.r(base.GetCharsetModeValue());
-					message.a(')');
+					message.Add(" (QueryParameterName: ");
+					message.Add(base.GetCharsetModeValue());
+					message.AddChar(')');
 				}
 			} catch (Exception) {
-				message.m("Unable to parse the response error from the received data.");
+				message.SetContent("Unable to parse the response error from the received data.");
 			}
-			if (message.rD("AuthenticationFailed")) {
-				throw new PgpException(603, message.H());
+			if (message.ContainsText("AuthenticationFailed")) {
+				throw new PgpException(603, message.ToText());
 			}
-			throw new PgpException(TransferBase.W, message.H());
+			throw new PgpException(TransferBase.W, message.ToText());
 		}
 		/// <summary>
 		/// The On* methods forward parser events to the owner when it implements IChannelReader.

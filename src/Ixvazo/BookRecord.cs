@@ -35,33 +35,33 @@ namespace Ixvazo
 			firstId = -1L;
 			lastId = -1L;
 			flags = 0L;
-			title.B();
-			author.B();
-			genre.B();
-			summary.B();
-			language.B();
-			publisher.B();
-			isbn.B();
+			title.ClearContent();
+			author.ClearContent();
+			genre.ClearContent();
+			summary.ClearContent();
+			language.ClearContent();
+			publisher.ClearContent();
+			isbn.ClearContent();
 		}
 
 		public string Title()
 		{
-			return title.H();
+			return title.ToText();
 		}
 
 		public void SetTitle(string value)
 		{
-			title.m(value);
+			title.SetContent(value);
 		}
 
 		public string Author()
 		{
-			return author.H();
+			return author.ToText();
 		}
 
 		public void SetAuthor(string value)
 		{
-			author.m(value);
+			author.SetContent(value);
 		}
 
 		public long FirstId()
@@ -76,32 +76,32 @@ namespace Ixvazo
 
 		public string Genre()
 		{
-			return genre.H();
+			return genre.ToText();
 		}
 
 		public void SetGenre(string value)
 		{
-			genre.m(value);
+			genre.SetContent(value);
 		}
 
 		public string Summary()
 		{
-			return summary.H();
+			return summary.ToText();
 		}
 
 		public void SetSummary(string value)
 		{
-			summary.m(value);
+			summary.SetContent(value);
 		}
 
 		public string Language()
 		{
-			return language.H();
+			return language.ToText();
 		}
 
 		public void SetLanguage(string value)
 		{
-			language.m(value);
+			language.SetContent(value);
 		}
 
 		public long LastId()
@@ -116,22 +116,22 @@ namespace Ixvazo
 
 		public string Publisher()
 		{
-			return publisher.H();
+			return publisher.ToText();
 		}
 
 		public void SetPublisher(string value)
 		{
-			publisher.m(value);
+			publisher.SetContent(value);
 		}
 
 		public string Isbn()
 		{
-			return isbn.H();
+			return isbn.ToText();
 		}
 
 		public void SetIsbn(string value)
 		{
-			isbn.m(value);
+			isbn.SetContent(value);
 		}
 
 		public long Flags()

@@ -145,27 +145,27 @@ namespace Ixvazo {
 			SetContentType("application/json");
 			SetFollowRedirects(1);
 			accountInfo.Reset();
-			sharedLinkExpiration.B();
-			sharedLinkPassword.B();
-			defaultAccountFields.m("address,created_at,enterprise,id,login,max_upload_size,modified_at,my_tags,name,phone,role,space_amount,space_used,status,type");
-			defaultResourceFields.m("content_created_at,content_modified_at,created_at,created_by,description,etag,expires_at,file_version,id,item_status,modified_at,modified_by,name,owned_by,parent,purged_at,sha1,shared_link,size,sync_state,tags,trashed_at,type");
+			sharedLinkExpiration.ClearContent();
+			sharedLinkPassword.ClearContent();
+			defaultAccountFields.SetContent("address,created_at,enterprise,id,login,max_upload_size,modified_at,my_tags,name,phone,role,space_amount,space_used,status,type");
+			defaultResourceFields.SetContent("content_created_at,content_modified_at,created_at,created_by,description,etag,expires_at,file_version,id,item_status,modified_at,modified_by,name,owned_by,parent,purged_at,sha1,shared_link,size,sync_state,tags,trashed_at,type");
 			formWriter.ResetHash();
 			metadataOperations.Clear();
-			metadataUpdateOrder.B();
+			metadataUpdateOrder.ClearContent();
 			multipartBody.OpenRecordFile();
 			searchFilters.Clear();
 			resourceItems.Clear();
 			uploadContent.ClearContent();
-			listMarker.B();
-			uploadSessionId.B();
-			retryAfter.B();
-			searchCursor.B();
-			uploadTempFile.B();
-			clientCreatedTime.B();
-			clientModifiedTime.B();
-			uploadSessionExpiry.B();
-			versionId.B();
-			versionOffset.B();
+			listMarker.ClearContent();
+			uploadSessionId.ClearContent();
+			retryAfter.ClearContent();
+			searchCursor.ClearContent();
+			uploadTempFile.ClearContent();
+			clientCreatedTime.ClearContent();
+			clientModifiedTime.ClearContent();
+			uploadSessionExpiry.ClearContent();
+			versionId.ClearContent();
+			versionOffset.ClearContent();
 		}
 		public SessionState2 GetLocalPath() {
 			return accountInfo;
@@ -222,25 +222,25 @@ namespace Ixvazo {
 			uploadContent.SetContent(value);
 		}
 		public string UpdateDelayClock() {
-			return listMarker.H();
+			return listMarker.ToText();
 		}
 		public void SetRangeSpec(string value) {
-			listMarker.m(value);
+			listMarker.SetContent(value);
 		}
 		public ObjectList GetPostDataAfterNegotiate() {
 			return resourceItems;
 		}
 		public string GetResponseState() {
-			return uploadSessionId.H();
+			return uploadSessionId.ToText();
 		}
 		public void SetEncryptionIV(string value) {
-			uploadSessionId.m(value);
+			uploadSessionId.SetContent(value);
 		}
 		public string GetIntValue() {
-			return searchCursor.H();
+			return searchCursor.ToText();
 		}
 		public void SetSearchCursor(string value) {
-			searchCursor.m(value);
+			searchCursor.SetContent(value);
 		}
 		public int GetLongValue() {
 			return thumbnailFormat;
@@ -261,10 +261,10 @@ namespace Ixvazo {
 			thumbnailSize = value;
 		}
 		public string GetVersionOffset() {
-			return versionOffset.H();
+			return versionOffset.ToText();
 		}
 		public void SetVersionOffset(string value) {
-			versionOffset.m(value);
+			versionOffset.SetContent(value);
 		}
 		public override void Reset() {
 			base.Reset();
@@ -276,14 +276,14 @@ namespace Ixvazo {
                 return accountInfo.GetTimestamp() + "";
 			} else if (property.IsNamed("ClientCreatedTime")) {
 				if (property.IsValueless()) {
-					return clientCreatedTime.H();
+					return clientCreatedTime.ToText();
 				}
-				clientCreatedTime.m(property.GetValue());
+				clientCreatedTime.SetContent(property.GetValue());
 			} else if (property.IsNamed("ClientModifiedTime")) {
 				if (property.IsValueless()) {
-					return clientModifiedTime.H();
+					return clientModifiedTime.ToText();
 				}
-				clientModifiedTime.m(property.GetValue());
+				clientModifiedTime.SetContent(property.GetValue());
 			} else if (property.IsNamed("CreateLinkAccess")) {
 				if (property.IsValueless()) {
 					return StartTimeoutClock() + "";
@@ -299,24 +299,24 @@ namespace Ixvazo {
 				createLinkAllowDownloads = property.GetBooleanValue();
 			} else if (property.IsNamed("CreateLinkExpiration")) {
 				if (property.IsValueless()) {
-					return sharedLinkExpiration.H();
+					return sharedLinkExpiration.ToText();
 				}
-				sharedLinkExpiration.m(property.GetValue());
+				sharedLinkExpiration.SetContent(property.GetValue());
 			} else if (property.IsNamed("CreateLinkPassword")) {
 				if (property.IsValueless()) {
-					return sharedLinkPassword.H();
+					return sharedLinkPassword.ToText();
 				}
-				sharedLinkPassword.m(property.GetValue());
+				sharedLinkPassword.SetContent(property.GetValue());
 			} else if (property.IsNamed("DefaultAccountFields")) {
 				if (property.IsValueless()) {
-					return defaultAccountFields.H();
+					return defaultAccountFields.ToText();
 				}
-				defaultAccountFields.m(property.GetValue());
+				defaultAccountFields.SetContent(property.GetValue());
 			} else if (property.IsNamed("DefaultResourceFields")) {
 				if (property.IsValueless()) {
-					return defaultResourceFields.H();
+					return defaultResourceFields.ToText();
 				}
-				defaultResourceFields.m(property.GetValue());
+				defaultResourceFields.SetContent(property.GetValue());
 			} else if (property.IsNamed("HashSimpleUploads")) {
 				if (property.IsValueless()) {
 					if (!hashSimpleUploads){
@@ -337,9 +337,9 @@ namespace Ixvazo {
 				SetMaxSearchResults(property.GetIntValue());
 			} else if (property.IsNamed("MetadataUpdateOrder")) {
 				if (property.IsValueless()) {
-					return metadataUpdateOrder.H();
+					return metadataUpdateOrder.ToText();
 				}
-				metadataUpdateOrder.m(property.GetValue());
+				metadataUpdateOrder.SetContent(property.GetValue());
 			} else if (property.IsNamed("ResourceClientCreatedTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				// Resource index properties read the last listing. Out-of-range indexes throw.
@@ -388,9 +388,9 @@ namespace Ixvazo {
 				return ((ContactRecord)resourceItems.Get(index)).GetPrefix();
 			} else if (property.IsNamed("RetryAfter")) {
 				if (property.IsValueless()) {
-					return retryAfter.H();
+					return retryAfter.ToText();
 				}
-				retryAfter.m(property.GetValue());
+				retryAfter.SetContent(property.GetValue());
 			} else if (property.IsNamed("ThumbnailFormat")) {
 				if (property.IsValueless()) {
 					return GetLongValue() + "";
@@ -402,34 +402,34 @@ namespace Ixvazo {
 				}
 				SetThumbnailSize(property.GetIntValue());
 			} else if (property.IsNamed("UploadExpDate")&& property.IsValueless()) {
-				return uploadSessionExpiry.H();
+				return uploadSessionExpiry.ToText();
 			} else if (property.IsNamed("UploadFragmentSize")||property.IsNamed("FragmentSize")) {
 				if (property.IsValueless()) {
 					return FragmentSize + "";
 				}
 			} else if (property.IsNamed("UploadTempFile")) {
 				if (property.IsValueless()) {
-					return uploadTempFile.H();
+					return uploadTempFile.ToText();
 				}
-				uploadTempFile.m(property.GetValue());
+				uploadTempFile.SetContent(property.GetValue());
 			} else if (property.IsNamed("VersionId")) {
 				if (property.IsValueless()) {
-					return versionId.H();
+					return versionId.ToText();
 				}
-				versionId.m(property.GetValue());
+				versionId.SetContent(property.GetValue());
 			} else {
                 return base.ApplyConfigProperty(property);
             }
             return "";
         }
 		public void AbortUpload() {
-			CheckNotEmpty(uploadSessionId.H(), "ResumeURL must be set before calling this method.");
+			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before calling this method.");
 			uploadResumed = true;
 			// Method 6 on the session URL ends the session. Afterwards the session id, its expiry
 			// and the resume offsets are cleared.
-			SendRequestInternal(uploadSessionId.H(), 6, "", false);
-			uploadSessionId.B();
-			uploadSessionExpiry.B();
+			SendRequestInternal(uploadSessionId.ToText(), 6, "", false);
+			uploadSessionId.ClearContent();
+			uploadSessionExpiry.ClearContent();
 			StartByte = 0L;
 			FragmentSize = -1;
 		}
@@ -451,9 +451,9 @@ namespace Ixvazo {
 			WriteElement("id", StripPrefix((GetLength(parentId) > 0) ? parentId:DefaultRootFolderId));
 			SetupSession.WriteEndObject();
 			// The version is only sent when copying a file, and only if VersionId is set.
-			WriteElementIfPresent("version", isFile ? versionId.H():"", AccessCollaborators);
+			WriteElementIfPresent("version", isFile ? versionId.ToText():"", AccessCollaborators);
 			SetupSession.WriteEndObject();
-			SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
+			SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
 			return ParseResourceId(isFile);
 		}
 		public string CreateFolder(string folderName, string parentId) {
@@ -486,7 +486,7 @@ namespace Ixvazo {
 			BuildResourceUrl("", fileId, url);
 			AddResponseHeader("fields", "expiring_embed_link");
 			uploadResumed = true;
-			SendRequest(url.H(), AccessCompany, "");
+			SendRequest(url.ToText(), AccessCompany, "");
 			base.ApplyConfig("/json/expiring_embed_link/url");
 			return base.IsLegacyPlatformSecurity();
 		}
@@ -494,10 +494,10 @@ namespace Ixvazo {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("/metadata", resourceId, url);
-			url.P("/%s/%s", new object[] {
+			url.AddFormatted("/%s/%s", new object[] {
 								(GetLength(scope) > 0) ? scope:GlobalScopeName, (GetLength(templateKey) > 0) ? templateKey:PropertiesTemplateName
 						});
-			SendRequest(url.H(), 6, "");
+			SendRequest(url.ToText(), 6, "");
 		}
 		public void DeleteResource(string resourceId) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -507,28 +507,28 @@ namespace Ixvazo {
 			TextBuffer savedHeaders = new TextBuffer();
 			LoadResource(resourceId, resource);
 			BuildResourceUrl("", resourceId, url);
-			savedHeaders.m(GetOtherHeaders());
+			savedHeaders.SetContent(GetOtherHeaders());
 			try {
 				if (resource.GetLocked()) {
 					// An already trashed item is deleted through its trash URL. Other items are
 					// deleted through their normal URL.
-					url.r("/trash");
+					url.Add("/trash");
 				}
 				// With a known etag, the delete is conditional via If-Match.
 				if (GetLength(resource.GetCity()) > 0) {
-					headers.C("If-Match: %s\r\n", new object[] {
+					headers.SetFormatted("If-Match: %s\r\n", new object[] {
 										resource.GetCity()
 								});
 				}
 				if (IsFolderId(resourceId)) {
 					AddResponseHeader(wp, "true");
 				}
-				SetOtherHeaders(headers.H());
-				SendRequest(url.H(), 6, "");
+				SetOtherHeaders(headers.ToText());
+				SendRequest(url.ToText(), 6, "");
 			}
 			finally {
 				// The caller's extra headers are restored even when the request throws.
-				SetOtherHeaders(savedHeaders.H());
+				SetOtherHeaders(savedHeaders.ToText());
 				ResetAfterTransfer();
 			}
 		}
@@ -546,40 +546,40 @@ namespace Ixvazo {
 			// DownloadType 0 fetches the content, optionally for VersionId, after reading its size
 			// for progress. DownloadType 1 fetches a thumbnail.
 			if (downloadType == StatusNone) {
-				fileSize = GetFileSize(fileId, versionId.H());
-				suffix.m("/content");
-				xK("version", versionId.H());
+				fileSize = GetFileSize(fileId, versionId.ToText());
+				suffix.SetContent("/content");
+				xK("version", versionId.ToText());
 				isContent = true;
 			}
 			else  {
 				TextBuffer value = new TextBuffer();
 				ThumbnailFormatName(thumbnailFormat, value);
-				suffix.C("/thumbnail.%s", new object[] {
-										value.H()
+				suffix.SetFormatted("/thumbnail.%s", new object[] {
+										value.ToText()
 								});
 				// The same size text is sent as both the minimum height and the minimum width.
 				ThumbnailSizeName(thumbnailSize, value);
-				AddResponseHeader("min_height", value.H());
-				AddResponseHeader("min_width", value.H());
+				AddResponseHeader("min_height", value.ToText());
+				AddResponseHeader("min_width", value.ToText());
 				// Cleared before the request, so only a Retry-After from this response is seen.
-				retryAfter.B();
+				retryAfter.ClearContent();
 				isContent = false;
 			}
 			url = new TextBuffer();
-			BuildResourceUrl(suffix.H(), fileId, url);
-			DownloadResource(url.H(), isContent, fileSize);
+			BuildResourceUrl(suffix.ToText(), fileId, url);
+			DownloadResource(url.ToText(), isContent, fileSize);
 			if (downloadType == StatusInactiveCode) {
-				retryAfter.m(GetHeaderValue("Retry-After"));
+				retryAfter.SetContent(GetHeaderValue("Retry-After"));
 				// A Retry-After header on a thumbnail response means it is not generated yet,
 				// which is reported as 700.
-				if (retryAfter.N() > 0) {
+				if (retryAfter.ByteCount() > 0) {
 					throw new PgpException(ThumbnailNotReadyErrorCode, "The thumbnail is not ready yet; retry the request later.");
 				}
 			}
 		}
 		public void GetAccountInfo() {
 			bodyPending = true;
-			AddResponseHeader("fields", defaultAccountFields.H());
+			AddResponseHeader("fields", defaultAccountFields.ToText());
 			SendRequest(CurrentUserUrl, AccessCompany, "");
 			accountInfo.Reset();
 			ParseAccount(accountInfo);
@@ -603,12 +603,12 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("/metadata", resourceId, url);
 			if (!listAll) {
-				url.P("/%s/%s", new object[] {
+				url.AddFormatted("/%s/%s", new object[] {
 										scope,
 										templateKey
 								});
 			}
-			SendRequest(url.H(), AccessCompany, "");
+			SendRequest(url.ToText(), AccessCompany, "");
 			metadataOperations.Clear();
 			if (listAll) {
 				ParseMetadataList();
@@ -643,7 +643,7 @@ namespace Ixvazo {
 			WriteBoolean("is_download_prevented", !allowDownload);
 			SetupSession.WriteEndObject();
 			SetupSession.WriteEndObject();
-			SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
+			SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		public void MoveResource(string resourceId, string parentId, string newName) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -656,9 +656,9 @@ namespace Ixvazo {
 			SendResourceUpdate(resource, true);
 		}
 		public void GetUploadStatus() {
-			CheckNotEmpty(uploadSessionId.H(), "ResumeURL must be set before calling this method.");
+			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before calling this method.");
 			uploadResumed = true;
-			SendRequest(uploadSessionId.H(), AccessCompany, "");
+			SendRequest(uploadSessionId.ToText(), AccessCompany, "");
 			ParseUploadSession();
 		}
 		public void PromoteVersion(string fileId, string version) {
@@ -667,10 +667,10 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			TextBuffer body = new TextBuffer();
 			BuildResourceUrl("/versions/current", fileId, url);
-			body.C("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] {
+			body.SetFormatted("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] {
 								version
 						});
-			SendRequest(url.H(), AccessCollaborators, body.H());
+			SendRequest(url.ToText(), AccessCollaborators, body.ToText());
 		}
 		public void RestoreResource(string resourceId, string parentId, string newName) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -693,7 +693,7 @@ namespace Ixvazo {
 				base.UpdateDelayClock();
 				bodyPending = true;
 			}
-			SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
+			SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
 		}
 		public void DeleteLink(string resourceId) {
 			CheckResourceId("ResourceId", resourceId, true, true, true);
@@ -718,19 +718,19 @@ namespace Ixvazo {
 				throw new PgpException(202, "RequestPath must not be empty.");
 			}
 			TextBuffer url = new TextBuffer();
-			url.m(ApiBaseUrl);
+			url.SetContent(ApiBaseUrl);
 			// A relative path without a leading '/' gets one, so "folders/0" becomes
 			// "/2.0/folders/0".
 			if (requestPath[0] != '/') {
-				url.a('/');
+				url.AddChar('/');
 			}
-			url.r(requestPath);
+			url.Add(requestPath);
 			// An empty body marks the request as bodyless, so no content type is sent.
 			if (GetLength(body) == 0) {
 				bodyPending = true;
 			}
 			StartTransferInternal(false, -1L, false);
-			SendRequestInternal(url.H(), method, body, false);
+			SendRequestInternal(url.ToText(), method, body, false);
 			FinishTransfer(uploadContent, false);
 			// The response body is parsed only when the base reports one.
 			if (base.GetAbsoluteTimeout()) {
@@ -743,7 +743,7 @@ namespace Ixvazo {
 			CheckResourceId("FileId", fileId, true, false, false);
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", fileId, url);
-			SendRequest(url.H(), ThumbnailSize256, "{\"lock\":null}");
+			SendRequest(url.ToText(), ThumbnailSize256, "{\"lock\":null}");
 		}
 		public void UpdateMetadata(string resourceId, string scope, string templateKey) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -756,10 +756,10 @@ namespace Ixvazo {
 			// GetResourceInfo first.
 			if (resource == null) {
 				TextBuffer message = new TextBuffer();
-				message.m("Could not find an item in the Resource");
-				message.r("s collection property");
-				message.r(" with the specified resource Id.");
-				throw new PgpException(604, message.H());
+				message.SetContent("Could not find an item in the Resource");
+				message.Add("s collection property");
+				message.Add(" with the specified resource Id.");
+				throw new PgpException(604, message.ToText());
 			}
 			SendResourceUpdate(resource, false);
 			// For a file, whose rank is 0, the content is uploaded again after the info update,
@@ -784,10 +784,10 @@ namespace Ixvazo {
 			TextBuffer buffer = new TextBuffer();
 			SetupSession.WriteStartObject();
 			OperationName(item.GetStage(), buffer);
-			WriteElement(wv, buffer.H());
-			buffer.m("/");
-			buffer.r(EscapePointer(item.GetGroupFilter()));
-			WriteElement(ww, buffer.H());
+			WriteElement(wv, buffer.ToText());
+			buffer.SetContent("/");
+			buffer.Add(EscapePointer(item.GetGroupFilter()));
+			WriteElement(ww, buffer.ToText());
 			// Stages 1 (add), 2 (replace) and 6 (test) carry a value. Stages 3 (copy) and 4 (move)
 			// carry a "from" pointer. Stage 5 (remove) carries only its path.
 			switch (item.GetStage()) {
@@ -799,9 +799,9 @@ namespace Ixvazo {
 				break;
 			case StatusCannotDeleteEditUploadCode:
 			case ThumbnailSize160:
-				buffer.m("/");
-				buffer.r(EscapePointer(item.GetKindFilter()));
-				WriteElement("from", buffer.H());
+				buffer.SetContent("/");
+				buffer.Add(EscapePointer(item.GetKindFilter()));
+				WriteElement("from", buffer.ToText());
 				break;
 			}
 			SetupSession.WriteEndObject();
@@ -822,20 +822,20 @@ namespace Ixvazo {
 		}
 		private void BuildResourceUrl(string suffix, string resourceId, TextBuffer url) {
 			if (IsFileId(resourceId)) {
-				url.m(FilesUrl);
+				url.SetContent(FilesUrl);
 			}
 			else if (IsFolderId(resourceId)) {
-				url.m(FoldersUrl);
+				url.SetContent(FoldersUrl);
 			}
 			else  {
 				throw new PgpException(604, "Invalid resource Id; missing resource type prefix (\"f:\" or \"d:\").");
 			}
-			url.a('/');
-			url.r(StripPrefix(resourceId));
-			url.r(suffix);
+			url.AddChar('/');
+			url.Add(StripPrefix(resourceId));
+			url.Add(suffix);
 		}
 		private void ReadNextOffset(TextBuffer offset) {
-			offset.B();
+			offset.ClearContent();
 			// The next offset is offset + limit, and it is kept only while it is positive and
 			// below total_count. For example, offset 0, limit 100, total 250 gives 100; offset 200
 			// gives 300, which is not below 250, so the offset stays empty and paging stops.
@@ -845,7 +845,7 @@ namespace Ixvazo {
 				next += base.GetIntValue();
 				base.ApplyConfig("/json/total_count");
 				if (next > 0 && next < base.GetIntValue()) {
-					offset.X(next);
+					offset.AddInt(next);
 				}
 			}
 		}
@@ -854,17 +854,17 @@ namespace Ixvazo {
 				return;
 			}
 			TextBuffer message = new TextBuffer();
-			message.C("Invalid value \"%s\" provided for the '%s' parameter.", new object[] {
+			message.SetFormatted("Invalid value \"%s\" provided for the '%s' parameter.", new object[] {
 								value,
 								parameterName
 						});
-			throw new PgpException(604, message.H());
+			throw new PgpException(604, message.ToText());
 		}
 		private void SendMetadata(string resourceId, string scope, string templateKey, bool isUpdate) {
 			TextBuffer url = new TextBuffer();
 			bool isGlobal = CompareOrdinal(GlobalScopeName, scope) == 0 && CompareOrdinal(PropertiesTemplateName, templateKey) == 0;
 			BuildResourceUrl("/metadata", resourceId, url);
-			url.P("/%s/%s", new object[] {
+			url.AddFormatted("/%s/%s", new object[] {
 								scope,
 								templateKey
 						});
@@ -879,9 +879,9 @@ namespace Ixvazo {
 			TextBuffer savedContentType;
 			// MetadataUpdateOrder is a comma list of operation indexes giving the patch order.
 			// Indexes out of range, or whose item does not qualify, are skipped.
-			if (isUpdate && (metadataUpdateOrder.N() > 0)) {
+			if (isUpdate && (metadataUpdateOrder.ByteCount() > 0)) {
 				ValueStack order = new ValueStack();
-				ParseValues(metadataUpdateOrder.H(), ",", order);
+				ParseValues(metadataUpdateOrder.ToText(), ",", order);
 				FieldMatcher item = null;
 				for (int position = 0; position < order.Count(); position++) {
 					int index = order.ItemAsInt(position);
@@ -920,49 +920,49 @@ namespace Ixvazo {
 				throw new PgpException(701, "No valid metadata item modification operations to send.");
 			}
 			savedContentType = new TextBuffer();
-			savedContentType.m(GetContentType());
+			savedContentType.SetContent(GetContentType());
 			try {
 				if (isUpdate) {
 					// Updates are sent as a JSON Patch array. The content type is restored in
 					// finally.
 					SetContentType("application/json-patch+json");
 				}
-				SendRequest(url.H(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
+				SendRequest(url.ToText(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
 				// Sent operations are reset to stage 0 so the same operations are not sent again.
 				for (int position = 0; position < sent.Size(); position++) {
 					((FieldMatcher)metadataOperations.Get(sent.Get(position))).SetStage(TrustUnknown);
 				}
 			}
 			finally {
-				SetContentType(savedContentType.H());
+				SetContentType(savedContentType.ToText());
 			}
 		}
 		private void DownloadResource(string url, bool isContent, long fileSize) {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
-			savedHeaders.m(GetOtherHeaders());
+			savedHeaders.SetContent(GetOtherHeaders());
 			try {
 				ResumeIfNeeded(isContent);
 				// When resuming a download, an open-ended Range is appended to the caller's
 				// headers, first adding a CRLF if the headers lack one. For example, StartByte 500
 				// gives "Range: bytes=500-".
 				if (StartByte > 0L) {
-					headers.m(GetOtherHeaders());
-					savedHeaders.m(GetOtherHeaders());
-					if (headers.N() > 0 && !headers.rI("\r\n")) {
-						headers.r("\r\n");
+					headers.SetContent(GetOtherHeaders());
+					savedHeaders.SetContent(GetOtherHeaders());
+					if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+						headers.Add("\r\n");
 					}
-					headers.r("Range: bytes=");
-					headers.N(StartByte);
-					headers.r("-\r\n");
-					SetOtherHeaders(headers.H());
+					headers.Add("Range: bytes=");
+					headers.AddNumber(StartByte);
+					headers.Add("-\r\n");
+					SetOtherHeaders(headers.ToText());
 				}
 				bodyPending = true;
 				base.StartDownloadFrom(isContent, fileSize);
 				SendRequestInternal(url, AccessCompany, "", false);
 			}
 			finally {
-				SetOtherHeaders(savedHeaders.H());
+				SetOtherHeaders(savedHeaders.ToText());
 				GetPath();
 			}
 			FinishTransfer(uploadContent, isContent);
@@ -1027,13 +1027,13 @@ namespace Ixvazo {
 		private void AccessName(int access, TextBuffer result) {
 			switch (access) {
 			case AccessCompany:
-				result.m("company");
+				result.SetContent("company");
 				break;
 			case AccessCollaborators:
-				result.m(CollaboratorsAccessName);
+				result.SetContent(CollaboratorsAccessName);
 				break;
 			default:
-				result.m(OpenAccessName);
+				result.SetContent(OpenAccessName);
 				break;
 			}
 		}
@@ -1052,25 +1052,25 @@ namespace Ixvazo {
 		private void OperationName(int operation, TextBuffer result) {
 			switch (operation) {
 			case AccessCompany:
-				result.m(AddOperationName);
+				result.SetContent(AddOperationName);
 				break;
 			case AccessCollaborators:
-				result.m(ReplaceOperationName);
+				result.SetContent(ReplaceOperationName);
 				break;
 			case StatusCannotDeleteEditUploadCode:
-				result.m(CopyOperationName);
+				result.SetContent(CopyOperationName);
 				break;
 			case ThumbnailSize160:
-				result.m(MoveOperationName);
+				result.SetContent(MoveOperationName);
 				break;
 			case ThumbnailSize256:
-				result.m(RemoveOperationName);
+				result.SetContent(RemoveOperationName);
 				break;
 			case ThumbnailSize320:
-				result.m(TestOperationName);
+				result.SetContent(TestOperationName);
 				break;
 			default:
-				result.B();
+				result.ClearContent();
 				break;
 			}
 		}
@@ -1080,18 +1080,18 @@ namespace Ixvazo {
 			// The default field list is added only when the caller has not already asked for
 			// specific fields.
 			if (!HasHeader(ResponseHeaders, "fields")) {
-				AddResponseHeader("fields", defaultResourceFields.H());
+				AddResponseHeader("fields", defaultResourceFields.ToText());
 			}
 			try {
 				keepRequestState = true;
-				SendRequest(url.H(), AccessCompany, "");
+				SendRequest(url.ToText(), AccessCompany, "");
 			} catch (PgpException error) {
 				// HandleErrorBody raises PlatformUnavailableError when the server error mentions
 				// "[trashed]". In that case the item is fetched again from its trash URL; any
 				// other error propagates.
 				if (error.E() == SecurityProvider.PlatformUnavailableError) {
-					url.r("/trash");
-					SendRequest(url.H(), AccessCompany, "");
+					url.Add("/trash");
+					SendRequest(url.ToText(), AccessCompany, "");
 				}
 				else  {
 					throw;
@@ -1120,47 +1120,47 @@ namespace Ixvazo {
 		private void SyncStateName(int state, TextBuffer result) {
 			switch (state) {
 			case AccessCompany:
-				result.m(SyncedStateName);
+				result.SetContent(SyncedStateName);
 				break;
 			case AccessCollaborators:
-				result.m(NotSyncedStateName);
+				result.SetContent(NotSyncedStateName);
 				break;
 			default:
-				result.B();
+				result.ClearContent();
 				break;
 			}
 		}
 		private void ThumbnailFormatName(int format, TextBuffer result) {
 			if (format == AccessCompany) {
-				result.m(PngExtension);
+				result.SetContent(PngExtension);
 			}
 			else  {
-				result.m(JpgExtension);
+				result.SetContent(JpgExtension);
 			}
 		}
 		private void ThumbnailSizeName(int size, TextBuffer result) {
 			switch (size) {
 			case AccessCompany:
-				result.m(ThumbnailSize64Text);
+				result.SetContent(ThumbnailSize64Text);
 				break;
 			case AccessCollaborators:
-				result.m(ThumbnailSize94Text);
+				result.SetContent(ThumbnailSize94Text);
 				break;
 			case ThumbnailSize128:
-				result.m(ThumbnailSize128Text);
+				result.SetContent(ThumbnailSize128Text);
 				break;
 			case ThumbnailSize160:
-				result.m(ThumbnailSize160Text);
+				result.SetContent(ThumbnailSize160Text);
 				break;
 			case ThumbnailSize256:
-				result.m(ThumbnailSize256Text);
+				result.SetContent(ThumbnailSize256Text);
 				break;
 			case ThumbnailSize320:
-				result.m(ThumbnailSize320Text);
+				result.SetContent(ThumbnailSize320Text);
 				break;
 			// Size code 0 and any unknown code give 32.
 			default:
-				result.m(ThumbnailSize32Text);
+				result.SetContent(ThumbnailSize32Text);
 				break;
 			}
 		}
@@ -1198,11 +1198,11 @@ namespace Ixvazo {
 			// Chunked uploads need a base64 digest. Simple uploads take the raw result, converted
 			// as text for Content-MD5.
 			if (encodeBase64) {
-				result.m(StringHelper.wq(StringHelper.a(formWriter.GetFinalResult(), false)));
+				result.SetContent(StringHelper.wq(StringHelper.a(formWriter.GetFinalResult(), false)));
 			}
 			else  {
-				result.O(formWriter.GetFinalResult());
-				result.C();
+				result.SetContent(formWriter.GetFinalResult());
+				result.TrimLeadingWhiteSpace();
 			}
 		}
 		private bool IsFolderId(string resourceId) {
@@ -1213,12 +1213,12 @@ namespace Ixvazo {
 			return GetLength(resourceId) > 2 && CompareOrdinalLength(FileResourcePrefix, resourceId, 2) == 0;
 		}
 		private string EscapePointer(string value) {
-			ContentHeaders.m(value);
+			ContentHeaders.SetContent(value);
 			// JSON Pointer escaping must replace "~" before "/". Otherwise the "~" inside the new
 			// "~1" would be escaped again. For example, "a/b~c" becomes "a~1b~0c".
-			ContentHeaders.xQ("~", "~0");
-			ContentHeaders.xQ("/", "~1");
-			return ContentHeaders.H();
+			ContentHeaders.ReplaceAll("~", "~0");
+			ContentHeaders.ReplaceAll("/", "~1");
+			return ContentHeaders.ToText();
 		}
 		private void ListItems(int listKind, string target) {
 			TextBuffer url = new TextBuffer();
@@ -1235,20 +1235,20 @@ namespace Ixvazo {
 				}
 				// Folder listings (kind 0) page by marker; trash listings (kind 2) page by offset.
 				// A stored marker is only reused if the previous listing was the same kind.
-				isContinuation = lastListingMode == listKind && listMarker.N() > 0;
+				isContinuation = lastListingMode == listKind && listMarker.ByteCount() > 0;
 				if (isContinuation) {
-					AddResponseHeader(listKind == StatusNone ? "marker":"offset", listMarker.H());
+					AddResponseHeader(listKind == StatusNone ? "marker":"offset", listMarker.ToText());
 				}
 				break;
 			case AccessCompany:
-				url.m(SearchUrl);
+				url.SetContent(SearchUrl);
 				AddResponseHeader(wu, target);
 				if (maxSearchResults > 0) {
 					AddResponseIntHeader("limit", maxSearchResults);
 				}
-				isContinuation = searchCursor.N() > 0;
+				isContinuation = searchCursor.ByteCount() > 0;
 				if (isContinuation) {
-					AddResponseHeader("offset", searchCursor.H());
+					AddResponseHeader("offset", searchCursor.ToText());
 				}
 				// Search expects bare folder ids, so the "d:" prefixes are removed from the
 				// ancestor filter in place.
@@ -1256,9 +1256,9 @@ namespace Ixvazo {
 				if (filterIndex > -1) {
 					SortKey filter = (SortKey)searchFilters.Get(filterIndex);
 					TextBuffer folderIds = new TextBuffer();
-					folderIds.m(filter.GetValuePart());
-					folderIds.xQ(UserResourcePrefix, "");
-					filter.SetValuePart(folderIds.H());
+					folderIds.SetContent(filter.GetValuePart());
+					folderIds.ReplaceAll(UserResourcePrefix, "");
+					filter.SetValuePart(folderIds.ToText());
 				}
 				break;
 			case StatusCannotDeleteEditUploadCode:
@@ -1266,18 +1266,18 @@ namespace Ixvazo {
 				if (maxResults > 0) {
 					AddResponseIntHeader("limit", maxResults);
 				}
-				isContinuation = versionOffset.N() > 0;
+				isContinuation = versionOffset.ByteCount() > 0;
 				if (isContinuation) {
-					AddResponseHeader("offset", versionOffset.H());
+					AddResponseHeader("offset", versionOffset.ToText());
 				}
 				break;
 			}
 			// Version listings are requested without the resource field list.
 			if (listKind != StatusCannotDeleteEditUploadCode) {
-				AddResponseHeader("fields", defaultResourceFields.H());
+				AddResponseHeader("fields", defaultResourceFields.ToText());
 			}
 			bodyPending = true;
-			SendRequest(url.H(), AccessCompany, "");
+			SendRequest(url.ToText(), AccessCompany, "");
 			// Pages accumulate only when AccumulatePages is set and this call continues the same
 			// kind of listing. Any other call starts resourceItems afresh.
 			if (!AccumulatePages || lastListingMode != listKind || !isContinuation) {
@@ -1302,14 +1302,14 @@ namespace Ixvazo {
 			lastListingMode = listKind;
 		}
 		private string StripPrefix(string resourceId) {
-			ContentHeaders.m(resourceId);
+			ContentHeaders.SetContent(resourceId);
 			// Only a second character of ':' marks a prefix, so "f:123" becomes "123" and an
 			// unprefixed id is returned unchanged. The shared ContentHeaders buffer is
 			// overwritten, so callers must copy the result before the next such call.
-			if (ContentHeaders.rC(AccessCompany) == ':') {
-				ContentHeaders.rl(2);
+			if (ContentHeaders.GetCharAt(AccessCompany) == ':') {
+				ContentHeaders.RemoveFirst(2);
 			}
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		private void ParseAccount(SessionState2 account) {
 			if (ParseIntLenient("/json/address")) {
@@ -1350,7 +1350,7 @@ namespace Ixvazo {
 				CollectChildTexts(tags);
 				// Tags are joined with commas into the shared buffer before being stored.
 				JoinValues(tags, ",", ContentHeaders);
-				account.SetTag(ContentHeaders.H());
+				account.SetTag(ContentHeaders.ToText());
 			}
 			if (ParseIntLenient("/json/space_amount")) {
 				account.SetLengthLimit(base.GetLongValue());
@@ -1364,10 +1364,10 @@ namespace Ixvazo {
 			base.ApplyConfig(EntriesJsonPath);
 			// Indexes in the entry path format run from 1 to the entry count, inclusive.
 			for (int count = base.StartTimeoutClock(), index = AccessCompany; index <= count; index++) {
-				path.C(EntryIndexJsonPathFormat, new object[] {
+				path.SetFormatted(EntryIndexJsonPathFormat, new object[] {
 										index
 								});
-				ParseMetadataInstance(path.H());
+				ParseMetadataInstance(path.ToText());
 			}
 		}
 		private void ParseMetadataInstance(string path) {
@@ -1375,24 +1375,24 @@ namespace Ixvazo {
 			TextBuffer scope = new TextBuffer();
 			TextBuffer templateKey = new TextBuffer();
 			AddRequestHeader(path, "/$parent");
-			parent.m(base.IsLegacyPlatformSecurity());
+			parent.SetContent(base.IsLegacyPlatformSecurity());
 			// The $parent value is mapped to this class's "f:" and "d:" id prefixes so it matches
 			// resource ids. For example, "file_123" becomes "f:123".
-			parent.xQ("file_", FileResourcePrefix);
-			parent.xQ("folder_", UserResourcePrefix);
+			parent.ReplaceAll("file_", FileResourcePrefix);
+			parent.ReplaceAll("folder_", UserResourcePrefix);
 			AddRequestHeader(path, "/$scope");
-			scope.m(base.IsLegacyPlatformSecurity());
+			scope.SetContent(base.IsLegacyPlatformSecurity());
 			AddRequestHeader(path, "/$template");
-			templateKey.m(base.IsLegacyPlatformSecurity());
+			templateKey.SetContent(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig(path);
 			for (JsonNode node = Session.GetDocumentTree().GetFirstChild(); node != null; node = node.GetNextSibling()) {
 				// Fields whose names begin with '$' are instance bookkeeping, read separately
 				// above, and are not reported as items.
 				if (CompareOrdinalLength("$", node.GetName(), AccessCompany) != TrustUnknown) {
 					FieldMatcher item = new FieldMatcher();
-					item.SetOwnerFilter(parent.H());
-					item.SetNameFilter(scope.H());
-					item.SetValueFilter(templateKey.H());
+					item.SetOwnerFilter(parent.ToText());
+					item.SetNameFilter(scope.ToText());
+					item.SetValueFilter(templateKey.ToText());
 					item.SetGroupFilter(node.GetName());
 					ParseMetadataValue(node, item);
 					metadataOperations.Add(item);
@@ -1417,13 +1417,13 @@ namespace Ixvazo {
 				TextBuffer values = new TextBuffer();
 				for (JsonNode child = node.GetFirstChild(); child != null; child = child.GetNextSibling()) {
 					if (GetLength(child.GetKey()) > TrustUnknown) {
-						if (values.N() > 0) {
-							values.a(',');
+						if (values.ByteCount() > 0) {
+							values.AddChar(',');
 						}
-						values.r(child.GetKey());
+						values.Add(child.GetKey());
 					}
 				}
-				item.SetRegionFilter(values.H());
+				item.SetRegionFilter(values.ToText());
 				break;
 			case 2:
 			case 4:
@@ -1437,17 +1437,17 @@ namespace Ixvazo {
 			TextBuffer path = new TextBuffer();
 			base.ApplyConfig("/json/entries");
 			for (int count = base.StartTimeoutClock(), index = AccessCompany; index <= count; index++) {
-				path.C(EntryIndexJsonPathFormat, new object[] {
+				path.SetFormatted(EntryIndexJsonPathFormat, new object[] {
 										index
 								});
-				AddRequestHeader(path.H(), "/type");
+				AddRequestHeader(path.ToText(), "/type");
 				// Entries of type web_link are skipped and never enter resourceItems.
 				if (CompareOrdinal("web_link", base.IsLegacyPlatformSecurity()) != TrustUnknown) {
 					ContactRecord resource = new ContactRecord();
 					// For version listings the file id is preset, because version entries carry a
 					// version id in place of their own item id.
 					resource.SetZip(fileId);
-					ParseResource(path.H(), resource);
+					ParseResource(path.ToText(), resource);
 					resourceItems.Add(resource);
 					ForwardEntryItem(resource.GetZip(), resource.GetFax(), resource.GetAddress(), resource.GetRank(), resource.GetPhone(), resource.GetNote(), resource.GetCreated(), resource.GetKey(), resource.GetCity(), resource.GetCountry(), resource.GetLocked(), resource.GetLabel());
 				}
@@ -1456,12 +1456,12 @@ namespace Ixvazo {
 		private void ParseResource(string path, ContactRecord resource) {
 			TextBuffer type = new TextBuffer();
 			AddRequestHeader(path, "/type");
-			type.m(base.IsLegacyPlatformSecurity());
-			bool isVersion = type.rr("file_version");
-			if (isVersion||type.rX(TransferBase.S)) {
+			type.SetContent(base.IsLegacyPlatformSecurity());
+			bool isVersion = type.EqualTo("file_version");
+			if (isVersion||type.HasPrefix(TransferBase.S)) {
 				resource.SetRank(AccessOpen);
 			}
-			else if (type.rr("folder")) {
+			else if (type.EqualTo("folder")) {
 				resource.SetRank(AccessCompany);
 			}
 			else  {
@@ -1547,7 +1547,7 @@ namespace Ixvazo {
 				ValueStack tags = new ValueStack();
 				CollectChildTexts(tags);
 				JoinValues(tags, ",", type);
-				resource.SetSuffix(type.H());
+				resource.SetSuffix(type.ToText());
 			}
 			if (ExistsAt(path, "/item_status")) {
 				// An item is treated as trashed whenever item_status is present and is anything
@@ -1577,9 +1577,9 @@ namespace Ixvazo {
 		}
 		private void ParseUploadSession() {
 			base.ApplyConfig("/json/session_endpoints/status");
-			uploadSessionId.m(base.IsLegacyPlatformSecurity());
+			uploadSessionId.SetContent(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig("/json/session_expires_at");
-			uploadSessionExpiry.m(base.IsLegacyPlatformSecurity());
+			uploadSessionExpiry.SetContent(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig("/json/part_size");
 			FragmentSize = base.GetIntValue();
 			base.ApplyConfig("/json/num_parts_processed");
@@ -1592,9 +1592,9 @@ namespace Ixvazo {
 		private string AddPrefix(string id, bool isFile) {
 			// Uses the same shared buffer as StripPrefix and EscapePointer. The returned string is
 			// read before any later call reuses it.
-			ContentHeaders.m(isFile ? FileResourcePrefix : UserResourcePrefix);
-			ContentHeaders.r(id);
-			return ContentHeaders.H();
+			ContentHeaders.SetContent(isFile ? FileResourcePrefix : UserResourcePrefix);
+			ContentHeaders.Add(id);
+			return ContentHeaders.ToText();
 		}
 		private void CreateUploadSession(string url, string body) {
 			uploadResumed = true;
@@ -1604,18 +1604,18 @@ namespace Ixvazo {
 		}
 		private void ListUploadedParts(TextBuffer parts) {
 			TextBuffer url = new TextBuffer();
-			CheckNotEmpty(uploadSessionId.H(), "ResumeURL must be set before attempting to retrieve list of already uploaded fragments.");
-			url.m(uploadSessionId.H());
-			url.r("/parts");
+			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before attempting to retrieve list of already uploaded fragments.");
+			url.SetContent(uploadSessionId.ToText());
+			url.Add("/parts");
 			SetContentType("");
-			parts.B();
+			parts.ClearContent();
 			TextBuffer chunk = new TextBuffer();
 			do {
 				uploadResumed = true;
-				if (chunk.N() > 0) {
-					AddResponseHeader("offset", chunk.H());
+				if (chunk.ByteCount() > 0) {
+					AddResponseHeader("offset", chunk.ToText());
 				}
-				SendRequest(url.H(), AccessCompany, "");
+				SendRequest(url.ToText(), AccessCompany, "");
 				Session.SetShowXText(true);
 				if (!TryReadValue(EntriesJsonPath, chunk)) {
 					throw new PgpException(TransferBase.W, "Failed to commit resumable upload.");
@@ -1623,22 +1623,22 @@ namespace Ixvazo {
 				// Keeps only the text between the outer '[' and ']' of the entries array. Pages
 				// can then be joined with commas into one list, which becomes the "parts" array of
 				// the commit body.
-				chunk.N(chunk.rf('[') + AccessCompany, chunk.rb(']'));
-				chunk.F();
-				if (parts.N() > 0) {
-					parts.a(',');
+				chunk.KeepOnly(chunk.IndexOfChar('[') + AccessCompany, chunk.LastIndexOf(']'));
+				chunk.TrimTrailingWhiteSpace();
+				if (parts.ByteCount() > 0) {
+					parts.AddChar(',');
 				}
-				parts.r(chunk.H());
+				parts.Add(chunk.ToText());
 				// The chunk buffer doubles as the next page offset. An empty result from
 				// ReadNextOffset ends the loop.
 				ReadNextOffset(chunk);
-			} while (chunk.N() > 0);
+			} while (chunk.ByteCount() > 0);
 		}
 		private void UploadResource(ContactRecord resource, bool isUpdate) {
 			// Resuming requires both transfer events and a non-zero StartByte. It also needs the
 			// session URL kept from the earlier session.
 			bool resuming = AllowTransferEventOnly && StartByte > 0L;
-			if (resuming && uploadSessionId.N() == 0) {
+			if (resuming && uploadSessionId.ByteCount() == 0) {
 				throw new PgpException(TransferBase.f, "UploadSessionId must be set before attempting to resume an upload.");
 			}
 			GetRequestUrl();
@@ -1655,9 +1655,9 @@ namespace Ixvazo {
 				// in finally.
 				if (HasEncryptionInput()) {
 					GetTempPathFile(tempFile);
-					EncryptOrDecrypt(tempFile.H(), true, uploadContent, downloadTarget);
+					EncryptOrDecrypt(tempFile.ToText(), true, uploadContent, downloadTarget);
 					encrypted = true;
-					length = GetRemoteFileSize(tempFile.H());
+					length = GetRemoteFileSize(tempFile.ToText());
 				}
 			}
 			// A chunked upload session is used when resuming, or when transfer events are enabled
@@ -1673,8 +1673,8 @@ namespace Ixvazo {
 			TextBuffer savedContentType = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			try {
-				savedContentType.m(GetContentType());
-				savedHeaders.m(GetOtherHeaders());
+				savedContentType.SetContent(GetContentType());
+				savedHeaders.SetContent(GetOtherHeaders());
 				GetEncodeUrl();
 				verboseLogging = true;
 				TextBuffer attributes = new TextBuffer();
@@ -1691,9 +1691,9 @@ namespace Ixvazo {
 						}
 					}
 					else {
-						WriteElementIfPresent("content_modified_at", clientModifiedTime.H(), AccessCollaborators);
+						WriteElementIfPresent("content_modified_at", clientModifiedTime.ToText(), AccessCollaborators);
 						if (!isUpdate) {
-							WriteElementIfPresent("content_created_at", clientCreatedTime.H(), AccessCollaborators);
+							WriteElementIfPresent("content_created_at", clientCreatedTime.ToText(), AccessCollaborators);
 							SetupSession.WritePropertyName("parent");
 							SetupSession.WriteStartObject();
 							WriteElement("id", StripPrefix(resource.GetPager()));
@@ -1701,47 +1701,47 @@ namespace Ixvazo {
 						}
 					}
 					SetupSession.WriteEndObject();
-					attributes.m(SetupSession.GetOutputText());
+					attributes.SetContent(SetupSession.GetOutputText());
 					// An empty attribute object is dropped, so the multipart form carries no
 					// attributes part.
-					if (attributes.rr("{}")) {
-						attributes.B();
+					if (attributes.EqualTo("{}")) {
+						attributes.ClearContent();
 					}
 				}
 				TextBuffer url = new TextBuffer();
-				url.m(UploadBaseUrl);
+				url.SetContent(UploadBaseUrl);
 				// An update posts to the file's own URL; a new file posts to the collection URL.
 				if (isUpdate && !resuming) {
-					url.P("/%s", new object[] {
+					url.AddFormatted("/%s", new object[] {
 											StripPrefix(resource.GetZip())
 									});
 				}
 				if (chunked) {
 					if (!resuming) {
-						url.r("/upload_sessions");
-						CreateUploadSession(url.H(), attributes.H());
+						url.Add("/upload_sessions");
+						CreateUploadSession(url.ToText(), attributes.ToText());
 					}
 					if (streamPosition > -1L) {
 						SetCloseStreamAfterTransfer(false);
 					}
-					ProcessTransfer(length, uploadContent, tempFile.H());
+					ProcessTransfer(length, uploadContent, tempFile.ToText());
 					ByteBuffer3 noData = new ByteBuffer3();
 					TextBuffer headers = new TextBuffer();
 					TextBuffer digest = new TextBuffer();
 					// Rewinds the stream before hashing the whole content for the commit's Digest
 					// header.
 					SeekUploadStream(streamPosition);
-					ComputeDigest(noData, tempFile.H(), closeInput, true, digest);
-					headers.C("Digest: sha=%s\r\n", new object[] {
-											digest.H()
+					ComputeDigest(noData, tempFile.ToText(), closeInput, true, digest);
+					headers.SetFormatted("Digest: sha=%s\r\n", new object[] {
+											digest.ToText()
 									});
 					// On update, the commit is made conditional on the etag read earlier.
 					if (isUpdate && GetLength(resource.GetCity()) > 0) {
-						headers.P("If-Match: %s\r\n", new object[] {
+						headers.AddFormatted("If-Match: %s\r\n", new object[] {
 												resource.GetCity()
 										});
 					}
-					SetOtherHeaders(headers.H());
+					SetOtherHeaders(headers.ToText());
 					SetContentType("application/json");
 					// The Digest header is already built, so the digest buffer is reused to
 					// collect the uploaded parts list.
@@ -1749,32 +1749,32 @@ namespace Ixvazo {
 					SetContentType("application/json");
 					base.UpdateDelayClock();
 					SetupSession.WriteStartObject();
-					if (clientModifiedTime.N() > 0) {
+					if (clientModifiedTime.ByteCount() > 0) {
 						SetupSession.WritePropertyName("attributes");
 						SetupSession.WriteStartObject();
-						WriteElement("content_modified_at", clientModifiedTime.H());
+						WriteElement("content_modified_at", clientModifiedTime.ToText());
 						SetupSession.WriteEndObject();
 					}
 					SetupSession.WritePropertyName("parts");
 					SetupSession.WriteStartArray();
-					SetupSession.WriteStringValue(digest.H());
+					SetupSession.WriteStringValue(digest.ToText());
 					SetupSession.WriteEndArray();
 					SetupSession.WriteEndObject();
-					url.m(uploadSessionId.H());
-					url.r("/commit");
+					url.SetContent(uploadSessionId.ToText());
+					url.Add("/commit");
 					uploadResumed = true;
-					SendRequest(url.H(), AccessCollaborators, SetupSession.GetOutputText());
+					SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
 					return;
 				}
-				url.r("/content");
-				UploadMultipart(url.H(), resource.GetFax(), isUpdate ? resource.GetCity() : "", attributes, tempFile.H());
+				url.Add("/content");
+				UploadMultipart(url.ToText(), resource.GetFax(), isUpdate ? resource.GetCity() : "", attributes, tempFile.ToText());
 			}
 			finally {
 				if (encrypted) {
-					DeleteLocalFile(tempFile.H());
+					DeleteLocalFile(tempFile.ToText());
 				}
-				SetContentType(savedContentType.H());
-				SetOtherHeaders(savedHeaders.H());
+				SetContentType(savedContentType.ToText());
+				SetOtherHeaders(savedHeaders.ToText());
 				verboseLogging = false;
 				ResetAfterTransfer();
 				// Restores the input-closing mode captured before the upload began.
@@ -1791,7 +1791,7 @@ namespace Ixvazo {
 			xK("version", version);
 			AddResponseHeader("fields", "size");
 			try {
-				SendRequest(url.H(), AccessCompany, "");
+				SendRequest(url.ToText(), AccessCompany, "");
 				if (ParseIntLenient("/json/size")) {
 					size = base.GetLongValue();
 				}
@@ -1804,13 +1804,13 @@ namespace Ixvazo {
 			TextBuffer buffer = new TextBuffer();
 			base.UpdateDelayClock();
 			SetupSession.WriteStartObject();
-			buffer.m(StripPrefix(resource.GetPager()));
+			buffer.SetContent(StripPrefix(resource.GetPager()));
 			// A parent is written only when the record holds one, so an update without a parent
 			// leaves the item where it is.
-			if (buffer.N() > 0) {
+			if (buffer.ByteCount() > 0) {
 				SetupSession.WritePropertyName("parent");
 				SetupSession.WriteStartObject();
-				WriteElement("id", buffer.H());
+				WriteElement("id", buffer.ToText());
 				SetupSession.WriteEndObject();
 			}
 			if (nameOnly) {
@@ -1825,7 +1825,7 @@ namespace Ixvazo {
 				// Only folders carry a sync state.
 				if (resource.GetRank() == AccessCompany) {
 					SyncStateName(resource.GetWeight(), buffer);
-					WriteElementIfPresent("sync_state", buffer.H(), AccessCollaborators);
+					WriteElementIfPresent("sync_state", buffer.ToText(), AccessCollaborators);
 				}
 			}
 			SetupSession.WriteEndObject();
@@ -1833,20 +1833,20 @@ namespace Ixvazo {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			BuildResourceUrl("", resource.GetZip(), url);
-			savedHeaders.m(GetOtherHeaders());
+			savedHeaders.SetContent(GetOtherHeaders());
 			if (GetLength(resource.GetCity()) > 0) {
-				headers.C("If-Match: %s\r\n", new object[] {
+				headers.SetFormatted("If-Match: %s\r\n", new object[] {
 										resource.GetCity()
 								});
 			}
 			try {
 				uploadResumed = true;
-				SetOtherHeaders(headers.H());
-				AddResponseHeader("fields", defaultResourceFields.H());
-				SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
+				SetOtherHeaders(headers.ToText());
+				AddResponseHeader("fields", defaultResourceFields.ToText());
+				SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
 			}
 			finally {
-				SetOtherHeaders(savedHeaders.H());
+				SetOtherHeaders(savedHeaders.ToText());
 				ResetAfterTransfer();
 			}
 		}
@@ -1863,15 +1863,15 @@ namespace Ixvazo {
 				AccessName(createLinkAccessLevel, access);
 				SetupSession.WritePropertyName(SharedLinkFieldName);
 				SetupSession.WriteStartObject();
-				WriteElement("access", access.H());
-				WriteElementIfPresent("unshared_at", sharedLinkExpiration.H(), AccessCollaborators);
+				WriteElement("access", access.ToText());
+				WriteElementIfPresent("unshared_at", sharedLinkExpiration.ToText(), AccessCollaborators);
 				// The literal "null" clears an existing password; an empty value leaves the
 				// password unchanged.
-				if (sharedLinkPassword.rr("null")) {
+				if (sharedLinkPassword.EqualTo("null")) {
 					SetAuthorizationString("password");
 				}
-				else if (sharedLinkPassword.N() > 0) {
-					WriteElement("password", sharedLinkPassword.H());
+				else if (sharedLinkPassword.ByteCount() > 0) {
+					WriteElement("password", sharedLinkPassword.ToText());
 				}
 				// Download permission is not sent for collaborator-only links.
 				if (createLinkAccessLevel != AccessCollaborators) {
@@ -1887,7 +1887,7 @@ namespace Ixvazo {
 			BuildResourceUrl("", resourceId, url);
 			AddResponseHeader("fields", SharedLinkFieldName);
 			uploadResumed = true;
-			SendRequest(url.H(), ThumbnailSize256, SetupSession.GetOutputText());
+			SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		private void UploadMultipart(string url, string fileName, string etag, TextBuffer attributes, string filePath) {
 			TextBuffer headers = new TextBuffer();
@@ -1896,21 +1896,21 @@ namespace Ixvazo {
 				ByteBuffer3 noData = new ByteBuffer3();
 				TextBuffer digest = new TextBuffer();
 				ComputeDigest(noData, filePath, false, false, digest);
-				headers.C("Content-MD5: %s\r\n", new object[] {
-										digest.H()
+				headers.SetFormatted("Content-MD5: %s\r\n", new object[] {
+										digest.ToText()
 								});
 			}
 			if (GetLength(etag) > 0) {
-				headers.P("If-Match: %s\r\n", new object[] {
+				headers.AddFormatted("If-Match: %s\r\n", new object[] {
 										etag
 								});
 			}
 			multipartBody.OpenRecordFile();
-			if (attributes.N() > 0) {
+			if (attributes.ByteCount() > 0) {
 				MimePart2 attributesPart = new MimePart2();
 				attributesPart.SetEncodingIndex(4);
 				attributesPart.SetHeadersFromString(AttributesPartHeader);
-				attributesPart.SetData(attributes.I());
+				attributesPart.SetData(attributes.ToByteArray());
 				multipartBody.GetParts().AddItem(attributesPart);
 			}
 			filePart = new MimePart2();
@@ -1927,34 +1927,34 @@ namespace Ixvazo {
 				filePart.Data = uploadContent.GetBytes();
 			}
 			TextBuffer partHeaders = new TextBuffer();
-			partHeaders.C(FilePartHeaderFormat, new object[] {
+			partHeaders.SetFormatted(FilePartHeaderFormat, new object[] {
 									fileName
 							});
 			filePart.SetEncodingIndex(4);
-			filePart.SetHeadersFromString(partHeaders.H());
+			filePart.SetHeadersFromString(partHeaders.ToText());
 			multipartBody.GetParts().AddItem(filePart);
 			bool useTempFile = false;
 			try {
 				// With UploadTempFile set, the form body is built in that file and sent from it,
 				// and the file is deleted afterwards. Otherwise the body is built in memory.
-				if (uploadTempFile.N() > 0) {
+				if (uploadTempFile.ByteCount() > 0) {
 					useTempFile = true;
-					multipartBody.SetTempFilePath(uploadTempFile.H());
+					multipartBody.SetTempFilePath(uploadTempFile.ToText());
 					multipartBody.GetCharsetModeValue();
-					SetLocalPath(uploadTempFile.H());
+					SetLocalPath(uploadTempFile.ToText());
 				}
 				else  {
 					multipartBody.GetActiveThread();
 				}
 				TextBuffer contentType = new TextBuffer();
-				contentType.C("multipart/form-data; boundary=\"%s\"", new object[] {
+				contentType.SetFormatted("multipart/form-data; boundary=\"%s\"", new object[] {
 										multipartBody.GetBoundary()
 								});
-				SetContentType(contentType.H());
-				SetOtherHeaders(headers.H());
+				SetContentType(contentType.ToText());
+				SetOtherHeaders(headers.ToText());
 				uploadResumed = true;
 				if (useTempFile) {
-					EnterProgress(GetRemoteFileSize(uploadTempFile.H()));
+					EnterProgress(GetRemoteFileSize(uploadTempFile.ToText()));
 					SendRequest(url, AccessCollaborators, "");
 				}
 				else  {
@@ -1965,7 +1965,7 @@ namespace Ixvazo {
 			}
 			finally {
 				if (useTempFile) {
-					DeleteLocalFile(uploadTempFile.H());
+					DeleteLocalFile(uploadTempFile.ToText());
 				}
 			}
 		}
@@ -1977,22 +1977,22 @@ namespace Ixvazo {
 			// Each part carries an inclusive byte range and its own base64 SHA digest. For
 			// example, StartByte 0 with a 1000-byte chunk of a 5000-byte file gives "bytes
 			// 0-999/5000", and the next part then starts at 1000.
-			headers.C("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] {
+			headers.SetFormatted("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] {
 								StartByte,
 								StartByte + chunk.ByteCount() - AccessCompany,
 								totalLength,
-								digest.H()
+								digest.ToText()
 						});
-			SetOtherHeaders(headers.H());
+			SetOtherHeaders(headers.ToText());
 			SetContentType("application/octet-stream");
-			SendBytes(uploadSessionId.H(), ThumbnailSize256, chunk.GetBytes(), chunk.ByteCount(), true);
+			SendBytes(uploadSessionId.ToText(), ThumbnailSize256, chunk.GetBytes(), chunk.ByteCount(), true);
 			// StartByte is only advanced after SendBytes returns. If a part fails, the next
 			// attempt starts from that same part's offset.
 			StartByte += chunk.ByteCount();
 		}
 		private void BuildRequestUrl(string url, TextBuffer result) {
-			result.m(url);
-			result.O();
+			result.SetContent(url);
+			result.TrimWhiteSpace();
 			int queryStart;
 			// Search filters are added as query parameters only for ordinary requests. Upload
 			// session, commit and link calls set uploadResumed to keep them out.
@@ -2005,38 +2005,38 @@ namespace Ixvazo {
 			// Any query string already in the URL is split into name=value pairs and re-added as
 			// parameters. This lets every parameter be emitted from one list, with '?' before the
 			// first and '&' before the rest.
-			queryStart = result.rf('?');
+			queryStart = result.IndexOfChar('?');
 			if (queryStart > -1) {
 				ValueStack pairs = new ValueStack();
-				ParseValues(result.rO(queryStart + AccessCompany), "&", pairs);
-				result.N(TrustUnknown, queryStart);
+				ParseValues(result.GetTextFrom(queryStart + AccessCompany), "&", pairs);
+				result.KeepOnly(TrustUnknown, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int index = 0; index < pairs.Count(); index++) {
-					name.m(pairs.ItemAsText(index));
-					int separator = name.rf('=');
-					if (separator < 0 || separator >= name.N() - AccessCompany) {
-						value.B();
+					name.SetContent(pairs.ItemAsText(index));
+					int separator = name.IndexOfChar('=');
+					if (separator < 0 || separator >= name.ByteCount() - AccessCompany) {
+						value.ClearContent();
 					}
 					else {
 						// A pair that starts with '=' has no name and is dropped.
 						if (separator > 0) {
-							value.m(name.rO(separator + AccessCompany));
-							name.N(TrustUnknown, separator);
+							value.SetContent(name.GetTextFrom(separator + AccessCompany));
+							name.KeepOnly(TrustUnknown, separator);
 						}
 						else {
 							continue;
 						}
 					}
-					AddResponseHeader(name.H(), value.H());
+					AddResponseHeader(name.ToText(), value.ToText());
 				}
 			}
 			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
 				SortKey parameter = (SortKey)ResponseHeaders.Get(index);
-				result.a(index > TrustUnknown ? '&' : '?');
-				result.KI(parameter.GetKeyPart());
-				result.a('=');
-				result.KI(parameter.GetValuePart());
+				result.AddChar(index > TrustUnknown ? '&' : '?');
+				result.AddUrlEncoded(parameter.GetKeyPart());
+				result.AddChar('=');
+				result.AddUrlEncoded(parameter.GetValuePart());
 			}
 		}
 		protected internal override void SendBytes(string url, int method, byte[] data, int length, bool flag) {
@@ -2049,17 +2049,17 @@ namespace Ixvazo {
 				// With bodyPending set, the request goes out with an empty content type. The
 				// previous type is restored in finally, and only if it was non-empty.
 				if (bodyPending) {
-					savedContentType.m(GetContentType());
+					savedContentType.SetContent(GetContentType());
 					SetContentType("");
 				}
 				BuildRequestUrl(url, requestUrl);
-				SetUrl(requestUrl.H());
+				SetUrl(requestUrl.ToText());
 				SetPostDataRange(data, TrustUnknown, length);
 				ExecuteRequest(method, flag);
 			}
 			finally {
-				if (savedContentType.N() > 0) {
-					SetContentType(savedContentType.H());
+				if (savedContentType.ByteCount() > 0) {
+					SetContentType(savedContentType.ToText());
 				}
 				if (!verboseLogging) {
 					GetEncodeUrl();
@@ -2082,14 +2082,14 @@ namespace Ixvazo {
 			TextBuffer message = new TextBuffer();
 			base.GetPostDataAfterNegotiate();
 			try {
-				Session.SetInputText(response.H());
+				Session.SetInputText(response.ToText());
 				Session.ProcessInput();
 				Session.SetFilterPath("/json/code");
-				message.C("Server Error [%s]", new object[] {
+				message.SetFormatted("Server Error [%s]", new object[] {
 										base.IsLegacyPlatformSecurity()
 								});
 				if (ParseIntLenient("/json/message")) {
-					message.P(": %s", new object[] {
+					message.AddFormatted(": %s", new object[] {
 												base.IsLegacyPlatformSecurity()
 										});
 				}
@@ -2097,19 +2097,19 @@ namespace Ixvazo {
 			catch (System.Exception) {
 				// If the body is not parseable JSON, this fixed message is used, and it then falls
 				// through to the generic error code.
-				message.m("Unable to parse the response error from the received data.");
+				message.SetContent("Unable to parse the response error from the received data.");
 			}
 			// Authorization failures map to code 603, trashed items to PlatformUnavailableError,
 			// and everything else to the generic error. Matching is on substrings of "Server Error
 			// [code]: message".
-			if (message.rD("unauthorized") || message.rD("invalid_grant") || message.rD("access_denied_insufficient_permissions")) {
-				throw new PgpException(603, message.H());
+			if (message.ContainsText("unauthorized") || message.ContainsText("invalid_grant") || message.ContainsText("access_denied_insufficient_permissions")) {
+				throw new PgpException(603, message.ToText());
 			}
-			else if (message.rD("[trashed]")) {
-				throw new PgpException(SecurityProvider.PlatformUnavailableError, message.H());
+			else if (message.ContainsText("[trashed]")) {
+				throw new PgpException(SecurityProvider.PlatformUnavailableError, message.ToText());
 			}
 			else  {
-				throw new PgpException(TransferBase.W, message.H());
+				throw new PgpException(TransferBase.W, message.ToText());
 			}
 		}
 		public override void ReportBits(int first, int second, bool[] bits) {

@@ -42,7 +42,7 @@ namespace Ixvazo
         /// Sets the charset used by the text members from here on. A blank or unknown name selects
         /// the platform default encoding.
         /// </summary>
-        internal void X(string charsetName)
+        internal void SetCharset(string charsetName)
         {
             charset = null;
             if (charsetName == null || charsetName.Length == 0)
@@ -98,14 +98,14 @@ namespace Ixvazo
 
         // Clearing
 
-        internal void H()
+        internal void ClearContent()
         {
             length = 0;
         }
 
         internal void Clear()
         {
-            H();
+            ClearContent();
         }
 
         // Contents
@@ -113,7 +113,7 @@ namespace Ixvazo
         /// <summary>
         /// Returns a copy of the contents.
         /// </summary>
-        internal byte[] r()
+        internal byte[] CopyContents()
         {
             byte[] result = new byte[length];
             Buffer.BlockCopy(buffer, 0, result, 0, length);
@@ -122,12 +122,12 @@ namespace Ixvazo
 
         internal byte[] ToArray()
         {
-            return r();
+            return CopyContents();
         }
 
         internal byte[] ToByteArray()
         {
-            return r();
+            return CopyContents();
         }
 
         /// <summary>
@@ -143,40 +143,40 @@ namespace Ixvazo
             return buffer;
         }
 
-        internal string U()
+        internal string GetText()
         {
             return TextEncoding.GetString(buffer, 0, length);
         }
 
         internal string ToText()
         {
-            return U();
+            return GetText();
         }
 
         internal string w()
         {
-            return U();
+            return GetText();
         }
 
-        internal string kj(int start, int end) { return TextEncoding.GetString(buffer, start, end - start); }
+        internal string GetText(int start, int end) { return TextEncoding.GetString(buffer, start, end - start); }
 
         /// <summary>
         /// Replaces the contents with a copy of data.
         /// </summary>
-        internal ByteBuffer2 K(byte[] data)
+        internal ByteBuffer2 SetContent(byte[] data)
         {
-            H();
-            return O(data);
+            ClearContent();
+            return AddBytes(data);
         }
 
         internal ByteBuffer2 Load(byte[] data)
         {
-            return K(data);
+            return SetContent(data);
         }
 
         // Appending
 
-        internal ByteBuffer2 O(byte[] data)
+        internal ByteBuffer2 AddBytes(byte[] data)
         {
             if (data == null)
             {
@@ -187,45 +187,45 @@ namespace Ixvazo
 
         internal ByteBuffer2 Append(byte[] data)
         {
-            return O(data);
+            return AddBytes(data);
         }
 
         internal ByteBuffer2 Write(byte[] data)
         {
-            return O(data);
+            return AddBytes(data);
         }
 
         internal ByteBuffer2 C(byte[] data)
         {
-            return O(data);
+            return AddBytes(data);
         }
 
         internal ByteBuffer2 AppendBytes(byte[] data)
         {
-            return O(data);
+            return AddBytes(data);
         }
 
         internal ByteBuffer2 AppendTerminator(byte[] data)
         {
-            return O(data);
+            return AddBytes(data);
         }
 
         /// <summary>
         /// Appends data[start..end).
         /// </summary>
-        internal ByteBuffer2 I(byte[] data, int start, int end)
+        internal ByteBuffer2 AppendBetween(byte[] data, int start, int end)
         {
             return AppendRange(data, start, end - start);
         }
 
         internal ByteBuffer2 Append(byte[] data, int start, int end)
         {
-            return I(data, start, end);
+            return AppendBetween(data, start, end);
         }
 
         internal ByteBuffer2 Write(byte[] data, int start, int end)
         {
-            return I(data, start, end);
+            return AppendBetween(data, start, end);
         }
 
         /// <summary>
@@ -256,33 +256,33 @@ namespace Ixvazo
             return this;
         }
 
-        internal ByteBuffer2 j(string text)
+        internal ByteBuffer2 Add(string text)
         {
             if (text == null)
             {
                 return this;
             }
-            return O(TextEncoding.GetBytes(text));
+            return AddBytes(TextEncoding.GetBytes(text));
         }
 
         internal ByteBuffer2 Append(string text)
         {
-            return j(text);
+            return Add(text);
         }
 
         /// <summary>
         /// Replaces the contents with text.
         /// </summary>
-        internal ByteBuffer2 N(string text)
+        internal ByteBuffer2 SetContent(string text)
         {
-            H();
-            return j(text);
+            ClearContent();
+            return Add(text);
         }
 
         /// <summary>
         /// Appends the low 8 bits of value.
         /// </summary>
-        internal ByteBuffer2 ba(int value)
+        internal ByteBuffer2 AddByte(int value)
         {
             EnsureCapacity(length + 1);
             buffer[length++] = (byte)value;
@@ -291,27 +291,27 @@ namespace Ixvazo
 
         internal ByteBuffer2 AppendByte(int value)
         {
-            return ba(value);
+            return AddByte(value);
         }
 
         internal ByteBuffer2 E(int value)
         {
-            return ba(value);
+            return AddByte(value);
         }
 
         internal ByteBuffer2 Append(int value)
         {
-            return ba(value);
+            return AddByte(value);
         }
 
         internal ByteBuffer2 Write(int value)
         {
-            return ba(value);
+            return AddByte(value);
         }
 
         internal ByteBuffer2 WriteByte(int value)
         {
-            return ba(value);
+            return AddByte(value);
         }
 
         /// <summary>
@@ -321,27 +321,27 @@ namespace Ixvazo
         {
             for (int shift = (count - 1) * 8; shift >= 0; shift -= 8)
             {
-                ba(value >> shift);
+                AddByte(value >> shift);
             }
             return this;
         }
 
         internal ByteBuffer2 WriteString(string text)
         {
-            return j(text);
+            return Add(text);
         }
 
         /// <summary>
         /// Appends the number as decimal text.
         /// </summary>
-        internal ByteBuffer2 Q(long value)
+        internal ByteBuffer2 AppendNumber(long value)
         {
-            return j(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            return Add(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         // Reading
 
-        internal byte bj(int index)
+        internal byte GetByteAt(int index)
         {
             if (index < 0 || index >= length)
             {
@@ -352,18 +352,18 @@ namespace Ixvazo
 
         internal byte ByteAt(int index)
         {
-            return bj(index);
+            return GetByteAt(index);
         }
 
         internal byte GetByte(int index)
         {
-            return bj(index);
+            return GetByteAt(index);
         }
 
         /// <summary>
         /// Returns a copy of bytes [start..end).
         /// </summary>
-        internal byte[] V(int start, int end)
+        internal byte[] CopyRange(int start, int end)
         {
             if (end > length)
             {
@@ -384,17 +384,17 @@ namespace Ixvazo
 
         internal byte[] ExtractBytes(int start, int end)
         {
-            return V(start, end);
+            return CopyRange(start, end);
         }
 
         internal byte[] Slice(int start, int end)
         {
-            return V(start, end);
+            return CopyRange(start, end);
         }
 
         internal byte[] SubArray(int start, int end)
         {
-            return V(start, end);
+            return CopyRange(start, end);
         }
 
         /// <summary>
@@ -402,17 +402,17 @@ namespace Ixvazo
         /// </summary>
         internal byte[] bO(int start)
         {
-            return V(start, length);
+            return CopyRange(start, length);
         }
 
         internal byte[] GetTail(int start)
         {
-            return V(start, length);
+            return CopyRange(start, length);
         }
 
         internal byte[] SliceFrom(int start)
         {
-            return V(start, length);
+            return CopyRange(start, length);
         }
 
         // Removing
@@ -420,7 +420,7 @@ namespace Ixvazo
         /// <summary>
         /// Removes bytes [start..end).
         /// </summary>
-        internal ByteBuffer2 F(int start, int end)
+        internal ByteBuffer2 RemoveBetween(int start, int end)
         {
             if (end > length)
             {
@@ -441,18 +441,18 @@ namespace Ixvazo
 
         internal ByteBuffer2 Remove(int start, int end)
         {
-            return F(start, end);
+            return RemoveBetween(start, end);
         }
 
         internal ByteBuffer2 RemoveRange(int start, int end)
         {
-            return F(start, end);
+            return RemoveBetween(start, end);
         }
 
         /// <summary>
         /// Drops the last count bytes.
         /// </summary>
-        internal void bX(int count)
+        internal void RemoveLast(int count)
         {
             length = count >= length ? 0 : length - count;
         }
@@ -460,35 +460,35 @@ namespace Ixvazo
         /// <summary>
         /// Replaces every occurrence of pattern, scanning left to right, with replacement.
         /// </summary>
-        internal ByteBuffer2 N(byte[] pattern, byte[] replacement)
+        internal ByteBuffer2 ReplaceAll(byte[] pattern, byte[] replacement)
         {
             if (pattern == null || pattern.Length == 0)
             {
                 return this;
             }
-            byte[] source = r();
+            byte[] source = CopyContents();
             length = 0;
             int from = 0;
             for (int at; (at = IndexOf(source, pattern, from, source.Length)) >= 0; from = at + pattern.Length)
             {
-                H(source, from, at - from).O(replacement);
+                AppendRange(source, from, at - from).AddBytes(replacement);
             }
-            return H(source, from, source.Length - from);
+            return AppendRange(source, from, source.Length - from);
         }
 
         // Searching
 
-        internal int bN(byte[] pattern)
+        internal int IndexOfBytes(byte[] pattern)
         {
             return IndexOf(buffer, pattern, 0, length);
         }
 
         internal int IndexOf(byte[] pattern)
         {
-            return bN(pattern);
+            return IndexOfBytes(pattern);
         }
 
-        internal bool bK(byte[] prefix)
+        internal bool HasPrefix(byte[] prefix)
         {
             if (prefix == null || prefix.Length > length)
             {

@@ -65,7 +65,7 @@ namespace Ixvazo
 				{
 					// When no byte is available to pick the choice, the choice stays unresolved
 					// for the next call.
-					EncodedBytes.I(data, start, offset);
+					EncodedBytes.AppendBetween(data, start, offset);
 					return offset;
 				}
 				if (this.ReadByte(data, offset) == 160)
@@ -99,7 +99,7 @@ namespace Ixvazo
 				contentLength = Certificate.contentLength;
 				complete = Certificate.complete;
 			}
-			EncodedBytes.I(data, start, offset);
+			EncodedBytes.AppendBetween(data, start, offset);
 			return offset;
 		}
 
@@ -109,9 +109,9 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] IsIncludeHeader()
 		{
-			if (complete && EncodedBytes.a() > 0)
+			if (complete && EncodedBytes.GetLength() > 0)
 			{
-				return EncodedBytes.r();
+				return EncodedBytes.CopyContents();
 			}
 			return GetEncoded();
 		}

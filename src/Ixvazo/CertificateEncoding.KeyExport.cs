@@ -75,8 +75,8 @@ namespace Ixvazo
                 tmp = new BerCodec(certReqInfo);
                 tmp.SkipElements(1);
                 X509CsrCri = StringHelper.a(certReqInfo, 0, tmp.GetOffset());
-                if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.y.l), CryptoUtilities.TrimLeadingZero(req.b.content),
-                  X509CsrCri, GetHashAlgorithmName(req.l.y.Value)))
+                if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.RequestInfo.SubjectPublicKeyInfo), CryptoUtilities.TrimLeadingZero(req.Signature.content),
+                  X509CsrCri, GetHashAlgorithmName(req.SignatureAlgorithm.y.Value)))
                 {
                     throw new Exception("Verify Failed.");
                 }
@@ -87,13 +87,13 @@ namespace Ixvazo
             }
 
             // do parse.
-            csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.y.l)));
+            csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
             csr.GetCertificate().SetSecure(true);
-            csr.GetCertificate().SetSessionId(req.y.y.x.ToString() ?? "");
-            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.l.y.Value));
-            csr.GetCertificate().SetResource(ToDistinguishedName(req.y.x.l));
-            csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.y.x.l, true));
-            attr = ToExtensionList(ParseCertificateExtensions(req.y.fiw));
+            csr.GetCertificate().SetSessionId(req.RequestInfo.Version.x.ToString() ?? "");
+            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.SignatureAlgorithm.y.Value));
+            csr.GetCertificate().SetResource(ToDistinguishedName(req.RequestInfo.Subject.l));
+            csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.RequestInfo.Subject.l, true));
+            attr = ToExtensionList(ParseCertificateExtensions(req.RequestInfo.Attributes));
             csr.GetCertificate().SetCertificateStore(attr);
 
             if (info != null && info.Length > 0)
@@ -105,19 +105,19 @@ namespace Ixvazo
                   "        Subject Public Key Info:\n" +
                   "            Public Key Algorithm: {3}\n" +
                   "                Public-Key: ({4} bit)\n" +
-                    DescribePublicKey(req.y.l, "                ", AesBlockSize, "\n") +
+                    DescribePublicKey(req.RequestInfo.SubjectPublicKeyInfo, "                ", AesBlockSize, "\n") +
                   "        Attributes:\n" +
                     FormatRequestedExtensions("        ", attr) +
-                    FormatCertificateExtensions("        ", req.y.fiw) +
+                    FormatCertificateExtensions("        ", req.RequestInfo.Attributes) +
                   "    Signature Algorithm: {5}\n" +
-                    FormatHex(req.b.content, "         ", ":", false, AesBlockSize, "\n");
+                    FormatHex(req.Signature.content, "         ", ":", false, AesBlockSize, "\n");
                 info[0] =
                   tmp.Replace("{0}", csr.GetSignatureAlgorithm())
-                    .Replace("{1}", StringHelper.Hw(req.y.y.x))
+                    .Replace("{1}", StringHelper.Hw(req.RequestInfo.Version.x))
                     .Replace("{2}", csr.GetSubjectNameText())
-                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.y.l.Algorithm.y.Value + ")")
+                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.RequestInfo.SubjectPublicKeyInfo.Algorithm.y.Value + ")")
                     .Replace("{4}", csr.GetVersion().ToString() ?? "")
-                    .Replace("{5}", csr.GetSignature() + " (" + req.l.y.Value + ")");
+                    .Replace("{5}", csr.GetSignature() + " (" + req.SignatureAlgorithm.y.Value + ")");
             }
 
             return csr;
@@ -565,7 +565,7 @@ namespace Ixvazo
             else if (k.KeyType == KeyTypeEdDsa)
             {
                 string comment =
-                    (string)DictionaryHelper.r(k.Properties, "comment");
+                    (string)DictionaryHelper.GetValue(k.Properties, "comment");
 
                 result = new EdDsaKey(k.EdParameters.curveId, k.EdParameters.rawPublicKey, k.EdParameters.rawPrivateKey,
                     (comment == null ? "" : comment), password);
@@ -724,10 +724,10 @@ namespace Ixvazo
             try
             {
                 TextBuffer stringMacKey = new TextBuffer();
-                stringMacKey.m("putty-private-key-file-mac-key");
+                stringMacKey.SetContent("putty-private-key-file-mac-key");
                 if (psWord.Length > 0)
                 {
-                    stringMacKey.r(psWord);
+                    stringMacKey.Add(psWord);
                 }
 
                 ByteBuffer4 macSource = new ByteBuffer4();
@@ -739,7 +739,7 @@ namespace Ixvazo
 
                 KeyedHashAlgorithm km = CryptoUtilities.CreateKeyedHashAlgorithm("HMACSHA1");
                 km.Initialize();
-                CryptoUtilities.SetHmacKey(km, HashComputer.ComputeHash2("SHA1", stringMacKey.I()));
+                CryptoUtilities.SetHmacKey(km, HashComputer.ComputeHash2("SHA1", stringMacKey.ToByteArray()));
                 km.TransformFinalBlock(macSource.ToArray(), 0, macSource.GetLength());
                 mac = StringHelper.wy(CryptoUtilities.GetHashValue(km));
             }
@@ -789,7 +789,7 @@ namespace Ixvazo
                         {
                             plain = cryptoTranceform.TransformFinalBlock(
                                 plain, 0, plain.Length);
-                            encPrivateBlob.O(plain);
+                            encPrivateBlob.SetContent(plain);
                         }
                         catch (System.Exception ex)
                         {
@@ -806,7 +806,7 @@ namespace Ixvazo
             }
             else
             {
-                encPrivateBlob.O(privateBlob.ToArray());
+                encPrivateBlob.SetContent(privateBlob.ToArray());
             }
 
             AuthEncodingStream pubB64 = new AuthEncodingStream(null, new object());
@@ -815,7 +815,7 @@ namespace Ixvazo
             pubB64.Dy(1);
             pubB64.DD(64);
             pubB64.j();
-            privB64.U(encPrivateBlob.I(), 0, encPrivateBlob.N());
+            privB64.U(encPrivateBlob.ToByteArray(), 0, encPrivateBlob.ByteCount());
             privB64.Dy(1);
             privB64.DD(64);
             privB64.j();
@@ -837,7 +837,7 @@ namespace Ixvazo
                 + "Comment: " + comment + "\r\n"
                 + "Public-Lines: " + ((publicBlob.GetLength() + 47) / 48).ToString() + "\r\n"
                 + pubText + "\r\n"
-                + "Private-Lines: " + ((encPrivateBlob.N() + 47) / 48).ToString() + "\r\n"
+                + "Private-Lines: " + ((encPrivateBlob.ByteCount() + 47) / 48).ToString() + "\r\n"
                 + privText + "\r\n"
                 + "Private-MAC: " + mac + "\r\n");
         }
@@ -846,52 +846,52 @@ namespace Ixvazo
         {
             TextBuffer jwk = new TextBuffer();
 
-            jwk.r("{");
+            jwk.Add("{");
             if (k.KeyType == KeyTypeRsa)
             {
-                jwk.r("\"kty\":\"RSA\"");
+                jwk.Add("\"kty\":\"RSA\"");
 
-                jwk.r(",\"n\":\"" + StringHelper.wv(
+                jwk.Add(",\"n\":\"" + StringHelper.wv(
                   TrimLeadingZero(k.RsaParameters.Modulus)) + "\""); // n
-                jwk.r(",\"e\":\"" + StringHelper.wv(
+                jwk.Add(",\"e\":\"" + StringHelper.wv(
                   TrimLeadingZero(k.RsaParameters.Exponent)) + "\""); // e
 
                 if (includePri)
                 {
                     k.RsaParameters = k.ExportRsaPrivate();
-                    jwk.r(",\"d\":\"" + StringHelper.wv(
+                    jwk.Add(",\"d\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.D)) + "\""); // d
-                    jwk.r(",\"p\":\"" + StringHelper.wv(
+                    jwk.Add(",\"p\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.P)) + "\""); // p
-                    jwk.r(",\"q\":\"" + StringHelper.wv(
+                    jwk.Add(",\"q\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.Q)) + "\""); // q
-                    jwk.r(",\"dp\":\"" + StringHelper.wv(
+                    jwk.Add(",\"dp\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.DP)) + "\""); // dp
-                    jwk.r(",\"dq\":\"" + StringHelper.wv(
+                    jwk.Add(",\"dq\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.DQ)) + "\""); // dq
-                    jwk.r(",\"qi\":\"" + StringHelper.wv(
+                    jwk.Add(",\"qi\":\"" + StringHelper.wv(
                       TrimLeadingZero(k.RsaParameters.InverseQ)) + "\""); // qi
                 }
             }
             else if (k.KeyType == KeyTypeEc)
             {
-                jwk.r("\"kty\":\"EC\"");
+                jwk.Add("\"kty\":\"EC\"");
 
                 if (k.EcParameters.curveId == 0)
                 {
-                    jwk.r(""); // P256
+                    jwk.Add(""); // P256
                 }
                 else if (k.EcParameters.curveId == 1)
                 {
-                    jwk.r(""); // P384
+                    jwk.Add(""); // P384
                 }
                 else if (k.EcParameters.curveId == 2)
                 {
-                    jwk.r(""); // P521
+                    jwk.Add(""); // P521
                 }
                 else if (k.EcParameters.curveId == CertificateEncoding.Secp256k1CurveId)
                 {
-                    jwk.r(",\"crv\":\"secp256k1\""); // K256
+                    jwk.Add(",\"crv\":\"secp256k1\""); // K256
                 }
                 else
                 {
@@ -900,42 +900,42 @@ namespace Ixvazo
 
                 byte[] x = CertificateKey.FitToSize(k.EcParameters.publicX, k.EcParameters.GetCoordinateSize());
                 byte[] y = CertificateKey.FitToSize(k.EcParameters.publicY, k.EcParameters.GetCoordinateSize());
-                jwk.r(",\"x\":\"" + StringHelper.wv(x) + "\"");
-                jwk.r(",\"y\":\"" + StringHelper.wv(y) + "\"");
+                jwk.Add(",\"x\":\"" + StringHelper.wv(x) + "\"");
+                jwk.Add(",\"y\":\"" + StringHelper.wv(y) + "\"");
                 byte[] d = CertificateKey.FitToSize(k.EcParameters.privateScalar, k.EcParameters.GetCoordinateSize());
                 if (includePri)
                 {
-                    jwk.r(",\"d\":\"" + StringHelper.wv(d) + "\"");
+                    jwk.Add(",\"d\":\"" + StringHelper.wv(d) + "\"");
                 }
             }
             else if (k.KeyType == KeyTypeEdDsa)
             {
-                jwk.r("\"kty\":\"OKP\"");
+                jwk.Add("\"kty\":\"OKP\"");
                 if (k.EdParameters.curveId == CurveEd25519)
                 {
-                    jwk.r(",\"crv\":\"Ed25519\"");
+                    jwk.Add(",\"crv\":\"Ed25519\"");
                 }
                 else if (k.EdParameters.curveId == CurveEd448)
                 {
-                    jwk.r(",\"crv\":\"Ed448\"");
+                    jwk.Add(",\"crv\":\"Ed448\"");
                 }
                 else if (k.EdParameters.curveId == CurveX25519)
                 {
-                    jwk.r(",\"crv\":\"X25519\"");
+                    jwk.Add(",\"crv\":\"X25519\"");
                 }
                 else if (k.EdParameters.curveId == CurveX448)
                 {
-                    jwk.r(""); // X448
+                    jwk.Add(""); // X448
                 }
                 else
                 {
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
 
-                jwk.r(",\"x\":\"" + StringHelper.wv(k.EdParameters.rawPublicKey) + "\"");
+                jwk.Add(",\"x\":\"" + StringHelper.wv(k.EdParameters.rawPublicKey) + "\"");
                 if (includePri)
                 {
-                    jwk.r(",\"d\":\"" + StringHelper.wv(k.EdParameters.rawPrivateKey) + "\"");
+                    jwk.Add(",\"d\":\"" + StringHelper.wv(k.EdParameters.rawPrivateKey) + "\"");
                 }
             }
             else
@@ -944,9 +944,9 @@ namespace Ixvazo
             }
 
             // JSON Web Key Parameters (custom)
-            if (k.Properties != null && DictionaryHelper.E(k.Properties) > 0)
+            if (k.Properties != null && DictionaryHelper.ElementCount(k.Properties) > 0)
             {
-                IEnumerator elems = DictionaryHelper.r(k.Properties);
+                IEnumerator elems = DictionaryHelper.EnumerateKeys(k.Properties);
                 while (elems.MoveNext())
                 {
                     string stringPropName = ((string)elems.Current);
@@ -972,30 +972,30 @@ namespace Ixvazo
                         {
                             if (propType == 5)
                             {
-                                jwk.P(",\"%s\":null",
+                                jwk.AddFormatted(",\"%s\":null",
                                   new object[] { stringPropName });
                             }
                             else if (propType == 2)
                             {
-                                jwk.P(",\"%s\":\"%s\"",
+                                jwk.AddFormatted(",\"%s\":\"%s\"",
                                   new object[] {
                                       stringPropName,
-                                      DictionaryHelper.r(k.Properties, elems.Current)});
+                                      DictionaryHelper.GetValue(k.Properties, elems.Current)});
                             }
                             else
                             {
-                                jwk.P(",\"%s\":%s",
+                                jwk.AddFormatted(",\"%s\":%s",
                                   new object[] {
                                       stringPropName,
-                                      DictionaryHelper.r(k.Properties, elems.Current)});
+                                      DictionaryHelper.GetValue(k.Properties, elems.Current)});
                             }
                         }
                     }
                 }
             }
 
-            jwk.r("}");
-            return jwk.H();
+            jwk.Add("}");
+            return jwk.ToText();
         }
 
         public static string ExportPkcs8(KeyContainer privateKey)

@@ -129,9 +129,9 @@ namespace Ixvazo
 			{
 				throw new PgpException(271, "Cannot open certificate store: PPK encoding method is unknown.");
 			}
-			string encryption = (string)DictionaryHelper.r(headers, "Encryption");
-			string publicBlob = (string)DictionaryHelper.r(sections, "Public");
-			string privateBlob = (string)DictionaryHelper.r(sections, "Private");
+			string encryption = (string)DictionaryHelper.GetValue(headers, "Encryption");
+			string publicBlob = (string)DictionaryHelper.GetValue(sections, "Public");
+			string privateBlob = (string)DictionaryHelper.GetValue(sections, "Private");
 			byte[] derivedKey = null;
 			ByteBuffer4 privateReader;
 			ByteBuffer4 publicReader;
@@ -143,14 +143,14 @@ namespace Ixvazo
 				try
 				{
 					Argon2Engine argon2 = new Argon2Engine();
-					argon2.SetVariantFromName((string)DictionaryHelper.r(headers, "Key-Derivation"));
-					argon2.SetMemoryCost(int.Parse((string)DictionaryHelper.r(headers, "Argon2-Memory")));
-					argon2.SetIterations(int.Parse((string)DictionaryHelper.r(headers, "Argon2-Passes")));
-					argon2.SetParallelism(int.Parse((string)DictionaryHelper.r(headers, "Argon2-Parallelism")));
+					argon2.SetVariantFromName((string)DictionaryHelper.GetValue(headers, "Key-Derivation"));
+					argon2.SetMemoryCost(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Memory")));
+					argon2.SetIterations(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Passes")));
+					argon2.SetParallelism(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Parallelism")));
 					// Salt, memory, passes and parallelism all come from file headers; a missing
 					// or non-numeric header makes int.Parse or the helper throw, which is reported
 					// as a decrypt failure.
-					argon2.SetSalt(StringHelper.wS((string)DictionaryHelper.r(headers, "Argon2-Salt")));
+					argon2.SetSalt(StringHelper.wS((string)DictionaryHelper.GetValue(headers, "Argon2-Salt")));
 					byte[] passwordBytes = StringHelper.wR(password);
 					derivedKey = argon2.DeriveKey(passwordBytes, 0, passwordBytes.Length);
 				}
@@ -408,7 +408,7 @@ namespace Ixvazo
 				}
 				// Every member, recognized or not, is also copied into Properties under a key
 				// built from "JWK_", the node kind and the member name.
-				DictionaryHelper.H(key.Properties, "JWK_" + document.GetCurrentKind().ToString() + "_" + name, value);
+				DictionaryHelper.SetValue(key.Properties, "JWK_" + document.GetCurrentKind().ToString() + "_" + name, value);
 			}
 			// Only RSA and EC have required members checked; an OKP key with no x or d is accepted
 			// as is.
@@ -676,7 +676,7 @@ namespace Ixvazo
 				// is not blank.
 				if (spaceIndex > 0 && StringHelper.kD(line, spaceIndex + 1, line.Length).Trim().Length > 0)
 				{
-					DictionaryHelper.H(key.Properties, "Comment", StringHelper.kD(line, spaceIndex + 1, line.Length).Trim());
+					DictionaryHelper.SetValue(key.Properties, "Comment", StringHelper.kD(line, spaceIndex + 1, line.Length).Trim());
 				}
 				// Without a comment the blob runs to the end of the line; with one, it stops at
 				// the second space.
@@ -904,7 +904,7 @@ namespace Ixvazo
 					key.EdParameters.curveId = 3;
 					key.EdParameters.rawPrivateKey = seed;
 					key.EdParameters.rawPublicKey = publicData;
-					DictionaryHelper.H(key.Properties, "comment", comment);
+					DictionaryHelper.SetValue(key.Properties, "comment", comment);
 					return;
 				}
 				if (StringHelper.DU(privateType, "ssh-ed448"))
@@ -918,7 +918,7 @@ namespace Ixvazo
 					key.EdParameters.curveId = 4;
 					key.EdParameters.rawPrivateKey = seed2;
 					key.EdParameters.rawPublicKey = publicData2;
-					DictionaryHelper.H(key.Properties, "comment", comment2);
+					DictionaryHelper.SetValue(key.Properties, "comment", comment2);
 				}
 			}
 			catch (PgpException ex2)

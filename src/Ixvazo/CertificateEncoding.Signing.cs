@@ -307,41 +307,41 @@ namespace Ixvazo
 		public static CertificateRequestAsn CreateCertificateRequest(KeyContainer keyPair, string distinguishedName, string hashAlgorithm, ObjectList attributes)
 		{
 			var request = new CertificateRequestAsn();
-			request.y.y.x = 0;
-			request.y.x.l = ParseDistinguishedName(distinguishedName);
-			request.y.l = ToPublicKey(keyPair);
-			request.l.y.Value = GetSignatureOid(hashAlgorithm);
+			request.RequestInfo.Version.x = 0;
+			request.RequestInfo.Subject.l = ParseDistinguishedName(distinguishedName);
+			request.RequestInfo.SubjectPublicKeyInfo = ToPublicKey(keyPair);
+			request.SignatureAlgorithm.y.Value = GetSignatureOid(hashAlgorithm);
 			if (attributes != null && attributes.GetCount() > 0)
 			{
-				request.y.fiw.includeHeader = true;
-				request.y.fiw.children = attributes;
+				request.RequestInfo.Attributes.includeHeader = true;
+				request.RequestInfo.Attributes.children = attributes;
 			}
 			if (keyPair.IsDsa())
 			{
-				request.l.y.Value = "1.2.840.10040.4.3";
-				request.l.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.y.Value = "1.2.840.10040.4.3";
+				request.SignatureAlgorithm.x.SetIncludeHeader(false);
 			}
 
 			if (keyPair.IsEc())
 			{
-				request.l.y.Value = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
-				request.l.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.y.Value = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
+				request.SignatureAlgorithm.x.SetIncludeHeader(false);
 			}
 			else if (keyPair.IsEd())
 			{
-				request.l.y.Value = keyPair.EdParameters.GetCurveOid();
-				request.l.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.y.Value = keyPair.EdParameters.GetCurveOid();
+				request.SignatureAlgorithm.x.SetIncludeHeader(false);
 			}
 
 			var signature = (byte[])null;
 			byte[] rawSignature;
 			if (keyPair.IsRsa())
 			{
-				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.y.GetEncoded(), GetHashNameFromOid(request.l.y.Value));
+				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.RequestInfo.GetEncoded(), GetHashNameFromOid(request.SignatureAlgorithm.y.Value));
 			}
 			else if (keyPair.IsDsa())
 			{
-				rawSignature = CryptoUtilities.SignData(keyPair.DsaParameters, request.y.GetEncoded(), "SHA1");
+				rawSignature = CryptoUtilities.SignData(keyPair.DsaParameters, request.RequestInfo.GetEncoded(), "SHA1");
 				var pair = new IntegerPair();
 				pair.First.content = StringHelper.a(rawSignature, 0, rawSignature.Length / 2);
 				pair.Second.content = StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
@@ -349,7 +349,7 @@ namespace Ixvazo
 			}
 			else if (keyPair.IsEc())
 			{
-				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.y.GetEncoded(), GetEcdsaHashNameFromOid(request.l.y.Value));
+				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.RequestInfo.GetEncoded(), GetEcdsaHashNameFromOid(request.SignatureAlgorithm.y.Value));
 				var ecdsaSignature = new IntegerPair();
 				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
 				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
@@ -357,12 +357,12 @@ namespace Ixvazo
 			}
 			else if (keyPair.IsEd())
 			{
-				signature = CryptoUtilities.SignData(keyPair.EdParameters, request.y.GetEncoded(), null);
+				signature = CryptoUtilities.SignData(keyPair.EdParameters, request.RequestInfo.GetEncoded(), null);
 			}
 
 			rawSignature = new byte[signature.Length + 1];
 			SystemUtils.CopyElements(signature, 0, rawSignature, 1, signature.Length);
-			request.b.content = rawSignature;
+			request.Signature.content = rawSignature;
 			return request;
 		}
 
@@ -389,9 +389,9 @@ namespace Ixvazo
             }
 
             var keyPair = new KeyContainer();
-            SetPublicKeyPem(keyPair, request.y.l);
-            var subject = ToDistinguishedName(request.y.x.l);
-            var extensions = ToExtensionList(ParseCertificateExtensions(request.y.fiw));
+            SetPublicKeyPem(keyPair, request.RequestInfo.SubjectPublicKeyInfo);
+            var subject = ToDistinguishedName(request.RequestInfo.Subject.l);
+            var extensions = ToExtensionList(ParseCertificateExtensions(request.RequestInfo.Attributes));
             try
             {
                 return StringHelper.wq(StringHelper.Dl(CreateCertificate(keyPair, subject, serialNumber, startDays, validDays, issuer, extensions, hashAlgorithm).GetEncoded(), "CERTIFICATE"));
@@ -418,7 +418,7 @@ namespace Ixvazo
 		{
 			if (issuerCert.GetKeyAlgorithmId() == 1)
 			{
-				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), new ByteBuffer2(rawSig, 1, rawSig.Length - 1).r(), rawData, GetHashNameFromOid(signatureAlgorithm));
+				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), new ByteBuffer2(rawSig, 1, rawSig.Length - 1).CopyContents(), rawData, GetHashNameFromOid(signatureAlgorithm));
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 2)
 			{
@@ -440,13 +440,13 @@ namespace Ixvazo
 			{
 				var ecKey = (CertificateKey)ToEcParametersObject(issuerCert);
 				var buffer = new ByteBuffer2(rawSig, 1, rawSig.Length - 1);
-				return CryptoUtilities.VerifyData(ecKey, buffer.r(), rawData, GetEcdsaHashNameFromOid(signatureAlgorithm));
+				return CryptoUtilities.VerifyData(ecKey, buffer.CopyContents(), rawData, GetEcdsaHashNameFromOid(signatureAlgorithm));
 			}
 			if (issuerCert.GetKeyAlgorithmId() != 4)
 				return false;
 			var edKey = (CertificateKey)ToEdParametersObject(issuerCert);
 			var buffer2 = new ByteBuffer2(rawSig, 1, rawSig.Length - 1);
-			return CryptoUtilities.VerifyData(edKey, buffer2.r(), rawData, null);
+			return CryptoUtilities.VerifyData(edKey, buffer2.CopyContents(), rawData, null);
 		}
 
 		private static string GetHashNameFromOid(string oid)
@@ -693,62 +693,62 @@ namespace Ixvazo
         private static string ReadDnToken(TextBuffer source)
         {
             var token = new TextBuffer();
-            source.O();
-            if (source.N() == 0)
+            source.TrimWhiteSpace();
+            if (source.ByteCount() == 0)
             {
                 return null;
             }
 
-            if (source.rC(0) == '=' || source.rC(0) == ',')
+            if (source.GetCharAt(0) == '=' || source.GetCharAt(0) == ',')
             {
-                token.rY(source);
-                token.N(0, 1);
-                source.rl(1);
+                token.SetContent(source);
+                token.KeepOnly(0, 1);
+                source.RemoveFirst(1);
 
-                return token.H();
+                return token.ToText();
             }
 
-            if (source.rC(0) == '"')
+            if (source.GetCharAt(0) == '"')
             {
-                for (var i = 1; i < source.N(); i++)
+                for (var i = 1; i < source.ByteCount(); i++)
                 {
-                    if (source.rC(i) == '\\')
+                    if (source.GetCharAt(i) == '\\')
                     {
                         i++;
                     }
-                    else if (source.rC(i) == '"')
+                    else if (source.GetCharAt(i) == '"')
                     {
-                        token.rY(source);
-                        token.N(0, i + 1);
-                        source.rl(i + 1);
+                        token.SetContent(source);
+                        token.KeepOnly(0, i + 1);
+                        source.RemoveFirst(i + 1);
 
-                        return token.H();
+                        return token.ToText();
                     }
                 }
 
                 return null;
             }
 
-            for (var j = 0; j < source.N(); j++)
+            for (var j = 0; j < source.ByteCount(); j++)
             {
-                if (source.rC(j) == '\\')
+                if (source.GetCharAt(j) == '\\')
                 {
                     j++;
                 }
-                else if (source.rC(j) == ',' || source.rC(j) == '=')
+                else if (source.GetCharAt(j) == ',' || source.GetCharAt(j) == '=')
                 {
-                    token.rY(source);
-                    token.N(0, j);
-                    source.rl(j);
+                    token.SetContent(source);
+                    token.KeepOnly(0, j);
+                    source.RemoveFirst(j);
 
-                    return token.H();
+                    return token.ToText();
                 }
             }
 
-            token.rY(source);
-            source.B();
+            token.SetContent(source);
+            source.ClearContent();
 
-            return token.H();
+            return token.ToText();
         }
 
         public static string NormalizeDistinguishedName(string distinguishedName)
@@ -759,8 +759,8 @@ namespace Ixvazo
                 var names = new ObjectList();
                 var values = new ObjectList();
                 var buffer = new TextBuffer();
-                buffer.m(distinguishedName);
-                while (buffer.N() > 0)
+                buffer.SetContent(distinguishedName);
+                while (buffer.ByteCount() > 0)
                 {
                     var name = ReadDnToken(buffer);
                     var value = ReadDnToken(buffer);
@@ -783,7 +783,7 @@ namespace Ixvazo
                     names.Add(name.ToUpper(CultureInfo.InvariantCulture));
                     values.Add(value);
                     var separator = ReadDnToken(buffer);
-                    if (separator == null && buffer.N() == 0)
+                    if (separator == null && buffer.ByteCount() == 0)
                     {
                         break;
                     }

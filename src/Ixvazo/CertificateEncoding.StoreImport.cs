@@ -192,30 +192,30 @@ namespace Ixvazo
                             // empty line, next should be data
                             if (line[0].Length == 0)
                             {
-                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.H());
-                                buffer.B();
+                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.ToText());
+                                buffer.ClearContent();
                                 state = 4;
                                 break;
                             }
 
                             // if data
-                            if (!buffer.rI("\\") && CertificateEncoding.IsBase64String(line[0]))
+                            if (!buffer.HasSuffix("\\") && CertificateEncoding.IsBase64String(line[0]))
                             {
-                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.H());
+                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.ToText());
                                 // one more row
-                                buffer.m(line[0]);
+                                buffer.SetContent(line[0]);
                                 state = 4;
                                 break;
                             }
 
                             // Header lines are joined with CRLF so they can be parsed later as one
                             // text.
-                            if (buffer.N() > 0)
+                            if (buffer.ByteCount() > 0)
                             {
-                                buffer.r("\r\n");
+                                buffer.Add("\r\n");
                             }
 
-                            buffer.r(line[0]);
+                            buffer.Add(line[0]);
                             break;
                         }
                     case 4:
@@ -229,7 +229,7 @@ namespace Ixvazo
                             if (CertificateEncoding.IsBase64String(line[0]))
                             {
                                 // more data
-                                buffer.r(line[0]);
+                                buffer.Add(line[0]);
                                 break;
                             }
 
@@ -329,7 +329,7 @@ namespace Ixvazo
                         string name = line[0].Substring(0, colon).Trim();
                         string value = line[0].Substring(colon + 1).Trim();
 
-                        DictionaryHelper.H(headers, name, value);
+                        DictionaryHelper.SetValue(headers, name, value);
 
                         if (name.Equals("Public-Lines"))
                         {
@@ -347,7 +347,7 @@ namespace Ixvazo
                                 publicData = publicData + line[0];
                             }
 
-                            DictionaryHelper.H(blocks, "Public", publicData);
+                            DictionaryHelper.SetValue(blocks, "Public", publicData);
                         }
 
                         if (name.Equals("Private-Lines"))
@@ -363,7 +363,7 @@ namespace Ixvazo
                                 privateData = privateData + line[0];
                             }
 
-                            DictionaryHelper.H(blocks, "Private", privateData);
+                            DictionaryHelper.SetValue(blocks, "Private", privateData);
                         }
                     }
                 }
@@ -378,13 +378,13 @@ namespace Ixvazo
                     return false;
                 }
 
-                string keyType = (string)(DictionaryHelper.r(headers, "PuTTY-User-Key-File-3"));
+                string keyType = (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-3"));
                 if (!keyType.Equals("ssh-rsa") && !keyType.Equals("ssh-dsa") && !keyType.Equals(CertificateEncoding.DssKeyName) && !keyType.Equals("ssh-ed25519") && !keyType.Equals("ssh-ed448") && !keyType.Equals(CertificateEncoding.EcdsaP256Name) && !keyType.Equals(CertificateEncoding.EcdsaP384Name) && !keyType.Equals("ecdsa-sha2-nistp521"))
                 {
                     return false;
                 }
 
-                string encryption = (string)(DictionaryHelper.r(headers, "Encryption"));
+                string encryption = (string)(DictionaryHelper.GetValue(headers, "Encryption"));
                 // Version 3 with aes256-cbc also needs all of the Argon2 key-derivation headers.
                 // Any encryption other than aes256-cbc or none falls through to false.
                 if (encryption.Equals("aes256-cbc"))
@@ -407,8 +407,8 @@ namespace Ixvazo
                 }
 
                 string oldKeyType = headers.ContainsKey("PuTTY-User-Key-File-1") ?
-                    (string)(DictionaryHelper.r(headers, "PuTTY-User-Key-File-1")) :
-                    (string)(DictionaryHelper.r(headers, "PuTTY-User-Key-File-2"));
+                    (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-1")) :
+                    (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-2"));
 
                 if (!oldKeyType.Equals("ssh-rsa") && !oldKeyType.Equals("ssh-dsa") && !oldKeyType.Equals(CertificateEncoding.DssKeyName) && !oldKeyType.Equals("ssh-ed25519") && !oldKeyType.Equals("ssh-ed448") && !oldKeyType.Equals(CertificateEncoding.EcdsaP256Name) && !oldKeyType.Equals(CertificateEncoding.EcdsaP384Name) && !oldKeyType.Equals("ecdsa-sha2-nistp521"))
                 {
@@ -417,7 +417,7 @@ namespace Ixvazo
 
                 // Versions 1 and 2 only need the encryption to be aes256-cbc or none; they have no
                 // key-derivation headers.
-                string oldEncryption = (string)(DictionaryHelper.r(headers, "Encryption"));
+                string oldEncryption = (string)(DictionaryHelper.GetValue(headers, "Encryption"));
                 if (oldEncryption.Equals("aes256-cbc") || oldEncryption.Equals("none"))
                 {
                     return true;
@@ -458,7 +458,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.r("Input data is in file format.\r\n");
+                        log.Add("Input data is in file format.\r\n");
                     }
 
                     data = ReadFileBytes2(fileName);
@@ -485,7 +485,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsed PEM input data successfully.\r\n");
+                    log.Add("Parsed PEM input data successfully.\r\n");
                 }
 
                 CertificateWrapper lastCertificate = null;
@@ -499,7 +499,7 @@ namespace Ixvazo
                     byte[] payload = (byte[])(payloads.Get(i));
                     if (log != null)
                     {
-                        log.r("current tag: " + tag + "\r\n");
+                        log.Add("current tag: " + tag + "\r\n");
                     }
 
                     if (tag.Equals("PKCS7"))
@@ -603,9 +603,9 @@ namespace Ixvazo
                         byte[] iv = null;
                         // DEK-Info is split on a comma: the first field names the cipher and the
                         // second gives the IV for the encrypted traditional key blocks below.
-                        if (header != null && DictionaryHelper.r(header, "DEK-Info") != null)
+                        if (header != null && DictionaryHelper.GetValue(header, "DEK-Info") != null)
                         {
-                            string[] dekInfo = StringHelper.Z((string)(DictionaryHelper.r(header, "DEK-Info")), ",", true);
+                            string[] dekInfo = StringHelper.Z((string)(DictionaryHelper.GetValue(header, "DEK-Info")), ",", true);
                             cipherName = dekInfo[0];
                             iv = StringHelper.w(8, StringHelper.wR(dekInfo[1]));
                         }
@@ -712,7 +712,7 @@ namespace Ixvazo
                         {
                             // Unknown tags are only logged when a log is given; otherwise they are
                             // dropped silently.
-                            log.r("Unknown PEM tag (" + tag + ") was ignored.\r\n");
+                            log.Add("Unknown PEM tag (" + tag + ") was ignored.\r\n");
                         }
                     }
                 }
@@ -723,7 +723,7 @@ namespace Ixvazo
                 // format array.
                 if (tags.GetCount() == 2 && lastCertificate != null && lastPrivateKey != null)
                 {
-                    byte[] pkcs12 = CertificateEncoding.CreatePkcs12(lastCertificate.Structure.y, password, lastPrivateKey, null);
+                    byte[] pkcs12 = CertificateEncoding.CreatePkcs12(lastCertificate.Structure.Certificate, password, lastPrivateKey, null);
                     ImportRawData(store, pkcs12, password);
                     if (format != null)
                     {
@@ -760,7 +760,7 @@ namespace Ixvazo
                     store.AddEntry(entry);
                     if (log != null)
                     {
-                        log.r("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
+                        log.Add("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
                     }
 
                     return;
@@ -769,7 +769,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.r("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.w(ex) + "\r\n");
                     }
 
                     // Error 500 from the PFX reader ends the import with the PFX format reported
@@ -801,7 +801,7 @@ namespace Ixvazo
                     store.AddEntry(entry);
                     if (log != null)
                     {
-                        log.r("Successfully parsed ASN.1 input data as X509 certificate.\r\n");
+                        log.Add("Successfully parsed ASN.1 input data as X509 certificate.\r\n");
                     }
 
                     return;
@@ -810,7 +810,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.r("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.w(ex) + "\r\n");
                     }
                 }
 
@@ -829,7 +829,7 @@ namespace Ixvazo
                     store.AddEntry(entry);
                     if (log != null)
                     {
-                        log.r("Successfully parsed ASN.1 input data as P7B certificate.\r\n");
+                        log.Add("Successfully parsed ASN.1 input data as P7B certificate.\r\n");
                     }
 
                     return;
@@ -838,7 +838,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.r("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.w(ex) + "\r\n");
                     }
                 }
 
@@ -857,7 +857,7 @@ namespace Ixvazo
                     store.AddEntry(entry);
                     if (log != null)
                     {
-                        log.r("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
+                        log.Add("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
                     }
 
                     return;
@@ -866,7 +866,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.r("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.w(ex) + "\r\n");
                     }
                 }
             }
@@ -901,7 +901,7 @@ namespace Ixvazo
 
                 if (log != null)
                 {
-                    log.r("Successfully parsed ASCII input data as XML.\r\n");
+                    log.Add("Successfully parsed ASCII input data as XML.\r\n");
                 }
 
                 return;
@@ -910,7 +910,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsing input data as XML failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as XML failed: " + PgpException.w(ex) + "\r\n");
                 }
             }
 
@@ -929,7 +929,7 @@ namespace Ixvazo
                 store.AddEntry(entry);
                 if (log != null)
                 {
-                    log.r("Successfully parsed ASCII input data as PPK.\r\n");
+                    log.Add("Successfully parsed ASCII input data as PPK.\r\n");
                 }
 
                 return;
@@ -938,7 +938,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsing input data as PPK failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as PPK failed: " + PgpException.w(ex) + "\r\n");
                 }
 
                 // A PPK that parsed but could not be decrypted ends the import with the PPK format
@@ -969,7 +969,7 @@ namespace Ixvazo
                 store.AddEntry(entry);
                 if (log != null)
                 {
-                    log.r("Successfully parsed ASCII input data as JWK.\r\n");
+                    log.Add("Successfully parsed ASCII input data as JWK.\r\n");
                 }
 
                 return;
@@ -978,7 +978,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsing input data as JWK failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as JWK failed: " + PgpException.w(ex) + "\r\n");
                 }
             }
 
@@ -997,7 +997,7 @@ namespace Ixvazo
                 store.AddEntry(entry);
                 if (log != null)
                 {
-                    log.r("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
+                    log.Add("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
                 }
 
                 return;
@@ -1006,7 +1006,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsing input data as OpenSSH public key failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as OpenSSH public key failed: " + PgpException.w(ex) + "\r\n");
                 }
             }
 
@@ -1026,7 +1026,7 @@ namespace Ixvazo
                 store.AddEntry(entry);
                 if (log != null)
                 {
-                    log.r("Successfully parsed ASCII input data as SSH public key without header.\r\n");
+                    log.Add("Successfully parsed ASCII input data as SSH public key without header.\r\n");
                 }
 
                 return;
@@ -1035,13 +1035,13 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.r("Parsing input data as SSH public key without header failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as SSH public key without header failed: " + PgpException.w(ex) + "\r\n");
                 }
             }
 
             if (log != null)
             {
-                log.r("All attempts to parse the input data failed.\n");
+                log.Add("All attempts to parse the input data failed.\n");
             }
         }
         /// <summary>

@@ -111,23 +111,23 @@ namespace Ixvazo {
 			LockObject = new object ();
 			// Maps dotted OIDs to the short names used in text distinguished names. FindOidForName
 			// searches this table in reverse, so each short name must stay unique.
-			DictionaryHelper.H (DistinguishedNameOids, "1.2.840.113549.1.9.1", "E");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.3", "CN");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.6", "C");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.7", "L");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.8", "S");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.9", "STREET");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.10", "O");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.11", "OU");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.12", "T");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.17", "PostalCode");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.20", "Phone");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.4", "SN");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.42", "G");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.43", "I");
-			DictionaryHelper.H (DistinguishedNameOids, "0.9.2342.19200300.100.1.2.25", "DC");
-			DictionaryHelper.H (DistinguishedNameOids, "0.9.2342.19200300.100.1.1", "UID");
-			DictionaryHelper.H (DistinguishedNameOids, "2.5.4.5", "SERIALNUMBER");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "1.2.840.113549.1.9.1", "E");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.3", "CN");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.6", "C");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.7", "L");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.8", "S");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.9", "STREET");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.10", "O");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.11", "OU");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.12", "T");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.17", "PostalCode");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.20", "Phone");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.4", "SN");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.42", "G");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.43", "I");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "0.9.2342.19200300.100.1.2.25", "DC");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "0.9.2342.19200300.100.1.1", "UID");
+			DictionaryHelper.SetValue (DistinguishedNameOids, "2.5.4.5", "SERIALNUMBER");
 		}
 
 		public static DateTime ParseTimeValue (int tag, string value) {
@@ -146,7 +146,7 @@ namespace Ixvazo {
 		}
 
 		public static string GetOidName (string oid) {
-			return (string)DictionaryHelper.r (DistinguishedNameOids, oid);
+			return (string)DictionaryHelper.GetValue (DistinguishedNameOids, oid);
 		}
 
 		public static bool NeedsQuoting (string value, bool quoted) {
@@ -261,7 +261,7 @@ namespace Ixvazo {
 					// With hexUnknown set, an attribute whose OID is not in the table is written
 					// as "#" followed by the hex of its whole encoding, not as decoded text.
 					if (!known & hexUnknown)
-						text = "#" + StringHelper.wy (attribute.AttributeValue.Encode ().b);
+						text = "#" + StringHelper.wy (attribute.AttributeValue.Encode ().Bytes);
 					else
 						text = FormatAttributeValue (attribute.AttributeValue);
 					// A value containing a comma is quoted so it parses back as one attribute,
@@ -285,10 +285,10 @@ namespace Ixvazo {
 		}
 
 		private static string FindOidForName (string name) {
-			IEnumerator keys = DictionaryHelper.r (DistinguishedNameOids);
+			IEnumerator keys = DictionaryHelper.EnumerateKeys (DistinguishedNameOids);
 			while (keys.MoveNext ()) {
 				string oid = (string)keys.Current;
-				string shortName = (string)DictionaryHelper.r (DistinguishedNameOids, oid);
+				string shortName = (string)DictionaryHelper.GetValue (DistinguishedNameOids, oid);
 				if (StringHelper.DU (name, shortName))
 					return oid;
 			}
@@ -881,13 +881,13 @@ namespace Ixvazo {
 							// those bytes are overwritten afterwards.
 							sha.TransformBlock (new byte[4], 0, 4, key, 0);
 							sha.TransformFinalBlock (passwordBytes, 0, passwordBytes.Length);
-							DictionaryHelper.r (CryptoUtilities.GetHashValue (sha), 0, key, 0, IvBlockBytes);
+							DictionaryHelper.CopyArray (CryptoUtilities.GetHashValue (sha), 0, key, 0, IvBlockBytes);
 							// The hash must be reset before the second counter block, or the
 							// second digest would continue the first.
 							sha.Initialize ();
 							sha.TransformBlock (new byte[] { 0, 0, 0, 1 }, 0, 4, key, IvBlockBytes);
 							sha.TransformFinalBlock (passwordBytes, 0, passwordBytes.Length);
-							DictionaryHelper.r (CryptoUtilities.GetHashValue (sha), 0, key, IvBlockBytes, HeaderLengthOffset);
+							DictionaryHelper.CopyArray (CryptoUtilities.GetHashValue (sha), 0, key, IvBlockBytes, HeaderLengthOffset);
 						}
 						lock (LockObject) {
 							data = cipher.CreateDecryptor (key, iv).TransformFinalBlock (data, 0, data.Length);

@@ -22,9 +22,9 @@ internal sealed class CertificateExchange {
 	 * Clears all data in this object.
 	 */
 	public void Reset() {
-		requestId.B();
-		partnerName.B();
-		messageOriginated.B();
+		requestId.ClearContent();
+		partnerName.ClearContent();
+		messageOriginated.ClearContent();
 		trustItems.Clear();
 	}
 
@@ -32,24 +32,24 @@ internal sealed class CertificateExchange {
 	 * Returns the request ID, creating one when none is set.
 	 */
 	public string GetRequestId() {
-		if (requestId.N() == 0) {
-			requestId.m(CreateRequestId());
+		if (requestId.ByteCount() == 0) {
+			requestId.SetContent(CreateRequestId());
 		}
-		return requestId.H();
+		return requestId.ToText();
 	}
 
 	/*
 	 * Returns the AS2 name of the trading partner.
 	 */
 	public string GetPartnerName() {
-		return partnerName.H();
+		return partnerName.ToText();
 	}
 
 	/*
 	 * Returns the date time stamp.
 	 */
 	public string GetMessageOriginated() {
-		return messageOriginated.H();
+		return messageOriginated.ToText();
 	}
 
 	/*
@@ -70,21 +70,21 @@ internal sealed class CertificateExchange {
 	 * Sets the request ID.
 	 */
 	public void SetRequestId(string value) {
-		requestId.m(value);
+		requestId.SetContent(value);
 	}
 
 	/*
 	 * Sets the AS2 name of the trading partner.
 	 */
 	public void SetPartnerName(string value) {
-		partnerName.m(value);
+		partnerName.SetContent(value);
 	}
 
 	/*
 	 * Set the date time stamp.
 	 */
 	public void SetMessageOriginated(string value) {
-		messageOriginated.m(value);
+		messageOriginated.SetContent(value);
 	}
 
 	/*
@@ -106,7 +106,7 @@ internal sealed class CertificateExchange {
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
 		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
-		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.ToText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");
 		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
 		text.AppendText("    </MessageOriginated>\r\n");
@@ -130,7 +130,7 @@ internal sealed class CertificateExchange {
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
 		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
-		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.H() + "</Name>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.ToText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");
 		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
 		text.AppendText("    </MessageOriginated>\r\n");
@@ -233,13 +233,13 @@ internal sealed class CertificateExchange {
 	 * Utility method to format the message originate date
 	 */
 	private string FormatMessageOriginated() {
-		if (messageOriginated.N() == 0) {
+		if (messageOriginated.ByteCount() == 0) {
 			SyndicationDate date = new SyndicationDate();
 			String text = date.Format("") + date.GetOffsetString();
-			messageOriginated.m(text);
-			return messageOriginated.H();
+			messageOriginated.SetContent(text);
+			return messageOriginated.ToText();
 		} else {
-			return messageOriginated.H();
+			return messageOriginated.ToText();
 		}
 	}
 

@@ -22,9 +22,9 @@ namespace Ixvazo
 		{
 			quota = 0;
 			usage = 0;
-			eTag.B();
-			lastModified.B();
-			name.B();
+			eTag.ClearContent();
+			lastModified.ClearContent();
+			name.ClearContent();
 		}
 		
 		/// <summary>
@@ -33,7 +33,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetETag()
 		{
-			return eTag.H();
+			return eTag.ToText();
 		}
 		
 		/// <summary>
@@ -42,7 +42,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetETag(System.String theValue)
 		{
-			eTag.m(theValue);
+			eTag.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -51,7 +51,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetLastModified()
 		{
-			return lastModified.H();
+			return lastModified.ToText();
 		}
 		
 		/// <summary>
@@ -60,7 +60,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetLastModified(System.String theValue)
 		{
-			lastModified.m(theValue);
+			lastModified.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -69,7 +69,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.H();
+			return name.ToText();
 		}
 		
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetName(System.String theValue)
 		{
-			name.m(theValue);
+			name.SetContent(theValue);
 		}
 		
 		/// <summary>

@@ -504,7 +504,7 @@ namespace Ixvazo {
             else if (property.IsNamed("JWKAlgorithm")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.r(this.certificate.GetAttributes(), ((object)("JWK_2_alg")))));
+                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_alg")))));
                     }
                     return "";
                 }
@@ -513,43 +513,43 @@ namespace Ixvazo {
                 if ((this.certificate == null)) {
                     throw new PgpException(202, "Cert must be set before attempting to set this configuration setting.");
                 }
-                DictionaryHelper.H(this.certificate.GetAttributes(), ((object)("JWK_2_alg")), ((object)(property.GetRawValue())));
+                DictionaryHelper.SetValue(this.certificate.GetAttributes(), ((object)("JWK_2_alg")), ((object)(property.GetRawValue())));
             }
             else if (property.IsNamed("JWKKeyId")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.r(this.certificate.GetAttributes(), ((object)("JWK_2_kid")))));
+                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_kid")))));
                     }
                     return "";
                 }
                 if ((this.certificate == null)) {
                     throw new PgpException(202, "Cert must be set before attempting to set this configuration setting.");
                 }
-                DictionaryHelper.H(this.certificate.GetAttributes(), ((object)("JWK_2_kid")), ((object)(property.GetRawValue())));
+                DictionaryHelper.SetValue(this.certificate.GetAttributes(), ((object)("JWK_2_kid")), ((object)(property.GetRawValue())));
             }
             else if (property.IsNamed("JWKKeyOps")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.r(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")))));
+                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")))));
                     }
                     return "";
                 }
                 if ((this.certificate == null)) {
                     throw new PgpException(202, "Cert must be set before attempting to set this configuration setting.");
                 }
-                DictionaryHelper.H(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")), ((object)(property.GetRawValue())));
+                DictionaryHelper.SetValue(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")), ((object)(property.GetRawValue())));
             }
             else if (property.IsNamed("JWKUse")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.r(this.certificate.GetAttributes(), ((object)("JWK_2_use")))));
+                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_use")))));
                     }
                     return "";
                 }
                 if ((this.certificate == null)) {
                     throw new PgpException(202, "Cert must be set before attempting to set this configuration setting.");
                 }
-                DictionaryHelper.H(this.certificate.GetAttributes(), ((object)("JWK_2_use")), ((object)(property.GetRawValue())));
+                DictionaryHelper.SetValue(this.certificate.GetAttributes(), ((object)("JWK_2_use")), ((object)(property.GetRawValue())));
             }
             else if (property.IsNamed("JWKExportX5C")) {
                 if (property.IsValueless()) {
@@ -696,10 +696,10 @@ namespace Ixvazo {
             string format = this.GetCertificateOutputFormat();
             Hashtable options = new Hashtable();
             if (StringHelper.DU("JWK", format)) {
-                DictionaryHelper.H(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
+                DictionaryHelper.SetValue(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
             }
             if ((this.certComment.Length > 0)) {
-                DictionaryHelper.H(options, ((object)("Comment")), ((object)(this.certComment)));
+                DictionaryHelper.SetValue(options, ((object)("Comment")), ((object)(this.certComment)));
             }
             try {
                 // P7B returns the certificate chain blob directly, without going through
@@ -1044,28 +1044,28 @@ namespace Ixvazo {
                                 x5c = (x5c + ("\"" + (encoded + "\"")));
                             }
                             x5c = (x5c + "]");
-                            DictionaryHelper.H(this.certificate.GetAttributes(), ((object)("JWK_6_x5c")), ((object)(x5c)));
+                            DictionaryHelper.SetValue(this.certificate.GetAttributes(), ((object)("JWK_6_x5c")), ((object)(x5c)));
                         }
                     }
                     string attributeLog = "";
-                    System.Collections.IEnumerator keys = DictionaryHelper.r(this.certificate.GetAttributes());
+                    System.Collections.IEnumerator keys = DictionaryHelper.EnumerateKeys(this.certificate.GetAttributes());
                     while (keys.MoveNext()) {
                         // Attribute keys have a six character prefix ahead of the name, so
                         // "JWK_2_alg" is logged as "alg".
                         string attributeName = ((string)(keys.Current)).Substring(6);
-                        attributeLog = (attributeLog + ("\n\t" + (attributeName + (": " + DictionaryHelper.r(this.certificate.GetAttributes(), keys.Current)))));
+                        attributeLog = (attributeLog + ("\n\t" + (attributeName + (": " + DictionaryHelper.GetValue(this.certificate.GetAttributes(), keys.Current)))));
                     }
                     if ((attributeLog.Length > 0)) {
                         this.LogInfo(attributeLog);
                     }
-                    DictionaryHelper.H(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
+                    DictionaryHelper.SetValue(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
                 }
                 if ((this.certComment.Length > 0)) {
                     this.LogInfo(("\n\tComment: " + this.certComment));
-                    DictionaryHelper.H(options, ((object)("Comment")), ((object)(this.certComment)));
+                    DictionaryHelper.SetValue(options, ((object)("Comment")), ((object)(this.certComment)));
                 }
                 if ((StringHelper.DU("PFX", format) || StringHelper.DU("PKCS12", format))) {
-                    DictionaryHelper.H(options, ((object)("FakeCertSubject")), ((object)(this.certificate.GetSubjectNameText())));
+                    DictionaryHelper.SetValue(options, ((object)("FakeCertSubject")), ((object)(this.certificate.GetSubjectNameText())));
                 }
                 this.exportedCert = CertificateEncoding.ExportKey(source, format, includeKey, exportPassword, options);
             }
@@ -1256,7 +1256,7 @@ namespace Ixvazo {
         /// </summary>
         internal void ImportSignedCsr(byte[] data, string keyName) {
             IMessageSession session = this.OpenCertificateStore();
-            if (ByteBuffer2.U(data, StringHelper.wZ("-----BEGIN PKCS7-----"))) {
+            if (ByteBuffer2.StartsWith(data, StringHelper.wZ("-----BEGIN PKCS7-----"))) {
                 this.LogInfo("Decoding signed CSR from PKCS#7 format.");
                 Pkcs7CertificateStore pkcs7 = new Pkcs7CertificateStore();
                 pkcs7.OpenStore(12, data, "");
@@ -1282,7 +1282,7 @@ namespace Ixvazo {
         /// there is none.
         /// </summary>
         private string ReadNullTerminated(byte[] data) {
-            int length = ByteBuffer2.C(data, new byte[1]);
+            int length = ByteBuffer2.IndexOf(data, new byte[1]);
             return StringHelper.kT(data, 0, length);
         }
         

@@ -6,11 +6,11 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class CertificateRequestAsn : Asn1Sequence
 	{
-		internal CertificateRequestInfo y = new CertificateRequestInfo();
+		internal CertificateRequestInfo RequestInfo = new CertificateRequestInfo();
 
-		internal AlgorithmIdentifier2 l = new AlgorithmIdentifier2();
+		internal AlgorithmIdentifier2 SignatureAlgorithm = new AlgorithmIdentifier2();
 
-		internal Asn1BitString b = new Asn1BitString();
+		internal Asn1BitString Signature = new Asn1BitString();
 
 		public CertificateRequestAsn()
 		{
@@ -20,27 +20,27 @@ namespace Ixvazo
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			y.WriteTo(encoder);
-			l.WriteTo(encoder);
-			b.WriteTo(encoder);
+			RequestInfo.WriteTo(encoder);
+			SignatureAlgorithm.WriteTo(encoder);
+			Signature.WriteTo(encoder);
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = y.DecodeFrom(data, offset);
-			if (!y.complete)
+			offset = RequestInfo.DecodeFrom(data, offset);
+			if (!RequestInfo.complete)
 			{
 				return offset;
 			}
-			offset = l.DecodeFrom(data, offset);
-			if (!l.complete)
+			offset = SignatureAlgorithm.DecodeFrom(data, offset);
+			if (!SignatureAlgorithm.complete)
 			{
 				return offset;
 			}
-			offset = b.DecodeFrom(data, offset);
-			if (!b.complete)
+			offset = Signature.DecodeFrom(data, offset);
+			if (!Signature.complete)
 			{
 				return offset;
 			}
@@ -54,31 +54,31 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class CertificateRequestInfo : Asn1Sequence
 	{
-		internal VersionNumber y = new VersionNumber();
+		internal VersionNumber Version = new VersionNumber();
 
-		internal RawNameSequence x = new RawNameSequence();
+		internal RawNameSequence Subject = new RawNameSequence();
 
-		internal SubjectPublicKeyInfo l = new SubjectPublicKeyInfo();
+		internal SubjectPublicKeyInfo SubjectPublicKeyInfo = new SubjectPublicKeyInfo();
 
-		internal AttributeSet fiw = new AttributeSet();
+		internal AttributeSet Attributes = new AttributeSet();
 
 		public CertificateRequestInfo()
 		{
 			expectedTag = 48;
-			fiw.SetExpectedTag(160);
-			fiw.SetIncludeHeader(false);
+			Attributes.SetExpectedTag(160);
+			Attributes.SetIncludeHeader(false);
 		}
 
 		public override void WriteTo(BerCodec output)
 		{
 			BerCodec encoder = new BerCodec();
-			y.WriteTo(encoder);
-			x.WriteTo(encoder);
-			l.WriteTo(encoder);
-			if (fiw.IsIncludeHeader())
+			Version.WriteTo(encoder);
+			Subject.WriteTo(encoder);
+			SubjectPublicKeyInfo.WriteTo(encoder);
+			if (Attributes.IsIncludeHeader())
 			{
-				fiw.SetExpectedTag(160);
-				fiw.WriteTo(encoder);
+				Attributes.SetExpectedTag(160);
+				Attributes.WriteTo(encoder);
 			}
 			encoder.SetPendingTag(expectedTag);
 			output.WriteEncodedPart(encoder.EncodeToPart());
@@ -86,26 +86,26 @@ namespace Ixvazo
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = y.DecodeFrom(data, offset);
-			if (!y.complete)
+			offset = Version.DecodeFrom(data, offset);
+			if (!Version.complete)
 			{
 				return offset;
 			}
-			offset = x.DecodeFrom(data, offset);
-			if (!x.complete)
+			offset = Subject.DecodeFrom(data, offset);
+			if (!Subject.complete)
 			{
 				return offset;
 			}
-			offset = l.DecodeFrom(data, offset);
-			if (!l.complete)
+			offset = SubjectPublicKeyInfo.DecodeFrom(data, offset);
+			if (!SubjectPublicKeyInfo.complete)
 			{
 				return offset;
 			}
 			if (offset < data.Length && ReadByte(data, offset) == 160)
 			{
-				fiw.SetIncludeHeader(true);
-				offset = fiw.DecodeFrom(data, offset);
-				if (!fiw.complete)
+				Attributes.SetIncludeHeader(true);
+				offset = Attributes.DecodeFrom(data, offset);
+				if (!Attributes.complete)
 				{
 					return offset;
 				}

@@ -900,15 +900,15 @@ namespace Ixvazo
             // -1 and validDays 365 give a span from yesterday to 364 days from now.
             notAfter.time = CertificateEncoding.FormatUtcTime(DateTime.UtcNow.AddDays(startDays).AddDays(validDays), timeTag);
             certBody.TbsCertificate.fhu.D.expectedTag = timeTag[0];
-            certBody.TbsCertificate.fhv = csr.y.x;
+            certBody.TbsCertificate.fhv = csr.RequestInfo.Subject;
             // The subject public key is always labelled rsaEncryption, whatever algorithm the
             // request's key actually uses.
             certBody.TbsCertificate.fhw!.Algorithm!.y!.Value = "1.2.840.113549.1.1.1";
-            certBody.TbsCertificate.fhw.PublicKeyBits = csr.y.l!.PublicKeyBits;
+            certBody.TbsCertificate.fhw.PublicKeyBits = csr.RequestInfo.SubjectPublicKeyInfo!.PublicKeyBits;
             // The outer signature algorithm must equal the one inside the TBS data; certificate
             // verifiers reject a mismatch.
             certBody.SignatureAlgorithm!.y!.Value = certBody.TbsCertificate.x.y.Value;
-            AttributeSet attributes = csr.y.fiw!;
+            AttributeSet attributes = csr.RequestInfo.Attributes!;
             // Request attributes are turned into certificate extensions only when at least one
             // attribute is present.
             if (attributes != null && attributes.r() > 0)

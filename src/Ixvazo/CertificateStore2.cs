@@ -376,7 +376,7 @@ namespace Ixvazo {
             subjectFilter = "";
             loadedData = SecurityProvider.EmptyBytes;
             encodedText = "";
-            descriptionBuffer.B();
+            descriptionBuffer.ClearContent();
             selectedIndex = -1;
         }
         public void LoadFromString(System.String text) {
@@ -499,7 +499,7 @@ namespace Ixvazo {
         /// Gibt die Beschreibung der geladenen Daten zurück
         /// </summary>
         public System.String GetDescription() {
-            return descriptionBuffer.H();
+            return descriptionBuffer.ToText();
         }
         /// <summary>
         /// A PKCS12 store with no certificate key match may still have private keys; this loads the

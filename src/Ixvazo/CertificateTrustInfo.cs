@@ -113,7 +113,7 @@ namespace Ixvazo
       // empty until LoadCertificateInfo fills it.
       if (bAddDefaults)
       {
-        certificateContentId.m(CertificateExchange.CreateRequestId() + ".p7b");
+        certificateContentId.SetContent(CertificateExchange.CreateRequestId() + ".p7b");
       }
     }
     /// 
@@ -121,14 +121,14 @@ namespace Ixvazo
     /// 
     public string GetIssuerName()
     {
-      return issuerName.H();
+      return issuerName.ToText();
     }
     /// 
     /// Gets the serial number of the certificate.
     /// 
     public string GetSerialNumber()
     {
-      return serialNumber.H();
+      return serialNumber.ToText();
     }
     /// 
     /// Gets the contents of the certificate.
@@ -142,21 +142,21 @@ namespace Ixvazo
     /// 
     public string GetCertificateContentId()
     {
-      return certificateContentId.H();
+      return certificateContentId.ToText();
     }
     /// 
     /// Gets the RespondByDate of the certificate.
     /// 
     public string GetRespondByDate()
     {
-      return respondByDate.H();
+      return respondByDate.ToText();
     }
     /// 
     /// Gets the ResponseURL of the certificate.
     /// 
     public string GetResponseUrl()
     {
-      return responseUrl.H();
+      return responseUrl.ToText();
     }
     /// 
     /// Gets the CertUsage of the certificate.
@@ -177,7 +177,7 @@ namespace Ixvazo
     /// 
     public string GetReasonForRejection()
     {
-      return reasonForRejection.H();
+      return reasonForRejection.ToText();
     }
     ////
     /// Indicates whether the certificate is accepted.
@@ -220,14 +220,14 @@ namespace Ixvazo
     /// 
     public void SetIssuerName(string issuer)
     {
-      issuerName.m(issuer);
+      issuerName.SetContent(issuer);
     }
     /// 
     /// Sets the serial number of the certificate.
     /// 
     public void SetSerialNumber(string serial)
     {
-      serialNumber.m(serial);
+      serialNumber.SetContent(serial);
     }
     /// 
     /// Selects the certificate matching the serial number and issuer from P7B data
@@ -288,21 +288,21 @@ namespace Ixvazo
     /// 
     public void SetCertificateContentId(string contentId)
     {
-      certificateContentId.m(contentId);
+      certificateContentId.SetContent(contentId);
     }
     /// 
     /// Sets the RespondByDate of the certificate.
     /// 
     public void SetRespondByDate(string date)
     {
-      respondByDate.m(date);
+      respondByDate.SetContent(date);
     }
     /// 
     /// Sets the ResponseURL of the certificate.
     /// 
     public void SetResponseUrl(string url)
     {
-      responseUrl.m(url);
+      responseUrl.SetContent(url);
     }
     /// 
     /// Sets the CertUsage of the certificate.
@@ -323,7 +323,7 @@ namespace Ixvazo
     /// 
     public void SetReasonForRejection(string reason)
     {
-      reasonForRejection.m(reason);
+      reasonForRejection.SetContent(reason);
     }
     /// 
     /// Sets up the certificate OpStatus as accepted or not accepted.
@@ -388,15 +388,15 @@ namespace Ixvazo
 
       xmlcert.AppendText("  <TrustRequest>\r\n");
       xmlcert.AppendText(BuildCertUsageXml());
-      xmlcert.AppendText("    <RespondByDate>" + respondByDate.H() + "</RespondByDate>\r\n");
-      xmlcert.AppendText("    <ResponseURL>" + responseUrl.H() + "</ResponseURL>\r\n");
+      xmlcert.AppendText("    <RespondByDate>" + respondByDate.ToText() + "</RespondByDate>\r\n");
+      xmlcert.AppendText("    <ResponseURL>" + responseUrl.ToText() + "</ResponseURL>\r\n");
       xmlcert.AppendText("    <EndEntity>\r\n");
       xmlcert.AppendText("      <CertificateIdentifier>\r\n");
-      xmlcert.AppendText("        <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
-      xmlcert.AppendText("        <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("        <ds:X509IssuerName>" + issuerName.ToText() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("        <ds:X509SerialNumber>" + serialNumber.ToText() + "</ds:X509SerialNumber>\r\n");
       xmlcert.AppendText("      </CertificateIdentifier>\r\n");
       xmlcert.AppendText("      <CertificateContentID>\r\n");
-      xmlcert.AppendText("        " + certificateContentId.H() + "\r\n");
+      xmlcert.AppendText("        " + certificateContentId.ToText() + "\r\n");
       xmlcert.AppendText("      </CertificateContentID>\r\n");
       xmlcert.AppendText("    </EndEntity>\r\n");
       xmlcert.AppendText("  </TrustRequest>\r\n");
@@ -414,8 +414,8 @@ namespace Ixvazo
       xmlcert.AppendText("  <TrustResponse>\r\n");
       xmlcert.AppendText(BuildCertStatusXml());
       xmlcert.AppendText("    <CertificateReference>\r\n");
-      xmlcert.AppendText("      <ds:X509IssuerName>" + issuerName.H() + "</ds:X509IssuerName>\r\n");
-      xmlcert.AppendText("      <ds:X509SerialNumber>" + serialNumber.H() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("      <ds:X509IssuerName>" + issuerName.ToText() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("      <ds:X509SerialNumber>" + serialNumber.ToText() + "</ds:X509SerialNumber>\r\n");
       xmlcert.AppendText("    </CertificateReference>\r\n");
       xmlcert.AppendText("  </TrustResponse>\r\n");
 
@@ -491,9 +491,9 @@ namespace Ixvazo
       {
         statusXml.AppendText("    <CertStatus>Rejected</CertStatus>\r\n");
         // ReasonForRejection is emitted only for a rejection that has a reason.
-        if (reasonForRejection.N() > 0)
+        if (reasonForRejection.ByteCount() > 0)
         {
-          statusXml.AppendText("    <ReasonForRejection>" + reasonForRejection.H() + "</ReasonForRejection>\r\n");
+          statusXml.AppendText("    <ReasonForRejection>" + reasonForRejection.ToText() + "</ReasonForRejection>\r\n");
         }
       }
 
@@ -543,11 +543,11 @@ namespace Ixvazo
       parser.Y("/TrustResponse/CertStatus", val);
       // Any status other than Accepted or Rejected, including a missing one, is read as pending.
       certStatus = StatusPending;
-      if (val.rK("Accepted"))
+      if (val.EqualToIgnoreCase("Accepted"))
       {
         certStatus = StatusAccepted;
       }
-      else if (val.rK("Rejected"))
+      else if (val.EqualToIgnoreCase("Rejected"))
       {
         certStatus = StatusRejected;
       }
@@ -559,8 +559,8 @@ namespace Ixvazo
         CertificateManager2 xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
 
         certificateData = xCert.GetChainBlob();
-        issuerName.m(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
-        serialNumber.m(HexToDecimal(xCert.GetSerialNumber()));
+        issuerName.SetContent(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
+        serialNumber.SetContent(HexToDecimal(xCert.GetSerialNumber()));
       }
       catch (Exception ex)
       {
@@ -569,9 +569,9 @@ namespace Ixvazo
 
       // A content ID left empty by the constructor is filled with a new request ID that has no
       // ".p7b" suffix.
-      if (certificateContentId.N() == 0)
+      if (certificateContentId.ByteCount() == 0)
       {
-        certificateContentId.m(CertificateExchange.CreateRequestId());
+        certificateContentId.SetContent(CertificateExchange.CreateRequestId());
       }
     }
     private void LoadCertificateReference(bool normalizeNames)
@@ -582,19 +582,19 @@ namespace Ixvazo
 
         // Values that are already set, for example by ParseTrustRequest, are kept; the store is
         // opened only for the missing ones and at most once.
-        if (issuerName.N() == 0)
+        if (issuerName.ByteCount() == 0)
         {
           xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
-          issuerName.m(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
+          issuerName.SetContent(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
         }
 
-        if (serialNumber.N() == 0)
+        if (serialNumber.ByteCount() == 0)
         {
           if (xCert == null)
           {
             xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
           }
-          serialNumber.m(HexToDecimal(xCert.GetSerialNumber()));
+          serialNumber.SetContent(HexToDecimal(xCert.GetSerialNumber()));
         }
       }
       catch (Exception ex)
@@ -602,9 +602,9 @@ namespace Ixvazo
         throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.w(ex));
       }
 
-      if (certificateContentId.N() == 0)
+      if (certificateContentId.ByteCount() == 0)
       {
-        certificateContentId.m(CertificateExchange.CreateRequestId());
+        certificateContentId.SetContent(CertificateExchange.CreateRequestId());
       }
     }
     private string NormalizeDistinguishedName(string name)
@@ -678,16 +678,16 @@ namespace Ixvazo
           hex = StringHelper.kD(hex, 0, hex.Length - 2);
 
           DPf[0] = (byte)StringHelper.HH(byteHex);
-          Mtz.O(DPf);
+          Mtz.AddBytes(DPf);
         }
 
-        DPf = new byte[Mtz.a() + 1];
+        DPf = new byte[Mtz.GetLength() + 1];
         // The leading zero byte keeps the value positive when the top bit of the first byte is
         // set. Example: "FF" becomes 00 FF, which is 255 and not -1.
         DPf[0] = 0;
         for (int i = 1; i < DPf.Length; i++)
         {
-          DPf[i] = Mtz.bj(Mtz.a() - i);
+          DPf[i] = Mtz.GetByteAt(Mtz.GetLength() - i);
         }
 
         BigIntegerValue bigint = new BigIntegerValue(DPf);
@@ -855,7 +855,7 @@ namespace Ixvazo
 
       // Without readable certificate data, an issuer and serial together are enough to identify
       // the certificate.
-      return issuerName.N() > 0 && serialNumber.N() > 0;
+      return issuerName.ByteCount() > 0 && serialNumber.ByteCount() > 0;
     }
     public override object Clone()
     {
@@ -864,12 +864,12 @@ namespace Ixvazo
         // The parameterless constructor creates a new content ID, but it is overwritten at once
         // with the copied one. certificateData is not copied.
         CertificateTrustInfo otherObj = new CertificateTrustInfo();
-        otherObj.issuerName.m(issuerName.H());
-        otherObj.serialNumber.m(serialNumber.H());
-        otherObj.certificateContentId.m(certificateContentId.H());
-        otherObj.respondByDate.m(respondByDate.H());
-        otherObj.responseUrl.m(responseUrl.H());
-        otherObj.reasonForRejection.m(reasonForRejection.H());
+        otherObj.issuerName.SetContent(issuerName.ToText());
+        otherObj.serialNumber.SetContent(serialNumber.ToText());
+        otherObj.certificateContentId.SetContent(certificateContentId.ToText());
+        otherObj.respondByDate.SetContent(respondByDate.ToText());
+        otherObj.responseUrl.SetContent(responseUrl.ToText());
+        otherObj.reasonForRejection.SetContent(reasonForRejection.ToText());
         otherObj.certUsage = certUsage;
         otherObj.certStatus = certStatus;
         otherObj.storeType = storeType;

@@ -222,28 +222,28 @@ namespace Ixvazo
 
 		public byte[] GetIv()
 		{
-			if (ivSource.N() > 0)
+			if (ivSource.ByteCount() > 0)
 			{
-				return ivSource.I();
+				return ivSource.ToByteArray();
 			}
-			return ivActual.I();
+			return ivActual.ToByteArray();
 		}
 
 		public void SetIv(byte[] c)
 		{
 			ClearProcessingState();
-			ivSource.O(c);
+			ivSource.SetContent(c);
 		}
 
 		public byte[] GetLastError()
 		{
-			return key.I();
+			return key.ToByteArray();
 		}
 
 		public void SetKey(byte[] c)
 		{
 			ClearProcessingState();
-			key.O(c);
+			key.SetContent(c);
 		}
 
 		public int ThrowPendingErrors()
@@ -345,40 +345,40 @@ namespace Ixvazo
 
 		public byte[] GetSalt()
 		{
-			return inputData.I();
+			return inputData.ToByteArray();
 		}
 
 		public void SetSalt(byte[] c)
 		{
 			ClearProcessingState();
-			inputData.O(c);
+			inputData.SetContent(c);
 		}
 
 		public byte[] GetCipherOutput()
 		{
-			return outputData.I();
+			return outputData.ToByteArray();
 		}
 
 		public string GetInputFileName()
 		{
-			return inputFileName.H();
+			return inputFileName.ToText();
 		}
 
 		public void SetInputFileName(string c)
 		{
 			ClearProcessingState();
-			inputFileName.m(c);
+			inputFileName.SetContent(c);
 		}
 
 		public string GetOutputFileName()
 		{
-			return outputFileName.H();
+			return outputFileName.ToText();
 		}
 
 		public void SetOutputFileName(string c)
 		{
 			ClearProcessingState();
-			outputFileName.m(c);
+			outputFileName.SetContent(c);
 		}
 
 		public void SetAlgorithm(int c)
@@ -443,12 +443,12 @@ namespace Ixvazo
 
 		public void SetKeyPasswordString(string c)
 		{
-			keyPassword.m(c);
+			keyPassword.SetContent(c);
 		}
 
 		public string GetKeyPasswordString()
 		{
-			return keyPassword.H();
+			return keyPassword.ToText();
 		}
 
 		public void SetCipherVariant(int c)
@@ -520,56 +520,56 @@ namespace Ixvazo
 
 		public void SetKeyPasswordAlgorithm(string c)
 		{
-			keyPasswordAlgorithm.m(c);
+			keyPasswordAlgorithm.SetContent(c);
 		}
 
 		public virtual void SetAuthTagBytes(byte[] c)
 		{
-			authTag.O(c);
+			authTag.SetContent(c);
 		}
 
 		public virtual byte[] GetAuthTagBytes()
 		{
-			return authTag.I();
+			return authTag.ToByteArray();
 		}
 
 		public void SetAuthTagString(string c)
 		{
-			authTag.B();
+			authTag.ClearContent();
 			XmlSignatureHelper.DecodeHex(c, authTag);
 		}
 
 		public string GetAuthTagString()
 		{
-			if (authTagHex.N() <= 0 && authTag.N() > 0)
+			if (authTagHex.ByteCount() <= 0 && authTag.ByteCount() > 0)
 			{
-				XmlSignatureHelper.EncodeHashBytes(authTag.I(), authTag.N(), authTagHex);
+				XmlSignatureHelper.EncodeHashBytes(authTag.ToByteArray(), authTag.ByteCount(), authTagHex);
 			}
-			return authTagHex.H();
+			return authTagHex.ToText();
 		}
 
 		public void SetAdditionalAuthDataString(string c)
 		{
-			additionalAuthDataHex.m(c);
+			additionalAuthDataHex.SetContent(c);
 		}
 
 		public string GetAdditionalAuthDataString()
 		{
-			if (additionalAuthDataHex.N() <= 0 && additionalAuthData.N() > 0)
+			if (additionalAuthDataHex.ByteCount() <= 0 && additionalAuthData.ByteCount() > 0)
 			{
-				XmlSignatureHelper.EncodeHashBytes(additionalAuthData.I(), additionalAuthData.N(), additionalAuthDataHex);
+				XmlSignatureHelper.EncodeHashBytes(additionalAuthData.ToByteArray(), additionalAuthData.ByteCount(), additionalAuthDataHex);
 			}
-			return additionalAuthDataHex.H();
+			return additionalAuthDataHex.ToText();
 		}
 
 		public void SetAdditionalAuthData(byte[] c)
 		{
-			additionalAuthData.O(c);
+			additionalAuthData.SetContent(c);
 		}
 
 		public byte[] GetAdditionalAuthData()
 		{
-			return additionalAuthData.I();
+			return additionalAuthData.ToByteArray();
 		}
 
 		public bool GetChaChaAead()
@@ -707,7 +707,7 @@ namespace Ixvazo
 			{
 				if (c.IsValueless())
 				{
-					return keyPasswordAlgorithm.H();
+					return keyPasswordAlgorithm.ToText();
 				}
 				SetKeyPasswordAlgorithm(c.GetValue());
 			}
@@ -735,9 +735,9 @@ namespace Ixvazo
 			{
 				if (c.IsValueless())
 				{
-					return keyPasswordSalt.H();
+					return keyPasswordSalt.ToText();
 				}
-				keyPasswordSalt.m(c.GetValue());
+				keyPasswordSalt.SetContent(c.GetValue());
 			}
 			else if (c.IsNamed("DigestPasswordIterations") || c.IsNamed("KeyPasswordIterations"))
 			{
@@ -845,22 +845,22 @@ namespace Ixvazo
 		protected internal virtual void ResetDefaults()
 		{
 			ClearProcessingState();
-			inputData.B();
-			outputData.B();
-			inputFileName.B();
-			outputFileName.B();
+			inputData.ClearContent();
+			outputData.ClearContent();
+			inputFileName.ClearContent();
+			outputFileName.ClearContent();
 			outputBuffer.ClearContent();
 			pendingInput.ClearContent();
-			key.B();
-			ivSource.B();
-			ivActual.B();
-			lastGcmKey.B();
-			keyPassword.B();
-			keyPasswordSalt.B();
-			additionalAuthData.B();
-			authTag.B();
-			additionalAuthDataHex.B();
-			authTagHex.B();
+			key.ClearContent();
+			ivSource.ClearContent();
+			ivActual.ClearContent();
+			lastGcmKey.ClearContent();
+			keyPassword.ClearContent();
+			keyPasswordSalt.ClearContent();
+			additionalAuthData.ClearContent();
+			authTag.ClearContent();
+			additionalAuthDataHex.ClearContent();
+			authTagHex.ClearContent();
 			CloseStreams();
 			totalBytes = 0L;
 			processedBytes = 0L;
@@ -968,7 +968,7 @@ namespace Ixvazo
 		private void OpenStreams()
 		{
 			totalBytes = (processedBytes = 0L);
-			if (outputSink == null && outputFileName.N() > 0 && !overwriteOutput && XmlSignatureHelper.ParseBoolean(outputFileName.H()))
+			if (outputSink == null && outputFileName.ByteCount() > 0 && !overwriteOutput && XmlSignatureHelper.ParseBoolean(outputFileName.ToText()))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -977,12 +977,12 @@ namespace Ixvazo
 			if (inputSource == null)
 			{
 				closeInputWhenDone = true;
-				if (inputFileName.N() > 0)
+				if (inputFileName.ByteCount() > 0)
 				{
 					flag = true;
 					try
 					{
-						inputSource = new FileInputStream(inputFileName.H());
+						inputSource = new FileInputStream(inputFileName.ToText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -991,7 +991,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					inputSource = new ByteArrayDataSource(inputData.I());
+					inputSource = new ByteArrayDataSource(inputData.ToByteArray());
 				}
 			}
 			else
@@ -1002,7 +1002,7 @@ namespace Ixvazo
 			{
 				if (flag)
 				{
-					totalBytes = XmlSignatureHelper.ParseLongValue(inputFileName.H());
+					totalBytes = XmlSignatureHelper.ParseLongValue(inputFileName.ToText());
 				}
 				else
 				{
@@ -1016,11 +1016,11 @@ namespace Ixvazo
 			if (outputSink == null)
 			{
 				closeOutputWhenDone = true;
-				if (outputFileName.N() > 0)
+				if (outputFileName.ByteCount() > 0)
 				{
 					try
 					{
-						outputSink = new FileOutputStream(outputFileName.H());
+						outputSink = new FileOutputStream(outputFileName.ToText());
 						return;
 					}
 					catch (FileNotFoundException ex2)
@@ -1049,7 +1049,7 @@ namespace Ixvazo
 				{
 					if (outputSink is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputSink).ToArray());
+						outputData.SetContent(((MemoryOutputStream)outputSink).ToArray());
 					}
 					outputSink.ou();
 					outputSink = null;
@@ -1127,21 +1127,21 @@ namespace Ixvazo
 			{
 				int num = GetSyncLock() / 8;
 				int num2 = ComputeIvLength(GetBlockSize());
-				if (keyPassword.N() > 0)
+				if (keyPassword.ByteCount() > 0)
 				{
 					byte[] array = new byte[num];
 					byte[] array2 = new byte[num2];
 					ValidateKeyPasswordAlgorithm();
 					TextBuffer fVk = new TextBuffer();
-					fVk.m(keyPasswordAlgorithm.H());
-					fVk.xQ("-", "");
-					fVk.xQ("_", "");
-					fVk.m();
+					fVk.SetContent(keyPasswordAlgorithm.ToText());
+					fVk.ReplaceAll("-", "");
+					fVk.ReplaceAll("_", "");
+					fVk.ToUpper();
 					int num3 = 0;
 					if (digestIterations == -1)
 					{
 						num3 = 10;
-						if (fVk.rS("HMAC") >= 0)
+						if (fVk.IndexOfText("HMAC") >= 0)
 						{
 							num3 = 10000;
 						}
@@ -1151,32 +1151,32 @@ namespace Ixvazo
 						num3 = digestIterations;
 					}
 					TextBuffer fVk2 = new TextBuffer();
-					if (keyPasswordSalt.N() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.rC(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.rC(1)))
+					if (keyPasswordSalt.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(1)))
 					{
-						fVk2.O(StringHelper.w(8, keyPasswordSalt.I()));
+						fVk2.SetContent(StringHelper.w(8, keyPasswordSalt.ToByteArray()));
 					}
 					Pbkdf1Deriver lE = new Pbkdf1Deriver();
-					if (fVk2.N() > 0)
+					if (fVk2.ByteCount() > 0)
 					{
-						lE.SetSalt(fVk2.I());
+						lE.SetSalt(fVk2.ToByteArray());
 					}
-					lE.SetHashName(fVk.H());
-					lE.SetPassword(keyPassword.H());
+					lE.SetHashName(fVk.ToText());
+					lE.SetPassword(keyPassword.ToText());
 					lE.DeriveIterated(num3, array, array2);
-					ivSource.Q(array2, num2);
-					key.Q(array, num);
+					ivSource.SetContent(array2, num2);
+					key.SetContent(array, num);
 				}
-				if (flag && c && ivActual.V(ivSource.I(), ivSource.N()) && lastGcmKey.V(key.I(), key.N()))
+				if (flag && c && ivActual.EqualTo(ivSource.ToByteArray(), ivSource.ByteCount()) && lastGcmKey.EqualTo(key.ToByteArray(), key.ByteCount()))
 				{
 					throw new PgpException(129, "Cannot reuse IV for AES GCM encryption.");
 				}
-				if (key.N() <= 0)
+				if (key.ByteCount() <= 0)
 				{
 					throw new PgpException(102, "No Key specified.");
 				}
-				CryptoUtilities.SetKey(cipher, key.I());
-				ivActual.rY(ivSource);
-				if (algorithm != 6 && IsReady() != 1 && IsReady() != 9 && ivActual.N() <= 0)
+				CryptoUtilities.SetKey(cipher, key.ToByteArray());
+				ivActual.SetContent(ivSource);
+				if (algorithm != 6 && IsReady() != 1 && IsReady() != 9 && ivActual.ByteCount() <= 0)
 				{
 					if (!c)
 					{
@@ -1184,40 +1184,40 @@ namespace Ixvazo
 					}
 					XmlSignatureHelper.AppendInt(ivActual, num2);
 				}
-				if (ivActual.N() > 0)
+				if (ivActual.ByteCount() > 0)
 				{
 					if (flag2)
 					{
-						if (!((AeadAlgorithm)cipher).TrySetIv(ivActual.I()))
+						if (!((AeadAlgorithm)cipher).TrySetIv(ivActual.ToByteArray()))
 						{
 							throw new PgpException(123, "Specified IV is not a valid size for this algorithm.");
 						}
 					}
 					else
 					{
-						cipher.IV = ivActual.I();
+						cipher.IV = ivActual.ToByteArray();
 					}
 				}
 				ApplyFeedbackSize();
 				if (flag2)
 				{
-					if (additionalAuthDataHex.N() > 0)
+					if (additionalAuthDataHex.ByteCount() > 0)
 					{
-						if (!XmlSignatureHelper.IsHexString(additionalAuthDataHex.H()))
+						if (!XmlSignatureHelper.IsHexString(additionalAuthDataHex.ToText()))
 						{
 							throw new PgpException(127, "AdditionalAuthData must be hex encoded.");
 						}
-						additionalAuthData.B();
-						XmlSignatureHelper.DecodeHex(additionalAuthDataHex.H(), additionalAuthData);
+						additionalAuthData.ClearContent();
+						XmlSignatureHelper.DecodeHex(additionalAuthDataHex.ToText(), additionalAuthData);
 					}
-					((AeadAlgorithm)cipher).SetAssociatedData(additionalAuthData.I());
+					((AeadAlgorithm)cipher).SetAssociatedData(additionalAuthData.ToByteArray());
 					if (!c)
 					{
-						if (authTag.N() > 0)
+						if (authTag.ByteCount() > 0)
 						{
 							try
 							{
-								((AeadAlgorithm)cipher).SetTag(authTag.I());
+								((AeadAlgorithm)cipher).SetTag(authTag.ToByteArray());
 							}
 							catch (CryptoException2 ex2)
 							{
@@ -1231,7 +1231,7 @@ namespace Ixvazo
 					}
 					else if (flag)
 					{
-						lastGcmKey.m(key.H());
+						lastGcmKey.SetContent(key.ToText());
 					}
 					if (authTagLength >= 0)
 					{
@@ -1316,27 +1316,27 @@ namespace Ixvazo
 				{
 					if (processingState == 0)
 					{
-						ivSource.B();
+						ivSource.ClearContent();
 						processingState = 1;
 					}
-					while (ivSource.N() < num6 && num < aa)
+					while (ivSource.ByteCount() < num6 && num < aa)
 					{
-						ivSource.Z(n[num++]);
+						ivSource.AddByte(n[num++]);
 					}
-					if (ivSource.N() < num6)
+					if (ivSource.ByteCount() < num6)
 					{
 						return SecurityProvider.EmptyBytes2;
 					}
 					aa -= num;
 					byte[] array = new byte[aa];
-					DictionaryHelper.r(n, num, array, 0, aa);
+					DictionaryHelper.CopyArray(n, num, array, 0, aa);
 					n = array;
 				}
 				InitializeCipher(c);
 				pendingInput.ClearContent();
 				if (includeIv & c)
 				{
-					outputBuffer.AppendBytes(ivActual.I(), ivActual.N());
+					outputBuffer.AppendBytes(ivActual.ToByteArray(), ivActual.ByteCount());
 				}
 				processingState = ((!c) ? 3 : 2);
 			}
@@ -1401,13 +1401,13 @@ namespace Ixvazo
 				ClearProcessingState();
 				if (flag3 & c)
 				{
-					authTag.B();
+					authTag.ClearContent();
 					byte[] array3 = ((ICryptoStream)transform).GetTag();
 					if (includeAuthTag)
 					{
 						outputBuffer.AddBytes(array3);
 					}
-					authTag.Q(array3, array3.Length);
+					authTag.SetContent(array3, array3.Length);
 				}
 			}
 			return outputBuffer.GetBytes();
@@ -1428,17 +1428,17 @@ namespace Ixvazo
 					{
 						if (useArmor)
 						{
-							fVk.B();
+							fVk.ClearContent();
 							if (c)
 							{
 								byte[] array2 = Transform(c, array, num, false);
 								XmlSignatureHelper.EncodeHashBytes(array2, array2.Length, fVk);
-								outputSink.bJ(fVk.I(), 0, fVk.N());
+								outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
 							}
 							else
 							{
 								XmlSignatureHelper.EncodeBase64Range(array, 0, num, fVk);
-								outputSink.kG(Transform(c, fVk.I(), fVk.N(), false));
+								outputSink.kG(Transform(c, fVk.ToByteArray(), fVk.ByteCount(), false));
 							}
 						}
 						else
@@ -1459,14 +1459,14 @@ namespace Ixvazo
 				array = Transform(c, SecurityProvider.EmptyBytes2, 0, true);
 				if (useArmor & c)
 				{
-					fVk.B();
+					fVk.ClearContent();
 					XmlSignatureHelper.EncodeHashBytes(array, array.Length, fVk);
 				}
 				else
 				{
-					fVk.O(array);
+					fVk.SetContent(array);
 				}
-				outputSink.bJ(fVk.I(), 0, fVk.N());
+				outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
 			}
 			catch (IOException ex)
 			{
@@ -1555,13 +1555,13 @@ namespace Ixvazo
 		private void ValidateKeyPasswordAlgorithm()
 		{
 			TextBuffer fVk = new TextBuffer();
-			fVk.m(keyPasswordAlgorithm.H());
-			fVk.C();
-			if (fVk.rS("hmac") == 0 && (fVk.rS("ripemd160") >= 0 || fVk.rS("sha1") >= 0 || fVk.rS("md5") >= 0 || fVk.rS("sha224") >= 0 || fVk.rS("sha256") >= 0 || fVk.rS("sha384") >= 0 || fVk.rS("sha512") >= 0))
+			fVk.SetContent(keyPasswordAlgorithm.ToText());
+			fVk.TrimLeadingWhiteSpace();
+			if (fVk.IndexOfText("hmac") == 0 && (fVk.IndexOfText("ripemd160") >= 0 || fVk.IndexOfText("sha1") >= 0 || fVk.IndexOfText("md5") >= 0 || fVk.IndexOfText("sha224") >= 0 || fVk.IndexOfText("sha256") >= 0 || fVk.IndexOfText("sha384") >= 0 || fVk.IndexOfText("sha512") >= 0))
 			{
 				return;
 			}
-			if (!fVk.rr("sha1") && !fVk.rr("md5") && !fVk.rr("md2"))
+			if (!fVk.EqualTo("sha1") && !fVk.EqualTo("md5") && !fVk.EqualTo("md2"))
 			{
 				throw new PgpException(101, "Invalid KeyPasswordAlgorithm.");
 			}
@@ -1645,8 +1645,8 @@ namespace Ixvazo
 				throw new PgpException(107, "Block size is not valid for this algorithm.");
 			}
 			int c2 = ComputeIvLength(c);
-			ivSource.rq(c2);
-			ivActual.rq(c2);
+			ivSource.Resize(c2);
+			ivActual.Resize(c2);
 			SetFeedbackSize(c);
 		}
 
@@ -1674,13 +1674,13 @@ namespace Ixvazo
 				{
 					throw new PgpException(501, "CTS and OFB are not supported in FIPS compliant mode.");
 				}
-				if (keyPassword.N() > 0 && !keyPasswordAlgorithm.rK("HMAC-SHA1") && !keyPasswordAlgorithm.rK("HMAC-SHA256") && !keyPasswordAlgorithm.rK("HMAC-SHA384") && !keyPasswordAlgorithm.rK("HMAC-SHA512") && !keyPasswordAlgorithm.rK("SHA1"))
+				if (keyPassword.ByteCount() > 0 && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA1") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA256") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA384") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA512") && !keyPasswordAlgorithm.EqualToIgnoreCase("SHA1"))
 				{
 					TextBuffer fVk = new TextBuffer();
-					fVk.P("The KeyPasswordAlgorithm %s is not supported in FIPS compliant mode. The supported KeyPasswordAlgorithm values are: ", keyPasswordAlgorithm.H());
-					fVk.r("SHA1, ");
-					fVk.r("HMAC-SHA1, HMAC-SHA256, HMAC-SHA384, and HMAC-SHA512.");
-					throw new PgpException(501, fVk.H());
+					fVk.AddFormatted("The KeyPasswordAlgorithm %s is not supported in FIPS compliant mode. The supported KeyPasswordAlgorithm values are: ", keyPasswordAlgorithm.ToText());
+					fVk.Add("SHA1, ");
+					fVk.Add("HMAC-SHA1, HMAC-SHA256, HMAC-SHA384, and HMAC-SHA512.");
+					throw new PgpException(501, fVk.ToText());
 				}
 			}
 		}

@@ -24,56 +24,56 @@ internal sealed class ClientSettings2 : ICloneable
 	/// </summary>
 	public void Reset()
 	{
-		username.B();
-		password.B();
-		source.B();
-		realm.B();
+		username.ClearContent();
+		password.ClearContent();
+		source.ClearContent();
+		realm.ClearContent();
 		authMechanism = 0;
-		serviceName.B();
-		domain.B();
-		token.B();
-		database.B();
-		locale.B();
+		serviceName.ClearContent();
+		domain.ClearContent();
+		token.ClearContent();
+		database.ClearContent();
+		locale.ClearContent();
 	}
 
 	public string GetUsername()
 	{
-		return username.H();
+		return username.ToText();
 	}
 
 	public void SetUsername(string value)
 	{
-		username.m(value);
+		username.SetContent(value);
 	}
 
 	public string GetPassword()
 	{
-		return password.H();
+		return password.ToText();
 	}
 
 	public void SetPassword(string value)
 	{
-		password.m(value);
+		password.SetContent(value);
 	}
 
 	public string GetSource()
 	{
-		return source.H();
+		return source.ToText();
 	}
 
 	public void SetSource(string value)
 	{
-		source.m(value);
+		source.SetContent(value);
 	}
 
 	public string GetRealm()
 	{
-		return realm.H();
+		return realm.ToText();
 	}
 
 	public void SetRealm(string value)
 	{
-		realm.m(value);
+		realm.SetContent(value);
 	}
 
 	public int GetAuthMechanism()
@@ -94,52 +94,52 @@ internal sealed class ClientSettings2 : ICloneable
 
 	public string GetServiceName()
 	{
-		return serviceName.H();
+		return serviceName.ToText();
 	}
 
 	public void SetServiceName(string value)
 	{
-		serviceName.m(value);
+		serviceName.SetContent(value);
 	}
 
 	public string GetDomain()
 	{
-		return domain.H();
+		return domain.ToText();
 	}
 
 	public void SetDomain(string value)
 	{
-		domain.m(value);
+		domain.SetContent(value);
 	}
 
 	public string GetToken()
 	{
-		return token.H();
+		return token.ToText();
 	}
 
 	public void SetToken(string value)
 	{
-		token.m(value);
+		token.SetContent(value);
 	}
 
 	public string GetDatabase()
 	{
-		return database.H();
+		return database.ToText();
 	}
 
 	public void SetDatabase(string value)
 	{
-		database.m(value);
+		database.SetContent(value);
 	}
 
 	public string GetLocale()
 	{
-		return locale.H();
+		return locale.ToText();
 	}
 
 	public void SetLocale(string value)
 	{
-		locale.m(value);
+		locale.SetContent(value);
 	}
 
 	/// <summary>

@@ -25,7 +25,7 @@ namespace Ixvazo
 
 		public string GetMetaValue()
 		{
-			return metaValue.H();
+			return metaValue.ToText();
 		}
 
 		/// <summary>
@@ -33,36 +33,36 @@ namespace Ixvazo
 		/// </summary>
 		public void ParseMetaHeader(string name)
 		{
-			metaValue.m(name);
-			if (metaValue.rX("x-amz-meta-"))
+			metaValue.SetContent(name);
+			if (metaValue.HasPrefix("x-amz-meta-"))
 			{
 				// 11 is the length of "x-amz-meta-". The return keeps the second prefix check from
 				// running on what is left.
-				metaValue.rl(11);
+				metaValue.RemoveFirst(11);
 				return;
 			}
-			if (metaValue.rX("x-goog-meta-"))
+			if (metaValue.HasPrefix("x-goog-meta-"))
 			{
 				// 12 is the length of "x-goog-meta-".
-				metaValue.rl(12);
+				metaValue.RemoveFirst(12);
 			}
 		}
 
 		public string GetContentType()
 		{
-			return contentType.H();
+			return contentType.ToText();
 		}
 
 		public void SetContentType(string value)
 		{
-			contentType.m(value);
+			contentType.SetContent(value);
 		}
 
 		public object Clone()
 		{
 			CloudMetaHeader copy = (CloudMetaHeader)this.MemberwiseClone();
-			copy.metaValue = new TextBuffer(metaValue.H());
-			copy.contentType = new TextBuffer(contentType.H());
+			copy.metaValue = new TextBuffer(metaValue.ToText());
+			copy.contentType = new TextBuffer(contentType.ToText());
 			return copy;
 		}
 	}

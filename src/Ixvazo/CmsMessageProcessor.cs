@@ -581,7 +581,7 @@ namespace Ixvazo
             }
             if (logLevel >= level && !StringHelper.Ht(logDirectory))
             {
-                byte[] line = StringHelper.Hv(TextBuffer.Ub("[%s] [%d] [%s] %s\r\n", new object[]
+                byte[] line = StringHelper.Hv(TextBuffer.Sprintf("[%s] [%d] [%s] %s\r\n", new object[]
                 {
                     SyndicationDate.FormatDefaultNow(),
                     level,
@@ -1260,12 +1260,12 @@ namespace Ixvazo
                 if (count > 0)
                 {
                     ByteBuffer2 buffer = new ByteBuffer2(head, 0, count);
-                    int end = buffer.bN(SecurityProvider.DoubleCrLfBytes);
-                    if (end >= 0 && SmimeMessageFilter.IsValidHeaderBlock(buffer.V(0, end), true))
+                    int end = buffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+                    if (end >= 0 && SmimeMessageFilter.IsValidHeaderBlock(buffer.CopyRange(0, end), true))
                     {
                         result = true;
                     }
-                    reader.Unread(buffer.r());
+                    reader.Unread(buffer.CopyContents());
                 }
                 activeInput = reader;
                 return result;
@@ -1284,15 +1284,15 @@ namespace Ixvazo
                 int value;
                 while ((value = source.ReadByte()) > -1)
                 {
-                    buffer.E((byte)value);
+                    buffer.AppendByte((byte)value);
                     if (value == 10)
                     {
                         value = source.ReadByte();
-                        buffer.E((byte)value);
+                        buffer.AppendByte((byte)value);
                         if (value == 13)
                         {
                             value = source.ReadByte();
-                            buffer.E((byte)value);
+                            buffer.AppendByte((byte)value);
                             if (value != 10)
                             {
                                 continue;
@@ -1306,7 +1306,7 @@ namespace Ixvazo
                     }
                 }
                 ObjectList headers = new ObjectList();
-                HeaderBlock.ParseInto(headers, buffer.w());
+                HeaderBlock.ParseInto(headers, buffer.ToText());
                 return HeaderBlock.Serialize(headers);
             }
             catch (IOException ex)

@@ -46,16 +46,16 @@ namespace Ixvazo
             contentInfo = new ContentInfo();
             //Fill in the hashtable with the names of the different type of data
             //in the X.509 certificates
-            DictionaryHelper.H(oidNames, "1.2.840.113549.1.9.1", "E");
-            DictionaryHelper.H(oidNames, "2.5.4.3", "CN");
-            DictionaryHelper.H(oidNames, "2.5.4.6", "C");
-            DictionaryHelper.H(oidNames, "2.5.4.7", "L");
-            DictionaryHelper.H(oidNames, "2.5.4.8", "S");
-            DictionaryHelper.H(oidNames, "2.5.4.9", "STREET");
-            DictionaryHelper.H(oidNames, "2.5.4.10", "O");
-            DictionaryHelper.H(oidNames, "2.5.4.11", "OU");
-            DictionaryHelper.H(oidNames, "2.5.4.12", "T");
-            DictionaryHelper.H(oidNames, "2.5.4.17", "PostalCode");
+            DictionaryHelper.SetValue(oidNames, "1.2.840.113549.1.9.1", "E");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.3", "CN");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.6", "C");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.7", "L");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.8", "S");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.9", "STREET");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.10", "O");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.11", "OU");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.12", "T");
+            DictionaryHelper.SetValue(oidNames, "2.5.4.17", "PostalCode");
         }
 
         /// <summary>
@@ -198,9 +198,9 @@ namespace Ixvazo
                                 value = StringHelper.wx(attribute.AttributeValue.content);
                             }
 
-                            if (DictionaryHelper.r(oidNames, type) != null)
+                            if (DictionaryHelper.GetValue(oidNames, type) != null)
                             {
-                                type = (string)DictionaryHelper.r(oidNames, type);
+                                type = (string)DictionaryHelper.GetValue(oidNames, type);
                             }
 
                             // Each attribute is put in front of what is already there, so the

@@ -9,22 +9,22 @@ namespace Ixvazo
 	{
 		private List<CoderInfo> items = new List<CoderInfo>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(CoderInfo item)
+		internal void Add(CoderInfo item)
 		{
 			items.Add(item);
 		}
 
-		internal CoderInfo a(int index)
+		internal CoderInfo Get(int index)
 		{
 			return items[index];
 		}

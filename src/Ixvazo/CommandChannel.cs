@@ -282,7 +282,7 @@ namespace Ixvazo
       this.closeConfirmed = true;
 
       // Releases the channel handle.
-      DictionaryHelper.w(ChannelHandle);
+      DictionaryHelper.NotifyAll(ChannelHandle);
 
       // Called last, because Reset clears ChannelHandle and Connection, which the lines above
       // still use.

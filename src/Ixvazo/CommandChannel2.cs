@@ -431,7 +431,7 @@ namespace Ixvazo
 			if ((System.Object) channel == (System.Object) Channel)
 			{
 				IsClosed = true;
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 				if (DisconnectOnChannelClose)
 				{
 					Disconnect2();
@@ -576,7 +576,7 @@ namespace Ixvazo
 			{
 				if (inEscape)
 				{
-					sequence.ba(data[i]);
+					sequence.AddByte(data[i]);
 					if (IsSequenceComplete(data[i]))
 					{
 						segmentStart = (i + 1);
@@ -586,7 +586,7 @@ namespace Ixvazo
 				}
 				if (data[i] == Escape)
 				{
-					output.I(data, segmentStart, i);
+					output.AppendBetween(data, segmentStart, i);
 					// Starts collecting a new sequence from the Esc byte. The Esc byte itself is
 					// never added to sequence.
 					ResetSequence(true);
@@ -597,24 +597,24 @@ namespace Ixvazo
 			// and stay in sequence for the next call.
 			if (!inEscape)
 			{
-				output.I(data, segmentStart, data.Length);
+				output.AppendBetween(data, segmentStart, data.Length);
 			}
 
-			return output.r();
+			return output.CopyContents();
 		}
 
 		/// <summary> check if contents of stream have a valid </summary>
 		/// <summary> console sequence</summary>
 		private bool IsSequenceComplete(byte b)
 		{
-			if (sequence.bK(IconAndWindowTitlePrefix) || sequence.bK(WindowTitlePrefix))
+			if (sequence.HasPrefix(IconAndWindowTitlePrefix) || sequence.HasPrefix(WindowTitlePrefix))
 			{
 				return b == Bell;
 			}
 			// A character-set designation ends with the designator byte after the parenthesis.
-			if (sequence.a() == 2)
+			if (sequence.GetLength() == 2)
 			{
-				byte first = sequence.r()[0];
+				byte first = sequence.CopyContents()[0];
 				if (first == ((byte) (40)) || first == ((byte) (41)))
 				{
 					HandleSequence(first == ((byte) (40)) ? "Font Set G0" : "Font Set G1");
@@ -900,7 +900,7 @@ namespace Ixvazo
 			}
 			// A recognised final byte with no matching pattern still ends the sequence.
 			if (tmp.Length == 0)
-				tmp = "Unknown Escape sequence '" + sequence.U() + "'";
+				tmp = "Unknown Escape sequence '" + sequence.GetText() + "'";
 
 			HandleSequence(tmp);
 			return true;
@@ -912,7 +912,7 @@ namespace Ixvazo
 		/// </summary>
 		private bool IsCsiSequence()
 		{
-			byte[] arg = sequence.r();
+			byte[] arg = sequence.CopyContents();
 			if (arg[0] != ((byte) '['))
 				return false;
 			var text = StringHelper.kg(arg, 1, arg.Length - 1);
@@ -931,10 +931,10 @@ namespace Ixvazo
 		/// </summary>
 		private bool Matches(System.String str)
 		{
-			if (sequence.a() != str.Length)
+			if (sequence.GetLength() != str.Length)
 				return false;
 
-			byte[] arg = sequence.r();
+			byte[] arg = sequence.CopyContents();
 
 			byte[] toTrigger = StringHelper.wZ(str);
 
@@ -947,7 +947,7 @@ namespace Ixvazo
 		/// </summary>
 		private void ResetSequence(bool escaping)
 		{
-			sequence.H();
+			sequence.ClearContent();
 			inEscape = escaping;
 			inQuote = false;
 		}

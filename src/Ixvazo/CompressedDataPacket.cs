@@ -43,19 +43,19 @@ internal sealed class CompressedDataPacket : PacketStream {
 
   public byte[] GetData() {
     this.EnsureParsed();
-    return data.I();
+    return data.ToByteArray();
   }
 
   public int GetBody() {
     this.EnsureParsed();
-    return data.N();
+    return data.ByteCount();
   }
 
   /// <summary>
   /// Appends to the stored body rather than replacing it, and marks the packet for re-encoding.
   /// </summary>
   public void ReadChunk(byte[] c, int f) {
-    data.Q(c, f);
+    data.SetContent(c, f);
     this.MarkNeedsEncode();
   }
 
@@ -101,7 +101,7 @@ internal sealed class CompressedDataPacket : PacketStream {
       byte[] n = new byte[65536];
       // Reads in 64 KiB chunks until the stream returns 0 or less.
       while ((i = f.Read(n, 0, n.Length)) > 0) {
-        c.E(n, i);
+        c.AddBytes(n, i);
       }
     } catch (System.IO.IOException t) {
       throw new PgpException((System.Exception)t, 132, "Decompress data failed.");
@@ -240,10 +240,10 @@ internal sealed class CompressedDataPacket : PacketStream {
     Packet.WriteOctets(c, algorithm, 1);
     if (!GetTag()) {
       // A non-streaming packet with no data is rejected with error 131.
-      if (data.N() <= 0) {
+      if (data.ByteCount() <= 0) {
         throw new PgpException(131, PgpCryptoHelper.GetErrorDescription(131));
       }
-      c.E(data.I(), data.N());
+      c.AddBytes(data.ToByteArray(), data.ByteCount());
     }
   }
 
@@ -251,27 +251,27 @@ internal sealed class CompressedDataPacket : PacketStream {
     algorithm = (byte)this.ReadOctets(1);
     // Any earlier data is cleared; everything after the algorithm octet becomes the body (-1 means
     // read to the end).
-    data.B();
+    data.ClearContent();
     this.CopyOctets(data, -1);
   }
 
   public override string ToString() {
     base.ToString();
-    textBuffer.r("\r\n\tCompression Algorithm: ");
-    textBuffer.r(PgpCryptoHelper.GetCompressionAlgorithmName(this.GetAlgorithm()));
-    textBuffer.r("\r\n\tCompressed Data: ");
+    textBuffer.Add("\r\n\tCompression Algorithm: ");
+    textBuffer.Add(PgpCryptoHelper.GetCompressionAlgorithmName(this.GetAlgorithm()));
+    textBuffer.Add("\r\n\tCompressed Data: ");
     // Streamed bodies are not buffered, so only a placeholder and, for new format, the length are
     // shown.
     if (this.IsNewFormat() || this.GetTag()) {
-      textBuffer.r("[Dynamic Data]");
+      textBuffer.Add("[Dynamic Data]");
       if (this.IsNewFormat()) {
-        textBuffer.r(", len = ");
-        textBuffer.X(base.GetBody());
+        textBuffer.Add(", len = ");
+        textBuffer.AddInt(base.GetBody());
       }
     } else {
       PgpCryptoHelper.AppendHexEncoded(this.GetData(), this.GetBody(), textBuffer);
     }
-    return textBuffer.H();
+    return textBuffer.ToText();
   }
 }
 }

@@ -21,39 +21,39 @@ namespace Ixvazo
 		{
 			// Rank resets to -1, so 0 stays a usable rank.
 			rank = -1L;
-			name.B();
-			email.B();
-			phone.B();
+			name.ClearContent();
+			email.ClearContent();
+			phone.ClearContent();
 		}
 
 		public string Name()
 		{
-			return name.H();
+			return name.ToText();
 		}
 
 		public void SetName(string value)
 		{
-			name.m(value);
+			name.SetContent(value);
 		}
 
 		public string Email()
 		{
-			return email.H();
+			return email.ToText();
 		}
 
 		public void SetEmail(string value)
 		{
-			email.m(value);
+			email.SetContent(value);
 		}
 
 		public string Phone()
 		{
-			return phone.H();
+			return phone.ToText();
 		}
 
 		public void SetPhone(string value)
 		{
-			phone.m(value);
+			phone.SetContent(value);
 		}
 
 		public long Rank()

@@ -120,16 +120,16 @@ namespace Ixvazo
 			if (!buffers.ContainsKey(key))
 			{
 				buffer = new ByteBuffer2();
-				DictionaryHelper.H(buffers, key, buffer);
+				DictionaryHelper.SetValue(buffers, key, buffer);
 			}
 			else
 			{
-				buffer = (ByteBuffer2)DictionaryHelper.r(buffers, key);
+				buffer = (ByteBuffer2)DictionaryHelper.GetValue(buffers, key);
 			}
-			buffer.O(data);
+			buffer.AddBytes(data);
 			// Reads the first four buffered bytes as the declared payload length; a message counts
 			// as complete once the buffer holds the prefix and that many bytes.
-			int size = StringHelper.m(buffer.r(), 0, 4);
+			int size = StringHelper.m(buffer.CopyContents(), 0, 4);
 			// A negative or oversized length cannot be framed, so the whole buffer for this
 			// endpoint is discarded rather than kept growing.
 			if ((size < 0) || (size > int.MaxValue - 4))
@@ -137,12 +137,12 @@ namespace Ixvazo
 				buffers.Remove(key);
 				return;
 			}
-			if (buffer.a() >= size + 4)
+			if (buffer.GetLength() >= size + 4)
 			{
-				owner.ReceiveReply(buffer.bO(4), host, port);
+				owner.ReceiveReply(buffer.SliceFrom(4), host, port);
 				// Drops the 4-byte prefix plus payload, e.g. size 10 removes 14 bytes, leaving any
 				// following message at the front.
-				buffer.F(0, size + 4);
+				buffer.RemoveBetween(0, size + 4);
 			}
 		}
 

@@ -28,13 +28,13 @@ namespace Ixvazo
 			crc = 0xFFFFFFFFu;
 		}
 
-		internal void w(byte value)
+		internal void Add(byte value)
 		{
 			crc = Table[(crc ^ value) & 0xFF] ^ (crc >> 8);
 		}
-		internal void Update(byte value) { w(value); }
+		internal void Update(byte value) { Add(value); }
 
-		internal void w(byte[] buffer, uint offset, uint length)
+		internal void Add(byte[] buffer, uint offset, uint length)
 		{
 			uint end = offset + length;
 			for (uint i = offset; i < end; i++)
@@ -42,13 +42,13 @@ namespace Ixvazo
 				crc = Table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
 			}
 		}
-		internal void Update(byte[] buffer, uint offset, uint length) { w(buffer, offset, length); }
+		internal void Update(byte[] buffer, uint offset, uint length) { Add(buffer, offset, length); }
 
 		/// <summary>The checksum of the bytes added since the last reset.</summary>
-		internal uint X()
+		internal uint GetChecksum()
 		{
 			return crc ^ 0xFFFFFFFFu;
 		}
-		internal uint GetValue() { return X(); }
+		internal uint GetValue() { return GetChecksum(); }
 	}
 }

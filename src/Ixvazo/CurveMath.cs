@@ -587,11 +587,11 @@ public static void AssignProjectivePoint(
 	ref Ed448Point		d,
 	Ed448Point			n)
 {
-	wd(ref d.y, n.y);
-	wd(ref d.D, n.D);
-	wd(ref d.i, n.i);
-	wd(ref d.g, n.g);
-	wd(ref d.p, n.p);
+	wd(ref d.X, n.X);
+	wd(ref d.Y, n.Y);
+	wd(ref d.Z, n.Z);
+	wd(ref d.Ta, n.Ta);
+	wd(ref d.Tb, n.Tb);
 }
 
 public static void AssignTriplePoint(
@@ -607,8 +607,8 @@ public static void AssignBufferedPoint(
 	ref Ed448Scalar		d,
 	Ed448Scalar			n)
 {
-	AssignTriplePoint(ref d.w, n.w);
-	wd(ref d.buf, n.buf);
+	AssignTriplePoint(ref d.Triple, n.Triple);
+	wd(ref d.TwoZ, n.TwoZ);
 }
 
 public static void ResetAffinePoint(
@@ -631,11 +631,11 @@ public static void ResetExtendedPoint(
 public static void ResetProjectivePoint(
 	Ed448Point			d)
 {
-	O(d.y);
-	U(d.D);
-	U(d.i);
-	O(d.g);
-	O(d.p);
+	O(d.X);
+	U(d.Y);
+	U(d.Z);
+	O(d.Ta);
+	O(d.Tb);
 }
 
 public static void ResetTriplePoint(
@@ -649,8 +649,8 @@ public static void ResetTriplePoint(
 public static void ResetBufferedPoint(
 	Ed448Scalar			d)
 {
-	ResetTriplePoint(d.w);
-	O(d.buf);
+	ResetTriplePoint(d.Triple);
+	O(d.TwoZ);
 }
 
 /// <summary>
@@ -671,11 +671,11 @@ public static void LoadProjectiveFromPrecomputed(
 	ref Ed448Point		R,
 	jA			N)
 {
-	wd(ref R.y, N.a);
-	wd(ref R.D, N.W);
-	U(R.i);
-	wd(ref R.g, N.a);
-	wd(ref R.p, N.W);
+	wd(ref R.X, N.X);
+	wd(ref R.Y, N.Y);
+	U(R.Z);
+	wd(ref R.Ta, N.X);
+	wd(ref R.Tb, N.Y);
 }
 
 public static void EncodeExtendedPoint(
@@ -753,26 +753,26 @@ public static void AddTriplePointA(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wu(ref _2, d.D, d.y);
+	wu(ref _2, d.Y, d.X);
 
 	wB(ref _1, n.l, _2);
 
-	wp(ref _2, d.y, d.D);
-	wB(ref d.D, n.q, _2);
+	wp(ref _2, d.X, d.Y);
+	wB(ref d.Y, n.q, _2);
 
-	wB(ref _2, d.p, d.g);
+	wB(ref _2, d.Tb, d.Ta);
 
-	wB(ref d.y, n.y, _2);
+	wB(ref d.X, n.y, _2);
 
-	wp(ref d.p, _1, d.D);
-	wu(ref d.g, d.D, _1);
+	wp(ref d.Tb, _1, d.Y);
+	wu(ref d.Ta, d.Y, _1);
 
-	wu(ref d.D, d.i, d.y);
-	wp(ref _1, d.y, d.i);
+	wu(ref d.Y, d.Z, d.X);
+	wp(ref _1, d.X, d.Z);
 
-	wB(ref d.i, _1, d.D);
-	wB(ref d.y, d.D, d.g);
-	wB(ref d.D, _1, d.p);
+	wB(ref d.Z, _1, d.Y);
+	wB(ref d.X, d.Y, d.Ta);
+	wB(ref d.Y, _1, d.Tb);
 }
 
 /// <summary>
@@ -786,26 +786,26 @@ public static void AddTriplePointB(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wu(ref _2, d.D, d.y);
+	wu(ref _2, d.Y, d.X);
 
 	wB(ref _1, n.q, _2);
 
-	wp(ref _2, d.y, d.D);
-	wB(ref d.D, n.l, _2);
+	wp(ref _2, d.X, d.Y);
+	wB(ref d.Y, n.l, _2);
 
-	wB(ref _2, d.p, d.g);
+	wB(ref _2, d.Tb, d.Ta);
 
-	wB(ref d.y, n.y, _2);
+	wB(ref d.X, n.y, _2);
 
-	wp(ref d.p, _1, d.D);
-	wu(ref d.g, d.D, _1);
+	wp(ref d.Tb, _1, d.Y);
+	wu(ref d.Ta, d.Y, _1);
 
-	wp(ref d.D, d.y, d.i);
-	wu(ref _1, d.i, d.y);
+	wp(ref d.Y, d.X, d.Z);
+	wu(ref _1, d.Z, d.X);
 
-	wB(ref d.i, _1, d.D);
-	wB(ref d.y, d.D, d.g);
-	wB(ref d.D, _1, d.p);
+	wB(ref d.Z, _1, d.Y);
+	wB(ref d.X, d.Y, d.Ta);
+	wB(ref d.Y, _1, d.Tb);
 }
 
 public static void AddBufferedPointA(
@@ -816,11 +816,11 @@ public static void AddBufferedPointA(
 
 	// The i field of O is replaced before the triple addition runs, and that addition reads O.i.
 	// Both B variants follow the same order.
-	wB(ref _c1, O.i, Z.buf);
+	wB(ref _c1, O.Z, Z.TwoZ);
 	
-	wd(ref O.i, _c1);
+	wd(ref O.Z, _c1);
 
-	AddTriplePointA(ref O, Z.w);
+	AddTriplePointA(ref O, Z.Triple);
 }
 
 public static void AddBufferedPointB(
@@ -829,11 +829,11 @@ public static void AddBufferedPointB(
 {
 	EdFieldVector _c1 = new EdFieldVector();
 
-	wB(ref _c1, O.i, Z.buf);
+	wB(ref _c1, O.Z, Z.TwoZ);
 	
-	wd(ref O.i, _c1);
+	wd(ref O.Z, _c1);
 
-	AddTriplePointB(ref O, Z.w);
+	AddTriplePointB(ref O, Z.Triple);
 }
 
 public static void DoubleProjectivePoint(
@@ -843,23 +843,23 @@ public static void DoubleProjectivePoint(
 	EdFieldVector _5 = new EdFieldVector();
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.y);
-	wC(ref _37, c.D);
+	wC(ref _3, c.X);
+	wC(ref _37, c.Y);
 
-	wp(ref c.p, _3, _37);
-	wp(ref c.g, c.D, c.y);
+	wp(ref c.Tb, _3, _37);
+	wp(ref c.Ta, c.Y, c.X);
 
-	wC(ref _5, c.g);
+	wC(ref _5, c.Ta);
 
-	wu(ref c.g, _5, c.p);
+	wu(ref c.Ta, _5, c.Tb);
 	wu(ref _5, _37, _3);
 
-	wC(ref c.y, c.i);
-	wp(ref c.i, c.y, c.y);
-	wu(ref _37, c.i, _5);
-	wB(ref c.i, _5, _37);
-	wB(ref c.y, _37, c.g);
-	wB(ref c.D, _5, c.p);
+	wC(ref c.X, c.Z);
+	wp(ref c.Z, c.X, c.X);
+	wu(ref _37, c.Z, _5);
+	wB(ref c.Z, _5, _37);
+	wB(ref c.X, _37, c.Ta);
+	wB(ref c.Y, _5, c.Tb);
 }
 
 public static void DoubleExtendedPoint(
@@ -931,19 +931,19 @@ public static void LoadProjectiveFromExtended(
 {
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref c.y, e.h);
-	wC(ref c.i, e.E);
-	wp(ref c.p, c.y, c.i);
-	wp(ref c.g, e.E, e.h);
-	wC(ref _3, c.g);
-	wu(ref c.g, _3, c.p);
-	wu(ref _3, c.i, c.y);
-	wC(ref c.y, e.N);
-	wp(ref c.i, c.y, c.y);
-	wu(ref c.D, c.i, c.p);
-	wB(ref c.i, _3, c.D);
-	wB(ref c.y, c.D, c.g);
-	wB(ref c.D, _3, c.p);
+	wC(ref c.X, e.h);
+	wC(ref c.Z, e.E);
+	wp(ref c.Tb, c.X, c.Z);
+	wp(ref c.Ta, e.E, e.h);
+	wC(ref _3, c.Ta);
+	wu(ref c.Ta, _3, c.Tb);
+	wu(ref _3, c.Z, c.X);
+	wC(ref c.X, e.N);
+	wp(ref c.Z, c.X, c.X);
+	wu(ref c.Y, c.Z, c.Tb);
+	wB(ref c.Z, _3, c.Y);
+	wB(ref c.X, c.Y, c.Ta);
+	wB(ref c.Y, _3, c.Tb);
 }
 
 public static void LoadExtendedFromProjective(
@@ -952,15 +952,15 @@ public static void LoadExtendedFromProjective(
 {
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref c.h, e.y);
-	wC(ref c.N, e.D);
+	wC(ref c.h, e.X);
+	wC(ref c.N, e.Y);
 
 	wp(ref _3, c.h, c.N);
-	wp(ref c.y, e.D, e.y);
+	wp(ref c.y, e.Y, e.X);
 	wC(ref c.K, c.y);
 	wu(ref c.y, c.K, _3);
 	wu(ref c.K, c.N, c.h);
-	wC(ref c.h, e.i);
+	wC(ref c.h, e.Z);
 	wp(ref c.N, c.h, c.h);
 	wu(ref c.E, c.N, c.K);
 	wB(ref c.N, _3, c.E);
@@ -972,48 +972,48 @@ public static void PrepareBufferedFromPrecomputed(
 	ref Ed448Scalar		c,
 	jA			e)
 {
-	wu(ref c.w.l, e.W, e.a);
-	wp(ref c.w.q, e.a, e.W);
-	wB(ref c.w.y, e.W, e.a);
-	wN(ref c.buf, c.w.y, 78164);
-	wJ(ref c.w.y, c.buf);
+	wu(ref c.Triple.l, e.Y, e.X);
+	wp(ref c.Triple.q, e.X, e.Y);
+	wB(ref c.Triple.y, e.Y, e.X);
+	wN(ref c.TwoZ, c.Triple.y, 78164);
+	wJ(ref c.Triple.y, c.TwoZ);
 	// Unlike the projective variant, buf ends up set by wF with the constant 2, not derived from
 	// an input field.
-	wF(c.buf, 2);
+	wF(c.TwoZ, 2);
 }
 
 public static void PrepareBufferedFromProjective(
 	ref Ed448Scalar		c,
 	Ed448Point				e)
 {
-	wu(ref c.w.l, e.D, e.y);
-	wp(ref c.w.q, e.y, e.D);
-	wB(ref c.w.y, e.p, e.g);
-	wN(ref c.buf, c.w.y, 78164);
-	wJ(ref c.w.y, c.buf);
-	wp(ref c.buf, e.i, e.i);
+	wu(ref c.Triple.l, e.Y, e.X);
+	wp(ref c.Triple.q, e.X, e.Y);
+	wB(ref c.Triple.y, e.Tb, e.Ta);
+	wN(ref c.TwoZ, c.Triple.y, 78164);
+	wJ(ref c.Triple.y, c.TwoZ);
+	wp(ref c.TwoZ, e.Z, e.Z);
 }
 
 public static void ExtractProjectiveFromBuffered(
 	ref Ed448Point c,
 	Ed448Scalar		e)
 {
-	wp(ref c.p, e.w.q, e.w.l);
-	wu(ref c.g, e.w.q, e.w.l);
-	wB(ref c.y, e.buf, c.g);
-	wB(ref c.D, e.buf, c.p);
-	wC(ref c.i, e.buf);
+	wp(ref c.Tb, e.Triple.q, e.Triple.l);
+	wu(ref c.Ta, e.Triple.q, e.Triple.l);
+	wB(ref c.X, e.TwoZ, c.Ta);
+	wB(ref c.Y, e.TwoZ, c.Tb);
+	wC(ref c.Z, e.TwoZ);
 }
 
 public static void LoadProjectiveFromTriple(
 	ref Ed448Point c,
 	TriplePoint e)
 {
-	wp(ref c.D, e.q, e.l);
-	wu(ref c.y, e.q, e.l);
-	U(c.i);
-	wd(ref c.g, c.y);
-	wd(ref c.p, c.D);
+	wp(ref c.Y, e.q, e.l);
+	wu(ref c.X, e.q, e.l);
+	U(c.Z);
+	wd(ref c.Ta, c.X);
+	wd(ref c.Tb, c.Y);
 }
 
 
@@ -1051,14 +1051,14 @@ public static void ComputeProjectiveRatio(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _4 = new EdFieldVector();
 
-	wB(ref _4, a.D, a.y);
+	wB(ref _4, a.Y, a.X);
 
-	wp(ref o, a.D, a.y);
+	wp(ref o, a.Y, a.X);
 	wC(ref _2, o);
 	wp(ref _3, _4, _4);
 	wu(ref o, _2, _3);
 
-	wC(ref _3, a.i);
+	wC(ref _3, a.Z);
 	wC(ref _2, _3);
 
 	wp(ref _3, o, o);
@@ -1080,47 +1080,47 @@ public static void ComputeProjectiveFromExtended(
 	ref Ed448Point	r,
 	Ed448Field	n)
 {
-	wC(ref r.D, n.N);
-	wC(ref r.i, n.h);
-	wu(ref r.p, r.D, r.i);
-	wu(ref r.i, n.N, n.h);
+	wC(ref r.Y, n.N);
+	wC(ref r.Z, n.h);
+	wu(ref r.Tb, r.Y, r.Z);
+	wu(ref r.Z, n.N, n.h);
 
-	wB(ref r.D, r.i, n.E);
-	wu(ref r.i, n.N, n.E);
+	wB(ref r.Y, r.Z, n.E);
+	wu(ref r.Z, n.N, n.E);
 
-	wB(ref r.y, r.i, r.D);
-	wB(ref r.g, r.y, r.p);
-	wB(ref r.D, r.y, r.g);
-	PowInverse(ref r.g, r.D);
-	wB(ref r.p, r.y, r.g);
+	wB(ref r.X, r.Z, r.Y);
+	wB(ref r.Ta, r.X, r.Tb);
+	wB(ref r.Y, r.X, r.Ta);
+	PowInverse(ref r.Ta, r.Y);
+	wB(ref r.Tb, r.X, r.Ta);
 
-	wC(ref r.y, r.g);
-	wB(ref r.g, r.D, r.y);
+	wC(ref r.X, r.Ta);
+	wB(ref r.Ta, r.Y, r.X);
 
-	wB(ref r.y, n.h, r.p);
-	wB(ref r.D, n.E, r.p);
+	wB(ref r.X, n.h, r.Tb);
+	wB(ref r.Y, n.E, r.Tb);
 
 	// The value from Dl is negated before being passed as the uint argument. A 0/1 result
 	// therefore becomes 0 or all ones (0xFFFFFFFF).
-	int num = -Dl(r.i);
-	wt(ref r.D, (uint)num);
-	U(r.i);
+	int num = -Dl(r.Z);
+	wt(ref r.Y, (uint)num);
+	U(r.Z);
 
-	wd(ref r.g, r.y);
-	wd(ref r.p, r.D);
+	wd(ref r.Ta, r.X);
+	wd(ref r.Tb, r.Y);
 }
 
 public static void ComputeExtendedFromProjective(
 	ref Ed448Field	r,
 	Ed448Point				n)
 {
-	wC(ref r.E, n.i);
-	wC(ref r.N, n.y);
+	wC(ref r.E, n.Z);
+	wC(ref r.N, n.X);
 
 	wp(ref r.K, r.E, r.N);
-	wp(ref r.N, n.i, n.y);
-	wB(ref r.E, r.N, n.D);
-	wp(ref r.N, n.i, n.D);
+	wp(ref r.N, n.Z, n.X);
+	wB(ref r.E, r.N, n.Y);
+	wp(ref r.N, n.Z, n.Y);
 
 	wB(ref r.h, r.N, r.E);
 	wB(ref r.y, r.h, r.K);
@@ -1131,8 +1131,8 @@ public static void ComputeExtendedFromProjective(
 	wC(ref r.h, r.y);
 	wB(ref r.y, r.E, r.h);
 
-	wB(ref r.h, n.y, r.K);
-	wB(ref r.E, n.D, r.K);
+	wB(ref r.h, n.X, r.K);
+	wB(ref r.E, n.Y, r.K);
 
 	int i = -Dl(r.N);
 	wt(ref r.E, (uint)i);
@@ -1149,45 +1149,45 @@ public static void ComputeProjectiveDifference(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wC(ref r.p, n.N);
-	wC(ref r.D, n.h);
-	wu(ref r.i, r.p, r.D);
-	wp(ref r.D, r.i, r.i);
-	wp(ref r.p, r.D, r.D);
-	wu(ref r.D, n.N, n.h);
-	wB(ref r.y, r.D, n.E);
-	wu(ref r.i, n.N, n.E);
-	wB(ref r.g, r.i, r.y);
-	wB(ref _2, r.g, r.p);
-	wB(ref r.y, r.g, _2);
+	wC(ref r.Tb, n.N);
+	wC(ref r.Y, n.h);
+	wu(ref r.Z, r.Tb, r.Y);
+	wp(ref r.Y, r.Z, r.Z);
+	wp(ref r.Tb, r.Y, r.Y);
+	wu(ref r.Y, n.N, n.h);
+	wB(ref r.X, r.Y, n.E);
+	wu(ref r.Z, n.N, n.E);
+	wB(ref r.Ta, r.Z, r.X);
+	wB(ref _2, r.Ta, r.Tb);
+	wB(ref r.X, r.Ta, _2);
 
-	PowInverse(ref _3, r.y);
-	wB(ref r.p, r.g, _3);
+	PowInverse(ref _3, r.X);
+	wB(ref r.Tb, r.Ta, _3);
 	wC(ref _2, _3);
-	wB(ref r.g, r.y, _2);
+	wB(ref r.Ta, r.X, _2);
 	wp(ref _2, n.E, n.h);
 	wu(ref _3, n.h, n.E);
-	wB(ref r.y, r.g, _3);
-	wp(ref _3, r.y, _2);
-	wu(ref r.g, _2, r.y);
-	wB(ref r.y, _3, r.p);
+	wB(ref r.X, r.Ta, _3);
+	wp(ref _3, r.X, _2);
+	wu(ref r.Ta, _2, r.X);
+	wB(ref r.X, _3, r.Tb);
 
-	int i = Dl(r.D);
+	int i = Dl(r.Y);
 	int i_0 = -i;
-	wt(ref r.y, (uint)i_0);
-	wB(ref r.D, r.g, r.p);
+	wt(ref r.X, (uint)i_0);
+	wB(ref r.Y, r.Ta, r.Tb);
 
-	i = Dl(r.i);
+	i = Dl(r.Z);
 	i_0 = -i;
-	wt(ref r.D, (uint)i_0);
+	wt(ref r.Y, (uint)i_0);
 
 	// Here Dl(n.E) + 1 is passed unnegated, so a 0/1 result gives 1 or 2.
 	i_0 = Dl(n.E);
 	i = i_0 + 1;
-	wF(r.i, (uint)i);
+	wF(r.Z, (uint)i);
 
-	wd(ref r.g, r.y);
-	wd(ref r.p, r.D);
+	wd(ref r.Ta, r.X);
+	wd(ref r.Tb, r.Y);
 }
 
 public static void EncodeProjectivePoint(
@@ -1256,8 +1256,8 @@ public static int GetSignOfProjective(
 
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.i);
-	wC(ref _2, c.y);
+	wC(ref _3, c.Z);
+	wC(ref _2, c.X);
 
 	wp(ref _1, _2, _3);
 	return GetSignOfElement(_1);
@@ -1312,49 +1312,49 @@ public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wC(ref r.i, n_0);
-	wd(ref r.D, r.i);
-	wt(ref r.D, 1);
-	wC(ref r.y, r.D);
-	wN(ref r.D, r.y, 39082);
+	wC(ref r.Z, n_0);
+	wd(ref r.Y, r.Z);
+	wt(ref r.Y, 1);
+	wC(ref r.X, r.Y);
+	wN(ref r.Y, r.X, 39082);
 
-	wJ(ref r.y, r.D);
-	wp(ref r.D, r.i, r.i);
-	wp(ref r.p, r.D, r.D);
-	wp(ref r.D, r.p, r.y);
-	wC(ref r.y, r.i);
+	wJ(ref r.X, r.Y);
+	wp(ref r.Y, r.Z, r.Z);
+	wp(ref r.Tb, r.Y, r.Y);
+	wp(ref r.Y, r.Tb, r.X);
+	wC(ref r.X, r.Z);
 
-	wK(ref r.y, 1);
-	wJ(ref r.p, r.y);
+	wK(ref r.X, 1);
+	wJ(ref r.Tb, r.X);
 
-	wB(ref r.y, n, r.p);
-	wB(ref _1, r.y, r.D);
-	wB(ref r.g, _1, r.D);
+	wB(ref r.X, n, r.Tb);
+	wB(ref _1, r.X, r.Y);
+	wB(ref r.Ta, _1, r.Y);
 
-	wB(ref r.p, r.y, r.g);
-	wB(ref r.g, r.p, _1);
-	wB(ref r.D, r.y, r.g);
-	PowInverse(ref _1, r.D);
-	wB(ref r.D, r.p, _1);
+	wB(ref r.Tb, r.X, r.Ta);
+	wB(ref r.Ta, r.Tb, _1);
+	wB(ref r.Y, r.X, r.Ta);
+	PowInverse(ref _1, r.Y);
+	wB(ref r.Y, r.Tb, _1);
 	wC(ref _2, _1);
-	wB(ref r.p, r.g, _2);
-	wB(ref r.g, r.y, r.p);
-	wp(ref r.y, n_0, n_0);
+	wB(ref r.Tb, r.Ta, _2);
+	wB(ref r.Ta, r.X, r.Tb);
+	wp(ref r.X, n_0, n_0);
 
-	wB(ref _1, r.p, r.y);
-	wd(ref r.y, r.i);
-	wK(ref r.y, 1);
-	wJ(ref _2, r.y);
+	wB(ref _1, r.Tb, r.X);
+	wd(ref r.X, r.Z);
+	wK(ref r.X, 1);
+	wJ(ref _2, r.X);
 
-	wB(ref r.y, _2, _1);
-	wB(ref _1, r.p, r.D);
-	wt(ref r.i, 1);
-	wB(ref r.D, r.i, _1);
-	wK(ref r.g, 1);
-	int num = Dl(r.g);
-	U(r.i);
-	wd(ref r.g, r.y);
-	wd(ref r.p, r.D);
+	wB(ref r.X, _2, _1);
+	wB(ref _1, r.Tb, r.Y);
+	wt(ref r.Z, 1);
+	wB(ref r.Y, r.Z, _1);
+	wK(ref r.Ta, 1);
+	int num = Dl(r.Ta);
+	U(r.Z);
+	wd(ref r.Ta, r.X);
+	wd(ref r.Tb, r.Y);
 
 	return num;
 }
@@ -1409,13 +1409,13 @@ public static bool HaveSameSignProjective(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 	EdFieldVector _45 = new EdFieldVector();
-	wB(ref _45, b.i, a.y);
-	wB(ref _2, a.i, b.y);
+	wB(ref _45, b.Z, a.X);
+	wB(ref _2, a.Z, b.X);
 	wu(ref _1, _45, _2);
 
 	int num = Dl(_1);
-	wB(ref _45, b.i, a.D);
-	wB(ref _2, a.i, b.D);
+	wB(ref _45, b.Z, a.Y);
+	wB(ref _2, a.Z, b.Y);
 	wu(ref _1, _45, _2);
 
 	int num_0 = Dl(_1);

@@ -13,34 +13,34 @@ internal sealed class CustomHeader : AtomBase {
 	
 	public CustomHeader(string name, string value)
 	{
-		this.name.m(name);
-		this.value.m(value);
+		this.name.SetContent(name);
+		this.value.SetContent(value);
 		this.valueType = 2;
 	}
 	
 	public CustomHeader(string name, string value, int valueType)
 	{
-		this.name.m(name);
-		this.value.m(value);
+		this.name.SetContent(name);
+		this.value.SetContent(value);
 		this.valueType = valueType;
 	}
 	
 	public string Name() {
-	return this.name.H();
+	return this.name.ToText();
 	}
 	
 	public void Name(string name)
 	{
-		this.name.m(name);
+		this.name.SetContent(name);
 	}
 	
 	public string Value() {
-	return this.value.H();
+	return this.value.ToText();
 	}
 	
 	public void Value(string value)
 	{
-		this.value.m(value);
+		this.value.SetContent(value);
 	}
 	
 	public int ValueType() {
@@ -54,8 +54,8 @@ internal sealed class CustomHeader : AtomBase {
 
 	public void Reset()
 	{
-		this.name.B();
-		this.value.B();
+		this.name.ClearContent();
+		this.value.ClearContent();
 		this.valueType = 2;
 	}
 
@@ -69,7 +69,7 @@ internal sealed class CustomHeader : AtomBase {
 		if (other is CustomHeader)
 		{
 			CustomHeader header = (CustomHeader) other;
-			return ((header.name.rP(this.name.I()) && header.value.rP(this.value.I())) && (header.valueType == this.valueType));
+			return ((header.name.EqualTo(this.name.ToByteArray()) && header.value.EqualTo(this.value.ToByteArray())) && (header.valueType == this.valueType));
 		}
 		return base.Equals(other);
 	}

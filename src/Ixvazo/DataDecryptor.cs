@@ -82,15 +82,15 @@ namespace Ixvazo
         public void Initialize(NamespaceWriter writer, ByteBuffer3 key, string algorithm)
         {
             externalDecryptor = writer;
-            resultBuffer.H();
+            resultBuffer.ClearContent();
             if (writer != null)
             {
                 SetContext(((XmlCryptoUtilities)writer).GetContext());
             }
 
-            Algorithm.m(algorithm);
+            Algorithm.SetContent(algorithm);
             ivBuffer.ClearContent();
-            debugBuffer.B();
+            debugBuffer.ClearContent();
             ParseLong("Starting to decrypt data.");
             ParseLong(FormatOne("Algorithm: {0}.", algorithm));
             state = StateWaitingForIv;
@@ -98,12 +98,12 @@ namespace Ixvazo
             {
                 aesCipher = new PlainSegmentCollection(null, new object());
                 int keySize = 128;
-                if (ContainsText(Algorithm.H(), Aes192Name))
+                if (ContainsText(Algorithm.ToText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(Algorithm.H(), Aes256Name))
+                if (ContainsText(Algorithm.ToText(), Aes256Name))
                 {
                     keySize = 256;
                 }
@@ -122,7 +122,7 @@ namespace Ixvazo
                 return;
             }
 
-            if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
                 desCipher.SetKey(key.GetBytes());
@@ -170,7 +170,7 @@ namespace Ixvazo
                 aesCipher.SetOutputSink(output);
                 aesCipher.DecryptStream();
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 desCipher.SetIv(iv);
                 desCipher.SetInputSource(input);
@@ -193,7 +193,7 @@ namespace Ixvazo
         {
             ProcessPending(true);
             ParseLong("Decrypting finished.");
-            NotifyError(FormatOne("Decrypt result: {0}", debugBuffer.H()));
+            NotifyError(FormatOne("Decrypt result: {0}", debugBuffer.ToText()));
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace Ixvazo
         /// <returns>The decrypted data.</returns>
         public string IsWindowsPlatform()
         {
-            return resultBuffer.U();
+            return resultBuffer.GetText();
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Ixvazo
         /// <returns>The decrypted data.</returns>
         public byte[] GetResultBytes()
         {
-            return resultBuffer.r();
+            return resultBuffer.CopyContents();
         }
 
         private void ProcessPending(bool isFinal)
@@ -250,7 +250,7 @@ namespace Ixvazo
             {
                 aesCipher.SetIv(iv);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 desCipher.SetIv(iv);
             }
@@ -267,7 +267,7 @@ namespace Ixvazo
             {
                 decrypted = aesCipher.DecryptBytes(data, isFinal);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 decrypted = desCipher.DecryptBytes(data, isFinal);
             }
@@ -285,7 +285,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    resultBuffer.O(decrypted);
+                    resultBuffer.AddBytes(decrypted);
                 }
             }
         }
@@ -294,7 +294,7 @@ namespace Ixvazo
         {
             if (GetContext() != null && GetContext().GetLogLevel() == 3)
             {
-                debugBuffer.r(StringHelper.wx(data));
+                debugBuffer.Add(StringHelper.wx(data));
             }
         }
     }

@@ -58,10 +58,10 @@ namespace Ixvazo
         {
             TextBuffer iv = new TextBuffer();
             externalEncryptor = writer;
-            Algorithm.m(algorithm);
+            Algorithm.SetContent(algorithm);
             CreateIv(algorithm, iv);
-            resultBuffer.B();
-            debugBuffer.B();
+            resultBuffer.ClearContent();
+            debugBuffer.ClearContent();
             if (writer != null)
             {
                 SetContext(((XmlCryptoUtilities)writer).GetContext());
@@ -73,19 +73,19 @@ namespace Ixvazo
             {
                 aesCipher = new PlainSegmentCollection(null, new object());
                 int keySize = 128;
-                if (ContainsText(Algorithm.H(), Aes192Name))
+                if (ContainsText(Algorithm.ToText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(Algorithm.H(), Aes256Name))
+                if (ContainsText(Algorithm.ToText(), Aes256Name))
                 {
                     keySize = 256;
                 }
 
                 aesCipher.SetKeySize(keySize);
                 aesCipher.SetKey(key.GetBytes());
-                aesCipher.SetIv(iv.I());
+                aesCipher.SetIv(iv.ToByteArray());
                 if (PopDepth())
                 {
                     aesCipher.SetIncludeAuthTag(true);
@@ -93,20 +93,20 @@ namespace Ixvazo
                     aesCipher.SetCipherMode(6);
                 }
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
                 desCipher.SetKey(key.GetBytes());
-                desCipher.SetIv(iv.I());
+                desCipher.SetIv(iv.ToByteArray());
             }
             else
             {
                 tripleDesCipher = new Key192Cipher(null, new object());
                 tripleDesCipher.SetKey(key.GetBytes());
-                tripleDesCipher.SetIv(iv.I());
+                tripleDesCipher.SetIv(iv.ToByteArray());
             }
 
-            pendingBytes.AppendBytes(iv.I(), iv.N());
+            pendingBytes.AppendBytes(iv.ToByteArray(), iv.ByteCount());
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
                 aesCipher.SetOutputSink(output);
                 aesCipher.EncryptStream();
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 if (writeIv)
                 {
@@ -177,8 +177,8 @@ namespace Ixvazo
         {
             EncryptChunk(SecurityProvider.EmptyBytes, true);
             ParseLong("Encrypting finished.");
-            NotifyError(FormatOne("Encrypt result: {0}", debugBuffer.H()));
-            debugBuffer.B();
+            NotifyError(FormatOne("Encrypt result: {0}", debugBuffer.ToText()));
+            debugBuffer.ClearContent();
         }
 
         /// <summary>
@@ -191,11 +191,11 @@ namespace Ixvazo
         {
             AuthEncodingStream encoder = new AuthEncodingStream(null, SyncLock);
             encoder.Dy(1);
-            encoder.N(resultBuffer.I());
+            encoder.N(resultBuffer.ToByteArray());
             encoder.g();
             encoder.j();
-            resultBuffer.O(encoder.O());
-            return resultBuffer.H();
+            resultBuffer.SetContent(encoder.O());
+            return resultBuffer.ToText();
         }
 
         private void EncryptChunk(byte[] data, bool isFinal)
@@ -205,7 +205,7 @@ namespace Ixvazo
             {
                 encrypted = aesCipher.EncryptBytes(data, isFinal);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.H(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
             {
                 encrypted = desCipher.EncryptBytes(data, isFinal);
             }
@@ -226,16 +226,16 @@ namespace Ixvazo
                 }
 
                 chunk.AppendBytes(pendingBytes.GetBytes(), count);
-                encoded.m(StringHelper.wq(StringHelper.a(chunk.GetBytes(), false)));
+                encoded.SetContent(StringHelper.wq(StringHelper.a(chunk.GetBytes(), false)));
                 EnsureSlotValue(pendingBytes, count);
-                LogDebugText(encoded.H());
+                LogDebugText(encoded.ToText());
                 if (externalEncryptor != null)
                 {
-                    externalEncryptor.WriteDefault(0, encoded.H());
+                    externalEncryptor.WriteDefault(0, encoded.ToText());
                 }
                 else
                 {
-                    resultBuffer.r(encoded.H());
+                    resultBuffer.Add(encoded.ToText());
                 }
             }
         }
@@ -244,7 +244,7 @@ namespace Ixvazo
         {
             if (GetContext() != null && GetContext().GetLogLevel() == 3)
             {
-                debugBuffer.r(text);
+                debugBuffer.Add(text);
             }
         }
 
@@ -267,7 +267,7 @@ namespace Ixvazo
             }
 
             ivLength /= 8;
-            iv.B();
+            iv.ClearContent();
             XmlSignatureHelper.AppendInt(iv, ivLength);
         }
     }

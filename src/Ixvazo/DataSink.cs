@@ -27,7 +27,7 @@ internal sealed class DataSink : TarArchive {
 
   protected internal override void RaiseProgress(byte[] n, string aa, long ab, int ac) {
     if (Target != null) {
-      Target.K(n);
+      Target.AddBytes(n);
     }
   }
 }

@@ -214,12 +214,12 @@ namespace Ixvazo
             int hour12 = 0;
             int offset = 0;
             TextBuffer patternBuffer = new TextBuffer();
-            patternBuffer.m(pattern);
-            for (int i = 0; i < patternBuffer.N(); i++)
+            patternBuffer.SetContent(pattern);
+            for (int i = 0; i < patternBuffer.ByteCount(); i++)
             {
                 int count = 1;
-                char symbol = patternBuffer.rC(i);
-                while (((i + 1) < patternBuffer.N()) && (patternBuffer.rC(i + 1) == symbol))
+                char symbol = patternBuffer.GetCharAt(i);
+                while (((i + 1) < patternBuffer.ByteCount()) && (patternBuffer.GetCharAt(i + 1) == symbol))
                 {
                     i++;
                     count++;
@@ -244,10 +244,10 @@ namespace Ixvazo
                         }
                         if (count == 3)
                         {
-                            output.r(ShortMonthNames[this.month - 1]);
+                            output.Add(ShortMonthNames[this.month - 1]);
                             continue;
                         }
-                        output.r(MonthNames[this.month - 1]);
+                        output.Add(MonthNames[this.month - 1]);
                         continue;
 
                     case 'd':
@@ -258,14 +258,14 @@ namespace Ixvazo
                         switch (count)
                         {
                             case 1:
-                                output.r(MinDayNames[this.dayOfWeek]);
+                                output.Add(MinDayNames[this.dayOfWeek]);
                                 continue;
 
                             case 2:
-                                output.r(ShortDayNames[this.dayOfWeek]);
+                                output.Add(ShortDayNames[this.dayOfWeek]);
                                 continue;
                         }
-                        output.r(DayNames[this.dayOfWeek]);
+                        output.Add(DayNames[this.dayOfWeek]);
                         continue;
 
                     case 'h':
@@ -282,10 +282,10 @@ namespace Ixvazo
                     case 'a':
                         if (count != 1)
                         {
-                            output.r(this.isAm ? "AM" : "PM");
+                            output.Add(this.isAm ? "AM" : "PM");
                             continue;
                         }
-                        output.r(this.isAm ? "A" : "P");
+                        output.Add(this.isAm ? "A" : "P");
                         continue;
 
                     case 'H':
@@ -308,41 +308,41 @@ namespace Ixvazo
                         offset = this.utcOffsetHours;
                         if (offset < 0)
                         {
-                            output.a('-');
+                            output.AddChar('-');
                             offset = -offset;
                         }
                         else
                         {
-                            output.a('+');
+                            output.AddChar('+');
                         }
                         this.AppendPadded(output, offset, LimitWidth(count, 2), '0', false);
                         if (count <= 2)
                         {
                             continue;
                         }
-                        output.r("00");
+                        output.Add("00");
                         continue;
 
                     case 'Z':
-                        output.r(this.GetZoneName());
+                        output.Add(this.GetZoneName());
                         continue;
 
                     case '\'':
-                        for (i++; i < patternBuffer.N(); i++)
+                        for (i++; i < patternBuffer.ByteCount(); i++)
                         {
-                            symbol = patternBuffer.rC(i);
+                            symbol = patternBuffer.GetCharAt(i);
                             if (symbol == '\'')
                             {
                                 break;
                             }
-                            output.a(symbol);
+                            output.AddChar(symbol);
                         }
                         continue;
 
                     default:
                         while (count-- > 0)
                         {
-                            output.a(symbol);
+                            output.AddChar(symbol);
                         }
                         continue;
                 }
@@ -357,33 +357,33 @@ namespace Ixvazo
             bool hasOffset = false;
             TextBuffer patternBuffer = new TextBuffer();
             TextBuffer textBuffer = new TextBuffer();
-            patternBuffer.m(pattern);
-            textBuffer.m(text);
+            patternBuffer.SetContent(pattern);
+            textBuffer.SetContent(text);
             TextBuffer field = new TextBuffer();
             int index = 0;
             int shift = 0;
-            for (int i = 0; i < patternBuffer.N(); i++)
+            for (int i = 0; i < patternBuffer.ByteCount(); i++)
             {
                 int count = 1;
                 int position = i + shift;
-                char symbol = patternBuffer.rC(i);
-                while (((i + 1) < patternBuffer.N()) && (patternBuffer.rC(i + 1) == symbol))
+                char symbol = patternBuffer.GetCharAt(i);
+                while (((i + 1) < patternBuffer.ByteCount()) && (patternBuffer.GetCharAt(i + 1) == symbol))
                 {
                     i++;
                     count++;
                 }
-                field.w(textBuffer.rO(position), count);
+                field.AppendFirstChars(textBuffer.GetTextFrom(position), count);
                 switch (symbol)
                 {
                     case 'Y':
                     case 'y':
                         if (count > 2)
                         {
-                            this.year = field.S();
+                            this.year = field.ParseInt32();
                         }
                         else
                         {
-                            this.year = field.S() + 0x7d0;
+                            this.year = field.ParseInt32() + 0x7d0;
                         }
                         continue;
 
@@ -391,12 +391,12 @@ namespace Ixvazo
                         switch (count)
                         {
                             case 1:
-                                this.month = field.S();
+                                this.month = field.ParseInt32();
                                 continue;
 
                             case 2:
-                                this.month = field.S();
-                                if ((field.rC(1) >= '0') && (field.rC(1) <= '9'))
+                                this.month = field.ParseInt32();
+                                if ((field.GetCharAt(1) >= '0') && (field.GetCharAt(1) <= '9'))
                                 {
                                     continue;
                                 }
@@ -406,7 +406,7 @@ namespace Ixvazo
                             case 3:
                                 for (index = 0; index < 12; index++)
                                 {
-                                    if (field.rK(ShortMonthNames[index]))
+                                    if (field.EqualToIgnoreCase(ShortMonthNames[index]))
                                     {
                                         this.month = index + 1;
                                         break;
@@ -419,10 +419,10 @@ namespace Ixvazo
                                 throw new PgpException(0x2a4, "Invalid date.");
 
                             default:
-                                field.m(textBuffer.rO(position));
+                                field.SetContent(textBuffer.GetTextFrom(position));
                                 for (index = 0; index < 12; index++)
                                 {
-                                    if (field.rX(MonthNames[index]))
+                                    if (field.HasPrefix(MonthNames[index]))
                                     {
                                         this.month = index + 1;
                                         shift += this.GetTextLength(MonthNames[index]) - count;
@@ -440,12 +440,12 @@ namespace Ixvazo
                         switch (count)
                         {
                             case 1:
-                                this.day = field.S();
+                                this.day = field.ParseInt32();
                                 continue;
 
                             case 2:
-                                this.day = field.S();
-                                if ((field.rC(1) >= '0') && (field.rC(1) <= '9'))
+                                this.day = field.ParseInt32();
+                                if ((field.GetCharAt(1) >= '0') && (field.GetCharAt(1) <= '9'))
                                 {
                                     continue;
                                 }
@@ -460,7 +460,7 @@ namespace Ixvazo
                             case 2:
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.rK(MinDayNames[index]))
+                                    if (field.EqualToIgnoreCase(MinDayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         break;
@@ -475,7 +475,7 @@ namespace Ixvazo
                             case 3:
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.rK(ShortDayNames[index]))
+                                    if (field.EqualToIgnoreCase(ShortDayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         break;
@@ -488,10 +488,10 @@ namespace Ixvazo
                                 throw new PgpException(0x2a4, "Invalid date.");
 
                             default:
-                                field.m(textBuffer.rO(position));
+                                field.SetContent(textBuffer.GetTextFrom(position));
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.rX(DayNames[index]))
+                                    if (field.HasPrefix(DayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         shift += this.GetTextLength(DayNames[index]) - count;
@@ -506,17 +506,17 @@ namespace Ixvazo
                         }
 
                     case 'h':
-                        this.hour = field.S();
+                        this.hour = field.ParseInt32();
                         continue;
 
                     case 'A':
-                        if (field.rK("A") || field.rK("AM"))
+                        if (field.EqualToIgnoreCase("A") || field.EqualToIgnoreCase("AM"))
                         {
                             this.isAm = true;
                         }
                         else
                         {
-                            if (!field.rK("P") && !field.rK("PM"))
+                            if (!field.EqualToIgnoreCase("P") && !field.EqualToIgnoreCase("PM"))
                             {
                                 throw new PgpException(0x2a4, "Invalid date.");
                             }
@@ -529,40 +529,40 @@ namespace Ixvazo
                         continue;
 
                     case 'H':
-                        this.hour = field.S();
+                        this.hour = field.ParseInt32();
                         continue;
 
                     case 'm':
-                        this.minute = field.S();
+                        this.minute = field.ParseInt32();
                         continue;
 
                     case 's':
-                        this.second = field.S();
+                        this.second = field.ParseInt32();
                         continue;
 
                     case 'x':
-                        this.millisecond = field.S();
+                        this.millisecond = field.ParseInt32();
                         hasMillisecond = true;
                         continue;
 
                     case 'G':
-                        if (field.rI("00"))
+                        if (field.HasSuffix("00"))
                         {
-                            field.rq(field.N() - 2);
+                            field.Resize(field.ByteCount() - 2);
                         }
-                        if (field.S() > 0x18)
+                        if (field.ParseInt32() > 0x18)
                         {
                             throw new PgpException(0x2a4, "Invalid date.");
                         }
-                        this.utcOffsetHours = field.S();
+                        this.utcOffsetHours = field.ParseInt32();
                         hasOffset = true;
                         continue;
 
                     case 'Z':
-                        field.m(textBuffer.rO(position));
+                        field.SetContent(textBuffer.GetTextFrom(position));
                         for (index = 0; index < 0x19; index++)
                         {
-                            if (field.rX(ZoneNames[index]))
+                            if (field.HasPrefix(ZoneNames[index]))
                             {
                                 this.utcOffsetHours = index - 12;
                                 hasOffset = true;
@@ -613,19 +613,19 @@ namespace Ixvazo
             TextBuffer digits = new TextBuffer();
             if (value < 0)
             {
-                output.r("-");
+                output.Add("-");
                 value = -value;
             }
-            digits.X(value);
-            for (int j = 0; j < (width - digits.N()); j++)
+            digits.AddInt(value);
+            for (int j = 0; j < (width - digits.ByteCount()); j++)
             {
-                output.a(padding);
+                output.AddChar(padding);
             }
-            if (truncate && (width < digits.N()))
+            if (truncate && (width < digits.ByteCount()))
             {
-                digits.ra(digits.N() - width);
+                digits.RemoveStart(digits.ByteCount() - width);
             }
-            return output.r(digits.H());
+            return output.Add(digits.ToText());
         }
 
         public DateTime ToLocalDateTime()

@@ -66,7 +66,7 @@ namespace Ixvazo
 				}
 				if (this.responseXml != null)
 				{
-					this.responseXml.E(c);
+					this.responseXml.AppendByte(c);
 				}
 				base.WriteText(StringHelper.kD(text, i, i + 1));
 			}
@@ -136,7 +136,7 @@ namespace Ixvazo
 						this.client.GetDelay();
 						this.responseXml = new ByteBuffer2();
 						this.href = new TextBuffer2();
-						this.responseXml.j("<").j(qualifiedName).j(this.BuildNamespaceAttributes()).j(">");
+						this.responseXml.Add("<").Add(qualifiedName).Add(this.BuildNamespaceAttributes()).Add(">");
 					}
 					else
 					{
@@ -237,7 +237,7 @@ namespace Ixvazo
 					this.parseState = 1;
 					if (!this.client.isListing)
 					{
-						this.client.OnNamedAction(this.href.GetString(), this.responseXml.w());
+						this.client.OnNamedAction(this.href.GetString(), this.responseXml.ToText());
 					}
 					this.href = null;
 					this.responseXml = null;
@@ -564,8 +564,8 @@ namespace Ixvazo
             this.protocol = "";
             this.maxFrameSize = 131072;
             this.incomingFrame.Reset();
-            this.receiveBuffer.H();
-            this.pendingOutput.B();
+            this.receiveBuffer.ClearContent();
+            this.pendingOutput.ClearContent();
             this.isSending = false;
             this.closeStatusCode = 1000;
             this.closeStatusDescription = WebSocketFrame.GetCloseReason(1000);
@@ -829,7 +829,7 @@ namespace Ixvazo
             byte[] payload = Ixvazo.CryptoUtilities.GenerateRandomBytes(4);
             this.pongPayload = SecurityProvider.EmptyBytes;
             this.SendFrame(new WebSocketFrame(13, 9, false, payload, 0, payload.Length, -1));
-            while (!ByteBuffer2.Z(payload, this.pongPayload))
+            while (!ByteBuffer2.AreEqual(payload, this.pongPayload))
             {
                 this.UpdateDelayClock();
             }
@@ -950,10 +950,10 @@ namespace Ixvazo
                     case 0:
                         if (this.ResponseState == 3)
                         {
-                            this.receiveBuffer.O(data);
+                            this.receiveBuffer.AddBytes(data);
                             if (endOfLine)
                             {
-                                this.receiveBuffer.O(SecurityProvider.CrLfBytes);
+                                this.receiveBuffer.AddBytes(SecurityProvider.CrLfBytes);
                             }
                         }
                         else
@@ -963,12 +963,12 @@ namespace Ixvazo
                         break;
                     case 1:
                     case 2:
-                        this.receiveBuffer.O(data);
+                        this.receiveBuffer.AddBytes(data);
                         int consumed = 0;
                         do
                         {
-                            consumed = this.incomingFrame.Decode(this.receiveBuffer.r(), 0);
-                            this.receiveBuffer.F(0, consumed);
+                            consumed = this.incomingFrame.Decode(this.receiveBuffer.CopyContents(), 0);
+                            this.receiveBuffer.RemoveBetween(0, consumed);
                             if (!this.incomingFrame.IsComplete() && !this.incomingFrame.HasData())
                             {
                                 break;
@@ -1065,7 +1065,7 @@ namespace Ixvazo
                             {
                                 break;
                             }
-                        } while (this.receiveBuffer.a() > 0);
+                        } while (this.receiveBuffer.GetLength() > 0);
                         break;
                     default:
                         base.OnDataReceived(data, endOfLine);
@@ -1158,15 +1158,15 @@ namespace Ixvazo
         {
             if (data != null && length > 0)
             {
-                this.pendingOutput.K(StringHelper.a(data, offset, length));
+                this.pendingOutput.AddBytes(StringHelper.a(data, offset, length));
             }
-            if (this.pendingOutput.N() > 0)
+            if (this.pendingOutput.ByteCount() > 0)
             {
                 try
                 {
-                    byte[] pending = this.pendingOutput.I();
+                    byte[] pending = this.pendingOutput.ToByteArray();
                     base.SendRaw(pending, 0, pending.Length);
-                    this.pendingOutput.B();
+                    this.pendingOutput.ClearContent();
                 }
                 catch (PgpException ex)
                 {
@@ -1175,7 +1175,7 @@ namespace Ixvazo
                         int sent = base.GetPendingCount();
                         if (sent > 0)
                         {
-                            this.pendingOutput.ra(sent);
+                            this.pendingOutput.RemoveStart(sent);
                         }
                         this.notifyReadyToSend = true;
                     }
@@ -1235,7 +1235,7 @@ namespace Ixvazo
             {
                 return;
             }
-            if (this.pendingOutput.N() > 0)
+            if (this.pendingOutput.ByteCount() > 0)
             {
                 ((ExpectSession)this).StartTimeoutClock();
                 while (!this.IsSecurelyConnected())
@@ -1358,7 +1358,7 @@ namespace Ixvazo
             }
             lock (SyncLock)
             {
-                if (this.pendingOutput != null && this.pendingOutput.N() > 0)
+                if (this.pendingOutput != null && this.pendingOutput.ByteCount() > 0)
                 {
                     try
                     {

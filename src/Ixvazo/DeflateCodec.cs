@@ -73,9 +73,9 @@ namespace Ixvazo
 			// for the next call.
 			while ((num = ReadDecompressed(array, 0, array.Length)) > 0)
 			{
-				buffer.I(array, 0, num);
+				buffer.AppendBetween(array, 0, num);
 			}
-			return buffer.r();
+			return buffer.CopyContents();
 		}
 
 		public void FeedDecompressor(byte[] b, int c, int d)

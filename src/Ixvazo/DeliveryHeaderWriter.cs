@@ -40,8 +40,8 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		this.SetText(this.receiverDomain, "DUNS");
 		this.SetText(senderDomain, "DUNS");
 		if (writeProlog) {
-			text.r("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
-			text.r("<!DOCTYPE DeliveryHeader SYSTEM " +
+			text.Add("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
+			text.Add("<!DOCTYPE DeliveryHeader SYSTEM " +
 					"\"DeliveryHeader_MS_V02_00.dtd\">\r\n");
 		}
 		WriteStartTagLine(text, "DeliveryHeader", 0, true);
@@ -51,18 +51,18 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		this.WritePartner("messageSenderIdentification", text, senderDomain, senderBusinessId, senderLocationId);
 		WriteNestedElement(text, "messageTrackingID", "InstanceIdentifier", trackingId, 1);
 		WriteEndTagLine(text, "DeliveryHeader", 0);
-		return text.H();
+		return text.ToText();
 	}
 
 	/* Utility method to append the partner identification */
 	private void WritePartner(string tag, TextBuffer text, TextBuffer domain, TextBuffer businessId, TextBuffer locationId) {
 		WriteStartTagLine(text, tag, 1, true);
 		WriteStartTagLine(text, "PartnerIdentification", 2, true);
-		if (domain.N() > 0) {
-			WriteNestedElementBody(text, "domain", "FreeFormText", this.messageId.H(), domain, 3);
+		if (domain.ByteCount() > 0) {
+			WriteNestedElementBody(text, "domain", "FreeFormText", this.messageId.ToText(), domain, 3);
 		}
 		WriteElementFromBuffer(text, "GlobalBusinessIdentifier", businessId, 3);
-		if (locationId.N() > 0) {
+		if (locationId.ByteCount() > 0) {
 			WriteNestedElement(text, "locationID", "Value", locationId, 3);
 		}
 		WriteEndTagLine(text, "PartnerIdentification", 2);
@@ -77,11 +77,11 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		ReadField(secureTransport, "/DeliveryHeader/isSecureTransportRequired/AffirmationIndicator", true);
 		ReadFieldRequiring(messageDateTime, "/DeliveryHeader/messageDateTime/DateTimeStamp", "../..", true);
 		this.ReadPartner("messageReceiverIdentification", this.receiverDomain, receiverBusinessId, receiverLocationId);
-		if (!this.receiverDomain.rK("DUNS")) {
+		if (!this.receiverDomain.EqualToIgnoreCase("DUNS")) {
 			throw new PgpException(3008, "Unknown value for message receiver domain.");
 		}
 		this.ReadPartner("messageSenderIdentification", senderDomain, senderBusinessId, senderLocationId);
-		if (!senderDomain.rK("DUNS")) {
+		if (!senderDomain.EqualToIgnoreCase("DUNS")) {
 			throw new PgpException(3008, "Unknown value for message sender domain.");
 		}
 		ReadField(trackingId, "/DeliveryHeader/messageTrackingID/InstanceIdentifier", true);
@@ -93,7 +93,7 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		if (TryReadField("domain", false)) {
 			ReadFieldRequiring(domain, "FreeFormText/", "../..", true);
 		} else {
-			domain.m("DUNS");
+			domain.SetContent("DUNS");
 		}
 		ReadFieldRequiring(businessId, "GlobalBusinessIdentifier", "..", true);
 		if (TryReadField("locationID", false)) {
@@ -106,7 +106,7 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 	 * Returns the unique message identifier.
 	 */
 	public string GetMessageDomain() {
-		return messageId.H();
+		return messageId.ToText();
 	}
 
 	/*
@@ -120,56 +120,56 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 	 * Returns the message date/time stamp.
 	 */
 	public string GetTreatEntityAsText() {
-		return messageDateTime.H();
+		return messageDateTime.ToText();
 	}
 
 	/*
 	 * Returns the business identifier of the message receiver.
 	 */
 	public string IsPlatformSecurityEnabled() {
-		return receiverBusinessId.H();
+		return receiverBusinessId.ToText();
 	}
 
 	/*
 	 * Returns the message receiver's domain.
 	 */
 	public string GetReceiverIdentification() {
-		return this.receiverDomain.H();
+		return this.receiverDomain.ToText();
 	}
 
 	/*
 	 * Returns the message receiver's location id.
 	 */
 	public string IsWindowsPlatform() {
-		return receiverLocationId.H();
+		return receiverLocationId.ToText();
 	}
 
 	/*
 	 * Returns the message sender's business identifier.
 	 */
 	public string GetCharsetModeValue() {
-		return senderBusinessId.H();
+		return senderBusinessId.ToText();
 	}
 
 	/*
 	 * Returns the message sender's domain.
 	 */
 	public string IsBuffering() {
-		return senderDomain.H();
+		return senderDomain.ToText();
 	}
 
 	/*
 	 * Returns the value of the locationID provided by the message sender.
 	 */
 	public string IsLegacyPlatformSecurity() {
-		return senderLocationId.H();
+		return senderLocationId.ToText();
 	}
 
 	/*
 	 * Returns the unique identifier for the actual payload being transmitted.
 	 */
 	public string IsReady() {
-		return trackingId.H();
+		return trackingId.ToText();
 	}
 
 	/*

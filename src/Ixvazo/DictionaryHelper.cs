@@ -16,38 +16,38 @@ namespace Ixvazo
 		/// <summary>
 		/// Stores the value under the key, replacing any earlier value.
 		/// </summary>
-		public static void H(IDictionary dictionary, object key, object value)
+		public static void SetValue(IDictionary dictionary, object key, object value)
 		{
 			dictionary[key] = value;
 		}
 
 		public static void Put(IDictionary dictionary, object key, object value)
 		{
-			H(dictionary, key, value);
+			SetValue(dictionary, key, value);
 		}
 
 		public static void Set(IDictionary dictionary, object key, object value)
 		{
-			H(dictionary, key, value);
+			SetValue(dictionary, key, value);
 		}
 
 		/// <summary>
 		/// Value stored under the key, or null.
 		/// </summary>
-		public static object r(IDictionary dictionary, object key)
+		public static object GetValue(IDictionary dictionary, object key)
 		{
 			return dictionary[key];
 		}
 
 		public static object Get(IDictionary dictionary, object key)
 		{
-			return r(dictionary, key);
+			return GetValue(dictionary, key);
 		}
 
 		/// <summary>
 		/// Removes the key and its value.
 		/// </summary>
-		public static void a(IDictionary dictionary, object key)
+		public static void Remove(IDictionary dictionary, object key)
 		{
 			dictionary.Remove(key);
 		}
@@ -55,25 +55,25 @@ namespace Ixvazo
 		/// <summary>
 		/// Enumerator over the keys.
 		/// </summary>
-		public static IEnumerator r(IDictionary dictionary)
+		public static IEnumerator EnumerateKeys(IDictionary dictionary)
 		{
 			return dictionary.Keys.GetEnumerator();
 		}
 
 		public static IEnumerator GetKeyEnumerator(IDictionary dictionary)
 		{
-			return r(dictionary);
+			return EnumerateKeys(dictionary);
 		}
 
 		public static IEnumerator GetKeys(IDictionary dictionary)
 		{
-			return r(dictionary);
+			return EnumerateKeys(dictionary);
 		}
 
 		/// <summary>
 		/// Enumerator over any collection, for example a dictionary's Values.
 		/// </summary>
-		public static IEnumerator S(ICollection collection)
+		public static IEnumerator GetEnumerator(ICollection collection)
 		{
 			return collection.GetEnumerator();
 		}
@@ -81,45 +81,45 @@ namespace Ixvazo
 		/// <summary>
 		/// Number of elements of the collection.
 		/// </summary>
-		public static int E(ICollection collection)
+		public static int ElementCount(ICollection collection)
 		{
 			return collection.Count;
 		}
 
 		public static int GetCount(ICollection collection)
 		{
-			return E(collection);
+			return ElementCount(collection);
 		}
 
 		public static int Count(ICollection collection)
 		{
-			return E(collection);
+			return ElementCount(collection);
 		}
 
 		/// <summary>
 		/// Copies count elements; overlapping ranges of one array are copied as if through a
 		/// temporary array.
 		/// </summary>
-		public static void r(Array source, int sourceIndex, Array destination, int destinationIndex, int count)
+		public static void CopyArray(Array source, int sourceIndex, Array destination, int destinationIndex, int count)
 		{
 			Array.Copy(source, sourceIndex, destination, destinationIndex, count);
 		}
 
 		public static void Copy(Array source, int sourceIndex, Array destination, int destinationIndex, int count)
 		{
-			r(source, sourceIndex, destination, destinationIndex, count);
+			CopyArray(source, sourceIndex, destination, destinationIndex, count);
 		}
 
 		public static void CopyBytes(Array source, int sourceIndex, Array destination, int destinationIndex, int count)
 		{
-			r(source, sourceIndex, destination, destinationIndex, count);
+			CopyArray(source, sourceIndex, destination, destinationIndex, count);
 		}
 
 		/// <summary>
 		/// Wakes every thread waiting on the monitor of the object. The lock is taken here, so the
 		/// caller need not hold it.
 		/// </summary>
-		public static void w(object monitor)
+		public static void NotifyAll(object monitor)
 		{
 			lock (monitor)
 			{
@@ -129,12 +129,12 @@ namespace Ixvazo
 
 		public static void PulseAll(object monitor)
 		{
-			w(monitor);
+			NotifyAll(monitor);
 		}
 
 		public static void Commit(object monitor)
 		{
-			w(monitor);
+			NotifyAll(monitor);
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace Ixvazo
 		/// milliseconds for a pulse. 0 only gives other threads the lock (and lets a pending
 		/// interrupt surface); a negative value waits without limit.
 		/// </summary>
-		public static void H(object monitor, int milliseconds)
+		public static void TimedWait(object monitor, int milliseconds)
 		{
 			lock (monitor)
 			{
@@ -163,27 +163,27 @@ namespace Ixvazo
 
 		public static void Wait(object monitor, int milliseconds)
 		{
-			H(monitor, milliseconds);
+			TimedWait(monitor, milliseconds);
 		}
 
-		public static Thread X()
+		public static Thread RunningThread()
 		{
 			return Thread.CurrentThread;
 		}
 
 		public static Thread CurrentThread()
 		{
-			return X();
+			return RunningThread();
 		}
 
 		public static Thread GetCurrentThread()
 		{
-			return X();
+			return RunningThread();
 		}
 		/// <summary>
 		/// Text reader over the stream in the named charset (UTF-8 when the name is empty).
 		/// </summary>
-		public static TextReader C(Stream stream, string charset)
+		public static TextReader CreateTextReader(Stream stream, string charset)
 		{
 			return new StreamReader(stream, TextEncoder.GetEncoding(charset));
 		}
@@ -244,7 +244,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The path joined to the base path; an absolute path is returned as it is.
 		/// </summary>
-		public static string j(string basePath, string path)
+		public static string CombinePath(string basePath, string path)
 		{
 			return Path.Combine(basePath, path);
 		}
@@ -252,20 +252,20 @@ namespace Ixvazo
 		/// <summary>
 		/// Name of the local host.
 		/// </summary>
-		public static string F()
+		public static string LocalHostName()
 		{
 			return Dns.GetHostName();
 		}
 
 		public static string GetLocalHostName()
 		{
-			return F();
+			return LocalHostName();
 		}
 
 		/// <summary>
 		/// First IPv4 address of the local host (an IPv6 one when there is none), or 127.0.0.1.
 		/// </summary>
-		public static string B()
+		public static string GetLocalAddress()
 		{
 			try
 			{
@@ -301,7 +301,7 @@ namespace Ixvazo
 		/// Address of the host as text, of the wanted family when the host has one; a host given as
 		/// an address is returned unchanged.
 		/// </summary>
-		public static string F(string host, bool useIPv6)
+		public static string ResolveAddress(string host, bool useIPv6)
 		{
 			IPAddress address;
 			if (IPAddress.TryParse(host, out address))
@@ -341,33 +341,33 @@ namespace Ixvazo
 		/// <summary>
 		/// Remote address of a connected socket as text.
 		/// </summary>
-		public static string U(Socket socket)
+		public static string RemoteAddressOf(Socket socket)
 		{
 			return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
 		}
 
 		public static string GetRemoteAddress(Socket socket)
 		{
-			return U(socket);
+			return RemoteAddressOf(socket);
 		}
 
 		/// <summary>
 		/// Remote port of a connected socket.
 		/// </summary>
-		public static int j(Socket socket)
+		public static int RemotePortOf(Socket socket)
 		{
 			return ((IPEndPoint)socket.RemoteEndPoint).Port;
 		}
 
 		public static int GetRemotePort(Socket socket)
 		{
-			return j(socket);
+			return RemotePortOf(socket);
 		}
 
 		/// <summary>
 		/// Local port a socket is bound to.
 		/// </summary>
-		public static int D(Socket socket)
+		public static int GetLocalPort(Socket socket)
 		{
 			return ((IPEndPoint)socket.LocalEndPoint).Port;
 		}

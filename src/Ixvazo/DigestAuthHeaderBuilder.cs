@@ -132,19 +132,19 @@ qop="auth";
 // challenge, the time and 16 random bytes.
 if(qop.Length > 0 && !cnonce.StartsWith(PresetCnoncePrefix,StringComparison.Ordinal)){
 ByteBuffer2 seed=new ByteBuffer2();
-seed.X(charset);
-seed.j(qop);
-seed.j(algorithm);
-seed.j(realm);
-seed.j(nonce);
-seed.j(opaque);
-seed.Q(SystemUtils.GetUnixTimeMillis());
+seed.SetCharset(charset);
+seed.Add(qop);
+seed.Add(algorithm);
+seed.Add(realm);
+seed.Add(nonce);
+seed.Add(opaque);
+seed.AppendNumber(SystemUtils.GetUnixTimeMillis());
 byte[] salt=new byte[16];
 using(RandomNumberGenerator rng=RandomNumberGenerator.Create()){
 rng.GetBytes(salt);
 }
-seed.O(salt);
-this.SetCnonce(EncodeToString(1,Digest(6,seed.r()),charset));
+seed.AddBytes(salt);
+this.SetCnonce(EncodeToString(1,Digest(6,seed.CopyContents()),charset));
 }
 }else if(this.step == 2){
 rspAuth=MimeParameter.GetParameterValue(parameters,"rspauth");
@@ -166,66 +166,66 @@ if(algorithm.ToUpper(CultureInfo.InvariantCulture).StartsWith("MD5",StringCompar
 hashMode=6;
 }
 ByteBuffer2 buffer=new ByteBuffer2();
-buffer.X(charset);
-buffer.j(user);
-buffer.O(Separator);
-buffer.j(realm);
-buffer.O(Separator);
-buffer.j(password);
+buffer.SetCharset(charset);
+buffer.Add(user);
+buffer.AddBytes(Separator);
+buffer.Add(realm);
+buffer.AddBytes(Separator);
+buffer.Add(password);
 // For md5-sess, A1 becomes H(user:realm:password):nonce:cnonce[:authzid], with the inner hash kept
 // as raw bytes rather than hex.
 if(StringHelper.DU(algorithm,"md5-sess")){
-buffer.K(Digest(hashMode,buffer.r()));
-buffer.O(Separator);
-buffer.j(nonce);
-buffer.O(Separator);
-buffer.j(clientNonce);
+buffer.SetContent(Digest(hashMode,buffer.CopyContents()));
+buffer.AddBytes(Separator);
+buffer.Add(nonce);
+buffer.AddBytes(Separator);
+buffer.Add(clientNonce);
 if(authorizationId != null && authorizationId.Length > 0){
-buffer.O(Separator);
-buffer.j(authorizationId);
+buffer.AddBytes(Separator);
+buffer.Add(authorizationId);
 }
 }
-byte[] a1=buffer.r();
+byte[] a1=buffer.CopyContents();
 // N starts a new buffer for A2 = command:digest-uri[:entity hash]; the entity hash is included
 // only for integrity or confidentiality qop.
-buffer.N(authCommand);
-buffer.O(Separator);
-buffer.j(digestUri);
+buffer.SetContent(authCommand);
+buffer.AddBytes(Separator);
+buffer.Add(digestUri);
 if(StringHelper.DU(qop,"auth-int") || StringHelper.DU(qop,"auth-conf")){
-buffer.O(Separator);
-buffer.j(entityHash);
+buffer.AddBytes(Separator);
+buffer.Add(entityHash);
 }
-byte[] a2=buffer.r();
+byte[] a2=buffer.CopyContents();
 // Computes the response as hex(H(hex(H(A1)):nonce:nc:cnonce:qop:hex(H(A2)))).
-buffer.K(ToHex(Digest(hashMode,a1)));
-buffer.O(Separator);
-buffer.j(nonce);
-buffer.O(Separator);
-buffer.O(nc);
-buffer.O(Separator);
-buffer.j(clientNonce);
-buffer.O(Separator);
-buffer.j(qop);
-buffer.O(Separator);
-buffer.O(ToHex(Digest(hashMode,a2)));
-byte[] response=ToHex(Digest(hashMode,buffer.r()));
-buffer.N("username=\"" + user + "\"");
-buffer.j(",realm=\"" + realm + "\"");
-buffer.j(",nonce=\"" + nonce + "\"");
-buffer.j(",cnonce=\"" + clientNonce + "\"");
-buffer.j(",nc=").O(nc);
+buffer.SetContent(ToHex(Digest(hashMode,a1)));
+buffer.AddBytes(Separator);
+buffer.Add(nonce);
+buffer.AddBytes(Separator);
+buffer.AddBytes(nc);
+buffer.AddBytes(Separator);
+buffer.Add(clientNonce);
+buffer.AddBytes(Separator);
+buffer.Add(qop);
+buffer.AddBytes(Separator);
+buffer.AddBytes(ToHex(Digest(hashMode,a2)));
+byte[] response=ToHex(Digest(hashMode,buffer.CopyContents()));
+buffer.SetContent("username=\"" + user + "\"");
+buffer.Add(",realm=\"" + realm + "\"");
+buffer.Add(",nonce=\"" + nonce + "\"");
+buffer.Add(",cnonce=\"" + clientNonce + "\"");
+buffer.Add(",nc=").AddBytes(nc);
 if(qop.Length > 0){
-buffer.j(",qop=" + qop);
+buffer.Add(",qop=" + qop);
 }
 if(digestUri.Length > 0){
-buffer.j(",digest-uri=\"" + digestUri + "\"");
+buffer.Add(",digest-uri=\"" + digestUri + "\"");
 }
-buffer.j(",response=").O(response);
-buffer.j(",charset=" + charset);
+buffer.Add(",response=").AddBytes(response);
+buffer.Add(",charset=" + charset);
 if(base.version != -1){
-buffer.K(Encode(base.version,buffer.r()));
+buffer.SetContent(Encode(base.version,buffer.CopyContents()));
 }
-return buffer.w();
+return buffer.ToText();
 }
 private int step=1;
 private string authCommand="AUTHENTICATE";

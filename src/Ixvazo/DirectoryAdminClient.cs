@@ -176,21 +176,21 @@ namespace Ixvazo {
 
             for (index = 0; index < groups.GetCount(); index++) {
                 RequestContext group = (RequestContext)groups.Get(index);
-                check.m(group.GetViewName());
-                if (check.N() == 0) {
+                check.SetContent(group.GetViewName());
+                if (check.ByteCount() == 0) {
                     // Each entry is checked for owner login, default login and group name in that
                     // order, and the first empty one stops the whole run. Groups earlier in the
                     // list have already been added on the server by then.
                     throw new PgpException(909, "The OwnerLogin provided is invalid.");
                 }
 
-                check.m(group.GetListName());
-                if (check.N() == 0) {
+                check.SetContent(group.GetListName());
+                if (check.ByteCount() == 0) {
                     throw new PgpException(909, "The DefaultLogin provided is invalid.");
                 }
 
-                check.m(group.GetFolderPath());
-                if (check.N() == 0) {
+                check.SetContent(group.GetFolderPath());
+                if (check.ByteCount() == 0) {
                     throw new PgpException(909, "The group name provided is invalid.");
                 }
 
@@ -205,14 +205,14 @@ namespace Ixvazo {
                 SetXmlResponse("description", group.GetListItemId());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
-                    message.r(se.Message);
-                    throw new PgpException(909, message.H());
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
+                    message.Add(se.Message);
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -233,16 +233,16 @@ namespace Ixvazo {
                 SetXmlResponse("groupName", group.GetFolderPath());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
                     // This message is built from se.N() instead of se.Message, which the other
                     // loops in this class use.
-                    message.r(se.N());
-                    throw new PgpException(909, message.H());
+                    message.Add(se.N());
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -260,18 +260,18 @@ namespace Ixvazo {
                 SetXmlResponse("roleName", role.GetGroupName());
                 SetXmlResponse("description", role.GetTitle());
                 TextBuffer mask = new TextBuffer();
-                mask.N(role.GetMask());
-                SetXmlResponse("permissionMask", mask.H());
+                mask.AddNumber(role.GetMask());
+                SetXmlResponse("permissionMask", mask.ToText());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
-                    message.r(se.Message);
-                    throw new PgpException(909, message.H());
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
+                    message.Add(se.Message);
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -355,11 +355,11 @@ namespace Ixvazo {
                 case 12: {
                     // For position 12, an empty custom template stops the request before anything
                     // is sent.
-                    if (customWebTemplate.N() <= 0) {
+                    if (customWebTemplate.ByteCount() <= 0) {
                         throw new PgpException(909, "If CustomSite is specified, the custom site template must be set using the CustomWebTemplate configuration");
                     }
 
-                    SetXmlResponse("WebTemplate", customWebTemplate.H());
+                    SetXmlResponse("WebTemplate", customWebTemplate.ToText());
                     break;
                 }
             }
@@ -369,7 +369,7 @@ namespace Ixvazo {
             SetXmlResponse("OwnerEmail", site.GetDisplayName());
             SetXmlResponse("PortalUrl", "");
             SetXmlResponse("PortalName", "");
-            base.ParseLong(AdminServicePath.H());
+            base.ParseLong(AdminServicePath.ToText());
         }
 
         public void SetTerminalModes(string groupName) {
@@ -379,31 +379,31 @@ namespace Ixvazo {
 
             // The user XML is built by plain concatenation inside single-quoted attributes. Values
             // are XML-escaped before they are written.
-            usersXml.r("<Users xmlns=''>");
+            usersXml.Add("<Users xmlns=''>");
 
             for (index = 0; index < users.GetCount(); index++) {
                 ListSnapshot user = (ListSnapshot)users.Get(index);
-                usersXml.r("<User Name='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
-                usersXml.r("'  LoginName='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListDescription()));
-                usersXml.r("'  Email='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListName()));
-                usersXml.r("'  Notes='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListModified()));
-                usersXml.r("'/>");
+                usersXml.Add("<User Name='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListCreated()));
+                usersXml.Add("'  LoginName='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListDescription()));
+                usersXml.Add("'  Email='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListName()));
+                usersXml.Add("'  Notes='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListModified()));
+                usersXml.Add("'/>");
             }
 
             // With an empty user list the request still goes out, with an empty <Users> element.
-            usersXml.r("</Users>");
+            usersXml.Add("</Users>");
 
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("AddUserCollectionToGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
             // The user collection is passed through fP rather than SetXmlResponse, which suggests
             // this parameter is sent as raw XML markup and not as plain text.
-            fP("usersInfoXml", usersXml.H());
-            base.ParseLong(UserGroupServicePath.H());
+            fP("usersInfoXml", usersXml.ToText());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void SetUserName2(string roleName) {
@@ -411,29 +411,29 @@ namespace Ixvazo {
             TextBuffer usersXml = new TextBuffer();
             int index;
 
-            usersXml.r("<Users xmlns=''>");
+            usersXml.Add("<Users xmlns=''>");
 
             for (index = 0; index < users.GetCount(); index++) {
                 ListSnapshot user = (ListSnapshot)users.Get(index);
 
-                usersXml.r("<User Name='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListCreated()));
-                usersXml.r("'  LoginName='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListDescription()));
-                usersXml.r("'  Email='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListName()));
-                usersXml.r("'  Notes='");
-                usersXml.r(System.Security.SecurityElement.Escape(user.GetListModified()));
-                usersXml.r("'/>");
+                usersXml.Add("<User Name='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListCreated()));
+                usersXml.Add("'  LoginName='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListDescription()));
+                usersXml.Add("'  Email='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListName()));
+                usersXml.Add("'  Notes='");
+                usersXml.Add(System.Security.SecurityElement.Escape(user.GetListModified()));
+                usersXml.Add("'/>");
             }
 
-            usersXml.r("</Users>");
+            usersXml.Add("</Users>");
 
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("AddUserCollectionToRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
-            fP("usersInfoXml", usersXml.H());
-            base.ParseLong(UserGroupServicePath.H());
+            fP("usersInfoXml", usersXml.ToText());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void Head(string groupName) {
@@ -442,7 +442,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("RemoveGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void AddParameter(string roleName, string groupName) {
@@ -452,7 +452,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveGroupFromRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void ParseIntLenient(string roleName) {
@@ -461,7 +461,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("RemoveRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void SetMethodName(string url) {
@@ -470,7 +470,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapHeaders("DeleteSite", response);
             SetXmlResponse("Url", url);
-            base.ParseLong(AdminServicePath.H());
+            base.ParseLong(AdminServicePath.ToText());
         }
 
         public void ParseLong(string userLoginName) {
@@ -482,7 +482,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction(methodName, "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void AddHeader(string groupName, string userLoginName) {
@@ -492,7 +492,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveUserFromGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void RemoveUserFromRole(string roleName, string userLoginName) {
@@ -502,7 +502,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveUserFromRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.H());
+            base.ParseLong(UserGroupServicePath.ToText());
         }
 
         public void ThrowPendingErrors() {
@@ -519,12 +519,12 @@ namespace Ixvazo {
             // earlier read are already gone.
             groups.Clear();
             BuildSoapAction(methodName, "directory/", response);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
-            path.r("/");
-            path.r(methodName);
-            path.r("/Groups");
-            SelectPath(path.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
+            path.Add("/");
+            path.Add(methodName);
+            path.Add("/Groups");
+            SelectPath(path.ToText());
             // The count is the number of nodes found by the path selected just above. A response
             // with no groups gives 0, so the list stays empty and the listener is not called.
             int count = GetNodeIndex();
@@ -532,13 +532,13 @@ namespace Ixvazo {
             // Each entry is selected by a 1-based position, so the first group is "…/Groups/[1]"
             // and the loop runs up to "[count]".
             for (index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/");
-                path.r(methodName);
-                path.r("/Groups/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/");
+                path.Add(methodName);
+                path.Add("/Groups/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 RequestContext entry = new RequestContext();
                 groups.Add(entry);
                 // j() is expected to return the entry that was just added. Its fields are filled
@@ -561,19 +561,19 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             roles.Clear();
             BuildSoapAction("GetRolesAndPermissionsForSite", "directory/", response);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
             // Unlike the group and user reads, this path does not repeat the method name.
-            path.r("/Roles/");
-            SelectPath(path.H());
+            path.Add("/Roles/");
+            SelectPath(path.ToText());
             int count = GetNodeIndex();
 
             for (index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/Roles/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/Roles/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
                 PermissionMask role = (PermissionMask)roles.LastElement();
@@ -585,11 +585,11 @@ namespace Ixvazo {
                 // other value, including an empty one, gives false.
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.m(SetServerCaKey("BasePermissions"));
+                permissions.SetContent(SetServerCaKey("BasePermissions"));
                 // A BasePermissions value containing "FullMask" is stored as -1, which has every
                 // bit of the long set. Any other text is converted with E(), so the mask holds all
                 // permissions only in the FullMask case.
-                role.SetMask(permissions.rr("FullMask") ? -1L : permissions.E());
+                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -608,37 +608,37 @@ namespace Ixvazo {
             // The filters are checked in a fixed order: a group filter is used even when a role
             // filter is also set, and only with both empty are all users listed, either from the
             // site (siteType 0) or from the web.
-            if (groupFilter.N() > 0) {
+            if (groupFilter.ByteCount() > 0) {
                 methodName = UsersFromGroupMethod;
                 // This parameter is set before BuildSoapAction is called, while every other
                 // request sets its parameters after that call. Whether it survives into the
                 // request depends on what BuildSoapAction does with parameters that are already
                 // set.
-                SetXmlResponse("groupName", groupFilter.H());
-            } else if (roleFilter.N() > 0) {
+                SetXmlResponse("groupName", groupFilter.ToText());
+            } else if (roleFilter.ByteCount() > 0) {
                 methodName = UsersFromRoleMethod;
-                SetXmlResponse("roleName", roleFilter.H());
+                SetXmlResponse("roleName", roleFilter.ToText());
             } else {
                 methodName = siteType == 0 ? UsersFromSiteMethod : UsersFromWebMethod;
             }
 
             BuildSoapAction(methodName, "directory/", response);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
-            path.r("/");
-            path.r(methodName);
-            path.r("/Users");
-            SelectPath(path.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
+            path.Add("/");
+            path.Add(methodName);
+            path.Add("/Users");
+            SelectPath(path.ToText());
             int count = GetNodeIndex();
 
             for (index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/");
-                path.r(methodName);
-                path.r("/Users/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/");
+                path.Add(methodName);
+                path.Add("/Users/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 ListSnapshot entry = new ListSnapshot();
                 users.Add(entry);
                 ListSnapshot user = (ListSnapshot)users.LastElement();
@@ -680,14 +680,14 @@ namespace Ixvazo {
                 SetXmlResponse("description", group.GetListItemId());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
-                    message.r(se.Message);
-                    throw new PgpException(909, message.H());
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
+                    message.Add(se.Message);
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -710,18 +710,18 @@ namespace Ixvazo {
                 SetXmlResponse("roleName", base.GetLength(role.GetOwnerName()) == 0 ? role.GetGroupName() : role.GetOwnerName());
                 SetXmlResponse("description", role.GetTitle());
                 TextBuffer mask = new TextBuffer();
-                mask.N(role.GetMask());
-                SetXmlResponse("permissionMask", mask.H());
+                mask.AddNumber(role.GetMask());
+                SetXmlResponse("permissionMask", mask.ToText());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
-                    message.r(se.Message);
-                    throw new PgpException(909, message.H());
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
+                    message.Add(se.Message);
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -742,14 +742,14 @@ namespace Ixvazo {
                 SetXmlResponse("userNotes", user.GetListModified());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.H());
+                    base.ParseLong(UserGroupServicePath.ToText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
-                    message.r("Index: ");
-                    message.X(index);
-                    message.r(", Error: ");
-                    message.r(se.Message);
-                    throw new PgpException(909, message.H());
+                    message.Add("Index: ");
+                    message.AddInt(index);
+                    message.Add(", Error: ");
+                    message.Add(se.Message);
+                    throw new PgpException(909, message.ToText());
                 }
             }
 
@@ -764,18 +764,18 @@ namespace Ixvazo {
             groups.Clear();
             BuildSoapAction("GetGroupCollectionFromUser", "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
-            path.r("/GetGroupCollectionFromUser/Groups/");
-            SelectPath(path.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
+            path.Add("/GetGroupCollectionFromUser/Groups/");
+            SelectPath(path.ToText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/GetGroupCollectionFromUser/Groups/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/GetGroupCollectionFromUser/Groups/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 RequestContext entry = new RequestContext();
                 groups.Add(entry);
                 RequestContext group = (RequestContext)groups.LastElement();
@@ -798,18 +798,18 @@ namespace Ixvazo {
             roles.Clear();
             BuildSoapAction("GetRoleCollectionFromUser", "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
-            path.r("/GetRoleCollectionFromUser/Roles/");
-            SelectPath(path.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
+            path.Add("/GetRoleCollectionFromUser/Roles/");
+            SelectPath(path.ToText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/GetRoleCollectionFromUser/Roles/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/GetRoleCollectionFromUser/Roles/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
                 PermissionMask role = (PermissionMask)roles.LastElement();
@@ -819,8 +819,8 @@ namespace Ixvazo {
                 role.SetTitle(SetServerCaKey("Description"));
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.m(SetServerCaKey("BasePermissions"));
-                role.SetMask(permissions.rr("FullMask") ? -1L : permissions.E());
+                permissions.SetContent(SetServerCaKey("BasePermissions"));
+                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -835,18 +835,18 @@ namespace Ixvazo {
             roles.Clear();
             BuildSoapAction("GetRoleCollectionFromGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.H());
-            path.m(response.H());
-            path.r("/GetRoleCollectionFromGroup/Roles/");
-            SelectPath(path.H());
+            base.ParseLong(UserGroupServicePath.ToText());
+            path.SetContent(response.ToText());
+            path.Add("/GetRoleCollectionFromGroup/Roles/");
+            SelectPath(path.ToText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.m(response.H());
-                path.r("/GetRoleCollectionFromGroup/Roles/[");
-                path.X(index + 1);
-                path.r("]");
-                SelectPath(path.H());
+                path.SetContent(response.ToText());
+                path.Add("/GetRoleCollectionFromGroup/Roles/[");
+                path.AddInt(index + 1);
+                path.Add("]");
+                SelectPath(path.ToText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
                 PermissionMask role = (PermissionMask)roles.LastElement();
@@ -856,8 +856,8 @@ namespace Ixvazo {
                 role.SetTitle(SetServerCaKey("Description"));
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.m(SetServerCaKey("BasePermissions"));
-                role.SetMask(permissions.rr("FullMask") ? -1L : permissions.E());
+                permissions.SetContent(SetServerCaKey("BasePermissions"));
+                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -899,15 +899,15 @@ namespace Ixvazo {
         protected internal override string ApplyConfigProperty(ConfigProperty property) {
             if (property.IsNamed("UserGroup")) {
                 if (property.IsValueless()) {
-                    return groupFilter.H();
+                    return groupFilter.ToText();
                 }
-                groupFilter.m(property.GetValue());
+                groupFilter.SetContent(property.GetValue());
                 return "";
             } else if (property.IsNamed("UserRole")) {
                 if (property.IsValueless()) {
-                    return roleFilter.H();
+                    return roleFilter.ToText();
                 }
-                roleFilter.m(property.GetValue());
+                roleFilter.SetContent(property.GetValue());
                 return "";
             } else {
                 return base.ApplyConfigProperty(property);
@@ -955,8 +955,8 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third) {
             valid = true;
-            keyText.m(key);
-            thirdValue.m(third);
+            keyText.SetContent(key);
+            thirdValue.SetContent(third);
             flagged = false;
             sizeLimit = 0;
             allowsOverwrite = false;
@@ -969,9 +969,9 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, string second) {
             valid = true;
-            keyText.m(key);
-            thirdValue.m(third);
-            secondValue.m(second);
+            keyText.SetContent(key);
+            thirdValue.SetContent(third);
+            secondValue.SetContent(second);
             flagged = false;
             sizeLimit = 0;
             allowsOverwrite = false;
@@ -984,8 +984,8 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, bool overwrite) {
             valid = true;
-            keyText.m(key);
-            thirdValue.m(third);
+            keyText.SetContent(key);
+            thirdValue.SetContent(third);
             allowsOverwrite = overwrite;
             flagged = false;
             sizeLimit = 0;
@@ -998,9 +998,9 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, string second, bool overwrite) {
             valid = true;
-            keyText.m(key);
-            thirdValue.m(third);
-            secondValue.m(second);
+            keyText.SetContent(key);
+            thirdValue.SetContent(third);
+            secondValue.SetContent(second);
             allowsOverwrite = overwrite;
             flagged = false;
             sizeLimit = 0;
@@ -1016,15 +1016,15 @@ namespace Ixvazo {
         }
 
         public string GetFirstValue() {
-            return firstValue.H();
+            return firstValue.ToText();
         }
 
         public string GetSecondValue() {
-            return secondValue.H();
+            return secondValue.ToText();
         }
 
         public string GetThirdValue() {
-            return thirdValue.H();
+            return thirdValue.ToText();
         }
 
         public bool IsFlagged() {
@@ -1036,7 +1036,7 @@ namespace Ixvazo {
         }
 
         public string GetKeyText() {
-            return keyText.H();
+            return keyText.ToText();
         }
 
         public bool AllowsOverwrite() {
@@ -1044,7 +1044,7 @@ namespace Ixvazo {
         }
 
         public string GetNoteText() {
-            return noteText.H();
+            return noteText.ToText();
         }
 
         public bool IsAdmin() {
@@ -1064,7 +1064,7 @@ namespace Ixvazo {
         }
 
         public string GetExtraText() {
-            return this.extraText.H();
+            return this.extraText.ToText();
         }
 
         public bool HasExplicitSiteAdmin() {
@@ -1072,26 +1072,26 @@ namespace Ixvazo {
         }
 
         public string GetCodeText() {
-            return codeText.H();
+            return codeText.ToText();
         }
 
         public string GetFooterText() {
-            return this.footerText.H();
+            return this.footerText.ToText();
         }
 
         public void SetFirstValue(string value) {
             valid = true;
-            firstValue.m(value);
+            firstValue.SetContent(value);
         }
 
         public void SetSecondValue(string value) {
             valid = true;
-            secondValue.m(value);
+            secondValue.SetContent(value);
         }
 
         public void SetThirdValue(string value) {
             valid = true;
-            thirdValue.m(value);
+            thirdValue.SetContent(value);
         }
 
         public void SetFlagged(bool value) {
@@ -1106,7 +1106,7 @@ namespace Ixvazo {
 
         public void SetKeyText(string value) {
             valid = true;
-            keyText.m(value);
+            keyText.SetContent(value);
         }
 
         public void SetAllowsOverwrite(bool value) {
@@ -1118,7 +1118,7 @@ namespace Ixvazo {
             // Any non-empty note marks the options as not valid, and an empty note marks them
             // valid. A null value throws here, in MeasureLength, before anything is stored.
             valid = MeasureLength(value) == 0;
-            noteText.m(value);
+            noteText.SetContent(value);
         }
 
         public void SetAdmin(bool value) {
@@ -1148,7 +1148,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPendingValue(string value) {
             valid = true;
-            pendingValue.m(value);
+            pendingValue.SetContent(value);
         }
 
         public void SetRetryCount(int value) {
@@ -1158,17 +1158,17 @@ namespace Ixvazo {
 
         public void SetExtraText(string value) {
             valid = true;
-            this.extraText.m(value);
+            this.extraText.SetContent(value);
         }
 
         public void SetCodeText(string value) {
             valid = true;
-            codeText.m(value);
+            codeText.SetContent(value);
         }
 
         public void SetFooterText(string value) {
             valid = true;
-            this.footerText.m(value);
+            this.footerText.SetContent(value);
         }
 
         public int MeasureLength(string value) {
@@ -1181,15 +1181,15 @@ namespace Ixvazo {
         /// </summary>
         public System.Object Clone() {
             SiteRequestOptions copy = (SiteRequestOptions)this.MemberwiseClone();
-            copy.firstValue = new TextBuffer(firstValue.H());
-            copy.secondValue = new TextBuffer(secondValue.H());
-            copy.thirdValue = new TextBuffer(thirdValue.H());
-            copy.keyText = new TextBuffer(keyText.H());
-            copy.pendingValue = new TextBuffer(pendingValue.H());
-            copy.noteText = new TextBuffer(noteText.H());
-            copy.extraText = new TextBuffer(extraText.H());
-            copy.codeText = new TextBuffer(codeText.H());
-            copy.footerText = new TextBuffer(footerText.H());
+            copy.firstValue = new TextBuffer(firstValue.ToText());
+            copy.secondValue = new TextBuffer(secondValue.ToText());
+            copy.thirdValue = new TextBuffer(thirdValue.ToText());
+            copy.keyText = new TextBuffer(keyText.ToText());
+            copy.pendingValue = new TextBuffer(pendingValue.ToText());
+            copy.noteText = new TextBuffer(noteText.ToText());
+            copy.extraText = new TextBuffer(extraText.ToText());
+            copy.codeText = new TextBuffer(codeText.ToText());
+            copy.footerText = new TextBuffer(footerText.ToText());
             return copy;
         }
     }

@@ -457,7 +457,7 @@ namespace Ixvazo
 			if (command == pendingRequestId)
 			{
 				pendingRequestId = 0; // return to idle state
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 			if (eventSink != null)
 				eventSink.Notify(command, query, result, preference, ttl, errorNumber, description, flag);

@@ -443,18 +443,18 @@ namespace Ixvazo
 				// This is the 12-byte header: ID high and low, flags with RD in the low bit of the
 				// first flag byte, QDCOUNT = 1, and zero for the other counts.
 				ByteBuffer2 packet = new ByteBuffer2();
-				packet.ba((byte)((RequestId & 65280) >> 8));
-				packet.ba((byte)(RequestId & 255));
-				packet.ba((byte)(dnsRecurse ? 1 : 0));
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba(1);
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba(0);
+				packet.AddByte((byte)((RequestId & 65280) >> 8));
+				packet.AddByte((byte)(RequestId & 255));
+				packet.AddByte((byte)(dnsRecurse ? 1 : 0));
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte(1);
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte(0);
 				// The position is an int, so long names do not wrap it. Each label
 				// length is written as a single byte.
 				int pos = 0;
@@ -471,8 +471,8 @@ namespace Ixvazo
 					for (; pos < nameBytes.Length && nameBytes[pos] != 46; pos++)
 					{
 					}
-					packet.ba((byte)(pos - start));
-					packet.I(nameBytes, start, pos);
+					packet.AddByte((byte)(pos - start));
+					packet.AppendBetween(nameBytes, start, pos);
 					if (pos < nameBytes.Length)
 					{
 						pos++;
@@ -480,17 +480,17 @@ namespace Ixvazo
 				}
 				// The root label 0 ends the name. It is followed by QTYPE (high byte 0, so only
 				// types up to 255 fit) and QCLASS IN = 1.
-				packet.ba(0);
-				packet.ba(0);
-				packet.ba((byte)queryCode);
-				packet.ba(0);
-				packet.ba(1);
+				packet.AddByte(0);
+				packet.AddByte(0);
+				packet.AddByte((byte)queryCode);
+				packet.AddByte(0);
+				packet.AddByte(1);
 				// The ID is advanced and kept within 15 bits. For example, 32767 becomes 0.
 				RequestId++;
 				RequestId &= 32767;
 				StartTransportClock();
 				((ExpectSession)ourTcpClient).StartTimeoutClock();
-				SendRequest(packet.r());
+				SendRequest(packet.CopyContents());
 				// Waits for a response only when a timeout is set. With a timeout of 0 the call
 				// returns right after sending.
 				if (GetTimeoutSeconds() > 0)
@@ -843,7 +843,7 @@ namespace Ixvazo
 
 					if (i == 0)
 						LogText("\tQUESTIONS:").LogText("\r\n");
-					LogText("\t\t").LogText((name.w())).LogText(", type = ").LogText(RecordTypeName(resptype));
+					LogText("\t\t").LogText((name.ToText())).LogText(", type = ").LogText(RecordTypeName(resptype));
 					LogText(", class = ").LogText(ClassName(code)).LogText("\r\n");
 					i++;
 				}
@@ -898,7 +898,7 @@ namespace Ixvazo
 					else if ((k < (ancount + nscount + arcount)))
 						recordcnt = 2;
 
-					responseSet[recordcnt].Add(new DnsRecord(bytesRec, p, rdlength, resNameStr.w(), ttl, resptype));
+					responseSet[recordcnt].Add(new DnsRecord(bytesRec, p, rdlength, resNameStr.ToText(), ttl, resptype));
 
 					// Update pointer so if we don't know the CODE, at least
 					// step past it.
@@ -927,7 +927,7 @@ namespace Ixvazo
 
 				// Flag to tell us that responses are being dispatched...
 				dispatchingResponse = true;
-				RaiseResult(responseId, name.w(), responseStatus, responseText, (tl != 0));
+				RaiseResult(responseId, name.ToText(), responseStatus, responseText, (tl != 0));
 			}
 			finally
 			{
@@ -962,7 +962,7 @@ namespace Ixvazo
 				}
 
 				// Wakes threads that are waiting on SyncLock in SendQuery.
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 		}
 
@@ -975,7 +975,7 @@ namespace Ixvazo
 
 		private int dnsReadName(ByteBuffer2 packet, int p, ByteBuffer2 rbuf)
 		{
-			rbuf.H();
+			rbuf.ClearContent();
 			return (_dnsReadName(packet, p, rbuf));
 		}
 
@@ -985,8 +985,8 @@ namespace Ixvazo
 		/// </summary>
 		private int _dnsReadName(ByteBuffer2 packet, int p, ByteBuffer2 rbuf)
 		{
-			byte[] pd = packet.r();
-			int length = Math.Min(packet.a(), pd.Length);
+			byte[] pd = packet.CopyContents();
+			int length = Math.Min(packet.GetLength(), pd.Length);
 			int nameStart = p;
 			int next = -1;
 
@@ -1024,11 +1024,11 @@ namespace Ixvazo
 					p = length;
 					break;
 				}
-				if (rbuf.a() > 0)
+				if (rbuf.GetLength() > 0)
 				{
-					rbuf.ba(46);
+					rbuf.AddByte(46);
 				}
-				rbuf.I(pd, p + 1, end);
+				rbuf.AppendBetween(pd, p + 1, end);
 				p = end;
 			}
 

@@ -152,26 +152,26 @@ namespace Ixvazo
             about.Clear();
             changes.Clear();
             searchResources.Clear();
-            changesPageToken.B();
-            searchPageToken.B();
-            docsExportFormat.m("docx");
-            drawingsExportFormat.m("png");
-            sheetsExportFormat.m("xlsx");
-            slidesExportFormat.m("pptx");
-            hostName.m("https://www.googleapis.com");
-            startPageToken.B();
+            changesPageToken.ClearContent();
+            searchPageToken.ClearContent();
+            docsExportFormat.SetContent("docx");
+            drawingsExportFormat.SetContent("png");
+            sheetsExportFormat.SetContent("xlsx");
+            slidesExportFormat.SetContent("pptx");
+            hostName.SetContent("https://www.googleapis.com");
+            startPageToken.ClearContent();
             permissions.Clear();
-            permissionsPageToken.B();
+            permissionsPageToken.ClearContent();
             extraQueryClauses.Clear();
             resources.Clear();
             uploadData.ClearContent();
-            resourcesPageToken.B();
-            resumeUrl.B();
-            sharedDriveId.B();
+            resourcesPageToken.ClearContent();
+            resumeUrl.ClearContent();
+            sharedDriveId.ClearContent();
             sharedDrives.Clear();
-            sharedDrivesPageToken.B();
-            clientCreatedTime.B();
-            clientModifiedTime.B();
+            sharedDrivesPageToken.ClearContent();
+            clientCreatedTime.ClearContent();
+            clientModifiedTime.ClearContent();
         }
 
         public AboutInfo IsWindowsPlatform()
@@ -181,7 +181,7 @@ namespace Ixvazo
 
         public string GetState()
         {
-            return changesPageToken.H();
+            return changesPageToken.ToText();
         }
 
         public void SetEncoding(string value)
@@ -191,17 +191,17 @@ namespace Ixvazo
                 this.SetFilesPageToken("");
             }
 
-            changesPageToken.m(value);
+            changesPageToken.SetContent(value);
         }
 
         public string GetSyncLock()
         {
-            return searchPageToken.H();
+            return searchPageToken.ToText();
         }
 
         public void SetSearchPageToken(string value)
         {
-            searchPageToken.m(value);
+            searchPageToken.SetContent(value);
         }
 
         public ObjectList CleanSession()
@@ -291,7 +291,7 @@ namespace Ixvazo
 
         public string GetActiveThread()
         {
-            return startPageToken.H();
+            return startPageToken.ToText();
         }
 
         public void SetFilesPageToken(string value)
@@ -301,17 +301,17 @@ namespace Ixvazo
                 SetEncoding("");
             }
 
-            startPageToken.m(value);
+            startPageToken.SetContent(value);
         }
 
         public string OpenRecordFile()
         {
-            return permissionsPageToken.H();
+            return permissionsPageToken.ToText();
         }
 
         public void SetPermissionsPageToken(string value)
         {
-            permissionsPageToken.m(value);
+            permissionsPageToken.SetContent(value);
         }
 
         public ObjectList GetPermissions()
@@ -336,12 +336,12 @@ namespace Ixvazo
 
         public string GetDrivePageToken()
         {
-            return resourcesPageToken.H();
+            return resourcesPageToken.ToText();
         }
 
         public void SetRangeSpec(string value)
         {
-            resourcesPageToken.m(value);
+            resourcesPageToken.SetContent(value);
         }
 
         public ObjectList GetResources()
@@ -351,32 +351,32 @@ namespace Ixvazo
 
         public string GetResumeUrl()
         {
-            return resumeUrl.H();
+            return resumeUrl.ToText();
         }
 
         public void PassThrough(string value)
         {
-            resumeUrl.m(value);
+            resumeUrl.SetContent(value);
         }
 
         public string GetSharedDriveId()
         {
-            return sharedDriveId.H();
+            return sharedDriveId.ToText();
         }
 
         public void SetSharedDriveId(string value)
         {
-            sharedDriveId.m(value);
+            sharedDriveId.SetContent(value);
         }
 
         public string GetSharedDrivesPageToken()
         {
-            return sharedDrivesPageToken.H();
+            return sharedDrivesPageToken.ToText();
         }
 
         public void SetSharedDrivesPageToken(string value)
         {
-            sharedDrivesPageToken.m(value);
+            sharedDrivesPageToken.SetContent(value);
         }
 
         public ObjectList GetSharedDrives()
@@ -396,46 +396,46 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return clientCreatedTime.H();
+                    return clientCreatedTime.ToText();
                 }
 
-                clientCreatedTime.m(property.GetValue());
+                clientCreatedTime.SetContent(property.GetValue());
             }
             else if (property.IsNamed("ClientModifiedTime"))
             {
                 if (property.IsValueless())
                 {
-                    return clientModifiedTime.H();
+                    return clientModifiedTime.ToText();
                 }
 
-                clientModifiedTime.m(property.GetValue());
+                clientModifiedTime.SetContent(property.GetValue());
             }
             else if (property.IsNamed("DocsExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return docsExportFormat.H();
+                    return docsExportFormat.ToText();
                 }
 
-                docsExportFormat.m(property.GetValue());
+                docsExportFormat.SetContent(property.GetValue());
             }
             else if (property.IsNamed("DrawingsExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return drawingsExportFormat.H();
+                    return drawingsExportFormat.ToText();
                 }
 
-                drawingsExportFormat.m(property.GetValue());
+                drawingsExportFormat.SetContent(property.GetValue());
             }
             else if (property.IsNamed("HostName"))
             {
                 if (property.IsValueless())
                 {
-                    return hostName.H();
+                    return hostName.ToText();
                 }
 
-                hostName.m(property.GetValue());
+                hostName.SetContent(property.GetValue());
             }
             else if (property.IsNamed("IconLink") && property.IsValueless())
             {
@@ -528,7 +528,7 @@ namespace Ixvazo
 
                 TextBuffer fileName = new TextBuffer();
                 BuildNormalizedFileName((FileResource) resources.Get(index), fileName);
-                return fileName.H();
+                return fileName.ToText();
             }
             else if (property.IsNamed("ResourceKey") && property.IsValueless())
             {
@@ -557,19 +557,19 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return sheetsExportFormat.H();
+                    return sheetsExportFormat.ToText();
                 }
 
-                sheetsExportFormat.m(property.GetValue());
+                sheetsExportFormat.SetContent(property.GetValue());
             }
             else if (property.IsNamed("SlidesExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return slidesExportFormat.H();
+                    return slidesExportFormat.ToText();
                 }
 
-                slidesExportFormat.m(property.GetValue());
+                slidesExportFormat.SetContent(property.GetValue());
             }
             else if (property.IsNamed("TransferOwnership"))
             {
@@ -659,19 +659,19 @@ namespace Ixvazo
             CheckNotEmpty(newName, "Must specify a new name when calling this method.");
             TextBuffer path = new TextBuffer();
             ValueStack parents = new ValueStack();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
-            path.r("/copy");
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
+            path.Add("/copy");
             ParseValues(parentIds, ",", parents);
             AddResponseHeader("supportsAllDrives", "true");
             this.UpdateDelayClock();
             SetupSession.WriteStartObject();
             base.WriteElement("name", newName);
             this.WriteOptionalChildList("parents", parents, 2);
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
             SetupSession.WriteEndObject();
-            SendRequest(path.H(), 2, SetupSession.GetOutputText());
+            SendRequest(path.ToText(), 2, SetupSession.GetOutputText());
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
         }
@@ -688,14 +688,14 @@ namespace Ixvazo
             base.WriteElement("name", name);
             base.WriteElement("mimeType", FolderMimeType);
             this.WriteOptionalChildList("parents", parents, 2);
-            WriteElementIfPresent("createdTime", clientCreatedTime.H(), 2);
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            WriteElementIfPresent("createdTime", clientCreatedTime.ToText(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
             if (includeFolderProperties && resources.GetCount() > 0)
             {
                 FileResource source = (FileResource) resources.Get(0);
-                WriteElementIfPresent("createdTime", clientCreatedTime.N() > 0 ? "" : source.@in(), 2);
+                WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : source.@in(), 2);
                 WriteElementIfPresent("description", source.@if(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.N() > 0 ? "" : source.Rd(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : source.Rd(), 2);
                 WriteElementIfPresent("starred", source.Ri() ? "true" : "", 4);
             }
 
@@ -724,21 +724,21 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
-            SendRequest(path.H(), 6, "");
+            SendRequest(path.ToText(), 6, "");
         }
 
         public void DeleteSharedDrive(string driveId)
         {
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/drives");
-            path.a('/');
-            path.KI(driveId);
-            SendRequest(path.H(), 6, "");
+            path.SetContent("/drive/v3/drives");
+            path.AddChar('/');
+            path.AddUrlEncoded(driveId);
+            SendRequest(path.ToText(), 6, "");
         }
 
         public void CompareOrdinal(string resourceId, string exportMimeType)
@@ -753,31 +753,31 @@ namespace Ixvazo
 
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
-            mimeType.m(exportMimeType);
-            if (mimeType.N() == 0)
+            mimeType.SetContent(exportMimeType);
+            if (mimeType.ByteCount() == 0)
             {
-                mimeType.m(file.iz());
+                mimeType.SetContent(file.iz());
                 ResolveExportFormat(mimeType, extension);
             }
 
-            if (mimeType.N() > 0)
+            if (mimeType.ByteCount() > 0)
             {
-                if (LocalPath2.Length() > 0 && extension.N() > 0)
+                if (LocalPath2.Length() > 0 && extension.ByteCount() > 0)
                 {
                     TextBuffer localPath = new TextBuffer();
                     TextBuffer expectedExtension = new TextBuffer();
-                    localPath.m(LocalPath2.GetValue());
-                    expectedExtension.rY(extension);
-                    localPath.m();
-                    expectedExtension.m();
-                    if (!localPath.rI(expectedExtension.H()))
+                    localPath.SetContent(LocalPath2.GetValue());
+                    expectedExtension.SetContent(extension);
+                    localPath.ToUpper();
+                    expectedExtension.ToUpper();
+                    if (!localPath.HasSuffix(expectedExtension.ToText()))
                     {
-                        LocalPath2.Append(extension.H());
+                        LocalPath2.Append(extension.ToText());
                         ProcessItem(LocalPath2);
                     }
                 }
 
-                ExportFile(resourceId, mimeType.H());
+                ExportFile(resourceId, mimeType.ToText());
             }
             else
             {
@@ -788,9 +788,9 @@ namespace Ixvazo
         public void EmptyTrash()
         {
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/files");
-            path.r("/trash");
-            SendRequest(path.H(), 6, "");
+            path.SetContent("/drive/v3/files");
+            path.Add("/trash");
+            SendRequest(path.ToText(), 6, "");
         }
 
         public void FetchAbout()
@@ -846,11 +846,11 @@ namespace Ixvazo
         public void FetchStartPageToken()
         {
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/changes");
-            path.r("/startPageToken");
+            path.SetContent("/drive/v3/changes");
+            path.Add("/startPageToken");
             AddResponseHeader("supportsAllDrives", "true");
-            xK(DriveIdParam, sharedDriveId.H());
-            SendRequest(path.H(), 1, "");
+            xK(DriveIdParam, sharedDriveId.ToText());
+            SendRequest(path.ToText(), 1, "");
             this.ApplyConfig("/json/startPageToken");
             this.SetFilesPageToken(base.IsLegacyPlatformSecurity());
         }
@@ -861,11 +861,11 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
             PermissionResource permission = new PermissionResource();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
-            path.r("/permissions/");
-            path.KI(permissionId);
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
+            path.Add("/permissions/");
+            path.AddUrlEncoded(permissionId);
             AddResponseHeader("supportsAllDrives", "true");
             if (includeAllFields)
             {
@@ -873,7 +873,7 @@ namespace Ixvazo
             }
 
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.H(), 1, "");
+            SendRequest(path.ToText(), 1, "");
             ReadPermission("/json", permission);
             permissions.Clear();
             SetPermissionsPageToken("");
@@ -915,39 +915,39 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
             SharedDriveResource drive = new SharedDriveResource();
-            path.m("/drive/v3/drives");
-            path.a('/');
-            path.KI(driveId);
+            path.SetContent("/drive/v3/drives");
+            path.AddChar('/');
+            path.AddUrlEncoded(driveId);
             if (includeAllFields)
             {
                 AddResponseHeader("fields", "*");
             }
 
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.H(), 1, "");
+            SendRequest(path.ToText(), 1, "");
             ReadSharedDrive("/json", drive);
             sharedDrives.Clear();
             this.SetSharedDrivesPageToken("");
             sharedDrives.Add(drive);
-            this.OnFileListed(drive.Y(), drive.w(), drive.r(), drive.a(), drive.F(), drive.U());
+            this.OnFileListed(drive.GetId(), drive.GetName(), drive.GetCreatedTime(), drive.IsHidden(), drive.GetCapabilities(), drive.GetRestrictions());
         }
 
         public void ResumeUpload()
         {
-            CheckNotEmpty(resumeUrl.H(), "ResumeURL must be set before calling this method.");
+            CheckNotEmpty(resumeUrl.ToText(), "ResumeURL must be set before calling this method.");
             int savedFollowRedirects = this.GetFollowRedirects();
             TextBuffer savedHeaders = new TextBuffer();
             TextBuffer headers = new TextBuffer();
-            savedHeaders.m(GetOtherHeaders());
-            headers.r("Content-Length: 0\r\n");
-            headers.r("Content-Range: bytes */*\r\n");
+            savedHeaders.SetContent(GetOtherHeaders());
+            headers.Add("Content-Length: 0\r\n");
+            headers.Add("Content-Range: bytes */*\r\n");
             SetFollowRedirects(0);
-            this.SetOtherHeaders(headers.H());
+            this.SetOtherHeaders(headers.ToText());
 
             try
             {
                 absoluteUrlRequest = true;
-                SendRequest(resumeUrl.H(), 5, "");
+                SendRequest(resumeUrl.ToText(), 5, "");
             }
             catch (PgpException)
             {
@@ -959,29 +959,29 @@ namespace Ixvazo
             finally
             {
                 SetFollowRedirects(savedFollowRedirects);
-                this.SetOtherHeaders(savedHeaders.H());
+                this.SetOtherHeaders(savedHeaders.ToText());
                 absoluteUrlRequest = false;
             }
         }
 
         public void ListChanges()
         {
-            if (changesPageToken.N() == 0 && startPageToken.N() == 0)
+            if (changesPageToken.ByteCount() == 0 && startPageToken.ByteCount() == 0)
             {
                 FetchStartPageToken();
             }
 
-            AddResponseHeader("pageToken", changesPageToken.N() > 0 ? changesPageToken.H() : startPageToken.H());
+            AddResponseHeader("pageToken", changesPageToken.ByteCount() > 0 ? changesPageToken.ToText() : startPageToken.ToText());
             AddResponseHeader("supportsAllDrives", "true");
             if (includeItemsFromAllDrives)
             {
                 AddResponseHeader(DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
-                xK(DriveIdParam, sharedDriveId.H());
+                xK(DriveIdParam, sharedDriveId.ToText());
             }
 
             T(!(maxResults == -1), "pageSize", maxResults);
             SendRequest("/drive/v3/changes", 1, "");
-            if (!AccumulatePages || changesPageToken.N() == 0)
+            if (!AccumulatePages || changesPageToken.ByteCount() == 0)
             {
                 changes.Clear();
             }
@@ -1011,15 +1011,15 @@ namespace Ixvazo
             {
                 if (index > 0)
                 {
-                    query.r(" or ");
+                    query.Add(" or ");
                 }
 
-                query.a('\'');
-                query.r(ids.ItemAsText(index));
-                query.r("' in parents");
+                query.AddChar('\'');
+                query.Add(ids.ItemAsText(index));
+                query.Add("' in parents");
             }
 
-            AddHeader(ResponseHeaders, "q", query.H(), true);
+            AddHeader(ResponseHeaders, "q", query.ToText(), true);
             ListResourcesInternal(true);
         }
 
@@ -1044,21 +1044,21 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a file, folder, or shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
-            path.r("/permissions");
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
+            path.Add("/permissions");
             AddResponseHeader("supportsAllDrives", "true");
             if (includeAllFields)
             {
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", permissionsPageToken.H());
+            xK("pageToken", permissionsPageToken.ToText());
             T(!(maxPermissionResults == -1), "pageSize", maxPermissionResults);
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.H(), 1, "");
-            if (!AccumulatePages || permissionsPageToken.N() == 0)
+            SendRequest(path.ToText(), 1, "");
+            if (!AccumulatePages || permissionsPageToken.ByteCount() == 0)
             {
                 permissions.Clear();
             }
@@ -1079,11 +1079,11 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", sharedDrivesPageToken.H());
+            xK("pageToken", sharedDrivesPageToken.ToText());
             T(!(this.maxSharedDriveResults == -1), "pageSize", this.maxSharedDriveResults);
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest("/drive/v3/drives", 1, "");
-            if (!AccumulatePages || sharedDrivesPageToken.N() == 0)
+            if (!AccumulatePages || sharedDrivesPageToken.ByteCount() == 0)
             {
                 sharedDrives.Clear();
             }
@@ -1148,15 +1148,15 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3");
+            path.SetContent("/drive/v3");
             if (requestPath[0] != '/')
             {
-                path.a('/');
+                path.AddChar('/');
             }
 
-            path.r(requestPath);
+            path.Add(requestPath);
             StartTransferInternal(false, -1, false);
-            SendRequestInternal(path.H(), action, body, false);
+            SendRequestInternal(path.ToText(), action, body, false);
             FinishTransfer(uploadData, false);
             if (GetAbsoluteTimeout())
             {
@@ -1170,11 +1170,11 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/drives");
-            path.a('/');
-            path.KI(driveId);
-            path.r(hidden ? "/hide" : "/unhide");
-            SendRequest(path.H(), 2, "");
+            path.SetContent("/drive/v3/drives");
+            path.AddChar('/');
+            path.AddUrlEncoded(driveId);
+            path.Add(hidden ? "/hide" : "/unhide");
+            SendRequest(path.ToText(), 2, "");
         }
 
         public void TrashFile(string resourceId)
@@ -1199,11 +1199,11 @@ namespace Ixvazo
                 {
                     verboseLogging = false;
                     TextBuffer message = new TextBuffer();
-                    message.m("The following error occurred while processing the Permission item at index ");
-                    message.X(index);
-                    message.r(": ");
-                    message.r(PgpException.w(error));
-                    throw new PgpException(PgpException.X(error), message.H());
+                    message.SetContent("The following error occurred while processing the Permission item at index ");
+                    message.AddInt(index);
+                    message.Add(": ");
+                    message.Add(PgpException.w(error));
+                    throw new PgpException(PgpException.X(error), message.ToText());
                 }
             }
 
@@ -1217,10 +1217,10 @@ namespace Ixvazo
             if (file == null)
             {
                 TextBuffer message = new TextBuffer();
-                message.m("Could not find an item in the Resource");
-                message.r("s collection property");
-                message.r(" with the specified resource Id.");
-                throw new PgpException(604, message.H());
+                message.SetContent("Could not find an item in the Resource");
+                message.Add("s collection property");
+                message.Add(" with the specified resource Id.");
+                throw new PgpException(604, message.ToText());
             }
 
             this.UploadResource("", "", file, true);
@@ -1250,9 +1250,9 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/drives");
-            path.a('/');
-            path.KI(driveId);
+            path.SetContent("/drive/v3/drives");
+            path.AddChar('/');
+            path.AddUrlEncoded(driveId);
             r(useDomainAdminAccess, "useDomainAdminAccess", "true");
             this.UpdateDelayClock();
             SetupSession.WriteStartObject();
@@ -1286,7 +1286,7 @@ namespace Ixvazo
             }
 
             SetupSession.WriteEndObject();
-            SendRequest(path.H(), 7, SetupSession.GetOutputText());
+            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
         }
 
         public void UpdatePermissionRole(string driveId, string permissionId, int role)
@@ -1328,14 +1328,14 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
-            path.r("/permissions");
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
+            path.Add("/permissions");
             if (operation >= 2)
             {
-                path.a('/');
-                path.KI(permission.N());
+                path.AddChar('/');
+                path.AddUrlEncoded(permission.N());
             }
 
             AddResponseHeader("supportsAllDrives", "true");
@@ -1348,11 +1348,11 @@ namespace Ixvazo
                 TextBuffer text = new TextBuffer();
                 SetupSession.WriteStartObject();
                 WriteRoleName(permission.I(), text);
-                base.WriteElement("role", text.H());
+                base.WriteElement("role", text.ToText());
                 if (operation == 1)
                 {
                     this.WriteGranteeType(permission.j(), text);
-                    base.WriteElement(wB, text.H());
+                    base.WriteElement(wB, text.ToText());
                     if (permission.j() <= 1)
                     {
                         base.WriteElement("emailAddress", permission.K());
@@ -1372,7 +1372,7 @@ namespace Ixvazo
             }
 
             action = operation == 2 ? 7 : operation == 1 ? 2 : 6;
-            SendRequest(path.H(), action, SetupSession.GetOutputText());
+            SendRequest(path.ToText(), action, SetupSession.GetOutputText());
             permission.N(0);
             if (operation == 1)
             {
@@ -1396,12 +1396,12 @@ namespace Ixvazo
                 }
 
                 WriteElementIfPresent("description", file.@if(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.N() > 0 ? "" : file.Rd(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : file.Rd(), 2);
                 WriteBoolean("starred", file.Ri());
                 if (!update)
                 {
                     ValueStack parents = new ValueStack();
-                    WriteElementIfPresent("createdTime", clientCreatedTime.N() > 0 ? "" : file.@in(), 2);
+                    WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : file.@in(), 2);
                     ParseValues(file.Rh(), ListSeparator, parents);
                     this.WriteOptionalChildList("parents", parents, 2);
                 }
@@ -1414,10 +1414,10 @@ namespace Ixvazo
 
             if (!update)
             {
-                WriteElementIfPresent("createdTime", clientCreatedTime.H(), 2);
+                WriteElementIfPresent("createdTime", clientCreatedTime.ToText(), 2);
             }
 
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
             SetupSession.WriteEndObject();
         }
 
@@ -1426,35 +1426,35 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             TextBuffer rangeHeaders = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.m(this.GetOtherHeaders());
+            savedHeaders.SetContent(this.GetOtherHeaders());
             try
             {
-                path.m("/drive/v3/files");
-                path.a('/');
-                path.KI(resourceId);
+                path.SetContent("/drive/v3/files");
+                path.AddChar('/');
+                path.AddUrlEncoded(resourceId);
                 AddResponseHeader(DrivtorleLixion.AltParam, "media");
                 AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
                 ResumeIfNeeded(true);
                 if (StartByte > 0L)
                 {
-                    rangeHeaders.m(this.GetOtherHeaders());
-                    if (rangeHeaders.N() > 0 && !rangeHeaders.rI("\r\n"))
+                    rangeHeaders.SetContent(this.GetOtherHeaders());
+                    if (rangeHeaders.ByteCount() > 0 && !rangeHeaders.HasSuffix("\r\n"))
                     {
-                        rangeHeaders.r("\r\n");
+                        rangeHeaders.Add("\r\n");
                     }
 
-                    rangeHeaders.r("Range: bytes=");
-                    rangeHeaders.N(StartByte);
-                    rangeHeaders.r("-\r\n");
-                    this.SetOtherHeaders(rangeHeaders.H());
+                    rangeHeaders.Add("Range: bytes=");
+                    rangeHeaders.AddNumber(StartByte);
+                    rangeHeaders.Add("-\r\n");
+                    this.SetOtherHeaders(rangeHeaders.ToText());
                 }
 
                 this.StartDownloadFrom(true, size);
-                SendRequestInternal(path.H(), 1, "", false);
+                SendRequestInternal(path.ToText(), 1, "", false);
             }
             finally
             {
-                this.SetOtherHeaders(savedHeaders.H());
+                this.SetOtherHeaders(savedHeaders.ToText());
                 GetPath();
             }
 
@@ -1467,19 +1467,19 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             try
             {
-                path.m("/drive/v3/files");
-                path.a('/');
-                path.KI(resourceId);
-                path.r("/export");
+                path.SetContent("/drive/v3/files");
+                path.AddChar('/');
+                path.AddUrlEncoded(resourceId);
+                path.Add("/export");
                 this.AddResponseHeader("mimeType", mimeType);
                 this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
                 ((TransferBase) this).AddRequestHeader("Range", "bytes=0-");
                 ((TransferBase) this).AddRequestHeader("Accept-Encoding", "identity");
                 this.exportInProgress = true;
-                this.SendRequestInternal(path.H(), 3, "", false);
+                this.SendRequestInternal(path.ToText(), 3, "", false);
                 this.exportInProgress = false;
                 this.StartDownloadFrom(false, ((SecurityProvider) this).ParseLong(this.GetHeaderValue("Content-Length")));
-                this.SendRequestInternal(path.H(), 1, "", false);
+                this.SendRequestInternal(path.ToText(), 1, "", false);
             }
             finally
             {
@@ -1523,25 +1523,25 @@ namespace Ixvazo
             {
                 case DrivtorleLixion.ScopeAllDrives:
                     {
-                        target.m("allDrives");
+                        target.SetContent("allDrives");
                         return;
                     }
 
                 case DrivtorleLixion.ScopeDrive:
                     {
-                        target.m("drive");
+                        target.SetContent("drive");
                         return;
                     }
 
                 case DrivtorleLixion.ScopeDomain:
                     {
-                        target.m("domain");
+                        target.SetContent("domain");
                         return;
                     }
 
                 default:
                     {
-                        target.m("user");
+                        target.SetContent("user");
                         return;
                     }
             }
@@ -1551,22 +1551,22 @@ namespace Ixvazo
         {
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
-            fileName.m(file.RG());
-            mimeType.m(file.iz());
-            if (fileName.N() > 0 && mimeType.N() > 0)
+            fileName.SetContent(file.RG());
+            mimeType.SetContent(file.iz());
+            if (fileName.ByteCount() > 0 && mimeType.ByteCount() > 0)
             {
                 ResolveExportFormat(mimeType, extension);
-                if (mimeType.N() > 0 && extension.N() > 0)
+                if (mimeType.ByteCount() > 0 && extension.ByteCount() > 0)
                 {
                     TextBuffer currentName = new TextBuffer();
                     TextBuffer expectedExtension = new TextBuffer();
-                    currentName.rY(fileName);
-                    expectedExtension.rY(extension);
-                    currentName.m();
-                    expectedExtension.m();
-                    if (!currentName.rI(expectedExtension.H()))
+                    currentName.SetContent(fileName);
+                    expectedExtension.SetContent(extension);
+                    currentName.ToUpper();
+                    expectedExtension.ToUpper();
+                    if (!currentName.HasSuffix(expectedExtension.ToText()))
                     {
-                        fileName.r(extension.H());
+                        fileName.Add(extension.ToText());
                     }
                 }
             }
@@ -1608,37 +1608,37 @@ namespace Ixvazo
             {
                 case DrivtorleLixion.RoleOrganizer:
                     {
-                        target.m("organizer");
+                        target.SetContent("organizer");
                         return;
                     }
 
                 case DrivtorleLixion.RoleFileOrganizer:
                     {
-                        target.m("fileOrganizer");
+                        target.SetContent("fileOrganizer");
                         return;
                     }
 
                 case DrivtorleLixion.RoleOwner:
                     {
-                        target.m("owner");
+                        target.SetContent("owner");
                         return;
                     }
 
                 case DrivtorleLixion.RoleWriter:
                     {
-                        target.m("writer");
+                        target.SetContent("writer");
                         return;
                     }
 
                 case DrivtorleLixion.RoleCommenter:
                     {
-                        target.m("commenter");
+                        target.SetContent("commenter");
                         return;
                     }
 
                 default:
                     {
-                        target.m("reader");
+                        target.SetContent("reader");
                         return;
                     }
             }
@@ -1665,25 +1665,25 @@ namespace Ixvazo
             {
                 case DrivtorleLixion.GranteeAnyone:
                     {
-                        target.m("anyone");
+                        target.SetContent("anyone");
                         return;
                     }
 
                 case DrivtorleLixion.GranteeDomain:
                     {
-                        target.m("domain");
+                        target.SetContent("domain");
                         return;
                     }
 
                 case DrivtorleLixion.GranteeGroup:
                     {
-                        target.m("group");
+                        target.SetContent("group");
                         return;
                     }
 
                 default:
                     {
-                        target.m("user");
+                        target.SetContent("user");
                         return;
                     }
             }
@@ -1706,18 +1706,18 @@ namespace Ixvazo
         private void LoadFile(string resourceId, string fields, FileResource file)
         {
             TextBuffer path = new TextBuffer();
-            path.m("/drive/v3/files");
-            path.a('/');
-            path.KI(resourceId);
+            path.SetContent("/drive/v3/files");
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
             xK("fields", fields);
             this.AddResponseHeader("supportsAllDrives", "true");
-            this.SendRequest(path.H(), 1, "");
+            this.SendRequest(path.ToText(), 1, "");
             this.ReadFile("/json", file);
         }
 
         private void ListResourcesInternal(bool search)
         {
-            if (listResourcesScope == 2 && sharedDriveId.N() == 0)
+            if (listResourcesScope == 2 && sharedDriveId.ByteCount() == 0)
             {
                 throw new PgpException(604, "SharedDrive must be set to a valid shared drive Id when ListResourcesScope is set to 2.");
             }
@@ -1725,16 +1725,16 @@ namespace Ixvazo
             TextBuffer corpora = new TextBuffer();
             AddResponseHeader("supportsAllDrives", "true");
             WriteCorpora(listResourcesScope, corpora);
-            AddResponseHeader("corpora", corpora.H());
+            AddResponseHeader("corpora", corpora.ToText());
             if (includeAllFields)
             {
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", search ? searchPageToken.H() : resourcesPageToken.H());
+            xK("pageToken", search ? searchPageToken.ToText() : resourcesPageToken.ToText());
             T(!(maxResults == -1), "pageSize", maxResults);
             r(listResourcesScope >= 2 || includeItemsFromAllDrives, DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
-            r(listResourcesScope == 2, DriveIdParam, sharedDriveId.H());
+            r(listResourcesScope == 2, DriveIdParam, sharedDriveId.ToText());
             if (this.listResourcesMode == 1)
             {
                 AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
@@ -1749,13 +1749,13 @@ namespace Ixvazo
 
             SendRequest("/drive/v3/files", 1, "");
             bool searchCleared = false;
-            if (search && (!AccumulatePages || searchPageToken.N() == 0))
+            if (search && (!AccumulatePages || searchPageToken.ByteCount() == 0))
             {
                 searchResources.Clear();
                 searchCleared = true;
             }
 
-            if (!searchCleared && (!AccumulatePages || resourcesPageToken.N() == 0))
+            if (!searchCleared && (!AccumulatePages || resourcesPageToken.ByteCount() == 0))
             {
                 resources.Clear();
             }
@@ -1779,43 +1779,43 @@ namespace Ixvazo
             TextBuffer addList = new TextBuffer();
             ParseValueString(removeIds, DrivtorleLixion.ListSeparator, removeList);
             ParseValueString(addIds, DrivtorleLixion.ListSeparator, addList);
-            if (removeList.N() == 0 && addList.N() == 0)
+            if (removeList.ByteCount() == 0 && addList.ByteCount() == 0)
             {
                 return;
             }
 
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.FilesPath);
-            path.a('/');
-            path.KI(resourceId);
+            path.SetContent(DrivtorleLixion.FilesPath);
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
             AddResponseHeader("fields", "id,parents");
-            xK("removeParents", removeList.H());
-            xK("addParents", addList.H());
+            xK("removeParents", removeList.ToText());
+            xK("addParents", addList.ToText());
             UpdateDelayClock();
-            if (clientModifiedTime.N() > 0)
+            if (clientModifiedTime.ByteCount() > 0)
             {
                 SetupSession.WriteStartObject();
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.H(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
                 SetupSession.WriteEndObject();
             }
 
-            SendRequest(path.H(), 7, SetupSession.GetOutputText());
+            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
         }
 
         private void ReadChanges()
         {
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.JsonChangesPath);
-            ApplyConfig(path.H());
+            path.SetContent(DrivtorleLixion.JsonChangesPath);
+            ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 ChangeResource change = new ChangeResource();
-                path.m(DrivtorleLixion.JsonChangesPath);
-                path.r("/[");
-                path.X(index + 1);
-                path.a(']');
-                ReadChange(path.H(), change);
+                path.SetContent(DrivtorleLixion.JsonChangesPath);
+                path.Add("/[");
+                path.AddInt(index + 1);
+                path.AddChar(']');
+                ReadChange(path.ToText(), change);
                 changes.Add(change);
                 OnSessionOpened(change.GetFileId(), change.GetTime(), change.IsRemoved(), change.GetDriveId(), change.GetChangeType());
             }
@@ -1852,16 +1852,16 @@ namespace Ixvazo
         private void ReadPermissions()
         {
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.JsonPermissionsPath);
-            ApplyConfig(path.H());
+            path.SetContent(DrivtorleLixion.JsonPermissionsPath);
+            ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 PermissionResource permission = new PermissionResource();
-                path.m(DrivtorleLixion.JsonPermissionsPath);
-                path.r("/[");
-                path.X(index + 1);
-                path.a(']');
-                ReadPermission(path.H(), permission);
+                path.SetContent(DrivtorleLixion.JsonPermissionsPath);
+                path.Add("/[");
+                path.AddInt(index + 1);
+                path.AddChar(']');
+                ReadPermission(path.ToText(), permission);
                 permissions.Add(permission);
                 OnTransferStarted(permission.N(), permission.I(), permission.j(), permission.K(), permission.S(), permission.X());
             }
@@ -1904,16 +1904,16 @@ namespace Ixvazo
         private void ReadFiles(bool search)
         {
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.JsonFilesPath);
-            ApplyConfig(path.H());
+            path.SetContent(DrivtorleLixion.JsonFilesPath);
+            ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 FileResource file = new FileResource();
-                path.m(DrivtorleLixion.JsonFilesPath);
-                path.r("/[");
-                path.X(index + 1);
-                path.a(']');
-                ReadFile(path.H(), file);
+                path.SetContent(DrivtorleLixion.JsonFilesPath);
+                path.Add("/[");
+                path.AddInt(index + 1);
+                path.AddChar(']');
+                ReadFile(path.ToText(), file);
                 if (search)
                 {
                     searchResources.Add(file);
@@ -2000,17 +2000,17 @@ namespace Ixvazo
             if (ExistsAt(path, "/parents"))
             {
                 TextBuffer parentsPath = new TextBuffer();
-                parentsPath.m(path);
-                parentsPath.r("/parents");
+                parentsPath.SetContent(path);
+                parentsPath.Add("/parents");
                 ValueStack parentIds = new ValueStack();
                 for (int count = this.StartTimeoutClock(), index = 1; index <= count; index++)
                 {
-                    this.SetIndexedPath(parentsPath.H(), index);
+                    this.SetIndexedPath(parentsPath.ToText(), index);
                     parentIds.PushString(base.IsLegacyPlatformSecurity());
                 }
 
                 JoinValues(parentIds, DrivtorleLixion.ListSeparator, parentsPath);
-                file.Z(parentsPath.H());
+                file.Z(parentsPath.ToText());
             }
 
             if (ExistsAt(path, "/driveId"))
@@ -2052,18 +2052,18 @@ namespace Ixvazo
         private void ReadSharedDrives()
         {
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.JsonDrivesPath);
-            ApplyConfig(path.H());
+            path.SetContent(DrivtorleLixion.JsonDrivesPath);
+            ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 SharedDriveResource drive = new SharedDriveResource();
-                path.m(DrivtorleLixion.JsonDrivesPath);
-                path.r("/[");
-                path.X(index + 1);
-                path.a(']');
-                ReadSharedDrive(path.H(), drive);
+                path.SetContent(DrivtorleLixion.JsonDrivesPath);
+                path.Add("/[");
+                path.AddInt(index + 1);
+                path.AddChar(']');
+                ReadSharedDrive(path.ToText(), drive);
                 sharedDrives.Add(drive);
-                OnFileListed(drive.Y(), drive.w(), drive.r(), drive.a(), drive.F(), drive.U());
+                OnFileListed(drive.GetId(), drive.GetName(), drive.GetCreatedTime(), drive.IsHidden(), drive.GetCapabilities(), drive.GetRestrictions());
             }
         }
 
@@ -2072,149 +2072,149 @@ namespace Ixvazo
             if (ExistsAt(path, "/capabilities"))
             {
                 TextBuffer capabilitiesPath = new TextBuffer();
-                capabilitiesPath.m(path);
-                capabilitiesPath.r("/capabilities");
+                capabilitiesPath.SetContent(path);
+                capabilitiesPath.Add("/capabilities");
                 int capabilities = 0;
-                if (ExistsAt(capabilitiesPath.H(), "/canAddChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canAddChildren") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanAddChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanChangeCopyRequiresWriterRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanChangeDomainUsersOnlyRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canChangeDriveBackground") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveBackground") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanChangeDriveBackground;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
                 {
                     capabilities |= CapabilityCanChangeDriveMembersOnlyRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canComment") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canComment") && GetResponseState())
                 {
                     capabilities |= CapabilityCanComment;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canCopy") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canCopy") && GetResponseState())
                 {
                     capabilities |= CapabilityCanCopy;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canDeleteChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canDeleteChildren") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDeleteChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canDeleteDrive") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canDeleteDrive") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDeleteDrive;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canDownload") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canDownload") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDownload;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canEdit") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canEdit") && GetResponseState())
                 {
                     capabilities |= CapabilityCanEdit;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canListChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canListChildren") && GetResponseState())
                 {
                     capabilities |= CapabilityCanListChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canManageMembers") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canManageMembers") && GetResponseState())
                 {
                     capabilities |= CapabilityCanManageMembers;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canReadRevisions") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canReadRevisions") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanReadRevisions;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canRename") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canRename") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanRename;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canRenameDrive") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canRenameDrive") && GetResponseState())
                 {
                     capabilities |= CapabilityCanRenameDrive;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canShare") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canShare") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanShare;
                 }
 
-                if (ExistsAt(capabilitiesPath.H(), "/canTrashChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.ToText(), "/canTrashChildren") && GetResponseState())
                 {
                     capabilities |= DrivtorleLixion.CapabilityCanTrashChildren;
                 }
 
-                drive.E(capabilities);
+                drive.SetCapabilities(capabilities);
             }
 
             if (ExistsAt(path, "/createdTime"))
             {
-                drive.N(base.IsLegacyPlatformSecurity());
+                drive.SetCreatedTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/hidden"))
             {
-                drive.K(GetResponseState());
+                drive.SetHidden(GetResponseState());
             }
 
             if (ExistsAt(path, "/id"))
             {
-                drive.V(base.IsLegacyPlatformSecurity());
+                drive.SetId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/name"))
             {
-                drive.m(base.IsLegacyPlatformSecurity());
+                drive.SetName(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/restrictions"))
             {
                 TextBuffer restrictionsPath = new TextBuffer();
-                restrictionsPath.m(path);
-                restrictionsPath.r("/restrictions");
+                restrictionsPath.SetContent(path);
+                restrictionsPath.Add("/restrictions");
                 int restrictions = 0;
-                if (ExistsAt(restrictionsPath.H(), "/adminManagedRestrictions") && GetResponseState())
+                if (ExistsAt(restrictionsPath.ToText(), "/adminManagedRestrictions") && GetResponseState())
                 {
                     restrictions |= DrivtorleLixion.RestrictionAdminManaged;
                 }
 
-                if (ExistsAt(restrictionsPath.H(), "/copyRequiresWriterPermission") && GetResponseState())
+                if (ExistsAt(restrictionsPath.ToText(), "/copyRequiresWriterPermission") && GetResponseState())
                 {
                     restrictions |= DrivtorleLixion.RestrictionCopyRequiresWriter;
                 }
 
-                if (ExistsAt(restrictionsPath.H(), "/domainUsersOnly") && GetResponseState())
+                if (ExistsAt(restrictionsPath.ToText(), "/domainUsersOnly") && GetResponseState())
                 {
                     restrictions |= DrivtorleLixion.RestrictionDomainUsersOnly;
                 }
 
-                if (ExistsAt(restrictionsPath.H(), "/driveMembersOnly") && GetResponseState())
+                if (ExistsAt(restrictionsPath.ToText(), "/driveMembersOnly") && GetResponseState())
                 {
                     restrictions |= DrivtorleLixion.RestrictionDriveMembersOnly;
                 }
 
-                drive.T(restrictions);
+                drive.SetRestrictions(restrictions);
             }
         }
 
@@ -2222,17 +2222,17 @@ namespace Ixvazo
         {
             TextBuffer range = new TextBuffer();
             TextBuffer status = new TextBuffer();
-            status.m(GetStatusLine());
-            if (status.rS("308") > 0)
+            status.SetContent(GetStatusLine());
+            if (status.IndexOfText("308") > 0)
             {
-                range.m(GetHeaderValue("Range"));
-                if (range.N() > 0)
+                range.SetContent(GetHeaderValue("Range"));
+                if (range.ByteCount() > 0)
                 {
-                    int dash = range.rS("-");
+                    int dash = range.IndexOfText("-");
                     if (dash > 0)
                     {
-                        range.rl(dash + 1);
-                        StartByte = range.E() + 1;
+                        range.RemoveFirst(dash + 1);
+                        StartByte = range.ParseInt64() + 1;
                         return 0;
                     }
                 }
@@ -2246,50 +2246,50 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.m(this.GetOtherHeaders());
-            headers.m(this.GetOtherHeaders());
-            if (headers.N() > 0 && !headers.rI("\r\n"))
+            savedHeaders.SetContent(this.GetOtherHeaders());
+            headers.SetContent(this.GetOtherHeaders());
+            if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n"))
             {
-                headers.r("\r\n");
+                headers.Add("\r\n");
             }
 
             if (AllowTransferEventOnly)
             {
-                headers.r(DrivtorleLixion.UploadContentLengthHeader);
-                headers.r(": ");
-                headers.N(length);
-                headers.r("\r\n");
+                headers.Add(DrivtorleLixion.UploadContentLengthHeader);
+                headers.Add(": ");
+                headers.AddNumber(length);
+                headers.Add("\r\n");
             }
 
             if (((SecurityProvider) this).GetLength(mimeType) != 0)
             {
-                headers.r(DrivtorleLixion.UploadContentTypeHeader);
-                headers.r(": ");
-                headers.r(mimeType);
-                headers.r("\r\n");
+                headers.Add(DrivtorleLixion.UploadContentTypeHeader);
+                headers.Add(": ");
+                headers.Add(mimeType);
+                headers.Add("\r\n");
             }
 
-            path.m(DrivtorleLixion.UploadFilesPath);
+            path.SetContent(DrivtorleLixion.UploadFilesPath);
             if (((SecurityProvider) this).GetLength(resourceId) > 0)
             {
-                path.a('/');
-                path.KI(resourceId);
+                path.AddChar('/');
+                path.AddUrlEncoded(resourceId);
             }
 
             this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
             this.AddResponseHeader("uploadType", "resumable");
-            this.SetOtherHeaders(headers.H());
+            this.SetOtherHeaders(headers.ToText());
             try
             {
-                this.SendRequestInternal(path.H(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.GetOutputText(), false);
+                this.SendRequestInternal(path.ToText(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.GetOutputText(), false);
             }
             finally
             {
-                this.SetOtherHeaders(savedHeaders.H());
+                this.SetOtherHeaders(savedHeaders.ToText());
             }
 
-            resumeUrl.m(this.GetHeaderValue(TransferBase.O));
-            if (resumeUrl.N() == 0)
+            resumeUrl.SetContent(this.GetHeaderValue(TransferBase.O));
+            if (resumeUrl.ByteCount() == 0)
             {
                 throw new PgpException(TransferBase.W, "Failed to create upload session.");
             }
@@ -2297,7 +2297,7 @@ namespace Ixvazo
 
         private void UploadResource(string fileName, string mimeType, FileResource file, bool update)
         {
-            if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.N() == 0)
+            if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.ByteCount() == 0)
             {
                 throw new PgpException(TransferBase.f, "ResumeURL must be set before attempting to resume an upload.");
             }
@@ -2311,9 +2311,9 @@ namespace Ixvazo
                 if (this.HasEncryptionInput())
                 {
                     this.GetTempPathFile(tempFile);
-                    this.EncryptOrDecrypt(tempFile.H(), true, this.uploadData, this.downloadTarget);
+                    this.EncryptOrDecrypt(tempFile.ToText(), true, this.uploadData, this.downloadTarget);
                     usesTempFile = true;
-                    length = this.GetRemoteFileSize(tempFile.H());
+                    length = this.GetRemoteFileSize(tempFile.ToText());
                 }
             }
 
@@ -2322,8 +2322,8 @@ namespace Ixvazo
             int savedFollowRedirects = this.GetFollowRedirects();
             try
             {
-                savedContentType.m(this.GetContentType());
-                savedHeaders.m(this.GetOtherHeaders());
+                savedContentType.SetContent(this.GetContentType());
+                savedHeaders.SetContent(this.GetOtherHeaders());
                 this.GetEncodeUrl();
                 this.verboseLogging = true;
                 if (update)
@@ -2338,11 +2338,11 @@ namespace Ixvazo
                 if (length == 0)
                 {
                     TextBuffer path = new TextBuffer();
-                    path.m(DrivtorleLixion.FilesPath);
+                    path.SetContent(DrivtorleLixion.FilesPath);
                     if (update)
                     {
-                        path.a('/');
-                        path.KI(file.il());
+                        path.AddChar('/');
+                        path.AddUrlEncoded(file.il());
                     }
                     else
                     {
@@ -2350,7 +2350,7 @@ namespace Ixvazo
                     }
 
                     this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
-                    this.SendRequest(path.H(), update ? 7 : 2, this.SetupSession.GetOutputText());
+                    this.SendRequest(path.ToText(), update ? 7 : 2, this.SetupSession.GetOutputText());
                     return;
                 }
 
@@ -2363,21 +2363,21 @@ namespace Ixvazo
                 if (this.AllowTransferEventOnly)
                 {
                     this.SetFollowRedirects(0);
-                    ProcessTransfer(length, uploadData, tempFile.H());
+                    ProcessTransfer(length, uploadData, tempFile.ToText());
                     return;
                 }
 
-                SendUploadContent(length, tempFile.H());
+                SendUploadContent(length, tempFile.ToText());
             }
             finally
             {
                 if (usesTempFile)
                 {
-                    this.DeleteLocalFile(tempFile.H());
+                    this.DeleteLocalFile(tempFile.ToText());
                 }
 
-                this.SetContentType(savedContentType.H());
-                this.SetOtherHeaders(savedHeaders.H());
+                this.SetContentType(savedContentType.ToText());
+                this.SetOtherHeaders(savedHeaders.ToText());
                 this.SetFollowRedirects(savedFollowRedirects);
                 this.verboseLogging = false;
                 ResetAfterTransfer();
@@ -2387,189 +2387,189 @@ namespace Ixvazo
         private void SetTrashed(string resourceId, bool trashed)
         {
             TextBuffer path = new TextBuffer();
-            path.m(DrivtorleLixion.FilesPath);
-            path.a('/');
-            path.KI(resourceId);
+            path.SetContent(DrivtorleLixion.FilesPath);
+            path.AddChar('/');
+            path.AddUrlEncoded(resourceId);
             AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
             AddResponseHeader("fields", "id,trashed");
             UpdateDelayClock();
             SetupSession.WriteStartObject();
             WriteBoolean("trashed", trashed);
             SetupSession.WriteEndObject();
-            SendRequest(path.H(), 7, SetupSession.GetOutputText());
+            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
         }
 
         private void ResolveExportFormat(TextBuffer mimeType, TextBuffer extension)
         {
             TextBuffer format = new TextBuffer();
-            if (mimeType.rr(DrivtorleLixion.DocumentMimeType))
+            if (mimeType.EqualTo(DrivtorleLixion.DocumentMimeType))
             {
-                format.m(docsExportFormat.H());
-                if (format.rf('.') == 0)
+                format.SetContent(docsExportFormat.ToText());
+                if (format.IndexOfChar('.') == 0)
                 {
-                    format.rl(1);
+                    format.RemoveFirst(1);
                 }
 
                 int comma;
-                if ((comma = format.rf(',')) != -1)
+                if ((comma = format.IndexOfChar(',')) != -1)
                 {
-                    mimeType.m(format.rO(comma + 1));
-                    format.N(0, comma);
+                    mimeType.SetContent(format.GetTextFrom(comma + 1));
+                    format.KeepOnly(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.H(), "docx") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "docx") == 0)
                 {
-                    mimeType.m("application/vnd.openxmlformats-officedocument.wordprocessingml.document");
+                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.wordprocessingml.document");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "epub") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "epub") == 0)
                 {
-                    mimeType.m("application/epub+zip");
+                    mimeType.SetContent("application/epub+zip");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "htm") == 0 || this.CompareIgnoreCase(format.H(), "html") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "htm") == 0 || this.CompareIgnoreCase(format.ToText(), "html") == 0)
                 {
-                    mimeType.m("text/html");
+                    mimeType.SetContent("text/html");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "odt") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "odt") == 0)
                 {
-                    mimeType.m("application/vnd.oasis.opendocument.text");
+                    mimeType.SetContent("application/vnd.oasis.opendocument.text");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
                 {
-                    mimeType.m("application/pdf");
+                    mimeType.SetContent("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "rtf") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "rtf") == 0)
                 {
-                    mimeType.m("application/rtf");
+                    mimeType.SetContent("application/rtf");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "txt") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "txt") == 0)
                 {
-                    mimeType.m("text/plain");
+                    mimeType.SetContent("text/plain");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "zip") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "zip") == 0)
                 {
-                    mimeType.m("application/zip");
+                    mimeType.SetContent("application/zip");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for DocsExportFormat setting.");
                 }
             }
-            else if (mimeType.rr("application/vnd.google-apps.drawing"))
+            else if (mimeType.EqualTo("application/vnd.google-apps.drawing"))
             {
-                format.m(this.drawingsExportFormat.H());
-                if (format.rf('.') == 0)
+                format.SetContent(this.drawingsExportFormat.ToText());
+                if (format.IndexOfChar('.') == 0)
                 {
-                    format.rl(1);
+                    format.RemoveFirst(1);
                 }
 
                 int comma;
-                if ((comma = format.rf(',')) != -1)
+                if ((comma = format.IndexOfChar(',')) != -1)
                 {
-                    mimeType.m(format.rO(comma + 1));
-                    format.N(0, comma);
+                    mimeType.SetContent(format.GetTextFrom(comma + 1));
+                    format.KeepOnly(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.H(), "jpg") == 0 || this.CompareIgnoreCase(format.H(), "jpeg") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "jpg") == 0 || this.CompareIgnoreCase(format.ToText(), "jpeg") == 0)
                 {
-                    mimeType.m("image/jpeg");
+                    mimeType.SetContent("image/jpeg");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
                 {
-                    mimeType.m("application/pdf");
+                    mimeType.SetContent("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "png") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "png") == 0)
                 {
-                    mimeType.m("image/png");
+                    mimeType.SetContent("image/png");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "svg") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "svg") == 0)
                 {
-                    mimeType.m("");
+                    mimeType.SetContent("");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for DrawingsExportFormat setting.");
                 }
             }
-            else if (mimeType.rr(DrivtorleLixion.FormMimeType))
+            else if (mimeType.EqualTo(DrivtorleLixion.FormMimeType))
             {
-                mimeType.m("application/zip");
-                format.m("zip");
+                mimeType.SetContent("application/zip");
+                format.SetContent("zip");
             }
-            else if (mimeType.rr("application/vnd.google-apps.script"))
+            else if (mimeType.EqualTo("application/vnd.google-apps.script"))
             {
-                mimeType.m("application/vnd.google-apps.script+json");
-                format.m("json");
+                mimeType.SetContent("application/vnd.google-apps.script+json");
+                format.SetContent("json");
             }
-            else if (mimeType.rr("application/vnd.google-apps.spreadsheet"))
+            else if (mimeType.EqualTo("application/vnd.google-apps.spreadsheet"))
             {
-                format.m(this.sheetsExportFormat.H());
-                if (format.rf('.') == 0)
+                format.SetContent(this.sheetsExportFormat.ToText());
+                if (format.IndexOfChar('.') == 0)
                 {
-                    format.rl(1);
+                    format.RemoveFirst(1);
                 }
 
                 int comma;
-                if ((comma = format.rf(',')) != -1)
+                if ((comma = format.IndexOfChar(',')) != -1)
                 {
-                    mimeType.m(format.rO(comma + 1));
-                    format.N(0, comma);
+                    mimeType.SetContent(format.GetTextFrom(comma + 1));
+                    format.KeepOnly(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.H(), "csv") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "csv") == 0)
                 {
-                    mimeType.m("text/csv");
+                    mimeType.SetContent("text/csv");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "ods") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "ods") == 0)
                 {
-                    mimeType.m("application/vnd.oasis.opendocument.spreadsheet");
+                    mimeType.SetContent("application/vnd.oasis.opendocument.spreadsheet");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
                 {
-                    mimeType.m("application/pdf");
+                    mimeType.SetContent("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "tsv") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "tsv") == 0)
                 {
-                    mimeType.m("text/tab-separated-values");
+                    mimeType.SetContent("text/tab-separated-values");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "xlsx") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "xlsx") == 0)
                 {
-                    mimeType.m("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "zip") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "zip") == 0)
                 {
-                    mimeType.m("application/zip");
+                    mimeType.SetContent("application/zip");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for SheetsExportFormat setting.");
                 }
             }
-            else if (mimeType.rr("application/vnd.google-apps.presentation"))
+            else if (mimeType.EqualTo("application/vnd.google-apps.presentation"))
             {
-                format.m(this.slidesExportFormat.H());
-                if (format.rf('.') == 0)
+                format.SetContent(this.slidesExportFormat.ToText());
+                if (format.IndexOfChar('.') == 0)
                 {
-                    format.rl(1);
+                    format.RemoveFirst(1);
                 }
 
                 int comma;
-                if ((comma = format.rf(',')) != -1)
+                if ((comma = format.IndexOfChar(',')) != -1)
                 {
-                    mimeType.m(format.rO(comma + 1));
-                    format.N(0, comma);
+                    mimeType.SetContent(format.GetTextFrom(comma + 1));
+                    format.KeepOnly(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.H(), "odp") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "odp") == 0)
                 {
-                    mimeType.m("application/vnd.oasis.opendocument.presentation");
+                    mimeType.SetContent("application/vnd.oasis.opendocument.presentation");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
                 {
-                    mimeType.m("application/pdf");
+                    mimeType.SetContent("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "pptx") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "pptx") == 0)
                 {
-                    mimeType.m("application/vnd.openxmlformats-officedocument.presentationml.presentation");
+                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.presentationml.presentation");
                 }
-                else if (this.CompareIgnoreCase(format.H(), "txt") == 0)
+                else if (this.CompareIgnoreCase(format.ToText(), "txt") == 0)
                 {
-                    mimeType.m("text/plain");
+                    mimeType.SetContent("text/plain");
                 }
                 else
                 {
@@ -2578,14 +2578,14 @@ namespace Ixvazo
             }
             else
             {
-                mimeType.B();
-                extension.B();
+                mimeType.ClearContent();
+                extension.ClearContent();
             }
 
-            if (format.N() > 0)
+            if (format.ByteCount() > 0)
             {
-                extension.m(".");
-                extension.r(format.H());
+                extension.SetContent(".");
+                extension.Add(format.ToText());
             }
         }
 
@@ -2604,11 +2604,11 @@ namespace Ixvazo
                 this.absoluteUrlRequest = true;
                 if (inMemory)
                 {
-                    SendBytes(this.resumeUrl.H(), 5, this.uploadData.GetBytes(), this.uploadData.ByteCount(), true);
+                    SendBytes(this.resumeUrl.ToText(), 5, this.uploadData.GetBytes(), this.uploadData.ByteCount(), true);
                     return;
                 }
 
-                this.SendRequest(resumeUrl.H(), 5, "");
+                this.SendRequest(resumeUrl.ToText(), 5, "");
             }
             finally
             {
@@ -2622,7 +2622,7 @@ namespace Ixvazo
             this.SetContentRangeHeaders(chunk.ByteCount(), this.StartByte, this.StartByte + chunk.ByteCount() - 1L, total);
             try
             {
-                this.SendBytes(this.resumeUrl.H(), 5, chunk.GetBytes(), chunk.ByteCount(), true);
+                this.SendBytes(this.resumeUrl.ToText(), 5, chunk.GetBytes(), chunk.ByteCount(), true);
                 this.StartByte = total;
             }
             catch (PgpException)
@@ -2638,16 +2638,16 @@ namespace Ixvazo
         private void SetContentRangeHeaders(long contentLength, long first, long last, long total)
         {
             TextBuffer headers = new TextBuffer();
-            headers.m("Content-Length: ");
-            headers.N(contentLength);
-            headers.r("\r\nContent-Range: bytes ");
-            headers.N(first);
-            headers.a('-');
-            headers.N(last);
-            headers.a('/');
-            headers.N(total);
-            headers.r("\r\n");
-            this.SetOtherHeaders(headers.H());
+            headers.SetContent("Content-Length: ");
+            headers.AddNumber(contentLength);
+            headers.Add("\r\nContent-Range: bytes ");
+            headers.AddNumber(first);
+            headers.AddChar('-');
+            headers.AddNumber(last);
+            headers.AddChar('/');
+            headers.AddNumber(total);
+            headers.Add("\r\n");
+            this.SetOtherHeaders(headers.ToText());
         }
 
         private void MergeQueryClauses()
@@ -2658,23 +2658,23 @@ namespace Ixvazo
                 SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
                 if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
                 {
-                    if (query.N() > 0)
+                    if (query.ByteCount() > 0)
                     {
-                        query.r(" and ");
+                        query.Add(" and ");
                     }
 
-                    query.a('(');
-                    query.r(parameter.GetValuePart());
-                    query.a(')');
+                    query.AddChar('(');
+                    query.Add(parameter.GetValuePart());
+                    query.AddChar(')');
                     this.ResponseHeaders.RemoveIndex(index);
                 }
             }
 
             int queryIndex = -1;
-            if (query.N() > 0)
+            if (query.ByteCount() > 0)
             {
                 queryIndex = this.ResponseHeaders.GetCount();
-                this.AddResponseHeader(DrivtorleLixion.QueryParam, query.H());
+                this.AddResponseHeader(DrivtorleLixion.QueryParam, query.ToText());
             }
 
             for (int index = 0; index < this.extraQueryClauses.GetCount(); index++)
@@ -2691,12 +2691,12 @@ namespace Ixvazo
 
                         SortKey existing = (SortKey) this.ResponseHeaders.Get(queryIndex);
                         TextBuffer merged = new TextBuffer();
-                        merged.a('(');
-                        merged.r(existing.GetValuePart());
-                        merged.r(") and (");
-                        merged.r(clause.GetValuePart());
-                        merged.a(')');
-                        existing.SetValuePart(merged.H());
+                        merged.AddChar('(');
+                        merged.Add(existing.GetValuePart());
+                        merged.Add(") and (");
+                        merged.Add(clause.GetValuePart());
+                        merged.AddChar(')');
+                        existing.SetValuePart(merged.ToText());
                         continue;
                     }
 
@@ -2711,35 +2711,35 @@ namespace Ixvazo
         {
             if (!this.absoluteUrlRequest)
             {
-                url.m(this.hostName.H());
-                if (url.rI("/"))
+                url.SetContent(this.hostName.ToText());
+                if (url.HasSuffix("/"))
                 {
-                    url.N(0, url.N() - 1);
+                    url.KeepOnly(0, url.ByteCount() - 1);
                 }
             }
             else
             {
-                url.B();
+                url.ClearContent();
             }
 
-            url.r(path);
-            url.O();
+            url.Add(path);
+            url.TrimWhiteSpace();
             this.MergeQueryClauses();
-            int queryStart = url.rf('?');
+            int queryStart = url.IndexOfChar('?');
             if (queryStart > -1)
             {
                 ValueStack pairs = new ValueStack();
-                this.ParseValues(url.rO(queryStart + 1), "&", pairs);
-                url.N(0, queryStart);
+                this.ParseValues(url.GetTextFrom(queryStart + 1), "&", pairs);
+                url.KeepOnly(0, queryStart);
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
                 for (int index = 0; index < pairs.Count(); index++)
                 {
-                    name.m(pairs.ItemAsText(index));
-                    int separator = name.rf('=');
+                    name.SetContent(pairs.ItemAsText(index));
+                    int separator = name.IndexOfChar('=');
                     if (separator < 0)
                     {
-                        value.B();
+                        value.ClearContent();
                     }
                     else
                     {
@@ -2748,21 +2748,21 @@ namespace Ixvazo
                             continue;
                         }
 
-                        value.m(name.rO(separator + 1));
-                        name.N(0, separator);
+                        value.SetContent(name.GetTextFrom(separator + 1));
+                        name.KeepOnly(0, separator);
                     }
 
-                    this.AddResponseHeader(name.H(), value.H());
+                    this.AddResponseHeader(name.ToText(), value.ToText());
                 }
             }
 
             for (int index = 0; index < this.ResponseHeaders.GetCount(); index++)
             {
                 SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
-                url.a(index > 0 ? '&' : '?');
-                url.KI(parameter.GetKeyPart());
-                url.a('=');
-                url.KI(parameter.GetValuePart());
+                url.AddChar(index > 0 ? '&' : '?');
+                url.AddUrlEncoded(parameter.GetKeyPart());
+                url.AddChar('=');
+                url.AddUrlEncoded(parameter.GetValuePart());
             }
         }
 
@@ -2777,7 +2777,7 @@ namespace Ixvazo
             try
             {
                 this.BuildRequestUrl(path, url);
-                base.SetUrl(url.H());
+                base.SetUrl(url.ToText());
                 this.SetPostDataRange(data, 0, length);
                 this.ExecuteRequest(action, flag);
             }
@@ -2808,22 +2808,22 @@ namespace Ixvazo
             this.GetPostDataAfterNegotiate();
             try
             {
-                this.Session.SetInputText(body.H());
+                this.Session.SetInputText(body.ToText());
                 this.Session.ProcessInput();
                 this.Session.SetFilterPath("/json/error/message");
-                message.m(this.Session.GetErrorMessage());
+                message.SetContent(this.Session.GetErrorMessage());
             }
             catch (System.Exception)
             {
-                message.m("Unable to parse the response error from the received data.");
+                message.SetContent("Unable to parse the response error from the received data.");
             }
 
-            if (message.rD("Invalid Credentials") || message.rD("Login Required"))
+            if (message.ContainsText("Invalid Credentials") || message.ContainsText("Login Required"))
             {
-                throw new PgpException(603, message.H());
+                throw new PgpException(603, message.ToText());
             }
 
-            throw new PgpException(TransferBase.W, message.H());
+            throw new PgpException(TransferBase.W, message.ToText());
         }
 
         public void OnSessionOpened(string fileId, string time, bool removed, string driveId, int changeType)

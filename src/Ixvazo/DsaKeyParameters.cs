@@ -26,19 +26,19 @@ namespace Ixvazo
 
 		public DsaKeyParameters(byte[] p, byte[] q, byte[] g, byte[] y) : this()
 		{
-			prime.O(p);
-			subgroup.O(q);
-			generator.O(g);
-			publicKey.O(y);
+			prime.SetContent(p);
+			subgroup.SetContent(q);
+			generator.SetContent(g);
+			publicKey.SetContent(y);
 		}
 
 		public DsaKeyParameters(byte[] p, byte[] q, byte[] g, byte[] y, byte[] x) : this()
 		{
-			prime.O(p);
-			subgroup.O(q);
-			generator.O(g);
-			publicKey.O(y);
-			privateKey.O(x);
+			prime.SetContent(p);
+			subgroup.SetContent(q);
+			generator.SetContent(g);
+			publicKey.SetContent(y);
+			privateKey.SetContent(x);
 		}
 
 		public byte[] GetGenerator()
@@ -132,7 +132,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			publicKeyText.B();
+			publicKeyText.ClearContent();
 			// Public keys use the same PEM writer for formats 0 and 2; only private export tells
 			// them apart.
 			if (keyFormat == 0 || keyFormat == 2)
@@ -143,7 +143,7 @@ namespace Ixvazo
 			{
 				WriteKey(false, publicKeyText);
 			}
-			return publicKeyText.H();
+			return publicKeyText.ToText();
 		}
 
 		public void ImportPublicKey(string text)
@@ -169,7 +169,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			privateKeyText.B();
+			privateKeyText.ClearContent();
 			// For private keys, format 0 writes PKCS1, format 2 writes PKCS8, and any other value
 			// writes XML.
 			if (keyFormat == 0)
@@ -184,7 +184,7 @@ namespace Ixvazo
 			{
 				WriteKey(true, privateKeyText);
 			}
-			return privateKeyText.H();
+			return privateKeyText.ToText();
 		}
 
 		public void ImportPrivateKey(string text)
@@ -235,23 +235,23 @@ namespace Ixvazo
 		{
 			// Empty components leave the caller's fields unchanged instead of setting them to
 			// empty arrays.
-			if (prime.N() > 0)
+			if (prime.ByteCount() > 0)
 			{
 				parameters.P = GetPrime();
 			}
-			if (subgroup.N() > 0)
+			if (subgroup.ByteCount() > 0)
 			{
 				parameters.Q = GetSubgroup();
 			}
-			if (generator.N() > 0)
+			if (generator.ByteCount() > 0)
 			{
 				parameters.G = GetGenerator();
 			}
-			if (publicKey.N() > 0)
+			if (publicKey.ByteCount() > 0)
 			{
 				parameters.Y = GetPublicKey();
 			}
-			if (includePrivate && privateKey.N() > 0)
+			if (includePrivate && privateKey.ByteCount() > 0)
 			{
 				parameters.X = GetPrivateKey();
 			}
@@ -260,18 +260,18 @@ namespace Ixvazo
 
 		public void ClearParameters()
 		{
-			prime.B();
-			subgroup.B();
-			generator.B();
-			publicKey.B();
-			privateKey.B();
-			publicKeyText.B();
-			privateKeyText.B();
+			prime.ClearContent();
+			subgroup.ClearContent();
+			generator.ClearContent();
+			publicKey.ClearContent();
+			privateKey.ClearContent();
+			publicKeyText.ClearContent();
+			privateKeyText.ClearContent();
 		}
 
 		public bool IsEmpty()
 		{
-			if (prime.N() <= 0 && subgroup.N() <= 0 && generator.N() <= 0 && publicKey.N() <= 0 && privateKey.N() <= 0)
+			if (prime.ByteCount() <= 0 && subgroup.ByteCount() <= 0 && generator.ByteCount() <= 0 && publicKey.ByteCount() <= 0 && privateKey.ByteCount() <= 0)
 			{
 				return true;
 			}
@@ -280,7 +280,7 @@ namespace Ixvazo
 
 		public bool HasNoPrivateKey()
 		{
-			if (IsEmpty() || privateKey.N() <= 0)
+			if (IsEmpty() || privateKey.ByteCount() <= 0)
 			{
 				return true;
 			}
@@ -293,10 +293,10 @@ namespace Ixvazo
 		/// </summary>
 		public void CopyFrom(DsaKeyParameters other)
 		{
-			prime.Q(other.prime.I(), other.prime.N());
-			generator.Q(other.generator.I(), other.generator.N());
-			subgroup.Q(other.subgroup.I(), other.subgroup.N());
-			publicKey.Q(other.publicKey.I(), other.publicKey.N());
+			prime.SetContent(other.prime.ToByteArray(), other.prime.ByteCount());
+			generator.SetContent(other.generator.ToByteArray(), other.generator.ByteCount());
+			subgroup.SetContent(other.subgroup.ToByteArray(), other.subgroup.ByteCount());
+			publicKey.SetContent(other.publicKey.ToByteArray(), other.publicKey.ByteCount());
 		}
 
 		public override object Clone()
@@ -304,14 +304,14 @@ namespace Ixvazo
 			// The clone gets its own buffers holding copies of the key parts.
 			DsaKeyParameters c = new DsaKeyParameters();
 			c.CopyFrom(this);
-			c.privateKey.Q(privateKey.I(), privateKey.N());
+			c.privateKey.SetContent(privateKey.ToByteArray(), privateKey.ByteCount());
 			c.keyFormat = keyFormat;
 			return c;
 		}
 
 		private byte[] GetBytes(TextBuffer buffer)
 		{
-			return buffer.I();
+			return buffer.ToByteArray();
 		}
 
 		private void SetParameter(TextBuffer buffer, byte[] value, int offset, int length)
@@ -319,7 +319,7 @@ namespace Ixvazo
 			// A null or non-positive length clears the component rather than failing.
 			if (value == null || length <= 0)
 			{
-				buffer.B();
+				buffer.ClearContent();
 				return;
 			}
 			// A range past the end of the array is rejected with code 105.
@@ -327,7 +327,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(105, "DSA key parameters incorrect.");
 			}
-			buffer.O(StringHelper.a(value, offset, length));
+			buffer.SetContent(StringHelper.a(value, offset, length));
 		}
 
 		private void WritePemKey(bool includePrivate, bool pkcs1, TextBuffer output)
@@ -335,7 +335,7 @@ namespace Ixvazo
 			KeyContainer container = new KeyContainer();
 			ExportParametersTo(ref container.DsaParameters, includePrivate);
 			container.KeyType = 2;
-			output.m(CertificateEncoding.ExportPrivateKey(container, pkcs1 ? "PKCS1" : "PKCS8"));
+			output.SetContent(CertificateEncoding.ExportPrivateKey(container, pkcs1 ? "PKCS1" : "PKCS8"));
 		}
 
 		private void ReadPemKey(string text, bool includePrivate)
@@ -358,7 +358,7 @@ namespace Ixvazo
 			}
 			System.Security.Cryptography.DSAParameters param = default(System.Security.Cryptography.DSAParameters);
 			ExportParametersTo(ref param, includePrivate);
-			output.m(CertificateEncoding.DsaToXml(param, includePrivate));
+			output.SetContent(CertificateEncoding.DsaToXml(param, includePrivate));
 		}
 
 		public void ReadXmlKey(string text, bool includePrivate)
@@ -379,14 +379,14 @@ namespace Ixvazo
 				strB = "-----BEGIN PRIVATE";
 				strD = "<DSAKeyValue>";
 				TextBuffer buffer = new TextBuffer();
-				buffer.m(text);
+				buffer.SetContent(text);
 				// The text is normalized before matching. Private XML also needs an X element in
 				// either case, because a public-only DSAKeyValue would pass the header test.
-				buffer.O();
-				flag = (buffer.rX(strA) || buffer.rX(strB));
-				if (!flag && buffer.rX(strD))
+				buffer.TrimWhiteSpace();
+				flag = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB));
+				if (!flag && buffer.HasPrefix(strD))
 				{
-					flag = (buffer.rS("<X>") > 0 || buffer.rS("<x>") > 0);
+					flag = (buffer.IndexOfText("<X>") > 0 || buffer.IndexOfText("<x>") > 0);
 				}
 			}
 			else
@@ -395,9 +395,9 @@ namespace Ixvazo
 				strB = "-----BEGIN PUBLIC";
 				strD = "<DSAKeyValue>";
 				TextBuffer buffer = new TextBuffer();
-				buffer.m(text);
-				buffer.O();
-				flag = (buffer.rX(strA) || buffer.rX(strB) || buffer.rX(strD));
+				buffer.SetContent(text);
+				buffer.TrimWhiteSpace();
+				flag = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB) || buffer.HasPrefix(strD));
 			}
 			if (!flag)
 			{

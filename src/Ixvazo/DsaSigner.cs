@@ -47,7 +47,7 @@ namespace Ixvazo
 
 		public byte[] GetSyncLock()
 		{
-			return hashValue.I();
+			return hashValue.ToByteArray();
 		}
 
 		public void SetInputData(byte[] data)
@@ -56,18 +56,18 @@ namespace Ixvazo
 			// rather than re-hashing older input.
 			dataSource = null;
 			inputBytes.ClearContent();
-			inputFile.B();
-			hashValue.O(data);
+			inputFile.ClearContent();
+			hashValue.SetContent(data);
 		}
 
 		public byte[] GetSignatureData()
 		{
-			return signatureData.I();
+			return signatureData.ToByteArray();
 		}
 
 		public void SetSignatureData(byte[] data)
 		{
-			signatureData.O(data);
+			signatureData.SetContent(data);
 		}
 
 		public int GetHashId()
@@ -88,19 +88,19 @@ namespace Ixvazo
 		public void SetInputBytes(byte[] data)
 		{
 			// Setting data clears any stored hash, so PrepareHash recomputes it from this input.
-			hashValue.B();
+			hashValue.ClearContent();
 			inputBytes.SetContent(data);
 		}
 
 		public string IsLegacyPlatformSecurity()
 		{
-			return inputFile.H();
+			return inputFile.ToText();
 		}
 
 		public void ParseInt(string fileName)
 		{
-			hashValue.B();
-			inputFile.m(fileName);
+			hashValue.ClearContent();
+			inputFile.SetContent(fileName);
 		}
 
 		public bool GetConvertOutput()
@@ -292,7 +292,7 @@ namespace Ixvazo
 
 		public void SetDataSource(ByteStream2 source)
 		{
-			hashValue.B();
+			hashValue.ClearContent();
 			dataSource = source;
 		}
 
@@ -301,10 +301,10 @@ namespace Ixvazo
 			algorithm.Reset();
 			keyParameters.ClearParameters();
 			signerKeyParameters.ClearParameters();
-			hashValue.B();
-			signatureData.B();
+			hashValue.ClearContent();
+			signatureData.ClearContent();
 			inputBytes.ClearContent();
-			inputFile.B();
+			inputFile.ClearContent();
 			// A caller stream is closed here only when shouldCloseSource was set by the last
 			// OpenDataSource.
 			CloseDataSource();
@@ -377,7 +377,7 @@ namespace Ixvazo
 		{
 			// Any data input makes the hash be recomputed, overwriting hashValue; a directly set
 			// hash is used only when no input is set.
-			if (inputFile.N() > 0 || inputBytes.ByteCount() > 0 || dataSource != null)
+			if (inputFile.ByteCount() > 0 || inputBytes.ByteCount() > 0 || dataSource != null)
 			{
 				ComputeHash(hashValue);
 				// With convertOutput on, hashValue holds the encoded text form, and Sign and
@@ -385,12 +385,12 @@ namespace Ixvazo
 				if (convertOutput)
 				{
 					TextBuffer encoded = new TextBuffer();
-					XmlSignatureHelper.EncodeHashBytes(hashValue.I(), hashValue.N(), encoded);
-					hashValue.Q(encoded.I(), encoded.N());
+					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), encoded);
+					hashValue.SetContent(encoded.ToByteArray(), encoded.ByteCount());
 					return;
 				}
 			}
-			else if (hashValue.N() <= 0)
+			else if (hashValue.ByteCount() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -427,14 +427,14 @@ namespace Ixvazo
 			if (length > hashLength)
 			{
 				TextBuffer message = new TextBuffer();
-				message.m("Incorrect hash size for DSA.  Requires a ");
-				message.X(length * 8);
-				message.r(" bit or larger hash.");
-				throw new PgpException(106, message.H());
+				message.SetContent("Incorrect hash size for DSA.  Requires a ");
+				message.AddInt(length * 8);
+				message.Add(" bit or larger hash.");
+				throw new PgpException(106, message.ToText());
 			}
 			if (length < hashLength)
 			{
-				hash.N(0, length);
+				hash.KeepOnly(0, length);
 			}
 		}
 
@@ -472,11 +472,11 @@ namespace Ixvazo
 				// Streams opened here from the file or the bytes are always closed afterwards; a
 				// caller stream is closed only if CloseInputStreamAfterProcessing is set.
 				shouldCloseSource = true;
-				if (inputFile.N() > 0)
+				if (inputFile.ByteCount() > 0)
 				{
 					try
 					{
-						dataSource = new FileInputStream(inputFile.H());
+						dataSource = new FileInputStream(inputFile.ToText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -568,27 +568,27 @@ namespace Ixvazo
 			LoadSigningKey();
 			if (convertOutput)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.H(), hash);
+				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
 			}
 			else
 			{
-				hash.Q(hashValue.I(), hashValue.N());
+				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
 			}
 			// The old signature is cleared before the size check, so a failed Sign leaves no stale
 			// signature.
-			signatureData.B();
-			CheckHashSize(hash, hash.N());
+			signatureData.ClearContent();
+			CheckHashSize(hash, hash.ByteCount());
 			try
 			{
 				if (convertOutput)
 				{
 					TextBuffer signature = new TextBuffer();
-					signature.O(algorithm.CreateSignature(hash.I(), text, hashSignatureFormat));
-					XmlSignatureHelper.EncodeHashBytes(signature.I(), signature.N(), signatureData);
+					signature.SetContent(algorithm.CreateSignature(hash.ToByteArray(), text, hashSignatureFormat));
+					XmlSignatureHelper.EncodeHashBytes(signature.ToByteArray(), signature.ByteCount(), signatureData);
 				}
 				else
 				{
-					signatureData.O(algorithm.CreateSignature(hash.I(), text, hashSignatureFormat));
+					signatureData.SetContent(algorithm.CreateSignature(hash.ToByteArray(), text, hashSignatureFormat));
 				}
 			}
 			catch (CryptoException2 e)
@@ -605,24 +605,24 @@ namespace Ixvazo
 			LoadVerificationKey();
 			// The key is loaded before the signature is checked, so a missing key is reported
 			// first.
-			if (signatureData.N() <= 0)
+			if (signatureData.ByteCount() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 			if (convertOutput)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.H(), hash);
-				XmlSignatureHelper.DecodeHex(signatureData.H(), signature);
+				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
+				XmlSignatureHelper.DecodeHex(signatureData.ToText(), signature);
 			}
 			else
 			{
-				hash.Q(hashValue.I(), hashValue.N());
-				signature.Q(signatureData.I(), signatureData.N());
+				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
+				signature.SetContent(signatureData.ToByteArray(), signatureData.ByteCount());
 			}
-			CheckHashSize(hash, hash.N());
+			CheckHashSize(hash, hash.ByteCount());
 			try
 			{
-				return algorithm.VerifySignature(hash.I(), halg, signature.I());
+				return algorithm.VerifySignature(hash.ToByteArray(), halg, signature.ToByteArray());
 			}
 			catch (CryptoException2 e)
 			{

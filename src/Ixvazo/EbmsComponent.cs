@@ -1353,7 +1353,7 @@ namespace Ixvazo {
 
 					TextBuffer pOutputStream = new TextBuffer();
 					_OAEP.CopySecurityPaths(pOutputStream);
-					CreateReceipt(_messageId, messageDoc, pOutputStream.H());
+					CreateReceipt(_messageId, messageDoc, pOutputStream.ToText());
 				}
 			}
 
@@ -2230,8 +2230,8 @@ namespace Ixvazo {
 									TextBuffer stringVar = new TextBuffer();
 									_hp.CopyContentTypeTo(stringVar);
 
-									if (stringVar.N() > 0) {
-										xvuCopy.SetContentType(stringVar.H());
+									if (stringVar.ByteCount() > 0) {
+										xvuCopy.SetContentType(stringVar.ToText());
 									}
 								}
 
@@ -2242,14 +2242,14 @@ namespace Ixvazo {
 									TextBuffer fVar = new TextBuffer();
 									_hp.CopyFileNameTo(fVar);
 
-									if (lTSVar.N() <= 0) {
+									if (lTSVar.ByteCount() <= 0) {
 										lTSVar = fVar;
 									}
 
-									if (lTSVar.N() > 0) {
-										xvuCopy.SetFileName(lTSVar.H());
-										xvuCopy.SetAnnotation(fVar.H());
-										xvuCopy.SetContentNameRaw(fVar.H());
+									if (lTSVar.ByteCount() > 0) {
+										xvuCopy.SetFileName(lTSVar.ToText());
+										xvuCopy.SetAnnotation(fVar.ToText());
+										xvuCopy.SetContentNameRaw(fVar.ToText());
 									}
 								}
 							}
@@ -2788,7 +2788,7 @@ namespace Ixvazo {
 					if (xvu == optionalEdiDataPayload) {
 						ByteBuffer2 byteArrayOutputStream = new ByteBuffer2();
 						oai2Payload.WriteContentTo(byteArrayOutputStream);
-						oai2.SetBodyBytes(byteArrayOutputStream.r());
+						oai2.SetBodyBytes(byteArrayOutputStream.CopyContents());
 
 						// The body payload is fully copied into the SOAP body, so its source
 						// stream can be closed right away if this method owns it or
@@ -3053,7 +3053,7 @@ namespace Ixvazo {
 							snap.DeletePath();
 						}
 
-						DictionaryHelper.N(dir[i], snap);
+						DictionaryHelper.MoveFile(dir[i], snap);
 					}
 				}
 
@@ -3248,10 +3248,10 @@ namespace Ixvazo {
 					if (read <= 0) {
 						break;
 					}
-					content.E(buffer, read);
+					content.AddBytes(buffer, read);
 				}
 
-				return content.H();
+				return content.ToText();
 			} catch (FileNotFoundException) {
 				Log(0, "Error reading data from AsyncReceiptInfoDir (File not found).");
 				throw new PgpException(1216, "Error reading data from AsyncReceiptInfoDir (File not found).");

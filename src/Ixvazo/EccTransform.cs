@@ -63,17 +63,17 @@ namespace Ixvazo
 			}
 
 			// Ensures every optional KDF and HMAC input starts out empty rather than unset.
-			appendSecret.B();
-			prependSecret.B();
-			hmacKey.B();
-			tlsSeed.B();
-			tlsLabel.B();
-			concatAlgorithmId.B();
-			concatPartyUInfo.B();
-			concatPartyVInfo.B();
-			concatSuppPubInfo.B();
-			concatSuppPrivInfo.B();
-			concatHashAlgorithm.B();
+			appendSecret.ClearContent();
+			prependSecret.ClearContent();
+			hmacKey.ClearContent();
+			tlsSeed.ClearContent();
+			tlsLabel.ClearContent();
+			concatAlgorithmId.ClearContent();
+			concatPartyUInfo.ClearContent();
+			concatPartyVInfo.ClearContent();
+			concatSuppPubInfo.ClearContent();
+			concatSuppPrivInfo.ClearContent();
+			concatHashAlgorithm.ClearContent();
 
 			signatureFormat = 0;
 			encryptionKeySize = 256;
@@ -94,7 +94,7 @@ namespace Ixvazo
 
 		public byte[] GetHashValue()
 		{
-			return hashValue.I();
+			return hashValue.ToByteArray();
 		}
 
 		public void SetHashValue(byte[] value)
@@ -102,29 +102,29 @@ namespace Ixvazo
 			// Clears every input source so that PrepareHash uses this hash instead of recomputing
 			// one from stale input.
 			inputStream = null;
-			inputData.B();
-			inputFile.B();
-			hashValue.O(value);
+			inputData.ClearContent();
+			inputFile.ClearContent();
+			hashValue.SetContent(value);
 		}
 
 		public byte[] GetSignatureValue()
 		{
-			return signatureValue.I();
+			return signatureValue.ToByteArray();
 		}
 
 		public void SetSignatureValue(byte[] value)
 		{
-			signatureValue.O(value);
+			signatureValue.SetContent(value);
 		}
 
 		public byte[] GetOutputData()
 		{
-			return outputData.I();
+			return outputData.ToByteArray();
 		}
 
 		public void SetOutputData(byte[] value)
 		{
-			outputData.O(value);
+			outputData.SetContent(value);
 		}
 
 		public int GetHashAlgorithmId()
@@ -149,12 +149,12 @@ namespace Ixvazo
 
 		public string GetKdfName()
 		{
-			return kdfName.H();
+			return kdfName.ToText();
 		}
 
 		public void ParseInt(string value)
 		{
-			kdfName.m(value);
+			kdfName.SetContent(value);
 		}
 
 		public int GetPointFormat()
@@ -179,41 +179,41 @@ namespace Ixvazo
 
 		public byte[] IsReady()
 		{
-			return inputData.I();
+			return inputData.ToByteArray();
 		}
 
 		public void SetInputData(byte[] value)
 		{
 			// Drops any previous hash so that the next sign or verify hashes this data instead of
 			// reusing an old digest.
-			hashValue.B();
-			inputData.O(value);
+			hashValue.ClearContent();
+			inputData.SetContent(value);
 		}
 
 		public byte[] GetMemoryOutput()
 		{
-			return memoryOutput.I();
+			return memoryOutput.ToByteArray();
 		}
 
 		public string GetInputFilePath()
 		{
-			return inputFile.H();
+			return inputFile.ToText();
 		}
 
 		public void SetInputFilePath(string value)
 		{
-			hashValue.B();
-			inputFile.m(value);
+			hashValue.ClearContent();
+			inputFile.SetContent(value);
 		}
 
 		public string GetCharsetModeValue()
 		{
-			return outputFile.H();
+			return outputFile.ToText();
 		}
 
 		public void SetOutputFilePath(string value)
 		{
-			outputFile.m(value);
+			outputFile.SetContent(value);
 		}
 
 		public bool GetSyncLock()
@@ -228,12 +228,12 @@ namespace Ixvazo
 
 		public void SetDerivedSecret(byte[] value)
 		{
-			derivedSecret.O(value);
+			derivedSecret.SetContent(value);
 		}
 
 		public byte[] GetDerivedSecret()
 		{
-			return derivedSecret.I();
+			return derivedSecret.ToByteArray();
 		}
 
 		public void ApplyKeySize(int value)
@@ -275,25 +275,25 @@ namespace Ixvazo
 		{
 			TextBuffer encoded = new TextBuffer();
 
-			XmlSignatureHelper.EncodeHashBytes(hmacKey.I(), hmacKey.N(), encoded);
+			XmlSignatureHelper.EncodeHashBytes(hmacKey.ToByteArray(), hmacKey.ByteCount(), encoded);
 			
-			return encoded.H();
+			return encoded.ToText();
 		}
 
 		public void ImportKeyBlob(string value)
 		{
 			TextBuffer blob = new TextBuffer();
-			blob.m(value);
+			blob.SetContent(value);
 			// Uses the same hex test as DecodeText. A value that does not look like hex leaves the
 			// current adapter key untouched, and the parameters below are re-read from that
 			// existing key.
-			if (blob.N() >= 2 && XmlSignatureHelper.IsAlphanumeric(blob.rC(0)) && XmlSignatureHelper.IsAlphanumeric(blob.rC(1)))
+			if (blob.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(1)))
 			{
-				blob.B();
+				blob.ClearContent();
 				XmlSignatureHelper.DecodeHex(value, blob);
 
 				adapter.ResetKey();
-				adapter.ImportKey(blob.I());
+				adapter.ImportKey(blob.ToByteArray());
 			}
 
 			try
@@ -320,9 +320,9 @@ namespace Ixvazo
 
 		public string ExportKeyBlob(bool privateKey, bool keyAgreement)
 		{
-			keyBlob.O(adapter.ExportKeyBlob(privateKey, keyAgreement));
-			XmlSignatureHelper.EncodeHashBytes(keyBlob.I(), keyBlob.N(), keyBlob);
-			return keyBlob.H();
+			keyBlob.SetContent(adapter.ExportKeyBlob(privateKey, keyAgreement));
+			XmlSignatureHelper.EncodeHashBytes(keyBlob.ToByteArray(), keyBlob.ByteCount(), keyBlob);
+			return keyBlob.ToText();
 		}
 
 		public void SetTlsSeed(string value)
@@ -346,7 +346,7 @@ namespace Ixvazo
 
 		public void SetConcatAlgorithmId(byte[] value)
 		{
-			concatAlgorithmId.O(value);
+			concatAlgorithmId.SetContent(value);
 		}
 
 		public void SetConcatAlgorithmIdText(string value)
@@ -356,12 +356,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatAlgorithmId()
 		{
-			return concatAlgorithmId.I();
+			return concatAlgorithmId.ToByteArray();
 		}
 
 		public void SetConcatPartyUInfo(byte[] value)
 		{
-			concatPartyUInfo.O(value);
+			concatPartyUInfo.SetContent(value);
 		}
 
 		public void SetConcatPartyUInfoText(string value)
@@ -371,12 +371,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatPartyUInfo()
 		{
-			return concatPartyUInfo.I();
+			return concatPartyUInfo.ToByteArray();
 		}
 
 		public void SetConcatPartyVInfo(byte[] value)
 		{
-			concatPartyVInfo.O(value);
+			concatPartyVInfo.SetContent(value);
 		}
 
 		public void SetConcatPartyVInfoText(string value)
@@ -386,12 +386,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatPartyVInfo()
 		{
-			return concatPartyVInfo.I();
+			return concatPartyVInfo.ToByteArray();
 		}
 
 		public void SetConcatSuppPubInfo(byte[] value)
 		{
-			concatSuppPubInfo.O(value);
+			concatSuppPubInfo.SetContent(value);
 		}
 
 		public void SetConcatSuppPubInfoText(string value)
@@ -401,12 +401,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatSuppPubInfo()
 		{
-			return concatSuppPubInfo.I();
+			return concatSuppPubInfo.ToByteArray();
 		}
 
 		public void SetConcatSuppPrivInfo(byte[] value)
 		{
-			concatSuppPrivInfo.O(value);
+			concatSuppPrivInfo.SetContent(value);
 		}
 
 		public void SetConcatSuppPrivInfoText(string value)
@@ -416,7 +416,7 @@ namespace Ixvazo
 
 		public byte[] GetConcatSuppPrivInfo()
 		{
-			return concatSuppPrivInfo.I();
+			return concatSuppPrivInfo.ToByteArray();
 		}
 
 		public void SetKdfOptionalInfoText(string value)
@@ -433,7 +433,7 @@ namespace Ixvazo
 		{
 			TextBuffer context = new TextBuffer();
 			DecodeText(value, context);
-			adapter.SetEdDsaContext(context.I());
+			adapter.SetEdDsaContext(context.ToByteArray());
 		}
 
 		public void SetPrehashed(bool value)
@@ -669,10 +669,10 @@ namespace Ixvazo
 
 																				if (property.IsValueless())
 																				{
-																					return concatHashAlgorithm.H();
+																					return concatHashAlgorithm.ToText();
 																				}
 
-																				concatHashAlgorithm.m(property.GetValue());
+																				concatHashAlgorithm.SetContent(property.GetValue());
 																				return System.String.Empty;
 																			}
 
@@ -753,28 +753,28 @@ namespace Ixvazo
 
 									if (property.IsValueless())
 									{
-										return tlsLabel.H() ?? System.String.Empty;
+										return tlsLabel.ToText() ?? System.String.Empty;
 									}
 
-									tlsLabel.m(property.GetRawValue());
+									tlsLabel.SetContent(property.GetRawValue());
 									return System.String.Empty;
 								}
 
 								if (property.IsValueless())
 								{
-									return appendSecret.H() ?? System.String.Empty;
+									return appendSecret.ToText() ?? System.String.Empty;
 								}
 
-								appendSecret.m(property.GetRawValue());
+								appendSecret.SetContent(property.GetRawValue());
 								return System.String.Empty;
 							}
 
 							if (property.IsValueless())
 							{
-								return prependSecret.H() ?? System.String.Empty;
+								return prependSecret.ToText() ?? System.String.Empty;
 							}
 
-							prependSecret.m(property.GetRawValue());
+							prependSecret.SetContent(property.GetRawValue());
 							return System.String.Empty;
 						}
 
@@ -891,12 +891,12 @@ namespace Ixvazo
 				// prepend, append and HMAC values.
 				if (operationMode == 13)
 				{
-					result = adapter.EncryptWithParams(parameters, concatHashAlgorithm.H(), concatAlgorithmId.I(), concatPartyUInfo.I(), concatPartyVInfo.I(), concatSuppPubInfo.I(), concatSuppPrivInfo.I());
+					result = adapter.EncryptWithParams(parameters, concatHashAlgorithm.ToText(), concatAlgorithmId.ToByteArray(), concatPartyUInfo.ToByteArray(), concatPartyVInfo.ToByteArray(), concatSuppPubInfo.ToByteArray(), concatSuppPrivInfo.ToByteArray());
 				}
 				else
 				{
 					// Mode 12 reuses the prepend and append slots for the TLS label and seed.
-					result = adapter.EncryptWithKeyMode(parameters, operationMode, ((operationMode == 12) ? tlsLabel.I() : prependSecret.I()), ((operationMode == 12) ? tlsSeed.I() : appendSecret.I()), hmacKey.I());
+					result = adapter.EncryptWithKeyMode(parameters, operationMode, ((operationMode == 12) ? tlsLabel.ToByteArray() : prependSecret.ToByteArray()), ((operationMode == 12) ? tlsSeed.ToByteArray() : appendSecret.ToByteArray()), hmacKey.ToByteArray());
 				}
 			}
 			catch (CryptoException2 ex)
@@ -904,18 +904,18 @@ namespace Ixvazo
 				throw new PgpException(ex);
 			}
 
-			outputData.O(result);
+			outputData.SetContent(result);
 
 			// The encoded form replaces the raw bytes in outputData in place.
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.EncodeHashBytes(outputData.I(), outputData.N(), outputData);
+				XmlSignatureHelper.EncodeHashBytes(outputData.ToByteArray(), outputData.ByteCount(), outputData);
 			}
 		}
 
 		public void SetInputStream(ByteStream2 value)
 		{
-			hashValue.B();
+			hashValue.ClearContent();
 			inputStream = value;
 		}
 
@@ -943,13 +943,13 @@ namespace Ixvazo
 			signerKey.ResetKey();
 			recipientKey.ResetKey();
 
-			hashValue.B();
-			signatureValue.B();
-			outputData.B();
-			inputData.B();
-			inputFile.B();
-			outputFile.B();
-			derivedSecret.B();
+			hashValue.ClearContent();
+			signatureValue.ClearContent();
+			outputData.ClearContent();
+			inputData.ClearContent();
+			inputFile.ClearContent();
+			outputFile.ClearContent();
+			derivedSecret.ClearContent();
 
 			// Prehashing is reset together with the keys, so a new operation starts in the default
 			// EdDSA mode.
@@ -961,7 +961,7 @@ namespace Ixvazo
 
 			derivationMode = 0;
 			kdfCounterSize = 2;
-			kdfName.m(Kdf2Name);
+			kdfName.SetContent(Kdf2Name);
 			pointFormat = 2;
 			operationMode = 1;
 			hashAlgorithmId = 2;
@@ -1071,16 +1071,16 @@ namespace Ixvazo
 		{
 			// Any input source takes priority and recomputes hashValue, overwriting a caller-set
 			// hash. The stored hash is used only when no input source is set.
-			if ((inputFile.N() > 0 || inputData.N() > 0 || inputStream != null))
+			if ((inputFile.ByteCount() > 0 || inputData.ByteCount() > 0 || inputStream != null))
 			{
 				HashInput(hashValue);
 
 				if (outputEncoded)
 				{
-					XmlSignatureHelper.EncodeHashBytes(hashValue.I(), hashValue.N(), hashValue);
+					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), hashValue);
 				}
 			}
-			else if (hashValue.N() <= 0)
+			else if (hashValue.ByteCount() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -1093,7 +1093,7 @@ namespace Ixvazo
 
 			// The overwrite check applies only when this object will create the output file
 			// itself. A caller-supplied stream is never checked.
-			if ((outputStream == null && outputFile.N() > 0 && !(overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.H())))
+			if ((outputStream == null && outputFile.ByteCount() > 0 && !(overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.ToText())))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -1109,12 +1109,12 @@ namespace Ixvazo
 				// are closed only when the matching AfterProcessing flag is set.
 				closeInput = true;
 
-				if (inputFile.N() > 0)
+				if (inputFile.ByteCount() > 0)
 				{
 					fromFile = true;
 					try
 					{
-						inputStream = new FileInputStream(inputFile.H());
+						inputStream = new FileInputStream(inputFile.ToText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -1123,7 +1123,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					inputStream = new ByteArrayDataSource(inputData.I());
+					inputStream = new ByteArrayDataSource(inputData.ToByteArray());
 				}
 			}
 			else
@@ -1135,7 +1135,7 @@ namespace Ixvazo
 			{
 				if (fromFile)
 				{
-					totalBytes = XmlSignatureHelper.ParseLongValue(inputFile.H());
+					totalBytes = XmlSignatureHelper.ParseLongValue(inputFile.ToText());
 				}
 				else
 				{
@@ -1153,11 +1153,11 @@ namespace Ixvazo
 			{
 				closeOutput = true;
 
-				if (outputFile.N() > 0)
+				if (outputFile.ByteCount() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputFile.H());
+						outputStream = new FileOutputStream(outputFile.ToText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -1191,7 +1191,7 @@ namespace Ixvazo
 					{
 						// The in-memory result has to be captured before the stream is closed and
 						// dropped. Otherwise it would be lost.
-						memoryOutput.O(((MemoryOutputStream)outputStream).ToArray());
+						memoryOutput.SetContent(((MemoryOutputStream)outputStream).ToArray());
 					}
 
 					outputStream.ou();
@@ -1257,7 +1257,7 @@ namespace Ixvazo
 		{
 			TextBuffer hash;
 			hash = new TextBuffer();
-			signatureValue.B();
+			signatureValue.ClearContent();
 			adapter.SetCofactorMode(signatureFormat);
 
 			if (outputEncoded)
@@ -1265,16 +1265,16 @@ namespace Ixvazo
 				// With encoding on, PrepareHash left hashValue as hex, so it is decoded back to
 				// raw digest bytes before signing. A hash set directly by the caller must then
 				// also be hex.
-				XmlSignatureHelper.DecodeHex(hashValue.H(), hash);
+				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
 			}
 			else
 			{
-				hash.Q(hashValue.I(), hashValue.N());
+				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
 			}
 
 			try
 			{
-				signatureValue.O(adapter.SignHash(hash.I()));
+				signatureValue.SetContent(adapter.SignHash(hash.ToByteArray()));
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1283,7 +1283,7 @@ namespace Ixvazo
 
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.EncodeHashBytes(signatureValue.I(), signatureValue.N(), signatureValue);
+				XmlSignatureHelper.EncodeHashBytes(signatureValue.ToByteArray(), signatureValue.ByteCount(), signatureValue);
 			}
 		}
 
@@ -1293,7 +1293,7 @@ namespace Ixvazo
 			hash = new TextBuffer();
 			signature = new TextBuffer();
 
-			if (signatureValue.N() <= 0)
+			if (signatureValue.ByteCount() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
@@ -1302,18 +1302,18 @@ namespace Ixvazo
 			// both raw when it is off.
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.H(), hash);
-				XmlSignatureHelper.DecodeHex(signatureValue.H(), signature);
+				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
+				XmlSignatureHelper.DecodeHex(signatureValue.ToText(), signature);
 			}
 			else
 			{
-				hash.Q(hashValue.I(), hashValue.N());
-				signature.Q(signatureValue.I(), signatureValue.N());
+				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
+				signature.SetContent(signatureValue.ToByteArray(), signatureValue.ByteCount());
 			}
 
 			try
 			{
-				return adapter.VerifyHash(hash.I(), signature.I());
+				return adapter.VerifyHash(hash.ToByteArray(), signature.ToByteArray());
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1323,7 +1323,7 @@ namespace Ixvazo
 
 		private void SignInputData()
 		{
-			signatureValue.B();
+			signatureValue.ClearContent();
 
 			TextBuffer data = new TextBuffer();
 
@@ -1334,11 +1334,11 @@ namespace Ixvazo
 			{
 				// Encoding is applied inside the try block, so the finally block still closes the
 				// streams on failure.
-				signatureValue.O(adapter.SignData(data.I()));
+				signatureValue.SetContent(adapter.SignData(data.ToByteArray()));
 
 				if (outputEncoded)
 				{
-					XmlSignatureHelper.EncodeHashBytes(signatureValue.I(), signatureValue.N(), signatureValue);
+					XmlSignatureHelper.EncodeHashBytes(signatureValue.ToByteArray(), signatureValue.ByteCount(), signatureValue);
 				}
 			}
 			catch (CryptoException2 ex)
@@ -1360,18 +1360,18 @@ namespace Ixvazo
 			// loaded it once.
 			LoadVerificationKey(false);
 
-			if (signatureValue.N() <= 0)
+			if (signatureValue.ByteCount() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.DecodeHex(signatureValue.H(), signature);
+				XmlSignatureHelper.DecodeHex(signatureValue.ToText(), signature);
 			}
 			else
 			{
-				signature.Q(signatureValue.I(), signatureValue.N());
+				signature.SetContent(signatureValue.ToByteArray(), signatureValue.ByteCount());
 			}
 
 			try
@@ -1380,7 +1380,7 @@ namespace Ixvazo
 				// at once.
 				OpenStreams();
 				XmlSignatureHelper.ReadStreamInto(inputStream, data);
-				return adapter.VerifyData(data.I(), signature.I());
+				return adapter.VerifyData(data.ToByteArray(), signature.ToByteArray());
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1395,12 +1395,12 @@ namespace Ixvazo
 		private int GetKdfIndex()
 		{
 			// KDF2 maps to index 1 and KDF1 to 0. Any other name throws.
-			if (kdfName.rK(Kdf2Name))
+			if (kdfName.EqualToIgnoreCase(Kdf2Name))
 			{
 				return 1;
 			}
 
-			if (kdfName.rK(Kdf1Name))
+			if (kdfName.EqualToIgnoreCase(Kdf1Name))
 			{
 				return 0;
 			}
@@ -1426,7 +1426,7 @@ namespace Ixvazo
 				// Configures the ECIES transform before any data is read. The KDF index and the
 				// derived secret are fixed at this point, so changing them mid-stream has no
 				// effect on this run.
-				adapter.ProcessTransform(derivedSecret.I(), encryptionKeySize, hmacKeySize, derivationMode, pointFormat, kdfCounterSize, hmacOptionalInfo.I(), kdf, kdfOptionalInfo.I(), false, encrypt, oldKeyDerivation);
+				adapter.ProcessTransform(derivedSecret.ToByteArray(), encryptionKeySize, hmacKeySize, derivationMode, pointFormat, kdfCounterSize, hmacOptionalInfo.ToByteArray(), kdf, kdfOptionalInfo.ToByteArray(), false, encrypt, oldKeyDerivation);
 				byte[] result, buffer, chunk;
 				int count;
 
@@ -1439,7 +1439,7 @@ namespace Ixvazo
 
 					if (encrypt)
 					{
-						result = adapter.EncryptFinalWithData(block.I());
+						result = adapter.EncryptFinalWithData(block.ToByteArray());
 						WriteOutput(result, outputEncoded, outputStream);
 					}
 					else
@@ -1448,12 +1448,12 @@ namespace Ixvazo
 						// hex text. It is decoded back to raw bytes before decryption.
 						if (outputEncoded)
 						{
-							decoded.rY(block);
-							block.B();
-							XmlSignatureHelper.DecodeHex(decoded.H(), block);
+							decoded.SetContent(block);
+							block.ClearContent();
+							XmlSignatureHelper.DecodeHex(decoded.ToText(), block);
 						}
 
-						result = adapter.DecryptFinalWithData(block.I());
+						result = adapter.DecryptFinalWithData(block.ToByteArray());
 						// Decrypted plaintext is always written raw, whatever outputEncoded says.
 						// Only ciphertext is hex-encoded.
 						WriteOutput(result, false, outputStream);
@@ -1463,8 +1463,8 @@ namespace Ixvazo
 				{
 					// The buffer is taken from block so the chunk size follows FlagMedium. Only
 					// the first count bytes of each read are meaningful.
-					block.rq(FlagMedium);
-					buffer = block.I();
+					block.Resize(FlagMedium);
+					buffer = block.ToByteArray();
 
 					do
 					{
@@ -1480,10 +1480,10 @@ namespace Ixvazo
 							{
 								if (outputEncoded)
 								{
-									decoded.B();
+									decoded.ClearContent();
 									XmlSignatureHelper.EncodeBase64Range(buffer, 0, count, decoded);
-									chunk = decoded.I();
-									count = decoded.N();
+									chunk = decoded.ToByteArray();
+									count = decoded.ByteCount();
 								}
 								else
 								{
@@ -1532,7 +1532,7 @@ namespace Ixvazo
 				TextBuffer encoded = new TextBuffer();
 				XmlSignatureHelper.EncodeHashBytes(data, data.Length, encoded);
 
-				stream.bJ(encoded.I(), 0, encoded.N());
+				stream.bJ(encoded.ToByteArray(), 0, encoded.ByteCount());
 			}
 			else
 			{
@@ -1643,60 +1643,60 @@ namespace Ixvazo
 		private int GetCurveId(string name)
 		{
 			TextBuffer curveName = new TextBuffer();
-			curveName.m(name);
+			curveName.SetContent(name);
 
-			if (curveName.rK(P256CurveName))
+			if (curveName.EqualToIgnoreCase(P256CurveName))
 			{
 				return 0;
 			}
 
-			if (curveName.rK(P384CurveName))
+			if (curveName.EqualToIgnoreCase(P384CurveName))
 			{
 				return 1;
 			}
 
-			if (curveName.rK(P521CurveName))
+			if (curveName.EqualToIgnoreCase(P521CurveName))
 			{
 				return 2;
 			}
 
-			if (curveName.rK(Ed25519CurveName))
+			if (curveName.EqualToIgnoreCase(Ed25519CurveName))
 			{
 				return Ed25519Id;
 			}
 
-			if (curveName.rK(Ed448CurveName))
+			if (curveName.EqualToIgnoreCase(Ed448CurveName))
 			{
 				return Ed448Id;
 			}
 
-			if (curveName.rK(X25519CurveName))
+			if (curveName.EqualToIgnoreCase(X25519CurveName))
 			{
 				return X25519Id;
 			}
 
-			if (curveName.rK(X448CurveName))
+			if (curveName.EqualToIgnoreCase(X448CurveName))
 			{
 				return 6;
 			}
 
-			if (curveName.rK(Secp256k1CurveName))
+			if (curveName.EqualToIgnoreCase(Secp256k1CurveName))
 			{
 				// secp256k1 uses id 10, which has no named constant.
 				return 10;
 			}
 
-			if (curveName.rK(Secp224k1CurveName))
+			if (curveName.EqualToIgnoreCase(Secp224k1CurveName))
 			{
 				return Secp224k1Id;
 			}
 
-			if (curveName.rK(Secp192k1CurveName))
+			if (curveName.EqualToIgnoreCase(Secp192k1CurveName))
 			{
 				return 8;
 			}
 
-			if (curveName.rK(Secp160k1CurveName))
+			if (curveName.EqualToIgnoreCase(Secp160k1CurveName))
 			{
 				return Secp160k1Id;
 			}
@@ -1760,11 +1760,11 @@ namespace Ixvazo
 
 		private void DecodeText(string value, TextBuffer target)
 		{
-			target.m(value);
+			target.SetContent(value);
 
-			if (target.N() >= 2 && XmlSignatureHelper.IsAlphanumeric(target.rC(0)) && XmlSignatureHelper.IsAlphanumeric(target.rC(1)))
+			if (target.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(1)))
 			{
-				target.B();
+				target.ClearContent();
 				XmlSignatureHelper.DecodeHex(value, target);
 			}
 		}

@@ -5,15 +5,15 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class Ed448Point
 	{
-		public EdFieldVector y = new EdFieldVector();
+		public EdFieldVector X = new EdFieldVector();
 
-		public EdFieldVector D = new EdFieldVector();
+		public EdFieldVector Y = new EdFieldVector();
 
-		public EdFieldVector i = new EdFieldVector();
+		public EdFieldVector Z = new EdFieldVector();
 
-		public EdFieldVector g = new EdFieldVector();
+		public EdFieldVector Ta = new EdFieldVector();
 
-		public EdFieldVector p = new EdFieldVector();
+		public EdFieldVector Tb = new EdFieldVector();
 
 		public Ed448Point()
 		{

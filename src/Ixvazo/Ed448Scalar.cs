@@ -5,9 +5,9 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class Ed448Scalar
 	{
-		public TriplePoint w = new TriplePoint();
+		public TriplePoint Triple = new TriplePoint();
 
-		public EdFieldVector buf = new EdFieldVector();
+		public EdFieldVector TwoZ = new EdFieldVector();
 
 		public Ed448Scalar()
 		{

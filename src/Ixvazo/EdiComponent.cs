@@ -572,7 +572,7 @@ namespace Ixvazo
             this.ResetParseState();
             this.busy = true;
             try {
-                sourceTextReader = DictionaryHelper.C(new FileInputStream(fileName), this.encoding);
+                sourceTextReader = DictionaryHelper.CreateTextReader(new FileInputStream(fileName), this.encoding);
                 char[] buffer = new char[10000];
                 int count = 0;
                 this.parser.StartMessage();

@@ -127,7 +127,7 @@ namespace Ixvazo
 			outputFormat = 1;
 			inputText = "";
 			inputFileName = "";
-			outputText.B();
+			outputText.ClearContent();
 			outputFileName = "";
 			inputStream = null;
 			outputStream = null;
@@ -150,7 +150,7 @@ namespace Ixvazo
 			parser.Reset();
 			writer.ResetState();
 			restrictions.Clear();
-			typeDefinitions.B();
+			typeDefinitions.ClearContent();
 		}
 		
 		public virtual string InputText()
@@ -175,12 +175,12 @@ namespace Ixvazo
 		
 		public virtual string OutputText()
 		{
-			return outputText.H();
+			return outputText.ToText();
 		}
 		
 		public virtual void OutputText(string n)
 		{
-			outputText.m(n);
+			outputText.SetContent(n);
 		}
 		
 		public virtual string OutputFileName()
@@ -652,7 +652,7 @@ namespace Ixvazo
 			
 			PrepareTranslation();
 			ConfigureTranslation();
-			outputText.B();
+			outputText.ClearContent();
 			busy = true;
 			// An output file opened here is always closed afterwards, even when
 			// CloseStreamAfterTranslate is false.
@@ -1283,7 +1283,7 @@ namespace Ixvazo
 			System.IO.TextReader ab = null;
 			try
 			{
-				ab = DictionaryHelper.C(new FileInputStream(n), encoding);
+				ab = DictionaryHelper.CreateTextReader(new FileInputStream(n), encoding);
 				char[] ac = new char[10000];
 				int ad = 0;
 				parser.StartMessage();
@@ -1795,7 +1795,7 @@ namespace Ixvazo
 		{
 			bool ac = componentType == 1;
 			declaredTypes.Clear();
-			typeDefinitions.B();
+			typeDefinitions.ClearContent();
 			restrictions.Clear();
 			
 			n.Append("<?xml version=\"1.0\"?>\r\n" + 
@@ -1914,7 +1914,7 @@ namespace Ixvazo
 			"  </xs:complexType>\r\n");
 			ad = "  ";
 			WriteTransactionSetTypes(n, ad, ab);
-			n.Append(typeDefinitions.H());
+			n.Append(typeDefinitions.ToText());
 			for(int bb = 0; bb < restrictions.GetCount(); bb++)
 			{
 				((StringRestriction)restrictions.Get(bb)).WriteSchema(n, ad);
@@ -2157,7 +2157,7 @@ namespace Ixvazo
 					aq = "  <xs:complexType name=\"" + ao + "\">\r\n" + "    <xs:simpleContent>\r\n" + "      <xs:extension base=\"" + GetRestrictionType(ac) + "\">\r\n" + "        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "      </xs:extension>\r\n" + "    </xs:simpleContent>\r\n" + "  </xs:complexType>\r\n";
 				}
 				declaredTypes.Add(ao);
-				typeDefinitions.r(aq);
+				typeDefinitions.Add(aq);
 			}
 		}
 		
@@ -2201,29 +2201,29 @@ namespace Ixvazo
 					}
 				}
 				
-				typeDefinitions.r("  <xs:complexType name=\"");
-				typeDefinitions.r(ao);
-				typeDefinitions.r("\">\r\n");
-				typeDefinitions.r("    <xs:sequence>\r\n");
+				typeDefinitions.Add("  <xs:complexType name=\"");
+				typeDefinitions.Add(ao);
+				typeDefinitions.Add("\">\r\n");
+				typeDefinitions.Add("    <xs:sequence>\r\n");
 				if(ar.Count < ac.GetChildCount())
 				{
-					typeDefinitions.r("      <xs:choice maxOccurs=\"unbounded\">\r\n");
+					typeDefinitions.Add("      <xs:choice maxOccurs=\"unbounded\">\r\n");
 				}
-				typeDefinitions.r(aq.ToString());
+				typeDefinitions.Add(aq.ToString());
 				if(ar.Count < ac.GetChildCount())
 				{
-					typeDefinitions.r("      </xs:choice>\r\n");
+					typeDefinitions.Add("      </xs:choice>\r\n");
 				}
-				typeDefinitions.r("    </xs:sequence>\r\n");
-				typeDefinitions.r("    <xs:attribute name=\"");
-				typeDefinitions.r("type");
-				typeDefinitions.r("\" type=\"xs:string\" fixed=\"");
-				typeDefinitions.r("Composite");
-				typeDefinitions.r("\"/>\r\n");
-				typeDefinitions.r("    <xs:attribute name=\"");
-				typeDefinitions.r("desc");
-				typeDefinitions.r("\" type=\"xs:string\"/>\r\n");
-				typeDefinitions.r("  </xs:complexType>\r\n");
+				typeDefinitions.Add("    </xs:sequence>\r\n");
+				typeDefinitions.Add("    <xs:attribute name=\"");
+				typeDefinitions.Add("type");
+				typeDefinitions.Add("\" type=\"xs:string\" fixed=\"");
+				typeDefinitions.Add("Composite");
+				typeDefinitions.Add("\"/>\r\n");
+				typeDefinitions.Add("    <xs:attribute name=\"");
+				typeDefinitions.Add("desc");
+				typeDefinitions.Add("\" type=\"xs:string\"/>\r\n");
+				typeDefinitions.Add("  </xs:complexType>\r\n");
 				declaredTypes.Add(ao);
 			}
 		}
@@ -2770,7 +2770,7 @@ namespace Ixvazo
 			{
 				// With no output stream, the bytes are decoded with the writer's encoding and
 				// appended to OutputText.
-				outputText.r(StringHelper.Di(n, writer.GetEncoding()));
+				outputText.Add(StringHelper.Di(n, writer.GetEncoding()));
 			}
 		}
 		

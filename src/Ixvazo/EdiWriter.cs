@@ -156,8 +156,8 @@ namespace Ixvazo
         {
             // Pulls the pending bytes of a still-open memory stream before returning, so the
             // result includes output not yet closed.
-            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).ToArray()); }
-            return outputBytes.I();
+            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.SetContent(((MemoryOutputStream)outputStream).ToArray()); }
+            return outputBytes.ToByteArray();
         }
         public bool IsCloseStreamAfterInterchange() { return closeStreamAfterInterchange; }
         public void SetCloseStreamAfterInterchange(bool value) { closeStreamAfterInterchange = value; }
@@ -660,12 +660,12 @@ namespace Ixvazo
                         field.SetRepetitionIndex(repetition);
                         if (repetition > 0) { StartRepeatedElement(); }
                         ComponentList list = field.GetCurrentComponents();
-                        if (list == null || list.H() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
+                        if (list == null || list.GetCount() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
                         else
                         {
-                            for (int index = 0; index < list.H(); index++)
+                            for (int index = 0; index < list.GetCount(); index++)
                             {
-                                Component2 component = list.N(index);
+                                Component2 component = list.GetAt(index);
                                 bool nested = component.HasChildren();
                                 this.WriteComponentString(nested ? "" : component.GetName());
                                 if (nested)
@@ -675,9 +675,9 @@ namespace Ixvazo
                                     if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
                                     else
                                     {
-                                        for (int subIndex = 0; subIndex < ((ComponentList)component).H(); subIndex++)
+                                        for (int subIndex = 0; subIndex < ((ComponentList)component).GetCount(); subIndex++)
                                         {
-                                            Component2 child = ((ComponentList)component).N(subIndex);
+                                            Component2 child = ((ComponentList)component).GetAt(subIndex);
                                             WriteRepetitionString(child.GetName());
                                         }
                                     }
@@ -691,12 +691,12 @@ namespace Ixvazo
                 {
                     StartElement();
                     ComponentList list = field.GetCurrentComponents();
-                    if (list == null || list.H() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
+                    if (list == null || list.GetCount() <= 0) { this.WriteComponentString(field.GetCurrentSeparator()); }
                     else
                     {
-                        for (int index = 0; index < list.H(); index++)
+                        for (int index = 0; index < list.GetCount(); index++)
                         {
-                            Component2 component = list.N(index);
+                            Component2 component = list.GetAt(index);
                             bool nested = component.HasChildren();
                             this.WriteComponentString(nested ? "" : component.GetName());
                             if (nested)
@@ -704,9 +704,9 @@ namespace Ixvazo
                                 if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
                                 else
                                 {
-                                    for (int subIndex = 0; subIndex < ((ComponentList)component).H(); subIndex++)
+                                    for (int subIndex = 0; subIndex < ((ComponentList)component).GetCount(); subIndex++)
                                     {
-                                        Component2 child = ((ComponentList)component).N(subIndex);
+                                        Component2 child = ((ComponentList)component).GetAt(subIndex);
                                         WriteRepetitionString(child.GetName());
                                     }
                                 }
@@ -749,7 +749,7 @@ namespace Ixvazo
             transactionSchema = null;
             openLoops = null;
             filePath = ""; // reset the filename in case it is reused
-            outputBytes.B();
+            outputBytes.ClearContent();
             SetElementIndex(0);
             this.ResetDocumentState();
             if (outputStream != null)
@@ -882,7 +882,7 @@ namespace Ixvazo
                     {
                         // Memory output is saved before the stream is closed so GetOutputBytes can
                         // still return it.
-                        if (outputStream is MemoryOutputStream) { outputBytes.O(((MemoryOutputStream)outputStream).ToArray()); }
+                        if (outputStream is MemoryOutputStream) { outputBytes.SetContent(((MemoryOutputStream)outputStream).ToArray()); }
                         outputStream.ou(); outputStream = null;
                     }
                 }

@@ -27,37 +27,37 @@ namespace Ixvazo
 		/// </summary>
 		public ElementDefinition2(string name, string reference, int depth, string type, string nodeName)
 		{
-			elementName.m(name);
-			elementRef.m(reference);
+			elementName.SetContent(name);
+			elementRef.SetContent(reference);
 			maxDepth = depth;
-			elementType.m(type);
-			elementNodeName.m(nodeName);
+			elementType.SetContent(type);
+			elementNodeName.SetContent(nodeName);
 		}
 
 		public void ResetDefinition()
 		{
-			elementName.B();
-			elementRef.B();
-			elementInfo.B();
+			elementName.ClearContent();
+			elementRef.ClearContent();
+			elementInfo.ClearContent();
 			maxDepth = -1;
-			elementType.B();
-			elementNodeName.B();
+			elementType.ClearContent();
+			elementNodeName.ClearContent();
 		}
 
 
 		public string GetElementName()
 		{
-			return elementName.H();
+			return elementName.ToText();
 		}
 
 		public string GetElementRef()
 		{
-			return elementRef.H();
+			return elementRef.ToText();
 		}
 
 		public string GetElementInfo()
 		{
-			return elementInfo.H();
+			return elementInfo.ToText();
 		}
 
 		public int GetMaxDepth()
@@ -67,27 +67,27 @@ namespace Ixvazo
 
 		public string GetElementType()
 		{
-			return elementType.H();
+			return elementType.ToText();
 		}
 
 		public string GetElementNodeName()
 		{
-			return elementNodeName.H();
+			return elementNodeName.ToText();
 		}
 
 		public void SetElementName(string value)
 		{
-			elementName.m(value);
+			elementName.SetContent(value);
 		}
 
 		public void SetElementRef(string value)
 		{
-			elementRef.m(value);
+			elementRef.SetContent(value);
 		}
 
 		public void SetElementInfo(string value)
 		{
-			elementInfo.m(value);
+			elementInfo.SetContent(value);
 		}
 
 		public void SetMaxDepth(int value)
@@ -97,12 +97,12 @@ namespace Ixvazo
 
 		public void SetElementType(string value)
 		{
-			elementType.m(value);
+			elementType.SetContent(value);
 		}
 
 		public void SetElementNodeName(string value)
 		{
-			elementNodeName.m(value);
+			elementNodeName.SetContent(value);
 		}
 
 		/// <summary>
@@ -111,11 +111,11 @@ namespace Ixvazo
 		public object Clone()
 		{
 			ElementDefinition2 copy = (ElementDefinition2)this.MemberwiseClone();
-			copy.elementName = new TextBuffer(elementName.H());
-			copy.elementRef = new TextBuffer(elementRef.H());
-			copy.elementInfo = new TextBuffer(elementInfo.H());
-			copy.elementType = new TextBuffer(elementType.H());
-			copy.elementNodeName = new TextBuffer(elementNodeName.H());
+			copy.elementName = new TextBuffer(elementName.ToText());
+			copy.elementRef = new TextBuffer(elementRef.ToText());
+			copy.elementInfo = new TextBuffer(elementInfo.ToText());
+			copy.elementType = new TextBuffer(elementType.ToText());
+			copy.elementNodeName = new TextBuffer(elementNodeName.ToText());
 			return copy;
 		}
 	}

@@ -96,7 +96,7 @@ namespace Ixvazo
             inEncryptedKey = false;
             inEncryptedData = false;
             inCipherValue = false;
-            decryptedXml.B();
+            decryptedXml.ClearContent();
             ParseLong("Starting to decrypt EncryptedData content.");
             WriteFromSources();
             ParseLong("EncryptedData content decrypted.");
@@ -105,9 +105,9 @@ namespace Ixvazo
 
         private void LogDecryptedXml()
         {
-            decryptedXml.B();
+            decryptedXml.ClearContent();
             NotifyError("Decrypted XML:");
-            NotifyError(decryptedXml.H());
+            NotifyError(decryptedXml.ToText());
         }
 
         /// <summary>
@@ -180,29 +180,29 @@ namespace Ixvazo
         private void StartDecryption()
         {
             TextBuffer id = new TextBuffer();
-            id.m(FindAttributeValue("Id"));
-            EncryptedDataInfo data = FindEncryptedData(id.H());
-            EncryptedDataInfo encryptedKey = FindEncryptedKey(data.Id.H());
-            string text = CipherUriToAlgorithmName(data.Algorithm.H());
+            id.SetContent(FindAttributeValue("Id"));
+            EncryptedDataInfo data = FindEncryptedData(id.ToText());
+            EncryptedDataInfo encryptedKey = FindEncryptedKey(data.Id.ToText());
+            string text = CipherUriToAlgorithmName(data.Algorithm.ToText());
             TextBuffer digest = new TextBuffer();
             if (encryptedKey != null)
             {
-                MapDigestUriToName(encryptedKey.DigestMethod.H(), digest);
+                MapDigestUriToName(encryptedKey.DigestMethod.ToText(), digest);
             }
 
             ParseLong(FormatOne("Algorithm: {0}", text));
-            ParseLong(FormatOne("DigestMethod Algorithm: {0}", digest.H()));
+            ParseLong(FormatOne("DigestMethod Algorithm: {0}", digest.ToText()));
             handler.SetDefaultNamespace(text);
             if (encryptedKey != null)
             {
-                handler.SetRecipient(encryptedKey.KeyInfo.KeyName.H());
+                handler.SetRecipient(encryptedKey.KeyInfo.KeyName.ToText());
             }
-            else if (data.KeyInfo.KeyName.N() > 0)
+            else if (data.KeyInfo.KeyName.ByteCount() > 0)
             {
-                handler.SetRecipient(data.KeyInfo.KeyName.H());
+                handler.SetRecipient(data.KeyInfo.KeyName.ToText());
             }
 
-            handler.ReadKeyEntry(data.Id.H(), ElementTypeToIndex(data.EncryptionType.H()), data.MimeType.H());
+            handler.ReadKeyEntry(data.Id.ToText(), ElementTypeToIndex(data.EncryptionType.ToText()), data.MimeType.ToText());
             if (encryptedKey == null)
             {
                 decryptor.Initialize(this, symmetricKey, text);
@@ -212,9 +212,9 @@ namespace Ixvazo
             ByteBuffer3 sessionKey = new ByteBuffer3();
             ByteBuffer3 encryptedKeyBytes = new ByteBuffer3();
             bool useOaep = false;
-            encryptedKeyBytes.AddLatin1Text(encryptedKey.CipherValue.H());
+            encryptedKeyBytes.AddLatin1Text(encryptedKey.CipherValue.ToText());
             encryptedKeyBytes.DecodeBase64();
-            if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.H()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.H()) == 0)
+            if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.ToText()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.ToText()) == 0)
             {
                 ParseLong("Using OAEP.");
                 useOaep = true;
@@ -226,28 +226,28 @@ namespace Ixvazo
             if (useOaep)
             {
                 TextBuffer mgf = new TextBuffer();
-                MapMgfUriToName(encryptedKey.MgfAlgorithm.H(), mgf);
-                if (mgf.N() == 0)
+                MapMgfUriToName(encryptedKey.MgfAlgorithm.ToText(), mgf);
+                if (mgf.ByteCount() == 0)
                 {
                     MapMgfUriToName(Mgf1Sha1Uri, mgf);
                 }
 
-                rsa.SetMgf1HashAlgorithm(mgf.H());
-                if (encryptedKey.OaepParams.N() > 0)
+                rsa.SetMgf1HashAlgorithm(mgf.ToText());
+                if (encryptedKey.OaepParams.ByteCount() > 0)
                 {
                     TextBuffer oaepParams = new TextBuffer();
                     TextBuffer label = new TextBuffer();
-                    oaepParams.r(encryptedKey.OaepParams.H());
+                    oaepParams.Add(encryptedKey.OaepParams.ToText());
                     oaepParams.DecodeBase64();
-                    XmlSignatureHelper.EncodeHashBytes(oaepParams.I(), oaepParams.N(), label);
-                    rsa.SetOaepLabel(label.H());
+                    XmlSignatureHelper.EncodeHashBytes(oaepParams.ToByteArray(), oaepParams.ByteCount(), label);
+                    rsa.SetOaepLabel(label.ToText());
                 }
             }
 
             rsa.SetDataBuffer(encryptedKeyBytes.GetBytes());
-            if (digest.N() > 0)
+            if (digest.ByteCount() > 0)
             {
-                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.H()));
+                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.ToText()));
             }
             else
             {
@@ -276,7 +276,7 @@ namespace Ixvazo
             for (int i = 0; i < encryptedDataList.GetCount(); i++)
             {
                 EncryptedDataInfo data = (EncryptedDataInfo)encryptedDataList.Get(i);
-                if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.H()) == 0)
+                if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.ToText()) == 0)
                 {
                     dataIndex = i;
                     return data;
@@ -327,7 +327,7 @@ namespace Ixvazo
         {
             if (((XmlCryptoUtilities)this).GetContext() != null && ((XmlCryptoUtilities)this).GetContext().GetLogLevel() == 3)
             {
-                decryptedXml.r(text);
+                decryptedXml.Add(text);
             }
 
             handler.WriteDefault(code, text);

@@ -78,15 +78,15 @@ namespace Ixvazo
         /// </summary>
         public override void CloseOpenElement()
         {
-            Id.B();
-            Algorithm.B();
-            DigestMethod.B();
-            EncryptionType.B();
-            CipherValue.B();
-            CarriedData.B();
+            Id.ClearContent();
+            Algorithm.ClearContent();
+            DigestMethod.ClearContent();
+            EncryptionType.ClearContent();
+            CipherValue.ClearContent();
+            CarriedData.ClearContent();
             KeyInfo.CloseOpenElement();
-            MgfAlgorithm.B();
-            OaepParams.B();
+            MgfAlgorithm.ClearContent();
+            OaepParams.ClearContent();
             ReferenceUris.Clear();
             IsEncryptedKey = false;
         }
@@ -102,33 +102,33 @@ namespace Ixvazo
             TextBuffer pathFormat = new TextBuffer();
             if (isEncryptedKey)
             {
-                pathFormat.m("/EncryptedKey{0}");
+                pathFormat.SetContent("/EncryptedKey{0}");
             }
             else
             {
-                pathFormat.m("/EncryptedData{0}");
+                pathFormat.SetContent("/EncryptedData{0}");
             }
 
             XmlStreamParser parser = new XmlStreamParser(null, new object());
             parser.SetBuildDom(true);
             parser.WriteRaw(xml);
-            ReadAttributeInto(parser, FormatOne(pathFormat.H(), ""), "Id", Id);
-            ReadAttributeInto(parser, FormatOne(pathFormat.H(), ""), "Type", EncryptionType);
+            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "Id", Id);
+            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "Type", EncryptionType);
             if (!isEncryptedKey)
             {
-                ReadAttributeInto(parser, FormatOne(pathFormat.H(), ""), "MimeType", MimeType);
+                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "MimeType", MimeType);
             }
 
-            ReadAttributeInto(parser, FormatOne(pathFormat.H(), "/EncryptionMethod"), "Algorithm", Algorithm);
+            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod"), "Algorithm", Algorithm);
             if (isEncryptedKey)
             {
-                ReadAttributeInto(parser, FormatOne(pathFormat.H(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestMethod);
-                ReadAttributeInto(parser, FormatOne(pathFormat.H(), "/EncryptionMethod/MGF"), "Algorithm", MgfAlgorithm);
-                ReadContentInto(parser, FormatOne(pathFormat.H(), "/EncryptionMethod/OAEPparams"), OaepParams);
+                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestMethod);
+                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/MGF"), "Algorithm", MgfAlgorithm);
+                ReadContentInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/OAEPparams"), OaepParams);
             }
 
-            KeyInfo.ParseKeyInfo(null, parser, xml, FormatOne(pathFormat.H(), ""), null, false);
-            ReadContentInto(parser, FormatOne(pathFormat.H(), "/CipherData/CipherValue"), CipherValue);
+            KeyInfo.ParseKeyInfo(null, parser, xml, FormatOne(pathFormat.ToText(), ""), null, false);
+            ReadContentInto(parser, FormatOne(pathFormat.ToText(), "/CipherData/CipherValue"), CipherValue);
             if (isEncryptedKey && parser.HasNode("/EncryptedKey/ReferenceList/DataReference"))
             {
                 parser.ExpectXPath("/EncryptedKey/ReferenceList");
@@ -137,14 +137,14 @@ namespace Ixvazo
                 {
                     TextBuffer uri = new TextBuffer();
                     ReadAttributeInto(parser, FormatWithValue("/EncryptedKey/ReferenceList/[{0}]", i + 1), "URI", uri);
-                    if (uri.N() > 0)
+                    if (uri.ByteCount() > 0)
                     {
-                        if (uri.rC(0) == '#')
+                        if (uri.GetCharAt(0) == '#')
                         {
-                            uri.rl(1);
+                            uri.RemoveFirst(1);
                         }
 
-                        ReferenceUris.PushString(uri.H());
+                        ReferenceUris.PushString(uri.ToText());
                     }
                 }
             }
@@ -159,90 +159,90 @@ namespace Ixvazo
             TextBuffer elementName = new TextBuffer();
             if (IsEncryptedKey)
             {
-                elementName.m("EncryptedKey");
+                elementName.SetContent("EncryptedKey");
             }
             else
             {
-                elementName.m("EncryptedData");
+                elementName.SetContent("EncryptedData");
             }
 
             TextBuffer idAttribute = new TextBuffer();
-            if (Id.N() > 0)
+            if (Id.ByteCount() > 0)
             {
-                idAttribute.m(FormatOne("Id=\"{0}\" ", Id.H()));
+                idAttribute.SetContent(FormatOne("Id=\"{0}\" ", Id.ToText()));
             }
 
             TextBuffer typeAttribute = new TextBuffer();
-            if (EncryptionType.N() > 0)
+            if (EncryptionType.ByteCount() > 0)
             {
-                typeAttribute.m(FormatOne("Type=\"{0}\"", EncryptionType.H()));
+                typeAttribute.SetContent(FormatOne("Type=\"{0}\"", EncryptionType.ToText()));
             }
 
-            output.r(FormatTwo("<{0} {1}", elementName.H(), idAttribute.H()));
-            if (typeAttribute.N() == 0)
+            output.Add(FormatTwo("<{0} {1}", elementName.ToText(), idAttribute.ToText()));
+            if (typeAttribute.ByteCount() == 0)
             {
-                output.r(FormatOne("xmlns='{0}'", XmlEncNamespace));
+                output.Add(FormatOne("xmlns='{0}'", XmlEncNamespace));
             }
             else
             {
-                output.r(FormatTwo("xmlns='{0}' {1}", XmlEncNamespace, typeAttribute.H()));
+                output.Add(FormatTwo("xmlns='{0}' {1}", XmlEncNamespace, typeAttribute.ToText()));
             }
 
-            if (!IsEncryptedKey && MimeType.N() > 0)
+            if (!IsEncryptedKey && MimeType.ByteCount() > 0)
             {
-                output.r(FormatOne(" MimeType=\"{0}\"", MimeType.H()));
+                output.Add(FormatOne(" MimeType=\"{0}\"", MimeType.ToText()));
             }
 
-            output.r(" >");
-            if (Algorithm.N() > 0)
+            output.Add(" >");
+            if (Algorithm.ByteCount() > 0)
             {
                 if (IsEncryptedKey)
                 {
                     TextBuffer algorithm = new TextBuffer();
-                    algorithm.m(Algorithm.H());
-                    if (XmlCryptoUtilities.CompareOrdinal(algorithm.H(), RsaOaepMgf1pUri))
+                    algorithm.SetContent(Algorithm.ToText());
+                    if (XmlCryptoUtilities.CompareOrdinal(algorithm.ToText(), RsaOaepMgf1pUri))
                     {
-                        if (XmlCryptoUtilities.CompareOrdinal(DigestMethod.H(), Sha384DigestUri) || XmlCryptoUtilities.CompareOrdinal(DigestMethod.H(), "http://www.w3.org/2001/04/xmlenc#sha512"))
+                        if (XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), Sha384DigestUri) || XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), "http://www.w3.org/2001/04/xmlenc#sha512"))
                         {
-                            algorithm.m(RsaOaepUri);
+                            algorithm.SetContent(RsaOaepUri);
                         }
 
-                        if (MgfAlgorithm.N() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.H(), Mgf1Sha1Uri))
+                        if (MgfAlgorithm.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.ToText(), Mgf1Sha1Uri))
                         {
-                            algorithm.m(RsaOaepUri);
+                            algorithm.SetContent(RsaOaepUri);
                         }
                     }
 
-                    output.r(FormatOne("<EncryptionMethod Algorithm=\"{0}\">", algorithm.H()));
-                    if (DigestMethod.N() > 0 && !XmlCryptoUtilities.CompareOrdinal(DigestMethod.H(), Sha1DigestUri))
+                    output.Add(FormatOne("<EncryptionMethod Algorithm=\"{0}\">", algorithm.ToText()));
+                    if (DigestMethod.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), Sha1DigestUri))
                     {
-                        output.r(FormatTwo("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2000/09/xmldsig#", DigestMethod.H()));
+                        output.Add(FormatTwo("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2000/09/xmldsig#", DigestMethod.ToText()));
                     }
 
-                    if (MgfAlgorithm.N() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.H(), Mgf1Sha1Uri))
+                    if (MgfAlgorithm.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.ToText(), Mgf1Sha1Uri))
                     {
                         TextBuffer mgf = new TextBuffer();
-                        mgf.m(FormatTwo("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", XmlEnc11Namespace, MgfAlgorithm.H()));
-                        output.r(mgf.H());
+                        mgf.SetContent(FormatTwo("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", XmlEnc11Namespace, MgfAlgorithm.ToText()));
+                        output.Add(mgf.ToText());
                     }
 
-                    if (OaepParams.N() > 0)
+                    if (OaepParams.ByteCount() > 0)
                     {
-                        output.r(FormatOne("<OAEPparams>{0}</OAEPparams>", OaepParams.H()));
+                        output.Add(FormatOne("<OAEPparams>{0}</OAEPparams>", OaepParams.ToText()));
                     }
 
-                    output.r("</EncryptionMethod>");
+                    output.Add("</EncryptionMethod>");
                 }
                 else
                 {
-                    output.r(FormatOne("<EncryptionMethod Algorithm='{0}'/>", Algorithm.H()));
+                    output.Add(FormatOne("<EncryptionMethod Algorithm='{0}'/>", Algorithm.ToText()));
                 }
             }
 
             TextBuffer keyInfo = new TextBuffer();
             KeyInfo.WriteKeyInfo(keyInfo, true);
-            output.r(keyInfo.H());
-            output.r("<CipherData><CipherValue>");
+            output.Add(keyInfo.ToText());
+            output.Add("<CipherData><CipherValue>");
         }
 
         /// <summary>
@@ -254,26 +254,26 @@ namespace Ixvazo
             TextBuffer elementName = new TextBuffer();
             if (IsEncryptedKey)
             {
-                elementName.m("EncryptedKey");
+                elementName.SetContent("EncryptedKey");
             }
             else
             {
-                elementName.m("EncryptedData");
+                elementName.SetContent("EncryptedData");
             }
 
-            output.r("</CipherValue></CipherData>");
+            output.Add("</CipherValue></CipherData>");
             if (IsEncryptedKey && ReferenceUris.Count() > 0)
             {
-                output.r("<ReferenceList>");
+                output.Add("<ReferenceList>");
                 for (int i = 0; i < ReferenceUris.Count(); i++)
                 {
-                    output.r(FormatOne("<DataReference URI=\"#{0}\" />", ReferenceUris.ItemAsText(i)));
+                    output.Add(FormatOne("<DataReference URI=\"#{0}\" />", ReferenceUris.ItemAsText(i)));
                 }
 
-                output.r("</ReferenceList>");
+                output.Add("</ReferenceList>");
             }
 
-            output.r(FormatOne("</{0}>", elementName.H()));
+            output.Add(FormatOne("</{0}>", elementName.ToText()));
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace Ixvazo
         public void WriteTo(TextBuffer output)
         {
             WriteOpeningTag(output);
-            output.r(CipherValue.H());
+            output.Add(CipherValue.ToText());
             WriteClosingTags(output);
         }
 
@@ -294,30 +294,30 @@ namespace Ixvazo
         public object Clone()
         {
             EncryptedDataInfo copy = new EncryptedDataInfo();
-            copy.Id.m(Id.H());
-            copy.Algorithm.m(Algorithm.H());
-            copy.DigestMethod.m(DigestMethod.H());
-            copy.MgfAlgorithm.m(MgfAlgorithm.H());
-            copy.OaepParams.m(OaepParams.H());
-            copy.EncryptionType.m(EncryptionType.H());
-            copy.MimeType.m(MimeType.H());
-            copy.CipherValue.m(CipherValue.H());
+            copy.Id.SetContent(Id.ToText());
+            copy.Algorithm.SetContent(Algorithm.ToText());
+            copy.DigestMethod.SetContent(DigestMethod.ToText());
+            copy.MgfAlgorithm.SetContent(MgfAlgorithm.ToText());
+            copy.OaepParams.SetContent(OaepParams.ToText());
+            copy.EncryptionType.SetContent(EncryptionType.ToText());
+            copy.MimeType.SetContent(MimeType.ToText());
+            copy.CipherValue.SetContent(CipherValue.ToText());
             for (int i = 0; i < ReferenceUris.Count(); i++)
             {
                 copy.ReferenceUris.PushString(ReferenceUris.ItemAsText(i));
             }
 
-            copy.CarriedData.m(CarriedData.H());
+            copy.CarriedData.SetContent(CarriedData.ToText());
             copy.IsEncryptedKey = IsEncryptedKey;
-            copy.KeyInfo.KeyId.m(KeyInfo.KeyId.H());
-            copy.KeyInfo.KeyName.m(KeyInfo.KeyName.H());
-            copy.KeyInfo.KeyValue.m(KeyInfo.KeyValue.H());
-            copy.KeyInfo.X509Data.m(KeyInfo.X509Data.H());
-            copy.KeyInfo.RetrievalType.m(KeyInfo.RetrievalType.H());
-            copy.KeyInfo.RetrievalUri.m(KeyInfo.RetrievalUri.H());
-            copy.KeyInfo.Transforms.m(KeyInfo.Transforms.H());
-            copy.KeyInfo.CachedKeyInfo.m(KeyInfo.CachedKeyInfo.H());
-            copy.KeyInfo.ExtraXml.m(KeyInfo.ExtraXml.H());
+            copy.KeyInfo.KeyId.SetContent(KeyInfo.KeyId.ToText());
+            copy.KeyInfo.KeyName.SetContent(KeyInfo.KeyName.ToText());
+            copy.KeyInfo.KeyValue.SetContent(KeyInfo.KeyValue.ToText());
+            copy.KeyInfo.X509Data.SetContent(KeyInfo.X509Data.ToText());
+            copy.KeyInfo.RetrievalType.SetContent(KeyInfo.RetrievalType.ToText());
+            copy.KeyInfo.RetrievalUri.SetContent(KeyInfo.RetrievalUri.ToText());
+            copy.KeyInfo.Transforms.SetContent(KeyInfo.Transforms.ToText());
+            copy.KeyInfo.CachedKeyInfo.SetContent(KeyInfo.CachedKeyInfo.ToText());
+            copy.KeyInfo.ExtraXml.SetContent(KeyInfo.ExtraXml.ToText());
             copy.KeyInfo.IsValid = KeyInfo.IsValid;
             return copy;
         }

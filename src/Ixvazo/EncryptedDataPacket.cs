@@ -26,13 +26,13 @@ namespace Ixvazo
 		public byte[] GetBody()
 		{
 			this.EnsureParsed();
-			return encryptedData.I();
+			return encryptedData.ToByteArray();
 		}
 
 		public int GetBodyLength()
 		{
 			this.EnsureParsed();
-			return encryptedData.N();
+			return encryptedData.ByteCount();
 		}
 
 		public void InitDecryption(byte[] key, int keyOffset, int algorithm)
@@ -66,18 +66,18 @@ namespace Ixvazo
 				TextBuffer check = new TextBuffer();
 				byte[] decrypted = new byte[length];
 				cryptoTransform.TransformBlock(header, 0, length, decrypted, 0);
-				check.O(decrypted);
-				if (check.rC(prefixLength-3) != check.rC(prefixLength-1) || check.rC(prefixLength-4) != check.rC(prefixLength-2))
+				check.SetContent(decrypted);
+				if (check.GetCharAt(prefixLength-3) != check.GetCharAt(prefixLength-1) || check.GetCharAt(prefixLength-4) != check.GetCharAt(prefixLength-2))
 				{
 					throw new PgpException(130, "The key is invalid.");
 				}
 				cryptoTransform = cipher.CreateDecryptor(key, StringHelper.a(header, 2, blockSize));
-				prefixData.Q(header, length);
-				prefixData.ra(prefixLength);	/* Strip the preambule and the check bytes */
+				prefixData.SetContent(header, length);
+				prefixData.RemoveStart(prefixLength);	/* Strip the preambule and the check bytes */
 				if (this.IsNewFormat())
 				{
-					pendingData.rY(prefixData);
-					prefixData.B();
+					pendingData.SetContent(prefixData);
+					prefixData.ClearContent();
 				}
 			}
 			catch (System.Exception ex)
@@ -91,7 +91,7 @@ namespace Ixvazo
 			try
 			{
 				InitDecryption(key, keyOffset, algorithm);
-				output.O(cryptoTransform.TransformFinalBlock(((Packet)this).GetBody(), blockSize+2, ((Packet)this).GetBodyLength()-blockSize-2));
+				output.SetContent(cryptoTransform.TransformFinalBlock(((Packet)this).GetBody(), blockSize+2, ((Packet)this).GetBodyLength()-blockSize-2));
 			}
 			catch (System.Exception ex)
 			{
@@ -109,12 +109,12 @@ namespace Ixvazo
 				blockSize = PgpCryptoHelper.GetKeySize(cipher)/8;
 				TextBuffer prefix = new TextBuffer();
 				PgpCryptoHelper.AppendFingerprintAlgorithm(prefix, blockSize+2);
-				prefix.Y(prefix.N()-1, prefix.rC(prefix.N()-3));
-				prefix.Y(prefix.N()-2, prefix.rC(prefix.N()-4));
-				prefixData.rY(prefix);
+				prefix.SetCharAt(prefix.ByteCount()-1, prefix.GetCharAt(prefix.ByteCount()-3));
+				prefix.SetCharAt(prefix.ByteCount()-2, prefix.GetCharAt(prefix.ByteCount()-4));
+				prefixData.SetContent(prefix);
 				cryptoTransform = cipher.CreateEncryptor(key, (new byte[blockSize]));
-				encryptedData.O(cryptoTransform.TransformFinalBlock(prefixData.I(), 0, prefixData.N()));
-				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.a(encryptedData.I(), 2, blockSize));
+				encryptedData.SetContent(cryptoTransform.TransformFinalBlock(prefixData.ToByteArray(), 0, prefixData.ByteCount()));
+				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.a(encryptedData.ToByteArray(), 2, blockSize));
 			}
 			catch (System.Exception ex)
 			{
@@ -127,7 +127,7 @@ namespace Ixvazo
 			try
 			{
 				InitEncryption(key, keyOffset, algorithm);
-				encryptedData.K(cryptoTransform.TransformFinalBlock(data, 0, length));
+				encryptedData.AddBytes(cryptoTransform.TransformFinalBlock(data, 0, length));
 			}
 			catch (System.Exception ex)
 			{
@@ -149,25 +149,25 @@ namespace Ixvazo
 			}
 			if (read > 0)
 			{
-				pendingData.E(chunk, read);
+				pendingData.AddBytes(chunk, read);
 			}
-			if (pendingData.N() > 0)
+			if (pendingData.ByteCount() > 0)
 			{
 				try
 				{
-					int blockBytes = pendingData.N()/blockSize*blockSize;
+					int blockBytes = pendingData.ByteCount()/blockSize*blockSize;
 					TextBuffer plain = new TextBuffer();
 					if (lastChunk && blockBytes + base.bufferCount < 131072)
 					{
-						plain.O(cryptoTransform.TransformFinalBlock(pendingData.I(), 0, pendingData.N()));
-						pendingData.B();
-						PgpCryptoHelper.TransformBytes(plain.I(), 0, buffer, base.bufferCount, plain.N());
-						base.bufferCount += plain.N();
+						plain.SetContent(cryptoTransform.TransformFinalBlock(pendingData.ToByteArray(), 0, pendingData.ByteCount()));
+						pendingData.ClearContent();
+						PgpCryptoHelper.TransformBytes(plain.ToByteArray(), 0, buffer, base.bufferCount, plain.ByteCount());
+						base.bufferCount += plain.ByteCount();
 					}
 					else
 					{
-						cryptoTransform.TransformBlock(pendingData.I(), 0, blockBytes, buffer, base.bufferCount);
-						pendingData.ra(blockBytes);
+						cryptoTransform.TransformBlock(pendingData.ToByteArray(), 0, blockBytes, buffer, base.bufferCount);
+						pendingData.RemoveStart(blockBytes);
 						base.bufferCount += blockBytes;
 					}
 				}
@@ -180,9 +180,9 @@ namespace Ixvazo
 
 		protected internal override void FlushBuffer()
 		{
-			if (prefixData.N() > 0)
+			if (prefixData.ByteCount() > 0)
 			{
-				prefixData.B();
+				prefixData.ClearContent();
 			}
 			int blockBytes = base.bufferCount/blockSize*blockSize;
 			if (blockBytes > 0)
@@ -210,50 +210,50 @@ namespace Ixvazo
 				TextBuffer plain = new TextBuffer();
 				if (base.bufferCount > 0)
 				{
-					plain.E(buffer, base.bufferCount);
+					plain.AddBytes(buffer, base.bufferCount);
 				}
-				encrypted.O(cryptoTransform.TransformFinalBlock(plain.I(), 0, plain.N()));
+				encrypted.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
 			}
 			catch (System.Exception ex)
 			{
 				throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
 			}
-			WritePayload(encrypted.I(), encrypted.N());
+			WritePayload(encrypted.ToByteArray(), encrypted.ByteCount());
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
-			if (!GetTag() && encryptedData.N() <= 0)
+			if (!GetTag() && encryptedData.ByteCount() <= 0)
 			{
 				throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
 			}
-			output.E(encryptedData.I(), encryptedData.N());
+			output.AddBytes(encryptedData.ToByteArray(), encryptedData.ByteCount());
 		}
 
 		protected internal override void ReadBody()
 		{
-			encryptedData.B();
+			encryptedData.ClearContent();
 			CopyOctets(encryptedData, -1);
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\tEncrypted Data: ");
+			textBuffer.Add("\r\n\tEncrypted Data: ");
 			if (this.IsNewFormat() || this.GetTag())
 			{
-				textBuffer.r("[Dynamic Data]");
+				textBuffer.Add("[Dynamic Data]");
 				if (this.IsNewFormat())
 				{
-					textBuffer.r(", len = ");
-					textBuffer.X(base.GetBody());
+					textBuffer.Add(", len = ");
+					textBuffer.AddInt(base.GetBody());
 				}
 			}
 			else
 			{
 				PgpCryptoHelper.AppendHexEncoded(((Packet)this).GetBody(), ((Packet)this).GetBodyLength(), textBuffer);
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

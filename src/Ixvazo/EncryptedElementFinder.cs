@@ -51,8 +51,8 @@ namespace Ixvazo
         public void FindEncryptedElements(ValueStack dataElements, ValueStack keyElements)
         {
             ParseLong("Finding all <EncryptedData> and <EncryptedKey> elements.");
-            dataBuffer.B();
-            keyBuffer.B();
+            dataBuffer.ClearContent();
+            keyBuffer.ClearContent();
             encryptedDataElements.Clear();
             encryptedKeyElements.Clear();
             inEncryptedData = false;
@@ -97,21 +97,21 @@ namespace Ixvazo
                 if (IsMatch(localName, "EncryptedData", XmlEncNamespace))
                 {
                     inEncryptedData = false;
-                    dataBuffer.r(text);
-                    encryptedDataElements.PushString(dataBuffer.H());
-                    dataBuffer.B();
+                    dataBuffer.Add(text);
+                    encryptedDataElements.PushString(dataBuffer.ToText());
+                    dataBuffer.ClearContent();
                     return;
                 }
 
                 if (IsMatch(localName, "EncryptedKey", XmlEncNamespace))
                 {
                     inEncryptedKey = false;
-                    keyBuffer.r(text);
-                    encryptedKeyElements.PushString(keyBuffer.H());
-                    keyBuffer.B();
+                    keyBuffer.Add(text);
+                    encryptedKeyElements.PushString(keyBuffer.ToText());
+                    keyBuffer.ClearContent();
                     if (inEncryptedData)
                     {
-                        dataBuffer.r(text);
+                        dataBuffer.Add(text);
                     }
 
                     return;
@@ -125,16 +125,16 @@ namespace Ixvazo
                 if (isData)
                 {
                     inEncryptedData = true;
-                    dataBuffer.r(text);
+                    dataBuffer.Add(text);
                 }
 
                 if (isKey)
                 {
                     inEncryptedKey = true;
-                    keyBuffer.r(text);
+                    keyBuffer.Add(text);
                     if (inEncryptedData)
                     {
-                        dataBuffer.r(text);
+                        dataBuffer.Add(text);
                     }
                 }
 
@@ -149,12 +149,12 @@ namespace Ixvazo
             bool isCipherValue = inEncryptedData && !inEncryptedKey && eventType == 0 && IsMatch(currentName, "CipherValue", XmlEncNamespace);
             if (inEncryptedData && !isCipherValue)
             {
-                dataBuffer.r(text);
+                dataBuffer.Add(text);
             }
 
             if (inEncryptedKey)
             {
-                keyBuffer.r(text);
+                keyBuffer.Add(text);
             }
         }
     }

@@ -38,8 +38,8 @@ internal sealed class EntryFilterSink : ListingForwarder, IStreamSender, IDataWr
 		if ((base.Target != null) && !this.bucketManager.Deleting)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.m(this.bucketManager.GetNamePrefix());
-			if (prefix.rr(fileName))
+			prefix.SetContent(this.bucketManager.GetNamePrefix());
+			if (prefix.EqualTo(fileName))
 			{
 				return;
 			}
@@ -52,9 +52,9 @@ internal sealed class EntryFilterSink : ListingForwarder, IStreamSender, IDataWr
 				fileName = StringHelper.kD(fileName, 0, fileName.Length - 1);
 			}
 
-			if ((prefix.N() > 0) && fileName.StartsWith(prefix.H(), System.StringComparison.Ordinal))
+			if ((prefix.ByteCount() > 0) && fileName.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				fileName = StringHelper.DO(fileName, prefix.N());
+				fileName = StringHelper.DO(fileName, prefix.ByteCount());
 			}
 
 			// Upload times are given as Unix time and turned into text; 0 gives an empty string.

@@ -70,16 +70,16 @@ namespace Ixvazo
             alternateRecipientCert = alternateRecipientCertValue;
             randomKeyOnFailure = true;
             fallbackKeyUsed = false;
-            DictionaryHelper.H(subjectOidNames, "1.2.840.113549.1.9.1", "E");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.3", "CN");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.6", "C");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.7", "L");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.8", "S");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.9", "STREET");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.10", "O");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.11", "OU");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.12", "T");
-            DictionaryHelper.H(subjectOidNames, "2.5.4.17", "PostalCode");
+            DictionaryHelper.SetValue(subjectOidNames, "1.2.840.113549.1.9.1", "E");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.3", "CN");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.6", "C");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.7", "L");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.8", "S");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.9", "STREET");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.10", "O");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.11", "OU");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.12", "T");
+            DictionaryHelper.SetValue(subjectOidNames, "2.5.4.17", "PostalCode");
             if (certificate == null || !certificate.HasPrivateKey())
             {
                 throw new PgpException(ErrorCodes.ErrorCode222, "No digital id was specified.");
@@ -167,13 +167,13 @@ namespace Ixvazo
             {
                 if (detectionBuffer != null)
                 {
-                    detectionBuffer.I(data, offset, offset + count);
-                    if (detectionBuffer.a() < DetectionLength)
+                    detectionBuffer.AppendBetween(data, offset, offset + count);
+                    if (detectionBuffer.GetLength() < DetectionLength)
                     {
                         return 0;
                     }
 
-                    data = detectionBuffer.r();
+                    data = detectionBuffer.CopyContents();
                     offset = 0;
                     count = data.Length;
                     detectionBuffer = null;
@@ -632,9 +632,9 @@ namespace Ixvazo
                 ProcessInput(block, 0, block.Length);
             }
 
-            if (detectBase64 && detectionBuffer != null && detectionBuffer.a() > 0)
+            if (detectBase64 && detectionBuffer != null && detectionBuffer.GetLength() > 0)
             {
-                byte[] detected = detectionBuffer.r();
+                byte[] detected = detectionBuffer.CopyContents();
                 detectionBuffer = null;
                 ProcessInput(detected, 0, detected.Length);
             }
@@ -667,18 +667,18 @@ namespace Ixvazo
 
         private void DecryptBlocks(byte[] array, int offset, int count)
         {
-            blockBuffer.H();
-            blockBuffer.I(pendingBlock, 0, pendingBlockLength);
-            blockBuffer.I(array, offset, offset + count);
-            pendingBlockLength = blockBuffer.a() % decryptor.InputBlockSize;
+            blockBuffer.ClearContent();
+            blockBuffer.AppendBetween(pendingBlock, 0, pendingBlockLength);
+            blockBuffer.AppendBetween(array, offset, offset + count);
+            pendingBlockLength = blockBuffer.GetLength() % decryptor.InputBlockSize;
             pendingBlockLength = ((pendingBlockLength > 0) ? pendingBlockLength : decryptor.InputBlockSize);
-            int length = blockBuffer.a() - pendingBlockLength;
-            SystemUtils.CopyElements(blockBuffer.r(), length, pendingBlock, 0, pendingBlockLength);
+            int length = blockBuffer.GetLength() - pendingBlockLength;
+            SystemUtils.CopyElements(blockBuffer.CopyContents(), length, pendingBlock, 0, pendingBlockLength);
             byte[] output = new byte[length];
             int written = 0;
             try
             {
-                written = decryptor.TransformBlock(blockBuffer.r(), 0, length, output, 0);
+                written = decryptor.TransformBlock(blockBuffer.CopyContents(), 0, length, output, 0);
             }
             catch (Exception ex)
             {

@@ -25,51 +25,51 @@ namespace Ixvazo
 		public ExchangeIdentity(string first, string second, string third, string fourth)
 		{
 
-			firstPart.m(first);
-			secondPart.m(second);
-			thirdPart.m(third);
-			fourthPart.m(fourth);
+			firstPart.SetContent(first);
+			secondPart.SetContent(second);
+			thirdPart.SetContent(third);
+			fourthPart.SetContent(fourth);
 		}
 
 
 		public string GetFirstPart()
 		{
-			return firstPart.H();
+			return firstPart.ToText();
 		}
 
 		public void SetFirstPart(string value)
 		{
-			firstPart.m(value);
+			firstPart.SetContent(value);
 		}
 
 		public string GetSecondPart()
 		{
-			return secondPart.H();
+			return secondPart.ToText();
 		}
 
 		public void SetSecondPart(string value)
 		{
-			secondPart.m(value);
+			secondPart.SetContent(value);
 		}
 
 		public string GetThirdPart()
 		{
-			return thirdPart.H();
+			return thirdPart.ToText();
 		}
 
 		public void SetThirdPart(string value)
 		{
-			thirdPart.m(value);
+			thirdPart.SetContent(value);
 		}
 
 		public string GetFourthPart()
 		{
-			return fourthPart.H();
+			return fourthPart.ToText();
 		}
 
 		public void SetFourthPart(string value)
 		{
-			fourthPart.m(value);
+			fourthPart.SetContent(value);
 		}
 
 		/// <summary>

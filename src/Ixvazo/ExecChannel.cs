@@ -327,7 +327,7 @@ namespace Ixvazo
       }
 
       // Releases the channel handle.
-      DictionaryHelper.w(ChannelHandle);
+      DictionaryHelper.NotifyAll(ChannelHandle);
 
       // Resets all the internal variables of the channel instance.
       ((SessionChannel)this).Reset();

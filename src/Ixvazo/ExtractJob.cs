@@ -117,9 +117,9 @@ namespace Ixvazo
                 }
                 // Coders and size lists are copied in reverse because they are stored
                 // last-to-first.
-                for (int coderIndex = folder.Coders.a() - 1; coderIndex >= 0; coderIndex--)
+                for (int coderIndex = folder.Coders.GetCount() - 1; coderIndex >= 0; coderIndex--)
                 {
-                    newFolder.Coders.H(folder.Coders.a(coderIndex));
+                    newFolder.Coders.Add(folder.Coders.Get(coderIndex));
                 }
                 newFolder.BindPairs.AddRange(folder.BindPairs);
                 // Any removed or replaced entry forces the block to be unpacked and packed again;
@@ -140,9 +140,9 @@ namespace Ixvazo
                     // Nothing is packed when the new block ends up empty.
                     if (repacked.GetReadLength() != 0)
                     {
-                        for (int i = 0; i < newFolder.Coders.a(); i++)
+                        for (int i = 0; i < newFolder.Coders.GetCount(); i++)
                         {
-                            CoderBase coder = CoderBase.Create(newFolder.Coders.a(i), true);
+                            CoderBase coder = CoderBase.Create(newFolder.Coders.Get(i), true);
                             newFolder.Methods.AddItem(coder);
                             if (!(coder is AesCoder))
                             {

@@ -28,31 +28,31 @@ internal sealed class FieldDescriptor : ICloneable
 	/// </summary>
 	public FieldDescriptor(string name, string value, bool readOnly, long size, string description)
 	{
-		this.name.m(name);
-		this.value.m(value);
+		this.name.SetContent(name);
+		this.value.SetContent(value);
 		this.readOnly = readOnly;
 		this.size = size;
-		this.description.m(description);
+		this.description.SetContent(description);
 	}
 
 	public string GetName()
 	{
-		return name.H();
+		return name.ToText();
 	}
 
 	public void SetName(string text)
 	{
-		name.m(text);
+		name.SetContent(text);
 	}
 
 	public string GetValue()
 	{
-		return value.H();
+		return value.ToText();
 	}
 
 	public void SetValue(string text)
 	{
-		value.m(text);
+		value.SetContent(text);
 	}
 
 	public long GetSize()
@@ -77,12 +77,12 @@ internal sealed class FieldDescriptor : ICloneable
 
 	public string GetDescription()
 	{
-		return description.H();
+		return description.ToText();
 	}
 
 	public void SetDescription(string text)
 	{
-		description.m(text);
+		description.SetContent(text);
 	}
 
 	/// <summary>
@@ -91,9 +91,9 @@ internal sealed class FieldDescriptor : ICloneable
 	public object Clone()
 	{
 		FieldDescriptor copy = (FieldDescriptor)MemberwiseClone();
-		copy.name = new TextBuffer(name.I());
-		copy.value = new TextBuffer(value.I());
-		copy.description = new TextBuffer(description.I());
+		copy.name = new TextBuffer(name.ToByteArray());
+		copy.value = new TextBuffer(value.ToByteArray());
+		copy.description = new TextBuffer(description.ToByteArray());
 		return copy;
 	}
 }

@@ -129,9 +129,9 @@ internal sealed class FileAccessor
             {
                 break;
             }
-            line.ba((byte)current);
+            line.AddByte((byte)current);
         }
-        return StringHelper.wx(line.r());
+        return StringHelper.wx(line.CopyContents());
     }
     public byte ReadRequiredByte()
     {

@@ -53,12 +53,12 @@ namespace Ixvazo
 			replication = 0;
 			length = 0L;
 			fileType = 0;
-			group.B();
-			pathSuffix.B();
-			owner.B();
-			fullPath.B();
-			permission.B();
-			symlink.B();
+			group.ClearContent();
+			pathSuffix.ClearContent();
+			owner.ClearContent();
+			fullPath.ClearContent();
+			permission.ClearContent();
+			symlink.ClearContent();
 		} // Reset
 
 		#region +++ Attribute Accessors +++
@@ -95,12 +95,12 @@ namespace Ixvazo
 
 		public string GetGroup()
 		{
-			return group.H();
+			return group.ToText();
 		}
 
 		public void SetGroup(string val)
 		{
-			group.m(val);
+			group.SetContent(val);
 		}
 
 		public long GetModificationTime()
@@ -115,32 +115,32 @@ namespace Ixvazo
 
 		public string GetPathSuffix()
 		{
-			return pathSuffix.H();
+			return pathSuffix.ToText();
 		}
 
 		public void SetPathSuffix(string name)
 		{
-			pathSuffix.m(name);
+			pathSuffix.SetContent(name);
 		}
 
 		public string GetOwner()
 		{
-			return owner.H();
+			return owner.ToText();
 		}
 
 		public void SetOwner(string val)
 		{
-			owner.m(val);
+			owner.SetContent(val);
 		}
 
 		public string GetFullPath()
 		{
-			return fullPath.H();
+			return fullPath.ToText();
 		}
 
 		public void SetFullPath(string val)
 		{
-			fullPath.m(val);
+			fullPath.SetContent(val);
 		}
 
 		/// <summary>
@@ -151,23 +151,23 @@ namespace Ixvazo
 		{
 			// With no suffix, the full path is left unchanged. This keeps the path set by
 			// FetchFileStatus.
-			if (pathSuffix.N() == 0)
+			if (pathSuffix.ByteCount() == 0)
 			{
 				return;
 			}
 
-			fullPath.m(val);
-			fullPath.r(pathSuffix.H());
+			fullPath.SetContent(val);
+			fullPath.Add(pathSuffix.ToText());
 		}
 
 		public string GetPermission()
 		{
-			return permission.H();
+			return permission.ToText();
 		}
 
 		public void SetPermission(string val)
 		{
-			permission.m(val);
+			permission.SetContent(val);
 		}
 
 		public int GetReplication()
@@ -192,12 +192,12 @@ namespace Ixvazo
 
 		public string GetSymlink()
 		{
-			return symlink.H();
+			return symlink.ToText();
 		}
 
 		public void SetSymlink(string val)
 		{
-			symlink.m(val);
+			symlink.SetContent(val);
 		}
 
 		/// <summary>

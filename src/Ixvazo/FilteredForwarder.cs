@@ -44,10 +44,10 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			TextBuffer prefix = new TextBuffer();
 			// The client's prefix is read through GetEncodingType. Calling this before SetFilter
 			// throws, because s3Client is null.
-			prefix.m(s3Client.GetEncodingType());
+			prefix.SetContent(s3Client.GetEncodingType());
 			// The entry equal to the listed prefix itself is the folder being listed, so it is
 			// skipped.
-			if (prefix.rr(key))
+			if (prefix.EqualTo(key))
 			{
 				return;
 			}
@@ -60,9 +60,9 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 				key = StringHelper.kD(key, 0, key.Length - 1);
 			}
 
-			if ((prefix.N() > 0) && key.StartsWith(prefix.H(), System.StringComparison.Ordinal))
+			if ((prefix.ByteCount() > 0) && key.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				key = StringHelper.DO(key, prefix.N());
+				key = StringHelper.DO(key, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(key, isFolder, size, lastModified, "");
@@ -78,8 +78,8 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 		if (base.Target != null)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.m(s3Client.GetEncodingType());
-			if (prefix.rr(folder))
+			prefix.SetContent(s3Client.GetEncodingType());
+			if (prefix.EqualTo(folder))
 			{
 				return;
 			}
@@ -90,9 +90,9 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 				folder = StringHelper.kD(folder, 0, folder.Length - 1);
 			}
 
-			if ((prefix.N() > 0) && folder.StartsWith(prefix.H(), System.StringComparison.Ordinal))
+			if ((prefix.ByteCount() > 0) && folder.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				folder = StringHelper.DO(folder, prefix.N());
+				folder = StringHelper.DO(folder, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(folder, isFolder, 0L, "", "");

@@ -16,9 +16,9 @@ namespace Ixvazo
         internal int GetTotalInStreamCount()
         {
             int count = 0;
-            for (int index = 0; index < this.Coders.a(); index++)
+            for (int index = 0; index < this.Coders.GetCount(); index++)
             {
-                count += this.Coders.a(index).NumOutStreams;
+                count += this.Coders.Get(index).NumOutStreams;
             }
             return count;
         }
@@ -61,12 +61,12 @@ namespace Ixvazo
         }
         internal bool IsAesEncrypted()
         {
-            if (this.Coders != null && this.Coders.a() > 0)
+            if (this.Coders != null && this.Coders.GetCount() > 0)
             {
-                int count = this.Coders.a();
+                int count = this.Coders.GetCount();
                 for (int index = 0; index < count; index++)
                 {
-                    if (this.Coders.a(index).MethodId == 116459265L)
+                    if (this.Coders.Get(index).MethodId == 116459265L)
                     {
                         return true;
                     }

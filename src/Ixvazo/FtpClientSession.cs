@@ -260,9 +260,9 @@ namespace Ixvazo {
                 return "";
             }
             TextBuffer buffer = new TextBuffer();
-            buffer.m(text);
-            buffer.Z();
-            return buffer.H();
+            buffer.SetContent(text);
+            buffer.DecodeUrl();
+            return buffer.ToText();
         }
 
         // Parses the Url for component values.
@@ -1562,7 +1562,7 @@ namespace Ixvazo {
                 base.WaitForTimeout(milliseconds);
             }
             finally {
-                if (DictionaryHelper.X() == ActiveThread && !deferredEvents.IsIdle()) {
+                if (DictionaryHelper.RunningThread() == ActiveThread && !deferredEvents.IsIdle()) {
                     deferredEvents.Execute();
                 }
             }
@@ -1571,11 +1571,11 @@ namespace Ixvazo {
         private void WaitForSynchronizedEvents() {
             // wait until the deferred event has been fired before continuing.
             lock (SyncLock) {
-                DictionaryHelper.w(SyncLock);
+                DictionaryHelper.NotifyAll(SyncLock);
                 while (!deferredEvents.IsIdle()) {
-                    DictionaryHelper.H(SyncLock, 20);
+                    DictionaryHelper.TimedWait(SyncLock, 20);
                 }
-                DictionaryHelper.w(SyncLock);
+                DictionaryHelper.NotifyAll(SyncLock);
             }
         }
 
@@ -1774,13 +1774,13 @@ namespace Ixvazo {
                         dataChannel.r(false, false);
                     }
                     if (waitForCompletion) {
-                        DictionaryHelper.w(SyncLock);
+                        DictionaryHelper.NotifyAll(SyncLock);
                         SyndicationDate deadline = new SyndicationDate().AddMilliseconds(TimeoutSeconds > 0 ? TimeoutSeconds * TimeoutInMilliseconds : 10000);
                         while (this.currentAction != 0) {
                             if (deadline.CompareTo2(SyndicationDate.CreateNow()) < 0) {
                                 throw new PgpException(201, "Timeout.");
                             }
-                            DictionaryHelper.H(SyncLock, 20);
+                            DictionaryHelper.TimedWait(SyncLock, 20);
                         }
                     }
                     if (abortSent) {
@@ -2354,7 +2354,7 @@ namespace Ixvazo {
         }
 
         public override void ForwardLimit(int value) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleGb(value);
                 WaitForSynchronizedEvents();
@@ -2366,7 +2366,7 @@ namespace Ixvazo {
         }
 
         public override void OnDataBlock(int index, long position, byte[] data) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleWrite(index, position, data);
                 WaitForSynchronizedEvents();
@@ -2378,7 +2378,7 @@ namespace Ixvazo {
         }
 
         public override void ForwardCount(int value) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleFlush(value);
                 WaitForSynchronizedEvents();
@@ -2403,7 +2403,7 @@ namespace Ixvazo {
 
         // Stores a directory entry and forwards it to the notifier.
         public void AddDirEntry(string line, string name, bool isDirectory, long size, string modified) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleSend(line, name, isDirectory, size, modified);
                 WaitForSynchronizedEvents();

@@ -45,7 +45,7 @@ namespace Ixvazo {
 			// Reads up to 500 non-zero bytes. Running out of input (-1) or reaching the limit
 			// throws, so names and comments are capped at 500 bytes.
 			while ((value = BaseStream.os ()) > 0 && count++ < 500) {
-				bytes.ba ((byte) (value & 255));
+				bytes.AddByte ((byte) (value & 255));
 			}
 			// The terminating zero is counted only when one was read.
 			Position += count + ((value > 0) ? 0 : 1);
@@ -53,9 +53,9 @@ namespace Ixvazo {
 				throw new PgpException (102, "File name unreadable.");
 			}
 			if (!StringHelper.Ht (encoding)) {
-				return StringHelper.Di (bytes.r (), encoding);
+				return StringHelper.Di (bytes.CopyContents (), encoding);
 			}
-			return StringHelper.wx (bytes.r ());
+			return StringHelper.wx (bytes.CopyContents ());
 		}
 
 		public bool HasMoreData () {

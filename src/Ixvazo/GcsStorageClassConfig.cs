@@ -111,13 +111,13 @@ namespace Ixvazo
 		/// </summary>
 		private int GetStorageClass()
 		{
-			if (StorageClass.rr(MultiRegionalName))
+			if (StorageClass.EqualTo(MultiRegionalName))
 				return StorageClassMultiRegional;
-			if (StorageClass.rr(RegionalName))
+			if (StorageClass.EqualTo(RegionalName))
 				return StorageClassRegional;
-			if (StorageClass.rr(NearlineName))
+			if (StorageClass.EqualTo(NearlineName))
 				return StorageClassNearline;
-			if (StorageClass.rr(ColdlineName))
+			if (StorageClass.EqualTo(ColdlineName))
 				return StorageClassColdline;
 			return StorageClassStandard;
 		} // GetStorageClass
@@ -132,23 +132,23 @@ namespace Ixvazo
 			{
 				
 				case StorageClassMultiRegional: 
-					StorageClass.m(MultiRegionalName);
+					StorageClass.SetContent(MultiRegionalName);
 					break;
 				
 				case StorageClassRegional: 
-					StorageClass.m(RegionalName);
+					StorageClass.SetContent(RegionalName);
 					break;
 				
 				case StorageClassNearline: 
-					StorageClass.m(NearlineName);
+					StorageClass.SetContent(NearlineName);
 					break;
 				
 				case StorageClassColdline:
-					StorageClass.m(ColdlineName);
+					StorageClass.SetContent(ColdlineName);
 					break;
 				
 				default: 
-					StorageClass.B();
+					StorageClass.ClearContent();
 					break;
 				
 			}

@@ -1132,10 +1132,10 @@ namespace Ixvazo
 				TextAccumulator contentTypeHeader = HeaderBlock.FindHeader(fle, "content-type");
 				if (contentTypeHeader != null)
 				{
-					ByteBuffer2 buffer = new ByteBuffer2().j(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
-					buffer.O(SecurityProvider.CrLfBytes).O(SecurityProvider.CrLfBytes);
-					buffer.O(ResponseBytes);
-					ResponseBytes = buffer.r();
+					ByteBuffer2 buffer = new ByteBuffer2().Add(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
+					buffer.AddBytes(SecurityProvider.CrLfBytes).AddBytes(SecurityProvider.CrLfBytes);
+					buffer.AddBytes(ResponseBytes);
+					ResponseBytes = buffer.CopyContents();
 					contentTypeHeader.SetContent("text/plain");
 					ResponseText = HeaderBlock.Serialize(fle);
 				}

@@ -561,7 +561,7 @@ namespace Ixvazo
                         logger.WriteBytes(".log", SentHeaderBytes);
                     }
                     if (requestCapture != null)
-                        requestCapture.O(SentHeaderBytes);
+                        requestCapture.AddBytes(SentHeaderBytes);
                 }
                 catch (Exception)
                 { }
@@ -606,9 +606,9 @@ namespace Ixvazo
         {
             if (responseCapture != null)
             {
-                responseCapture.O(pData);
+                responseCapture.AddBytes(pData);
                 if (eof)
-                    responseCapture.O(GetRawSocketData());
+                    responseCapture.AddBytes(GetRawSocketData());
             }
             if (!extractResponse && HasLogOption(LogStatus))
             {
@@ -628,7 +628,7 @@ namespace Ixvazo
         public override void OnBytesWritten(int statusCode, byte[] pData)
         {
             if (requestCapture != null)
-                requestCapture.O(pData);
+                requestCapture.AddBytes(pData);
             if (HasLogOption(LogStatus))
             {
                 try
@@ -782,9 +782,9 @@ namespace Ixvazo
                     lobjStrmRd = new FileInputStream(ediDocument.GetEncodingName());
 
                 while ((bytesRead = lobjStrmRd.qk(hlByte)) > 0)
-                    oData.I(hlByte, 0, bytesRead);
+                    oData.AppendBetween(hlByte, 0, bytesRead);
 
-                ediDocument.SetContent(oData.r());
+                ediDocument.SetContent(oData.CopyContents());
                 // The stream is closed when it was opened here from the file name.
                 if (ediDocument.GetInputSource() == null || closeStreamAfterTransfer)
                     lobjStrmRd.ou();
@@ -991,10 +991,10 @@ namespace Ixvazo
             if (contentTypeInReceiptPayload)
             {
                 ByteBuffer2 variant = new ByteBuffer2(payloadBytes);
-                int pos = variant.bN(SecurityProvider.DoubleCrLfBytes);
+                int pos = variant.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
                 while (pos > 0)
                 {
-                    string headerLine = variant.kj(0, pos);
+                    string headerLine = variant.GetText(0, pos);
                     string headerName = HeaderBlock.ExtractName(headerLine);
                     headerName = headerName.ToLower(CultureInfo.InvariantCulture);
 
@@ -1011,12 +1011,12 @@ namespace Ixvazo
                             headersList.Add(new TextAccumulator(headerName, c));
                         receiptContentType = HeaderBlock.Serialize(headersList);
 
-                        payloadBytes = variant.bO(pos + SecurityProvider.DoubleCrLfBytes.Length);
+                        payloadBytes = variant.SliceFrom(pos + SecurityProvider.DoubleCrLfBytes.Length);
                         break;
                     }
 
-                    variant = new ByteBuffer2(variant.bO(pos + SecurityProvider.DoubleCrLfBytes.Length));
-                    pos = variant.bN(SecurityProvider.DoubleCrLfBytes);
+                    variant = new ByteBuffer2(variant.SliceFrom(pos + SecurityProvider.DoubleCrLfBytes.Length));
+                    pos = variant.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
                 }
             }
 
@@ -1062,7 +1062,7 @@ namespace Ixvazo
 
             // After this the payload holds the headers followed by the body, and that is what
             // GetPayloadBytes returns.
-            byte[] hlend = new ByteBuffer2().O(StringHelper.wR(CE)).O(payloadBytes).r();
+            byte[] hlend = new ByteBuffer2().AddBytes(StringHelper.wR(CE)).AddBytes(payloadBytes).CopyContents();
             payloadBytes = hlend;
 
             requestStatus = GetParameterValue(payField, "request-status");
@@ -1184,7 +1184,7 @@ namespace Ixvazo
                 int bytesRead = input.qk(buffer);
                 while (bytesRead > 0)
                 {
-                    fileData.I(buffer, 0, bytesRead);
+                    fileData.AppendBetween(buffer, 0, bytesRead);
                     bytesRead = input.qk(buffer);
                 }
             }
@@ -1210,11 +1210,11 @@ namespace Ixvazo
                 }
             }
 
-            int separator = fileData.bN(SecurityProvider.DoubleCrLfBytes);
+            int separator = fileData.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
             if (separator >= 0)
             {
-                receiptContentType = StringHelper.wq(fileData.V(0, separator));
-                payloadBytes = fileData.bO(separator + SecurityProvider.DoubleCrLfBytes.Length);
+                receiptContentType = StringHelper.wq(fileData.CopyRange(0, separator));
+                payloadBytes = fileData.SliceFrom(separator + SecurityProvider.DoubleCrLfBytes.Length);
                 return;
             }
             throw new PgpException(305, "Cannot find headers separator(CRLFCRLF) of Receipt file.");

@@ -63,12 +63,12 @@ namespace Ixvazo
 
 		public string GetFilePath()
 		{
-			return inputFile.H();
+			return inputFile.ToText();
 		}
 
 		public void SetFilePath(string path)
 		{
-			inputFile.m(path);
+			inputFile.SetContent(path);
 		}
 
 		public new byte[] GetSyncLock()
@@ -100,7 +100,7 @@ namespace Ixvazo
 
 		public byte[] GetFinalResult()
 		{
-			return result.I();
+			return result.ToByteArray();
 		}
 
 		public void ResetHash()
@@ -109,10 +109,10 @@ namespace Ixvazo
 			rawOutput = true;
 			closeInputStreamAfterProcessing = true;
 			dataSource = null;
-			inputFile.B();
+			inputFile.ClearContent();
 			inputBytes.ClearContent();
 			key.ClearContent();
-			result.B();
+			result.ClearContent();
 			running = null;
 		}
 
@@ -144,7 +144,7 @@ namespace Ixvazo
 			{
 				if (source == null)
 				{
-					source = inputFile.N() > 0 ? new FileInputStream(inputFile.H()) : new ByteArrayDataSource(inputBytes.GetBytes());
+					source = inputFile.ByteCount() > 0 ? new FileInputStream(inputFile.ToText()) : new ByteArrayDataSource(inputBytes.GetBytes());
 				}
 				try
 				{
@@ -210,7 +210,7 @@ namespace Ixvazo
 				running.TransformFinalBlock(data, 0, data.Length);
 				SetResult(running.Hash);
 				running = null;
-				return result.I();
+				return result.ToByteArray();
 			}
 			catch (CryptoException2 e)
 			{
@@ -243,7 +243,7 @@ namespace Ixvazo
 
 		private void SetResult(byte[] digest)
 		{
-			result.O(rawOutput ? StringHelper.P(StringHelper.CodeHex, digest, false) : digest);
+			result.SetContent(rawOutput ? StringHelper.P(StringHelper.CodeHex, digest, false) : digest);
 		}
 
 		private void ReportBytes(long count)

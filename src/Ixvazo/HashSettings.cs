@@ -50,23 +50,23 @@ namespace Ixvazo
 			this.algorithmIndex = 0;
 			this.sizeBytes = 0L;
 			this.priority = 0;
-			this.name.B();
-			this.value.B();
-			this.salt.B();
-			this.label.B();
-			this.key.B();
-			this.tag.B();
-			this.notes.B();
-			this.path.B();
-			this.source.B();
-			this.digest.B();
-			this.prefix.B();
-			this.suffix.B();
-			this.checksumText.B();
-			this.hash.B();
-			this.primary.B();
-			this.secondary.B();
-			this.tertiary.B();
+			this.name.ClearContent();
+			this.value.ClearContent();
+			this.salt.ClearContent();
+			this.label.ClearContent();
+			this.key.ClearContent();
+			this.tag.ClearContent();
+			this.notes.ClearContent();
+			this.path.ClearContent();
+			this.source.ClearContent();
+			this.digest.ClearContent();
+			this.prefix.ClearContent();
+			this.suffix.ClearContent();
+			this.checksumText.ClearContent();
+			this.hash.ClearContent();
+			this.primary.ClearContent();
+			this.secondary.ClearContent();
+			this.tertiary.ClearContent();
 		}
 		public int GetVersion()
 		{
@@ -78,35 +78,35 @@ namespace Ixvazo
 		}
 		public string GetName()
 		{
-			return this.name.H();
+			return this.name.ToText();
 		}
 		public void SetName(string b)
 		{
-			this.name.m(b);
+			this.name.SetContent(b);
 		}
 		public string GetValue()
 		{
-			return this.value.H();
+			return this.value.ToText();
 		}
 		public void SetValue(string b)
 		{
-			this.value.m(b);
+			this.value.SetContent(b);
 		}
 		public string GetSalt()
 		{
-			return this.salt.H();
+			return this.salt.ToText();
 		}
 		public void SetSalt(string b)
 		{
-			this.salt.m(b);
+			this.salt.SetContent(b);
 		}
 		public string GetLabel()
 		{
-			return this.label.H();
+			return this.label.ToText();
 		}
 		public void SetLabel(string b)
 		{
-			this.label.m(b);
+			this.label.SetContent(b);
 		}
 		public bool IsEnabled()
 		{
@@ -118,27 +118,27 @@ namespace Ixvazo
 		}
 		public string GetKey()
 		{
-			return this.key.H();
+			return this.key.ToText();
 		}
 		public void SetKey(string b)
 		{
-			this.key.m(b);
+			this.key.SetContent(b);
 		}
 		public string GetTag()
 		{
-			return this.tag.H();
+			return this.tag.ToText();
 		}
 		public void SetTag(string b)
 		{
-			this.tag.m(b);
+			this.tag.SetContent(b);
 		}
 		public string GetNotes()
 		{
-			return this.notes.H();
+			return this.notes.ToText();
 		}
 		public void SetNotes(string b)
 		{
-			this.notes.m(b);
+			this.notes.SetContent(b);
 		}
 		/// <summary>
 		/// Index 0 returns primary, 1 returns salt and 2 returns secondary. The empty string is
@@ -150,11 +150,11 @@ namespace Ixvazo
 			switch (this.algorithmIndex)
 			{
 			case 0:
-				return this.primary.H();
+				return this.primary.ToText();
 			case 1:
-				return this.salt.H();
+				return this.salt.ToText();
 			case 2:
-				return this.secondary.H();
+				return this.secondary.ToText();
 			default:
 				return "";
 			}
@@ -175,75 +175,75 @@ namespace Ixvazo
 		}
 		public string GetPath()
 		{
-			return this.path.H();
+			return this.path.ToText();
 		}
 		public void SetPath(string b)
 		{
-			this.path.m(b);
+			this.path.SetContent(b);
 		}
 		public string GetSource()
 		{
-			return this.source.H();
+			return this.source.ToText();
 		}
 		public void SetSource(string b)
 		{
-			this.source.m(b);
+			this.source.SetContent(b);
 		}
 		public string GetDigest()
 		{
-			return this.digest.H();
+			return this.digest.ToText();
 		}
 		public void SetDigest(string b)
 		{
-			this.digest.m(b);
+			this.digest.SetContent(b);
 		}
 		public string GetPrefix()
 		{
-			return this.prefix.H();
+			return this.prefix.ToText();
 		}
 		public void SetPrefix(string b)
 		{
-			this.prefix.m(b);
+			this.prefix.SetContent(b);
 		}
 		public string GetSuffix()
 		{
-			return this.suffix.H();
+			return this.suffix.ToText();
 		}
 		public void SetSuffix(string b)
 		{
-			this.suffix.m(b);
+			this.suffix.SetContent(b);
 		}
 		public string GetChecksumText()
 		{
-			return this.checksumText.H();
+			return this.checksumText.ToText();
 		}
 		public void SetChecksumText(string b)
 		{
-			this.checksumText.m(b);
+			this.checksumText.SetContent(b);
 		}
 		public string GetHash()
 		{
-			return this.hash.H();
+			return this.hash.ToText();
 		}
 		public void SetHash(string b)
 		{
-			this.hash.m(b);
+			this.hash.SetContent(b);
 		}
 		public string GetPrimary()
 		{
-			return this.primary.H();
+			return this.primary.ToText();
 		}
 		public void SetPrimary(string b)
 		{
-			this.primary.m(b);
+			this.primary.SetContent(b);
 		}
 		public string GetSecondary()
 		{
-			return this.secondary.H();
+			return this.secondary.ToText();
 		}
 		public void SetSecondary(string b)
 		{
-			this.secondary.m(b);
+			this.secondary.SetContent(b);
 		}
 		public long GetSizeBytes()
 		{
@@ -263,11 +263,11 @@ namespace Ixvazo
 		}
 		public string GetTertiary()
 		{
-			return this.tertiary.H();
+			return this.tertiary.ToText();
 		}
 		public void SetTertiary(string b)
 		{
-			this.tertiary.m(b);
+			this.tertiary.SetContent(b);
 		}
 		/// <summary>
 		/// This is a shallow copy, so the clone shares its TextBuffer objects with the original.

@@ -20,8 +20,8 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public HeaderEntry(System.String theName,System.String theValue)
 		{
-			name.m(theName);
-			value.m(theValue);
+			name.SetContent(theName);
+			value.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -30,7 +30,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.H();
+			return name.ToText();
 		}
 		
 		/// <summary>
@@ -39,7 +39,7 @@ namespace Ixvazo
 		/// <param name="theName">The string.</param>
 		public void SetName(System.String theName)
 		{
-			name.m(theName);
+			name.SetContent(theName);
 		}
 		
 		/// <summary>
@@ -48,7 +48,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetValue()
 		{
-			return value.H();
+			return value.ToText();
 		}
 		
 		/// <summary>
@@ -57,7 +57,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetValue(System.String theValue)
 		{
-			value.m(theValue);
+			value.SetContent(theValue);
 		}
 		
 		/// <summary>

@@ -417,7 +417,7 @@ namespace Ixvazo
 			int count = 0;
 			var name = key;
 			// The table maps each key to the next counter to use for it.
-			object stored = DictionaryHelper.r(contents, key);
+			object stored = DictionaryHelper.GetValue(contents, key);
 			if (stored != null)
 			{
 				count = (int) stored;
@@ -443,7 +443,7 @@ namespace Ixvazo
 				count++;
 			}
 			stored = count;
-			DictionaryHelper.H(contents, key, stored);
+			DictionaryHelper.SetValue(contents, key, stored);
 			return name;
 		}
 		 
@@ -751,13 +751,13 @@ namespace Ixvazo
 			var position = 0;
 			// Passes repeat until one removes nothing, so mixed runs like "\r\n \t" are all
 			// skipped.
-			while (position != buffer.N())
+			while (position != buffer.ByteCount())
 			{
-				position = buffer.N();
-				buffer.rv(' ');
-				buffer.rv('\t');
-				buffer.rv('\r');
-				buffer.rv('\n');
+				position = buffer.ByteCount();
+				buffer.RemoveTrailing(' ');
+				buffer.RemoveTrailing('\t');
+				buffer.RemoveTrailing('\r');
+				buffer.RemoveTrailing('\n');
 			}
 		}
 		

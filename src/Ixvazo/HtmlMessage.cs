@@ -592,7 +592,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						n = DictionaryHelper.C(htmlSource, Configuration.U());
+						n = DictionaryHelper.CreateTextReader(htmlSource, Configuration.U());
 					}
 					while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
 					{
@@ -612,7 +612,7 @@ namespace Ixvazo
 					try
 					{
 						ac = new DecodingStream(new FileInputStream(htmlFile));
-						n = DictionaryHelper.C(ac, Configuration.U());
+						n = DictionaryHelper.CreateTextReader(ac, Configuration.U());
 						while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
 						{
 							if (htmlStreamMode)

@@ -461,7 +461,7 @@ namespace Ixvazo
 			
 			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
-			this.pending.H();
+			this.pending.ClearContent();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
@@ -615,10 +615,10 @@ namespace Ixvazo
 			}
 			
 			int length = this.ReduceMemoryAllocation ? this.ReceivedLength : data.Length;
-			this.pending.I(data, 0, length);
+			this.pending.AppendBetween(data, 0, length);
 			if (lineComplete)
 			{
-				this.pending.O(CrLfBytes);
+				this.pending.AddBytes(CrLfBytes);
 			}
 			
 			try
@@ -638,7 +638,7 @@ namespace Ixvazo
 			{
 				if (this.ResponseState == ResponseBody)
 				{
-					int available = this.pending.a();
+					int available = this.pending.GetLength();
 					if (available == 0)
 					{
 						return ;
@@ -661,7 +661,7 @@ namespace Ixvazo
 				
 				if (this.ResponseState == ResponseChunkData)
 				{
-					int available = this.pending.a();
+					int available = this.pending.GetLength();
 					if (available == 0)
 					{
 						return ;
@@ -723,7 +723,7 @@ namespace Ixvazo
 
 		private string NextLine()
 		{
-			byte[] buffered = this.pending.r();
+			byte[] buffered = this.pending.CopyContents();
 			int end = ByteBuffer2.IndexOf(buffered, LineFeedBytes);
 			if (end < 0)
 			{
@@ -732,7 +732,7 @@ namespace Ixvazo
 			
 			int textEnd = (end > 0 && buffered[end - 1] == (byte) CarriageReturnCode) ? end - 1 : end;
 			string line = Encoding.GetEncoding("ISO-8859-1").GetString(buffered, 0, textEnd);
-			this.pending = this.pending.F(0, end + 1);
+			this.pending = this.pending.RemoveBetween(0, end + 1);
 			return line;
 		}
 
@@ -743,8 +743,8 @@ namespace Ixvazo
 				return ;
 			}
 			
-			byte[] part = this.pending.V(0, count);
-			this.pending = this.pending.F(0, count);
+			byte[] part = this.pending.CopyRange(0, count);
+			this.pending = this.pending.RemoveBetween(0, count);
 			if (this.transferLimit > 0 && this.bodyReceived + count > this.transferLimit)
 			{
 				int allowed = (int) Math.Max(0, this.transferLimit - this.bodyReceived);
@@ -759,7 +759,7 @@ namespace Ixvazo
 			}
 			
 			this.bodyReceived += part.Length;
-			this.responseBody.O(part);
+			this.responseBody.AddBytes(part);
 			this.ForwardChunk(1, this.bodyReceived, this.ProgressTrackers[1].ComputePercent(this.bodyReceived), part);
 		}
 
@@ -970,7 +970,7 @@ namespace Ixvazo
 		{
 			if (this.contentEncoding == "gzip" || this.contentEncoding == "deflate")
 			{
-				byte[] raw = this.responseBody.r();
+				byte[] raw = this.responseBody.CopyContents();
 				if (raw.Length > 0)
 				{
 					using (MemoryStream input = new MemoryStream(raw))
@@ -978,8 +978,8 @@ namespace Ixvazo
 					using (MemoryStream output = new MemoryStream())
 					{
 						inflater.CopyTo(output);
-						this.responseBody.H();
-						this.responseBody.O(output.ToArray());
+						this.responseBody.ClearContent();
+						this.responseBody.AddBytes(output.ToArray());
 					}
 				}
 			}
@@ -993,7 +993,7 @@ namespace Ixvazo
 				
 				try
 				{
-					this.WriteChunk(this.responseBody.r(), SecurityProvider.EmptyBytes);
+					this.WriteChunk(this.responseBody.CopyContents(), SecurityProvider.EmptyBytes);
 				}
 				finally
 				{
@@ -1346,7 +1346,7 @@ namespace Ixvazo
 
 		public byte[] GetResponseBytes()
 		{
-			return this.responseBody.r();
+			return this.responseBody.CopyContents();
 		}
 
 		/// <summary>

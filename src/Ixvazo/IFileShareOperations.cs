@@ -117,24 +117,24 @@ namespace Ixvazo
 			useHttps = true;
 			
 			// Reset account info
-			accessKey.B();
-			account.B();
+			accessKey.ClearContent();
+			account.ClearContent();
 			// The signer is reset together with the account and key so that no credentials carry
 			// over a reset.
-			signer.D();
+			signer.Reset();
 			
 			// Reset copy properties
-			copyId.B();
-			copyProgress.B();
-			copyStatus.B();
-			copyStatusDescription.B();
+			copyId.ClearContent();
+			copyProgress.ClearContent();
+			copyStatus.ClearContent();
+			copyStatusDescription.ClearContent();
 			
 			// Reset file service endpoint and metadata
-			endpoint.m(DefaultEndpoint);
+			endpoint.SetContent(DefaultEndpoint);
 			metadata.Clear();
 			
 			// Reset prefix and query parameters
-			prefix.B();
+			prefix.ClearContent();
 			queryParams.Clear();
 			
 			// Reset ranges
@@ -143,17 +143,17 @@ namespace Ixvazo
 			// Reset enumerations
 			entries.Clear();
 			fileData.ClearContent();
-			marker.B();
-			this.shareName.B();
+			marker.ClearContent();
+			this.shareName.ClearContent();
 			
 			// Reset signature
-			sharedAccessSignature.B();
+			sharedAccessSignature.ClearContent();
 			
 			// Reset shares
 			shares.Clear();
-			shareMarker.B();
-			uploadUrl.B();
-			customHeaders.B();
+			shareMarker.ClearContent();
+			uploadUrl.ClearContent();
+			customHeaders.ClearContent();
 		}
 		
 		/// <summary>
@@ -162,7 +162,7 @@ namespace Ixvazo
 		/// <returns>The access key.</returns>
 		public System.String Address()
 		{
-			return accessKey.H();
+			return accessKey.ToText();
 		}
 		
 		/// <summary>
@@ -171,7 +171,7 @@ namespace Ixvazo
 		/// <param name="theValue">The access key.</param>
 		public void ApplyConfig(System.String theValue)
 		{
-			accessKey.m(theValue);
+			accessKey.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -180,7 +180,7 @@ namespace Ixvazo
 		/// <returns>The account name.</returns>
 		public System.String GetResponseState()
 		{
-			return account.H();
+			return account.ToText();
 		}
 		
 		/// <summary>
@@ -189,7 +189,7 @@ namespace Ixvazo
 		/// <param name="theValue">The account name.</param>
 		public void SetAccount(System.String theValue)
 		{
-			account.m(theValue);
+			account.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -198,7 +198,7 @@ namespace Ixvazo
 		/// <returns>The endpoint.</returns>
 		public System.String GetLastError()
 		{
-			return endpoint.H();
+			return endpoint.ToText();
 		}
 		
 		/// <summary>
@@ -207,19 +207,19 @@ namespace Ixvazo
 		/// <param name="theValue">The endpoint.</param>
 		public void SetEncryptionIV(System.String theValue)
 		{
-			endpoint.m(theValue);
+			endpoint.SetContent(theValue);
 			// Trimmed first so that whitespace alone counts as empty and restores the default
 			// domain.
-			endpoint.F();
-			if(endpoint.N() == 0)
+			endpoint.TrimTrailingWhiteSpace();
+			if(endpoint.ByteCount() == 0)
 			{
-				endpoint.m(DefaultEndpoint);
+				endpoint.SetContent(DefaultEndpoint);
 			}
-			else if(endpoint.rI("/"))
+			else if(endpoint.HasSuffix("/"))
 			{
 				// A trailing slash is dropped because BuildEndpoint appends its own '/' after the
 				// domain.
-				endpoint.N(0,endpoint.N() - 1);
+				endpoint.KeepOnly(0,endpoint.ByteCount() - 1);
 			}
 		}
 		
@@ -265,7 +265,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetActiveThread()
 		{
-			return customHeaders.H();
+			return customHeaders.ToText();
 		}
 		
 		/// <summary>
@@ -274,7 +274,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetCustomHeaders(System.String theValue)
 		{
-			customHeaders.m(theValue);
+			customHeaders.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -283,7 +283,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetDelay()
 		{
-			return prefix.H();
+			return prefix.ToText();
 		}
 		
 		/// <summary>
@@ -292,7 +292,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void ParseIntLenient(System.String theValue)
 		{
-			prefix.m(theValue);
+			prefix.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -310,7 +310,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetAbsoluteTimeout()
 		{
-			return RangeHeader.H();
+			return RangeHeader.ToText();
 		}
 		
 		/// <summary>
@@ -319,7 +319,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetEncryptionKey(System.String theValue)
 		{
-			RangeHeader.m(theValue);
+			RangeHeader.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -355,7 +355,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetMarker()
 		{
-			return marker.H();
+			return marker.ToText();
 		}
 		
 		/// <summary>
@@ -364,7 +364,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetMarker(System.String theValue)
 		{
-			marker.m(theValue);
+			marker.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -382,7 +382,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareName()
 		{
-			return this.shareName.H();
+			return this.shareName.ToText();
 		}
 		
 		/// <summary>
@@ -391,11 +391,11 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetShareName(System.String theValue)
 		{
-			this.shareName.m(theValue);
+			this.shareName.SetContent(theValue);
 			// All slashes are removed, so a share name can never add path segments to the URL; for
 			// example "/docs/" becomes "docs".
-			this.shareName.xQ("/","");
-			this.shareName.C();
+			this.shareName.ReplaceAll("/","");
+			this.shareName.TrimLeadingWhiteSpace();
 		}
 		
 		/// <summary>
@@ -404,7 +404,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetSharedAccessSignature()
 		{
-			return sharedAccessSignature.H();
+			return sharedAccessSignature.ToText();
 		}
 		
 		/// <summary>
@@ -413,7 +413,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetSharedAccessSignature(System.String theValue)
 		{
-			sharedAccessSignature.m(theValue);
+			sharedAccessSignature.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -422,7 +422,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareMarker()
 		{
-			return shareMarker.H();
+			return shareMarker.ToText();
 		}
 		
 		/// <summary>
@@ -431,7 +431,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void GetLength(System.String theValue)
 		{
-			shareMarker.m(theValue);
+			shareMarker.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -486,25 +486,25 @@ namespace Ixvazo
 			// Profile with copy id
 			else if(theProperty.IsNamed("CopyId") && theProperty.IsValueless())
 			{
-				return copyId.H();
+				return copyId.ToText();
 			}
 			
 			// Profile with copy progress
 			else if(theProperty.IsNamed("CopyProgress") && theProperty.IsValueless())
 			{
-				return copyProgress.H();
+				return copyProgress.ToText();
 			}
 			
 			// Profile with copy status
 			else if(theProperty.IsNamed("CopyStatus") && theProperty.IsValueless())
 			{
-				return copyStatus.H();
+				return copyStatus.ToText();
 			}
 			
 			// Profile with copy status description
 			else if(theProperty.IsNamed("CopyStatusDesc") && theProperty.IsValueless())
 			{
-				return copyStatusDescription.H();
+				return copyStatusDescription.ToText();
 			}
 			
 			// Profile with share quota
@@ -550,7 +550,7 @@ namespace Ixvazo
 			// Profile with last string to sign
 			else if(theProperty.IsNamed("LastStringToSign") && theProperty.IsValueless())
 			{
-				return signer.a();
+				return signer.GetLastStringToSign();
 			}
 			
 			// Profile with max results
@@ -588,9 +588,9 @@ namespace Ixvazo
 			{
 				if(theProperty.IsValueless())
 				{
-					return sharedAccessSignature.H();
+					return sharedAccessSignature.ToText();
 				}
-				sharedAccessSignature.m(theProperty.GetValue());
+				sharedAccessSignature.SetContent(theProperty.GetValue());
 			}
 			
 			// Hand it off
@@ -620,7 +620,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","copy");
@@ -630,7 +630,7 @@ namespace Ixvazo
 			AddRequestHeader("x-ms-copy-action","abort");
 			
 			// Prepare call
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -684,7 +684,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","range");
@@ -692,11 +692,11 @@ namespace Ixvazo
 			// Build headers
 			AddRequestHeader(WriteHeader,"clear");
 			// The range is inclusive at both ends, so first 0 and last 511 clear 512 bytes.
-			ContentHeaders.C("bytes=%lld-%lld",theFirstByte,theLastByte);
-			AddRequestHeader("x-ms-range",ContentHeaders.H());
+			ContentHeaders.SetFormatted("bytes=%lld-%lld",theFirstByte,theLastByte);
+			AddRequestHeader("x-ms-range",ContentHeaders.ToText());
 			
 			// Prepare upload
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -718,37 +718,37 @@ namespace Ixvazo
 			// Determine share name
 			TextBuffer targetShare = new TextBuffer();
 			// An empty or null target share means the copy stays within the current share.
-			targetShare.m(((SecurityProvider)this).GetLength(theToShareName) > 0 ? theToShareName : this.shareName.H());
-			targetShare.C();
+			targetShare.SetContent(((SecurityProvider)this).GetLength(theToShareName) > 0 ? theToShareName : this.shareName.ToText());
+			targetShare.TrimLeadingWhiteSpace();
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(targetShare.H(),theToFilePath,url);
+			BuildEndpoint(targetShare.ToText(),theToFilePath,url);
 			
 			// Build source URL
-			BuildEndpoint(this.shareName.H(),theFromFilePath,ContentHeaders);
+			BuildEndpoint(this.shareName.ToText(),theFromFilePath,ContentHeaders);
 			
 			// Build headers
-			AddRequestHeader("x-ms-copy-source",ContentHeaders.H());
+			AddRequestHeader("x-ms-copy-source",ContentHeaders.ToText());
 			if(sendMetadataOnCopy)
 			{
 				AddMetadataHeaders();
 			}
 			
 			// Prepare service
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 			
 			// Extract response
 			ReadCopyProperties();
 			// Only a pending copy returns its id, because only a pending copy can still be
 			// aborted; a finished or failed copy returns "".
-			if(!copyStatus.rr("pending"))
+			if(!copyStatus.EqualTo("pending"))
 			{
 				return "";
 			}
 			
 			// Success
-			return copyId.H();
+			return copyId.ToText();
 		}
 		
 		/// <summary>
@@ -774,7 +774,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),ContentHeaders.H(),url);
+			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
 			
 			// Build headers
 			AddRequestHeader("x-ms-type",TransferBase.S);
@@ -787,10 +787,10 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 			
 			// Success
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		
 		/// <summary>
@@ -811,7 +811,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),ContentHeaders.H(),url);
+			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
 			
 			// Build query
 			AddResponseHeader(wI,DirectoryResource);
@@ -823,10 +823,10 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 			
 			// Success
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		
 		/// <summary>
@@ -839,7 +839,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),"",url);
+			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
 			AddResponseHeader(wI,ShareResource);
@@ -855,7 +855,7 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -872,10 +872,10 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Prepare call
-			SendRequest(url.H(),6,"");
+			SendRequest(url.ToText(),6,"");
 		}
 		
 		/// <summary>
@@ -892,13 +892,13 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader(wI,DirectoryResource);
 			
 			// Prepare call
-			SendRequest(url.H(),6,"");
+			SendRequest(url.ToText(),6,"");
 		}
 		
 		/// <summary>
@@ -911,7 +911,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),"",url);
+			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
 			AddResponseHeader(wI,ShareResource);
@@ -923,7 +923,7 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.H(),6,"");
+			SendRequest(url.ToText(),6,"");
 		}
 		
 		/// <summary>
@@ -940,7 +940,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			try
 			{
@@ -948,22 +948,22 @@ namespace Ixvazo
 				ResumeIfNeeded(true);
 				// A caller-set RangeHeader takes precedence; the open-ended "bytes=N-" range is
 				// added only for a resumed download with StartByte above 0.
-				if(RangeHeader.N() == 0)
+				if(RangeHeader.ByteCount() == 0)
 				{
 					if(StartByte > 0)
 					{
 						TextBuffer range = new TextBuffer();
-						range.m("bytes=");
-						range.N(StartByte);
-						range.a('-');
-						AddRequestHeader("x-ms-range",range.H());
+						range.SetContent("bytes=");
+						range.AddNumber(StartByte);
+						range.AddChar('-');
+						AddRequestHeader("x-ms-range",range.ToText());
 					}
 				}
 	            // Download
 				StartDownload(true);
 				// The finally block runs even when the request throws, so the download state is
 				// always ended.
-				SendRequestInternal(url.H(),1,"",false);
+				SendRequestInternal(url.ToText(),1,"",false);
 			}
 			
 			finally
@@ -1019,8 +1019,8 @@ namespace Ixvazo
 		{
 			// Check setup
 			CheckShare();
-			CheckNotEmpty(account.H(),"The Account property must be set before calling this method.");
-			CheckNotEmpty(accessKey.H(),"The AccessKey property must be set before calling this method.");
+			CheckNotEmpty(account.ToText(),"The Account property must be set before calling this method.");
+			CheckNotEmpty(accessKey.ToText(),"The AccessKey property must be set before calling this method.");
 			
 			// Check input
 			int index = FindHeaderIndex(queryParams,"si");
@@ -1037,13 +1037,13 @@ namespace Ixvazo
 			NormalizePath(theResourcePath,resourcePath);
 			// A path that normalizes to "/" means the share itself, so the resource is signed with
 			// sr=s instead of sr=f.
-			if(resourcePath.rr("/"))
+			if(resourcePath.EqualTo("/"))
 			{
-				resourcePath.B();
+				resourcePath.ClearContent();
 			}
 			
 			// Build service
-			ContentHeaders.B();
+			ContentHeaders.ClearContent();
 			try
 			{
 				// Build URL
@@ -1054,27 +1054,27 @@ namespace Ixvazo
 				xK("sp",thePermissions);
 				xK("st",theStartTime);
 				xK("se",theExpiryTime);
-				AddResponseHeader("sr",resourcePath.N() > 0 ? "f" : "s");
+				AddResponseHeader("sr",resourcePath.ByteCount() > 0 ? "f" : "s");
 				
 				// Create signature
-				resource.m(this.shareName.H());
-				if(resourcePath.N() > 0)
+				resource.SetContent(this.shareName.ToText());
+				if(resourcePath.ByteCount() > 0)
 				{
-	               resource.r(resourcePath.H());
+	               resource.Add(resourcePath.ToText());
 	            }
 	            // With signing set, custom query parameters skip names already present, so a
 	            // custom "sp" or "se" cannot override a signed field.
 	            AddCustomQueryParams(true);	// Canonicalize
-	            signer.H(account.H(),accessKey.H());
-				signer.a(TransferBase.S,resource.H(),ResponseHeaders,ContentHeaders);
+	            signer.SetAccount(account.ToText(),accessKey.ToText());
+				signer.SignSas(TransferBase.S,resource.ToText(),ResponseHeaders,ContentHeaders);
 				// The signature is added after signing, so it is never part of the signed text.
-				AddResponseHeader("sig",ContentHeaders.H());  // sig, not canonicalized
+				AddResponseHeader("sig",ContentHeaders.ToText());  // sig, not canonicalized
 				
 				// Create URL
-				BuildEndpoint(this.shareName.H(),resourcePath.H(),resource);
+				BuildEndpoint(this.shareName.ToText(),resourcePath.ToText(),resource);
 				
 				// Create query string
-				this.BuildRequestUri(resource.H(),ContentHeaders);
+				this.BuildRequestUri(resource.ToText(),ContentHeaders);
 			}
 			
 			// Clear header data
@@ -1086,7 +1086,7 @@ namespace Ixvazo
 			}
 			
 			// Success
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		
 		/// <summary>
@@ -1103,13 +1103,13 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","rangelist");
 			
 			// Get ranges
-			SendRequest(url.H(),1,"");
+			SendRequest(url.ToText(),1,"");
 			
 			// Expose ranges
 			SetPath2("/Ranges");
@@ -1149,16 +1149,16 @@ namespace Ixvazo
 				
 				// Build endpoint
 				TextBuffer url = new TextBuffer();
-				BuildEndpoint(this.shareName.H(),"",url);
+				BuildEndpoint(this.shareName.ToText(),"",url);
 				
 				// Build query
 				AddResponseHeader(wI,ShareResource);
 				
 				// Build method
-				SendRequest(url.H(),3,"");
+				SendRequest(url.ToText(),3,"");
 				
 				// Parse headers
-				ReadShareProperties(this.shareName.H(),share);
+				ReadShareProperties(this.shareName.ToText(),share);
 				
 				// Read metadata
 				this.ReadMetadataHeaders();
@@ -1168,7 +1168,7 @@ namespace Ixvazo
 				AddResponseHeader("comp","stats");
 				
 				// Build method
-				SendRequest(url.H(),1,"");
+				SendRequest(url.ToText(),1,"");
 				
 				// Expose path
 				SetPath2("/ShareStats/ShareUsage");
@@ -1204,34 +1204,34 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			TextBuffer url = new TextBuffer();
 			NormalizePath(thePath,path);
-			BuildEndpoint(this.shareName.H(),path.H(),url);
+			BuildEndpoint(this.shareName.ToText(),path.ToText(),url);
 			
 			// Build query
 			AddResponseHeader(wI,DirectoryResource);
 			AddResponseHeader("comp","list");
-			xK("marker",marker.H());
-			xK(wH,prefix.H());
+			xK("marker",marker.ToText());
+			xK(wH,prefix.ToText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
 			}
 			
 			// Start enumeration
-			SendRequest(url.H(),1,"");
+			SendRequest(url.ToText(),1,"");
 			
 			// Clear the previous results unless pages are accumulated
-			if(!AccumulatePages || marker.N() == 0)
+			if(!AccumulatePages || marker.ByteCount() == 0)
 			{
 				entries.Clear();
 			}
 			
 			//Call the event handler
-			ReadEntries(this.shareName.H(),path.H());
+			ReadEntries(this.shareName.ToText(),path.ToText());
 			// When a response has no NextMarker the marker is cleared, so the next call starts
 			// from the first page; a non-empty marker means more pages remain.
 			if(!TryGetNode("/EnumerationResults/NextMarker",marker))
 			{
-				marker.B();
+				marker.ClearContent();
 			}
 		}
 		
@@ -1248,18 +1248,18 @@ namespace Ixvazo
 			
 			// Build query
 			AddResponseHeader("comp","list");
-			xK("marker",shareMarker.H());
-			xK(wH,prefix.H());
+			xK("marker",shareMarker.ToText());
+			xK(wH,prefix.ToText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
 			}
 			
 			// Start enumeration
-			SendRequest(url.H(),1,"");
+			SendRequest(url.ToText(),1,"");
 			
 			// Clear the previous results unless pages are accumulated
-			if(!AccumulatePages || shareMarker.N() == 0)
+			if(!AccumulatePages || shareMarker.ByteCount() == 0)
 			{
 				shares.Clear();
 			}
@@ -1268,7 +1268,7 @@ namespace Ixvazo
 			this.ReadShares();
 			if(!TryGetNode("/EnumerationResults/NextMarker",shareMarker))
 			{
-				shareMarker.B();
+				shareMarker.ClearContent();
 			}
 		}
 		
@@ -1291,10 +1291,10 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Upload file
-			UploadFragment(url.H(),theWriteOffset,null);
+			UploadFragment(url.ToText(),theWriteOffset,null);
 		}
 		
 		/// <summary>
@@ -1316,7 +1316,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theFilePath,url);
+			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","properties");
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 			AddRequestLongHeader(ContentLengthHeader,theNewSize);
 			
 			// Upload
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -1345,7 +1345,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),"",url);
+			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
 			AddResponseHeader(wI,ShareResource);
@@ -1355,7 +1355,7 @@ namespace Ixvazo
 			base.AddRequestIntHeader("x-ms-share-quota",theQuota);
 			
 			// Upload
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -1380,14 +1380,14 @@ namespace Ixvazo
 				if(thePath == null || ((SecurityProvider)this).GetLength(thePath) == 0)
 				{
 					TextBuffer message = new TextBuffer();
-					message.C("Path must be specified when calling this method with a ResourceType of %d.",theResourceType);
-					throw new PgpException(604,message.H());
+					message.SetFormatted("Path must be specified when calling this method with a ResourceType of %d.",theResourceType);
+					throw new PgpException(604,message.ToText());
 				}
 			}
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.H(),theResourceType < ShareResourceType ? thePath : "",url);
+			BuildEndpoint(this.shareName.ToText(),theResourceType < ShareResourceType ? thePath : "",url);
 			
 			// Build headers
 			AddMetadataHeaders();
@@ -1404,7 +1404,7 @@ namespace Ixvazo
 			}
 			
 			// Do it
-			SendRequest(url.H(),5,"");
+			SendRequest(url.ToText(),5,"");
 		}
 		
 		/// <summary>
@@ -1423,13 +1423,13 @@ namespace Ixvazo
 			// Copy in input
 			TextBuffer path = new TextBuffer();
 			this.NormalizePath(theNewFilePath,path);
-			this.UploadFileData(path.H());
+			this.UploadFileData(path.ToText());
 			
 			// Return the path
-			ContentHeaders.rY(path);
+			ContentHeaders.SetContent(path);
 			
 			// Success
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 		
 		/// <summary>
@@ -1443,15 +1443,15 @@ namespace Ixvazo
 			for(int index = 0; index < metadata.GetCount(); index++)
 			{
 				entry = (HeaderEntry)metadata.Get(index);
-				name.m(entry.GetName());
+				name.SetContent(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are sent unchanged; for example
 				// "color" becomes "x-ms-meta-color".
-				if(!name.rX("x-ms-meta-"))
+				if(!name.HasPrefix("x-ms-meta-"))
 				{
-					name.m("x-ms-meta-");
-					name.r(entry.GetName());
+					name.SetContent("x-ms-meta-");
+					name.Add(entry.GetName());
 				}
-				AddRequestHeader(name.H(),entry.GetValue());
+				AddRequestHeader(name.ToText(),entry.GetValue());
 			}
 		}
 		
@@ -1464,31 +1464,31 @@ namespace Ixvazo
 		private void BuildEndpoint(System.String theResource,System.String thePath,TextBuffer anEndpoint)
 		{
 			// Prepare generation
-			anEndpoint.m(useHttps ? "https://" : "http://");
+			anEndpoint.SetContent(useHttps ? "https://" : "http://");
 			
 			// Start URI
-			anEndpoint.r(account.H());
-			anEndpoint.r(".file");
-			anEndpoint.r(endpoint.H());
-			anEndpoint.a('/');
+			anEndpoint.Add(account.ToText());
+			anEndpoint.Add(".file");
+			anEndpoint.Add(endpoint.ToText());
+			anEndpoint.AddChar('/');
 			
 			// Add resource
 			if(((SecurityProvider)this).GetLength(theResource) > 0)
 			{
-				anEndpoint.r(theResource);
+				anEndpoint.Add(theResource);
 				if(((SecurityProvider)this).GetLength(thePath) > 0)
 				{
 					// A separator is added only when the path has no leading slash, so the URL
 					// never gets a double slash.
 					if(CompareOrdinalLength("/",thePath,1) != 0)
 					{
-						anEndpoint.a('/');
+						anEndpoint.AddChar('/');
 					}
-					SharedKeySigner.Y(thePath,anEndpoint);
+					SharedKeySigner.AppendBlobPath(thePath,anEndpoint);
 					// A trailing slash is removed, so "dir/" and "dir" give the same URL.
-					if(anEndpoint.rI("/"))
+					if(anEndpoint.HasSuffix("/"))
 					{
-						anEndpoint.N(0,anEndpoint.N() - 1);
+						anEndpoint.KeepOnly(0,anEndpoint.ByteCount() - 1);
 					}
 				}
 			}
@@ -1504,17 +1504,17 @@ namespace Ixvazo
 		/// <param name="thePathResult">The TextBuffer.</param>
 		private void NormalizePath(System.String thePath,TextBuffer thePathResult)
 		{
-			thePathResult.B();
+			thePathResult.ClearContent();
 			if(CompareOrdinalLength("/",thePath,1) != 0)
 			{
-				thePathResult.a('/');
+				thePathResult.AddChar('/');
 			}
-	        thePathResult.r(thePath);
+	        thePathResult.Add(thePath);
 	        // The length check keeps the root path "/" intact; for example "a/b/" becomes "/a/b"
 	        // and "/" stays "/".
-	        if(thePathResult.N() > 1 && thePathResult.rI("/"))
+	        if(thePathResult.ByteCount() > 1 && thePathResult.HasSuffix("/"))
 	        {
-				thePathResult.N(0,thePathResult.N() - 1);
+				thePathResult.KeepOnly(0,thePathResult.ByteCount() - 1);
 			}
 		}
 		
@@ -1528,7 +1528,7 @@ namespace Ixvazo
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
 			NormalizePath(thePath,ContentHeaders);
-			BuildEndpoint(this.shareName.H(),ContentHeaders.H(),url);
+			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
 			
 			// Build query
 			if(theResourceType == 1)
@@ -1538,10 +1538,10 @@ namespace Ixvazo
 			
 			// Prepare call
 			KeyFileInfo item = new KeyFileInfo();
-			SendRequest(url.H(),3,"");
+			SendRequest(url.ToText(),3,"");
 			
 			// Expose properties
-			this.ReadItemProperties(this.shareName.H(),ContentHeaders.H(),theResourceType,item);
+			this.ReadItemProperties(this.shareName.ToText(),ContentHeaders.ToText(),theResourceType,item);
 			
 			// Expose metadata
 			this.ReadMetadataHeaders();
@@ -1565,10 +1565,10 @@ namespace Ixvazo
 		/// </summary>
 		private void ReadCopyProperties()
 		{
-			copyId.m(GetHeaderValue("x-ms-copy-id"));
-			copyProgress.m(GetHeaderValue("x-ms-copy-progress"));
-			copyStatus.m(GetHeaderValue("x-ms-copy-status"));
-			copyStatusDescription.m(GetHeaderValue("x-ms-copy-status-description"));
+			copyId.SetContent(GetHeaderValue("x-ms-copy-id"));
+			copyProgress.SetContent(GetHeaderValue("x-ms-copy-progress"));
+			copyStatus.SetContent(GetHeaderValue("x-ms-copy-status"));
+			copyStatusDescription.SetContent(GetHeaderValue("x-ms-copy-status-description"));
 		}
 		
 		/// <summary>
@@ -1585,13 +1585,13 @@ namespace Ixvazo
 			for(int index = 0; index < headers.GetCount(); index++)
 			{
 				TextAccumulator header = (TextAccumulator)headers.Get(index);
-	            name.m(header.GetPrefix());
-				if(name.rX("x-ms-meta-"))
+	            name.SetContent(header.GetPrefix());
+				if(name.HasPrefix("x-ms-meta-"))
 				{
 					// The 10 characters removed are "x-ms-meta-", so callers see bare metadata
 					// names.
-					name.rl(10);
-					AddMetadata(name.H(),header.GetContent());
+					name.RemoveFirst(10);
+					AddMetadata(name.ToText(),header.GetContent());
 	            }
 			}
 		}
@@ -1613,11 +1613,11 @@ namespace Ixvazo
 			theResult.SetLastModified(GetHeaderValue("Last-Modified"));
 			
 			// Parse name
-			text.m(theItemPath);
+			text.SetContent(theItemPath);
 			// When the path has no '/', rb is expected to return -1, so the whole path becomes the
 			// name; "/a/b.txt" gives "b.txt".
-			text.rl(text.rb('/') + 1);
-			theResult.SetName(text.H());
+			text.RemoveFirst(text.LastIndexOf('/') + 1);
+			theResult.SetName(text.ToText());
 	
 			// Determine the full path
 			theResult.SetFullPath(theItemPath);
@@ -1626,10 +1626,10 @@ namespace Ixvazo
 			theResult.SetShareName(thePath);
 			
 			// Determine size
-			text.m(GetHeaderValue("Content-Length"));
+			text.SetContent(GetHeaderValue("Content-Length"));
 			// A missing Content-Length header gives a length of 0 instead of a parse of an empty
 			// string.
-			theResult.SetLength(text.N() > 0 ? text.E() : 0);
+			theResult.SetLength(text.ByteCount() > 0 ? text.ParseInt64() : 0);
 			
 			// Determine type
 			theResult.SetItemType(theResourceType);
@@ -1657,15 +1657,15 @@ namespace Ixvazo
 				itemType = ((SecurityProvider)this).CompareOrdinal("File",GetState()) == 0 ? 0 : 1;
 				
 				// Parse the full file path
-				fullPath.m(theParent);
-				fullPath.a('/');
+				fullPath.SetContent(theParent);
+				fullPath.AddChar('/');
 				AppendIndexedPath("/EnumerationResults/Entries",index,"/Name");
-				fullPath.r(this.GetCharsetModeValue());
+				fullPath.Add(this.GetCharsetModeValue());
 				
 				// Instantiate the result
 				KeyFileInfo item = new KeyFileInfo();
 				item.SetName(this.GetCharsetModeValue());
-				item.SetFullPath(fullPath.H());
+				item.SetFullPath(fullPath.ToText());
 				item.SetShareName(thePath);
 				item.SetItemType(itemType);
 				
@@ -1697,8 +1697,8 @@ namespace Ixvazo
 			theResult.SetETag(GetHeaderValue("ETag"));
 			theResult.SetLastModified(GetHeaderValue("Last-Modified"));
 			theResult.SetName(thePath);
-			quota.m(GetHeaderValue("x-ms-share-quota"));
-			theResult.SetQuota(quota.S());
+			quota.SetContent(GetHeaderValue("x-ms-share-quota"));
+			theResult.SetQuota(quota.ParseInt32());
 		}
 		
 		/// <summary>
@@ -1757,11 +1757,11 @@ namespace Ixvazo
 			
 			// Build headers
 			AddRequestHeader(WriteHeader,"update");
-			range.m("bytes=");
-			range.N(theOffset);
-			range.a('-');
-			range.N(lastByte);
-			AddRequestHeader("x-ms-range",range.H());
+			range.SetContent("bytes=");
+			range.AddNumber(theOffset);
+			range.AddChar('-');
+			range.AddNumber(lastByte);
+			AddRequestHeader("x-ms-range",range.ToText());
 			try
 			{
 	            // Set fragment size
@@ -1780,7 +1780,7 @@ namespace Ixvazo
 				{
 					// When neither a block nor in-memory data is available, the declared length is
 					// passed to the signer and the body is sent by SendRequest.
-					signer.D(length);
+					signer.SetContentLength(length);
 					SendRequest(theFilePath,5,"");
 				}
 			}
@@ -1810,9 +1810,9 @@ namespace Ixvazo
 				if(HasEncryptionInput())
 				{
 					GetTempPathFile(tempPath);
-					this.EncryptOrDecrypt(tempPath.H(),true,fileData,downloadTarget);
+					this.EncryptOrDecrypt(tempPath.ToText(),true,fileData,downloadTarget);
 					isTemporary = true;
-					length = GetRemoteFileSize(tempPath.H());
+					length = GetRemoteFileSize(tempPath.ToText());
 				}
 			}
 			
@@ -1829,8 +1829,8 @@ namespace Ixvazo
 				}
 				
 				// Determine upload URL
-				BuildEndpoint(this.shareName.H(),theFilePath,uploadUrl);
-				ProcessTransfer(length,fileData,tempPath.H());
+				BuildEndpoint(this.shareName.ToText(),theFilePath,uploadUrl);
+				ProcessTransfer(length,fileData,tempPath.ToText());
 			}
 			
 			// Clean up
@@ -1842,7 +1842,7 @@ namespace Ixvazo
 				if(isTemporary)
 				{
 					// The temporary encrypted file is deleted even when the upload fails.
-					DeleteLocalFile(tempPath.H());
+					DeleteLocalFile(tempPath.ToText());
 				}
 				
 				// Clear header data
@@ -1855,7 +1855,7 @@ namespace Ixvazo
 		/// </summary>
 		private void CheckShare()
 		{
-			if(this.shareName.N() == 0)
+			if(this.shareName.ByteCount() == 0)
 			{
 				throw new PgpException(604,"Share must be set before calling this method.");
 			}
@@ -1870,7 +1870,7 @@ namespace Ixvazo
 		{
 			// Fragments are written one after another; StartByte advances by each fragment's
 			// length, so the next one lands directly after it.
-			UploadFragment(uploadUrl.H(),StartByte,theFragment);
+			UploadFragment(uploadUrl.ToText(),StartByte,theFragment);
 			StartByte += theFragment.ByteCount();
 		}
 		
@@ -1884,30 +1884,30 @@ namespace Ixvazo
 			{
 				// Get the signature
 				TextBuffer signature = new TextBuffer();
-				signature.m(this.GetSharedAccessSignature());
+				signature.SetContent(this.GetSharedAccessSignature());
 				
 				// Drop anything up to a leading query separator
-				int separator = signature.rf('?');
+				int separator = signature.IndexOfChar('?');
 				if(separator > -1)
 				{
 					// The SAS may be given with or without a leading "?" or a full URL before it;
 					// only the text after the first '?' is kept.
-					signature.rl(separator + 1);
+					signature.RemoveFirst(separator + 1);
 				}
 
                 // Look for a query separator to confirm that the resource has an existing query string
-				separator = theURI.rf('?');
+				separator = theURI.IndexOfChar('?');
 				if(separator == -1)
 				{
-					theURI.r("?");
+					theURI.Add("?");
 				}
 				else
 				{
-					theURI.r("&");
+					theURI.Add("&");
 				}
 
                 // Conclude
-				theURI.r(signature.H());
+				theURI.Add(signature.ToText());
 			}
 		}
 		
@@ -1938,8 +1938,8 @@ namespace Ixvazo
 		private void BuildRequestUri(System.String theURL,TextBuffer theURI)
 		{
 			// Append URL data
-			theURI.m(theURL);
-			theURI.O();
+			theURI.SetContent(theURL);
+			theURI.TrimWhiteSpace();
 			
 			// Add custom parameters
 			SortKey parameter;
@@ -1953,25 +1953,25 @@ namespace Ixvazo
 			}
 			
 			// Parse query
-			int separator = theURI.rf('?');
+			int separator = theURI.IndexOfChar('?');
 			if(separator > -1)
 			{
 				ValueStack pairs = new ValueStack();
-				ParseValues(theURI.rO(separator + 1),"&",pairs);
+				ParseValues(theURI.GetTextFrom(separator + 1),"&",pairs);
 				// Query pairs already in the URL are moved into ResponseHeaders, so the whole
 				// query is rebuilt below in one place and seen by the signer.
-				theURI.N(0,separator);
+				theURI.KeepOnly(0,separator);
 				TextBuffer name = new TextBuffer();
 				TextBuffer paramValue = new TextBuffer();
 				for(int index = 0; index < pairs.Count(); index++)
 				{
-					name.m(pairs.ItemAsText(index));
-					int equals = name.rf('=');
+					name.SetContent(pairs.ItemAsText(index));
+					int equals = name.IndexOfChar('=');
 					// A pair with no '=' or nothing after it is kept by name with an empty value;
 					// a pair that starts with '=' is dropped.
 					if(equals < 0)
 					{
-						paramValue.B();
+						paramValue.ClearContent();
 					}
 					else
 					{
@@ -1979,13 +1979,13 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						paramValue.m(name.rO(equals + 1));
+						paramValue.SetContent(name.GetTextFrom(equals + 1));
 						// Values are decoded here and encoded again when the URI is rebuilt, so
 						// they are not encoded twice.
-						paramValue.Z();
-						name.N(0,equals);
+						paramValue.DecodeUrl();
+						name.KeepOnly(0,equals);
 					}
-					AddResponseHeader(name.H(),paramValue.H());
+					AddResponseHeader(name.ToText(),paramValue.ToText());
 				}
 			}
 			
@@ -1995,10 +1995,10 @@ namespace Ixvazo
 				SortKey header = (SortKey)ResponseHeaders.Get(index);
 				// The first pair starts the query with '?' and every later pair is joined with
 				// '&'.
-				theURI.a(index > 0 ? '&' : '?');
-				theURI.KI(header.GetKeyPart());
-				theURI.a('=');
-				theURI.KI(header.GetValuePart());
+				theURI.AddChar(index > 0 ? '&' : '?');
+				theURI.AddUrlEncoded(header.GetKeyPart());
+				theURI.AddChar('=');
+				theURI.AddUrlEncoded(header.GetValuePart());
 			}
 		}
 		
@@ -2016,30 +2016,30 @@ namespace Ixvazo
 			// Get template headers
 			StringTokenizer tokenizer = new StringTokenizer();
 			SortKey header = null;
-			tokenizer.Initialize(customHeaders.H(),"\r\n");
+			tokenizer.Initialize(customHeaders.ToText(),"\r\n");
 			tokenizer.SetSkipDelimiters(true);
 			while(tokenizer.HasMoreTokens())
 			{
 				// Get individual name/value pairs
-				line.m(tokenizer.ReadNextToken());
-				int colon = line.rf(':');
+				line.SetContent(tokenizer.ReadNextToken());
+				int colon = line.IndexOfChar(':');
 				if(colon >= 0)
 				{
 					// Save name/value pair
 					header = new SortKey();
 					// The name ends at the first colon, so a colon inside the value is kept.
-					header.SetKeyPartWithIndex(line.H(),colon);
-					line.ra(colon + 1);
-					line.F();
-					header.SetValuePart(line.H());
+					header.SetKeyPartWithIndex(line.ToText(),colon);
+					line.RemoveStart(colon + 1);
+					line.TrimTrailingWhiteSpace();
+					header.SetValuePart(line.ToText());
 					RequestHeaders2.Add(header);
 				}
 				else if(header != null)
 				{
 					// Append broken header fragment
-					line.F();
+					line.TrimTrailingWhiteSpace();
 					header.SetValueRaw(" ");
-					header.SetValueRaw(line.H());
+					header.SetValueRaw(line.ToText());
 				}
 			}
 		}
@@ -2055,11 +2055,11 @@ namespace Ixvazo
 			TextBuffer action = new TextBuffer();
 			TextBuffer authorization = new TextBuffer();
 			this.WriteHttpAction(theMethod,action);
-			signer.H(account.H(),accessKey.H());
+			signer.SetAccount(account.ToText(),accessKey.ToText());
 			// Signing needs the final URI, the query pairs and all request headers, so it must
 			// come after BuildRequestUri and AddCommonHeaders and before ApplyHeaders.
-			signer.a(action.H(),theUrl,ResponseHeaders,RequestHeaders2,authorization);
-			this.SetAuthorizationHeader(authorization.H());
+			signer.SignRequest(action.ToText(),theUrl,ResponseHeaders,RequestHeaders2,authorization);
+			this.SetAuthorizationHeader(authorization.ToText());
 		}
 		
 		/// <summary>
@@ -2073,14 +2073,14 @@ namespace Ixvazo
 			for(int index = 0; index < RequestHeaders2.GetCount(); index++)
 			{
 				header = (SortKey)RequestHeaders2.Get(index);
-				text.r(header.GetKeyPart());
-				text.r(": ");
-				text.r(header.GetValuePart());
-				text.r("\r\n");
+				text.Add(header.GetKeyPart());
+				text.Add(": ");
+				text.Add(header.GetValuePart());
+				text.Add("\r\n");
 			}
 			
 			//Set the string
-			base.SetOtherHeaders(text.H());
+			base.SetOtherHeaders(text.ToText());
 		}
 
 		/// <summary>
@@ -2118,17 +2118,17 @@ namespace Ixvazo
 				{
 					// The body length is passed to the signer only when there is a body, so
 					// zero-length requests are signed without it.
-					signer.D(theBodyLength);
+					signer.SetContentLength(theBodyLength);
 				}
 				
 				// Sign the canonical resource
-				SignRequest(theMethod,uri.H());
+				SignRequest(theMethod,uri.ToText());
 				
 				// Add headers
 				this.ApplyHeaders();
 				
 				// Call the base sender
-				base.SetUrl(uri.H());
+				base.SetUrl(uri.ToText());
 				this.SetPostDataRange(theBody,0,theBodyLength);
 				this.ExecuteRequest(theMethod,theResetDataFlag);
 			}
@@ -2175,25 +2175,25 @@ namespace Ixvazo
 				TextBuffer message = new TextBuffer();
 				try
 				{
-					message.C("Server Error [%s]: ",errorCode);
-					message.r(GetStatusMessage(GetStatusLine()));
+					message.SetFormatted("Server Error [%s]: ",errorCode);
+					message.Add(GetStatusMessage(GetStatusLine()));
 				}
 				catch(System.Exception)
 				{
 				}
 				// If building the message failed there is nothing to report, and the response goes
 				// on without an exception.
-				if(message.N() == 0)
+				if(message.ByteCount() == 0)
 				{
 					return;
 				}
 				
 				// Build message
-				if(message.rD("AuthenticationFailed"))
+				if(message.ContainsText("AuthenticationFailed"))
 				{
-					throw new PgpException(603,message.H());
+					throw new PgpException(603,message.ToText());
 				}
-				throw new PgpException(TransferBase.W,message.H());
+				throw new PgpException(TransferBase.W,message.ToText());
 			}
 		}
 		
@@ -2211,28 +2211,28 @@ namespace Ixvazo
 			try
 			{
 				// Get the XML received
-				base.Navigator.SetInputData(theOutput.H());
+				base.Navigator.SetInputData(theOutput.ToText());
 				base.Navigator.ParseInput();
 				
 				// Expose error code
 				SetPath2("/Error/Code");
-				message.C("Server Error [%s]",this.GetCharsetModeValue());
+				message.SetFormatted("Server Error [%s]",this.GetCharsetModeValue());
 				if(PathIsValid("/Error/Message"))
 				{
-					message.r(": ");
-					message.r(this.GetCharsetModeValue());
+					message.Add(": ");
+					message.Add(this.GetCharsetModeValue());
 				}
 				if(PathIsValid("/Error/Reason"))
 				{
-					message.r(" (Reason: ");
-					message.r(this.GetCharsetModeValue());
-					message.a(')');
+					message.Add(" (Reason: ");
+					message.Add(this.GetCharsetModeValue());
+					message.AddChar(')');
 				}
 				if(PathIsValid("/Error/HeaderName"))
 				{
-					message.r(" (HeaderName: ");
-					message.r(this.GetCharsetModeValue());
-					message.a(')');
+					message.Add(" (HeaderName: ");
+					message.Add(this.GetCharsetModeValue());
+					message.AddChar(')');
 				}
 			}
 			
@@ -2241,15 +2241,15 @@ namespace Ixvazo
 			{
 				// A body that is not the expected error XML still raises an error with this
 				// generic message.
-				message.m("Unable to parse the response error from the received data.");
+				message.SetContent("Unable to parse the response error from the received data.");
 			}
 			
 			// Build message
-			if(message.rD("AuthenticationFailed"))
+			if(message.ContainsText("AuthenticationFailed"))
 			{
-				throw new PgpException(603,message.H());
+				throw new PgpException(603,message.ToText());
 			}
-			throw new PgpException(TransferBase.W,message.H());
+			throw new PgpException(TransferBase.W,message.ToText());
 		}
 		
 		/// <summary>

@@ -1251,7 +1251,7 @@ namespace Ixvazo
             TextBuffer2 text = new TextBuffer2();
             if (host.Equals("0.0.0.0"))
             {
-                host = DictionaryHelper.B();
+                host = DictionaryHelper.GetLocalAddress();
             }
             text.AppendText("(");
             string[] octets = StringHelper.Dx(host, ".");
@@ -1554,7 +1554,7 @@ namespace Ixvazo
                 this.downloadStream = null;
                 this.transferFile = path;
                 dataChannel.SendBytes(null);
-                DictionaryHelper.w(SyncLock);
+                DictionaryHelper.NotifyAll(SyncLock);
 
                 return 2;
             }
@@ -1692,7 +1692,7 @@ namespace Ixvazo
                 this.uploadStream = null;
                 this.transferFile = storedPath;
                 dataChannel.IsReady();
-                DictionaryHelper.w(SyncLock);
+                DictionaryHelper.NotifyAll(SyncLock);
 
                 return 2;
             }

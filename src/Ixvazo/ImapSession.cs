@@ -1428,20 +1428,20 @@ namespace Ixvazo
 			{
 				if (!messageCharset.Equals(""))
 				{
-					return StringHelper.Di(messageData.r(), ResolveCharsetAlias(messageCharset));
+					return StringHelper.Di(messageData.CopyContents(), ResolveCharsetAlias(messageCharset));
 				}
-				return Configuration.D(messageData.r());
+				return Configuration.D(messageData.CopyContents());
 			} catch (Exception ex) {
 				PgpException fVE = new PgpException(ex);
 				WriteTokenCode(fVE.E(), fVE.N());
-				return StringHelper.Di(messageData.r(), null);
+				return StringHelper.Di(messageData.CopyContents(), null);
 			}
 		}
 
 		public void SetMessageData(string aa)
 		{
 			string text = (aa != null ? aa : "" + "");
-			messageData.K(Configuration.N(text));
+			messageData.SetContent(Configuration.N(text));
 			messageCharset = "";
 		}
 
@@ -1691,12 +1691,12 @@ namespace Ixvazo
 								Transport.SetReceiveLimit(num4);
 								SetSendEnabled(true);
 								GetSyncLock();
-								if (ReceiveBuffer.a() > 0) 
+								if (ReceiveBuffer.GetLength() > 0) 
 								{
-									int num5 = Math.Min(num4, ReceiveBuffer.a());
+									int num5 = Math.Min(num4, ReceiveBuffer.GetLength());
 									num3 += num5;
-									string text = StringHelper.wq(ReceiveBuffer.V(0, num5));
-									ReceiveBuffer.F(0, num5);
+									string text = StringHelper.wq(ReceiveBuffer.CopyRange(0, num5));
+									ReceiveBuffer.RemoveBetween(0, num5);
 									// Progress events are not raised for FetchInfo, so envelope
 									// and structure fetches do not report as transfers.
 									if (currentAction != ActionFetchInfo) 
@@ -1783,7 +1783,7 @@ namespace Ixvazo
 			{
 				TokenReader2.CopyUnescaped(array, 0, fVC);
 			}
-			return fVC.w();
+			return fVC.ToText();
 		}
 
 		private string DecodeText(byte[] aa)
@@ -2258,15 +2258,15 @@ namespace Ixvazo
 				// the current byte is added.
 				if (b == 37 && i + 2 < array.Length)
 				{
-					fVC.ba((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
+					fVC.AddByte((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
 					i += 2;
 				}
 				else
 				{
-					fVC.ba(b);
+					fVC.AddByte(b);
 				}
 			}
-			return StringHelper.Di(fVC.r(), aa2);
+			return StringHelper.Di(fVC.CopyContents(), aa2);
 		}
 
 		private void ParseFetchResponse()
@@ -2651,7 +2651,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				messageData.C(array);
+				messageData.Append(array);
 			}
 			OnTransferProgress(1, ab, aa);
 		}
@@ -3753,7 +3753,7 @@ namespace Ixvazo
 		}
 
 		public void SetMessageBytes(byte[] aa, bool ab) {
-			messageData.K(aa);
+			messageData.SetContent(aa);
 			if (ab) 
 			{
 				messageCharset = "";
@@ -3761,7 +3761,7 @@ namespace Ixvazo
 		}
 
 		public byte[] GetMessageBytes() {
-			return messageData.r();
+			return messageData.CopyContents();
 		}
 
 		/// <summary>

@@ -34,72 +34,72 @@ namespace Ixvazo
 			// Both indexes use -1 as the reset value, so 0 stays a usable index.
 			firstIndex = -1L;
 			lastIndex = -1L;
-			name.B();
-			title.B();
-			path.B();
-			code.B();
-			label.B();
-			note.B();
+			name.ClearContent();
+			title.ClearContent();
+			path.ClearContent();
+			code.ClearContent();
+			label.ClearContent();
+			note.ClearContent();
 		}
 
 		public string Name()
 		{
-			return name.H();
+			return name.ToText();
 		}
 
 		public void SetName(string value)
 		{
-			name.m(value);
+			name.SetContent(value);
 		}
 
 		public string Title()
 		{
-			return title.H();
+			return title.ToText();
 		}
 
 		public void SetTitle(string value)
 		{
-			title.m(value);
+			title.SetContent(value);
 		}
 
 		public string Path()
 		{
-			return path.H();
+			return path.ToText();
 		}
 
 		public void SetPath(string value)
 		{
-			path.m(value);
+			path.SetContent(value);
 		}
 
 		public string Code()
 		{
-			return code.H();
+			return code.ToText();
 		}
 
 		public void SetCode(string value)
 		{
-			code.m(value);
+			code.SetContent(value);
 		}
 
 		public string Label()
 		{
-			return label.H();
+			return label.ToText();
 		}
 
 		public void SetLabel(string value)
 		{
-			label.m(value);
+			label.SetContent(value);
 		}
 
 		public string Note()
 		{
-			return note.H();
+			return note.ToText();
 		}
 
 		public void SetNote(string value)
 		{
-			note.m(value);
+			note.SetContent(value);
 		}
 
 		public long FirstIndex()

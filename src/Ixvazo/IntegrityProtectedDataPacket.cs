@@ -34,13 +34,13 @@ namespace Ixvazo
 		public byte[] EnsureParsed()
 		{
 			base.EnsureParsed();
-			return encryptedData.I();
+			return encryptedData.ToByteArray();
 		}
 
 		public int OutputLength()
 		{
 			base.EnsureParsed();
-			return encryptedData.N();
+			return encryptedData.ByteCount();
 		}
 
 		public override int GetPacketTag()
@@ -92,19 +92,19 @@ namespace Ixvazo
 				}
 				byte[] decrypted = new byte[length];
 				cryptoTransform.TransformBlock(header, 0, length, decrypted, 0);
-				check.O(decrypted);
-				if (check.rC(prefixLength-3) != check.rC(prefixLength-1) || check.rC(prefixLength-4) != check.rC(prefixLength-2))
+				check.SetContent(decrypted);
+				if (check.GetCharAt(prefixLength-3) != check.GetCharAt(prefixLength-1) || check.GetCharAt(prefixLength-4) != check.GetCharAt(prefixLength-2))
 				{
 					throw new PgpException(130, "The key is invalid.");
 				}
 				hashAlgorithm = PgpCryptoHelper.CreateHashAlgorithm(2);
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, check.I(), prefixLength);
-				prefixData.rY(check);
-				prefixData.ra(prefixLength);	/* Strip the preambule and the check bytes */
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, check.ToByteArray(), prefixLength);
+				prefixData.SetContent(check);
+				prefixData.RemoveStart(prefixLength);	/* Strip the preambule and the check bytes */
 				if (IsNewFormat())
 				{
-					decryptedData.rY(prefixData);
-					prefixData.B();
+					decryptedData.SetContent(prefixData);
+					prefixData.ClearContent();
 				}
 			}
 			catch (System.Exception ex)
@@ -118,14 +118,14 @@ namespace Ixvazo
 			try
 			{
 				InitDecryption(key, keyOffset, algorithm);
-				int offset = prefixData.N()+blockSize+2;
-				output.rY(prefixData);
-				output.K(cryptoTransform.TransformFinalBlock(EnsureParsed(), offset, OutputLength()-offset));
+				int offset = prefixData.ByteCount()+blockSize+2;
+				output.SetContent(prefixData);
+				output.AddBytes(cryptoTransform.TransformFinalBlock(EnsureParsed(), offset, OutputLength()-offset));
 				// The 2-byte marker and the 20-byte hash are left out here; VerifyIntegrity hashes
 				// the marker.
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, output.I(), output.N()-22);
-				decryptedData.Q(output.re(output.N()-22), 22);
-				output.rq(output.N()-22);
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, output.ToByteArray(), output.ByteCount()-22);
+				decryptedData.SetContent(output.CopyBytesFrom(output.ByteCount()-22), 22);
+				output.Resize(output.ByteCount()-22);
 			}
 			catch (System.Exception ex)
 			{
@@ -143,9 +143,9 @@ namespace Ixvazo
 				blockSize = PgpCryptoHelper.GetKeySize(cipher)/8;
 				TextBuffer prefix = new TextBuffer();
 				PgpCryptoHelper.AppendFingerprintAlgorithm(prefix, blockSize+2);
-				prefix.Y(prefix.N()-1, prefix.rC(prefix.N()-3));
-				prefix.Y(prefix.N()-2, prefix.rC(prefix.N()-4));
-				prefixData.rY(prefix);
+				prefix.SetCharAt(prefix.ByteCount()-1, prefix.GetCharAt(prefix.ByteCount()-3));
+				prefix.SetCharAt(prefix.ByteCount()-2, prefix.GetCharAt(prefix.ByteCount()-4));
+				prefixData.SetContent(prefix);
 				cryptoTransform = cipher.CreateEncryptor(key, (new byte[blockSize]));
 				hashAlgorithm = PgpCryptoHelper.CreateHashAlgorithm(2);
 			}
@@ -160,18 +160,18 @@ namespace Ixvazo
 			try
 			{
 				this.InitEncryption(key, keyOffset, algorithm);
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, prefixData.I(), prefixData.N());
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, prefixData.ToByteArray(), prefixData.ByteCount());
 				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, data, length);
 				byte []mdcHeader = new byte[2];
 				mdcHeader[0] = 211; /* Static MDC Packet Header */
 				mdcHeader[1] = 20;  /* Static 20 bytes length */
 				PgpCryptoHelper.HashFinalize(hashAlgorithm, mdcHeader, 2);
 				TextBuffer plain = new TextBuffer();
-				plain.E(prefixData.I(), prefixData.N());
-				plain.E(data, length);
-				plain.E(mdcHeader, 2);
+				plain.AddBytes(prefixData.ToByteArray(), prefixData.ByteCount());
+				plain.AddBytes(data, length);
+				plain.AddBytes(mdcHeader, 2);
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, plain);
-				encryptedData.O(cryptoTransform.TransformFinalBlock(plain.I(), 0, plain.N()));
+				encryptedData.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
 			}
 			catch (System.Exception ex)
 			{
@@ -182,36 +182,36 @@ namespace Ixvazo
 		public void VerifyIntegrity()
 		{
 			bool modified = true;
-			if (decryptedData.N() == 22 && decryptedData.rC(0) == 211 && decryptedData.rC(1) == 20)
+			if (decryptedData.ByteCount() == 22 && decryptedData.GetCharAt(0) == 211 && decryptedData.GetCharAt(1) == 20)
 			{
 				try
 				{
-					PgpCryptoHelper.HashFinalize(hashAlgorithm, decryptedData.I(), decryptedData.N()-20);
+					PgpCryptoHelper.HashFinalize(hashAlgorithm, decryptedData.ToByteArray(), decryptedData.ByteCount()-20);
 				}
 				catch (System.Exception ex)
 				{
 					throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
 				}
-				decryptedData.ra(2);
+				decryptedData.RemoveStart(2);
 				TextBuffer digest = new TextBuffer();
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, digest);
-				modified = !digest.V(decryptedData.I(), decryptedData.N());
+				modified = !digest.EqualTo(decryptedData.ToByteArray(), decryptedData.ByteCount());
 			}
 			if (modified)
 			{
 				throw new PgpException(123, "The decrypted data was modified.");
 			}
-			decryptedData.B();
+			decryptedData.ClearContent();
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
 			Packet.WriteOctets(output, version, 1);
-			if (!GetTag() && encryptedData.N() <= 0)
+			if (!GetTag() && encryptedData.ByteCount() <= 0)
 			{
 				throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
 			}
-			output.E(encryptedData.I(), encryptedData.N());
+			output.AddBytes(encryptedData.ToByteArray(), encryptedData.ByteCount());
 		}
 
 		protected internal override void ReadBody()
@@ -219,15 +219,15 @@ namespace Ixvazo
 			version = ReadOctets(1);
 			if (version == 1)
 			{
-				encryptedData.B();
+				encryptedData.ClearContent();
 				CopyOctets(encryptedData, -1);
 				return;
 			}
 			TextBuffer message = new TextBuffer();
-			message.m("Do not support version ");
-			message.X(version);
-			message.r(" symmetrically encrypted integrity protected data packet.");
-			throw new PgpException(108, message.H());
+			message.SetContent("Do not support version ");
+			message.AddInt(version);
+			message.Add(" symmetrically encrypted integrity protected data packet.");
+			throw new PgpException(108, message.ToText());
 		}
 
 		protected internal override void FillBuffer()
@@ -256,14 +256,14 @@ namespace Ixvazo
 						int blockBytes = pendingCount/blockSize*blockSize;
 						if (lastChunk && blockBytes + bufferCount < 131072)
 						{
-							decryptedData.K(cryptoTransform.TransformFinalBlock(pendingBuffer, 0, pendingCount));
+							decryptedData.AddBytes(cryptoTransform.TransformFinalBlock(pendingBuffer, 0, pendingCount));
 							pendingCount=0;
 						}
 						else
 						{
 							byte[] plain = new byte[blockBytes];
 							cryptoTransform.TransformBlock(pendingBuffer, 0, blockBytes, plain, 0);
-							decryptedData.E(plain, blockBytes);
+							decryptedData.AddBytes(plain, blockBytes);
 							if(blockBytes < pendingCount)
 							{
 								PgpCryptoHelper.TransformBytes(pendingBuffer, blockBytes, pendingBuffer, 0, pendingCount-blockBytes);
@@ -280,20 +280,20 @@ namespace Ixvazo
 						throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
 					}
 				}
-			} while (!lastChunk && (decryptedData.N() <= 22 && read > 0));
-			if (decryptedData.N() > 22)
+			} while (!lastChunk && (decryptedData.ByteCount() <= 22 && read > 0));
+			if (decryptedData.ByteCount() > 22)
 			{
-				PgpCryptoHelper.TransformBytes(decryptedData.I(), 0, buffer, bufferCount, decryptedData.N()-22);
-				bufferCount+=decryptedData.N()-22;
+				PgpCryptoHelper.TransformBytes(decryptedData.ToByteArray(), 0, buffer, bufferCount, decryptedData.ByteCount()-22);
+				bufferCount+=decryptedData.ByteCount()-22;
 				try
 				{
-					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, decryptedData.I(), decryptedData.N()-22);
+					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, decryptedData.ToByteArray(), decryptedData.ByteCount()-22);
 				}
 				catch (CryptoException2 ex)
 				{
 					throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
 				}
-				decryptedData.ra(decryptedData.N()-22);
+				decryptedData.RemoveStart(decryptedData.ByteCount()-22);
 			}
 		}
 
@@ -303,13 +303,13 @@ namespace Ixvazo
 			byte[] data = buffer;
 			int length = bufferCount;
 			/* If the data has been buffered and flushed then add these buffers to the message digest */
-			if (prefixData.N() > 0)
+			if (prefixData.ByteCount() > 0)
 			{
-				combined.E(prefixData.I(), prefixData.N());
-				prefixData.B();
-				combined.E(buffer, bufferCount);
-				data = combined.I();
-				length = combined.N();
+				combined.AddBytes(prefixData.ToByteArray(), prefixData.ByteCount());
+				prefixData.ClearContent();
+				combined.AddBytes(buffer, bufferCount);
+				data = combined.ToByteArray();
+				length = combined.ByteCount();
 			}
 			int blockBytes = length/blockSize*blockSize;
 			if (blockBytes > 0)
@@ -338,7 +338,7 @@ namespace Ixvazo
 				TextBuffer plain = new TextBuffer();
 				if (bufferCount > 0)
 				{
-					plain.E(buffer, bufferCount);
+					plain.AddBytes(buffer, bufferCount);
 					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, buffer, bufferCount);
 				}
 				byte []mdcHeader = new byte[2];
@@ -346,37 +346,37 @@ namespace Ixvazo
 				mdcHeader[1] = 20;  /* Static 20 bytes length */
 				PgpCryptoHelper.HashFinalize(hashAlgorithm, mdcHeader, 2);
 				/* Finalize the hashing */
-				plain.E(mdcHeader, 2);
+				plain.AddBytes(mdcHeader, 2);
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, plain);
-				encrypted.O(cryptoTransform.TransformFinalBlock(plain.I(), 0, plain.N()));
+				encrypted.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
 			}
 			catch (System.Exception ex)
 			{
 				throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
 			}
-			WritePayload(encrypted.I(), encrypted.N());
+			WritePayload(encrypted.ToByteArray(), encrypted.ByteCount());
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\tVersion: ");
-			textBuffer.X(IsNeedingDecode());
-			textBuffer.r("\r\n\tEncrypted Data: ");
+			textBuffer.Add("\r\n\tVersion: ");
+			textBuffer.AddInt(IsNeedingDecode());
+			textBuffer.Add("\r\n\tEncrypted Data: ");
 			if (this.IsNewFormat() || this.GetTag())
 			{
-				textBuffer.r("[Dynamic Data]");
+				textBuffer.Add("[Dynamic Data]");
 				if (this.IsNewFormat())
 				{
-					textBuffer.r(", len = ");
-					textBuffer.X(GetBody());
+					textBuffer.Add(", len = ");
+					textBuffer.AddInt(GetBody());
 				}
 			}
 			else
 			{
 				PgpCryptoHelper.AppendHexEncoded(EnsureParsed(), OutputLength(), textBuffer);
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

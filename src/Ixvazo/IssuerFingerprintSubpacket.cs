@@ -30,7 +30,7 @@ namespace Ixvazo
 
 		public byte[] GetFingerprint()
 		{
-			return fingerprint.I();
+			return fingerprint.ToByteArray();
 		}
 
 		/// <summary>
@@ -38,35 +38,35 @@ namespace Ixvazo
 		/// </summary>
 		public new int GetBodyLength()
 		{
-			return fingerprint.N();
+			return fingerprint.ByteCount();
 		}
 
 		public void SetFingerprint(byte[] value, int length)
 		{
-			fingerprint.Q(value, length);
+			fingerprint.SetContent(value, length);
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
-			output.a((char)(version & 0xFF));
-			output.E(fingerprint.I(), fingerprint.N());
+			output.AddChar((char)(version & 0xFF));
+			output.AddBytes(fingerprint.ToByteArray(), fingerprint.ByteCount());
 		}
 
 		protected internal override void ReadBody()
 		{
 			version = ReadOctets(1);
-			fingerprint.B();
+			fingerprint.ClearContent();
 			CopyOctets(fingerprint, -1);
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\t\t\tVersion: ");
-			textBuffer.X(version);
-			textBuffer.r("\r\n\t\t\tIssuer Fingerprint: ");
+			textBuffer.Add("\r\n\t\t\tVersion: ");
+			textBuffer.AddInt(version);
+			textBuffer.Add("\r\n\t\t\tIssuer Fingerprint: ");
 			PgpCryptoHelper.AppendHexEncoded(GetFingerprint(), GetBodyLength(), textBuffer);
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

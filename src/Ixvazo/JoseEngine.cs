@@ -103,71 +103,71 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.encryptor = new JwsEventForwarder(owner, config);
 		this.signer = new JweEventForwarder(owner, config);
 		this.ClearAll();
-		this.audienceDelimiter.m(";");
+		this.audienceDelimiter.SetContent(";");
 		this.validateClaimTime = false;
 	}
 
 	public string Audience() {
-	return this.audience.H();
+	return this.audience.ToText();
 	}
 	
 	public void Audience(string value)
 	{
-		this.audience.m(value);
+		this.audience.SetContent(value);
 	}
 	
 	public string IsWindowsPlatform() {
-	return this.expiration.H();
+	return this.expiration.ToText();
 	}
 	
 	public void Expiration(string value)
 	{
-		this.expiration.m(value);
+		this.expiration.SetContent(value);
 	}
 
 	public string IssuedAt() {
-	return this.issuedAt.H();
+	return this.issuedAt.ToText();
 	}
 	
 	public void IssuedAt(string value)
 	{
-		this.issuedAt.m(value);
+		this.issuedAt.SetContent(value);
 	}
 
 	public string GetSyncLock() {
-	return this.issuer.H();
+	return this.issuer.ToText();
 	}
 	
 	public void SetEncoding(string value)
 	{
-		this.issuer.m(value);
+		this.issuer.SetContent(value);
 	}
 	
 	public string TokenId() {
-	return this.tokenId.H();
+	return this.tokenId.ToText();
 	}
 	
 	public void TokenId(string value)
 	{
-		this.tokenId.m(value);
+		this.tokenId.SetContent(value);
 	}
 	
 	public string IsPlatformSecurityEnabled() {
-	return this.notBefore.H();
+	return this.notBefore.ToText();
 	}
 	
 	public void ApplyConfig(string value)
 	{
-		this.notBefore.m(value);
+		this.notBefore.SetContent(value);
 	}
 	
 	public string GetConfiguration() {
-	return this.subject.H();
+	return this.subject.ToText();
 	}
 
 	public void GetLength(string value)
 	{
-		this.subject.m(value);
+		this.subject.SetContent(value);
 	}
 
 	public int IsReady() {
@@ -231,12 +231,12 @@ internal sealed class JoseEngine : SecurityProvider {
 	}
 	
 	public string EncodedToken() {
-	return this.encodedToken.H();
+	return this.encodedToken.ToText();
 	}
 
 	public void EncodedToken(string value)
 	{
-		this.encodedToken.m(value);
+		this.encodedToken.SetContent(value);
 	}
 	
 	public void SigningKey(CertificateManager2 value)
@@ -301,17 +301,17 @@ internal sealed class JoseEngine : SecurityProvider {
 		{
 			if (property.IsValueless())
 			{
-				return this.audienceDelimiter.H();
+				return this.audienceDelimiter.ToText();
 			}
-			this.audienceDelimiter.m(property.GetRawValue());
+			this.audienceDelimiter.SetContent(property.GetRawValue());
 		}
 		else if (property.IsNamed("InputMessage"))
 		{
 			if (property.IsValueless())
 			{
-				return this.inputMessage.H();
+				return this.inputMessage.ToText();
 			}
-			this.inputMessage.m(property.GetRawValue());
+			this.inputMessage.SetContent(property.GetRawValue());
 		}
 		else if (property.IsNamed("OutputMessage") && property.IsValueless())
 		{
@@ -382,16 +382,16 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void ClearAll()
 	{
-		this.audience.B();
-		this.expiration.B();
-		this.issuedAt.B();
-		this.issuer.B();
-		this.tokenId.B();
-		this.notBefore.B();
-		this.subject.B();
-		this.inputMessage.B();
-		this.outputMessage.B();
-		this.encodedToken.B();
+		this.audience.ClearContent();
+		this.expiration.ClearContent();
+		this.issuedAt.ClearContent();
+		this.issuer.ClearContent();
+		this.tokenId.ClearContent();
+		this.notBefore.ClearContent();
+		this.subject.ClearContent();
+		this.inputMessage.ClearContent();
+		this.outputMessage.ClearContent();
+		this.encodedToken.ClearContent();
 		this.claims.Clear();
 		this.parameters.Clear();
 		this.encryptor.ResetState();
@@ -401,9 +401,9 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void BuildPayload(TextBuffer payload)
 	{
-		if (this.inputMessage.N() > 0)
+		if (this.inputMessage.ByteCount() > 0)
 		{
-			payload.O(this.inputMessage.I());
+			payload.SetContent(this.inputMessage.ToByteArray());
 		}
 		else
 		{
@@ -413,20 +413,20 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private string GetInputToken()
 	{
-		if (this.inputMessage.N() > 0)
+		if (this.inputMessage.ByteCount() > 0)
 		{
-			return this.inputMessage.H();
+			return this.inputMessage.ToText();
 		}
-		return this.encodedToken.H();
+		return this.encodedToken.ToText();
 	}
 
 	private string GetOutputMessage()
 	{
-		if (this.outputMessage.N() <= 0)
+		if (this.outputMessage.ByteCount() <= 0)
 		{
-			return this.encodedToken.H();
+			return this.encodedToken.ToText();
 		}
-		return this.outputMessage.H();
+		return this.outputMessage.ToText();
 	}
 
 	private void EncryptToken()
@@ -439,10 +439,10 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.encryptor.SetCertificate(this.verificationKey);
 		TextBuffer payload = new TextBuffer();
 		this.BuildPayload(payload);
-		this.encryptor.SetInputBytes(payload.I());
+		this.encryptor.SetInputBytes(payload.ToByteArray());
 		this.encryptor.Encrypt();
-		this.encodedToken.O(this.encryptor.GetOutputBytes());
-		this.outputMessage.B();
+		this.encodedToken.SetContent(this.encryptor.GetOutputBytes());
+		this.outputMessage.ClearContent();
 	}
 
 	private void DecryptToken()
@@ -455,8 +455,8 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.encryptor.SetCertificate(this.signingKey);
 		this.encryptor.SetInputBytes(StringHelper.wR(token));
 		this.encryptor.Decrypt();
-		this.outputMessage.O(this.encryptor.GetOutputBytes());
-		this.ReadClaims(this.outputMessage.H());
+		this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
+		this.ReadClaims(this.outputMessage.ToText());
 		this.CopyParameters(this.encryptor.GetHeaders());
 		this.isEncrypted = true;
 	}
@@ -471,10 +471,10 @@ internal sealed class JoseEngine : SecurityProvider {
 		TextBuffer payload = new TextBuffer();
 		this.signer.SetCertificate(this.signingKey);
 		this.BuildPayload(payload);
-		this.signer.SetPayload(payload.I());
+		this.signer.SetPayload(payload.ToByteArray());
 		this.signer.SignToStream();
-		this.encodedToken.O(this.signer.GetSignatureBytes());
-		this.outputMessage.B();
+		this.encodedToken.SetContent(this.signer.GetSignatureBytes());
+		this.outputMessage.ClearContent();
 	}
 
 	private void VerifyToken()
@@ -487,8 +487,8 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.signer.SetCertificate(this.encryptionKey);
 		this.signer.SetPayload(StringHelper.wR(token));
 		this.signer.VerifyFromStream();
-		this.outputMessage.O(this.signer.GetSignatureBytes());
-		this.ReadClaims(this.outputMessage.H());
+		this.outputMessage.SetContent(this.signer.GetSignatureBytes());
+		this.ReadClaims(this.outputMessage.ToText());
 		this.CopyParameters(this.signer.GetCustomHeaders());
 		this.isEncrypted = false;
 	}
@@ -506,16 +506,16 @@ internal sealed class JoseEngine : SecurityProvider {
 			this.encryptor.SetInputBytes(StringHelper.wR(token));
 			this.encryptor.ParseHeader();
 			this.CopyParameters(this.encryptor.GetHeaders());
-			this.outputMessage.O(this.encryptor.GetOutputBytes());
+			this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
 		}
 		else
 		{
 			this.signer.SetPayload(StringHelper.wR(token));
 			this.signer.ReadFromStream();
 			this.CopyParameters(this.signer.GetCustomHeaders());
-			this.outputMessage.O(this.signer.GetSignatureBytes());
+			this.outputMessage.SetContent(this.signer.GetSignatureBytes());
 		}
-		this.ReadClaims(this.outputMessage.H());
+		this.ReadClaims(this.outputMessage.ToText());
 	}
 
 	private void StoreClaim(string name, string value, int type)
@@ -541,10 +541,10 @@ internal sealed class JoseEngine : SecurityProvider {
 	{
 		JsonWriter writer = new JsonWriter(this, this);
 		writer.WriteStartObject();
-		if (this.audience.N() > 0)
+		if (this.audience.ByteCount() > 0)
 		{
 			StringTokenizer tokenizer = new StringTokenizer();
-			tokenizer.Initialize(this.audience.H(), this.audienceDelimiter.H());
+			tokenizer.Initialize(this.audience.ToText(), this.audienceDelimiter.ToText());
 			tokenizer.SetSkipDelimiters(true);
 			writer.WritePropertyName("aud");
 			writer.WriteStartArray();
@@ -554,29 +554,29 @@ internal sealed class JoseEngine : SecurityProvider {
 			}
 			writer.WriteEndArray();
 		}
-		if (this.expiration.N() > 0)
+		if (this.expiration.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("exp", this.expiration.H(), 3);
+			writer.WritePropertyWithValue("exp", this.expiration.ToText(), 3);
 		}
-		if (this.issuedAt.N() > 0)
+		if (this.issuedAt.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("iat", this.issuedAt.H(), 3);
+			writer.WritePropertyWithValue("iat", this.issuedAt.ToText(), 3);
 		}
-		if (this.notBefore.N() > 0)
+		if (this.notBefore.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("nbf", this.notBefore.H(), 3);
+			writer.WritePropertyWithValue("nbf", this.notBefore.ToText(), 3);
 		}
-		if (this.issuer.N() > 0)
+		if (this.issuer.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("iss", this.issuer.H(), 2);
+			writer.WritePropertyWithValue("iss", this.issuer.ToText(), 2);
 		}
-		if (this.tokenId.N() > 0)
+		if (this.tokenId.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("jti", this.tokenId.H(), 2);
+			writer.WritePropertyWithValue("jti", this.tokenId.ToText(), 2);
 		}
-		if (this.subject.N() > 0)
+		if (this.subject.ByteCount() > 0)
 		{
-			writer.WritePropertyWithValue("sub", this.subject.H(), 2);
+			writer.WritePropertyWithValue("sub", this.subject.ToText(), 2);
 		}
 		for (int i = 0; i < this.claims.GetCount(); i++)
 		{
@@ -584,7 +584,7 @@ internal sealed class JoseEngine : SecurityProvider {
 			writer.WritePropertyWithValue(header.Name(), header.Value(), header.ValueType());
 		}
 		writer.WriteEndObject();
-		output.m(writer.GetOutputText());
+		output.SetContent(writer.GetOutputText());
 	}
 
 	private void ReadClaims(string json)
@@ -599,35 +599,35 @@ internal sealed class JoseEngine : SecurityProvider {
 		reader.SetUseMasterThread(true);
 		reader.SetStringProcessingOptions(1);
 		reader.SetShowXText(true);
-		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.m("Failed to parse claims: "); message.r(error.N()); throw new PgpException(302, message.H()); } 
-		claimPath.m("/json/[1]");
-		found = reader.IsKnownName(claimPath.H());
+		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.SetContent("Failed to parse claims: "); message.Add(error.N()); throw new PgpException(302, message.ToText()); } 
+		claimPath.SetContent("/json/[1]");
+		found = reader.IsKnownName(claimPath.ToText());
 		TextBuffer claimName = new TextBuffer();
 		while (found)
 		{
 			string value = reader.GetErrorMessage();
 			int type = reader.OpenRecordFile();
-			claimName.m(reader.GetAbsoluteTimeout());
-			this.StoreClaim(claimName.H(), value, type);
-			if (claimName.rr("iss"))
+			claimName.SetContent(reader.GetAbsoluteTimeout());
+			this.StoreClaim(claimName.ToText(), value, type);
+			if (claimName.EqualTo("iss"))
 			{
 				this.RelayNamedEntry("iss", value, type);
-				this.issuer.m(value);
+				this.issuer.SetContent(value);
 			}
-			else if (claimName.rr("sub"))
+			else if (claimName.EqualTo("sub"))
 			{
 				this.RelayNamedEntry("sub", value, type);
-				this.subject.m(value);
+				this.subject.SetContent(value);
 			}
-			else if (claimName.rr("aud"))
+			else if (claimName.EqualTo("aud"))
 			{
-				claimPath.m(reader.GetFilterPath());
-				this.audience.B();
+				claimPath.SetContent(reader.GetFilterPath());
+				this.audience.ClearContent();
 				try
 				{
 					if (type == 2)
 					{
-						this.audience.m(value);
+						this.audience.SetContent(value);
 					}
 					else
 					{
@@ -635,53 +635,53 @@ internal sealed class JoseEngine : SecurityProvider {
 						int item = 1;
 						while (found)
 						{
-							if (this.audience.N() > 0)
+							if (this.audience.ByteCount() > 0)
 							{
-								this.audience.r(this.audienceDelimiter.H());
+								this.audience.Add(this.audienceDelimiter.ToText());
 							}
-							this.audience.r(reader.GetErrorMessage());
-							itemPath.m("../[");
-							itemPath.X(item = item + 1);
-							itemPath.a(']');
-							found = reader.IsKnownName(itemPath.H());
+							this.audience.Add(reader.GetErrorMessage());
+							itemPath.SetContent("../[");
+							itemPath.AddInt(item = item + 1);
+							itemPath.AddChar(']');
+							found = reader.IsKnownName(itemPath.ToText());
 						}
 					}
-					this.RelayNamedEntry("aud", this.audience.H(), 2);
+					this.RelayNamedEntry("aud", this.audience.ToText(), 2);
 				}
 				finally
 				{
-					reader.SetFilterPath(claimPath.H());
+					reader.SetFilterPath(claimPath.ToText());
 				}
 			}
-			else if (claimName.rr("exp"))
+			else if (claimName.EqualTo("exp"))
 			{
 				this.RelayNamedEntry("exp", value, type);
-				this.expiration.m(value);
+				this.expiration.SetContent(value);
 			}
-			else if (claimName.rr("nbf"))
+			else if (claimName.EqualTo("nbf"))
 			{
 				this.RelayNamedEntry("nbf", value, type);
-				this.notBefore.m(value);
+				this.notBefore.SetContent(value);
 			}
-			else if (claimName.rr("iat"))
+			else if (claimName.EqualTo("iat"))
 			{
 				this.RelayNamedEntry("iat", value, type);
-				this.issuedAt.m(value);
+				this.issuedAt.SetContent(value);
 			}
-			else if (claimName.rr("jti"))
+			else if (claimName.EqualTo("jti"))
 			{
 				this.RelayNamedEntry("jti", value, type);
-				this.tokenId.m(value);
+				this.tokenId.SetContent(value);
 			}
 			else
 			{
-				this.RelayNamedEntry(claimName.H(), value, type);
+				this.RelayNamedEntry(claimName.ToText(), value, type);
 			}
 			index++;
-			claimPath.m("../[");
-			claimPath.X(index);
-			claimPath.a(']');
-			found = reader.IsKnownName(claimPath.H());
+			claimPath.SetContent("../[");
+			claimPath.AddInt(index);
+			claimPath.AddChar(']');
+			found = reader.IsKnownName(claimPath.ToText());
 		}
 		if (this.validateClaimTime && this.CheckClaimTime() != 0)
 		{
@@ -704,13 +704,13 @@ internal sealed class JoseEngine : SecurityProvider {
 	{
 		long expires = 0L;
 		long notBefore = 0L;
-		if (this.expiration.N() > 0)
+		if (this.expiration.ByteCount() > 0)
 		{
-			expires = long.Parse(this.expiration.H());
+			expires = long.Parse(this.expiration.ToText());
 		}
-		if (this.notBefore.N() > 0)
+		if (this.notBefore.ByteCount() > 0)
 		{
-			notBefore = long.Parse(this.notBefore.H());
+			notBefore = long.Parse(this.notBefore.ToText());
 		}
 		if ((expires <= 0L) && (notBefore <= 0L))
 		{

@@ -120,7 +120,7 @@ internal sealed class JsonDocument:ExpectSession
 		input = new System.Text.StringBuilder();
 		RootNode = null;
 		CurrentNode = null;
-		delimiterBuffer.B();
+		delimiterBuffer.ClearContent();
 		SetEncoding("utf-8");
 	}
 	public void IsLegacyPlatformSecurity()
@@ -620,18 +620,18 @@ internal sealed class JsonDocument:ExpectSession
 			// Whitespace is skipped only before the first delimiter character. Once matching has
 			// begun, every character must match recordStart in order or parsing fails. The partial
 			// match is kept in delimiterBuffer across feeds.
-			if (delimiterBuffer.N() == 0 && charClass == 1) {
+			if (delimiterBuffer.ByteCount() == 0 && charClass == 1) {
 				return;
 			}
-			if (delimiterBuffer.N() < recordStart.Length) {
-				if (c == recordStart[delimiterBuffer.N()]) {
-					delimiterBuffer.a(c);
+			if (delimiterBuffer.ByteCount() < recordStart.Length) {
+				if (c == recordStart[delimiterBuffer.ByteCount()]) {
+					delimiterBuffer.AddChar(c);
 				} else {
 					throw new PgpException(0x2818, "Invalid record start delimiter found.");
 				}
 			}
-			if (delimiterBuffer.N() == recordStart.Length) {
-				delimiterBuffer.B();
+			if (delimiterBuffer.ByteCount() == recordStart.Length) {
+				delimiterBuffer.ClearContent();
 				state  = 1;
 				// An empty recordStart consumes nothing, so the character that brought us here is
 				// pushed back for the value state.
@@ -868,17 +868,17 @@ internal sealed class JsonDocument:ExpectSession
 			// Matches recordEnd one character at a time, possibly across feeds, and raises the
 			// end-of-record event once it is complete. After that, the first character that is not
 			// whitespace begins the next record and is re-read from the record-start state.
-			if (delimiterBuffer.N() < recordEnd.Length) {
-				if (c == recordEnd[delimiterBuffer.N()]) {
-					delimiterBuffer.a(c);
+			if (delimiterBuffer.ByteCount() < recordEnd.Length) {
+				if (c == recordEnd[delimiterBuffer.ByteCount()]) {
+					delimiterBuffer.AddChar(c);
 				} else {
 					throw new PgpException(0x2818, "Invalid record end delimiter found.");
 				}
-				if (delimiterBuffer.N() == recordEnd.Length) {
+				if (delimiterBuffer.ByteCount() == recordEnd.Length) {
 					RaiseEndRecord();
 				}
 			} else if (charClass  != 1) {
-				delimiterBuffer.B();
+				delimiterBuffer.ClearContent();
 				atRecordStart = true;
 				position --;
 				if (wrapped && c == ')') {
@@ -1207,57 +1207,57 @@ internal sealed class JsonDocument:ExpectSession
 		TextBuffer output = new TextBuffer();
 		if (indent != null) {
 			if (node.GetParent() != null) {
-				output.r("\r\n");
+				output.Add("\r\n");
 			}
-			output.r(indent);
+			output.Add(indent);
 		}
 		if (node.GetParent() != null && node.GetParent().GetTag() == 0 && node.GetName().Length > 0) {
-			output.r("\"" + node.GetName() + "\":");
+			output.Add("\"" + node.GetName() + "\":");
 		}
 		if (indent != null && node.GetParent() != null && node.GetName().Length > 0) {
-			output.r(" ");
+			output.Add(" ");
 		}
 		int tag = node.GetTag();
 		switch (tag) {
 		case 1:
-			output.r("[");
+			output.Add("[");
 			for (JsonNode child = node.GetFirstChild(); child != null; child = child.GetNextSibling()) {
-				output.r(Serialize(child, indent == null ? null : indent + "  "));
-				output.r(",");
+				output.Add(Serialize(child, indent == null ? null : indent + "  "));
+				output.Add(",");
 			}
 			// Each child is followed by a comma, so the last one is cut. Empty containers have
 			// none to cut.
 			if (node.CountChildren() > 0) {
-				output.N(0, output.N() - 1);
+				output.KeepOnly(0, output.ByteCount() - 1);
 			}
 			if (indent != null) {
-				output.r("\r\n" + indent);
+				output.Add("\r\n" + indent);
 			}
-			output.r("]");
+			output.Add("]");
 			break;
 		case 0:
-			output.r("{");
+			output.Add("{");
 			for (JsonNode child = node.GetFirstChild(); child != null; child = child.GetNextSibling()) {
-				output.r(Serialize(child, indent == null ? null : indent + "  "));
-				output.r(",");
+				output.Add(Serialize(child, indent == null ? null : indent + "  "));
+				output.Add(",");
 			}
 			if (node.CountChildren() > 0) {
-				output.N(0, output.N() - 1);
+				output.KeepOnly(0, output.ByteCount() - 1);
 			}
 			if (indent != null) {
-				output.r("\r\n" + indent);
+				output.Add("\r\n" + indent);
 			}
-			output.r("}");
+			output.Add("}");
 			break;
 		default:
 			if (tag == 2) {
-				output.r(node.GetKey());
+				output.Add(node.GetKey());
 			} else if (tag == 3) {
-				output.r(node.GetKey());
+				output.Add(node.GetKey());
 			} else if (tag == 4) {
-				output.r("true".Equals(node.GetKey()) ? "true" : "false");
+				output.Add("true".Equals(node.GetKey()) ? "true" : "false");
 			} else if (tag == 5) {
-				output.r("null");
+				output.Add("null");
 			}
 			break;
 		}
@@ -1661,16 +1661,16 @@ internal sealed class JsonDocument:ExpectSession
 	{
 		System.Text.StringBuilder result = new System.Text.StringBuilder();
 		TextBuffer buffer = new TextBuffer();
-		buffer.m(number);
-		buffer.F();
-		if (buffer.N() == 0) {
-			return buffer.H();
+		buffer.SetContent(number);
+		buffer.TrimTrailingWhiteSpace();
+		if (buffer.ByteCount() == 0) {
+			return buffer.ToText();
 		}
 		bool negative = false;
 		bool allZero = true;
 		int index = 0;
-		while (index < buffer.N() && allZero) {
-			char c = buffer.rC(index);
+		while (index < buffer.ByteCount() && allZero) {
+			char c = buffer.GetCharAt(index);
 			if (c == '-') {
 				negative = true;
 			} else if (c == '0') {
@@ -1697,7 +1697,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (negative) {
 			result.Append('-');
 		}
-		result.Append(buffer.rO(index));
+		result.Append(buffer.GetTextFrom(index));
 		return result.ToString();
 	}
 	public static string EscapeJson(string text)

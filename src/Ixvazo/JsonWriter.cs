@@ -342,7 +342,7 @@ namespace Ixvazo
 									{
 											this.closeInput = this.closeInputAfterProcess;
 									}
-									System.IO.TextReader textReader = DictionaryHelper.C(this.inputStream, this.Configuration.N());
+									System.IO.TextReader textReader = DictionaryHelper.CreateTextReader(this.inputStream, this.Configuration.N());
 									// Input is read in blocks of 131072 chars so large input is
 									// never held whole.
 									char[] buffer = new char[131072];
@@ -559,17 +559,17 @@ namespace Ixvazo
 
 		public int GetScopeValue(int index)
 			{
-					return this.document.GetContextStack().m(index);
+					return this.document.GetContextStack().MarkerAt(index);
 			}
 
 		public string GetScopeName(int index)
 			{
-					return this.document.GetContextStack().F(index);
+					return this.document.GetContextStack().NameAt(index);
 			}
 
 		public int GetScopeDepth()
 			{
-					return this.document.GetContextStack().r();
+					return this.document.GetContextStack().Depth();
 			}
 
 		public int GetCharacterPosition()

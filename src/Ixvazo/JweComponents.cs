@@ -16,10 +16,10 @@ namespace Ixvazo
 		internal void ClearComponents()
 		{
 			Header = new JweHeader();
-			EncryptedKey.B();
-			InitVector.B();
-			CipherText.B();
-			AuthTag.B();
+			EncryptedKey.ClearContent();
+			InitVector.ClearContent();
+			CipherText.ClearContent();
+			AuthTag.ClearContent();
 		}
 	}
 }

@@ -23,11 +23,11 @@ namespace Ixvazo
 			}
 			try
 			{
-				if (jwe.InitVector.N() <= 0)
+				if (jwe.InitVector.ByteCount() <= 0)
 				{
 					XmlSignatureHelper.AppendInt(jwe.InitVector, header.IsGcmEnc() ? 12 : 16);
 				}
-				byte[] iv = jwe.InitVector.I();
+				byte[] iv = jwe.InitVector.ToByteArray();
 				if (header.IsGcmEnc())
 				{
 					byte[] cipherText = new byte[payload.Length];
@@ -36,8 +36,8 @@ namespace Ixvazo
 					{
 						gcm.Encrypt(iv, payload, cipherText, tag, aad);
 					}
-					jwe.CipherText.O(cipherText);
-					jwe.AuthTag.O(tag);
+					jwe.CipherText.SetContent(cipherText);
+					jwe.AuthTag.SetContent(tag);
 				}
 				else if (header.IsCbcEnc())
 				{
@@ -48,8 +48,8 @@ namespace Ixvazo
 						aes.Key = Slice(key, half, half);
 						cipherText = aes.EncryptCbc(payload, iv, PaddingMode.PKCS7);
 					}
-					jwe.CipherText.O(cipherText);
-					jwe.AuthTag.O(ComputeCbcTag(header, Slice(key, 0, half), aad, iv, cipherText));
+					jwe.CipherText.SetContent(cipherText);
+					jwe.AuthTag.SetContent(ComputeCbcTag(header, Slice(key, 0, half), aad, iv, cipherText));
 				}
 				else
 				{
@@ -66,9 +66,9 @@ namespace Ixvazo
 		{
 			JweHeader header = jwe.Header;
 			byte[] aad = GetAad(header);
-			byte[] iv = jwe.InitVector.I();
-			byte[] cipherText = jwe.CipherText.I();
-			byte[] tag = jwe.AuthTag.I();
+			byte[] iv = jwe.InitVector.ToByteArray();
+			byte[] cipherText = jwe.CipherText.ToByteArray();
+			byte[] tag = jwe.AuthTag.ToByteArray();
 			byte[] plainText;
 			try
 			{
@@ -110,7 +110,7 @@ namespace Ixvazo
 		{
 			TextBuffer encoded = new TextBuffer();
 			header.AppendEncodedHeader(encoded);
-			return encoded.I();
+			return encoded.ToByteArray();
 		}
 
 		private static bool IsDeflate(JweHeader header)

@@ -74,42 +74,42 @@ namespace Ixvazo
 
 		public void SetInputBytes(byte[] value)
 		{
-			inputData.O(value);
+			inputData.SetContent(value);
 		}
 
 		public byte[] GetInputBytes()
 		{
-			return inputData.I();
+			return inputData.ToByteArray();
 		}
 
 		public string GetInputPath()
 		{
-			return inputPath.H();
+			return inputPath.ToText();
 		}
 
 		public void SetInputPath(string value)
 		{
-			inputPath.m(value);
+			inputPath.SetContent(value);
 		}
 
 		public string GetOutputPath()
 		{
-			return outputPath.H();
+			return outputPath.ToText();
 		}
 
 		public void SetOutputPath(string value)
 		{
-			outputPath.m(value);
+			outputPath.SetContent(value);
 		}
 
 		public byte[] GetOutputBytes()
 		{
-			return outputData.I();
+			return outputData.ToByteArray();
 		}
 
 		public string GetOutputText()
 		{
-			return outputData.H();
+			return outputData.ToText();
 		}
 
 		public string GetHeaderValue()
@@ -173,12 +173,12 @@ namespace Ixvazo
 
 		public string GetConfiguration()
 		{
-			return keyPassword.H();
+			return keyPassword.ToText();
 		}
 
 		public void SetKeyPassword(string value)
 		{
-			keyPassword.m(value);
+			keyPassword.SetContent(value);
 		}
 
 		public byte[] GetKeyBytes()
@@ -233,7 +233,7 @@ namespace Ixvazo
 
 		public void SetEncryptedKey(byte[] value)
 		{
-			components.InitVector.O(value);
+			components.InitVector.SetContent(value);
 		}
 
 		public void SetDirectKeyMode(bool value)
@@ -391,12 +391,12 @@ namespace Ixvazo
 		private void ResetFields()
 		{
 			components.ClearComponents();
-			inputData.B();
-			outputData.B();
-			inputPath.B();
-			outputPath.B();
+			inputData.ClearContent();
+			outputData.ClearContent();
+			inputPath.ClearContent();
+			outputPath.ClearContent();
 			keyBytes.ClearContent();
-			keyPassword.B();
+			keyPassword.ClearContent();
 			headers.Clear();
 			overwrite = false;
 			closeInput = false;
@@ -408,7 +408,7 @@ namespace Ixvazo
 
 		private void OpenStreams()
 		{
-			if (outputStream == null && outputPath.N() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputPath.H()))
+			if (outputStream == null && outputPath.ByteCount() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputPath.ToText()))
 			{
 				throw new PgpException(107, "OutputFile already exists and Overwrite is False.");
 			}
@@ -416,11 +416,11 @@ namespace Ixvazo
 			if (inputStream == null)
 			{
 				closeInput = true;
-				if (inputPath.N() > 0)
+				if (inputPath.ByteCount() > 0)
 				{
 					try
 					{
-						inputStream = new FileInputStream(inputPath.H());
+						inputStream = new FileInputStream(inputPath.ToText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -429,7 +429,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					inputStream = new ByteArrayDataSource(inputData.I());
+					inputStream = new ByteArrayDataSource(inputData.ToByteArray());
 				}
 			}
 			else
@@ -439,11 +439,11 @@ namespace Ixvazo
 			if (outputStream == null)
 			{
 				closeOutput = true;
-				if (outputPath.N() > 0)
+				if (outputPath.ByteCount() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputPath.H());
+						outputStream = new FileOutputStream(outputPath.ToText());
 					}
 					catch (FileNotFoundException ex2)
 					{
@@ -474,7 +474,7 @@ namespace Ixvazo
 				{
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputStream).ToArray());
+						outputData.SetContent(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;
@@ -508,7 +508,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(109, "Key must be set for the selected algorithm.");
 				}
-				if (components.Header.IsPbes2Alg() && keyPassword.N() <= 0)
+				if (components.Header.IsPbes2Alg() && keyPassword.ByteCount() <= 0)
 				{
 					throw new PgpException(108, "KeyPassword must be set for the selected algorithm.");
 				}
@@ -518,7 +518,7 @@ namespace Ixvazo
 			{
 				EncryptPayload(components);
 				WriteSerialized(components);
-				components.InitVector.B();
+				components.InitVector.ClearContent();
 			}
 			finally
 			{
@@ -533,7 +533,7 @@ namespace Ixvazo
 			{
 				TextBuffer serialized = new TextBuffer();
 				JwsUtil.CopyStream(inputStream, serialized);
-				ParseSerialized(serialized.H(), components);
+				ParseSerialized(serialized.ToText(), components);
 				DecryptPayload(components);
 			}
 			finally
@@ -549,7 +549,7 @@ namespace Ixvazo
 			{
 				TextBuffer serialized = new TextBuffer();
 				JwsUtil.CopyStream(inputStream, serialized);
-				ParseSerialized(serialized.H(), components);
+				ParseSerialized(serialized.ToText(), components);
 			}
 			finally
 			{
@@ -566,22 +566,22 @@ namespace Ixvazo
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptDirect(key.GetBytes(), payload.I(), jwe);
+				EncryptDirect(key.GetBytes(), payload.ToByteArray(), jwe);
 			}
 			else if (jwe.Header.IsRsaAlg())
 			{
-				EncryptRsa(certificate, payload.I(), jwe);
+				EncryptRsa(certificate, payload.ToByteArray(), jwe);
 			}
 			else if (jwe.Header.IsAesKwAlg() || jwe.Header.IsAesGcmKwAlg())
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptAesKw(key.GetBytes(), payload.I(), jwe);
+				EncryptAesKw(key.GetBytes(), payload.ToByteArray(), jwe);
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
 				jwe.Header.SetPbes2Count(pbes2Count);
-				EncryptPbes2(keyPassword.H(), pbes2SaltLength, payload.I(), jwe);
+				EncryptPbes2(keyPassword.ToText(), pbes2SaltLength, payload.ToByteArray(), jwe);
 			}
 			else
 			{
@@ -589,7 +589,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(104, "Unsupported EncryptionAlgorithm.");
 				}
-				EncryptEcdh(certificate, payload.I(), jwe);
+				EncryptEcdh(certificate, payload.ToByteArray(), jwe);
 			}
 		}
 
@@ -625,7 +625,7 @@ namespace Ixvazo
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
-				plainText = DecryptPbes2(keyPassword.H(), jwe);
+				plainText = DecryptPbes2(keyPassword.ToText(), jwe);
 				pbes2Count = jwe.Header.GetContentType();
 			}
 			else
@@ -655,22 +655,22 @@ namespace Ixvazo
 			if (serializationMethod == 0)
 			{
 				jwe.Header.AppendEncodedHeader(serialized);
-				serialized.a('.');
-				if (jwe.EncryptedKey.N() > 0)
+				serialized.AddChar('.');
+				if (jwe.EncryptedKey.ByteCount() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount(), serialized);
 				}
-				serialized.a('.');
-				if (jwe.InitVector.N() > 0)
+				serialized.AddChar('.');
+				if (jwe.InitVector.ByteCount() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.InitVector.I(), 0, jwe.InitVector.N(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.InitVector.ToByteArray(), 0, jwe.InitVector.ByteCount(), serialized);
 				}
-				serialized.a('.');
-				XmlSignatureHelper.DecompressBytes(jwe.CipherText.I(), 0, jwe.CipherText.N(), serialized);
-				serialized.a('.');
-				if (jwe.AuthTag.N() > 0)
+				serialized.AddChar('.');
+				XmlSignatureHelper.DecompressBytes(jwe.CipherText.ToByteArray(), 0, jwe.CipherText.ByteCount(), serialized);
+				serialized.AddChar('.');
+				if (jwe.AuthTag.ByteCount() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.AuthTag.I(), 0, jwe.AuthTag.N(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.AuthTag.ToByteArray(), 0, jwe.AuthTag.ByteCount(), serialized);
 				}
 			}
 			else
@@ -679,7 +679,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				outputStream.bJ(serialized.I(), 0, serialized.N());
+				outputStream.bJ(serialized.ToByteArray(), 0, serialized.ByteCount());
 			}
 			catch (IOException ex)
 			{
@@ -699,13 +699,13 @@ namespace Ixvazo
 			{
 				serializationMethod = 0;
 				ParseProtectedHeader(parts.ItemAsText(0), jwe.Header);
-				jwe.EncryptedKey.B();
+				jwe.EncryptedKey.ClearContent();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(1), jwe.EncryptedKey);
-				jwe.InitVector.B();
+				jwe.InitVector.ClearContent();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(2), jwe.InitVector);
-				jwe.CipherText.B();
+				jwe.CipherText.ClearContent();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(3), jwe.CipherText);
-				jwe.AuthTag.B();
+				jwe.AuthTag.ClearContent();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(4), jwe.AuthTag);
 			}
 			else
@@ -741,134 +741,134 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			TextBuffer bytes = new TextBuffer();
 			JsonWriter json = new JsonWriter(null, new object());
-			json.SetInputText(decoded.H());
+			json.SetInputText(decoded.ToText());
 			json.SetUseMasterThread(true);
 			json.SetStringProcessingOptions(1);
 			json.SetShowXText(true);
 			json.ProcessInput();
-			path.m("/json/[1]");
-			bool found = json.IsKnownName(path.H());
+			path.SetContent("/json/[1]");
+			bool found = json.IsKnownName(path.ToText());
 			while (found)
 			{
 				TextBuffer name = new TextBuffer();
-				name.m(json.GetAbsoluteTimeout());
+				name.SetContent(json.GetAbsoluteTimeout());
 				string value = json.GetErrorMessage();
 				int type = json.OpenRecordFile();
-				JwsHeader2.AddHeader(headers, name.H(), value, type);
-				LogParameter(name.H(), value, type);
-				if (name.rr("alg"))
+				JwsHeader2.AddHeader(headers, name.ToText(), value, type);
+				LogParameter(name.ToText(), value, type);
+				if (name.EqualTo("alg"))
 				{
 					header.SetKeyAlgName(value);
 					if (header.IsUnknownKeyAlg())
 					{
 						TextBuffer message = new TextBuffer();
-						message.r("Unsupported JWE key encryption algorithm ");
-						message.r(value);
-						throw new PgpException(104, message.H());
+						message.Add("Unsupported JWE key encryption algorithm ");
+						message.Add(value);
+						throw new PgpException(104, message.ToText());
 					}
 				}
-				else if (name.rr("enc"))
+				else if (name.EqualTo("enc"))
 				{
 					header.SetEncAlgName(value);
 					if (header.IsUnknownEnc())
 					{
 						TextBuffer message = new TextBuffer();
-						message.r("Unsupported JWE ContentEncryptionAlgorithm.");
-						message.r(value);
-						throw new PgpException(103, message.H());
+						message.Add("Unsupported JWE ContentEncryptionAlgorithm.");
+						message.Add(value);
+						throw new PgpException(103, message.ToText());
 					}
 				}
-				else if (name.rr("zip"))
+				else if (name.EqualTo("zip"))
 				{
 					header.SetContentType(value);
 				}
-				else if (name.rr("cty"))
+				else if (name.EqualTo("cty"))
 				{
 					((JwsHeader2)header).SetContentType(value);
 				}
-				else if (name.rr("crit"))
+				else if (name.EqualTo("crit"))
 				{
 					header.SetCritical(value);
 				}
-				else if (name.rr("jwk"))
+				else if (name.EqualTo("jwk"))
 				{
 					header.SetJwk(value);
 				}
-				else if (name.rr("jku"))
+				else if (name.EqualTo("jku"))
 				{
 					header.SetJku(value);
 				}
-				else if (name.rr("kid"))
+				else if (name.EqualTo("kid"))
 				{
 					header.SetKeyId(value);
 				}
-				else if (name.rr("typ"))
+				else if (name.EqualTo("typ"))
 				{
 					header.SetHeaderType(value);
 				}
-				else if (name.rr("x5c"))
+				else if (name.EqualTo("x5c"))
 				{
 					((JwsHeader2)header).SetX5c(value);
 				}
-				else if (name.rr("x5t"))
+				else if (name.EqualTo("x5t"))
 				{
 					header.SetX5t(value);
 				}
-				else if (name.rr("x5t#S256"))
+				else if (name.EqualTo("x5t#S256"))
 				{
 					header.SetX5tS256(value);
 				}
-				else if (name.rr("x5u"))
+				else if (name.EqualTo("x5u"))
 				{
 					((JwsHeader2)header).SetX5u(value);
 				}
-				else if (name.rr("p2s"))
+				else if (name.EqualTo("p2s"))
 				{
-					bytes.B();
+					bytes.ClearContent();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetSalt(bytes.I());
+					header.SetSalt(bytes.ToByteArray());
 				}
-				else if (name.rr("p2c"))
+				else if (name.EqualTo("p2c"))
 				{
 					header.SetPbes2Count(int.Parse(value));
 				}
-				else if (name.rr("iv"))
+				else if (name.EqualTo("iv"))
 				{
-					bytes.B();
+					bytes.ClearContent();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetIv(bytes.I());
+					header.SetIv(bytes.ToByteArray());
 				}
-				else if (name.rr("tag"))
+				else if (name.EqualTo("tag"))
 				{
-					bytes.B();
+					bytes.ClearContent();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetTag(bytes.I());
+					header.SetTag(bytes.ToByteArray());
 				}
-				else if (name.rr("apu"))
+				else if (name.EqualTo("apu"))
 				{
-					bytes.B();
+					bytes.ClearContent();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetApuBytes(bytes.I());
+					header.SetApuBytes(bytes.ToByteArray());
 				}
-				else if (name.rr("apv"))
+				else if (name.EqualTo("apv"))
 				{
-					bytes.B();
+					bytes.ClearContent();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetApvBytes(bytes.I());
+					header.SetApvBytes(bytes.ToByteArray());
 				}
-				else if (name.rr("epk"))
+				else if (name.EqualTo("epk"))
 				{
 					header.ReadEphemeralKey(json);
 				}
 				else
 				{
-					header.AddHeaderEntry(name.H(), value, type);
+					header.AddHeaderEntry(name.ToText(), value, type);
 				}
 				index++;
-				path.m("../[");
-				path.X(index);
-				path.a(']');
-				found = json.IsKnownName(path.H());
+				path.SetContent("../[");
+				path.AddInt(index);
+				path.AddChar(']');
+				found = json.IsKnownName(path.ToText());
 			}
 			LogMessage(((JwsHeader2)header).GetKeyId(), header.GetKeyAlgName());
 		}
@@ -889,12 +889,12 @@ namespace Ixvazo
 		private int CompressionFromName(string name)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(name);
-			if (buffer.N() <= 0)
+			buffer.SetContent(name);
+			if (buffer.ByteCount() <= 0)
 			{
 				return 0;
 			}
-			if (buffer.rr("DEF"))
+			if (buffer.EqualTo("DEF"))
 			{
 				return 1;
 			}
@@ -938,11 +938,11 @@ namespace Ixvazo
 			RsaOperation rsa = new RsaOperation(null, new object());
 			rsa.SetRecipientCertificate(cert);
 			ConfigureRsa(rsa, jwe.Header.GetKeyId());
-			rsa.SetDataBuffer(contentKey.I());
+			rsa.SetDataBuffer(contentKey.ToByteArray());
 			rsa.DecryptData();
-			jwe.EncryptedKey.O(rsa.GetResultData());
+			jwe.EncryptedKey.SetContent(rsa.GetResultData());
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.I(), payload, jwe);
+			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
 		}
 
 		private static byte[] DecryptRsa(CertificateManager2 cert, JweComponents jwe)
@@ -952,11 +952,11 @@ namespace Ixvazo
 			RsaOperation rsa = new RsaOperation(null, new object());
 			rsa.SetKeyCertificate(cert);
 			ConfigureRsa(rsa, algorithm);
-			rsa.SetDataBuffer(jwe.EncryptedKey.I());
+			rsa.SetDataBuffer(jwe.EncryptedKey.ToByteArray());
 			try
 			{
 				rsa.EncryptData();
-				contentKey.O(rsa.GetResultData());
+				contentKey.SetContent(rsa.GetResultData());
 			}
 			catch (PgpException ex)
 			{
@@ -965,12 +965,12 @@ namespace Ixvazo
 					throw ex;
 				}
 			}
-			if (algorithm == 0 && contentKey.N() == 0)
+			if (algorithm == 0 && contentKey.ByteCount() == 0)
 			{
 				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.I(), jwe);
+			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
 		}
 
 		private static void DeriveConcatKdf(EcKeyPair privateKey, EcKeyPair publicKey, JweComponents jwe, TextBuffer result)
@@ -982,29 +982,29 @@ namespace Ixvazo
 			{
 			case 7:
 				keyLength = jwe.Header.GetKeyLength();
-				algorithmId.m(jwe.Header.GetX5u());
+				algorithmId.SetContent(jwe.Header.GetX5u());
 				break;
 			case 8:
 				keyLength = 16;
-				algorithmId.m(jwe.Header.GetKeyAlgName());
+				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
 				break;
 			case 9:
 				keyLength = 24;
-				algorithmId.m(jwe.Header.GetKeyAlgName());
+				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
 				break;
 			case 10:
 				keyLength = 32;
-				algorithmId.m(jwe.Header.GetKeyAlgName());
+				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
 				break;
 			default:
-				algorithmId.m(jwe.Header.GetKeyAlgName());
+				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
 				break;
 			}
 			ByteBuffer3 algorithmInfo = new ByteBuffer3();
 			byte[] lengthBytes = new byte[4];
-			WriteUInt32((uint)algorithmId.N(), lengthBytes, 0);
+			WriteUInt32((uint)algorithmId.ByteCount(), lengthBytes, 0);
 			algorithmInfo.AddBytes(lengthBytes);
-			algorithmInfo.AddBytes(algorithmId.I(), algorithmId.N());
+			algorithmInfo.AddBytes(algorithmId.ToByteArray(), algorithmId.ByteCount());
 			byte[] partyU = jwe.Header.GetApuBytes();
 			byte[] partyV = jwe.Header.GetApvBytes();
 			ByteBuffer3 partyUInfo = new ByteBuffer3();
@@ -1029,7 +1029,7 @@ namespace Ixvazo
 			ecc.SetRecipientKeyParams(publicKey);
 			ecc.ComputeKeyEncryption();
 			byte[] derived = ecc.GetOutputData();
-			result.Q(derived, keyLength);
+			result.SetContent(derived, keyLength);
 		}
 
 		private static EcKeyPair LoadEcKey(CertificateManager2 cert, bool publicOnly)
@@ -1063,29 +1063,29 @@ namespace Ixvazo
 			TextBuffer contentKey = new TextBuffer();
 			if (jwe.Header.GetKeyId() == 7)
 			{
-				contentKey.rY(sharedKey);
-				jwe.EncryptedKey.B();
+				contentKey.SetContent(sharedKey);
+				jwe.EncryptedKey.ClearContent();
 			}
 			else
 			{
 				TextBuffer wrapKey = new TextBuffer();
 				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
-				wrapKey.rY(sharedKey);
+				wrapKey.SetContent(sharedKey);
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				byte[] wrapped;
 				try
 				{
-					wrapped = keyWrap.Wrap(wrapKey.I(), contentKey.I(), 0, contentKey.N());
+					wrapped = keyWrap.Wrap(wrapKey.ToByteArray(), contentKey.ToByteArray(), 0, contentKey.ByteCount());
 				}
 				catch (Exception ex)
 				{
 					throw new PgpException(ex, 114, "Error encrypting: Failed to wrap AES key");
 				}
-				jwe.EncryptedKey.O(wrapped);
+				jwe.EncryptedKey.SetContent(wrapped);
 			}
 			jwe.Header.SetEphemeralKey(ephemeralPublic);
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.I(), payload, jwe);
+			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
 		}
 
 		private static byte[] DecryptEcdh(CertificateManager2 cert, JweComponents jwe)
@@ -1105,14 +1105,14 @@ namespace Ixvazo
 			TextBuffer contentKey = new TextBuffer();
 			if (jwe.Header.GetKeyId() == 7)
 			{
-				contentKey.rY(sharedKey);
+				contentKey.SetContent(sharedKey);
 			}
 			else
 			{
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					contentKey.O(keyWrap.Unwrap(sharedKey.I(), jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N()));
+					contentKey.SetContent(keyWrap.Unwrap(sharedKey.ToByteArray(), jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount()));
 				}
 				catch (Exception ex)
 				{
@@ -1120,7 +1120,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.I(), jwe);
+			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
 		}
 
 		private static void EncryptDirect(byte[] key, byte[] payload, JweComponents jwe)
@@ -1147,21 +1147,21 @@ namespace Ixvazo
 				PlainSegmentCollection gcm = new PlainSegmentCollection(null, new object());
 				gcm.SetCipherMode(6);
 				gcm.SetKey(key);
-				gcm.SetIv(iv.I());
+				gcm.SetIv(iv.ToByteArray());
 				gcm.SetAdditionalAuthData(null);
 				gcm.SetAuthTagLength(128);
-				gcm.SetSalt(contentKey.I());
+				gcm.SetSalt(contentKey.ToByteArray());
 				gcm.EncryptStream();
-				jwe.Header.SetIv(iv.I());
+				jwe.Header.SetIv(iv.ToByteArray());
 				jwe.Header.SetTag(gcm.GetAuthTagBytes());
-				jwe.EncryptedKey.O(gcm.GetCipherOutput());
+				jwe.EncryptedKey.SetContent(gcm.GetCipherOutput());
 			}
 			else
 			{
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					jwe.EncryptedKey.O(keyWrap.Wrap(key, contentKey.I(), 0, contentKey.N()));
+					jwe.EncryptedKey.SetContent(keyWrap.Wrap(key, contentKey.ToByteArray(), 0, contentKey.ByteCount()));
 				}
 				catch (Exception ex)
 				{
@@ -1169,7 +1169,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.I(), payload, jwe);
+			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
 		}
 
 		private static byte[] DecryptAesKw(byte[] key, JweComponents jwe)
@@ -1195,18 +1195,18 @@ namespace Ixvazo
 				gcm.SetAuthTagBytes(tag);
 				gcm.SetAdditionalAuthData(null);
 				gcm.SetAuthTagLength(128);
-				gcm.SetSalt(jwe.EncryptedKey.I());
+				gcm.SetSalt(jwe.EncryptedKey.ToByteArray());
 				try
 				{
 					gcm.DecryptStream();
-					contentKey.O(gcm.GetCipherOutput());
+					contentKey.SetContent(gcm.GetCipherOutput());
 				}
 				catch (PgpException ex)
 				{
 					TextBuffer message = new TextBuffer();
-					message.r("Error decrypting: ");
-					message.r(PgpException.w(ex));
-					throw new PgpException(115, message.H());
+					message.Add("Error decrypting: ");
+					message.Add(PgpException.w(ex));
+					throw new PgpException(115, message.ToText());
 				}
 			}
 			else
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					contentKey.O(keyWrap.Unwrap(key, jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N()));
+					contentKey.SetContent(keyWrap.Unwrap(key, jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount()));
 				}
 				catch (Exception ex2)
 				{
@@ -1222,7 +1222,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.I(), jwe);
+			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
 		}
 
 		private static void CheckKeySize(byte[] key, JweComponents jwe)
@@ -1253,20 +1253,20 @@ namespace Ixvazo
 			TextBuffer derivedKey = new TextBuffer();
 			TextBuffer contentKey = new TextBuffer();
 			XmlSignatureHelper.AppendInt(salt, saltLength);
-			DerivePbes2Key(password, salt.I(), jwe.Header.GetContentType(), jwe, derivedKey);
-			jwe.Header.SetSalt(salt.I());
+			DerivePbes2Key(password, salt.ToByteArray(), jwe.Header.GetContentType(), jwe, derivedKey);
+			jwe.Header.SetSalt(salt.ToByteArray());
 			XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
 			AesKeyWrap keyWrap = new AesKeyWrap();
 			try
 			{
-				jwe.EncryptedKey.O(keyWrap.Wrap(derivedKey.I(), contentKey.I(), 0, contentKey.N()));
+				jwe.EncryptedKey.SetContent(keyWrap.Wrap(derivedKey.ToByteArray(), contentKey.ToByteArray(), 0, contentKey.ByteCount()));
 			}
 			catch (Exception ex)
 			{
 				throw new PgpException(ex, 114, "Error encrypting: Failed to wrap key with AESKeyWrap.");
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.I(), payload, jwe);
+			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
 		}
 
 		private static byte[] DecryptPbes2(string password, JweComponents jwe)
@@ -1287,7 +1287,7 @@ namespace Ixvazo
 			AesKeyWrap keyWrap = new AesKeyWrap();
 			try
 			{
-				contentKey = keyWrap.Unwrap(derivedKey.I(), jwe.EncryptedKey.I(), 0, jwe.EncryptedKey.N());
+				contentKey = keyWrap.Unwrap(derivedKey.ToByteArray(), jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount());
 			}
 			catch (Exception ex)
 			{
@@ -1301,9 +1301,9 @@ namespace Ixvazo
 		{
 			TextBuffer fullSalt = new TextBuffer();
 			string algorithmName = jwe.Header.GetKeyAlgName();
-			fullSalt.K(StringHelper.Hv(algorithmName));
-			fullSalt.Z((byte)0);
-			fullSalt.E(salt, salt.Length);
+			fullSalt.AddBytes(StringHelper.Hv(algorithmName));
+			fullSalt.AddByte((byte)0);
+			fullSalt.AddBytes(salt, salt.Length);
 			int algorithm = jwe.Header.GetKeyId();
 			string hmacName;
 			int keyBits;
@@ -1324,7 +1324,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				result.O(CryptoUtilities.DeriveKeyFromHex(iterations, hmacName, password, fullSalt.I(), keyBits / 8));
+				result.SetContent(CryptoUtilities.DeriveKeyFromHex(iterations, hmacName, password, fullSalt.ToByteArray(), keyBits / 8));
 			}
 			catch (CryptoException2 ex)
 			{

@@ -73,34 +73,34 @@ public void SetKeyAlgName(string c) {
 keyAlgIndex = ParseKeyAlg(c);
 }
 public void SetContentType(string c) {
-compression.m(c);
+compression.SetContent(c);
 }
 public string GetX5c() {
-return compression.H();
+return compression.ToText();
 }
 public void SetApu(string c) {
 LoadPartyInfo(c, apu);
 }
 public void SetApuBytes(byte[] c) {
-apu.O(c);
+apu.SetContent(c);
 }
 public byte[] GetApuBytes() {
-return apu.I();
+return apu.ToByteArray();
 }
 public string GetIv() {
-return apu.H();
+return apu.ToText();
 }
 public void SetApv(string c) {
 LoadPartyInfo(c, apv);
 }
 public void SetApvBytes(byte[] c) {
-apv.O(c);
+apv.SetContent(c);
 }
 public byte[] GetApvBytes() {
-return apv.I();
+return apv.ToByteArray();
 }
 public string GetApv() {
-return apv.H();
+return apv.ToText();
 }
 public void ReadEphemeralKey(JsonWriter c) {
 ReadEcKey(c, ephemeralKey);
@@ -140,9 +140,9 @@ return FormatEncAlg(encAlgIndex);
 }
 public override void Reset() {
 base.Reset();
-compression.B();
-apu.B();
-apv.B();
+compression.ClearContent();
+apu.ClearContent();
+apv.ClearContent();
 ephemeralKey.ResetKey();
 salt.ClearContent();
 this.pbes2Count = 0;
@@ -214,33 +214,33 @@ string i = this.GetX5u();
 if (!StringHelper.Ht(i)) {
 JwsHeader2.AddHeader(c, "enc", i, 2);
 }
-if (compression.N() > 0) {
-JwsHeader2.AddHeader(c, "zip", compression.H(), 2);
+if (compression.ByteCount() > 0) {
+JwsHeader2.AddHeader(c, "zip", compression.ToText(), 2);
 }
 if (! ephemeralKey.IsKeyEmpty()) {
-d.B();
+d.ClearContent();
 this.WriteEphemeralKey(d);
-JwsHeader2.AddHeader(c, "epk", d.H(), 0);
+JwsHeader2.AddHeader(c, "epk", d.ToText(), 0);
 }
-if (apu.N() > 0) {
-d.B();
-XmlSignatureHelper.DecompressBytes(apu.I(), 0, apu.N(), d);
-JwsHeader2.AddHeader(c, "apu", d.H(), 2);
+if (apu.ByteCount() > 0) {
+d.ClearContent();
+XmlSignatureHelper.DecompressBytes(apu.ToByteArray(), 0, apu.ByteCount(), d);
+JwsHeader2.AddHeader(c, "apu", d.ToText(), 2);
 }
-if (apv.N() > 0) {
-d.B();
-XmlSignatureHelper.DecompressBytes(apv.I(), 0, apv.N(), d);
-JwsHeader2.AddHeader(c, "apv", d.H(), 2);
+if (apv.ByteCount() > 0) {
+d.ClearContent();
+XmlSignatureHelper.DecompressBytes(apv.ToByteArray(), 0, apv.ByteCount(), d);
+JwsHeader2.AddHeader(c, "apv", d.ToText(), 2);
 }
 if (this.pbes2Count > 0) {
-d.B();
-d.X(this.pbes2Count);
-JwsHeader2.AddHeader(c, "p2c", d.H(), 3);
+d.ClearContent();
+d.AddInt(this.pbes2Count);
+JwsHeader2.AddHeader(c, "p2c", d.ToText(), 3);
 }
 if (salt.ByteCount() > 0) {
-d.B();
+d.ClearContent();
 XmlSignatureHelper.DecompressBytes(salt.GetBytes(), 0, salt.ByteCount(), d);
-JwsHeader2.AddHeader(c, "p2s", d.H(), 2);
+JwsHeader2.AddHeader(c, "p2s", d.ToText(), 2);
 }
 }
 public override object Clone() {
@@ -271,19 +271,19 @@ o.WritePropertyWithValue("crv", n, 2);
 TextBuffer s = new TextBuffer();
 byte[] z = c.GetPublicX();
 XmlSignatureHelper.DecompressBytes(z, 0, z.Length, s);
-o.WritePropertyWithValue("x", s.H(), 2);
+o.WritePropertyWithValue("x", s.ToText(), 2);
 byte[] aa = c.GetPublicY();
-s.B();
+s.ClearContent();
 XmlSignatureHelper.DecompressBytes(aa, 0, aa.Length, s);
-o.WritePropertyWithValue("y", s.H(), 2);
+o.WritePropertyWithValue("y", s.ToText(), 2);
 if (!c.IsPublicKeyMissing()) {
 byte[] ab = c.GetPrivateD();
-s.B();
+s.ClearContent();
 XmlSignatureHelper.DecompressBytes(ab, 0, ab.Length, s);
-o.WritePropertyWithValue("d", s.H(), 2);
+o.WritePropertyWithValue("d", s.ToText(), 2);
 }
 o.WriteEndObject();
-d.r(o.GetOutputText());
+d.Add(o.GetOutputText());
 }
 public static void ParseEcKeyJson(string c, EcKeyPair d) {
 JsonWriter i = new JsonWriter(null, new object());
@@ -296,117 +296,117 @@ ReadEcKey(i, d);
 }
 public static void ReadEcKey(JsonWriter c, EcKeyPair d) {
 TextBuffer i = new TextBuffer();
-i.m(c.GetFilterPath());
+i.SetContent(c.GetFilterPath());
 bool n;
 TextBuffer o = new TextBuffer();
 TextBuffer s = new TextBuffer();
 int z = 1;
 TextBuffer aa = new TextBuffer();
 TextBuffer ab = new TextBuffer();
-s.m("[1]");
-n = c.IsKnownName(s.H());
+s.SetContent("[1]");
+n = c.IsKnownName(s.ToText());
 while (n) {
 z ++ ;
-aa.m(c.GetAbsoluteTimeout());
-ab.m(c.GetErrorMessage());
-if (aa.rr("kty")) {
-if (ab.rr("EC")) {
+aa.SetContent(c.GetAbsoluteTimeout());
+ab.SetContent(c.GetErrorMessage());
+if (aa.EqualTo("kty")) {
+if (ab.EqualTo("EC")) {
 }
 else {
 break;
 }
 }
-else 	if (aa.rr("crv")) {
-if (ab.rr("P-256")) {
+else 	if (aa.EqualTo("crv")) {
+if (ab.EqualTo("P-256")) {
 d.SetVersion(0);
 }
-else 	if (ab.rr("P-384")) {
+else 	if (ab.EqualTo("P-384")) {
 d.SetVersion(1);
 }
-else 	if (ab.rr("P-521")) {
+else 	if (ab.EqualTo("P-521")) {
 d.SetVersion(2);
 }
-else 	if (ab.rr("secp256k1")) {
+else 	if (ab.EqualTo("secp256k1")) {
 d.SetVersion(10);
 }
 }
-else 	if (aa.rr("x")) {
-o.B();
-XmlSignatureHelper.CompressString(ab.H(), o);
-d.SetPublicXRange(o.I(), 0, o.N());
+else 	if (aa.EqualTo("x")) {
+o.ClearContent();
+XmlSignatureHelper.CompressString(ab.ToText(), o);
+d.SetPublicXRange(o.ToByteArray(), 0, o.ByteCount());
 }
-else 	if (aa.rr("y")) {
-o.B();
-XmlSignatureHelper.CompressString(ab.H(), o);
-d.SetPublicYRange(o.I(), 0, o.N());
+else 	if (aa.EqualTo("y")) {
+o.ClearContent();
+XmlSignatureHelper.CompressString(ab.ToText(), o);
+d.SetPublicYRange(o.ToByteArray(), 0, o.ByteCount());
 }
-else 	if (aa.rr("d")) {
-o.B();
-XmlSignatureHelper.CompressString(ab.H(), o);
-d.SetPrivateDRange(o.I(), 0, o.N());
+else 	if (aa.EqualTo("d")) {
+o.ClearContent();
+XmlSignatureHelper.CompressString(ab.ToText(), o);
+d.SetPrivateDRange(o.ToByteArray(), 0, o.ByteCount());
 }
 
-s.m("../[");
-s.X(z);
-s.a(']');
-n = c.IsKnownName(s.H());
+s.SetContent("../[");
+s.AddInt(z);
+s.AddChar(']');
+n = c.IsKnownName(s.ToText());
 }
-c.SetFilterPath(i.H());
-ab.B();
-o.B();
+c.SetFilterPath(i.ToText());
+ab.ClearContent();
+o.ClearContent();
 }
 private static int ParseKeyAlg(string c) {
 TextBuffer d = new TextBuffer();
-d.m(c);
-if (d.rr("RSA1_5")) {
+d.SetContent(c);
+if (d.EqualTo("RSA1_5")) {
 return 0;
 }
-if (d.rr("RSA-OAEP")) {
+if (d.EqualTo("RSA-OAEP")) {
 return 1;
 }
-if (d.rr("RSA-OAEP-256")) {
+if (d.EqualTo("RSA-OAEP-256")) {
 return 2;
 }
-if (d.rr("A128KW")) {
+if (d.EqualTo("A128KW")) {
 return 3;
 }
-if (d.rr("A192KW")) {
+if (d.EqualTo("A192KW")) {
 return 4;
 }
-if (d.rr("A256KW")) {
+if (d.EqualTo("A256KW")) {
 return 5;
 }
-if (d.rr("dir")) {
+if (d.EqualTo("dir")) {
 return 6;
 }
-if (d.rr("ECDH-ES")) {
+if (d.EqualTo("ECDH-ES")) {
 return 7;
 }
-if (d.rr("ECDH-ES+A128KW")) {
+if (d.EqualTo("ECDH-ES+A128KW")) {
 return 8;
 }
-if (d.rr("ECDH-ES+A192KW")) {
+if (d.EqualTo("ECDH-ES+A192KW")) {
 return 9;
 }
-if (d.rr("ECDH-ES+A256KW")) {
+if (d.EqualTo("ECDH-ES+A256KW")) {
 return 10;
 }
-if (d.rr("A128GCMKW")) {
+if (d.EqualTo("A128GCMKW")) {
 return 11;
 }
-if (d.rr("A192GCMKW")) {
+if (d.EqualTo("A192GCMKW")) {
 return 12;
 }
-if (d.rr("A256GCMKW")) {
+if (d.EqualTo("A256GCMKW")) {
 return 13;
 }
-if (d.rr("")) {
+if (d.EqualTo("")) {
 return 14;
 }
-if (d.rr("")) {
+if (d.EqualTo("")) {
 return 15;
 }
-if (d.rr("")) {
+if (d.EqualTo("")) {
 return 16;
 }
 return  - 1;
@@ -453,23 +453,23 @@ return "";
 }
 private static int ParseEncAlg(string c) {
 TextBuffer d = new TextBuffer();
-d.m(c);
-if (d.rr("A128CBC-HS256")) {
+d.SetContent(c);
+if (d.EqualTo("A128CBC-HS256")) {
 return 0;
 }
-if (d.rr("A192CBC-HS384")) {
+if (d.EqualTo("A192CBC-HS384")) {
 return 1;
 }
-if (d.rr("A256CBC-HS512")) {
+if (d.EqualTo("A256CBC-HS512")) {
 return 2;
 }
-if (d.rr("A128GCM")) {
+if (d.EqualTo("A128GCM")) {
 return 3;
 }
-if (d.rr("A192GCM")) {
+if (d.EqualTo("A192GCM")) {
 return 4;
 }
-if (d.rr("A256GCM")) {
+if (d.EqualTo("A256GCM")) {
 return 5;
 }
 return  - 1;
@@ -493,12 +493,12 @@ return "";
 }
 }
 private static void LoadPartyInfo(string c, TextBuffer d) {
-d.m(c);
-if (d.rX("[b64]") || d.rX("[B64]")) {
+d.SetContent(c);
+if (d.HasPrefix("[b64]") || d.HasPrefix("[B64]")) {
 TextBuffer i = new TextBuffer();
-i.m(d.rO(5));
-d.B();
-XmlSignatureHelper.CompressString(i.H(), d);
+i.SetContent(d.GetTextFrom(5));
+d.ClearContent();
+XmlSignatureHelper.CompressString(i.ToText(), d);
 }
 }
 }

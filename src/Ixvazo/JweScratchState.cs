@@ -16,8 +16,8 @@ namespace Ixvazo
 		public void Reset()
 		{
 			this.Header.Reset();
-			this.PrimaryBuffer.B();
-			this.SecondaryBuffer.B();
+			this.PrimaryBuffer.ClearContent();
+			this.SecondaryBuffer.ClearContent();
 		}
 	}
 }

@@ -99,73 +99,73 @@ namespace Ixvazo
 
         public void SetContentType(string value)
         {
-            contentType.m(value);
+            contentType.SetContent(value);
         }
         public string GetContentType()
         {
-            return contentType.H();
+            return contentType.ToText();
         }
 
         public void SetCritical(string value)
         {
-            critical.m(value);
+            critical.SetContent(value);
         }
         public string GetCritical()
         {
-            return critical.H();
+            return critical.ToText();
         }
         public void SetJwk(string value)
         {
-            jwk.m(value);
+            jwk.SetContent(value);
         }
         public string GetJwk()
         {
-            return jwk.H();
+            return jwk.ToText();
         }
 
         public void SetJku(string value)
         {
-            jku.m(value);
+            jku.SetContent(value);
         }
         public string GetJku()
         {
-            return jku.H();
+            return jku.ToText();
         }
 
         public void SetKeyId(string value)
         {
-            keyId.m(value);
+            keyId.SetContent(value);
         }
         public string GetKeyId()
         {
-            return keyId.H();
+            return keyId.ToText();
         }
 
         public void SetHeaderType(string value)
         {
-            headerType.m(value);
+            headerType.SetContent(value);
         }
         public string GetHeaderType()
         {
-            return headerType.H();
+            return headerType.ToText();
         }
 
         public void SetX5c(string value)
         {
-            x5c.m(value);
+            x5c.SetContent(value);
         }
         public string GetX5c()
         {
-            return x5c.H();
+            return x5c.ToText();
         }
 
         public void SetX5t(string value)
         {
-            x5t.m(value);
+            x5t.SetContent(value);
         }
         public string GetX5t()
         {
-            return x5t.H();
+            return x5t.ToText();
         }
         public void SetX5tAndCopy(string value)
         {
@@ -174,7 +174,7 @@ namespace Ixvazo
 
         public void SetX5tS256(string value)
         {
-            x5tS256.m(value);
+            x5tS256.SetContent(value);
         }
         public void SetX5tS256AndCopy(string value)
         {
@@ -182,42 +182,42 @@ namespace Ixvazo
         }
         public string GetX5tS256()
         {
-            return x5tS256.H();
+            return x5tS256.ToText();
         }
         public void SetX5u(string value)
         {
-            x5u.m(value);
+            x5u.SetContent(value);
         }
         public string GetX5u()
         {
-            return x5u.H();
+            return x5u.ToText();
         }
 
         public void SetIv(byte[] value)
         {
-            iv.O(value);
+            iv.SetContent(value);
         }
         public byte[] GetIv()
         {
-            return iv.I();
+            return iv.ToByteArray();
         }
 
         public void SetTag(byte[] value)
         {
-            tag.O(value);
+            tag.SetContent(value);
         }
         public byte[] GetTag()
         {
-            return tag.I();
+            return tag.ToByteArray();
         }
 
         public void SetRawHeader(string value)
         {
-            rawHeader.m(value);
+            rawHeader.SetContent(value);
         }
         public string GetRawHeader()
         {
-            return rawHeader.H();
+            return rawHeader.ToText();
         }
 
         public ValueStack GetX5cChain()
@@ -297,68 +297,68 @@ namespace Ixvazo
         {
             TextBuffer result = new TextBuffer();
 
-            if (this.rawHeader.N() > 0)
+            if (this.rawHeader.ByteCount() > 0)
             {
-                XmlSignatureHelper.CompressString(this.rawHeader.H(), result);
-                return result.H();
+                XmlSignatureHelper.CompressString(this.rawHeader.ToText(), result);
+                return result.ToText();
             }
 
             ObjectList fields = new ObjectList();
             WriteAlgorithmFields(fields);
 
 
-            if (this.headerType.N() > 0)
+            if (this.headerType.ByteCount() > 0)
             {
-                AddHeader(fields, "typ", this.headerType.H(), 2);
+                AddHeader(fields, "typ", this.headerType.ToText(), 2);
             }
-            if (this.contentType.N() > 0)
+            if (this.contentType.ByteCount() > 0)
             {
-                AddHeader(fields, "cty", this.contentType.H(), 2);
+                AddHeader(fields, "cty", this.contentType.ToText(), 2);
             }
-            if (this.critical.N() > 0)
+            if (this.critical.ByteCount() > 0)
             {
-                AddHeader(fields, "crit", this.critical.H(), 1);
+                AddHeader(fields, "crit", this.critical.ToText(), 1);
             }
-            if (this.keyId.N() > 0)
+            if (this.keyId.ByteCount() > 0)
             {
-                AddHeader(fields, "kid", this.keyId.H(), 2);
+                AddHeader(fields, "kid", this.keyId.ToText(), 2);
             }
-            if (this.jku.N() > 0)
+            if (this.jku.ByteCount() > 0)
             {
-                AddHeader(fields, "jku", this.jku.H(), 2);
+                AddHeader(fields, "jku", this.jku.ToText(), 2);
             }
-            if (this.jwk.N() > 0)
+            if (this.jwk.ByteCount() > 0)
             {
-                AddHeader(fields, "jwk", this.jwk.H(), 2);
+                AddHeader(fields, "jwk", this.jwk.ToText(), 2);
             }
-            if (this.x5u.N() > 0)
+            if (this.x5u.ByteCount() > 0)
             {
-                AddHeader(fields, "x5u", this.x5u.H(), 2);
+                AddHeader(fields, "x5u", this.x5u.ToText(), 2);
             }
-            if (this.x5t.N() > 0)
+            if (this.x5t.ByteCount() > 0)
             {
-                AddHeader(fields, "x5t", this.x5t.H(), 2);
+                AddHeader(fields, "x5t", this.x5t.ToText(), 2);
             }
-            if (this.x5tS256.N() > 0)
+            if (this.x5tS256.ByteCount() > 0)
             {
-                AddHeader(fields, "x5t#S256", this.x5tS256.H(), 2);
+                AddHeader(fields, "x5t#S256", this.x5tS256.ToText(), 2);
             }
-            if (this.x5c.N() > 0)
+            if (this.x5c.ByteCount() > 0)
             {
-                AddHeader(fields, "x5c", this.x5c.H(), 1);
+                AddHeader(fields, "x5c", this.x5c.ToText(), 1);
             }
 
-            if (this.iv.N() > 0)
+            if (this.iv.ByteCount() > 0)
             {
                 TextBuffer encodedIv = new TextBuffer();
-                XmlSignatureHelper.DecompressBytes(this.iv.I(), 0, this.iv.N(), encodedIv);
-                AddHeader(fields, "iv", encodedIv.H(), 2);
+                XmlSignatureHelper.DecompressBytes(this.iv.ToByteArray(), 0, this.iv.ByteCount(), encodedIv);
+                AddHeader(fields, "iv", encodedIv.ToText(), 2);
             }
-            if (this.tag.N() > 0)
+            if (this.tag.ByteCount() > 0)
             {
                 TextBuffer encodedTag = new TextBuffer();
-                XmlSignatureHelper.DecompressBytes(this.tag.I(), 0, this.tag.N(), encodedTag);
-                AddHeader(fields, "tag", encodedTag.H(), 2);
+                XmlSignatureHelper.DecompressBytes(this.tag.ToByteArray(), 0, this.tag.ByteCount(), encodedTag);
+                AddHeader(fields, "tag", encodedTag.ToText(), 2);
             }
 
             for (int i = 0; i < headerEntries.GetCount(); i++)
@@ -377,17 +377,17 @@ namespace Ixvazo
 
             json.WriteEndObject();
 
-            result.m(json.GetOutputText());
+            result.SetContent(json.GetOutputText());
 
-            return result.H();
+            return result.ToText();
 
         }
 
         public void AppendEncodedHeader(TextBuffer output)
         {
-            if (this.rawHeader.N() > 0)
+            if (this.rawHeader.ByteCount() > 0)
             {
-                output.w(this.rawHeader.H(), this.rawHeader.N());
+                output.AppendFirstChars(this.rawHeader.ToText(), this.rawHeader.ByteCount());
             }
             else
             {
@@ -406,7 +406,7 @@ namespace Ixvazo
 
             int i = 1;
 
-            originalPath.m(json.GetFilterPath());
+            originalPath.SetContent(json.GetFilterPath());
 
             json.SetFilterPath("/json/x5c");
             bool gettingOn = json.IsKnownName("/json/x5c/[1]");
@@ -415,19 +415,19 @@ namespace Ixvazo
 
             while (gettingOn)
             {
-                pem.m(s);
-                pem.a('\n');
-                pem.r(json.GetErrorMessage());
-                pem.a('\n');
-                pem.r(e);
+                pem.SetContent(s);
+                pem.AddChar('\n');
+                pem.Add(json.GetErrorMessage());
+                pem.AddChar('\n');
+                pem.Add(e);
 
-                this.x5cChain.PushString(pem.H());
+                this.x5cChain.PushString(pem.ToText());
 
-                path.m("../[");
-                path.X(i = i + 1);
-                path.a(']');
+                path.SetContent("../[");
+                path.AddInt(i = i + 1);
+                path.AddChar(']');
 
-                gettingOn = json.IsKnownName(path.H());
+                gettingOn = json.IsKnownName(path.ToText());
             }
 
             if (validateChain && this.x5cChain.Count() > 0)
@@ -435,7 +435,7 @@ namespace Ixvazo
                 VerifyCertificateChain(new CertificateManager2(7, this.x5cChain.ItemAsText(0), "", "*"), this.x5cChain, this.customHeaders, securityFlags);
             }
 
-            json.SetFilterPath(originalPath.H());
+            json.SetFilterPath(originalPath.ToText());
         }
 
         public static void AddHeader(ObjectList list, string name, string value, int valueType)
@@ -456,26 +456,26 @@ namespace Ixvazo
 
             TextBuffer v = new TextBuffer();
 
-            output.a('[');
+            output.AddChar('[');
 
             for (int i = 0; i < certificates.Count(); i++)
             {
                 if (i > 0)
                 {
-                    output.a(',');
+                    output.AddChar(',');
                 }
 
-                output.a('"');
-                v.m(certificates.ItemAsText(i));
-                v.xQ("-----BEGIN CERTIFICATE-----", "");
-                v.xQ("-----END CERTIFICATE-----", "");
-                v.xQ("\r\n", "");
-                v.O();
-                output.r(v.H());
+                output.AddChar('"');
+                v.SetContent(certificates.ItemAsText(i));
+                v.ReplaceAll("-----BEGIN CERTIFICATE-----", "");
+                v.ReplaceAll("-----END CERTIFICATE-----", "");
+                v.ReplaceAll("\r\n", "");
+                v.TrimWhiteSpace();
+                output.Add(v.ToText());
 
-                output.a('"');
+                output.AddChar('"');
             }
-            output.a(']');
+            output.AddChar(']');
         }
 
         public static void VerifyCertificateChain(CertificateManager2 certificate, ValueStack chain, ObjectList trusted, int flags)
@@ -532,19 +532,19 @@ namespace Ixvazo
         private void ClearFields()
         {
 
-            contentType.B();
-            critical.B();
-            jwk.B();
-            jku.B();
-            keyId.B();
-            headerType.B();
-            x5c.B();
-            x5t.B();
-            x5tS256.B();
-            x5u.B();
-            iv.B();
-            tag.B();
-            rawHeader.B();
+            contentType.ClearContent();
+            critical.ClearContent();
+            jwk.ClearContent();
+            jku.ClearContent();
+            keyId.ClearContent();
+            headerType.ClearContent();
+            x5c.ClearContent();
+            x5t.ClearContent();
+            x5tS256.ClearContent();
+            x5u.ClearContent();
+            iv.ClearContent();
+            tag.ClearContent();
+            rawHeader.ClearContent();
             headerEntries.Clear();
             x5cChain.Clear();
             requiredNames.Clear();
@@ -556,9 +556,9 @@ namespace Ixvazo
         private void SetBase64UrlFromHex(string hex, TextBuffer target)
         {
             TextBuffer v = new TextBuffer();
-            target.B();
+            target.ClearContent();
             XmlSignatureHelper.DecodeHex(hex, v);
-            XmlSignatureHelper.DecompressBytes(v.I(), 0, v.N(), target);
+            XmlSignatureHelper.DecompressBytes(v.ToByteArray(), 0, v.ByteCount(), target);
         }
 
     }
@@ -590,7 +590,7 @@ namespace Ixvazo
             {
                 while ((num = a.qk(array)) > 0)
                 {
-                    b.E(array, num);
+                    b.AddBytes(array, num);
                 }
             }
             catch (System.IO.IOException e)

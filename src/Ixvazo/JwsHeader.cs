@@ -51,7 +51,7 @@ public override void Reset() {
 base.Reset();
 algorithm = 0;
 flags = 0;
-certificateChainPath.B();
+certificateChainPath.ClearContent();
 }
 public bool GetJku() {
 return algorithm == 0 || algorithm == 1 || algorithm == 2;
@@ -69,10 +69,10 @@ public bool GetX5c() {
 return algorithm ==  - 1;
 }
 public void SetContentType(string f) {
-certificateChainPath.m(f);
+certificateChainPath.SetContent(f);
 }
 public string GetCertificateThumbprint() {
-return certificateChainPath.H();
+return certificateChainPath.ToText();
 }
 public void SetFlags(int f) {
 flags = f;
@@ -103,7 +103,7 @@ throw new PgpException(205, "Certificate must be set to an X.509 certificate for
 }
 ClearX5cChain();
 ObjectList n = new ObjectList();
-CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.H(), n);
+CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.ToText(), n);
 for (int o = 0; o < n.GetCount(); o ++ ) {
 this.AddX5cEntry(StringHelper.wx(((CertificateManager2)n.Get(o)).GetKeyBytes()));
 }
@@ -114,7 +114,7 @@ if (this.IncludesThumbprintFlag()) {
 if (IsRsaFamily() || this.GetKeyId()) {
 TextBuffer u = new TextBuffer();
 JwsHeader2.WriteCertificateArray(i, u);
-base.SetX5c(u.H());
+base.SetX5c(u.ToText());
 }
 }
 if (IncludesX5cFlag()) {
@@ -134,47 +134,47 @@ return MemberwiseClone();
 }
 private static int ParseAlg(string f) {
 TextBuffer i = new TextBuffer();
-i.m(f);
-if (i.rr("HS256")) {
+i.SetContent(f);
+if (i.EqualTo("HS256")) {
 return 0;
 }
-if (i.rr(AlgHs384Name)) {
+if (i.EqualTo(AlgHs384Name)) {
 return 1;
 }
-if (i.rr("HS512")) {
+if (i.EqualTo("HS512")) {
 return 2;
 }
-if (i.rr("RS256")) {
+if (i.EqualTo("RS256")) {
 return 3;
 }
-if (i.rr("RS384")) {
+if (i.EqualTo("RS384")) {
 return 4;
 }
-if (i.rr("RS512")) {
+if (i.EqualTo("RS512")) {
 return 5;
 }
-if (i.rr(AlgEs256Name)) {
+if (i.EqualTo(AlgEs256Name)) {
 return 6;
 }
-if (i.rr("ES384")) {
+if (i.EqualTo("ES384")) {
 return 7;
 }
-if (i.rr(AlgEs512Name)) {
+if (i.EqualTo(AlgEs512Name)) {
 return 8;
 }
-if (i.rr("PS256")) {
+if (i.EqualTo("PS256")) {
 return 9;
 }
-if (i.rr("PS384")) {
+if (i.EqualTo("PS384")) {
 return 10;
 }
-if (i.rr("PS512")) {
+if (i.EqualTo("PS512")) {
 return AlgPs512;
 }
-if (i.rr("none")) {
+if (i.EqualTo("none")) {
 return 12;
 }
-if (i.rr("ES256K")) {
+if (i.EqualTo("ES256K")) {
 return AlgEs256K;
 }
 return  - 1;

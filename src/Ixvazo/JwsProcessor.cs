@@ -62,42 +62,42 @@ namespace Ixvazo
 
             validateCertChain = true;
 
-            allowedAlgorithms.B();
+            allowedAlgorithms.ClearContent();
 
         }
 
         public void SetPayload(byte[] value)
         {
-            data.O(value);
+            data.SetContent(value);
         }
         public byte[] GetLastError()
         {
-            return data.I();
+            return data.ToByteArray();
         }
         public string GetInputFileName()
         {
-            return inputFile.H();
+            return inputFile.ToText();
         }
 
         public void ParseIntLenient(string value)
         {
-            inputFile.m(value);
+            inputFile.SetContent(value);
         }
         public string GetOutputFileName()
         {
-            return outputFile.H();
+            return outputFile.ToText();
         }
         public void SetOutputFileName(string value)
         {
-            outputFile.m(value);
+            outputFile.SetContent(value);
         }
         public byte[] GetSignatureBytes()
         {
-            return serialized.I();
+            return serialized.ToByteArray();
         }
         public string GetSignatureText()
         {
-            return serialized.H();
+            return serialized.ToText();
         }
         public string GetKeyId()
         {
@@ -259,9 +259,9 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return allowedAlgorithms.H();
+                    return allowedAlgorithms.ToText();
                 }
-                allowedAlgorithms.m(property.GetValue());
+                allowedAlgorithms.SetContent(property.GetValue());
             }
             else if (property.IsNamed("ValidateCertChain"))
             {
@@ -342,10 +342,10 @@ namespace Ixvazo
 
         private void ClearState()
         {
-            data.B();
-            serialized.B();
-            inputFile.B();
-            outputFile.B();
+            data.ClearContent();
+            serialized.ClearContent();
+            inputFile.ClearContent();
+            outputFile.ClearContent();
 
             state.Reset();
             key.ClearContent();
@@ -363,7 +363,7 @@ namespace Ixvazo
         private void OpenStreams()
         {
 
-            if (outputStream == null && outputFile.N() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputFile.H()))
+            if (outputStream == null && outputFile.ByteCount() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputFile.ToText()))
             {
                 throw new PgpException(207, "OutputFile already exists and Overwrite is False.");
             }
@@ -373,11 +373,11 @@ namespace Ixvazo
             if (inputStream == null) // Source stream setting.
             {
                 closeInput = true;
-                if (inputFile.N() > 0)
+                if (inputFile.ByteCount() > 0)
                 {
                     try
                     {
-                        inputStream = new FileInputStream(inputFile.H());
+                        inputStream = new FileInputStream(inputFile.ToText());
                     }
                     catch (System.IO.FileNotFoundException e)
                     {
@@ -386,7 +386,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    inputStream = new ByteArrayDataSource(data.I());
+                    inputStream = new ByteArrayDataSource(data.ToByteArray());
                 }
             }
             else
@@ -397,11 +397,11 @@ namespace Ixvazo
             if (outputStream == null) // Destination stream setting.
             {
                 closeOutput = true;
-                if (outputFile.N() > 0)
+                if (outputFile.ByteCount() > 0)
                 {
                     try
                     {
-                        outputStream = new FileOutputStream(outputFile.H());
+                        outputStream = new FileOutputStream(outputFile.ToText());
                     }
                     catch (System.IO.FileNotFoundException f)
                     {
@@ -435,7 +435,7 @@ namespace Ixvazo
                 {
                     if (outputStream is MemoryOutputStream)
                     {
-                        serialized.O(((MemoryOutputStream)outputStream).ToArray());
+                        serialized.SetContent(((MemoryOutputStream)outputStream).ToArray());
                     }
 
                     outputStream.ou();
@@ -454,7 +454,7 @@ namespace Ixvazo
 
             try
             {
-                state.PrimaryBuffer.B();
+                state.PrimaryBuffer.ClearContent();
                 JwsUtil.CopyStream(inputStream, state.PrimaryBuffer); // Read the payload.
                 PrepareSignature(state);
 
@@ -474,7 +474,7 @@ namespace Ixvazo
             {
                 TextBuffer input = new TextBuffer();
                 JwsUtil.CopyStream(inputStream, input);
-                this.ParseSerialization(input.H(), state);
+                this.ParseSerialization(input.ToText(), state);
                 ValidateSignature(state);
 
                 WritePayload();
@@ -493,7 +493,7 @@ namespace Ixvazo
             {
                 TextBuffer input = new TextBuffer();
                 JwsUtil.CopyStream(inputStream, input);
-                this.ParseSerialization(input.H(), state);
+                this.ParseSerialization(input.ToText(), state);
                 WritePayload();
 
             }
@@ -556,10 +556,10 @@ namespace Ixvazo
             if (this.strictValidation)
             {
                 bool allowed = target.Header.GetX5u() == this.algorithm;
-                if (!allowed && this.allowedAlgorithms.N() > 0)
+                if (!allowed && this.allowedAlgorithms.ByteCount() > 0)
                 {
                     ValueStack names = new ValueStack();
-                    string[] parts = StringHelper.Dx(this.allowedAlgorithms.H(), ",");
+                    string[] parts = StringHelper.Dx(this.allowedAlgorithms.ToText(), ",");
                     for (int i = 0; i < parts.Length; i++)
                     {
                         names.PushString(parts[i]);
@@ -625,10 +625,10 @@ namespace Ixvazo
             {
                 target.Header.AppendEncodedHeader(output);
 
-                output.a('.');
-                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.I(), 0, target.PrimaryBuffer.N(), output); // Payload
-                output.a('.');
-                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.I(), 0, target.SecondaryBuffer.N(), output); // Signature
+                output.AddChar('.');
+                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.ToByteArray(), 0, target.PrimaryBuffer.ByteCount(), output); // Payload
+                output.AddChar('.');
+                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.ToByteArray(), 0, target.SecondaryBuffer.ByteCount(), output); // Signature
             }
             else if (this.serializationType == 2 || this.serializationType == 1) // JSON or flattened JSON.
             {
@@ -638,20 +638,20 @@ namespace Ixvazo
 
                 target.Header.AppendEncodedHeader(protectedHeader);
 
-                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.I(), 0, target.SecondaryBuffer.N(), signature);
-                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.I(), 0, target.PrimaryBuffer.N(), payload);
+                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.ToByteArray(), 0, target.SecondaryBuffer.ByteCount(), signature);
+                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.ToByteArray(), 0, target.PrimaryBuffer.ByteCount(), payload);
 
                 JsonWriter json = new JsonWriter(null, new object());
                 json.WriteStartObject(); // "{"
-                json.WritePropertyWithValue("payload", payload.H(), 2);
+                json.WritePropertyWithValue("payload", payload.ToText(), 2);
 
                 if (this.serializationType == 1) // JSON serialization with a signatures array.
                 {
                     JsonWriter signatures = new JsonWriter(null, new object());
                     signatures.WriteStartArray(); // "["
                     signatures.WriteStartObject(); // "{"
-                    signatures.WritePropertyWithValue("protected", protectedHeader.H(), 2);
-                    signatures.WritePropertyWithValue("signature", signature.H(), 2);
+                    signatures.WritePropertyWithValue("protected", protectedHeader.ToText(), 2);
+                    signatures.WritePropertyWithValue("signature", signature.ToText(), 2);
                     signatures.WriteEndObject(); // "}"
                     signatures.WriteEndArray(); // "]"
 
@@ -659,13 +659,13 @@ namespace Ixvazo
                 }
                 else // Flattened JSON serialization.
                 {
-                    json.WritePropertyWithValue("protected", protectedHeader.H(), 2);
-                    json.WritePropertyWithValue("signature", signature.H(), 2);
+                    json.WritePropertyWithValue("protected", protectedHeader.ToText(), 2);
+                    json.WritePropertyWithValue("signature", signature.ToText(), 2);
                 }
 
                 json.WriteEndObject(); // "}"
 
-                output.r(json.GetOutputText());
+                output.Add(json.GetOutputText());
             }
             else
             {
@@ -674,7 +674,7 @@ namespace Ixvazo
 
             try
             {
-                outputStream.bJ(output.I(), 0, output.N());
+                outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
             }
             catch (System.IO.IOException ex)
             {
@@ -697,11 +697,11 @@ namespace Ixvazo
             {
                 this.serializationType = 0;
                 this.ParseProtectedHeader(segments.ItemAsText(0), target.Header);
-                target.PrimaryBuffer.B();
+                target.PrimaryBuffer.ClearContent();
                 XmlSignatureHelper.DecodeBase64UrlString(segments.ItemAsText(1), target.PrimaryBuffer);
                 if (segments.Count() == 3)
                 {
-                    target.SecondaryBuffer.B();
+                    target.SecondaryBuffer.ClearContent();
                     XmlSignatureHelper.DecodeBase64UrlString(segments.ItemAsText(2), target.SecondaryBuffer);
                 }
             }
@@ -728,10 +728,10 @@ namespace Ixvazo
                 {
                     this.serializationType = (flattened ? 2 : 1);
                     json.SetFilterPath("/json/payload");
-                    target.PrimaryBuffer.B();
+                    target.PrimaryBuffer.ClearContent();
                     XmlSignatureHelper.CompressString(json.GetErrorMessage(), target.PrimaryBuffer);
                     json.SetFilterPath(flattened ? "/json/signature" : "/json/signatures/[1]/signature");
-                    target.SecondaryBuffer.B();
+                    target.SecondaryBuffer.ClearContent();
                     XmlSignatureHelper.CompressString(json.GetErrorMessage(), target.SecondaryBuffer);
                     if (json.IsKnownName(flattened ? "/json/protected" : "/json/signatures/[1]/protected"))
                     {
@@ -763,7 +763,7 @@ namespace Ixvazo
 
             JsonWriter json = new JsonWriter(null, new object());
 
-            json.SetInputText(buf.H());
+            json.SetInputText(buf.ToText());
             json.SetUseMasterThread(true);
             json.SetStringProcessingOptions(3);
             json.SetShowXText(true);
@@ -771,57 +771,57 @@ namespace Ixvazo
 
             count = 1;
             TextBuffer temp = new TextBuffer();
-            temp.m("/json/[1]");
+            temp.SetContent("/json/[1]");
 
-            eof = json.IsKnownName(temp.H());
+            eof = json.IsKnownName(temp.ToText());
             while (eof)
             {
                 TextBuffer name = new TextBuffer();
-                name.m(json.GetAbsoluteTimeout()); // JSON key.
+                name.SetContent(json.GetAbsoluteTimeout()); // JSON key.
 
                 s = json.GetErrorMessage();
                 int value_type = json.OpenRecordFile();
 
-                JwsHeader2.AddHeader(this.customHeaders, name.H(), s, value_type);
-                NotifyHeader(name.H(), s, value_type);
+                JwsHeader2.AddHeader(this.customHeaders, name.ToText(), s, value_type);
+                NotifyHeader(name.ToText(), s, value_type);
 
-                if (name.rr("alg"))
+                if (name.EqualTo("alg"))
                 {
                     header.SetAlgName(s);
                     if (header.GetX5c())
                     {
                         TextBuffer message = new TextBuffer();
-                        message.r("Unsupported algorithm ");
-                        message.r(s);
-                        throw new PgpException(206, message.H());
+                        message.Add("Unsupported algorithm ");
+                        message.Add(s);
+                        throw new PgpException(206, message.ToText());
                     }
 
                 }
-                else if (name.rr("cty"))
+                else if (name.EqualTo("cty"))
                 {
                     ((JwsHeader2)header).SetContentType(s);
                 }
-                else if (name.rr("crit"))
+                else if (name.EqualTo("crit"))
                 {
                     header.SetCritical(s);
                 }
-                else if (name.rr("jwk"))
+                else if (name.EqualTo("jwk"))
                 {
                     header.SetJwk(s);
                 }
-                else if (name.rr("jku"))
+                else if (name.EqualTo("jku"))
                 {
                     header.SetJku(s);
                 }
-                else if (name.rr("kid"))
+                else if (name.EqualTo("kid"))
                 {
                     header.SetKeyId(s);
                 }
-                else if (name.rr("typ"))
+                else if (name.EqualTo("typ"))
                 {
                     header.SetHeaderType(s);
                 }
-                else if (name.rr("x5c"))
+                else if (name.EqualTo("x5c"))
                 {
                     header.ReadX5c(json, this.validateCertChain, this.securityFlags);
                     ((JwsHeader2)header).SetX5c(s);
@@ -833,29 +833,29 @@ namespace Ixvazo
                         this.certificate = new CertificateManager2(7, first, "", "*");
                     }
                 }
-                else if (name.rr("x5t"))
+                else if (name.EqualTo("x5t"))
                 {
                     header.SetX5t(s);
                 }
-                else if (name.rr("x5t#S256"))
+                else if (name.EqualTo("x5t#S256"))
                 {
                     header.SetX5tS256(s);
                 }
-                else if (name.rr("x5u"))
+                else if (name.EqualTo("x5u"))
                 {
                     header.SetX5u(s);
                 }
                 else // Other JOSE header parameters.
                 {
-                    header.AddHeaderEntry(name.H(), s, value_type);
+                    header.AddHeaderEntry(name.ToText(), s, value_type);
                 }
 
                 count++;
-                temp.m("../[");
-                temp.X(count);
-                temp.a(']');
+                temp.SetContent("../[");
+                temp.AddInt(count);
+                temp.AddChar(']');
 
-                eof = json.IsKnownName(temp.H()); // Next JSON pair.
+                eof = json.IsKnownName(temp.ToText()); // Next JSON pair.
             }
 
             this.NotifyPayload(((JwsHeader2)header).GetKeyId(), header.GetAlgName());
@@ -867,7 +867,7 @@ namespace Ixvazo
         {
             try
             {
-                outputStream.bJ(state.PrimaryBuffer.I(), 0, state.PrimaryBuffer.N());
+                outputStream.bJ(state.PrimaryBuffer.ToByteArray(), 0, state.PrimaryBuffer.ByteCount());
 
             }
             catch (System.IO.IOException ex)
@@ -895,8 +895,8 @@ namespace Ixvazo
         {
             source.Header.AppendEncodedHeader(output);
 
-            output.a('.');
-            XmlSignatureHelper.DecompressBytes(source.PrimaryBuffer.I(), 0, source.PrimaryBuffer.N(), output);
+            output.AddChar('.');
+            XmlSignatureHelper.DecompressBytes(source.PrimaryBuffer.ToByteArray(), 0, source.PrimaryBuffer.ByteCount(), output);
         }
 
         private static byte[] ComputeHmac(JweScratchState source, byte[] secret) // Returns the signature.
@@ -923,7 +923,7 @@ namespace Ixvazo
             hash.SetRawOutput(false);
             hash.SetKey(secret);
 
-            return hash.TransformData(input.I(), true);
+            return hash.TransformData(input.ToByteArray(), true);
         }
 
         private static void SignHmac(byte[] secret, JweScratchState target)
@@ -947,15 +947,15 @@ namespace Ixvazo
             if (secret.Length < bits / 8)
             {
                 TextBuffer message = new TextBuffer();
-                message.r("The Key length must be at least ");
-                message.X(bits);
-                message.r(" bits.");
-                throw new PgpException(204, message.H());
+                message.Add("The Key length must be at least ");
+                message.AddInt(bits);
+                message.Add(" bits.");
+                throw new PgpException(204, message.ToText());
             }
 
             byte[] signature = ComputeHmac(target, secret);
 
-            target.SecondaryBuffer.O(signature); // Into the signature value.
+            target.SecondaryBuffer.SetContent(signature); // Into the signature value.
 
         }
 
@@ -967,7 +967,7 @@ namespace Ixvazo
             }
 
             byte[] expected = ComputeHmac(target, secret);
-            return target.SecondaryBuffer.rP(expected);
+            return target.SecondaryBuffer.EqualTo(expected);
         }
 
         private static void ConfigureRsa(RsaOperation rsa, int alg)
@@ -1030,11 +1030,11 @@ namespace Ixvazo
 
             JwsProcessor.ConfigureRsa(rsa, target.Header.GetX5u());
 
-            rsa.SetDataBuffer(input.I());
+            rsa.SetDataBuffer(input.ToByteArray());
 
             rsa.Sign();
 
-            target.SecondaryBuffer.O(rsa.GetSignature()); // Into the signature value.
+            target.SecondaryBuffer.SetContent(rsa.GetSignature()); // Into the signature value.
         }
 
         static bool VerifyRsa(CertificateManager2 signer, JweScratchState target)
@@ -1052,9 +1052,9 @@ namespace Ixvazo
 
             JwsProcessor.ConfigureRsa(rsa, target.Header.GetX5u());
 
-            rsa.SetDataBuffer(input.I());
+            rsa.SetDataBuffer(input.ToByteArray());
 
-            rsa.SetSignature(target.SecondaryBuffer.I()); // Signature value to verify.
+            rsa.SetSignature(target.SecondaryBuffer.ToByteArray()); // Signature value to verify.
 
             return rsa.Verify();
         }
@@ -1122,12 +1122,12 @@ namespace Ixvazo
 
 
             ecc.SetKeyParams(keyPair); // Private key.
-            ecc.SetInputData(input.I());
+            ecc.SetInputData(input.ToByteArray());
 
             ecc.ComputeSignature();
 
 
-            target.SecondaryBuffer.O(ecc.GetSignatureValue()); // Into the signature value.
+            target.SecondaryBuffer.SetContent(ecc.GetSignatureValue()); // Into the signature value.
         }
 
         private static bool VerifyEcc(EcKeyPair keyPair, JweScratchState target)
@@ -1145,8 +1145,8 @@ namespace Ixvazo
 
             ecc.SetSignerKeyParams(keyPair);
 
-            ecc.SetInputData(input.I());
-            ecc.SetSignatureValue(target.SecondaryBuffer.I()); // Signature value to verify.
+            ecc.SetInputData(input.ToByteArray());
+            ecc.SetSignatureValue(target.SecondaryBuffer.ToByteArray()); // Signature value to verify.
 
             return ecc.VerifySignature();
         }

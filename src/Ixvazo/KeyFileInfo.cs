@@ -23,13 +23,13 @@ namespace Ixvazo
 		{
 			length = 0;
 			itemType = 0;
-			contentMd5.B();
-			contentType.B();
-			eTag.B();
-			lastModified.B();
-			name.B();
-			fullPath.B();
-			shareName.B();
+			contentMd5.ClearContent();
+			contentType.ClearContent();
+			eTag.ClearContent();
+			lastModified.ClearContent();
+			name.ClearContent();
+			fullPath.ClearContent();
+			shareName.ClearContent();
 		}
 		
 		/// <summary>
@@ -38,7 +38,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetContentMd5()
 		{
-			return contentMd5.H();
+			return contentMd5.ToText();
 		}
 		
 		/// <summary>
@@ -47,7 +47,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetContentMd5(System.String theValue)
 		{
-			contentMd5.m(theValue);
+			contentMd5.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -56,7 +56,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetContentType()
 		{
-			return contentType.H();
+			return contentType.ToText();
 		}
 		
 		/// <summary>
@@ -65,7 +65,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetContentType(System.String theValue)
 		{
-			contentType.m(theValue);
+			contentType.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -74,7 +74,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetETag()
 		{
-			return eTag.H();
+			return eTag.ToText();
 		}
 		
 		/// <summary>
@@ -83,7 +83,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetETag(System.String theValue)
 		{
-			eTag.m(theValue);
+			eTag.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -92,7 +92,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetLastModified()
 		{
-			return lastModified.H();
+			return lastModified.ToText();
 		}
 		
 		/// <summary>
@@ -101,7 +101,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetLastModified(System.String theValue)
 		{
-			lastModified.m(theValue);
+			lastModified.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -110,7 +110,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.H();
+			return name.ToText();
 		}
 		
 		/// <summary>
@@ -119,7 +119,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetName(System.String theValue)
 		{
-			name.m(theValue);
+			name.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -128,7 +128,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetFullPath()
 		{
-			return fullPath.H();
+			return fullPath.ToText();
 		}
 		
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetFullPath(System.String theValue)
 		{
-			fullPath.m(theValue);
+			fullPath.SetContent(theValue);
 		}
 		
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareName()
 		{
-			return shareName.H();
+			return shareName.ToText();
 		}
 		
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetShareName(System.String theValue)
 		{
-			shareName.m(theValue);
+			shareName.SetContent(theValue);
 		}
 		
 		/// <summary>

@@ -73,15 +73,15 @@ namespace Ixvazo
         /// </summary>
         public override void CloseOpenElement()
         {
-            KeyId.B();
-            KeyName.B();
-            KeyValue.B();
-            X509Data.B();
-            RetrievalType.B();
-            RetrievalUri.B();
-            Transforms.B();
-            CachedKeyInfo.B();
-            ExtraXml.B();
+            KeyId.ClearContent();
+            KeyName.ClearContent();
+            KeyValue.ClearContent();
+            X509Data.ClearContent();
+            RetrievalType.ClearContent();
+            RetrievalUri.ClearContent();
+            Transforms.ClearContent();
+            CachedKeyInfo.ClearContent();
+            ExtraXml.ClearContent();
             Certificates.Clear();
             IsValid = false;
         }
@@ -112,9 +112,9 @@ namespace Ixvazo
             ReadAttributeInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod"), "Type", RetrievalType);
             ReadValueInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/X509Data"), X509Data);
             ReadValueInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/KeyValue"), KeyValue);
-            if (X509Data.N() > 0)
+            if (X509Data.ByteCount() > 0)
             {
-                X509Data.m(FormatOne("<X509Data>{0}</X509Data>", X509Data.H()));
+                X509Data.SetContent(FormatOne("<X509Data>{0}</X509Data>", X509Data.ToText()));
             }
 
             Certificates.Clear();
@@ -141,41 +141,41 @@ namespace Ixvazo
             }
 
             TextBuffer path2 = new TextBuffer();
-            path2.m(FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod/Transforms"));
-            int path2Length = path2.N();
+            path2.SetContent(FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod/Transforms"));
+            int path2Length = path2.ByteCount();
             for (int i = 0; i < nums; i++)
             {
-                path2.rq(path2Length);
-                path2.r(FormatWithValue("/[{0}]", i + 1));
-                parser.ExpectXPath(path2.H());
+                path2.Resize(path2Length);
+                path2.Add(FormatWithValue("/[{0}]", i + 1));
+                parser.ExpectXPath(path2.ToText());
                 string algorithm = parser.FindAttributeValue("Algorithm");
                 TextBuffer transform = new TextBuffer();
                 MapC14nNameToUri(algorithm, transform);
-                if (Transforms.N() > 0)
+                if (Transforms.ByteCount() > 0)
                 {
-                    Transforms.r(",");
+                    Transforms.Add(",");
                 }
 
-                Transforms.r(transform.H());
+                Transforms.Add(transform.ToText());
             }
 
             if (certificate != null)
             {
-                if (X509Data.N() > 0 || KeyValue.N() > 0)
+                if (X509Data.ByteCount() > 0 || KeyValue.ByteCount() > 0)
                 {
                     TextBuffer keyData = new TextBuffer();
-                    if (X509Data.N() > 0)
+                    if (X509Data.ByteCount() > 0)
                     {
-                        keyData.r(X509Data.H());
+                        keyData.Add(X509Data.ToText());
                     }
                     else
                     {
-                        keyData.r(KeyValue.H());
+                        keyData.Add(KeyValue.ToText());
                     }
 
                     try
                     {
-                        certificate.SetCertData(StringHelper.wR(keyData.H()));
+                        certificate.SetCertData(StringHelper.wR(keyData.ToText()));
                         certificate.SetStoreType(17);
                         certificate.SetKeyAlias("*");
                     }
@@ -211,12 +211,12 @@ namespace Ixvazo
         /// <param name="clearCache">Whether to clear the cached raw XML.</param>
         public void WriteKeyInfo(TextBuffer output, bool clearCache)
         {
-            if (CachedKeyInfo.N() > 0)
+            if (CachedKeyInfo.ByteCount() > 0)
             {
-                output.rY(CachedKeyInfo);
+                output.SetContent(CachedKeyInfo);
                 if (clearCache)
                 {
-                    CachedKeyInfo.B();
+                    CachedKeyInfo.ClearContent();
                 }
 
                 return;
@@ -225,80 +225,80 @@ namespace Ixvazo
             TextBuffer openTag = new TextBuffer();
             TextBuffer closeTag = new TextBuffer();
             TextBuffer content = new TextBuffer();
-            if (KeyId.N() > 0)
+            if (KeyId.ByteCount() > 0)
             {
-                content.r(FormatTwo("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", "http://www.w3.org/2000/09/xmldsig#", KeyId.H()));
+                content.Add(FormatTwo("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", "http://www.w3.org/2000/09/xmldsig#", KeyId.ToText()));
             }
             else
             {
-                openTag.r(FormatOne("<KeyInfo xmlns=\"{0}\">", "http://www.w3.org/2000/09/xmldsig#"));
+                openTag.Add(FormatOne("<KeyInfo xmlns=\"{0}\">", "http://www.w3.org/2000/09/xmldsig#"));
             }
 
-            if (KeyName.N() > 0)
+            if (KeyName.ByteCount() > 0)
             {
-                content.r(FormatOne("<KeyName>{0}</KeyName>", KeyName.H()));
+                content.Add(FormatOne("<KeyName>{0}</KeyName>", KeyName.ToText()));
             }
 
-            if (KeyValue.N() > 0)
+            if (KeyValue.ByteCount() > 0)
             {
-                content.r(FormatOne("<KeyValue>{0}</KeyValue>", KeyValue.H()));
+                content.Add(FormatOne("<KeyValue>{0}</KeyValue>", KeyValue.ToText()));
             }
 
-            if (RetrievalUri.N() > 0 || RetrievalType.N() > 0 || Transforms.N() > 0)
+            if (RetrievalUri.ByteCount() > 0 || RetrievalType.ByteCount() > 0 || Transforms.ByteCount() > 0)
             {
-                content.r("<RetrievalMethod");
-                if (RetrievalUri.N() > 0)
+                content.Add("<RetrievalMethod");
+                if (RetrievalUri.ByteCount() > 0)
                 {
-                    content.r(FormatOne(" URI=\"{0}\"", RetrievalUri.H()));
+                    content.Add(FormatOne(" URI=\"{0}\"", RetrievalUri.ToText()));
                 }
 
-                if (RetrievalType.N() > 0)
+                if (RetrievalType.ByteCount() > 0)
                 {
-                    content.r(FormatOne(" Type=\"{0}\"", RetrievalType.H()));
+                    content.Add(FormatOne(" Type=\"{0}\"", RetrievalType.ToText()));
                 }
 
-                if (Transforms.N() > 0)
+                if (Transforms.ByteCount() > 0)
                 {
-                    content.r(">");
+                    content.Add(">");
                     ValueStack transformNames = new ValueStack();
-                    WriteNonEmptyTokens(Transforms.H(), ",", transformNames);
+                    WriteNonEmptyTokens(Transforms.ToText(), ",", transformNames);
                     if (transformNames.Count() > 0)
                     {
-                        content.r("<Transforms>");
+                        content.Add("<Transforms>");
                         for (int i = 0; i < transformNames.Count(); i++)
                         {
                             TextBuffer transformUri = new TextBuffer();
                             MapC14nNameToUri(transformNames.ItemAsText(i), transformUri);
-                            content.r(FormatOne("<Transform Algorithm=\"{0}\"></Transform>", transformUri.H()));
+                            content.Add(FormatOne("<Transform Algorithm=\"{0}\"></Transform>", transformUri.ToText()));
                         }
 
-                        content.r("</Transforms>");
+                        content.Add("</Transforms>");
                     }
 
-                    content.r("</RetrievalMethod>");
+                    content.Add("</RetrievalMethod>");
                 }
                 else
                 {
-                    content.r("/>");
+                    content.Add("/>");
                 }
             }
 
-            if (X509Data.N() > 0)
+            if (X509Data.ByteCount() > 0)
             {
-                content.r(X509Data.H());
+                content.Add(X509Data.ToText());
             }
 
-            if (ExtraXml.N() > 0)
+            if (ExtraXml.ByteCount() > 0)
             {
-                content.r(ExtraXml.H());
+                content.Add(ExtraXml.ToText());
             }
 
-            closeTag.r("</KeyInfo>");
-            if (content.N() > 0)
+            closeTag.Add("</KeyInfo>");
+            if (content.ByteCount() > 0)
             {
-                output.r(openTag.H());
-                output.r(content.H());
-                output.r(closeTag.H());
+                output.Add(openTag.ToText());
+                output.Add(content.ToText());
+                output.Add(closeTag.ToText());
             }
         }
     }

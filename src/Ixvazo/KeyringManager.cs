@@ -59,7 +59,7 @@ namespace Ixvazo
             sbInfo.Append( "\", public key file name \"" );
             sbInfo.Append( sPubFileName );
             sbInfo.Append( "\"" );
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             // Loading replaces the keyring rather than appending, so keys from an earlier load
             // never survive.
@@ -72,13 +72,13 @@ namespace Ixvazo
                 PgpCryptoHelper.ResolveFilePath( sFullPath, sPubFileName, sbPath );
                 // A missing or unusable file is only logged, so loading can succeed with just one
                 // of the two files.
-                if ( PgpCryptoHelper.IsValidPathFormat( sbPath.Str() ) && !PgpCryptoHelper.IsFilePath( sbPath.Str() ) )
+                if ( PgpCryptoHelper.IsValidPathFormat( sbPath.GetString() ) && !PgpCryptoHelper.IsFilePath( sbPath.GetString() ) )
                 {
                     sbInfo.Set( "Starting to load all public keys from \"" );
-                    sbInfo.Append( sbPath.Str() );
+                    sbInfo.Append( sbPath.GetString() );
                     sbInfo.Append( "\"" );
-                    Debug( sbInfo.Str() );
-                    PgpCryptoHelper.ReadFileInto( sbPath.Str(), sbData );
+                    Debug( sbInfo.GetString() );
+                    PgpCryptoHelper.ReadFileInto( sbPath.GetString(), sbData );
                     // sbData is reused for the secret file; ReadFileInto is relied on to replace
                     // its content, and Add may rewrite it when decoding armor.
                     Add( sbData );
@@ -86,27 +86,27 @@ namespace Ixvazo
                 else
                 {
                     sbInfo.Set( "Public keys file \"" );
-                    sbInfo.Append( sbPath.Str() );
+                    sbInfo.Append( sbPath.GetString() );
                     sbInfo.Append( "\" not existed" );
-                    Debug( sbInfo.Str() );
+                    Debug( sbInfo.GetString() );
                 }
 
                 PgpCryptoHelper.ResolveFilePath( sFullPath, sSecFileName, sbPath );
-                if ( PgpCryptoHelper.IsValidPathFormat( sbPath.Str() ) && !PgpCryptoHelper.IsFilePath( sbPath.Str() ) )
+                if ( PgpCryptoHelper.IsValidPathFormat( sbPath.GetString() ) && !PgpCryptoHelper.IsFilePath( sbPath.GetString() ) )
                 {
                     sbInfo.Set( "Starting to load all secret keys from \"" );
-                    sbInfo.Append( sbPath.Str() );
+                    sbInfo.Append( sbPath.GetString() );
                     sbInfo.Append( "\"" );
-                    Debug( sbInfo.Str() );
-                    PgpCryptoHelper.ReadFileInto( sbPath.Str(), sbData );
+                    Debug( sbInfo.GetString() );
+                    PgpCryptoHelper.ReadFileInto( sbPath.GetString(), sbData );
                     Add( sbData );
                 }
                 else
                 {
                     sbInfo.Set( "Secret keys file \"" );
-                    sbInfo.Append( sbPath.Str() );
+                    sbInfo.Append( sbPath.GetString() );
                     sbInfo.Append( "\" not existed" );
-                    Debug( sbInfo.Str() );
+                    Debug( sbInfo.GetString() );
                 }
             }
             else
@@ -207,34 +207,34 @@ namespace Ixvazo
             sbInfo.Append( "\", public key file name \"" );
             sbInfo.Append( sPubFileName );
             sbInfo.Append( "\"" );
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             // Checks the same path rules LoadKeyFiles uses, so a pass here means at least one file
             // will be attempted.
             if ( PgpCryptoHelper.IsBlankOrFilePath( sFullPath, sPubFileName, sSecFileName ) )
             {
                 PgpCryptoHelper.ResolveFilePath( sFullPath, sPubFileName, sbPath );
-                if ( !PgpCryptoHelper.IsValidPathFormat( sbPath.Str() ) || PgpCryptoHelper.IsFilePath( sbPath.Str() ) )
+                if ( !PgpCryptoHelper.IsValidPathFormat( sbPath.GetString() ) || PgpCryptoHelper.IsFilePath( sbPath.GetString() ) )
                 {
                     bNotFullKeyring = true;
                 }
 
                 sbInfo.Set( "Public keys file \"" );
-                sbInfo.Append( sbPath.Str() );
+                sbInfo.Append( sbPath.GetString() );
                 sbInfo.Append( "\" " );
                 sbInfo.Append( ( bNotFullKeyring ) ? "not existed" : "OK" );
-                Print( sbInfo.Str() );
+                Print( sbInfo.GetString() );
 
                 PgpCryptoHelper.ResolveFilePath( sFullPath, sSecFileName, sbPath );
-                if ( !PgpCryptoHelper.IsValidPathFormat( sbPath.Str() ) || PgpCryptoHelper.IsFilePath( sbPath.Str() ) )
+                if ( !PgpCryptoHelper.IsValidPathFormat( sbPath.GetString() ) || PgpCryptoHelper.IsFilePath( sbPath.GetString() ) )
                 {
                     bNoSecKeyring = true;
                 }
                 sbInfo.Set( "Secret keys file \"" );
-                sbInfo.Append( sbPath.Str() );
+                sbInfo.Append( sbPath.GetString() );
                 sbInfo.Append( "\" " );
                 sbInfo.Append( ( bNoSecKeyring ) ? "not existed" : "OK" );
-                Print( sbInfo.Str() );
+                Print( sbInfo.GetString() );
             }
             else
             {
@@ -264,7 +264,7 @@ namespace Ixvazo
             sbPath.Append( "Starting to save current keyring to \"" );
             sbPath.Append( sFullPath );
             sbPath.Append( "\"" );
-            Debug( sbPath.Str() );
+            Debug( sbPath.GetString() );
 
             try
             {
@@ -276,10 +276,10 @@ namespace Ixvazo
 
                     // store to separate public and secret files
                     PgpCryptoHelper.ResolveFilePath( sFullPath, sPubFileName, sbTmp );
-                    UpdateKeyring( sbTmp.Str(), KeyringManager.KEY_PUB );
+                    UpdateKeyring( sbTmp.GetString(), KeyringManager.KEY_PUB );
 
                     PgpCryptoHelper.ResolveFilePath( sFullPath, sSecFileName, sbTmp );
-                    UpdateKeyring( sbTmp.Str(), KeyringManager.KEY_SEC );
+                    UpdateKeyring( sbTmp.GetString(), KeyringManager.KEY_SEC );
                 }
                 else
                 {
@@ -303,7 +303,7 @@ namespace Ixvazo
             TextBuffer sbInfo = new TextBuffer();
 
             sbInfo.Append( "Starting to import key \"" );
-            sbInfo.Append( sbKeyId.Str() );
+            sbInfo.Append( sbKeyId.GetString() );
             sbInfo.Append( "\" from file \"" );
             sbInfo.Append( sFullPath );
             sbInfo.Append( "\", secret key file name \"" );
@@ -311,7 +311,7 @@ namespace Ixvazo
             sbInfo.Append( "\", public key file name \"" );
             sbInfo.Append( sPubFileName );
             sbInfo.Append( "\"" );
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             // With multi-key input and no specific id ("" or "*"), every key in the source is
             // imported; otherwise only the key matching sbKeyId is loaded.
@@ -343,7 +343,7 @@ namespace Ixvazo
             else
             {
                 PgpKeyManager tkey = new PgpKeyManager();
-                tkey.LoadFromFiles( sFullPath, sPubFileName, sSecFileName, sbKeyId.Str() );
+                tkey.LoadFromFiles( sFullPath, sPubFileName, sSecFileName, sbKeyId.GetString() );
 
                 Add( tkey, sbKeyId );
             }
@@ -355,12 +355,12 @@ namespace Ixvazo
             TextBuffer sbInfo = new TextBuffer();
 
             sbInfo.Append( "Starting to import key \"" );
-            sbInfo.Append( sbKeyId.Str() );
+            sbInfo.Append( sbKeyId.GetString() );
             sbInfo.Append( "\" from data (length = " );
             sbInfo.Append( iDataLength );
             sbInfo.Append( ")" );
 
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             // Same wildcard handling as ImportKeyFile, for in-memory data.
             if ( bMultiKey && ( sbKeyId.GetLength() == 0  || sbKeyId.Equal( "*" ) ) )
@@ -387,7 +387,7 @@ namespace Ixvazo
             else
             {
                 PgpKeyManager tkey = new PgpKeyManager();
-                tkey.LoadFromBytes( keyData, iDataLength, sbKeyId.Str() );
+                tkey.LoadFromBytes( keyData, iDataLength, sbKeyId.GetString() );
 
                 Add( tkey, sbKeyId );
             }
@@ -404,7 +404,7 @@ namespace Ixvazo
             sbMsg.Append( "Starting to delete key \"" );
             sbMsg.Append( sKeyId );
             sbMsg.Append( "\"" );
-            Debug( sbMsg.Str() );
+            Debug( sbMsg.GetString() );
 
             // Resolved through FindKey, so an empty id or "*" deletes the first key.
             PgpKeyManager tKey = FindKey( sKeyId );
@@ -455,7 +455,7 @@ namespace Ixvazo
             sbInfo.Append( ", Validity Time: " );
             sbInfo.Append( ( long )uValidTime );
             sbInfo.Append( " sec" );
-            Print( sbInfo.Str() );
+            Print( sbInfo.GetString() );
 
             // check userId
             if ( !PgpCryptoHelper.MatchesUserIdPattern( sUserId ) )
@@ -483,7 +483,7 @@ namespace Ixvazo
                 sbInfo.Set( "Unsupported hash: " );
                 sbInfo.Append( sHashAlgo );
                 sbInfo.Append( "." );
-                throw new PgpException( 126, sbInfo.Str() );
+                throw new PgpException( 126, sbInfo.GetString() );
             }
 
             // check symmetric algorithm
@@ -493,7 +493,7 @@ namespace Ixvazo
                 sbInfo.Set( "Unsupported symmetric algorithm: " );
                 sbInfo.Append( sSymAlgo );
                 sbInfo.Append( "." );
-                throw new PgpException( 125, sbInfo.Str() );
+                throw new PgpException( 125, sbInfo.GetString() );
             }
 
             // "RSA-LEGACY" is matched case-insensitively and becomes plain RSA with the legacy
@@ -513,7 +513,7 @@ namespace Ixvazo
                 sbInfo.Set( "Unsupported public key algorithm: " );
                 sbInfo.Append( sPublicKeyAlgo );
                 sbInfo.Append( "." );
-                throw new PgpException( 109, sbInfo.Str() );
+                throw new PgpException( 109, sbInfo.GetString() );
             }
 
             byte bPubkeyId = PgpCryptoHelper.ParsePublicKeyAlgorithm( sPublicKeyAlgo );
@@ -586,7 +586,7 @@ namespace Ixvazo
             sbInfo.Append( " keys to \"" );
             sbInfo.Append( path );
             sbInfo.Append( "\"" );
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             GetKeyRingData( iKeyType, sbData );
 
@@ -627,7 +627,7 @@ namespace Ixvazo
                 // print key info
                 sbInfo.Set( "Saving key: " );
                 key.WriteFingerprint( sbInfo );
-                Debug( sbInfo.Str() );
+                Debug( sbInfo.GetString() );
 
                 // With both flags set, each key contributes its public ring and then its secret
                 // ring, in keyring order.
@@ -738,7 +738,7 @@ namespace Ixvazo
                     pkt.WriteFingerprint( sbInfo );
                     // Rings with the same fingerprint are merged, so a public ring and a secret
                     // ring for one key share one entry.
-                    tKey = FindKey( sbInfo.Str() );
+                    tKey = FindKey( sbInfo.GetString() );
                     if ( tKey == null )
                     {
                         // create a new entry
@@ -774,7 +774,7 @@ namespace Ixvazo
             key.WritePrimary( sbUserId );
 
             // find the key
-            PgpKeyManager tFound = FindKey( sbUserId.Str() );
+            PgpKeyManager tFound = FindKey( sbUserId.GetString() );
             if ( tFound != null )
             {
                 // A revocation removes the matching revocation from the found key instead of
@@ -864,7 +864,7 @@ namespace Ixvazo
             sbInfo.Append( "Trying find key \"" );
             sbInfo.Append( sKeyUid );
             sbInfo.Append( "\"" );
-            Debug( sbInfo.Str() );
+            Debug( sbInfo.GetString() );
 
             if ( m_keys == null || m_keys.Size() <= 0 )
             {
@@ -914,7 +914,7 @@ namespace Ixvazo
                 m_sb.Append(tKey.ToString());
             }
 
-            return m_sb.Str();
+            return m_sb.GetString();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Ixvazo
 		{
 			id = -1;
 			rank = 0;
-			label.B();
+			label.ClearContent();
 		}
 
 		/// <summary>
@@ -30,13 +30,13 @@ namespace Ixvazo
 		/// </summary>
 		public void ApplyTo(TextBuffer target)
 		{
-			target.B();
-			target.xY(label.H(), label.N());
+			target.ClearContent();
+			target.AppendFirstCharsBase64(label.ToText(), label.ByteCount());
 		}
 
-		public string GetLabel() => label.H();
+		public string GetLabel() => label.ToText();
 
-		public void SetLabel(string value) => label.m(value);
+		public void SetLabel(string value) => label.SetContent(value);
 
 		public int GetId() => id;
 

@@ -1085,7 +1085,7 @@ namespace Ixvazo
 			// Bind and password-change packets are not hex-dumped to the trace, because they carry
 			// passwords.
 			bool carriesCredentials = aa == ActionBind || currentAction == ActionChangePassword;
-			FirePacketTrace (0, ac.H (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
+			FirePacketTrace (0, ac.ToText (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
 			if (aa == ActionUnbind || ab == null) {
 				return;
 			}
@@ -1236,18 +1236,18 @@ namespace Ixvazo
 		}
 		private void TraceOperation (string aa, int ab, TextBuffer ac)
 		{
-			ac.r (aa + "(" + ab.ToString () + ")");
+			ac.Add (aa + "(" + ab.ToString () + ")");
 		}
 		private void TraceField (string aa, string ab, TextBuffer ac)
 		{
 			if (StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
 				return;
 			} else if (StringHelper.Ht (aa) && !StringHelper.Ht (ab)) {
-				ac.r (" \"" + ab + "\"");
+				ac.Add (" \"" + ab + "\"");
 			} else if (!StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
-				ac.r (" " + aa);
+				ac.Add (" " + aa);
 			} else {
-				ac.r (" " + aa + "=\"" + ab + "\"");
+				ac.Add (" " + aa + "=\"" + ab + "\"");
 			}
 		}
 		private BerCodec BuildModifications (bool aa)
@@ -1785,7 +1785,7 @@ namespace Ixvazo
 				try {
 					// The paged-results cookie is taken out of the control. While paging is
 					// active, the control itself is not exposed in ResponseControls.
-					if (ByteBuffer2.Z (ad, PagedResultsOid)) {
+					if (ByteBuffer2.AreEqual (ad, PagedResultsOid)) {
 						ac.KeepContentOnly ();
 						pageCookie = ac.ReadBytesAt (1);
 						if (pagingControl.GetPendingTag () != 0) {
@@ -2029,7 +2029,7 @@ namespace Ixvazo
 						// StartTLS OID with result 0. Only then does TLS start and sslState become
 						// active (2).
 						if (sslState == 1) {
-							if (extendedName.Length != 0 && !ByteBuffer2.Z (extendedName, StartTlsOid)) {
+							if (extendedName.Length != 0 && !ByteBuffer2.AreEqual (extendedName, StartTlsOid)) {
 								SetLastException (new PgpException (336, "Protocol error."));
 							} else if (resultCode != 0) {
 								aj = "Cannot establish secure connection. Server error code [" + resultCode.ToString () + "]";
@@ -2113,7 +2113,7 @@ namespace Ixvazo
 					case 110:
 						break;
 					}
-					FirePacketTrace (1, ah.H (), HexDump (ac.data));
+					FirePacketTrace (1, ah.ToText (), HexDump (ac.data));
 				}
 			} catch (PgpException ao) {
 				ReportError (ao);

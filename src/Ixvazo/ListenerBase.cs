@@ -880,7 +880,7 @@ namespace Ixvazo
             {
                 if (this.listening)
                 {
-                    return DictionaryHelper.D(this.serverSocket);
+                    return DictionaryHelper.GetLocalPort(this.serverSocket);
                 }
                 else
                 {
@@ -918,7 +918,7 @@ namespace Ixvazo
 
         protected internal virtual string GetSyncLock()
         {
-            return DictionaryHelper.F();
+            return DictionaryHelper.LocalHostName();
         }
 
         /// <summary>
@@ -1311,7 +1311,7 @@ namespace Ixvazo
                 }
 
                 // wake up all sleeping wait calls
-                DictionaryHelper.w(this.SyncLock);
+                DictionaryHelper.NotifyAll(this.SyncLock);
 
                 // Before returning, the caller may want to wait
                 // until all threads in the server are finished.
@@ -1322,7 +1322,7 @@ namespace Ixvazo
                     while (this.listenerThread != null)
                     {
                         // wait for the server thread to finish
-                        DictionaryHelper.H(this.SyncLock, 20);
+                        DictionaryHelper.TimedWait(this.SyncLock, 20);
                     }
                 }
             }
@@ -1399,7 +1399,7 @@ namespace Ixvazo
                                 // server stopping
                                 this.serverSocket=null;
                                 this.listenerThread=null;
-                                DictionaryHelper.w(this.SyncLock);
+                                DictionaryHelper.NotifyAll(this.SyncLock);
                                 return;
                             }
                         }
@@ -1441,7 +1441,7 @@ namespace Ixvazo
             lock (this.SyncLock)
             {
                 this.serverSocket = null;
-                DictionaryHelper.w(this.SyncLock);
+                DictionaryHelper.NotifyAll(this.SyncLock);
             }
 
             // This is set last, which releases the wait in CloseListener.

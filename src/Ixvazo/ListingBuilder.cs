@@ -428,12 +428,12 @@ namespace Ixvazo {
                                    "s %" + widthGroup + "s %20s %s %s" +
                                     eol;
                 for (i = 0; i < strPrivileges.GetCount(); i++) {
-                    lines.P(pattern, new object[] { strPrivileges.Get(i),
+                    lines.AddFormatted(pattern, new object[] { strPrivileges.Get(i),
                             strOwners.Get(i), strGroups.Get(i), filesize.Get(i),
                             lastModified.Get(i), curputFilename.Get(i) });
                 }
 
-                result[0] = lines.H();
+                result[0] = lines.ToText();
                 return;
             }
         }
@@ -627,12 +627,12 @@ namespace Ixvazo {
                                   "s %" + widthOwner + "s %" + widthGroup +
                                   "s %20s %s %s" + eol;
                 for (int i = 0; i < privilege.GetCount(); i++) {
-                    lines.P(pattern, new object[] { privilege.Get(i),
+                    lines.AddFormatted(pattern, new object[] { privilege.Get(i),
                             nlink.Get(i), owner.Get(i), group.Get(i),
                             filesize.Get(i), lastModified.Get(i), curputFilename.Get(i) });
                 }
 
-                return lines.H();
+                return lines.ToText();
             }
 
             return "";

@@ -76,16 +76,16 @@ namespace Ixvazo
 		public void Reset2()
 		{
 			this.localFileName.SetText("");
-			this.listName.m("");
-			this.query.m("");
-			this.positionNext.m("");
-			this.scope.m("");
-			this.rawEntry.m("");
-			this.rowLimit.m("");
-			this.subfolder.m("");
-			this.queryOptions.m("");
+			this.listName.SetContent("");
+			this.query.SetContent("");
+			this.positionNext.SetContent("");
+			this.scope.SetContent("");
+			this.rawEntry.SetContent("");
+			this.rowLimit.SetContent("");
+			this.subfolder.SetContent("");
+			this.queryOptions.SetContent("");
 			this.rows.Clear();
-			this.viewId.m("");
+			this.viewId.SetContent("");
 			this.returnItems = true;
 			this.moderate = false;
 			this.expandRecurrence = false;
@@ -127,19 +127,19 @@ namespace Ixvazo
 				this.CopyFileToSink(ab, ae);
 			}
 
-			ad.m(ab);
-			if (ad.rb('/') >= 0)
+			ad.SetContent(ab);
+			if (ad.LastIndexOf('/') >= 0)
 			{
-				ad.rl(ad.rb('/') + 1);
+				ad.RemoveFirst(ad.LastIndexOf('/') + 1);
 			}
 
 			this.BuildSoapHeaders("AddAttachment", ac);
-			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listName", this.listName.ToText());
 			this.SetXmlResponse("listItemID", aa);
-			this.SetXmlResponse("fileName", ad.H());
+			this.SetXmlResponse("fileName", ad.ToText());
 			this.X("attachment", ae.GetBytes(), ae.ByteCount());
 			ae = null;
-			this.ExecuteRequestInternal(this.ListsServicePath.H(), true);
+			this.ExecuteRequestInternal(this.ListsServicePath.ToText(), true);
 		}
 
 		/// <summary>
@@ -164,10 +164,10 @@ namespace Ixvazo
 			this.IsPlatformSecurityEnabled();
 			this.EnsureListName();
 			this.BuildSoapHeaders("DeleteAttachment", ac);
-			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listName", this.listName.ToText());
 			this.SetXmlResponse("listItemID", aa);
 			this.SetXmlResponse("url", ab);
-			this.ParseLong(this.ListsServicePath.H());
+			this.ParseLong(this.ListsServicePath.ToText());
 		}
 
 		/// <summary>
@@ -195,26 +195,26 @@ namespace Ixvazo
 			this.EnsureListName();
 
 			this.BuildSoapHeaders("GetAttachmentCollection", ab);
-			this.SetXmlResponse("listName", this.listName.H());
+			this.SetXmlResponse("listName", this.listName.ToText());
 			this.SetXmlResponse("listItemID", aa);
-			this.ParseLong(this.ListsServicePath.H());
+			this.ParseLong(this.ListsServicePath.ToText());
 
-			ac.m(ab.H());
-			ac.r("/Attachments");
-			SelectPath(ac.H());
+			ac.SetContent(ab.ToText());
+			ac.Add("/Attachments");
+			SelectPath(ac.ToText());
 			ad = GetNodeIndex();
 			for (ae = 0; ae < ad; ++ae)
 			{
 				TextBuffer af = new TextBuffer();
 				TextBuffer ag = new TextBuffer();
 
-				af.m(ac.H());
-				af.r("/[");
-				af.X(ae + 1);
-				af.r("]");
-				SelectPath(af.H());
+				af.SetContent(ac.ToText());
+				af.Add("/[");
+				af.AddInt(ae + 1);
+				af.Add("]");
+				SelectPath(af.ToText());
 				DecodePath(GetBodyContent(), ag);
-				HasPath(ag.H());
+				HasPath(ag.ToText());
 			}
 			((SecurityProvider)this).ThrowPendingErrors();
 		}
@@ -238,21 +238,21 @@ namespace Ixvazo
 			this.SetXmlResponse("strlistID", aa);
 			this.SetXmlResponse("strlistItemID", ab);
 			this.SetXmlResponse("strFieldName", ac);
-			this.ParseLong(this.ListsServicePath.H());
+			this.ParseLong(this.ListsServicePath.ToText());
 
 			if (this.parseResponse)
 			{
-				ae.m(ad.H());
-				ae.r("/Versions/");
-				SelectPath(ae.H());
+				ae.SetContent(ad.ToText());
+				ae.Add("/Versions/");
+				SelectPath(ae.ToText());
 				af = GetNodeIndex();
 				for (ag = 0; ag < af; ++ag)
 				{
-					ae.m(ad.H());
-					ae.r("/Versions/Version[");
-					ae.X(ag + 1);
-					ae.r("]");
-					SelectPath(ae.H());
+					ae.SetContent(ad.ToText());
+					ae.Add("/Versions/Version[");
+					ae.AddInt(ag + 1);
+					ae.Add("]");
+					SelectPath(ae.ToText());
 
 					ListItemRow ah = new ListItemRow();
 
@@ -268,9 +268,9 @@ namespace Ixvazo
 						wa.SetValue(this.GetItemValue(ai));
 					}
 
-					this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+					this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 					ReportRow(ag, null, null, null);
-					this.rawEntry.B();
+					this.rawEntry.ClearContent();
 				}
 			}
 
@@ -292,69 +292,69 @@ namespace Ixvazo
 			this.EnsureListName();
 
 			this.BuildSoapHeaders("GetListItems", aa);
-			this.SetXmlResponse("listName", this.listName.H());
-			this.SetXmlResponse("viewName", this.viewId.H());
-			this.fP("query", this.query.H());
-			if (this.positionNext.N() == 0)
+			this.SetXmlResponse("listName", this.listName.ToText());
+			this.SetXmlResponse("viewName", this.viewId.ToText());
+			this.fP("query", this.query.ToText());
+			if (this.positionNext.ByteCount() == 0)
 			{
 				this.rows.Clear();
 			}
 			this.AppendViewFields(ab, this.useRawTagNames);
-			this.fP("viewFields", this.includeFieldsWithViewId ? ab.H() : this.viewId.N() > 0 ? "" : ab.H());
-			this.SetXmlResponse("rowLimit", this.rowLimit.H());
-			ac.m("<QueryOptions>");
-			if (this.queryOptions.N() > 0)
+			this.fP("viewFields", this.includeFieldsWithViewId ? ab.ToText() : this.viewId.ByteCount() > 0 ? "" : ab.ToText());
+			this.SetXmlResponse("rowLimit", this.rowLimit.ToText());
+			ac.SetContent("<QueryOptions>");
+			if (this.queryOptions.ByteCount() > 0)
 			{
-				ac.r(this.queryOptions.H());
+				ac.Add(this.queryOptions.ToText());
 			}
 			else
 			{
-				if (this.subfolder.N() > 0)
+				if (this.subfolder.ByteCount() > 0)
 				{
-					ac.r("<Folder>");
-					ac.r(this.subfolder.H());
-					ac.r("</Folder>");
+					ac.Add("<Folder>");
+					ac.Add(this.subfolder.ToText());
+					ac.Add("</Folder>");
 				}
 				if (this.expandRecurrence)
 				{
-					ac.r("<ExpandRecurrence>TRUE</ExpandRecurrence>");
+					ac.Add("<ExpandRecurrence>TRUE</ExpandRecurrence>");
 				}
-				if (this.positionNext.N() > 0)
+				if (this.positionNext.ByteCount() > 0)
 				{
-					ac.r("<Paging ListItemCollectionPositionNext=\"");
-					ac.rh(this.positionNext.H());
-					ac.r("\" />");
-					this.positionNext.B();
+					ac.Add("<Paging ListItemCollectionPositionNext=\"");
+					ac.AppendXmlAttributeValue(this.positionNext.ToText());
+					ac.Add("\" />");
+					this.positionNext.ClearContent();
 				}
-				if (this.scope.N() > 0)
+				if (this.scope.ByteCount() > 0)
 				{
-					ac.r("<ViewAttributes Scope=\"");
-					ac.r(this.scope.H());
-					ac.r("\" />");
+					ac.Add("<ViewAttributes Scope=\"");
+					ac.Add(this.scope.ToText());
+					ac.Add("\" />");
 				}
-				ac.r("<DateInUtc>");
-				ac.r(this.dateInUtc ? "TRUE" : "FALSE");
-				ac.r("</DateInUtc>");
+				ac.Add("<DateInUtc>");
+				ac.Add(this.dateInUtc ? "TRUE" : "FALSE");
+				ac.Add("</DateInUtc>");
 			}
-			ac.r("</QueryOptions>");
-			this.fP("queryOptions", ac.H());
+			ac.Add("</QueryOptions>");
+			this.fP("queryOptions", ac.ToText());
 			this.SetXmlResponse("webID", "");
-			this.ParseLong(this.ListsServicePath.H());
+			this.ParseLong(this.ListsServicePath.ToText());
 
 			if (this.parseResponse)
 			{
-				ab.m(aa.H());
-				ab.r("/listitems/rs:data/");
-				SelectPath(ab.H());
-				this.positionNext.m(this.SetServerCaKey("ListItemCollectionPositionNext"));
+				ab.SetContent(aa.ToText());
+				ab.Add("/listitems/rs:data/");
+				SelectPath(ab.ToText());
+				this.positionNext.SetContent(this.SetServerCaKey("ListItemCollectionPositionNext"));
 				ad = GetNodeIndex();
 				for (ae = 0; ae < ad; ++ae)
 				{
-					ab.m(aa.H());
-					ab.r("/listitems/rs:data/[");
-					ab.X(ae + 1);
-					ab.r("]");
-					SelectPath(ab.H());
+					ab.SetContent(aa.ToText());
+					ab.Add("/listitems/rs:data/[");
+					ab.AddInt(ae + 1);
+					ab.Add("]");
+					SelectPath(ab.ToText());
 
 					ListItemRow af = new ListItemRow();
 
@@ -369,9 +369,9 @@ namespace Ixvazo
 						if (!this.useRawTagNames)
 						{
 							TextBuffer aj = new TextBuffer();
-							aj.m(ah);
+							aj.SetContent(ah);
 							this.DecodeColumnNames(aj, ai);
-							ah = ai.H();
+							ah = ai.ToText();
 						}
 						if (this.IsFieldIncluded(ah, this.includeUnspecifiedFields))
 						{
@@ -381,9 +381,9 @@ namespace Ixvazo
 						}
 					}
 
-					this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+					this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 					ReportRow(ae, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
-					this.rawEntry.B();
+					this.rawEntry.ClearContent();
 				}
 			}
 
@@ -461,20 +461,20 @@ namespace Ixvazo
 			int ae;
 			int af;
 
-			ac.m(aa);
-			ae = ac.rG("/");
-			af = ac.rG("//");
+			ac.SetContent(aa);
+			ae = ac.LastIndexOf("/");
+			af = ac.LastIndexOf("//");
 			if (ae < 0 || af < 0 || (af + 1) == ae)
 			{
-				ab.m(aa);
+				ab.SetContent(aa);
 				return;
 			}
 
-			ad.m(ac.rO(ae + 1));
-			ac.N(0, ae);
-			DecodePath(ac.H(), ab);
-			ab.r("/");
-			ab.KI(ad.H());
+			ad.SetContent(ac.GetTextFrom(ae + 1));
+			ac.KeepOnly(0, ae);
+			DecodePath(ac.ToText(), ab);
+			ab.Add("/");
+			ab.AddUrlEncoded(ad.ToText());
 		}
 
 		/// <summary>
@@ -483,7 +483,7 @@ namespace Ixvazo
 		/// <exception cref="PgpException">  Exception thrown if ListName not given. </exception>
 		private void EnsureListName()
 		{
-			if (this.listName.N() == 0)
+			if (this.listName.ByteCount() == 0)
 			{
 				throw new PgpException(903, "No ListName has been specified.");
 			}
@@ -506,39 +506,39 @@ namespace Ixvazo
 
 			if (this.continueOnError)
 			{
-				ab.m("<Batch OnError=\"Continue\"");
+				ab.SetContent("<Batch OnError=\"Continue\"");
 			}
 			else
 			{
-				ab.m("<Batch OnError=\"Return\"");
+				ab.SetContent("<Batch OnError=\"Return\"");
 			}
-			if (this.subfolder.N() > 0)
+			if (this.subfolder.ByteCount() > 0)
 			{
-				ab.r(" RootFolder=\"");
-				ab.r(this.subfolder.H());
-				ab.r("\"");
+				ab.Add(" RootFolder=\"");
+				ab.Add(this.subfolder.ToText());
+				ab.Add("\"");
 			}
 			if (this.dateInUtc)
 			{
-				ab.r(" DateInUtc=\"True\"");
+				ab.Add(" DateInUtc=\"True\"");
 			}
-			ab.r(">");
+			ab.Add(">");
 			ag = this.rows.GetCount();
 			ah = 0;
 			while (ah < ag)
 			{
-				ab.r("<Method ID=\"");
-				ab.X(ah);
-				ab.r("\" Cmd=\"");
+				ab.Add("<Method ID=\"");
+				ab.AddInt(ah);
+				ab.Add("\" Cmd=\"");
 				if (this.moderate)
 				{
-					ab.r("Moderate");
+					ab.Add("Moderate");
 				}
 				else
 				{
-					ab.r(aa);
+					ab.Add(aa);
 				}
-				ab.r("\">");
+				ab.Add("\">");
 
 				ListItemRow wa;
 
@@ -550,55 +550,55 @@ namespace Ixvazo
 					wa.SetRowIndex(aj);
 					if (((SecurityProvider)this).GetLength(wa.GetTypeName()) == 0)
 					{
-						ac.m(wa.GetName());
+						ac.SetContent(wa.GetName());
 						this.EncodeColumnNames(ac, ad);
-						ab.r("<Field Name=\"");
-						ab.r(ad.H());
-						ab.r("\">");
+						ab.Add("<Field Name=\"");
+						ab.Add(ad.ToText());
+						ab.Add("\">");
 						if (this.escapeXml)
 						{
-							ab.rh(wa.GetValue());
+							ab.AppendXmlAttributeValue(wa.GetValue());
 						}
 						else
 						{
-							ab.r(wa.GetValue());
+							ab.Add(wa.GetValue());
 						}
-						ab.r("</Field>");
+						ab.Add("</Field>");
 					}
 					else
 					{
-						ab.r(wa.GetTypeName());
+						ab.Add(wa.GetTypeName());
 					}
 					++aj;
 				}
-				ab.r("</Method>");
+				ab.Add("</Method>");
 				++ah;
 			}
-			ab.r("</Batch>");
+			ab.Add("</Batch>");
 
 			this.BuildSoapHeaders("UpdateListItems", ae);
-			this.SetXmlResponse("listName", this.listName.H());
-			this.fP("updates", ab.H());
-			this.ParseLong(this.ListsServicePath.H());
+			this.SetXmlResponse("listName", this.listName.ToText());
+			this.fP("updates", ab.ToText());
+			this.ParseLong(this.ListsServicePath.ToText());
 			this.AddParameter("UpdateListItems", "");
 
 			if (this.returnItems)
 			{
-				af.m(ae.H());
-				af.r("/Results/");
-				SelectPath(af.H());
+				af.SetContent(ae.ToText());
+				af.Add("/Results/");
+				SelectPath(af.ToText());
 				this.rows.Clear();
 				ag = GetNodeIndex();
 				ah = 0;
 				while (ah < ag)
 				{
-					af.m(ae.H());
-					af.r("/Results/[");
-					af.X(ah + 1);
-					af.r("]/z:row");
-					if (this.HasXPath(af.H()))
+					af.SetContent(ae.ToText());
+					af.Add("/Results/[");
+					af.AddInt(ah + 1);
+					af.Add("]/z:row");
+					if (this.HasXPath(af.ToText()))
 					{
-						SelectPath(af.H());
+						SelectPath(af.ToText());
 
 						ListItemRow wa = new ListItemRow();
 
@@ -613,9 +613,9 @@ namespace Ixvazo
 							row.SetValue(this.GetItemValue(aj));
 						}
 
-						this.rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+						this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 						ReportRow(ah, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
-						this.rawEntry.B();
+						this.rawEntry.ClearContent();
 					}
 					++ah;
 				}
@@ -647,7 +647,7 @@ namespace Ixvazo
 		/// <returns>Value of property ListName.</returns>
 		public string Interrupt()
 		{
-			return this.listName.H();
+			return this.listName.ToText();
 		}
 
 		/// <summary>
@@ -656,7 +656,7 @@ namespace Ixvazo
 		/// <returns>Value of property ListItemCollectionPositionNext.</returns>
 		public string RaiseInterrupt()
 		{
-			return this.positionNext.H();
+			return this.positionNext.ToText();
 		}
 
 		/// <summary>
@@ -665,7 +665,7 @@ namespace Ixvazo
 		/// <returns>Value of property Query.</returns>
 		public string HasPendingWork()
 		{
-			return this.query.H();
+			return this.query.ToText();
 		}
 
 		/// <summary>
@@ -674,7 +674,7 @@ namespace Ixvazo
 		/// <param name="aa">New value of property ListName.</param>
 		public void Head(string aa)
 		{
-			this.listName.m(aa);
+			this.listName.SetContent(aa);
 		}
 
 		/// <summary>
@@ -683,7 +683,7 @@ namespace Ixvazo
 		/// <param name="aa">New value of property ListItemCollectionPositionNext.</param>
 		public void SetThreadCulture(string aa)
 		{
-			this.positionNext.m(aa);
+			this.positionNext.SetContent(aa);
 		}
 
 		/// <summary>
@@ -692,7 +692,7 @@ namespace Ixvazo
 		/// <param name="aa">New value of property Query.</param>
 		public void SetQuery(string aa)
 		{
-			this.query.m(aa);
+			this.query.SetContent(aa);
 		}
 
 		/// <summary>
@@ -747,25 +747,25 @@ namespace Ixvazo
 			{
 				if (aa.IsValueless())
 				{
-					return this.rowLimit.H();
+					return this.rowLimit.ToText();
 				}
-				this.rowLimit.m(aa.GetRawValue());
+				this.rowLimit.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("RawEntry"))
 			{
 				if (aa.IsValueless())
 				{
-					return this.rawEntry.H();
+					return this.rawEntry.ToText();
 				}
-				this.rawEntry.m(aa.GetRawValue());
+				this.rawEntry.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("Subfolder"))
 			{
 				if (aa.IsValueless())
 				{
-					return this.subfolder.H();
+					return this.subfolder.ToText();
 				}
-				this.subfolder.m(aa.GetRawValue());
+				this.subfolder.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("ExpandRecurrence"))
 			{
@@ -787,25 +787,25 @@ namespace Ixvazo
 			{
 				if (aa.IsValueless())
 				{
-					return this.scope.H();
+					return this.scope.ToText();
 				}
-				this.scope.m(aa.GetRawValue());
+				this.scope.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("QueryOptions"))
 			{
 				if (aa.IsValueless())
 				{
-					return this.queryOptions.H();
+					return this.queryOptions.ToText();
 				}
-				this.queryOptions.m(aa.GetRawValue());
+				this.queryOptions.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("ViewId"))
 			{
 				if (aa.IsValueless())
 				{
-					return this.viewId.H();
+					return this.viewId.ToText();
 				}
-				this.viewId.m(aa.GetRawValue());
+				this.viewId.SetContent(aa.GetRawValue());
 			}
 			else if (aa.IsNamed("ReturnItems"))
 			{

@@ -49,7 +49,7 @@ namespace Ixvazo
         public String GetFileName()
         {
             EnsureParsed();
-            return m_sbFilename.Str();
+            return m_sbFilename.GetString();
         }
 
         public void SetFileName( String sFilename )
@@ -138,8 +138,8 @@ namespace Ixvazo
             else
             {
                 //name is present
-                Packet.WriteOctets(buffer, StringHelper.GetUtf8Bytes(m_sbFilename.Str()).Length, 1);
-                Packet.WriteString(buffer, m_sbFilename.Str());
+                Packet.WriteOctets(buffer, StringHelper.GetUtf8Bytes(m_sbFilename.GetString()).Length, 1);
+                Packet.WriteString(buffer, m_sbFilename.GetString());
             }
 
             //set timestamp
@@ -225,7 +225,7 @@ namespace Ixvazo
                     PgpCryptoHelper.AppendHexEncoded(IsSubpacket(), GetDataLength(), textBuffer);
                 }
             }
-            return textBuffer.Str();
+            return textBuffer.GetString();
         }
     }
 }

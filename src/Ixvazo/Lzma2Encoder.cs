@@ -66,7 +66,7 @@ namespace Ixvazo
                 }
 
                 // Finishes the stream before the dictionary property is computed.
-                encoderStream.Gp();
+                encoderStream.Finish();
 
                 this.props = new byte[1];
                 if (options.GetMode() == 0)

@@ -35,7 +35,7 @@ namespace Ixvazo {
 		/// <summary>
 		/// Writes the last chunk and the end marker byte 0.
 		/// </summary>
-		public void Gp() {
+		public void Finish() {
 			if (chunkLength > 0) {
 				WriteChunk();
 			}

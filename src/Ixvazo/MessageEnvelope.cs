@@ -28,37 +28,37 @@ namespace Ixvazo
 		public MessageEnvelope(int versionValue, string receiver, string control, long sequenceValue, string sender, string type, string date)
 		{
 			this.version = versionValue;
-			receiverId.m(receiver);
-			controlNumber.m(control);
+			receiverId.SetContent(receiver);
+			controlNumber.SetContent(control);
 			this.sequence = sequenceValue;
-			senderId.m(sender);
-			typeText.m(type);
-			dateText.m(date);
+			senderId.SetContent(sender);
+			typeText.SetContent(type);
+			dateText.SetContent(date);
 		}
 
 		public string GetSenderId()
 		{
-			return senderId.H();
+			return senderId.ToText();
 		}
 
 		public string GetReceiverId()
 		{
-			return receiverId.H();
+			return receiverId.ToText();
 		}
 
 		public string GetControlNumber()
 		{
-			return controlNumber.H();
+			return controlNumber.ToText();
 		}
 
 		public string GetDateText()
 		{
-			return dateText.H();
+			return dateText.ToText();
 		}
 
 		public string GetTypeText()
 		{
-			return typeText.H();
+			return typeText.ToText();
 		}
 
 		public int GetVersion()
@@ -73,27 +73,27 @@ namespace Ixvazo
 
 		public void SetSenderId(string value)
 		{
-			senderId.m(value);
+			senderId.SetContent(value);
 		}
 
 		public void SetReceiverId(string value)
 		{
-			receiverId.m(value);
+			receiverId.SetContent(value);
 		}
 
 		public void SetControlNumber(string value)
 		{
-			controlNumber.m(value);
+			controlNumber.SetContent(value);
 		}
 
 		public void SetDateText(string value)
 		{
-			dateText.m(value);
+			dateText.SetContent(value);
 		}
 
 		public void SetTypeText(string value)
 		{
-			typeText.m(value);
+			typeText.SetContent(value);
 		}
 
 		public void SetVersion(int value)
@@ -113,15 +113,15 @@ namespace Ixvazo
 		{
 			MessageEnvelope copy = (MessageEnvelope)this.MemberwiseClone();
 			copy.senderId = new TextBuffer();
-			copy.senderId.m(senderId.H());
+			copy.senderId.SetContent(senderId.ToText());
 			copy.receiverId = new TextBuffer();
-			copy.receiverId.m(receiverId.H());
+			copy.receiverId.SetContent(receiverId.ToText());
 			copy.controlNumber = new TextBuffer();
-			copy.controlNumber.m(controlNumber.H());
+			copy.controlNumber.SetContent(controlNumber.ToText());
 			copy.dateText = new TextBuffer();
-			copy.dateText.m(dateText.H());
+			copy.dateText.SetContent(dateText.ToText());
 			copy.typeText = new TextBuffer();
-			copy.typeText.m(typeText.H());
+			copy.typeText.SetContent(typeText.ToText());
 			return copy;
 		}
 	}

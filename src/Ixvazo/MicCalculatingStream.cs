@@ -111,7 +111,7 @@ namespace Ixvazo
                 }
 
                 int chunk = Math.Min(count - total, length - position);
-                DictionaryHelper.r(buffer, position, array, index + total, chunk);
+                DictionaryHelper.CopyArray(buffer, position, array, index + total, chunk);
                 total += chunk;
                 position += chunk;
             }

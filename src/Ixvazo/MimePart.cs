@@ -55,13 +55,13 @@ namespace Ixvazo
         public MimePart()
         {
             SelectTransform(SignatureModeContentOnly);
-            attachmentTransformText.m(ContentOnlyTransformUri);
-            hashAlgorithmText.m("sha256");
+            attachmentTransformText.SetContent(ContentOnlyTransformUri);
+            hashAlgorithmText.SetContent("sha256");
         }
 
         public MimePart(string boundary) : this()
         {
-            boundaryText.m(boundary);
+            boundaryText.SetContent(boundary);
         }
 
         public MimePart(string boundary, string contentType) : this(boundary)
@@ -71,7 +71,7 @@ namespace Ixvazo
 
         public MimePart(string boundary, string contentType, string id) : this(boundary, contentType)
         {
-            partIdText.m(id);
+            partIdText.SetContent(id);
         }
 
         /// <summary>
@@ -85,14 +85,14 @@ namespace Ixvazo
                 return;
             }
             sourceSet = true;
-            sourcePathText.m(path);
-            if (boundaryText.N() > 0)
+            sourcePathText.SetContent(path);
+            if (boundaryText.ByteCount() > 0)
             {
                 currentStream = new ChannelStreams(boundaryText.ToString());
-                currentStream.SetSourcePath(sourcePathText.H());
+                currentStream.SetSourcePath(sourcePathText.ToText());
                 return;
             }
-            currentStream = new ChannelStreams(sourcePathText.H(), "");
+            currentStream = new ChannelStreams(sourcePathText.ToText(), "");
         }
 
         public ByteStream2 GetOutputStream()
@@ -112,84 +112,84 @@ namespace Ixvazo
 
         public void CopyDescriptionTo(TextBuffer target)
         {
-            target.rY(descriptionText);
+            target.SetContent(descriptionText);
         }
 
         public void SetDescription(string value)
         {
-            descriptionText.m(value);
+            descriptionText.SetContent(value);
         }
 
         public void CopyDispositionTo(TextBuffer target)
         {
-            target.rY(dispositionText);
+            target.SetContent(dispositionText);
         }
 
         public string GetDisposition()
         {
-            return dispositionText.H();
+            return dispositionText.ToText();
         }
 
         public void SetDisposition(string value)
         {
-            dispositionText.m(value);
+            dispositionText.SetContent(value);
         }
 
         public void CopyLocationTo(TextBuffer target)
         {
-            target.rY(locationText);
+            target.SetContent(locationText);
         }
 
         public string GetLocation()
         {
-            return locationText.H();
+            return locationText.ToText();
         }
 
         public void SetLocation(string value)
         {
-            locationText.m(value);
+            locationText.SetContent(value);
         }
 
         public void CopyIdTo(TextBuffer target)
         {
-            target.rY(contentIdText);
+            target.SetContent(contentIdText);
         }
 
         public string GetMimeType()
         {
-            return contentIdText.H();
+            return contentIdText.ToText();
         }
 
         public void SetMimeType(string value)
         {
-            contentIdText.m(value);
+            contentIdText.SetContent(value);
         }
 
         public void CopyContentTypeTo(TextBuffer target)
         {
-            target.rY(contentTypeText);
+            target.SetContent(contentTypeText);
         }
 
         public string GetContentType()
         {
-            return contentTypeText.H();
+            return contentTypeText.ToText();
         }
 
         public void SetContentType(string value)
         {
-            contentTypeText.m(value);
+            contentTypeText.SetContent(value);
             // Clears the cached header block so that it is regenerated with the new content type.
-            headerText.B();
+            headerText.ClearContent();
         }
 
         public void SetBoundary(string value)
         {
-            boundaryText.m(value);
+            boundaryText.SetContent(value);
         }
 
         public string GetBoundary()
         {
-            return boundaryText.H();
+            return boundaryText.ToText();
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Ixvazo
         {
             ByteBuffer2 streamBuffer = new ByteBuffer2();
             WriteContentTo(streamBuffer);
-            return streamBuffer.r();
+            return streamBuffer.CopyContents();
         }
 
         public void WriteBytes(byte[] data)
@@ -238,12 +238,12 @@ namespace Ixvazo
 
         public void SetContentId(string value)
         {
-            partIdText.m(value);
+            partIdText.SetContent(value);
         }
 
         public string GetContentId()
         {
-            return partIdText.H();
+            return partIdText.ToText();
         }
 
         public void AppendBytes(byte[] data, int offset, int count)
@@ -261,7 +261,7 @@ namespace Ixvazo
             {
                 return true;
             }
-            string current = contentIdText.H();
+            string current = contentIdText.ToText();
             if (!current.StartsWith("<", StringComparison.Ordinal))
             {
                 current = "<" + current + ">";
@@ -281,54 +281,54 @@ namespace Ixvazo
         {
             TextBuffer description = new TextBuffer();
             CopyDescriptionTo(description);
-            description.m(HeaderBlock.Unfold(description.H()));
-            if (description.N() > 0)
+            description.SetContent(HeaderBlock.Unfold(description.ToText()));
+            if (description.ByteCount() > 0)
             {
-                output.r("Content-Description: ");
-                output.K(description.I());
-                output.K(PlatformInfo.CrLfBytes);
+                output.Add("Content-Description: ");
+                output.AddBytes(description.ToByteArray());
+                output.AddBytes(PlatformInfo.CrLfBytes);
             }
             TextBuffer disposition = new TextBuffer();
             CopyDispositionTo(disposition);
-            if (disposition.N() > 0)
+            if (disposition.ByteCount() > 0)
             {
-                output.r("Content-Disposition: ");
-                output.K(disposition.I());
-                output.K(PlatformInfo.CrLfBytes);
+                output.Add("Content-Disposition: ");
+                output.AddBytes(disposition.ToByteArray());
+                output.AddBytes(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentId = new TextBuffer();
             CopyIdTo(contentId);
-            if (contentId.N() > 0)
+            if (contentId.ByteCount() > 0)
             {
                 // Brackets are added only when neither is already present.
-                if (!contentId.rX("<") && !contentId.rI(">"))
+                if (!contentId.HasPrefix("<") && !contentId.HasSuffix(">"))
                 {
                     TextBuffer contentId2 = new TextBuffer();
-                    contentId2.r("<");
-                    contentId2.r(contentId.H());
-                    contentId2.r(">");
-                    contentId.rY(contentId2);
+                    contentId2.Add("<");
+                    contentId2.Add(contentId.ToText());
+                    contentId2.Add(">");
+                    contentId.SetContent(contentId2);
                 }
-                output.r("Content-ID: ");
-                output.K(contentId.I());
-                output.K(PlatformInfo.CrLfBytes);
+                output.Add("Content-ID: ");
+                output.AddBytes(contentId.ToByteArray());
+                output.AddBytes(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentLocation = new TextBuffer();
             CopyLocationTo(contentLocation);
-            if (contentLocation.N() > 0)
+            if (contentLocation.ByteCount() > 0)
             {
-                contentLocation.m(HeaderBlock.Unfold(contentLocation.H()));
-                output.r("Content-Location: ");
-                output.K(contentLocation.I());
-                output.K(PlatformInfo.CrLfBytes);
+                contentLocation.SetContent(HeaderBlock.Unfold(contentLocation.ToText()));
+                output.Add("Content-Location: ");
+                output.AddBytes(contentLocation.ToByteArray());
+                output.AddBytes(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentType = new TextBuffer();
             CopyContentTypeTo(contentType);
-            if (contentType.N() > 0)
+            if (contentType.ByteCount() > 0)
             {
-                output.r("Content-Type: ");
-                output.K(contentType.I());
-                output.K(PlatformInfo.CrLfBytes);
+                output.Add("Content-Type: ");
+                output.AddBytes(contentType.ToByteArray());
+                output.AddBytes(PlatformInfo.CrLfBytes);
             }
         }
 
@@ -344,17 +344,17 @@ namespace Ixvazo
 
         public void SetHashAlgorithm(string value)
         {
-            hashAlgorithmText.m(value);
+            hashAlgorithmText.SetContent(value);
         }
 
         public void SetSignatureTransform(string value)
         {
-            signatureTransformText.m(value);
+            signatureTransformText.SetContent(value);
         }
 
         public string GetSignatureTransform()
         {
-            return signatureTransformText.H();
+            return signatureTransformText.ToText();
         }
 
         /// <summary>
@@ -362,11 +362,11 @@ namespace Ixvazo
         /// </summary>
         public int GetTransformIndex()
         {
-            if (signatureTransformText.rr(SignatureTransformUri))
+            if (signatureTransformText.EqualTo(SignatureTransformUri))
             {
                 return SignatureModeContentOnly;
             }
-            if (signatureTransformText.rr(CompleteSignatureTransformUri))
+            if (signatureTransformText.EqualTo(CompleteSignatureTransformUri))
             {
                 return SignatureModeComplete;
             }
@@ -381,20 +381,20 @@ namespace Ixvazo
             switch (mode)
             {
             case SignatureModeContentOnly:
-                signatureTransformText.m(SignatureTransformUri);
+                signatureTransformText.SetContent(SignatureTransformUri);
                 return;
             case SignatureModeComplete:
-                signatureTransformText.m(CompleteSignatureTransformUri);
+                signatureTransformText.SetContent(CompleteSignatureTransformUri);
                 return;
             default:
-                signatureTransformText.m(SignatureTransformUri);
+                signatureTransformText.SetContent(SignatureTransformUri);
                 return;
             }
         }
 
         public void SetAttachmentTransform(string value)
         {
-            attachmentTransformText.m(value);
+            attachmentTransformText.SetContent(value);
         }
 
         /// <summary>
@@ -415,17 +415,17 @@ namespace Ixvazo
             }
             input = stream.CreateReadStream();
             stream.Rewind();
-            if (IsTextOrXml(contentTypeText.H()))
+            if (IsTextOrXml(contentTypeText.ToText()))
             {
                 WsSecurityUtil.CopyStreamTo(input, buffer);
-                string canonical = WsSecurityUtil.CanonicalizeXmlDefault(buffer.U(), "", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
+                string canonical = WsSecurityUtil.CanonicalizeXmlDefault(buffer.GetText(), "", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
                 stream.Write3(StringHelper.wR(canonical));
                 stream.Rewind();
                 input = stream.CreateReadStream();
             }
             else
             {
-                contentTypeText.rr("text/plain");
+                contentTypeText.EqualTo("text/plain");
             }
             return input;
         }
@@ -447,20 +447,20 @@ namespace Ixvazo
             HashAlgorithm algorithm2 = null;
             try
             {
-                algorithm = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.H());
+                algorithm = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.ToText());
                 // The buffer is filled only for text/xml and application/xml, so the second digest
                 // exists only for those types.
-                if (buffer.a() > 0)
+                if (buffer.GetLength() > 0)
                 {
-                    algorithm2 = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.H());
+                    algorithm2 = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.ToText());
                 }
                 // The Complete transform also covers the part headers and their terminating blank
                 // line, not just the content.
-                if (signatureTransformText.rr(CompleteSignatureTransformUri))
+                if (signatureTransformText.EqualTo(CompleteSignatureTransformUri))
                 {
                     TextBuffer mime = new TextBuffer();
                     WriteHeaders(mime);
-                    byte[] headerBytes = mime.I();
+                    byte[] headerBytes = mime.ToByteArray();
                     byte[] separatorBytes = SecurityProvider.DoubleCrLfBytes;
                     algorithm.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
                     algorithm.TransformBlock(separatorBytes, 0, separatorBytes.Length, null, 0);
@@ -490,7 +490,7 @@ namespace Ixvazo
                 algorithm.TransformFinalBlock(new byte[0], 0, 0);
                 if (algorithm2 != null)
                 {
-                    byte[] canonicalBytes = buffer.r();
+                    byte[] canonicalBytes = buffer.CopyContents();
                     algorithm2.TransformFinalBlock(canonicalBytes, 0, canonicalBytes.Length);
                 }
             }
@@ -498,10 +498,10 @@ namespace Ixvazo
             {
                 return false;
             }
-            digest.O(CryptoUtilities.GetHashValue(algorithm));
+            digest.SetContent(CryptoUtilities.GetHashValue(algorithm));
             if (algorithm2 != null && canonicalDigest != null)
             {
-                canonicalDigest.O(CryptoUtilities.GetHashValue(algorithm2));
+                canonicalDigest.SetContent(CryptoUtilities.GetHashValue(algorithm2));
             }
             return true;
         }
@@ -512,35 +512,35 @@ namespace Ixvazo
         /// </summary>
         public void LoadFromPart(MimePart2 part)
         {
-            contentTypeText.m(part.GetMediaType());
-            contentIdText.m(part.GetContentId());
-            dispositionText.m(part.GetDisposition());
+            contentTypeText.SetContent(part.GetMediaType());
+            contentIdText.SetContent(part.GetContentId());
+            dispositionText.SetContent(part.GetDisposition());
             for (int i = 0; i < part.GetHeaders().GetCount(); i++)
             {
                 TextAccumulator header = (TextAccumulator)part.GetHeaders().Get(i);
                 if (header.GetPrefix().Equals("Content-Location"))
                 {
-                    locationText.m(header.GetContent());
+                    locationText.SetContent(header.GetContent());
                 }
                 else if (header.GetPrefix().Equals("Content-Description"))
                 {
-                    descriptionText.m(header.GetContent());
+                    descriptionText.SetContent(header.GetContent());
                 }
             }
-            transferEncodingText.m(part.GetContentTypeParams());
+            transferEncodingText.SetContent(part.GetContentTypeParams());
             encodingMode = part.GetEncodingIndex();
-            contentNameText.m(part.GetFieldName());
-            fileNameText.m(part.GetFileName());
+            contentNameText.SetContent(part.GetFieldName());
+            fileNameText.SetContent(part.GetFileName());
         }
 
         public void CopyTransferEncodingTo(TextBuffer target)
         {
-            target.rY(transferEncodingText);
+            target.SetContent(transferEncodingText);
         }
 
         public string GetTransferEncoding()
         {
-            return transferEncodingText.H();
+            return transferEncodingText.ToText();
         }
 
         public void SetEncodingMode(int mode)
@@ -560,7 +560,7 @@ namespace Ixvazo
         {
             if (currentStream == null)
             {
-                currentStream = new ChannelStreams(sourcePathText.H(), "");
+                currentStream = new ChannelStreams(sourcePathText.ToText(), "");
             }
             return currentStream;
         }
@@ -582,14 +582,14 @@ namespace Ixvazo
         {
             ByteBuffer2 streamBuffer = new ByteBuffer2();
             WsSecurityUtil.CopyStreamTo(GetInputStream(), streamBuffer);
-            currentStream.Write3(streamBuffer.r());
+            currentStream.Write3(streamBuffer.CopyContents());
         }
 
         private ChannelStreams GetCipherStream()
         {
             if (cipherStream == null)
             {
-                cipherStream = new ChannelStreams(sourcePathText.H(), "");
+                cipherStream = new ChannelStreams(sourcePathText.ToText(), "");
             }
             return cipherStream;
         }
@@ -678,29 +678,29 @@ namespace Ixvazo
         /// </summary>
         private void BuildDisposition()
         {
-            if (contentNameText.N() > 0 || fileNameText.N() > 0)
+            if (contentNameText.ByteCount() > 0 || fileNameText.ByteCount() > 0)
             {
-                dispositionText.m("attachment");
-                if (contentNameText.N() > 0)
+                dispositionText.SetContent("attachment");
+                if (contentNameText.ByteCount() > 0)
                 {
                     if (quoteNames)
                     {
-                        dispositionText.r("; name=\"" + contentNameText.H() + "\"");
+                        dispositionText.Add("; name=\"" + contentNameText.ToText() + "\"");
                     }
                     else
                     {
-                        dispositionText.r("; name=" + contentNameText.H());
+                        dispositionText.Add("; name=" + contentNameText.ToText());
                     }
                 }
-                if (fileNameText.N() > 0)
+                if (fileNameText.ByteCount() > 0)
                 {
                     if (quoteNames)
                     {
-                        dispositionText.r("; filename=\"" + fileNameText.H() + "\"");
+                        dispositionText.Add("; filename=\"" + fileNameText.ToText() + "\"");
                     }
                     else
                     {
-                        dispositionText.r("; filename=" + fileNameText.H());
+                        dispositionText.Add("; filename=" + fileNameText.ToText());
                     }
                 }
             }
@@ -713,23 +713,23 @@ namespace Ixvazo
         /// </summary>
         private void BuildEncodedHeaders()
         {
-            if (headerText.N() == 0)
+            if (headerText.ByteCount() == 0)
             {
                 BuildDisposition();
                 WriteHeaders(headerText);
-                headerText.K(StringHelper.wR("Content-Transfer-Encoding: "));
+                headerText.AddBytes(StringHelper.wR("Content-Transfer-Encoding: "));
                 // Mode 2 must match the base64 path in EncodeToTransferStream, or the declared
                 // encoding would not describe the bytes that follow.
                 if (encodingMode == 2)
                 {
-                    headerText.K(StringHelper.wR("base64"));
+                    headerText.AddBytes(StringHelper.wR("base64"));
                 }
                 else
                 {
-                    headerText.K(StringHelper.wR("binary"));
+                    headerText.AddBytes(StringHelper.wR("binary"));
                 }
-                headerText.K(PlatformInfo.CrLfBytes);
-                headerText.K(PlatformInfo.CrLfBytes);
+                headerText.AddBytes(PlatformInfo.CrLfBytes);
+                headerText.AddBytes(PlatformInfo.CrLfBytes);
             }
         }
 
@@ -737,7 +737,7 @@ namespace Ixvazo
         {
             if (encodedStream == null)
             {
-                encodedStream = new ChannelStreams(sourcePathText.H(), "");
+                encodedStream = new ChannelStreams(sourcePathText.ToText(), "");
             }
             // Encoding happens only while the encoded stream is empty, so repeated calls reuse the
             // earlier result.
@@ -755,7 +755,7 @@ namespace Ixvazo
         public void WriteEncodedTo(ByteStream2 output)
         {
             BuildEncodedHeaders();
-            output.kG(headerText.I());
+            output.kG(headerText.ToByteArray());
             ChannelStreams encoded = GetEncodedStream(true);
             byte[] chunk = new byte[4096];
             encoded.Rewind();
@@ -781,15 +781,15 @@ namespace Ixvazo
         public int ReadByte()
         {
             BuildEncodedHeaders();
-            if (readPosition >= 0L && readPosition < headerText.N())
+            if (readPosition >= 0L && readPosition < headerText.ByteCount())
             {
-                byte ch = headerText.I()[(int)readPosition];
+                byte ch = headerText.ToByteArray()[(int)readPosition];
                 readPosition += 1L;
                 return ch;
             }
             // This equality holds only once, because readPosition keeps growing, so the content
             // stream is never reopened mid-read.
-            if (readPosition == headerText.N())
+            if (readPosition == headerText.ByteCount())
             {
                 ChannelStreams temp = GetEncodedStream(true);
                 temp.Rewind();
@@ -819,7 +819,7 @@ namespace Ixvazo
             }
             cipherStream = currentStream;
             cipherStream.Rewind();
-            ChannelStreams completedocStream = new ChannelStreams(sourcePathText.H(), "");
+            ChannelStreams completedocStream = new ChannelStreams(sourcePathText.ToText(), "");
             try
             {
                 WsSecurityUtil.EncryptStream(cipherStream.CreateReadStream(), completedocStream.CreateWriteStream(), algorithm, key);
@@ -831,7 +831,7 @@ namespace Ixvazo
                 completedocStream.DiscardBuffer();
                 throw new PgpException(exception);
             }
-            if (attachmentTransformText.rr(CompleteTransformUri))
+            if (attachmentTransformText.EqualTo(CompleteTransformUri))
             {
                 completedocStream.Rewind();
                 try
@@ -853,7 +853,7 @@ namespace Ixvazo
                         // stream then becomes the current one, and the earlier encoded stream is
                         // put back, so the encoded state of this part is left as it was.
                         ChannelStreams temp = encodedStream;
-                        encodedStream = new ChannelStreams(sourcePathText.H(), "");
+                        encodedStream = new ChannelStreams(sourcePathText.ToText(), "");
                         SoapSecurityMessage.ReadPartContent(this, conreader, digest);
                         currentStream = encodedStream;
                         encodedStream = temp;
@@ -964,7 +964,7 @@ namespace Ixvazo
 
         public override string ToString()
         {
-            return contentIdText.H() + ":" + contentTypeText.H();
+            return contentIdText.ToText() + ":" + contentTypeText.ToText();
         }
 
         /// <summary>
@@ -989,32 +989,32 @@ namespace Ixvazo
 
         public void CopyContentNameTo(TextBuffer target)
         {
-            target.rY(contentNameText);
+            target.SetContent(contentNameText);
         }
 
         public string GetContentName()
         {
-            return contentNameText.H();
+            return contentNameText.ToText();
         }
 
         public void SetContentName(string value)
         {
-            contentNameText.m(value);
+            contentNameText.SetContent(value);
         }
 
         public void CopyFileNameTo(TextBuffer target)
         {
-            target.rY(fileNameText);
+            target.SetContent(fileNameText);
         }
 
         public string GetFileName()
         {
-            return fileNameText.H();
+            return fileNameText.ToText();
         }
 
         public void SetFileName(string value)
         {
-            fileNameText.m(value);
+            fileNameText.SetContent(value);
         }
 
         public static bool IsTextOrXml(string mediaType)

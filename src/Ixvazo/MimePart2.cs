@@ -81,7 +81,7 @@ namespace Ixvazo
 		{
 			// Stores a two-element array: the content type first, then the transfer encoding name.
 			// ApplyFileName and LookupExtensionType read both positions.
-			DictionaryHelper.H(extensionTypes, extension, new string[] { contentType, transferEncodingNames[encoding] });
+			DictionaryHelper.SetValue(extensionTypes, extension, new string[] { contentType, transferEncodingNames[encoding] });
 		}
 
 		protected internal ObjectList GeneratedHeaders = new ObjectList();
@@ -422,7 +422,7 @@ namespace Ixvazo
 					string ext =
 						StringHelper.DO(value, pos + 1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 					string[] ct;
-					if ((ct = (string[])DictionaryHelper.r(extensionTypes, ext)) != null)
+					if ((ct = (string[])DictionaryHelper.GetValue(extensionTypes, ext)) != null)
 					{
 						this.ParseContentType(ct[0]);
 						ParseTransferEncoding(ct[1]);
@@ -859,7 +859,7 @@ namespace Ixvazo
 			// lower-cased here, unlike ApplyFileName.
 			int pos = c.LastIndexOf(".", System.StringComparison.Ordinal);
 			string ext = StringHelper.DO(c, pos + 1);
-			return (string[])DictionaryHelper.r(extensionTypes, ext);
+			return (string[])DictionaryHelper.GetValue(extensionTypes, ext);
 		}
 	}
 }

@@ -399,22 +399,22 @@ namespace Ixvazo
         private String SanitizeFileName(String os)
         {
             TextBuffer gfb = new TextBuffer();
-            gfb.m(os);
-            int lastBackSlash = gfb.rb('\\');
-            int lastSlash = gfb.rb('/');
+            gfb.SetContent(os);
+            int lastBackSlash = gfb.LastIndexOf('\\');
+            int lastSlash = gfb.LastIndexOf('/');
             int lastPath = lastBackSlash > lastSlash ? lastBackSlash : lastSlash;
             if (lastPath >= 0)
             {
-                gfb.rl(lastPath + 1);
+                gfb.RemoveFirst(lastPath + 1);
             }
-            gfb.xQ("?", "");
-            gfb.xQ("<", "");
-            gfb.xQ(">", "");
-            gfb.xQ(":", "");
-            gfb.xQ("*", "");
-            gfb.xQ("|", "");
-            gfb.xQ("\"", "");
-            return gfb.H();
+            gfb.ReplaceAll("?", "");
+            gfb.ReplaceAll("<", "");
+            gfb.ReplaceAll(">", "");
+            gfb.ReplaceAll(":", "");
+            gfb.ReplaceAll("*", "");
+            gfb.ReplaceAll("|", "");
+            gfb.ReplaceAll("\"", "");
+            return gfb.ToText();
         }
 
 

@@ -549,7 +549,7 @@ namespace Ixvazo {
         public override bool IsSecurelyConnected() {
             // Ready means the transport accepts writes and no bytes are left over from a write
             // that would have blocked.
-            return IsTransportReady() && (sendBuffer.a() == 0);
+            return IsTransportReady() && (sendBuffer.GetLength() == 0);
         }
         
         /// <summary>
@@ -913,14 +913,14 @@ namespace Ixvazo {
             clientState = StateDisconnected;
             // Drops any partial packet so bytes from an old connection are not parsed on the next
             // one.
-            receiveBuffer.H();
+            receiveBuffer.ClearContent();
 
             lastReceiveTime = 0;
             lastSendTime = 0;
             pingSentTime = 0;
             rtorlelixAllowed = false;
 
-            sendBuffer.H();
+            sendBuffer.ClearContent();
             commandState = CommandIdle;
         }
 
@@ -1015,13 +1015,13 @@ namespace Ixvazo {
                 // Every outgoing QoS 1 or 2 message is saved whatever its state.
                 for(int ae = 0; ae < outgoingMessages.GetCount(); ae++) {
                     PublishPacket af = (PublishPacket)outgoingMessages.Get(ae);
-                    aa.r("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.wy(af.Encode()) + "\r\n");
+                    aa.Add("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.wy(af.Encode()) + "\r\n");
                 } // for
 
                 if(incomingMessages.GetCount() > 0) {
                     // A whitespace-only line separates the two groups; RestoreSession skips blank
                     // lines and sorts entries by their state.
-                    aa.r(' ' + "\r\n");
+                    aa.Add(' ' + "\r\n");
                 } // if
 
                 LogVerbose("Incoming messages count: " + (incomingMessages.GetCount()), CategorySession);
@@ -1031,7 +1031,7 @@ namespace Ixvazo {
                     // Incoming QoS 1 messages are acknowledged and removed at once, so only QoS 2
                     // messages awaiting PUBREL are saved.
                     if(((MqttPacket)ah).GetQualityOfService() != 1) {
-                        aa.r("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.wy(ah.Encode()) + "\r\n");
+                        aa.Add("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.wy(ah.Encode()) + "\r\n");
                     } // if
                 } // for
             } // lock
@@ -1045,7 +1045,7 @@ namespace Ixvazo {
                 try {
                     ai = new FileOutputStream(sessionStateFile);
 
-                    ai.kG(aa.I());
+                    ai.kG(aa.ToByteArray());
                     ai.hA();
                 } catch(System.IO.IOException aj) {
                     throw new PgpException(305, "Failed to save session data to file '" + sessionStateFile + "': " + PgpException.w(aj));
@@ -1061,7 +1061,7 @@ namespace Ixvazo {
 
             LogNotice("Successfully saved session data.", CategorySession);
 
-            return aa.H();
+            return aa.ToText();
         }
 
         /// <summary>
@@ -1165,7 +1165,7 @@ namespace Ixvazo {
         public override void OnDataReceived(byte[] aa, bool ab) {
             // Incoming bytes are appended first because packets may arrive split or several at a
             // time.
-            receiveBuffer.O(aa);
+            receiveBuffer.AddBytes(aa);
 
             MqttPacket ac = null;
 
@@ -1215,7 +1215,7 @@ namespace Ixvazo {
         public override void OnRequestComplete() {
             // Leftover bytes mean the request is not fully sent yet; the completion event waits
             // until they are flushed.
-            if(sendBuffer.a() > 0) {
+            if(sendBuffer.GetLength() > 0) {
                 if(commandState == CommandBlocked) {
                     // Marks the blocked send to be retried by the next WaitForTimeout.
                     commandState = CommandPending;
@@ -1237,7 +1237,7 @@ namespace Ixvazo {
         public void DeliverMessage(int aa, string ab, int ac, byte[] ad, bool ae, bool af) {
             // Callbacks on a thread other than the active one are queued and the caller waits;
             // only the active thread calls the host directly.
-            if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 pendingOperation.SetPublish(aa, ab, ac, ad, ae, af);
                 WaitForEvents();
             } else {
@@ -1248,7 +1248,7 @@ namespace Ixvazo {
         }
 
         public void NotifyTopicEvent(string aa, int ab, int ac) {
-            if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 pendingOperation.SetFilter(aa, ab, ac);
                 WaitForEvents();
             } else {
@@ -1259,7 +1259,7 @@ namespace Ixvazo {
         }
 
         public void NotifyTopicStatus(string aa, int ab) {
-            if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 pendingOperation.SetName(aa, ab);
                 WaitForEvents();
             } else {
@@ -1270,7 +1270,7 @@ namespace Ixvazo {
         }
 
         public void NotifyAcknowledged(int aa, int ab, int ac, int ad) {
-            if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 pendingOperation.SetQuad(aa, ab, ac, ad);
                 WaitForEvents();
             } else {
@@ -1281,7 +1281,7 @@ namespace Ixvazo {
         }
 
         public void NotifyDelivery(int aa, string ab, int ac, byte[] ad, bool ae, bool af) {
-            if (ActiveThread != null && DictionaryHelper.X() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
                 pendingOperation.SetRetainedPublish(aa, ab, ac, ad, ae, af);
                 WaitForEvents();
             } else {
@@ -1296,9 +1296,9 @@ namespace Ixvazo {
         /// recorded.
         /// </summary>
         protected internal override void WaitForEvents() {
-            DictionaryHelper.w(SyncLock);
+            DictionaryHelper.NotifyAll(SyncLock);
             while (LastError == null && !pendingOperation.IsIdle()) {
-                DictionaryHelper.H(SyncLock, 20);
+                DictionaryHelper.TimedWait(SyncLock, 20);
             } // while
         }
 
@@ -1322,7 +1322,7 @@ namespace Ixvazo {
             } finally {
                 // Queued callbacks run here, on the active thread, even when the transport step
                 // failed.
-                if (DictionaryHelper.X() == ActiveThread) {
+                if (DictionaryHelper.RunningThread() == ActiveThread) {
                     pendingOperation.Execute();
                 }
             } // try
@@ -1541,7 +1541,7 @@ namespace Ixvazo {
             lock (SyncLock) {
                 // Leftover bytes from a blocked send go first, so packets keep their order on the
                 // wire.
-                if(sendBuffer.a() > 0) {
+                if(sendBuffer.GetLength() > 0) {
                     FlushPendingData();
                 } // if
 
@@ -1556,7 +1556,7 @@ namespace Ixvazo {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
                     if(ad.E() == 135 && (GetTransportPendingCount()) > 0) {
-                        sendBuffer.I(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
+                        sendBuffer.AppendBetween(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
 
                         LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (aa.Encode().Length) + " bytes sent successfully.");
                         commandState = CommandBlocked;
@@ -1904,7 +1904,7 @@ namespace Ixvazo {
 
                     // Wakes threads waiting on SyncLock so blocked requests see the updated queues
                     // and state.
-                    DictionaryHelper.w(SyncLock);
+                    DictionaryHelper.NotifyAll(SyncLock);
                 } catch(PgpException bn) {
                     SetTransportError(bn);
                 } // try
@@ -1912,7 +1912,7 @@ namespace Ixvazo {
         }
 
         private void FlushPendingData() {
-            if(sendBuffer.a() == 0) {
+            if(sendBuffer.GetLength() == 0) {
                 return;
             } // if
 
@@ -1922,10 +1922,10 @@ namespace Ixvazo {
                 throw new PgpException(135, "Operation would block.");
             } // if
 
-            byte[] aa = sendBuffer.r();
+            byte[] aa = sendBuffer.CopyContents();
             // The buffer is emptied before sending; a partial send puts back only the unsent
             // bytes.
-            sendBuffer.H();
+            sendBuffer.ClearContent();
 
             try {
                 SendTransportBytes(aa);
@@ -1933,9 +1933,9 @@ namespace Ixvazo {
                 LogInfo("Successfully sent all " + (aa.Length) + " leftover bytes.");
             } catch(PgpException ac) {
                 if(ac.E() == 135) {
-                    sendBuffer.I(aa, GetTransportPendingCount(), aa.Length);
+                    sendBuffer.AppendBetween(aa, GetTransportPendingCount(), aa.Length);
 
-                    LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.a()) + " bytes still remain.");
+                    LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.GetLength()) + " bytes still remain.");
 
                     commandState = CommandBlocked;
                 } // if
@@ -2010,7 +2010,7 @@ namespace Ixvazo {
                 try {
                     clientState = StateDisconnected;
                     pingSentTime = 0;
-                    sendBuffer.H();
+                    sendBuffer.ClearContent();
 
                     LogNotice("Starting rtorlelixion...", CategoryRtorlelix);
 
@@ -2978,10 +2978,10 @@ namespace Ixvazo {
             byte[] ad = aa.Encode();
             // The packet type is the high 4 bits of the first byte.
             int ae = ad[0] >> 4 & 15; // Get the left half byte.
-            ac.C("[MQTT] %s packet type (%d) %s.\r\n", new object[]{ab ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
-            ac.KX(ad);
+            ac.SetFormatted("[MQTT] %s packet type (%d) %s.\r\n", new object[]{ab ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
+            ac.AddHexDump(ad);
 
-            ForwardTriple(3, ac.H(), CategoryPacket);
+            ForwardTriple(3, ac.ToText(), CategoryPacket);
         }
 
         private void LogInfo(string aa) {

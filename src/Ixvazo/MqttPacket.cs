@@ -229,26 +229,26 @@ internal class MqttPacket : AtomBase
 
    public static MqttPacket ReadPacket(ByteBuffer2 source)
    { // Construct protocol message from received raw data
-      if (source.a() < 2)
+      if (source.GetLength() < 2)
          return null;
       // At most five bytes are enough for the type byte and the longest remaining length.
-      byte[] header = (source.a() > 5)? source.V(0, 5) : source.r();
+      byte[] header = (source.GetLength() > 5)? source.CopyRange(0, 5) : source.CopyContents();
       int[] byteCount = new int[1];
       int length = ParseRemainingLength(header, byteCount);
       if (length == -1)
          return null;
       int total = 1 + byteCount[0] + length;
       // Returns null without consuming anything until the whole packet has arrived.
-      if (total > source.a())
+      if (total > source.GetLength())
          return null;
       int type = header[0] >> 4;
       MqttPacket packet = null;
       if (type == 3)
-         packet = new PublishPacket(source.V(0, total));
+         packet = new PublishPacket(source.CopyRange(0, total));
       else
-         packet = new MqttPacket(source.V(0, total));
+         packet = new MqttPacket(source.CopyRange(0, total));
       // Only a complete packet is removed from the source.
-      source.F(0, total);
+      source.RemoveBetween(0, total);
       return packet;
    }
 

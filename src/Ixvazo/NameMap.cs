@@ -27,7 +27,7 @@ namespace Ixvazo
 			primaryValues.Clear();
 			secondaryKeys.Clear();
 			secondaryValues.Clear();
-			currentName.B();
+			currentName.ClearContent();
 			matched = false;
 			// An index of -1 means none is selected.
 			index = -1;
@@ -35,12 +35,12 @@ namespace Ixvazo
 
 		public string GetCurrentName()
 		{
-			return currentName.H();
+			return currentName.ToText();
 		}
 
 		public void SetCurrentName(string c)
 		{
-			currentName.m(c);
+			currentName.SetContent(c);
 		}
 
 		public bool GetMatched()
@@ -74,13 +74,13 @@ namespace Ixvazo
 		{
 			TextBuffer i = new TextBuffer();
 
-			i.m(f);
+			i.SetContent(f);
 
 			for (int n = 0; n < c.Count(); n++)
 			{
-				if (i.rr(c.ItemAsText(n)))
+				if (i.EqualTo(c.ItemAsText(n)))
 				{
-					g.m(d.ItemAsText(n));
+					g.SetContent(d.ItemAsText(n));
 					return true;
 				}
 			}
@@ -90,12 +90,12 @@ namespace Ixvazo
 		public bool TryGetSecondary(string c, TextBuffer d)
 		{
 			TextBuffer f = new TextBuffer();
-			f.m(c);
+			f.SetContent(c);
 			for (int g = 0; g < secondaryKeys.Count(); g++)
 			{
-				if (f.rr(secondaryKeys.ItemAsText(g)))
+				if (f.EqualTo(secondaryKeys.ItemAsText(g)))
 				{
-					d.m(secondaryValues.ItemAsText(g));
+					d.SetContent(secondaryValues.ItemAsText(g));
 					return true;
 				}
 			}
@@ -106,25 +106,25 @@ namespace Ixvazo
 		{
 			TextBuffer f = new TextBuffer();
 			TextBuffer g = new TextBuffer();
-			f.m(c);
+			f.SetContent(c);
 			// Drops a prefix up to the first colon on both sides before comparing, so "a:x"
 			// matches "b:x".
-			int i = f.rS(":");
+			int i = f.IndexOfText(":");
 			if (i >= 0)
 			{
-				f.rl(i + 1);
+				f.RemoveFirst(i + 1);
 			}
 			for (int n = 0; n < secondaryKeys.Count(); n++)
 			{
-				g.m(secondaryKeys.ItemAsText(n));
-				i = g.rS(":");
+				g.SetContent(secondaryKeys.ItemAsText(n));
+				i = g.IndexOfText(":");
 				if (i >= 0)
 				{
-					g.rl(i + 1);
+					g.RemoveFirst(i + 1);
 				}
-				if (f.rr(g.H()))
+				if (f.EqualTo(g.ToText()))
 				{
-					d.m(secondaryValues.ItemAsText(n));
+					d.SetContent(secondaryValues.ItemAsText(n));
 					return true;
 				}
 			}
@@ -182,9 +182,9 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			TextBuffer c = new TextBuffer();
-			c.m(currentName.ToString());
-			c.r(": ");
-			c.r(primaryKeys.ToString());
+			c.SetContent(currentName.ToString());
+			c.Add(": ");
+			c.Add(primaryKeys.ToString());
 			return c.ToString();
 		}
 	}

@@ -18,28 +18,28 @@ namespace Ixvazo
 
 		public NamePair(string first, string last)
 		{
-			firstName.m(first);
-			lastName.m(last);
+			firstName.SetContent(first);
+			lastName.SetContent(last);
 		}
 
 		public string FirstName()
 		{
-			return firstName.H();
+			return firstName.ToText();
 		}
 
 		public void SetFirstName(string value)
 		{
-			firstName.m(value);
+			firstName.SetContent(value);
 		}
 
 		public string LastName()
 		{
-			return lastName.H();
+			return lastName.ToText();
 		}
 
 		public void SetLastName(string value)
 		{
-			lastName.m(value);
+			lastName.SetContent(value);
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Ixvazo
 
 		public void Reset()
 		{
-			pendingName.B();
+			pendingName.ClearContent();
 			matchCount = 0;
 			indexedCount = 0;
 			position = -1;
@@ -54,7 +54,7 @@ namespace Ixvazo
 
 		public void SetPendingName(string name)
 		{
-			pendingName.m(name);
+			pendingName.SetContent(name);
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace Ixvazo
 		{
 			lastNamespace = map;
 			matchCount++;
-			if ((pendingName.N() > 0) && NameMatches(map, pendingName.H()))
+			if ((pendingName.ByteCount() > 0) && NameMatches(map, pendingName.ToText()))
 			{
 				indexedCount++;
 			}
@@ -119,15 +119,15 @@ namespace Ixvazo
         private bool NameMatches(NameMap map, string name)
 		{
 			TextBuffer expected = new TextBuffer();
-			expected.m(name);
-			if (expected.rr(map.GetCurrentName()))
+			expected.SetContent(name);
+			if (expected.EqualTo(map.GetCurrentName()))
 				return true;
 			TextBuffer current = new TextBuffer();
-			current.r(map.GetCurrentName());
+			current.Add(map.GetCurrentName());
 			TextBuffer suffix = new TextBuffer();
-			suffix.r(":");
-			suffix.r(expected.H());
-			if (suffix.N() < current.N() && current.rI(suffix.H()))
+			suffix.Add(":");
+			suffix.Add(expected.ToText());
+			if (suffix.ByteCount() < current.ByteCount() && current.HasSuffix(suffix.ToText()))
 			{
 				return true;
 			}

@@ -64,10 +64,10 @@ namespace Ixvazo
 		public bool IsUsed(string value) /* NSValueExist */
 		{
 			TextBuffer text = new TextBuffer();
-			text.m(value);
+			text.SetContent(value);
 			for (int index = 0; index < usedNamespaces.Count(); index++)
 			{
-				if (text.rr(usedNamespaces.ItemAsText(index)))
+				if (text.EqualTo(usedNamespaces.ItemAsText(index)))
 					return true;
 			}
 
@@ -98,10 +98,10 @@ namespace Ixvazo
 		public void RemoveUsed(string value) /* RemoveNSValueFromUsed */
 		{
 			TextBuffer text = new TextBuffer();
-			text.m(value);
+			text.SetContent(value);
 			for (int index = usedNamespaces.Count() - 1; index >= 0; index--)
 			{
-				if (text.rr(usedNamespaces.ItemAsText(index)))
+				if (text.EqualTo(usedNamespaces.ItemAsText(index)))
 				{
 					usedNamespaces.Discard(index);
 
@@ -126,12 +126,12 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			TextBuffer text = new TextBuffer();
-			text.m("XmlElementId:");
-			text.r((elementId).ToString() ?? "");
-			text.r(" UsedNS:");
-			text.r(usedNamespaces.ToString());
-			text.r(" EleNS:");
-			text.r(elementNamespaces.ToString());
+			text.SetContent("XmlElementId:");
+			text.Add((elementId).ToString() ?? "");
+			text.Add(" UsedNS:");
+			text.Add(usedNamespaces.ToString());
+			text.Add(" EleNS:");
+			text.Add(elementNamespaces.ToString());
 
 			return text.ToString();
 		}

@@ -19,19 +19,19 @@ namespace Ixvazo
 		public void Reset()
 		{
 			position = -1;
-			attributeName.B();
-			attributeValue.B();
-			expression.B();
+			attributeName.ClearContent();
+			attributeValue.ClearContent();
+			expression.ClearContent();
 		}
 
 		private void KeepRange(TextBuffer buffer, int start, int end)
 		{
-			buffer.N(start, end);
+			buffer.KeepOnly(start, end);
 		}
 
 		private void DropLeft(TextBuffer buffer, int count)
 		{
-			buffer.rl(count);
+			buffer.RemoveFirst(count);
 		}
 
 		/// <summary>
@@ -42,49 +42,49 @@ namespace Ixvazo
 		{
 			Reset();
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(text);
-			if (buffer.rX("@"))
+			buffer.SetContent(text);
+			if (buffer.HasPrefix("@"))
 			{
-				return this.ParseAttribute(buffer.H());
+				return this.ParseAttribute(buffer.ToText());
 			}
 			else
 			{
 				// Only the first '[' and the first ']' are looked at, so nested or repeated
 				// brackets are not split apart.
-				int open = buffer.rS("[");
-				int close = buffer.rS("]");
+				int open = buffer.IndexOfText("[");
+				int close = buffer.IndexOfText("]");
 				if (open >= 0 && close > open)
 				{
 					TextBuffer condition = new TextBuffer();
-					expression.m(text);
+					expression.SetContent(text);
 					KeepRange(expression, 0, open);
-					expression.O();
-					condition.m(text);
+					expression.TrimWhiteSpace();
+					condition.SetContent(text);
 					KeepRange(condition, open + 1, close);
-					condition.O();
+					condition.TrimWhiteSpace();
 					this.DropLeft(buffer, close + 1);
-					buffer.O();
+					buffer.TrimWhiteSpace();
 					// Text after "]", as in "a[1]b", is rejected, and the tag name is cleared.
-					if (buffer.N() > 0)
+					if (buffer.ByteCount() > 0)
 					{
-						expression.B();
+						expression.ClearContent();
 
 						return 1;
 					}
 
-					if (condition.rX("@"))
+					if (condition.HasPrefix("@"))
 					{
-						return this.ParseAttribute(condition.H());
+						return this.ParseAttribute(condition.ToText());
 					}
 					else
 					{
-						return ParseIndex(condition.H());
+						return ParseIndex(condition.ToText());
 					}
 				}
 				else if (open < 0 && close < 0)
 				{
-					expression.m(text);
-					expression.O();
+					expression.SetContent(text);
+					expression.TrimWhiteSpace();
 
 					return 0;
 				}
@@ -106,17 +106,17 @@ namespace Ixvazo
 
 		public bool HasNameAndValue()
 		{
-			return attributeName.N() > 0 && attributeValue.N() > 0;
+			return attributeName.ByteCount() > 0 && attributeValue.ByteCount() > 0;
 		}
 
 		public bool HasExpression()
 		{
-			return expression.N() > 0;
+			return expression.ByteCount() > 0;
 		}
 
 		public string GetExpression()
 		{
-			return expression.H();
+			return expression.ToText();
 		}
 
 		public int GetIndex()
@@ -127,7 +127,7 @@ namespace Ixvazo
 		public bool MatchesValue(NameMap map)
 		{
 			TextBuffer value = new TextBuffer();
-			return map.TryGetSecondaryByLocalName(attributeName.H(), value) && value.rr(attributeValue.H());
+			return map.TryGetSecondaryByLocalName(attributeName.ToText(), value) && value.EqualTo(attributeValue.ToText());
 		}
 
 		/// <summary>
@@ -136,14 +136,14 @@ namespace Ixvazo
 		/// </summary>
 		public bool MatchesNamespace(NameMap map)
 		{
-			if (expression.rr(map.GetCurrentName()))
+			if (expression.EqualTo(map.GetCurrentName()))
 				return true;
 			TextBuffer name = new TextBuffer();
-			name.r(map.GetCurrentName());
+			name.Add(map.GetCurrentName());
 			TextBuffer suffix = new TextBuffer();
-			suffix.r(":");
-			suffix.r(expression.H());
-			if (suffix.N() < name.N() && name.rI(suffix.H()))
+			suffix.Add(":");
+			suffix.Add(expression.ToText());
+			if (suffix.ByteCount() < name.ByteCount() && name.HasSuffix(suffix.ToText()))
 			{
 				return true;
 			}
@@ -154,38 +154,38 @@ namespace Ixvazo
 		private int ParseAttribute(string text)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(text);
-			if (buffer.rX("@"))
+			buffer.SetContent(text);
+			if (buffer.HasPrefix("@"))
 			{
-				int equals = buffer.rf('=');
+				int equals = buffer.IndexOfChar('=');
 				// Requires at least one character between '@' and '='; "@=v" fails.
 				if (equals > 0)
 				{
-					attributeName.m(buffer.H());
-					attributeValue.m(buffer.H());
+					attributeName.SetContent(buffer.ToText());
+					attributeValue.SetContent(buffer.ToText());
 
 					// For "@id='7'", the name keeps characters 1 to 2 and the value starts after
 					// "=", so name is "id" and value is "7".
 					KeepRange(attributeName, 1, equals);
 					this.DropLeft(attributeValue, equals + 1);
-					attributeName.O();
-					attributeValue.O();
+					attributeName.TrimWhiteSpace();
+					attributeValue.TrimWhiteSpace();
 					// Quotes are stripped only when the same quote character appears at both ends.
-					if (attributeValue.rX("\"") && attributeValue.rI("\""))
+					if (attributeValue.HasPrefix("\"") && attributeValue.HasSuffix("\""))
 					{
-						attributeValue.rv('"');
+						attributeValue.RemoveTrailing('"');
 					}
-					else if (attributeValue.rX("'") && attributeValue.rI("'"))
+					else if (attributeValue.HasPrefix("'") && attributeValue.HasSuffix("'"))
 					{
-						attributeValue.rv('\'');
+						attributeValue.RemoveTrailing('\'');
 					}
 
 					return 0;
 				}
 			}
 
-			attributeName.B();
-			attributeValue.B();
+			attributeName.ClearContent();
+			attributeValue.ClearContent();
 
 			return 1;
 		}
@@ -193,9 +193,9 @@ namespace Ixvazo
 		private int ParseIndex(string text)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(text);
+			buffer.SetContent(text);
 			// Zero or a negative number is rejected, because positions count from 1.
-			position = buffer.S();
+			position = buffer.ParseInt32();
 			if (position > 0)
 			{
 				return 0;

@@ -23,23 +23,23 @@ namespace Ixvazo
 
         public string GetContext()
         {
-            leftBuffer.B();
+            leftBuffer.ClearContent();
             for (int i = 0; i < matchers.GetCount(); i++)
             {
                 PathMatcher cl = (PathMatcher)matchers.Get(i);
 
-                if (leftBuffer.N() > 0)
-                    leftBuffer.r(",");
+                if (leftBuffer.ByteCount() > 0)
+                    leftBuffer.Add(",");
 
-                leftBuffer.r(cl.GetPath());
+                leftBuffer.Add(cl.GetPath());
             }
 
-            return leftBuffer.H();
+            return leftBuffer.ToText();
         }
 
         public string GetSyncLock()
         {
-            return matchedPath.H();
+            return matchedPath.ToText();
         }
 
         public int GetPosition2()
@@ -77,42 +77,42 @@ namespace Ixvazo
 
         public string SetOutputText(string pattern)
         {
-            leftBuffer.B();
+            leftBuffer.ClearContent();
 
             if (scopes.GetCount() > 0)
                 IsPlatformSecurityEnabled().TryGetSecondary(pattern, leftBuffer);
 
-            return leftBuffer.H();
+            return leftBuffer.ToText();
         }
 
         public string Parse(string attrName, bool skip_tos)
         {
-            leftBuffer.B();
+            leftBuffer.ClearContent();
 
             for (int i = skip_tos ? scopes.GetCount() - 1 : scopes.GetCount() - 2; i >= 0; i--)
             {
                 NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
-                    return leftBuffer.H();
+                    return leftBuffer.ToText();
             }
 
-            return leftBuffer.H();
+            return leftBuffer.ToText();
         }
 
         public string ResolveNamespaceAt(string attrName, int start_at_top)
         {
-            leftBuffer.B();
+            leftBuffer.ClearContent();
 
             for (int i = start_at_top; i >= 0; i--)
             {
                 NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
-                    return leftBuffer.H();
+                    return leftBuffer.ToText();
             }
 
-            return leftBuffer.H();
+            return leftBuffer.ToText();
         }
 
         public void CollectScopes(ValueStack out_vec)
@@ -147,17 +147,17 @@ namespace Ixvazo
             TextBuffer pszElementPrefix = new TextBuffer();
             TextBuffer szNsUri = new TextBuffer();
             SplitPrefixedName(pszElementName, szNsUri, pszElementPrefix);
-            if (szNsUri.N() > 0)
+            if (szNsUri.ByteCount() > 0)
             {     /* prefix was specified */
-                lookupName.m("xmlns:");    /* default XML prefix */
-                lookupName.r(szNsUri.H());
+                lookupName.SetContent("xmlns:");    /* default XML prefix */
+                lookupName.Add(szNsUri.ToText());
             }
             else
             {
-                lookupName.m("xmlns");    /* default XML prefix */
+                lookupName.SetContent("xmlns");    /* default XML prefix */
             }
 
-            return pszElementPrefix.rr(attr) && StartsWithValue(Parse(lookupName.H(), true), value);
+            return pszElementPrefix.EqualTo(attr) && StartsWithValue(Parse(lookupName.ToText(), true), value);
         }
 
         public override void CloseTagNode()
@@ -179,11 +179,11 @@ namespace Ixvazo
                 String szUri = psz.U();
                 String szLocalName = psz.a();
                 String szQBuff = psz.D();
-                pszQName.m(szUri);
-                if (pszQName.N() > 0)
-                    pszQName.r(":");
-                pszQName.r(szLocalName);
-                szQName.PushString(pszQName.H());
+                pszQName.SetContent(szUri);
+                if (pszQName.ByteCount() > 0)
+                    pszQName.Add(":");
+                pszQName.Add(szLocalName);
+                szQName.PushString(pszQName.ToText());
                 szQValue.PushString(szQBuff);
             }
         }
@@ -215,7 +215,7 @@ namespace Ixvazo
                 ((PathMatcher)matchers.Get(i)).Advance(parent, cl);
             }
 
-            if (matchedPath.N() > 0)
+            if (matchedPath.ByteCount() > 0)
                 return false;
 
             for (int i = 0; i < matchers.GetCount(); i++)
@@ -223,7 +223,7 @@ namespace Ixvazo
                 PathMatcher cli = (PathMatcher)matchers.Get(i);
                 if (cli.Matches(cl))
                 {
-                    matchedPath.m(cli.GetPath());
+                    matchedPath.SetContent(cli.GetPath());
                     return true;
                 }
             }
@@ -241,9 +241,9 @@ namespace Ixvazo
                     case 2:
                         return false;
                     case 1:
-                        return matchedPath.N() > 0;
+                        return matchedPath.ByteCount() > 0;
                     case 0:
-                        return matchedPath.N() == 0;
+                        return matchedPath.ByteCount() == 0;
                     default:
                         break;
                 }
@@ -272,7 +272,7 @@ namespace Ixvazo
                     DispatchDefault(nCase, szOutLine, szName, szarg1, szarg2);
 
                 if (IsPlatformSecurityEnabled().GetMatched())
-                    matchedPath.B();
+                    matchedPath.ClearContent();
                 scopes.RemoveIndex(scopes.GetCount() - 1);
             }
             else

@@ -43,14 +43,14 @@ namespace Ixvazo
 		public new string IsNeedingDecode()
 		{
 			base.EnsureParsed();
-			return notationName.H();
+			return notationName.ToText();
 		}
 
 		public void SetName(string text)
 		{
-			if (!notationName.rr(text))
+			if (!notationName.EqualTo(text))
 			{
-				notationName.m(text);
+				notationName.SetContent(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -58,14 +58,14 @@ namespace Ixvazo
 		public string GetValue()
 		{
 			base.EnsureParsed();
-			return notationValue.H();
+			return notationValue.ToText();
 		}
 
 		public void SetValue(string text)
 		{
-			if (!notationValue.rr(text))
+			if (!notationValue.EqualTo(text))
 			{
-				notationValue.m(text);
+				notationValue.SetContent(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -76,13 +76,13 @@ namespace Ixvazo
 			TextBuffer valueBytes = new TextBuffer();
 			// Both strings are encoded first so their byte lengths, not character counts, go into
 			// the header.
-			Packet.WriteString(nameBytes, notationName.H());
-			Packet.WriteString(valueBytes, notationValue.H());
+			Packet.WriteString(nameBytes, notationName.ToText());
+			Packet.WriteString(valueBytes, notationValue.ToText());
 			Packet.WriteOctets(output, flags, 4);
-			Packet.WriteOctets(output, nameBytes.N(), 2);
-			Packet.WriteOctets(output, valueBytes.N(), 2);
-			output.E(nameBytes.I(), nameBytes.N());
-			output.E(valueBytes.I(), valueBytes.N());
+			Packet.WriteOctets(output, nameBytes.ByteCount(), 2);
+			Packet.WriteOctets(output, valueBytes.ByteCount(), 2);
+			output.AddBytes(nameBytes.ToByteArray(), nameBytes.ByteCount());
+			output.AddBytes(valueBytes.ToByteArray(), valueBytes.ByteCount());
 		}
 
 		protected internal override void ReadBody()
@@ -90,22 +90,22 @@ namespace Ixvazo
 			flags = ReadOctets(4);
 			int nameLength = ReadOctets(2);
 			int valueLength = ReadOctets(2);
-			notationName.B();
+			notationName.ClearContent();
 			AppendOctets(notationName, nameLength);
-			notationValue.B();
+			notationValue.ClearContent();
 			AppendOctets(notationValue, valueLength);
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\t\t\tFlags: ");
-			textBuffer.X(EnsureParsed());
-			textBuffer.r("\r\n\t\t\tName: ");
-			textBuffer.r(IsNeedingDecode());
-			textBuffer.r("\r\n\t\t\tValue: ");
-			textBuffer.r(GetValue());
-			return textBuffer.H();
+			textBuffer.Add("\r\n\t\t\tFlags: ");
+			textBuffer.AddInt(EnsureParsed());
+			textBuffer.Add("\r\n\t\t\tName: ");
+			textBuffer.Add(IsNeedingDecode());
+			textBuffer.Add("\r\n\t\t\tValue: ");
+			textBuffer.Add(GetValue());
+			return textBuffer.ToText();
 		}
 	}
 }

@@ -36,36 +36,36 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 
 	public void SetUsername(string value)
 	{
-		this.user.m(value);
+		this.user.SetContent(value);
 	}
 
 	public string IsPlatformSecurityEnabled() {
-	return this.user.H();
+	return this.user.ToText();
 	}
 
 	public void SetEncoding(string value)
 	{
-		this.password.m(value);
+		this.password.SetContent(value);
 	}
 
 	public string IsLegacyPlatformSecurity() {
-	return this.password.H();
+	return this.password.ToText();
 	}
 
 	public void SetProtocol(int protocol)
 	{
 		if (protocol == 1)
 		{
-			this.session.S(false);
+			this.session.SetUseNtlmV2(false);
 		}
 		else
 		{
-			this.session.S(true);
+			this.session.SetUseNtlmV2(true);
 		}
 	}
 
 	public int IsWindowsPlatform() {
-	if (!this.session.T())
+	if (!this.session.GetUseNtlmV2())
 	{
 		return 1;
 	}
@@ -75,15 +75,15 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] IsReady() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.O(StringHelper.a(this.responseToken.I(), false));
-		return this.encodedBuffer.I();
+		this.encodedBuffer.SetContent(StringHelper.a(this.responseToken.ToByteArray(), false));
+		return this.encodedBuffer.ToByteArray();
 	}
-	return this.responseToken.I();
+	return this.responseToken.ToByteArray();
 	}
 
 	public void SetChallengeToken(byte[] token)
 	{
-		this.challengeToken.O(token);
+		this.challengeToken.SetContent(token);
 		if (this.decodeToken)
 		{
 			this.challengeToken.DecodeBase64();
@@ -93,19 +93,19 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] GetConfiguration() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.O(StringHelper.a(this.challengeToken.I(), false));
-		return this.encodedBuffer.I();
+		this.encodedBuffer.SetContent(StringHelper.a(this.challengeToken.ToByteArray(), false));
+		return this.encodedBuffer.ToByteArray();
 	}
-	return this.challengeToken.I();
+	return this.challengeToken.ToByteArray();
 	}
 
 	public byte[] GetSyncLock() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.O(StringHelper.a(this.initialToken.I(), false));
-		return this.encodedBuffer.I();
+		this.encodedBuffer.SetContent(StringHelper.a(this.initialToken.ToByteArray(), false));
+		return this.encodedBuffer.ToByteArray();
 	}
-	return this.initialToken.I();
+	return this.initialToken.ToByteArray();
 	}
 
 	public void SetNativeApi(bool enabled)
@@ -115,43 +115,43 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 			throw new PgpException(101, "Component is busy.");
 		}
 		this.useNativeApi = enabled;
-		this.session.F(this.useNativeApi);
+		this.session.SetUseSystemCredentials(this.useNativeApi);
 	}
 
 	public CertificateManager2 GetCharsetModeValue() {
-	return this.session.Q();
+	return this.session.GetPeerCertificate();
 	}
 
 	public void SetCredentials(CertificateManager2 credentials)
 	{
 		if (credentials != null)
 		{
-			this.session.m(credentials);
-			this.session.X(true);
+			this.session.SetPeerCertificate(credentials);
+			this.session.SetExtendedProtection(true);
 		}
 		else
 		{
-			this.session.X(false);
+			this.session.SetExtendedProtection(false);
 		}
 	}
 
 	public void GetLastError()
 	{
-		this.initialToken.O(this.session.H("NTLM", this.user.H(), "", this.password.H(), "", SecurityProvider.EmptyBytes, ((object) (null))));
+		this.initialToken.SetContent(this.session.GetLoginToken("NTLM", this.user.ToText(), "", this.password.ToText(), "", SecurityProvider.EmptyBytes, ((object) (null))));
 		this.state = 1;
 	}
 
 	public void ThrowPendingErrors()
 	{
-		if (this.challengeToken.N() <= 0)
+		if (this.challengeToken.ByteCount() <= 0)
 		{
 			throw new PgpException(NtlmAuthenticator.MissingChallengeError, "ChallengeToken must be specified.");
 		}
-		if (((this.user.N() <= 0) && (this.password.N() <= 0)) && !this.useNativeApi)
+		if (((this.user.ByteCount() <= 0) && (this.password.ByteCount() <= 0)) && !this.useNativeApi)
 		{
 			throw new PgpException(NtlmAuthenticator.MissingCredentialsError, "User and password must be specified.");
 		}
-		this.responseToken.O(this.session.H("NTLM", this.user.H(), "", this.password.H(), "", this.challengeToken.I(), ((object) (null))));
+		this.responseToken.SetContent(this.session.GetLoginToken("NTLM", this.user.ToText(), "", this.password.ToText(), "", this.challengeToken.ToByteArray(), ((object) (null))));
 		this.state = 0;
 	}
 
@@ -178,9 +178,9 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 		{
 			if (property.IsValueless())
 			{
-				return this.session.w();
+				return this.session.GetWorkstation();
 			}
-			this.session.B(property.GetValue());
+			this.session.SetWorkstation(property.GetValue());
 		}
 		else if (property.IsNamed("EncodeToken"))
 		{
@@ -210,13 +210,13 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 		{
 			if (property.IsValueless())
 			{
-				if (!this.session.E())
+				if (!this.session.GetNoLmResponse())
 				{
 					return "False";
 				}
 				return "True";
 			}
-			this.session.w(property.GetBooleanValue());
+			this.session.SetNoLmResponse(property.GetBooleanValue());
 		}
 		else
 		{
@@ -227,12 +227,12 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 
 	private void ClearState()
 	{
-		this.user.B();
-		this.password.B();
-		this.initialToken.B();
-		this.challengeToken.B();
-		this.responseToken.B();
-		this.encodedBuffer.B();
+		this.user.ClearContent();
+		this.password.ClearContent();
+		this.initialToken.ClearContent();
+		this.challengeToken.ClearContent();
+		this.responseToken.ClearContent();
+		this.encodedBuffer.ClearContent();
 		this.state = 0;
 	}
 }

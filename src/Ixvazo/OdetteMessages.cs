@@ -612,7 +612,7 @@ namespace Ixvazo
 				if (directory.Length > 0)
 				{
 					FilePath movedFile = new FilePath(System.IO.Path.Combine(directory, tempFile.FileName()));
-					if (!DictionaryHelper.N(tempFile, movedFile))
+					if (!DictionaryHelper.MoveFile(tempFile, movedFile))
 					{
 						tempFile.DeletePath();
 						throw new PgpException(304, "Failed to create the temporary file \"" + movedFile.FileName() + "\" in the directory \"" + directory + "\".");
@@ -633,7 +633,7 @@ namespace Ixvazo
 						{
 						}
 					}
-					if (!DictionaryHelper.N(tempFile, namedFile))
+					if (!DictionaryHelper.MoveFile(tempFile, namedFile))
 					{
 						tempFile.DeletePath();
 						throw new PgpException(304, "Failed to create the temporary file \"" + namedFile.FileName() + "\" in the directory \"" + directory + "\".");

@@ -283,7 +283,7 @@ namespace Ixvazo
 		public void SetSynchronizeEvents(bool value)
 		{
 			signNerpCreator = value;
-			IEnumerator enumerator = DictionaryHelper.r((IDictionary)Connections);
+			IEnumerator enumerator = DictionaryHelper.EnumerateKeys((IDictionary)Connections);
 			while (enumerator.MoveNext())
 			{
 				object current = enumerator.Current;
@@ -1011,13 +1011,13 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				IEnumerator enumerator = DictionaryHelper.r((IDictionary)OpenRecordFile());
+				IEnumerator enumerator = DictionaryHelper.EnumerateKeys((IDictionary)OpenRecordFile());
 				try
 				{
 					while (enumerator.MoveNext())
 					{
 						string key = (string)enumerator.Current;
-						((OftpSession)DictionaryHelper.r((IDictionary)OpenRecordFile(), key)).SetTempPath(tempPath);
+						((OftpSession)DictionaryHelper.GetValue((IDictionary)OpenRecordFile(), key)).SetTempPath(tempPath);
 					}
 				}
 				catch (Exception)

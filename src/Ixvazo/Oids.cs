@@ -599,8 +599,8 @@ namespace Ixvazo {
                 RawBytes = StringHelper.a(c, e, d - e);
             } else {
                 byte[] f = new byte[RawBytes.Length + (d - e)];
-                DictionaryHelper.r(RawBytes, 0, f, 0, RawBytes.Length);
-                DictionaryHelper.r(c, e, f, RawBytes.Length, d - e);
+                DictionaryHelper.CopyArray(RawBytes, 0, f, 0, RawBytes.Length);
+                DictionaryHelper.CopyArray(c, e, f, RawBytes.Length, d - e);
                 RawBytes = f;
             }
             complete = Rdns.complete;

@@ -203,7 +203,7 @@ namespace Ixvazo
 
             this.textBuffer.Append( "\r\n\tNested: " );
             this.textBuffer.Append( this.IsDirty() ? "True" : "False" );
-            return this.textBuffer.Str();
+            return this.textBuffer.GetString();
         }
     }
 }

@@ -19,14 +19,14 @@ namespace Ixvazo
 			archived = false;
 			level = 0;
 			count = 0;
-			title.B();
-			summary.B();
-			notes.B();
+			title.ClearContent();
+			summary.ClearContent();
+			notes.ClearContent();
 		}
 
-		public string GetTitle() => title.H();
+		public string GetTitle() => title.ToText();
 
-		public void SetTitle(string value) => title.m(value);
+		public void SetTitle(string value) => title.SetContent(value);
 
 		public bool GetIsEnabled() => isEnabled;
 
@@ -48,13 +48,13 @@ namespace Ixvazo
 
 		public void SetLevel(int value) => level = value;
 
-		public string GetSummary() => summary.H();
+		public string GetSummary() => summary.ToText();
 
-		public void SetSummary(string value) => summary.m(value);
+		public void SetSummary(string value) => summary.SetContent(value);
 
-		public string GetNotes() => notes.H();
+		public string GetNotes() => notes.ToText();
 
-		public void SetNotes(string value) => notes.m(value);
+		public void SetNotes(string value) => notes.SetContent(value);
 
 		public int GetCount() => count;
 

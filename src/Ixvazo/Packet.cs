@@ -670,7 +670,7 @@ namespace Ixvazo
             this.textBuffer.Append(",\tlen: ");
             this.textBuffer.Append(sbTmp.GetLength());
 
-            return this.textBuffer.Str();
+            return this.textBuffer.GetString();
         }
 
         public override String ToString()

@@ -88,22 +88,22 @@ namespace Ixvazo
 
 		public byte[] IsLegacyPlatformSecurity()
 		{
-			return password.I();
+			return password.ToByteArray();
 		}
 
 		public void SetPassword(byte[] c)
 		{
-			password.O(c);
+			password.SetContent(c);
 		}
 
 		public void SetSalt(byte[] c)
 		{
-			salt.O(c);
+			salt.SetContent(c);
 		}
 
 		public byte[] GetSalt()
 		{
-			return salt.I();
+			return salt.ToByteArray();
 		}
 
 		/// <summary>
@@ -115,10 +115,10 @@ namespace Ixvazo
 			if (derived)
 			{
 				TextBuffer c = new TextBuffer();
-				XmlSignatureHelper.EncodeHashBytes(derivedKey.I(), derivedKey.N(), c);
-				return c.I();
+				XmlSignatureHelper.EncodeHashBytes(derivedKey.ToByteArray(), derivedKey.ByteCount(), c);
+				return c.ToByteArray();
 			}
-			return derivedKey.I();
+			return derivedKey.ToByteArray();
 		}
 
 		public bool IsDerived()
@@ -158,13 +158,13 @@ namespace Ixvazo
 					Pbkdf2KeyDerivation c = new Pbkdf2KeyDerivation();
 					// For PBKDF2, keyLength goes through unchanged, while the PBKDF1 branch passes
 					// bytes.
-					derivedKey.O(c.ComputeDerivedKey(CryptoUtilities.CreateKeyedHashAlgorithm(GetHashAlgorithmName(hashAlgorithm)), password.I(), salt.I(), iterationCount, keyLength));
+					derivedKey.SetContent(c.ComputeDerivedKey(CryptoUtilities.CreateKeyedHashAlgorithm(GetHashAlgorithmName(hashAlgorithm)), password.ToByteArray(), salt.ToByteArray(), iterationCount, keyLength));
 				}
 				else
 				{
 					// PBKDF1 takes the password as text and the length in bytes; 1024 bits becomes
 					// 128 bytes.
-					derivedKey.O(Pbkdf1Deriver.DeriveKeyCore(iterationCount, GetHashAlgorithmName(hashAlgorithm), password.H(), salt.I(), keyLength / 8, false));
+					derivedKey.SetContent(Pbkdf1Deriver.DeriveKeyCore(iterationCount, GetHashAlgorithmName(hashAlgorithm), password.ToText(), salt.ToByteArray(), keyLength / 8, false));
 				}
 			}
 			catch (CryptoException2 f)
@@ -195,16 +195,16 @@ namespace Ixvazo
 
 		protected internal void ClearBuffers()
 		{
-			password.B();
-			salt.B();
-			derivedKey.B();
+			password.ClearContent();
+			salt.ClearContent();
+			derivedKey.ClearContent();
 			derived = false;
 		}
 
 		private void ValidateSettings()
 		{
 			// An empty password is only accepted when AllowEmptyPassword is set.
-			if (!allowEmptyPassword && password.N() <= 0)
+			if (!allowEmptyPassword && password.ByteCount() <= 0)
 			{
 				throw new PgpException(116, "No password specified.");
 			}

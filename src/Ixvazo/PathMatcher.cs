@@ -27,7 +27,7 @@ namespace Ixvazo
 		public void Reset()
 		{
 			this.mode = ModeAttribute;
-			path.B();
+			path.ClearContent();
 			selector.Reset();
 			selectors.Clear();
 			matchStates.Clear();
@@ -35,7 +35,7 @@ namespace Ixvazo
 
 		public string GetPath()
 		{
-			return path.H();
+			return path.ToText();
 		}
 
 		/// <summary>
@@ -46,16 +46,16 @@ namespace Ixvazo
 		{
 			Reset();
 			TextBuffer trimmed = new TextBuffer();
-			trimmed.m(value);
-			trimmed.O();
-			path.m(value);
+			trimmed.SetContent(value);
+			trimmed.TrimWhiteSpace();
+			path.SetContent(value);
 			int result = 0;
 			// An empty path or a bare "/" matches every element.
-			if ((trimmed.N() == 0) || (trimmed.rr("/")))
+			if ((trimmed.ByteCount() == 0) || (trimmed.EqualTo("/")))
 			{
 				this.mode = ModeAll;
 			}
-			else if (trimmed.rX("@"))
+			else if (trimmed.HasPrefix("@"))
 			{
 				result = selector.Parse(value);
 				if (0 == result)
@@ -63,20 +63,20 @@ namespace Ixvazo
 					this.mode = ModeAttribute;
 				}
 			}
-			else if (trimmed.rX("/"))
+			else if (trimmed.HasPrefix("/"))
 			{
 				TextBuffer part = new TextBuffer();
 				StringTokenizer tokenizer = new StringTokenizer();
 				tokenizer.Initialize(value, "/");
 				while (tokenizer.HasMoreTokens())
 				{
-					part.m(tokenizer.NextToken());
-					part.O();
+					part.SetContent(tokenizer.NextToken());
+					part.TrimWhiteSpace();
 					// Empty segments are skipped, so "//a" and "/a/" parse like "/a".
-					if (part.N() > 0)
+					if (part.ByteCount() > 0)
 					{
 						NamespaceSelector step = new NamespaceSelector();
-						result = step.Parse(part.H());
+						result = step.Parse(part.ToText());
 						if (0 != result)
 						{
 							return result;

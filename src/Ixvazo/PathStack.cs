@@ -61,7 +61,7 @@ namespace Ixvazo
 		internal string F(int index) { return NameAt(index); }
 
 		/// <summary>The marker at index, or 0 when index is outside the stack.</summary>
-		internal int m(int index)
+		internal int MarkerAt(int index)
 		{
 			return index < 0 || index >= entries.Count ? 0 : entries[index].Marker;
 		}

@@ -104,7 +104,7 @@ namespace Ixvazo
                 ComputeBlock(b, c, d, e, i, array, destinationIndex);
                 destinationIndex += num;
             }
-            DictionaryHelper.r(array, 0, derivedKey, 0, f);
+            DictionaryHelper.CopyArray(array, 0, derivedKey, 0, f);
             return derivedKey;
         }
 
@@ -114,7 +114,7 @@ namespace Ixvazo
             // first block uses salt || 00 00 00 01.
             f++;
             byte[] array = new byte[d.Length + 4];
-            DictionaryHelper.r(d, 0, array, 0, d.Length);
+            DictionaryHelper.CopyArray(d, 0, array, 0, d.Length);
             array[d.Length] = (byte)((f & 4278190080L) >> 24);
             array[d.Length + 1] = (byte)((f & 16711680L) >> 16);
             array[d.Length + 2] = (byte)((f & 65280L) >> 8);
@@ -131,7 +131,7 @@ namespace Ixvazo
                 array = CryptoUtilities.GetHashValue(b);
                 XorInto(array2, array);
             }
-            DictionaryHelper.r(array2, 0, i, n, array2.Length);
+            DictionaryHelper.CopyArray(array2, 0, i, n, array2.Length);
         }
 
         private static void XorInto(byte[] b, byte[] c)

@@ -25,15 +25,15 @@ namespace Ixvazo
         /// </summary>
         public byte[] TakeDecodedBlock()
         {
-            if (inBody && !ByteBuffer2.Z(buffer.r(), EndMarker))
+            if (inBody && !ByteBuffer2.AreEqual(buffer.CopyContents(), EndMarker))
             {
                 throw new PgpException(10000, "Invalid PEM data.");
             }
 
-            if (lookingForHeader && !inBody && buffer.a() > 0)
+            if (lookingForHeader && !inBody && buffer.GetLength() > 0)
             {
-                byte[] pending = buffer.r();
-                buffer.H();
+                byte[] pending = buffer.CopyContents();
+                buffer.ClearContent();
                 lookingForHeader = inBody = false;
                 return pending;
             }
@@ -49,18 +49,18 @@ namespace Ixvazo
 
                 // Collects bytes until a buffer the size of the marker can be compared, even when
                 // the marker is split across chunks.
-                int take = BeginMarker.Length - buffer.a();
+                int take = BeginMarker.Length - buffer.GetLength();
                 if (count < take) { take = count; }
-                buffer.I(data, offset, offset + take);
-                if (ByteBuffer2.U(BeginMarker, buffer.r()))
+                buffer.AppendBetween(data, offset, offset + take);
+                if (ByteBuffer2.StartsWith(BeginMarker, buffer.CopyContents()))
                 {
                     //Found a match
-                    if (buffer.a() == BeginMarker.Length)
+                    if (buffer.GetLength() == BeginMarker.Length)
                     {
                         //We found the PEM header
                         inBody = true;
                         lookingForHeader = false;
-                        buffer.H();
+                        buffer.ClearContent();
                         offset += take;
                         count -= take;
                         outputBuffer = data;
@@ -83,7 +83,7 @@ namespace Ixvazo
                     // A mismatch inside this chunk alone yields no output. A mismatch after
                     // earlier buffering outputs the buffered bytes together with the rest of the
                     // chunk.
-                    if (take == buffer.a())
+                    if (take == buffer.GetLength())
                     {
                         //there was no more data for us to look through
                         hasOutput = false;
@@ -91,28 +91,28 @@ namespace Ixvazo
                     else
                     {
                         //there was more data for us to continue looking
-                        buffer.I(data, offset + take, offset + count);
-                        outputBuffer = buffer.r();
+                        buffer.AppendBetween(data, offset + take, offset + count);
+                        outputBuffer = buffer.CopyContents();
                         outputOffset = 0;
                         outputLength = (outputBuffer.Length);
                         hasOutput = true;
                     }
                 }
-                buffer.H();
+                buffer.ClearContent();
             }
             if (inBody)
             {
                 // Bytes already buffered mean a footer has started, so everything that follows is
                 // treated as footer and produces no output.
-                if (buffer.a() > 0)
+                if (buffer.GetLength() > 0)
                 {
                     //we definitely have a footer.  look for the last n-chars to make sure
-                    buffer.I(data, offset, (offset + count));
-                    if (buffer.a() > EndMarker.Length)
+                    buffer.AppendBetween(data, offset, (offset + count));
+                    if (buffer.GetLength() > EndMarker.Length)
                     {
                         //we may have had a partial footer formed with spaces or something, so
                         //we need to strip them from the footer and verify it.
-                        byte[] trailing = buffer.bO(EndMarker.Length);
+                        byte[] trailing = buffer.SliceFrom(EndMarker.Length);
                         for (int index = 0; index < trailing.Length; index++)
                         {
                             if (trailing[index] != ' ' && trailing[index] != '\t' && trailing[index] != '\r' && trailing[index] != '\n')
@@ -120,7 +120,7 @@ namespace Ixvazo
                                 throw new PgpException(10000, "Invalid PEM data.");
                             }
                         }
-                        buffer.bX(EndMarker.Length);
+                        buffer.RemoveLast(EndMarker.Length);
                     }
                     outputBuffer = SecurityProvider.EmptyBytes2;
                     outputOffset = 0;
@@ -134,12 +134,12 @@ namespace Ixvazo
                 {
                     if (data[position] == '-')
                     {
-                        buffer.I(data, position, offset + count);
-                        if (buffer.a() > EndMarker.Length)
+                        buffer.AppendBetween(data, position, offset + count);
+                        if (buffer.GetLength() > EndMarker.Length)
                         {
                             //we may have had a partial footer formed with spaces or something, so
                             //we need to strip them from the footer and verify it.
-                            byte[] trailing = buffer.bO(EndMarker.Length);
+                            byte[] trailing = buffer.SliceFrom(EndMarker.Length);
                             for (int index = 0; index < trailing.Length; index++)
                             {
                                 if (trailing[index] != ' ' && trailing[index] != '\t' && trailing[index] != '\r' && trailing[index] != '\n')
@@ -147,7 +147,7 @@ namespace Ixvazo
                                     throw new PgpException(10000, "Invalid PEM data.");
                                 }
                             }
-                            buffer.bX(EndMarker.Length);
+                            buffer.RemoveLast(EndMarker.Length);
                         }
                         outputBuffer = data;
                         outputOffset = offset;

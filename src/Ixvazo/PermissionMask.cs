@@ -128,7 +128,7 @@ namespace Ixvazo
 		/// <returns>The title.</returns>
 		public string GetTitle()
 		{
-			return this.title.H();
+			return this.title.ToText();
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Ixvazo
 		/// <returns>The description.</returns>
 		public string GetDescription()
 		{
-			return this.description.H();
+			return this.description.ToText();
 		}
 
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// <returns>The group name.</returns>
 		public string GetGroupName()
 		{
-			return this.groupName.H();
+			return this.groupName.ToText();
 		}
 
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Ixvazo
 		/// <returns>The user login.</returns>
 		public string GetUserLogin()
 		{
-			return this.userLogin.H();
+			return this.userLogin.ToText();
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Ixvazo
 		/// <returns>The owner name.</returns>
 		public string GetOwnerName()
 		{
-			return this.ownerName.H();
+			return this.ownerName.ToText();
 		}
 
 		/// <summary>
@@ -191,7 +191,7 @@ namespace Ixvazo
 		/// <param name="c">The title.</param>
 		public void SetTitle(string c)
 		{
-			this.title.m(c);
+			this.title.SetContent(c);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace Ixvazo
 		/// <param name="c">The description.</param>
 		public void SetDescription(string c)
 		{
-			this.description.m(c);
+			this.description.SetContent(c);
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Ixvazo
 		/// <param name="c">The group name.</param>
 		public void SetGroupName(string c)
 		{
-			this.groupName.m(c);
+			this.groupName.SetContent(c);
 		}
 
 		/// <summary>
@@ -218,7 +218,7 @@ namespace Ixvazo
 		/// <param name="c">The user login.</param>
 		public void SetUserLogin(string c)
 		{
-			this.userLogin.m(c);
+			this.userLogin.SetContent(c);
 		}
 
 		/// <summary>
@@ -227,7 +227,7 @@ namespace Ixvazo
 		/// <param name="c">The owner name.</param>
 		public void SetOwnerName(string c)
 		{
-			this.ownerName.m(c);
+			this.ownerName.SetContent(c);
 		}
 
 		/// <summary>

@@ -53,37 +53,37 @@ namespace Ixvazo
 			this.BuildSoapAction("GetPermissionCollection", "directory/", ac);
 			this.SetXmlResponse("objectName", aa);
 			this.SetXmlResponse("objectType", ab);
-			this.ParseLong(this.PermissionsServicePath.H());
+			this.ParseLong(this.PermissionsServicePath.ToText());
 
-			ad.m(ac.H());
-			ad.r("/GetPermissionCollection/Permissions");
-			SelectPath(ad.H());
+			ad.SetContent(ac.ToText());
+			ad.Add("/GetPermissionCollection/Permissions");
+			SelectPath(ad.ToText());
 			for (int aj = this.GetNodeIndex(), ak = 0; ak < aj; ++ak)
 			{
-				ae.B();
-				af.B();
+				ae.ClearContent();
+				af.ClearContent();
 				ag = 0;
 				ah = false;
 				ai = false;
 
-				ad.m(ac.H());
-				ad.r("/GetPermissionCollection/Permissions/[");
-				ad.X(ak + 1);
-				ad.r("]");
-				SelectPath(ad.H());
-				ae.r(this.SetServerCaKey("MemberID"));
-				af.r(this.SetServerCaKey("UserLogin"));
+				ad.SetContent(ac.ToText());
+				ad.Add("/GetPermissionCollection/Permissions/[");
+				ad.AddInt(ak + 1);
+				ad.Add("]");
+				SelectPath(ad.ToText());
+				ae.Add(this.SetServerCaKey("MemberID"));
+				af.Add(this.SetServerCaKey("UserLogin"));
 
 				ag = this.PassThrough("Mask");
 
 				ah = this.GetResponseBool("MemberIsUser");
 				ai = this.GetResponseBool("MemberGlobal");
-				if (af.N() == 0)
+				if (af.ByteCount() == 0)
 				{
-					af.r(this.SetServerCaKey("GroupName"));
+					af.Add(this.SetServerCaKey("GroupName"));
 				}
 
-				this.ReportPermission(ae.H(), ag, ah, ai, af.H());
+				this.ReportPermission(ae.ToText(), ag, ah, ai, af.ToText());
 			}
 
 			((SecurityProvider)this).ThrowPendingErrors();

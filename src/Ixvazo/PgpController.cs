@@ -94,7 +94,7 @@ namespace Ixvazo
 
 		public string GetOutput()
 		{
-			return keyringFiles.H();
+			return keyringFiles.ToText();
 		}
 
 		/// <summary>
@@ -110,16 +110,16 @@ namespace Ixvazo
 		public void LoadKeyring(string c)
 		{
 			keyring.ClearKeys();
-			if (PgpCryptoHelper.IsNullOrEmptyText(c) && publicKeyringFile.rr("pubring.gpg") && secretKeyringFile.rr("secring.gpg"))
+			if (PgpCryptoHelper.IsNullOrEmptyText(c) && publicKeyringFile.EqualTo("pubring.gpg") && secretKeyringFile.EqualTo("secring.gpg"))
 			{
 				SetCurrentKey((PgpKeyManager) null);
 			}
 			else
 			{
-				keyring.LoadKeyFiles(c, publicKeyringFile.H(), secretKeyringFile.H());
+				keyring.LoadKeyFiles(c, publicKeyringFile.ToText(), secretKeyringFile.ToText());
 				SetCurrentKey(keyring.FindKey("*"));
 			}
-			keyringFiles.m(c);
+			keyringFiles.SetContent(c);
 		}
 		/// <summary>
 		/// Reset the keyrings. This function is used to reset a context for another cryptographic
@@ -133,7 +133,7 @@ namespace Ixvazo
 		public void LoadKeyringData(byte[] c, int f, byte[] n, int p)
 		{
 			keyring.ClearKeys();
-			keyringFiles.B();
+			keyringFiles.ClearContent();
 			if (f == 0 && p == 0)
 			{
 				SetCurrentKey((PgpKeyManager) null);
@@ -328,49 +328,49 @@ namespace Ixvazo
 				{
 					if (c.IsValueless())
 					{
-						return signatureHashAlgorithm.H();
+						return signatureHashAlgorithm.ToText();
 					}
-					signatureHashAlgorithm.m(c.GetValue());
+					signatureHashAlgorithm.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("KeyEncryptionAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return keyEncryptionAlgorithm.H();
+						return keyEncryptionAlgorithm.ToText();
 					}
-					keyEncryptionAlgorithm.m(c.GetValue());
+					keyEncryptionAlgorithm.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("PublicKeyAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return publicKeyAlgorithm.H();
+						return publicKeyAlgorithm.ToText();
 					}
-					publicKeyAlgorithm.m(c.GetValue());
+					publicKeyAlgorithm.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("SubKeyAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return subkeyAlgorithm.H();
+						return subkeyAlgorithm.ToText();
 					}
-					subkeyAlgorithm.m(c.GetValue());
+					subkeyAlgorithm.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("Curve"))
 				{
 					if (c.IsValueless())
 					{
-						return curve.H();
+						return curve.ToText();
 					}
-					curve.m(c.GetValue());
+					curve.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("SubkeyCurve"))
 				{
 					if (c.IsValueless())
 					{
-						return subkeyCurve.H();
+						return subkeyCurve.ToText();
 					}
-					subkeyCurve.m(c.GetValue());
+					subkeyCurve.SetContent(c.GetValue());
 				}
 				else if (c.IsNamed("KeyValidityTime"))
 				{
@@ -386,7 +386,7 @@ namespace Ixvazo
 					{
 						TextBuffer n = new TextBuffer();
 						DumpRawKeyData(n);
-						return n.H();
+						return n.ToText();
 					}
 					if (c.IsNamed("ImportAllKeys"))
 					{
@@ -400,17 +400,17 @@ namespace Ixvazo
 					{
 						if (c.IsValueless())
 						{
-							return publicKeyringFile.H();
+							return publicKeyringFile.ToText();
 						}
-						publicKeyringFile.m(c.GetValue());
+						publicKeyringFile.SetContent(c.GetValue());
 					}
 					else if (c.IsNamed("SecretKeyringFile"))
 					{
 						if (c.IsValueless())
 						{
-							return secretKeyringFile.H();
+							return secretKeyringFile.ToText();
 						}
-						secretKeyringFile.m(c.GetValue());
+						secretKeyringFile.SetContent(c.GetValue());
 					}
 					else if (c.IsNamed("VersionHeader"))
 					{
@@ -434,19 +434,19 @@ namespace Ixvazo
 						{
 							TextBuffer p = new TextBuffer();
 							GetSyncLock().WriteOwnerTrust(p);
-							return PgpCryptoHelper.DescribeSubpacketValues(11, p.I());
+							return PgpCryptoHelper.DescribeSubpacketValues(11, p.ToByteArray());
 						}
 						if (c.IsNamed("KeyPreferredHashAlgorithms") && c.IsValueless())
 						{
 							TextBuffer aa = new TextBuffer();
 							GetSyncLock().WriteRevocation(aa);
-							return PgpCryptoHelper.DescribeSubpacketValues(21, aa.I());
+							return PgpCryptoHelper.DescribeSubpacketValues(21, aa.ToByteArray());
 						}
 						if (c.IsNamed("KeyPreferredCompressionAlgorithms") && c.IsValueless())
 						{
 							TextBuffer ab = new TextBuffer();
 							GetSyncLock().WriteExpiration(ab);
-							return PgpCryptoHelper.DescribeSubpacketValues(22, ab.I());
+							return PgpCryptoHelper.DescribeSubpacketValues(22, ab.ToByteArray());
 						}
 						if (c.IsNamed("LogLevel"))
 						{
@@ -535,7 +535,7 @@ namespace Ixvazo
 								{
 									return GetSyncLock().GetIssuerText();
 								}
-								revocationReason.m(c.GetValue());
+								revocationReason.SetContent(c.GetValue());
 							}
 							else if (c.IsNamed("UseFipsCompliantAlgorithms"))
 							{
@@ -544,9 +544,9 @@ namespace Ixvazo
 									return PgpCryptoHelper.IsFipsMode().ToString() ?? "";
 								}
 								PgpCryptoHelper.SetFipsMode(c.GetBooleanValue());
-								if (PgpCryptoHelper.IsFipsMode() && keyEncryptionAlgorithm.rK("CAST5"))
+								if (PgpCryptoHelper.IsFipsMode() && keyEncryptionAlgorithm.EqualToIgnoreCase("CAST5"))
 								{
-									keyEncryptionAlgorithm.m("AES128");
+									keyEncryptionAlgorithm.SetContent("AES128");
 								}
 							}
 							else if (c.IsNamed("ContinueOnInvalidKey"))
@@ -686,7 +686,7 @@ namespace Ixvazo
 
 		private string ListKeysCore()
 		{
-			output.B();
+			output.ClearContent();
 			ProcessKeyUserId("Listing keys from current keyring");
 			TextBuffer c = new TextBuffer();
 			TextBuffer f = new TextBuffer();
@@ -695,30 +695,30 @@ namespace Ixvazo
 			for (int aa = 0; aa < p.GetCount(); aa++)
 			{
 				PgpKeyManager ab = (PgpKeyManager) p.Get(aa);
-				c.B();
-				f.B();
-				n.B();
+				c.ClearContent();
+				f.ClearContent();
+				n.ClearContent();
 				ab.WriteFingerprint(c);
 				ab.WriteSecretKey(f);
 				ab.WritePrimary(n);
-				ReportKeyFound(c.H(), f.H(), n.H(), ab.HasSecretKey(), ab.GetUserIdsText(), ab.GetUserIdCount(), ab.GetArmoredPublicKey());
+				ReportKeyFound(c.ToText(), f.ToText(), n.ToText(), ab.HasSecretKey(), ab.GetUserIdsText(), ab.GetUserIdCount(), ab.GetArmoredPublicKey());
 				ApplyKeyFlags(ab, true, true);
 			}
 			ProcessKeyUserId("Finished key listing");
-			return output.H();
+			return output.ToText();
 		}
 
 		private void SaveKeyringCore(string c)
 		{
-			keyring.SaveKeyring(c, publicKeyringFile.H(), secretKeyringFile.H());
+			keyring.SaveKeyring(c, publicKeyringFile.ToText(), secretKeyringFile.ToText());
 		}
 
 		private void ImportKeyFileCore(string c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.m(f);
-			keyring.ImportKeyFile(c, publicKeyringFile.H(), secretKeyringFile.H(), n, importAllKeys);
-			SetCurrentKey(keyring.FindKey(n.H()));
+			n.SetContent(f);
+			keyring.ImportKeyFile(c, publicKeyringFile.ToText(), secretKeyringFile.ToText(), n, importAllKeys);
+			SetCurrentKey(keyring.FindKey(n.ToText()));
 			if (currentKey != null)
 			{
 				ProcessKeyFingerprint("Current key:");
@@ -729,9 +729,9 @@ namespace Ixvazo
 		private void ImportKeyDataCore(byte[] c, int f, string n)
 		{
 			TextBuffer p = new TextBuffer();
-			p.m(n);
+			p.SetContent(n);
 			keyring.ImportKeyData(c, f, p, importAllKeys);
-			SetCurrentKey(keyring.FindKey(p.H()));
+			SetCurrentKey(keyring.FindKey(p.ToText()));
 			if (currentKey != null)
 			{
 				ProcessKeyFingerprint("Current key:");
@@ -757,38 +757,38 @@ namespace Ixvazo
 		{
 			TextBuffer n = new TextBuffer();
 			ProcessKeyUserId("Starting to create key");
-			n.rY(signatureHashAlgorithm);
+			n.SetContent(signatureHashAlgorithm);
 			if (autoSelectHash)
 			{
 				int aa = 160;
-				byte ab = PgpCryptoHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm.H());
+				byte ab = PgpCryptoHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm.ToText());
 				if (ab == FunctionAddSubkey || ab == 22)
 				{
-					aa = PgpCryptoHelper.GetEcdsaBitLength(PgpCryptoHelper.ValidateCurveForAlgorithm(ab, curve.H()));
+					aa = PgpCryptoHelper.GetEcdsaBitLength(PgpCryptoHelper.ValidateCurveForAlgorithm(ab, curve.ToText()));
 				}
 				else if (publicKeyLength >= 2048)
 				{
 					aa = 256;
 				}
-				n.m(PgpCryptoHelper.GetHashAlgorithmName(PgpCryptoHelper.SelectHashAlgorithm(publicKeyAlgorithm.H(), aa, PgpCryptoHelper.ParseHashAlgorithmId(n.H()))));
-				if (!n.rK(signatureHashAlgorithm.H()))
+				n.SetContent(PgpCryptoHelper.GetHashAlgorithmName(PgpCryptoHelper.SelectHashAlgorithm(publicKeyAlgorithm.ToText(), aa, PgpCryptoHelper.ParseHashAlgorithmId(n.ToText()))));
+				if (!n.EqualToIgnoreCase(signatureHashAlgorithm.ToText()))
 				{
 					TextBuffer ac = new TextBuffer();
-					ac.m("Auto change signature hash algorithm to \"");
-					ac.r(n.H());
-					ac.r("\"");
-					ProcessKeyUserId(ac.H());
+					ac.SetContent("Auto change signature hash algorithm to \"");
+					ac.Add(n.ToText());
+					ac.Add("\"");
+					ProcessKeyUserId(ac.ToText());
 				}
 			}
-			PgpKeyManager p = keyring.CreateKey(c, f, publicKeyLength, subkeyLength > 0 ? subkeyLength : publicKeyLength, keyUsage, n.H(), keyEncryptionAlgorithm.H(), publicKeyAlgorithm.H(), curve.H(), subkeyAlgorithm.H(), subkeyCurve.H(), subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), createRsaSubkeyForEncrypt, allowEmptyPassword);
+			PgpKeyManager p = keyring.CreateKey(c, f, publicKeyLength, subkeyLength > 0 ? subkeyLength : publicKeyLength, keyUsage, n.ToText(), keyEncryptionAlgorithm.ToText(), publicKeyAlgorithm.ToText(), curve.ToText(), subkeyAlgorithm.ToText(), subkeyCurve.ToText(), subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), createRsaSubkeyForEncrypt, allowEmptyPassword);
 			SetCurrentKey(p);
 		}
 
 		private void AddSubkeyCore()
 		{
 			TextBuffer c = new TextBuffer();
-			c.m("Adding subkey to current key.");
-			ProcessKeyUserId(c.H());
+			c.SetContent("Adding subkey to current key.");
+			ProcessKeyUserId(c.ToText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -798,16 +798,16 @@ namespace Ixvazo
 				throw new PgpException(114, "The secret key is not available in the current key.");
 			}
 			byte f = SelectSignatureHash(c);
-			currentKey.AddSubkey(subkeyAlgorithm.H(), subkeyCurve.H(), subkeyLength > 0 ? subkeyLength : publicKeyLength, subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), f);
+			currentKey.AddSubkey(subkeyAlgorithm.ToText(), subkeyCurve.ToText(), subkeyLength > 0 ? subkeyLength : publicKeyLength, subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), f);
 		}
 
 		private void AddUserIdCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.m("Adding user id \"");
-			f.r(c);
-			f.r("\" to current key");
-			ProcessKeyUserId(f.H());
+			f.SetContent("Adding user id \"");
+			f.Add(c);
+			f.Add("\" to current key");
+			ProcessKeyUserId(f.ToText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -830,12 +830,12 @@ namespace Ixvazo
 		private void ExportSecretKeyCore(string c, bool f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.m("Exporting current secret key to \"");
-			n.r(c);
-			n.r("\" ");
-			n.r(f ? "with" : "without");
-			n.r(" ASCII armor");
-			ProcessKeyUserId(n.H());
+			n.SetContent("Exporting current secret key to \"");
+			n.Add(c);
+			n.Add("\" ");
+			n.Add(f ? "with" : "without");
+			n.Add(" ASCII armor");
+			ProcessKeyUserId(n.ToText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -852,8 +852,8 @@ namespace Ixvazo
 			{
 				TextBuffer aa = new TextBuffer();
 				ProcessKeyFingerprint("Starting ASCII armor encoding");
-				ArmoredStream.EncodeBlock(aa, p.I(), p.N(), 2);
-				p.rY(aa);
+				ArmoredStream.EncodeBlock(aa, p.ToByteArray(), p.ByteCount(), 2);
+				p.SetContent(aa);
 				ProcessKeyFingerprint("Finished ASCII armor encoding");
 			}
 			WriteToFile(c, p);
@@ -863,20 +863,20 @@ namespace Ixvazo
 		private void SignUserIdCore(string c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.m("Signing user id \"");
-			n.r(c);
-			n.r("\" of current key by key \"");
-			n.r(f);
-			n.r("\"");
-			ProcessKeyUserId(n.H());
+			n.SetContent("Signing user id \"");
+			n.Add(c);
+			n.Add("\" of current key by key \"");
+			n.Add(f);
+			n.Add("\"");
+			ProcessKeyUserId(n.ToText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
 			byte p = SelectSignatureHash(n);
 			TextBuffer ab = new TextBuffer();
-			ab.m(c);
-			if (!ab.rr("*") && !currentKey.HasKeyId(c))
+			ab.SetContent(c);
+			if (!ab.EqualTo("*") && !currentKey.HasKeyId(c))
 			{
 				throw new PgpException(114, "The UserId does not exist in the current key.");
 			}
@@ -930,12 +930,12 @@ namespace Ixvazo
 		private void ExportPublicKeyCore(string c, bool f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.m("Exporting current public key to \"");
-			n.r(c);
-			n.r("\" ");
-			n.r(f ? "with" : "without");
-			n.r(" ASCII armor");
-			ProcessKeyUserId(n.H());
+			n.SetContent("Exporting current public key to \"");
+			n.Add(c);
+			n.Add("\" ");
+			n.Add(f ? "with" : "without");
+			n.Add(" ASCII armor");
+			ProcessKeyUserId(n.ToText());
 			if (currentKey == null || !currentKey.HasPublicKey() && !currentKey.HasSecretKey())
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -948,8 +948,8 @@ namespace Ixvazo
 			{
 				TextBuffer aa = new TextBuffer();
 				ProcessKeyFingerprint("Starting ASCII armor encoding");
-				ArmoredStream.EncodeBlock(aa, p.I(), p.N(), 1);
-				p.rY(aa);
+				ArmoredStream.EncodeBlock(aa, p.ToByteArray(), p.ByteCount(), 1);
+				p.SetContent(aa);
 				ProcessKeyFingerprint("Finished ASCII armor encoding");
 			}
 			WriteToFile(c, p);
@@ -963,12 +963,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
-			output.B();
+			output.ClearContent();
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
 			currentKey.RefreshSignatures();
 			ProcessKeyUserId("Finished signature listing");
-			return output.H();
+			return output.ToText();
 		}
 
 		private string ListSubkeysCore()
@@ -978,12 +978,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
-			output.B();
+			output.ClearContent();
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
 			currentKey.RefreshUserIds();
 			ProcessKeyUserId("Finished subkey listing");
-			return output.H();
+			return output.ToText();
 		}
 
 		private string VerifyPassphraseCore(string c)
@@ -1003,11 +1003,11 @@ namespace Ixvazo
 		private string RevokeKeyCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.m("Revoking key \"");
-			f.r(c);
-			f.r("\" by current key");
-			ProcessKeyUserId(f.H());
-			revocationOutput.B();
+			f.SetContent("Revoking key \"");
+			f.Add(c);
+			f.Add("\" by current key");
+			ProcessKeyUserId(f.ToText());
+			revocationOutput.ClearContent();
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -1018,23 +1018,23 @@ namespace Ixvazo
 			}
 			byte n = SelectSignatureHash(f);
 			TextBuffer p = new TextBuffer();
-			p.m(c);
-			if (p.N() <= 0 || p.rr("*"))
+			p.SetContent(c);
+			if (p.ByteCount() <= 0 || p.EqualTo("*"))
 			{
 				currentKey.WriteSecretKey(p);
-				f.m("Use key id \"");
-				f.r(p.H());
-				f.r("\"");
-				ProcessKeyFingerprint(f.H());
+				f.SetContent("Use key id \"");
+				f.Add(p.ToText());
+				f.Add("\"");
+				ProcessKeyFingerprint(f.ToText());
 			}
 			PgpKeyManager aa = null;
-			if (currentKey.HasUserId(p.H()))
+			if (currentKey.HasUserId(p.ToText()))
 			{
 				aa = currentKey;
 			}
 			else
 			{
-				aa = FindKey(p.H());
+				aa = FindKey(p.ToText());
 			}
 			if (aa == null)
 			{
@@ -1042,23 +1042,23 @@ namespace Ixvazo
 			}
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
-			aa.CertifyKey(currentKey, p.H(), n, revocationCode, revocationReason.H(), keySelectionMethod);
+			aa.CertifyKey(currentKey, p.ToText(), n, revocationCode, revocationReason.ToText(), keySelectionMethod);
 			ProcessKeyFingerprint("Revoked key:");
 			ApplyKeyFlags(aa, true, true);
 			ProcessKeyUserId("The key is revoked");
 			TextBuffer ab = new TextBuffer();
-			aa.WriteRevocationCert(p.H(), ab);
-			ArmoredStream.EncodeBlock(revocationOutput, ab.I(), ab.N(), 1);
-			return revocationOutput.H();
+			aa.WriteRevocationCert(p.ToText(), ab);
+			ArmoredStream.EncodeBlock(revocationOutput, ab.ToByteArray(), ab.ByteCount(), 1);
+			return revocationOutput.ToText();
 		}
 
 		private void AddRevokerCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.m("Adding revoker \"");
-			f.r(c);
-			f.r("\" to current key");
-			ProcessKeyUserId(f.H());
+			f.SetContent("Adding revoker \"");
+			f.Add(c);
+			f.Add("\" to current key");
+			ProcessKeyUserId(f.ToText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -1089,25 +1089,25 @@ namespace Ixvazo
 		{
 			ProcessKeyUserId("Resetting");
 			SetCurrentKey((PgpKeyManager) null);
-			keyringFiles.B();
+			keyringFiles.ClearContent();
 			keyring.ClearKeys();
-			output.B();
-			revocationOutput.B();
+			output.ClearContent();
+			revocationOutput.ClearContent();
 			ProcessKeyUserId("Finished reset");
 		}
 
 		private void InitializeDefaults()
 		{
-			signatureHashAlgorithm.m("SHA256");
-			keyEncryptionAlgorithm.m("CAST5");
-			publicKeyAlgorithm.m("RSA");
-			subkeyAlgorithm.B();
-			curve.B();
-			keyringFiles.B();
-			output.B();
-			revocationOutput.B();
-			publicKeyringFile.m("pubring.gpg");
-			secretKeyringFile.m("secring.gpg");
+			signatureHashAlgorithm.SetContent("SHA256");
+			keyEncryptionAlgorithm.SetContent("CAST5");
+			publicKeyAlgorithm.SetContent("RSA");
+			subkeyAlgorithm.ClearContent();
+			curve.ClearContent();
+			keyringFiles.ClearContent();
+			output.ClearContent();
+			revocationOutput.ClearContent();
+			publicKeyringFile.SetContent("pubring.gpg");
+			secretKeyringFile.SetContent("secring.gpg");
 			publicKeyLength = 1024;
 			subkeyLength = 0;
 			keyUsage = FunctionVerifyPassphrase;
@@ -1120,42 +1120,42 @@ namespace Ixvazo
 			allowEmptyPassword = false;
 			passphraseOption = false;
 			revocationCode = 0;
-			revocationReason.B();
+			revocationReason.ClearContent();
 		}
 
 		private byte SelectSignatureHash(TextBuffer c)
 		{
-			byte f = PgpCryptoHelper.ParseHashAlgorithmId(signatureHashAlgorithm.H());
+			byte f = PgpCryptoHelper.ParseHashAlgorithmId(signatureHashAlgorithm.ToText());
 			if (autoSelectHash)
 			{
 				byte n = PgpCryptoHelper.SelectHashAlgorithm(currentKey.GetUserIdsText(), currentKey.GetSubkeyCount(), f);
 				if (n != f)
 				{
 					f = n;
-					c.m("Auto change signature hash algorithm to \"");
-					c.r(PgpCryptoHelper.GetHashAlgorithmName(f));
-					c.r("\"");
-					ProcessKeyUserId(c.H());
+					c.SetContent("Auto change signature hash algorithm to \"");
+					c.Add(PgpCryptoHelper.GetHashAlgorithmName(f));
+					c.Add("\"");
+					ProcessKeyUserId(c.ToText());
 				}
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, f))
 			{
-				c.m("Unsupported hash: ");
-				c.r(PgpCryptoHelper.GetHashAlgorithmName(f));
-				c.r(".");
-				throw new PgpException(126, c.H());
+				c.SetContent("Unsupported hash: ");
+				c.Add(PgpCryptoHelper.GetHashAlgorithmName(f));
+				c.Add(".");
+				throw new PgpException(126, c.ToText());
 			}
 			return f;
 		}
 
 		private void DumpRawKeyData(TextBuffer c)
 		{
-			c.r("=Keyring====================\r\n");
-			c.r(keyring.ToString());
+			c.Add("=Keyring====================\r\n");
+			c.Add(keyring.ToString());
 			if (currentKey != null)
 			{
-				c.r("=Key====================\r\n");
-				c.r(currentKey.ToString());
+				c.Add("=Key====================\r\n");
+				c.Add(currentKey.ToString());
 			}
 		}
 
@@ -1167,13 +1167,13 @@ namespace Ixvazo
 			}
 			for (int f = 0; f < c.Count(); f++)
 			{
-				output.U(c.ItemAsText(f), c.ItemLength(f));
+				output.SetFirstChars(c.ItemAsText(f), c.ItemLength(f));
 				if (f < c.Count() - 1)
 				{
-					output.a('\t');
+					output.AddChar('\t');
 				}
 			}
-			output.r("\r\n");
+			output.Add("\r\n");
 		}
 
 		private void WriteToFile(string c, TextBuffer f)
@@ -1182,7 +1182,7 @@ namespace Ixvazo
 			try
 			{
 				n = new FileOutputStream(c);
-				n.bJ(f.I(), 0, f.N());
+				n.bJ(f.ToByteArray(), 0, f.ByteCount());
 				return;
 			}
 			catch (System.IO.IOException p)
@@ -1212,10 +1212,10 @@ namespace Ixvazo
 		public override void ProcessUserIdData(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.m("Changing current key to \"");
-			f.r(c);
-			f.r("\"");
-			ProcessKeyUserId(f.H());
+			f.SetContent("Changing current key to \"");
+			f.Add(c);
+			f.Add("\"");
+			ProcessKeyUserId(f.ToText());
 			PgpKeyManager n = keyring.FindKey(c);
 			if (n == null)
 			{
@@ -1271,7 +1271,7 @@ namespace Ixvazo
 			{
 				TextBuffer f = new TextBuffer();
 				Packet.WritePackets(f, c, (logLevel >= 3));
-				NotifyMessage(f.H());
+				NotifyMessage(f.ToText());
 			}
 		}
 
@@ -1296,56 +1296,56 @@ namespace Ixvazo
 			TextBuffer af = new TextBuffer();
 			ValueStack ag = new ValueStack();
 			TextBuffer ah = new TextBuffer();
-			ah.m("Found signature info. User id is \"");
-			ah.r(c);
-			ah.r("\", issuer key id is \"");
-			ah.r(f);
-			ah.r("\", issuer user id is \"");
-			ah.r(n);
-			ah.r("\", public key algorithm is \"");
-			ah.r(p);
-			ah.r("\", curve is \"");
-			ah.r(aa);
-			ah.r("\", hash algorithm is \"");
-			ah.r(ab);
-			ah.r("\", creation time is \"");
-			ah.r(ac);
-			ah.r("\", signature class is \"");
+			ah.SetContent("Found signature info. User id is \"");
+			ah.Add(c);
+			ah.Add("\", issuer key id is \"");
+			ah.Add(f);
+			ah.Add("\", issuer user id is \"");
+			ah.Add(n);
+			ah.Add("\", public key algorithm is \"");
+			ah.Add(p);
+			ah.Add("\", curve is \"");
+			ah.Add(aa);
+			ah.Add("\", hash algorithm is \"");
+			ah.Add(ab);
+			ah.Add("\", creation time is \"");
+			ah.Add(ac);
+			ah.Add("\", signature class is \"");
 			switch (ad)
 			{
 				case 16:
-					ah.r("Generic Signature");
+					ah.Add("Generic Signature");
 					break;
 				case 17:
-					ah.r("Personal Signature");
+					ah.Add("Personal Signature");
 					break;
 				case 18:
-					ah.r("Casual Signature");
+					ah.Add("Casual Signature");
 					break;
 				case 19:
-					ah.r("Positive Signature (self-signed)");
+					ah.Add("Positive Signature (self-signed)");
 					break;
 			}
-			ah.r("\", validity status is \"");
+			ah.Add("\", validity status is \"");
 			switch (ae)
 			{
 				case 1:
-					ah.r("Invalid");
+					ah.Add("Invalid");
 					break;
 				case 2:
-					ah.r("Valid");
+					ah.Add("Valid");
 					break;
 				case 3:
-					ah.r("Unknown (the issuer's public key could not be found)");
+					ah.Add("Unknown (the issuer's public key could not be found)");
 					break;
 			}
-			ah.r("\"");
-			ProcessKeyFingerprint(ah.H());
-			af.m(f);
+			ah.Add("\"");
+			ProcessKeyFingerprint(ah.ToText());
+			af.SetContent(f);
 			PgpCryptoHelper.TrimBufferToLimit(af);
-			NotifySignatureInfo(c, af.H(), n, p, aa, ab, ac, ad, ae);
+			NotifySignatureInfo(c, af.ToText(), n, p, aa, ab, ac, ad, ae);
 			ag.PushString(c);
-			ag.PushString(af.H());
+			ag.PushString(af.ToText());
 			ag.PushString(n);
 			ag.PushString(p);
 			ag.PushString(aa);
@@ -1361,27 +1361,27 @@ namespace Ixvazo
 			TextBuffer ad = new TextBuffer();
 			ValueStack ae = new ValueStack();
 			TextBuffer af = new TextBuffer();
-			af.m("Found a key.  User id is \"");
-			af.r(c);
-			af.r("\", key id is \"");
-			af.r(f);
-			af.r("\", fingerprint is \"");
-			af.r(n);
-			af.r("\", ");
-			af.r(p ? "has" : "no");
-			af.r(" secret key, public key algorithm is \"");
-			af.r(aa);
-			af.r("\", key length is \"");
-			af.X(ab);
-			af.r("\", curve is \"");
-			af.r(ac);
-			af.r("\"");
-			ProcessKeyFingerprint(af.H());
-			ad.m(f);
+			af.SetContent("Found a key.  User id is \"");
+			af.Add(c);
+			af.Add("\", key id is \"");
+			af.Add(f);
+			af.Add("\", fingerprint is \"");
+			af.Add(n);
+			af.Add("\", ");
+			af.Add(p ? "has" : "no");
+			af.Add(" secret key, public key algorithm is \"");
+			af.Add(aa);
+			af.Add("\", key length is \"");
+			af.AddInt(ab);
+			af.Add("\", curve is \"");
+			af.Add(ac);
+			af.Add("\"");
+			ProcessKeyFingerprint(af.ToText());
+			ad.SetContent(f);
 			PgpCryptoHelper.TrimBufferToLimit(ad);
-			NotifyKeyFound(c, ad.H(), n, p, aa, ab, ac);
+			NotifyKeyFound(c, ad.ToText(), n, p, aa, ab, ac);
 			ae.PushString(c);
-			ae.PushString(ad.H());
+			ae.PushString(ad.ToText());
 			ae.PushString(n);
 			ae.PushString(p ? "True" : "False");
 			ae.PushString(aa);
@@ -1394,15 +1394,15 @@ namespace Ixvazo
 		{
 			TextBuffer p = new TextBuffer();
 			TextBuffer aa = new TextBuffer();
-			aa.m("Trying passphrase for key(");
-			aa.r(c);
-			aa.r(", id=");
-			aa.r(f);
-			aa.r(")");
-			ProcessKeyFingerprint(aa.H());
-			p.m(f);
+			aa.SetContent("Trying passphrase for key(");
+			aa.Add(c);
+			aa.Add(", id=");
+			aa.Add(f);
+			aa.Add(")");
+			ProcessKeyFingerprint(aa.ToText());
+			p.SetContent(f);
 			PgpCryptoHelper.TrimBufferToLimit(p);
-			NotifyPassphraseRequest(c, p.H(), n);
+			NotifyPassphraseRequest(c, p.ToText(), n);
 		}
 
 		public void ReportSubkeyFound(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
@@ -1410,32 +1410,32 @@ namespace Ixvazo
 			TextBuffer ag = new TextBuffer();
 			ValueStack ah = new ValueStack();
 			TextBuffer ai = new TextBuffer();
-			ai.m("Found a subkey. Key id is \"");
-			ai.r(c);
-			ai.r("\", fingerprint is \"");
-			ai.r(f);
-			ai.r("\", public key algorithm is \"");
-			ai.r(n);
-			ai.r("\", key length is \"");
-			ai.X(p);
-			ai.r("\", curve is \"");
-			ai.r(aa);
-			ai.r("\", key flags is \"");
-			ai.X(ab);
-			ai.r("\", key usage is \"");
-			ai.r(ac);
-			ai.r("\", creation time is \"");
-			ai.r(ad);
-			ai.r("\", expiration time is \"");
-			ai.r(ae);
-			ai.r("\", revoked is \"");
-			ai.r(af ? "True" : "False");
-			ai.r("\"");
-			ProcessKeyFingerprint(ai.H());
-			ag.m(c);
+			ai.SetContent("Found a subkey. Key id is \"");
+			ai.Add(c);
+			ai.Add("\", fingerprint is \"");
+			ai.Add(f);
+			ai.Add("\", public key algorithm is \"");
+			ai.Add(n);
+			ai.Add("\", key length is \"");
+			ai.AddInt(p);
+			ai.Add("\", curve is \"");
+			ai.Add(aa);
+			ai.Add("\", key flags is \"");
+			ai.AddInt(ab);
+			ai.Add("\", key usage is \"");
+			ai.Add(ac);
+			ai.Add("\", creation time is \"");
+			ai.Add(ad);
+			ai.Add("\", expiration time is \"");
+			ai.Add(ae);
+			ai.Add("\", revoked is \"");
+			ai.Add(af ? "True" : "False");
+			ai.Add("\"");
+			ProcessKeyFingerprint(ai.ToText());
+			ag.SetContent(c);
 			PgpCryptoHelper.TrimBufferToLimit(ag);
-			NotifySubkeyFound(ag.H(), f, n, p, aa, ab, ac, ad, ae, af);
-			ah.PushString(ag.H());
+			NotifySubkeyFound(ag.ToText(), f, n, p, aa, ab, ac, ad, ae, af);
+			ah.PushString(ag.ToText());
 			ah.PushString(f);
 			ah.PushString(n);
 			ah.PushInt(p);
@@ -1450,11 +1450,11 @@ namespace Ixvazo
 		public void ReportError(int c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.m("Error[");
-			n.X(c);
-			n.r("]: ");
-			n.r(f);
-			ProcessKeyUserId(n.H());
+			n.SetContent("Error[");
+			n.AddInt(c);
+			n.Add("]: ");
+			n.Add(f);
+			ProcessKeyUserId(n.ToText());
 			WriteTokenCode(c, f);
 		}
 

@@ -73,15 +73,15 @@ namespace Ixvazo
 				14908182, 6633453, 6925851, 15721184, 7380471, 16175372, 16402682, 8127489,
 				4389423, 12891860, 13119266, 5137369, 13704398, 5722165, 6015427, 14517560
 			};
-			productInfo.m("IPWorks OpenPGP 2020");
+			productInfo.SetContent("IPWorks OpenPGP 2020");
 		}
 
 		public static string GetProductInfo() {
-            return productInfo.H();
+            return productInfo.ToText();
 		}
 
 		public static void SetProductInfo(string b) {
-            productInfo.m(b);
+            productInfo.SetContent(b);
 		}
 
 		/// <summary>
@@ -89,52 +89,52 @@ namespace Ixvazo
 		/// therefore brings the defaults back on the next read.
 		/// </summary>
 		public static byte[] GetSymmetricPreferences() {
-			if (symmetricPreferences.N() <= 0)
+			if (symmetricPreferences.ByteCount() <= 0)
 			{
-				symmetricPreferences.Q(PgpConstants.PreferredSymmetricCiphers, 8);
+				symmetricPreferences.SetContent(PgpConstants.PreferredSymmetricCiphers, 8);
 			}
-			return symmetricPreferences.I();
+			return symmetricPreferences.ToByteArray();
 		}
 
 		public static int GetSymmetricPreferenceCount() {
 			GetSymmetricPreferences();
-			return symmetricPreferences.N();
+			return symmetricPreferences.ByteCount();
 		}
 
 		public static void SetSymmetricPreferences(byte[] b, int c) {
-			symmetricPreferences.Q(b, c);
+			symmetricPreferences.SetContent(b, c);
 		}
 
 		public static byte[] GetHashPreferences() {
-			if (hashPreferences.N() <= 0) {
-				hashPreferences.Q(PgpConstants.PreferredHashAlgorithms, 7);
+			if (hashPreferences.ByteCount() <= 0) {
+				hashPreferences.SetContent(PgpConstants.PreferredHashAlgorithms, 7);
 			}
-			return hashPreferences.I();
+			return hashPreferences.ToByteArray();
 		}
 
 		public static int GetHashPreferenceCount(){
 			GetHashPreferences();
-			return hashPreferences.N();
+			return hashPreferences.ByteCount();
 		}
 
 		public static void SetHashPreferences(byte[] b, int c) {
-			hashPreferences.Q(b, c);
+			hashPreferences.SetContent(b, c);
 		}
 
 		public static byte[] GetCompressionPreferences() {
-			if (compressionPreferences.N() <= 0) {
-				compressionPreferences.Q(PgpConstants.PreferredCompressionAlgorithms, 4);
+			if (compressionPreferences.ByteCount() <= 0) {
+				compressionPreferences.SetContent(PgpConstants.PreferredCompressionAlgorithms, 4);
 			}
-			return compressionPreferences.I();
+			return compressionPreferences.ToByteArray();
 		}
 
 		public static int GetCompressionPreferenceCount() {
 			GetCompressionPreferences();
-			return compressionPreferences.N();
+			return compressionPreferences.ByteCount();
 		}
 
 		public static void SetCompressionPreferences(byte[] b, int c) {
-			compressionPreferences.Q(b, c);
+			compressionPreferences.SetContent(b, c);
 		}
 
 		public static bool IsFipsMode() {
@@ -159,9 +159,9 @@ namespace Ixvazo
 		/// </summary>
 		public static string TruncateUserIdentity(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
+			buffer.SetContent(b);
 			TrimBufferToLimit(buffer);
-			return buffer.H();
+			return buffer.ToText();
 		}
 
 		public static void TrimBufferToLimit(TextBuffer b) {
@@ -169,8 +169,8 @@ namespace Ixvazo
 			// text survives. The leading characters are the ones removed: a 16-character input
 			// keeps its last 8.
 			int num = paddingBlockFactor * 2;
-			if (b.N() > num) {
-				b.ra(b.N() - num);
+			if (b.ByteCount() > num) {
+				b.RemoveStart(b.ByteCount() - num);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace Ixvazo
 		}
 
 		public static void AppendHashDigest(HashAlgorithm b, TextBuffer c) {
-			c.K(CryptoUtilities.GetHashValue(b));
+			c.AddBytes(CryptoUtilities.GetHashValue(b));
 		}
 
 		public static HashAlgorithm CreateHashAlgorithm(int b) {
@@ -264,8 +264,8 @@ namespace Ixvazo
 		/// </summary>
 		public static bool VerifySignature(object b, byte[] c, int d, byte[] e, int f, byte[] g, int i, string n) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.E(c, d);
-			buffer.E(e, f);
+			buffer.AddBytes(c, d);
+			buffer.AddBytes(e, f);
 			if (b is ElGamalParameters) {
 				throw new PgpException(134, "Could not create asymmetric algorithm: \"ElGamal\" signature not supported.");
 			}
@@ -283,19 +283,19 @@ namespace Ixvazo
 				}
 				// The buffer is reset here so that r and s can be re-added with padding. This
 				// assumes B() empties the buffer, as it does in CombinePath.
-				buffer.B();
+				buffer.ClearContent();
 				// Pads r to i bytes before appending it. For example, with a 32-byte Q and a
 				// 31-byte r, one zero byte is written first.
-				while (checked(d + buffer.N()) < i) {
-					buffer.a('\0');
+				while (checked(d + buffer.ByteCount()) < i) {
+					buffer.AddChar('\0');
 				}
-				buffer.E(c, d);
+				buffer.AddBytes(c, d);
 				// Pads s so that the total reaches 2 * i bytes. This keeps s right-aligned in the
 				// second half however long r was.
-				while (checked(f + buffer.N()) < checked(i * 2)) {
-					buffer.a('\0');
+				while (checked(f + buffer.ByteCount()) < checked(i * 2)) {
+					buffer.AddChar('\0');
 				}
-				buffer.E(e, f);
+				buffer.AddBytes(e, f);
 			} else if (b is CertificateKey) {
 				CertificateKey certificateKey = (CertificateKey)b;
 				// The minimum digest length is the curve's bit length divided by 8. P-521 maps to
@@ -304,25 +304,25 @@ namespace Ixvazo
 				if (num > i) {
 					throw new PgpException(120, "Incorrect hash size for ECDSA.  Requires a " + (num * 8).ToString() + " bit or larger hash.");
 				}
-				buffer.B();
+				buffer.ClearContent();
 				// Each signature half is padded to the width that certificateKey.S() reports, not
 				// to the digest length.
 				int num2 = certificateKey.GetCoordinateSize();
-				while (checked(d + buffer.N()) < num2) {
-					buffer.a('\0');
+				while (checked(d + buffer.ByteCount()) < num2) {
+					buffer.AddChar('\0');
 				}
-				buffer.E(c, d);
-				while (checked(f + buffer.N()) < checked(num2 * 2)) {
-					buffer.a('\0');
+				buffer.AddBytes(c, d);
+				while (checked(f + buffer.ByteCount()) < checked(num2 * 2)) {
+					buffer.AddChar('\0');
 				}
-				buffer.E(e, f);
+				buffer.AddBytes(e, f);
 				// When a() is true, the key signs the whole message rather than a digest. The
 				// joined bytes then go to VerifyData with no hash name.
 				if (certificateKey.IsEdDsaCurve()) {
-					return CryptoUtilities.VerifyData(b, buffer.I(), g, "");
+					return CryptoUtilities.VerifyData(b, buffer.ToByteArray(), g, "");
 				}
 			}
-			return CryptoUtilities.VerifyDigest(b, buffer.I(), g, n);
+			return CryptoUtilities.VerifyDigest(b, buffer.ToByteArray(), g, n);
 		}
 
 		/// <summary>
@@ -337,10 +337,10 @@ namespace Ixvazo
 				System.Security.Cryptography.DSAParameters dSAParameters = (System.Security.Cryptography.DSAParameters)b;
 				if (dSAParameters.Q.Length > d) {
 					TextBuffer buffer = new TextBuffer();
-					buffer.m("Incorrect hash size for DSA.  Requires a ");
-					buffer.X(dSAParameters.Q.Length * 8);
-					buffer.r(" bit or larger hash.");
-					throw new PgpException(120, buffer.H());
+					buffer.SetContent("Incorrect hash size for DSA.  Requires a ");
+					buffer.AddInt(dSAParameters.Q.Length * 8);
+					buffer.Add(" bit or larger hash.");
+					throw new PgpException(120, buffer.ToText());
 				}
 				// A DSA digest longer than Q is cut to Q's length. A shorter one was already
 				// rejected above.
@@ -363,11 +363,11 @@ namespace Ixvazo
 					d = num;
 				}
 				if (certificateKey.IsEdDsaCurve()) {
-					f.K(CryptoUtilities.SignData(b, c, ""));
+					f.AddBytes(CryptoUtilities.SignData(b, c, ""));
 					return;
 				}
 			}
-			f.K(CryptoUtilities.SignDigest(b, c, e));
+			f.AddBytes(CryptoUtilities.SignDigest(b, c, e));
 		}
 
 		/// <summary>
@@ -509,10 +509,10 @@ namespace Ixvazo
 					}
 				default: {
 						TextBuffer buffer = new TextBuffer();
-						buffer.m("Unsupported public key algorithm: ");
-						buffer.X(b);
-						buffer.r(".");
-						throw new PgpException(109, buffer.H());
+						buffer.SetContent("Unsupported public key algorithm: ");
+						buffer.AddInt(b);
+						buffer.Add(".");
+						throw new PgpException(109, buffer.ToText());
 					}
 				}
 			}
@@ -524,7 +524,7 @@ namespace Ixvazo
 		}
 
 		public static void AppendFingerprintAlgorithm(TextBuffer b, int c) {
-			b.K(CryptoUtilities.GenerateRandomBytes(c));
+			b.AddBytes(CryptoUtilities.GenerateRandomBytes(c));
 		}
 
 		/// <summary>
@@ -563,8 +563,8 @@ namespace Ixvazo
 				num = checked(num + (b[i] & 0xFF));
 				num %= 65536;
 			}
-			d.Z((byte)((num & 0xFF00) >> 8));
-			d.Z((byte)(num & 0xFF));
+			d.AddByte((byte)((num & 0xFF00) >> 8));
+			d.AddByte((byte)(num & 0xFF));
 		}
 
 		public static bool MatchesUserIdPattern(string b) {
@@ -621,15 +621,15 @@ namespace Ixvazo
 		/// </summary>
 		public static void ResolveFilePath(string b, string c, TextBuffer d) {
 			if (IsNullOrEmptyText(b)) {
-				d.m(c);
+				d.SetContent(c);
 			} else if (IsFilePath(b)) {
 				if (IsAbsolutePath(c)) {
-					d.m(c);
+					d.SetContent(c);
 				} else {
 					CombinePath(b, c, d);
 				}
 			} else {
-				d.m(b);
+				d.SetContent(b);
 			}
 		}
 
@@ -639,17 +639,17 @@ namespace Ixvazo
 		/// </summary>
 		public static bool IsAbsolutePath(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			if (buffer.N() == 0) {
+			buffer.SetContent(b);
+			if (buffer.ByteCount() == 0) {
 				return false;
 			}
-			if (buffer.rX("\\")) {
+			if (buffer.HasPrefix("\\")) {
 				return true;
 			}
-			if (buffer.rX("/")) {
+			if (buffer.HasPrefix("/")) {
 				return true;
 			}
-			if (buffer.rf(':') == 1) {
+			if (buffer.IndexOfChar(':') == 1) {
 				return true;
 			}
 			return false;
@@ -670,18 +670,18 @@ namespace Ixvazo
 		}
 
 		public static void AppendTrailingSeparator(string b, TextBuffer c) {
-			c.m(b);
+			c.SetContent(b);
 			// A separator is added only to non-empty text that does not already end in a slash or
 			// backslash. Joining with "" therefore yields the bare name.
-			if (c.N() != 0 && !c.rI("\\") && !c.rI("/")) {
-				c.a(pathSeparator);
+			if (c.ByteCount() != 0 && !c.HasSuffix("\\") && !c.HasSuffix("/")) {
+				c.AddChar(pathSeparator);
 			}
 		}
 
 		public static void CombinePath(string b, string c, TextBuffer d) {
-			d.B();
+			d.ClearContent();
 			AppendTrailingSeparator(b, d);
-			d.r(c);
+			d.Add(c);
 		}
 
 		public static void ReadFileInto(string b, TextBuffer c) {
@@ -694,7 +694,7 @@ namespace Ixvazo
 				// Reads in 4096-byte chunks until the stream reports no bytes.
 				while ((num = inputStream.qk(array)) > 0)
 				{
-					c.E(array, num);
+					c.AddBytes(array, num);
 				}
 			}
 			catch (IOException ex)
@@ -730,11 +730,11 @@ namespace Ixvazo
 		/// kept.
 		/// </summary>
 		public static void TrimLineEndings(TextBuffer b) {
-			while (b.rX("\r") || b.rX("\n")) {
-				b.ra(1);
+			while (b.HasPrefix("\r") || b.HasPrefix("\n")) {
+				b.RemoveStart(1);
 			}
-			while (b.rI("\r") || b.rI("\n")) {
-				b.N(0, checked(b.N() - 1));
+			while (b.HasSuffix("\r") || b.HasSuffix("\n")) {
+				b.KeepOnly(0, checked(b.ByteCount() - 1));
 			}
 		}
 
@@ -748,12 +748,12 @@ namespace Ixvazo
 				char c2 = (char)b[num];
 				if (c2 == '\n') {
 					if (num == 0) {
-						d.a('\r');
+						d.AddChar('\r');
 					} else if (b[num - 1] != 13) {
-						d.a('\r');
+						d.AddChar('\r');
 					}
 				}
-				d.a(c2);
+				d.AddChar(c2);
 				checked {
 					num++;
 				}
@@ -761,7 +761,7 @@ namespace Ixvazo
 		}
 
 		public static void DearmorBuffer(TextBuffer b, TextBuffer c) {
-			DearmorLines(b.I(), b.N(), true, c, null);
+			DearmorLines(b.ToByteArray(), b.ByteCount(), true, c, null);
 		}
 
 		/// <summary>
@@ -775,13 +775,13 @@ namespace Ixvazo
 			byte[] array = null;
 			// The carried text must be joined first, or a line split across two calls would be
 			// trimmed as two separate lines.
-			if (f != null && f.N() > 0) {
+			if (f != null && f.ByteCount() > 0) {
 				array = new byte[c];
 				Buffer.BlockCopy(b, 0, array, 0, c);
-				c += f.N();
+				c += f.ByteCount();
 				b = new byte[c];
-				Buffer.BlockCopy(f.I(), 0, b, 0, f.N());
-				Buffer.BlockCopy(array, 0, b, f.N(), array.Length);
+				Buffer.BlockCopy(f.ToByteArray(), 0, b, 0, f.ByteCount());
+				Buffer.BlockCopy(array, 0, b, f.ByteCount(), array.Length);
 			}
 			for (int i = 0; i < c; i = checked(i + 1)) {
 				char c2 = (char)b[i];
@@ -791,9 +791,9 @@ namespace Ixvazo
 					if (num2 > num) {
 						array = new byte[checked(num2 - num)];
 						Buffer.BlockCopy(b, num, array, 0, array.Length);
-						e.K(array);
+						e.AddBytes(array);
 					}
-					e.a(c2);
+					e.AddChar(c2);
 					num = checked(i + 1);
 				} else {
 					switch (c2) {
@@ -819,12 +819,12 @@ namespace Ixvazo
 							break;
 						}
 					}
-					e.E(array, checked(num3 + 1));
+					e.AddBytes(array, checked(num3 + 1));
 				} else if (f != null) {
-					f.O(array);
+					f.SetContent(array);
 				}
 			} else if (f != null) {
-				f.B();
+				f.ClearContent();
 			}
 		}
 
@@ -889,7 +889,7 @@ namespace Ixvazo
 		public static void AppendLongBigEndian(TextBuffer b, long c, int d) {
 			byte[] array = new byte[d];
 			StringHelper.Q(c, array, 0, d);
-			b.K(array);
+			b.AddBytes(array);
 		}
 
 		public static int ReadPackedInteger(byte[] b, int c, int d) {
@@ -897,16 +897,16 @@ namespace Ixvazo
 		}
 
 		public static void AppendEncodedBytes(TextBuffer b, byte[] c, int d, int e) {
-			b.r(StringHelper.kj(c, d, e));
+			b.Add(StringHelper.kj(c, d, e));
 		}
 
 		public static void AppendStringBytes(TextBuffer b, string c) {
-			b.K(StringHelper.Hv(c));
+			b.AddBytes(StringHelper.Hv(c));
 		}
 
 		public static void AppendFileName(string b, TextBuffer c) {
 			string fileName = Path.GetFileName(b);
-			c.m(fileName);
+			c.SetContent(fileName);
 		}
 
 		public static bool IsBitSet(byte b, int c) {
@@ -914,7 +914,7 @@ namespace Ixvazo
 		}
 
 		public static void TransformBytes(byte[] b, int c, byte[] d, int e, int f) {
-			DictionaryHelper.r(b, c, d, e, f);
+			DictionaryHelper.CopyArray(b, c, d, e, f);
 		}
 
 		public static int MinimumOf(int b, int c) {
@@ -925,7 +925,7 @@ namespace Ixvazo
 		}
 
 		public static void ConvertTextEncoding(TextBuffer b, string c, string d) {
-			if (b.N() <= 0) {
+			if (b.ByteCount() <= 0) {
 				return;
 			}
 			if (StringHelper.Ht(c)) {
@@ -937,8 +937,8 @@ namespace Ixvazo
 			if (StringHelper.DU(c, d)) {
 				return;
 			}
-			string s = StringHelper.Di(b.I(), c);
-			b.O(StringHelper.Dt(s, d));
+			string s = StringHelper.Di(b.ToByteArray(), c);
+			b.SetContent(StringHelper.Dt(s, d));
 		}
 
 		public static int GetSymmetricKeySizeBits(int b) {
@@ -1027,10 +1027,10 @@ namespace Ixvazo
 				return PgpConstants.Secp256k1CurveOid;
 			default: {
 					TextBuffer buffer = new TextBuffer();
-					buffer.m("Unknown ecc algorithm: ");
-					buffer.X(b);
-					buffer.r(".");
-					throw new PgpException(144, buffer.H());
+					buffer.SetContent("Unknown ecc algorithm: ");
+					buffer.AddInt(b);
+					buffer.Add(".");
+					throw new PgpException(144, buffer.ToText());
 				}
 			}
 		}
@@ -1049,10 +1049,10 @@ namespace Ixvazo
 				return 256;
 			default: {
 					TextBuffer buffer = new TextBuffer();
-					buffer.m("Unknown algorithm: ");
-					buffer.X(b);
-					buffer.r(".");
-					throw new PgpException(144, buffer.H());
+					buffer.SetContent("Unknown algorithm: ");
+					buffer.AddInt(b);
+					buffer.Add(".");
+					throw new PgpException(144, buffer.ToText());
 				}
 			}
 		}
@@ -1200,27 +1200,27 @@ namespace Ixvazo
 				return PgpConstants.PreferredHashAlgorithms[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			buffer.m();
-			if (buffer.rr("MD5")) {
+			buffer.SetContent(b);
+			buffer.ToUpper();
+			if (buffer.EqualTo("MD5")) {
 				return 1;
 			}
-			if (buffer.rr("SHA1")) {
+			if (buffer.EqualTo("SHA1")) {
 				return 2;
 			}
-			if (buffer.rr("RIPEMD160")) {
+			if (buffer.EqualTo("RIPEMD160")) {
 				return 3;
 			}
-			if (buffer.rr("SHA256")) {
+			if (buffer.EqualTo("SHA256")) {
 				return 8;
 			}
-			if (buffer.rr("SHA384")) {
+			if (buffer.EqualTo("SHA384")) {
 				return 9;
 			}
-			if (buffer.rr("SHA512")) {
+			if (buffer.EqualTo("SHA512")) {
 				return 10;
 			}
-			if (buffer.rr("SHA224")) {
+			if (buffer.EqualTo("SHA224")) {
 				return 11;
 			}
 			throw new PgpException(126, "Unknown hash: " + b + ".");
@@ -1241,33 +1241,33 @@ namespace Ixvazo
 				return 1;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			buffer.m();
-			if (buffer.rr("RSA")) {
+			buffer.SetContent(b);
+			buffer.ToUpper();
+			if (buffer.EqualTo("RSA")) {
 				return 1;
 			}
-			if (buffer.rr("RSA-LEGACY")) {
+			if (buffer.EqualTo("RSA-LEGACY")) {
 				return byte.MaxValue;
 			}
-			if (buffer.rr("RSA ENCRYPT-ONLY")) {
+			if (buffer.EqualTo("RSA ENCRYPT-ONLY")) {
 				return 2;
 			}
-			if (buffer.rr("RSA SIGN-ONLY")) {
+			if (buffer.EqualTo("RSA SIGN-ONLY")) {
 				return 3;
 			}
-			if (buffer.rr("ELGAMAL")) {
+			if (buffer.EqualTo("ELGAMAL")) {
 				return 16;
 			}
-			if (buffer.rr("DSA")) {
+			if (buffer.EqualTo("DSA")) {
 				return 17;
 			}
-			if (buffer.rr("ECDH")) {
+			if (buffer.EqualTo("ECDH")) {
 				return 18;
 			}
-			if (buffer.rr("ECDSA")) {
+			if (buffer.EqualTo("ECDSA")) {
 				return 19;
 			}
-			if (buffer.rr("EDDSA")) {
+			if (buffer.EqualTo("EDDSA")) {
 				return 22;
 			}
 			throw new PgpException(109, "Unknown public-key algorithm: " + b + ".");
@@ -1306,12 +1306,12 @@ namespace Ixvazo
 			// Passing 0 as the flags makes the check depend on the algorithm id alone.
 			if (!AreSubkeyOptionsCompatible(b2, 0, flag3, flag || flag2)) {
 				TextBuffer buffer = new TextBuffer();
-				buffer.C("Provided subkey options are incompatible: Usage - 0x%02X, Algorithm - %s", new object[]
+				buffer.SetFormatted("Provided subkey options are incompatible: Usage - 0x%02X, Algorithm - %s", new object[]
 				{
 					d,
 					c
 				});
-				throw new PgpException(144, buffer.H());
+				throw new PgpException(144, buffer.ToText());
 			}
 			return b2;
 		}
@@ -1418,12 +1418,12 @@ namespace Ixvazo
 			}
 			if (num == -1) {
 				TextBuffer buffer = new TextBuffer();
-				buffer.C("Provided subkey options are incompatible: Algorithm - %s, Curve - %s", new object[]
+				buffer.SetFormatted("Provided subkey options are incompatible: Algorithm - %s, Curve - %s", new object[]
 				{
 					d,
 					e
 				});
-				throw new PgpException(144, buffer.H());
+				throw new PgpException(144, buffer.ToText());
 			}
 			return num;
 		}
@@ -1463,12 +1463,12 @@ namespace Ixvazo
 				break;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.m("The curve '");
-			buffer.r(c);
-			buffer.r("' is unsupported for PublicKeyAlgorithm '");
-			buffer.r(GetPublicKeyAlgorithmName(b));
-			buffer.r("'.");
-			throw new PgpException(144, buffer.H());
+			buffer.SetContent("The curve '");
+			buffer.Add(c);
+			buffer.Add("' is unsupported for PublicKeyAlgorithm '");
+			buffer.Add(GetPublicKeyAlgorithmName(b));
+			buffer.Add("'.");
+			throw new PgpException(144, buffer.ToText());
 		}
 
 		/// <summary>
@@ -1476,24 +1476,24 @@ namespace Ixvazo
 		/// </summary>
 		public static int ParseCurveName(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			buffer.C();
-			if (buffer.rr("secp256r1")) {
+			buffer.SetContent(b);
+			buffer.TrimLeadingWhiteSpace();
+			if (buffer.EqualTo("secp256r1")) {
 				return 0;
 			}
-			if (buffer.rr("secp384r1")) {
+			if (buffer.EqualTo("secp384r1")) {
 				return 1;
 			}
-			if (buffer.rr("secp521r1")) {
+			if (buffer.EqualTo("secp521r1")) {
 				return 2;
 			}
-			if (buffer.rr("ed25519")) {
+			if (buffer.EqualTo("ed25519")) {
 				return 3;
 			}
-			if (buffer.rr("curve25519")) {
+			if (buffer.EqualTo("curve25519")) {
 				return 5;
 			}
-			if (buffer.rr("secp256k1")) {
+			if (buffer.EqualTo("secp256k1")) {
 				return 10;
 			}
 			return -1;
@@ -1526,33 +1526,33 @@ namespace Ixvazo
 				return PgpConstants.PreferredSymmetricCiphers[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			buffer.m();
-			if (buffer.rr("PLAINTEXT")) {
+			buffer.SetContent(b);
+			buffer.ToUpper();
+			if (buffer.EqualTo("PLAINTEXT")) {
 				return 0;
 			}
-			if (buffer.rr("IDEA")) {
+			if (buffer.EqualTo("IDEA")) {
 				return 1;
 			}
-			if (buffer.rr("TRIPLEDES") || buffer.rr("3DES")) {
+			if (buffer.EqualTo("TRIPLEDES") || buffer.EqualTo("3DES")) {
 				return 2;
 			}
-			if (buffer.rr("CAST5") || buffer.rr("CAST")) {
+			if (buffer.EqualTo("CAST5") || buffer.EqualTo("CAST")) {
 				return 3;
 			}
-			if (buffer.rr("BLOWFISH")) {
+			if (buffer.EqualTo("BLOWFISH")) {
 				return 4;
 			}
-			if (buffer.rr("AES128")) {
+			if (buffer.EqualTo("AES128")) {
 				return 7;
 			}
-			if (buffer.rr("AES192")) {
+			if (buffer.EqualTo("AES192")) {
 				return 8;
 			}
-			if (buffer.rr("AES256")) {
+			if (buffer.EqualTo("AES256")) {
 				return 9;
 			}
-			if (buffer.rr("TWOFISH")) {
+			if (buffer.EqualTo("TWOFISH")) {
 				return 10;
 			}
 			throw new PgpException(109, "Unknown symmetric algorithm: " + b + ".");
@@ -1569,15 +1569,15 @@ namespace Ixvazo
 		}
 
 		public static void AppendFormattedDateTime(long b, string c, TextBuffer d) {
-			d.r(SyndicationDate.FormatDate(ToSyndicationDate(b).GetDateTime(), c));
+			d.Add(SyndicationDate.FormatDate(ToSyndicationDate(b).GetDateTime(), c));
 		}
 
 		public static void AppendHexEncoded(byte[] b, int c, TextBuffer d) {
-			d.r(StringHelper.wx(StringHelper.P(8, b, true)));
+			d.Add(StringHelper.wx(StringHelper.P(8, b, true)));
 		}
 
 		public static void AppendBase64Decoded(string b, TextBuffer c) {
-			c.K(StringHelper.w(8, StringHelper.wR(b)));
+			c.AddBytes(StringHelper.w(8, StringHelper.wR(b)));
 		}
 
 		public static string DescribeLiteralFormat(int b) {
@@ -1600,27 +1600,27 @@ namespace Ixvazo
 		/// something was added to the buffer, so existing content is left intact.
 		/// </summary>
 		public static void AppendKeyUsageFlags(int b, TextBuffer c) {
-			int num = c.N();
+			int num = c.ByteCount();
 			if ((b & 1) != 0) {
-				c.r("Certifying other Certificates, ");
+				c.Add("Certifying other Certificates, ");
 			}
 			if ((b & 2) != 0) {
-				c.r("Signing Emails and Files, ");
+				c.Add("Signing Emails and Files, ");
 			}
 			if ((b & 4) != 0 || (b & 8) != 0) {
-				c.r("Encrypting Emails and Files, ");
+				c.Add("Encrypting Emails and Files, ");
 			}
 			if ((b & 0x10) != 0) {
-				c.r("Split Key, ");
+				c.Add("Split Key, ");
 			}
 			if ((b & 0x20) != 0) {
-				c.r("Authenticate against Servers, ");
+				c.Add("Authenticate against Servers, ");
 			}
 			if ((b & 0x80) != 0) {
-				c.r("Group Key, ");
+				c.Add("Group Key, ");
 			}
-			if (c.N() > num) {
-				c.N(0, checked(c.N() - 2));
+			if (c.ByteCount() > num) {
+				c.KeepOnly(0, checked(c.ByteCount() - 2));
 			}
 		}
 
@@ -1699,18 +1699,18 @@ namespace Ixvazo
 				return PgpConstants.PreferredCompressionAlgorithms[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.m(b);
-			buffer.m();
-			if (buffer.rr("NONE") || buffer.rr("UNCOMPRESSED")) {
+			buffer.SetContent(b);
+			buffer.ToUpper();
+			if (buffer.EqualTo("NONE") || buffer.EqualTo("UNCOMPRESSED")) {
 				return 0;
 			}
-			if (buffer.rr("ZIP")) {
+			if (buffer.EqualTo("ZIP")) {
 				return 1;
 			}
-			if (buffer.rr("ZLIB")) {
+			if (buffer.EqualTo("ZLIB")) {
 				return 2;
 			}
-			if (buffer.rr("BZIP2")) {
+			if (buffer.EqualTo("BZIP2")) {
 				return 3;
 			}
 			throw new PgpException(109, "Unknown compression algorithm: " + b + ".");
@@ -1767,31 +1767,31 @@ namespace Ixvazo
 			case 11:
 				{
 					for (int i = 0; i < num; i = checked(i + 1)) {
-						buffer.r(GetSymmetricAlgorithmName(c[i]));
-						buffer.r(i == checked(num - 1) ? "" : ", ");
+						buffer.Add(GetSymmetricAlgorithmName(c[i]));
+						buffer.Add(i == checked(num - 1) ? "" : ", ");
 					}
 					break;
 				}
 			case 21:
 				{
 					for (int j = 0; j < num; j = checked(j + 1)) {
-						buffer.r(GetHashAlgorithmName(c[j]));
-						buffer.r(j == checked(num - 1) ? "" : ", ");
+						buffer.Add(GetHashAlgorithmName(c[j]));
+						buffer.Add(j == checked(num - 1) ? "" : ", ");
 					}
 					break;
 				}
 			case 22:
 				{
 					for (int k = 0; k < num; k = checked(k + 1)) {
-						buffer.r(GetCompressionAlgorithmName(c[k]));
-						buffer.r(k == checked(num - 1) ? "" : ", ");
+						buffer.Add(GetCompressionAlgorithmName(c[k]));
+						buffer.Add(k == checked(num - 1) ? "" : ", ");
 					}
 					break;
 				}
 			default:
 				return "";
 			}
-			return buffer.H();
+			return buffer.ToText();
 		}
 	}
 }

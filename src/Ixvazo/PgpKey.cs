@@ -66,7 +66,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredSymmetricAlgorithms(c);
       return;
     }
-    c.E(PgpConstants.PreferredSymmetricCiphers, 8);
+    c.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
   }
 
   public void WriteKeyMaterial(TextBuffer c) {
@@ -74,7 +74,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredHashAlgorithms(c);
       return;
     }
-    c.E(PgpConstants.PreferredHashAlgorithms, 7);
+    c.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
   }
 
   public void WriteKeyFlags(TextBuffer c) {
@@ -82,7 +82,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredCompressionAlgorithms(c);
       return;
     }
-    c.E(PgpConstants.PreferredCompressionAlgorithms, 4);
+    c.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
   }
 
   public int GetKeyAlgorithm() {
@@ -125,7 +125,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
     f.SetBody(((Packet)c).GetBody(), c.GetBodyLength());
     signatures.Add((object)f);
     // Only the low 8 bits of the trust value are kept.
-    signatureTrust.Z((byte)(d & 255));
+    signatureTrust.AddByte((byte)(d & 255));
     servers.PushString("");
   }
 
@@ -213,23 +213,23 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
   }
 
   public int GetKeyFlagAt(int c) {
-    if (c < 0 || c >= signatureTrust.N()) {
+    if (c < 0 || c >= signatureTrust.ByteCount()) {
       throw new PgpException(508, "Invalid index, should not happen!");
     }
-    return signatureTrust.I()[c];
+    return signatureTrust.ToByteArray()[c];
   }
 
   public void SetKeyFlagAt(int c, int d) {
-    if (c < 0 || c >= signatureTrust.N()) {
+    if (c < 0 || c >= signatureTrust.ByteCount()) {
       throw new PgpException(508, "Invalid index, should not happen!");
     }
-    signatureTrust.j(c, (byte)(d & 255));
+    signatureTrust.SetByteAt(c, (byte)(d & 255));
   }
 
   public string GetSignatureHex(int c) {
-    hexBuffer.B();
+    hexBuffer.ClearContent();
     PgpCryptoHelper.AppendHexEncoded(this.GetSignature(c).GetIssuerKeyId(), 8, hexBuffer);
-    return hexBuffer.H();
+    return hexBuffer.ToText();
   }
 
   public string GetPreferredServer(int c) {
@@ -295,11 +295,11 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       f.SetBody(((Packet)i).GetBody(), i.GetBodyLength());
       c.signatures.Add((object)f);
     }
-    c.signatureTrust.Q(signatureTrust.I(), signatureTrust.N());
+    c.signatureTrust.SetContent(signatureTrust.ToByteArray(), signatureTrust.ByteCount());
     for (int n = 0; n < servers.Count(); n++) {
       c.servers.PushSubstring(servers.ItemAsText(n), servers.ItemLength(n));
     }
-    c.hexBuffer.Q(hexBuffer.I(), hexBuffer.N());
+    c.hexBuffer.SetContent(hexBuffer.ToByteArray(), hexBuffer.ByteCount());
     return c;
   }
 }

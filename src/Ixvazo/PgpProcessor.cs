@@ -131,19 +131,19 @@ namespace Ixvazo
 		}
 		public string GetCompressionAlgorithm()
 		{
-			if (compressionAlgorithm.N() > 0)
+			if (compressionAlgorithm.ByteCount() > 0)
 			{
-				return compressionAlgorithm.H();
+				return compressionAlgorithm.ToText();
 			}
 			return GetDefaultCompressionAlgorithm();
 		}
 		public string GetDefaultCompressionAlgorithm()
 		{
-			return defaultCompressionAlgorithm.H();
+			return defaultCompressionAlgorithm.ToText();
 		}
 		public void SetDefaultCompressionAlgorithm(string value)
 		{
-			defaultCompressionAlgorithm.m(value);
+			defaultCompressionAlgorithm.SetContent(value);
 		}
 		public bool IsPlatformSecurityEnabled()
 		{
@@ -155,27 +155,27 @@ namespace Ixvazo
 		}
 		public string GetPassphrase()
 		{
-			return passphrase.H();
+			return passphrase.ToText();
 		}
 		public void SetPassphrase(string value)
 		{
-			passphrase.m(value);
+			passphrase.SetContent(value);
 		}
 		public string IsWindowsPlatform()
 		{
-			if (encryptionAlgorithm.N() > 0)
+			if (encryptionAlgorithm.ByteCount() > 0)
 			{
-				return encryptionAlgorithm.H();
+				return encryptionAlgorithm.ToText();
 			}
 			return GetDefaultEncryptionAlgorithm();
 		}
 		public string GetDefaultEncryptionAlgorithm()
 		{
-			return defaultEncryptionAlgorithm.H();
+			return defaultEncryptionAlgorithm.ToText();
 		}
 		public void SetDefaultEncryptionAlgorithm(string value)
 		{
-			defaultEncryptionAlgorithm.m(value);
+			defaultEncryptionAlgorithm.SetContent(value);
 		}
 		public bool IsOverwrite()
 		{
@@ -260,59 +260,59 @@ namespace Ixvazo
 		}
 		public byte[] GetInputMessage()
 		{
-			return inputMessage.I();
+			return inputMessage.ToByteArray();
 		}
 		public void SetInputMessage(byte[] value)
 		{
-			inputMessage.O(value);
+			inputMessage.SetContent(value);
 		}
 		public byte[] GetOutputMessage()
 		{
-			return outputMessage.I();
+			return outputMessage.ToByteArray();
 		}
 		public void SetOutputMessage(byte[] value)
 		{
-			outputMessage.O(value);
+			outputMessage.SetContent(value);
 		}
 		public string GetTempFilePath()
 		{
-			return inputFile.H();
+			return inputFile.ToText();
 		}
 		public void SetTempFilePath(string value)
 		{
-			inputFile.m(value);
+			inputFile.SetContent(value);
 		}
 		public string GetOutputFilePath()
 		{
-			return outputFile.H();
+			return outputFile.ToText();
 		}
 		public void SetOutputFilePath(string value)
 		{
-			outputFile.m(value);
+			outputFile.SetContent(value);
 		}
 		public string GetDefaultHashAlgorithm()
 		{
-			return defaultHashAlgorithm.H();
+			return defaultHashAlgorithm.ToText();
 		}
 		public void SetDefaultHashAlgorithm(string value)
 		{
-			defaultHashAlgorithm.m(value);
+			defaultHashAlgorithm.SetContent(value);
 		}
 		public string GetSigningHashAlgorithm()
 		{
-			if (signingHashAlgorithm.N() > 0)
+			if (signingHashAlgorithm.ByteCount() > 0)
 			{
-				return signingHashAlgorithm.H();
+				return signingHashAlgorithm.ToText();
 			}
 			return GetDefaultHashAlgorithm();
 		}
 		public void SetDetachedSignatureData(string value)
 		{
-			detachedSignatureData.m(value);
-			if (detachedSignatureData.N() >= 2 && PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.rC(0))
-				&& PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.rC(1)) && !PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.H()))
+			detachedSignatureData.SetContent(value);
+			if (detachedSignatureData.ByteCount() >= 2 && PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(0))
+				&& PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(1)) && !PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
 			{
-				detachedSignatureData.B();
+				detachedSignatureData.ClearContent();
 				PgpCryptoHelper.AppendBase64Decoded(value, detachedSignatureData);
 			}
 		}
@@ -457,17 +457,17 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return publicKeyringFile.H();
+					return publicKeyringFile.ToText();
 				}
-				publicKeyringFile.m(property.GetValue());
+				publicKeyringFile.SetContent(property.GetValue());
 			}
 			else if (property.IsNamed("SecretKeyringFile"))
 			{
 				if (property.IsValueless())
 				{
-					return secretKeyringFile.H();
+					return secretKeyringFile.ToText();
 				}
-				secretKeyringFile.m(property.GetValue());
+				secretKeyringFile.SetContent(property.GetValue());
 			}
 			else if (property.IsNamed("AutoSelectDSASignatureHashAlgorithm") || property.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
 			{
@@ -482,9 +482,9 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return pgpZipDir.H();
+					return pgpZipDir.ToText();
 				}
-				pgpZipDir.m(property.GetValue());
+				pgpZipDir.SetContent(property.GetValue());
 			}
 			else if (property.IsNamed("ReadFromProgressEvent"))
 			{
@@ -606,10 +606,10 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					string value = fileName.H();
+					string value = fileName.ToText();
 					return value == null ? "" : value;
 				}
-				fileName.m(property.GetValue());
+				fileName.SetContent(property.GetValue());
 			}
 			else if (property.IsNamed("KeySelectionMethod"))
 			{
@@ -824,22 +824,22 @@ namespace Ixvazo
 			state = StateIdle;
 			detached = false;
 			clearSigned = false;
-			defaultHashAlgorithm.m("SHA256");
-			passphrase.B();
-			defaultEncryptionAlgorithm.m("AES128");
-			defaultCompressionAlgorithm.m("zip");
-			inputMessage.B();
-			outputMessage.B();
-			inputFile.B();
-			outputFile.B();
-			publicKeyringFile.m("pubring.gpg");
-			secretKeyringFile.m("secring.gpg");
-			signingHashAlgorithm.B();
-			encryptionAlgorithm.B();
-			compressionAlgorithm.B();
-			pgpZipDir.B();
+			defaultHashAlgorithm.SetContent("SHA256");
+			passphrase.ClearContent();
+			defaultEncryptionAlgorithm.SetContent("AES128");
+			defaultCompressionAlgorithm.SetContent("zip");
+			inputMessage.ClearContent();
+			outputMessage.ClearContent();
+			inputFile.ClearContent();
+			outputFile.ClearContent();
+			publicKeyringFile.SetContent("pubring.gpg");
+			secretKeyringFile.SetContent("secring.gpg");
+			signingHashAlgorithm.ClearContent();
+			encryptionAlgorithm.ClearContent();
+			compressionAlgorithm.ClearContent();
+			pgpZipDir.ClearContent();
 			pgpZip.Reset();
-			fileName.B();
+			fileName.ClearContent();
 			armored = false;
 			overwrite = false;
 			recipientKeys.Clear();
@@ -874,38 +874,38 @@ namespace Ixvazo
 			totalBytes = processedBytes = 0L;
 			pendingProgressBytes = 0L;
 			readFinished = false;
-			if (!writeToProgressEvent && outputStream == null && outputFile.N() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(outputFile.H()))
+			if (!writeToProgressEvent && outputStream == null && outputFile.ByteCount() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(outputFile.ToText()))
 			{
 				throw new PgpException(135, "OutputFile already exists and Overwrite is False.");
 			}
-			if (pgpZipDir.N() > 0)
+			if (pgpZipDir.ByteCount() > 0)
 			{
 				if (state == StateEncrypt || state == StateSign || state == StateSignAndEncrypt)
 				{
-					if (inputFile.N() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(inputFile.H()))
+					if (inputFile.ByteCount() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(inputFile.ToText()))
 					{
 						throw new PgpException(135, "PGPZip temp file already exists and Overwrite is False.");
 					}
 					pgpZip.Reset();
 					pgpZip.SetStreamEnabled(overwrite);
-					message.m("Starting to compress PGPZip files \"");
-					message.r(pgpZipDir.H());
-					message.r("\" to ");
-					if (inputFile.N() > 0)
+					message.SetContent("Starting to compress PGPZip files \"");
+					message.Add(pgpZipDir.ToText());
+					message.Add("\" to ");
+					if (inputFile.ByteCount() > 0)
 					{
-						pgpZip.SetArchiveFile(inputFile.H());
-						message.r("\"");
-						message.r(inputFile.H());
-						message.r("\"");
+						pgpZip.SetArchiveFile(inputFile.ToText());
+						message.Add("\"");
+						message.Add(inputFile.ToText());
+						message.Add("\"");
 					}
 					else
 					{
-						inputMessage.B();
+						inputMessage.ClearContent();
 						pgpZip.SetTarget(inputMessage);
-						message.r("memory");
+						message.Add("memory");
 					}
-					LogInfo(message.H());
-					pgpZip.ProcessPatterns(pgpZipDir.H());
+					LogInfo(message.ToText());
+					pgpZip.ProcessPatterns(pgpZipDir.ToText());
 					pgpZip.ValidateEntries();
 					LogInfo("Finished compressing PGPZip files");
 				}
@@ -919,12 +919,12 @@ namespace Ixvazo
 			}
 			else if (inputStream == null)
 			{
-				if (inputFile.N() > 0)
+				if (inputFile.ByteCount() > 0)
 				{
 					try
 					{
-						LogInfo("Starting to read data from \"" + inputFile.H() + "\"");
-						inputStream = new FileInputStream(inputFile.H());
+						LogInfo("Starting to read data from \"" + inputFile.ToText() + "\"");
+						inputStream = new FileInputStream(inputFile.ToText());
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
@@ -935,7 +935,7 @@ namespace Ixvazo
 				else
 				{
 					LogVerbose("Starting to read data from InputMessage property");
-					inputStream = new ByteArrayDataSource(inputMessage.I());
+					inputStream = new ByteArrayDataSource(inputMessage.ToByteArray());
 				}
 				ownsInputStream = true;
 			}
@@ -962,12 +962,12 @@ namespace Ixvazo
 			{
 				if (outputStream == null)
 				{
-					if (outputFile.N() > 0)
+					if (outputFile.ByteCount() > 0)
 					{
 						try
 						{
-							LogInfo("Starting to write data to \"" + outputFile.H() + "\"");
-							outputStream = new FileOutputStream(outputFile.H());
+							LogInfo("Starting to write data to \"" + outputFile.ToText() + "\"");
+							outputStream = new FileOutputStream(outputFile.ToText());
 						}
 						catch (System.IO.FileNotFoundException ex)
 						{
@@ -990,23 +990,23 @@ namespace Ixvazo
 		private void CloseStreams(bool failed)
 		{
 			TextBuffer message = new TextBuffer();
-			if (inputFile.N() > 0)
+			if (inputFile.ByteCount() > 0)
 			{
-				message.m("Finished reading data from file \"");
-				message.r(inputFile.H());
-				message.r("\"");
-				LogInfo(message.H());
+				message.SetContent("Finished reading data from file \"");
+				message.Add(inputFile.ToText());
+				message.Add("\"");
+				LogInfo(message.ToText());
 			}
 			else
 			{
 				LogVerbose("Finished reading data");
 			}
-			if (outputFile.N() > 0)
+			if (outputFile.ByteCount() > 0)
 			{
-				message.m("Finished writing data to file \"");
-				message.r(outputFile.H());
-				message.r("\"");
-				LogInfo(message.H());
+				message.SetContent("Finished writing data to file \"");
+				message.Add(outputFile.ToText());
+				message.Add("\"");
+				LogInfo(message.ToText());
 			}
 			else
 			{
@@ -1025,14 +1025,14 @@ namespace Ixvazo
 					LogDebug("Closing output stream");
 					if (outputStream is MemoryOutputStream)
 					{
-						outputMessage.O(((MemoryOutputStream)outputStream).ToArray());
+						outputMessage.SetContent(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					try
 					{
-						if (deleteOutputOnError & failed && !writeToProgressEvent && outputStream is FileOutputStream && outputFile.N() > 0)
+						if (deleteOutputOnError & failed && !writeToProgressEvent && outputStream is FileOutputStream && outputFile.ByteCount() > 0)
 						{
-							PgpCryptoHelper.DeleteFileIfExists(outputFile.H());
+							PgpCryptoHelper.DeleteFileIfExists(outputFile.ToText());
 						}
 					}
 					catch (System.Exception)
@@ -1045,29 +1045,29 @@ namespace Ixvazo
 			{
 				throw new PgpException(116, "Error writing data.");
 			}
-			if (pgpZipDir.N() > 0)
+			if (pgpZipDir.ByteCount() > 0)
 			{
 				if (state == StateDecrypt || state == StateVerify || state == StateDecryptAndVerify)
 				{
 					pgpZip.Reset();
 					pgpZip.SetStreamEnabled(overwrite);
-					pgpZip.SetBaseDirectory(pgpZipDir.H());
-					message.m("Starting to extract PGPZip files from ");
-					if (outputFile.N() > 0)
+					pgpZip.SetBaseDirectory(pgpZipDir.ToText());
+					message.SetContent("Starting to extract PGPZip files from ");
+					if (outputFile.ByteCount() > 0)
 					{
-						pgpZip.SetArchiveFile(outputFile.H());
-						message.r("\"");
-						message.r(outputFile.H());
-						message.r("\"");
+						pgpZip.SetArchiveFile(outputFile.ToText());
+						message.Add("\"");
+						message.Add(outputFile.ToText());
+						message.Add("\"");
 					}
 					else
 					{
-						pgpZip.LoadFromBytes(outputMessage.I());
-						message.r("memory");
+						pgpZip.LoadFromBytes(outputMessage.ToByteArray());
+						message.Add("memory");
 					}
-					message.r(" to \"");
-					message.r(pgpZipDir.H());
-					message.r("\"");
+					message.Add(" to \"");
+					message.Add(pgpZipDir.ToText());
+					message.Add("\"");
 					bool opened = false;
 					try
 					{
@@ -1079,7 +1079,7 @@ namespace Ixvazo
 					}
 					if (opened)
 					{
-						LogInfo(message.H());
+						LogInfo(message.ToText());
 						pgpZip.Test();
 						LogInfo("Finished extracting PGPZip files");
 					}
@@ -1088,9 +1088,9 @@ namespace Ixvazo
 		}
 		private void SelectAlgorithms()
 		{
-			signingHashAlgorithm.rY(defaultHashAlgorithm);
-			compressionAlgorithm.rY(defaultCompressionAlgorithm);
-			encryptionAlgorithm.rY(defaultEncryptionAlgorithm);
+			signingHashAlgorithm.SetContent(defaultHashAlgorithm);
+			compressionAlgorithm.SetContent(defaultCompressionAlgorithm);
+			encryptionAlgorithm.SetContent(defaultEncryptionAlgorithm);
 			TextBuffer buffer = new TextBuffer();
 			byte compression = PgpCryptoHelper.ParseCompressionAlgorithm(GetDefaultCompressionAlgorithm());
 			bool sign = state == StateSign || state == StateSignAndEncrypt;
@@ -1114,15 +1114,15 @@ namespace Ixvazo
 							found = true;
 							if (autoHash)
 							{
-								buffer.B();
+								buffer.ClearContent();
 								key.WriteRevocation(buffer);
-								hashId = (byte)buffer.rC(0);
+								hashId = (byte)buffer.GetCharAt(0);
 							}
 							if (!encrypt && autoCompression)
 							{
-								buffer.B();
+								buffer.ClearContent();
 								key.WriteExpiration(buffer);
-								compression = (byte)buffer.rC(0);
+								compression = (byte)buffer.GetCharAt(0);
 							}
 							if (autoSelectDsaHash)
 							{
@@ -1136,11 +1136,11 @@ namespace Ixvazo
 					}
 					if ((autoSelectDsaHash || autoHash) & found)
 					{
-						signingHashAlgorithm.m(PgpCryptoHelper.GetHashAlgorithmName(hashId));
-						buffer.m("Automatically selected signature hash algorithm: \"");
-						buffer.r(signingHashAlgorithm.H());
-						buffer.r("\"");
-						LogInfo(buffer.H());
+						signingHashAlgorithm.SetContent(PgpCryptoHelper.GetHashAlgorithmName(hashId));
+						buffer.SetContent("Automatically selected signature hash algorithm: \"");
+						buffer.Add(signingHashAlgorithm.ToText());
+						buffer.Add("\"");
+						LogInfo(buffer.ToText());
 					}
 				}
 			}
@@ -1155,15 +1155,15 @@ namespace Ixvazo
 					{
 						if (autoEncryption)
 						{
-							buffer.B();
+							buffer.ClearContent();
 							key.WriteOwnerTrust(buffer);
-							cipher = (byte)buffer.rC(0);
+							cipher = (byte)buffer.GetCharAt(0);
 						}
 						if (autoCompression)
 						{
-							buffer.B();
+							buffer.ClearContent();
 							key.WriteExpiration(buffer);
-							compression = (byte)buffer.rC(0);
+							compression = (byte)buffer.GetCharAt(0);
 						}
 						if (allowOldPacketType && key.GetEncryptionCount() == 0)
 						{
@@ -1173,20 +1173,20 @@ namespace Ixvazo
 				}
 				if (autoEncryption)
 				{
-					encryptionAlgorithm.m(PgpCryptoHelper.GetSymmetricAlgorithmName(cipher));
-					buffer.m("Automatically selected encryption algorithm: \"");
-					buffer.r(encryptionAlgorithm.H());
-					buffer.r("\"");
-					LogInfo(buffer.H());
+					encryptionAlgorithm.SetContent(PgpCryptoHelper.GetSymmetricAlgorithmName(cipher));
+					buffer.SetContent("Automatically selected encryption algorithm: \"");
+					buffer.Add(encryptionAlgorithm.ToText());
+					buffer.Add("\"");
+					LogInfo(buffer.ToText());
 				}
 			}
 			if (autoCompression)
 			{
-				compressionAlgorithm.m(PgpCryptoHelper.GetCompressionAlgorithmName(compression));
-				buffer.m("Automatically selected compression method: \"");
-				buffer.r(compressionAlgorithm.H());
-				buffer.r("\"");
-				LogInfo(buffer.H());
+				compressionAlgorithm.SetContent(PgpCryptoHelper.GetCompressionAlgorithmName(compression));
+				buffer.SetContent("Automatically selected compression method: \"");
+				buffer.Add(compressionAlgorithm.ToText());
+				buffer.Add("\"");
+				LogInfo(buffer.ToText());
 			}
 		}
 		private void DecodeStreaming()
@@ -1195,25 +1195,25 @@ namespace Ixvazo
 			bool clearSignedMessage = false;
 			ArmoredStream armor = new ArmoredStream();
 			headers.Clear();
-			if (detachedSignatureData != null && detachedSignatureData.N() > 0)
+			if (detachedSignatureData != null && detachedSignatureData.ByteCount() > 0)
 			{
 				if (state == StateVerify || state == StateDecryptAndVerify)
 				{
 					detachedSignature = true;
 					LogInfo("Detached signature specified.");
-					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.H()))
+					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
 					{
 						TextBuffer fileData = new TextBuffer();
-						fileData.m("Read deatched signature data from: \"");
-						fileData.U(detachedSignatureData.H(), detachedSignatureData.N());
-						fileData.r("\"");
-						LogInfo(fileData.H());
-						fileData.B();
-						PgpCryptoHelper.ReadFileInto(detachedSignatureData.H(), fileData);
-						detachedSignatureData.rY(fileData);
+						fileData.SetContent("Read deatched signature data from: \"");
+						fileData.SetFirstChars(detachedSignatureData.ToText(), detachedSignatureData.ByteCount());
+						fileData.Add("\"");
+						LogInfo(fileData.ToText());
+						fileData.ClearContent();
+						PgpCryptoHelper.ReadFileInto(detachedSignatureData.ToText(), fileData);
+						detachedSignatureData.SetContent(fileData);
 					}
 					LogVerbose("Checking if detached signature is ASCII armored or not");
-					if (PgpCryptoHelper.IsOneOctetLength(detachedSignatureData.I()[0]))
+					if (PgpCryptoHelper.IsOneOctetLength(detachedSignatureData.ToByteArray()[0]))
 					{
 						LogVerbose("Detached signature is ASCII armored, starting to decode");
 						armor.DecodeLines(detachedSignatureData, false);
@@ -1227,9 +1227,9 @@ namespace Ixvazo
 					else
 					{
 						LogVerbose("Detached signature is not ASCII armored");
-						VerifyDetachedSignature(detachedSignatureData.I(), detachedSignatureData.N());
+						VerifyDetachedSignature(detachedSignatureData.ToByteArray(), detachedSignatureData.ByteCount());
 					}
-					detachedSignatureData.B();
+					detachedSignatureData.ClearContent();
 				}
 			}
 			if (!detachedSignature)
@@ -1255,8 +1255,8 @@ namespace Ixvazo
 				for (int i = 0; i < count; i++)
 				{
 					TextBuffer header = new TextBuffer();
-					header.m(armor.HeaderValue(i));
-					if (header.rS("PGP Command Line") >= 0)
+					header.SetContent(armor.HeaderValue(i));
+					if (header.IndexOfText("PGP Command Line") >= 0)
 					{
 						recursiveDecode = true;
 						LogVerbose("Found special version header, will recursive decode the message.");
@@ -1349,9 +1349,9 @@ namespace Ixvazo
 							if (packet.GetTag() == 1)
 							{
 								PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-								keyId.B();
+								keyId.ClearContent();
 								PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
-								OnRecipientInfo(keyId.H(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
+								OnRecipientInfo(keyId.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
 							}
 							else if (packet.GetTag() == 9 || packet.GetTag() == 18)
 							{
@@ -1397,7 +1397,7 @@ namespace Ixvazo
 											{
 												for (int i = 0; i < 7; i++)
 												{
-													keyring.Buffer.Z(PgpConstants.PreferredHashAlgorithms[i]);
+													keyring.Buffer.AddByte(PgpConstants.PreferredHashAlgorithms[i]);
 													System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpConstants.PreferredHashAlgorithms[i]);
 													keyring.Keys.Add((object)hash);
 												}
@@ -1423,7 +1423,7 @@ namespace Ixvazo
 							{
 								throw new PgpException(ex, 116, "Error writing data.");
 							}
-							fileName.m(literal.GetFileName());
+							fileName.SetContent(literal.GetFileName());
 							LogInfo("Finished outputting message");
 							for (int i = 0; i < pendingSignatures.GetCount(); i++)
 							{
@@ -1442,7 +1442,7 @@ namespace Ixvazo
 								{
 									int hashId = ((SignaturePacket)packet).IsNeedingDecode();
 									pendingSignatures.Add((object)packet);
-									keyring.Buffer.Z((byte)(hashId & 255));
+									keyring.Buffer.AddByte((byte)(hashId & 255));
 									System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm(hashId);
 									keyring.Keys.Add((object)hash);
 								}
@@ -1475,7 +1475,7 @@ namespace Ixvazo
 						{
 							keyring.Mode++;
 							OnePassSignaturePacket onePass = (OnePassSignaturePacket)packet;
-							keyring.Buffer.Z((byte)(onePass.GetBodyLength() & 255));
+							keyring.Buffer.AddByte((byte)(onePass.GetBodyLength() & 255));
 							System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm(onePass.GetBodyLength());
 							keyring.Keys.Add((object)hash);
 						}
@@ -1494,21 +1494,21 @@ namespace Ixvazo
 			TextBuffer sessionKey = new TextBuffer();
 			byte algorithm = 0;
 			int index = 0;
-			while (sessionKey.N() <= 0 && index < packets.GetCount())
+			while (sessionKey.ByteCount() <= 0 && index < packets.GetCount())
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.B();
+					keyId.ClearContent();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.H(), false);
+					key = FindDecryptionKey(keyId.ToText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.Q(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
 						algorithm = sessionPacket.MarkNeedsDecode();
 					}
 				}
@@ -1521,40 +1521,40 @@ namespace Ixvazo
 				index++;
 			}
 			TextBuffer message = new TextBuffer();
-			message.m("Symmetric algorithm is: ");
-			message.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-			LogInfo(message.H());
+			message.SetContent("Symmetric algorithm is: ");
+			message.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
+			LogInfo(message.ToText());
 			index = 0;
-			while (sessionKey.N() <= 0 && index < packets.GetCount())
+			while (sessionKey.ByteCount() <= 0 && index < packets.GetCount())
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.B();
+					keyId.ClearContent();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.H(), true);
+					key = FindDecryptionKey(keyId.ToText(), true);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.Q(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
 					}
 				}
 				index++;
 			}
-			if (sessionKey.N() <= 0)
+			if (sessionKey.ByteCount() <= 0)
 			{
 				throw new PgpException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("Unsupported symmetric algorithm: ");
-				error.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-				error.r(".");
-				throw new PgpException(125, error.H());
+				error.SetContent("Unsupported symmetric algorithm: ");
+				error.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
+				error.Add(".");
+				throw new PgpException(125, error.ToText());
 			}
 			LogVerbose("Decrypted packets:");
 			if (encryptedPacket.GetTag() == 9)
@@ -1564,13 +1564,13 @@ namespace Ixvazo
 					throw new PgpException(146, "Found data that is not encrypted with Symmetrically Encrypted Integrity Protected Data packet.");
 				}
 				EncryptedDataPacket dataPacket = (EncryptedDataPacket)encryptedPacket;
-				dataPacket.InitDecryption(sessionKey.I(), sessionKey.N(), algorithm);
+				dataPacket.InitDecryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
 				ReadPackets((IReadCounter)dataPacket, listRecipientsOnly, decrypt, verify, keyring);
 			}
 			else if (encryptedPacket.GetTag() == 18)
 			{
 				IntegrityProtectedDataPacket protectedPacket = (IntegrityProtectedDataPacket)encryptedPacket;
-				protectedPacket.InitDecryption(sessionKey.I(), sessionKey.N(), algorithm);
+				protectedPacket.InitDecryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
 				ReadPackets((IReadCounter)protectedPacket, listRecipientsOnly, decrypt, verify, keyring);
 				protectedPacket.VerifyIntegrity();
 			}
@@ -1580,10 +1580,10 @@ namespace Ixvazo
 		{
 			TextBuffer message = new TextBuffer();
 			TextBuffer hashNames = new TextBuffer();
-			hashNames.m(armor.GetHashes());
+			hashNames.SetContent(armor.GetHashes());
 			ObjectList hashes = new ObjectList();
 			TextBuffer hashIds = new TextBuffer();
-			if (hashNames.N() > 0)
+			if (hashNames.ByteCount() > 0)
 			{
 				int end = 0;
 				int begin = 0;
@@ -1591,22 +1591,22 @@ namespace Ixvazo
 				do
 				{
 					begin = end;
-					end = hashNames.T(",", begin);
-					end = ((end >= 0) ? end : hashNames.N());
-					hashName.w(hashNames.rO(begin), end - begin);
-					hashName.F();
-					hashIds.Z(PgpCryptoHelper.ParseHashAlgorithmId(hashName.H()));
-					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpCryptoHelper.ParseHashAlgorithmId(hashName.H()));
+					end = hashNames.IndexOfText(",", begin);
+					end = ((end >= 0) ? end : hashNames.ByteCount());
+					hashName.AppendFirstChars(hashNames.GetTextFrom(begin), end - begin);
+					hashName.TrimTrailingWhiteSpace();
+					hashIds.AddByte(PgpCryptoHelper.ParseHashAlgorithmId(hashName.ToText()));
+					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpCryptoHelper.ParseHashAlgorithmId(hashName.ToText()));
 					hashes.Add((object)hash);
 					end++;
 				}
-				while (end <= hashNames.N());
+				while (end <= hashNames.ByteCount());
 			}
 			else
 			{
 				for (int i = 0; i < 7; i++)
 				{
-					hashIds.Z(PgpConstants.PreferredHashAlgorithms[i]);
+					hashIds.AddByte(PgpConstants.PreferredHashAlgorithms[i]);
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpConstants.PreferredHashAlgorithms[i]);
 					hashes.Add((object)hash);
 				}
@@ -1622,11 +1622,11 @@ namespace Ixvazo
 					read = armor.ReadBytes(buffer, 131072, true);
 					if (read > 0)
 					{
-						canonical.B();
+						canonical.ClearContent();
 						PgpCryptoHelper.DearmorLines(buffer, read, false, canonical, pending);
 						for (int i = 0; i < hashes.GetCount(); i++)
 						{
-							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), canonical.I(), 0, canonical.N());
+							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), canonical.ToByteArray(), 0, canonical.ByteCount());
 						}
 						outputStream.bJ(buffer, 0, read);
 					}
@@ -1634,11 +1634,11 @@ namespace Ixvazo
 					{
 						TextBuffer tail = new TextBuffer();
 						PgpCryptoHelper.DearmorBuffer(pending, tail);
-						if (tail.N() > 0)
+						if (tail.ByteCount() > 0)
 						{
 							for (int i = 0; i < hashes.GetCount(); i++)
 							{
-								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), tail.I(), tail.N());
+								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), tail.ToByteArray(), tail.ByteCount());
 							}
 						}
 					}
@@ -1659,15 +1659,15 @@ namespace Ixvazo
 				read = armor.ReadBytes(buffer, 131072, false);
 				if (read > 0)
 				{
-					signatureData.E(buffer, read);
+					signatureData.AddBytes(buffer, read);
 				}
 			}
 			while (read >= 0);
 			ObjectList packets = new ObjectList();
-			PacketStream2.ReadPackets(packets, signatureData.I(), signatureData.N());
-			message.m("Packets in clear signature: count = ");
-			message.X(packets.GetCount());
-			LogVerbose(message.H());
+			PacketStream2.ReadPackets(packets, signatureData.ToByteArray(), signatureData.ByteCount());
+			message.SetContent("Packets in clear signature: count = ");
+			message.AddInt(packets.GetCount());
+			LogVerbose(message.ToText());
 			LogPackets(packets);
 			for (int i = 0; i < packets.GetCount(); i++)
 			{
@@ -1683,15 +1683,15 @@ namespace Ixvazo
 		{
 			TextBuffer keyId = new TextBuffer();
 			PgpCryptoHelper.AppendHexEncoded(signature.GetIssuerKeyId(), 8, keyId);
-			OnSignatureInfo(keyId.H(), PgpCryptoHelper.GetHashAlgorithmName(signature.IsNeedingDecode()), PgpCryptoHelper.GetPublicKeyAlgorithmName(signature.GetBody()));
+			OnSignatureInfo(keyId.ToText(), PgpCryptoHelper.GetHashAlgorithmName(signature.IsNeedingDecode()), PgpCryptoHelper.GetPublicKeyAlgorithmName(signature.GetBody()));
 			int result = SignatureKeyNotFound;
 			PgpKeyManager key = null;
-			key = FindVerificationKey(keyId.H());
+			key = FindVerificationKey(keyId.ToText());
 			if (key != null)
 			{
-				bool valid = key.VerifySignature(signature, keyId.H(), hash);
+				bool valid = key.VerifySignature(signature, keyId.ToText(), hash);
 				result = (valid ? SignatureValid : SignatureInvalid);
-				if (valid && key.GetPublicKeyRing().IsKeyExpired(keyId.H()))
+				if (valid && key.GetPublicKeyRing().IsKeyExpired(keyId.ToText()))
 				{
 					result = SignatureValidKeyFlagged;
 				}
@@ -1707,16 +1707,16 @@ namespace Ixvazo
 					throw new PgpException(119, "The signature could not be verified.");
 				}
 			}
-			OnSignatureResult(keyId.H(), result);
+			OnSignatureResult(keyId.ToText(), result);
 		}
 		private void VerifyDetachedSignature(byte[] data, int length)
 		{
 			ObjectList packets = new ObjectList();
 			TextBuffer message = new TextBuffer();
 			PacketStream2.ReadPackets(packets, data, length);
-			message.m("Packets in detached signature: count = ");
-			message.X(packets.GetCount());
-			LogVerbose(message.H());
+			message.SetContent("Packets in detached signature: count = ");
+			message.AddInt(packets.GetCount());
+			LogVerbose(message.ToText());
 			LogPackets(packets);
 			ObjectList hashes = new ObjectList();
 			for (int i = 0; i < packets.GetCount(); i++)
@@ -1776,46 +1776,46 @@ namespace Ixvazo
 		{
 			TextBuffer data = new TextBuffer();
 			bool detachedSignature = false;
-			if (detachedSignatureData != null && detachedSignatureData.N() > 0)
+			if (detachedSignatureData != null && detachedSignatureData.ByteCount() > 0)
 			{
 				if (state == StateVerify || state == StateDecryptAndVerify)
 				{
 					detachedSignature = true;
 					LogInfo("Detached signature specified, starting to verify detached signature");
-					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.H()))
+					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
 					{
 						TextBuffer fileData = new TextBuffer();
-						fileData.m("Read deatched signature data from: \"");
-						fileData.U(detachedSignatureData.H(), detachedSignatureData.N());
-						fileData.r("\"");
-						LogInfo(fileData.H());
-						fileData.B();
-						PgpCryptoHelper.ReadFileInto(detachedSignatureData.H(), fileData);
-						detachedSignatureData.rY(fileData);
+						fileData.SetContent("Read deatched signature data from: \"");
+						fileData.SetFirstChars(detachedSignatureData.ToText(), detachedSignatureData.ByteCount());
+						fileData.Add("\"");
+						LogInfo(fileData.ToText());
+						fileData.ClearContent();
+						PgpCryptoHelper.ReadFileInto(detachedSignatureData.ToText(), fileData);
+						detachedSignatureData.SetContent(fileData);
 					}
-					data.rY(detachedSignatureData);
-					detachedSignatureData.B();
+					data.SetContent(detachedSignatureData);
+					detachedSignatureData.ClearContent();
 				}
 			}
 			if (!detachedSignature)
 			{
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.N() <= 0)
+				if (!allowEmptyInput && data.ByteCount() <= 0)
 				{
 					throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 				}
 			}
-			if (data.N() <= 0)
+			if (data.ByteCount() <= 0)
 			{
 				return;
 			}
 			headers.Clear();
-			if (PgpCryptoHelper.IsOneOctetLength(data.I()[0]))
+			if (PgpCryptoHelper.IsOneOctetLength(data.ToByteArray()[0]))
 			{
 				ArmoredStream armor = new ArmoredStream();
 				LogInfo("Message is ASCII armored, starting to decode ASCII armor");
 				armor.DecodeLines(data, false);
-				data.Q(armor.GetPayloadBytes(), armor.GetPayloadLength());
+				data.SetContent(armor.GetPayloadBytes(), armor.GetPayloadLength());
 				for (int i = 0; i < armor.HeaderCount(); i++)
 				{
 					string key = armor.HeaderKey(i);
@@ -1843,8 +1843,8 @@ namespace Ixvazo
 					for (int i = 0; i < count; i++)
 					{
 						TextBuffer header = new TextBuffer();
-						header.m(armor.HeaderValue(i));
-						if (header.rS("PGP Command Line") >= 0)
+						header.SetContent(armor.HeaderValue(i));
+						if (header.IndexOfText("PGP Command Line") >= 0)
 						{
 							recursiveDecode = true;
 							LogVerbose("Found special Version header, will recursive decode the message.");
@@ -1855,10 +1855,10 @@ namespace Ixvazo
 			}
 			else if (detachedSignature)
 			{
-				VerifyDetachedSignature(data.I(), data.N());
+				VerifyDetachedSignature(data.ToByteArray(), data.ByteCount());
 			}
 			ObjectList packets = new ObjectList();
-			PacketStream2.ReadPackets(packets, data.I(), data.N());
+			PacketStream2.ReadPackets(packets, data.ToByteArray(), data.ByteCount());
 			LogInfo("Starting to decode packets");
 			LogPackets(packets);
 			ProcessPackets(packets, state == StateListRecipients, state == StateDecrypt || state == StateDecryptAndVerify, state == StateVerify || state == StateDecryptAndVerify);
@@ -2020,10 +2020,10 @@ namespace Ixvazo
 							TextBuffer decompressed = new TextBuffer();
 							LogInfo("Starting to decompress message");
 							((CompressedDataPacket)packet).Decompress(decompressed);
-							PacketStream2.ReadPackets(decompressedPackets, decompressed.I(), decompressed.N());
-							message.m("Decompressed packets: count = ");
-							message.X(decompressedPackets.GetCount());
-							LogVerbose(message.H());
+							PacketStream2.ReadPackets(decompressedPackets, decompressed.ToByteArray(), decompressed.ByteCount());
+							message.SetContent("Decompressed packets: count = ");
+							message.AddInt(decompressedPackets.GetCount());
+							LogVerbose(message.ToText());
 							LogPackets(decompressedPackets);
 							packets.RemoveIndex(i);
 							for (int j = 0; j < decompressedPackets.GetCount(); j++)
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 								{
 									throw new PgpException(ex, 116, "Error writing data.");
 								}
-								fileName.m(literal.GetFileName());
+								fileName.SetContent(literal.GetFileName());
 								LogInfo("Finished outputing message");
 							}
 						}
@@ -2078,13 +2078,13 @@ namespace Ixvazo
 		}
 		private void VerifyWithHashes(SignaturePacket signature, TextBuffer hashIds, ObjectList hashes)
 		{
-			for (int i = 0; i <= hashIds.N(); i++)
+			for (int i = 0; i <= hashIds.ByteCount(); i++)
 			{
-				if (i >= hashIds.N())
+				if (i >= hashIds.ByteCount())
 				{
 					throw new PgpException(119, "Cannot find hash value.");
 				}
-				if (signature.IsNeedingDecode() == (hashIds.rC(i) & 255))
+				if (signature.IsNeedingDecode() == (hashIds.GetCharAt(i) & 255))
 				{
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.UnwrapHashAlgorithm((System.Security.Cryptography.HashAlgorithm)hashes.Get(i));
 					VerifySignature(signature, hash);
@@ -2112,7 +2112,7 @@ namespace Ixvazo
 			PgpCryptoHelper.AppendStringBytes(text, cleartext);
 			try
 			{
-				outputStream.bJ(text.I(), 0, text.N());
+				outputStream.bJ(text.ToByteArray(), 0, text.ByteCount());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -2120,14 +2120,14 @@ namespace Ixvazo
 			}
 			ObjectList packets = new ObjectList();
 			PacketStream2.ReadPackets(packets, data, length);
-			message.m("Packets in clear signature: count = ");
-			message.X(packets.GetCount());
-			LogVerbose(message.H());
+			message.SetContent("Packets in clear signature: count = ");
+			message.AddInt(packets.GetCount());
+			LogVerbose(message.ToText());
 			LogPackets(packets);
 			TextBuffer canonical = new TextBuffer();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			PgpCryptoHelper.DearmorBuffer(text, canonical);
-			literal.ReadChunk(canonical.I(), canonical.N());
+			literal.ReadChunk(canonical.ToByteArray(), canonical.ByteCount());
 			literal.SetFormat(116);
 			for (int i = 0; i < packets.GetCount(); i++)
 			{
@@ -2148,9 +2148,9 @@ namespace Ixvazo
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.B();
+					keyId.ClearContent();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
-					OnRecipientInfo(keyId.H(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
+					OnRecipientInfo(keyId.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
 				}
 			}
 			if (listRecipientsOnly)
@@ -2160,21 +2160,21 @@ namespace Ixvazo
 			TextBuffer sessionKey = new TextBuffer();
 			byte algorithm = 0;
 			int index = start;
-			while (sessionKey.N() <= 0 && index < end)
+			while (sessionKey.ByteCount() <= 0 && index < end)
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.B();
+					keyId.ClearContent();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.H(), false);
+					key = FindDecryptionKey(keyId.ToText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.Q(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
 						algorithm = sessionPacket.MarkNeedsDecode();
 					}
 				}
@@ -2187,47 +2187,47 @@ namespace Ixvazo
 				index++;
 			}
 			TextBuffer message = new TextBuffer();
-			message.m("Symmetric algorithm is: ");
-			message.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-			LogInfo(message.H());
+			message.SetContent("Symmetric algorithm is: ");
+			message.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
+			LogInfo(message.ToText());
 			index = start;
-			while (sessionKey.N() <= 0 && index < end)
+			while (sessionKey.ByteCount() <= 0 && index < end)
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.B();
+					keyId.ClearContent();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.H(), true);
+					key = FindDecryptionKey(keyId.ToText(), true);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.Q(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
 					}
 				}
 				index++;
 			}
-			if (sessionKey.N() <= 0)
+			if (sessionKey.ByteCount() <= 0)
 			{
 				throw new PgpException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("Unsupported symmetric algorithm: ");
-				error.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-				error.r(".");
-				throw new PgpException(125, error.H());
+				error.SetContent("Unsupported symmetric algorithm: ");
+				error.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
+				error.Add(".");
+				throw new PgpException(125, error.ToText());
 			}
 			LogVerbose("Decrypted packets:");
 			TextBuffer decrypted = new TextBuffer();
 			for (int i = start; i < end; i++)
 			{
 				Packet packet = (Packet)packets.Get(i);
-				decrypted.B();
+				decrypted.ClearContent();
 				if (packet.GetTag() == 9)
 				{
 					if (requireIntegrityProtected)
@@ -2235,17 +2235,17 @@ namespace Ixvazo
 						throw new PgpException(146, "Found data that is not encrypted with Symmetrically Encrypted Integrity Protected Data packet.");
 					}
 					EncryptedDataPacket dataPacket = (EncryptedDataPacket)packet;
-					dataPacket.DecryptInto(sessionKey.I(), sessionKey.N(), algorithm, decrypted);
+					dataPacket.DecryptInto(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm, decrypted);
 				}
 				else if (packet.GetTag() == 18)
 				{
 					IntegrityProtectedDataPacket protectedPacket = (IntegrityProtectedDataPacket)packet;
-					protectedPacket.DecryptInto(sessionKey.I(), sessionKey.N(), (int)algorithm, decrypted);
+					protectedPacket.DecryptInto(sessionKey.ToByteArray(), sessionKey.ByteCount(), (int)algorithm, decrypted);
 					protectedPacket.VerifyIntegrity();
 				}
-				if (decrypted.N() > 0)
+				if (decrypted.ByteCount() > 0)
 				{
-					PacketStream2.ReadPackets(output, decrypted.I(), decrypted.N());
+					PacketStream2.ReadPackets(output, decrypted.ToByteArray(), decrypted.ByteCount());
 				}
 			}
 			messageDecrypted = true;
@@ -2283,9 +2283,9 @@ namespace Ixvazo
 			CompressedDataPacket compressedPacket = new CompressedDataPacket();
 			if (encrypt)
 			{
-				message.m("Starting to encrypt, encryption algorithm is ");
-				message.r(IsWindowsPlatform());
-				LogInfo(message.H());
+				message.SetContent("Starting to encrypt, encryption algorithm is ");
+				message.Add(IsWindowsPlatform());
+				LogInfo(message.ToText());
 				if (useIntegrityProtection)
 				{
 					protectedPacket.SetOutputSink(writer);
@@ -2301,9 +2301,9 @@ namespace Ixvazo
 			}
 			if (compress)
 			{
-				message.m("Starting to compress, compression algorithm is ");
-				message.r(GetCompressionAlgorithm());
-				LogInfo(message.H());
+				message.SetContent("Starting to compress, compression algorithm is ");
+				message.Add(GetCompressionAlgorithm());
+				LogInfo(message.ToText());
 				compressedPacket.SetOutputSink(writer);
 				compressedPacket.EnsureAvailable(compressionLevel);
 				compressedPacket.SetAlgorithm(PgpCryptoHelper.ParseCompressionAlgorithm(GetCompressionAlgorithm()));
@@ -2314,17 +2314,17 @@ namespace Ixvazo
 			System.Security.Cryptography.HashAlgorithm hashAlgorithm = null;
 			if (sign)
 			{
-				message.m("Starting one pass signature, signing algorithm is ");
-				message.r(GetSigningHashAlgorithm());
-				LogInfo(message.H());
+				message.SetContent("Starting one pass signature, signing algorithm is ");
+				message.Add(GetSigningHashAlgorithm());
+				LogInfo(message.ToText());
 				byte hashId = PgpCryptoHelper.ParseHashAlgorithmId(GetSigningHashAlgorithm());
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 				{
 					TextBuffer error = new TextBuffer();
-					error.m("Unsupported signing algorithm: ");
-					error.r(GetSigningHashAlgorithm());
-					error.r(".");
-					throw new PgpException(126, error.H());
+					error.SetContent("Unsupported signing algorithm: ");
+					error.Add(GetSigningHashAlgorithm());
+					error.Add(".");
+					throw new PgpException(126, error.ToText());
 				}
 				TextBuffer encoded = new TextBuffer();
 				ObjectList onePassPackets = new ObjectList();
@@ -2332,18 +2332,18 @@ namespace Ixvazo
 				CreateSignaturePackets(hashAlgorithm, keys, onePassPackets, true, false);
 				LogPackets(onePassPackets);
 				PacketStream2.WritePackets(onePassPackets, encoded);
-				writer.Write(encoded.I(), encoded.N());
+				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
 			}
 			LogInfo("Starting to write PGPLiteralDataPacket");
 			LiteralDataPacket literal = new LiteralDataPacket();
-			if (fileName.N() > 0)
+			if (fileName.ByteCount() > 0)
 			{
-				literal.SetFileName(fileName.H());
+				literal.SetFileName(fileName.ToText());
 			}
-			else if (inputFile.N() > 0)
+			else if (inputFile.ByteCount() > 0)
 			{
-				PgpCryptoHelper.AppendFileName(inputFile.H(), fileName);
-				literal.SetFileName(fileName.H());
+				PgpCryptoHelper.AppendFileName(inputFile.ToText(), fileName);
+				literal.SetFileName(fileName.ToText());
 			}
 			literal.SetOutputSink(writer);
 			LogPacket(literal);
@@ -2391,15 +2391,15 @@ namespace Ixvazo
 			LogInfo("Finished writing PGPLiteralDataPacket");
 			if (sign)
 			{
-				message.m("Starting signing, signing algorithm is ");
-				message.r(GetSigningHashAlgorithm());
-				LogInfo(message.H());
+				message.SetContent("Starting signing, signing algorithm is ");
+				message.Add(GetSigningHashAlgorithm());
+				LogInfo(message.ToText());
 				TextBuffer encoded = new TextBuffer();
 				ObjectList signatures = new ObjectList();
 				CreateSignaturePackets(hashAlgorithm, keys, signatures, false, true);
 				LogPackets(signatures);
 				PacketStream2.WritePackets(signatures, encoded);
-				writer.Write(encoded.I(), encoded.N());
+				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
 				LogInfo("Finished signing");
 			}
 			writer.Close(true);
@@ -2420,10 +2420,10 @@ namespace Ixvazo
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 				{
 					TextBuffer error = new TextBuffer();
-					error.m("Unsupported symmetric algorithm: ");
-					error.r(IsWindowsPlatform());
-					error.r(".");
-					throw new PgpException(125, error.H());
+					error.SetContent("Unsupported symmetric algorithm: ");
+					error.Add(IsWindowsPlatform());
+					error.Add(".");
+					throw new PgpException(125, error.ToText());
 				}
 				TextBuffer sessionKey = new TextBuffer();
 				ObjectList packets = new ObjectList();
@@ -2431,14 +2431,14 @@ namespace Ixvazo
 				LogPackets(packets);
 				TextBuffer encoded = new TextBuffer();
 				PacketStream2.WritePackets(packets, encoded);
-				writer.Write(encoded.I(), encoded.N());
+				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
 				if (useIntegrityProtection)
 				{
-					((IntegrityProtectedDataPacket)cipher).InitEncryption(sessionKey.I(), sessionKey.N(), algorithm);
+					((IntegrityProtectedDataPacket)cipher).InitEncryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
 				}
 				else
 				{
-					((EncryptedDataPacket)cipher).InitEncryption(sessionKey.I(), sessionKey.N(), algorithm);
+					((EncryptedDataPacket)cipher).InitEncryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
 				}
 			}
 		}
@@ -2448,10 +2448,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("Unsupported signing algorithm: ");
-				error.r(GetSigningHashAlgorithm());
-				error.r(".");
-				throw new PgpException(126, error.H());
+				error.SetContent("Unsupported signing algorithm: ");
+				error.Add(GetSigningHashAlgorithm());
+				error.Add(".");
+				throw new PgpException(126, error.ToText());
 			}
 			ArmoredStream armor = new ArmoredStream();
 			CopyHeaders(armor);
@@ -2486,11 +2486,11 @@ namespace Ixvazo
 					armor.WriteBytes(buffer, read, true);
 					try
 					{
-						canonical.B();
-						lines.B();
+						canonical.ClearContent();
+						lines.ClearContent();
 						PgpCryptoHelper.AppendWithCrLf(buffer, read, lines);
-						PgpCryptoHelper.DearmorLines(lines.I(), lines.N(), false, canonical, pending);
-						PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, canonical.I(), canonical.N());
+						PgpCryptoHelper.DearmorLines(lines.ToByteArray(), lines.ByteCount(), false, canonical, pending);
+						PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, canonical.ToByteArray(), canonical.ByteCount());
 					}
 					catch (CryptoException2 ex)
 					{
@@ -2500,14 +2500,14 @@ namespace Ixvazo
 				else
 				{
 					TextBuffer tail = new TextBuffer();
-					lines.B();
-					PgpCryptoHelper.AppendWithCrLf(pending.I(), pending.N(), lines);
+					lines.ClearContent();
+					PgpCryptoHelper.AppendWithCrLf(pending.ToByteArray(), pending.ByteCount(), lines);
 					PgpCryptoHelper.DearmorBuffer(lines, tail);
-					if (tail.N() > 0)
+					if (tail.ByteCount() > 0)
 					{
 						try
 						{
-							PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, tail.I(), tail.N());
+							PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, tail.ToByteArray(), tail.ByteCount());
 						}
 						catch (CryptoException2 ex)
 						{
@@ -2524,16 +2524,16 @@ namespace Ixvazo
 			}
 			LogInfo("Finished writing message");
 			TextBuffer message = new TextBuffer();
-			message.m("Starting signing, signing algorithm is ");
-			message.r(GetSigningHashAlgorithm());
-			LogInfo(message.H());
+			message.SetContent("Starting signing, signing algorithm is ");
+			message.Add(GetSigningHashAlgorithm());
+			LogInfo(message.ToText());
 			ObjectList keys = signingKeys;
 			ObjectList signatures = new ObjectList();
 			CreateSignaturePackets(hashAlgorithm, keys, signatures, false, true);
 			LogInfo("Finished signing");
 			TextBuffer encoded = new TextBuffer();
 			PacketStream2.WritePackets(signatures, encoded);
-			armor.Write(encoded.I(), encoded.N());
+			armor.Write(encoded.ToByteArray(), encoded.ByteCount());
 			armor.Close(true);
 		}
 		private void CreateSignaturePackets(System.Security.Cryptography.HashAlgorithm hash, ObjectList keys, ObjectList output, bool onePass, bool signatures)
@@ -2610,28 +2610,28 @@ namespace Ixvazo
 				TextBuffer data = new TextBuffer();
 				LogInfo("Starting to build PGPLiteralDataPacket");
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.N() <= 0)
+				if (!allowEmptyInput && data.ByteCount() <= 0)
 				{
 					throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 				}
-				if (fileName.N() > 0)
+				if (fileName.ByteCount() > 0)
 				{
-					literal.SetFileName(fileName.H());
+					literal.SetFileName(fileName.ToText());
 				}
-				else if (inputFile.N() > 0)
+				else if (inputFile.ByteCount() > 0)
 				{
-					PgpCryptoHelper.AppendFileName(inputFile.H(), fileName);
-					literal.SetFileName(fileName.H());
+					PgpCryptoHelper.AppendFileName(inputFile.ToText(), fileName);
+					literal.SetFileName(fileName.ToText());
 				}
-				literal.ReadChunk(data.I(), data.N());
+				literal.ReadChunk(data.ToByteArray(), data.ByteCount());
 				LogPacket(literal);
 				LogInfo("Finished building PGPLiteralDataPacket");
 				TextBuffer message = new TextBuffer();
 				if (sign)
 				{
-					message.m("Starting signing, signing algorithm is ");
-					message.r(GetSigningHashAlgorithm());
-					LogInfo(message.H());
+					message.SetContent("Starting signing, signing algorithm is ");
+					message.Add(GetSigningHashAlgorithm());
+					LogInfo(message.ToText());
 					packets.Clear();
 					SignLiteral(literal, packets);
 					LogPackets(packets);
@@ -2643,15 +2643,15 @@ namespace Ixvazo
 				}
 				if (compress)
 				{
-					message.m("Starting to compress, compression algorithm is ");
-					message.r(GetCompressionAlgorithm());
-					LogInfo(message.H());
+					message.SetContent("Starting to compress, compression algorithm is ");
+					message.Add(GetCompressionAlgorithm());
+					LogInfo(message.ToText());
 					CompressedDataPacket compressedPacket = new CompressedDataPacket();
 					TextBuffer encoded = new TextBuffer();
 					compressedPacket.EnsureAvailable(compressionLevel);
 					compressedPacket.SetAlgorithm(PgpCryptoHelper.ParseCompressionAlgorithm(GetCompressionAlgorithm()));
 					PacketStream2.WritePackets(packets, encoded);
-					compressedPacket.Compress(encoded.I(), encoded.N());
+					compressedPacket.Compress(encoded.ToByteArray(), encoded.ByteCount());
 					packets.Clear();
 					packets.Add((object)compressedPacket);
 					LogPackets(packets);
@@ -2659,9 +2659,9 @@ namespace Ixvazo
 				}
 				if (encrypt)
 				{
-					message.m("Starting to encrypt, encryption algorithm is ");
-					message.r(IsWindowsPlatform());
-					LogInfo(message.H());
+					message.SetContent("Starting to encrypt, encryption algorithm is ");
+					message.Add(IsWindowsPlatform());
+					LogInfo(message.ToText());
 					EncryptPackets(packets);
 					LogPackets(packets);
 					LogInfo("Finished encrypting data");
@@ -2678,20 +2678,20 @@ namespace Ixvazo
 				CopyHeaders(armor);
 				armor.SetWrapHeaders(splitHeaders);
 				armor.SetKind(detached ? 5 : 0);
-				armor.SetPayload(output.I(), output.N());
-				output.B();
+				armor.SetPayload(output.ToByteArray(), output.ByteCount());
+				output.ClearContent();
 				armor.WriteBlock(output);
 			}
 			try
 			{
-				outputStream.bJ(output.I(), 0, output.N());
+				outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
 			}
 			catch (System.IO.IOException ex)
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("An I/O exception has occurred: ");
-				error.r(PgpException.w((System.Exception)ex));
-				throw new PgpException(116, error.H());
+				error.SetContent("An I/O exception has occurred: ");
+				error.Add(PgpException.w((System.Exception)ex));
+				throw new PgpException(116, error.ToText());
 			}
 			LogInfo("Finished writing output");
 		}
@@ -2717,10 +2717,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("Unsupported signing algorithm: ");
-				error.r(GetSigningHashAlgorithm());
-				error.r(".");
-				throw new PgpException(126, error.H());
+				error.SetContent("Unsupported signing algorithm: ");
+				error.Add(GetSigningHashAlgorithm());
+				error.Add(".");
+				throw new PgpException(126, error.ToText());
 			}
 			ObjectList keys = signingKeys;
 			int count = 0;
@@ -2731,14 +2731,14 @@ namespace Ixvazo
 				if (((PgpKeyManager)keys.Get(i)).HasSecretKey())
 				{
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)hashId);
-					enabled.Z((byte)1);
+					enabled.AddByte((byte)1);
 					hashes.Add((object)hash);
 					count++;
 				}
 				else
 				{
 					hashes.Add((object)null);
-					enabled.Z((byte)0);
+					enabled.AddByte((byte)0);
 				}
 			}
 			if (count == 0)
@@ -2758,7 +2758,7 @@ namespace Ixvazo
 					}
 					for (int i = 0; i < hashes.GetCount(); i++)
 					{
-						if (enabled.rC(i) != 0 && hashes.Get(i) != null)
+						if (enabled.GetCharAt(i) != 0 && hashes.Get(i) != null)
 						{
 							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), buffer, 0, read);
 						}
@@ -2798,13 +2798,13 @@ namespace Ixvazo
 			TextBuffer lines = new TextBuffer();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			ReadAll(inputStream, data);
-			PgpCryptoHelper.AppendWithCrLf(data.I(), data.N(), lines);
+			PgpCryptoHelper.AppendWithCrLf(data.ToByteArray(), data.ByteCount(), lines);
 			PgpCryptoHelper.DearmorBuffer(lines, canonical);
-			if (!allowEmptyInput && canonical.N() <= 0)
+			if (!allowEmptyInput && canonical.ByteCount() <= 0)
 			{
 				throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 			}
-			literal.ReadChunk(canonical.I(), canonical.N());
+			literal.ReadChunk(canonical.ToByteArray(), canonical.ByteCount());
 			literal.SetFormat(116);
 			ObjectList signatures = new ObjectList();
 			ObjectList packets = new ObjectList();
@@ -2822,23 +2822,23 @@ namespace Ixvazo
 			TextBuffer output = new TextBuffer();
 			CopyHeaders(armor);
 			armor.SetKind(6);
-			PgpCryptoHelper.AppendEncodedBytes(cleartext, data.I(), 0, data.N());
-			armor.SetCleartext(cleartext.H());
+			PgpCryptoHelper.AppendEncodedBytes(cleartext, data.ToByteArray(), 0, data.ByteCount());
+			armor.SetCleartext(cleartext.ToText());
 			armor.SetHashes(GetSigningHashAlgorithm());
-			lines.B();
+			lines.ClearContent();
 			PacketStream2.WritePackets(signatures, lines);
-			armor.SetPayload(lines.I(), lines.N());
+			armor.SetPayload(lines.ToByteArray(), lines.ByteCount());
 			armor.WriteBlock(output);
 			try
 			{
-				outputStream.bJ(output.I(), 0, output.N());
+				outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
 			}
 			catch (System.IO.IOException ex)
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("An I/O exception has occurred: ");
-				error.r(PgpException.w((System.Exception)ex));
-				throw new PgpException(ex, 116, error.H());
+				error.SetContent("An I/O exception has occurred: ");
+				error.Add(PgpException.w((System.Exception)ex));
+				throw new PgpException(ex, 116, error.ToText());
 			}
 		}
 		private void SignLiteral(LiteralDataPacket literal, ObjectList output)
@@ -2847,10 +2847,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.m("Unsupported signing algorithm: ");
-				error.r(GetSigningHashAlgorithm());
-				error.r(".");
-				throw new PgpException(126, error.H());
+				error.SetContent("Unsupported signing algorithm: ");
+				error.Add(GetSigningHashAlgorithm());
+				error.Add(".");
+				throw new PgpException(126, error.ToText());
 			}
 			ObjectList keys = signingKeys;
 			int count = 0;
@@ -2904,10 +2904,10 @@ namespace Ixvazo
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 				{
 					TextBuffer error = new TextBuffer();
-					error.m("Unsupported symmetric algorithm: ");
-					error.r(IsWindowsPlatform());
-					error.r(".");
-					throw new PgpException(125, error.H());
+					error.SetContent("Unsupported symmetric algorithm: ");
+					error.Add(IsWindowsPlatform());
+					error.Add(".");
+					throw new PgpException(125, error.ToText());
 				}
 				TextBuffer plain = new TextBuffer();
 				PacketStream2.WritePackets(packets, plain);
@@ -2917,13 +2917,13 @@ namespace Ixvazo
 				if (useIntegrityProtection)
 				{
 					IntegrityProtectedDataPacket protectedPacket = new IntegrityProtectedDataPacket();
-					protectedPacket.EncryptAndAppend(sessionKey.I(), sessionKey.N(), algorithm, plain.I(), plain.N());
+					protectedPacket.EncryptAndAppend(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm, plain.ToByteArray(), plain.ByteCount());
 					packets.Add((object)protectedPacket);
 				}
 				else
 				{
 					EncryptedDataPacket encryptedPacket = new EncryptedDataPacket();
-					encryptedPacket.EncryptAndAppend(sessionKey.I(), sessionKey.N(), (int)algorithm, plain.I(), plain.N());
+					encryptedPacket.EncryptAndAppend(sessionKey.ToByteArray(), sessionKey.ByteCount(), (int)algorithm, plain.ToByteArray(), plain.ByteCount());
 					packets.Add((object)encryptedPacket);
 				}
 			}
@@ -2940,7 +2940,7 @@ namespace Ixvazo
 				return;
 			}
 			int keyLength = PgpCryptoHelper.GetSymmetricKeySizeBits(algorithm) / 8;
-			sessionKey.B();
+			sessionKey.ClearContent();
 			PgpCryptoHelper.AppendFingerprintAlgorithm(sessionKey, keyLength);
 			ObjectList keys = recipientKeys;
 			int count = 0;
@@ -2952,7 +2952,7 @@ namespace Ixvazo
 					count++;
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = new PublicKeyEncryptedSessionKeyPacket();
 					sessionPacket.SetSymmetricAlgorithm(algorithm);
-					sessionPacket.SetSessionKey(sessionKey.I(), sessionKey.N());
+					sessionPacket.SetSessionKey(sessionKey.ToByteArray(), sessionKey.ByteCount());
 					key.EncryptWithInfo(sessionPacket, keySelectionMethod);
 					output.Add((object)sessionPacket);
 				}
@@ -2977,8 +2977,8 @@ namespace Ixvazo
 			for (int i = 0; i < keys.GetCount(); i++)
 			{
 				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
-				userId.m(key.GetDefaultUserId());
-				if (userId.rr("*"))
+				userId.SetContent(key.GetDefaultUserId());
+				if (userId.EqualTo("*"))
 				{
 					key = key.FindUserIdKey(keyId);
 					if (key != null && key.GetPublicKeyRing() != null)
@@ -3008,8 +3008,8 @@ namespace Ixvazo
 			for (int i = 0; i < keys.GetCount(); i++)
 			{
 				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
-				userId.m(key.GetDefaultUserId());
-				if (userId.rr("*"))
+				userId.SetContent(key.GetDefaultUserId());
+				if (userId.EqualTo("*"))
 				{
 					key = key.FindUserIdKey(keyId);
 					if (key != null && key.HasSecretKey())
@@ -3047,7 +3047,7 @@ namespace Ixvazo
 			{
 				TextBuffer text = new TextBuffer();
 				Packet.WritePackets(text, packets, logLevel >= 3);
-				NotifyMessage(text.H());
+				NotifyMessage(text.ToText());
 			}
 		}
 		private void LogPacket(Packet packet)
@@ -3111,8 +3111,8 @@ namespace Ixvazo
 			bool[] done = new bool[] { readFinished };
 			int percent = UpdateProgress(0L);
 			NotifyProgress(processedBytes, percent, 1, done);
-			target.rY(inputMessage);
-			inputMessage.B();
+			target.SetContent(inputMessage);
+			inputMessage.ClearContent();
 		}
 		public void ReportWriteProgress(TextBuffer data)
 		{
@@ -3120,12 +3120,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(508, "WriteToProgressEvent is false, should not happen");
 			}
-			outputMessage.E(data.I(), data.N());
-			bool[] done = new bool[] { data.N() <= 0 };
+			outputMessage.AddBytes(data.ToByteArray(), data.ByteCount());
+			bool[] done = new bool[] { data.ByteCount() <= 0 };
 			int percent = UpdateProgress(0L);
-			if (ThrottleProgress((long)outputMessage.N(), processedBytes, percent, 2, done))
+			if (ThrottleProgress((long)outputMessage.ByteCount(), processedBytes, percent, 2, done))
 			{
-				outputMessage.B();
+				outputMessage.ClearContent();
 			}
 		}
 		private static void ReadAll(ByteStream2 source, TextBuffer target)
@@ -3136,7 +3136,7 @@ namespace Ixvazo
 			{
 				while ((read = source.qk(buffer)) > 0)
 				{
-					target.E(buffer, read);
+					target.AddBytes(buffer, read);
 				}
 			}
 			catch (System.IO.IOException ex)
@@ -3149,79 +3149,79 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.m("Trying passphrase for key(");
-			message.r(userId);
-			message.r(", id=");
-			message.r(keyId);
-			message.r(")");
-			LogVerbose(message.H());
-			id.m(keyId);
+			message.SetContent("Trying passphrase for key(");
+			message.Add(userId);
+			message.Add(", id=");
+			message.Add(keyId);
+			message.Add(")");
+			LogVerbose(message.ToText());
+			id.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			RequestPassphrase(userId, id.H(), passphrases);
+			RequestPassphrase(userId, id.ToText(), passphrases);
 		}
 		public void OnRecipientInfo(string keyId, string publicKeyAlgorithm)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.m("Found recipient info. Key id is \"");
-			message.r(keyId);
-			message.r("\", public key algorithm is \"");
-			message.r(publicKeyAlgorithm);
-			message.r("\"");
-			LogVerbose(message.H());
-			id.m(keyId);
+			message.SetContent("Found recipient info. Key id is \"");
+			message.Add(keyId);
+			message.Add("\", public key algorithm is \"");
+			message.Add(publicKeyAlgorithm);
+			message.Add("\"");
+			LogVerbose(message.ToText());
+			id.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnRecipientKey(id.H(), publicKeyAlgorithm);
+			OnRecipientKey(id.ToText(), publicKeyAlgorithm);
 		}
 		public void OnSignatureInfo(string keyId, string hashAlgorithm, string publicKeyAlgorithm)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.m("Found signature info. Key id is \"");
-			message.r(keyId);
-			message.r("\", signing algorithm is \"");
-			message.r(hashAlgorithm);
-			message.r("\", public key algorithm is \"");
-			message.r(publicKeyAlgorithm);
-			message.r("\"");
-			LogVerbose(message.H());
-			id.m(keyId);
+			message.SetContent("Found signature info. Key id is \"");
+			message.Add(keyId);
+			message.Add("\", signing algorithm is \"");
+			message.Add(hashAlgorithm);
+			message.Add("\", public key algorithm is \"");
+			message.Add(publicKeyAlgorithm);
+			message.Add("\"");
+			LogVerbose(message.ToText());
+			id.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnSignatureKey(id.H(), hashAlgorithm, publicKeyAlgorithm);
+			OnSignatureKey(id.ToText(), hashAlgorithm, publicKeyAlgorithm);
 		}
 		public void OnSignatureResult(string keyId, int result)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.m("The signature of key(id=");
-			message.r(keyId);
-			message.r(") ");
+			message.SetContent("The signature of key(id=");
+			message.Add(keyId);
+			message.Add(") ");
 			switch (result)
 			{
 				case SignatureValid:
-					message.r("verification succeeded");
+					message.Add("verification succeeded");
 					signatureVerified = true;
 					break;
 				case SignatureInvalid:
-					message.r("verification failed");
+					message.Add("verification failed");
 					break;
 				case SignatureKeyNotFound:
-					message.r("required key could not be found");
+					message.Add("required key could not be found");
 					break;
 			}
-			LogVerbose(message.H());
-			id.m(keyId);
+			LogVerbose(message.ToText());
+			id.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnSignatureStatus(id.H(), result);
+			OnSignatureStatus(id.ToText(), result);
 		}
 		public void OnError(int code, string description)
 		{
 			TextBuffer message = new TextBuffer();
-			message.m("Error[");
-			message.X(code);
-			message.r("]: ");
-			message.r(description);
-			LogInfo(message.H());
+			message.SetContent("Error[");
+			message.AddInt(code);
+			message.Add("]: ");
+			message.Add(description);
+			LogInfo(message.ToText());
 			WriteTokenCode(code, description);
 		}
 		private bool ThrottleProgress(long count, long processed, int percent, int kind, bool[] done)

@@ -79,11 +79,11 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
   }
 
   public string GetSignatureText() {
-    fingerprintBuffer.B();
+    fingerprintBuffer.ClearContent();
     TextBuffer c = new TextBuffer();
-    c.O(signature.GetRevocationKeyFingerprint());
-    PgpCryptoHelper.AppendHexEncoded(c.I(), c.N(), fingerprintBuffer);
-    return fingerprintBuffer.H();
+    c.SetContent(signature.GetRevocationKeyFingerprint());
+    PgpCryptoHelper.AppendHexEncoded(c.ToByteArray(), c.ByteCount(), fingerprintBuffer);
+    return fingerprintBuffer.ToText();
   }
 
   public int GetState() {
@@ -95,9 +95,9 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
   }
 
   public string GetHex() {
-    keyIdBuffer.B();
+    keyIdBuffer.ClearContent();
     PgpCryptoHelper.AppendHexEncoded(signature.GetIssuerKeyId(), 8, keyIdBuffer);
-    return keyIdBuffer.H();
+    return keyIdBuffer.ToText();
   }
 
   /// <summary>
@@ -108,7 +108,7 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
   }
 
   public void WriteRevocationData(TextBuffer c) {
-    c.r(signature.GetReasonText());
+    c.Add(signature.GetReasonText());
   }
 
   public bool IsCreatedAfter(long c) {
@@ -125,7 +125,7 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
       c.WriteKeyId(d);
       // Only a revocation issued by c itself is verified; any other issuer sets state 0, and
       // verification may be tried again later.
-      if (d.V(signature.GetIssuerKeyId(), 8)) {
+      if (d.EqualTo(signature.GetIssuerKeyId(), 8)) {
         if (!signature.VerifyPacket(c, key)) {
           throw new PgpException(119, "Revocation signature is not valid!");
         }

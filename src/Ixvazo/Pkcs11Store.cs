@@ -61,24 +61,24 @@ namespace Ixvazo {
                 if (root.GetChildCount() != 14) {
                     throw new PgpException(202, "Invalid PKCS#11 certificate store");
                 }
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyDllPath, ((object)libPath));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySlotId, ((object)root.GetChild(0).ReadInteger()));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySlotDescription, root.GetChild(1).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyManufacturerId, root.GetChild(2).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyHardwareVersion, root.GetChild(3).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyFirmwareVersion, root.GetChild(4).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenLabel, root.GetChild(5).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenManufacturerId, root.GetChild(6).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyTokenModel, root.GetChild(7).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeySerialNumber, root.GetChild(8).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyDllPath, ((object)libPath));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeySlotId, ((object)root.GetChild(0).ReadInteger()));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeySlotDescription, root.GetChild(1).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyManufacturerId, root.GetChild(2).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyHardwareVersion, root.GetChild(3).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyFirmwareVersion, root.GetChild(4).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenLabel, root.GetChild(5).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId, root.GetChild(6).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenModel, root.GetChild(7).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeySerialNumber, root.GetChild(8).ReadRawValue());
                 string pubKeyPem = StringHelper.wq(root.GetChild(9).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPublicKeyPem, ((object)pubKeyPem));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyKeyId, root.GetChild(10).ReadRawValue());
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.wa(root.GetChild(11).ReadRawValue())));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem, ((object)pubKeyPem));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyKeyId, root.GetChild(10).ReadRawValue());
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.wa(root.GetChild(11).ReadRawValue())));
                 // Handles are stored as decimal text and come back as ulong; Serialize writes them out
                 // again through ToString.
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(12).ReadRawValue()))));
-                DictionaryHelper.H(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(13).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(12).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(13).ReadRawValue()))));
                 // A certificate PEM gives both the certificate and its key, while any other PEM is
                 // loaded as a bare public key.
                 if (pubKeyPem.StartsWith("-----BEGIN CERTIFICATE-----", System.StringComparison.Ordinal)) {
@@ -101,23 +101,23 @@ namespace Ixvazo {
         /// type Parse stored, or the casts throw.
         /// </summary>
         public string Serialize(string pwd) {
-            string libPath = (string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyDllPath);
+            string libPath = (string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyDllPath);
             BerCodec root = new BerCodec();
             root.BeginSequence();
-            root.WriteInteger(((int)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySlotId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySlotDescription)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyManufacturerId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyHardwareVersion)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyFirmwareVersion)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenLabel)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyTokenModel)));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeySerialNumber)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
-            root.WriteOctetString(((byte[])DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyKeyId)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyCertName))));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.r(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
+            root.WriteInteger(((int)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySlotId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySlotDescription)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyHardwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyFirmwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenLabel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenModel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySerialNumber)));
+            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
+            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyKeyId)));
+            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyCertName))));
+            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
+            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
             root.EndSequence();
             return libPath + "\n-----BEGIN SECURITY KEY-----\n" +
                 StringHelper.Z(root.GetEncodedBytes()) +

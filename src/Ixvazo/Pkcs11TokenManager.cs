@@ -756,13 +756,13 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					string certName = StringHelper.wq(label);
 					string text = GetKeyPem(id);
 					Hashtable table = new Hashtable();
-					DictionaryHelper.H(table, "PKCS11_PUBLIC_KEY_PEM", text);
-					DictionaryHelper.H(table, "PKCS11_CERT_NAME", certName);
-					DictionaryHelper.H(table, "PKCS11_KEY_ID", id);
+					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_PEM", text);
+					DictionaryHelper.SetValue(table, "PKCS11_CERT_NAME", certName);
+					DictionaryHelper.SetValue(table, "PKCS11_KEY_ID", id);
 					// The private key is found by the same CKA_ID. A handle of 0 means no private
 					// key matched, and GetPrivateKeyHandle rejects that later.
-					DictionaryHelper.H(table, "PKCS11_PRIVATE_KEY_HANDLE", FindKeyHandle(id, true));
-					DictionaryHelper.H(table, "PKCS11_PUBLIC_KEY_HANDLE", publicHandles[k]);
+					DictionaryHelper.SetValue(table, "PKCS11_PRIVATE_KEY_HANDLE", FindKeyHandle(id, true));
+					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_HANDLE", publicHandles[k]);
 					CertificateManager2 key = new CertificateManager2(20, BuildCertificateInfo(table), userPin, "*");
 					keys.Add(key);
 					NotifyKeyFound(id, certName, StringHelper.wZ(text), "PublicKey", keyType, keys.Count - 1);
@@ -834,8 +834,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	/// </summary>
 	public string BuildCertificateInfo(Hashtable f)
 	{
-		DictionaryHelper.H(f, "PKCS11_DLL_PATH", dllPath);
-		DictionaryHelper.H(f, "PKCS11_SLOT_ID", (int)slotId);
+		DictionaryHelper.SetValue(f, "PKCS11_DLL_PATH", dllPath);
+		DictionaryHelper.SetValue(f, "PKCS11_SLOT_ID", (int)slotId);
 		IntPtr slotInfoPtr = IntPtr.Zero;
 		try
 		{
@@ -851,16 +851,16 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			catch (Exception)
 			{
 			}
-			DictionaryHelper.H(f, "PKCS11_SLOT_DESC", slotInfo.slotDescription);
-			DictionaryHelper.H(f, "PKCS11_MANUFACTURER_ID", slotInfo.slotManufacturerId);
+			DictionaryHelper.SetValue(f, "PKCS11_SLOT_DESC", slotInfo.slotDescription);
+			DictionaryHelper.SetValue(f, "PKCS11_MANUFACTURER_ID", slotInfo.slotManufacturerId);
 			// Version structs hold single-byte arrays, so each version is stored as 2 bytes:
 			// major, then minor.
-			DictionaryHelper.H(f, "PKCS11_HARDWARE_VERSION", new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] });
-			DictionaryHelper.H(f, "PKCS11_FIRMWARE_VERSION", new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] });
-			DictionaryHelper.H(f, "PKCS11_TOKEN_LABEL", tokenInfo.label);
-			DictionaryHelper.H(f, "PKCS11_TOKEN_MANUFACTURER_ID", tokenInfo.manufacturerId);
-			DictionaryHelper.H(f, "PKCS11_TOKEN_MODEL", tokenInfo.model);
-			DictionaryHelper.H(f, "PKCS11_SERIAL_NUMBER", tokenInfo.serialNumber);
+			DictionaryHelper.SetValue(f, "PKCS11_HARDWARE_VERSION", new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] });
+			DictionaryHelper.SetValue(f, "PKCS11_FIRMWARE_VERSION", new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] });
+			DictionaryHelper.SetValue(f, "PKCS11_TOKEN_LABEL", tokenInfo.label);
+			DictionaryHelper.SetValue(f, "PKCS11_TOKEN_MANUFACTURER_ID", tokenInfo.manufacturerId);
+			DictionaryHelper.SetValue(f, "PKCS11_TOKEN_MODEL", tokenInfo.model);
+			DictionaryHelper.SetValue(f, "PKCS11_SERIAL_NUMBER", tokenInfo.serialNumber);
 		}
 		finally
 		{
@@ -884,8 +884,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		IntPtr slotInfoPtr = IntPtr.Zero;
 		try
 		{
-			SetDllPath((string)DictionaryHelper.r(f, "PKCS11_DLL_PATH"));
-			IntToString((int)DictionaryHelper.r(f, "PKCS11_SLOT_ID"));
+			SetDllPath((string)DictionaryHelper.GetValue(f, "PKCS11_DLL_PATH"));
+			IntToString((int)DictionaryHelper.GetValue(f, "PKCS11_SLOT_ID"));
 			Login(pin);
 			slotInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SlotInfoStruct)));
 			CheckResult(getSlotInfoFunc(slotId, slotInfoPtr), "C_GetSlotInfo");
@@ -900,16 +900,16 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			{
 			}
 			// Descriptions and IDs are compared as raw fixed-width byte arrays, padding included.
-			if (!StringHelper.DH(slotInfo.slotDescription, (byte[])DictionaryHelper.r(f, "PKCS11_SLOT_DESC")) || !StringHelper.DH(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.r(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.DH(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.r(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.DH(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.r(f, "PKCS11_FIRMWARE_VERSION")))
+			if (!StringHelper.DH(slotInfo.slotDescription, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SLOT_DESC")) || !StringHelper.DH(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.DH(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.DH(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_FIRMWARE_VERSION")))
 			{
 				throw new PgpException(202, "Slot is not consistent");
 			}
-			if (!StringHelper.DH(tokenInfo.label, (byte[])DictionaryHelper.r(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.DH(tokenInfo.manufacturerId, (byte[])DictionaryHelper.r(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.DH(tokenInfo.model, (byte[])DictionaryHelper.r(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.DH(tokenInfo.serialNumber, (byte[])DictionaryHelper.r(f, "PKCS11_SERIAL_NUMBER")))
+			if (!StringHelper.DH(tokenInfo.label, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.DH(tokenInfo.manufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.DH(tokenInfo.model, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.DH(tokenInfo.serialNumber, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SERIAL_NUMBER")))
 			{
 				throw new PgpException(202, "Token is not consistent");
 			}
-			byte[] id = (byte[])DictionaryHelper.r(f, "PKCS11_KEY_ID");
-			string storedPem = (string)DictionaryHelper.r(f, "PKCS11_PUBLIC_KEY_PEM");
+			byte[] id = (byte[])DictionaryHelper.GetValue(f, "PKCS11_KEY_ID");
+			string storedPem = (string)DictionaryHelper.GetValue(f, "PKCS11_PUBLIC_KEY_PEM");
 			string text = GetKeyPem(id);
 			// A different PEM means the same CKA_ID now refers to another key, so the stored
 			// reference is rejected.
@@ -925,8 +925,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			if (handles[0] > 0)
 			{
 				keys.Clear();
-				DictionaryHelper.H(f, "PKCS11_PUBLIC_KEY_HANDLE", handles[0]);
-				DictionaryHelper.H(f, "PKCS11_PRIVATE_KEY_HANDLE", handles[1]);
+				DictionaryHelper.SetValue(f, "PKCS11_PUBLIC_KEY_HANDLE", handles[0]);
+				DictionaryHelper.SetValue(f, "PKCS11_PRIVATE_KEY_HANDLE", handles[1]);
 				CertificateManager2 value = new CertificateManager2(20, BuildCertificateInfo(f), pin, "*");
 				keys.Add(value);
 				selectedKey = 0;
@@ -1559,12 +1559,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			throw new PgpException(202, "Invalid key index");
 		}
 		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
-		ulong value = (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong value = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
 		}
-		value = (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		value = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
@@ -1580,7 +1580,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "Invalid certificate index");
 		}
-		ulong value = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong value = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
@@ -2618,11 +2618,11 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				}
 			}
 			Hashtable hashtable = new Hashtable();
-			DictionaryHelper.H(hashtable, "PKCS11_PUBLIC_KEY_PEM", CertificateEncoding.RsaPublicKeyPem(key));
-			DictionaryHelper.H(hashtable, "PKCS11_CERT_NAME", "");
-			DictionaryHelper.H(hashtable, "PKCS11_KEY_ID", keyId);
-			DictionaryHelper.H(hashtable, "PKCS11_PRIVATE_KEY_HANDLE", (objectClass == 3) ? f : FindKeyHandle(keyId, true));
-			DictionaryHelper.H(hashtable, "PKCS11_PUBLIC_KEY_HANDLE", (objectClass == 2) ? f : FindKeyHandle(keyId, false));
+			DictionaryHelper.SetValue(hashtable, "PKCS11_PUBLIC_KEY_PEM", CertificateEncoding.RsaPublicKeyPem(key));
+			DictionaryHelper.SetValue(hashtable, "PKCS11_CERT_NAME", "");
+			DictionaryHelper.SetValue(hashtable, "PKCS11_KEY_ID", keyId);
+			DictionaryHelper.SetValue(hashtable, "PKCS11_PRIVATE_KEY_HANDLE", (objectClass == 3) ? f : FindKeyHandle(keyId, true));
+			DictionaryHelper.SetValue(hashtable, "PKCS11_PUBLIC_KEY_HANDLE", (objectClass == 2) ? f : FindKeyHandle(keyId, false));
 			return new CertificateManager2(20, BuildCertificateInfo(hashtable), userPin, "*");
 		}
 		// Any other class returns null.
@@ -2670,7 +2670,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No private key is available for the current key");
@@ -2684,7 +2684,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.r(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No public key is available for the current key");
@@ -2703,12 +2703,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
 		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
-		ulong handle = (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle > 0)
 		{
 			return handle;
 		}
-		return (ulong)DictionaryHelper.r(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		return (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 	}
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

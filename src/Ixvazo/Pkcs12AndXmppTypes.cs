@@ -237,7 +237,7 @@ namespace Ixvazo
 
                     // The raw text collected up to the root open tag is handed over and then
                     // cleared, so later text holds only what follows the root.
-                    handler.@as(TakeRawText());
+                    handler.OnStreamStart(TakeRawText());
                 }
 
                 depth++;
@@ -260,11 +260,11 @@ namespace Ixvazo
                         SetLastException(new PgpException(603, t));
                     }
 
-                    handler.aF(TakeRawText());
+                    handler.OnStreamEnd(TakeRawText());
                 }
                 else if (depth == 1)
                 {
-                    handler.aY(TakeRawText());
+                    handler.OnStanza(TakeRawText());
                 }
             }
         }
@@ -897,12 +897,12 @@ namespace Ixvazo
             int result = 0;
             // The open-tag name is always written as given, even when escapeNames is on. A name
             // that needs escaping would then make the open and close tags differ.
-            a('<');
-            r(tagName);
-            a('>');
+            AddChar('<');
+            Add(tagName);
+            AddChar('>');
             if (newLine)
             {
-                r("\r\n");
+                Add("\r\n");
             }
 
             return result;
@@ -911,34 +911,34 @@ namespace Ixvazo
         public int WriteEndTag(string tagName)
         {
             int result = 0;
-            r("</");
+            Add("</");
             if (escapeNames)
             {
-                rh(tagName);
+                AppendXmlAttributeValue(tagName);
             }
             else
             {
-                r(tagName);
+                Add(tagName);
             }
 
-            r(">\r\n");
+            Add(">\r\n");
             return result;
         }
 
         public int WriteEmptyTag(string tagName)
         {
             int result = 0;
-            a('<');
+            AddChar('<');
             if (escapeNames)
             {
-                rh(tagName);
+                AppendXmlAttributeValue(tagName);
             }
             else
             {
-                r(tagName);
+                Add(tagName);
             }
 
-            r(" />\r\n");
+            Add(" />\r\n");
             return result;
         }
 
@@ -952,53 +952,53 @@ namespace Ixvazo
                 return 0;
             }
 
-            a('<');
+            AddChar('<');
             if (escapeNames)
             {
-                rh(tagName);
+                AppendXmlAttributeValue(tagName);
             }
             else
             {
-                r(tagName);
+                Add(tagName);
             }
 
-            a('>');
+            AddChar('>');
             if (escapeNames)
             {
-                rh(tagData);
+                AppendXmlAttributeValue(tagData);
             }
             else
             {
-                r(tagData);
+                Add(tagData);
             }
 
-            r("</");
+            Add("</");
             if (escapeNames)
             {
-                rh(tagName);
+                AppendXmlAttributeValue(tagName);
             }
             else
             {
-                r(tagName);
+                Add(tagName);
             }
 
-            r(">\r\n");
+            Add(">\r\n");
             return result;
         }
 
         public int WriteElement(TextBuffer tagName, string tagData, bool forceWrite)
         {
-            return WriteElement(tagName.H(), tagData, forceWrite);
+            return WriteElement(tagName.ToText(), tagData, forceWrite);
         }
 
         public int WriteElement(TextBuffer tagName, TextBuffer tagData, bool forceWrite)
         {
-            return WriteElement(tagName.H(), tagData.H(), forceWrite);
+            return WriteElement(tagName.ToText(), tagData.ToText(), forceWrite);
         }
 
         public int WriteElement(string tagName, TextBuffer tagData, bool forceWrite)
         {
-            return WriteElement(tagName, tagData.H(), forceWrite);
+            return WriteElement(tagName, tagData.ToText(), forceWrite);
         }
 
         public int WriteElement(string tagName, int tagData, bool forceWrite)
@@ -1018,7 +1018,7 @@ namespace Ixvazo
 
         public int WriteElement(TextBuffer tagName, int tagData, bool forceWrite)
         {
-            return WriteElement(tagName.H(), tagData, forceWrite);
+            return WriteElement(tagName.ToText(), tagData, forceWrite);
         }
 
         public int WriteElement(string tagName, string tagData)

@@ -108,9 +108,9 @@ namespace Ixvazo
                 }
             }
             ByteBuffer2 fvc = new ByteBuffer2();
-            fvc.O(array);
-            fvc.O(array2);
-            byte[] array4 = fvc.r();
+            fvc.AddBytes(array);
+            fvc.AddBytes(array2);
+            byte[] array4 = fvc.CopyContents();
             // Each round yields one digest. For example, 24 bytes with MD5's 16-byte digest take 2
             // rounds.
             int num2 = (int)Math.Ceiling((double)count / (double)num);
@@ -150,8 +150,8 @@ namespace Ixvazo
                 Array.Copy(array5, 0, sourceArray, array7.Length, array5.Length);
             }
             ByteBuffer2 fvc2 = new ByteBuffer2();
-            fvc2.O(sourceArray);
-            return fvc2.V(0, count);
+            fvc2.AddBytes(sourceArray);
+            return fvc2.CopyRange(0, count);
         }
 
         /// <summary>

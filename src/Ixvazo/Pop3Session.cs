@@ -1100,11 +1100,11 @@ internal class Pop3Session : FileTransfer
 			{
 				// When the buffer cannot be decoded with its charset, the other conversion is used
 				// instead of failing.
-				return messageBuffer.U();
+				return messageBuffer.GetText();
 			}
 			catch (PgpException)
 			{
-				return messageBuffer.w();
+				return messageBuffer.ToText();
 			}
 		}
 	}
@@ -1140,7 +1140,7 @@ internal class Pop3Session : FileTransfer
 		{
 			messageBuffer = new ByteBuffer2();
 		}
-		messageBuffer.K(data);
+		messageBuffer.SetContent(data);
 	}
 	
 	/**
@@ -1150,7 +1150,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (messageBuffer != null)
 		{
-			return messageBuffer.r(); 
+			return messageBuffer.CopyContents(); 
 		}
 		return SecurityProvider.EmptyBytes;
 	}
@@ -1297,7 +1297,7 @@ internal class Pop3Session : FileTransfer
 					}
 					if ( messageBuffer !=null && populateMessageText )
 					{
-						messageBuffer.C(data).O( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
+						messageBuffer.Append(data).AddBytes( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
 					}
 				}
 				
@@ -1369,7 +1369,7 @@ internal class Pop3Session : FileTransfer
 						SetCharsetFromContentType(value);
 						if ( messageBuffer !=null )
 						{
-							messageBuffer.X(Configuration.N());
+							messageBuffer.SetCharset(Configuration.N());
 						}
 					}
 				}
@@ -1392,7 +1392,7 @@ internal class Pop3Session : FileTransfer
 							this.ForwardCount(1);
 							
 							receiveState = ReceiveNone;
-							DictionaryHelper.w(SyncLock);
+							DictionaryHelper.NotifyAll(SyncLock);
 							break;
 						}
 					}
@@ -1423,7 +1423,7 @@ internal class Pop3Session : FileTransfer
 				}
 				if ( messageBuffer != null  &&  populateMessageText )
 				{
-					messageBuffer.C(data).O( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
+					messageBuffer.Append(data).AddBytes( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
 				}
 				
 				// Decode the content transfer encoding.
@@ -1448,7 +1448,7 @@ internal class Pop3Session : FileTransfer
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 				break;
 			}
@@ -1465,7 +1465,7 @@ internal class Pop3Session : FileTransfer
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 				break;
 			}

@@ -18,10 +18,10 @@ namespace Ixvazo
 			byte[] algorithms = GetBytes();
 			for (int i = 0; i < IsSubpacket(); i++)
 			{
-				textBuffer.r(", ");
-				textBuffer.r(PgpCryptoHelper.GetHashAlgorithmName(algorithms[i]));
+				textBuffer.Add(", ");
+				textBuffer.Add(PgpCryptoHelper.GetHashAlgorithmName(algorithms[i]));
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

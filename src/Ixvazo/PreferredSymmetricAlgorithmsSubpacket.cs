@@ -18,10 +18,10 @@ namespace Ixvazo
 			byte[] algorithms = GetBytes();
 			for (int i = 0; i < IsSubpacket(); i++)
 			{
-				textBuffer.r(", ");
-				textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithms[i]));
+				textBuffer.Add(", ");
+				textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithms[i]));
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

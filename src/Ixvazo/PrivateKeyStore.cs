@@ -488,7 +488,7 @@ namespace Ixvazo
                 sha512.TransformFinalBlock(passBytes, 0, passBytes.Length);
                 byte[] passHash = CryptoUtilities.GetHashValue(sha512);
                 byte[] countSalt = new byte[salt.Length + 4];
-                DictionaryHelper.r(salt, 0, countSalt, 0, salt.Length);
+                DictionaryHelper.CopyArray(salt, 0, countSalt, 0, salt.Length);
                 int count = 1;
                 while (remaining > 0)
                 {
@@ -864,45 +864,45 @@ namespace Ixvazo
         }
         protected internal string GetNotBefore(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.d.fhu.l.expectedTag, cert.Certificate.d.fhu.l.a), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.l.expectedTag, cert.Certificate.TbsCertificate.fhu.l.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal string GetNotAfter(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.d.fhu.D.expectedTag, cert.Certificate.d.fhu.D.a), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.D.expectedTag, cert.Certificate.TbsCertificate.fhu.D.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal ObjectList GetExtensions(CertificateChoice cert)
         {
-            if (cert.Certificate.d.p.includeHeader)
+            if (cert.Certificate.TbsCertificate.p.includeHeader)
             {
                 ExtensionList extensions = new ExtensionList();
-                extensions.X(cert.Certificate.d.p.content);
+                extensions.X(cert.Certificate.TbsCertificate.p.content);
                 return CertificateEncoding.ToExtensionList(extensions);
             }
             return new ObjectList();
         }
         protected internal string GetIssuerName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.d.a.l);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.a.l);
         }
         protected internal string GetSubjectName(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.d.a.l, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.a.l, true);
         }
         protected internal static string GetSerialNumber(CertificateChoice cert)
         {
-            return CertificateEncoding.PublicKeyPem(cert.Certificate.d.fhw);
+            return CertificateEncoding.PublicKeyPem(cert.Certificate.TbsCertificate.fhw);
         }
         protected internal string GetSignatureName(CertificateChoice cert)
         {
-            return CertificateEncoding.KeyAlgorithmName(cert.Certificate.d.fhw);
+            return CertificateEncoding.KeyAlgorithmName(cert.Certificate.TbsCertificate.fhw);
         }
         protected internal int GetVersionNumber(CertificateChoice cert)
         {
-            return CertificateEncoding.KeySizeBits(cert.Certificate.d.fhw);
+            return CertificateEncoding.KeySizeBits(cert.Certificate.TbsCertificate.fhw);
         }
         protected internal string GetFingerprint(CertificateChoice cert)
         {
-            byte[] serial = cert.Certificate.d.b.content;
+            byte[] serial = cert.Certificate.TbsCertificate.b.content;
             string hex = new BigIntegerValue(1, serial).ru(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             for (int i = hex.Length; i < serial.Length * 2; i++)
             {
@@ -912,19 +912,19 @@ namespace Ixvazo
         }
         protected internal string GetSubjectKeyId(CertificateChoice cert)
         {
-            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.Q.y.Value);
+            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.SignatureAlgorithm.y.Value);
         }
         protected internal static string GetDisplayName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.d.fhv.l);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.fhv.l);
         }
         protected internal static string GetDisplayNameHex(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.d.fhv.l, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.fhv.l, true);
         }
         protected internal string GetCertificateVersion(CertificateChoice cert)
         {
-            switch (((VersionNumber)cert.Certificate.d.l.a).x)
+            switch (((VersionNumber)cert.Certificate.TbsCertificate.l.a).x)
             {
                 case 0:
                     {
@@ -981,7 +981,7 @@ namespace Ixvazo
         {
             if (cert != null)
             {
-                return CertificateEncoding.ToAsymmetricKeyParameter(cert.Certificate.d.fhw);
+                return CertificateEncoding.ToAsymmetricKeyParameter(cert.Certificate.TbsCertificate.fhw);
             }
             return null;
         }
@@ -1051,7 +1051,7 @@ namespace Ixvazo
             {
                 if (this.storeType == 20)
                 {
-                    return (ulong)DictionaryHelper.r(this.attributes, "PKCS11_PRIVATE_KEY_HANDLE") != 0UL;
+                    return (ulong)DictionaryHelper.GetValue(this.attributes, "PKCS11_PRIVATE_KEY_HANDLE") != 0UL;
                 }
                 return this.privateKey != null && this.privateKey.GetPrivateKey() != null;
             }

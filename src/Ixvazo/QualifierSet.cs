@@ -23,9 +23,9 @@ namespace Ixvazo
 
 		public QualifierSet(string first, string second, string third)
 		{
-			firstQualifier.m(first);
-			this.secondQualifier.m(second);
-			thirdQualifier.m(third);
+			firstQualifier.SetContent(first);
+			this.secondQualifier.SetContent(second);
+			thirdQualifier.SetContent(third);
 		}
 
 		/// <summary>
@@ -33,51 +33,51 @@ namespace Ixvazo
 		/// </summary>
 		public void ResetQualifiers()
 		{
-			firstQualifier.B();
-			this.secondQualifier.B();
-			thirdQualifier.B();
-			fourthQualifier.B();
+			firstQualifier.ClearContent();
+			this.secondQualifier.ClearContent();
+			thirdQualifier.ClearContent();
+			fourthQualifier.ClearContent();
 		}
 
 
 		public string GetFirstQualifier()
 		{
-			return firstQualifier.H();
+			return firstQualifier.ToText();
 		}
 
 		public string GetSecondQualifier()
 		{
-			return this.secondQualifier.H();
+			return this.secondQualifier.ToText();
 		}
 
 		public string GetThirdQualifier()
 		{
-			return thirdQualifier.H();
+			return thirdQualifier.ToText();
 		}
 
 		public string GetFourthQualifier()
 		{
-			return fourthQualifier.H();
+			return fourthQualifier.ToText();
 		}
 
 		public void SetFirstQualifier(string value)
 		{
-			firstQualifier.m(value);
+			firstQualifier.SetContent(value);
 		}
 
 		public void SetSecondQualifier(string value)
 		{
-			this.secondQualifier.m(value);
+			this.secondQualifier.SetContent(value);
 		}
 
 		public void SetThirdQualifier(string value)
 		{
-			thirdQualifier.m(value);
+			thirdQualifier.SetContent(value);
 		}
 
 		public void SetFourthQualifier(string value)
 		{
-			fourthQualifier.m(value);
+			fourthQualifier.SetContent(value);
 		}
 
 		/// <summary>

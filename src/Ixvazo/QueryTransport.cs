@@ -191,24 +191,24 @@ namespace Ixvazo
 			if (!readBuffers.ContainsKey(socketKey))
 			{
 				readBuffer = new ByteBuffer2();
-				DictionaryHelper.H(readBuffers, socketKey, readBuffer);
+				DictionaryHelper.SetValue(readBuffers, socketKey, readBuffer);
 			}
 			else
 			{
-				readBuffer = (ByteBuffer2)DictionaryHelper.r(readBuffers, socketKey);
+				readBuffer = (ByteBuffer2)DictionaryHelper.GetValue(readBuffers, socketKey);
 			}
 
-			readBuffer.O(data);
+			readBuffer.AddBytes(data);
 
 			if (tcpClient != null)
 			{
-				int msglen = StringHelper.m(readBuffer.r(), 0, 2);
+				int msglen = StringHelper.m(readBuffer.CopyContents(), 0, 2);
 				// Dispatches only once the prefix plus msglen bytes are buffered. The payload
 				// after the 2-byte prefix goes out, and the consumed frame is removed.
-				if (readBuffer.a() >= msglen + 2)
+				if (readBuffer.GetLength() >= msglen + 2)
 				{
-					dnsClient.OnDataReceived(readBuffer.bO(2), host, port);
-					readBuffer.F(0, msglen + 2);
+					dnsClient.OnDataReceived(readBuffer.SliceFrom(2), host, port);
+					readBuffer.RemoveBetween(0, msglen + 2);
 					try
 					{
 						tcpClient.r(false, false);
@@ -219,14 +219,14 @@ namespace Ixvazo
 			}
 			else if (httpClient != null)
 			{
-				dnsClient.OnDataReceived(readBuffer.r(), host, port);
+				dnsClient.OnDataReceived(readBuffer.CopyContents(), host, port);
 				try
 				{
 					httpClient.r(false, false);
 				}
 				catch (PgpException)
 				{ }
-				readBuffer.H();
+				readBuffer.ClearContent();
 			}
 		}
 		public void NotifyMessage(int code, String text)

@@ -15,10 +15,10 @@ namespace Ixvazo
 			byte[] algorithms = this.GetBytes();
 			for (int index = 0; index < this.IsSubpacket(); index++)
 			{
-				textBuffer.r(", ");
-				textBuffer.r(PgpCryptoHelper.GetCompressionAlgorithmName(algorithms[index]));
+				textBuffer.Add(", ");
+				textBuffer.Add(PgpCryptoHelper.GetCompressionAlgorithmName(algorithms[index]));
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

@@ -25,8 +25,8 @@ namespace Ixvazo
 			timestamp = -1L;
 			code = -1;
 			offset = 0L;
-			label.B();
-			unit.B();
+			label.ClearContent();
+			unit.ClearContent();
 		}
 
 		public long Timestamp()
@@ -41,12 +41,12 @@ namespace Ixvazo
 
 		public string Label()
 		{
-			return label.H();
+			return label.ToText();
 		}
 
 		public void SetLabel(string value)
 		{
-			label.m(value);
+			label.SetContent(value);
 		}
 
 		public int Code()
@@ -61,12 +61,12 @@ namespace Ixvazo
 
 		public string Unit()
 		{
-			return unit.H();
+			return unit.ToText();
 		}
 
 		public void SetUnit(string value)
 		{
-			unit.m(value);
+			unit.SetContent(value);
 		}
 
 		public long Offset()

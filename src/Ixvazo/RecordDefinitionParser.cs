@@ -171,7 +171,7 @@ namespace Ixvazo {
                     break;
                 }
                 // Records are keyed by name, so every record in the block needs its own name.
-                DictionaryHelper.H(d, i.GetName(), i);
+                DictionaryHelper.SetValue(d, i.GetName(), i);
                 // After each record the next token must be "," or "}"; anything else throws.
                 f = c.ReadRequiredToken(", or }");
                 if (c.IsToken(f, "}")) {

@@ -27,79 +27,79 @@ namespace Ixvazo
 			timestamp = -1L;
 			isDeleted = false;
 			weight = 0;
-			name.B();
-			description.B();
-			category.B();
-			tag.B();
-			owner.B();
-			source.B();
-			target.B();
-			note.B();
-			alias.B();
-			label.B();
-			extra.B();
-			comment.B();
-			code.B();
-			reference.B();
-			version.B();
-			signature.B();
+			name.ClearContent();
+			description.ClearContent();
+			category.ClearContent();
+			tag.ClearContent();
+			owner.ClearContent();
+			source.ClearContent();
+			target.ClearContent();
+			note.ClearContent();
+			alias.ClearContent();
+			label.ClearContent();
+			extra.ClearContent();
+			comment.ClearContent();
+			code.ClearContent();
+			reference.ClearContent();
+			version.ClearContent();
+			signature.ClearContent();
 		}
 
-		public string GetName() => name.H();
+		public string GetName() => name.ToText();
 
-		public void SetName(string value) => name.m(value);
+		public void SetName(string value) => name.SetContent(value);
 
-		public string GetDescription() => description.H();
+		public string GetDescription() => description.ToText();
 
-		public void SetDescription(string value) => description.m(value);
+		public void SetDescription(string value) => description.SetContent(value);
 
 		public bool GetIsActive() => isActive;
 
 		public void SetIsActive(bool value) => isActive = value;
 
-		public string GetCategory() => category.H();
+		public string GetCategory() => category.ToText();
 
-		public void SetCategory(string value) => category.m(value);
+		public void SetCategory(string value) => category.SetContent(value);
 
-		public string GetTag() => tag.H();
+		public string GetTag() => tag.ToText();
 
-		public void SetTag(string value) => tag.m(value);
+		public void SetTag(string value) => tag.SetContent(value);
 
-		public string GetOwner() => owner.H();
+		public string GetOwner() => owner.ToText();
 
-		public void SetOwner(string value) => owner.m(value);
+		public void SetOwner(string value) => owner.SetContent(value);
 
-		public string GetSource() => source.H();
+		public string GetSource() => source.ToText();
 
-		public void SetSource(string value) => source.m(value);
+		public void SetSource(string value) => source.SetContent(value);
 
-		public string GetTarget() => target.H();
+		public string GetTarget() => target.ToText();
 
-		public void SetTarget(string value) => target.m(value);
+		public void SetTarget(string value) => target.SetContent(value);
 
-		public string GetNote() => note.H();
+		public string GetNote() => note.ToText();
 
-		public void SetNote(string value) => note.m(value);
+		public void SetNote(string value) => note.SetContent(value);
 
 		public long GetLength() => length;
 
 		public void SetLength(long value) => length = value;
 
-		public string GetAlias() => alias.H();
+		public string GetAlias() => alias.ToText();
 
-		public void SetAlias(string value) => alias.m(value);
+		public void SetAlias(string value) => alias.SetContent(value);
 
-		public string GetLabel() => label.H();
+		public string GetLabel() => label.ToText();
 
-		public void SetLabel(string value) => label.m(value);
+		public void SetLabel(string value) => label.SetContent(value);
 
-		public string GetExtra() => extra.H();
+		public string GetExtra() => extra.ToText();
 
-		public void SetExtra(string value) => extra.m(value);
+		public void SetExtra(string value) => extra.SetContent(value);
 
-		public string GetComment() => comment.H();
+		public string GetComment() => comment.ToText();
 
-		public void SetComment(string value) => comment.m(value);
+		public void SetComment(string value) => comment.SetContent(value);
 
 		public bool GetIsLocked() => isLocked;
 
@@ -117,29 +117,29 @@ namespace Ixvazo
 
 		public void SetIndex(int value) => index = value;
 
-		public string GetCode() => code.H();
+		public string GetCode() => code.ToText();
 
-		public void SetCode(string value) => code.m(value);
+		public void SetCode(string value) => code.SetContent(value);
 
-		public string GetReference() => reference.H();
+		public string GetReference() => reference.ToText();
 
-		public void SetReference(string value) => reference.m(value);
+		public void SetReference(string value) => reference.SetContent(value);
 
 		public long GetTimestamp() => timestamp;
 
 		public void SetTimestamp(long value) => timestamp = value;
 
-		public string GetVersion() => version.H();
+		public string GetVersion() => version.ToText();
 
-		public void SetVersion(string value) => version.m(value);
+		public void SetVersion(string value) => version.SetContent(value);
 
 		public bool GetIsDeleted() => isDeleted;
 
 		public void SetIsDeleted(bool value) => isDeleted = value;
 
-		public string GetSignature() => signature.H();
+		public string GetSignature() => signature.ToText();
 
-		public void SetSignature(string value) => signature.m(value);
+		public void SetSignature(string value) => signature.SetContent(value);
 
 		public int GetWeight() => weight;
 

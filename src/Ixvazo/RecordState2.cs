@@ -37,11 +37,11 @@ namespace Ixvazo
 			checksum = 0L;
 			mode = 0;
 			counter = 0L;
-			firstText.B();
-			secondText.B();
-			thirdText.B();
-			plainText.B();
-			fourthText.B();
+			firstText.ClearContent();
+			secondText.ClearContent();
+			thirdText.ClearContent();
+			plainText.ClearContent();
+			fourthText.ClearContent();
 		}
 		public long GetTimestamp()
 		{
@@ -53,43 +53,43 @@ namespace Ixvazo
 		}
 		public string GetFirstText()
 		{
-			return firstText.H();
+			return firstText.ToText();
 		}
 		public void SetFirstText(string value)
 		{
-			firstText.m(value);
+			firstText.SetContent(value);
 		}
 		public string GetSecondText()
 		{
-			return secondText.H();
+			return secondText.ToText();
 		}
 		public void SetSecondText(string value)
 		{
-			secondText.m(value);
+			secondText.SetContent(value);
 		}
 		public string GetThirdText()
 		{
-			return thirdText.H();
+			return thirdText.ToText();
 		}
 		public void SetThirdText(string value)
 		{
-			thirdText.m(value);
+			thirdText.SetContent(value);
 		}
 		public string GetPlainText()
 		{
-			return plainText.H();
+			return plainText.ToText();
 		}
 		public void SetPlainText(string value)
 		{
-			plainText.m(value);
+			plainText.SetContent(value);
 		}
 		public string GetFourthText()
 		{
-			return fourthText.H();
+			return fourthText.ToText();
 		}
 		public void SetFourthText(string value)
 		{
-			fourthText.m(value);
+			fourthText.SetContent(value);
 		}
 		public long GetLength()
 		{

@@ -44,28 +44,28 @@ namespace Ixvazo
 				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() )
 				{
-					tempDigest1.m( digestList.ItemAsText( i ) );
-					if( !tempDigest1.rr( pRef.GetDigestValue() ) )
+					tempDigest1.SetContent( digestList.ItemAsText( i ) );
+					if( !tempDigest1.EqualTo( pRef.GetDigestValue() ) )
 					{
 						TextBuffer errorMsg = new TextBuffer();
 						if( this.GetLength( pRef.GetDigestValue() ) == 0 )
 						{
-							errorMsg.m( "Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
-							errorMsg.xQ( "{0}", pRef.GetReferenceType() );
-							errorMsg.xQ( "{1}", pRef.GetUri() );
+							errorMsg.SetContent( "Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+							errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
+							errorMsg.ReplaceAll( "{1}", pRef.GetUri() );
 						}
 						else
 						{
-							errorMsg.m( "Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\"." );
-							errorMsg.xQ( "{0}", pRef.GetReferenceType() );
-							errorMsg.xQ( "{1}", tempDigest1.H() );
-							errorMsg.xQ( "{2}", pRef.GetDigestValue() );
+							errorMsg.SetContent( "Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\"." );
+							errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
+							errorMsg.ReplaceAll( "{1}", tempDigest1.ToText() );
+							errorMsg.ReplaceAll( "{2}", pRef.GetDigestValue() );
 						}
 
 						NotifyInfo( this.FormatWithValue( "Error matching digest {0} value:", i ) );
-						NotifyInfo( errorMsg.H() );
+						NotifyInfo( errorMsg.ToText() );
 
-						throw new PgpException( 603, errorMsg.H() );
+						throw new PgpException( 603, errorMsg.ToText() );
 					}
 				}
 			}
@@ -94,13 +94,13 @@ namespace Ixvazo
 			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
 				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
-				if( !pRef.IsDigestChecked() && tempDigest2.rr( pRef.GetDigestValue() ) )
+				if( !pRef.IsDigestChecked() && tempDigest2.EqualTo( pRef.GetDigestValue() ) )
 				{
 					TextBuffer errorMsg = new TextBuffer();
-					errorMsg.m( "Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
-					errorMsg.xQ( "{0}", pRef.GetReferenceType() );
-					errorMsg.xQ( "{1}", pRef.GetUri() );
-					throw new PgpException( 603, errorMsg.H() );
+					errorMsg.SetContent( "Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+					errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
+					errorMsg.ReplaceAll( "{1}", pRef.GetUri() );
+					throw new PgpException( 603, errorMsg.ToText() );
 				}
 			}
 			return;

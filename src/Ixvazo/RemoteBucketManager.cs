@@ -26,11 +26,11 @@ internal sealed class RemoteBucketManager : B2ApiClient
 
 	public string FormatTimestamp(long timestamp)
 	{
-		timestampBuffer.B();
+		timestampBuffer.ClearContent();
 		// A timestamp of 0 gives an empty string.
 		if (timestamp == 0L)
 		{
-			return timestampBuffer.H();
+			return timestampBuffer.ToText();
 		}
 
 		try
@@ -41,10 +41,10 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		catch (System.Exception)
 		{
 			// If formatting fails, the raw number is written instead.
-			timestampBuffer.D(timestamp);
+			timestampBuffer.SetNumber(timestamp);
 		}
 
-		return timestampBuffer.H();
+		return timestampBuffer.ToText();
 	}
 
 	/// <summary>
@@ -52,18 +52,18 @@ internal sealed class RemoteBucketManager : B2ApiClient
 	/// </summary>
 	private string NormalizePath(string path)
 	{
-		pathBuffer.m(path);
-		if (pathBuffer.rX("/"))
+		pathBuffer.SetContent(path);
+		if (pathBuffer.HasPrefix("/"))
 		{
-			pathBuffer.rl(1);
+			pathBuffer.RemoveFirst(1);
 		}
 
-		if (pathBuffer.rI("/"))
+		if (pathBuffer.HasSuffix("/"))
 		{
-			pathBuffer.N(0, pathBuffer.N() - 1);
+			pathBuffer.KeepOnly(0, pathBuffer.ByteCount() - 1);
 		}
 
-		return pathBuffer.H();
+		return pathBuffer.ToText();
 	}
 
 	private void CacheBucket(string name, string id)
@@ -104,7 +104,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		int index = bucketNames.IndexOf(name);
 		if (index > -1)
 		{
-			id.m(bucketIds.ItemAsText(index));
+			id.SetContent(bucketIds.ItemAsText(index));
 			return true;
 		}
 
@@ -118,14 +118,14 @@ internal sealed class RemoteBucketManager : B2ApiClient
 	private void ResolveBucketId(string path, TextBuffer id)
 	{
 		TextBuffer normalized = new TextBuffer();
-		normalized.m(this.NormalizePath(path));
+		normalized.SetContent(this.NormalizePath(path));
 		// The whole normalized path is the cache key, but the fallback matches on its first
 		// segment only.
-		if (!TryGetCachedBucketId(normalized.H(), id))
+		if (!TryGetCachedBucketId(normalized.ToText(), id))
 		{
 			TextBuffer bucketName = new TextBuffer();
 			TextBuffer rest = new TextBuffer();
-			TransferBase.SplitPath(normalized.H(), bucketName, rest, true);
+			TransferBase.SplitPath(normalized.ToText(), bucketName, rest, true);
 			this.ListBuckets();
 			bool found = false;
 			for (int i = 0; i < this.IsWindowsPlatform().GetCount(); i++)
@@ -133,9 +133,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 				Contact bucket = (Contact)this.IsWindowsPlatform().Get(i);
 				// Phone() holds the bucket name and Name() holds its id.
 				CacheBucket(bucket.Phone(), bucket.Name());
-				if (bucketName.rr(bucket.Phone()))
+				if (bucketName.EqualTo(bucket.Phone()))
 				{
-					id.m(bucket.Name());
+					id.SetContent(bucket.Name());
 					found = true;
 					break;
 				}
@@ -143,11 +143,11 @@ internal sealed class RemoteBucketManager : B2ApiClient
 
 			if (!found)
 			{
-				id.B();
+				id.ClearContent();
 				TextBuffer message = new TextBuffer();
-				message.m("Bucket not found: ");
-				message.r(bucketName.H());
-				throw new PgpException(604, message.H());
+				message.SetContent("Bucket not found: ");
+				message.Add(bucketName.ToText());
+				throw new PgpException(604, message.ToText());
 			}
 		}
 	}
@@ -159,8 +159,8 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
 		// id may be the same buffer as the input path; after this call it holds the bucket id.
-		this.ResolveBucketId(bucket.H(), bucket);
-		CompareIgnoreCase(bucket.H(), name.H());
+		this.ResolveBucketId(bucket.ToText(), bucket);
+		CompareIgnoreCase(bucket.ToText(), name.ToText());
 	}
 
 	public void GetLength(string path)
@@ -169,7 +169,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		DownloadFileByName(bucket.H(), name.H());
+		DownloadFileByName(bucket.ToText(), name.ToText());
 	}
 
 	public void RemoveTree(string path, bool recursive)
@@ -179,7 +179,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, prefix, true);
 		// With no bucket, the call only lists buckets.
-		if (bucket.N() == 0)
+		if (bucket.ByteCount() == 0)
 		{
 			this.ListBuckets();
 			return;
@@ -189,7 +189,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		{
 			// Deleting hides the bucket listing made during resolution from the sink.
 			Deleting = true;
-			this.ResolveBucketId(bucket.H(), bucket);
+			this.ResolveBucketId(bucket.ToText(), bucket);
 		}
 		finally
 		{
@@ -201,22 +201,22 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			ParseInt("/");
 		}
 
-		if (prefix.N() > 0)
+		if (prefix.ByteCount() > 0)
 		{
 			// A trailing slash is added, so prefix "a" does not also match "ab/".
-			if (!prefix.rI("/"))
+			if (!prefix.HasSuffix("/"))
 			{
-				prefix.r("/");
+				prefix.Add("/");
 			}
 
-			this.PassThrough(prefix.H());
+			this.PassThrough(prefix.ToText());
 		}
 
 		try
 		{
 			do
 			{
-				ListFileNames2(bucket.H());
+				ListFileNames2(bucket.ToText());
 			} while (((SecurityProvider)this).GetLength(this.GetDelay()) > 0);
 		}
 		finally
@@ -233,21 +233,21 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			// An empty name creates the bucket and caches its id right away.
-			string bucketId = CreateBucket(bucket.H(), "");
-			CacheBucket(bucket.H(), bucketId);
+			string bucketId = CreateBucket(bucket.ToText(), "");
+			CacheBucket(bucket.ToText(), bucketId);
 			return;
 		}
 
-		if (!name.rI("/"))
+		if (!name.HasSuffix("/"))
 		{
-			name.r("/");
+			name.Add("/");
 		}
 
-		this.ResolveBucketId(bucket.H(), bucket);
-		UploadFile(bucket.H(), name.H());
+		this.ResolveBucketId(bucket.ToText(), bucket);
+		UploadFile(bucket.ToText(), name.ToText());
 	}
 
 	public void SetRawHeaders(string path)
@@ -256,12 +256,12 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		this.ResolveBucketId(bucket.H(), bucket);
-		if (name.N() == 0)
+		this.ResolveBucketId(bucket.ToText(), bucket);
+		if (name.ByteCount() == 0)
 		{
 			do
 			{
-				ListFileVersions2(bucket.H());
+				ListFileVersions2(bucket.ToText());
 			} while (((SecurityProvider)this).GetLength(GetNextFileName()) > 0);
 			BookRecord version = null;
 			// Working from the last version back, unfinished large files (action "start") are
@@ -279,17 +279,17 @@ internal sealed class RemoteBucketManager : B2ApiClient
 				}
 			}
 
-			DeleteBucket(bucket.H());
-			ForgetBucket(bucket.H());
+			DeleteBucket(bucket.ToText());
+			ForgetBucket(bucket.ToText());
 			return;
 		}
 
-		if (!name.rI("/"))
+		if (!name.HasSuffix("/"))
 		{
-			name.r("/");
+			name.Add("/");
 		}
 
-		CompareIgnoreCase(bucket.H(), name.H());
+		CompareIgnoreCase(bucket.ToText(), name.ToText());
 	}
 
 	public void CreateEntry(string path, bool overwrite)
@@ -299,13 +299,13 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
 		// The existence check uses the bucket name, before it is resolved to an id.
-		if (!overwrite && FileExists(bucket.H(), name.H()))
+		if (!overwrite && FileExists(bucket.ToText(), name.ToText()))
 		{
 			throw new PgpException(n, "Item with the same name already exists.");
 		}
 
-		this.ResolveBucketId(bucket.H(), bucket);
-		UploadFile(bucket.H(), name.H());
+		this.ResolveBucketId(bucket.ToText(), bucket);
+		UploadFile(bucket.ToText(), name.ToText());
 	}
 }
 }

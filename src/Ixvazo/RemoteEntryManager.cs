@@ -49,8 +49,8 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			cachedPath = new TextBuffer();
 			for (i = 0; i < entryPaths.Count(); i++)
 			{
-				cachedPath.m(entryPaths.ItemAsText(i));
-				if (cachedPath.rX(path))
+				cachedPath.SetContent(entryPaths.ItemAsText(i));
+				if (cachedPath.HasPrefix(path))
 				{
 					entryPaths.Discard(i);
 					entryIds.Discard(i);
@@ -79,7 +79,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		int index = entryPaths.IndexOf(path);
 		if (index > -1)
 		{
-			id.m(entryIds.ItemAsText(index));
+			id.SetContent(entryIds.ItemAsText(index));
 		}
 	}
 
@@ -96,31 +96,31 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		}
 
 		LookupCachedId(path, id);
-		if (id.N() == 0)
+		if (id.ByteCount() == 0)
 		{
 			TextBuffer parent = new TextBuffer();
 			TextBuffer name = new TextBuffer();
 			TextBuffer candidate = new TextBuffer();
 			TransferBase.SplitPath(path, parent, name, false);
-			this.ResolveEntryId(parent.H(), id, false);
-			if (id.N() > 0)
+			this.ResolveEntryId(parent.ToText(), id, false);
+			if (id.ByteCount() > 0)
 			{
 				bool found = false;
 				do
 				{
-					ListResources(id.H());
+					ListResources(id.ToText());
 					for (int i = 0; i < GetPostDataAfterNegotiate().GetCount(); i++)
 					{
 						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().Get(i);
 						// A candidate path is built as parent plus "/" plus the child name, for
 						// example "/docs" and "a.txt" give "/docs/a.txt".
-						candidate.m(parent.H());
-						candidate.a('/');
-						candidate.r(entry.GetFax());
-						CacheEntry(candidate.H(), entry.GetZip());
-						if (candidate.rr(path))
+						candidate.SetContent(parent.ToText());
+						candidate.AddChar('/');
+						candidate.Add(entry.GetFax());
+						CacheEntry(candidate.ToText(), entry.GetZip());
+						if (candidate.EqualTo(path))
 						{
-							id.m(entry.GetZip());
+							id.SetContent(entry.GetZip());
 							found = true;
 							break;
 						}
@@ -131,11 +131,11 @@ internal sealed class RemoteEntryManager : BoxApiClient
 				SetRangeSpec("");
 				if (!found)
 				{
-					id.B();
+					id.ClearContent();
 					TextBuffer message = new TextBuffer();
-					message.m("File not found: ");
-					message.r(path);
-					throw new PgpException(604, message.H());
+					message.SetContent("File not found: ");
+					message.Add(path);
+					throw new PgpException(604, message.ToText());
 				}
 			}
 		}
@@ -145,9 +145,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
-			DeleteResource(id.H());
+			DeleteResource(id.ToText());
 			this.RemoveCachedEntry(path, false);
 		}
 	}
@@ -156,9 +156,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
-			DownloadFile(id.H());
+			DownloadFile(id.ToText());
 		}
 	}
 
@@ -179,7 +179,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			}
 		}
 
-		return id.N() > 0;
+		return id.ByteCount() > 0;
 	}
 
 	public void SetThreadCulture(string path)
@@ -196,11 +196,11 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			Deleting = false;
 		}
 
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
 			do
 			{
-				ListResources(id.H());
+				ListResources(id.ToText());
 			} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
 		}
 	}
@@ -209,17 +209,17 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
 			string response;
 			ContactRecord entry = new ContactRecord();
 			TextBuffer copiedPath = new TextBuffer();
-			response = CreateFolder(destination, id.H());
+			response = CreateFolder(destination, id.ToText());
 			this.FetchResource(response, entry);
-			copiedPath.m(path);
-			copiedPath.a('/');
-			copiedPath.r(entry.GetFax());
-			CacheEntry(copiedPath.H(), entry.GetZip());
+			copiedPath.SetContent(path);
+			copiedPath.AddChar('/');
+			copiedPath.Add(entry.GetFax());
+			CacheEntry(copiedPath.ToText(), entry.GetZip());
 		}
 	}
 
@@ -227,9 +227,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
-			DeleteResource(id.H());
+			DeleteResource(id.ToText());
 			// Children are dropped from the cache too, so stale ids for them are never reused.
 			this.RemoveCachedEntry(path, true);
 		}
@@ -239,12 +239,12 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
 			ContactRecord entry = new ContactRecord();
 			TextBuffer parent = new TextBuffer();
 			TextBuffer name = new TextBuffer();
-			this.FetchResource(id.H(), entry);
+			this.FetchResource(id.ToText(), entry);
 			entry.SetFax(newName);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
@@ -253,9 +253,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			// cached under the same id.
 			this.RemoveCachedEntry(path, true);
 			TransferBase.SplitPath(path, parent, name, false);
-			parent.a('/');
-			parent.r(entry.GetFax());
-			CacheEntry(parent.H(), entry.GetZip());
+			parent.AddChar('/');
+			parent.Add(entry.GetFax());
+			CacheEntry(parent.ToText(), entry.GetZip());
 		}
 	}
 
@@ -263,15 +263,15 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
 			string newId;
 			TextBuffer newPath = new TextBuffer();
-			newId = CompareIgnoreCase(name, id.H());
-			newPath.m(path);
-			newPath.r("/");
-			newPath.r(name);
-			CacheEntry(newPath.H(), newId);
+			newId = CompareIgnoreCase(name, id.ToText());
+			newPath.SetContent(path);
+			newPath.Add("/");
+			newPath.Add(name);
+			CacheEntry(newPath.ToText(), newId);
 		}
 	}
 
@@ -279,13 +279,13 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.N() > 0)
+		if (id.ByteCount() > 0)
 		{
 			ContactRecord entry = new ContactRecord();
-			this.FetchResource(id.H(), entry);
+			this.FetchResource(id.ToText(), entry);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
-			UpdateResource(id.H());
+			UpdateResource(id.ToText());
 		}
 	}
 }

@@ -61,10 +61,10 @@ namespace Ixvazo
 				// same slot.
 				for (int i = 0; i < paths.Count(); i++)
 				{
-					buffer.m(paths.ItemAsText(i));
+					buffer.SetContent(paths.ItemAsText(i));
 					// Recursive removal drops every cached path that matches the given path, not
 					// only the exact entry.
-					if (buffer.rX(path))
+					if (buffer.HasPrefix(path))
 					{
 						paths.Discard(i);
 						ids.Discard(i);
@@ -91,7 +91,7 @@ namespace Ixvazo
 			int index = paths.IndexOf(path);
 			if (index > -1)
 			{
-				id.m(ids.ItemAsText(index));
+				id.SetContent(ids.ItemAsText(index));
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace Ixvazo
 				ResetCache();
 			}
 			LookupCachedId(path, id);
-			if (id.N() == 0)
+			if (id.ByteCount() == 0)
 			{
 				TextBuffer parent = new TextBuffer();
 				TextBuffer name = new TextBuffer();
@@ -115,17 +115,17 @@ namespace Ixvazo
 				TransferBase.SplitPath(path, parent, name, false);
 				// On the way back up, the parent's id is in id; an empty id here means the parent
 				// could not be resolved either.
-				ResolveId(parent.H(), id, false);
-				if (id.N() > 0)
+				ResolveId(parent.ToText(), id, false);
+				if (id.ByteCount() > 0)
 				{
 					TextBuffer query = new TextBuffer();
 					// Old clauses are cleared first so the query only asks for children of this
 					// one parent.
 					GetExtraQueryClauses().Clear();
-					query.a('\'');
-					query.r(id.H());
-					query.r("' in parents");
-					AddExtraQuery("q", query.H());
+					query.AddChar('\'');
+					query.Add(id.ToText());
+					query.Add("' in parents");
+					AddExtraQuery("q", query.ToText());
 					bool found = false;
 					do
 					{
@@ -135,15 +135,15 @@ namespace Ixvazo
 						for (int i = 0; i < GetResources().GetCount(); i++)
 						{
 							FileResource item = (FileResource)(GetResources().Get(i));
-							childPath.m(parent.H());
-							childPath.a('/');
-							childPath.r(item.RG());
-							AddCacheEntry(childPath.H(), item.il());
+							childPath.SetContent(parent.ToText());
+							childPath.AddChar('/');
+							childPath.Add(item.RG());
+							AddCacheEntry(childPath.ToText(), item.il());
 							// The break leaves only the inner loop; paging continues while a page
 							// token remains.
-							if (childPath.rr(path))
+							if (childPath.EqualTo(path))
 							{
-								id.m(item.il());
+								id.SetContent(item.il());
 								found = true;
 								break;
 							}
@@ -154,12 +154,12 @@ namespace Ixvazo
 					{
 						// The buffer is emptied before throwing so callers never see a parent id
 						// as the result.
-						id.B();
+						id.ClearContent();
 						TextBuffer message = new TextBuffer();
-						message.m("File not found: ");
-						message.r(path);
+						message.SetContent("File not found: ");
+						message.Add(path);
 						resolveMissing = true;
-						throw new PgpException(604, message.H());
+						throw new PgpException(604, message.ToText());
 					}
 				}
 			}
@@ -169,9 +169,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
-				DeleteFile(id.H());
+				DeleteFile(id.ToText());
 				RemoveCacheEntry(path, false);
 			}
 		}
@@ -180,9 +180,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
-				base.CompareOrdinal(id.H(), "");
+				base.CompareOrdinal(id.ToText(), "");
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Ixvazo
 					throw;
 				}
 			}
-			return id.N() > 0;
+			return id.ByteCount() > 0;
 		}
 
 		public void SyncBatch(string path)
@@ -218,14 +218,14 @@ namespace Ixvazo
 			{
 				isBatching = false;
 			}
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
 				TextBuffer query = new TextBuffer();
 				GetExtraQueryClauses().Clear();
-				query.a('\'');
-				query.r(id.H());
-				query.r("' in parents");
-				AddExtraQuery("q", query.H());
+				query.AddChar('\'');
+				query.Add(id.ToText());
+				query.Add("' in parents");
+				AddExtraQuery("q", query.ToText());
 				// Lists every page of the folder's children until no page token is left.
 				do
 				{
@@ -239,17 +239,17 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
 				string newId;
 				FileResource item = new FileResource();
 				TextBuffer childPath = new TextBuffer();
-				newId = WriteElement(destination, id.H());
+				newId = WriteElement(destination, id.ToText());
 				FetchFileFields(newId, "*", item);
-				childPath.m(path);
-				childPath.a('/');
-				childPath.r(item.RG());
-				AddCacheEntry(childPath.H(), item.il());
+				childPath.SetContent(path);
+				childPath.AddChar('/');
+				childPath.Add(item.RG());
+				AddCacheEntry(childPath.ToText(), item.il());
 			}
 		}
 
@@ -257,9 +257,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
-				DeleteFile(id.H());
+				DeleteFile(id.ToText());
 				// Deleting a folder also drops the cached entries matched by the recursive
 				// removal.
 				RemoveCacheEntry(path, true);
@@ -270,12 +270,12 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
 				FileResource item = new FileResource();
 				TextBuffer parent = new TextBuffer();
 				TextBuffer name = new TextBuffer();
-				FetchFileFields(id.H(), "*", item);
+				FetchFileFields(id.ToText(), "*", item);
 				item.m(newName);
 				GetResources().Clear();
 				GetResources().Add(item);
@@ -284,9 +284,9 @@ namespace Ixvazo
 				// AddCacheEntry ignores existing paths.
 				RemoveCacheEntry(path, false);
 				TransferBase.SplitPath(path, parent, name, false);
-				parent.a('/');
-				parent.r(item.RG());
-				AddCacheEntry(parent.H(), item.il());
+				parent.AddChar('/');
+				parent.Add(item.RG());
+				AddCacheEntry(parent.ToText(), item.il());
 			}
 		}
 
@@ -294,22 +294,22 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.N() > 0)
+			if (id.ByteCount() > 0)
 			{
 				string newId;
 				FileResource source = new FileResource();
 				FileResource copy = new FileResource();
 				TextBuffer childPath = new TextBuffer();
 				GetResources().Clear();
-				source.Z(id.H());
+				source.Z(id.ToText());
 				GetResources().Add(source);
 				newId = base.UploadFile(destination, "");
 				GetResources().Clear();
 				FetchFileFields(newId, "*", copy);
-				childPath.m(path);
-				childPath.a('/');
-				childPath.r(copy.RG());
-				AddCacheEntry(childPath.H(), copy.il());
+				childPath.SetContent(path);
+				childPath.AddChar('/');
+				childPath.Add(copy.RG());
+				AddCacheEntry(childPath.ToText(), copy.il());
 			}
 		}
 	}

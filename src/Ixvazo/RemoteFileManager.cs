@@ -37,12 +37,12 @@ internal sealed class RemoteFileManager : BlobClient
 
 	private void SelectContainer(TextBuffer container)
 	{
-		if (container.N() == 0)
+		if (container.ByteCount() == 0)
 		{
 			throw new PgpException(604, "RemotePath must be specified.");
 		}
 
-		SetContainer(container.H());
+		SetContainer(container.ToText());
 	}
 
 	public void SetRecordFile(string path)
@@ -51,12 +51,12 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		WriteIntAttribute(name.H(), 0);
+		WriteIntAttribute(name.ToText(), 0);
 	}
 
 	public void DeleteFile(string path)
@@ -65,12 +65,12 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		DownloadBlob(name.H());
+		DownloadBlob(name.ToText());
 	}
 
 	public void ListTree(string path, bool recursive)
@@ -79,7 +79,7 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		// With no container, containers are listed page by page until the marker is empty.
-		if (container.N() == 0)
+		if (container.ByteCount() == 0)
 		{
 			do
 			{
@@ -88,22 +88,22 @@ internal sealed class RemoteFileManager : BlobClient
 			return;
 		}
 
-		SetContainer(container.H());
+		SetContainer(container.ToText());
 		if (!recursive)
 		{
 			// A "/" delimiter limits the listing to one level.
 			SetRangeSpec("/");
 		}
 
-		if (name.N() > 0)
+		if (name.ByteCount() > 0)
 		{
-			if (!name.rI("/"))
+			if (!name.HasSuffix("/"))
 			{
 				// A trailing slash is added, so prefix "dir" does not also match "dir2".
-				name.r("/");
+				name.Add("/");
 			}
 
-			SetPrefix(name.H());
+			SetPrefix(name.ToText());
 			SetStorePrefixList(true);
 		}
 
@@ -130,18 +130,18 @@ internal sealed class RemoteFileManager : BlobClient
 		SelectContainer(container);
 		// An empty name creates the container itself. Otherwise a zero-length blob whose name ends
 		// in "/" stands in for a folder.
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			CreateContainer();
 			return;
 		}
 
-		if (!name.rI("/"))
+		if (!name.HasSuffix("/"))
 		{
-			name.r("/");
+			name.Add("/");
 		}
 
-		CreateBlob(name.H(), 0, -1L);
+		CreateBlob(name.ToText(), 0, -1L);
 	}
 
 	public void SetEncryptionIV(string path)
@@ -151,22 +151,22 @@ internal sealed class RemoteFileManager : BlobClient
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
 		// An empty name deletes the whole container.
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			DeleteContainer();
 			return;
 		}
 
-		if (!name.rI("/"))
+		if (!name.HasSuffix("/"))
 		{
-			name.r("/");
+			name.Add("/");
 		}
 
 		// The prefix listing runs with Probing set, so it is collected without being reported.
 		Probing = true;
 		try
 		{
-			SetPrefix(name.H());
+			SetPrefix(name.ToText());
 			do
 			{
 				ListBlobs();
@@ -184,13 +184,13 @@ internal sealed class RemoteFileManager : BlobClient
 			blobName = ((RecordState)AttachCurrentThread().Get(i)).GetReference();
 			// Every blob under the prefix is handled first, and the folder marker blob itself
 			// last.
-			if (!name.rr(blobName))
+			if (!name.EqualTo(blobName))
 			{
 				WriteIntAttribute(blobName, 0);
 			}
 		}
 
-		WriteIntAttribute(name.H(), 0);
+		WriteIntAttribute(name.ToText(), 0);
 	}
 
 	public void Head(string path)
@@ -199,19 +199,19 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			// Blobs need a container, so an upload to the account root is rejected.
 			throw new PgpException(604, "Cannot upload files to the root of an AzureBlob account.");
 		}
 
 		// The existence check is only made when overwriting is off.
-		if (!Overwrite && this.BlobExists(name.H()))
+		if (!Overwrite && this.BlobExists(name.ToText()))
 		{
 			throw new PgpException(n, "Item with the same name already exists.");
 		}
 
-		CreateBlob(name.H(), 0, -1L);
+		CreateBlob(name.ToText(), 0, -1L);
 	}
 }
 }

@@ -34,12 +34,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 
 	private void SelectShare(TextBuffer share)
 	{
-		if (share.N() == 0)
+		if (share.ByteCount() == 0)
 		{
 			throw new PgpException(604, "RemotePath must be specified.");
 		}
 
-		base.SetShareName(share.H());
+		base.SetShareName(share.ToText());
 	}
 
 	public void SetAuthorizationString(string path)
@@ -48,12 +48,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		DeleteFile(name.H());
+		DeleteFile(name.ToText());
 	}
 
 	public void SetThreadCulture(string path)
@@ -62,12 +62,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		this.DownloadFile(name.H());
+		this.DownloadFile(name.ToText());
 	}
 
 	public void ApplyConfig(string path)
@@ -76,7 +76,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		// With no share, shares are listed page by page until the marker is empty.
-		if (share.N() == 0)
+		if (share.ByteCount() == 0)
 		{
 			do
 			{
@@ -85,10 +85,10 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			return;
 		}
 
-		base.SetShareName(share.H());
+		base.SetShareName(share.ToText());
 		do
 		{
-			this.ListDirectory(name.H());
+			this.ListDirectory(name.ToText());
 		} while (((SecurityProvider)this).GetLength(this.GetMarker()) > 0);
 	}
 
@@ -99,13 +99,13 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
 		// An empty name acts on the share itself.
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			CreateShare();
 			return;
 		}
 
-		this.SetServerCaKey(name.H());
+		this.SetServerCaKey(name.ToText());
 	}
 
 	public void SetEncryptionIV(string path)
@@ -114,13 +114,13 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			DeleteShare();
 			return;
 		}
 
-		this.PassThrough(name.H());
+		this.PassThrough(name.ToText());
 	}
 
 	public void UploadFile(string path)
@@ -129,17 +129,17 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.N() == 0)
+		if (name.ByteCount() == 0)
 		{
 			throw new PgpException(604, "Cannot upload files to the root of an AzureFile account.");
 		}
 
 		// An existing file is deleted first when Overwrite is on; otherwise the upload is refused.
-		if (FileExists(name.H()))
+		if (FileExists(name.ToText()))
 		{
 			if (Overwrite)
 			{
-				DeleteFile(name.H());
+				DeleteFile(name.ToText());
 			}
 			else
 			{
@@ -147,7 +147,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			}
 		}
 
-		base.UploadFile(name.H());
+		base.UploadFile(name.ToText());
 	}
 }
 }

@@ -26,7 +26,7 @@ internal abstract class RemoteFolderNode : TransferBase
 	{
 		this.UpdateDelayClock();
 		GetPostDataAfterNegotiate();
-		valueBuffer.B();
+		valueBuffer.ClearContent();
 	}
 
 	public ObjectList GetLocalPath()
@@ -164,8 +164,8 @@ internal abstract class RemoteFolderNode : TransferBase
 	/// </summary>
 	protected internal bool GetAbsoluteTimeout()
 	{
-		valueBuffer.m(GetReturnedContentType());
-		return valueBuffer.rD("application/json");
+		valueBuffer.SetContent(GetReturnedContentType());
+		return valueBuffer.ContainsText("application/json");
 	}
 
 	protected internal override void HandleResponseBody(TextBuffer body)
@@ -173,12 +173,12 @@ internal abstract class RemoteFolderNode : TransferBase
 		// The parser is reset before the body is checked, so an empty body leaves no stale data
 		// from an earlier response.
 		GetPostDataAfterNegotiate();
-		if (body.N() == 0)
+		if (body.ByteCount() == 0)
 		{
 			return;
 		}
 
-		Session.SetInputText(body.H());
+		Session.SetInputText(body.ToText());
 		Session.ProcessInput();
 		// After parsing, the cursor starts at the document root "/json".
 		Session.SetFilterPath("/json");
@@ -294,14 +294,14 @@ internal abstract class RemoteFolderNode : TransferBase
 
 	internal int GetIntValue()
 	{
-		valueBuffer.m(this.IsLegacyPlatformSecurity());
-		return valueBuffer.S();
+		valueBuffer.SetContent(this.IsLegacyPlatformSecurity());
+		return valueBuffer.ParseInt32();
 	}
 
 	internal long GetLongValue()
 	{
-		valueBuffer.m(this.IsLegacyPlatformSecurity());
-		return valueBuffer.E();
+		valueBuffer.SetContent(this.IsLegacyPlatformSecurity());
+		return valueBuffer.ParseInt64();
 	}
 
 	internal bool IsNull()
@@ -349,7 +349,7 @@ internal abstract class RemoteFolderNode : TransferBase
 			return false;
 		}
 
-		value.m(Session.GetErrorMessage());
+		value.SetContent(Session.GetErrorMessage());
 		Session.SetFilterPath(previousPath);
 		return true;
 	}

@@ -29,9 +29,9 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 		if ((base.Target != null) && !this.source.Probing)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.m(this.source.GetPrefix());
+			prefix.SetContent(this.source.GetPrefix());
 			// The prefix entry itself is the listed folder, so it is skipped.
-			if (prefix.rr(name))
+			if (prefix.EqualTo(name))
 			{
 				return;
 			}
@@ -43,9 +43,9 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 				name = StringHelper.kD(name, 0, name.Length - 1);
 			}
 
-			if ((prefix.N() > 0) && name.StartsWith(prefix.H(), System.StringComparison.Ordinal))
+			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.DO(name, prefix.N());
+				name = StringHelper.DO(name, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, size, lastModified, "");
@@ -74,8 +74,8 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 		if ((base.Target != null) && !this.source.Probing)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.m(this.source.GetPrefix());
-			if (prefix.rr(name))
+			prefix.SetContent(this.source.GetPrefix());
+			if (prefix.EqualTo(name))
 			{
 				return;
 			}
@@ -86,9 +86,9 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 				name = StringHelper.kD(name, 0, name.Length - 1);
 			}
 
-			if ((prefix.N() > 0) && name.StartsWith(prefix.H(), System.StringComparison.Ordinal))
+			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.DO(name, prefix.N());
+				name = StringHelper.DO(name, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, 0L, "", "");

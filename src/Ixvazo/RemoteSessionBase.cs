@@ -53,14 +53,14 @@ internal class RemoteSessionBase : RemoteFolderNode
 		resources.Clear();
 		sharedLinks.Clear();
 		resourceData.ClearContent();
-		resourceMarker.B();
-		sessionRoot.B();
-		teamMemberId.B();
-		searchCategories.B();
-		searchExtensions.B();
-		searchMarker.B();
-		searchPath.B();
-		uploadSessionId.B();
+		resourceMarker.ClearContent();
+		sessionRoot.ClearContent();
+		teamMemberId.ClearContent();
+		searchCategories.ClearContent();
+		searchExtensions.ClearContent();
+		searchMarker.ClearContent();
+		searchPath.ClearContent();
+		uploadSessionId.ClearContent();
 		apiArg = "";
 		contentKind = ContentFile;
 		searchStatus = 0;
@@ -77,8 +77,8 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public RemoteAccount GetAccountInfo() { return account; }
 
 	/// <summary>Namespace id sent as Dropbox-API-Path-Root; empty uses the user's home namespace.</summary>
-	public string GetSessionRoot() { return sessionRoot.H(); }
-	public void SetSessionRoot(string value) { sessionRoot.m(value); }
+	public string GetSessionRoot() { return sessionRoot.ToText(); }
+	public void SetSessionRoot(string value) { sessionRoot.SetContent(value); }
 
 	/// <summary>What DownloadFile fetches: 0 the file content, 1 a thumbnail, 2 a preview.</summary>
 	public int GetContentKind() { return contentKind; }
@@ -91,8 +91,8 @@ internal class RemoteSessionBase : RemoteFolderNode
 	}
 
 	/// <summary>Team member id sent as Dropbox-API-Select-User, for team tokens.</summary>
-	public string GetTeamMemberId() { return teamMemberId.H(); }
-	public void SetTeamMemberId(string value) { teamMemberId.m(value); }
+	public string GetTeamMemberId() { return teamMemberId.ToText(); }
+	public void SetTeamMemberId(string value) { teamMemberId.SetContent(value); }
 
 	public ObjectList GetQueryParams() { return queryParams; }
 	public void AddQueryParam(string name, string value) { AddHeader(queryParams, name, value, false); }
@@ -102,17 +102,17 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public void SetResourceData(byte[] value) { resourceData.SetContent(value); }
 
 	/// <summary>Listing cursor; empty once the last page of ListResources has been read.</summary>
-	public string GetResourceMarker() { return resourceMarker.H(); }
-	public void SetResourceMarker(string value) { resourceMarker.m(value); }
+	public string GetResourceMarker() { return resourceMarker.ToText(); }
+	public void SetResourceMarker(string value) { resourceMarker.SetContent(value); }
 
 	public ObjectList GetResources() { return resources; }
 
 	/// <summary>Comma-separated search file categories (image, document, pdf, ...).</summary>
-	public string GetSearchCategories() { return searchCategories.H(); }
-	public void SetSearchCategories(string value) { searchCategories.m(value); }
+	public string GetSearchCategories() { return searchCategories.ToText(); }
+	public void SetSearchCategories(string value) { searchCategories.SetContent(value); }
 	/// <summary>Comma-separated file extensions the search is limited to.</summary>
-	public string GetSearchExtensions() { return searchExtensions.H(); }
-	public void SetSearchExtensions(string value) { searchExtensions.m(value); }
+	public string GetSearchExtensions() { return searchExtensions.ToText(); }
+	public void SetSearchExtensions(string value) { searchExtensions.SetContent(value); }
 	/// <summary>0 searches active files, 1 deleted ones.</summary>
 	public int GetSearchStatus() { return searchStatus; }
 	public void SetSearchStatus(int value)
@@ -123,19 +123,19 @@ internal class RemoteSessionBase : RemoteFolderNode
 		searchStatus = value;
 	}
 	/// <summary>Search cursor; empty once the last page of results has been read.</summary>
-	public string GetSearchMarker() { return searchMarker.H(); }
-	public void SetSearchMarker(string value) { searchMarker.m(value); }
+	public string GetSearchMarker() { return searchMarker.ToText(); }
+	public void SetSearchMarker(string value) { searchMarker.SetContent(value); }
 	public bool IsSearchNameOnly() { return searchNameOnly; }
 	public void SetSearchNameOnly(bool value) { searchNameOnly = value; }
 	/// <summary>Folder the search is limited to; empty searches everywhere.</summary>
-	public string GetSearchPath() { return searchPath.H(); }
-	public void SetSearchPath(string value) { searchPath.m(value); }
+	public string GetSearchPath() { return searchPath.ToText(); }
+	public void SetSearchPath(string value) { searchPath.SetContent(value); }
 
 	public ObjectList GetSharedLinks() { return sharedLinks; }
 
 	/// <summary>Upload session of the last UploadFile that did not finish; with StartByte it resumes that upload.</summary>
-	public string GetUploadSessionId() { return uploadSessionId.H(); }
-	public void SetUploadSessionId(string value) { uploadSessionId.m(value); }
+	public string GetUploadSessionId() { return uploadSessionId.ToText(); }
+	public void SetUploadSessionId(string value) { uploadSessionId.SetContent(value); }
 
 	public string CopyResource(string fromPath, string toPath)
 	{
@@ -218,17 +218,17 @@ internal class RemoteSessionBase : RemoteFolderNode
 			}
 		}
 		TextBuffer savedHeaders = new TextBuffer();
-		savedHeaders.m(GetOtherHeaders());
+		savedHeaders.SetContent(GetOtherHeaders());
 		try {
 			ResumeIfNeeded(isContent);
 			if (StartByte > 0L) {
 				TextBuffer headers = new TextBuffer();
-				headers.m(savedHeaders.H());
-				if (headers.N() > 0 && !headers.rI("\r\n")) {
-					headers.r("\r\n");
+				headers.SetContent(savedHeaders.ToText());
+				if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+					headers.Add("\r\n");
 				}
-				headers.r("Range: bytes=" + StartByte + "-\r\n");
-				SetOtherHeaders(headers.H());
+				headers.Add("Range: bytes=" + StartByte + "-\r\n");
+				SetOtherHeaders(headers.ToText());
 			}
 			apiArg = SetupSession.GetOutputText();
 			// Content endpoints take no request body, so no content type is sent.
@@ -237,7 +237,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			SendRequestInternal(ContentUrl + endpoint, MethodPost, "", false);
 		}
 		finally {
-			SetOtherHeaders(savedHeaders.H());
+			SetOtherHeaders(savedHeaders.ToText());
 			SetContentType("application/json");
 			GetPath();
 		}
@@ -304,7 +304,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public void ListChanges(string path)
 	{
 		BeginJson();
-		if (resourceMarker.N() == 0) {
+		if (resourceMarker.ByteCount() == 0) {
 			WriteElement("path", RootPath(path));
 			WriteBoolean("recursive", true);
 			WriteBoolean("include_deleted", true);
@@ -312,12 +312,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Clear();
 		}
 		else {
-			WriteElement("cursor", resourceMarker.H());
+			WriteElement("cursor", resourceMarker.ToText());
 			CallJson("files/list_folder/continue");
 			resources.Clear();
 			ParseEntries("/json/entries");
 		}
-		resourceMarker.m(ReadText("/json/cursor"));
+		resourceMarker.SetContent(ReadText("/json/cursor"));
 	}
 
 	/// <summary>
@@ -326,10 +326,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public void ListResources(string path)
 	{
-		bool continuing = resourceMarker.N() > 0;
+		bool continuing = resourceMarker.ByteCount() > 0;
 		BeginJson();
 		if (continuing) {
-			WriteElement("cursor", resourceMarker.H());
+			WriteElement("cursor", resourceMarker.ToText());
 			CallJson("files/list_folder/continue");
 		}
 		else {
@@ -340,7 +340,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Clear();
 		}
 		ParseEntries("/json/entries");
-		resourceMarker.m(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
+		resourceMarker.SetContent(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
 	}
 
 	public void ListRevisions(string path)
@@ -385,10 +385,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public void Search(string query)
 	{
-		bool continuing = searchMarker.N() > 0;
+		bool continuing = searchMarker.ByteCount() > 0;
 		BeginJson();
 		if (continuing) {
-			WriteElement("cursor", searchMarker.H());
+			WriteElement("cursor", searchMarker.ToText());
 			CallJson("files/search/continue_v2");
 		}
 		else {
@@ -397,13 +397,13 @@ internal class RemoteSessionBase : RemoteFolderNode
 			WriteElement("query", query);
 			SetupSession.WritePropertyName("options");
 			SetupSession.WriteStartObject();
-			WriteElementIfPresent("path", searchPath.H(), 2);
+			WriteElementIfPresent("path", searchPath.ToText(), 2);
 			WriteElement("file_status", searchStatus == 0 ? "active" : "deleted");
 			WriteBoolean("filename_only", searchNameOnly);
-			ParseValues(searchExtensions.H(), ",", values);
+			ParseValues(searchExtensions.ToText(), ",", values);
 			WriteOptionalChildList("file_extensions", values, 2);
 			values.Clear();
-			ParseValues(searchCategories.H(), ",", values);
+			ParseValues(searchCategories.ToText(), ",", values);
 			WriteOptionalChildList("file_categories", values, 2);
 			SetupSession.WriteEndObject();
 			CallJson("files/search_v2");
@@ -418,7 +418,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Add(entry);
 			ReportResource(entry);
 		}
-		searchMarker.m(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
+		searchMarker.SetContent(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
 	}
 
 	/// <summary>
@@ -453,11 +453,11 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public string UploadFile(string path)
 	{
 		CheckNotEmpty(path, "Path must be specified when calling this method.");
-		if (StartByte > 0L && uploadSessionId.N() == 0) {
+		if (StartByte > 0L && uploadSessionId.ByteCount() == 0) {
 			throw new PgpException(TransferBase.f, "UploadSessionId must be set before attempting to resume an upload.");
 		}
 		if (StartByte == 0L) {
-			uploadSessionId.B();
+			uploadSessionId.ClearContent();
 		}
 		GetRequestUrl();
 		TextBuffer tempFile = new TextBuffer();
@@ -466,12 +466,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 		try {
 			if (HasEncryptionInput()) {
 				GetTempPathFile(tempFile);
-				EncryptOrDecrypt(tempFile.H(), true, resourceData, downloadTarget);
+				EncryptOrDecrypt(tempFile.ToText(), true, resourceData, downloadTarget);
 				encrypted = true;
-				length = GetRemoteFileSize(tempFile.H());
+				length = GetRemoteFileSize(tempFile.ToText());
 			}
-			ProcessTransfer(length, resourceData, tempFile.H());
-			if (uploadSessionId.N() == 0) {
+			ProcessTransfer(length, resourceData, tempFile.ToText());
+			if (uploadSessionId.ByteCount() == 0) {
 				// An empty upload sends no fragment, so its session is opened here.
 				OnChunkTransferred(new ByteBuffer3(), 0L);
 			}
@@ -484,12 +484,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 			SetupSession.WriteEndObject();
 			SetupSession.WriteEndObject();
 			SendContent("files/upload_session/finish", new byte[0], 0, true);
-			uploadSessionId.B();
+			uploadSessionId.ClearContent();
 			return ReadText("/json/id");
 		}
 		finally {
 			if (encrypted) {
-				DeleteLocalFile(tempFile.H());
+				DeleteLocalFile(tempFile.ToText());
 			}
 			SetContentType("application/json");
 			ResetAfterTransfer();
@@ -502,10 +502,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public bool WaitForChanges(int timeout)
 	{
-		CheckNotEmpty(resourceMarker.H(), "ResourceMarker must be set by ListChanges before calling this method.");
+		CheckNotEmpty(resourceMarker.ToText(), "ResourceMarker must be set by ListChanges before calling this method.");
 		string authorization = GetAuthorization();
 		BeginJson();
-		WriteElement("cursor", resourceMarker.H());
+		WriteElement("cursor", resourceMarker.ToText());
 		WriteInt("timeout", timeout);
 		SetupSession.WriteEndObject();
 		try {
@@ -521,7 +521,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 
 	protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long totalLength)
 	{
-		bool start = uploadSessionId.N() == 0;
+		bool start = uploadSessionId.ByteCount() == 0;
 		BeginJson();
 		if (!start) {
 			WriteCursor(StartByte);
@@ -529,7 +529,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 		SetupSession.WriteEndObject();
 		SendContent(start ? "files/upload_session/start" : "files/upload_session/append_v2", chunk.GetBytes(), chunk.ByteCount(), start);
 		if (start) {
-			uploadSessionId.m(ReadText("/json/session_id"));
+			uploadSessionId.SetContent(ReadText("/json/session_id"));
 		}
 		// Advanced only after the fragment was accepted, so a failed upload resumes at it.
 		StartByte += chunk.ByteCount();
@@ -539,7 +539,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 	{
 		SetupSession.WritePropertyName("cursor");
 		SetupSession.WriteStartObject();
-		WriteElement("session_id", uploadSessionId.H());
+		WriteElement("session_id", uploadSessionId.ToText());
 		WriteLong("offset", offset);
 		SetupSession.WriteEndObject();
 	}
@@ -659,31 +659,31 @@ internal class RemoteSessionBase : RemoteFolderNode
 		}
 		string savedHeaders = GetOtherHeaders();
 		TextBuffer headers = new TextBuffer();
-		headers.m(savedHeaders);
-		if (headers.N() > 0 && !headers.rI("\r\n")) {
-			headers.r("\r\n");
+		headers.SetContent(savedHeaders);
+		if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+			headers.Add("\r\n");
 		}
 		if (apiArg.Length > 0) {
-			headers.r("Dropbox-API-Arg: " + apiArg + "\r\n");
+			headers.Add("Dropbox-API-Arg: " + apiArg + "\r\n");
 		}
-		if (sessionRoot.N() > 0) {
-			headers.r("Dropbox-API-Path-Root: {\".tag\": \"namespace_id\", \"namespace_id\": \"" + sessionRoot.H() + "\"}\r\n");
+		if (sessionRoot.ByteCount() > 0) {
+			headers.Add("Dropbox-API-Path-Root: {\".tag\": \"namespace_id\", \"namespace_id\": \"" + sessionRoot.ToText() + "\"}\r\n");
 		}
-		if (teamMemberId.N() > 0) {
-			headers.r("Dropbox-API-Select-User: " + teamMemberId.H() + "\r\n");
+		if (teamMemberId.ByteCount() > 0) {
+			headers.Add("Dropbox-API-Select-User: " + teamMemberId.ToText() + "\r\n");
 		}
 		TextBuffer requestUrl = new TextBuffer();
-		requestUrl.m(url);
+		requestUrl.SetContent(url);
 		for (int i = 0; i < queryParams.Count; i++) {
 			SortKey param = (SortKey)queryParams[i];
-			requestUrl.a(i == 0 ? '?' : '&');
-			requestUrl.KI(param.GetKeyPart());
-			requestUrl.a('=');
-			requestUrl.KI(param.GetValuePart());
+			requestUrl.AddChar(i == 0 ? '?' : '&');
+			requestUrl.AddUrlEncoded(param.GetKeyPart());
+			requestUrl.AddChar('=');
+			requestUrl.AddUrlEncoded(param.GetValuePart());
 		}
 		try {
-			SetOtherHeaders(headers.H());
-			SetUrl(requestUrl.H());
+			SetOtherHeaders(headers.ToText());
+			SetUrl(requestUrl.ToText());
 			SetPostDataRange(data, 0, length);
 			ExecuteRequest(method, parse);
 		}
@@ -707,17 +707,17 @@ internal class RemoteSessionBase : RemoteFolderNode
 		TextBuffer message = new TextBuffer();
 		GetPostDataAfterNegotiate();
 		try {
-			Session.SetInputText(response.H());
+			Session.SetInputText(response.ToText());
 			Session.ProcessInput();
-			message.m("Server Error: " + ReadText("/json/error_summary"));
+			message.SetContent("Server Error: " + ReadText("/json/error_summary"));
 		}
 		catch (Exception) {
-			message.m("Server Error: " + response.H());
+			message.SetContent("Server Error: " + response.ToText());
 		}
-		if (message.rD("invalid_access_token") || message.rD("expired_access_token") || message.rD("missing_scope")) {
-			throw new PgpException(603, message.H());
+		if (message.ContainsText("invalid_access_token") || message.ContainsText("expired_access_token") || message.ContainsText("missing_scope")) {
+			throw new PgpException(603, message.ToText());
 		}
-		throw new PgpException(TransferBase.W, message.H());
+		throw new PgpException(TransferBase.W, message.ToText());
 	}
 }
 

@@ -77,12 +77,12 @@ namespace Ixvazo
 		public void Relink(string path, string newName)
 		{
 			TextBuffer target = new TextBuffer();
-			target.m(path);
+			target.SetContent(path);
 			// Keeps everything up to and including the last '/', e.g. "/a/b.txt" with "c.txt"
 			// gives "/a/c.txt"; a path with no '/' is replaced whole.
-			target.N(0, target.rb('/') + 1);
-			target.r(newName);
-			MoveResource(path, target.H());
+			target.KeepOnly(0, target.LastIndexOf('/') + 1);
+			target.Add(newName);
+			MoveResource(path, target.ToText());
 		}
 
 		public void Open(string path)

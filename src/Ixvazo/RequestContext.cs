@@ -27,7 +27,7 @@ namespace Ixvazo
 		/// <returns>The list name.</returns>
 		public string GetListName()
 		{
-			return this.listName.H();
+			return this.listName.ToText();
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace Ixvazo
 		/// <returns>The list item id.</returns>
 		public string GetListItemId()
 		{
-			return this.listItemId.H();
+			return this.listItemId.ToText();
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace Ixvazo
 		/// <returns>The web URL.</returns>
 		public string GetWebUrl()
 		{
-			return this.webUrl.H();
+			return this.webUrl.ToText();
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Ixvazo
 		/// <returns>The folder path.</returns>
 		public string GetFolderPath()
 		{
-			return this.folderPath.H();
+			return this.folderPath.ToText();
 		}
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace Ixvazo
 		/// <returns>The view name.</returns>
 		public string GetViewName()
 		{
-			return this.viewName.H();
+			return this.viewName.ToText();
 		}
 
 		/// <summary>
@@ -72,7 +72,7 @@ namespace Ixvazo
 		/// <returns>The query text.</returns>
 		public string GetQueryText()
 		{
-			return this.queryText.H();
+			return this.queryText.ToText();
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Ixvazo
 		/// <param name="b">The list name.</param>
 		public void SetListName(string b)
 		{
-			this.listName.m(b);
+			this.listName.SetContent(b);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace Ixvazo
 		/// <param name="b">The list item id.</param>
 		public void SetListItemId(string b)
 		{
-			this.listItemId.m(b);
+			this.listItemId.SetContent(b);
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace Ixvazo
 		/// <param name="b">The web URL.</param>
 		public void SetWebUrl(string b)
 		{
-			this.webUrl.m(b);
+			this.webUrl.SetContent(b);
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace Ixvazo
 		/// <param name="b">The folder path.</param>
 		public void SetFolderPath(string b)
 		{
-			this.folderPath.m(b);
+			this.folderPath.SetContent(b);
 		}
 
 		/// <summary>
@@ -126,7 +126,7 @@ namespace Ixvazo
 		/// <param name="b">The view name.</param>
 		public void SetViewName(string b)
 		{
-			this.viewName.m(b);
+			this.viewName.SetContent(b);
 		}
 
 		/// <summary>
@@ -135,7 +135,7 @@ namespace Ixvazo
 		/// <param name="b">The query text.</param>
 		public void SetQueryText(string b)
 		{
-			this.queryText.m(b);
+			this.queryText.SetContent(b);
 		}
 
 		/// <summary>

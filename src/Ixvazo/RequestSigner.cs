@@ -213,11 +213,11 @@ namespace Ixvazo
 				if (presign)
 				{
 					SetValue(query, queryPrefix + "Signature", signature);
-					output.m(signature);
+					output.SetContent(signature);
 				}
 				else
 				{
-					output.m(algorithm + " Credential=" + accessKey + "/" + scope + ", SignedHeaders=" + signedHeaders + ", Signature=" + signature);
+					output.SetContent(algorithm + " Credential=" + accessKey + "/" + scope + ", SignedHeaders=" + signedHeaders + ", Signature=" + signature);
 				}
 			}
 		}
@@ -290,7 +290,7 @@ namespace Ixvazo
 				{
 					signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(lastStringToSign)));
 				}
-				output.m((awsNames ? "AWS " : "GOOG1 ") + accessKey + ":" + signature);
+				output.SetContent((awsNames ? "AWS " : "GOOG1 ") + accessKey + ":" + signature);
 			}
 		}
 
@@ -361,7 +361,7 @@ namespace Ixvazo
 		/// <summary>Writes the lower-case hex SHA-256 of the buffer's bytes to the hash buffer.</summary>
 		public static void E(TextBuffer text, TextBuffer hash)
 		{
-			hash.m(Hex(Sha256(text.I())));
+			hash.SetContent(Hex(Sha256(text.ToByteArray())));
 		}
 
 		private DateTime GetTime()
@@ -455,8 +455,8 @@ namespace Ixvazo
 		private static string Escape(string text)
 		{
 			TextBuffer escaped = new TextBuffer();
-			escaped.KI(text ?? "");
-			return escaped.H();
+			escaped.AddUrlEncoded(text ?? "");
+			return escaped.ToText();
 		}
 
 		private static string CollapseSpaces(string value)

@@ -73,18 +73,18 @@ namespace Ixvazo
 		public new byte[] GetBodyLength()
 		{
 			base.EnsureParsed();
-			return fingerprint.I();
+			return fingerprint.ToByteArray();
 		}
 
 		public int GetFingerprintLength()
 		{
 			base.EnsureParsed();
-			return fingerprint.N();
+			return fingerprint.ByteCount();
 		}
 
 		public void SetFingerprint(byte[] value, int length)
 		{
-			fingerprint.Q(value, length);
+			fingerprint.SetContent(value, length);
 			MarkNeedsEncode();
 		}
 
@@ -92,14 +92,14 @@ namespace Ixvazo
 		{
 			Packet.WriteOctets(output, revocationClass, 1);
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
-			output.E(fingerprint.I(), fingerprint.N());
+			output.AddBytes(fingerprint.ToByteArray(), fingerprint.ByteCount());
 		}
 
 		protected internal override void ReadBody()
 		{
 			revocationClass = ReadOctets(1);
 			publicKeyAlgorithm = ReadOctets(1);
-			fingerprint.B();
+			fingerprint.ClearContent();
 			// Reading always takes exactly 20 fingerprint bytes, whatever the length that was set.
 			CopyOctets(fingerprint, 20);
 		}
@@ -107,13 +107,13 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\t\t\tClass: ");
-			textBuffer.X(EnsureParsed());
-			textBuffer.r("\r\n\t\t\tPublic-key Algorithm: ");
-			textBuffer.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetPublicKeyAlgorithm()));
-			textBuffer.r("\r\n\t\t\tFingerprint: ");
+			textBuffer.Add("\r\n\t\t\tClass: ");
+			textBuffer.AddInt(EnsureParsed());
+			textBuffer.Add("\r\n\t\t\tPublic-key Algorithm: ");
+			textBuffer.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetPublicKeyAlgorithm()));
+			textBuffer.Add("\r\n\t\t\tFingerprint: ");
 			PgpCryptoHelper.AppendHexEncoded(GetBodyLength(), GetFingerprintLength(), textBuffer);
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

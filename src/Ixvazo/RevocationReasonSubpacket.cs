@@ -40,14 +40,14 @@ namespace Ixvazo
 		public new string GetBodyLength()
 		{
 			EnsureParsed();
-			return reasonText.H();
+			return reasonText.ToText();
 		}
 
 		public void SetReasonText(string text)
 		{
-			if (!reasonText.rr(text))
+			if (!reasonText.EqualTo(text))
 			{
-				reasonText.m(text);
+				reasonText.SetContent(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -55,24 +55,24 @@ namespace Ixvazo
 		protected internal override void WriteBody(TextBuffer output)
 		{
 			Packet.WriteOctets(output, reasonCode, 1);
-			Packet.WriteString(output, reasonText.H());
+			Packet.WriteString(output, reasonText.ToText());
 		}
 
 		protected internal override void ReadBody()
 		{
 			reasonCode = ReadOctets(1);
-			reasonText.B();
+			reasonText.ClearContent();
 			AppendOctets(reasonText, -1);
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\t\t\tCode: ");
-			textBuffer.X(GetBody());
-			textBuffer.r("\r\n\t\t\tReason: ");
-			textBuffer.r(GetBodyLength());
-			return textBuffer.H();
+			textBuffer.Add("\r\n\t\t\tCode: ");
+			textBuffer.AddInt(GetBody());
+			textBuffer.Add("\r\n\t\t\tReason: ");
+			textBuffer.Add(GetBodyLength());
+			return textBuffer.ToText();
 		}
 	}
 }

@@ -726,9 +726,9 @@ namespace Ixvazo
 				int read=0;
 				while((read=stream.bv(chunk,0,chunk.Length))>0)
 				{
-					buffer.I(chunk,0,read);
+					buffer.AppendBetween(chunk,0,read);
 				}
-				SetRequestBody(buffer.r());
+				SetRequestBody(buffer.CopyContents());
 			}
 			catch(System.IO.IOException ex)
 			{

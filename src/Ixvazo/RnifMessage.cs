@@ -1074,18 +1074,18 @@ namespace Ixvazo
 	    // The length field counts the header text plus the body, matching the two writes that
 	    // follow. The parser reads this value back as contentLength.
 	    buffer.AppendByte(document.GetCurrentName().Length + document.GetBody().Length, 4);
-	    buffer.j(document.GetCurrentName());
-	    buffer.O(document.GetBody());
+	    buffer.Add(document.GetCurrentName());
+	    buffer.AddBytes(document.GetBody());
 	    if (GetSignerCertificate() != null)
 	    {
 		ByteBuffer2 signedBuffer = new ByteBuffer2();
-		signedBuffer.j(document.GetCurrentName());
-		signedBuffer.O(document.GetBody());
+		signedBuffer.Add(document.GetCurrentName());
+		signedBuffer.AddBytes(document.GetBody());
 		// The signature covers exactly the same header and body bytes that were written as
 		// content, which is what the parser passes to detached verification.
-		byte[] signature = smime.EncryptData(signedBuffer.r());
+		byte[] signature = smime.EncryptData(signedBuffer.CopyContents());
 		buffer.AppendByte(signature.Length, 4);
-		buffer.O(signature);
+		buffer.AddBytes(signature);
 	    }
 	    else
 	    {
@@ -1093,7 +1093,7 @@ namespace Ixvazo
 		// knows there is no signature.
 		buffer.AppendByte(0, 4);
 	    }
-	    rawMessage = buffer.r();
+	    rawMessage = buffer.CopyContents();
     }
     /// <summary>
     /// A valueless property returns the current flag as text; a valued one sets it. Names that

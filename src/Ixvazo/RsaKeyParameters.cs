@@ -27,8 +27,8 @@ namespace Ixvazo
 
 		public RsaKeyParameters(byte[] c, byte[] d) : this()
 		{
-			modulus.O(c);
-			exponent.O(d);
+			modulus.SetContent(c);
+			exponent.SetContent(d);
 		}
 
 		/// <summary>
@@ -36,12 +36,12 @@ namespace Ixvazo
 		/// </summary>
 		public RsaKeyParameters(byte[] c, byte[] d, byte[] f, byte[] i, byte[] n, byte[] o) : this()
 		{
-			modulus.O(c);
-			privateExponent.O(d);
-			prime1.O(f);
-			prime2.O(i);
-			exponent1.O(n);
-			exponent2.O(o);
+			modulus.SetContent(c);
+			privateExponent.SetContent(d);
+			prime1.SetContent(f);
+			prime2.SetContent(i);
+			exponent1.SetContent(n);
+			exponent2.SetContent(o);
 		}
 
 		public byte[] GetExponent()
@@ -180,7 +180,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			publicKeyText.B();
+			publicKeyText.ClearContent();
 			if (keyFormat == 0)
 			{
 				WriteEncodedKey(false, true, publicKeyText);
@@ -193,7 +193,7 @@ namespace Ixvazo
 			{
 				WriteKey(false, publicKeyText);
 			}
-			return publicKeyText.H();
+			return publicKeyText.ToText();
 		}
 
 		public void ImportPublicKey(string c)
@@ -221,7 +221,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			privateKeyText.B();
+			privateKeyText.ClearContent();
 			if (keyFormat == 0)
 			{
 				WriteEncodedKey(true, true, privateKeyText);
@@ -234,7 +234,7 @@ namespace Ixvazo
 			{
 				WriteKey(true, privateKeyText);
 			}
-			return privateKeyText.H();
+			return privateKeyText.ToText();
 		}
 
 		public void ImportPrivateKey(string c)
@@ -287,37 +287,37 @@ namespace Ixvazo
 		{
 			// Empty parts leave the matching RSAParameters fields untouched, so whatever the
 			// caller set there remains.
-			if (exponent.N() > 0)
+			if (exponent.ByteCount() > 0)
 			{
 				c.Exponent = GetExponent();
 			}
-			if (modulus.N() > 0)
+			if (modulus.ByteCount() > 0)
 			{
 				c.Modulus = GetModulus();
 			}
 			if (d)
 			{
-				if (privateExponent.N() > 0)
+				if (privateExponent.ByteCount() > 0)
 				{
 					c.D = GetPrivateExponent();
 				}
-				if (prime1.N() > 0)
+				if (prime1.ByteCount() > 0)
 				{
 					c.P = GetPrime1();
 				}
-				if (prime2.N() > 0)
+				if (prime2.ByteCount() > 0)
 				{
 					c.Q = GetPrime2();
 				}
-				if (exponent1.N() > 0)
+				if (exponent1.ByteCount() > 0)
 				{
 					c.DP = GetExponent1();
 				}
-				if (exponent2.N() > 0)
+				if (exponent2.ByteCount() > 0)
 				{
 					c.DQ = GetExponent2();
 				}
-				if (coefficient.N() > 0)
+				if (coefficient.ByteCount() > 0)
 				{
 					c.InverseQ = GetCoefficient();
 				}
@@ -327,21 +327,21 @@ namespace Ixvazo
 
 		public void Clear()
 		{
-			exponent.B();
-			modulus.B();
-			prime1.B();
-			prime2.B();
-			exponent1.B();
-			exponent2.B();
-			coefficient.B();
-			privateExponent.B();
-			publicKeyText.B();
-			privateKeyText.B();
+			exponent.ClearContent();
+			modulus.ClearContent();
+			prime1.ClearContent();
+			prime2.ClearContent();
+			exponent1.ClearContent();
+			exponent2.ClearContent();
+			coefficient.ClearContent();
+			privateExponent.ClearContent();
+			publicKeyText.ClearContent();
+			privateKeyText.ClearContent();
 		}
 
 		public bool IsEmpty()
 		{
-			if ((modulus.N() <= 0) && (exponent.N() <= 0) && (prime1.N() <= 0) && (prime2.N() <= 0) && (exponent1.N() <= 0) && (exponent2.N() <= 0) && (coefficient.N() <= 0) && (privateExponent.N() <= 0))
+			if ((modulus.ByteCount() <= 0) && (exponent.ByteCount() <= 0) && (prime1.ByteCount() <= 0) && (prime2.ByteCount() <= 0) && (exponent1.ByteCount() <= 0) && (exponent2.ByteCount() <= 0) && (coefficient.ByteCount() <= 0) && (privateExponent.ByteCount() <= 0))
 			{
 				return true;
 			}
@@ -352,8 +352,8 @@ namespace Ixvazo
 		{
 			if (!IsEmpty())
 			{
-				if ((privateExponent.N() > 0) ||
-				    ((prime1.N() > 0) && (prime2.N() > 0) && (exponent1.N() > 0) && (exponent2.N() > 0)))
+				if ((privateExponent.ByteCount() > 0) ||
+				    ((prime1.ByteCount() > 0) && (prime2.ByteCount() > 0) && (exponent1.ByteCount() > 0) && (exponent2.ByteCount() > 0)))
 				{
 					return false;
 				}
@@ -363,24 +363,24 @@ namespace Ixvazo
 
 		public void CopyPublicFrom(RsaKeyParameters c)
 		{
-			modulus.Q(c.modulus.I(), c.modulus.N());
-			exponent.Q(c.exponent.I(), c.exponent.N());
+			modulus.SetContent(c.modulus.ToByteArray(), c.modulus.ByteCount());
+			exponent.SetContent(c.exponent.ToByteArray(), c.exponent.ByteCount());
 		}
 
 		public void CopyFrom(RsaKeyParameters c)
 		{
-			privateExponent.rY(c.privateExponent);
-			prime1.rY(c.prime1);
-			prime2.rY(c.prime2);
-			exponent1.rY(c.exponent1);
-			exponent2.rY(c.exponent2);
-			coefficient.rY(c.coefficient);
+			privateExponent.SetContent(c.privateExponent);
+			prime1.SetContent(c.prime1);
+			prime2.SetContent(c.prime2);
+			exponent1.SetContent(c.exponent1);
+			exponent2.SetContent(c.exponent2);
+			coefficient.SetContent(c.coefficient);
 			CopyPublicFrom(c);
 		}
 
 		private byte[] ReadValue(TextBuffer c)
 		{
-			return c.I();
+			return c.ToByteArray();
 		}
 
 		/// <summary>
@@ -391,14 +391,14 @@ namespace Ixvazo
 		{
 			if ((d == null) || (i <= 0))
 			{
-				c.B();
+				c.ClearContent();
 				return;
 			}
 			if (f + i > d.Length)
 			{
 				throw new PgpException(105, "RSA key parameters incorrect.");
 			}
-			c.O(StringHelper.a(d, f, i));
+			c.SetContent(StringHelper.a(d, f, i));
 		}
 
 		private void WriteEncodedKey(bool c, bool d, TextBuffer f)
@@ -407,7 +407,7 @@ namespace Ixvazo
 			// The private fields are filled only when c is true.
 			FillParameters(ref i.RsaParameters, c);
 			i.KeyType = 1;
-			f.m(CertificateEncoding.ExportPrivateKey(i, d ? "PKCS1" : "PKCS8"));
+			f.SetContent(CertificateEncoding.ExportPrivateKey(i, d ? "PKCS1" : "PKCS8"));
 		}
 
 		private void ReadEncodedKey(string c, bool d)
@@ -429,7 +429,7 @@ namespace Ixvazo
 			}
 			System.Security.Cryptography.RSAParameters f = new System.Security.Cryptography.RSAParameters();
 			FillParameters(ref f, c);
-			d.m(CertificateEncoding.RsaToXml(f, c));
+			d.SetContent(CertificateEncoding.RsaToXml(f, c));
 		}
 
 		public void LoadKeyFromXml(string c, bool d)
@@ -443,19 +443,19 @@ namespace Ixvazo
 			bool f = false;
 			string i, n, o;
 			TextBuffer p = new TextBuffer();
-			p.m(c);
+			p.SetContent(c);
 			// Only the key text's markers are checked here; full parsing happens afterwards.
-			p.O();
+			p.TrimWhiteSpace();
 			if (d)
 			{
 				i = "-----BEGIN RSA PRIVATE";
 				n = "-----BEGIN PRIVATE";
 				o = "<RSAKeyValue>";
-				f = p.rX(i) || p.rX(n);
-				if (!f && p.rX(o))
+				f = p.HasPrefix(i) || p.HasPrefix(n);
+				if (!f && p.HasPrefix(o))
 				{
 					// XML counts as private only if it holds a D element, in either case.
-					f = (p.rS("<D>") > 0) || (p.rS("<d>") > 0);
+					f = (p.IndexOfText("<D>") > 0) || (p.IndexOfText("<d>") > 0);
 				}
 			}
 			else
@@ -463,7 +463,7 @@ namespace Ixvazo
 				i = "-----BEGIN RSA";
 				n = "-----BEGIN PUBLIC";
 				o = "<RSAKeyValue>";
-				f = p.rX(i) || p.rX(n) || p.rX(o);
+				f = p.HasPrefix(i) || p.HasPrefix(n) || p.HasPrefix(o);
 			}
 			if (!f)
 			{

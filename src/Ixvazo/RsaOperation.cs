@@ -62,12 +62,12 @@ namespace Ixvazo
 			ResetState();
 
 			// Set after ResetState because ResetState does not touch the MGF1 hash.
-			mgf1HashAlgorithm.m("SHA256");
+			mgf1HashAlgorithm.SetContent("SHA256");
 		}
 
 		public byte[] GetSyncLock()
 		{
-			return hashValue.I();
+			return hashValue.ToByteArray();
 		}
 
 		/// <summary>
@@ -78,18 +78,18 @@ namespace Ixvazo
 		{
 			InputStream = null;
 			dataBuffer.ClearContent();
-			inputFile.B();
-			hashValue.O(c);
+			inputFile.ClearContent();
+			hashValue.SetContent(c);
 		}
 
 		public byte[] GetSignature()
 		{
-			return signature.I();
+			return signature.ToByteArray();
 		}
 
 		public void SetSignature(byte[] c)
 		{
-			signature.O(c);
+			signature.SetContent(c);
 		}
 
 		public int GetHashAlgorithmId()
@@ -131,34 +131,34 @@ namespace Ixvazo
 		{
 			// Setting any input source clears a stored hash value; PrepareHash would recompute it
 			// from input anyway.
-			hashValue.B();
+			hashValue.ClearContent();
 			dataBuffer.SetContent(c);
 		}
 
 		public byte[] GetResultData()
 		{
-			return outputData.I();
+			return outputData.ToByteArray();
 		}
 
 		public string GetInputFile()
 		{
-			return inputFile.H();
+			return inputFile.ToText();
 		}
 
 		public void SetInputFile(string c)
 		{
-			hashValue.B();
-			inputFile.m(c);
+			hashValue.ClearContent();
+			inputFile.SetContent(c);
 		}
 
 		public string GetOutputFile()
 		{
-			return outputFile.H();
+			return outputFile.ToText();
 		}
 
 		public void SetOutputFile(string c)
 		{
-			outputFile.m(c);
+			outputFile.SetContent(c);
 		}
 
 		public bool GetOverwriteOutput()
@@ -183,22 +183,22 @@ namespace Ixvazo
 
 		public string GetMgf1HashAlgorithm()
 		{
-			return mgf1HashAlgorithm.H();
+			return mgf1HashAlgorithm.ToText();
 		}
 
 		public void SetMgf1HashAlgorithm(string c)
 		{
-			mgf1HashAlgorithm.m(c);
+			mgf1HashAlgorithm.SetContent(c);
 		}
 
 		public string GetOaepLabel()
 		{
-			return oaepLabel.H();
+			return oaepLabel.ToText();
 		}
 
 		public void SetOaepLabel(string c)
 		{
-			oaepLabel.m(c);
+			oaepLabel.SetContent(c);
 		}
 
 		public void SetKeyCertificate(CertificateManager2 c)
@@ -422,9 +422,9 @@ namespace Ixvazo
 			TextBuffer p = new TextBuffer();
 			// The OAEP label is hex text and is used only with OAEP; when empty, an empty label is
 			// passed.
-			if (useOaep && (oaepLabel.N() > 0))
+			if (useOaep && (oaepLabel.ByteCount() > 0))
 			{
-				XmlSignatureHelper.DecodeHex(oaepLabel.H(), p);
+				XmlSignatureHelper.DecodeHex(oaepLabel.ToText(), p);
 			}
 			LoadPrimaryKey();
 			OpenStreams();
@@ -435,12 +435,12 @@ namespace Ixvazo
 				// step.
 				if (hexEncoding)
 				{
-					XmlSignatureHelper.DecodeHex(c.H(), f);
-					c.Q(f.I(), f.N());
-					f.B();
+					XmlSignatureHelper.DecodeHex(c.ToText(), f);
+					c.SetContent(f.ToByteArray(), f.ByteCount());
+					f.ClearContent();
 				}
-				f.K(rsa.DecryptData(c.I(), useOaep, p.I(), n, mgf1HashAlgorithm.H()));
-				outputStream.kG(f.I());
+				f.AddBytes(rsa.DecryptData(c.ToByteArray(), useOaep, p.ToByteArray(), n, mgf1HashAlgorithm.ToText()));
+				outputStream.kG(f.ToByteArray());
 			}
 			catch (System.IO.IOException o)
 			{
@@ -468,23 +468,23 @@ namespace Ixvazo
 			TextBuffer f = new TextBuffer();
 			string n = XmlSignatureHelper.GetHashAlgorithmName(hashAlgorithm);
 			TextBuffer p = new TextBuffer();
-			if (useOaep && (oaepLabel.N() > 0))
+			if (useOaep && (oaepLabel.ByteCount() > 0))
 			{
-				XmlSignatureHelper.DecodeHex(oaepLabel.H(), p);
+				XmlSignatureHelper.DecodeHex(oaepLabel.ToText(), p);
 			}
 			LoadRecipientOrSignerKey(true);
 			OpenStreams();
 			try
 			{
 				ReadInput(c);
-				f.K(rsa.EncryptData(c.I(), useOaep, p.I(), n, mgf1HashAlgorithm.H()));
+				f.AddBytes(rsa.EncryptData(c.ToByteArray(), useOaep, p.ToByteArray(), n, mgf1HashAlgorithm.ToText()));
 				if (hexEncoding)
 				{
-					c.Q(f.I(), f.N());
-					f.B();
-					XmlSignatureHelper.EncodeHashBytes(c.I(), c.N(), f);
+					c.SetContent(f.ToByteArray(), f.ByteCount());
+					f.ClearContent();
+					XmlSignatureHelper.EncodeHashBytes(c.ToByteArray(), c.ByteCount(), f);
 				}
-				outputStream.kG(f.I());
+				outputStream.kG(f.ToByteArray());
 			}
 			catch (System.IO.IOException o)
 			{
@@ -514,7 +514,7 @@ namespace Ixvazo
 
 		public void SetInputStream(ByteStream2 c)
 		{
-			hashValue.B();
+			hashValue.ClearContent();
 			InputStream = c;
 		}
 
@@ -531,12 +531,12 @@ namespace Ixvazo
 			primaryKey.Clear();
 			recipientKey.Clear();
 			signerKey.Clear();
-			hashValue.B();
-			signature.B();
+			hashValue.ClearContent();
+			signature.ClearContent();
 			dataBuffer.ClearContent();
-			outputData.B();
-			inputFile.B();
-			outputFile.B();
+			outputData.ClearContent();
+			inputFile.ClearContent();
+			outputFile.ClearContent();
 			CloseStreams();
 			// Hash selector 2 is the default after every reset.
 			hashAlgorithm = 2;
@@ -629,7 +629,7 @@ namespace Ixvazo
 		{
 			// Any data source takes precedence over a preset hash value; without either one, this
 			// throws 113.
-			if ((inputFile.N() > 0) || (dataBuffer.ByteCount() > 0) || (InputStream != null))
+			if ((inputFile.ByteCount() > 0) || (dataBuffer.ByteCount() > 0) || (InputStream != null))
 			{
 				ComputeHash(hashValue);
 				// In hex mode, the hash is stored as hex text, because SignHash and VerifyHash
@@ -637,11 +637,11 @@ namespace Ixvazo
 				if (hexEncoding)
 				{
 					TextBuffer c = new TextBuffer();
-					XmlSignatureHelper.EncodeHashBytes(hashValue.I(), hashValue.N(), c);
-					hashValue.Q(c.I(), c.N());
+					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), c);
+					hashValue.SetContent(c.ToByteArray(), c.ByteCount());
 				}
 			}
-			else if (hashValue.N() <= 0)
+			else if (hashValue.ByteCount() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -668,7 +668,7 @@ namespace Ixvazo
 			totalBytes = processedBytes = 0L;
 			// The existing-file check is skipped when a caller stream is given or Overwrite is
 			// set.
-			if ((outputStream == null) && (outputFile.N() > 0) && (!overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.H()))
+			if ((outputStream == null) && (outputFile.ByteCount() > 0) && (!overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.ToText()))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -678,11 +678,11 @@ namespace Ixvazo
 			if (InputStream == null)
 			{
 				closeInput = true;
-				if (inputFile.N() > 0)
+				if (inputFile.ByteCount() > 0)
 				{
 					try
 					{
-						InputStream = new FileInputStream(inputFile.H());
+						InputStream = new FileInputStream(inputFile.ToText());
 					}
 					catch (System.IO.FileNotFoundException i)
 					{
@@ -711,11 +711,11 @@ namespace Ixvazo
 			if (outputStream == null)
 			{
 				closeOutput = true;
-				if (outputFile.N() > 0)
+				if (outputFile.ByteCount() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputFile.H());
+						outputStream = new FileOutputStream(outputFile.ToText());
 					}
 					catch (System.IO.FileNotFoundException i2)
 					{
@@ -748,7 +748,7 @@ namespace Ixvazo
 					// dropped.
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.O(((MemoryOutputStream)outputStream).ToArray());
+						outputData.SetContent(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;
@@ -800,20 +800,20 @@ namespace Ixvazo
 		{
 			string c = XmlSignatureHelper.GetHashAlgorithmName(hashAlgorithm);
 			LoadPrimaryKey();
-			signature.B();
+			signature.ClearContent();
 			try
 			{
 				if (hexEncoding)
 				{
 					TextBuffer f = new TextBuffer();
 					TextBuffer n = new TextBuffer();
-					XmlSignatureHelper.DecodeHex(hashValue.H(), n);
-					f.O(rsa.SignValue(n.I(), c, usePss, saltLength));
-					XmlSignatureHelper.EncodeHashBytes(f.I(), f.N(), signature);
+					XmlSignatureHelper.DecodeHex(hashValue.ToText(), n);
+					f.SetContent(rsa.SignValue(n.ToByteArray(), c, usePss, saltLength));
+					XmlSignatureHelper.EncodeHashBytes(f.ToByteArray(), f.ByteCount(), signature);
 				}
 				else
 				{
-					signature.O(rsa.SignValue(hashValue.I(), c, usePss, saltLength));
+					signature.SetContent(rsa.SignValue(hashValue.ToByteArray(), c, usePss, saltLength));
 				}
 			}
 			catch (CryptoException2 p)
@@ -828,23 +828,23 @@ namespace Ixvazo
 			TextBuffer f = new TextBuffer();
 			TextBuffer n = new TextBuffer();
 			LoadRecipientOrSignerKey(false);
-			if (signature.N() <= 0)
+			if (signature.ByteCount() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 			if (hexEncoding)
 			{
-				XmlSignatureHelper.DecodeHex(signature.H(), n);
-				XmlSignatureHelper.DecodeHex(hashValue.H(), f);
+				XmlSignatureHelper.DecodeHex(signature.ToText(), n);
+				XmlSignatureHelper.DecodeHex(hashValue.ToText(), f);
 			}
 			else
 			{
-				f.Q(hashValue.I(), hashValue.N());
-				n.Q(signature.I(), signature.N());
+				f.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
+				n.SetContent(signature.ToByteArray(), signature.ByteCount());
 			}
 			try
 			{
-				return rsa.VerifyValue(f.I(), c, n.I(), usePss, saltLength, checkDigestInfo);
+				return rsa.VerifyValue(f.ToByteArray(), c, n.ToByteArray(), usePss, saltLength, checkDigestInfo);
 			}
 			catch (CryptoException2 t)
 			{
@@ -861,7 +861,7 @@ namespace Ixvazo
 				n = InputStream.qk(f);
 				if (n > 0)
 				{
-					c.E(f, n);
+					c.AddBytes(f, n);
 				}
 			}
 			while (n > 0);

@@ -27,7 +27,7 @@ namespace Ixvazo
             if (ret.Length < (KeySizeValue / 8))
             {
                 byte[] ret2 = new byte[(KeySizeValue / 8)];
-                DictionaryHelper.r(ret, 0, ret2, ret2.Length - ret.Length, ret.Length);
+                DictionaryHelper.CopyArray(ret, 0, ret2, ret2.Length - ret.Length, ret.Length);
                 ret = ret2;
             }
             return ret;

@@ -133,46 +133,46 @@ namespace Ixvazo {
 			legacyRules = new System.Collections.Hashtable();
 
 			// building bounds for RSS v 2.0
-			DictionaryHelper.H((IDictionary)channelRules, "title", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "link", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "description", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "language", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "copyright", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "managingEditor", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "webMaster", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "pubDate", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "lastBuildDate", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "docs", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "ttl", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "generator", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "rating", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "skipHours", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "skipDays", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "category", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "cloud", new FieldRule(2, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "image/description", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "image/url", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "image/title", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "image/link", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "image/width", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "image/height", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)channelRules, "textInput/title", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "textInput/description", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "textInput/name", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)channelRules, "textInput/link", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "title", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "link", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "description", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "language", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "copyright", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "managingEditor", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "webMaster", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "pubDate", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "lastBuildDate", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "docs", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "ttl", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "generator", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "rating", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "skipHours", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "skipDays", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "category", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "cloud", new FieldRule(2, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/description", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/url", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/title", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/link", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/width", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "image/height", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "textInput/title", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "textInput/description", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "textInput/name", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)channelRules, "textInput/link", new FieldRule(1, 1));
 
 			itemRules = new System.Collections.Hashtable();
 
-			DictionaryHelper.H((IDictionary)itemRules, "title", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)itemRules, "description", new FieldRule(1, 1));
-			DictionaryHelper.H((IDictionary)itemRules, "link", new FieldRule(1, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "author", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "comments", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "pubDate", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "source", new FieldRule(2, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "category", new FieldRule(2, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "guid", new FieldRule(4, 0));
-			DictionaryHelper.H((IDictionary)itemRules, "enclosure", new FieldRule(2, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "title", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "description", new FieldRule(1, 1));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "link", new FieldRule(1, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "author", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "comments", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "pubDate", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "source", new FieldRule(2, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "category", new FieldRule(2, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "guid", new FieldRule(4, 0));
+			DictionaryHelper.SetValue((IDictionary)itemRules, "enclosure", new FieldRule(2, 0));
         }
         
         /// <summary>
@@ -842,7 +842,7 @@ namespace Ixvazo {
 				var chunk = new byte[SecurityProvider.FlagSmallest];
 				var read = 0;
 				while((read = stream.bv(chunk, 0, chunk.Length)) > 0) {
-					data.I(chunk, 0, read);
+					data.AppendBetween(chunk, 0, read);
 				}
 			} catch(System.IO.IOException) {
 				throw new PgpException(305, "Can't read file \"" + file + "\".");
@@ -852,7 +852,7 @@ namespace Ixvazo {
 					catch(System.IO.IOException) { }
 				}
 			}
-			content = data.r();
+			content = data.CopyContents();
 			ParseContent();
 		}
 	

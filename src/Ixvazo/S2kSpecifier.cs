@@ -27,7 +27,7 @@ namespace Ixvazo
             specifierType = IteratedSaltedType;
             hashAlgorithm = 0x02;
             encodedCount = 0x60;
-            salt.B();
+            salt.ClearContent();
             PgpCryptoHelper.AppendFingerprintAlgorithm(salt, 0x08);
         }
 
@@ -52,7 +52,7 @@ namespace Ixvazo
             if (specifierType >= 0x01)
             {
                 length += 0x08;
-                salt.Q(StringHelper.a(data, offset, 0x08), 0x08);
+                salt.SetContent(StringHelper.a(data, offset, 0x08), 0x08);
                 offset += 0x08;
             }
             // Only iterated and salted carries a trailing count byte.
@@ -69,13 +69,13 @@ namespace Ixvazo
         /// </summary>
         public void Write(TextBuffer output)
         {
-            output.Z((byte)(specifierType & 0xFF));
+            output.AddByte((byte)(specifierType & 0xFF));
             if (specifierType >= 0x00)
-                output.Z((byte)(hashAlgorithm & 0xFF));
+                output.AddByte((byte)(hashAlgorithm & 0xFF));
             if (specifierType >= 0x01)
-                output.E(salt.I(), salt.N());
+                output.AddBytes(salt.ToByteArray(), salt.ByteCount());
             if (specifierType == IteratedSaltedType)
-                output.Z((byte)(encodedCount & 0xFF));
+                output.AddByte((byte)(encodedCount & 0xFF));
         }
 
         /// <summary>
@@ -85,19 +85,19 @@ namespace Ixvazo
         {
             TextBuffer saltedPassphrase = new TextBuffer();
             if (specifierType >= 0x01)
-                saltedPassphrase.rY(salt);
+                saltedPassphrase.SetContent(salt);
             PgpCryptoHelper.AppendStringBytes(saltedPassphrase, passphrase);
             TextBuffer digest = new TextBuffer();
             // Each further pass is prefixed with one more zero byte, so successive digests differ
             // and can be concatenated.
             int preloadCount = 0x00;
-            while (digest.N() * 0x08 < keyBits)
+            while (digest.ByteCount() * 0x08 < keyBits)
             {
                 HashAlgorithm hash;
                 byte[] preload = new byte[preloadCount];
                 hash = PgpCryptoHelper.CreateHashAlgorithm(hashAlgorithm);
                 PgpCryptoHelper.HashUpdateFromStart(hash, preload, preloadCount);
-                PgpCryptoHelper.HashUpdateFromStart(hash, saltedPassphrase.I(), saltedPassphrase.N());
+                PgpCryptoHelper.HashUpdateFromStart(hash, saltedPassphrase.ToByteArray(), saltedPassphrase.ByteCount());
                 if (specifierType == IteratedSaltedType)
                 {
                     // Addition binds tighter than shift: (16 + low nibble) << (high nibble + 6).
@@ -105,13 +105,13 @@ namespace Ixvazo
                     int remaining = 0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06;
                     // The first full copy of salt plus passphrase has already been hashed, so it
                     // counts toward the total.
-                    remaining -= saltedPassphrase.N();
+                    remaining -= saltedPassphrase.ByteCount();
                     while (remaining > 0x00)
                     {
                         // The last copy is cut short so that exactly the coded byte count is
                         // hashed.
-                        PgpCryptoHelper.HashUpdateRange(hash, saltedPassphrase.I(), 0x00, saltedPassphrase.N() > remaining ? remaining : saltedPassphrase.N());
-                        remaining -= saltedPassphrase.N();
+                        PgpCryptoHelper.HashUpdateRange(hash, saltedPassphrase.ToByteArray(), 0x00, saltedPassphrase.ByteCount() > remaining ? remaining : saltedPassphrase.ByteCount());
+                        remaining -= saltedPassphrase.ByteCount();
                     }
                 }
                 PgpCryptoHelper.HashFinalize(hash, PlatformInfo.EmptyBytes, 0x00);
@@ -119,7 +119,7 @@ namespace Ixvazo
                 preloadCount++;
             }
             // Rounds bits up to whole bytes and drops any digest bytes beyond the key length.
-            output.E(digest.I(), (keyBits + 0x07) / 0x08);
+            output.AddBytes(digest.ToByteArray(), (keyBits + 0x07) / 0x08);
         }
 
         /// <summary>
@@ -127,35 +127,35 @@ namespace Ixvazo
         /// </summary>
         public override string ToString()
         {
-            description.B();
-            description.m("Type: ");
+            description.ClearContent();
+            description.SetContent("Type: ");
             if (specifierType == 0x00)
-                description.r("Simple S2K");
+                description.Add("Simple S2K");
             else if (specifierType == 0x01)
-                description.r("Salted S2K");
+                description.Add("Salted S2K");
             else if (specifierType == IteratedSaltedType)
-                description.r("Iterated and Salted S2K");
+                description.Add("Iterated and Salted S2K");
             else
                 return "Unknown S2K!!!";
             if (specifierType >= 0x00)
             {
-                description.r(", Hash: ");
-                description.r(PgpCryptoHelper.GetHashAlgorithmName(hashAlgorithm));
+                description.Add(", Hash: ");
+                description.Add(PgpCryptoHelper.GetHashAlgorithmName(hashAlgorithm));
             }
             if (specifierType >= 0x01)
             {
-                description.r(", Salt: ");
-                PgpCryptoHelper.AppendHexEncoded(salt.I(), salt.N(), description);
+                description.Add(", Salt: ");
+                PgpCryptoHelper.AppendHexEncoded(salt.ToByteArray(), salt.ByteCount(), description);
             }
             if (specifierType == IteratedSaltedType)
             {
-                description.r(", Count: ");
-                description.X(encodedCount);
-                description.r(", real is: ");
+                description.Add(", Count: ");
+                description.AddInt(encodedCount);
+                description.Add(", real is: ");
                 // Shows the expanded byte count using the same formula as DeriveKey.
-                description.X(0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06);
+                description.AddInt(0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06);
             }
-            return description.H();
+            return description.ToText();
         }
     }
 }

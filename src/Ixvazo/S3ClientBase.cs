@@ -319,64 +319,64 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		GetPartItems ().Clear ();
 		SetRegion (GetDefaultRegion ());
 
-		accessKey.B ();
-		accessPolicy.B ();
-		multipartUploadId.B ();
-		awsProfile.B ();
-		awsProfileDir.B ();
+		accessKey.ClearContent ();
+		accessPolicy.ClearContent ();
+		multipartUploadId.ClearContent ();
+		awsProfile.ClearContent ();
+		awsProfileDir.ClearContent ();
 		signer.X ();
-		PayloadHash.B ();
-		BucketName.B ();
-		contentDisposition.B ();
-		contentRange.B ();
-		contentType.B ();
-		copyPartRange.B ();
-		CustomHttpMethod.B ();
-		etag.B ();
-		authorization.B ();
+		PayloadHash.ClearContent ();
+		BucketName.ClearContent ();
+		contentDisposition.ClearContent ();
+		contentRange.ClearContent ();
+		contentType.ClearContent ();
+		copyPartRange.ClearContent ();
+		CustomHttpMethod.ClearContent ();
+		etag.ClearContent ();
+		authorization.ClearContent ();
 		hashCalculator.ResetHash ();
-		ifMatch.B ();
+		ifMatch.ClearContent ();
 		ContentBuffer.ClearContent ();
-		delimiter.B ();
-		listMarker.B ();
-		prefix.B ();
-		oracleNamespace.B ();
-		partNumberMarker.B ();
-		multipartObjectName.B ();
-		productToken.B ();
-		projectId.B ();
-		RangeHeader.B ();
-		responseCacheControl.B ();
-		responseContentDisposition.B ();
-		responseContentEncoding.B ();
-		responseContentLanguage.B ();
-		responseContentType.B ();
-		responseExpires.B ();
-		secretKey.B ();
-		sessionToken.B ();
-		StorageClass.B ();
-		uploadId.B ();
-		userToken.B ();
-		versionId.B ();
-		versionIdMarker.B ();
-		assumeRoleArn.B ();
-		assumeRoleSessionName.B ();
-		signingAccessKey.B ();
-		signingSecretKey.B ();
-		signingSessionToken.B ();
+		delimiter.ClearContent ();
+		listMarker.ClearContent ();
+		prefix.ClearContent ();
+		oracleNamespace.ClearContent ();
+		partNumberMarker.ClearContent ();
+		multipartObjectName.ClearContent ();
+		productToken.ClearContent ();
+		projectId.ClearContent ();
+		RangeHeader.ClearContent ();
+		responseCacheControl.ClearContent ();
+		responseContentDisposition.ClearContent ();
+		responseContentEncoding.ClearContent ();
+		responseContentLanguage.ClearContent ();
+		responseContentType.ClearContent ();
+		responseExpires.ClearContent ();
+		secretKey.ClearContent ();
+		sessionToken.ClearContent ();
+		StorageClass.ClearContent ();
+		uploadId.ClearContent ();
+		userToken.ClearContent ();
+		versionId.ClearContent ();
+		versionIdMarker.ClearContent ();
+		assumeRoleArn.ClearContent ();
+		assumeRoleSessionName.ClearContent ();
+		signingAccessKey.ClearContent ();
+		signingSecretKey.ClearContent ();
+		signingSessionToken.ClearContent ();
 
 		InitializeSubresourceNames ();
 		ConfigureSigner ();
 	}
 
 	public string GetSyncLock () {
-		return accessKey.H ();
+		return accessKey.ToText ();
 	}
 
 	public void ApplyConfig (string value) {
-		accessKey.m (value);
-		accessKey.F ();
-		signingAccessKey.rY (accessKey);
+		accessKey.SetContent (value);
+		accessKey.TrimTrailingWhiteSpace ();
+		signingAccessKey.SetContent (accessKey);
 	}
 
 	public int GetSynchronizeEvents () {
@@ -388,66 +388,66 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetRecordFile () {
-		return authorization.H ();
+		return authorization.ToText ();
 	}
 
 	public void SetRecordFile (string value) {
-		authorization.m (value);
+		authorization.SetContent (value);
 	}
 
 	public string IsPlatformSecurityEnabled () {
-		return awsProfile.H ();
+		return awsProfile.ToText ();
 	}
 
 	public void SetAwsProfile (string value) {
 		ClearProfile ();
 		LoadProfile (value);
-		awsProfile.m (value);
+		awsProfile.SetContent (value);
 	}
 
 	public string GetPostDataAfterNegotiate () {
-		return awsProfileDir.H ();
+		return awsProfileDir.ToText ();
 	}
 
 	public void ParseIntLenient (string value) {
 		ClearProfile ();
-		awsProfileDir.m (value);
+		awsProfileDir.SetContent (value);
 	}
 
 	public string IsWindowsPlatform () {
-		return BucketName.H ();
+		return BucketName.ToText ();
 	}
 
 	public void SetEncryptionIV (string value) {
 		if (value == null || ((SecurityProvider)this).GetLength (value) == 0) {
-			BucketName.m ("");
+			BucketName.SetContent ("");
 		}
 		else if (enforceBucketNameRestrictions) {
 			TextBuffer name = new TextBuffer ();
-			name.m (value);
+			name.SetContent (value);
 
-			if (name.rS (".-") >= 0 || name.rS ("-.") >= 0) {
+			if (name.IndexOfText (".-") >= 0 || name.IndexOfText ("-.") >= 0) {
 				throw new PgpException (604, "Bucket names cannot contain dashes next to periods.");
 			}
-			if (name.rI ("-")) {
+			if (name.HasSuffix ("-")) {
 				throw new PgpException (604, "Bucket names should not end with a dash.");
 			}
-			if (name.N () > 63 || name.N () < 3) {
+			if (name.ByteCount () > 63 || name.ByteCount () < 3) {
 				throw new PgpException (604, "Bucket names should be between 3 and 63 characters long.");
 			}
-			if (name.rf ('_') >= 0) {
+			if (name.IndexOfChar ('_') >= 0) {
 				WriteTokenCode (604, "Bucket names should not contain underscores.");
 			}
-			if (name.rS ("..") >= 0) {
+			if (name.IndexOfText ("..") >= 0) {
 				throw new PgpException (604, "Bucket names should not contain two adjacent periods.");
 			}
-			if (name.rf (' ') >= 0) {
+			if (name.IndexOfChar (' ') >= 0) {
 				throw new PgpException (604, "Bucket names should not contain spaces.");
 			}
 
 			char ch;
-			for (int i = 0; i < name.N (); i++) {
-				ch = name.rC (i);
+			for (int i = 0; i < name.ByteCount (); i++) {
+				ch = name.GetCharAt (i);
 				if (ch >= 'A' && ch <= 'Z') {
 					throw new PgpException (604, "Bucket names should not contain upper-case characters.");
 				}
@@ -456,24 +456,24 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				}
 			}
 
-			ch = name.rC (0);
+			ch = name.GetCharAt (0);
 			if (ch == '_' || ch == '-' || ch == '.') {
 				throw new PgpException (604, "Bucket names must start with a letter or number.");
 			}
-			if (LooksLikeIpAddress (name.H ())) {
+			if (LooksLikeIpAddress (name.ToText ())) {
 				throw new PgpException (604, "Bucket names must not be formatted as an IP address (eg: 192.168.5.4).");
 			}
 			if (serviceProvider == 2) {
-				if (name.rX ("goog")) {
+				if (name.HasPrefix ("goog")) {
 					throw new PgpException (604, "Bucket names must not begin with the \"goog\" prefix.");
 				}
-				if (name.rD ("google")) {
+				if (name.ContainsText ("google")) {
 					throw new PgpException (604, "Bucket names must not contain \"google\" or close misspellings (eg: \"g00gle\").");
 				}
 			}
 		}
 
-		BucketName.m (value);
+		BucketName.SetContent (value);
 	}
 
 	public ObjectList CleanSession () {
@@ -481,37 +481,37 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetAbsoluteTimeout () {
-		return contentDisposition.H ();
+		return contentDisposition.ToText ();
 	}
 
 	public void Head (string value) {
-		contentDisposition.m (value);
+		contentDisposition.SetContent (value);
 	}
 
 	public string GetConfiguration () {
-		return contentType.H ();
+		return contentType.ToText ();
 	}
 
 	public void SetThreadCulture (string value) {
-		contentType.m (value);
+		contentType.SetContent (value);
 	}
 
 	public string GetDelay () {
 		if (!ServiceProviderLocked || serviceProvider != CustomProvider) {
 			return GetBaseEndpoint ();
 		}
-		return CustomUrl.H ();
+		return CustomUrl.ToText ();
 	}
 
 	public void SetUrl2 (string value) {
-		CustomUrl.m (value);
-		CustomUrl.O ();
-		CustomUrl.rN ('/');
+		CustomUrl.SetContent (value);
+		CustomUrl.TrimWhiteSpace ();
+		CustomUrl.TrimEnd ('/');
 
-		int index = CustomUrl.rW (RegionPlaceholder);
+		int index = CustomUrl.IndexOfIgnoreCase (RegionPlaceholder);
 		if (index >= 0) {
 			for (int i = 0; i < ((SecurityProvider)this).GetLength (RegionPlaceholder); i++) {
-				CustomUrl.Y (i + index, RegionPlaceholder[i]);
+				CustomUrl.SetCharAt (i + index, RegionPlaceholder[i]);
 			}
 		}
 
@@ -527,9 +527,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 		RequireBucket ();
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 		AddResponseHeader (AccelerateParam, "");
-		SendRequest (url.H (), 1, "");
+		SendRequest (url.ToText (), 1, "");
 
 		if (PathIsValid ("/AccelerateConfiguration/Status") && ((SecurityProvider)this).CompareOrdinal ("Enabled", GetCharsetModeValue ()) == 0) {
 			useTransferAcceleration = UseVirtualHosting = true;
@@ -548,11 +548,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 		AddResponseHeader (AccelerateParam, "");
-		body.C ("<AccelerateConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></AccelerateConfiguration>",
+		body.SetFormatted ("<AccelerateConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></AccelerateConfiguration>",
 			new object[] { enable ? "Enabled" : "Suspended" });
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 
 		useTransferAcceleration = enable;
 		if (useTransferAcceleration) {
@@ -588,45 +588,45 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetDelimiter () {
-		return delimiter.H ();
+		return delimiter.ToText ();
 	}
 
 	public void SetEncoding (string value) {
-		delimiter.m (value);
+		delimiter.SetContent (value);
 	}
 
 	public string GetListMarker () {
-		return listMarker.H ();
+		return listMarker.ToText ();
 	}
 
 	public void PassThrough (string value) {
-		listMarker.m (value);
+		listMarker.SetContent (value);
 	}
 
 	public string GetEncodingType () {
-		return prefix.H ();
+		return prefix.ToText ();
 	}
 
 	public void SetEncodingType (string value) {
-		prefix.m (value);
+		prefix.SetContent (value);
 	}
 
 	public string GetOracleNamespace () {
-		return oracleNamespace.H ();
+		return oracleNamespace.ToText ();
 	}
 
 	public void SetOracleNamespace (string value) {
-		oracleNamespace.m (value);
-		oracleNamespace.O ();
+		oracleNamespace.SetContent (value);
+		oracleNamespace.TrimWhiteSpace ();
 		UpdateBaseEndpoint ();
 	}
 
 	public string GetRawHeaders () {
-		return rawHeaders.H ();
+		return rawHeaders.ToText ();
 	}
 
 	public void SetRawHeaders (string value) {
-		rawHeaders.m (value);
+		rawHeaders.SetContent (value);
 	}
 
 	public ObjectList GetPartList () {
@@ -634,19 +634,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetPartNumberMarker () {
-		return partNumberMarker.H ();
+		return partNumberMarker.ToText ();
 	}
 
 	public void SetPartNumberMarker (string value) {
-		partNumberMarker.m (value);
+		partNumberMarker.SetContent (value);
 	}
 
 	public string GetProjectId () {
-		return projectId.H ();
+		return projectId.ToText ();
 	}
 
 	public void SetProjectId (string value) {
-		projectId.m (value);
+		projectId.SetContent (value);
 	}
 
 	public ObjectList GetQueryParams () {
@@ -654,40 +654,40 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetObjectKey () {
-		return RangeHeader.H ();
+		return RangeHeader.ToText ();
 	}
 
 	public void SetObjectKey (string value) {
-		RangeHeader.m (value);
+		RangeHeader.SetContent (value);
 	}
 
 	public string GetRegion () {
-		return Region.H ();
+		return Region.ToText ();
 	}
 
 	public virtual void SetRegion (string value) {
-		Region.m (value);
-		Region.C ();
+		Region.SetContent (value);
+		Region.TrimLeadingWhiteSpace ();
 
-		if (Region.N () == 0) {
-			Region.m (GetDefaultRegion ());
+		if (Region.ByteCount () == 0) {
+			Region.SetContent (GetDefaultRegion ());
 		}
-		else if (serviceProvider == 0 && Region.rr ("eu")) {
-			Region.m ("eu-west-1");
+		else if (serviceProvider == 0 && Region.EqualTo ("eu")) {
+			Region.SetContent ("eu-west-1");
 		}
 
 		UpdateBaseEndpoint ();
 	}
 
 	public string GetResumableUploadState () {
-		if (partNumber <= 0 || multipartUploadId.N () == 0) {
+		if (partNumber <= 0 || multipartUploadId.ByteCount () == 0) {
 			return "";
 		}
 
-		ContentHeaders.rY (multipartUploadId);
-		ContentHeaders.r ("<#[|]#>");
-		ContentHeaders.X (partNumber);
-		return ContentHeaders.H ();
+		ContentHeaders.SetContent (multipartUploadId);
+		ContentHeaders.Add ("<#[|]#>");
+		ContentHeaders.AddInt (partNumber);
+		return ContentHeaders.ToText ();
 	}
 
 	public void SetResumableUploadState (string value) {
@@ -698,7 +698,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			throw new PgpException (202, "Invalid ResumableUploadState value.");
 		}
 
-		multipartUploadId.m (parts.ItemAsText (0));
+		multipartUploadId.SetContent (parts.ItemAsText (0));
 		partNumber = parts.ItemAsInt (1);
 
 		if (partNumber <= 0) {
@@ -707,26 +707,26 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetBaseEndpoint () {
-		return BaseEndpoint.H ();
+		return BaseEndpoint.ToText ();
 	}
 
 	public void SetBaseEndpoint (string value) {
-		BaseEndpoint.m (value);
-		BaseEndpoint.O ();
+		BaseEndpoint.SetContent (value);
+		BaseEndpoint.TrimWhiteSpace ();
 
-		if (BaseEndpoint.rI ("/")) {
-			BaseEndpoint.N (0, BaseEndpoint.N () - 1);
+		if (BaseEndpoint.HasSuffix ("/")) {
+			BaseEndpoint.KeepOnly (0, BaseEndpoint.ByteCount () - 1);
 		}
 	}
 
 	public string GetSecretAccessKey () {
-		return secretKey.H ();
+		return secretKey.ToText ();
 	}
 
 	public void SetSecretAccessKey (string value) {
-		secretKey.m (value);
-		secretKey.F ();
-		signingSecretKey.rY (secretKey);
+		secretKey.SetContent (value);
+		secretKey.TrimTrailingWhiteSpace ();
+		signingSecretKey.SetContent (secretKey);
 	}
 
 	public long GetSimpleUploadLimit () {
@@ -788,23 +788,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetVersionId () {
-		return versionId.H ();
+		return versionId.ToText ();
 	}
 
 	public void SetVersionId (string value) {
-		versionId.m (value);
+		versionId.SetContent (value);
 	}
 
 	public string GetVersionIdMarker () {
-		return versionIdMarker.H ();
+		return versionIdMarker.ToText ();
 	}
 
 	public void SetVersionIdMarker (string value) {
-		versionIdMarker.m (value);
+		versionIdMarker.SetContent (value);
 	}
 
 	public bool IsVersioningEnabled () {
-		if (BucketName.N () == 0) {
+		if (BucketName.ByteCount () == 0) {
 			return false;
 		}
 
@@ -814,9 +814,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.H (), "", false, url);
+			ComposeUrl (BucketName.ToText (), "", false, url);
 			AddResponseHeader (VersioningParam, "");
-			SendRequest (url.H (), 1, "");
+			SendRequest (url.ToText (), 1, "");
 			return PathIsValid ("/VersioningConfiguration/Status") && ((SecurityProvider)this).CompareOrdinal ("Enabled", GetCharsetModeValue ()) == 0;
 		}
 		catch (Exception) {
@@ -831,15 +831,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 		AddResponseHeader (VersioningParam, "");
-		body.C ("<VersioningConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></VersioningConfiguration>",
+		body.SetFormatted ("<VersioningConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></VersioningConfiguration>",
 			new object[] { enable ? "Enabled" : "Suspended" });
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 	}
 
 	public string GetEtag () {
-		return etag.H ();
+		return etag.ToText ();
 	}
 
 	public override void Reset () {
@@ -851,7 +851,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		LocalPath2.Clear ();
 		metadataEntries.Clear ();
 		queryParams.Clear ();
-		rawHeaders.B ();
+		rawHeaders.ClearContent ();
 		((HttpRequestClient)this).CleanSession ();
 	}
 
@@ -864,7 +864,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("AWSProfileDir")) {
 			if (property.IsValueless ()) {
-				return awsProfileDir.H ();
+				return awsProfileDir.ToText ();
 			}
 			ParseIntLenient (property.GetValue ());
 		}
@@ -881,7 +881,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			Head (property.GetValue ());
 		}
 		else if (property.IsNamed ("ContentRange") && property.IsValueless ()) {
-			return contentRange.H ();
+			return contentRange.ToText ();
 		}
 		else if (property.IsNamed ("ContentType")) {
 			if (property.IsValueless ()) {
@@ -891,15 +891,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("CopyPartRange")) {
 			if (property.IsValueless ()) {
-				return copyPartRange.H () ?? "";
+				return copyPartRange.ToText () ?? "";
 			}
-			copyPartRange.m (property.GetValue ());
+			copyPartRange.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("CustomHTTPMethod")) {
 			if (property.IsValueless ()) {
-				return CustomHttpMethod.H ();
+				return CustomHttpMethod.ToText ();
 			}
-			CustomHttpMethod.m (property.GetValue ());
+			CustomHttpMethod.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("EnableTransferAcceleration")) {
 			if (property.IsValueless ()) {
@@ -914,7 +914,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			enforceBucketNameRestrictions = property.GetBooleanValue ();
 		}
 		else if (property.IsNamed ("ETag") && property.IsValueless ()) {
-			return etag.H ();
+			return etag.ToText ();
 		}
 		else if (property.IsNamed ("ForceDeleteNonEmptyBuckets")) {
 			if (property.IsValueless ()) {
@@ -930,9 +930,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("IfMatch")) {
 			if (property.IsValueless ()) {
-				return ifMatch.H ();
+				return ifMatch.ToText ();
 			}
-			ifMatch.m (property.GetValue ());
+			ifMatch.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("IncludeContentMD5")) {
 			if (property.IsValueless ()) {
@@ -987,9 +987,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("ProductToken")) {
 			if (property.IsValueless ()) {
-				return productToken.H ();
+				return productToken.ToText ();
 			}
-			productToken.m (property.GetValue ());
+			productToken.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("Region")) {
 			if (property.IsValueless ()) {
@@ -999,39 +999,39 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("ResponseCacheControl")) {
 			if (property.IsValueless ()) {
-				return responseCacheControl.H ();
+				return responseCacheControl.ToText ();
 			}
-			responseCacheControl.m (property.GetValue ());
+			responseCacheControl.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResponseContentDisposition")) {
 			if (property.IsValueless ()) {
-				return responseContentDisposition.H ();
+				return responseContentDisposition.ToText ();
 			}
-			responseContentDisposition.m (property.GetValue ());
+			responseContentDisposition.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResponseContentEncoding")) {
 			if (property.IsValueless ()) {
-				return responseContentEncoding.H ();
+				return responseContentEncoding.ToText ();
 			}
-			responseContentEncoding.m (property.GetValue ());
+			responseContentEncoding.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResponseContentLanguage")) {
 			if (property.IsValueless ()) {
-				return responseContentLanguage.H ();
+				return responseContentLanguage.ToText ();
 			}
-			responseContentLanguage.m (property.GetValue ());
+			responseContentLanguage.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResponseContentType")) {
 			if (property.IsValueless ()) {
-				return responseContentType.H ();
+				return responseContentType.ToText ();
 			}
-			responseContentType.m (property.GetValue ());
+			responseContentType.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResponseExpires")) {
 			if (property.IsValueless ()) {
-				return responseExpires.H ();
+				return responseExpires.ToText ();
 			}
-			responseExpires.m (property.GetValue ());
+			responseExpires.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("ResumableUploadState")) {
 			if (property.IsValueless ()) {
@@ -1047,15 +1047,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("SessionToken")) {
 			if (property.IsValueless ()) {
-				return sessionToken.H ();
+				return sessionToken.ToText ();
 			}
-			sessionToken.m (property.GetValue ());
+			sessionToken.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("SignatureVersion")) {
 			if (property.IsValueless ()) {
-				return signatureVersion.H ();
+				return signatureVersion.ToText ();
 			}
-			signatureVersion.m (property.GetValue ());
+			signatureVersion.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("SignCustomRequest")) {
 			if (property.IsValueless ()) {
@@ -1077,9 +1077,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("StorageClass")) {
 			if (property.IsValueless ()) {
-				return StorageClass.H ();
+				return StorageClass.ToText ();
 			}
-			StorageClass.m (property.GetValue ());
+			StorageClass.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("StorePrefixList")) {
 			if (property.IsValueless ()) {
@@ -1143,9 +1143,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("UserToken")) {
 			if (property.IsValueless ()) {
-				return userToken.H ();
+				return userToken.ToText ();
 			}
-			userToken.m (property.GetValue ());
+			userToken.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("UseTransferAcceleration")) {
 			if (property.IsValueless ()) {
@@ -1167,21 +1167,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("AccessPolicyBody")) {
 			if (property.IsValueless ()) {
-				return accessPolicy.H ();
+				return accessPolicy.ToText ();
 			}
-			accessPolicy.m (property.GetValue ());
+			accessPolicy.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleARN")) {
 			if (property.IsValueless ()) {
-				return assumeRoleArn.H ();
+				return assumeRoleArn.ToText ();
 			}
-			assumeRoleArn.m (property.GetValue ());
+			assumeRoleArn.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleSessionName")) {
 			if (property.IsValueless ()) {
-				return assumeRoleSessionName.H ();
+				return assumeRoleSessionName.ToText ();
 			}
-			assumeRoleSessionName.m (property.GetValue ());
+			assumeRoleSessionName.SetContent (property.GetValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleDuration")) {
 			if (property.IsValueless ()) {
@@ -1202,9 +1202,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmpty (id, "UploadId must be specified when calling this method.");
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 		AddResponseHeader (UploadIdParam, id);
-		SendRequest (url.H (), 6, "");
+		SendRequest (url.ToText (), 6, "");
 	}
 
 	public void AddMetadata (string name, string value) {
@@ -1224,10 +1224,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		RequireBucket ();
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 
 		try {
-			SendRequest (url.H (), 3, "");
+			SendRequest (url.ToText (), 3, "");
 			return true;
 		}
 		catch (PgpException ex) {
@@ -1243,10 +1243,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 		AddHeader (queryParams, "object-lock", "", false);
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 
 		try {
-			SendRequest (url.H (), 1, "");
+			SendRequest (url.ToText (), 1, "");
 		}
 		catch (PgpException) {
 		}
@@ -1276,30 +1276,30 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			GetEncodeUrl ();
 
 			ObjectList parts = new ObjectList ();
-			ContentHeaders.B ();
+			ContentHeaders.ClearContent ();
 
 			do {
 				ListPartsPage (objectName, id, -1, false, parts, ContentHeaders);
-			} while (ContentHeaders.N () > 0);
+			} while (ContentHeaders.ByteCount () > 0);
 
 			TextBuffer url = new TextBuffer ();
 			TextBuffer body = new TextBuffer ();
 
-			ComposeUrl (BucketName.H (), objectName, url);
+			ComposeUrl (BucketName.ToText (), objectName, url);
 			AddResponseHeader (UploadIdParam, id);
 
-			body.m ("<CompleteMultipartUpload>");
+			body.SetContent ("<CompleteMultipartUpload>");
 			for (int i = 0; i < parts.GetCount (); i++) {
 				TPart part = (TPart)parts.Get (i);
-				body.P ("<Part><PartNumber>%d</PartNumber><ETag>%s</ETag></Part>", new object[] { part.GetVersion (), part.GetSenderId () });
+				body.AddFormatted ("<Part><PartNumber>%d</PartNumber><ETag>%s</ETag></Part>", new object[] { part.GetVersion (), part.GetSenderId () });
 			}
-			body.r ("</CompleteMultipartUpload>");
+			body.Add ("</CompleteMultipartUpload>");
 
-			SendRequest (url.H (), 2, body.H ());
+			SendRequest (url.ToText (), 2, body.ToText ());
 			CheckErrorResponse ();
 
 			Navigator.ParseIntLenient ("/CompleteMultipartUploadResult/ETag");
-			etag.m (Navigator.GetDomText ());
+			etag.SetContent (Navigator.GetDomText ());
 		}
 		finally {
 			verboseLogging = false;
@@ -1321,7 +1321,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new XmlWriter ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 		AddResponseHeader ("compose", "");
 
 		if (serviceProvider == 2) {
@@ -1334,19 +1334,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddUploadHeaders ();
 		}
 
-		body.m ("<ComposeRequest>");
+		body.SetContent ("<ComposeRequest>");
 		for (int i = 0; i < GetObjectItems ().GetCount (); i++) {
 			TObject item = (TObject)GetObjectItems ().Get (i);
 			if (serviceProvider == 2) {
-				body.P ("<Component><Name>%s</Name></Component>", new object[] { item.GetSecondLabel () });
+				body.AddFormatted ("<Component><Name>%s</Name></Component>", new object[] { item.GetSecondLabel () });
 			}
 			else {
-				body.P ("<Component><Key>%s</Key></Component>", new object[] { item.GetSecondLabel () });
+				body.AddFormatted ("<Component><Key>%s</Key></Component>", new object[] { item.GetSecondLabel () });
 			}
 		}
-		body.r ("</ComposeRequest>");
+		body.Add ("</ComposeRequest>");
 
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 	}
 
 	public void CopyObject (string sourceObject, string destBucket, string destObject) {
@@ -1354,7 +1354,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (destObject, "DestObjectName must be specified when calling this method.", true);
 
 		if (((SecurityProvider)this).GetLength (destBucket) == 0) {
-			destBucket = BucketName.H ();
+			destBucket = BucketName.ToText ();
 		}
 
 		TextBuffer url = new TextBuffer ();
@@ -1362,18 +1362,18 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		ComposeUrl (destBucket, destObject, url);
 
-		source.m ("/");
-		source.KI (BucketName.H ());
-		source.a ('/');
-		source.KI (sourceObject);
+		source.SetContent ("/");
+		source.AddUrlEncoded (BucketName.ToText ());
+		source.AddChar ('/');
+		source.AddUrlEncoded (sourceObject);
 
-		if (versionId.N () > 0) {
+		if (versionId.ByteCount () > 0) {
 			if (serviceProvider != 2) {
-				source.r ("?versionId=");
-				source.KI (versionId.H ());
+				source.Add ("?versionId=");
+				source.AddUrlEncoded (versionId.ToText ());
 			}
 			else {
-				AddRequestHeader ("x-goog-copy-source-generation", versionId.H ());
+				AddRequestHeader ("x-goog-copy-source-generation", versionId.ToText ());
 			}
 		}
 
@@ -1381,10 +1381,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddAclHeader ();
 		}
 
-		AddRequestHeader ("x-amz-copy-source", source.H ());
+		AddRequestHeader ("x-amz-copy-source", source.ToText ());
 
-		if (StorageClass.N () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.H ());
+		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
 		}
 
 		if (metadataEntries.GetCount () > 0) {
@@ -1396,7 +1396,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddRequestHeader ("x-amz-server-side-encryption", "AES256");
 		}
 
-		SendRequest (url.H (), 5, "");
+		SendRequest (url.ToText (), 5, "");
 		CheckErrorResponse ();
 	}
 
@@ -1417,24 +1417,24 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		AddResponseIntHeader ("partNumber", partNum);
 		AddResponseHeader (UploadIdParam, destUploadId);
 
-		source.m ("/");
-		source.KI (BucketName.H ());
-		source.a ('/');
-		source.KI (sourceObject);
+		source.SetContent ("/");
+		source.AddUrlEncoded (BucketName.ToText ());
+		source.AddChar ('/');
+		source.AddUrlEncoded (sourceObject);
 
-		AddRequestHeader ("x-amz-copy-source", source.H ());
+		AddRequestHeader ("x-amz-copy-source", source.ToText ());
 
-		if (copyPartRange.N () > 0) {
-			source.m ("bytes=");
-			source.r (copyPartRange.H ());
-			AddRequestHeader (CopySourceRangeHeader, source.H ());
+		if (copyPartRange.ByteCount () > 0) {
+			source.SetContent ("bytes=");
+			source.Add (copyPartRange.ToText ());
+			AddRequestHeader (CopySourceRangeHeader, source.ToText ());
 		}
 
 		if (metadataEntries.GetCount () > 0) {
 			AddRequestHeader ("x-amz-metadata-directive", "REPLACE");
 		}
 
-		SendRequest (url.H (), 5, "");
+		SendRequest (url.ToText (), 5, "");
 	}
 
 	public void CreateBucket () {
@@ -1443,30 +1443,30 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 
 		AddAclHeader ();
 
 		if (serviceProvider == 7) {
-			if (StorageClass.N () > 0) {
-				ContentHeaders.m (Region.H ());
+			if (StorageClass.ByteCount () > 0) {
+				ContentHeaders.SetContent (Region.ToText ());
 
 				int index = -1;
-				if ((index = ContentHeaders.rb ('.')) >= 0) {
-					ContentHeaders.rl (index + 1);
+				if ((index = ContentHeaders.LastIndexOf ('.')) >= 0) {
+					ContentHeaders.RemoveFirst (index + 1);
 				}
 
-				ContentHeaders.a ('-');
-				ContentHeaders.r (StorageClass.H ());
+				ContentHeaders.AddChar ('-');
+				ContentHeaders.Add (StorageClass.ToText ());
 
-				body.C (CreateBucketConfigurationFormat, new object[] { ContentHeaders.H () });
+				body.SetFormatted (CreateBucketConfigurationFormat, new object[] { ContentHeaders.ToText () });
 			}
 		}
-		else if (serviceProvider != 1 && Region.N () > 0 && !Region.rr (GetDefaultRegion ())) {
-			body.C (CreateBucketConfigurationFormat, new object[] { Region.H () });
+		else if (serviceProvider != 1 && Region.ByteCount () > 0 && !Region.EqualTo (GetDefaultRegion ())) {
+			body.SetFormatted (CreateBucketConfigurationFormat, new object[] { Region.ToText () });
 		}
 
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 	}
 
 	public void PutObject (string objectName) {
@@ -1483,21 +1483,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
-		base.SetContentType (contentType.H ());
+		base.SetContentType (contentType.ToText ());
 		AddUploadHeaders ();
 
 		if (sendObjectAcls && serviceProvider != 4) {
 			AddAclHeader ();
 		}
 
-		if (StorageClass.N () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.H ());
+		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
 		}
 
-		UploadPartContent (url.H (), 5, IncludeObjectMd5);
-		etag.m (GetHeaderValue ("ETag"));
+		UploadPartContent (url.ToText (), 5, IncludeObjectMd5);
+		etag.SetContent (GetHeaderValue ("ETag"));
 	}
 
 	public void MoveObject (string sourceObject, string destBucket, string destObject) {
@@ -1509,13 +1509,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		RequireBucket ();
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), "", false, url);
+		ComposeUrl (BucketName.ToText (), "", false, url);
 
 		if (serviceProvider == 3 && ForceDeleteNonEmptyBuckets) {
 			AddResponseHeader ("force_delete", "true");
 		}
 
-		SendRequest (url.H (), 6, "");
+		SendRequest (url.ToText (), 6, "");
 	}
 
 	public void DeleteObject (string objectName) {
@@ -1523,9 +1523,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
-		xK (GetVersionParamName (), versionId.H ());
-		SendRequest (url.H (), 6, "");
+		ComposeUrl (BucketName.ToText (), objectName, url);
+		xK (GetVersionParamName (), versionId.ToText ());
+		SendRequest (url.ToText (), 6, "");
 	}
 
 	public bool SupportsVirtualHosting () {
@@ -1548,22 +1548,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddHeader (queryParams, "delete", "", false);
 
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.H (), "", url);
-			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.H ());
-			base.SetContentType (contentType.H ());
+			ComposeUrl (BucketName.ToText (), "", url);
+			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.ToText ());
+			base.SetContentType (contentType.ToText ());
 
 			TextBuffer body = new TextBuffer ();
-			body.r ("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Delete>");
+			body.Add ("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Delete>");
 
 			for (int i = 0; i < objectNames.Length; i++) {
-				body.r ("<Object><Key>" + System.Security.SecurityElement.Escape (objectNames[i]) + "</Key></Object>");
+				body.Add ("<Object><Key>" + System.Security.SecurityElement.Escape (objectNames[i]) + "</Key></Object>");
 			}
 
-			body.r ("<Quiet>true</Quiet></Delete>");
+			body.Add ("<Quiet>true</Quiet></Delete>");
 
-			LogRequestInfo ("DeleteObjects request data: " + body.H (), "RequestBody");
+			LogRequestInfo ("DeleteObjects request data: " + body.ToText (), "RequestBody");
 
-			SendRequest (url.H (), 2, body.H ());
+			SendRequest (url.ToText (), 2, body.ToText ());
 		}
 		finally {
 			includeContentMd5 = savedIncludeContentMd5;
@@ -1583,25 +1583,25 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (serviceProvider != 7) {
 			TextBuffer url = new TextBuffer ();
 
-			ComposeUrl (BucketName.H (), "", url);
+			ComposeUrl (BucketName.ToText (), "", url);
 			AddResponseHeader ("location", "");
-			SendRequest (url.H (), 1, "");
+			SendRequest (url.ToText (), 1, "");
 			SetPath2 (serviceProvider != 5 ? "/LocationConstraint" : "/CreateBucketConfiguration/LocationConstraint");
-			ContentHeaders.m (GetCharsetModeValue ());
-			ContentHeaders.C ();
+			ContentHeaders.SetContent (GetCharsetModeValue ());
+			ContentHeaders.TrimLeadingWhiteSpace ();
 
-			if (serviceProvider == 0 && ContentHeaders.N () == 0) {
-				ContentHeaders.m (DefaultRegion);
+			if (serviceProvider == 0 && ContentHeaders.ByteCount () == 0) {
+				ContentHeaders.SetContent (DefaultRegion);
 			}
 
 			if (serviceProvider == 9) {
-				if (ContentHeaders.N () == 0) {
+				if (ContentHeaders.ByteCount () == 0) {
 					throw new PgpException (TransferBase.W, "NoSuchBucket: The specified bucket does not exist.");
 				}
-				ContentHeaders.m (Region.H ());
+				ContentHeaders.SetContent (Region.ToText ());
 			}
 
-			return ContentHeaders.H ();
+			return ContentHeaders.ToText ();
 		}
 
 		AddResponseHeader ("extended", "");
@@ -1610,11 +1610,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
 			AppendIndexedPath ("/ListAllMyBucketsResult/Buckets", i, "/Name");
-			if (BucketName.rr (GetCharsetModeValue ())) {
+			if (BucketName.EqualTo (GetCharsetModeValue ())) {
 				AppendIndexedPath ("/ListAllMyBucketsResult/Buckets", i, "/LocationConstraint");
-				ContentHeaders.m (GetCharsetModeValue ());
-				ContentHeaders.N (0, ContentHeaders.rb ('-'));
-				return ContentHeaders.H ();
+				ContentHeaders.SetContent (GetCharsetModeValue ());
+				ContentHeaders.KeepOnly (0, ContentHeaders.LastIndexOf ('-'));
+				return ContentHeaders.ToText ();
 			}
 		}
 
@@ -1627,37 +1627,37 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		RequireBucket ();
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
-		ContentHeaders.B ();
+		ContentHeaders.ClearContent ();
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		try {
 			TextBuffer region = new TextBuffer ();
 
-			xK (GetVersionParamName (), versionId.H ());
-			xK ("response-cache-control", responseCacheControl.H ());
-			xK ("response-content-disposition", responseContentDisposition.H ());
-			xK ("response-content-encoding", responseContentEncoding.H ());
-			xK ("response-content-language", responseContentLanguage.H ());
-			xK ("response-content-type", responseContentType.H ());
-			xK ("response-expires", responseExpires.H ());
+			xK (GetVersionParamName (), versionId.ToText ());
+			xK ("response-cache-control", responseCacheControl.ToText ());
+			xK ("response-content-disposition", responseContentDisposition.ToText ());
+			xK ("response-content-encoding", responseContentEncoding.ToText ());
+			xK ("response-content-language", responseContentLanguage.ToText ());
+			xK ("response-content-type", responseContentType.ToText ());
+			xK ("response-expires", responseExpires.ToText ());
 
 			AddQueryParams (true);
-			DetectSigningRegion (url.H (), region);
+			DetectSigningRegion (url.ToText (), region);
 
 			ConfigureSigner ();
 			signer.X (expires);
-			signer.w (true, "GET", region.H (), url.H (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
+			signer.w (true, "GET", region.ToText (), url.ToText (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
 
-			BuildResourcePath (url.H (), ContentHeaders);
+			BuildResourcePath (url.ToText (), ContentHeaders);
 		}
 		finally {
 			ResetAfterTransfer ();
 		}
 
-		return ContentHeaders.H ();
+		return ContentHeaders.ToText ();
 	}
 
 	public void DownloadObject (string objectName) {
@@ -1667,17 +1667,17 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer range = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
-		xK (GetVersionParamName (), versionId.H ());
-		AddRequestHeaderIfValid ("If-Match", ifMatch.H ());
+		ComposeUrl (BucketName.ToText (), objectName, url);
+		xK (GetVersionParamName (), versionId.ToText ());
+		AddRequestHeaderIfValid ("If-Match", ifMatch.ToText ());
 
 		BuildRangeHeader (range);
-		AddRequestHeaderIfValid ("Range", range.H ());
+		AddRequestHeaderIfValid ("Range", range.ToText ());
 
 		try {
 			ResumeIfNeeded (true);
 			StartDownload (true);
-			SendRequestInternal (url.H (), 1, "", false);
+			SendRequestInternal (url.ToText (), 1, "", false);
 		}
 		finally {
 			GetPath ();
@@ -1685,13 +1685,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		FinishTransfer (ContentBuffer, true);
 
-		etag.m (GetHeaderValue ("ETag"));
-		contentRange.m (GetHeaderValue ("Content-Range"));
+		etag.SetContent (GetHeaderValue ("ETag"));
+		contentRange.SetContent (GetHeaderValue ("Content-Range"));
 
-		if (contentRange.N () > 0) {
-			int index = contentRange.rS ("bytes ");
+		if (contentRange.ByteCount () > 0) {
+			int index = contentRange.IndexOfText ("bytes ");
 			if (index >= 0) {
-				contentRange.rl (index + 6);
+				contentRange.RemoveFirst (index + 6);
 			}
 		}
 	}
@@ -1701,14 +1701,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TObject item = NewObjectEntry ();
-		LoadObjectHeaders (objectName, versionId.H (), item);
+		LoadObjectHeaders (objectName, versionId.ToText (), item);
 
 		GetObjectItems ().Clear ();
 		GetObjectItems ().Add (item);
 
 		metadataEntries.Clear ();
 		ParseMetadataHeaders ();
-		NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+		NotifyObjectInfo (BucketName.ToText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 			item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 
 		for (int i = 0; i < metadataEntries.GetCount (); i++) {
@@ -1722,12 +1722,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		try {
 			AddResponseHeader ("torrent", "");
 			StartDownload (false);
-			SendRequest (url.H (), 1, "");
+			SendRequest (url.ToText (), 1, "");
 		}
 		finally {
 			GetPath ();
@@ -1739,23 +1739,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void ValidateAndListBuckets () {
-		if (serviceProvider == CustomProvider && CustomUrl.N () == 0) {
+		if (serviceProvider == CustomProvider && CustomUrl.ByteCount () == 0) {
 			throw new PgpException (202, "The URL config must be set when the custom service provider is selected.");
 		}
-		if (serviceProvider == 8 && oracleNamespace.N () == 0) {
+		if (serviceProvider == 8 && oracleNamespace.ByteCount () == 0) {
 			throw new PgpException (202, "OracleNamespace must be set before any requests can be made.");
 		}
 
 		TextBuffer url = new TextBuffer ();
 
 		if (serviceProvider == 10) {
-			url.m ("service.cos.myqcloud.com");
+			url.SetContent ("service.cos.myqcloud.com");
 		}
 		else {
-			url.m (GetBaseEndpoint ());
+			url.SetContent (GetBaseEndpoint ());
 		}
 
-		SendRequest (url.H (), 1, "");
+		SendRequest (url.ToText (), 1, "");
 
 		GetBucketItems ().Clear ();
 		ParseBucketList ();
@@ -1788,7 +1788,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void SendObjectRequest (string httpMethod, string objectName, string body) {
-		if (BucketName.N () == 0 && ((SecurityProvider)this).GetLength (objectName) > 0) {
+		if (BucketName.ByteCount () == 0 && ((SecurityProvider)this).GetLength (objectName) > 0) {
 			throw new PgpException (202, "The Bucket property must be set if ObjectName is non-empty.");
 		}
 
@@ -1807,20 +1807,20 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 
 		try {
-			if (BucketName.N () == 0) {
-				url.m (GetBaseEndpoint ());
+			if (BucketName.ByteCount () == 0) {
+				url.SetContent (GetBaseEndpoint ());
 			}
 			else {
-				ComposeUrl (BucketName.H (), objectName, url);
+				ComposeUrl (BucketName.ToText (), objectName, url);
 			}
 
 			if (((SecurityProvider)this).GetLength (objectName) > 0) {
-				xK (GetVersionParamName (), versionId.H ());
+				xK (GetVersionParamName (), versionId.ToText ());
 			}
 
-			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.H ());
+			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.ToText ());
 
-			base.SetContentType (contentType.H ());
+			base.SetContentType (contentType.ToText ());
 
 			if (SignCustomRequest) {
 				if (includeContentMd5) {
@@ -1832,7 +1832,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 
 			StartTransferInternal (true, -1, false);
-			SendRequest (url.H (), action, body);
+			SendRequest (url.ToText (), action, body);
 		}
 		finally {
 			useAnonymousAuthentication = false;
@@ -1841,13 +1841,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		FinishTransfer (ContentBuffer, true);
 
-		etag.m (GetHeaderValue ("ETag"));
-		contentRange.m (GetHeaderValue ("Content-Range"));
+		etag.SetContent (GetHeaderValue ("ETag"));
+		contentRange.SetContent (GetHeaderValue ("Content-Range"));
 
-		if (contentRange.N () > 0) {
-			int index = contentRange.rS ("bytes ");
+		if (contentRange.ByteCount () > 0) {
+			int index = contentRange.IndexOfText ("bytes ");
 			if (index >= 0) {
-				contentRange.rl (index + 6);
+				contentRange.RemoveFirst (index + 6);
 			}
 		}
 
@@ -1867,10 +1867,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		AddResponseHeader (UploadsParam, "");
-		base.SetContentType (contentType.H ());
+		base.SetContentType (contentType.ToText ());
 
 		AddUploadHeaders ();
 
@@ -1878,16 +1878,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddAclHeader ();
 		}
 
-		if (StorageClass.N () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.H ());
+		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
 		}
 
-		SendRequest (url.H (), 2, "");
+		SendRequest (url.ToText (), 2, "");
 		SetPath2 ("/InitiateMultipartUploadResult/UploadId");
 
-		uploadId.m (GetCharsetModeValue ());
+		uploadId.SetContent (GetCharsetModeValue ());
 
-		return uploadId.H ();
+		return uploadId.ToText ();
 	}
 
 	public void PutBucketAcl () {
@@ -1896,17 +1896,17 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), "", url);
+		ComposeUrl (BucketName.ToText (), "", url);
 		AddResponseHeader ("acl", "");
 
-		if (accessPolicy.N () > 0) {
-			body.m (accessPolicy.H ());
+		if (accessPolicy.ByteCount () > 0) {
+			body.SetContent (accessPolicy.ToText ());
 		}
 		else {
 			AddAclHeader ();
 		}
 
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 	}
 
 	public void PutObjectAcl (string objectName) {
@@ -1917,19 +1917,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
-		xK (GetVersionParamName (), versionId.H ());
+		xK (GetVersionParamName (), versionId.ToText ());
 		AddResponseHeader ("acl", "");
 
-		if (accessPolicy.N () > 0) {
-			body.m (accessPolicy.H ());
+		if (accessPolicy.ByteCount () > 0) {
+			body.SetContent (accessPolicy.ToText ());
 		}
 		else {
 			AddAclHeader ();
 		}
 
-		SendRequest (url.H (), 5, body.H ());
+		SendRequest (url.ToText (), 5, body.ToText ());
 	}
 
 	public void UploadPart (string objectName, int partNum, string id) {
@@ -1945,12 +1945,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		AddResponseIntHeader ("partNumber", partNum);
 		AddResponseHeader (UploadIdParam, id);
 
-		UploadPartContent (url.H (), 5, includePartMd5);
+		UploadPartContent (url.ToText (), 5, includePartMd5);
 	}
 
 	public int GetServiceProvider () {
@@ -1974,11 +1974,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		partNumber = 0;
 		StartByte = 0;
 
-		multipartUploadId.B ();
-		listMarker.B ();
-		partNumberMarker.B ();
-		StorageClass.B ();
-		versionIdMarker.B ();
+		multipartUploadId.ClearContent ();
+		listMarker.ClearContent ();
+		partNumberMarker.ClearContent ();
+		StorageClass.ClearContent ();
+		versionIdMarker.ClearContent ();
 
 		UseLegacyListObjects = UsesLegacyListing ();
 
@@ -1992,16 +1992,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	public void DetectServiceProvider (string url) {
 		TextBuffer host = new TextBuffer ();
 
-		host.m (url);
-		host.C ();
-		host.O ();
+		host.SetContent (url);
+		host.TrimLeadingWhiteSpace ();
+		host.TrimWhiteSpace ();
 
-		if (host.rI ("/")) {
-			host.N (0, host.N () - 1);
+		if (host.HasSuffix ("/")) {
+			host.KeepOnly (0, host.ByteCount () - 1);
 		}
 
 		for (int i = 0; i < 11; i++) {
-			if (host.rI (GetEndpointSuffix (i))) {
+			if (host.HasSuffix (GetEndpointSuffix (i))) {
 				SetServiceProvider (i);
 				return;
 			}
@@ -2119,8 +2119,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void RejectProvider (int provider) {
 		if (serviceProvider == provider) {
-			ContentHeaders.C ("This method is not supported by the %s provider.", new object[] { GetProviderName (provider) });
-			throw new PgpException (601, ContentHeaders.H ());
+			ContentHeaders.SetFormatted ("This method is not supported by the %s provider.", new object[] { GetProviderName (provider) });
+			throw new PgpException (601, ContentHeaders.ToText ());
 		}
 	}
 
@@ -2160,8 +2160,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void AddUploadHeaders () {
-		if (contentDisposition.N () > 0) {
-			AddRequestHeader ("Content-Disposition", contentDisposition.H ());
+		if (contentDisposition.ByteCount () > 0) {
+			AddRequestHeader ("Content-Disposition", contentDisposition.ToText ());
 		}
 
 		AddMetadataHeaders ();
@@ -2177,10 +2177,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		for (int i = 0; i < metadataEntries.GetCount (); i++) {
 			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.Get (i);
 
-			name.m ("x-amz-meta-");
-			name.r (header.GetMetaValue ());
+			name.SetContent ("x-amz-meta-");
+			name.Add (header.GetMetaValue ());
 
-			AddRequestHeader (name.H (), header.GetContentType ());
+			AddRequestHeader (name.ToText (), header.GetContentType ());
 		}
 	}
 
@@ -2189,10 +2189,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void ComposeUrl (string bucket, string objectName, bool accelerate, TextBuffer url) {
-		if (serviceProvider == CustomProvider && CustomUrl.N () == 0) {
+		if (serviceProvider == CustomProvider && CustomUrl.ByteCount () == 0) {
 			throw new PgpException (202, "The URL config must be set when the custom service provider is selected.");
 		}
-		if (serviceProvider == 8 && oracleNamespace.N () == 0) {
+		if (serviceProvider == 8 && oracleNamespace.ByteCount () == 0) {
 			throw new PgpException (202, "OracleNamespace must be set before any requests can be made.");
 		}
 
@@ -2201,87 +2201,87 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		TextBuffer endpoint = new TextBuffer ();
-		endpoint.m (GetBaseEndpoint ());
+		endpoint.SetContent (GetBaseEndpoint ());
 
 		if (UsesVirtualHostStyle ()) {
 			TextBuffer host = new TextBuffer ();
-			int start = endpoint.rS ("://") + 3;
-			host.r (bucket);
-			host.a ('.');
-			if (serviceProvider == 0 & accelerate && BucketName.N () > 0 && BucketName.rr (bucket)) {
-				host.C ();
-				host.r (AccelerateEndpoint);
+			int start = endpoint.IndexOfText ("://") + 3;
+			host.Add (bucket);
+			host.AddChar ('.');
+			if (serviceProvider == 0 & accelerate && BucketName.ByteCount () > 0 && BucketName.EqualTo (bucket)) {
+				host.TrimLeadingWhiteSpace ();
+				host.Add (AccelerateEndpoint);
 			}
 			else {
-				host.r (endpoint.rO (start));
+				host.Add (endpoint.GetTextFrom (start));
 			}
-			endpoint.N (0, start);
-			endpoint.r (host.H ());
+			endpoint.KeepOnly (0, start);
+			endpoint.Add (host.ToText ());
 		}
 		else {
-			if (!endpoint.rI ("/")) {
-				endpoint.a ('/');
+			if (!endpoint.HasSuffix ("/")) {
+				endpoint.AddChar ('/');
 			}
-			endpoint.KI (bucket);
+			endpoint.AddUrlEncoded (bucket);
 		}
 
-		if (!endpoint.rI ("/")) {
-			endpoint.a ('/');
+		if (!endpoint.HasSuffix ("/")) {
+			endpoint.AddChar ('/');
 		}
 
-		url.m (endpoint.H ());
+		url.SetContent (endpoint.ToText ());
 
 		if (((SecurityProvider)this).GetLength (objectName) > 0) {
 			if (serviceProvider == 5 || serviceProvider == 10 || serviceProvider == 1 || !encodeSlashInObjectName) {
 				TextBuffer encoded = new TextBuffer ();
-				encoded.KI (objectName);
-				encoded.xQ ("%2F", "/");
-				url.K (encoded.I ());
+				encoded.AddUrlEncoded (objectName);
+				encoded.ReplaceAll ("%2F", "/");
+				url.AddBytes (encoded.ToByteArray ());
 				return;
 			}
-			url.KI (objectName);
+			url.AddUrlEncoded (objectName);
 		}
 	}
 
 	private void UpdateBaseEndpoint () {
 		TextBuffer endpoint = new TextBuffer ();
 
-		if (CustomUrl.N () > 0) {
+		if (CustomUrl.ByteCount () > 0) {
 			int start = 0;
 
 			if (ServiceProviderLocked) {
-				start = CustomUrl.rS ("://");
+				start = CustomUrl.IndexOfText ("://");
 				if (start >= 0) {
 					start += 3;
 				}
 
-				endpoint.m (UseHttps ? "https://" : "http://");
+				endpoint.SetContent (UseHttps ? "https://" : "http://");
 			}
 
-			endpoint.r (CustomUrl.rO (start));
-			endpoint.xQ (RegionPlaceholder, Region.H ());
+			endpoint.Add (CustomUrl.GetTextFrom (start));
+			endpoint.ReplaceAll (RegionPlaceholder, Region.ToText ());
 
-			SetBaseEndpoint (endpoint.H ());
+			SetBaseEndpoint (endpoint.ToText ());
 			return;
 		}
 
-		endpoint.C ("http%s://%s%s%s%s",
-			new object[] { UseHttps ? "s" : "", serviceProvider == 8 ? oracleNamespace.H () : "", GetEndpointPrefix (),
-			serviceProvider != 2 ? Region.N () > 0 ? Region.H () : GetDefaultRegion () : "",
+		endpoint.SetFormatted ("http%s://%s%s%s%s",
+			new object[] { UseHttps ? "s" : "", serviceProvider == 8 ? oracleNamespace.ToText () : "", GetEndpointPrefix (),
+			serviceProvider != 2 ? Region.ByteCount () > 0 ? Region.ToText () : GetDefaultRegion () : "",
 			GetEndpointSuffix (serviceProvider) });
 
-		if (serviceProvider == 0 && Region.rX ("cn-")) {
-			endpoint.r (".cn");
+		if (serviceProvider == 0 && Region.HasPrefix ("cn-")) {
+			endpoint.Add (".cn");
 		}
 
-		SetBaseEndpoint (endpoint.H ());
+		SetBaseEndpoint (endpoint.ToText ());
 	}
 
 	private void LoadObjectHeaders (string objectName, string version, TObject item) {
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 		xK (GetVersionParamName (), version);
-		SendRequest (url.H (), 3, "");
+		SendRequest (url.ToText (), 3, "");
 		ParseObjectHeaders (objectName, version, item);
 	}
 
@@ -2320,11 +2320,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SeekUploadStream (position);
 
 		if (encode) {
-			output.m (StringHelper.wq (StringHelper.a (hashCalculator.GetFinalResult (), false)));
+			output.SetContent (StringHelper.wq (StringHelper.a (hashCalculator.GetFinalResult (), false)));
 		}
 		else {
-			output.O (hashCalculator.GetFinalResult ());
-			output.C ();
+			output.SetContent (hashCalculator.GetFinalResult ());
+			output.TrimLeadingWhiteSpace ();
 		}
 
 		hashCalculator.ResetHash ();
@@ -2382,13 +2382,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		if (encode) {
-			output.m (StringHelper.wq (StringHelper.a (hash, false)));
+			output.SetContent (StringHelper.wq (StringHelper.a (hash, false)));
 			return;
 		}
 
-		output.B ();
-		output.KP (hash);
-		output.C ();
+		output.ClearContent ();
+		output.AppendHex (hash);
+		output.TrimLeadingWhiteSpace ();
 	}
 
 	private string GetHashAlgorithmName (int algorithm) {
@@ -2548,16 +2548,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void ListItems (int mode) {
 		TextBuffer url = new TextBuffer ();
-		bool continuing = lastListMode == mode && (mode == 2 && versionIdMarker.N () > 0 || listMarker.N () > 0);
+		bool continuing = lastListMode == mode && (mode == 2 && versionIdMarker.ByteCount () > 0 || listMarker.ByteCount () > 0);
 
-		ComposeUrl (BucketName.H (), "", url);
-		xK ("delimiter", delimiter.H ());
-		xK (TransferBase.wH, prefix.H ());
+		ComposeUrl (BucketName.ToText (), "", url);
+		xK ("delimiter", delimiter.ToText ());
+		xK (TransferBase.wH, prefix.ToText ());
 
 		switch (mode) {
 		case 0:
 			if (continuing) {
-				AddResponseHeader (UseLegacyListObjects ? "marker" : "continuation-token", listMarker.H ());
+				AddResponseHeader (UseLegacyListObjects ? "marker" : "continuation-token", listMarker.ToText ());
 			}
 			if (!UseLegacyListObjects) {
 				AddResponseHeader ("fetch-owner", "true");
@@ -2570,14 +2570,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		case 1:
 			if (continuing) {
 				ValueStack markers = new ValueStack ();
-				ParseValues (listMarker.H (), "<#[|]#>", markers);
+				ParseValues (listMarker.ToText (), "<#[|]#>", markers);
 
 				if (markers.Count () > 1) {
 					AddResponseHeader ("key-marker", markers.ItemAsText (0));
 					AddResponseHeader (UploadIdMarkerParam, markers.ItemAsText (1));
 				}
 				else {
-					AddResponseHeader ("key-marker", listMarker.H ());
+					AddResponseHeader ("key-marker", listMarker.ToText ());
 				}
 			}
 
@@ -2588,14 +2588,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		case 2:
 			if (continuing) {
 				ValueStack markers = new ValueStack ();
-				ParseValues (versionIdMarker.H (), "<#[|]#>", markers);
+				ParseValues (versionIdMarker.ToText (), "<#[|]#>", markers);
 
 				if (markers.Count () > 1) {
 					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", markers.ItemAsText (0));
 					AddResponseHeader (serviceProvider != 2 ? VersionIdMarkerParam : "generation-marker", markers.ItemAsText (1));
 				}
 				else {
-					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", versionIdMarker.H ());
+					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", versionIdMarker.ToText ());
 				}
 			}
 
@@ -2604,7 +2604,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			break;
 		}
 
-		SendRequest (url.H (), 1, "");
+		SendRequest (url.ToText (), 1, "");
 
 		if (!AccumulatePages || lastListMode != mode || !continuing) {
 			GetObjectItems ().Clear ();
@@ -2621,23 +2621,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (PathIsValid ("/ListBucketResult/IsTruncated") && IsTrue ()) {
 				if (UseLegacyListObjects) {
 					if (PathIsValid ("/ListBucketResult/NextMarker")) {
-						listMarker.m (GetCharsetModeValue ());
+						listMarker.SetContent (GetCharsetModeValue ());
 					}
 					else if (GetObjectItems ().GetCount () > 0) {
 						TObject last = (TObject)GetObjectItems ().Get (GetObjectItems ().GetCount () - 1);
-						listMarker.m (last.GetSecondLabel ());
+						listMarker.SetContent (last.GetSecondLabel ());
 					}
 					else {
-						listMarker.B ();
+						listMarker.ClearContent ();
 					}
 				}
 				else {
 					SetPath2 ("/ListBucketResult/NextContinuationToken");
-					listMarker.m (GetCharsetModeValue ());
+					listMarker.SetContent (GetCharsetModeValue ());
 				}
 			}
 			else {
-				listMarker.B ();
+				listMarker.ClearContent ();
 			}
 			break;
 
@@ -2645,13 +2645,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			ParseObjectList ("/ListMultipartUploadsResult", false);
 			if (PathIsValid ("/ListMultipartUploadsResult/IsTruncated") && IsTrue ()) {
 				SetPath2 ("/ListMultipartUploadsResult/NextKeyMarker");
-				listMarker.m (GetCharsetModeValue ());
-				listMarker.r ("<#[|]#>");
+				listMarker.SetContent (GetCharsetModeValue ());
+				listMarker.Add ("<#[|]#>");
 				SetPath2 ("/ListMultipartUploadsResult/NextUploadIdMarker");
-				listMarker.r (GetCharsetModeValue ());
+				listMarker.Add (GetCharsetModeValue ());
 			}
 			else {
-				listMarker.B ();
+				listMarker.ClearContent ();
 			}
 			break;
 
@@ -2659,13 +2659,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			ParseObjectList (serviceProvider != 2 ? "/ListVersionsResult" : "/ListBucketResult", true);
 			if (PathIsValid (serviceProvider != 2 ? "/ListVersionsResult/IsTruncated" : "/ListBucketResult/IsTruncated") && IsTrue ()) {
 				SetPath2 (serviceProvider != 2 ? "/ListVersionsResult/NextKeyMarker" : "/ListBucketResult/NextMarker");
-				versionIdMarker.m (GetCharsetModeValue ());
-				versionIdMarker.r ("<#[|]#>");
+				versionIdMarker.SetContent (GetCharsetModeValue ());
+				versionIdMarker.Add ("<#[|]#>");
 				SetPath2 (serviceProvider != 2 ? "/ListVersionsResult/NextVersionIdMarker" : "/ListBucketResult/NextGenerationMarker");
-				versionIdMarker.r (GetCharsetModeValue ());
+				versionIdMarker.Add (GetCharsetModeValue ());
 			}
 			else {
-				versionIdMarker.B ();
+				versionIdMarker.ClearContent ();
 			}
 			break;
 		}
@@ -2675,14 +2675,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void ListPartsPage (string objectName, string id, int max, bool notify, ObjectList parts, TextBuffer marker) {
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		AddResponseHeader (UploadIdParam, id);
 		T (max > 0, "max-parts", max);
-		xK ("part-number-marker", marker.H ());
-		SendRequest (url.H (), 1, "");
+		xK ("part-number-marker", marker.ToText ());
+		SendRequest (url.ToText (), 1, "");
 
-		if (marker.N () == 0) {
+		if (marker.ByteCount () == 0) {
 			parts.Clear ();
 		}
 
@@ -2691,16 +2691,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (!PathIsValid ("/ListPartsResult/IsTruncated") ||
 			!IsTrue () ||
 			!TryGetNode ("/ListPartsResult/NextPartNumberMarker", marker)) {
-			marker.B ();
+			marker.ClearContent ();
 		}
 	}
 
 	private void LoadProfile (string profile) {
-		if (((SecurityProvider)this).GetLength (signer.E ()) > 0 && sessionToken.N () > 0) {
+		if (((SecurityProvider)this).GetLength (signer.E ()) > 0 && sessionToken.ByteCount () > 0) {
 			return;
 		}
 
-		signer.m (profile, awsProfileDir.H ());
+		signer.m (profile, awsProfileDir.ToText ());
 
 		profileLoaded = ((SecurityProvider)this).GetLength (signer.m ()) > 0;
 
@@ -2709,15 +2709,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			SetSecretAccessKey (signer.r ());
 
 			if (((SecurityProvider)this).GetLength (signer.S ()) > 0) {
-				sessionToken.m (signer.S ());
-				signingSessionToken.rY (sessionToken);
+				sessionToken.SetContent (signer.S ());
+				signingSessionToken.SetContent (sessionToken);
 			}
 
 			if (((SecurityProvider)this).GetLength (signer.E ()) > 0) {
-				assumeRoleArn.m (signer.E ());
+				assumeRoleArn.SetContent (signer.E ());
 
-				if (assumeRoleSessionName.N () == 0) {
-					assumeRoleSessionName.D (SystemUtils.GetUnixTimeMillis ());
+				if (assumeRoleSessionName.ByteCount () == 0) {
+					assumeRoleSessionName.SetNumber (SystemUtils.GetUnixTimeMillis ());
 				}
 			}
 		}
@@ -2728,7 +2728,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void ClearProfile () {
-		sessionToken.B ();
+		sessionToken.ClearContent ();
 		signer.X ();
 	}
 
@@ -2755,22 +2755,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			long now = SystemUtils.GetUnixTimeMillis ();
 			if (now > tokenExpiration) {
 				newTokenExpiration[0] = 0;
-				token.B ();
+				token.ClearContent ();
 				try {
-					text.m ("X-aws-ec2-metadata-token-ttl-seconds: ");
-					text.N (tokenDuration);
+					text.SetContent ("X-aws-ec2-metadata-token-ttl-seconds: ");
+					text.AddNumber (tokenDuration);
 
-					client.SetOtherHeaders (text.H ());
+					client.SetOtherHeaders (text.ToText ());
 					client.Put ("");
 
-					token.O (client.GetResponseBytes ());
+					token.SetContent (client.GetResponseBytes ());
 
 					newTokenExpiration[0] = now + (tokenDuration - 60) * 1000;
 				}
 				catch (Exception ex) {
-					text.m ("Failed to retrieve session token from EC2 instance: ");
-					text.r (PgpException.w (ex));
-					throw new PgpException (202, text.H ());
+					text.SetContent ("Failed to retrieve session token from EC2 instance: ");
+					text.Add (PgpException.w (ex));
+					throw new PgpException (202, text.ToText ());
 				}
 			}
 		}
@@ -2779,31 +2779,31 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			client.Reset ();
 
 			if (version == 2) {
-				text.m ("X-aws-ec2-metadata-token:");
-				text.r (token.H ());
-				client.SetOtherHeaders (text.H ());
+				text.SetContent ("X-aws-ec2-metadata-token:");
+				text.Add (token.ToText ());
+				client.SetOtherHeaders (text.ToText ());
 			}
 
 			json.SetDomMode (true);
 			json.SetParseOptions (3);
 
-			text.m ("http://169.254.169.254/latest/meta-data/iam/security-credentials/");
-			client.Get (text.H ());
+			text.SetContent ("http://169.254.169.254/latest/meta-data/iam/security-credentials/");
+			client.Get (text.ToText ());
 
-			text.K (client.GetResponseBytes ());
-			client.Get (text.H ());
+			text.AddBytes (client.GetResponseBytes ());
+			client.Get (text.ToText ());
 
-			text.O (client.GetResponseBytes ());
-			json.FeedText (text.H ());
+			text.SetContent (client.GetResponseBytes ());
+			json.FeedText (text.ToText ());
 
 			json.SelectPathOrThrow ("/json/AccessKeyId");
-			accessKeyId.m (json.GetCurrentRawText ());
+			accessKeyId.SetContent (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/SecretAccessKey");
-			secretAccessKey.m (json.GetCurrentRawText ());
+			secretAccessKey.SetContent (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Token");
-			securityToken.m (json.GetCurrentRawText ());
+			securityToken.SetContent (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Expiration");
 			DateTime expires = SyndicationDate.ParseDateWithFormats (json.GetCurrentRawText (),
@@ -2811,9 +2811,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			expiration[0] = new SyndicationDate (expires).GetUtcUnixMilliseconds () - 60000;
 		}
 		catch (Exception ex) {
-			text.m ("Failed to retrieve temporary security credentials from EC2 instance: ");
-			text.r (PgpException.w (ex));
-			throw new PgpException (202, text.H ());
+			text.SetContent ("Failed to retrieve temporary security credentials from EC2 instance: ");
+			text.Add (PgpException.w (ex));
+			throw new PgpException (202, text.ToText ());
 		}
 	}
 
@@ -2839,33 +2839,33 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			json.SetDomMode (true);
 			json.SetParseOptions (3);
 
-			url.m ((string)null);
-			url.r (relativeUri);
-			log.C ("Get url: %s\r\n", new object[] { url.H () });
+			url.SetContent ((string)null);
+			url.Add (relativeUri);
+			log.SetFormatted ("Get url: %s\r\n", new object[] { url.ToText () });
 
-			client.Get (url.H ());
-			log.r (client.GetResponseHeaders ());
-			log.r ("\r\n");
+			client.Get (url.ToText ());
+			log.Add (client.GetResponseHeaders ());
+			log.Add ("\r\n");
 
-			url.O (client.GetResponseBytes ());
+			url.SetContent (client.GetResponseBytes ());
 
-			LogRequestInfo (log.H (), "Info");
+			LogRequestInfo (log.ToText (), "Info");
 
-			json.FeedText (url.H ());
+			json.FeedText (url.ToText ());
 
 			json.SelectPathOrThrow ("/json/AccessKeyId");
-			accessKey.m (json.GetCurrentRawText ());
+			accessKey.SetContent (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/SecretAccessKey");
-			secretKey.m (json.GetCurrentRawText ());
+			secretKey.SetContent (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Token");
-			sessionToken.m (json.GetCurrentRawText ());
+			sessionToken.SetContent (json.GetCurrentRawText ());
 		}
 		catch (Exception ex) {
-			url.m ("Failed to retrieve temporary security credentials from ECS container: ");
-			url.r (PgpException.w (ex));
-			throw new PgpException (202, url.H ());
+			url.SetContent ("Failed to retrieve temporary security credentials from ECS container: ");
+			url.Add (PgpException.w (ex));
+			throw new PgpException (202, url.ToText ());
 		}
 
 		LogRequestInfo ("Retrieve temporary security credentials successfully", "Info");
@@ -2873,9 +2873,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	public void AssumeRole () {
 		TextBuffer message = new TextBuffer ();
-		message.C ("AssumeRole: AssumeRoleARN=%s,AssumeRoleSessionName=%s,AssumeRoleDuration=%d",
-			new object[] { assumeRoleArn.H (), assumeRoleSessionName.H (), assumeRoleDuration });
-		LogRequestInfo (message.H (), "Info");
+		message.SetFormatted ("AssumeRole: AssumeRoleARN=%s,AssumeRoleSessionName=%s,AssumeRoleDuration=%d",
+			new object[] { assumeRoleArn.ToText (), assumeRoleSessionName.ToText (), assumeRoleDuration });
+		LogRequestInfo (message.ToText (), "Info");
 
 		if (assumeRoleExpiration > 0) {
 			if (assumeRoleExpiration > SystemUtils.GetUnixTimeMillis ()) {
@@ -2903,43 +2903,43 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		client.GetConfiguration ();
 		parser.SetBuildDom (true);
 
-		payloadHash.r ("");
+		payloadHash.Add ("");
 
-		url.r ("https://sts.amazonaws.com/");
+		url.Add ("https://sts.amazonaws.com/");
 
 		AddHeader (queryItems, "Version", "2011-06-15", false);
 		AddHeader (queryItems, "Action", "AssumeRole", false);
-		AddHeader (queryItems, "RoleSessionName", assumeRoleSessionName.H (), false);
-		AddHeader (queryItems, "RoleArn", assumeRoleArn.H (), false);
+		AddHeader (queryItems, "RoleSessionName", assumeRoleSessionName.ToText (), false);
+		AddHeader (queryItems, "RoleArn", assumeRoleArn.ToText (), false);
 		T (assumeRoleDuration > 0, "DurationSeconds", assumeRoleDuration);
 
 		if (assumeRoleDuration > 0) {
 			TextBuffer duration = new TextBuffer ();
-			duration.X (assumeRoleDuration);
-			AddHeader (queryItems, "DurationSeconds", duration.H (), false);
+			duration.AddInt (assumeRoleDuration);
+			AddHeader (queryItems, "DurationSeconds", duration.ToText (), false);
 		}
 
 		for (int i = 0; i < queryItems.GetCount (); i++) {
 			SortKey item = (SortKey)queryItems.Get (i);
 
-			url.a (i > 0 ? '&' : '?');
-			url.KI (item.GetKeyPart ());
+			url.AddChar (i > 0 ? '&' : '?');
+			url.AddUrlEncoded (item.GetKeyPart ());
 
-			url.a ('=');
-			url.KI (item.GetValuePart ());
+			url.AddChar ('=');
+			url.AddUrlEncoded (item.GetValuePart ());
 		}
 
-		if (signingSessionToken.N () > 0 && serviceProvider != 2) {
-			AddHeader (headers, "x-amz-security-token", signingSessionToken.H (), false);
+		if (signingSessionToken.ByteCount () > 0 && serviceProvider != 2) {
+			AddHeader (headers, "x-amz-security-token", signingSessionToken.ToText (), false);
 		}
 
-		AddHeader (headers, "x-amz-content-sha256", payloadHash.H (), false);
+		AddHeader (headers, "x-amz-content-sha256", payloadHash.ToText (), false);
 
 		ConfigureSigner ();
-		signer.w (signingAccessKey.H (), signingSecretKey.H (), "sts");
-		signer.w (false, "GET", DefaultRegion, url.H (), queryItems, headers, payloadHash.H (), signature);
+		signer.w (signingAccessKey.ToText (), signingSecretKey.ToText (), "sts");
+		signer.w (false, "GET", DefaultRegion, url.ToText (), queryItems, headers, payloadHash.ToText (), signature);
 
-		client.SetAuthorizationHeader (signature.H ());
+		client.SetAuthorizationHeader (signature.ToText ());
 
 		for (int i = 0; i < headers.GetCount (); i++) {
 			SortKey header = (SortKey)headers.Get (i);
@@ -2947,41 +2947,41 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				|| CompareIgnoreCase (header.GetKeyPart (), "x-amz-date") == 0
 				|| CompareIgnoreCase (header.GetKeyPart (), "x-amz-content-sha256") == 0
 				|| CompareIgnoreCase (header.GetKeyPart (), "x-amz-security-token") == 0) {
-				headerText.r (header.GetKeyPart ());
-				headerText.r (": ");
-				headerText.r (header.GetValuePart ());
-				headerText.r ("\r\n");
+				headerText.Add (header.GetKeyPart ());
+				headerText.Add (": ");
+				headerText.Add (header.GetValuePart ());
+				headerText.Add ("\r\n");
 			}
 		}
 
-		client.SetOtherHeaders (headerText.H ());
-		client.SetUrl (url.H ());
+		client.SetOtherHeaders (headerText.ToText ());
+		client.SetUrl (url.ToText ());
 
 		client.SetPostData (SecurityProvider.EmptyBytes);
 		client.StartRequest (1);
 
 		byte[] response = client.GetResponseBytes ();
-		if (ByteBuffer2.U (response, TransferBase.UtfByteOrderMark)) {
-			responseText.m (Configuration.a (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
+		if (ByteBuffer2.StartsWith (response, TransferBase.UtfByteOrderMark)) {
+			responseText.SetContent (Configuration.a (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
 		}
 		else {
-			responseText.m (Configuration.D (response));
+			responseText.SetContent (Configuration.D (response));
 		}
 
-		message.m ("AssumeRole: receive response \n");
+		message.SetContent ("AssumeRole: receive response \n");
 
-		LogRequestInfo (message.H (), "Info");
+		LogRequestInfo (message.ToText (), "Info");
 
-		parser.WriteText (responseText.H ());
+		parser.WriteText (responseText.ToText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/AccessKeyId");
-		accessKey.m (parser.GetDomText ());
+		accessKey.SetContent (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/SecretAccessKey");
-		secretKey.m (parser.GetDomText ());
+		secretKey.SetContent (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/SessionToken");
-		sessionToken.m (parser.GetDomText ());
+		sessionToken.SetContent (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/Expiration");
 		DateTime expires = SyndicationDate.ParseDateWithFormats (parser.GetDomText (),
@@ -3001,9 +3001,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		for (int count = base.Address (), i = 1; i <= count; i++) {
 			TBucket bucket = NewBucketEntry ();
 
-			path.C ("/ListAllMyBucketsResult/Buckets/[%d]", new object[] { i });
+			path.SetFormatted ("/ListAllMyBucketsResult/Buckets/[%d]", new object[] { i });
 
-			ParseBucketEntry (path.H (), ownerId, ownerName, bucket);
+			ParseBucketEntry (path.ToText (), ownerId, ownerName, bucket);
 
 			GetBucketItems ().Add (bucket);
 			NotifyBucketAdded (bucket.GetFirstPart (), bucket.GetSecondPart (), bucket.GetThirdPart (), bucket.GetFourthPart ());
@@ -3043,22 +3043,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SetPath2 (root);
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
-			path.C ("%s/[%d]", new object[] { root, i });
-			SetPath2 (path.H ());
+			path.SetFormatted ("%s/[%d]", new object[] { root, i });
+			SetPath2 (path.ToText ());
 
-			if (PathExists (path.H (), "/Key")) {
+			if (PathExists (path.ToText (), "/Key")) {
 				TObject item = NewObjectEntry ();
-				ParseObjectEntry (path.H (), item);
+				ParseObjectEntry (path.ToText (), item);
 				GetObjectItems ().Add (item);
 
-				NotifyObjectInfo (BucketName.H (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+				NotifyObjectInfo (BucketName.ToText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 					item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 				IsContentLengthZero ();
 			}
 			else if (includePrefixes && ((SecurityProvider)this).CompareOrdinal ("CommonPrefixes", GetState ()) == 0) {
 				for (int prefixCount = base.Address (), j = 1; j <= prefixCount; j++) {
-					AppendIndex (path.H (), j);
-					NotifyPrefixFound (BucketName.H (), GetCharsetModeValue ());
+					AppendIndex (path.ToText (), j);
+					NotifyPrefixFound (BucketName.ToText (), GetCharsetModeValue ());
 
 					if (storePrefixList) {
 						prefixList.PushString (GetCharsetModeValue ());
@@ -3153,12 +3153,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SetPath2 ("/ListPartsResult");
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
-			path.C ("/ListPartsResult/[%d]", new object[] { i });
-			SetPath2 (path.H ());
+			path.SetFormatted ("/ListPartsResult/[%d]", new object[] { i });
+			SetPath2 (path.ToText ());
 
 			if (((SecurityProvider)this).CompareOrdinal ("Part", GetState ()) == 0) {
 				TPart part = NewPartEntry ();
-				ParsePartEntry (path.H (), key, ownerId, ownerName, part);
+				ParsePartEntry (path.ToText (), key, ownerId, ownerName, part);
 				parts.Add (part);
 
 				if (notify) {
@@ -3200,8 +3200,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			verboseLogging = true;
 			GetEncodeUrl ();
 
-			if (!(multipartUploadId.N () > 0)) {
-				multipartUploadId.m (InitiateMultipartUpload (objectName));
+			if (!(multipartUploadId.ByteCount () > 0)) {
+				multipartUploadId.SetContent (InitiateMultipartUpload (objectName));
 				partNumber = 1;
 			}
 
@@ -3209,27 +3209,27 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				if (length > 0 || downloadTarget != null) {
 					if (HasEncryptionInput ()) {
 						GetTempPathFile (tempFile);
-						EncryptOrDecrypt (tempFile.H (), true, ContentBuffer, downloadTarget);
+						EncryptOrDecrypt (tempFile.ToText (), true, ContentBuffer, downloadTarget);
 						encrypted = true;
-						length = GetRemoteFileSize (tempFile.H ());
+						length = GetRemoteFileSize (tempFile.ToText ());
 					}
 				}
-				multipartObjectName.m (objectName);
-				ProcessTransfer (length, ContentBuffer, tempFile.H ());
+				multipartObjectName.SetContent (objectName);
+				ProcessTransfer (length, ContentBuffer, tempFile.ToText ());
 			}
 
-			CompleteMultipartUpload (objectName, multipartUploadId.H ());
+			CompleteMultipartUpload (objectName, multipartUploadId.ToText ());
 
 			StartByte = 0;
 			partNumber = 0;
-			multipartUploadId.B ();
+			multipartUploadId.ClearContent ();
 		}
 		finally {
 			verboseLogging = false;
-			multipartObjectName.B ();
+			multipartObjectName.ClearContent ();
 
 			if (encrypted) {
-				DeleteLocalFile (tempFile.H ());
+				DeleteLocalFile (tempFile.ToText ());
 			}
 
 			ResetAfterTransfer ();
@@ -3246,10 +3246,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (length > 0 || downloadTarget != null) {
 			if (HasEncryptionInput ()) {
 				GetTempPathFile (tempFile);
-				EncryptOrDecrypt (tempFile.H (), true, ContentBuffer, downloadTarget);
+				EncryptOrDecrypt (tempFile.ToText (), true, ContentBuffer, downloadTarget);
 
 				encrypted = true;
-				length = GetRemoteFileSize (tempFile.H ());
+				length = GetRemoteFileSize (tempFile.ToText ());
 			}
 		}
 
@@ -3258,13 +3258,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			if (includeMd5) {
 				TextBuffer md5 = new TextBuffer ();
-				ComputeHash (7, tempFile.H (), null, true, md5);
-				AddRequestHeader ("Content-MD5", md5.H ());
+				ComputeHash (7, tempFile.ToText (), null, true, md5);
+				AddRequestHeader ("Content-MD5", md5.ToText ());
 			}
 
-			ComputeHash (2, tempFile.H (), null, false, PayloadHash);
+			ComputeHash (2, tempFile.ToText (), null, false, PayloadHash);
 
-			if (TryDeleteRemote (tempFile.H ())) {
+			if (TryDeleteRemote (tempFile.ToText ())) {
 				SendBytes (url, action, ContentBuffer.GetBytes (), ContentBuffer.ByteCount (), true);
 				return;
 			}
@@ -3275,7 +3275,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			GetRequestRecordingText ();
 
 			if (encrypted) {
-				DeleteLocalFile (tempFile.H ());
+				DeleteLocalFile (tempFile.ToText ());
 			}
 
 			verboseLogging = false;
@@ -3284,7 +3284,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	protected internal void RequireBucket () {
-		if (BucketName.N () == 0) {
+		if (BucketName.ByteCount () == 0) {
 			throw new PgpException (604, "Bucket must be set before attempting this action.");
 		}
 	}
@@ -3292,20 +3292,20 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	protected internal override void OnChunkTransferred (ByteBuffer3 chunk, long offset) {
 		try {
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.H (), multipartObjectName.H (), url);
+			ComposeUrl (BucketName.ToText (), multipartObjectName.ToText (), url);
 
 			AddResponseIntHeader ("partNumber", partNumber);
-			AddResponseHeader (UploadIdParam, multipartUploadId.H ());
+			AddResponseHeader (UploadIdParam, multipartUploadId.ToText ());
 
 			if (IncludeObjectMd5) {
 				TextBuffer md5 = new TextBuffer ();
 				ComputeHash (7, "", chunk, true, md5);
-				AddRequestHeader ("Content-MD5", md5.H ());
+				AddRequestHeader ("Content-MD5", md5.ToText ());
 			}
 
 			ComputeHash (2, "", chunk, false, PayloadHash);
 
-			SendBytes (url.H (), 5, chunk.GetBytes (), chunk.ByteCount (), true);
+			SendBytes (url.ToText (), 5, chunk.GetBytes (), chunk.ByteCount (), true);
 
 			StartByte += chunk.ByteCount ();
 			partNumber++;
@@ -3329,36 +3329,36 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.H (), objectName, url);
+		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		ResumeIfNeeded (true);
 		RequestHeaders2.Clear ();
 		ResponseHeaders.Clear ();
 
-		if (RangeHeader.N () == 0 && StartByte > 0) {
+		if (RangeHeader.ByteCount () == 0 && StartByte > 0) {
 			TextBuffer range = new TextBuffer ();
-			range.m ("bytes=");
+			range.SetContent ("bytes=");
 
-			range.N (StartByte);
-			range.a ('-');
-			AddRequestHeader ("Range", range.H ());
+			range.AddNumber (StartByte);
+			range.AddChar ('-');
+			AddRequestHeader ("Range", range.ToText ());
 		}
 
-		if (ifMatch.N () > 0) {
-			AddRequestHeader ("If-Match", ifMatch.H ());
+		if (ifMatch.ByteCount () > 0) {
+			AddRequestHeader ("If-Match", ifMatch.ToText ());
 		}
 
-		SetRangeSpec (RangeHeader.H ());
+		SetRangeSpec (RangeHeader.ToText ());
 		StartDownload (true);
 
 		TextBuffer resource = new TextBuffer ();
-		BuildResourcePath (url.H (), resource);
+		BuildResourcePath (url.ToText (), resource);
 
 		AddPayloadHeaders (SecurityProvider.EmptyBytes, 0);
 		PrepareHeaders ();
-		SignRequest (1, resource.H ());
+		SignRequest (1, resource.ToText ());
 		ApplyRequestHeaders ();
-		SetUrl (resource.H ());
+		SetUrl (resource.ToText ());
 
 		SetPostDataRange (SecurityProvider.EmptyBytes, 0, 0);
 		ParseLong ("GET");
@@ -3402,33 +3402,33 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void BuildResourcePath (string resource, TextBuffer path) {
-		path.m (resource);
-		path.O ();
+		path.SetContent (resource);
+		path.TrimWhiteSpace ();
 
-		int queryStart = path.rf ('?');
+		int queryStart = path.IndexOfChar ('?');
 		if (queryStart > -1) {
 			ValueStack pairs = new ValueStack ();
-			ParseValues (path.rO (queryStart + 1), "&", pairs);
-			path.N (0, queryStart);
+			ParseValues (path.GetTextFrom (queryStart + 1), "&", pairs);
+			path.KeepOnly (0, queryStart);
 
 			TextBuffer name = new TextBuffer ();
 			TextBuffer value = new TextBuffer ();
 
 			for (int i = 0; i < pairs.Count (); i++) {
-				name.m (pairs.ItemAsText (i));
-				int equals = name.rf ('=');
-				if (equals < 0 || equals >= name.N () - 1) {
-					value.B ();
+				name.SetContent (pairs.ItemAsText (i));
+				int equals = name.IndexOfChar ('=');
+				if (equals < 0 || equals >= name.ByteCount () - 1) {
+					value.ClearContent ();
 				}
 				else {
 					if (equals <= 0) {
 						continue;
 					}
-					value.m (name.rO (equals + 1));
-					name.N (0, equals);
+					value.SetContent (name.GetTextFrom (equals + 1));
+					name.KeepOnly (0, equals);
 				}
 
-				AddResponseHeader (name.H (), value.H ());
+				AddResponseHeader (name.ToText (), value.ToText ());
 			}
 		}
 
@@ -3437,21 +3437,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (index > -1) {
 				SortKey param = (SortKey)ResponseHeaders.Get (index);
 				TextBuffer decoded = new TextBuffer ();
-				decoded.m (param.GetValuePart ());
-				decoded.xQ ("%7E", "~");
-				param.SetValuePart (decoded.H ());
+				decoded.SetContent (param.GetValuePart ());
+				decoded.ReplaceAll ("%7E", "~");
+				param.SetValuePart (decoded.ToText ());
 			}
 		}
 
 		for (int i = 0; i < ResponseHeaders.GetCount (); i++) {
 			SortKey param = (SortKey)ResponseHeaders.Get (i);
 
-			path.a (i > 0 ? '&' : '?');
-			path.KI (param.GetKeyPart ());
+			path.AddChar (i > 0 ? '&' : '?');
+			path.AddUrlEncoded (param.GetKeyPart ());
 
 			if (SubresourceNames.IndexOf (param.GetKeyPart ()) < 0) {
-				path.a ('=');
-				path.KI (param.GetValuePart ());
+				path.AddChar ('=');
+				path.AddUrlEncoded (param.GetValuePart ());
 			}
 		}
 	}
@@ -3462,23 +3462,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			buffer.AppendBytes (data, length);
 
 			ComputeHash (7, "", buffer, true, ContentHeaders);
-			AddRequestHeader ("Content-MD5", ContentHeaders.H ());
+			AddRequestHeader ("Content-MD5", ContentHeaders.ToText ());
 		}
 
-		if (PayloadHash.N () == 0) {
+		if (PayloadHash.ByteCount () == 0) {
 			TextBuffer text = new TextBuffer ();
-			text.Q (data, length);
+			text.SetContent (data, length);
 			RequestSigner.E (text, PayloadHash);
 		}
 
-		AddRequestHeader ("x-amz-content-sha256", PayloadHash.H ());
+		AddRequestHeader ("x-amz-content-sha256", PayloadHash.ToText ());
 	}
 
 	private void PrepareHeaders () {
 		TextBuffer line = new TextBuffer ();
 
-		if (awsProfile.N () > 0) {
-			LoadProfile (awsProfile.H ());
+		if (awsProfile.ByteCount () > 0) {
+			LoadProfile (awsProfile.ToText ());
 		}
 
 		if (useEc2RoleCredentials && serviceProvider == 0 && !profileLoaded) {
@@ -3489,57 +3489,57 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			FetchEcsCredentials ();
 		}
 
-		if (assumeRoleArn.N () > 0 && assumeRoleSessionName.N () > 0 && serviceProvider == 0) {
+		if (assumeRoleArn.ByteCount () > 0 && assumeRoleSessionName.ByteCount () > 0 && serviceProvider == 0) {
 			AssumeRole ();
 		}
 
 		AddRequestHeader ("x-amz-s3-version", S3ApiVersion);
 
-		if (userToken.N () > 0 && serviceProvider == 0) {
-			line.C ("{UserToken}%s", new object[] { userToken.H () });
-			AddRequestHeader ("x-amz-security-token", line.H ());
+		if (userToken.ByteCount () > 0 && serviceProvider == 0) {
+			line.SetFormatted ("{UserToken}%s", new object[] { userToken.ToText () });
+			AddRequestHeader ("x-amz-security-token", line.ToText ());
 		}
 
-		if (productToken.N () > 0 && serviceProvider == 0) {
-			line.C ("{ProductToken}%s", new object[] { productToken.H () });
-			AddRequestHeader ("x-amz-security-token", line.H ());
+		if (productToken.ByteCount () > 0 && serviceProvider == 0) {
+			line.SetFormatted ("{ProductToken}%s", new object[] { productToken.ToText () });
+			AddRequestHeader ("x-amz-security-token", line.ToText ());
 		}
 
-		if (sessionToken.N () > 0 && serviceProvider != 2) {
-			AddRequestHeader ("x-amz-security-token", sessionToken.H ());
+		if (sessionToken.ByteCount () > 0 && serviceProvider != 2) {
+			AddRequestHeader ("x-amz-security-token", sessionToken.ToText ());
 		}
 
 		StringTokenizer tokens = new StringTokenizer ();
 		SortKey header = null;
 
-		tokens.Initialize (rawHeaders.H (), "\r\n");
+		tokens.Initialize (rawHeaders.ToText (), "\r\n");
 		tokens.SetSkipDelimiters (true);
 
 		while (tokens.HasMoreTokens ()) {
-			line.m (tokens.ReadNextToken ());
+			line.SetContent (tokens.ReadNextToken ());
 
-			int colon = line.rf (':');
+			int colon = line.IndexOfChar (':');
 			if (colon >= 0) {
 				header = new SortKey ();
 
-				header.SetKeyPartWithIndex (line.H (), colon);
+				header.SetKeyPartWithIndex (line.ToText (), colon);
 
-				line.ra (colon + 1);
-				line.F ();
+				line.RemoveStart (colon + 1);
+				line.TrimTrailingWhiteSpace ();
 
-				header.SetValuePart (line.H ());
+				header.SetValuePart (line.ToText ());
 
 				RequestHeaders2.Add (header);
 			}
 			else if (header != null) {
-				line.F ();
+				line.TrimTrailingWhiteSpace ();
 
 				header.SetValueRaw (" ");
-				header.SetValueRaw (line.H ());
+				header.SetValueRaw (line.ToText ());
 			}
 		}
 
-		if (serviceProvider == 2 && authorization.N () > 0 && projectId.N () > 0) {
+		if (serviceProvider == 2 && authorization.ByteCount () > 0 && projectId.ByteCount () > 0) {
 			for (int i = 0; i < RequestHeaders2.GetCount (); i++) {
 				header = (SortKey)RequestHeaders2.Get (i);
 
@@ -3549,123 +3549,123 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void DetectSigningRegion (string url, TextBuffer region) {
-		if (!autoDetectSigningRegion && Region.N () > 0) {
-			region.m (Region.H ());
+		if (!autoDetectSigningRegion && Region.ByteCount () > 0) {
+			region.SetContent (Region.ToText ());
 			return;
 		}
 
 		TextBuffer host = new TextBuffer ();
 
-		if (serviceProvider == 2 || serviceProvider == CustomProvider && CustomUrl.rD (RegionPlaceholder)) {
-			region.m (Region.H ());
+		if (serviceProvider == 2 || serviceProvider == CustomProvider && CustomUrl.ContainsText (RegionPlaceholder)) {
+			region.SetContent (Region.ToText ());
 			return;
 		}
 
-		host.m (url);
-		host.C ();
+		host.SetContent (url);
+		host.TrimLeadingWhiteSpace ();
 
-		int index = host.rS ("://");
+		int index = host.IndexOfText ("://");
 		if (index >= 0) {
-			host.rl (index + 3);
+			host.RemoveFirst (index + 3);
 		}
 
-		region.B ();
+		region.ClearContent ();
 
-		if (host.rD (AccelerateEndpoint)) {
-			region.m (Region.N () > 0 ? Region.H () : DefaultRegion);
+		if (host.ContainsText (AccelerateEndpoint)) {
+			region.SetContent (Region.ByteCount () > 0 ? Region.ToText () : DefaultRegion);
 			return;
 		}
 
-		if (host.rD ("s3.amazonaws.com") || host.rD ("s3.wasabisys.com")) {
-			region.m (GetDefaultRegion ());
+		if (host.ContainsText ("s3.amazonaws.com") || host.ContainsText ("s3.wasabisys.com")) {
+			region.SetContent (GetDefaultRegion ());
 			return;
 		}
 
-		if (UsesVirtualHostStyle () && BucketName.N () > 0) {
-			int bucketIndex = host.rS (BucketName.H ());
+		if (UsesVirtualHostStyle () && BucketName.ByteCount () > 0) {
+			int bucketIndex = host.IndexOfText (BucketName.ToText ());
 
 			index = bucketIndex;
-			if (bucketIndex >= 0 && host.rC (index + BucketName.N ()) == '.') {
-				host.rl (index + BucketName.N () + 1);
+			if (bucketIndex >= 0 && host.GetCharAt (index + BucketName.ByteCount ()) == '.') {
+				host.RemoveFirst (index + BucketName.ByteCount () + 1);
 			}
 		}
 
 		if (serviceProvider == 0) {
 			TextBuffer hostOnly = new TextBuffer ();
-			hostOnly.rY (host);
-			index = hostOnly.rS ("/");
+			hostOnly.SetContent (host);
+			index = hostOnly.IndexOfText ("/");
 			if (index > 0) {
-				hostOnly.N (0, index);
+				hostOnly.KeepOnly (0, index);
 			}
 
-			if ((index = hostOnly.rS ("s3.dualstack.")) >= 0) {
-				host.rl (index + 13);
+			if ((index = hostOnly.IndexOfText ("s3.dualstack.")) >= 0) {
+				host.RemoveFirst (index + 13);
 			}
-			else if ((index = hostOnly.rS ("s3-accesspoint.")) >= 0) {
-				host.rl (index + 15);
+			else if ((index = hostOnly.IndexOfText ("s3-accesspoint.")) >= 0) {
+				host.RemoveFirst (index + 15);
 			}
-			else if ((index = hostOnly.rS ("s3-website-")) >= 0) {
-				host.rl (index + 11);
+			else if ((index = hostOnly.IndexOfText ("s3-website-")) >= 0) {
+				host.RemoveFirst (index + 11);
 			}
-			else if ((index = hostOnly.rS ("s3-website.")) >= 0) {
-				host.rl (index + 11);
+			else if ((index = hostOnly.IndexOfText ("s3-website.")) >= 0) {
+				host.RemoveFirst (index + 11);
 			}
-			else if ((index = hostOnly.rS ("s3-fips-")) >= 0) {
-				host.rl (index + 8);
+			else if ((index = hostOnly.IndexOfText ("s3-fips-")) >= 0) {
+				host.RemoveFirst (index + 8);
 			}
-			else if ((index = hostOnly.rS ("s3-fips.")) >= 0) {
-				host.rl (index + 8);
+			else if ((index = hostOnly.IndexOfText ("s3-fips.")) >= 0) {
+				host.RemoveFirst (index + 8);
 			}
-			else if ((index = hostOnly.rS ("s3-")) >= 0) {
-				host.rl (index + 3);
+			else if ((index = hostOnly.IndexOfText ("s3-")) >= 0) {
+				host.RemoveFirst (index + 3);
 			}
 		}
 
 		if (((SecurityProvider)this).GetLength (GetEndpointPrefix ()) > 0) {
-			if ((index = host.rS (GetEndpointPrefix ())) >= 0) {
-				host.rl (index + ((SecurityProvider)this).GetLength (GetEndpointPrefix ()));
+			if ((index = host.IndexOfText (GetEndpointPrefix ())) >= 0) {
+				host.RemoveFirst (index + ((SecurityProvider)this).GetLength (GetEndpointPrefix ()));
 			}
 		}
 
 		bool found = false;
 		if (((SecurityProvider)this).GetLength (GetEndpointSuffix (serviceProvider)) > 0) {
-			if ((index = host.rS (GetEndpointSuffix (serviceProvider))) > 0) {
-				host.N (0, index);
-				region.m (host.H ());
+			if ((index = host.IndexOfText (GetEndpointSuffix (serviceProvider))) > 0) {
+				host.KeepOnly (0, index);
+				region.SetContent (host.ToText ());
 
-				if (serviceProvider == 0 && region.rr ("external-1")) {
-					region.m (DefaultRegion);
+				if (serviceProvider == 0 && region.EqualTo ("external-1")) {
+					region.SetContent (DefaultRegion);
 				}
 				found = true;
 			}
 		}
 
 		if (!found) {
-			if ((index = host.rS ("s3.")) >= 0) {
-				host.rl (index + 3);
+			if ((index = host.IndexOfText ("s3.")) >= 0) {
+				host.RemoveFirst (index + 3);
 			}
 
-			int dot = host.rf ('.');
+			int dot = host.IndexOfChar ('.');
 			index = dot;
-			if (dot >= 0 && index != host.rb ('.')) {
-				host.N (0, index);
-				region.m (host.H ());
+			if (dot >= 0 && index != host.LastIndexOf ('.')) {
+				host.KeepOnly (0, index);
+				region.SetContent (host.ToText ());
 			}
 		}
 
-		if (region.N () == 0) {
-			region.m (Region.N () > 0 ? Region.H () : GetDefaultRegion ());
+		if (region.ByteCount () == 0) {
+			region.SetContent (Region.ByteCount () > 0 ? Region.ToText () : GetDefaultRegion ());
 		}
 
-		if (region.N () == 0) {
+		if (region.ByteCount () == 0) {
 			throw new PgpException (202, "Unable to detect region string to use for signature calculation; please set the Region property.");
 		}
 	}
 
 	private void SignRequest (int action, string resource) {
-		if (serviceProvider == 2 && authorization.N () > 0 && projectId.N () > 0) {
-			AddRequestHeader ("x-goog-project-id", projectId.H ());
-			SetAuthorizationHeader (authorization.H ());
+		if (serviceProvider == 2 && authorization.ByteCount () > 0 && projectId.ByteCount () > 0) {
+			AddRequestHeader ("x-goog-project-id", projectId.ToText ());
+			SetAuthorizationHeader (authorization.ToText ());
 			return;
 		}
 
@@ -3682,14 +3682,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		ConfigureSigner ();
 
-		if (signatureVersion.rr ("2")) {
-			signer.w (method.H (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
-			SetAuthorizationHeader (signature.H ());
+		if (signatureVersion.EqualTo ("2")) {
+			signer.w (method.ToText (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
+			SetAuthorizationHeader (signature.ToText ());
 			return;
 		}
 
-		signer.w (false, method.H (), region.H (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.H (), signature);
-		SetAuthorizationHeader (signature.H ());
+		signer.w (false, method.ToText (), region.ToText (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.ToText (), signature);
+		SetAuthorizationHeader (signature.ToText ());
 	}
 
 	private void ApplyRequestHeaders () {
@@ -3699,13 +3699,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		for (int i = 0; i < RequestHeaders2.GetCount (); i++) {
 			header = (SortKey)RequestHeaders2.Get (i);
 
-			text.r (header.GetKeyPart ());
-			text.r (": ");
-			text.r (header.GetValuePart ());
-			text.r ("\r\n");
+			text.Add (header.GetKeyPart ());
+			text.Add (": ");
+			text.Add (header.GetValuePart ());
+			text.Add ("\r\n");
 		}
 
-		base.SetOtherHeaders (text.H ());
+		base.SetOtherHeaders (text.ToText ());
 	}
 
 	protected internal override void SendBytes (string resource, int action, byte[] data, int length,
@@ -3724,11 +3724,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			PrepareHeaders ();
 
-			SignRequest (action, path.H ());
+			SignRequest (action, path.ToText ());
 
 			ApplyRequestHeaders ();
 
-			base.SetUrl (path.H ());
+			base.SetUrl (path.ToText ());
 
 			if (length > 0) {
 				SetDataStream (new ByteArrayDataSource (data, 0, length));
@@ -3752,7 +3752,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	protected internal override void ResetAfterTransfer () {
 		base.ResetAfterTransfer ();
 
-		PayloadHash.B ();
+		PayloadHash.ClearContent ();
 		sendContentMd5 = false;
 
 		SetAuthorizationHeader ("");
@@ -3767,43 +3767,43 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		InitializeNavigator ();
 
 		try {
-			Navigator.SetInputData (body.H ());
+			Navigator.SetInputData (body.ToText ());
 			Navigator.ParseInput ();
 			SetPath2 ("/Error/Code");
-			message.m (GetCharsetModeValue ());
+			message.SetContent (GetCharsetModeValue ());
 
 			if (PathIsValid ("/Error/Message")) {
-				message.r (": ");
-				message.r (GetCharsetModeValue ());
+				message.Add (": ");
+				message.Add (GetCharsetModeValue ());
 			}
 			if (PathIsValid ("/Error/Details")) {
-				message.r (" (Details: ");
-				message.r (GetCharsetModeValue ());
-				message.a (')');
+				message.Add (" (Details: ");
+				message.Add (GetCharsetModeValue ());
+				message.AddChar (')');
 			}
 			if (PathIsValid ("/Error/Endpoint")) {
-				message.P (" (Endpoint: %s)", new object[] { GetCharsetModeValue () });
+				message.AddFormatted (" (Endpoint: %s)", new object[] { GetCharsetModeValue () });
 			}
 		}
 		catch (Exception) {
-			message.O (body.I ());
+			message.SetContent (body.ToByteArray ());
 		}
 
-		throw new PgpException (TransferBase.W, message.H ());
+		throw new PgpException (TransferBase.W, message.ToText ());
 	}
 
 	private void CheckErrorResponse () {
 		if (NodeExists ("/Error/Code")) {
-			ContentHeaders.B ();
+			ContentHeaders.ClearContent ();
 			ReadResponseText (ContentHeaders);
-			ContentHeaders.F ();
+			ContentHeaders.TrimTrailingWhiteSpace ();
 			HandleErrorBody (ContentHeaders);
 		}
 	}
 
 	protected internal string TransformHeadersForLog (string text) {
-		if (accessKey.N () > 0 && IsTransportEncrypted ()) {
-			return text.Replace (accessKey.H (), "******");
+		if (accessKey.ByteCount () > 0 && IsTransportEncrypted ()) {
+			return text.Replace (accessKey.ToText (), "******");
 		}
 
 		return text;

@@ -110,27 +110,27 @@ namespace Ixvazo
 		/// </summary>
 		private int GetStorageClassCode()
 		{
-			if (StorageClass.rr("REDUCED_REDUNDANCY"))
+			if (StorageClass.EqualTo("REDUCED_REDUNDANCY"))
 			{
 				return 2;
 			}
-			if (StorageClass.rr("STANDARD_IA"))
+			if (StorageClass.EqualTo("STANDARD_IA"))
 			{
 				return 3;
 			}
-			if (StorageClass.rr("ONEZONE_IA"))
+			if (StorageClass.EqualTo("ONEZONE_IA"))
 			{
 				return 4;
 			}
-			if (StorageClass.rr("INTELLIGENT_TIERING"))
+			if (StorageClass.EqualTo("INTELLIGENT_TIERING"))
 			{
 				return 5;
 			}
-			if (StorageClass.rr("GLACIER"))
+			if (StorageClass.EqualTo("GLACIER"))
 			{
 				return 6;
 			}
-			if (StorageClass.rr("DEEP_ARCHIVE"))
+			if (StorageClass.EqualTo("DEEP_ARCHIVE"))
 			{
 				return 7;
 			}
@@ -146,25 +146,25 @@ namespace Ixvazo
 			switch (code)
 			{
 			case 2:
-				StorageClass.m("REDUCED_REDUNDANCY");
+				StorageClass.SetContent("REDUCED_REDUNDANCY");
 				break;
 			case 3:
-				StorageClass.m("STANDARD_IA");
+				StorageClass.SetContent("STANDARD_IA");
 				break;
 			case 4:
-				StorageClass.m("ONEZONE_IA");
+				StorageClass.SetContent("ONEZONE_IA");
 				break;
 			case 5:
-				StorageClass.m("INTELLIGENT_TIERING");
+				StorageClass.SetContent("INTELLIGENT_TIERING");
 				break;
 			case 6:
-				StorageClass.m("GLACIER");
+				StorageClass.SetContent("GLACIER");
 				break;
 			case 7:
-				StorageClass.m("DEEP_ARCHIVE");
+				StorageClass.SetContent("DEEP_ARCHIVE");
 				break;
 			default:
-				StorageClass.B();
+				StorageClass.ClearContent();
 				break;
 			}
 		}

@@ -53,32 +53,32 @@ namespace Ixvazo
 
 		public void AddNamedNode(SchemaNode2 node)
 		{
-			DictionaryHelper.H(namedNodes, node.GetNodeName(), node);
+			DictionaryHelper.SetValue(namedNodes, node.GetNodeName(), node);
 		}
 
 		public SchemaNode2 FindNamedNode(string name)
 		{
-			return (SchemaNode2)DictionaryHelper.r(namedNodes, name);
+			return (SchemaNode2)DictionaryHelper.GetValue(namedNodes, name);
 		}
 
 		public void AddTypedNode(SchemaNode2 node)
 		{
-			DictionaryHelper.H(typedNodes, node.GetNodeName(), node);
+			DictionaryHelper.SetValue(typedNodes, node.GetNodeName(), node);
 		}
 
 		public SchemaNode2 FindTypedNode(string name)
 		{
-			return (SchemaNode2)DictionaryHelper.r(typedNodes, name);
+			return (SchemaNode2)DictionaryHelper.GetValue(typedNodes, name);
 		}
 
 		public void AddNodeList(string name, ObjectList list)
 		{
-			DictionaryHelper.H(nodeLists, name, list);
+			DictionaryHelper.SetValue(nodeLists, name, list);
 		}
 
 		public ObjectList FindNodeList(string name)
 		{
-			return (ObjectList)DictionaryHelper.r(nodeLists, name);
+			return (ObjectList)DictionaryHelper.GetValue(nodeLists, name);
 		}
 
 		public ObjectList GetRootNodes()

@@ -55,14 +55,14 @@ namespace Ixvazo
 		public TransactionSet2[] BuildSchemas(SefFile file)
 		{
 			Hashtable sets = file.GetElements();
-			TransactionSet2[] schemas = new TransactionSet2[DictionaryHelper.E(sets)];
+			TransactionSet2[] schemas = new TransactionSet2[DictionaryHelper.ElementCount(sets)];
 			names.Clear();
 			int i = 0;
-			IEnumerator enumeration = DictionaryHelper.r(sets);
+			IEnumerator enumeration = DictionaryHelper.EnumerateKeys(sets);
 			while (enumeration.MoveNext())
 			{
 				string key = (string) enumeration.Current;
-				TransactionSet set = (TransactionSet) DictionaryHelper.r(sets, key);
+				TransactionSet set = (TransactionSet) DictionaryHelper.GetValue(sets, key);
 				schemas[i++] = BuildSchema(set, file);
 			}
 			if (schemas.Length == 0)

@@ -205,7 +205,7 @@ namespace Ixvazo
 				{
 					string text2 = value;
 					text2 = text2.Trim();
-					SegmentData qualifier = (SegmentData)DictionaryHelper.r(d, text2);
+					SegmentData qualifier = (SegmentData)DictionaryHelper.GetValue(d, text2);
 					if (qualifier == null)
 					{
 						throw new PgpException(1044, "Invalid schema: Cannot find Qualifier \"" + text2 + "\".");
@@ -315,7 +315,7 @@ namespace Ixvazo
 				while (child != null)
 				{
 					SegmentData qualifier = SchemaLoader3.ReadQualifier(child);
-					DictionaryHelper.H(hashtable2, qualifier.GetName(), qualifier);
+					DictionaryHelper.SetValue(hashtable2, qualifier.GetName(), qualifier);
 					child = child.GetNextSibling();
 				}
 			}
@@ -332,7 +332,7 @@ namespace Ixvazo
 				{
 					break;
 				}
-				DictionaryHelper.H(hashtable, segment.GetName(), segment);
+				DictionaryHelper.SetValue(hashtable, segment.GetName(), segment);
 				child = child.GetNextSibling();
 			}
 			return hashtable;
@@ -476,12 +476,12 @@ namespace Ixvazo
 			// both load, and the last write wins.
 			if (SchemaLoader3.segmentCache.ContainsKey(c))
 			{
-				return (Hashtable)DictionaryHelper.r(SchemaLoader3.segmentCache, c);
+				return (Hashtable)DictionaryHelper.GetValue(SchemaLoader3.segmentCache, c);
 			}
 			Hashtable hashtable = SchemaLoader3.LoadSegments(c);
 			lock (SchemaLoader3.segmentCache)
 			{
-				DictionaryHelper.H(SchemaLoader3.segmentCache, c, hashtable);
+				DictionaryHelper.SetValue(SchemaLoader3.segmentCache, c, hashtable);
 			}
 			return hashtable;
 		}

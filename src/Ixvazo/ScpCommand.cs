@@ -1076,10 +1076,10 @@ namespace Ixvazo
 		/// </summary>
 		private void SendError(string message) {
 			ByteBuffer2 buffer = new ByteBuffer2();
-			buffer.ba(1);
-			buffer.j(message);
-			buffer.O(PlatformInfo.LineFeedBytes);
-			Send(buffer.r());
+			buffer.AddByte(1);
+			buffer.Add(message);
+			buffer.AddBytes(PlatformInfo.LineFeedBytes);
+			Send(buffer.CopyContents());
 			}
 
 		/// <summary>
@@ -1094,26 +1094,26 @@ namespace Ixvazo
 				lock (ChannelHandle) {
 					((ExpectSession)Connection).GetSyncLock();
 
-					if (replyBuffer.a() > 0) {
+					if (replyBuffer.GetLength() > 0) {
 						int end = -1;
-						if (replyBuffer.bj(0) == 0) {
-							replyBuffer.F(0, 1);
+						if (replyBuffer.GetByteAt(0) == 0) {
+							replyBuffer.RemoveBetween(0, 1);
 							break;
 						}
 
-						if (replyBuffer.bj(0) == 1 || replyBuffer.bj(0) == 2) {
-							end = replyBuffer.bN(PlatformInfo.LineFeedBytes);
+						if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
+							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								string message = StringHelper.wq(replyBuffer.V(1, end));
-								int code = (replyBuffer.bj(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
-								replyBuffer.F(0, end + 1);
+								string message = StringHelper.wq(replyBuffer.CopyRange(1, end));
+								int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
+								replyBuffer.RemoveBetween(0, end + 1);
 								throw new PgpException(code, message);
 							}
 						} else {
-							end = replyBuffer.bN(PlatformInfo.LineFeedBytes);
+							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								line = StringHelper.wq(replyBuffer.V(0, end));
-								replyBuffer.F(0, end + 1);
+								line = StringHelper.wq(replyBuffer.CopyRange(0, end));
+								replyBuffer.RemoveBetween(0, end + 1);
 								break;
 							}
 						}
@@ -1135,25 +1135,25 @@ namespace Ixvazo
 		/// Non-blocking: uses only bytes already buffered and does nothing if none have arrived.
 		/// </summary>
 		private void CheckAck() {
-			if (replyBuffer.a() > 0) {
+			if (replyBuffer.GetLength() > 0) {
 				int end = -1;
 
-				if (replyBuffer.bj(0) == 0) {
-					replyBuffer.F(0, 1);
+				if (replyBuffer.GetByteAt(0) == 0) {
+					replyBuffer.RemoveBetween(0, 1);
 					return;
 				} else
-				if (replyBuffer.bj(0) == 1 || replyBuffer.bj(0) == 2) {
-					end = replyBuffer.bN(PlatformInfo.LineFeedBytes);
+				if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
+					end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 					if (end > 0) {
-						string message = StringHelper.wq(replyBuffer.V(1, end));
-						int code = (replyBuffer.bj(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
-						replyBuffer.F(0, end + 1);
+						string message = StringHelper.wq(replyBuffer.CopyRange(1, end));
+						int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
+						replyBuffer.RemoveBetween(0, end + 1);
 						throw new PgpException(code, message);
 					}
 				} else {
-					end = replyBuffer.bN(PlatformInfo.LineFeedBytes);
+					end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 					if (end > 0) {
-						replyBuffer.F(0, end + 1);
+						replyBuffer.RemoveBetween(0, end + 1);
 						}
 					}
 				}
@@ -1224,7 +1224,7 @@ namespace Ixvazo
 				}
 			} else {
 				if (buf.Length != 0)
-					replyBuffer.O(buf);
+					replyBuffer.AddBytes(buf);
 			}
 			return;
 		}

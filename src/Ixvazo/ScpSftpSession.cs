@@ -126,11 +126,11 @@ namespace Ixvazo {
 		}
 
 		public byte[] GetCharsetModeValue() {
-			return secondaryBuffer.r();
+			return secondaryBuffer.CopyContents();
 		}
 
 		public byte[] GetLastError() {
-			return primaryBuffer.r();
+			return primaryBuffer.CopyContents();
 		}
 
 		public void RunCommand(string command) {
@@ -1127,14 +1127,14 @@ namespace Ixvazo {
 				// never entered, so they cannot be canceled through CancelOperation.
 				if (owner != null && !StringHelper.Ht(result)) {
 					ScpTransferEntry entry = new ScpTransferEntry(result, owner);
-					DictionaryHelper.H(operations, result, entry);
+					DictionaryHelper.SetValue(operations, result, entry);
 				}
 			}
 			return result;
 		}
 
 		public void CancelOperation(string operationId) {
-			ScpTransferEntry entry = (ScpTransferEntry)DictionaryHelper.r(operations, operationId);
+			ScpTransferEntry entry = (ScpTransferEntry)DictionaryHelper.GetValue(operations, operationId);
 			if (entry != null) {
 				// SFTP requests share one channel, so they are canceled by id on that channel; any
 				// other owner is a channel of its own and is failed outright with CanceledCode.
@@ -1198,10 +1198,10 @@ namespace Ixvazo {
 		/// </summary>
 		protected internal override void ResetForRekey() {
 			base.ResetForRekey();
-			DictionaryHelper.H(base.channels, ""+shellChannel.GetChannelName(), shellChannel);
-			DictionaryHelper.H(base.channels, ""+execChannel.GetChannelName(), execChannel);
-			DictionaryHelper.H(base.channels, ""+((SshChannel)scpCommand).GetChannelName(), scpCommand);
-			DictionaryHelper.H(base.channels, ""+sftpChannel.GetChannelName(), sftpChannel);
+			DictionaryHelper.SetValue(base.channels, ""+shellChannel.GetChannelName(), shellChannel);
+			DictionaryHelper.SetValue(base.channels, ""+execChannel.GetChannelName(), execChannel);
+			DictionaryHelper.SetValue(base.channels, ""+((SshChannel)scpCommand).GetChannelName(), scpCommand);
+			DictionaryHelper.SetValue(base.channels, ""+sftpChannel.GetChannelName(), sftpChannel);
 		}
 
 		/// <summary>
@@ -1216,7 +1216,7 @@ namespace Ixvazo {
 						return;
 					}
 					scpInterrupted = true;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 				((ExpectSession)this).GetSyncLock();
 			} else if (channelType == ChannelSftp) {
@@ -1228,7 +1228,7 @@ namespace Ixvazo {
 						return;
 					}
 					sftpInterrupted = true;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 				RaiseInterrupt();
 			} else {
@@ -1249,10 +1249,10 @@ namespace Ixvazo {
 			}
 			Hashtable openChannels = GetChannels();
 			ObjectList closedChannels = new ObjectList();
-			IEnumerator keys = DictionaryHelper.r(base.channels);
+			IEnumerator keys = DictionaryHelper.EnumerateKeys(base.channels);
 			while (keys.MoveNext()) {
 				string key = (string) keys.Current;
-				SessionChannel channel = (SessionChannel)DictionaryHelper.r(openChannels, key);
+				SessionChannel channel = (SessionChannel)DictionaryHelper.GetValue(openChannels, key);
 				if (error != null && channel != null) {
 					channel.SetError(error.E(), error.N());
 				}
@@ -1289,10 +1289,10 @@ namespace Ixvazo {
 		}
 
 		public override void DisposeManaged(bool disposing) {
-			if (DictionaryHelper.E(operations) > 0) {
+			if (DictionaryHelper.ElementCount(operations) > 0) {
 				// Cancellation is requested for every id first, then the session is pumped until
 				// the table empties.
-				IEnumerator ids = DictionaryHelper.r(operations);
+				IEnumerator ids = DictionaryHelper.EnumerateKeys(operations);
 				while (ids.MoveNext()) {
 					string id = (string) ids.Current;
 					CancelOperation(id);
@@ -1300,7 +1300,7 @@ namespace Ixvazo {
 				// Disposal waits until every tracked operation has reported completion, since each
 				// completion callback removes its id from the table; an operation that never
 				// reports back keeps this loop running.
-				while (DictionaryHelper.E(operations) > 0) {
+				while (DictionaryHelper.ElementCount(operations) > 0) {
 					PauseBriefly();
 				}
 			}
@@ -1312,7 +1312,7 @@ namespace Ixvazo {
 		/// </summary>
 		protected internal override void OnChannelClosed(SshChannel channel) {
 			if (channel is ScpCommand) {
-				DictionaryHelper.H(GetChannels(), channel.GetChannelName(), channel);
+				DictionaryHelper.SetValue(GetChannels(), channel.GetChannelName(), channel);
 			}
 			((SessionChannel)channel).Close();
 		}
@@ -1337,7 +1337,7 @@ namespace Ixvazo {
 		/// </summary>
 		private SessionChannel CreateChannel(int type) {
 			int id = nextChannelId;
-			while (DictionaryHelper.r(base.channels, id + "") != null) {
+			while (DictionaryHelper.GetValue(base.channels, id + "") != null) {
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == nextChannelId) {
 					throw new PgpException(1020, "No channels available.");
@@ -1366,7 +1366,7 @@ namespace Ixvazo {
 			// Every new channel is registered in base.channels straight away, including the
 			// per-call copies made by the Result operations.
 			channel.SetWindowLimits(id,GetDefaultWindowSize(),GetDefaultPacketSize());
-			DictionaryHelper.H(base.channels, id+"", channel);
+			DictionaryHelper.SetValue(base.channels, id+"", channel);
 			return channel;
 		}
 

@@ -410,9 +410,9 @@ namespace Ixvazo
 			    if (m_interrupted)
 			    return;
 				m_interrupted = true;
-			    if (ReferenceEquals(((ExpectSession)this).GetActiveThread(), DictionaryHelper.X()))
+			    if (ReferenceEquals(((ExpectSession)this).GetActiveThread(), DictionaryHelper.RunningThread()))
 			        return;
-			    DictionaryHelper.w(SyncLock);
+			    DictionaryHelper.NotifyAll(SyncLock);
 			}
 
 			while (IsTransferring())
@@ -1124,11 +1124,11 @@ namespace Ixvazo
 		{
 			ByteBuffer2 buffer = new ByteBuffer2();
 
-			buffer.ba(STATE_DOWNLOAD);
-			buffer.j(message);
-			buffer.O(SecurityProvider.LineFeedBytes);
+			buffer.AddByte(STATE_DOWNLOAD);
+			buffer.Add(message);
+			buffer.AddBytes(SecurityProvider.LineFeedBytes);
 
-			WriteChannelDataBlocking(m_sessionChannel, buffer.r());
+			WriteChannelDataBlocking(m_sessionChannel, buffer.CopyContents());
 		}
 
 		private string ReadResponse()
@@ -1146,33 +1146,33 @@ namespace Ixvazo
 		        {
 				    ((ExpectSession)this).GetSyncLock();
 
-		            if (m_msgBuffer.a() > 0)
+		            if (m_msgBuffer.GetLength() > 0)
 		            {
 		                int end = -1;
-		                if (m_msgBuffer.bj(0) == 0)
+		                if (m_msgBuffer.GetByteAt(0) == 0)
 		                {
-		                    m_msgBuffer.F(0, 1);
+		                    m_msgBuffer.RemoveBetween(0, 1);
 		                    break;
 		                }
-		                else if (m_msgBuffer.bj(0) == 1 || m_msgBuffer.bj(0) == 2)
+		                else if (m_msgBuffer.GetByteAt(0) == 1 || m_msgBuffer.GetByteAt(0) == 2)
 		                {
-		                    end = m_msgBuffer.bN(SecurityProvider.LineFeedBytes);
+		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        string message = StringHelper.wq(m_msgBuffer.V(1, end));
-		                        int code = m_msgBuffer.bj(0) == 1 ? ErrorRemote : ErrorProtocol;
+		                        string message = StringHelper.wq(m_msgBuffer.CopyRange(1, end));
+		                        int code = m_msgBuffer.GetByteAt(0) == 1 ? ErrorRemote : ErrorProtocol;
 
-		                        m_msgBuffer.F(0, end + 1);
+		                        m_msgBuffer.RemoveBetween(0, end + 1);
 		                        throw new PgpException(code, message);
 		                    }
 		                }
 		                else
 		                {
-		                    end = m_msgBuffer.bN(SecurityProvider.LineFeedBytes);
+		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        result = StringHelper.wq(m_msgBuffer.V(0, end));
-		                        m_msgBuffer.F(0, end + 1);
+		                        result = StringHelper.wq(m_msgBuffer.CopyRange(0, end));
+		                        m_msgBuffer.RemoveBetween(0, end + 1);
 		                        break;
 		                    }
 		                }
@@ -1197,32 +1197,32 @@ namespace Ixvazo
 		/// </summary>
 		private void CheckRemoteError()
 		{
-			if (m_msgBuffer.a() > 0)
+			if (m_msgBuffer.GetLength() > 0)
 			{
 				int end = -1;
-				if (m_msgBuffer.bj (0) == 0)
+				if (m_msgBuffer.GetByteAt (0) == 0)
 				{
-				    m_msgBuffer.F (0, 1);
+				    m_msgBuffer.RemoveBetween (0, 1);
 				    return;
 				}
-				else if (m_msgBuffer.bj(0) == 1 || m_msgBuffer.bj (0) == 2)
+				else if (m_msgBuffer.GetByteAt(0) == 1 || m_msgBuffer.GetByteAt (0) == 2)
 				{
-				    end = m_msgBuffer.bN (SecurityProvider.LineFeedBytes);
+				    end = m_msgBuffer.IndexOfBytes (SecurityProvider.LineFeedBytes);
 				    if (end > 0)
 				    {
-					        string message = StringHelper.wq (m_msgBuffer.V (1, end));
-					        int code = m_msgBuffer.bj (0) == 1 ? ErrorRemote : ErrorProtocol;
+					        string message = StringHelper.wq (m_msgBuffer.CopyRange (1, end));
+					        int code = m_msgBuffer.GetByteAt (0) == 1 ? ErrorRemote : ErrorProtocol;
 
-				        m_msgBuffer.F(0, end + 1);
+				        m_msgBuffer.RemoveBetween(0, end + 1);
 				        throw new PgpException(code, message);
 				    }
 				}
 				else
 				{
-				    end = m_msgBuffer.bN (SecurityProvider.LineFeedBytes);
+				    end = m_msgBuffer.IndexOfBytes (SecurityProvider.LineFeedBytes);
 				    if (end > 0)
 				    {
-				        m_msgBuffer.F (0, end + 1);
+				        m_msgBuffer.RemoveBetween (0, end + 1);
 				    }
 				}
 			}
@@ -1339,7 +1339,7 @@ namespace Ixvazo
 		    else
 		    {
 		        if (buf.Length > 0)
-		            m_msgBuffer.O(buf);
+		            m_msgBuffer.AddBytes(buf);
 		    }
 		}
 

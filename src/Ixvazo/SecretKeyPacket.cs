@@ -71,17 +71,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] IsNeedingDecode() {
             ((Packet)this).EnsureParsed();
-            return this.rsaD.I();
+            return this.rsaD.ToByteArray();
         }
         /// <summary>
         /// Length of d. A value above zero is taken as proof that decoded RSA material is present.
         /// </summary>
         public int ResetBuffer() {
             ((Packet)this).EnsureParsed();
-            return this.rsaD.N();
+            return this.rsaD.ByteCount();
         }
         public void SetDValue(byte[] data, int length) {
-            this.rsaD.Q(data, length);
+            this.rsaD.SetContent(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -89,17 +89,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] GetKeyBits() {
             ((Packet)this).EnsureParsed();
-            return this.rsaU.I();
+            return this.rsaU.ToByteArray();
         }
         /// <summary>
         /// Length of u.
         /// </summary>
         public int GetPrime() {
             ((Packet)this).EnsureParsed();
-            return this.rsaU.N();
+            return this.rsaU.ByteCount();
         }
         public void SetSubprime(byte[] data, int length) {
-            this.rsaU.Q(data, length);
+            this.rsaU.SetContent(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -107,17 +107,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] MarkNeedsEncode() {
             ((Packet)this).EnsureParsed();
-            return this.privateX.I();
+            return this.privateX.ToByteArray();
         }
         /// <summary>
         /// Length of x.
         /// </summary>
         public int IsSubpacket() {
             ((Packet)this).EnsureParsed();
-            return this.privateX.N();
+            return this.privateX.ByteCount();
         }
         public void SetPublicValue(byte[] data, int length) {
-            this.privateX.Q(data, length);
+            this.privateX.SetContent(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -125,17 +125,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] GetSecretScalar() {
             ((Packet)this).EnsureParsed();
-            return this.secretScalar.I();
+            return this.secretScalar.ToByteArray();
         }
         /// <summary>
         /// Length of the secret scalar.
         /// </summary>
         public int IsDirty() {
             ((Packet)this).EnsureParsed();
-            return this.secretScalar.N();
+            return this.secretScalar.ByteCount();
         }
         public void SetExponent(byte[] data, int length) {
-            this.secretScalar.Q(data, length);
+            this.secretScalar.SetContent(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -224,9 +224,9 @@ namespace Ixvazo {
             }
             default:
                 TextBuffer message=new TextBuffer();
-                message.m("Unsupport public-key algorithms: ");
-                message.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                throw new PgpException(109, message.H());
+                message.SetContent("Unsupport public-key algorithms: ");
+                message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
+                throw new PgpException(109, message.ToText());
             }
         }
         /// <summary>
@@ -244,7 +244,7 @@ namespace Ixvazo {
                 this.SetPrime(rsa.P, rsa.P.Length);
                 base.SetSubprime(rsa.Q, rsa.Q.Length);
                 this.ComputeCoefficient(this.prime, this.subprime, coefficient);
-                this.SetSubprime(coefficient.I(), coefficient.N());
+                this.SetSubprime(coefficient.ToByteArray(), coefficient.ByteCount());
                 this.SetAlgorithm(1);
             } else if (parameters is System.Security.Cryptography.DSAParameters) {
                 System.Security.Cryptography.DSAParameters dsa=(System.Security.Cryptography.DSAParameters)parameters;
@@ -275,9 +275,9 @@ namespace Ixvazo {
                 }
             } else {
                 TextBuffer message=new TextBuffer();
-                message.m("Unsupport public-key algorithms: ");
-                message.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                throw new PgpException(109, message.H());
+                message.SetContent("Unsupport public-key algorithms: ");
+                message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
+                throw new PgpException(109, message.ToText());
             }
         }
         /// <summary>
@@ -329,7 +329,7 @@ namespace Ixvazo {
                             Packet.WriteMpi(plain, base.GetPosition(), this.GetSubprimeLength());
                             Packet.WriteMpi(plain, base.GetPrime(), this.MarkNeedsDecode());
                             this.ComputeCoefficient(this.subprime, this.prime, coefficient);
-                            Packet.WriteMpi(plain, coefficient.I(), coefficient.N());
+                            Packet.WriteMpi(plain, coefficient.ToByteArray(), coefficient.ByteCount());
                         }
                         break;
                     }
@@ -352,19 +352,19 @@ namespace Ixvazo {
                     }
                     default:
                         TextBuffer message=new TextBuffer();
-                        message.m("Unsupport public-key algorithms: ");
-                        message.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                        throw new PgpException(109, message.H());
+                        message.SetContent("Unsupport public-key algorithms: ");
+                        message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
+                        throw new PgpException(109, message.ToText());
                     }
                     System.Security.Cryptography.HashAlgorithm hash;
                     // Usage 254 appends a 20-byte hash of the plaintext; every other usage appends
                     // a 2-byte sum. DecryptSecretData tells them apart by the same usage value.
                     if (this.GetExpirationDays()==254) {
                         hash=PgpCryptoHelper.CreateHashAlgorithm(2);
-                        PgpCryptoHelper.HashFinalize(hash, plain.I(), plain.N());
+                        PgpCryptoHelper.HashFinalize(hash, plain.ToByteArray(), plain.ByteCount());
                         PgpCryptoHelper.AppendHashDigest(hash, plain);
                     } else {
-                        PgpCryptoHelper.AppendChecksum16(plain.I(), plain.N(), plain);
+                        PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), plain);
                     }
                     if (this.GetExpirationDays()!=0) {
                         System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
@@ -377,7 +377,7 @@ namespace Ixvazo {
                             TextBuffer passphraseBytes=new TextBuffer();
                             PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                             System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.I(), passphraseBytes.N());
+                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
                             PgpCryptoHelper.AppendHashDigest(keyHash, key);
                         }
                         PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
@@ -387,14 +387,14 @@ namespace Ixvazo {
                         // ciphertext so that decryption can read it back from the front.
                         PgpCryptoHelper.AppendFingerprintAlgorithm(iv, PgpCryptoHelper.GetKeySize(cipher)/8);
                         System.Security.Cryptography.ICryptoTransform encryptor=null;
-                        encryptor=cipher.CreateEncryptor(key.I(), iv.I());
+                        encryptor=cipher.CreateEncryptor(key.ToByteArray(), iv.ToByteArray());
                         TextBuffer encrypted=new TextBuffer();
-                        encrypted.O(encryptor.TransformFinalBlock(plain.I(), 0, plain.N()));
-                        plain.B();
-                        plain.E(iv.I(), iv.N());
-                        plain.E(encrypted.I(), encrypted.N());
+                        encrypted.SetContent(encryptor.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
+                        plain.ClearContent();
+                        plain.AddBytes(iv.ToByteArray(), iv.ByteCount());
+                        plain.AddBytes(encrypted.ToByteArray(), encrypted.ByteCount());
                     }
-                    this.secretData.Q(plain.I(), plain.N());
+                    this.secretData.SetContent(plain.ToByteArray(), plain.ByteCount());
                     base.MarkNeedsEncode();
                 } catch (System.Exception ex) {
                     throw new PgpException(ex, 123, PgpCryptoHelper.FormatErrorMessage(123, PgpException.w(ex)));
@@ -408,7 +408,7 @@ namespace Ixvazo {
         /// </summary>
         public void DecryptSecretData(string passphrase) {
             this.ValidateVersion(this.EnsureParsed());
-            if (this.secretData.N()<=0) {
+            if (this.secretData.ByteCount()<=0) {
                 throw new PgpException(508, "No secret key data, should not happen!");
             }
             if (PgpCryptoHelper.IsNullOrEmptyText(passphrase)&&this.GetExpirationDays()!=0) {
@@ -423,8 +423,8 @@ namespace Ixvazo {
                     if (this.GetExpirationDays()==0) {
                         // Unencrypted data still ends in a 2-byte checksum, so data shorter than 2
                         // bytes fails here and is reported as error 122.
-                        plain.Q(this.secretData.I(), this.secretData.N()-2);
-                        check.Q(this.secretData.re(this.secretData.N()-2), 2);
+                        plain.SetContent(this.secretData.ToByteArray(), this.secretData.ByteCount()-2);
+                        check.SetContent(this.secretData.CopyBytesFrom(this.secretData.ByteCount()-2), 2);
                     } else {
                         System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
                         TextBuffer key=new TextBuffer();
@@ -434,7 +434,7 @@ namespace Ixvazo {
                             TextBuffer passphraseBytes=new TextBuffer();
                             PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                             System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.I(), passphraseBytes.N());
+                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
                             PgpCryptoHelper.AppendHashDigest(keyHash, key);
                         }
                         PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
@@ -442,31 +442,31 @@ namespace Ixvazo {
                         // The first block-sized run of bytes is the IV; the rest is ciphertext.
                         // For example, with an 8-byte block and 100 stored bytes, 92 bytes are
                         // decrypted.
-                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.I(), StringHelper.a(this.secretData.I(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
-                        plain.O(decryptor.TransformFinalBlock(this.secretData.I(), PgpCryptoHelper.GetKeySize(cipher)/8, this.secretData.N()-PgpCryptoHelper.GetKeySize(cipher)/8));
+                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.ToByteArray(), StringHelper.a(this.secretData.ToByteArray(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
+                        plain.SetContent(decryptor.TransformFinalBlock(this.secretData.ToByteArray(), PgpCryptoHelper.GetKeySize(cipher)/8, this.secretData.ByteCount()-PgpCryptoHelper.GetKeySize(cipher)/8));
                         // The check length follows the usage: 20 bytes for 254, 2 for anything
                         // else. Those bytes are split off the tail of the plaintext before it is
                         // verified.
-                        check.Q(plain.re(plain.N()-(this.GetExpirationDays()==254?20:2)), this.GetExpirationDays()==254?20:2);
-                        plain.rq(plain.N()-check.N());
+                        check.SetContent(plain.CopyBytesFrom(plain.ByteCount()-(this.GetExpirationDays()==254?20:2)), this.GetExpirationDays()==254?20:2);
+                        plain.Resize(plain.ByteCount()-check.ByteCount());
                     }
-                    if (check.N()==2) {
+                    if (check.ByteCount()==2) {
                         TextBuffer checksum=new TextBuffer();
-                        PgpCryptoHelper.AppendChecksum16(plain.I(), plain.N(), checksum);
-                        if (!check.V(checksum.I(), checksum.N())) {
+                        PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), checksum);
+                        if (!check.EqualTo(checksum.ToByteArray(), checksum.ByteCount())) {
                             throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                         }
                     } else {
                         System.Security.Cryptography.HashAlgorithm hash=PgpCryptoHelper.CreateHashAlgorithm(2);
-                        PgpCryptoHelper.HashFinalize(hash, plain.I(), plain.N());
+                        PgpCryptoHelper.HashFinalize(hash, plain.ToByteArray(), plain.ByteCount());
                         TextBuffer digest=new TextBuffer();
                         PgpCryptoHelper.AppendHashDigest(hash, digest);
-                        if (!digest.V(check.I(), check.N())) {
+                        if (!digest.EqualTo(check.ToByteArray(), check.ByteCount())) {
                             throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                         }
                     }
                     Packet reader=new Packet();
-                    reader.SetBody(plain.I(), plain.N());
+                    reader.SetBody(plain.ToByteArray(), plain.ByteCount());
                     switch (this.GetBodyLength()) {
                     case 1:
                     case 2:
@@ -474,10 +474,10 @@ namespace Ixvazo {
                         //RSA_PUBLIC_ENCRYPT_OR_SIGN
                         //RSA_PUBLIC_ENCRYPT
                         //RSA_PUBLIC_SIGN
-                        this.rsaD.B();
-                        this.prime.B();
-                        this.subprime.B();
-                        this.rsaU.B();
+                        this.rsaD.ClearContent();
+                        this.prime.ClearContent();
+                        this.subprime.ClearContent();
+                        this.rsaU.ClearContent();
                         reader.ReadMpi(this.rsaD);
                         reader.ReadMpi(this.prime);
                         reader.ReadMpi(this.subprime);
@@ -486,13 +486,13 @@ namespace Ixvazo {
                     }
                     case 16: {
                         //PKA.ELGAMAL_ENCRYPT_OR_SIGN || PKA.ELGAMAL
-                        this.privateX.B();
+                        this.privateX.ClearContent();
                         reader.ReadMpi(this.privateX);
                         break;
                     }
                     case 17: {
                         //PKA.DSA
-                        this.privateX.B();
+                        this.privateX.ClearContent();
                         reader.ReadMpi(this.privateX);
                         break;
                     }
@@ -500,15 +500,15 @@ namespace Ixvazo {
                     case 19:
                     case 22: {
                         //PKA.ECDSA || PKA.ECDH || PKA.EDDSA
-                        this.secretScalar.B();
+                        this.secretScalar.ClearContent();
                         reader.ReadMpi(this.secretScalar);
                         break;
                     }
                     default:
                         TextBuffer message=new TextBuffer();
-                        message.m("Unsupport public-key algorithms: ");
-                        message.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                        throw new PgpException(109, message.H());
+                        message.SetContent("Unsupport public-key algorithms: ");
+                        message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
+                        throw new PgpException(109, message.ToText());
                     }
                 } catch (System.Exception ex) {
                     throw new PgpException(ex, 122, PgpCryptoHelper.GetErrorDescription(122));
@@ -531,13 +531,13 @@ namespace Ixvazo {
                 TextBuffer iv=new TextBuffer();
                 TextBuffer body=new TextBuffer();
                 TextBuffer checksum=new TextBuffer();
-                iv.Q(this.secretData.I(), PgpCryptoHelper.GetKeySize(cipher)/8);
+                iv.SetContent(this.secretData.ToByteArray(), PgpCryptoHelper.GetKeySize(cipher)/8);
                 // The layout is IV, then the four MPIs, then a 2-byte checksum, so the body is the
                 // total length minus the IV length minus 2.
-                body.Q(this.secretData.re(iv.N()), this.secretData.N()-iv.N()-2);
-                checksum.Q(this.secretData.re(iv.N()+body.N()), 2);
+                body.SetContent(this.secretData.CopyBytesFrom(iv.ByteCount()), this.secretData.ByteCount()-iv.ByteCount()-2);
+                checksum.SetContent(this.secretData.CopyBytesFrom(iv.ByteCount()+body.ByteCount()), 2);
                 Packet reader=new Packet();
-                reader.SetBody(body.I(), body.N());
+                reader.SetBody(body.ToByteArray(), body.ByteCount());
                 TextBuffer d=new TextBuffer();
                 TextBuffer p=new TextBuffer();
                 TextBuffer q=new TextBuffer();
@@ -551,58 +551,58 @@ namespace Ixvazo {
                 TextBuffer passphraseBytes=new TextBuffer();
                 PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                 System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.I(), passphraseBytes.N());
+                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
                 PgpCryptoHelper.AppendHashDigest(keyHash, key);
                 PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
                 PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-                PgpCryptoHelper.SetKeyBytes(cipher, key.I(), key.N());
-                PgpCryptoHelper.SetInitializationVector(cipher, iv.I(), iv.N());
+                PgpCryptoHelper.SetKeyBytes(cipher, key.ToByteArray(), key.ByteCount());
+                PgpCryptoHelper.SetInitializationVector(cipher, iv.ToByteArray(), iv.ByteCount());
                 System.Security.Cryptography.ICryptoTransform decryptor=null;
                 decryptor=cipher.CreateDecryptor();
-                decrypted.B();
-                decrypted.O(decryptor.TransformFinalBlock(d.I(), 0, d.N()));
+                decrypted.ClearContent();
+                decrypted.SetContent(decryptor.TransformFinalBlock(d.ToByteArray(), 0, d.ByteCount()));
                 // The next IV must be taken from d's ciphertext before rY replaces d with
                 // plaintext. Reversing these two lines would chain from plaintext instead.
-                PgpCryptoHelper.SetInitializationVector(cipher, d.re(d.N()-iv.N()), iv.N());
-                d.rY(decrypted);
+                PgpCryptoHelper.SetInitializationVector(cipher, d.CopyBytesFrom(d.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                d.SetContent(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.B();
-                decrypted.O(decryptor.TransformFinalBlock(p.I(), 0, p.N()));
-                PgpCryptoHelper.SetInitializationVector(cipher, p.re(p.N()-iv.N()), iv.N());
-                p.rY(decrypted);
+                decrypted.ClearContent();
+                decrypted.SetContent(decryptor.TransformFinalBlock(p.ToByteArray(), 0, p.ByteCount()));
+                PgpCryptoHelper.SetInitializationVector(cipher, p.CopyBytesFrom(p.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                p.SetContent(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.B();
-                decrypted.O(decryptor.TransformFinalBlock(q.I(), 0, q.N()));
-                PgpCryptoHelper.SetInitializationVector(cipher, q.re(q.N()-iv.N()), iv.N());
-                q.rY(decrypted);
+                decrypted.ClearContent();
+                decrypted.SetContent(decryptor.TransformFinalBlock(q.ToByteArray(), 0, q.ByteCount()));
+                PgpCryptoHelper.SetInitializationVector(cipher, q.CopyBytesFrom(q.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                q.SetContent(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.B();
-                decrypted.O(decryptor.TransformFinalBlock(u.I(), 0, u.N()));
-                u.rY(decrypted);
-                body.B();
-                Packet.WriteMpi(body, d.I(), d.N());
-                Packet.WriteMpi(body, p.I(), p.N());
-                Packet.WriteMpi(body, q.I(), q.N());
-                Packet.WriteMpi(body, u.I(), u.N());
+                decrypted.ClearContent();
+                decrypted.SetContent(decryptor.TransformFinalBlock(u.ToByteArray(), 0, u.ByteCount()));
+                u.SetContent(decrypted);
+                body.ClearContent();
+                Packet.WriteMpi(body, d.ToByteArray(), d.ByteCount());
+                Packet.WriteMpi(body, p.ToByteArray(), p.ByteCount());
+                Packet.WriteMpi(body, q.ToByteArray(), q.ByteCount());
+                Packet.WriteMpi(body, u.ToByteArray(), u.ByteCount());
                 TextBuffer computed=new TextBuffer();
-                PgpCryptoHelper.AppendChecksum16(body.I(), body.N(), computed);
+                PgpCryptoHelper.AppendChecksum16(body.ToByteArray(), body.ByteCount(), computed);
                 // A checksum mismatch is accepted when d has a length that is not a multiple of 8
                 // and an encrypt-decrypt round trip with d works. In that case only d is kept, and
                 // p, q and u are cleared.
-                if (!checksum.V(computed.I(), computed.N())) {
+                if (!checksum.EqualTo(computed.ToByteArray(), computed.ByteCount())) {
                     //Check if really error, some private key length is less than 256.
-                    if (d.N()%8!=0&&this.IsPrivateExponentValid(d.I())) {
-                        p.B();
-                        q.B();
-                        u.B();
+                    if (d.ByteCount()%8!=0&&this.IsPrivateExponentValid(d.ToByteArray())) {
+                        p.ClearContent();
+                        q.ClearContent();
+                        u.ClearContent();
                     } else {
                         throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                     }
                 }
-                this.prime.rY(p);
-                this.subprime.rY(q);
-                this.rsaU.rY(u);
-                this.rsaD.rY(d);
+                this.prime.SetContent(p);
+                this.subprime.SetContent(q);
+                this.rsaU.SetContent(u);
+                this.rsaD.SetContent(d);
             } catch (System.Exception ex) {
                 throw new PgpException(ex, 122, PgpCryptoHelper.GetErrorDescription(122));
             }
@@ -619,10 +619,10 @@ namespace Ixvazo {
                     D=privateExponent, Exponent=base.ResetBuffer(), Modulus=this.GetModulus()
                 });
                 TextBuffer sample=new TextBuffer();
-                sample.m("Hello Kitty");
-                byte[] encrypted=rsa.EncryptPkcs1(sample.I());
+                sample.SetContent("Hello Kitty");
+                byte[] encrypted=rsa.EncryptPkcs1(sample.ToByteArray());
                 byte[] decrypted=rsa.DecryptPkcs1(encrypted);
-                return sample.rP(decrypted);
+                return sample.EqualTo(decrypted);
             } catch (CryptoException2) {
                 return false;
             }
@@ -642,52 +642,52 @@ namespace Ixvazo {
                 TextBuffer passphraseBytes=new TextBuffer();
                 PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                 System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.I(), passphraseBytes.N());
+                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
                 PgpCryptoHelper.AppendHashDigest(keyHash, key);
                 TextBuffer iv=new TextBuffer();
                 System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
                 PgpCryptoHelper.AppendFingerprintAlgorithm(iv, PgpCryptoHelper.GetKeySize(cipher)/8);
                 PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
                 PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-                PgpCryptoHelper.SetKeyBytes(cipher, key.I(), key.N());
-                PgpCryptoHelper.SetInitializationVector(cipher, iv.I(), iv.N());
+                PgpCryptoHelper.SetKeyBytes(cipher, key.ToByteArray(), key.ByteCount());
+                PgpCryptoHelper.SetInitializationVector(cipher, iv.ToByteArray(), iv.ByteCount());
                 System.Security.Cryptography.ICryptoTransform encryptor=null;
                 TextBuffer encryptedD=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedD.O(encryptor.TransformFinalBlock(this.IsNeedingDecode(), 0, this.ResetBuffer()));
+                encryptedD.SetContent(encryptor.TransformFinalBlock(this.IsNeedingDecode(), 0, this.ResetBuffer()));
                 // Each value's IV is the last block-sized bytes of the previous ciphertext,
                 // matching the chaining that DecryptV3SecretData reverses.
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedD.re(encryptedD.N()-iv.N()), iv.N());
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedD.CopyBytesFrom(encryptedD.ByteCount()-iv.ByteCount()), iv.ByteCount());
                 TextBuffer encryptedP=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedP.O(encryptor.TransformFinalBlock(base.GetPrime(), 0, this.MarkNeedsDecode()));
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedP.re(encryptedP.N()-iv.N()), iv.N());
+                encryptedP.SetContent(encryptor.TransformFinalBlock(base.GetPrime(), 0, this.MarkNeedsDecode()));
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedP.CopyBytesFrom(encryptedP.ByteCount()-iv.ByteCount()), iv.ByteCount());
                 TextBuffer encryptedQ=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedQ.O(encryptor.TransformFinalBlock(base.GetPosition(), 0, this.GetSubprimeLength()));
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedQ.re(encryptedQ.N()-iv.N()), iv.N());
+                encryptedQ.SetContent(encryptor.TransformFinalBlock(base.GetPosition(), 0, this.GetSubprimeLength()));
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedQ.CopyBytesFrom(encryptedQ.ByteCount()-iv.ByteCount()), iv.ByteCount());
                 TextBuffer encryptedU=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedU.O(encryptor.TransformFinalBlock(this.GetKeyBits(), 0, this.GetPrime()));
-                this.secretData.B();
-                this.secretData.E(iv.I(), iv.N());
+                encryptedU.SetContent(encryptor.TransformFinalBlock(this.GetKeyBits(), 0, this.GetPrime()));
+                this.secretData.ClearContent();
+                this.secretData.AddBytes(iv.ToByteArray(), iv.ByteCount());
                 // Bit-length prefixes are written from the plaintext values, because only the
                 // value bytes are encrypted.
                 Packet.WriteBitLength(this.secretData, this.IsNeedingDecode(), this.ResetBuffer());
-                this.secretData.E(encryptedD.I(), encryptedD.N());
+                this.secretData.AddBytes(encryptedD.ToByteArray(), encryptedD.ByteCount());
                 Packet.WriteBitLength(this.secretData, base.GetPrime(), this.MarkNeedsDecode());
-                this.secretData.E(encryptedP.I(), encryptedP.N());
+                this.secretData.AddBytes(encryptedP.ToByteArray(), encryptedP.ByteCount());
                 Packet.WriteBitLength(this.secretData, base.GetPosition(), this.GetSubprimeLength());
-                this.secretData.E(encryptedQ.I(), encryptedQ.N());
+                this.secretData.AddBytes(encryptedQ.ToByteArray(), encryptedQ.ByteCount());
                 Packet.WriteBitLength(this.secretData, this.GetKeyBits(), this.GetPrime());
-                this.secretData.E(encryptedU.I(), encryptedU.N());
+                this.secretData.AddBytes(encryptedU.ToByteArray(), encryptedU.ByteCount());
                 TextBuffer plain=new TextBuffer();
                 Packet.WriteMpi(plain, this.IsNeedingDecode(), this.ResetBuffer());
                 Packet.WriteMpi(plain, base.GetPrime(), this.MarkNeedsDecode());
                 Packet.WriteMpi(plain, base.GetPosition(), this.GetSubprimeLength());
                 Packet.WriteMpi(plain, this.GetKeyBits(), this.GetPrime());
                 // The checksum covers the plaintext MPIs, prefixes included, not the ciphertext.
-                PgpCryptoHelper.AppendChecksum16(plain.I(), plain.N(), this.secretData);
+                PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), this.secretData);
                 base.MarkNeedsEncode();
             } catch (System.Exception ex) {
                 throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
@@ -699,18 +699,18 @@ namespace Ixvazo {
         private void ValidateVersion(int version) {
             if (version!=3&&version!=4) {
                 TextBuffer message=new TextBuffer();
-                message.m("Do not support version ");
-                message.X(version);
-                message.r(" secret key or secret-subkey packet");
-                throw new PgpException(108, message.H());
+                message.SetContent("Do not support version ");
+                message.AddInt(version);
+                message.Add(" secret key or secret-subkey packet");
+                throw new PgpException(108, message.ToText());
             }
         }
         /// <summary>
         /// Compares p and q as unsigned big-endian integers.
         /// </summary>
         private bool IsPrimeLessThanSubprime() {
-            BigIntegerValue primeValue=new BigIntegerValue(1, this.prime.I());
-            BigIntegerValue subprimeValue=new BigIntegerValue(1, this.subprime.I());
+            BigIntegerValue primeValue=new BigIntegerValue(1, this.prime.ToByteArray());
+            BigIntegerValue subprimeValue=new BigIntegerValue(1, this.subprime.ToByteArray());
             return primeValue.rD(subprimeValue)<0;
         }
         /// <summary>
@@ -718,7 +718,7 @@ namespace Ixvazo {
         /// BigIntegerValue.a.
         /// </summary>
         private void ComputeCoefficient(TextBuffer value, TextBuffer modulus, TextBuffer result) {
-            result.O(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.I()).a(new BigIntegerValue(1, modulus.I()))));
+            result.SetContent(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.ToByteArray()).a(new BigIntegerValue(1, modulus.ToByteArray()))));
         }
         /// <summary>
         /// Writes the usage octet; for 254 or 255 it also writes the algorithm octet and the S2K
@@ -728,7 +728,7 @@ namespace Ixvazo {
         /// </summary>
         protected internal override void WriteBody(TextBuffer buffer) {
             base.WriteBody(buffer);
-            this.bodyStart=buffer.N();
+            this.bodyStart=buffer.ByteCount();
             if (this.s2kUsage==0) {
                 Packet.WriteOctets(buffer, this.s2kUsage, 1);
             } else if (this.s2kUsage==254||this.s2kUsage==255) {
@@ -738,10 +738,10 @@ namespace Ixvazo {
             } else {
                 Packet.WriteOctets(buffer, this.symmetricAlgorithm, 1);
             }
-            if (this.secretData.N()<=0) {
+            if (this.secretData.ByteCount()<=0) {
                 throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
             }
-            buffer.E(this.secretData.I(), this.secretData.N());
+            buffer.AddBytes(this.secretData.ToByteArray(), this.secretData.ByteCount());
         }
         /// <summary>
         /// Mirrors WriteBody. A usage octet other than 0, 254 or 255 is taken as the symmetric
@@ -760,24 +760,24 @@ namespace Ixvazo {
             } else {
                 this.symmetricAlgorithm=this.s2kUsage;
             }
-            this.secretData.B();
+            this.secretData.ClearContent();
             this.CopyOctets(this.secretData, -1);
         }
         public override string ToString() {
             base.ToString();
-            this.textBuffer.r("\r\n\tS2K Usage: ");
-            this.textBuffer.X(this.GetExpirationDays());
-            this.textBuffer.r("\r\n\tSecret-Key Encryption: ");
+            this.textBuffer.Add("\r\n\tS2K Usage: ");
+            this.textBuffer.AddInt(this.GetExpirationDays());
+            this.textBuffer.Add("\r\n\tSecret-Key Encryption: ");
             if (this.GetExpirationDays()==0) {
-                this.textBuffer.r("Unencrypted");
+                this.textBuffer.Add("Unencrypted");
             } else if (this.GetExpirationDays()==0xFE||this.GetExpirationDays()==0xFF) {
-                this.textBuffer.r("\r\n\t\tSymmetric Alg: ");
-                this.textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(this.GetModulusLength()));
-                this.textBuffer.r("\r\n\t\tS2K: ");
-                this.textBuffer.r(this.s2k.ToString());
+                this.textBuffer.Add("\r\n\t\tSymmetric Alg: ");
+                this.textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(this.GetModulusLength()));
+                this.textBuffer.Add("\r\n\t\tS2K: ");
+                this.textBuffer.Add(this.s2k.ToString());
             } else {
-                this.textBuffer.r("\r\n\t\tSymmetric Alg: ");
-                this.textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(this.GetModulusLength()));
+                this.textBuffer.Add("\r\n\t\tSymmetric Alg: ");
+                this.textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(this.GetModulusLength()));
             }
             // The decoded values are shown only when present; otherwise just the length of the
             // protected data is given.
@@ -788,20 +788,20 @@ namespace Ixvazo {
                 case 2: //RSA_PUBLIC_ENCRYPT
                 case 3: //RSA_PUBLIC_SIGN
                 {
-                    this.textBuffer.r("\r\n\td: ");
+                    this.textBuffer.Add("\r\n\td: ");
                     PgpCryptoHelper.AppendHexEncoded(this.IsNeedingDecode(), this.ResetBuffer(), this.textBuffer);
-                    this.textBuffer.r("\r\n\tp: ");
+                    this.textBuffer.Add("\r\n\tp: ");
                     PgpCryptoHelper.AppendHexEncoded(base.GetPrime(), this.MarkNeedsDecode(), this.textBuffer);
-                    this.textBuffer.r("\r\n\tq: ");
+                    this.textBuffer.Add("\r\n\tq: ");
                     PgpCryptoHelper.AppendHexEncoded(base.GetPosition(), this.GetSubprimeLength(), this.textBuffer);
-                    this.textBuffer.r("\r\n\tu: ");
+                    this.textBuffer.Add("\r\n\tu: ");
                     PgpCryptoHelper.AppendHexEncoded(this.GetKeyBits(), this.GetPrime(), this.textBuffer);
                     break;
                 }
                 case 16: //PKA.ELGAMAL_ENCRYPT_OR_SIGN || PKA.ELGAMAL
                 case 17: //PKA.DSA
                 {
-                    this.textBuffer.r("\r\n\tx: ");
+                    this.textBuffer.Add("\r\n\tx: ");
                     PgpCryptoHelper.AppendHexEncoded(this.MarkNeedsEncode(), this.IsSubpacket(), this.textBuffer);
                     break;
                 }
@@ -809,21 +809,21 @@ namespace Ixvazo {
                 case 0x13: //PKA.ECDH
                 case 0x16: //PKA.EDDSA
                 {
-                    this.textBuffer.r("\r\n\tsk: ");
+                    this.textBuffer.Add("\r\n\tsk: ");
                     PgpCryptoHelper.AppendHexEncoded(this.GetSecretScalar(), this.IsDirty(), this.textBuffer);
                     break;
                 }
                 default: {
-                    this.textBuffer.r("\r\n\tUnsupported public-key algorithm!!!");
+                    this.textBuffer.Add("\r\n\tUnsupported public-key algorithm!!!");
                     break;
                 }
                 }
             } else {
                 //Encrypted Data
-                this.textBuffer.r("\r\n\t[Encrypted Data] len: ");
-                this.textBuffer.X(this.secretData.N());
+                this.textBuffer.Add("\r\n\t[Encrypted Data] len: ");
+                this.textBuffer.AddInt(this.secretData.ByteCount());
             }
-            return this.textBuffer.H();
+            return this.textBuffer.ToText();
         }
     }
 }

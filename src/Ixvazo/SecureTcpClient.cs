@@ -358,8 +358,8 @@ namespace Ixvazo {
    		this.deferred = new DeferredOperation(this);
    		this.Transport = new TcpSocketClient(this, socket, owner);
    		if (socket != null) {
-   			this.remoteHost = DictionaryHelper.U(socket);
-   			this.remotePort = DictionaryHelper.j(socket);
+   			this.remoteHost = DictionaryHelper.RemoteAddressOf(socket);
+   			this.remotePort = DictionaryHelper.RemotePortOf(socket);
    		}
    	}
    	
@@ -536,7 +536,7 @@ namespace Ixvazo {
    		this.logSslPackets = value;
    	}
    	public string GetDataStream() {
-   		return this.authSession.U();
+   		return this.authSession.GetLog();
    	}
    	public int StartTimeoutClock() {
    		return this.ReceivedLength;
@@ -943,7 +943,7 @@ namespace Ixvazo {
    			}
    		} else if ((property.IsNamed("KerberosLog") || property.IsNamed("NegotiateLog")) && property.IsValueless()) {
    			if (this.authSession != null) {
-   				return this.authSession.U();
+   				return this.authSession.GetLog();
    			}
    		} else if (property.IsNamed("HTTPErrorEncoding")) {
    			if (property.IsValueless()) {
@@ -1054,7 +1054,7 @@ namespace Ixvazo {
    						return "";
    					}
    					
-   					return (string) DictionaryHelper.r((System.Collections.IDictionary) negotiated, (object) property.GetName());
+   					return (string) DictionaryHelper.GetValue((System.Collections.IDictionary) negotiated, (object) property.GetName());
    				}
    			}
    			
@@ -1204,7 +1204,7 @@ namespace Ixvazo {
    		} finally {
    			// Only the active thread flushes the transport and runs queued callbacks. Pending
    			// errors are raised after the callbacks have run.
-   			if ((object) DictionaryHelper.X() == (object) ActiveThread) {
+   			if ((object) DictionaryHelper.RunningThread() == (object) ActiveThread) {
    				lock (base.SyncLock) {
    					this.Transport.Flush();
    				}
@@ -1221,11 +1221,11 @@ namespace Ixvazo {
    		int remaining = this.GetTimeoutSeconds() * TimeoutInMilliseconds;
    		while (remaining > 0 && (this.IsConnected() || this.firewall != null && this.firewall.IsConnected())) {
    			lock (base.SyncLock) {
-   				DictionaryHelper.H(base.SyncLock, 20);
+   				DictionaryHelper.TimedWait(base.SyncLock, 20);
    			}
    			
    			remaining -= 20;
-   			if ((object) DictionaryHelper.X() == (object) ActiveThread) {
+   			if ((object) DictionaryHelper.RunningThread() == (object) ActiveThread) {
    				lock (base.SyncLock) {
    					this.Transport.Flush();
    				}
@@ -1593,8 +1593,8 @@ namespace Ixvazo {
    		this.receiveCount = count;
    		this.receiveEncoding = encoding;
    		this.receivedText = null;
-   		this.lineBuffer.H();
-   		this.lineBuffer.X(ByteEncoding.N());
+   		this.lineBuffer.ClearContent();
+   		this.lineBuffer.SetCharset(ByteEncoding.N());
    		this.SetSendEnabled(true);
    		while (this.receivedText == null) {
    			if (!this.IsConnected()) {
@@ -1850,7 +1850,7 @@ namespace Ixvazo {
    				this.negotiatedProtocol = "";
    				this.connectionState = 1;
    				this.proxyStage = 0;
-   				this.lineBuffer.H();
+   				this.lineBuffer.ClearContent();
    				this.SetLastException(null);
    				this.Transport.SetAutoProcess(true);
    			} else {
@@ -2304,18 +2304,18 @@ namespace Ixvazo {
    		int length = data.Length;
    		if (this.statusLine == null) {
    			if (lineComplete) {
-   				this.responseBuffer.I(data, 0, data.Length);
-   				int lineLength = this.responseBuffer.a();
+   				this.responseBuffer.AppendBetween(data, 0, data.Length);
+   				int lineLength = this.responseBuffer.GetLength();
    				// Byte 13 is CR. The line is split on LF only, so a CRLF line keeps its CR until
    				// it is removed here.
-   				if (this.responseBuffer.bj(lineLength - 1) == 13) {
+   				if (this.responseBuffer.GetByteAt(lineLength - 1) == 13) {
    					lineLength--;
    					length--;
    				}
    				
-   				this.statusLine = this.responseBuffer.V(0, lineLength);
+   				this.statusLine = this.responseBuffer.CopyRange(0, lineLength);
    			} else {
-   				this.responseBuffer.C(data);
+   				this.responseBuffer.Append(data);
    			}
    		} else if (lineComplete) {
    			if (data.Length == 0 || data[0] == 13) {
@@ -2367,14 +2367,14 @@ namespace Ixvazo {
    	internal string BuildAuthToken(string scheme, string user, string password, string host, string challengeText) {
    		if (this.authSession == null) {
    			this.authSession = new AuthSession(false, this.useSystemSspi, this.extendedProtection);
-   			this.authSession.S(this.GetUseNtlmV2());
-   			this.authSession.m(this.GetPeerCertificate());
+   			this.authSession.SetUseNtlmV2(this.GetUseNtlmV2());
+   			this.authSession.SetPeerCertificate(this.GetPeerCertificate());
    		}
    		
    		try {
-   			this.authSession.w(this.noLmResponse);
+   			this.authSession.SetNoLmResponse(this.noLmResponse);
    			byte[] challenge = StringHelper.C(StringHelper.wZ(challengeText));
-   			byte[] token = this.authSession.H(scheme, user, this.domain, password, host, challenge, this.GetChannelBinding());
+   			byte[] token = this.authSession.GetLoginToken(scheme, user, this.domain, password, host, challenge, this.GetChannelBinding());
    			if (token == null) {
    				return "";
    			}
@@ -2393,7 +2393,7 @@ namespace Ixvazo {
    		
    		try {
    			byte[] challenge = StringHelper.C(StringHelper.wZ(challengeText));
-   			return StringHelper.wq(StringHelper.a(this.authSession.X(challenge, flags, completed)));
+   			return StringHelper.wq(StringHelper.a(this.authSession.AnswerChallenge(challenge, flags, completed)));
    		} catch (System.Exception error) {
    			throw new PgpException(0, PgpException.w(error));
    		}
@@ -2404,7 +2404,7 @@ namespace Ixvazo {
    		}
    		
    		try {
-   			return StringHelper.wq(StringHelper.a(this.authSession.w(data, flags, encrypt))).Replace("\r\n", "");
+   			return StringHelper.wq(StringHelper.a(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
    		} catch (System.Exception error) {
    			throw new PgpException(0, PgpException.w(error));
    		}
@@ -2459,7 +2459,7 @@ namespace Ixvazo {
    	/// done.
    	/// </summary>
    	private void HandleDigestResponse(byte[] data, bool lineComplete) {
-   		this.lineBuffer.C(data);
+   		this.lineBuffer.Append(data);
    		// While line mode is on, a partial line is only buffered. In raw mode, each block is
    		// handled as it arrives.
    		if (!lineComplete && this.Transport.GetEchoEnabled()) {
@@ -2475,7 +2475,7 @@ namespace Ixvazo {
    		int stage = this.proxyStage;
    		switch (stage) {
    		case 1:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
    			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
@@ -2497,7 +2497,7 @@ namespace Ixvazo {
    				break;
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			if (statusCode[0] == '2') {
    				this.proxyStage = 6;
    				this.Transport.SetEchoEnabled(this.savedSingleLineMode);
@@ -2508,7 +2508,7 @@ namespace Ixvazo {
    			}
    			break;
    		case 2:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			// The blank line ends the headers. The body is then read raw, or as chunks when
    			// Transfer-Encoding is chunked.
    			if (line.Length == 0) {
@@ -2545,7 +2545,7 @@ namespace Ixvazo {
    			try {
    				// Chunk sizes are hexadecimal, so "1a" means 26 bytes. A size of 0 ends the body
    				// and moves straight to sending credentials.
-   				this.contentLength = int.Parse(this.lineBuffer.U().Trim(), System.Globalization.NumberStyles.HexNumber);
+   				this.contentLength = int.Parse(this.lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
    				this.bytesRead = 0;
    				if (this.contentLength == 0) {
    					this.Transport.SetEchoEnabled(false);
@@ -2581,19 +2581,19 @@ namespace Ixvazo {
    			this.SendDigestAuthorization();
    			break;
    		case 5:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
    			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
    			reason = StringHelper.DO(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
-   				this.WriteTokenCode(118, this.responseBuffer.U());
+   				this.WriteTokenCode(118, this.responseBuffer.GetText());
    				string failure = "Firewall error after digest authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + reason;
    				throw new PgpException(118, failure);
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			this.proxyStage = 6;
    			this.Transport.SetEchoEnabled(this.savedSingleLineMode);
    			this.Transport.SetDelimiter(this.savedDelimiter);
@@ -2601,7 +2601,7 @@ namespace Ixvazo {
    			break;
    		}
    		
-   		this.lineBuffer.H();
+   		this.lineBuffer.ClearContent();
    	}
    	private void SendDigestAuthorization() {
    		this.digestAuth.SetCredentials(this.firewall.GetUser(), this.firewall.GetPassword());
@@ -2619,7 +2619,7 @@ namespace Ixvazo {
    	/// and 5 drains the final headers before the tunnel opens.
    	/// </summary>
    	private void HandleNegotiateResponse(byte[] data, bool lineComplete) {
-   		this.lineBuffer.C(data);
+   		this.lineBuffer.Append(data);
    		if (!lineComplete && this.Transport.GetEchoEnabled()) {
    			return ;
    		}
@@ -2636,7 +2636,7 @@ namespace Ixvazo {
    		default:
    			return ;
    		case 1:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
    			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
@@ -2656,11 +2656,11 @@ namespace Ixvazo {
    				break;
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			this.proxyStage = ((statusCode[0] == '2')?5:2);
    			break;
    		case 2:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			headerName = HeaderBlock.ExtractName(line);
    			headerValue = HeaderBlock.ExtractValue(line);
    			if (StringHelper.DU(headerName, "Content-Length")) {
@@ -2671,7 +2671,7 @@ namespace Ixvazo {
    				// The header value is "<scheme> <token>". Only the token, starting after the
    				// scheme name and a space, is kept for BuildAuthToken.
    				if (headerValue.Length > scheme.Length + 1) {
-   					this.responseBuffer.N(StringHelper.DO(headerValue, (scheme.Length + 1)));
+   					this.responseBuffer.SetContent(StringHelper.DO(headerValue, (scheme.Length + 1)));
    				}
    			} else if (StringHelper.DU(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.DU(headerValue, "Chunked")) {
    				this.chunked = true;
@@ -2687,7 +2687,7 @@ namespace Ixvazo {
    				}
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			// With no body to read, the challenge is answered at once instead of waiting for data
    			// that never comes.
    			if (this.proxyStage == 3 && this.contentLength == 0) {
@@ -2699,34 +2699,34 @@ namespace Ixvazo {
    			this.ContinueNegotiateAuthorization();
    			break;
    		case 6:
-   			if (this.lineBuffer.a() > 0) {
-   				this.contentLength = int.Parse(this.lineBuffer.U().Trim(), System.Globalization.NumberStyles.HexNumber);
+   			if (this.lineBuffer.GetLength() > 0) {
+   				this.contentLength = int.Parse(this.lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
    				this.bytesRead = 0;
    				this.proxyStage = 3;
    				this.Transport.SetDelimiter(SecurityProvider.EmptyBytes);
    				this.Transport.SetEchoEnabled(false);
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			break;
    		case 4:
-   			line = this.lineBuffer.U();
+   			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
    			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
    			reason = StringHelper.DO(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
-   				this.WriteTokenCode(118, this.responseBuffer.U());
+   				this.WriteTokenCode(118, this.responseBuffer.GetText());
    				string failure = "Firewall error after NTLM authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + reason;
    				throw new PgpException(118, failure);
    			}
    			
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			this.proxyStage = 5;
    			break;
    		case 5:
-   			this.lineBuffer.H();
+   			this.lineBuffer.ClearContent();
    			// Tunnel setup is held back until the blank line ending the final headers, so no proxy
    			// header reaches the caller as data.
    			if (lineComplete && data.Length == 0) {
@@ -2742,15 +2742,15 @@ namespace Ixvazo {
    	/// and either reads the next chunk size or sends the CONNECT that carries the response token.
    	/// </summary>
    	private void ContinueNegotiateAuthorization() {
-   		this.bytesRead += this.lineBuffer.a();
-   		this.lineBuffer.H();
+   		this.bytesRead += this.lineBuffer.GetLength();
+   		this.lineBuffer.ClearContent();
    		if (this.bytesRead >= this.contentLength) {
    			this.Transport.SetDelimiter(SecurityProvider.CrLfBytes);
    			this.Transport.SetEchoEnabled(true);
    			if (this.chunked && this.contentLength > 0) {
    				this.proxyStage = 6;
    			} else {
-   				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.U());
+   				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.GetText());
    				string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
    				this.SendProxyBytes(StringHelper.wR(request));
    				this.chunked = false;
@@ -2769,7 +2769,7 @@ namespace Ixvazo {
    		byte[] address = this.EncodeSocksAddress(this.remoteHost);
    		if (address[0] != 1) {
    			try {
-   				this.remoteHost = DictionaryHelper.F(this.remoteHost, this.GetUseIPv6());
+   				this.remoteHost = DictionaryHelper.ResolveAddress(this.remoteHost, this.GetUseIPv6());
    				address = this.EncodeSocksAddress(this.remoteHost);
    			} catch (System.Exception) {
    				throw new PgpException(118, "Firewall error. Only resolved ip addresses are accepted.");
@@ -3119,13 +3119,13 @@ namespace Ixvazo {
    				switch (this.firewall.GetFirewallType()) {
    				case 1:
    					this.Transport.SetDelimiter(SecurityProvider.LineFeedBytes);
-   					this.responseBuffer.H();
+   					this.responseBuffer.ClearContent();
    					this.statusLine = null;
    					this.SendHttpConnect();
    					break;
    				case 8:
    					this.Transport.SetEchoEnabled(true);
-   					this.responseBuffer.H();
+   					this.responseBuffer.ClearContent();
    					this.statusLine = null;
    					this.digestAuth.ResetAll();
    					this.SendDigestConnect();
@@ -3133,7 +3133,7 @@ namespace Ixvazo {
    				case 4:
    				case 5:
    					this.Transport.SetEchoEnabled(true);
-   					this.responseBuffer.H();
+   					this.responseBuffer.ClearContent();
    					this.statusLine = null;
    					this.SendNegotiattorleLix();
    					break;
@@ -3184,21 +3184,21 @@ namespace Ixvazo {
    			if (this.receivedText == null) {
    				// With ReduceMemoryAllocation on, only the first ReceivedLength bytes of the
    				// buffer are valid.
-   				this.lineBuffer.H(data, 0, this.ReduceMemoryAllocation?this.ReceivedLength:data.Length);
+   				this.lineBuffer.AppendRange(data, 0, this.ReduceMemoryAllocation?this.ReceivedLength:data.Length);
    				// A receive finishes on a complete line, or once receiveCount bytes are buffered
    				// when a count was requested.
-   				if (lineComplete || (this.receiveCount > 0 && this.lineBuffer.a() >= this.receiveCount)) {
+   				if (lineComplete || (this.receiveCount > 0 && this.lineBuffer.GetLength() >= this.receiveCount)) {
    					if (this.receiveEncoding == null) {
-   						this.receivedText = this.lineBuffer.w();
+   						this.receivedText = this.lineBuffer.ToText();
    					} else {
-   						this.receivedText = StringHelper.Di(this.lineBuffer.r(), this.receiveEncoding);
+   						this.receivedText = StringHelper.Di(this.lineBuffer.CopyContents(), this.receiveEncoding);
    					}
    					
-   					this.lineBuffer.H();
+   					this.lineBuffer.ClearContent();
    					// Receiving is paused and the lock is signalled so that the waiting Log loop
    					// wakes up and returns the text.
    					this.SetSendEnabled(false);
-   					DictionaryHelper.w(base.SyncLock);
+   					DictionaryHelper.NotifyAll(base.SyncLock);
    				}
    			} else {
    				try {
@@ -3226,7 +3226,7 @@ namespace Ixvazo {
    				// every 100 ms until the connect completes, the socket is replaced, or a
    				// disconnect starts.
    				while (socket == this.Transport.GetSocket() && this.connectionState != 3) {
-   					DictionaryHelper.H(base.SyncLock, 100);
+   					DictionaryHelper.TimedWait(base.SyncLock, 100);
    					if (this.connectionState == 2) {
    						this.OnSocketData(data, lineComplete);
    						break;
@@ -3469,7 +3469,7 @@ namespace Ixvazo {
    				this.RestoreReceiveSettings();
    				this.ReportConnectionResult(null);
    				this.Transport.SetAutoProcess(this.sendEnabled);
-   				DictionaryHelper.w(base.SyncLock);
+   				DictionaryHelper.NotifyAll(base.SyncLock);
    			}
    		} catch (System.Exception error) {
    			this.SetLastException(error);
@@ -3485,9 +3485,9 @@ namespace Ixvazo {
    	/// an error is recorded.
    	/// </summary>
    	protected internal virtual void WaitForEvents() {
-   		DictionaryHelper.w(base.SyncLock);
+   		DictionaryHelper.NotifyAll(base.SyncLock);
    		while (((SecurityProvider) this).LastError == null && !this.deferred.IsIdle()) {
-   			DictionaryHelper.H(base.SyncLock, 20);
+   			DictionaryHelper.TimedWait(base.SyncLock, 20);
    		}
    	}
    	/// <summary>
@@ -3499,23 +3499,23 @@ namespace Ixvazo {
    		this.delivering = true;
    		try {
    			if (data != null && length > 0) {
-   				this.chunkBuffer.I(data, offset, offset + length);
+   				this.chunkBuffer.AppendBetween(data, offset, offset + length);
    			}
    			
    			// The extra length check stops the loop when the buffer is empty and the chunk size is
    			// 0.
-   			while (this.chunkBuffer.a() >= this.receiveChunkSize && this.chunkBuffer.a() > 0) {
+   			while (this.chunkBuffer.GetLength() >= this.receiveChunkSize && this.chunkBuffer.GetLength() > 0) {
    				if (this.receiveChunkSize > 0) {
-   					byte[] chunk = this.chunkBuffer.V(0, this.receiveChunkSize);
-   					this.chunkBuffer = this.chunkBuffer.F(0, this.receiveChunkSize);
+   					byte[] chunk = this.chunkBuffer.CopyRange(0, this.receiveChunkSize);
+   					this.chunkBuffer = this.chunkBuffer.RemoveBetween(0, this.receiveChunkSize);
    					if (this.ReduceMemoryAllocation) {
    						this.ReceivedLength = chunk.Length;
    					}
    					
    					this.OnDataReceived(chunk, false);
    				} else {
-   					data = this.chunkBuffer.r();
-   					this.chunkBuffer.H();
+   					data = this.chunkBuffer.CopyContents();
+   					this.chunkBuffer.ClearContent();
    					if (this.ReduceMemoryAllocation) {
    						this.ReceivedLength = data.Length;
    					}
@@ -3549,7 +3549,7 @@ namespace Ixvazo {
    	public virtual void ForwardMessage(string message) {
    		// Calls from a thread other than the active one are queued and run later on the active
    		// thread. The caller waits until the queue drains or an error is recorded.
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMe(message);
    			this.WaitForEvents();
    		} else if (this.baseWriter != null) {
@@ -3565,7 +3565,7 @@ namespace Ixvazo {
    	/// accepts it. The sink sees the result last and may still change it.
    	/// </summary>
    	public virtual void ForwardBlob(byte[] certificate, string subject, string issuer, string status, bool[] accept) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueFile(certificate, subject, issuer, status, accept);
    			this.WaitForEvents();
    		} else {
@@ -3606,7 +3606,7 @@ namespace Ixvazo {
    	/// stored for reuse. On failure, the connection is closed.
    	/// </summary>
    	public virtual void OnSslHandshakeDone(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueKo(error);
    			this.WaitForEvents();
    		} else {
@@ -3648,7 +3648,7 @@ namespace Ixvazo {
    	/// queue and reports at once.
    	/// </summary>
    	internal void OnSslComplete(PgpException error, object session, object context) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueJ(error, session, context);
    			this.WaitForEvents();
    		} else {
@@ -3708,7 +3708,7 @@ namespace Ixvazo {
    	/// Otherwise it runs on the calling thread.
    	/// </summary>
    	public void FirtorleLixionStatus(string message, PgpException error) {
-   		if (this.synchronizeStatusEvent && base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (this.synchronizeStatusEvent && base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueZ(message, error);
    			this.WaitForEvents();
    		} else if (error == null) {
@@ -3718,7 +3718,7 @@ namespace Ixvazo {
    		}
    	}
    	public void ReportConnectionResult(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMk(error);
    			this.WaitForEvents();
    		} else {
@@ -3744,7 +3744,7 @@ namespace Ixvazo {
    	/// disconnected.
    	/// </summary>
    	public void ReportDisconnection(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.X() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMp(error);
    			this.WaitForEvents();
    		} else {

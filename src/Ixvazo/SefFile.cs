@@ -125,52 +125,52 @@ namespace Ixvazo
         /// </summary>
         public void AddElement(TransactionSet set)
         {
-            DictionaryHelper.H(sets, set.GetName(), set);
+            DictionaryHelper.SetValue(sets, set.GetName(), set);
         }
 
         public TransactionSet FindElement(string key)
         {
-            return (TransactionSet)DictionaryHelper.r(sets, key);
+            return (TransactionSet)DictionaryHelper.GetValue(sets, key);
         }
 
         public void AddField(Segment segment)
         {
-            DictionaryHelper.H(fields, segment.GetName(), segment);
+            DictionaryHelper.SetValue(fields, segment.GetName(), segment);
         }
 
         public Segment FindField(string key)
         {
-            return (Segment)DictionaryHelper.r(fields, key);
+            return (Segment)DictionaryHelper.GetValue(fields, key);
         }
 
         public void AddSet(ElementSet set)
         {
-            DictionaryHelper.H(composites, set.GetName(), set);
+            DictionaryHelper.SetValue(composites, set.GetName(), set);
         }
 
         public ElementSet FindSet(string key)
         {
-            return (ElementSet)DictionaryHelper.r(composites, key);
+            return (ElementSet)DictionaryHelper.GetValue(composites, key);
         }
 
         public void AddElementInfo(ElementInfo info)
         {
-            DictionaryHelper.H(elements, info.GetId(), info);
+            DictionaryHelper.SetValue(elements, info.GetId(), info);
         }
 
         public ElementInfo FindElementInfo(string key)
         {
-            return (ElementInfo)DictionaryHelper.r(elements, key);
+            return (ElementInfo)DictionaryHelper.GetValue(elements, key);
         }
 
         public void AddSegment(Segment2 segment)
         {
-            DictionaryHelper.H(segments, segment.Name(), segment);
+            DictionaryHelper.SetValue(segments, segment.Name(), segment);
         }
 
         public Segment2 FindSegment(string key)
         {
-            return (Segment2)DictionaryHelper.r(segments, key);
+            return (Segment2)DictionaryHelper.GetValue(segments, key);
         }
 
         public void AddRule(SefRecord record)

@@ -345,8 +345,8 @@ namespace Ixvazo {
 				ComponentList repeats = segment.GetCurrentComponents();
 				if (repeats != null)
 				{
-					if (repeats.H() > 0)
-						repeats.N(repeats.H() - 1).AddChild(comp);
+					if (repeats.GetCount() > 0)
+						repeats.GetAt(repeats.GetCount() - 1).AddChild(comp);
 				}
 			}
 		}
@@ -378,9 +378,9 @@ namespace Ixvazo {
 				ComponentList repeats = o.GetCurrentComponents();
 				if (repeats != null)
 				{
-					if (repeats.H() > 0)
+					if (repeats.GetCount() > 0)
 					{
-						var comp = repeats.N(repeats.H() - 1);
+						var comp = repeats.GetAt(repeats.GetCount() - 1);
 						System.Text.StringBuilder builder = new System.Text.StringBuilder();
 						comp.WriteTo(delims, true, builder);
 						comp.SetName(builder.ToString());
@@ -548,15 +548,15 @@ namespace Ixvazo {
 			// component reports true for Dw. Otherwise every component is checked.
 			if (el.IsOptional())
 			{
-				if (reps.H() <= 0)
+				if (reps.GetCount() <= 0)
 					return;
-				comp2 = reps.N(0);
+				comp2 = reps.GetAt(0);
 				if (comp2.IsEmpty())
 					return;
 			}
-			for (int j = 0; j < reps.H(); j++)
+			for (int j = 0; j < reps.GetCount(); j++)
 			{
-				comp2 = reps.N(j);
+				comp2 = reps.GetAt(j);
 				var comp = el.GetChild(j);
 				if (comp != null)
 				{
@@ -574,9 +574,9 @@ namespace Ixvazo {
 				}
 			}
 			int numComponents = el.GetChildCount();
-			if (numComponents > reps.H())
+			if (numComponents > reps.GetCount())
 			{
-				FieldDefinitionBase missing = el.GetChild(reps.H());
+				FieldDefinitionBase missing = el.GetChild(reps.GetCount());
 				if (!missing.IsOptional())
 				{
 					var m = "Component " + missing.GetValue() + " is required, but it's missing.";

@@ -92,7 +92,7 @@ internal sealed class SegmentData : AtomBase
 		{
 			// Pairs each element with the component at the same index, so the component list is
 			// expected to be at least as long as the element list.
-			DictionaryHelper.H(t, elements.Get(i), components.Get(i));
+			DictionaryHelper.SetValue(t, elements.Get(i), components.Get(i));
 		}
 		
 		cache = t;

@@ -153,14 +153,14 @@ namespace Ixvazo
             var f = new TextBuffer();
             if (includeDeclaration)
             {
-                f.r("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
+                f.Add("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
                 if (base.GetContext() == 1)
                 {
-                    f.r("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeader_MS_V02_00.dtd\">\r\n");
+                    f.Add("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeader_MS_V02_00.dtd\">\r\n");
                 }
                 else if (base.GetContext() == 0)
                 {
-                    f.r("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeaderPartMessageGuideline.dtd\">\r\n");
+                    f.Add("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeaderPartMessageGuideline.dtd\">\r\n");
                 }
             }
             WriteStartTagLine(f, "ServiceHeader", 0, true);
@@ -175,7 +175,7 @@ namespace Ixvazo
             }
             WriteEndTagLine(f, "ProcessControl", 1);
             WriteEndTagLine(f, "ServiceHeader", 0);
-            return f.H();
+            return f.ToText();
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Ixvazo
                 WriteElementFromBuffer(f, "InstanceIdentifier", actionInstanceId, depth);
                 // The version is optional, so an empty actionVersion produces no VersionIdentifier
                 // element.
-                if (actionVersion.N() > 0)
+                if (actionVersion.ByteCount() > 0)
                 {
                     WriteElementFromBuffer(f, "VersionIdentifier", actionVersion, depth);
                 }
@@ -246,7 +246,7 @@ namespace Ixvazo
                 WriteStartTagLine(f, "ActionIdentity", depth++, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", responseActionCode, depth);
                 WriteElementFromBuffer(f, "InstanceIdentifier", responseInstanceId, depth);
-                if (responseVersion.N() > 0)
+                if (responseVersion.ByteCount() > 0)
                 {
                     WriteElementFromBuffer(f, "VersionIdentifier", responseVersion, depth);
                 }
@@ -275,18 +275,18 @@ namespace Ixvazo
             WriteEndTagLine(f, "PartnerRoute", depth = depth - 1);
             // PerformanceControlRequest is written only if at least one duration is non-empty, and
             // each duration element is written only if its own value is non-empty.
-            if (acknowledgeAcceptanceDuration.N() > 0 || acknowledgeReceiptDuration.N() > 0 || performDuration.N() > 0)
+            if (acknowledgeAcceptanceDuration.ByteCount() > 0 || acknowledgeReceiptDuration.ByteCount() > 0 || performDuration.ByteCount() > 0)
             {
                 WriteStartTagLine(f, "PerformanceControlRequest", depth++, true);
-                if (acknowledgeAcceptanceDuration.N() > 0)
+                if (acknowledgeAcceptanceDuration.ByteCount() > 0)
                 {
                    WriteNestedElement(f, "timeToAcknowledgeAcceptance", "TimeDuration", acknowledgeAcceptanceDuration, depth);
                 }
-                if (acknowledgeReceiptDuration.N() > 0)
+                if (acknowledgeReceiptDuration.ByteCount() > 0)
                 {
                     WriteNestedElement(f, "timeToAcknowledgeReceipt", "TimeDuration", acknowledgeReceiptDuration, depth);
                 }
-                if (performDuration.N() > 0)
+                if (performDuration.ByteCount() > 0)
                 {
                     WriteNestedElement(f, "timeToPerform", "TimeDuration", performDuration, depth);
                 }
@@ -327,11 +327,11 @@ namespace Ixvazo
                 WriteStartTagLine(f, "ActionControl", 5, true);
                 WriteStartTagLine(f, "ActionIdentity", 6, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", responseActionCode, 7);
-                if (responseMessageStandard.N() > 0)
+                if (responseMessageStandard.ByteCount() > 0)
                 {
-                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.H(), responseMessageStandard, 7);
+                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.ToText(), responseMessageStandard, 7);
                 }
-                if (responseVersion.N() > 0)
+                if (responseVersion.ByteCount() > 0)
                 {
                     WriteNestedElement(f, "standardVersion", "VersionIdentifier", responseVersion, 7);
                 }
@@ -348,23 +348,23 @@ namespace Ixvazo
                 // The header string fills the description element, and it is left out when empty.
                 // The parser stores this element through SetContentId2, and stores the URI through
                 // SetContentType.
-                buffer.m(attachment.GetHeaderString());
-                if (buffer.N() > 0)
+                buffer.SetContent(attachment.GetHeaderString());
+                if (buffer.ByteCount() > 0)
                 {
-                    WriteNestedElementBody(f, "description", "FreeFormText", freeFormTextAttribute.H(), buffer, 6);
+                    WriteNestedElementBody(f, "description", "FreeFormText", freeFormTextAttribute.ToText(), buffer, 6);
                 }
                 // GetFileName2 supplies the MIME type qualifier. On parse, mimeType is stored back
                 // with SetFileName2.
-                buffer.m(attachment.GetFileName2());
+                buffer.SetContent(attachment.GetFileName2());
                 WriteElementFromBuffer(f, "GlobalMimeTypeQualifierCode", buffer, 6);
-                buffer.m(attachment.GetContentType());
+                buffer.SetContent(attachment.GetContentType());
                 // The URI always gets a "cid:" prefix, added only if the content type lacks it.
                 // For example, "a@b" becomes "cid:a@b". The parser later removes four characters,
                 // which is the length of "cid:".
-                if (!buffer.rX("cid:"))
+                if (!buffer.HasPrefix("cid:"))
                 {
-                   buffer.m("cid:");
-                   buffer.r(attachment.GetContentType());
+                   buffer.SetContent("cid:");
+                   buffer.Add(attachment.GetContentType());
                 }
                 WriteElementFromBuffer(f, "UniversalResourceIdentifier", buffer, 6);
                 WriteEndTagLine(f, "Attachment", 5);
@@ -372,19 +372,19 @@ namespace Ixvazo
             // This records how many attachments were rendered, so BeforeRender can detect a change
             // in the list. The same value is written as numberOfAttachments.
             renderedAttachmentCount = attachments.GetCount();
-            buffer.m("");
-            buffer.X(renderedAttachmentCount);
+            buffer.SetContent("");
+            buffer.AddInt(renderedAttachmentCount);
             WriteNestedElement(f, "numberOfAttachments", "CountableAmount", buffer, 5);
             WriteStartTagLine(f, "ServiceContentControl", 5, true);
             if (hasAction)
             {
                 WriteStartTagLine(f, "ActionIdentity", 6, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", actionCode, 7);
-                if (actionMessageStandard.N() > 0)
+                if (actionMessageStandard.ByteCount() > 0)
                 {
-                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.H(), actionMessageStandard, 7);
+                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.ToText(), actionMessageStandard, 7);
                 }
-                if (actionVersion.N() > 0)
+                if (actionVersion.ByteCount() > 0)
                 {
                     WriteNestedElement(f, "standardVersion", "VersionIdentifier", actionVersion, 7);
                 }
@@ -410,7 +410,7 @@ namespace Ixvazo
                 case 0: this.WriteElementValue(f, "GlobalUsageCode", "Test", 2); break;
                 case 1: this.WriteElementValue(f, "GlobalUsageCode", "Production", 2); break;
             }
-            if (payloadBindingId.N() > 0)
+            if (payloadBindingId.ByteCount() > 0)
             {
                 WriteNestedElement(f, "partnerDefinedPIPPayloadBindingId", "ProprietaryReferenceIdentifier", payloadBindingId, 2);
             }
@@ -436,12 +436,12 @@ namespace Ixvazo
             WriteStartTagLine(f, "PartnerIdentification", 3, true);
             // An empty domain leaves the element out. ParseHeaderV2 then fills in "DUNS" when
             // reading it back.
-            if (domain.N() > 0)
+            if (domain.ByteCount() > 0)
             {
-                WriteNestedElementBody(f, "domain", "FreeFormText", freeFormTextAttribute.H(), domain, 4);
+                WriteNestedElementBody(f, "domain", "FreeFormText", freeFormTextAttribute.ToText(), domain, 4);
             }
             WriteElementFromBuffer(f, "GlobalBusinessIdentifier", this.initiatingPartnerId, 4);
-            if (locationId.N() > 0)
+            if (locationId.ByteCount() > 0)
             {
                 WriteNestedElement(f, "locationID", "Value", locationId, 4);
             }
@@ -593,7 +593,7 @@ namespace Ixvazo
                 ReadFieldRequiring(mimeType, "GlobalMimeTypeQualifierCode", "..", true);
                 ReadFieldRequiring(resourceId, "UniversalResourceIdentifier", "../..", true);
                 // Removes the 4-character "cid:" prefix that is added on output.
-                resourceId.rl(4);
+                resourceId.RemoveFirst(4);
                 AttachmentPart attachment = null;
                 if (attachmentSource != null)
                 {
@@ -614,7 +614,7 @@ namespace Ixvazo
                         {
                             contentId = StringHelper.kD(contentId, 0, contentId.Length - 1);
                         }
-                        found = resourceId.rr(contentId);
+                        found = resourceId.EqualTo(contentId);
                     }
                     // This is also thrown when the start index is past the last part, because then
                     // no part is examined.
@@ -630,15 +630,15 @@ namespace Ixvazo
                     // Without a source, a bare part is built from the header values alone, and it
                     // has no content.
                     attachment = new AttachmentPart();
-                    attachment.SetFileName2(mimeType.H());
+                    attachment.SetFileName2(mimeType.ToText());
                 }
-                attachment.SetContentType(resourceId.H());
-                attachment.SetContentId2(description.H());
+                attachment.SetContentType(resourceId.ToText());
+                attachment.SetContentId2(description.ToText());
                 attachments.AddItem(attachment);
             }
             var countBuffer = new TextBuffer();
             ReadFieldRequiring(countBuffer, "numberOfAttachments/CountableAmount", "../..", true);
-            int count = countBuffer.S();
+            int count = countBuffer.ParseInt32();
             // The declared count must equal the number of Attachment elements parsed; otherwise
             // code 3008 is thrown. Keeping renderedAttachmentCount in sync stops the next
             // BeforeRender from marking the content stale.
@@ -680,11 +680,11 @@ namespace Ixvazo
             TextBuffer usageBuffer = new TextBuffer();
             ReadFieldRequiring(usageBuffer, "../../GlobalUsageCode", "..", true);
             // The check appears to ignore case, so "Test" and "TEST" both map to 0.
-            if (usageBuffer.rK("test"))
+            if (usageBuffer.EqualToIgnoreCase("test"))
             {
                 usageCode = 0;
             }
-            else if (usageBuffer.rK("production"))
+            else if (usageBuffer.EqualToIgnoreCase("production"))
             {
                 usageCode = 1;
             }
@@ -710,7 +710,7 @@ namespace Ixvazo
                     TextBuffer value = new TextBuffer();
                     ReadField(classification, "QualityOfServiceClassificationCode", true);
                     ReadFieldRequiring(value, "../Value", "../..", true);
-                    qualityOfService.AddItem(new NameValuePair(classification.H(), value.H()));
+                    qualityOfService.AddItem(new NameValuePair(classification.ToText(), value.ToText()));
                 }
                 TryReadField("..", true);
             }
@@ -733,7 +733,7 @@ namespace Ixvazo
             else
             {
                 // A missing domain defaults to "DUNS", the same value GetContext sets.
-                domain.m("DUNS");
+                domain.SetContent("DUNS");
             }
             if (knownPartner || this.HasNode("GlobalBusinessIdentifier"))
             {
@@ -752,27 +752,27 @@ namespace Ixvazo
 
         public string GetOutputText()
         {
-            return actionInstanceId.H();
+            return actionInstanceId.ToText();
         }
 
         public string IsPlatformSecurityEnabled()
         {
-            return activityId.H();
+            return activityId.ToText();
         }
 
         public string GetFreeFormText()
         {
-            return freeFormTextAttribute.H();
+            return freeFormTextAttribute.ToText();
         }
 
         public string IsWindowsPlatform()
         {
-            return this.fromRole.H();
+            return this.fromRole.ToText();
         }
 
         public string IsBuffering()
         {
-            return fromService.H();
+            return fromService.ToText();
         }
 
         public bool GetIgnoreBadAttributePrefixes()
@@ -787,32 +787,32 @@ namespace Ixvazo
 
         public string GetCharCount()
         {
-            return responseActionCode.H();
+            return responseActionCode.ToText();
         }
 
         public string WriteFromSources()
         {
-            return responseMessageStandard.H();
+            return responseMessageStandard.ToText();
         }
 
         public string GetResponseVersion()
         {
-            return responseVersion.H();
+            return responseVersion.ToText();
         }
 
         public string GetResponseInstanceId()
         {
-            return responseInstanceId.H();
+            return responseInstanceId.ToText();
         }
 
         public string GetToRole()
         {
-            return toRole.H();
+            return toRole.ToText();
         }
 
         public string GetToService()
         {
-            return toService.H();
+            return toService.ToText();
         }
 
         public bool HasAction()
@@ -822,17 +822,17 @@ namespace Ixvazo
 
         public string GetActionCode()
         {
-            return actionCode.H();
+            return actionCode.ToText();
         }
 
         public string GetActionMessageStandard()
         {
-            return actionMessageStandard.H();
+            return actionMessageStandard.ToText();
         }
 
         public string GetActionVersion()
         {
-            return actionVersion.H();
+            return actionVersion.ToText();
         }
 
         public bool HasSignal()
@@ -842,12 +842,12 @@ namespace Ixvazo
 
         public string GetSignalCode()
         {
-            return signalCode.H();
+            return signalCode.ToText();
         }
 
         public string GetSignalVersion()
         {
-            return signalVersion.H();
+            return signalVersion.ToText();
         }
 
         public int GetUsageCode()
@@ -857,27 +857,27 @@ namespace Ixvazo
 
         public string GetPayloadBindingId()
         {
-            return payloadBindingId.H();
+            return payloadBindingId.ToText();
         }
 
         public string GetPipCode()
         {
-            return pipCode.H();
+            return pipCode.ToText();
         }
 
         public string GetPipInstanceId()
         {
-            return pipInstanceId.H();
+            return pipInstanceId.ToText();
         }
 
         public string GetPipVersion()
         {
-            return pipVersion.H();
+            return pipVersion.ToText();
         }
 
         public string GetProcessCode()
         {
-            return this.processCode.H();
+            return this.processCode.ToText();
         }
 
         public ObjectList GetQualityOfService()
@@ -892,22 +892,22 @@ namespace Ixvazo
 
         public string GetDomain()
         {
-            return domain.H();
+            return domain.ToText();
         }
 
         public string GetInitiatingPartnerId()
         {
-            return this.initiatingPartnerId.H();
+            return this.initiatingPartnerId.ToText();
         }
 
         public string GetLocationId()
         {
-            return locationId.H();
+            return locationId.ToText();
         }
 
         public string GetResourceLocator()
         {
-            return this.resourceLocator.H();
+            return this.resourceLocator.ToText();
         }
 
         public ObjectList GetAttachments()
@@ -917,47 +917,47 @@ namespace Ixvazo
 
         public string GetFromPartnerId()
         {
-            return fromPartnerId.H();
+            return fromPartnerId.ToText();
         }
 
         public string GetFromPartnerClassification()
         {
-            return fromPartnerClassification.H();
+            return fromPartnerClassification.ToText();
         }
 
         public string GetToPartnerId()
         {
-            return toPartnerId.H();
+            return toPartnerId.ToText();
         }
 
         public string GetToPartnerClassification()
         {
-            return toPartnerClassification.H();
+            return toPartnerClassification.ToText();
         }
 
         public string GetTransactionCode()
         {
-            return transactionCode.H();
+            return transactionCode.ToText();
         }
 
         public string GetTransactionInstanceId()
         {
-            return transactionInstanceId.H();
+            return transactionInstanceId.ToText();
         }
 
         public string GetAcknowledgeAcceptanceDuration()
         {
-            return acknowledgeAcceptanceDuration.H();
+            return acknowledgeAcceptanceDuration.ToText();
         }
 
         public string GetAcknowledgeReceiptDuration()
         {
-            return acknowledgeReceiptDuration.H();
+            return acknowledgeReceiptDuration.ToText();
         }
 
         public string GetPerformDuration()
         {
-            return performDuration.H();
+            return performDuration.ToText();
         }
 
         public void SetActionInstanceId(string value)

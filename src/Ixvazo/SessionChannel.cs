@@ -180,7 +180,7 @@ namespace Ixvazo
       SetEofSent(false);
 
       // Adds this channel to the channel table of the session.
-      DictionaryHelper.H((System.Collections.IDictionary)session.GetChannels(), (object)(this.GetChannelName() ?? ""), (object)this);
+      DictionaryHelper.SetValue((System.Collections.IDictionary)session.GetChannels(), (object)(this.GetChannelName() ?? ""), (object)this);
 
       // Sends the channel open request, except for SFTP channels.
       if (!((object)this is SftpChannel))

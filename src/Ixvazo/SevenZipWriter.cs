@@ -365,8 +365,8 @@ namespace Ixvazo
         private static int ComputeCrc(byte[] buffer, int offset, int count)
         {
             Crc32Calculator crc = new Crc32Calculator();
-            crc.w(buffer, (uint)offset, (uint)count);
-            return ((int)crc.X());
+            crc.Add(buffer, (uint)offset, (uint)count);
+            return ((int)crc.GetChecksum());
         }
 
         /// <summary>
@@ -791,19 +791,19 @@ namespace Ixvazo
 
         private void WriteFolder(Folder folder)
         {
-            if (folder.Coders.a() == 0)
+            if (folder.Coders.GetCount() == 0)
             {
                 for (int i = 0; i < folder.Methods.GetCount(); i++)
                 {
                     CoderInfo coder = folder.Methods.GetMethod(i).GetInfo();
                     coder.Properties = folder.Methods.GetMethod(i).GetProperties();
-                    folder.Coders.H(coder);
+                    folder.Coders.Add(coder);
                 }
             }
-            WriteNumber(folder.Coders.a());
-            for (int i = folder.Coders.a() - 1; i >= 0; i--)
+            WriteNumber(folder.Coders.GetCount());
+            for (int i = folder.Coders.GetCount() - 1; i >= 0; i--)
             {
-                CoderInfo coder = folder.Coders.a(i);
+                CoderInfo coder = folder.Coders.Get(i);
                 byte[] props = coder.Properties;
                 long propsSize = props.Length;
                 long id = coder.MethodId;

@@ -238,11 +238,11 @@ namespace Ixvazo
         {
             Chunk entry = new Chunk(handle);
             entry.Length = SystemUtils.GetUnixTimeMillis() + this.handleCacheLifetime;
-            DictionaryHelper.H(this.handleCache, (path + forRead.ToString()), entry);
+            DictionaryHelper.SetValue(this.handleCache, (path + forRead.ToString()), entry);
         }
         private byte[] GetCachedHandle(string path, bool forRead)
         {
-            Chunk entry = (Chunk)DictionaryHelper.r(this.handleCache, (path + forRead.ToString()));
+            Chunk entry = (Chunk)DictionaryHelper.GetValue(this.handleCache, (path + forRead.ToString()));
             if (entry == null) return null;
 
             entry.Length = SystemUtils.GetUnixTimeMillis() + this.handleCacheLifetime;
@@ -256,11 +256,11 @@ namespace Ixvazo
             ObjectList expired = new ObjectList();
             do
             {
-                IEnumerator keys = DictionaryHelper.r(this.handleCache);
+                IEnumerator keys = DictionaryHelper.EnumerateKeys(this.handleCache);
                 while (keys.MoveNext())
                 {
                     string key = (string)keys.Current;
-                    Chunk entry = (Chunk)DictionaryHelper.r(this.handleCache, key);
+                    Chunk entry = (Chunk)DictionaryHelper.GetValue(this.handleCache, key);
 
                     if (SystemUtils.GetUnixTimeMillis() + margin > entry.Length)
                     {
@@ -450,7 +450,7 @@ namespace Ixvazo
             lock (this.syncLock)
             {
                 if (this.pumping)
-                { DictionaryHelper.H(this.syncLock, 20); return; }
+                { DictionaryHelper.TimedWait(this.syncLock, 20); return; }
                 else
                 { this.pumping = true; }
             }
@@ -570,7 +570,7 @@ namespace Ixvazo
             }
             finally { this.pumping = false; }
 
-            if (completed == false) { lock (this.syncLock) { DictionaryHelper.H(this.syncLock, 20); } }
+            if (completed == false) { lock (this.syncLock) { DictionaryHelper.TimedWait(this.syncLock, 20); } }
         }
 
         public void WriteFileBlocking(string directory, string fileName, long offset, int length, byte[] buffer)
@@ -2945,7 +2945,7 @@ namespace Ixvazo
             {
                 if (this.isClient == true) { if (this.GetSession() as ScpSftpSession != null) ((ScpSftpSession)this.GetSession()).LogDiagnostics(packet, true); else ((SftpClient)this.GetSession()).LogPacket(packet, true); }
                 else if (this.indexWriter != null) this.indexWriter.WriteIndexFlag(packet, true);
-                lock (this.syncLock) { DictionaryHelper.w(this.syncLock); }
+                lock (this.syncLock) { DictionaryHelper.NotifyAll(this.syncLock); }
             }
         }
         private void CheckResponse(ByteBuffer4 packet, int expectedType, int acceptedStatus, int requestId, string operation)

@@ -260,7 +260,7 @@ namespace Ixvazo {
 
 				lock (SyncLock) {
 					waitEmptyIO = false;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 			}
 		}
@@ -786,34 +786,34 @@ namespace Ixvazo {
 					}
 					int l1 = range < 2048L ? (int) range : 2048;
 					try {
-						checksum.O(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
+						checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
 					} catch (Exception) {
 						SendError(id, 4);
 						return;
 					}
-					if (hash.Equals(checksum.U())) {
+					if (hash.Equals(checksum.GetText())) {
 						try {
-							checksum.K(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
+							checksum.SetContent(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
 						} catch (Exception) {
 							SendError(id, 4);
 							return;
 						}
 					} else {
-						checksum.H();
+						checksum.ClearContent();
 					}
 					response = InitializePacket(201);
 					response.AppendInt32(id);
 					response.AppendString("md5-hash");
-					response.AppendString(checksum.U());
+					response.AppendString(checksum.GetText());
 				} else {
 					int block_size = buffer.ReadInt32();
 					try {
 						int l = block_size == 0 ? 1 : (int) ((size + block_size - 1L) / block_size);
 						for (int i = 0; i < l; i++) {
 							if (i == l - 1) {
-								checksum.O(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, size - (long) i * block_size, filename));
+								checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, size - (long) i * block_size, filename));
 							} else {
-								checksum.O(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, block_size, filename));
+								checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, block_size, filename));
 							}
 						}
 					} catch (Exception) {
@@ -823,7 +823,7 @@ namespace Ixvazo {
 					response = InitializePacket(201);
 					response.AppendInt32(id);
 					response.AppendString(filename);
-					response.AppendBytes(checksum.r());
+					response.AppendBytes(checksum.CopyContents());
 				}
 			} else {
 				SendError(id, 8);
@@ -907,26 +907,26 @@ namespace Ixvazo {
 		private void RegisterFileHandle(OpenFileHandle f) {
 			lock (SyncLock) {
 				f.SetHandle(GetNextFileHandle());
-				DictionaryHelper.H(openHandles, f.GetHandle(), f);
+				DictionaryHelper.SetValue(openHandles, f.GetHandle(), f);
 			}
 		}
 
 		private void RegisterFileHandle(OpenFileHandle f, string handle) {
 			lock (SyncLock) {
 				f.SetHandle(handle);
-				DictionaryHelper.H(openHandles, f.GetHandle(), f);
+				DictionaryHelper.SetValue(openHandles, f.GetHandle(), f);
 			}
 		}
 
 		protected internal OpenFileHandle FindHandle(string handle) {
-			return (OpenFileHandle) DictionaryHelper.r(openHandles, handle);
+			return (OpenFileHandle) DictionaryHelper.GetValue(openHandles, handle);
 		}
 
 		public bool CloseHandleByName(string path) {
-			IEnumerator iterator = DictionaryHelper.r(openHandles);
+			IEnumerator iterator = DictionaryHelper.EnumerateKeys(openHandles);
 			while (iterator.MoveNext()) {
 				object id = iterator.Current;
-				OpenFileHandle handle = (OpenFileHandle) DictionaryHelper.r(openHandles, id);
+				OpenFileHandle handle = (OpenFileHandle) DictionaryHelper.GetValue(openHandles, id);
 				if (handle.GetBasePath().Equals(path)) {
 					try {
 						handle.Close();
@@ -946,11 +946,11 @@ namespace Ixvazo {
 
 		private void CloseAllHandle() {
 			lock (SyncLock) {
-				IEnumerator iterator = DictionaryHelper.r(openHandles);
+				IEnumerator iterator = DictionaryHelper.EnumerateKeys(openHandles);
 				try {
 					while (iterator.MoveNext()) {
 						string id = (string) iterator.Current;
-						((OpenFileHandle) DictionaryHelper.r(openHandles, id)).Close();
+						((OpenFileHandle) DictionaryHelper.GetValue(openHandles, id)).Close();
 					}
 				} catch (Exception) {
 				}

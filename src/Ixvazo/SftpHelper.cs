@@ -839,7 +839,7 @@ namespace Ixvazo
                 }
                 return new TextBuffer2().AppendText(basePath).AppendText(path).GetString();
             }
-            return DictionaryHelper.j(basePath, path).Replace("\\", KeyExchangeAlgorithms.PathSeparator);
+            return DictionaryHelper.CombinePath(basePath, path).Replace("\\", KeyExchangeAlgorithms.PathSeparator);
         }
 
         /// <summary>
@@ -925,20 +925,20 @@ namespace Ixvazo
                 {
                     for (var k = 0; k < replacement.Length; k++)
                     {
-                        buffer.ba(replacement[k]);
+                        buffer.AddByte(replacement[k]);
                     }
                     growth += replacement.Length - search.Length;
                     position += search.Length;
                 }
                 else
                 {
-                    buffer.ba(data[position]);
+                    buffer.AddByte(data[position]);
                     position++;
                 }
             }
 
             byte[] result = new byte[(length + growth)];
-            SystemUtils.CopyElements(buffer.r(), 0, result, 0, result.Length);
+            SystemUtils.CopyElements(buffer.CopyContents(), 0, result, 0, result.Length);
             return result;
         }
 

@@ -84,15 +84,15 @@ namespace Ixvazo
 		/// <summary>Site URL.</summary>
 		public new string GetSyncLock()
 		{
-			return SiteUrl.H();
+			return SiteUrl.ToText();
 		}
 
 		public new void HasChildPath(string value)
 		{
-			SiteUrl.m(value ?? "");
-			if (SiteUrl.N() > 0 && !SiteUrl.H().EndsWith("/", StringComparison.Ordinal))
+			SiteUrl.SetContent(value ?? "");
+			if (SiteUrl.ByteCount() > 0 && !SiteUrl.ToText().EndsWith("/", StringComparison.Ordinal))
 			{
-				SiteUrl.r("/");
+				SiteUrl.Add("/");
 			}
 			signedIn = false;
 		}
@@ -119,15 +119,15 @@ namespace Ixvazo
 			SetMethodName(method);
 			SetEncoding(ServiceNamespace + ns);
 			base.SetSoapAction(ServiceNamespace + ns + method);
-			resultPath.m("/Envelope/Body/" + method + "Response/" + method + "Result");
+			resultPath.SetContent("/Envelope/Body/" + method + "Response/" + method + "Result");
 		}
 
 		/// <summary>Adds a parameter whose value is text.</summary>
 		public void SetXmlResponse(string name, string value)
 		{
 			TextBuffer escaped = new TextBuffer();
-			escaped.Kl(value);
-			AddParameter(name, escaped.H());
+			escaped.AppendXmlText(value);
+			AddParameter(name, escaped.ToText());
 		}
 
 		/// <summary>Adds a parameter whose value is XML.</summary>
@@ -168,7 +168,7 @@ namespace Ixvazo
 		/// <summary>Sets the request URL; a relative one is taken from the site URL.</summary>
 		protected internal void S(string url)
 		{
-			SetUrl(url.IndexOf("://", StringComparison.Ordinal) > 0 ? url : SiteUrl.H() + url.TrimStart('/'));
+			SetUrl(url.IndexOf("://", StringComparison.Ordinal) > 0 ? url : SiteUrl.ToText() + url.TrimStart('/'));
 		}
 
 		/// <summary>Value of an attribute of the selected response element, or "".</summary>
@@ -243,7 +243,7 @@ namespace Ixvazo
 			SetAuthScheme(HttpRequestClient.AuthNone);
 			S("_vti_bin/Authentication.asmx");
 			GetLocalPath();
-			SelectPath(resultPath.H() + "/ErrorCode");
+			SelectPath(resultPath.ToText() + "/ErrorCode");
 			if (!StringHelper.DU(GetBodyContent(), "NoError"))
 			{
 				throw new PgpException(SoapClientCall.ErrorSoapFault, "Login failed: " + GetBodyContent());
@@ -260,19 +260,19 @@ namespace Ixvazo
 			{
 				return;
 			}
-			Uri site = new Uri(SiteUrl.H());
+			Uri site = new Uri(SiteUrl.ToText());
 			TextBuffer envelope = new TextBuffer();
-			envelope.r("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
-			envelope.r("<a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action><a:ReplyTo><a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address></a:ReplyTo>");
-			envelope.r("<a:To s:mustUnderstand=\"1\">https://login.microsoftonline.com/extSTS.srf</a:To><o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"><o:UsernameToken><o:Username>");
-			envelope.Kl(user);
-			envelope.r("</o:Username><o:Password>");
-			envelope.Kl(password);
-			envelope.r("</o:Password></o:UsernameToken></o:Security></s:Header><s:Body><t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"><wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\"><a:EndpointReference><a:Address>");
-			envelope.Kl(site.Scheme + "://" + site.Authority + "/");
-			envelope.r("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey</t:KeyType><t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType><t:TokenType>urn:oasis:names:tc:SAML:1.0:assertion</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
+			envelope.Add("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
+			envelope.Add("<a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action><a:ReplyTo><a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address></a:ReplyTo>");
+			envelope.Add("<a:To s:mustUnderstand=\"1\">https://login.microsoftonline.com/extSTS.srf</a:To><o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"><o:UsernameToken><o:Username>");
+			envelope.AppendXmlText(user);
+			envelope.Add("</o:Username><o:Password>");
+			envelope.AppendXmlText(password);
+			envelope.Add("</o:Password></o:UsernameToken></o:Security></s:Header><s:Body><t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"><wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\"><a:EndpointReference><a:Address>");
+			envelope.AppendXmlText(site.Scheme + "://" + site.Authority + "/");
+			envelope.Add("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey</t:KeyType><t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType><t:TokenType>urn:oasis:names:tc:SAML:1.0:assertion</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
 			SetAuthScheme(HttpRequestClient.AuthNone);
-			PostRaw("https://login.microsoftonline.com/extSTS.srf", "application/soap+xml; charset=utf-8", envelope.H());
+			PostRaw("https://login.microsoftonline.com/extSTS.srf", "application/soap+xml; charset=utf-8", envelope.ToText());
 			LoadRequest();
 			string tokenPath = "/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken";
 			if (!HasXPath(tokenPath))
@@ -329,40 +329,40 @@ namespace Ixvazo
 		/// fields are wanted. Unless raw, the names are encoded as SharePoint column names.</summary>
 		protected internal void AppendViewFields(TextBuffer target, bool raw)
 		{
-			target.B();
-			if (includedFields.N() == 0)
+			target.ClearContent();
+			if (includedFields.ByteCount() == 0)
 			{
 				return;
 			}
-			target.r("<ViewFields>");
-			foreach (string field in includedFields.H().Split(','))
+			target.Add("<ViewFields>");
+			foreach (string field in includedFields.ToText().Split(','))
 			{
 				TextBuffer name = new TextBuffer(field.Trim());
 				TextBuffer column = new TextBuffer();
 				if (raw)
 				{
-					column.m(name);
+					column.Assign(name);
 				}
 				else
 				{
 					EncodeColumnNames(name, column);
 				}
-				target.r("<FieldRef Name=\"");
-				target.rh(column.H());
-				target.r("\" />");
+				target.Add("<FieldRef Name=\"");
+				target.AppendXmlAttributeValue(column.ToText());
+				target.Add("\" />");
 			}
-			target.r("</ViewFields>");
+			target.Add("</ViewFields>");
 		}
 
 		/// <summary>True when the field is among the included fields, when none are named, or
 		/// when unnamed fields are wanted too.</summary>
 		protected internal bool IsFieldIncluded(string name, bool includeUnspecified)
 		{
-			if (includeUnspecified || includedFields.N() == 0)
+			if (includeUnspecified || includedFields.ByteCount() == 0)
 			{
 				return true;
 			}
-			foreach (string field in includedFields.H().Split(','))
+			foreach (string field in includedFields.ToText().Split(','))
 			{
 				if (StringHelper.DU(field.Trim(), name))
 				{
@@ -376,19 +376,19 @@ namespace Ixvazo
 		/// become _xHHHH_.</summary>
 		protected internal void EncodeColumnNames(TextBuffer name, TextBuffer column)
 		{
-			string text = name.H();
-			column.B();
+			string text = name.ToText();
+			column.ClearContent();
 			for (int i = 0; i < text.Length; i++)
 			{
 				char c = text[i];
 				bool allowed = char.IsLetter(c) || c == '_' || (i > 0 && (char.IsDigit(c) || c == '-' || c == '.'));
 				if (allowed && !(c == '_' && i + 1 < text.Length && text[i + 1] == 'x'))
 				{
-					column.r(c);
+					column.Add(c);
 				}
 				else
 				{
-					column.r("_x" + ((int)c).ToString("x4") + "_");
+					column.Add("_x" + ((int)c).ToString("x4") + "_");
 				}
 			}
 		}
@@ -397,23 +397,23 @@ namespace Ixvazo
 		/// and decodes _xHHHH_ sequences.</summary>
 		protected internal void DecodeColumnNames(TextBuffer column, TextBuffer name)
 		{
-			string text = column.H();
+			string text = column.ToText();
 			if (text.StartsWith("ows_", StringComparison.Ordinal))
 			{
 				text = text.Substring(4);
 			}
-			name.B();
+			name.ClearContent();
 			for (int i = 0; i < text.Length; i++)
 			{
 				int code;
 				if (text[i] == '_' && i + 6 < text.Length && text[i + 1] == 'x' && text[i + 6] == '_' && int.TryParse(text.Substring(i + 2, 4), System.Globalization.NumberStyles.HexNumber, null, out code))
 				{
-					name.r((char)code);
+					name.Add((char)code);
 					i += 6;
 				}
 				else
 				{
-					name.r(text[i]);
+					name.Add(text[i]);
 				}
 			}
 		}

@@ -103,19 +103,19 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     string GetLibrary()
     {
-            return library.H();
+            return library.ToText();
     }
 
     string GetResolvedLibraryName()
     {
-            if (resolvedLibrary.N() == 0)
+            if (resolvedLibrary.ByteCount() == 0)
             {
-                    ResolveLibraryName(library.H(), resolvedLibrary);
-                    if (resolvedLibrary.N() == 0)
-                            resolvedLibrary.m(library.H());
+                    ResolveLibraryName(library.ToText(), resolvedLibrary);
+                    if (resolvedLibrary.ByteCount() == 0)
+                            resolvedLibrary.SetContent(library.ToText());
             }
 
-            return resolvedLibrary.H();
+            return resolvedLibrary.ToText();
     }
 
     public void ApplyConfig(string fileName)
@@ -135,42 +135,42 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public string AttachCurrentThread()
     {
-        return encryptionKey.H();
+        return encryptionKey.ToText();
     }
 
     public void SetSoapAction(string key)
     {
-        encryptionKey.m(key);
+        encryptionKey.SetContent(key);
     }
 
     public string IsLegacyPlatformSecurity()
     {
-        return encryptionIv.H();
+        return encryptionIv.ToText();
     }
 
     public void HasChildPath(string iv)
     {
-        encryptionIv.m(iv);
+        encryptionIv.SetContent(iv);
     }
 
     public string GetAbsoluteTimeout()
     {
-        return keyPassword.H();
+        return keyPassword.ToText();
     }
 
     public void SetKeyPassword(string password)
     {
-        keyPassword.m(password);
+        keyPassword.SetContent(password);
     }
 
     public string UpdateDelayClock()
     {
-        return tempPath.H();
+        return tempPath.ToText();
     }
 
     public void ParseIntLenient(string path)
     {
-        tempPath.m(path);
+        tempPath.SetContent(path);
     }
 
 
@@ -186,24 +186,24 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public void SetPagingId(string value)
     {
-            pagingId.m(value);
+            pagingId.SetContent(value);
 
             //
             // This is a page request. But there is no more pages left,
             // directly return.
             //
-            if (pagingId.N() == 0)
+            if (pagingId.ByteCount() == 0)
             {
                     // An empty paging id clears the paging query, so the next listing starts again
                     // from the first page instead of reusing a stale position.
-                    pagingQuery.B();
+                    pagingQuery.ClearContent();
                     return;
             }
 
             //
             // Now, modify the URL using the new paging id given.
             //
-            if (pagingQuery.N() > 0)
+            if (pagingQuery.ByteCount() > 0)
             {
                     // Get rid of the old p_ID param (if any)
                     TextBuffer remainder = new TextBuffer();
@@ -214,17 +214,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     // "80" is appended, then "&x=1" is re-added, giving "Paged=TRUE&p_ID=80&x=1".
                     // If "p_ID=" is absent, rS presumably returns -1, so idEndPos is 4 and the
                     // first four characters are kept.
-                    idEndPos = pagingQuery.rS("p_ID=") + 5;
-                    remainder.m(pagingQuery.H());
-                    pagingQuery.N(0, idEndPos);
-                    pagingQuery.r(value);
+                    idEndPos = pagingQuery.IndexOfText("p_ID=") + 5;
+                    remainder.SetContent(pagingQuery.ToText());
+                    pagingQuery.KeepOnly(0, idEndPos);
+                    pagingQuery.Add(value);
                     // The tail search starts from the old id's offset in the unmodified copy,
                     // because pagingQuery has already been cut and rewritten at this point.
-                    nextParamPos = remainder.T("&", idEndPos);
+                    nextParamPos = remainder.IndexOfText("&", idEndPos);
                     if (nextParamPos > 0)
                     {
-                            remainder.rl(nextParamPos);
-                            pagingQuery.r(remainder.H());
+                            remainder.RemoveFirst(nextParamPos);
+                            pagingQuery.Add(remainder.ToText());
                     }
                     // Do nothing... p_ID is at end of the list
             }
@@ -232,45 +232,45 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                     // With no query from a previous listing, a minimal paging string is built from
                     // the id alone.
-                    pagingQuery.r("Paged=TRUE&p_ID=");
-                    pagingQuery.r(value);
+                    pagingQuery.Add("Paged=TRUE&p_ID=");
+                    pagingQuery.Add(value);
             }
 
     }
 
     public string GetResponseState()
     {
-            return subfolder.H();
+            return subfolder.ToText();
     }
 
     public void SetSubfolder(string folder)
     {
-            subfolder.m(folder);
+            subfolder.SetContent(folder);
     }
 
     public override void Reset()
     {
             localFile.Clear();
-            documentId.m("");
-            library.m("");
-            rawEntry.m("");
-            subfolder.m("");
-            pagingId.m("");
-            viewScope.m("");
+            documentId.SetContent("");
+            library.SetContent("");
+            rawEntry.SetContent("");
+            subfolder.SetContent("");
+            pagingId.SetContent("");
+            viewScope.SetContent("");
             versions.Clear();
             documentFieldLists.Clear();
             documentFields.Clear();
-            rpcResponse.m("");
-            rpcRequest.m("");
-            requestBuffer.m("");
-            viewName.m("");
-            query.m("");
-            encryptionKey.B();
-            encryptionIv.B();
-            keyPassword.B();
-            tempPath.B();
-            downloadTempFile.B();
-            pagingQuery.B();
+            rpcResponse.SetContent("");
+            rpcRequest.SetContent("");
+            requestBuffer.SetContent("");
+            viewName.SetContent("");
+            query.SetContent("");
+            encryptionKey.ClearContent();
+            encryptionIv.ClearContent();
+            keyPassword.ClearContent();
+            tempPath.ClearContent();
+            downloadTempFile.ClearContent();
+            pagingQuery.ClearContent();
 
             //
             // attribute lists
@@ -306,7 +306,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             //
             // Filter some special property
             //
-            includedFields.m(
+            includedFields.SetContent(
                     "LinkFilename,Created Date,Last Modified,Editor,CheckoutUser,owshiddenversion,FSObjType");
     }
 
@@ -326,17 +326,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer status = new TextBuffer();
 
             // The reply is HTML whose values carry HTML character references (e.g. &#34;).
-            body.m(System.Net.WebUtility.HtmlDecode(response));
+            body.SetContent(System.Net.WebUtility.HtmlDecode(response));
 
-            status.rY(body);
+            status.SetContent(body);
             // Offset 11 is the length of "<li>status=". The status code is read from there up to
             // the end of the line. When there is no status line, rpcStatusCode resets to 0, so a
             // value from an earlier call never remains.
-            int statusPos = status.rS("<li>status=");
+            int statusPos = status.IndexOfText("<li>status=");
             if (statusPos > 0)
             {
-                status.N(statusPos + 11, status.xU('\n', statusPos));
-                rpcStatusCode = status.S();
+                status.KeepOnly(statusPos + 11, status.IndexOfChar('\n', statusPos));
+                rpcStatusCode = status.ParseInt32();
             }
             else
                 rpcStatusCode = 0;
@@ -345,11 +345,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // Any "msg=" in the body is treated as a server error. Its text, taken from just after
             // "msg=" (4 chars) to the end of the line, becomes the exception message, so a reply
             // containing one always throws.
-            int messagePos = body.rS("msg=");
+            int messagePos = body.IndexOfText("msg=");
             if (messagePos > 0)
             {
-                    body.N(messagePos + 4, body.xU('\n', messagePos));
-                    throw new PgpException(909, StringHelper.wa(body.I()));
+                    body.KeepOnly(messagePos + 4, body.IndexOfChar('\n', messagePos));
+                    throw new PgpException(909, StringHelper.wa(body.ToByteArray()));
             }
     }
 
@@ -374,12 +374,12 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // and an IV, are set. The temp file, not the user's file, becomes the upload source.
             if (localFile.Length() > 0 && DataStream == null && isPutCall)
             {
-                    if (keyPassword.N() > 0 || (encryptionKey.N() > 0 && encryptionIv.N() > 0))
+                    if (keyPassword.ByteCount() > 0 || (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0))
                     {
                             encrypted = true;
                             CreateTempFile(file);
-                            ProcessEncryptedFile(file.H(), true);
-                            SetLocalPath(file.H());
+                            ProcessEncryptedFile(file.ToText(), true);
+                            SetLocalPath(file.ToText());
                     }
                     else
                             SetLocalPath(GetLocalPath());
@@ -389,37 +389,37 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // detached so the request reads only from the encrypted file. Only a put consumes it.
             if (DataStream != null && isPutCall)
             {
-                    if (keyPassword.N() > 0 || (encryptionKey.N() > 0 && encryptionIv.N() > 0))
+                    if (keyPassword.ByteCount() > 0 || (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0))
                     {
                             encrypted = true;
                             CreateTempFile(file);
-                            ProcessEncryptedFile(file.H(), true, DataStream);
+                            ProcessEncryptedFile(file.ToText(), true, DataStream);
                             SetUploadSource(null);
-                            SetLocalPath(file.H());
+                            SetLocalPath(file.ToText());
                     }
             }
 
-            SetPostData(request.I());
+            SetPostData(request.ToByteArray());
 
             // Check if we have a global URI configuration string
             // available.
-            if (TargetSiteUrl.N() > 0) {
-                    base.S(TargetSiteUrl.H());
+            if (TargetSiteUrl.ByteCount() > 0) {
+                    base.S(TargetSiteUrl.ToText());
                     ExecuteRequest(2);
             } else {
                     TextBuffer url = new TextBuffer();
-                    url.m(base.SiteUrl.H());
-                    url.r("_vti_bin/_vti_aut/author.dll");
-                    base.S(url.H());
+                    url.SetContent(base.SiteUrl.ToText());
+                    url.Add("_vti_bin/_vti_aut/author.dll");
+                    base.S(url.ToText());
                     ExecuteRequest(2);
             }
 
             // The encrypted temp file is removed only after the request has run, because the
             // upload reads from it.
             if (encrypted)
-                    GetSoapResponseValue(file.H());
+                    GetSoapResponseValue(file.ToText());
 
-            response.O(GetResponseBytes());
+            response.SetContent(GetResponseBytes());
 
             // The put flag and the upload file are cleared after every RPC, so only the call
             // immediately following HasPath uploads the local file.
@@ -448,9 +448,9 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                             // previous is 0 at index 0, so a bracket at the start of the string is
                             // always escaped.
                             if (previous != '\\')
-                                    result.a('\\');
+                                    result.AddChar('\\');
                     }
-                    result.a(ch);
+                    result.AddChar(ch);
             }
     }
     /// <summary>
@@ -459,7 +459,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     public void HasPath(string remoteName)
     {
             TextBuffer name = new TextBuffer();
-            name.m(remoteName);
+            name.SetContent(remoteName);
 
             // The upload stream is detached while the library is resolved, so the SOAP lookup that
             // EnsureLibrary may run does not consume it. The stream is restored even if that
@@ -477,17 +477,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // With no remote name, the last path segment of the local file is used. Whichever
             // separator comes later wins. Example: "C:\docs/a\b.txt" gives "b.txt".
-            if (name.N() == 0)
+            if (name.ByteCount() == 0)
             {
-                    name.m(StartTimeoutClock());
-                    int backslash = name.rb('\\');
-                    int slash = name.rb('/');
+                    name.SetContent(StartTimeoutClock());
+                    int backslash = name.LastIndexOf('\\');
+                    int slash = name.LastIndexOf('/');
                     if (backslash != -1 && backslash > slash)
-                            name.ra(backslash + 1);
+                            name.RemoveStart(backslash + 1);
                     else if (slash != -1)
-                            name.ra(slash + 1);
+                            name.RemoveStart(slash + 1);
             }
-            ValidateFileNames(StartTimeoutClock(), name.H());
+            ValidateFileNames(StartTimeoutClock(), name.ToText());
 
             // Specifies that this is a put call, needs
             // to be checked in after call.
@@ -495,20 +495,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             TextBuffer escaped = new TextBuffer();
 
-            EscapeBrackets(name.H(), escaped);
+            EscapeBrackets(name.ToText(), escaped);
 
-            requestBuffer.m("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
-            requestBuffer.r(";meta_info=[");
-            requestBuffer.KI(docMetaInfo.H());
-            requestBuffer.r("]]&put_option=overwrite&comment=");
-            requestBuffer.KI(docComment.H());
-            requestBuffer.r("&keep_checked_out=false\n");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.SetContent("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.Add(";meta_info=[");
+            requestBuffer.AddUrlEncoded(docMetaInfo.ToText());
+            requestBuffer.Add("]]&put_option=overwrite&comment=");
+            requestBuffer.AddUrlEncoded(docComment.ToText());
+            requestBuffer.Add("&keep_checked_out=false\n");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
     /// <summary>
     /// Main entry for create a folder.
@@ -522,17 +522,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(folderName, escaped);
 
-            requestBuffer.B();
-            requestBuffer.r(
+            requestBuffer.ClearContent();
+            requestBuffer.Add(
                     "method=create+url-directories%3a5%2e0%2e2%2e6738&urldirs=[[url=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
-            requestBuffer.r(";meta_info=[vti_isbrowsable;BR|true;");
-            requestBuffer.r("vti_isscriptable;BR|true]]]");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.Add(";meta_info=[vti_isbrowsable;BR|true;");
+            requestBuffer.Add("vti_isscriptable;BR|true]]]");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
     /// <summary>
     /// Main entry for check in a remote file.
@@ -560,16 +560,16 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.m(
+            requestBuffer.SetContent(
                     "method=checkin+document%3a5%2e0%2e2%2e6738&document_name=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
-            requestBuffer.r("&comment=");
-            requestBuffer.KI(comment);
-            requestBuffer.r("&keep_checked_out=false\n");
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.Add("&comment=");
+            requestBuffer.AddUrlEncoded(comment);
+            requestBuffer.Add("&keep_checked_out=false\n");
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
 
     void CheckInWithSoap(string fileName, string comment, int type)
@@ -579,26 +579,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer typeText = new TextBuffer();
             TextBuffer result = new TextBuffer();
 
-            typeText.X(type);
-            pageUrl.m(base.SiteUrl.H());
-            pageUrl.KI(GetResolvedLibraryName());
-            pageUrl.r("/");
-            pageUrl.KI(fileName);
+            typeText.AddInt(type);
+            pageUrl.SetContent(base.SiteUrl.ToText());
+            pageUrl.AddUrlEncoded(GetResolvedLibraryName());
+            pageUrl.Add("/");
+            pageUrl.AddUrlEncoded(fileName);
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("CheckInFile", resultPath);
-            SetXmlResponse("pageUrl", pageUrl.H());
+            SetXmlResponse("pageUrl", pageUrl.ToText());
             SetXmlResponse("comment", comment);
             // A check-in type of -1 means the CheckinType element is omitted and the server
             // default applies.
             if (type != -1)
-                    SetXmlResponse("CheckinType", typeText.H());
-            base.ParseLong(ListsServicePath.H());
-            SelectPath(resultPath.H());
-            result.m(GetBodyContent());
-            result.C();
+                    SetXmlResponse("CheckinType", typeText.ToText());
+            base.ParseLong(ListsServicePath.ToText());
+            SelectPath(resultPath.ToText());
+            result.SetContent(GetBodyContent());
+            result.TrimLeadingWhiteSpace();
             // The body is trimmed and must equal "true". Any other reply, including an empty one,
             // is reported as a failure.
-            if (!result.rr("true"))
+            if (!result.EqualTo("true"))
                     throw new PgpException(909, "Check in file failed.");
     }
 
@@ -612,20 +612,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             if (useSoap)
             {
-                    CheckOutWithSoap(fileName, checkOutToLocal, lastModified.H());
+                    CheckOutWithSoap(fileName, checkOutToLocal, lastModified.ToText());
                     return;
             }
 
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.m(
+            requestBuffer.SetContent(
                     "method=checkout+document%3a5%2e0%2e2%2e6738&document_name=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
 
     /// <summary>
@@ -638,20 +638,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer resultPath = new TextBuffer();
             TextBuffer result = new TextBuffer();
 
-            pageUrl.m(base.SiteUrl.H());
-            pageUrl.KI(GetResolvedLibraryName());
-            pageUrl.r("/");
-            pageUrl.KI(fileName);
+            pageUrl.SetContent(base.SiteUrl.ToText());
+            pageUrl.AddUrlEncoded(GetResolvedLibraryName());
+            pageUrl.Add("/");
+            pageUrl.AddUrlEncoded(fileName);
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("CheckOutFile", resultPath);
-            SetXmlResponse("pageUrl", pageUrl.H());
+            SetXmlResponse("pageUrl", pageUrl.ToText());
             SetXmlResponse("checkoutToLocal", toLocal ? "true" : "false");
             SetXmlResponse("lastmodified", modified);
-            base.ParseLong(ListsServicePath.H());
-            SelectPath(resultPath.H());
-            result.m(GetBodyContent());
-            result.C();
-            if (!result.rr("true"))
+            base.ParseLong(ListsServicePath.ToText());
+            SelectPath(resultPath.ToText());
+            result.SetContent(GetBodyContent());
+            result.TrimLeadingWhiteSpace();
+            if (!result.EqualTo("true"))
                 throw new PgpException(909, "Check out file failed.");
     }
 
@@ -668,13 +668,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.m(
+            requestBuffer.SetContent(
                     "method=uncheckout+document%3a5%2e0%2e2%2e6738&rlsshortterm=false&document_name=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
 
 
     }
@@ -692,13 +692,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.m("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
-            requestBuffer.r("]");
+            requestBuffer.SetContent("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.Add("]");
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
     //**************************************************************************
     // public methods
@@ -739,8 +739,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.m(base.GetOtherHeaders());
-            headers.m(savedHeaders.H());
+            savedHeaders.SetContent(base.GetOtherHeaders());
+            headers.SetContent(savedHeaders.ToText());
 
             bool resume = false;
             // Resuming requests everything from resumeOffset to the end. Example: an offset of
@@ -748,15 +748,15 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // first, so the Range line starts on its own line.
             if (resumeOffset > 0)
             {
-                    headers.m(base.GetOtherHeaders());
-                    if (headers.N() > 0 && !headers.rI("\r\n"))
-                            headers.r("\r\n");
+                    headers.SetContent(base.GetOtherHeaders());
+                    if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n"))
+                            headers.Add("\r\n");
 
                     // Currently we only support from specific offset to
                     // end-of-file, and it is quite enough.
-                    headers.r("Range: bytes=");
-                    headers.N(resumeOffset);
-                    headers.r("-\r\n");
+                    headers.Add("Range: bytes=");
+                    headers.AddNumber(resumeOffset);
+                    headers.Add("-\r\n");
                     resume = true;
             }
 
@@ -764,7 +764,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // Any one of password, key or IV switches to decryption. A stream is wrapped in a
             // decrypting stream. A file target is written encrypted to a temp file and decrypted
             // after the transfer.
-            if (keyPassword.N() > 0 || encryptionIv.N() > 0 || encryptionKey.N() > 0)
+            if (keyPassword.ByteCount() > 0 || encryptionIv.ByteCount() > 0 || encryptionKey.ByteCount() > 0)
             {
                     //
                     // set destination
@@ -778,7 +778,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     else
                     {
-                            if (downloadTempFile.N() == 0)
+                            if (downloadTempFile.ByteCount() == 0)
                             {
                                     // A resumed encrypted download must append to the same temp
                                     // file as before. A newly created temp file would not hold the
@@ -787,7 +787,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                                             throw new PgpException(914, "DownloadTempFile must be specified when resuming download of an encrypted file.");
                                     CreateTempFile(downloadTempFile);
                             }
-                            base.SetFileName(downloadTempFile.H());
+                            base.SetFileName(downloadTempFile.ToText());
                     }
             }
             else if (LocalStream != null)
@@ -795,31 +795,31 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (localFile.Length() > 0)
                     base.SetFileName(GetLocalPath());
 
-            if (versionUrl.N() == 0)
+            if (versionUrl.ByteCount() == 0)
             {
-                    requestBuffer.m(base.SiteUrl.H());
+                    requestBuffer.SetContent(base.SiteUrl.ToText());
                     // Mode 7 from the base class fetches the file through the download page with
                     // the path as a query argument. Otherwise the file URL is used directly.
                     if (base.GetCharsetModeValue() == 7)
                     {
-                        requestBuffer.r("_layouts/download.aspx?SourceUrl=");
-                        requestBuffer.KI(GetResolvedLibraryName() + "/" + remoteName);
+                        requestBuffer.Add("_layouts/download.aspx?SourceUrl=");
+                        requestBuffer.AddUrlEncoded(GetResolvedLibraryName() + "/" + remoteName);
                     }
                     else
                     {
-                    requestBuffer.KI(GetResolvedLibraryName());
-                    requestBuffer.r("/");
-                    requestBuffer.KI(remoteName);
+                    requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+                    requestBuffer.Add("/");
+                    requestBuffer.AddUrlEncoded(remoteName);
                     }
             }
             else
-                    requestBuffer.rY(versionUrl);
+                    requestBuffer.SetContent(versionUrl);
 
-            SetOtherHeaders(headers.H());
+            SetOtherHeaders(headers.ToText());
 
             base.SetSynchronizeEvents(resume);
 
-            base.S(requestBuffer.H());
+            base.S(requestBuffer.ToText());
             try
             {
                     ExecuteRequest(1);
@@ -827,7 +827,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             finally
             {
                 
-                    SetOtherHeaders(savedHeaders.H());
+                    SetOtherHeaders(savedHeaders.ToText());
 
                     base.SetSynchronizeEvents(false);
                     if (LocalStream != null && LocalStream is EncryptingStream2)
@@ -847,16 +847,16 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     base.SetUploadAttachment(null);
             }
 
-            if (versionUrl.N() > 0)
-                    versionUrl.B();
+            if (versionUrl.ByteCount() > 0)
+                    versionUrl.ClearContent();
 
             // The temp file is decrypted into the local file and then deleted. It is cleared so
             // the next download creates a fresh one.
-            if (downloadTempFile.N() > 0)
+            if (downloadTempFile.ByteCount() > 0)
             {
-                    ProcessEncryptedFile(downloadTempFile.H(), false);
-                    GetSoapResponseValue(downloadTempFile.H());
-                    downloadTempFile.B();
+                    ProcessEncryptedFile(downloadTempFile.ToText(), false);
+                    GetSoapResponseValue(downloadTempFile.ToText());
+                    downloadTempFile.ClearContent();
             }
     }
 
@@ -872,11 +872,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetListItems", resultPath);
             SetXmlResponse("listName", GetLibrary());
-            SetXmlResponse("viewName", viewName.H());
+            SetXmlResponse("viewName", viewName.ToText());
             // An explicit query replaces the default. Without one, items are ordered by ID unless
             // IncludeOrderById is false, which keeps paging positions stable.
-            if (query.N() > 0)
-                    fP("query", query.H());
+            if (query.ByteCount() > 0)
+                    fP("query", query.ToText());
             else
                     fP("query", includeOrderById ?
                             "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>" : "");
@@ -885,33 +885,33 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // With a view ID, the view chooses the fields, unless IncludeFieldsWithViewId forces
             // the explicit list.
             fP("viewFields",
-                    includeFieldsWithViewId ? fields.H() : (viewName.N() > 0 ? "" : fields.H()));
-            SetXmlResponse("rowLimit", rowLimit.H());
+                    includeFieldsWithViewId ? fields.ToText() : (viewName.ByteCount() > 0 ? "" : fields.ToText()));
+            SetXmlResponse("rowLimit", rowLimit.ToText());
             BuildQueryOptions(options);
-            fP("queryOptions", options.H());
+            fP("queryOptions", options.ToText());
             SetXmlResponse("webID", "");
-            base.ParseLong(ListsServicePath.H());
-            path.m(resultPath.H());
-            path.r("/listitems/rs:data/");
-            SelectPath(path.H());
+            base.ParseLong(ListsServicePath.ToText());
+            path.SetContent(resultPath.ToText());
+            path.Add("/listitems/rs:data/");
+            SelectPath(path.ToText());
 
             TextBuffer position = new TextBuffer();
 
             // The paging id is reset, then taken from the response's next-position string. When no
             // "Paged=TRUE" appears, the id stays empty, which marks the last page.
-            pagingId.B();
-            pagingQuery.m(base.SetServerCaKey("ListItemCollectionPositionNext"));
-            position.m(pagingQuery.H());
-            if (position.rS("Paged=TRUE") > -1)
+            pagingId.ClearContent();
+            pagingQuery.SetContent(base.SetServerCaKey("ListItemCollectionPositionNext"));
+            position.SetContent(pagingQuery.ToText());
+            if (position.IndexOfText("Paged=TRUE") > -1)
             {
                 // Example: "Paged=TRUE&p_ID=57&x=2" gives idStart 16 and the id "57". With no '&'
                 // after it, the id runs to the end of the string.
-                int idStart = position.rS("p_ID=") + 5;
-                int idEnd = position.T("&", idStart);
+                int idStart = position.IndexOfText("p_ID=") + 5;
+                int idEnd = position.IndexOfText("&", idStart);
 
                 // No other params after the p_ID
-                position.N(idStart, idEnd > 0 ? idEnd : position.N());
-                pagingId.m(position.H());
+                position.KeepOnly(idStart, idEnd > 0 ? idEnd : position.ByteCount());
+                pagingId.SetContent(position.ToText());
             }
 
             if (storeDocumentList)
@@ -935,7 +935,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             ValueStack columnNames = new ValueStack();
             ValueStack fieldNames = new ValueStack();
 
-            tokenizer.Initialize(includedFields.H(), ",");
+            tokenizer.Initialize(includedFields.ToText(), ",");
             while (tokenizer.HasMoreTokens())
             {
                     string fieldName = tokenizer.NextToken();
@@ -949,9 +949,9 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     if (!storeMetaName)
                     {
                             TextBuffer name = new TextBuffer();
-                            name.m(fieldName);
+                            name.SetContent(fieldName);
                             EncodeColumnNames(name, column);
-                            columnNames.PushString(column.H());
+                            columnNames.PushString(column.ToText());
                     }
                     else
                             columnNames.PushString(fieldName);
@@ -963,13 +963,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                     StringPairList rowFields = new StringPairList();
 
-                    path.m(resultPath.H());
-                    path.r("/listitems/rs:data/[");
-                    path.X(row + 1);
-                    path.r("]");
-                    SelectPath(path.H());
+                    path.SetContent(resultPath.ToText());
+                    path.Add("/listitems/rs:data/[");
+                    path.AddInt(row + 1);
+                    path.Add("]");
+                    SelectPath(path.ToText());
 
-                    rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+                    rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
                     documentFields.Clear();
                     for (int field = 0; field < columnNames.Count(); field++)
                     {
@@ -977,19 +977,19 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         TextBuffer attribute = new TextBuffer();
                         // Each field is looked up first with the "ows_" prefix and then without
                         // it. A field is recorded only when it has a non-empty value.
-                        attribute.m("ows_");
-                        attribute.r(columnNames.ItemAsText(field));
-                        ReadFieldValue(attribute.H(), value);
-                        if (value.N() == 0)
+                        attribute.SetContent("ows_");
+                        attribute.Add(columnNames.ItemAsText(field));
+                        ReadFieldValue(attribute.ToText(), value);
+                        if (value.ByteCount() == 0)
                         {
                             ReadFieldValue(columnNames.ItemAsText(field), value);
                         }
 
-                        if (value.N() > 0)
+                        if (value.ByteCount() > 0)
                         {
-                            documentFields.AddPair(fieldNames.ItemAsText(field), value.H());
+                            documentFields.AddPair(fieldNames.ItemAsText(field), value.ToText());
                             if (storeDocumentList)
-                                rowFields.AddPair(fieldNames.ItemAsText(field), value.H());
+                                rowFields.AddPair(fieldNames.ItemAsText(field), value.ToText());
                         }
                     }
 
@@ -1004,7 +1004,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     ReadFieldValue("ows_LinkFilename", fileName);
                     // When there is no link file name, the name-or-title column is used as the
                     // fallback.
-                    if (fileName.N() == 0)
+                    if (fileName.ByteCount() == 0)
                         ReadFieldValue("ows_NameOrTitle", fileName);
                     ReadFieldValue("ows_FileRef", fileRef);
                     ReadFieldValue("ows_Created_x0020_Date", created);
@@ -1014,26 +1014,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     ReadFieldValue("ows_owshiddenversion", version);
                     ReadFieldValue("ows_FSObjType", objectType);
 
-                    RaiseDocumentListed(fileName.H(), fileRef.H(), created.H(), modified.H(), author.H(),
-                        checkedOutBy.H(), version.H(), CompareIgnoreCase(objectType.H(), "1") == 0);
+                    RaiseDocumentListed(fileName.ToText(), fileRef.ToText(), created.ToText(), modified.ToText(), author.ToText(),
+                        checkedOutBy.ToText(), version.ToText(), CompareIgnoreCase(objectType.ToText(), "1") == 0);
 
                     // The raw row entry is valid only during the listing event and is cleared
                     // afterwards.
-                    rawEntry.B();
+                    rawEntry.ClearContent();
                     //
                     // The attributes's type is string.
                     if (storeDocumentList)
                     {
                         // The parallel lists all get one entry per row, even when the entry is
                         // empty, so one index addresses the same document in every list.
-                        documentNames.PushString(fileName.H());
-                        documentReferences.PushString(fileRef.H());
-                        documentCreated.PushString(created.H());
-                        documentModified.PushString(modified.H());
-                        documentAuthors.PushString(author.H());
-                        documentCheckedOutBy.PushString(checkedOutBy.H());
-                        documentVersions.PushString(version.H());
-                        documentIsFolder.PushString(CompareIgnoreCase(objectType.H(), "1") == 0 ? "True" : "False");
+                        documentNames.PushString(fileName.ToText());
+                        documentReferences.PushString(fileRef.ToText());
+                        documentCreated.PushString(created.ToText());
+                        documentModified.PushString(modified.ToText());
+                        documentAuthors.PushString(author.ToText());
+                        documentCheckedOutBy.PushString(checkedOutBy.ToText());
+                        documentVersions.PushString(version.ToText());
+                        documentIsFolder.PushString(CompareIgnoreCase(objectType.ToText(), "1") == 0 ? "True" : "False");
                         documentFieldLists.Add(rowFields);
                     }
             }
@@ -1050,20 +1050,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             EscapeBrackets(oldName, escapedOld);
             EscapeBrackets(newName, escapedNew);
 
-            requestBuffer.B();
-            requestBuffer.r(
+            requestBuffer.ClearContent();
+            requestBuffer.Add(
                     "method=move+document%3a5%2e0%2e2%2e6738&service_name=/&oldUrl=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escapedOld.H());
-            requestBuffer.r("&newUrl=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escapedNew.H());
-            requestBuffer.r("&url_list=[]&rename_option=findbacklinks&put_option=edit");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escapedOld.ToText());
+            requestBuffer.Add("&newUrl=");
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escapedNew.ToText());
+            requestBuffer.Add("&url_list=[]&rename_option=findbacklinks&put_option=edit");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
 
     /// <summary>
@@ -1073,28 +1073,28 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     /// </summary>
     private void ReadFieldValue(string attribute, TextBuffer value)
     {
-            value.m(base.SetServerCaKey(attribute));
+            value.SetContent(base.SetServerCaKey(attribute));
             TextBuffer separator = new TextBuffer();
 
-            separator.m(";#");
-            int separatorPos = value.rS(separator.H());
+            separator.SetContent(";#");
+            int separatorPos = value.IndexOfText(separator.ToText());
             if (separatorPos >= 0)
             {
-                    if (separatorPos + separator.N() == value.N())
+                    if (separatorPos + separator.ByteCount() == value.ByteCount())
                     {
-                            value.B();
+                            value.ClearContent();
                             return;
                     }
-                    value.rl(separatorPos + separator.N());
+                    value.RemoveFirst(separatorPos + separator.ByteCount());
             }
     }
 
     private void RewriteBuffer(TextBuffer text)
     {
             TextBuffer temp = new TextBuffer();
-            temp.m(text.H());
-            text.B();
-            text.Kl(temp.H());
+            temp.SetContent(text.ToText());
+            text.ClearContent();
+            text.AppendXmlText(temp.ToText());
     }
 
     private void ValidateFileNames(string localName, string remoteName)
@@ -1115,14 +1115,14 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             OpenRecordFile();
 
             // A library name is required for every document operation.
-            if (library.N() == 0)
+            if (library.ByteCount() == 0)
                     throw new PgpException(SharePointClient2.SessionTimeoutCode, "No Library has been specified.");
 
-            if (resolvedLibrary.N() == 0)
+            if (resolvedLibrary.ByteCount() == 0)
             {
-                    ResolveLibraryName(library.H(), resolvedLibrary);
-                    if (resolvedLibrary.N() == 0)
-                            resolvedLibrary.m(library.H());
+                    ResolveLibraryName(library.ToText(), resolvedLibrary);
+                    if (resolvedLibrary.ByteCount() == 0)
+                            resolvedLibrary.SetContent(library.ToText());
             }
 
             SuppressEvents = false;
@@ -1130,17 +1130,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public string GetLibraryName()
     {
-            return library.H();
+            return library.ToText();
     }
 
     public void PassThrough(string libraryName)
     {
             // Changing the library invalidates the cached resolved name. Setting the same name
             // keeps the cache.
-            if (((SecurityProvider) this).CompareOrdinal(libraryName, library.H()) != 0)
+            if (((SecurityProvider) this).CompareOrdinal(libraryName, library.ToText()) != 0)
             {
-                    resolvedLibrary.B();
-                    library.m(libraryName);
+                    resolvedLibrary.ClearContent();
+                    library.SetContent(libraryName);
             }
     }
 
@@ -1157,12 +1157,12 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer temp = new TextBuffer();
             TextBuffer options = new TextBuffer();
 
-            documentId.m("");
+            documentId.SetContent("");
 
             // Get the document id
-            queryText.m("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
-            queryText.r(System.Security.SecurityElement.Escape(fileName));
-            queryText.r("</Value></Eq></Where></Query>");
+            queryText.SetContent("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
+            queryText.Add(System.Security.SecurityElement.Escape(fileName));
+            queryText.Add("</Value></Eq></Where></Query>");
 
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetListItems", resultPath);
@@ -1170,59 +1170,59 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            fP("queryOptions", options.H());
-            fP("query", queryText.H());
+            fP("queryOptions", options.ToText());
+            fP("query", queryText.ToText());
 
             // Call Web Service
-            base.ParseLong(ListsServicePath.H());
+            base.ParseLong(ListsServicePath.ToText());
 
             // Get Results
-            resultPath.r("/listitems/rs:data");
+            resultPath.Add("/listitems/rs:data");
             // An item count of "0" means no match, and the Document ID lookup then fails below.
             if (((SecurityProvider) this).CompareOrdinal(base.SetServerCaKey("ItemCount"), "0") != 0)
             {
-                resultPath.r("/z:row");
-                SelectPath(resultPath.H());
-                value.m(base.SetServerCaKey("ows_MetaInfo"));
+                resultPath.Add("/z:row");
+                SelectPath(resultPath.ToText());
+                value.SetContent(base.SetServerCaKey("ows_MetaInfo"));
 
-                if (value.N() > 0)
+                if (value.ByteCount() > 0)
                 {
                     StringTokenizer tokenizer = new StringTokenizer();
-                    tokenizer.Initialize(value.H(), "\r\n");
+                    tokenizer.Initialize(value.ToText(), "\r\n");
                     while (tokenizer.HasMoreTokens())
                     {
-                        temp.m(tokenizer.NextToken());
-                        if (temp.rX("_dlc_DocId"))
+                        temp.SetContent(tokenizer.NextToken());
+                        if (temp.HasPrefix("_dlc_DocId"))
                         {
                             // 14 characters are removed from the matching meta line, so the ID is
                             // what follows the field name and its type tag.
-                            temp.rl(14);
-                            documentId.rY(temp);
+                            temp.RemoveFirst(14);
+                            documentId.SetContent(temp);
                             break;
                         }
                     }
                     // When the meta info has no document ID entry, the item's unique ID is used
                     // instead.
-                    if (documentId.N() == 0)
-                        documentId.m(base.SetServerCaKey("ows_UniqueId"));
+                    if (documentId.ByteCount() == 0)
+                        documentId.SetContent(base.SetServerCaKey("ows_UniqueId"));
                 }
                 else
                 {
                     // Without meta info, the ID is read from the DocIdUrl field. That field is a
                     // comma-separated "url, id" pair, and the second part, trimmed, is the ID.
-                    value.m(base.SetServerCaKey("ows__dlc_DocIdUrl"));
-                    if (value.N() > 0)
+                    value.SetContent(base.SetServerCaKey("ows__dlc_DocIdUrl"));
+                    if (value.ByteCount() > 0)
                     {
                         StringTokenizer tokenizer = new StringTokenizer();
                         int part = 0;
-                        tokenizer.Initialize(value.H(), ",");
+                        tokenizer.Initialize(value.ToText(), ",");
                         while (tokenizer.HasMoreTokens())
                         {
-                            temp.m(tokenizer.NextToken());
+                            temp.SetContent(tokenizer.NextToken());
                             if (part > 0)
                             {
-                                temp.F();
-                                documentId.rY(temp);
+                                temp.TrimTrailingWhiteSpace();
+                                documentId.SetContent(temp);
                                 break;
                             }
                             part++;
@@ -1231,10 +1231,10 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                 }
             }
 
-            if (documentId.N() == 0)
+            if (documentId.ByteCount() == 0)
                 throw new PgpException(909, "Cannot retrieve the Document ID. Please make sure the Document ID Service has been properly configured.");
 
-            return documentId.H();
+            return documentId.ToText();
     }
 
     public bool DocumentExists(string fileName)
@@ -1247,22 +1247,22 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             BuildQueryOptions(options);
 
             // Get the document id
-            queryText.m("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
-            queryText.r(System.Security.SecurityElement.Escape(fileName));
-            queryText.r("</Value></Eq></Where></Query>");
+            queryText.SetContent("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
+            queryText.Add(System.Security.SecurityElement.Escape(fileName));
+            queryText.Add("</Value></Eq></Where></Query>");
 
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetListItems", resultPath);
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            fP("query", queryText.H());
-            fP("queryOptions", options.H());
+            fP("query", queryText.ToText());
+            fP("queryOptions", options.ToText());
 
             // Call Web Service
             try
             {
-                    base.ParseLong(ListsServicePath.H());
+                    base.ParseLong(ListsServicePath.ToText());
             }
             catch (PgpException)
             {
@@ -1270,8 +1270,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             }
 
             // Get Results
-            resultPath.r("/listitems/rs:data");
-            SelectPath(resultPath.H());
+            resultPath.Add("/listitems/rs:data");
+            SelectPath(resultPath.ToText());
             if (((SecurityProvider) this).CompareOrdinal(base.SetServerCaKey("ItemCount"), "0") != 0)
                     return true;
 
@@ -1288,26 +1288,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetVersions", resultPath);
 
-            filePath.m(GetResolvedLibraryName());
+            filePath.SetContent(GetResolvedLibraryName());
             // A slash is added only when the library path does not already end with one.
-            if (!filePath.rI("/"))
-                    filePath.r("/");
-            filePath.KI(fileName);
-            SetXmlResponse("fileName", filePath.H());
-            base.ParseLong(base.VersionsServicePath.H());
-            resultPath.r("/results");
-            SelectPath(resultPath.H());
+            if (!filePath.HasSuffix("/"))
+                    filePath.Add("/");
+            filePath.AddUrlEncoded(fileName);
+            SetXmlResponse("fileName", filePath.ToText());
+            base.ParseLong(base.VersionsServicePath.ToText());
+            resultPath.Add("/results");
+            SelectPath(resultPath.ToText());
             // The results node carries three child nodes that are not version entries. Example: 7
             // children give 4 versions.
             int count = GetNodeIndex() - 3;
             for (int index = 0; index < count; index++)
             {
                     ViewParams version = new ViewParams();
-                    itemPath.m(resultPath.H());
-                    itemPath.r("/result[");
-                    itemPath.X(index + 1);
-                    itemPath.r("]");
-                    SelectPath(itemPath.H());
+                    itemPath.SetContent(resultPath.ToText());
+                    itemPath.Add("/result[");
+                    itemPath.AddInt(index + 1);
+                    itemPath.Add("]");
+                    SelectPath(itemPath.ToText());
 
                     version.SetDefault(base.SetServerCaKey("version"));
                     version.SetUrl(base.SetServerCaKey("url"));
@@ -1339,15 +1339,15 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             EscapeBrackets(documentName, escaped);
 
-            requestBuffer.m("method=getDocsMetaInfo:");
-            requestBuffer.r("&url_list=[");
-            requestBuffer.r(escaped.H());
-            requestBuffer.r("]");
-            requestBuffer.r("&listHiddenDocs=true&listLinkInfo=true");
-            requestBuffer.r("\n");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.SetContent("method=getDocsMetaInfo:");
+            requestBuffer.Add("&url_list=[");
+            requestBuffer.Add(escaped.ToText());
+            requestBuffer.Add("]");
+            requestBuffer.Add("&listHiddenDocs=true&listLinkInfo=true");
+            requestBuffer.Add("\n");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
     //******************************************************************
     // Get Doc content
@@ -1361,18 +1361,18 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             
             EscapeBrackets(documentName, escaped);
 
-            requestBuffer.m("method=get document:");
-            requestBuffer.r("&service_name=/");
-            requestBuffer.r("&document_name=");
-            requestBuffer.KI(GetResolvedLibraryName());
-            requestBuffer.r("/");
-            requestBuffer.KI(escaped.H());
+            requestBuffer.SetContent("method=get document:");
+            requestBuffer.Add("&service_name=/");
+            requestBuffer.Add("&document_name=");
+            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.Add("/");
+            requestBuffer.AddUrlEncoded(escaped.ToText());
 
             // To specify to get no field.
-            requestBuffer.r("&get_option=none");
+            requestBuffer.Add("&get_option=none");
 
-            requestBuffer.r("\n");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.Add("\n");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
     }
     //******************************************************************
@@ -1398,41 +1398,41 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             EscapeBrackets(sourceName, escapedSource);
 
-            oldUrl.m(GetResolvedLibraryName());
-            oldUrl.r("/");
-            oldUrl.KI(escapedSource.H());
+            oldUrl.SetContent(GetResolvedLibraryName());
+            oldUrl.Add("/");
+            oldUrl.AddUrlEncoded(escapedSource.ToText());
 
             // An empty target library means the operation stays within the current library. A
             // named library is resolved only when resolution is on.
             if (targetLibrary == null || targetLibrary.Length == 0)
-                    newUrl.m(GetResolvedLibraryName());
+                    newUrl.SetContent(GetResolvedLibraryName());
             else if (!resolveLibraryNames)
-                    newUrl.m(targetLibrary);
+                    newUrl.SetContent(targetLibrary);
             else
             {
                     TextBuffer resolved = new TextBuffer();
 
                     ResolveLibraryName(targetLibrary, resolved);
-                    newUrl.m(resolved.H());
+                    newUrl.SetContent(resolved.ToText());
             }
 
             EscapeBrackets(targetName, escapedTarget);
 
-            newUrl.r("/");
-            newUrl.KI(escapedTarget.H());
+            newUrl.Add("/");
+            newUrl.AddUrlEncoded(escapedTarget.ToText());
 
-            requestBuffer.m(
+            requestBuffer.SetContent(
                     "method=move+document%3a5%2e0%2e2%2e6738&service_name=&oldUrl=");
-            requestBuffer.r(oldUrl.H());
-            requestBuffer.r("&newUrl=");
-            requestBuffer.r(newUrl.H());
+            requestBuffer.Add(oldUrl.ToText());
+            requestBuffer.Add("&newUrl=");
+            requestBuffer.Add(newUrl.ToText());
             // Moving and copying share one RPC method, which docopy tells apart.
-            requestBuffer.r("&url_list=[]&rename_option=findbacklinks&docopy=");
-            requestBuffer.r(copy ? "true" : "false");
-            requestBuffer.r("\n");
-            rpcRequest.m(requestBuffer.H());
+            requestBuffer.Add("&url_list=[]&rename_option=findbacklinks&docopy=");
+            requestBuffer.Add(copy ? "true" : "false");
+            requestBuffer.Add("\n");
+            rpcRequest.SetContent(requestBuffer.ToText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.H());
+            ParseRpcResponse(rpcResponse.ToText());
     }
 
     private void ResolveLibraryName(string libraryName, TextBuffer result)
@@ -1447,54 +1447,54 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     TextBuffer rest = new TextBuffer();
 
 
-                    baseName.m(libraryName);
+                    baseName.SetContent(libraryName);
                     // Only the part before the first '/' is matched against the list titles. The
                     // subpath is appended to the match afterwards. Example: "Docs/Sub" is matched
                     // on "Docs" and gives the URL folder plus "/Sub".
-                    int slashPos = baseName.rS("/");
+                    int slashPos = baseName.IndexOfText("/");
                     if (slashPos != -1)
                     {
-                            rest.m(libraryName);
-                            baseName.N(0, slashPos);
-                            rest.rl(slashPos);
+                            rest.SetContent(libraryName);
+                            baseName.KeepOnly(0, slashPos);
+                            rest.RemoveFirst(slashPos);
                     }
 
                     IsPlatformSecurityEnabled();
                     BuildSoapHeaders("GetListCollection", resultPath);
-                    base.ParseLong(ListsServicePath.H());
+                    base.ParseLong(ListsServicePath.ToText());
 
-                    path.m(resultPath.H());
-                    path.r("/Lists");
-                    SelectPath(path.H());
+                    path.SetContent(resultPath.ToText());
+                    path.Add("/Lists");
+                    SelectPath(path.ToText());
 
                     int count = GetNodeIndex();
                     for (int index = 0; index < count; index++)
                     {
-                            path.m(resultPath.H());
+                            path.SetContent(resultPath.ToText());
 
-                            path.r("/Lists/[");
-                            path.X(index + 1);
-                            path.r("]");
-                            SelectPath(path.H());
-                            temp.m(base.SetServerCaKey("DefaultViewUrl"));
-                            title.m(base.SetServerCaKey("Title"));
+                            path.Add("/Lists/[");
+                            path.AddInt(index + 1);
+                            path.Add("]");
+                            SelectPath(path.ToText());
+                            temp.SetContent(base.SetServerCaKey("DefaultViewUrl"));
+                            title.SetContent(base.SetServerCaKey("Title"));
                             // The URL folder name is the path segment just before "/Forms/" in the
                             // list's default view URL. Lists without "/Forms/" cannot match.
-                            if (temp.rS("/Forms/") > 0)
+                            if (temp.IndexOfText("/Forms/") > 0)
                             {
-                                    temp.N(0, temp.rG("/Forms/"));
-                                    temp.rl(temp.rG("/") + 1);
+                                    temp.KeepOnly(0, temp.LastIndexOf("/Forms/"));
+                                    temp.RemoveFirst(temp.LastIndexOf("/") + 1);
                             }
                             else
-                                    temp.B();
+                                    temp.ClearContent();
 
-                            if (temp.N() > 0)
+                            if (temp.ByteCount() > 0)
                             {
                                     // The requested name may match either the list title or its
                                     // URL folder name. The first list that matches is used.
-                                    if (title.rr(baseName.H()) || temp.rr(baseName.H()))
+                                    if (title.EqualTo(baseName.ToText()) || temp.EqualTo(baseName.ToText()))
                                     {
-                                            result.m(temp.H());
+                                            result.SetContent(temp.ToText());
                                             break;
                                     }
                             }
@@ -1502,8 +1502,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     // With no match, result keeps its earlier contents, and the subpath is still
                     // appended.
-                    if (rest.N() > 0)
-                            result.r(rest.H());
+                    if (rest.ByteCount() > 0)
+                            result.Add(rest.ToText());
 
                     // The transfer limit is reset after the list-collection call.
                     SetTransferLimit(base.IsLegacyPlatformSecurity());
@@ -1514,13 +1514,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     // Without resolution, the name is used as it stands, except that characters
                     // outside the range 1 to 128 are dropped.
-                    result.B();
-                    temp.m(libraryName);
-                    for (int index = 0; index < temp.N(); index++)
+                    result.ClearContent();
+                    temp.SetContent(libraryName);
+                    for (int index = 0; index < temp.ByteCount(); index++)
                     {
-                            char ch = temp.rC(index);
+                            char ch = temp.GetCharAt(index);
                             if (ch > 0 && ch <= 128)
-                                    result.a(ch);
+                                    result.AddChar(ch);
                     }
             }
     }
@@ -1558,17 +1558,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             cipher.SetKeySize2(this.GetCharsetModeValue());
 
             // A password takes priority over an explicit key and IV.
-            if (keyPassword.N() > 0)
+            if (keyPassword.ByteCount() > 0)
                     cipher.SetKeyPasswordString(GetAbsoluteTimeout());
             else
             {
                     TextBuffer iv = new TextBuffer();
                     TextBuffer key = new TextBuffer();
-                    DecodeKeyBytes(encryptionIv.I(), iv);
-                    DecodeKeyBytes(encryptionKey.I(), key);
+                    DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
+                    DecodeKeyBytes(encryptionKey.ToByteArray(), key);
 
-                    cipher.SetIv(iv.I());
-                    cipher.SetKey(key.I());
+                    cipher.SetIv(iv.ToByteArray());
+                    cipher.SetKey(key.ToByteArray());
             }
 
             if (encrypt)
@@ -1612,58 +1612,58 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
             // When decoding fails, an empty result is written first, but it is then replaced by
             // whatever the decoder produced.
-            result.O(SecurityProvider.EmptyBytes);
+            result.SetContent(SecurityProvider.EmptyBytes);
             }
 
-            result.O(decoder.X());
+            result.SetContent(decoder.X());
 
             return status;
     }
 
     private void BuildQueryOptions(TextBuffer options)
     {
-            options.m("<QueryOptions>");
-            if (subfolder.N() > 0)
+            options.SetContent("<QueryOptions>");
+            if (subfolder.ByteCount() > 0)
             {
                     TextBuffer folder = new TextBuffer();
                     // A subfolder that starts with the unresolved library name has that prefix
                     // replaced by the resolved name, so the folder path matches the server's URL
                     // form.
-                    if (subfolder.rX(GetLibrary()) && resolveLibraryNames)
+                    if (subfolder.HasPrefix(GetLibrary()) && resolveLibraryNames)
                     {
                             TextBuffer rest = new TextBuffer();
 
-                            rest.r(subfolder.H());
-                            rest.rl(((SecurityProvider) this).GetLength(GetLibrary()));
+                            rest.Add(subfolder.ToText());
+                            rest.RemoveFirst(((SecurityProvider) this).GetLength(GetLibrary()));
 
-                            folder.r(GetResolvedLibraryName());
-                            folder.r(rest.H());
+                            folder.Add(GetResolvedLibraryName());
+                            folder.Add(rest.ToText());
                     }
                     else
-                            folder.m(subfolder.H());
+                            folder.SetContent(subfolder.ToText());
 
                     // The folder text is escaped as XML before it is inserted into the query
                     // options.
-                    options.r("<Folder>");
-                    options.Kl(folder.H());
-                    options.r("</Folder>");
+                    options.Add("<Folder>");
+                    options.AppendXmlText(folder.ToText());
+                    options.Add("</Folder>");
             }
 
-            if (pagingQuery.N() > 0)
+            if (pagingQuery.ByteCount() > 0)
             {
-                    options.r("<Paging ListItemCollectionPositionNext=\"");
-                    options.rh(pagingQuery.H());
-                    options.r("\" />");
+                    options.Add("<Paging ListItemCollectionPositionNext=\"");
+                    options.AppendXmlAttributeValue(pagingQuery.ToText());
+                    options.Add("\" />");
             }
 
-            if (viewScope.N() > 0)
+            if (viewScope.ByteCount() > 0)
             {
-                options.r("<ViewAttributes Scope=\"");
-                    options.r(viewScope.H());
-                    options.r("\" />");
+                options.Add("<ViewAttributes Scope=\"");
+                    options.Add(viewScope.ToText());
+                    options.Add("\" />");
             }
 
-            options.r("</QueryOptions>");
+            options.Add("</QueryOptions>");
     }
 
     protected internal override string ApplyConfigProperty(ConfigProperty property)
@@ -1671,50 +1671,50 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             if (property.IsNamed("RowLimit"))
             {
                     if (property.IsValueless())
-                            return rowLimit.H();
-                    rowLimit.m(property.GetRawValue());
+                            return rowLimit.ToText();
+                    rowLimit.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("RawEntry"))
             {
                     if (property.IsValueless())
-                            return rawEntry.H();
-                    rawEntry.m(property.GetRawValue());
+                            return rawEntry.ToText();
+                    rawEntry.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("Subfolder"))
             {
                     if (property.IsValueless())
-                            return subfolder.H();
-                    subfolder.m(property.GetRawValue());
+                            return subfolder.ToText();
+                    subfolder.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("DocMetaInfo"))
             {
                     if (property.IsValueless())
-                            return docMetaInfo.H();
-                    docMetaInfo.m(property.GetRawValue());
+                            return docMetaInfo.ToText();
+                    docMetaInfo.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("DocComment"))
             {
                     if (property.IsValueless())
-                            return docComment.H();
-                    docComment.m(property.GetRawValue());
+                            return docComment.ToText();
+                    docComment.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("PagingId"))
             {
                     if (property.IsValueless())
-                            return pagingId.H();
+                            return pagingId.ToText();
                     SetPagingId(property.GetRawValue());
             }
             else if (property.IsNamed("Scope"))
             {
                     if (property.IsValueless())
-                            return viewScope.H();
-                    viewScope.m(property.GetRawValue());
+                            return viewScope.ToText();
+                    viewScope.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("VersionURL"))
             {
                     if (property.IsValueless())
-                            return versionUrl.H();
-                    versionUrl.m(property.GetValue());
+                            return versionUrl.ToText();
+                    versionUrl.SetContent(property.GetValue());
             }
             else if (property.IsNamed("ResolveLibraryNames"))
             {
@@ -1727,17 +1727,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     if (property.IsValueless())
                     {
                             EnsureLibrary();
-                            return resolvedLibrary.H();
+                            return resolvedLibrary.ToText();
                     }
                     // Setting LibraryName stores the resolved name directly, which bypasses lookup
                     // for later calls.
-                    resolvedLibrary.m(property.GetValue());
+                    resolvedLibrary.SetContent(property.GetValue());
             }
             else if (property.IsNamed("ViewId"))
             {
                     if (property.IsValueless())
-                            return viewName.H();
-                    viewName.m(property.GetRawValue());
+                            return viewName.ToText();
+                    viewName.SetContent(property.GetRawValue());
             }
             else if (property.IsNamed("UseSOAP"))
             {
@@ -1760,8 +1760,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("LastModified"))
             {
                     if (property.IsValueless())
-                            return lastModified.H();
-                    lastModified.m(property.GetValue());
+                            return lastModified.ToText();
+                    lastModified.SetContent(property.GetValue());
             }
             else if (property.IsNamed("StoreDocumentList"))
             {
@@ -1903,8 +1903,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("Query"))
             {
                     if (property.IsValueless())
-                            return query.H();
-                    query.m(property.GetValue());
+                            return query.ToText();
+                    query.SetContent(property.GetValue());
             }
             else if (property.IsNamed("EncryptionKey"))
             {
@@ -1936,8 +1936,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("DownloadTempFile"))
             {
                     if (property.IsValueless())
-                            return downloadTempFile.H();
-                    downloadTempFile.m(property.GetValue());
+                            return downloadTempFile.ToText();
+                    downloadTempFile.SetContent(property.GetValue());
             }
             else if (property.IsNamed("GetDocsMetaInfo"))
             {
@@ -2075,11 +2075,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     /// </summary>
     public void CreateTempFile(TextBuffer path)
     {
-            FilePath file = FilePath.TempPathIn(tempPath.H());
+            FilePath file = FilePath.TempPathIn(tempPath.ToText());
             string name =
             file.FullPathOrGiven();
             file.DeletePath();
-            path.m(name);
+            path.SetContent(name);
     }
     //----------------------------------------------------------------------------
 
@@ -2090,14 +2090,14 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             byte[] ivBytes = null;
 
             // An explicit key and IV pair takes priority over password derivation.
-            if (encryptionKey.N() > 0 && encryptionIv.N() > 0)
+            if (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0)
             {
-                    DecodeKeyBytes(encryptionKey.I(), key);
-                    DecodeKeyBytes(encryptionIv.I(), iv);
+                    DecodeKeyBytes(encryptionKey.ToByteArray(), key);
+                    DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
                     return;
             }
 
-            deriver.SetPassword(keyPassword.H());
+            deriver.SetPassword(keyPassword.ToText());
 
 
             // Key and IV sizes in bytes for each algorithm number. Example: algorithm 0 derives a
@@ -2158,8 +2158,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                 // The key and IV are derived from the password with 10 iterations.
                 deriver.DeriveSplit(10, keyBytes, ivBytes, false);
-                key.O(keyBytes);
-                iv.O(ivBytes);
+                key.SetContent(keyBytes);
+                iv.SetContent(ivBytes);
             }
             catch (System.Exception)
             {
@@ -2186,7 +2186,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
                         algorithm.FeedbackSize = 128;
 
-                        return algorithm.CreateDecryptor(key.I(), iv.I());
+                        return algorithm.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
                     }
                     else if (encryptionAlgorithm == 8)
                     {
@@ -2195,7 +2195,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
                         algorithm.FeedbackSize = 64;
 
-                        return algorithm.CreateDecryptor(key.I(), iv.I());
+                        return algorithm.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
                     }
                     else
                         throw new PgpException("FIPS does not support this algorithm.");
@@ -2207,29 +2207,29 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             }
 
             if (encryptionAlgorithm == 0)
-                    return new RijndaelModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 16, 128);
+                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 16, 128);
             else if (encryptionAlgorithm == 1)
-                return new BlowfishDecryptor(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new BlowfishDecryptor(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 2)
-                return new Cast5Decryptor(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new Cast5Decryptor(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 3)
-                return new DesModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new DesModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 4)
-                return new IdeaModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new IdeaModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 5)
-                return new KeyedModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new KeyedModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 6)
-                return new LegacyModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
+                return new LegacyModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
 
             else if (encryptionAlgorithm == 7)
-                return new VariableBlockModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new VariableBlockModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 8)
-                return new TripleDesModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new TripleDesModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 9)
-                return new Block16ModeTransform(key.I(), iv.I(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 128);
+                return new Block16ModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 128);
             else
                 throw new PgpException(2801, "Error when get decryptor.");
     }

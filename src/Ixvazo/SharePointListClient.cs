@@ -69,7 +69,7 @@ namespace Ixvazo
 
 			regionalSortOrder = 0;
 
-			rawEntry.m("");
+			rawEntry.SetContent("");
 
 			fields.Clear();
 
@@ -125,13 +125,13 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", newFields);
 
-			fP("newFields", newFields.H());
+			fP("newFields", newFields.ToText());
 
 			SetXmlResponse("contentTypeProperties", "");
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			SelectPath(rootPath.H());
+			SelectPath(rootPath.ToText());
 
 			return GetBodyContent();
 		}
@@ -144,13 +144,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("ApplyContentTypeToList", rootPath);
 
-			SetXmlResponse("webUrl", TargetSiteUrl.H());
+			SetXmlResponse("webUrl", TargetSiteUrl.ToText());
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		public void AddList(string listName, int templateId)
@@ -159,15 +159,15 @@ namespace Ixvazo
 			TextBuffer templateText = new TextBuffer();
 			base.IsPlatformSecurityEnabled();
 
-			templateText.X(templateId);
+			templateText.AddInt(templateId);
 
 			BuildSoapHeaders("AddList", rootPath);
 
 			SetXmlResponse("listName", listName);
 
-			SetXmlResponse("templateID", templateText.H());
+			SetXmlResponse("templateID", templateText.ToText());
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		public void CompareOrdinalLength(string listName, string description, int templateId)
@@ -178,7 +178,7 @@ namespace Ixvazo
 
 			base.IsPlatformSecurityEnabled();
 
-			templateText.X(templateId);
+			templateText.AddInt(templateId);
 
 			BuildSoapHeaders("AddList", rootPath);
 
@@ -186,9 +186,9 @@ namespace Ixvazo
 
 			SetXmlResponse("description", description);
 
-			SetXmlResponse("templateID", templateText.H());
+			SetXmlResponse("templateID", templateText.ToText());
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		public void SetAuthorizationString(string contentTypeId)
@@ -201,7 +201,7 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 		}
 
 		public void AddHeader(string contentTypeId, string listName)
@@ -216,7 +216,7 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		public void SetSoapAction(string listName)
@@ -228,7 +228,7 @@ namespace Ixvazo
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		public void SetMethodName(string contentTypeId)
@@ -244,13 +244,13 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/ContentType");
+			path.Add("/ContentType");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -265,12 +265,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.m(rootPath.H());
-				path.r("/ContentType/Fields/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/ContentType/Fields/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -306,13 +306,13 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/ContentType");
+			path.Add("/ContentType");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -328,12 +328,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.m(rootPath.H());
-				path.r("/ContentType/Fields/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/ContentType/Fields/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -380,19 +380,19 @@ namespace Ixvazo
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/List");
+			path.Add("/List");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			listItemCount = PassThrough("ItemCount");
 
-			path.r("/Fields");
+			path.Add("/Fields");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			fields.Clear();
 
@@ -403,12 +403,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.m(rootPath.H());
-				path.r("/List/Fields/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/List/Fields/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -424,11 +424,11 @@ namespace Ixvazo
 				field.SetRetryCount(2);
 				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
-				path.r("/Default");
+				path.Add("/Default");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
@@ -438,56 +438,56 @@ namespace Ixvazo
 				ReportField(field.GetSecondValue(), field.GetKeyText(), field.GetThirdValue(), field.IsActive(), field.GetFirstValue());
 			}
 
-			rootPath.r("/List/RegionalSettings");
+			rootPath.Add("/List/RegionalSettings");
 
-			if(HasXPath(rootPath.H()))
+			if(HasXPath(rootPath.ToText()))
 			{
-				path.m(rootPath.H());
-				path.r("/Language");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Language");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					regionalLanguage = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.m(rootPath.H());
-				path.r("/Locale");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Locale");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					regionalLocale = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.m(rootPath.H());
-				path.r("/CalendarType");
+				path.SetContent(rootPath.ToText());
+				path.Add("/CalendarType");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					regionalCalendarType = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.m(rootPath.H());
-				path.r("/TimeZone");
+				path.SetContent(rootPath.ToText());
+				path.Add("/TimeZone");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					regionalTimeZone = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.m(rootPath.H());
-				path.r("/SortOrder");
+				path.SetContent(rootPath.ToText());
+				path.Add("/SortOrder");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					regionalSortOrder = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
@@ -506,13 +506,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetColumns", rootPath);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/Fields");
+			path.Add("/Fields");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			fields.Clear();
 
@@ -523,12 +523,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.m(rootPath.H());
-				path.r("/Fields/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Fields/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -544,11 +544,11 @@ namespace Ixvazo
 				field.SetRetryCount(2);
 				field.SetNoteText(((SoapClientCall)this).GetCharsetModeValue());
 
-				path.r("/Default");
+				path.Add("/Default");
 
-				if(HasXPath(path.H()))
+				if(HasXPath(path.ToText()))
 				{
-					SelectPath(path.H());
+					SelectPath(path.ToText());
 
 					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
@@ -571,30 +571,30 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetContentTypes", rootPath);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/ContentTypes");
+			path.Add("/ContentTypes");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/ContentTypes/ContentType[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/ContentTypes/ContentType[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
-				rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+				rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
-				rawEntry.B();
+				rawEntry.ClearContent();
 			}
 
 			ThrowPendingErrors();
@@ -614,30 +614,30 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", "");
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/ContentTypes");
+			path.Add("/ContentTypes");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/ContentTypes/ContentType[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/ContentTypes/ContentType[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
-				rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+				rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
-				rawEntry.B();
+				rawEntry.ClearContent();
 			}
 
 			ThrowPendingErrors();
@@ -658,13 +658,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListCollection", rootPath);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/Lists");
+			path.Add("/Lists");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
@@ -683,32 +683,32 @@ namespace Ixvazo
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/Lists/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Lists/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
-				baseType.m(SetServerCaKey("BaseType"));
+				baseType.SetContent(SetServerCaKey("BaseType"));
 
-				hidden.m(SetServerCaKey("Hidden"));
+				hidden.SetContent(SetServerCaKey("Hidden"));
 
-				if(baseType.rr("1"))
+				if(baseType.EqualTo("1"))
 				{
-					if(includeHidden || hidden.rK("false"))
+					if(includeHidden || hidden.EqualToIgnoreCase("false"))
 					{
-						rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+						rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 
-						libraryName.m(SetServerCaKey("DefaultViewUrl"));
+						libraryName.SetContent(SetServerCaKey("DefaultViewUrl"));
 
-						if(libraryName.rS("/Forms/") > 0)
+						if(libraryName.IndexOfText("/Forms/") > 0)
 						{
-							libraryName.N(0, libraryName.rG("/Forms/"));
-							libraryName.rl(libraryName.rG("/") + 1);
+							libraryName.KeepOnly(0, libraryName.LastIndexOf("/Forms/"));
+							libraryName.RemoveFirst(libraryName.LastIndexOf("/") + 1);
 						}
 						else
-							libraryName.B();
+							libraryName.ClearContent();
 
 						string title = SetServerCaKey("Title");
 						string description = SetServerCaKey("Description");
@@ -718,9 +718,9 @@ namespace Ixvazo
 
 						ReportLibrary(title, description, created, modified, itemCount);
 
-						rawEntry.B();
+						rawEntry.ClearContent();
 
-						libraryName.B();
+						libraryName.ClearContent();
 
 						if(storeLibraryList)
 						{
@@ -750,13 +750,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListCollection", rootPath);
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/Lists");
+			path.Add("/Lists");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
@@ -783,16 +783,16 @@ namespace Ixvazo
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/Lists/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Lists/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
-				hidden.m(SetServerCaKey("Hidden"));
+				hidden.SetContent(SetServerCaKey("Hidden"));
 
-				if(includeHidden || hidden.rK("false"))
+				if(includeHidden || hidden.EqualToIgnoreCase("false"))
 				{
 					string listId = SetServerCaKey("ID");
 					int serverTemplate = PassThrough("ServerTemplate");
@@ -804,11 +804,11 @@ namespace Ixvazo
 					int itemCount = PassThrough("ItemCount");
 					string viewUrl = SetServerCaKey("DefaultViewUrl");
 
-					rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+					rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
 
 					ReportList(listId, serverTemplate, baseType, title, description, created, modified, itemCount, viewUrl);
 
-					rawEntry.B();
+					rawEntry.ClearContent();
 
 					if(storeListsList)
 					{
@@ -838,24 +838,24 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetWebCollection", rootPath);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/Webs");
+			path.Add("/Webs");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/Webs/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/Webs/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 
 				JoinPath(SetServerCaKey("Title"), SetServerCaKey("Url"));
@@ -875,24 +875,24 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListTemplates", rootPath);
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
-			path.m(rootPath.H());
+			path.SetContent(rootPath.ToText());
 
-			path.r("/ListTemplates");
+			path.Add("/ListTemplates");
 
-			SelectPath(path.H());
+			SelectPath(path.ToText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.m(rootPath.H());
-				path.r("/ListTemplates/[");
-				path.X(index + 1);
-				path.r("]");
+				path.SetContent(rootPath.ToText());
+				path.Add("/ListTemplates/[");
+				path.AddInt(index + 1);
+				path.Add("]");
 
-				SelectPath(path.H());
+				SelectPath(path.ToText());
 
 				ReportTemplate(SetServerCaKey("Name"), SetServerCaKey("DisplayName"), SetServerCaKey("Type"), SetServerCaKey("Description"));
 
@@ -917,23 +917,23 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.H());
+			fP("newFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.H());
+			fP("updateFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.H());
+			fP("deleteFields", fieldsXml.ToText());
 
 			SetXmlResponse("listVersion", "");
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
 			AddParameter("UpdateList", "NewFields");
 
@@ -956,21 +956,21 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.H());
+			fP("newFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.H());
+			fP("updateFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.H());
+			fP("deleteFields", fieldsXml.ToText());
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
 			AddParameter("UpdateColumns", "NewFields");
 
@@ -997,21 +997,21 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.H());
+			fP("newFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.H());
+			fP("updateFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.H());
+			fP("deleteFields", fieldsXml.ToText());
 
-			ParseLong(WebsServicePath.H());
+			ParseLong(WebsServicePath.ToText());
 
 			ThrowPendingErrors();
 		}
@@ -1034,23 +1034,23 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.H());
+			fP("newFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.H());
+			fP("updateFields", fieldsXml.ToText());
 
-			fieldsXml.B();
+			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.H());
+			fP("deleteFields", fieldsXml.ToText());
 
 			SetXmlResponse("addToView", addToView ? "true" : "false");
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 
 			ThrowPendingErrors();
 		}
@@ -1067,13 +1067,13 @@ namespace Ixvazo
 
 			SetXmlResponse("listName", listName);
 
-			properties.r("<List ");
-			properties.r(propertyName);
-			properties.r("=\"");
-			properties.rh(propertyValue);
-			properties.r("\" />");
+			properties.Add("<List ");
+			properties.Add(propertyName);
+			properties.Add("=\"");
+			properties.AppendXmlAttributeValue(propertyValue);
+			properties.Add("\" />");
 
-			fP("listProperties", properties.H());
+			fP("listProperties", properties.ToText());
 
 			SetXmlResponse("newFields", "");
 
@@ -1083,12 +1083,12 @@ namespace Ixvazo
 
 			SetXmlResponse("listVersion", "");
 
-			ParseLong(ListsServicePath.H());
+			ParseLong(ListsServicePath.ToText());
 		}
 
 		private void BuildFieldsXml(string method, TextBuffer output)
 		{
-			output.m("<Fields>");
+			output.SetContent("<Fields>");
 
 			for (int index = 0; index < fields.GetCount(); index++)
 			{
@@ -1100,30 +1100,30 @@ namespace Ixvazo
 					{
 						if(CompareIgnoreCase(method, "delete") != 0 || field.GetRetryCount() == 1)
 						{
-							output.r("<Method ID=\"");
-							output.X(index + 1);
-							output.r("\" Cmd=\"");
-							output.r(method);
-							output.r("\">");
+							output.Add("<Method ID=\"");
+							output.AddInt(index + 1);
+							output.Add("\" Cmd=\"");
+							output.Add(method);
+							output.Add("\">");
 
 							if(! field.IsValid())
 							{
-								output.r(field.GetNoteText());
+								output.Add(field.GetNoteText());
 							}
 							else
 							{
-								output.r("<Field ");
-								output.r("Name=\"");
-								output.r(field.GetKeyText());
-								output.r("\" ");
+								output.Add("<Field ");
+								output.Add("Name=\"");
+								output.Add(field.GetKeyText());
+								output.Add("\" ");
 
-								output.r(field.IsAdmin() ? "ReadOnly=\"TRUE\" " : "");
+								output.Add(field.IsAdmin() ? "ReadOnly=\"TRUE\" " : "");
 
 								if(base.GetLength(field.GetSecondValue()) > 0)
 								{
-									output.r("Type=\"");
-									output.r(field.GetSecondValue());
-									output.r("\" ");
+									output.Add("Type=\"");
+									output.Add(field.GetSecondValue());
+									output.Add("\" ");
 
 									if(CompareIgnoreCase(field.GetSecondValue(), "Lookup") == 0)
 									{
@@ -1133,45 +1133,45 @@ namespace Ixvazo
 								}
 								else
 								{
-									output.r("Type=\"Text\" ");
+									output.Add("Type=\"Text\" ");
 								}
 
 								if(field.AllowsOverwrite())
 								{
-									output.r("PrimaryKey=\"TRUE\" ");
+									output.Add("PrimaryKey=\"TRUE\" ");
 								}
 
 								if(base.GetLength(field.GetThirdValue()) > 0)
 								{
-									output.r("DisplayName=\"");
-									output.r(field.GetThirdValue());
-									output.r("\" ");
+									output.Add("DisplayName=\"");
+									output.Add(field.GetThirdValue());
+									output.Add("\" ");
 								}
 
 								if(field.IsFlagged())
 								{
-									output.r("FromBaseType=\"TRUE\" ");
+									output.Add("FromBaseType=\"TRUE\" ");
 								}
 
 								if(field.IsSiteAdmin())
 								{
-									output.r("Hidden=\"TRUE\" ");
+									output.Add("Hidden=\"TRUE\" ");
 								}
 								else
 								{
-									output.r(field.HasExplicitSiteAdmin() ? "Hidden=\"FALSE\" " : "");
+									output.Add(field.HasExplicitSiteAdmin() ? "Hidden=\"FALSE\" " : "");
 								}
 
-								output.r("/>");
+								output.Add("/>");
 							}
 
-							output.r("</Method>");
+							output.Add("</Method>");
 						}
 					}
 				}
 			}
 
-			output.r("</Fields>");
+			output.Add("</Fields>");
 
 		}
 
@@ -1180,36 +1180,36 @@ namespace Ixvazo
 			XmlStreamParser parser = new XmlStreamParser(null,this);
 			TextBuffer path = new TextBuffer();
 
-			path.m("/Field/Customization/ArrayOfProperty");
+			path.SetContent("/Field/Customization/ArrayOfProperty");
 
 			parser.SetBuildDom(true);
 
 			parser.WriteText(field.GetNoteText());
 
-			if ((!parser.HasNode(path.H())) == true)
+			if ((!parser.HasNode(path.ToText())) == true)
 			{
-				result.B();
+				result.ClearContent();
 				return;
 			}
 
-			parser.ExpectXPath(path.H());
+			parser.ExpectXPath(path.ToText());
 
 			int count = parser.GetNodeIndex();
 
-			path.r("/Property");
-			int baseLength = path.N();
+			path.Add("/Property");
+			int baseLength = path.ByteCount();
 
 			int index = 1;
 
 			for (; index < count; index++)
 			{
-				path.rq(baseLength);
-				path.r("[");
-				path.X(index);
-				path.r("]");
-				path.r("/Name");
+				path.Resize(baseLength);
+				path.Add("[");
+				path.AddInt(index);
+				path.Add("]");
+				path.Add("/Name");
 
-				parser.ExpectXPath(path.H());
+				parser.ExpectXPath(path.ToText());
 
 				if (CompareOrdinal(parser.GetContentText(), propertyName) == 0)
 					break;
@@ -1217,15 +1217,15 @@ namespace Ixvazo
 
 			if (index < count)
 			{
-				path.rq(baseLength);
-				path.r("[");
-				path.X(index);
-				path.r("]");
-				path.r("/Value");
+				path.Resize(baseLength);
+				path.Add("[");
+				path.AddInt(index);
+				path.Add("]");
+				path.Add("/Value");
 
-				parser.ExpectXPath(path.H());
+				parser.ExpectXPath(path.ToText());
 
-				result.m(parser.GetContentText());
+				result.SetContent(parser.GetContentText());
 			}
 		}
 
@@ -1286,16 +1286,16 @@ namespace Ixvazo
 			if(property.IsNamed("LibraryName"))
 			{
 				if(property.IsValueless())
-					return libraryName.H();
+					return libraryName.ToText();
 
-				libraryName.m(property.GetRawValue());
+				libraryName.SetContent(property.GetRawValue());
 			}
 			else if(property.IsNamed("RawEntry"))
 			{
 				if(property.IsValueless())
-					return rawEntry.H();
+					return rawEntry.ToText();
 
-				rawEntry.m(property.GetRawValue());
+				rawEntry.SetContent(property.GetRawValue());
 			}
 			else if(property.IsNamed("IncludeHidden"))
 			{
@@ -1342,7 +1342,7 @@ namespace Ixvazo
 
 					FindCustomizationProperty(column, "SspId", value);
 
-					return value.H();
+					return value.ToText();
 				}
 			}
 			else if(property.IsNamed("ListFields.TermSetId"))
@@ -1361,7 +1361,7 @@ namespace Ixvazo
 
 					FindCustomizationProperty(column, "TermSetId", value);
 
-					return value.H();
+					return value.ToText();
 				}
 			}
 			else if(property.IsNamed("ListFields.AnchorId"))
@@ -1378,7 +1378,7 @@ namespace Ixvazo
 
 				FindCustomizationProperty(column, "AnchorId", value);
 
-				return value.H();
+				return value.ToText();
 			}
 			else if(property.IsNamed("ListItemCount"))
 			{
@@ -1665,27 +1665,27 @@ namespace Ixvazo
 		}
 		public string GetId()
 		{
-			return id.H();
+			return id.ToText();
 		}
 		public string GetDisplayName()
 		{
-			return displayName.H();
+			return displayName.ToText();
 		}
 		public string GetFieldType()
 		{
-			return fieldType.H();
+			return fieldType.ToText();
 		}
 		public string GetGroupName()
 		{
-			return groupName.H();
+			return groupName.ToText();
 		}
 		public string GetDescription()
 		{
-			return description.H();
+			return description.ToText();
 		}
 		public string GetDefaultValue()
 		{
-			return defaultValue.H();
+			return defaultValue.ToText();
 		}
 		public int GetPosition()
 		{
@@ -1693,27 +1693,27 @@ namespace Ixvazo
 		}
 		public void SetId(string value)
 		{
-			id.m(value);
+			id.SetContent(value);
 		}
 		public void SetDisplayName(string value)
 		{
-			displayName.m(value);
+			displayName.SetContent(value);
 		}
 		public void SetFieldType(string value)
 		{
-			fieldType.m(value);
+			fieldType.SetContent(value);
 		}
 		public void SetGroupName(string value)
 		{
-			groupName.m(value);
+			groupName.SetContent(value);
 		}
 		public void SetDescription(string value)
 		{
-			description.m(value);
+			description.SetContent(value);
 		}
 		public void SetDefaultValue(string value)
 		{
-			defaultValue.m(value);
+			defaultValue.SetContent(value);
 		}
 		public void SetPosition(int value)
 		{
@@ -1741,27 +1741,27 @@ namespace Ixvazo
 		}
 		public string GetListName()
 		{
-			return listName.H();
+			return listName.ToText();
 		}
 		public string GetListTitle()
 		{
-			return listTitle.H();
+			return listTitle.ToText();
 		}
 		public string GetListDescription()
 		{
-			return listDescription.H();
+			return listDescription.ToText();
 		}
 		public string GetListCreated()
 		{
-			return listCreated.H();
+			return listCreated.ToText();
 		}
 		public string GetListModified()
 		{
-			return listModified.H();
+			return listModified.ToText();
 		}
 		public string GetListViewUrl()
 		{
-			return listViewUrl.H();
+			return listViewUrl.ToText();
 		}
 		public bool IsReadOnly()
 		{
@@ -1773,27 +1773,27 @@ namespace Ixvazo
 		}
 		public void SetListName(string value)
 		{
-			listName.m(value);
+			listName.SetContent(value);
 		}
 		public void SetListTitle(string value)
 		{
-			listTitle.m(value);
+			listTitle.SetContent(value);
 		}
 		public void SetListDescription(string value)
 		{
-			listDescription.m(value);
+			listDescription.SetContent(value);
 		}
 		public void SetListCreated(string value)
 		{
-			listCreated.m(value);
+			listCreated.SetContent(value);
 		}
 		public void SetListModified(string value)
 		{
-			listModified.m(value);
+			listModified.SetContent(value);
 		}
 		public void SetListViewUrl(string value)
 		{
-			listViewUrl.m(value);
+			listViewUrl.SetContent(value);
 		}
 		public void SetReadOnly(bool value)
 		{

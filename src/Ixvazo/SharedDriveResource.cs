@@ -20,7 +20,7 @@ namespace Ixvazo
 		{
 			return id;
 		}
-		internal void V(string value)
+		internal void SetId(string value)
 		{
 			id = value == null ? "" : value;
 		}
@@ -33,7 +33,7 @@ namespace Ixvazo
 		{
 			return name;
 		}
-		internal void m(string value)
+		internal void SetName(string value)
 		{
 			name = value == null ? "" : value;
 		}
@@ -46,7 +46,7 @@ namespace Ixvazo
 		{
 			return createdTime;
 		}
-		internal void N(string value)
+		internal void SetCreatedTime(string value)
 		{
 			createdTime = value == null ? "" : value;
 		}
@@ -59,7 +59,7 @@ namespace Ixvazo
 		{
 			return hidden;
 		}
-		internal void K(bool value)
+		internal void SetHidden(bool value)
 		{
 			hidden = value;
 		}
@@ -72,7 +72,7 @@ namespace Ixvazo
 		{
 			return capabilities;
 		}
-		internal void E(int value)
+		internal void SetCapabilities(int value)
 		{
 			capabilities = value;
 		}
@@ -85,7 +85,7 @@ namespace Ixvazo
 		{
 			return restrictions;
 		}
-		internal void T(int value)
+		internal void SetRestrictions(int value)
 		{
 			restrictions = value;
 		}

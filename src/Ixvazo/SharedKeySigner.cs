@@ -29,20 +29,20 @@ namespace Ixvazo
 		}
 
 		/// <summary>The string signed most recently (LastStringToSign).</summary>
-		public string a()
+		public string GetLastStringToSign()
 		{
 			return lastStringToSign;
 		}
 
 		/// <summary>Sets the storage account name and its base64 access key.</summary>
-		public void H(string accountName, string key)
+		public void SetAccount(string accountName, string key)
 		{
 			account = accountName ?? "";
 			accountKey = key ?? "";
 		}
 
 		/// <summary>Clears the account, key, pending Content-Length and last string to sign.</summary>
-		public void D()
+		public void Reset()
 		{
 			account = "";
 			accountKey = "";
@@ -54,7 +54,7 @@ namespace Ixvazo
 		/// Sets the Content-Length of a body that is not in the request headers (sent from a
 		/// stream or file). It counts for the next signature only.
 		/// </summary>
-		public void D(long length)
+		public void SetContentLength(long length)
 		{
 			contentLength = length;
 		}
@@ -63,16 +63,16 @@ namespace Ixvazo
 		/// Appends the blob name to the URL, escaping each path segment and keeping the '/'
 		/// separators.
 		/// </summary>
-		public static void Y(string blobName, TextBuffer url)
+		public static void AppendBlobPath(string blobName, TextBuffer url)
 		{
 			string[] segments = (blobName ?? "").Split('/');
 			for (int i = 0; i < segments.Length; i++)
 			{
 				if (i > 0)
 				{
-					url.a('/');
+					url.AddChar('/');
 				}
-				url.KI(segments[i]);
+				url.AddUrlEncoded(segments[i]);
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace Ixvazo
 		/// Signs a request with SharedKey: adds the x-ms-date header to the header list and writes
 		/// "SharedKey account:signature" to the output.
 		/// </summary>
-		public void a(string method, string url, ObjectList query, ObjectList headers, TextBuffer authorization)
+		public void SignRequest(string method, string url, ObjectList query, ObjectList headers, TextBuffer authorization)
 		{
 			lock (context ?? this)
 			{
@@ -156,7 +156,7 @@ namespace Ixvazo
 				}
 
 				contentLength = 0;
-				authorization.m("SharedKey " + account + ":" + Sign(text.ToString()));
+				authorization.SetContent("SharedKey " + account + ":" + Sign(text.ToString()));
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace Ixvazo
 		/// (such as "container/blob" or "share/path") from the SAS fields already in the query list. The
 		/// string to sign follows the version in the sv field.
 		/// </summary>
-		public void a(string service, string resource, ObjectList query, TextBuffer signature)
+		public void SignSas(string service, string resource, ObjectList query, TextBuffer signature)
 		{
 			lock (context ?? this)
 			{
@@ -201,7 +201,7 @@ namespace Ixvazo
 					text.Append(FindHeader(query, "rscl")).Append('\n');
 					text.Append(FindHeader(query, "rsct"));
 				}
-				signature.m(Sign(text.ToString()));
+				signature.SetContent(Sign(text.ToString()));
 			}
 		}
 

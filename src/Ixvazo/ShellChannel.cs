@@ -366,7 +366,7 @@ namespace Ixvazo
       endPattern = PlatformInfo.EmptyBytes;
       termType = "vt100";
       triggerText = "";
-      receiveBuffer.H();
+      receiveBuffer.ClearContent();
       base.ResetState();
     }
 
@@ -407,7 +407,7 @@ namespace Ixvazo
       base.SetRunning(false);
 
       // Clears the receiver buffer.
-      GetState().H();
+      GetState().ClearContent();
 
       // Resets the run state.
       State = StateIdle2;
@@ -605,16 +605,16 @@ namespace Ixvazo
           (triggerText != null && triggerText.Length > 0)))
       {
         // Appends to the buffer.
-        receiveBuffer.O(data);
+        receiveBuffer.AddBytes(data);
 
         // Prompts are checked before the end pattern, so output that ends with a prompt is
         // answered and never completes the run at the same time.
-        if (MatchesPrompt(receiveBuffer.r(), promptPattern))
+        if (MatchesPrompt(receiveBuffer.CopyContents(), promptPattern))
         {
           // Answers the prompt.
           base.Send(AppendLineEnding(promptReply));
         }
-        else if (MatchesPrompt(receiveBuffer.r(), this.passwordPattern))
+        else if (MatchesPrompt(receiveBuffer.CopyContents(), this.passwordPattern))
         {
           // Answers the password prompt.
           base.Send(AppendLineEnding(passwordReply));
@@ -623,12 +623,12 @@ namespace Ixvazo
         {
           // The completion flag is set on each chunk and can go back to false when later data no
           // longer matches.
-          base.SetRunning(MatchesPrompt(receiveBuffer.r(), endPattern) || MatchesPattern(receiveBuffer.r(), triggerText));
+          base.SetRunning(MatchesPrompt(receiveBuffer.CopyContents(), endPattern) || MatchesPattern(receiveBuffer.CopyContents(), triggerText));
         }
 
         // The buffer is trimmed with the chunk just received, so later matches look only at the
         // text received after it.
-        receiveBuffer.K(data);
+        receiveBuffer.SetContent(data);
       }
     }
 

@@ -52,7 +52,7 @@ namespace Ixvazo
 
 			this.SetMode( 2 );
 
-			strXPath.m( bstrXPath );
+			strXPath.SetContent( bstrXPath );
 
 			// Just for debug.
 			NotifyInfo( "Starting to append Signature XML element." );
@@ -81,18 +81,18 @@ namespace Ixvazo
 
 			if ( !matched )
 			{
-				if ( strXPath.N() == 0 || strXPath.rr( "/" ) )
+				if ( strXPath.ByteCount() == 0 || strXPath.EqualTo( "/" ) )
 				{
 					if ( aEventFlag == 2 && GetOutputText() == 1 )
 					{
 						matched = true;
 						this.ParseLong( "XPath found, appending signature element." );
 						this.NormalizeSignatureElement();
-						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.H() ) );
+						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.ToText() ) );
 
 
 						// Append signature element, using new xml data header
-						WriteDefault( 0, signatureInfo.signatureXml.H() );
+						WriteDefault( 0, signatureInfo.signatureXml.ToText() );
 					}
 				}
 				else
@@ -102,13 +102,13 @@ namespace Ixvazo
 						matched = true;
 						this.ParseLong( "XPath found, appending signature element." );
 						this.NormalizeSignatureElement();
-						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.H() ) );
+						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.ToText() ) );
 
 
 						// Concate Signature element befor/after adding node.
 						if ( appendPosition == 0 )
 						{
-							WriteDefault( 0, signatureInfo.signatureXml.H() );
+							WriteDefault( 0, signatureInfo.signatureXml.ToText() );
 							base.DispatchDefault( aEventFlag, strXML, strName, strUri, bAttrList );
 							return;
 						}
@@ -117,7 +117,7 @@ namespace Ixvazo
 							if ( appendPosition == 1 )
 							{
 								base.DispatchDefault( aEventFlag, strXML, strName, strUri, bAttrList );
-								WriteDefault( 0, signatureInfo.signatureXml.H() );
+								WriteDefault( 0, signatureInfo.signatureXml.ToText() );
 							}
 							return;
 						}
@@ -142,20 +142,20 @@ namespace Ixvazo
 			pGetParentNameSpaces.CopyPrimaryTo( pParentNameList );
 			if ( pParentNameList.Count() > 0 )
 			{
-				strNamespaceXML.r( "<doc " );
+				strNamespaceXML.Add( "<doc " );
 				for( int i = 0; i < pParentNameList.Count(); i++ )
 				{
 					string strAttrPrefix = pParentNameList.ItemAsText( i );
 					string strAttr = Parse( strAttrPrefix, true );
-					strNamespaceXML.r( this.FormatTwo( "{0}=\"{1}\" ", strAttrPrefix, strAttr ) );
+					strNamespaceXML.Add( this.FormatTwo( "{0}=\"{1}\" ", strAttrPrefix, strAttr ) );
 				}
-				strNamespaceXML.r( ">" );
-				strNamespaceXML.r( signatureInfo.signatureXml.H() );
-				strNamespaceXML.r( "</doc>" );
+				strNamespaceXML.Add( ">" );
+				strNamespaceXML.Add( signatureInfo.signatureXml.ToText() );
+				strNamespaceXML.Add( "</doc>" );
 			}
 			else
 			{
-				strNamespaceXML.r( signatureInfo.signatureXml.H() );
+				strNamespaceXML.Add( signatureInfo.signatureXml.ToText() );
 			}
 
 			// Normalize the Signature element
@@ -169,10 +169,10 @@ namespace Ixvazo
 				documentC14n.SetValidateInput( false );
 			}
 			signatureElementNormalizer.SetContext( documentC14n );
-			signatureElementNormalizer.CalculateSignatureValue( strNamespaceXML.H(), signatureInfo.canonicalizationMethod.H(), digestIdAttr, useExcC14N, signatureInfo.signatureMethod.H(),
+			signatureElementNormalizer.CalculateSignatureValue( strNamespaceXML.ToText(), signatureInfo.canonicalizationMethod.ToText(), digestIdAttr, useExcC14N, signatureInfo.signatureMethod.ToText(),
 			                              retXmlDocument, m_customDomOutputInfo, pNormalizeXML );
 
-			signatureInfo.signatureValue.m( pNormalizeXML.H() );
+			signatureInfo.signatureValue.SetContent( pNormalizeXML.ToText() );
 			signatureInfo.GetSyncLock();
 
 			ProcessWithFlag( 80, 0 );

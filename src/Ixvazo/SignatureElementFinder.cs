@@ -26,7 +26,7 @@ namespace Ixvazo
 			NotifyInfo( "Finding all signature elements." );
 
 			// First initialize the signature list.
-			strSignature.B();
+			strSignature.ClearContent();
 			SigsList.Clear();
 			bIsSignature = false;
 
@@ -72,9 +72,9 @@ namespace Ixvazo
 			{
 
 				bIsSignature = false;
-				strSignature.r( strXML );
-				SigsList.PushString( strSignature.H() );
-				strSignature.B();
+				strSignature.Add( strXML );
+				SigsList.PushString( strSignature.ToText() );
+				strSignature.ClearContent();
 				return;
 			}
 
@@ -82,7 +82,7 @@ namespace Ixvazo
 
 			if ( bIsSignature )
 			{
-				strSignature.r( strXML );
+				strSignature.Add( strXML );
 				return;
 			}
 
@@ -98,10 +98,10 @@ namespace Ixvazo
 
 					this.ParseLong( "Found Signature element, starting to normalize" );
 					BuildAncestorTag( strUri, strAncenstor );
-					strSignature.r( strAncenstor.H() );
+					strSignature.Add( strAncenstor.ToText() );
 					this.ParseLong( "Normalize succeeded." );
 
-					NotifyError( this.FormatOne( "Signature value with ancestor namespace: {0}", strAncenstor.H() ) );
+					NotifyError( this.FormatOne( "Signature value with ancestor namespace: {0}", strAncenstor.ToText() ) );
 
 					return;
 				}
@@ -140,10 +140,10 @@ namespace Ixvazo
 			strTemp = new TextBuffer();
 			for( int j = 0; j < strUriList.Count(); j++ )
 			{
-				strTemp.B();
+				strTemp.ClearContent();
 				if( pGetParentNameSpaces.TryGetSecondary( strUriList.ItemAsText( j ), strTemp ) )
 				{
-					strNamespaceUriList.PushString( strTemp.H() );
+					strNamespaceUriList.PushString( strTemp.ToText() );
 				}
 				else
 				{
@@ -152,10 +152,10 @@ namespace Ixvazo
 			}
 			for( int j = 0; j < strPrefixList.Count(); j++ )
 			{
-				strTemp.B();
+				strTemp.ClearContent();
 				if( pGetParentNameSpaces.TryGetPrimary( strPrefixList.ItemAsText( j ), strTemp ) )
 				{
-					strNamespacePrefixList.PushString( strTemp.H() );
+					strNamespacePrefixList.PushString( strTemp.ToText() );
 				}
 				else
 				{
@@ -164,12 +164,12 @@ namespace Ixvazo
 			}
 
 			// Build string with namespace.
-			strXML.r( "<" );
-			strXML.r( strSigUri );
+			strXML.Add( "<" );
+			strXML.Add( strSigUri );
 			AppendAttributes( strPrefixList, strNamespacePrefixList, strXML );
 			AppendAttributes( strAttrPrefix, strAttributePrefixList, strXML );
 			AppendAttributes( strUriList, strNamespaceUriList, strXML );
-			strXML.r( ">" );
+			strXML.Add( ">" );
 			return;
 		}
 
@@ -183,11 +183,11 @@ namespace Ixvazo
 				if( !XmlCryptoUtilities.CompareOrdinal( bNameList.ItemAsText( i ), "" ) )
 				{
 
-					strOutput.r( " " );
-					strOutput.r( bNameList.ItemAsText( i ) );
-					strOutput.r( "=\"" );
-					strOutput.r( bValueList.ItemAsText( i ) );
-					strOutput.r( "\"" );
+					strOutput.Add( " " );
+					strOutput.Add( bNameList.ItemAsText( i ) );
+					strOutput.Add( "=\"" );
+					strOutput.Add( bValueList.ItemAsText( i ) );
+					strOutput.Add( "\"" );
 				}
 			}
 

@@ -146,7 +146,7 @@ namespace Ixvazo
 		public byte[] GetLeftHash()
 		{
 			EnsureParsed();
-			return leftHash.I();
+			return leftHash.ToByteArray();
 		}
 
 		/// <summary>
@@ -156,12 +156,12 @@ namespace Ixvazo
 		public new int MarkNeedsEncode()
 		{
 			EnsureParsed();
-			return leftHash.N();
+			return leftHash.ByteCount();
 		}
 
 		public void SetLeftHash(byte[] hash, int length)
 		{
-			leftHash.Q(hash, length);
+			leftHash.SetContent(hash, length);
 			base.MarkNeedsEncode();
 		}
 
@@ -172,13 +172,13 @@ namespace Ixvazo
 		public new byte[] IsSubpacket()
 		{
 			EnsureParsed();
-			return signedData1.I();
+			return signedData1.ToByteArray();
 		}
 
 		public int GetSignedData1Length()
 		{
 			EnsureParsed();
-			return signedData1.N();
+			return signedData1.ByteCount();
 		}
 
 		/// <summary>
@@ -187,13 +187,13 @@ namespace Ixvazo
 		public new byte[] IsDirty()
 		{
 			EnsureParsed();
-			return signedData2.I();
+			return signedData2.ToByteArray();
 		}
 
 		public int GetSignedData2Length()
 		{
 			EnsureParsed();
-			return signedData2.N();
+			return signedData2.ByteCount();
 		}
 
 		/// <summary>
@@ -247,14 +247,14 @@ namespace Ixvazo
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeHash(hash, digest);
-			return VerifyHash(publicKey, digest.I(), digest.N());
+			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		public bool VerifyPacket(PublicKeyPacket publicKey, Packet data)
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeSignedDataHash(publicKey, data, digest);
-			return VerifyHash(publicKey, digest.I(), digest.N());
+			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		/// <summary>
@@ -265,7 +265,7 @@ namespace Ixvazo
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeSignedDataHash(signedKey, data, digest);
-			return VerifyHash(publicKey, digest.I(), digest.N());
+			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		public void SignWithHashAlgorithm(SecretKeyPacket secretKey, string passphrase, bool useVersion3, HashAlgorithm hash)
@@ -282,7 +282,7 @@ namespace Ixvazo
 				SetVersion(secretKey.EnsureParsed());
 			}
 			ComputeHash(hash, digest);
-			Sign(secretKey, passphrase, digest.I(), digest.N());
+			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		public void SignPacket(SecretKeyPacket secretKey, string passphrase, Packet data)
@@ -290,7 +290,7 @@ namespace Ixvazo
 			TextBuffer digest = new TextBuffer();
 			SetVersion(secretKey.EnsureParsed());
 			ComputeSignedDataHash(secretKey, data, digest);
-			Sign(secretKey, passphrase, digest.I(), digest.N());
+			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		public void SignSignedData(SecretKeyPacket secretKey, PublicKeyPacket signedKey, string passphrase, Packet data)
@@ -298,7 +298,7 @@ namespace Ixvazo
 			TextBuffer digest = new TextBuffer();
 			SetVersion(secretKey.EnsureParsed());
 			ComputeSignedDataHash(signedKey, data, digest);
-			Sign(secretKey, passphrase, digest.I(), digest.N());
+			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
 		}
 
 		/// <summary>
@@ -310,7 +310,7 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				return issuerKeyId.I();
+				return issuerKeyId.ToByteArray();
 			}
 			RawPacketTag16 issuerSubpacket = (RawPacketTag16)FindSubpacket(16);
 			if (issuerSubpacket != null)
@@ -337,7 +337,7 @@ namespace Ixvazo
 			{
 				issuerSubpacket.SetKeyId(keyId, length);
 			}
-			issuerKeyId.Q(keyId, length);
+			issuerKeyId.SetContent(keyId, length);
 			base.MarkNeedsEncode();
 		}
 
@@ -652,17 +652,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.E(PgpConstants.PreferredSymmetricCiphers, 8);
+				output.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
 				return;
 			}
 			PreferredSymmetricAlgorithmsSubpacket symmetricSubpacket = (PreferredSymmetricAlgorithmsSubpacket)FindSubpacket(11);
 			if (symmetricSubpacket == null)
 			{
-				output.E(PgpConstants.PreferredSymmetricCiphers, 8);
+				output.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
 			}
 			else
 			{
-				output.E(symmetricSubpacket.GetBytes(), symmetricSubpacket.IsSubpacket());
+				output.AddBytes(symmetricSubpacket.GetBytes(), symmetricSubpacket.IsSubpacket());
 			}
 		}
 
@@ -670,17 +670,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.E(PgpConstants.PreferredHashAlgorithms, 7);
+				output.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
 				return;
 			}
 			PreferredHashAlgorithmsSubpacket hashSubpacket = (PreferredHashAlgorithmsSubpacket)FindSubpacket(21);
 			if (hashSubpacket == null)
 			{
-				output.E(PgpConstants.PreferredHashAlgorithms, 7);
+				output.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
 			}
 			else
 			{
-				output.E(hashSubpacket.GetBytes(), hashSubpacket.IsSubpacket());
+				output.AddBytes(hashSubpacket.GetBytes(), hashSubpacket.IsSubpacket());
 			}
 		}
 
@@ -688,17 +688,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.E(PgpConstants.PreferredCompressionAlgorithms, 4);
+				output.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
 				return;
 			}
 			RawPacketTag22 compressionSubpacket = (RawPacketTag22)FindSubpacket(22);
 			if (compressionSubpacket == null)
 			{
-				output.E(PgpConstants.PreferredCompressionAlgorithms, 4);
+				output.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
 			}
 			else
 			{
-				output.E(compressionSubpacket.GetBytes(), compressionSubpacket.IsSubpacket());
+				output.AddBytes(compressionSubpacket.GetBytes(), compressionSubpacket.IsSubpacket());
 			}
 		}
 
@@ -707,10 +707,10 @@ namespace Ixvazo
 			if (value != 3 && value != 4)
 			{
 				TextBuffer message = new TextBuffer();
-				message.m("Do not support version ");
-				message.X(value);
-				message.r("  signature packet");
-				throw new PgpException(108, message.H());
+				message.SetContent("Do not support version ");
+				message.AddInt(value);
+				message.Add("  signature packet");
+				throw new PgpException(108, message.ToText());
 			}
 		}
 
@@ -775,14 +775,14 @@ namespace Ixvazo
 				// middle. For example, 64 bytes become two 32-byte integers.
 				if (algorithm == 17 || algorithm == 19 || algorithm == 22)
 				{
-					int half = signature.N() / 2;
-					signedData1.Q(signature.I(), half);
-					signedData2.Q(signature.re(half), signature.N() - half);
+					int half = signature.ByteCount() / 2;
+					signedData1.SetContent(signature.ToByteArray(), half);
+					signedData2.SetContent(signature.CopyBytesFrom(half), signature.ByteCount() - half);
 				}
 				else
 				{
-					signedData1.Q(signature.I(), signature.N());
-					signedData2.B();
+					signedData1.SetContent(signature.ToByteArray(), signature.ByteCount());
+					signedData2.ClearContent();
 				}
 			}
 			catch (CryptoException2 e)
@@ -793,7 +793,7 @@ namespace Ixvazo
 			// the digest already signed.
 			TextBuffer keyId = new TextBuffer();
 			secretKey.WriteKeyId(keyId);
-			SetIssuerKeyId(keyId.I(), keyId.N());
+			SetIssuerKeyId(keyId.ToByteArray(), keyId.ByteCount());
 		}
 
 		private void ComputeHash(HashAlgorithm hash, TextBuffer digest)
@@ -823,7 +823,7 @@ namespace Ixvazo
 					Packet.WriteOctets(trailer, GetSignatureType(), 1);
 					Packet.WriteTimestamp(trailer, GetCreationTime());
 				}
-				PgpCryptoHelper.HashFinalize(hash, trailer.I(), trailer.N());
+				PgpCryptoHelper.HashFinalize(hash, trailer.ToByteArray(), trailer.ByteCount());
 				PgpCryptoHelper.AppendHashDigest(hash, digest);
 			}
 			catch (CryptoException2 e)
@@ -852,9 +852,9 @@ namespace Ixvazo
 					// 0x99 is followed by a 2-byte length, then the key body.
 					value[0] = 153;
 					PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-					buffer.B();
+					buffer.ClearContent();
 					Packet.WriteOctets(buffer, key.GetBodyLength2(), 2);
-					PgpCryptoHelper.HashUpdateFromStart(hash, buffer.I(), buffer.N());
+					PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
 					PgpCryptoHelper.HashUpdateFromStart(hash, key.GetBody(), key.GetBodyLength2());
 				}
 				// For user IDs (tag 13), version 4 puts 0xB4 and a 4-byte length in front of the
@@ -871,9 +871,9 @@ namespace Ixvazo
 					if (GetVersion() == 4)
 					{
 						PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-						buffer.B();
+						buffer.ClearContent();
 						Packet.WriteOctets(buffer, packet.GetBodyLength(), 4);
-						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.I(), buffer.N());
+						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
 					}
 					PgpCryptoHelper.HashUpdateFromStart(hash, packet.GetBody(), packet.GetBodyLength());
 				}
@@ -892,9 +892,9 @@ namespace Ixvazo
 						value[0] = 153;
 						PublicKeyPacket subkey = (PublicKeyPacket)packet;
 						PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-						buffer.B();
+						buffer.ClearContent();
 						Packet.WriteOctets(buffer, subkey.GetBodyLength2(), 2);
-						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.I(), buffer.N());
+						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
 						PgpCryptoHelper.HashUpdateFromStart(hash, subkey.GetBody(), subkey.GetBodyLength2());
 					}
 				}
@@ -916,16 +916,16 @@ namespace Ixvazo
 					value[1] = byte.MaxValue;
 					PgpCryptoHelper.HashUpdateFromStart(hash, base.GetBody(), GetPosition());
 					PgpCryptoHelper.HashUpdateFromStart(hash, value, 2);
-					buffer.B();
+					buffer.ClearContent();
 					Packet.WriteOctets(buffer, GetPosition(), 4);
 				}
 				else if (GetVersion() == 3)
 				{
-					buffer.B();
+					buffer.ClearContent();
 					Packet.WriteOctets(buffer, GetSignatureType(), 1);
 					Packet.WriteTimestamp(buffer, GetCreationTime());
 				}
-				PgpCryptoHelper.HashFinalize(hash, buffer.I(), buffer.N());
+				PgpCryptoHelper.HashFinalize(hash, buffer.ToByteArray(), buffer.ByteCount());
 				PgpCryptoHelper.AppendHashDigest(hash, digest);
 			}
 			catch (CryptoException2 e)
@@ -970,24 +970,24 @@ namespace Ixvazo
 			if (version == 3)
 			{
 				Packet.WriteTimestamp(output, creationTime);
-				Packet.WriteKeyId(output, issuerKeyId.I(), issuerKeyId.N());
+				Packet.WriteKeyId(output, issuerKeyId.ToByteArray(), issuerKeyId.ByteCount());
 			}
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
 			Packet.WriteOctets(output, hashAlgorithm, 1);
 			if (version == 4)
 			{
 				WriteSubpackets(output, hashedSubpackets);
-				hashedLength = output.N();
+				hashedLength = output.ByteCount();
 				WriteSubpackets(output, unhashedSubpackets);
 			}
-			output.E(leftHash.I(), leftHash.N());
-			if (signedData1.N() > 0)
+			output.AddBytes(leftHash.ToByteArray(), leftHash.ByteCount());
+			if (signedData1.ByteCount() > 0)
 			{
-				Packet.WriteMpi(output, signedData1.I(), signedData1.N());
+				Packet.WriteMpi(output, signedData1.ToByteArray(), signedData1.ByteCount());
 			}
-			if (signedData2.N() > 0)
+			if (signedData2.ByteCount() > 0)
 			{
-				Packet.WriteMpi(output, signedData2.I(), signedData2.N());
+				Packet.WriteMpi(output, signedData2.ToByteArray(), signedData2.ByteCount());
 			}
 		}
 
@@ -1007,7 +1007,7 @@ namespace Ixvazo
 			if (version == 3)
 			{
 				creationTime = ReadTimestamp();
-				issuerKeyId.B();
+				issuerKeyId.ClearContent();
 				ReadKeyId(issuerKeyId);
 			}
 			publicKeyAlgorithm = base.ReadOctets(1);
@@ -1020,14 +1020,14 @@ namespace Ixvazo
 				unhashedSubpackets.Clear();
 				ReadSubpackets(unhashedSubpackets);
 			}
-			leftHash.B();
+			leftHash.ClearContent();
 			CopyOctets(leftHash, 2);
-			signedData1.B();
+			signedData1.ClearContent();
 			if (HasMoreData())
 			{
 				ReadMpi(signedData1);
 			}
-			signedData2.B();
+			signedData2.ClearContent();
 			if (HasMoreData())
 			{
 				ReadMpi(signedData2);
@@ -1100,33 +1100,33 @@ namespace Ixvazo
 				{
 					throw new PgpException(106, PgpCryptoHelper.GetErrorDescription(106));
 				}
-				body.Q(subpacket.GetBody(), subpacket.GetBodyLength());
-				int length = body.N() + 1;
+				body.SetContent(subpacket.GetBody(), subpacket.GetBodyLength());
+				int length = body.ByteCount() + 1;
 				if (length > 8383)
 				{
-					buffer.Z(byte.MaxValue);
+					buffer.AddByte(byte.MaxValue);
 					PgpCryptoHelper.AppendLongBigEndian(buffer, length, 4);
 				}
 				else if (length >= 192)
 				{
 					int offset = length - 192;
-					buffer.Z((byte)((offset >> 8) + 192));
-					buffer.Z((byte)(offset & 0xFF));
+					buffer.AddByte((byte)((offset >> 8) + 192));
+					buffer.AddByte((byte)(offset & 0xFF));
 				}
 				else
 				{
-					buffer.Z((byte)(length & 0xFF));
+					buffer.AddByte((byte)(length & 0xFF));
 				}
 				byte type = (byte)(subpacket.GetTag() & 0xFF);
 				if (subpacket.IsCritical())
 				{
 					type = (byte)(type | 0x80u);
 				}
-				buffer.Z(type);
-				buffer.E(body.I(), body.N());
+				buffer.AddByte(type);
+				buffer.AddBytes(body.ToByteArray(), body.ByteCount());
 			}
-			Packet.WriteOctets(output, buffer.N(), 2);
-			output.E(buffer.I(), buffer.N());
+			Packet.WriteOctets(output, buffer.ByteCount(), 2);
+			output.AddBytes(buffer.ToByteArray(), buffer.ByteCount());
 		}
 
 		private static Packet CreateSubpacket(int tag, bool critical)
@@ -1222,16 +1222,16 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\tVersion: ");
-			textBuffer.X(GetVersion());
-			textBuffer.r("\r\n\tSignature Type: ");
-			textBuffer.X(GetSignatureType());
-			textBuffer.r(", ");
-			textBuffer.r(PgpCryptoHelper.DescribeSignatureType(GetSignatureType()));
-			textBuffer.r("\r\n\tPublic-key Algorithm: ");
-			textBuffer.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetBody()));
-			textBuffer.r("\r\n\tHash Algorithm: ");
-			textBuffer.r(PgpCryptoHelper.GetHashAlgorithmName(IsNeedingDecode()));
+			textBuffer.Add("\r\n\tVersion: ");
+			textBuffer.AddInt(GetVersion());
+			textBuffer.Add("\r\n\tSignature Type: ");
+			textBuffer.AddInt(GetSignatureType());
+			textBuffer.Add(", ");
+			textBuffer.Add(PgpCryptoHelper.DescribeSignatureType(GetSignatureType()));
+			textBuffer.Add("\r\n\tPublic-key Algorithm: ");
+			textBuffer.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetBody()));
+			textBuffer.Add("\r\n\tHash Algorithm: ");
+			textBuffer.Add(PgpCryptoHelper.GetHashAlgorithmName(IsNeedingDecode()));
 			if (GetVersion() == 4)
 			{
 				Packet.WriteNamedList("Hashed Subpacket", ResetBuffer(), textBuffer);
@@ -1239,24 +1239,24 @@ namespace Ixvazo
 			}
 			else if (GetVersion() == 3)
 			{
-				textBuffer.r("\r\n\tCreation Time: ");
+				textBuffer.Add("\r\n\tCreation Time: ");
 				PgpCryptoHelper.AppendFormattedDateTime(GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", textBuffer);
-				textBuffer.r("\r\n\tIssuer KeyId: ");
+				textBuffer.Add("\r\n\tIssuer KeyId: ");
 				PgpCryptoHelper.AppendHexEncoded(GetIssuerKeyId(), 8, textBuffer);
 			}
-			textBuffer.r("\r\n\tLeft 16 bits Hash: ");
+			textBuffer.Add("\r\n\tLeft 16 bits Hash: ");
 			PgpCryptoHelper.AppendHexEncoded(GetLeftHash(), MarkNeedsEncode(), textBuffer);
 			if (GetSignedData1Length() > 0)
 			{
-				textBuffer.r("\r\n\tSigned Data1: ");
+				textBuffer.Add("\r\n\tSigned Data1: ");
 				PgpCryptoHelper.AppendHexEncoded(IsSubpacket(), GetSignedData1Length(), textBuffer);
 			}
 			if (GetSignedData2Length() > 0)
 			{
-				textBuffer.r("\r\n\tSigned Data2: ");
+				textBuffer.Add("\r\n\tSigned Data2: ");
 				PgpCryptoHelper.AppendHexEncoded(IsDirty(), GetSignedData2Length(), textBuffer);
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

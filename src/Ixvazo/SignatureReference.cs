@@ -76,11 +76,11 @@ namespace Ixvazo
 		public SignatureReference( string srUri, string srType, string srDigestAlgo, string srDigestVal, string srTransforms )
 		{
 			ResetDefaults();
-			uri.m( srUri );
-			referenceType.m( srType );
-			digestMethod.m( srDigestAlgo );
-			digestValue.m( srDigestVal );
-			transforms.m( srTransforms );
+			uri.SetContent( srUri );
+			referenceType.SetContent( srType );
+			digestMethod.SetContent( srDigestAlgo );
+			digestValue.SetContent( srDigestVal );
+			transforms.SetContent( srTransforms );
 		}
 
 		public SignatureReference()
@@ -90,12 +90,12 @@ namespace Ixvazo
 
 		public void ResetDefaults()
 		{
-			uri.m( "/" );
-			referenceType.B();
-			digestMethod.m( "SHA1" );
-			digestValue.B();
-			transforms.m( "C14N" );
-			inclusivePrefixes.B();
+			uri.SetContent( "/" );
+			referenceType.ClearContent();
+			digestMethod.SetContent( "SHA1" );
+			digestValue.ClearContent();
+			transforms.SetContent( "C14N" );
+			inclusivePrefixes.ClearContent();
 			digestChecked = false;
 		}
 
@@ -111,34 +111,34 @@ namespace Ixvazo
 
 		public string GetUri()
 		{
-			return ( uri.H() );
+			return ( uri.ToText() );
 		}
 
 		public string GetReferenceType()
 		{
-			return ( referenceType.H() );
+			return ( referenceType.ToText() );
 		}
 
 		public string GetDigestMethod()
 		{
-			return ( digestMethod.H() );
+			return ( digestMethod.ToText() );
 		}
 
 		public string GetDigestValue()
 		{
-			return ( digestValue.H() );
+			return ( digestValue.ToText() );
 		}
 
 		public string GetCanonicalMethod()
 		{
 			// Return all comma split algorithm names
-			return ( transforms.H() );
+			return ( transforms.ToText() );
 		}
 
 		public string GetTransformData()
 		{
 			// Return all comma split inclusive namespace prefixes
-			return ( inclusivePrefixes.H() );
+			return ( inclusivePrefixes.ToText() );
 		}
 
 		public bool IsDigestChecked()
@@ -149,32 +149,32 @@ namespace Ixvazo
 
 		public void SetUri( string s )
 		{
-			uri.m( s );
+			uri.SetContent( s );
 		}
 
 		public void SetReferenceType( string s )
 		{
-			referenceType.m( s );
+			referenceType.SetContent( s );
 		}
 
 		public void SetDigestMethod( string s )
 		{
-			digestMethod.m( s );
+			digestMethod.SetContent( s );
 		}
 
 		public void SetDigestValue( string s )
 		{
-			digestValue.m( s );
+			digestValue.SetContent( s );
 		}
 
 		public void SetCanonicalMethod( string s )
 		{
-			transforms.m( s );
+			transforms.SetContent( s );
 		}
 
 		public void SetTransformData( string s )
 		{
-			inclusivePrefixes.m( s );
+			inclusivePrefixes.SetContent( s );
 		}
 
 		public void SetDigestChecked( bool b )
@@ -184,7 +184,7 @@ namespace Ixvazo
 
 		public object Clone()
 		{
-			SignatureReference s = new SignatureReference( uri.H(), referenceType.H(), digestMethod.H(), digestValue.H(), transforms.H() );
+			SignatureReference s = new SignatureReference( uri.ToText(), referenceType.ToText(), digestMethod.ToText(), digestValue.ToText(), transforms.ToText() );
 			s.SetTransformData( this.GetTransformData() );
 			return s;
 		}

@@ -61,7 +61,7 @@ namespace Ixvazo
 		public new byte[] IsNewFormat()
 		{
 			EnsureParsed();
-			return hash.I();
+			return hash.ToByteArray();
 		}
 
 		/// <summary>
@@ -70,12 +70,12 @@ namespace Ixvazo
 		public new int GetTag()
 		{
 			EnsureParsed();
-			return hash.N();
+			return hash.ByteCount();
 		}
 
 		public void SetHash(byte[] value, int length)
 		{
-			hash.Q(value, length);
+			hash.SetContent(value, length);
 			MarkNeedsEncode();
 		}
 
@@ -83,27 +83,27 @@ namespace Ixvazo
 		{
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
 			Packet.WriteOctets(output, hashAlgorithm, 1);
-			output.E(hash.I(), hash.N());
+			output.AddBytes(hash.ToByteArray(), hash.ByteCount());
 		}
 
 		protected internal override void ReadBody()
 		{
 			publicKeyAlgorithm = ReadOctets(1);
 			hashAlgorithm = ReadOctets(1);
-			hash.B();
+			hash.ClearContent();
 			CopyOctets(hash, -1);
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			base.textBuffer.r("\r\n\t\t\tPublic-key Algorithm: ");
-			base.textBuffer.r(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetBody()));
-			base.textBuffer.r("\r\n\t\t\tHash Algorithm: ");
-			base.textBuffer.r(PgpCryptoHelper.GetHashAlgorithmName(GetBodyLength()));
-			base.textBuffer.r("\r\n\t\t\tHash: ");
+			base.textBuffer.Add("\r\n\t\t\tPublic-key Algorithm: ");
+			base.textBuffer.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetBody()));
+			base.textBuffer.Add("\r\n\t\t\tHash Algorithm: ");
+			base.textBuffer.Add(PgpCryptoHelper.GetHashAlgorithmName(GetBodyLength()));
+			base.textBuffer.Add("\r\n\t\t\tHash: ");
 			PgpCryptoHelper.AppendHexEncoded(IsNewFormat(), GetTag(), base.textBuffer);
-			return base.textBuffer.H();
+			return base.textBuffer.ToText();
 		}
 	}
 }

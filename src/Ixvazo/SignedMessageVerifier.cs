@@ -233,34 +233,34 @@ namespace Ixvazo
 
 					if (state == StateBoundary)
 					{
-						mimeBuffer.I(data, offset, end);
+						mimeBuffer.AppendBetween(data, offset, end);
 						offset = end;
-						position = mimeBuffer.bN(boundary);
+						position = mimeBuffer.IndexOfBytes(boundary);
 						if (position < 0)
 						{
 							return 0;
 						}
-						mimeBuffer.F(0, position + boundary.Length + 2);
+						mimeBuffer.RemoveBetween(0, position + boundary.Length + 2);
 						state = StateHeaders;
 					}
 					if (state == StateHeaders)
 					{
-						mimeBuffer.I(data, offset, end);
+						mimeBuffer.AppendBetween(data, offset, end);
 						offset = end;
-						position = mimeBuffer.bN(SecurityProvider.DoubleCrLfBytes);
+						position = mimeBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
 						if (position < 0)
 						{
-							if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.r(), false))
+							if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.CopyContents(), false))
 							{
 								return 0;
 							}
 							state = StateContent;
 							return 0;
 						}
-						if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.r(), true) && ByteBuffer2.C(mimeBuffer.r(), boundary) >= position)
+						if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.CopyContents(), true) && ByteBuffer2.IndexOf(mimeBuffer.CopyContents(), boundary) >= position)
 						{
-							block = mimeBuffer.V(0, position + SecurityProvider.DoubleCrLfBytes.Length);
-							mimeBuffer.F(0, position + SecurityProvider.DoubleCrLfBytes.Length);
+							block = mimeBuffer.CopyRange(0, position + SecurityProvider.DoubleCrLfBytes.Length);
+							mimeBuffer.RemoveBetween(0, position + SecurityProvider.DoubleCrLfBytes.Length);
 							UpdateDigests(block);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
 						}
@@ -268,59 +268,59 @@ namespace Ixvazo
 					}
 					if (state == StateContent)
 					{
-						mimeBuffer.I(data, offset, end);
+						mimeBuffer.AppendBetween(data, offset, end);
 						offset = end;
-						position = mimeBuffer.bN(boundary);
+						position = mimeBuffer.IndexOfBytes(boundary);
 						if (position < 0)
 						{
-							if (mimeBuffer.a() <= boundary.Length + 2)
+							if (mimeBuffer.GetLength() <= boundary.Length + 2)
 							{
 								return 0;
 							}
-							block = mimeBuffer.V(0, mimeBuffer.a() - (boundary.Length + 2));
+							block = mimeBuffer.CopyRange(0, mimeBuffer.GetLength() - (boundary.Length + 2));
 							int taken = block.Length;
 							if (normalizeLineEndings)
 							{
 								block = CanonicalizeLineEndings(block);
 							}
 							UpdateDigests(block);
-							mimeBuffer.F(0, taken);
+							mimeBuffer.RemoveBetween(0, taken);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
 							return 0;
 						}
 						if (position > 1)
 						{
-							block = mimeBuffer.V(0, position - 2);
+							block = mimeBuffer.CopyRange(0, position - 2);
 							if (normalizeLineEndings)
 							{
 								block = CanonicalizeLineEndings(block);
 							}
 							UpdateDigests(block);
-							mimeBuffer.F(0, position + boundary.Length + 2);
+							mimeBuffer.RemoveBetween(0, position + boundary.Length + 2);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, true);
 						}
 						state = StateSignatureHeaders;
 					}
 					if (state == StateSignatureHeaders)
 					{
-						mimeBuffer.I(data, offset, end);
+						mimeBuffer.AppendBetween(data, offset, end);
 						offset = end;
-						position = mimeBuffer.bN(SecurityProvider.DoubleCrLfBytes);
+						position = mimeBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
 						if (position < 0)
 						{
 							return 0;
 						}
-						mimeBuffer.F(0, position + 4);
+						mimeBuffer.RemoveBetween(0, position + 4);
 						state = StateSignature;
 					}
 					if (state == StateSignature)
 					{
-						mimeBuffer.I(data, offset, end);
+						mimeBuffer.AppendBetween(data, offset, end);
 						offset = end;
-						position = mimeBuffer.bN(boundary);
+						position = mimeBuffer.IndexOfBytes(boundary);
 						if (position >= 0)
 						{
-							detachedSignature = mimeBuffer.V(0, position);
+							detachedSignature = mimeBuffer.CopyRange(0, position);
 							state = StateDone;
 						}
 					}
@@ -1132,9 +1132,9 @@ namespace Ixvazo
 				if (log != null && log.GetStatus() >= 2 && log.GetEnabled())
 				{
 					TextBuffer text = new TextBuffer();
-					text.C("SignerCert issuer: %s, serialNumber: %s\r\n", new object[] {CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()), candidate.GetSerialNumber()});
-					text.P("SignerInfo issuer: %s, serialNumber: %s", new object[] {CertificateEncoding.NormalizeDistinguishedName(issuer), serial});
-					Log(log, 2, "VERIFY", text.H());
+					text.SetFormatted("SignerCert issuer: %s, serialNumber: %s\r\n", new object[] {CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()), candidate.GetSerialNumber()});
+					text.AddFormatted("SignerInfo issuer: %s, serialNumber: %s", new object[] {CertificateEncoding.NormalizeDistinguishedName(issuer), serial});
+					Log(log, 2, "VERIFY", text.ToText());
 				}
 
 				string candidateSerial = candidate.GetSerialNumber();
@@ -1447,14 +1447,14 @@ namespace Ixvazo
 
 			ByteBuffer2 buffer = new ByteBuffer2();
 
-			buffer.K(data);
-			buffer.N(SecurityProvider.LineFeedBytes, SecurityProvider.CrLfBytes); // Convert LF to CRLF
+			buffer.SetContent(data);
+			buffer.ReplaceAll(SecurityProvider.LineFeedBytes, SecurityProvider.CrLfBytes); // Convert LF to CRLF
 			byte[] doubled = new byte[3];
 			doubled[0] = 13;
 			doubled[1] = 13;
 			doubled[2] = 10;
-			buffer.N(doubled, SecurityProvider.CrLfBytes); // Collapse CR CR LF into CRLF
-			return buffer.r();
+			buffer.ReplaceAll(doubled, SecurityProvider.CrLfBytes); // Collapse CR CR LF into CRLF
+			return buffer.CopyContents();
 		}
 
 		private static void Log(IStreamBuffer log, int level, string tag, string message)

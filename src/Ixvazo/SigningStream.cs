@@ -147,20 +147,20 @@ namespace Ixvazo
                     ByteBuffer2 sb = new ByteBuffer2();
 
 
-                    sb.O(SecurityProvider.CrLfBytes);
-                    sb.j(this.boundary);
+                    sb.AddBytes(SecurityProvider.CrLfBytes);
+                    sb.Add(this.boundary);
 
-                    sb.O(SecurityProvider.CrLfBytes);
+                    sb.AddBytes(SecurityProvider.CrLfBytes);
 
-                    sb.j("Content-Type: application/pkcs7-signature;  \tname=\"smime.p7s\"\r\n");
-                    sb.j("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
+                    sb.Add("Content-Type: application/pkcs7-signature;  \tname=\"smime.p7s\"\r\n");
+                    sb.Add("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
                     if (this.binary)
                     {
-                        sb.j("Content-Transfer-Encoding: binary\r\n\r\n");
+                        sb.Add("Content-Transfer-Encoding: binary\r\n\r\n");
                     }
                     else
                     {
-                        sb.j("Content-Transfer-Encoding: base64\r\n\r\n");
+                        sb.Add("Content-Transfer-Encoding: base64\r\n\r\n");
                     }
                     byte[] digest = null;
                     if (this.hashAlgorithm != 0)
@@ -169,11 +169,11 @@ namespace Ixvazo
                     }
 
                     byte[] signature = this.Sign(digest);
-                    sb.O(this.binary ? signature : StringHelper.w(signature, 0, signature.Length, true));
-                    sb.O(SecurityProvider.DoubleCrLfBytes);
-                    sb.j(this.boundary + "--");
-                    sb.O(SecurityProvider.CrLfBytes);
-                    this.buffer = sb.r();
+                    sb.AddBytes(this.binary ? signature : StringHelper.w(signature, 0, signature.Length, true));
+                    sb.AddBytes(SecurityProvider.DoubleCrLfBytes);
+                    sb.Add(this.boundary + "--");
+                    sb.AddBytes(SecurityProvider.CrLfBytes);
+                    this.buffer = sb.CopyContents();
                     this.length = this.buffer.Length;
                     this.state = StateDone;
                     Log(this.logger, 1, "Signing complete", "INFO");

@@ -114,7 +114,7 @@ namespace Ixvazo
             this.AddValue(value);
             if (attribute != null && attribute.Length > 0)
             {
-                DictionaryHelper.H(this.attributes, value, attribute);
+                DictionaryHelper.SetValue(this.attributes, value, attribute);
             }
         }
 
@@ -123,9 +123,9 @@ namespace Ixvazo
         /// </summary>
         public string GetAttribute(string value)
         {
-            if (this.attributes == null || DictionaryHelper.E(this.attributes) <= 0)
+            if (this.attributes == null || DictionaryHelper.ElementCount(this.attributes) <= 0)
                 return "";
-            return (string)DictionaryHelper.r(this.attributes, value);
+            return (string)DictionaryHelper.GetValue(this.attributes, value);
         }
 
         public string GetMinOccurs()

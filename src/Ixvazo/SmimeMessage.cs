@@ -124,16 +124,16 @@ namespace Ixvazo {
 			}
 			CryptoSession = new MimeDocument(null, context);
 			ResetDefaults();
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"1.2.840.113549.1.9.1", (object)"E");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.3", (object)"CN");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.6", (object)"C");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.7", (object)"L");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.8", (object)"S");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.9", (object)"STREET");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.10", (object)"O");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.11", (object)"OU");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.12", (object)"T");
-			DictionaryHelper.H((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.17", (object)"PostalCode");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"1.2.840.113549.1.9.1", (object)"E");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.3", (object)"CN");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.6", (object)"C");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.7", (object)"L");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.8", (object)"S");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.9", (object)"STREET");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.10", (object)"O");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.11", (object)"OU");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.12", (object)"T");
+			DictionaryHelper.SetValue((System.Collections.IDictionary)OidNameMap, (object)"2.5.4.17", (object)"PostalCode");
 		}
 
 		public string ReadSetting(ConfigProperty property) {
@@ -1299,11 +1299,11 @@ namespace Ixvazo {
 				int count = reader.Read(buffer);
 				if (count > 0) {
 					ByteBuffer2 data = new ByteBuffer2(buffer, 0, count);
-					int headerEnd = data.bN(SecurityProvider.DoubleCrLfBytes);
-					if (headerEnd >= 0 && SmimeMessageFilter.IsValidHeaderBlock(data.V(0, headerEnd), true)) {
+					int headerEnd = data.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+					if (headerEnd >= 0 && SmimeMessageFilter.IsValidHeaderBlock(data.CopyRange(0, headerEnd), true)) {
 						found = true;
 					}
-					reader.Unread(data.r());
+					reader.Unread(data.CopyContents());
 				}
 				this.inputStream = reader;
 				return found;
@@ -1317,13 +1317,13 @@ namespace Ixvazo {
 				ByteBuffer2 buffer = new ByteBuffer2();
 				int value = 0;
 				while ((value = this.inputStream.os()) > -1) {
-					buffer.E((byte)value);
+					buffer.AppendByte((byte)value);
 					if (value == 10) {
 						value = this.inputStream.os();
-						buffer.E((byte)value);
+						buffer.AppendByte((byte)value);
 						if (value == 13) {
 							value = this.inputStream.os();
-							buffer.E((byte)value);
+							buffer.AppendByte((byte)value);
 							if (value != 10) {
 								continue;
 							}
@@ -1334,7 +1334,7 @@ namespace Ixvazo {
 						}
 					}
 				}
-				this.SetInputHeaderText(buffer.U());
+				this.SetInputHeaderText(buffer.GetText());
 			}
 			catch (System.IO.IOException ex) {
 				throw new PgpException(0, "Error reading data:" + PgpException.w((System.Exception)ex));

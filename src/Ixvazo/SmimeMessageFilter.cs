@@ -866,33 +866,33 @@ namespace Ixvazo
             {
                 headerBuffer = new ByteBuffer2();
             }
-            headerBuffer.I(data, offset, count);
+            headerBuffer.AppendBetween(data, offset, count);
 
-            int headerEnd = headerBuffer.bN(SecurityProvider.DoubleCrLfBytes);
+            int headerEnd = headerBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
             byte[] remainder = new byte[0];
             if (headerEnd > 0)
             {
-                if (IsValidHeaderBlock(headerBuffer.V(0, headerEnd), true))
+                if (IsValidHeaderBlock(headerBuffer.CopyRange(0, headerEnd), true))
                 {
-                    currentHeaders = DecodeHeaderText(headerBuffer.V(0, headerEnd));
+                    currentHeaders = DecodeHeaderText(headerBuffer.CopyRange(0, headerEnd));
 
                     // headerEnd points at the start of CRLFCRLF, so the four separator bytes are
                     // skipped.
-                    remainder = headerBuffer.bO(((headerEnd + 4)));
+                    remainder = headerBuffer.SliceFrom(((headerEnd + 4)));
                 }
                 else
                 {
                     //We found a \r\n\r\n in the data but it did not appear to be headers.
                     //We'll assume there were no headers and give up looking for them.
-                    remainder = headerBuffer.r();
+                    remainder = headerBuffer.CopyContents();
                 }
                 headerBuffer = null;
                 MarkHeadersFound();
             }
-            else if (last || (headerBuffer.a() > 4096 && !IsValidHeaderBlock(headerBuffer.r(), false)))
+            else if (last || (headerBuffer.GetLength() > 4096 && !IsValidHeaderBlock(headerBuffer.CopyContents(), false)))
             {
                 //We've waited long enough and not found headers, so there must be none.
-                remainder = headerBuffer.r();
+                remainder = headerBuffer.CopyContents();
                 headerBuffer = null;
                 MarkHeadersFound();
             }

@@ -823,16 +823,16 @@ namespace Ixvazo
 			string envUri = GetSoapNamespace();
 
 			ByteBuffer2 s = new ByteBuffer2();
-			s.X("UTF-8");
+			s.SetCharset("UTF-8");
 
 			// Build the SOAP packet
-			s.j("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			s.j("<" + envPrfx + ":Envelope xmlns:" + envPrfx + "=\"" + envUri + "\"");
+			s.Add("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			s.Add("<" + envPrfx + ":Envelope xmlns:" + envPrfx + "=\"" + envUri + "\"");
 
 			// Add encoding style if there is one
 			if (encodingStyle.Length > 0)
 			{
-				s.j(" " + envPrfx + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
+				s.Add(" " + envPrfx + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
 			}
 			// Add other namespaces
 			for (int i = 0; i < parser.GetNamespaceCount(); i++)
@@ -840,40 +840,40 @@ namespace Ixvazo
 				XmlNamespace at = parser.GetNamespaceAt(i);
 				if (!at.MatchesValue(envUri))
 				{
-					s.j(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
+					s.Add(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
 				}
 			}
-			s.j(">");
+			s.Add(">");
 			// Any header items?
 			if (headerXml.Length > 0)
 			{
-				s.j("<" + envPrfx + ":Header>" + headerXml + "</" + envPrfx + ":Header>");
+				s.Add("<" + envPrfx + ":Header>" + headerXml + "</" + envPrfx + ":Header>");
 			}
-			s.j("<" + envPrfx + ":Body><");
+			s.Add("<" + envPrfx + ":Body><");
 			// Method namespace gets prefix maybe
 			if (methodNamespacePrefix.Length > 0)
 			{
-				s.j(methodNamespacePrefix + ":");
+				s.Add(methodNamespacePrefix + ":");
 			}
-			s.j(methodName);
+			s.Add(methodName);
 			if (methodUri.Length > 0)
 			{
-				s.j(" xmlns");
+				s.Add(" xmlns");
 				if (methodNamespacePrefix.Length > 0)
 				{
-					s.j(":" + methodNamespacePrefix);
+					s.Add(":" + methodNamespacePrefix);
 				}
-				s.j("=\"" + methodUri + "\"");
+				s.Add("=\"" + methodUri + "\"");
 			}
 			if (methodAttributes != null && methodAttributes.Length > 0)
 			{
 				if (!methodAttributes.StartsWith(" ", StringComparison.Ordinal))
 				{
-					s.j(" ");
+					s.Add(" ");
 				}
-				s.j(methodAttributes);
+				s.Add(methodAttributes);
 			}
-			s.j(">");
+			s.Add(">");
 			for (int i = 0; i < parameters.GetCount(); i++)
 			{
 				SoapParameter mp = (SoapParameter)parameters.Get(i);
@@ -897,17 +897,17 @@ namespace Ixvazo
 						}
 						mpTy = " " + mpTy;
 					}
-					s.j("<" + mpNm + mpTy + ">");
+					s.Add("<" + mpNm + mpTy + ">");
 					int byteLen = mp.GetLength();
 					if (byteLen == 0)
 					{
-						s.j("");
+						s.Add("");
 					}
 					else if (encodingMode == ParameterEscaped)
 					{
 						string dataValue = mp.GetValue();
 						dataValue = EscapeXml(dataValue, false);
-						s.j(dataValue);
+						s.Add(dataValue);
 					}
 					else
 					{
@@ -916,26 +916,26 @@ namespace Ixvazo
 						while (byteLeft > 0)
 						{
 							int xferLen = (byteLeft > SecurityProvider.FlagWide) ? SecurityProvider.FlagWide : byteLeft;
-							s.O(mp.GetChunk(offset, xferLen));
+							s.AddBytes(mp.GetChunk(offset, xferLen));
 							byteLeft -= xferLen;
 							offset += xferLen;
 						}
 					}
-					s.j("</" + mpNm + ">");
+					s.Add("</" + mpNm + ">");
 				}
 			}
 			// Finish the packet
 			if (methodNamespacePrefix.Length > 0)
 			{
-				s.j("</" + methodNamespacePrefix + ":");
+				s.Add("</" + methodNamespacePrefix + ":");
 			}
 			else
 			{
-				s.j("</");
+				s.Add("</");
 			}
-			s.j(methodName + "></" + envPrfx + ":Body>");
-			s.j("</" + envPrfx + ":Envelope>");
-			SetPostData(s.r());
+			s.Add(methodName + "></" + envPrfx + ":Body>");
+			s.Add("</" + envPrfx + ":Envelope>");
+			SetPostData(s.CopyContents());
 		}
 
 		/// <summary>Loads the response text into the parser.</summary>

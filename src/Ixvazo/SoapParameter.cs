@@ -25,8 +25,8 @@ namespace Ixvazo
 		public SoapParameter(string paramName, string paramValue, string paramAttributes)
 		{
 			name = paramName;
-			valueBuffer.X("UTF-8");
-			valueBuffer.N(paramValue);
+			valueBuffer.SetCharset("UTF-8");
+			valueBuffer.SetContent(paramValue);
 			attributes = paramAttributes;
 		}
 
@@ -34,8 +34,8 @@ namespace Ixvazo
 		public SoapParameter(string paramName, byte[] paramValue, int byteLen)
 		{
 			name = paramName;
-			valueBuffer.X("UTF-8");
-			valueBuffer.H(paramValue, 0, byteLen);
+			valueBuffer.SetCharset("UTF-8");
+			valueBuffer.AppendRange(paramValue, 0, byteLen);
 		}
 
 		/// <summary>Gets the name of the method parameter.</summary>
@@ -48,19 +48,19 @@ namespace Ixvazo
 		/// <returns>Method-parameter value.</returns>
 		public string GetValue()
 		{
-			return valueBuffer.U();
+			return valueBuffer.GetText();
 		}
 
 		/// <summary>Gets a range of the data for the method parameter.</summary>
 		public byte[] GetChunk(int offStart, int byteLen)
 		{
-			return valueBuffer.V(offStart, offStart + byteLen);
+			return valueBuffer.CopyRange(offStart, offStart + byteLen);
 		}
 
 		/// <summary>Gets the length of the method parameter.</summary>
 		public int GetLength()
 		{
-			return valueBuffer.a();
+			return valueBuffer.GetLength();
 		}
 
 		/// <summary>Gets the attributes of the method parameter.</summary>
@@ -78,14 +78,14 @@ namespace Ixvazo
 		/// <summary>Sets the text of the method parameter to the specified value.</summary>
 		public void SetValue(string paramValue)
 		{
-			valueBuffer.N(paramValue);
+			valueBuffer.SetContent(paramValue);
 		}
 
 		/// <summary>Sets the text of the method parameter to the specified value as
 		/// an array of bytes.</summary>
 		public void SetBytes(byte[] value)
 		{
-			valueBuffer.K(value);
+			valueBuffer.SetContent(value);
 		}
 
 		/// <summary>Sets the attributes of the method parameter to the specified value.</summary>

@@ -409,7 +409,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetMessageHeaders()
   {
-    if (this.messageHeaders.N() == 0)
+    if (this.messageHeaders.ByteCount() == 0)
     {
       this.WriteContentType(this.messageHeaders);
     }
@@ -417,7 +417,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void SetMessageHeaders(string value)
   {
-    this.messageHeaders.m(value);
+    this.messageHeaders.SetContent(value);
   }
   public bool GetUseSignerCert()
   {
@@ -773,7 +773,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetBoundaryText()
   {
-    return this.boundary.H();
+    return this.boundary.ToText();
   }
   public string lZ()
   {
@@ -797,22 +797,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.rootPart = null;
     }
     this.leadingBytes = SecurityProvider.EmptyBytes;
-    this.rootSoap.H();
+    this.rootSoap.ClearContent();
     this.encoding = DefaultEncoding;
     this.inputStream = null;
     this.partReader = null;
     this.outputStream = null;
-    this.contentType.B();
-    this.startId.B();
-    this.boundary.B();
-    this.headerPayload.H();
-    this.headerPayloadId.B();
+    this.contentType.ClearContent();
+    this.startId.ClearContent();
+    this.boundary.ClearContent();
+    this.headerPayload.ClearContent();
+    this.headerPayloadId.ClearContent();
     this.encryptHeaderPayload = false;
     this.signHeaderPayload = true;
-    this.bodyPayload.H();
+    this.bodyPayload.ClearContent();
     this.encryptBodyPayload = true;
-    this.securityPath.B();
-    this.usernameTokenPath.B();
+    this.securityPath.ClearContent();
+    this.usernameTokenPath.ClearContent();
     this.encryptedKeyIds.Clear();
     this.encryptedKeyPaths.Clear();
     this.decryptedKeys.Clear();
@@ -831,7 +831,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.usePasswordNonce = true;
     this.wssePrefix = "wsse";
     this.wsuPrefix = "wsu";
-    this.messageHeaders.B();
+    this.messageHeaders.ClearContent();
     this.signingTokenFormat = 0;
     this.encryptionTokenFormat = 0;
     SetSoapPrefix(SoapSecurityMessage.DefaultSoapPrefix);
@@ -846,7 +846,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetRootSoapContent()
   {
-    return this.rootSoap.U();
+    return this.rootSoap.GetText();
   }
   public ObjectList GetMimePartsAlias()
   {
@@ -862,15 +862,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void LoadRawContent(string value)
   {
-    this.contentType.m(value);
-    this.leadingBytes = this.contentType.I();
+    this.contentType.SetContent(value);
+    this.leadingBytes = this.contentType.ToByteArray();
     MimePart headerPart = null;
     try
     {
       try
       {
         headerPart = new MimePart();
-        headerPart.SetSource(this.partOptions.H());
+        headerPart.SetSource(this.partOptions.ToText());
       }
       catch (System.IO.IOException ex)
       {
@@ -879,22 +879,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       ReadPartHeaders(headerPart);
       TextBuffer headers = new TextBuffer();
       headerPart.CopyTransferEncodingTo(headers);
-      ObjectList parameters = MimeParameter.ParseParameters(headers.H());
+      ObjectList parameters = MimeParameter.ParseParameters(headers.ToText());
       for (int index = 0; index < parameters.GetCount(); index++)
       {
         MimeParameter parameter = (MimeParameter) parameters.Get(index);
         if (parameter.MatchesName("start"))
         {
-          this.startId.m(HeaderBlock.Unfold(parameter.GetValue()));
-          if (this.startId.rX("<") && this.startId.rI(">"))
+          this.startId.SetContent(HeaderBlock.Unfold(parameter.GetValue()));
+          if (this.startId.HasPrefix("<") && this.startId.HasSuffix(">"))
           {
-            this.startId.rl(1);
-            this.startId.rq(this.startId.N() - 1);
+            this.startId.RemoveFirst(1);
+            this.startId.Resize(this.startId.ByteCount() - 1);
           }
         }
         else if (parameter.MatchesName("boundary"))
         {
-          this.boundary.m(parameter.GetValue());
+          this.boundary.SetContent(parameter.GetValue());
         }
       }
     }
@@ -911,30 +911,30 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ByteStream2 input = this.inputStream;
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncoming))
     {
-      input = new TapStream(input, this.logSink, ".in", this.contentType.H());
+      input = new TapStream(input, this.logSink, ".in", this.contentType.ToText());
     }
     this.partReader = new BoundaryReader(input, SecurityProvider.DoubleCrLfBytes);
     BoundaryReader reader = this.partReader;
     if (this.leadingBytes.Length == 0)
     {
       ByteBuffer2 firstLine = new ByteBuffer2();
-      firstLine.K(reader.ReadAllBytes());
+      firstLine.SetContent(reader.ReadAllBytes());
       if (this.skipHeadingEmptyLines)
       {
-        while (firstLine.bK(SecurityProvider.CrLfBytes))
+        while (firstLine.HasPrefix(SecurityProvider.CrLfBytes))
         {
-          firstLine.F(0, 2);
+          firstLine.RemoveBetween(0, 2);
         }
       }
-      firstLine.O(SecurityProvider.CrLfBytes);
-      this.leadingBytes = firstLine.r();
+      firstLine.AddBytes(SecurityProvider.CrLfBytes);
+      this.leadingBytes = firstLine.CopyContents();
     }
-    this.rootSoap.X(this.encoding);
+    this.rootSoap.SetCharset(this.encoding);
     if (this.leadingBytes[0] == 60)
     {
-      this.rootSoap.K(this.leadingBytes);
+      this.rootSoap.SetContent(this.leadingBytes);
     }
-    else if (this.boundary.N() == 0)
+    else if (this.boundary.ByteCount() == 0)
     {
       reader.SetInlineBoundary(false);
       reader.SetBoundary(SecurityProvider.EmptyBytes);
@@ -948,7 +948,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             break;
           }
-          this.rootSoap.I(buffer, 0, read);
+          this.rootSoap.AppendBetween(buffer, 0, read);
         }
         catch (System.IO.IOException ex)
         {
@@ -956,14 +956,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
       }
       this.LogInfo("Read Only one part:");
-      this.LogInfo(this.rootSoap.U());
+      this.LogInfo(this.rootSoap.GetText());
     }
     else
     {
       reader.SetInlineBoundary(true);
-      reader.SetBoundary(StringHelper.wR("--" + this.boundary.H()));
+      reader.SetBoundary(StringHelper.wR("--" + this.boundary.ToText()));
       reader.ReadAllText(base.Configuration);
-      this.rootPart = FindOrLoadPart(this.startId.H());
+      this.rootPart = FindOrLoadPart(this.startId.ToText());
       if (this.rootPart == null)
       {
         Fail(ErrorPartNotFound, "Cannot find body part.");
@@ -991,7 +991,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ParseRootSoap();
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncomingMessage))
     {
-      this.logSink.WriteBytes(".ieb", this.rootSoap.r());
+      this.logSink.WriteBytes(".ieb", this.rootSoap.CopyContents());
     }
   }
   private void ParseRootSoap()
@@ -1002,9 +1002,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (this.logLevel >= LogLevelDebug)
       {
-        LogDebug("Loading root soap:" + this.rootSoap.U());
+        LogDebug("Loading root soap:" + this.rootSoap.GetText());
       }
-      this.xmlParser.WriteText(this.rootSoap.U());
+      this.xmlParser.WriteText(this.rootSoap.GetText());
     }
     catch (Exception ex)
     {
@@ -1035,32 +1035,32 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlParser.ExpectXPath("/Envelope/Header");
       string roleAttribute = this.soapVersion == SoapSecurityMessage.SoapVersion11 ? "actor" : "role";
-      this.securityPath.B();
-      this.usernameTokenPath.B();
+      this.securityPath.ClearContent();
+      this.usernameTokenPath.ClearContent();
       bool foundSecurity;
       if (this.securityRole.Length > 0)
       {
         string rolePath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.securityRole + "\"]";
         if (this.xmlParser.HasNode(rolePath + "/UsernameToken"))
         {
-          this.usernameTokenPath.m(rolePath);
+          this.usernameTokenPath.SetContent(rolePath);
         }
       }
-      if (this.usernameTokenPath.N() <= 0)
+      if (this.usernameTokenPath.ByteCount() <= 0)
       {
         string tokenPath = "/Envelope/Header/Security/UsernameToken";
         if (this.xmlParser.HasNode(tokenPath))
         {
-          this.usernameTokenPath.m(this.xmlParser.ResolvePath(tokenPath).GetParent().GetFullPath());
+          this.usernameTokenPath.SetContent(this.xmlParser.ResolvePath(tokenPath).GetParent().GetFullPath());
         }
       }
       foundSecurity = false;
-      if (this.actor.N() > 0)
+      if (this.actor.ByteCount() > 0)
       {
-        string actorPath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.H() + "\"]";
+        string actorPath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.ToText() + "\"]";
         if (this.xmlParser.HasNode(actorPath))
         {
-          this.securityPath.m(actorPath);
+          this.securityPath.SetContent(actorPath);
         }
       }
       else
@@ -1086,7 +1086,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 if (attribute.g(roleAttribute))
                 {
                   role = attribute.D();
-                  this.actor.m(role);
+                  this.actor.SetContent(role);
                   break;
                 }
               }
@@ -1094,14 +1094,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
               {
                 found = true;
                 path = path + "/Security[" + securityCount.ToString() + "]";
-                this.securityPath.m(path);
+                this.securityPath.SetContent(path);
               }
-              else if (this.usernameTokenPath.N() <= 0)
+              else if (this.usernameTokenPath.ByteCount() <= 0)
               {
-                path = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.H() + "\"]";
+                path = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.ToText() + "\"]";
                 if (this.xmlParser.HasNode(path))
                 {
-                  this.securityPath.m(path);
+                  this.securityPath.SetContent(path);
                 }
               }
             }
@@ -1110,7 +1110,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             if (this.transformHeaderPayload)
             {
-              string canonical = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.U(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+              string canonical = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.GetText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
               XmlStreamParser headerParser = new XmlStreamParser(null, new object());
               headerParser.SetBuildDom(true);
               headerParser.WriteText(canonical);
@@ -1121,15 +1121,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             {
               SetSignedInfo(this.xmlParser.GetTextRange(child.line, child.column));
             }
-            this.headerPayloadId.m(WsSecurityUtil.GetNamespacedAttribute(child, "Id", WsuNamespace));
+            this.headerPayloadId.SetContent(WsSecurityUtil.GetNamespacedAttribute(child, "Id", WsuNamespace));
           }
-          if (found && this.headerPayload.a() > 0)
+          if (found && this.headerPayload.GetLength() > 0)
           {
             break;
           }
         }
       }
-      if (foundSecurity && this.usernameTokenPath.N() <= 0 && this.securityPath.N() <= 0)
+      if (foundSecurity && this.usernameTokenPath.ByteCount() <= 0 && this.securityPath.ByteCount() <= 0)
       {
         Fail(ErrorInvalidParameter, "Cannot find valid Securty node or UsernameToken.");
       }
@@ -1139,7 +1139,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.xmlParser.ExpectXPath("/Envelope/Body");
       if (this.transformBodyPayload)
       {
-        string canonicalBody = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.U(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+        string canonicalBody = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.GetText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
         XmlStreamParser bodyParser = new XmlStreamParser(null, new object());
         bodyParser.SetBuildDom(true);
         bodyParser.WriteText(canonicalBody);
@@ -1157,7 +1157,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     reader.SetInlineBoundary(false);
     reader.SetBoundary(SecurityProvider.DoubleCrLfBytes);
     reader.SetInlineBoundary(true);
-    reader.SetBoundary(StringHelper.wR("--" + partBoundary.H()));
+    reader.SetBoundary(StringHelper.wR("--" + partBoundary.ToText()));
     byte[] buffer = new byte[4096];
     byte[] pendingLineEnd = null;
     while (true)
@@ -1225,8 +1225,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.wR("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
       {
         ByteBuffer2 prefixed = new ByteBuffer2(SecurityProvider.CrLfBytes);
-        prefixed.O(line);
-        line = prefixed.r();
+        prefixed.AddBytes(line);
+        line = prefixed.CopyContents();
       }
     }
     if (ByteBuffer2.StartsWith(line, StringHelper.wR("--")))
@@ -1237,8 +1237,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       ByteBuffer2 header = new ByteBuffer2();
       header.AppendRange(line, 2, line.Length - 2);
-      header.O(SecurityProvider.CrLfBytes);
-      this.leadingBytes = header.r();
+      header.AddBytes(SecurityProvider.CrLfBytes);
+      this.leadingBytes = header.CopyContents();
     }
     else
     {
@@ -1286,7 +1286,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (uri.StartsWith("#", System.StringComparison.Ordinal))
       {
         string referenceId = StringHelper.DO(uri, 1);
-        actualDigest = ComputeReferenceDigest(this.rootSoap.U(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
+        actualDigest = ComputeReferenceDigest(this.rootSoap.GetText(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
       }
       else if (uri.StartsWith("cid:", System.StringComparison.Ordinal))
       {
@@ -1310,7 +1310,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             FailWith(ErrorIo, ex);
           }
-          actualDigest = StringHelper.Z(partDigest.I());
+          actualDigest = StringHelper.Z(partDigest.ToByteArray());
         }
       }
       else
@@ -1320,10 +1320,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       LogDebug("Verify ref DigestValue=" + expectedDigest);
       LogDebug("Verify ref ActualDigest=" + actualDigest);
       bool matches = expectedDigest.Equals(actualDigest);
-      if (!matches && rawDigest.N() > 0)
+      if (!matches && rawDigest.ByteCount() > 0)
       {
         LogError("ExcC14n digest match failed. Checking digest with no canonicalization.");
-        matches = expectedDigest.Equals(StringHelper.Z(rawDigest.I()));
+        matches = expectedDigest.Equals(StringHelper.Z(rawDigest.ToByteArray()));
       }
       if (!matches)
       {
@@ -1333,7 +1333,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           LogError("Attachment transform:" + part.GetSignatureTransform());
           TextBuffer headers = new TextBuffer();
           part.WriteHeaders(headers);
-          LogError("Attachment transformed headers:" + headers.H());
+          LogError("Attachment transformed headers:" + headers.ToText());
           LogError("Attachment transformed content:");
           try
           {
@@ -1417,7 +1417,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           if (!StringHelper.Ht(oaepText))
           {
             LogDebug("OAEPparaams: " + oaepText);
-            oaepParameters.m(StringHelper.wy(StringHelper.E(oaepText)));
+            oaepParameters.SetContent(StringHelper.wy(StringHelper.E(oaepText)));
           }
           string mgf = WsSecurityUtil.FindNodeAttributeValue(encryptionMethod, "MGF", "http://www.w3.org/2009/xmlenc11#", "Algorithm");
           if (keyAlgorithm.Equals("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") || keyAlgorithm.Equals("http://www.w3.org/2009/xmlenc11#rsa-oaep"))
@@ -1477,7 +1477,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             }
             if (key.ByteCount() == 0)
             {
-              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.H(), key);
+              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.ToText(), key);
             }
             if (this.logLevel >= LogLevelDebug)
             {
@@ -1575,16 +1575,16 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void VerifyUsernameToken()
   {
-    if (this.usernameTokenPath.N() <= 0)
+    if (this.usernameTokenPath.ByteCount() <= 0)
     {
       return;
     }
     string wsseNamespace = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
-    XmlNode token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.H()), "UsernameToken", wsseNamespace);
+    XmlNode token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.ToText()), "UsernameToken", wsseNamespace);
     if (token == null)
     {
       wsseNamespace = "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd";
-      token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.H()), "UsernameToken", wsseNamespace);
+      token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.ToText()), "UsernameToken", wsseNamespace);
     }
     if (token == null)
     {
@@ -1632,7 +1632,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorDigest, "Cannot calculate password digest.");
       }
-      accepted[0] = digest.rr(receivedPassword);
+      accepted[0] = digest.EqualTo(receivedPassword);
       failureMessage = "Password digest does not match, probably the password is incorrect.";
     }
     if (!accepted[0])
@@ -1672,9 +1672,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             LogDebug("After decrypt:" + child.GetFullPath() + ":" + decrypted);
           }
-          string soap = this.rootSoap.U();
+          string soap = this.rootSoap.GetText();
           soap = soap.Replace(this.xmlParser.GetTextRange(start, end), decrypted);
-          this.rootSoap.N(soap);
+          this.rootSoap.SetContent(soap);
           this.wasDecrypted = true;
           ParseRootSoap();
           decryptedThisPass = true;
@@ -1706,26 +1706,26 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       XmlNode encryptedNode = this.xmlParser.ResolvePath(path);
       LogDebug("Decrypt " + encryptedNode.GetFullPath());
       string decrypted = DecryptData(encryptedNode);
-      string soap = this.rootSoap.U().Replace(this.xmlParser.GetTextRange(encryptedNode.line, encryptedNode.column), decrypted);
-      this.rootSoap.N(soap);
+      string soap = this.rootSoap.GetText().Replace(this.xmlParser.GetTextRange(encryptedNode.line, encryptedNode.column), decrypted);
+      this.rootSoap.SetContent(soap);
       this.wasDecrypted = true;
       ParseRootSoap();
     }
   }
   public void ProcessSecurityHeader()
   {
-    if (this.usernameTokenPath.N() > 0)
+    if (this.usernameTokenPath.ByteCount() > 0)
     {
       VerifyUsernameToken();
     }
-    if (this.securityPath.N() <= 0)
+    if (this.securityPath.ByteCount() <= 0)
     {
       return;
     }
     this.tokenIds.Clear();
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
-    ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+    ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.ToText()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
     for (int tokenIndex = 0; tokenIndex < binaryTokens.GetCount(); tokenIndex++)
     {
       XmlNode tokenNode = (XmlNode) binaryTokens.Get(tokenIndex);
@@ -1736,11 +1736,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.encryptedKeyIds.Clear();
     this.decryptedKeys.Clear();
     this.encryptedKeyPaths.Clear();
-    ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.H()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
+    ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.ToText()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
     for (int keyIndex = 0; keyIndex < encryptedKeyNodes.GetCount(); keyIndex++)
     {
       XmlNode keyNode = (XmlNode) encryptedKeyNodes.Get(keyIndex);
-      string keyPath = this.securityPath.H() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
+      string keyPath = this.securityPath.ToText() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
       this.encryptedKeyPaths.Add((object) keyPath);
       this.encryptedKeyIds.Add((object) WsSecurityUtil.GetAttributeValue(keyNode, "Id"));
       this.decryptedKeys.Add((object) null);
@@ -1780,12 +1780,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     DecryptAll("/Envelope/EncryptedData");
     DecryptAll("/Envelope/Body/EncryptedData");
-    DecryptAll(this.securityPath.H() + "/EncryptedData");
+    DecryptAll(this.securityPath.ToText() + "/EncryptedData");
     if (this.logLevel >= LogLevelDebug)
     {
-      this.logSink.WriteBytes(".decrypted", this.rootSoap.r());
+      this.logSink.WriteBytes(".decrypted", this.rootSoap.CopyContents());
     }
-    this.xmlParser.ExpectXPath(this.securityPath.H());
+    this.xmlParser.ExpectXPath(this.securityPath.ToText());
     this.extraSecurityElements.Clear();
     int signatureCount = 0;
     for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
@@ -1794,7 +1794,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (child.MatchesName("Signature"))
       {
         signatureCount++;
-        string signaturePath = this.securityPath.H() + "/Signature[" + signatureCount.ToString() + "]";
+        string signaturePath = this.securityPath.ToText() + "/Signature[" + signatureCount.ToString() + "]";
         VerifySignature(child, signaturePath);
         this.wasVerified = true;
       }
@@ -1836,7 +1836,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       try
       {
         part = new MimePart();
-        part.SetSource(this.partOptions.H());
+        part.SetSource(this.partOptions.ToText());
       }
       catch (System.IO.IOException ex)
       {
@@ -1854,7 +1854,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorIo, ex);
       }
-      if (this.rootPart != null || !part.IsMimeTypeMatch(this.startId.H()))
+      if (this.rootPart != null || !part.IsMimeTypeMatch(this.startId.ToText()))
       {
         this.attachments.Add((object) part);
       }
@@ -1867,12 +1867,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetSignedInfoText()
   {
-    return this.headerPayload.U();
+    return this.headerPayload.GetText();
   }
   public void SetSignedInfo(string value)
   {
-    this.headerPayload.X(this.encoding);
-    this.headerPayload.N(value);
+    this.headerPayload.SetCharset(this.encoding);
+    this.headerPayload.SetContent(value);
     if (!StringHelper.Ht(value))
     {
       XmlStreamParser parser = new XmlStreamParser(null, new object());
@@ -1892,49 +1892,49 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetBodyText()
   {
-    return this.bodyPayload.U();
+    return this.bodyPayload.GetText();
   }
   public byte[] GetBodyBytes()
   {
-    return this.bodyPayload.r();
+    return this.bodyPayload.CopyContents();
   }
   public void SetBodyText(string value)
   {
-    this.bodyPayload.X(this.encoding);
-    this.bodyPayload.N(value);
+    this.bodyPayload.SetCharset(this.encoding);
+    this.bodyPayload.SetContent(value);
   }
   public void SetBodyBytes(byte[] value)
   {
-    this.bodyPayload.X(this.encoding);
-    this.bodyPayload.K(value);
+    this.bodyPayload.SetCharset(this.encoding);
+    this.bodyPayload.SetContent(value);
   }
   public void te(TextBuffer result)
   {
-    if (this.securityPath.N() > 0)
+    if (this.securityPath.ByteCount() > 0)
     {
-      this.xmlParser.ExpectXPath(this.securityPath.H());
-      result.m(this.xmlParser.GetPrefixText());
+      this.xmlParser.ExpectXPath(this.securityPath.ToText());
+      result.SetContent(this.xmlParser.GetPrefixText());
     }
   }
   public void CopySecurityPaths(TextBuffer result)
   {
-    result.rY(this.securityPath);
+    result.SetContent(this.securityPath);
   }
   public string Ka()
   {
-    return this.partOptions.H();
+    return this.partOptions.ToText();
   }
   public void SetBoundaryId(string value)
   {
-    this.partOptions.m(value);
+    this.partOptions.SetContent(value);
   }
   public void tR(TextBuffer result)
   {
-    result.rY(this.actor);
+    result.SetContent(this.actor);
   }
   public void tn(string value)
   {
-    this.actor.m(value);
+    this.actor.SetContent(value);
   }
   public ByteStream2 Kp()
   {
@@ -1942,11 +1942,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetSignedHeaderId()
   {
-    return this.headerPayloadId.H();
+    return this.headerPayloadId.ToText();
   }
   public void AddSignedHeaderId(string value)
   {
-    this.headerPayloadId.m(value);
+    this.headerPayloadId.SetContent(value);
   }
   public string GetSoapPrefix()
   {
@@ -1976,7 +1976,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     result = new TextBuffer();
     mapper = new XmlCryptoUtilities((object) null, new object());
     mapper.MapDigestNameToUri(value.ToUpper(System.Globalization.CultureInfo.InvariantCulture), result);
-    this.digestAlgorithm = result.H();
+    this.digestAlgorithm = result.ToText();
   }
   public string GetDigestAlgorithm()
   {
@@ -2031,7 +2031,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     result = new TextBuffer();
     mapper = new XmlCryptoUtilities((object) null, new object());
     mapper.MapDigestNameToUriCompat(value, result);
-    this.signatureAlgorithm = result.H();
+    this.signatureAlgorithm = result.ToText();
   }
   public CertificateManager2 GetRecipientCert()
   {
@@ -2079,7 +2079,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string transformed = null;
     LogDebug("TransformSignature, path2Signature=" + signaturePath);
     LogDebug("TransformSignature, signMethod=" + signatureMethod);
-    transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.U(), signaturePath + "/SignedInfo", transform, prefixes);
+    transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.GetText(), signaturePath + "/SignedInfo", transform, prefixes);
     LogDebug("TransformSignature, tranformedSig=" + transformed);
     if (StringHelper.Ht(signatureMethod))
     {
@@ -2098,17 +2098,17 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   private static void ComputePasswordDigest(byte[] nonce, string created, string secret, TextBuffer result)
   {
     TextBuffer input = new TextBuffer();
-    input.K(nonce);
-    input.K(StringHelper.Hv(created));
-    input.K(StringHelper.Hv(secret));
-    result.m(WsSecurityUtil.ComputeDigest(input.I(), "SHA1"));
+    input.AddBytes(nonce);
+    input.AddBytes(StringHelper.Hv(created));
+    input.AddBytes(StringHelper.Hv(secret));
+    result.SetContent(WsSecurityUtil.ComputeDigest(input.ToByteArray(), "SHA1"));
   }
   private void WriteUsernameToken(TextBuffer output)
   {
-    output.r(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
+    output.Add(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
     if (!StringHelper.Ht(GetUsername()))
     {
-      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, GetUsername()));
+      output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, GetUsername()));
     }
     string passwordValue = GetPassword();
     string type = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText";
@@ -2122,27 +2122,27 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         nonce = CryptoUtilities.GenerateRandomBytes(16);
         string encodedNonce = StringHelper.Z(nonce);
         string encodingType = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
-        output.r(WsSecurityUtil.ReplaceTokens("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", this.wssePrefix, encodingType, encodedNonce));
+        output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", this.wssePrefix, encodingType, encodedNonce));
       }
       created = WsSecurityUtil.CurrentTimestamp();
-      output.r(WsSecurityUtil.ReplaceTokens("<{0}:Created>{1}</{0}:Created>", this.wsuPrefix, created));
+      output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Created>{1}</{0}:Created>", this.wsuPrefix, created));
       try
       {
         TextBuffer digest = new TextBuffer();
         ComputePasswordDigest(nonce, created, passwordValue, digest);
-        passwordValue = digest.H();
+        passwordValue = digest.ToText();
       }
       catch (CryptoException2 ex)
       {
         FailWith(ErrorDigest, ex);
       }
     }
-    output.r(WsSecurityUtil.ReplaceTokens("<{0}:Password Type=\"{1}\">{2}</{0}:Password>", this.wssePrefix, type, passwordValue));
-    output.r(WsSecurityUtil.ReplaceTokens("</{0}:UsernameToken>", this.wssePrefix));
+    output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Password Type=\"{1}\">{2}</{0}:Password>", this.wssePrefix, type, passwordValue));
+    output.Add(WsSecurityUtil.ReplaceTokens("</{0}:UsernameToken>", this.wssePrefix));
   }
   private void BuildEnvelope(string securityHeader, string headerContent, string bodyContent, string headerId, string bodyId)
   {
-    ChannelStreams writerTarget = new ChannelStreams(this.partOptions.H(), "");
+    ChannelStreams writerTarget = new ChannelStreams(this.partOptions.ToText(), "");
     this.xmlWriter.SetBaseStream(writerTarget.CreateWriteStream());
     this.xmlWriter.WriteStartDocument("1.0", true, false);
     if (StringHelper.Ht(this.soapPrefix))
@@ -2179,9 +2179,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlWriter.ParseIntLenient(headerContent);
     }
-    else if (this.headerPayload.a() > 0)
+    else if (this.headerPayload.GetLength() > 0)
     {
-      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.U(), "/", true));
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true));
     }
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Body", envelopeNamespace);
@@ -2209,22 +2209,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlWriter.ParseIntLenient(bodyContent);
     }
-    else if (this.bodyPayload.a() > 0)
+    else if (this.bodyPayload.GetLength() > 0)
     {
-      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true));
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true));
     }
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.IsReady();
-    this.rootSoap.H();
-    this.rootSoap.X(this.encoding);
+    this.rootSoap.ClearContent();
+    this.rootSoap.SetCharset(this.encoding);
     writerTarget.CopyTo(this.rootSoap);
     writerTarget.DiscardBuffer();
     if (!firstPass)
     {
       this.xmlParser.CloseOpenElement();
       this.xmlParser.SetBuildDom(true);
-      this.xmlParser.WriteRaw(this.rootSoap.U());
+      this.xmlParser.WriteRaw(this.rootSoap.GetText());
       LogDebug("WSSE Header:");
       LogDebug(securityHeader);
       string signaturePath = "/Envelope/Header/Security/Signature";
@@ -2238,25 +2238,25 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         string transformedSignature = TransformSignature("http://www.w3.org/2001/10/xml-exc-c14n#", signedInfoPrefixes, signaturePath, this.signatureAlgorithm, signingCertificate);
         XmlNode signatureValueNode = this.xmlParser.ResolvePath(signaturePath + "/SignatureValue");
         ByteBuffer2 signedSoap = new ByteBuffer2();
-        signedSoap.X(this.encoding);
-        signedSoap.N(this.xmlParser.GetTextRange(0, signatureValueNode.depth));
-        signedSoap.j(transformedSignature);
-        signedSoap.j(this.xmlParser.GetTextRange(signatureValueNode.offset, this.rootSoap.U().Length));
+        signedSoap.SetCharset(this.encoding);
+        signedSoap.SetContent(this.xmlParser.GetTextRange(0, signatureValueNode.depth));
+        signedSoap.Add(transformedSignature);
+        signedSoap.Add(this.xmlParser.GetTextRange(signatureValueNode.offset, this.rootSoap.GetText().Length));
         this.rootSoap = signedSoap;
         this.xmlParser.CloseOpenElement();
         this.xmlParser.SetBuildDom(true);
-        this.xmlParser.WriteRaw(this.rootSoap.U());
+        this.xmlParser.WriteRaw(this.rootSoap.GetText());
       }
       this.LogInfo("Root Soap:");
-      this.LogInfo(this.rootSoap.U());
+      this.LogInfo(this.rootSoap.GetText());
       if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoingMessage))
       {
-        this.logSink.WriteBytes(".oeb", this.rootSoap.r());
+        this.logSink.WriteBytes(".oeb", this.rootSoap.CopyContents());
       }
       return;
     }
     LogDebug("Raw soap content:");
-    LogDebug(this.rootSoap.U());
+    LogDebug(this.rootSoap.GetText());
     this.tokenIds.Clear();
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
@@ -2281,12 +2281,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           timestampPrefixes = "";
         }
         string securityWithTimestamp = signedSecurityOpen + timestamp + securityClose;
-        string soapWithTimestamp = WsSecurityUtil.ReplaceNodeContent(this.rootSoap.w(), "/Envelope/Header", securityWithTimestamp);
+        string soapWithTimestamp = WsSecurityUtil.ReplaceNodeContent(this.rootSoap.ToText(), "/Envelope/Header", securityWithTimestamp);
         string timestampDigest = ComputeReferenceDigest(soapWithTimestamp, timestampId, c14n, timestampPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
         string timestampReference = WsSecurityUtil.BuildReferenceElement("#" + timestampId, c14n, timestampPrefixes, this.digestAlgorithm, timestampDigest);
         references.Add((object) timestampReference);
       }
-      if (this.signHeaderPayload && this.headerPayload.a() > 0)
+      if (this.signHeaderPayload && this.headerPayload.GetLength() > 0)
       {
         string headerPrefixes = "xsd xsi";
         if (!this.buildInclusiveNamespaces)
@@ -2294,7 +2294,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           headerPrefixes = "";
         }
         string headerReferenceId = GetSignedHeaderId();
-        string headerDigest = ComputeReferenceDigest(this.rootSoap.U(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+        string headerDigest = ComputeReferenceDigest(this.rootSoap.GetText(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
         string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
         references.Add((object) headerReference);
       }
@@ -2308,7 +2308,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         bodyReferenceId = bodyId;
       }
-      string bodyDigest = ComputeReferenceDigest(this.rootSoap.U(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+      string bodyDigest = ComputeReferenceDigest(this.rootSoap.GetText(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
       string bodyReference = WsSecurityUtil.BuildReferenceElement("#" + bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, bodyDigest);
       references.Add((object) bodyReference);
       for (int partIndex = 0; partIndex < this.attachments.GetCount(); partIndex++)
@@ -2322,14 +2322,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           TextBuffer partDigest = new TextBuffer();
           try
           {
-            part.SetSource(this.partOptions.H());
+            part.SetSource(this.partOptions.ToText());
             part.TryComputeHash(partDigest, true, (TextBuffer) null);
           }
           catch (System.IO.IOException ex)
           {
             FailWith(ErrorIo, ex);
           }
-          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.H(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.Z(partDigest.I()));
+          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.ToText(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.Z(partDigest.ToByteArray()));
           references.Add((object) partReference);
           part.SetEncrypted(true);
         }
@@ -2414,14 +2414,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorEncrypt, ex);
       }
-      if (this.GetEncryptHeaderPayload() && this.headerPayload.a() > 0)
+      if (this.GetEncryptHeaderPayload() && this.headerPayload.GetLength() > 0)
       {
-        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
-      if (this.GetEncryptBodyPayload() && this.bodyPayload.a() > 0)
+      if (this.GetEncryptBodyPayload() && this.bodyPayload.GetLength() > 0)
       {
-        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.U(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
       for (int cryptIndex = 0; cryptIndex < this.attachments.GetCount(); cryptIndex++)
@@ -2466,7 +2466,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             string partDataId = WsSecurityUtil.CreateUniqueId();
             TextBuffer cipherPart = new TextBuffer();
             part.CopyContentTypeTo(cipherPart);
-            string partData = WsSecurityUtil.BuildEncryptedDataAttachment(partDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, cipherPart.H(), "cid:" + partId.H(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", this.wssePrefix);
+            string partData = WsSecurityUtil.BuildEncryptedDataAttachment(partDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, cipherPart.ToText(), "cid:" + partId.ToText(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", this.wssePrefix);
             part.SetContentType("application/octet-stream");
             encryptedParts.Add((object) partData);
             dataReferences.Add((object) ("#" + partDataId));
@@ -2475,11 +2475,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         CertificateManager2 recipient = (CertificateManager2) this.recipientCerts.Get(0);
         TextBuffer keyDigest = new TextBuffer();
         new DataEncryptor().MapDigestNameToUri(this.keyDigestAlgorithm, keyDigest);
-        if (keyDigest.N() == 0)
+        if (keyDigest.ByteCount() == 0)
         {
-          keyDigest.m("");
+          keyDigest.SetContent("");
         }
-        string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, recipient, this.oaepParams);
+        string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.ToText(), this.mgfAlgorithm, recipient, this.oaepParams);
         string recipientReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
         string recipientTokenId = "";
         if (GetEncryptionFormat() == TokenFormatX509)
@@ -2496,7 +2496,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
         string recipientKeyInfoId = WsSecurityUtil.CreateUniqueId();
         string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(GetEncryptionFormat(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
-        string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.H(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
+        string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.ToText(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
         encryptedKeys.Add((object) encryptedKey);
       }
     }
@@ -2509,26 +2509,26 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       TextBuffer token = new TextBuffer();
       WriteUsernameToken(token);
-      if (token.N() > 0)
+      if (token.ByteCount() > 0)
       {
-        usernameSecurity.r(securityOpen);
-        usernameSecurity.r(token.H());
-        usernameSecurity.r(securityClose);
+        usernameSecurity.Add(securityOpen);
+        usernameSecurity.Add(token.ToText());
+        usernameSecurity.Add(securityClose);
       }
     }
     TextBuffer security = new TextBuffer();
     bool hasSecurityContent = false;
-    security.r(signedSecurityOpen);
+    security.Add(signedSecurityOpen);
     if (!StringHelper.Ht(timestamp))
     {
-      security.r(timestamp);
+      security.Add(timestamp);
     }
     for (int extraIndex = 0; extraIndex < this.extraSecurityElements.GetCount(); extraIndex++)
     {
       string extra = (string) this.extraSecurityElements.Get(extraIndex);
       if (!StringHelper.Ht(extra))
       {
-        security.r(extra);
+        security.Add(extra);
       }
     }
     if (encryptedKeys.GetCount() > 0)
@@ -2544,10 +2544,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           }
           if (tokenIndex >= 0 && tokenIndex < this.tokenIds.GetCount())
           {
-            security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(tokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(tokenIndex), (string) this.tokenValues.Get(tokenIndex)));
+            security.Add(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(tokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(tokenIndex), (string) this.tokenValues.Get(tokenIndex)));
           }
         }
-        security.r(encryptedKeys.Get(keyIndex).ToString());
+        security.Add(encryptedKeys.Get(keyIndex).ToString());
         hasSecurityContent = true;
       }
     }
@@ -2555,7 +2555,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       for (int encryptedPartIndex = 0; encryptedPartIndex < encryptedParts.GetCount(); encryptedPartIndex++)
       {
-        security.r(encryptedParts.Get(encryptedPartIndex).ToString());
+        security.Add(encryptedParts.Get(encryptedPartIndex).ToString());
         hasSecurityContent = true;
       }
     }
@@ -2563,17 +2563,17 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.GetCount())
       {
-        security.r(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(signingTokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(signingTokenIndex), (string) this.tokenValues.Get(signingTokenIndex)));
+        security.Add(WsSecurityUtil.BuildBinarySecurityToken((string) this.tokenIds.Get(signingTokenIndex), this.wssePrefix, this.wsuPrefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary", (string) this.tokenValueTypes.Get(signingTokenIndex), (string) this.tokenValues.Get(signingTokenIndex)));
       }
-      security.r(signature);
+      security.Add(signature);
       hasSecurityContent = true;
     }
-    security.r(securityClose);
+    security.Add(securityClose);
     if (!hasSecurityContent)
     {
-      security.B();
+      security.ClearContent();
     }
-    security.r(usernameSecurity.H());
+    security.Add(usernameSecurity.ToText());
     BuildEnvelope(security.ToString(), encryptedHeader, encryptedBody, headerId, bodyId);
   }
   private void AddBinaryToken(string tokenId, string valueType, CertificateManager2 cert)
@@ -2591,21 +2591,21 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     if (IsMultipart())
     {
-      this.startId.m(WsSecurityUtil.CreateUniqueId());
-      if (this.boundary.N() == 0)
+      this.startId.SetContent(WsSecurityUtil.CreateUniqueId());
+      if (this.boundary.ByteCount() == 0)
       {
-        this.boundary.m("NSMIMEBoundary_" + WsSecurityUtil.CreateUniqueId());
+        this.boundary.SetContent("NSMIMEBoundary_" + WsSecurityUtil.CreateUniqueId());
       }
-      headers.r("Content-Type: multipart/related; boundary=\"");
-      headers.r(this.boundary.H());
-      headers.r("\"; type=\"application/soap+xml\"; start=\"<");
-      headers.r(this.startId.H());
-      headers.r(">\"");
-      this.contentType.rY(headers);
+      headers.Add("Content-Type: multipart/related; boundary=\"");
+      headers.Add(this.boundary.ToText());
+      headers.Add("\"; type=\"application/soap+xml\"; start=\"<");
+      headers.Add(this.startId.ToText());
+      headers.Add(">\"");
+      this.contentType.SetContent(headers);
     }
     else
     {
-      headers.m("Content-Type: application/soap+xml; charset=UTF-8");
+      headers.SetContent("Content-Type: application/soap+xml; charset=UTF-8");
     }
   }
   private bool IsMultipart()
@@ -2615,27 +2615,27 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void WriteMultipartBody()
   {
     this.rootPart = new MimePart();
-    this.rootPart.SetSource(this.partOptions.H());
-    this.rootPart.SetMimeType("<" + this.startId.H() + ">");
+    this.rootPart.SetSource(this.partOptions.ToText());
+    this.rootPart.SetMimeType("<" + this.startId.ToText() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
     this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
-    this.rootPart.SetContentBytes(this.rootSoap.r());
-    string separator = "--" + this.boundary.H();
+    this.rootPart.SetContentBytes(this.rootSoap.CopyContents());
+    string separator = "--" + this.boundary.ToText();
     ByteStream2 output = this.outputStream;
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
-      output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.H());
+      output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.ToText());
     }
     if (!IsMultipart())
     {
-      output.kG(this.rootSoap.r());
+      output.kG(this.rootSoap.CopyContents());
     }
     else
     {
       output.kG(StringHelper.wR(separator));
       output.kG(SecurityProvider.CrLfBytes);
-      this.rootPart.SetSource(this.partOptions.H());
+      this.rootPart.SetSource(this.partOptions.ToText());
       this.rootPart.WriteEncodedTo(output);
       output.kG(SecurityProvider.CrLfBytes);
       for (int index = 0; index < this.attachments.GetCount(); index++)
@@ -2643,7 +2643,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         MimePart part = (MimePart) this.attachments.Get(index);
         output.kG(StringHelper.wR(separator));
         output.kG(SecurityProvider.CrLfBytes);
-        part.SetSource(this.partOptions.H());
+        part.SetSource(this.partOptions.ToText());
         part.WriteEncodedTo(output);
         output.kG(SecurityProvider.CrLfBytes);
       }
@@ -2655,15 +2655,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public ByteStream2 OpenMultipartStream()
   {
     this.rootPart = new MimePart();
-    this.rootPart.SetSource(this.partOptions.H());
-    this.rootPart.SetMimeType("<" + this.startId.H() + ">");
+    this.rootPart.SetSource(this.partOptions.ToText());
+    this.rootPart.SetMimeType("<" + this.startId.ToText() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
     this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
-    this.rootPart.SetContentBytes(this.rootSoap.r());
+    this.rootPart.SetContentBytes(this.rootSoap.CopyContents());
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
-      return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.H());
+      return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.ToText());
     }
     return (ByteStream2) (System.IO.Stream) new MultipartBodyStream(this);
   }
@@ -2821,11 +2821,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void ReportError(int code, string message)
   {
     TextBuffer text = new TextBuffer();
-    text.m("Error[");
-    text.X(code);
-    text.r("]: ");
-    text.r(message);
-    this.LogInfo(text.H());
+    text.SetContent("Error[");
+    text.AddInt(code);
+    text.Add("]: ");
+    text.Add(message);
+    this.LogInfo(text.ToText());
     WriteTokenCode(code, message);
   }
   private string GetKeyIdentifier(XmlNode keyInfo)
@@ -2851,7 +2851,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       TextBuffer result = new TextBuffer();
       byte[] decoded = StringHelper.E(value);
       XmlSignatureHelper.EncodeHashBytes(decoded, decoded.Length, result);
-      return result.H();
+      return result.ToText();
     }
     return identifier;
   }

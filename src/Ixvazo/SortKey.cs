@@ -13,32 +13,32 @@ namespace Ixvazo
 		}
 		public SortKey(string b, string c)
 		{
-			this.keyPart.m(b);
-			this.valuePart.m(c);
+			this.keyPart.SetContent(b);
+			this.valuePart.SetContent(c);
 		}
 		public string GetKeyPart()
 		{
-			return this.keyPart.H();
+			return this.keyPart.ToText();
 		}
 		public void SetKeyPart(string b)
 		{
-			this.keyPart.m(b);
+			this.keyPart.SetContent(b);
 		}
 		public void SetKeyPartWithIndex(string b, int c)
 		{
-			this.keyPart.w(b, c);
+			this.keyPart.AppendFirstChars(b, c);
 		}
 		public void SetKeyPartPair(string b, string c)
 		{
-			this.keyPart.xQ(b, c);
+			this.keyPart.ReplaceAll(b, c);
 		}
 		public string GetValuePart()
 		{
-			return this.valuePart.H();
+			return this.valuePart.ToText();
 		}
 		public void SetValuePart(string b)
 		{
-			this.valuePart.m(b);
+			this.valuePart.SetContent(b);
 		}
 		/// <summary>
 		/// The buffer goes through B before X, so the result does not depend on what valuePart held
@@ -46,12 +46,12 @@ namespace Ixvazo
 		/// </summary>
 		public void SetValueIndex(int b)
 		{
-			this.valuePart.B();
-			this.valuePart.X(b);
+			this.valuePart.ClearContent();
+			this.valuePart.AddInt(b);
 		}
 		public void SetValueNumber(long b)
 		{
-			this.valuePart.D(b);
+			this.valuePart.SetNumber(b);
 		}
 		/// <summary>
 		/// This is a shallow copy, so the clone shares keyPart and valuePart with the original.
@@ -62,11 +62,11 @@ namespace Ixvazo
 		}
 		internal void SetValueRaw(string b)
 		{
-			this.valuePart.r(b);
+			this.valuePart.Add(b);
 		}
 		internal int CompareKeys(SortKey b, bool c)
 		{
-			return SortKey.CompareParts(this.keyPart.H(), this.valuePart.H(), b.keyPart.H(), b.valuePart.H(), c);
+			return SortKey.CompareParts(this.keyPart.ToText(), this.valuePart.ToText(), b.keyPart.ToText(), b.valuePart.ToText(), c);
 		}
 		/// <summary>
 		/// The flag picks xT or xV, and the same choice is used for both parts. The values are
@@ -74,14 +74,14 @@ namespace Ixvazo
 		/// </summary>
 		internal static int CompareParts(string b, string c, string d, string e, bool f)
 		{
-			int i = f ? TextBuffer.xT(b, d) : TextBuffer.xV(b, d);
+			int i = f ? TextBuffer.CompareIgnoreCase(b, d) : TextBuffer.Compare(b, d);
 			if (i == 0)
 			{
 				if (!f)
 				{
-					return TextBuffer.xV(c, e);
+					return TextBuffer.Compare(c, e);
 				}
-				return TextBuffer.xT(c, e);
+				return TextBuffer.CompareIgnoreCase(c, e);
 			}
 			return i;
 		}

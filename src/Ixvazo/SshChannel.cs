@@ -66,7 +66,7 @@ namespace Ixvazo
             {
                 if (c != null && c.Length != 0)
                 {
-                    this.inputBuffer.O(c);
+                    this.inputBuffer.AddBytes(c);
                 }
                 // One buffer is reused for every frame, so a receiver must finish with the packet
                 // before OnChannelData returns; the next frame resets it.
@@ -75,19 +75,19 @@ namespace Ixvazo
                 // less, each pass hands over the whole buffer at once; the Length > 0 test stops
                 // the loop once it is empty, and any partial frame stays buffered for a later
                 // call.
-                while (this.inputBuffer.a() >= this.frameSize && this.inputBuffer.a() > 0)
+                while (this.inputBuffer.GetLength() >= this.frameSize && this.inputBuffer.GetLength() > 0)
                 {
                     if (this.frameSize > 0)
                     {
-                        c = this.inputBuffer.V(0, this.frameSize);
+                        c = this.inputBuffer.CopyRange(0, this.frameSize);
                         // The buffer is replaced by the slice after the frame rather than trimmed
                         // in place.
-                        this.inputBuffer = this.inputBuffer.F(0, this.frameSize);
+                        this.inputBuffer = this.inputBuffer.RemoveBetween(0, this.frameSize);
                     }
                     else
                     {
-                        c = this.inputBuffer.r();
-                        this.inputBuffer.H();
+                        c = this.inputBuffer.CopyContents();
+                        this.inputBuffer.ClearContent();
                     }
                     // Each frame is written length-prefixed and the read position rewound, so the
                     // session reads it from the start.

@@ -801,13 +801,13 @@ namespace Ixvazo
 					try
 					{
 						System.Collections.Hashtable ag = GetChannels();
-						System.Collections.IEnumerator ah = DictionaryHelper.r(ag);
+						System.Collections.IEnumerator ah = DictionaryHelper.EnumerateKeys(ag);
 						while (ah.MoveNext())
 						{
 							string aj = (string)ah.Current;
 							try
 							{
-								((SshChannel)DictionaryHelper.r(ag, aj)).SendClose();
+								((SshChannel)DictionaryHelper.GetValue(ag, aj)).SendClose();
 							}
 							catch (Exception)
 							{
@@ -823,7 +823,7 @@ namespace Ixvazo
 							}
 							if (waitForChannelClose)
 							{
-								while (IsConnected() && DictionaryHelper.E(ag) > 0)
+								while (IsConnected() && DictionaryHelper.ElementCount(ag) > 0)
 								{
 									((ExpectSession)this).GetSyncLock();
 								}
@@ -1130,9 +1130,9 @@ namespace Ixvazo
 			if (StringHelper.DU(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
 			{
 				System.Collections.Hashtable hashtable = ParseCertificate(array);
-				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.r(hashtable, "HostKey"), "", "");
-				array2 = (byte[])DictionaryHelper.r(hashtable, "CAKey");
-				flag = StringHelper.DU("true", (string)DictionaryHelper.r(hashtable, "Result"));
+				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.GetValue(hashtable, "HostKey"), "", "");
+				array2 = (byte[])DictionaryHelper.GetValue(hashtable, "CAKey");
+				flag = StringHelper.DU("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
 			}
 			else if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
 			{
@@ -2116,9 +2116,9 @@ namespace Ixvazo
 		protected internal System.Collections.Hashtable ParseCertificate(byte[] aa)
 		{
 			System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
-			DictionaryHelper.H(hashtable, "HostKey", aa);
-			DictionaryHelper.H(hashtable, "CAKey", SecurityProvider.EmptyBytes);
-			DictionaryHelper.H(hashtable, "Result", "True");
+			DictionaryHelper.SetValue(hashtable, "HostKey", aa);
+			DictionaryHelper.SetValue(hashtable, "CAKey", SecurityProvider.EmptyBytes);
+			DictionaryHelper.SetValue(hashtable, "Result", "True");
 			try
 			{
 				ByteBuffer4 xmt = new ByteBuffer4(aa);
@@ -2144,7 +2144,7 @@ namespace Ixvazo
 				if (num2 < aa3 || num2 > num)
 				{
 					LogInfo("The server host key is expired.(valid after: " + FormatUnixTime(aa3) + "  valid before: " + FormatUnixTime(num) + ").");
-					DictionaryHelper.H(hashtable, "Result", "False");
+					DictionaryHelper.SetValue(hashtable, "Result", "False");
 				}
 				else
 				{
@@ -2161,20 +2161,20 @@ namespace Ixvazo
 					}, array4, oG, "SHA1"))
 					{
 						LogInfo("Failed to verify signed host key.");
-						DictionaryHelper.H(hashtable, "Result", "False");
+						DictionaryHelper.SetValue(hashtable, "Result", "False");
 					}
 				}
 				ByteBuffer4 xmt4 = new ByteBuffer4();
 				xmt4.AppendString("ssh-rsa");
 				xmt4.AppendPrefixed(b3);
 				xmt4.AppendPrefixed(aa2);
-				DictionaryHelper.H(hashtable, "HostKey", xmt4.ToArray());
-				DictionaryHelper.H(hashtable, "CAKey", array);
+				DictionaryHelper.SetValue(hashtable, "HostKey", xmt4.ToArray());
+				DictionaryHelper.SetValue(hashtable, "CAKey", array);
 			}
 			catch (Exception ex)
 			{
 				LogInfo("Failed to parse signed host key: " + PgpException.w(ex));
-				DictionaryHelper.H(hashtable, "Result", "False");
+				DictionaryHelper.SetValue(hashtable, "Result", "False");
 			}
 			return hashtable;
 		}
@@ -2254,7 +2254,7 @@ namespace Ixvazo
 			}
 			compressionEnabled = false;
 			System.Collections.Hashtable generic_8 = GetChannels();
-			System.Collections.IEnumerator enumerator = DictionaryHelper.r(generic_8);
+			System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys(generic_8);
 			while (enumerator.MoveNext())
 			{
 				string text = (string)enumerator.Current;

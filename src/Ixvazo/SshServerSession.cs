@@ -616,7 +616,7 @@ namespace Ixvazo
             {
                 SshChannel channel = connection.OpenChannel("forwarded-tcpip");
                 connection.OpenChannelWithArgs(channel, host, port, originHost, originPort);
-                DictionaryHelper.H((System.Collections.IDictionary) channels, (object) channel.GetChannelName(), (object) channel);
+                DictionaryHelper.SetValue((System.Collections.IDictionary) channels, (object) channel.GetChannelName(), (object) channel);
                 return channel.GetChannelName();
             }
             throw new PgpException(1021, "Invalid connection id.");
@@ -691,7 +691,7 @@ namespace Ixvazo
             {
                 SshChannel channel = connection.OpenChannel(channelType);
                 connection.SendChannelOpen(channel, null);
-                DictionaryHelper.H((System.Collections.IDictionary) this.channels, (object) channel.GetChannelName(), (object) channel);
+                DictionaryHelper.SetValue((System.Collections.IDictionary) this.channels, (object) channel.GetChannelName(), (object) channel);
                 return channel.GetChannelName();
             }
             throw new PgpException(1021, "Invalid connection id.");
@@ -819,13 +819,13 @@ namespace Ixvazo
         public virtual void NotifyChannelClosed(string connectionId, SshChannel channel)
         {
             // The channel is taken out of the session table before the event is raised.
-            DictionaryHelper.a(channels, channel.GetChannelName());
+            DictionaryHelper.Remove(channels, channel.GetChannelName());
             if (eventSink != null) eventSink.WriteFieldPair(connectionId, channel.GetChannelName());
         }
 
         public virtual void NotifyChannelOpened(string connectionId, SshChannel channel)
         {
-            DictionaryHelper.H((System.Collections.IDictionary) channels, (object) channel.GetChannelName(), (object) channel);
+            DictionaryHelper.SetValue((System.Collections.IDictionary) channels, (object) channel.GetChannelName(), (object) channel);
             if (eventSink != null) eventSink.WriteFieldKey(connectionId, channel.GetChannelName());
         }
 
@@ -1210,7 +1210,7 @@ namespace Ixvazo
                         if (!IsConnected()) ConnectTo(((SshSessionBase)this).GetRecordFile(), ((SshSessionBase)this).IsReady());
                         // The output buffer is cleared before the command is sent, so the prompt
                         // match only sees output produced after this command.
-                        outputBuffer.H();
+                        outputBuffer.ClearContent();
                         GetDelay();
                         // The command gets the end-of-line sequence appended unless it already
                         // ends with it.
@@ -1261,22 +1261,22 @@ namespace Ixvazo
             // prompts are checked before the shell prompt.
             if (shellPrompt.Length != 0 || (shellPromptExpression != null && shellPromptExpression.Length > 0))
             {
-                outputBuffer.O(data);
-                if (this.MatchesPrompt(outputBuffer.r(), extraUserPrompt))
+                outputBuffer.AddBytes(data);
+                if (this.MatchesPrompt(outputBuffer.CopyContents(), extraUserPrompt))
                 {
                     this.SendBytes(AppendEol(extraUser));
                 }
-                else if (this.MatchesPrompt(outputBuffer.r(), extraPasswordPrompt))
+                else if (this.MatchesPrompt(outputBuffer.CopyContents(), extraPasswordPrompt))
                 {
                     this.SendBytes(AppendEol(extraPassword));
                 }
                 else
                 {
-                    IsClosed = this.MatchesPrompt(outputBuffer.r(), shellPrompt) || this.MatchesExpression(outputBuffer.r(), shellPromptExpression);
+                    IsClosed = this.MatchesPrompt(outputBuffer.CopyContents(), shellPrompt) || this.MatchesExpression(outputBuffer.CopyContents(), shellPromptExpression);
                 }
                 // Only this chunk is kept for the next match, so a prompt split across two
                 // packets still matches.
-                outputBuffer.K(data);
+                outputBuffer.SetContent(data);
             }
         }
 

@@ -702,12 +702,12 @@ namespace Ixvazo
 				{
 					System.Threading.Monitor.Enter(obj, ref flag);
 					// Close the idle channels
-					System.Collections.IEnumerator enumerator = DictionaryHelper.r((System.Collections.IDictionary) channels);
+					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary) channels);
 					ObjectList expired = new ObjectList();
 					long now = SystemUtils.GetUnixTimeMillis();
 					while (enumerator.MoveNext())
 					{
-						SshChannel channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary) channels, enumerator.Current);
+						SshChannel channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary) channels, enumerator.Current);
 						if (channel != null && channel.GetExtendedDataMode() > 0 && channel.GetLocalWindow() > 0 && now > channel.GetLocalWindow())
 						{
 							expired.Add(channel);
@@ -1314,7 +1314,7 @@ namespace Ixvazo
 					lock (SyncLock)
 					{
 						isSendingPacket = false;
-						DictionaryHelper.w(SyncLock);
+						DictionaryHelper.NotifyAll(SyncLock);
 					}
 				}
 				throw new PgpException(ex, 1014, message);
@@ -1368,7 +1368,7 @@ namespace Ixvazo
 					throw blockError;
 				}
 
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 		}
 		
@@ -1387,7 +1387,7 @@ namespace Ixvazo
 				}
 				base.RaiseInterrupt();
 				isClosing = false;
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 		}
 		
@@ -1503,9 +1503,9 @@ namespace Ixvazo
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4(sig);
 					ByteBuffer2 tmpBytes = new ByteBuffer2();
-					tmpBytes.O(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
-					tmpBytes.O(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
-					sig = tmpBytes.r();
+					tmpBytes.AddBytes(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
+					tmpBytes.AddBytes(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
+					sig = tmpBytes.CopyContents();
 				}
 			}
 
@@ -1946,10 +1946,10 @@ namespace Ixvazo
 			{
 				if (e.E() == 135)
 				{
-					System.Collections.IEnumerator enumerator = DictionaryHelper.r((System.Collections.IDictionary)channels);
+					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)channels);
 					while (enumerator.MoveNext())
 					{
-						SshChannel bChannel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary) channels, enumerator.Current);
+						SshChannel bChannel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary) channels, enumerator.Current);
 						bChannel.SetPendingCount(bChannel.GetPendingCount() | ChannelFlagWouldBlock);
 					}
 					
@@ -1996,7 +1996,7 @@ namespace Ixvazo
 				finally
 				{
 					waitingForMessage = false;
-					DictionaryHelper.w(SyncLock);
+					DictionaryHelper.NotifyAll(SyncLock);
 				}
 			}
 			return ab;
@@ -3381,7 +3381,7 @@ namespace Ixvazo
 		public virtual SshChannel OpenChannel(string aa)
 		{
 			int id = this.nextChannelId;
-			while (DictionaryHelper.r((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
 			{
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == this.nextChannelId)
@@ -3393,7 +3393,7 @@ namespace Ixvazo
 			
 			SshChannel channel = CreateChannelInstance(this, aa, id.ToString() ?? "");
 			channel.SetWindowLimits(id, this.maxWindowSize, this.maxPacketSize);
-			DictionaryHelper.H((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
+			DictionaryHelper.SetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
 
 			return channel;
 		}
@@ -3402,7 +3402,7 @@ namespace Ixvazo
 		protected internal virtual void HandleChannelOpen(ByteBuffer4 aa)
 		{
 			int id = this.nextChannelId;
-			while (DictionaryHelper.r((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
 			{
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == this.nextChannelId)
@@ -3434,7 +3434,7 @@ namespace Ixvazo
 				
 				channel.SetRemoteLimits(foreign_id, rwsize, foreign_packetsize);
 				
-				DictionaryHelper.H((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
+				DictionaryHelper.SetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
 				
 				aa = NewPacket(91);
 				aa.AppendInt32(channel.GetRemoteChannelId());
@@ -3462,7 +3462,7 @@ namespace Ixvazo
 				string message = "Invalid channel id.";
 				throw new PgpException(1021, message);
 			}
-			return (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, (object)aa);
+			return (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)aa);
 		}
 
 		protected internal SshChannel GetChannelFromMessage(ByteBuffer4 aa, bool ab)
@@ -3481,7 +3481,7 @@ namespace Ixvazo
 				throw new PgpException(1023, message2);
 			}
 			
-			channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, (object)id_s);
+			channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)id_s);
 
 			if (ab)
 			{
@@ -3616,14 +3616,14 @@ namespace Ixvazo
 		/// <summary> Sends the data held back while sending would block. </summary>
 		private void FlushPendingSend(bool aa)
 		{
-			if (pendingSend.a() > 0)
+			if (pendingSend.GetLength() > 0)
 			{
 				if (aa)
 				{
 					try
 					{
-						byte[] pending = pendingSend.r();
-						pendingSend.H();
+						byte[] pending = pendingSend.CopyContents();
+						pendingSend.ClearContent();
 
 						SendQueued(pending, pending.Length);
 					}
@@ -3638,9 +3638,9 @@ namespace Ixvazo
 				}
 				else
 				{
-					ui(pendingSend.r(), 1);
+					ui(pendingSend.CopyContents(), 1);
 
-					pendingSend.H();
+					pendingSend.ClearContent();
 				}
 			}
 		}
@@ -3661,11 +3661,11 @@ namespace Ixvazo
 				throw e;
 			}
 
-			enumerator = DictionaryHelper.r((System.Collections.IDictionary)channels);
+			enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)channels);
 
 			while (enumerator.MoveNext())
 			{
-				SshChannel channel = (SshChannel) DictionaryHelper.r((System.Collections.IDictionary)channels, enumerator.Current);
+				SshChannel channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, enumerator.Current);
 				if (aa == ResumeAfterSend)
 					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagWouldBlock);
 				else if (aa == ResumeAfterKeyExchange)
@@ -3851,7 +3851,7 @@ namespace Ixvazo
 
 					ResumeChannels(ResumeAfterKeyExchange);
 					
-					System.Collections.IEnumerator enumerator = DictionaryHelper.S(channels.Values);
+					System.Collections.IEnumerator enumerator = DictionaryHelper.GetEnumerator(channels.Values);
 					while (enumerator.MoveNext())
 					{
 						SshChannel blockedChannel = (SshChannel) (enumerator.Current);
@@ -3996,11 +3996,11 @@ namespace Ixvazo
 			deflateBuffer = new byte[65536];
 			deflaterInitialized = false;
 
-			if (pendingReceive.a() > 0)
+			if (pendingReceive.GetLength() > 0)
 			{
 				// process the data received before compression was turned on
-				OnDataReceived(pendingReceive.r(), false);
-				pendingReceive.H();
+				OnDataReceived(pendingReceive.CopyContents(), false);
+				pendingReceive.ClearContent();
 			}
 			
 			this.SetSendEnabled(true);
@@ -4306,13 +4306,13 @@ namespace Ixvazo
 							{
 								receivedPackets.AddItem(packetTmp);
 							}
-							DictionaryHelper.w(SyncLock);
+							DictionaryHelper.NotifyAll(SyncLock);
 							if (receivedPackets.GetCount() > 0 && serverCompressionName.Equals("zlib@openssh.com") &&
 								GetMessageType(packetTmp) == 52)
 							{
 								if (len > 0)
 								{
-									pendingReceive.I(aa, offset, aa.Length);
+									pendingReceive.AppendBetween(aa, offset, aa.Length);
 								}
 								this.SetSendEnabled(false);
 								return ;
@@ -4613,13 +4613,13 @@ namespace Ixvazo
 			}
 			string blanks = bytes[zs] >= 100 ? "" : bytes[zs] >= 10 ? " " : "  ";
 
-			ff.P("[SSH] %s packet type (%d)%s%s.", new object[] { ab ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
+			ff.AddFormatted("[SSH] %s packet type (%d)%s%s.", new object[] { ab ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
 			if (ac)
 			{
-				ff.r("\r\n");
-				ff.j(bytes, zs, bytes.Length - zs);
+				ff.Add("\r\n");
+				ff.AppendRange(bytes, zs, bytes.Length - zs);
 			}
-			return ff.H();
+			return ff.ToText();
 		}
 		
 		private void LogDebugText(string aa)

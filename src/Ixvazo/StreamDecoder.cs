@@ -35,7 +35,7 @@ namespace Ixvazo {
 		public int ReadInto(byte[] data, int start, int length)
 		{
 			int position = start;
-			buffer.j(data, start, length);
+			buffer.AppendRange(data, start, length);
 
 			while ((remaining > 0) && (length > 0))
 			{

@@ -51,13 +51,13 @@ namespace Ixvazo
 		public byte[] IsSubpacket()
 		{
 			this.EnsureParsed();
-			return encryptedKey.I();
+			return encryptedKey.ToByteArray();
 		}
 
 		public int EncryptedKeyLength()
 		{
 			this.EnsureParsed();
-			return encryptedKey.N();
+			return encryptedKey.ByteCount();
 		}
 
 		public void DecryptSessionKey(string passphrase, TextBuffer key)
@@ -71,8 +71,8 @@ namespace Ixvazo
 					System.Security.Cryptography.SymmetricAlgorithm cipher = PgpCryptoHelper.CreateSymmetricAlgorithm((int)algorithm);
 					PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
 					PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-					System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key.I(), (new byte[PgpCryptoHelper.GetKeySize(cipher)/8]));
-					key.O(decryptor.TransformFinalBlock(IsSubpacket(), 0, EncryptedKeyLength()));
+					System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key.ToByteArray(), (new byte[PgpCryptoHelper.GetKeySize(cipher)/8]));
+					key.SetContent(decryptor.TransformFinalBlock(IsSubpacket(), 0, EncryptedKeyLength()));
 				}
 			}
 			catch (System.Exception ex)
@@ -86,9 +86,9 @@ namespace Ixvazo
 			Packet.WriteOctets(output, version, 1);
 			Packet.WriteOctets(output, ((int)algorithm & 255), 1);
 			Packet.WriteField(output, s2k);
-			if (encryptedKey.N() >= 0)
+			if (encryptedKey.ByteCount() >= 0)
 			{
-				output.E(encryptedKey.I(), encryptedKey.N());
+				output.AddBytes(encryptedKey.ToByteArray(), encryptedKey.ByteCount());
 			}
 		}
 
@@ -97,30 +97,30 @@ namespace Ixvazo
 			version = ReadOctets(1);
 			algorithm = (byte)ReadOctets(1);
 			ReadField(s2k);
-			encryptedKey.B();
+			encryptedKey.ClearContent();
 			CopyOctets(encryptedKey, -1);
 			if (version != 4)
 			{
 				TextBuffer message = new TextBuffer();
-				message.m("Do not support version ");
-				message.X(version);
-				message.r(" symmetric key encrypted session key packet.");
-				throw new PgpException(108, message.H());
+				message.SetContent("Do not support version ");
+				message.AddInt(version);
+				message.Add(" symmetric key encrypted session key packet.");
+				throw new PgpException(108, message.ToText());
 			}
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\tVersion: ");
-			textBuffer.X(this.Version());
-			textBuffer.r("\r\n\tSymmetric Algorithm: ");
-			textBuffer.r(PgpCryptoHelper.GetSymmetricAlgorithmName(this.Algorithm()));
-			textBuffer.r("\r\n\tS2K: ");
-			textBuffer.r(s2k.ToString());
-			textBuffer.r("\r\n\tEncrypted Session Key: ");
+			textBuffer.Add("\r\n\tVersion: ");
+			textBuffer.AddInt(this.Version());
+			textBuffer.Add("\r\n\tSymmetric Algorithm: ");
+			textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(this.Algorithm()));
+			textBuffer.Add("\r\n\tS2K: ");
+			textBuffer.Add(s2k.ToString());
+			textBuffer.Add("\r\n\tEncrypted Session Key: ");
 			PgpCryptoHelper.AppendHexEncoded(this.IsSubpacket(), this.EncryptedKeyLength(), textBuffer);
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

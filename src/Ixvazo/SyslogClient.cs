@@ -426,13 +426,13 @@ namespace Ixvazo {
 			try
 			{
 				if (useHostname) {
-					localIP = DictionaryHelper.F();
+					localIP = DictionaryHelper.LocalHostName();
 				} else
 				{
 					localIP = GetLocalHost();
 					if ( localIP.Length == 0 || localIP.Equals( "0.0.0.0" ) )
 					{            
-						localIP = DictionaryHelper.B();
+						localIP = DictionaryHelper.GetLocalAddress();
 					}
 				}
 			}

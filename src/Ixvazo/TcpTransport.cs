@@ -135,33 +135,33 @@ namespace Ixvazo
 			if(delimiter > 0 && delimiter <= 4) 
 			{
 				sendBuffer.Clear();
-				sendBuffer.O(data);
+				sendBuffer.AddBytes(data);
 
 				if(delimiter == 1) 
 				{
-					sendBuffer.O(SecurityProvider.CarriageReturnBytes);
+					sendBuffer.AddBytes(SecurityProvider.CarriageReturnBytes);
 				}
 				else if(delimiter == 2) 
 				{
-					sendBuffer.O(SecurityProvider.LineFeedBytes);
+					sendBuffer.AddBytes(SecurityProvider.LineFeedBytes);
 				}
 				else if(delimiter == 3) 
 				{
-					sendBuffer.O(SecurityProvider.CrLfBytes);
+					sendBuffer.AddBytes(SecurityProvider.CrLfBytes);
 				}
 				else if(delimiter == 4) 
 				{
-					sendBuffer.O(new byte[1]);
+					sendBuffer.AddBytes(new byte[1]);
 				}
 			}
 			else 
 			{
 				sendBuffer.Clear();
-				sendBuffer.O(StringHelper.wZ(data.Length.ToString() + " "));
-				sendBuffer.O(data);
+				sendBuffer.AddBytes(StringHelper.wZ(data.Length.ToString() + " "));
+				sendBuffer.AddBytes(data);
 			}
 
-			SendBufferedData(sendBuffer.Y(), sendBuffer.a());
+			SendBufferedData(sendBuffer.GetBuffer(), sendBuffer.GetLength());
 		}
 
 		public void SendBufferedData(byte[] data, int length) 
@@ -175,12 +175,12 @@ namespace Ixvazo
 			int remotePort = syslog.GetRemotePort();
 
 			Hashtable connections = server.OpenRecordFile();
-			IEnumerator keys = DictionaryHelper.r(connections);
+			IEnumerator keys = DictionaryHelper.EnumerateKeys(connections);
 			
 			while(keys.MoveNext()) 
 			{
 				object key = keys.Current;
-				SecureTcpClient connection = (SecureTcpClient)DictionaryHelper.r(connections, key);
+				SecureTcpClient connection = (SecureTcpClient)DictionaryHelper.GetValue(connections, key);
 
 				if(connection != null && connection.GetRemotePort() == remotePort && connection.GetRemoteHost().Equals(remoteHost)) 
 				{
@@ -236,17 +236,17 @@ namespace Ixvazo
 			if(!receiveBuffers.ContainsKey(key)) 
 			{
 				buffer = new ByteBuffer2();
-				DictionaryHelper.H(receiveBuffers, key, buffer);
+				DictionaryHelper.SetValue(receiveBuffers, key, buffer);
 			}
 			else 
 			{
-				buffer = (ByteBuffer2)DictionaryHelper.r(receiveBuffers, key);
+				buffer = (ByteBuffer2)DictionaryHelper.GetValue(receiveBuffers, key);
 			}
 
-			buffer.O(data);
+			buffer.AddBytes(data);
 
-			byte[] bytes = buffer.Y();
-			int length = buffer.a();
+			byte[] bytes = buffer.GetBuffer();
+			int length = buffer.GetLength();
 			int start = 0;
 
 			while(start < length) 
@@ -271,7 +271,7 @@ namespace Ixvazo
 							}
 
 							ForwardCode(-1, "Received invalid log message '" + StringHelper.kj(bytes, 0, length) + "', ignore it.");
-							buffer.H();
+							buffer.ClearContent();
 							return;
 						}
 					}
@@ -285,7 +285,7 @@ namespace Ixvazo
 					{
 						if(start > 0) 
 						{
-							buffer.F(0, start);
+							buffer.RemoveBetween(0, start);
 						}
 
 						return;
@@ -312,7 +312,7 @@ namespace Ixvazo
 					{
 						if(start > 0) 
 						{
-							buffer.F(0, start);
+							buffer.RemoveBetween(0, start);
 						}
 
 						return;
@@ -322,7 +322,7 @@ namespace Ixvazo
 
 			if(start > 0) 
 			{
-				buffer.F(0, start);
+				buffer.RemoveBetween(0, start);
 			}
 		}
 

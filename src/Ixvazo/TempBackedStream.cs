@@ -58,11 +58,11 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 				throw new PgpException(o);
 			}
 		}else{
-			long f=memory.a()-this.readPosition;
+			long f=memory.GetLength()-this.readPosition;
 			if(f > 0){
 				e=Math.Min(f, (long)d);
 				if(e > 0){
-					byte[] i=this.memory.V((int)this.readPosition, (int)(this.readPosition+e));
+					byte[] i=this.memory.CopyRange((int)this.readPosition, (int)(this.readPosition+e));
 					for(int n=0;n<e;n++){
 						b[c+n] = i[n];
 					}
@@ -87,7 +87,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			}
 		}else{
 			try{
-				memory.I(b, c, c+d);
+				memory.AppendBetween(b, c, c+d);
 			}catch(Exception){
 				// Any failure to grow the memory buffer is reported as out of memory, with a hint
 				// to set a temp path.
@@ -96,7 +96,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		}
 		this.written=(written+d);
 		// The CRC covers exactly the bytes written, in write order.
-		this.crc.w(b, (uint)c, (uint)d);
+		this.crc.Add(b, (uint)c, (uint)d);
 	}
 	internal int ReadByte(){
 		int b=-1;
@@ -109,8 +109,8 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			}catch(IOException c){
 				throw new PgpException(c);
 			}
-		}else if (this.readPosition >= 0 && this.readPosition < this.memory.a()) {
-			b=memory.bj((int)readPosition) & 255;
+		}else if (this.readPosition >= 0 && this.readPosition < this.memory.GetLength()) {
+			b=memory.GetByteAt((int)readPosition) & 255;
 		}else{
 			b=-1;
 		}
@@ -130,10 +130,10 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 				throw new PgpException(c);
 			}
 		}else{
-			this.memory.ba((byte)b);
+			this.memory.AddByte((byte)b);
 		}
 		this.written=(written+1);
-		this.crc.w((byte)b);
+		this.crc.Add((byte)b);
 	}
 	/// <summary>
 	/// Returns the count written, not the read offset; GetReadPosition2 returns the read offset.
@@ -142,7 +142,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		return this.written;
 	}
 	public int ReadWriteCode() {
-		return (int)this.crc.X();
+		return (int)this.crc.GetChecksum();
 	}
 	/// <summary>
 	/// Deletes the temp file and clears memory. The read offset goes back to 0, while the written
@@ -160,7 +160,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			}
 		}
 		if (memory != null){
-			memory.H();
+			memory.ClearContent();
 		}
 		this.readPosition=0;
 	}
@@ -180,11 +180,11 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		if (this.useTempFile){
 			throw new PgpException("Not to support get buffer when it uses temp file.");
 		}
-		return this.memory.r();
+		return this.memory.CopyContents();
 	}
 	public byte[] GetMemoryBytes() {
 		if (this.memory != null){
-			return this.memory.Y();
+			return this.memory.GetBuffer();
 		}
 		return null;
 	}

@@ -169,7 +169,7 @@ namespace Ixvazo {
         private static string DecodeExtendedValue(string encoded, string charset, string language) {
             byte[] bin1 = StringHelper.wZ(encoded);
             var sb2 = new ByteBuffer2();
-            sb2.X(charset);
+            sb2.SetCharset(charset);
             int i = 0;
             while (i < bin1.Length) {
                 byte ch = bin1[i++];
@@ -177,9 +177,9 @@ namespace Ixvazo {
                     ch = AuthEncodingStream.V(bin1, i);
                     i += 2;
                 }
-                sb2.E(ch);
+                sb2.AppendByte(ch);
             }
-            return sb2.U();
+            return sb2.GetText();
         }
 
         /// <summary>

@@ -24,12 +24,12 @@ namespace Ixvazo
 
 		public TextBuffer(string text) : this()
 		{
-			m(text);
+			SetContent(text);
 		}
 
 		public TextBuffer(byte[] bytes) : this()
 		{
-			O(bytes);
+			SetContent(bytes);
 		}
 
 		// ------------------------------------------------------------------ storage
@@ -59,17 +59,17 @@ namespace Ixvazo
 		// ------------------------------------------------------------------ length / clear
 
 		/// <summary>Number of bytes held.</summary>
-		public int N() { return length; }
-		public int GetLength() { return N(); }
-		public int Length() { return N(); }
+		public int ByteCount() { return length; }
+		public int GetLength() { return ByteCount(); }
+		public int Length() { return ByteCount(); }
 
 		/// <summary>Empties the buffer.</summary>
-		public void B() { length = 0; }
-		public void Clear() { B(); }
-		public void Reset() { B(); }
+		public void ClearContent() { length = 0; }
+		public void Clear() { ClearContent(); }
+		public void Reset() { ClearContent(); }
 
 		/// <summary>Truncates (or zero-extends) the content to the given length.</summary>
-		public void rq(int newLength)
+		public void Resize(int newLength)
 		{
 			if (newLength < 0) newLength = 0;
 			if (newLength > length)
@@ -79,40 +79,40 @@ namespace Ixvazo
 			}
 			length = newLength;
 		}
-		public void SetLength(int newLength) { rq(newLength); }
+		public void SetLength(int newLength) { Resize(newLength); }
 
 		// ------------------------------------------------------------------ reading
 
 		/// <summary>The content as text.</summary>
-		public string H() { return TextEncoding.GetString(data, 0, length); }
-		public string GetText() { return H(); }
-		public string Str() { return H(); }
-		public string GetString() { return H(); }
-		public override string ToString() { return H(); }
+		public string ToText() { return TextEncoding.GetString(data, 0, length); }
+		public string GetText() { return ToText(); }
+		public string Str() { return ToText(); }
+		public string GetString() { return ToText(); }
+		public override string ToString() { return ToText(); }
 
 		/// <summary>A copy of the content bytes.</summary>
-		public byte[] I()
+		public byte[] ToByteArray()
 		{
 			byte[] copy = new byte[length];
 			Buffer.BlockCopy(data, 0, copy, 0, length);
 			return copy;
 		}
-		public byte[] GetBytes() { return I(); }
-		public byte[] ToArray() { return I(); }
+		public byte[] GetBytes() { return ToByteArray(); }
+		public byte[] ToArray() { return ToByteArray(); }
 
 		/// <summary>A copy of the bytes from the given position to the end.</summary>
-		public byte[] re(int position)
+		public byte[] CopyBytesFrom(int position)
 		{
 			position = Clamp(position);
 			byte[] copy = new byte[length - position];
 			Buffer.BlockCopy(data, position, copy, 0, copy.Length);
 			return copy;
 		}
-		public byte[] BytesFrom(int position) { return re(position); }
-		public byte[] GetBytesFrom(int position) { return re(position); }
+		public byte[] BytesFrom(int position) { return CopyBytesFrom(position); }
+		public byte[] GetBytesFrom(int position) { return CopyBytesFrom(position); }
 
 		/// <summary>The byte at the index as a character (0 when out of range).</summary>
-		public char rC(int index)
+		public char GetCharAt(int index)
 		{
 			if (index < 0 || index >= length) return '\0';
 			return (char)data[index];
@@ -124,33 +124,33 @@ namespace Ixvazo
 		}
 
 		/// <summary>Text from the given position to the end.</summary>
-		public string rO(int start)
+		public string GetTextFrom(int start)
 		{
 			start = Clamp(start);
 			return TextEncoding.GetString(data, start, length - start);
 		}
-		public string Substring(int start) { return rO(start); }
+		public string Substring(int start) { return GetTextFrom(start); }
 
 		// ------------------------------------------------------------------ assigning
 
 		/// <summary>Replaces the content with the text.</summary>
-		public void m(string text)
+		public void SetContent(string text)
 		{
 			length = 0;
-			r(text);
+			Add(text);
 		}
 		public void m(TextBuffer other)
 		{
-			rY(other);
+			SetContent(other);
 		}
-		public void SetText(string text) { m(text); }
-		public void SetText(TextBuffer other) { m(other); }
-		public void Set(string text) { m(text); }
-		public void Set(TextBuffer other) { m(other); }
-		public void SetString(string text) { m(text); }
+		public void SetText(string text) { SetContent(text); }
+		public void SetText(TextBuffer other) { Assign(other); }
+		public void Set(string text) { SetContent(text); }
+		public void Set(TextBuffer other) { Assign(other); }
+		public void SetString(string text) { SetContent(text); }
 
 		/// <summary>Replaces the content with a copy of another buffer.</summary>
-		public void rY(TextBuffer other)
+		public void SetContent(TextBuffer other)
 		{
 			if (other == null || ReferenceEquals(other, this))
 			{
@@ -158,90 +158,90 @@ namespace Ixvazo
 				return;
 			}
 			length = 0;
-			E(other.data, other.length);
+			AddBytes(other.data, other.length);
 		}
-		public void rY(string text) { m(text); }
-		public void rY(byte[] bytes) { O(bytes); }
+		public void rY(string text) { SetContent(text); }
+		public void rY(byte[] bytes) { SetContent(bytes); }
 
 		/// <summary>Replaces the content with the bytes.</summary>
-		public void O(byte[] bytes)
+		public void SetContent(byte[] bytes)
 		{
 			length = 0;
-			K(bytes);
+			AddBytes(bytes);
 		}
-		public void Assign(byte[] bytes) { O(bytes); }
-		public void Assign(string text) { m(text); }
-		public void Assign(TextBuffer other) { rY(other); }
-		public void SetBytes(byte[] bytes) { O(bytes); }
-		public void Set(byte[] bytes) { O(bytes); }
+		public void Assign(byte[] bytes) { SetContent(bytes); }
+		public void Assign(string text) { SetContent(text); }
+		public void Assign(TextBuffer other) { SetContent(other); }
+		public void SetBytes(byte[] bytes) { SetContent(bytes); }
+		public void Set(byte[] bytes) { SetContent(bytes); }
 
 		/// <summary>Replaces the content with the first count bytes of the array.</summary>
-		public void Q(byte[] bytes, int count)
+		public void SetContent(byte[] bytes, int count)
 		{
 			length = 0;
-			E(bytes, count);
+			AddBytes(bytes, count);
 		}
-		public void Assign(byte[] bytes, int count) { Q(bytes, count); }
-		public void Set(byte[] bytes, int count) { Q(bytes, count); }
+		public void Assign(byte[] bytes, int count) { SetContent(bytes, count); }
+		public void Set(byte[] bytes, int count) { SetContent(bytes, count); }
 
 		// ------------------------------------------------------------------ appending
 
 		/// <summary>Appends the text; returns the new length.</summary>
-		public int r(string text)
+		public int Add(string text)
 		{
 			byte[] bytes = Encode(text);
-			E(bytes, bytes.Length);
+			AddBytes(bytes, bytes.Length);
 			return length;
 		}
-		public int r(TextBuffer other)
+		public int Add(TextBuffer other)
 		{
-			if (other != null) E(other.data, other.length);
+			if (other != null) AddBytes(other.data, other.length);
 			return length;
 		}
-		public int r(char c)
+		public int Add(char c)
 		{
-			a(c);
+			AddChar(c);
 			return length;
 		}
-		public void Append(string text) { r(text); }
-		public void Append(TextBuffer other) { r(other); }
-		public void Append(char c) { a(c); }
-		public void Append(byte[] bytes) { K(bytes); }
-		public void Append(byte[] bytes, int count) { E(bytes, count); }
+		public void Append(string text) { Add(text); }
+		public void Append(TextBuffer other) { Add(other); }
+		public void Append(char c) { AddChar(c); }
+		public void Append(byte[] bytes) { AddBytes(bytes); }
+		public void Append(byte[] bytes, int count) { AddBytes(bytes, count); }
 		/// <summary>Appends the raw byte (without this, a byte would bind to Append(int) and be written as decimal text).</summary>
-		public void Append(byte value) { Z(value); }
-		public void Append(int value) { X(value); }
-		public void Append(long value) { N(value); }
-		public void AppendText(string text) { r(text); }
-		public void AppendString(string text) { r(text); }
+		public void Append(byte value) { AddByte(value); }
+		public void Append(int value) { AddInt(value); }
+		public void Append(long value) { AddNumber(value); }
+		public void AppendText(string text) { Add(text); }
+		public void AppendString(string text) { Add(text); }
 
 		/// <summary>Appends a single character.</summary>
-		public void a(char c)
+		public void AddChar(char c)
 		{
 			if (c < 0x80)
-				Z((byte)c);
+				AddByte((byte)c);
 			else
-				r(c.ToString());
+				Add(c.ToString());
 		}
-		public void AppendChar(char c) { a(c); }
+		public void AppendChar(char c) { AddChar(c); }
 
 		/// <summary>Appends a single byte.</summary>
-		public void Z(byte b)
+		public void AddByte(byte b)
 		{
 			EnsureCapacity(length + 1);
 			data[length++] = b;
 		}
-		public void AppendByte(byte b) { Z(b); }
+		public void AppendByte(byte b) { AddByte(b); }
 
 		/// <summary>Appends all bytes of the array.</summary>
-		public void K(byte[] bytes)
+		public void AddBytes(byte[] bytes)
 		{
-			if (bytes != null) E(bytes, bytes.Length);
+			if (bytes != null) AddBytes(bytes, bytes.Length);
 		}
-		public void AppendBytes(byte[] bytes) { K(bytes); }
+		public void AppendBytes(byte[] bytes) { AddBytes(bytes); }
 
 		/// <summary>Appends the first count bytes of the array.</summary>
-		public void E(byte[] bytes, int count)
+		public void AddBytes(byte[] bytes, int count)
 		{
 			if (bytes == null || count <= 0) return;
 			if (count > bytes.Length) count = bytes.Length;
@@ -249,17 +249,17 @@ namespace Ixvazo
 			Buffer.BlockCopy(bytes, 0, data, length, count);
 			length += count;
 		}
-		public void w(byte[] bytes, int count) { E(bytes, count); }
-		public void AppendData(byte[] bytes, int count) { E(bytes, count); }
+		public void w(byte[] bytes, int count) { AddBytes(bytes, count); }
+		public void AppendData(byte[] bytes, int count) { AddBytes(bytes, count); }
 
 		/// <summary>Appends the decimal form of the number.</summary>
-		public void X(int value) { r(value.ToString(CultureInfo.InvariantCulture)); }
-		public void AppendInt(int value) { X(value); }
-		public void N(long value) { r(value.ToString(CultureInfo.InvariantCulture)); }
-		public void AppendNumber(long value) { N(value); }
+		public void AddInt(int value) { Add(value.ToString(CultureInfo.InvariantCulture)); }
+		public void AppendInt(int value) { AddInt(value); }
+		public void AddNumber(long value) { Add(value.ToString(CultureInfo.InvariantCulture)); }
+		public void AppendNumber(long value) { AddNumber(value); }
 
 		/// <summary>Appends the text URL-encoded (RFC 3986 unreserved characters kept).</summary>
-		public void KI(string text)
+		public void AddUrlEncoded(string text)
 		{
 			byte[] bytes = Encode(text);
 			for (int i = 0; i < bytes.Length; i++)
@@ -268,44 +268,44 @@ namespace Ixvazo
 				if ((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') ||
 					b == '-' || b == '_' || b == '.' || b == '~')
 				{
-					Z(b);
+					AddByte(b);
 				}
 				else
 				{
-					Z((byte)'%');
-					Z((byte)"0123456789ABCDEF"[b >> 4]);
-					Z((byte)"0123456789ABCDEF"[b & 15]);
+					AddByte((byte)'%');
+					AddByte((byte)"0123456789ABCDEF"[b >> 4]);
+					AddByte((byte)"0123456789ABCDEF"[b & 15]);
 				}
 			}
 		}
-		public void AppendEncoded(string text) { KI(text); }
+		public void AppendEncoded(string text) { AddUrlEncoded(text); }
 
 		/// <summary>Appends a printf-style formatted text (%s, %d, %x, %%).</summary>
-		public void P(string format, params object[] args) { r(Ub(format, args)); }
-		public void AppendFormat(string format, params object[] args) { P(format, args); }
+		public void AddFormatted(string format, params object[] args) { Add(Sprintf(format, args)); }
+		public void AppendFormat(string format, params object[] args) { AddFormatted(format, args); }
 
 		/// <summary>Replaces the content with a printf-style formatted text.</summary>
-		public void C(string format, params object[] args) { m(Ub(format, args)); }
-		public void Format(string format, params object[] args) { C(format, args); }
+		public void SetFormatted(string format, params object[] args) { SetContent(Sprintf(format, args)); }
+		public void Format(string format, params object[] args) { SetFormatted(format, args); }
 
 		// ------------------------------------------------------------------ removing / slicing
 
 		/// <summary>Removes the first count bytes.</summary>
-		public void rl(int count)
+		public void RemoveFirst(int count)
 		{
 			count = Clamp(count);
 			if (count == 0) return;
 			Buffer.BlockCopy(data, count, data, 0, length - count);
 			length -= count;
 		}
-		public void DropFirst(int count) { rl(count); }
-		public void RemoveStart(int count) { rl(count); }
-		public void ra(int count) { rl(count); }
-		public void RemoveFront(int count) { rl(count); }
-		public void ConsumeBytes(int count) { rl(count); }
+		public void DropFirst(int count) { RemoveFirst(count); }
+		public void RemoveStart(int count) { RemoveFirst(count); }
+		public void ra(int count) { RemoveFirst(count); }
+		public void RemoveFront(int count) { RemoveFirst(count); }
+		public void ConsumeBytes(int count) { RemoveFirst(count); }
 
 		/// <summary>Keeps only the bytes in [start, end).</summary>
-		public void N(int start, int end)
+		public void KeepOnly(int start, int end)
 		{
 			start = Clamp(start);
 			end = Clamp(end);
@@ -314,35 +314,35 @@ namespace Ixvazo
 				Buffer.BlockCopy(data, start, data, 0, end - start);
 			length = end - start;
 		}
-		public void Keep(int start, int end) { N(start, end); }
-		public void KeepRange(int start, int end) { N(start, end); }
+		public void Keep(int start, int end) { KeepOnly(start, end); }
+		public void KeepRange(int start, int end) { KeepOnly(start, end); }
 
 		/// <summary>Removes leading and trailing white space.</summary>
-		public void O()
+		public void TrimWhiteSpace()
 		{
-			F();
-			C();
+			TrimTrailingWhiteSpace();
+			TrimLeadingWhiteSpace();
 		}
-		public void Trim() { O(); }
-		public void Normalize() { O(); }
+		public void Trim() { TrimWhiteSpace(); }
+		public void Normalize() { TrimWhiteSpace(); }
 
 		/// <summary>Removes trailing white space.</summary>
-		public void F()
+		public void TrimTrailingWhiteSpace()
 		{
 			while (length > 0 && IsSpace(data[length - 1]))
 				length--;
 		}
-		public void TrimEnd() { F(); }
+		public void TrimEnd() { TrimTrailingWhiteSpace(); }
 
 		/// <summary>Removes leading white space.</summary>
-		public void C()
+		public void TrimLeadingWhiteSpace()
 		{
 			int i = 0;
 			while (i < length && IsSpace(data[i]))
 				i++;
-			rl(i);
+			RemoveFirst(i);
 		}
-		public void TrimStart() { C(); }
+		public void TrimStart() { TrimLeadingWhiteSpace(); }
 
 		private static bool IsSpace(byte b)
 		{
@@ -350,33 +350,33 @@ namespace Ixvazo
 		}
 
 		/// <summary>Replaces every occurrence of the old text by the new text.</summary>
-		public void xQ(string oldText, string newText)
+		public void ReplaceAll(string oldText, string newText)
 		{
 			if (string.IsNullOrEmpty(oldText)) return;
-			string text = H();
+			string text = ToText();
 			if (text.IndexOf(oldText, StringComparison.Ordinal) < 0) return;
-			m(text.Replace(oldText, newText ?? ""));
+			SetContent(text.Replace(oldText, newText ?? ""));
 		}
-		public void Replace(string oldText, string newText) { xQ(oldText, newText); }
-		public void Replace(string oldText, TextBuffer newText) { xQ(oldText, newText == null ? "" : newText.H()); }
+		public void Replace(string oldText, string newText) { ReplaceAll(oldText, newText); }
+		public void Replace(string oldText, TextBuffer newText) { ReplaceAll(oldText, newText == null ? "" : newText.ToText()); }
 
 		/// <summary>Converts the content to upper case.</summary>
-		public void m() { m(H().ToUpperInvariant()); }
-		public void ToUpperCase() { m(); }
+		public void ToUpper() { SetContent(ToText().ToUpperInvariant()); }
+		public void ToUpperCase() { ToUpper(); }
 
 		// ------------------------------------------------------------------ searching
 
 		/// <summary>Byte position of the text, or -1.</summary>
-		public int rS(string text) { return IndexOfBytes(Encode(text), 0); }
-		public int IndexOf(string text) { return rS(text); }
-		public int IndexOf(TextBuffer text) { return text == null ? -1 : IndexOfBytes(text.I(), 0); }
+		public int IndexOfText(string text) { return IndexOfBytes(Encode(text), 0); }
+		public int IndexOf(string text) { return IndexOfText(text); }
+		public int IndexOf(TextBuffer text) { return text == null ? -1 : IndexOfBytes(text.ToByteArray(), 0); }
 
 		/// <summary>Byte position of the character, or -1.</summary>
-		public int rf(char c) { return xU(c, 0); }
-		public int IndexOf(char c) { return rf(c); }
+		public int IndexOfChar(char c) { return IndexOfChar(c, 0); }
+		public int IndexOf(char c) { return IndexOfChar(c); }
 
 		/// <summary>Byte position of the character at or after the start, or -1.</summary>
-		public int xU(char c, int start)
+		public int IndexOfChar(char c, int start)
 		{
 			if (c >= 0x80) return IndexOfBytes(Encode(c.ToString()), start);
 			for (int i = Math.Max(0, start); i < length; i++)
@@ -385,11 +385,11 @@ namespace Ixvazo
 		}
 
 		/// <summary>Byte position of the text at or after the start, or -1.</summary>
-		public int T(string text, int start) { return IndexOfBytes(Encode(text), start); }
-		public int IndexOfFrom(string text, int start) { return T(text, start); }
+		public int IndexOfText(string text, int start) { return IndexOfBytes(Encode(text), start); }
+		public int IndexOfFrom(string text, int start) { return IndexOfText(text, start); }
 
 		/// <summary>Last byte position of the character, or -1.</summary>
-		public int rb(char c)
+		public int LastIndexOf(char c)
 		{
 			if (c >= 0x80) return LastIndexOfBytes(Encode(c.ToString()));
 			for (int i = length - 1; i >= 0; i--)
@@ -398,7 +398,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Last byte position of the text, or -1.</summary>
-		public int rG(string text) { return LastIndexOfBytes(Encode(text)); }
+		public int LastIndexOf(string text) { return LastIndexOfBytes(Encode(text)); }
 
 		private int IndexOfBytes(byte[] pattern, int start)
 		{
@@ -428,40 +428,40 @@ namespace Ixvazo
 		}
 
 		/// <summary>True when the content begins with the text.</summary>
-		public bool rX(string text) { return MatchAt(Encode(text), 0); }
-		public bool StartsWith(string text) { return rX(text); }
+		public bool HasPrefix(string text) { return MatchAt(Encode(text), 0); }
+		public bool StartsWith(string text) { return HasPrefix(text); }
 
 		/// <summary>True when the content ends with the text.</summary>
-		public bool rI(string text)
+		public bool HasSuffix(string text)
 		{
 			byte[] pattern = Encode(text);
 			return MatchAt(pattern, length - pattern.Length);
 		}
-		public bool EndsWith(string text) { return rI(text); }
+		public bool EndsWith(string text) { return HasSuffix(text); }
 
 		/// <summary>True when the content contains the text.</summary>
-		public bool rD(string text) { return rS(text) >= 0; }
-		public bool Contains(string text) { return rD(text); }
+		public bool ContainsText(string text) { return IndexOfText(text) >= 0; }
+		public bool Contains(string text) { return ContainsText(text); }
 		public bool Contains(TextBuffer text) { return IndexOf(text) >= 0; }
 
 		// ------------------------------------------------------------------ comparing
 
 		/// <summary>True when the content equals the text.</summary>
-		public bool rr(string text) { return string.Equals(H(), text ?? "", StringComparison.Ordinal); }
-		public bool rr(TextBuffer other) { return other != null && V(other.data, other.length); }
-		public bool EqualsText(string text) { return rr(text); }
-		public bool Equal(string text) { return rr(text); }
-		public bool Equal(byte[] bytes, int count) { return V(bytes, count); }
-		public bool IsEqualTo(string text) { return rr(text); }
-		public bool IsEqual(string text) { return rr(text); }
-		public bool IsEqual(TextBuffer other) { return rr(other); }
+		public bool EqualTo(string text) { return string.Equals(ToText(), text ?? "", StringComparison.Ordinal); }
+		public bool EqualTo(TextBuffer other) { return other != null && EqualTo(other.data, other.length); }
+		public bool EqualsText(string text) { return EqualTo(text); }
+		public bool Equal(string text) { return EqualTo(text); }
+		public bool Equal(byte[] bytes, int count) { return EqualTo(bytes, count); }
+		public bool IsEqualTo(string text) { return EqualTo(text); }
+		public bool IsEqual(string text) { return EqualTo(text); }
+		public bool IsEqual(TextBuffer other) { return EqualTo(other); }
 
 		/// <summary>True when the content equals the text, ignoring case.</summary>
-		public bool rK(string text) { return string.Equals(H(), text ?? "", StringComparison.OrdinalIgnoreCase); }
-		public bool EqualsIgnoreCase(string text) { return rK(text); }
+		public bool EqualToIgnoreCase(string text) { return string.Equals(ToText(), text ?? "", StringComparison.OrdinalIgnoreCase); }
+		public bool EqualsIgnoreCase(string text) { return EqualToIgnoreCase(text); }
 
 		/// <summary>True when the content equals the first count bytes of the array.</summary>
-		public bool V(byte[] bytes, int count)
+		public bool EqualTo(byte[] bytes, int count)
 		{
 			if (bytes == null) return length == 0;
 			if (count != length || count > bytes.Length) return false;
@@ -469,16 +469,16 @@ namespace Ixvazo
 				if (data[i] != bytes[i]) return false;
 			return true;
 		}
-		public bool ContentEquals(byte[] bytes, int count) { return V(bytes, count); }
+		public bool ContentEquals(byte[] bytes, int count) { return EqualTo(bytes, count); }
 
 		/// <summary>Overwrites the byte at the index (ignored when out of range).</summary>
-		public void Y(int index, char c)
+		public void SetCharAt(int index, char c)
 		{
 			if (index >= 0 && index < length) data[index] = (byte)c;
 		}
 
 		/// <summary>Overwrites the byte at the index (ignored when out of range).</summary>
-		public void j(int index, byte value)
+		public void SetByteAt(int index, byte value)
 		{
 			if (index >= 0 && index < length) data[index] = value;
 		}
@@ -487,7 +487,7 @@ namespace Ixvazo
 		public static int Compare(string a, string b) { return string.CompareOrdinal(a, b); }
 
 		/// <summary>Ordinal comparison, ignoring case.</summary>
-		public static int xT(string a, string b)
+		public static int CompareIgnoreCase(string a, string b)
 		{
 			return string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
 		}
@@ -501,7 +501,7 @@ namespace Ixvazo
 		/// printf-style formatting: %s, %d, %i, %u, %ld, %lld, %x, %X, %c and %% (flags and width
 		/// digits are accepted; width pads with spaces, or zeros after a 0 flag).
 		/// </summary>
-		public static string Ub(string format, params object[] args)
+		public static string Sprintf(string format, params object[] args)
 		{
 			if (format == null) return "";
 			StringBuilder sb = new StringBuilder();
@@ -572,24 +572,24 @@ namespace Ixvazo
 		public byte[] GetBuffer() { return data; }
 
 		/// <summary>Appends the first count characters of the text.</summary>
-		public void w(string text, int count)
+		public void AppendFirstChars(string text, int count)
 		{
 			if (text == null) return;
 			if (count > text.Length) count = text.Length;
-			if (count > 0) r(text.Substring(0, count));
+			if (count > 0) Add(text.Substring(0, count));
 		}
 		/// <summary>Appends the Base64 form of the first count characters of the text.</summary>
-		public void xY(string text, int count) { TextBuffer raw = new TextBuffer(); raw.w(text, count); AppendBase64(raw.data, raw.length); }
+		public void AppendFirstCharsBase64(string text, int count) { TextBuffer raw = new TextBuffer(); raw.AppendFirstChars(text, count); AppendBase64(raw.data, raw.length); }
 
 		/// <summary>Replaces the content with the first count characters of the text.</summary>
-		public void U(string text, int count)
+		public void SetFirstChars(string text, int count)
 		{
 			length = 0;
-			w(text, count);
+			AppendFirstChars(text, count);
 		}
 
 		/// <summary>Appends count bytes of the array starting at offset.</summary>
-		public void j(byte[] bytes, int offset, int count)
+		public void AppendRange(byte[] bytes, int offset, int count)
 		{
 			if (bytes == null || count <= 0 || offset < 0 || offset >= bytes.Length) return;
 			if (offset + count > bytes.Length) count = bytes.Length - offset;
@@ -599,132 +599,132 @@ namespace Ixvazo
 		}
 
 		/// <summary>Replaces the content with the decimal form of the number.</summary>
-		public void D(long value)
+		public void SetNumber(long value)
 		{
 			length = 0;
-			N(value);
+			AddNumber(value);
 		}
 		public void SetInt(int value)
 		{
 			length = 0;
-			X(value);
+			AddInt(value);
 		}
 
 		/// <summary>Appends the decimal form of the number.</summary>
-		public void S(long value) { N(value); }
+		public void S(long value) { AddNumber(value); }
 
 		/// <summary>The content parsed as an integer (0 when it is not a number).</summary>
-		public int S()
+		public int ParseInt32()
 		{
 			int result;
-			return int.TryParse(H().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
+			return int.TryParse(ToText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
 		}
-		public int ToInt() { return S(); }
+		public int ToInt() { return ParseInt32(); }
 
 		/// <summary>The content parsed as a long integer (0 when it is not a number).</summary>
-		public long E()
+		public long ParseInt64()
 		{
 			long result;
-			return long.TryParse(H().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0L;
+			return long.TryParse(ToText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0L;
 		}
-		public long ToLong() { return E(); }
+		public long ToLong() { return ParseInt64(); }
 
 		/// <summary>True when the buffer holds nothing.</summary>
 		public bool a() { return length == 0; }
 		/// <summary>Decodes the Base64 text held into its bytes, in place.</summary>
-		public void DecodeBase64() { O(StringHelper.j(StringHelper.CodeBase64, data, 0, length)); }
+		public void DecodeBase64() { SetContent(StringHelper.j(StringHelper.CodeBase64, data, 0, length)); }
 
 		/// <summary>Removes trailing occurrences of the character.</summary>
-		public void rv(char c)
+		public void RemoveTrailing(char c)
 		{
 			while (length > 0 && data[length - 1] == c)
 				length--;
 		}
-		public void rN(char c) { rv(c); }
+		public void TrimEnd(char c) { RemoveTrailing(c); }
 
 		/// <summary>True when the content equals the bytes.</summary>
-		public bool rP(byte[] bytes) { return bytes == null ? length == 0 : V(bytes, bytes.Length); }
-		public bool rP(TextBuffer other) { return rr(other); }
+		public bool EqualTo(byte[] bytes) { return bytes == null ? length == 0 : EqualTo(bytes, bytes.Length); }
+		public bool rP(TextBuffer other) { return EqualTo(other); }
 
 		/// <summary>Byte position of the text ignoring case, or -1.</summary>
-		public int rW(string text)
+		public int IndexOfIgnoreCase(string text)
 		{
 			if (text == null) return -1;
-			int index = H().IndexOf(text, StringComparison.OrdinalIgnoreCase);
-			return index < 0 ? -1 : TextEncoding.GetByteCount(H().Substring(0, index));
+			int index = ToText().IndexOf(text, StringComparison.OrdinalIgnoreCase);
+			return index < 0 ? -1 : TextEncoding.GetByteCount(ToText().Substring(0, index));
 		}
 
 		/// <summary>Appends the text escaped for an XML attribute value.</summary>
-		public void rh(string text)
+		public void AppendXmlAttributeValue(string text)
 		{
 			if (text == null) return;
-			r(text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;"));
+			Add(text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;"));
 		}
 
 		/// <summary>Appends the text escaped for XML element content.</summary>
-		public void Kl(string text)
+		public void AppendXmlText(string text)
 		{
 			if (text == null) return;
-			r(text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
+			Add(text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
 		}
 
 		/// <summary>Appends the bytes as lower-case hex digits.</summary>
-		public void KP(byte[] bytes)
+		public void AppendHex(byte[] bytes)
 		{
 			if (bytes == null) return;
 			for (int i = 0; i < bytes.Length; i++)
 			{
-				Z((byte)"0123456789abcdef"[bytes[i] >> 4]);
-				Z((byte)"0123456789abcdef"[bytes[i] & 15]);
+				AddByte((byte)"0123456789abcdef"[bytes[i] >> 4]);
+				AddByte((byte)"0123456789abcdef"[bytes[i] & 15]);
 			}
 		}
 
 		/// <summary>Appends a hex dump of the bytes, 16 per line (offset, hex, printable text).</summary>
-		public void KX(byte[] bytes)
+		public void AddHexDump(byte[] bytes)
 		{
 			if (bytes == null) return;
 			for (int line = 0; line < bytes.Length; line += 16)
 			{
-				r(line.ToString("x4", CultureInfo.InvariantCulture));
-				r("  ");
+				Add(line.ToString("x4", CultureInfo.InvariantCulture));
+				Add("  ");
 				for (int i = 0; i < 16; i++)
 				{
 					if (line + i < bytes.Length)
-						r(bytes[line + i].ToString("x2", CultureInfo.InvariantCulture) + " ");
+						Add(bytes[line + i].ToString("x2", CultureInfo.InvariantCulture) + " ");
 					else
-						r("   ");
+						Add("   ");
 				}
-				r(" ");
+				Add(" ");
 				for (int i = 0; i < 16 && line + i < bytes.Length; i++)
 				{
 					byte b = bytes[line + i];
-					Z(b >= 0x20 && b < 0x7f ? b : (byte)'.');
+					AddByte(b >= 0x20 && b < 0x7f ? b : (byte)'.');
 				}
-				r("\r\n");
+				Add("\r\n");
 			}
 		}
-		public void AppendHexDump(byte[] bytes) { KX(bytes); }
+		public void AppendHexDump(byte[] bytes) { AddHexDump(bytes); }
 
 		/// <summary>Decodes %XX escapes and '+' (as space) in place.</summary>
-		public void Z()
+		public void DecodeUrl()
 		{
-			byte[] source = I();
+			byte[] source = ToByteArray();
 			length = 0;
 			for (int i = 0; i < source.Length; i++)
 			{
 				byte b = source[i];
 				if (b == '%' && i + 2 < source.Length && IsHex(source[i + 1]) && IsHex(source[i + 2]))
 				{
-					Z((byte)(HexValue(source[i + 1]) * 16 + HexValue(source[i + 2])));
+					AddByte((byte)(HexValue(source[i + 1]) * 16 + HexValue(source[i + 2])));
 					i += 2;
 				}
 				else if (b == '+')
-					Z((byte)' ');
+					AddByte((byte)' ');
 				else
-					Z(b);
+					AddByte(b);
 			}
 		}
-		public void UrlDecode() { Z(); }
+		public void UrlDecode() { DecodeUrl(); }
 
 		private static bool IsHex(byte b)
 		{
@@ -739,30 +739,30 @@ namespace Ixvazo
 		}
 
 		/// <summary>Converts the content to lower case.</summary>
-		public void ToLower() { m(H().ToLowerInvariant()); }
+		public void ToLower() { SetContent(ToText().ToLowerInvariant()); }
 
 		/// <summary>Replaces the content with the UTF-8 decoding of the bytes.</summary>
-		public void DecodeUtf8(byte[] bytes) { m(bytes == null ? "" : TextEncoding.GetString(bytes)); }
+		public void DecodeUtf8(byte[] bytes) { SetContent(bytes == null ? "" : TextEncoding.GetString(bytes)); }
 
 		/// <summary>Appends the value as two big-endian bytes.</summary>
 		public void AppendUInt16(int value)
 		{
-			Z((byte)(value >> 8));
-			Z((byte)value);
+			AddByte((byte)(value >> 8));
+			AddByte((byte)value);
 		}
 
 		/// <summary>Appends the value as eight big-endian bytes.</summary>
 		public void AppendInt64(long value)
 		{
 			for (int shift = 56; shift >= 0; shift -= 8)
-				Z((byte)(value >> shift));
+				AddByte((byte)(value >> shift));
 		}
 
 		/// <summary>Appends the Base64 form of the first count bytes.</summary>
 		public void AppendBase64(byte[] bytes, int count)
 		{
 			if (bytes == null || count <= 0) return;
-			r(Convert.ToBase64String(bytes, 0, Math.Min(count, bytes.Length)));
+			Add(Convert.ToBase64String(bytes, 0, Math.Min(count, bytes.Length)));
 		}
 
 		/// <summary>Inserts the text at the byte position.</summary>

@@ -3552,12 +3552,12 @@ namespace Ixvazo
 				text = text + " Local Signature scheme: " + ((activeSession.PeerSignatureScheme != 0) ? TlsUtilities.SignatureSchemeName(activeSession.PeerSignatureScheme) : "None");
 				text = text + " Remote Signature scheme: " + ((activeSession.SignatureScheme != 0) ? TlsUtilities.SignatureSchemeName(activeSession.SignatureScheme) : "None");
 			}
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedVersion", protocol);
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedCipher", suite.GetAlgorithmName());
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedCipherSuite", suite.GetSuiteName());
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedKeySize", ((suite.GetKeyLength() * 8).ToString()) ?? "");
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
-			DictionaryHelper.H(connectionInfo, "SSLNegotiatedKeyExchangeSize", ((activeSession.GetRsaKeySize().ToString()) ?? ""));
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedVersion", protocol);
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedCipher", suite.GetAlgorithmName());
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedCipherSuite", suite.GetSuiteName());
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedKeySize", ((suite.GetKeyLength() * 8).ToString()) ?? "");
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
+			DictionaryHelper.SetValue(connectionInfo, "SSLNegotiatedKeyExchangeSize", ((activeSession.GetRsaKeySize().ToString()) ?? ""));
 			Log(text);
 			handshakeMessages = null;
 			state = 10;
@@ -4913,14 +4913,14 @@ namespace Ixvazo
 				}
 				if (hashId >= 0 && signatureId >= 0)
 				{
-					result.O(new byte[2]
+					result.AddBytes(new byte[2]
 					{
 						(byte)hashId,
 						(byte)signatureId
 					});
 				}
 			}
-			return result.r();
+			return result.CopyContents();
 		}
 
 		internal static string GetHashName(int scheme)
@@ -5085,71 +5085,71 @@ namespace Ixvazo
 				switch (messageType)
 				{
 				case 1:
-					description.m("Handshake Protocol: Client Hello");
+					description.SetContent("Handshake Protocol: Client Hello");
 					break;
 				case 2:
-					description.m("Handshake Protocol: Server Hello");
+					description.SetContent("Handshake Protocol: Server Hello");
 					break;
 				case 11:
-					description.m("Handshake Protocol: Certificate");
+					description.SetContent("Handshake Protocol: Certificate");
 					break;
 				case 12:
-					description.m("Handshake Protocol: Server Key Exchange");
+					description.SetContent("Handshake Protocol: Server Key Exchange");
 					break;
 				case 13:
-					description.m("Handshake Protocol: Certificate Request");
+					description.SetContent("Handshake Protocol: Certificate Request");
 					break;
 				case 15:
-					description.m("Handshake Protocol: Certificate Verify");
+					description.SetContent("Handshake Protocol: Certificate Verify");
 					break;
 				case 14:
-					description.m("Handshake Protocol: Server Hello Done");
+					description.SetContent("Handshake Protocol: Server Hello Done");
 					break;
 				case 16:
-					description.m("Handshake Protocol: Client Key Exchange");
+					description.SetContent("Handshake Protocol: Client Key Exchange");
 					break;
 				case 20:
-					description.m("Handshake Protocol: Finished");
+					description.SetContent("Handshake Protocol: Finished");
 					break;
 				case 0:
-					description.m("Handshake Protocol: Hello Request");
+					description.SetContent("Handshake Protocol: Hello Request");
 					break;
 				case 6:
-					description.m("Handshake Protocol: Hello Retry Request");
+					description.SetContent("Handshake Protocol: Hello Retry Request");
 					break;
 				case 4:
-					description.m("Handshake Protocol: New Session Ticket");
+					description.SetContent("Handshake Protocol: New Session Ticket");
 					break;
 				case 8:
-					description.m("Handshake Protocol: Encrypted Extensions");
+					description.SetContent("Handshake Protocol: Encrypted Extensions");
 					break;
 				default:
-					description.C("Handshake Protocol: Unknown (%d)", messageType);
+					description.SetFormatted("Handshake Protocol: Unknown (%d)", messageType);
 					break;
 				}
 				break;
 			}
 			case 20:
-				description.m("ChangeCipherSpecProtocol: ChangeCipherSpec");
+				description.SetContent("ChangeCipherSpecProtocol: ChangeCipherSpec");
 				break;
 			case 21:
-				description.m("Alert");
+				description.SetContent("Alert");
 				break;
 			case 23:
-				description.m("Application Data Protocol: Application Data");
+				description.SetContent("Application Data Protocol: Application Data");
 				break;
 			default:
-				description.C("Unknown SSL Content Type (%d)", contentType);
+				description.SetFormatted("Unknown SSL Content Type (%d)", contentType);
 				break;
 			}
-			output.C("[TLS] %s %s (%d bytes)\r\n", outgoing ? "Outgoing" : "Incoming", description.H(), (encryptedData.Length != 0) ? encryptedData.Length : rawData.Length);
+			output.SetFormatted("[TLS] %s %s (%d bytes)\r\n", outgoing ? "Outgoing" : "Incoming", description.ToText(), (encryptedData.Length != 0) ? encryptedData.Length : rawData.Length);
 			if (encrypted != null)
 			{
-				output.KX(encryptedData);
-				output.P("\r\n-----Decrypted (%d bytes)-----\r\n", rawData.Length);
+				output.AddHexDump(encryptedData);
+				output.AddFormatted("\r\n-----Decrypted (%d bytes)-----\r\n", rawData.Length);
 			}
-			output.KX(rawData);
-			Log(output.H());
+			output.AddHexDump(rawData);
+			Log(output.ToText());
 		}
 
 		public static bool IsTls13Group(int group)

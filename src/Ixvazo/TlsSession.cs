@@ -175,35 +175,35 @@ namespace Ixvazo
 			ByteBuffer2 obj = new ByteBuffer2();
 			for (int i = 0; i < 64; i++)
 			{
-				obj.ba(32);
+				obj.AddByte(32);
 			}
 			if (this.IsServer)
 			{
 				if (certificateVerifyHash)
 				{
-					obj.O(TlsUtilities.ClientCertVerifyLabel);
+					obj.AddBytes(TlsUtilities.ClientCertVerifyLabel);
 				}
 				else
 				{
-					obj.O(TlsUtilities.ServerCertVerifyLabel);
+					obj.AddBytes(TlsUtilities.ServerCertVerifyLabel);
 				}
 			}
 			else if (certificateVerifyHash)
 			{
-				obj.O(TlsUtilities.ServerCertVerifyLabel);
+				obj.AddBytes(TlsUtilities.ServerCertVerifyLabel);
 			}
 			else
 			{
-				obj.O(TlsUtilities.ClientCertVerifyLabel);
+				obj.AddBytes(TlsUtilities.ClientCertVerifyLabel);
 			}
-			obj.ba(0);
-			obj.O(array);
+			obj.AddByte(0);
+			obj.AddBytes(array);
 			int num = certificateVerifyHash ? PeerSignatureScheme : SignatureScheme;
 			if (num == 2055 || num == 2056)
 			{
-				return obj.r();
+				return obj.CopyContents();
 			}
-			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(num)).ComputeHash(obj.r());
+			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(num)).ComputeHash(obj.CopyContents());
 		}
 
 		public byte[] GetFinishedLabel(bool peer)

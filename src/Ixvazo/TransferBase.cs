@@ -201,16 +201,16 @@ namespace Ixvazo
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
             SetRetryValue(1048576);
-            foy.B();
-            encryptionIv.B();
-            encryptionKey.B();
-            keyPassword.B();
+            foy.ClearContent();
+            encryptionIv.ClearContent();
+            encryptionKey.ClearContent();
+            keyPassword.ClearContent();
             LocalPath2.Clear();
             RequestHeaders2.Clear();
             ResponseHeaders.Clear();
-            RangeHeader.B();
-            ContentHeaders.B();
-            fpj.B();
+            RangeHeader.ClearContent();
+            ContentHeaders.ClearContent();
+            fpj.ClearContent();
             ApplyConfig("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
             ((SecurityProvider)this).Configuration.SetCharset("utf-8");
@@ -248,7 +248,7 @@ namespace Ixvazo
         /// <returns>initilization vector</returns>
         public string GetEncryptionIV()
         {
-            return encryptionIv.H();
+            return encryptionIv.ToText();
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Ixvazo
         /// <param name="aa">initilization vector</param>
         public void SetEncryptionIV(string aa)
         {
-            encryptionIv.m(aa);
+            encryptionIv.SetContent(aa);
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Ixvazo
         /// <returns>key</returns>
         public string GetEncryptionKey()
         {
-            return encryptionKey.H();
+            return encryptionKey.ToText();
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace Ixvazo
         /// <param name="aa">key</param>
         public void SetEncryptionKey(string aa)
         {
-            encryptionKey.m(aa);
+            encryptionKey.SetContent(aa);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace Ixvazo
         /// <returns>password</returns>
         public string GetEncryptionPassword()
         {
-            return keyPassword.H();
+            return keyPassword.ToText();
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Ixvazo
         /// <param name="aa">password</param>
         public void SetEncryptionPassword(string aa)
         {
-            keyPassword.m(aa);
+            keyPassword.SetContent(aa);
         }
 
         /// <summary>
@@ -507,11 +507,11 @@ namespace Ixvazo
             {
                 if (aa.IsValueless())
                 {
-                    return foy.H();
+                    return foy.ToText();
                 }
                 else
                 {
-                    foy.m(aa.GetValue());
+                    foy.SetContent(aa.GetValue());
                 }
             }
             else if (aa.IsNamed("EncryptionIV"))
@@ -587,7 +587,7 @@ namespace Ixvazo
                 }
                 else if (aa.IsValueless())
                 {
-                    return l.H();
+                    return l.ToText();
                 }
             }
             else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
@@ -599,18 +599,18 @@ namespace Ixvazo
                 }
                 else if (aa.IsValueless())
                 {
-                    return fph.H();
+                    return fph.ToText();
                 }
             }
             else if (aa.IsNamed("TempPath"))
             {
                 if (aa.IsValueless())
                 {
-                    return fpj.H();
+                    return fpj.ToText();
                 }
                 else
                 {
-                    fpj.m(aa.GetValue());
+                    fpj.SetContent(aa.GetValue());
                 }
             }
             else if (aa.IsNamed("TransferredDataLimit"))
@@ -733,19 +733,19 @@ namespace Ixvazo
         {
             switch (aa)
             {
-                case 1: ab.m("GET"); break;
+                case 1: ab.SetContent("GET"); break;
 
-                case 2: ab.m("POST"); break;
+                case 2: ab.SetContent("POST"); break;
 
-                case 3: ab.m("HEAD"); break;
+                case 3: ab.SetContent("HEAD"); break;
 
-                case 5: ab.m("PUT"); break;
+                case 5: ab.SetContent("PUT"); break;
 
-                case 6: ab.m("DELETE"); break;
+                case 6: ab.SetContent("DELETE"); break;
 
-                case 7: ab.m("PATCH"); break;
+                case 7: ab.SetContent("PATCH"); break;
 
-                case 8: ab.m("MOVE"); break;
+                case 8: ab.SetContent("MOVE"); break;
 
                 default: throw new PgpException(202, "Invalid HTTP action.");
             }
@@ -817,7 +817,7 @@ namespace Ixvazo
         /// <returns>true, if there are encryption properties specified</returns>
         protected internal bool HasEncryptionInput()
         {
-            return (keyPassword.N() > 0 || encryptionIv.N() > 0 || encryptionKey.N() > 0);
+            return (keyPassword.ByteCount() > 0 || encryptionIv.ByteCount() > 0 || encryptionKey.ByteCount() > 0);
         }
 
         /// <summary>
@@ -875,20 +875,20 @@ namespace Ixvazo
 
             // A password takes priority over an explicit key and IV; key and IV are each passed
             // through s before use.
-            if (keyPassword.N() > 0)
+            if (keyPassword.ByteCount() > 0)
             {
-                crypto.SetKeyPasswordString(keyPassword.H());
+                crypto.SetKeyPasswordString(keyPassword.ToText());
             }
             else
             {
                 TextBuffer key = new TextBuffer();
                 TextBuffer iv = new TextBuffer();
 
-                DecodeKeyBytes(encryptionIv.I(), key);
-                DecodeKeyBytes(encryptionKey.I(), iv);
+                DecodeKeyBytes(encryptionIv.ToByteArray(), key);
+                DecodeKeyBytes(encryptionKey.ToByteArray(), iv);
 
-                crypto.SetIv(key.I());
-                crypto.SetKey(iv.I());
+                crypto.SetIv(key.ToByteArray());
+                crypto.SetKey(iv.ToByteArray());
             }
 
             if (ab)
@@ -948,7 +948,7 @@ namespace Ixvazo
                         CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
                         CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 128;
-                        return a.CreateDecryptor(key.I(), iv.I());
+                        return a.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
                     }
                     else if (encryptionAlgorithm == 8)
                     {
@@ -956,7 +956,7 @@ namespace Ixvazo
                         CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
                         CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 64;
-                        return a.CreateDecryptor(key.I(), iv.I());
+                        return a.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
                     }
                     else
                     {
@@ -972,67 +972,67 @@ namespace Ixvazo
             {
                 if (encryptionAlgorithm == 0)
                 {
-                    return new RijndaelModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 1)
                 {
-                    return new BlowfishDecryptor(key.I(), iv.I(), CipherMode.CBC,
+                    return new BlowfishDecryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 2)
                 {
-                    return new Cast5Decryptor(key.I(), iv.I(), CipherMode.CBC,
+                    return new Cast5Decryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 3)
                 {
-                    return new DesModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new DesModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 4)
                 {
-                    return new IdeaModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new IdeaModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 5)
                 {
-                    return new KeyedModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new KeyedModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 6)
                 {
-                    return new LegacyModeTransform(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7);
+                    return new LegacyModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
                 else if (encryptionAlgorithm == 7)
                 {
-                    return new VariableBlockModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new VariableBlockModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 8)
                 {
-                    return new TripleDesModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new TripleDesModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 9)
                 {
-                    return new Block16ModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new Block16ModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 10)
                 {
-                    return new RijndaelModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 11)
                 {
-                    return new WideBlockDecryptor(key.I(), iv.I(), CipherMode.CBC, PaddingMode.PKCS7, 0);
+                    return new WideBlockDecryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
                 else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
-                        return new Block64ModeTransform(key.I(), iv.I(), CipherMode.CBC,
+                        return new Block64ModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
                     catch (CryptoException2 e)
@@ -1060,10 +1060,10 @@ namespace Ixvazo
 
             // When both key and IV are given no password derivation runs. Otherwise key and IV
             // lengths come from the selected algorithm and both are derived from the password.
-            if (encryptionKey.N() > 0 && encryptionIv.N() > 0)
+            if (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0)
             {
-                DecodeKeyBytes(encryptionKey.I(), key);
-                DecodeKeyBytes(encryptionIv.I(), iv);
+                DecodeKeyBytes(encryptionKey.ToByteArray(), key);
+                DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
 
                 return;
             }
@@ -1075,14 +1075,14 @@ namespace Ixvazo
             keyBytes = new byte[crypto.GetSyncLock() / 8];
             ivBytes = new byte[crypto.ComputeIvLength(crypto.GetBlockSize())];
 
-            x.SetPassword(keyPassword.H());
+            x.SetPassword(keyPassword.ToText());
 
             try
             {
                 x.DeriveSplit(10, keyBytes, ivBytes, false);
 
-                key.O(keyBytes);
-                iv.O(ivBytes);
+                key.SetContent(keyBytes);
+                iv.SetContent(ivBytes);
             }
             catch (Exception)
             {
@@ -1110,10 +1110,10 @@ namespace Ixvazo
             }
             catch (PgpException)
             {
-                ab.O(SecurityProvider.EmptyBytes);
+                ab.SetContent(SecurityProvider.EmptyBytes);
             }
 
-            ab.O(kdfa.X());
+            ab.SetContent(kdfa.X());
         }
 
         /// <summary>
@@ -1164,9 +1164,9 @@ namespace Ixvazo
         {
             string f;
 
-            f = FilePath.CreateTempFile(fpj.H()).GetPath();
+            f = FilePath.CreateTempFile(fpj.ToText()).GetPath();
 
-            aa.m(f);
+            aa.SetContent(f);
         }
 
         /// <summary>
@@ -1234,8 +1234,8 @@ namespace Ixvazo
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
                 if (!Overwrite & fileExists && StartByte == 0 && ((ghg ||
-                                                       (RangeHeader.N() == 0 ||
-                                                        RangeHeader.rX("0-")))))
+                                                       (RangeHeader.ByteCount() == 0 ||
+                                                        RangeHeader.HasPrefix("0-")))))
                 {
                     throw new PgpException(608,
                                   "LocalFile exists and Overwrite is " +
@@ -1252,12 +1252,12 @@ namespace Ixvazo
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
-            aa.B();
+            aa.ClearContent();
 
-            if (StartByte <= 0 && RangeHeader.N() > 0)
+            if (StartByte <= 0 && RangeHeader.ByteCount() > 0)
             {
-                aa.m("bytes=");
-                aa.r(RangeHeader.H());
+                aa.SetContent("bytes=");
+                aa.Add(RangeHeader.ToText());
             }
             else if (StartByte > 0)
             {
@@ -1266,9 +1266,9 @@ namespace Ixvazo
                 long startOffset = StartByte;
                 long endOffset = -1;
 
-                if (RangeHeader.N() > 0)
+                if (RangeHeader.ByteCount() > 0)
                 {
-                    int dash = RangeHeader.rf('-');
+                    int dash = RangeHeader.IndexOfChar('-');
 
                     // A dash at index 0 (a suffix range such as "-500") cannot be combined with
                     // StartByte and is rejected like a missing dash.
@@ -1280,14 +1280,14 @@ namespace Ixvazo
                     }
                     else
                     {
-                        aa.rY(RangeHeader);
-                        aa.N(0, dash);
-                        startOffset += aa.E();
+                        aa.SetContent(RangeHeader);
+                        aa.KeepOnly(0, dash);
+                        startOffset += aa.ParseInt64();
 
-                        if (RangeHeader.N() > (dash + 1))
+                        if (RangeHeader.ByteCount() > (dash + 1))
                         {
-                            aa.m(RangeHeader.rO(dash + 1));
-                            endOffset = aa.E();
+                            aa.SetContent(RangeHeader.GetTextFrom(dash + 1));
+                            endOffset = aa.ParseInt64();
 
                             if (startOffset >= endOffset)
                             {
@@ -1300,13 +1300,13 @@ namespace Ixvazo
                     }
                 }
 
-                aa.m("bytes=");
-                aa.N(startOffset);
-                aa.a('-');
+                aa.SetContent("bytes=");
+                aa.AddNumber(startOffset);
+                aa.AddChar('-');
 
                 if (endOffset > -1)
                 {
-                    aa.N(endOffset);
+                    aa.AddNumber(endOffset);
                 }
             }
         }
@@ -1320,7 +1320,7 @@ namespace Ixvazo
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.SetAppendMode(true).
-            if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
+            if (StartByte > 0 || (!ghg && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
@@ -1340,7 +1340,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        if (foy.N() > 0)
+                        if (foy.ByteCount() > 0)
                         {
                             base.SetAppendMode(true);
                         }
@@ -1392,9 +1392,9 @@ namespace Ixvazo
                 {
                     // Any resume form needs a caller-given temp file, since a generated name would
                     // not contain the earlier bytes.
-                    if (foy.N() == 0)
+                    if (foy.ByteCount() == 0)
                     {
-                        if (StartByte > 0 || (!ghg && RangeHeader.N() > 0 && !RangeHeader.rX("0-")))
+                        if (StartByte > 0 || (!ghg && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
                         {
                             throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
@@ -1404,7 +1404,7 @@ namespace Ixvazo
                         GetTempPathFile(foy);
                     }
 
-                    SetFileName(foy.H());
+                    SetFileName(foy.ToText());
                 }
             }
             else
@@ -1445,7 +1445,7 @@ namespace Ixvazo
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. EG handles the local file case.
-            if (!ab || foy.N() == 0)
+            if (!ab || foy.ByteCount() == 0)
             {
                 if (uploadSource == null)
                 {
@@ -1463,11 +1463,11 @@ namespace Ixvazo
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (ab && foy.N() > 0)
+            if (ab && foy.ByteCount() > 0)
             {
-                EncryptOrDecrypt(foy.H(), false, aa, null);
-                DeleteLocalFile(foy.H());
-                foy.B();
+                EncryptOrDecrypt(foy.ToText(), false, aa, null);
+                DeleteLocalFile(foy.ToText());
+                foy.ClearContent();
             }
         }
 
@@ -2030,11 +2030,11 @@ namespace Ixvazo
             byte[] data = GetResponseBytes();
             if (ByteBuffer2.StartsWith(data, UtfByteOrderMark))
             {
-                aa.m(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
+                aa.SetContent(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                aa.m(((SecurityProvider)this).Configuration.GetString(data));
+                aa.SetContent(((SecurityProvider)this).Configuration.GetString(data));
             }
         }
 
@@ -2086,7 +2086,7 @@ namespace Ixvazo
                 // A failure with a response body is passed to Gd, except for codes 301 and 201
                 // (301 is what Ex throws). HEAD failures also call rS. The original exception is
                 // always rethrown.
-                if (error.N() > 0 && e.E() != 301 && e.E() != 201)
+                if (error.ByteCount() > 0 && e.E() != 301 && e.E() != 201)
                 {
                     HandleErrorBody(error);
                     throw e;
@@ -2116,7 +2116,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.r((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(GetPostData()));
+            aa.Add((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(GetPostData()));
         }
 
         private void AppendRawResponse(TextBuffer aa)
@@ -2125,7 +2125,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.r(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
+            aa.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string aa)
@@ -2158,22 +2158,22 @@ namespace Ixvazo
             {
                 if (verboseLogging)
                 {
-                    l.r("*********BEGIN REQUEST*********\r\n");
+                    l.Add("*********BEGIN REQUEST*********\r\n");
                 }
 
                 AppendRawRequest(l);
 
                 if (verboseLogging)
                 {
-                    l.r("\r\n*********END REQUEST*********\r\n");
-                    fph.r("*********BEGIN RESPONSE*********\r\n");
+                    l.Add("\r\n*********END REQUEST*********\r\n");
+                    fph.Add("*********BEGIN RESPONSE*********\r\n");
                 }
 
                 AppendRawResponse(fph);
 
                 if (verboseLogging)
                 {
-                    fph.r("\r\n*********END RESPONSE*********\r\n");
+                    fph.Add("\r\n*********END RESPONSE*********\r\n");
                 }
             }
             catch (Exception)
@@ -2185,8 +2185,8 @@ namespace Ixvazo
         protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
-            l.B();
-            fph.B();
+            l.ClearContent();
+            fph.ClearContent();
         }
 
         protected internal void AddRequestHeader(string aa, string ab)
@@ -2333,12 +2333,12 @@ namespace Ixvazo
 
         protected internal void Id(TextBuffer aa)
         {
-            aa.m(StringHelper.NewUniqueId());
+            aa.SetContent(StringHelper.NewUniqueId());
         }
 
         protected internal void JoinValues(ValueStack aa, string ab, TextBuffer ac)
         {
-            ac.B();
+            ac.ClearContent();
 
             if (aa.Count() == 0)
             {
@@ -2349,10 +2349,10 @@ namespace Ixvazo
             {
                 if (z > 0)
                 {
-                    ac.r(ab);
+                    ac.Add(ab);
                 }
 
-                ac.r(aa.ItemAsText(z));
+                ac.Add(aa.ItemAsText(z));
             }
         }
 
@@ -2380,17 +2380,17 @@ namespace Ixvazo
             TextBuffer list = new TextBuffer();
             while (st.HasMoreTokens())
             {
-                list.m(st.ReadNextToken());
+                list.SetContent(st.ReadNextToken());
                 if (ad)
                 {
-                    list.O();
-                    if (!ae && list.N() == 0)
+                    list.TrimWhiteSpace();
+                    if (!ae && list.ByteCount() == 0)
                         continue;
                 }
 
-                if (af || ac.IndexOf(list.H()) < 0)
+                if (af || ac.IndexOf(list.ToText()) < 0)
                 {
-                    ac.PushString(list.H());
+                    ac.PushString(list.ToText());
                 }
             }
         }
@@ -2418,29 +2418,29 @@ namespace Ixvazo
         {
             // With ad set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
-            ab.m(aa);
+            ab.SetContent(aa);
 
-            if (ad && ab.rX("/"))
+            if (ad && ab.HasPrefix("/"))
             {
-                ab.rl(1);
+                ab.RemoveFirst(1);
             }
 
-            int z = (ad ? ab.rS("/") : ab.rG("/"));
+            int z = (ad ? ab.IndexOfText("/") : ab.LastIndexOf("/"));
 
             if (z > -1)
             {
                 // A trailing slash leaves the name output untouched.
-                if (z < ab.N() - 1)
+                if (z < ab.ByteCount() - 1)
                 {
-                    ac.m(ab.rO(z + 1));
+                    ac.SetContent(ab.GetTextFrom(z + 1));
                 }
 
-                ab.N(0, z);
+                ab.KeepOnly(0, z);
             }
             else if (!ad)
             {
-                ac.m(ab.H());
-                ab.m("");
+                ac.SetContent(ab.ToText());
+                ab.SetContent("");
             }
         }
 

@@ -51,14 +51,14 @@ namespace Ixvazo
 			isEnabled = false;
 			isDefault = true;
 			sizeLimit = 0L;
-			keyValue.B();
-			firstLabel.B();
-			secondLabel.B();
-			thirdLabel.B();
-			fourthLabel.B();
-			fifthLabel.B();
-			sixthLabel.B();
-			seventhLabel.B();
+			keyValue.ClearContent();
+			firstLabel.ClearContent();
+			secondLabel.ClearContent();
+			thirdLabel.ClearContent();
+			fourthLabel.ClearContent();
+			fifthLabel.ClearContent();
+			sixthLabel.ClearContent();
+			seventhLabel.ClearContent();
 		}
 
 
@@ -74,22 +74,22 @@ namespace Ixvazo
 
 		public string GetKeyValue()
 		{
-			return keyValue.H();
+			return keyValue.ToText();
 		}
 
 		public void SetKeyValue(string value)
 		{
-			keyValue.m(value);
+			keyValue.SetContent(value);
 		}
 
 		public string GetFirstLabel()
 		{
-			return firstLabel.H();
+			return firstLabel.ToText();
 		}
 
 		public void SetFirstLabel(string value)
 		{
-			firstLabel.m(value);
+			firstLabel.SetContent(value);
 		}
 
 		public bool GetIsDefault()
@@ -104,32 +104,32 @@ namespace Ixvazo
 
 		public string GetSecondLabel()
 		{
-			return secondLabel.H();
+			return secondLabel.ToText();
 		}
 
 		public void SetSecondLabel(string value)
 		{
-			secondLabel.m(value);
+			secondLabel.SetContent(value);
 		}
 
 		public string GetThirdLabel()
 		{
-			return thirdLabel.H();
+			return thirdLabel.ToText();
 		}
 
 		public void SetThirdLabel(string value)
 		{
-			thirdLabel.m(value);
+			thirdLabel.SetContent(value);
 		}
 
 		public string GetFourthLabel()
 		{
-			return fourthLabel.H();
+			return fourthLabel.ToText();
 		}
 
 		public void SetFourthLabel(string value)
 		{
-			fourthLabel.m(value);
+			fourthLabel.SetContent(value);
 		}
 
 		public long GetSizeLimit()
@@ -144,32 +144,32 @@ namespace Ixvazo
 
 		public string GetFifthLabel()
 		{
-			return fifthLabel.H();
+			return fifthLabel.ToText();
 		}
 
 		public void SetFifthLabel(string value)
 		{
-			fifthLabel.m(value);
+			fifthLabel.SetContent(value);
 		}
 
 		public string GetSixthLabel()
 		{
-			return sixthLabel.H();
+			return sixthLabel.ToText();
 		}
 
 		public void SetSixthLabel(string value)
 		{
-			sixthLabel.m(value);
+			sixthLabel.SetContent(value);
 		}
 
 		public string GetSeventhLabel()
 		{
-			return seventhLabel.H();
+			return seventhLabel.ToText();
 		}
 
 		public void SetSeventhLabel(string value)
 		{
-			seventhLabel.m(value);
+			seventhLabel.SetContent(value);
 		}
 
 		/// <summary>
@@ -178,14 +178,14 @@ namespace Ixvazo
 		public virtual object Clone()
 		{
 			TransferOptions copy = (TransferOptions)this.MemberwiseClone();
-			copy.keyValue = new TextBuffer(keyValue.H());
-			copy.firstLabel = new TextBuffer(firstLabel.H());
-			copy.secondLabel = new TextBuffer(secondLabel.H());
-			copy.thirdLabel = new TextBuffer(thirdLabel.H());
-			copy.fourthLabel = new TextBuffer(fourthLabel.H());
-			copy.fifthLabel = new TextBuffer(fifthLabel.H());
-			copy.sixthLabel = new TextBuffer(sixthLabel.H());
-			copy.seventhLabel = new TextBuffer(seventhLabel.H());
+			copy.keyValue = new TextBuffer(keyValue.ToText());
+			copy.firstLabel = new TextBuffer(firstLabel.ToText());
+			copy.secondLabel = new TextBuffer(secondLabel.ToText());
+			copy.thirdLabel = new TextBuffer(thirdLabel.ToText());
+			copy.fourthLabel = new TextBuffer(fourthLabel.ToText());
+			copy.fifthLabel = new TextBuffer(fifthLabel.ToText());
+			copy.sixthLabel = new TextBuffer(sixthLabel.ToText());
+			copy.seventhLabel = new TextBuffer(seventhLabel.ToText());
 			return copy;
 		}
 	}

@@ -126,7 +126,7 @@ namespace Ixvazo
                 return;
             }
             this.primaryKey.ComputeFingerprint(buffer);
-            PgpCryptoHelper.AppendHexEncoded(buffer.I(), buffer.N(), output);
+            PgpCryptoHelper.AppendHexEncoded(buffer.ToByteArray(), buffer.ByteCount(), output);
         }
 
         public void WriteKeyFingerprint(TextBuffer output)
@@ -135,17 +135,17 @@ namespace Ixvazo
             if (this.IsRevoked())
             {
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()));
-                output.m(revocation.GetHex());
+                output.SetContent(revocation.GetHex());
                 return;
             }
             this.primaryKey.WriteKeyId(buffer);
-            PgpCryptoHelper.AppendHexEncoded(buffer.I(), buffer.N(), output);
+            PgpCryptoHelper.AppendHexEncoded(buffer.ToByteArray(), buffer.ByteCount(), output);
         }
 
         public void WriteSecondarySigners(TextBuffer output)
         {
             this.UpdateUserIdSummary(false);
-            output.U(this.otherUserIdsText.H(), this.otherUserIdsText.N());
+            output.SetFirstChars(this.otherUserIdsText.ToText(), this.otherUserIdsText.ByteCount());
         }
 
         public string GetAlgorithmName()
@@ -201,7 +201,7 @@ namespace Ixvazo
         public void WritePrimarySigners(TextBuffer output)
         {
             this.UpdateUserIdSummary(false);
-            output.U(this.primaryUserIdText.H(), this.primaryUserIdText.N());
+            output.SetFirstChars(this.primaryUserIdText.ToText(), this.primaryUserIdText.ByteCount());
         }
 
         public void WriteUserIdHeader(TextBuffer output)
@@ -227,13 +227,13 @@ namespace Ixvazo
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
                 if (!revocation.IsRevocationCertificate())
                 {
-                    if (output.N() > 0)
+                    if (output.ByteCount() > 0)
                     {
-                        output.r(", ");
+                        output.Add(", ");
                     }
-                    reason.m(revocation.GetSignatureText());
+                    reason.SetContent(revocation.GetSignatureText());
                     PgpCryptoHelper.TrimBufferToLimit(reason);
-                    output.r(reason.H());
+                    output.Add(reason.ToText());
                 }
             }
         }
@@ -254,7 +254,7 @@ namespace Ixvazo
 
         public void WriteRevocationReason(TextBuffer output)
         {
-            output.B();
+            output.ClearContent();
             if (!this.HasRevocationKey())
             {
                 return;
@@ -402,9 +402,9 @@ namespace Ixvazo
             catch (CryptoException2 exception)
             {
                 TextBuffer message = new TextBuffer();
-                message.m("Cannot create subkey. ");
-                message.r(PgpException.w(exception));
-                throw new PgpException(124, message.H());
+                message.SetContent("Cannot create subkey. ");
+                message.Add(PgpException.w(exception));
+                throw new PgpException(124, message.ToText());
             }
             this.AddSubkey(subkey, secretKey, password, keyFlags, hashAlgorithm, expirationSeconds);
             // The public copy gets the new subkey as well, so the public and secret key rings stay
@@ -456,7 +456,7 @@ namespace Ixvazo
             onePassSignature.SetPublicKeyAlgorithm((int)secretKey.GetBodyLength());
             onePassSignature.SetSignatureType(0);
             secretKey.WriteKeyId(keyIdBuffer);
-            onePassSignature.SetKeyId(keyIdBuffer.I(), keyIdBuffer.N());
+            onePassSignature.SetKeyId(keyIdBuffer.ToByteArray(), keyIdBuffer.ByteCount());
         }
 
         public void SignData(HashAlgorithm hashAlgorithm, byte hashAlgorithmId, string password, SignaturePacket signature, string keyId, int usage, bool textMode)
@@ -499,7 +499,7 @@ namespace Ixvazo
             }
             TextBuffer keyIdBuffer = new TextBuffer();
             keyPacket.WriteKeyId(keyIdBuffer);
-            sessionKey.SetKeyId(keyIdBuffer.I(), keyIdBuffer.N());
+            sessionKey.SetKeyId(keyIdBuffer.ToByteArray(), keyIdBuffer.ByteCount());
             sessionKey.SetPublicKeyAlgorithm((int)keyPacket.GetBodyLength());
             TextBuffer fingerprint = new TextBuffer();
             TextBuffer kdfParameters = new TextBuffer();
@@ -507,7 +507,7 @@ namespace Ixvazo
             // wrapping; for any other algorithm both buffers are passed empty.
             if (keyPacket.GetBodyLength() == 18)
             {
-                kdfParameters.Q(keyPacket.GetKdfParameters(), keyPacket.GetKdfParametersLength());
+                kdfParameters.SetContent(keyPacket.GetKdfParameters(), keyPacket.GetKdfParametersLength());
                 keyPacket.ComputeFingerprint(fingerprint);
             }
             try
@@ -532,7 +532,7 @@ namespace Ixvazo
             // turned into hex for the lookup.
             PgpCryptoHelper.AppendHexEncoded(sessionKey.EnsureParsed(), 8, keyIdBuffer);
             this.CheckNotRevoked((long)0);
-            SecretKeyPacket secretKey = (SecretKeyPacket)this.FindKeyPacket(keyIdBuffer.H(), true, false, 99);
+            SecretKeyPacket secretKey = (SecretKeyPacket)this.FindKeyPacket(keyIdBuffer.ToText(), true, false, 99);
             if (secretKey == null)
             {
                 throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128));
@@ -541,7 +541,7 @@ namespace Ixvazo
             TextBuffer kdfParameters = new TextBuffer();
             if (secretKey.GetBodyLength() == 18)
             {
-                kdfParameters.Q(secretKey.GetKdfParameters(), secretKey.GetKdfParametersLength());
+                kdfParameters.SetContent(secretKey.GetKdfParameters(), secretKey.GetKdfParametersLength());
                 secretKey.ComputeFingerprint(fingerprint);
             }
             try
@@ -565,10 +565,10 @@ namespace Ixvazo
             int first = 0;
             int last = 0;
             TextBuffer buffer = new TextBuffer();
-            buffer.m(userId);
+            buffer.SetContent(userId);
             // The value "*" certifies every user id; any other value must match exactly one
             // existing user id.
-            if (!buffer.rr("*"))
+            if (!buffer.EqualTo("*"))
             {
                 first = this.FindUserIdIndex(userId);
                 if (first <= -1)
@@ -620,7 +620,7 @@ namespace Ixvazo
             signer.primaryKey.WriteKeyId(keyIdBuffer);
             // The issuer id in the signature must match the signer's primary key id before any
             // cryptographic check is done.
-            if (!keyIdBuffer.V(signature.GetIssuerKeyId(), keyIdBuffer.N()))
+            if (!keyIdBuffer.EqualTo(signature.GetIssuerKeyId(), keyIdBuffer.ByteCount()))
             {
                 return false;
             }
@@ -668,7 +668,7 @@ namespace Ixvazo
             {
                 TextBuffer fingerprint = new TextBuffer();
                 signer.WriteFingerprint(fingerprint);
-                if (!this.IsRevoker(fingerprint.H()))
+                if (!this.IsRevoker(fingerprint.ToText()))
                 {
                     throw new PgpException(140, "The secret key is not revoker of target key.");
                 }
@@ -775,7 +775,7 @@ namespace Ixvazo
             signature.AddDefaultSubpackets(31);
             signature.SetHashAlgorithm((int)hashAlgorithm);
             signature.ReadOctets((int)secretKey.GetBodyLength());
-            signature.SetRevocationKey(revokerKey.I(), revokerKey.N());
+            signature.SetRevocationKey(revokerKey.ToByteArray(), revokerKey.ByteCount());
             signature.SetRevocationKeySensitive(sensitive);
             // The designated revoker signature is marked as not exportable.
             signature.SetExportable(false);
@@ -796,8 +796,8 @@ namespace Ixvazo
             for (int i = 0; i < this.revocations.GetCount(); i++)
             {
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
-                buffer.m(revocation.GetSignatureText());
-                if (buffer.rK(fingerprint))
+                buffer.SetContent(revocation.GetSignatureText());
+                if (buffer.EqualToIgnoreCase(fingerprint))
                 {
                     return true;
                 }
@@ -903,10 +903,10 @@ namespace Ixvazo
         private PublicKeyPacket FindKeyPacket(string keyId, bool forEncryption, bool forSigning, int usage)
         {
             TextBuffer message = new TextBuffer();
-            message.m(keyId);            
-            if (message.N() <= 0 || message.rr("*"))
+            message.SetContent(keyId);            
+            if (message.ByteCount() <= 0 || message.EqualTo("*"))
             {
-                message.B();
+                message.ClearContent();
                 PgpKey firstUserId = (PgpKey) (this.userIds.Get(0));
                 bool pickNewest = usage == 2;
                 bool isSign = pickNewest || usage == 1;
@@ -916,10 +916,10 @@ namespace Ixvazo
                 // subkeys are never tried.
                 if (isSign && primaryExpired)
                 {
-                    message.m(PgpCryptoHelper.GetErrorDescription(128));
-                    message.r(" The primary key is expired.");
+                    message.SetContent(PgpCryptoHelper.GetErrorDescription(128));
+                    message.Add(" The primary key is expired.");
                     this.AppendExpirationDetails(message);
-                    throw new PgpException(128, message.H());
+                    throw new PgpException(128, message.ToText());
                 }
                 if (PgpCryptoHelper.AreSubkeyOptionsCompatible((int)this.primaryKey.GetBodyLength(), firstUserId.HasSecretMaterial() ? firstUserId.GetKeyAlgorithm() : -1, forEncryption, forSigning))
                 {
@@ -943,7 +943,7 @@ namespace Ixvazo
                     // subkey turns out to be usable either.
                     if (keyPacket == null)
                     {
-                        message.m("The primary key is suitable but expired.");
+                        message.SetContent("The primary key is suitable but expired.");
                         this.AppendExpirationDetails(message);
                     }
                 }
@@ -956,7 +956,7 @@ namespace Ixvazo
                         {
                             if (isSign && subkey.IsExpired())
                             {
-                                message.C("The subkey %s is expired.", new object[]
+                                message.SetFormatted("The subkey %s is expired.", new object[]
                                 {
                                     subkey.GetKeyText()
                                 });
@@ -978,7 +978,7 @@ namespace Ixvazo
                 }
                 if (keyPacket == null)
                 {
-                    throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128) + " " + message.H());
+                    throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128) + " " + message.ToText());
                 }
                 return keyPacket;
             }
@@ -1060,14 +1060,14 @@ namespace Ixvazo
                 backSignature.AddDefaultSubpackets(25);
                 backSignature.ReadOctets((int)subkeySecret.GetBodyLength());
                 backSignature.SetHashAlgorithm((int)hashAlgorithm);
-                buffer.B();
+                buffer.ClearContent();
                 subkey.WriteKeyPacket(buffer);
-                backSignature.SetIssuerFingerprint(buffer.I(), buffer.N());
+                backSignature.SetIssuerFingerprint(buffer.ToByteArray(), buffer.ByteCount());
                 backSignature.SignSignedData(subkeySecret, (PublicKeyPacket) (signingKey), password, (Packet) (subkeySecret));
                 signature.SetEmbeddedSignature(((Packet) (backSignature)).GetBody(), backSignature.GetBodyLength());
-                buffer.B();
+                buffer.ClearContent();
                 signingKey.ComputeFingerprint(buffer);
-                signature.SetIssuerFingerprint(buffer.I(), buffer.N());
+                signature.SetIssuerFingerprint(buffer.ToByteArray(), buffer.ByteCount());
             }
             signature.SignPacket(signingKey, password, subkey.GetKeyPacket());
             subkey.SetKeyData(signature);
@@ -1080,12 +1080,12 @@ namespace Ixvazo
         /// </summary>
         private void UpdateUserIdSummary(bool force)
         {
-            if (!force && this.primaryUserIdText.N() > 0)
+            if (!force && this.primaryUserIdText.ByteCount() > 0)
             {
                 return;
             }
-            this.primaryUserIdText.B();
-            this.otherUserIdsText.B();
+            this.primaryUserIdText.ClearContent();
+            this.otherUserIdsText.ClearContent();
             if (this.userIds.GetCount() <= 0)
             {
                 return;
@@ -1094,7 +1094,7 @@ namespace Ixvazo
             if (this.userIds.GetCount() == 1)
             {
                 entry = (PgpKey) (this.userIds.Get(0));
-                this.primaryUserIdText.m(entry.GetUserIdText());
+                this.primaryUserIdText.SetContent(entry.GetUserIdText());
                 return;
             }
             PgpKey newest = null;
@@ -1110,17 +1110,17 @@ namespace Ixvazo
             {
                 return;
             }
-            this.primaryUserIdText.m(newest.GetUserIdText());
+            this.primaryUserIdText.SetContent(newest.GetUserIdText());
             for (int i = 0; i < this.userIds.GetCount(); i++)
             {
                 entry = (PgpKey) (this.userIds.Get(i));
                 if (entry != newest)
                 {
-                    if (this.otherUserIdsText.N() > 0)
+                    if (this.otherUserIdsText.ByteCount() > 0)
                     {
-                        this.otherUserIdsText.r(", ");
+                        this.otherUserIdsText.Add(", ");
                     }
-                    this.otherUserIdsText.r(entry.GetUserIdText());
+                    this.otherUserIdsText.Add(entry.GetUserIdText());
                 }
             }
         }
@@ -1132,23 +1132,23 @@ namespace Ixvazo
                 return -1;
             }
             TextBuffer bracketed = new TextBuffer();
-            bracketed.a('<');
-            bracketed.r(userId);
-            bracketed.a('>');
+            bracketed.AddChar('<');
+            bracketed.Add(userId);
+            bracketed.AddChar('>');
             TextBuffer text = new TextBuffer();
-            text.m(userId);
+            text.SetContent(userId);
             // Only a value that contains "@" after its first character also matches a user id that
             // holds it inside angle brackets.
-            bool isEmail = text.rS("@") > 0;
+            bool isEmail = text.IndexOfText("@") > 0;
             for (int i = 0; i < this.userIds.GetCount(); i++)
             {
                 PgpKey entry = (PgpKey) (this.userIds.Get(i));
-                text.m(entry.GetUserIdText());
-                if (text.rX(userId))
+                text.SetContent(entry.GetUserIdText());
+                if (text.HasPrefix(userId))
                 {
                     return i;
                 }
-                if (isEmail && text.rS(bracketed.H()) > 0)
+                if (isEmail && text.IndexOfText(bracketed.ToText()) > 0)
                 {
                     return i;
                 }
@@ -1168,16 +1168,16 @@ namespace Ixvazo
             this.WriteKeyFingerprint(shortKeyId);
             // Index 0 means the primary key matched by full or short id; a subkey returns its
             // position plus one.
-            if (fingerprint.rI(keyId) || shortKeyId.rI(keyId))
+            if (fingerprint.HasSuffix(keyId) || shortKeyId.HasSuffix(keyId))
             {
                 return 0;
             }
             for (int i = 0; i < this.subkeys.GetCount(); i++)
             {
                 PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
-                fingerprint.m(subkey.GetKeyHex());
-                shortKeyId.m(subkey.GetKeyText());
-                if (fingerprint.rI(keyId) || shortKeyId.rI(keyId))
+                fingerprint.SetContent(subkey.GetKeyHex());
+                shortKeyId.SetContent(subkey.GetKeyText());
+                if (fingerprint.HasSuffix(keyId) || shortKeyId.HasSuffix(keyId))
                 {
                     return i + 1;
                 }
@@ -1231,7 +1231,7 @@ namespace Ixvazo
             this.primaryKey.WriteKeyId(keyIdBuffer);
             // A signature issued by the primary key becomes the user id's self-signature; any
             // other signature is kept as a third-party certification.
-            if (keyIdBuffer.V(signature.GetIssuerKeyId(), 8))
+            if (keyIdBuffer.EqualTo(signature.GetIssuerKeyId(), 8))
             {
                 userIdEntry.SetPrimaryKey(signature, 0);
                 return;
@@ -1241,11 +1241,11 @@ namespace Ixvazo
 
         private void AppendExpirationDetails(TextBuffer message)
         {
-            message.r("\nFingerprint: ");
+            message.Add("\nFingerprint: ");
             this.WriteFingerprint(message);
             long creationTime = this.primaryKey.IsNeedingDecode();
-            message.r(", CreationTime: ");
-            message.N(creationTime);
+            message.Add(", CreationTime: ");
+            message.AddNumber(creationTime);
             long expiration = (long)0;
             if (this.primaryKey.EnsureParsed() == 4)
             {
@@ -1255,15 +1255,15 @@ namespace Ixvazo
             {
                 int expireDays = this.primaryKey.GetExpirationDays();
                 expiration = (long) PgpCryptoHelper.DaysToSeconds(expireDays);
-                message.r(", KeyExpireDays: ");
-                message.X(expireDays);
+                message.Add(", KeyExpireDays: ");
+                message.AddInt(expireDays);
             }
-            message.r(", KeyExpirationTime: ");
-            message.N(expiration);
-            message.r(", Now: ");
-            message.N(PgpCryptoHelper.GetCurrentTimestamp());
-            message.r(", Expired at: ");
-            message.N(creationTime + expiration * (long) 1000);
+            message.Add(", KeyExpirationTime: ");
+            message.AddNumber(expiration);
+            message.Add(", Now: ");
+            message.AddNumber(PgpCryptoHelper.GetCurrentTimestamp());
+            message.Add(", Expired at: ");
+            message.AddNumber(creationTime + expiration * (long) 1000);
         }
 
         /// <summary>
@@ -1322,10 +1322,10 @@ namespace Ixvazo
                                     }
                                     else
                                     {
-                                        error.m("Invalid key data. Unexpected packet type.");
+                                        error.SetContent("Invalid key data. Unexpected packet type.");
                                         if (!skipInvalid)
                                         {
-                                            throw new PgpException(117, error.H());
+                                            throw new PgpException(117, error.ToText());
                                         }
                                     }
                                 }
@@ -1369,10 +1369,10 @@ namespace Ixvazo
                                 {
                                     if (state == 2)
                                     {
-                                        error.m("Invalid key data. Expected User Id packet.");
+                                        error.SetContent("Invalid key data. Expected User Id packet.");
                                         if (!skipInvalid)
                                         {
-                                            throw new PgpException(117, error.H());
+                                            throw new PgpException(117, error.ToText());
                                         }
                                     }
                                     else
@@ -1433,12 +1433,12 @@ namespace Ixvazo
                         {
                             throw exception;
                         }
-                        error.r(exception.N());
+                        error.Add(exception.N());
                     }
                     // In skip mode an error drops the current key and moves forward to just before
                     // the next tag 6 or tag 5 packet, so the loop's increment lands on that packet
                     // and state 0 starts a fresh key there.
-                    if (skipInvalid && error.N() > 0)
+                    if (skipInvalid && error.ByteCount() > 0)
                     {
                         index++;
                         while (index < packets.GetCount())
@@ -1456,14 +1456,14 @@ namespace Ixvazo
                         // the loop.
                         if (index != packets.GetCount())
                         {
-                            TransferableKey.ReportLoadFailure(key, error.H(), errors);
+                            TransferableKey.ReportLoadFailure(key, error.ToText(), errors);
                             if (key != null)
                             {
                                 key = null;
                             }
                         }
                         state = 0;
-                        error.B();
+                        error.ClearContent();
                     }
                 }
             }
@@ -1614,14 +1614,14 @@ namespace Ixvazo
                 {
                 }
             }
-            message.m("Failed to load key. ");
-            message.r(reason);
-            if (keyIdBuffer.N() > 0)
+            message.SetContent("Failed to load key. ");
+            message.Add(reason);
+            if (keyIdBuffer.ByteCount() > 0)
             {
-                message.r(" Key Id: ");
-                message.U(keyIdBuffer.H(), keyIdBuffer.N());
+                message.Add(" Key Id: ");
+                message.SetFirstChars(keyIdBuffer.ToText(), keyIdBuffer.ByteCount());
             }
-            errors.PushSubstring(message.H(), message.N());
+            errors.PushSubstring(message.ToText(), message.ByteCount());
         }
     }
 }

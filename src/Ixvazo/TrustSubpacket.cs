@@ -67,11 +67,11 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n\t\t\tLevel: ");
-			textBuffer.X(GetLevel());
-			textBuffer.r("\r\n\t\t\tAmount: ");
-			textBuffer.X(GetAmount());
-			return textBuffer.H();
+			textBuffer.Add("\r\n\t\t\tLevel: ");
+			textBuffer.AddInt(GetLevel());
+			textBuffer.Add("\r\n\t\t\tAmount: ");
+			textBuffer.AddInt(GetAmount());
+			return textBuffer.ToText();
 		}
 	}
 }

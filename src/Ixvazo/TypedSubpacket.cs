@@ -53,9 +53,9 @@ namespace Ixvazo
 		public new string IsNeedingDecode()
 		{
 			CheckValueType(1);
-			buffer.B();
+			buffer.ClearContent();
 			PgpCryptoHelper.AppendEncodedBytes(buffer, GetBody(), 0, GetBodyLength());
-			return buffer.H();
+			return buffer.ToText();
 		}
 
 		public void SetString(string value)
@@ -63,7 +63,7 @@ namespace Ixvazo
 			TextBuffer encoded = new TextBuffer();
 			CheckValueType(1);
 			PgpCryptoHelper.AppendStringBytes(encoded, value);
-			SetBody(encoded.I(), encoded.N());
+			SetBody(encoded.ToByteArray(), encoded.ByteCount());
 			MarkClean();
 		}
 
@@ -87,7 +87,7 @@ namespace Ixvazo
 			TextBuffer encoded = new TextBuffer();
 			CheckValueType(2);
 			Packet.WriteTimestamp(encoded, time);
-			SetBody(encoded.I(), encoded.N());
+			SetBody(encoded.ToByteArray(), encoded.ByteCount());
 			MarkClean();
 		}
 
@@ -105,7 +105,7 @@ namespace Ixvazo
 			// Values at or above 2^31 pass through an int cast, but the 4 bytes written are the
 			// same.
 			Packet.WriteOctets(encoded, (int)seconds, 4);
-			SetBody(encoded.I(), encoded.N());
+			SetBody(encoded.ToByteArray(), encoded.ByteCount());
 			MarkClean();
 		}
 
@@ -157,9 +157,9 @@ namespace Ixvazo
 		public void SetBool(bool value)
 		{
 			TextBuffer encoded = new TextBuffer();
-			encoded.Z(value ? ((byte)1) : ((byte)0));
+			encoded.AddByte(value ? ((byte)1) : ((byte)0));
 			CheckValueType(5);
-			SetBody(encoded.I(), 1);
+			SetBody(encoded.ToByteArray(), 1);
 			MarkClean();
 		}
 
@@ -174,43 +174,43 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			base.ToString();
-			textBuffer.r("\r\n");
+			textBuffer.Add("\r\n");
 			int tabs = indentLevel;
 			while (tabs-- > 0)
 			{
-				textBuffer.a('\t');
+				textBuffer.AddChar('\t');
 			}
 			switch (valueType)
 			{
 				case 1:
-					textBuffer.r("String: ");
-					textBuffer.r(IsNeedingDecode());
+					textBuffer.Add("String: ");
+					textBuffer.Add(IsNeedingDecode());
 					break;
 				case 2:
-					textBuffer.r("Time: ");
+					textBuffer.Add("Time: ");
 					PgpCryptoHelper.AppendFormattedDateTime(EnsureParsed(), "dd-MMM-yyyy HH:mm:ss", textBuffer);
 					break;
 				case 6:
-					textBuffer.r("Time(seconds): ");
-					textBuffer.S(GetTimeSeconds());
+					textBuffer.Add("Time(seconds): ");
+					textBuffer.AppendNumber(GetTimeSeconds());
 					break;
 				case 3:
-					textBuffer.r("KeyId: ");
+					textBuffer.Add("KeyId: ");
 					PgpCryptoHelper.AppendHexEncoded(GetKeyId(), 8, textBuffer);
 					break;
 				case 4:
-					textBuffer.r("Bytes: ");
+					textBuffer.Add("Bytes: ");
 					PgpCryptoHelper.AppendHexEncoded(GetBytes(), IsSubpacket(), textBuffer);
 					break;
 				case 5:
-					textBuffer.r("Bool: ");
-					textBuffer.r(GetBool() ? "True" : "False");
+					textBuffer.Add("Bool: ");
+					textBuffer.Add(GetBool() ? "True" : "False");
 					break;
 				default:
-					textBuffer.r("Unknown value type!!!");
+					textBuffer.Add("Unknown value type!!!");
 					break;
 			}
-			return textBuffer.H();
+			return textBuffer.ToText();
 		}
 	}
 }

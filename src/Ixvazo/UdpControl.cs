@@ -717,7 +717,7 @@ namespace Ixvazo
 					OnWritable();
 				}
 				catch{ }
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 		}
 		internal virtual void SendData(byte[] t)
@@ -1003,7 +1003,7 @@ namespace Ixvazo
 			lock (SyncLock)
 			{
 				receiveEnabled = t;
-				DictionaryHelper.w(SyncLock);
+				DictionaryHelper.NotifyAll(SyncLock);
 			}
 		}
 		public virtual bool GetReceiveEnabled()
@@ -1113,7 +1113,7 @@ namespace Ixvazo
 					Array.Copy(tmp_buf, _data, bw);
 					while (!receiveEnabled)
 					{
-						DictionaryHelper.H(SyncLock, 100);
+						DictionaryHelper.TimedWait(SyncLock, 100);
 						if (s != socket) { return; } // Since the lock has been released for a moment test if the control is still active
 					}
 					this.OnDataReceived(bw);

@@ -21,7 +21,7 @@ namespace Ixvazo
 		public string FormatUtcTime(long value)
 		{
 			// One shared buffer is reused, so the returned text is read before the next call.
-			buffer.B();
+			buffer.ClearContent();
 			try
 			{
 				formatter.SetFromUnixTime(value);
@@ -30,9 +30,9 @@ namespace Ixvazo
 			catch (Exception)
 			{
 				// If the time cannot be formatted, the raw number is returned instead.
-				buffer.D(value);
+				buffer.SetNumber(value);
 			}
-			return buffer.H();
+			return buffer.ToText();
 		}
 
 		public void SetThreadCulture(string path)
@@ -82,11 +82,11 @@ namespace Ixvazo
 		public void SetRecordAt(string path, string newName)
 		{
 			TextBuffer target = new TextBuffer();
-			target.m(path);
+			target.SetContent(path);
 			// Keeps the parent part up to the last '/', e.g. "/d/x" with "y" gives "/d/y".
-			target.N(0, target.rb('/') + 1);
-			target.r(newName);
-			RenamePath(path, target.H());
+			target.KeepOnly(0, target.LastIndexOf('/') + 1);
+			target.Add(newName);
+			RenamePath(path, target.ToText());
 		}
 
 		public void GetFileStatus(string path)

@@ -56,7 +56,7 @@ internal sealed class ValueStack
     }
     public int PushFormat(string format, params object[] args)
     {
-        PushString(TextBuffer.Ub(format, args));
+        PushString(TextBuffer.Sprintf(format, args));
         return 0;
     }
     public int RemoveItem(int index)
@@ -71,7 +71,7 @@ internal sealed class ValueStack
     }
     public int InsertFormatted(int index, TextBuffer value)
     {
-        return InsertString(index, value.H());
+        return InsertString(index, value.ToText());
     }
     public int InsertInt(int index, int value)
     {

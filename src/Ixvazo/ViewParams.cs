@@ -18,23 +18,23 @@ namespace Ixvazo
         }
         public string GetName()
         {
-            return name.H();
+            return name.ToText();
         }
         public string GetDisplayName()
         {
-            return displayName.H();
+            return displayName.ToText();
         }
         public new string GetType()
         {
-            return type.H();
+            return type.ToText();
         }
         public string GetUrl()
         {
-            return url.H();
+            return url.ToText();
         }
         public string GetDefault()
         {
-            return defaultValue.H();
+            return defaultValue.ToText();
         }
         public int GetRowLimit()
         {
@@ -42,23 +42,23 @@ namespace Ixvazo
         }
         public void SetName(string value)
         {
-            name.m(value);
+            name.SetContent(value);
         }
         public void SetDisplayName(string value)
         {
-            displayName.m(value);
+            displayName.SetContent(value);
         }
         public void SetType(string value)
         {
-            type.m(value);
+            type.SetContent(value);
         }
         public void SetUrl(string value)
         {
-            url.m(value);
+            url.SetContent(value);
         }
         public void SetDefault(string value)
         {
-            defaultValue.m(value);
+            defaultValue.SetContent(value);
         }
         public void SetRowLimit(int value)
         {

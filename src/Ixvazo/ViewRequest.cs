@@ -63,59 +63,59 @@ namespace Ixvazo
         }
         public string GetListName()
         {
-            return listName.H();
+            return listName.ToText();
         }
         public string GetQuery()
         {
-            return query.H();
+            return query.ToText();
         }
         public string GetContentType()
         {
-            return viewName.H();
+            return viewName.ToText();
         }
         public string GetOtherHeaders()
         {
-            return viewId.H();
+            return viewId.ToText();
         }
         public string GetLogLevel()
         {
-            return viewType.H();
+            return viewType.ToText();
         }
         public string RestorePreviousThread()
         {
-            return viewFields.H();
+            return viewFields.ToText();
         }
         public string GetTimeoutSeconds()
         {
-            return viewUrl.H();
+            return viewUrl.ToText();
         }
         public void GetLength(string value)
         {
-            listName.m(value);
+            listName.SetContent(value);
         }
         public void SetQuery(string value)
         {
-            query.m(value);
+            query.SetContent(value);
         }
         public void SetThreadCulture(string value)
         {
-            viewName.m(value);
+            viewName.SetContent(value);
         }
         public void ParseInt(string value)
         {
-            viewId.m(value);
+            viewId.SetContent(value);
         }
         public void ApplyConfig(string value)
         {
-            viewType.m(value);
+            viewType.SetContent(value);
         }
         public void SetRangeSpec(string value)
         {
-            viewFields.m(value);
+            viewFields.SetContent(value);
         }
         public void SetSoapAction(string value)
         {
-            viewUrl.m(value);
+            viewUrl.SetContent(value);
         }
         public bool ResetSession()
         {
@@ -127,21 +127,21 @@ namespace Ixvazo
         }
         private void RequireListName()
         {
-            if (listName.N() == 0)
+            if (listName.ByteCount() == 0)
             {
                 throw new PgpException(903, "List not specified.");
             }
         }
         private void RequireViewName()
         {
-            if (viewName.N() == 0)
+            if (viewName.ByteCount() == 0)
             {
                 throw new PgpException(901, "ViewName not specified.");
             }
         }
         private void RequireViewId()
         {
-            if (viewId.N() == 0)
+            if (viewId.ByteCount() == 0)
             {
                 throw new PgpException(902, "ViewId not specified.");
             }
@@ -152,7 +152,7 @@ namespace Ixvazo
         /// </summary>
         private void RequireViewFields()
         {
-            if (viewFields.N() == 0)
+            if (viewFields.ByteCount() == 0)
             {
                 throw new PgpException(SessionTimeoutCode, "ViewFields not specified.");
             }
@@ -163,7 +163,7 @@ namespace Ixvazo
         /// </summary>
         private void ValidateViewType()
         {
-            if (!viewType.rK("Calendar") && !viewType.rK("Grid") && !viewType.rK("Html"))
+            if (!viewType.EqualToIgnoreCase("Calendar") && !viewType.EqualToIgnoreCase("Grid") && !viewType.EqualToIgnoreCase("Html"))
             {
                 throw new PgpException(InvalidViewTypeError, "Invalid ViewType. ViewType must be one of the values \"Calendar\", \"Grid\" or \"Html\".");
             }
@@ -178,9 +178,9 @@ namespace Ixvazo
             int count = 0;
             try
             {
-                fullPath.m(basePath.H());
-                fullPath.r(path);
-                SelectPath(fullPath.H());
+                fullPath.SetContent(basePath.ToText());
+                fullPath.Add(path);
+                SelectPath(fullPath.ToText());
                 count = this.GetNodeIndex();
             }
             catch (System.Exception)
@@ -195,9 +195,9 @@ namespace Ixvazo
         private void ReadViewProperties(string path)
         {
             TextBuffer fullPath = new TextBuffer();
-            fullPath.m(basePath.H());
-            fullPath.r(path);
-            SelectPath(fullPath.H());
+            fullPath.SetContent(basePath.ToText());
+            fullPath.Add(path);
+            SelectPath(fullPath.ToText());
             this.ParseInt(this.LookupPrefix("Name"));
             this.SetThreadCulture(this.LookupPrefix("DisplayName"));
             this.ApplyConfig(this.LookupPrefix("Type"));
@@ -215,30 +215,30 @@ namespace Ixvazo
             TextBuffer content = new TextBuffer();
             try
             {
-                target.B();
-                fullPath.m(basePath.H());
-                fullPath.r(path);
-                SelectPath(fullPath.H());
+                target.ClearContent();
+                fullPath.SetContent(basePath.ToText());
+                fullPath.Add(path);
+                SelectPath(fullPath.ToText());
                 if (mode == 1)
                 {
-                    target.m(((SoapClientCall)this).GetCharsetModeValue());
+                    target.SetContent(((SoapClientCall)this).GetCharsetModeValue());
                 }
                 else
                 {
                     if (mode == 0)
                     {
-                        target.m(this.GetBodyContent());
+                        target.SetContent(this.GetBodyContent());
                     }
                     else
                     {
                         if (mode == 2)
                         {
-                            content.m(this.GetBodyContent());
-                            if (content.N() > 0)
+                            content.SetContent(this.GetBodyContent());
+                            if (content.ByteCount() > 0)
                             {
-                                target.m("<CalendarViewStyles>");
-                                target.Kl(content.H());
-                                target.r("</CalendarViewStyles>");
+                                target.SetContent("<CalendarViewStyles>");
+                                target.AppendXmlText(content.ToText());
+                                target.Add("</CalendarViewStyles>");
                             }
                         }
                     }
@@ -256,11 +256,11 @@ namespace Ixvazo
         {
             TextBuffer number = new TextBuffer();
             this.ReadNode(path, 0, number);
-            if (number.N() == 0)
+            if (number.ByteCount() == 0)
             {
                 return defaultValue;
             }
-            return number.S();
+            return number.ParseInt32();
         }
         /// <summary>
         /// Flattens each field's Name attribute into one comma-separated list, such as
@@ -270,21 +270,21 @@ namespace Ixvazo
         {
             TextBuffer fieldPath = new TextBuffer();
             int count = this.CountNodes("/View/ViewFields");
-            viewFields.B();
+            viewFields.ClearContent();
             // Path indexes start at 1, so the first field is selected as "/View/ViewFields/[1]".
             for (int i = 0; i < count; i++)
             {
-                fieldPath.m(basePath.H());
-                fieldPath.r("/View/ViewFields/[");
-                fieldPath.X(i + 1);
-                fieldPath.r("]");
-                SelectPath(fieldPath.H());
+                fieldPath.SetContent(basePath.ToText());
+                fieldPath.Add("/View/ViewFields/[");
+                fieldPath.AddInt(i + 1);
+                fieldPath.Add("]");
+                SelectPath(fieldPath.ToText());
                 string fieldName = LookupPrefix("Name");
-                if (viewFields.N() > 0)
+                if (viewFields.ByteCount() > 0)
                 {
-                    viewFields.r(",");
+                    viewFields.Add(",");
                 }
-                viewFields.r(fieldName);
+                viewFields.Add(fieldName);
             }
         }
         /// <summary>
@@ -294,15 +294,15 @@ namespace Ixvazo
         private void BuildViewFields(TextBuffer target)
         {
             StringTokenizer tokenizer = new StringTokenizer();
-            target.m("<ViewFields>");
-            tokenizer.Initialize(viewFields.H(), ",");
+            target.SetContent("<ViewFields>");
+            tokenizer.Initialize(viewFields.ToText(), ",");
             while (tokenizer.HasMoreTokens())
             {
-                target.r("<FieldRef Name=\"");
-                target.r(tokenizer.NextToken());
-                target.r("\" />");
+                target.Add("<FieldRef Name=\"");
+                target.Add(tokenizer.NextToken());
+                target.Add("\" />");
             }
-            target.r("</ViewFields>");
+            target.Add("</ViewFields>");
         }
         /// <summary>
         /// m replaces the buffer's contents, so the viewFields text already in the shared buffer is
@@ -310,9 +310,9 @@ namespace Ixvazo
         /// </summary>
         private void BuildRowLimit(TextBuffer target)
         {
-            target.m("<RowLimit Paged='TRUE'>");
-            target.X(rowLimit);
-            target.r("</RowLimit>");
+            target.SetContent("<RowLimit Paged='TRUE'>");
+            target.AddInt(rowLimit);
+            target.Add("</RowLimit>");
         }
         /// <summary>
         /// An empty value omits the attribute entirely instead of sending an empty one.
@@ -321,23 +321,23 @@ namespace Ixvazo
         {
             if (((SecurityProvider)this).GetLength(value) > 0)
             {
-                target.r(" ");
-                target.r(name);
-                target.r("='");
-                target.r(value);
-                target.r("'");
+                target.Add(" ");
+                target.Add(name);
+                target.Add("='");
+                target.Add(value);
+                target.Add("'");
             }
         }
         private void BuildViewAttributes()
         {
             TextBuffer attributes = new TextBuffer();
-            AppendAttribute("Name", viewId.H(), attributes);
+            AppendAttribute("Name", viewId.ToText(), attributes);
             // DefaultView always has a value, so this attribute is always sent.
             AppendAttribute("DefaultView", makeDefault ? "TRUE" : "FALSE", attributes);
-            AppendAttribute("Type", viewType.H(), attributes);
-            AppendAttribute("DisplayName", viewName.H(), attributes);
-            AppendAttribute("Url", viewUrl.H(), attributes);
-            this.AddNamedParameter("View", attributes.H(), "");
+            AppendAttribute("Type", viewType.ToText(), attributes);
+            AppendAttribute("DisplayName", viewName.ToText(), attributes);
+            AppendAttribute("Url", viewUrl.ToText(), attributes);
+            this.AddNamedParameter("View", attributes.ToText(), "");
         }
         /// <summary>
         /// The list name is checked for every command; command 0 (none) falls to the default case
@@ -358,35 +358,35 @@ namespace Ixvazo
                     return;
                 case CommandAdd:
                     BuildSoapHeaders("AddView", basePath);
-                    this.SetXmlResponse("listName", listName.H());
-                    this.SetXmlResponse("viewName", viewName.H());
+                    this.SetXmlResponse("listName", listName.ToText());
+                    this.SetXmlResponse("viewName", viewName.ToText());
                     BuildViewFields(fields);
-                    fP("viewFields", fields.H());
-                    fP("query", query.H());
+                    fP("viewFields", fields.ToText());
+                    fP("query", query.ToText());
                     // The fields buffer is reused; its viewFields XML was already passed on, so
                     // overwriting it is intended.
                     BuildRowLimit(fields);
-                    fP("rowLimit", fields.H());
-                    this.SetXmlResponse("type", viewType.H());
+                    fP("rowLimit", fields.ToText());
+                    this.SetXmlResponse("type", viewType.ToText());
                     this.SetXmlResponse("makeViewDefault", makeDefault ? "true" : "false");
-                    base.ParseLong(this.ViewsServicePath.H());
+                    base.ParseLong(this.ViewsServicePath.ToText());
                     ReadViewProperties("/View");
                     this.ReadNode("/View/Query", 1, query);
                     ReadViewFields();
                     return;
                 case CommandDelete:
                     BuildSoapHeaders("DeleteView", basePath);
-                    this.SetXmlResponse("listName", listName.H());
-                    this.SetXmlResponse("viewName", viewId.H());
-                    base.ParseLong(this.ViewsServicePath.H());
+                    this.SetXmlResponse("listName", listName.ToText());
+                    this.SetXmlResponse("viewName", viewId.ToText());
+                    base.ParseLong(this.ViewsServicePath.ToText());
                     return;
                 case CommandGet:
                     BuildSoapHeaders("GetView", basePath);
-                    this.SetXmlResponse("listName", listName.H());
-                    this.SetXmlResponse("viewName", viewId.H());
-                    base.ParseLong(this.ViewsServicePath.H());
+                    this.SetXmlResponse("listName", listName.ToText());
+                    this.SetXmlResponse("viewName", viewId.ToText());
+                    base.ParseLong(this.ViewsServicePath.ToText());
                     ReadViewProperties("/View");
-                    rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+                    rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
                     this.ReadNode("/View/Query", 1, query);
                     this.ReadNode("/View/ViewData", 1, calendarViewData);
                     this.ReadNode("/View/CalendarViewStyles", 2, calendarViewStyles);
@@ -405,18 +405,18 @@ namespace Ixvazo
                         viewDefaults.Clear();
                     }
                     BuildSoapHeaders("GetViewCollection", basePath);
-                    this.SetXmlResponse("listName", listName.H());
-                    base.ParseLong(this.ViewsServicePath.H());
+                    this.SetXmlResponse("listName", listName.ToText());
+                    base.ParseLong(this.ViewsServicePath.ToText());
                     count = this.CountNodes("/Views");
                     for (int i = 0; i < count; i++)
                     {
-                        viewPath.m(basePath.H());
-                        viewPath.r("/Views/[");
-                        viewPath.X(i + 1);
-                        viewPath.r("]");
-                        SelectPath(viewPath.H());
+                        viewPath.SetContent(basePath.ToText());
+                        viewPath.Add("/Views/[");
+                        viewPath.AddInt(i + 1);
+                        viewPath.Add("]");
+                        SelectPath(viewPath.ToText());
                         // rawEntry ends up holding only the last view in the collection.
-                        rawEntry.m(((SoapClientCall)this).GetCharsetModeValue());
+                        rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
                         string itemName = LookupPrefix("Name");
                         string itemDisplayName = LookupPrefix("DisplayName");
                         string itemType = LookupPrefix("Type");
@@ -437,15 +437,15 @@ namespace Ixvazo
                     return;
                 case CommandUpdate:
                     BuildSoapHeaders("UpdateView", basePath);
-                    this.SetXmlResponse("listName", listName.H());
-                    this.SetXmlResponse("viewName", viewId.H());
+                    this.SetXmlResponse("listName", listName.ToText());
+                    this.SetXmlResponse("viewName", viewId.ToText());
                     BuildViewAttributes();
-                    fP("query", query.H());
+                    fP("query", query.ToText());
                     BuildViewFields(fields);
-                    fP("viewFields", fields.H());
+                    fP("viewFields", fields.ToText());
                     BuildRowLimit(fields);
-                    fP("rowLimit", fields.H());
-                    base.ParseLong(this.ViewsServicePath.H());
+                    fP("rowLimit", fields.ToText());
+                    base.ParseLong(this.ViewsServicePath.ToText());
                     ReadViewProperties("/View");
                     this.ReadNode("/View/Query", 1, query);
                     ReadViewFields();
@@ -504,17 +504,17 @@ namespace Ixvazo
                 calendarViewStyles = new TextBuffer();
             }
             base.Reset();
-            listName.B();
-            viewName.B();
-            viewId.B();
-            viewUrl.B();
-            viewType.B();
-            viewFields.B();
-            query.B();
-            rawEntry.B();
-            basePath.B();
-            calendarViewData.B();
-            calendarViewStyles.B();
+            listName.ClearContent();
+            viewName.ClearContent();
+            viewId.ClearContent();
+            viewUrl.ClearContent();
+            viewType.ClearContent();
+            viewFields.ClearContent();
+            query.ClearContent();
+            rawEntry.ClearContent();
+            basePath.ClearContent();
+            calendarViewData.ClearContent();
+            calendarViewStyles.ClearContent();
             makeDefault = false;
             command = 0;
             // rowLimit goes back to 100, but storeViews and the stored view stacks are left as
@@ -592,13 +592,13 @@ namespace Ixvazo
             {
                 if (property.IsNamed("CalendarViewData") && property.IsValueless())
                 {
-                    return calendarViewData.H();
+                    return calendarViewData.ToText();
                 }
                 else
                 {
                     if (property.IsNamed("CalendarViewStyles") && property.IsValueless())
                     {
-                        return calendarViewStyles.H();
+                        return calendarViewStyles.ToText();
                     }
                     else
                     {
@@ -679,7 +679,7 @@ namespace Ixvazo
                                                 {
                                                     if (property.IsNamed("RawEntry") && property.IsValueless())
                                                     {
-                                                        return rawEntry.H();
+                                                        return rawEntry.ToText();
                                                     }
                                                     else
                                                     {

@@ -67,12 +67,12 @@ namespace Ixvazo
 			// mechanism.
 			SetAuthScheme(3);
 
-			createPermission.B();
+			createPermission.ClearContent();
 			contentSummary.Reset();
-			authorization.B();
-			password.B();
-			basePath.B();
-			userName.B();
+			authorization.ClearContent();
+			password.ClearContent();
+			basePath.ClearContent();
+			userName.ClearContent();
 			fileContent.ClearContent();
 
 			customParams.Clear();
@@ -86,7 +86,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetUserName2()
 		{
-			return this.authorization.H();
+			return this.authorization.ToText();
 		}
 
 		/// <summary>
@@ -97,9 +97,9 @@ namespace Ixvazo
 		public void SetRangeSpec(string user)
 		{
 			// Authentication is recomputed only when the value actually changes.
-			if (!this.authorization.rr(user))
+			if (!this.authorization.EqualTo(user))
 			{
-				authorization.m(user);
+				authorization.SetContent(user);
 				UpdateAuthentication();
 			}
 		}
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetPassword2()
 		{
-			return this.password.H();
+			return this.password.ToText();
 		}
 
 		/// <summary>
@@ -156,9 +156,9 @@ namespace Ixvazo
 		/// </param>
 		public void HasKey(string token)
 		{
-			if (!this.password.rr(token))
+			if (!this.password.EqualTo(token))
 			{
-				password.m(token);
+				password.SetContent(token);
 				UpdateAuthentication();
 			}
 		}
@@ -220,7 +220,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetBasePath()
 		{
-			return basePath.H();
+			return basePath.ToText();
 		}
 
 		/// <summary>
@@ -230,18 +230,18 @@ namespace Ixvazo
 		/// </param>
 		public void Head(string uri)
 		{
-			basePath.m(uri);
-			if (basePath.N() > 0)
+			basePath.SetContent(uri);
+			if (basePath.ByteCount() > 0)
 			{
-				if (basePath.rI("/"))
+				if (basePath.HasSuffix("/"))
 				{
-					basePath.N(0, basePath.N() - 1);
+					basePath.KeepOnly(0, basePath.ByteCount() - 1);
 				}
 				// Checked with rD so that a base that already contains the prefix is not given it
 				// twice.
-				if (!basePath.rD(UrlPrefix))
+				if (!basePath.ContainsText(UrlPrefix))
 				{
-					basePath.r(UrlPrefix);
+					basePath.Add(UrlPrefix);
 				}
 			}
 		}
@@ -251,7 +251,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetProxyUser()
 		{
-			return userName.H();
+			return userName.ToText();
 		}
 
 		/// <summary>
@@ -261,9 +261,9 @@ namespace Ixvazo
 		/// </param>
 		public void ParseIntLenient(string user)
 		{
-			if (!userName.rr(user))
+			if (!userName.EqualTo(user))
 			{
-				userName.m(user);
+				userName.SetContent(user);
 				UpdateAuthentication();
 			}
 		}
@@ -283,16 +283,16 @@ namespace Ixvazo
 			if (config.IsNamed("CreatePermission"))
 			{
 				if (config.IsValueless())
-					return createPermission.H();
+					return createPermission.ToText();
 				else
-					createPermission.m(config.GetValue());
+					createPermission.SetContent(config.GetValue());
 			}
 			else if (config.IsNamed("HomeDir") && config.IsValueless())
 			{
 				// HomeDir is read-only. Setting it with a value is not matched here and falls
 				// through to the base class.
 				GetHomeDirectory(ContentHeaders);
-				return ContentHeaders.H();
+				return ContentHeaders.ToText();
 			}
 			else if (config.IsNamed("RecursiveDelete"))
 			{
@@ -346,7 +346,7 @@ namespace Ixvazo
 			// Sent as the "recursive" flag, taken from RecursiveDelete.
 			AddResponseHeader(wp, recursiveDelete?"true":"false");
 
-			SendRequest(requestUri.H(), 6, "");
+			SendRequest(requestUri.ToText(), 6, "");
 		} // DeletePath
 
 		/// <summary>
@@ -397,7 +397,7 @@ namespace Ixvazo
 			BuildRequestUri(op, filePath, requestUri);
 
 			// Send the request.
-			SendRequest(requestUri.H(), iHTTPMethod, "");
+			SendRequest(requestUri.ToText(), iHTTPMethod, "");
 
 			// The response body is read only when the base reports one is available.
 			if (GetAbsoluteTimeout())
@@ -417,7 +417,7 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("GETCONTENTSUMMARY", filePath, requestUri);
 
-			SendRequest(requestUri.H(), 1, "");
+			SendRequest(requestUri.ToText(), 1, "");
 
 			// The summary is cleared first so that fields missing from the response go back to
 			// their defaults instead of keeping values from an earlier call.
@@ -458,9 +458,9 @@ namespace Ixvazo
 			// The target must have a leading path delimiter.
 			if (CompareOrdinalLength("/", targetFilePath, 1) != 0)
 			{
-				concatDst.a('/');
+				concatDst.AddChar('/');
 			}
-			concatDst.r(targetFilePath);
+			concatDst.Add(targetFilePath);
 
 			// The sources list must be parsed into an array of strings, one per source.
 			this.ParseValuesInternal(sourceFilePath, ",", srcs, true, false, true);
@@ -478,9 +478,9 @@ namespace Ixvazo
 				// ContentHeaders is only scratch space here.
 				if (CompareOrdinalLength("/", srcs.ItemAsText(i), 1) != 0)
 				{
-					ContentHeaders.m("/");
-					ContentHeaders.r(srcs.ItemAsText(i));
-					srcs.InsertString(i, ContentHeaders.H());
+					ContentHeaders.SetContent("/");
+					ContentHeaders.Add(srcs.ItemAsText(i));
+					srcs.InsertString(i, ContentHeaders.ToText());
 				}
 			}
 
@@ -489,13 +489,13 @@ namespace Ixvazo
 
 			// Construct the full destination URI.
 			TextBuffer requestUri = new TextBuffer();
-			BuildRequestUri("CONCAT", concatDst.H(), requestUri);
+			BuildRequestUri("CONCAT", concatDst.ToText(), requestUri);
 
 			// Sources are sent as one comma-separated parameter, for example "/a,/b".
-			AddResponseHeader("sources", ContentHeaders.H());
+			AddResponseHeader("sources", ContentHeaders.ToText());
 
 			// Make request.
-			SendRequest(requestUri.H(), 2, "");
+			SendRequest(requestUri.ToText(), 2, "");
 		}
 
 		/// <summary>Lists the contents of a directory using the WebHDFS server LISTSTATUS operation.
@@ -507,7 +507,7 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("LISTSTATUS", filePath, requestUri);
 
-			SendRequest(requestUri.H(), 1, "");
+			SendRequest(requestUri.ToText(), 1, "");
 
 			// The cache is cleared only after the request returns, so a failed request leaves the
 			// previous listing in place.
@@ -526,18 +526,18 @@ namespace Ixvazo
 			NormalizePath(folderPath, ContentHeaders);
 
 			TextBuffer requestUri = new TextBuffer();
-			BuildRequestUri("MKDIRS", ContentHeaders.H(), requestUri);
+			BuildRequestUri("MKDIRS", ContentHeaders.ToText(), requestUri);
 
 			// An empty CreatePermission value is passed to xK as is.
-			xK("permission", createPermission.H());
+			xK("permission", createPermission.ToText());
 
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 
 			// WebHDFS reports success as a JSON boolean; a false result is turned into an
 			// exception.
 			CheckSuccess();
 
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		} // MakeDirectory
 
 		/// <summary>
@@ -560,7 +560,7 @@ namespace Ixvazo
 			AddResponseHeader("destination", toPath);
 
 			// Make the request.
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 
 			CheckSuccess();
 		} // MoveFileOrFolder
@@ -586,7 +586,7 @@ namespace Ixvazo
 				AddResponseIntHeader("replication", replicationFactor);
 
 			// Issue the request.
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 
 			CheckSuccess();
 		} // SetReplication
@@ -610,7 +610,7 @@ namespace Ixvazo
 			xK("owner", owner);
 			xK("group", group);
 					
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 		} // SetOwner
 	
 		/// <summary>Sets the permissions on a file or folder using the SETPERMISSION operation.
@@ -628,7 +628,7 @@ namespace Ixvazo
 			xK("permission", permissions);
 				
 			// Send the request.
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 		} // SetPermission
 
 		/// <summary>Sets the last access time and last modification time of a file or folder using the SETTIMES operation.
@@ -658,7 +658,7 @@ namespace Ixvazo
 				AddResponseLongHeader("accesstime", accTime);
 			}
 
-			SendRequest(requestUri.H(), 5, "");
+			SendRequest(requestUri.ToText(), 5, "");
 		} // SetTimes
 
 		/// <summary>Truncates a file using the TRUNCATE operation.
@@ -680,7 +680,7 @@ namespace Ixvazo
 
 			AddResponseLongHeader("newlength", length);
 
-			SendRequest(requestUri.H(), 2, "");
+			SendRequest(requestUri.ToText(), 2, "");
 
 			// Returns the server's boolean, which TRUNCATE may report as false; unlike
 			// CheckSuccess, this does not throw.
@@ -698,9 +698,9 @@ namespace Ixvazo
 
 			NormalizePath(filePath, ContentHeaders);
 
-			UploadFile(ContentHeaders.H(), false, true);
+			UploadFile(ContentHeaders.ToText(), false, true);
 
-			return ContentHeaders.H();
+			return ContentHeaders.ToText();
 		}
 
 		#endregion +++ API Methods +++
@@ -714,33 +714,33 @@ namespace Ixvazo
 		private void BuildRequestUri(string endpoint, string filePath, TextBuffer requestUri)
 		{
 			TextBuffer path = new TextBuffer();
-			path.m(filePath);
+			path.SetContent(filePath);
 
-			requestUri.m(basePath.H());
+			requestUri.SetContent(basePath.ToText());
 			if (CompareOrdinalLength("/", filePath, 1) != 0)
 			{
-				requestUri.a('/');
+				requestUri.AddChar('/');
 			}
-			requestUri.KI(path.H());
-			requestUri.xQ("%2F", "/");
+			requestUri.AddUrlEncoded(path.ToText());
+			requestUri.ReplaceAll("%2F", "/");
 
 			AddResponseHeader(wv, endpoint); // Op
 		}
 
 		private void NormalizePath(string filePath, TextBuffer requestUri)
 		{
-			requestUri.B();
+			requestUri.ClearContent();
 			if (CompareOrdinalLength("/", filePath, 1) != 0)
 			{
-				requestUri.a('/');
+				requestUri.AddChar('/');
 			}
 
-			requestUri.r(filePath);
+			requestUri.Add(filePath);
 
 			// A trailing "/" is dropped, except when the path is just the root "/".
-			if ((requestUri.N() > 1) && requestUri.rI("/"))
+			if ((requestUri.ByteCount() > 1) && requestUri.HasSuffix("/"))
 			{
-				requestUri.N(0, requestUri.N() - 1);
+				requestUri.KeepOnly(0, requestUri.ByteCount() - 1);
 			}
 		}
 
@@ -770,7 +770,7 @@ namespace Ixvazo
 				// this request only. ResetAfterTransfer sets this back to 0.
 				SetFollowRedirects(1);
 
-				SendRequestInternal(requestUri.H(), 1, "", false);
+				SendRequestInternal(requestUri.ToText(), 1, "", false);
 			}
 			finally
 			{
@@ -814,11 +814,11 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("GETHOMEDIRECTORY", "", requestUri);
 
-			SendRequest(requestUri.H(), 1, "");
+			SendRequest(requestUri.ToText(), 1, "");
 
 			ApplyConfig("/json/Path");
 
-			buffer.m(IsLegacyPlatformSecurity());
+			buffer.SetContent(IsLegacyPlatformSecurity());
 		}
 
 		protected internal void FetchFileStatus(string filePath, FileStatus dir)
@@ -827,26 +827,26 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 
 			NormalizePath(filePath, path);
-			BuildRequestUri("GETFILESTATUS", path.H(), requestUri);
+			BuildRequestUri("GETFILESTATUS", path.ToText(), requestUri);
 
-			SendRequest(requestUri.H(), 1, "");
+			SendRequest(requestUri.ToText(), 1, "");
 
 			// The path is normalized before the request and stored as the full path, so cache
 			// lookups by normalized path match it.
 			ReadFileStatus("/json/FileStatus", dir);
 
 			// The status response has no path, just the base name. Set the full path.
-			dir.SetFullPath(path.H());
+			dir.SetFullPath(path.ToText());
 
 			// If the file path is not the root, break off at the last path delimiter.
-			if (path.N() > 1)
+			if (path.ByteCount() > 1)
 			{
 				int iLastDelimiter;
-				if ((iLastDelimiter = path.rb('/')) > -1)
+				if ((iLastDelimiter = path.LastIndexOf('/')) > -1)
 				{
 					// Example: "/a/b.txt" keeps "b.txt" as the path suffix.
-					path.rl(iLastDelimiter + 1);
-					dir.SetPathSuffix(path.H());
+					path.RemoveFirst(iLastDelimiter + 1);
+					dir.SetPathSuffix(path.ToText());
 				}
 			}
 		}
@@ -891,7 +891,7 @@ namespace Ixvazo
 					TextBuffer tn = new TextBuffer();
 
 					SetIndexedPath("/json/ContentSummary/typeQuota", t);
-					tn.m(IsLegacyPlatformSecurity());
+					tn.SetContent(IsLegacyPlatformSecurity());
 
 					WriteIndexedSegment("/json/ContentSummary/typeQuota", t, "/quota");
 					long tq = GetLongValue();
@@ -899,7 +899,7 @@ namespace Ixvazo
 					WriteIndexedSegment("/json/ContentSummary/typeQuota", t, "/consumed");
 					long tc = GetLongValue();
 
-					contInfo.AddTypeQuota(tq, tn.H(), tc);
+					contInfo.AddTypeQuota(tq, tn.ToText(), tc);
 				}
 			}
 		}
@@ -910,15 +910,15 @@ namespace Ixvazo
 
 			if (CompareOrdinalLength("/", dir, 1) != 0)
 			{
-				path.a('/');
+				path.AddChar('/');
 			}
-			path.r(dir);
+			path.Add(dir);
 
 			// A trailing "/" is made sure of, so that adding the path suffix gives for example
 			// "/dir/" + "f" = "/dir/f".
-			if (!path.rI("/"))
+			if (!path.HasSuffix("/"))
 			{
-				path.a('/');
+				path.AddChar('/');
 			}
 
 			TextBuffer requestUri = new TextBuffer();
@@ -929,11 +929,11 @@ namespace Ixvazo
 			for (int t = StartTimeoutClock(), p = 1; p <= t; p++)
 			{
 				FileStatus file = new FileStatus();
-				requestUri.C("/json/FileStatuses/FileStatus/[%d]", new object[] { p });
-				ReadFileStatus(requestUri.H(), file);
+				requestUri.SetFormatted("/json/FileStatuses/FileStatus/[%d]", new object[] { p });
+				ReadFileStatus(requestUri.ToText(), file);
 
 				// Specify the base path for the object.
-				file.BuildFullPath(path.H());
+				file.BuildFullPath(path.ToText());
 
 				fileStatusCache.Add(file);
 
@@ -971,8 +971,8 @@ namespace Ixvazo
 			if (ExistsAt(key, "/pathSuffix"))
 			{
 				TextBuffer tmpPath = new TextBuffer();
-				tmpPath.m(IsLegacyPlatformSecurity());
-				dir.SetPathSuffix(tmpPath.H());
+				tmpPath.SetContent(IsLegacyPlatformSecurity());
+				dir.SetPathSuffix(tmpPath.ToText());
 			}
 
 			if (ExistsAt(key, "/owner"))
@@ -1038,15 +1038,15 @@ namespace Ixvazo
 			if (((SecurityProvider)this).CompareOrdinal(webMethod, "CREATE") == 0)
 			{
 				AddResponseHeader("overwrite", (Overwrite)?"true":"false");
-				xK("permission", createPermission.H());
+				xK("permission", createPermission.ToText());
 			}
 
 			// With noredirect the name node returns the data node URL in the JSON Location field
 			// instead of an HTTP redirect, and that URL overwrites requestUri.
 			AddResponseHeader("noredirect", "true");
-			SendRequest(requestUri.H(), iHTTPMethod, "");
+			SendRequest(requestUri.ToText(), iHTTPMethod, "");
 				
-			if (!this.TryReadValue("/json/Location", requestUri) || requestUri.N() == 0)
+			if (!this.TryReadValue("/json/Location", requestUri) || requestUri.ByteCount() == 0)
 			{
 				throw new PgpException(W, "Server didn't redirect to a data node.");
 			}
@@ -1073,9 +1073,9 @@ namespace Ixvazo
 					if (HasEncryptionInput())
 					{
 						GetTempPathFile(tmpPath);
-						this.EncryptOrDecrypt(tmpPath.H(), true, fileContent, downloadTarget);
+						this.EncryptOrDecrypt(tmpPath.ToText(), true, fileContent, downloadTarget);
 						tempCreated = true;
-						fileSize = GetRemoteFileSize(tmpPath.H());
+						fileSize = GetRemoteFileSize(tmpPath.ToText());
 					}
 				}
 			}
@@ -1088,7 +1088,7 @@ namespace Ixvazo
 				GetEncodeUrl();
 				RedirectToDataNode(filePath, append?"APPEND":"CREATE", requestUri);
 
-				bool sendContent = TryDeleteRemote(tmpPath.H());
+				bool sendContent = TryDeleteRemote(tmpPath.ToText());
 
 				int iHTTPMethod = append?2:5;
 
@@ -1099,10 +1099,10 @@ namespace Ixvazo
 
 				if (sendContent)
 				{
-					SendBytes(requestUri.H(), iHTTPMethod, fileContent.GetBytes(), fileContent.ByteCount(), true);
+					SendBytes(requestUri.ToText(), iHTTPMethod, fileContent.GetBytes(), fileContent.ByteCount(), true);
 					return;
 				}
-				SendRequest(requestUri.H(), iHTTPMethod, "");
+				SendRequest(requestUri.ToText(), iHTTPMethod, "");
 			}
 			finally
 			{
@@ -1110,7 +1110,7 @@ namespace Ixvazo
 				GetRequestRecordingText();
 				// The temporary encrypted file is removed even when the upload fails.
 				if (tempCreated)
-					DeleteLocalFile(tmpPath.H());
+					DeleteLocalFile(tmpPath.ToText());
 
 				this.ResetAfterTransfer();
 			}
@@ -1137,7 +1137,7 @@ namespace Ixvazo
 			if (authMechanism == 5)
 			{
 				SetAuthScheme(6);
-				this.SetAuthorizationHeader(this.authorization.H());
+				this.SetAuthorizationHeader(this.authorization.ToText());
 				return;
 			}
 			if (authMechanism == 2)
@@ -1157,8 +1157,8 @@ namespace Ixvazo
 				throw new PgpException(202, "Unknown AuthMechanism.");
 			}
 			// Only the mechanisms that fall through to here use the user name and password.
-			base.SetUserName(userName.H());
-			base.SetPassword(password.H());
+			base.SetUserName(userName.ToText());
+			base.SetPassword(password.ToText());
 		}
 
 		private void AddCustomParams(bool skipExisting)
@@ -1175,35 +1175,35 @@ namespace Ixvazo
 
 		private void BuildRequestUrl(string endpoint, TextBuffer requestUrl)
 		{
-			requestUrl.m(endpoint);
-			requestUrl.O();
+			requestUrl.SetContent(endpoint);
+			requestUrl.TrimWhiteSpace();
 			if (skipQueryParams)
 			{
 				return;
 			}
-			if (authMechanism == 1 && userName.N() > 0)
+			if (authMechanism == 1 && userName.ByteCount() > 0)
 			{
-				AddResponseHeader("user.name", userName.H());
+				AddResponseHeader("user.name", userName.ToText());
 			}
 			AddCustomParams(false);
 
-			int queryStart = requestUrl.rf('?');
+			int queryStart = requestUrl.IndexOfChar('?');
 			if (queryStart > -1)
 			{
 				ValueStack pairs = new ValueStack();
-				ParseValues(requestUrl.rO(queryStart + 1), "&", pairs);
-				requestUrl.N(0, queryStart);
+				ParseValues(requestUrl.GetTextFrom(queryStart + 1), "&", pairs);
+				requestUrl.KeepOnly(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int i = 0; i < pairs.Count(); i++)
 				{
-					name.m(pairs.ItemAsText(i));
-					int separator = name.rf('=');
+					name.SetContent(pairs.ItemAsText(i));
+					int separator = name.IndexOfChar('=');
 					// A pair with no "=" or with nothing after "=" gets an empty value. A pair
 					// with "=" first, such as "=x", is skipped.
 					if (separator < 0)
 					{
-						value.B();
+						value.ClearContent();
 					}
 					else
 					{
@@ -1211,10 +1211,10 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						value.m(name.rO(separator + 1));
-						name.N(0, separator);
+						value.SetContent(name.GetTextFrom(separator + 1));
+						name.KeepOnly(0, separator);
 					}
-					AddResponseHeader(name.H(), value.H());
+					AddResponseHeader(name.ToText(), value.ToText());
 				}
 			}
 
@@ -1223,10 +1223,10 @@ namespace Ixvazo
 			for (int i = 0; i < ResponseHeaders.GetCount(); i++)
 			{
 				SortKey param = (SortKey) ResponseHeaders.Get(i);
-				requestUrl.a(i > 0 ? '&' : '?');
-				requestUrl.KI(param.GetKeyPart());
-				requestUrl.a('=');
-				requestUrl.KI(param.GetValuePart());
+				requestUrl.AddChar(i > 0 ? '&' : '?');
+				requestUrl.AddUrlEncoded(param.GetKeyPart());
+				requestUrl.AddChar('=');
+				requestUrl.AddUrlEncoded(param.GetValuePart());
 			}
 		}
 
@@ -1247,8 +1247,8 @@ namespace Ixvazo
 				// Construct the target endpoint.
 				BuildRequestUrl(endpoint, requestUri);
 
-				((SecurityProvider)this).ApplyConfig(StringHelper.Hm(requestUri.H())?"EncodeURL=FALSE":"EncodeURL=TRUE");
-				base.SetUrl(requestUri.H());
+				((SecurityProvider)this).ApplyConfig(StringHelper.Hm(requestUri.ToText())?"EncodeURL=FALSE":"EncodeURL=TRUE");
+				base.SetUrl(requestUri.ToText());
 				this.SetPostDataRange(xmlBytes, 0, length);
 				this.ExecuteRequest(method, scl);
 			}
@@ -1282,33 +1282,33 @@ namespace Ixvazo
 
 			try
 			{
-				Session.SetInputText(msg.H());
+				Session.SetInputText(msg.ToText());
 				Session.ProcessInput();
 
 				Session.SetFilterPath("/json/RemoteException/exception");
-				svrMsgArena.C("Server Error [%s]", new object[] { IsLegacyPlatformSecurity() });
+				svrMsgArena.SetFormatted("Server Error [%s]", new object[] { IsLegacyPlatformSecurity() });
 
 				// Add the message.
 				if (base.ParseIntLenient("/json/RemoteException/message"))
 				{
-					svrMsgArena.r(": ");
-					svrMsgArena.r(IsLegacyPlatformSecurity());
+					svrMsgArena.Add(": ");
+					svrMsgArena.Add(IsLegacyPlatformSecurity());
 				}
 			}
 			catch (System.Exception)
 			{
-				svrMsgArena.m("Unable to parse the response error from the received data.");
+				svrMsgArena.SetContent("Unable to parse the response error from the received data.");
 			}
 
 			// Security and access-control failures are given code 603 so callers can tell them
 			// apart from other server errors.
-			if (svrMsgArena.rD("SecurityException") || svrMsgArena.rD("AccessControlException"))
+			if (svrMsgArena.ContainsText("SecurityException") || svrMsgArena.ContainsText("AccessControlException"))
 			{
-				throw new PgpException(603, svrMsgArena.H());
+				throw new PgpException(603, svrMsgArena.ToText());
 			}
 
 			
-			throw new PgpException(W, svrMsgArena.H());
+			throw new PgpException(W, svrMsgArena.ToText());
 		}
 
 

@@ -228,23 +228,23 @@ namespace Ixvazo
         public byte[] GetData()
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.O(payload);
+            buffer.AddBytes(payload);
             for (int index = 0; index < fragments.GetCount(); index++)
             {
-                buffer.O(((WebSocketFrame)fragments.Get(index)).GetData());
+                buffer.AddBytes(((WebSocketFrame)fragments.Get(index)).GetData());
             }
-            return buffer.r();
+            return buffer.CopyContents();
         }
 
         public byte[] GetLastData()
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.O(payload);
+            buffer.AddBytes(payload);
             if (GetFragmentCount() > 0)
             {
-                buffer.O(GetFragment(GetFragmentCount() - 1).GetData());
+                buffer.AddBytes(GetFragment(GetFragmentCount() - 1).GetData());
             }
-            return buffer.r();
+            return buffer.CopyContents();
         }
 
         private byte[] EncodeLegacy()
@@ -254,10 +254,10 @@ namespace Ixvazo
                 return new byte[] {(byte)255, (byte)0};
             }
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.ba(0);
-            buffer.O(payload);
-            buffer.ba(255);
-            return buffer.r();
+            buffer.AddByte(0);
+            buffer.AddBytes(payload);
+            buffer.AddByte(255);
+            return buffer.CopyContents();
         }
 
         public byte[] Encode()
@@ -285,7 +285,7 @@ namespace Ixvazo
                 header |= 16;
             }
             header |= (byte)(opcode & 15);
-            buffer.ba(header);
+            buffer.AddByte(header);
             header = 0;
             byte[] extendedLength = null;
             if (isMasked)
@@ -308,21 +308,21 @@ namespace Ixvazo
             {
                 header |= (byte)(payloadLength & 127);
             }
-            buffer.ba(header);
+            buffer.AddByte(header);
             if (extendedLength != null)
             {
-                buffer.O(extendedLength);
+                buffer.AddBytes(extendedLength);
             }
             if (isMasked)
             {
-                buffer.O(maskKey);
+                buffer.AddBytes(maskKey);
                 for (int  index = 0; index < payload.Length; index++)
                 {
                     payload[index] ^= maskKey[index % 4];
                 }
             }
-            buffer.O(payload);
-            return buffer.r();
+            buffer.AddBytes(payload);
+            return buffer.CopyContents();
         }
 
         private int DecodeLegacy(
@@ -396,20 +396,20 @@ namespace Ixvazo
                 else
                 {
                     ByteBuffer2 buffer = new ByteBuffer2();
-                    buffer.O(payload);
+                    buffer.AddBytes(payload);
                     for (; position < data.Length && state == ParsePayload; position++)
                     {
                         if ((data[position] & 255) != 255)
                         {
-                            buffer.ba(data[position]);
+                            buffer.AddByte(data[position]);
                         }
                         else
                         {
                             state = ParseComplete;
                         }
                     }
-                    payload = buffer.r();
-                    payloadLength = buffer.a();
+                    payload = buffer.CopyContents();
+                    payloadLength = buffer.GetLength();
                 }
             }
             return position;
@@ -584,9 +584,9 @@ namespace Ixvazo
             ByteBuffer2 buffer = new ByteBuffer2();
             byte[] codeBytes = new byte[2];
             WriteLength(code, codeBytes, 0, codeBytes.Length);
-            buffer.O(codeBytes);
-            buffer.O(StringHelper.Hv(reason));
-            return new WebSocketFrame(protocolVersion, OpcodeClose, masked, buffer.r(), 0, buffer.a(), NoFragmentation);
+            buffer.AddBytes(codeBytes);
+            buffer.AddBytes(StringHelper.Hv(reason));
+            return new WebSocketFrame(protocolVersion, OpcodeClose, masked, buffer.CopyContents(), 0, buffer.GetLength(), NoFragmentation);
         }
 
         public static void WriteLength(

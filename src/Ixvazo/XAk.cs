@@ -300,25 +300,25 @@ namespace Ixvazo
 			TextBuffer xml = new TextBuffer();
 			if (saml11)
 			{
-				xml.r("<saml:Assertion xmlns:saml=\"" + Saml11 + "\" MajorVersion=\"1\" MinorVersion=\"1\" AssertionID=\"" + id + "\" Issuer=\"");
-				xml.rh(identityProvider);
-				xml.r("\" IssueInstant=\"" + created + "\"><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestrictionCondition><saml:Audience>");
-				xml.Kl(serviceProvider);
-				xml.r("</saml:Audience></saml:AudienceRestrictionCondition></saml:Conditions><saml:AuthenticationStatement AuthenticationMethod=\"urn:oasis:names:tc:SAML:1.0:am:X509-PKI\" AuthenticationInstant=\"" + created + "\"><saml:Subject><saml:NameIdentifier>");
-				xml.Kl(user);
-				xml.r("</saml:NameIdentifier><saml:SubjectConfirmation><saml:ConfirmationMethod>urn:oasis:names:tc:SAML:1.0:cm:bearer</saml:ConfirmationMethod></saml:SubjectConfirmation></saml:Subject></saml:AuthenticationStatement></saml:Assertion>");
+				xml.Add("<saml:Assertion xmlns:saml=\"" + Saml11 + "\" MajorVersion=\"1\" MinorVersion=\"1\" AssertionID=\"" + id + "\" Issuer=\"");
+				xml.AppendXmlAttributeValue(identityProvider);
+				xml.Add("\" IssueInstant=\"" + created + "\"><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestrictionCondition><saml:Audience>");
+				xml.AppendXmlText(serviceProvider);
+				xml.Add("</saml:Audience></saml:AudienceRestrictionCondition></saml:Conditions><saml:AuthenticationStatement AuthenticationMethod=\"urn:oasis:names:tc:SAML:1.0:am:X509-PKI\" AuthenticationInstant=\"" + created + "\"><saml:Subject><saml:NameIdentifier>");
+				xml.AppendXmlText(user);
+				xml.Add("</saml:NameIdentifier><saml:SubjectConfirmation><saml:ConfirmationMethod>urn:oasis:names:tc:SAML:1.0:cm:bearer</saml:ConfirmationMethod></saml:SubjectConfirmation></saml:Subject></saml:AuthenticationStatement></saml:Assertion>");
 			}
 			else
 			{
-				xml.r("<saml:Assertion xmlns:saml=\"" + Saml20 + "\" ID=\"" + id + "\" Version=\"2.0\" IssueInstant=\"" + created + "\"><saml:Issuer>");
-				xml.Kl(identityProvider);
-				xml.r("</saml:Issuer><saml:Subject><saml:NameID>");
-				xml.Kl(user);
-				xml.r("</saml:NameID><saml:SubjectConfirmation Method=\"urn:oasis:names:tc:SAML:2.0:cm:bearer\"/></saml:Subject><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestriction><saml:Audience>");
-				xml.Kl(serviceProvider);
-				xml.r("</saml:Audience></saml:AudienceRestriction></saml:Conditions><saml:AuthnStatement AuthnInstant=\"" + created + "\" SessionIndex=\"_" + Guid.NewGuid().ToString("N") + "\"><saml:AuthnContext><saml:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:X509</saml:AuthnContextClassRef></saml:AuthnContext></saml:AuthnStatement></saml:Assertion>");
+				xml.Add("<saml:Assertion xmlns:saml=\"" + Saml20 + "\" ID=\"" + id + "\" Version=\"2.0\" IssueInstant=\"" + created + "\"><saml:Issuer>");
+				xml.AppendXmlText(identityProvider);
+				xml.Add("</saml:Issuer><saml:Subject><saml:NameID>");
+				xml.AppendXmlText(user);
+				xml.Add("</saml:NameID><saml:SubjectConfirmation Method=\"urn:oasis:names:tc:SAML:2.0:cm:bearer\"/></saml:Subject><saml:Conditions NotBefore=\"" + created + "\" NotOnOrAfter=\"" + expires + "\"><saml:AudienceRestriction><saml:Audience>");
+				xml.AppendXmlText(serviceProvider);
+				xml.Add("</saml:Audience></saml:AudienceRestriction></saml:Conditions><saml:AuthnStatement AuthnInstant=\"" + created + "\" SessionIndex=\"_" + Guid.NewGuid().ToString("N") + "\"><saml:AuthnContext><saml:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:X509</saml:AuthnContextClassRef></saml:AuthnContext></saml:AuthnStatement></saml:Assertion>");
 			}
-			string signed = xml.H();
+			string signed = xml.ToText();
 			if (signingCertificate != null)
 			{
 				// SAML 1.1 references the assertion by AssertionID and takes the signature last, SAML
@@ -336,16 +336,16 @@ namespace Ixvazo
 				signed = ((XmlOutputWriter)signer).GetOutputText();
 			}
 			TextBuffer request = new TextBuffer();
-			request.r("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
-			request.r("<a:Action s:mustUnderstand=\"1\">" + trust + "/RST/Issue</a:Action><a:MessageID>urn:uuid:" + Guid.NewGuid() + "</a:MessageID><a:To s:mustUnderstand=\"1\">");
-			request.Kl(endpoint);
-			request.r("</a:To><o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"><u:Timestamp u:Id=\"_0\"><u:Created>" + created + "</u:Created><u:Expires>" + expires + "</u:Expires></u:Timestamp>");
-			request.r(signed);
-			request.r("</o:Security></s:Header><s:Body><t:RequestSecurityToken xmlns:t=\"" + trust + "\"><wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\"><a:EndpointReference><a:Address>");
-			request.Kl(serviceProvider);
-			request.r("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>" + (trust == Trust2005 ? "http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey" : Trust13 + "/Bearer"));
-			request.r("</t:KeyType><t:RequestType>" + trust + "/Issue</t:RequestType><t:TokenType>" + (saml11 ? Saml11 : Saml20) + "</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
-			return request.H();
+			request.Add("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
+			request.Add("<a:Action s:mustUnderstand=\"1\">" + trust + "/RST/Issue</a:Action><a:MessageID>urn:uuid:" + Guid.NewGuid() + "</a:MessageID><a:To s:mustUnderstand=\"1\">");
+			request.AppendXmlText(endpoint);
+			request.Add("</a:To><o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"><u:Timestamp u:Id=\"_0\"><u:Created>" + created + "</u:Created><u:Expires>" + expires + "</u:Expires></u:Timestamp>");
+			request.Add(signed);
+			request.Add("</o:Security></s:Header><s:Body><t:RequestSecurityToken xmlns:t=\"" + trust + "\"><wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\"><a:EndpointReference><a:Address>");
+			request.AppendXmlText(serviceProvider);
+			request.Add("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>" + (trust == Trust2005 ? "http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey" : Trust13 + "/Bearer"));
+			request.Add("</t:KeyType><t:RequestType>" + trust + "/Issue</t:RequestType><t:TokenType>" + (saml11 ? Saml11 : Saml20) + "</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
+			return request.ToText();
 		}
 	}
 

@@ -26,7 +26,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 	{
 		InitializeWriter();
 		InitializeNavigator();
-		valueBuffer.B();
+		valueBuffer.ClearContent();
 	}
 
 	public ObjectList GetDataStream()
@@ -190,8 +190,8 @@ internal abstract class XmlNavigatorBase : TransferBase
 	/// </summary>
 	protected internal bool IsLegacyPlatformSecurity()
 	{
-		valueBuffer.m(GetReturnedContentType());
-		return valueBuffer.rD("application/xml");
+		valueBuffer.SetContent(GetReturnedContentType());
+		return valueBuffer.ContainsText("application/xml");
 	}
 
 	/// <summary>
@@ -201,11 +201,11 @@ internal abstract class XmlNavigatorBase : TransferBase
 	protected internal override void HandleResponseBody(TextBuffer body)
 	{
 		InitializeNavigator();
-		if (body.N() == 0)
+		if (body.ByteCount() == 0)
 		{
 			return;
 		}
-		Navigator.SetInputData(body.H());
+		Navigator.SetInputData(body.ToText());
 		Navigator.ParseInput();
 	}
 
@@ -279,14 +279,14 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	internal int EvaluateInt()
 	{
-		valueBuffer.m(GetCharsetModeValue());
-		return valueBuffer.S();
+		valueBuffer.SetContent(GetCharsetModeValue());
+		return valueBuffer.ParseInt32();
 	}
 
 	internal long EvaluateLong()
 	{
-		valueBuffer.m(GetCharsetModeValue());
-		return valueBuffer.E();
+		valueBuffer.SetContent(GetCharsetModeValue());
+		return valueBuffer.ParseInt64();
 	}
 
 	internal bool IsNull()
@@ -332,9 +332,9 @@ internal abstract class XmlNavigatorBase : TransferBase
 		{
 			return false;
 		}
-		output.m(Navigator.GetAttribute(attributeName));
+		output.SetContent(Navigator.GetAttribute(attributeName));
 		Navigator.ParseIntLenient(text);
-		return output.N() > 0;
+		return output.ByteCount() > 0;
 	}
 
 	/// <summary>
@@ -348,7 +348,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 		{
 			return false;
 		}
-		output.m(Navigator.GetDomText());
+		output.SetContent(Navigator.GetDomText());
 		Navigator.ParseIntLenient(text);
 		return true;
 	}

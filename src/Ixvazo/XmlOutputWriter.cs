@@ -69,27 +69,27 @@ namespace Ixvazo
 
         public string GetContext()
         {
-            return inputFile.H();
+            return inputFile.ToText();
         }
 
         public string GetSyncLock()
         {
-            return outputFile.H();
+            return outputFile.ToText();
         }
 
         public string GetPosition2()
         {
-            return inputText.H();
+            return inputText.ToText();
         }
 
         public string GetOutputText()
         {
-            return outputText.H();
+            return outputText.ToText();
         }
 
         public string IsPlatformSecurityEnabled()
         {
-            return inputPath.H();
+            return inputPath.ToText();
         }
 
         public int GetLevel()
@@ -124,27 +124,27 @@ namespace Ixvazo
 
         public void DigestNameToIndex(string value)
         {
-            inputFile.m(value);
+            inputFile.SetContent(value);
         }
 
         public void ApplyConfig(string value)
         {
-            outputFile.m(value);
+            outputFile.SetContent(value);
         }
 
         public void SetBufferedOutput(string value)
         {
-            inputText.m(value);
+            inputText.SetContent(value);
         }
 
         public void SetOutputText(string value)
         {
-            outputText.m(value);
+            outputText.SetContent(value);
         }
 
         public void SetInputPath(string value)
         {
-            inputPath.m(value);
+            inputPath.SetContent(value);
         }
 
         public void SetLevel(int value)
@@ -209,20 +209,20 @@ namespace Ixvazo
                 return;
             }
 
-            if (inputPath.N() > 0)
+            if (inputPath.ByteCount() > 0)
             {
-                ParseFile(inputPath.H());
+                ParseFile(inputPath.ToText());
                 return;
             }
 
-            if (inputFile.N() > 0)
+            if (inputFile.ByteCount() > 0)
             {
-                ParseFile(inputFile.H());
+                ParseFile(inputFile.ToText());
                 return;
             }
 
-            if (inputText.N() > 0)
-                ParseText(inputText.H(), inputText.N(), true);
+            if (inputText.ByteCount() > 0)
+                ParseText(inputText.ToText(), inputText.ByteCount(), true);
         }
 
         public void CopySettingsFrom(XmlOutputWriter other)
@@ -258,7 +258,7 @@ namespace Ixvazo
             TextReader reader = null;
             try
             {
-                reader = DictionaryHelper.C((ByteStream2)new DecodingStream(new FileInputStream(path)), GetEncodingName());
+                reader = DictionaryHelper.CreateTextReader((ByteStream2)new DecodingStream(new FileInputStream(path)), GetEncodingName());
                 char[] buffer = new char[10000];
                 while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
@@ -308,9 +308,9 @@ namespace Ixvazo
 
         private void CopyInput(string text, bool last)
         {
-            if (streaming || inputPath.N() > 0)
+            if (streaming || inputPath.ByteCount() > 0)
             {
-                string path = inputPath.N() > 0 ? inputPath.H() : inputFile.H();
+                string path = inputPath.ByteCount() > 0 ? inputPath.ToText() : inputFile.ToText();
                 if (GetLength(path) > 0)
                 {
                     try
@@ -345,7 +345,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    inputText.r(text);
+                    inputText.Add(text);
                 }
             }
         }
@@ -484,7 +484,7 @@ namespace Ixvazo
                         throw new PgpException(607, FormatOne("Failed to write XML to output stream \"{0}\".", PgpException.w(e)));
                     }
                     if (buffering)
-                        outputText.r(text);
+                        outputText.Add(text);
                     return;
                 }
 
@@ -497,15 +497,15 @@ namespace Ixvazo
                     config.ReportCurrentProgress(-1, 2, done);
                 }
 
-                if (outputFile.N() > 0)
+                if (outputFile.ByteCount() > 0)
                 {
-                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.H()).PathExists())
+                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.ToText()).PathExists())
                         throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 
                     try
                     {
                         if (outputFileStream == null)
-                            outputFileStream = new FileOutputStream(outputFile.H());
+                            outputFileStream = new FileOutputStream(outputFile.ToText());
 
                         outputFileStream.kG(StringHelper.Hv(text));
                         outputFileStream.hA();
@@ -513,14 +513,14 @@ namespace Ixvazo
                     catch (Exception e)
                     {
                         CloseOutputWriter();
-                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.H(), PgpException.w(e)));
+                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.ToText(), PgpException.w(e)));
                     }
                     if (buffering)
-                        outputText.r(text);
+                        outputText.Add(text);
                 }
                 else
                 {
-                    outputText.r(text);
+                    outputText.Add(text);
                 }
             }
 

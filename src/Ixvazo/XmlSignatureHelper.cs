@@ -76,7 +76,7 @@ namespace Ixvazo
 		{
 			byte[] buf = new byte[iByteCount];
 			StringHelper.Q( bTime, buf, 0, iByteCount );
-			c.K( buf );
+			c.AddBytes( buf );
 		}
 
 
@@ -87,16 +87,16 @@ namespace Ixvazo
 
 		public static void AppendInt( TextBuffer c, int val )
 		{
-			c.K( CryptoUtilities.GenerateRandomBytes( val ) );
+			c.AddBytes( CryptoUtilities.GenerateRandomBytes( val ) );
 		}
 
 
 		public static void TrimLeadingZeros( TextBuffer c )
 		{
 			// strip off leading 0x0
-			while(c.N() > 0 && c.rC(0) == 0)
+			while(c.ByteCount() > 0 && c.GetCharAt(0) == 0)
 			{
-				c.ra(1);
+				c.RemoveStart(1);
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace Ixvazo
 				{
 					// Finalize the hash with the last block.
 					aAlgorithm.TransformFinalBlock( strBuff, 0, iCount );
-					strDigestVal.Q( CryptoUtilities.GetHashValue( aAlgorithm ), CryptoUtilities.GetHashSize( aAlgorithm ) );
+					strDigestVal.SetContent( CryptoUtilities.GetHashValue( aAlgorithm ), CryptoUtilities.GetHashSize( aAlgorithm ) );
 				}
 				else
 				{
@@ -161,33 +161,33 @@ namespace Ixvazo
 		public static void AppendLengthPrefixed( TextBuffer prefix, TextBuffer encodedVal )
 		{
 			TextBuffer length = new TextBuffer();
-			XmlSignatureHelper.AppendLong( length, encodedVal.N(), 2 );
-			prefix.E( length.I(), length.N() );
-			prefix.E( encodedVal.I(), encodedVal.N() );
+			XmlSignatureHelper.AppendLong( length, encodedVal.ByteCount(), 2 );
+			prefix.AddBytes( length.ToByteArray(), length.ByteCount() );
+			prefix.AddBytes( encodedVal.ToByteArray(), encodedVal.ByteCount() );
 		}
 
 		public static void ReadLengthPrefixed( TextBuffer value, TextBuffer pPath )
 		{
-			int ret = ReadIntBytes( value.I(), 0, 2 );
-			pPath.Q( value.re( 2 ), ret );
-			value.ra( ( ret ) + 2 );
+			int ret = ReadIntBytes( value.ToByteArray(), 0, 2 );
+			pPath.SetContent( value.CopyBytesFrom( 2 ), ret );
+			value.RemoveStart( ( ret ) + 2 );
 		}
 
 		// Encoding and Decoding
 		public static void EncodeHashBytes( byte[] pIpt, int dwInputLen, TextBuffer pOpt )
 		{
-			pOpt.m( StringHelper.wx( StringHelper.P( 8, pIpt, 0, dwInputLen, true ) ) );
+			pOpt.SetContent( StringHelper.wx( StringHelper.P( 8, pIpt, 0, dwInputLen, true ) ) );
 			return;
 		}
 
 		public static void ComputeKeyedHash( byte[] bIpt, int dwInputLen, string sIpt, TextBuffer pOpt )
 		{
-			pOpt.K( StringHelper.Dl( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
+			pOpt.AddBytes( StringHelper.Dl( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
 		}
 
 		public static void ComputeKeyedStringHash( string pIpt, string pOpt, TextBuffer pEli )
 		{
-			pEli.K( StringHelper.DD( StringHelper.wR( pIpt ), pOpt ) );
+			pEli.AddBytes( StringHelper.DD( StringHelper.wR( pIpt ), pOpt ) );
 		}
 
 		// Character functions
@@ -206,7 +206,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			opt.K( StringHelper.w( 8, StringHelper.wR( sIpt ) ) );
+			opt.AddBytes( StringHelper.w( 8, StringHelper.wR( sIpt ) ) );
 			return;
 		}
 
@@ -230,10 +230,10 @@ namespace Ixvazo
 		public static bool IsRawCertificate( string sIpt )
 		{
 			TextBuffer stemp1 = new TextBuffer();
-			stemp1.m( sIpt );
-			stemp1.O();
-			stemp1.m();
-			if( stemp1.rX( "-----BEGIN" ) )
+			stemp1.SetContent( sIpt );
+			stemp1.TrimWhiteSpace();
+			stemp1.ToUpper();
+			if( stemp1.HasPrefix( "-----BEGIN" ) )
 			{
 				return false;
 			}
@@ -254,7 +254,7 @@ namespace Ixvazo
 
 		public static void EncodeBase64Range( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
 		{
-			pOpt.K( StringHelper.j( 8, pIpt, dwInputLen, dwOutputLen ) );
+			pOpt.AddBytes( StringHelper.j( 8, pIpt, dwInputLen, dwOutputLen ) );
 		}
 
 		public static void DecodeCompressedString( string sIpt, TextBuffer pOpt )
@@ -276,7 +276,7 @@ namespace Ixvazo
 			catch( PgpException )
 			{
 			}
-			pOpt.K( pB64EnDn.O() );
+			pOpt.AddBytes( pB64EnDn.O() );
 		}
 
 		public static void CompressString( string sIpt, TextBuffer pOpt )
@@ -319,7 +319,7 @@ namespace Ixvazo
 			catch( PgpException )
 			{
 			}
-			pOpt.K( pB64EnDn.X() );
+			pOpt.AddBytes( pB64EnDn.X() );
 			return;
 		}
 
@@ -410,7 +410,7 @@ namespace Ixvazo
 			{
 				while( ( iByteRead = aOpenOnly.qk( buf ) ) > 0 )
 				{
-					pSetDtCmrwOpt.E( buf, iByteRead );
+					pSetDtCmrwOpt.AddBytes( buf, iByteRead );
 				}
 			}
 			catch( System.IO.IOException aex )

@@ -125,22 +125,22 @@ namespace Ixvazo
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.CachedKeyInfo.H();
+					return signatureInfo.signatureVerifier.CachedKeyInfo.ToText();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.CachedKeyInfo.m( rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.CachedKeyInfo.SetContent( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyName" ) )
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.KeyName.H();
+					return signatureInfo.signatureVerifier.KeyName.ToText();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.KeyName.m( rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.KeyName.SetContent( rGetPty.GetValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureRelationship" ) )
@@ -217,48 +217,48 @@ namespace Ixvazo
 		/// </summary>
 		public int GetLevel()
 		{
-			return SetEncoding( signatureInfo.canonicalizationMethod.H() );
+			return SetEncoding( signatureInfo.canonicalizationMethod.ToText() );
 		}
 
 		public string IsWindowsPlatform()
 		{
-			return signatureInfo.signatureMethod.H();
+			return signatureInfo.signatureMethod.ToText();
 		}
 
 		public string GetCharsetModeValue()
 		{
-			return signatureInfo.signatureId.H();
+			return signatureInfo.signatureId.ToText();
 		}
 
 		public string IsBuffering()
 		{
-			return signatureInfo.signatureXml.H();
+			return signatureInfo.signatureXml.ToText();
 		}
 
 		public string IsLegacyPlatformSecurity()
 		{
-			return xpath.H();
+			return xpath.ToText();
 		}
 
 		public void SetAlgorithmCode( int aVal )
 		{
 			C14nIndexToName( aVal, leftBuffer );
-			signatureInfo.canonicalizationMethod.m( leftBuffer.H() );
+			signatureInfo.canonicalizationMethod.SetContent( leftBuffer.ToText() );
 		}
 
 		public void SetSignatureMethod( string aVal )
 		{
-			signatureInfo.signatureMethod.m( aVal );
+			signatureInfo.signatureMethod.SetContent( aVal );
 		}
 
 		public void ParseLong( string aVal )
 		{
-			signatureInfo.signatureId.m( aVal );
+			signatureInfo.signatureId.SetContent( aVal );
 		}
 
 		public void ParseInt( string aVal )
 		{
-			signatureInfo.signatureXml.m( aVal );
+			signatureInfo.signatureXml.SetContent( aVal );
 		}
 
 		public void SetKeyBytes( string aVal )
@@ -268,7 +268,7 @@ namespace Ixvazo
 
 		public void SetXPath( string aVal )
 		{
-			xpath.m( aVal );
+			xpath.SetContent( aVal );
 		}
 
 		public void SetEncodedBytes( byte[] pRaw )
@@ -312,7 +312,7 @@ namespace Ixvazo
 
 			signatureInfo.CloseOpenElement();				// Set signature information.
 			signatureInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
-			xpath.m( "/" );
+			xpath.SetContent( "/" );
 		}
 
 		/// <summary>
@@ -338,7 +338,7 @@ namespace Ixvazo
 				{
 					TextBuffer strExtraCert = new TextBuffer();
 					CreateTempFileName( strExtraCert );
-					SetInputPath( strExtraCert.H() );
+					SetInputPath( strExtraCert.ToText() );
 				}
 
 				ProcessRange( 0, 100, 0, 0 );
@@ -384,7 +384,7 @@ namespace Ixvazo
 				{
 					TextBuffer strExtraCert = new TextBuffer();
 					CreateTempFileName( strExtraCert );
-					SetInputPath( strExtraCert.H() );
+					SetInputPath( strExtraCert.ToText() );
 				}
 
 				// Start the progress bar.
@@ -462,7 +462,7 @@ namespace Ixvazo
 			signatureInfo.ResetFields( true );
 
 			this.ApplyConfig( "" );
-			signatureInfo.signatureXml.m( strXPath );
+			signatureInfo.signatureXml.SetContent( strXPath );
 
 
 			// Parse the Signature element.
@@ -534,38 +534,38 @@ namespace Ixvazo
 
 			// Canonicalize the SignedInfo element.
 			pSInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
-			pSInfo.AddDefaultCanonicalProcessor( signatureInfo.canonicalizationMethod.H(), "SignedInfo", GetSyncLock(), PopDepth(), signatureInfo.inclusiveNamespacePrefixes.H() );
-			pSInfo.SetFirstInput( signatureInfo.signatureXml.H(), true );
-			strNSList.m( pSInfo.GetOutput() );
+			pSInfo.AddDefaultCanonicalProcessor( signatureInfo.canonicalizationMethod.ToText(), "SignedInfo", GetSyncLock(), PopDepth(), signatureInfo.inclusiveNamespacePrefixes.ToText() );
+			pSInfo.SetFirstInput( signatureInfo.signatureXml.ToText(), true );
+			strNSList.SetContent( pSInfo.GetOutput() );
 
 			// Setup status into inner class
-			if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), RsaSha256Name ) )
+			if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), RsaSha256Name ) )
 			{
 				pVerifyRSAPKCS1.SetHashAlgorithmId( 2 );
 				nAlgType = 0;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), RsaSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), RsaSha1Name ) )
 			{
 				pVerifyRSAPKCS1.SetHashAlgorithmId( 0 );
 				nAlgType = 0;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), DsaSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), DsaSha1Name ) )
 			{
 				pVerifyDSA.SetHashId( 0 );
 				nAlgType = 1;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.H(), HmacSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), HmacSha1Name ) )
 			{
 				nAlgType = 2;
 			}
 			else
 			{
-				throw new PgpException( 602, this.FormatOne( "Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.H() ) );
+				throw new PgpException( 602, this.FormatOne( "Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.ToText() ) );
 			}
 
 			// Prepare data
-			byte[] signedInfoBytes = StringHelper.Hv( strNSList.H() );
-			byte[] keyBytes = StringHelper.E( signatureInfo.signatureValue.H() );
+			byte[] signedInfoBytes = StringHelper.Hv( strNSList.ToText() );
+			byte[] keyBytes = StringHelper.E( signatureInfo.signatureValue.ToText() );
 
 			// RSA and DSA need a certificate or key value in KeyInfo.
 			if( nAlgType == 0 || nAlgType == 1 )
@@ -610,8 +610,8 @@ namespace Ixvazo
 					pVerifyHMAC.SetKey( keyData.GetBytes() );
 				}
 				pVerifyHMAC.ProcessInput();
-				decodingBuffer.m( StringHelper.wq( StringHelper.a( pVerifyHMAC.GetFinalResult(), false ) ) );
-				if( !decodingBuffer.rr( signatureInfo.signatureValue.H() ) )
+				decodingBuffer.SetContent( StringHelper.wq( StringHelper.a( pVerifyHMAC.GetFinalResult(), false ) ) );
+				if( !decodingBuffer.EqualTo( signatureInfo.signatureValue.ToText() ) )
 				{
 					throw new PgpException( 604, "Failed to verify signature." );
 				}
@@ -651,16 +651,16 @@ namespace Ixvazo
 			{
 				TextBuffer c14nXMLStr = new TextBuffer();
 
-				c14nXMLStr.O( x509Data.BuildXmlCertificate( false ) );
-				c14nXMLStr.xQ( "\r\n", "" );
+				c14nXMLStr.SetContent( x509Data.BuildXmlCertificate( false ) );
+				c14nXMLStr.ReplaceAll( "\r\n", "" );
 				// It's important to remove \r\n as C14N does.
-				if( c14nXMLStr.rD( "<X509Data>" ) )
+				if( c14nXMLStr.ContainsText( "<X509Data>" ) )
 				{
-					signatureInfo.signatureVerifier.X509Data.m( c14nXMLStr.H() );
+					signatureInfo.signatureVerifier.X509Data.SetContent( c14nXMLStr.ToText() );
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.KeyValue.m( c14nXMLStr.H() );
+					signatureInfo.signatureVerifier.KeyValue.SetContent( c14nXMLStr.ToText() );
 				}
 			}
 		}
@@ -678,7 +678,7 @@ namespace Ixvazo
 
 			pSigAppender.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
 			pSigAppender.CopySettingsFrom( this );
-			pSigAppender.AppendSignatureElement( this, xpath.H(), signatureRelationship, GetSyncLock(), PopDepth(), signatureInfo, x509Data, keyData );
+			pSigAppender.AppendSignatureElement( this, xpath.ToText(), signatureRelationship, GetSyncLock(), PopDepth(), signatureInfo, x509Data, keyData );
 		}
 	}
 }

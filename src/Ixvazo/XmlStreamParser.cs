@@ -917,7 +917,7 @@ namespace Ixvazo
 				{
 					return;
 				}
-				header.O(new byte[2]
+				header.AddBytes(new byte[2]
 				{
 					(byte)b3,
 					(byte)b4
@@ -939,7 +939,7 @@ namespace Ixvazo
 				{
 					tmpEncStr = "UTF-8";
 				}
-				header.O(new byte[4]
+				header.AddBytes(new byte[4]
 				{
 					(byte)b1,
 					(byte)b2,
@@ -951,16 +951,16 @@ namespace Ixvazo
 			do
 			{
 				current = (byte)(input.os() & 0xFF);
-				header.ba(current);
+				header.AddByte(current);
 			}
 			while (current != 62 && input.op() > 0);
-			string text = StringHelper.DR(header.r(), tmpEncStr);
+			string text = StringHelper.DR(header.CopyContents(), tmpEncStr);
 			// Bytes keep being read until the decoded header ends with '>', so a multi-byte '>' is
 			// not cut in half.
 			while (!text.EndsWith(">", System.StringComparison.Ordinal) && input.op() > 0)
 			{
-				header.ba((byte)(input.os() & 0xFF));
-				text = StringHelper.DR(header.r(), tmpEncStr);
+				header.AddByte((byte)(input.os() & 0xFF));
+				text = StringHelper.DR(header.CopyContents(), tmpEncStr);
 			}
 			WriteText(text);
 		}
@@ -995,7 +995,7 @@ namespace Ixvazo
 				input = new FileInputStream(path);
 				DetectEncoding(input);
 				SetEncoding(tmpEncStr);
-				reader = DictionaryHelper.C((ByteStream2)(System.IO.Stream)new DecodingStream(input), GetEncodingName());
+				reader = DictionaryHelper.CreateTextReader((ByteStream2)(System.IO.Stream)new DecodingStream(input), GetEncodingName());
 				char[] buffer = new char[10000];
 				int count = 0;
 				while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
@@ -1650,11 +1650,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				output.B();
+				output.ClearContent();
 				if (HasNode(path))
 				{
 					ExpectXPath(path);
-					output.m(FindAttributeValue(attributeName));
+					output.SetContent(FindAttributeValue(attributeName));
 				}
 			}
 			catch (System.Exception)
@@ -1686,11 +1686,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				output.B();
+				output.ClearContent();
 				if (HasNode(path))
 				{
 					ExpectXPath(path);
-					output.m(GetDomText());
+					output.SetContent(GetDomText());
 				}
 			}
 			catch (System.Exception)

@@ -90,7 +90,7 @@ namespace Ixvazo
 		/// <summary>Retrieves the content of the outstream buffer.</summary>
 		/// <returns>The outstream buffer contents.</returns>
 		public byte[] StartTimeoutClock() {
-			return bytes.r();
+			return bytes.CopyContents();
 		}
 
 		/// <summary>Retrieves the XML element nesting count.</summary>
@@ -125,7 +125,7 @@ namespace Ixvazo
 				closeOutput();
 			} catch (PgpException) {
 			}
-			bytes.H();
+			bytes.ClearContent();
 			namespaceStack.Clear();
 			state = 0;
 			depth = 0;
@@ -598,7 +598,7 @@ namespace Ixvazo
 			isContentMixed = true;
 			if (outputStream == null)
 			{
-				bytes.O(aBytes);
+				bytes.AddBytes(aBytes);
 				return;
 			}
 			try {

@@ -381,10 +381,10 @@ namespace Ixvazo {
         }
 
         public NameValuePair2 GetRegistrationField(string name, bool create) {
-            NameValuePair2 field = (NameValuePair2) DictionaryHelper.r(registrationFields, name);
+            NameValuePair2 field = (NameValuePair2) DictionaryHelper.GetValue(registrationFields, name);
             if (field == null && create) {
                 field = new NameValuePair2(name, "");
-                DictionaryHelper.H(registrationFields, name, field);
+                DictionaryHelper.SetValue(registrationFields, name, field);
             }
             return field;
         }
@@ -927,7 +927,7 @@ namespace Ixvazo {
         }
 
         public void SetRegistrationField(string name, string value) {
-            DictionaryHelper.H(registrationFields, name, new NameValuePair2(name, value));
+            DictionaryHelper.SetValue(registrationFields, name, new NameValuePair2(name, value));
         }
 
         public void SubmitRegistration(string server) {
@@ -949,9 +949,9 @@ namespace Ixvazo {
                     passwordField.SetValue(password);
                 }
                 TextBuffer2 fields = new TextBuffer2();
-                IEnumerator keys = DictionaryHelper.r(registrationFields);
+                IEnumerator keys = DictionaryHelper.EnumerateKeys(registrationFields);
                 while (keys.MoveNext()) {
-                    NameValuePair2 field = (NameValuePair2) DictionaryHelper.r(registrationFields, keys.Current);
+                    NameValuePair2 field = (NameValuePair2) DictionaryHelper.GetValue(registrationFields, keys.Current);
                     if (field.Value.Length > 0) {
                         fields.AppendText("<" + field.Key + ">" + field.Value + "</" + field.Key + ">");
                     }
@@ -1308,7 +1308,7 @@ namespace Ixvazo {
                     stanzaParser.ExpectXPath("/iq/query/[" + index.ToString() + "]");
                     string name = stanzaParser.GetValueText();
                     if (!StringHelper.DU(name, "instructions") && !IsNode("x", DataFormsNamespace)) {
-                        DictionaryHelper.H(registrationFields, name, new NameValuePair2(name, stanzaParser.GetDomText()));
+                        DictionaryHelper.SetValue(registrationFields, name, new NameValuePair2(name, stanzaParser.GetDomText()));
                     }
                 }
             } catch (PgpException ex) {
@@ -1362,15 +1362,15 @@ namespace Ixvazo {
             } else if (StringHelper.DU(method, SaslFacebook)) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 TextBuffer query = new TextBuffer();
-                query.m(StringHelper.K(1, stanzaParser.GetDomText()));
-                query.rv('&');
-                query.a('&');
-                query.r("access_token=");
-                query.r(StringHelper.F(3, accessToken));
-                query.a('&');
-                query.r("api_key=");
-                query.r(StringHelper.F(3, clientId));
-                SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + StringHelper.F(1, query.H()) + "</response>", SaslResultTags, SaslResultNamespaces, false);
+                query.SetContent(StringHelper.K(1, stanzaParser.GetDomText()));
+                query.RemoveTrailing('&');
+                query.AddChar('&');
+                query.Add("access_token=");
+                query.Add(StringHelper.F(3, accessToken));
+                query.AddChar('&');
+                query.Add("api_key=");
+                query.Add(StringHelper.F(3, clientId));
+                SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + StringHelper.F(1, query.ToText()) + "</response>", SaslResultTags, SaslResultNamespaces, false);
             } else if (StringHelper.DU(method, SaslMessengerOAuth2)) {
                 SendAndWait("<auth xmlns=\"urn:ietf:params:xml:ns:xmpp-sasl\" mechanism=\"X-MESSENGER-OAUTH2\">" + accessToken + "</auth>", SaslResultTags, SaslResultNamespaces, false);
             } else if (StringHelper.DU(method, SaslExternal)) {
@@ -2267,7 +2267,7 @@ namespace Ixvazo {
                 expectedNamespaces = null;
                 waitingForResponse = false;
             }
-            DictionaryHelper.w(SyncLock);
+            DictionaryHelper.NotifyAll(SyncLock);
         }
 
         #endregion

@@ -10,13 +10,13 @@ namespace Ixvazo {
 		/// The two-byte zlib header: deflate with a 32K window and the default level flag.
 		/// </summary>
 		private static byte[] ZlibHeader={120, unchecked((byte)156)};
-		private byte[] x;
+		private byte[] outputBuffer;
 		private EncoderBase compressor;
 		private bool headerWritten = false;
 		private Adler32 adler = new Adler32();
 
 		public ZlibDeflater() : base() {
-			x = new byte[4096];
+			outputBuffer = new byte[4096];
 			compressor = (EncoderBase) new RawEncoder();
 		}
 
@@ -36,9 +36,9 @@ namespace Ixvazo {
 		  @return The number of bytes written.
 		*/
 		private int DrainInto(ByteBuffer2 bufout) {
-			int n = compressor.Encode(x, 0, x.Length);
+			int n = compressor.Encode(outputBuffer, 0, outputBuffer.Length);
 
-			if (n > 0) bufout.I(x, 0, n);
+			if (n > 0) bufout.AppendBetween(outputBuffer, 0, n);
 
 			return n;
 		}
@@ -90,7 +90,7 @@ namespace Ixvazo {
 				len -= n;
 			}
 
-			return bufout.r();
+			return bufout.CopyContents();
 		}
   
 
@@ -104,14 +104,14 @@ namespace Ixvazo {
 			if (!headerWritten) {
 				WriteHeader(buf);
 			}
-			buf.O(FlushCompressor());
+			buf.AddBytes(FlushCompressor());
 			compressor.StartEncoding();
 			while(!compressor.IsFlushed()) {
 				DrainInto(buf);
 			}
 			// The Adler-32 trailer comes last, after every compressed byte.
 			WriteChecksum(buf);
-			return buf.r();
+			return buf.CopyContents();
 		}
 
 
@@ -131,10 +131,10 @@ namespace Ixvazo {
 				}
 			}
 
-			int n = compressor.FlushOutput(x, 0, x.Length);
+			int n = compressor.FlushOutput(outputBuffer, 0, outputBuffer.Length);
 
-			buf.I(x, 0, n);
-			return buf.r();
+			buf.AppendBetween(outputBuffer, 0, n);
+			return buf.CopyContents();
 		}
 
 
@@ -143,7 +143,7 @@ namespace Ixvazo {
 		  @param bufout The buffer to write the data to.
 		*/
 		private void WriteHeader(ByteBuffer2 bufout) {
-			bufout.I(ZlibHeader, 0, 2);
+			bufout.AppendBetween(ZlibHeader, 0, 2);
 		}
 
 
@@ -153,7 +153,7 @@ namespace Ixvazo {
 		*/
 		private void WriteChecksum(ByteBuffer2 bufout) {
 			byte[] tmpbuf=adler.hc();
-			bufout.I(tmpbuf, 0, tmpbuf.Length);
+			bufout.AppendBetween(tmpbuf, 0, tmpbuf.Length);
 		}
 	}
 }

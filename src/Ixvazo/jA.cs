@@ -5,9 +5,9 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class jA
 	{
-		public EdFieldVector a = new EdFieldVector();
+		public EdFieldVector X = new EdFieldVector();
 
-		public EdFieldVector W = new EdFieldVector();
+		public EdFieldVector Y = new EdFieldVector();
 
 		public jA()
 		{
