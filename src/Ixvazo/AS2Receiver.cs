@@ -2122,7 +2122,7 @@ namespace Ixvazo
 						httpClient.SetPassword(asyncPassword);
 					}
 					httpClient.SetAcceptAnyServerCert(acceptAnyServerCert);
-					httpClient.UF(sslAcceptServerCert);
+					httpClient.SetTrustedCertificate(sslAcceptServerCert);
 					httpClient.SetServerCertificate(sslCert);
 					httpClient.SetProxySettings(firewall);
 					// If the date cannot be formatted, the receipt is sent without a Date header

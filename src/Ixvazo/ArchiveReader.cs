@@ -355,11 +355,11 @@ namespace Ixvazo
             if (this.ReadByte() != 0)
             {
                 int dataIndex = this.ReadNumberAsInt();
-                if (dataIndex <= 0 || dataIndex >= externals.a())
+                if (dataIndex <= 0 || dataIndex >= externals.GetCount())
                 {
                     this.ThrowFormatInvalid("Read External part data error");
                 }
-                this.SetHeaderBuffer(externals.w(dataIndex), externals.w(dataIndex).Length);
+                this.SetHeaderBuffer(externals.Get(dataIndex), externals.Get(dataIndex).Length);
             }
         }
         private void ReadFilesInfo(FileItemList files, IntList skippedIds, UInt64List unpackSizes, IntList digests, BoolList digestsDefined, ExternalDataList externals)

@@ -36,9 +36,9 @@ namespace Ixvazo
                 }
             }
             // Without an assertion or its node, the signature node is left unchanged.
-            if (Assertion != null && Assertion.Z() != null)
+            if (Assertion != null && Assertion.GetTokenCertificate() != null)
             {
-                SetSignatureNode(Assertion.Z());
+                SetSignatureNode(Assertion.GetTokenCertificate());
             }
         }
     }

@@ -110,7 +110,7 @@ namespace Ixvazo {
 		{
 			for (var i = 0; i < attributes.GetCount(); i++)
 			{
-				if (((XmlAttribute)attributes.Get(i)).a().Equals(name))
+				if (((XmlAttribute)attributes.Get(i)).GetLocalName().Equals(name))
 				{
 					return (XmlAttribute)attributes.Get(i);
 				}
@@ -129,7 +129,7 @@ namespace Ixvazo {
 			{
 				return - 1;
 			}
-			return getTypeFromString(FindAttribute(current.attributes, attName).D());
+			return getTypeFromString(FindAttribute(current.attributes, attName).GetValue());
 		}
 
         public System.String ReadPath(System.String field)
@@ -158,7 +158,7 @@ namespace Ixvazo {
 				{
 					return "";
 				}
-                return FindAttribute(current.attributes, attName).D();
+                return FindAttribute(current.attributes, attName).GetValue();
 			}
             return current.GetAnnotation();
 		}
@@ -532,7 +532,7 @@ namespace Ixvazo {
 			}
 			else
 			{
-				xsatt.u = getTypeAsString(i);
+				xsatt.Value = getTypeAsString(i);
 			}
 			IsDirty = true;
 		}
@@ -586,7 +586,7 @@ namespace Ixvazo {
 				}
 				else
 				{
-					xsatt.u = XMLString;
+					xsatt.Value = XMLString;
 				}
 				return ;
 			}
@@ -653,7 +653,7 @@ namespace Ixvazo {
             bool response = true;
             for (int y = 0; y < atts.GetCount(); y++)
             {
-                if (!((XmlAttribute)atts.Get(y)).a().Equals("type"))
+                if (!((XmlAttribute)atts.Get(y)).GetLocalName().Equals("type"))
                 {
                     response = false;
                 }
@@ -740,8 +740,8 @@ namespace Ixvazo {
                     for (int yy = 0; yy < child.attributes.GetCount(); yy++)
                     {
                         var curAtt = (XmlAttribute)child.attributes.Get(yy);
-                        var attName = (curAtt.U().Length > 0)?(curAtt.U() + ":" + curAtt.a()):curAtt.a();
-                        buffer.Add(" " + attName + "=\"" + curAtt.D() + "\"");
+                        var attName = (curAtt.GetPrefix().Length > 0)?(curAtt.GetPrefix() + ":" + curAtt.GetLocalName()):curAtt.GetLocalName();
+                        buffer.Add(" " + attName + "=\"" + curAtt.GetValue() + "\"");
                     }
 					
 					if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0)
@@ -774,7 +774,7 @@ namespace Ixvazo {
 				buffer.Add(fragment.GetAnnotation());
 				return ;
 			}
-			var type = FindAttribute(fragment.attributes, "type").D();
+			var type = FindAttribute(fragment.attributes, "type").GetValue();
 			switch (getTypeFromString(type))
 			{
 				

@@ -75,7 +75,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets whether transforms are sealed; taken over by each transform when it is created.
 		/// </summary>
-		public void U(bool value)
+		public void SetSealed(bool value)
 		{
 			isSealed = value;
 		}

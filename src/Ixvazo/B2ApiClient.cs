@@ -97,7 +97,7 @@ namespace Ixvazo
 			this.maxPartResults = -1;
 			this.maxResults = -1;
 			this.partNumber = 0;
-			this.ghg = true;
+			this.ignoreRangeForResume = true;
 			this.sendMetadataOnCopy = false;
 			this.simpleUploadLimit = -1;
 			this.retryingPart = false;
@@ -812,7 +812,7 @@ namespace Ixvazo
 			// not-found error.
 			if(this.StartTimeoutClock() == 0)
 			{
-				throw new PgpException(TransferBase.W, "Server Error [not_found]: Bucket not found.");
+				throw new PgpException(TransferBase.ServerError, "Server Error [not_found]: Bucket not found.");
 			}
 			this.fileInfos.Clear();
 			this.buckets.Clear();
@@ -868,8 +868,8 @@ namespace Ixvazo
 			TextBuffer aa = new TextBuffer();
 			this.BuildApiUrl("b2_list_keys", aa);
 			this.AddResponseHeader("accountId", this.account.Name());
-			this.T(!(this.maxAppKeyResults == -1), "maxKeyCount", this.maxAppKeyResults);
-			this.xK("startApplicationKeyId", this.nextAppKeyId.ToText());
+			this.AddResponseIntHeaderIf(!(this.maxAppKeyResults == -1), "maxKeyCount", this.maxAppKeyResults);
+			this.AddResponseHeaderIfSet("startApplicationKeyId", this.nextAppKeyId.ToText());
 			SendRequest(aa.ToText(), 1, "");
 			// Keys are appended only when accumulating and a start key ID was sent. Otherwise the
 			// list is replaced.
@@ -892,7 +892,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_buckets", aa);
 			this.AddResponseHeader("accountId", this.account.Name());
 			// A key restricted to one bucket lists only that bucket.
-			this.xK("bucketId", this.account.Title());
+			this.AddResponseHeaderIfSet("bucketId", this.account.Title());
 			SendRequest(aa.ToText(), 1, "");
 			this.buckets.Clear();
 			this.ParseBuckets(this.listWithMetadata, false);
@@ -1209,13 +1209,13 @@ namespace Ixvazo
 			this.AddResponseHeader("bucketId", ab);
 			// The unfinished-large-files call names this parameter namePrefix, while the other two
 			// calls name it prefix.
-			this.xK((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
+			this.AddResponseHeaderIfSet((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
 			switch(aa)
 			{
 			case 0:
 				this.BuildApiUrl("b2_list_file_names", ac);
-				this.xK("delimiter", this.delimiter.ToText());
-				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
+				this.AddResponseHeaderIfSet("delimiter", this.delimiter.ToText());
+				this.AddResponseIntHeaderIf(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
 					AddResponseHeader("startFileName", startFileName.ToText());
@@ -1230,8 +1230,8 @@ namespace Ixvazo
 				break;
 			case 2:
 				this.BuildApiUrl("b2_list_file_versions", ac);
-				this.xK("delimiter", this.delimiter.ToText());
-				this.T(!(this.maxResults == -1), "maxFileCount", this.maxResults);
+				this.AddResponseHeaderIfSet("delimiter", this.delimiter.ToText());
+				this.AddResponseIntHeaderIf(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
 					ValueStack ae = new ValueStack();
@@ -1239,7 +1239,7 @@ namespace Ixvazo
 					// parts were stored.
 					ParseValues(this.nextFileName.ToText(), "<#[|]#>", ae);
 					this.AddResponseHeader("startFileName", ae.ItemAsText(0));
-					this.r(ae.Count() == 2, "startFileId", ae.ItemAsText(1));
+					this.AddResponseHeaderIf(ae.Count() == 2, "startFileId", ae.ItemAsText(1));
 				}
 				break;
 			}
@@ -1300,8 +1300,8 @@ namespace Ixvazo
 				this.AddResponseHeader("bucketId", aa);
 				this.AddResponseIntHeader("maxFileCount", 10000);
 				this.AddResponseHeader("prefix", ab);
-				this.xK("startFileName", ae.ToText());
-				this.xK("startFileId", af.ToText());
+				this.AddResponseHeaderIfSet("startFileName", ae.ToText());
+				this.AddResponseHeaderIfSet("startFileId", af.ToText());
 				this.SendRequest(ad.ToText(), 1, "");
 				this.ApplyConfig("/json/files");
 				int ag = this.StartTimeoutClock();
@@ -1329,8 +1329,8 @@ namespace Ixvazo
 			TextBuffer af = new TextBuffer();
 			this.BuildApiUrl("b2_list_parts", af);
 			this.AddResponseHeader("fileId", aa);
-			this.T((ae.ByteCount() > 0), "startPartNumber", ae.ParseInt32());
-			this.T(!(ab == -1), "maxPartCount", ab);
+			this.AddResponseIntHeaderIf((ae.ByteCount() > 0), "startPartNumber", ae.ParseInt32());
+			this.AddResponseIntHeaderIf(!(ab == -1), "maxPartCount", ab);
 			this.SendRequest(af.ToText(), 1, "");
 			// && binds tighter than ||. The list is cleared when this is the first page (no start
 			// part number), or when a public listing is not accumulating pages. With ac false, as
@@ -1356,7 +1356,7 @@ namespace Ixvazo
 		{
 			if((!this.TryReadValue("/json/apiUrl", this.apiUrl)) || (!this.TryReadValue("/json/downloadUrl", this.downloadUrl)))
 			{
-				throw new PgpException(TransferBase.W, "The server's response did not include the required information.");
+				throw new PgpException(TransferBase.ServerError, "The server's response did not include the required information.");
 			}
 			if(this.ParseIntLenient("/json/accountId"))
 			{
@@ -1990,7 +1990,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(603, ab.ToText());
 			}
-			throw new PgpException(TransferBase.W, ab.ToText());
+			throw new PgpException(TransferBase.ServerError, ab.ToText());
 		}
 		public void ReportBucketEvent(string aa, string ab, string ac, string ad, string ae, long af)
 		{

@@ -164,7 +164,7 @@ namespace Ixvazo
 			// -1 leaves maxresults off the listing URL, so the server's own page size applies.
 			maxResults = -1;
 			prefixes.Clear();
-			ghg = true;
+			ignoreRangeForResume = true;
 			sendMetadata = false;
 			sendMetadataOnCopy = false;
 			sendMetadataOnPutBlockList = false;
@@ -631,19 +631,19 @@ namespace Ixvazo
 				// Indexed blob properties are taken from the last listing or fetch, so the index
 				// must lie within the current blobs collection.
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((RecordState)blobs.Get(index)).GetName();
 			} else if (property.IsNamed("BlobAccessTierChanged") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((RecordState)blobs.Get(index)).GetDescription();
 			} else if (property.IsNamed("BlobAccessTierInferred") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				if (!((RecordState)blobs.Get(index)).GetIsActive()) {
 					return "False";
@@ -652,13 +652,13 @@ namespace Ixvazo
 			} else if (property.IsNamed("BlobArchiveStatus") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((RecordState)blobs.Get(index)).GetCategory();
 			} else if (property.IsNamed("BlobCacheControl")) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				RecordState blob = (RecordState)blobs.Get(index);
 				if (property.IsValueless()) {
@@ -669,7 +669,7 @@ namespace Ixvazo
 			} else if (property.IsNamed("BlobContentLanguage")) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				RecordState blob = (RecordState)blobs.Get(index);
 				if (property.IsValueless()) {
@@ -680,13 +680,13 @@ namespace Ixvazo
 			} else if (property.IsNamed("BlobRetentionDaysLeft") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((RecordState)blobs.Get(index)).GetIndex().ToString();
 			} else if (property.IsNamed("BlobSoftDeleteTime") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= blobs.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((RecordState)blobs.Get(index)).GetSignature();
 			} else if (property.IsNamed("BlockListStringSeparator")) {
@@ -783,7 +783,7 @@ namespace Ixvazo
 			} else if (property.IsNamed("PageRangeCleared") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= pageRanges.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				if (!((CursorState)pageRanges.Get(index)).IsActive()) {
 					return "False";
@@ -792,7 +792,7 @@ namespace Ixvazo
 			} else if (property.IsNamed("Prefix") && property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= prefixes.Count()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return prefixes.ItemAsText(index);
 			} else if (property.IsNamed("PrefixCount") && property.IsValueless()) {
@@ -1121,7 +1121,7 @@ namespace Ixvazo
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			if (sendMetadata) {
 				SendMetadataHeaders(metadata);
 			}
@@ -1185,7 +1185,7 @@ namespace Ixvazo
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			SendRequest(url.ToText(), 6, "");
@@ -1201,7 +1201,7 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			TextBuffer range = new TextBuffer();
 			BuildUrl(container.ToText(), blobName, url);
-			xK(SnapshotParam, snapshot.ToText());
+			AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			BuildRangeHeader(range);
@@ -1258,7 +1258,7 @@ namespace Ixvazo
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "acl");
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			SendRequest(url.ToText(), 1, "");
@@ -1274,7 +1274,7 @@ namespace Ixvazo
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			SendRequest(url.ToText(), 3, "");
 			OptionsRecord info = new OptionsRecord();
@@ -1309,9 +1309,9 @@ namespace Ixvazo
 			try {
 				TextBuffer resource = new TextBuffer();
 				AddResponseHeader("sv", apiVersion.ToText());
-				xK("sp", permissions);
-				xK("st", startTime);
-				xK("se", expiryTime);
+				AddResponseHeaderIfSet("sp", permissions);
+				AddResponseHeaderIfSet("st", startTime);
+				AddResponseHeaderIfSet("se", expiryTime);
 				// sr=bs signs a blob snapshot, b a blob, and c the whole container when no blob
 				// name is given.
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
@@ -1393,7 +1393,7 @@ namespace Ixvazo
 			// An empty blob name targets the container lease, which needs restype=container.
 			// If-Match applies only to blobs.
 			if (((SecurityProvider)this).GetLength(blobName) == 0) {
-				AddResponseHeader(wI, ResourceContainer);
+				AddResponseHeader(ResourceTypeName, ResourceContainer);
 			} else {
 				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			}
@@ -1431,12 +1431,12 @@ namespace Ixvazo
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "list");
-			xK("marker", marker.ToText());
-			xK(wH, prefix.ToText());
-			xK("delimiter", delimiter.ToText());
-			T(maxResults > 0, "maxresults", maxResults);
+			AddResponseHeaderIfSet("marker", marker.ToText());
+			AddResponseHeaderIfSet(PrefixName, prefix.ToText());
+			AddResponseHeaderIfSet("delimiter", delimiter.ToText());
+			AddResponseIntHeaderIf(maxResults > 0, "maxresults", maxResults);
 			ValueStack include = new ValueStack();
 			if (includeSoftDeleted) {
 				include.PushString("deleted");
@@ -1451,7 +1451,7 @@ namespace Ixvazo
 				include.PushString("uncommittedblobs");
 			}
 			JoinValues(include, ",", ContentHeaders);
-			xK("include", ContentHeaders.ToText());
+			AddResponseHeaderIfSet("include", ContentHeaders.ToText());
 			SendRequest(url.ToText(), 1, "");
 			// With AccumulatePages, a continued listing (non-empty marker) adds to the existing
 			// results. A first page always starts a fresh collection.
@@ -1502,10 +1502,10 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			BuildUrl("", "", url);
 			AddResponseHeader("comp", "list");
-			xK("marker", containerMarker.ToText());
-			xK(wH, prefix.ToText());
-			T(maxResults > 0, "maxresults", maxResults);
-			r(listWithMetadata, "include", "metadata");
+			AddResponseHeaderIfSet("marker", containerMarker.ToText());
+			AddResponseHeaderIfSet(PrefixName, prefix.ToText());
+			AddResponseIntHeaderIf(maxResults > 0, "maxresults", maxResults);
+			AddResponseHeaderIf(listWithMetadata, "include", "metadata");
 			SendRequest(url.ToText(), 1, "");
 			if (!AccumulatePages || containerMarker.ByteCount() == 0) {
 				containers.Clear();
@@ -1526,8 +1526,8 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), blobName, url);
 			AddResponseHeader("comp", "pagelist");
-			xK(SnapshotParam, snapshot.ToText());
-			xK("prevsnapshot", previousSnapshot.ToText());
+			AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
+			AddResponseHeaderIfSet("prevsnapshot", previousSnapshot.ToText());
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
 			if (RangeHeader.ByteCount() > 0) {
@@ -1691,7 +1691,7 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), blobName, url);
 			if (((SecurityProvider)this).GetLength(blobName) > 0) {
-				xK(SnapshotParam, snapshot.ToText());
+				AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
 			}
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
@@ -1717,7 +1717,7 @@ namespace Ixvazo
 			}
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), "", url);
-			AddResponseHeader(wI, ResourceContainer);
+			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "acl");
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			// Private access (0) sends no header, which the service treats as removing public
@@ -1800,7 +1800,7 @@ namespace Ixvazo
 			BuildUrl(container.ToText(), blobName, url);
 			// restype=container is added only when no blob name is given, so the same method sets
 			// container or blob metadata.
-			r(((SecurityProvider)this).GetLength(blobName) == 0, wI, ResourceContainer);
+			AddResponseHeaderIf(((SecurityProvider)this).GetLength(blobName) == 0, ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "metadata");
 			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
 			SendMetadataHeaders(metadata);
@@ -1948,7 +1948,7 @@ namespace Ixvazo
 		{
 			TextBuffer url = new TextBuffer();
 			BuildUrl(container.ToText(), blobName, url);
-			xK(SnapshotParam, snapshotTime);
+			AddResponseHeaderIfSet(SnapshotParam, snapshotTime);
 			SendRequest(url.ToText(), 3, "");
 			ReadBlobProperties(blobName, snapshotTime, blob);
 		}
@@ -2664,7 +2664,7 @@ namespace Ixvazo
 				if (message.ContainsText("AuthenticationFailed")) {
 					throw new PgpException(603, message.ToText());
 				}
-				throw new PgpException(TransferBase.W, message.ToText());
+				throw new PgpException(TransferBase.ServerError, message.ToText());
 			}
 		}
 		protected internal override void HandleErrorBody(TextBuffer body)
@@ -2701,7 +2701,7 @@ namespace Ixvazo
 			if (message.ContainsText("AuthenticationFailed")) {
 				throw new PgpException(603, message.ToText());
 			}
-			throw new PgpException(TransferBase.W, message.ToText());
+			throw new PgpException(TransferBase.ServerError, message.ToText());
 		}
 		/// <summary>
 		/// The On* methods forward parser events to the owner when it implements IChannelReader.

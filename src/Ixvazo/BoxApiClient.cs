@@ -344,31 +344,31 @@ namespace Ixvazo {
 				int index = property.GetIndex();
 				// Resource index properties read the last listing. Out-of-range indexes throw.
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetName();
 			} else if (property.IsNamed("ResourceClientModifiedTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetAlias();
 			} else if (property.IsNamed("ResourceExpirationTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetRegion();
 			} else if (property.IsNamed("ResourcePurgeTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetSource();
 			} else if (property.IsNamed("ResourceSharedLinkCanDownload")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				if (!((ContactRecord)resourceItems.Get(index)).GetEnabled()){
 					return "False";
@@ -377,13 +377,13 @@ namespace Ixvazo {
 			} else if (property.IsNamed("ResourceSharedLinkDownloadURL")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetFormat();
 			} else if (property.IsNamed("ResourceSharedLinkExpiration")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				if (index < 0 || index >= resourceItems.GetCount()) {
-					throw new PgpException(TransferBase.s, "Invalid index.");
+					throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
 				}
 				return ((ContactRecord)resourceItems.Get(index)).GetPrefix();
 			} else if (property.IsNamed("RetryAfter")) {
@@ -521,7 +521,7 @@ namespace Ixvazo {
 								});
 				}
 				if (IsFolderId(resourceId)) {
-					AddResponseHeader(wp, "true");
+					AddResponseHeader(RecursiveName, "true");
 				}
 				SetOtherHeaders(headers.ToText());
 				SendRequest(url.ToText(), 6, "");
@@ -537,7 +537,7 @@ namespace Ixvazo {
 				throw new PgpException(604, "FileId must be specified when calling this method.");
 			}
 			if (!IsFileId(fileId)) {
-				throw new PgpException(TransferBase.A, "The specified resource is a folder and cannot be downloaded.");
+				throw new PgpException(TransferBase.IsFolderError, "The specified resource is a folder and cannot be downloaded.");
 			}
 			TextBuffer suffix = new TextBuffer();
 			bool isContent;
@@ -548,7 +548,7 @@ namespace Ixvazo {
 			if (downloadType == StatusNone) {
 				fileSize = GetFileSize(fileId, versionId.ToText());
 				suffix.SetContent("/content");
-				xK("version", versionId.ToText());
+				AddResponseHeaderIfSet("version", versionId.ToText());
 				isContent = true;
 			}
 			else  {
@@ -784,10 +784,10 @@ namespace Ixvazo {
 			TextBuffer buffer = new TextBuffer();
 			SetupSession.WriteStartObject();
 			OperationName(item.GetStage(), buffer);
-			WriteElement(wv, buffer.ToText());
+			WriteElement(OpName, buffer.ToText());
 			buffer.SetContent("/");
 			buffer.Add(EscapePointer(item.GetGroupFilter()));
-			WriteElement(ww, buffer.ToText());
+			WriteElement(PathName, buffer.ToText());
 			// Stages 1 (add), 2 (replace) and 6 (test) carry a value. Stages 3 (copy) and 4 (move)
 			// carry a "from" pointer. Stage 5 (remove) carries only its path.
 			switch (item.GetStage()) {
@@ -1242,7 +1242,7 @@ namespace Ixvazo {
 				break;
 			case AccessCompany:
 				url.SetContent(SearchUrl);
-				AddResponseHeader(wu, target);
+				AddResponseHeader(QueryName, target);
 				if (maxSearchResults > 0) {
 					AddResponseIntHeader("limit", maxSearchResults);
 				}
@@ -1430,7 +1430,7 @@ namespace Ixvazo {
 				item.SetRegionFilter(node.GetKey());
 				break;
 			default:
-				throw new PgpException(TransferBase.W, "Could not parse metadata item type.");
+				throw new PgpException(TransferBase.ServerError, "Could not parse metadata item type.");
 			}
 		}
 		private void ParseEntries(string fileId) {
@@ -1458,14 +1458,14 @@ namespace Ixvazo {
 			AddRequestHeader(path, "/type");
 			type.SetContent(base.IsLegacyPlatformSecurity());
 			bool isVersion = type.EqualTo("file_version");
-			if (isVersion||type.HasPrefix(TransferBase.S)) {
+			if (isVersion||type.HasPrefix(TransferBase.FileResourceType)) {
 				resource.SetRank(AccessOpen);
 			}
 			else if (type.EqualTo("folder")) {
 				resource.SetRank(AccessCompany);
 			}
 			else  {
-				throw new PgpException(TransferBase.W, "Couldn't parse resource; unsupported type.");
+				throw new PgpException(TransferBase.ServerError, "Couldn't parse resource; unsupported type.");
 			}
 			if (ExistsAt(path, "/content_created_at") && !base.IsNull()) {
 				resource.SetName(base.IsLegacyPlatformSecurity());
@@ -1573,7 +1573,7 @@ namespace Ixvazo {
 			else if (ExistsAt(EntriesJsonPath, "/[1]/id")) {
 				return AddPrefix(base.IsLegacyPlatformSecurity(), isFile);
 			}
-			throw new PgpException(TransferBase.W, "Cannot parse resource Id from response.");
+			throw new PgpException(TransferBase.ServerError, "Cannot parse resource Id from response.");
 		}
 		private void ParseUploadSession() {
 			base.ApplyConfig("/json/session_endpoints/status");
@@ -1618,7 +1618,7 @@ namespace Ixvazo {
 				SendRequest(url.ToText(), AccessCompany, "");
 				Session.SetShowXText(true);
 				if (!TryReadValue(EntriesJsonPath, chunk)) {
-					throw new PgpException(TransferBase.W, "Failed to commit resumable upload.");
+					throw new PgpException(TransferBase.ServerError, "Failed to commit resumable upload.");
 				}
 				// Keeps only the text between the outer '[' and ']' of the entries array. Pages
 				// can then be joined with commas into one list, which becomes the "parts" array of
@@ -1639,7 +1639,7 @@ namespace Ixvazo {
 			// session URL kept from the earlier session.
 			bool resuming = AllowTransferEventOnly && StartByte > 0L;
 			if (resuming && uploadSessionId.ByteCount() == 0) {
-				throw new PgpException(TransferBase.f, "UploadSessionId must be set before attempting to resume an upload.");
+				throw new PgpException(TransferBase.ResumeError, "UploadSessionId must be set before attempting to resume an upload.");
 			}
 			GetRequestUrl();
 			TextBuffer tempFile = new TextBuffer();
@@ -1788,7 +1788,7 @@ namespace Ixvazo {
 			}
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", fileId, url);
-			xK("version", version);
+			AddResponseHeaderIfSet("version", version);
 			AddResponseHeader("fields", "size");
 			try {
 				SendRequest(url.ToText(), AccessCompany, "");
@@ -2109,7 +2109,7 @@ namespace Ixvazo {
 				throw new PgpException(SecurityProvider.PlatformUnavailableError, message.ToText());
 			}
 			else  {
-				throw new PgpException(TransferBase.W, message.ToText());
+				throw new PgpException(TransferBase.ServerError, message.ToText());
 			}
 		}
 		public override void ReportBits(int first, int second, bool[] bits) {

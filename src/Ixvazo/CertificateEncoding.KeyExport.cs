@@ -62,7 +62,7 @@ namespace Ixvazo
             req = new CertificateRequestAsn();
             try
             {
-                req.X(pkcs10Bin);
+                req.DecodeComplete(pkcs10Bin);
             }
             catch (Exception ex)
             {
@@ -76,7 +76,7 @@ namespace Ixvazo
                 tmp.SkipElements(1);
                 X509CsrCri = StringHelper.a(certReqInfo, 0, tmp.GetOffset());
                 if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.RequestInfo.SubjectPublicKeyInfo), CryptoUtilities.TrimLeadingZero(req.Signature.content),
-                  X509CsrCri, GetHashAlgorithmName(req.SignatureAlgorithm.y.Value)))
+                  X509CsrCri, GetHashAlgorithmName(req.SignatureAlgorithm.Algorithm.Value)))
                 {
                     throw new Exception("Verify Failed.");
                 }
@@ -90,9 +90,9 @@ namespace Ixvazo
             csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
             csr.GetCertificate().SetSecure(true);
             csr.GetCertificate().SetSessionId(req.RequestInfo.Version.x.ToString() ?? "");
-            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.SignatureAlgorithm.y.Value));
-            csr.GetCertificate().SetResource(ToDistinguishedName(req.RequestInfo.Subject.l));
-            csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.RequestInfo.Subject.l, true));
+            csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.SignatureAlgorithm.Algorithm.Value));
+            csr.GetCertificate().SetResource(ToDistinguishedName(req.RequestInfo.Subject.Rdns));
+            csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.RequestInfo.Subject.Rdns, true));
             attr = ToExtensionList(ParseCertificateExtensions(req.RequestInfo.Attributes));
             csr.GetCertificate().SetCertificateStore(attr);
 
@@ -115,9 +115,9 @@ namespace Ixvazo
                   tmp.Replace("{0}", csr.GetSignatureAlgorithm())
                     .Replace("{1}", StringHelper.Hw(req.RequestInfo.Version.x))
                     .Replace("{2}", csr.GetSubjectNameText())
-                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.RequestInfo.SubjectPublicKeyInfo.Algorithm.y.Value + ")")
+                    .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.RequestInfo.SubjectPublicKeyInfo.Algorithm.Algorithm.Value + ")")
                     .Replace("{4}", csr.GetVersion().ToString() ?? "")
-                    .Replace("{5}", csr.GetSignature() + " (" + req.SignatureAlgorithm.y.Value + ")");
+                    .Replace("{5}", csr.GetSignature() + " (" + req.SignatureAlgorithm.Algorithm.Value + ")");
             }
 
             return csr;
@@ -215,7 +215,7 @@ namespace Ixvazo
                 try
                 {
                     IntegerTriple dsa = new IntegerTriple();
-                    dsa.X(key.Algorithm.x.D());
+                    dsa.DecodeComplete(key.Algorithm.Parameters.GetEncoded());
 
                     sb.Append(row + "pub:\n");
                     sb.Append(FormatHex(((Asn1BigInteger)key.PublicKey).content, row + "    ",
@@ -275,7 +275,7 @@ namespace Ixvazo
                 try
                 {
                     IntegerTriple dsa = new IntegerTriple();
-                    dsa.X(pki.Algorithm.x.D());
+                    dsa.DecodeComplete(pki.Algorithm.Parameters.GetEncoded());
                     pubKey = new DSAParameters() {
                         Y = ((Asn1BigInteger)key).content,
                         P = dsa.First.content,
@@ -458,14 +458,14 @@ namespace Ixvazo
 
             byte[] pkcs8 = StringHelper.DD(StringHelper.wZ(
                 ExportPkcs8Unencrypted(privateKey)), "PUBLIC KEY");
-            key.X(pkcs8);
+            key.DecodeComplete(pkcs8);
 
             return key;
         }
 
         public static void SetPublicKeyPem(KeyContainer privateKey, SubjectPublicKeyInfo key)
         {
-            string publicKey = StringHelper.wx(StringHelper.Dl(key.D(), "PUBLIC KEY"));
+            string publicKey = StringHelper.wx(StringHelper.Dl(key.GetEncoded(), "PUBLIC KEY"));
             LoadPemKey(privateKey, publicKey);
         }
 

@@ -31,16 +31,16 @@ namespace Ixvazo
             encryptionInfo.Identifier.content = salt;
             encryptionInfo.Payload.x = 2000;
             ShroudedKeyBag keyBag = new ShroudedKeyBag();
-            keyBag.Algorithm.y.Value = "1.2.840.113549.1.12.1.3";
-            keyBag.Algorithm.x = encryptionInfo;
+            keyBag.Algorithm.Algorithm.Value = "1.2.840.113549.1.12.1.3";
+            keyBag.Algorithm.Parameters = encryptionInfo;
             keyBag.Parameters.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             PkcsAttribute localKeyId = new PkcsAttribute();
-            localKeyId.x.Value = "1.2.840.113549.1.9.21";
+            localKeyId.AttributeType.Value = "1.2.840.113549.1.9.21";
             Asn1OctetString keyId = new Asn1OctetString();
             keyId.content = StringHelper.Hd(16777216);
-            localKeyId.l.AddChild(keyId);
+            localKeyId.Values.AddChild(keyId);
             PkcsAttribute friendlyName = new PkcsAttribute();
-            friendlyName.x.Value = "1.2.840.113549.1.9.20";
+            friendlyName.AttributeType.Value = "1.2.840.113549.1.9.20";
 
             // Construct key friendly name
             var text = "";
@@ -53,10 +53,10 @@ namespace Ixvazo
             var nameValue = new Asn1Sequence();
             nameValue.SetExpectedTag(30);
             nameValue.content = StringHelper.Dt(text, "UTF-16BE");
-            friendlyName.l.AddChild(nameValue);
+            friendlyName.Values.AddChild(nameValue);
             ContentInfo3 keySafeBag = new ContentInfo3();
             keySafeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.2";
-            keySafeBag.Content.a = keyBag;
+            keySafeBag.Content.Value = keyBag;
             keySafeBag.Attributes.AddChild(localKeyId);
             keySafeBag.Attributes.AddChild(friendlyName);
             SafeContentsList keyContents = new SafeContentsList();
@@ -65,7 +65,7 @@ namespace Ixvazo
             keyData.content = keyContents.GetEncoded();
             ContentInfo keyContentInfo = new ContentInfo();
             keyContentInfo.ContentType.Value = "1.2.840.113549.1.7.1";
-            keyContentInfo.Body.a = keyData;
+            keyContentInfo.Body.Value = keyData;
 
             //////////////////////////////////////////////////////////////////
             ///////////////// cert bag
@@ -94,22 +94,22 @@ namespace Ixvazo
             CryptoUtilities.FillRandomBytes(salt);
             encryptionInfo.Identifier.content = salt;
             encryptedCerts.Version.x = 0;
-            encryptedCerts.Key.l.Value = "1.2.840.113549.1.7.1";
-            encryptedCerts.Key.x.x = encryptionInfo;
+            encryptedCerts.Key.ContentType.Value = "1.2.840.113549.1.7.1";
+            encryptedCerts.Key.EncryptionAlgorithm.Parameters = encryptionInfo;
             if (SecurityProvider.FipsCompliantEnabled)
             {
-                encryptedCerts.Key.x.y.Value = "1.2.840.113549.1.12.1.3";
-                encryptedCerts.Key.a.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+                encryptedCerts.Key.EncryptionAlgorithm.Algorithm.Value = "1.2.840.113549.1.12.1.3";
+                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             }
             else
             {
-                encryptedCerts.Key.x.y.Value = "1.2.840.113549.1.12.1.6";
-                encryptedCerts.Key.a.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.6", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+                encryptedCerts.Key.EncryptionAlgorithm.Algorithm.Value = "1.2.840.113549.1.12.1.6";
+                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.6", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
             }
 
             ContentInfo certContentInfo = new ContentInfo();
             certContentInfo.ContentType.Value = "1.2.840.113549.1.7.6";
-            certContentInfo.Body.a = encryptedCerts;
+            certContentInfo.Body.Value = encryptedCerts;
             ContentInfoList authenticatedSafe = new ContentInfoList();
             authenticatedSafe.AddChild(keyContentInfo);
             authenticatedSafe.AddChild(certContentInfo);
@@ -117,8 +117,8 @@ namespace Ixvazo
             /////////////////////////////////////////////////////////////////
             ///////////////// mac data
             EncryptedContentInfo2 macData = new EncryptedContentInfo2();
-            macData.ContentTypeId.h.y.Value = "1.3.14.3.2.26";
-            macData.ContentTypeId.h.x.SetIncludeHeader(false);
+            macData.ContentTypeId.h.Algorithm.Value = "1.3.14.3.2.26";
+            macData.ContentTypeId.h.Parameters.SetIncludeHeader(false);
             salt = new byte[IvBlockBytes];
             CryptoUtilities.FillRandomBytes(salt);
             macData.Algorithm.content = salt;
@@ -130,7 +130,7 @@ namespace Ixvazo
             EncryptedContentWithParams pfx = new EncryptedContentWithParams();
             pfx.Version.x = 3;
             pfx.ContentType.ContentType.Value = "1.2.840.113549.1.7.1";
-            pfx.ContentType.Body.a = new Asn1OctetString(authenticatedSafe.GetEncoded());
+            pfx.ContentType.Body.Value = new Asn1OctetString(authenticatedSafe.GetEncoded());
             pfx.Parameters = macData;
             return pfx.GetEncoded();
         }
@@ -182,37 +182,37 @@ namespace Ixvazo
 			VersionNumber version = new VersionNumber();
 			version.x = 2;
 			SignedCertificateBody certificate = new SignedCertificateBody();
-			certificate.TbsCertificate.l.a = version;
+			certificate.TbsCertificate.l.Value = version;
 
 			int[] timeTag;
             certificate.TbsCertificate.b.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).V();
 
 			if (issuer == null)
 			{
-				certificate.TbsCertificate.a.l = ParseDistinguishedName(distinguishedName);
+				certificate.TbsCertificate.a.Rdns = ParseDistinguishedName(distinguishedName);
 			}
 			else
 			{
 				SignedCertificateBody issuerCertificate = new SignedCertificateBody();
 				issuerCertificate.DecodeComplete(issuer.GetRawCertBytes());
-				certificate.TbsCertificate.a.l = issuerCertificate.TbsCertificate.fhv.l;
+				certificate.TbsCertificate.a.Rdns = issuerCertificate.TbsCertificate.fhv.Rdns;
 			}
 
 			timeTag = new int[1];
-			Asn1Time notBefore = certificate.TbsCertificate.fhu.l;
+			Asn1Time notBefore = certificate.TbsCertificate.fhu.First;
 			var dateTime = DateTime.UtcNow;
 			notBefore.time = FormatUtcTime(dateTime.AddDays(startDays), timeTag);
-			certificate.TbsCertificate.fhu.l.expectedTag = timeTag[0];
-			Asn1Time notAfter = certificate.TbsCertificate.fhu.D;
+			certificate.TbsCertificate.fhu.First.expectedTag = timeTag[0];
+			Asn1Time notAfter = certificate.TbsCertificate.fhu.Second;
 			dateTime = DateTime.UtcNow;
 			dateTime = dateTime.AddDays(startDays);
 			notAfter.time = FormatUtcTime(dateTime.AddDays(validDays), timeTag);
-			certificate.TbsCertificate.fhu.D.expectedTag = timeTag[0];
-			certificate.TbsCertificate.fhv.l = ParseDistinguishedName(distinguishedName);
+			certificate.TbsCertificate.fhu.Second.expectedTag = timeTag[0];
+			certificate.TbsCertificate.fhv.Rdns = ParseDistinguishedName(distinguishedName);
 
 			var signature = (byte[])null;
 			certificate.TbsCertificate.fhw = ToPublicKey(subject);
-			certificate.TbsCertificate.x.y.Value = signatureOid;
+			certificate.TbsCertificate.x.Algorithm.Value = signatureOid;
 			if (extensions != null && extensions.GetCount() > 0)
 			{
 				certificate.TbsCertificate.p.includeHeader = true;
@@ -246,12 +246,12 @@ namespace Ixvazo
 			{
 				if (issuer.GetKeyAlgorithmId() == 1)
 				{
-					certificate.SignatureAlgorithm.y.Value = signatureOid;
+					certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 					signature = CryptoUtilities.SignData((RSAParameters)ToRsaOrDsaParameters(issuer), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
 				}
 				else if (issuer.GetKeyAlgorithmId() == 2)
 				{
-					certificate.SignatureAlgorithm.y.Value = signatureOid;
+					certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 					var rawSignature = CryptoUtilities.SignData((DSAParameters)ToDsaParametersObject(issuer), certificate.TbsCertificate.GetEncoded(), "SHA1");
 					IntegerPair pair = new IntegerPair();
 					pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, IvBlockBytes));
@@ -270,12 +270,12 @@ namespace Ixvazo
 			}
 			else if (subject.IsRsa())
 			{
-				certificate.SignatureAlgorithm.y.Value = signatureOid;
+				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				signature = CryptoUtilities.SignData(subject.ExportRsaPrivate(), certificate.TbsCertificate.GetEncoded(), GetHashNameFromOid(signatureOid));
 			}
 			else if (subject.IsDsa())
 			{
-				certificate.SignatureAlgorithm.y.Value = signatureOid;
+				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
 				pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
@@ -284,7 +284,7 @@ namespace Ixvazo
 			}
 			else if (subject.IsEc())
 			{
-				certificate.SignatureAlgorithm.y.Value = signatureOid;
+				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportEcPrivate(), certificate.TbsCertificate.GetEncoded(), GetEcdsaHashNameFromOid(signatureOid));
 				IntegerPair ecdsaSignature = new IntegerPair();
 				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
@@ -293,8 +293,8 @@ namespace Ixvazo
 			}
 			else if (subject.IsEd())
 			{
-				certificate.SignatureAlgorithm.y.Value = signatureOid;
-				certificate.SignatureAlgorithm.x.SetIncludeHeader(false);
+				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
+				certificate.SignatureAlgorithm.Parameters.SetIncludeHeader(false);
 				signature = CryptoUtilities.SignData(subject.ExportEdPrivate(), certificate.TbsCertificate.GetEncoded(), null);
 			}
 			var signatureBits = new byte[signature.Length + 1];
@@ -308,9 +308,9 @@ namespace Ixvazo
 		{
 			var request = new CertificateRequestAsn();
 			request.RequestInfo.Version.x = 0;
-			request.RequestInfo.Subject.l = ParseDistinguishedName(distinguishedName);
+			request.RequestInfo.Subject.Rdns = ParseDistinguishedName(distinguishedName);
 			request.RequestInfo.SubjectPublicKeyInfo = ToPublicKey(keyPair);
-			request.SignatureAlgorithm.y.Value = GetSignatureOid(hashAlgorithm);
+			request.SignatureAlgorithm.Algorithm.Value = GetSignatureOid(hashAlgorithm);
 			if (attributes != null && attributes.GetCount() > 0)
 			{
 				request.RequestInfo.Attributes.includeHeader = true;
@@ -318,26 +318,26 @@ namespace Ixvazo
 			}
 			if (keyPair.IsDsa())
 			{
-				request.SignatureAlgorithm.y.Value = "1.2.840.10040.4.3";
-				request.SignatureAlgorithm.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.Algorithm.Value = "1.2.840.10040.4.3";
+				request.SignatureAlgorithm.Parameters.SetIncludeHeader(false);
 			}
 
 			if (keyPair.IsEc())
 			{
-				request.SignatureAlgorithm.y.Value = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
-				request.SignatureAlgorithm.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.Algorithm.Value = GetEcdsaSignatureOid(keyPair.EcParameters.curveId);
+				request.SignatureAlgorithm.Parameters.SetIncludeHeader(false);
 			}
 			else if (keyPair.IsEd())
 			{
-				request.SignatureAlgorithm.y.Value = keyPair.EdParameters.GetCurveOid();
-				request.SignatureAlgorithm.x.SetIncludeHeader(false);
+				request.SignatureAlgorithm.Algorithm.Value = keyPair.EdParameters.GetCurveOid();
+				request.SignatureAlgorithm.Parameters.SetIncludeHeader(false);
 			}
 
 			var signature = (byte[])null;
 			byte[] rawSignature;
 			if (keyPair.IsRsa())
 			{
-				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.RequestInfo.GetEncoded(), GetHashNameFromOid(request.SignatureAlgorithm.y.Value));
+				signature = CryptoUtilities.SignData(keyPair.RsaParameters, request.RequestInfo.GetEncoded(), GetHashNameFromOid(request.SignatureAlgorithm.Algorithm.Value));
 			}
 			else if (keyPair.IsDsa())
 			{
@@ -349,7 +349,7 @@ namespace Ixvazo
 			}
 			else if (keyPair.IsEc())
 			{
-				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.RequestInfo.GetEncoded(), GetEcdsaHashNameFromOid(request.SignatureAlgorithm.y.Value));
+				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.RequestInfo.GetEncoded(), GetEcdsaHashNameFromOid(request.SignatureAlgorithm.Algorithm.Value));
 				var ecdsaSignature = new IntegerPair();
 				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
 				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
@@ -390,7 +390,7 @@ namespace Ixvazo
 
             var keyPair = new KeyContainer();
             SetPublicKeyPem(keyPair, request.RequestInfo.SubjectPublicKeyInfo);
-            var subject = ToDistinguishedName(request.RequestInfo.Subject.l);
+            var subject = ToDistinguishedName(request.RequestInfo.Subject.Rdns);
             var extensions = ToExtensionList(ParseCertificateExtensions(request.RequestInfo.Attributes));
             try
             {
@@ -411,7 +411,7 @@ namespace Ixvazo
 
         public static bool VerifyCertificate(SignedCertificateBody certificate, CertificateManager2 issuerCert)
         {
-            return VerifyHash(certificate.SignatureValue.content, certificate.TbsCertificate.GetEncoded(), certificate.SignatureAlgorithm.y.Value, issuerCert);
+            return VerifyHash(certificate.SignatureValue.content, certificate.TbsCertificate.GetEncoded(), certificate.SignatureAlgorithm.Algorithm.Value, issuerCert);
         }
 
 		public static bool VerifyHash(byte[] rawSig, byte[] rawData, string signatureAlgorithm, CertificateManager2 issuerCert)
@@ -658,10 +658,10 @@ namespace Ixvazo
         {
             var certBag = new CertBag();
             certBag.ContentTypeId.Value = "1.2.840.113549.1.9.22.1";
-            certBag.Content.a = certificate;
+            certBag.Content.Value = certificate;
             var safeBag = new ContentInfo3();
             safeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.3";
-            safeBag.Content.a = certBag;
+            safeBag.Content.Value = certBag;
             if (attribute != null)
             {
                 safeBag.Attributes.AddChild(attribute);

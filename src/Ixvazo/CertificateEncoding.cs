@@ -923,7 +923,7 @@ namespace Ixvazo {
 			rsaKey.OtherPrimeInfos.includeHeader = false;
 			PrivateKeyInfo info = new PrivateKeyInfo ();
 			info.Version.x = 0;
-			info.PrivateKeyAlgorithm.y.objectId = "1.2.840.113549.1.1.1";
+			info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.113549.1.1.1";
 			info.PrivateKey.content = rsaKey.GetEncoded ();
 			info.Attributes.includeHeader = true;
 			return info;
@@ -941,8 +941,8 @@ namespace Ixvazo {
 			info.Version.x = 0;
 			// The DSA private key is only the INTEGER x. The domain parameters travel in the
 			// algorithm identifier.
-			info.PrivateKeyAlgorithm.y.objectId = "1.2.840.10040.4.1";
-			info.PrivateKeyAlgorithm.x = domain;
+			info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.10040.4.1";
+			info.PrivateKeyAlgorithm.Parameters = domain;
 			info.PrivateKey.content = privateValue.GetEncoded ();
 			info.Attributes.includeHeader = true;
 			return info;
@@ -957,8 +957,8 @@ namespace Ixvazo {
 				BerCodec writer = new BerCodec ();
 				writer.WriteOctetString (key.rawPrivateKey);
 				info.PrivateKey.content = writer.GetEncodedBytes ();
-				info.PrivateKeyAlgorithm.y.objectId = key.GetCurveOid ();
-				info.PrivateKeyAlgorithm.x.includeHeader = false;
+				info.PrivateKeyAlgorithm.Algorithm.objectId = key.GetCurveOid ();
+				info.PrivateKeyAlgorithm.Parameters.includeHeader = false;
 				info.Attributes.includeHeader = false;
 				// When a public key is present it is written as context tag 129 after the other
 				// fields, and the version becomes 1 to mark the extra field.
@@ -985,8 +985,8 @@ namespace Ixvazo {
 				Asn1ObjectId curveOid = new Asn1ObjectId ();
 				curveOid.objectId = key.GetCurveOid ();
 				// id-ecPublicKey, with the named curve OID as its parameter.
-				info.PrivateKeyAlgorithm.y.objectId = "1.2.840.10045.2.1";
-				info.PrivateKeyAlgorithm.x = curveOid;
+				info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.10045.2.1";
+				info.PrivateKeyAlgorithm.Parameters = curveOid;
 				info.Attributes.includeHeader = true;
 			}
 			return info;

@@ -328,7 +328,7 @@ namespace Ixvazo
 				ObjectList chain = new ObjectList();
 				ObjectList own = exportStore.GetAllCertificates();
 				for (int s = 0; s < own.GetCount(); s++) {
-					byte[] der = ((CertificateWrapper)own.Get(s)).Structure.Certificate.D();
+					byte[] der = ((CertificateWrapper)own.Get(s)).Structure.Certificate.GetEncoded();
 					pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
 				}
 				if (!StringHelper.Ht(c)) {
@@ -336,7 +336,7 @@ namespace Ixvazo
 					extra.LoadFromString(c);
 					ObjectList more = extra.GetAllCertificates();
 					for (int z = 0; z < more.GetCount(); z++) {
-						byte[] der = ((CertificateWrapper)more.Get(z)).Structure.Certificate.D();
+						byte[] der = ((CertificateWrapper)more.Get(z)).Structure.Certificate.GetEncoded();
 						pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
 					}
 				}
@@ -392,7 +392,7 @@ namespace Ixvazo
 				byte[] n = c[z].GetRawCertBytes();
 				Pkcs7CertificateStore.AddCertificate(f,n);
 			}
-			return f.D();
+			return f.GetEncoded();
 		}
 
 		public byte[] GetXmlCertificate() {
@@ -944,7 +944,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.Certificate.TbsCertificate.fhw.l.y.Value;
+				return c.GetCertificate().Structure.Certificate.TbsCertificate.fhw.Algorithm.Algorithm.Value;
 			}
 			return "";
 		}
@@ -954,7 +954,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.Certificate.TbsCertificate.x.y.Value;
+				return c.GetCertificate().Structure.Certificate.TbsCertificate.x.Algorithm.Value;
 			}
 			return "";
 		}

@@ -349,7 +349,7 @@ namespace Ixvazo
                     keyInfo.Version!.x = 0;
                     // The PKCS#1 key is wrapped in PKCS#8 PrivateKeyInfo with the rsaEncryption
                     // OID, so the PEM label is "PRIVATE KEY" and not "RSA PRIVATE KEY".
-                    keyInfo.PrivateKeyAlgorithm!.y!.Value = "1.2.840.113549.1.1.1";
+                    keyInfo.PrivateKeyAlgorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
                     keyInfo.PrivateKey!.content = rsaKey.GetEncoded();
                     keyInfo.Attributes!.includeHeader = false;
                     return StringHelper.wx(StringHelper.Dl(keyInfo.GetEncoded(), "PRIVATE KEY"));
@@ -367,9 +367,9 @@ namespace Ixvazo
                     privateValue.content = new BigIntegerValue(1, dSAParameters.X).V();
                     // For DSA, the domain parameters p, q and g go in the algorithm identifier and
                     // only the private value x goes in the key octet string.
-                    PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { y = { Value = "1.2.840.10040.4.1" } } };
-                    dsaKeyInfo.PrivateKeyAlgorithm!.x!.SetIncludeHeader(true);
-                    dsaKeyInfo.PrivateKeyAlgorithm!.x = dsaParams;
+                    PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { Algorithm = { Value = "1.2.840.10040.4.1" } } };
+                    dsaKeyInfo.PrivateKeyAlgorithm!.Parameters!.SetIncludeHeader(true);
+                    dsaKeyInfo.PrivateKeyAlgorithm!.Parameters = dsaParams;
                     dsaKeyInfo.PrivateKey!.content = privateValue.GetEncoded();
                     dsaKeyInfo.Attributes!.includeHeader = false;
                     return StringHelper.wx(StringHelper.Dl(dsaKeyInfo.GetEncoded(), "PRIVATE KEY"));
@@ -462,7 +462,7 @@ namespace Ixvazo
                     // before the key bytes. For example, 270 key bytes become 271 content bytes.
                     byte[] bitString = new byte[publicKey.Length + 1];
                     Array.Copy(publicKey, 0, bitString, 1, publicKey.Length);
-                    SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { y = { Value = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
+                    SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
                     return StringHelper.wx(StringHelper.Dl(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
                 if (foundCert.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1"))
@@ -475,8 +475,8 @@ namespace Ixvazo
                     byte[] dsaPublicKey = foundCert.GetPublicKey();
                     byte[] dsaBitString = new byte[dsaPublicKey.Length + 1];
                     Array.Copy(dsaPublicKey, 0, dsaBitString, 1, dsaPublicKey.Length);
-                    SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { y = { Value = "1.2.840.10040.4.1" }, x = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
-                    dsaKeyInfo.Algorithm!.x = dsaParameters;
+                    SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.10040.4.1" }, Parameters = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
+                    dsaKeyInfo.Algorithm!.Parameters = dsaParameters;
                     return StringHelper.wx(StringHelper.Dl(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
             }
@@ -883,31 +883,31 @@ namespace Ixvazo
             // A version value of 2 encodes X.509 v3, which extensions require.
             version.x = 2;
             SignedCertificateBody certBody = new ();
-            certBody.TbsCertificate!.l!.a = version;
+            certBody.TbsCertificate!.l!.Value = version;
             certBody.TbsCertificate.b!.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).V();
-            certBody.TbsCertificate.x!.y!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
+            certBody.TbsCertificate.x!.Algorithm!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
             // The issuer is the subject of the certificate last found (Resource, in reversed RDN
             // order), so FindCertificate must run before this method.
-            certBody.TbsCertificate.a!.l = CertificateEncoding.ParseDistinguishedName(X509Cert!.GetResource());
+            certBody.TbsCertificate.a!.Rdns = CertificateEncoding.ParseDistinguishedName(X509Cert!.GetResource());
             int[] timeTag = new int[1];
-            Asn1Time notBefore = certBody.TbsCertificate.fhu!.l!;
+            Asn1Time notBefore = certBody.TbsCertificate.fhu!.First!;
             // The FormatUtcTime helper writes the tag it chose into timeTag[0] (for example
             // UTCTime or GeneralizedTime), and that tag is copied onto the field after each call.
             notBefore.time = CertificateEncoding.FormatUtcTime(DateTime.UtcNow.AddDays(startDays), timeTag);
-            certBody.TbsCertificate.fhu.l.expectedTag = timeTag[0];
-            Asn1Time notAfter = certBody.TbsCertificate.fhu.D!;
+            certBody.TbsCertificate.fhu.First.expectedTag = timeTag[0];
+            Asn1Time notAfter = certBody.TbsCertificate.fhu.Second!;
             // The end of validity is counted from the same shifted start. For example, startDays
             // -1 and validDays 365 give a span from yesterday to 364 days from now.
             notAfter.time = CertificateEncoding.FormatUtcTime(DateTime.UtcNow.AddDays(startDays).AddDays(validDays), timeTag);
-            certBody.TbsCertificate.fhu.D.expectedTag = timeTag[0];
+            certBody.TbsCertificate.fhu.Second.expectedTag = timeTag[0];
             certBody.TbsCertificate.fhv = csr.RequestInfo.Subject;
             // The subject public key is always labelled rsaEncryption, whatever algorithm the
             // request's key actually uses.
-            certBody.TbsCertificate.fhw!.Algorithm!.y!.Value = "1.2.840.113549.1.1.1";
+            certBody.TbsCertificate.fhw!.Algorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
             certBody.TbsCertificate.fhw.PublicKeyBits = csr.RequestInfo.SubjectPublicKeyInfo!.PublicKeyBits;
             // The outer signature algorithm must equal the one inside the TBS data; certificate
             // verifiers reject a mismatch.
-            certBody.SignatureAlgorithm!.y!.Value = certBody.TbsCertificate.x.y.Value;
+            certBody.SignatureAlgorithm!.Algorithm!.Value = certBody.TbsCertificate.x.Algorithm.Value;
             AttributeSet attributes = csr.RequestInfo.Attributes!;
             // Request attributes are turned into certificate extensions only when at least one
             // attribute is present.

@@ -745,7 +745,7 @@ namespace Ixvazo
             }
             else if (cipher is NonceCipher)
             {
-                (cipher as NonceCipher).U(true);
+                (cipher as NonceCipher).SetSealed(true);
             }
             mac = CreateMac();
         }

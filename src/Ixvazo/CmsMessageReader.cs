@@ -128,8 +128,8 @@ namespace Ixvazo
                     this.Parse(buffer, 0, length);
                     // Reading stops once the recipient list is fully decoded; the encrypted
                     // content after it is never read.
-                    if (contentInfo.Body.a is EnvelopedData && ((Asn1Sequence)
-                        ((EnvelopedData)contentInfo.Body.a).RecipientInfos).complete)
+                    if (contentInfo.Body.Value is EnvelopedData && ((Asn1Sequence)
+                        ((EnvelopedData)contentInfo.Body.Value).RecipientInfos).complete)
                     {
                         //Decrypt the encrypted data, once
                         this.ProcessRecipients();
@@ -150,9 +150,9 @@ namespace Ixvazo
         {
             try
             {
-                EnvelopedData enveloped = (EnvelopedData)contentInfo.Body.a;
+                EnvelopedData enveloped = (EnvelopedData)contentInfo.Body.Value;
                 // Only enveloped content of type id-data is accepted.
-                if (!enveloped.EncryptedContent.l.Value.Equals("1.2.840.113549.1.7.1"))
+                if (!enveloped.EncryptedContent.ContentType.Value.Equals("1.2.840.113549.1.7.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode193,
                         "Unrecognized encrypted content type.");
@@ -170,10 +170,10 @@ namespace Ixvazo
                     byte[] keyId = ((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).SubjectKeyId.content;
                     string serial = StringHelper.wy(((RecipientInfo)
-                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.l.content).ToUpper(System.Globalization
+                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.SerialNumber.content).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture);
                     ObjectList names = ((RecipientInfo)
-                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.x.l.Items;
+                        enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.IssuerName.Rdns.Items;
                     string issuer = "";
                     for (int nameIndex = 0; nameIndex < names.GetCount(); nameIndex++)
                     {
@@ -210,10 +210,10 @@ namespace Ixvazo
                         }
                     }
 
-                    string algorithm = enveloped.EncryptedContent.x.y.Value;
+                    string algorithm = enveloped.EncryptedContent.EncryptionAlgorithm.Algorithm.Value;
                     if (!unwrapKeys)
                     {
-                        Asn1Sequence parameters = enveloped.EncryptedContent.x.x;
+                        Asn1Sequence parameters = enveloped.EncryptedContent.EncryptionAlgorithm.Parameters;
                         int keyBits = 0;
                         // The RC2 key size is only read when explicit parameters are present;
                         // otherwise 0 is passed to the mapping.
@@ -222,7 +222,7 @@ namespace Ixvazo
                             keyBits = ((Rc2Parameters)parameters).GetKeyBits();
                         }
 
-                        algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.x.y.Value, keyBits);
+                        algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.EncryptionAlgorithm.Algorithm.Value, keyBits);
                     }
 
                     this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.wy(keyId).ToUpper(System.Globalization

@@ -72,7 +72,7 @@ namespace Ixvazo {
 					decoder = new DecodingStream2 ((ByteStream2) source);
 				}
 				if (decoder != null) {
-					decoder.r (rawMode);
+					decoder.SetStopOnEmpty (rawMode);
 				}
 				return decoder;
 			} catch (System.IO.IOException exception) {
@@ -195,7 +195,7 @@ namespace Ixvazo {
 				}
 				if (decodeStream == null) {
 					decodeStream = CreateDecoder (compressedInput);
-					decodeStream.I (true);
+					decodeStream.SetFinalFlush (true);
 					decodeStream.SetCloseBaseStream (true);
 				}
 				// A fresh 1 MiB buffer is allocated on every call. EmitDecompressed copies out of

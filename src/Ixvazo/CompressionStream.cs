@@ -26,13 +26,13 @@ namespace Ixvazo
             contentName = name;
             logger = log;
             ContentEnvelope envelope = new ContentEnvelope();
-            envelope.EncryptionAlgorithm.y.Value = "1.2.840.113549.1.9.16.3.8";
-            envelope.EncryptionAlgorithm.x.SetIncludeHeader(false);
-            envelope.Content.Body.a = new BerOctetString();
+            envelope.EncryptionAlgorithm.Algorithm.Value = "1.2.840.113549.1.9.16.3.8";
+            envelope.EncryptionAlgorithm.Parameters.SetIncludeHeader(false);
+            envelope.Content.Body.Value = new BerOctetString();
             envelope.Content.ContentType.Value = "1.2.840.113549.1.7.1";
             EncodedPart encoded = new ContentInfo
             {
-                Body = { a = envelope },
+                Body = { Value = envelope },
                 ContentType = { Value = "1.2.840.113549.1.9.16.1.9" }
             }.Encode();
             headerBytes = StringHelper.a(encoded.Bytes, 0, encoded.PrefixLength);

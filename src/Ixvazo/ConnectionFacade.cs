@@ -1445,7 +1445,7 @@ namespace Ixvazo {
     /// </summary>
     public void ClearKeyOptions() {
       try {
-        client.UF(null);
+        client.SetTrustedCertificate(null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1454,7 +1454,7 @@ namespace Ixvazo {
 
     public void AddDefaultKeyOptions() {
       try {
-        client.UF(new CertificateManager2());
+        client.SetTrustedCertificate(new CertificateManager2());
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1463,7 +1463,7 @@ namespace Ixvazo {
 
     public void SetKeyFile(string value) {
       try {
-        client.UF(new CertificateManager2(value));
+        client.SetTrustedCertificate(new CertificateManager2(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1477,7 +1477,7 @@ namespace Ixvazo {
     public void SetKeyBytes(byte[] value) {
       try {
         // Cloning here means the facade never shares the caller's buffer with the client.
-        client.UF(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
+        client.SetTrustedCertificate(new CertificateManager2(value != null ? (byte[]) value.Clone() : null));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1486,7 +1486,7 @@ namespace Ixvazo {
 
     public void LoadKey(int storeType, string store, string password, string subject) {
       try {
-        client.UF(new CertificateManager2(storeType, store, password, subject));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1495,7 +1495,7 @@ namespace Ixvazo {
 
     public void LoadKeyWithOption(int storeType, string store, string password, string subject, string option) {
       try {
-        client.UF(new CertificateManager2(storeType, store, password, subject, option));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, option));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1508,7 +1508,7 @@ namespace Ixvazo {
     /// </summary>
     public void LoadKeyWithData(int storeType, string store, string password, byte[] data) {
       try {
-        client.UF(new CertificateManager2(storeType, store, password, data != null ? (byte[]) data.Clone() : null));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, data != null ? (byte[]) data.Clone() : null));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1521,7 +1521,7 @@ namespace Ixvazo {
     /// </summary>
     public void LoadKeyFromBlob(int storeType, byte[] store, string password, string subject) {
       try {
-        client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1530,7 +1530,7 @@ namespace Ixvazo {
 
     public void LoadKeyFromBlobWithOption(int storeType, byte[] store, string password, string subject, string option) {
       try {
-        client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject, option));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject, option));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1539,7 +1539,7 @@ namespace Ixvazo {
 
     public void LoadKeyFromBlobWithData(int storeType, byte[] store, string password, byte[] data) {
       try {
-        client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, data != null ? (byte[]) data.Clone() : null));
+        client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, data != null ? (byte[]) data.Clone() : null));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1547,11 +1547,11 @@ namespace Ixvazo {
     }
 
     public string GetPublicKeyData() {
-      return client.rC().GetNotAfter();
+      return client.GetTrustedCertificate().GetNotAfter();
     }
 
     public byte[] GetPublicKeyBytes() {
-      return client.rC().GetPublicBytes();
+      return client.GetTrustedCertificate().GetPublicBytes();
     }
 
     /// <summary>
@@ -1560,7 +1560,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetPublicKeyBytes(byte[] value) {
       try {
-        client.rC().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+        client.GetTrustedCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1572,7 +1572,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetPublicKeyRange(byte[] data, int offset, int length) {
       try {
-        client.rC().SetKeyData(StringHelper.a(data, offset, length));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1581,7 +1581,7 @@ namespace Ixvazo {
 
     public void SetPublicKeyText(string value) {
       try {
-        client.rC().SetKeyData(StringHelper.wR(value));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1589,16 +1589,16 @@ namespace Ixvazo {
     }
 
     public string GetPrivateKeyData() {
-      return client.rC().GetNotBefore();
+      return client.GetTrustedCertificate().GetNotBefore();
     }
 
     public string GetPrivateKeyText() {
-      return client.rC().GetExtKeyUsage();
+      return client.GetTrustedCertificate().GetExtKeyUsage();
     }
 
     public void SetPrivateKeyText(string value) {
       try {
-        client.rC().SetExtKeyUsage(value);
+        client.GetTrustedCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1606,36 +1606,36 @@ namespace Ixvazo {
     }
 
     public string GetPrivateKeyPath() {
-      return client.rC().GetMd5Fingerprint();
+      return client.GetTrustedCertificate().GetMd5Fingerprint();
     }
 
     public string GetPassphraseCode() {
-      return client.rC().GetCommonName();
+      return client.GetTrustedCertificate().GetCommonName();
     }
 
     public string GetPassphraseText() {
-      return client.rC().GetPrivateKeyExport();
+      return client.GetTrustedCertificate().GetPrivateKeyExport();
     }
 
     public bool IsPassphraseSet() {
-      return client.rC().HasPrivateKey();
+      return client.GetTrustedCertificate().HasPrivateKey();
     }
 
     public string GetKeyAlias() {
-      return client.rC().GetPrivateKeyInfo();
+      return client.GetTrustedCertificate().GetPrivateKeyInfo();
     }
 
     public string GetKeyComment() {
-      return client.rC().GetPrivateKeyExportXml();
+      return client.GetTrustedCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetKeyFingerprint() {
-      return client.rC().GetKeyAlgorithmName();
+      return client.GetTrustedCertificate().GetKeyAlgorithmName();
     }
 
     public void SetKeyFingerprint(string value) {
       try {
-        client.rC().SetStorePasswordIfOpen(value);
+        client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1643,24 +1643,24 @@ namespace Ixvazo {
     }
 
     public int GetKeyBits() {
-      return client.rC().GetVersion();
+      return client.GetTrustedCertificate().GetVersion();
     }
 
     public string GetKeyFormat() {
-      return client.rC().GetSerialNumber();
+      return client.GetTrustedCertificate().GetSerialNumber();
     }
 
     public string GetKeyLabel() {
-      return client.rC().GetSignature();
+      return client.GetTrustedCertificate().GetSignature();
     }
 
     public byte[] GetKeyRawBytes() {
-      return client.rC().GetCertData();
+      return client.GetTrustedCertificate().GetCertData();
     }
 
     public void SetKeyRawBytes(byte[] value) {
       try {
-        client.rC().SetCertData(value != null ? (byte[]) value.Clone() : null);
+        client.GetTrustedCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1669,7 +1669,7 @@ namespace Ixvazo {
 
     public void SetKeyRawRange(byte[] data, int offset, int length) {
       try {
-        client.rC().SetCertData(StringHelper.a(data, offset, length));
+        client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1678,7 +1678,7 @@ namespace Ixvazo {
 
     public void SetKeyRawText(string value) {
       try {
-        client.rC().SetCertData(StringHelper.wR(value));
+        client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1686,12 +1686,12 @@ namespace Ixvazo {
     }
 
     public string GetKeyHash() {
-      return client.rC().GetStorePassword();
+      return client.GetTrustedCertificate().GetStorePassword();
     }
 
     public void SetKeyHash(string value) {
       try {
-        client.rC().SetStorePassword(value);
+        client.GetTrustedCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1703,7 +1703,7 @@ namespace Ixvazo {
     /// this class must list the same pairs.
     /// </summary>
     public int GetKeyTypeIndex() {
-      return client.rC().GetStoreType();
+      return client.GetTrustedCertificate().GetStoreType();
     }
 
     public string GetKeyTypeName() {
@@ -1770,7 +1770,7 @@ namespace Ixvazo {
 
     public void SetKeyTypeIndex(int value) {
       try {
-        client.rC().SetStoreType(value);
+        client.GetTrustedCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1869,12 +1869,12 @@ namespace Ixvazo {
     }
 
     public string GetKeyAuthor() {
-      return client.rC().GetSubjectNameText();
+      return client.GetTrustedCertificate().GetSubjectNameText();
     }
 
     public void SetKeyAuthor(string value) {
       try {
-        client.rC().SetKeyAlias(value);
+        client.GetTrustedCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1882,28 +1882,28 @@ namespace Ixvazo {
     }
 
     public string GetKeyOwnerId() {
-      return client.rC().GetSubjectAltNames();
+      return client.GetTrustedCertificate().GetSubjectAltNames();
     }
 
     public string GetKeyOwner() {
-      return client.rC().GetSubjectKeyHash();
+      return client.GetTrustedCertificate().GetSubjectKeyHash();
     }
 
     public string GetKeyIssuer() {
-      return client.rC().GetSubjectText();
+      return client.GetTrustedCertificate().GetSubjectText();
     }
 
     public string GetKeyIssuedDate() {
-      return client.rC().GetIssuerHash();
+      return client.GetTrustedCertificate().GetIssuerHash();
     }
 
     public string GetKeyExpiry() {
-      return client.rC().GetKeyUsageName();
+      return client.GetTrustedCertificate().GetKeyUsageName();
     }
 
     public void SetKeyExpiry(string value) {
       try {
-        client.rC().SetKeyUsageName(value);
+        client.GetTrustedCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1911,12 +1911,12 @@ namespace Ixvazo {
     }
 
     public int GetKeyVersion() {
-      return client.rC().GetKeyUsageFlags();
+      return client.GetTrustedCertificate().GetKeyUsageFlags();
     }
 
     public void SetKeyVersion(int value) {
       try {
-        client.rC().SetKeyUsageFlags(value);
+        client.GetTrustedCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1924,7 +1924,7 @@ namespace Ixvazo {
     }
 
     public string GetKeyUsage() {
-      return client.rC().GetSignatureAlgorithm();
+      return client.GetTrustedCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>
@@ -2396,11 +2396,11 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertNotAfter() {
-      return client.rh().GetNotAfter();
+      return client.GetPeerCertificate().GetNotAfter();
     }
 
     public byte[] GetSecondaryCertPublicBytes() {
-      return client.rh().GetPublicBytes();
+      return client.GetPeerCertificate().GetPublicBytes();
     }
 
     /// <summary>
@@ -2409,7 +2409,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetSecondaryCertKeyData(byte[] value) {
       try {
-        client.rh().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+        client.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2418,7 +2418,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataRange(byte[] data, int offset, int length) {
       try {
-        client.rh().SetKeyData(StringHelper.a(data, offset, length));
+        client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2427,7 +2427,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataText(string value) {
       try {
-        client.rh().SetKeyData(StringHelper.wR(value));
+        client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2435,16 +2435,16 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertNotBefore() {
-      return client.rh().GetNotBefore();
+      return client.GetPeerCertificate().GetNotBefore();
     }
 
     public string GetSecondaryCertExtKeyUsage() {
-      return client.rh().GetExtKeyUsage();
+      return client.GetPeerCertificate().GetExtKeyUsage();
     }
 
     public void SetSecondaryCertExtKeyUsage(string value) {
       try {
-        client.rh().SetExtKeyUsage(value);
+        client.GetPeerCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2452,36 +2452,36 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertMd5Fingerprint() {
-      return client.rh().GetMd5Fingerprint();
+      return client.GetPeerCertificate().GetMd5Fingerprint();
     }
 
     public string GetSecondaryCertCommonName() {
-      return client.rh().GetCommonName();
+      return client.GetPeerCertificate().GetCommonName();
     }
 
     public string GetSecondaryCertPrivateKeyExport() {
-      return client.rh().GetPrivateKeyExport();
+      return client.GetPeerCertificate().GetPrivateKeyExport();
     }
 
     public bool SecondaryCertHasPrivateKey() {
-      return client.rh().HasPrivateKey();
+      return client.GetPeerCertificate().HasPrivateKey();
     }
 
     public string GetSecondaryCertPrivateKeyInfo() {
-      return client.rh().GetPrivateKeyInfo();
+      return client.GetPeerCertificate().GetPrivateKeyInfo();
     }
 
     public string GetSecondaryCertPrivateKeyExportXml() {
-      return client.rh().GetPrivateKeyExportXml();
+      return client.GetPeerCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetSecondaryCertKeyAlgorithmName() {
-      return client.rh().GetKeyAlgorithmName();
+      return client.GetPeerCertificate().GetKeyAlgorithmName();
     }
 
     public void SetSecondaryCertStorePasswordIfOpen(string value) {
       try {
-        client.rh().SetStorePasswordIfOpen(value);
+        client.GetPeerCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2489,24 +2489,24 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertVersion() {
-      return client.rh().GetVersion();
+      return client.GetPeerCertificate().GetVersion();
     }
 
     public string GetSecondaryCertSerialNumber() {
-      return client.rh().GetSerialNumber();
+      return client.GetPeerCertificate().GetSerialNumber();
     }
 
     public string GetSecondaryCertSignature() {
-      return client.rh().GetSignature();
+      return client.GetPeerCertificate().GetSignature();
     }
 
     public byte[] GetSecondaryCertData() {
-      return client.rh().GetCertData();
+      return client.GetPeerCertificate().GetCertData();
     }
 
     public void SetSecondaryCertData(byte[] value) {
       try {
-        client.rh().SetCertData(value != null ? (byte[]) value.Clone() : null);
+        client.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2515,7 +2515,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataRange(byte[] data, int offset, int length) {
       try {
-        client.rh().SetCertData(StringHelper.a(data, offset, length));
+        client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2524,7 +2524,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataText(string value) {
       try {
-        client.rh().SetCertData(StringHelper.wR(value));
+        client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2532,12 +2532,12 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertStorePassword() {
-      return client.rh().GetStorePassword();
+      return client.GetPeerCertificate().GetStorePassword();
     }
 
     public void SetSecondaryCertStorePassword(string value) {
       try {
-        client.rh().SetStorePassword(value);
+        client.GetPeerCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2545,7 +2545,7 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertStoreType() {
-      return client.rh().GetStoreType();
+      return client.GetPeerCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -2614,7 +2614,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertStoreType(int value) {
       try {
-        client.rh().SetStoreType(value);
+        client.GetPeerCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2712,12 +2712,12 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSubjectNameText() {
-      return client.rh().GetSubjectNameText();
+      return client.GetPeerCertificate().GetSubjectNameText();
     }
 
     public void SetSecondaryCertKeyAlias(string value) {
       try {
-        client.rh().SetKeyAlias(value);
+        client.GetPeerCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2725,28 +2725,28 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSubjectAltNames() {
-      return client.rh().GetSubjectAltNames();
+      return client.GetPeerCertificate().GetSubjectAltNames();
     }
 
     public string GetSecondaryCertSubjectKeyHash() {
-      return client.rh().GetSubjectKeyHash();
+      return client.GetPeerCertificate().GetSubjectKeyHash();
     }
 
     public string GetSecondaryCertSubjectText() {
-      return client.rh().GetSubjectText();
+      return client.GetPeerCertificate().GetSubjectText();
     }
 
     public string GetSecondaryCertIssuerHash() {
-      return client.rh().GetIssuerHash();
+      return client.GetPeerCertificate().GetIssuerHash();
     }
 
     public string GetSecondaryCertKeyUsageName() {
-      return client.rh().GetKeyUsageName();
+      return client.GetPeerCertificate().GetKeyUsageName();
     }
 
     public void SetSecondaryCertKeyUsageName(string value) {
       try {
-        client.rh().SetKeyUsageName(value);
+        client.GetPeerCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2754,12 +2754,12 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertKeyUsageFlags() {
-      return client.rh().GetKeyUsageFlags();
+      return client.GetPeerCertificate().GetKeyUsageFlags();
     }
 
     public void SetSecondaryCertKeyUsageFlags(int value) {
       try {
-        client.rh().SetKeyUsageFlags(value);
+        client.GetPeerCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2767,7 +2767,7 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSignatureAlgorithm() {
-      return client.rh().GetSignatureAlgorithm();
+      return client.GetPeerCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>

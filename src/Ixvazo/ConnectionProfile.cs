@@ -1815,7 +1815,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(null);
+                client.SetTrustedCertificate(null);
             }
             catch (PgpException e)
             {
@@ -1830,7 +1830,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2());
+                client.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException e)
             {
@@ -1842,7 +1842,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2(value));
+                client.SetTrustedCertificate(new CertificateManager2(value));
             }
             catch (PgpException e)
             {
@@ -1858,7 +1858,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2((value != null) ? (byte[])value.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2((value != null) ? (byte[])value.Clone() : null));
             }
             catch (PgpException e)
             {
@@ -1874,7 +1874,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2(storeType, store, password, subject));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
             }
             catch (PgpException e)
             {
@@ -1886,7 +1886,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2(storeType, store, password, subject, extra));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, extra));
             }
             catch (PgpException e)
             {
@@ -1899,7 +1899,7 @@ namespace Ixvazo
             try
             {
                 // Only the byte array is cloned. The strings are passed as they are.
-                client.UF(new CertificateManager2(storeType, store, password, (encoded != null) ? (byte[])encoded.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, (encoded != null) ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException e)
             {
@@ -1911,7 +1911,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, subject));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, subject));
             }
             catch (PgpException e)
             {
@@ -1923,7 +1923,7 @@ namespace Ixvazo
         {
             try
             {
-                client.UF(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, subject, extra));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, subject, extra));
             }
             catch (PgpException e)
             {
@@ -1936,7 +1936,7 @@ namespace Ixvazo
             try
             {
                 // Both arrays are cloned separately, and each null stays null.
-                client.UF(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, (encoded != null) ? (byte[])encoded.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null) ? (byte[])storeData.Clone() : null, password, (encoded != null) ? (byte[])encoded.Clone() : null));
             }
             catch (PgpException e)
             {
@@ -1950,12 +1950,12 @@ namespace Ixvazo
         /// </summary>
         public string GetClientCertNotAfter()
         {
-            return client.rC().GetNotAfter();
+            return client.GetTrustedCertificate().GetNotAfter();
         }
 
         public byte[] GetClientCertPublicBytes()
         {
-            return client.rC().GetPublicBytes();
+            return client.GetTrustedCertificate().GetPublicBytes();
         }
 
         public void SetClientCertKeyData(byte[] value)
@@ -1964,7 +1964,7 @@ namespace Ixvazo
             {
                 // The key data is cloned for the same reason as the certificate bytes: the caller
                 // keeps control of its own array.
-                client.rC().SetKeyData((value != null) ? (byte[])value.Clone() : null);
+                client.GetTrustedCertificate().SetKeyData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -1979,7 +1979,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetKeyData(StringHelper.a(buffer, offset, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.a(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1991,7 +1991,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetKeyData(StringHelper.wR(value));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException e)
             {
@@ -2001,19 +2001,19 @@ namespace Ixvazo
 
         public string GetClientCertNotBefore()
         {
-            return client.rC().GetNotBefore();
+            return client.GetTrustedCertificate().GetNotBefore();
         }
 
         public string GetClientCertExtKeyUsage()
         {
-            return client.rC().GetExtKeyUsage();
+            return client.GetTrustedCertificate().GetExtKeyUsage();
         }
 
         public void SetClientCertExtKeyUsage(string value)
         {
             try
             {
-                client.rC().SetExtKeyUsage(value);
+                client.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException e)
             {
@@ -2026,37 +2026,37 @@ namespace Ixvazo
         /// </summary>
         public string GetClientCertFingerprint()
         {
-            return client.rC().GetMd5Fingerprint();
+            return client.GetTrustedCertificate().GetMd5Fingerprint();
         }
 
         public string GetClientCertCommonName()
         {
-            return client.rC().GetCommonName();
+            return client.GetTrustedCertificate().GetCommonName();
         }
 
         public string GetClientCertPrivateKeyExport()
         {
-            return client.rC().GetPrivateKeyExport();
+            return client.GetTrustedCertificate().GetPrivateKeyExport();
         }
 
         public bool HasClientCertPrivateKey()
         {
-            return client.rC().HasPrivateKey();
+            return client.GetTrustedCertificate().HasPrivateKey();
         }
 
         public string GetClientCertPrivateKeyInfo()
         {
-            return client.rC().GetPrivateKeyInfo();
+            return client.GetTrustedCertificate().GetPrivateKeyInfo();
         }
 
         public string GetClientCertPrivateKeyXml()
         {
-            return client.rC().GetPrivateKeyExportXml();
+            return client.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetClientCertKeyAlgorithm()
         {
-            return client.rC().GetKeyAlgorithmName();
+            return client.GetTrustedCertificate().GetKeyAlgorithmName();
         }
 
         /// <summary>
@@ -2067,7 +2067,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetStorePasswordIfOpen(value);
+                client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException e)
             {
@@ -2077,31 +2077,31 @@ namespace Ixvazo
 
         public int GetClientCertVersion()
         {
-            return client.rC().GetVersion();
+            return client.GetTrustedCertificate().GetVersion();
         }
 
         public string GetClientCertSerialNumber()
         {
-            return client.rC().GetSerialNumber();
+            return client.GetTrustedCertificate().GetSerialNumber();
         }
 
         public string GetClientCertSignature()
         {
-            return client.rC().GetSignature();
+            return client.GetTrustedCertificate().GetSignature();
         }
 
         public byte[] GetClientCertData()
         {
             // This returns the stored array without cloning it, although the setters clone their
             // input.
-            return client.rC().GetCertData();
+            return client.GetTrustedCertificate().GetCertData();
         }
 
         public void SetClientCertData(byte[] value)
         {
             try
             {
-                client.rC().SetCertData((value != null) ? (byte[])value.Clone() : null);
+                client.GetTrustedCertificate().SetCertData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -2113,7 +2113,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetCertData(StringHelper.a(buffer, offset, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.a(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2125,7 +2125,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetCertData(StringHelper.wR(value));
+                client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException e)
             {
@@ -2135,14 +2135,14 @@ namespace Ixvazo
 
         public string GetClientCertStorePassword()
         {
-            return client.rC().GetStorePassword();
+            return client.GetTrustedCertificate().GetStorePassword();
         }
 
         public void SetClientCertStorePassword(string value)
         {
             try
             {
-                client.rC().SetStorePassword(value);
+                client.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException e)
             {
@@ -2152,7 +2152,7 @@ namespace Ixvazo
 
         public int GetClientCertStoreTypeValue()
         {
-            return client.rC().GetStoreType();
+            return client.GetTrustedCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2233,7 +2233,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rC().SetStoreType(value);
+                client.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException e)
             {
@@ -2340,14 +2340,14 @@ namespace Ixvazo
 
         public string GetClientCertSubjectName()
         {
-            return client.rC().GetSubjectNameText();
+            return client.GetTrustedCertificate().GetSubjectNameText();
         }
 
         public void SetClientCertKeyAlias(string value)
         {
             try
             {
-                client.rC().SetKeyAlias(value);
+                client.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException e)
             {
@@ -2357,34 +2357,34 @@ namespace Ixvazo
 
         public string GetClientCertSubjectAltNames()
         {
-            return client.rC().GetSubjectAltNames();
+            return client.GetTrustedCertificate().GetSubjectAltNames();
         }
 
         public string GetClientCertSubjectKeyHash()
         {
-            return client.rC().GetSubjectKeyHash();
+            return client.GetTrustedCertificate().GetSubjectKeyHash();
         }
 
         public string GetClientCertSubjectText()
         {
-            return client.rC().GetSubjectText();
+            return client.GetTrustedCertificate().GetSubjectText();
         }
 
         public string GetClientCertIssuerHash()
         {
-            return client.rC().GetIssuerHash();
+            return client.GetTrustedCertificate().GetIssuerHash();
         }
 
         public string GetClientCertKeyUsageName()
         {
-            return client.rC().GetKeyUsageName();
+            return client.GetTrustedCertificate().GetKeyUsageName();
         }
 
         public void SetClientCertKeyUsageName(string value)
         {
             try
             {
-                client.rC().SetKeyUsageName(value);
+                client.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException e)
             {
@@ -2398,14 +2398,14 @@ namespace Ixvazo
         /// </summary>
         public int GetClientCertKeyUsageFlags()
         {
-            return client.rC().GetKeyUsageFlags();
+            return client.GetTrustedCertificate().GetKeyUsageFlags();
         }
 
         public void SetClientCertKeyUsageFlags(int value)
         {
             try
             {
-                client.rC().SetKeyUsageFlags(value);
+                client.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException e)
             {
@@ -2415,7 +2415,7 @@ namespace Ixvazo
 
         public string GetClientCertSignatureAlgorithm()
         {
-            return client.rC().GetSignatureAlgorithm();
+            return client.GetTrustedCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -3003,19 +3003,19 @@ namespace Ixvazo
         /// </summary>
         public string GetExtraCertNotAfter()
         {
-            return client.rh().GetNotAfter();
+            return client.GetPeerCertificate().GetNotAfter();
         }
 
         public byte[] GetExtraCertPublicBytes()
         {
-            return client.rh().GetPublicBytes();
+            return client.GetPeerCertificate().GetPublicBytes();
         }
 
         public void SetExtraCertKeyData(byte[] value)
         {
             try
             {
-                client.rh().SetKeyData((value != null) ? (byte[])value.Clone() : null);
+                client.GetPeerCertificate().SetKeyData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -3027,7 +3027,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rh().SetKeyData(StringHelper.a(buffer, offset, length));
+                client.GetPeerCertificate().SetKeyData(StringHelper.a(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3039,7 +3039,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rh().SetKeyData(StringHelper.wR(value));
+                client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException e)
             {
@@ -3049,19 +3049,19 @@ namespace Ixvazo
 
         public string GetExtraCertNotBefore()
         {
-            return client.rh().GetNotBefore();
+            return client.GetPeerCertificate().GetNotBefore();
         }
 
         public string GetExtraCertExtKeyUsage()
         {
-            return client.rh().GetExtKeyUsage();
+            return client.GetPeerCertificate().GetExtKeyUsage();
         }
 
         public void SetExtraCertExtKeyUsage(string value)
         {
             try
             {
-                client.rh().SetExtKeyUsage(value);
+                client.GetPeerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException e)
             {
@@ -3071,44 +3071,44 @@ namespace Ixvazo
 
         public string GetExtraCertFingerprint()
         {
-            return client.rh().GetMd5Fingerprint();
+            return client.GetPeerCertificate().GetMd5Fingerprint();
         }
 
         public string GetExtraCertCommonName()
         {
-            return client.rh().GetCommonName();
+            return client.GetPeerCertificate().GetCommonName();
         }
 
         public string GetExtraCertPrivateKeyExport()
         {
-            return client.rh().GetPrivateKeyExport();
+            return client.GetPeerCertificate().GetPrivateKeyExport();
         }
 
         public bool HasExtraCertPrivateKey()
         {
-            return client.rh().HasPrivateKey();
+            return client.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetExtraCertPrivateKeyInfo()
         {
-            return client.rh().GetPrivateKeyInfo();
+            return client.GetPeerCertificate().GetPrivateKeyInfo();
         }
 
         public string GetExtraCertPrivateKeyXml()
         {
-            return client.rh().GetPrivateKeyExportXml();
+            return client.GetPeerCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetExtraCertKeyAlgorithm()
         {
-            return client.rh().GetKeyAlgorithmName();
+            return client.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetExtraCertStorePasswordIfOpen(string value)
         {
             try
             {
-                client.rh().SetStorePasswordIfOpen(value);
+                client.GetPeerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException e)
             {
@@ -3118,29 +3118,29 @@ namespace Ixvazo
 
         public int GetExtraCertVersion()
         {
-            return client.rh().GetVersion();
+            return client.GetPeerCertificate().GetVersion();
         }
 
         public string GetExtraCertSerialNumber()
         {
-            return client.rh().GetSerialNumber();
+            return client.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetExtraCertSignature()
         {
-            return client.rh().GetSignature();
+            return client.GetPeerCertificate().GetSignature();
         }
 
         public byte[] GetExtraCertData()
         {
-            return client.rh().GetCertData();
+            return client.GetPeerCertificate().GetCertData();
         }
 
         public void SetExtraCertData(byte[] value)
         {
             try
             {
-                client.rh().SetCertData((value != null) ? (byte[])value.Clone() : null);
+                client.GetPeerCertificate().SetCertData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -3152,7 +3152,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rh().SetCertData(StringHelper.a(buffer, offset, length));
+                client.GetPeerCertificate().SetCertData(StringHelper.a(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3164,7 +3164,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rh().SetCertData(StringHelper.wR(value));
+                client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException e)
             {
@@ -3174,14 +3174,14 @@ namespace Ixvazo
 
         public string GetExtraCertStorePassword()
         {
-            return client.rh().GetStorePassword();
+            return client.GetPeerCertificate().GetStorePassword();
         }
 
         public void SetExtraCertStorePassword(string value)
         {
             try
             {
-                client.rh().SetStorePassword(value);
+                client.GetPeerCertificate().SetStorePassword(value);
             }
             catch (PgpException e)
             {
@@ -3191,7 +3191,7 @@ namespace Ixvazo
 
         public int GetExtraCertStoreTypeValue()
         {
-            return client.rh().GetStoreType();
+            return client.GetPeerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -3266,7 +3266,7 @@ namespace Ixvazo
         {
             try
             {
-                client.rh().SetStoreType(value);
+                client.GetPeerCertificate().SetStoreType(value);
             }
             catch (PgpException e)
             {
@@ -3371,14 +3371,14 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectName()
         {
-            return client.rh().GetSubjectNameText();
+            return client.GetPeerCertificate().GetSubjectNameText();
         }
 
         public void SetExtraCertKeyAlias(string value)
         {
             try
             {
-                client.rh().SetKeyAlias(value);
+                client.GetPeerCertificate().SetKeyAlias(value);
             }
             catch (PgpException e)
             {
@@ -3388,34 +3388,34 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectAltNames()
         {
-            return client.rh().GetSubjectAltNames();
+            return client.GetPeerCertificate().GetSubjectAltNames();
         }
 
         public string GetExtraCertSubjectKeyHash()
         {
-            return client.rh().GetSubjectKeyHash();
+            return client.GetPeerCertificate().GetSubjectKeyHash();
         }
 
         public string GetExtraCertSubjectText()
         {
-            return client.rh().GetSubjectText();
+            return client.GetPeerCertificate().GetSubjectText();
         }
 
         public string GetExtraCertIssuerHash()
         {
-            return client.rh().GetIssuerHash();
+            return client.GetPeerCertificate().GetIssuerHash();
         }
 
         public string GetExtraCertKeyUsageName()
         {
-            return client.rh().GetKeyUsageName();
+            return client.GetPeerCertificate().GetKeyUsageName();
         }
 
         public void SetExtraCertKeyUsageName(string value)
         {
             try
             {
-                client.rh().SetKeyUsageName(value);
+                client.GetPeerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException e)
             {
@@ -3425,14 +3425,14 @@ namespace Ixvazo
 
         public int GetExtraCertKeyUsageFlags()
         {
-            return client.rh().GetKeyUsageFlags();
+            return client.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetExtraCertKeyUsageFlags(int value)
         {
             try
             {
-                client.rh().SetKeyUsageFlags(value);
+                client.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException e)
             {
@@ -3442,7 +3442,7 @@ namespace Ixvazo
 
         public string GetExtraCertSignatureAlgorithm()
         {
-            return client.rh().GetSignatureAlgorithm();
+            return client.GetPeerCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

@@ -568,8 +568,8 @@ public static void AssignAffinePoint(
 	ref jD		d,
 	jD			n)
 {
-	wd(ref d.e, n.e);
-	wd(ref d.P, n.P);
+	wd(ref d.X, n.X);
+	wd(ref d.Y, n.Y);
 }
 
 public static void AssignExtendedPoint(
@@ -614,8 +614,8 @@ public static void AssignBufferedPoint(
 public static void ResetAffinePoint(
 	jD			d)
 {
-	O(d.e);
-	U(d.P);
+	O(d.X);
+	U(d.Y);
 }
 
 public static void ResetExtendedPoint(
@@ -660,11 +660,11 @@ public static void LoadExtendedFromAffine(
 	ref Ed448Field		R,
 	jD			N)
 {
-	wd(ref R.h, N.e);
-	wd(ref R.E, N.P);
+	wd(ref R.h, N.X);
+	wd(ref R.E, N.Y);
 	U(R.N);
-	wd(ref R.y, N.e);
-	wd(ref R.K, N.P);
+	wd(ref R.y, N.X);
+	wd(ref R.K, N.Y);
 }
 
 public static void LoadProjectiveFromPrecomputed(
@@ -1275,33 +1275,33 @@ public static int ComputeAffineInverse(
 	wC(ref _2, n);
 	wd(ref _4, _2);
 	wt(ref _4, 1);
-	wC(ref r.e, _4);
-	wN(ref _4, r.e, 39082);
+	wC(ref r.X, _4);
+	wN(ref _4, r.X, 39082);
 	
-	wJ(ref r.e, _4);
+	wJ(ref r.X, _4);
 	wp(ref _4, _2, _2);
-	wp(ref r.P, _4, _4);
-	wp(ref _4, r.P, r.e);
-	wd(ref r.P, _2);
-	wK(ref r.P, 1);
-	wJ(ref r.e, r.P);
-	wB(ref r.P, r.e, _4);
+	wp(ref r.Y, _4, _4);
+	wp(ref _4, r.Y, r.X);
+	wd(ref r.Y, _2);
+	wK(ref r.Y, 1);
+	wJ(ref r.X, r.Y);
+	wB(ref r.Y, r.X, _4);
 
-	wC(ref _3, r.e);
-	wB(ref _1, _3, r.P);
-	wB(ref r.P, r.e, _1);
+	wC(ref _3, r.X);
+	wB(ref _1, _3, r.Y);
+	wB(ref r.Y, r.X, _1);
 
-	PowInverse(ref _4, r.P);
-	wB(ref r.P, _3, _4);
+	PowInverse(ref _4, r.Y);
+	wB(ref r.Y, _3, _4);
 	wC(ref _3, _4);
 	wB(ref _4, _1, _3);
-	wB(ref _1, r.e, _4);
+	wB(ref _1, r.X, _4);
 
-	wp(ref _3, r.P, r.P);
-	wB(ref r.e, n, _3);
+	wp(ref _3, r.Y, r.Y);
+	wB(ref r.X, n, _3);
 
 	wt(ref _2, 1);
-	wB(ref r.P, _2, _4);
+	wB(ref r.Y, _2, _4);
 	wK(ref _1, 1);
 
 	return Dl(_1);
@@ -1370,10 +1370,10 @@ public static bool HaveSameSignAffine(
 	jD	b)
 {
 	EdFieldVector _1 = new EdFieldVector();
-	wu(ref _1, a.e, b.e);
+	wu(ref _1, a.X, b.X);
 
 	int num = Dl(_1);
-	wu(ref _1, a.P, b.P);
+	wu(ref _1, a.Y, b.Y);
 	int num_0 = Dl(_1);
 
 	// The result is true only when both Dl results share a set bit; a single matching coordinate

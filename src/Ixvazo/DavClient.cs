@@ -509,7 +509,7 @@ namespace Ixvazo
 			if (GetStatusCode(GetStatusLine()).Equals("200") || GetStatusCode(GetStatusLine()).Equals("201"))
 			{
 				XmlStreamParser parser = new XmlStreamParser(null, SyncLock);
-				parser.Parse(ByteEncoding.D(GetResponseBytes()), true);
+				parser.Parse(ByteEncoding.GetString(GetResponseBytes()), true);
 				if (parser.HasNode("/prop/lockdiscovery/activelock/locktype/[1]"))
 				{
 					parser.ExpectXPath("/prop/lockdiscovery/activelock/locktype/[1]");

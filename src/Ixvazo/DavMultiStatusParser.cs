@@ -96,7 +96,7 @@ namespace Ixvazo
 				XmlAttribute attribute = (XmlAttribute) this.attributeList.Get(j);
 				try
 				{
-					result.AppendText(attribute.a()).AppendText("=\"").AppendText(attribute.D()).AppendText("\"");
+					result.AppendText(attribute.GetLocalName()).AppendText("=\"").AppendText(attribute.GetValue()).AppendText("\"");
 				}
 				catch (PgpException ex)
 				{
@@ -343,7 +343,7 @@ namespace Ixvazo
 											attributes += " ";
 										}
 										XmlAttribute attribute = (XmlAttribute)elementAttributes.Get(k);
-										attributes += attribute.U() + ":" + attribute.a() + "=\"" + attribute.D() + "\"";
+										attributes += attribute.GetPrefix() + ":" + attribute.GetLocalName() + "=\"" + attribute.GetValue() + "\"";
 									}
 									this.elementAttributes.Clear();
 									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.kD(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
@@ -434,8 +434,8 @@ namespace Ixvazo
 			PathQuery tokenizer = new PathQuery(statusLine);
 			try
 			{
-				tokenizer.K();
-				return tokenizer.K();
+				tokenizer.ReadNextToken();
+				return tokenizer.ReadNextToken();
 			}
 			catch(System.Exception)
 			{
@@ -448,8 +448,8 @@ namespace Ixvazo
 			PathQuery tokenizer = new PathQuery(statusLine);
 			try
 			{
-				tokenizer.K();
-				String code = tokenizer.K();
+				tokenizer.ReadNextToken();
+				String code = tokenizer.ReadNextToken();
 				int start = statusLine.IndexOf(code, StringComparison.Ordinal) + code.Length + 1;
 				if (start < statusLine.Length)
 				{
@@ -983,7 +983,7 @@ namespace Ixvazo
                                         {
                                             this.OnDisconnected(this.closeStatusCode, this.closeStatusDescription);
                                             this.connectionState = 3;
-                                            this.r(false, false);
+                                            this.SetConnected(false, false);
                                         }
                                         else
                                         {
@@ -1011,7 +1011,7 @@ namespace Ixvazo
                                             {
                                                 this.OnDisconnected(this.closeStatusCode, this.closeStatusDescription);
                                                 this.connectionState = 3;
-                                                this.r(false, false);
+                                                this.SetConnected(false, false);
                                             }
                                         }
                                         break;
@@ -1262,11 +1262,11 @@ namespace Ixvazo
                 {
                     try
                     {
-                        this.ui(frame.Encode(), 1);
+                        this.SendWithFlags(frame.Encode(), 1);
                     }
                     catch (System.Exception ex)
                     {
-                        this.r(false, false);
+                        this.SetConnected(false, false);
                         String message = "Error sending packet: " + PgpException.w(ex);
                         throw new PgpException(ex, 4001, message);
                     }
@@ -1277,11 +1277,11 @@ namespace Ixvazo
                     {
                         try
                         {
-                            this.ui(frame.GetFragment(i).Encode(), 1);
+                            this.SendWithFlags(frame.GetFragment(i).Encode(), 1);
                         }
                         catch (System.Exception ex)
                         {
-                            this.r(false, false);
+                            this.SetConnected(false, false);
                             String message = "Error sending packet: " + PgpException.w(ex);
                             throw new PgpException(ex, 4001, message);
                         }

@@ -86,8 +86,8 @@ namespace Ixvazo
 				{
 					inputBuffer = new ByteBufferStream(StringHelper.a(b, c, d));
 					inflater = new ZlibInflateStream(inputBuffer);
-					inflater.I(true);
-					inflater.r(true);
+					inflater.SetFinalFlush(true);
+					inflater.SetStopOnEmpty(true);
 				}
 				else
 				{

@@ -386,7 +386,7 @@ namespace Ixvazo
 					ourTcpClient.SetTimeoutSeconds(GetTimeoutSeconds());
 					ourTcpClient.SetRemoteHost(GetRemoteHostInput());
 					ourTcpClient.SetRemotePort(GetRemotePort());
-					ourTcpClient.r(true, true);
+					ourTcpClient.SetConnected(true, true);
 					return;
 				}
 			}
@@ -399,7 +399,7 @@ namespace Ixvazo
 		private void ClostorleLixion()
 		{
 			SetTransportActive(false);
-			ourTcpClient.r(false, true);
+			ourTcpClient.SetConnected(false, true);
 		}
 
 		/* Builds the query packet for the given name and sends it. */
@@ -553,7 +553,7 @@ namespace Ixvazo
 			{
 				for (int i = 0; i < 4; i++)
 				{
-					result = StringHelper.wI(parts.K()).ToString() + "." + result;
+					result = StringHelper.wI(parts.ReadNextToken()).ToString() + "." + result;
 				}
 				result += "in-addr.arpa";
 			}

@@ -6,7 +6,7 @@ namespace Ixvazo
 /// Wraps the engine object X12ResettingSettings for format conversion, with the same listener forwarding and the
 /// same PgpException to CryptoException mapping.
 /// </summary>
-internal class DocumentParserWrapper : FFF, ISessionWriter, System.IDisposable
+internal class DocumentParserWrapper : SessionWriterBase, ISessionWriter, System.IDisposable
 {
 /// <summary>
 /// DocumentFormat and OutputFormat share codes 0 to 2 and the names XML, JSON and EDIFACT.

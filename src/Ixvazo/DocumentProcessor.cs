@@ -6,7 +6,7 @@ namespace Ixvazo
 	/// Wraps a ResettableClient and turns each PgpException it raises into a CryptoException. It
 	/// also passes the component's session callbacks on to the listener held in actobj.
 	/// </summary>
-	internal class DocumentProcessor : FFF, ISessionWriter, IDisposable
+	internal class DocumentProcessor : SessionWriterBase, ISessionWriter, IDisposable
 	{
 		public const int FormatXml = 0;
 		

@@ -442,7 +442,7 @@ namespace Ixvazo
                 int index = property.GetIndex();
                 if (index < 0 || index >= resources.GetCount())
                 {
-                    throw new PgpException(TransferBase.s, "Invalid index.");
+                    throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
                 }
 
                 return ((FileResource) resources.Get(index)).iy();
@@ -523,7 +523,7 @@ namespace Ixvazo
                 int index = property.GetIndex();
                 if (index < 0 || index >= resources.GetCount())
                 {
-                    throw new PgpException(TransferBase.s, "Invalid index.");
+                    throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
                 }
 
                 TextBuffer fileName = new TextBuffer();
@@ -535,7 +535,7 @@ namespace Ixvazo
                 int index = property.GetIndex();
                 if (index < 0 || index >= resources.GetCount())
                 {
-                    throw new PgpException(TransferBase.s, "Invalid index.");
+                    throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
                 }
 
                 return ((FileResource) resources.Get(index)).RJ();
@@ -644,10 +644,10 @@ namespace Ixvazo
             }
 
             PermissionResource permission = new PermissionResource();
-            permission.F(role);
-            permission.O(granteeType);
-            permission.I(email);
-            permission.N(1);
+            permission.SetRole(role);
+            permission.SetGranteeType(granteeType);
+            permission.SetEmail(email);
+            permission.SetKind(1);
             this.SendPermissionRequest(driveId, permission);
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
@@ -748,7 +748,7 @@ namespace Ixvazo
             this.LoadFile(resourceId, "*", file);
             if (file.RW() == 1)
             {
-                throw new PgpException(TransferBase.A, "The specified resource is a folder and cannot be downloaded.");
+                throw new PgpException(TransferBase.IsFolderError, "The specified resource is a folder and cannot be downloaded.");
             }
 
             TextBuffer mimeType = new TextBuffer();
@@ -849,7 +849,7 @@ namespace Ixvazo
             path.SetContent("/drive/v3/changes");
             path.Add("/startPageToken");
             AddResponseHeader("supportsAllDrives", "true");
-            xK(DriveIdParam, sharedDriveId.ToText());
+            AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.ToText());
             SendRequest(path.ToText(), 1, "");
             this.ApplyConfig("/json/startPageToken");
             this.SetFilesPageToken(base.IsLegacyPlatformSecurity());
@@ -872,13 +872,13 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest(path.ToText(), 1, "");
             ReadPermission("/json", permission);
             permissions.Clear();
             SetPermissionsPageToken("");
             permissions.Add(permission);
-            OnTransferStarted(permission.N(), permission.I(), permission.j(), permission.K(), permission.S(), permission.X());
+            OnTransferStarted(permission.GetId(), permission.GetRole(), permission.GetGranteeType(), permission.GetEmail(), permission.GetDomain(), permission.IsAllowFileDiscovery());
         }
 
         public void LoadFileList(string resourceIds)
@@ -923,7 +923,7 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest(path.ToText(), 1, "");
             ReadSharedDrive("/json", drive);
             sharedDrives.Clear();
@@ -976,10 +976,10 @@ namespace Ixvazo
             if (includeItemsFromAllDrives)
             {
                 AddResponseHeader(DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
-                xK(DriveIdParam, sharedDriveId.ToText());
+                AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.ToText());
             }
 
-            T(!(maxResults == -1), "pageSize", maxResults);
+            AddResponseIntHeaderIf(!(maxResults == -1), "pageSize", maxResults);
             SendRequest("/drive/v3/changes", 1, "");
             if (!AccumulatePages || changesPageToken.ByteCount() == 0)
             {
@@ -1054,9 +1054,9 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", permissionsPageToken.ToText());
-            T(!(maxPermissionResults == -1), "pageSize", maxPermissionResults);
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIfSet("pageToken", permissionsPageToken.ToText());
+            AddResponseIntHeaderIf(!(maxPermissionResults == -1), "pageSize", maxPermissionResults);
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest(path.ToText(), 1, "");
             if (!AccumulatePages || permissionsPageToken.ByteCount() == 0)
             {
@@ -1079,9 +1079,9 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", sharedDrivesPageToken.ToText());
-            T(!(this.maxSharedDriveResults == -1), "pageSize", this.maxSharedDriveResults);
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIfSet("pageToken", sharedDrivesPageToken.ToText());
+            AddResponseIntHeaderIf(!(this.maxSharedDriveResults == -1), "pageSize", this.maxSharedDriveResults);
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest("/drive/v3/drives", 1, "");
             if (!AccumulatePages || sharedDrivesPageToken.ByteCount() == 0)
             {
@@ -1120,8 +1120,8 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
             PermissionResource permission = new PermissionResource();
-            permission.B(permissionId);
-            permission.N(3);
+            permission.SetId(permissionId);
+            permission.SetKind(3);
             this.SendPermissionRequest(driveId, permission);
         }
 
@@ -1253,7 +1253,7 @@ namespace Ixvazo
             path.SetContent("/drive/v3/drives");
             path.AddChar('/');
             path.AddUrlEncoded(driveId);
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             this.UpdateDelayClock();
             SetupSession.WriteStartObject();
             WriteElementIfPresent("name", name, 2);
@@ -1299,9 +1299,9 @@ namespace Ixvazo
             }
 
             PermissionResource permission = new PermissionResource();
-            permission.B(permissionId);
-            permission.F(role);
-            permission.N(2);
+            permission.SetId(permissionId);
+            permission.SetRole(role);
+            permission.SetKind(2);
             this.SendPermissionRequest(driveId, permission);
         }
 
@@ -1321,7 +1321,7 @@ namespace Ixvazo
 
         private void SendPermissionRequest(string resourceId, PermissionResource permission)
         {
-            int operation = permission.C();
+            int operation = permission.GetKind();
             if (operation == 0)
             {
                 return;
@@ -1335,36 +1335,36 @@ namespace Ixvazo
             if (operation >= 2)
             {
                 path.AddChar('/');
-                path.AddUrlEncoded(permission.N());
+                path.AddUrlEncoded(permission.GetId());
             }
 
             AddResponseHeader("supportsAllDrives", "true");
-            r(useDomainAdminAccess, "useDomainAdminAccess", "true");
+            AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             this.UpdateDelayClock();
             int action;
             if (operation == 1 || operation == 2)
             {
-                r(transferOwnership, "transferOwnership", "true");
+                AddResponseHeaderIf(transferOwnership, "transferOwnership", "true");
                 TextBuffer text = new TextBuffer();
                 SetupSession.WriteStartObject();
-                WriteRoleName(permission.I(), text);
+                WriteRoleName(permission.GetRole(), text);
                 base.WriteElement("role", text.ToText());
                 if (operation == 1)
                 {
-                    this.WriteGranteeType(permission.j(), text);
+                    this.WriteGranteeType(permission.GetGranteeType(), text);
                     base.WriteElement(wB, text.ToText());
-                    if (permission.j() <= 1)
+                    if (permission.GetGranteeType() <= 1)
                     {
-                        base.WriteElement("emailAddress", permission.K());
+                        base.WriteElement("emailAddress", permission.GetEmail());
                     }
                     else
                     {
-                        if (permission.j() == 2)
+                        if (permission.GetGranteeType() == 2)
                         {
-                            base.WriteElement("domain", permission.S());
+                            base.WriteElement("domain", permission.GetDomain());
                         }
 
-                        WriteBoolean("allowFileDiscovery", permission.X());
+                        WriteBoolean("allowFileDiscovery", permission.IsAllowFileDiscovery());
                     }
                 }
 
@@ -1373,11 +1373,11 @@ namespace Ixvazo
 
             action = operation == 2 ? 7 : operation == 1 ? 2 : 6;
             SendRequest(path.ToText(), action, SetupSession.GetOutputText());
-            permission.N(0);
+            permission.SetKind(0);
             if (operation == 1)
             {
                 this.ApplyConfig(wN);
-                permission.B(base.IsLegacyPlatformSecurity());
+                permission.SetId(base.IsLegacyPlatformSecurity());
             }
         }
 
@@ -1709,7 +1709,7 @@ namespace Ixvazo
             path.SetContent("/drive/v3/files");
             path.AddChar('/');
             path.AddUrlEncoded(resourceId);
-            xK("fields", fields);
+            AddResponseHeaderIfSet("fields", fields);
             this.AddResponseHeader("supportsAllDrives", "true");
             this.SendRequest(path.ToText(), 1, "");
             this.ReadFile("/json", file);
@@ -1731,10 +1731,10 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            xK("pageToken", search ? searchPageToken.ToText() : resourcesPageToken.ToText());
-            T(!(maxResults == -1), "pageSize", maxResults);
-            r(listResourcesScope >= 2 || includeItemsFromAllDrives, DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
-            r(listResourcesScope == 2, DriveIdParam, sharedDriveId.ToText());
+            AddResponseHeaderIfSet("pageToken", search ? searchPageToken.ToText() : resourcesPageToken.ToText());
+            AddResponseIntHeaderIf(!(maxResults == -1), "pageSize", maxResults);
+            AddResponseHeaderIf(listResourcesScope >= 2 || includeItemsFromAllDrives, DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
+            AddResponseHeaderIf(listResourcesScope == 2, DriveIdParam, sharedDriveId.ToText());
             if (this.listResourcesMode == 1)
             {
                 AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
@@ -1790,8 +1790,8 @@ namespace Ixvazo
             path.AddUrlEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
             AddResponseHeader("fields", "id,parents");
-            xK("removeParents", removeList.ToText());
-            xK("addParents", addList.ToText());
+            AddResponseHeaderIfSet("removeParents", removeList.ToText());
+            AddResponseHeaderIfSet("addParents", addList.ToText());
             UpdateDelayClock();
             if (clientModifiedTime.ByteCount() > 0)
             {
@@ -1863,41 +1863,41 @@ namespace Ixvazo
                 path.AddChar(']');
                 ReadPermission(path.ToText(), permission);
                 permissions.Add(permission);
-                OnTransferStarted(permission.N(), permission.I(), permission.j(), permission.K(), permission.S(), permission.X());
+                OnTransferStarted(permission.GetId(), permission.GetRole(), permission.GetGranteeType(), permission.GetEmail(), permission.GetDomain(), permission.IsAllowFileDiscovery());
             }
         }
 
         private void ReadPermission(string path, PermissionResource permission)
         {
-            permission.N(0);
+            permission.SetKind(0);
             if (ExistsAt(path, "/allowFileDiscovery"))
             {
-                permission.w(GetResponseState());
+                permission.SetAllowFileDiscovery(GetResponseState());
             }
 
             if (ExistsAt(path, "/domain"))
             {
-                permission.H(base.IsLegacyPlatformSecurity());
+                permission.SetDomain(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/emailAddress"))
             {
-                permission.I(base.IsLegacyPlatformSecurity());
+                permission.SetEmail(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/id"))
             {
-                permission.B(base.IsLegacyPlatformSecurity());
+                permission.SetId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/role"))
             {
-                permission.F(ParseRole(base.IsLegacyPlatformSecurity()));
+                permission.SetRole(ParseRole(base.IsLegacyPlatformSecurity()));
             }
 
             if (ExistsAt(path, "/type"))
             {
-                permission.O(ParseGranteeType(base.IsLegacyPlatformSecurity()));
+                permission.SetGranteeType(ParseGranteeType(base.IsLegacyPlatformSecurity()));
             }
         }
 
@@ -2238,7 +2238,7 @@ namespace Ixvazo
                 }
             }
 
-            return TransferBase.W;
+            return TransferBase.ServerError;
         }
 
         private void CreateUploadSession(long length, string mimeType, string resourceId)
@@ -2288,10 +2288,10 @@ namespace Ixvazo
                 this.SetOtherHeaders(savedHeaders.ToText());
             }
 
-            resumeUrl.SetContent(this.GetHeaderValue(TransferBase.O));
+            resumeUrl.SetContent(this.GetHeaderValue(TransferBase.LocationHeader));
             if (resumeUrl.ByteCount() == 0)
             {
-                throw new PgpException(TransferBase.W, "Failed to create upload session.");
+                throw new PgpException(TransferBase.ServerError, "Failed to create upload session.");
             }
         }
 
@@ -2299,7 +2299,7 @@ namespace Ixvazo
         {
             if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.ByteCount() == 0)
             {
-                throw new PgpException(TransferBase.f, "ResumeURL must be set before attempting to resume an upload.");
+                throw new PgpException(TransferBase.ResumeError, "ResumeURL must be set before attempting to resume an upload.");
             }
 
             this.GetRequestUrl();
@@ -2823,7 +2823,7 @@ namespace Ixvazo
                 throw new PgpException(603, message.ToText());
             }
 
-            throw new PgpException(TransferBase.W, message.ToText());
+            throw new PgpException(TransferBase.ServerError, message.ToText());
         }
 
         public void OnSessionOpened(string fileId, string time, bool removed, string driveId, int changeType)

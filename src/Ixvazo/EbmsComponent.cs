@@ -3354,7 +3354,7 @@ namespace Ixvazo {
 			XmlAttribute foundAttribute = null;
 
 			for (int index = 0; index < node.attributes.GetCount(); index++) {
-				if (((XmlAttribute) node.attributes.Get(index)).g(name)) {
+				if (((XmlAttribute) node.attributes.Get(index)).MatchesName(name)) {
 					foundAttribute = (XmlAttribute) node.attributes.Get(index);
 					break;
 				}
@@ -3368,7 +3368,7 @@ namespace Ixvazo {
 				return "";
 			}
 
-			return foundAttribute.D();
+			return foundAttribute.GetValue();
 		}
 
 		public static string GetLogLevelName(int iLevel) {

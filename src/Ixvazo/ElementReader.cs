@@ -85,47 +85,47 @@ namespace Ixvazo
 			{
 				XmlAttribute attribute = (XmlAttribute)attributeList.Get(index);
 
-				if (attribute.g("name"))
+				if (attribute.MatchesName("name"))
 				{
-					current.SetNodeName(attribute.D());
+					current.SetNodeName(attribute.GetValue());
 				}
-				else if (attribute.g("info"))
+				else if (attribute.MatchesName("info"))
 				{
-					current.SetNodeLabel(attribute.D());
+					current.SetNodeLabel(attribute.GetValue());
 				}
-				else if (attribute.g("type"))
+				else if (attribute.MatchesName("type"))
 				{
-					current.SetNodeInfo(attribute.D());
+					current.SetNodeInfo(attribute.GetValue());
 				}
-				else if (attribute.g("minLength"))
+				else if (attribute.MatchesName("minLength"))
 				{
-					current.SetNodeValueKind(Hl7Utilities.ParseInt(attribute.D()));
+					current.SetNodeValueKind(Hl7Utilities.ParseInt(attribute.GetValue()));
 				}
-				else if (attribute.g("maxLength"))
+				else if (attribute.MatchesName("maxLength"))
 				{
 					// The length attributes go into shifted fields (minLength into valueKind,
 					// maxLength into minLength). SchemaBuilder reads them back the same way.
-					current.SetMinLength(Hl7Utilities.ParseInt(attribute.D()));
+					current.SetMinLength(Hl7Utilities.ParseInt(attribute.GetValue()));
 				}
-				else if (attribute.g("ref"))
+				else if (attribute.MatchesName("ref"))
 				{
-					current.SetNodeRef(attribute.D());
+					current.SetNodeRef(attribute.GetValue());
 				}
-				else if (attribute.g("nodeName"))
+				else if (attribute.MatchesName("nodeName"))
 				{
-					current.SetNodeTag(attribute.D());
+					current.SetNodeTag(attribute.GetValue());
 				}
-				else if (attribute.g("mergedEntries"))
+				else if (attribute.MatchesName("mergedEntries"))
 				{
-					current.SetMaxLength(Hl7Utilities.ParseInt(attribute.D()));
+					current.SetMaxLength(Hl7Utilities.ParseInt(attribute.GetValue()));
 				}
-				else if (attribute.g("minOccurs"))
+				else if (attribute.MatchesName("minOccurs"))
 				{
-					current.SetMinOccurs(Hl7Utilities.ParseInt(attribute.D()));
+					current.SetMinOccurs(Hl7Utilities.ParseInt(attribute.GetValue()));
 				}
-				else if (attribute.g("maxOccurs"))
+				else if (attribute.MatchesName("maxOccurs"))
 				{
-					string value = attribute.D();
+					string value = attribute.GetValue();
 					if (StringHelper.DU(value, "unbounded"))
 					{
 						current.SetMaxOccurs(-1);

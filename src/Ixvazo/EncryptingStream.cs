@@ -56,7 +56,7 @@ namespace Ixvazo
                 pubkeyInfo[i] = new SignedCertificateBody();
                 pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.Get(i)).GetRawCertBytes());
 
-                if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.fhw.l.Oid.objectId, "1.2.840.10040.4.1"))
+                if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode199,
                         "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
@@ -93,10 +93,10 @@ namespace Ixvazo
             {
                 Object pubk = null;
 
-                if (pubkeyInfo[i].TbsCertificate.fhw.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
+                if (pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
                 {
                     CertificateKey _temp = new CertificateKey();
-                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.l.Parameters).objectId);
+                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Parameters).objectId);
                     _temp.ReadEncodedPoint(pubkey[i].content);
                     pubk = _temp;
                 }
@@ -152,10 +152,10 @@ namespace Ixvazo
                 if (encryptType == 0)
                 {
                     rset.Version.x = 0;
-                    rset.IssuerAndSerial.x = pubkeyInfo[i].TbsCertificate.a;
-                    rset.IssuerAndSerial.x.x = pubkeyInfo[i].TbsCertificate.a.x;
-                    rset.IssuerAndSerial.l = pubkeyInfo[i].TbsCertificate.b;
-                    rset.IssuerAndSerial.l.x = pubkeyInfo[i].TbsCertificate.b.content;
+                    rset.IssuerAndSerial.IssuerName = pubkeyInfo[i].TbsCertificate.a;
+                    rset.IssuerAndSerial.IssuerName.RawBytes = pubkeyInfo[i].TbsCertificate.a.RawBytes;
+                    rset.IssuerAndSerial.SerialNumber = pubkeyInfo[i].TbsCertificate.b;
+                    rset.IssuerAndSerial.SerialNumber.RawValue = pubkeyInfo[i].TbsCertificate.b.content;
                 }
                 else
                 {
@@ -197,8 +197,8 @@ namespace Ixvazo
                 econtent.RecipientInfos.AddChild(rset);
             }
 
-            econtent.EncryptedContent.l.objectId = "1.2.840.113549.1.7.1";
-            econtent.EncryptedContent.x.Oid.objectId = givenName;
+            econtent.EncryptedContent.ContentType.objectId = "1.2.840.113549.1.7.1";
+            econtent.EncryptedContent.EncryptionAlgorithm.Oid.objectId = givenName;
 
             // add parameters
             Asn1Sequence porp = null;
@@ -218,14 +218,14 @@ namespace Ixvazo
             // RC4 takes no parameters.
             if (givenName.Equals("1.2.840.113549.3.4"))
             {
-                econtent.EncryptedContent.x.Parameters.SetIncludeHeader(false);
+                econtent.EncryptedContent.EncryptionAlgorithm.Parameters.SetIncludeHeader(false);
             }
             else
             {
-                econtent.EncryptedContent.x.Parameters = porp;
+                econtent.EncryptedContent.EncryptionAlgorithm.Parameters = porp;
             }
 
-            cie.Body.a = econtent;
+            cie.Body.Value = econtent;
             EnvelopedDataDecryptor.LogRecipients(pg, econtent, "ENCRYPT");
 
             EncodedPart tebs = cie.Encode();

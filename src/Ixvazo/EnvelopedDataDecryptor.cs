@@ -229,7 +229,7 @@ namespace Ixvazo
 
         private static bool IssuerMatches(string issuer, IssuerAndSerialNumber issuerAndSerial)
         {
-            string expected = CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(issuerAndSerial.IssuerName.l));
+            string expected = CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(issuerAndSerial.IssuerName.Rdns));
             string actual = CertificateEncoding.NormalizeDistinguishedName(issuer);
 
             return expected.Equals(actual);
@@ -281,25 +281,25 @@ namespace Ixvazo
                     }
                 }
 
-                if (!(contentInfo.Body.a is EnvelopedData))
+                if (!(contentInfo.Body.Value is EnvelopedData))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode193, "Data is not encrypted data!");
                 }
 
-                EnvelopedData envelopedData = (EnvelopedData)contentInfo.Body.a;
+                EnvelopedData envelopedData = (EnvelopedData)contentInfo.Body.Value;
                 LogRecipients(logger, envelopedData, "DECRYPT");
-                if (!envelopedData.EncryptedContent.l.objectId.Equals("1.2.840.113549.1.7.1"))
+                if (!envelopedData.EncryptedContent.ContentType.objectId.Equals("1.2.840.113549.1.7.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode193, "Unrecognized encrypted content type.");
                 }
 
-                contentAlgorithmOid = envelopedData.EncryptedContent.x.y.objectId;
+                contentAlgorithmOid = envelopedData.EncryptedContent.EncryptionAlgorithm.Algorithm.objectId;
                 if (!contentAlgorithmOid.Equals("1.2.840.113549.3.7") && !contentAlgorithmOid.Equals("1.2.840.113549.3.2") && !contentAlgorithmOid.Equals("1.2.840.113549.3.4") && !contentAlgorithmOid.Equals("1.3.14.3.2.7") && !contentAlgorithmOid.Equals("2.16.840.1.101.3.4.1.2") && !contentAlgorithmOid.Equals("2.16.840.1.101.3.4.1.22") && !contentAlgorithmOid.Equals("2.16.840.1.101.3.4.1.42"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode194, "Unrecognized encryption algorithm.");
                 }
 
-                Asn1Sequence parameters = envelopedData.EncryptedContent.x.x;
+                Asn1Sequence parameters = envelopedData.EncryptedContent.EncryptionAlgorithm.Parameters;
                 byte[] iv = null;
                 if (!contentAlgorithmOid.Equals("1.2.840.113549.3.7") && !contentAlgorithmOid.Equals("1.3.14.3.2.7") && !contentAlgorithmOid.StartsWith("2.16.840.1.101.3.4.1", StringComparison.Ordinal))
                 {
@@ -343,7 +343,7 @@ namespace Ixvazo
                     byte[] keyId = info.SubjectKeyId.content;
                     byte[] serial = new BigIntegerValue(1, rawSerial).V();
                     string serialHex = StringHelper.wy(serial).ToUpper(CultureInfo.InvariantCulture);
-                    string issuer = CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.l);
+                    string issuer = CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns);
                     string[] matchedIssuer = new string[1] { "" };
                     bool serialMatched = false;
                     bool issuerMatched = false;
@@ -438,13 +438,13 @@ namespace Ixvazo
                 byte[] ciphertext = recipient.EncryptedKey.content;
                 CertificateManager2 certificate = (CertificateManager2)certificates.Get(certificateIndex);
                 byte[] secretKey = null;
-                keyEncryptionPadding = Oids.GetEncryptionPaddingName(recipient.KeyEncryptionAlgorithm.y.objectId);
+                keyEncryptionPadding = Oids.GetEncryptionPaddingName(recipient.KeyEncryptionAlgorithm.Algorithm.objectId);
                 bool bISRSAESOAEP;
-                if (!recipient.KeyEncryptionAlgorithm.y.objectId.Equals("1.2.840.113549.1.1.1"))
+                if (!recipient.KeyEncryptionAlgorithm.Algorithm.objectId.Equals("1.2.840.113549.1.1.1"))
                 {
-                    if (!recipient.KeyEncryptionAlgorithm.y.objectId.Equals("1.2.840.113549.1.1.7"))
+                    if (!recipient.KeyEncryptionAlgorithm.Algorithm.objectId.Equals("1.2.840.113549.1.1.7"))
                     {
-                        throw new PgpException(ErrorCodes.ErrorCode194, "Unrecognized secret key encryption algorithm (OID: " + recipient.KeyEncryptionAlgorithm.y.objectId + "). Please use RSA.");
+                        throw new PgpException(ErrorCodes.ErrorCode194, "Unrecognized secret key encryption algorithm (OID: " + recipient.KeyEncryptionAlgorithm.Algorithm.objectId + "). Please use RSA.");
                     }
 
                     bISRSAESOAEP = true;
@@ -469,12 +469,12 @@ namespace Ixvazo
                 string sOAEPMgf1HashAlg = null;
                 if (bISRSAESOAEP)
                 {
-                    TaggedAlgorithmBlock oaepParameters = (TaggedAlgorithmBlock)recipient.KeyEncryptionAlgorithm.x;
+                    TaggedAlgorithmBlock oaepParameters = (TaggedAlgorithmBlock)recipient.KeyEncryptionAlgorithm.Parameters;
                     if (oaepParameters != null)
                     {
                         if (oaepParameters.TaggedAlgorithm0 != null)
                         {
-                            sOAEPOaepHashAlg = Oids.GetHashName(oaepParameters.TaggedAlgorithm0.y.objectId);
+                            sOAEPOaepHashAlg = Oids.GetHashName(oaepParameters.TaggedAlgorithm0.Algorithm.objectId);
                         }
 
                         if (oaepParameters.TaggedValue1 != null)
@@ -482,9 +482,9 @@ namespace Ixvazo
                             sOAEPMgf1HashAlg = Oids.GetHashName(oaepParameters.TaggedValue1.MaskHashAlgorithm.Oid.objectId);
                         }
 
-                        if (oaepParameters.TaggedAlgorithm2 != null && oaepParameters.TaggedAlgorithm2.x != null && oaepParameters.TaggedAlgorithm2.x.content != null && oaepParameters.TaggedAlgorithm2.x.content.Length != 0)
+                        if (oaepParameters.TaggedAlgorithm2 != null && oaepParameters.TaggedAlgorithm2.Parameters != null && oaepParameters.TaggedAlgorithm2.Parameters.content != null && oaepParameters.TaggedAlgorithm2.Parameters.content.Length != 0)
                         {
-                            label = oaepParameters.TaggedAlgorithm2.x.content;
+                            label = oaepParameters.TaggedAlgorithm2.Parameters.content;
                         }
                     }
                 }
@@ -612,16 +612,16 @@ namespace Ixvazo
                 }
                 else
                 {
-                    Log(logger, 2, logHeader, "Issuer          : " + CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.l));
+                    Log(logger, 2, logHeader, "Issuer          : " + CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns));
                     Log(logger, 2, logHeader, "SerialNumber    : " + StringHelper.wy(info.IssuerAndSerial.SerialNumber.content));
                 }
 
-                Log(logger, 2, logHeader, "KeyEncryptionAlg: " + info.KeyEncryptionAlgorithm.y.objectId + " (" + CertificateEncoding.OidToName(info.KeyEncryptionAlgorithm.y.objectId) + ")");
+                Log(logger, 2, logHeader, "KeyEncryptionAlg: " + info.KeyEncryptionAlgorithm.Algorithm.objectId + " (" + CertificateEncoding.OidToName(info.KeyEncryptionAlgorithm.Algorithm.objectId) + ")");
                 Log(logger, 3, logHeader, "EncryptedKey    : (" + info.EncryptedKey.content.Length + " bytes) " + StringHelper.wy(info.EncryptedKey.content));
                 Log(logger, 2, logHeader, "-----END RecipientInfo " + i + "-----");
             }
 
-            Log(logger, 2, logHeader, "ContentEncryptionAlg: " + ed.EncryptedContent.x.y.objectId + " (" + CertificateEncoding.OidToName(ed.EncryptedContent.x.y.objectId) + ") ");
+            Log(logger, 2, logHeader, "ContentEncryptionAlg: " + ed.EncryptedContent.EncryptionAlgorithm.Algorithm.objectId + " (" + CertificateEncoding.OidToName(ed.EncryptedContent.EncryptionAlgorithm.Algorithm.objectId) + ") ");
         }
 
         public void Finish()

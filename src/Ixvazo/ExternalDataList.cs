@@ -9,7 +9,7 @@ namespace Ixvazo
 	{
 		private List<byte[]> items = new List<byte[]>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
@@ -24,7 +24,7 @@ namespace Ixvazo
 			items.Add(item);
 		}
 
-		internal byte[] w(int index)
+		internal byte[] Get(int index)
 		{
 			return items[index];
 		}

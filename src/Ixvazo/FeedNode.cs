@@ -98,11 +98,11 @@ XmlAttribute attribute=this.FindAttribute(name);
 if(attribute == null){
 return null;
 }
-return attribute.u;
+return attribute.Value;
 }
 private XmlAttribute FindAttribute(string name){
 for(int i=0; i < attributes.GetCount(); i++){
-if(((XmlAttribute)attributes.Get(i)).a().Equals(name)){
+if(((XmlAttribute)attributes.Get(i)).GetLocalName().Equals(name)){
 return (XmlAttribute)attributes.Get(i);
 }
 }
@@ -112,9 +112,9 @@ public void SetAttribute(string name,string value){
 XmlAttribute attribute=this.FindAttribute(name);
 if(attribute == null){
 attributes.Add((object)(attribute=new XmlAttribute()));
-attribute.v=name;
+attribute.LocalName=name;
 }
-attribute.u=value;
+attribute.Value=value;
 }
 public FeedNode GetChild(int index){
 return (FeedNode)base.Get(index);
@@ -159,10 +159,10 @@ public void WriteAttributes(TextBuffer2 buffer){
 for(int i=0; i < attributes.GetCount(); i++){
 XmlAttribute attribute=(XmlAttribute)attributes.Get(i);
 buffer.AppendText(" ");
-if(attribute.H.Length > 0){
-buffer.AppendText(attribute.H + ":");
+if(attribute.Prefix.Length > 0){
+buffer.AppendText(attribute.Prefix + ":");
 }
-buffer.AppendText(attribute.v + "=\"" + Escape(attribute.u,true) + "\"");
+buffer.AppendText(attribute.LocalName + "=\"" + Escape(attribute.Value,true) + "\"");
 }
 }
 public void WriteCloseTag(TextBuffer2 buffer){

@@ -161,7 +161,7 @@ namespace Ixvazo
                         gzipInput = new GZipDecodingStream(archiveStream);
                         // Only a caller-supplied stream gets this flag; file and buffer sources
                         // are opened here and closed by this class.
-                        gzipInput.r(closeStreamAfterExtract);
+                        gzipInput.SetStopOnEmpty(closeStreamAfterExtract);
                     }
                     else if (archiveFileName.Length > 0)
                     {

@@ -363,7 +363,7 @@ namespace Ixvazo {
             }
 
             SetUseIPv6(isIPv6);
-            this.UE(useSsl);
+            this.SetConnectionModeEnabled(useSsl);
 
             if (!StringHelper.Ht(DecodeUrlPart(user))) { // don't allow empty
                 this.SetUserName(DecodeUrlPart(user));
@@ -1049,7 +1049,7 @@ namespace Ixvazo {
         }
 
         protected internal override string DecodeText(byte[] data, int offset, int count) {
-            return ByteEncoding.a(data, offset, count);
+            return ByteEncoding.GetString(data, offset, count);
         }
 
         private void ReadResponse(bool acceptPreliminary) {
@@ -1104,7 +1104,7 @@ namespace Ixvazo {
                         while (dataChannel.IsConnecting()) {
                             ((ExpectSession)dataChannel).GetSyncLock();
                         }
-                        dataChannel.r(false, false);
+                        dataChannel.SetConnected(false, false);
                         if (!dataChannel.IsConnected()) {
                             dataChannel.ApplyMode(0);
                         }
@@ -1357,7 +1357,7 @@ namespace Ixvazo {
         // Opens the data connection, passive or active.
         private void OpenDataChannel() {
             dataChannel.SetProxyPrincipal("");
-            dataChannel.r(false, false);
+            dataChannel.SetConnected(false, false);
             while (!dataChannel.IsDisconnected()) {
                 ((ExpectSession)this).GetSyncLock();
                 dataChannel.WaitForTimeout(20);
@@ -1371,7 +1371,7 @@ namespace Ixvazo {
                 dataChannel.SetSslProviderName(this.GetSslProviderName());
                 dataChannel.SetSslCipherStrength(GetSslCipherStrength());
                 dataChannel.SetSslEnabledProtocols(this.GetSslEnabledProtocols());
-                dataChannel.UF(this.rh());
+                dataChannel.SetTrustedCertificate(this.GetPeerCertificate());
                 dataChannel.SetAcceptAnyServerCert(GetAcceptAnyServerCert());
                 dataChannel.SetServerCertificate(GetServerCertificate());
                 dataChannel.CopyCertChainSettings(this);
@@ -1704,7 +1704,7 @@ namespace Ixvazo {
             }
             else {
                 base.ConnectInternal(connect); // disconnect remote host
-                dataChannel.r(false, false); // disconnect data channel
+                dataChannel.SetConnected(false, false); // disconnect data channel
             }
         }
 
@@ -1771,7 +1771,7 @@ namespace Ixvazo {
                     }
                     if (action == ActionInterrupt) {
                         base.RaiseInterrupt();
-                        dataChannel.r(false, false);
+                        dataChannel.SetConnected(false, false);
                     }
                     if (waitForCompletion) {
                         DictionaryHelper.NotifyAll(SyncLock);
@@ -2103,7 +2103,7 @@ namespace Ixvazo {
                     while (dataChannel.IsConnecting()) {
                         ((ExpectSession)this).GetSyncLock();
                     }
-                    dataChannel.r(false, false); // Don't force data channel disconnect.
+                    dataChannel.SetConnected(false, false); // Don't force data channel disconnect.
                     ((ListenerBase)dataChannel).GetActiveThread();
                     while (dataChannel.GetActiveThread() != 0) {
                         ((ExpectSession)this).GetSyncLock();

@@ -35,7 +35,7 @@ namespace Ixvazo {
 
 		public GZipDecodingStream (ByteStream2 stream) : base (EnsurePushback (stream, 4096), new Inflater (), 4096) {
 			source = stream;
-			r (true);
+			SetStopOnEmpty (true);
 		}
 
 		private string ReadZeroTerminatedString (string encoding) {

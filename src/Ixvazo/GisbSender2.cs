@@ -1299,7 +1299,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(null);
+				sender.SetTrustedCertificate(null);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1312,7 +1312,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2());
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2());
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1325,7 +1325,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(fileName));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(fileName));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1340,7 +1340,7 @@ namespace Ixvazo {
 			{
 				// Byte arrays are cloned before the certificate manager is built, so the caller
 				// can reuse or wipe its buffer afterwards. Null stays null.
-				sender.UF(new Ixvazo.CertificateManager2((data == null ? null : (byte[]) data.Clone())));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2((data == null ? null : (byte[]) data.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1353,7 +1353,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, store, password, subject));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, store, password, subject));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1366,7 +1366,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, store, password, subject, extra));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, store, password, subject, extra));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1379,7 +1379,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, store, password, (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, store, password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1392,7 +1392,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1405,7 +1405,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, subject, extra));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1420,7 +1420,7 @@ namespace Ixvazo {
 			{
 				// Both arrays are cloned on their own, and either one may be null without
 				// affecting the other.
-				sender.UF(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, (encoded == null ? null : (byte[]) encoded.Clone())));
+				sender.SetTrustedCertificate(new Ixvazo.CertificateManager2(storeType, (store == null ? null : (byte[]) store.Clone()), password, (encoded == null ? null : (byte[]) encoded.Clone())));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1431,19 +1431,19 @@ namespace Ixvazo {
 		
 		public string GetSigningCertData()
 		{
-			return sender.rC().GetNotAfter();
+			return sender.GetTrustedCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetSigningCertBytes()
 		{
-			return sender.rC().GetPublicBytes();
+			return sender.GetTrustedCertificate().GetPublicBytes();
 		}
 		
 		public void SetSigningCertBytes(byte[] data)
 		{
 			try
 			{
-				sender.rC().SetKeyData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetTrustedCertificate().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1456,7 +1456,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1469,7 +1469,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetKeyData(Ixvazo.StringHelper.wR(text));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.wR(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1480,19 +1480,19 @@ namespace Ixvazo {
 		
 		public string GetSigningCertPassword()
 		{
-			return sender.rC().GetNotBefore();
+			return sender.GetTrustedCertificate().GetNotBefore();
 		}
 		
 		public string GetSigningCertAlias()
 		{
-			return sender.rC().GetExtKeyUsage();
+			return sender.GetTrustedCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetSigningCertAlias(string value)
 		{
 			try
 			{
-				sender.rC().SetExtKeyUsage(value);
+				sender.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1503,44 +1503,44 @@ namespace Ixvazo {
 		
 		public string GetSigningCertStorePassword()
 		{
-			return sender.rC().GetMd5Fingerprint();
+			return sender.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetSigningCertStoreLocation()
 		{
-			return sender.rC().GetCommonName();
+			return sender.GetTrustedCertificate().GetCommonName();
 		}
 		
 		public string GetSigningCertSubject()
 		{
-			return sender.rC().GetPrivateKeyExport();
+			return sender.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool IsSigningCertLoaded()
 		{
-			return sender.rC().HasPrivateKey();
+			return sender.GetTrustedCertificate().HasPrivateKey();
 		}
 		
 		public string GetSigningCertThumbprint()
 		{
-			return sender.rC().GetPrivateKeyInfo();
+			return sender.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetSigningCertIssuer()
 		{
-			return sender.rC().GetPrivateKeyExportXml();
+			return sender.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetSigningCertSerial()
 		{
-			return sender.rC().GetKeyAlgorithmName();
+			return sender.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetSigningCertPath(string value)
 		{
 			try
 			{
-				sender.rC().SetStorePasswordIfOpen(value);
+				sender.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1551,29 +1551,29 @@ namespace Ixvazo {
 		
 		public int GetSigningCertFlags()
 		{
-			return sender.rC().GetVersion();
+			return sender.GetTrustedCertificate().GetVersion();
 		}
 		
 		public string GetSigningCertProvider()
 		{
-			return sender.rC().GetSerialNumber();
+			return sender.GetTrustedCertificate().GetSerialNumber();
 		}
 		
 		public string GetSigningCertKeyName()
 		{
-			return sender.rC().GetSignature();
+			return sender.GetTrustedCertificate().GetSignature();
 		}
 		
 		public byte[] GetSigningCertKeyBytes()
 		{
-			return sender.rC().GetCertData();
+			return sender.GetTrustedCertificate().GetCertData();
 		}
 		
 		public void SetSigningCertKeyBytes(byte[] data)
 		{
 			try
 			{
-				sender.rC().SetCertData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetTrustedCertificate().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1586,7 +1586,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1599,7 +1599,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetCertData(Ixvazo.StringHelper.wR(text));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.wR(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1610,14 +1610,14 @@ namespace Ixvazo {
 		
 		public string GetSigningCertContainer()
 		{
-			return sender.rC().GetStorePassword();
+			return sender.GetTrustedCertificate().GetStorePassword();
 		}
 		
 		public void SetSigningCertContainer(string value)
 		{
 			try
 			{
-				sender.rC().SetStorePassword(value);
+				sender.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1628,7 +1628,7 @@ namespace Ixvazo {
 		
 		public int GetSigningCertType()
 		{
-			return sender.rC().GetStoreType();
+			return sender.GetTrustedCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -1708,7 +1708,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rC().SetStoreType(value);
+				sender.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1818,14 +1818,14 @@ namespace Ixvazo {
 		
 		public string GetSigningCertFileName()
 		{
-			return sender.rC().GetSubjectNameText();
+			return sender.GetTrustedCertificate().GetSubjectNameText();
 		}
 		
 		public void SetSigningCertFileName(string value)
 		{
 			try
 			{
-				sender.rC().SetKeyAlias(value);
+				sender.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1836,34 +1836,34 @@ namespace Ixvazo {
 		
 		public string GetSigningCertDescription()
 		{
-			return sender.rC().GetSubjectAltNames();
+			return sender.GetTrustedCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetSigningCertOwner()
 		{
-			return sender.rC().GetSubjectKeyHash();
+			return sender.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetSigningCertPublisher()
 		{
-			return sender.rC().GetSubjectText();
+			return sender.GetTrustedCertificate().GetSubjectText();
 		}
 		
 		public string GetSigningCertIdentifier()
 		{
-			return sender.rC().GetIssuerHash();
+			return sender.GetTrustedCertificate().GetIssuerHash();
 		}
 		
 		public string GetSigningCertAuthority()
 		{
-			return sender.rC().GetKeyUsageName();
+			return sender.GetTrustedCertificate().GetKeyUsageName();
 		}
 		
 		public void SetSigningCertAuthority(string value)
 		{
 			try
 			{
-				sender.rC().SetKeyUsageName(value);
+				sender.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1874,14 +1874,14 @@ namespace Ixvazo {
 		
 		public int GetSigningCertValidity()
 		{
-			return sender.rC().GetKeyUsageFlags();
+			return sender.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetSigningCertValidity(int value)
 		{
 			try
 			{
-				sender.rC().SetKeyUsageFlags(value);
+				sender.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1892,7 +1892,7 @@ namespace Ixvazo {
 		
 		public string GetSigningCertUsage()
 		{
-			return sender.rC().GetSignatureAlgorithm();
+			return sender.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>
@@ -2500,12 +2500,12 @@ namespace Ixvazo {
 		/// </summary>
 		public string GetDecryptionCertData()
 		{
-			return sender.rh().GetNotAfter();
+			return sender.GetPeerCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetDecryptionCertBytes()
 		{
-			return sender.rh().GetPublicBytes();
+			return sender.GetPeerCertificate().GetPublicBytes();
 		}
 		
 		public void SetDecryptionCertBytes(byte[] data)
@@ -2513,7 +2513,7 @@ namespace Ixvazo {
 			try
 			{
 				// The array is cloned before storing. Null stays null.
-				sender.rh().SetKeyData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetPeerCertificate().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2526,7 +2526,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2539,7 +2539,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetKeyData(Ixvazo.StringHelper.wR(text));
+				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.wR(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2550,19 +2550,19 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertPassword()
 		{
-			return sender.rh().GetNotBefore();
+			return sender.GetPeerCertificate().GetNotBefore();
 		}
 		
 		public string GetDecryptionCertAlias()
 		{
-			return sender.rh().GetExtKeyUsage();
+			return sender.GetPeerCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetDecryptionCertAlias(string value)
 		{
 			try
 			{
-				sender.rh().SetExtKeyUsage(value);
+				sender.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2573,44 +2573,44 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertStorePassword()
 		{
-			return sender.rh().GetMd5Fingerprint();
+			return sender.GetPeerCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetDecryptionCertStoreLocation()
 		{
-			return sender.rh().GetCommonName();
+			return sender.GetPeerCertificate().GetCommonName();
 		}
 		
 		public string GetDecryptionCertSubject()
 		{
-			return sender.rh().GetPrivateKeyExport();
+			return sender.GetPeerCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool IsDecryptionCertLoaded()
 		{
-			return sender.rh().HasPrivateKey();
+			return sender.GetPeerCertificate().HasPrivateKey();
 		}
 		
 		public string GetDecryptionCertThumbprint()
 		{
-			return sender.rh().GetPrivateKeyInfo();
+			return sender.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetDecryptionCertIssuer()
 		{
-			return sender.rh().GetPrivateKeyExportXml();
+			return sender.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetDecryptionCertSerial()
 		{
-			return sender.rh().GetKeyAlgorithmName();
+			return sender.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetDecryptionCertPath(string value)
 		{
 			try
 			{
-				sender.rh().SetStorePasswordIfOpen(value);
+				sender.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2621,29 +2621,29 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertFlags()
 		{
-			return sender.rh().GetVersion();
+			return sender.GetPeerCertificate().GetVersion();
 		}
 		
 		public string GetDecryptionCertProvider()
 		{
-			return sender.rh().GetSerialNumber();
+			return sender.GetPeerCertificate().GetSerialNumber();
 		}
 		
 		public string GetDecryptionCertKeyName()
 		{
-			return sender.rh().GetSignature();
+			return sender.GetPeerCertificate().GetSignature();
 		}
 		
 		public byte[] GetDecryptionCertKeyBytes()
 		{
-			return sender.rh().GetCertData();
+			return sender.GetPeerCertificate().GetCertData();
 		}
 		
 		public void SetDecryptionCertKeyBytes(byte[] data)
 		{
 			try
 			{
-				sender.rh().SetCertData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetPeerCertificate().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2656,7 +2656,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2669,7 +2669,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetCertData(Ixvazo.StringHelper.wR(text));
+				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.wR(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2680,14 +2680,14 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertContainer()
 		{
-			return sender.rh().GetStorePassword();
+			return sender.GetPeerCertificate().GetStorePassword();
 		}
 		
 		public void SetDecryptionCertContainer(string value)
 		{
 			try
 			{
-				sender.rh().SetStorePassword(value);
+				sender.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2698,7 +2698,7 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertType()
 		{
-			return sender.rh().GetStoreType();
+			return sender.GetPeerCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -2777,7 +2777,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.rh().SetStoreType(value);
+				sender.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2886,14 +2886,14 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertFileName()
 		{
-			return sender.rh().GetSubjectNameText();
+			return sender.GetPeerCertificate().GetSubjectNameText();
 		}
 		
 		public void SetDecryptionCertFileName(string value)
 		{
 			try
 			{
-				sender.rh().SetKeyAlias(value);
+				sender.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2904,34 +2904,34 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertDescription()
 		{
-			return sender.rh().GetSubjectAltNames();
+			return sender.GetPeerCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetDecryptionCertOwner()
 		{
-			return sender.rh().GetSubjectKeyHash();
+			return sender.GetPeerCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetDecryptionCertPublisher()
 		{
-			return sender.rh().GetSubjectText();
+			return sender.GetPeerCertificate().GetSubjectText();
 		}
 		
 		public string GetDecryptionCertIdentifier()
 		{
-			return sender.rh().GetIssuerHash();
+			return sender.GetPeerCertificate().GetIssuerHash();
 		}
 		
 		public string GetDecryptionCertAuthority()
 		{
-			return sender.rh().GetKeyUsageName();
+			return sender.GetPeerCertificate().GetKeyUsageName();
 		}
 		
 		public void SetDecryptionCertAuthority(string value)
 		{
 			try
 			{
-				sender.rh().SetKeyUsageName(value);
+				sender.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2942,14 +2942,14 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertValidity()
 		{
-			return sender.rh().GetKeyUsageFlags();
+			return sender.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetDecryptionCertValidity(int value)
 		{
 			try
 			{
-				sender.rh().SetKeyUsageFlags(value);
+				sender.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2960,7 +2960,7 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertUsage()
 		{
-			return sender.rh().GetSignatureAlgorithm();
+			return sender.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 		
 		public string GetCharacterSet()

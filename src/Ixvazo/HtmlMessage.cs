@@ -185,13 +185,13 @@ namespace Ixvazo
 						aa.GetParts().Add(new MimePart2());
 						aa.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
 						aa.SetContentType("multipart/alternative");
-						aa.SetPartRawBytes(IdleAction, Configuration.N(plainText.GetString()));
+						aa.SetPartRawBytes(IdleAction, Configuration.EncodeString(plainText.GetString()));
 						aa.SetPartContentType(IdleAction, "text/plain");
 						aa.SetPartEncodingCode(IdleAction, messageTextEncoding);
-						aa.SetPartRawBytes(SendAction, Configuration.N(htmlText.GetString()));
+						aa.SetPartRawBytes(SendAction, Configuration.EncodeString(htmlText.GetString()));
 						aa.SetPartEncodingCode(SendAction, messageTextEncoding);
 						aa.SetPartContentType(SendAction, "text/html");
-						string af = Configuration.U();
+						string af = Configuration.GetCharset();
 						if (af.Length > 0)
 						{
 							aa.SetPartCharset(IdleAction, "charset=\"" + af + "\"");
@@ -219,11 +219,11 @@ namespace Ixvazo
 					{
 						if (ac > SendAction)
 						{
-							if (Configuration.U().Length != IdleAction)
+							if (Configuration.GetCharset().Length != IdleAction)
 							{
-								ab.SetPartCharset(IdleAction, "charset=\"" + Configuration.U() + "\"");
+								ab.SetPartCharset(IdleAction, "charset=\"" + Configuration.GetCharset() + "\"");
 							}
-							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.N(plainText.GetString()));
+							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.EncodeString(plainText.GetString()));
 							ab.SetPartContentType(IdleAction, "text/plain");
 							ab.SetPartEncodingCode(IdleAction, messageTextEncoding);
 						}
@@ -592,7 +592,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						n = DictionaryHelper.CreateTextReader(htmlSource, Configuration.U());
+						n = DictionaryHelper.CreateTextReader(htmlSource, Configuration.GetCharset());
 					}
 					while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
 					{
@@ -612,7 +612,7 @@ namespace Ixvazo
 					try
 					{
 						ac = new DecodingStream(new FileInputStream(htmlFile));
-						n = DictionaryHelper.CreateTextReader(ac, Configuration.U());
+						n = DictionaryHelper.CreateTextReader(ac, Configuration.GetCharset());
 						while ((aa = n.Read(ab, IdleAction, ab.Length)) > 0)
 						{
 							if (htmlStreamMode)
@@ -1062,8 +1062,8 @@ namespace Ixvazo
 			for (int ah = IdleAction; ah < parser.attributeList.GetCount(); ah++)
 			{
 				XmlAttribute aq = (XmlAttribute)parser.attributeList.Get(ah);
-				string ai = aq.a();
-				string aj = aq.D();
+				string ai = aq.GetLocalName();
+				string aj = aq.GetValue();
 				if (aj.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("file:///", StringComparison.Ordinal))
 				{
 					aj = StringHelper.DO(aj, "file:///".Length);

@@ -777,7 +777,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
 			
 			// Build headers
-			AddRequestHeader("x-ms-type",TransferBase.S);
+			AddRequestHeader("x-ms-type",TransferBase.FileResourceType);
 			// Creating a file only sets its length; content is written afterwards with range
 			// uploads.
 			AddRequestLongHeader(ContentLengthHeader,theFileLength);
@@ -814,7 +814,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
 			
 			// Build query
-			AddResponseHeader(wI,DirectoryResource);
+			AddResponseHeader(ResourceTypeName,DirectoryResource);
 			
 			// Build headers
 			if(sendMetadata)
@@ -842,7 +842,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
-			AddResponseHeader(wI,ShareResource);
+			AddResponseHeader(ResourceTypeName,ShareResource);
 			
 			// Build headers
 			if(shareQuota > 0)
@@ -895,7 +895,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
 			
 			// Build query
-			AddResponseHeader(wI,DirectoryResource);
+			AddResponseHeader(ResourceTypeName,DirectoryResource);
 			
 			// Prepare call
 			SendRequest(url.ToText(),6,"");
@@ -914,7 +914,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
-			AddResponseHeader(wI,ShareResource);
+			AddResponseHeader(ResourceTypeName,ShareResource);
 			
 			// Build header
 			if(deleteShareSnapshots)
@@ -1051,9 +1051,9 @@ namespace Ixvazo
 				
 				// Build auth string
 				AddResponseHeader("sv",ApiVersion);	// sv, has to be canonicalized
-				xK("sp",thePermissions);
-				xK("st",theStartTime);
-				xK("se",theExpiryTime);
+				AddResponseHeaderIfSet("sp",thePermissions);
+				AddResponseHeaderIfSet("st",theStartTime);
+				AddResponseHeaderIfSet("se",theExpiryTime);
 				AddResponseHeader("sr",resourcePath.ByteCount() > 0 ? "f" : "s");
 				
 				// Create signature
@@ -1066,7 +1066,7 @@ namespace Ixvazo
 	            // custom "sp" or "se" cannot override a signed field.
 	            AddCustomQueryParams(true);	// Canonicalize
 	            signer.SetAccount(account.ToText(),accessKey.ToText());
-				signer.SignSas(TransferBase.S,resource.ToText(),ResponseHeaders,ContentHeaders);
+				signer.SignSas(TransferBase.FileResourceType,resource.ToText(),ResponseHeaders,ContentHeaders);
 				// The signature is added after signing, so it is never part of the signed text.
 				AddResponseHeader("sig",ContentHeaders.ToText());  // sig, not canonicalized
 				
@@ -1152,7 +1152,7 @@ namespace Ixvazo
 				BuildEndpoint(this.shareName.ToText(),"",url);
 				
 				// Build query
-				AddResponseHeader(wI,ShareResource);
+				AddResponseHeader(ResourceTypeName,ShareResource);
 				
 				// Build method
 				SendRequest(url.ToText(),3,"");
@@ -1164,7 +1164,7 @@ namespace Ixvazo
 				this.ReadMetadataHeaders();
 				
 				// Build query
-				AddResponseHeader(wI,ShareResource);
+				AddResponseHeader(ResourceTypeName,ShareResource);
 				AddResponseHeader("comp","stats");
 				
 				// Build method
@@ -1207,10 +1207,10 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),path.ToText(),url);
 			
 			// Build query
-			AddResponseHeader(wI,DirectoryResource);
+			AddResponseHeader(ResourceTypeName,DirectoryResource);
 			AddResponseHeader("comp","list");
-			xK("marker",marker.ToText());
-			xK(wH,prefix.ToText());
+			AddResponseHeaderIfSet("marker",marker.ToText());
+			AddResponseHeaderIfSet(PrefixName,prefix.ToText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
@@ -1248,8 +1248,8 @@ namespace Ixvazo
 			
 			// Build query
 			AddResponseHeader("comp","list");
-			xK("marker",shareMarker.ToText());
-			xK(wH,prefix.ToText());
+			AddResponseHeaderIfSet("marker",shareMarker.ToText());
+			AddResponseHeaderIfSet(PrefixName,prefix.ToText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
@@ -1348,7 +1348,7 @@ namespace Ixvazo
 			BuildEndpoint(this.shareName.ToText(),"",url);
 			
 			// Build query
-			AddResponseHeader(wI,ShareResource);
+			AddResponseHeader(ResourceTypeName,ShareResource);
 			AddResponseHeader("comp","properties");
 			
 			// Build headers
@@ -1396,11 +1396,11 @@ namespace Ixvazo
 			AddResponseHeader("comp","metadata");
 			if(theResourceType == 1)
 			{
-				AddResponseHeader(wI,DirectoryResource);
+				AddResponseHeader(ResourceTypeName,DirectoryResource);
 			}
 			else if(theResourceType == ShareResourceType)
 			{
-				AddResponseHeader(wI,ShareResource);
+				AddResponseHeader(ResourceTypeName,ShareResource);
 			}
 			
 			// Do it
@@ -1533,7 +1533,7 @@ namespace Ixvazo
 			// Build query
 			if(theResourceType == 1)
 			{
-				AddResponseHeader(wI,DirectoryResource);
+				AddResponseHeader(ResourceTypeName,DirectoryResource);
 			}
 			
 			// Prepare call
@@ -2193,7 +2193,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(603,message.ToText());
 				}
-				throw new PgpException(TransferBase.W,message.ToText());
+				throw new PgpException(TransferBase.ServerError,message.ToText());
 			}
 		}
 		
@@ -2249,7 +2249,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(603,message.ToText());
 			}
-			throw new PgpException(TransferBase.W,message.ToText());
+			throw new PgpException(TransferBase.ServerError,message.ToText());
 		}
 		
 		/// <summary>

@@ -172,7 +172,7 @@ namespace Ixvazo
 			// The existence check runs only when overwriting is refused.
 			if (!overwrite && ObjectExists(name.ToText()))
 			{
-				throw new PgpException(TransferBase.n, "Item with the same name already exists.");
+				throw new PgpException(TransferBase.AlreadyExistsError, "Item with the same name already exists.");
 			}
 			PutObject(name.ToText());
 		}

@@ -449,13 +449,13 @@ namespace Ixvazo
 			base.SetCharsetMode(aa);
 			if (aa == 0) 
 			{
-				Configuration.I(null);
+				Configuration.SetCharset(null);
 			}
 			else
 			{
 				if (aa == 1) 
 				{
-					Configuration.I("ISO-2022-JP");
+					Configuration.SetCharset("ISO-2022-JP");
 				}
 			}
 		}
@@ -805,7 +805,7 @@ namespace Ixvazo
 						{
 							try
 							{
-								r(false, false);
+								SetConnected(false, false);
 							}
 							catch(PgpException)
 							{
@@ -1430,7 +1430,7 @@ namespace Ixvazo
 				{
 					return StringHelper.Di(messageData.CopyContents(), ResolveCharsetAlias(messageCharset));
 				}
-				return Configuration.D(messageData.CopyContents());
+				return Configuration.GetString(messageData.CopyContents());
 			} catch (Exception ex) {
 				PgpException fVE = new PgpException(ex);
 				WriteTokenCode(fVE.E(), fVE.N());
@@ -1441,7 +1441,7 @@ namespace Ixvazo
 		public void SetMessageData(string aa)
 		{
 			string text = (aa != null ? aa : "" + "");
-			messageData.SetContent(Configuration.N(text));
+			messageData.SetContent(Configuration.EncodeString(text));
 			messageCharset = "";
 		}
 
@@ -1788,9 +1788,9 @@ namespace Ixvazo
 
 		private string DecodeText(byte[] aa)
 		{
-			if (Configuration.N().Length > 0)
+			if (Configuration.GetCharset().Length > 0)
 			{
-				return Configuration.a(aa, 0, aa.Length);
+				return Configuration.GetString(aa, 0, aa.Length);
 			}
 			else
 			{
@@ -2249,7 +2249,7 @@ namespace Ixvazo
 			{
 				return aa;
 			}
-			byte[] array = StringHelper.Dt(aa, Configuration.N());
+			byte[] array = StringHelper.Dt(aa, Configuration.GetCharset());
 			ByteBuffer2 fVC = new ByteBuffer2();
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -2258,7 +2258,7 @@ namespace Ixvazo
 				// the current byte is added.
 				if (b == 37 && i + 2 < array.Length)
 				{
-					fVC.AddByte((byte) (StringHelper.HH(Configuration.a(array, i + 1, 2)) & 255));
+					fVC.AddByte((byte) (StringHelper.HH(Configuration.GetString(array, i + 1, 2)) & 255));
 					i += 2;
 				}
 				else
@@ -2504,7 +2504,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						WriteChunk(StringHelper.Dt(array[i], Configuration.N()), SecurityProvider.CrLfBytes);
+						WriteChunk(StringHelper.Dt(array[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
 					}
 					catch (PgpException x)
 					{
@@ -2566,7 +2566,7 @@ namespace Ixvazo
 				return StringHelper.E(ab);
 			}
 			codec.g(false);
-			codec.N(Configuration.N(ab));
+			codec.N(Configuration.EncodeString(ab));
 			codec.Dy(aa);
 			try
 			{
@@ -2627,7 +2627,7 @@ namespace Ixvazo
 			}
 			if (array == null) 
 			{
-				array = Configuration.N(aa);
+				array = Configuration.EncodeString(aa);
 			}
 			if (flag)
 			{
@@ -2889,7 +2889,7 @@ namespace Ixvazo
 			}
 			if (ad != null)
 			{
-				int length = Configuration.N(ad).Length;
+				int length = Configuration.EncodeString(ad).Length;
 				fZw.AppendText(" {").AppendText(length.ToString()).AppendText("}");
 			}
 			string text = fZw.GetString();
@@ -3046,7 +3046,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					r(false, false);
+					SetConnected(false, false);
 				} catch (PgpException) {
 				}
 			}
@@ -3622,7 +3622,7 @@ namespace Ixvazo
 						{
 							try
 							{
-								r(false, false);
+								SetConnected(false, false);
 							}
 							catch (PgpException)
 							{

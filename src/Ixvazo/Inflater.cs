@@ -334,11 +334,11 @@ namespace Ixvazo {
 				case 6:
 				case 8:
 					if (blockState == 6) {
-						if (!dynamicReader.a (bitReader)) {
+						if (!dynamicReader.ReadHeader (bitReader)) {
 							return false;
 						}
-						literalTable = dynamicReader.j ();
-						distanceTable = dynamicReader.F ();
+						literalTable = dynamicReader.GetLiteralTree ();
+						distanceTable = dynamicReader.GetDistanceTree ();
 						blockState = 8;
 						huffmanState = HuffmanLiteral;
 					}

@@ -450,7 +450,7 @@ internal sealed class JsonDocument:ExpectSession
 			if (absolute) {
 				node = RootNode;
 			}
-			if (segments.E() && node != null) {
+			if (segments.HasTokenLeft() && node != null) {
 				node = node.ResolveSegments(segments, absolute, strictPaths);
 			}
 		}

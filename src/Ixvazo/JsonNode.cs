@@ -297,7 +297,7 @@ namespace Ixvazo
 			// segments remain, so the walk goes one level per call and stops with null at the
 			// first miss.
 			JsonNode node = null;
-			string segment = query.K();
+			string segment = query.ReadNextToken();
 			if (segment.Equals("."))
 			{
 				node = this;
@@ -397,7 +397,7 @@ namespace Ixvazo
 
 			// The remaining segments are resolved from the found node as children, never with self
 			// matching.
-			if (query.E() && node != null)
+			if (query.HasTokenLeft() && node != null)
 				return node.ResolveSegments(query, false, zeroBased);
 
 			return node;

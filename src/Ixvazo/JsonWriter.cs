@@ -85,7 +85,7 @@ namespace Ixvazo
 					this.document = new JsonDocument(this, this.SyncLock);
 					// UTF-8 is the default character set used when reading input and encoding
 					// output.
-					this.Configuration.K("UTF-8");
+					this.Configuration.SetCharsetName("UTF-8");
 
 					// A PgpException from the initial reset is swallowed so construction does not
 					// fail.
@@ -342,7 +342,7 @@ namespace Ixvazo
 									{
 											this.closeInput = this.closeInputAfterProcess;
 									}
-									System.IO.TextReader textReader = DictionaryHelper.CreateTextReader(this.inputStream, this.Configuration.N());
+									System.IO.TextReader textReader = DictionaryHelper.CreateTextReader(this.inputStream, this.Configuration.GetCharset());
 									// Input is read in blocks of 131072 chars so large input is
 									// never held whole.
 									char[] buffer = new char[131072];
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 					{
 							try
 							{
-									this.outputStream.kG(StringHelper.Dt(text, this.Configuration.U()));
+									this.outputStream.kG(StringHelper.Dt(text, this.Configuration.GetCharset()));
 							}
 							catch (System.IO.IOException ex)
 							{

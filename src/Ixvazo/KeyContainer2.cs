@@ -926,7 +926,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				host.UE(value);
+				host.SetConnectionModeEnabled(value);
 			}
 			catch (PgpException exception)
 			{

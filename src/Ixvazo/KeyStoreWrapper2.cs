@@ -1009,7 +1009,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				server.UE(value);
+				server.SetConnectionModeEnabled(value);
 			}
 			catch (PgpException ex)
 			{

@@ -700,7 +700,7 @@ namespace Ixvazo
 			ab.SetPassword (GetPassword ());
 			if (aa) {
 				// Carries the TLS setting and port across when the caller asks for them.
-				ab.UE (true);
+				ab.SetConnectionModeEnabled (true);
 				ab.SetServerPort (GetDefaultTimeout ());
 			}
 			ab.BeginBindRequest ();
@@ -839,7 +839,7 @@ namespace Ixvazo
 								// errors are rethrown.
 								if (LastError.E () == 201) {
 									try {
-										r (false, true);
+										SetConnected (false, true);
 									} catch (PgpException) {
 									}
 								}
@@ -1490,7 +1490,7 @@ namespace Ixvazo
 			if (protocolVersion >= 3) {
 				return "UTF-8";
 			}
-			return ByteEncoding.F ();
+			return ByteEncoding.GetCharsetName ();
 		}
 		public int GetResultCode ()
 		{
@@ -1571,11 +1571,11 @@ namespace Ixvazo
 			ae.Dy (8);
 			ab.Resize (0);
 			ac.Resize (0);
-			while (ad.E ()) {
-				string af = ad.K ();
+			while (ad.HasTokenLeft ()) {
+				string af = ad.ReadNextToken ();
 				byte[] ag = SecurityProvider.EmptyBytes;
-				if (ad.E ()) {
-					ae.N (StringHelper.wZ (ad.K ()));
+				if (ad.HasTokenLeft ()) {
+					ae.N (StringHelper.wZ (ad.ReadNextToken ()));
 					ae.DX (1);
 					ag = ae.X ();
 				}
@@ -1619,9 +1619,9 @@ namespace Ixvazo
 			}
 			PathQuery ab = new PathQuery (StringHelper.H (sortAttributes));
 			BerCodec ac = new BerCodec ();
-			while (ab.E ()) {
+			while (ab.HasTokenLeft ()) {
 				string ad = null;
-				string ae = ab.K ();
+				string ae = ab.ReadNextToken ();
 				bool af = ae.StartsWith ("-", StringComparison.Ordinal);
 				if (af) {
 					ae = StringHelper.DO (ae, 1);
@@ -1632,9 +1632,9 @@ namespace Ixvazo
 					ae = StringHelper.kD (ae, 0, ag);
 				}
 				BerCodec ah = new BerCodec ();
-				ah.WriteOctetString (ByteEncoding.N (ae));
+				ah.WriteOctetString (ByteEncoding.EncodeString (ae));
 				if (ad != null) {
-					ah.WriteTaggedBytes (ByteEncoding.N (ad), ContextTag0);
+					ah.WriteTaggedBytes (ByteEncoding.EncodeString (ad), ContextTag0);
 				}
 				ah.WriteBoolWithTag (af, ContextTag1);
 				ah.SetSequenceTag ();
@@ -2042,7 +2042,7 @@ namespace Ixvazo
 							extendedValue = al;
 							extendedName = al;
 						} else {
-							FireExtendedResponse (af, matchedDn, resultCode, errorMessage, ByteEncoding.D (extendedName), extendedValue);
+							FireExtendedResponse (af, matchedDn, resultCode, errorMessage, ByteEncoding.GetString (extendedName), extendedValue);
 						}
 						if (State2 != null) {
 							State2.SetEnabled (true);

@@ -1743,7 +1743,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(null);
+                    client.SetTrustedCertificate(null);
                 }
                 catch (PgpException ex)
                 {
@@ -1755,7 +1755,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2());
+                    client.SetTrustedCertificate(new CertificateManager2());
                 }
                 catch (PgpException ex)
                 {
@@ -1767,7 +1767,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(value));
+                    client.SetTrustedCertificate(new CertificateManager2(value));
                 }
                 catch (PgpException ex)
                 {
@@ -1779,7 +1779,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2((byte[]) (value == null ? null : value.Clone())));
+                    client.SetTrustedCertificate(new CertificateManager2((byte[]) (value == null ? null : value.Clone())));
                 }
                 catch (PgpException ex)
                 {
@@ -1791,7 +1791,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, store, storePassword, subject));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
                 }
                 catch (PgpException ex)
                 {
@@ -1803,7 +1803,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
                 }
                 catch (PgpException ex)
                 {
@@ -1815,7 +1815,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, store, storePassword, (byte[]) (encoded == null ? null : encoded.Clone())));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, (byte[]) (encoded == null ? null : encoded.Clone())));
                 }
                 catch (PgpException ex)
                 {
@@ -1827,7 +1827,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, subject));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, subject));
                 }
                 catch (PgpException ex)
                 {
@@ -1839,7 +1839,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, subject, configuration));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, subject, configuration));
                 }
                 catch (PgpException ex)
                 {
@@ -1851,7 +1851,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UF(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, (byte[]) (encoded == null ? null : encoded.Clone())));
+                    client.SetTrustedCertificate(new CertificateManager2(storeType, (byte[]) (storeBlob == null ? null : storeBlob.Clone()), storePassword, (byte[]) (encoded == null ? null : encoded.Clone())));
                 }
                 catch (PgpException ex)
                 {
@@ -1865,19 +1865,19 @@ namespace Ixvazo
             /// </summary>
             public String GetSignerCertNotAfter()
             {
-                return client.rC().GetNotAfter();
+                return client.GetTrustedCertificate().GetNotAfter();
             }
             
             public byte[] GetSignerCertPublicBytes()
             {
-                return client.rC().GetPublicBytes();
+                return client.GetTrustedCertificate().GetPublicBytes();
             }
             
             public void SetSignerCertKeyData(byte[] value)
             {
                 try
                 {
-                    client.rC().SetKeyData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetTrustedCertificate().SetKeyData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -1889,7 +1889,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rC().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -1901,7 +1901,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rC().SetKeyData(StringHelper.wR(value));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
                 }
                 catch (PgpException ex)
                 {
@@ -1911,19 +1911,19 @@ namespace Ixvazo
             
             public String GetSignerCertNotBefore()
             {
-                return client.rC().GetNotBefore();
+                return client.GetTrustedCertificate().GetNotBefore();
             }
             
             public String GetSignerCertExtKeyUsage()
             {
-                return client.rC().GetExtKeyUsage();
+                return client.GetTrustedCertificate().GetExtKeyUsage();
             }
             
             public void SetSignerCertExtKeyUsage(String value)
             {
                 try
                 {
-                    client.rC().SetExtKeyUsage(value);
+                    client.GetTrustedCertificate().SetExtKeyUsage(value);
                 }
                 catch (PgpException ex)
                 {
@@ -1933,44 +1933,44 @@ namespace Ixvazo
             
             public String GetSignerCertFingerprint()
             {
-                return client.rC().GetMd5Fingerprint();
+                return client.GetTrustedCertificate().GetMd5Fingerprint();
             }
             
             public String GetSignerCertCommonName()
             {
-                return client.rC().GetCommonName();
+                return client.GetTrustedCertificate().GetCommonName();
             }
             
             public String GetSignerCertPrivateKeyExport()
             {
-                return client.rC().GetPrivateKeyExport();
+                return client.GetTrustedCertificate().GetPrivateKeyExport();
             }
             
             public bool GetSignerCertHasPrivateKey()
             {
-                return client.rC().HasPrivateKey();
+                return client.GetTrustedCertificate().HasPrivateKey();
             }
             
             public String GetSignerCertPrivateKeyInfo()
             {
-                return client.rC().GetPrivateKeyInfo();
+                return client.GetTrustedCertificate().GetPrivateKeyInfo();
             }
             
             public String GetSignerCertPrivateKeyExportXml()
             {
-                return client.rC().GetPrivateKeyExportXml();
+                return client.GetTrustedCertificate().GetPrivateKeyExportXml();
             }
             
             public String GetSignerCertKeyAlgorithm()
             {
-                return client.rC().GetKeyAlgorithmName();
+                return client.GetTrustedCertificate().GetKeyAlgorithmName();
             }
             
             public void SetSignerCertStorePasswordIfOpen(String value)
             {
                 try
                 {
-                    client.rC().SetStorePasswordIfOpen(value);
+                    client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
                 }
                 catch (PgpException ex)
                 {
@@ -1980,29 +1980,29 @@ namespace Ixvazo
             
             public int GetSignerCertVersion()
             {
-                return client.rC().GetVersion();
+                return client.GetTrustedCertificate().GetVersion();
             }
             
             public String GetSignerCertSerialNumber()
             {
-                return client.rC().GetSerialNumber();
+                return client.GetTrustedCertificate().GetSerialNumber();
             }
             
             public String GetSignerCertSignature()
             {
-                return client.rC().GetSignature();
+                return client.GetTrustedCertificate().GetSignature();
             }
             
             public byte[] GetSignerCertData()
             {
-                return client.rC().GetCertData();
+                return client.GetTrustedCertificate().GetCertData();
             }
             
             public void SetSignerCertData(byte[] value)
             {
                 try
                 {
-                    client.rC().SetCertData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetTrustedCertificate().SetCertData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -2014,7 +2014,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rC().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2026,7 +2026,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rC().SetCertData(StringHelper.wR(value));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2036,14 +2036,14 @@ namespace Ixvazo
             
             public String GetSignerCertStorePassword()
             {
-                return client.rC().GetStorePassword();
+                return client.GetTrustedCertificate().GetStorePassword();
             }
             
             public void SetSignerCertStorePassword(String value)
             {
                 try
                 {
-                    client.rC().SetStorePassword(value);
+                    client.GetTrustedCertificate().SetStorePassword(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2053,7 +2053,7 @@ namespace Ixvazo
             
             public int GetSignerCertStoreType()
             {
-                return client.rC().GetStoreType();
+                return client.GetTrustedCertificate().GetStoreType();
             }
             
             public String GetSignerCertStoreTypeName()
@@ -2100,7 +2100,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rC().SetStoreType(value);
+                    client.GetTrustedCertificate().SetStoreType(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2153,14 +2153,14 @@ namespace Ixvazo
             
             public String GetSignerCertSubjectName()
             {
-                return client.rC().GetSubjectNameText();
+                return client.GetTrustedCertificate().GetSubjectNameText();
             }
             
             public void SetSignerCertKeyAlias(String value)
             {
                 try
                 {
-                    client.rC().SetKeyAlias(value);
+                    client.GetTrustedCertificate().SetKeyAlias(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2170,34 +2170,34 @@ namespace Ixvazo
             
             public String GetSignerCertSubjectAltNames()
             {
-                return client.rC().GetSubjectAltNames();
+                return client.GetTrustedCertificate().GetSubjectAltNames();
             }
             
             public String GetSignerCertSubjectKeyHash()
             {
-                return client.rC().GetSubjectKeyHash();
+                return client.GetTrustedCertificate().GetSubjectKeyHash();
             }
             
             public String GetSignerCertSubjectText()
             {
-                return client.rC().GetSubjectText();
+                return client.GetTrustedCertificate().GetSubjectText();
             }
             
             public String GetSignerCertIssuerHash()
             {
-                return client.rC().GetIssuerHash();
+                return client.GetTrustedCertificate().GetIssuerHash();
             }
             
             public String GetSignerCertKeyUsageName()
             {
-                return client.rC().GetKeyUsageName();
+                return client.GetTrustedCertificate().GetKeyUsageName();
             }
             
             public void SetSignerCertKeyUsageName(String value)
             {
                 try
                 {
-                    client.rC().SetKeyUsageName(value);
+                    client.GetTrustedCertificate().SetKeyUsageName(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2207,14 +2207,14 @@ namespace Ixvazo
             
             public int GetSignerCertKeyUsageFlags()
             {
-                return client.rC().GetKeyUsageFlags();
+                return client.GetTrustedCertificate().GetKeyUsageFlags();
             }
             
             public void SetSignerCertKeyUsageFlags(int value)
             {
                 try
                 {
-                    client.rC().SetKeyUsageFlags(value);
+                    client.GetTrustedCertificate().SetKeyUsageFlags(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2224,7 +2224,7 @@ namespace Ixvazo
             
             public String GetSignerCertSignatureAlgorithm()
             {
-                return client.rC().GetSignatureAlgorithm();
+                return client.GetTrustedCertificate().GetSignatureAlgorithm();
             }
 
             /// <summary>
@@ -2728,7 +2728,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.UE(value);
+                    client.SetConnectionModeEnabled(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2742,19 +2742,19 @@ namespace Ixvazo
             /// </summary>
             public String GetSslCertNotAfter()
             {
-                return client.rh().GetNotAfter();
+                return client.GetPeerCertificate().GetNotAfter();
             }
             
             public byte[] GetSslCertPublicBytes()
             {
-                return client.rh().GetPublicBytes();
+                return client.GetPeerCertificate().GetPublicBytes();
             }
             
             public void SetSslCertKeyData(byte[] value)
             {
                 try
                 {
-                    client.rh().SetKeyData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetPeerCertificate().SetKeyData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -2766,7 +2766,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rh().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2778,7 +2778,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rh().SetKeyData(StringHelper.wR(value));
+                    client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2788,19 +2788,19 @@ namespace Ixvazo
             
             public String GetSslCertNotBefore()
             {
-                return client.rh().GetNotBefore();
+                return client.GetPeerCertificate().GetNotBefore();
             }
             
             public String GetSslCertExtKeyUsage()
             {
-                return client.rh().GetExtKeyUsage();
+                return client.GetPeerCertificate().GetExtKeyUsage();
             }
             
             public void SetSslCertExtKeyUsage(String value)
             {
                 try
                 {
-                    client.rh().SetExtKeyUsage(value);
+                    client.GetPeerCertificate().SetExtKeyUsage(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2810,44 +2810,44 @@ namespace Ixvazo
             
             public String GetSslCertFingerprint()
             {
-                return client.rh().GetMd5Fingerprint();
+                return client.GetPeerCertificate().GetMd5Fingerprint();
             }
             
             public String GetSslCertCommonName()
             {
-                return client.rh().GetCommonName();
+                return client.GetPeerCertificate().GetCommonName();
             }
             
             public String GetSslCertPrivateKeyExport()
             {
-                return client.rh().GetPrivateKeyExport();
+                return client.GetPeerCertificate().GetPrivateKeyExport();
             }
             
             public bool GetSslCertHasPrivateKey()
             {
-                return client.rh().HasPrivateKey();
+                return client.GetPeerCertificate().HasPrivateKey();
             }
             
             public String GetSslCertPrivateKeyInfo()
             {
-                return client.rh().GetPrivateKeyInfo();
+                return client.GetPeerCertificate().GetPrivateKeyInfo();
             }
             
             public String GetSslCertPrivateKeyExportXml()
             {
-                return client.rh().GetPrivateKeyExportXml();
+                return client.GetPeerCertificate().GetPrivateKeyExportXml();
             }
             
             public String GetSslCertKeyAlgorithm()
             {
-                return client.rh().GetKeyAlgorithmName();
+                return client.GetPeerCertificate().GetKeyAlgorithmName();
             }
             
             public void SetSslCertStorePasswordIfOpen(String value)
             {
                 try
                 {
-                    client.rh().SetStorePasswordIfOpen(value);
+                    client.GetPeerCertificate().SetStorePasswordIfOpen(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2857,29 +2857,29 @@ namespace Ixvazo
             
             public int GetSslCertVersion()
             {
-                return client.rh().GetVersion();
+                return client.GetPeerCertificate().GetVersion();
             }
             
             public String GetSslCertSerialNumber()
             {
-                return client.rh().GetSerialNumber();
+                return client.GetPeerCertificate().GetSerialNumber();
             }
             
             public String GetSslCertSignature()
             {
-                return client.rh().GetSignature();
+                return client.GetPeerCertificate().GetSignature();
             }
             
             public byte[] GetSslCertData()
             {
-                return client.rh().GetCertData();
+                return client.GetPeerCertificate().GetCertData();
             }
             
             public void SetSslCertData(byte[] value)
             {
                 try
                 {
-                    client.rh().SetCertData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetPeerCertificate().SetCertData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -2891,7 +2891,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rh().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2903,7 +2903,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rh().SetCertData(StringHelper.wR(value));
+                    client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2913,14 +2913,14 @@ namespace Ixvazo
             
             public String GetSslCertStorePassword()
             {
-                return client.rh().GetStorePassword();
+                return client.GetPeerCertificate().GetStorePassword();
             }
             
             public void SetSslCertStorePassword(String value)
             {
                 try
                 {
-                    client.rh().SetStorePassword(value);
+                    client.GetPeerCertificate().SetStorePassword(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2930,7 +2930,7 @@ namespace Ixvazo
             
             public int GetSslCertStoreType()
             {
-                return client.rh().GetStoreType();
+                return client.GetPeerCertificate().GetStoreType();
             }
             
             public String GetSslCertStoreTypeName()
@@ -2977,7 +2977,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.rh().SetStoreType(value);
+                    client.GetPeerCertificate().SetStoreType(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3030,14 +3030,14 @@ namespace Ixvazo
             
             public String GetSslCertSubjectName()
             {
-                return client.rh().GetSubjectNameText();
+                return client.GetPeerCertificate().GetSubjectNameText();
             }
             
             public void SetSslCertKeyAlias(String value)
             {
                 try
                 {
-                    client.rh().SetKeyAlias(value);
+                    client.GetPeerCertificate().SetKeyAlias(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3047,34 +3047,34 @@ namespace Ixvazo
             
             public String GetSslCertSubjectAltNames()
             {
-                return client.rh().GetSubjectAltNames();
+                return client.GetPeerCertificate().GetSubjectAltNames();
             }
             
             public String GetSslCertSubjectKeyHash()
             {
-                return client.rh().GetSubjectKeyHash();
+                return client.GetPeerCertificate().GetSubjectKeyHash();
             }
             
             public String GetSslCertSubjectText()
             {
-                return client.rh().GetSubjectText();
+                return client.GetPeerCertificate().GetSubjectText();
             }
             
             public String GetSslCertIssuerHash()
             {
-                return client.rh().GetIssuerHash();
+                return client.GetPeerCertificate().GetIssuerHash();
             }
             
             public String GetSslCertKeyUsageName()
             {
-                return client.rh().GetKeyUsageName();
+                return client.GetPeerCertificate().GetKeyUsageName();
             }
             
             public void SetSslCertKeyUsageName(String value)
             {
                 try
                 {
-                    client.rh().SetKeyUsageName(value);
+                    client.GetPeerCertificate().SetKeyUsageName(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3084,14 +3084,14 @@ namespace Ixvazo
             
             public int GetSslCertKeyUsageFlags()
             {
-                return client.rh().GetKeyUsageFlags();
+                return client.GetPeerCertificate().GetKeyUsageFlags();
             }
             
             public void SetSslCertKeyUsageFlags(int value)
             {
                 try
                 {
-                    client.rh().SetKeyUsageFlags(value);
+                    client.GetPeerCertificate().SetKeyUsageFlags(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3101,7 +3101,7 @@ namespace Ixvazo
             
             public String GetSslCertSignatureAlgorithm()
             {
-                return client.rh().GetSignatureAlgorithm();
+                return client.GetPeerCertificate().GetSignatureAlgorithm();
             }
             
             public int GetSslStartMode()

@@ -2000,7 +2000,7 @@ namespace Ixvazo
         public void ClearSignature()
         {
             try {
-                client.UF(null);
+                client.SetTrustedCertificate(null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2010,7 +2010,7 @@ namespace Ixvazo
         public void SetEmptySignature()
         {
             try {
-                client.UF(new CertificateManager2());
+                client.SetTrustedCertificate(new CertificateManager2());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2020,7 +2020,7 @@ namespace Ixvazo
         public void SetSignatureText(string fileName)
         {
             try {
-                client.UF(new CertificateManager2(fileName));
+                client.SetTrustedCertificate(new CertificateManager2(fileName));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2033,7 +2033,7 @@ namespace Ixvazo
         public void SetSignatureRaw(byte[] keyBytes)
         {
             try {
-                client.UF(new CertificateManager2(keyBytes != null ? (byte[])keyBytes.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2(keyBytes != null ? (byte[])keyBytes.Clone() : null));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2043,7 +2043,7 @@ namespace Ixvazo
         public void SetSignatureFile(int type, string fileName, string password, string keyPassword)
         {
             try {
-                client.UF(new CertificateManager2(type, fileName, password, keyPassword));
+                client.SetTrustedCertificate(new CertificateManager2(type, fileName, password, keyPassword));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2053,7 +2053,7 @@ namespace Ixvazo
         public void SetSignatureFileWithPassword(int type, string fileName, string password, string keyPassword, string alias)
         {
             try {
-                client.UF(new CertificateManager2(type, fileName, password, keyPassword, alias));
+                client.SetTrustedCertificate(new CertificateManager2(type, fileName, password, keyPassword, alias));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2063,7 +2063,7 @@ namespace Ixvazo
         public void SetSignatureBytesFile(int type, string fileName, string password, byte[] keyBytes)
         {
             try {
-                client.UF(new CertificateManager2(type, fileName, password, keyBytes != null ? (byte[])keyBytes.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2(type, fileName, password, keyBytes != null ? (byte[])keyBytes.Clone() : null));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2073,7 +2073,7 @@ namespace Ixvazo
         public void SetSignatureFileBytes(int type, byte[] keyBytes, string password, string keyPassword)
         {
             try {
-                client.UF(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, keyPassword));
+                client.SetTrustedCertificate(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, keyPassword));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2083,7 +2083,7 @@ namespace Ixvazo
         public void SetSignatureFileBytesWithPassword(int type, byte[] keyBytes, string password, string keyPassword, string alias)
         {
             try {
-                client.UF(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, keyPassword, alias));
+                client.SetTrustedCertificate(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, keyPassword, alias));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2093,7 +2093,7 @@ namespace Ixvazo
         public void SetSignaturePair(int type, byte[] keyBytes, string password, byte[] tempKeyBytes)
         {
             try {
-                client.UF(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, tempKeyBytes != null ? (byte[])tempKeyBytes.Clone() : null));
+                client.SetTrustedCertificate(new CertificateManager2(type, keyBytes != null ? (byte[])keyBytes.Clone() : null, password, tempKeyBytes != null ? (byte[])tempKeyBytes.Clone() : null));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2107,20 +2107,20 @@ namespace Ixvazo
         /// </summary>
         public string GetVerificationKeyText()
         {
-            return client.rC().GetNotAfter();
+            return client.GetTrustedCertificate().GetNotAfter();
         }
 
 
         public byte[] GetVerificationKeyBytes()
         {
-            return client.rC().GetPublicBytes();
+            return client.GetTrustedCertificate().GetPublicBytes();
         }
 
 
         public void SetVerificationKeyData(byte[] data)
         {
             try {
-                client.rC().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                client.GetTrustedCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2130,7 +2130,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.rC().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2140,7 +2140,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataText(string text)
         {
             try {
-                client.rC().SetKeyData(StringHelper.wR(text));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2149,20 +2149,20 @@ namespace Ixvazo
 
         public string GetVerificationKeyFingerprint()
         {
-            return client.rC().GetNotBefore();
+            return client.GetTrustedCertificate().GetNotBefore();
         }
 
 
         public string GetVerificationKeyName()
         {
-            return client.rC().GetExtKeyUsage();
+            return client.GetTrustedCertificate().GetExtKeyUsage();
         }
 
 
         public void SetVerificationKeyAlias(string value)
         {
             try {
-                client.rC().SetExtKeyUsage(value);
+                client.GetTrustedCertificate().SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2171,50 +2171,50 @@ namespace Ixvazo
 
         public string GetVerificationKeyIssuer()
         {
-            return client.rC().GetMd5Fingerprint();
+            return client.GetTrustedCertificate().GetMd5Fingerprint();
         }
 
 
         public string GetVerificationKeyPath()
         {
-            return client.rC().GetCommonName();
+            return client.GetTrustedCertificate().GetCommonName();
         }
 
 
         public string GetVerificationKeyFormat()
         {
-            return client.rC().GetPrivateKeyExport();
+            return client.GetTrustedCertificate().GetPrivateKeyExport();
         }
 
 
         public bool IsVerificationKeyExportable()
         {
-            return client.rC().HasPrivateKey();
+            return client.GetTrustedCertificate().HasPrivateKey();
         }
 
 
         public string GetVerificationKeyContainer()
         {
-            return client.rC().GetPrivateKeyInfo();
+            return client.GetTrustedCertificate().GetPrivateKeyInfo();
         }
 
 
         public string GetVerificationKeySerial()
         {
-            return client.rC().GetPrivateKeyExportXml();
+            return client.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
 
 
         public string GetVerificationKeySubject()
         {
-            return client.rC().GetKeyAlgorithmName();
+            return client.GetTrustedCertificate().GetKeyAlgorithmName();
         }
 
 
         public void SetVerificationKeyIssuer(string value)
         {
             try {
-                client.rC().SetStorePasswordIfOpen(value);
+                client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2223,32 +2223,32 @@ namespace Ixvazo
 
         public int GetVerificationKeyBits()
         {
-            return client.rC().GetVersion();
+            return client.GetTrustedCertificate().GetVersion();
         }
 
 
         public string GetVerificationKeyUsage()
         {
-            return client.rC().GetSerialNumber();
+            return client.GetTrustedCertificate().GetSerialNumber();
         }
 
 
         public string GetVerificationKeyThumbprint()
         {
-            return client.rC().GetSignature();
+            return client.GetTrustedCertificate().GetSignature();
         }
 
 
         public byte[] GetVerificationKeyRaw()
         {
-            return client.rC().GetCertData();
+            return client.GetTrustedCertificate().GetCertData();
         }
 
 
         public void SetVerificationKeyRaw(byte[] data)
         {
             try {
-                client.rC().SetCertData(data != null ? (byte[])data.Clone() : null);
+                client.GetTrustedCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2258,7 +2258,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.rC().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.a(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2268,7 +2268,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawText(string text)
         {
             try {
-                client.rC().SetCertData(StringHelper.wR(text));
+                client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2277,14 +2277,14 @@ namespace Ixvazo
 
         public string GetVerificationKeyCommonName()
         {
-            return client.rC().GetStorePassword();
+            return client.GetTrustedCertificate().GetStorePassword();
         }
 
 
         public void SetVerificationKeyCommonName(string value)
         {
             try {
-                client.rC().SetStorePassword(value);
+                client.GetTrustedCertificate().SetStorePassword(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2293,7 +2293,7 @@ namespace Ixvazo
 
         public int GetVerificationKeyFormatType()
         {
-            return client.rC().GetStoreType();
+            return client.GetTrustedCertificate().GetStoreType();
         }
 
 
@@ -2366,7 +2366,7 @@ namespace Ixvazo
         public void SetVerificationKeyFormatType(int val)
         {
             try {
-                client.rC().SetStoreType(val);
+                client.GetTrustedCertificate().SetStoreType(val);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2463,14 +2463,14 @@ namespace Ixvazo
 
         public string GetVerificationKeyLocation()
         {
-            return client.rC().GetSubjectNameText();
+            return client.GetTrustedCertificate().GetSubjectNameText();
         }
 
 
         public void SetVerificationKeyLocation(string value)
         {
             try {
-                client.rC().SetKeyAlias(value);
+                client.GetTrustedCertificate().SetKeyAlias(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2479,38 +2479,38 @@ namespace Ixvazo
 
         public string GetVerificationKeyKind()
         {
-            return client.rC().GetSubjectAltNames();
+            return client.GetTrustedCertificate().GetSubjectAltNames();
         }
 
 
         public string GetVerificationKeyHash()
         {
-            return client.rC().GetSubjectKeyHash();
+            return client.GetTrustedCertificate().GetSubjectKeyHash();
         }
 
 
         public string GetVerificationKeyFriendlyName()
         {
-            return client.rC().GetSubjectText();
+            return client.GetTrustedCertificate().GetSubjectText();
         }
 
 
         public string GetVerificationKeyProvider()
         {
-            return client.rC().GetIssuerHash();
+            return client.GetTrustedCertificate().GetIssuerHash();
         }
 
 
         public string GetVerificationKeyVendor()
         {
-            return client.rC().GetKeyUsageName();
+            return client.GetTrustedCertificate().GetKeyUsageName();
         }
 
 
         public void SetVerificationKeyVendor(string value)
         {
             try {
-                client.rC().SetKeyUsageName(value);
+                client.GetTrustedCertificate().SetKeyUsageName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2519,14 +2519,14 @@ namespace Ixvazo
 
         public int GetVerificationKeyStrength()
         {
-            return client.rC().GetKeyUsageFlags();
+            return client.GetTrustedCertificate().GetKeyUsageFlags();
         }
 
 
         public void SetVerificationKeyStrength(int value)
         {
             try {
-                client.rC().SetKeyUsageFlags(value);
+                client.GetTrustedCertificate().SetKeyUsageFlags(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2535,7 +2535,7 @@ namespace Ixvazo
 
         public string GetVerificationKeyDescription()
         {
-            return client.rC().GetSignatureAlgorithm();
+            return client.GetTrustedCertificate().GetSignatureAlgorithm();
         }
 
 
@@ -3090,7 +3090,7 @@ namespace Ixvazo
         public void SetSignMessage(bool val)
         {
             try {
-                client.UE(val);
+                client.SetConnectionModeEnabled(val);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3103,20 +3103,20 @@ namespace Ixvazo
         /// </summary>
         public string GetCertificateKeyText()
         {
-            return client.rh().GetNotAfter();
+            return client.GetPeerCertificate().GetNotAfter();
         }
 
 
         public byte[] GetCertificateKeyBytes()
         {
-            return client.rh().GetPublicBytes();
+            return client.GetPeerCertificate().GetPublicBytes();
         }
 
 
         public void SetCertificateKeyData(byte[] data)
         {
             try {
-                client.rh().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                client.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3126,7 +3126,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.rh().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetPeerCertificate().SetKeyData(StringHelper.a(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3136,7 +3136,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataText(string text)
         {
             try {
-                client.rh().SetKeyData(StringHelper.wR(text));
+                client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3145,20 +3145,20 @@ namespace Ixvazo
 
         public string GetCertificateKeyFingerprint()
         {
-            return client.rh().GetNotBefore();
+            return client.GetPeerCertificate().GetNotBefore();
         }
 
 
         public string GetCertificateKeyName()
         {
-            return client.rh().GetExtKeyUsage();
+            return client.GetPeerCertificate().GetExtKeyUsage();
         }
 
 
         public void SetCertificateKeyAlias(string value)
         {
             try {
-                client.rh().SetExtKeyUsage(value);
+                client.GetPeerCertificate().SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3167,50 +3167,50 @@ namespace Ixvazo
 
         public string GetCertificateKeyIssuer()
         {
-            return client.rh().GetMd5Fingerprint();
+            return client.GetPeerCertificate().GetMd5Fingerprint();
         }
 
 
         public string GetCertificateKeyPath()
         {
-            return client.rh().GetCommonName();
+            return client.GetPeerCertificate().GetCommonName();
         }
 
 
         public string GetCertificateKeyFormat()
         {
-            return client.rh().GetPrivateKeyExport();
+            return client.GetPeerCertificate().GetPrivateKeyExport();
         }
 
 
         public bool IsCertificateKeyExportable()
         {
-            return client.rh().HasPrivateKey();
+            return client.GetPeerCertificate().HasPrivateKey();
         }
 
 
         public string GetCertificateKeyContainer()
         {
-            return client.rh().GetPrivateKeyInfo();
+            return client.GetPeerCertificate().GetPrivateKeyInfo();
         }
 
 
         public string GetCertificateKeySerial()
         {
-            return client.rh().GetPrivateKeyExportXml();
+            return client.GetPeerCertificate().GetPrivateKeyExportXml();
         }
 
 
         public string GetCertificateKeySubject()
         {
-            return client.rh().GetKeyAlgorithmName();
+            return client.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
 
         public void SetCertificateKeyIssuer(string value)
         {
             try {
-                client.rh().SetStorePasswordIfOpen(value);
+                client.GetPeerCertificate().SetStorePasswordIfOpen(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3219,32 +3219,32 @@ namespace Ixvazo
 
         public int GetCertificateKeyBits()
         {
-            return client.rh().GetVersion();
+            return client.GetPeerCertificate().GetVersion();
         }
 
 
         public string GetCertificateKeyUsage()
         {
-            return client.rh().GetSerialNumber();
+            return client.GetPeerCertificate().GetSerialNumber();
         }
 
 
         public string GetCertificateKeyThumbprint()
         {
-            return client.rh().GetSignature();
+            return client.GetPeerCertificate().GetSignature();
         }
 
 
         public byte[] GetCertificateKeyRaw()
         {
-            return client.rh().GetCertData();
+            return client.GetPeerCertificate().GetCertData();
         }
 
 
         public void SetCertificateKeyRaw(byte[] data)
         {
             try {
-                client.rh().SetCertData(data != null ? (byte[])data.Clone() : null);
+                client.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3254,7 +3254,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.rh().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetPeerCertificate().SetCertData(StringHelper.a(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3264,7 +3264,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawText(string text)
         {
             try {
-                client.rh().SetCertData(StringHelper.wR(text));
+                client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3273,14 +3273,14 @@ namespace Ixvazo
 
         public string GetCertificateKeyCommonName()
         {
-            return client.rh().GetStorePassword();
+            return client.GetPeerCertificate().GetStorePassword();
         }
 
 
         public void SetCertificateKeyCommonName(string value)
         {
             try {
-                client.rh().SetStorePassword(value);
+                client.GetPeerCertificate().SetStorePassword(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3289,7 +3289,7 @@ namespace Ixvazo
 
         public int GetCertificateKeyFormatType()
         {
-            return client.rh().GetStoreType();
+            return client.GetPeerCertificate().GetStoreType();
         }
 
 
@@ -3361,7 +3361,7 @@ namespace Ixvazo
         public void SetCertificateKeyFormatType(int val)
         {
             try {
-                client.rh().SetStoreType(val);
+                client.GetPeerCertificate().SetStoreType(val);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3458,14 +3458,14 @@ namespace Ixvazo
 
         public string GetCertificateKeyLocation()
         {
-            return client.rh().GetSubjectNameText();
+            return client.GetPeerCertificate().GetSubjectNameText();
         }
 
 
         public void SetCertificateKeyLocation(string value)
         {
             try {
-                client.rh().SetKeyAlias(value);
+                client.GetPeerCertificate().SetKeyAlias(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3474,38 +3474,38 @@ namespace Ixvazo
 
         public string GetCertificateKeyKind()
         {
-            return client.rh().GetSubjectAltNames();
+            return client.GetPeerCertificate().GetSubjectAltNames();
         }
 
 
         public string GetCertificateKeyHash()
         {
-            return client.rh().GetSubjectKeyHash();
+            return client.GetPeerCertificate().GetSubjectKeyHash();
         }
 
 
         public string GetCertificateKeyFriendlyName()
         {
-            return client.rh().GetSubjectText();
+            return client.GetPeerCertificate().GetSubjectText();
         }
 
 
         public string GetCertificateKeyProvider()
         {
-            return client.rh().GetIssuerHash();
+            return client.GetPeerCertificate().GetIssuerHash();
         }
 
 
         public string GetCertificateKeyVendor()
         {
-            return client.rh().GetKeyUsageName();
+            return client.GetPeerCertificate().GetKeyUsageName();
         }
 
 
         public void SetCertificateKeyVendor(string value)
         {
             try {
-                client.rh().SetKeyUsageName(value);
+                client.GetPeerCertificate().SetKeyUsageName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3514,14 +3514,14 @@ namespace Ixvazo
 
         public int GetCertificateKeyStrength()
         {
-            return client.rh().GetKeyUsageFlags();
+            return client.GetPeerCertificate().GetKeyUsageFlags();
         }
 
 
         public void SetCertificateKeyStrength(int value)
         {
             try {
-                client.rh().SetKeyUsageFlags(value);
+                client.GetPeerCertificate().SetKeyUsageFlags(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3530,7 +3530,7 @@ namespace Ixvazo
 
         public string GetCertificateKeyDescription()
         {
-            return client.rh().GetSignatureAlgorithm();
+            return client.GetPeerCertificate().GetSignatureAlgorithm();
         }
 
 

@@ -2903,9 +2903,9 @@ namespace Ixvazo {
         }
         private void CloseTransport(bool aa, bool ab) {
             if (useWebSocket) {
-                forwarder.r(aa, ab);
+                forwarder.SetConnected(aa, ab);
             } else {
-                base.r(aa, ab);
+                base.SetConnected(aa, ab);
             } // if
         }
         private int GetTransportPendingCount() {
@@ -2929,7 +2929,7 @@ namespace Ixvazo {
                     if (GetRemotePort() > 0) forwarder.SetRemotePort(GetRemotePort());
 
                     forwarder.SetProxySettings(GetProxySettings());
-                    forwarder.UF(rC());
+                    forwarder.SetTrustedCertificate(GetTrustedCertificate());
                     forwarder.SetServerCertificate(GetServerCertificate());
 
                     forwarder.SetTimeoutSeconds(GetTimeoutSeconds());

@@ -176,9 +176,9 @@ namespace Ixvazo
 
                 XmlAttribute psz = ((XmlAttribute)(attributeList.Get(i)));
 
-                String szUri = psz.U();
-                String szLocalName = psz.a();
-                String szQBuff = psz.D();
+                String szUri = psz.GetPrefix();
+                String szLocalName = psz.GetLocalName();
+                String szQBuff = psz.GetValue();
                 pszQName.SetContent(szUri);
                 if (pszQName.ByteCount() > 0)
                     pszQName.Add(":");

@@ -130,37 +130,37 @@ internal sealed class OpmlReader : ExpectSession
 		for (index = 0; index < (parser.attributeList).GetCount(); index++)
 		{
 			XmlAttribute attribute = (XmlAttribute)parser.attributeList.Get(index);
-			if (attribute.a().Equals("text"))
+			if (attribute.GetLocalName().Equals("text"))
 			{
-				text = attribute.D();
+				text = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("type"))
+			else if (attribute.GetLocalName().Equals("type"))
 			{
-				type = attribute.D();
+				type = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("title"))
+			else if (attribute.GetLocalName().Equals("title"))
 			{
-				title = attribute.D();
+				title = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("url"))
+			else if (attribute.GetLocalName().Equals("url"))
 			{
-				url = attribute.D();
+				url = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("xmlUrl"))
+			else if (attribute.GetLocalName().Equals("xmlUrl"))
 			{
-				xmlUrl = attribute.D();
+				xmlUrl = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("htmlUrl"))
+			else if (attribute.GetLocalName().Equals("htmlUrl"))
 			{
-				htmlUrl = attribute.D();
+				htmlUrl = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("created"))
+			else if (attribute.GetLocalName().Equals("created"))
 			{
-				created = attribute.D();
+				created = attribute.GetValue();
 			}
-			else if (attribute.a().Equals("description"))
+			else if (attribute.GetLocalName().Equals("description"))
 			{
-				description = attribute.D();
+				description = attribute.GetValue();
 			}
 			else
 			{
@@ -168,7 +168,7 @@ internal sealed class OpmlReader : ExpectSession
 				{
 					otherAttributes.AppendText(",");
 				}
-				otherAttributes.AppendText(attribute.a());
+				otherAttributes.AppendText(attribute.GetLocalName());
 			}
 		}
 		// The parent is reported before its children, so a sink sees outlines in document order

@@ -31,7 +31,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets the charset name; null or empty restores the default.
 		/// </summary>
-		public void K(string value)
+		public void SetCharsetName(string value)
 		{
 			if (value == null || value.Trim().Length == 0)
 			{
@@ -47,50 +47,50 @@ namespace Ixvazo
 
 		public void SetCharset(string value)
 		{
-			K(value);
+			SetCharsetName(value);
 		}
 
 		public void I(string value)
 		{
-			K(value);
+			SetCharsetName(value);
 		}
 
-		public string F()
+		public string GetCharsetName()
 		{
 			return charset;
 		}
 
 		public string GetCharset()
 		{
-			return F();
+			return GetCharsetName();
 		}
 
 		public string U()
 		{
-			return F();
+			return GetCharsetName();
 		}
 
 		public string N()
 		{
-			return F();
+			return GetCharsetName();
 		}
 
 		/// <summary>
 		/// The text as bytes in the charset.
 		/// </summary>
-		public byte[] N(string text)
+		public byte[] EncodeString(string text)
 		{
 			return TextEncoder.Encode(text, charset);
 		}
 
 		public byte[] EncodeText(string text)
 		{
-			return N(text);
+			return EncodeString(text);
 		}
 
 		public byte[] GetBytes(string text)
 		{
-			return N(text);
+			return EncodeString(text);
 		}
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace Ixvazo
 
 		public void X(string value)
 		{
-			K(value);
+			SetCharsetName(value);
 		}
 
 		/// <summary>
@@ -234,7 +234,7 @@ namespace Ixvazo
 				while (end < value.Length)
 				{
 					int next = end + (char.IsHighSurrogate(value[end]) && end + 1 < value.Length ? 2 : 1);
-					if (next - from > 1 && N(value.Substring(from, next - from)).Length > maxData)
+					if (next - from > 1 && EncodeString(value.Substring(from, next - from)).Length > maxData)
 					{
 						break;
 					}
@@ -244,7 +244,7 @@ namespace Ixvazo
 				{
 					words.Append(' ');
 				}
-				words.Append(start).Append(Convert.ToBase64String(N(value.Substring(from, end - from)))).Append("?=");
+				words.Append(start).Append(Convert.ToBase64String(EncodeString(value.Substring(from, end - from)))).Append("?=");
 				from = end;
 			}
 			return FoldHeader(name + words, maxLength);
@@ -280,12 +280,12 @@ namespace Ixvazo
 			return result.ToString();
 		}
 
-		public void r(int mode)
+		public void SetCharsetMode(int mode)
 		{
 			charsetMode = mode;
 		}
 
-		public int w()
+		public int GetCharsetMode()
 		{
 			return charsetMode;
 		}

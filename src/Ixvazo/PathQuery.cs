@@ -91,16 +91,16 @@ namespace Ixvazo
 		}
 
 		/// <summary>Whether another token is left.</summary>
-		internal bool E()
+		internal bool HasTokenLeft()
 		{
 			nextPosition = SkipDelimiters(position);
 			return nextPosition < length;
 		}
-		internal bool HasMoreTokens() { return E(); }
-		internal bool HasTokens() { return E(); }
+		internal bool HasMoreTokens() { return HasTokenLeft(); }
+		internal bool HasTokens() { return HasTokenLeft(); }
 
 		/// <summary>Next token; throws when none is left.</summary>
-		internal string K()
+		internal string ReadNextToken()
 		{
 			position = nextPosition >= 0 ? nextPosition : SkipDelimiters(position);
 			nextPosition = -1;
@@ -112,6 +112,6 @@ namespace Ixvazo
 			position = ScanToken(position);
 			return text.Substring(start, position - start);
 		}
-		internal string NextToken() { return K(); }
+		internal string NextToken() { return ReadNextToken(); }
 	}
 }

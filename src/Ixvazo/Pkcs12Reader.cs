@@ -42,19 +42,19 @@ namespace Ixvazo {
             ContentInfoList contents = new ContentInfoList();
             // Only data content is read; a body of any other type leaves contents empty, and the
             // store then fails with "error".
-            if (pfx.ContentType.Body.a is BerOctetString) {
-                contents.DecodeComplete(((BerOctetString)pfx.ContentType.Body.a).content);
+            if (pfx.ContentType.Body.Value is BerOctetString) {
+                contents.DecodeComplete(((BerOctetString)pfx.ContentType.Body.Value).content);
             }
             for (System.Int32 index = 0; index < contents.ChildCount(); index++) {
                 ContentInfo info = (ContentInfo)contents.GetChild(index);
-                if (info.Body.a is BerOctetString) {
-                    ParseSafeContents(((BerOctetString)info.Body.a).content);
+                if (info.Body.Value is BerOctetString) {
+                    ParseSafeContents(((BerOctetString)info.Body.Value).content);
                 }
-                else if (info.Body.a is VersionAndKey) {
-                    VersionAndKey encrypted = (VersionAndKey)info.Body.a;
-                    System.String algorithmOid = encrypted.Key.x.Oid.Value;
-                    Asn1Sequence parameters = encrypted.Key.x.Parameters;
-                    byte[] decrypted = this.DecryptWithPasswordFallback(encrypted.Key.a.content, algorithmOid, parameters);
+                else if (info.Body.Value is VersionAndKey) {
+                    VersionAndKey encrypted = (VersionAndKey)info.Body.Value;
+                    System.String algorithmOid = encrypted.Key.EncryptionAlgorithm.Oid.Value;
+                    Asn1Sequence parameters = encrypted.Key.EncryptionAlgorithm.Parameters;
+                    byte[] decrypted = this.DecryptWithPasswordFallback(encrypted.Key.EncryptedData.content, algorithmOid, parameters);
                     ParseSafeContents(decrypted);
                 }
             }
@@ -95,26 +95,26 @@ namespace Ixvazo {
             safeContents.DecodeComplete(data);
             for (System.Int32 index = 0; index < safeContents.ChildCount(); index++) {
                 ContentInfo3 bag = (ContentInfo3)safeContents.GetChild(index);
-                if (bag.Content.a is CertBag) {
-                    CertBag certBag = (CertBag)bag.Content.a;
+                if (bag.Content.Value is CertBag) {
+                    CertBag certBag = (CertBag)bag.Content.Value;
                     // Only X.509 certificate bags are read; other certificate types are skipped.
                     if ("1.2.840.113549.1.9.22.1".Equals(certBag.ContentTypeId.Value)) {
                         //Extrahieren Sie das X.509-Zertifikat
                         CertificateChoice certificate = new CertificateChoice();
-                        certificate.DecodeComplete(((X509Certificate)certBag.Content.a).content);
+                        certificate.DecodeComplete(((X509Certificate)certBag.Content.Value).content);
                         CertificateLocalKeyIds.Add(ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.21"));
                         CertificateFriendlyNames.Add(ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.20"));
                         Certificates.Add(certificate);
                     }
                 } /*Entschlüsseln der privaten Schlüsselinformationen*/
-                else if (bag.Content.a is ShroudedKeyBag) {
+                else if (bag.Content.Value is ShroudedKeyBag) {
                     System.String localKeyId = ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.21");
                     System.String friendlyName = ReadAttribute(bag.Attributes.Items, "1.2.840.113549.1.9.20"); /*Erhalten Sie den friendlyName*/
                     KeyLocalKeyIds.Add(localKeyId);
                     this.KeyFriendlyNames.Add(friendlyName);
                     // Keys are stored as PEM text with a "PRIVATE KEY" header and loaded later
                     // through LoadPemKey.
-                    PrivateKeys.Add(StringHelper.wq(StringHelper.Dl(DecryptShroudedKey((ShroudedKeyBag)bag.Content.a), "PRIVATE KEY")));
+                    PrivateKeys.Add(StringHelper.wq(StringHelper.Dl(DecryptShroudedKey((ShroudedKeyBag)bag.Content.Value), "PRIVATE KEY")));
                 }
             }
         }
@@ -127,8 +127,8 @@ namespace Ixvazo {
         private System.String ReadAttribute(ObjectList attributes, System.String attributeOid) {
             for (System.Int32 index = 0; index < attributes.GetCount(); index++) {
                 PkcsAttribute attribute = (PkcsAttribute)attributes.Get(index);
-                if (attribute.x.Value.Equals(attributeOid)) {
-                    Asn1Sequence value = attribute.l.GetChild(0);
+                if (attribute.AttributeType.Value.Equals(attributeOid)) {
+                    Asn1Sequence value = attribute.Values.GetChild(0);
                     byte[] valueBytes = value.content;
                     // The local key id is accepted only as an OCTET STRING (tag 4) and the
                     // friendly name only as a BMPString (tag 30); any other encoding yields an

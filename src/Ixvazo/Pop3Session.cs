@@ -401,7 +401,7 @@ internal class Pop3Session : FileTransfer
 	internal override void ResetSession()
 	{
 		base.ResetSession();
-		Configuration.K(charset);
+		Configuration.SetCharsetName(charset);
 	}
 	
 	/// <summary>
@@ -416,7 +416,7 @@ internal class Pop3Session : FileTransfer
 			MimeParameter parameter = (MimeParameter) parameters.Get(i);
 			if (parameter.MatchesName("charset"))
 			{
-				Configuration.K(parameter.GetValue());
+				Configuration.SetCharsetName(parameter.GetValue());
 			}
 		}
 	}
@@ -721,7 +721,7 @@ internal class Pop3Session : FileTransfer
 						{
 							try
 							{
-								r(false, true);
+								SetConnected(false, true);
 							}
 							catch (PgpException)
 							{
@@ -1369,7 +1369,7 @@ internal class Pop3Session : FileTransfer
 						SetCharsetFromContentType(value);
 						if ( messageBuffer !=null )
 						{
-							messageBuffer.SetCharset(Configuration.N());
+							messageBuffer.SetCharset(Configuration.GetCharset());
 						}
 					}
 				}
@@ -1427,9 +1427,9 @@ internal class Pop3Session : FileTransfer
 				}
 				
 				// Decode the content transfer encoding.
-				if ( Configuration.N().Length > 0)
+				if ( Configuration.GetCharset().Length > 0)
 				{
-					data = StringHelper.wR(Configuration.D(data));
+					data = StringHelper.wR(Configuration.GetString(data));
 				}
 	
 				this.NotifyData(1, bytesReceived, data, lineEnd);
@@ -1437,7 +1437,7 @@ internal class Pop3Session : FileTransfer
 			}
 			case ReceiveList:
 			{
-				string line = Configuration.D(data);
+				string line = Configuration.GetString(data);
 				int separator = line.IndexOf(' ');
 				try
 				{
@@ -1454,7 +1454,7 @@ internal class Pop3Session : FileTransfer
 			}
 			case ReceiveUidl:
 			{
-				string line = Configuration.D(data);
+				string line = Configuration.GetString(data);
 				int separator = line.IndexOf(' ');
 				try
 				{

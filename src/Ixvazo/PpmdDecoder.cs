@@ -41,7 +41,7 @@ namespace Ixvazo
 							throw new PgpException(101, "Bad allocation size.");
 						}
 						this.model = new PpmdModel(order, allocSize);
-						if (!this.model.a(this.memoryLimit - 2L))
+						if (!this.model.Initialize(this.memoryLimit - 2L))
 						{
 							throw new PgpException(153, "Memory allocation for PPMd failed!");
 						}
@@ -53,8 +53,8 @@ namespace Ixvazo
 				// State 14 is set by ThrowEndedEarly once the base stream has ended. The model
 				// runs once more and the decoder then finishes.
 				case 14:
-					this.model.D(0);
-					this.model.F(this.bitReader, this.window);
+					this.model.EndInput(0);
+					this.model.Decode(this.bitReader, this.window);
 					this.blockState = 7;
 					return true;
 				case 7:
@@ -64,7 +64,7 @@ namespace Ixvazo
 				}
 				// A result of 1 ends the data. Every other result waits for more input or window
 				// space.
-				switch (this.model.F(this.bitReader, this.window))
+				switch (this.model.Decode(this.bitReader, this.window))
 				{
 				case 0:
 					return false;

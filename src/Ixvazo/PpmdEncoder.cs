@@ -38,14 +38,14 @@ namespace Ixvazo {
 						bitBuffer.WriteBits (header & 255, 8);
 						bitBuffer.WriteBits ((header >> 8) & 255, 8);
 						model = new PpmdModel (modelOrder, memorySize);
-						if (!model.a (0L)) {
+						if (!model.Initialize (0L)) {
 							throw new PgpException (153, "Memory allocation for PPMd failed!");
 						}
 						state = 3;
 					}
 					headerWritten = true;
 					encoder = new PpmdModel.RangeEncoder (this);
-					int result = model.H (encoder, bitBuffer);
+					int result = model.Encode (encoder, bitBuffer);
 					int count = CopyOutput (output, offset, length);
 					// A result of 1 from the model moves the encoder to state 2, so IsFlushed can
 					// succeed.
@@ -63,12 +63,12 @@ namespace Ixvazo {
 					}
 					if (model == null) {
 						model = new PpmdModel (modelOrder, memorySize);
-						if (!model.a (0L)) {
+						if (!model.Initialize (0L)) {
 							throw new PgpException (153, "Memory allocation for PPMd failed!");
 						}
 					}
 					PpmdModel.RangeEncoder finalEncoder = new PpmdModel.RangeEncoder ();
-					model.H (finalEncoder, bitBuffer);
+					model.Encode (finalEncoder, bitBuffer);
 					int written = CopyOutput (output, offset, length);
 					state = 2;
 					headerWritten = false;

@@ -26,7 +26,7 @@ namespace Ixvazo {
 		/// Readies the model; the decoder passes the count of coded bytes after the header, 0 or
 		/// less when unknown. SharpCompress allocates the model memory when coding starts.
 		/// </summary>
-		public bool a(long inputLength) {
+		public bool Initialize(long inputLength) {
 			this.inputLength = inputLength;
 			coded = new MemoryStream();
 			return true;
@@ -36,7 +36,7 @@ namespace Ixvazo {
 		/// Encodes the pending input of the encoder, or with an encoder without source ends the
 		/// stream and returns 1. Coded bytes go to output.
 		/// </summary>
-		public int H(RangeEncoder encoder, BitBuffer2 output) {
+		public int Encode(RangeEncoder encoder, BitBuffer2 output) {
 			if (stream == null) {
 				stream = new PpmdStream(properties, coded, true);
 			}
@@ -63,14 +63,14 @@ namespace Ixvazo {
 		/// <summary>
 		/// Marks the end of the coded input.
 		/// </summary>
-		public void D(int value) {
+		public void EndInput(int value) {
 			inputEnded = true;
 		}
 
 		/// <summary>
 		/// Returns 0 while waiting for input, 2 when the window is full and 1 at the end.
 		/// </summary>
-		public int F(BitReader input, OutputWindow window) {
+		public int Decode(BitReader input, OutputWindow window) {
 			if (stream == null) {
 				int available = input.BytesRemaining();
 				if (available > 0) {

@@ -265,7 +265,7 @@ namespace Ixvazo
         private static CertificateChoice ParseCertificate(byte[] data)
         {
             CertificateChoice choice = new CertificateChoice();
-            choice.X(data);
+            choice.DecodeComplete(data);
             return choice;
         }
         private static void ReadXmlKeys(XmlNode node, string keyAlias, ObjectList certificateList, ObjectList keys)
@@ -864,29 +864,29 @@ namespace Ixvazo
         }
         protected internal string GetNotBefore(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.l.expectedTag, cert.Certificate.TbsCertificate.fhu.l.time), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.First.expectedTag, cert.Certificate.TbsCertificate.fhu.First.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal string GetNotAfter(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.D.expectedTag, cert.Certificate.TbsCertificate.fhu.D.time), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.Second.expectedTag, cert.Certificate.TbsCertificate.fhu.Second.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal ObjectList GetExtensions(CertificateChoice cert)
         {
             if (cert.Certificate.TbsCertificate.p.includeHeader)
             {
                 ExtensionList extensions = new ExtensionList();
-                extensions.X(cert.Certificate.TbsCertificate.p.content);
+                extensions.DecodeComplete(cert.Certificate.TbsCertificate.p.content);
                 return CertificateEncoding.ToExtensionList(extensions);
             }
             return new ObjectList();
         }
         protected internal string GetIssuerName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.a.l);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.a.Rdns);
         }
         protected internal string GetSubjectName(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.a.l, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.a.Rdns, true);
         }
         protected internal static string GetSerialNumber(CertificateChoice cert)
         {
@@ -912,19 +912,19 @@ namespace Ixvazo
         }
         protected internal string GetSubjectKeyId(CertificateChoice cert)
         {
-            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.SignatureAlgorithm.y.Value);
+            return CertificateEncoding.GetSignatureAlgorithmName(cert.Certificate.SignatureAlgorithm.Algorithm.Value);
         }
         protected internal static string GetDisplayName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.fhv.l);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.fhv.Rdns);
         }
         protected internal static string GetDisplayNameHex(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.fhv.l, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.fhv.Rdns, true);
         }
         protected internal string GetCertificateVersion(CertificateChoice cert)
         {
-            switch (((VersionNumber)cert.Certificate.TbsCertificate.l.a).x)
+            switch (((VersionNumber)cert.Certificate.TbsCertificate.l.Value).x)
             {
                 case 0:
                     {

@@ -24,14 +24,14 @@ namespace Ixvazo
 			{
 				tcpClient = null;
 				httpClient = new HttpRequestClient(this, syncLock);
-				httpClient.UE(true);
+				httpClient.SetConnectionModeEnabled(true);
 			}
 			else
 			{
 				httpClient = null;
 				tcpClient = new SecureTcpClient(this, syncLock);
 				if (dnsClient.GetTransportKind() == 2)
-					tcpClient.UE(true);
+					tcpClient.SetConnectionModeEnabled(true);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace Ixvazo
 					readBuffer.RemoveBetween(0, msglen + 2);
 					try
 					{
-						tcpClient.r(false, false);
+						tcpClient.SetConnected(false, false);
 					}
 					catch (PgpException)
 					{ }
@@ -222,7 +222,7 @@ namespace Ixvazo
 				dnsClient.OnDataReceived(readBuffer.CopyContents(), host, port);
 				try
 				{
-					httpClient.r(false, false);
+					httpClient.SetConnected(false, false);
 				}
 				catch (PgpException)
 				{ }

@@ -301,7 +301,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		// The existence check uses the bucket name, before it is resolved to an id.
 		if (!overwrite && FileExists(bucket.ToText(), name.ToText()))
 		{
-			throw new PgpException(n, "Item with the same name already exists.");
+			throw new PgpException(AlreadyExistsError, "Item with the same name already exists.");
 		}
 
 		this.ResolveBucketId(bucket.ToText(), bucket);

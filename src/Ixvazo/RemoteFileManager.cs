@@ -208,7 +208,7 @@ internal sealed class RemoteFileManager : BlobClient
 		// The existence check is only made when overwriting is off.
 		if (!Overwrite && this.BlobExists(name.ToText()))
 		{
-			throw new PgpException(n, "Item with the same name already exists.");
+			throw new PgpException(AlreadyExistsError, "Item with the same name already exists.");
 		}
 
 		CreateBlob(name.ToText(), 0, -1L);

@@ -143,7 +143,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			}
 			else
 			{
-				throw new PgpException(n, "Item with the same name already exists.");
+				throw new PgpException(AlreadyExistsError, "Item with the same name already exists.");
 			}
 		}
 

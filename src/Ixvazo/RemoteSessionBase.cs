@@ -454,7 +454,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 	{
 		CheckNotEmpty(path, "Path must be specified when calling this method.");
 		if (StartByte > 0L && uploadSessionId.ByteCount() == 0) {
-			throw new PgpException(TransferBase.f, "UploadSessionId must be set before attempting to resume an upload.");
+			throw new PgpException(TransferBase.ResumeError, "UploadSessionId must be set before attempting to resume an upload.");
 		}
 		if (StartByte == 0L) {
 			uploadSessionId.ClearContent();
@@ -717,7 +717,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 		if (message.ContainsText("invalid_access_token") || message.ContainsText("expired_access_token") || message.ContainsText("missing_scope")) {
 			throw new PgpException(603, message.ToText());
 		}
-		throw new PgpException(TransferBase.W, message.ToText());
+		throw new PgpException(TransferBase.ServerError, message.ToText());
 	}
 }
 

@@ -838,7 +838,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(3001,"Must read HTTP request first.");
 			}
-			message.GetConfiguration().I(ByteEncoding.N());
+			message.GetConfiguration().SetCharset(ByteEncoding.GetCharset());
 			message.ParseMessage();
 			messageDigest=message.GetSignedContent();
 		}

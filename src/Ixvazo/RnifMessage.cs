@@ -1024,7 +1024,7 @@ namespace Ixvazo
 	if (rawMessage.Length < contentLength + 8) {
 	    throw new PgpException(3010, "Invalid content length: Bad RosettaNet Object format.");
 	}
-	string text = ByteEncoding.a(rawMessage, 8, contentLength);
+	string text = ByteEncoding.GetString(rawMessage, 8, contentLength);
 	// The MIME header ends at the first blank line; the body starts 4 characters later, just past
 	// the CRLF CRLF.
 	int headerEnd = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
@@ -1033,11 +1033,11 @@ namespace Ixvazo
 	}
 	MimeDocument document = new MimeDocument((string)null, SyncLock);
 	document.SetCurrentName(StringHelper.kD(text, 0, headerEnd));
-	document.SetBody(StringHelper.Dt(StringHelper.DO(text, headerEnd + 4), ByteEncoding.N()));
+	document.SetBody(StringHelper.Dt(StringHelper.DO(text, headerEnd + 4), ByteEncoding.GetCharset()));
 	document.IsLegacyPlatformSecurity();
-	preamble.Parse(ByteEncoding.D(document.GetPart(0).GetData()), false);
-	serviceHeader.Parse(ByteEncoding.D(document.GetPart(1).GetData()), false);
-	SetPayloadName(ByteEncoding.D(document.GetPart(2).GetData()));
+	preamble.Parse(ByteEncoding.GetString(document.GetPart(0).GetData()), false);
+	serviceHeader.Parse(ByteEncoding.GetString(document.GetPart(1).GetData()), false);
+	SetPayloadName(ByteEncoding.GetString(document.GetPart(2).GetData()));
 	// The signature length field sits right after the content, at offset contentLength + 8, and
 	// needs 4 more bytes.
 	if (rawMessage.Length < contentLength + 12) {

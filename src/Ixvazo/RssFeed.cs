@@ -221,7 +221,7 @@ namespace Ixvazo {
             }
 			SetTransferLimit(0);
 			parser = new XmlStreamParser(this, context);
-            ByteEncoding.K("UTF-8");
+            ByteEncoding.SetCharsetName("UTF-8");
 			
 			opmlReader = new OpmlReader(this, context);
 
@@ -279,7 +279,7 @@ namespace Ixvazo {
 					content = StringHelper.wR(error.N());
 				}
 			}
-            return ByteEncoding.D(content);
+            return ByteEncoding.GetString(content);
         }
 
 		/// <summary>
@@ -642,7 +642,7 @@ namespace Ixvazo {
 		/// <param name="url">Address to send the RSS to.</param>
 		//=========================================================================
 		public override void Put(string url) {
-			SetPostData(ByteEncoding.N(GetPostDataAfterNegotiate()));
+			SetPostData(ByteEncoding.EncodeString(GetPostDataAfterNegotiate()));
             base.Put(url);
 
             content = StringHelper.N(GetResponseBytes());
@@ -866,7 +866,7 @@ namespace Ixvazo {
 			ByteStream2 stream = null;
 			try {
 				stream = (ByteStream2)(System.IO.Stream)new BufferedStream(new FileOutputStream(file));
-				stream.kG(ByteEncoding.N(GetPostDataAfterNegotiate()));
+				stream.kG(ByteEncoding.EncodeString(GetPostDataAfterNegotiate()));
 			} catch(System.IO.IOException) {
 				throw new PgpException(304, "Can't write to file \"" + file +"\".");
 			} finally {
@@ -989,14 +989,14 @@ namespace Ixvazo {
 		//=========================================================================
 		private void ParseContent() {
 			// preliminary scan to pick up any encoding info
-			var buffer = ByteEncoding.D(content);
+			var buffer = ByteEncoding.GetString(content);
 	    	int prologStart = buffer.IndexOf("<?xml", StringComparison.Ordinal);
 	    	int i = buffer.IndexOf("encoding=\"", StringComparison.Ordinal);
 	    	i = (i > 0) ? i + 10 : i;
 	    	if(prologStart >= 0 && i > 0 && i < buffer.IndexOf(">", prologStart, StringComparison.Ordinal)) {
 		    	string encoding = StringHelper.kD(buffer, i, buffer.IndexOf("\"", i, StringComparison.Ordinal));
-		    	ByteEncoding.K(encoding);
-		    	buffer = ByteEncoding.D(content);
+		    	ByteEncoding.SetCharsetName(encoding);
+		    	buffer = ByteEncoding.GetString(content);
 			}
             // keep the content across the reset
             var saved = StringHelper.N(content);

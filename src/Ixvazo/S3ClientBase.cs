@@ -291,7 +291,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		partNumber = 0;
 		prefixList.Clear ();
 		profileLoaded = false;
-		ghg = true;
+		ignoreRangeForResume = true;
 		sendObjectAcls = true;
 		SignCustomRequest = true;
 		signingTime = 0;
@@ -565,7 +565,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void SetFragmentSize2 (int value) {
-		if (value < 5242880 || value > TransferBase.i) {
+		if (value < 5242880 || value > TransferBase.MaxFragmentSize) {
 			throw new PgpException (202, "Valid values for FragmentSize are 5242880 to 2147483647, inclusive");
 		}
 		FragmentSize = value;
@@ -1524,7 +1524,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 		ComposeUrl (BucketName.ToText (), objectName, url);
-		xK (GetVersionParamName (), versionId.ToText ());
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
 		SendRequest (url.ToText (), 6, "");
 	}
 
@@ -1596,7 +1596,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			if (serviceProvider == 9) {
 				if (ContentHeaders.ByteCount () == 0) {
-					throw new PgpException (TransferBase.W, "NoSuchBucket: The specified bucket does not exist.");
+					throw new PgpException (TransferBase.ServerError, "NoSuchBucket: The specified bucket does not exist.");
 				}
 				ContentHeaders.SetContent (Region.ToText ());
 			}
@@ -1618,7 +1618,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 		}
 
-		throw new PgpException (TransferBase.W, "NoSuchBucket: The specified bucket does not exist.");
+		throw new PgpException (TransferBase.ServerError, "NoSuchBucket: The specified bucket does not exist.");
 	}
 
 	public string AddRequestIntHeader (string objectName, int expires) {
@@ -1636,13 +1636,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		try {
 			TextBuffer region = new TextBuffer ();
 
-			xK (GetVersionParamName (), versionId.ToText ());
-			xK ("response-cache-control", responseCacheControl.ToText ());
-			xK ("response-content-disposition", responseContentDisposition.ToText ());
-			xK ("response-content-encoding", responseContentEncoding.ToText ());
-			xK ("response-content-language", responseContentLanguage.ToText ());
-			xK ("response-content-type", responseContentType.ToText ());
-			xK ("response-expires", responseExpires.ToText ());
+			AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
+			AddResponseHeaderIfSet ("response-cache-control", responseCacheControl.ToText ());
+			AddResponseHeaderIfSet ("response-content-disposition", responseContentDisposition.ToText ());
+			AddResponseHeaderIfSet ("response-content-encoding", responseContentEncoding.ToText ());
+			AddResponseHeaderIfSet ("response-content-language", responseContentLanguage.ToText ());
+			AddResponseHeaderIfSet ("response-content-type", responseContentType.ToText ());
+			AddResponseHeaderIfSet ("response-expires", responseExpires.ToText ());
 
 			AddQueryParams (true);
 			DetectSigningRegion (url.ToText (), region);
@@ -1668,7 +1668,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer range = new TextBuffer ();
 
 		ComposeUrl (BucketName.ToText (), objectName, url);
-		xK (GetVersionParamName (), versionId.ToText ());
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
 		AddRequestHeaderIfValid ("If-Match", ifMatch.ToText ());
 
 		BuildRangeHeader (range);
@@ -1815,7 +1815,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 
 			if (((SecurityProvider)this).GetLength (objectName) > 0) {
-				xK (GetVersionParamName (), versionId.ToText ());
+				AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
 			}
 
 			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.ToText ());
@@ -1919,7 +1919,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		ComposeUrl (BucketName.ToText (), objectName, url);
 
-		xK (GetVersionParamName (), versionId.ToText ());
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
 		AddResponseHeader ("acl", "");
 
 		if (accessPolicy.ByteCount () > 0) {
@@ -2280,7 +2280,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	private void LoadObjectHeaders (string objectName, string version, TObject item) {
 		TextBuffer url = new TextBuffer ();
 		ComposeUrl (BucketName.ToText (), objectName, url);
-		xK (GetVersionParamName (), version);
+		AddResponseHeaderIfSet (GetVersionParamName (), version);
 		SendRequest (url.ToText (), 3, "");
 		ParseObjectHeaders (objectName, version, item);
 	}
@@ -2551,8 +2551,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		bool continuing = lastListMode == mode && (mode == 2 && versionIdMarker.ByteCount () > 0 || listMarker.ByteCount () > 0);
 
 		ComposeUrl (BucketName.ToText (), "", url);
-		xK ("delimiter", delimiter.ToText ());
-		xK (TransferBase.wH, prefix.ToText ());
+		AddResponseHeaderIfSet ("delimiter", delimiter.ToText ());
+		AddResponseHeaderIfSet (TransferBase.PrefixName, prefix.ToText ());
 
 		switch (mode) {
 		case 0:
@@ -2564,7 +2564,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				AddResponseIntHeader ("list-type", 2);
 			}
 
-			T (maxObjects > 0, "max-keys", maxObjects);
+			AddResponseIntHeaderIf (maxObjects > 0, "max-keys", maxObjects);
 			break;
 
 		case 1:
@@ -2581,7 +2581,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				}
 			}
 
-			T (maxObjects > 0, MaxUploadsParam, maxObjects);
+			AddResponseIntHeaderIf (maxObjects > 0, MaxUploadsParam, maxObjects);
 			AddResponseHeader (UploadsParam, "");
 			break;
 
@@ -2599,7 +2599,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				}
 			}
 
-			T (maxObjects > 0, "max-keys", maxObjects);
+			AddResponseIntHeaderIf (maxObjects > 0, "max-keys", maxObjects);
 			AddResponseHeader (VersionsParam, "");
 			break;
 		}
@@ -2678,8 +2678,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		ComposeUrl (BucketName.ToText (), objectName, url);
 
 		AddResponseHeader (UploadIdParam, id);
-		T (max > 0, "max-parts", max);
-		xK ("part-number-marker", marker.ToText ());
+		AddResponseIntHeaderIf (max > 0, "max-parts", max);
+		AddResponseHeaderIfSet ("part-number-marker", marker.ToText ());
 		SendRequest (url.ToText (), 1, "");
 
 		if (marker.ByteCount () == 0) {
@@ -2911,7 +2911,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		AddHeader (queryItems, "Action", "AssumeRole", false);
 		AddHeader (queryItems, "RoleSessionName", assumeRoleSessionName.ToText (), false);
 		AddHeader (queryItems, "RoleArn", assumeRoleArn.ToText (), false);
-		T (assumeRoleDuration > 0, "DurationSeconds", assumeRoleDuration);
+		AddResponseIntHeaderIf (assumeRoleDuration > 0, "DurationSeconds", assumeRoleDuration);
 
 		if (assumeRoleDuration > 0) {
 			TextBuffer duration = new TextBuffer ();
@@ -2962,10 +2962,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		byte[] response = client.GetResponseBytes ();
 		if (ByteBuffer2.StartsWith (response, TransferBase.UtfByteOrderMark)) {
-			responseText.SetContent (Configuration.a (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
+			responseText.SetContent (Configuration.GetString (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
 		}
 		else {
-			responseText.SetContent (Configuration.D (response));
+			responseText.SetContent (Configuration.GetString (response));
 		}
 
 		message.SetContent ("AssumeRole: receive response \n");
@@ -3369,7 +3369,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		string requestText = GetRequestText ("GET");
 		LogRequestInfo (TransformHeadersForLog (requestText), "Info");
-		ui (Configuration.N (requestText), 1);
+		SendWithFlags (Configuration.EncodeString (requestText), 1);
 
 		// Line mode, so the status line can be read here before the body.
 		ConfigureReceiveMode (new byte[] { 13, 10 }, 0, true);
@@ -3789,7 +3789,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			message.SetContent (body.ToByteArray ());
 		}
 
-		throw new PgpException (TransferBase.W, message.ToText ());
+		throw new PgpException (TransferBase.ServerError, message.ToText ());
 	}
 
 	private void CheckErrorResponse () {

@@ -1223,7 +1223,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void ClearSslCert() {
       try {
-         client.UF(null);
+         client.SetTrustedCertificate(null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1232,7 +1232,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void ResetSslCert() {
       try {
-         client.UF(new CertificateManager2());
+         client.SetTrustedCertificate(new CertificateManager2());
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1241,7 +1241,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCert(string encoded) {
       try {
-         client.UF(new CertificateManager2(encoded));
+         client.SetTrustedCertificate(new CertificateManager2(encoded));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1252,7 +1252,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
       try {
          // The array is cloned, so later changes to the caller's buffer do not reach the stored
          // certificate. A null stays null.
-         client.UF(new CertificateManager2(encoded != null ? (byte[]) encoded.Clone() : null));
+         client.SetTrustedCertificate(new CertificateManager2(encoded != null ? (byte[]) encoded.Clone() : null));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1264,7 +1264,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    /// </summary>
    public void SetSslCert(int storeType, string store, string password, string subject) {
       try {
-         client.UF(new CertificateManager2(storeType, store, password, subject));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1273,7 +1273,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCert(int storeType, string store, string password, string subject, string extra) {
       try {
-         client.UF(new CertificateManager2(storeType, store, password, subject, extra));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, extra));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1282,7 +1282,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCert(int storeType, string store, string password, byte[] encoded) {
       try {
-         client.UF(new CertificateManager2(storeType, store, password, encoded != null ? (byte[]) encoded.Clone() : null));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, encoded != null ? (byte[]) encoded.Clone() : null));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1292,7 +1292,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    public void SetSslCert(int storeType, byte[] store, string password, string subject) {
       try {
          // Only the byte[] store is cloned. The strings are immutable and are passed as they are.
-         client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1301,7 +1301,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCert(int storeType, byte[] store, string password, string subject, string extra) {
       try {
-         client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject, extra));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, subject, extra));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1311,7 +1311,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    public void SetSslCert(int storeType, byte[] store, string password, byte[] encoded) {
       try {
          // Both arrays are cloned independently, and each null passes through as null.
-         client.UF(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, encoded != null ? (byte[]) encoded.Clone() : null));
+         client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[]) store.Clone() : null, password, encoded != null ? (byte[]) encoded.Clone() : null));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1319,17 +1319,17 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertNotAfter() {
-      return client.rC().GetNotAfter();
+      return client.GetTrustedCertificate().GetNotAfter();
    }
 
    public byte[] GetSslCertPublicBytes() {
-      return client.rC().GetPublicBytes();
+      return client.GetTrustedCertificate().GetPublicBytes();
    }
 
    public void SetSslCertKeyData(byte[] value) {
       try {
          // The array is cloned for the same reason as in SetSslCert.
-         client.rC().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+         client.GetTrustedCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1338,7 +1338,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.rC().SetKeyData(StringHelper.a(value, offset, length));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.a(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1347,7 +1347,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(string value) {
       try {
-         client.rC().SetKeyData(StringHelper.wR(value));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1355,16 +1355,16 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertNotBefore() {
-      return client.rC().GetNotBefore();
+      return client.GetTrustedCertificate().GetNotBefore();
    }
 
    public string GetSslCertExtKeyUsage() {
-      return client.rC().GetExtKeyUsage();
+      return client.GetTrustedCertificate().GetExtKeyUsage();
    }
 
    public void SetSslCertExtKeyUsage(string value) {
       try {
-         client.rC().SetExtKeyUsage(value);
+         client.GetTrustedCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1372,36 +1372,36 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertMd5Fingerprint() {
-      return client.rC().GetMd5Fingerprint();
+      return client.GetTrustedCertificate().GetMd5Fingerprint();
    }
 
    public string GetSslCertCommonName() {
-      return client.rC().GetCommonName();
+      return client.GetTrustedCertificate().GetCommonName();
    }
 
    public string GetSslCertPrivateKeyExport() {
-      return client.rC().GetPrivateKeyExport();
+      return client.GetTrustedCertificate().GetPrivateKeyExport();
    }
 
    public bool HasSslCertPrivateKey() {
-      return client.rC().HasPrivateKey();
+      return client.GetTrustedCertificate().HasPrivateKey();
    }
 
    public string GetSslCertPrivateKeyInfo() {
-      return client.rC().GetPrivateKeyInfo();
+      return client.GetTrustedCertificate().GetPrivateKeyInfo();
    }
 
    public string GetSslCertPrivateKeyExportXml() {
-      return client.rC().GetPrivateKeyExportXml();
+      return client.GetTrustedCertificate().GetPrivateKeyExportXml();
    }
 
    public string GetSslCertKeyAlgorithmName() {
-      return client.rC().GetKeyAlgorithmName();
+      return client.GetTrustedCertificate().GetKeyAlgorithmName();
    }
 
    public void SetSslCertStorePasswordIfOpen(string value) {
       try {
-         client.rC().SetStorePasswordIfOpen(value);
+         client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1409,24 +1409,24 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetSslCertVersion() {
-      return client.rC().GetVersion();
+      return client.GetTrustedCertificate().GetVersion();
    }
 
    public string GetSslCertSerialNumber() {
-      return client.rC().GetSerialNumber();
+      return client.GetTrustedCertificate().GetSerialNumber();
    }
 
    public string GetSslCertSignature() {
-      return client.rC().GetSignature();
+      return client.GetTrustedCertificate().GetSignature();
    }
 
    public byte[] GetSslCertData() {
-      return client.rC().GetCertData();
+      return client.GetTrustedCertificate().GetCertData();
    }
 
    public void SetSslCertData(byte[] value) {
       try {
-         client.rC().SetCertData(value != null ? (byte[]) value.Clone() : null);
+         client.GetTrustedCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1435,7 +1435,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(byte[] value, int offset, int length) {
       try {
-         client.rC().SetCertData(StringHelper.a(value, offset, length));
+         client.GetTrustedCertificate().SetCertData(StringHelper.a(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1444,7 +1444,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(string value) {
       try {
-         client.rC().SetCertData(StringHelper.wR(value));
+         client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1452,12 +1452,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertStorePassword() {
-      return client.rC().GetStorePassword();
+      return client.GetTrustedCertificate().GetStorePassword();
    }
 
    public void SetSslCertStorePassword(string value) {
       try {
-         client.rC().SetStorePassword(value);
+         client.GetTrustedCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1465,7 +1465,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetSslCertStoreType() {
-      return client.rC().GetStoreType();
+      return client.GetTrustedCertificate().GetStoreType();
    }
 
    /// <summary>
@@ -1584,7 +1584,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertStoreType(int value) {
       try {
-         client.rC().SetStoreType(value);
+         client.GetTrustedCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1731,12 +1731,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertSubjectNameText() {
-      return client.rC().GetSubjectNameText();
+      return client.GetTrustedCertificate().GetSubjectNameText();
    }
 
    public void SetSslCertKeyAlias(string value) {
       try {
-         client.rC().SetKeyAlias(value);
+         client.GetTrustedCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1744,28 +1744,28 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertSubjectAltNames() {
-      return client.rC().GetSubjectAltNames();
+      return client.GetTrustedCertificate().GetSubjectAltNames();
    }
 
    public string GetSslCertSubjectKeyHash() {
-      return client.rC().GetSubjectKeyHash();
+      return client.GetTrustedCertificate().GetSubjectKeyHash();
    }
 
    public string GetSslCertSubjectText() {
-      return client.rC().GetSubjectText();
+      return client.GetTrustedCertificate().GetSubjectText();
    }
 
    public string GetSslCertIssuerHash() {
-      return client.rC().GetIssuerHash();
+      return client.GetTrustedCertificate().GetIssuerHash();
    }
 
    public string GetSslCertKeyUsageName() {
-      return client.rC().GetKeyUsageName();
+      return client.GetTrustedCertificate().GetKeyUsageName();
    }
 
    public void SetSslCertKeyUsageName(string value) {
       try {
-         client.rC().SetKeyUsageName(value);
+         client.GetTrustedCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1773,12 +1773,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetSslCertKeyUsageFlags() {
-      return client.rC().GetKeyUsageFlags();
+      return client.GetTrustedCertificate().GetKeyUsageFlags();
    }
 
    public void SetSslCertKeyUsageFlags(int value) {
       try {
-         client.rC().SetKeyUsageFlags(value);
+         client.GetTrustedCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1786,7 +1786,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetSslCertSignatureAlgorithm() {
-      return client.rC().GetSignatureAlgorithm();
+      return client.GetTrustedCertificate().GetSignatureAlgorithm();
    }
 
    public void ClearServerCert() {
@@ -2352,16 +2352,16 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertNotAfter() {
-      return client.rh().GetNotAfter();
+      return client.GetPeerCertificate().GetNotAfter();
    }
 
    public byte[] GetStoredCertPublicBytes() {
-      return client.rh().GetPublicBytes();
+      return client.GetPeerCertificate().GetPublicBytes();
    }
 
    public void SetStoredCertKeyData(byte[] value) {
       try {
-         client.rh().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+         client.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2370,7 +2370,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.rh().SetKeyData(StringHelper.a(value, offset, length));
+         client.GetPeerCertificate().SetKeyData(StringHelper.a(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2379,7 +2379,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(string value) {
       try {
-         client.rh().SetKeyData(StringHelper.wR(value));
+         client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2387,16 +2387,16 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertNotBefore() {
-      return client.rh().GetNotBefore();
+      return client.GetPeerCertificate().GetNotBefore();
    }
 
    public string GetStoredCertExtKeyUsage() {
-      return client.rh().GetExtKeyUsage();
+      return client.GetPeerCertificate().GetExtKeyUsage();
    }
 
    public void SetStoredCertExtKeyUsage(string value) {
       try {
-         client.rh().SetExtKeyUsage(value);
+         client.GetPeerCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2404,36 +2404,36 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertMd5Fingerprint() {
-      return client.rh().GetMd5Fingerprint();
+      return client.GetPeerCertificate().GetMd5Fingerprint();
    }
 
    public string GetStoredCertCommonName() {
-      return client.rh().GetCommonName();
+      return client.GetPeerCertificate().GetCommonName();
    }
 
    public string GetStoredCertPrivateKeyExport() {
-      return client.rh().GetPrivateKeyExport();
+      return client.GetPeerCertificate().GetPrivateKeyExport();
    }
 
    public bool HasStoredCertPrivateKey() {
-      return client.rh().HasPrivateKey();
+      return client.GetPeerCertificate().HasPrivateKey();
    }
 
    public string GetStoredCertPrivateKeyInfo() {
-      return client.rh().GetPrivateKeyInfo();
+      return client.GetPeerCertificate().GetPrivateKeyInfo();
    }
 
    public string GetStoredCertPrivateKeyExportXml() {
-      return client.rh().GetPrivateKeyExportXml();
+      return client.GetPeerCertificate().GetPrivateKeyExportXml();
    }
 
    public string GetStoredCertKeyAlgorithmName() {
-      return client.rh().GetKeyAlgorithmName();
+      return client.GetPeerCertificate().GetKeyAlgorithmName();
    }
 
    public void SetStoredCertStorePasswordIfOpen(string value) {
       try {
-         client.rh().SetStorePasswordIfOpen(value);
+         client.GetPeerCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2441,24 +2441,24 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertVersion() {
-      return client.rh().GetVersion();
+      return client.GetPeerCertificate().GetVersion();
    }
 
    public string GetStoredCertSerialNumber() {
-      return client.rh().GetSerialNumber();
+      return client.GetPeerCertificate().GetSerialNumber();
    }
 
    public string GetStoredCertSignature() {
-      return client.rh().GetSignature();
+      return client.GetPeerCertificate().GetSignature();
    }
 
    public byte[] GetStoredCertData() {
-      return client.rh().GetCertData();
+      return client.GetPeerCertificate().GetCertData();
    }
 
    public void SetStoredCertData(byte[] value) {
       try {
-         client.rh().SetCertData(value != null ? (byte[]) value.Clone() : null);
+         client.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2467,7 +2467,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(byte[] value, int offset, int length) {
       try {
-         client.rh().SetCertData(StringHelper.a(value, offset, length));
+         client.GetPeerCertificate().SetCertData(StringHelper.a(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2476,7 +2476,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(string value) {
       try {
-         client.rh().SetCertData(StringHelper.wR(value));
+         client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2484,12 +2484,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertStorePassword() {
-      return client.rh().GetStorePassword();
+      return client.GetPeerCertificate().GetStorePassword();
    }
 
    public void SetStoredCertStorePassword(string value) {
       try {
-         client.rh().SetStorePassword(value);
+         client.GetPeerCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2497,7 +2497,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertStoreType() {
-      return client.rh().GetStoreType();
+      return client.GetPeerCertificate().GetStoreType();
    }
 
    /// <summary>
@@ -2615,7 +2615,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertStoreType(int value) {
       try {
-         client.rh().SetStoreType(value);
+         client.GetPeerCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2762,12 +2762,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSubjectNameText() {
-      return client.rh().GetSubjectNameText();
+      return client.GetPeerCertificate().GetSubjectNameText();
    }
 
    public void SetStoredCertKeyAlias(string value) {
       try {
-         client.rh().SetKeyAlias(value);
+         client.GetPeerCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2775,28 +2775,28 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSubjectAltNames() {
-      return client.rh().GetSubjectAltNames();
+      return client.GetPeerCertificate().GetSubjectAltNames();
    }
 
    public string GetStoredCertSubjectKeyHash() {
-      return client.rh().GetSubjectKeyHash();
+      return client.GetPeerCertificate().GetSubjectKeyHash();
    }
 
    public string GetStoredCertSubjectText() {
-      return client.rh().GetSubjectText();
+      return client.GetPeerCertificate().GetSubjectText();
    }
 
    public string GetStoredCertIssuerHash() {
-      return client.rh().GetIssuerHash();
+      return client.GetPeerCertificate().GetIssuerHash();
    }
 
    public string GetStoredCertKeyUsageName() {
-      return client.rh().GetKeyUsageName();
+      return client.GetPeerCertificate().GetKeyUsageName();
    }
 
    public void SetStoredCertKeyUsageName(string value) {
       try {
-         client.rh().SetKeyUsageName(value);
+         client.GetPeerCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2804,12 +2804,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertKeyUsageFlags() {
-      return client.rh().GetKeyUsageFlags();
+      return client.GetPeerCertificate().GetKeyUsageFlags();
    }
 
    public void SetStoredCertKeyUsageFlags(int value) {
       try {
-         client.rh().SetKeyUsageFlags(value);
+         client.GetPeerCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2817,7 +2817,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSignatureAlgorithm() {
-      return client.rh().GetSignatureAlgorithm();
+      return client.GetPeerCertificate().GetSignatureAlgorithm();
    }
 
    public string GetStatusLine() {
@@ -2967,19 +2967,19 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    public string GetAttributeNamespace(int index) {
       // Entries of the root attribute list are read as XmlAttribute, with index
       // 0..GetAttributeCount()-1.
-      return ((XmlAttribute) (client.GetRootAttributes()[index])).a();
+      return ((XmlAttribute) (client.GetRootAttributes()[index])).GetLocalName();
    }
 
    public string GetAttributeName(int index) {
-      return ((XmlAttribute) (client.GetRootAttributes()[index])).m();
+      return ((XmlAttribute) (client.GetRootAttributes()[index])).GetNamespaceUri();
    }
 
    public string GetAttributePrefix(int index) {
-      return ((XmlAttribute) (client.GetRootAttributes()[index])).U();
+      return ((XmlAttribute) (client.GetRootAttributes()[index])).GetPrefix();
    }
 
    public string GetAttributeValue(int index) {
-      return ((XmlAttribute) (client.GetRootAttributes()[index])).D();
+      return ((XmlAttribute) (client.GetRootAttributes()[index])).GetValue();
    }
 
    public int GetElementCount() {

@@ -518,8 +518,8 @@ namespace Ixvazo
             ObjectList n = c.attributes;
             for (int u = 0; u < n.GetCount(); u++) {
                 XmlAttribute v = (XmlAttribute)n.Get(u);
-                if (v.a().Equals(f)) {
-                    return v.D();
+                if (v.GetLocalName().Equals(f)) {
+                    return v.GetValue();
                 }
             }
             return null;

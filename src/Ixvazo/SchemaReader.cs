@@ -103,21 +103,21 @@ namespace Ixvazo
 			{
 				XmlAttribute attribute = (XmlAttribute)attributeList.Get(index);
 
-				if (attribute.g("name"))
+				if (attribute.MatchesName("name"))
 				{
-					currentNode.SetNodeName(attribute.D());
+					currentNode.SetNodeName(attribute.GetValue());
 				}
-				else if (attribute.g("ref"))
+				else if (attribute.MatchesName("ref"))
 				{
-					currentNode.SetNodeRef(attribute.D());
+					currentNode.SetNodeRef(attribute.GetValue());
 				}
-				else if (attribute.g("minOccurs"))
+				else if (attribute.MatchesName("minOccurs"))
 				{
-					currentNode.SetMinOccurs(Hl7Utilities.ParseInt(attribute.D()));
+					currentNode.SetMinOccurs(Hl7Utilities.ParseInt(attribute.GetValue()));
 				}
-				else if (attribute.g("maxOccurs"))
+				else if (attribute.MatchesName("maxOccurs"))
 				{
-					string value = attribute.D();
+					string value = attribute.GetValue();
 					if (StringHelper.DU(value, "unbounded"))
 					{
 						currentNode.SetMaxOccurs(-1);

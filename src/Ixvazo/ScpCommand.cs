@@ -467,8 +467,8 @@ namespace Ixvazo
 								PathQuery tokens = new PathQuery(StringHelper.DO(reply, 1), " ", false);
 								modifiedTime = 0;
 								accessedTime = 0;
-								while (tokens.E()) {
-									string token = tokens.K();
+								while (tokens.HasTokenLeft()) {
+									string token = tokens.ReadNextToken();
 									if (token.Trim().Length != 0) {
 										try	{
 											if (modifiedTime == 0) {

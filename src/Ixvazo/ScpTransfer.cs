@@ -896,9 +896,9 @@ namespace Ixvazo
 				            m_time_a = 0;
 				            m_time_m = 0;
 
-				            while (result.E())
+				            while (result.HasTokenLeft())
 				            {
-				                string r =  result.K();
+				                string r =  result.ReadNextToken();
 				                if (r.Trim().Length == 0)
 				                    continue;
 

@@ -1148,7 +1148,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(null);
+			httpClient.SetTrustedCertificate(null);
 		}
 		catch (PgpException ex)
 		{
@@ -1159,7 +1159,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2());
+			httpClient.SetTrustedCertificate(new CertificateManager2());
 		}
 		catch (PgpException ex)
 		{
@@ -1170,7 +1170,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2(value));
+			httpClient.SetTrustedCertificate(new CertificateManager2(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1183,7 +1183,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 			// The array is cloned, so later changes by the caller do not reach the stored data. A
 			// null array is passed on as null.
-			httpClient.UF(new CertificateManager2((value != null ? (byte[])value.Clone() : null)));
+			httpClient.SetTrustedCertificate(new CertificateManager2((value != null ? (byte[])value.Clone() : null)));
 		}
 		catch (PgpException ex)
 		{
@@ -1194,7 +1194,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2(storeType, store, password, subject));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 		}
 		catch (PgpException ex)
 		{
@@ -1205,7 +1205,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2(storeType, store, password, subject, option));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, option));
 		}
 		catch (PgpException ex)
 		{
@@ -1217,7 +1217,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		try
 		{
 			// Only the byte array is cloned. The strings are immutable and are passed as they are.
-			httpClient.UF(new CertificateManager2(storeType, store, password, (encoded != null ? (byte[])encoded.Clone() : null)));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, store, password, (encoded != null ? (byte[])encoded.Clone() : null)));
 		}
 		catch (PgpException ex)
 		{
@@ -1228,7 +1228,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, subject));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, subject));
 		}
 		catch (PgpException ex)
 		{
@@ -1239,7 +1239,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.UF(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, subject, option));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, subject, option));
 		}
 		catch (PgpException ex)
 		{
@@ -1251,7 +1251,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		try
 		{
 			// Both arrays are cloned on their own, and each keeps null as null.
-			httpClient.UF(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, (encoded != null ? (byte[])encoded.Clone() : null)));
+			httpClient.SetTrustedCertificate(new CertificateManager2(storeType, (storeData != null ? (byte[])storeData.Clone() : null), password, (encoded != null ? (byte[])encoded.Clone() : null)));
 		}
 		catch (PgpException ex)
 		{
@@ -1263,11 +1263,11 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	/// </summary>
 	public string GetPublicKeyText()
 		{
-		return httpClient.rC().GetNotAfter();
+		return httpClient.GetTrustedCertificate().GetNotAfter();
 	}
 	public byte[] GetPublicKeyBytes()
 		{
-		return httpClient.rC().GetPublicBytes();
+		return httpClient.GetTrustedCertificate().GetPublicBytes();
 	}
 	public void SetPublicKeyBytes(byte[] value)
 		{
@@ -1275,7 +1275,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 			// Cloned for the same reason as in SetPrivateKeyBytes: caller changes must not reach
 			// the stored key data.
-			httpClient.rC().SetKeyData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetTrustedCertificate().SetKeyData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -1286,7 +1286,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rC().SetKeyData(StringHelper.a(data, offset, length));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1298,7 +1298,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		try
 		{
 			// The string is converted with StringHelper.wR before it is stored as key data.
-			httpClient.rC().SetKeyData(StringHelper.wR(value));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1307,17 +1307,17 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyFingerprint()
 		{
-		return httpClient.rC().GetNotBefore();
+		return httpClient.GetTrustedCertificate().GetNotBefore();
 	}
 	public string GetPublicKeyComment()
 		{
-		return httpClient.rC().GetExtKeyUsage();
+		return httpClient.GetTrustedCertificate().GetExtKeyUsage();
 	}
 	public void SetPublicKeyComment(string value)
 		{
 		try
 		{
-			httpClient.rC().SetExtKeyUsage(value);
+			httpClient.GetTrustedCertificate().SetExtKeyUsage(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1326,37 +1326,37 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyFile()
 		{
-		return httpClient.rC().GetMd5Fingerprint();
+		return httpClient.GetTrustedCertificate().GetMd5Fingerprint();
 	}
 	public string GetPublicKeyAlgorithm()
 		{
-		return httpClient.rC().GetCommonName();
+		return httpClient.GetTrustedCertificate().GetCommonName();
 	}
 	public string GetPublicKeyFormat()
 		{
-		return httpClient.rC().GetPrivateKeyExport();
+		return httpClient.GetTrustedCertificate().GetPrivateKeyExport();
 	}
 	public bool IsPublicKeyEncrypted()
 		{
-		return httpClient.rC().HasPrivateKey();
+		return httpClient.GetTrustedCertificate().HasPrivateKey();
 	}
 	public string GetPublicKeyAlias()
 		{
-		return httpClient.rC().GetPrivateKeyInfo();
+		return httpClient.GetTrustedCertificate().GetPrivateKeyInfo();
 	}
 	public string GetPublicKeyOwner()
 		{
-		return httpClient.rC().GetPrivateKeyExportXml();
+		return httpClient.GetTrustedCertificate().GetPrivateKeyExportXml();
 	}
 	public string GetPublicKeyPassword()
 		{
-		return httpClient.rC().GetKeyAlgorithmName();
+		return httpClient.GetTrustedCertificate().GetKeyAlgorithmName();
 	}
 	public void SetPublicKeyPassword(string value)
 		{
 		try
 		{
-			httpClient.rC().SetStorePasswordIfOpen(value);
+			httpClient.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1365,25 +1365,25 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetPublicKeyBits()
 		{
-		return httpClient.rC().GetVersion();
+		return httpClient.GetTrustedCertificate().GetVersion();
 	}
 	public string GetPublicKeyCurve()
 		{
-		return httpClient.rC().GetSerialNumber();
+		return httpClient.GetTrustedCertificate().GetSerialNumber();
 	}
 	public string GetPublicKeyCheck()
 		{
-		return httpClient.rC().GetSignature();
+		return httpClient.GetTrustedCertificate().GetSignature();
 	}
 	public byte[] GetPublicKeyData()
 		{
-		return httpClient.rC().GetCertData();
+		return httpClient.GetTrustedCertificate().GetCertData();
 	}
 	public void SetPublicKeyData(byte[] value)
 		{
 		try
 		{
-			httpClient.rC().SetCertData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetTrustedCertificate().SetCertData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -1394,7 +1394,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rC().SetCertData(StringHelper.a(data, offset, length));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1405,7 +1405,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rC().SetCertData(StringHelper.wR(value));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1414,13 +1414,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyTag()
 		{
-		return httpClient.rC().GetStorePassword();
+		return httpClient.GetTrustedCertificate().GetStorePassword();
 	}
 	public void SetPublicKeyTag(string value)
 		{
 		try
 		{
-			httpClient.rC().SetStorePassword(value);
+			httpClient.GetTrustedCertificate().SetStorePassword(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1429,7 +1429,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetPublicKeyKind()
 		{
-		return httpClient.rC().GetStoreType();
+		return httpClient.GetTrustedCertificate().GetStoreType();
 	}
 	/// <summary>
 	/// Valid kinds are 0 to 22 and 99. For example, 99 gives "AUTO", while 23 to 98 throw
@@ -1503,7 +1503,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rC().SetStoreType(value);
+			httpClient.GetTrustedCertificate().SetStoreType(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1607,13 +1607,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyLabel()
 		{
-		return httpClient.rC().GetSubjectNameText();
+		return httpClient.GetTrustedCertificate().GetSubjectNameText();
 	}
 	public void SetPublicKeyLabel(string value)
 		{
 		try
 		{
-			httpClient.rC().SetKeyAlias(value);
+			httpClient.GetTrustedCertificate().SetKeyAlias(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1622,29 +1622,29 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyTitle()
 		{
-		return httpClient.rC().GetSubjectAltNames();
+		return httpClient.GetTrustedCertificate().GetSubjectAltNames();
 	}
 	public string GetPublicKeyNote()
 		{
-		return httpClient.rC().GetSubjectKeyHash();
+		return httpClient.GetTrustedCertificate().GetSubjectKeyHash();
 	}
 	public string GetPublicKeyDigest()
 		{
-		return httpClient.rC().GetSubjectText();
+		return httpClient.GetTrustedCertificate().GetSubjectText();
 	}
 	public string GetPublicKeyHash()
 		{
-		return httpClient.rC().GetIssuerHash();
+		return httpClient.GetTrustedCertificate().GetIssuerHash();
 	}
 	public string GetPublicKeyToken()
 		{
-		return httpClient.rC().GetKeyUsageName();
+		return httpClient.GetTrustedCertificate().GetKeyUsageName();
 	}
 	public void SetPublicKeyToken(string value)
 		{
 		try
 		{
-			httpClient.rC().SetKeyUsageName(value);
+			httpClient.GetTrustedCertificate().SetKeyUsageName(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1653,13 +1653,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetPublicKeyLength()
 		{
-		return httpClient.rC().GetKeyUsageFlags();
+		return httpClient.GetTrustedCertificate().GetKeyUsageFlags();
 	}
 	public void SetPublicKeyLength(int value)
 		{
 		try
 		{
-			httpClient.rC().SetKeyUsageFlags(value);
+			httpClient.GetTrustedCertificate().SetKeyUsageFlags(value);
 		}
 		catch (PgpException ex)
 		{
@@ -1668,7 +1668,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetPublicKeyNonce()
 		{
-		return httpClient.rC().GetSignatureAlgorithm();
+		return httpClient.GetTrustedCertificate().GetSignatureAlgorithm();
 	}
 	/// <summary>
 	/// Passing null removes the server certificate. The getters below then depend on what
@@ -2191,17 +2191,17 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	/// </summary>
 	public string GetEncryptionKeyText()
 		{
-		return httpClient.rh().GetNotAfter();
+		return httpClient.GetPeerCertificate().GetNotAfter();
 	}
 	public byte[] GetEncryptionKeyBytes()
 		{
-		return httpClient.rh().GetPublicBytes();
+		return httpClient.GetPeerCertificate().GetPublicBytes();
 	}
 	public void SetEncryptionKeyBytes(byte[] value)
 		{
 		try
 		{
-			httpClient.rh().SetKeyData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetPeerCertificate().SetKeyData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -2212,7 +2212,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rh().SetKeyData(StringHelper.a(data, offset, length));
+			httpClient.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2223,7 +2223,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rh().SetKeyData(StringHelper.wR(value));
+			httpClient.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2232,17 +2232,17 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyFingerprint()
 		{
-		return httpClient.rh().GetNotBefore();
+		return httpClient.GetPeerCertificate().GetNotBefore();
 	}
 	public string GetEncryptionKeyComment()
 		{
-		return httpClient.rh().GetExtKeyUsage();
+		return httpClient.GetPeerCertificate().GetExtKeyUsage();
 	}
 	public void SetEncryptionKeyComment(string value)
 		{
 		try
 		{
-			httpClient.rh().SetExtKeyUsage(value);
+			httpClient.GetPeerCertificate().SetExtKeyUsage(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2251,37 +2251,37 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyFile()
 		{
-		return httpClient.rh().GetMd5Fingerprint();
+		return httpClient.GetPeerCertificate().GetMd5Fingerprint();
 	}
 	public string GetEncryptionKeyAlgorithm()
 		{
-		return httpClient.rh().GetCommonName();
+		return httpClient.GetPeerCertificate().GetCommonName();
 	}
 	public string GetEncryptionKeyFormat()
 		{
-		return httpClient.rh().GetPrivateKeyExport();
+		return httpClient.GetPeerCertificate().GetPrivateKeyExport();
 	}
 	public bool IsEncryptionKeyEncrypted()
 		{
-		return httpClient.rh().HasPrivateKey();
+		return httpClient.GetPeerCertificate().HasPrivateKey();
 	}
 	public string GetEncryptionKeyAlias()
 		{
-		return httpClient.rh().GetPrivateKeyInfo();
+		return httpClient.GetPeerCertificate().GetPrivateKeyInfo();
 	}
 	public string GetEncryptionKeyOwner()
 		{
-		return httpClient.rh().GetPrivateKeyExportXml();
+		return httpClient.GetPeerCertificate().GetPrivateKeyExportXml();
 	}
 	public string GetEncryptionKeyPassword()
 		{
-		return httpClient.rh().GetKeyAlgorithmName();
+		return httpClient.GetPeerCertificate().GetKeyAlgorithmName();
 	}
 	public void SetEncryptionKeyPassword(string value)
 		{
 		try
 		{
-			httpClient.rh().SetStorePasswordIfOpen(value);
+			httpClient.GetPeerCertificate().SetStorePasswordIfOpen(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2290,25 +2290,25 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyBits()
 		{
-		return httpClient.rh().GetVersion();
+		return httpClient.GetPeerCertificate().GetVersion();
 	}
 	public string GetEncryptionKeyCurve()
 		{
-		return httpClient.rh().GetSerialNumber();
+		return httpClient.GetPeerCertificate().GetSerialNumber();
 	}
 	public string GetEncryptionKeyCheck()
 		{
-		return httpClient.rh().GetSignature();
+		return httpClient.GetPeerCertificate().GetSignature();
 	}
 	public byte[] GetEncryptionKeyData()
 		{
-		return httpClient.rh().GetCertData();
+		return httpClient.GetPeerCertificate().GetCertData();
 	}
 	public void SetEncryptionKeyDataBytes(byte[] value)
 		{
 		try
 		{
-			httpClient.rh().SetCertData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetPeerCertificate().SetCertData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -2319,7 +2319,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rh().SetCertData(StringHelper.a(data, offset, length));
+			httpClient.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2330,7 +2330,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rh().SetCertData(StringHelper.wR(value));
+			httpClient.GetPeerCertificate().SetCertData(StringHelper.wR(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2339,13 +2339,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyTag()
 		{
-		return httpClient.rh().GetStorePassword();
+		return httpClient.GetPeerCertificate().GetStorePassword();
 	}
 	public void SetEncryptionKeyTag(string value)
 		{
 		try
 		{
-			httpClient.rh().SetStorePassword(value);
+			httpClient.GetPeerCertificate().SetStorePassword(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2354,7 +2354,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyKind()
 		{
-		return httpClient.rh().GetStoreType();
+		return httpClient.GetPeerCertificate().GetStoreType();
 	}
 	public string GetEncryptionKeyKindName()
 		{
@@ -2424,7 +2424,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.rh().SetStoreType(value);
+			httpClient.GetPeerCertificate().SetStoreType(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2524,13 +2524,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyLabel()
 		{
-		return httpClient.rh().GetSubjectNameText();
+		return httpClient.GetPeerCertificate().GetSubjectNameText();
 	}
 	public void SetEncryptionKeyLabel(string value)
 		{
 		try
 		{
-			httpClient.rh().SetKeyAlias(value);
+			httpClient.GetPeerCertificate().SetKeyAlias(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2539,29 +2539,29 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyTitle()
 		{
-		return httpClient.rh().GetSubjectAltNames();
+		return httpClient.GetPeerCertificate().GetSubjectAltNames();
 	}
 	public string GetEncryptionKeyNote()
 		{
-		return httpClient.rh().GetSubjectKeyHash();
+		return httpClient.GetPeerCertificate().GetSubjectKeyHash();
 	}
 	public string GetEncryptionKeyDigest()
 		{
-		return httpClient.rh().GetSubjectText();
+		return httpClient.GetPeerCertificate().GetSubjectText();
 	}
 	public string GetEncryptionKeyHash()
 		{
-		return httpClient.rh().GetIssuerHash();
+		return httpClient.GetPeerCertificate().GetIssuerHash();
 	}
 	public string GetEncryptionKeyToken()
 		{
-		return httpClient.rh().GetKeyUsageName();
+		return httpClient.GetPeerCertificate().GetKeyUsageName();
 	}
 	public void SetEncryptionKeyToken(string value)
 		{
 		try
 		{
-			httpClient.rh().SetKeyUsageName(value);
+			httpClient.GetPeerCertificate().SetKeyUsageName(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2570,13 +2570,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyLength()
 		{
-		return httpClient.rh().GetKeyUsageFlags();
+		return httpClient.GetPeerCertificate().GetKeyUsageFlags();
 	}
 	public void SetEncryptionKeyLength(int value)
 		{
 		try
 		{
-			httpClient.rh().SetKeyUsageFlags(value);
+			httpClient.GetPeerCertificate().SetKeyUsageFlags(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2585,7 +2585,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyNonce()
 		{
-		return httpClient.rh().GetSignatureAlgorithm();
+		return httpClient.GetPeerCertificate().GetSignatureAlgorithm();
 	}
 	public string GetEncodingName()
 		{

@@ -604,7 +604,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(null);
+                this.client.SetTrustedCertificate(null);
             }
             catch (PgpException ex)
             {
@@ -615,7 +615,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2());
+                this.client.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException ex)
             {
@@ -626,7 +626,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2(value));
+                this.client.SetTrustedCertificate(new CertificateManager2(value));
             }
             catch (PgpException ex)
             {
@@ -640,7 +640,7 @@ namespace Ixvazo
                 // The array is cloned before it is handed over, so the caller can reuse or change
                 // its buffer afterwards without affecting the stored data. A null array is passed
                 // on as null, not replaced with an empty array.
-                this.client.UF(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -651,7 +651,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2(storeType, store, password, subject));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
             }
             catch (PgpException ex)
             {
@@ -662,7 +662,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2(storeType, store, password, subject, extra));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, extra));
             }
             catch (PgpException ex)
             {
@@ -675,7 +675,7 @@ namespace Ixvazo
             {
                 // Only the byte array is cloned; the strings are passed by reference, which is
                 // fine because .NET strings cannot be changed.
-                this.client.UF(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, data != null ? (byte[])data.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -686,7 +686,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject));
             }
             catch (PgpException ex)
             {
@@ -697,7 +697,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UF(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, subject, extra));
             }
             catch (PgpException ex)
             {
@@ -710,7 +710,7 @@ namespace Ixvazo
             {
                 // Both arrays are cloned separately, each with its own null check, so either one
                 // may be null on its own.
-                this.client.UF(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
+                this.client.SetTrustedCertificate(new CertificateManager2(storeType, store != null ? (byte[])store.Clone() : null, password, data != null ? (byte[])data.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -723,11 +723,11 @@ namespace Ixvazo
         /// </summary>
         public string GetKeyText()
         {
-            return this.client.rC().GetNotAfter();
+            return this.client.GetTrustedCertificate().GetNotAfter();
         }
         public byte[] GetKeyData()
         {
-            return this.client.rC().GetPublicBytes();
+            return this.client.GetTrustedCertificate().GetPublicBytes();
         }
         public void SetKeyData(byte[] value)
         {
@@ -735,7 +735,7 @@ namespace Ixvazo
             {
                 // The clone keeps later changes to the caller's array from reaching the stored key
                 // data.
-                this.client.rC().SetKeyData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetTrustedCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -750,7 +750,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetKeyData(StringHelper.a(data, offset, length));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -765,7 +765,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetKeyData(StringHelper.wR(value));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -774,17 +774,17 @@ namespace Ixvazo
         }
         public string GetKeyFormat()
         {
-            return this.client.rC().GetNotBefore();
+            return this.client.GetTrustedCertificate().GetNotBefore();
         }
         public string GetKeyAlgorithm()
         {
-            return this.client.rC().GetExtKeyUsage();
+            return this.client.GetTrustedCertificate().GetExtKeyUsage();
         }
         public void SetKeyPassword(string value)
         {
             try
             {
-                this.client.rC().SetExtKeyUsage(value);
+                this.client.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -793,31 +793,31 @@ namespace Ixvazo
         }
         public string GetKeyComment()
         {
-            return this.client.rC().GetMd5Fingerprint();
+            return this.client.GetTrustedCertificate().GetMd5Fingerprint();
         }
         public string GetKeyFingerprint()
         {
-            return this.client.rC().GetCommonName();
+            return this.client.GetTrustedCertificate().GetCommonName();
         }
         public string GetKeySubject()
         {
-            return this.client.rC().GetPrivateKeyExport();
+            return this.client.GetTrustedCertificate().GetPrivateKeyExport();
         }
         public bool IsKeyPrivate()
         {
-            return this.client.rC().HasPrivateKey();
+            return this.client.GetTrustedCertificate().HasPrivateKey();
         }
         public string GetKeyUsage()
         {
-            return this.client.rC().GetPrivateKeyInfo();
+            return this.client.GetTrustedCertificate().GetPrivateKeyInfo();
         }
         public string GetKeyIdentifier()
         {
-            return this.client.rC().GetPrivateKeyExportXml();
+            return this.client.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
         public string GetKeyPath()
         {
-            return this.client.rC().GetKeyAlgorithmName();
+            return this.client.GetTrustedCertificate().GetKeyAlgorithmName();
         }
         /// <summary>
         /// This calls SetStorePasswordIfOpen, which by its name acts only while the store is open.
@@ -827,7 +827,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetStorePasswordIfOpen(value);
+                this.client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -836,25 +836,25 @@ namespace Ixvazo
         }
         public int GetKeyLength()
         {
-            return this.client.rC().GetVersion();
+            return this.client.GetTrustedCertificate().GetVersion();
         }
         public string GetKeyEncoding()
         {
-            return this.client.rC().GetSerialNumber();
+            return this.client.GetTrustedCertificate().GetSerialNumber();
         }
         public string GetKeyHint()
         {
-            return this.client.rC().GetSignature();
+            return this.client.GetTrustedCertificate().GetSignature();
         }
         public byte[] GetKeyBlob()
         {
-            return this.client.rC().GetCertData();
+            return this.client.GetTrustedCertificate().GetCertData();
         }
         public void SetKeyBlob(byte[] value)
         {
             try
             {
-                this.client.rC().SetCertData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetTrustedCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -865,7 +865,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetCertData(StringHelper.a(data, offset, length));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -876,7 +876,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetCertData(StringHelper.wR(value));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -885,13 +885,13 @@ namespace Ixvazo
         }
         public string GetKeyName()
         {
-            return this.client.rC().GetStorePassword();
+            return this.client.GetTrustedCertificate().GetStorePassword();
         }
         public void SetKeyName(string value)
         {
             try
             {
-                this.client.rC().SetStorePassword(value);
+                this.client.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -900,7 +900,7 @@ namespace Ixvazo
         }
         public int GetKeyStoreType()
         {
-            return this.client.rC().GetStoreType();
+            return this.client.GetTrustedCertificate().GetStoreType();
         }
         /// <summary>
         /// Store type codes 0 to 22 are contiguous, and AUTO is 99. Any code outside these throws,
@@ -974,7 +974,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rC().SetStoreType(value);
+                this.client.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -1080,13 +1080,13 @@ namespace Ixvazo
         }
         public string GetKeyStoreFileName()
         {
-            return this.client.rC().GetSubjectNameText();
+            return this.client.GetTrustedCertificate().GetSubjectNameText();
         }
         public void SetKeyStoreFileName(string value)
         {
             try
             {
-                this.client.rC().SetKeyAlias(value);
+                this.client.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -1095,29 +1095,29 @@ namespace Ixvazo
         }
         public string GetKeyStorePath()
         {
-            return this.client.rC().GetSubjectAltNames();
+            return this.client.GetTrustedCertificate().GetSubjectAltNames();
         }
         public string GetKeyStoreOwner()
         {
-            return this.client.rC().GetSubjectKeyHash();
+            return this.client.GetTrustedCertificate().GetSubjectKeyHash();
         }
         public string GetKeyStoreCommonName()
         {
-            return this.client.rC().GetSubjectText();
+            return this.client.GetTrustedCertificate().GetSubjectText();
         }
         public string GetKeyStoreIssuer()
         {
-            return this.client.rC().GetIssuerHash();
+            return this.client.GetTrustedCertificate().GetIssuerHash();
         }
         public string GetKeyStoreSubject()
         {
-            return this.client.rC().GetKeyUsageName();
+            return this.client.GetTrustedCertificate().GetKeyUsageName();
         }
         public void SetKeyStoreSubject(string value)
         {
             try
             {
-                this.client.rC().SetKeyUsageName(value);
+                this.client.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -1126,13 +1126,13 @@ namespace Ixvazo
         }
         public int GetKeyStoreKeyLength()
         {
-            return this.client.rC().GetKeyUsageFlags();
+            return this.client.GetTrustedCertificate().GetKeyUsageFlags();
         }
         public void SetKeyStoreKeyLength(int value)
         {
             try
             {
-                this.client.rC().SetKeyUsageFlags(value);
+                this.client.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -1141,7 +1141,7 @@ namespace Ixvazo
         }
         public string GetKeyStoreHash()
         {
-            return this.client.rC().GetSignatureAlgorithm();
+            return this.client.GetTrustedCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
         /// The server key store is kept separately from the key store set through UF. The loaders
@@ -1676,7 +1676,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.UE(value);
+                this.client.SetConnectionModeEnabled(value);
             }
             catch (PgpException ex)
             {
@@ -1689,17 +1689,17 @@ namespace Ixvazo
         /// </summary>
         public string GetClientKeyText()
         {
-            return this.client.rh().GetNotAfter();
+            return this.client.GetPeerCertificate().GetNotAfter();
         }
         public byte[] GetClientKeyData()
         {
-            return this.client.rh().GetPublicBytes();
+            return this.client.GetPeerCertificate().GetPublicBytes();
         }
         public void SetClientKeyData(byte[] value)
         {
             try
             {
-                this.client.rh().SetKeyData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1710,7 +1710,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rh().SetKeyData(StringHelper.a(data, offset, length));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1721,7 +1721,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rh().SetKeyData(StringHelper.wR(value));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -1730,17 +1730,17 @@ namespace Ixvazo
         }
         public string GetClientKeyFormat()
         {
-            return this.client.rh().GetNotBefore();
+            return this.client.GetPeerCertificate().GetNotBefore();
         }
         public string GetClientKeyAlgorithm()
         {
-            return this.client.rh().GetExtKeyUsage();
+            return this.client.GetPeerCertificate().GetExtKeyUsage();
         }
         public void SetClientKeyPassword(string value)
         {
             try
             {
-                this.client.rh().SetExtKeyUsage(value);
+                this.client.GetPeerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -1749,37 +1749,37 @@ namespace Ixvazo
         }
         public string GetClientKeyComment()
         {
-            return this.client.rh().GetMd5Fingerprint();
+            return this.client.GetPeerCertificate().GetMd5Fingerprint();
         }
         public string GetClientKeyFingerprint()
         {
-            return this.client.rh().GetCommonName();
+            return this.client.GetPeerCertificate().GetCommonName();
         }
         public string GetClientKeySubject()
         {
-            return this.client.rh().GetPrivateKeyExport();
+            return this.client.GetPeerCertificate().GetPrivateKeyExport();
         }
         public bool IsClientKeyPrivate()
         {
-            return this.client.rh().HasPrivateKey();
+            return this.client.GetPeerCertificate().HasPrivateKey();
         }
         public string GetClientKeyUsage()
         {
-            return this.client.rh().GetPrivateKeyInfo();
+            return this.client.GetPeerCertificate().GetPrivateKeyInfo();
         }
         public string GetClientKeyIdentifier()
         {
-            return this.client.rh().GetPrivateKeyExportXml();
+            return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
         }
         public string GetClientKeyPath()
         {
-            return this.client.rh().GetKeyAlgorithmName();
+            return this.client.GetPeerCertificate().GetKeyAlgorithmName();
         }
         public void SetClientKeyAlias(string value)
         {
             try
             {
-                this.client.rh().SetStorePasswordIfOpen(value);
+                this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1788,25 +1788,25 @@ namespace Ixvazo
         }
         public int GetClientKeyLength()
         {
-            return this.client.rh().GetVersion();
+            return this.client.GetPeerCertificate().GetVersion();
         }
         public string GetClientKeyEncoding()
         {
-            return this.client.rh().GetSerialNumber();
+            return this.client.GetPeerCertificate().GetSerialNumber();
         }
         public string GetClientKeyHint()
         {
-            return this.client.rh().GetSignature();
+            return this.client.GetPeerCertificate().GetSignature();
         }
         public byte[] GetClientKeyBlob()
         {
-            return this.client.rh().GetCertData();
+            return this.client.GetPeerCertificate().GetCertData();
         }
         public void SetClientKeyBlob(byte[] value)
         {
             try
             {
-                this.client.rh().SetCertData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1817,7 +1817,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rh().SetCertData(StringHelper.a(data, offset, length));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1828,7 +1828,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rh().SetCertData(StringHelper.wR(value));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -1837,13 +1837,13 @@ namespace Ixvazo
         }
         public string GetClientKeyName()
         {
-            return this.client.rh().GetStorePassword();
+            return this.client.GetPeerCertificate().GetStorePassword();
         }
         public void SetClientKeyName(string value)
         {
             try
             {
-                this.client.rh().SetStorePassword(value);
+                this.client.GetPeerCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1852,7 +1852,7 @@ namespace Ixvazo
         }
         public int GetClientKeyStoreType()
         {
-            return this.client.rh().GetStoreType();
+            return this.client.GetPeerCertificate().GetStoreType();
         }
         /// <summary>
         /// This uses the same code table as the other two store type switches.
@@ -1925,7 +1925,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.rh().SetStoreType(value);
+                this.client.GetPeerCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2025,13 +2025,13 @@ namespace Ixvazo
         }
         public string GetClientKeyStoreFileName()
         {
-            return this.client.rh().GetSubjectNameText();
+            return this.client.GetPeerCertificate().GetSubjectNameText();
         }
         public void SetClientKeyStoreFileName(string value)
         {
             try
             {
-                this.client.rh().SetKeyAlias(value);
+                this.client.GetPeerCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2040,29 +2040,29 @@ namespace Ixvazo
         }
         public string GetClientKeyStorePath()
         {
-            return this.client.rh().GetSubjectAltNames();
+            return this.client.GetPeerCertificate().GetSubjectAltNames();
         }
         public string GetClientKeyStoreOwner()
         {
-            return this.client.rh().GetSubjectKeyHash();
+            return this.client.GetPeerCertificate().GetSubjectKeyHash();
         }
         public string GetClientKeyStoreCommonName()
         {
-            return this.client.rh().GetSubjectText();
+            return this.client.GetPeerCertificate().GetSubjectText();
         }
         public string GetClientKeyStoreIssuer()
         {
-            return this.client.rh().GetIssuerHash();
+            return this.client.GetPeerCertificate().GetIssuerHash();
         }
         public string GetClientKeyStoreSubject()
         {
-            return this.client.rh().GetKeyUsageName();
+            return this.client.GetPeerCertificate().GetKeyUsageName();
         }
         public void SetClientKeyStoreSubject(string value)
         {
             try
             {
-                this.client.rh().SetKeyUsageName(value);
+                this.client.GetPeerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2071,13 +2071,13 @@ namespace Ixvazo
         }
         public int GetClientKeyStoreKeyLength()
         {
-            return this.client.rh().GetKeyUsageFlags();
+            return this.client.GetPeerCertificate().GetKeyUsageFlags();
         }
         public void SetClientKeyStoreKeyLength(int value)
         {
             try
             {
-                this.client.rh().SetKeyUsageFlags(value);
+                this.client.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2086,7 +2086,7 @@ namespace Ixvazo
         }
         public string GetClientKeyStoreHash()
         {
-            return this.client.rh().GetSignatureAlgorithm();
+            return this.client.GetPeerCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
         /// The max packet size accessors read and write the client's timeout in seconds, which the

@@ -1972,7 +1972,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(null);
+                this.session.SetTrustedCertificate(null);
             }
             catch (PgpException inner)
             {
@@ -1988,7 +1988,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2());
+                this.session.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException inner)
             {
@@ -2000,7 +2000,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(encoded));
+                this.session.SetTrustedCertificate(new CertificateManager2(encoded));
             }
             catch (PgpException inner)
             {
@@ -2012,7 +2012,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2((encoded != null) ? ((byte[])encoded.Clone()) : null));
+                this.session.SetTrustedCertificate(new CertificateManager2((encoded != null) ? ((byte[])encoded.Clone()) : null));
             }
             catch (PgpException inner)
             {
@@ -2024,7 +2024,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, store, password, subject));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
             }
             catch (PgpException inner)
             {
@@ -2036,7 +2036,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, store, password, subject, options));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, options));
             }
             catch (PgpException inner)
             {
@@ -2048,7 +2048,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
             }
             catch (PgpException inner)
             {
@@ -2060,7 +2060,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
             }
             catch (PgpException inner)
             {
@@ -2072,7 +2072,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject, options));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject, options));
             }
             catch (PgpException inner)
             {
@@ -2084,7 +2084,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+                this.session.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
             }
             catch (PgpException inner)
             {
@@ -2099,19 +2099,19 @@ namespace Ixvazo
         /// </summary>
         public string FilterValueText()
         {
-            return this.session.rC().GetNotAfter();
+            return this.session.GetTrustedCertificate().GetNotAfter();
         }
 
         public byte[] FilterValueBytes()
         {
-            return this.session.rC().GetPublicBytes();
+            return this.session.GetTrustedCertificate().GetPublicBytes();
         }
 
         public void SetFilterValueBytes(byte[] value)
         {
             try
             {
-                this.session.rC().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+                this.session.GetTrustedCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
             }
             catch (PgpException inner)
             {
@@ -2126,7 +2126,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.rC().SetKeyData(StringHelper.a(data, offset, length));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2138,7 +2138,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.rC().SetKeyData(StringHelper.wR(value));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException inner)
             {
@@ -2148,19 +2148,19 @@ namespace Ixvazo
 
         public string FilterLabel()
         {
-            return this.session.rC().GetNotBefore();
+            return this.session.GetTrustedCertificate().GetNotBefore();
         }
 
         public string FilterTitle()
         {
-            return this.session.rC().GetExtKeyUsage();
+            return this.session.GetTrustedCertificate().GetExtKeyUsage();
         }
 
         public void SetFilterTitle(string value)
         {
             try
             {
-                this.session.rC().SetExtKeyUsage(value);
+                this.session.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException inner)
             {
@@ -2170,44 +2170,44 @@ namespace Ixvazo
 
         public string FilterOwner()
         {
-            return this.session.rC().GetMd5Fingerprint();
+            return this.session.GetTrustedCertificate().GetMd5Fingerprint();
         }
 
         public string FilterComment()
         {
-            return this.session.rC().GetCommonName();
+            return this.session.GetTrustedCertificate().GetCommonName();
         }
 
         public string FilterLocation()
         {
-            return this.session.rC().GetPrivateKeyExport();
+            return this.session.GetTrustedCertificate().GetPrivateKeyExport();
         }
 
         public bool FilterIsEnabled()
         {
-            return this.session.rC().HasPrivateKey();
+            return this.session.GetTrustedCertificate().HasPrivateKey();
         }
 
         public string FilterIssuer()
         {
-            return this.session.rC().GetPrivateKeyInfo();
+            return this.session.GetTrustedCertificate().GetPrivateKeyInfo();
         }
 
         public string FilterSubject()
         {
-            return this.session.rC().GetPrivateKeyExportXml();
+            return this.session.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
 
         public string FilterPassword()
         {
-            return this.session.rC().GetKeyAlgorithmName();
+            return this.session.GetTrustedCertificate().GetKeyAlgorithmName();
         }
 
         public void SetFilterPassword(string value)
         {
             try
             {
-                this.session.rC().SetStorePasswordIfOpen(value);
+                this.session.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException inner)
             {
@@ -2217,29 +2217,29 @@ namespace Ixvazo
 
         public int FilterRevision()
         {
-            return this.session.rC().GetVersion();
+            return this.session.GetTrustedCertificate().GetVersion();
         }
 
         public string FilterThumbprint()
         {
-            return this.session.rC().GetSerialNumber();
+            return this.session.GetTrustedCertificate().GetSerialNumber();
         }
 
         public string FilterSerial()
         {
-            return this.session.rC().GetSignature();
+            return this.session.GetTrustedCertificate().GetSignature();
         }
 
         public byte[] FilterRawData()
         {
-            return this.session.rC().GetCertData();
+            return this.session.GetTrustedCertificate().GetCertData();
         }
 
         public void SetFilterRawData(byte[] value)
         {
             try
             {
-                this.session.rC().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+                this.session.GetTrustedCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
             }
             catch (PgpException inner)
             {
@@ -2251,7 +2251,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.rC().SetCertData(StringHelper.a(data, offset, length));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2263,7 +2263,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.rC().SetCertData(StringHelper.wR(value));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException inner)
             {
@@ -2273,14 +2273,14 @@ namespace Ixvazo
 
         public string FilterEncoding()
         {
-            return this.session.rC().GetStorePassword();
+            return this.session.GetTrustedCertificate().GetStorePassword();
         }
 
         public void SetFilterEncoding(string value)
         {
             try
             {
-                this.session.rC().SetStorePassword(value);
+                this.session.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException inner)
             {
@@ -2290,7 +2290,7 @@ namespace Ixvazo
 
         public int FilterFormat()
         {
-            return this.session.rC().GetStoreType();
+            return this.session.GetTrustedCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2391,7 +2391,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.rC().SetStoreType(value);
+                this.session.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException inner)
             {
@@ -2496,14 +2496,14 @@ namespace Ixvazo
 
         public string FilterAlgorithm()
         {
-            return this.session.rC().GetSubjectNameText();
+            return this.session.GetTrustedCertificate().GetSubjectNameText();
         }
 
         public void SetFilterAlgorithm(string value)
         {
             try
             {
-                this.session.rC().SetKeyAlias(value);
+                this.session.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException inner)
             {
@@ -2513,34 +2513,34 @@ namespace Ixvazo
 
         public string FilterKeyName()
         {
-            return this.session.rC().GetSubjectAltNames();
+            return this.session.GetTrustedCertificate().GetSubjectAltNames();
         }
 
         public string FilterKeyLabel()
         {
-            return this.session.rC().GetSubjectKeyHash();
+            return this.session.GetTrustedCertificate().GetSubjectKeyHash();
         }
 
         public string FilterKeyFile()
         {
-            return this.session.rC().GetSubjectText();
+            return this.session.GetTrustedCertificate().GetSubjectText();
         }
 
         public string FilterKeyHash()
         {
-            return this.session.rC().GetIssuerHash();
+            return this.session.GetTrustedCertificate().GetIssuerHash();
         }
 
         public string FilterKeyId()
         {
-            return this.session.rC().GetKeyUsageName();
+            return this.session.GetTrustedCertificate().GetKeyUsageName();
         }
 
         public void SetFilterKeyId(string value)
         {
             try
             {
-                this.session.rC().SetKeyUsageName(value);
+                this.session.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException inner)
             {
@@ -2550,14 +2550,14 @@ namespace Ixvazo
 
         public int FilterKeySize()
         {
-            return this.session.rC().GetKeyUsageFlags();
+            return this.session.GetTrustedCertificate().GetKeyUsageFlags();
         }
 
         public void SetFilterKeySize(int value)
         {
             try
             {
-                this.session.rC().SetKeyUsageFlags(value);
+                this.session.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException inner)
             {
@@ -2567,7 +2567,7 @@ namespace Ixvazo
 
         public string FilterKeyCurve()
         {
-            return this.session.rC().GetSignatureAlgorithm();
+            return this.session.GetTrustedCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

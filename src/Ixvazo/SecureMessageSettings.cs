@@ -4466,13 +4466,13 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryName()
 		{
-			return receiver.rh().GetNotAfter();
+			return receiver.GetPeerCertificate().GetNotAfter();
 		}
 
 
 		public byte[] GetSmimeSignerKeyEntryRawData()
 		{
-			return receiver.rh().GetPublicBytes();
+			return receiver.GetPeerCertificate().GetPublicBytes();
 		}
 
 
@@ -4480,7 +4480,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyData(data!=null?(byte[])data.Clone():null);
+				receiver.GetPeerCertificate().SetKeyData(data!=null?(byte[])data.Clone():null);
 			}
 
 
@@ -4495,7 +4495,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetPeerCertificate().SetKeyData(StringHelper.a(data,offset,length));
 			}
 
 
@@ -4510,7 +4510,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyData(StringHelper.wR(value));
+				receiver.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
 			}
 
 
@@ -4523,13 +4523,13 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryPath()
 		{
-			return receiver.rh().GetNotBefore();
+			return receiver.GetPeerCertificate().GetNotBefore();
 		}
 
 
 		public string GetSmimeSignerKeyEntryPassword()
 		{
-			return receiver.rh().GetExtKeyUsage();
+			return receiver.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 
@@ -4537,7 +4537,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetExtKeyUsage(value);
+				receiver.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 
 
@@ -4550,43 +4550,43 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryAlgorithmName()
 		{
-			return receiver.rh().GetMd5Fingerprint();
+			return receiver.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 
 		public string GetSmimeSignerKeyEntryIdentifierName()
 		{
-			return receiver.rh().GetCommonName();
+			return receiver.GetPeerCertificate().GetCommonName();
 		}
 
 
 		public string GetSmimeSignerKeyEntryDescriptionText()
 		{
-			return receiver.rh().GetPrivateKeyExport();
+			return receiver.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 
 		public bool IsSmimeSignerKeyEntryEnabled()
 		{
-			return receiver.rh().HasPrivateKey();
+			return receiver.GetPeerCertificate().HasPrivateKey();
 		}
 
 
 		public string GetSmimeSignerKeyEntryOwnerName()
 		{
-			return receiver.rh().GetPrivateKeyInfo();
+			return receiver.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 
 		public string GetSmimeSignerKeyEntryTypeName()
 		{
-			return receiver.rh().GetPrivateKeyExportXml();
+			return receiver.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 
 		public string GetSmimeSignerKeyEntryFlagsName()
 		{
-			return receiver.rh().GetKeyAlgorithmName();
+			return receiver.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 
@@ -4594,7 +4594,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetStorePasswordIfOpen(value);
+				receiver.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 
 
@@ -4607,25 +4607,25 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryLengthName()
 		{
-			return receiver.rh().GetVersion();
+			return receiver.GetPeerCertificate().GetVersion();
 		}
 
 
 		public string GetSmimeSignerKeyEntryAliasName()
 		{
-			return receiver.rh().GetSerialNumber();
+			return receiver.GetPeerCertificate().GetSerialNumber();
 		}
 
 
 		public string GetSmimeSignerKeyEntrySourceName()
 		{
-			return receiver.rh().GetSignature();
+			return receiver.GetPeerCertificate().GetSignature();
 		}
 
 
 		public byte[] GetSmimeSignerKeyEntryFingerprintName()
 		{
-			return receiver.rh().GetCertData();
+			return receiver.GetPeerCertificate().GetCertData();
 		}
 
 
@@ -4633,7 +4633,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetCertData(data!=null?(byte[])data.Clone():null);
+				receiver.GetPeerCertificate().SetCertData(data!=null?(byte[])data.Clone():null);
 			}
 
 
@@ -4648,7 +4648,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetPeerCertificate().SetCertData(StringHelper.a(data,offset,length));
 			}
 
 
@@ -4663,7 +4663,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetCertData(StringHelper.wR(value));
+				receiver.GetPeerCertificate().SetCertData(StringHelper.wR(value));
 			}
 
 
@@ -4676,7 +4676,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryThumbprintName()
 		{
-			return receiver.rh().GetStorePassword();
+			return receiver.GetPeerCertificate().GetStorePassword();
 		}
 
 
@@ -4684,7 +4684,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetStorePassword(value);
+				receiver.GetPeerCertificate().SetStorePassword(value);
 			}
 
 
@@ -4697,7 +4697,7 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryFormatName2()
 		{
-			return receiver.rh().GetStoreType();
+			return receiver.GetPeerCertificate().GetStoreType();
 		}
 
 
@@ -4774,7 +4774,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetStoreType(value);
+				receiver.GetPeerCertificate().SetStoreType(value);
 			}
 
 
@@ -4882,7 +4882,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryIssuerName()
 		{
-			return receiver.rh().GetSubjectNameText();
+			return receiver.GetPeerCertificate().GetSubjectNameText();
 		}
 
 
@@ -4890,7 +4890,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyAlias(value);
+				receiver.GetPeerCertificate().SetKeyAlias(value);
 			}
 
 
@@ -4903,31 +4903,31 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntrySubjectName()
 		{
-			return receiver.rh().GetSubjectAltNames();
+			return receiver.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 
 		public string GetSmimeSignerKeyEntrySerialName()
 		{
-			return receiver.rh().GetSubjectKeyHash();
+			return receiver.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 
 		public string GetSmimeSignerKeyEntryProviderName()
 		{
-			return receiver.rh().GetSubjectText();
+			return receiver.GetPeerCertificate().GetSubjectText();
 		}
 
 
 		public string GetSmimeSignerKeyEntryContainerName()
 		{
-			return receiver.rh().GetIssuerHash();
+			return receiver.GetPeerCertificate().GetIssuerHash();
 		}
 
 
 		public string GetSmimeSignerKeyEntryStoreName()
 		{
-			return receiver.rh().GetKeyUsageName();
+			return receiver.GetPeerCertificate().GetKeyUsageName();
 		}
 
 
@@ -4935,7 +4935,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyUsageName(value);
+				receiver.GetPeerCertificate().SetKeyUsageName(value);
 			}
 
 
@@ -4948,7 +4948,7 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryTimeoutName()
 		{
-			return receiver.rh().GetKeyUsageFlags();
+			return receiver.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 
@@ -4956,7 +4956,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.rh().SetKeyUsageFlags(value);
+				receiver.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 
 
@@ -4969,7 +4969,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryUsageName()
 		{
-			return receiver.rh().GetSignatureAlgorithm();
+			return receiver.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 

@@ -490,7 +490,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(null);
+				client.SetTrustedCertificate(null);
 			}
 			catch (PgpException ex)
 			{
@@ -504,7 +504,7 @@ namespace Ixvazo
 				// ResetCertificate installs an empty CertificateManager2, while ClearCertificate
 				// above passes null. The store accessors that follow read whatever object is
 				// installed.
-				client.UF(new CertificateManager2());
+				client.SetTrustedCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex)
 			{
@@ -515,7 +515,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(new CertificateManager2(value));
+				client.SetTrustedCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException ex)
 			{
@@ -528,7 +528,7 @@ namespace Ixvazo
 			{
 				// The array is cloned, so later changes the caller makes to its buffer do not
 				// affect the stored certificate data. A null array is passed on as null.
-				client.UF(new CertificateManager2((data == null)? null: (byte[])data.Clone()));
+				client.SetTrustedCertificate(new CertificateManager2((data == null)? null: (byte[])data.Clone()));
 			}
 			catch (PgpException ex)
 			{
@@ -543,7 +543,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -554,7 +554,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, subject, extra));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, extra));
 			}
 			catch (PgpException ex)
 			{
@@ -566,7 +566,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the byte array argument is cloned. The strings are passed as they are.
-				client.UF(new CertificateManager2(storeType, store, password, (extraData == null)? null: (byte[])extraData.Clone()));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, (extraData == null)? null: (byte[])extraData.Clone()));
 			}
 			catch (PgpException ex)
 			{
@@ -577,7 +577,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -588,7 +588,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, subject, extra));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, subject, extra));
 			}
 			catch (PgpException ex)
 			{
@@ -601,7 +601,7 @@ namespace Ixvazo
 			{
 				// Both arrays are cloned independently, and each one passes null through
 				// unchanged.
-				client.UF(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, (extraData == null)? null: (byte[])extraData.Clone()));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (storeData == null)? null: (byte[])storeData.Clone(), password, (extraData == null)? null: (byte[])extraData.Clone()));
 			}
 			catch (PgpException ex)
 			{
@@ -612,11 +612,11 @@ namespace Ixvazo
 		{
 			// Every KeyStore accessor goes through client.rC() on each call, so it always reflects
 			// the object most recently installed by the Certificate methods above.
-			return client.rC().GetNotAfter();
+			return client.GetTrustedCertificate().GetNotAfter();
 		}
 		public byte[] KeyStoreFileBytes()
 		{
-			return client.rC().GetPublicBytes();
+			return client.GetTrustedCertificate().GetPublicBytes();
 		}
 		public void KeyStoreSetFileBytes(byte[] data)
 		{
@@ -624,7 +624,7 @@ namespace Ixvazo
 			{
 				// The buffer is cloned for the same reason as in LoadCertificateBytes: later
 				// changes by the caller must not reach the stored data.
-				client.rC().SetKeyData((data == null)? null: (byte[])data.Clone());
+				client.GetTrustedCertificate().SetKeyData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -635,7 +635,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rC().SetKeyData(StringHelper.a(data, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -648,7 +648,7 @@ namespace Ixvazo
 			{
 				// Text input is converted by StringHelper.wR rather than TextEncoder.w, so the
 				// client's encoding name is not used here.
-				client.rC().SetKeyData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -657,17 +657,17 @@ namespace Ixvazo
 		}
 		public string KeyStorePassphrase()
 		{
-			return client.rC().GetNotBefore();
+			return client.GetTrustedCertificate().GetNotBefore();
 		}
 		public string KeyStoreSubject()
 		{
-			return client.rC().GetExtKeyUsage();
+			return client.GetTrustedCertificate().GetExtKeyUsage();
 		}
 		public void KeyStoreSetSubject(string value)
 		{
 			try
 			{
-				client.rC().SetExtKeyUsage(value);
+				client.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -676,37 +676,37 @@ namespace Ixvazo
 		}
 		public string KeyStoreAlias()
 		{
-			return client.rC().GetMd5Fingerprint();
+			return client.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 		public string KeyStoreIssuer()
 		{
-			return client.rC().GetCommonName();
+			return client.GetTrustedCertificate().GetCommonName();
 		}
 		public string KeyStoreThumbprint()
 		{
-			return client.rC().GetPrivateKeyExport();
+			return client.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 		public bool KeyStoreHasPrivateKey()
 		{
-			return client.rC().HasPrivateKey();
+			return client.GetTrustedCertificate().HasPrivateKey();
 		}
 		public string KeyStoreSerialNumber()
 		{
-			return client.rC().GetPrivateKeyInfo();
+			return client.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 		public string KeyStoreFriendlyName()
 		{
-			return client.rC().GetPrivateKeyExportXml();
+			return client.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 		public string KeyStoreContainer()
 		{
-			return client.rC().GetKeyAlgorithmName();
+			return client.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 		public void KeyStoreSetContainer(string value)
 		{
 			try
 			{
-				client.rC().SetStorePasswordIfOpen(value);
+				client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -715,25 +715,25 @@ namespace Ixvazo
 		}
 		public int KeyStoreBitLength()
 		{
-			return client.rC().GetVersion();
+			return client.GetTrustedCertificate().GetVersion();
 		}
 		public string KeyStoreAlgorithm()
 		{
-			return client.rC().GetSerialNumber();
+			return client.GetTrustedCertificate().GetSerialNumber();
 		}
 		public string KeyStorePublicInfo()
 		{
-			return client.rC().GetSignature();
+			return client.GetTrustedCertificate().GetSignature();
 		}
 		public byte[] KeyStoreRawData()
 		{
-			return client.rC().GetCertData();
+			return client.GetTrustedCertificate().GetCertData();
 		}
 		public void KeyStoreSetRawData(byte[] data)
 		{
 			try
 			{
-				client.rC().SetCertData((data == null)? null: (byte[])data.Clone());
+				client.GetTrustedCertificate().SetCertData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -744,7 +744,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rC().SetCertData(StringHelper.a(data, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -755,7 +755,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rC().SetCertData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -764,13 +764,13 @@ namespace Ixvazo
 		}
 		public string KeyStoreDescription()
 		{
-			return client.rC().GetStorePassword();
+			return client.GetTrustedCertificate().GetStorePassword();
 		}
 		public void KeyStoreSetDescription(string value)
 		{
 			try
 			{
-				client.rC().SetStorePassword(value);
+				client.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -779,7 +779,7 @@ namespace Ixvazo
 		}
 		public int KeyStoreFormat()
 		{
-			return client.rC().GetStoreType();
+			return client.GetTrustedCertificate().GetStoreType();
 		}
 		public string KeyStoreFormatName()
 		{
@@ -826,7 +826,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rC().SetStoreType(value);
+				client.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -882,13 +882,13 @@ namespace Ixvazo
 		}
 		public string KeyStoreLocation()
 		{
-			return client.rC().GetSubjectNameText();
+			return client.GetTrustedCertificate().GetSubjectNameText();
 		}
 		public void KeyStoreSetLocation(string value)
 		{
 			try
 			{
-				client.rC().SetKeyAlias(value);
+				client.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -897,29 +897,29 @@ namespace Ixvazo
 		}
 		public string KeyStoreUsage()
 		{
-			return client.rC().GetSubjectAltNames();
+			return client.GetTrustedCertificate().GetSubjectAltNames();
 		}
 		public string KeyStoreNotBefore()
 		{
-			return client.rC().GetSubjectKeyHash();
+			return client.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 		public string KeyStoreNotAfter()
 		{
-			return client.rC().GetSubjectText();
+			return client.GetTrustedCertificate().GetSubjectText();
 		}
 		public string KeyStoreDigest()
 		{
-			return client.rC().GetIssuerHash();
+			return client.GetTrustedCertificate().GetIssuerHash();
 		}
 		public string KeyStoreSignature()
 		{
-			return client.rC().GetKeyUsageName();
+			return client.GetTrustedCertificate().GetKeyUsageName();
 		}
 		public void KeyStoreSetSignature(string value)
 		{
 			try
 			{
-				client.rC().SetKeyUsageName(value);
+				client.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -928,13 +928,13 @@ namespace Ixvazo
 		}
 		public int KeyStoreKeySize()
 		{
-			return client.rC().GetKeyUsageFlags();
+			return client.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 		public void KeyStoreSetKeySize(int value)
 		{
 			try
 			{
-				client.rC().SetKeyUsageFlags(value);
+				client.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -943,7 +943,7 @@ namespace Ixvazo
 		}
 		public string KeyStoreEncoding()
 		{
-			return client.rC().GetSignatureAlgorithm();
+			return client.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 		public void ClearIdentity()
 		{
@@ -1398,7 +1398,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.UE(value);
+				client.SetConnectionModeEnabled(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1409,11 +1409,11 @@ namespace Ixvazo
 		{
 			// The third store is reached through client.rh(). It has no Load or Clear methods
 			// here, so it can only be changed through the setters in this group.
-			return client.rh().GetNotAfter();
+			return client.GetPeerCertificate().GetNotAfter();
 		}
 		public byte[] ThirdKeyStoreFileBytes()
 		{
-			return client.rh().GetPublicBytes();
+			return client.GetPeerCertificate().GetPublicBytes();
 		}
 		public void ThirdKeyStoreSetFileBytes(byte[] data)
 		{
@@ -1421,7 +1421,7 @@ namespace Ixvazo
 			{
 				// The buffer is cloned, so later changes by the caller do not affect the stored
 				// data. Null is passed through unchanged.
-				client.rh().SetKeyData((data == null)? null: (byte[])data.Clone());
+				client.GetPeerCertificate().SetKeyData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -1432,7 +1432,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rh().SetKeyData(StringHelper.a(data, offset, count));
+				client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1443,7 +1443,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rh().SetKeyData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1452,17 +1452,17 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStorePassphrase()
 		{
-			return client.rh().GetNotBefore();
+			return client.GetPeerCertificate().GetNotBefore();
 		}
 		public string ThirdKeyStoreSubject()
 		{
-			return client.rh().GetExtKeyUsage();
+			return client.GetPeerCertificate().GetExtKeyUsage();
 		}
 		public void ThirdKeyStoreSetSubject(string value)
 		{
 			try
 			{
-				client.rh().SetExtKeyUsage(value);
+				client.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1471,37 +1471,37 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreAlias()
 		{
-			return client.rh().GetMd5Fingerprint();
+			return client.GetPeerCertificate().GetMd5Fingerprint();
 		}
 		public string ThirdKeyStoreIssuer()
 		{
-			return client.rh().GetCommonName();
+			return client.GetPeerCertificate().GetCommonName();
 		}
 		public string ThirdKeyStoreThumbprint()
 		{
-			return client.rh().GetPrivateKeyExport();
+			return client.GetPeerCertificate().GetPrivateKeyExport();
 		}
 		public bool ThirdKeyStoreHasPrivateKey()
 		{
-			return client.rh().HasPrivateKey();
+			return client.GetPeerCertificate().HasPrivateKey();
 		}
 		public string ThirdKeyStoreSerialNumber()
 		{
-			return client.rh().GetPrivateKeyInfo();
+			return client.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 		public string ThirdKeyStoreFriendlyName()
 		{
-			return client.rh().GetPrivateKeyExportXml();
+			return client.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 		public string ThirdKeyStoreContainer()
 		{
-			return client.rh().GetKeyAlgorithmName();
+			return client.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 		public void ThirdKeyStoreSetContainer(string value)
 		{
 			try
 			{
-				client.rh().SetStorePasswordIfOpen(value);
+				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1510,25 +1510,25 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreBitLength()
 		{
-			return client.rh().GetVersion();
+			return client.GetPeerCertificate().GetVersion();
 		}
 		public string ThirdKeyStoreAlgorithm()
 		{
-			return client.rh().GetSerialNumber();
+			return client.GetPeerCertificate().GetSerialNumber();
 		}
 		public string ThirdKeyStorePublicInfo()
 		{
-			return client.rh().GetSignature();
+			return client.GetPeerCertificate().GetSignature();
 		}
 		public byte[] ThirdKeyStoreRawData()
 		{
-			return client.rh().GetCertData();
+			return client.GetPeerCertificate().GetCertData();
 		}
 		public void ThirdKeyStoreSetRawData(byte[] data)
 		{
 			try
 			{
-				client.rh().SetCertData((data == null)? null: (byte[])data.Clone());
+				client.GetPeerCertificate().SetCertData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -1539,7 +1539,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rh().SetCertData(StringHelper.a(data, offset, count));
+				client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1550,7 +1550,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rh().SetCertData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1559,13 +1559,13 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreDescription()
 		{
-			return client.rh().GetStorePassword();
+			return client.GetPeerCertificate().GetStorePassword();
 		}
 		public void ThirdKeyStoreSetDescription(string value)
 		{
 			try
 			{
-				client.rh().SetStorePassword(value);
+				client.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1574,7 +1574,7 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreFormat()
 		{
-			return client.rh().GetStoreType();
+			return client.GetPeerCertificate().GetStoreType();
 		}
 		public string ThirdKeyStoreFormatName()
 		{
@@ -1620,7 +1620,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.rh().SetStoreType(value);
+				client.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1671,13 +1671,13 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreLocation()
 		{
-			return client.rh().GetSubjectNameText();
+			return client.GetPeerCertificate().GetSubjectNameText();
 		}
 		public void ThirdKeyStoreSetLocation(string value)
 		{
 			try
 			{
-				client.rh().SetKeyAlias(value);
+				client.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1686,29 +1686,29 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreUsage()
 		{
-			return client.rh().GetSubjectAltNames();
+			return client.GetPeerCertificate().GetSubjectAltNames();
 		}
 		public string ThirdKeyStoreNotBefore()
 		{
-			return client.rh().GetSubjectKeyHash();
+			return client.GetPeerCertificate().GetSubjectKeyHash();
 		}
 		public string ThirdKeyStoreNotAfter()
 		{
-			return client.rh().GetSubjectText();
+			return client.GetPeerCertificate().GetSubjectText();
 		}
 		public string ThirdKeyStoreDigest()
 		{
-			return client.rh().GetIssuerHash();
+			return client.GetPeerCertificate().GetIssuerHash();
 		}
 		public string ThirdKeyStoreSignature()
 		{
-			return client.rh().GetKeyUsageName();
+			return client.GetPeerCertificate().GetKeyUsageName();
 		}
 		public void ThirdKeyStoreSetSignature(string value)
 		{
 			try
 			{
-				client.rh().SetKeyUsageName(value);
+				client.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1717,13 +1717,13 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreKeySize()
 		{
-			return client.rh().GetKeyUsageFlags();
+			return client.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		public void ThirdKeyStoreSetKeySize(int value)
 		{
 			try
 			{
-				client.rh().SetKeyUsageFlags(value);
+				client.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1732,7 +1732,7 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreEncoding()
 		{
-			return client.rh().GetSignatureAlgorithm();
+			return client.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 		public int GetStatus()
 		{

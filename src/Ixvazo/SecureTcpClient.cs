@@ -1594,7 +1594,7 @@ namespace Ixvazo {
    		this.receiveEncoding = encoding;
    		this.receivedText = null;
    		this.lineBuffer.ClearContent();
-   		this.lineBuffer.SetCharset(ByteEncoding.N());
+   		this.lineBuffer.SetCharset(ByteEncoding.GetCharset());
    		this.SetSendEnabled(true);
    		while (this.receivedText == null) {
    			if (!this.IsConnected()) {
@@ -1612,7 +1612,7 @@ namespace Ixvazo {
    		this.SendBytesChecked(data);
    	}
    	public void SendLine(string line) {
-   		this.SendBytesChecked(ByteEncoding.N(line + "\r\n"));
+   		this.SendBytesChecked(ByteEncoding.EncodeString(line + "\r\n"));
    	}
    	public virtual FirewallSettings GetProxySettings() {
    		return this.firewall;
@@ -2859,14 +2859,14 @@ namespace Ixvazo {
    		byte[] address = new byte[5];
    		address[0] = 1;
    		int index = 1;
-   		while (parts.E()) {
+   		while (parts.HasTokenLeft()) {
    			try {
    				if (index > 4) {
    					index = 6;
    					break;
    				}
    				
-   				address[index++] = (byte) int.Parse(parts.K().Trim());
+   				address[index++] = (byte) int.Parse(parts.ReadNextToken().Trim());
    			} catch (System.FormatException) {
    				index = 6;
    			}

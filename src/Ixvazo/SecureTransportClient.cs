@@ -2417,7 +2417,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(null);
+				core.SetTrustedCertificate(null);
 			}
 			catch (PgpException ex)
 			{
@@ -2429,7 +2429,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2());
+				core.SetTrustedCertificate(new CertificateManager2());
 			}
 			catch (PgpException ex)
 			{
@@ -2441,7 +2441,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(value));
+				core.SetTrustedCertificate(new CertificateManager2(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2456,7 +2456,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
+				core.SetTrustedCertificate(new CertificateManager2(value != null ? (byte[])value.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -2468,7 +2468,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, store, password, subject));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -2480,7 +2480,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, store, password, subject, keyPassword));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, keyPassword));
 			}
 			catch (PgpException ex)
 			{
@@ -2492,7 +2492,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -2504,7 +2504,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
 			}
 			catch (PgpException ex)
 			{
@@ -2516,7 +2516,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject, keyPassword));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject, keyPassword));
 			}
 			catch (PgpException ex)
 			{
@@ -2528,7 +2528,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UF(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
+				core.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
 			}
 			catch (PgpException ex)
 			{
@@ -2541,19 +2541,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRootText()
 		{
-			return core.rC().GetNotAfter();
+			return core.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetRootBytes()
 		{
-			return core.rC().GetPublicBytes();
+			return core.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		public void SetRootBytes(byte[] value)
 		{
 			try
 			{
-				core.rC().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				core.GetTrustedCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -2565,7 +2565,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rC().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2577,7 +2577,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rC().SetKeyData(StringHelper.wR(value));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2587,19 +2587,19 @@ namespace Ixvazo
 
 		public string GetRootLabel()
 		{
-			return core.rC().GetNotBefore();
+			return core.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetRootDisplayName()
 		{
-			return core.rC().GetExtKeyUsage();
+			return core.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetRootDisplayName(string value)
 		{
 			try
 			{
-				core.rC().SetExtKeyUsage(value);
+				core.GetTrustedCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2609,44 +2609,44 @@ namespace Ixvazo
 
 		public string GetRootFingerprint()
 		{
-			return core.rC().GetMd5Fingerprint();
+			return core.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetRootHost()
 		{
-			return core.rC().GetCommonName();
+			return core.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetRootUser()
 		{
-			return core.rC().GetPrivateKeyExport();
+			return core.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsRootFlag()
 		{
-			return core.rC().HasPrivateKey();
+			return core.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetRootSubject()
 		{
-			return core.rC().GetPrivateKeyInfo();
+			return core.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetRootIssuer()
 		{
-			return core.rC().GetPrivateKeyExportXml();
+			return core.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetRootSerial()
 		{
-			return core.rC().GetKeyAlgorithmName();
+			return core.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetRootSerial(string value)
 		{
 			try
 			{
-				core.rC().SetStorePasswordIfOpen(value);
+				core.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2656,29 +2656,29 @@ namespace Ixvazo
 
 		public int GetRootStatus()
 		{
-			return core.rC().GetVersion();
+			return core.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetRootAlgorithm()
 		{
-			return core.rC().GetSerialNumber();
+			return core.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetRootKeyId()
 		{
-			return core.rC().GetSignature();
+			return core.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetRootKeyBytes()
 		{
-			return core.rC().GetCertData();
+			return core.GetTrustedCertificate().GetCertData();
 		}
 
 		public void SetRootKeyBytesValue(byte[] value)
 		{
 			try
 			{
-				core.rC().SetCertData(value != null ? (byte[])value.Clone() : null);
+				core.GetTrustedCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -2690,7 +2690,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rC().SetCertData(StringHelper.a(data, offset, length));
+				core.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2702,7 +2702,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rC().SetCertData(StringHelper.wR(value));
+				core.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2712,14 +2712,14 @@ namespace Ixvazo
 
 		public string GetRootKeyLabel()
 		{
-			return core.rC().GetStorePassword();
+			return core.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetRootKeyLabelValue(string value)
 		{
 			try
 			{
-				core.rC().SetStorePassword(value);
+				core.GetTrustedCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2729,7 +2729,7 @@ namespace Ixvazo
 
 		public int GetRootStoreType()
 		{
-			return core.rC().GetStoreType();
+			return core.GetTrustedCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2804,7 +2804,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rC().SetStoreType(value);
+				core.GetTrustedCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2909,14 +2909,14 @@ namespace Ixvazo
 
 		public string GetRootStoreLocation()
 		{
-			return core.rC().GetSubjectNameText();
+			return core.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetRootStoreLocation(string value)
 		{
 			try
 			{
-				core.rC().SetKeyAlias(value);
+				core.GetTrustedCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2926,34 +2926,34 @@ namespace Ixvazo
 
 		public string GetRootStorePath()
 		{
-			return core.rC().GetSubjectAltNames();
+			return core.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetRootStoreOwner()
 		{
-			return core.rC().GetSubjectKeyHash();
+			return core.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetRootStoreAlias()
 		{
-			return core.rC().GetSubjectText();
+			return core.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetRootStoreProvider()
 		{
-			return core.rC().GetIssuerHash();
+			return core.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetRootStoreScope()
 		{
-			return core.rC().GetKeyUsageName();
+			return core.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetRootStoreScope(string value)
 		{
 			try
 			{
-				core.rC().SetKeyUsageName(value);
+				core.GetTrustedCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2963,14 +2963,14 @@ namespace Ixvazo
 
 		public int GetRootStoreCount()
 		{
-			return core.rC().GetKeyUsageFlags();
+			return core.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetRootStoreCount(int value)
 		{
 			try
 			{
-				core.rC().SetKeyUsageFlags(value);
+				core.GetTrustedCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2980,7 +2980,7 @@ namespace Ixvazo
 
 		public string GetRootStoreHandle()
 		{
-			return core.rC().GetSignatureAlgorithm();
+			return core.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -3568,7 +3568,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.UE(value);
+				core.SetConnectionModeEnabled(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3583,19 +3583,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRootPeerKeyText()
 		{
-			return core.rh().GetNotAfter();
+			return core.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetRootPeerKeyData()
 		{
-			return core.rh().GetPublicBytes();
+			return core.GetPeerCertificate().GetPublicBytes();
 		}
 
 		public void SetRootPeerKeyDataValue(byte[] value)
 		{
 			try
 			{
-				core.rh().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				core.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3607,7 +3607,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rh().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3619,7 +3619,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rh().SetKeyData(StringHelper.wR(value));
+				core.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3629,19 +3629,19 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataLabel()
 		{
-			return core.rh().GetNotBefore();
+			return core.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetRootPeerKeyDataName()
 		{
-			return core.rh().GetExtKeyUsage();
+			return core.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetRootPeerKeyDataName(string value)
 		{
 			try
 			{
-				core.rh().SetExtKeyUsage(value);
+				core.GetPeerCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3651,44 +3651,44 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataType()
 		{
-			return core.rh().GetMd5Fingerprint();
+			return core.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetRootPeerKeyDataHost()
 		{
-			return core.rh().GetCommonName();
+			return core.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetRootPeerKeyDataUser()
 		{
-			return core.rh().GetPrivateKeyExport();
+			return core.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsRootPeerKeyDataFlag()
 		{
-			return core.rh().HasPrivateKey();
+			return core.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetRootPeerKeyDataSubject()
 		{
-			return core.rh().GetPrivateKeyInfo();
+			return core.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetRootPeerKeyDataIssuer()
 		{
-			return core.rh().GetPrivateKeyExportXml();
+			return core.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetRootPeerKeyDataSerial()
 		{
-			return core.rh().GetKeyAlgorithmName();
+			return core.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetRootPeerKeyDataSerial(string value)
 		{
 			try
 			{
-				core.rh().SetStorePasswordIfOpen(value);
+				core.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3698,29 +3698,29 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStatus()
 		{
-			return core.rh().GetVersion();
+			return core.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetRootPeerKeyDataAlgorithm()
 		{
-			return core.rh().GetSerialNumber();
+			return core.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetRootPeerKeyDataKeyId()
 		{
-			return core.rh().GetSignature();
+			return core.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetRootPeerKeyDataBytes()
 		{
-			return core.rh().GetCertData();
+			return core.GetPeerCertificate().GetCertData();
 		}
 
 		public void SetRootPeerKeyDataBytesValue(byte[] value)
 		{
 			try
 			{
-				core.rh().SetCertData(value != null ? (byte[])value.Clone() : null);
+				core.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3732,7 +3732,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rh().SetCertData(StringHelper.a(data, offset, length));
+				core.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3744,7 +3744,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rh().SetCertData(StringHelper.wR(value));
+				core.GetPeerCertificate().SetCertData(StringHelper.wR(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3754,14 +3754,14 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataLabelValue()
 		{
-			return core.rh().GetStorePassword();
+			return core.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetRootPeerKeyDataLabelValueText(string value)
 		{
 			try
 			{
-				core.rh().SetStorePassword(value);
+				core.GetPeerCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3771,7 +3771,7 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStoreType()
 		{
-			return core.rh().GetStoreType();
+			return core.GetPeerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -3846,7 +3846,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.rh().SetStoreType(value);
+				core.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3951,14 +3951,14 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStoreLocation()
 		{
-			return core.rh().GetSubjectNameText();
+			return core.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetRootPeerKeyDataStoreLocation(string value)
 		{
 			try
 			{
-				core.rh().SetKeyAlias(value);
+				core.GetPeerCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3968,34 +3968,34 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStorePath()
 		{
-			return core.rh().GetSubjectAltNames();
+			return core.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetRootPeerKeyDataStoreOwner()
 		{
-			return core.rh().GetSubjectKeyHash();
+			return core.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetRootPeerKeyDataStoreAlias()
 		{
-			return core.rh().GetSubjectText();
+			return core.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetRootPeerKeyDataStoreProvider()
 		{
-			return core.rh().GetIssuerHash();
+			return core.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetRootPeerKeyDataStoreScope()
 		{
-			return core.rh().GetKeyUsageName();
+			return core.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetRootPeerKeyDataStoreScope(string value)
 		{
 			try
 			{
-				core.rh().SetKeyUsageName(value);
+				core.GetPeerCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -4005,14 +4005,14 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStoreCount()
 		{
-			return core.rh().GetKeyUsageFlags();
+			return core.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetRootPeerKeyDataStoreCount(int value)
 		{
 			try
 			{
-				core.rh().SetKeyUsageFlags(value);
+				core.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -4022,7 +4022,7 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStoreHandle()
 		{
-			return core.rh().GetSignatureAlgorithm();
+			return core.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -115,7 +115,7 @@ namespace Ixvazo
 
         public virtual void SetEncoding(string encoding)
         {
-            this.Configuration.K(encoding);
+            this.Configuration.SetCharsetName(encoding);
         }
 
         public object GetSyncLock()
@@ -125,7 +125,7 @@ namespace Ixvazo
 
         public virtual int GetCharsetModeValue()
         {
-            return this.Configuration.w();
+            return this.Configuration.GetCharsetMode();
         }
 
         public void Dispose()
@@ -235,7 +235,7 @@ namespace Ixvazo
 
         public virtual void SetCharsetMode(int mode)
         {
-            this.Configuration.r(mode);
+            this.Configuration.SetCharsetMode(mode);
         }
 
         public virtual void SetSyncLock(object syncLock)
@@ -314,7 +314,7 @@ namespace Ixvazo
             this.CompareOrdinal(first.ToLower(CultureInfo.InvariantCulture), second.ToLower(CultureInfo.InvariantCulture));
 
         public virtual string GetEncodingName() => 
-            this.Configuration.F();
+            this.Configuration.GetCharsetName();
 
         public long ParseLong(string text)
         {

@@ -266,7 +266,7 @@ namespace Ixvazo
                     {
                         closeInput = closeInputStream;
                     }
-                    TextReader reader = DictionaryHelper.CreateTextReader(inputStream, ByteEncoding.N());
+                    TextReader reader = DictionaryHelper.CreateTextReader(inputStream, ByteEncoding.GetCharset());
                     char[] buffer = new char[131072];
                     int read = 0;
                     while ((read = reader.Read(buffer, 0, buffer.Length)) > 0)

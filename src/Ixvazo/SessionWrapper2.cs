@@ -311,22 +311,22 @@ namespace Ixvazo
 
         public string GetAttachmentName(int index)
         {
-            return ((XmlAttribute)_family.GetAttributeList()[index]).a();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).GetLocalName();
         }
 
         public string GetAttachmentType(int index)
         {
-            return ((XmlAttribute)_family.GetAttributeList()[index]).m();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).GetNamespaceUri();
         }
 
         public string GetAttachmentPath(int index)
         {
-            return ((XmlAttribute)_family.GetAttributeList()[index]).U();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).GetPrefix();
         }
 
         public string GetAttachmentData(int index)
         {
-            return ((XmlAttribute)_family.GetAttributeList()[index]).D();
+            return ((XmlAttribute)_family.GetAttributeList()[index]).GetValue();
         }
 
         /// <summary>
@@ -1300,22 +1300,22 @@ namespace Ixvazo
 
         public string GetTagName(int index)
         {
-            return ((XmlAttribute)_Style.GetAttributeList()[index]).a();
+            return ((XmlAttribute)_Style.GetAttributeList()[index]).GetLocalName();
         }
 
         public string GetTagKind(int index)
         {
-            return ((XmlAttribute)_Style.GetAttributeList()[index]).m();
+            return ((XmlAttribute)_Style.GetAttributeList()[index]).GetNamespaceUri();
         }
 
         public string GetTagValue(int index)
         {
-            return ((XmlAttribute)_Style.GetAttributeList()[index]).U();
+            return ((XmlAttribute)_Style.GetAttributeList()[index]).GetPrefix();
         }
 
         public string GetTagData(int index)
         {
-            return ((XmlAttribute)_Style.GetAttributeList()[index]).D();
+            return ((XmlAttribute)_Style.GetAttributeList()[index]).GetValue();
         }
 
         public int GetGroupCount()

@@ -45,7 +45,7 @@ namespace Ixvazo {
                 engine = new XAk(this, c == null ? this : c);
                 // Runs the engine's setup once with an empty string. Initialize(string) runs the
                 // same call later with a caller's value, and there it does wrap failures.
-                engine.DO("");
+                engine.SetUser("");
             } catch (PgpException) {
             }
         }
@@ -68,7 +68,7 @@ namespace Ixvazo {
             listener = b;
         }
         public string GetEndpoint() {
-            return engine.C();
+            return engine.GetEndpoint();
         }
         /// <summary>
         /// Setters wrap engine failures in CryptoException, while the matching getters below do
@@ -76,31 +76,31 @@ namespace Ixvazo {
         /// </summary>
         public void SetEndpoint(string b) {
             try {
-                engine.D(b);
+                engine.SetEndpoint(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetAssertion() {
-            return engine.T();
+            return engine.GetAssertion();
         }
         public string GetAssertionId() {
-            return engine.O();
+            return engine.GetAssertionId();
         }
         public string GetIssuer() {
-            return engine.F();
+            return engine.GetIssuer();
         }
         public string GetAudience() {
-            return engine.I();
+            return engine.GetAudience();
         }
         public string GetNameId() {
-            return engine.N();
+            return engine.GetNameId();
         }
         public string GetSessionIndex() {
-            return engine.X();
+            return engine.GetSessionIndex();
         }
         public int GetSamlVersion() {
-            return engine.g();
+            return engine.GetSamlVersion();
         }
         /// <summary>
         /// Turns the code from GetSamlVersion into its name, for example 1 gives "SAMLV_20". A code
@@ -128,7 +128,7 @@ namespace Ixvazo {
         }
         public void SetSamlVersion(int b) {
             try {
-                engine.Y(b);
+                engine.SetSamlVersion(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -163,10 +163,10 @@ namespace Ixvazo {
             }
         }
         public string GetDestination() {
-            return engine.r();
+            return engine.GetDestination();
         }
         public int GetAuthType() {
-            return engine.j();
+            return engine.GetAuthType();
         }
         /// <summary>
         /// Turns the code from GetAuthType into its name, for example 2 gives "ADFS". Codes outside
@@ -198,7 +198,7 @@ namespace Ixvazo {
         }
         public void SetAuthType(int b) {
             try {
-                engine.O(b);
+                engine.SetAuthType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -243,7 +243,7 @@ namespace Ixvazo {
         /// </summary>
         public void ClearCertificate() {
             try {
-                engine.U((CertificateManager2)null);
+                engine.SetSigningCertificate((CertificateManager2)null);
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
@@ -254,14 +254,14 @@ namespace Ixvazo {
         /// </summary>
         public void SetEmptyCertificate() {
             try {
-                engine.U(new CertificateManager2());
+                engine.SetSigningCertificate(new CertificateManager2());
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void SetCertificate(string b) {
             try {
-                engine.U(new CertificateManager2(b));
+                engine.SetSigningCertificate(new CertificateManager2(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -272,7 +272,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertificate(byte[] b) {
             try {
-                engine.U(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
+                engine.SetSigningCertificate(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
             } catch (PgpException d) {
                 throw new CryptoException(d);
             }
@@ -283,14 +283,14 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertificate(int b, string c, string d, string e) {
             try {
-                engine.U(new CertificateManager2(b, c, d, e));
+                engine.SetSigningCertificate(new CertificateManager2(b, c, d, e));
             } catch (PgpException f) {
                 throw new CryptoException(f);
             }
         }
         public void SetCertificate(int b, string c, string d, string e, string f) {
             try {
-                engine.U(new CertificateManager2(b, c, d, e, f));
+                engine.SetSigningCertificate(new CertificateManager2(b, c, d, e, f));
             } catch (PgpException g) {
                 throw new CryptoException(g);
             }
@@ -301,21 +301,21 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertificate(int b, string c, string d, byte[] e) {
             try {
-                engine.U(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetSigningCertificate(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
         }
         public void SetCertificate(int b, byte[] c, string d, string e) {
             try {
-                engine.U(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
+                engine.SetSigningCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
             } catch (PgpException k) {
                 throw new CryptoException(k);
             }
         }
         public void SetCertificate(int b, byte[] c, string d, string e, string f) {
             try {
-                engine.U(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
+                engine.SetSigningCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
             } catch (PgpException n) {
                 throw new CryptoException(n);
             }
@@ -325,7 +325,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertificate(int b, byte[] c, string d, byte[] e) {
             try {
-                engine.U(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetSigningCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
@@ -335,10 +335,10 @@ namespace Ixvazo {
         /// null, members that call a method on engine.D() would throw from that null.
         /// </summary>
         public string GetCertNotAfter() {
-            return engine.D().GetNotAfter();
+            return engine.GetSigningCertificate().GetNotAfter();
         }
         public byte[] GetCertPublicBytes() {
-            return engine.D().GetPublicBytes();
+            return engine.GetSigningCertificate().GetPublicBytes();
         }
         /// <summary>
         /// Cloned for the same reason as SetCertificate(byte[]): the engine keeps no reference to
@@ -346,7 +346,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(byte[] b) {
             try {
-                engine.D().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetSigningCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -357,7 +357,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(byte[] b, int c, int d) {
             try {
-                engine.D().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
@@ -367,47 +367,47 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(string b) {
             try {
-                engine.D().SetKeyData(StringHelper.wR(b));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertNotBefore() {
-            return engine.D().GetNotBefore();
+            return engine.GetSigningCertificate().GetNotBefore();
         }
         public string GetCertExtKeyUsage() {
-            return engine.D().GetExtKeyUsage();
+            return engine.GetSigningCertificate().GetExtKeyUsage();
         }
         public void SetCertExtKeyUsage(string b) {
             try {
-                engine.D().SetExtKeyUsage(b);
+                engine.GetSigningCertificate().SetExtKeyUsage(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertMd5Fingerprint() {
-            return engine.D().GetMd5Fingerprint();
+            return engine.GetSigningCertificate().GetMd5Fingerprint();
         }
         public string GetCertCommonName() {
-            return engine.D().GetCommonName();
+            return engine.GetSigningCertificate().GetCommonName();
         }
         /// <summary>
         /// The private key export is returned as the engine gives it, with no wrapping or copying.
         /// </summary>
         public string GetCertPrivateKeyExport() {
-            return engine.D().GetPrivateKeyExport();
+            return engine.GetSigningCertificate().GetPrivateKeyExport();
         }
         public bool CertHasPrivateKey() {
-            return engine.D().HasPrivateKey();
+            return engine.GetSigningCertificate().HasPrivateKey();
         }
         public string GetCertPrivateKeyInfo() {
-            return engine.D().GetPrivateKeyInfo();
+            return engine.GetSigningCertificate().GetPrivateKeyInfo();
         }
         public string GetCertPrivateKeyExportXml() {
-            return engine.D().GetPrivateKeyExportXml();
+            return engine.GetSigningCertificate().GetPrivateKeyExportXml();
         }
         public string GetCertKeyAlgorithmName() {
-            return engine.D().GetKeyAlgorithmName();
+            return engine.GetSigningCertificate().GetKeyAlgorithmName();
         }
         /// <summary>
         /// Passes the password to SetStorePasswordIfOpen, unlike SetCertStorePassword below, which
@@ -415,26 +415,26 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertStorePasswordIfOpen(string b) {
             try {
-                engine.D().SetStorePasswordIfOpen(b);
+                engine.GetSigningCertificate().SetStorePasswordIfOpen(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertVersion() {
-            return engine.D().GetVersion();
+            return engine.GetSigningCertificate().GetVersion();
         }
         public string GetCertSerialNumber() {
-            return engine.D().GetSerialNumber();
+            return engine.GetSigningCertificate().GetSerialNumber();
         }
         public string GetCertSignature() {
-            return engine.D().GetSignature();
+            return engine.GetSigningCertificate().GetSignature();
         }
         /// <summary>
         /// The returned array is whatever D().GetCertData() hands back. This getter does not clone
         /// it, unlike the setters, which clone their input.
         /// </summary>
         public byte[] GetCertData() {
-            return engine.D().GetCertData();
+            return engine.GetSigningCertificate().GetCertData();
         }
         /// <summary>
         /// Three input forms as for key data: a cloned array, an array slice, or a string converted
@@ -442,31 +442,31 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertData(byte[] b) {
             try {
-                engine.D().SetCertData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetSigningCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertData(byte[] b, int c, int d) {
             try {
-                engine.D().SetCertData(StringHelper.a(b, c, d));
+                engine.GetSigningCertificate().SetCertData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertData(string b) {
             try {
-                engine.D().SetCertData(StringHelper.wR(b));
+                engine.GetSigningCertificate().SetCertData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertStorePassword() {
-            return engine.D().GetStorePassword();
+            return engine.GetSigningCertificate().GetStorePassword();
         }
         public void SetCertStorePassword(string b) {
             try {
-                engine.D().SetStorePassword(b);
+                engine.GetSigningCertificate().SetStorePassword(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -475,7 +475,7 @@ namespace Ixvazo {
         /// The store type codes run from 0 to 22 plus 99. Any value in between has no name.
         /// </summary>
         public int GetKeyStoreType() {
-            return engine.D().GetStoreType();
+            return engine.GetSigningCertificate().GetStoreType();
         }
         /// <summary>
         /// Turns the code from GetKeyStoreType into its name. For example, 3 gives "PFXBLOB" and 99
@@ -574,7 +574,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetKeyStoreType(int b) {
             try {
-                engine.D().SetStoreType(b);
+                engine.GetSigningCertificate().SetStoreType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -694,33 +694,33 @@ namespace Ixvazo {
             }
         }
         public string GetCertSubjectNameText() {
-            return engine.D().GetSubjectNameText();
+            return engine.GetSigningCertificate().GetSubjectNameText();
         }
         public void SetCertKeyAlias(string b) {
             try {
-                engine.D().SetKeyAlias(b);
+                engine.GetSigningCertificate().SetKeyAlias(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSubjectAltNames() {
-            return engine.D().GetSubjectAltNames();
+            return engine.GetSigningCertificate().GetSubjectAltNames();
         }
         public string GetCertSubjectKeyHash() {
-            return engine.D().GetSubjectKeyHash();
+            return engine.GetSigningCertificate().GetSubjectKeyHash();
         }
         public string GetCertSubjectText() {
-            return engine.D().GetSubjectText();
+            return engine.GetSigningCertificate().GetSubjectText();
         }
         public string GetCertIssuerHash() {
-            return engine.D().GetIssuerHash();
+            return engine.GetSigningCertificate().GetIssuerHash();
         }
         public string GetCertKeyUsageName() {
-            return engine.D().GetKeyUsageName();
+            return engine.GetSigningCertificate().GetKeyUsageName();
         }
         public void SetCertKeyUsageName(string b) {
             try {
-                engine.D().SetKeyUsageName(b);
+                engine.GetSigningCertificate().SetKeyUsageName(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -729,17 +729,17 @@ namespace Ixvazo {
         /// The key usage is exposed both as flags and as a name, through separate setters for each.
         /// </summary>
         public int GetCertKeyUsageFlags() {
-            return engine.D().GetKeyUsageFlags();
+            return engine.GetSigningCertificate().GetKeyUsageFlags();
         }
         public void SetCertKeyUsageFlags(int b) {
             try {
-                engine.D().SetKeyUsageFlags(b);
+                engine.GetSigningCertificate().SetKeyUsageFlags(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSignatureAlgorithm() {
-            return engine.D().GetSignatureAlgorithm();
+            return engine.GetSigningCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
         /// Count of the engine's entry list at the moment of the call. The indexed getters below
@@ -747,7 +747,7 @@ namespace Ixvazo {
         /// list changes in between.
         /// </summary>
         public int GetEntryCount() {
-            return engine.K().Count;
+            return engine.GetEntries().Count;
         }
         /// <summary>
         /// The element is cast to XAE, so a value of another type throws InvalidCastException. An
@@ -755,16 +755,16 @@ namespace Ixvazo {
         /// CryptoException.
         /// </summary>
         public string GetEntryName(int b) {
-            { return ((XAE)engine.K()[b]).H(); }
+            { return ((XAE)engine.GetEntries()[b]).GetName(); }
         }
         public string GetEntryValue(int b) {
-            { return ((XAE)engine.K()[b]).F(); }
+            { return ((XAE)engine.GetEntries()[b]).GetValue(); }
         }
         public int GetEntryKind(int b) {
-            { return ((XAE)engine.K()[b]).r(); }
+            { return ((XAE)engine.GetEntries()[b]).GetValueCount(); }
         }
         public int GetEntryFlags(int b) {
-            { return ((XAE)engine.K()[b]).a(); }
+            { return ((XAE)engine.GetEntries()[b]).GetFlags(); }
         }
         /// <summary>
         /// The only entry setter. Only a PgpException from H(c) is wrapped; a bad index or a failed
@@ -773,29 +773,29 @@ namespace Ixvazo {
         public void SetEntryFlags(int b, int c) {
             {
                 try {
-                    ((XAE)engine.K()[b]).H(c);
+                    ((XAE)engine.GetEntries()[b]).SetFlags(c);
                 } catch (PgpException d) {
                     throw new CryptoException(d);
                 }
             }
         }
         public string GetEntryNamespace(int b) {
-            { return ((XAE)engine.K()[b]).Y(); }
+            { return ((XAE)engine.GetEntries()[b]).GetNamespace(); }
         }
         public string GetEntryPrefix(int b) {
-            { return ((XAE)engine.K()[b]).w(); }
+            { return ((XAE)engine.GetEntries()[b]).GetPrefix(); }
         }
         public string GetEntryFormat(int b) {
-            { return ((XAE)engine.K()[b]).U(); }
+            { return ((XAE)engine.GetEntries()[b]).GetNameFormat(); }
         }
         public string GetEntryDescription(int b) {
-            { return ((XAE)engine.K()[b]).N(); }
+            { return ((XAE)engine.GetEntries()[b]).GetFriendlyName(); }
         }
         public string GetEntryData(int b) {
-            { return ((XAE)engine.K()[b]).P(); }
+            { return ((XAE)engine.GetEntries()[b]).GetXml(); }
         }
         public string GetIdentityProvider() {
-            return engine.a();
+            return engine.GetIdentityProvider();
         }
         /// <summary>
         /// Set errors are wrapped, as with the other string settings. GetIdentityProvider reads
@@ -803,37 +803,37 @@ namespace Ixvazo {
         /// </summary>
         public void SetIdentityProvider(string b) {
             try {
-                engine.m(b);
+                engine.SetIdentityProvider(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetServiceProvider() {
-            return engine.U();
+            return engine.GetServiceProvider();
         }
         public void SetServiceProvider(string b) {
             try {
-                engine.Z(b);
+                engine.SetServiceProvider(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetLoginUrl() {
-            return engine.w();
+            return engine.GetLoginUrl();
         }
         public void SetLoginUrl(string b) {
             try {
-                engine.Dl(b);
+                engine.SetLoginUrl(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetLogoutUrl() {
-            return engine.eW();
+            return engine.GetLogoutUrl();
         }
         public void SetLogoutUrl(string b) {
             try {
-                engine.kt(b);
+                engine.SetLogoutUrl(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1095,7 +1095,7 @@ namespace Ixvazo {
             }
         }
         public string GetRawResponse() {
-            return engine.Cr();
+            return engine.GetRawResponse();
         }
         /// <summary>
         /// The secondary slot goes through DD and Z(), the tertiary through UF and rC(), the
@@ -1104,187 +1104,187 @@ namespace Ixvazo {
         /// </summary>
         public void ClearCertificateSecondary() {
             try {
-                engine.DD((CertificateManager2)null);
+                engine.SetTokenCertificate((CertificateManager2)null);
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void SetEmptyCertificateSecondary() {
             try {
-                engine.DD(new CertificateManager2());
+                engine.SetTokenCertificate(new CertificateManager2());
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void SetCertificateSecondary(string b) {
             try {
-                engine.DD(new CertificateManager2(b));
+                engine.SetTokenCertificate(new CertificateManager2(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertificateSecondary(byte[] b) {
             try {
-                engine.DD(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
+                engine.SetTokenCertificate(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertificateSecondary(int b, string c, string d, string e) {
             try {
-                engine.DD(new CertificateManager2(b, c, d, e));
+                engine.SetTokenCertificate(new CertificateManager2(b, c, d, e));
             } catch (PgpException f) {
                 throw new CryptoException(f);
             }
         }
         public void SetCertificateSecondary(int b, string c, string d, string e, string f) {
             try {
-                engine.DD(new CertificateManager2(b, c, d, e, f));
+                engine.SetTokenCertificate(new CertificateManager2(b, c, d, e, f));
             } catch (PgpException g) {
                 throw new CryptoException(g);
             }
         }
         public void SetCertificateSecondary(int b, string c, string d, byte[] e) {
             try {
-                engine.DD(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetTokenCertificate(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
         }
         public void SetCertificateSecondary(int b, byte[] c, string d, string e) {
             try {
-                engine.DD(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
+                engine.SetTokenCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
             } catch (PgpException k) {
                 throw new CryptoException(k);
             }
         }
         public void SetCertificateSecondary(int b, byte[] c, string d, string e, string f) {
             try {
-                engine.DD(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
+                engine.SetTokenCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
             } catch (PgpException n) {
                 throw new CryptoException(n);
             }
         }
         public void SetCertificateSecondary(int b, byte[] c, string d, byte[] e) {
             try {
-                engine.DD(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetTokenCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
         }
         public string GetCertNotAfterSecondary() {
-            return engine.Z().GetNotAfter();
+            return engine.GetTokenCertificate().GetNotAfter();
         }
         public byte[] GetCertPublicBytesSecondary() {
-            return engine.Z().GetPublicBytes();
+            return engine.GetTokenCertificate().GetPublicBytes();
         }
         public void SetCertKeyDataSecondary(byte[] b) {
             try {
-                engine.Z().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetTokenCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertKeyDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.Z().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataSecondary(string b) {
             try {
-                engine.Z().SetKeyData(StringHelper.wR(b));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertNotBeforeSecondary() {
-            return engine.Z().GetNotBefore();
+            return engine.GetTokenCertificate().GetNotBefore();
         }
         public string GetCertExtKeyUsageSecondary() {
-            return engine.Z().GetExtKeyUsage();
+            return engine.GetTokenCertificate().GetExtKeyUsage();
         }
         public void SetCertExtKeyUsageSecondary(string b) {
             try {
-                engine.Z().SetExtKeyUsage(b);
+                engine.GetTokenCertificate().SetExtKeyUsage(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertMd5FingerprintSecondary() {
-            return engine.Z().GetMd5Fingerprint();
+            return engine.GetTokenCertificate().GetMd5Fingerprint();
         }
         public string GetCertCommonNameSecondary() {
-            return engine.Z().GetCommonName();
+            return engine.GetTokenCertificate().GetCommonName();
         }
         public string GetCertPrivateKeyExportSecondary() {
-            return engine.Z().GetPrivateKeyExport();
+            return engine.GetTokenCertificate().GetPrivateKeyExport();
         }
         public bool CertHasPrivateKeySecondary() {
-            return engine.Z().HasPrivateKey();
+            return engine.GetTokenCertificate().HasPrivateKey();
         }
         public string GetCertPrivateKeyInfoSecondary() {
-            return engine.Z().GetPrivateKeyInfo();
+            return engine.GetTokenCertificate().GetPrivateKeyInfo();
         }
         public string GetCertPrivateKeyExportXmlSecondary() {
-            return engine.Z().GetPrivateKeyExportXml();
+            return engine.GetTokenCertificate().GetPrivateKeyExportXml();
         }
         public string GetCertKeyAlgorithmNameSecondary() {
-            return engine.Z().GetKeyAlgorithmName();
+            return engine.GetTokenCertificate().GetKeyAlgorithmName();
         }
         public void SetCertStorePasswordIfOpenSecondary(string b) {
             try {
-                engine.Z().SetStorePasswordIfOpen(b);
+                engine.GetTokenCertificate().SetStorePasswordIfOpen(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertVersionSecondary() {
-            return engine.Z().GetVersion();
+            return engine.GetTokenCertificate().GetVersion();
         }
         public string GetCertSerialNumberSecondary() {
-            return engine.Z().GetSerialNumber();
+            return engine.GetTokenCertificate().GetSerialNumber();
         }
         public string GetCertSignatureSecondary() {
-            return engine.Z().GetSignature();
+            return engine.GetTokenCertificate().GetSignature();
         }
         public byte[] GetCertDataSecondary() {
-            return engine.Z().GetCertData();
+            return engine.GetTokenCertificate().GetCertData();
         }
         public void SetCertDataSecondary(byte[] b) {
             try {
-                engine.Z().SetCertData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetTokenCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.Z().SetCertData(StringHelper.a(b, c, d));
+                engine.GetTokenCertificate().SetCertData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataSecondary(string b) {
             try {
-                engine.Z().SetCertData(StringHelper.wR(b));
+                engine.GetTokenCertificate().SetCertData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertStorePasswordSecondary() {
-            return engine.Z().GetStorePassword();
+            return engine.GetTokenCertificate().GetStorePassword();
         }
         public void SetCertStorePasswordSecondary(string b) {
             try {
-                engine.Z().SetStorePassword(b);
+                engine.GetTokenCertificate().SetStorePassword(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetKeyStoreTypeSecondary() {
-            return engine.Z().GetStoreType();
+            return engine.GetTokenCertificate().GetStoreType();
         }
         /// <summary>
         /// Same code table as GetKeyStoreTypeName, read from the secondary slot.
@@ -1375,7 +1375,7 @@ namespace Ixvazo {
         }
         public void SetKeyStoreTypeSecondary(int b) {
             try {
-                engine.Z().SetStoreType(b);
+                engine.GetTokenCertificate().SetStoreType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1494,233 +1494,233 @@ namespace Ixvazo {
             }
         }
         public string GetCertSubjectNameTextSecondary() {
-            return engine.Z().GetSubjectNameText();
+            return engine.GetTokenCertificate().GetSubjectNameText();
         }
         public void SetCertKeyAliasSecondary(string b) {
             try {
-                engine.Z().SetKeyAlias(b);
+                engine.GetTokenCertificate().SetKeyAlias(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSubjectAltNamesSecondary() {
-            return engine.Z().GetSubjectAltNames();
+            return engine.GetTokenCertificate().GetSubjectAltNames();
         }
         public string GetCertSubjectKeyHashSecondary() {
-            return engine.Z().GetSubjectKeyHash();
+            return engine.GetTokenCertificate().GetSubjectKeyHash();
         }
         public string GetCertSubjectTextSecondary() {
-            return engine.Z().GetSubjectText();
+            return engine.GetTokenCertificate().GetSubjectText();
         }
         public string GetCertIssuerHashSecondary() {
-            return engine.Z().GetIssuerHash();
+            return engine.GetTokenCertificate().GetIssuerHash();
         }
         public string GetCertKeyUsageNameSecondary() {
-            return engine.Z().GetKeyUsageName();
+            return engine.GetTokenCertificate().GetKeyUsageName();
         }
         public void SetCertKeyUsageNameSecondary(string b) {
             try {
-                engine.Z().SetKeyUsageName(b);
+                engine.GetTokenCertificate().SetKeyUsageName(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertKeyUsageFlagsSecondary() {
-            return engine.Z().GetKeyUsageFlags();
+            return engine.GetTokenCertificate().GetKeyUsageFlags();
         }
         public void SetCertKeyUsageFlagsSecondary(int b) {
             try {
-                engine.Z().SetKeyUsageFlags(b);
+                engine.GetTokenCertificate().SetKeyUsageFlags(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSignatureAlgorithmSecondary() {
-            return engine.Z().GetSignatureAlgorithm();
+            return engine.GetTokenCertificate().GetSignatureAlgorithm();
         }
         public void ClearCertificateTertiary() {
             try {
-                engine.UF((CertificateManager2)null);
+                engine.SetTrustedCertificate((CertificateManager2)null);
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void SetEmptyCertificateTertiary() {
             try {
-                engine.UF(new CertificateManager2());
+                engine.SetTrustedCertificate(new CertificateManager2());
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void SetCertificateTertiary(string b) {
             try {
-                engine.UF(new CertificateManager2(b));
+                engine.SetTrustedCertificate(new CertificateManager2(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertificateTertiary(byte[] b) {
             try {
-                engine.UF(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
+                engine.SetTrustedCertificate(new CertificateManager2(b != null ? ((byte[])b.Clone()) : null));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertificateTertiary(int b, string c, string d, string e) {
             try {
-                engine.UF(new CertificateManager2(b, c, d, e));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c, d, e));
             } catch (PgpException f) {
                 throw new CryptoException(f);
             }
         }
         public void SetCertificateTertiary(int b, string c, string d, string e, string f) {
             try {
-                engine.UF(new CertificateManager2(b, c, d, e, f));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c, d, e, f));
             } catch (PgpException g) {
                 throw new CryptoException(g);
             }
         }
         public void SetCertificateTertiary(int b, string c, string d, byte[] e) {
             try {
-                engine.UF(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
         }
         public void SetCertificateTertiary(int b, byte[] c, string d, string e) {
             try {
-                engine.UF(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e));
             } catch (PgpException k) {
                 throw new CryptoException(k);
             }
         }
         public void SetCertificateTertiary(int b, byte[] c, string d, string e, string f) {
             try {
-                engine.UF(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e, f));
             } catch (PgpException n) {
                 throw new CryptoException(n);
             }
         }
         public void SetCertificateTertiary(int b, byte[] c, string d, byte[] e) {
             try {
-                engine.UF(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
+                engine.SetTrustedCertificate(new CertificateManager2(b, c != null ? ((byte[])c.Clone()) : null, d, e != null ? ((byte[])e.Clone()) : null));
             } catch (PgpException p) {
                 throw new CryptoException(p);
             }
         }
         public string GetCertNotAfterTertiary() {
-            return engine.rC().GetNotAfter();
+            return engine.GetTrustedCertificate().GetNotAfter();
         }
         public byte[] GetCertPublicBytesTertiary() {
-            return engine.rC().GetPublicBytes();
+            return engine.GetTrustedCertificate().GetPublicBytes();
         }
         public void SetCertKeyDataTertiary(byte[] b) {
             try {
-                engine.rC().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetTrustedCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertKeyDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.rC().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataTertiary(string b) {
             try {
-                engine.rC().SetKeyData(StringHelper.wR(b));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertNotBeforeTertiary() {
-            return engine.rC().GetNotBefore();
+            return engine.GetTrustedCertificate().GetNotBefore();
         }
         public string GetCertExtKeyUsageTertiary() {
-            return engine.rC().GetExtKeyUsage();
+            return engine.GetTrustedCertificate().GetExtKeyUsage();
         }
         public void SetCertExtKeyUsageTertiary(string b) {
             try {
-                engine.rC().SetExtKeyUsage(b);
+                engine.GetTrustedCertificate().SetExtKeyUsage(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertMd5FingerprintTertiary() {
-            return engine.rC().GetMd5Fingerprint();
+            return engine.GetTrustedCertificate().GetMd5Fingerprint();
         }
         public string GetCertCommonNameTertiary() {
-            return engine.rC().GetCommonName();
+            return engine.GetTrustedCertificate().GetCommonName();
         }
         public string GetCertPrivateKeyExportTertiary() {
-            return engine.rC().GetPrivateKeyExport();
+            return engine.GetTrustedCertificate().GetPrivateKeyExport();
         }
         public bool CertHasPrivateKeyTertiary() {
-            return engine.rC().HasPrivateKey();
+            return engine.GetTrustedCertificate().HasPrivateKey();
         }
         public string GetCertPrivateKeyInfoTertiary() {
-            return engine.rC().GetPrivateKeyInfo();
+            return engine.GetTrustedCertificate().GetPrivateKeyInfo();
         }
         public string GetCertPrivateKeyExportXmlTertiary() {
-            return engine.rC().GetPrivateKeyExportXml();
+            return engine.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
         public string GetCertKeyAlgorithmNameTertiary() {
-            return engine.rC().GetKeyAlgorithmName();
+            return engine.GetTrustedCertificate().GetKeyAlgorithmName();
         }
         public void SetCertStorePasswordIfOpenTertiary(string b) {
             try {
-                engine.rC().SetStorePasswordIfOpen(b);
+                engine.GetTrustedCertificate().SetStorePasswordIfOpen(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertVersionTertiary() {
-            return engine.rC().GetVersion();
+            return engine.GetTrustedCertificate().GetVersion();
         }
         public string GetCertSerialNumberTertiary() {
-            return engine.rC().GetSerialNumber();
+            return engine.GetTrustedCertificate().GetSerialNumber();
         }
         public string GetCertSignatureTertiary() {
-            return engine.rC().GetSignature();
+            return engine.GetTrustedCertificate().GetSignature();
         }
         public byte[] GetCertDataTertiary() {
-            return engine.rC().GetCertData();
+            return engine.GetTrustedCertificate().GetCertData();
         }
         public void SetCertDataTertiary(byte[] b) {
             try {
-                engine.rC().SetCertData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetTrustedCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.rC().SetCertData(StringHelper.a(b, c, d));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataTertiary(string b) {
             try {
-                engine.rC().SetCertData(StringHelper.wR(b));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertStorePasswordTertiary() {
-            return engine.rC().GetStorePassword();
+            return engine.GetTrustedCertificate().GetStorePassword();
         }
         public void SetCertStorePasswordTertiary(string b) {
             try {
-                engine.rC().SetStorePassword(b);
+                engine.GetTrustedCertificate().SetStorePassword(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetKeyStoreTypeTertiary() {
-            return engine.rC().GetStoreType();
+            return engine.GetTrustedCertificate().GetStoreType();
         }
         /// <summary>
         /// Same code table as GetKeyStoreTypeName, read from the tertiary slot.
@@ -1811,7 +1811,7 @@ namespace Ixvazo {
         }
         public void SetKeyStoreTypeTertiary(int b) {
             try {
-                engine.rC().SetStoreType(b);
+                engine.GetTrustedCertificate().SetStoreType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1930,49 +1930,49 @@ namespace Ixvazo {
             }
         }
         public string GetCertSubjectNameTextTertiary() {
-            return engine.rC().GetSubjectNameText();
+            return engine.GetTrustedCertificate().GetSubjectNameText();
         }
         public void SetCertKeyAliasTertiary(string b) {
             try {
-                engine.rC().SetKeyAlias(b);
+                engine.GetTrustedCertificate().SetKeyAlias(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSubjectAltNamesTertiary() {
-            return engine.rC().GetSubjectAltNames();
+            return engine.GetTrustedCertificate().GetSubjectAltNames();
         }
         public string GetCertSubjectKeyHashTertiary() {
-            return engine.rC().GetSubjectKeyHash();
+            return engine.GetTrustedCertificate().GetSubjectKeyHash();
         }
         public string GetCertSubjectTextTertiary() {
-            return engine.rC().GetSubjectText();
+            return engine.GetTrustedCertificate().GetSubjectText();
         }
         public string GetCertIssuerHashTertiary() {
-            return engine.rC().GetIssuerHash();
+            return engine.GetTrustedCertificate().GetIssuerHash();
         }
         public string GetCertKeyUsageNameTertiary() {
-            return engine.rC().GetKeyUsageName();
+            return engine.GetTrustedCertificate().GetKeyUsageName();
         }
         public void SetCertKeyUsageNameTertiary(string b) {
             try {
-                engine.rC().SetKeyUsageName(b);
+                engine.GetTrustedCertificate().SetKeyUsageName(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertKeyUsageFlagsTertiary() {
-            return engine.rC().GetKeyUsageFlags();
+            return engine.GetTrustedCertificate().GetKeyUsageFlags();
         }
         public void SetCertKeyUsageFlagsTertiary(int b) {
             try {
-                engine.rC().SetKeyUsageFlags(b);
+                engine.GetTrustedCertificate().SetKeyUsageFlags(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSignatureAlgorithmTertiary() {
-            return engine.rC().GetSignatureAlgorithm();
+            return engine.GetTrustedCertificate().GetSignatureAlgorithm();
         }
         public void ClearCertificateQuaternary() {
             try {
@@ -2415,118 +2415,118 @@ namespace Ixvazo {
         /// returns for this slot.
         /// </summary>
         public string GetCertNotAfterQuinary() {
-            return engine.rh().GetNotAfter();
+            return engine.GetPeerCertificate().GetNotAfter();
         }
         public byte[] GetCertPublicBytesQuinary() {
-            return engine.rh().GetPublicBytes();
+            return engine.GetPeerCertificate().GetPublicBytes();
         }
         public void SetCertKeyDataQuinary(byte[] b) {
             try {
-                engine.rh().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetPeerCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertKeyDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.rh().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetPeerCertificate().SetKeyData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataQuinary(string b) {
             try {
-                engine.rh().SetKeyData(StringHelper.wR(b));
+                engine.GetPeerCertificate().SetKeyData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertNotBeforeQuinary() {
-            return engine.rh().GetNotBefore();
+            return engine.GetPeerCertificate().GetNotBefore();
         }
         public string GetCertExtKeyUsageQuinary() {
-            return engine.rh().GetExtKeyUsage();
+            return engine.GetPeerCertificate().GetExtKeyUsage();
         }
         public void SetCertExtKeyUsageQuinary(string b) {
             try {
-                engine.rh().SetExtKeyUsage(b);
+                engine.GetPeerCertificate().SetExtKeyUsage(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertMd5FingerprintQuinary() {
-            return engine.rh().GetMd5Fingerprint();
+            return engine.GetPeerCertificate().GetMd5Fingerprint();
         }
         public string GetCertCommonNameQuinary() {
-            return engine.rh().GetCommonName();
+            return engine.GetPeerCertificate().GetCommonName();
         }
         public string GetCertPrivateKeyExportQuinary() {
-            return engine.rh().GetPrivateKeyExport();
+            return engine.GetPeerCertificate().GetPrivateKeyExport();
         }
         public bool CertHasPrivateKeyQuinary() {
-            return engine.rh().HasPrivateKey();
+            return engine.GetPeerCertificate().HasPrivateKey();
         }
         public string GetCertPrivateKeyInfoQuinary() {
-            return engine.rh().GetPrivateKeyInfo();
+            return engine.GetPeerCertificate().GetPrivateKeyInfo();
         }
         public string GetCertPrivateKeyExportXmlQuinary() {
-            return engine.rh().GetPrivateKeyExportXml();
+            return engine.GetPeerCertificate().GetPrivateKeyExportXml();
         }
         public string GetCertKeyAlgorithmNameQuinary() {
-            return engine.rh().GetKeyAlgorithmName();
+            return engine.GetPeerCertificate().GetKeyAlgorithmName();
         }
         public void SetCertStorePasswordIfOpenQuinary(string b) {
             try {
-                engine.rh().SetStorePasswordIfOpen(b);
+                engine.GetPeerCertificate().SetStorePasswordIfOpen(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertVersionQuinary() {
-            return engine.rh().GetVersion();
+            return engine.GetPeerCertificate().GetVersion();
         }
         public string GetCertSerialNumberQuinary() {
-            return engine.rh().GetSerialNumber();
+            return engine.GetPeerCertificate().GetSerialNumber();
         }
         public string GetCertSignatureQuinary() {
-            return engine.rh().GetSignature();
+            return engine.GetPeerCertificate().GetSignature();
         }
         public byte[] GetCertDataQuinary() {
-            return engine.rh().GetCertData();
+            return engine.GetPeerCertificate().GetCertData();
         }
         public void SetCertDataQuinary(byte[] b) {
             try {
-                engine.rh().SetCertData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetPeerCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.rh().SetCertData(StringHelper.a(b, c, d));
+                engine.GetPeerCertificate().SetCertData(StringHelper.a(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataQuinary(string b) {
             try {
-                engine.rh().SetCertData(StringHelper.wR(b));
+                engine.GetPeerCertificate().SetCertData(StringHelper.wR(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertStorePasswordQuinary() {
-            return engine.rh().GetStorePassword();
+            return engine.GetPeerCertificate().GetStorePassword();
         }
         public void SetCertStorePasswordQuinary(string b) {
             try {
-                engine.rh().SetStorePassword(b);
+                engine.GetPeerCertificate().SetStorePassword(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetKeyStoreTypeQuinary() {
-            return engine.rh().GetStoreType();
+            return engine.GetPeerCertificate().GetStoreType();
         }
         /// <summary>
         /// Same code table as GetKeyStoreTypeName, read from the fifth slot.
@@ -2617,7 +2617,7 @@ namespace Ixvazo {
         }
         public void SetKeyStoreTypeQuinary(int b) {
             try {
-                engine.rh().SetStoreType(b);
+                engine.GetPeerCertificate().SetStoreType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2736,56 +2736,56 @@ namespace Ixvazo {
             }
         }
         public string GetCertSubjectNameTextQuinary() {
-            return engine.rh().GetSubjectNameText();
+            return engine.GetPeerCertificate().GetSubjectNameText();
         }
         public void SetCertKeyAliasQuinary(string b) {
             try {
-                engine.rh().SetKeyAlias(b);
+                engine.GetPeerCertificate().SetKeyAlias(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSubjectAltNamesQuinary() {
-            return engine.rh().GetSubjectAltNames();
+            return engine.GetPeerCertificate().GetSubjectAltNames();
         }
         public string GetCertSubjectKeyHashQuinary() {
-            return engine.rh().GetSubjectKeyHash();
+            return engine.GetPeerCertificate().GetSubjectKeyHash();
         }
         public string GetCertSubjectTextQuinary() {
-            return engine.rh().GetSubjectText();
+            return engine.GetPeerCertificate().GetSubjectText();
         }
         public string GetCertIssuerHashQuinary() {
-            return engine.rh().GetIssuerHash();
+            return engine.GetPeerCertificate().GetIssuerHash();
         }
         public string GetCertKeyUsageNameQuinary() {
-            return engine.rh().GetKeyUsageName();
+            return engine.GetPeerCertificate().GetKeyUsageName();
         }
         public void SetCertKeyUsageNameQuinary(string b) {
             try {
-                engine.rh().SetKeyUsageName(b);
+                engine.GetPeerCertificate().SetKeyUsageName(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertKeyUsageFlagsQuinary() {
-            return engine.rh().GetKeyUsageFlags();
+            return engine.GetPeerCertificate().GetKeyUsageFlags();
         }
         public void SetCertKeyUsageFlagsQuinary(int b) {
             try {
-                engine.rh().SetKeyUsageFlags(b);
+                engine.GetPeerCertificate().SetKeyUsageFlags(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSignatureAlgorithmQuinary() {
-            return engine.rh().GetSignatureAlgorithm();
+            return engine.GetPeerCertificate().GetSignatureAlgorithm();
         }
         public string GetDocumentText() {
-            return engine.eb();
+            return engine.GetDocumentText();
         }
         public void SetDocumentText(string b) {
             try {
-                engine.kk(b);
+                engine.SetDocumentText(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2795,50 +2795,50 @@ namespace Ixvazo {
         /// and a bad index or cast is not converted to CryptoException.
         /// </summary>
         public int GetAttributeCount() {
-            return engine.Cw().Count;
+            return engine.GetAttributes().Count;
         }
         public string GetAttributeName(int b) {
-            { return ((XmlAttribute)engine.Cw()[b]).a(); }
+            { return ((XmlAttribute)engine.GetAttributes()[b]).GetLocalName(); }
         }
         public string GetAttributeNamespace(int b) {
-            { return ((XmlAttribute)engine.Cw()[b]).m(); }
+            { return ((XmlAttribute)engine.GetAttributes()[b]).GetNamespaceUri(); }
         }
         public string GetAttributePrefix(int b) {
-            { return ((XmlAttribute)engine.Cw()[b]).U(); }
+            { return ((XmlAttribute)engine.GetAttributes()[b]).GetPrefix(); }
         }
         public string GetAttributeValue(int b) {
-            { return ((XmlAttribute)engine.Cw()[b]).D(); }
+            { return ((XmlAttribute)engine.GetAttributes()[b]).GetValue(); }
         }
         /// <summary>
         /// Count of the engine's Cv() list, whose elements are read as XmlNode. The same indexing
         /// rules apply as for attributes.
         /// </summary>
         public int GetNodeCount() {
-            return engine.Cv().Count;
+            return engine.GetNodes().Count;
         }
         public string GetNodeLocalName(int b) {
-            { return ((XmlNode)engine.Cv()[b]).GetLocalName(); }
+            { return ((XmlNode)engine.GetNodes()[b]).GetLocalName(); }
         }
         public string GetNodeNamespace(int b) {
-            { return ((XmlNode)engine.Cv()[b]).GetNamespaceName(); }
+            { return ((XmlNode)engine.GetNodes()[b]).GetNamespaceName(); }
         }
         public string GetNodePrefix(int b) {
-            { return ((XmlNode)engine.Cv()[b]).GetPrefix(); }
+            { return ((XmlNode)engine.GetNodes()[b]).GetPrefix(); }
         }
         public string GetNodeAnnotation(int b) {
-            { return ((XmlNode)engine.Cv()[b]).GetAnnotation(); }
+            { return ((XmlNode)engine.GetNodes()[b]).GetAnnotation(); }
         }
         public string GetResponseXml() {
-            return engine.Cp();
+            return engine.GetResponseXml();
         }
         public string GetResponseId() {
-            return engine.CZ();
+            return engine.GetResponseId();
         }
         public string GetResponseStatus() {
-            return engine.ql();
+            return engine.GetResponseStatus();
         }
         public string GetResponseIssuer() {
-            return engine.CU();
+            return engine.GetResponseIssuer();
         }
         /// <summary>
         /// Runs the same engine call as the constructor, but here failures are rethrown as
@@ -2846,19 +2846,19 @@ namespace Ixvazo {
         /// </summary>
         public void Initialize(string b) {
             try {
-                engine.DO(b);
+                engine.SetUser(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetTokenText() {
-            return engine.qC();
+            return engine.GetToken();
         }
         public string GetTokenId() {
-            return engine.qq();
+            return engine.GetTokenId();
         }
         public string GetTokenExpiry() {
-            return engine.qy();
+            return engine.GetTokenExpiry();
         }
         /// <summary>
         /// Calls ApplyConfig through a cast of engine to SecurityProvider. Only a PgpException from
@@ -2873,21 +2873,21 @@ namespace Ixvazo {
         }
         public void ResetConfiguration() {
             try {
-                engine.CC();
+                engine.ClearTokenData();
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void CommitConfiguration() {
             try {
-                engine.Cq();
+                engine.RequestToken();
             } catch (PgpException b) {
                 throw new CryptoException(b);
             }
         }
         public void ProcessText(string b) {
             try {
-                engine.DH(b);
+                engine.ParseTokenResponse(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2899,27 +2899,27 @@ namespace Ixvazo {
         /// </summary>
         public virtual void OnTokenReceived(string b) {
             if (listener != null) {
-                listener.hW(b);
+                listener.OnTokenReceived(b);
             }
         }
         public virtual void OnTokenValidated(string b) {
             if (listener != null) {
-                listener.hq(b);
+                listener.OnTokenValidated(b);
             }
         }
         public virtual void OnCredentialsChanged(string b, string c, string d, bool e) {
             if (listener != null) {
-                listener.es(b, c, d, e);
+                listener.OnCredentialsChanged(b, c, d, e);
             }
         }
         public virtual void OnErrorRaised(int b, string c) {
             if (listener != null) {
-                listener.be(b, c);
+                listener.OnErrorRaised(b, c);
             }
         }
         public virtual void OnMessageSent(string b) {
             if (listener != null) {
-                listener.hk(b);
+                listener.OnMessageSent(b);
             }
         }
         /// <summary>
@@ -2928,17 +2928,17 @@ namespace Ixvazo {
         /// </summary>
         public virtual void ForwardBlob(byte[] b, string c, string d, string e, bool[] f) {
             if (listener != null) {
-                listener.vp(b, c, d, e, f);
+                listener.ForwardBlob(b, c, d, e, f);
             }
         }
         public virtual void ForwardMessage(string b) {
             if (listener != null) {
-                listener.ht(b);
+                listener.ForwardMessage(b);
             }
         }
         public virtual void OnSessionUpdated(string b, string c, string d, bool e) {
             if (listener != null) {
-                listener.eu(b, c, d, e);
+                listener.OnSessionUpdated(b, c, d, e);
             }
         }
     }

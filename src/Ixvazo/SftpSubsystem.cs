@@ -346,7 +346,7 @@ namespace Ixvazo
 		public override void NotifyChannelClosed(string connectionId, SshChannel channel)
 		{
 			base.NotifyChannelClosed(connectionId, channel);
-			this.r(false, false);
+			this.SetConnected(false, false);
 		}
 		protected internal override void RaistorleLixionClosed(string connectionId, int code, string description)
 		{

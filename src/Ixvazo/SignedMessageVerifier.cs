@@ -498,12 +498,12 @@ namespace Ixvazo
 				throw new ValidationException(447, "No more data.");
 			}
 
-			if (!(parsed.Body.a is SignedDataContent))
+			if (!(parsed.Body.Value is SignedDataContent))
 			{
 				throw new ValidationException(ErrorCodes.ErrorCode196, "Signature is not a correct PKCS7 signature.");
 			}
 
-			SignedDataContent signedData = (SignedDataContent) parsed.Body.a;
+			SignedDataContent signedData = (SignedDataContent) parsed.Body.Value;
 			certificates = CollectCertificates(signedData);
 
 			if (signedData.SignerInfos.ChildCount() <= 0)
@@ -571,8 +571,8 @@ namespace Ixvazo
 			for (int index = 0; index < signedData.SignerInfos.ChildCount(); index++)
 			{
 				SignerInfo info = (SignerInfo) signedData.SignerInfos.GetChild(index);
-				issuer = CertificateEncoding.ToDistinguishedName(info.Sid.x.l);
-				serial = StringHelper.wy(info.Sid.l.content);
+				issuer = CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns);
+				serial = StringHelper.wy(info.Sid.SerialNumber.content);
 				keyId = info.SubjectKeyIdentifier.content;
 				PgpException[] error = new PgpException[1];
 
@@ -643,13 +643,13 @@ namespace Ixvazo
 			}
 
 			TbsCertificate tbs = cert.TbsCertificate;
-			Log(log, 2, tag, "Version          : " + ((VersionNumber) tbs.Version.a).x.ToString());
-			Log(log, 2, tag, "Issuer           : " + CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(tbs.Issuer.l)));
+			Log(log, 2, tag, "Version          : " + ((VersionNumber) tbs.Version.Value).x.ToString());
+			Log(log, 2, tag, "Issuer           : " + CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(tbs.Issuer.Rdns)));
 			Log(log, 2, tag, "SerialNumber     : " + StringHelper.wy(tbs.SerialNumber.content));
-			Log(log, 2, tag, "Subject          : " + CertificateEncoding.ToDistinguishedName(tbs.Subject.l));
-			Log(log, 2, tag, "ValidityFrom     : " + tbs.Validity.l.GetNormalizedTime());
-			Log(log, 2, tag, "ValidityTo       : " + tbs.Validity.D.GetNormalizedTime());
-			Log(log, 2, tag, "PublicKeyAlg     : " + tbs.SubjectPublicKeyInfo.l.Oid.objectId + CertificateEncoding.OidToName(tbs.SubjectPublicKeyInfo.l.Oid.objectId));
+			Log(log, 2, tag, "Subject          : " + CertificateEncoding.ToDistinguishedName(tbs.Subject.Rdns));
+			Log(log, 2, tag, "ValidityFrom     : " + tbs.Validity.First.GetNormalizedTime());
+			Log(log, 2, tag, "ValidityTo       : " + tbs.Validity.Second.GetNormalizedTime());
+			Log(log, 2, tag, "PublicKeyAlg     : " + tbs.SubjectPublicKeyInfo.Algorithm.Oid.objectId + CertificateEncoding.OidToName(tbs.SubjectPublicKeyInfo.Algorithm.Oid.objectId));
 
 			if (tbs.IssuerUniqueId.IsIncludeHeader())
 			{
@@ -692,8 +692,8 @@ namespace Ixvazo
 				}
 				else
 				{
-					Log(log, 2, tag, "Issuer       : " + CertificateEncoding.ToDistinguishedName(info.Sid.x.l));
-					Log(log, 2, tag, "SerialNumber : " + StringHelper.wy(info.Sid.l.content));
+					Log(log, 2, tag, "Issuer       : " + CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns));
+					Log(log, 2, tag, "SerialNumber : " + StringHelper.wy(info.Sid.SerialNumber.content));
 				}
 
 				Log(log, 2, tag, "DigestAlg    : " + info.DigestAlgorithm.Oid.objectId + " (" + Oids.GetHashName(info.DigestAlgorithm.Oid.objectId) + ")");
@@ -750,7 +750,7 @@ namespace Ixvazo
 			{
 				SigningOptions result = new SigningOptions(); // Object to record the verification results in.
 
-				SignedDataContent signedData = (SignedDataContent) parsed.Body.a;
+				SignedDataContent signedData = (SignedDataContent) parsed.Body.Value;
 				AlgorithmIdentifier digestAlgorithm = (AlgorithmIdentifier) signedData.DigestAlgorithms.GetChild(0);
 				SignerInfo info = (SignerInfo) signedData.SignerInfos.GetChild(signerIndex);
 
@@ -780,9 +780,9 @@ namespace Ixvazo
 
 				// Build the issuer name of the signer certificate.
 
-				string serial = StringHelper.wy(info.Sid.l.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				string serial = StringHelper.wy(info.Sid.SerialNumber.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				byte[] signatureBytes = info.Signature.content;
-				ObjectList rdns = info.Sid.x.l.Items;
+				ObjectList rdns = info.Sid.IssuerName.Rdns.Items;
 				string issuer = "";
 
 				for (int rdnIndex = 0; rdnIndex < rdns.GetCount(); rdnIndex++)
@@ -871,7 +871,7 @@ namespace Ixvazo
 					throw new ValidationException(ErrorCodes.ErrorCode201, "Could not find a certificate matching the signature. The expected certificate's serial number is: " + serial + ".");
 				}
 				Log(logger, 1, "VERIFY", "Matched Issuer      : " + CertificateEncoding.NormalizeDistinguishedName(issuer));
-				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.wy(info.Sid.l.content));
+				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.wy(info.Sid.SerialNumber.content));
 
 				// Collect the certificates that follow the signer certificate in the signature.
 				bool afterSigner = false;
@@ -1039,10 +1039,10 @@ namespace Ixvazo
 
 				Object key = null;
 
-				if (signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Oid.objectId.Equals("1.2.840.10045.2.1"))
+				if (signerCert.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
 				{
 					CertificateKey ecKey = new CertificateKey();
-					ecKey.SetCurveFromOid(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.l.Parameters).objectId);
+					ecKey.SetCurveFromOid(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
 					ecKey.ReadEncodedPoint(publicKey.content);
 					key = ecKey;
 				}

@@ -223,7 +223,7 @@ namespace Ixvazo
 
                 // build content info to be signed
                 signedData.CertificateList.ContentType.objectId = contentType;
-                signedData.CertificateList.Body.a = new Asn1Null();
+                signedData.CertificateList.Body.Value = new Asn1Null();
                 signedData.CertificateList.Body.SetIncludeHeader(false);
                 signedData.Certificates.SetIncludeHeader(includeCertificates);
 
@@ -255,7 +255,7 @@ namespace Ixvazo
 
                 ContentInfo contentInfo = new ContentInfo();
                 contentInfo.ContentType.objectId = "1.2.840.113549.1.7.2";
-                contentInfo.Body.a = signedData;
+                contentInfo.Body.Value = signedData;
                 return contentInfo.GetEncoded();
             }
             catch (Exception ex)
@@ -382,10 +382,10 @@ namespace Ixvazo
             if (sidType == 0)
             {
                 info.Version.x = 1;
-                info.Sid.x = issuerAndSerialNumber.TbsCertificate.a;
-                info.Sid.x.x = issuerAndSerialNumber.TbsCertificate.a.x;
-                info.Sid.l = issuerAndSerialNumber.TbsCertificate.b;
-                info.Sid.l.x = issuerAndSerialNumber.TbsCertificate.b.content;
+                info.Sid.IssuerName = issuerAndSerialNumber.TbsCertificate.a;
+                info.Sid.IssuerName.RawBytes = issuerAndSerialNumber.TbsCertificate.a.RawBytes;
+                info.Sid.SerialNumber = issuerAndSerialNumber.TbsCertificate.b;
+                info.Sid.SerialNumber.RawValue = issuerAndSerialNumber.TbsCertificate.b.content;
             }
             else if (sidType == 1)
             {

@@ -1226,17 +1226,17 @@ namespace Ixvazo {
 		/// <returns>the thumbprints</returns>
 		public string GetSignerThumbprints(byte[] signature) {
 			ContentInfo contentInfo = new ContentInfo();
-			contentInfo.X(signature);
-			SignedDataContent signedData = (SignedDataContent)(object)(contentInfo.Body.a);
+			contentInfo.DecodeComplete(signature);
+			SignedDataContent signedData = (SignedDataContent)(object)(contentInfo.Body.Value);
 			TextBuffer2 builder = new TextBuffer2();
 			for (int index = 0; index < signedData.Certificates.Size(); index++) {
 				CertificateChoice choice = (CertificateChoice)(object)(signedData.Certificates.GetItem(index));
 				CertificateManager2 certificate = null;
 				if (choice.Certificate != null) {
-					certificate = new CertificateManager2(choice.Certificate.D());
+					certificate = new CertificateManager2(choice.Certificate.GetEncoded());
 				}
 				else if (choice.ExtendedCertificate != null) {
-					certificate = new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.CertificateBody.D());
+					certificate = new CertificateManager2(choice.ExtendedCertificate.CertificateEntry.CertificateBody.GetEncoded());
 				}
 				if (certificate != null) {
 					if (builder.Length > 0) {

@@ -977,7 +977,7 @@ namespace Ixvazo
 					{
 						attribs.AppendChar(' ');
 					}
-					attribs.AppendText(attrib.a()).AppendText("=\"").AppendText(attrib.D()).AppendText("\"");
+					attribs.AppendText(attrib.GetLocalName()).AppendText("=\"").AppendText(attrib.GetValue()).AppendText("\"");
 					firstOnly = false;
 				}
 				parameters.Add(new SoapParameter(parser.GetValueText(), parser.GetDomText(), attribs.GetString()));

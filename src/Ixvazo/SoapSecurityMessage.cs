@@ -1083,9 +1083,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
               for (int attributeIndex = 0; attributeIndex < child.attributes.GetCount(); attributeIndex++)
               {
                 XmlAttribute attribute = (XmlAttribute) child.attributes.Get(attributeIndex);
-                if (attribute.g(roleAttribute))
+                if (attribute.MatchesName(roleAttribute))
                 {
-                  role = attribute.D();
+                  role = attribute.GetValue();
                   this.actor.SetContent(role);
                   break;
                 }

@@ -864,7 +864,7 @@ namespace Ixvazo
 			serverHostKey = null;
 			SetRawSocketData(SecurityProvider.CrLfBytes);
 			SetSingleLineMode(true);
-			base.r(true, true);
+			base.SetConnected(true, true);
 			base.ResetForRekey();
 			AuthenticateUser("ssh-connection");
 			RestorePreviousThread();

@@ -1446,7 +1446,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(null);
+                _obj.SetTrustedCertificate(null);
             }
             catch (PgpException ex)
             {
@@ -1458,7 +1458,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2());
+                _obj.SetTrustedCertificate(new CertificateManager2());
             }
             catch (PgpException ex)
             {
@@ -1470,7 +1470,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(certificate));
+                _obj.SetTrustedCertificate(new CertificateManager2(certificate));
             }
             catch (PgpException ex)
             {
@@ -1486,7 +1486,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2((certificate != null) ? (byte[]) certificate.Clone() : null));
+                _obj.SetTrustedCertificate(new CertificateManager2((certificate != null) ? (byte[]) certificate.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1501,7 +1501,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, store, storePassword, subject));
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -1513,7 +1513,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, store, storePassword, subject, configuration));
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, subject, configuration));
             }
             catch (PgpException ex)
             {
@@ -1525,7 +1525,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, store, storePassword, (encoded != null) ? (byte[]) encoded.Clone() : null));
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, store, storePassword, (encoded != null) ? (byte[]) encoded.Clone() : null));
             }
             catch (PgpException ex)
             {
@@ -1537,7 +1537,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, subject));
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, subject));
             }
             catch (PgpException ex)
             {
@@ -1549,7 +1549,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, 
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, 
                     subject, configuration));
             }
             catch (PgpException ex)
@@ -1562,7 +1562,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.UF(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, 
+                _obj.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? (byte[]) store.Clone() : null, storePassword, 
                     (encoded != null) ? (byte[]) encoded.Clone() : null));
             }
             catch (PgpException ex)
@@ -1577,12 +1577,12 @@ namespace Ixvazo
         /// </summary>
         public String GetCertificateThumbprint()
         {
-            return _obj.rC().GetNotAfter();
+            return _obj.GetTrustedCertificate().GetNotAfter();
         }
 
         public byte[] GetCertificateData()
         {
-            return _obj.rC().GetPublicBytes();
+            return _obj.GetTrustedCertificate().GetPublicBytes();
         }
 
         /// <summary>
@@ -1592,7 +1592,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetTrustedCertificate().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1608,7 +1608,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetKeyData(StringHelper.a(value, offset, length));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.a(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1623,7 +1623,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetKeyData(StringHelper.wR(value));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -1633,19 +1633,19 @@ namespace Ixvazo
 
         public String GetCertificateSerial()
         {
-            return _obj.rC().GetNotBefore();
+            return _obj.GetTrustedCertificate().GetNotBefore();
         }
 
         public String GetCertificateAlgorithm()
         {
-            return _obj.rC().GetExtKeyUsage();
+            return _obj.GetTrustedCertificate().GetExtKeyUsage();
         }
 
         public void SetCertificateAlgorithm(String value)
         {
             try
             {
-                _obj.rC().SetExtKeyUsage(value);
+                _obj.GetTrustedCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -1655,37 +1655,37 @@ namespace Ixvazo
 
         public String GetCertificateFingerprint()
         {
-            return _obj.rC().GetMd5Fingerprint();
+            return _obj.GetTrustedCertificate().GetMd5Fingerprint();
         }
 
         public String GetCertificateKeyName()
         {
-            return _obj.rC().GetCommonName();
+            return _obj.GetTrustedCertificate().GetCommonName();
         }
 
         public String GetCertificateKeyType()
         {
-            return _obj.rC().GetPrivateKeyExport();
+            return _obj.GetTrustedCertificate().GetPrivateKeyExport();
         }
 
         public bool IsCertificateValid()
         {
-            return _obj.rC().HasPrivateKey();
+            return _obj.GetTrustedCertificate().HasPrivateKey();
         }
 
         public String GetCertificateNotBefore()
         {
-            return _obj.rC().GetPrivateKeyInfo();
+            return _obj.GetTrustedCertificate().GetPrivateKeyInfo();
         }
 
         public String GetCertificateNotAfter()
         {
-            return _obj.rC().GetPrivateKeyExportXml();
+            return _obj.GetTrustedCertificate().GetPrivateKeyExportXml();
         }
 
         public String GetCertificatePassword()
         {
-            return _obj.rC().GetKeyAlgorithmName();
+            return _obj.GetTrustedCertificate().GetKeyAlgorithmName();
         }
 
         /// <summary>
@@ -1697,7 +1697,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetStorePasswordIfOpen(value);
+                _obj.GetTrustedCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1707,29 +1707,29 @@ namespace Ixvazo
 
         public int GetCertificateFormat()
         {
-            return _obj.rC().GetVersion();
+            return _obj.GetTrustedCertificate().GetVersion();
         }
 
         public String GetCertificateComment()
         {
-            return _obj.rC().GetSerialNumber();
+            return _obj.GetTrustedCertificate().GetSerialNumber();
         }
 
         public String GetCertificateFile()
         {
-            return _obj.rC().GetSignature();
+            return _obj.GetTrustedCertificate().GetSignature();
         }
 
         public byte[] GetCertificatePublicKey()
         {
-            return _obj.rC().GetCertData();
+            return _obj.GetTrustedCertificate().GetCertData();
         }
 
         public void SetCertificatePublicKey(byte[] value)
         {
             try
             {
-                _obj.rC().SetCertData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetTrustedCertificate().SetCertData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1741,7 +1741,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetCertData(StringHelper.a(value, offset, length));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.a(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1753,7 +1753,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetCertData(StringHelper.wR(value));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -1763,14 +1763,14 @@ namespace Ixvazo
 
         public String GetCertificateAuthority()
         {
-            return _obj.rC().GetStorePassword();
+            return _obj.GetTrustedCertificate().GetStorePassword();
         }
 
         public void SetCertificateAuthority(String value)
         {
             try
             {
-                _obj.rC().SetStorePassword(value);
+                _obj.GetTrustedCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1780,7 +1780,7 @@ namespace Ixvazo
 
         public int GetCertificateStoreType()
         {
-            return _obj.rC().GetStoreType();
+            return _obj.GetTrustedCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1833,7 +1833,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetStoreType(value);
+                _obj.GetTrustedCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -1940,7 +1940,7 @@ namespace Ixvazo
 
         public String GetCertificateStoreLocation()
         {
-            return _obj.rC().GetSubjectNameText();
+            return _obj.GetTrustedCertificate().GetSubjectNameText();
         }
 
         /// <summary>
@@ -1951,7 +1951,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rC().SetKeyAlias(value);
+                _obj.GetTrustedCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -1961,34 +1961,34 @@ namespace Ixvazo
 
         public String GetCertificateStoreName()
         {
-            return _obj.rC().GetSubjectAltNames();
+            return _obj.GetTrustedCertificate().GetSubjectAltNames();
         }
 
         public String GetCertificateStoreThumbprint()
         {
-            return _obj.rC().GetSubjectKeyHash();
+            return _obj.GetTrustedCertificate().GetSubjectKeyHash();
         }
 
         public String GetCertificateStoreSubject()
         {
-            return _obj.rC().GetSubjectText();
+            return _obj.GetTrustedCertificate().GetSubjectText();
         }
 
         public String GetCertificateStoreIssuer()
         {
-            return _obj.rC().GetIssuerHash();
+            return _obj.GetTrustedCertificate().GetIssuerHash();
         }
 
         public String GetCertificateStoreSerial()
         {
-            return _obj.rC().GetKeyUsageName();
+            return _obj.GetTrustedCertificate().GetKeyUsageName();
         }
 
         public void SetCertificateStoreSerial(String value)
         {
             try
             {
-                _obj.rC().SetKeyUsageName(value);
+                _obj.GetTrustedCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -1998,14 +1998,14 @@ namespace Ixvazo
 
         public int GetCertificateStoreFlags()
         {
-            return _obj.rC().GetKeyUsageFlags();
+            return _obj.GetTrustedCertificate().GetKeyUsageFlags();
         }
 
         public void SetCertificateStoreFlags(int value)
         {
             try
             {
-                _obj.rC().SetKeyUsageFlags(value);
+                _obj.GetTrustedCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2015,7 +2015,7 @@ namespace Ixvazo
 
         public String GetCertificateStoreKeyName()
         {
-            return _obj.rC().GetSignatureAlgorithm();
+            return _obj.GetTrustedCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>
@@ -2574,19 +2574,19 @@ namespace Ixvazo
         /// </summary>
         public String GetClientCertificateLocation()
         {
-            return _obj.rh().GetNotAfter();
+            return _obj.GetPeerCertificate().GetNotAfter();
         }
 
         public byte[] GetClientCertificateData()
         {
-            return _obj.rh().GetPublicBytes();
+            return _obj.GetPeerCertificate().GetPublicBytes();
         }
 
         public void SetClientCertificateData(byte[] value)
         {
             try
             {
-                _obj.rh().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetPeerCertificate().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2598,7 +2598,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rh().SetKeyData(StringHelper.a(value, offset, length));
+                _obj.GetPeerCertificate().SetKeyData(StringHelper.a(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2610,7 +2610,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rh().SetKeyData(StringHelper.wR(value));
+                _obj.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -2620,19 +2620,19 @@ namespace Ixvazo
 
         public String GetClientCertificateSerial()
         {
-            return _obj.rh().GetNotBefore();
+            return _obj.GetPeerCertificate().GetNotBefore();
         }
 
         public String GetClientCertificateName()
         {
-            return _obj.rh().GetExtKeyUsage();
+            return _obj.GetPeerCertificate().GetExtKeyUsage();
         }
 
         public void SetClientCertificateName(String value)
         {
             try
             {
-                _obj.rh().SetExtKeyUsage(value);
+                _obj.GetPeerCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2642,44 +2642,44 @@ namespace Ixvazo
 
         public String GetClientCertificateAlgorithm()
         {
-            return _obj.rh().GetMd5Fingerprint();
+            return _obj.GetPeerCertificate().GetMd5Fingerprint();
         }
 
         public String GetClientCertificateThumbprint()
         {
-            return _obj.rh().GetCommonName();
+            return _obj.GetPeerCertificate().GetCommonName();
         }
 
         public String GetClientCertificateKeyType()
         {
-            return _obj.rh().GetPrivateKeyExport();
+            return _obj.GetPeerCertificate().GetPrivateKeyExport();
         }
 
         public bool IsClientCertificateValid()
         {
-            return _obj.rh().HasPrivateKey();
+            return _obj.GetPeerCertificate().HasPrivateKey();
         }
 
         public String GetClientCertificateNotBefore()
         {
-            return _obj.rh().GetPrivateKeyInfo();
+            return _obj.GetPeerCertificate().GetPrivateKeyInfo();
         }
 
         public String GetClientCertificateNotAfter()
         {
-            return _obj.rh().GetPrivateKeyExportXml();
+            return _obj.GetPeerCertificate().GetPrivateKeyExportXml();
         }
 
         public String GetClientCertificatePassword()
         {
-            return _obj.rh().GetKeyAlgorithmName();
+            return _obj.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetClientCertificatePassword(String value)
         {
             try
             {
-                _obj.rh().SetStorePasswordIfOpen(value);
+                _obj.GetPeerCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2689,29 +2689,29 @@ namespace Ixvazo
 
         public int GetClientCertificateFormat()
         {
-            return _obj.rh().GetVersion();
+            return _obj.GetPeerCertificate().GetVersion();
         }
 
         public String GetClientCertificateComment()
         {
-            return _obj.rh().GetSerialNumber();
+            return _obj.GetPeerCertificate().GetSerialNumber();
         }
 
         public String GetClientCertificateFile()
         {
-            return _obj.rh().GetSignature();
+            return _obj.GetPeerCertificate().GetSignature();
         }
 
         public byte[] GetClientCertificatePublicKey()
         {
-            return _obj.rh().GetCertData();
+            return _obj.GetPeerCertificate().GetCertData();
         }
 
         public void SetClientCertificatePublicKey(byte[] value)
         {
             try
             {
-                _obj.rh().SetCertData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetPeerCertificate().SetCertData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2723,7 +2723,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rh().SetCertData(StringHelper.a(value, offset, length));
+                _obj.GetPeerCertificate().SetCertData(StringHelper.a(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2735,7 +2735,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rh().SetCertData(StringHelper.wR(value));
+                _obj.GetPeerCertificate().SetCertData(StringHelper.wR(value));
             }
             catch (PgpException ex)
             {
@@ -2745,14 +2745,14 @@ namespace Ixvazo
 
         public String GetClientCertificateAuthority()
         {
-            return _obj.rh().GetStorePassword();
+            return _obj.GetPeerCertificate().GetStorePassword();
         }
 
         public void SetClientCertificateAuthority(String value)
         {
             try
             {
-                _obj.rh().SetStorePassword(value);
+                _obj.GetPeerCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2762,7 +2762,7 @@ namespace Ixvazo
 
         public int GetClientCertificateStoreTypeValue()
         {
-            return _obj.rh().GetStoreType();
+            return _obj.GetPeerCertificate().GetStoreType();
         }
 
         public String GetClientCertificateStoreType()
@@ -2809,7 +2809,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.rh().SetStoreType(value);
+                _obj.GetPeerCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2912,14 +2912,14 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreLocation()
         {
-            return _obj.rh().GetSubjectNameText();
+            return _obj.GetPeerCertificate().GetSubjectNameText();
         }
 
         public void SetClientCertificateStoreLocation(String value)
         {
             try
             {
-                _obj.rh().SetKeyAlias(value);
+                _obj.GetPeerCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2929,34 +2929,34 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreName()
         {
-            return _obj.rh().GetSubjectAltNames();
+            return _obj.GetPeerCertificate().GetSubjectAltNames();
         }
 
         public String GetClientCertificateStoreThumbprint()
         {
-            return _obj.rh().GetSubjectKeyHash();
+            return _obj.GetPeerCertificate().GetSubjectKeyHash();
         }
 
         public String GetClientCertificateStoreSubject()
         {
-            return _obj.rh().GetSubjectText();
+            return _obj.GetPeerCertificate().GetSubjectText();
         }
 
         public String GetClientCertificateStoreIssuer()
         {
-            return _obj.rh().GetIssuerHash();
+            return _obj.GetPeerCertificate().GetIssuerHash();
         }
 
         public String GetClientCertificateStoreSerial()
         {
-            return _obj.rh().GetKeyUsageName();
+            return _obj.GetPeerCertificate().GetKeyUsageName();
         }
 
         public void SetClientCertificateStoreSerial(String value)
         {
             try
             {
-                _obj.rh().SetKeyUsageName(value);
+                _obj.GetPeerCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2966,14 +2966,14 @@ namespace Ixvazo
 
         public int GetClientCertificateStoreFlags()
         {
-            return _obj.rh().GetKeyUsageFlags();
+            return _obj.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetClientCertificateStoreFlags(int value)
         {
             try
             {
-                _obj.rh().SetKeyUsageFlags(value);
+                _obj.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2983,7 +2983,7 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreKeyName()
         {
-            return _obj.rh().GetSignatureAlgorithm();
+            return _obj.GetPeerCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

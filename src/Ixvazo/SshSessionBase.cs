@@ -756,7 +756,7 @@ namespace Ixvazo
 					if (this.StartTimeoutClock() > 0 && this.keepAliveMissed > this.StartTimeoutClock())
 					{
 						WriteTokenCode(1039, "SSH keep alive limit reached.");
-						r(false, false);
+						SetConnected(false, false);
 					}
 					else
 					{
@@ -1307,7 +1307,7 @@ namespace Ixvazo
 				string message = "Error encrypting packet: " + PgpException.w(ex);
 				try
 				{
-					r(false, false);
+					SetConnected(false, false);
 				}
 				finally
 				{
@@ -1344,7 +1344,7 @@ namespace Ixvazo
 					{
 						try
 						{
-							r(false, false);
+							SetConnected(false, false);
 						}
 						finally
 						{
@@ -1434,7 +1434,7 @@ namespace Ixvazo
 		protected internal void Disconnect(int aa, string ab)
 		{
 			Log(aa, ab);
-			r(false, false);
+			SetConnected(false, false);
 		}
 		
 		/// <summary> Verifies the signature of the supplied data with the given public key blob. </summary>
@@ -3638,7 +3638,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					ui(pendingSend.CopyContents(), 1);
+					SendWithFlags(pendingSend.CopyContents(), 1);
 
 					pendingSend.ClearContent();
 				}
@@ -3886,7 +3886,7 @@ namespace Ixvazo
 					string msg = aa.ReadString();
 					aa.ReadString();
 					LogInfo("Disconnected: [" + reason.ToString() + "] " + msg);
-					r(false, false);
+					SetConnected(false, false);
 					break;
 				}
 				case 90: // SSH_MSG_CHANNEL_OPEN

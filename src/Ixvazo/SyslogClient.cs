@@ -478,10 +478,10 @@ namespace Ixvazo {
 				}
 
 				if (useTcp) {
-					tcpTransport.SendBytes( StringHelper.Dt(syslog, ByteEncoding.U()), messageDelimiter );
+					tcpTransport.SendBytes( StringHelper.Dt(syslog, ByteEncoding.GetCharset()), messageDelimiter );
 				}
 				else {
-					SendData(StringHelper.Dt(syslog, ByteEncoding.U()));
+					SendData(StringHelper.Dt(syslog, ByteEncoding.GetCharset()));
 				}
 			}
 			
@@ -582,7 +582,7 @@ namespace Ixvazo {
 		}
 
 		public override void OnDataReceived(byte[] data, string remoteHost, int remotePort) {
-			string text = StringHelper.Di(data, ByteEncoding.N());
+			string text = StringHelper.Di(data, ByteEncoding.GetCharset());
 
 			if (data.Length > 5 && (data[2] == 62 && data[3] == 49 || data[3] == 62 && data[4] == 49 || data[4] == 62 && data[5] == 49)) {
 				version = 1;

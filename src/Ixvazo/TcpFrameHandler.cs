@@ -75,7 +75,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						tcpClient.r(false, false);
+						tcpClient.SetConnected(false, false);
 					}
 					catch (PgpException) { }
 				}

@@ -46,8 +46,8 @@ namespace Ixvazo
 				throw new PgpException(104, "Control is already Active.");
 			}
 
-			tcpClient.UE(value);
-			server.UE(value);
+			tcpClient.SetConnectionModeEnabled(value);
+			server.SetConnectionModeEnabled(value);
 		}
 
 		public CertificateManager2 GetCertificate() 
@@ -63,7 +63,7 @@ namespace Ixvazo
 
 		public CertificateManager2 GetCaCertificate() 
 		{
-			return server.rh();
+			return server.GetPeerCertificate();
 		}
 
 		public bool IsAuthenticationRequired() 
@@ -78,12 +78,12 @@ namespace Ixvazo
 
 		public CertificateManager2 GetServerCertificate() 
 		{
-			return tcpClient.rC();
+			return tcpClient.GetTrustedCertificate();
 		}
 
 		public void SetServerCertificate(CertificateManager2 certificate) 
 		{
-			tcpClient.UF(certificate);
+			tcpClient.SetTrustedCertificate(certificate);
 		}
 
 		public bool IsActive() 

@@ -19,8 +19,8 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	private FilePath tempFile;
 	private FilePath tempDirectory;
 	private bool useTempFile;
-	private ReaderStream lzu;
-	private WriterStream lzv;
+	private ReaderStream readStream;
+	private WriterStream writeStream;
 	public TempBackedStream(string b){
 		if (b != null && b.Length > 0){
 			this.tempDirectory=new FilePath(b);
@@ -192,16 +192,16 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	/// The adapter is created once and cached, so every caller shares it.
 	/// </summary>
 	public ByteStream2 OpenReadStream(){
-		if (this.lzu == null){
-			this.lzu=new ReaderStream(this);
+		if (this.readStream == null){
+			this.readStream=new ReaderStream(this);
 		}
-		return (ByteStream2)(Stream)this.lzu;
+		return (ByteStream2)(Stream)this.readStream;
 	}
 	public ByteStream2 OpenWriteStream(){
-		if (this.lzv == null) {
-			this.lzv=new WriterStream(this);
+		if (this.writeStream == null) {
+			this.writeStream=new WriterStream(this);
 		}
-		return (ByteStream2)(Stream)this.lzv;
+		return (ByteStream2)(Stream)this.writeStream;
 	}
 	public long GetReadPosition2(){
 		return this.readPosition;

@@ -22,7 +22,7 @@ namespace Ixvazo
         public const string fnq = "application/xml";
         public const int fnr = 10485760;
         public const int y = 1;
-        public const int i = int.MaxValue;
+        public const int MaxFragmentSize = int.MaxValue;
         public const string fns = "Content-Length";
         public const string fnt = "Content-MD5";
         public const string fnu = "ETag";
@@ -37,7 +37,7 @@ namespace Ixvazo
         public const string fnz = "<#[|]#>";
         public const int foa = 600;
         public new const int ProtocolError = foa;
-        public const int W = 601;
+        public const int ServerError = 601;
         public const int fob = 602;
         public const int B = 603;
         public const int m = 604;
@@ -46,7 +46,7 @@ namespace Ixvazo
         public const int x = 606;
         public const int IsFolderError = 607;
         public const int A = IsFolderError;
-        public const int n = 608;
+        public const int AlreadyExistsError = 608;
         public const int ResumeError = 609;
         public const int f = ResumeError;
         public const int foe = 610;
@@ -56,7 +56,7 @@ namespace Ixvazo
         public const string foi = "delimiter";
         public const string E = "description";
         public const string foj = "fields";
-        public const string S = "file";
+        public const string FileResourceType = "file";
         public const string fol = "folder";
         public const string fom = "id";
         public const string fon = "limit";
@@ -64,13 +64,13 @@ namespace Ixvazo
         public const string fop = "maxresults";
         public const string foq = "name";
         public const string fos = "offset";
-        public const string wv = "op";
+        public const string OpName = "op";
         public const string PathName = "path";
         public const string ww = PathName;
-        public const string wH = "prefix";
-        public const string wu = "query";
-        public const string wp = "recursive";
-        public const string wI = "restype";
+        public const string PrefixName = "prefix";
+        public const string QueryName = "query";
+        public const string RecursiveName = "recursive";
+        public const string ResourceTypeName = "restype";
         public const string wB = "type";
         public const string TypeName = wB;
         private const int DirectionSend = 0;
@@ -90,7 +90,7 @@ namespace Ixvazo
         public const string wN = "/json/id";
         public const string IdXPath = wN;
         public static byte[] UtfByteOrderMark = new byte[] { 239, 187, 191 };
-        protected internal TextBuffer foy = new TextBuffer();
+        protected internal TextBuffer downloadTempFile = new TextBuffer();
         protected internal bool AccumulatePages;
         protected internal TextBuffer encryptionIv = new TextBuffer();
 
@@ -102,7 +102,7 @@ namespace Ixvazo
 
         private bool allowTransferEventOnlyFlag = false;
 
-        protected internal long foz;
+        protected internal long transferredDataLimit;
 
         protected internal TextBuffer RangeHeader = new TextBuffer();
 
@@ -112,7 +112,7 @@ namespace Ixvazo
 
         protected internal bool Overwrite;
 
-        protected internal bool fpf;
+        protected internal bool progressAbsolute;
 
         protected internal int progressStep;
 
@@ -122,9 +122,9 @@ namespace Ixvazo
 
         protected internal bool AllowTransferEventOnly;
 
-        protected internal TextBuffer l = new TextBuffer();
-        protected internal TextBuffer fph = new TextBuffer();
-        protected internal TextBuffer fpj = new TextBuffer();
+        protected internal TextBuffer rawRequest = new TextBuffer();
+        protected internal TextBuffer rawResponse = new TextBuffer();
+        protected internal TextBuffer tempPath = new TextBuffer();
         protected internal ObjectList RequestHeaders2 = new ObjectList();
         protected internal ObjectList ResponseHeaders = new ObjectList();
         protected internal TextBuffer ContentHeaders = new TextBuffer();
@@ -143,7 +143,7 @@ namespace Ixvazo
 
         private bool interrupted;
 
-        protected internal bool ghg;
+        protected internal bool ignoreRangeForResume;
 
         private int progressState;
 
@@ -181,17 +181,17 @@ namespace Ixvazo
             AccumulatePages = true;
             verboseLogging = false;
             uploadSource = null;
-            foz = 0;
+            transferredDataLimit = 0;
             encryptionAlgorithm = 0;
             totalFragments = 0;
             currentFragment = 0;
             FragmentSize = 10485760;
             interrupted = false;
             Overwrite = false;
-            fpf = true;
+            progressAbsolute = true;
             progressDepth = 0;
             progressStep = 1;
-            ghg = false;
+            ignoreRangeForResume = false;
             StartByte = 0;
             downloadTarget = null;
             UsePlatformHash = true;
@@ -201,7 +201,7 @@ namespace Ixvazo
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
             SetRetryValue(1048576);
-            foy.ClearContent();
+            downloadTempFile.ClearContent();
             encryptionIv.ClearContent();
             encryptionKey.ClearContent();
             keyPassword.ClearContent();
@@ -210,7 +210,7 @@ namespace Ixvazo
             ResponseHeaders.Clear();
             RangeHeader.ClearContent();
             ContentHeaders.ClearContent();
-            fpj.ClearContent();
+            tempPath.ClearContent();
             ApplyConfig("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
             ((SecurityProvider)this).Configuration.SetCharset("utf-8");
@@ -507,11 +507,11 @@ namespace Ixvazo
             {
                 if (aa.IsValueless())
                 {
-                    return foy.ToText();
+                    return downloadTempFile.ToText();
                 }
                 else
                 {
-                    foy.SetContent(aa.GetValue());
+                    downloadTempFile.SetContent(aa.GetValue());
                 }
             }
             else if (aa.IsNamed("EncryptionIV"))
@@ -558,11 +558,11 @@ namespace Ixvazo
             {
                 if (aa.IsValueless())
                 {
-                    return (!fpf ? "False" : "True");
+                    return (!progressAbsolute ? "False" : "True");
                 }
                 else
                 {
-                    fpf = aa.GetBooleanValue();
+                    progressAbsolute = aa.GetBooleanValue();
                 }
             }
             else if (aa.IsNamed("ProgressStep"))
@@ -587,7 +587,7 @@ namespace Ixvazo
                 }
                 else if (aa.IsValueless())
                 {
-                    return l.ToText();
+                    return rawRequest.ToText();
                 }
             }
             else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
@@ -599,29 +599,29 @@ namespace Ixvazo
                 }
                 else if (aa.IsValueless())
                 {
-                    return fph.ToText();
+                    return rawResponse.ToText();
                 }
             }
             else if (aa.IsNamed("TempPath"))
             {
                 if (aa.IsValueless())
                 {
-                    return fpj.ToText();
+                    return tempPath.ToText();
                 }
                 else
                 {
-                    fpj.SetContent(aa.GetValue());
+                    tempPath.SetContent(aa.GetValue());
                 }
             }
             else if (aa.IsNamed("TransferredDataLimit"))
             {
                 if (aa.IsValueless())
                 {
-                    return foz + "";
+                    return transferredDataLimit + "";
                 }
                 else
                 {
-                    foz = aa.GetLongValue();
+                    transferredDataLimit = aa.GetLongValue();
                 }
             }
             else if (aa.IsNamed("UsePlatformHash"))
@@ -806,9 +806,9 @@ namespace Ixvazo
             }
         }
 
-        protected internal void II(bool aa)
+        protected internal void EnableTransferLimit(bool aa)
         {
-            SetTransferLimit((aa ? foz : 0));
+            SetTransferLimit((aa ? transferredDataLimit : 0));
         }
 
         /// <summary>
@@ -1120,7 +1120,7 @@ namespace Ixvazo
         /// Checks whether the destination file is such that it must be deleted prior to starting a download 
         /// (mainly due to irreversible encryption/decryption)
         /// </summary>
-        protected internal void EG()
+        protected internal void DeleteLocalFileIfEmpty()
         {
             // A local file is removed when the response length (ProgressTrackers[1].Total) is zero.
             if (ProgressTrackers[1].Total == 0)
@@ -1164,7 +1164,7 @@ namespace Ixvazo
         {
             string f;
 
-            f = FilePath.CreateTempFile(fpj.ToText()).GetPath();
+            f = FilePath.CreateTempFile(tempPath.ToText()).GetPath();
 
             aa.SetContent(f);
         }
@@ -1233,7 +1233,7 @@ namespace Ixvazo
                 // Overwrite is refused only for a fresh download of the whole file: no StartByte
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
-                if (!Overwrite & fileExists && StartByte == 0 && ((ghg ||
+                if (!Overwrite & fileExists && StartByte == 0 && ((ignoreRangeForResume ||
                                                        (RangeHeader.ByteCount() == 0 ||
                                                         RangeHeader.HasPrefix("0-")))))
                 {
@@ -1320,7 +1320,7 @@ namespace Ixvazo
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.SetAppendMode(true).
-            if (StartByte > 0 || (!ghg && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
+            if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
@@ -1340,7 +1340,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        if (foy.ByteCount() > 0)
+                        if (downloadTempFile.ByteCount() > 0)
                         {
                             base.SetAppendMode(true);
                         }
@@ -1378,7 +1378,7 @@ namespace Ixvazo
             }
 
             // Arms the TransferredDataLimit for this transfer; EI clears it again.
-            II(true);
+            EnableTransferLimit(true);
 
             // An encrypted download to a stream is decrypted on the fly by wrapping the stream. To
             // a file it goes to a temporary file first and is decrypted in D.
@@ -1392,19 +1392,19 @@ namespace Ixvazo
                 {
                     // Any resume form needs a caller-given temp file, since a generated name would
                     // not contain the earlier bytes.
-                    if (foy.ByteCount() == 0)
+                    if (downloadTempFile.ByteCount() == 0)
                     {
-                        if (StartByte > 0 || (!ghg && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
+                        if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
                         {
                             throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
                                           "resuming download of an encrypted file.");
                         }
 
-                        GetTempPathFile(foy);
+                        GetTempPathFile(downloadTempFile);
                     }
 
-                    SetFileName(foy.ToText());
+                    SetFileName(downloadTempFile.ToText());
                 }
             }
             else
@@ -1421,7 +1421,7 @@ namespace Ixvazo
 
             if (ac)
             {
-                IF(ab);
+                EnterReceiveProgress(ab);
             }
         }
 
@@ -1434,7 +1434,7 @@ namespace Ixvazo
             // the streams through rd.
             GetRequestRecordingText();
             base.SetAppendMode(false);
-            II(false);
+            EnableTransferLimit(false);
             ResetAfterTransfer();
         }
 
@@ -1445,7 +1445,7 @@ namespace Ixvazo
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. EG handles the local file case.
-            if (!ab || foy.ByteCount() == 0)
+            if (!ab || downloadTempFile.ByteCount() == 0)
             {
                 if (uploadSource == null)
                 {
@@ -1456,18 +1456,18 @@ namespace Ixvazo
                     }
                     else
                     {
-                        EG();
+                        DeleteLocalFileIfEmpty();
                     }
                 }
             }
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (ab && foy.ByteCount() > 0)
+            if (ab && downloadTempFile.ByteCount() > 0)
             {
-                EncryptOrDecrypt(foy.ToText(), false, aa, null);
-                DeleteLocalFile(foy.ToText());
-                foy.ClearContent();
+                EncryptOrDecrypt(downloadTempFile.ToText(), false, aa, null);
+                DeleteLocalFile(downloadTempFile.ToText());
+                downloadTempFile.ClearContent();
             }
         }
 
@@ -1754,26 +1754,26 @@ namespace Ixvazo
 
         protected internal void El()
         {
-            IF(-1);
+            EnterReceiveProgress(-1);
         }
 
         /// <summary>
         /// Unlike IQ, this always resets first and enters the receive-start state. A negative aa
         /// leaves the total at -1 so that state 3 can fill it in later from the response.
         /// </summary>
-        protected internal void IF(long aa)
+        protected internal void EnterReceiveProgress(long aa)
         {
             // prepare progress info
             GetRequestRecordingText();
 
-            progressBase = (fpf ? StartByte : 0);
+            progressBase = (progressAbsolute ? StartByte : 0);
             progressDelta = 0;
 
             if (aa >= 0)
             {
                 progressTotal = aa;
 
-                if (!fpf)
+                if (!progressAbsolute)
                 {
                     progressTotal -= StartByte;
                 }
@@ -1797,12 +1797,12 @@ namespace Ixvazo
                 // With ProgressAbsolute on, counts start at StartByte and the total is the full
                 // size. With it off, both are relative to StartByte. Example: size 1000, StartByte
                 // 400 gives 400/1000 or 0/600.
-                progressBase = (fpf ? StartByte : 0);
+                progressBase = (progressAbsolute ? StartByte : 0);
                 progressDelta = 0;
 
                 progressTotal = aa;
 
-                if (!fpf)
+                if (!progressAbsolute)
                 {
                     progressTotal -= StartByte;
                 }
@@ -1943,7 +1943,7 @@ namespace Ixvazo
                         {
                             progressTotal = ProgressTrackers[1].Total;
 
-                            if (fpf)
+                            if (progressAbsolute)
                             {
                                 progressTotal += StartByte;
                             }
@@ -2158,22 +2158,22 @@ namespace Ixvazo
             {
                 if (verboseLogging)
                 {
-                    l.Add("*********BEGIN REQUEST*********\r\n");
+                    rawRequest.Add("*********BEGIN REQUEST*********\r\n");
                 }
 
-                AppendRawRequest(l);
+                AppendRawRequest(rawRequest);
 
                 if (verboseLogging)
                 {
-                    l.Add("\r\n*********END REQUEST*********\r\n");
-                    fph.Add("*********BEGIN RESPONSE*********\r\n");
+                    rawRequest.Add("\r\n*********END REQUEST*********\r\n");
+                    rawResponse.Add("*********BEGIN RESPONSE*********\r\n");
                 }
 
-                AppendRawResponse(fph);
+                AppendRawResponse(rawResponse);
 
                 if (verboseLogging)
                 {
-                    fph.Add("\r\n*********END RESPONSE*********\r\n");
+                    rawResponse.Add("\r\n*********END RESPONSE*********\r\n");
                 }
             }
             catch (Exception)
@@ -2185,8 +2185,8 @@ namespace Ixvazo
         protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
-            l.ClearContent();
-            fph.ClearContent();
+            rawRequest.ClearContent();
+            rawResponse.ClearContent();
         }
 
         protected internal void AddRequestHeader(string aa, string ab)
@@ -2269,7 +2269,7 @@ namespace Ixvazo
             }
         }
 
-        protected internal void T(bool aa, string ab, int ac)
+        protected internal void AddResponseIntHeaderIf(bool aa, string ab, int ac)
         {
             if (aa)
             {
@@ -2285,7 +2285,7 @@ namespace Ixvazo
             }
         }
 
-        protected internal void r(bool aa, string ab, string ac)
+        protected internal void AddResponseHeaderIf(bool aa, string ab, string ac)
         {
             if (aa)
             {
@@ -2293,9 +2293,9 @@ namespace Ixvazo
             }
         }
 
-        protected internal void xK(string aa, string ab)
+        protected internal void AddResponseHeaderIfSet(string aa, string ab)
         {
-            r((ab != null && GetLength(ab) > 0), aa, ab);
+            AddResponseHeaderIf((ab != null && GetLength(ab) > 0), aa, ab);
         }
 
         protected internal bool HasHeader(ObjectList aa, string ab)

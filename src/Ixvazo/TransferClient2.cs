@@ -1851,7 +1851,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(null);
+				client.SetTrustedCertificate(null);
 				
 			}
 			catch (PgpException exc)
@@ -1868,7 +1868,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2());
+				client.SetTrustedCertificate(new CertificateManager2());
 				
 			}
 			catch (PgpException exc)
@@ -1882,7 +1882,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(encoded));
+				client.SetTrustedCertificate(new CertificateManager2(encoded));
 				
 			}
 			catch (PgpException exc)
@@ -1900,7 +1900,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The array is cloned so that later changes made by the caller to their buffer do
 				// not reach the stored certificate. Null is passed on as null.
-				client.UF(new CertificateManager2(encoded != null ? ((byte[]) encoded.Clone()) : null));
+				client.SetTrustedCertificate(new CertificateManager2(encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -1920,7 +1920,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 				
 			}
 			catch (PgpException exc)
@@ -1935,7 +1935,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, subject, options));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, options));
 				
 			}
 			catch (PgpException exc)
@@ -1950,7 +1950,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, store, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -1965,7 +1965,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject));
 				
 			}
 			catch (PgpException exc)
@@ -1979,7 +1979,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject, options));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, subject, options));
 				
 			}
 			catch (PgpException exc)
@@ -1994,7 +1994,7 @@ using System.Runtime.CompilerServices;
 			try
 			{
 				// Both arrays are cloned independently, and either may be null.
-				client.UF(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, storeData != null ? ((byte[]) storeData.Clone()) : null, password, encoded != null ? ((byte[]) encoded.Clone()) : null));
 				
 			}
 			catch (PgpException exc)
@@ -2010,12 +2010,12 @@ using System.Runtime.CompilerServices;
 		/// </summary>
 		public string GetPublicKeyText()
 		{
-			return this.client.rC().GetNotAfter();
+			return this.client.GetTrustedCertificate().GetNotAfter();
 		}
 
 		public byte[] GetPublicKeyBytes()
 		{
-			return this.client.rC().GetPublicBytes();
+			return this.client.GetTrustedCertificate().GetPublicBytes();
 		}
 
 		public void SetPublicKeyBytes(byte[] data)
@@ -2023,7 +2023,7 @@ using System.Runtime.CompilerServices;
 			try
 			{
 				// Cloning keeps the stored key data separate from the caller's array.
-				client.rC().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetTrustedCertificate().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -2037,7 +2037,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rC().SetKeyData(StringHelper.a(data, offset, length));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2053,7 +2053,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The bytes are whatever StringHelper.wR produces from the text. They are not
 				// cloned because that array is new and owned by this call.
-				client.rC().SetKeyData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
 				
 			}
 			catch (PgpException exc)
@@ -2065,19 +2065,19 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeyHash()
 		{
-			return this.client.rC().GetNotBefore();
+			return this.client.GetTrustedCertificate().GetNotBefore();
 		}
 
 		public string GetPublicKeyFingerprint()
 		{
-			return this.client.rC().GetExtKeyUsage();
+			return this.client.GetTrustedCertificate().GetExtKeyUsage();
 		}
 
 		public void SetPublicKeyFile(string value)
 		{
 			try
 			{
-				client.rC().SetExtKeyUsage(value);
+				client.GetTrustedCertificate().SetExtKeyUsage(value);
 				
 			}
 			catch (PgpException exc)
@@ -2089,44 +2089,44 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeyFormat()
 		{
-			return this.client.rC().GetMd5Fingerprint();
+			return this.client.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetPublicKeyComment()
 		{
-			return this.client.rC().GetCommonName();
+			return this.client.GetTrustedCertificate().GetCommonName();
 		}
 
 		public string GetPublicKeyAlgorithm()
 		{
-			return this.client.rC().GetPrivateKeyExport();
+			return this.client.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsPublicKeyValid()
 		{
-			return this.client.rC().HasPrivateKey();
+			return this.client.GetTrustedCertificate().HasPrivateKey();
 		}
 
 		public string GetPublicKeyAlias()
 		{
-			return this.client.rC().GetPrivateKeyInfo();
+			return this.client.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetPublicKeyLabel()
 		{
-			return this.client.rC().GetPrivateKeyExportXml();
+			return this.client.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetPublicKeyDigest()
 		{
-			return this.client.rC().GetKeyAlgorithmName();
+			return this.client.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetPublicKeyDigest(string value)
 		{
 			try
 			{
-				client.rC().SetStorePasswordIfOpen(value);
+				client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 				
 			}
 			catch (PgpException exc)
@@ -2138,29 +2138,29 @@ using System.Runtime.CompilerServices;
 
 		public int GetPublicKeyLength()
 		{
-			return this.client.rC().GetVersion();
+			return this.client.GetTrustedCertificate().GetVersion();
 		}
 
 		public string GetPublicKeyUsage()
 		{
-			return this.client.rC().GetSerialNumber();
+			return this.client.GetTrustedCertificate().GetSerialNumber();
 		}
 
 		public string GetPublicKeyOwner()
 		{
-			return this.client.rC().GetSignature();
+			return this.client.GetTrustedCertificate().GetSignature();
 		}
 
 		public byte[] GetPublicKeyData()
 		{
-			return this.client.rC().GetCertData();
+			return this.client.GetTrustedCertificate().GetCertData();
 		}
 
 		public void SetPublicKeyData(byte[] data)
 		{
 			try
 			{
-				client.rC().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetTrustedCertificate().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -2174,7 +2174,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rC().SetCertData(StringHelper.a(data, offset, length));
+				client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2188,7 +2188,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rC().SetCertData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
 				
 			}
 			catch (PgpException exc)
@@ -2200,14 +2200,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeyKind()
 		{
-			return this.client.rC().GetStorePassword();
+			return this.client.GetTrustedCertificate().GetStorePassword();
 		}
 
 		public void SetPublicKeyKind(string value)
 		{
 			try
 			{
-				client.rC().SetStorePassword(value);
+				client.GetTrustedCertificate().SetStorePassword(value);
 				
 			}
 			catch (PgpException exc)
@@ -2219,7 +2219,7 @@ using System.Runtime.CompilerServices;
 
 		public int GetPublicKeyKindCode()
 		{
-			return client.rC().GetStoreType();
+			return client.GetTrustedCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2319,7 +2319,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rC().SetStoreType(value);
+				client.GetTrustedCertificate().SetStoreType(value);
 				
 			}
 			catch (PgpException exc)
@@ -2451,14 +2451,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeySerial()
 		{
-			return this.client.rC().GetSubjectNameText();
+			return this.client.GetTrustedCertificate().GetSubjectNameText();
 		}
 
 		public void SetPublicKeySerial(string value)
 		{
 			try
 			{
-				client.rC().SetKeyAlias(value);
+				client.GetTrustedCertificate().SetKeyAlias(value);
 				
 			}
 			catch (PgpException exc)
@@ -2470,34 +2470,34 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeyNote()
 		{
-			return this.client.rC().GetSubjectAltNames();
+			return this.client.GetTrustedCertificate().GetSubjectAltNames();
 		}
 
 		public string GetPublicKeyTag()
 		{
-			return this.client.rC().GetSubjectKeyHash();
+			return this.client.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetPublicKeyScope()
 		{
-			return this.client.rC().GetSubjectText();
+			return this.client.GetTrustedCertificate().GetSubjectText();
 		}
 
 		public string GetPublicKeyVersion()
 		{
-			return this.client.rC().GetIssuerHash();
+			return this.client.GetTrustedCertificate().GetIssuerHash();
 		}
 
 		public string GetPublicKeyRevision()
 		{
-			return this.client.rC().GetKeyUsageName();
+			return this.client.GetTrustedCertificate().GetKeyUsageName();
 		}
 
 		public void SetPublicKeyRevision(string value)
 		{
 			try
 			{
-				client.rC().SetKeyUsageName(value);
+				client.GetTrustedCertificate().SetKeyUsageName(value);
 				
 			}
 			catch (PgpException exc)
@@ -2509,14 +2509,14 @@ using System.Runtime.CompilerServices;
 
 		public int GetPublicKeyFlags()
 		{
-			return this.client.rC().GetKeyUsageFlags();
+			return this.client.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetPublicKeyFlags(int value)
 		{
 			try
 			{
-				client.rC().SetKeyUsageFlags(value);
+				client.GetTrustedCertificate().SetKeyUsageFlags(value);
 				
 			}
 			catch (PgpException exc)
@@ -2528,7 +2528,7 @@ using System.Runtime.CompilerServices;
 
 		public string GetPublicKeyStatus()
 		{
-			return this.client.rC().GetSignatureAlgorithm();
+			return this.client.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -3217,19 +3217,19 @@ using System.Runtime.CompilerServices;
 		/// </summary>
 		public string GetHostKeyText()
 		{
-			return this.client.rh().GetNotAfter();
+			return this.client.GetPeerCertificate().GetNotAfter();
 		}
 
 		public byte[] GetHostKeyBytes()
 		{
-			return this.client.rh().GetPublicBytes();
+			return this.client.GetPeerCertificate().GetPublicBytes();
 		}
 
 		public void SetHostKeyBytes(byte[] data)
 		{
 			try
 			{
-				client.rh().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetPeerCertificate().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3243,7 +3243,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetKeyData(StringHelper.a(data, offset, length));
+				client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3257,7 +3257,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetKeyData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
 				
 			}
 			catch (PgpException exc)
@@ -3269,19 +3269,19 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyHash()
 		{
-			return this.client.rh().GetNotBefore();
+			return this.client.GetPeerCertificate().GetNotBefore();
 		}
 
 		public string GetHostKeyFingerprint()
 		{
-			return this.client.rh().GetExtKeyUsage();
+			return this.client.GetPeerCertificate().GetExtKeyUsage();
 		}
 
 		public void SetHostKeyFile(string value)
 		{
 			try
 			{
-				client.rh().SetExtKeyUsage(value);
+				client.GetPeerCertificate().SetExtKeyUsage(value);
 				
 			}
 			catch (PgpException exc)
@@ -3293,44 +3293,44 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyFormat()
 		{
-			return this.client.rh().GetMd5Fingerprint();
+			return this.client.GetPeerCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetHostKeyComment()
 		{
-			return this.client.rh().GetCommonName();
+			return this.client.GetPeerCertificate().GetCommonName();
 		}
 
 		public string GetHostKeyAlgorithm()
 		{
-			return this.client.rh().GetPrivateKeyExport();
+			return this.client.GetPeerCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsHostKeyValid()
 		{
-			return this.client.rh().HasPrivateKey();
+			return this.client.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetHostKeyAlias()
 		{
-			return this.client.rh().GetPrivateKeyInfo();
+			return this.client.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetHostKeyLabel()
 		{
-			return this.client.rh().GetPrivateKeyExportXml();
+			return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetHostKeyDigest()
 		{
-			return this.client.rh().GetKeyAlgorithmName();
+			return this.client.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetHostKeyDigest(string value)
 		{
 			try
 			{
-				client.rh().SetStorePasswordIfOpen(value);
+				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
 				
 			}
 			catch (PgpException exc)
@@ -3342,29 +3342,29 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyLength()
 		{
-			return this.client.rh().GetVersion();
+			return this.client.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetHostKeyUsage()
 		{
-			return this.client.rh().GetSerialNumber();
+			return this.client.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetHostKeyOwner()
 		{
-			return this.client.rh().GetSignature();
+			return this.client.GetPeerCertificate().GetSignature();
 		}
 
 		public byte[] GetHostKeyData()
 		{
-			return this.client.rh().GetCertData();
+			return this.client.GetPeerCertificate().GetCertData();
 		}
 
 		public void SetHostKeyData(byte[] data)
 		{
 			try
 			{
-				client.rh().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetPeerCertificate().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3378,7 +3378,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetCertData(StringHelper.a(data, offset, length));
+				client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3392,7 +3392,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetCertData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
 				
 			}
 			catch (PgpException exc)
@@ -3404,14 +3404,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyKind()
 		{
-			return this.client.rh().GetStorePassword();
+			return this.client.GetPeerCertificate().GetStorePassword();
 		}
 
 		public void SetHostKeyKind(string value)
 		{
 			try
 			{
-				client.rh().SetStorePassword(value);
+				client.GetPeerCertificate().SetStorePassword(value);
 				
 			}
 			catch (PgpException exc)
@@ -3423,7 +3423,7 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyKindCode()
 		{
-			return client.rh().GetStoreType();
+			return client.GetPeerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -3521,7 +3521,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.rh().SetStoreType(value);
+				client.GetPeerCertificate().SetStoreType(value);
 				
 			}
 			catch (PgpException exc)
@@ -3654,14 +3654,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeySerial()
 		{
-			return this.client.rh().GetSubjectNameText();
+			return this.client.GetPeerCertificate().GetSubjectNameText();
 		}
 
 		public void SetHostKeySerial(string value)
 		{
 			try
 			{
-				client.rh().SetKeyAlias(value);
+				client.GetPeerCertificate().SetKeyAlias(value);
 				
 			}
 			catch (PgpException exc)
@@ -3673,34 +3673,34 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyNote()
 		{
-			return this.client.rh().GetSubjectAltNames();
+			return this.client.GetPeerCertificate().GetSubjectAltNames();
 		}
 
 		public string GetHostKeyTag()
 		{
-			return this.client.rh().GetSubjectKeyHash();
+			return this.client.GetPeerCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetHostKeyScope()
 		{
-			return this.client.rh().GetSubjectText();
+			return this.client.GetPeerCertificate().GetSubjectText();
 		}
 
 		public string GetHostKeyVersion()
 		{
-			return this.client.rh().GetIssuerHash();
+			return this.client.GetPeerCertificate().GetIssuerHash();
 		}
 
 		public string GetHostKeyRevision()
 		{
-			return this.client.rh().GetKeyUsageName();
+			return this.client.GetPeerCertificate().GetKeyUsageName();
 		}
 
 		public void SetHostKeyRevision(string value)
 		{
 			try
 			{
-				client.rh().SetKeyUsageName(value);
+				client.GetPeerCertificate().SetKeyUsageName(value);
 				
 			}
 			catch (PgpException exc)
@@ -3712,14 +3712,14 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyFlags()
 		{
-			return this.client.rh().GetKeyUsageFlags();
+			return this.client.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetHostKeyFlags(int value)
 		{
 			try
 			{
-				client.rh().SetKeyUsageFlags(value);
+				client.GetPeerCertificate().SetKeyUsageFlags(value);
 				
 			}
 			catch (PgpException exc)
@@ -3731,7 +3731,7 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyStatus()
 		{
-			return this.client.rh().GetSignatureAlgorithm();
+			return this.client.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -1254,7 +1254,7 @@ namespace Ixvazo
 		public void ClearCertificate()
 		{
 			try {
-				client.UF(null);
+				client.SetTrustedCertificate(null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1266,7 +1266,7 @@ namespace Ixvazo
 		public void SetEmptyCertificate()
 		{
 			try {
-				client.UF(new CertificateManager2());
+				client.SetTrustedCertificate(new CertificateManager2());
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1274,7 +1274,7 @@ namespace Ixvazo
 		public void SetCertificatePath(string value)
 		{
 			try {
-				client.UF(new CertificateManager2(value));
+				client.SetTrustedCertificate(new CertificateManager2(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1286,7 +1286,7 @@ namespace Ixvazo
 		public void SetCertificateBytes(byte[] value)
 		{
 			try {
-				client.UF(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
+				client.SetTrustedCertificate(new CertificateManager2((value != null) ? ((byte[])value.Clone()) : null));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1294,7 +1294,7 @@ namespace Ixvazo
 		public void SetCertificateCredentials(int storeType, string store, string password, string subject)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, store, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1302,7 +1302,7 @@ namespace Ixvazo
 		public void SetCertificateCredentialsFull(int storeType, string store, string password, string subject, string configuration)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, store, password, subject, configuration));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, subject, configuration));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1313,7 +1313,7 @@ namespace Ixvazo
 		public void SetCertificateKeyBytes(int storeType, string store, string password, byte[] encoded)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, store, password, ((encoded != null) ? ((byte[])encoded.Clone()) : null)));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, store, password, ((encoded != null) ? ((byte[])encoded.Clone()) : null)));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1321,7 +1321,7 @@ namespace Ixvazo
 		public void SetCertificateKeyData(int storeType, byte[] store, string password, string subject)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1329,7 +1329,7 @@ namespace Ixvazo
 		public void SetCertificateKeyDataFull(int storeType, byte[] store, string password, string subject, string configuration)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject, configuration));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject, configuration));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1340,18 +1340,18 @@ namespace Ixvazo
 		public void SetCertificateRawData(int storeType, byte[] store, string password, byte[] encoded)
 		{
 			try {
-				client.UF(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, ((encoded != null) ? ((byte[])encoded.Clone()) : null)));
+				client.SetTrustedCertificate(new CertificateManager2(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, ((encoded != null) ? ((byte[])encoded.Clone()) : null)));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyText()
 		{
-			return client.rC().GetNotAfter();
+			return client.GetTrustedCertificate().GetNotAfter();
 		}
 		public byte[] GetPrivateKeyBytes()
 		{
-			return client.rC().GetPublicBytes();
+			return client.GetTrustedCertificate().GetPublicBytes();
 		}
 		/// <summary>
 		/// Cloned for the same reason as the certificate setters: the caller may reuse its buffer
@@ -1360,7 +1360,7 @@ namespace Ixvazo
 		public void SetPrivateKeyBytes(byte[] value)
 		{
 			try {
-				client.rC().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetTrustedCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1372,7 +1372,7 @@ namespace Ixvazo
 		public void SetPrivateKeySegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.rC().SetKeyData(StringHelper.a(buffer, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.a(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1384,83 +1384,83 @@ namespace Ixvazo
 		public void SetPrivateKeyText(string value)
 		{
 			try {
-				client.rC().SetKeyData(StringHelper.wR(value));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyFormat()
 		{
-			return client.rC().GetNotBefore();
+			return client.GetTrustedCertificate().GetNotBefore();
 		}
 		public string GetPrivateKeyFile()
 		{
-			return client.rC().GetExtKeyUsage();
+			return client.GetTrustedCertificate().GetExtKeyUsage();
 		}
 		public void SetPrivateKeyFile(string value)
 		{
 			try {
-				client.rC().SetExtKeyUsage(value);
+				client.GetTrustedCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyPassphrase()
 		{
-			return client.rC().GetMd5Fingerprint();
+			return client.GetTrustedCertificate().GetMd5Fingerprint();
 		}
 		public string GetPrivateKeyComment()
 		{
-			return client.rC().GetCommonName();
+			return client.GetTrustedCertificate().GetCommonName();
 		}
 		public string GetPrivateKeyAlgorithm()
 		{
-			return client.rC().GetPrivateKeyExport();
+			return client.GetTrustedCertificate().GetPrivateKeyExport();
 		}
 		public bool GetPrivateKeyIsEncrypted()
 		{
-			return client.rC().HasPrivateKey();
+			return client.GetTrustedCertificate().HasPrivateKey();
 		}
 		public string GetPrivateKeyCurve()
 		{
-			return client.rC().GetPrivateKeyInfo();
+			return client.GetTrustedCertificate().GetPrivateKeyInfo();
 		}
 		public string GetPrivateKeyParameters()
 		{
-			return client.rC().GetPrivateKeyExportXml();
+			return client.GetTrustedCertificate().GetPrivateKeyExportXml();
 		}
 		public string GetPrivateKeyPath()
 		{
-			return client.rC().GetKeyAlgorithmName();
+			return client.GetTrustedCertificate().GetKeyAlgorithmName();
 		}
 		public void SetPrivateKeyPath(string value)
 		{
 			try {
-				client.rC().SetStorePasswordIfOpen(value);
+				client.GetTrustedCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetPrivateKeySize()
 		{
-			return client.rC().GetVersion();
+			return client.GetTrustedCertificate().GetVersion();
 		}
 		public string GetPrivateKeyUsage()
 		{
-			return client.rC().GetSerialNumber();
+			return client.GetTrustedCertificate().GetSerialNumber();
 		}
 		public string GetPrivateKeyOwner()
 		{
-			return client.rC().GetSignature();
+			return client.GetTrustedCertificate().GetSignature();
 		}
 		public byte[] GetPrivateKeyData()
 		{
-			return client.rC().GetCertData();
+			return client.GetTrustedCertificate().GetCertData();
 		}
 		public void SetPrivateKeyData(byte[] value)
 		{
 			try {
-				client.rC().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetTrustedCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1468,7 +1468,7 @@ namespace Ixvazo
 		public void SetPrivateKeyDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.rC().SetCertData(StringHelper.a(buffer, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.a(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1476,19 +1476,19 @@ namespace Ixvazo
 		public void SetPrivateKeyDataText(string value)
 		{
 			try {
-				client.rC().SetCertData(StringHelper.wR(value));
+				client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyHash()
 		{
-			return client.rC().GetStorePassword();
+			return client.GetTrustedCertificate().GetStorePassword();
 		}
 		public void SetPrivateKeyHash(string value)
 		{
 			try {
-				client.rC().SetStorePassword(value);
+				client.GetTrustedCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1499,7 +1499,7 @@ namespace Ixvazo
 		/// </summary>
 		public int GetPrivateKeyTypeValue()
 		{
-			return client.rC().GetStoreType();
+			return client.GetTrustedCertificate().GetStoreType();
 		}
 		public string GetPrivateKeyTypeName()
 		{
@@ -1565,7 +1565,7 @@ namespace Ixvazo
 		public void SetPrivateKeyTypeValue(int value)
 		{
 			try {
-				client.rC().SetStoreType(value);
+				client.GetTrustedCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1660,59 +1660,59 @@ namespace Ixvazo
 		}
 		public string GetPrivateKeyFingerprint()
 		{
-			return client.rC().GetSubjectNameText();
+			return client.GetTrustedCertificate().GetSubjectNameText();
 		}
 		public void SetPrivateKeyFingerprint(string value)
 		{
 			try {
-				client.rC().SetKeyAlias(value);
+				client.GetTrustedCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyAlias()
 		{
-			return client.rC().GetSubjectAltNames();
+			return client.GetTrustedCertificate().GetSubjectAltNames();
 		}
 		public string GetPrivateKeyStore()
 		{
-			return client.rC().GetSubjectKeyHash();
+			return client.GetTrustedCertificate().GetSubjectKeyHash();
 		}
 		public string GetPrivateKeySubject()
 		{
-			return client.rC().GetSubjectText();
+			return client.GetTrustedCertificate().GetSubjectText();
 		}
 		public string GetPrivateKeyIssuer()
 		{
-			return client.rC().GetIssuerHash();
+			return client.GetTrustedCertificate().GetIssuerHash();
 		}
 		public string GetPrivateKeySerial()
 		{
-			return client.rC().GetKeyUsageName();
+			return client.GetTrustedCertificate().GetKeyUsageName();
 		}
 		public void SetPrivateKeySerial(string value)
 		{
 			try {
-				client.rC().SetKeyUsageName(value);
+				client.GetTrustedCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetPrivateKeyExpiry()
 		{
-			return client.rC().GetKeyUsageFlags();
+			return client.GetTrustedCertificate().GetKeyUsageFlags();
 		}
 		public void SetPrivateKeyExpiry(int value)
 		{
 			try {
-				client.rC().SetKeyUsageFlags(value);
+				client.GetTrustedCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetPrivateKeyPolicy()
 		{
-			return client.rC().GetSignatureAlgorithm();
+			return client.GetTrustedCertificate().GetSignatureAlgorithm();
 		}
 		/// <summary>
 		/// Clears the server certificate. Later GetPublicKey* calls then read from whatever
@@ -2161,16 +2161,16 @@ namespace Ixvazo
 		/// </summary>
 		public string GetCertificateText()
 		{
-			return client.rh().GetNotAfter();
+			return client.GetPeerCertificate().GetNotAfter();
 		}
 		public byte[] GetCertificateBytes()
 		{
-			return client.rh().GetPublicBytes();
+			return client.GetPeerCertificate().GetPublicBytes();
 		}
 		public void SetCertificateBytesValue(byte[] value)
 		{
 			try {
-				client.rh().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetPeerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2178,7 +2178,7 @@ namespace Ixvazo
 		public void SetCertificateSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.rh().SetKeyData(StringHelper.a(buffer, offset, count));
+				client.GetPeerCertificate().SetKeyData(StringHelper.a(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2186,83 +2186,83 @@ namespace Ixvazo
 		public void SetCertificateTextValue(string value)
 		{
 			try {
-				client.rh().SetKeyData(StringHelper.wR(value));
+				client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateFormat()
 		{
-			return client.rh().GetNotBefore();
+			return client.GetPeerCertificate().GetNotBefore();
 		}
 		public string GetCertificateFile()
 		{
-			return client.rh().GetExtKeyUsage();
+			return client.GetPeerCertificate().GetExtKeyUsage();
 		}
 		public void SetCertificateFile(string value)
 		{
 			try {
-				client.rh().SetExtKeyUsage(value);
+				client.GetPeerCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificatePassphrase()
 		{
-			return client.rh().GetMd5Fingerprint();
+			return client.GetPeerCertificate().GetMd5Fingerprint();
 		}
 		public string GetCertificateComment()
 		{
-			return client.rh().GetCommonName();
+			return client.GetPeerCertificate().GetCommonName();
 		}
 		public string GetCertificateAlgorithm()
 		{
-			return client.rh().GetPrivateKeyExport();
+			return client.GetPeerCertificate().GetPrivateKeyExport();
 		}
 		public bool GetCertificateIsEncrypted()
 		{
-			return client.rh().HasPrivateKey();
+			return client.GetPeerCertificate().HasPrivateKey();
 		}
 		public string GetCertificateCurve()
 		{
-			return client.rh().GetPrivateKeyInfo();
+			return client.GetPeerCertificate().GetPrivateKeyInfo();
 		}
 		public string GetCertificateParameters()
 		{
-			return client.rh().GetPrivateKeyExportXml();
+			return client.GetPeerCertificate().GetPrivateKeyExportXml();
 		}
 		public string GetCertificatePath()
 		{
-			return client.rh().GetKeyAlgorithmName();
+			return client.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 		public void SetCertificatePathValue(string value)
 		{
 			try {
-				client.rh().SetStorePasswordIfOpen(value);
+				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateSize()
 		{
-			return client.rh().GetVersion();
+			return client.GetPeerCertificate().GetVersion();
 		}
 		public string GetCertificateUsage()
 		{
-			return client.rh().GetSerialNumber();
+			return client.GetPeerCertificate().GetSerialNumber();
 		}
 		public string GetCertificateOwner()
 		{
-			return client.rh().GetSignature();
+			return client.GetPeerCertificate().GetSignature();
 		}
 		public byte[] GetCertificateData()
 		{
-			return client.rh().GetCertData();
+			return client.GetPeerCertificate().GetCertData();
 		}
 		public void SetCertificateDataBytes(byte[] value)
 		{
 			try {
-				client.rh().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetPeerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2270,7 +2270,7 @@ namespace Ixvazo
 		public void SetCertificateDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.rh().SetCertData(StringHelper.a(buffer, offset, count));
+				client.GetPeerCertificate().SetCertData(StringHelper.a(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2278,26 +2278,26 @@ namespace Ixvazo
 		public void SetCertificateDataText(string value)
 		{
 			try {
-				client.rh().SetCertData(StringHelper.wR(value));
+				client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateHash()
 		{
-			return client.rh().GetStorePassword();
+			return client.GetPeerCertificate().GetStorePassword();
 		}
 		public void SetCertificateHashValue(string value)
 		{
 			try {
-				client.rh().SetStorePassword(value);
+				client.GetPeerCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateTypeValue()
 		{
-			return client.rh().GetStoreType();
+			return client.GetPeerCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// Third copy of the store-type table. Keep its entries in step with the other two.
@@ -2365,7 +2365,7 @@ namespace Ixvazo
 		public void SetCertificateTypeValue(int value)
 		{
 			try {
-				client.rh().SetStoreType(value);
+				client.GetPeerCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2458,59 +2458,59 @@ namespace Ixvazo
 		}
 		public string GetCertificateFingerprint()
 		{
-			return client.rh().GetSubjectNameText();
+			return client.GetPeerCertificate().GetSubjectNameText();
 		}
 		public void SetCertificateFingerprint(string value)
 		{
 			try {
-				client.rh().SetKeyAlias(value);
+				client.GetPeerCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateAlias()
 		{
-			return client.rh().GetSubjectAltNames();
+			return client.GetPeerCertificate().GetSubjectAltNames();
 		}
 		public string GetCertificateStore()
 		{
-			return client.rh().GetSubjectKeyHash();
+			return client.GetPeerCertificate().GetSubjectKeyHash();
 		}
 		public string GetCertificateSubject()
 		{
-			return client.rh().GetSubjectText();
+			return client.GetPeerCertificate().GetSubjectText();
 		}
 		public string GetCertificateIssuer()
 		{
-			return client.rh().GetIssuerHash();
+			return client.GetPeerCertificate().GetIssuerHash();
 		}
 		public string GetCertificateSerial()
 		{
-			return client.rh().GetKeyUsageName();
+			return client.GetPeerCertificate().GetKeyUsageName();
 		}
 		public void SetCertificateSerialValue(string value)
 		{
 			try {
-				client.rh().SetKeyUsageName(value);
+				client.GetPeerCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateExpiry()
 		{
-			return client.rh().GetKeyUsageFlags();
+			return client.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		public void SetCertificateExpiryValue(int value)
 		{
 			try {
-				client.rh().SetKeyUsageFlags(value);
+				client.GetPeerCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificatePolicy()
 		{
-			return client.rh().GetSignatureAlgorithm();
+			return client.GetPeerCertificate().GetSignatureAlgorithm();
 		}
 		/// <summary>
 		/// The TransferBase cast is used for reading, while SetMaxLength writes through the client

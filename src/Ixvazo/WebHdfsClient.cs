@@ -344,7 +344,7 @@ namespace Ixvazo
 			BuildRequestUri("DELETE", path, requestUri);
 
 			// Sent as the "recursive" flag, taken from RecursiveDelete.
-			AddResponseHeader(wp, recursiveDelete?"true":"false");
+			AddResponseHeader(RecursiveName, recursiveDelete?"true":"false");
 
 			SendRequest(requestUri.ToText(), 6, "");
 		} // DeletePath
@@ -365,7 +365,7 @@ namespace Ixvazo
 			GetCachedFileStatus(filePath, status);
 			if (status.GetFileType() == 1)
 			{
-				throw new PgpException(TransferBase.A, "The specified resource is a folder and cannot be downloaded");
+				throw new PgpException(TransferBase.IsFolderError, "The specified resource is a folder and cannot be downloaded");
 			}
 
 			ReadFile(filePath);
@@ -529,7 +529,7 @@ namespace Ixvazo
 			BuildRequestUri("MKDIRS", ContentHeaders.ToText(), requestUri);
 
 			// An empty CreatePermission value is passed to xK as is.
-			xK("permission", createPermission.ToText());
+			AddResponseHeaderIfSet("permission", createPermission.ToText());
 
 			SendRequest(requestUri.ToText(), 5, "");
 
@@ -607,8 +607,8 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("SETOWNER", filePath, requestUri);
 
-			xK("owner", owner);
-			xK("group", group);
+			AddResponseHeaderIfSet("owner", owner);
+			AddResponseHeaderIfSet("group", group);
 					
 			SendRequest(requestUri.ToText(), 5, "");
 		} // SetOwner
@@ -625,7 +625,7 @@ namespace Ixvazo
 			BuildRequestUri("SETPERMISSION", fileOrFolder, requestUri);
 
 			// Specify the permissions in the request URI.
-			xK("permission", permissions);
+			AddResponseHeaderIfSet("permission", permissions);
 				
 			// Send the request.
 			SendRequest(requestUri.ToText(), 5, "");
@@ -724,7 +724,7 @@ namespace Ixvazo
 			requestUri.AddUrlEncoded(path.ToText());
 			requestUri.ReplaceAll("%2F", "/");
 
-			AddResponseHeader(wv, endpoint); // Op
+			AddResponseHeader(OpName, endpoint); // Op
 		}
 
 		private void NormalizePath(string filePath, TextBuffer requestUri)
@@ -1038,7 +1038,7 @@ namespace Ixvazo
 			if (((SecurityProvider)this).CompareOrdinal(webMethod, "CREATE") == 0)
 			{
 				AddResponseHeader("overwrite", (Overwrite)?"true":"false");
-				xK("permission", createPermission.ToText());
+				AddResponseHeaderIfSet("permission", createPermission.ToText());
 			}
 
 			// With noredirect the name node returns the data node URL in the JSON Location field
@@ -1048,7 +1048,7 @@ namespace Ixvazo
 				
 			if (!this.TryReadValue("/json/Location", requestUri) || requestUri.ByteCount() == 0)
 			{
-				throw new PgpException(W, "Server didn't redirect to a data node.");
+				throw new PgpException(ServerError, "Server didn't redirect to a data node.");
 			}
 		}
 
@@ -1121,7 +1121,7 @@ namespace Ixvazo
 			this.ApplyConfig("/json/boolean");
 			if (!GetResponseState())
 			{
-				throw new PgpException(W, "The operation failed for an unspecified reason (the server returned 'false')");
+				throw new PgpException(ServerError, "The operation failed for an unspecified reason (the server returned 'false')");
 			}
 		} // CheckSuccess
 
@@ -1308,7 +1308,7 @@ namespace Ixvazo
 			}
 
 			
-			throw new PgpException(W, svrMsgArena.ToText());
+			throw new PgpException(ServerError, svrMsgArena.ToText());
 		}
 
 

@@ -52,65 +52,65 @@ namespace Ixvazo
 		}
 
 		/// <summary>User the signed request assertion is issued for.</summary>
-		public void DO(string value) { user = value ?? ""; }
-		public string C() { return endpoint; }
-		public void D(string value) { endpoint = value ?? ""; }
+		public void SetUser(string value) { user = value ?? ""; }
+		public string GetEndpoint() { return endpoint; }
+		public void SetEndpoint(string value) { endpoint = value ?? ""; }
 		/// <summary>SAML version of the assertions: 0 SAML 1.1, 1 SAML 2.0.</summary>
-		public int g() { return samlVersion; }
-		public void Y(int value) { samlVersion = value; }
+		public int GetSamlVersion() { return samlVersion; }
+		public void SetSamlVersion(int value) { samlVersion = value; }
 		/// <summary>Kind of token service: 0 SharePoint Online (WS-Trust 2005), 1 Dynamics CRM,
 		/// 2 ADFS, 3 custom (WS-Trust 1.3).</summary>
-		public int j() { return authType; }
-		public void O(int value) { authType = value; }
-		public string a() { return identityProvider; }
-		public void m(string value) { identityProvider = value ?? ""; }
-		public string U() { return serviceProvider; }
-		public void Z(string value) { serviceProvider = value ?? ""; }
+		public int GetAuthType() { return authType; }
+		public void SetAuthType(int value) { authType = value; }
+		public string GetIdentityProvider() { return identityProvider; }
+		public void SetIdentityProvider(string value) { identityProvider = value ?? ""; }
+		public string GetServiceProvider() { return serviceProvider; }
+		public void SetServiceProvider(string value) { serviceProvider = value ?? ""; }
 		/// <summary>Sign-in and sign-out pages of the service provider, kept for the caller.</summary>
-		public string w() { return loginUrl; }
-		public void Dl(string value) { loginUrl = value ?? ""; }
-		public string eW() { return logoutUrl; }
-		public void kt(string value) { logoutUrl = value ?? ""; }
+		public string GetLoginUrl() { return loginUrl; }
+		public void SetLoginUrl(string value) { loginUrl = value ?? ""; }
+		public string GetLogoutUrl() { return logoutUrl; }
+		public void SetLogoutUrl(string value) { logoutUrl = value ?? ""; }
 		/// <summary>The token request sent last; when set by the caller, the next request sends it
 		/// as it is.</summary>
-		public string eb() { return documentText; }
-		public void kk(string value) { documentText = value ?? ""; givenRequest = documentText.Length > 0; }
+		public string GetDocumentText() { return documentText; }
+		public void SetDocumentText(string value) { documentText = value ?? ""; givenRequest = documentText.Length > 0; }
 		/// <summary>Certificate (with private key) that signs the request assertion.</summary>
-		public CertificateManager2 D() { return signingCertificate; }
-		public void U(CertificateManager2 value) { signingCertificate = value; }
+		public CertificateManager2 GetSigningCertificate() { return signingCertificate; }
+		public void SetSigningCertificate(CertificateManager2 value) { signingCertificate = value; }
 		/// <summary>Certificate of the token service that signs the tokens it issues.</summary>
-		public CertificateManager2 Z() { return tokenCertificate; }
-		public void DD(CertificateManager2 value) { tokenCertificate = value; }
+		public CertificateManager2 GetTokenCertificate() { return tokenCertificate; }
+		public void SetTokenCertificate(CertificateManager2 value) { tokenCertificate = value; }
 		public CertificateManager2 hd() { return GetSslClientCertificate(); }
 		public void kM(CertificateManager2 value) { SetSslClientCertificate(value); }
 		public ProxySettings xs() { return GetProxySettings2(); }
 		public void Hf(ProxySettings value) { SetProxySettings(value); }
 
-		public string T() { return assertion; }
-		public string O() { return assertionId; }
-		public string F() { return issuer; }
-		public string I() { return audience; }
-		public string N() { return nameId; }
-		public string X() { return sessionIndex; }
-		public string r() { return destination; }
-		public string Cr() { return rawResponse; }
-		public string Cp() { return responseXml; }
-		public string CZ() { return responseId; }
-		public string ql() { return responseStatus; }
-		public string CU() { return responseIssuer; }
-		public string qC() { return token; }
-		public string qq() { return tokenId; }
-		public string qy() { return tokenExpiry; }
+		public string GetAssertion() { return assertion; }
+		public string GetAssertionId() { return assertionId; }
+		public string GetIssuer() { return issuer; }
+		public string GetAudience() { return audience; }
+		public string GetNameId() { return nameId; }
+		public string GetSessionIndex() { return sessionIndex; }
+		public string GetDestination() { return destination; }
+		public string GetRawResponse() { return rawResponse; }
+		public string GetResponseXml() { return responseXml; }
+		public string GetResponseId() { return responseId; }
+		public string GetResponseStatus() { return responseStatus; }
+		public string GetResponseIssuer() { return responseIssuer; }
+		public string GetToken() { return token; }
+		public string GetTokenId() { return tokenId; }
+		public string GetTokenExpiry() { return tokenExpiry; }
 		/// <summary>The attributes (XAE) of the assertion.</summary>
-		public ObjectList K() { return entries; }
+		public ObjectList GetEntries() { return entries; }
 		/// <summary>The XML attributes and the child elements of the assertion element.</summary>
-		public ObjectList Cw() { return attributes; }
-		public ObjectList Cv() { return nodes; }
+		public ObjectList GetAttributes() { return attributes; }
+		public ObjectList GetNodes() { return nodes; }
 
 		/// <summary>Clears the request document and what the last answer held.</summary>
-		public void CC()
+		public void ClearTokenData()
 		{
-			kk("");
+			SetDocumentText("");
 			assertion = assertionId = issuer = audience = nameId = sessionIndex = destination = "";
 			rawResponse = responseXml = responseId = responseStatus = responseIssuer = "";
 			token = tokenId = tokenExpiry = "";
@@ -120,7 +120,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Requests a token from the token service and reads the answer.</summary>
-		public void Cq()
+		public void RequestToken()
 		{
 			if (endpoint.Length == 0)
 			{
@@ -161,13 +161,13 @@ namespace Ixvazo
 			rawResponse = GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + answer;
 			if (xml)
 			{
-				DH(answer);
+				ParseTokenResponse(answer);
 			}
 		}
 
 		/// <summary>Reads a token answer (WS-Trust response or SOAP fault), a SAML protocol response
 		/// or a SAML assertion.</summary>
-		public void DH(string text)
+		public void ParseTokenResponse(string text)
 		{
 			XmlStreamParser parser = new XmlStreamParser(null, SyncLock);
 			parser.SetBuildDom(true);
@@ -375,28 +375,28 @@ namespace Ixvazo
 			}
 		}
 
-		public string H() { return name; }
-		public string F() { return value; }
-		public int r() { return valueCount; }
-		public int a() { return flags; }
-		public void H(int value) { flags = value; }
-		public string Y() { return nameSpace; }
-		public string w() { return prefix; }
-		public string U() { return format; }
-		public string N() { return friendlyName; }
-		public string P() { return xml; }
+		public string GetName() { return name; }
+		public string GetValue() { return value; }
+		public int GetValueCount() { return valueCount; }
+		public int GetFlags() { return flags; }
+		public void SetFlags(int value) { flags = value; }
+		public string GetNamespace() { return nameSpace; }
+		public string GetPrefix() { return prefix; }
+		public string GetNameFormat() { return format; }
+		public string GetFriendlyName() { return friendlyName; }
+		public string GetXml() { return xml; }
 	}
 
 	/// <summary>The listener a caller hands SettingsFacade for the token client's events.</summary>
 	internal interface tp
 	{
-		void hW(string token);
-		void hq(string token);
-		void es(string user, string password, string domain, bool persist);
-		void be(int code, string message);
-		void hk(string message);
-		void vp(byte[] data, string name, string type, string source, bool[] accept);
-		void ht(string message);
-		void eu(string id, string user, string state, bool active);
+		void OnTokenReceived(string token);
+		void OnTokenValidated(string token);
+		void OnCredentialsChanged(string user, string password, string domain, bool persist);
+		void OnErrorRaised(int code, string message);
+		void OnMessageSent(string message);
+		void ForwardBlob(byte[] data, string name, string type, string source, bool[] accept);
+		void ForwardMessage(string message);
+		void OnSessionUpdated(string id, string user, string state, bool active);
 	}
 }

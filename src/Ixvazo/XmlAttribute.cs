@@ -109,13 +109,13 @@ namespace Ixvazo
             return MatchesName(name);
         }
 
-        internal string v
+        internal string LocalName
         {
             get { return localName; }
             set { localName = value; }
         }
 
-        internal string H
+        internal string Prefix
         {
             get { return prefix; }
             set { prefix = value; }

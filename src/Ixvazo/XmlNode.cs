@@ -263,9 +263,9 @@ namespace Ixvazo
             {
                 XmlAttribute ae = (XmlAttribute)attributes.Get(j);
 
-                if (ae.a().Equals(name))
+                if (ae.GetLocalName().Equals(name))
                 {
-                    return ae.D();
+                    return ae.GetValue();
                 }
             }
 
@@ -529,7 +529,7 @@ namespace Ixvazo
         public XmlNode SelectPath(PathQuery st, bool sl)
         {
             XmlNode tmp = null;
-            string step = st.K();
+            string step = st.ReadNextToken();
 
             if (step.Equals("."))
             {
@@ -757,7 +757,7 @@ namespace Ixvazo
                 tmp = this;
             }
 
-            if (st.E() && tmp != null)
+            if (st.HasTokenLeft() && tmp != null)
             {
                 return tmp.SelectPath(st, false);
             }
@@ -836,9 +836,9 @@ namespace Ixvazo
             {
                 XmlAttribute ae = (XmlAttribute)attributes.Get(j);
 
-                if (pref.Length <= 0 || ae.U().Equals(pref))
+                if (pref.Length <= 0 || ae.GetPrefix().Equals(pref))
                 {
-                    if (ae.a().Equals(name) && ae.D().Equals(val))
+                    if (ae.GetLocalName().Equals(name) && ae.GetValue().Equals(val))
                     {
                         return true;
                     }

@@ -760,12 +760,12 @@ namespace Ixvazo
 
 		internal string GetAttributeName(int index)
 		{
-			return ((XmlAttribute)attributeList.Get(index)).a();
+			return ((XmlAttribute)attributeList.Get(index)).GetLocalName();
 		}
 
 		internal string GetAttributeValueAt(int index)
 		{
-			return ((XmlAttribute)attributeList.Get(index)).D();
+			return ((XmlAttribute)attributeList.Get(index)).GetValue();
 		}
 
 		internal string FindAttributeValue(string name)
@@ -773,9 +773,9 @@ namespace Ixvazo
 			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
 				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
-				if (xmlAttribute.a().Equals(name))
+				if (xmlAttribute.GetLocalName().Equals(name))
 				{
-					return xmlAttribute.D();
+					return xmlAttribute.GetValue();
 				}
 			}
 			// With ErrorOnEmptyAttr, a missing attribute throws instead of returning an empty
@@ -796,9 +796,9 @@ namespace Ixvazo
 			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
 				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
-				if (StringHelper.DU(xmlAttribute.a(), name))
+				if (StringHelper.DU(xmlAttribute.GetLocalName(), name))
 				{
-					return xmlAttribute.D();
+					return xmlAttribute.GetValue();
 				}
 			}
 			if (errorOnEmptyAttr)
@@ -1095,7 +1095,7 @@ namespace Ixvazo
 				throw new PgpException(210, "BuildDOM must have been enabled when parsing the file");
 			}
 			DomBuilder domBuilder = new DomBuilder();
-			domBuilder.w(this, text);
+			domBuilder.Save(this, text);
 		}
 
 		public void SetCacheContent(bool value)
@@ -1594,7 +1594,7 @@ namespace Ixvazo
 				node = currentNode;
 			}
 			PathQuery pathQuery = new PathQuery(path, "/");
-			if (pathQuery.E() && node != null)
+			if (pathQuery.HasTokenLeft() && node != null)
 			{
 				node = node.SelectPath(pathQuery, absolute);
 			}
@@ -1949,9 +1949,9 @@ namespace Ixvazo
 				for (int i = 0; i < attributeList.GetCount(); i++)
 				{
 					XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
-					if (xmlAttribute != null && text.Equals(xmlAttribute.U()))
+					if (xmlAttribute != null && text.Equals(xmlAttribute.GetPrefix()))
 					{
-						xmlAttribute.D(text2);
+						xmlAttribute.SetNamespaceUri(text2);
 					}
 				}
 				OnNamespace(text, text2);

@@ -292,7 +292,7 @@ namespace Ixvazo
 			writeQuoted(version);
 			if (appendEncoding) {
 				writeRaw(" encoding=");
-				writeQuoted(Configuration.U());
+				writeQuoted(Configuration.GetCharset());
 			}
 			if (standalone) {
 				writeRaw(" standalone=");
@@ -587,7 +587,7 @@ namespace Ixvazo
 			if (aString != null && aString.Length > 0)
 			{
 				string aString2 = aEncode ? escape(aString) : aString;
-				writeBytes(Configuration.N(aString2));
+				writeBytes(Configuration.EncodeString(aString2));
 			}
 		}
 

@@ -431,9 +431,9 @@ namespace Ixvazo
         {
             foreach (XmlAttribute attribute in xmlParser.GetAttributeList())
             {
-                if (attribute.a().Equals(name))
+                if (attribute.GetLocalName().Equals(name))
                 {
-                    return attribute.D();
+                    return attribute.GetValue();
                 }
             }
             return "";

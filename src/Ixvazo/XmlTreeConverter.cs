@@ -178,9 +178,9 @@ namespace Ixvazo
 			{
 				XmlAttribute attribute = (XmlAttribute)nodeAttributes.Get(i);
 
-				if (attribute.a().Equals(name))
+				if (attribute.GetLocalName().Equals(name))
 				{
-					return attribute.D();
+					return attribute.GetValue();
 				}
 			}
 

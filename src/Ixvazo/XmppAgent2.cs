@@ -319,8 +319,8 @@ namespace Ixvazo {
             if (sink is IQueryHandler) {
                 eventSink = (IQueryHandler) sink;
             }
-            Configuration.I("utf-8");
-            Configuration.X("utf-8");
+            Configuration.SetCharset("utf-8");
+            Configuration.SetCharset("utf-8");
             outgoingStream = new StreamRootParser(null, owner);
             outgoingStream.SetStreaming(false);
             incomingStream = new StreamRootParser(this, owner);
@@ -821,7 +821,7 @@ namespace Ixvazo {
                     bool implicitSsl = GetConnectionMode() == 1 || GetConnectionMode() == 0 && GetRemotePort() != 5222;
                     OnReplyText(2, "Connecting to server.");
                     connectStage = implicitSsl ? 1 : 0;
-                    r(true, true);
+                    SetConnected(true, true);
                     if (GetConnectionMode() == 1 || GetConnectionMode() == 0 && GetRemotePort() != 5222) {
                         StartSslDefault();
                     }
@@ -908,7 +908,7 @@ namespace Ixvazo {
                     ResetState();
                     ((ExpectSession) this).StartTimeoutClock();
                     SetServerName(server);
-                    r(true, true);
+                    SetConnected(true, true);
                     OpenStreams();
                 }
                 string request = "<iq type='get' id='" + NextRequestId();
@@ -937,7 +937,7 @@ namespace Ixvazo {
                     ResetState();
                     ((ExpectSession) this).StartTimeoutClock();
                     SetServerName(server);
-                    r(true, true);
+                    SetConnected(true, true);
                     OpenStreams();
                 }
                 NameValuePair2 userField = GetRegistrationField("username", true);
@@ -1109,8 +1109,8 @@ namespace Ixvazo {
             TextBuffer2 groups = new TextBuffer2();
             if (buddy.StatusText.Length > 0) {
                 PathQuery tokens = new PathQuery(buddy.StatusText, ",");
-                while (tokens.E()) {
-                    string group = tokens.K();
+                while (tokens.HasTokenLeft()) {
+                    string group = tokens.ReadNextToken();
                     if (escapeNameAndGroup) {
                         group = EscapeXml(group);
                     }
@@ -1525,9 +1525,9 @@ namespace Ixvazo {
                     OnReplyText(0, xml);
                     base.ResponseText = "";
                     if (compressor != null) {
-                        SendBytesChecked(compressor.Compress(Configuration.N(xml)));
+                        SendBytesChecked(compressor.Compress(Configuration.EncodeString(xml)));
                     } else {
-                        SendBytesChecked(Configuration.N(xml));
+                        SendBytesChecked(Configuration.EncodeString(xml));
                     }
                 }
             }
@@ -2180,7 +2180,7 @@ namespace Ixvazo {
                 if (compressor != null) {
                     data = compressor.Decompress(data, 0, data.Length);
                 }
-                incomingStream.WriteText(Configuration.D(data));
+                incomingStream.WriteText(Configuration.GetString(data));
             } catch (PgpException ex) {
                 SetLastException(ex);
             }
@@ -2519,8 +2519,8 @@ namespace Ixvazo {
             }
             for (int index = 0; index < htmlParser.attributeList.GetCount(); index++) {
                 XmlAttribute attribute = (XmlAttribute) htmlParser.attributeList.Get(index);
-                string name = attribute.a();
-                string value = attribute.D();
+                string name = attribute.GetLocalName();
+                string value = attribute.GetValue();
                 Append(htmlText, " " + name);
                 if (value.Length > 0) {
                     char quote = value.IndexOf("\"", StringComparison.Ordinal) >= 0 ? '\'' : '"';

@@ -5,9 +5,9 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class jD
 	{
-		public EdFieldVector e = new EdFieldVector();
+		public EdFieldVector X = new EdFieldVector();
 
-		public EdFieldVector P = new EdFieldVector();
+		public EdFieldVector Y = new EdFieldVector();
 
 		public jD()
 		{

@@ -14,14 +14,14 @@ namespace Security.Tests
 		private sealed class Listener : tp
 		{
 			public readonly List<string> Events = new List<string>();
-			public void hW(string token) { Events.Add("received"); }
-			public void hq(string token) { Events.Add("validated"); }
-			public void es(string user, string password, string domain, bool persist) { }
-			public void be(int code, string message) { }
-			public void hk(string message) { Events.Add("sent"); }
-			public void vp(byte[] data, string name, string type, string source, bool[] accept) { }
-			public void ht(string message) { }
-			public void eu(string id, string user, string state, bool active) { }
+			public void OnTokenReceived(string token) { Events.Add("received"); }
+			public void OnTokenValidated(string token) { Events.Add("validated"); }
+			public void OnCredentialsChanged(string user, string password, string domain, bool persist) { }
+			public void OnErrorRaised(int code, string message) { }
+			public void OnMessageSent(string message) { Events.Add("sent"); }
+			public void ForwardBlob(byte[] data, string name, string type, string source, bool[] accept) { }
+			public void ForwardMessage(string message) { }
+			public void OnSessionUpdated(string id, string user, string state, bool active) { }
 		}
 
 		private static X509Certificate2 CreateCertificate(RSA key, string name)

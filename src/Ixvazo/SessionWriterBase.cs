@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Base of DocumentParserWrapper: ignores the ISessionWriter events. The wrapper implements the
 	/// interface again with its own methods.
 	/// </summary>
-	internal class FFF : ISessionWriter
+	internal class SessionWriterBase : ISessionWriter
 	{
 		public virtual void WriteSessionCode(int p0, string p1)
 		{
