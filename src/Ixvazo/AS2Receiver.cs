@@ -2139,7 +2139,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					string text = "Could not configure asynchronous post: " + PgpException.w(ex);
+					string text = "Could not configure asynchronous post: " + PgpException.GetExceptionMessage(ex);
 					throw new PgpException(762, text);
 				}
 				try
@@ -2154,7 +2154,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex2)
 				{
-					string text2 = "Unable to post asynchronous receipt: " + PgpException.w(ex2);
+					string text2 = "Unable to post asynchronous receipt: " + PgpException.GetExceptionMessage(ex2);
 					throw new PgpException(762, text2);
 				}
 			}
@@ -2184,7 +2184,7 @@ namespace Ixvazo
 				}
 				catch (PgpException ex3)
 				{
-					string text4 = "Could not mail asynchronous receipt: " + ex3.N();
+					string text4 = "Could not mail asynchronous receipt: " + ex3.GetErrorMessage();
 					throw new PgpException(761, text4);
 				}
 			}
@@ -2471,8 +2471,8 @@ namespace Ixvazo
 						new FilePath(smimeFilter.UpdateDelayClock()).DeletePath();
 					}
 				}
-				string message = ex.N();
-				int code = ex.E();
+				string message = ex.GetErrorMessage();
+				int code = ex.GetErrorCode();
 				if (ex is EncodingException)
 				{
 					// Code 447 signals truncated data. Like the other conditions, it is raised
@@ -2731,7 +2731,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "Cannot read request stream: " + PgpException.w(ex);
+					string text = "Cannot read request stream: " + PgpException.GetExceptionMessage(ex);
 					throw new PgpException(703, text);
 				}
 				SetRequestHeaderText(buffer.ToText());
@@ -2902,7 +2902,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text2 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.w(ex);
+				string text2 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex);
 				throw new PgpException(ex, 774, text2);
 			}
 			if (num != requestContext.GetParts().GetCount())
@@ -3051,7 +3051,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					throw new PgpException(751, PgpException.w(ex));
+					throw new PgpException(751, PgpException.GetExceptionMessage(ex));
 				}
 			}
 			ReadRequest();
@@ -3106,7 +3106,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException ex2)
 					{
-						string text4 = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.w(ex2);
+						string text4 = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex2);
 						throw new PgpException(775, text4);
 					}
 					int count = 0;
@@ -3118,7 +3118,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex3)
 				{
-					string text5 = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.w(ex3);
+					string text5 = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex3);
 					throw new PgpException(701, text5);
 				}
 				finally
@@ -3155,7 +3155,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex4)
 				{
-					throw new PgpException(751, PgpException.w(ex4));
+					throw new PgpException(751, PgpException.GetExceptionMessage(ex4));
 				}
 			}
 			else if (detectDuplicates && CheckDuplicate(false) == 1)
@@ -3309,7 +3309,7 @@ namespace Ixvazo
 								}
 								catch (Exception ex6)
 								{
-									string text11 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.w(ex6);
+									string text11 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex6);
 									throw new PgpException(ex6, 774, text11);
 								}
 							}
@@ -3348,7 +3348,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex7)
 			{
-				LogError(PgpException.w(ex7));
+				LogError(PgpException.GetExceptionMessage(ex7));
 				error = ex7;
 			}
 			finally
@@ -3548,7 +3548,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					string text2 = "Cannot calculate MIC: " + PgpException.w(ex);
+					string text2 = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
 					throw new PgpException(ex, 751, text2);
 				}
 				receivedMic = StringHelper.a(hashingWriter.GetHash(), false);
@@ -3564,7 +3564,7 @@ namespace Ixvazo
 			{
 				// A write failure gets its own bit. Otherwise the unexpected bit is added only
 				// when no other error was recorded.
-				if (ex2 is PgpException && ((PgpException)ex2).E() == 304)
+				if (ex2 is PgpException && ((PgpException)ex2).GetErrorCode() == 304)
 				{
 					processingErrorFlags |= 2048;
 				}
@@ -3572,7 +3572,7 @@ namespace Ixvazo
 				{
 					processingErrorFlags |= 128;
 				}
-				throw new PgpException(ex2, PgpException.w(ex2));
+				throw new PgpException(ex2, PgpException.GetExceptionMessage(ex2));
 			}
 		}
 
@@ -3602,7 +3602,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text = "Cannot calculate MIC: " + PgpException.w(ex);
+				string text = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
 				throw new PgpException(ex, 751, text);
 			}
 			receivedMic = StringHelper.a(hashingWriter.GetHash(), false);
@@ -3671,7 +3671,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException ex)
 					{
-						WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\": " + PgpException.w(ex));
+						WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\": " + PgpException.GetExceptionMessage(ex));
 						text = "";
 					}
 				}
@@ -4201,7 +4201,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					SetLastException(new PgpException(801, PgpException.w(ex2)));
+					SetLastException(new PgpException(801, PgpException.GetExceptionMessage(ex2)));
 				}
 			}
 			ThrowPendingErrors();
@@ -4326,7 +4326,7 @@ namespace Ixvazo
 			string text = "";
 			if (error != null)
 			{
-				text = error.N();
+				text = error.GetErrorMessage();
 				inSituErrors = text;
 			}
 			debugInfo = debugInfo + "[AS2Receiver, InSitu] After-parse report. Message: " + text + "\r\n";
@@ -4482,7 +4482,7 @@ namespace Ixvazo
 		protected void WriteInSituResult(PgpException error)
 		{
 			bool flag = error == null;
-			string message = (flag ? "" : error.N());
+			string message = (flag ? "" : error.GetErrorMessage());
 			bool flag2 = processingErrorFlags == 0;
 			if (flag2)
 			{

@@ -18,19 +18,19 @@ namespace Ixvazo
 		/// <summary>
 		/// Expands length key bytes from offset into both schedules and returns the round count.
 		/// </summary>
-		internal static int r(byte[] key, int offset, int length, uint[] encryptSchedule, uint[] decryptSchedule)
+		internal static int ExpandKey(byte[] key, int offset, int length, uint[] encryptSchedule, uint[] decryptSchedule)
 		{
 			byte[] slice = new byte[length];
 			System.Array.Copy(key, offset, slice, 0, length);
 			return RijndaelCore.ExpandKey(slice, 16, encryptSchedule, decryptSchedule);
 		}
 
-		internal static void H(byte[] block, uint[] schedule, int rounds)
+		internal static void EncryptBlock(byte[] block, uint[] schedule, int rounds)
 		{
 			RijndaelCore.EncryptBlock(block, schedule, rounds, 16);
 		}
 
-		internal static void I(byte[] block, uint[] schedule, int rounds)
+		internal static void DecryptBlock(byte[] block, uint[] schedule, int rounds)
 		{
 			RijndaelCore.DecryptBlock(block, schedule, rounds, 16);
 		}

@@ -1264,7 +1264,7 @@ namespace Ixvazo
               // The state goes back to -1 so a failed connect never leaves a half-open state
               // behind.
               connectionState = -1;
-              this.OnConnectionMessage("Disconnected from AMQP server.", ex.E(), ex.N(), "");
+              this.OnConnectionMessage("Disconnected from AMQP server.", ex.GetErrorCode(), ex.GetErrorMessage(), "");
               throw ex;
             } finally {
               SetTimeoutSeconds(savedTimeout);
@@ -1442,7 +1442,7 @@ namespace Ixvazo
         } catch (PgpException e) {
           // A would-block error marks every link as blocked, so they can be notified again once
           // the socket drains.
-          if (e.E() == 135) {
+          if (e.GetErrorCode() == 135) {
             for (int index = 0; index < links.GetCount(); index++) {
               ((LinkSendState)links.Get(index)).UpdateFlowState(2);
             }
@@ -1450,7 +1450,7 @@ namespace Ixvazo
           // On a would-block error with some bytes accepted, the unsent tail is kept in
           // outputBuffer. The next send or OnRequestComplete flushes it before anything new. The
           // frame is still logged and counted as sent.
-          if (e.E() == 135 && base.GetPendingCount() > 0) {
+          if (e.GetErrorCode() == 135 && base.GetPendingCount() > 0) {
             // only some bytes were sent
             byte[] bytes = frame.Encode();
             outputBuffer.AppendBetween(bytes, this.GetPendingCount(), bytes.Length);
@@ -1487,7 +1487,7 @@ namespace Ixvazo
         this.SendBytesChecked(pending);
         this.LogInfo("Successfully sent all " + pending.Length.ToString() + " leftover bytes.");
       } catch (PgpException e) {
-        if (e.E() == 135) {
+        if (e.GetErrorCode() == 135) {
           // For example, if 1000 bytes are pending and 300 go out, the last 700 are requeued. The
           // exception is still rethrown so callers know the flush was incomplete.
           this.outputBuffer.AppendBetween(pending, this.GetPendingCount(), pending.Length);
@@ -2116,7 +2116,7 @@ namespace Ixvazo
       } catch (PgpException e) {
         // Would-block leaves the message as the link's current one, so the periodic pass resumes
         // it. Other errors abort it.
-        if (e.E() != 135) {
+        if (e.GetErrorCode() != 135) {
           AbortDelivery(message);
           throw e;
         }

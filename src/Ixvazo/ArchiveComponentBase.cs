@@ -360,7 +360,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException f2)
 				{
-					ReportFileIssue("Unable to write file: " + PgpException.w(f2), 112, n, f[0]);
+					ReportFileIssue("Unable to write file: " + PgpException.GetExceptionMessage(f2), 112, n, f[0]);
 					return false;
 				}
 			}
@@ -548,7 +548,7 @@ namespace Ixvazo
 				}
 				// Code 127 marks a bad CRC. It is reported as a file issue, unless an abort caused
 				// it. Other codes are rethrown.
-				if (ex2.E() == 127)
+				if (ex2.GetErrorCode() == 127)
 				{ // Bad CRC
 					if (!abortRequested)
 					{

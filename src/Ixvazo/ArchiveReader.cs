@@ -279,11 +279,11 @@ namespace Ixvazo
             {
                 this.ReadStreamsInfo(externals, 0L, packSizes, packCrcsDefined, packCrcs, this.Folders, numUnpackStreams, unpackSizes, digestsDefined, digests);
                 long offset = 32L;
-                for (int packIndex = 0; packIndex < packSizes.a(); packIndex++)
+                for (int packIndex = 0; packIndex < packSizes.GetCount(); packIndex++)
                 {
                     PackedStreamInfo info = new PackedStreamInfo();
                     info.Offset = offset;
-                    info.Size = packSizes.D(packIndex);
+                    info.Size = packSizes.Get(packIndex);
                     info.Crc = packCrcs.U(packIndex);
                     offset += info.Size;
                     this.PackStreams.AddItem(info);
@@ -311,7 +311,7 @@ namespace Ixvazo
             {
                 this.ThrowFormatInvalid();
             }
-            if (!packSizes.D())
+            if (!packSizes.IsEmpty())
             {
                 skippedIds.H(6);
             }
@@ -327,7 +327,7 @@ namespace Ixvazo
                 int found = 0;
                 while (found < folder.NumUnpackStreams)
                 {
-                    FileEntryState entry = this.FileItems.w(fileIndex);
+                    FileEntryState entry = this.FileItems.Get(fileIndex);
                     entry.Kind = fileIndex;
                     entry.IsCached = folder.IsAesEncrypted();
                     if (entry.IsPending())
@@ -364,16 +364,16 @@ namespace Ixvazo
         }
         private void ReadFilesInfo(FileItemList files, IntList skippedIds, UInt64List unpackSizes, IntList digests, BoolList digestsDefined, ExternalDataList externals)
         {
-            files.H();
+            files.Clear();
             int fileCount = this.ReadNumberAsInt();
-            if (fileCount < 0 || fileCount > unpackSizes.a() + 8L * this.GetRemainingHeaderBytes())
+            if (fileCount < 0 || fileCount > unpackSizes.GetCount() + 8L * this.GetRemainingHeaderBytes())
             {
                 this.ThrowFormatInvalid();
             }
             for (int index = 0; index < fileCount; index++)
             {
                 FileEntryState entry = new FileEntryState();
-                files.H(entry);
+                files.Add(entry);
             }
             skippedIds.H(9);
             BoolList emptyStreams = new BoolList();
@@ -418,9 +418,9 @@ namespace Ixvazo
                         case 17:
                             {
                                 this.ReadExternalSwitch(externals);
-                                for (int index = 0; index < files.a(); index++)
+                                for (int index = 0; index < files.ElementCount(); index++)
                                 {
-                                    files.w(index).Name = this.ReadName();
+                                    files.Get(index).Name = this.ReadName();
                                 }
                                 break;
                             }
@@ -430,7 +430,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.w(index).Length = FileEntryState.ToEpochMillis(times.D(index));
+                                    files.Get(index).Length = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
@@ -440,7 +440,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.w(index).End = FileEntryState.ToEpochMillis(times.D(index));
+                                    files.Get(index).End = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
@@ -450,18 +450,18 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.w(index).Start = FileEntryState.ToEpochMillis(times.D(index));
+                                    files.Get(index).Start = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
                         case 21:
                             {
                                 BoolList attributesDefined = new BoolList();
-                                this.ReadBoolVectorOrAll(files.a(), attributesDefined);
+                                this.ReadBoolVectorOrAll(files.ElementCount(), attributesDefined);
                                 this.ReadExternalSwitch(externals);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    FileEntryState entry = files.w(index);
+                                    FileEntryState entry = files.Get(index);
                                     entry.IsActive = attributesDefined.Get(index);
                                     if (entry.IsActive)
                                     {
@@ -476,7 +476,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, values, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.w(index).Time = values.D(index);
+                                    files.Get(index).Time = values.Get(index);
                                 }
                                 break;
                             }
@@ -512,11 +512,11 @@ namespace Ixvazo
             int emptyIndex = 0;
             for (int index = 0; index < fileCount; index++)
             {
-                FileEntryState entry = files.w(index);
+                FileEntryState entry = files.Get(index);
                 if (!emptyStreams.Get(index))
                 {
                     entry.IsDeleted = false;
-                    entry.Size = unpackSizes.D(sizeIndex);
+                    entry.Size = unpackSizes.Get(sizeIndex);
                     entry.Attributes = digests.U(sizeIndex);
                     entry.IsLocked = digestsDefined.Get(sizeIndex);
                     sizeIndex++;
@@ -608,11 +608,11 @@ namespace Ixvazo
                         if (id == 9)
                         {
                             long streamSize = this.ReadNumber();
-                            unpackSizes.H(streamSize);
+                            unpackSizes.Add(streamSize);
                             sum += streamSize;
                         }
                     }
-                    unpackSizes.H(folders.Get(folderIndex).GetFinalUnpackSize() - sum);
+                    unpackSizes.Add(folders.Get(folderIndex).GetFinalUnpackSize() - sum);
                 }
             }
             if (id == 9)
@@ -684,10 +684,10 @@ namespace Ixvazo
             dataOffset = this.ReadNumber();
             int packCount = this.ReadNumberAsInt();
             this.SkipToAttribute(9);
-            packSizes.H();
+            packSizes.Clear();
             for (int index = 0; index < packCount; index++)
             {
-                packSizes.H(this.ReadNumber());
+                packSizes.Add(this.ReadNumber());
             }
             while (true)
             {
@@ -749,7 +749,7 @@ namespace Ixvazo
                 int sizeCount = folder.GetTotalInStreamCount();
                 for (int sizeIndex = 0; sizeIndex < sizeCount; sizeIndex++)
                 {
-                    folder.UnpackSizes.H(this.ReadNumber());
+                    folder.UnpackSizes.Add(this.ReadNumber());
                 }
             }
             while (true)
@@ -791,18 +791,18 @@ namespace Ixvazo
             Folder folder = folders.Get(0);
             StreamList packStreams = new StreamList();
             long offset = 0L;
-            for (int packIndex = 0; packIndex < packSizes.a(); packIndex++)
+            for (int packIndex = 0; packIndex < packSizes.GetCount(); packIndex++)
             {
                 PackedStreamInfo info = new PackedStreamInfo();
                 info.Offset = offset;
-                info.Size = packSizes.D(packIndex);
+                info.Size = packSizes.Get(packIndex);
                 info.Crc = packCrcs.U(packIndex);
                 offset += info.Size;
                 packStreams.AddItem(info);
             }
             this.IsAesEncrypted = folder.IsAesEncrypted();
             folder.NumUnpackStreams = 1;
-            long packedSize = packSizes.D(0);
+            long packedSize = packSizes.Get(0);
             if (packedSize < 0L || packedSize > 2147483647L || packedSize > this.stream.Length)
             {
                 this.ThrowFormatInvalid("Packed header size invalid");
@@ -959,7 +959,7 @@ namespace Ixvazo
                 {
                     value = this.ReadUInt64();
                 }
-                values.H(value);
+                values.Add(value);
             }
         }
         private void ReadBoolVector(int count, BoolList list)

@@ -10,11 +10,11 @@ namespace Ixvazo
         }
         public int GetFileCount()
         {
-            return this.reader.FileItems.a();
+            return this.reader.FileItems.ElementCount();
         }
         public FileEntryState GetFileItem(int index)
         {
-            return this.reader.FileItems.w(index);
+            return this.reader.FileItems.Get(index);
         }
         public void ExtractFolders(IStreamSink sink, string tempPath, RandomAccessFile input)
         {

@@ -547,7 +547,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException e)
 			{
-				throw new PgpException(115, "An I/O exception has occurred: " + PgpException.w(e));
+				throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
 			}
 
 			TextBuffer sLine = new TextBuffer();
@@ -786,7 +786,7 @@ namespace Ixvazo
 			{
 				TextBuffer eb = new TextBuffer();
 				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.w(e));
+				eb.Add(PgpException.GetExceptionMessage(e));
 				throw new PgpException(e, 116, eb.ToText());
 			}
 		}
@@ -836,7 +836,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.w(e));
+					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
 				}
 				return;
 			}
@@ -974,7 +974,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.w(e));
+					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
 				}
 
 				// At end of source a last line with no terminator is still returned; -1 is
@@ -1246,7 +1246,7 @@ namespace Ixvazo
 			{
 				TextBuffer eb = new TextBuffer();
 				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.w(e));
+				eb.Add(PgpException.GetExceptionMessage(e));
 				throw new PgpException(e, 116, eb.ToText());
 			}
 		}
@@ -1264,7 +1264,7 @@ namespace Ixvazo
 			{
 				TextBuffer eb = new TextBuffer();
 				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.w(e));
+				eb.Add(PgpException.GetExceptionMessage(e));
 				throw new PgpException(e, 116, eb.ToText());
 			}
 		}

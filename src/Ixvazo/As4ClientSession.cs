@@ -244,7 +244,7 @@ namespace Ixvazo
             {
                 // The response headers and body are logged with the failure, since they may
                 // explain why the server refused the post.
-                string msg = "Unable to post request: " + PgpException.w(ex);
+                string msg = "Unable to post request: " + PgpException.GetExceptionMessage(ex);
                 Log(0, msg);
                 Log(0, ((HttpRequestClient)this).GetResponseHeaders());
                 Log(0, StringHelper.wa(((HttpRequestClient)this).GetResponseBytes()));

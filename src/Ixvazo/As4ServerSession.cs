@@ -61,7 +61,7 @@ namespace Ixvazo
         }
         catch (IOException ex)
         {
-          throw new PgpException(751, PgpException.w(ex));
+          throw new PgpException(751, PgpException.GetExceptionMessage(ex));
         }
       }
 
@@ -341,7 +341,7 @@ namespace Ixvazo
       }
       catch (Exception ex)
       {
-        string msg = "Could not send response: " + PgpException.w(ex);
+        string msg = "Could not send response: " + PgpException.GetExceptionMessage(ex);
         Log(0, msg);
         throw new PgpException(1206, msg);
       }

@@ -684,7 +684,7 @@ namespace Ixvazo {
 			var xms = new XmlStreamParser(this, new System.Object());
             
 			xms.ParseLong(AtomEntry.AtomNamespace);
-            xms.a(XMLStr, true, false);
+            xms.Parse(XMLStr, true, false);
 
             if (Index > - 1)
 				parentNode.InsertAt(xms.rootNode, Index);

@@ -59,35 +59,35 @@ namespace Ixvazo
 			Input = Output = null;
 		}
 
-		public void Dy(int value) { format = value; }
-		public int ka() { return format; }
+		public void SetFormat(int value) { format = value; }
+		public int GetFormat() { return format; }
 		/// <summary>File holding the plain data: read by j, written by g.</summary>
-		public void F(string value) { decodedFile = value ?? ""; }
-		public string Q() { return decodedFile; }
+		public void SetDecodedFile(string value) { decodedFile = value ?? ""; }
+		public string GetDecodedFile() { return decodedFile; }
 		/// <summary>File holding the encoded data: written by j, read by g.</summary>
-		public void X(string value) { encodedFile = value ?? ""; }
-		public string Z() { return encodedFile; }
+		public void SetEncodedFile(string value) { encodedFile = value ?? ""; }
+		public string GetEncodedFile() { return encodedFile; }
 		/// <summary>File name in the UUencode and yEnc header (ReadUuencodeHeader sets it too).</summary>
-		public void L(string value) { fileName = value ?? ""; }
-		public string m() { return fileName; }
+		public void SetFileName(string value) { fileName = value ?? ""; }
+		public string GetFileName() { return fileName; }
 		/// <summary>Permissions in the UUencode "begin" line.</summary>
-		public void DL(string value) { fileMode = value ?? ""; }
-		public string ke() { return fileMode; }
+		public void SetFileMode(string value) { fileMode = value ?? ""; }
+		public string GetFileMode() { return fileMode; }
 		/// <summary>Whether j and g may replace an existing output file.</summary>
-		public void O(bool value) { overwrite = value; }
-		public bool ky() { return overwrite; }
+		public void SetOverwrite(bool value) { overwrite = value; }
+		public bool GetOverwrite() { return overwrite; }
 		/// <summary>Progress step in percent.</summary>
-		public void D(int value) { progressStep = value; }
-		public int P() { return progressStep; }
+		public void SetProgressStep(int value) { progressStep = value; }
+		public int GetProgressStep() { return progressStep; }
 		/// <summary>Charset used for text given to the coder.</summary>
-		public string ht() { return charset; }
+		public string GetCharset() { return charset; }
 		/// <summary>Length in bytes of the last result of j or g.</summary>
-		public int ki() { return resultLength; }
+		public int GetResultLength() { return resultLength; }
 		/// <summary>Stops a running j or g (from a progress event); it fails with an error.</summary>
-		public void D() { interrupted = true; }
+		public void Interrupt() { interrupted = true; }
 
 		/// <summary>Back to the defaults, dropping data, files, streams and the HMAC key.</summary>
-		public void T()
+		public void Reset()
 		{
 			decoded = encoded = hmacKey = new byte[0];
 			decodedFile = encodedFile = fileName = "";
@@ -103,7 +103,7 @@ namespace Ixvazo
 		/// Config: "name=value" sets, "name" reads. Names: charset (or encoding), HMACKey (text in
 		/// the charset).
 		/// </summary>
-		public string w(string setting)
+		public string Config(string setting)
 		{
 			ConfigProperty property = new ConfigProperty(setting);
 			if (property.IsNamed("charset") || property.IsNamed("encoding"))
@@ -122,42 +122,42 @@ namespace Ixvazo
 			}
 			return "";
 		}
-		public void SetMode(int value) { Dy(value); }
+		public void SetMode(int value) { SetFormat(value); }
 		/// <summary>Line length of the encoded output (Base64, Base32, QP, yEnc).</summary>
-		public void DD(int value) { lineLength = value; }
+		public void SetLineLength(int value) { lineLength = value; }
 		/// <summary>Whether encoded output is broken into lines of DD characters.</summary>
-		public void Ds(bool value) { lineBreaks = value; }
-		public void SetLineBreaks(bool value) { Ds(value); }
-		public void SetLineWrapping(bool value) { Ds(value); }
+		public void EnableLineBreaks(bool value) { lineBreaks = value; }
+		public void SetLineBreaks(bool value) { EnableLineBreaks(value); }
+		public void SetLineWrapping(bool value) { EnableLineBreaks(value); }
 		/// <summary>Whether base64url output keeps its '=' padding (JOSE wants it off).</summary>
-		public void DM(bool value) { padding = value; }
+		public void SetPadding(bool value) { padding = value; }
 		/// <summary>Upper-case (true, the default) or lower-case hex digits.</summary>
-		public void De(bool value) { upperHex = value; }
+		public void SetUpperHex(bool value) { upperHex = value; }
 
-		public void H(byte[] data) { decoded = data ?? new byte[0]; }
-		public void SetInput(byte[] data) { H(data); }
-		public void LoadPlain(byte[] data) { H(data); }
-		public void U(byte[] data, int offset, int length) { H(StringHelper.a(data, offset, length)); }
-		public void N(byte[] data) { encoded = data ?? new byte[0]; }
-		public void LoadEncoded(byte[] data) { N(data); }
-		public void E(byte[] data, int offset, int length) { N(StringHelper.a(data, offset, length)); }
-		public byte[] X() { return decoded; }
-		public byte[] GetDecoded() { return X(); }
-		public byte[] O() { return encoded; }
-		public byte[] GetOutput() { return O(); }
-		public byte[] GetEncoded() { return O(); }
-		public void a(ByteStream2 input) { Input = input; }
-		public void r(ByteStream2 output) { Output = output; }
+		public void SetDecoded(byte[] data) { decoded = data ?? new byte[0]; }
+		public void SetInput(byte[] data) { SetDecoded(data); }
+		public void LoadPlain(byte[] data) { SetDecoded(data); }
+		public void SetDecoded(byte[] data, int offset, int length) { SetDecoded(StringHelper.a(data, offset, length)); }
+		public void SetEncoded(byte[] data) { encoded = data ?? new byte[0]; }
+		public void LoadEncoded(byte[] data) { SetEncoded(data); }
+		public void SetEncoded(byte[] data, int offset, int length) { SetEncoded(StringHelper.a(data, offset, length)); }
+		public byte[] GetDecodedBytes() { return decoded; }
+		public byte[] GetDecoded() { return GetDecodedBytes(); }
+		public byte[] GetEncodedBytes() { return encoded; }
+		public byte[] GetOutput() { return GetEncodedBytes(); }
+		public byte[] GetEncoded() { return GetEncodedBytes(); }
+		public void SetInputStream(ByteStream2 input) { Input = input; }
+		public void SetOutputStream(ByteStream2 output) { Output = output; }
 
 		/// <summary>1 decodes, 2 encodes.</summary>
-		public void DX(int operation)
+		public void Process(int operation)
 		{
-			if (operation == 1) g();
-			else if (operation == 2) j();
+			if (operation == 1) DecodeData();
+			else if (operation == 2) EncodeData();
 		}
-		public void Encode(int operation) { DX(operation); }
+		public void Encode(int operation) { Process(operation); }
 
-		public void j()
+		public void EncodeData()
 		{
 			Begin();
 			byte[] result = EncodeBytes(Input != null ? ReadAll(Input) : (decodedFile.Length > 0 ? File.ReadAllBytes(decodedFile) : decoded));
@@ -166,9 +166,9 @@ namespace Ixvazo
 			else encoded = result;
 			End(result);
 		}
-		public void EncodeAll() { j(); }
+		public void EncodeAll() { EncodeData(); }
 
-		public void g()
+		public void DecodeData()
 		{
 			Begin();
 			byte[] result = DecodeBytes(Input != null ? ReadAll(Input) : (encodedFile.Length > 0 ? File.ReadAllBytes(encodedFile) : encoded));
@@ -195,24 +195,24 @@ namespace Ixvazo
 			if (!overwrite && File.Exists(path)) throw new PgpException("File exists: " + path);
 			File.WriteAllBytes(path, data);
 		}
-		public void DecodeAll() { g(); }
+		public void DecodeAll() { DecodeData(); }
 
-		public void EncodeBase64() { Dy(1); j(); }
-		public void DecodeBase64() { Dy(1); g(); }
-		public void EncodeQuotedPrintable() { Dy(2); j(); }
-		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; Dy(2); g(); }
-		public void DecodeUuencode() { Dy(0); g(); }
+		public void EncodeBase64() { SetFormat(1); EncodeData(); }
+		public void DecodeBase64() { SetFormat(1); DecodeData(); }
+		public void EncodeQuotedPrintable() { SetFormat(2); EncodeData(); }
+		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; SetFormat(2); DecodeData(); }
+		public void DecodeUuencode() { SetFormat(0); DecodeData(); }
 		/// <summary>With false, invalid encoded input makes decoding throw instead of being kept.</summary>
-		public void g(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; }
+		public void SetIgnoreInvalid(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; }
 		/// <summary>Selects the IMAP variant of UTF-7 (RFC 3501 5.1.3) for iF and iN.</summary>
-		public void DN(bool value) { imapUtf7 = value; }
+		public void SetImapUtf7(bool value) { imapUtf7 = value; }
 		private bool imapUtf7;
 
 		/// <summary>
 		/// The text as UTF-7. In the IMAP variant "&amp;" starts a shifted run, "&amp;-" stands for
 		/// "&amp;", and the base64 of the UTF-16 run uses "," for "/".
 		/// </summary>
-		public string iF(string text)
+		public string EncodeUtf7(string text)
 		{
 			if (!imapUtf7) return Encoding.ASCII.GetString(new UTF7Encoding().GetBytes(text));
 			StringBuilder result = new StringBuilder();
@@ -233,7 +233,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>The UTF-7 text decoded; the reverse of iF.</summary>
-		public string iN(string text)
+		public string DecodeUtf7(string text)
 		{
 			if (!imapUtf7) return new UTF7Encoding().GetString(Encoding.ASCII.GetBytes(text));
 			StringBuilder result = new StringBuilder();
@@ -277,13 +277,13 @@ namespace Ixvazo
 		}
 
 		/// <summary>Value of the two hex digits at data[position].</summary>
-		public static byte V(byte[] data, int position)
+		public static byte ParseHexByte(byte[] data, int position)
 		{
 			return (byte)(HexDigit(data[position]) << 4 | HexDigit(data[position + 1]));
 		}
 
 		/// <summary>Hex text of data, upper- or lower-case.</summary>
-		public static byte[] r(byte[] data, bool upper)
+		public static byte[] HexEncode(byte[] data, bool upper)
 		{
 			return StringHelper.HexEncode(data, 0, data.Length, upper);
 		}
@@ -291,7 +291,7 @@ namespace Ixvazo
 		/// <summary>Hex text of the MD5 digest of data.</summary>
 		public static byte[] Digest(byte[] data, bool upper)
 		{
-			return r(MD5.HashData(data), upper);
+			return HexEncode(MD5.HashData(data), upper);
 		}
 
 		private static int HexDigit(int c)
@@ -324,7 +324,7 @@ namespace Ixvazo
 			case 5: return EncodeYenc(data);
 			case 6: return MD5.HashData(data);
 			case 7: return SHA1.HashData(data);
-			case 8: return r(data, upperHex);
+			case 8: return HexEncode(data, upperHex);
 			case 9: return Ascii(HtmlEncode(Encoding.UTF8.GetString(data)));
 			case 10: return HMACSHA1.HashData(hmacKey, data);
 			case 11: return Encoding.UTF8.GetBytes(Encoding.Latin1.GetString(data));
@@ -484,7 +484,7 @@ namespace Ixvazo
 				if (i + 2 < data.Length && data[i + 1] == '\r' && data[i + 2] == '\n') { i += 2; continue; }
 				if (i + 2 < data.Length && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
 				{
-					result.WriteByte(V(data, i + 1));
+					result.WriteByte(ParseHexByte(data, i + 1));
 					i += 2;
 					continue;
 				}

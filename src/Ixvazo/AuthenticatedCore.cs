@@ -23,8 +23,8 @@ namespace Ixvazo
 		/// <summary>
 		/// Key derivation functions: hash of the secret, and the raw secret (little-endian).
 		/// </summary>
-		public const string j = "HASH";
-		public const string cej = "TRUNCATE";
+		public const string KdfHash = "HASH";
+		public const string KdfTruncate = "TRUNCATE";
 
 		/// <summary>
 		/// Chaining mode name of GCM, as kept in AuthenticatedCipherBase.ChainingMode.

@@ -1746,7 +1746,7 @@ namespace Ixvazo
 			}
 			catch(PgpException ad)
 			{
-				if(ad.E() == 702)
+				if(ad.GetErrorCode() == 702)
 				{
 					// While retryingPart is set, ResetAfterTransfer clears only the request
 					// headers and query parameters and skips the base reset. The transfer in

@@ -394,7 +394,7 @@ namespace Ixvazo
 			{
 				// Only running out of bytes means "no further element". Every other decoding error
 				// is rethrown to the caller.
-				if (ex.E() == ErrorNoMoreData)
+				if (ex.GetErrorCode() == ErrorNoMoreData)
 				{
 					hasMore = false;
 				}
@@ -547,7 +547,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				if (ex.E() != errorCode)
+				if (ex.GetErrorCode() != errorCode)
 				{
 					throw ex;
 				}
@@ -711,7 +711,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				if (ex.E() != errorCode)
+				if (ex.GetErrorCode() != errorCode)
 				{
 					throw ex;
 				}

@@ -14,10 +14,10 @@ namespace Ixvazo
 	internal class BigIntegerValue : IComparable
 	{
 		/// <summary>Zero.</summary>
-		public static readonly BigIntegerValue cdj = new BigIntegerValue(Numeric.Zero);
+		public static readonly BigIntegerValue Zero = new BigIntegerValue(Numeric.Zero);
 
 		/// <summary>One.</summary>
-		public static readonly BigIntegerValue cdk = new BigIntegerValue(Numeric.One);
+		public static readonly BigIntegerValue One = new BigIntegerValue(Numeric.One);
 
 		private static readonly BigIntegerValue Two = new BigIntegerValue(new Numeric(2));
 
@@ -92,7 +92,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Magnitude as 32-bit words, most significant first.</summary>
-		public int[] x
+		public int[] MagnitudeWords
 		{
 			get
 			{
@@ -119,7 +119,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Sign: -1, 0 or 1.</summary>
-		public int y
+		public int Sign
 		{
 			get { return sign; }
 			set { sign = value; }
@@ -137,59 +137,59 @@ namespace Ixvazo
 		}
 
 		/// <summary>Value of a long.</summary>
-		public static BigIntegerValue r(long value)
+		public static BigIntegerValue FromLong(long value)
 		{
 			if (value == 0)
 			{
-				return cdj;
+				return Zero;
 			}
 			if (value == 1)
 			{
-				return cdk;
+				return One;
 			}
 			return new BigIntegerValue(new Numeric(value));
 		}
 
 		public static BigIntegerValue ValueOf(long value)
 		{
-			return r(value);
+			return FromLong(value);
 		}
 
 		/// <summary>this + other.</summary>
-		public BigIntegerValue I(BigIntegerValue other)
+		public BigIntegerValue Plus(BigIntegerValue other)
 		{
 			return new BigIntegerValue(Value + other.Value);
 		}
 
 		public BigIntegerValue Add(BigIntegerValue other)
 		{
-			return I(other);
+			return Plus(other);
 		}
 
 		/// <summary>this - other.</summary>
-		public BigIntegerValue X(BigIntegerValue other)
+		public BigIntegerValue Minus(BigIntegerValue other)
 		{
 			return new BigIntegerValue(Value - other.Value);
 		}
 
 		public BigIntegerValue Subtract(BigIntegerValue other)
 		{
-			return X(other);
+			return Minus(other);
 		}
 
 		/// <summary>this * other.</summary>
-		public BigIntegerValue P(BigIntegerValue other)
+		public BigIntegerValue Times(BigIntegerValue other)
 		{
 			return new BigIntegerValue(Value * other.Value);
 		}
 
 		public BigIntegerValue Multiply(BigIntegerValue other)
 		{
-			return P(other);
+			return Times(other);
 		}
 
 		/// <summary>this / other, rounded toward zero.</summary>
-		public BigIntegerValue S(BigIntegerValue other)
+		public BigIntegerValue DividedBy(BigIntegerValue other)
 		{
 			if (other.sign == 0 && other.magnitude.IsZero)
 			{
@@ -200,11 +200,11 @@ namespace Ixvazo
 
 		public BigIntegerValue Divide(BigIntegerValue other)
 		{
-			return S(other);
+			return DividedBy(other);
 		}
 
 		/// <summary>this mod modulus, always in [0, modulus - 1]; the modulus must be positive.</summary>
-		public BigIntegerValue O(BigIntegerValue modulus)
+		public BigIntegerValue Modulo(BigIntegerValue modulus)
 		{
 			Numeric m = modulus.Value;
 			if (m.Sign <= 0)
@@ -221,11 +221,11 @@ namespace Ixvazo
 
 		public BigIntegerValue Mod(BigIntegerValue modulus)
 		{
-			return O(modulus);
+			return Modulo(modulus);
 		}
 
 		/// <summary>this^exponent mod modulus; a negative exponent uses the modular inverse.</summary>
-		public BigIntegerValue j(BigIntegerValue exponent, BigIntegerValue modulus)
+		public BigIntegerValue PowerMod(BigIntegerValue exponent, BigIntegerValue modulus)
 		{
 			Numeric m = modulus.Value;
 			if (m.Sign <= 0)
@@ -234,7 +234,7 @@ namespace Ixvazo
 			}
 			if (m.IsOne)
 			{
-				return cdj;
+				return Zero;
 			}
 			Numeric e = exponent.Value;
 			Numeric b = Reduce(Value, m);
@@ -248,11 +248,11 @@ namespace Ixvazo
 
 		public BigIntegerValue ModPow(BigIntegerValue exponent, BigIntegerValue modulus)
 		{
-			return j(exponent, modulus);
+			return PowerMod(exponent, modulus);
 		}
 
 		/// <summary>this^-1 mod modulus.</summary>
-		public BigIntegerValue a(BigIntegerValue modulus)
+		public BigIntegerValue ModularInverse(BigIntegerValue modulus)
 		{
 			Numeric m = modulus.Value;
 			if (m.Sign <= 0)
@@ -261,29 +261,29 @@ namespace Ixvazo
 			}
 			if (m.IsOne)
 			{
-				return cdj;
+				return Zero;
 			}
 			return new BigIntegerValue(Inverse(Reduce(Value, m), m));
 		}
 
 		public BigIntegerValue ModInverse(BigIntegerValue modulus)
 		{
-			return a(modulus);
+			return ModularInverse(modulus);
 		}
 
 		/// <summary>Greatest common divisor of |this| and |other|.</summary>
-		public BigIntegerValue m(BigIntegerValue other)
+		public BigIntegerValue GreatestCommonDivisor(BigIntegerValue other)
 		{
 			return new BigIntegerValue(Numeric.GreatestCommonDivisor(Value, other.Value));
 		}
 
 		public BigIntegerValue Gcd(BigIntegerValue other)
 		{
-			return m(other);
+			return GreatestCommonDivisor(other);
 		}
 
 		/// <summary>this^exponent.</summary>
-		public BigIntegerValue N(int exponent)
+		public BigIntegerValue Power(int exponent)
 		{
 			if (exponent < 0)
 			{
@@ -294,11 +294,11 @@ namespace Ixvazo
 
 		public BigIntegerValue Pow(int exponent)
 		{
-			return N(exponent);
+			return Power(exponent);
 		}
 
 		/// <summary>this shifted left by n bits (right for a negative n, rounding down).</summary>
-		public BigIntegerValue Z(int n)
+		public BigIntegerValue Shift(int n)
 		{
 			if (n >= 0)
 			{
@@ -309,16 +309,16 @@ namespace Ixvazo
 
 		public BigIntegerValue ShiftLeft(int n)
 		{
-			return Z(n);
+			return Shift(n);
 		}
 
 		public BigIntegerValue ShiftRight(int n)
 		{
-			return Z(-n);
+			return Shift(-n);
 		}
 
 		/// <summary>Whether bit n of the two's-complement form is set.</summary>
-		public bool rS(int n)
+		public bool IsBitSet(int n)
 		{
 			if (n < 0)
 			{
@@ -329,45 +329,45 @@ namespace Ixvazo
 
 		public bool TestBit(int n)
 		{
-			return rS(n);
+			return IsBitSet(n);
 		}
 
 		/// <summary>-1, 0 or 1 as this is less than, equal to or greater than other.</summary>
-		public int rD(BigIntegerValue other)
+		public int CompareWith(BigIntegerValue other)
 		{
 			return Value.CompareTo(other.Value);
 		}
 
 		public int CompareTo(BigIntegerValue other)
 		{
-			return rD(other);
+			return CompareWith(other);
 		}
 
 		int IComparable.CompareTo(object obj)
 		{
-			return rD((BigIntegerValue)obj);
+			return CompareWith((BigIntegerValue)obj);
 		}
 
 		/// <summary>Number of bits of the minimal two's-complement form, sign bit excluded.</summary>
-		public int j()
+		public int GetBitLength()
 		{
 			return (int)Value.GetBitLength();
 		}
 
 		public int BitLength()
 		{
-			return j();
+			return GetBitLength();
 		}
 
 		/// <summary>Low 32 bits as an int.</summary>
-		public int T()
+		public int ToInt32()
 		{
 			return unchecked((int)(uint)(Value & uint.MaxValue));
 		}
 
 		public int IntValue()
 		{
-			return T();
+			return ToInt32();
 		}
 
 		public long LongValue()
@@ -376,14 +376,14 @@ namespace Ixvazo
 		}
 
 		/// <summary>-1, 0 or 1 as this is negative, zero or positive.</summary>
-		public int F()
+		public int GetSign()
 		{
 			return Value.Sign;
 		}
 
 		public int Signum()
 		{
-			return F();
+			return GetSign();
 		}
 
 		public BigIntegerValue Negate()
@@ -398,14 +398,14 @@ namespace Ixvazo
 
 		/// <summary>Minimal big-endian two's-complement bytes (a leading zero byte when the top bit
 		/// of a positive value is set).</summary>
-		public byte[] V()
+		public byte[] ToSignedBytes()
 		{
 			return Value.ToByteArray(false, true);
 		}
 
 		public byte[] ToByteArray()
 		{
-			return V();
+			return ToSignedBytes();
 		}
 
 		/// <summary>Big-endian magnitude without a sign byte; zero gives one zero byte.</summary>
@@ -420,7 +420,7 @@ namespace Ixvazo
 
 		/// <summary>Probably prime: false for composites, true for primes except with a chance
 		/// below 2^-certainty.</summary>
-		public bool rY(int certainty)
+		public bool IsLikelyPrime(int certainty)
 		{
 			if (certainty <= 0)
 			{
@@ -432,13 +432,13 @@ namespace Ixvazo
 
 		public bool IsProbablePrime(int certainty)
 		{
-			return rY(certainty);
+			return IsLikelyPrime(certainty);
 		}
 
 		/// <summary>
 		/// Digits in the given radix (lower case), with a leading minus sign when negative.
 		/// </summary>
-		public string ru(int radix)
+		public string ToRadixString(int radix)
 		{
 			if (radix < 2 || radix > 36)
 			{
@@ -472,12 +472,12 @@ namespace Ixvazo
 
 		public string ToString(int radix)
 		{
-			return ru(radix);
+			return ToRadixString(radix);
 		}
 
 		public override string ToString()
 		{
-			return ru(10);
+			return ToRadixString(10);
 		}
 
 		public override bool Equals(object obj)

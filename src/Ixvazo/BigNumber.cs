@@ -184,8 +184,8 @@ namespace Ixvazo
             }
             return new BigIntegerValue(new byte[((((1))))])
             {
-                x = words,
-                y = (number.IsPositive ? ((((1))))
+                MagnitudeWords = words,
+                Sign = (number.IsPositive ? ((((1))))
                 : ((((0)))))
             };
         }
@@ -197,15 +197,15 @@ namespace Ixvazo
         /// </summary>
         public static void FromSignedArray(BigIntegerValue value, BigNumber result)
         {
-            int count = value.x.Length;
+            int count = value.MagnitudeWords.Length;
             result.WordCount = count;
             for (int index = (((0))); index < count; index++)
             {
-                result.Words[count - 1 - index] = (uint)value.x[index];
+                result.Words[count - 1 - index] = (uint)value.MagnitudeWords[index];
             }
             // Any y of 0 or more means positive, so the 0 that ToSignedArray uses for negative
             // values reads back as positive.
-            result.IsPositive = (value.y >= 0);
+            result.IsPositive = (value.Sign >= 0);
         }
 
         public static void FromBytes(byte[] data, BigNumber result)

@@ -1089,7 +1089,7 @@ namespace Ixvazo {
 				// HandleErrorBody raises PlatformUnavailableError when the server error mentions
 				// "[trashed]". In that case the item is fetched again from its trash URL; any
 				// other error propagates.
-				if (error.E() == SecurityProvider.PlatformUnavailableError) {
+				if (error.GetErrorCode() == SecurityProvider.PlatformUnavailableError) {
 					url.Add("/trash");
 					SendRequest(url.ToText(), AccessCompany, "");
 				}

@@ -63,7 +63,7 @@ namespace Ixvazo
 			{
 				// Code 130 marks running out of input. The step returns false to wait for more
 				// input instead of failing.
-				if (ex.E() == 130)
+				if (ex.GetErrorCode() == 130)
 				{
 					return false;
 				}

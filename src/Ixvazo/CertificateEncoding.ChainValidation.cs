@@ -265,12 +265,12 @@ namespace Ixvazo {
         /// from candidates and returned.
         /// </summary>
         private static CertificateChoice FindLinkedCertificate(CertificateChoice certificate, ObjectList candidates, bool findIssuer) {
-            System.String subjectName = ToDistinguishedName(certificate.Certificate.TbsCertificate.fhv.Rdns);
-            System.String issuerName = ToDistinguishedName(certificate.Certificate.TbsCertificate.a.Rdns);
+            System.String subjectName = ToDistinguishedName(certificate.Certificate.TbsCertificate.Subject.Rdns);
+            System.String issuerName = ToDistinguishedName(certificate.Certificate.TbsCertificate.Issuer.Rdns);
             if (findIssuer) {
                 for (int index = 0; index < candidates.GetCount(); index++) {
                     CertificateChoice candidate = (CertificateChoice)candidates.Get(index);
-                    System.String candidateSubject = ToDistinguishedName(candidate.Certificate.TbsCertificate.fhv.Rdns);
+                    System.String candidateSubject = ToDistinguishedName(candidate.Certificate.TbsCertificate.Subject.Rdns);
                     // A self-signed certificate in candidates would match its own issuer, but the
                     // certificate passed in has already been taken out of the list, so it cannot
                     // link to itself.
@@ -283,7 +283,7 @@ namespace Ixvazo {
             else {
                 for (int index = 0; index < candidates.GetCount(); index++) {
                     CertificateChoice candidate = (CertificateChoice)candidates.Get(index);
-                    System.String candidateIssuer = ToDistinguishedName(candidate.Certificate.TbsCertificate.a.Rdns);
+                    System.String candidateIssuer = ToDistinguishedName(candidate.Certificate.TbsCertificate.Issuer.Rdns);
                     if (subjectName.Equals(candidateIssuer)) {
                         candidates.RemoveIndex(index);
                         return candidate;

@@ -45,7 +45,7 @@ namespace Ixvazo
                 }
                 catch (Exception ex)
                 {
-                    throw new PgpException(303, "Failed to open CSR file. (Error: " + PgpException.w(ex) + ")");
+                    throw new PgpException(303, "Failed to open CSR file. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
                 }
             }
 
@@ -66,7 +66,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(0, "Failed to parse CSR ASN.1 data. (Error: " + PgpException.w(ex) + ")");
+                throw new PgpException(0, "Failed to parse CSR ASN.1 data. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
             }
             try
             {
@@ -83,7 +83,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(0, "Failed to verify CSR signature. (Error: " + PgpException.w(ex) + ")");
+                throw new PgpException(0, "Failed to verify CSR signature. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
             }
 
             // do parse.
@@ -200,9 +200,9 @@ namespace Ixvazo
                         ":", false, maxCol, rs));
                     sb.Append(row + "Exponent: ");
                     sb.Append(new BigIntegerValue(1,
-                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).T().ToString() + " (0x");
+                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32().ToString() + " (0x");
                     sb.Append(StringHelper.Hw(new BigIntegerValue(1,
-                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).T()));
+                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32()));
                     sb.Append(")\n");
                 }
                 catch (Exception)
@@ -383,14 +383,14 @@ namespace Ixvazo
             {
                 RsaKey pub = (RsaKey)CreateKeyObject(info, "");
                 RSAParameters parameters = new RSAParameters();
-                parameters.Exponent = (pub.PublicExponent == null ? null : pub.PublicExponent.V());
-                parameters.Modulus = (pub.Modulus == null ? null : pub.Modulus.V());
-                parameters.D = (pub.PrivateExponent == null ? null : pub.PrivateExponent.V());
-                parameters.DP = (pub.Exponent1 == null ? null : pub.Exponent1.V());
-                parameters.DQ = (pub.Exponent2 == null ? null : pub.Exponent2.V());
-                parameters.P = (pub.Prime1 == null ? null : pub.Prime1.V());
-                parameters.Q = (pub.Prime2 == null ? null : pub.Prime2.V());
-                parameters.InverseQ = (pub.Coefficient == null ? null : pub.Coefficient.V());
+                parameters.Exponent = (pub.PublicExponent == null ? null : pub.PublicExponent.ToSignedBytes());
+                parameters.Modulus = (pub.Modulus == null ? null : pub.Modulus.ToSignedBytes());
+                parameters.D = (pub.PrivateExponent == null ? null : pub.PrivateExponent.ToSignedBytes());
+                parameters.DP = (pub.Exponent1 == null ? null : pub.Exponent1.ToSignedBytes());
+                parameters.DQ = (pub.Exponent2 == null ? null : pub.Exponent2.ToSignedBytes());
+                parameters.P = (pub.Prime1 == null ? null : pub.Prime1.ToSignedBytes());
+                parameters.Q = (pub.Prime2 == null ? null : pub.Prime2.ToSignedBytes());
+                parameters.InverseQ = (pub.Coefficient == null ? null : pub.Coefficient.ToSignedBytes());
 
                 if (StringHelper.Ht(password))
                 {
@@ -406,11 +406,11 @@ namespace Ixvazo
             {
                 DsaKey pub = (DsaKey)CreateKeyObject(info, "");
                 DSAParameters parameters = new DSAParameters();
-                parameters.P = (pub.Prime == null ? null : pub.Prime.V());
-                parameters.Q = (pub.Subprime == null ? null : pub.Subprime.V());
-                parameters.G = (pub.Generator == null ? null : pub.Generator.V());
-                parameters.X = (pub.PrivateValue == null ? null : pub.PrivateValue.V());
-                parameters.Y = (pub.PublicValue == null ? null : pub.PublicValue.V());
+                parameters.P = (pub.Prime == null ? null : pub.Prime.ToSignedBytes());
+                parameters.Q = (pub.Subprime == null ? null : pub.Subprime.ToSignedBytes());
+                parameters.G = (pub.Generator == null ? null : pub.Generator.ToSignedBytes());
+                parameters.X = (pub.PrivateValue == null ? null : pub.PrivateValue.ToSignedBytes());
+                parameters.Y = (pub.PublicValue == null ? null : pub.PublicValue.ToSignedBytes());
 
                 if (StringHelper.Ht(password))
                 {
@@ -715,7 +715,7 @@ namespace Ixvazo
                     }
                     catch (CryptoException2 ex)
                     {
-                        throw new PgpException(283, PgpException.w(ex));
+                        throw new PgpException(283, PgpException.GetExceptionMessage(ex));
                     }
                 }
             }
@@ -745,7 +745,7 @@ namespace Ixvazo
             }
             catch (CryptoException2 ex)
             {
-                throw new PgpException(283, PgpException.w(ex));
+                throw new PgpException(283, PgpException.GetExceptionMessage(ex));
             }
 
             // encrypt AES.
@@ -793,7 +793,7 @@ namespace Ixvazo
                         }
                         catch (System.Exception ex)
                         {
-                            throw new PgpException(283, PgpException.w(ex));
+                            throw new PgpException(283, PgpException.GetExceptionMessage(ex));
                         }
                     }
                 }
@@ -801,7 +801,7 @@ namespace Ixvazo
                 {
                     throw new PgpException(271,
                         "Failed to encode PPK private key: "
-                        + PgpException.w(ex));
+                        + PgpException.GetExceptionMessage(ex));
                 }
             }
             else
@@ -811,21 +811,21 @@ namespace Ixvazo
 
             AuthEncodingStream pubB64 = new AuthEncodingStream(null, new object());
             AuthEncodingStream privB64 = new AuthEncodingStream(null, new object());
-            pubB64.U(publicBlob.ToArray(), 0, publicBlob.GetLength());
-            pubB64.Dy(1);
-            pubB64.DD(64);
-            pubB64.j();
-            privB64.U(encPrivateBlob.ToByteArray(), 0, encPrivateBlob.ByteCount());
-            privB64.Dy(1);
-            privB64.DD(64);
-            privB64.j();
+            pubB64.SetDecoded(publicBlob.ToArray(), 0, publicBlob.GetLength());
+            pubB64.SetFormat(1);
+            pubB64.SetLineLength(64);
+            pubB64.EncodeData();
+            privB64.SetDecoded(encPrivateBlob.ToByteArray(), 0, encPrivateBlob.ByteCount());
+            privB64.SetFormat(1);
+            privB64.SetLineLength(64);
+            privB64.EncodeData();
 
-            string pubText = StringHelper.wx(pubB64.O());
+            string pubText = StringHelper.wx(pubB64.GetEncodedBytes());
             if (pubText.EndsWith("\r\n", StringComparison.Ordinal))
             {
                 pubText = StringHelper.kD(pubText, 0, pubText.Length - 2);
             }
-            string privText = StringHelper.wx(privB64.O());
+            string privText = StringHelper.wx(privB64.GetEncodedBytes());
             if (privText.EndsWith("\r\n", StringComparison.Ordinal))
             {
                 privText = StringHelper.kD(privText, 0, privText.Length - 2);

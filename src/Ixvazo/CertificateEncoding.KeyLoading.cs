@@ -18,35 +18,35 @@ namespace Ixvazo
 				key.KeyType = 1;
 				if (rsaKey.PublicExponent != null)
 				{
-					key.RsaParameters.Exponent = rsaKey.PublicExponent.V();
+					key.RsaParameters.Exponent = rsaKey.PublicExponent.ToSignedBytes();
 				}
 				if (rsaKey.Modulus != null)
 				{
-					key.RsaParameters.Modulus = rsaKey.Modulus.V();
+					key.RsaParameters.Modulus = rsaKey.Modulus.ToSignedBytes();
 				}
 				if (rsaKey.Prime1 != null)
 				{
-					key.RsaParameters.P = rsaKey.Prime1.V();
+					key.RsaParameters.P = rsaKey.Prime1.ToSignedBytes();
 				}
 				if (rsaKey.Prime2 != null)
 				{
-					key.RsaParameters.Q = rsaKey.Prime2.V();
+					key.RsaParameters.Q = rsaKey.Prime2.ToSignedBytes();
 				}
 				if (rsaKey.Exponent1 != null)
 				{
-					key.RsaParameters.DP = rsaKey.Exponent1.V();
+					key.RsaParameters.DP = rsaKey.Exponent1.ToSignedBytes();
 				}
 				if (rsaKey.Exponent2 != null)
 				{
-					key.RsaParameters.DQ = rsaKey.Exponent2.V();
+					key.RsaParameters.DQ = rsaKey.Exponent2.ToSignedBytes();
 				}
 				if (rsaKey.Coefficient != null)
 				{
-					key.RsaParameters.InverseQ = rsaKey.Coefficient.V();
+					key.RsaParameters.InverseQ = rsaKey.Coefficient.ToSignedBytes();
 				}
 				if (rsaKey.PrivateExponent != null)
 				{
-					key.RsaParameters.D = rsaKey.PrivateExponent.V();
+					key.RsaParameters.D = rsaKey.PrivateExponent.ToSignedBytes();
 					// A D value ends the RSA branch here; when it is absent control simply falls
 					// out of the if-chain, so a public-only key returns the same way.
 					return;
@@ -58,23 +58,23 @@ namespace Ixvazo
 				key.KeyType = 2;
 				if (dsaKey.Prime != null)
 				{
-					key.DsaParameters.P = dsaKey.Prime.V();
+					key.DsaParameters.P = dsaKey.Prime.ToSignedBytes();
 				}
 				if (dsaKey.Subprime != null)
 				{
-					key.DsaParameters.Q = dsaKey.Subprime.V();
+					key.DsaParameters.Q = dsaKey.Subprime.ToSignedBytes();
 				}
 				if (dsaKey.Generator != null)
 				{
-					key.DsaParameters.G = dsaKey.Generator.V();
+					key.DsaParameters.G = dsaKey.Generator.ToSignedBytes();
 				}
 				if (dsaKey.PublicValue != null)
 				{
-					key.DsaParameters.Y = dsaKey.PublicValue.V();
+					key.DsaParameters.Y = dsaKey.PublicValue.ToSignedBytes();
 				}
 				if (dsaKey.PrivateValue != null)
 				{
-					key.DsaParameters.X = dsaKey.PrivateValue.V();
+					key.DsaParameters.X = dsaKey.PrivateValue.ToSignedBytes();
 					return;
 				}
 			}
@@ -90,15 +90,15 @@ namespace Ixvazo
 					// Each EC coordinate is passed through CertificateKey.a with the curve's S()
 					// value, after wv has been set from the curve id above, so the curve must be
 					// assigned before any coordinate.
-					key.EcParameters.publicX = CertificateKey.FitToSize(ecKey.PublicX.V(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.publicX = CertificateKey.FitToSize(ecKey.PublicX.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
 				}
 				if (ecKey.PublicY != null)
 				{
-					key.EcParameters.publicY = CertificateKey.FitToSize(ecKey.PublicY.V(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.publicY = CertificateKey.FitToSize(ecKey.PublicY.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
 				}
 				if (ecKey.PrivateValue != null)
 				{
-					key.EcParameters.privateScalar = CertificateKey.FitToSize(ecKey.PrivateValue.V(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.privateScalar = CertificateKey.FitToSize(ecKey.PrivateValue.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
 					return;
 				}
 			}
@@ -569,7 +569,7 @@ namespace Ixvazo
 			{
 				// Every failure, including the more specific messages thrown above, is rewrapped
 				// with this prefix and code 271.
-				throw new PgpException(271, "Failed to decode PKCS8 private key: " + PgpException.w(ex));
+				throw new PgpException(271, "Failed to decode PKCS8 private key: " + PgpException.GetExceptionMessage(ex));
 			}
 		}
 
@@ -834,7 +834,7 @@ namespace Ixvazo
 					}
 					catch (Exception ex)
 					{
-						throw new PgpException(271, PgpException.w(ex));
+						throw new PgpException(271, PgpException.GetExceptionMessage(ex));
 					}
 					if (cipherName.IndexOf("-cbc", StringComparison.Ordinal) > 0)
 					{
@@ -929,11 +929,11 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ex3)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.w(ex3));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(ex3));
 			}
 			catch (Exception ex4)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.w(ex4));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(ex4));
 			}
 		}
 
@@ -1073,7 +1073,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				error = PgpException.w(ex);
+				error = PgpException.GetExceptionMessage(ex);
 			}
 			// Errors are gathered into a string and rethrown once with code 280, so messages from
 			// the inner exceptions keep their text.

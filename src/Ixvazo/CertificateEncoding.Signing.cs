@@ -117,12 +117,12 @@ namespace Ixvazo
             /////////////////////////////////////////////////////////////////
             ///////////////// mac data
             EncryptedContentInfo2 macData = new EncryptedContentInfo2();
-            macData.ContentTypeId.h.Algorithm.Value = "1.3.14.3.2.26";
-            macData.ContentTypeId.h.Parameters.SetIncludeHeader(false);
+            macData.ContentTypeId.DigestAlgorithm.Algorithm.Value = "1.3.14.3.2.26";
+            macData.ContentTypeId.DigestAlgorithm.Parameters.SetIncludeHeader(false);
             salt = new byte[IvBlockBytes];
             CryptoUtilities.FillRandomBytes(salt);
             macData.Algorithm.content = salt;
-            macData.ContentTypeId.w.content = ComputeHmacSha1(authenticatedSafe.GetEncoded(), salt, password);
+            macData.ContentTypeId.NullParameter.content = ComputeHmacSha1(authenticatedSafe.GetEncoded(), salt, password);
             macData.Iv.SetIncludeHeader(false);
 
             ////////////////////////////////////////////////////////////////
@@ -182,40 +182,40 @@ namespace Ixvazo
 			VersionNumber version = new VersionNumber();
 			version.x = 2;
 			SignedCertificateBody certificate = new SignedCertificateBody();
-			certificate.TbsCertificate.l.Value = version;
+			certificate.TbsCertificate.Version.Value = version;
 
 			int[] timeTag;
-            certificate.TbsCertificate.b.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).V();
+            certificate.TbsCertificate.SerialNumber.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).ToSignedBytes();
 
 			if (issuer == null)
 			{
-				certificate.TbsCertificate.a.Rdns = ParseDistinguishedName(distinguishedName);
+				certificate.TbsCertificate.Issuer.Rdns = ParseDistinguishedName(distinguishedName);
 			}
 			else
 			{
 				SignedCertificateBody issuerCertificate = new SignedCertificateBody();
 				issuerCertificate.DecodeComplete(issuer.GetRawCertBytes());
-				certificate.TbsCertificate.a.Rdns = issuerCertificate.TbsCertificate.fhv.Rdns;
+				certificate.TbsCertificate.Issuer.Rdns = issuerCertificate.TbsCertificate.Subject.Rdns;
 			}
 
 			timeTag = new int[1];
-			Asn1Time notBefore = certificate.TbsCertificate.fhu.First;
+			Asn1Time notBefore = certificate.TbsCertificate.Validity.First;
 			var dateTime = DateTime.UtcNow;
 			notBefore.time = FormatUtcTime(dateTime.AddDays(startDays), timeTag);
-			certificate.TbsCertificate.fhu.First.expectedTag = timeTag[0];
-			Asn1Time notAfter = certificate.TbsCertificate.fhu.Second;
+			certificate.TbsCertificate.Validity.First.expectedTag = timeTag[0];
+			Asn1Time notAfter = certificate.TbsCertificate.Validity.Second;
 			dateTime = DateTime.UtcNow;
 			dateTime = dateTime.AddDays(startDays);
 			notAfter.time = FormatUtcTime(dateTime.AddDays(validDays), timeTag);
-			certificate.TbsCertificate.fhu.Second.expectedTag = timeTag[0];
-			certificate.TbsCertificate.fhv.Rdns = ParseDistinguishedName(distinguishedName);
+			certificate.TbsCertificate.Validity.Second.expectedTag = timeTag[0];
+			certificate.TbsCertificate.Subject.Rdns = ParseDistinguishedName(distinguishedName);
 
 			var signature = (byte[])null;
-			certificate.TbsCertificate.fhw = ToPublicKey(subject);
-			certificate.TbsCertificate.x.Algorithm.Value = signatureOid;
+			certificate.TbsCertificate.SubjectPublicKeyInfo = ToPublicKey(subject);
+			certificate.TbsCertificate.Signature.Algorithm.Value = signatureOid;
 			if (extensions != null && extensions.GetCount() > 0)
 			{
-				certificate.TbsCertificate.p.includeHeader = true;
+				certificate.TbsCertificate.Extensions.includeHeader = true;
 				ExtensionList extensionList = new ExtensionList();
 				for (int i = 0; i < extensions.GetCount(); i++)
 				{
@@ -239,7 +239,7 @@ namespace Ixvazo
 					}
 					extensionList.AddChild(extension);
 				}
-				certificate.TbsCertificate.p.content = extensionList.GetEncoded();
+				certificate.TbsCertificate.Extensions.content = extensionList.GetEncoded();
 			}
 
 			if (issuer != null)
@@ -385,7 +385,7 @@ namespace Ixvazo
             }
             catch (PgpException ex)
             {
-                throw new PgpException(271, "Invalid CSR. " + PgpException.w(ex));
+                throw new PgpException(271, "Invalid CSR. " + PgpException.GetExceptionMessage(ex));
             }
 
             var keyPair = new KeyContainer();
@@ -398,7 +398,7 @@ namespace Ixvazo
             }
             catch (Exception ex2)
             {
-                throw new PgpException(288, "Sign CSR failed. " + PgpException.w(ex2));
+                throw new PgpException(288, "Sign CSR failed. " + PgpException.GetExceptionMessage(ex2));
             }
         }
 
@@ -633,7 +633,7 @@ namespace Ixvazo
             }
             catch (PgpException ex)
             {
-                throw new PgpException(271, ex.N());
+                throw new PgpException(271, ex.GetErrorMessage());
             }
             catch (Exception)
             {

@@ -512,7 +512,7 @@ namespace Ixvazo
                         }
 
                         StoreEntry2 entry = new StoreEntry2();
-                        entry.css = pkcs7;
+                        entry.CertificateChainEntry = pkcs7;
                         entry.RawBytes = data;
                         store.AddEntry(entry);
                     }
@@ -769,12 +769,12 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                     }
 
                     // Error 500 from the PFX reader ends the import with the PFX format reported
                     // and nothing stored, instead of trying the other formats.
-                    if ((ex is PgpException) && ((PgpException)ex).E() == 500)
+                    if ((ex is PgpException) && ((PgpException)ex).GetErrorCode() == 500)
                     {
                         if (format != null)
                         {
@@ -810,7 +810,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                     }
                 }
 
@@ -824,7 +824,7 @@ namespace Ixvazo
                     }
 
                     StoreEntry2 entry = new StoreEntry2();
-                    entry.css = pkcs7;
+                    entry.CertificateChainEntry = pkcs7;
                     entry.RawBytes = data;
                     store.AddEntry(entry);
                     if (log != null)
@@ -838,7 +838,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                     }
                 }
 
@@ -866,7 +866,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.w(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                     }
                 }
             }
@@ -910,7 +910,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as XML failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as XML failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                 }
             }
 
@@ -938,12 +938,12 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as PPK failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as PPK failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                 }
 
                 // A PPK that parsed but could not be decrypted ends the import with the PPK format
                 // reported, so the password error is not hidden by the later attempts.
-                if (PgpException.w(ex).Equals(DecryptFailureMessage))
+                if (PgpException.GetExceptionMessage(ex).Equals(DecryptFailureMessage))
                 {
                     if (format != null)
                     {
@@ -978,7 +978,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as JWK failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as JWK failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                 }
             }
 
@@ -1006,7 +1006,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as OpenSSH public key failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as OpenSSH public key failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                 }
             }
 
@@ -1035,7 +1035,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as SSH public key without header failed: " + PgpException.w(ex) + "\r\n");
+                    log.Add("Parsing input data as SSH public key without header failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
                 }
             }
 
@@ -1389,15 +1389,15 @@ namespace Ixvazo
                         {
                             // A revocation failure replaces any earlier chain-trust result with
                             // its own code and message.
-                            result = (uint)pgpEx.E();
-                            statusMessage[0] = pgpEx.N();
+                            result = (uint)pgpEx.GetErrorCode();
+                            statusMessage[0] = pgpEx.GetErrorMessage();
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                errorMessage[0] = "Error verifying certificate chain: " + PgpException.w(ex);
+                errorMessage[0] = "Error verifying certificate chain: " + PgpException.GetExceptionMessage(ex);
                 // Any other exception during chain building or validation is reported as 275.
                 result = 275u;
             }

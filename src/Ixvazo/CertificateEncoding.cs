@@ -624,7 +624,7 @@ namespace Ixvazo {
 		private static byte[] GetBytesOrNull (BigIntegerValue value) {
 			if (value == null)
 				return null;
-			return value.V ();
+			return value.ToSignedBytes ();
 		}
 
 		public static byte[] ReadFileBytes (string path) {
@@ -735,7 +735,7 @@ namespace Ixvazo {
 				try {
 					cipher = CryptoUtilities.CreateSymmetricAlgorithm (cipherName);
 				} catch (Exception ex) {
-					throw new PgpException (271, PgpException.w (ex));
+					throw new PgpException (271, PgpException.GetExceptionMessage (ex));
 				}
 				CryptoUtilities.SetCipherMode (cipher, algorithm.EndsWith ("CFB", StringComparison.Ordinal) ? CipherMode.CFB : CipherMode.CBC);
 				CryptoUtilities.SetPaddingMode (cipher, padding);
@@ -774,7 +774,7 @@ namespace Ixvazo {
 				} catch (Exception ex) {
 					// Every failure, including a wrong password showing up as a padding error, is
 					// reported as code 271 with the inner exception kept.
-					string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.w (ex) + ").";
+					string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
 					throw new PgpException (ex, 271, message);
 				}
 			}
@@ -812,7 +812,7 @@ namespace Ixvazo {
 			try {
 				cipher = CryptoUtilities.CreateSymmetricAlgorithm (cipherName);
 			} catch (Exception ex) {
-				throw new PgpException (271, PgpException.w (ex));
+				throw new PgpException (271, PgpException.GetExceptionMessage (ex));
 			}
 			CryptoUtilities.SetCipherMode (cipher, algorithm.EndsWith ("CFB", StringComparison.Ordinal) ? CipherMode.CFB : CipherMode.CBC);
 			CryptoUtilities.SetPaddingMode (cipher, PaddingMode.PKCS7);
@@ -833,7 +833,7 @@ namespace Ixvazo {
 					iv = explicitIv;
 				data = cipher.CreateEncryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
 			} catch (Exception ex) {
-				string message = "Could not encrypt data (" + PgpException.w (ex) + ").";
+				string message = "Could not encrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
 				throw new PgpException (271, message);
 			}
 			return data;
@@ -862,7 +862,7 @@ namespace Ixvazo {
 					try {
 						cipher = CryptoUtilities.CreateSymmetricAlgorithm ("aes");
 					} catch (Exception ex) {
-						throw new PgpException (271, PgpException.w (ex));
+						throw new PgpException (271, PgpException.GetExceptionMessage (ex));
 					}
 					CryptoUtilities.SetCipherMode (cipher, CipherMode.CBC);
 					try {
@@ -893,7 +893,7 @@ namespace Ixvazo {
 							data = cipher.CreateDecryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
 						}
 					} catch (Exception ex) {
-						string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.w (ex) + ").";
+						string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
 						throw new PgpException (ex, 271, message);
 					}
 				} else {

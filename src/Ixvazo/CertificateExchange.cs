@@ -185,9 +185,9 @@ internal sealed class CertificateExchange {
 	 * Parses the request.
 	 */
 	private void ParseRequest(XmlStreamParser parser) {
-		parser.K("/EDIINTCertificateExchangeRequest", "requestId", requestId);
-		parser.Y("/EDIINTCertificateExchangeRequest/TradingPartnerInfo/Name", partnerName);
-		parser.Y("/EDIINTCertificateExchangeRequest/TradingPartnerInfo/" +
+		parser.ReadAttributeInto("/EDIINTCertificateExchangeRequest", "requestId", requestId);
+		parser.ReadTextInto("/EDIINTCertificateExchangeRequest/TradingPartnerInfo/Name", partnerName);
+		parser.ReadTextInto("/EDIINTCertificateExchangeRequest/TradingPartnerInfo/" +
 				"MessageOriginated", messageOriginated);
 		String root = "/EDIINTCertificateExchangeRequest";
 		if (parser.HasNode(root)) {
@@ -196,7 +196,7 @@ internal sealed class CertificateExchange {
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
 				if (StringHelper.DU(node.GetLocalName(), "TrustRequest")) {
-					String fragment = parser.a(node.line, node.column);
+					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustRequest(fragment);
 				}
@@ -208,10 +208,10 @@ internal sealed class CertificateExchange {
 	 * Parses the response.
 	 */
 	private void ParseResponse(XmlStreamParser parser) {
-		parser.K("/EDIINTCertificateExchangeResponse",
+		parser.ReadAttributeInto("/EDIINTCertificateExchangeResponse",
 				"requestId", requestId);
-		parser.Y("/EDIINTCertificateExchangeResponse/TradingPartnerInfo/Name", partnerName);
-		parser.Y("/EDIINTCertificateExchangeResponse/TradingPartnerInfo/" +
+		parser.ReadTextInto("/EDIINTCertificateExchangeResponse/TradingPartnerInfo/Name", partnerName);
+		parser.ReadTextInto("/EDIINTCertificateExchangeResponse/TradingPartnerInfo/" +
 				"MessageOriginated",
 				messageOriginated);
 		String root = "/EDIINTCertificateExchangeResponse";
@@ -221,7 +221,7 @@ internal sealed class CertificateExchange {
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
 				if (StringHelper.DU(node.GetLocalName(), "TrustResponse")) {
-					String fragment = parser.a(node.line, node.column);
+					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustResponse(fragment);
 				}

@@ -581,7 +581,7 @@ namespace Ixvazo {
                     CertificateEncoding.LoadPemKey(key, property.GetRawValue());
                 }
                 catch (Exception ex) {
-                    throw new PgpException(202, ("Invalid key: " + PgpException.w(ex)));
+                    throw new PgpException(202, ("Invalid key: " + PgpException.GetExceptionMessage(ex)));
                 }
                 // A key without its private part cannot sign a request, so it is rejected before
                 // anything in the store changes.
@@ -714,7 +714,7 @@ namespace Ixvazo {
             catch (PgpException ex) {
                 // Error 292 from the encoder means the format is not handled; it is reported as
                 // 202 and names the format as configured.
-                if ((ex.E() == 292)) {
+                if ((ex.GetErrorCode() == 292)) {
                     string message = string.Format("CertificateOutputFormat \"{0}\" not supported.", this.certificateOutputFormat);
                     throw new PgpException(202, message);
                 }
@@ -1097,7 +1097,7 @@ namespace Ixvazo {
                 }
             }
             catch (Exception ex) {
-                string message = ("Cannot export certificate: " + PgpException.w(ex));
+                string message = ("Cannot export certificate: " + PgpException.GetExceptionMessage(ex));
                 throw new PgpException(288, message);
             }
         }
@@ -1117,7 +1117,7 @@ namespace Ixvazo {
                 this.keyStore.AddKeyEntry(key);
             }
             catch (Exception ex) {
-                throw new PgpException(202, ("Key creation failed: " + PgpException.w(ex)));
+                throw new PgpException(202, ("Key creation failed: " + PgpException.GetExceptionMessage(ex)));
             }
         }
         
@@ -1233,13 +1233,13 @@ namespace Ixvazo {
                 }
             }
             catch (Exception ex) {
-                this.LogInfo(("CSR signing via Windows API failed: " + PgpException.w(ex)));
+                this.LogInfo(("CSR signing via Windows API failed: " + PgpException.GetExceptionMessage(ex)));
             }
             try {
                 signed = CertificateEncoding.SignCertificateRequest(csr, serialNumber, this.validityOffset, this.validityTime, this.certificate, this.signatureAlgorithm);
             }
             catch (Exception ex) {
-                throw new PgpException(202, ("CSR signing failed: " + PgpException.w(ex)));
+                throw new PgpException(202, ("CSR signing failed: " + PgpException.GetExceptionMessage(ex)));
             }
             return signed;
         }

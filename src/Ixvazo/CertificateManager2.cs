@@ -344,7 +344,7 @@ namespace Ixvazo
 				return (CertificateManager2[])chain.ToArray(typeof(CertificateManager2));
 			} catch (Exception e) {
 				throw new PgpException(274,"Unable to retrieve certificate chain: "+
-				    PgpException.w(e));
+				    PgpException.GetExceptionMessage(e));
 			}
 		}
 
@@ -354,7 +354,7 @@ namespace Ixvazo
 				return store.GetChain(certificate.GetPort());
 			} catch (Exception c) {
 				throw new PgpException(274,"Unable to retrieve certificate chain: "+
-				    PgpException.w(c));
+				    PgpException.GetExceptionMessage(c));
 			}
 		}
 
@@ -824,11 +824,11 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 		}
 
 		public byte[] GetRsaModulus() {
-			return GetRsaPrivateKey().PublicExponent().V();
+			return GetRsaPrivateKey().PublicExponent().ToSignedBytes();
 		}
 
 		public byte[] GetRsaExponent() {
-			return GetRsaPrivateKey().Modulus().V();
+			return GetRsaPrivateKey().Modulus().ToSignedBytes();
 		}
 		
 		public IntPtr GetNativeHandle() {
@@ -861,17 +861,17 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						 }
 						if (p != null) {
 							n.AppendString("ssh-rsa");
-							n.AppendPrefixed(p.PublicExponent().V());
-							n.AppendPrefixed(p.Modulus().V());
+							n.AppendPrefixed(p.PublicExponent().ToSignedBytes());
+							n.AppendPrefixed(p.Modulus().ToSignedBytes());
 						}
 					} else if (GetKeyAlgorithmId() == 2) {
 						IContainer p = (IContainer)o;
 						if (p != null) {
 							n.AppendString("");
-							n.AppendPrefixed(p.Parameters().Prime().V());
-							n.AppendPrefixed(p.Parameters().Subprime().V());
-							n.AppendPrefixed(p.Parameters().Generator().V());
-							n.AppendPrefixed(p.PublicValue().V());
+							n.AppendPrefixed(p.Parameters().Prime().ToSignedBytes());
+							n.AppendPrefixed(p.Parameters().Subprime().ToSignedBytes());
+							n.AppendPrefixed(p.Parameters().Generator().ToSignedBytes());
+							n.AppendPrefixed(p.PublicValue().ToSignedBytes());
 						}
 					} else if (GetKeyAlgorithmId() == 3) {
 						IExtendedSource p = (IExtendedSource)o;
@@ -944,7 +944,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.Certificate.TbsCertificate.fhw.Algorithm.Algorithm.Value;
+				return c.GetCertificate().Structure.Certificate.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Algorithm.Value;
 			}
 			return "";
 		}
@@ -954,7 +954,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 			c.LoadWithPassword(certData,storePassword);
 			c.SelectBySubject(keyAlias);
 			if (c.GetCertificate()!=null) {
-				return c.GetCertificate().Structure.Certificate.TbsCertificate.x.Algorithm.Value;
+				return c.GetCertificate().Structure.Certificate.TbsCertificate.Signature.Algorithm.Value;
 			}
 			return "";
 		}

@@ -336,14 +336,14 @@ namespace Ixvazo
                     // The RSA fields follow the PKCS#1 RSAPrivateKey order with version 0. The
                     // optional multi-prime field is suppressed by turning off its header.
                     rsaKey.Version!.x = 0;
-                    rsaKey.Modulus!.content = new BigIntegerValue(1, rSAParameters.Modulus).V();
-                    rsaKey.PublicExponent!.content = new BigIntegerValue(1, rSAParameters.Exponent).V();
-                    rsaKey.PrivateExponent!.content = new BigIntegerValue(1, rSAParameters.D).V();
-                    rsaKey.Prime1!.content = new BigIntegerValue(1, rSAParameters.P).V();
-                    rsaKey.Prime2!.content = new BigIntegerValue(1, rSAParameters.Q).V();
-                    rsaKey.Exponent1!.content = new BigIntegerValue(1, rSAParameters.DP).V();
-                    rsaKey.Exponent2!.content = new BigIntegerValue(1, rSAParameters.DQ).V();
-                    rsaKey.Coefficient!.content = new BigIntegerValue(1, rSAParameters.InverseQ).V();
+                    rsaKey.Modulus!.content = new BigIntegerValue(1, rSAParameters.Modulus).ToSignedBytes();
+                    rsaKey.PublicExponent!.content = new BigIntegerValue(1, rSAParameters.Exponent).ToSignedBytes();
+                    rsaKey.PrivateExponent!.content = new BigIntegerValue(1, rSAParameters.D).ToSignedBytes();
+                    rsaKey.Prime1!.content = new BigIntegerValue(1, rSAParameters.P).ToSignedBytes();
+                    rsaKey.Prime2!.content = new BigIntegerValue(1, rSAParameters.Q).ToSignedBytes();
+                    rsaKey.Exponent1!.content = new BigIntegerValue(1, rSAParameters.DP).ToSignedBytes();
+                    rsaKey.Exponent2!.content = new BigIntegerValue(1, rSAParameters.DQ).ToSignedBytes();
+                    rsaKey.Coefficient!.content = new BigIntegerValue(1, rSAParameters.InverseQ).ToSignedBytes();
                     rsaKey.OtherPrimeInfos!.includeHeader = false;
                     PrivateKeyInfo keyInfo = new ();
                     keyInfo.Version!.x = 0;
@@ -360,11 +360,11 @@ namespace Ixvazo
                     // different implementation throws InvalidCastException here.
                     DSAParameters dSAParameters = ((DSACryptoServiceProvider)foundCert.PrivateKey).ExportParameters(includePrivateParameters: true);
                     IntegerTriple dsaParams = new ();
-                    dsaParams.First!.content = new BigIntegerValue(1, dSAParameters.P).V();
-                    dsaParams.Second!.content = new BigIntegerValue(1, dSAParameters.Q).V();
-                    dsaParams.Third!.content = new BigIntegerValue(1, dSAParameters.G).V();
+                    dsaParams.First!.content = new BigIntegerValue(1, dSAParameters.P).ToSignedBytes();
+                    dsaParams.Second!.content = new BigIntegerValue(1, dSAParameters.Q).ToSignedBytes();
+                    dsaParams.Third!.content = new BigIntegerValue(1, dSAParameters.G).ToSignedBytes();
                     IntegerValue privateValue = new ();
-                    privateValue.content = new BigIntegerValue(1, dSAParameters.X).V();
+                    privateValue.content = new BigIntegerValue(1, dSAParameters.X).ToSignedBytes();
                     // For DSA, the domain parameters p, q and g go in the algorithm identifier and
                     // only the private value x goes in the key octet string.
                     PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { Algorithm = { Value = "1.2.840.10040.4.1" } } };
@@ -512,7 +512,7 @@ namespace Ixvazo
                 CertificateWrapper wrapper = new (objCert.RawData);
                 // The value is multiplied by 8 to turn a byte count into bits. Any failure while
                 // parsing the certificate gives 0 rather than an exception.
-                return wrapper.KeyStore!.xb() * 8;
+                return wrapper.KeyStore!.GetKeySize() * 8;
             }
             catch (Exception)
             {
@@ -883,39 +883,39 @@ namespace Ixvazo
             // A version value of 2 encodes X.509 v3, which extensions require.
             version.x = 2;
             SignedCertificateBody certBody = new ();
-            certBody.TbsCertificate!.l!.Value = version;
-            certBody.TbsCertificate.b!.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).V();
-            certBody.TbsCertificate.x!.Algorithm!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
+            certBody.TbsCertificate!.Version!.Value = version;
+            certBody.TbsCertificate.SerialNumber!.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).ToSignedBytes();
+            certBody.TbsCertificate.Signature!.Algorithm!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
             // The issuer is the subject of the certificate last found (Resource, in reversed RDN
             // order), so FindCertificate must run before this method.
-            certBody.TbsCertificate.a!.Rdns = CertificateEncoding.ParseDistinguishedName(X509Cert!.GetResource());
+            certBody.TbsCertificate.Issuer!.Rdns = CertificateEncoding.ParseDistinguishedName(X509Cert!.GetResource());
             int[] timeTag = new int[1];
-            Asn1Time notBefore = certBody.TbsCertificate.fhu!.First!;
+            Asn1Time notBefore = certBody.TbsCertificate.Validity!.First!;
             // The FormatUtcTime helper writes the tag it chose into timeTag[0] (for example
             // UTCTime or GeneralizedTime), and that tag is copied onto the field after each call.
             notBefore.time = CertificateEncoding.FormatUtcTime(DateTime.UtcNow.AddDays(startDays), timeTag);
-            certBody.TbsCertificate.fhu.First.expectedTag = timeTag[0];
-            Asn1Time notAfter = certBody.TbsCertificate.fhu.Second!;
+            certBody.TbsCertificate.Validity.First.expectedTag = timeTag[0];
+            Asn1Time notAfter = certBody.TbsCertificate.Validity.Second!;
             // The end of validity is counted from the same shifted start. For example, startDays
             // -1 and validDays 365 give a span from yesterday to 364 days from now.
             notAfter.time = CertificateEncoding.FormatUtcTime(DateTime.UtcNow.AddDays(startDays).AddDays(validDays), timeTag);
-            certBody.TbsCertificate.fhu.Second.expectedTag = timeTag[0];
-            certBody.TbsCertificate.fhv = csr.RequestInfo.Subject;
+            certBody.TbsCertificate.Validity.Second.expectedTag = timeTag[0];
+            certBody.TbsCertificate.Subject = csr.RequestInfo.Subject;
             // The subject public key is always labelled rsaEncryption, whatever algorithm the
             // request's key actually uses.
-            certBody.TbsCertificate.fhw!.Algorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
-            certBody.TbsCertificate.fhw.PublicKeyBits = csr.RequestInfo.SubjectPublicKeyInfo!.PublicKeyBits;
+            certBody.TbsCertificate.SubjectPublicKeyInfo!.Algorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
+            certBody.TbsCertificate.SubjectPublicKeyInfo.PublicKeyBits = csr.RequestInfo.SubjectPublicKeyInfo!.PublicKeyBits;
             // The outer signature algorithm must equal the one inside the TBS data; certificate
             // verifiers reject a mismatch.
-            certBody.SignatureAlgorithm!.Algorithm!.Value = certBody.TbsCertificate.x.Algorithm.Value;
+            certBody.SignatureAlgorithm!.Algorithm!.Value = certBody.TbsCertificate.Signature.Algorithm.Value;
             AttributeSet attributes = csr.RequestInfo.Attributes!;
             // Request attributes are turned into certificate extensions only when at least one
             // attribute is present.
             if (attributes != null && attributes.r() > 0)
             {
-                certBody.TbsCertificate.p!.includeHeader = true;
+                certBody.TbsCertificate.Extensions!.includeHeader = true;
                 ExtensionList extensions = CertificateEncoding.ParseCertificateExtensions(attributes);
-                certBody.TbsCertificate.p.content = extensions.GetEncoded();
+                certBody.TbsCertificate.Extensions.content = extensions.GetEncoded();
             }
             // The private key is looked up by the display name saved from FindCertificate, and the
             // public key by the saved subject and bytes.
@@ -1009,7 +1009,7 @@ namespace Ixvazo
         /// </summary>
         private static byte[]? ToUnsignedBytes(BigIntegerValue value)
         {
-            return value?.V();
+            return value?.ToSignedBytes();
         }
         /// <summary>
         /// Return an empty attribute table

@@ -433,11 +433,11 @@ namespace Ixvazo
 
       ReadCertUsage(xmlDoc);
 
-      xmlDoc.Y("/TrustRequest/RespondByDate", respondByDate);
-      xmlDoc.Y("/TrustRequest/ResponseURL", responseUrl);
-      xmlDoc.Y("/TrustRequest/EndEntity/CertificateIdentifier/X509IssuerName", issuerName);
-      xmlDoc.Y("/TrustRequest/EndEntity/CertificateIdentifier/X509SerialNumber", serialNumber);
-      xmlDoc.Y("/TrustRequest/EndEntity/CertificateContentID", certificateContentId);
+      xmlDoc.ReadTextInto("/TrustRequest/RespondByDate", respondByDate);
+      xmlDoc.ReadTextInto("/TrustRequest/ResponseURL", responseUrl);
+      xmlDoc.ReadTextInto("/TrustRequest/EndEntity/CertificateIdentifier/X509IssuerName", issuerName);
+      xmlDoc.ReadTextInto("/TrustRequest/EndEntity/CertificateIdentifier/X509SerialNumber", serialNumber);
+      xmlDoc.ReadTextInto("/TrustRequest/EndEntity/CertificateContentID", certificateContentId);
     }
     public void ParseTrustResponse(string xml)
     {
@@ -447,9 +447,9 @@ namespace Ixvazo
 
       ReadCertStatus(xmlDoc);
 
-      xmlDoc.Y("/TrustResponse/CertificateReference/X509IssuerName", issuerName);
-      xmlDoc.Y("/TrustResponse/CertificateReference/X509SerialNumber", serialNumber);
-      xmlDoc.Y("/TrustResponse/ReasonForRejection", reasonForRejection);
+      xmlDoc.ReadTextInto("/TrustResponse/CertificateReference/X509IssuerName", issuerName);
+      xmlDoc.ReadTextInto("/TrustResponse/CertificateReference/X509SerialNumber", serialNumber);
+      xmlDoc.ReadTextInto("/TrustResponse/ReasonForRejection", reasonForRejection);
     }
     private string BuildCertUsageXml()
     {
@@ -540,7 +540,7 @@ namespace Ixvazo
     {
       TextBuffer val = new TextBuffer();
 
-      parser.Y("/TrustResponse/CertStatus", val);
+      parser.ReadTextInto("/TrustResponse/CertStatus", val);
       // Any status other than Accepted or Rejected, including a missing one, is read as pending.
       certStatus = StatusPending;
       if (val.EqualToIgnoreCase("Accepted"))
@@ -564,7 +564,7 @@ namespace Ixvazo
       }
       catch (Exception ex)
       {
-        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.w(ex));
+        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetExceptionMessage(ex));
       }
 
       // A content ID left empty by the constructor is filled with a new request ID that has no
@@ -599,7 +599,7 @@ namespace Ixvazo
       }
       catch (Exception ex)
       {
-        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.w(ex));
+        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetExceptionMessage(ex));
       }
 
       if (certificateContentId.ByteCount() == 0)

@@ -489,7 +489,7 @@ namespace Ixvazo
 			}
 			else if (cipherVariant == 1)
 			{
-				((XteaTransform)cipher).a(teaRounds);
+				((XteaTransform)cipher).SetRounds(teaRounds);
 			}
 		}
 
@@ -947,7 +947,7 @@ namespace Ixvazo
 				SetTeaRounds(teaRounds);
 				if (cipherVariant == 1)
 				{
-					((XteaTransform)cipher).D(xteaAlgorithm);
+					((XteaTransform)cipher).SetVariant(xteaAlgorithm);
 				}
 			}
 			else if (algorithm == 12)
@@ -986,7 +986,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 					}
 				}
 				else
@@ -1025,7 +1025,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex2)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(ex2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex2));
 					}
 				}
 				outputSink = new MemoryOutputStream();
@@ -1221,7 +1221,7 @@ namespace Ixvazo
 							}
 							catch (CryptoException2 ex2)
 							{
-								throw new PgpException(125, PgpException.w(ex2));
+								throw new PgpException(125, PgpException.GetExceptionMessage(ex2));
 							}
 						}
 						else if (!includeAuthTag && authTagLength > 0)
@@ -1241,7 +1241,7 @@ namespace Ixvazo
 						}
 						catch (CryptoException2 ex3)
 						{
-							throw new PgpException(125, PgpException.w(ex3));
+							throw new PgpException(125, PgpException.GetExceptionMessage(ex3));
 						}
 					}
 				}
@@ -1368,7 +1368,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					throw new PgpException(105, PgpException.w(ex));
+					throw new PgpException(105, PgpException.GetExceptionMessage(ex));
 				}
 				pendingInput.RemoveFirst(num2);
 			}
@@ -1391,12 +1391,12 @@ namespace Ixvazo
 				}
 				catch (Exception ex2)
 				{
-					int num8 = PgpException.X(ex2);
+					int num8 = PgpException.GetExceptionCode(ex2);
 					if (num8 == 2001)
 					{
 						throw new PgpException(128, "Invalid cipher text.");
 					}
-					throw new PgpException(num8, PgpException.w(ex2));
+					throw new PgpException(num8, PgpException.GetExceptionMessage(ex2));
 				}
 				ClearProcessingState();
 				if (flag3 & c)
@@ -1470,7 +1470,7 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 			}
 			finally
 			{

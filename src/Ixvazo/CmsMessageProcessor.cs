@@ -623,7 +623,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                string message = "Unable to write log file " + logFilePath + ": " + PgpException.w(ex);
+                string message = "Unable to write log file " + logFilePath + ": " + PgpException.GetExceptionMessage(ex);
                 WriteTokenCode(304, message);
                 return;
             }
@@ -661,7 +661,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                string message = "Cannot create log directory \"" + directory + "\": " + PgpException.w(ex);
+                string message = "Cannot create log directory \"" + directory + "\": " + PgpException.GetExceptionMessage(ex);
                 throw new PgpException(306, message);
             }
             string path = logFileName;
@@ -700,7 +700,7 @@ namespace Ixvazo
                 }
                 catch (IOException ex)
                 {
-                    string message = "Cannot create log file in directory \"" + directory + "\": " + PgpException.w(ex);
+                    string message = "Cannot create log file in directory \"" + directory + "\": " + PgpException.GetExceptionMessage(ex);
                     throw new PgpException(306, message);
                 }
             }
@@ -897,7 +897,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.w(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.GetExceptionMessage(ex, true) + ").");
             }
         }
 
@@ -948,7 +948,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to sign stream(" + PgpException.w(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to sign stream(" + PgpException.GetExceptionMessage(ex, true) + ").");
             }
         }
 
@@ -1004,7 +1004,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.w(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage(ex, true) + ").");
             }
         }
 
@@ -1067,14 +1067,14 @@ namespace Ixvazo
             {
                 if (ex is PgpException)
                 {
-                    int code = ((PgpException)ex).E();
+                    int code = ((PgpException)ex).GetErrorCode();
                     if (code != ErrorCodes.ErrorCode201)
                     {
                         code = ErrorCodes.ErrorCode196;
                     }
-                    throw new PgpException(code, "Unable to verify signature: " + PgpException.w(ex));
+                    throw new PgpException(code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
                 }
-                throw new PgpException(ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.w(ex));
+                throw new PgpException(ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
             }
             finally
             {
@@ -1229,7 +1229,7 @@ namespace Ixvazo
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error writing data (" + PgpException.w(ex, true) + ").");
+                throw new PgpException(0, "Error writing data (" + PgpException.GetExceptionMessage(ex, true) + ").");
             }
         }
 
@@ -1272,7 +1272,7 @@ namespace Ixvazo
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error reading data:" + PgpException.w(ex));
+                throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage(ex));
             }
         }
 
@@ -1311,7 +1311,7 @@ namespace Ixvazo
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error reading data:" + PgpException.w(ex));
+                throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage(ex));
             }
         }
 

@@ -235,11 +235,11 @@ namespace Ixvazo
                 // the original code is kept only in the message text.
                 string failureReason =
                     "Unable to decrypt message: get recipient info - " +
-                    PgpException.w(ex);
+                    PgpException.GetExceptionMessage(ex);
                 if (ex is PgpException)
                 {
                     failureReason += " (Code " +
-                        ((PgpException)ex).E().ToString() + ")";
+                        ((PgpException)ex).GetErrorCode().ToString() + ")";
                 }
                 throw new EncodingException(ErrorCodes.ErrorCode192, failureReason);
             }

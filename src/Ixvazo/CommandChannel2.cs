@@ -220,7 +220,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					System.String message = "Could not send std in to executing command: " + PgpException.w(e);
+					System.String message = "Could not send std in to executing command: " + PgpException.GetExceptionMessage(e);
 					throw new PgpException(e, 305, message);
 				}
 			}
@@ -254,7 +254,7 @@ namespace Ixvazo
 					LogInfo("[StdInFile] " + total.ToString() + " bytes sent for \"" + fileName + "\".");
 					if (LastError != null)
 					{
-						LogInfo("[StdInFile] " + LastError.N());
+						LogInfo("[StdInFile] " + LastError.GetErrorMessage());
 						stopped = true;
 						break;
 					}
@@ -266,7 +266,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException e)
 			{
-				throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(e));
+				throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
 			}
 			finally
 			{
@@ -456,7 +456,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException e)
 					{
-						WriteTokenCode(304, "Could not write to StdOutStream: " + PgpException.w(e));
+						WriteTokenCode(304, "Could not write to StdOutStream: " + PgpException.GetExceptionMessage(e));
 						StdOutStream = null;
 					}
 				}
@@ -487,7 +487,7 @@ namespace Ixvazo
 						}
 						catch (System.IO.IOException e)
 						{
-							WriteTokenCode(304, "Could not write to StdErrStream: " + PgpException.w(e));
+							WriteTokenCode(304, "Could not write to StdErrStream: " + PgpException.GetExceptionMessage(e));
 							StdErrStream = null;
 						}
 					}

@@ -306,7 +306,7 @@ namespace Ixvazo
 		
 		public void a(string schemaPath, string outputPath) { WriteReport(schemaPath, outputPath); }
 		
-		public string w(string setting) { return ApplyConfig(setting); }
+		public string Config(string setting) { return ApplyConfig(setting); }
 		
 		public string kk() { return GetJsonOutput(); }
 		

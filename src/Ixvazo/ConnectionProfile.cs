@@ -131,42 +131,42 @@ namespace Ixvazo
         /// </summary>
         public string GetUserName()
         {
-            return client.GetLocalPath().K();
+            return client.GetLocalPath().GetAddress();
         }
 
         public string GetPassword()
         {
-            return client.GetLocalPath().I();
+            return client.GetLocalPath().GetCreated();
         }
 
         public string GetHost()
         {
-            return client.GetLocalPath().X();
+            return client.GetLocalPath().GetLogin();
         }
 
         public string GetProxyHost()
         {
-            return client.GetLocalPath().P();
+            return client.GetLocalPath().GetEnterpriseId();
         }
 
         public string GetProxyUser()
         {
-            return client.GetLocalPath().S();
+            return client.GetLocalPath().GetNote();
         }
 
         public string GetProxyPassword()
         {
-            return client.GetLocalPath().D();
+            return client.GetLocalPath().GetModified();
         }
 
         public string GetCertificatePath()
         {
-            return client.GetLocalPath().N();
+            return client.GetLocalPath().GetName();
         }
 
         public string GetComment()
         {
-            return client.GetLocalPath().m();
+            return client.GetLocalPath().GetPhone();
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace Ixvazo
         /// </summary>
         public int GetAccessLevelValue()
         {
-            return client.GetLocalPath().O();
+            return client.GetLocalPath().GetRole();
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace Ixvazo
         /// </summary>
         public int GetStatusValue()
         {
-            return client.GetLocalPath().C();
+            return client.GetLocalPath().GetStatus();
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace Ixvazo
 
         public string GetOwner()
         {
-            return client.GetLocalPath().a();
+            return client.GetLocalPath().GetTags();
         }
 
         /// <summary>
@@ -256,12 +256,12 @@ namespace Ixvazo
         /// </summary>
         public long GetLocalDirectory()
         {
-            return client.GetLocalPath().Z();
+            return client.GetLocalPath().GetSpaceAmount();
         }
 
         public long GetRemoteDirectory()
         {
-            return client.GetLocalPath().rl();
+            return client.GetLocalPath().GetSpaceUsed();
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                if (ex is PgpException && 447 == ((PgpException)ex).E())
+                if (ex is PgpException && 447 == ((PgpException)ex).GetErrorCode())
                 {
                     throw new DecodingException(ex, 447, "Missing data.");
                 }

@@ -17,7 +17,7 @@ internal class CryptoException : Exception
   {
   }
 
-  internal CryptoException(PgpException e) : this(e.N(), e)
+  internal CryptoException(PgpException e) : this(e.GetErrorMessage(), e)
   {
   }
 
@@ -31,7 +31,7 @@ internal class CryptoException : Exception
 	// Takes the error code from E() of a PgpException cause, used by ErrorCode and GetErrorCode.
 	if (cause != null && cause is PgpException)
 	{
-	  discriminator = ((PgpException) cause).E();
+	  discriminator = ((PgpException) cause).GetErrorCode();
 	}
   }
   

@@ -132,7 +132,7 @@ namespace Ixvazo
                 }
                 catch (Exception ex)
                 {
-                    throw new PgpException(ex, 202, "Could not set default crypto provider: " + PgpException.w(ex));
+                    throw new PgpException(ex, 202, "Could not set default crypto provider: " + PgpException.GetExceptionMessage(ex));
                 }
             }
         }

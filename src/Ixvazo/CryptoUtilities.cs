@@ -846,7 +846,7 @@ namespace Ixvazo
 
     internal static byte[] GetTrimmedBytes(BigIntegerValue value)
     {
-      return TrimLeadingZero(value.V());
+      return TrimLeadingZero(value.ToSignedBytes());
     }
 
     internal static byte[] TrimLeadingZero(byte[] bytes)
@@ -864,7 +864,7 @@ namespace Ixvazo
 
     internal static byte[] GetPaddedBytes(BigIntegerValue value)
     {
-      return AddLeadingZero(value.V());
+      return AddLeadingZero(value.ToSignedBytes());
     }
 
     internal static byte[] AddLeadingZero(byte[] bytes)
@@ -1099,12 +1099,12 @@ namespace Ixvazo
       BigIntegerValue lower, BigIntegerValue upper, BigIntegerValue value, BigIntegerValue modulus)
     {
       BigIntegerValue remainder, two;
-      remainder = value.m(modulus);
-      two = BigIntegerValue.r(2);
+      remainder = value.GreatestCommonDivisor(modulus);
+      two = BigIntegerValue.FromLong(2);
       // A nonzero remainder is accepted only when it lies inside [lower, upper].
-      if (!remainder.Equals(BigIntegerValue.cdk))
+      if (!remainder.Equals(BigIntegerValue.One))
       {
-        if (lower.rD(remainder) <= 0 && remainder.rD(upper) <= 0)
+        if (lower.CompareWith(remainder) <= 0 && remainder.CompareWith(upper) <= 0)
         {
           return remainder;
         }
@@ -1113,14 +1113,14 @@ namespace Ixvazo
           return null;
         }
       }
-      else if(modulus.rS(0))
+      else if(modulus.IsBitSet(0))
       {
         return FindRootInRange(
-          lower, upper, BigIntegerValue.cdk.X(value).P(modulus).O(two).I(value), modulus.P(two));
+          lower, upper, BigIntegerValue.One.Minus(value).Times(modulus).Modulo(two).Plus(value), modulus.Times(two));
       }
 
-      lower = value.X(lower).O(modulus).I(lower);
-      if(lower.rD(upper) == 1)
+      lower = value.Minus(lower).Modulo(modulus).Plus(lower);
+      if(lower.CompareWith(upper) == 1)
       {
         return null;
       }
@@ -1132,7 +1132,7 @@ namespace Ixvazo
         while(lower != null)
         {
           candidate = lower;
-          if(candidate.rY(20)) return candidate;
+          if(candidate.IsLikelyPrime(20)) return candidate;
           lower = search.Next();
         }
 
@@ -1168,16 +1168,16 @@ namespace Ixvazo
 
         // A random start inside [lower, upper] is drawn, with draws above the range rejected, and
         // the search runs from there over a window capped at upper.
-        BigIntegerValue range = upper.X(lower);
+        BigIntegerValue range = upper.Minus(lower);
         do
         {
-          result = new BigIntegerValue(range.j(), random);
+          result = new BigIntegerValue(range.GetBitLength(), random);
         }
-        while(result.rD(range) > 0);
+        while(result.CompareWith(range) > 0);
 
-        result = result.I(lower);
-        BigIntegerValue limit = result.I(modulus.P(BigIntegerValue.r(upper.j())));
-        if(limit.rD(upper) > 0) limit = upper;
+        result = result.Plus(lower);
+        BigIntegerValue limit = result.Plus(modulus.Times(BigIntegerValue.FromLong(upper.GetBitLength())));
+        if(limit.CompareWith(upper) > 0) limit = upper;
         result = FindRootInRange(result, limit, value, modulus);
       }
       while(result == null);

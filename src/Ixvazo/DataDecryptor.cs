@@ -143,10 +143,10 @@ namespace Ixvazo
         public void DecodeAndProcess(string text)
         {
             AuthEncodingStream decoder = new AuthEncodingStream(null, SyncLock);
-            decoder.N(StringHelper.wR(text));
-            decoder.Dy(1);
-            decoder.g();
-            inputBuffer.AddBytes(decoder.X());
+            decoder.SetEncoded(StringHelper.wR(text));
+            decoder.SetFormat(1);
+            decoder.DecodeData();
+            inputBuffer.AddBytes(decoder.GetDecodedBytes());
             ProcessPending(false);
         }
 

@@ -190,11 +190,11 @@ namespace Ixvazo
         public string GetEncryptedOutput()
         {
             AuthEncodingStream encoder = new AuthEncodingStream(null, SyncLock);
-            encoder.Dy(1);
-            encoder.N(resultBuffer.ToByteArray());
-            encoder.g();
-            encoder.j();
-            resultBuffer.SetContent(encoder.O());
+            encoder.SetFormat(1);
+            encoder.SetEncoded(resultBuffer.ToByteArray());
+            encoder.DecodeData();
+            encoder.EncodeData();
+            resultBuffer.SetContent(encoder.GetEncodedBytes());
             return resultBuffer.ToText();
         }
 

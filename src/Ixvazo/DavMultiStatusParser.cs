@@ -653,7 +653,7 @@ namespace Ixvazo
                     }
                     catch (PgpException ex)
                     {
-                        throw new PgpException(4002, ex.N());
+                        throw new PgpException(4002, ex.GetErrorMessage());
                     }
                 }
                 int previousTimeout = this.GetTimeoutSeconds();
@@ -1131,7 +1131,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(305, "Cannot read from stream: " + PgpException.w(ex));
+                throw new PgpException(305, "Cannot read from stream: " + PgpException.GetExceptionMessage(ex));
             }
             finally
             {
@@ -1170,7 +1170,7 @@ namespace Ixvazo
                 }
                 catch (PgpException ex)
                 {
-                    if (ex.E() == 135)
+                    if (ex.GetErrorCode() == 135)
                     {
                         int sent = base.GetPendingCount();
                         if (sent > 0)
@@ -1267,7 +1267,7 @@ namespace Ixvazo
                     catch (System.Exception ex)
                     {
                         this.SetConnected(false, false);
-                        String message = "Error sending packet: " + PgpException.w(ex);
+                        String message = "Error sending packet: " + PgpException.GetExceptionMessage(ex);
                         throw new PgpException(ex, 4001, message);
                     }
                 }
@@ -1282,7 +1282,7 @@ namespace Ixvazo
                         catch (System.Exception ex)
                         {
                             this.SetConnected(false, false);
-                            String message = "Error sending packet: " + PgpException.w(ex);
+                            String message = "Error sending packet: " + PgpException.GetExceptionMessage(ex);
                             throw new PgpException(ex, 4001, message);
                         }
                     }
@@ -1366,7 +1366,7 @@ namespace Ixvazo
                     }
                     catch (PgpException ex)
                     {
-                        if (ex.E() == 135)
+                        if (ex.GetErrorCode() == 135)
                         {
                             return;
                         }

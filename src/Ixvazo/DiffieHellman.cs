@@ -12,13 +12,13 @@ namespace Ixvazo {
         /// Uses the BCryptNative.cej derivation function with no hash or extra data. The result of
         /// that function is byte-reversed before it is returned.
         /// </summary>
-        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.cej, null, null, null);
+        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.KdfTruncate, null, null, null);
 
         /// <summary>
         /// Uses the BCryptNative.j derivation function, which takes a hash name and optional bytes
         /// to prepend and append.
         /// </summary>
-        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator, string hashAlgorithm, byte[] prepend, byte[] append) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.j, hashAlgorithm, prepend, append);
+        public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator, string hashAlgorithm, byte[] prepend, byte[] append) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.KdfHash, hashAlgorithm, prepend, append);
 
         public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator, string kdf, string hashAlgorithm, byte[] prepend, byte[] append) {
             IntPtr algorithm = IntPtr.Zero;
@@ -35,16 +35,16 @@ namespace Ixvazo {
                 throw new CryptoException(1003, "Cannot open Diffie Hellman algorithm provider.");
 
             try {
-                byte[] primeBytes = prime.V();
+                byte[] primeBytes = prime.ToSignedBytes();
                 // Rounds the prime length to the nearest multiple of 8 bytes, rounding a remainder
                 // of 4 or more up. Examples: 128 gives 128, 131 gives 128, 132 gives 136. Every
                 // field is padded to this width because the blob layout needs equal-length fields.
                 int keyLength = primeBytes.Length - primeBytes.Length % 8 + (primeBytes.Length % 8 < 4 ? 0 : 8);
-                byte[] peerPublicBytes = CryptoUtilities.PadToLength(keyLength, peerPublicValue.V());
-                byte[] publicBytes = CryptoUtilities.PadToLength(keyLength, publicValue.V());
-                byte[] privateBytes = CryptoUtilities.PadToLength(keyLength, privateValue.V());
+                byte[] peerPublicBytes = CryptoUtilities.PadToLength(keyLength, peerPublicValue.ToSignedBytes());
+                byte[] publicBytes = CryptoUtilities.PadToLength(keyLength, publicValue.ToSignedBytes());
+                byte[] privateBytes = CryptoUtilities.PadToLength(keyLength, privateValue.ToSignedBytes());
                 primeBytes = CryptoUtilities.PadToLength(keyLength, primeBytes);
-                byte[] generatorBytes = CryptoUtilities.PadToLength(keyLength, generator.V());
+                byte[] generatorBytes = CryptoUtilities.PadToLength(keyLength, generator.ToSignedBytes());
                 // Sized for the larger private blob (header plus four fields). The public blob
                 // uses only the first three fields.
                 blob = new byte[8 + keyLength * 4];
@@ -94,7 +94,7 @@ namespace Ixvazo {
                 BCryptNative.CryptBufferDesc parameters = new BCryptNative.CryptBufferDesc();
                 // Only this derivation function takes parameters. For the others the descriptor
                 // stays empty.
-                if (kdf == BCryptNative.j) {
+                if (kdf == BCryptNative.KdfHash) {
                     buffers[0].x = BCryptNative.KDF_HASH_ALGORITHM;
                     // Buffer length in bytes of the UTF-16 name, including its terminating null.
                     buffers[0].b = (hashAlgorithm.Length + 1) * 2;
@@ -132,7 +132,7 @@ namespace Ixvazo {
 
                 // This derivation returns the secret little-endian. Reversing it gives big-endian
                 // order.
-                if (kdf == BCryptNative.cej)
+                if (kdf == BCryptNative.KdfTruncate)
                     Array.Reverse(result, 0, result.Length);
                 return result;
             }

@@ -13,7 +13,7 @@ static DigestAuthHeaderBuilder(){
 Separator=new byte[1]{58};
 encoder=null;
 encoder=new AuthEncodingStream(null,new object());
-encoder.De(false);
+encoder.SetUpperHex(false);
 }
 private static string DecodeString(int mode,string value,string charset){
 byte[] bytes=StringHelper.Dt(value,charset);
@@ -27,10 +27,10 @@ private static byte[] Decode(int mode,byte[] data){
 // The shared encoder is stateful, so every use locks it for the whole mode-set, feed and read
 // sequence.
 lock(encoder){
-encoder.Dy(mode);
-encoder.N(data);
-encoder.g();
-return encoder.X();
+encoder.SetFormat(mode);
+encoder.SetEncoded(data);
+encoder.DecodeData();
+return encoder.GetDecodedBytes();
 }
 }
 private static string EncodeToString(int mode,byte[] data,string charset){
@@ -39,10 +39,10 @@ return StringHelper.Di(data,charset);
 }
 private static byte[] Encode(int mode,byte[] data){
 lock(encoder){
-encoder.Dy(mode);
-encoder.H(data);
-encoder.j();
-return encoder.O();
+encoder.SetFormat(mode);
+encoder.SetDecoded(data);
+encoder.EncodeData();
+return encoder.GetEncodedBytes();
 }
 }
 private static byte[] ToHex(byte[] data){

@@ -241,7 +241,7 @@ namespace Ixvazo {
                     message.Add(", Error: ");
                     // This message is built from se.N() instead of se.Message, which the other
                     // loops in this class use.
-                    message.Add(se.N());
+                    message.Add(se.GetErrorMessage());
                     throw new PgpException(909, message.ToText());
                 }
             }

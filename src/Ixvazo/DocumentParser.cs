@@ -94,7 +94,7 @@ namespace Ixvazo
 				// Defaults after construction: scope 0, empty schema name, format 0, empty path.
 				component.SetDelimiterMode(0);
 				component.SetInputString("");
-				component.H(0);
+				component.SetElementIndex(0);
 				component.ValidatePath("");
 			}
 			catch (PgpException)
@@ -255,7 +255,7 @@ namespace Ixvazo
 
 		public int GetFormat()
 		{
-			return component.T();
+			return component.GetElementIndex();
 		}
 
 		public string GetFormatName()
@@ -293,7 +293,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				component.H(newVal);
+				component.SetElementIndex(newVal);
 			}
 			catch (PgpException vse)
 			{
@@ -538,7 +538,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				component.a(name, val);
+				component.WriteReport(name, val);
 			}
 			catch (PgpException vse)
 			{
@@ -550,7 +550,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return component.w(name);
+				return component.Config(name);
 			}
 			catch (PgpException vse)
 			{
@@ -562,7 +562,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return component.kk();
+				return component.GetJsonOutput();
 			}
 			catch (PgpException vse)
 			{
@@ -622,7 +622,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				component.ul(sPath);
+				component.ApplySchema(sPath);
 			}
 			catch (PgpException vse)
 			{
@@ -636,7 +636,7 @@ namespace Ixvazo
 			{
 				// The stream is cast to ByteStream2, so any other Stream type throws
 				// InvalidCastException before the component is called.
-				component.uM((ByteStream2)ous);
+				component.ApplySchemaStream((ByteStream2)ous);
 			}
 			catch (PgpException vse)
 			{

@@ -59,7 +59,7 @@ public DocumentParserWrapper(IPublishSender listener, System.Object owner)
 			    // Sets X12ResettingSettings through Z(false), H(0) and ka(false), the calls made by SetStrict,
 			    // SetColumn and SetIndented.
 			    this.parser.Overwrite(false);
-			    this.parser.H(0);
+			    this.parser.SetElementIndex(0);
 			    this.parser.UseSchemaId(false);
 			}
 			catch (PgpException)
@@ -328,7 +328,7 @@ throw new CryptoException(ex);
 
 public int GetColumn()
 {
-return this.parser.T();
+return this.parser.GetElementIndex();
 }
 
 /// <summary>
@@ -367,7 +367,7 @@ throw new CryptoException(ex);
 
 public void SetColumn(int value)
 {
-try { this.parser.H(value);
+try { this.parser.SetElementIndex(value);
 return; }
 catch (PgpException ex)
 {
@@ -514,7 +514,7 @@ public System.String ResolveName(System.String name)
 {
 try
 {
-return this.parser.w(name);
+return this.parser.Config(name);
 }
 catch (PgpException ex)
 {
@@ -526,7 +526,7 @@ public System.String GetNextToken()
 {
 try
 {
-return this.parser.kk();
+return this.parser.GetJsonOutput();
 }
 catch (PgpException ex)
 {
@@ -570,7 +570,7 @@ public void LoadFromString(System.String text)
 {
 try
 {
-this.parser.ul(text);
+this.parser.ApplySchema(text);
 }
 catch (PgpException ex)
 {
@@ -582,7 +582,7 @@ public void LoadFromStream(System.IO.Stream stream)
 {
 try
 {
-this.parser.uM((ByteStream2)stream);
+this.parser.ApplySchemaStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {

@@ -56,7 +56,7 @@ namespace Ixvazo
 				// The defaults are applied in the constructor so that IsWellFormed, GetLineMode
 				// and IsEnabled report false, 0 (AUTOMATIC) and false on a fresh session.
 				translator.Overwrite(false);
-				translator.H(0);
+				translator.SetElementIndex(0);
 				translator.UseSchemaId(false);
 			}
 			catch (PgpException)
@@ -368,7 +368,7 @@ namespace Ixvazo
 
 		public int GetLineMode()
 		{
-			return translator.T();
+			return translator.GetElementIndex();
 		}
 
 		/// <summary>
@@ -410,7 +410,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				translator.H(value);
+				translator.SetElementIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -574,7 +574,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.w(path);
+				return translator.Config(path);
 			}
 			catch (PgpException ex)
 			{
@@ -586,7 +586,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.kk();
+				return translator.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
@@ -905,7 +905,7 @@ namespace Ixvazo
 				// Defaults to mode 0 (CREATE) with an empty path and format 0 (AUTOMATIC).
 				writer.SetFileWriteMode(0);
 				writer.SetFilePath("");
-				writer.H(0);
+				writer.SetElementIndex(0);
 			}
 			catch (PgpException)
 			{
@@ -1029,7 +1029,7 @@ namespace Ixvazo
 
 		public int GetFormatCode()
 		{
-			return ((ComponentBase)writer).T();
+			return ((ComponentBase)writer).GetElementIndex();
 		}
 
 		public string GetFormatName()
@@ -1067,7 +1067,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.H(value);
+				writer.SetElementIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1194,7 +1194,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.a(name, value);
+				writer.WriteReport(name, value);
 			}
 			catch (PgpException ex)
 			{
@@ -1206,7 +1206,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.w(name);
+				return writer.Config(name);
 			}
 			catch (PgpException ex)
 			{
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.kk();
+				return writer.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
@@ -1302,7 +1302,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.ul(value);
+				writer.ApplySchema(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1317,7 +1317,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.uM((ByteStream2)stream);
+				writer.ApplySchemaStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
@@ -1635,7 +1635,7 @@ namespace Ixvazo
 				// (AUTOMATIC).
 				parser.SetDelimiterMode(0);
 				parser.SetInputString("");
-				parser.H(0);
+				parser.SetElementIndex(0);
 				parser.ValidatePath("");
 			}
 			catch (PgpException)
@@ -1793,7 +1793,7 @@ namespace Ixvazo
 
 		public int GetFormatCode()
 		{
-			return parser.T();
+			return parser.GetElementIndex();
 		}
 
 		public string GetFormatName()
@@ -1831,7 +1831,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				parser.H(value);
+				parser.SetElementIndex(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2090,7 +2090,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				parser.a(name, value);
+				parser.WriteReport(name, value);
 			}
 			catch (PgpException ex)
 			{
@@ -2102,7 +2102,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return parser.w(name);
+				return parser.Config(name);
 			}
 			catch (PgpException ex)
 			{
@@ -2114,7 +2114,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return parser.kk();
+				return parser.GetJsonOutput();
 			}
 			catch (PgpException ex)
 			{
@@ -2174,7 +2174,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				parser.ul(value);
+				parser.ApplySchema(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2189,7 +2189,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				parser.uM((ByteStream2)stream);
+				parser.ApplySchemaStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{

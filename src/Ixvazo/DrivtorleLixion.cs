@@ -445,7 +445,7 @@ namespace Ixvazo
                     throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
                 }
 
-                return ((FileResource) resources.Get(index)).iy();
+                return ((FileResource) resources.Get(index)).GetIconLink();
             }
             else if (property.IsNamed("IncludeFolderProperties"))
             {
@@ -538,7 +538,7 @@ namespace Ixvazo
                     throw new PgpException(TransferBase.InvalidIndexError, "Invalid index.");
                 }
 
-                return ((FileResource) resources.Get(index)).RJ();
+                return ((FileResource) resources.Get(index)).GetResourceKey();
             }
             else if (property.IsNamed("SearchIncomplete") && property.IsValueless())
             {
@@ -693,10 +693,10 @@ namespace Ixvazo
             if (includeFolderProperties && resources.GetCount() > 0)
             {
                 FileResource source = (FileResource) resources.Get(0);
-                WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : source.@in(), 2);
-                WriteElementIfPresent("description", source.@if(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : source.Rd(), 2);
-                WriteElementIfPresent("starred", source.Ri() ? "true" : "", 4);
+                WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : source.CreatedTime(), 2);
+                WriteElementIfPresent("description", source.Description(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : source.ModifiedTime(), 2);
+                WriteElementIfPresent("starred", source.Starred() ? "true" : "", 4);
             }
 
             SetupSession.WriteEndObject();
@@ -746,7 +746,7 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
             FileResource file = new FileResource();
             this.LoadFile(resourceId, "*", file);
-            if (file.RW() == 1)
+            if (file.ResourceType() == 1)
             {
                 throw new PgpException(TransferBase.IsFolderError, "The specified resource is a folder and cannot be downloaded.");
             }
@@ -756,7 +756,7 @@ namespace Ixvazo
             mimeType.SetContent(exportMimeType);
             if (mimeType.ByteCount() == 0)
             {
-                mimeType.SetContent(file.iz());
+                mimeType.SetContent(file.MimeType());
                 ResolveExportFormat(mimeType, extension);
             }
 
@@ -781,7 +781,7 @@ namespace Ixvazo
             }
             else
             {
-                DownloadMedia(resourceId, file.Rx());
+                DownloadMedia(resourceId, file.Size());
             }
         }
 
@@ -901,7 +901,7 @@ namespace Ixvazo
                 {
                     FileResource file = (FileResource) loaded.Get(index);
                     resources.Add(file);
-                    ForwardNormalizedName(file.il(), file.RG(), file.ic(), file.@if(), file.RW(), file.RR(), file.@in(), file.Rd(), file.Rx(), file.Rb());
+                    ForwardNormalizedName(file.Id(), file.Name(), file.GetParentIds(), file.Description(), file.ResourceType(), file.GetMimeType(), file.CreatedTime(), file.ModifiedTime(), file.Size(), file.Trashed());
                 }
             }
             finally
@@ -1032,7 +1032,7 @@ namespace Ixvazo
                 verboseLogging = true;
                 GetEncodeUrl();
                 this.LoadFile(resourceId, "parents", file);
-                this.LoadFileList(file.Rh());
+                this.LoadFileList(file.ParentIds());
             }
             finally
             {
@@ -1101,7 +1101,7 @@ namespace Ixvazo
                 verboseLogging = true;
                 GetEncodeUrl();
                 this.LoadFile(resourceId, "parents", file);
-                UpdateParents(resourceId, file.Rh(), parentIds);
+                UpdateParents(resourceId, file.ParentIds(), parentIds);
             }
             finally
             {
@@ -1202,8 +1202,8 @@ namespace Ixvazo
                     message.SetContent("The following error occurred while processing the Permission item at index ");
                     message.AddInt(index);
                     message.Add(": ");
-                    message.Add(PgpException.w(error));
-                    throw new PgpException(PgpException.X(error), message.ToText());
+                    message.Add(PgpException.GetExceptionMessage(error));
+                    throw new PgpException(PgpException.GetExceptionCode(error), message.ToText());
                 }
             }
 
@@ -1313,7 +1313,7 @@ namespace Ixvazo
             this.ApplyConfig(wN);
             if (file != null)
             {
-                file.S(base.IsLegacyPlatformSecurity());
+                file.SetId(base.IsLegacyPlatformSecurity());
             }
 
             return base.IsLegacyPlatformSecurity();
@@ -1390,25 +1390,25 @@ namespace Ixvazo
             WriteElementIfPresent("mimeType", mimeType, 2);
             if (file != null)
             {
-                if (file.RW() != 1)
+                if (file.ResourceType() != 1)
                 {
-                    WriteBoolean("copyRequiresWriterPermission", file.iA());
+                    WriteBoolean("copyRequiresWriterPermission", file.CopyRequiresWriterPermission());
                 }
 
-                WriteElementIfPresent("description", file.@if(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : file.Rd(), 2);
-                WriteBoolean("starred", file.Ri());
+                WriteElementIfPresent("description", file.Description(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : file.ModifiedTime(), 2);
+                WriteBoolean("starred", file.Starred());
                 if (!update)
                 {
                     ValueStack parents = new ValueStack();
-                    WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : file.@in(), 2);
-                    ParseValues(file.Rh(), ListSeparator, parents);
+                    WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : file.CreatedTime(), 2);
+                    ParseValues(file.ParentIds(), ListSeparator, parents);
                     this.WriteOptionalChildList("parents", parents, 2);
                 }
 
                 if (update)
                 {
-                    WriteBoolean("trashed", file.Rb());
+                    WriteBoolean("trashed", file.Trashed());
                 }
             }
 
@@ -1498,7 +1498,7 @@ namespace Ixvazo
             for (int index = 0; index < resources.GetCount(); index++)
             {
                 FileResource file = (FileResource) resources.Get(index);
-                if (((SecurityProvider) this).CompareOrdinal(resourceId, file.il()) == 0)
+                if (((SecurityProvider) this).CompareOrdinal(resourceId, file.Id()) == 0)
                 {
                     return file;
                 }
@@ -1551,8 +1551,8 @@ namespace Ixvazo
         {
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
-            fileName.SetContent(file.RG());
-            mimeType.SetContent(file.iz());
+            fileName.SetContent(file.Name());
+            mimeType.SetContent(file.MimeType());
             if (fileName.ByteCount() > 0 && mimeType.ByteCount() > 0)
             {
                 ResolveExportFormat(mimeType, extension);
@@ -1923,7 +1923,7 @@ namespace Ixvazo
                     resources.Add(file);
                 }
 
-                ForwardNormalizedName(file.il(), file.RG(), file.ic(), file.@if(), file.RW(), file.RR(), file.@in(), file.Rd(), file.Rx(), file.Rb());
+                ForwardNormalizedName(file.Id(), file.Name(), file.GetParentIds(), file.Description(), file.ResourceType(), file.GetMimeType(), file.CreatedTime(), file.ModifiedTime(), file.Size(), file.Trashed());
             }
         }
 
@@ -1931,70 +1931,70 @@ namespace Ixvazo
         {
             if (ExistsAt(path, "/copyRequiresWriterPermission"))
             {
-                file.r(!GetResponseState());
+                file.AssignCopyRequiresWriterPermission(!GetResponseState());
             }
 
             if (ExistsAt(path, "/createdTime"))
             {
-                file.K(base.IsLegacyPlatformSecurity());
+                file.AssignCreatedTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/description"))
             {
-                file.I(base.IsLegacyPlatformSecurity());
+                file.AssignDescription(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/fullFileExtension"))
             {
-                file.X(base.IsLegacyPlatformSecurity());
+                file.SetFullFileExtension(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/iconLink"))
             {
-                file.P(base.IsLegacyPlatformSecurity());
+                file.SetIconLink(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/id"))
             {
-                file.S(base.IsLegacyPlatformSecurity());
+                file.SetId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/md5Checksum"))
             {
-                file.Y(base.IsLegacyPlatformSecurity());
+                file.SetMd5Checksum(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/mimeType"))
             {
-                file.D(base.IsLegacyPlatformSecurity());
+                file.AssignMimeType(base.IsLegacyPlatformSecurity());
                 FileResource target = file;
-                int kind = ((SecurityProvider) this).CompareOrdinal(file.iz(), FolderMimeType) == 0 ? 1 : 0;
-                target.rP(kind);
+                int kind = ((SecurityProvider) this).CompareOrdinal(file.MimeType(), FolderMimeType) == 0 ? 1 : 0;
+                target.SetResourceType(kind);
             }
 
             if (ExistsAt(path, "/modifiedTime"))
             {
-                file.N(base.IsLegacyPlatformSecurity());
+                file.AssignModifiedTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/name"))
             {
-                file.m(base.IsLegacyPlatformSecurity());
+                file.AssignName(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/originalFilename"))
             {
-                file.O(base.IsLegacyPlatformSecurity());
+                file.SetOriginalFilename(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/owners/[1]/displayName"))
             {
-                file.C(base.IsLegacyPlatformSecurity());
+                file.SetOwnerName(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/owners/[1]/emailAddress"))
             {
-                file.a(base.IsLegacyPlatformSecurity());
+                file.SetOwnerEmail(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/parents"))
@@ -2010,42 +2010,42 @@ namespace Ixvazo
                 }
 
                 JoinValues(parentIds, DrivtorleLixion.ListSeparator, parentsPath);
-                file.Z(parentsPath.ToText());
+                file.SetParentIds(parentsPath.ToText());
             }
 
             if (ExistsAt(path, "/driveId"))
             {
-                file.rI(base.IsLegacyPlatformSecurity());
+                file.SetDriveId(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/resourceKey"))
             {
-                file.rl(base.IsLegacyPlatformSecurity());
+                file.SetResourceKey(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/size"))
             {
-                file.rr(GetLongValue());
+                file.SetSize(GetLongValue());
             }
 
             if (ExistsAt(path, "/starred"))
             {
-                file.rK(GetResponseState());
+                file.AssignStarred(GetResponseState());
             }
 
             if (ExistsAt(path, "/trashed"))
             {
-                file.rX(GetResponseState());
+                file.AssignTrashed(GetResponseState());
             }
 
             if (ExistsAt(path, "/viewedByMe"))
             {
-                file.rS(GetResponseState());
+                file.SetViewedByMe(GetResponseState());
             }
 
             if (ExistsAt(path, "/webViewLink"))
             {
-                file.rf(base.IsLegacyPlatformSecurity());
+                file.SetWebViewLink(base.IsLegacyPlatformSecurity());
             }
         }
 
@@ -2328,7 +2328,7 @@ namespace Ixvazo
                 this.verboseLogging = true;
                 if (update)
                 {
-                    WriteFileMetadata(file.RG(), length > 0 ? file.iz() : "", file, true);
+                    WriteFileMetadata(file.Name(), length > 0 ? file.MimeType() : "", file, true);
                 }
                 else
                 {
@@ -2342,7 +2342,7 @@ namespace Ixvazo
                     if (update)
                     {
                         path.AddChar('/');
-                        path.AddUrlEncoded(file.il());
+                        path.AddUrlEncoded(file.Id());
                     }
                     else
                     {
@@ -2356,7 +2356,7 @@ namespace Ixvazo
 
                 if (!this.AllowTransferEventOnly || this.StartByte <= 0L)
                 {
-                    this.CreateUploadSession(length, mimeType, update ? file.il() : "");
+                    this.CreateUploadSession(length, mimeType, update ? file.Id() : "");
                 }
 
                 this.SetContentType(mimeType);

@@ -480,7 +480,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 					}
 				}
 				else
@@ -548,11 +548,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 			}
 			catch (CryptoException2 e2)
 			{
-				throw new PgpException(106, PgpException.w(e2));
+				throw new PgpException(106, PgpException.GetExceptionMessage(e2));
 			}
 			finally
 			{

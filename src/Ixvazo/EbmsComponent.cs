@@ -863,7 +863,7 @@ namespace Ixvazo {
 				string ds0 = WsSecurityUtil.CanonicalizeXmlDefault(parameters.GetValue(),
 					"/Receipt/UserMessage", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
 
-				string ds1 = tempNode.a(tempChild.line, tempChild.column);
+				string ds1 = tempNode.GetRange(tempChild.line, tempChild.column);
 
 				if (!ds0.Equals(ds1) && !ds0.Equals(ds1.Replace("\r\n", "\n"))) {
 					string originalUserMessageXml = WsSecurityUtil.CanonicalizeXmlDefault(_originalMessage, "/Envelope/Header/Messaging/UserMessage", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
@@ -1298,7 +1298,7 @@ namespace Ixvazo {
 							} catch (PgpException yfe) {
 								// Codes 101 and 102 raised while reading through the gzip stream
 								// are reported as a bad GZIP format (1220 / EBMS:0303).
-								if (yfe.E() == 102 || yfe.E() == 101) {
+								if (yfe.GetErrorCode() == 102 || yfe.GetErrorCode() == 101) {
 									BadCompression();
 								} else {
 									throw yfe;
@@ -1318,14 +1318,14 @@ namespace Ixvazo {
 					// Restores the dirty flag read before the copy, because SetData may change it.
 					pMP.SetDirty(isEDI);
 				} catch (IOException e) {
-					Log(0, "Error writing to stream: " + PgpException.w(e));
-					throw new PgpException(774, "Error writing to stream: " + PgpException.w(e));
+					Log(0, "Error writing to stream: " + PgpException.GetExceptionMessage(e));
+					throw new PgpException(774, "Error writing to stream: " + PgpException.GetExceptionMessage(e));
 				} finally {
 					if (ownsFile && pFile != null) {
 						try {
 							pFile.ou();
 						} catch (IOException e) {
-							Log(0, "Error closing stream: " + PgpException.w(e));
+							Log(0, "Error closing stream: " + PgpException.GetExceptionMessage(e));
 						}
 					}
 				}
@@ -1578,7 +1578,7 @@ namespace Ixvazo {
 				try {
 					BuildUserMessage(msg, wi, refToMessageId);
 				} catch (Exception e) {
-					string exception = "Could not build user message: " + PgpException.w(e);
+					string exception = "Could not build user message: " + PgpException.GetExceptionMessage(e);
 					Log(0, exception);
 
 					throw new PgpException(1206, exception);
@@ -1735,9 +1735,9 @@ namespace Ixvazo {
 				}
 
 				if (invalidResponse) {
-					Log(0, "Invalid eb message (Unexpected data). " + PgpException.w(e));
+					Log(0, "Invalid eb message (Unexpected data). " + PgpException.GetExceptionMessage(e));
 					RecordError(1201);
-					throw new PgpException(1201, "Invalid eb message (Unexpected data). " + PgpException.w(e));
+					throw new PgpException(1201, "Invalid eb message (Unexpected data). " + PgpException.GetExceptionMessage(e));
 				}
 			}
 
@@ -1748,11 +1748,11 @@ namespace Ixvazo {
 				// A 1201 from header parsing is kept rather than thrown. ParseRequest parses the
 				// header again after security processing, which may first have to decrypt the
 				// header. Codes 1246 and 1247 (duplicate From or To) are reported as 1201.
-				if (ex.E() == 1201) {
+				if (ex.GetErrorCode() == 1201) {
 					_state = 1;
 					_soap11StyleIncomingFault = ex;
-				} else if (ex.E() == 1246 || ex.E() == 1247) {
-					throw new PgpException(1201, ex.N());
+				} else if (ex.GetErrorCode() == 1246 || ex.GetErrorCode() == 1247) {
+					throw new PgpException(1201, ex.GetErrorMessage());
 				} else {
 					throw ex;
 				}
@@ -1889,7 +1889,7 @@ namespace Ixvazo {
 					_soap11StyleIncomingFault = null;
 				}
 			} catch (PgpException ex) {
-				RecordError(ex.E());
+				RecordError(ex.GetErrorCode());
 				throw ex;
 			} finally {
 				if (parsedStream && _inputStream != null) {
@@ -1931,7 +1931,7 @@ namespace Ixvazo {
 			try {
 				WriteParts();
 			} catch (PgpException ex) {
-				RecordError(ex.E());
+				RecordError(ex.GetErrorCode());
 				throw ex;
 			}
 
@@ -2318,7 +2318,7 @@ namespace Ixvazo {
 					"/Envelope/Header/Messaging/SignalMessage[" + packageNo.ToString() + "]/Receipt[" + receiptNo.ToString() + "]", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
 				_SignalMessage.SetValue(doc2);
 			} else {
-				_SignalMessage.SetValue(doc.a(parametersNode.line, parametersNode.column));
+				_SignalMessage.SetValue(doc.GetRange(parametersNode.line, parametersNode.column));
 			}
 			return _SignalMessage;
 		}
@@ -2905,7 +2905,7 @@ namespace Ixvazo {
 							msg.ParseIntLenient(WsSecurityUtil.CanonicalizeXml(originalMessage, sigRefXPath + "[" + i.ToString() + "]",
 								"http://www.w3.org/2001/10/xml-exc-c14n#", "", true, false));
 						} else {
-							msg.ParseIntLenient(messageDoc.a(sigRef.line, sigRef.column));
+							msg.ParseIntLenient(messageDoc.GetRange(sigRef.line, sigRef.column));
 						}
 
 						msg.GetAbsoluteTimeout();
@@ -2924,7 +2924,7 @@ namespace Ixvazo {
 				if (GetTransformReceipt()) {
 					msg.ParseIntLenient(WsSecurityUtil.CanonicalizeXmlDefault(originalMessage, node.GetFullPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", ""));
 				} else {
-					msg.ParseIntLenient(messageDoc.a(node.line, node.column));
+					msg.ParseIntLenient(messageDoc.GetRange(node.line, node.column));
 				}
 			}
 
@@ -2981,7 +2981,7 @@ namespace Ixvazo {
 					}
 				}
 			} catch (Exception e) {
-				Log(2, PgpException.w(e));
+				Log(2, PgpException.GetExceptionMessage(e));
 			}
 			return 2;
 		}

@@ -59,9 +59,9 @@ namespace Ixvazo {
         private static void ValidateCoefficient(ICounter2 field, BigIntegerValue coefficient, string name) {
             if (field is PrimeField) {
                 // Requires p to compare greater than the coefficient, where 1 means greater.
-                if (((PrimeField)field).Characteristic().rD(coefficient) != 1)
+                if (((PrimeField)field).Characteristic().CompareWith(coefficient) != 1)
                     throw new ArgumentException(name + " is too large");
-                else if (coefficient.F() < 0)
+                else if (coefficient.GetSign() < 0)
                     throw new ArgumentException(name + " is negative");
             }
         }

@@ -199,7 +199,7 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			return value.V();
+			return value.ToSignedBytes();
 		}
 	}
 }

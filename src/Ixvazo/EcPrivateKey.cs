@@ -52,9 +52,9 @@ namespace Ixvazo
 		{
 			CertificateKey key = new CertificateKey();
 			key.SetCurveFromOid(this.curveName);
-			key.privateScalar = CertificateKey.FitToSize(this.PrivateValue.V(), key.GetCoordinateSize());
-			key.publicX = CertificateKey.FitToSize(this.PublicX.V(), key.GetCoordinateSize());
-			key.publicY = CertificateKey.FitToSize(this.PublicY.V(), key.GetCoordinateSize());
+			key.privateScalar = CertificateKey.FitToSize(this.PrivateValue.ToSignedBytes(), key.GetCoordinateSize());
+			key.publicX = CertificateKey.FitToSize(this.PublicX.ToSignedBytes(), key.GetCoordinateSize());
+			key.publicY = CertificateKey.FitToSize(this.PublicY.ToSignedBytes(), key.GetCoordinateSize());
 			AsnWriter inner = new AsnWriter(AsnEncodingRules.DER);
 			inner.PushSequence();
 			inner.WriteInteger(1);

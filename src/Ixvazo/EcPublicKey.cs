@@ -44,8 +44,8 @@ namespace Ixvazo
 		{
 			CertificateKey key = new CertificateKey();
 			key.SetCurveFromOid(this.curveName);
-			key.publicX = CertificateKey.FitToSize(this.point.AffineX().V(), key.GetCoordinateSize());
-			key.publicY = CertificateKey.FitToSize(this.point.AffineY().V(), key.GetCoordinateSize());
+			key.publicX = CertificateKey.FitToSize(this.point.AffineX().ToSignedBytes(), key.GetCoordinateSize());
+			key.publicY = CertificateKey.FitToSize(this.point.AffineY().ToSignedBytes(), key.GetCoordinateSize());
 			byte[] publicKeyValue = key.EncodePublicPoint(false);
 			AsnWriter writer = new AsnWriter(AsnEncodingRules.DER);
 			writer.PushSequence();

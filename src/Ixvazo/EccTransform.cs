@@ -1118,7 +1118,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 					}
 				}
 				else
@@ -1161,7 +1161,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(ex));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 					}
 				}
 				else
@@ -1239,11 +1239,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 			}
 			catch (CryptoException2 ex)
 			{
-				throw new PgpException(106, PgpException.w(ex));
+				throw new PgpException(106, PgpException.GetExceptionMessage(ex));
 			}
 			finally
 			{
@@ -1513,7 +1513,7 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 			}
 			catch (CryptoException2 ex)
 			{

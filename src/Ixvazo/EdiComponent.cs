@@ -149,11 +149,11 @@ namespace Ixvazo
             base.SetStandard(kind);
             // For an envelope of kind 2, the whitespace setting is passed through as strict mode.
             // The parser is then given the current dialect so later parses use it.
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             if (envelope.Ru() == 2) {
                 ((EdiToXmlConverter)(object)envelope).SetStrictMode(this.preserveWhitespace);
             }
-            this.parser.Dialect(this.ky());
+            this.parser.Dialect(this.GetValidator());
         }
 
         public string GetEncoding()
@@ -231,7 +231,7 @@ namespace Ixvazo
         {
             if (this.currentNode != null) {
                 EdiNode node = this.currentNode;
-                EnvelopeBase envelope = this.ky();
+                EnvelopeBase envelope = this.GetValidator();
                 for (; node != null; node = node.GetParent()) {
                     if (node.GetNodeType() == 5) {
                         return envelope.GetElementValue(node.GetEdiElement());
@@ -594,7 +594,7 @@ namespace Ixvazo
             } catch (System.IO.IOException ex) {
                 // Only IOException is wrapped as error 303; parser exceptions pass through
                 // unchanged and busy is still cleared.
-                throw new PgpException((System.Exception)ex, 303, "Could not parse EDI file: " + PgpException.w((System.Exception)ex));
+                throw new PgpException((System.Exception)ex, 303, "Could not parse EDI file: " + PgpException.GetExceptionMessage((System.Exception)ex));
             } finally {
                 this.busy = false;
                 if (sourceTextReader != null) {
@@ -635,7 +635,7 @@ namespace Ixvazo
                     this.ValidatePath("/");
                 }
             } catch (System.IO.IOException ex) {
-                throw new PgpException((System.Exception)ex, 303, PgpException.w((System.Exception)ex));
+                throw new PgpException((System.Exception)ex, 303, PgpException.GetExceptionMessage((System.Exception)ex));
             } finally {
                 this.busy = false;
             }
@@ -643,7 +643,7 @@ namespace Ixvazo
 
         private char GetComponentDelimiter()
         {
-            return base.Z().GetSubElementSeparator();
+            return base.OpenRecordFile().GetSubElementSeparator();
         }
 
         private void SetComponentDelimiter(char value)
@@ -653,12 +653,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().SetSubElementSeparator(value);
+            base.OpenRecordFile().SetSubElementSeparator(value);
         }
 
         private char GetElementDelimiter()
         {
-            return base.Z().GetElementSeparator();
+            return base.OpenRecordFile().GetElementSeparator();
         }
 
         private void SetElementDelimiter(char value)
@@ -666,12 +666,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().SetElementSeparator(value);
+            base.OpenRecordFile().SetElementSeparator(value);
         }
 
         private char GetSegmentDelimiter()
         {
-            return base.Z().GetSegmentTerminator();
+            return base.OpenRecordFile().GetSegmentTerminator();
         }
 
         private void SetSegmentDelimiter(char value)
@@ -679,12 +679,12 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().SetSegmentTerminator(value);
+            base.OpenRecordFile().SetSegmentTerminator(value);
         }
 
         private char GetReleaseChar()
         {
-            return base.Z().GetReleaseCharacter();
+            return base.OpenRecordFile().GetReleaseCharacter();
         }
 
         private void SetReleaseChar(char value)
@@ -692,7 +692,7 @@ namespace Ixvazo
             if (this.changeDelimiterCheck && (this.openParts & 1) == 0) {
                 throw new PgpException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
             }
-            base.Z().SetReleaseCharacter(value);
+            base.OpenRecordFile().SetReleaseCharacter(value);
         }
 
         /// <summary>
@@ -949,7 +949,7 @@ namespace Ixvazo
         private int GetSegmentElementType(Segment3 segment)
         {
             string tag = segment.GetCachedValue();
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             if (envelope == null) {
                 return 7;
             }
@@ -984,19 +984,19 @@ namespace Ixvazo
             EdiTranslator translator = new EdiTranslator(null, new object());
             translator.ApplyOutputSetting(this.GetSchemaSet());
             translator.InputFileName(data);
-            if (base.D() == 0) {
+            if (base.GetStandard() == 0) {
                 translator.ComponentType(1);
                 translator.InputFormat(0);
-            } else if (base.D() == 1) {
+            } else if (base.GetStandard() == 1) {
                 translator.ComponentType(0);
                 translator.InputFormat(0);
-            } else if (base.D() == 3) {
+            } else if (base.GetStandard() == 3) {
                 translator.ComponentType(2);
                 translator.InputFormat(0);
-            } else if (base.D() == 4) {
+            } else if (base.GetStandard() == 4) {
                 translator.ComponentType(3);
                 translator.InputFormat(0);
-            } else if (base.D() == 5) {
+            } else if (base.GetStandard() == 5) {
                 translator.ComponentType(4);
                 translator.InputFormat(0);
             }
@@ -1067,7 +1067,7 @@ namespace Ixvazo
                 this.rootNode.InsertChild(this.buildNode, this.GetInterchangeInsertIndex());
             }
             string text = "";
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             try {
                 text = envelope.Ak(segment);
             } catch (System.Exception) {
@@ -1093,7 +1093,7 @@ namespace Ixvazo
                 this.buildNode = this.buildNode.GetParent();
             }
             string text = "";
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             try {
                 text = envelope.Az(segment);
             } catch (PgpException) {
@@ -1118,12 +1118,12 @@ namespace Ixvazo
                 this.buildNode = groupNode;
             }
             string text = "";
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             try {
                 text = envelope.At(segment);
             } catch (PgpException ex) {
-                if (ex.E() == 1011) {
-                    this.Report(10, PgpException.w((System.Exception)ex), segment.GetPosition(), segment.GetCachedValue(), "024", "8", "1", segment.GetFieldCount() + 1, segment.GetStartPosition(segment.GetFieldCount() + 1), segment.GetStartOffset(segment.GetFieldCount() + 1));
+                if (ex.GetErrorCode() == 1011) {
+                    this.Report(10, PgpException.GetExceptionMessage((System.Exception)ex), segment.GetPosition(), segment.GetCachedValue(), "024", "8", "1", segment.GetFieldCount() + 1, segment.GetStartPosition(segment.GetFieldCount() + 1), segment.GetStartOffset(segment.GetFieldCount() + 1));
                 } else {
                     throw ex;
                 }
@@ -1144,7 +1144,7 @@ namespace Ixvazo
                 this.buildNode = this.buildNode.GetParent();
             }
             string text = "";
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             try {
                 text = envelope.Az(segment);
             } catch (PgpException) {
@@ -1165,7 +1165,7 @@ namespace Ixvazo
                 this.buildNode.InsertChild(transactionNode, this.GetGroupInsertIndex());
                 this.buildNode = transactionNode;
             }
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             string text = envelope.Ap(segment);
             string text2 = envelope.GetElementValue(segment);
             this.RaiseSegmentData(segment.GetCachedValue(), text, text2, this.parser.RawText());
@@ -1183,7 +1183,7 @@ namespace Ixvazo
                 this.buildNode = this.buildNode.GetParent();
             }
             string text = "";
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             try {
                 text = envelope.Az(segment);
             } catch (PgpException) {

@@ -610,27 +610,27 @@ namespace Ixvazo
 			}
 			catch (PgpException error)
 			{
-				if (error.E() == 1101 && this.errorSink != null)
+				if (error.GetErrorCode() == 1101 && this.errorSink != null)
 				{
-					this.errorSink.Report(10, PgpException.w(error), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(10, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
-				else if (error.E() == 1103 && this.errorSink != null)
+				else if (error.GetErrorCode() == 1103 && this.errorSink != null)
 				{
-					this.errorSink.Report(12, PgpException.w(error), c.GetPosition(), c.GetCachedValue(), "014", "8", "8", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(12, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "014", "8", "8", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
-				else if (error.E() == 1104 && this.errorSink != null)
+				else if (error.GetErrorCode() == 1104 && this.errorSink != null)
 				{
-					this.errorSink.Report(12, PgpException.w(error), c.GetPosition(), c.GetCachedValue(), "015", "8", "9", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(12, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "015", "8", "9", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
 				else
 				{
-					if (error.E() == 1102)
+					if (error.GetErrorCode() == 1102)
 					{
 						try
 						{
 							if (this.errorSink != null)
 							{
-								this.errorSink.Report(10, PgpException.w(error), c.GetPosition(), c.GetCachedValue(), "022", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+								this.errorSink.Report(10, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "022", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 							}
 							this.WriteSecurityToken(c);
 						}
@@ -696,11 +696,11 @@ namespace Ixvazo
 					// Code 1011 from reading the group control number is only reported; the
 					// control number stays empty, so the trailer check will then report a
 					// mismatch.
-					if (error2.E() == 1011)
+					if (error2.GetErrorCode() == 1011)
 					{
 						if (this.errorSink != null)
 						{
-							this.errorSink.Report(10, PgpException.w(error2), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+							this.errorSink.Report(10, PgpException.GetExceptionMessage(error2), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 						}
 					}
 					else

@@ -109,7 +109,7 @@ namespace Ixvazo
 				m_impl.SetDelimiterMode(0);
 				m_impl.SetInputString("");
 				// Format starts at 0 (FormatAutomatic).
-				m_impl.H(0);
+				m_impl.SetElementIndex(0);
 				m_impl.ValidatePath("");
 			}
 			catch (PgpException)
@@ -285,7 +285,7 @@ namespace Ixvazo
 
 		public int GetFormatCode()
 		{
-			return m_impl.T();
+			return m_impl.GetElementIndex();
 		}
 
 		public string GetFormat()
@@ -324,7 +324,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.H(value);
+				m_impl.SetElementIndex(value);
 			}
 			catch (PgpException e)
 			{
@@ -585,7 +585,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.a(uri, localName);
+				m_impl.WriteReport(uri, localName);
 			}
 			catch (PgpException e)
 			{
@@ -597,7 +597,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return m_impl.w(xml);
+				return m_impl.Config(xml);
 			}
 			catch (PgpException e)
 			{
@@ -609,7 +609,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return m_impl.kk();
+				return m_impl.GetJsonOutput();
 			}
 			catch (PgpException e)
 			{
@@ -668,7 +668,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.ul(pszXSDText);
+				m_impl.ApplySchema(pszXSDText);
 			}
 			catch (PgpException e)
 			{
@@ -681,7 +681,7 @@ namespace Ixvazo
 			{
 				// A stream that is not a ByteStream2 fails this cast with InvalidCastException,
 				// which is not converted to CryptoException.
-				m_impl.uM((ByteStream2) stream);
+				m_impl.ApplySchemaStream((ByteStream2) stream);
 			}
 			catch (PgpException e)
 			{

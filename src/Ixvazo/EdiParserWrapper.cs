@@ -72,7 +72,7 @@ public EdiParserWrapper(IGroupSender listener, System.Object owner)
 			    // same setters SetAckScope, SetSenderId, SetFormatValue and SetDelimiterSet call.
 			    this.parser.SetDelimiterMode(0);
 			    this.parser.SetInputString("");
-			    this.parser.H(0);
+			    this.parser.SetElementIndex(0);
 			    this.parser.ValidatePath("");
 			}
 			catch (PgpException)
@@ -219,7 +219,7 @@ return this.parser.GetCharacterCount();
 
         public int GetFormatValue()
 {
-return this.parser.T();
+return this.parser.GetElementIndex();
 }
 
 public System.String GetFormatName()
@@ -255,7 +255,7 @@ catch (PgpException ex)
 
         public void SetFormatValue(int value)
 {
-try { this.parser.H(value);
+try { this.parser.SetElementIndex(value);
 			return; }
 catch (PgpException ex)
 {
@@ -496,7 +496,7 @@ return this.parser.GetElementValue();
 
 public void SetHeaderPair(System.String name, System.String value)
 {
-try { this.parser.a(name, value);
+try { this.parser.WriteReport(name, value);
 			return; }
 catch (PgpException ex)
 {
@@ -508,7 +508,7 @@ public System.String FindSegment(System.String name)
 {
 try
 {
-	return this.parser.w(name);
+	return this.parser.Config(name);
 }
 catch (PgpException ex)
 {
@@ -520,7 +520,7 @@ public System.String ReadAll()
 {
 try
 {
-	return this.parser.kk();
+	return this.parser.GetJsonOutput();
 }
 catch (PgpException ex)
 {
@@ -580,7 +580,7 @@ public void LoadFromString(System.String text)
 {
 try
 {
-	this.parser.ul(text);
+	this.parser.ApplySchema(text);
 }
 catch (PgpException ex)
 {
@@ -594,7 +594,7 @@ try
 {
 	// The cast throws InvalidCastException for any Stream that is not a ByteStream2, and that
 	// exception is not wrapped. WriteToStream does the same.
-	this.parser.uM((ByteStream2)stream);
+	this.parser.ApplySchemaStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {

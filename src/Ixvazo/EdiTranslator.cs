@@ -542,7 +542,7 @@ namespace Ixvazo
 			ComponentType(ab);
 			base.SetStandard(n);
 			
-			EnvelopeBase ac = ky();
+			EnvelopeBase ac = GetValidator();
 			// Kind 2 is the XML converter. It receives the meta XML headers and style settings
 			// before parsing starts.
 			if(ac.Ru() == 2)
@@ -726,7 +726,7 @@ namespace Ixvazo
 				}
 				catch(System.Exception ao)
 				{
-					throw new PgpException(304, "Failed to write bytes to output stream (" + PgpException.w(ao) + ").");
+					throw new PgpException(304, "Failed to write bytes to output stream (" + PgpException.GetExceptionMessage(ao) + ").");
 				}
 			}
 			finally
@@ -839,7 +839,7 @@ namespace Ixvazo
 			}
 			catch(System.Exception aq)
 			{
-				throw new PgpException(305, "Failed to read renaming rules (" + PgpException.w(aq) + ").");
+				throw new PgpException(305, "Failed to read renaming rules (" + PgpException.GetExceptionMessage(aq) + ").");
 			}
 		}
 		
@@ -892,7 +892,7 @@ namespace Ixvazo
 			}
 			catch(System.Exception ar)
 			{
-				throw new PgpException(304, "Failed to save renaming rules (" + PgpException.w(ar) + ").");
+				throw new PgpException(304, "Failed to save renaming rules (" + PgpException.GetExceptionMessage(ar) + ").");
 			}
 			finally
 			{
@@ -1274,7 +1274,7 @@ namespace Ixvazo
 			}
 			catch(System.IO.IOException ap)
 			{
-				throw new PgpException(ap, 303, PgpException.w(ap));
+				throw new PgpException(ap, 303, PgpException.GetExceptionMessage(ap));
 			}
 		}
 		
@@ -1298,7 +1298,7 @@ namespace Ixvazo
 			}
 			catch(System.IO.IOException ap)
 			{
-				throw new PgpException(ap, 303, "Could not parse EDI file: " + PgpException.w(ap));
+				throw new PgpException(ap, 303, "Could not parse EDI file: " + PgpException.GetExceptionMessage(ap));
 			}
 			finally
 			{
@@ -1360,12 +1360,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(1);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(1);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter ac = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter ac = (EdiToXmlConverter)writer.GetValidator();
 						ac.SelectFormat(1);
 						ac.SetXmlNamespace(xmlNamespace);
 						ac.SetEmitDelimiters(outputDelimitersAttr);
@@ -1379,7 +1379,7 @@ namespace Ixvazo
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(1);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(1);
 					writer.ApplyComponentKind(1);
 				}
 			}
@@ -1391,12 +1391,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(0);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(0);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter ad = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter ad = (EdiToXmlConverter)writer.GetValidator();
 						ad.SelectFormat(0);
 						ad.SetXmlNamespace(xmlNamespace);
 						ad.SetEmitDelimiters(outputDelimitersAttr);
@@ -1410,7 +1410,7 @@ namespace Ixvazo
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(0);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(0);
 					writer.ApplyComponentKind(0);
 				}
 			}
@@ -1422,12 +1422,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(7);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(7);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter ao = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter ao = (EdiToXmlConverter)writer.GetValidator();
 						ao.SelectFormat(7);
 						ao.SetXmlNamespace(xmlNamespace);
 						ao.SetEmitDelimiters(outputDelimitersAttr);
@@ -1441,7 +1441,7 @@ namespace Ixvazo
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(7);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(7);
 					writer.ApplyComponentKind(7);
 				}
 			}
@@ -1453,12 +1453,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(3);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(3);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter ap = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter ap = (EdiToXmlConverter)writer.GetValidator();
 						ap.SelectFormat(3);
 						ap.SetXmlNamespace(xmlNamespace);
 						ap.SetEmitDelimiters(outputDelimitersAttr);
@@ -1472,7 +1472,7 @@ namespace Ixvazo
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(3);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(3);
 					writer.ApplyComponentKind(3);
 				}
 			}
@@ -1484,12 +1484,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(4);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(4);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter aq = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter aq = (EdiToXmlConverter)writer.GetValidator();
 						aq.SelectFormat(4);
 						aq.SetXmlNamespace(xmlNamespace);
 						aq.SetEmitDelimiters(outputDelimitersAttr);
@@ -1499,12 +1499,12 @@ namespace Ixvazo
 				{
 					ApplyComponentKind(2);
 					writer.ApplyComponentKind(4);
-					((EdiToXmlConverter)ky()).SelectFormat(4);
+					((EdiToXmlConverter)GetValidator()).SelectFormat(4);
 				}
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(4);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(4);
 					writer.ApplyComponentKind(4);
 				}
 			}
@@ -1516,12 +1516,12 @@ namespace Ixvazo
 					if(outputFormat == 2)
 					{
 						writer.ApplyComponentKind(6);
-						((EdiDocumentHandler)writer.ky()).CreateHandler(5);
+						((EdiDocumentHandler)writer.GetValidator()).CreateHandler(5);
 					}
 					else if(outputFormat == 1)
 					{
 						writer.ApplyComponentKind(2);
-						EdiToXmlConverter ar = (EdiToXmlConverter)writer.ky();
+						EdiToXmlConverter ar = (EdiToXmlConverter)writer.GetValidator();
 						ar.SelectFormat(5);
 						ar.SetXmlNamespace(xmlNamespace);
 						ar.SetEmitDelimiters(outputDelimitersAttr);
@@ -1531,12 +1531,12 @@ namespace Ixvazo
 				{
 					ApplyComponentKind(2);
 					writer.ApplyComponentKind(5);
-					((EdiToXmlConverter)ky()).SelectFormat(5);
+					((EdiToXmlConverter)GetValidator()).SelectFormat(5);
 				}
 				else if(inputFormat == 2)
 				{
 					ApplyComponentKind(6);
-					((EdiDocumentHandler)ky()).CreateHandler(5);
+					((EdiDocumentHandler)GetValidator()).CreateHandler(5);
 					writer.ApplyComponentKind(5);
 				}
 			}
@@ -1636,7 +1636,7 @@ namespace Ixvazo
 		
 		private void StartInterchangeOutput(Segment3 n)
 		{
-			EnvelopeBase ab = writer.ky();
+			EnvelopeBase ab = writer.GetValidator();
 			// When the parser has detected delimiters, those are copied to the writer unless
 			// custom delimiters are set, so the output keeps the input's delimiters.
 			if(parser.DelimitersKnown() && writer.IsAutoNewline())
@@ -1644,7 +1644,7 @@ namespace Ixvazo
 				writer.SetAutoNewline(true);
 				if(!customDelimiters)
 				{
-					EnvelopeBase ac = ky();
+					EnvelopeBase ac = GetValidator();
 					ab.Ay(ac.CurrentDelimiters());
 				}
 			}
@@ -1664,7 +1664,7 @@ namespace Ixvazo
 			{
 				parser.DelimitersKnown(false);
 			}
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			EnvelopeBase ac = (ab.GetInnerDialect() != null)?ab.GetInnerDialect():ab;
 			// The trailer is written either when footers are requested and the input is EDI, or
 			// when the envelope asks for it.
@@ -1684,7 +1684,7 @@ namespace Ixvazo
 		
 		private void EndGroupOutput(Segment3 n)
 		{
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			EnvelopeBase ac = (ab.GetInnerDialect() != null)?ab.GetInnerDialect():ab;
 			if((includeFooters && inputFormat == 0) || ac.HasElements(n))
 			{
@@ -1695,8 +1695,8 @@ namespace Ixvazo
 		
 		private void StartTransactionOutput(Segment3 n)
 		{
-			EnvelopeBase ab = ky();
-			EnvelopeBase ad = writer.ky();
+			EnvelopeBase ab = GetValidator();
+			EnvelopeBase ad = writer.GetValidator();
 			string ac = ab.GetElementValue(n);
 			ad.SetMessageType(ab.Ry());
 			writer.StartTransaction(ac);
@@ -1708,7 +1708,7 @@ namespace Ixvazo
 		
 		private void EndTransactionOutput(Segment3 n)
 		{
-			if(ky().bv() && includeFooters && inputFormat == 0)
+			if(GetValidator().bv() && includeFooters && inputFormat == 0)
 			{
 				WriteSegmentOutput(n, true);
 			}
@@ -1850,7 +1850,7 @@ namespace Ixvazo
 			"          <xs:element name=\"TransactionSet\" type=\"transactionset\" minOccurs=\"0\" maxOccurs =\"unbounded\"></xs:element>\r\n" +
 			"        </xs:choice>\r\n");
 			
-			EnvelopeBase aq = writer.ky();
+			EnvelopeBase aq = writer.GetValidator();
 			if(inputFormat == 0)
 			{
 				aq = aq.GetInnerDialect();
@@ -1985,7 +1985,7 @@ namespace Ixvazo
 			n.Append(ab + "      </xs:complexType>\r\n");
 			n.Append(ab + "    </xs:element>\r\n");
 			ao = ab + "    ";
-			EnvelopeBase aq = writer.ky();
+			EnvelopeBase aq = writer.GetValidator();
 			if(inputFormat == 0)
 			{
 				aq = aq.GetInnerDialect();
@@ -2257,7 +2257,7 @@ namespace Ixvazo
 			}
 			// The sample is built from the most recently loaded transaction set.
 			TransactionSet2 n = (TransactionSet2)ar.Get(ar.GetCount() - 1);
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			ab.StoreValidationMode(expandQualifierValues);
 			LoopDefinition ac = ab.GetSegmentDefinition(ab.InterchangeHeaderTagName());
 			LoopDefinition ad = ab.GetSegmentDefinition(ab.GroupHeaderTagName());
@@ -2445,7 +2445,7 @@ namespace Ixvazo
 		
 		private void WriteSampleSegment(System.Text.StringBuilder n, string ab, string ac, string ad, LoopDefinition ao, bool ap)
 		{
-			if(!includeFooters && ky().MatchesTransactionTrailer(ao.GetLabel()))
+			if(!includeFooters && GetValidator().MatchesTransactionTrailer(ao.GetLabel()))
 			{
 				return;
 			}
@@ -2572,8 +2572,8 @@ namespace Ixvazo
 		{
 			lastSegment = n;
 			openState |= 1;
-			EnvelopeBase ab = writer.ky();
-			EnvelopeBase ac = ky();
+			EnvelopeBase ab = writer.GetValidator();
+			EnvelopeBase ac = GetValidator();
 			string ad;
 			if(ac.Ru() == 1)
 			{
@@ -2608,7 +2608,7 @@ namespace Ixvazo
 		
 		public virtual void WriteSecurityKey(Segment3 n)
 		{
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			// Closes the group that was opened implicitly when AlwaysOutputFunctionalGroup is set.
 			if(alwaysOutputFunctionalGroup && (openState & 2) != 0)
 			{
@@ -2635,7 +2635,7 @@ namespace Ixvazo
 		{
 			lastSegment = n;
 			openState |= 2;
-			string ab = ky().At(n);
+			string ab = GetValidator().At(n);
 			RaiseSegmentEnd(n.GetCachedValue(), ab, parser.RawText());
 			StartGroupOutput(n);
 		}
@@ -2644,7 +2644,7 @@ namespace Ixvazo
 		{
 			lastSegment = n;
 			openState &= ~(1 << 1);
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			string ac = "";
 			try
 			{
@@ -2660,7 +2660,7 @@ namespace Ixvazo
 		
 		public virtual void WriteSecuritySignature(Segment3 n)
 		{
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			// Opens an implicit functional group before the first transaction when none is open.
 			if(alwaysOutputFunctionalGroup && (openState & 2) == 0)
 			{
@@ -2695,7 +2695,7 @@ namespace Ixvazo
 		{
 			lastSegment = n;
 			openState &= ~(1 << 2);
-			EnvelopeBase ab = ky();
+			EnvelopeBase ab = GetValidator();
 			string ac = "";
 			try
 			{

@@ -149,8 +149,8 @@ namespace Ixvazo
         /// </summary>
         public void SetIncludeUnaSegment(bool value)
         {
-            if (D() == FormatXml && this.ky() != null) { ((EdiToXmlConverter)this.ky()).SetWriteEmpty(value); }
-            if (D() == FormatJson && this.ky() != null) { ((EdiDocumentHandler)this.ky()).SetEnding(value); }
+            if (GetStandard() == FormatXml && this.GetValidator() != null) { ((EdiToXmlConverter)this.GetValidator()).SetWriteEmpty(value); }
+            if (GetStandard() == FormatJson && this.GetValidator() != null) { ((EdiDocumentHandler)this.GetValidator()).SetEnding(value); }
         }
         public byte[] GetOutputBytes()
         {
@@ -191,18 +191,18 @@ namespace Ixvazo
         public void StartInterchange(string header)
         // Create an interchange with a pre-built segment.
         {
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             // The error is reported to the listener in finally and then rethrown, so the listener
             // always sees it before the caller.
             PgpException error = null; // keeps the error so the listener is notified before it is rethrown
             CloseTo(StateNone);
-            if (D() == FormatJson) { messageType = ((EdiDocumentHandler)envelope).TypeTag; }
+            if (GetStandard() == FormatJson) { messageType = ((EdiDocumentHandler)envelope).TypeTag; }
             try
             {
                 OpenOutput(); // open an output stream if necessary
                 // Without a segment delimiter, a suffix or an envelope-supplied terminator,
                 // segments could not be told apart.
-                if (D() != FormatXml && this.Z().GetSegmentTerminator() == 0 && newlineMode == 0 && envelope.GetDepth() <= 0) // no delimiter or suffix.
+                if (GetStandard() != FormatXml && this.OpenRecordFile().GetSegmentTerminator() == 0 && newlineMode == 0 && envelope.GetDepth() <= 0) // no delimiter or suffix.
                 {
                     throw new PgpException(InvalidStateErrorCode, "Suffix is required when segment delimiter is empty.");
                 }
@@ -228,14 +228,14 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { WriteTokenCode(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.GetErrorCode(), error.GetErrorMessage()); }
             }
             if (error != null) { throw error; }
         }
         public void StartFunctionalGroup()
         {
             PgpException error = null;
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             // Closes an open group or transaction, but keeps the interchange.
             CloseTo(StateInterchange);
             try
@@ -245,7 +245,7 @@ namespace Ixvazo
                 {
                     // For HL7 an empty interchange header segment is left open inside the
                     // interchange rather than written as an empty line.
-                    if (state != StateInterchange || D() != FormatHl7 || currentSegment.GetFieldCount() > 0) { CloseSegment(); }
+                    if (state != StateInterchange || GetStandard() != FormatHl7 || currentSegment.GetFieldCount() > 0) { CloseSegment(); }
                 }
                 state = StateGroup;
                 groupHeader = new Segment3();
@@ -260,7 +260,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { WriteTokenCode(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.GetErrorCode(), error.GetErrorMessage()); }
             }
             if (error != null) { throw error; }
         }
@@ -268,14 +268,14 @@ namespace Ixvazo
         // transactionType - the transaction set or message type identifier.
         {
             PgpException error = null;
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             CloseTo(StateGroup);
             try
             {
                 OpenOutput(); // open an output stream if necessary
                 if (currentSegment != null)
                 {
-                    if (state != StateInterchange || D() != FormatHl7 || currentSegment.GetFieldCount() > 0) { CloseSegment(); }
+                    if (state != StateInterchange || GetStandard() != FormatHl7 || currentSegment.GetFieldCount() > 0) { CloseSegment(); }
                 }
                 transactionSchema = this.FindLoop(transactionType);
                 // A missing schema is only reported, not thrown; writing continues with a null
@@ -309,7 +309,7 @@ namespace Ixvazo
             }
             finally
             {
-                if (error != null) { WriteTokenCode(error.E(), error.N()); }
+                if (error != null) { WriteTokenCode(error.GetErrorCode(), error.GetErrorMessage()); }
             }
             if (error != null) { throw error; }
         }
@@ -335,7 +335,7 @@ namespace Ixvazo
                 // A loop definition in the transaction schema wins; the envelope's segment
                 // definition is the fallback.
                 LoopDefinition segmentSchema = transactionSchema.FindLoop(tag);
-                if (segmentSchema == null) { segmentSchema = this.ky().GetSegmentDefinition(tag); }
+                if (segmentSchema == null) { segmentSchema = this.GetValidator().GetSegmentDefinition(tag); }
                 if (segmentSchema == null) { throw Hl7Utilities.UndefinedSegmentError(tag); }
                 Segment3 segment = new Segment3();
                 segment.Initialize(segmentSchema);
@@ -362,7 +362,7 @@ namespace Ixvazo
         // close the current transaction
         {
             CloseSegment(); // close the current segment
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             if (state == StateTransaction && envelope.bv()) // write a trailer control segment.
             {
                 // The trailer counts itself: with header plus 3 segments, the count becomes 5.
@@ -392,7 +392,7 @@ namespace Ixvazo
             // An open transaction is ended first so its trailer comes before the group trailer.
             if (state == StateTransaction) { EndTransaction(); } // close the transaction first.
             if (state != StateGroup) { throw Hl7Utilities.MessageError("There is no open functional group"); }
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             // HL7 groups get no trailer with a transaction count.
             if (envelope.GetProtocolVersion() != FormatHl7)
             {
@@ -414,7 +414,7 @@ namespace Ixvazo
                 // group also ends the group.
                 if (previousState == StateGroup) { EndFunctionalGroup(); } else { EndTransaction(); }
             }
-            EnvelopeBase envelope = this.ky();
+            EnvelopeBase envelope = this.GetValidator();
             if (state == StateInterchange && envelope.bd()) // write a trailer control segment.
             {
                 currentSegment = new Segment3();
@@ -446,12 +446,12 @@ namespace Ixvazo
             // Pushes a loop onto a stack of open loops
             openLoops.Add(loopId);
             // XML and JSON loop wrappers are emitted only when w returns nonzero for the loop id.
-            if (D() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
+            if (GetStandard() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
             {
                 string text = ("<" + loopId + " type=\"Loop\">");
                 WriteText(text);
             }
-            if (D() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
+            if (GetStandard() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
             {
                 jsonWriter.WriteStartObject();
                 jsonWriter.WritePropertyWithValue(messageType, "Loop", 2);
@@ -468,12 +468,12 @@ namespace Ixvazo
             string loopId = (string)openLoops.LastElement();
             // Removes the top entry read just above, keeping the list a stack.
             openLoops.RemoveIndex(openLoops.GetCount() - 1);
-            if (D() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
+            if (GetStandard() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
             {
                 string text = "</" + loopId + ">";
                 WriteText(text);
             }
-            if (D() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
+            if (GetStandard() == FormatJson && this.CompareOrdinal(loopId, "*") != 0) // JSON
             {
                 jsonWriter.WriteEndArray();
                 jsonWriter.WriteEndObject();
@@ -533,11 +533,11 @@ namespace Ixvazo
         // force a repetition
         {
             EnsureSegment();
-            if (this.ky().Rn() == false)
+            if (this.GetValidator().Rn() == false)
             {
                 PgpException error = new PgpException(InvalidStateErrorCode, "The current EDI standard/version does not support repeatable elements."); throw error;
             }
-            if (this.Z().GetRepetitionSeparator() == 0)
+            if (this.OpenRecordFile().GetRepetitionSeparator() == 0)
             {
                 PgpException error = new PgpException(InvalidStateErrorCode, "A RepeatDelimiter must be set before starting a new document if repeated elements are used."); throw error;
             }
@@ -589,7 +589,7 @@ namespace Ixvazo
         /// </summary>
         public void WriteFunctionalGroupMarker(bool start)
         {
-            if (D() == FormatXml)
+            if (GetStandard() == FormatXml)
             {
                 // An empty pending segment stays open so the marker does not emit an empty
                 // element.
@@ -782,52 +782,52 @@ namespace Ixvazo
         /// </summary>
         protected internal char GetComponentDelimiter()
         {
-            return this.Z().GetSubElementSeparator();
+            return this.OpenRecordFile().GetSubElementSeparator();
         }
         protected internal void SetComponentDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().SetSubElementSeparator(value); }
+            if (state == StateNone) { this.OpenRecordFile().SetSubElementSeparator(value); }
         }
         protected internal char GetElementDelimiter()
         {
-            return this.Z().GetElementSeparator();
+            return this.OpenRecordFile().GetElementSeparator();
         }
         protected internal void SetElementDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().SetElementSeparator(value); }
+            if (state == StateNone) { this.OpenRecordFile().SetElementSeparator(value); }
         }
         protected internal char GetSegmentDelimiter()
         {
-            return this.Z().GetSegmentTerminator();
+            return this.OpenRecordFile().GetSegmentTerminator();
         }
         protected internal void SetSegmentDelimiter(char value)
         {
-            if (state == StateNone) { this.Z().SetSegmentTerminator(value); }
+            if (state == StateNone) { this.OpenRecordFile().SetSegmentTerminator(value); }
         }
         protected internal char GetRepetitionChar()
         {
-            return this.Z().GetRepetitionSeparator();
+            return this.OpenRecordFile().GetRepetitionSeparator();
         }
         protected internal void SetRepetitionChar(char value)
         {
-            if (state == StateNone) { this.Z().SetRepetitionSeparator(value); }
+            if (state == StateNone) { this.OpenRecordFile().SetRepetitionSeparator(value); }
         }
         protected internal char GetReleaseChar()
         {
-            return this.Z().GetReleaseCharacter();
+            return this.OpenRecordFile().GetReleaseCharacter();
         }
         protected internal void SetReleaseChar(char value)
         {
-            if (state == StateNone) { this.Z().SetReleaseCharacter(value); }
+            if (state == StateNone) { this.OpenRecordFile().SetReleaseCharacter(value); }
         }
         private int GetSyntaxVersion()
         {
-            if (D() == FormatEdifact) { return ((EdifactSyntaxHandler)this.ky()).GetVersion(); }
+            if (GetStandard() == FormatEdifact) { return ((EdifactSyntaxHandler)this.GetValidator()).GetVersion(); }
             return 0;
         }
         private void SetSyntaxVersion(int value)
         {
-            if (D() == FormatEdifact) { ((EdifactSyntaxHandler)this.ky()).SetVersion(value); }
+            if (GetStandard() == FormatEdifact) { ((EdifactSyntaxHandler)this.GetValidator()).SetVersion(value); }
         }
         /// <summary>
         /// Opens output only at the start of a document; later calls return at once because state
@@ -856,7 +856,7 @@ namespace Ixvazo
                     }
                     catch (System.IO.FileNotFoundException exception)
                     {
-                        PgpException error = new PgpException(IoErrorCode, "An I/O exception has occurred: " + PgpException.w(exception)); throw error;
+                        PgpException error = new PgpException(IoErrorCode, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(exception)); throw error;
                     }
                 }
                 else if (noOutputStream == false)
@@ -935,21 +935,21 @@ namespace Ixvazo
                         currentSegment.ValidateSegment(this, true);
                         if (this.IsCrossFieldValidationEnabled() == true) { currentSegment.ValidateStructure(this); }
                     }
-                    if (D() == FormatXml) // XML
+                    if (GetStandard() == FormatXml) // XML
                     {
                         if (newlineMode == 1) { suffix = "\r"; }
                         else if (newlineMode == 2) { suffix = "\n"; }
                         else if (newlineMode != 0) { suffix = "\r\n"; }
-                        ((EdiToXmlConverter)this.ky()).SetXmlStyle(GetUseXmlComments());
-                        ((EdiToXmlConverter)this.ky()).WriteSegment(currentSegment, suffix, this.IsIncludeEmptyElements(), this.IsExpandQualifierValues(), text);
+                        ((EdiToXmlConverter)this.GetValidator()).SetXmlStyle(GetUseXmlComments());
+                        ((EdiToXmlConverter)this.GetValidator()).WriteSegment(currentSegment, suffix, this.IsIncludeEmptyElements(), this.IsExpandQualifierValues(), text);
                     }
-                    else if (D() == FormatJson) // JSON
+                    else if (GetStandard() == FormatJson) // JSON
                     {
-                        ((EdiDocumentHandler)this.ky()).WriteSegment(currentSegment, this.IsIncludeEmptyElements(), this.IsExpandQualifierValues(), text, jsonWriter);
+                        ((EdiDocumentHandler)this.GetValidator()).WriteSegment(currentSegment, this.IsIncludeEmptyElements(), this.IsExpandQualifierValues(), text, jsonWriter);
                     }
                     else
                     {
-                        if (D() == FormatHl7) // HL7 batch headers
+                        if (GetStandard() == FormatHl7) // HL7 batch headers
                         {
                             // An HL7 header segment at its matching level (FHS, BHS, MSH) is
                             // flagged for header-specific writing.
@@ -958,7 +958,7 @@ namespace Ixvazo
                                 headerFlag = 1;
                             }
                         }
-                        currentSegment.WriteSegment(this.Z(), headerFlag, this.IsIncludeEmptyElements(), text);
+                        currentSegment.WriteSegment(this.OpenRecordFile(), headerFlag, this.IsIncludeEmptyElements(), text);
                     }
                     byte[] data = StringHelper.Dt(text.ToString(), this.GetEncoding());
                     if (outputStream != null) { outputStream.kG(data); }
@@ -966,7 +966,7 @@ namespace Ixvazo
                     OnBytesWritten(data); // raise the event late so people can change the segment.
                     currentSegment = null;
                     // JSON output gets no line suffix after segments.
-                    if (D() != FormatJson)
+                    if (GetStandard() != FormatJson)
                     {
                         WriteSuffix();
                     }
@@ -992,7 +992,7 @@ namespace Ixvazo
             // through.
             if (currentSegment == interchangeHeader || currentSegment == groupHeader || currentSegment == transactionHeader)
             {
-                this.ky().ValidateControlNumber(currentSegment);
+                this.GetValidator().ValidateControlNumber(currentSegment);
                 return;
             }
         }

@@ -77,7 +77,7 @@ namespace Ixvazo
 				// Default settings: the Overwrite flag off (read back by IsIndented), format 0,
 				// and the UseSchemaId flag off (read back by HasBom).
 				translator.Overwrite(false);
-				translator.H(0);
+				translator.SetElementIndex(0);
 				translator.UseSchemaId(false);
 			}
 			catch (PgpException)
@@ -384,7 +384,7 @@ namespace Ixvazo
 
 		public int GetDataFormat()
 		{
-			return translator.T();
+			return translator.GetElementIndex();
 		}
 
 		public string GetDataFormatName()
@@ -422,7 +422,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				translator.H(newVal);
+				translator.SetElementIndex(newVal);
 			}
 			catch (PgpException vse)
 			{
@@ -578,7 +578,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.w(name);
+				return translator.Config(name);
 			}
 			catch (PgpException vse)
 			{
@@ -590,7 +590,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return translator.kk();
+				return translator.GetJsonOutput();
 			}
 			catch (PgpException vse)
 			{

@@ -24,7 +24,7 @@ namespace Ixvazo {
 
 		public void SetOption (int value) {
 			if (encoder is RawEncoder) {
-				((RawEncoder) encoder).w (value);
+				((RawEncoder) encoder).SetLevel (value);
 			}
 		}
 

@@ -56,7 +56,7 @@ namespace Ixvazo
                 pubkeyInfo[i] = new SignedCertificateBody();
                 pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.Get(i)).GetRawCertBytes());
 
-                if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
+                if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode199,
                         "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
@@ -93,10 +93,10 @@ namespace Ixvazo
             {
                 Object pubk = null;
 
-                if (pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
+                if (pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
                 {
                     CertificateKey _temp = new CertificateKey();
-                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.fhw.Algorithm.Parameters).objectId);
+                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
                     _temp.ReadEncodedPoint(pubkey[i].content);
                     pubk = _temp;
                 }
@@ -152,10 +152,10 @@ namespace Ixvazo
                 if (encryptType == 0)
                 {
                     rset.Version.x = 0;
-                    rset.IssuerAndSerial.IssuerName = pubkeyInfo[i].TbsCertificate.a;
-                    rset.IssuerAndSerial.IssuerName.RawBytes = pubkeyInfo[i].TbsCertificate.a.RawBytes;
-                    rset.IssuerAndSerial.SerialNumber = pubkeyInfo[i].TbsCertificate.b;
-                    rset.IssuerAndSerial.SerialNumber.RawValue = pubkeyInfo[i].TbsCertificate.b.content;
+                    rset.IssuerAndSerial.IssuerName = pubkeyInfo[i].TbsCertificate.Issuer;
+                    rset.IssuerAndSerial.IssuerName.RawBytes = pubkeyInfo[i].TbsCertificate.Issuer.RawBytes;
+                    rset.IssuerAndSerial.SerialNumber = pubkeyInfo[i].TbsCertificate.SerialNumber;
+                    rset.IssuerAndSerial.SerialNumber.RawValue = pubkeyInfo[i].TbsCertificate.SerialNumber.content;
                 }
                 else
                 {
@@ -363,7 +363,7 @@ namespace Ixvazo
                         }
                         catch (Exception e)
                         {
-                            throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.w(e));
+                            throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(e));
                         }
                         buffer = new byte[length + LengthHeaderRoom];
                         int header = EncodeLength(buffer, length);

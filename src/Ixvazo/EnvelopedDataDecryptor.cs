@@ -341,7 +341,7 @@ namespace Ixvazo
                     RecipientInfo info = (RecipientInfo)envelopedData.RecipientInfos.GetChild(j);
                     byte[] rawSerial = info.IssuerAndSerial.SerialNumber.content;
                     byte[] keyId = info.SubjectKeyId.content;
-                    byte[] serial = new BigIntegerValue(1, rawSerial).V();
+                    byte[] serial = new BigIntegerValue(1, rawSerial).ToSignedBytes();
                     string serialHex = StringHelper.wy(serial).ToUpper(CultureInfo.InvariantCulture);
                     string issuer = CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns);
                     string[] matchedIssuer = new string[1] { "" };
@@ -547,10 +547,10 @@ namespace Ixvazo
             }
             catch (Exception ex4)
             {
-                string message = "Unable to decrypt message: " + PgpException.w(ex4);
+                string message = "Unable to decrypt message: " + PgpException.GetExceptionMessage(ex4);
                 if (ex4 is PgpException)
                 {
-                    message = message + " (Code " + ((PgpException)ex4).E() + ")";
+                    message = message + " (Code " + ((PgpException)ex4).GetErrorCode() + ")";
                 }
 
                 throw new EncodingException(ex4, ErrorCodes.ErrorCode192, message);
@@ -565,7 +565,7 @@ namespace Ixvazo
                 return -1;
             }
 
-            byte[] bytes = new BigIntegerValue(1, issAndSerial.SerialNumber.content).V();
+            byte[] bytes = new BigIntegerValue(1, issAndSerial.SerialNumber.content).ToSignedBytes();
             for (int i = 0; i < ids.GetCount(); i++)
             {
                 CertificateManager2 certificate = (CertificateManager2)ids.Get(i);
@@ -682,7 +682,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.w(ex));
+                throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
             }
 
             writer.ProcessEncryptedData(output, 0, written, false);

@@ -126,7 +126,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException ex)
                 {
-                  throw new PgpException(305, "Could not send std in to executing command: " + PgpException.w((Exception)ex));
+                  throw new PgpException(305, "Could not send std in to executing command: " + PgpException.GetExceptionMessage((Exception)ex));
                 }
               }
 
@@ -143,7 +143,7 @@ namespace Ixvazo
                 }
                 catch (System.Exception ex)
                 {
-                  throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+                  throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
                 }
               }
 
@@ -183,7 +183,7 @@ namespace Ixvazo
             Error = new PgpException(ex);
           }
 
-          this.Connection.NotifyMessage(this.ChannelTag, Error.E(), Error.N());
+          this.Connection.NotifyMessage(this.ChannelTag, Error.GetErrorCode(), Error.GetErrorMessage());
 
           // Sets the exit mark.
           State = StateDone;
@@ -248,7 +248,7 @@ namespace Ixvazo
         }
         catch (System.IO.IOException ex)
         {
-          throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w((Exception)ex));
+          throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage((Exception)ex));
         }
 
         // Closes the input file.
@@ -301,7 +301,7 @@ namespace Ixvazo
       }
       catch (PgpException ex)
       {
-        this.Connection.NotifyMessage(this.ChannelTag, ex.E(), ex.N());
+        this.Connection.NotifyMessage(this.ChannelTag, ex.GetErrorCode(), ex.GetErrorMessage());
       }
     }
 
@@ -318,8 +318,8 @@ namespace Ixvazo
 
       if (Running)
       {
-        int code = (Error != null) ? Error.E() : 0;
-        string message = (Error != null) ? Error.N() : "";
+        int code = (Error != null) ? Error.GetErrorCode() : 0;
+        string message = (Error != null) ? Error.GetErrorMessage() : "";
 
         // The exit status is read before Reset clears the connection. Note that ResetState does
         // not clear it.

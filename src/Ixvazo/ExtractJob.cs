@@ -100,9 +100,9 @@ namespace Ixvazo
                         skipped++;
                         continue;
                     }
-                    FileEntryState file = (FileEntryState)reader.FileItems.w(fileIndex).Clone();
-                    writer.fileList.H(file);
-                    newFolder.FileIndices.Add(writer.fileList.a() - 1);
+                    FileEntryState file = (FileEntryState)reader.FileItems.Get(fileIndex).Clone();
+                    writer.fileList.Add(file);
+                    newFolder.FileIndices.Add(writer.fileList.ElementCount() - 1);
                     if ((options).IsUpdated(fileIndex))
                     {
                         updated++;
@@ -196,9 +196,9 @@ namespace Ixvazo
                 }
                 // Untouched block: its sizes, checksum and packed stream lists carry over
                 // unchanged.
-                for (int sizeIndex = folder.UnpackSizes.a() - 1; sizeIndex >= 0; sizeIndex--)
+                for (int sizeIndex = folder.UnpackSizes.GetCount() - 1; sizeIndex >= 0; sizeIndex--)
                 {
-                    newFolder.UnpackSizes.H(folder.UnpackSizes.D(sizeIndex));
+                    newFolder.UnpackSizes.Add(folder.UnpackSizes.Get(sizeIndex));
                 }
                 newFolder.Crc = folder.Crc;
                 newFolder.HasCrc = folder.HasCrc;
@@ -211,9 +211,9 @@ namespace Ixvazo
 
         private void AddFiles()
         {
-            for (int i = 0; i < reader.FileItems.a(); i++)
+            for (int i = 0; i < reader.FileItems.ElementCount(); i++)
             {
-                FileEntryState entry = reader.FileItems.w(i);
+                FileEntryState entry = reader.FileItems.Get(i);
                 // Entries with data were already handled with their block; only entries without
                 // data, such as directories, are added here.
                 if (entry.IsPending() || !(options).IsSelected(i))

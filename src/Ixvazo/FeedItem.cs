@@ -50,7 +50,7 @@ builder.AppendText(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetValue() + "\"");
 builder.AppendText(" xmlns=\"" + ns.GetValue() + "\"");
 }
 }
-builder.AppendText(">" + parser.a(node.depth,node.offset) + "</item>");
+builder.AppendText(">" + parser.GetRange(node.depth,node.offset) + "</item>");
 xml=builder.GetString();
 }
 /// <summary>

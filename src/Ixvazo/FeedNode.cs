@@ -34,7 +34,7 @@ TextBuffer2 buffer=new TextBuffer2(capacity);
 buffer.AppendText(current.annotation.ToString());
 if(includeChildren){
 for(XmlNode child=current.GetFirstChild(); child != null; child=child.GetNextSibling()){
-buffer.AppendText(parser.a(child.depth,child.offset));
+buffer.AppendText(parser.GetRange(child.depth,child.offset));
 }
 }
 content=buffer.GetString();

@@ -615,7 +615,7 @@ namespace Ixvazo
             {
                 // Error 102 after at least one good member is taken as bytes past the last member,
                 // so it is reported as a warning and not thrown.
-                if (fileIndex > 0 && e.E() == 102)
+                if (fileIndex > 0 && e.GetErrorCode() == 102)
                 {
                     ReportFileIssue("Trailing garbage data detected.", 154, fileIndex, "");
                 }

@@ -376,7 +376,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.w(ex));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
             }
         }
 

@@ -9,26 +9,26 @@ namespace Ixvazo
 	{
 		private List<FileEntryState> items = new List<FileEntryState>();
 
-		internal int a()
+		internal int ElementCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(FileEntryState item)
+		internal void Add(FileEntryState item)
 		{
 			items.Add(item);
 		}
 
-		internal FileEntryState w(int index)
+		internal FileEntryState Get(int index)
 		{
 			return items[index];
 		}
-		internal FileEntryState GetItem(int index) { return w(index); }
-		internal int GetCount() { return a(); }
+		internal FileEntryState GetItem(int index) { return Get(index); }
+		internal int GetCount() { return ElementCount(); }
 	}
 }

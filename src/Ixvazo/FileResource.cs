@@ -136,234 +136,234 @@ namespace Ixvazo
 		/// </summary>
 		private string sharingUser = "";
 
-		internal string il()
+		internal string Id()
 		{
 			return this.id;
 		}
 
 		internal string GetId()
 		{
-			return il();
+			return Id();
 		}
 
-		internal void S(string value)
+		internal void SetId(string value)
 		{
 			this.id = value;
 		}
 
-		internal string RG()
+		internal string Name()
 		{
 			return this.name;
 		}
 
 		internal string GetName()
 		{
-			return RG();
+			return Name();
 		}
 
-		internal void m(string value)
+		internal void AssignName(string value)
 		{
 			this.name = value;
 		}
 
 		internal void SetName(string value)
 		{
-			m(value);
+			AssignName(value);
 		}
 
-		internal string iz()
+		internal string MimeType()
 		{
 			return this.mimeType;
 		}
 
 		internal string RR()
 		{
-			return iz();
+			return MimeType();
 		}
 
 		internal string GetMimeType()
 		{
-			return iz();
+			return MimeType();
 		}
 
-		internal void D(string value)
+		internal void AssignMimeType(string value)
 		{
 			this.mimeType = value;
 		}
 
 		internal void SetMimeType(string value)
 		{
-			D(value);
+			AssignMimeType(value);
 		}
 
-		internal int RW()
+		internal int ResourceType()
 		{
 			return this.resourceType;
 		}
 
 		internal int GetResourceType()
 		{
-			return RW();
+			return ResourceType();
 		}
 
-		internal void rP(int value)
+		internal void SetResourceType(int value)
 		{
 			this.resourceType = value;
 		}
 
-		internal string @if()
+		internal string Description()
 		{
 			return this.description;
 		}
 
 		internal string GetDescription()
 		{
-			return @if();
+			return Description();
 		}
 
-		internal void I(string value)
+		internal void AssignDescription(string value)
 		{
 			this.description = value;
 		}
 
 		internal void SetDescription(string value)
 		{
-			I(value);
+			AssignDescription(value);
 		}
 
-		internal string @in()
+		internal string CreatedTime()
 		{
 			return this.createdTime;
 		}
 
 		internal string GetCreatedTime()
 		{
-			return @in();
+			return CreatedTime();
 		}
 
-		internal void K(string value)
+		internal void AssignCreatedTime(string value)
 		{
 			this.createdTime = value;
 		}
 
 		internal void SetCreatedTime(string value)
 		{
-			K(value);
+			AssignCreatedTime(value);
 		}
 
-		internal string Rd()
+		internal string ModifiedTime()
 		{
 			return this.modifiedTime;
 		}
 
 		internal string GetModifiedTime()
 		{
-			return Rd();
+			return ModifiedTime();
 		}
 
-		internal void N(string value)
+		internal void AssignModifiedTime(string value)
 		{
 			this.modifiedTime = value;
 		}
 
 		internal void SetModifiedTime(string value)
 		{
-			N(value);
+			AssignModifiedTime(value);
 		}
 
-		internal string Rh()
+		internal string ParentIds()
 		{
 			return this.parentIds;
 		}
 
 		internal string ic()
 		{
-			return Rh();
+			return ParentIds();
 		}
 
 		internal string GetParentIds()
 		{
-			return Rh();
+			return ParentIds();
 		}
 
-		internal void Z(string value)
+		internal void SetParentIds(string value)
 		{
 			this.parentIds = value;
 		}
 
-		internal long Rx()
+		internal long Size()
 		{
 			return this.size;
 		}
 
 		internal long GetSize()
 		{
-			return Rx();
+			return Size();
 		}
 
-		internal void rr(long value)
+		internal void SetSize(long value)
 		{
 			this.size = value;
 		}
 
-		internal bool iA()
+		internal bool CopyRequiresWriterPermission()
 		{
 			return this.copyRequiresWriterPermission;
 		}
 
 		internal bool IsCopyRequiresWriterPermission()
 		{
-			return iA();
+			return CopyRequiresWriterPermission();
 		}
 
-		internal void r(bool value)
+		internal void AssignCopyRequiresWriterPermission(bool value)
 		{
 			this.copyRequiresWriterPermission = value;
 		}
 
 		internal void SetCopyRequiresWriterPermission(bool value)
 		{
-			r(value);
+			AssignCopyRequiresWriterPermission(value);
 		}
 
-		internal bool Ri()
+		internal bool Starred()
 		{
 			return this.starred;
 		}
 
 		internal bool IsStarred()
 		{
-			return Ri();
+			return Starred();
 		}
 
-		internal void rK(bool value)
+		internal void AssignStarred(bool value)
 		{
 			this.starred = value;
 		}
 
 		internal void SetStarred(bool value)
 		{
-			rK(value);
+			AssignStarred(value);
 		}
 
-		internal bool Rb()
+		internal bool Trashed()
 		{
 			return this.trashed;
 		}
 
 		internal bool IsTrashed()
 		{
-			return Rb();
+			return Trashed();
 		}
 
-		internal void rX(bool value)
+		internal void AssignTrashed(bool value)
 		{
 			this.trashed = value;
 		}
 
 		internal void SetTrashed(bool value)
 		{
-			rX(value);
+			AssignTrashed(value);
 		}
 
 		internal bool IsViewedByMe()
@@ -371,32 +371,32 @@ namespace Ixvazo
 			return this.viewedByMe;
 		}
 
-		internal void rS(bool value)
+		internal void SetViewedByMe(bool value)
 		{
 			this.viewedByMe = value;
 		}
 
-		internal void X(string value)
+		internal void SetFullFileExtension(string value)
 		{
 			this.fullFileExtension = value;
 		}
 
-		internal string iy()
+		internal string GetIconLink()
 		{
 			return this.iconLink;
 		}
 
-		internal void P(string value)
+		internal void SetIconLink(string value)
 		{
 			this.iconLink = value;
 		}
 
-		internal void Y(string value)
+		internal void SetMd5Checksum(string value)
 		{
 			this.md5Checksum = value;
 		}
 
-		internal void O(string value)
+		internal void SetOriginalFilename(string value)
 		{
 			this.originalFilename = value;
 		}
@@ -406,7 +406,7 @@ namespace Ixvazo
 			return this.ownerName;
 		}
 
-		internal void C(string value)
+		internal void SetOwnerName(string value)
 		{
 			this.ownerName = value;
 		}
@@ -416,22 +416,22 @@ namespace Ixvazo
 			return this.ownerEmail;
 		}
 
-		internal void a(string value)
+		internal void SetOwnerEmail(string value)
 		{
 			this.ownerEmail = value;
 		}
 
-		internal void rI(string value)
+		internal void SetDriveId(string value)
 		{
 			this.driveId = value;
 		}
 
-		internal string RJ()
+		internal string GetResourceKey()
 		{
 			return this.resourceKey;
 		}
 
-		internal void rl(string value)
+		internal void SetResourceKey(string value)
 		{
 			this.resourceKey = value;
 		}
@@ -441,7 +441,7 @@ namespace Ixvazo
 			return this.webViewLink;
 		}
 
-		internal void rf(string value)
+		internal void SetWebViewLink(string value)
 		{
 			this.webViewLink = value;
 		}

@@ -49,7 +49,7 @@ public FileWriterWrapper(IPriorityWriter listener, System.Object owner)
 			    this.writer = new X12FlexibleSettings(this, (owner == null) ? this : owner);
 			    this.writer.SetFileWriteMode(0);
 			    this.writer.SetFilePath("");
-			    this.writer.H(0);
+			    this.writer.SetElementIndex(0);
 			}
 			catch (PgpException)
 			{
@@ -157,7 +157,7 @@ public int GetLineMode()
 {
 // This is the only call that casts the writer to ComponentBase before calling T, which is the
 // getter counterpart of writer.T used by SetFileMode.
-return ((ComponentBase)this.writer).T();
+return ((ComponentBase)this.writer).GetElementIndex();
 }
 
 public System.String GetLineModeValue()
@@ -193,7 +193,7 @@ throw new CryptoException(ex);
 
 public void SetLineMode(int value)
 {
-try { this.writer.H(value);
+try { this.writer.SetElementIndex(value);
 return; }
 catch (PgpException ex)
 {
@@ -310,7 +310,7 @@ throw new CryptoException(ex);
 
 public void WriteRecord(System.String name, System.String value)
 {
-try { this.writer.a(name, value);
+try { this.writer.WriteReport(name, value);
 return; }
 catch (PgpException ex)
 {
@@ -322,7 +322,7 @@ public System.String ReadRecord(System.String name)
 {
 try
 {
-return this.writer.w(name);
+return this.writer.Config(name);
 }
 catch (PgpException ex)
 {
@@ -370,7 +370,7 @@ public System.String ReadAllText()
 {
 try
 {
-return this.writer.kk();
+return this.writer.GetJsonOutput();
 }
 catch (PgpException ex)
 {
@@ -418,7 +418,7 @@ public void WriteText(System.String text)
 {
 try
 {
-this.writer.ul(text);
+this.writer.ApplySchema(text);
 }
 catch (PgpException ex)
 {
@@ -432,7 +432,7 @@ try
 {
 // A Stream that is not a ByteStream2 throws InvalidCastException, unwrapped; ReadStream does the
 // same.
-this.writer.uM((ByteStream2)stream);
+this.writer.ApplySchemaStream((ByteStream2)stream);
 }
 catch (PgpException ex)
 {

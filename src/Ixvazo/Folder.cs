@@ -35,15 +35,15 @@ namespace Ixvazo
         }
         internal long GetFinalUnpackSize()
         {
-            if (this.UnpackSizes.D())
+            if (this.UnpackSizes.IsEmpty())
             {
                 return 0L;
             }
-            for (int index = this.UnpackSizes.a() - 1; index >= 0; index--)
+            for (int index = this.UnpackSizes.GetCount() - 1; index >= 0; index--)
             {
                 if (this.FindBindPairByOutIndex(index) < 0)
                 {
-                    return this.UnpackSizes.D(index);
+                    return this.UnpackSizes.Get(index);
                 }
             }
             return 0L;

@@ -93,7 +93,7 @@ sealed class FolderCodec{
 		this.tempStreams.Clear();
 		this.bindings.Clear();
 		this.order.H();
-		this.unpackSizes.H();
+		this.unpackSizes.Clear();
 	}
 	/// <summary>
 	/// Step order matters: coders and links first, then packed inputs, the destination, and finally
@@ -200,7 +200,7 @@ sealed class FolderCodec{
 			long l1 = 0L;
 			for (int j = 0; j < localFoS.GetInfo().NumInStreams; j++) {
 				l1 = localFoS.GetInStream(j).GetReadPosition();
-				this.unpackSizes.H(l1);
+				this.unpackSizes.Add(l1);
 			}
 		}
 	}
@@ -289,10 +289,10 @@ sealed class FolderCodec{
 		for (int j = 0; j < this.order.a(); j++) {
 			CoderBase k=this.coders.GetMethod(this.order.U(j));
 			for (int n = 0; n < k.GetInfo().NumOutStreams; n++){
-				if (i >= c.a()){
+				if (i >= c.GetCount()){
 					throw new PgpException("unpacked size invalid");
 				}
-				k.GetOutStream(n).SetWriteLength(c.D(i));
+				k.GetOutStream(n).SetWriteLength(c.Get(i));
 				i++;
 			}
 		}
@@ -320,7 +320,7 @@ sealed class FolderCodec{
 	}
 	public UInt64List GetUnpackSizes() {
 		UInt64List localFUq = new UInt64List();
-		localFUq.a(this.unpackSizes);
+		localFUq.CopyFrom(this.unpackSizes);
 		return localFUq;
 	}
 	public void SetTempPath(string c) {

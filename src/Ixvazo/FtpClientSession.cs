@@ -1460,7 +1460,7 @@ namespace Ixvazo {
                                 port = int.Parse(parts[3]);
                             }
                             catch (FormatException ex) {
-                                string message = "FTP protocol error: cannot parse port (" + PgpException.w(ex) + ").";
+                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetExceptionMessage(ex) + ").";
                                 throw new PgpException(141, message);
                             }
                         }
@@ -1478,7 +1478,7 @@ namespace Ixvazo {
                                 }
                             }
                             catch (FormatException ex) {
-                                string message = "FTP protocol error: cannot parse port (" + PgpException.w(ex) + ").";
+                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetExceptionMessage(ex) + ").";
                                 throw new PgpException(141, message);
                             }
                             // Forming PASV host
@@ -1504,7 +1504,7 @@ namespace Ixvazo {
                             dataChannel.Start();
                         }
                         catch (PgpException ex) {
-                            WriteTokenCode(ex.E(), "Could not open a connection bound to a specific interface, trying INADDR_ANY.");
+                            WriteTokenCode(ex.GetErrorCode(), "Could not open a connection bound to a specific interface, trying INADDR_ANY.");
                             dataChannel.SetLocalHost("");
                             dataChannel.Start();
                         }
@@ -1765,7 +1765,7 @@ namespace Ixvazo {
                             abortSent = true;
                         }
                         catch (PgpException ex) {
-                            WriteTokenCode(141, "Failed to send ABOR command: " + PgpException.w(ex));
+                            WriteTokenCode(141, "Failed to send ABOR command: " + PgpException.GetExceptionMessage(ex));
                             action = ActionInterrupt;
                         }
                     }
@@ -1821,7 +1821,7 @@ namespace Ixvazo {
             }
             catch (FormatException ex) {
                 this.currentAction = 0;
-                string message = "Invalid StartByte: " + PgpException.w(ex);
+                string message = "Invalid StartByte: " + PgpException.GetExceptionMessage(ex);
                 throw new PgpException(202, message);
             }
             dataChannel.SetPosition(startOffset);
@@ -1878,7 +1878,7 @@ namespace Ixvazo {
                                         this.SendFtpCommand("QUIT");
                                     }
                                     catch (PgpException ex) {
-                                        if (ex.E() == SecurityProvider.ProcessingError) {
+                                        if (ex.GetErrorCode() == SecurityProvider.ProcessingError) {
                                             OnReplyText(2, "Forcing disconnection from FTP server.");
                                         }
                                         SetLastException(ex);
@@ -2083,14 +2083,14 @@ namespace Ixvazo {
                 }
             }
             catch (System.IO.IOException ex) {
-                string message = "Could not open LocalFile: " + PgpException.w(ex);
+                string message = "Could not open LocalFile: " + PgpException.GetExceptionMessage(ex);
                 error = new PgpException(303, message);
             }
             catch (PgpException ex) {
                 error = new PgpException(ex);
             }
             catch (Exception ex) {
-                string message = "Unknown error: " + PgpException.w(ex);
+                string message = "Unknown error: " + PgpException.GetExceptionMessage(ex);
                 error = new PgpException(ex, 0, message);
             }
 
@@ -2158,7 +2158,7 @@ namespace Ixvazo {
                     }
                 }
                 catch (Exception ex) {
-                    WriteTokenCode(142, "Failed to preserve file time. Error: " + PgpException.w(ex));
+                    WriteTokenCode(142, "Failed to preserve file time. Error: " + PgpException.GetExceptionMessage(ex));
                 }
             }
 
@@ -2166,9 +2166,9 @@ namespace Ixvazo {
                 if (action == ActionDownload && localFile != null && localFile.SizeInBytes == 0) {
                     localFile.DeletePath();
                 }
-                if (error.E() == SecurityProvider.ProcessingError) {
+                if (error.GetErrorCode() == SecurityProvider.ProcessingError) {
                     string message = IsConnected() ? "Interrupted." : "Timeout.";
-                    error = new PgpException(error, error.E(), message);
+                    error = new PgpException(error, error.GetErrorCode(), message);
                 }
             }
             // Need to obtain any exceptions before disconnect.

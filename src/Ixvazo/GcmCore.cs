@@ -48,7 +48,7 @@ namespace Ixvazo
         private static void BuildTables(HashState c)
         {
             byte[] array = new byte[16];
-            AesAlgorithm.H(array, c.Schedule, c.Rounds);
+            AesAlgorithm.EncryptBlock(array, c.Schedule, c.Rounds);
             ulong num = GcmCore.ReadUInt32(array, 0);
             ulong num2 = GcmCore.ReadUInt32(array, 4);
             ulong num3 = (num << 32) | num2;
@@ -268,7 +268,7 @@ namespace Ixvazo
                 }
                 GcmCore.IncrementCounter(c);
                 Array.Copy(c.Output, 0, c.Iv, 0, 16);
-                AesAlgorithm.H(c.Iv, c.Schedule, c.Rounds);
+                AesAlgorithm.EncryptBlock(c.Iv, c.Schedule, c.Rounds);
                 c.Counter = 0;
                 c.Length = 2;
             }
@@ -299,7 +299,7 @@ namespace Ixvazo
                         GcmCore.MultiplyH(c, c.Input);
                         GcmCore.IncrementCounter(c);
                         Array.Copy(c.Output, 0, c.Iv, 0, 16);
-                        AesAlgorithm.H(c.Iv, c.Schedule, c.Rounds);
+                        AesAlgorithm.EncryptBlock(c.Iv, c.Schedule, c.Rounds);
                         len += 16;
                     }
                 }
@@ -319,7 +319,7 @@ namespace Ixvazo
                         GcmCore.MultiplyH(c, c.Input);
                         GcmCore.IncrementCounter(c);
                         Array.Copy(c.Output, 0, c.Iv, 0, 16);
-                        AesAlgorithm.H(c.Iv, c.Schedule, c.Rounds);
+                        AesAlgorithm.EncryptBlock(c.Iv, c.Schedule, c.Rounds);
                         len += 16;
                     }
                 }
@@ -334,7 +334,7 @@ namespace Ixvazo
                     GcmCore.MultiplyH(c, c.Input);
                     GcmCore.IncrementCounter(c);
                     Array.Copy(c.Output, 0, c.Iv, 0, 16);
-                    AesAlgorithm.H(c.Iv, c.Schedule, c.Rounds);
+                    AesAlgorithm.EncryptBlock(c.Iv, c.Schedule, c.Rounds);
                     c.Counter = 0;
                 }
                 byte b;
@@ -384,7 +384,7 @@ namespace Ixvazo
             }
             GcmCore.MultiplyH(c, c.Input);
             Array.Copy(c.Key, 0, c.Iv, 0, 16);
-            AesAlgorithm.H(c.Iv, c.Schedule, c.Rounds);
+            AesAlgorithm.EncryptBlock(c.Iv, c.Schedule, c.Rounds);
             for (int j = 0; j < 16 && j < d.Length; j++)
             {
                 d[j] = (byte)(c.Iv[j] ^ c.Input[j]);

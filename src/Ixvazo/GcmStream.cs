@@ -32,7 +32,7 @@ namespace Ixvazo
 			this.expectedTag = expectedTag;
 			state = new HashState();
 			state.Schedule = new uint[64];
-			state.Rounds = AesAlgorithm.r(key, 0, key.Length, state.Schedule, new uint[64]);
+			state.Rounds = AesAlgorithm.ExpandKey(key, 0, key.Length, state.Schedule, new uint[64]);
 			GcmCore.Initialize(state);
 			GcmCore.UpdateAad(state, iv);
 			GcmCore.AbsorbCiphertext(state, associatedData);

@@ -949,7 +949,7 @@ namespace Ixvazo
 						}
 						catch (IOException innerException)
 						{
-							throw new PgpException(751, PgpException.w(innerException));
+							throw new PgpException(751, PgpException.GetExceptionMessage(innerException));
 						}
 					}
 					finally
@@ -972,7 +972,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				this.logErrorsOnly(PgpException.w(ex));
+				this.logErrorsOnly(PgpException.GetExceptionMessage(ex));
 				gISBProcessorException = ex;
 			}
 			if (gISBProcessorException != null)
@@ -1174,7 +1174,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							ex = new PgpException(801, PgpException.w(arg));
+							ex = new PgpException(801, PgpException.GetExceptionMessage(arg));
 						}
 					}
 				}

@@ -789,7 +789,7 @@ namespace Ixvazo
                 if (ediDocument.GetInputSource() == null || closeStreamAfterTransfer)
                     lobjStrmRd.ou();
             }
-            catch (IOException e) { throw new PgpException(751, PgpException.w(e)); }
+            catch (IOException e) { throw new PgpException(751, PgpException.GetExceptionMessage(e)); }
         }
 
         void AddFormField(string key, string value)
@@ -1117,12 +1117,12 @@ namespace Ixvazo
             }
             catch (PgpException e)
             {
-                errorLog = errorLog + "[GISBSender] ERROR: " + e.N() + "\r\n";
+                errorLog = errorLog + "[GISBSender] ERROR: " + e.GetErrorMessage() + "\r\n";
 
                 if (HasLogOption(LogStatus))
-                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + e.N() + "\r\n");
+                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + e.GetErrorMessage() + "\r\n");
                 if (HasLogOption(LogErrors))
-                    logger.WriteText(".err", "FAILURE: " + e.N() + "\r\n");
+                    logger.WriteText(".err", "FAILURE: " + e.GetErrorMessage() + "\r\n");
                 // Rethrown once the failure has been appended to errorLog and written to the logs.
                 throw e;
             }
@@ -1150,13 +1150,13 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                errorLog = errorLog + "[GISBSender] ERROR: " + PgpException.w(e) + "\r\n";
+                errorLog = errorLog + "[GISBSender] ERROR: " + PgpException.GetExceptionMessage(e) + "\r\n";
 
                 if (HasLogOption(LogStatus))
-                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + PgpException.w(e) + "\r\n");
+                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + PgpException.GetExceptionMessage(e) + "\r\n");
                 if (HasLogOption(LogErrors))
-                    logger.WriteText(".err", "FAILURE: " + PgpException.w(e) + "\r\n");
-                throw new PgpException(1224, PgpException.w(e));
+                    logger.WriteText(".err", "FAILURE: " + PgpException.GetExceptionMessage(e) + "\r\n");
+                throw new PgpException(1224, PgpException.GetExceptionMessage(e));
             }
             finally
             {
@@ -1194,7 +1194,7 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                throw new PgpException(305, "Failed to process Receipt file (" + PgpException.w(e) + ").");
+                throw new PgpException(305, "Failed to process Receipt file (" + PgpException.GetExceptionMessage(e) + ").");
             }
             finally
             {

@@ -165,11 +165,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.w(e));
+				throw new PgpException(106, PgpException.GetExceptionMessage(e));
 			}
 			finally
 			{
@@ -214,7 +214,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.w(e));
+				throw new PgpException(106, PgpException.GetExceptionMessage(e));
 			}
 		}
 
@@ -237,7 +237,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.w(e));
+				throw new PgpException(106, PgpException.GetExceptionMessage(e));
 			}
 		}
 

@@ -817,7 +817,7 @@ namespace Ixvazo
 			{
 				// Any failure is rethrown as code 1000; the finally below still closes both
 				// streams.
-				throw new PgpException(1000, PgpException.w(exception));
+				throw new PgpException(1000, PgpException.GetExceptionMessage(exception));
 			}
 			finally
 			{

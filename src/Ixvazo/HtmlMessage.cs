@@ -598,7 +598,7 @@ namespace Ixvazo
 					{
 						if (htmlStreamMode)
 						{
-							parser.H(ab, IdleAction, aa);
+							parser.AppendChars(ab, IdleAction, aa);
 						}
 						else
 						{
@@ -617,7 +617,7 @@ namespace Ixvazo
 						{
 							if (htmlStreamMode)
 							{
-								parser.H(ab, IdleAction, aa);
+								parser.AppendChars(ab, IdleAction, aa);
 							}
 							else
 							{

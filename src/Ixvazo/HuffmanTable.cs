@@ -43,7 +43,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				if (ex.E() == 101)
+				if (ex.GetErrorCode() == 101)
 				{
 					return null;
 				}
@@ -64,7 +64,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				if (ex.E() == 101)
+				if (ex.GetErrorCode() == 101)
 				{
 					return null;
 				}

@@ -1184,7 +1184,7 @@ namespace Ixvazo
             }
             catch (PgpException ex)
             {
-                WriteTokenCode(ex.E(), ex.N());
+                WriteTokenCode(ex.GetErrorCode(), ex.GetErrorMessage());
             }
             if (!passive)
             {
@@ -1524,7 +1524,7 @@ namespace Ixvazo
                     {
                         code[0] = 203;
                         error[0] = "Failed to create input file stream: "
-                            + PgpException.w(ex);
+                            + PgpException.GetExceptionMessage(ex);
                         dataChannel.GetConfiguration();
                         return 1;
                     }
@@ -1636,7 +1636,7 @@ namespace Ixvazo
                         catch (IOException ex)
                         {
                             code[0] = 206;
-                            error[0] = "Failed to get unique file name: " + PgpException.w(ex);
+                            error[0] = "Failed to get unique file name: " + PgpException.GetExceptionMessage(ex);
                             dataChannel.GetConfiguration();
                             return 1;
                         }
@@ -1668,7 +1668,7 @@ namespace Ixvazo
                 catch (IOException ex)
                 {
                     code[0] = 203;
-                    error[0] = "Failed to create output file stream: " + PgpException.w(ex);
+                    error[0] = "Failed to create output file stream: " + PgpException.GetExceptionMessage(ex);
                     dataChannel.GetConfiguration();
                     return 1;
                 }

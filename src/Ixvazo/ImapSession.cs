@@ -418,7 +418,7 @@ namespace Ixvazo
 			fetchTextAndHeaders = false;
 			sendIdCommand = false;
 			SetRawSocketData(SecurityProvider.CrLfBytes);
-			codec.DN(true);
+			codec.SetImapUtf7(true);
 			try
 			{
 				SetRemotePort(DefaultPort);
@@ -1433,7 +1433,7 @@ namespace Ixvazo
 				return Configuration.GetString(messageData.CopyContents());
 			} catch (Exception ex) {
 				PgpException fVE = new PgpException(ex);
-				WriteTokenCode(fVE.E(), fVE.N());
+				WriteTokenCode(fVE.GetErrorCode(), fVE.GetErrorMessage());
 				return StringHelper.Di(messageData.CopyContents(), null);
 			}
 		}
@@ -2565,16 +2565,16 @@ namespace Ixvazo
 			{
 				return StringHelper.E(ab);
 			}
-			codec.g(false);
-			codec.N(Configuration.EncodeString(ab));
-			codec.Dy(aa);
+			codec.SetIgnoreInvalid(false);
+			codec.SetEncoded(Configuration.EncodeString(ab));
+			codec.SetFormat(aa);
 			try
 			{
-				codec.g();
+				codec.DecodeData();
 			} catch (PgpException) {
 				return SecurityProvider.EmptyBytes;
 			}
-			return codec.X();
+			return codec.GetDecodedBytes();
 		}
 
 		/// <summary>
@@ -3618,7 +3618,7 @@ namespace Ixvazo
 					responseMode = 0;
 					if (LastError != null)
 					{
-						if (LastError.E() == 201)
+						if (LastError.GetErrorCode() == 201)
 						{
 							try
 							{
@@ -3673,7 +3673,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					aa = codec.iF(aa);
+					aa = codec.EncodeUtf7(aa);
 				}
 				catch (IOException x)
 				{
@@ -3689,7 +3689,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					aa = codec.iN(aa);
+					aa = codec.DecodeUtf7(aa);
 				}
 				catch (IOException x)
 				{

@@ -200,7 +200,7 @@ namespace Ixvazo {
 				if (huffmanState == HuffmanLiteral) {
 					// Symbols below 256 are literals. -1 means more input is needed, 256 ends the
 					// block and 257 or above is a length.
-					while (((symbol = literalTable.a (bitReader)) & -256) == 0) {
+					while (((symbol = literalTable.DecodeSymbol (bitReader)) & -256) == 0) {
 						window.D (symbol);
 						if ((free = free - 1) < 258) {
 							return true;
@@ -231,7 +231,7 @@ namespace Ixvazo {
 					huffmanState = HuffmanDistance;
 				}
 				if (huffmanState == HuffmanDistance) {
-					symbol = distanceTable.a (bitReader);
+					symbol = distanceTable.DecodeSymbol (bitReader);
 					if (symbol == -1) {
 						return false;
 					}
@@ -288,8 +288,8 @@ namespace Ixvazo {
 						blockState = 1;
 						break;
 					case 1:
-						literalTable = HuffmanTable.qf ();
-						distanceTable = HuffmanTable.qc ();
+						literalTable = HuffmanTable.CreateFixedLiteralTree ();
+						distanceTable = HuffmanTable.CreateFixedDistanceTree ();
 						huffmanState = HuffmanLiteral;
 						blockState = 8;
 						break;

@@ -599,7 +599,7 @@ internal sealed class JoseEngine : SecurityProvider {
 		reader.SetUseMasterThread(true);
 		reader.SetStringProcessingOptions(1);
 		reader.SetShowXText(true);
-		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.SetContent("Failed to parse claims: "); message.Add(error.N()); throw new PgpException(302, message.ToText()); } 
+		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.SetContent("Failed to parse claims: "); message.Add(error.GetErrorMessage()); throw new PgpException(302, message.ToText()); } 
 		claimPath.SetContent("/json/[1]");
 		found = reader.IsKnownName(claimPath.ToText());
 		TextBuffer claimName = new TextBuffer();

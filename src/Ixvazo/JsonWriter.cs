@@ -354,7 +354,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Can't read file \"" + this.inputFile + "\": " + PgpException.w(ex));
+									throw new PgpException(305, "Can't read file \"" + this.inputFile + "\": " + PgpException.GetExceptionMessage(ex));
 							}
 							finally
 							{
@@ -410,7 +410,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(304, PgpException.w(ex));
+									throw new PgpException(304, PgpException.GetExceptionMessage(ex));
 							}
 					}
 			}
@@ -1037,7 +1037,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.w(ex));
+									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetExceptionMessage(ex));
 							}
 					}
 					else
@@ -1062,7 +1062,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.w(ex));
+									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetExceptionMessage(ex));
 							}
 					}
 					else
@@ -1102,7 +1102,7 @@ namespace Ixvazo
 
 					if (flushError != null)
 					{
-							throw new PgpException(304, PgpException.w(flushError));
+							throw new PgpException(304, PgpException.GetExceptionMessage(flushError));
 					}
 			}
 	}

@@ -424,7 +424,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
 					}
 				}
 				else
@@ -447,7 +447,7 @@ namespace Ixvazo
 					}
 					catch (FileNotFoundException ex2)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(ex2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex2));
 					}
 				}
 				else
@@ -1205,7 +1205,7 @@ namespace Ixvazo
 				{
 					TextBuffer message = new TextBuffer();
 					message.Add("Error decrypting: ");
-					message.Add(PgpException.w(ex));
+					message.Add(PgpException.GetExceptionMessage(ex));
 					throw new PgpException(115, message.ToText());
 				}
 			}

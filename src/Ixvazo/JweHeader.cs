@@ -53,8 +53,8 @@ private int encAlgIndex;
 private int pbes2Count;
 private int keyLength;
 private TextBuffer compression = new TextBuffer();
-private TextBuffer apu = new TextBuffer();
-private TextBuffer apv = new TextBuffer();
+private TextBuffer partyUInfo = new TextBuffer();
+private TextBuffer partyVInfo = new TextBuffer();
 private EcKeyPair ephemeralKey = new EcKeyPair();
 private ByteBuffer3 salt = new ByteBuffer3();
 public JweHeader() {
@@ -79,28 +79,28 @@ public string GetX5c() {
 return compression.ToText();
 }
 public void SetApu(string c) {
-LoadPartyInfo(c, apu);
+LoadPartyInfo(c, partyUInfo);
 }
 public void SetApuBytes(byte[] c) {
-apu.SetContent(c);
+partyUInfo.SetContent(c);
 }
 public byte[] GetApuBytes() {
-return apu.ToByteArray();
+return partyUInfo.ToByteArray();
 }
 public string GetIv() {
-return apu.ToText();
+return partyUInfo.ToText();
 }
 public void SetApv(string c) {
-LoadPartyInfo(c, apv);
+LoadPartyInfo(c, partyVInfo);
 }
 public void SetApvBytes(byte[] c) {
-apv.SetContent(c);
+partyVInfo.SetContent(c);
 }
 public byte[] GetApvBytes() {
-return apv.ToByteArray();
+return partyVInfo.ToByteArray();
 }
 public string GetApv() {
-return apv.ToText();
+return partyVInfo.ToText();
 }
 public void ReadEphemeralKey(JsonWriter c) {
 ReadEcKey(c, ephemeralKey);
@@ -141,8 +141,8 @@ return FormatEncAlg(encAlgIndex);
 public override void Reset() {
 base.Reset();
 compression.ClearContent();
-apu.ClearContent();
-apv.ClearContent();
+partyUInfo.ClearContent();
+partyVInfo.ClearContent();
 ephemeralKey.ResetKey();
 salt.ClearContent();
 this.pbes2Count = 0;
@@ -222,14 +222,14 @@ d.ClearContent();
 this.WriteEphemeralKey(d);
 JwsHeader2.AddHeader(c, "epk", d.ToText(), 0);
 }
-if (apu.ByteCount() > 0) {
+if (partyUInfo.ByteCount() > 0) {
 d.ClearContent();
-XmlSignatureHelper.DecompressBytes(apu.ToByteArray(), 0, apu.ByteCount(), d);
+XmlSignatureHelper.DecompressBytes(partyUInfo.ToByteArray(), 0, partyUInfo.ByteCount(), d);
 JwsHeader2.AddHeader(c, "apu", d.ToText(), 2);
 }
-if (apv.ByteCount() > 0) {
+if (partyVInfo.ByteCount() > 0) {
 d.ClearContent();
-XmlSignatureHelper.DecompressBytes(apv.ToByteArray(), 0, apv.ByteCount(), d);
+XmlSignatureHelper.DecompressBytes(partyVInfo.ToByteArray(), 0, partyVInfo.ByteCount(), d);
 JwsHeader2.AddHeader(c, "apv", d.ToText(), 2);
 }
 if (this.pbes2Count > 0) {

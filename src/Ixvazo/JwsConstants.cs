@@ -595,7 +595,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException e)
             {
-                throw new PgpException(113, "An I/O exception has occurred: " + PgpException.w(e));
+                throw new PgpException(113, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
             }
         }
 

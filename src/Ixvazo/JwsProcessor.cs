@@ -381,7 +381,7 @@ namespace Ixvazo
                     }
                     catch (System.IO.FileNotFoundException e)
                     {
-                        throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(e));
+                        throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
                     }
                 }
                 else
@@ -405,7 +405,7 @@ namespace Ixvazo
                     }
                     catch (System.IO.FileNotFoundException f)
                     {
-                        throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(f));
+                        throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(f));
                     }
                 }
                 else

@@ -299,16 +299,16 @@ namespace Ixvazo
 					BigIntegerValue q = new BigIntegerValue(1, keyParameters.Q);
 					if (keyParameters.DP == null)
 					{
-						keyParameters.DP = d.O(p.X(BigIntegerValue.cdk)).V();
+						keyParameters.DP = d.Modulo(p.Minus(BigIntegerValue.One)).ToSignedBytes();
 					}
 					if (keyParameters.DQ == null)
 					{
-						keyParameters.DQ = d.O(q.X(BigIntegerValue.cdk)).V();
+						keyParameters.DQ = d.Modulo(q.Minus(BigIntegerValue.One)).ToSignedBytes();
 					}
 					if (keyParameters.InverseQ == null)
 					{
 						// InverseQ is q^-1 mod p, as RSAParameters expects.
-						keyParameters.InverseQ = q.a(p).V();
+						keyParameters.InverseQ = q.ModularInverse(p).ToSignedBytes();
 					}
 				}
 				return keyParameters;
@@ -342,7 +342,7 @@ namespace Ixvazo
 				BigIntegerValue p = new BigIntegerValue(1, keyParameters.P);
 				BigIntegerValue x = new BigIntegerValue(1, keyParameters.X);
 				// Y = G^X mod P.
-				keyParameters.Y = g.j(x, p).V();
+				keyParameters.Y = g.PowerMod(x, p).ToSignedBytes();
 			}
 			return keyParameters;
 		}

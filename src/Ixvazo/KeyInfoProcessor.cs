@@ -183,7 +183,7 @@ namespace Ixvazo
                     {
                         if (errorSink != null)
                         {
-                            errorSink.WriteTokenCode(611, "Failed to parse certificate: " + PgpException.w(ex));
+                            errorSink.WriteTokenCode(611, "Failed to parse certificate: " + PgpException.GetExceptionMessage(ex));
                         }
 
                         IsValid = false;

@@ -659,7 +659,7 @@ namespace Ixvazo
 				} catch (PgpException aa) {
 					// Maps code 336 to an explicit-SSL failure message; other errors are rethrown
 					// unchanged.
-					if (aa.E () == 336) {
+					if (aa.GetErrorCode () == 336) {
 						throw new PgpException (336, "Explicit SSL Failed. Protocol Error.");
 					} else {
 						throw aa;
@@ -837,7 +837,7 @@ namespace Ixvazo
 								// Error code 201 additionally causes the call to r(false, true),
 								// and any exception from that call is ignored before pending
 								// errors are rethrown.
-								if (LastError.E () == 201) {
+								if (LastError.GetErrorCode () == 201) {
 									try {
 										SetConnected (false, true);
 									} catch (PgpException) {
@@ -1229,10 +1229,10 @@ namespace Ixvazo
 		private string FormatBytes (byte[] aa)
 		{
 			AuthEncodingStream ab = new AuthEncodingStream (null, new object());
-			ab.H (aa);
-			ab.Dy (8);
-			ab.j ();
-			return StringHelper.wq (ab.O ());
+			ab.SetDecoded (aa);
+			ab.SetFormat (8);
+			ab.EncodeData ();
+			return StringHelper.wq (ab.GetEncodedBytes ());
 		}
 		private void TraceOperation (string aa, int ab, TextBuffer ac)
 		{
@@ -1568,16 +1568,16 @@ namespace Ixvazo
 		{
 			PathQuery ad = new PathQuery (aa);
 			AuthEncodingStream ae = new AuthEncodingStream (null, SyncLock);
-			ae.Dy (8);
+			ae.SetFormat (8);
 			ab.Resize (0);
 			ac.Resize (0);
 			while (ad.HasTokenLeft ()) {
 				string af = ad.ReadNextToken ();
 				byte[] ag = SecurityProvider.EmptyBytes;
 				if (ad.HasTokenLeft ()) {
-					ae.N (StringHelper.wZ (ad.ReadNextToken ()));
-					ae.DX (1);
-					ag = ae.X ();
+					ae.SetEncoded (StringHelper.wZ (ad.ReadNextToken ()));
+					ae.Process (1);
+					ag = ae.GetDecodedBytes ();
 				}
 				ab.AddItem ((object)StringHelper.wZ (af));
 				ac.AddItem ((object)ag);
@@ -1590,13 +1590,13 @@ namespace Ixvazo
 		{
 			TextBuffer2 ac = new TextBuffer2 ();
 			AuthEncodingStream ad = new AuthEncodingStream (null, SyncLock);
-			ad.Dy (8);
+			ad.SetFormat (8);
 			for (int ae = 0; ae < aa.GetCount(); ae++) {
-				ad.H ((byte[])ab.Get (ae));
-				ad.DX (2);
+				ad.SetDecoded ((byte[])ab.Get (ae));
+				ad.Process (2);
 				ac.AppendText (StringHelper.wq ((byte[])aa.Get (ae)));
 				ac.AppendChar (' ');
-				byte[] af = ad.O ();
+				byte[] af = ad.GetEncodedBytes ();
 				string ag = ((af.Length != 0)) ? StringHelper.wq (af) : "-";
 				ac.AppendText (ag);
 			}

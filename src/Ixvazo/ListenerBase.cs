@@ -335,7 +335,7 @@ namespace Ixvazo
                                 // gives a literal '*' that does not split the value.
                                 if((expression[position]>='0' && expression[position]<='9') || (expression[position]>='A' && expression[position]<='F') || (expression[position]>='a' && expression[position]<='f'))
                                 { // Hex encoded octet
-                                    v = AuthEncodingStream.V(expression, position);
+                                    v = AuthEncodingStream.ParseHexByte(expression, position);
                                     position+=2;
                                 }
                                 else
@@ -353,7 +353,7 @@ namespace Ixvazo
             {
                 // Every failure, including reading past the end of the array, is reported as error
                 // 335.
-                string message = "Error in filter: " + PgpException.w(e);
+                string message = "Error in filter: " + PgpException.GetExceptionMessage(e);
                 throw new PgpException(335, message);
             }
         }
@@ -417,7 +417,7 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                string message = "Error in filter: " + PgpException.w(e);
+                string message = "Error in filter: " + PgpException.GetExceptionMessage(e);
                 throw new PgpException(335, message);
             }
         }
@@ -1106,13 +1106,13 @@ namespace Ixvazo
                     string message="Could not create server socket";
                     if (l_ex!=null)
                     {
-                        message=message+": "+PgpException.w(l_ex);
+                        message=message+": "+PgpException.GetExceptionMessage(l_ex);
                     }
                     else
                     {
                         message+=".";
                     }
-                    throw new PgpException(l_ex is SocketException ? PgpException.X(l_ex) : 0,
+                    throw new PgpException(l_ex is SocketException ? PgpException.GetExceptionCode(l_ex) : 0,
                                    message);
                 }
                 try
@@ -1128,8 +1128,8 @@ namespace Ixvazo
                 catch (Exception e)
                 {
                     this.serverSocket=null;
-                    string message="Could not configure server socket: "+PgpException.w(e);
-                    throw new PgpException(e is SocketException ? PgpException.X(e) : 0, message);
+                    string message="Could not configure server socket: "+PgpException.GetExceptionMessage(e);
+                    throw new PgpException(e is SocketException ? PgpException.GetExceptionCode(e) : 0, message);
                 }
 
                 // bind selected address to the server socket
@@ -1155,8 +1155,8 @@ namespace Ixvazo
                     }
                     catch (Exception e)
                     {
-                        int l_ex2=PgpException.X(e);
-                        string l_message="Could not bind server socket: "+PgpException.w(e);
+                        int l_ex2=PgpException.GetExceptionCode(e);
+                        string l_message="Could not bind server socket: "+PgpException.GetExceptionMessage(e);
                         // Without a port specification there is no other port to try, so the first
                         // bind failure is thrown.
                         if (this.portSpec==null || this.portSpec.Length==0 ||
@@ -1419,7 +1419,7 @@ namespace Ixvazo
                             catch (Exception)
                             {
                             }
-                            string message="Listening error: "+PgpException.w(e);
+                            string message="Listening error: "+PgpException.GetExceptionMessage(e);
                             this.WriteTokenCode(0, message);
                             this.SetLastException(e);
                         }
@@ -1434,7 +1434,7 @@ namespace Ixvazo
                 }
                 catch (Exception e)
                 {
-                    this.WriteTokenCode(0, PgpException.w(e));
+                    this.WriteTokenCode(0, PgpException.GetExceptionMessage(e));
                 }
             }
 

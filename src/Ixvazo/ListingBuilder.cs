@@ -256,7 +256,7 @@ namespace Ixvazo {
                 f.TrySetLastWriteTime(ToUnixMilliseconds(date));
             }
             catch (Exception e) {
-                errmsg[0] = PgpException.w(e);
+                errmsg[0] = PgpException.GetExceptionMessage(e);
                 return false;
             }
 

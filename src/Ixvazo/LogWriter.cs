@@ -133,7 +133,7 @@ namespace Ixvazo
 			}
 			catch (Exception exception)
 			{
-				string message = "Cannot create log directory \"" + text + "\": " + PgpException.w(exception);
+				string message = "Cannot create log directory \"" + text + "\": " + PgpException.GetExceptionMessage(exception);
 				throw new PgpException(701, message);
 			}
 			string fileName = this.fileNamePattern;
@@ -172,7 +172,7 @@ namespace Ixvazo
 				}
 				catch (IOException exception2)
 				{
-					string message3 = "Cannot create log file in directory \"" + text + "\": " + PgpException.w(exception2);
+					string message3 = "Cannot create log file in directory \"" + text + "\": " + PgpException.GetExceptionMessage(exception2);
 					throw new PgpException(701, message3);
 				}
 			}
@@ -298,7 +298,7 @@ namespace Ixvazo
 			}
 			catch (Exception exception)
 			{
-				string message = "Unable to write log file " + this.path + ": " + PgpException.w(exception);
+				string message = "Unable to write log file " + this.path + ": " + PgpException.GetExceptionMessage(exception);
 				throw new PgpException(701, message);
 			}
 			finally

@@ -676,12 +676,12 @@ namespace Ixvazo
 		private static byte[] DeriveKey(byte[] key, byte[] constant)
 		{
 			uint[] schedule = new uint[64];
-			int rounds = AesAlgorithm.r(key, 0, key.Length, schedule, new uint[64]);
+			int rounds = AesAlgorithm.ExpandKey(key, 0, key.Length, schedule, new uint[64]);
 			byte[] block = NFold(constant, 16);
 			byte[] derived = new byte[key.Length];
 			for (int done = 0; done < derived.Length; done += 16)
 			{
-				AesAlgorithm.H(block, schedule, rounds);
+				AesAlgorithm.EncryptBlock(block, schedule, rounds);
 				Array.Copy(block, 0, derived, done, Math.Min(16, derived.Length - done));
 			}
 			return derived;

@@ -178,7 +178,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.w(ex));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
             }
         }
 
@@ -230,7 +230,7 @@ namespace Ixvazo
                     }
                     catch (IOException ex)
                     {
-                        throw new PgpException(ex, ErrorCodes.ErrorCode614, PgpException.w(ex));
+                        throw new PgpException(ex, ErrorCodes.ErrorCode614, PgpException.GetExceptionMessage(ex));
                     }
                     finally
                     {

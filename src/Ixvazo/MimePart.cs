@@ -620,12 +620,12 @@ namespace Ixvazo
             ByteStream2 stream2 = encodedStream.CreateWriteStream();
             encodedStream.ResetForWrite();
             AuthEncodingStream encoder = new AuthEncodingStream(null, new object());
-            encoder.a(input);
-            encoder.r(stream2);
+            encoder.SetInputStream(input);
+            encoder.SetOutputStream(stream2);
             if (encodingMode == 2)
             {
-                encoder.Dy(1);
-                encoder.j();
+                encoder.SetFormat(1);
+                encoder.EncodeData();
                 return;
             }
             byte[] chunk = new byte[4096];
@@ -651,12 +651,12 @@ namespace Ixvazo
             ByteStream2 stream2 = GetCurrentStream().CreateWriteStream();
             currentStream.ResetForWrite();
             AuthEncodingStream encoder = new AuthEncodingStream(null, new object());
-            encoder.a(input);
-            encoder.r(stream2);
+            encoder.SetInputStream(input);
+            encoder.SetOutputStream(stream2);
             if (encodingMode == 2)
             {
-                encoder.Dy(1);
-                encoder.g();
+                encoder.SetFormat(1);
+                encoder.DecodeData();
                 return;
             }
             byte[] chunk = new byte[4096];

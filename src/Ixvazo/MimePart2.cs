@@ -701,7 +701,7 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				// A write failure is rethrown with error code 304.
-				throw new PgpException(304, "Cannot write to file: " + PgpException.w(e));
+				throw new PgpException(304, "Cannot write to file: " + PgpException.GetExceptionMessage(e));
 			}
 		}
 

@@ -231,7 +231,7 @@ namespace Ixvazo
                 }
                 catch (Exception e)
                 {
-                    throw new PgpException(304, PgpException.w(e));
+                    throw new PgpException(304, PgpException.GetExceptionMessage(e));
                 }
             }
             else

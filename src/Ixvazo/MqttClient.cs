@@ -1048,7 +1048,7 @@ namespace Ixvazo {
                     ai.kG(aa.ToByteArray());
                     ai.hA();
                 } catch(System.IO.IOException aj) {
-                    throw new PgpException(305, "Failed to save session data to file '" + sessionStateFile + "': " + PgpException.w(aj));
+                    throw new PgpException(305, "Failed to save session data to file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(aj));
                 } finally {
                     if(ai != null) {
                         try {
@@ -1083,7 +1083,7 @@ namespace Ixvazo {
 
                     aa = StringHelper.wq(ad);
                 } catch(System.IO.IOException ae) {
-                    throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.w(ae));
+                    throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(ae));
                 } finally {
                     if(ac != null) {
                         try {
@@ -1314,7 +1314,7 @@ namespace Ixvazo {
                 // rtorlelix is on; otherwise it goes to the caller.
                 if(rtorlelixAllowed && autoRtorlelix) {
                     // Rtorlelix.
-                    WriteTokenCode(ab.E(), ab.N());
+                    WriteTokenCode(ab.GetErrorCode(), ab.GetErrorMessage());
                     Rtorlelix();
                 } else {
                     throw ab;
@@ -1438,7 +1438,7 @@ namespace Ixvazo {
                             // On failure the state returns to disconnected so another Connect is
                             // accepted.
                             clientState = StateDisconnected;
-                            OnConnectionMessage("Disconnected from MQTT server.", ad.E(), ad.N(), "");
+                            OnConnectionMessage("Disconnected from MQTT server.", ad.GetErrorCode(), ad.GetErrorMessage(), "");
                             throw ad;
                         } finally {
                             SetTimeoutSeconds(ae);
@@ -1555,7 +1555,7 @@ namespace Ixvazo {
                 } catch(PgpException ad) {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
-                    if(ad.E() == 135 && (GetTransportPendingCount()) > 0) {
+                    if(ad.GetErrorCode() == 135 && (GetTransportPendingCount()) > 0) {
                         sendBuffer.AppendBetween(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
 
                         LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (aa.Encode().Length) + " bytes sent successfully.");
@@ -1932,7 +1932,7 @@ namespace Ixvazo {
 
                 LogInfo("Successfully sent all " + (aa.Length) + " leftover bytes.");
             } catch(PgpException ac) {
-                if(ac.E() == 135) {
+                if(ac.GetErrorCode() == 135) {
                     sendBuffer.AppendBetween(aa, GetTransportPendingCount(), aa.Length);
 
                     LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.GetLength()) + " bytes still remain.");
@@ -2018,8 +2018,8 @@ namespace Ixvazo {
 
                     LogNotice("Successfully rtorlelixed.", CategoryRtorlelix);
                 } catch(Exception aa) {
-                    WriteTokenCode(0, "Error while rtorlelixing: " + (PgpException.w(aa)));
-                    LogNotice("Failed to rtorlelix: " + (PgpException.w(aa)), CategoryRtorlelix);
+                    WriteTokenCode(0, "Error while rtorlelixing: " + (PgpException.GetExceptionMessage(aa)));
+                    LogNotice("Failed to rtorlelix: " + (PgpException.GetExceptionMessage(aa)), CategoryRtorlelix);
 
                     long ab = SystemUtils.GetUnixTimeMillis() + RtorlelixDelay * 1000L;
                     while(SystemUtils.GetUnixTimeMillis() < ab) {

@@ -214,7 +214,7 @@ namespace Ixvazo
 			// again with both set changes nothing but targetName.
 			if ((credentialsHandle == null) || (contextHandle == null))
 			{
-				w(target, package, userName, domain, password, flag, ref credentialsHandle, ref contextHandle);
+				AcquirePackageCredentials(target, package, userName, domain, password, flag, ref credentialsHandle, ref contextHandle);
 			}
 		}
 
@@ -273,7 +273,7 @@ namespace Ixvazo
 			{
 				AcquireCredentials(target, flag);
 			}
-			return w(package, target, option, input, flag, ref credentialsHandle, ref contextHandle, out output);
+			return AdvanceContext(package, target, option, input, flag, ref credentialsHandle, ref contextHandle, out output);
 		}
 
 		public byte[] EncryptData(byte[] data)

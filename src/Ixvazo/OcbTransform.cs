@@ -29,9 +29,9 @@ namespace Ixvazo
             uint[] scratch = new uint[64];
             this.BlockBuffer = new byte[16];
             // A decrypting transform puts the inverse schedule into dataSchedule.
-            if (encrypt) this.rounds = AesAlgorithm.r(key, 0, half, this.dataSchedule, scratch);
-            else this.rounds = AesAlgorithm.r(key, 0, half, scratch, this.dataSchedule);
-            AesAlgorithm.r(key, half, half, this.tweakSchedule, scratch);
+            if (encrypt) this.rounds = AesAlgorithm.ExpandKey(key, 0, half, this.dataSchedule, scratch);
+            else this.rounds = AesAlgorithm.ExpandKey(key, 0, half, scratch, this.dataSchedule);
+            AesAlgorithm.ExpandKey(key, half, half, this.tweakSchedule, scratch);
         }
 
         public bool CanReuseTransform => this.QueryCanReuse();
@@ -71,7 +71,7 @@ namespace Ixvazo
         private void UpdateTweak()
         {
             StringHelper.H(this.nonce, this.tweak, 0, 16);
-            AesAlgorithm.H(this.tweak, this.tweakSchedule, this.rounds);
+            AesAlgorithm.EncryptBlock(this.tweak, this.tweakSchedule, this.rounds);
         }
 
         /// <summary>
@@ -92,8 +92,8 @@ namespace Ixvazo
 
         private void ProcessBlock()
         {
-            if (this.encrypting) AesAlgorithm.H(this.BlockBuffer, this.dataSchedule, this.rounds);
-            else AesAlgorithm.I(this.BlockBuffer, this.dataSchedule, this.rounds);
+            if (this.encrypting) AesAlgorithm.EncryptBlock(this.BlockBuffer, this.dataSchedule, this.rounds);
+            else AesAlgorithm.DecryptBlock(this.BlockBuffer, this.dataSchedule, this.rounds);
         }
 
         private void Transform(byte[] b, int i, int q, byte[] a, int j, bool s)

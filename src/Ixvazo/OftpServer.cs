@@ -372,7 +372,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text = PgpException.w(ex);
+				string text = PgpException.GetExceptionMessage(ex);
 				if (failOnUntrustedCert)
 				{
 					throw new PgpException(690, text);
@@ -779,7 +779,7 @@ namespace Ixvazo
 					}
 					catch (Exception ex)
 					{
-						return PgpException.w(ex);
+						return PgpException.GetExceptionMessage(ex);
 					}
 					return "";
 				}

@@ -67,7 +67,7 @@ namespace Ixvazo
 				// Default settings: open mode 0, empty path, format 0.
 				writer.SetFileWriteMode(0);
 				writer.SetFilePath("");
-				writer.H(0);
+				writer.SetElementIndex(0);
 			}
 			catch (PgpException)
 			{
@@ -188,7 +188,7 @@ namespace Ixvazo
 		public int GetFormat()
 		{
 			// The cast selects the T member as declared on ComponentBase.
-			return ((ComponentBase)writer).T();
+			return ((ComponentBase)writer).GetElementIndex();
 		}
 
 		public string GetFormatName()
@@ -226,7 +226,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.H(newVal);
+				writer.SetElementIndex(newVal);
 			}
 			catch (PgpException vse)
 			{
@@ -353,7 +353,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.a(name, val);
+				writer.WriteReport(name, val);
 			}
 			catch (PgpException vse)
 			{
@@ -365,7 +365,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.w(name);
+				return writer.Config(name);
 			}
 			catch (PgpException vse)
 			{
@@ -423,7 +423,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return writer.kk();
+				return writer.GetJsonOutput();
 			}
 			catch (PgpException vse)
 			{
@@ -471,7 +471,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				writer.ul(sPath);
+				writer.ApplySchema(sPath);
 			}
 			catch (PgpException vse)
 			{
@@ -485,7 +485,7 @@ namespace Ixvazo
 			{
 				// The stream is cast to ByteStream2, so any other Stream type throws
 				// InvalidCastException. The same applies in AppendFrom.
-				writer.uM((ByteStream2)ous);
+				writer.ApplySchemaStream((ByteStream2)ous);
 			}
 			catch (PgpException vse)
 			{

@@ -677,7 +677,7 @@ namespace Ixvazo
 			{
 				if (p != null)
 				{
-					ReportError(p.E(), p.N());
+					ReportError(p.GetErrorCode(), p.GetErrorMessage());
 					throw p;
 				}
 			}

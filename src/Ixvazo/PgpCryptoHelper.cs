@@ -699,7 +699,7 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(115, "Read key file error: " + PgpException.w(ex));
+				throw new PgpException(115, "Read key file error: " + PgpException.GetExceptionMessage(ex));
 			}
 			finally
 			{

@@ -18,8 +18,8 @@ internal class PgpException : Exception
 	this.text = message;
 	this.code = code;
   }
-  public PgpException(Exception cause) : this(cause, X(cause), w(cause)) { }
-  public PgpException(Exception cause, string message) : this(cause, X(cause), message) { }
+  public PgpException(Exception cause) : this(cause, GetExceptionCode(cause), GetExceptionMessage(cause)) { }
+  public PgpException(Exception cause, string message) : this(cause, GetExceptionCode(cause), message) { }
   public PgpException(Exception cause, int code, string message) : base(message, cause)
   {
 	this.text = message;
@@ -29,24 +29,24 @@ internal class PgpException : Exception
   /// <summary>
   /// Message of any exception: the stored text of a PgpException, otherwise Exception.Message.
   /// </summary>
-  internal static string w(Exception error)
+  internal static string GetExceptionMessage(Exception error)
   {
 	if (error == null) return "";
-	if (error is PgpException) return ((PgpException) error).N();
+	if (error is PgpException) return ((PgpException) error).GetErrorMessage();
 	return error.Message;
   }
 
   /// <summary>
   /// With withCauses set, the messages of the inner exceptions follow, each after ": ".
   /// </summary>
-  internal static string w(Exception error, bool withCauses)
+  internal static string GetExceptionMessage(Exception error, bool withCauses)
   {
-	string message = w(error);
+	string message = GetExceptionMessage(error);
 	if (withCauses && error != null)
 	{
 	  for (Exception cause = error.InnerException; cause != null; cause = cause.InnerException)
 	  {
-		message += ": " + w(cause);
+		message += ": " + GetExceptionMessage(cause);
 	  }
 	}
 	return message;
@@ -56,20 +56,20 @@ internal class PgpException : Exception
   /// Error code of any exception: the code of a PgpException or CryptoException, the socket error
   /// of a SocketException, otherwise -1.
   /// </summary>
-  internal static int X(Exception error)
+  internal static int GetExceptionCode(Exception error)
   {
-	if (error is PgpException) return ((PgpException) error).E();
+	if (error is PgpException) return ((PgpException) error).GetErrorCode();
 	if (error is CryptoException) return ((CryptoException) error).GetErrorCode();
 	if (error is System.Net.Sockets.SocketException) return ((System.Net.Sockets.SocketException) error).ErrorCode;
 	return -1;
   }
 
-  internal static string GetMessage(Exception error) { return w(error); }
-  internal static string Describe(Exception error) { return w(error); }
-  internal static string Describe(Exception error, bool withCauses) { return w(error, withCauses); }
-  internal static string DescribeError(Exception error) { return w(error); }
-  internal static string FormatMessage(Exception error) { return w(error); }
-  internal static string GetDesc(Exception error) { return w(error); }
+  internal static string GetMessage(Exception error) { return GetExceptionMessage(error); }
+  internal static string Describe(Exception error) { return GetExceptionMessage(error); }
+  internal static string Describe(Exception error, bool withCauses) { return GetExceptionMessage(error, withCauses); }
+  internal static string DescribeError(Exception error) { return GetExceptionMessage(error); }
+  internal static string FormatMessage(Exception error) { return GetExceptionMessage(error); }
+  internal static string GetDesc(Exception error) { return GetExceptionMessage(error); }
 
   internal string N() { return text; }
   internal string GetMessage() { return text; }

@@ -806,7 +806,7 @@ namespace Ixvazo
 			{
 				if (error != null)
 				{
-					OnError(error.E(), error.N());
+					OnError(error.GetErrorCode(), error.GetErrorMessage());
 				}
 				if (state != StateIdle && state != StateReset)
 				{
@@ -928,7 +928,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
-						string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+						string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 						throw new PgpException(115, text);
 					}
 				}
@@ -971,7 +971,7 @@ namespace Ixvazo
 						}
 						catch (System.IO.FileNotFoundException ex)
 						{
-							string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+							string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 							throw new PgpException(116, text);
 						}
 					}
@@ -1753,7 +1753,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 			catch (CryptoException2 ex)
@@ -2358,7 +2358,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+					string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 					throw new PgpException(115, text);
 				}
 				if (read > 0)
@@ -2474,7 +2474,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+					string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 					throw new PgpException(115, text);
 				}
 				if (read > 0)
@@ -2690,7 +2690,7 @@ namespace Ixvazo
 			{
 				TextBuffer error = new TextBuffer();
 				error.SetContent("An I/O exception has occurred: ");
-				error.Add(PgpException.w((System.Exception)ex));
+				error.Add(PgpException.GetExceptionMessage((System.Exception)ex));
 				throw new PgpException(116, error.ToText());
 			}
 			LogInfo("Finished writing output");
@@ -2772,7 +2772,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 			catch (CryptoException2 ex)
@@ -2837,7 +2837,7 @@ namespace Ixvazo
 			{
 				TextBuffer error = new TextBuffer();
 				error.SetContent("An I/O exception has occurred: ");
-				error.Add(PgpException.w((System.Exception)ex));
+				error.Add(PgpException.GetExceptionMessage((System.Exception)ex));
 				throw new PgpException(ex, 116, error.ToText());
 			}
 		}
@@ -3141,7 +3141,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.w((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 		}

@@ -92,7 +92,7 @@ namespace Ixvazo {
                 // there too.
                 this.Store.Properties = this.Attributes;
             } catch (Exception ex) {
-                throw new PgpException(202, "Failed to parse PKCS11 certificate: " + PgpException.w(ex));
+                throw new PgpException(202, "Failed to parse PKCS11 certificate: " + PgpException.GetExceptionMessage(ex));
             }
         }
 

@@ -938,7 +938,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		}
 		catch (Exception ex)
 		{
-			throw new PgpException(202, "Failed to load certificate: " + PgpException.w(ex));
+			throw new PgpException(202, "Failed to load certificate: " + PgpException.GetExceptionMessage(ex));
 		}
 		finally
 		{

@@ -717,7 +717,7 @@ internal class Pop3Session : FileTransfer
 					// so the connection is not left half-open.
 					if (this.LastError != null)
 					{
-						if (this.LastError.E() == 201)
+						if (this.LastError.GetErrorCode() == 201)
 						{
 							try
 							{

@@ -10,13 +10,13 @@ namespace Ixvazo {
         public PrimeField(BigIntegerValue prime) {
             if (prime == null)
                 throw new NullReferenceException("P is null");
-            if (prime.F() != 1)
+            if (prime.GetSign() != 1)
                 throw new ArgumentException("P is not positive");
 
             this.prime = prime;
         }
 
-        public int BitLength() => prime.j();
+        public int BitLength() => prime.GetBitLength();
 
         public BigIntegerValue Characteristic() => prime;
 

@@ -591,31 +591,31 @@ namespace Ixvazo
                 if (keyType == 1) {
                     RsaKey rsa = (RsaKey)key;
                     publicBlob.AppendString("ssh-rsa");
-                    publicBlob.AppendPrefixed(rsa.PublicExponent.V());
-                    publicBlob.AppendPrefixed(rsa.Modulus.V());
+                    publicBlob.AppendPrefixed(rsa.PublicExponent.ToSignedBytes());
+                    publicBlob.AppendPrefixed(rsa.Modulus.ToSignedBytes());
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString("ssh-rsa");
-                    privateBlob.AppendPrefixed(rsa.Modulus.V());
-                    privateBlob.AppendPrefixed(rsa.PublicExponent.V());
-                    privateBlob.AppendPrefixed(rsa.PrivateExponent.V());
-                    privateBlob.AppendPrefixed(rsa.Coefficient.V());
-                    privateBlob.AppendPrefixed(rsa.Prime1.V());
-                    privateBlob.AppendPrefixed(rsa.Prime2.V());
+                    privateBlob.AppendPrefixed(rsa.Modulus.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.PublicExponent.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.PrivateExponent.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.Coefficient.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.Prime1.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.Prime2.ToSignedBytes());
                 }
                 else if (keyType == 2) {
                     publicBlob.AppendString("");
                     DsaKey dsa = (DsaKey)key;
-                    publicBlob.AppendPrefixed(dsa.Prime.V());
-                    publicBlob.AppendPrefixed(dsa.Subprime.V());
-                    publicBlob.AppendPrefixed(dsa.Generator.V());
-                    publicBlob.AppendPrefixed(dsa.PublicValue.V());
+                    publicBlob.AppendPrefixed(dsa.Prime.ToSignedBytes());
+                    publicBlob.AppendPrefixed(dsa.Subprime.ToSignedBytes());
+                    publicBlob.AppendPrefixed(dsa.Generator.ToSignedBytes());
+                    publicBlob.AppendPrefixed(dsa.PublicValue.ToSignedBytes());
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString("");
-                    privateBlob.AppendPrefixed(dsa.Prime.V());
-                    privateBlob.AppendPrefixed(dsa.Subprime.V());
-                    privateBlob.AppendPrefixed(dsa.Generator.V());
-                    privateBlob.AppendPrefixed(dsa.PublicValue.V());
-                    privateBlob.AppendPrefixed(dsa.PrivateValue.V());
+                    privateBlob.AppendPrefixed(dsa.Prime.ToSignedBytes());
+                    privateBlob.AppendPrefixed(dsa.Subprime.ToSignedBytes());
+                    privateBlob.AppendPrefixed(dsa.Generator.ToSignedBytes());
+                    privateBlob.AppendPrefixed(dsa.PublicValue.ToSignedBytes());
+                    privateBlob.AppendPrefixed(dsa.PrivateValue.ToSignedBytes());
                 } else if (keyType == 3) {
                     EcKey ec = (EcKey)key;
                     int curveId = ec.CurveId;
@@ -638,15 +638,15 @@ namespace Ixvazo
                     }
                     CertificateKey point = new CertificateKey();
                     point.curveId = curveId;
-                    point.publicX = CertificateKey.FitToSize(ec.PublicX.V(), point.GetCoordinateSize());
-                    point.publicY = CertificateKey.FitToSize(ec.PublicY.V(), point.GetCoordinateSize());
+                    point.publicX = CertificateKey.FitToSize(ec.PublicX.ToSignedBytes(), point.GetCoordinateSize());
+                    point.publicY = CertificateKey.FitToSize(ec.PublicY.ToSignedBytes(), point.GetCoordinateSize());
                     byte[] encodedPoint = point.EncodePublicPoint(false);
                     publicBlob.AppendString(curveName);
                     publicBlob.AppendPrefixed(encodedPoint);
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString(curveName);
                     privateBlob.AppendPrefixed(encodedPoint);
-                    privateBlob.AppendPrefixed(ec.PrivateValue.V());
+                    privateBlob.AppendPrefixed(ec.PrivateValue.ToSignedBytes());
                 } else if (keyType == 4) {
                     EdDsaKey ed = (EdDsaKey)key;
                     byte[] publicData = ((EdPublicKey)ed.GetPublicKey()).GetData();
@@ -688,14 +688,14 @@ namespace Ixvazo
                     }
                     catch (Exception ex)
                     {
-                        throw new PgpException(283, PgpException.w(ex));
+                        throw new PgpException(283, PgpException.GetExceptionMessage(ex));
                     }
                 }
                 output.AppendPrefixed(encrypted);
             }
             catch (CryptoException2 ex)
             {
-                throw new PgpException(271, "Failed to encode OpenSSH private key: " + PgpException.w(ex));
+                throw new PgpException(271, "Failed to encode OpenSSH private key: " + PgpException.GetExceptionMessage(ex));
             }
             return output.ToArray();
         }
@@ -864,46 +864,46 @@ namespace Ixvazo
         }
         protected internal string GetNotBefore(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.First.expectedTag, cert.Certificate.TbsCertificate.fhu.First.time), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.Validity.First.expectedTag, cert.Certificate.TbsCertificate.Validity.First.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal string GetNotAfter(CertificateChoice cert)
         {
-            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.fhu.Second.expectedTag, cert.Certificate.TbsCertificate.fhu.Second.time), "dd-MMM-yyyy HH:mm:ss");
+            return SyndicationDate.FormatDate(CertificateEncoding.ParseTimeValue(cert.Certificate.TbsCertificate.Validity.Second.expectedTag, cert.Certificate.TbsCertificate.Validity.Second.time), "dd-MMM-yyyy HH:mm:ss");
         }
         protected internal ObjectList GetExtensions(CertificateChoice cert)
         {
-            if (cert.Certificate.TbsCertificate.p.includeHeader)
+            if (cert.Certificate.TbsCertificate.Extensions.includeHeader)
             {
                 ExtensionList extensions = new ExtensionList();
-                extensions.DecodeComplete(cert.Certificate.TbsCertificate.p.content);
+                extensions.DecodeComplete(cert.Certificate.TbsCertificate.Extensions.content);
                 return CertificateEncoding.ToExtensionList(extensions);
             }
             return new ObjectList();
         }
         protected internal string GetIssuerName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.a.Rdns);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.Issuer.Rdns);
         }
         protected internal string GetSubjectName(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.a.Rdns, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.Issuer.Rdns, true);
         }
         protected internal static string GetSerialNumber(CertificateChoice cert)
         {
-            return CertificateEncoding.PublicKeyPem(cert.Certificate.TbsCertificate.fhw);
+            return CertificateEncoding.PublicKeyPem(cert.Certificate.TbsCertificate.SubjectPublicKeyInfo);
         }
         protected internal string GetSignatureName(CertificateChoice cert)
         {
-            return CertificateEncoding.KeyAlgorithmName(cert.Certificate.TbsCertificate.fhw);
+            return CertificateEncoding.KeyAlgorithmName(cert.Certificate.TbsCertificate.SubjectPublicKeyInfo);
         }
         protected internal int GetVersionNumber(CertificateChoice cert)
         {
-            return CertificateEncoding.KeySizeBits(cert.Certificate.TbsCertificate.fhw);
+            return CertificateEncoding.KeySizeBits(cert.Certificate.TbsCertificate.SubjectPublicKeyInfo);
         }
         protected internal string GetFingerprint(CertificateChoice cert)
         {
-            byte[] serial = cert.Certificate.TbsCertificate.b.content;
-            string hex = new BigIntegerValue(1, serial).ru(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+            byte[] serial = cert.Certificate.TbsCertificate.SerialNumber.content;
+            string hex = new BigIntegerValue(1, serial).ToRadixString(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             for (int i = hex.Length; i < serial.Length * 2; i++)
             {
                 hex = "0" + hex;
@@ -916,15 +916,15 @@ namespace Ixvazo
         }
         protected internal static string GetDisplayName(CertificateChoice cert)
         {
-            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.fhv.Rdns);
+            return CertificateEncoding.ToDistinguishedName(cert.Certificate.TbsCertificate.Subject.Rdns);
         }
         protected internal static string GetDisplayNameHex(CertificateChoice cert)
         {
-            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.fhv.Rdns, true);
+            return CertificateEncoding.FormatDistinguishedName(cert.Certificate.TbsCertificate.Subject.Rdns, true);
         }
         protected internal string GetCertificateVersion(CertificateChoice cert)
         {
-            switch (((VersionNumber)cert.Certificate.TbsCertificate.l.Value).x)
+            switch (((VersionNumber)cert.Certificate.TbsCertificate.Version.Value).x)
             {
                 case 0:
                     {
@@ -981,7 +981,7 @@ namespace Ixvazo
         {
             if (cert != null)
             {
-                return CertificateEncoding.ToAsymmetricKeyParameter(cert.Certificate.TbsCertificate.fhw);
+                return CertificateEncoding.ToAsymmetricKeyParameter(cert.Certificate.TbsCertificate.SubjectPublicKeyInfo);
             }
             return null;
         }

@@ -50,7 +50,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				throw new PgpException(ex, 618, "Unable to load profile " + path + ": " + PgpException.w(ex));
+				throw new PgpException(ex, 618, "Unable to load profile " + path + ": " + PgpException.GetExceptionMessage(ex));
 			}
 			settings.Clear();
 			foreach (string raw in lines)

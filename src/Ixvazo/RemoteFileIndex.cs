@@ -37,7 +37,7 @@ namespace Ixvazo
 			paths.Clear();
 			FileResource root = new FileResource();
 			FetchFileFields("root", "id", root);
-			ids.PushString(root.il());
+			ids.PushString(root.Id());
 			paths.PushString("/");
 		}
 
@@ -137,13 +137,13 @@ namespace Ixvazo
 							FileResource item = (FileResource)(GetResources().Get(i));
 							childPath.SetContent(parent.ToText());
 							childPath.AddChar('/');
-							childPath.Add(item.RG());
-							AddCacheEntry(childPath.ToText(), item.il());
+							childPath.Add(item.Name());
+							AddCacheEntry(childPath.ToText(), item.Id());
 							// The break leaves only the inner loop; paging continues while a page
 							// token remains.
 							if (childPath.EqualTo(path))
 							{
-								id.SetContent(item.il());
+								id.SetContent(item.Id());
 								found = true;
 								break;
 							}
@@ -248,8 +248,8 @@ namespace Ixvazo
 				FetchFileFields(newId, "*", item);
 				childPath.SetContent(path);
 				childPath.AddChar('/');
-				childPath.Add(item.RG());
-				AddCacheEntry(childPath.ToText(), item.il());
+				childPath.Add(item.Name());
+				AddCacheEntry(childPath.ToText(), item.Id());
 			}
 		}
 
@@ -276,17 +276,17 @@ namespace Ixvazo
 				TextBuffer parent = new TextBuffer();
 				TextBuffer name = new TextBuffer();
 				FetchFileFields(id.ToText(), "*", item);
-				item.m(newName);
+				item.AssignName(newName);
 				GetResources().Clear();
 				GetResources().Add(item);
-				RefreshResource(item.il());
+				RefreshResource(item.Id());
 				// The old cache entry is removed before the renamed one is added, since
 				// AddCacheEntry ignores existing paths.
 				RemoveCacheEntry(path, false);
 				TransferBase.SplitPath(path, parent, name, false);
 				parent.AddChar('/');
-				parent.Add(item.RG());
-				AddCacheEntry(parent.ToText(), item.il());
+				parent.Add(item.Name());
+				AddCacheEntry(parent.ToText(), item.Id());
 			}
 		}
 
@@ -301,15 +301,15 @@ namespace Ixvazo
 				FileResource copy = new FileResource();
 				TextBuffer childPath = new TextBuffer();
 				GetResources().Clear();
-				source.Z(id.ToText());
+				source.SetParentIds(id.ToText());
 				GetResources().Add(source);
 				newId = base.UploadFile(destination, "");
 				GetResources().Clear();
 				FetchFileFields(newId, "*", copy);
 				childPath.SetContent(path);
 				childPath.AddChar('/');
-				childPath.Add(copy.RG());
-				AddCacheEntry(childPath.ToText(), copy.il());
+				childPath.Add(copy.Name());
+				AddCacheEntry(childPath.ToText(), copy.Id());
 			}
 		}
 	}

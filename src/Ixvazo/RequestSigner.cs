@@ -58,32 +58,32 @@ namespace Ixvazo
 		}
 
 		/// <summary>Clears the profile values and the last canonical request and string to sign.</summary>
-		public void X()
+		public void ClearProfile()
 		{
 			profileAccessKey = profileSecretKey = profileSessionToken = profileRoleArn = profileRegion = "";
 			lastCanonicalRequest = lastStringToSign = "";
 		}
 
 		/// <summary>Lifetime in seconds of the next presigned URL (X-Amz-Expires).</summary>
-		public void X(long seconds)
+		public void SetExpires(long seconds)
 		{
 			expires = seconds;
 		}
 
 		/// <summary>The canonical request built by the last Version 4 signature.</summary>
-		public string F()
+		public string GetCanonicalRequest()
 		{
 			return lastCanonicalRequest;
 		}
 
 		/// <summary>The string signed last.</summary>
-		public string B()
+		public string GetStringToSign()
 		{
 			return lastStringToSign;
 		}
 
 		/// <summary>Puts the keys, service and options back to their defaults before a signature.</summary>
-		public void w()
+		public void Reset()
 		{
 			accessKey = secretKey = "";
 			service = "s3";
@@ -93,7 +93,7 @@ namespace Ixvazo
 			expires = 3600;
 		}
 
-		public void w(string accessKey, string secretKey, string service)
+		public void SetCredentials(string accessKey, string secretKey, string service)
 		{
 			this.accessKey = accessKey ?? "";
 			this.secretKey = secretKey ?? "";
@@ -104,7 +104,7 @@ namespace Ixvazo
 		/// When set, only Host, Content-MD5, Content-Type and the x-amz-/x-goog- headers are signed;
 		/// otherwise every request header is.
 		/// </summary>
-		public void B(bool restricted)
+		public void SetSignedHeadersRestricted(bool restricted)
 		{
 			signedHeadersRestricted = restricted;
 		}
@@ -114,13 +114,13 @@ namespace Ixvazo
 		/// "AWS" for Version 2); false with the Google Cloud Storage ones (GOOG4-HMAC-SHA256,
 		/// goog4_request, x-goog-date, "GOOG1").
 		/// </summary>
-		public void F(bool useAwsNames)
+		public void SetAwsNames(bool useAwsNames)
 		{
 			awsNames = useAwsNames;
 		}
 
 		/// <summary>Signing time in seconds since 1970-01-01 UTC; 0 signs with the current time.</summary>
-		public void w(long time)
+		public void SetSigningTime(long time)
 		{
 			signingTime = time;
 		}
@@ -132,7 +132,7 @@ namespace Ixvazo
 		/// header is signed, the payload hash should be UNSIGNED-PAYLOAD), and the output receives
 		/// the signature.
 		/// </summary>
-		public void w(bool presign, string method, string region, string url, ObjectList query, ObjectList headers, string payloadHash, TextBuffer output)
+		public void SignV4(bool presign, string method, string region, string url, ObjectList query, ObjectList headers, string payloadHash, TextBuffer output)
 		{
 			lock (syncLock)
 			{
@@ -226,7 +226,7 @@ namespace Ixvazo
 		/// Signs a request with Signature Version 2: adds a Date header when no date header is there,
 		/// and writes "AWS key:signature" (or "GOOG1 key:signature") to the output.
 		/// </summary>
-		public void w(string method, string resource, string contentType, ObjectList query, ObjectList headers, TextBuffer output)
+		public void SignV2(string method, string resource, string contentType, ObjectList query, ObjectList headers, TextBuffer output)
 		{
 			lock (syncLock)
 			{
@@ -299,11 +299,11 @@ namespace Ixvazo
 		/// the directory (the .aws directory in the user's home when empty). A role profile with a
 		/// source_profile takes its keys from that profile.
 		/// </summary>
-		public void m(string profile, string directory)
+		public void LoadProfile(string profile, string directory)
 		{
 			lock (syncLock)
 			{
-				X();
+				ClearProfile();
 				string name = string.IsNullOrEmpty(profile) ? "default" : profile;
 				string dir = directory;
 				if (string.IsNullOrEmpty(dir))
@@ -329,37 +329,37 @@ namespace Ixvazo
 		}
 
 		/// <summary>The access key read from the profile.</summary>
-		public string m()
+		public string GetProfileAccessKey()
 		{
 			return profileAccessKey;
 		}
 
 		/// <summary>The secret key read from the profile.</summary>
-		public string r()
+		public string GetProfileSecretKey()
 		{
 			return profileSecretKey;
 		}
 
 		/// <summary>The session token read from the profile.</summary>
-		public string S()
+		public string GetProfileSessionToken()
 		{
 			return profileSessionToken;
 		}
 
 		/// <summary>The role ARN read from the profile.</summary>
-		public string E()
+		public string GetProfileRoleArn()
 		{
 			return profileRoleArn;
 		}
 
 		/// <summary>The region read from the profile.</summary>
-		public string N()
+		public string GetProfileRegion()
 		{
 			return profileRegion;
 		}
 
 		/// <summary>Writes the lower-case hex SHA-256 of the buffer's bytes to the hash buffer.</summary>
-		public static void E(TextBuffer text, TextBuffer hash)
+		public static void Sha256Hex(TextBuffer text, TextBuffer hash)
 		{
 			hash.SetContent(Hex(Sha256(text.ToByteArray())));
 		}

@@ -732,7 +732,7 @@ namespace Ixvazo
 			}
 			catch(System.IO.IOException ex)
 			{
-				throw new PgpException(751,PgpException.w(ex));
+				throw new PgpException(751,PgpException.GetExceptionMessage(ex));
 			}
 		}
 		/// <summary>

@@ -850,7 +850,7 @@ namespace Ixvazo
 					{
 						// The parse error is wrapped so its message shows it came from reading the
 						// reply.
-						throw new PgpException(ex,"Unable to parse response: "+ex.N());
+						throw new PgpException(ex,"Unable to parse response: "+ex.GetErrorMessage());
 					}
 				}
 			}

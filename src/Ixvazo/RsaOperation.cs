@@ -444,7 +444,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException o)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(o));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(o));
 			}
 			catch (CryptoException2 ab)
 			{
@@ -488,7 +488,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException o)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(o));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(o));
 			}
 			catch (CryptoException2 ab)
 			{
@@ -686,7 +686,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.FileNotFoundException i)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.w(i));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(i));
 					}
 				}
 				else
@@ -719,7 +719,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.FileNotFoundException i2)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.w(i2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(i2));
 					}
 				}
 				else
@@ -784,11 +784,11 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException aa)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.w(aa));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(aa));
 			}
 			catch (CryptoException2 ab)
 			{
-				throw new PgpException(106, PgpException.w(ab));
+				throw new PgpException(106, PgpException.GetExceptionMessage(ab));
 			}
 			finally
 			{

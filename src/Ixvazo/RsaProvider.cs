@@ -23,7 +23,7 @@ namespace Ixvazo
             if (m_modulus == null || m_exponent == null)
                 throw new CryptoException2("RSA parameters not set (public key data missing).");
             BigIntegerValue m1 = new BigIntegerValue(1, rgb);
-            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.j(m_exponent, m_modulus));
+            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.PowerMod(m_exponent, m_modulus));
             if (ret.Length < (KeySizeValue / 8))
             {
                 byte[] ret2 = new byte[(KeySizeValue / 8)];
@@ -49,16 +49,16 @@ namespace Ixvazo
             if (m_dp != null && m_dq != null && m_p != null && m_q != null && m_inverseQ != null)
             {
                 // Compute the result using the Chinese Remainder Theorem.
-                BigIntegerValue m1 = c.j(m_dp, m_p);
-                BigIntegerValue m2 = c.j(m_dq, m_q);
-                BigIntegerValue h = m1.X(m2).P(m_inverseQ).O(m_p);
-                BigIntegerValue m = m_q.P(h);
-                decryptedData = m2.I(m).V();
+                BigIntegerValue m1 = c.PowerMod(m_dp, m_p);
+                BigIntegerValue m2 = c.PowerMod(m_dq, m_q);
+                BigIntegerValue h = m1.Minus(m2).Times(m_inverseQ).Modulo(m_p);
+                BigIntegerValue m = m_q.Times(h);
+                decryptedData = m2.Plus(m).ToSignedBytes();
             }
             else if (m_privateExponent != null && m_modulus != null)
             {
                 // Compute the result directly.
-                decryptedData = c.j(m_privateExponent, m_modulus).V();
+                decryptedData = c.PowerMod(m_privateExponent, m_modulus).ToSignedBytes();
             }
             else
             {
@@ -94,7 +94,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (keyLength < (2 * hLen + 2))
@@ -222,7 +222,7 @@ namespace Ixvazo
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
             if (keyLength < 11)
                 throw new CryptoException2("RSA key too short to decrypt message.");
             byte[] encodedData = DecryptKeyData(rgb);
@@ -290,7 +290,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (rgb.Length > (keyLength - (2 * hLen) - 2))
@@ -401,7 +401,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
             if (rgb.Length > keyLength - 11)
                 throw new CryptoException2("Message too long.");
             byte[] encodedData = new byte[keyLength];
@@ -453,7 +453,7 @@ namespace Ixvazo
                 generateKeyPair();	// create a new random pair
             }
             RSAParameters param = new RSAParameters();
-            param.Modulus = m_modulus.V();
+            param.Modulus = m_modulus.ToSignedBytes();
             param.Exponent = CryptoUtilities.GetTrimmedBytes(m_exponent);
             if (includePrivateParameters)
             {
@@ -479,29 +479,29 @@ namespace Ixvazo
             if (parameters.Modulus == null)
                 throw new CryptoException2("Missing RSA parameter: Modulus.");
             n = new BigIntegerValue(1, parameters.Modulus);
-            if (n.Equals(BigIntegerValue.cdj))
+            if (n.Equals(BigIntegerValue.Zero))
                 throw new CryptoException2("Invalid RSA parameter: Modulus cannot be zero.");
             if ((parameters.Exponent == null) && (parameters.D == null))
                 throw new CryptoException2("Missing RSA parameters: Public or Private exponent must be present.");
             if (parameters.Exponent != null)
             {
                 e = new BigIntegerValue(1, parameters.Exponent);
-                if (e.Equals(BigIntegerValue.cdj))
+                if (e.Equals(BigIntegerValue.Zero))
                     throw new CryptoException2("Invalid RSA parameter: Exponent cannot be zero.");
             }
             if (parameters.D != null)
             {
                 d = new BigIntegerValue(1, parameters.D);
-                if (d.Equals(BigIntegerValue.cdj))
+                if (d.Equals(BigIntegerValue.Zero))
                     throw new CryptoException2("Invalid RSA paramete: D cannot be zero.");
             }
 
-            if ((m_fOAEP) && (!CryptoUtilities.IsValidKeySize(LegalKeySizesValue, n.j())))
+            if ((m_fOAEP) && (!CryptoUtilities.IsValidKeySize(LegalKeySizesValue, n.GetBitLength())))
             {
                 CryptoUtilities.ThrowInvalidKeySize(LegalKeySizesValue);
             }
 
-            KeySizeValue = n.j();
+            KeySizeValue = n.GetBitLength();
             m_modulus = n;
             m_exponent = e;
             m_privateExponent = d;
@@ -519,15 +519,15 @@ namespace Ixvazo
             if (parameters.DP != null && parameters.DP.Length != 0)
                 m_dp = new BigIntegerValue(1, parameters.DP);
             else if ((m_privateExponent != null) && (m_p != null))
-				this.m_dp = m_privateExponent.O(m_p.X(BigIntegerValue.cdk));
+				this.m_dp = m_privateExponent.Modulo(m_p.Minus(BigIntegerValue.One));
 			if ((parameters.DQ != null) && (parameters.DQ.Length != 0))
 				this.m_dq = new BigIntegerValue(1, parameters.DQ);
 			else if ((m_privateExponent != null) && (m_q != null))
-				this.m_dq = m_privateExponent.O(m_q.X(BigIntegerValue.cdk));
+				this.m_dq = m_privateExponent.Modulo(m_q.Minus(BigIntegerValue.One));
 			if ((parameters.InverseQ != null) && (parameters.InverseQ.Length != 0))
 				this.m_inverseQ = new BigIntegerValue(1, parameters.InverseQ);
 			else if ((m_p != null) && (m_q != null))
-				this.m_inverseQ = m_q.a(m_p);
+				this.m_inverseQ = m_q.ModularInverse(m_p);
 		}
 
         /// <summary>Signs a hash code with the private key.</summary>
@@ -540,7 +540,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to sign message.");
             byte[] DER = new byte[keyLength];
@@ -589,9 +589,9 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_modulus.j() - 1, saltLength);
+            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_modulus.GetBitLength() - 1, saltLength);
             byte[] signature = DecryptKeyData(encodedMessage);
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
             return correctLength(signature, keyLength);
         }
 
@@ -638,7 +638,7 @@ namespace Ixvazo
                 db[i] ^= dbMask[i];
             }
 
-            int topBits = (m_modulus.j() - 1) & 7;
+            int topBits = (m_modulus.GetBitLength() - 1) & 7;
             if (topBits > 0)
                 db[0] &= (byte)(0xFF >> (8 - topBits));
 
@@ -882,7 +882,7 @@ namespace Ixvazo
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
 
             // check the length of the signature is equal to the length of the modulus
             if (rgbSignature.Length != keyLength)
@@ -891,7 +891,7 @@ namespace Ixvazo
             byte[] decryptedSignature = EncryptKeyData(rgbSignature);
 
             // emBits = modBits - 1
-            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_modulus.j() - 1, saltLength);
+            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_modulus.GetBitLength() - 1, saltLength);
         }
 
         // From PKCS#1 v2.1 section 9.1.2 EMSA-PSS verification operation
@@ -907,7 +907,7 @@ namespace Ixvazo
             if (em[em.Length - 1] != 0xBC)
                 return false;
 
-            int topBits = (m_modulus.j() - 1) & 7;
+            int topBits = (m_modulus.GetBitLength() - 1) & 7;
             if ((em[0] & (0xFF << topBits)) != 0)
                 return false;
 
@@ -978,7 +978,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_modulus.j() + 7) / 8;
+            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to decrypt message.");
 
@@ -1105,34 +1105,34 @@ namespace Ixvazo
         {
             m_exponent = new BigIntegerValue("65537");
             PlaceholderDigest random = new PlaceholderDigest();
-            BigIntegerValue two = BigIntegerValue.r(2L);
-            BigIntegerValue lower = BigIntegerValue.r(182L).Z(KeySizeValue / 2 - 8);
-            BigIntegerValue upper = two.N(KeySizeValue / 2).X(BigIntegerValue.cdk);
-            m_p = CryptoUtilities.ModularSqrt(lower, upper, BigIntegerValue.cdj, BigIntegerValue.cdk, random);
+            BigIntegerValue two = BigIntegerValue.FromLong(2L);
+            BigIntegerValue lower = BigIntegerValue.FromLong(182L).Shift(KeySizeValue / 2 - 8);
+            BigIntegerValue upper = two.Power(KeySizeValue / 2).Minus(BigIntegerValue.One);
+            m_p = CryptoUtilities.ModularSqrt(lower, upper, BigIntegerValue.Zero, BigIntegerValue.One, random);
             BigIntegerValue pMinus1, qMinus1, phi;
             while (true)
             {
                 m_q = new BigIntegerValue(KeySizeValue / 2, 100, random);
-                if (m_p.rD(m_q) < 0)
+                if (m_p.CompareWith(m_q) < 0)
                 {
                     BigIntegerValue swap = m_p;
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_modulus = m_p.P(m_q);
-                if (m_modulus.j() == KeySizeValue)
+                m_modulus = m_p.Times(m_q);
+                if (m_modulus.GetBitLength() == KeySizeValue)
                 {
-                    pMinus1 = m_p.X(BigIntegerValue.cdk);
-                    qMinus1 = m_q.X(BigIntegerValue.cdk);
-                    phi = pMinus1.P(qMinus1);
-                    if (m_exponent.m(phi).Equals(BigIntegerValue.cdk))
+                    pMinus1 = m_p.Minus(BigIntegerValue.One);
+                    qMinus1 = m_q.Minus(BigIntegerValue.One);
+                    phi = pMinus1.Times(qMinus1);
+                    if (m_exponent.GreatestCommonDivisor(phi).Equals(BigIntegerValue.One))
                         break;
                 }
             }
-            m_privateExponent = m_exponent.a(phi);
-            m_dp = m_exponent.a(pMinus1);
-            m_dq = m_exponent.a(qMinus1);
-            m_inverseQ = m_q.a(m_p);
+            m_privateExponent = m_exponent.ModularInverse(phi);
+            m_dp = m_exponent.ModularInverse(pMinus1);
+            m_dq = m_exponent.ModularInverse(qMinus1);
+            m_inverseQ = m_q.ModularInverse(m_p);
         }
 
         /// <summary>Generates a new random key pair.</summary>
@@ -1145,25 +1145,25 @@ namespace Ixvazo
                 m_p = new BigIntegerValue(KeySizeValue / 2, 100, random);
                 m_q = new BigIntegerValue(KeySizeValue / 2, 100, random);
                 BigIntegerValue pMinus1, qMinus1, phi;
-                if (m_p.rD(m_q) < 0)
+                if (m_p.CompareWith(m_q) < 0)
                 {
                     BigIntegerValue swap = m_p;
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_modulus = m_p.P(m_q);
-                if (m_modulus.j() == KeySizeValue)
+                m_modulus = m_p.Times(m_q);
+                if (m_modulus.GetBitLength() == KeySizeValue)
                 {
-                    pMinus1 = m_p.X(BigIntegerValue.cdk);
-                    qMinus1 = m_q.X(BigIntegerValue.cdk);
-                    phi = pMinus1.P(qMinus1);
-                    if (m_exponent.m(phi).Equals(BigIntegerValue.cdk))
+                    pMinus1 = m_p.Minus(BigIntegerValue.One);
+                    qMinus1 = m_q.Minus(BigIntegerValue.One);
+                    phi = pMinus1.Times(qMinus1);
+                    if (m_exponent.GreatestCommonDivisor(phi).Equals(BigIntegerValue.One))
                     {
-                        m_privateExponent = m_exponent.a(phi);
-                        m_dp = m_exponent.a(pMinus1);
-                        m_dq = m_exponent.a(qMinus1);
-                        m_inverseQ = m_q.a(m_p);
-                        if ((m_privateExponent.j() + 7) / 8 == KeySizeValue / 8)
+                        m_privateExponent = m_exponent.ModularInverse(phi);
+                        m_dp = m_exponent.ModularInverse(pMinus1);
+                        m_dq = m_exponent.ModularInverse(qMinus1);
+                        m_inverseQ = m_q.ModularInverse(m_p);
+                        if ((m_privateExponent.GetBitLength() + 7) / 8 == KeySizeValue / 8)
                             break;
                     }
                 }

@@ -276,7 +276,7 @@ namespace Ixvazo {
 				try {
 					RenderFeed();
 				} catch(PgpException error) {
-					content = StringHelper.wR(error.N());
+					content = StringHelper.wR(error.GetErrorMessage());
 				}
 			}
             return ByteEncoding.GetString(content);

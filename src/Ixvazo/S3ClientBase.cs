@@ -324,7 +324,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		multipartUploadId.ClearContent ();
 		awsProfile.ClearContent ();
 		awsProfileDir.ClearContent ();
-		signer.X ();
+		signer.ClearProfile ();
 		PayloadHash.ClearContent ();
 		BucketName.ClearContent ();
 		contentDisposition.ClearContent ();
@@ -953,10 +953,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			includePartMd5 = property.GetBooleanValue ();
 		}
 		else if (property.IsNamed ("LastCanonicalRequest") && property.IsValueless ()) {
-			return signer.F ();
+			return signer.GetCanonicalRequest ();
 		}
 		else if (property.IsNamed ("LastStringToSign") && property.IsValueless ()) {
-			return signer.B ();
+			return signer.GetStringToSign ();
 		}
 		else if (property.IsNamed ("MaxObjects")) {
 			if (property.IsValueless ()) {
@@ -1648,8 +1648,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			DetectSigningRegion (url.ToText (), region);
 
 			ConfigureSigner ();
-			signer.X (expires);
-			signer.w (true, "GET", region.ToText (), url.ToText (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
+			signer.SetExpires (expires);
+			signer.SignV4 (true, "GET", region.ToText (), url.ToText (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
 
 			BuildResourcePath (url.ToText (), ContentHeaders);
 		}
@@ -2449,12 +2449,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void ConfigureSigner () {
-		signer.w ();
-		signer.w (GetSyncLock (), GetSecretAccessKey (), ServiceName);
+		signer.Reset ();
+		signer.SetCredentials (GetSyncLock (), GetSecretAccessKey (), ServiceName);
 
-		signer.B (serviceProvider == 1 || serviceProvider == 2);
-		signer.F (!(serviceProvider == 2));
-		signer.w (signingTime);
+		signer.SetSignedHeadersRestricted (serviceProvider == 1 || serviceProvider == 2);
+		signer.SetAwsNames (!(serviceProvider == 2));
+		signer.SetSigningTime (signingTime);
 	}
 
 	private void InitializeSubresourceNames () {
@@ -2696,25 +2696,25 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void LoadProfile (string profile) {
-		if (((SecurityProvider)this).GetLength (signer.E ()) > 0 && sessionToken.ByteCount () > 0) {
+		if (((SecurityProvider)this).GetLength (signer.GetProfileRoleArn ()) > 0 && sessionToken.ByteCount () > 0) {
 			return;
 		}
 
-		signer.m (profile, awsProfileDir.ToText ());
+		signer.LoadProfile (profile, awsProfileDir.ToText ());
 
-		profileLoaded = ((SecurityProvider)this).GetLength (signer.m ()) > 0;
+		profileLoaded = ((SecurityProvider)this).GetLength (signer.GetProfileAccessKey ()) > 0;
 
 		if (profileLoaded) {
-			ApplyConfig (signer.m ());
-			SetSecretAccessKey (signer.r ());
+			ApplyConfig (signer.GetProfileAccessKey ());
+			SetSecretAccessKey (signer.GetProfileSecretKey ());
 
-			if (((SecurityProvider)this).GetLength (signer.S ()) > 0) {
-				sessionToken.SetContent (signer.S ());
+			if (((SecurityProvider)this).GetLength (signer.GetProfileSessionToken ()) > 0) {
+				sessionToken.SetContent (signer.GetProfileSessionToken ());
 				signingSessionToken.SetContent (sessionToken);
 			}
 
-			if (((SecurityProvider)this).GetLength (signer.E ()) > 0) {
-				assumeRoleArn.SetContent (signer.E ());
+			if (((SecurityProvider)this).GetLength (signer.GetProfileRoleArn ()) > 0) {
+				assumeRoleArn.SetContent (signer.GetProfileRoleArn ());
 
 				if (assumeRoleSessionName.ByteCount () == 0) {
 					assumeRoleSessionName.SetNumber (SystemUtils.GetUnixTimeMillis ());
@@ -2722,14 +2722,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 		}
 
-		if (((SecurityProvider)this).GetLength (signer.N ()) > 0) {
-			SetRegion (signer.N ());
+		if (((SecurityProvider)this).GetLength (signer.GetProfileRegion ()) > 0) {
+			SetRegion (signer.GetProfileRegion ());
 		}
 	}
 
 	private void ClearProfile () {
 		sessionToken.ClearContent ();
-		signer.X ();
+		signer.ClearProfile ();
 	}
 
 	private void LoadEc2Credentials () {
@@ -2769,7 +2769,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				}
 				catch (Exception ex) {
 					text.SetContent ("Failed to retrieve session token from EC2 instance: ");
-					text.Add (PgpException.w (ex));
+					text.Add (PgpException.GetExceptionMessage (ex));
 					throw new PgpException (202, text.ToText ());
 				}
 			}
@@ -2812,7 +2812,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		catch (Exception ex) {
 			text.SetContent ("Failed to retrieve temporary security credentials from EC2 instance: ");
-			text.Add (PgpException.w (ex));
+			text.Add (PgpException.GetExceptionMessage (ex));
 			throw new PgpException (202, text.ToText ());
 		}
 	}
@@ -2864,7 +2864,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		catch (Exception ex) {
 			url.SetContent ("Failed to retrieve temporary security credentials from ECS container: ");
-			url.Add (PgpException.w (ex));
+			url.Add (PgpException.GetExceptionMessage (ex));
 			throw new PgpException (202, url.ToText ());
 		}
 
@@ -2936,8 +2936,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		AddHeader (headers, "x-amz-content-sha256", payloadHash.ToText (), false);
 
 		ConfigureSigner ();
-		signer.w (signingAccessKey.ToText (), signingSecretKey.ToText (), "sts");
-		signer.w (false, "GET", DefaultRegion, url.ToText (), queryItems, headers, payloadHash.ToText (), signature);
+		signer.SetCredentials (signingAccessKey.ToText (), signingSecretKey.ToText (), "sts");
+		signer.SignV4 (false, "GET", DefaultRegion, url.ToText (), queryItems, headers, payloadHash.ToText (), signature);
 
 		client.SetAuthorizationHeader (signature.ToText ());
 
@@ -3468,7 +3468,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (PayloadHash.ByteCount () == 0) {
 			TextBuffer text = new TextBuffer ();
 			text.SetContent (data, length);
-			RequestSigner.E (text, PayloadHash);
+			RequestSigner.Sha256Hex (text, PayloadHash);
 		}
 
 		AddRequestHeader ("x-amz-content-sha256", PayloadHash.ToText ());
@@ -3683,12 +3683,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		ConfigureSigner ();
 
 		if (signatureVersion.EqualTo ("2")) {
-			signer.w (method.ToText (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
+			signer.SignV2 (method.ToText (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
 			SetAuthorizationHeader (signature.ToText ());
 			return;
 		}
 
-		signer.w (false, method.ToText (), region.ToText (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.ToText (), signature);
+		signer.SignV4 (false, method.ToText (), region.ToText (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.ToText (), signature);
 		SetAuthorizationHeader (signature.ToText ());
 	}
 

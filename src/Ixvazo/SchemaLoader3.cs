@@ -261,7 +261,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException u)
 				{
-					throw new PgpException(1000, "Could not parse file: " + PgpException.w(u));
+					throw new PgpException(1000, "Could not parse file: " + PgpException.GetExceptionMessage(u));
 				}
 				flag = true;
 			}
@@ -278,7 +278,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException u2)
 			{
-				throw new PgpException(1000, "Could not parse file: " + PgpException.w(u2));
+				throw new PgpException(1000, "Could not parse file: " + PgpException.GetExceptionMessage(u2));
 			}
 			finally
 			{

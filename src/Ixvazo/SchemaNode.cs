@@ -23,7 +23,7 @@ internal class SchemaNode : AtomBase
         minOccurs = 1;
         maxOccurs = 1;
 		optional = false;
-		occ = -1;
+		position = -1;
 	}
 	
 	public void Reset(int t)
@@ -35,7 +35,7 @@ internal class SchemaNode : AtomBase
         minOccurs = 1;
         maxOccurs = 1;
         optional = false;
-        occ = -1;
+        position = -1;
 		type = t;
 	}
 	
@@ -100,12 +100,12 @@ internal class SchemaNode : AtomBase
 	
 	public int GetPosition()
 	{
-		return occ;
+		return position;
 	}
 	
 	public void SetPosition(int i)
 	{
-		occ = i;
+		position = i;
 	}
 	
 	public string GetQualifier()
@@ -264,6 +264,6 @@ internal class SchemaNode : AtomBase
 	/// -1 means the node belongs to no sequence group, and the cursor then treats each sibling as
 	/// reachable in order.
 	/// </summary>
-	private int occ; // starts at -1
+	private int position; // starts at -1
 } //End class SchemaNode
 }

@@ -417,16 +417,16 @@ namespace Ixvazo
 							{
 								// 1104 comes from a reply starting with byte 1; with
 								// continueOnError on a multi-file copy it only becomes a notice.
-								if (continueOnError & multiple && ex.E() == 1104)
+								if (continueOnError & multiple && ex.GetErrorCode() == 1104)
 								{
 									if (Connection != null)
 									{
-										Connection.NotifyMessage(ChannelTag, ex.E(), ex.N());
+										Connection.NotifyMessage(ChannelTag, ex.GetErrorCode(), ex.GetErrorMessage());
 									}
 								}
 								else
 								{
-									throw new PgpException(ex.E(), ex.N());
+									throw new PgpException(ex.GetErrorCode(), ex.GetErrorMessage());
 								}
 							}
 							// An empty reply means a bare acknowledgement or a closing channel;
@@ -443,13 +443,13 @@ namespace Ixvazo
 								}
 								catch (PgpException ex)
 								{
-									if (this.continueOnError & multiple && ex.E() == 1104)
+									if (this.continueOnError & multiple && ex.GetErrorCode() == 1104)
 									{
-										Connection.NotifyMessage(ChannelTag, ex.E(), ex.N());
+										Connection.NotifyMessage(ChannelTag, ex.GetErrorCode(), ex.GetErrorMessage());
 									}
 									else
 									{
-										throw new PgpException(ex.E(), ex.N());
+										throw new PgpException(ex.GetErrorCode(), ex.GetErrorMessage());
 									}
 								}
 								goto case 5;
@@ -587,7 +587,7 @@ namespace Ixvazo
 								}
 								catch (System.IO.IOException ex)
 								{
-									string message = "Cannot create file: " + PgpException.w(ex);
+									string message = "Cannot create file: " + PgpException.GetExceptionMessage(ex);
 									if (multiple) {
 										Connection.NotifyMessage(ChannelTag, 306, message);
 									} else {
@@ -640,7 +640,7 @@ namespace Ixvazo
 						{
 							Error = new PgpException(caught);
 							}
-						Connection.NotifyMessage(ChannelTag, Error.E(), Error.N());
+						Connection.NotifyMessage(ChannelTag, Error.GetErrorCode(), Error.GetErrorMessage());
 						State = 5;
 					}
 				}
@@ -698,8 +698,8 @@ namespace Ixvazo
 				StatusCode = 0;
 				if (running)
 				{
-					int errorCode = failure != null ? failure.E() : 0;
-					string errorMessage = failure != null ? failure.N() : "";
+					int errorCode = failure != null ? failure.GetErrorCode() : 0;
+					string errorMessage = failure != null ? failure.GetErrorMessage() : "";
 					Connection.WriteFullRecord(ChannelTag, errorCode, errorMessage, localPath, remoteName, remoteDirectory);
 				}
 				Reset();
@@ -862,7 +862,7 @@ namespace Ixvazo
 						try {
 							CheckAck();
 							} catch (PgpException ackError) {
-							throw new PgpException(ackError.E(), ackError.N());
+							throw new PgpException(ackError.GetErrorCode(), ackError.GetErrorMessage());
 							}
 
 						if (!Connection.IsPlatformSecurityEnabled()) {
@@ -927,7 +927,7 @@ namespace Ixvazo
 					else {
 						Error = new PgpException(caught);
 						}
-					Connection.NotifyMessage(ChannelTag, Error.E(), Error.N());
+					Connection.NotifyMessage(ChannelTag, Error.GetErrorCode(), Error.GetErrorMessage());
 					State = 5;
 					}
 
@@ -961,8 +961,8 @@ namespace Ixvazo
 				StatusCode = 0;
 				pendingUploads = null;
 				if (running) {
-					int errorCode = failure != null ? failure.E() : 0;
-					string errorMessage = failure != null ? failure.N() : "";
+					int errorCode = failure != null ? failure.GetErrorCode() : 0;
+					string errorMessage = failure != null ? failure.GetErrorMessage() : "";
 					Connection.WriteFullDetail(ChannelTag, errorCode, errorMessage, localPath, remoteName, remoteDirectory);
 					}
 				Reset();
@@ -990,7 +990,7 @@ namespace Ixvazo
 				folder = new FilePath(directory).GetAbsoluteFile();
 				}
 			catch (System.IO.IOException ex) {
-				string message = "Cannot open LocalFile: " + PgpException.w(ex);
+				string message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
 				Connection.NotifyMessage(ChannelTag, 303, message);
 				return;
 				}
@@ -1032,10 +1032,10 @@ namespace Ixvazo
 				catch (PgpException ex) {
 					// 1001 means disconnect and ends the whole scan; other errors only skip this
 					// child.
-					if (ex.E() == 1001) {
+					if (ex.GetErrorCode() == 1001) {
 						throw ex;
 						}
-					Connection.NotifyMessage(ChannelTag, ex.E(), ex.N());
+					Connection.NotifyMessage(ChannelTag, ex.GetErrorCode(), ex.GetErrorMessage());
 					}
 				} // for-end
 			}
@@ -1056,7 +1056,7 @@ namespace Ixvazo
 				stream = new FileInputStream(path);
 				}
 			catch (System.IO.IOException ex) {
-				string message = "Cannot open LocalFile: " + PgpException.w(ex);
+				string message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
 				Connection.NotifyMessage(ChannelTag, 303, message);
 				return;
 				}
@@ -1217,7 +1217,7 @@ namespace Ixvazo
 						receiving = false;
 					}
 				} catch (System.IO.IOException ex) {
-					string message = "Cannot write LocalFile: " + PgpException.w(ex);
+					string message = "Cannot write LocalFile: " + PgpException.GetExceptionMessage(ex);
 					Connection.NotifyMessage(ChannelTag, 304, message);
 					Error = new PgpException(304, message);
 					receiving = false;

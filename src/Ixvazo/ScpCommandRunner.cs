@@ -112,9 +112,9 @@ namespace Ixvazo
 					}
 					    catch (Exception ex)
 					{
-					    string message = "Error executing command: " + PgpException.w(ex);
-					    if (ex is PgpException && ((PgpException)ex).E () == SecurityProvider.ProcessingError)
-					        message = PgpException.w (ex);
+					    string message = "Error executing command: " + PgpException.GetExceptionMessage(ex);
+					    if (ex is PgpException && ((PgpException)ex).GetErrorCode () == SecurityProvider.ProcessingError)
+					        message = PgpException.GetExceptionMessage (ex);
 
 					    SetLastException(new PgpException(ex, ErrorChannelRequest, message));
 					}
@@ -155,7 +155,7 @@ namespace Ixvazo
 		        }
 		            catch (PgpException ex)
 		        {
-		            WriteTokenCode (ex.E (), ex.N ());
+		            WriteTokenCode (ex.GetErrorCode (), ex.GetErrorMessage ());
 		        }
 		            finally
 		        {

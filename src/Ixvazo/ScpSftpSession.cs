@@ -1254,7 +1254,7 @@ namespace Ixvazo {
 				string key = (string) keys.Current;
 				SessionChannel channel = (SessionChannel)DictionaryHelper.GetValue(openChannels, key);
 				if (error != null && channel != null) {
-					channel.SetError(error.E(), error.N());
+					channel.SetError(error.GetErrorCode(), error.GetErrorMessage());
 				}
 				if (channel is ExecChannel) {
 					// Exec channels are pumped only while running with a non-zero state.

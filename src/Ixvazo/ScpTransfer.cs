@@ -539,7 +539,7 @@ namespace Ixvazo
 		    }
 		        catch (IOException ex)
 		    {
-		        String message = "Cannot open LocalFile: " + PgpException.w(ex);
+		        String message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
 		        ReportFailure(303, message, localDir, "", remoteDir);
 		        return;
 		    }
@@ -584,13 +584,13 @@ namespace Ixvazo
 		        }
 		            catch (PgpException ex)
 		        {
-		            if (ex.E () == 1001)
+		            if (ex.GetErrorCode () == 1001)
 		            {
 		                throw ex;
 		            }
 		            else
 		            {
-		                ReportFailure(ex.E(), ex.N(), localFileName, fileName, remoteDir);
+		                ReportFailure(ex.GetErrorCode(), ex.GetErrorMessage(), localFileName, fileName, remoteDir);
 		            }
 		        }
 		    }
@@ -610,7 +610,7 @@ namespace Ixvazo
 		    }
 		        catch (IOException ex)
 		    {
-		        String Message = "Cannot open LocalFile: " + PgpException.w(ex);
+		        String Message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
 		        throw new PgpException(303, Message);
 		    }
 
@@ -713,7 +713,7 @@ namespace Ixvazo
 			}
 			    catch (IOException ex)
 		    {
-		        String Message = "Cannot read file: " + PgpException.w(ex);
+		        String Message = "Cannot read file: " + PgpException.GetExceptionMessage(ex);
 		        throw new PgpException(305, Message);
 		    }
 			    catch (PgpException ex)
@@ -757,7 +757,7 @@ namespace Ixvazo
 							}
 							catch (IOException ex)
 							{
-								String Message = "Cannot read file: " + PgpException.w(ex);
+								String Message = "Cannot read file: " + PgpException.GetExceptionMessage(ex);
 								throw new PgpException(305, Message);
 							}
 
@@ -870,7 +870,7 @@ namespace Ixvazo
 							}
 							catch (PgpException ex)
 							{
-								HandleError(ex, "", "", "", m_ignoreWarning & overWriteForce && ex.E() == ErrorRemote);
+								HandleError(ex, "", "", "", m_ignoreWarning & overWriteForce && ex.GetErrorCode() == ErrorRemote);
 							}
 				        }
 				        if (!m_isCommandExited)
@@ -881,7 +881,7 @@ namespace Ixvazo
 							}
 							catch (PgpException ex)
 							{
-								HandleError(ex, "", "", "", m_ignoreWarning & overWriteForce && ex.E() == ErrorRemote);
+								HandleError(ex, "", "", "", m_ignoreWarning & overWriteForce && ex.GetErrorCode() == ErrorRemote);
 							}
 
 							break;
@@ -1015,7 +1015,7 @@ namespace Ixvazo
 				                }
 				                    catch (IOException ex)
 				                {
-				                    String Message = "Cannot create file: " + PgpException.w(ex);
+				                    String Message = "Cannot create file: " + PgpException.GetExceptionMessage(ex);
 				                    HandleError(new PgpException(306, Message), "", "", "", overWriteForce);
 				                    SendError(Message);
 				                    continue;
@@ -1080,7 +1080,7 @@ namespace Ixvazo
 
 				            HandleFileTime(m_targetFilename, false);
 
-				            if (LastError != null && (LastError.E () == 201 || LastError.E () == 301))
+				            if (LastError != null && (LastError.GetErrorCode () == 201 || LastError.GetErrorCode () == 301))
 				            {
 				                throw LastError;
 				            }
@@ -1234,7 +1234,7 @@ namespace Ixvazo
 		    {
 		        if (report)
 		        {
-		            ReportFailure(error.E(), error.N(), localPath, remoteName, remoteDir);
+		            ReportFailure(error.GetErrorCode(), error.GetErrorMessage(), localPath, remoteName, remoteDir);
 		        }
 		        else
 		        {
@@ -1331,7 +1331,7 @@ namespace Ixvazo
 		        }
 		            catch (IOException ex)
 		        {
-		            String Message = "Cannot write LocalFile: " + PgpException.w(ex);
+		            String Message = "Cannot write LocalFile: " + PgpException.GetExceptionMessage(ex);
 		            LastError = new PgpException(304, Message);
 		            m_bTransferring = false;
 		        }

@@ -397,7 +397,7 @@ namespace Ixvazo {
                     this.secretData.SetContent(plain.ToByteArray(), plain.ByteCount());
                     base.MarkNeedsEncode();
                 } catch (System.Exception ex) {
-                    throw new PgpException(ex, 123, PgpCryptoHelper.FormatErrorMessage(123, PgpException.w(ex)));
+                    throw new PgpException(ex, 123, PgpCryptoHelper.FormatErrorMessage(123, PgpException.GetExceptionMessage(ex)));
                 }
             }
         }
@@ -711,14 +711,14 @@ namespace Ixvazo {
         private bool IsPrimeLessThanSubprime() {
             BigIntegerValue primeValue=new BigIntegerValue(1, this.prime.ToByteArray());
             BigIntegerValue subprimeValue=new BigIntegerValue(1, this.subprime.ToByteArray());
-            return primeValue.rD(subprimeValue)<0;
+            return primeValue.CompareWith(subprimeValue)<0;
         }
         /// <summary>
         /// Writes value's inverse modulo the second argument into result, as computed by
         /// BigIntegerValue.a.
         /// </summary>
         private void ComputeCoefficient(TextBuffer value, TextBuffer modulus, TextBuffer result) {
-            result.SetContent(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.ToByteArray()).a(new BigIntegerValue(1, modulus.ToByteArray()))));
+            result.SetContent(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.ToByteArray()).ModularInverse(new BigIntegerValue(1, modulus.ToByteArray()))));
         }
         /// <summary>
         /// Writes the usage octet; for 254 or 255 it also writes the algorithm octet and the S2K

@@ -1970,7 +1970,7 @@ namespace Ixvazo {
    			this.fileBytesSent = 0;
    			this.ConnectFromStreamInternal((ByteStream2) (System.IO.Stream) new DecodingStream((System.IO.Stream) (ByteStream2) new FileInputStream(fileName)), true);
    		} catch (System.IO.IOException error) {
-   			string message = "Could not open file: " + PgpException.w((System.Exception) error);
+   			string message = "Could not open file: " + PgpException.GetExceptionMessage((System.Exception) error);
    			throw new PgpException(303, message);
    		}
    	}
@@ -2016,7 +2016,7 @@ namespace Ixvazo {
    			
    			return ;
    		} catch (System.IO.IOException error) {
-   			throw new PgpException(305, "Cannot read from stream: " + PgpException.w((System.Exception) error));
+   			throw new PgpException(305, "Cannot read from stream: " + PgpException.GetExceptionMessage((System.Exception) error));
    		} finally {
    			try {
    				if (closeStream && stream != null) {
@@ -2383,7 +2383,7 @@ namespace Ixvazo {
    			// header line.
    			return StringHelper.wq(StringHelper.a(token)).Replace("\r\n", "");
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.w(error));
+   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
    	}
    	internal string ProcessAuthChallenge(string challengeText, int flags, bool[] completed) {
@@ -2395,7 +2395,7 @@ namespace Ixvazo {
    			byte[] challenge = StringHelper.C(StringHelper.wZ(challengeText));
    			return StringHelper.wq(StringHelper.a(this.authSession.AnswerChallenge(challenge, flags, completed)));
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.w(error));
+   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
    	}
    	internal string WrapAuthData(byte[] data, int flags, bool encrypt) {
@@ -2406,7 +2406,7 @@ namespace Ixvazo {
    		try {
    			return StringHelper.wq(StringHelper.a(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.w(error));
+   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
    	}
    	/// <summary>
@@ -2555,7 +2555,7 @@ namespace Ixvazo {
    					this.proxyStage = 3;
    				}
    			} catch (System.Exception error) {
-   				throw new PgpException(118, "Failed to parse trunked length: " + PgpException.w(error));
+   				throw new PgpException(118, "Failed to parse trunked length: " + PgpException.GetExceptionMessage(error));
    			}
    			
    			break;
@@ -3714,7 +3714,7 @@ namespace Ixvazo {
    		} else if (error == null) {
    			this.OnConnectionMessage(message, 0, "OK", "");
    		} else {
-   			this.OnConnectionMessage(message, error.E(), error.N(), "");
+   			this.OnConnectionMessage(message, error.GetErrorCode(), error.GetErrorMessage(), "");
    		}
    	}
    	public void ReportConnectionResult(PgpException error) {
@@ -3730,7 +3730,7 @@ namespace Ixvazo {
    			}
    			
    			if (error != null) {
-   				this.OnConnectionStateChanged(error.E(), error.N());
+   				this.OnConnectionStateChanged(error.GetErrorCode(), error.GetErrorMessage());
    			} else {
    				this.OnConnectionStateChanged(0, "OK");
    				if (this.IsFirewallHttpProxy()) {
@@ -3756,7 +3756,7 @@ namespace Ixvazo {
    			
    			this.FirtorleLixionStatus("Remote host disconnected.", error);
    			if (error != null) {
-   				this.OnDisconnectionComplete(error.E(), error.N());
+   				this.OnDisconnectionComplete(error.GetErrorCode(), error.GetErrorMessage());
    			} else {
    				this.OnDisconnectionComplete(0, "OK");
    			}

@@ -94,11 +94,11 @@ namespace Ixvazo
 		{
 			if ((credentials == null) || (context == null))
 			{
-				w(withTarget ? target : null, package, user, domainName, pass, false, ref credentials, ref context);
+				AcquirePackageCredentials(withTarget ? target : null, package, user, domainName, pass, false, ref credentials, ref context);
 			}
 			if (input.Length > 0)
 			{
-				return X(target, input, withTarget, ref credentials, ref context, ref tlsContext, useChannelBinding, unchecked((uint)requirements));
+				return InitializeClientContext(target, input, withTarget, ref credentials, ref context, ref tlsContext, useChannelBinding, unchecked((uint)requirements));
 			}
 			return InitializeFirstToken(target, ref credentials, ref context, ref tlsContext, useChannelBinding, unchecked((uint)requirements));
 		}
@@ -184,7 +184,7 @@ namespace Ixvazo
 		/// takes the logged-on user's credentials; otherwise user, domain and password are passed
 		/// as an ANSI identity. isServer acquires inbound credentials, else outbound ones.
 		/// </summary>
-		internal static unsafe void w(string principal, string package, string user, string domainName, string pass, bool isServer, ref SecHandle credentials, ref SecHandle context)
+		internal static unsafe void AcquirePackageCredentials(string principal, string package, string user, string domainName, string pass, bool isServer, ref SecHandle credentials, ref SecHandle context)
 		{
 			ReleaseHandles(ref credentials, ref context);
 			credentials = new SecHandle();
@@ -226,7 +226,7 @@ namespace Ixvazo
 		/// Continues the client side of the exchange with the peer's token and returns the next
 		/// token to send, or null when the package has nothing more to send.
 		/// </summary>
-		private static unsafe byte[] X(string target, byte[] input, bool withTarget, ref SecHandle credentials, ref SecHandle context, ref SecHandle tlsContext, bool useChannelBinding, uint requirements)
+		private static unsafe byte[] InitializeClientContext(string target, byte[] input, bool withTarget, ref SecHandle credentials, ref SecHandle context, ref SecHandle tlsContext, bool useChannelBinding, uint requirements)
 		{
 			SecBuffer[] inputBuffers = new SecBuffer[2];
 			SecBufferDesc inputDesc = default(SecBufferDesc);
@@ -288,7 +288,7 @@ namespace Ixvazo
 		/// messages, which EncryptMessageData and DecryptMessageData need. Returns true once the
 		/// context is complete; output holds the token for the peer, or null.
 		/// </summary>
-		internal static unsafe bool w(string package, string target, bool integrity, byte[] input, bool isServer, ref SecHandle credentials, ref SecHandle context, out byte[] output)
+		internal static unsafe bool AdvanceContext(string package, string target, bool integrity, byte[] input, bool isServer, ref SecHandle credentials, ref SecHandle context, out byte[] output)
 		{
 			output = null;
 			SecBuffer inputBuffer = default(SecBuffer);

@@ -375,7 +375,7 @@ namespace Ixvazo
             }
             else
             {
-                this.WriteTokenCode(error.E(), error.N());
+                this.WriteTokenCode(error.GetErrorCode(), error.GetErrorMessage());
             }
         }
 

@@ -76,7 +76,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                throw new PgpException(1000, "Error while parsing SEF file at line " + lineNumber + ": " + PgpException.w(ex));
+                throw new PgpException(1000, "Error while parsing SEF file at line " + lineNumber + ": " + PgpException.GetExceptionMessage(ex));
             }
             finally
             {

@@ -75,8 +75,8 @@ namespace Ixvazo
 			: base(owner, syncLock)
 		{
 			encoder = new AuthEncodingStream(null, syncLock);
-			encoder.Dy(3);
-			encoder.DM(true);
+			encoder.SetFormat(3);
+			encoder.SetPadding(true);
 			if (owner is IContactWriter)
 			{
 				callback = (IContactWriter)owner;
@@ -297,7 +297,7 @@ namespace Ixvazo
 					url = "http://b-";
 					byte[] hash;
 					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.wR(Hl7Utilities.ToLowerCase(participantId)));
-					url += StringHelper.wx(AuthEncodingStream.r(hash, false));
+					url += StringHelper.wx(AuthEncodingStream.HexEncode(hash, false));
 					url = url + "." + participantScheme;
 					url = url + "." + smlDomain;
 				}
@@ -318,7 +318,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				throw new PgpException(ex, PgpException.w(ex));
+				throw new PgpException(ex, PgpException.GetExceptionMessage(ex));
 			}
 		}
 		private void LookupDocument(string documentIdentifier, string documentScheme)
@@ -522,15 +522,15 @@ namespace Ixvazo
 		}
 		private string EncodeIdentifier(string value)
 		{
-			encoder.H(StringHelper.wR(value));
-			encoder.j();
-			return StringHelper.wx(encoder.O());
+			encoder.SetDecoded(StringHelper.wR(value));
+			encoder.EncodeData();
+			return StringHelper.wx(encoder.GetEncodedBytes());
 		}
 		private string DecodeIdentifier(string value)
 		{
-			encoder.N(StringHelper.wR(value));
-			encoder.g();
-			return StringHelper.wx(encoder.X());
+			encoder.SetEncoded(StringHelper.wR(value));
+			encoder.DecodeData();
+			return StringHelper.wx(encoder.GetDecodedBytes());
 		}
 	}
 }

@@ -277,7 +277,7 @@ namespace Ixvazo
                 }
                 catch (IOException ex)
                 {
-                    throw new PgpException(305, "Can't read file \"" + inputFile + "\": " + PgpException.w(ex));
+                    throw new PgpException(305, "Can't read file \"" + inputFile + "\": " + PgpException.GetExceptionMessage(ex));
                 }
                 finally
                 {

@@ -20,7 +20,7 @@ namespace Ixvazo
 		private long spaceAmount = 0L;
 		private long spaceUsed = 0L;
 
-		internal string K()
+		internal string GetAddress()
 		{
 			return address;
 		}
@@ -29,7 +29,7 @@ namespace Ixvazo
 			address = value == null ? "" : value;
 		}
 
-		internal string I()
+		internal string GetCreated()
 		{
 			return created;
 		}
@@ -38,7 +38,7 @@ namespace Ixvazo
 			created = value == null ? "" : value;
 		}
 
-		internal string X()
+		internal string GetLogin()
 		{
 			return login;
 		}
@@ -47,7 +47,7 @@ namespace Ixvazo
 			login = value == null ? "" : value;
 		}
 
-		internal string P()
+		internal string GetEnterpriseId()
 		{
 			return enterprise;
 		}
@@ -56,7 +56,7 @@ namespace Ixvazo
 			enterprise = value == null ? "" : value;
 		}
 
-		internal string S()
+		internal string GetNote()
 		{
 			return note;
 		}
@@ -74,7 +74,7 @@ namespace Ixvazo
 			maxUploadSize = value;
 		}
 
-		internal string D()
+		internal string GetModified()
 		{
 			return modified;
 		}
@@ -83,7 +83,7 @@ namespace Ixvazo
 			modified = value == null ? "" : value;
 		}
 
-		internal string N()
+		internal string GetName()
 		{
 			return name;
 		}
@@ -92,7 +92,7 @@ namespace Ixvazo
 			name = value == null ? "" : value;
 		}
 
-		internal string m()
+		internal string GetPhone()
 		{
 			return phone;
 		}
@@ -101,7 +101,7 @@ namespace Ixvazo
 			phone = value == null ? "" : value;
 		}
 
-		internal int O()
+		internal int GetRole()
 		{
 			return role;
 		}
@@ -110,7 +110,7 @@ namespace Ixvazo
 			role = value;
 		}
 
-		internal int C()
+		internal int GetStatus()
 		{
 			return status;
 		}
@@ -119,7 +119,7 @@ namespace Ixvazo
 			status = value;
 		}
 
-		internal string a()
+		internal string GetTags()
 		{
 			return tags;
 		}
@@ -128,7 +128,7 @@ namespace Ixvazo
 			tags = value == null ? "" : value;
 		}
 
-		internal long Z()
+		internal long GetSpaceAmount()
 		{
 			return spaceAmount;
 		}
@@ -137,7 +137,7 @@ namespace Ixvazo
 			spaceAmount = value;
 		}
 
-		internal long rl()
+		internal long GetSpaceUsed()
 		{
 			return spaceUsed;
 		}

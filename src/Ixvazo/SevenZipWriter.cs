@@ -53,7 +53,7 @@ namespace Ixvazo
             bool packHeader = false;
             // Compression only pays off with more than one entry; encryption always packs the
             // header.
-            if (compressHeader && fileList.a() > 1)
+            if (compressHeader && fileList.ElementCount() > 1)
             {
                 packHeader = true;
             }
@@ -155,8 +155,8 @@ namespace Ixvazo
 
         public void AddEntry(FileEntryState entry)
         {
-            int index = fileList.a();
-            fileList.H(entry);
+            int index = fileList.ElementCount();
+            fileList.Add(entry);
             // Entries without data are only listed; those with data each get their own block.
             if (!entry.IsPending())
             {
@@ -221,7 +221,7 @@ namespace Ixvazo
 
         public void ClearEntries()
         {
-            fileList.H();
+            fileList.Clear();
             folderList.Clear();
             packSizeList.Clear();
             return;
@@ -375,7 +375,7 @@ namespace Ixvazo
         /// </summary>
         private long WriteHeader(FileItemList files, FolderList folders, StreamList packSizes)
         {
-            if (files.a() == 0)
+            if (files.ElementCount() == 0)
             {
                 return (0);
             }
@@ -394,12 +394,12 @@ namespace Ixvazo
                 UInt64List sizes = new UInt64List();
                 BoolList digestDefined = new BoolList();
                 IntList digests = new IntList();
-                for (int i = 0; i < files.a(); i++)
+                for (int i = 0; i < files.ElementCount(); i++)
                 {
-                    FileEntryState file = files.w(i);
+                    FileEntryState file = files.Get(i);
                     if (file.IsPending())
                     {
-                        sizes.H(file.Size);
+                        sizes.Add(file.Size);
                         digestDefined.Add(file.IsLocked);
                         digests.H(file.Attributes);
                     }
@@ -408,19 +408,19 @@ namespace Ixvazo
                 WriteByte(0);
             }
             // Never true here, because an empty list returned earlier.
-            if (files.a() == 0)
+            if (files.ElementCount() == 0)
             {
                 WriteByte(0);
                 return (result);
             }
             WriteByte(5);
-            WriteNumber(files.a());
+            WriteNumber(files.ElementCount());
             BoolList hasStream = new BoolList();
             int streamCount = 0;
             int index;
-            for (index = 0; index < files.a(); index++)
+            for (index = 0; index < files.ElementCount(); index++)
             {
-                if (files.w(index).IsPending())
+                if (files.Get(index).IsPending())
                 {
                     hasStream.Add(false);
                     continue;
@@ -435,9 +435,9 @@ namespace Ixvazo
                 this.WriteBoolVector(hasStream);
                 BoolList emptyFile = new BoolList();
                 int emptyFileCount = 0;
-                for (int i = 0; i < files.a(); i++)
+                for (int i = 0; i < files.ElementCount(); i++)
                 {
-                    FileEntryState file = files.w(i);
+                    FileEntryState file = files.Get(i);
                     if (file.IsPending())
                     {
                         continue;
@@ -457,9 +457,9 @@ namespace Ixvazo
                 }
             }
             long namesSize = 0;
-            for (int i = 0; i < files.a(); i++)
+            for (int i = 0; i < files.ElementCount(); i++)
             {
-                String name = files.w(i).Name;
+                String name = files.Get(i).Name;
                 // UTF-16 names with a terminator: "ab" takes (2+1)*2 = 6 bytes; one more byte is
                 // counted for the external flag written just before them.
                 namesSize += (name.Length + 1) * 2;
@@ -470,9 +470,9 @@ namespace Ixvazo
                 WriteByte(17);
                 WriteNumber(namesSize);
                 WriteByte(0);
-                for (int i = 0; i < files.a(); i++)
+                for (int i = 0; i < files.ElementCount(); i++)
                 {
-                    String name = files.w(i).Name + "\x0";
+                    String name = files.Get(i).Name + "\x0";
                     byte[] nameBytes = null;
                     nameBytes = System.Text.Encoding.Unicode.GetBytes(name);
                     if (nameBytes != null)
@@ -482,22 +482,22 @@ namespace Ixvazo
                 }
             }
             UInt64List times = new UInt64List();
-            for (int i = 0; i < files.a(); i++)
+            for (int i = 0; i < files.ElementCount(); i++)
             {
-                FileEntryState file = files.w(i);
+                FileEntryState file = files.Get(i);
                 if (file.Start != 0)
                 {
-                    times.H(FileEntryState.FromEpochMillis(file.Start));
+                    times.Add(FileEntryState.FromEpochMillis(file.Start));
                     continue;
                 }
-                times.H(0L);
+                times.Add(0L);
             }
             WriteTimes(times, 20);
             BoolList attributeDefined = new BoolList();
             int attributeCount = 0;
-            for (int i = 0; i < files.a(); i++)
+            for (int i = 0; i < files.ElementCount(); i++)
             {
-                bool defined = files.w(i).IsActive;
+                bool defined = files.Get(i).IsActive;
                 attributeDefined.Add(defined);
                 if (defined)
                 {
@@ -507,9 +507,9 @@ namespace Ixvazo
             if (attributeCount > 0)
             {
                 WriteVectorHeader(attributeDefined, attributeCount, 21, 4);
-                for (int i = 0; i < files.a(); i++)
+                for (int i = 0; i < files.ElementCount(); i++)
                 {
-                    FileEntryState file = files.w(i);
+                    FileEntryState file = files.Get(i);
                     if (file.IsActive)
                     {
                         WriteUInt32(file.Index);
@@ -550,7 +550,7 @@ namespace Ixvazo
                     // the block size.
                     if (j != folder.FileIndices.a() - 1)
                     {
-                        FileEntryState file = files.w(folder.FileIndices.GetAt(j));
+                        FileEntryState file = files.Get(folder.FileIndices.GetAt(j));
                         if (first)
                         {
                             WriteByte(9);
@@ -607,9 +607,9 @@ namespace Ixvazo
             {
                 Folder folder = folders.Get(i);
                 // Sizes are stored last-to-first and written in reverse to restore stream order.
-                for (int j = folder.UnpackSizes.a() - 1; j >= 0; j--)
+                for (int j = folder.UnpackSizes.GetCount() - 1; j >= 0; j--)
                 {
-                    long size = folder.UnpackSizes.D(j);
+                    long size = folder.UnpackSizes.Get(j);
                     WriteNumber(size);
                 }
             }
@@ -689,9 +689,9 @@ namespace Ixvazo
         {
             int count = 0;
             BoolList defined = new BoolList();
-            for (int i = 0; i < times.a(); i++)
+            for (int i = 0; i < times.GetCount(); i++)
             {
-                if (times.D(i) != 0)
+                if (times.Get(i) != 0)
                 {
                     count++;
                     defined.Add(true);
@@ -710,7 +710,7 @@ namespace Ixvazo
             {
                 if (defined.Get(i))
                 {
-                    WriteUInt64(times.D(i));
+                    WriteUInt64(times.Get(i));
                 }
             }
             return;

@@ -724,7 +724,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -732,8 +732,8 @@ namespace Ixvazo
             {
                 if (StringHelper.Ht(request.Label) == false)
                 {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullHeader(request.Label, errorCode, errorText, request.OutputPath, request.InputPath);
                 }
 
@@ -790,15 +790,15 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
             if (request.Flags == 11)
             {
 
-                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                 if (StringHelper.Ht(request.Label) == false)
                     this.writer.WriteFullFooter(request.Label, errorCode, errorText, request.OutputPath, request.InputPath);
 
@@ -859,15 +859,15 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
             if (request.Flags == 11)
             {
 
-                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                 if (StringHelper.Ht(request.Label) == false)
                     this.writer.WriteFullValue(request.Label, errorCode, errorText, request.OutputPath, request.InputPath, request.Extension);
 
@@ -927,7 +927,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -988,7 +988,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1101,7 +1101,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1109,8 +1109,8 @@ namespace Ixvazo
             {
                 if (StringHelper.Ht(request.Label) == false)
                 {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullItem(request.Label, errorCode, errorText, request.OutputPath, request.InputPath);
                 }
 
@@ -1219,15 +1219,15 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
             if (request.Flags == 11)
             {
                 if (StringHelper.Ht(request.Label) == false) {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullTitle(request.Label, errorCode, errorText, request.InputPath);
                 }
 
@@ -1287,7 +1287,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1295,8 +1295,8 @@ namespace Ixvazo
             {
                 if (StringHelper.Ht(request.Label) == false)
                 {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullLabel(request.Label, errorCode, errorText, request.Tag, request.InputPath);
                 }
 
@@ -1448,14 +1448,14 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
             if (request.Flags == 11)
             {
-                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                 this.writer.WriteFullPair(request.Label, 1, "", request.OutputPath, request.InputPath);
 
                 if (StringHelper.Ht(request.Label) == false)
@@ -1522,7 +1522,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1576,7 +1576,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1632,7 +1632,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1681,7 +1681,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1756,7 +1756,7 @@ namespace Ixvazo
                         catch (PgpException statvfsError)
                         {
                             this.totalSpace = this.availableSpace = 0;
-                            this.writer.WriteTokenCode(statvfsError.GetHashCode(), statvfsError.N());
+                            this.writer.WriteTokenCode(statvfsError.GetHashCode(), statvfsError.GetErrorMessage());
 
                             request.Checksummer = statvfsError;
                         }
@@ -1826,7 +1826,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -1886,7 +1886,7 @@ namespace Ixvazo
 
                                 try
                                 { request.InputStream = new FileOutputStream(request.Name, !request.HasHeader || request.EndOffset > 0); }
-                                catch (System.IO.IOException ioError) { string createMessage = "Cannot create file: " + PgpException.w(ioError); throw new PgpException(306, createMessage); }
+                                catch (System.IO.IOException ioError) { string createMessage = "Cannot create file: " + PgpException.GetExceptionMessage(ioError); throw new PgpException(306, createMessage); }
                             }
                         }
                         catch (PgpException openError)
@@ -2067,7 +2067,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -2075,7 +2075,7 @@ namespace Ixvazo
             {
                 request.CloseStreams();
 
-                if (request.Checksummer != null && request.Checksummer.E() == 1103)
+                if (request.Checksummer != null && request.Checksummer.GetErrorCode() == 1103)
                 {
                     FilePath partialFile = new FilePath(request.Name);
 
@@ -2089,8 +2089,8 @@ namespace Ixvazo
 
                 if (StringHelper.Ht(request.Label) == false)
                 {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullRecord(request.Label, errorCode, errorText, request.Name, request.OutputPath, request.InputPath);
                 }
 
@@ -2336,7 +2336,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -2348,8 +2348,8 @@ namespace Ixvazo
 
                 if (StringHelper.Ht(request.Label) == false)
                 {
-                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.E();
-                    string errorText = request.Checksummer == null ? "" : request.Checksummer.N();
+                    int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
+                    string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
 
                     if (request.Position == 5) this.writer.WriteFullNote(request.Label, errorCode, errorText, request.Name, request.OutputPath, request.InputPath);
 
@@ -2860,7 +2860,7 @@ namespace Ixvazo
             catch (Exception ex)
             {
                 if (ex is PgpException) request.Checksummer = (PgpException)ex; else request.Checksummer = new PgpException(ex);
-                this.writer.WriteFullEntry(request.Label, request.Checksummer.E(), request.Checksummer.N(), request.Name, request.OutputPath);
+                this.writer.WriteFullEntry(request.Label, request.Checksummer.GetErrorCode(), request.Checksummer.GetErrorMessage(), request.Name, request.OutputPath);
                 request.Flags = 11;
             }
 
@@ -2912,7 +2912,7 @@ namespace Ixvazo
                 attributes.WriteAttributes(packet, this.negotiatedVersion);
             }
             catch (Exception ex)
-            { this.writer.WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.w(ex) + ")"); }
+            { this.writer.WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.GetExceptionMessage(ex) + ")"); }
 
             return packet;
         }
@@ -3010,7 +3010,7 @@ namespace Ixvazo
             if (this.canonicalizePaths)
             {
                 try { this.remoteDirectory = this.ResolvePath(this.EnsureTrailingSlash(this.remoteDirectory)); }
-                catch (PgpException er) { string message = "Could not resolve initial remote path \"" + this.remoteDirectory + "\": " + er.N(); throw new PgpException(er.E(), message); }
+                catch (PgpException er) { string message = "Could not resolve initial remote path \"" + this.remoteDirectory + "\": " + er.GetErrorMessage(); throw new PgpException(er.GetErrorCode(), message); }
             }
         }
         public EvalState CreateRequest(int operation)

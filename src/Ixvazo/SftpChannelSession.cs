@@ -980,7 +980,7 @@ namespace Ixvazo {
 
 		public override void ReportError(PgpException e) {
 			if (handler != null) {
-				handler.RaiseLog(GetLastError(), e.E(), e.N());
+				handler.RaiseLog(GetLastError(), e.GetErrorCode(), e.GetErrorMessage());
 			}
 		}
 
@@ -1084,7 +1084,7 @@ namespace Ixvazo {
 					dir.EnsureDirectories(true);
 					WriteIndexKey(path, false, t, responseValue);
 				} catch (Exception e) {
-					string message = "Could not create directory \"" + path + "\": " + PgpException.w(e);
+					string message = "Could not create directory \"" + path + "\": " + PgpException.GetExceptionMessage(e);
 					responseValue[0] = 2;
 					WriteTokenCode(2002, message);
 				}
@@ -1141,10 +1141,10 @@ namespace Ixvazo {
 				}
 			} catch (PgpException e) {
 				responseValue[0] = 4;
-				ApplyConfig(e.N());
-				WriteTokenCode(e.E(), e.N());
+				ApplyConfig(e.GetErrorMessage());
+				WriteTokenCode(e.GetErrorCode(), e.GetErrorMessage());
 			} catch (Exception e) {
-				string message = "Could not get directory listing: " + PgpException.w(e);
+				string message = "Could not get directory listing: " + PgpException.GetExceptionMessage(e);
 				responseValue[0] = 4;
 				ApplyConfig(message);
 				WriteTokenCode(-1, message);
@@ -1203,10 +1203,10 @@ namespace Ixvazo {
 				}
 			} catch (PgpException e) {
 				responseValue[0] = 4;
-				ApplyConfig(e.N());
-				WriteTokenCode(e.E(), e.N());
+				ApplyConfig(e.GetErrorMessage());
+				WriteTokenCode(e.GetErrorCode(), e.GetErrorMessage());
 			} catch (Exception e) {
-				string message = "Could not open file: " + PgpException.w(e);
+				string message = "Could not open file: " + PgpException.GetExceptionMessage(e);
 				ApplyConfig(message);
 				responseValue[0] = 4;
 				WriteTokenCode(-1, message);
@@ -1264,7 +1264,7 @@ namespace Ixvazo {
 							resultData = l == stringBase.Length ? stringBase : StringHelper.a(stringBase, 0, l);
 						}
 					} catch (IOException e) {
-						string message = "Can't read from file \"" + fh.GetRelativePath() + "\": " + PgpException.w(e);
+						string message = "Can't read from file \"" + fh.GetRelativePath() + "\": " + PgpException.GetExceptionMessage(e);
 						WriteTokenCode(305, message);
 						responseValue[0] = 4;
 						ApplyConfig(message);
@@ -1300,7 +1300,7 @@ namespace Ixvazo {
 					try {
 						fh.WriteAt(stringBase, offset);
 					} catch (IOException e) {
-						string message = "Can't write to file \"" + fh.GetRelativePath() + "\": " + PgpException.w(e);
+						string message = "Can't write to file \"" + fh.GetRelativePath() + "\": " + PgpException.GetExceptionMessage(e);
 						WriteTokenCode(304, message);
 						responseValue[0] = 4;
 						ApplyConfig(message);
@@ -1353,7 +1353,7 @@ namespace Ixvazo {
 					}
 				} catch (PgpException e) {
 					responseValue[0] = 4;
-					ApplyConfig(e.N());
+					ApplyConfig(e.GetErrorMessage());
 					ReportError(e);
 				}
 			}

@@ -348,7 +348,7 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.w(e);
+                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetExceptionMessage(e);
                 throw new PgpException(FTP_ERROR, message);
             }
             // The check runs on the canonical form, so ".." segments are already resolved when
@@ -459,7 +459,7 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.w(e);
+                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetExceptionMessage(e);
                 throw new PgpException(FTP_ERROR, message);
             }
         }

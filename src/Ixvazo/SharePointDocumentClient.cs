@@ -1601,12 +1601,12 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     {
             int status = 0;
             AuthEncodingStream decoder = new AuthEncodingStream(null, new object());
-            decoder.g(false);
-            decoder.N(data);
-            decoder.Dy(8);
+            decoder.SetIgnoreInvalid(false);
+            decoder.SetEncoded(data);
+            decoder.SetFormat(8);
             try
             {
-                    decoder.g();
+                    decoder.DecodeData();
             }
             catch (PgpException)
             {
@@ -1615,7 +1615,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             result.SetContent(SecurityProvider.EmptyBytes);
             }
 
-            result.SetContent(decoder.X());
+            result.SetContent(decoder.GetDecodedBytes());
 
             return status;
     }

@@ -539,7 +539,7 @@ namespace Ixvazo
 
           // The failure is reported at once and the state is moved to done, so the completion step
           // below still runs.
-          this.Connection.NotifyMessage(this.ChannelTag, Error.E(), Error.N());
+          this.Connection.NotifyMessage(this.ChannelTag, Error.GetErrorCode(), Error.GetErrorMessage());
 
           // Sets the exited end mark.
           State = StateDone;
@@ -551,8 +551,8 @@ namespace Ixvazo
           {
             // The exit status reported is whatever was last received; it is 0 if no exit-status
             // request arrived.
-            int code = (Error != null) ? Error.E() : 0;
-            string message = (Error != null) ? Error.N() : "";
+            int code = (Error != null) ? Error.GetErrorCode() : 0;
+            string message = (Error != null) ? Error.GetErrorMessage() : "";
 
             this.Connection.NotifyOperationDone(this.ChannelTag, code, message, this.GetWindowAvailable());
 

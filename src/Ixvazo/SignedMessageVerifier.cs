@@ -384,14 +384,14 @@ namespace Ixvazo
 					throw (SmimeFailure) ex;
 				}
 
-				if (ex is PgpException && ((PgpException) ex).E() == 447)
+				if (ex is PgpException && ((PgpException) ex).GetErrorCode() == 447)
 				{
 					throw new ValidationException(ex, 447, "Missing data.");
 				}
 
-				if (ex is PgpException && ((PgpException) ex).E() == 304)
+				if (ex is PgpException && ((PgpException) ex).GetErrorCode() == 304)
 				{
-					throw new ValidationException(ex, 304, PgpException.w(ex));
+					throw new ValidationException(ex, 304, PgpException.GetExceptionMessage(ex));
 				}
 				throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Signature is not a correct PKCS7 signature.");
 			}
@@ -450,9 +450,9 @@ namespace Ixvazo
 				if (ex is PgpException)
 				{
 					PgpException error = (PgpException) ex;
-					throw new ValidationException(error, error.E(), error.N());
+					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.w(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
 			}
 		}
 
@@ -477,9 +477,9 @@ namespace Ixvazo
 				if (ex is PgpException)
 				{
 					PgpException error = (PgpException) ex;
-					throw new ValidationException(error, error.E(), error.N());
+					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.w(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
 			}
 		}
 
@@ -1022,10 +1022,10 @@ namespace Ixvazo
 									// Record the exception and move on, since this is not a critical part of the verification.
 									if (writer != null)
 									{
-										writer.WriteTokenCode(ErrorCodes.ErrorCode192, timeError.N());
+										writer.WriteTokenCode(ErrorCodes.ErrorCode192, timeError.GetErrorMessage());
 									}
 
-									Log(logger, 1, "VERIFY", timeError.N());
+									Log(logger, 1, "VERIFY", timeError.GetErrorMessage());
 								}
 							}
 						}
@@ -1079,9 +1079,9 @@ namespace Ixvazo
 				if (ex is PgpException)
 				{
 					PgpException error = (PgpException) ex;
-					throw new ValidationException(error, error.E(), error.N());
+					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.w(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
 			}
 		}
 

@@ -262,7 +262,7 @@ namespace Ixvazo
             {
                 if (!(ex is PgpException))
                 {
-                    throw new PgpException(ex, ErrorCodes.ErrorCode220, "Unable to prepare signature: " + PgpException.w(ex));
+                    throw new PgpException(ex, ErrorCodes.ErrorCode220, "Unable to prepare signature: " + PgpException.GetExceptionMessage(ex));
                 }
                 else
                 {
@@ -382,10 +382,10 @@ namespace Ixvazo
             if (sidType == 0)
             {
                 info.Version.x = 1;
-                info.Sid.IssuerName = issuerAndSerialNumber.TbsCertificate.a;
-                info.Sid.IssuerName.RawBytes = issuerAndSerialNumber.TbsCertificate.a.RawBytes;
-                info.Sid.SerialNumber = issuerAndSerialNumber.TbsCertificate.b;
-                info.Sid.SerialNumber.RawValue = issuerAndSerialNumber.TbsCertificate.b.content;
+                info.Sid.IssuerName = issuerAndSerialNumber.TbsCertificate.Issuer;
+                info.Sid.IssuerName.RawBytes = issuerAndSerialNumber.TbsCertificate.Issuer.RawBytes;
+                info.Sid.SerialNumber = issuerAndSerialNumber.TbsCertificate.SerialNumber;
+                info.Sid.SerialNumber.RawValue = issuerAndSerialNumber.TbsCertificate.SerialNumber.content;
             }
             else if (sidType == 1)
             {

@@ -1030,7 +1030,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.w((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1071,7 +1071,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.w((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1119,7 +1119,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.w((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1178,13 +1178,13 @@ namespace Ixvazo {
 					return;
 				} catch (System.Exception ex) {
 					if (ex is PgpException) {
-						int code = ((PgpException)(object)ex).E();
+						int code = ((PgpException)(object)ex).GetErrorCode();
 						if (code != ErrorCodes.ErrorCode201) {
 							code = ErrorCodes.ErrorCode196;
 						}
-						throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.w(ex));
+						throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
 					}
-					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.w(ex));
+					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
 				} finally {
 					this.activeVerifier = null;
 				}
@@ -1209,14 +1209,14 @@ namespace Ixvazo {
 			}
 			catch (System.Exception ex) {
 				if (ex is PgpException) {
-					int code = ((PgpException)(object)ex).E();
+					int code = ((PgpException)(object)ex).GetErrorCode();
 					if (code != ErrorCodes.ErrorCode201) {
 						code = ErrorCodes.ErrorCode196;
 					}
-					throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.w(ex));
+					throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
 				}
 				else {
-					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.w(ex));
+					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
 				}
 			}
 		}
@@ -1308,7 +1308,7 @@ namespace Ixvazo {
 				this.inputStream = reader;
 				return found;
 			} catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error reading data:" + PgpException.w((System.Exception)ex));
+				throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage((System.Exception)ex));
 			}
 		}
 
@@ -1337,7 +1337,7 @@ namespace Ixvazo {
 				this.SetInputHeaderText(buffer.GetText());
 			}
 			catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error reading data:" + PgpException.w((System.Exception)ex));
+				throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage((System.Exception)ex));
 			}
 		}
 
@@ -1413,7 +1413,7 @@ namespace Ixvazo {
 					this.outputStream = null;
 				}
 			} catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error writing data (" + PgpException.w((System.Exception)ex, true) + ").");
+				throw new PgpException(0, "Error writing data (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
 			}
 		}
 
@@ -1452,7 +1452,7 @@ namespace Ixvazo {
 					this.SetResultHeaderText(processor.GetMimeHeaders());
 					return;
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.w((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
 				}
 			} finally {
 				this.CleanupStreams();

@@ -285,7 +285,7 @@ namespace Ixvazo
                     }
                     catch (IOException flushError)
                     {
-                        throw new PgpException(304, "Error writing data (" + PgpException.w(flushError, true) + ").");
+                        throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(flushError, true) + ").");
                     }
                 }
             }
@@ -435,7 +435,7 @@ namespace Ixvazo
                     }
                     catch (IOException flushError)
                     {
-                        throw new PgpException(304, "Error writing data (" + PgpException.w(flushError, true) + ").");
+                        throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(flushError, true) + ").");
                     }
                 }
 
@@ -726,7 +726,7 @@ namespace Ixvazo
             catch (IOException writeError)
             {
 
-                throw new PgpException(304, "Error writing data (" + PgpException.w(writeError, true) + ").");
+                throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(writeError, true) + ").");
 
             }
         }
@@ -745,7 +745,7 @@ namespace Ixvazo
                 catch (IOException closeError)
                 {
 
-                    throw new PgpException(304, "Error writing data (" + PgpException.w(closeError, true) + ").");
+                    throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(closeError, true) + ").");
 
                 }
             }
@@ -797,7 +797,7 @@ namespace Ixvazo
             catch (Exception error)
             {
 
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.w(error));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(error));
 
             }
         }

@@ -621,16 +621,16 @@ namespace Ixvazo
 		{
 			byte[] bytes = StringHelper.wN(GetHashCode());
 			AuthEncodingStream encoder = new AuthEncodingStream(null, new object());
-			encoder.H(bytes);
+			encoder.SetDecoded(bytes);
 			try
 			{
-				encoder.Dy(1);
-				encoder.DX(2);
+				encoder.SetFormat(1);
+				encoder.Process(2);
 			}
 			catch (PgpException)
 			{
 			}
-			return "boundary" + StringHelper.wq(encoder.O());
+			return "boundary" + StringHelper.wq(encoder.GetEncodedBytes());
 		}
 
 		/// <summary>

@@ -695,7 +695,7 @@ namespace Ixvazo
 						}
 						catch (PgpException e)
 						{
-							if (e.E() == 151 || e.E() == 163)
+							if (e.GetErrorCode() == 151 || e.GetErrorCode() == 163)
 							{
 								if (GetReturnedContentType().IndexOf("xml", StringComparison.Ordinal) >= 0)
 								{
@@ -727,7 +727,7 @@ namespace Ixvazo
 						}
 						catch (PgpException e)
 						{
-							if (e.E() == 151 || e.E() == 163)
+							if (e.GetErrorCode() == 151 || e.GetErrorCode() == 163)
 							{
 								if (GetReturnedContentType().IndexOf("xml", StringComparison.Ordinal) >= 0)
 								{
@@ -759,7 +759,7 @@ namespace Ixvazo
 					currentOperation = 0;
 					if (LastError != null)
 					{
-						if (LastError.E() == 201)
+						if (LastError.GetErrorCode() == 201)
 						{
 							DisconnectInternal();
 						}

@@ -754,7 +754,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (error != null)
       {
-        this.ReportError(error.E(), error.N());
+        this.ReportError(error.GetErrorCode(), error.GetErrorMessage());
       }
       if (this.currentOperation != OpNone && this.currentOperation != OpReset)
       {
@@ -1342,7 +1342,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           }
           catch (System.IO.IOException ex)
           {
-            LogError("Not able to read transformed content." + PgpException.w(ex));
+            LogError("Not able to read transformed content." + PgpException.GetExceptionMessage(ex));
           }
         }
         Fail(ErrorInvalidSignature, "Digest verification failed for: " + uri + ", Expected: " + expectedDigest + ", but was: " + actualDigest);
@@ -1505,7 +1505,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 message = message + " The required certificate's serial number is: '" + serial + "' but the specified certificate's serial number is '" + decimalSerial + "' (Hex:'" + hexSerial + "').";
               }
             }
-            message = message + " Inner Exception: " + ex.N();
+            message = message + " Inner Exception: " + ex.GetErrorMessage();
             Fail(ErrorKeyResolution, message);
           }
         }

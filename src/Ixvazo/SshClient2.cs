@@ -418,8 +418,8 @@ namespace Ixvazo
 				{
 					if (!IsConnected())
 					{
-						WriteTokenCode(PgpException.X(ex), PgpException.w(ex));
-						OnRetryFailed(PgpException.X(ex), PgpException.w(ex), retryCount + 1, ab);
+						WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex));
+						OnRetryFailed(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex), retryCount + 1, ab);
 					}
 					throw new PgpException(ex);
 				}
@@ -449,7 +449,7 @@ namespace Ixvazo
 			catch (Exception ex)
 			{
 				retryCount++;
-				if (!(ex is PgpException) || ((PgpException)(object)ex).E() != SecurityProvider.ProcessingError)
+				if (!(ex is PgpException) || ((PgpException)(object)ex).GetErrorCode() != SecurityProvider.ProcessingError)
 				{
 					return;
 				}
@@ -486,7 +486,7 @@ namespace Ixvazo
 			{
 				if (ex != null)
 				{
-					WriteTokenCode(PgpException.X(ex), PgpException.w(ex));
+					WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex));
 					ResetSession();
 				}
 				lock (SyncLock)
@@ -779,14 +779,14 @@ namespace Ixvazo
 						base.ConnectInternal(false);
 						if (ex is PgpException)
 						{
-							if (!aa || ((PgpException)(object)ex).E() != SshSessionBase.ErrorKeyLength)
+							if (!aa || ((PgpException)(object)ex).GetErrorCode() != SshSessionBase.ErrorKeyLength)
 							{
 								throw new PgpException(ex);
 							}
 							ConnectInternal(true);
 							return;
 						}
-						string af = "SSH connection failed: " + PgpException.w(ex);
+						string af = "SSH connection failed: " + PgpException.GetExceptionMessage(ex);
 						throw new PgpException(ex, 1036, af);
 					}
 				}
@@ -958,7 +958,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					WriteTokenCode(ErrorDiffieHellman, PgpException.w(ex));
+					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
 				}
 				dhSharedSecret = new BigIntegerValue(1, array);
 				return;
@@ -990,13 +990,13 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					WriteTokenCode(ErrorDiffieHellman, PgpException.w(ex));
+					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
 				}
 				dhSharedSecret = new BigIntegerValue(1, array);
 			}
 			else
 			{
-				dhSharedSecret = dhClientValue.j(dhPublic, dhPrime);
+				dhSharedSecret = dhClientValue.PowerMod(dhPublic, dhPrime);
 			}
 		}
 
@@ -1041,7 +1041,7 @@ namespace Ixvazo
 				PrepareDhGroup();
 				LogInfo("Sending Diffie-Hellman key exchange initialization request.");
 				aa = SshSessionBase.NewPacket(30);
-				aa.AppendPrefixed(GetDhServerValue().V());
+				aa.AppendPrefixed(GetDhServerValue().ToSignedBytes());
 				SendPacketDuringKex(aa, true);
 			}
 		}
@@ -1092,7 +1092,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 oC2)
 			{
-				throw new PgpException(ErrorDiffieHellman, PgpException.w(oC2));
+				throw new PgpException(ErrorDiffieHellman, PgpException.GetExceptionMessage(oC2));
 			}
 		}
 
@@ -1100,20 +1100,20 @@ namespace Ixvazo
 		{
 			dhPrime = new BigIntegerValue(1, aa.ReadLengthPrefixed());
 			dhGenerator = new BigIntegerValue(1, aa.ReadLengthPrefixed());
-			int num = dhPrime.j();
+			int num = dhPrime.GetBitLength();
 			try
 			{
 				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
 			}
 			catch (CryptoException2 oC2)
 			{
-				string message = "Cannot set diffie-hellman group: " + PgpException.w(oC2);
+				string message = "Cannot set diffie-hellman group: " + PgpException.GetExceptionMessage(oC2);
 				throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 			}
 			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(num / 8)));
 			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + num + " bits.");
 			aa = SshSessionBase.NewPacket(32);
-			aa.AppendPrefixed(dhServerValue.V());
+			aa.AppendPrefixed(dhServerValue.ToSignedBytes());
 			SendPacketDuringKex(aa, true);
 		}
 
@@ -2173,7 +2173,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				LogInfo("Failed to parse signed host key: " + PgpException.w(ex));
+				LogInfo("Failed to parse signed host key: " + PgpException.GetExceptionMessage(ex));
 				DictionaryHelper.SetValue(hashtable, "Result", "False");
 			}
 			return hashtable;

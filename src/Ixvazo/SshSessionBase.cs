@@ -767,7 +767,7 @@ namespace Ixvazo
 				}
 				catch (System.Exception e)
 				{
-					WriteTokenCode(PgpException.X(e), PgpException.w(e));
+					WriteTokenCode(PgpException.GetExceptionCode(e), PgpException.GetExceptionMessage(e));
 					return;
 				}
 				finally
@@ -1304,7 +1304,7 @@ namespace Ixvazo
 			}
 			catch (System.Exception ex)
 			{
-				string message = "Error encrypting packet: " + PgpException.w(ex);
+				string message = "Error encrypting packet: " + PgpException.GetExceptionMessage(ex);
 				try
 				{
 					SetConnected(false, false);
@@ -1336,7 +1336,7 @@ namespace Ixvazo
 				}
 				catch (System.Exception e)
 				{
-					if (e is PgpException && ((PgpException) e).E() == 135)
+					if (e is PgpException && ((PgpException) e).GetErrorCode() == 135)
 					{
 						blockError = (PgpException) e;
 					}
@@ -1350,7 +1350,7 @@ namespace Ixvazo
 						{
 							isSendingPacket = false;
 						}
-						string msg = "Error sending packet: " + PgpException.w(e);
+						string msg = "Error sending packet: " + PgpException.GetExceptionMessage(e);
 						throw new PgpException(e, 1000, msg);
 					}
 				}
@@ -1517,7 +1517,7 @@ namespace Ixvazo
 			if (aa == null)
 				return null;
 
-			byte[] val = aa.V();
+			byte[] val = aa.ToSignedBytes();
 			if (val[0] == 0)
 				val = StringHelper.a(val, 1, val.Length - 1);
 
@@ -1782,7 +1782,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string msg = "Cannot sign data: " + PgpException.w(ose);
+				string msg = "Cannot sign data: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1013, msg);
 			}
 		}
@@ -1907,19 +1907,19 @@ namespace Ixvazo
 				}
 				catch (PgpException e)
 				{
-					if (e.E() == 135)
+					if (e.GetErrorCode() == 135)
 					{
 						// The data has been queued
 						aa.ConsumeRemoteWindow(length);
 						aa.SetBufferLimit(aa.GetBufferLimit() + length);
 						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
 					}
-					else if (e.E() == SshSessionBase.ErrorKexWouldBlock)
+					else if (e.GetErrorCode() == SshSessionBase.ErrorKexWouldBlock)
 					{
 						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagKeyExchange);
 						throw new PgpException(135, "Operation would block");
 					}
-					else if (e.E() == 1130)
+					else if (e.GetErrorCode() == 1130)
 					{
 						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
 						throw new PgpException(135, "Operation would block.");
@@ -1944,7 +1944,7 @@ namespace Ixvazo
 			}
 			catch (PgpException e)
 			{
-				if (e.E() == 135)
+				if (e.GetErrorCode() == 135)
 				{
 					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)channels);
 					while (enumerator.MoveNext())
@@ -2213,7 +2213,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			return dhPublic.ru(16);
+			return dhPublic.ToRadixString(16);
 		}
 		
 		/// <summary>
@@ -2284,7 +2284,7 @@ namespace Ixvazo
 					}
 					dhPrime = new BigIntegerValue(KeyExchangeAlgorithms.GroupPrimes[index], 16);
 					dhGenerator = new BigIntegerValue("2", 10);
-					bits = dhPrime.j();
+					bits = dhPrime.GetBitLength();
 					try
 					{
 						if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name))
@@ -2298,14 +2298,14 @@ namespace Ixvazo
 					}
 					catch (CryptoException2 ose)
 					{
-						string message = "Cannot set diffie-hellman group: " + PgpException.w(ose);
+						string message = "Cannot set diffie-hellman group: " + PgpException.GetExceptionMessage(ose);
 						throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 					}
 				}
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Cannot generate X: " + PgpException.w(ose);
+				string message = "Cannot generate X: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1006, message);
 			}
 			this.SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(bits / 8)));
@@ -2314,7 +2314,7 @@ namespace Ixvazo
 		public void SetDhPublic(BigIntegerValue aa)
 		{
 			dhPublic = aa;
-			SetClientDhValue(dhGenerator.j(dhPublic, dhPrime));
+			SetClientDhValue(dhGenerator.PowerMod(dhPublic, dhPrime));
 		}
 
 		protected internal virtual void ReadAlgorithmList(ByteBuffer4 aa)
@@ -2458,8 +2458,8 @@ namespace Ixvazo
 					BigIntegerValue k;
 					if (base.GetRecordFile())
 					{
-						k = this.dhClientValue.j(dhPublic, this.dhPrime);
-						this.sharedSecretLength = k.V().Length;
+						k = this.dhClientValue.PowerMod(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.ToSignedBytes().Length;
 						if (this.sharedSecretLength % 8 == 7)
 						{
 							throw new PgpException(SshSessionBase.ErrorKeyLength, "key length mod 8 equals 7");
@@ -2467,14 +2467,14 @@ namespace Ixvazo
 					}
 					else
 					{
-						k = this.dhServerValue.j(dhPublic, this.dhPrime);
-						this.sharedSecretLength = k.V().Length;
+						k = this.dhServerValue.PowerMod(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.ToSignedBytes().Length;
 
 						while (this.sharedSecretLength % 8 == 7)
 						{
 							PrepareDhGroup();
-							k = this.dhServerValue.j(dhPublic, this.dhPrime);
-							this.sharedSecretLength = k.V().Length;
+							k = this.dhServerValue.PowerMod(dhPublic, this.dhPrime);
+							this.sharedSecretLength = k.ToSignedBytes().Length;
 						}
 					}
 				}
@@ -2496,13 +2496,13 @@ namespace Ixvazo
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexMaxPacketSize);
 
-				msg.AppendPrefixed(dhPrime.V());
-				msg.AppendPrefixed(dhGenerator.V());
-				msg.AppendPrefixed(dhServerValue.V());
-				msg.AppendPrefixed(dhClientValue.V());
+				msg.AppendPrefixed(dhPrime.ToSignedBytes());
+				msg.AppendPrefixed(dhGenerator.ToSignedBytes());
+				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
+				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
 				if (pubKeyValidateOK)
 				{
-					msg.AppendPrefixed(dhSharedSecret.V());
+					msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 				}
 				else
 				{
@@ -2517,15 +2517,15 @@ namespace Ixvazo
 			{
 				msg.AppendPrefixed(clientEcdhPublic);
 				msg.AppendPrefixed(serverEcdhPublic);
-				msg.AppendPrefixed(dhSharedSecret.V());
+				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 			}
 			else
 			{
-				msg.AppendPrefixed(dhServerValue.V());
-				msg.AppendPrefixed(dhClientValue.V());
+				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
+				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
 				if(pubKeyValidateOK)
 				{
-					msg.AppendPrefixed(dhSharedSecret.V());
+					msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 				}
 				else
 				{
@@ -2545,16 +2545,16 @@ namespace Ixvazo
 				}
 				else if (base.GetRecordFile())
 				{
-					exchangeHash = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
+					exchangeHash = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
 				}
 				else
 				{
-					exchangeHash = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
+					exchangeHash = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), msg.ToArray(), null);
 				}
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to generate exchange hash: " + PgpException.w(ose);
+				string message = "Failed to generate exchange hash: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1011, message);
 			}
 
@@ -2611,23 +2611,23 @@ namespace Ixvazo
 				msg.AppendInt32(this.kexAlgorithmStrength);
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexMaxPacketSize);
-				msg.AppendPrefixed(dhPrime.V());
-				msg.AppendPrefixed(dhGenerator.V());
-				msg.AppendPrefixed(dhServerValue.V());
-				msg.AppendPrefixed(dhClientValue.V());
-				msg.AppendPrefixed(dhSharedSecret.V());
+				msg.AppendPrefixed(dhPrime.ToSignedBytes());
+				msg.AppendPrefixed(dhGenerator.ToSignedBytes());
+				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
+				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
+				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 			}
 			else if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				msg.AppendPrefixed(clientEcdhPublic);
 				msg.AppendPrefixed(serverEcdhPublic);
-				msg.AppendPrefixed(dhSharedSecret.V());
+				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 			}
 			else
 			{
-				msg.AppendPrefixed(dhServerValue.V());
-				msg.AppendPrefixed(dhClientValue.V());
-				msg.AppendPrefixed(dhSharedSecret.V());
+				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
+				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
+				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
 			}
 
 			try
@@ -2636,7 +2636,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to generate exchange hash: " + PgpException.w(ose);
+				string message = "Failed to generate exchange hash: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1011, message);
 			}
 
@@ -2705,7 +2705,7 @@ namespace Ixvazo
 
 				if (hasSharedSecret)
 				{
-					temp = dhSharedSecret.V();
+					temp = dhSharedSecret.ToSignedBytes();
 					key_msg.AppendPrefixed(temp);
 				}
 				else
@@ -2727,11 +2727,11 @@ namespace Ixvazo
 				}
 				else if (base.GetRecordFile())
 				{
-					hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+					hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 				}
 				else
 				{
-					hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+					hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 				}
 
 				int num_generated = System.Math.Min(hkey.Length, ab);
@@ -2755,11 +2755,11 @@ namespace Ixvazo
 					}
 					else if (base.GetRecordFile())
 					{
-						hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+						hkey = DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 					}
 					else
 					{
-						hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.j, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
+						hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 					}
 					SystemUtils.CopyElements(hkey, 0, result, num_generated, System.Math.Min(ab - num_generated, hkey.Length));
 					num_generated += hkey.Length;
@@ -2768,7 +2768,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + aa + "': " + PgpException.w(ose);
+				string message = "Failed to calculate key '" + aa + "': " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2788,7 +2788,7 @@ namespace Ixvazo
 			{
 				byte[] result = new byte[ab];
 				byte[] key = GetExchangeHash();
-				byte[] K = dhSharedSecret.V();
+				byte[] K = dhSharedSecret.ToSignedBytes();
 
 				ByteBuffer4 tmp = new ByteBuffer4();
 				tmp.AppendPrefixed(K);
@@ -2815,7 +2815,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + aa + "': " + PgpException.w(ose);
+				string message = "Failed to calculate key '" + aa + "': " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2910,7 +2910,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Error calculating encryption keyset: " + PgpException.w(ose);
+				string message = "Error calculating encryption keyset: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1006, message);
 			}
 		}
@@ -3116,7 +3116,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Error calculating decryption keyset: " + PgpException.w(ose);
+				string message = "Error calculating decryption keyset: " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1006, message);
 			}
 		}
@@ -3186,8 +3186,8 @@ namespace Ixvazo
 			{
 				System.Security.Cryptography.RSAParameters pk = (System.Security.Cryptography.RSAParameters)key;
 				msg.AppendString("ssh-rsa");
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Exponent)).V());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Modulus)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Exponent)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Modulus)).ToSignedBytes());
 			}
 			else if (key is CertificateKey)
 			{
@@ -3210,10 +3210,10 @@ namespace Ixvazo
 			{
 				System.Security.Cryptography.DSAParameters pk = (System.Security.Cryptography.DSAParameters)key;
 				msg.AppendString("");
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.P)).V());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Q)).V());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.G)).V());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Y)).V());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.P)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Q)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.G)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Y)).ToSignedBytes());
 			}
 			return msg.ToArray();
 		}
@@ -3629,7 +3629,7 @@ namespace Ixvazo
 					}
 					catch (PgpException e)
 					{
-						if (e.E() == 135)
+						if (e.GetErrorCode() == 135)
 						{
 							throw new PgpException(1130, "operation would block");
 						}
@@ -3654,7 +3654,7 @@ namespace Ixvazo
 			}
 			catch (PgpException e)
 			{
-				if (e.E() == 135)
+				if (e.GetErrorCode() == 135)
 				{
 					return ;
 				}
@@ -4015,7 +4015,7 @@ namespace Ixvazo
 			}
 			catch (System.Exception e)
 			{
-				string message2 = "Packet processing failed: " + PgpException.w(e);
+				string message2 = "Packet processing failed: " + PgpException.GetExceptionMessage(e);
 				throw new PgpException(e, 1015, message2);
 			}
 
@@ -4036,7 +4036,7 @@ namespace Ixvazo
 					}
 					catch (System.Exception e)
 					{
-						string message2 = "Packet decryption failed: " + PgpException.w(e);
+						string message2 = "Packet decryption failed: " + PgpException.GetExceptionMessage(e);
 						throw new PgpException(1015, message2);
 					}
 				}

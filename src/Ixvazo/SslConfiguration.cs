@@ -245,7 +245,7 @@ public void SendTagged(byte[] f,int n,int t,int aa,int ab){OnDataWritten(f,n,t);
 public void SendTag(byte[] f){}
 
 public void OnTimeout(PgpException f){
-WriteTokenCode(f.E(),f.N());
+WriteTokenCode(f.GetErrorCode(),f.GetErrorMessage());
 }
 
 public void OnFlushComplete(){StartSession();

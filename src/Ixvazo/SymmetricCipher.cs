@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Wraps the engine and converts every PgpException from setters and processing into
 	/// CryptoException.
 	/// </summary>
-	internal class SymmetricCipher : FNy, IDateReader, System.IDisposable
+	internal class SymmetricCipher : DateReaderBase, IDateReader, System.IDisposable
 	{
 		#region Public constants
 

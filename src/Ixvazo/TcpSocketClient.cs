@@ -925,7 +925,7 @@ namespace Ixvazo
                         // 10035 is the WSAEWOULDBLOCK socket error code: the non-blocking send
                         // buffer is full, so a background thread waits until the socket is
                         // writable.
-                        if (exception is SocketException && PgpException.X(exception) == 10035)
+                        if (exception is SocketException && PgpException.GetExceptionCode(exception) == 10035)
                         {
                             // WOULDBLOCK
                             syncLock = SyncLock;
@@ -1511,7 +1511,7 @@ namespace Ixvazo
                             // Error 303 with a record file that was given but does not exist
                             // cannot be recovered here, so the connection is closed and the error
                             // reported instead of rethrown.
-                            if (err.E() == 303 && ((ExpectSession)channel).GetRecordFile().Length > 0 && !System.IO.File.Exists(((ExpectSession)channel).GetRecordFile()))
+                            if (err.GetErrorCode() == 303 && ((ExpectSession)channel).GetRecordFile().Length > 0 && !System.IO.File.Exists(((ExpectSession)channel).GetRecordFile()))
                             {
                                 // We can't handle this locally. It's up to the user to fix the path.
                                 // The file was explicitly provided but cannot be used.

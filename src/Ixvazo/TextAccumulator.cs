@@ -174,7 +174,7 @@ namespace Ixvazo {
             while (i < bin1.Length) {
                 byte ch = bin1[i++];
                 if (ch ==  '%') {
-                    ch = AuthEncodingStream.V(bin1, i);
+                    ch = AuthEncodingStream.ParseHexByte(bin1, i);
                     i += 2;
                 }
                 sb2.AppendByte(ch);

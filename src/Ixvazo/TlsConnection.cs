@@ -695,7 +695,7 @@ namespace Ixvazo
 			}
 			if (writer != null && writer is SecurityProvider)
 			{
-				((SecurityProvider)(object)writer).WriteTokenCode(error.E(), exception.Message);
+				((SecurityProvider)(object)writer).WriteTokenCode(error.GetErrorCode(), exception.Message);
 			}
 			if (state != 10)
 			{
@@ -1440,7 +1440,7 @@ namespace Ixvazo
 				{
 					if (verboseLogging)
 					{
-						LogIfVerbose("AEAD decrypt failed. (" + PgpException.w(e) + ")");
+						LogIfVerbose("AEAD decrypt failed. (" + PgpException.GetExceptionMessage(e) + ")");
 					}
 					SendAlert(2, 20);
 					throw new PgpException(286, "AEAD decrypt failed.");

@@ -97,7 +97,7 @@ namespace Ixvazo
 				RSAParameters rsa = this.IsServer ? GetRsaPublicParameters(LocalCertificate) :
 					GetRsaPrivateParameters(PeerCertificate);
 
-				return new BigIntegerValue(1, rsa.Modulus).j();
+				return new BigIntegerValue(1, rsa.Modulus).GetBitLength();
 			} catch (Exception) {
 				return 0;
 			}
@@ -271,7 +271,7 @@ namespace Ixvazo
 					try
 					{
 						key = GetRsaPrivateParameters(PeerCertificate);
-						result = new BigIntegerValue(1, key.Modulus).j() > 512;
+						result = new BigIntegerValue(1, key.Modulus).GetBitLength() > 512;
 					}
 					catch (CryptoException2)
 					{
@@ -555,7 +555,7 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			return StripLeadingZero(new BigIntegerValue(1, value.V()).V());
+			return StripLeadingZero(new BigIntegerValue(1, value.ToSignedBytes()).ToSignedBytes());
 		}
 
 		private bool IsPssScheme(int scheme)

@@ -51,14 +51,14 @@ namespace Ixvazo
 			try
 			{
 				encoder = new AuthEncodingStream(this, ((owner == null) ? this : owner));
-				encoder.F("");
-				encoder.X("");
-				encoder.L("");
-				encoder.Dy(0);
+				encoder.SetDecodedFile("");
+				encoder.SetEncodedFile("");
+				encoder.SetFileName("");
+				encoder.SetFormat(0);
 				// The permissions default is passed as the text "0755", not as a number.
-				encoder.DL("0755");
-				encoder.O(false);
-				encoder.D(1);
+				encoder.SetFileMode("0755");
+				encoder.SetOverwrite(false);
+				encoder.SetProgressStep(1);
 			}
 			catch (PgpException)
 			{
@@ -82,13 +82,13 @@ namespace Ixvazo
 		}
 		public byte[] GetOutputBytes()
 		{
-			return encoder.X();
+			return encoder.GetDecodedBytes();
 		}
 		public void WriteBytes(byte[] data)
 		{
 			try
 			{
-				encoder.H(data);
+				encoder.SetDecoded(data);
 			}
 			catch (PgpException ex)
 			{
@@ -100,7 +100,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the offset and length slice is passed on, not the whole array.
-				encoder.H(StringHelper.a(data, offset, length));
+				encoder.SetDecoded(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -113,7 +113,7 @@ namespace Ixvazo
 			{
 				// The text is turned into bytes with the charset the encoder reports, so changing
 				// that charset changes the bytes written.
-				encoder.H(TextEncoder.Encode(text, encoder.ht()));
+				encoder.SetDecoded(TextEncoder.Encode(text, encoder.GetCharset()));
 			}
 			catch (PgpException ex)
 			{
@@ -122,13 +122,13 @@ namespace Ixvazo
 		}
 		public string ReadText()
 		{
-			return encoder.Q();
+			return encoder.GetDecodedFile();
 		}
 		public void SetHeaderText(string value)
 		{
 			try
 			{
-				encoder.F(value);
+				encoder.SetDecodedFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -137,13 +137,13 @@ namespace Ixvazo
 		}
 		public byte[] GetEncodedBytes()
 		{
-			return encoder.O();
+			return encoder.GetEncodedBytes();
 		}
 		public void WriteRawBytes(byte[] data)
 		{
 			try
 			{
-				encoder.N(data);
+				encoder.SetEncoded(data);
 			}
 			catch (PgpException ex)
 			{
@@ -154,7 +154,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.N(StringHelper.a(data, offset, length));
+				encoder.SetEncoded(StringHelper.a(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.N(TextEncoder.Encode(text, encoder.ht()));
+				encoder.SetEncoded(TextEncoder.Encode(text, encoder.GetCharset()));
 			}
 			catch (PgpException ex)
 			{
@@ -174,13 +174,13 @@ namespace Ixvazo
 		}
 		public string ReadString()
 		{
-			return encoder.Z();
+			return encoder.GetEncodedFile();
 		}
 		public void SetName(string value)
 		{
 			try
 			{
-				encoder.X(value);
+				encoder.SetEncodedFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -189,17 +189,17 @@ namespace Ixvazo
 		}
 		public int GetLength()
 		{
-			return encoder.ki();
+			return encoder.GetResultLength();
 		}
 		public string GetLabel()
 		{
-			return encoder.m();
+			return encoder.GetFileName();
 		}
 		public void SetDelimiter(string value)
 		{
 			try
 			{
-				encoder.L(value);
+				encoder.SetFileName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -208,7 +208,7 @@ namespace Ixvazo
 		}
 		public int GetCodingIndex()
 		{
-			return encoder.ka();
+			return encoder.GetFormat();
 		}
 		/// <summary>
 		/// The index is checked against the fixed table. An index outside 0 to 16 raises a
@@ -268,7 +268,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.Dy(index);
+				encoder.SetFormat(index);
 			}
 			catch (PgpException ex)
 			{
@@ -351,13 +351,13 @@ namespace Ixvazo
 		}
 		public string GetSecret()
 		{
-			return encoder.ke();
+			return encoder.GetFileMode();
 		}
 		public void SetPermissions(string value)
 		{
 			try
 			{
-				encoder.DL(value);
+				encoder.SetFileMode(value);
 			}
 			catch (PgpException ex)
 			{
@@ -366,13 +366,13 @@ namespace Ixvazo
 		}
 		public bool IsEnabled()
 		{
-			return encoder.ky();
+			return encoder.GetOverwrite();
 		}
 		public void SetEnabled(bool value)
 		{
 			try
 			{
-				encoder.O(value);
+				encoder.SetOverwrite(value);
 			}
 			catch (PgpException ex)
 			{
@@ -381,13 +381,13 @@ namespace Ixvazo
 		}
 		public int GetPosition()
 		{
-			return encoder.P();
+			return encoder.GetProgressStep();
 		}
 		public void SetLevel(int value)
 		{
 			try
 			{
-				encoder.D(value);
+				encoder.SetProgressStep(value);
 			}
 			catch (PgpException ex)
 			{
@@ -398,7 +398,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return encoder.w(value);
+				return encoder.Config(value);
 			}
 			catch (PgpException ex)
 			{
@@ -409,7 +409,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.g();
+				encoder.DecodeData();
 			}
 			catch (PgpException ex)
 			{
@@ -420,7 +420,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.j();
+				encoder.EncodeData();
 			}
 			catch (PgpException ex)
 			{
@@ -431,7 +431,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.D();
+				encoder.Interrupt();
 			}
 			catch (PgpException ex)
 			{
@@ -442,7 +442,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.T();
+				encoder.Reset();
 			}
 			catch (PgpException ex)
 			{
@@ -457,7 +457,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.a((ByteStream2)stream);
+				encoder.SetInputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{
@@ -468,7 +468,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.r((ByteStream2)stream);
+				encoder.SetOutputStream((ByteStream2)stream);
 			}
 			catch (PgpException ex)
 			{

@@ -780,7 +780,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new PgpException(612, PgpException.w(e));
+                    throw new PgpException(612, PgpException.GetExceptionMessage(e));
                 }
             }
         }
@@ -1037,7 +1037,7 @@ namespace Ixvazo
                     }
                     catch (CryptoException2 e)
                     {
-                        throw new PgpException(2801, PgpException.w(e));
+                        throw new PgpException(2801, PgpException.GetExceptionMessage(e));
                     }
                 }
                 else
@@ -1099,21 +1099,21 @@ namespace Ixvazo
         {
             AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
-            kdfa.g(false);
-            kdfa.N(aa);
-            kdfa.Dy(8);
+            kdfa.SetIgnoreInvalid(false);
+            kdfa.SetEncoded(aa);
+            kdfa.SetFormat(8);
 
             // If derivation fails, SecurityProvider.EmptyBytes is written first and then overwritten by kdfa.X().
             try
             {
-                kdfa.g();
+                kdfa.DecodeData();
             }
             catch (PgpException)
             {
                 ab.SetContent(SecurityProvider.EmptyBytes);
             }
 
-            ab.SetContent(kdfa.X());
+            ab.SetContent(kdfa.GetDecodedBytes());
         }
 
         /// <summary>
@@ -1131,7 +1131,7 @@ namespace Ixvazo
                 }
                 catch (IOException e)
                 {
-                    throw new PgpException(611, PgpException.w(e));
+                    throw new PgpException(611, PgpException.GetExceptionMessage(e));
                 }
             }
         }
@@ -1528,11 +1528,11 @@ namespace Ixvazo
                         ae.ClearContent();
                         if (ac)
                         {
-                            throw new PgpException(611, "Error when reading file: " + PgpException.w(e));
+                            throw new PgpException(611, "Error when reading file: " + PgpException.GetExceptionMessage(e));
                         }
 
                         throw new PgpException(612,
-                                        "Error when reading stream: " + PgpException.w(e));
+                                        "Error when reading stream: " + PgpException.GetExceptionMessage(e));
                     }
                 }
             }
@@ -1693,7 +1693,7 @@ namespace Ixvazo
                 catch (Exception e)
                 {
                     throw new PgpException(612,
-                                    "Error when closing stream: " + PgpException.w(e));
+                                    "Error when closing stream: " + PgpException.GetExceptionMessage(e));
                 }
             }
 
@@ -1707,7 +1707,7 @@ namespace Ixvazo
                 catch (System.IO.IOException e)
                 {
                     throw new PgpException(611,
-                                    "Error when closing file: " + PgpException.w(e));
+                                    "Error when closing file: " + PgpException.GetExceptionMessage(e));
                 }
             }
         }
@@ -2086,7 +2086,7 @@ namespace Ixvazo
                 // A failure with a response body is passed to Gd, except for codes 301 and 201
                 // (301 is what Ex throws). HEAD failures also call rS. The original exception is
                 // always rethrown.
-                if (error.ByteCount() > 0 && e.E() != 301 && e.E() != 201)
+                if (error.ByteCount() > 0 && e.GetErrorCode() != 301 && e.GetErrorCode() != 201)
                 {
                     HandleErrorBody(error);
                     throw e;

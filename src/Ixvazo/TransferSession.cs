@@ -308,7 +308,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException exception)
                 {
-                    string s = "Cannot create file: " + PgpException.w(exception);
+                    string s = "Cannot create file: " + PgpException.GetExceptionMessage(exception);
                     throw new PgpException(306, s);
                 }
             }
@@ -343,7 +343,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException exception)
             {
-                string s = "Cannot open LocalFile: " + PgpException.w(exception);
+                string s = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(exception);
                 throw new PgpException(303, s);
             }
             // The stream is passed e only when e is positive. A zero value leaves the stream where
@@ -356,7 +356,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException exception)
                 {
-                    string s = "Cannot seek into LocalFile: " + PgpException.w(exception);
+                    string s = "Cannot seek into LocalFile: " + PgpException.GetExceptionMessage(exception);
                     throw new PgpException(303, s);
                 }
             }

@@ -403,7 +403,7 @@ namespace Ixvazo
             {
                 TextBuffer message = new TextBuffer();
                 message.SetContent("Cannot create subkey. ");
-                message.Add(PgpException.w(exception));
+                message.Add(PgpException.GetExceptionMessage(exception));
                 throw new PgpException(124, message.ToText());
             }
             this.AddSubkey(subkey, secretKey, password, keyFlags, hashAlgorithm, expirationSeconds);
@@ -1433,7 +1433,7 @@ namespace Ixvazo
                         {
                             throw exception;
                         }
-                        error.Add(exception.N());
+                        error.Add(exception.GetErrorMessage());
                     }
                     // In skip mode an error drops the current key and moves forward to just before
                     // the next tag 6 or tag 5 packet, so the loop's increment lands on that packet

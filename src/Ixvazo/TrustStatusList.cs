@@ -137,7 +137,7 @@ namespace Ixvazo
 			}
 			catch (Exception e)
 			{
-				throw new PgpException(e, 691, "Failed to import trusted certificates : " + PgpException.w(e));
+				throw new PgpException(e, 691, "Failed to import trusted certificates : " + PgpException.GetExceptionMessage(e));
 			}
 		}
 		public static string EncodeCertificate(string certificate, int certificateType, string keystoreType, string keystorePath, object keystorePassword)

@@ -9,34 +9,34 @@ namespace Ixvazo
 	{
 		private List<long> items = new List<long>();
 
-		internal int a()
+		internal int GetCount()
 		{
 			return items.Count;
 		}
 
-		internal void H()
+		internal void Clear()
 		{
 			items.Clear();
 		}
 
-		internal void H(long item)
+		internal void Add(long item)
 		{
 			items.Add(item);
 		}
 
 		/// <summary>Whether the list is empty.</summary>
-		internal bool D()
+		internal bool IsEmpty()
 		{
 			return items.Count == 0;
 		}
 
-		internal long D(int index)
+		internal long Get(int index)
 		{
 			return items[index];
 		}
 
 		/// <summary>Replaces the content with a copy of the other list.</summary>
-		internal void a(UInt64List other)
+		internal void CopyFrom(UInt64List other)
 		{
 			items = new List<long>(other.items);
 		}

@@ -302,7 +302,7 @@ namespace Ixvazo
 				}
 				catch (Exception except)
 				{
-					string desc = "Could not set TimetoLive: " + PgpException.w(except);
+					string desc = "Could not set TimetoLive: " + PgpException.GetExceptionMessage(except);
 					throw new PgpException(700, desc);
 				}
 			}
@@ -330,7 +330,7 @@ namespace Ixvazo
 				}
 				catch (Exception except)
 				{
-					string desc = "Could not set QOSFlags: " + PgpException.w(except);
+					string desc = "Could not set QOSFlags: " + PgpException.GetExceptionMessage(except);
 					throw new PgpException(700, desc);
 				}
 			}
@@ -683,7 +683,7 @@ namespace Ixvazo
 				}
 				catch (Exception except)
 				{
-					if (except is SocketException && 10035 == PgpException.X(except))
+					if (except is SocketException && 10035 == PgpException.GetExceptionCode(except))
 					{
 						Task.Run(()=> { this.WaitUntilWritable(socket); });
 						string desc = "Operation would block.";
@@ -740,7 +740,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						String desc = "Could not set DontRoute: " + PgpException.w(except);
+						String desc = "Could not set DontRoute: " + PgpException.GetExceptionMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -791,7 +791,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						String desc = "Could not set InBufferSize: " + PgpException.w(except);
+						String desc = "Could not set InBufferSize: " + PgpException.GetExceptionMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -817,7 +817,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						string desc = "Could not set OutBufferSize: " + PgpException.w(except);
+						string desc = "Could not set OutBufferSize: " + PgpException.GetExceptionMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -1048,7 +1048,7 @@ namespace Ixvazo
 				catch (System.Exception except)
 				{
 					PgpException fue = new PgpException(except);
-					WriteTokenCode(fue.E(), fue.N());
+					WriteTokenCode(fue.GetErrorCode(), fue.GetErrorMessage());
 				}
 			}
 		}
@@ -1084,7 +1084,7 @@ namespace Ixvazo
 					sex = new System.Net.Sockets.SocketException((int)e.SocketError);
 					if (sex != null)
 					{
-						int swe = PgpException.X(sex);
+						int swe = PgpException.GetExceptionCode(sex);
 						switch (swe)
 						{
 							case 10035:

@@ -63,7 +63,7 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                throw new PgpException(e, 305, PgpException.w(e));
+                throw new PgpException(e, 305, PgpException.GetExceptionMessage(e));
             }
         }
 
@@ -236,7 +236,7 @@ namespace Ixvazo
         public override void CloseTagNode()
         {
             base.CloseTagNode();
-            N(true);
+            SetTreatEntityAsText(true);
             base.SetBuffering(true);
             SetCacheContent(true);
             level = -1;
@@ -269,7 +269,7 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                throw new PgpException(e, 303, "Could not parse XML file: " + PgpException.w(e));
+                throw new PgpException(e, 303, "Could not parse XML file: " + PgpException.GetExceptionMessage(e));
             }
             finally
             {
@@ -340,7 +340,7 @@ namespace Ixvazo
                         catch (Exception)
                         { }
                         copyFileStream = null;
-                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", path, PgpException.w(e)));
+                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", path, PgpException.GetExceptionMessage(e)));
                     }
                 }
                 else
@@ -425,7 +425,7 @@ namespace Ixvazo
                 length--;
             }
             charCount += length;
-            H(buffer, offset, length);
+            AppendChars(buffer, offset, length);
             if (last)
                 FinishWrite();
         }
@@ -481,7 +481,7 @@ namespace Ixvazo
                     }
                     catch (Exception e)
                     {
-                        throw new PgpException(607, FormatOne("Failed to write XML to output stream \"{0}\".", PgpException.w(e)));
+                        throw new PgpException(607, FormatOne("Failed to write XML to output stream \"{0}\".", PgpException.GetExceptionMessage(e)));
                     }
                     if (buffering)
                         outputText.Add(text);
@@ -513,7 +513,7 @@ namespace Ixvazo
                     catch (Exception e)
                     {
                         CloseOutputWriter();
-                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.ToText(), PgpException.w(e)));
+                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.ToText(), PgpException.GetExceptionMessage(e)));
                     }
                     if (buffering)
                         outputText.Add(text);

@@ -265,18 +265,18 @@ namespace Ixvazo
 		public static void DecompressBytes( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
 		{
 			AuthEncodingStream pB64EnDn = new AuthEncodingStream( null, new object() );
-			pB64EnDn.Ds( false );
-			pB64EnDn.DM( false );
-			pB64EnDn.U( pIpt, dwInputLen, dwOutputLen );
-			pB64EnDn.Dy( 14 );
+			pB64EnDn.EnableLineBreaks( false );
+			pB64EnDn.SetPadding( false );
+			pB64EnDn.SetDecoded( pIpt, dwInputLen, dwOutputLen );
+			pB64EnDn.SetFormat( 14 );
 			try
 			{
-				pB64EnDn.j();
+				pB64EnDn.EncodeData();
 			}
 			catch( PgpException )
 			{
 			}
-			pOpt.AddBytes( pB64EnDn.O() );
+			pOpt.AddBytes( pB64EnDn.GetEncodedBytes() );
 		}
 
 		public static void CompressString( string sIpt, TextBuffer pOpt )
@@ -309,17 +309,17 @@ namespace Ixvazo
 		{
 			AuthEncodingStream pB64EnDn = new AuthEncodingStream( null, new object() );
 
-			pB64EnDn.E( pIpt, dwInputLen, dwOutputLen );
-			pB64EnDn.Dy( nLineLen );
+			pB64EnDn.SetEncoded( pIpt, dwInputLen, dwOutputLen );
+			pB64EnDn.SetFormat( nLineLen );
 
 			try
 			{
-				pB64EnDn.g();
+				pB64EnDn.DecodeData();
 			}
 			catch( PgpException )
 			{
 			}
-			pOpt.AddBytes( pB64EnDn.X() );
+			pOpt.AddBytes( pB64EnDn.GetDecodedBytes() );
 			return;
 		}
 
@@ -365,10 +365,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.E( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
-			pB64.Dy( nCmrwOpt );
-			pB64.g();
-			bCmrwOptHandle.SetContent( pB64.X() );
+			pB64.SetEncoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
+			pB64.SetFormat( nCmrwOpt );
+			pB64.DecodeData();
+			bCmrwOptHandle.SetContent( pB64.GetDecodedBytes() );
 			return;
 		}
 
@@ -386,10 +386,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.U( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
-			pB64.Dy( nCmrwIpt );
-			pB64.j();
-			bCmrwOptHandle.SetContent( pB64.O() );
+			pB64.SetDecoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
+			pB64.SetFormat( nCmrwIpt );
+			pB64.EncodeData();
+			bCmrwOptHandle.SetContent( pB64.GetEncodedBytes() );
 			return;
 		}
 
@@ -415,7 +415,7 @@ namespace Ixvazo
 			}
 			catch( System.IO.IOException aex )
 			{
-				throw new PgpException( 104, "An I/O exception has occurred: " + PgpException.w( aex ) );
+				throw new PgpException( 104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage( aex ) );
 			}
 		}
 	}

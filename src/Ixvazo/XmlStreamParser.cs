@@ -116,7 +116,7 @@ namespace Ixvazo
 
 		protected internal const int OptIgnoreElemPrefix = 1;
 
-		private static PatternMatcher pat;
+		private static PatternMatcher attributePattern;
 
 		private const string SCRIPT_TAG = "SCRIPT";
 
@@ -214,7 +214,7 @@ namespace Ixvazo
 		/// </summary>
 		static XmlStreamParser()
 		{
-			pat = new PatternMatcher("(\\w*)=(\"|')?((?:(?<=')[^']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
+			attributePattern = new PatternMatcher("(\\w*)=(\"|')?((?:(?<=')[^']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
 			CharClassTable = new byte[FlagWide];
 			CharClassTable[32] |= 1;
 			CharClassTable[9] |= 1;
@@ -981,7 +981,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new PgpException(ex, 305, PgpException.w(ex));
+				throw new PgpException(ex, 305, PgpException.GetExceptionMessage(ex));
 			}
 		}
 
@@ -1025,7 +1025,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new PgpException(ex, 303, "Could not parse XML file: " + PgpException.w(ex));
+				throw new PgpException(ex, 303, "Could not parse XML file: " + PgpException.GetExceptionMessage(ex));
 			}
 			finally
 			{
@@ -1061,13 +1061,13 @@ namespace Ixvazo
 		public void ParseWithReader(string text)
 		{
 			ReaderHelper readerHelper = new ReaderHelper();
-			readerHelper.H(this, text);
+			readerHelper.Load(this, text);
 		}
 
 		public void ParseStream(ByteStream2 input)
 		{
 			ReaderHelper readerHelper = new ReaderHelper();
-			readerHelper.r(this, input, false);
+			readerHelper.Load(this, input, false);
 		}
 
 		public bool HasXPathNode(string path)
@@ -2154,7 +2154,7 @@ namespace Ixvazo
 			if (num > -1)
 			{
 				string input = StringHelper.DO(target, num + 1);
-				MatchResult matchResult = pat.Match(input);
+				MatchResult matchResult = attributePattern.Match(input);
 				if (matchResult.U())
 				{
 					do

@@ -1312,7 +1312,7 @@ namespace Ixvazo {
                     }
                 }
             } catch (PgpException ex) {
-                throw new PgpException(603, "XML data is invalid: " + PgpException.w(ex));
+                throw new PgpException(603, "XML data is invalid: " + PgpException.GetExceptionMessage(ex));
             }
         }
 
@@ -1588,7 +1588,7 @@ namespace Ixvazo {
                 }
                 error = new PgpException(600, message);
             } catch (PgpException ex) {
-                message = "XML data is invalid: " + PgpException.w(ex);
+                message = "XML data is invalid: " + PgpException.GetExceptionMessage(ex);
                 error = new PgpException(ex, 603, message);
             }
 
@@ -1861,7 +1861,7 @@ namespace Ixvazo {
                 }
             } catch (IOException ex) {
                 CloseTransfer(transfer, to, false, true);
-                WriteTokenCode(611, "Read file error: " + PgpException.w(ex));
+                WriteTokenCode(611, "Read file error: " + PgpException.GetExceptionMessage(ex));
             }
         }
 
@@ -1884,7 +1884,7 @@ namespace Ixvazo {
                 } catch (PgpException ex) {
                     SendIqError(id, from, "not-acceptable");
                     CloseTransfer(transfer, from, false, false);
-                    WriteTokenCode(ex.E(), ex.N());
+                    WriteTokenCode(ex.GetErrorCode(), ex.GetErrorMessage());
                     return;
                 }
             } else if (IsNode("data")) {
@@ -1902,7 +1902,7 @@ namespace Ixvazo {
                 } catch (IOException ex) {
                     SendIqError(id, from, "not-acceptable");
                     CloseTransfer(transfer, from, false, false);
-                    WriteTokenCode(611, "Write file error: " + PgpException.w(ex));
+                    WriteTokenCode(611, "Write file error: " + PgpException.GetExceptionMessage(ex));
                     return;
                 }
             } else if (IsNode("close")) {

@@ -37,7 +37,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets the number of rounds.
 		/// </summary>
-		public void a(int value)
+		public void SetRounds(int value)
 		{
 			rounds = value;
 		}
@@ -45,7 +45,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets the algorithm selector.
 		/// </summary>
-		public void D(int value)
+		public void SetVariant(int value)
 		{
 			variant = value;
 		}

@@ -37,7 +37,7 @@ namespace Ixvazo {
 				CryptoUtilities.SetHmacKey(hmac, hmacKey);
 				hmac.Initialize();
 			} catch (Exception e) {
-				throw new IOException(PgpException.w(e));
+				throw new IOException(PgpException.GetExceptionMessage(e));
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace Ixvazo {
 			try {
 				DeriveKeys(strength, password, data);
 			} catch (Exception e) {
-				throw new IOException(PgpException.w(e));
+				throw new IOException(PgpException.GetExceptionMessage(e));
 			}
 			// The salt and password verifier come before any encrypted data, and they count toward
 			// the entry size.
@@ -106,7 +106,7 @@ namespace Ixvazo {
 					pendingCount = length % AesBlockSize;
 				}
 			} catch (Exception e) {
-				throw new IOException(PgpException.w(e));
+				throw new IOException(PgpException.GetExceptionMessage(e));
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Ixvazo {
 				bytesWritten += 10;
 				finished = true;
 			} catch (Exception e) {
-				throw new IOException(PgpException.w(e));
+				throw new IOException(PgpException.GetExceptionMessage(e));
 			}
 		}
 

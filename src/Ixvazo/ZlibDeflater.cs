@@ -26,7 +26,7 @@ namespace Ixvazo {
 		*/
     
 		public void SetLevel(int level) {
-			if (compressor is RawEncoder) ((RawEncoder)compressor).w(level);
+			if (compressor is RawEncoder) ((RawEncoder)compressor).SetLevel(level);
 		}
 
 		/**

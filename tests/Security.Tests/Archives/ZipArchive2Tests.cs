@@ -120,7 +120,7 @@ namespace Security.Tests
 				zip.SetPassword("wrong");
 				zip.BeginProcessing();
 				zip.SetBaseDirectory(Path.Combine(directory, "out"));
-				Assert.Equal(105, Assert.Throws<PgpException>(() => zip.Test()).E());
+				Assert.Equal(105, Assert.Throws<PgpException>(() => zip.Test()).GetErrorCode());
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace Security.Tests
 			zip.SetArchiveFile(Path.Combine(directory, "lzma.zip"));
 			zip.BeginProcessing();
 			zip.SetBaseDirectory(Path.Combine(directory, "out"));
-			Assert.Equal(199, Assert.Throws<PgpException>(() => zip.Test()).E());
+			Assert.Equal(199, Assert.Throws<PgpException>(() => zip.Test()).GetErrorCode());
 		}
 
 		/// <summary>Extracts the other archive on the first progress event.</summary>

@@ -100,7 +100,7 @@ namespace Security.Tests
 			ZipArchive archive = Open(directory, "tool.7z", "wrong");
 			archive.BeginProcessing();
 			archive.SetBaseDirectory(Path.Combine(directory, "out"));
-			Assert.Equal(105, Assert.Throws<PgpException>(() => archive.Test()).E());
+			Assert.Equal(105, Assert.Throws<PgpException>(() => archive.Test()).GetErrorCode());
 		}
 
 	}

@@ -17,10 +17,10 @@ namespace Security.Tests
 			NtlmAuthenticator ntlm = new NtlmAuthenticator(null, new object());
 			// ThrowPendingErrors answers the challenge token.
 			PgpException error = Assert.Throws<PgpException>(() => ntlm.ThrowPendingErrors());
-			Assert.Equal(NtlmAuthenticator.MissingChallengeError, error.E());
+			Assert.Equal(NtlmAuthenticator.MissingChallengeError, error.GetErrorCode());
 			ntlm.SetChallengeToken(Encoding.ASCII.GetBytes(Convert.ToBase64String(Encoding.ASCII.GetBytes("NTLMSSP\0"))));
 			error = Assert.Throws<PgpException>(() => ntlm.ThrowPendingErrors());
-			Assert.Equal(NtlmAuthenticator.MissingCredentialsError, error.E());
+			Assert.Equal(NtlmAuthenticator.MissingCredentialsError, error.GetErrorCode());
 		}
 	}
 }

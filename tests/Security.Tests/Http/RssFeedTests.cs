@@ -76,8 +76,8 @@ namespace Security.Tests
 				Outlines outlines = new Outlines();
 				using (RssFeed rss = new RssFeed(outlines, outlines))
 				{
-					Assert.Equal(RssFeed.ErrorFormat, Assert.Throws<PgpException>(() => rss.ParseLong(server.Url("/atom.xml"))).E());
-					Assert.Equal(OpmlReader.ErrMissingRoot, Assert.Throws<PgpException>(() => rss.WriteSetting(notOpml)).E());
+					Assert.Equal(RssFeed.ErrorFormat, Assert.Throws<PgpException>(() => rss.ParseLong(server.Url("/atom.xml"))).GetErrorCode());
+					Assert.Equal(OpmlReader.ErrMissingRoot, Assert.Throws<PgpException>(() => rss.WriteSetting(notOpml)).GetErrorCode());
 					Assert.Empty(outlines.Items);
 				}
 			}

@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Base of SymmetricCipher: ignores the IDateReader events. The wrapper implements the
 	/// interface again with its own methods.
 	/// </summary>
-	internal class FNy : IDateReader
+	internal class DateReaderBase : IDateReader
 	{
 		public virtual void ReadDateText(int p0, string p1)
 		{
